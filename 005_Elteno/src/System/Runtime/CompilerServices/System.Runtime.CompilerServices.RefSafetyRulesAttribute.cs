@@ -1,0 +1,12 @@
+namespace System.Runtime.CompilerServices
+{
+    [AttributeUsage(AttributeTargets.Module, AllowMultiple = false, Inherited = false)]
+    internal sealed partial class RefSafetyRulesAttribute : Attribute
+    {
+        public RefSafetyRulesAttribute(int version)
+        {
+            // Stores the ref safety rules version the module was compiled with.
+            Version = version;
+        }
+    }
+}

@@ -1,0 +1,13 @@
+namespace Elteno.Dxp.Application.Export.Pdf.Settings
+{
+	/// <summary>
+	/// Kind of content placed in one section of a PDF header or footer.
+	/// </summary>
+	internal enum HeaderFooterSectionType
+	{
+		Text,
+		PageNumber,
+		Date,
+		DateTime,
+	}
+}

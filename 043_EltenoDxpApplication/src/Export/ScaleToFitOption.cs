@@ -1,0 +1,17 @@
+using Elteno.Dxp.Framework.Persistence;
+
+namespace Elteno.Dxp.Application.Export
+{
+	[PersistenceVersion(version: 29, fileReadCompatibilityFromVersion: 0)]
+	[PersistenceCompatibilityTypeAdded(typeCompatibilityInclusiveVersion: 29, fileReadCompatibilityFromVersion: 0)]
+	internal enum ScaleToFitOption
+	{
+		/// <summary>
+		/// Fit options scale the content to the whole page, to columns or to rows.
+		/// </summary>
+		NoScaling,
+		FitPage,
+		FitColumns,
+		FitRows
+	}
+}

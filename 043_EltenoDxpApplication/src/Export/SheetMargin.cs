@@ -1,0 +1,21 @@
+using System;
+
+using Elteno.Dxp.Framework.Persistence;
+using Elteno.Dxp.Internal;
+
+namespace Elteno.Dxp.Application.Export
+{
+	[PersistenceVersion(version: 33, fileReadCompatibilityFromVersion: 0)]
+	[PersistenceCompatibilityTypeAdded(typeCompatibilityInclusiveVersion: 33, fileReadCompatibilityFromVersion: 0)]
+	[Serializable]
+	internal enum SheetMargin
+	{
+		/// <summary>
+		/// Margin width presets for the sheet.
+		/// </summary>
+		None,
+		Narrow,
+		Normal,
+		Wide
+	}
+}

@@ -1,0 +1,40 @@
+using System;
+using Elteno.Dxp.Framework.DocumentModel;
+using Elteno.Dxp.Framework.ExceptionHandling;
+using Elteno.Dxp.Internal;
+using Elteno.Dxp.Internal.Persistence;
+using Elteno.Dxp.Internal.Shapes;
+
+namespace Elteno.Dxp.Application.Filters
+{
+	/// <summary>
+	/// A transformer that leaves values unchanged.
+	/// </summary>
+	[DoNotUseOutsideAssembly, Serializable]
+	internal class IdentityTransformer : Transformer
+	{
+		/// <summary>
+		/// The only instance of the IdentityTransformer.
+		/// </summary>
+		internal static readonly IdentityTransformer SingletonInstance = new IdentityTransformer();
+
+		/// <summary>
+		/// The constructor is private, so SingletonInstance is the only instance.
+		/// </summary>
+		private IdentityTransformer()
+		{
+		}
+
+		/// <inheritdoc/>
+		public double Transform(double x)
+		{
+			return x;
+		}
+
+		/// <inheritdoc/>
+		public double InverseTransform(double x)
+		{
+			return x;
+		}
+	}
+}

@@ -1,0 +1,21 @@
+using System;
+using Elteno.Dxp.Internal;
+
+namespace Elteno.Dxp.Application.Visuals.ConditionalColoring
+{
+	/// <summary>
+	/// Values are explicit, so keep existing numbers when adding members.
+	/// </summary>
+	internal enum ColorRuleType
+	{
+		Boolean = 0,
+		Date = 1,
+		DateTime = 2,
+		Multiple = 3,
+		None = 4,
+		Numeric = 5,
+		String = 6,
+		Time = 7,
+		TimeSpan = 8
+	}
+}

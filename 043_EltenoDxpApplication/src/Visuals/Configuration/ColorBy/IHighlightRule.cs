@@ -1,0 +1,10 @@
+namespace Elteno.Dxp.Application.Visuals.Configuration.ColorBy
+{
+    /// <summary>
+    /// Supplies a HighlightRule for coloring.
+    /// </summary>
+    interface IHighlightRule
+    {
+        HighlightRule GetRule();
+    }
+}

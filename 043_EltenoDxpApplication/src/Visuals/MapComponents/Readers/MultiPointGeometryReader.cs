@@ -1,0 +1,19 @@
+namespace Elteno.Dxp.Application.Visuals.MapComponents.Readers
+{
+    using Elteno.Dxp.Application.Visuals.MapComponents.Geometries;
+    using Elteno.Dxp.Internal;
+
+    [DoNotUseOutsideAssemblyAttribute]
+    internal sealed class MultiPointGeometryReader : GeometryReader
+    {
+        protected override ShapeFileType ShapeFileType => ShapeFileType.MultiPoint;
+
+        protected override Geometry ParseCore()
+        {
+            var boundingBox = this.ReadBoundingBox();
+            var numPoints = this.ReadInt();
+
+            return new MultiPointGeometry(this.ReadPoints(numPoints), boundingBox);
+        }
+    }
+}

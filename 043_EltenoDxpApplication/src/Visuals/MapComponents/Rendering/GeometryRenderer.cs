@@ -1,0 +1,877 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Globalization;
+using System.Linq;
+using log4net;
+using Elteno.Dxp.Application.Properties;
+using Elteno.Dxp.Application.Visuals.Components;
+using Elteno.Dxp.Application.Visuals.Data;
+using Elteno.Dxp.Application.Visuals.Maps;
+using Elteno.Dxp.Application.Visuals.MapComponents.Geometries;
+using Elteno.Dxp.Application.Visuals.MapComponents.StdfTableAccess;
+using Elteno.Dxp.Application.Visuals.MapComponents.Utilities;
+using Elteno.Dxp.Data;
+using Elteno.Dxp.Data.Collections;
+using Elteno.Dxp.Data.Cursors;
+using Elteno.Dxp.Data.Visuals;
+using Elteno.Dxp.Drawing;
+using Elteno.Dxp.Drawing.Enums;
+using Elteno.Dxp.Framework.Styles;
+using Elteno.Dxp.Internal.Utilities;
+using Elteno.Dxp.Internal.Utilities.Collections;
+using Elteno.Dxp.Json;
+using Point = Elteno.Dxp.Application.Visuals.MapComponents.Geometries.Point;
+
+namespace Elteno.Dxp.Application.Visuals.MapComponents.Rendering;
+
+internal static class GeometryRenderer
+{
+	private static readonly ILog Log = LogManager.GetLogger(typeof(GeometryRenderer));
+
+	internal static int LEVELCOUNT = 25;
+
+	internal static IEnumerable<Geometry> EnumerateGeometries(GeometryRendererContext mapRendererContext, long levelKey, FeatureLayerVisualization featureVisualization, Plot2dViewContext viewContext = null, MarkedState markedState = MarkedState.Any, IndexSet limitingSet = null, bool highlightOnly = false)
+	{
+		PlotDataModel plotDataModel = mapRendererContext.PlotDataModel;
+		if (plotDataModel.HasEmptyView)
+		{
+			yield break;
+		}
+		DataView2WithHierarchies view = plotDataModel.View;
+		DataRowCursorBuilder cursorBuilder = new DataRowCursorBuilder(view);
+		ExpressionCursor<bool> interactiveCursor = VisualizationData.CreateInteractiveCursor(cursorBuilder, view, highlightOnly);
+		bool useTrellisedColoring = false;
+		int trellisColorFeatureIndex = -1;
+		if (mapRendererContext.Panel != null && mapRendererContext.PlotDataModelRows != null && mapRendererContext.PlotDataModelRows.Count > 0)
+		{
+			trellisColorFeatureIndex = featureVisualization.GetTrellisFeatureIndexForColoring(mapRendererContext.PlotDataModelRows.First, featureVisualization.ColorAxis);
+			useTrellisedColoring = trellisColorFeatureIndex >= 0 && mapRendererContext.Panel.IsTrellising;
+		}
+		IDataRowCompatibleCursor<ColorInfo> colorCursor = mapRendererContext.ColorAxisSnapshot.CreateColorCursor(useTrellisedColoring, trellisColorFeatureIndex, cursorBuilder);
+		ExpressionCursor<int> rowIndexCursor = cursorBuilder.CreateRowIndex();
+		IDataColumn rowIdColumn;
+		if (mapRendererContext.GeometryTableIsDataTable)
+		{
+			if (!view.TryGetColumn("__RowId__", out rowIdColumn))
+			{
+				yield break;
+			}
+		}
+		else if (mapRendererContext.TableWithGeometries == null || !view.TryGetColumn(PlotDataModelNames.GetRowIdColumnName(mapRendererContext.TableWithGeometries.Name), out rowIdColumn))
+		{
+			yield break;
+		}
+		ExpressionCursor<int> geometryIndexCursor = cursorBuilder.Create<int>(rowIdColumn);
+		bool allMarked = true;
+		if (plotDataModel.Marking != null && plotDataModel.BaseTable != null && !plotDataModel.Marking.GetSelection2(plotDataModel.BaseTable).IsEmpty())
+		{
+			allMarked = false;
+		}
+		// An empty selection means there can be no marked rows, so the OnlyMarked pass ends at
+		// once.
+		if (markedState == MarkedState.OnlyMarked && allMarked)
+		{
+			yield break;
+		}
+		ExpressionCursor<bool> markedCursor;
+		// When nothing is marked, every row counts as unmarked, so a constant false is used. The
+		// "__Marking__" column is only read when a selection exists.
+		if (allMarked)
+		{
+			markedCursor = cursorBuilder.CreateValidConstant(false, DataType.Boolean);
+		}
+		else
+		{
+			IDataColumn markingColumn = view.GetColumn("__Marking__");
+			markedCursor = cursorBuilder.Create<bool>(markingColumn);
+			if (markedState != MarkedState.Any)
+			{
+				cursorBuilder.WhereColumnIs(markingColumn, markedState == MarkedState.OnlyMarked);
+			}
+		}
+		Color editLabelPositionsModeShapeColor = Color.LightGray;
+		bool editLabelPositionsMode = mapRendererContext.EditLabelPositionsMode;
+		if (limitingSet != null)
+		{
+			cursorBuilder.Where(limitingSet);
+		}
+		if (mapRendererContext.PlotDataModelRows != null)
+		{
+			cursorBuilder.Where(mapRendererContext.PlotDataModelRows);
+		}
+		// Several view rows that point at the same geometry row would draw one shape with several
+		// colours, so a warning is reported. The first-seen index set still gets every geometry
+		// loaded only once.
+		bool hasDuplicateGeometries = false;
+		Elteno.Dxp.Data.DataTable geometryDataTable = mapRendererContext.TableWithGeometries;
+		// This is sized to the geometry table row count, and row ids from the view are used
+		// directly as indexes into it. When there is no geometry table it is empty, and no shapes
+		// are loaded.
+		IndexSet geometryIndexes = new IndexSet(geometryDataTable?.RowCount ?? 0, isSparse: false);
+		if (geometryDataTable != null)
+		{
+			DataRowCursorBuilder builder = new DataRowCursorBuilder(view);
+			ExpressionCursor<int> localGeometryIndexCursor = builder.Create<int>(rowIdColumn);
+			if (limitingSet != null)
+			{
+				builder.Where(limitingSet);
+			}
+			if (mapRendererContext.PlotDataModelRows != null)
+			{
+				builder.Where(mapRendererContext.PlotDataModelRows);
+			}
+			builder.WhereAllValid(localGeometryIndexCursor);
+			using DataRowCursor2 rowCursor = builder.Build();
+			while (rowCursor.MoveNext())
+			{
+				if (geometryIndexes[localGeometryIndexCursor.CurrentValue])
+				{
+					hasDuplicateGeometries = true;
+				}
+				geometryIndexes[localGeometryIndexCursor.CurrentValue] = true;
+			}
+		}
+		if (hasDuplicateGeometries)
+		{
+			mapRendererContext.LayerIssues.Report(Resources.WebMapChartIncorrectFeatureColoringTitle, Resources.WebMapChartIncorrectFeatureColoringDescription, SeverityRank.Warning);
+		}
+		// InvalidOperationException from reading the WKB is reported as a layer error, and
+		// enumeration yields nothing. Other exceptions propagate.
+		Dictionary<int, WebRenderableGeometry> geometryCache;
+		try
+		{
+			geometryCache = GetGeometries(geometryIndexes, geometryDataTable, mapRendererContext.MapColumnNames.GeometryColumnName, mapRendererContext.CrsTransformation, mapRendererContext.MapCrsToGdiTransform, levelKey, featureVisualization, viewContext);
+		}
+		catch (InvalidOperationException exception)
+		{
+			mapRendererContext.LayerIssues.Report(Resources.WebMapChartGeometryReadErrorTitle, Resources.WebMapChartGeometryReadError, SeverityRank.Error);
+			Log.Debug("Error while reading geometries", exception);
+			yield break;
+		}
+		cursorBuilder.WhereAllValid(geometryIndexCursor);
+		using DataRowCursor2 dataRowCursor = cursorBuilder.Build();
+		while (dataRowCursor.MoveNext())
+		{
+			// Rows with no valid colour are not drawn at all, rather than being drawn in a default
+			// colour.
+			if (colorCursor.IsCurrentValueValid)
+			{
+				int geometryIndex = geometryIndexCursor.CurrentValue;
+				geometryCache.TryGetValue(geometryIndex, out var renderableGeometry);
+				if (renderableGeometry == null)
+				{
+					continue;
+				}
+				bool isMarked = markedCursor.CurrentValue;
+				bool isInteractive = interactiveCursor == null || interactiveCursor.CurrentValue;
+				ColorInfo fillColor = colorCursor.CurrentValue;
+				// The marked effect needs the row to be both marked and interactive. The stroke
+				// effect below needs only the marked state.
+				ColorEffect effect = ((isMarked && isInteractive) ? mapRendererContext.MarkedColorEffect : mapRendererContext.UnmarkedColorEffect);
+				if (effect != null)
+				{
+					fillColor = effect.ApplyEffect(fillColor);
+				}
+				// Label-editing mode overrides all data colouring, using light-grey fills and
+				// white strokes, after the effects have been applied.
+				fillColor = (editLabelPositionsMode ? ColorInfo.FromColor(editLabelPositionsModeShapeColor) : fillColor);
+				ColorInfo strokeColor = fillColor;
+				if (renderableGeometry.FeatureType == FeatureType.Polygon)
+				{
+					strokeColor = mapRendererContext.FeatureRenderingInfo.PolygonBorderColor;
+				}
+				strokeColor = (editLabelPositionsMode ? ColorInfo.FromColor(Color.White) : strokeColor);
+				ColorEffect strokeEffect = (isMarked ? mapRendererContext.MarkedStrokeColorEffect : null);
+				if (strokeEffect != null)
+				{
+					strokeColor = strokeEffect.ApplyEffect(strokeColor);
+				}
+				double strokeWidth = mapRendererContext.FeatureRenderingInfo.GetStrokeWidth(renderableGeometry.FeatureType);
+				RectangleF screenBoundingBox = ProjectRectangle(renderableGeometry.BoundingBox, mapRendererContext);
+				// The projected box is padded by 2 pixels on each side, presumably to cover the
+				// stroke width.
+				screenBoundingBox.Inflate(2f, 2f);
+				yield return new Geometry(rowIndexCursor.CurrentValue, geometryIndex, renderableGeometry, strokeColor, strokeWidth, fillColor, screenBoundingBox, isMarked, isInteractive);
+			}
+		}
+	}
+
+	/// <summary>
+	/// Enumerates labels to render for a given layer, taking marking and culling into account.
+	/// </summary>
+	/// <param name="layerVisualization"> The layer of the label.</param>
+	/// <param name="mapRendererContext">The <see cref="T:Elteno.Dxp.Application.Visuals.MapComponents.Rendering.GeometryRendererContext" />.</param>
+	/// <param name="markedState">This tells how marking should be taken into account.</param>
+	/// <param name="limitingSet">Only returns geometries instersecting with this index set.</param>
+	/// <param name="viewContext">The <see cref="T:Elteno.Dxp.Application.Visuals.Components.Plot2dViewContext" />.</param>
+	internal static IEnumerable<GeometryLabel> EnumerateLayerLabels(FeatureLayerVisualization layerVisualization, GeometryRendererContext mapRendererContext, MarkedState markedState = MarkedState.Any, IndexSet limitingSet = null, Plot2dViewContext viewContext = null)
+	{
+		if (layerVisualization.LabelVisibility == LabelVisibility.Off)
+		{
+			return new List<GeometryLabel>();
+		}
+		IDataColumn labelColumn = layerVisualization.LabelColumn.Column;
+		if (labelColumn == null)
+		{
+			return new List<GeometryLabel>();
+		}
+		if (mapRendererContext.PlotDataModel.HasEmptyView)
+		{
+			return new List<GeometryLabel>();
+		}
+		if (viewContext == null || viewContext.PlotLayout.Panels.Count < 1 || !viewContext.Items.MapChartViewContext.ActualViewExtent.IsValid)
+		{
+			return new List<GeometryLabel>();
+		}
+		// Labels are culled against the union of all panels' inner bounds.
+		Lazy<RectangleF> lazy = new Lazy<RectangleF>(() => (viewContext.PlotLayout.Panels.Count > 0) ? viewContext.PlotLayout.Panels.Select((Plot2dPanel p) => p.InnerBounds).Aggregate(RectangleF.Union) : RectangleF.Empty);
+		// Accessing the value here forces it at once, so the Lazy has no real effect.
+		QuadTreeCulling culling = new QuadTreeCulling(lazy.Value);
+		PlotDataModel plotDataModel = mapRendererContext.PlotDataModel;
+		DataView2WithHierarchies view = plotDataModel.View;
+		IDataColumn rowIdColumn;
+		if (mapRendererContext.GeometryTableIsDataTable)
+		{
+			if (!view.TryGetColumn("__RowId__", out rowIdColumn))
+			{
+				return new List<GeometryLabel>();
+			}
+		}
+		else if (mapRendererContext.TableWithGeometries == null || !view.TryGetColumn(PlotDataModelNames.GetRowIdColumnName(mapRendererContext.TableWithGeometries.Name), out rowIdColumn))
+		{
+			return new List<GeometryLabel>();
+		}
+		DataRowCursorBuilder cursorBuilder = new DataRowCursorBuilder(mapRendererContext.PlotDataModel.View);
+		ExpressionCursor<int> rowIndexCursor = cursorBuilder.CreateRowIndex();
+		ExpressionCursor<int> geometryIndexCursor = cursorBuilder.Create<int>(rowIdColumn);
+		if (limitingSet != null)
+		{
+			cursorBuilder.Where(limitingSet);
+		}
+		if (mapRendererContext.PlotDataModelRows != null)
+		{
+			cursorBuilder.Where(mapRendererContext.PlotDataModelRows);
+		}
+		bool allMarked = true;
+		if (plotDataModel.Marking != null && plotDataModel.BaseTable != null && !plotDataModel.Marking.GetSelection2(plotDataModel.BaseTable).IsEmpty())
+		{
+			allMarked = false;
+		}
+		// A layer that labels only marked shapes returns nothing while the selection is empty.
+		if ((markedState == MarkedState.OnlyMarked || layerVisualization.LabelVisibility == LabelVisibility.Marked) && allMarked)
+		{
+			return new List<GeometryLabel>();
+		}
+		if (!allMarked)
+		{
+			IDataColumn markingColumn = view.GetColumn("__Marking__");
+			if (markedState != MarkedState.Any)
+			{
+				cursorBuilder.WhereColumnIs(markingColumn, markedState == MarkedState.OnlyMarked);
+			}
+		}
+		Elteno.Dxp.Data.DataTable geometryDataTable = mapRendererContext.TableWithGeometries;
+		IndexSet geometryIndexes = new IndexSet(geometryDataTable?.RowCount ?? 0, isSparse: false);
+		if (geometryDataTable != null)
+		{
+			DataRowCursorBuilder builder = new DataRowCursorBuilder(view);
+			ExpressionCursor<int> localGeometryIndexCursor = builder.Create<int>(rowIdColumn);
+			if (limitingSet != null)
+			{
+				builder.Where(limitingSet);
+			}
+			// This builder must use the same marking filter as cursorBuilder, so centres are
+			// fetched only for geometries that will be labelled.
+			if (!allMarked)
+			{
+				IDataColumn markingColumn2 = view.GetColumn("__Marking__");
+				if (markedState != MarkedState.Any)
+				{
+					builder.WhereColumnIs(markingColumn2, markedState == MarkedState.OnlyMarked);
+				}
+			}
+			if (mapRendererContext.PlotDataModelRows != null)
+			{
+				builder.Where(mapRendererContext.PlotDataModelRows);
+			}
+			builder.WhereAllValid(localGeometryIndexCursor);
+			using DataRowCursor2 rowCursor = builder.Build();
+			while (rowCursor.MoveNext())
+			{
+				geometryIndexes[localGeometryIndexCursor.CurrentValue] = true;
+			}
+		}
+		Dictionary<int, Pair<Point, double>> geometryCache = GetGeometriesCenterPointAndArea(geometryIndexes, geometryDataTable, mapRendererContext.MapColumnNames);
+		ExpressionCursor<string> formattedLabelCursor = cursorBuilder.CreateFormatted(labelColumn);
+		IDataColumn geometryByAxisColumn = layerVisualization.GeometryByAxis.Column;
+		IDataRowCompatibleCursor geometryKeyCursor = null;
+		if (geometryByAxisColumn != null)
+		{
+			CxxDataColumn implementationColumn = DataColumn.GetImplementationColumn(geometryByAxisColumn);
+			if (implementationColumn != null)
+			{
+				geometryKeyCursor = cursorBuilder.Create(implementationColumn);
+			}
+			else
+			{
+				CxxDataHierarchy implementationHierarchy = DataColumn.GetImplementationHierarchy(geometryByAxisColumn);
+				geometryKeyCursor = cursorBuilder.CreateFormattedNodePath(implementationHierarchy, "[", "].[", "]", false);
+			}
+		}
+		GeographicExtent actualViewExtent = viewContext.Items.MapChartViewContext.ActualViewExtent;
+		List<GeometryLabel> geometryCenters = new List<GeometryLabel>();
+		MovedMapLabelsDictionary movedMapLabelDic = layerVisualization.MovedMapLabelsDictionary;
+		Dictionary<int, int> updateInfo = new Dictionary<int, int>();
+		cursorBuilder.WhereAllValid(geometryIndexCursor);
+		using (DataRowCursor2 rowCursor2 = cursorBuilder.Build())
+		{
+			while (rowCursor2.MoveNext())
+			{
+				int rowIndex = rowIndexCursor.CurrentValue;
+				int geometryIndex = geometryIndexCursor.CurrentValue;
+				string label = formattedLabelCursor.CurrentValue;
+				geometryCache.TryGetValue(geometryIndex, out var point);
+				if (point == null)
+				{
+					continue;
+				}
+				PointD pointD = new PointD(point.First.X, point.First.Y);
+				// The label key defaults to the geometry row index. When a geometry-by axis is
+				// set, its value is used instead, either a column value or a node path such as
+				// "[a].[b]". The key is then matched against moved labels by its string form.
+				CategoryKey categoryKey = new CategoryKey(geometryIndex);
+				if (geometryKeyCursor != null)
+				{
+					categoryKey = new CategoryKey(geometryKeyCursor.CurrentValueAsObject);
+				}
+				// A user-moved label position replaces the computed centre, and it must still fall
+				// inside the view to be kept.
+				if (movedMapLabelDic.TryGetLabelCenterPoint(new CategoryKey(categoryKey.ToString()), out var pointFromLabelDic))
+				{
+					pointD = pointFromLabelDic;
+				}
+				if (mapRendererContext.CrsTransformation.Transform(pointD, out var pointInGps) && actualViewExtent.Contains(pointInGps, actualViewExtent.Projection))
+				{
+					GeometryLabel geometryLabel = new GeometryLabel(rowIndex, geometryIndex, label, point.Second, pointD, categoryKey.ToString());
+					// Only one label is kept per geometry. A later row overwrites the earlier one
+					// but keeps its original position in the list.
+					if (updateInfo.TryGetValue(geometryIndex, out var index))
+					{
+						geometryCenters[index] = geometryLabel;
+						continue;
+					}
+					updateInfo.Add(geometryIndex, geometryCenters.Count);
+					geometryCenters.Add(geometryLabel);
+				}
+			}
+		}
+		// Ordering is largest area first, with higher row index breaking ties. Culling keeps
+		// whichever comes first, so bigger shapes win label space when labels overlap.
+		geometryCenters.Sort(delegate(GeometryLabel label1, GeometryLabel label2)
+		{
+			int num = label2.Size.CompareTo(label1.Size);
+			return (num != 0) ? num : label2.RowIndex.CompareTo(label1.RowIndex);
+		});
+		_ = layerVisualization.Context.GetAncestor<MapChart>().Projection;
+		using SfBitmap image = new SfBitmap(1, 1);
+		using SfGraphics gdiGraphics = SfGraphics.FromImage(image);
+		using RenderContext ctx = new RenderContext(gdiGraphics, allowAntiAlias: true, viewContext.PlotLayout.Bounds, layerVisualization.LabelFontInternal, RenderPurpose.Export);
+		using (ctx.GraphicsSettingsSnapshot())
+		{
+			using (ctx.UseNewStringFormat(newStringFormat: true))
+			{
+				using (ctx.UseFont(layerVisualization.LabelFontInternal))
+				{
+					// ToList runs the filter before the using blocks dispose ctx. Returning the
+					// lazy Where would measure with a disposed context.
+					return geometryCenters.Where(delegate(GeometryLabel label)
+					{
+						if (!mapRendererContext.CrsTransformation.Transform(label.CenterPoint, out var pointD3))
+						{
+							return false;
+						}
+						PointF pointF = mapRendererContext.MapCrsToGdiTransform.TransformPointDToPointF(pointD3);
+						SizeF sizeF = ctx.MeasureString(label.Label, 0f);
+						PointF location = new PointF(pointF.X - sizeF.Width / 2f, pointF.Y - sizeF.Height / 2f);
+						RectangleF rectangleF = new RectangleF(location, sizeF);
+						if (!culling.IsSpaceAvailable(rectangleF))
+						{
+							return false;
+						}
+						// Each accepted label reserves its rectangle, so later overlapping labels
+						// are rejected.
+						culling.RemoveSpace(rectangleF);
+						return true;
+					}).ToList();
+				}
+			}
+		}
+	}
+
+	internal static void Render(RenderContext renderContext, GeometryRendererContext mapRendererContext, long levelKey, FeatureLayerVisualization featureVisualization, Plot2dViewContext viewContext, IndexSet limitingSet = null)
+	{
+		using (renderContext.UseDefaultAntiAlias())
+		{
+			SfGraphics graphics = renderContext.Graphics;
+			SfMatrix transform = graphics.Transform;
+			try
+			{
+				using SfPen strokePen = new SfPen(Color.Black);
+				using SfSolidBrush fillBrush = new SfSolidBrush(Color.Black);
+				// Unmarked shapes are drawn first and marked ones last, so marked shapes paint on
+				// top. Both enumerations are lazy and run during the Concat loop.
+				IEnumerable<Geometry> geometries = EnumerateGeometries(mapRendererContext, levelKey, featureVisualization, viewContext, MarkedState.OnlyUnmarked, limitingSet);
+				IEnumerable<Geometry> geometries2 = EnumerateGeometries(mapRendererContext, levelKey, featureVisualization, viewContext, MarkedState.OnlyMarked, limitingSet);
+				Matrix2D.PointFTransformer transformer = mapRendererContext.MapCrsToGdiTransform.CreateTransformer();
+				foreach (Geometry geometry in geometries.Concat(geometries2))
+				{
+					geometry.RenderableGeometry.Render(graphics, strokePen, fillBrush, geometry.StrokeColor.ToColor(), (float)geometry.StrokeWidth, geometry.FillColor.ToColor(), delegate(PointF[] points)
+					{
+						transformer.TransformPointsF(points);
+					});
+				}
+			}
+			finally
+			{
+				// The graphics transform is restored even if a shape's render throws.
+				graphics.Transform = transform;
+			}
+		}
+	}
+
+	internal static JsonBundle GenerateLabels(FeatureLayerVisualization layerVisualization, Plot2dViewContext viewContext, GeometryRendererContext mapRendererContext, bool isInteractiveLayer, IndexSet limitingSet = null)
+	{
+		List<GeometryLabel> geometryLabels = new List<GeometryLabel>();
+		// Unmarked labels are added only when visibility is All. Marked labels are added only for
+		// interactive layers, so marked labels follow any unmarked ones.
+		if (layerVisualization.LabelVisibility == LabelVisibility.All)
+		{
+			geometryLabels.AddRange(EnumerateLayerLabels(layerVisualization, mapRendererContext, MarkedState.OnlyUnmarked, limitingSet, viewContext));
+		}
+		if (isInteractiveLayer)
+		{
+			geometryLabels.AddRange(EnumerateLayerLabels(layerVisualization, mapRendererContext, MarkedState.OnlyMarked, limitingSet, viewContext));
+		}
+		Projection layerProjection = layerVisualization.Projection;
+		List<GeometryLabel> convertedGeometryLabels = new List<GeometryLabel>();
+		bool projectionNone = layerVisualization.Projection.Equals(Projection.None);
+		foreach (GeometryLabel geometryLabel in geometryLabels)
+		{
+			PointD transformedPoint;
+			if (projectionNone)
+			{
+				// The return value is ignored. If the transform fails, transformedPoint is
+				// whatever the out parameter was set to.
+				mapRendererContext.CrsTransformation.Transform(geometryLabel.CenterPoint, out transformedPoint);
+			}
+			else
+			{
+				transformedPoint = layerProjection.ProjectTo(Projection.Wgs84, geometryLabel.CenterPoint, onlyX: true);
+			}
+			GeometryLabel item = new GeometryLabel(geometryLabel.RowIndex, geometryLabel.GeometryIndex, geometryLabel.Label, geometryLabel.Size, transformedPoint, geometryLabel.Key);
+			convertedGeometryLabels.Add(item);
+		}
+		return new JsonBundle
+		{
+			["Labels"] = convertedGeometryLabels.Select((GeometryLabel x) => x.ToJsonBundle()),
+			["FontName"] = layerVisualization.LabelFontInternal.Name,
+			["FontSize"] = layerVisualization.LabelFontInternal.SizeInPoints,
+			["FontBold"] = layerVisualization.LabelFontInternal.Bold,
+			["FontItalic"] = layerVisualization.LabelFontInternal.Italic
+		};
+	}
+
+	internal static void RenderHighlight(RenderContext renderContext, GeometryRendererContext mapRendererContext, FeatureLayerVisualization featureVisualization, long levelKey, Plot2dViewContext viewContext, IndexSet limitingSet = null)
+	{
+		using (renderContext.UseDefaultAntiAlias())
+		{
+			SfGraphics graphics = renderContext.Graphics;
+			SfMatrix transform = graphics.Transform;
+			try
+			{
+				using SfPen backgroundPen = new SfPen(Color.FromArgb(255, 255, 255), 2f);
+				using SfPen strokePen = new SfPen(Color.FromArgb(51, 51, 51), 4f);
+				backgroundPen.LineJoin = SfLineJoin.Bevel;
+				backgroundPen.EndCap = SfLineCap.Round;
+				backgroundPen.StartCap = SfLineCap.Round;
+				strokePen.LineJoin = SfLineJoin.Bevel;
+				strokePen.EndCap = SfLineCap.Round;
+				strokePen.StartCap = SfLineCap.Round;
+				Matrix2D.PointFTransformer transformer = mapRendererContext.MapCrsToGdiTransform.CreateTransformer();
+				foreach (Geometry geometry in EnumerateGeometries(mapRendererContext, levelKey, featureVisualization, viewContext, MarkedState.Any, limitingSet, highlightOnly: true))
+				{
+					geometry.RenderableGeometry.RenderHighlight(graphics, strokePen, backgroundPen, delegate(PointF[] points)
+					{
+						transformer.TransformPointsF(points);
+					});
+				}
+			}
+			finally
+			{
+				graphics.Transform = transform;
+			}
+		}
+	}
+
+	private static RectangleF ProjectRectangle(RectangleF rectangle, GeometryRendererContext geometryRendererContext)
+	{
+		PointF pointF = new PointF(rectangle.Left, rectangle.Top);
+		PointF pointF2 = new PointF(rectangle.Right, rectangle.Bottom);
+		PointF pointF3 = geometryRendererContext.MapCrsToGdiTransform.TransformPointF(pointF);
+		PointF pointF4 = geometryRendererContext.MapCrsToGdiTransform.TransformPointF(pointF2);
+		return RectangleF.FromLTRB(Math.Min(pointF3.X, pointF4.X), Math.Min(pointF3.Y, pointF4.Y), Math.Max(pointF3.X, pointF4.X), Math.Max(pointF3.Y, pointF4.Y));
+	}
+
+	internal static long GenerateLevelKey(MapChartViewContext viewContext, Projection projectionProjection, SizeF size, MapChartTransform transform, RenderPurpose renderPurpose)
+	{
+		// -1 marks export rendering. A negative key turns off both caching and simplification in
+		// GetRenderableGeometry, so exported shapes are built at full detail every time.
+		if (renderPurpose == RenderPurpose.Export)
+		{
+			return -1L;
+		}
+		// With a real projection the zoom is stepped, so the scale step index alone identifies the
+		// level and can be shared across renders.
+		if (!projectionProjection.Equals(Projection.None))
+		{
+			return viewContext.ScaleStepIndex;
+		}
+		// Pseudo-hash of the view's spans, scales and pixel size, each scaled by 1e9 and truncated
+		// to long, so any change in zoom or size gives a different cache level. Multiplications
+		// wrap silently on overflow, since the project does not compile this as checked.
+		long num = (long)(viewContext.ActualViewExtent.YRange.Span * 1000000000.0);
+		num = num * 6897454029920737830L + (long)(transform.YScale * 1000000000.0);
+		num = num * 7041320875371709529L + (long)((float)size.Height * 1000000000f);
+		num = num * 1846703067419466616L + (long)(viewContext.ActualViewExtent.XRange.Span * 1000000000.0);
+		num = num * 8386428398657338601L + (long)(transform.XScale * 1000000000.0);
+		num = num * 6515379857089115774L + (long)((float)size.Width * 1000000000f);
+		// Keys must be non-negative because GetRenderableGeometry only caches when levelKey >= 0.
+		// If num were long.MinValue, negation would stay negative; that case is left as is.
+		if (num < 0)
+		{
+			num = -num;
+		}
+		// Values below 40 are lifted so a hashed key cannot fall in the small range used by
+		// ScaleStepIndex levels (LEVELCOUNT is 25). For example, a hash of 7 becomes 47.
+		if (num < 40)
+		{
+			num += 40;
+		}
+		return num;
+	}
+
+	private static Dictionary<int, WebRenderableGeometry> GetGeometries(IndexSet geometryIndexes, Elteno.Dxp.Data.DataTable tableWithGeometries, string geometryColumnName, CrsTransformation crsTransformation, Matrix2D crsToGdiMatrix, long levelKey, FeatureLayerVisualization featureVisualization, Plot2dViewContext viewContext)
+	{
+		Dictionary<int, WebRenderableGeometry> dictionary = new Dictionary<int, WebRenderableGeometry>();
+		if (tableWithGeometries == null || !tableWithGeometries.ContainsColumn(geometryColumnName))
+		{
+			return dictionary;
+		}
+		DataRowCursorBuilder dataRowCursorBuilder = new DataRowCursorBuilder(tableWithGeometries);
+		ExpressionCursor<int> expressionCursor = dataRowCursorBuilder.CreateRowIndex();
+		IDataColumn column = tableWithGeometries.Columns[geometryColumnName];
+		IDataColumn xMinColumn = LayerVisualization.GetXMinColumn(tableWithGeometries);
+		IDataColumn xMaxColumn = LayerVisualization.GetXMaxColumn(tableWithGeometries);
+		IDataColumn yMinColumn = LayerVisualization.GetYMinColumn(tableWithGeometries);
+		IDataColumn yMaxColumn = LayerVisualization.GetYMaxColumn(tableWithGeometries);
+		// The view filter is applied only when the geometry column and all four bounding-box
+		// columns are backed by implementation columns. Otherwise every row in geometryIndexes is
+		// read.
+		if (viewContext != null && viewContext.Items.MapChartViewContext != null && DataColumn.GetImplementationColumn(column) != null && xMinColumn != null && DataColumn.GetImplementationColumn(xMinColumn) != null && xMaxColumn != null && DataColumn.GetImplementationColumn(xMaxColumn) != null && yMinColumn != null && DataColumn.GetImplementationColumn(yMinColumn) != null && yMaxColumn != null && DataColumn.GetImplementationColumn(yMaxColumn) != null)
+		{
+			GeographicExtent actualViewExtent = viewContext.Items.MapChartViewContext.ActualViewExtent;
+			if (TryFindExtremes(crsTransformation, actualViewExtent, out var xMin, out var xMax, out var yMin, out var yMax))
+			{
+				dataRowCursorBuilder.WhereValid(column);
+				dataRowCursorBuilder.WhereValid(xMinColumn);
+				dataRowCursorBuilder.WhereValid(xMaxColumn);
+				dataRowCursorBuilder.WhereValid(yMinColumn);
+				dataRowCursorBuilder.WhereValid(yMaxColumn);
+				// This is a strict overlap test. A shape is kept only when its box overlaps the
+				// sampled view box on both axes, and boxes that merely touch an edge are excluded.
+				dataRowCursorBuilder.WhereColumnLess(xMinColumn, xMax);
+				dataRowCursorBuilder.WhereColumnGreater(xMaxColumn, xMin);
+				dataRowCursorBuilder.WhereColumnLess(yMinColumn, yMax);
+				dataRowCursorBuilder.WhereColumnGreater(yMaxColumn, yMin);
+			}
+		}
+		dataRowCursorBuilder.Where(geometryIndexes);
+		DataRowCompatibleCursor<BlobGetter> dataRowCompatibleCursor = dataRowCursorBuilder.CreateWkbBlobStreamCursor(column);
+		DataCache<string, WebRenderableGeometry> renderCache = featureVisualization.RenderCache;
+		GeometrySimplificationSettings geometrySimplificationSettings = featureVisualization.GeometrySimplificationSettings;
+		using DataRowCursor2 dataRowCursor = dataRowCursorBuilder.Build();
+		while (dataRowCursor.MoveNext())
+		{
+			if (dataRowCompatibleCursor.IsCurrentValueValid)
+			{
+				BlobGetter blob = dataRowCompatibleCursor.CurrentValue;
+				WebRenderableGeometry renderableGeometry = GetRenderableGeometry(renderCache, expressionCursor.CurrentValue, blob, crsTransformation, crsToGdiMatrix, levelKey, tableWithGeometries, geometrySimplificationSettings);
+				// Dictionary.Add throws on a repeated row index. Row indexes from one cursor are
+				// unique, so this cannot happen here.
+				dictionary.Add(expressionCursor.CurrentValue, renderableGeometry);
+			}
+		}
+		return dictionary;
+	}
+
+	/// <summary>
+	/// When projection is enabled we need to convert the boundaries of the viewport into the data coordinate space we are rendering in, which projects the boundaries.
+	/// To make the calculation for the area that needs to be rendered as accurately as possible, we sample 100 points along each edge of the view area and convert them.
+	/// </summary>
+	private static bool TryFindExtremes(CrsTransformation crsTransformation, GeographicExtent actualViewExtent, out double xMin, out double xMax, out double yMin, out double yMax)
+	{
+		PointD southWest = actualViewExtent.SouthWest;
+		PointD northEast = actualViewExtent.NorthEast;
+		GeographicExtent limitingExtent = crsTransformation.ToProjection.LimitingExtent;
+		if (limitingExtent == null || southWest.Y < limitingExtent.South || northEast.Y > limitingExtent.North || southWest.X < limitingExtent.West || northEast.X > limitingExtent.East)
+		{
+			xMin = (xMax = (yMin = (yMax = 0.0)));
+			return false;
+		}
+		List<PointD> list = new List<PointD>();
+		double num = northEast.X - southWest.X;
+		double num2 = northEast.Y - southWest.Y;
+		// 99 steps give 100 samples per edge, including both corners. For example, a span of 9.9
+		// gives a step of 0.1.
+		double num3 = num / 99.0;
+		double num4 = num2 / 99.0;
+		// This transformation runs in reverse, from the view projection back into the data's
+		// source projection, so the extremes can be compared with the stored bounding-box columns.
+		CrsTransformation crsTransformation2 = new CrsTransformation(crsTransformation.ToProjection, crsTransformation.FromProjection, null, null);
+		for (int i = 0; i < 100; i++)
+		{
+			List<PointD> list2 = new List<PointD>
+			{
+				new PointD(southWest.X + (double)i * num3, southWest.Y),
+				new PointD(southWest.X + (double)i * num3, northEast.Y),
+				new PointD(southWest.X, southWest.Y + (double)i * num4),
+				new PointD(northEast.X, southWest.Y + (double)i * num4)
+			};
+			if (!crsTransformation2.TryTransform(list2.ToArray(), isInplace: false))
+			{
+				xMin = (xMax = (yMin = (yMax = 0.0)));
+				return false;
+			}
+			foreach (PointD item in list2)
+			{
+				crsTransformation2.Transform(item, out var transformed);
+				if (double.IsNaN(transformed.X) || double.IsNaN(transformed.Y) || double.IsInfinity(transformed.X) || double.IsInfinity(transformed.Y))
+				{
+					xMin = (xMax = (yMin = (yMax = 0.0)));
+					return false;
+				}
+				list.Add(transformed);
+			}
+		}
+		xMin = list.Min((PointD p) => p.X);
+		xMax = list.Max((PointD p) => p.X);
+		yMin = list.Min((PointD p) => p.Y);
+		yMax = list.Max((PointD p) => p.Y);
+		return true;
+	}
+
+	private static Dictionary<int, Pair<Point, double>> GetGeometriesCenterPointAndArea(IndexSet geometryIndexes, Elteno.Dxp.Data.DataTable tableWithGeometries, GeometryRendererContext.MapColumnNameContainer mapColumnNames)
+	{
+		Dictionary<int, Pair<Point, double>> dictionary = new Dictionary<int, Pair<Point, double>>();
+		if (tableWithGeometries == null || !tableWithGeometries.ContainsColumn(mapColumnNames.GeometryColumnName))
+		{
+			return dictionary;
+		}
+		DataRowCursorBuilder dataRowCursorBuilder = new DataRowCursorBuilder(tableWithGeometries);
+		ExpressionCursor<int> expressionCursor = dataRowCursorBuilder.CreateRowIndex();
+		dataRowCursorBuilder.Where(geometryIndexes);
+		IDataColumn column = tableWithGeometries.Columns[mapColumnNames.GeometryColumnName];
+		IDataRowCompatibleCursor<BlobGetter> dataRowCompatibleCursor = dataRowCursorBuilder.CreateWkbBlobStreamCursor(column);
+		// If any precomputed centre or bounds column is missing, the code falls back to decoding
+		// every WKB blob.
+		if (!tableWithGeometries.Columns.TryGetValue(mapColumnNames.XCenterColumnName, out var column2) || !tableWithGeometries.Columns.TryGetValue(mapColumnNames.YCenterColumnName, out var column3) || !tableWithGeometries.Columns.TryGetValue(mapColumnNames.YMinColumnName, out var column4) || !tableWithGeometries.Columns.TryGetValue(mapColumnNames.YMaxColumnName, out var column5) || !tableWithGeometries.Columns.TryGetValue(mapColumnNames.XMinColumnName, out var column6) || !tableWithGeometries.Columns.TryGetValue(mapColumnNames.XMaxColumnName, out var column7))
+		{
+			using (DataRowCursor2 dataRowCursor = dataRowCursorBuilder.Build())
+			{
+				while (dataRowCursor.MoveNext())
+				{
+					if (dataRowCompatibleCursor.IsCurrentValueValid)
+					{
+						WKBGeometry wkbGeometry = dataRowCompatibleCursor.CurrentValue.Read(WKBGeometry.Create);
+						// Polygons and multipolygons use their own CenterPoint overrides, and
+						// other geometry types use the base one.
+						Point centerPoint = (wkbGeometry as WKBPolygon)?.CenterPoint ?? (wkbGeometry as WKBMultiPolygon)?.CenterPoint ?? wkbGeometry.CenterPoint;
+						double area = wkbGeometry.BoundingBox.Area;
+						dictionary.Add(expressionCursor.CurrentValue, new Pair<Point, double>(centerPoint, area));
+					}
+				}
+				return dictionary;
+			}
+		}
+		IDataRowCompatibleCursor dataRowCompatibleCursor2 = dataRowCursorBuilder.Create((IDataColumn)column2);
+		IDataRowCompatibleCursor dataRowCompatibleCursor3 = dataRowCursorBuilder.Create((IDataColumn)column3);
+		IDataRowCompatibleCursor dataRowCompatibleCursor4 = dataRowCursorBuilder.Create((IDataColumn)column7);
+		IDataRowCompatibleCursor dataRowCompatibleCursor5 = dataRowCursorBuilder.Create((IDataColumn)column6);
+		IDataRowCompatibleCursor dataRowCompatibleCursor6 = dataRowCursorBuilder.Create((IDataColumn)column5);
+		IDataRowCompatibleCursor dataRowCompatibleCursor7 = dataRowCursorBuilder.Create((IDataColumn)column4);
+		using (DataRowCursor2 dataRowCursor2 = dataRowCursorBuilder.Build())
+		{
+			while (dataRowCursor2.MoveNext())
+			{
+				if (dataRowCompatibleCursor.IsCurrentValueValid && dataRowCompatibleCursor2.IsCurrentValueValid && dataRowCompatibleCursor3.IsCurrentValueValid && dataRowCompatibleCursor7.IsCurrentValueValid && dataRowCompatibleCursor6.IsCurrentValueValid && dataRowCompatibleCursor5.IsCurrentValueValid && dataRowCompatibleCursor4.IsCurrentValueValid)
+				{
+					Point point = new Point((double)dataRowCompatibleCursor2.CurrentValueAsObject, (double)dataRowCompatibleCursor3.CurrentValueAsObject);
+					// Half-widths are multiplied, so this value is a quarter of the bounding-box
+					// area. It is used only to rank labels, and the fallback branch uses the full
+					// box area, so values from the two branches are not on one scale.
+					double num = Math.Abs((double)dataRowCompatibleCursor4.CurrentValueAsObject - (double)dataRowCompatibleCursor5.CurrentValueAsObject) / 2.0;
+					double num2 = Math.Abs((double)dataRowCompatibleCursor6.CurrentValueAsObject - (double)dataRowCompatibleCursor7.CurrentValueAsObject) / 2.0;
+					double second = num * num2;
+					dictionary.Add(expressionCursor.CurrentValue, new Pair<Point, double>(point, second));
+				}
+			}
+			return dictionary;
+		}
+	}
+
+	private static WebRenderableGeometry GetRenderableGeometry(DataCache<string, WebRenderableGeometry> cache, int rowIndex, BlobGetter geometry, CrsTransformation transformation, Matrix2D crsToGdiMatrix, long levelKey, Elteno.Dxp.Data.DataTable dataTable, GeometrySimplificationSettings simplificationSettings)
+	{
+		// True when this level may be cached and simplified. Export passes -1, which makes it
+		// false.
+		bool num = levelKey >= 0;
+		string text = "-2";
+		string text2 = "-2";
+		if (transformation != null && transformation.FromProjection != null && transformation.ToProjection != null)
+		{
+			text2 = transformation.FromProjection.Identifier;
+			text = transformation.ToProjection.Identifier;
+		}
+		// The cache key combines the table row, level, table id and both projection identifiers,
+		// so the same row at another zoom or projection is cached separately. "-2" stands in when
+		// no transformation is set.
+		string key = string.Format(CultureInfo.InvariantCulture, "{0},{1},{2},{3},{4}", rowIndex, levelKey, dataTable.Id, text, text2);
+		WebRenderableGeometry value;
+		if (num && cache.TryGetValue(key, out value))
+		{
+			return value;
+		}
+		// Simplification depends on the level, so an uncached (export) geometry is always built
+		// unsimplified.
+		value = WebRenderableGeometryFactory.Create(geometry.Read(WKBGeometry.Create), transformation, crsToGdiMatrix, num ? simplificationSettings : GeometrySimplificationSettings.Off);
+		if (num)
+		{
+			cache.Set(key, value);
+		}
+		return value;
+	}
+
+	internal class GeometryLabel
+	{
+		private readonly int rowIndex;
+
+		private readonly int geometryIndex;
+
+		private readonly string label;
+
+		private readonly double size;
+
+		private readonly PointD centerPoint;
+
+		private readonly string key;
+
+		public int RowIndex => rowIndex;
+
+		public int GeometryIndex => geometryIndex;
+
+		public string Label => label;
+
+		public double Size => size;
+
+		public PointD CenterPoint => centerPoint;
+
+		public string Key => key;
+
+		public GeometryLabel(int rowIndex, int geometryIndex, string label, double size, PointD centerPoint, string key)
+		{
+			this.rowIndex = rowIndex;
+			this.geometryIndex = geometryIndex;
+			this.label = label;
+			this.size = size;
+			this.centerPoint = centerPoint;
+			this.key = key;
+		}
+
+		public JsonBundle ToJsonBundle()
+		{
+			return new JsonBundle
+			{
+				["RowIndex"] = rowIndex,
+				["GeometryIndex"] = geometryIndex,
+				["Label"] = label,
+				["CenterPoint"] = centerPoint,
+				["key"] = key
+			};
+		}
+	}
+
+	internal class Geometry
+	{
+		private readonly int rowIndex;
+
+		private readonly int geometryIndex;
+
+		private readonly WebRenderableGeometry renderableGeometry;
+
+		private readonly ColorInfo strokeColor;
+
+		private readonly double strokeWidth;
+
+		private readonly ColorInfo fillColor;
+
+		private readonly RectangleF screenBoundingBox;
+
+		private readonly bool isMarked;
+
+		private readonly bool isInteractive;
+
+		public int RowIndex => rowIndex;
+
+		public int GeometryIndex => geometryIndex;
+
+		public WebRenderableGeometry RenderableGeometry => renderableGeometry;
+
+		public RectangleF ScreenBoundingBox => screenBoundingBox;
+
+		public ColorInfo StrokeColor => strokeColor;
+
+		public double StrokeWidth => strokeWidth;
+
+		public ColorInfo FillColor => fillColor;
+
+		public bool IsMarked => isMarked;
+
+		public bool IsInteractive => isInteractive;
+
+		public Geometry(int rowIndex, int geometryIndex, WebRenderableGeometry renderableGeometry, ColorInfo strokeColor, double strokeWidth, ColorInfo fillColor, RectangleF screenBoundingBox, bool isMarked, bool isInteractive)
+		{
+			this.rowIndex = rowIndex;
+			this.geometryIndex = geometryIndex;
+			this.renderableGeometry = renderableGeometry;
+			this.screenBoundingBox = screenBoundingBox;
+			this.strokeColor = strokeColor;
+			this.strokeWidth = strokeWidth;
+			this.fillColor = fillColor;
+			this.isMarked = isMarked;
+			this.isInteractive = isInteractive;
+		}
+	}
+
+	internal enum MarkedState
+	{
+		Any,
+		OnlyMarked,
+		OnlyUnmarked
+	}
+
+	internal enum RelatedState
+	{
+		Any,
+		OnlyRelated
+	}
+}

@@ -1,0 +1,21 @@
+using System;
+
+using Elteno.Dxp.Framework.Persistence;
+using Elteno.Dxp.Application.Visuals;
+
+namespace Elteno.Dxp.Application.Visuals
+{
+	/// <summary>
+	/// Persisted; Automatic is the first member and so the default (0).
+	/// </summary>
+	[PersistenceVersion(6, 0)]
+	enum ScaleModel
+	{
+		Automatic,
+		Integer,
+		Float,
+		DateTime,
+		TimeSpan,
+		Percent
+	}
+}

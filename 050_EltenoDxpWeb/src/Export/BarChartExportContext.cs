@@ -1,0 +1,35 @@
+using Elteno.Dxp.Application.Export;
+using Elteno.Dxp.Application.Visuals;
+using Elteno.Dxp.Internal;
+
+namespace Elteno.Dxp.Web.Export
+{
+    [DoNotUseOutsideAssembly]
+    internal class BarChartExportContext : TrellisVisualizationExportContext<BarChart>
+    {
+        public BarChartExportContext(BarChart visualization)
+            : base(visualization)
+        {
+        }
+
+        /// <summary>
+        /// Both axis selectors on leaves the choice to the exporter, exactly one on forces them
+        /// shown, neither on hides them.
+        /// </summary>
+        protected override AxisSelectorsVisible? ShowAxisSelectors
+        {
+            get
+            {
+                if (Model.XAxis.ShowAxisSelector && Model.YAxis.ShowAxisSelector)
+                {
+                    return AxisSelectorsVisible.AutoChoose;
+                }
+
+                // Reached only when at most one axis has its selector turned on.
+                return Model.XAxis.ShowAxisSelector || Model.YAxis.ShowAxisSelector
+                           ? AxisSelectorsVisible.Yes
+                           : AxisSelectorsVisible.No;
+            }
+        }
+    }
+}

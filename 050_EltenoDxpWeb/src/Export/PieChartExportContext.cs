@@ -1,0 +1,27 @@
+using Elteno.Dxp.Application.Export;
+using Elteno.Dxp.Internal;
+using Elteno.Dxp.Application.Visuals;
+using Elteno.Dxp.Application.Visuals.Maps;
+
+namespace Elteno.Dxp.Web.Export
+{
+    [DoNotUseOutsideAssembly]
+    internal class PieChartExportContext : TrellisVisualizationExportContext<PieChart>
+    {
+        public PieChartExportContext(PieChart visualization)
+            : base(visualization)
+        {
+        }
+
+        /// <summary>
+        /// Null means this chart type reports no axis selector setting.
+        /// </summary>
+        protected override AxisSelectorsVisible? ShowAxisSelectors
+        {
+            get
+            {
+                return null;
+            }
+        }
+    }
+}

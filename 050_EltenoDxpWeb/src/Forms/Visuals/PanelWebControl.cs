@@ -1,0 +1,47 @@
+using Elteno.Dxp.Application;
+using Elteno.Dxp.Application.Layout;
+using Elteno.Dxp.Web.HtmlControls;
+
+namespace Elteno.Dxp.Web.Forms.Visuals {
+	abstract class PanelWebControl : WebControlBase {
+		readonly Panel panel;
+
+		protected PanelWebControl( Panel panel ) {
+			this.panel = panel;
+		}
+
+		public override bool Visible {
+			get {
+				// A visible panel that is not docked, for example floating, does not render here.
+				return panel.Visible && panel.PanelState == PanelState.Docked;
+			}
+		}
+
+		public Panel Panel {
+			get {
+				return panel;
+			}
+		}
+
+		protected string GetDockedPanelOverlayAnchor() {
+			// Any region other than right or top falls back to "left".
+			string anchor = "left";
+			switch ( panel.DockingPlacement.Region ) {
+				case PanelRegion.VisualizationAreaRight:
+					anchor = "right";
+					break;
+				case PanelRegion.VisualizationAreaTop:
+					anchor = "top";
+					break;
+				case PanelRegion.VisualizationAreaLeft:
+					anchor = "left";
+					break;
+			}
+			return anchor;
+		}
+		protected override Elteno.Dxp.Application.Visuals.Styles.Box CreateBoxCore( Elteno.Dxp.Application.Visuals.Styles.Box parentBox ) {
+			return new WebControlBox( Elteno.Dxp.Framework.Styles.ContainmentModel.Panel, this, parentBox );
+		}
+
+    }
+}

@@ -1,0 +1,17 @@
+using Elteno.Dxp.Application.Visuals;
+using Elteno.Dxp.Internal;
+using Elteno.Dxp.Web.Forms.Visuals.Commands;
+
+namespace Elteno.Dxp.Web.Forms.Visuals.Plots
+{
+	/// <summary>
+	/// No overrides, so the pie chart uses the base canvas behaviour and the default plot
+	/// interaction.
+	/// </summary>
+	internal sealed class PieChartWebView : CanvasWebView<PieChart>
+	{
+		public PieChartWebView(PieChart plot) : base(plot)
+		{
+		}
+	}
+}

@@ -1,0 +1,18 @@
+using Elteno.Dxp.Application.Predictives;
+using Elteno.Dxp.Internal;
+using Elteno.Dxp.Web.Forms.Framework.EmbeddedResources;
+using Elteno.Dxp.Web.Forms.Visuals.Context;
+
+namespace Elteno.Dxp.Web.Forms.Visuals.Plots
+{
+	/// <summary>
+	/// No extra behaviour; all rendering comes from the HTML text area base view.
+	/// </summary>
+	internal sealed class PredictiveModelSummaryAreaWebView : HtmlTextAreaBaseWebView<PredictiveModelSummaryArea>
+	{
+		public PredictiveModelSummaryAreaWebView(Application.Predictives.PredictiveModelSummaryArea model)
+			: base(model)
+		{
+		}
+	}
+}

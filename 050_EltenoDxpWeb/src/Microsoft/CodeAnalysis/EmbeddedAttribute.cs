@@ -1,0 +1,12 @@
+using System;
+
+namespace Microsoft.CodeAnalysis
+{
+    /// <summary>
+    /// Marker attribute with no members.
+    /// </summary>
+    internal sealed class EmbeddedAttribute : Attribute
+    {
+        public EmbeddedAttribute() { }
+    }
+}

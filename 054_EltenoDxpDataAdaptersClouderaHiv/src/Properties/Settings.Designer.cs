@@ -1,0 +1,29 @@
+namespace Elteno.Dxp.Data.Adapters.ClouderaHive.Properties {
+	
+	
+	[global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
+	[global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.VisualStudio.Editors.SettingsDesigner.SettingsSingleFileGenerator", "12.0.0.0")]
+	internal sealed class Settings : global::System.Configuration.ApplicationSettingsBase {
+		
+		private static Settings defaultInstance = ((Settings)(global::System.Configuration.ApplicationSettingsBase.Synchronized(new Settings())));
+		
+		public static Settings Default {
+			get {
+				return defaultInstance;
+			}
+		}
+		
+		[global::System.Configuration.ApplicationScopedSettingAttribute()]
+		[global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+		[global::System.Configuration.DefaultSettingValueAttribute(@"<?xml version=""1.0"" encoding=""utf-16""?>
+<ArrayOfString xmlns:xsi=""http://www.w3.org/2001/XMLSchema-instance"" xmlns:xsd=""http://www.w3.org/2001/XMLSchema"">
+  <string>TIBCO(R) ODBC Driver for Apache Hive</string>
+  <string>Cloudera ODBC Driver for Apache Hive</string>
+</ArrayOfString>")]
+		public global::System.Collections.Specialized.StringCollection OdbcDriverNames {
+			get {
+				return ((global::System.Collections.Specialized.StringCollection)(this["OdbcDriverNames"]));
+			}
+		}
+	}
+}

@@ -1,0 +1,7 @@
+namespace Elteno.Dxp.Data.Adapters.Internals.TreeData.DataTree
+{
+    public interface IDataTreePathToken
+    {
+        bool IsParentPointer { get; }
+    }
+}

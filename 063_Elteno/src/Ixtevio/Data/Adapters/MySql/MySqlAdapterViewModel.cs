@@ -1,0 +1,17 @@
+using Elteno.Ixtevio.Data.Access.Adapters;
+
+namespace Elteno.Ixtevio.Data.Adapters.MySql;
+
+/// <summary>
+/// Exposes the builder with its concrete MySqlAdapterBuilder type for MySQL-specific settings.
+/// </summary>
+internal sealed class MySqlAdapterViewModel : DataAdapterViewModel
+{
+    public MySqlAdapterViewModel(IDataAdapterExecutionContext executionContext, CredentialsViewModel dataAdapterCredentialSettings, MySqlAdapterBuilder builder)
+        : base(executionContext, dataAdapterCredentialSettings, builder)
+    {
+        Builder = builder;
+    }
+
+    public MySqlAdapterBuilder Builder { get; }
+}

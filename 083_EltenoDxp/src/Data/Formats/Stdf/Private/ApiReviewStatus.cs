@@ -1,0 +1,12 @@
+namespace Elteno.Dxp.Data.Formats.Stdf.Private {
+	/// <summary>
+	/// Review states for ApiReviewAttribute. Approved is the default value, 0.
+	/// </summary>
+	internal enum ApiReviewStatus {
+		Approved,
+		PendingSpecification,
+		Action,
+		Investigate,
+		ImproveDocumentation
+	}
+}

@@ -1,0 +1,29 @@
+using System.Windows;
+using System.Windows.Controls;
+using Bootstrapper.Resources;
+
+namespace Bootstrapper.View
+{
+    /// <summary>
+    /// The view displayed while preparing the installation
+    /// </summary>
+    public partial class PreparingView : BaseView
+    {
+
+        /// <summary>
+        /// Cancel reuses the main UI's close handler, so cancelling on this screen behaves the same
+        /// as closing the window.
+        /// </summary>
+        public PreparingView(BootstrapperMainUi bootstrapperMainUi) : base(bootstrapperMainUi)
+        {
+            InitializeComponent();
+            StatusText.Text = Resources.Resources.PreparingViewStatus;
+            TextBlockHeader.Text = Resources.Resources.PreparingHeaderInstall;
+            TextBlockBody.Text = string.Format(Resources.Resources.PreparingBodyInstall, bootstrapperMainUi.BundleName);
+            // This view never sets a progress value, so the bar only shows activity.
+            ProgressBar.IsIndeterminate = true;
+            Cancel.Content = Resources.Resources.Cancel;
+            Cancel.Click += bootstrapperMainUi.Button_Click_Close;
+        }
+    }
+}

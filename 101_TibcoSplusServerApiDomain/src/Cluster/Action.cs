@@ -1,0 +1,7 @@
+namespace Tibco.SplusServer.Api.Domain.Cluster
+{
+	public enum Action
+	{
+		Reschedule
+	}
+}

@@ -1,0 +1,8 @@
+namespace Tibco.SplusServer.Api.Domain.Cluster
+{
+	public enum NodeType
+	{
+		Manager,
+		Worker
+	}
+}

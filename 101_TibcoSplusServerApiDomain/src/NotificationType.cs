@@ -1,0 +1,9 @@
+namespace Tibco.SplusServer.Api.Domain
+{
+	public enum NotificationType
+	{
+		UdpCallback,
+		Polling,
+		CometCallback
+	}
+}

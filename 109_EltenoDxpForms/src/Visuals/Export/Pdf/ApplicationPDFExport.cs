@@ -1,0 +1,34 @@
+using System;
+using System.Windows.Forms;
+
+
+using Elteno.Dxp.Application;
+using Elteno.Dxp.Application.Export.Pdf;
+using Elteno.Dxp.Application.Export.Pdf.Settings;
+using Elteno.Dxp.Application.Visuals;
+using Elteno.Dxp.Framework.DocumentModel;
+using Elteno.Dxp.Framework.Licensing;
+using Elteno.Dxp.Framework.Services;
+using Elteno.Dxp.Internal;
+using Elteno.Dxp.Application.Documents;
+using Elteno.Dxp.Forms.Framework.Serialization;
+using Elteno.Dxp.Forms.Options;
+using Elteno.Dxp.Forms.Application.Core;
+using Elteno.Dxp.Framework.ApplicationModel;
+using Elteno.Dxp.Forms.Framework;
+using Elteno.Dxp.Forms.Visuals.Scatterplot;
+
+
+
+namespace Elteno.Dxp.Forms.Visuals.Export.Pdf
+{
+	/// <summary>
+	/// Called when an asynchronous operation has completed.
+	/// </summary>
+	internal delegate void AsycOperationCompletedEvent(object sender, AsycOperationCompletedEventArgs e);
+
+	/// <summary>
+	/// Callback used when enumerating windows.
+	/// </summary>
+	internal delegate bool EnumWindowProc(IntPtr hWnd, IntPtr parameter);
+}

@@ -1,0 +1,29 @@
+using System.Windows.Forms;
+using System.Drawing.Printing;
+
+using Elteno.Dxp.Content;
+using Elteno.Dxp.Forms.Visuals.Export.Pdf.Settings;
+using Elteno.Dxp.Application.Export.Pdf;
+using Elteno.Dxp.Application.Visuals;
+using Elteno.Dxp.Application.Export.Pdf.Settings;
+using Elteno.Dxp.Framework.ApplicationModel;
+using Elteno.Dxp.Framework.Services;
+using Elteno.Dxp.Framework.Licensing;
+using Elteno.Dxp.Internal;
+using Elteno.Dxp.Forms.Framework;
+using Elteno.Dxp.Forms.Application.Core;
+using Elteno.Dxp.Forms.Framework.Layout;
+using Elteno.Dxp.Forms.Application.VisualTypes.SelectTypeWindow.Providers;
+using Elteno.Dxp.Application;
+using Elteno.Dxp.Forms.Application;
+using Elteno.Dxp.Utility;
+            
+
+namespace Elteno.Dxp.Forms.Visuals.Export.Pdf
+{
+	/// <summary>
+	/// Adds filter values to a list.
+	/// </summary>
+	/// <param name="filterValueInfos">The filter values to add.</param>
+	internal delegate void AddElementsToListDelegate(FilterValueCollection filterValueInfos);
+}

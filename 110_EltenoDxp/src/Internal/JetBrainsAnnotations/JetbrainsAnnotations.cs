@@ -1,0 +1,23 @@
+using System;
+using System.Diagnostics;
+
+namespace Elteno.Dxp.Internal.JetBrainsAnnotations
+{
+	/// <summary>
+	/// Marks an element whose value may be null.
+	/// </summary>
+	[Conditional("DEBUG")]
+	[EltenoInternal]
+	[AttributeUsage(AttributeTargets.Parameter | AttributeTargets.Method | AttributeTargets.Property |
+		AttributeTargets.Field | AttributeTargets.Delegate, AllowMultiple = false, Inherited = true)]
+	public sealed class CanBeNullAttribute : Attribute { }
+
+	/// <summary>
+	/// Marks an element whose value is never null.
+	/// </summary>
+	[Conditional("DEBUG")]
+	[EltenoInternal]
+	[AttributeUsage(AttributeTargets.Parameter | AttributeTargets.Method | AttributeTargets.Property | 
+		AttributeTargets.Field | AttributeTargets.Delegate, AllowMultiple = false, Inherited = true)]
+	public sealed class NotNullAttribute : Attribute { }
+}

@@ -1,0 +1,91 @@
+namespace Elteno.Dxp.Data.Adapters.Essbase.InstallerBuilder
+{
+	partial class MsiLocationControl
+	{
+		/// <summary>
+		/// Required designer variable.
+		/// </summary>
+		private System.ComponentModel.IContainer components = null;
+
+		/// <summary>
+		/// Clean up any resources being used.
+		/// </summary>
+		/// <param name="disposing">true if managed resources should be disposed; otherwise, false.</param>
+		protected override void Dispose(bool disposing)
+		{
+			if (disposing && (components != null))
+			{
+				components.Dispose();
+			}
+			base.Dispose(disposing);
+		}
+
+		#region Component Designer generated code
+
+		/// <summary>
+		/// Required method for Designer support - do not modify
+		/// the contents of this method with the code editor.
+		/// </summary>
+		private void InitializeComponent()
+		{
+			System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(MsiLocationControl));
+			this.installerSaveFileDialog = new System.Windows.Forms.SaveFileDialog();
+			this.topPanel = new System.Windows.Forms.Panel();
+			this.installerBrowseButton = new System.Windows.Forms.Button();
+			this.msiFileNameTextBox = new System.Windows.Forms.TextBox();
+			this.label1 = new System.Windows.Forms.Label();
+			this.topPanel.SuspendLayout();
+			this.SuspendLayout();
+			// 
+			// installerSaveFileDialog
+			// 
+			this.installerSaveFileDialog.DefaultExt = "msi";
+			this.installerSaveFileDialog.FileName = "EssbaseClientDxp.msi";
+			resources.ApplyResources(this.installerSaveFileDialog, "installerSaveFileDialog");
+			// 
+			// topPanel
+			// 
+			this.topPanel.Controls.Add(this.installerBrowseButton);
+			this.topPanel.Controls.Add(this.msiFileNameTextBox);
+			this.topPanel.Controls.Add(this.label1);
+			resources.ApplyResources(this.topPanel, "topPanel");
+			this.topPanel.Name = "topPanel";
+			// 
+			// installerBrowseButton
+			// 
+			resources.ApplyResources(this.installerBrowseButton, "installerBrowseButton");
+			this.installerBrowseButton.Name = "installerBrowseButton";
+			this.installerBrowseButton.UseVisualStyleBackColor = true;
+			this.installerBrowseButton.Click += new System.EventHandler(this.HandleInstallerBrowseButtonClick);
+			// 
+			// msiFileNameTextBox
+			// 
+			resources.ApplyResources(this.msiFileNameTextBox, "msiFileNameTextBox");
+			this.msiFileNameTextBox.Name = "msiFileNameTextBox";
+			this.msiFileNameTextBox.TextChanged += new System.EventHandler(this.HandleMsiFileNameTextBoxTextChanged);
+			// 
+			// label1
+			// 
+			resources.ApplyResources(this.label1, "label1");
+			this.label1.Name = "label1";
+			// 
+			// MsiLocationControl
+			// 
+			resources.ApplyResources(this, "$this");
+			this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+			this.Controls.Add(this.topPanel);
+			this.Name = "MsiLocationControl";
+			this.topPanel.ResumeLayout(false);
+			this.topPanel.PerformLayout();
+			this.ResumeLayout(false);
+		}
+
+		#endregion
+
+		private System.Windows.Forms.Panel topPanel;
+		private System.Windows.Forms.Button installerBrowseButton;
+		private System.Windows.Forms.TextBox msiFileNameTextBox;
+		private System.Windows.Forms.Label label1;
+		private System.Windows.Forms.SaveFileDialog installerSaveFileDialog;
+	}
+}

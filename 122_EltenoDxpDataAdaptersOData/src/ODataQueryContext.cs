@@ -1,0 +1,593 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using System.Xml;
+using Newtonsoft.Json.Linq;
+using Elteno.Dxp.Data.Access;
+using Elteno.Dxp.Data.Access.Query;
+using Elteno.Dxp.Data.Formats.Sbdf;
+
+namespace Elteno.Dxp.Data.Adapters.OData
+{
+    /// <summary>
+    /// This class contians the infromation of query used in ODataDataReader.
+    /// Properties such as Odata structure information, sbdf structure infomation and mapping are
+    /// also store here.
+    /// </summary>
+    internal sealed class ODataQueryContext
+    {
+        /// <summary>
+        /// Max Get request url len limit.
+        /// </summary>
+        private const int MaxLimitLengthForGetRequest = 2000;
+
+        /// <summary>
+        /// The cancellation token
+        /// </summary>
+        private CancellationToken cancellationToken;
+
+        /// <summary>
+        /// formatter for converting value to string
+        /// </summary>
+        private List<Action<string>> valueWritersForXml;
+
+        /// <summary>
+        /// formatter for converting sbdf value to string
+        /// </summary>
+        private List<Action<object>> valueWritersForJSon;
+
+        /// <summary>
+        /// The cancellation token is copied here, so it must be set on the container before
+        /// contexts are created.
+        /// </summary>
+        public ODataQueryContext(ODataContextContainer contextContainer)
+        {
+            this.ContextContainer = contextContainer;
+            this.cancellationToken = contextContainer.CancellationToken;
+            this.ColumnRuntimeTypes = new List<Tuple<string, DataValueType>>();
+            this.ColumnIndexMapping = new Dictionary<string, int>();
+            this.valueWritersForXml = new List<Action<string>>();
+            this.valueWritersForJSon = new List<Action<object>>();
+            this.SelectColumns = new List<SqlColumnReference>();
+            this.MarkingColumns = new List<SqlColumnReference>();
+            this.Filters = new List<string>();
+            this.IsDistinct = false;
+            this.DistinctValuesForJSon = new HashSet<object>();
+            this.DistinctValuesForXml = new HashSet<string>();
+        }
+
+        /// <summary>
+        /// Gets or sets the query context.
+        /// </summary>
+        public ODataContextContainer ContextContainer
+        {
+            get; set;
+        }
+
+        /// <summary>
+        /// Gets to save the distinct values to eliminate the duplicate in json format.
+        /// </summary>
+        public HashSet<object> DistinctValuesForJSon
+        {
+            get;
+            private set;
+        }
+
+        /// <summary>
+        /// Gets to save the distinct values to eliminate the duplicate in xml format.
+        /// </summary>
+        public HashSet<string> DistinctValuesForXml
+        {
+            get;
+            private set;
+        }
+
+        /// <summary>
+        /// Gets or sets the table name.
+        /// associated with the property.
+        /// </summary>
+        public string TableName
+        {
+            get; set;
+        }
+
+        /// <summary>
+        /// Gets or sets the table type, 0 resource, 1 navigation and 2 function.
+        /// </summary>
+        public int TableType
+        {
+            get; set;
+        }
+
+        /// <summary>
+        /// Gets or sets the Top limit.
+        /// underscores (_).
+        /// </summary>
+        public string Top
+        {
+            get; set;
+        }
+
+        /// <summary>
+        /// Gets the filters.
+        /// </summary>
+        public List<string> Filters
+        {
+            get; private set;
+        }
+
+        /// <summary>
+        /// Gets or sets a value indicating whether distinct is applied in the query.
+        /// </summary>
+        public bool IsDistinct
+        {
+            get; set;
+        }
+
+        /// <summary>
+        /// Gets the column runtime types including all columns(reurced by OData service) from the OData service
+        /// plus those mixed in from the related tables and marking columns not requested by OData service.
+        /// Field1 of the tuple is the column name, field2 is the DataValueType.
+        /// </summary>
+        public List<Tuple<string, DataValueType>> ColumnRuntimeTypes
+        {
+            get; private set;
+        }
+
+        /// <summary>
+        /// Gets a Dictionary for the columns and its index order in ColumnRuntimeTypes
+        /// </summary>
+        public Dictionary<string, int> ColumnIndexMapping
+        {
+            get; private set;
+        }
+
+        /// <summary>
+        /// Gets the columns required to be sent to the client, those columns not requested by OData service
+        /// are marking columns
+        /// </summary>
+        public List<SqlColumnReference> SelectColumns
+        {
+            get; private set;
+        }
+
+        /// <summary>
+        /// Gets the columns generated by Sbdf metadata Builder but not sent to ODataDataReader, we have to put some
+        /// dummy values to these columns to force the update of ODataDataReader columnvalues
+        /// </summary>
+        public List<SqlColumnReference> MarkingColumns
+        {
+            get; private set;
+        }
+
+        /// <summary>
+        /// Gets or sets the void action.
+        /// By Calling the void action, all the columns which not included in the result from OData server
+        /// will be filled with invalid sbdf value. Normally this action is used when child relation failed to fill
+        /// data into ODataDataReader
+        /// </summary>
+        public Action VoidAction
+        {
+            get; set;
+        }
+
+        /// <summary>
+        /// Gets or sets the parent relation.
+        /// </summary>
+        public ODataQueryContextRelation ParentRelation
+        {
+            get; set;
+        }
+
+        /// <summary>
+        /// Gets or sets the child relation.
+        /// </summary>
+        public ODataQueryContextRelation ChildRelation
+        {
+            get; set;
+        }
+
+        /// <summary>
+        /// Set on the container; XML parsing requires it to map the m and d prefixes.
+        /// </summary>
+        private XmlNamespaceManager XmlNamespaceManager
+        {
+            get { return this.ContextContainer.XmlNamespaceManager; }
+        }
+
+        /// <summary>
+        /// Add this query's columns to SbdfTableMetadataBuilder. The SbdfTableMetadataBuilder later
+        /// on will be used to generate the metadata of SBDF. Hence we also need to keep a mapping of
+        /// SbdfTableWriter-like index to the order of the column as in ODataDataReader.
+        /// </summary>
+        /// <param name="metadataBuilder">The metadata builder.</param>
+        public void AddColumnToSbdfTableMetadata(SbdfTableMetadataBuilder metadataBuilder)
+        {
+            foreach (var queryColumn in this.SelectColumns)
+            {
+                // Assumes every select column is a plain column name; any other expression yields
+                // null and throws.
+                var clnQuery = queryColumn.Expression as SqlColumnName;
+                DataValueType valueType = clnQuery.ExpectedType;
+                // The alias, if present, names the output column, but lookups in the reply still
+                // use the service column name.
+                SbdfColumnMetadata columnMata = new SbdfColumnMetadata(string.IsNullOrWhiteSpace(queryColumn.Alias) ? clnQuery.ColumnName : queryColumn.Alias, DataValueTypeConverter.ToSbdfValueType(valueType));
+                metadataBuilder.AddColumn(columnMata);
+                // Each column's index is its position in ColumnRuntimeTypes, e.g. two select
+                // columns and one marking column give indexes 0, 1 and 2.
+                this.ColumnIndexMapping.Add(clnQuery.ColumnName, this.ColumnRuntimeTypes.Count);
+                this.ColumnRuntimeTypes.Add(new Tuple<string, DataValueType>(clnQuery.ColumnName, valueType));
+            }
+
+            foreach (var markColumn in this.MarkingColumns)
+            {
+                // Marking columns are always Bool and named by their alias.
+                SbdfColumnMetadata columnMata = new SbdfColumnMetadata(markColumn.Alias, DataValueTypeConverter.ToSbdfValueType(DataValueType.Bool));
+                metadataBuilder.AddColumn(columnMata);
+                this.ColumnIndexMapping.Add(markColumn.Alias, this.ColumnRuntimeTypes.Count);
+                this.ColumnRuntimeTypes.Add(new Tuple<string, DataValueType>(markColumn.Alias, DataValueType.Bool));
+            }
+
+            if (this.ChildRelation != null)
+            {
+                // Recursively add columns in child query to the metadata builder
+                this.ChildRelation.ChildContext.AddColumnToSbdfTableMetadata(metadataBuilder);
+            }
+        }
+
+        /// <summary>
+        /// Convert all types in column Types into writer actions. Those action will used in GetOdataResults method.
+        /// This method can only be called when all columns have been created, for the same reason as
+        /// ConvertTypesToSbdfFormat
+        /// </summary>
+        /// <param name="writer">The result writer.</param>
+        public void ConvertTypesToValueWriters(SbdfTableWriter writer)
+        {
+            // Writes one invalid value for each column of this context, so a row with no data
+            // still fills exactly this context's width.
+            this.VoidAction = () =>
+            {
+                // SBDF fuction file will only count the type to determine number of columns
+                for (int columnIndex = 0; columnIndex < this.ColumnRuntimeTypes.Count; columnIndex++)
+                {
+                    writer.AddValue(SbdfValueType.Int.InvalidValue);
+                }
+            };
+
+            // One XML and one JSON writer per column, in the same order as ColumnRuntimeTypes, so
+            // a column index selects its writer.
+            foreach (var typePair in this.ColumnRuntimeTypes)
+            {
+                this.valueWritersForXml.Add(this.ContextContainer.CreateValueWriterForXml(typePair.Item2, writer));
+                this.valueWritersForJSon.Add(this.ContextContainer.CreateValueWriterForJSon(typePair.Item2, writer));
+            }
+
+            // The child's writers follow the parent's on the shared writer, matching the column
+            // order set in AddColumnToSbdfTableMetadata.
+            if (this.ChildRelation != null)
+            {
+                // Recursively convert types to value writers of child query
+                this.ChildRelation.ChildContext.ConvertTypesToValueWriters(writer);
+            }
+        }
+
+        /// <summary>
+        /// Get the actual url to query the service for the query described by
+        /// this QueryContext object.
+        /// If the URL length is longer that 2000 the URL will divided into different blocks,
+        /// each block (URL string) is in the same query but has different select columns
+        /// to return different properties value.
+        /// </summary>
+        /// <param name="servicePath">The Odata service path.</param>
+        /// <returns>The <see cref="QueryUrlInfo"/>.</returns>
+        public QueryUrlInfo GetResourceURL(string servicePath)
+        {
+            QueryUrlInfo queryInfo = new QueryUrlInfo();
+            List<string> parameters = new List<string>();
+
+            // Table type 0 sends filters inside $filter; other types add each filter as its own
+            // query parameter, joined with &.
+            if (this.TableType == 0)
+            {
+                if (this.Filters.Count > 0)
+                {
+                    parameters.Add("$filter=" + string.Join(",", this.Filters));
+                }
+            }
+            else
+            {
+                if (this.Filters.Count > 0)
+                {
+                    parameters.Add(string.Join("&", this.Filters));
+                }
+            }
+
+            if (!string.IsNullOrEmpty(this.Top))
+            {
+                parameters.Add("$top=" + this.Top);
+            }
+
+            string url = servicePath + (servicePath.EndsWith("/", System.StringComparison.OrdinalIgnoreCase) ? string.Empty : "/") + this.TableName;
+            string urlWithFilters = string.Empty;
+
+            // Concat the parameters into the URL, only if there are parameters.
+            if (parameters.Count > 0)
+            {
+                urlWithFilters = "?" + string.Join("&", parameters);
+            }
+
+            // $select is used only for type 0 tables that list columns; otherwise a single block
+            // asks for all properties.
+            if (this.TableType == 0 && this.SelectColumns.Count > 0)
+            {
+                urlWithFilters = urlWithFilters.Length == 0 ? "?$select=" : urlWithFilters + "&$select=";
+                int urlLength = 0;
+                List<string> columnsInUrl = new List<string>();
+                foreach (SqlColumnReference queryColumn in this.SelectColumns)
+                {
+                    if (queryColumn.Expression is SqlColumnName)
+                    {
+                        SqlColumnName clnQuery = queryColumn.Expression as SqlColumnName;
+
+                        // Break the URL into multiple parts when UL
+                        if (url.Length + urlLength + clnQuery.ColumnName.Length + 1 >= MaxLimitLengthForGetRequest)
+                        {
+                            // A very long first column name can add a block with no columns before
+                            // it is placed in the next block.
+                            queryInfo.AddBlock(url + urlWithFilters + string.Join(",", columnsInUrl), columnsInUrl.AsReadOnly());
+                            urlLength = 0;
+                            columnsInUrl = new List<string>();
+                        }
+
+                        columnsInUrl.Add(clnQuery.ColumnName);
+                        // The added 1 counts the comma between names.
+                        urlLength += clnQuery.ColumnName.Length + 1;
+                    }
+                }
+
+                // The last block holds the remaining columns and is always added, so a type 0
+                // query with columns has at least one block.
+                queryInfo.AddBlock(url + urlWithFilters + string.Join(",", columnsInUrl), columnsInUrl.AsReadOnly());
+            }
+            else
+            {
+                // If Elteno SQL contain * selection, ignore the $select parameters append in url
+                queryInfo.AddBlock(url + urlWithFilters, new List<string>().AsReadOnly());
+            }
+
+            return queryInfo;
+        }
+
+        /// <summary>
+        /// Add values to the writer - as it is in databases.
+        /// This method will always update the markingvalues that exist only in Sbdf format to make sure they have the latest dummy values
+        /// </summary>
+        /// <param name="propertiesNodes">the the Xml Node that contains the column values.</param>
+        /// <param name="writer">The sbdf table writer which will accept the recursively values from the whole result context.</param>
+        /// <param name="queryInfo">The query information.</param>
+        public void AddRowsDataForXml(XmlNode[] propertiesNodes, SbdfTableWriter writer, QueryUrlInfo queryInfo)
+        {
+            // The dataBlocks[0] always contain the result
+            Action checkResult = () => { };
+            int blockIndex = 0, columnIndex = 0;
+            int columnCountLimit = queryInfo.ColumnCounts[0];
+            // Each row's values are gathered as deferred actions in checkResult, so nothing is
+            // written until relations decide whether the row is kept.
+            XmlNode properties = propertiesNodes[blockIndex].SelectSingleNode(".//m:properties", this.XmlNamespaceManager);
+            // A row without m:properties writes nothing, neither values nor placeholders.
+            if (properties == null)
+            {
+                // Break from the while loop if no more property to handle
+                return;
+            }
+
+            while (columnIndex < this.ColumnRuntimeTypes.Count)
+            {
+                string currentColumnName = this.ColumnRuntimeTypes[columnIndex].Item1;
+                XmlNode property = properties.SelectSingleNode("d:" + currentColumnName, this.XmlNamespaceManager);
+                if (property != null && !string.IsNullOrEmpty(property.InnerText))
+                {
+                    // Only the first column decides distinctness: a value already seen drops the
+                    // whole row.
+                    if (columnIndex == 0 && this.IsDistinct)
+                    {
+                        if (this.DistinctValuesForXml.Contains(property.InnerText))
+                        {
+                            // Leaving the loop here skips the rest of the row, but relation
+                            // handling below still runs with the partial checkResult.
+                            break;
+                        }
+
+                        this.DistinctValuesForXml.Add(property.InnerText);
+                    }
+
+                    Action<string> action = this.valueWritersForXml[columnIndex];
+                    checkResult += () => { action(property.InnerText); };
+                }
+                else
+                {
+                    // add invalid value, when there are no value in xml.
+                    checkResult += () => { writer.AddValue(SbdfValueType.Int.InvalidValue); };
+                }
+
+                columnIndex++;
+
+                // Handle the next result from the next url
+                if ((columnCountLimit > 0) && blockIndex < queryInfo.Urls.Count && columnIndex > columnCountLimit)
+                {
+                    blockIndex++;
+                    columnCountLimit += queryInfo.ColumnCounts[blockIndex];
+                    properties = propertiesNodes[blockIndex].SelectSingleNode(".//m:properties", this.XmlNamespaceManager);
+                }
+
+                this.cancellationToken.ThrowIfCancellationRequested();
+            }
+
+            // here we have the checkResult for the current row
+            // now we have to judge the relation and result to see what would happen
+            // there could be 7 possiblilities for each row:
+
+            // pair1 for childrelation is confirmed
+            // pair2 for childreltion failed
+            // solo for parent relation is confirmed
+            // loneChild for child query done, but parent relation failed
+            // checkResultonly for get a column/index for current query
+
+            // For a single query, the checkResult should be its final actions in the chain.
+            // For a root query with child queries(there is only 1, due to the tree structure),
+            // the value in childQueryCheckResults should be checked before the checkResult.
+            // For a node query with only one parent query and its child query, its checkResult should
+            // be combined when the relation checkResult is confirmed
+            List<Action> childQueryCheckResults = new List<Action>();
+            if (this.ChildRelation != null)
+            {
+                string foreignKey = this.ChildRelation.GetForeignKeyForParentQueryXml(propertiesNodes, queryInfo, this.XmlNamespaceManager);
+                // The parent row's actions are merged with the child's rows that match the key;
+                // the void action fills the child's columns when no child row matches.
+                childQueryCheckResults = this.ChildRelation.MergeChildRelationActions(foreignKey, checkResult, CreateChildVoidWriteAction(writer, columnCountLimit));
+            }
+
+            // A row with a parent is held by the relation until matched; a root with a child
+            // writes through the merged actions; a single table writes directly.
+            if (this.ParentRelation != null)
+            {
+                string parentKey = this.ParentRelation.GetForeignKeyForChildQueryXml(propertiesNodes, queryInfo, this.XmlNamespaceManager);
+                this.ParentRelation.AddActionForParentRelation(parentKey, checkResult);
+            }
+            else if (this.ChildRelation != null)
+            {
+                // ChildQueryCheckResults store waitForFill actions or nullwrite action based on child query's results.
+                // This action chain defside whether currrent row that results from the child query will be add to final table with
+                // parent query
+                foreach (var child in childQueryCheckResults)
+                {
+                    child();
+                }
+            }
+            else
+            {
+                checkResult();
+            }
+
+            this.cancellationToken.ThrowIfCancellationRequested();
+        }
+
+        /// <summary>
+        /// Add values to the writer - as it is in databases.
+        /// This method will always update the markingvalues that exist only in Sbdf format to make sure they have the latest dummy values
+        /// </summary>
+        /// <param name="dataBlocks">One or more Json Arrays which contain the row value values.</param>
+        /// <param name="writer">The sbdf table writer which will accept the recursively values from the whole result context.</param>
+        /// <param name="queryInfo">The query information.</param>
+        public void AddRowsDataForJSon(JArray[] dataBlocks, SbdfTableWriter writer, QueryUrlInfo queryInfo)
+        {
+            // The dataBlocks[0] always contain the result
+            int rowIndex = 0;
+            // Each row is read at the same index in every block, so all blocks must return the
+            // same rows in the same order.
+            int blockIndex = 0, columnIndex = 0;
+            int columnCountLimit = queryInfo.ColumnCounts[0];
+            // Rows are counted from the first block only. The do loop reads row 0 even when it is
+            // empty, so an empty result throws.
+            int totalResultCount = dataBlocks[0].Count;
+
+            do
+            {
+                blockIndex = 0;
+                columnIndex = 0;
+                columnCountLimit = queryInfo.ColumnCounts[0];
+                var sameRowResult = new List<Dictionary<string, object>>();
+                var currentResult = dataBlocks[blockIndex][rowIndex].ToObject<Dictionary<string, object>>();
+                sameRowResult.Add(currentResult);
+                Action checkResult = () => { };
+                while (columnIndex < this.ColumnRuntimeTypes.Count)
+                {
+                    if ((columnCountLimit > 0) && (blockIndex < queryInfo.Urls.Count) && (columnIndex >= columnCountLimit))
+                    {
+                        blockIndex++;
+                        columnCountLimit += queryInfo.ColumnCounts[blockIndex];
+                        currentResult = dataBlocks[blockIndex][rowIndex].ToObject<Dictionary<string, object>>();
+                        sameRowResult.Add(currentResult);
+                    }
+
+                    string currentColumnName = this.ColumnRuntimeTypes[columnIndex].Item1;
+                    object value;
+
+                    // A missing or null property becomes an invalid value, keeping column
+                    // positions aligned.
+                    if (currentResult.TryGetValue(currentColumnName, out value) == true && value != null)
+                    {
+                        if (columnIndex == 0 && this.IsDistinct)
+                        {
+                            // The set compares the values as objects, so a value only matches an
+                            // earlier one that is equal to it.
+                            if (this.DistinctValuesForJSon.Contains(value))
+                            {
+                                // Break the current column while loop if value is a duplicate for the distinct value,
+                                // remove current result from the list, and not to take the checkResult
+                                sameRowResult.Remove(currentResult);
+                                break;
+                            }
+
+                            this.DistinctValuesForJSon.Add(value);
+                        }
+
+                        Action<object> action = this.valueWritersForJSon[columnIndex];
+                        checkResult += () => { action(value); };
+                    }
+                    else
+                    {
+                        checkResult += () => { writer.AddValue(SbdfValueType.Int.InvalidValue); };
+                    }
+
+                    columnIndex++;
+
+                    this.cancellationToken.ThrowIfCancellationRequested();
+                }
+
+                List<Action> childQueryCheckResults = new List<Action>();
+                if (this.ChildRelation != null)
+                {
+                    string foreignKey = this.ChildRelation.GetForeignKeyForParentQueryJSon(sameRowResult.ToArray(), queryInfo);
+                    childQueryCheckResults = this.ChildRelation.MergeChildRelationActions(foreignKey, checkResult, CreateChildVoidWriteAction(writer, columnCountLimit));
+                }
+
+                if (this.ParentRelation != null)
+                {
+                    string parentKey = this.ParentRelation.GetForeignKeyForChildQueryJSon(sameRowResult.ToArray(), queryInfo);
+                    this.ParentRelation.AddActionForParentRelation(parentKey, checkResult);
+                }
+                else if (this.ChildRelation != null)
+                {
+                    foreach (var child in childQueryCheckResults)
+                    {
+                        child();
+                    }
+                }
+                else
+                {
+                    checkResult();
+                }
+
+                this.cancellationToken.ThrowIfCancellationRequested();
+                rowIndex++;
+            }
+            while (rowIndex < totalResultCount);
+        }
+
+        /// <summary>
+        /// Writes columnCount invalid values to fill the columns of a child row that has no match.
+        /// </summary>
+        private static Action CreateChildVoidWriteAction(SbdfTableWriter writer, int columnCount)
+        {
+            return () =>
+            {
+                for (int i = 0; i < columnCount; i++)
+                {
+                    writer.AddValue(SbdfValueType.Int.InvalidValue);
+                }
+            };
+        }
+    }
+}

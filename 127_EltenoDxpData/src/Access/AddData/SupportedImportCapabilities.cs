@@ -1,0 +1,17 @@
+using System;
+
+namespace Elteno.Dxp.Data.Access.AddData
+{
+	/// <summary>
+	/// Bit flags, so values can be combined. All is the union of the three single capabilities.
+	/// </summary>
+	[Flags]
+	internal enum SupportedImportCapabilities
+	{
+		None = 0,
+		Import = 1 << 0,
+		InDb = 1 << 1,
+		OnDemand = 1 << 2,
+		All = SupportedImportCapabilities.Import | SupportedImportCapabilities.InDb | SupportedImportCapabilities.OnDemand
+	}
+}

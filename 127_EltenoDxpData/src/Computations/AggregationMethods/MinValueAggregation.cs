@@ -1,0 +1,63 @@
+using System.Collections.Generic;
+
+using Elteno.Dxp.Data.Computations.Internals;
+using Elteno.Dxp.Data.Properties;
+using Elteno.Dxp.Framework.Licenses;
+using Elteno.Dxp.Internal;
+
+namespace Elteno.Dxp.Data.Computations.AggregationMethods
+{
+	/// <summary>
+	/// Returns the second argument's value from a row chosen by the minimum of the first argument.
+	/// The result type is the second argument's type.
+	/// </summary>
+	[DoNotUseOutsideAssembly]
+	internal class MinValueAggregation : InternalAggregationMethod, IPublicMethod
+	{
+		private readonly DataType firstArgumentType;
+	/// <summary>
+	/// Only the second argument's type becomes the result type. The first is kept for naming.
+	/// </summary>
+	private MinValueAggregation(DataType firstArgumentType, DataType secondArgumentType) : base("ValueForMin", secondArgumentType, LicensedFeatures.AdvancedAggregationMethods, CalculationType.Columns(firstArgumentType, secondArgumentType))
+	{
+	this.firstArgumentType = firstArgumentType;
+	}
+
+	public override bool Abstraction
+	{
+	get { return false; }
+	}
+
+		public string Description
+		{
+			get { return Resources.MinValue_Description; }
+		}
+
+		public string DisplayName
+		{
+			get { return Resources.MinValue_DisplayName; }
+		}
+
+	/// <summary>
+	/// The comparer applies to ordering the first argument.
+	/// </summary>
+	internal override IList<string> ColumnPropertiesUsed { get { return new List<string> { "Comparer" }; } }
+	/// <summary>
+	/// Only the first argument's type goes into the suffix.
+	/// </summary>
+	internal override string QueryOperatorName => Name + "$" + firstArgumentType;
+
+		public static void AddMethods(List<DataMethod> dataMethods)
+		{
+			// This builds the cross product: every non-Binary first type with every second type,
+			// Binary included.
+			foreach (DataType argumentTypeX in DataType.AvailableDataTypes)
+			{
+				if (argumentTypeX == DataType.Binary)
+					continue;
+				foreach (DataType argumentTypeY in DataType.AvailableDataTypes)
+					dataMethods.Add(new MinValueAggregation(argumentTypeX, argumentTypeY));
+			}
+		}
+	}
+}

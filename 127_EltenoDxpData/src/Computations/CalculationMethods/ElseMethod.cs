@@ -1,0 +1,39 @@
+using System;
+using Elteno.Dxp.Data.Properties;
+using Elteno.Dxp.Internal;
+using Elteno.Dxp.Internal.Utilities;
+using Elteno.Dxp.Utilities;
+
+namespace Elteno.Dxp.Data.Computations.CalculationMethods {
+    /// <summary>
+    /// Editor-only keyword for the CASE syntax. It shares its description with When and End.
+    /// </summary>
+    [DoNotUseOutsideAssembly]
+    internal class ElseMethod : DataMethod, IInsertExpression, IPublicMethod {
+        /// <summary>
+        /// Invariant upper-casing keeps the keyword name the same whatever the current culture is.
+        /// </summary>
+        public ElseMethod() : base("else".ToUpperInvariant(), "Elteno") { }
+
+        public string Description { get { return Resources.CaseMethod_Description; } }
+        public string Section { get { return Sections.Keywords; } }
+
+        // Not normally used
+        public override DataMethodCategory MethodCategory { get { return DataMethodCategory.ColumnMethod; } }
+
+        public string DisplayName { get { return Resources.ElseMethod_DisplayName; } }
+
+        internal override bool IsUISupportOnly { get { return true; } }
+        /// <summary>
+        /// Keywords are never evaluated, so asking for their query operator is an error.
+        /// </summary>
+        internal override string QueryOperatorName { get { throw ExceptionHelper.InvalidOperation("Not a real method."); } }
+
+        /// <summary>
+        /// A trailing space is inserted because an expression always follows the else.
+        /// </summary>
+        public string ExpressionString { get { return Name + " "; } }
+
+        public int InsertionPoint { get { return 0; } }
+    }
+}

@@ -1,0 +1,25 @@
+using System.Collections.Generic;
+using System.Collections.Immutable;
+using Elteno.Dxp.Data;
+using Elteno.Dxp.Internal;
+
+namespace Elteno.Dxp.Data.Cxx
+{
+    [DoNotUseOutsideAssembly]
+    internal static class CxxDataColumnExtensions
+    {
+        /// <summary>
+        /// Wraps each column in a new CachedDataColumn, keeping input order; an empty list yields
+        /// an empty result, and a null list throws on enumeration.
+        /// </summary>
+        public static IList<IDataColumn> ConvertToIDataColumn(this IList<CxxDataColumn> cxxDataColumns)
+        {
+            var dataColumns = new List<IDataColumn>();
+            foreach (var cxxDataColumn in cxxDataColumns)
+            {
+                dataColumns.Add(new CachedDataColumn(cxxDataColumn));
+            }
+            return dataColumns;
+        }
+    }
+}

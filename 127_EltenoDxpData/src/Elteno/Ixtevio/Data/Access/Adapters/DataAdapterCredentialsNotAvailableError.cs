@@ -1,0 +1,26 @@
+using System.Collections.Generic;
+using Elteno.Ixtevio.Data.Access.Adapters;
+
+namespace Elteno.Ixtevio.Data.Access.Adapters
+{
+    internal sealed class DataAdapterCredentialsNotAvailableError : DataAdapterError
+    {
+        protected override string GetShortDisplayMessageCore()
+        {
+            return Elteno.Ixtevio.Data.Properties.Resources.DataAdapterCredentialsNotAvailableError;
+        }
+
+        protected override void AddErrorDetailsCore(IList<LocalizedKeyValuePair> errorDetails)
+        {
+        }
+
+        protected override void AddErrorContextCore(IList<LocalizedKeyValuePair> errorContext)
+        {
+        }
+
+        protected override bool HasImportantDetailsCore()
+        {
+            return false;
+        }
+    }
+}

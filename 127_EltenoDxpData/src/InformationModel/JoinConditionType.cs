@@ -1,0 +1,18 @@
+using Elteno.Dxp.Internal;
+
+namespace Elteno.Dxp.Data.InformationModel
+{
+	/// <summary>
+	/// This is an internal class
+	/// </summary>
+	internal enum JoinConditionType
+	{
+		/// <summary>
+		/// FreehandJoin is a join whose condition is not one of the three standard kinds.
+		/// </summary>
+		InnerJoin,
+		LeftOuterJoin,
+		RightOuterJoin,
+		FreehandJoin
+	}
+}

@@ -1,0 +1,29 @@
+using System;
+using Elteno.Dxp.Data.Columns;
+using Elteno.Dxp.Data.Computations;
+using Elteno.Dxp.Data.Computations.Internals;
+using Elteno.Dxp.Data.Formats.Sbdf.Private;
+using Elteno.Dxp.Framework.ImmutableCollections;
+
+namespace Elteno.Dxp.Data.Methods.InternalMethods {
+	[DoNotUseOutsideAssembly]
+	internal sealed class IsImageMethod : NcfeMethodBase {
+		/// <summary>
+		/// This method constructor is used for generate the method definition.
+		/// </summary>
+		public IsImageMethod() :
+			base("_InternalIsImage", DataType.Boolean, CalculationType.Columns(DataType.Binary)) {
+		}
+
+		///<inheritdoc/>
+		public override bool RowBased {
+			get { return true; }
+		}
+
+		///<inheritdoc/>
+		internal override string QueryOperatorName {
+			// The query operator name differs from the method name "_InternalIsImage".
+			get { return "IsImage"; }
+		}
+	}
+}

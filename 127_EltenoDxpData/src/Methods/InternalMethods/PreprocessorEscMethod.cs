@@ -1,0 +1,43 @@
+using Elteno.Dxp.Data.Computations;
+using Elteno.Dxp.Data.Properties;
+using Elteno.Dxp.Internal;
+namespace Elteno.Dxp.Data.Methods.InternalMethods {
+    [DoNotUseOutsideAssembly]
+    internal sealed class PreprocessorEscMethod : DataMethod, IInsertExpression, IPublicMethod {
+        public PreprocessorEscMethod() : base("$esc", "Elteno") {
+        }
+        public string Description {
+            get { return Resources.EscMethod_Description; }
+        }
+        public string Section {
+            get { return Sections.PropertyFunctions; }
+        }
+        public override DataMethodCategory MethodCategory {
+            get {
+                return DataMethodCategory.ColumnMethod;
+            }
+        }
+        public string DisplayName {
+            get { return "$esc"; }
+        }
+        public string ExpressionString {
+            get { return "$esc()"; }
+        }
+        /// <summary>
+        /// Moving back one character puts the caret between the parentheses of "$esc()".
+        /// </summary>
+        public int InsertionPoint {
+            get { return -1; }
+        }
+        /// <summary>
+        /// Only shown in the editor; asking for a query operator name always throws, so this method
+        /// can never be emitted into a query.
+        /// </summary>
+        internal override string QueryOperatorName {
+            get { throw Elteno.Dxp.Internal.Utilities.ExceptionHelper.InvalidOperation("Invalid function call.", new object[0]); }
+        }
+        internal override bool IsUISupportOnly {
+            get { return true; }
+        }
+    }
+}

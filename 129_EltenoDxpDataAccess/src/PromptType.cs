@@ -1,0 +1,32 @@
+using Elteno.Dxp.Internal;
+
+
+namespace Elteno.Dxp.Data.Access {
+
+	/// <summary>
+	/// Provides string serialization constants for the PromptDefinition types.
+	/// </summary>
+	[DataAccessApi]
+	public enum PromptType {
+		///<summary>
+		/// The prompt asks the user for a range of values in the form of a lower bound value and an upper bound value.
+		///</summary>
+		Range,
+		/// <summary>
+		/// The prompt asks the user for a single value.
+		/// </summary>
+		Single,
+		/// <summary>
+		/// The prompt asks the user for one or more values.
+		/// </summary>
+		Multiple,
+		/// <summary>
+		/// The prompt asks the user to type a value in a text box.
+		/// </summary>
+		FreeText,
+		///<summary>
+		/// The prompt asks the user to navigate a hierarchy and to choose values from within it.
+		/// </summary>
+		Hierarchical
+	}
+}

@@ -1,0 +1,4 @@
+using System.Reflection;
+
+[assembly: AssemblyTitle("Elteno.Dxp.Drawing")]
+[assembly: AssemblyDescription("Elteno.Dxp.Drawing")]

@@ -1,0 +1,14 @@
+using Elteno.Dxp.Internal;
+
+namespace Elteno.Dxp.Drawing.Interfaces
+{
+	/// <summary>
+	/// TImpl is covariant (out), so an owner of ISolidBrushImpl can be used as an owner of
+	/// IBrushImpl.
+	/// </summary>
+	[DoNotUseOutsideAssembly]
+	internal interface IImplOwner<out TImpl> : IImplOwner
+	{
+		TImpl Impl { get; }
+	}
+}

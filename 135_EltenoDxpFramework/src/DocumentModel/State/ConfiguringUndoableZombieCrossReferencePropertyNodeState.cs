@@ -1,0 +1,65 @@
+using Elteno.Dxp.Framework.DocumentModel.Snapshots;
+using Elteno.Dxp.Internal;
+using Elteno.Dxp.Internal.Utilities;
+
+namespace Elteno.Dxp.Framework.DocumentModel.State
+{
+	/// <summary>
+	/// Node state for an IUndoableZombieCrossReferencePropertyNode in a configuring state.
+	/// </summary>
+	[DoNotUseOutsideAssembly]
+	internal class ConfiguringUndoableZombieCrossReferencePropertyNodeState<TNode,TZombie> : ConfiguringUndoableCrossReferencePropertyNodeState<TNode>, IUndoableZombieCrossReferencePropertyNodeState<TNode, TZombie>
+	{
+		/// <summary>
+		/// Initializes an instance of the ConfiguringUndoableZombieCrossReferencePropertyNodeState class.
+		/// </summary>
+		public ConfiguringUndoableZombieCrossReferencePropertyNodeState(IDocumentNodeOwner owner, IUndoableZombieCrossReferencePropertyNodeState<TNode, TZombie> previousState)
+			: base(owner, previousState)
+		{
+			// The holder is carried forward so later transitions from configuring keep the same
+			// zombie.
+			zombieHolder = previousState.ZombieHolder;
+		}
+
+		/// <summary>
+		/// Should not have valid value.
+		/// </summary>
+		public TZombie SnapshotZombie
+		{
+			get { throw ExceptionHelper.InvalidOperation("Attempt to get SnapshotZombie from node in state {0}.", InternalNodeState); }
+			set { throw ExceptionHelper.InvalidOperation("Attempt to set SnapshotZombie from node in state {0}.", InternalNodeState); }
+		}
+
+		public ZombieHolder<TNode, TZombie> ZombieHolder
+		{
+			get { return zombieHolder; }
+			set { zombieHolder = value; }
+		}
+
+		/// <summary>
+		/// Creates an attached node state for this node state.
+		/// </summary>
+		public override NodeState CreateAttachedNodeState()
+		{
+			return new AttachedUndoableZombieCrossReferencePropertyNodeState<TNode, TZombie>(Owner, this);
+		}
+
+		/// <summary>
+		/// Creates a new detached node state for this node state.
+		/// </summary>
+		public override NodeState CreateDetachedNodeState()
+		{
+			return new DetachedUndoableZombieCrossReferencePropertyNodeState<TNode, TZombie>(Owner, this);
+		}
+
+		/// <summary>
+		/// Creates a ReconfiguringNodeState
+		/// </summary>
+		public override NodeState CreateReconfiguringNodeState()
+		{
+			return new ReconfiguringUndoableZombieCrossReferencePropertyNodeState<TNode, TZombie>(Owner, this);
+		}
+
+		private ZombieHolder<TNode, TZombie> zombieHolder;
+	}
+}

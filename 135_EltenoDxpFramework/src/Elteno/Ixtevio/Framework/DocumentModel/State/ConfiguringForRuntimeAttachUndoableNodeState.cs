@@ -1,0 +1,35 @@
+using System;
+using Elteno.Ixtevio.Internal;
+
+namespace Elteno.Ixtevio.Framework.DocumentModel.State
+{
+	[DoNotUseOutsideAssembly]
+	internal class ConfiguringForRuntimeAttachUndoableNodeState : ConfiguringForRuntimeAttachNodeState
+	{
+		public ConfiguringForRuntimeAttachUndoableNodeState(IDocumentNodeOwner owner) : base(owner)
+		{
+		}
+
+		public override Type NodeType
+		{
+			get
+			{
+				return typeof(UndoableNode);
+			}
+		}
+
+		public override NodeState CreateRuntimeAttachedNodeState()
+		{
+			return new RuntimeAttachedUndoableNodeState(Owner);
+		}
+
+		public override NodeState CreateDetachedNodeState()
+		{
+			return new DetachedUndoableNodeState(Owner);
+		}
+
+		public override void LimitGenerationUsedByRuntimeProperty()
+		{
+		}
+	}
+}

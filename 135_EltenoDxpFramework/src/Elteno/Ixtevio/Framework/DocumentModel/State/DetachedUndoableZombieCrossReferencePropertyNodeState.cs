@@ -1,0 +1,70 @@
+using Elteno.Ixtevio.Internal;
+using Elteno.Ixtevio.Internal.Utilities;
+
+namespace Elteno.Ixtevio.Framework.DocumentModel.State
+{
+	[DoNotUseOutsideAssembly]
+	internal class DetachedUndoableZombieCrossReferencePropertyNodeState<TNode, TZombie> : DetachedUndoableCrossReferencePropertyNodeState<TNode>, IUndoableZombieCrossReferencePropertyNodeState<TNode, TZombie>
+		where TNode : DocumentNode
+	{
+		//
+		// instance members
+		//
+		private ZombieHolder<TNode, TZombie> zombieHolder;
+
+		public DetachedUndoableZombieCrossReferencePropertyNodeState()
+		{
+		}
+
+		public DetachedUndoableZombieCrossReferencePropertyNodeState(IDocumentNodeOwner owner, IUndoableZombieCrossReferencePropertyNodeState<TNode, TZombie> previousState)
+			: base(owner, previousState)
+		{
+			zombieHolder = previousState.ZombieHolder;
+		}
+
+
+		public TZombie SnapshotZombie
+		{
+			get
+			{
+				throw ExceptionHelper.InvalidOperation("Attempt to get SnapshotZombie from node in state {0}.", InternalNodeState);
+			}
+			set
+			{
+				throw ExceptionHelper.InvalidOperation("Attempt to set SnapshotZombie from node in state {0}.", InternalNodeState);
+			}
+		}
+
+		public ZombieHolder<TNode, TZombie> ZombieHolder
+		{
+			get
+			{
+				return zombieHolder;
+			}
+			set
+			{
+				zombieHolder = value;
+			}
+		}
+
+		//
+		// methods and node state transitions -- long-range states
+		//
+		public override NodeState CreateDisposedNodeState()
+		{
+			return DisposedUndoableZombieCrossReferencePropertyNodeState<TNode, TZombie>.Create();
+		}
+		public override NodeState CreateEnqueuedToBeAttachedNodeState()
+		{
+			return new EnqueuedToBeAttachedUndoableZombieCrossReferencePropertyNodeState<TNode, TZombie>(Owner, this);
+		}
+		public override NodeState CreateEnqueuedToBeFrozenNodeState()
+		{
+			return new EnqueuedToBeFrozenUndoableZombieCrossReferencePropertyNodeState<TNode, TZombie>(Owner, this);
+		}
+		public override NodeState CreateReconfiguringNodeState()
+		{
+			return new ReconfiguringUndoableZombieCrossReferencePropertyNodeState<TNode, TZombie>(Owner, this);
+		}
+	}
+}

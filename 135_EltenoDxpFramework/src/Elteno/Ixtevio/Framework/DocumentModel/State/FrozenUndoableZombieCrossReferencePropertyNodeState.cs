@@ -1,0 +1,68 @@
+using Elteno.Ixtevio.Internal;
+using Elteno.Ixtevio.Internal.Utilities;
+using Elteno.Ixtevio.Internal.Diagnostics;
+
+namespace Elteno.Ixtevio.Framework.DocumentModel.State
+{
+	[DoNotUseOutsideAssembly]
+	internal class FrozenUndoableZombieCrossReferencePropertyNodeState<TNode, TZombie> : FrozenUndoableCrossReferencePropertyNodeState<TNode>, IUndoableZombieCrossReferencePropertyNodeState<TNode, TZombie>
+		where TNode : DocumentNode
+	{
+		//
+		// instance members
+		//
+		private ZombieHolder<TNode, TZombie> zombieHolder;
+
+		public FrozenUndoableZombieCrossReferencePropertyNodeState(IDocumentNodeOwner owner, IUndoableZombieCrossReferencePropertyNodeState<TNode, TZombie> previousState)
+			: base(owner, previousState)
+		{
+			zombieHolder = previousState.ZombieHolder;
+		}
+
+
+
+		public FrozenUndoableZombieCrossReferencePropertyNodeState(SharedFrozenUndoableZombieCrossReferencePropertyNodeState<TNode, TZombie> previousState, SharedComponentFactory sharedComponentFactory)
+			: base(previousState, sharedComponentFactory)
+		{
+			zombieHolder = previousState.ZombieHolder;
+		}
+
+
+		public TZombie SnapshotZombie
+		{
+			get
+			{
+				throw ExceptionHelper.InvalidOperation("Attempt to get SnapshotZombie from node in state {0}.", InternalNodeState);
+			}
+			set
+			{
+				throw ExceptionHelper.InvalidOperation("Attempt to set SnapshotZombie from node in state {0}.", InternalNodeState);
+			}
+		}
+
+		public ZombieHolder<TNode, TZombie> ZombieHolder
+		{
+			get
+			{
+				return zombieHolder;
+			}
+			set
+			{
+				zombieHolder = value;
+			}
+		}
+
+		//
+		// methods and node state transitions -- long-range states
+		//
+		public override NodeState CreateDetachedNodeState()
+		{
+			return new DetachedUndoableZombieCrossReferencePropertyNodeState<TNode, TZombie>(Owner, this);
+		}
+
+		public override NodeState CreateSharedFrozenNodeState(SharedComponentFactory sharedComponentFactory)
+		{
+			return new SharedFrozenUndoableZombieCrossReferencePropertyNodeState<TNode, TZombie>(this, sharedComponentFactory);
+		}
+	}
+}

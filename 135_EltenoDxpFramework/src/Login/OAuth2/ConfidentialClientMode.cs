@@ -1,0 +1,11 @@
+namespace Elteno.Dxp.Framework.Login.OAuth2
+{
+	/// <summary>
+	/// Where confidential client settings come from: the server or app settings.
+	/// </summary>
+	enum ConfidentialClientMode
+	{
+		UseEltenoServer,
+		UseAppSettings
+	}
+}

@@ -1,0 +1,58 @@
+using System.Xml;
+using Elteno.Dxp.Internal;
+using Elteno.Dxp.Xml;
+
+namespace Elteno.Dxp.Framework.ModTrust
+{
+	/// <summary>
+	/// The user and server a trust entry came from. Both values are written only when they are not
+	/// empty.
+	/// </summary>
+	internal sealed class ModsTrustTrustOrigin
+	{
+		private readonly string userName;
+		private readonly string serverHost;
+
+		public ModsTrustTrustOrigin(string userName, string serverHost)
+		{
+			this.userName = userName;
+			this.serverHost = serverHost;
+		}
+
+		public string ServerHost
+		{
+			get { return this.serverHost; }
+		}
+
+		public string UserName
+		{
+			get { return this.userName; }
+		}
+
+		public void Write(XmlWriter xmlWriter)
+		{
+			xmlWriter.WriteStartElement("ModTrustee");
+			xmlWriter.WriteAttributeIfNotDefault("UserName", this.userName, string.Empty);
+			xmlWriter.WriteAttributeIfNotDefault("ServerHost", this.serverHost, string.Empty);
+			xmlWriter.WriteEndElement();
+		}
+
+		/// <summary>
+		/// A missing ModTrustee element gives null, which is how entries without an origin
+		/// round-trip. Missing attributes become empty strings.
+		/// </summary>
+		public static ModsTrustTrustOrigin Read(XmlNode entryElement)
+		{
+			var trustOriginElement = entryElement.SelectSingleNode("ModTrustee") as XmlElement;
+			if (trustOriginElement == null)
+			{
+				return null;
+			}
+
+			string userName = trustOriginElement.ReadAttribute("UserName", string.Empty);
+			string serverHost = trustOriginElement.ReadAttribute("ServerHost", string.Empty);
+			
+			return new ModsTrustTrustOrigin(userName, serverHost);
+		}
+	}
+}

@@ -1,0 +1,30 @@
+using Elteno.Dxp.Internal;
+
+namespace Elteno.Dxp.Framework.Preferences
+{
+	/// <summary>
+	/// The usage of a preference. Determines which administration page a preference is shown within.
+	/// 
+	/// By default,a preference is a user preference (Preferenceusage.SingleUser).
+	/// </summary>
+    [ApiVersion("2.0")]
+    public enum PreferenceUsage
+	{
+		/// <summary>
+		/// The preference will be only applicable to single user.
+		/// </summary>
+	    [ApiVersion("2.0")]
+		SingleUser = 0,
+		/// <summary>
+		/// The preference will be applicable to user groups.
+		/// 
+        /// IMPORTANT: Do not use this in EltenoServer environment. 
+        /// EltenoServer does not support this, and will lead to problems. 
+        /// Settings of this type will be ignored by EltenoServer, and the 
+        /// memory used to cache these preferences will outlive the request, 
+        /// leading to a memory leak.
+		/// </summary>
+        [ApiVersion("2.0")]
+        UserGroup = 1
+	}
+}

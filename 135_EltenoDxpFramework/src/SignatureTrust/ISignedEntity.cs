@@ -1,0 +1,13 @@
+namespace Elteno.Dxp.Framework.SignatureTrust
+{
+	/// <summary>
+	/// <see cref="ITrustSignature"/>
+	/// </summary>
+	internal interface ISignedEntity 
+	{
+		/// <summary>
+		/// <see cref="ITrustSignature"/>
+		/// </summary>
+		SignatureInfo SignatureInfo { get; }
+	}
+}

@@ -1,0 +1,14 @@
+using Elteno.Dxp.Internal;
+using Elteno.Dxp.Internal.Transactions;
+using Elteno.Dxp.Internal.Transactions.SchedulingTransactions;
+
+namespace Elteno.Dxp.Framework.Threading
+{
+	/// <summary>
+	/// Selects the user-level cache provider.
+	/// </summary>
+	[DoNotUseOutsideAssembly]
+	internal class UserCachingBehavior : CachingBehavior
+	{
+	}
+}

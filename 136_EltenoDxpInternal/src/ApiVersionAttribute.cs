@@ -1,0 +1,28 @@
+using System;
+using Elteno.Dxp.Internal.JetBrainsAnnotations;
+
+namespace Elteno.Dxp.Internal
+{
+	/// <summary>
+	/// The version info relating to the assembly compatibility for class, interface, delegate and property member objects. 
+	/// </summary>
+	[AttributeUsage(AttributeTargets.All)]
+	[MeansImplicitUse]
+	internal sealed class ApiVersionAttribute : Attribute
+	{
+		/// <summary>
+		/// Stored as given, with no null or format check.
+		/// </summary>
+		private readonly string version;
+
+		internal string Version
+		{
+			get { return version; }
+		}
+
+		internal ApiVersionAttribute(string version)
+		{
+			this.version = version;
+		}
+	}
+}
