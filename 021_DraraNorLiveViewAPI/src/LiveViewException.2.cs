@@ -7,8 +7,7 @@ namespace DraraNor.LiveView.API {
     /// Carries a server error code, optional detail text and, for query failures, the configuration
     /// that caused the error.
     /// </summary>
-    [System.Serializable]
-    public class LiveViewException : Exception {
+    public partial class LiveViewException {
         /// <summary>
         /// Exception code.
         /// </summary>

@@ -12,7 +12,7 @@ namespace DraraNor.LiveView.API
 	/// condition resulted in a problem.
 	/// </remarks>
     [Serializable()]
-    public class LiveViewException : DraraNorException
+    public partial class LiveViewException : DraraNorException
     {
         private readonly LiveViewExceptionCode code;
 
@@ -33,6 +33,7 @@ namespace DraraNor.LiveView.API
             : base(msg)
         {
             code = excode;
+            ExceptionCode = excode;
         }
 
         /// <summary>
@@ -45,6 +46,7 @@ namespace DraraNor.LiveView.API
             : base(msg, cause)
         {
             code = excode;
+            ExceptionCode = excode;
         }
 
         /// <summary>

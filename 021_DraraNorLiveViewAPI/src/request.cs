@@ -3,6 +3,7 @@ using System.CodeDom.Compiler;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.Xml.Serialization;
+using DraraNor.LiveView.API;
 
 [GeneratedCode("xsd", "0.0.0.0")]
 [Serializable()]

@@ -13,7 +13,12 @@ namespace DraraNor.SB
         public enum Options : uint
         {
             None = (uint)0x0,
-            IncludeNulls = (uint)0x1
+            IncludeNulls = (uint)0x1,
+            /// <summary>
+            /// Each value in its type's own JSON form (the layout every converter writes); null
+            /// fields are left out.
+            /// </summary>
+            TYPED = (uint)0x2
         }
 
         public static String TupleToJSONString(Tuple tuple, Options options)

@@ -5,7 +5,7 @@ using System.IO.Pipes;
 using System.Threading;
 using Elteno.Dxp.Data.Adapters.SapBw.Client.Properties;
 using Elteno.Dxp.Data.Adapters.SapBw.Internal.Olap;
-using Elteno.Dxp.Data.Adapters.SapBw.Internal.Olap.Cxx.NativeMethodExecution;
+using static Elteno.Dxp.Data.Adapters.SapBw.Internal.Olap.Cxx.NativeMethodExecution;
 using Elteno.Dxp.Data.Adapters.SapBw.Internal.Olap.Log;
 using Elteno.Dxp.Data.Adapters.SapBw.Internal.Transfer;
 

@@ -353,12 +353,12 @@ namespace Elteno.Dxp.Data.Adapters.SapBw.Client
 
 						switch (command)
 						{
-							case (byte) Operation.ConfigureLogging:
+							case (byte) RequestHeaders.ConfigureLogging:
 								var configureLoggingRequest = new ConfigureLoggingRequest(commandReader);
 								timeout = configureLoggingRequest.OperationTimeout;
 								handler = () => { return driver.ConfigureLogging(configureLoggingRequest); };
 								break;
-							case (byte) Operation.CreateOperationsHandlers:
+							case (byte) RequestHeaders.CreateOperationsHandler:
 								var createOperationsHandler =
 									new CreateOperationsHandlerRequest(commandReader);
 								CreateOperationsHandler(clientId, driver, createOperationsHandler);
@@ -366,31 +366,31 @@ namespace Elteno.Dxp.Data.Adapters.SapBw.Client
 								// top. Without -s, these commands end the loop and no response is
 								// written for them.
 								continue;
-							case (byte) Operation.CacheMetadata:
+							case (byte) RequestHeaders.CacheMetadata:
 								var cacheMetadataRequest = new CacheMetadataRequest(commandReader);
 								driver.CacheMetadata(cacheMetadataRequest);
 								continue;
-							case (byte) Operation.DefineSettings:
+							case (byte) RequestHeaders.SettingsDefined:
 								var settingsDefinedRequest = new SettingsDefinedRequest(commandReader);
 								DefineSettings(driver, settingsDefinedRequest);
 								continue;
-							case (byte) Operation.GetApiVersion:
+							case (byte) RequestHeaders.GetApiVersion:
 								var getApiVersionRequest =
 									new GetApiVersionRequest(commandReader);
 								timeout = getApiVersionRequest.OperationTimeout;
 								handler = () => { return new GetApiVersionResponse(driver.ApiVersion); };
 								break;
-							case (byte) Operation.IsApiInitialized:
+							case (byte) RequestHeaders.IsApiInitialized:
 								var isApiInitializedRequest = new IsApiInitializedRequest(commandReader);
 								timeout = isApiInitializedRequest.OperationTimeout;
 								handler = () => { return driver.IsApiInstalled(); };
 								break;
-							case (byte) Operation.GetEnvironmentReport:
+							case (byte) RequestHeaders.GetEnvironmentReport:
 								var getEnvironmentReportRequest = new GetEnvironmentReportRequest(commandReader);
 								timeout = getEnvironmentReportRequest.OperationTimeout;
 								handler = () => { return new GetEnvironmentReportResponse(ReportEnvironment(driver)); };
 								break;
-							case (byte) Operation.Shutdown:
+							case (byte) RequestHeaders.Exit:
 								return 0;
 							default:
 								// An unknown byte means the stream position can no longer be

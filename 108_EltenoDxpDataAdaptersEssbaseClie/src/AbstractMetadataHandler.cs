@@ -17,7 +17,7 @@ namespace Elteno.Dxp.Data.Adapters.Essbase.Client
         {
             try
             {
-                OutlineMetadata outlineMetadata = metadataHandle.Root;
+                Cxx.OutlineMetadata outlineMetadata = metadataHandle.Root;
 
                 writer.Write(outlineMetadata.CaseSensitive);
                 // Nulls become empty strings because BinaryWriter.Write(string) throws on null;
@@ -50,7 +50,7 @@ namespace Elteno.Dxp.Data.Adapters.Essbase.Client
                 // Each list is prefixed by its count, which the reader uses to know how many
                 // records follow, so the count must match the number of items enumerated.
                 writer.Write(outlineMetadata.SubstitutionVariablesCount);
-                foreach (SubstitutionVariable substitutionVariable in MetadataHandle.GetSubstitutionVariables(outlineMetadata))
+                foreach (Cxx.SubstitutionVariable substitutionVariable in MetadataHandle.GetSubstitutionVariables(outlineMetadata))
                 {
                     writer.Write(substitutionVariable.ApplicationName ?? string.Empty);
                     writer.Write(substitutionVariable.DatabaseName ?? string.Empty);
@@ -62,17 +62,17 @@ namespace Elteno.Dxp.Data.Adapters.Essbase.Client
                 foreach (var labelHandle in MetadataHandle.GetAccountLabels(outlineMetadata))
                 {
                     writer.Write(labelHandle.Key);
-                    AccountLabel value = labelHandle.Value;
+                    Cxx.AccountLabel value = labelHandle.Value;
                     writer.Write(value.Name ?? string.Empty);
                     writer.Write(value.FullName ?? string.Empty);
                     writer.Write(value.Alias ?? string.Empty);
                     // The parent label is written as a 64-bit integer so the reader can link it to
                     // a label key written earlier in this list.
-                    writer.Write(value.ParentLabel.ToInt64());
+                    writer.Write((long)value.ParentLabel);
                 }
 
                 writer.Write(outlineMetadata.AccountsCount);
-                foreach (AccountMetadata accountMetadata in MetadataHandle.GetAccounts(outlineMetadata))
+                foreach (Cxx.AccountMetadata accountMetadata in MetadataHandle.GetAccounts(outlineMetadata))
                 {
                     writer.Write(accountMetadata.Name ?? string.Empty);
                     writer.Write(accountMetadata.UniqueName ?? string.Empty);
@@ -90,11 +90,11 @@ namespace Elteno.Dxp.Data.Adapters.Essbase.Client
                     writer.Write(accountMetadata.SolveOrder);
                     // Links the account to an account label through the same 64-bit value form as
                     // the label keys.
-                    writer.Write(accountMetadata.EnclosingLabel.ToInt64());
+                    writer.Write((long)accountMetadata.EnclosingLabel);
                 }
 
                 writer.Write(outlineMetadata.DimensionsCount);
-                foreach (DimensionMetadata dimensionMetadata in MetadataHandle.GetDimensions(outlineMetadata))
+                foreach (Cxx.DimensionMetadata dimensionMetadata in MetadataHandle.GetDimensions(outlineMetadata))
                 {
                     writer.Write(dimensionMetadata.Name ?? string.Empty);
                     writer.Write(dimensionMetadata.UniqueName ?? string.Empty);
@@ -121,7 +121,7 @@ namespace Elteno.Dxp.Data.Adapters.Essbase.Client
                     }
 
                     writer.Write(dimensionMetadata.HierarchiesCount);
-                    foreach (HierarchyMetadata hierarchyMetadata in MetadataHandle.GetMultipleHierarchies(dimensionMetadata))
+                    foreach (Cxx.HierarchyMetadata hierarchyMetadata in MetadataHandle.GetMultipleHierarchies(dimensionMetadata))
                     {
                         writer.Write(hierarchyMetadata.Name ?? string.Empty);
                         writer.Write(hierarchyMetadata.UniqueName ?? string.Empty);

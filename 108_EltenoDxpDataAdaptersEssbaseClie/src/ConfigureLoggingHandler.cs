@@ -64,31 +64,31 @@ namespace Elteno.Dxp.Data.Adapters.Essbase.Client
 
         private static bool TryConvertToLogLevel(LogLevelEnum level, out LogLevel cxxLevel)
         {
-            if (level == LogLevelEnum.TRACE)
+            if (level == LogLevelEnum.Trace)
             {
                 cxxLevel = LogLevel.Trace;
             }
-            else if (level == LogLevelEnum.DEBUG)
+            else if (level == LogLevelEnum.Debug)
             {
                 cxxLevel = LogLevel.Debug;
             }
-            else if (level == LogLevelEnum.INFO)
+            else if (level == LogLevelEnum.Info)
             {
                 cxxLevel = LogLevel.Info;
             }
-            else if (level == LogLevelEnum.WARN)
+            else if (level == LogLevelEnum.Warning)
             {
                 cxxLevel = LogLevel.Warning;
             }
-            else if (level == LogLevelEnum.ERROR)
+            else if (level == LogLevelEnum.Error)
             {
                 cxxLevel = LogLevel.Error;
             }
-            else if (level == LogLevelEnum.FATAL)
+            else if (level == LogLevelEnum.Fatal)
             {
                 cxxLevel = LogLevel.Fatal;
             }
-            else if (level == LogLevelEnum.OFF)
+            else if (level == LogLevelEnum.Off)
             {
                 cxxLevel = LogLevel.Off;
             }

@@ -78,12 +78,12 @@ namespace Elteno.Dxp.Data.Adapters.Essbase.Client
         {
             try
             {
-                MdxQueryResult result = queryResultHandle.QueryResult;
+                Cxx.MdxQueryResult result = queryResultHandle.QueryResult;
                 writer.Write(result.MembersCount);
                 foreach (var member in MdxQueryResultHandle.GetMembers(result))
                 {
                     writer.Write(member.Key);
-                    MdxMember value = member.Value;
+                    Cxx.MdxMember value = member.Value;
                     writer.Write(value.Name ?? string.Empty);
                     writer.Write(value.QualifiedName ?? string.Empty);
                     writer.Write(value.AliasName ?? string.Empty);
@@ -97,7 +97,7 @@ namespace Elteno.Dxp.Data.Adapters.Essbase.Client
                     writer.Write(value.SolveOrder);
                     // Members are written with their keys, so parents and the tuple entries below
                     // refer to them as 64-bit values.
-                    writer.Write(value.Parent.ToInt64());
+                    writer.Write((long)value.Parent);
                     writer.Write(value.PropertiesCount);
                     foreach (var prop in MdxQueryResultHandle.GetProperties(value))
                     {

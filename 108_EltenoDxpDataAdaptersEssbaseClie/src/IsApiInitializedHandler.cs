@@ -18,7 +18,7 @@ namespace Elteno.Dxp.Data.Adapters.Essbase.Client
         [SuppressMessage("Microsoft.Globalization", "CA1303:Do not pass literals as localized parameters", MessageId = "Elteno.Dxp.Data.Adapters.Essbase.Client.Log.Logger.Error(System.String,System.Exception)", Justification = "Logging message do require localization")]
         internal override Response Run()
         {
-            BoolResponse response;
+            Response response;
             if (initialized)
             {
                 response = new TrueResponse();

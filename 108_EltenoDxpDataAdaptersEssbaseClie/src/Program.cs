@@ -437,7 +437,7 @@ namespace Elteno.Dxp.Data.Adapters.Essbase.Client
 					level = LogLevelEnum.Info;
 					break;
 				case LogLevel.Warning:
-					level = LogLevelEnum.Warn;
+					level = LogLevelEnum.Warning;
 					break;
 				case LogLevel.Error:
 					level = LogLevelEnum.Error;

@@ -67,6 +67,29 @@ namespace Composite.Data.Common
 
 		public const byte ZIGZAG_STRING_NULLABLE = 115;
 
+		// Codes of the row stream that WireDecoder reads. Where a code names a kind of value that
+		// already has a code above, it shares that code, so that what WireEncoder writes reads back.
+		public const byte START_ROW = ROW;
+		public const byte START_ROW2 = ROW2;
+		public const byte CHARACTER = CHAR;
+		public const byte DECIMAL = BIG_DECIMAL;
+		public const byte DECIMAL_LONG = BIG_DECIMAL_LONG;
+		public const byte CURSOR = CURSOR_ID;
+		public const byte BYTEARRAY = BINARY;
+		public const byte LARGEARRAY = ARRAY;
+		public const byte NUMERIC = 70;
+		public const byte DATETIME = 71;
+		public const byte SINGLE_TIMESTAMP = 72;
+		public const byte SINGLE_DATE = 73;
+		public const byte BINARY_TIMESTAMP = 74;
+		public const byte WIDE_TIMESTAMP = 75;
+		public const byte WIDE_TIME = 76;
+		public const byte WIDE_DATE = 77;
+		public const byte QNAME = 78;
+		public const byte ZIGZAG_ARRAY = 79;
+		public const byte HUGESTRING = 80;
+		public const byte ASCII = 81;
+
 		public static String toString(byte tc)
 		{
 

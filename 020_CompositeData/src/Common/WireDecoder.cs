@@ -10,7 +10,7 @@ namespace Composite.Data.Common
 {
     internal class WireDecoder
     {
-        private static readonly ADOnet.driver.ADONetMessages rb = ResourceBundle.getBundle("cs.ADONet.driver.resources.ADONetMessages");
+        private static readonly ADONetMessages rb = ResourceBundle.getBundle("cs.ADONet.driver.resources.ADONetMessages");
 
         protected const int DBUF_SIZE = 16000;
         private const int MAX_COMMAND_LENGTH = 24;
@@ -100,7 +100,7 @@ namespace Composite.Data.Common
             get { return connection; }
         }
 
-        protected static ADOnet.driver.ADONetMessages Messages
+        protected static ADONetMessages Messages
         {
             get { return rb; }
         }
@@ -212,25 +212,25 @@ namespace Composite.Data.Common
                 if (r == -1)
                 {
                     IllegalStateException ex = new IllegalStateException(
-                        rb.msg(ADOnet.driver.ADONetMessageKeysFields.PosssibleProtocolCorruption, ToString()));
+                        rb.msg(ADONetMessageKeysFields.PosssibleProtocolCorruption, ToString()));
                     connection.registerForClose(ex);
                 }
             }
             catch (IOException e)
             {
-                IOException wrappedEx = new IOException(rb.msg(ADOnet.driver.ADONetMessageKeysFields.FailedCommuniateWithServer, connection.getHost()), e);
+                IOException wrappedEx = new IOException(rb.msg(ADONetMessageKeysFields.FailedCommuniateWithServer, connection.getHost()), e);
                 if (logger.IsDebugEnabled)
                 {
-                    logger.error(rb.msg(ADOnet.driver.ADONetMessageKeysFields.FailedCommuniateWithServer, connection.getHost()), wrappedEx);
+                    logger.error(rb.msg(ADONetMessageKeysFields.FailedCommuniateWithServer, connection.getHost()), wrappedEx);
                 }
                 connection.registerForClose(wrappedEx);
             }
             catch (Exception e)
             {
-                Exception wrappedEx = new Exception(rb.msg(ADOnet.driver.ADONetMessageKeysFields.ProtocolErrorCommuniateWithServer, connection.getHost()), e);
+                Exception wrappedEx = new Exception(rb.msg(ADONetMessageKeysFields.ProtocolErrorCommuniateWithServer, connection.getHost()), e);
                 if (logger.IsDebugEnabled)
                 {
-                    logger.error(rb.msg(ADOnet.driver.ADONetMessageKeysFields.ProtocolErrorCommuniateWithServer, connection.getHost()), wrappedEx);
+                    logger.error(rb.msg(ADONetMessageKeysFields.ProtocolErrorCommuniateWithServer, connection.getHost()), wrappedEx);
                 }
                 connection.registerForClose(wrappedEx);
             }
@@ -265,7 +265,7 @@ namespace Composite.Data.Common
                     return;
                 }
 
-                if (ftype == ADOnet.TypeCodes.END)
+                if (ftype == TypeCodes.END)
                 {
                     logger.debug("< END");
                     if (readingRow)
@@ -331,7 +331,7 @@ namespace Composite.Data.Common
                     {
                         if (!commandSet.Contains(cmdbuf.ToString()))
                         {
-                            String message = rb.msg(ADOnet.driver.ADONetMessageKeysFields.BadCommand, cmdbuf.ToString());
+                            String message = rb.msg(ADONetMessageKeysFields.BadCommand, cmdbuf.ToString());
                             connection.commandError(message);
 
                             IllegalStateException ex = new IllegalStateException(message);
@@ -360,7 +360,7 @@ namespace Composite.Data.Common
                 cmdbuf.Append(c);
                 if (cmdbuf.Length > MAX_COMMAND_LINE_LENGTH)
                 {
-                    String message = rb.msg(ADOnet.driver.ADONetMessageKeysFields.CommandTooLong);
+                    String message = rb.msg(ADONetMessageKeysFields.CommandTooLong);
                     connection.commandError(message);
 
                     IllegalStateException ex = new IllegalStateException(message);
@@ -389,14 +389,14 @@ namespace Composite.Data.Common
             {
                 if (!bb.hasRemaining()) return;
                 this.ftype = bb.get();
-                if (ftype == ADOnet.TypeCodes.START_ROW || ftype == ADOnet.TypeCodes.START_ROW2) 
+                if (ftype == TypeCodes.START_ROW || ftype == TypeCodes.START_ROW2) 
                 {
                     if (readingRow)
                     {
                         rows.Add(fields.ToArray());
                         fields.Clear();
                     }
-                    this.isRow2 = ftype == ADOnet.TypeCodes.START_ROW2;
+                    this.isRow2 = ftype == TypeCodes.START_ROW2;
                     this.row2index = 0;
 
                     readingRow = true;
@@ -448,21 +448,21 @@ namespace Composite.Data.Common
                 this.fields.Add(fv);
                 if (logger.IsDebugEnabled)
                 {
-                    logger.debug("< field " + ADOnet.TypeCodes.toString(this.ftype) + " " + fv);
+                    logger.debug("< field " + TypeCodes.toString(this.ftype) + " " + fv);
                 }
                 ftype = 0; // Reset, so that the next field type will be read
             }
             else
             {
                 // Variable-length field
-                if (this.ftype == ADOnet.TypeCodes.LARGEARRAY)
+                if (this.ftype == TypeCodes.LARGEARRAY)
                 {
                     if (bb.remaining() < 5) // ftype + flen
                     {
                         return;
                     }
                     ftype = bb.get();
-                    if (ftype == ADOnet.TypeCodes.BINARY_TIMESTAMP || ftype == ADOnet.TypeCodes.WIDE_TIME || ftype == ADOnet.TypeCodes.WIDE_DATE || ftype == ADOnet.TypeCodes.WIDE_TIMESTAMP)
+                    if (ftype == TypeCodes.BINARY_TIMESTAMP || ftype == TypeCodes.WIDE_TIME || ftype == TypeCodes.WIDE_DATE || ftype == TypeCodes.WIDE_TIMESTAMP)
                     {
                         flen = bb.get();
                     }
@@ -475,12 +475,12 @@ namespace Composite.Data.Common
                 }
                 else
                 {
-                    if (this.ftype == ADOnet.TypeCodes.BINARY_TIMESTAMP || ftype == ADOnet.TypeCodes.WIDE_TIME || ftype == ADOnet.TypeCodes.WIDE_DATE || ftype == ADOnet.TypeCodes.WIDE_TIMESTAMP)
+                    if (this.ftype == TypeCodes.BINARY_TIMESTAMP || ftype == TypeCodes.WIDE_TIME || ftype == TypeCodes.WIDE_DATE || ftype == TypeCodes.WIDE_TIMESTAMP)
                     {
                         if (!bb.hasRemaining()) return;
                         flen = bb.get();
                     }
-                    else if (this.ftype == ADOnet.TypeCodes.ZIGZAG_ARRAY) 
+                    else if (this.ftype == TypeCodes.ZIGZAG_ARRAY) 
                     {
                         bb.mark();
                         
@@ -494,7 +494,7 @@ namespace Composite.Data.Common
                             return;
                         }
                     }
-                    else if (this.ftype == ADOnet.TypeCodes.HUGESTRING) 
+                    else if (this.ftype == TypeCodes.HUGESTRING) 
                     {
                         bb.mark();
                         
@@ -527,15 +527,15 @@ namespace Composite.Data.Common
         private void checkFieldLength()
         {
             bool validLength = flen >= 0
-                || (ftype == ADOnet.TypeCodes.HUGESTRING && (flen == -3 || flen == -4));
-            if (ftype == ADOnet.TypeCodes.BINARY_TIMESTAMP && flen < 7)
+                || (ftype == TypeCodes.HUGESTRING && (flen == -3 || flen == -4));
+            if (ftype == TypeCodes.BINARY_TIMESTAMP && flen < 7)
             {
                 validLength = false;
             }
             if (!validLength)
             {
                 throw new IllegalStateException(
-                    rb.msg(ADOnet.driver.ADONetMessageKeysFields.PosssibleProtocolCorruption, ToString()));
+                    rb.msg(ADONetMessageKeysFields.PosssibleProtocolCorruption, ToString()));
             }
         }
 
@@ -552,7 +552,7 @@ namespace Composite.Data.Common
                 fields.Add(v);
                 if (logger.IsDebugEnabled)
                 {
-                    logger.debug("< field " + ADOnet.TypeCodes.toString(ftype)
+                    logger.debug("< field " + TypeCodes.toString(ftype)
                         + (isPrimitiveType(ftype) ? "[]" : "")
                         + " " + v);
                 }
@@ -572,7 +572,7 @@ namespace Composite.Data.Common
                 fields.Add(v);
                 if (logger.IsDebugEnabled)
                 {
-                    logger.debug("< largefield " + ADOnet.TypeCodes.toString(ftype)
+                    logger.debug("< largefield " + TypeCodes.toString(ftype)
                         + (isPrimitiveType(ftype) ? "[]" : "")
                         + " " + v);
                 }
@@ -731,57 +731,57 @@ namespace Composite.Data.Common
         {
             switch (ftype)
             {
-                case ADOnet.TypeCodes.BYTE:
-                case ADOnet.TypeCodes.SHORT:
-                case ADOnet.TypeCodes.INT:
-                case ADOnet.TypeCodes.LONG:
-                case ADOnet.TypeCodes.FLOAT:
-                case ADOnet.TypeCodes.DOUBLE:
-                case ADOnet.TypeCodes.BOOLEAN:
-                case ADOnet.TypeCodes.CHARACTER:
-                case ADOnet.TypeCodes.DECIMAL:
-                case ADOnet.TypeCodes.DECIMAL_LONG:
-                case ADOnet.TypeCodes.DATETIME:
-                case ADOnet.TypeCodes.SINGLE_TIMESTAMP:
-                case ADOnet.TypeCodes.SINGLE_DATE:
-                case ADOnet.TypeCodes.NULL:
-                case ADOnet.TypeCodes.ZIGZAG_INT:
-                case ADOnet.TypeCodes.ZIGZAG_SHORT:
-                case ADOnet.TypeCodes.ZIGZAG_LONG:
+                case TypeCodes.BYTE:
+                case TypeCodes.SHORT:
+                case TypeCodes.INT:
+                case TypeCodes.LONG:
+                case TypeCodes.FLOAT:
+                case TypeCodes.DOUBLE:
+                case TypeCodes.BOOLEAN:
+                case TypeCodes.CHARACTER:
+                case TypeCodes.DECIMAL:
+                case TypeCodes.DECIMAL_LONG:
+                case TypeCodes.DATETIME:
+                case TypeCodes.SINGLE_TIMESTAMP:
+                case TypeCodes.SINGLE_DATE:
+                case TypeCodes.NULL:
+                case TypeCodes.ZIGZAG_INT:
+                case TypeCodes.ZIGZAG_SHORT:
+                case TypeCodes.ZIGZAG_LONG:
                     return true;
-                case ADOnet.TypeCodes.DATE:
-                case ADOnet.TypeCodes.TIME:
-                case ADOnet.TypeCodes.TIMESTAMP:
+                case TypeCodes.DATE:
+                case TypeCodes.TIME:
+                case TypeCodes.TIMESTAMP:
                     return !stringDateDecoding;
-                case ADOnet.TypeCodes.STRING:
-                case ADOnet.TypeCodes.NUMERIC:
-                case ADOnet.TypeCodes.BINARY_TIMESTAMP:
-                case ADOnet.TypeCodes.WIDE_TIMESTAMP:
-                case ADOnet.TypeCodes.WIDE_TIME:
-                case ADOnet.TypeCodes.WIDE_DATE:
-                case ADOnet.TypeCodes.LARGEARRAY:
-                case ADOnet.TypeCodes.BYTEARRAY:
-                case ADOnet.TypeCodes.CURSOR:
-                case ADOnet.TypeCodes.BLOB:
-                case ADOnet.TypeCodes.QNAME:
-                case ADOnet.TypeCodes.ZIGZAG_ARRAY:
-                case ADOnet.TypeCodes.INTERVAL_YEAR:
-                case ADOnet.TypeCodes.INTERVAL_MONTH:
-                case ADOnet.TypeCodes.INTERVAL_DAY:
-                case ADOnet.TypeCodes.INTERVAL_HOUR:
-                case ADOnet.TypeCodes.INTERVAL_MINUTE:
-                case ADOnet.TypeCodes.INTERVAL_SECOND:
-                case ADOnet.TypeCodes.INTERVAL_YEAR_TO_MONTH:
-                case ADOnet.TypeCodes.INTERVAL_DAY_TO_HOUR:
-                case ADOnet.TypeCodes.INTERVAL_DAY_TO_MINUTE:
-                case ADOnet.TypeCodes.INTERVAL_DAY_TO_SECOND:
-                case ADOnet.TypeCodes.INTERVAL_HOUR_TO_MINUTE:
-                case ADOnet.TypeCodes.INTERVAL_HOUR_TO_SECOND:
-                case ADOnet.TypeCodes.INTERVAL_MINUTE_TO_SECOND:
-                case ADOnet.TypeCodes.HUGESTRING:
+                case TypeCodes.STRING:
+                case TypeCodes.NUMERIC:
+                case TypeCodes.BINARY_TIMESTAMP:
+                case TypeCodes.WIDE_TIMESTAMP:
+                case TypeCodes.WIDE_TIME:
+                case TypeCodes.WIDE_DATE:
+                case TypeCodes.LARGEARRAY:
+                case TypeCodes.BYTEARRAY:
+                case TypeCodes.CURSOR:
+                case TypeCodes.BLOB:
+                case TypeCodes.QNAME:
+                case TypeCodes.ZIGZAG_ARRAY:
+                case TypeCodes.INTERVAL_YEAR:
+                case TypeCodes.INTERVAL_MONTH:
+                case TypeCodes.INTERVAL_DAY:
+                case TypeCodes.INTERVAL_HOUR:
+                case TypeCodes.INTERVAL_MINUTE:
+                case TypeCodes.INTERVAL_SECOND:
+                case TypeCodes.INTERVAL_YEAR_TO_MONTH:
+                case TypeCodes.INTERVAL_DAY_TO_HOUR:
+                case TypeCodes.INTERVAL_DAY_TO_MINUTE:
+                case TypeCodes.INTERVAL_DAY_TO_SECOND:
+                case TypeCodes.INTERVAL_HOUR_TO_MINUTE:
+                case TypeCodes.INTERVAL_HOUR_TO_SECOND:
+                case TypeCodes.INTERVAL_MINUTE_TO_SECOND:
+                case TypeCodes.HUGESTRING:
                     return false;
                 default:
-                    throw new IllegalArgumentException(rb.msg(ADOnet.driver.ADONetMessageKeysFields.TypeCoderMismatch,
+                    throw new IllegalArgumentException(rb.msg(ADONetMessageKeysFields.TypeCoderMismatch,
                                   "WireDecoder.isPrimitiveType", ftype.ToString(), ToString()));
             }
         }
@@ -792,38 +792,38 @@ namespace Composite.Data.Common
 
             switch (ftype)
             {
-                case ADOnet.TypeCodes.NULL:
+                case TypeCodes.NULL:
                     columnSize = 0;
                     break;
-                case ADOnet.TypeCodes.BYTE:
-                case ADOnet.TypeCodes.BOOLEAN:
+                case TypeCodes.BYTE:
+                case TypeCodes.BOOLEAN:
                     columnSize = flen;
                     break;
-                case ADOnet.TypeCodes.SHORT:
-                case ADOnet.TypeCodes.CHARACTER:
+                case TypeCodes.SHORT:
+                case TypeCodes.CHARACTER:
                     columnSize = checked(2 * flen);
                     break;
-                case ADOnet.TypeCodes.INT:
-                case ADOnet.TypeCodes.FLOAT:
-                case ADOnet.TypeCodes.DECIMAL:
+                case TypeCodes.INT:
+                case TypeCodes.FLOAT:
+                case TypeCodes.DECIMAL:
                     columnSize = checked(4 * flen);
                     break;
-                case ADOnet.TypeCodes.LONG:
-                case ADOnet.TypeCodes.DOUBLE:
-                case ADOnet.TypeCodes.DECIMAL_LONG:
-                case ADOnet.TypeCodes.DATETIME:
-                case ADOnet.TypeCodes.SINGLE_TIMESTAMP:
-                case ADOnet.TypeCodes.SINGLE_DATE:
+                case TypeCodes.LONG:
+                case TypeCodes.DOUBLE:
+                case TypeCodes.DECIMAL_LONG:
+                case TypeCodes.DATETIME:
+                case TypeCodes.SINGLE_TIMESTAMP:
+                case TypeCodes.SINGLE_DATE:
                     columnSize = checked(8 * flen);
                     break;
-                case ADOnet.TypeCodes.ZIGZAG_INT:
-                case ADOnet.TypeCodes.ZIGZAG_SHORT:
-                case ADOnet.TypeCodes.ZIGZAG_LONG:
+                case TypeCodes.ZIGZAG_INT:
+                case TypeCodes.ZIGZAG_SHORT:
+                case TypeCodes.ZIGZAG_LONG:
                     columnSize = flen;
                     break;
-                case ADOnet.TypeCodes.DATE:
-                case ADOnet.TypeCodes.TIME:
-                case ADOnet.TypeCodes.TIMESTAMP:
+                case TypeCodes.DATE:
+                case TypeCodes.TIME:
+                case TypeCodes.TIMESTAMP:
                     if (this.stringDateDecoding)
                     {
                         columnSize = checked(flen + 1); // Null terminator
@@ -831,35 +831,35 @@ namespace Composite.Data.Common
                     else
                     {
                         columnSize = checked(8 * flen);
-                        if (this.enableNanosecond && ftype == ADOnet.TypeCodes.TIMESTAMP)
+                        if (this.enableNanosecond && ftype == TypeCodes.TIMESTAMP)
                         {
                             columnSize = checked(columnSize + 4);
                         }
                     }
                     break;
-                case ADOnet.TypeCodes.STRING:
-                case ADOnet.TypeCodes.NUMERIC:
-                case ADOnet.TypeCodes.CURSOR:
-                case ADOnet.TypeCodes.QNAME:
-                case ADOnet.TypeCodes.ZIGZAG_ARRAY:
-                case ADOnet.TypeCodes.INTERVAL_MONTH:
-                case ADOnet.TypeCodes.INTERVAL_DAY:
-                case ADOnet.TypeCodes.INTERVAL_HOUR:
-                case ADOnet.TypeCodes.INTERVAL_MINUTE:
-                case ADOnet.TypeCodes.INTERVAL_SECOND:
-                case ADOnet.TypeCodes.INTERVAL_YEAR_TO_MONTH:
-                case ADOnet.TypeCodes.INTERVAL_DAY_TO_HOUR:
-                case ADOnet.TypeCodes.INTERVAL_DAY_TO_MINUTE:
-                case ADOnet.TypeCodes.INTERVAL_DAY_TO_SECOND:
-                case ADOnet.TypeCodes.INTERVAL_HOUR_TO_MINUTE:
-                case ADOnet.TypeCodes.INTERVAL_HOUR_TO_SECOND:
-                case ADOnet.TypeCodes.INTERVAL_MINUTE_TO_SECOND:
+                case TypeCodes.STRING:
+                case TypeCodes.NUMERIC:
+                case TypeCodes.CURSOR:
+                case TypeCodes.QNAME:
+                case TypeCodes.ZIGZAG_ARRAY:
+                case TypeCodes.INTERVAL_MONTH:
+                case TypeCodes.INTERVAL_DAY:
+                case TypeCodes.INTERVAL_HOUR:
+                case TypeCodes.INTERVAL_MINUTE:
+                case TypeCodes.INTERVAL_SECOND:
+                case TypeCodes.INTERVAL_YEAR_TO_MONTH:
+                case TypeCodes.INTERVAL_DAY_TO_HOUR:
+                case TypeCodes.INTERVAL_DAY_TO_MINUTE:
+                case TypeCodes.INTERVAL_DAY_TO_SECOND:
+                case TypeCodes.INTERVAL_HOUR_TO_MINUTE:
+                case TypeCodes.INTERVAL_HOUR_TO_SECOND:
+                case TypeCodes.INTERVAL_MINUTE_TO_SECOND:
                     columnSize = checked(flen + (terminateUTF ? 1 : 0)); // Null terminator
                     break;
-                case ADOnet.TypeCodes.ASCII:
+                case TypeCodes.ASCII:
                     columnSize = checked(flen + 1); // Null terminator
                     break;
-                case ADOnet.TypeCodes.HUGESTRING:
+                case TypeCodes.HUGESTRING:
                     {
                         if (flen == -3 || flen == -4)
                         {
@@ -868,16 +868,16 @@ namespace Composite.Data.Common
                         columnSize = checked(flen + (terminateUTF ? 1 : 0)); // Null terminator
                         break;
                     }
-                case ADOnet.TypeCodes.BINARY_TIMESTAMP:
-                case ADOnet.TypeCodes.WIDE_TIMESTAMP:
-                case ADOnet.TypeCodes.WIDE_TIME:
-                case ADOnet.TypeCodes.WIDE_DATE:
-                case ADOnet.TypeCodes.BYTEARRAY:
-                case ADOnet.TypeCodes.BLOB:
+                case TypeCodes.BINARY_TIMESTAMP:
+                case TypeCodes.WIDE_TIMESTAMP:
+                case TypeCodes.WIDE_TIME:
+                case TypeCodes.WIDE_DATE:
+                case TypeCodes.BYTEARRAY:
+                case TypeCodes.BLOB:
                     columnSize = flen;
                     break;
                 default:
-                    throw new IllegalArgumentException(rb.msg(ADOnet.driver.ADONetMessageKeysFields.TypeCoderMismatch,
+                    throw new IllegalArgumentException(rb.msg(ADONetMessageKeysFields.TypeCoderMismatch,
                                   "WireDecoder.getPackedSize", ftype.ToString(), ToString()));
             }
             return columnSize;
@@ -888,61 +888,61 @@ namespace Composite.Data.Common
             Object o = null;
             switch (ftype)
             {
-                case ADOnet.TypeCodes.NULL:
+                case TypeCodes.NULL:
                     o = DBNull.Value;
                     break;
-                case ADOnet.TypeCodes.BYTE:
+                case TypeCodes.BYTE:
                     o = dbuf.get();
                     break;
-                case ADOnet.TypeCodes.SHORT:
+                case TypeCodes.SHORT:
                     o = dbuf.getShort();
                     break;
-                case ADOnet.TypeCodes.INT:
+                case TypeCodes.INT:
                     o = dbuf.getInt();
                     break;
-                case ADOnet.TypeCodes.FLOAT:
+                case TypeCodes.FLOAT:
                     o = dbuf.getFloat();
                     break;
-                case ADOnet.TypeCodes.BOOLEAN:
+                case TypeCodes.BOOLEAN:
                     o = dbuf.get() != 0;
                     break;
 
-                case ADOnet.TypeCodes.LONG:
+                case TypeCodes.LONG:
                     o = dbuf.getLong();
                     break;
-                case ADOnet.TypeCodes.DOUBLE:
+                case TypeCodes.DOUBLE:
                     o = dbuf.getDouble();
                     break;
 
-                case ADOnet.TypeCodes.CHARACTER:
+                case TypeCodes.CHARACTER:
                     o = dbuf.getChar();
                     break;
-                case ADOnet.TypeCodes.DECIMAL:
+                case TypeCodes.DECIMAL:
                     o = (decimal)dbuf.getInt() * new decimal(1, 0, 0, false, 4);
                     break;
-                case ADOnet.TypeCodes.DECIMAL_LONG:
+                case TypeCodes.DECIMAL_LONG:
                     o = (decimal)dbuf.getLong() * new decimal(1, 0, 0, false, 4);
                     break;
 
-                case ADOnet.TypeCodes.DATE:
+                case TypeCodes.DATE:
                     o = readDateTime(dbuf);
                     break;
-                case ADOnet.TypeCodes.TIME:
+                case TypeCodes.TIME:
                     o = new TimeSpan(readDateTime(dbuf).Ticks % TimeSpan.TicksPerDay);
                     break;
-                case ADOnet.TypeCodes.TIMESTAMP:
+                case TypeCodes.TIMESTAMP:
                     o = this.enableNanosecond ? (Object)readDateTimeWithNanos(dbuf) : readDateTime(dbuf);
                     break;
-                case ADOnet.TypeCodes.ZIGZAG_SHORT:
+                case TypeCodes.ZIGZAG_SHORT:
                     o = (short)readZigZagInt(dbuf);
                     break;
-                case ADOnet.TypeCodes.ZIGZAG_INT:
+                case TypeCodes.ZIGZAG_INT:
                     o = readZigZagInt(dbuf);
                     break;
-                case ADOnet.TypeCodes.ZIGZAG_LONG:
+                case TypeCodes.ZIGZAG_LONG:
                     o = readZigZagLong(dbuf);
                     break;
-                case ADOnet.TypeCodes.SINGLE_DATE:
+                case TypeCodes.SINGLE_DATE:
                     {
                         int c = dbuf.getInt() + 1;
                         dbuf.getInt(); // time is ignored
@@ -953,7 +953,7 @@ namespace Composite.Data.Common
                         o = ds;
                     }
                     break;
-                case ADOnet.TypeCodes.SINGLE_TIMESTAMP:
+                case TypeCodes.SINGLE_TIMESTAMP:
                     {
                         dbuf.getInt(); // date is ignored
                         int millis = (dbuf.getInt() * 10 + 1) / 3;
@@ -964,7 +964,7 @@ namespace Composite.Data.Common
                         o = dt;
                     }
                     break;
-                case ADOnet.TypeCodes.DATETIME:
+                case TypeCodes.DATETIME:
                     {
                         int days = dbuf.getInt() + 1;
                         int millis = (dbuf.getInt() * 10 + 1) / 3;
@@ -978,7 +978,7 @@ namespace Composite.Data.Common
                     }
                     break;
                 default:
-                    throw new IllegalArgumentException(rb.msg(ADOnet.driver.ADONetMessageKeysFields.TypeCoderMismatch,
+                    throw new IllegalArgumentException(rb.msg(ADONetMessageKeysFields.TypeCoderMismatch,
                                   "WireDecoder.readPrimitiveField", ftype.ToString(), ToString()));
             }
             return o;
@@ -989,7 +989,7 @@ namespace Composite.Data.Common
             Object o;
             switch (ftype)
             {
-                case ADOnet.TypeCodes.BYTE:
+                case TypeCodes.BYTE:
                 {
                     byte[] d = new byte[flen];
                     bytebuf.get(d, 0, flen);
@@ -997,7 +997,7 @@ namespace Composite.Data.Common
                 }
                 break;
 
-                case ADOnet.TypeCodes.SHORT:
+                case TypeCodes.SHORT:
                 {
                     short[] d = new short[flen];
                     for (int i = 0; i < flen; i++)
@@ -1007,7 +1007,7 @@ namespace Composite.Data.Common
                     o = d;
                 }
                 break;
-                case ADOnet.TypeCodes.INT:
+                case TypeCodes.INT:
                 {
                     int[] d = new int[flen];
                     for (int i = 0; i < flen; i++)
@@ -1017,7 +1017,7 @@ namespace Composite.Data.Common
                     o = d;
                 }
                 break;
-                case ADOnet.TypeCodes.FLOAT:
+                case TypeCodes.FLOAT:
                 {
                     float[] d = new float[flen];
                     for (int i = 0; i < flen; i++)
@@ -1027,7 +1027,7 @@ namespace Composite.Data.Common
                     o = d;
                 }
                 break;
-                case ADOnet.TypeCodes.BOOLEAN:
+                case TypeCodes.BOOLEAN:
                 {
                     bool[] d = new bool[flen];
                     for (int i = 0; i < flen; i++)
@@ -1037,7 +1037,7 @@ namespace Composite.Data.Common
                     o = d;
                 }
                 break;
-                case ADOnet.TypeCodes.CHARACTER:
+                case TypeCodes.CHARACTER:
                 {
                     char[] d = new char[flen];
                     for (int i = 0; i < flen; i++)
@@ -1047,7 +1047,7 @@ namespace Composite.Data.Common
                     o = d;
                 }
                 break;
-                case ADOnet.TypeCodes.LONG:
+                case TypeCodes.LONG:
                 {
                     long[] d = new long[flen];
                     for (int i = 0; i < flen; i++)
@@ -1057,7 +1057,7 @@ namespace Composite.Data.Common
                     o = d;
                 }
                 break;
-                case ADOnet.TypeCodes.DOUBLE:
+                case TypeCodes.DOUBLE:
                 {
                     double[] d = new double[flen];
                     for (int i = 0; i < flen; i++)
@@ -1067,7 +1067,7 @@ namespace Composite.Data.Common
                     o = d;
                 }
                 break;
-                case ADOnet.TypeCodes.DATE:
+                case TypeCodes.DATE:
                 {
                     if (stringDateDecoding)
                     {
@@ -1084,7 +1084,7 @@ namespace Composite.Data.Common
                     }
                 }
                 break;
-                case ADOnet.TypeCodes.TIMESTAMP:
+                case TypeCodes.TIMESTAMP:
                 {
                     if (stringDateDecoding)
                     {
@@ -1112,7 +1112,7 @@ namespace Composite.Data.Common
                     }
                 }
                 break;
-                case ADOnet.TypeCodes.TIME:
+                case TypeCodes.TIME:
                 {
                     if (stringDateDecoding)
                     {
@@ -1139,7 +1139,7 @@ namespace Composite.Data.Common
                     }
                 }
                 break;
-                case ADOnet.TypeCodes.WIDE_DATE:
+                case TypeCodes.WIDE_DATE:
                 {
                     char[] cArray = new char[flen / 2];
                     var bytes = new byte[flen];
@@ -1170,7 +1170,7 @@ namespace Composite.Data.Common
                     }
                 }
                 break;
-                case ADOnet.TypeCodes.WIDE_TIMESTAMP:
+                case TypeCodes.WIDE_TIMESTAMP:
                     {
                         char[] cArray = new char[flen / 2];
                     var bytes = new byte[flen];
@@ -1194,7 +1194,7 @@ namespace Composite.Data.Common
                         }
                     }
                     break;
-                case ADOnet.TypeCodes.WIDE_TIME:
+                case TypeCodes.WIDE_TIME:
                     {
                         char[] cArray = new char[flen / 2];
                     var bytes = new byte[flen];
@@ -1222,7 +1222,7 @@ namespace Composite.Data.Common
                         }
                     }
                     break;
-                case ADOnet.TypeCodes.BINARY_TIMESTAMP:
+                case TypeCodes.BINARY_TIMESTAMP:
                 {
                     var bytes = bytebuf.array();
                     var start = bytebuf.position();
@@ -1245,7 +1245,7 @@ namespace Composite.Data.Common
                     bytebuf.position(start + flen);
                     break;
                 }
-                case ADOnet.TypeCodes.NUMERIC:
+                case TypeCodes.NUMERIC:
                 {
                     var str = readUTF(flen, bytebuf, this.terminateUTF);
                     decimal result;
@@ -1267,14 +1267,14 @@ namespace Composite.Data.Common
                 }
                     break;
 
-                case ADOnet.TypeCodes.STRING:
-                case ADOnet.TypeCodes.ZIGZAG_ARRAY:
-                case ADOnet.TypeCodes.QNAME:
+                case TypeCodes.STRING:
+                case TypeCodes.ZIGZAG_ARRAY:
+                case TypeCodes.QNAME:
                 {
                         o = readUTF(flen, bytebuf, this.terminateUTF);
                 }
                 break;
-                case ADOnet.TypeCodes.HUGESTRING:
+                case TypeCodes.HUGESTRING:
                     {
                         if (flen == -3)
                         {
@@ -1290,40 +1290,40 @@ namespace Composite.Data.Common
                         }
                     }
                     break;
-                case ADOnet.TypeCodes.CURSOR:
+                case TypeCodes.CURSOR:
                     o = new CursorId(readUTF(flen, bytebuf, this.terminateUTF));
                     break;
-                case ADOnet.TypeCodes.BYTEARRAY:
+                case TypeCodes.BYTEARRAY:
                     {
                         var bytes = new byte[flen];
                         bytebuf.get(bytes, 0, bytes.Length);
                         o = bytes;
                     }
                     break;
-                case ADOnet.TypeCodes.BLOB:
+                case TypeCodes.BLOB:
                     {
                         var bytes = new byte[flen];
                         bytebuf.get(bytes, 0, bytes.Length);
                         o = bytes;
                     }
                     break;
-                case ADOnet.TypeCodes.INTERVAL_YEAR:
-                case ADOnet.TypeCodes.INTERVAL_MONTH:
-                case ADOnet.TypeCodes.INTERVAL_DAY:
-                case ADOnet.TypeCodes.INTERVAL_HOUR:
-                case ADOnet.TypeCodes.INTERVAL_MINUTE:
-                case ADOnet.TypeCodes.INTERVAL_SECOND:
-                case ADOnet.TypeCodes.INTERVAL_YEAR_TO_MONTH:
-                case ADOnet.TypeCodes.INTERVAL_DAY_TO_HOUR:
-                case ADOnet.TypeCodes.INTERVAL_DAY_TO_MINUTE:
-                case ADOnet.TypeCodes.INTERVAL_DAY_TO_SECOND:
-                case ADOnet.TypeCodes.INTERVAL_HOUR_TO_MINUTE:
-                case ADOnet.TypeCodes.INTERVAL_HOUR_TO_SECOND:
-                case ADOnet.TypeCodes.INTERVAL_MINUTE_TO_SECOND:
+                case TypeCodes.INTERVAL_YEAR:
+                case TypeCodes.INTERVAL_MONTH:
+                case TypeCodes.INTERVAL_DAY:
+                case TypeCodes.INTERVAL_HOUR:
+                case TypeCodes.INTERVAL_MINUTE:
+                case TypeCodes.INTERVAL_SECOND:
+                case TypeCodes.INTERVAL_YEAR_TO_MONTH:
+                case TypeCodes.INTERVAL_DAY_TO_HOUR:
+                case TypeCodes.INTERVAL_DAY_TO_MINUTE:
+                case TypeCodes.INTERVAL_DAY_TO_SECOND:
+                case TypeCodes.INTERVAL_HOUR_TO_MINUTE:
+                case TypeCodes.INTERVAL_HOUR_TO_SECOND:
+                case TypeCodes.INTERVAL_MINUTE_TO_SECOND:
                     o = new IntervalImpl(ftype, readUTF(flen, bytebuf, this.terminateUTF));
                     break;
                 default:
-                    throw new IllegalArgumentException(rb.msg(ADOnet.driver.ADONetMessageKeysFields.TypeCoderMismatch,
+                    throw new IllegalArgumentException(rb.msg(ADONetMessageKeysFields.TypeCoderMismatch,
                                   "WireDecoder.readArrayField", ftype.ToString(), ToString()));
             }
             return o;
@@ -1346,7 +1346,7 @@ namespace Composite.Data.Common
                 c = bytebuf.get() & 0xff;
                 if (c == NullChar)
                 {
-                    throw new UTFDataFormatException(rb.msg(ADOnet.driver.ADONetMessageKeysFields.StringDecodingError, buf.ToString(), ToString()));
+                    throw new UTFDataFormatException(rb.msg(ADONetMessageKeysFields.StringDecodingError, buf.ToString(), ToString()));
                 }
                 switch (c >> 4)
                 {
@@ -1368,12 +1368,12 @@ namespace Composite.Data.Common
                         count += 2;
                         if (count > utflen)
                         {
-                            throw new UTFDataFormatException(rb.msg(ADOnet.driver.ADONetMessageKeysFields.StringDecodingError, buf.ToString(), ToString()));
+                            throw new UTFDataFormatException(rb.msg(ADONetMessageKeysFields.StringDecodingError, buf.ToString(), ToString()));
                         }
                         char2 = bytebuf.get();
                         if ((char2 & 0xC0) != 0x80)
                         {
-                            throw new UTFDataFormatException(rb.msg(ADOnet.driver.ADONetMessageKeysFields.StringDecodingError, buf.ToString(), ToString()));
+                            throw new UTFDataFormatException(rb.msg(ADONetMessageKeysFields.StringDecodingError, buf.ToString(), ToString()));
                         }
                         buf.Append((char)(((c & 0x1F) << 6) | (char2 & 0x3F)));
                         break;
@@ -1382,19 +1382,19 @@ namespace Composite.Data.Common
                         count += 3;
                         if (count > utflen)
                         {
-                            throw new UTFDataFormatException(rb.msg(ADOnet.driver.ADONetMessageKeysFields.StringDecodingError, buf.ToString(), ToString()));
+                            throw new UTFDataFormatException(rb.msg(ADONetMessageKeysFields.StringDecodingError, buf.ToString(), ToString()));
                         }
                         char2 = bytebuf.get();
                         char3 = bytebuf.get();
                         if (((char2 & 0xC0) != 0x80) || ((char3 & 0xC0) != 0x80))
                         {
-                            throw new UTFDataFormatException(rb.msg(ADOnet.driver.ADONetMessageKeysFields.StringDecodingError, buf.ToString(), ToString()));
+                            throw new UTFDataFormatException(rb.msg(ADONetMessageKeysFields.StringDecodingError, buf.ToString(), ToString()));
                         }
                         buf.Append((char)(((c & 0x0F) << 12) | ((char2 & 0x3F) << 6) | ((char3 & 0x3F) << 0)));
                         break;
                     default:
                         /* 10xx xxxx  110x xxxx 1111 xxxx*/
-                        throw new UTFDataFormatException(rb.msg(ADOnet.driver.ADONetMessageKeysFields.StringDecodingError, buf.ToString(), ToString()));
+                        throw new UTFDataFormatException(rb.msg(ADONetMessageKeysFields.StringDecodingError, buf.ToString(), ToString()));
                 }
             }
             if (terminator) bytebuf.get(); // Consume <NULL>

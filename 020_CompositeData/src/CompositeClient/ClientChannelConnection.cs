@@ -1162,13 +1162,13 @@ namespace Composite.Data.CompositeClient {
 							int parameterIndex = (((System.Int32)inputArray[x - 1]));
 							int dbType = ((ParameterImpl)inputValues[parameterIndex]).GetCompositeDbType();
 							switch (dbType) {
-								case Composite.Data.CompositeDbType.DATE:
+								case (int)CompositeDbType.DATE:
 									encoder.writeDate((DateTime) value_Renamed);
 									break;
-								case Composite.Data.CompositeDbType.TIME:
+								case (int)CompositeDbType.TIME:
 									encoder.writeTime((DateTime) value_Renamed);
 									break;
-								case Composite.Data.CompositeDbType.TIMESTAMP:
+								case (int)CompositeDbType.TIMESTAMP:
 									encoder.writeTimestamp((DateTime) value_Renamed);
 									break;
 								default:
@@ -1179,7 +1179,7 @@ namespace Composite.Data.CompositeClient {
 						else if (value_Renamed is byte[]) {
 							int parameterIndex = (((System.Int32)inputArray[x - 1]));
 							int dbType = ((ParameterImpl)inputValues[parameterIndex]).GetCompositeDbType();
-							if (dbType == Composite.Data.CompositeDbType.BLOB) {
+							if (dbType == (int)CompositeDbType.BLOB) {
 								encoder.writeBlob((byte[]) value_Renamed);
 							}
 							else {
@@ -1189,7 +1189,7 @@ namespace Composite.Data.CompositeClient {
 						else if (value_Renamed is string) {
 							int parameterIndex = (((System.Int32)inputArray[x - 1]));
 							int dbType = ((ParameterImpl)inputValues[parameterIndex]).GetCompositeDbType();
-							if (dbType == Composite.Data.CompositeDbType.CLOB) {
+							if (dbType == (int)CompositeDbType.CLOB) {
 								encoder.writeClob((string) value_Renamed);
 							}
 							else {
@@ -1374,13 +1374,13 @@ namespace Composite.Data.CompositeClient {
 							int parameterIndex = (((System.Int32)inputArray[x - 1]));
 							int dbType = ((ParameterImpl)inputValues[parameterIndex]).GetCompositeDbType();
 							switch (dbType) {
-								case Composite.Data.CompositeDbType.DATE:
+								case (int)CompositeDbType.DATE:
 									encoder.writeDate((DateTime)value_Renamed);
 									break;
-								case Composite.Data.CompositeDbType.TIME:
+								case (int)CompositeDbType.TIME:
 									encoder.writeTime((DateTime) value_Renamed);
 									break;
-								case Composite.Data.CompositeDbType.TIMESTAMP:
+								case (int)CompositeDbType.TIMESTAMP:
 									encoder.writeTimestamp((DateTime) value_Renamed);
 									break;
 								default:
@@ -1391,7 +1391,7 @@ namespace Composite.Data.CompositeClient {
 						else if (value_Renamed is byte[]) {
 							int parameterIndex = (((System.Int32)inputArray[x - 1]));
 							int dbType = ((ParameterImpl)inputValues[parameterIndex]).GetCompositeDbType();
-							if (dbType == Composite.Data.CompositeDbType.BLOB) {
+							if (dbType == (int)CompositeDbType.BLOB) {
 								encoder.writeBlob((byte[]) value_Renamed);
 							}
 							else {
@@ -1401,7 +1401,7 @@ namespace Composite.Data.CompositeClient {
 						else if (value_Renamed is string) {
 							int parameterIndex = (((System.Int32)inputArray[x - 1]));
 							int dbType = ((ParameterImpl)inputValues[parameterIndex]).GetCompositeDbType();
-							if (dbType == Composite.Data.CompositeDbType.CLOB) {
+							if (dbType == (int)CompositeDbType.CLOB) {
 								encoder.writeClob((string) value_Renamed);
 							}
 							else {
@@ -1468,13 +1468,13 @@ namespace Composite.Data.CompositeClient {
 							int parameterIndex = (((System.Int32) inputArray[x - 1]));
 							int dbType = ((ParameterImpl)inputValues[parameterIndex]).GetCompositeDbType();
 							switch (dbType) {
-								case Composite.Data.CompositeDbType.DATE:
+								case (int)CompositeDbType.DATE:
 									encoder.writeDate((DateTime) value_Renamed);
 									break;
-								case Composite.Data.CompositeDbType.TIME:
+								case (int)CompositeDbType.TIME:
 									encoder.writeTime((DateTime) value_Renamed);
 									break;
-								case Composite.Data.CompositeDbType.TIMESTAMP:
+								case (int)CompositeDbType.TIMESTAMP:
 									encoder.writeTimestamp((DateTime) value_Renamed);
 									break;
 								default:
@@ -1485,7 +1485,7 @@ namespace Composite.Data.CompositeClient {
 						else if (value_Renamed is byte[]) {
 							int parameterIndex = (((System.Int32) inputArray[x - 1]));
 							int dbType = ((ParameterImpl)inputValues[parameterIndex]).GetCompositeDbType();
-							if (dbType == Composite.Data.CompositeDbType.BLOB) {
+							if (dbType == (int)CompositeDbType.BLOB) {
 								encoder.writeBlob((byte[]) value_Renamed);
 							}
 							else {
@@ -1495,7 +1495,7 @@ namespace Composite.Data.CompositeClient {
 						else if (value_Renamed is string) {
 							int parameterIndex = (((System.Int32) inputArray[x - 1]));
 							int dbType = ((ParameterImpl)inputValues[parameterIndex]).GetCompositeDbType();
-							if (dbType == Composite.Data.CompositeDbType.CLOB) {
+							if (dbType == (int)CompositeDbType.CLOB) {
 								encoder.writeClob((string) value_Renamed);
 							} else {
 								encoder.writeObject(value_Renamed);

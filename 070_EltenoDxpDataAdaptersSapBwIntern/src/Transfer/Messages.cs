@@ -614,6 +614,7 @@ namespace Elteno.Dxp.Data.Adapters.SapBw.Internal.Transfer
         [Flags]
         public enum MaskValues : byte
         {
+            None = 0,
             IsEmpty = 1,
             IsNull = 2,
             ValueIsNull = 4,

@@ -17,12 +17,12 @@ namespace Bootstrapper.View
         public PreparingView(BootstrapperMainUi bootstrapperMainUi) : base(bootstrapperMainUi)
         {
             InitializeComponent();
-            StatusText.Text = Resources.Resources.PreparingViewStatus;
-            TextBlockHeader.Text = Resources.Resources.PreparingHeaderInstall;
-            TextBlockBody.Text = string.Format(Resources.Resources.PreparingBodyInstall, bootstrapperMainUi.BundleName);
+            StatusText.Text = Bootstrapper.Resources.Resources.PreparingViewStatus;
+            TextBlockHeader.Text = Bootstrapper.Resources.Resources.PreparingHeaderInstall;
+            TextBlockBody.Text = string.Format(Bootstrapper.Resources.Resources.PreparingBodyInstall, bootstrapperMainUi.BundleName);
             // This view never sets a progress value, so the bar only shows activity.
             ProgressBar.IsIndeterminate = true;
-            Cancel.Content = Resources.Resources.Cancel;
+            Cancel.Content = Bootstrapper.Resources.Resources.Cancel;
             Cancel.Click += bootstrapperMainUi.Button_Click_Close;
         }
     }

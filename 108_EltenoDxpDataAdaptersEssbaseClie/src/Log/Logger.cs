@@ -130,7 +130,7 @@ namespace Elteno.Dxp.Data.Adapters.Essbase.Client.Log
 		/// </summary>
 		internal static void Warn([System.ComponentModel.Localizable(false)] string message)
 		{
-			WriteLogEntry(new LogEntry(clientId, LoggerName, LogLevelEnum.Warn, message));
+			WriteLogEntry(new LogEntry(clientId, LoggerName, LogLevelEnum.Warning, message));
 		}
 
 		/// <summary>

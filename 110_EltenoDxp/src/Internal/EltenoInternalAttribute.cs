@@ -8,13 +8,13 @@ namespace Elteno.Dxp.Internal
 	/// subclasses fill it in.
 	/// </summary>
 	[AttributeUsageAttribute(AttributeTargets.Class | AttributeTargets.Struct | AttributeTargets.Enum | AttributeTargets.Method | AttributeTargets.Interface | AttributeTargets.Delegate)]
-	internal class EltenoInternalAttribute : Attribute
+	public class EltenoInternalAttribute : Attribute
 	{
 		public string Justification { get; set; }
 	}
 
 	[AttributeUsageAttribute(AttributeTargets.Class | AttributeTargets.Struct | AttributeTargets.Enum | AttributeTargets.Method | AttributeTargets.Interface | AttributeTargets.Delegate)]
-	sealed class DataAccessApi : EltenoInternalAttribute
+	public sealed class DataAccessApi : EltenoInternalAttribute
 	{
 		/// <summary>
 		/// Every use of this marker carries the same fixed justification, so it takes no arguments.

@@ -4,7 +4,7 @@ using System.Threading;
 
 namespace Elteno.Dxp.Shared
 {
-    internal class DebugUtilities
+    public class DebugUtilities
     {
         /// <summary>
         /// Polls once a second, for up to five minutes, for a debugger to attach, then breaks into

@@ -6,7 +6,7 @@ namespace Elteno.Dxp.Shared
     /// <summary>
     /// Extension methods for strings.
     /// </summary>
-    internal static class StringExtensions
+    public static class StringExtensions
     {
         /// <summary>
         /// Same as <see cref="string"/>.GetHashCode() but has a specific impact in generic code.

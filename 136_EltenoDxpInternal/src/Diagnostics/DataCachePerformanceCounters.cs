@@ -42,10 +42,10 @@ namespace Elteno.Dxp.Internal.Diagnostics
 			if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
 			{
 				// The existing category is deleted first so a reinstall never keeps stale
-				// counters; with Undefined availability this removes the category and stops there.
+				// counters; with Uninstall availability this removes the category and stops there.
 				PerformanceCounterUtils.DeleteCategory("Elteno Data Cache");
 
-				if (availability == AvailabilityLevel.Undefined)
+				if (availability == AvailabilityLevel.Uninstall)
 				{
 					return installedCounters;
 				}

@@ -32,8 +32,8 @@ namespace Elteno.Dxp.Internal.Diagnostics {
             // The old category name is removed with the Try variant, so a machine that never had
             // it doesn't fail the install.
             PerformanceCounterUtils.TryDeleteCategory(OldCategoryName1);
-            // At None, the categories are only removed and nothing is returned for installation.
-            if (availability != AvailabilityLevel.None) {
+            // At Uninstall, the categories are only removed and nothing is returned for installation.
+            if (availability != AvailabilityLevel.Uninstall) {
                 CounterCreationDataCollectionWrapper creationData = Elteno.Dxp.Internal.Diagnostics.WebServicePerformance.GetCounterCreationData(availability);
                 PerformanceCounterUtils.CreateCountersToInstall("Elteno Web Service", CategoryDesc, creationData);
                 // The dictionary is keyed by category name and gets only this one entry, which

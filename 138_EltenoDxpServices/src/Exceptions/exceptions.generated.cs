@@ -102,7 +102,7 @@ namespace Elteno.Dxp.Services.Exceptions {
         
         private string[] dataSourcesField;
         
-        private Elteno.Dxp.WebServices.ValidationResult[] validationResultsField;
+        private Elteno.Dxp.Services.ZalviniaSoapServices.ValidationResult[] validationResultsField;
         
         [System.Xml.Serialization.XmlElementAttribute("dataSources", Form=System.Xml.Schema.XmlSchemaForm.Unqualified, IsNullable=true)]
         [EditorBrowsable(EditorBrowsableState.Never)]
@@ -117,7 +117,7 @@ namespace Elteno.Dxp.Services.Exceptions {
         
         [System.Xml.Serialization.XmlElementAttribute("validationResults", Form=System.Xml.Schema.XmlSchemaForm.Unqualified, IsNullable=true)]
         [EditorBrowsable(EditorBrowsableState.Never)]
-        public Elteno.Dxp.WebServices.ValidationResult[] validationResults {
+        public Elteno.Dxp.Services.ZalviniaSoapServices.ValidationResult[] validationResults {
             get {
                 return this.validationResultsField;
             }

@@ -1093,7 +1093,7 @@ namespace Elteno.Dxp.Data.Adapters.SapBw.Internal.Olap.Bapi
             // callback and never touches it again.
             try
             {
-                MdxQueryResult queryResult = queryResultHandle.QueryResult;
+                Cxx.MdxQueryResult queryResult = queryResultHandle.QueryResult;
 
                 // Magic (0 = OK, 1 = Column error, 2 = Row error)
                 writer.Write((byte)0);
@@ -1112,7 +1112,7 @@ namespace Elteno.Dxp.Data.Adapters.SapBw.Internal.Olap.Bapi
                 }
 
                 // Column data [length <data>]
-                foreach (MdxColumn column in MdxQueryResultHandle.GetColumns(queryResult))
+                foreach (Cxx.MdxColumn column in MdxQueryResultHandle.GetColumns(queryResult))
                 {
                     // [length <data>]
                     writer.Write(column.Value); // String pascal style (7bit length followed by 8-bit character string)

@@ -341,7 +341,7 @@ namespace Elteno.Dxp.Data.Adapters.SapBw.Internal.Olap.Odbo
 			if (!connectionHandlesMap.TryGetValue(request.ConnectionHandle, out AdodbConnectionPool? adodbConnectionPool))
 			{
 				Logger.Error("The connection handle " + request.ConnectionHandle + " did not exists");
-				return CreateInternalErrorResponse((int)HResultOffsets.Common.FailToGetConnection);
+				return CreateInternalErrorResponse(InternalErrorCodes.MissingConnectionHandle);
 			}
 
 			// Every request takes a connection from the pool and the finally block returns it,
@@ -384,7 +384,7 @@ namespace Elteno.Dxp.Data.Adapters.SapBw.Internal.Olap.Odbo
 			if (!connectionHandlesMap.TryGetValue(request.ConnectionHandle, out AdodbConnectionPool? adodbConnectionPool))
 			{
 				Logger.Error("The connection handle " + request.ConnectionHandle + " did not exists");
-				return CreateInternalErrorResponse((int)HResultOffsets.Common.FailToGetConnection);
+				return CreateInternalErrorResponse(InternalErrorCodes.MissingConnectionHandle);
 			}
 
 			// The three restriction slots are catalog, schema and cube; only the catalog is
@@ -423,7 +423,7 @@ namespace Elteno.Dxp.Data.Adapters.SapBw.Internal.Olap.Odbo
 			if (!connectionHandlesMap.TryGetValue(request.ConnectionHandle, out AdodbConnectionPool? adodbConnectionPool))
 			{
 				Logger.Error("The connection handle " + request.ConnectionHandle + " did not exists");
-				return CreateInternalErrorResponse((int)HResultOffsets.Common.FailToGetConnection);
+				return CreateInternalErrorResponse(InternalErrorCodes.MissingConnectionHandle);
 			}
 
 			// Empty names become null so the schema query leaves that restriction open instead of
@@ -445,13 +445,13 @@ namespace Elteno.Dxp.Data.Adapters.SapBw.Internal.Olap.Odbo
 				if (cubesRows.Count == 0)
 				{
 					Logger.Error(string.Format(CultureInfo.InvariantCulture, "The cube [{0}] could not be found in the catalog [{1}].", request.CubeName, request.CatalogName));
-					return CreateInternalErrorResponse((int)HResultOffsets.Deprecated.FailedFindCube);
+					return CreateInternalErrorResponse(InternalErrorCodes.MissingCube);
 				}
 
 				if (cubesRows.Count > 1)
 				{
 					Logger.Error(string.Format(CultureInfo.InvariantCulture, "{0} cubes named [{1}] was found in the catalog [{2}].", cubesRows.Count, request.CubeName, request.CatalogName));
-					return CreateInternalErrorResponse((int)HResultOffsets.Deprecated.FailedFindCube);
+					return CreateInternalErrorResponse(InternalErrorCodes.MissingCube);
 				}
 
 				DataRow cubesRow = cubeSchemaTable.Rows[0];
@@ -694,7 +694,7 @@ namespace Elteno.Dxp.Data.Adapters.SapBw.Internal.Olap.Odbo
 				if (!connectionHandlesMap.TryGetValue(request.ConnectionHandle, out AdodbConnectionPool? adodbConnectionPool))
 				{
 					Logger.Error("The connection handle " + request.ConnectionHandle + " did not exists");
-					return CreateInternalErrorResponse((int)HResultOffsets.Common.FailToGetConnection);
+					return CreateInternalErrorResponse(InternalErrorCodes.MissingConnectionHandle);
 				}
 
 				ADODB.Connection adodbConnection = adodbConnectionPool.GetConnection();
@@ -745,7 +745,7 @@ namespace Elteno.Dxp.Data.Adapters.SapBw.Internal.Olap.Odbo
 			if (!connectionHandlesMap.TryGetValue(request.ConnectionHandle, out AdodbConnectionPool? adodbConnectionPool))
 			{
 				Logger.Error("The connection handle " + request.ConnectionHandle + " did not exists");
-				return CreateInternalErrorResponse((int)HResultOffsets.Common.FailToGetConnection);
+				return CreateInternalErrorResponse(InternalErrorCodes.MissingConnectionHandle);
 			}
 
 			ADODB.Connection adodbConnection = adodbConnectionPool.GetConnection();
@@ -775,7 +775,7 @@ namespace Elteno.Dxp.Data.Adapters.SapBw.Internal.Olap.Odbo
 			if (!connectionHandlesMap.TryGetValue(request.ConnectionHandle, out AdodbConnectionPool? adodbConnectionPool))
 			{
 				Logger.Error("The connection handle " + request.ConnectionHandle + " did not exists");
-				return CreateInternalErrorResponse((int)HResultOffsets.Common.FailToGetConnection);
+				return CreateInternalErrorResponse(InternalErrorCodes.MissingConnectionHandle);
 			}
 
 			ADODB.Connection adodbConnection = adodbConnectionPool.GetConnection();
@@ -805,7 +805,7 @@ namespace Elteno.Dxp.Data.Adapters.SapBw.Internal.Olap.Odbo
 			if (!connectionHandlesMap.TryGetValue(request.ConnectionHandle, out AdodbConnectionPool? adodbConnectionPool))
 			{
 				Logger.Error("The connection handle " + request.ConnectionHandle + " did not exists");
-				return CreateInternalErrorResponse((int)HResultOffsets.Common.FailToGetConnection);
+				return CreateInternalErrorResponse(InternalErrorCodes.MissingConnectionHandle);
 			}
 
 			ADODB.Connection adodbConnection = adodbConnectionPool.GetConnection();
@@ -847,7 +847,7 @@ namespace Elteno.Dxp.Data.Adapters.SapBw.Internal.Olap.Odbo
 			if (!connectionHandlesMap.TryGetValue(request.ConnectionHandle, out AdodbConnectionPool? adodbConnectionPool))
 			{
 				Logger.Error("The connection handle " + request.ConnectionHandle + " did not exists");
-				return CreateInternalErrorResponse((int)HResultOffsets.Common.FailToGetConnection);
+				return CreateInternalErrorResponse(InternalErrorCodes.MissingConnectionHandle);
 			}
 
 			ADODB.Connection adodbConnection = adodbConnectionPool.GetConnection();
@@ -896,7 +896,7 @@ namespace Elteno.Dxp.Data.Adapters.SapBw.Internal.Olap.Odbo
 			if (!connectionHandlesMap.TryGetValue(request.ConnectionHandle, out AdodbConnectionPool? adodbConnectionPool))
 			{
 				Logger.Error("The connection handle " + request.ConnectionHandle + " did not exists");
-				return CreateInternalErrorResponse((int)HResultOffsets.Common.FailToGetConnection);
+				return CreateInternalErrorResponse(InternalErrorCodes.MissingConnectionHandle);
 			}
 
 			// Null is passed when both names are empty so all cubes are listed; otherwise an empty
@@ -1019,7 +1019,7 @@ namespace Elteno.Dxp.Data.Adapters.SapBw.Internal.Olap.Odbo
 			//Enables cancellation of OLE DB calls
 			using (cancellationToken.Register(() =>
 			{
-				debugLogger?.Log(": cancelling ...");
+				debugLogger?.Log(": cancelling ...", null);
 				adodbCommand.Cancel();
 			}))
 			{
@@ -1091,7 +1091,7 @@ namespace Elteno.Dxp.Data.Adapters.SapBw.Internal.Olap.Odbo
 		{
 			// The format byte comes first so a reader can tell how the rest of the stream is
 			// encoded; the DataTable follows in BinaryFormatter form.
-			writer.Write((byte)QueryResultFormat.DataTable);
+			writer.Write(ExecuteMdxQueryResponse.DotNetTranportType);
 			BinaryFormatter binaryFormatter = new BinaryFormatter();
 			binaryFormatter.Serialize(writer.BaseStream, dataTable);
 		}

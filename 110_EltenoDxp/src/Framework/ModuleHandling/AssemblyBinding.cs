@@ -14,7 +14,7 @@ namespace Elteno.Dxp.Framework.ModuleHandling
 	/// Encapsulates an AssemblyName and version-compatibility  for an assembly binding.
 	/// </summary>
 	[Serializable]
-	class AssemblyBinding : ISerializable
+	public class AssemblyBinding : ISerializable
 	{
 		/// <summary>
 		/// Used when an XML binding has no min-version, so any assembly version meets the lower

@@ -11,7 +11,7 @@ namespace Elteno.Dxp.Internal.Xml
 	/// <summary>
 	/// Provides methods for safely creating xmldocuments that have protection against DoS attacks.
 	/// </summary>
-	static class SafeXmlHelper
+	public static class SafeXmlHelper
 	{
 		// .net disables external entity resolving in 4.5.1 by default, we can't load references however
 		[SuppressMessage("Microsoft.Design", "CA1031:DoNotCatchGeneralExceptionTypes", Justification = "Limit potential impact for customer and external TibXXXX caused by loading xml files with an upgraded DLL.")]

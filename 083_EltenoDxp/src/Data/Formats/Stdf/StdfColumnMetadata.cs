@@ -174,8 +174,8 @@ namespace Elteno.Dxp.Data.Formats.Stdf
 
         private static void ValidateDataType(StdfValueType valueType)
         {
-            // The type must be set to something other then StdfValueTypeId.None.
-            if (valueType.TypeId == StdfValueTypeId.None)
+            // The type must be set to something other then StdfValueTypeId.UnknownType.
+            if (valueType.TypeId == StdfValueTypeId.UnknownType)
             {
                 throw Robustness.ArgumentException("'{0}' is not a valid data type.", valueType.TypeId.ToString("G"));
             }

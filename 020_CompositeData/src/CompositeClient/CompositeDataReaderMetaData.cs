@@ -1,0 +1,6 @@
+namespace Composite.Data.CompositeClient
+{
+	public class CompositeDataReaderMetaData
+	{
+	}
+}

@@ -1,0 +1,6 @@
+namespace DraraNor.LiveView.API.Impl
+{
+    internal class WebServiceQuery
+    {
+    }
+}

@@ -1,0 +1,26 @@
+using System;
+using System.CodeDom.Compiler;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.Xml.Serialization;
+
+namespace DraraNor.LiveView.API
+{
+    /// <summary>
+    /// One header of an HTTP alert action: its name and value.
+    /// </summary>
+    [GeneratedCodeAttribute("xsd", "0.0.0.0")]
+    [SerializableAttribute()]
+    [DebuggerStepThroughAttribute()]
+    [DesignerCategoryAttribute("code")]
+    [XmlTypeAttribute(AnonymousType=true)]
+    public class headerkeyvaluetypeHeader
+    {
+        [XmlAttributeAttribute("header-key")]
+        public string headerkey { get; set; }
+
+        [XmlTextAttribute()]
+        public string Value { get; set; }
+
+    }
+}

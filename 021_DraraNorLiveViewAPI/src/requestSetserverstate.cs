@@ -1,0 +1,6 @@
+namespace DraraNor.LiveView.API
+{
+    public class requestSetserverstate
+    {
+    }
+}

@@ -1,0 +1,23 @@
+using System;
+using System.CodeDom.Compiler;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.Xml.Serialization;
+
+namespace DraraNor.LiveView.API
+{
+    /// <summary>
+    /// Response to get-version: the server's version.
+    /// </summary>
+    [GeneratedCodeAttribute("xsd", "0.0.0.0")]
+    [SerializableAttribute()]
+    [DebuggerStepThroughAttribute()]
+    [DesignerCategoryAttribute("code")]
+    [XmlTypeAttribute(AnonymousType=true)]
+    public class responseGetversion
+    {
+        [XmlElementAttribute("version")]
+        public versiontype version { get; set; }
+
+    }
+}

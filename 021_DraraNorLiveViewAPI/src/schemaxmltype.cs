@@ -1,0 +1,26 @@
+using System;
+using System.CodeDom.Compiler;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.Xml.Serialization;
+
+namespace DraraNor.LiveView.API
+{
+    /// <summary>
+    /// A schema given as XML, with its key fields.
+    /// </summary>
+    [GeneratedCodeAttribute("xsd", "0.0.0.0")]
+    [SerializableAttribute()]
+    [DebuggerStepThroughAttribute()]
+    [DesignerCategoryAttribute("code")]
+    [XmlTypeAttribute(TypeName="schema-xml-type")]
+    public class schemaxmltype
+    {
+        [XmlArrayItemAttribute("key-field", IsNullable=false)]
+        public string[] keyFields { get; set; }
+
+        [XmlTextAttribute()]
+        public string Value { get; set; }
+
+    }
+}

@@ -1,0 +1,10 @@
+using System.Runtime.CompilerServices;
+
+// The parts above this one reach the services' internal clients (Servers.GetWebService<T>) and
+// the test project tests them.
+[assembly: InternalsVisibleTo("Elteno.Dxp.Framework")]
+[assembly: InternalsVisibleTo("Elteno.Dxp.Data")]
+[assembly: InternalsVisibleTo("Elteno.Dxp.Application")]
+[assembly: InternalsVisibleTo("Elteno.Dxp.Forms")]
+[assembly: InternalsVisibleTo("Elteno.Dxp.Web")]
+[assembly: InternalsVisibleTo("Elteno.Dxp.Services.Tests")]

@@ -1,0 +1,11 @@
+namespace Elteno.Dxp.Services.ZalviniaSoapServices
+{
+    /// <summary>The state of a data source that a fault reports.</summary>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.Tools.ServiceModel.Svcutil", "2.0.1")]
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://elteno.tibco.com/ws/2008/11/im.xsd")]
+    public partial class DataSourceStatus
+    {
+    }
+}

@@ -1,0 +1,23 @@
+namespace Elteno.Dxp.Services.ZalviniaSoapServices
+{
+    /// <summary>The response message of the endLoadItems operation of the LibraryService.</summary>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.Tools.ServiceModel.Svcutil", "2.0.1")]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
+    [System.ServiceModel.MessageContractAttribute(WrapperName="endLoadItemsResponse", WrapperNamespace="http://elteno.tibco.com/ws/2008/12/library.xsd", IsWrapped=true)]
+    internal partial class endLoadItemsResponse
+    {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://elteno.tibco.com/ws/2008/12/library.xsd", Order=0)]
+        [System.Xml.Serialization.XmlElementAttribute("return", Form=System.Xml.Schema.XmlSchemaForm.Unqualified)]
+        public LibraryItem[] @return;
+
+        public endLoadItemsResponse()
+        {
+        }
+
+        public endLoadItemsResponse(LibraryItem[] @return)
+        {
+            this.@return = @return;
+        }
+    }
+}

@@ -1,0 +1,23 @@
+namespace Elteno.Dxp.Services.ZalviniaSoapServices
+{
+    /// <summary>The response message of the getDistributionMetaData operation of the ClientDeploymentService.</summary>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.Tools.ServiceModel.Svcutil", "2.0.1")]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
+    [System.ServiceModel.MessageContractAttribute(WrapperName="getDistributionMetaDataResponse", WrapperNamespace="http://elteno.tibco.com/ws/2009/05/deployment.xsd", IsWrapped=true)]
+    internal partial class getDistributionMetaDataResponse
+    {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://elteno.tibco.com/ws/2009/05/deployment.xsd", Order=0)]
+        [System.Xml.Serialization.XmlElementAttribute(Form=System.Xml.Schema.XmlSchemaForm.Unqualified)]
+        public DistributionInfo @return;
+
+        public getDistributionMetaDataResponse()
+        {
+        }
+
+        public getDistributionMetaDataResponse(DistributionInfo @return)
+        {
+            this.@return = @return;
+        }
+    }
+}

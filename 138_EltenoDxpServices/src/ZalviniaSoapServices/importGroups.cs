@@ -1,0 +1,27 @@
+namespace Elteno.Dxp.Services.ZalviniaSoapServices
+{
+    /// <summary>The request message of the importGroups operation of the UserDirectoryService.</summary>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.Tools.ServiceModel.Svcutil", "2.0.1")]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
+    [System.ServiceModel.MessageContractAttribute(WrapperName="importGroups", WrapperNamespace="http://elteno.tibco.com/ws/2008/10/userdir.xsd", IsWrapped=true)]
+    internal partial class importGroups
+    {
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://elteno.tibco.com/ws/2008/10/userdir.xsd", Order=0)]
+        [System.Xml.Serialization.XmlElementAttribute(Form=System.Xml.Schema.XmlSchemaForm.Unqualified)]
+        public int @flag;
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://elteno.tibco.com/ws/2008/10/userdir.xsd", Order=1)]
+        [System.Xml.Serialization.XmlElementAttribute(Form=System.Xml.Schema.XmlSchemaForm.Unqualified)]
+        public string @attachmentId;
+
+        public importGroups()
+        {
+        }
+
+        public importGroups(int @flag, string @attachmentId)
+        {
+            this.@flag = @flag;
+            this.@attachmentId = @attachmentId;
+        }
+    }
+}

@@ -1,0 +1,23 @@
+#!/usr/bin/env bash
+# Builds every project of Elteno.Dxp.sln into bin/ (tests into tests/bin/) and runs the solution's
+# test projects under Mono and Xvfb with the console runner of xunit.runner.console 2.9.3.
+set -euo pipefail
+cd "$(dirname "$0")"
+export MONO_IOMAP=all
+dotnet build Elteno.Dxp.sln -nologo -v:q -clp:ErrorsOnly -m
+runner=$(ls "${NUGET_PACKAGES:-$HOME/.nuget/packages}"/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)
+rm -f tests/bin/*.results.xml
+status=0
+for project in $(dotnet sln Elteno.Dxp.sln list | tr '\\' '/' | grep '^tests/.*\.csproj$'); do
+	name=$(basename "$project" .csproj)
+	xvfb-run -a mono "$runner" "tests/bin/$name.dll" -parallel none -noshadow -xml "tests/bin/$name.results.xml" || status=1
+done
+python3 - <<'PY'
+import glob, xml.etree.ElementTree as ET
+runs = [a for f in glob.glob("tests/bin/*.results.xml") for a in ET.parse(f).getroot().findall("assembly")]
+total = sum(int(a.get("total")) for a in runs)
+failed = sum(int(a.get("failed")) + int(a.get("errors", 0)) for a in runs)
+skipped = sum(int(a.get("skipped")) for a in runs)
+print(f"{total - failed - skipped} passed, {failed} failed, {skipped} skipped")
+PY
+exit $status
