@@ -7,7 +7,8 @@ using System.Xml.Serialization;
 namespace DraraNor.LiveView.API
 {
     /// <summary>
-    /// A schema given as XML, with its key fields.
+    /// A schema given as XML, with its key fields. A response without key fields leaves an
+    /// empty list.
     /// </summary>
     [GeneratedCodeAttribute("xsd", "0.0.0.0")]
     [SerializableAttribute()]
@@ -16,8 +17,9 @@ namespace DraraNor.LiveView.API
     [XmlTypeAttribute(TypeName="schema-xml-type")]
     public class schemaxmltype
     {
+        [XmlArrayAttribute("key-fields")]
         [XmlArrayItemAttribute("key-field", IsNullable=false)]
-        public string[] keyFields { get; set; }
+        public string[] keyFields { get; set; } = new string[0];
 
         [XmlTextAttribute()]
         public string Value { get; set; }

@@ -244,17 +244,17 @@ namespace Composite.Data.CompositeClient
                     if (conn == null)
                     {
                         throw new SQLException(rb.msg(ADONetMessageKeysFields.FailedToAssignTransaction,
-                            new object[] { value1.ToString() + "'s connection is null" }));
+                            new string[] { value1.ToString() + "'s connection is null" }));
                     }
                     else if (Connection == null)
                     {
                         throw new SQLException(rb.msg(ADONetMessageKeysFields.FailedToAssignTransaction,
-                            new object[] { this.ToString() + "'s connection is null" }));
+                            new string[] { this.ToString() + "'s connection is null" }));
                     }
                     else if (!conn.Equals(Connection))
                     {
                         throw new SQLException(rb.msg(ADONetMessageKeysFields.FailedToAssignTransaction,
-                            new object[] { value1.ToString() + "has different connection wiht current command object" }));
+                            new string[] { value1.ToString() + "has different connection wiht current command object" }));
                     }
                 }
                 this.curTransaction = value1;

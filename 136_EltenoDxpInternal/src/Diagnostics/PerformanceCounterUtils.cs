@@ -9,7 +9,6 @@ using System.Threading;
 using log4net;
 using Microsoft.Win32;
 using Elteno.Dxp.Internal.Properties;
-using Elteno.Dxp.Internal.Threading;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Internal.Utilities.Collections;
 

@@ -1,6 +1,5 @@
 using System;
 using System.Security.Permissions;
-using Elteno.Dxp.Framework.ApplicationModel;
 
 namespace Elteno.Dxp.Internal.Diagnostics
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using System.Security.Cryptography;
 using System.Threading;
-using Elteno.Dxp.Internal.ExtensionPoints;
 using Encoding = System.Text.Encoding;
 
 namespace Elteno.Dxp.Internal.Utilities

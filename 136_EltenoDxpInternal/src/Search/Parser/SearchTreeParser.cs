@@ -1,5 +1,4 @@
 using Elteno.Dxp.Internal.Utilities.Collections;
-using Elteno.Dxp.Internal.Utilities.Text;
 using Elteno.Dxp.Internal.JetBrainsAnnotations;
 using Elteno.Dxp.Internal.Search.SyntaxTree;
 

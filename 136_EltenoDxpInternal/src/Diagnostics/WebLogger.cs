@@ -1,0 +1,231 @@
+using System;
+using System.Globalization;
+using log4net;
+using log4net.Core;
+
+namespace Elteno.Dxp.Internal.Diagnostics
+{
+	/// <summary>
+	/// The structured log4net loggers of the client (performance counter log, detailed timing log)
+	/// and the time and size formats they share. Each event goes to its own named logger, with its
+	/// fields as event properties for the appender layouts.
+	/// </summary>
+	internal static class WebLogger
+	{
+		/// <summary>
+		/// Name of the logger (and its file appender) that performance counter values go to.
+		/// </summary>
+		internal const string PerformanceCounterAppenderName = "WebLogger.PerformanceCounterLog";
+
+		private static readonly string MachineName = Environment.MachineName;
+
+		private static PerformanceCounterLogger performanceCounterLog;
+
+		private static DetailedTimingLogger detailedTimingLog;
+
+		/// <summary>
+		/// When set, every dispose tracker records the call stack of the allocation.
+		/// </summary>
+		internal static bool AlwaysTrackAllocationCallstack { get; set; }
+
+		internal static PerformanceCounterLogger PerformanceCounterLog
+		{
+			get { return performanceCounterLog ?? (performanceCounterLog = new PerformanceCounterLogger(PerformanceCounterAppenderName)); }
+		}
+
+		internal static DetailedTimingLogger DetailedTimingLog
+		{
+			get { return detailedTimingLog ?? (detailedTimingLog = new DetailedTimingLogger("WebLogger.DetailedTimingLog")); }
+		}
+
+		/// <summary>
+		/// Formats the current time, local and UTC, as the logs write it, and returns it.
+		/// </summary>
+		internal static DateTime SetNowString(out string now, out string nowUtc)
+		{
+			var time = DateTime.Now;
+			now = FormatTime(time);
+			nowUtc = FormatTime(time.ToUniversalTime());
+			return time;
+		}
+
+		/// <summary>
+		/// Formats <paramref name="time"/> as ISO 8601 with milliseconds and the offset from UTC,
+		/// e.g. "2024-01-31T13:45:12.345+01:00" (a UTC time ends in "Z").
+		/// </summary>
+		internal static string FormatTimeIso8601(DateTime time)
+		{
+			if (time.Kind == DateTimeKind.Utc)
+			{
+				return time.ToString("yyyy-MM-dd'T'HH:mm:ss.fff'Z'", CultureInfo.InvariantCulture);
+			}
+			return time.ToString("yyyy-MM-dd'T'HH:mm:ss.fffzzz", CultureInfo.InvariantCulture);
+		}
+
+		/// <summary>
+		/// Formats a byte count in megabytes with one decimal, e.g. "12.5 MB".
+		/// </summary>
+		internal static string BytesAsMbString(long bytes)
+		{
+			return (bytes / (1024.0 * 1024.0)).ToString("0.0", CultureInfo.InvariantCulture) + " MB";
+		}
+
+		private static string FormatTime(DateTime time)
+		{
+			return time.ToString("yyyy-MM-dd HH:mm:ss,fff", CultureInfo.InvariantCulture);
+		}
+
+		/// <summary>
+		/// The fields every logged event carries: its level and when it happened.
+		/// </summary>
+		internal abstract class EventData
+		{
+			public Level Level { get; set; }
+
+			public string TimeStamp { get; protected set; }
+
+			public string TimeStampUtc { get; protected set; }
+
+			/// <summary>
+			/// Stamps the event with the current time.
+			/// </summary>
+			protected void SetNowString()
+			{
+				string now;
+				string nowUtc;
+				WebLogger.SetNowString(out now, out nowUtc);
+				TimeStamp = now;
+				TimeStampUtc = nowUtc;
+			}
+		}
+
+		/// <summary>
+		/// One performance counter value.
+		/// </summary>
+		internal sealed class PerformanceCounterEventData : EventData
+		{
+			public PerformanceCounterEventData(Level level, string timeStamp, string timeStampUtc, string counterCategory, string counterName, string counterInstance, object counterValue, string counterType)
+			{
+				Level = level;
+				TimeStamp = timeStamp;
+				TimeStampUtc = timeStampUtc;
+				CounterCategory = counterCategory;
+				CounterName = counterName;
+				CounterInstance = counterInstance;
+				CounterValue = Convert.ToString(counterValue, CultureInfo.InvariantCulture);
+				CounterType = counterType;
+			}
+
+			public string CounterCategory { get; set; }
+
+			public string CounterName { get; set; }
+
+			public string CounterInstance { get; set; }
+
+			public string CounterValue { get; set; }
+
+			public string CounterType { get; set; }
+		}
+
+		/// <summary>
+		/// Base of the named loggers: the log4net logger and how an event is written to it.
+		/// </summary>
+		internal abstract class NamedLogger
+		{
+			private readonly string name;
+
+			protected NamedLogger(string name)
+			{
+				this.name = name;
+				Logger = LogManager.GetLogger(name);
+			}
+
+			protected ILog Logger { get; }
+
+			internal bool IsDebugEnabled { get { return Logger.IsDebugEnabled; } }
+
+			internal bool IsInfoEnabled { get { return Logger.IsInfoEnabled; } }
+
+			/// <summary>
+			/// Whether an event of <paramref name="level"/> would be written.
+			/// </summary>
+			protected bool IsEnabledFor(Level level)
+			{
+				return ((ILoggerWrapper)Logger).Logger.IsEnabledFor(level);
+			}
+
+			protected LoggingEvent CreateLoggingEvent(EventData eventData)
+			{
+				var loggingEvent = new LoggingEvent(Logger.GetType(), LogManager.GetRepository(), name, eventData.Level, string.Empty, null);
+				loggingEvent.Properties["hostName"] = MachineName;
+				loggingEvent.Properties["timeStamp"] = eventData.TimeStamp;
+				loggingEvent.Properties["timeStampUtc"] = eventData.TimeStampUtc;
+				return loggingEvent;
+			}
+
+			protected void Log(LoggingEvent loggingEvent)
+			{
+				((ILoggerWrapper)Logger).Logger.Log(loggingEvent);
+			}
+		}
+
+		/// <summary>
+		/// The log of performance counter values.
+		/// </summary>
+		internal sealed class PerformanceCounterLogger : NamedLogger
+		{
+			internal PerformanceCounterLogger(string name) : base(name)
+			{
+			}
+
+			/// <summary>
+			/// Writes the counter value when its level is enabled, or always when
+			/// <paramref name="force"/> is set; returns whether it was written.
+			/// </summary>
+			internal bool LogToPerformanceCounterLog(PerformanceCounterEventData eventData, bool force)
+			{
+				if (!force && !IsEnabledFor(eventData.Level))
+				{
+					return false;
+				}
+
+				var loggingEvent = CreateLoggingEvent(eventData);
+				loggingEvent.Properties["category"] = eventData.CounterCategory ?? string.Empty;
+				loggingEvent.Properties["counter"] = eventData.CounterName ?? string.Empty;
+				loggingEvent.Properties["instance"] = eventData.CounterInstance ?? string.Empty;
+				loggingEvent.Properties["value"] = eventData.CounterValue ?? string.Empty;
+				loggingEvent.Properties["type"] = eventData.CounterType ?? string.Empty;
+				Log(loggingEvent);
+				return true;
+			}
+		}
+
+		/// <summary>
+		/// The log of timing rows (see TimingStats).
+		/// </summary>
+		internal sealed class DetailedTimingLogger : NamedLogger
+		{
+			internal DetailedTimingLogger(string name) : base(name)
+			{
+			}
+
+			internal void LogDetailedTimingEvent(Level level, double tickSeconds, string eventName, RowType type, double time, string timeStamp, string timeStampUtc, DateTime timeStampDateTime)
+			{
+				if (!IsEnabledFor(level))
+				{
+					return;
+				}
+
+				var loggingEvent = new LoggingEvent(Logger.GetType(), LogManager.GetRepository(), Logger.Logger.Name, level, string.Empty, null);
+				loggingEvent.Properties["hostName"] = MachineName;
+				loggingEvent.Properties["timeStamp"] = timeStamp;
+				loggingEvent.Properties["timeStampUtc"] = timeStampUtc;
+				loggingEvent.Properties["tick"] = tickSeconds.ToString("0.000000", CultureInfo.InvariantCulture);
+				loggingEvent.Properties["eventName"] = eventName;
+				loggingEvent.Properties["rowType"] = type.ToString();
+				loggingEvent.Properties["time"] = time.ToString("0.000000", CultureInfo.InvariantCulture);
+				Log(loggingEvent);
+			}
+		}
+	}
+}

@@ -1,0 +1,85 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using Elteno.Dxp.Data.Adapters.SapBw.Internal.Transfer;
+using Xunit;
+
+namespace Elteno.Dxp.Data.Adapters.SapBw.Client.Tests
+{
+	/// <summary>
+	/// The client process as the adapter starts it: requests on its standard input, responses on its
+	/// standard output. The ODBO provider is used, since its driver missing is reported through the
+	/// protocol (the BAPI native library cannot be loaded here at all).
+	/// </summary>
+	public class ClientProcessTests
+	{
+		private static Process Start(string arguments)
+		{
+			string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Elteno.Dxp.Data.Adapters.SapBw.Client.exe");
+			bool onMono = Type.GetType("Mono.Runtime") != null;
+			var startInfo = new ProcessStartInfo(onMono ? "mono" : exe, onMono ? "\"" + exe + "\" " + arguments : arguments)
+			{
+				UseShellExecute = false,
+				RedirectStandardInput = true,
+				RedirectStandardOutput = true,
+				RedirectStandardError = true,
+			};
+			return Process.Start(startInfo);
+		}
+
+		private static int Finish(Process process)
+		{
+			Assert.True(process.WaitForExit(60000), "the client process did not end");
+			return process.ExitCode;
+		}
+
+		[Fact]
+		public void AnswersRequestsUntilTheExitCommand()
+		{
+			using (var process = Start("-odbo -s"))
+			{
+				var requests = new BinaryWriter(process.StandardInput.BaseStream);
+				var responses = new BinaryReader(process.StandardOutput.BaseStream);
+
+				new GetApiVersionRequest(0).Write(requests);
+				requests.Flush();
+				Assert.Equal(GetApiVersionResponse.HeaderByte, responses.ReadByte());
+				Assert.StartsWith("Failed to install ODBO Core Library", new GetApiVersionResponse(responses).VersionMessage);
+
+				// Answered on a worker thread when a timeout is given.
+				new IsApiInitializedRequest(10000).Write(requests);
+				requests.Flush();
+				Assert.Equal(ErrorResponse.HeaderByte, responses.ReadByte());
+				Assert.Equal(ErrorCategory.SapBwClient, new ErrorResponse(responses).Category);
+
+				requests.Write((byte)RequestHeaders.Exit);
+				requests.Flush();
+				Assert.Equal(0, Finish(process));
+			}
+		}
+
+		[Fact]
+		public void StopsOnArgumentsOrHeadersItCannotRead()
+		{
+			using (var process = Start("-odbo -p"))
+			{
+				Assert.Equal("Illegal command line arguments.", process.StandardOutput.ReadLine());
+				Assert.Equal(1, Finish(process));
+			}
+
+			using (var process = Start("-odbo -s"))
+			{
+				process.StandardInput.BaseStream.WriteByte(200);
+				process.StandardInput.BaseStream.Flush();
+				Assert.Equal(112, Finish(process));
+			}
+
+			// The adapter closing the request stream is a normal end.
+			using (var process = Start("-odbo -s"))
+			{
+				process.StandardInput.Close();
+				Assert.Equal(0, Finish(process));
+			}
+		}
+	}
+}
