@@ -6,6 +6,7 @@ using System.Globalization;
 using System.IO;
 using System.Runtime.InteropServices;
 using System.Threading;
+using Elteno.Dxp.Internal.Threading;
 using log4net;
 using Microsoft.Win32;
 using Elteno.Dxp.Internal.Properties;

@@ -19,7 +19,7 @@ internal class CookieContext
 {
     #region Private fields and constants
 
-    private const string ServerSessionCookieName = "JSESSIONID";
+    internal const string ServerSessionCookieName = "JSESSIONID";
 
     private const string XsrfTokenCookieName = "XSRF-TOKEN";
 
