@@ -655,6 +655,25 @@ namespace DraraNor.LiveView.API
                 this.statusField = value;
             }
         }
+
+        /// <summary>
+        /// The response as the server's XML, for messages about responses that were not expected.
+        /// </summary>
+        public string FormatResponse()
+        {
+            try
+            {
+                using (System.IO.StringWriter sw = new System.IO.StringWriter())
+                {
+                    new XmlSerializer(typeof(response)).Serialize(sw, this);
+                    return sw.ToString();
+                }
+            }
+            catch (InvalidOperationException e)
+            {
+                return "<response status=\"" + this.status + "\" item=\"" + this.ItemElementName + "\"> (" + e.Message + ")";
+            }
+        }
     }
     
     [GeneratedCodeAttribute("xsd", "0.0.0.0")]

@@ -28,7 +28,7 @@ namespace DraraNor.LiveView.API.Impl
         }
         
         private int connectionControlIndex = 0;
-        private readonly ConnectionMode connectionMode = ConnectionMode.SINGLE_CONNECT;
+        private readonly ConnectionMode connectionMode = ConnectionMode.SINGLE_CONNECTION_ROUND_ROBIN;
         private readonly long timeout = 0;
         public long TimeoutMS
         {

@@ -21,11 +21,11 @@ namespace DraraNor.LiveView.API.Impl
         /// </summary>
         private static ISet<TableCapability> DEFAULT_CAPS = new HashSet<TableCapability>();
         /// <summary>
-        /// Default query languages when the response names none: TQL only.
+        /// Default query languages when the response names none: the LiveView query language only.
         /// </summary>
         private static ISet<LiveViewQueryLanguage> DEFAULT_LANGS = new HashSet<LiveViewQueryLanguage>(new LiveViewQueryLanguage[]
             {
-                LiveViewQueryLanguage.TQL
+                LiveViewQueryLanguage.LIVEVIEW
             });
 
         /// <summary>

@@ -54,6 +54,8 @@ namespace Elteno.Dxp.Internal.JetBrainsAnnotations
 	internal enum AssertionConditionType {
 		IS_TRUE,
 		IS_FALSE,
+		IS_NULL,
+		IS_NOT_NULL,
 	}
 
 
