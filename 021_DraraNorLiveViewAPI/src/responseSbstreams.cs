@@ -1,5 +1,19 @@
+using System;
+using System.CodeDom.Compiler;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.Xml.Serialization;
+
 namespace DraraNor.LiveView.API
 {
+    /// <summary>
+    /// Response listing the DraraNor streams.
+    /// </summary>
+    [GeneratedCodeAttribute("xsd", "0.0.0.0")]
+    [SerializableAttribute()]
+    [DebuggerStepThroughAttribute()]
+    [DesignerCategoryAttribute("code")]
+    [XmlTypeAttribute(AnonymousType=true)]
     public class responseSbstreams
     {
     }

@@ -87,9 +87,9 @@ namespace Elteno.Dxp.Services
 					{
 						// Fallback path: get the user ID from the login service, then load name,
 						// display name and recursive parent groups from the user directory.
-						string userId = principal.GetWebService<LoginService>().Login();
+						string userId = principal.GetWebService<Login.LoginService>().Login();
 
-						UserDirectoryService userDirectoryService = principal.GetWebService<UserDirectoryService>();
+						UserDirectory.UserDirectoryService userDirectoryService = principal.GetWebService<UserDirectory.UserDirectoryService>();
 						global::Elteno.Dxp.Services.ZalviniaSoapServices.EltenoPrincipal sfPrincipal = userDirectoryService.GetPrincipal(userId);
 						if (sfPrincipal == null)
 						{
@@ -203,7 +203,7 @@ namespace Elteno.Dxp.Services
 				{
 					if (principal.Identity.IsAuthenticated)
 					{
-						principal.GetWebService<LoginService>().Logout();
+						principal.GetWebService<Login.LoginService>().Logout();
 					}
 					else
 					{

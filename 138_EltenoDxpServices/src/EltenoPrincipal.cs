@@ -13,7 +13,7 @@ namespace Elteno.Dxp.Services
 {
 	/// <summary>
 	/// A user signed in to the server: the identity, the cultures the server answers in, the
-	/// session cookies, the groups and roles and the licence names the server gave, and the web
+	/// session cookies, the roles and the licence names the server gave, and the web
 	/// service clients that act for the user. Code acts as a principal by running inside
 	/// <see cref="Impersonate{T}(Func{T})"/>, which makes it the thread's <see cref="Current"/>.
 	/// </summary>
@@ -22,8 +22,6 @@ namespace Elteno.Dxp.Services
 		private readonly object syncRoot = new object();
 
 		private readonly Dictionary<Type, object> webServices = new Dictionary<Type, object>();
-
-		private readonly List<(string Name, string Domain)> groups = new List<(string Name, string Domain)>();
 
 		private readonly HashSet<Role> roles = new HashSet<Role>();
 
@@ -133,20 +131,6 @@ namespace Elteno.Dxp.Services
 		public string UserLicenseDisplayName { get; set; }
 
 		/// <summary>
-		/// The groups the server lists the user in, as name and domain.
-		/// </summary>
-		public IList<(string Name, string Domain)> Groups
-		{
-			get
-			{
-				lock (this.syncRoot)
-				{
-					return this.groups.ToArray();
-				}
-			}
-		}
-
-		/// <summary>
 		/// Runs <paramref name="action"/> with <paramref name="principal"/> as the thread's principal.
 		/// </summary>
 		public static void Impersonate(EltenoPrincipal principal, Action action)
@@ -247,8 +231,8 @@ namespace Elteno.Dxp.Services
 		}
 
 		/// <summary>
-		/// Sets the groups the server lists the user in, from the user directory; the groups that
-		/// are built-in roles become the principal's roles.
+		/// Sets the roles from the groups the user directory lists the user in: the groups that are
+		/// built-in roles.
 		/// </summary>
 		public void SetGroupsAndRoles(GroupPrincipal[] parentGroups)
 		{
@@ -256,8 +240,8 @@ namespace Elteno.Dxp.Services
 		}
 
 		/// <summary>
-		/// Sets the groups the server lists the user in, as name and domain; the groups that are
-		/// built-in roles become the principal's roles.
+		/// Sets the roles from the groups the server lists the user in, as name and domain: the
+		/// groups that are built-in roles.
 		/// </summary>
 		public void SetGroupsAndRoles(IEnumerable<(string Name, string Domain)> parentGroups)
 		{
@@ -265,11 +249,9 @@ namespace Elteno.Dxp.Services
 
 			lock (this.syncRoot)
 			{
-				this.groups.Clear();
 				this.roles.Clear();
 				foreach (var group in parentGroups)
 				{
-					this.groups.Add(group);
 					if (Role.TryGetRole(group.Name, out var role))
 					{
 						this.roles.Add(role);

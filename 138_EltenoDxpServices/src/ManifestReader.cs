@@ -165,6 +165,18 @@ namespace Elteno.Dxp.Services
         }
 
         /// <summary>
+        /// The server information of the manifest already read for the URI, without downloading;
+        /// null when none was read or its download failed.
+        /// </summary>
+        internal static ServerInformation TryGetCachedServerInformation(Uri uri)
+        {
+            lock (map)
+            {
+                return map.TryGetValue(uri, out ManifestReader reader) && reader.downloadException == null ? reader.ServerInformation : null;
+            }
+        }
+
+        /// <summary>
         /// Clears the manifest in the map for the specified URI
         /// </summary>
         /// <param name="uri">The URI to the Elteno server.</param>

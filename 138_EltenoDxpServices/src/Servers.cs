@@ -110,6 +110,28 @@ namespace Elteno.Dxp.Services
 			UpdateUtilization(exception.RequestUri, exception.WebStatus, exception.GetResponseHeaderValue);
 		}
 
+		internal static void UpdateLoadBalancingInformation(HttpWebResponse response)
+		{
+			UpdateUtilization(response.ResponseUri, WebExceptionStatus.Success, response.Headers.Get);
+		}
+
+		internal static void UpdateLoadBalancingInformation(WebException exception, Uri requestUri)
+		{
+			var headers = exception.Response?.Headers;
+			UpdateUtilization(requestUri, exception.Status, name => headers?.Get(name));
+		}
+
+		/// <summary>
+		/// Gets the client of a web service acting for <paramref name="principal"/>; see
+		/// <see cref="EltenoPrincipal.GetWebService{TService}"/>.
+		/// </summary>
+		internal static TService GetWebService<TService>(EltenoPrincipal principal) where TService : class
+		{
+			Robustness.ValidateArgumentNotNull(nameof(principal), principal);
+
+			return principal.GetWebService<TService>();
+		}
+
 		internal static void SetLoadBalancedServers(Uri[] urls)
 		{
 			var uris = new HashSet<Uri>();

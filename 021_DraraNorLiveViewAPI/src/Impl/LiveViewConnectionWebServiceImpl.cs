@@ -479,6 +479,8 @@ namespace DraraNor.LiveView.API.Impl
                     ReadTimeout = HeartbeatInterval * 1000,
                     WriteTimeout = HeartbeatInterval * 1000
                 };
+                // registered so the watchdog can close it
+                allStreams.Add(str);
             }
             catch (Exception exc)
             {

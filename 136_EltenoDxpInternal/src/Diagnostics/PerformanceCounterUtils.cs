@@ -1,3 +1,4 @@
+using Elteno.Dxp.Shared;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -51,7 +52,7 @@ namespace Elteno.Dxp.Internal.Diagnostics
 		/// <param name="readOnly"> See <see cref="PerformanceCounter.PerformanceCounter(string,string,string,bool)"/></param>
 		/// <returns> See <see cref="PerformanceCounter.PerformanceCounter(string,string,bool)"/> and
 		/// <see cref="PerformanceCounter.PerformanceCounter(string,string,string,bool)"/></returns>
-		internal static PerformanceCounter GetPerformanceCounter(string category, string name, string instance, bool readOnly)
+		internal static PerformanceCounter GetPerformanceCounter(string category, string name, string instance = "", bool readOnly = false)
 		{
 			if (!RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
 			{

@@ -65,7 +65,7 @@ namespace Elteno.Dxp.Internal.Diagnostics
 		/// <summary>
 		/// Formats a byte count in megabytes with one decimal, e.g. "12.5 MB".
 		/// </summary>
-		internal static string BytesAsMbString(long bytes)
+		internal static string BytesAsMbString(double bytes)
 		{
 			return (bytes / (1024.0 * 1024.0)).ToString("0.0", CultureInfo.InvariantCulture) + " MB";
 		}

@@ -29,7 +29,7 @@ namespace Elteno.Dxp.Internal.Utilities
 			return GetUniversalBuildTime(version).ToShortDateString();
 		}
 
-		internal static int GetBuildYear(Version version)
+		internal static int GetBuildYear(this Version version)
 		{
 			return GetUniversalBuildTime(version).Year;
 		}

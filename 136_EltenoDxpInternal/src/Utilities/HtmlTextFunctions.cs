@@ -1,3 +1,5 @@
+using Elteno.Dxp.Shared;
+
 namespace Elteno.Dxp.Internal.Utilities
 {
 	internal static class HtmlTextFunctions

@@ -126,6 +126,23 @@ internal class CookieContext
         }
     }
 
+    /// <summary>
+    /// Lets a request to an Elteno Server send and receive the principal's cookies, and sets the
+    /// X-XSRF-TOKEN header when the principal holds an XSRF cookie for the address.
+    /// </summary>
+    public void ApplyCookiesToEltenoServerRequest(HttpWebRequest request)
+    {
+        Robustness.ValidateArgumentNotNull(nameof(request), request);
+
+        request.CookieContainer = cookieContainer;
+
+        Cookie xsrfTokenCookie = GetCookiesForUrl(request.RequestUri)[XsrfTokenCookieName];
+        if (xsrfTokenCookie != null)
+        {
+            request.Headers[XsrfTokenHeaderName] = xsrfTokenCookie.Value;
+        }
+    }
+
     private CookieCollection GetCookiesForUrl(Uri requestUri)
     {
         // CookieContainer is locked for every read so that reads are serialized with the

@@ -2,7 +2,7 @@ using log4net;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Internal.Utilities.Collections;
-using Elteno.Dxp.Services.ZalviniaServices;
+using Elteno.Dxp.Services.ZalviniaSoapServices;
 using System;
 using System.Diagnostics.CodeAnalysis;
 using System.IO;

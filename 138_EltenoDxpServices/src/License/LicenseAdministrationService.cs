@@ -6,7 +6,7 @@ using Elteno.Dxp.Services.UserDirectory;
 
 namespace Elteno.Dxp.Services.License;
 
-internal class LicenseAdministrationService : WcfSoapService<LicenseServiceClient, LicenseService>,
+internal class LicenseAdministrationService : WcfSoapService<LicenseServiceClient, ZalviniaSoapServices.LicenseService>,
                                               ILicenseAdministrationService
 {
     [DoNotUseOutsideAssembly]
@@ -25,7 +25,7 @@ internal class LicenseAdministrationService : WcfSoapService<LicenseServiceClien
             // This lookup goes through the user directory service under the current principal, not
             // through this licence service's own client, so it does not pass through
             // InvokeService.
-            var principal = Servers.GetWebService<UserDirectoryService>(EltenoPrincipal.Current).GetPrincipal(principalId);
+            var principal = Servers.GetWebService<UserDirectory.UserDirectoryService>(EltenoPrincipal.Current).GetPrincipal(principalId);
             // Falls back to the plain name when the directory gives no composite name; a null
             // principal from the lookup would throw here, and principalId itself is not checked.
             return principal.compositeName ?? principal.name;

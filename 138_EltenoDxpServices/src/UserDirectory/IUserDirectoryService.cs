@@ -1,7 +1,7 @@
-using Elteno.Dxp.Services.ZalviniaSoapServices;
-
 namespace Elteno.Dxp.Services.UserDirectory
 {
+	using Elteno.Dxp.Services.ZalviniaSoapServices;
+
 	/// <summary>
 	/// Contract only: every member here is a declaration, so rules about nulls, duplicates or
 	/// failures belong to each implementing class and are not fixed by this interface.

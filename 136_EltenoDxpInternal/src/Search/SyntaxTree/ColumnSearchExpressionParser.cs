@@ -1,3 +1,4 @@
+using Elteno.Dxp.Shared;
 using System.Text.RegularExpressions;
 
 namespace Elteno.Dxp.Internal.Search.SyntaxTree

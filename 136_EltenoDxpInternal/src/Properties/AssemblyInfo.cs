@@ -1,0 +1,21 @@
+using System.Runtime.CompilerServices;
+
+// The parts above Elteno.Dxp.Internal use its internal classes.
+[assembly: InternalsVisibleTo("Elteno.Dxp.Json")]
+[assembly: InternalsVisibleTo("Elteno.Dxp.Xml")]
+[assembly: InternalsVisibleTo("Elteno.Dxp.Drawing")]
+[assembly: InternalsVisibleTo("Elteno.Dxp.Data.Formats.Stdf")]
+[assembly: InternalsVisibleTo("Elteno.Dxp.Services")]
+[assembly: InternalsVisibleTo("Elteno.Dxp.Framework")]
+[assembly: InternalsVisibleTo("Elteno.Dxp.Data")]
+[assembly: InternalsVisibleTo("Elteno.Dxp.Data.Access")]
+[assembly: InternalsVisibleTo("Elteno.Dxp.Data.Cxx")]
+[assembly: InternalsVisibleTo("Elteno.Dxp.Application")]
+[assembly: InternalsVisibleTo("Elteno.Dxp.Web")]
+[assembly: InternalsVisibleTo("Elteno.Dxp.Forms.SharedComponents")]
+[assembly: InternalsVisibleTo("Elteno.Dxp.Forms")]
+[assembly: InternalsVisibleTo("Elteno.Dxp.Forms.Data.Access")]
+[assembly: InternalsVisibleTo("Elteno.Dxp.Main")]
+[assembly: InternalsVisibleTo("Elteno.Dxp.Loader")]
+[assembly: InternalsVisibleTo("Elteno.Dxp.SubProcess")]
+[assembly: InternalsVisibleTo("Elteno.Dxp.Internal.Tests")]
