@@ -198,7 +198,8 @@ namespace Elteno.Dxp.Internal.Utilities
         {
             Sha1,
             Sha256,
-            Sha512
+            Sha512,
+            Md5
         }
 
         /// <summary>
@@ -216,8 +217,10 @@ namespace Elteno.Dxp.Internal.Utilities
                     return HashAlgorithm.Create("Sha1");
                 case HashAlgorithmType.Sha256:
                     return new SHA256CryptoServiceProvider();
+                case HashAlgorithmType.Md5:
+                    return new MD5CryptoServiceProvider();
                 default:
-                    // Any value other than Sha1 or Sha256, even an undefined one, yields SHA-512.
+                    // Any other value, even an undefined one, yields SHA-512.
                     return new SHA512CryptoServiceProvider();
             }
         }

@@ -1,0 +1,11 @@
+// A stand-in for Topten.RichTextKit (the fork the drawing layer uses, with replaceable font
+// metrics and character matching), written from its callers in 133_EltenoDxpDrawing.
+
+namespace Topten.RichTextKit
+{
+	public enum StrikeThroughStyle
+	{
+		None,
+		Solid,
+	}
+}
