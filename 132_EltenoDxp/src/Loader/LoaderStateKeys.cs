@@ -3,9 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 
-using Elteno.Dxp.Framework.EnterpriseAlerts;
-using Elteno.Dxp.Framework.Platform;
-using Elteno.Dxp.Framework.VersionHandling;
 using Elteno.Dxp.Internal;
 
 namespace Elteno.Dxp.Loader

@@ -18,7 +18,7 @@ namespace Elteno.Dxp.Shared
     /// </para>
     /// </summary>
     [AttributeUsage(AttributeTargets.All, Inherited = false)]
-    internal sealed class ActionModsApiAttribute : Attribute
+    public sealed class ActionModsApiAttribute : Attribute
     {
         /// <summary>
         /// Lowest mod API version string; it is parsed as a Version, so it must keep the
@@ -26,7 +26,7 @@ namespace Elteno.Dxp.Shared
         /// </summary>
         public const string ApiStart = "2.0";
 
-        internal enum TransactionMode
+        public enum TransactionMode
         {
             /// <summary>
             /// Default, code invocation with any or no wrapping transaction.

@@ -17,5 +17,6 @@ using System.Runtime.CompilerServices;
 [assembly: InternalsVisibleTo("Elteno.Dxp.Forms.Data.Access")]
 [assembly: InternalsVisibleTo("Elteno.Dxp.Main")]
 [assembly: InternalsVisibleTo("Elteno.Dxp.Loader")]
+[assembly: InternalsVisibleTo("Elteno.Dxp.Loader.Shared")]
 [assembly: InternalsVisibleTo("Elteno.Dxp.SubProcess")]
 [assembly: InternalsVisibleTo("Elteno.Dxp.Internal.Tests")]

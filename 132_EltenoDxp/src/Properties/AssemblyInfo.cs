@@ -1,0 +1,4 @@
+using System.Runtime.CompilerServices;
+
+[assembly: InternalsVisibleTo("Elteno.Dxp.Framework")]
+[assembly: InternalsVisibleTo("Elteno.Dxp.SetupLauncher")]
