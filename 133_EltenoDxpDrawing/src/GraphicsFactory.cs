@@ -76,7 +76,7 @@ namespace Elteno.Dxp.Drawing
 		/// <summary>
 		/// Null buffer yields an empty growable stream; otherwise the stream holds the given bytes.
 		/// </summary>
-		public static MemoryStream CreateMemoryStream(byte[] buffer = null) =>
+		public static Stream CreateMemoryStream(byte[] buffer = null) =>
 			buffer == null ? new ChunkedMemoryStream() : new ChunkedMemoryStream(buffer);
 
 		public static void ExecuteWith(GraphicsBackend impl,

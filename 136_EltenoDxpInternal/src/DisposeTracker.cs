@@ -278,7 +278,7 @@ namespace Elteno.Dxp.Internal
 			}
 		}
 
-		public static DisposeTracker CreateDisposeTracker(DisposeTrackerLogOverhead overhead)
+		public static DisposeTracker CreateDisposeTracker(DisposeTrackerLogOverhead overhead = DisposeTrackerLogOverhead.Normal)
 		{
 			// Any of these forces capture of the allocation stack, overriding the requested
 			// overhead.

@@ -31,5 +31,13 @@ namespace Elteno.Dxp.Internal
 		{
 			return string.Format(CultureInfo.InvariantCulture, format, args);
 		}
+
+		/// <summary>
+		/// Formats <paramref name="format"/> with <paramref name="args"/> in the invariant culture.
+		/// </summary>
+		internal static string FormatInvariant(this string format, params object[] args)
+		{
+			return string.Format(CultureInfo.InvariantCulture, format, args);
+		}
 	}
 }

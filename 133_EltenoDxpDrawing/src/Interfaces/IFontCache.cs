@@ -15,6 +15,6 @@ namespace Elteno.Dxp.Drawing.Interfaces
 		/// </summary>
 		SfFont GetFont(SfFontFamily family, float size, SfFontStyle fontStyle = SfFontStyle.Regular, SfGraphicsUnit unit = SfGraphicsUnit.Point);
 
-		(int emHeight, float pixelSize) GetMetrics(FontQuery query);
+		(int Height, float LineSpacing) GetMetrics(FontQuery query);
 	}
 }

@@ -10,7 +10,7 @@ namespace Elteno.Dxp.Drawing.Internal
 	[DoNotUseOutsideAssembly]
 	internal static class Internals
 	{
-		public static TImpl Get<TImpl>(IImplOwner<TImpl> owner)
+		public static TImpl Get<TImpl>(this IImplOwner<TImpl> owner)
 		{
 			return owner.Impl;
 		}
@@ -19,7 +19,7 @@ namespace Elteno.Dxp.Drawing.Internal
 		/// An implementation of another class than TConcrete fails at the cast, so objects of
 		/// another backend are never handed on.
 		/// </summary>
-		public static TResult Get<TImpl, TConcrete, TResult>(IImplOwner<TImpl> owner)
+		public static TResult Get<TImpl, TConcrete, TResult>(this IImplOwner<TImpl> owner)
 			where TConcrete : IImplOwner<TResult>
 		{
 			return ((TConcrete)(object)owner.Impl).Impl;

@@ -287,7 +287,7 @@ namespace Elteno.Dxp.Drawing.Skia {
 		/// </summary>
 		/// <param name="fontMetrics">asc, desc, linegap</param>
 		/// <returns>True if the font metrics could be retrieved.</returns>
-		static public bool TryReadFontMetrics(SKTypeface typeface, out (int asc, int desc, int linegap) fontMetrics) {
+		static public bool TryReadFontMetrics(SKTypeface typeface, out (int ascender, int descender, int lineGap) fontMetrics) {
 			fontMetrics = (0, 0, 0);
 			var defaultFontMetrics = (asc: 0, desc: 0, linegap: (int?)null);
 
@@ -316,7 +316,7 @@ namespace Elteno.Dxp.Drawing.Skia {
 
 			// A missing or unreadable 'OS/2' table leaves asc and desc at zero, so the result is
 			// false even when 'hhea' was read.
-			return fontMetrics.asc > 0 && fontMetrics.desc > 0;
+			return fontMetrics.ascender > 0 && fontMetrics.descender > 0;
 		}
 
 

@@ -869,6 +869,21 @@ namespace Elteno.Dxp.Drawing.Skia
             UpdateTransformCore(offset);
         }
 
+        /// <summary>
+        /// Puts the transform on the canvas, moved by half a pixel when offset is asked, and only
+        /// when the offset mode differs from what the canvas has.
+        /// </summary>
+        private void UpdateTransformCore(bool offset)
+        {
+            if (isOffset == offset)
+            {
+                return;
+            }
+
+            isOffset = offset;
+            impl.SetMatrix(offset ? transform.PostConcat(halfPixelMatrix) : transform);
+        }
+
         private void ResetClip()
         {
             impl.Restore();

@@ -152,7 +152,7 @@ namespace Elteno.Dxp.Drawing.Skia
 
 		public IGraphicsImpl CreateGraphics(SfImage image)
 		{
-			return new SkiaGraphics(SkiaExtensions.CastToSkia(image));
+			return new SkiaGraphics(image.CastToSkia());
 		}
 
 		public IImageAttributesImpl CreateImageAttributes()

@@ -1,4 +1,5 @@
 using Elteno.Dxp.Drawing.Interfaces;
+using Elteno.Dxp.Drawing.Internal;
 using Elteno.Dxp.Internal;
 using SkiaSharp;
 

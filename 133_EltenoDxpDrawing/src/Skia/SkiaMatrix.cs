@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using Elteno.Dxp.Drawing.Interfaces;
+using Elteno.Dxp.Drawing.Internal;
 using Elteno.Dxp.Internal;
 using SkiaSharp;
 

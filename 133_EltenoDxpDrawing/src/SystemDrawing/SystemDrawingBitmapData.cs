@@ -8,7 +8,7 @@ namespace Elteno.Dxp.Drawing.SystemDrawing
     /// Read-only view of a locked pixel region, valid only until UnlockBits is called.
     /// </summary>
     [DoNotUseOutsideAssembly]
-    internal sealed class SystemDrawingBitmapData : IBitmapDataImpl
+    internal sealed class SystemDrawingBitmapData : IBitmapDataImpl, IImplOwner<BitmapData>
     {
         public SystemDrawingBitmapData(BitmapData impl)
         {

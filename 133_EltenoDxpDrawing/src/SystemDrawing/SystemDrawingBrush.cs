@@ -11,7 +11,7 @@ namespace Elteno.Dxp.Drawing.SystemDrawing
     /// Base for System.Drawing brushes; disposing it disposes the wrapped GDI+ brush.
     /// </summary>
     [DoNotUseOutsideAssembly]
-    internal abstract class SystemDrawingBrush : IBrushImpl
+    internal abstract class SystemDrawingBrush : IBrushImpl, IImplOwner<Brush>
     {
         protected SystemDrawingBrush(Brush impl)
         {

@@ -8,7 +8,7 @@ namespace Elteno.Dxp.Drawing.SystemDrawing
     /// Holds a GDI+ colour matrix built from the given rows, normally a 5 by 5 matrix.
     /// </summary>
     [DoNotUseOutsideAssembly]
-    internal sealed class SystemDrawingColorMatrix : IColorMatrixImpl
+    internal sealed class SystemDrawingColorMatrix : IColorMatrixImpl, IImplOwner<ColorMatrix>
     {
         private readonly ColorMatrix impl;
 

@@ -11,7 +11,7 @@ namespace Elteno.Dxp.Drawing.SystemDrawing
     /// Wraps a GDI+ Font and owns it, so disposing this disposes the wrapped font.
     /// </summary>
     [DoNotUseOutsideAssembly]
-    internal sealed class SystemDrawingFont : IFontImpl
+    internal sealed class SystemDrawingFont : IFontImpl, IImplOwner<Font>
     {
         private readonly Font impl;
 

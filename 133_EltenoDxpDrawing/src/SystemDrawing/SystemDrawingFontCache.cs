@@ -149,7 +149,7 @@ namespace Elteno.Dxp.Drawing.SystemDrawing
             return font;
         }
 
-        public (int CellHeight, float TextHeight) GetMetrics(FontQuery query)
+        public (int Height, float LineSpacing) GetMetrics(FontQuery query)
         {
             var key = (query.Name, query.Size, query.Style, query.Unit);
             // Two threads may compute the same metrics at once; TryAdd keeps the first result and

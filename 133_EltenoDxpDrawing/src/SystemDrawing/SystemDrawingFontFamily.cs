@@ -10,7 +10,7 @@ namespace Elteno.Dxp.Drawing.SystemDrawing
     /// Wraps a GDI+ FontFamily and owns it; Name is captured once at construction.
     /// </summary>
     [DoNotUseOutsideAssembly]
-    internal sealed class SystemDrawingFontFamily : IFontFamilyImpl
+    internal sealed class SystemDrawingFontFamily : IFontFamilyImpl, IImplOwner<FontFamily>
     {
         /// <summary>
         /// Passes the name to the GDI+ FontFamily constructor.

@@ -12,7 +12,7 @@ namespace Elteno.Dxp.Drawing.SystemDrawing
     /// Adapts a GDI+ Graphics surface to the product's drawing interface.
     /// </summary>
     [DoNotUseOutsideAssembly]
-    internal sealed class SystemDrawingGraphics : IGraphicsImpl
+    internal sealed class SystemDrawingGraphics : IGraphicsImpl, IImplOwner<Graphics>
     {
         private readonly Graphics impl;
         private readonly bool ownsImpl;

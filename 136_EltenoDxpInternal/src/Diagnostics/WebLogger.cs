@@ -23,6 +23,8 @@ namespace Elteno.Dxp.Internal.Diagnostics
 
 		private static DetailedTimingLogger detailedTimingLog;
 
+		private static OutgoingRequestLogger outgoingRequestLog;
+
 		/// <summary>
 		/// When set, every dispose tracker records the call stack of the allocation.
 		/// </summary>
@@ -36,6 +38,14 @@ namespace Elteno.Dxp.Internal.Diagnostics
 		internal static DetailedTimingLogger DetailedTimingLog
 		{
 			get { return detailedTimingLog ?? (detailedTimingLog = new DetailedTimingLogger("WebLogger.DetailedTimingLog")); }
+		}
+
+		/// <summary>
+		/// The log of the web service calls the client makes, one row a call with its duration.
+		/// </summary>
+		internal static OutgoingRequestLogger OutgoingRequestLog
+		{
+			get { return outgoingRequestLog ?? (outgoingRequestLog = new OutgoingRequestLogger("WebLogger.OutgoingRequestLog")); }
 		}
 
 		/// <summary>
@@ -128,6 +138,34 @@ namespace Elteno.Dxp.Internal.Diagnostics
 		}
 
 		/// <summary>
+		/// One web service call of the client: which service and function, how long it took and
+		/// for whom.
+		/// </summary>
+		internal sealed class OutgoingRequestEventData : EventData
+		{
+			public OutgoingRequestEventData(Level level, string service, string function, long milliseconds, string user, string sessionId)
+			{
+				Level = level;
+				SetNowString();
+				Service = service;
+				Function = function;
+				Milliseconds = milliseconds;
+				User = user;
+				SessionId = sessionId;
+			}
+
+			public string Service { get; set; }
+
+			public string Function { get; set; }
+
+			public long Milliseconds { get; set; }
+
+			public string User { get; set; }
+
+			public string SessionId { get; set; }
+		}
+
+		/// <summary>
 		/// Base of the named loggers: the log4net logger and how an event is written to it.
 		/// </summary>
 		internal abstract class NamedLogger
@@ -197,6 +235,35 @@ namespace Elteno.Dxp.Internal.Diagnostics
 				loggingEvent.Properties["type"] = eventData.CounterType ?? string.Empty;
 				Log(loggingEvent);
 				return true;
+			}
+		}
+
+		/// <summary>
+		/// The log of outgoing web service calls.
+		/// </summary>
+		internal sealed class OutgoingRequestLogger : NamedLogger
+		{
+			internal OutgoingRequestLogger(string name) : base(name)
+			{
+			}
+
+			/// <summary>
+			/// Writes the call when its level is enabled.
+			/// </summary>
+			internal void LogToOutgoingRequestLog(OutgoingRequestEventData eventData)
+			{
+				if (!IsEnabledFor(eventData.Level))
+				{
+					return;
+				}
+
+				var loggingEvent = CreateLoggingEvent(eventData);
+				loggingEvent.Properties["service"] = eventData.Service ?? string.Empty;
+				loggingEvent.Properties["function"] = eventData.Function ?? string.Empty;
+				loggingEvent.Properties["time"] = eventData.Milliseconds.ToString(CultureInfo.InvariantCulture);
+				loggingEvent.Properties["user"] = eventData.User ?? string.Empty;
+				loggingEvent.Properties["sessionId"] = eventData.SessionId ?? string.Empty;
+				Log(loggingEvent);
 			}
 		}
 

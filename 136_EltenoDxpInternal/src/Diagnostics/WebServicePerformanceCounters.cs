@@ -61,7 +61,13 @@ namespace Elteno.Dxp.Internal.Diagnostics {
             UserDirectory,
             InformationModel,
             Preference,
-            Other
+            Other,
+
+            /// <summary>Licence administration; counted only in the totals, like Other.</summary>
+            Admin,
+
+            /// <summary>A licence look-up for an action; counted only in the totals, like Other.</summary>
+            ActionExecution
         }
 
         private bool countersInstalled;

@@ -94,5 +94,76 @@ namespace Elteno.Dxp.Internal.Properties
 		{
 			get { return (string)this[nameof(TempFolder)]; }
 		}
+
+		/// <summary>
+		/// Whether the client spreads its requests over the servers of a load-balanced cluster.
+		/// </summary>
+		[ApplicationScopedSetting]
+		[DefaultSettingValue("True")]
+		public bool ClientLoadBalancing_Enabled
+		{
+			get { return (bool)this[nameof(ClientLoadBalancing_Enabled)]; }
+		}
+
+		/// <summary>
+		/// Whether hosts in the machine's own domain get Windows credentials without asking.
+		/// </summary>
+		[ApplicationScopedSetting]
+		[DefaultSettingValue("True")]
+		public bool TrustLocalDomainForSecuritySensitiveData
+		{
+			get { return (bool)this[nameof(TrustLocalDomainForSecuritySensitiveData)]; }
+		}
+
+		/// <summary>
+		/// Comma separated TLS versions (SecurityProtocolType names) allowed besides the system
+		/// default; empty keeps the system default.
+		/// </summary>
+		[ApplicationScopedSetting]
+		[DefaultSettingValue("")]
+		public string AllowedTlsVersions
+		{
+			get { return (string)this[nameof(AllowedTlsVersions)]; }
+		}
+
+		/// <summary>
+		/// Milliseconds to wait before a failed web service request is tried again.
+		/// </summary>
+		[ApplicationScopedSetting]
+		[DefaultSettingValue("1000")]
+		public int WebService_RetryAttemptDelayMilliseconds
+		{
+			get { return (int)this[nameof(WebService_RetryAttemptDelayMilliseconds)]; }
+		}
+
+		/// <summary>
+		/// Upper bound of the random milliseconds added to the retry delay.
+		/// </summary>
+		[ApplicationScopedSetting]
+		[DefaultSettingValue("500")]
+		public int WebService_RetryAttemptJitterMilliseconds
+		{
+			get { return (int)this[nameof(WebService_RetryAttemptJitterMilliseconds)]; }
+		}
+
+		/// <summary>
+		/// Number of times a web service request is tried before the client gives up.
+		/// </summary>
+		[ApplicationScopedSetting]
+		[DefaultSettingValue("3")]
+		public int WebService_RetryAttemptCount
+		{
+			get { return (int)this[nameof(WebService_RetryAttemptCount)]; }
+		}
+
+		/// <summary>
+		/// Milliseconds the download of a server's manifest may take.
+		/// </summary>
+		[ApplicationScopedSetting]
+		[DefaultSettingValue("30000")]
+		public int ManifestDownloadTimeoutMilliseconds
+		{
+			get { return (int)this[nameof(ManifestDownloadTimeoutMilliseconds)]; }
+		}
 	}
 }

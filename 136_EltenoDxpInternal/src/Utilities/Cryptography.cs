@@ -24,7 +24,13 @@ namespace Elteno.Dxp.Internal.Utilities
         internal enum ApplicationType
         {
             SingleUser,
-            MultiUser
+            MultiUser,
+
+            /// <summary>The current user's scope, the same as <see cref="SingleUser"/>.</summary>
+            CurrentUser = SingleUser,
+
+            /// <summary>The scope an identity uses unless it names another: the current user's.</summary>
+            Default = SingleUser
         }
 
         /// <summary>

@@ -628,7 +628,7 @@ namespace Elteno.Dxp.Internal.Utilities
         /// <param name="exception">The exception to be analyzed</param>
         /// <typeparam name="T">Type of exception that should be retrieve</typeparam>
         /// <returns>The first exception in the tree that is of the requested type. If no type was found null is returned.</returns>
-        internal static T GetAs<T>(Exception exception) where T : Exception
+        internal static T GetAs<T>(this Exception exception) where T : Exception
         {
             // Only the InnerException chain is walked; the children of an AggregateException other
             // than the first are not searched.

@@ -1,0 +1,55 @@
+using System.Collections.Generic;
+
+namespace Elteno.Dxp.Internal.Utilities.Collections
+{
+	/// <summary>
+	/// Implements an unordered set of distinct elements.
+	/// </summary>
+	/// <typeparam name="T">The element type.</typeparam>
+	public class Set<T> : HashSet<T>
+	{
+		/// <summary>
+		/// Creates a new empty set.
+		/// </summary>
+		public Set()
+		{
+		}
+
+		/// <summary>
+		/// Creates a new empty set that compares elements with the given comparer.
+		/// </summary>
+		/// <param name="comparer">The equality comparer.</param>
+		public Set(IEqualityComparer<T> comparer)
+			: base(comparer)
+		{
+		}
+
+		/// <summary>
+		/// Creates a new set holding the distinct elements of the given sequence.
+		/// </summary>
+		/// <param name="items">The elements.</param>
+		public Set(IEnumerable<T> items)
+			: base(items)
+		{
+		}
+
+		/// <summary>
+		/// Creates a new set holding the distinct elements of the given sequence, compared with the given comparer.
+		/// </summary>
+		/// <param name="items">The elements.</param>
+		/// <param name="comparer">The equality comparer.</param>
+		public Set(IEnumerable<T> items, IEqualityComparer<T> comparer)
+			: base(items, comparer)
+		{
+		}
+
+		/// <summary>
+		/// Adds each of the given elements that the set does not hold yet.
+		/// </summary>
+		/// <param name="items">The elements to add.</param>
+		public void AddRange(IEnumerable<T> items)
+		{
+			UnionWith(items);
+		}
+	}
+}
