@@ -674,6 +674,11 @@ namespace Elteno.Dxp.Internal
 
         public static bool GammaCorrectColorInterpolation => false;
 
+        /// <summary>
+        /// Whether Windows metafile images (EMF, WMF) are accepted; when off they count as unsupported.
+        /// </summary>
+        public static bool SupportWindowsMetaFiles => supportWindowsMetaFiles.Value;
+
         public static bool SkiaFallbackImageMagick
         {
             get { return skiaFallbackImageMagick.Value; }
@@ -722,8 +727,11 @@ namespace Elteno.Dxp.Internal
                 drawDrawStringRectangles,
                 drawGraphicsBackendIndicator,
                 skiaFallbackSystemDrawing,
-                skiaFallbackImageMagick);
+                skiaFallbackImageMagick,
+                supportWindowsMetaFiles);
         }
+
+        private static readonly Toggle supportWindowsMetaFiles = new Toggle("Support Windows metafiles", initialValue: false);
 
         #endregion Drawing
 

@@ -39,6 +39,32 @@ namespace Elteno.Dxp.Services
 
 		internal abstract void ConfigureWebRequest(EltenoHttpRequest request, EltenoPrincipal principal);
 
+		/// <summary>
+		/// Adds the principal's credentials to a request of the older <see cref="HttpWebRequest"/>
+		/// path, the same way as to an <see cref="EltenoHttpRequest"/>.
+		/// </summary>
+		internal void ConfigureWebRequest(HttpWebRequest request, EltenoPrincipal principal)
+		{
+			ConfigureWebRequest(EltenoHttpRequest.Wrap(request), principal);
+		}
+
+		/// <summary>
+		/// Adds the principal's credentials to a SOAP request that WCF sends. The authenticator sets
+		/// them up on a request to <paramref name="absoluteUri"/> that is never sent, and its
+		/// headers (such as Authorization) are copied to <paramref name="request"/>; credentials
+		/// that only the transport can use (Windows, client certificates) do not carry over.
+		/// </summary>
+		internal void ConfigureSoapRequest(System.ServiceModel.Channels.Message requestMessage, System.ServiceModel.Channels.HttpRequestMessageProperty request, Uri absoluteUri, EltenoPrincipal principal)
+		{
+			Robustness.ValidateArgumentNotNull(nameof(request), request);
+			var template = WebRequest.CreateHttp(absoluteUri);
+			ConfigureWebRequest(template, principal);
+			foreach (string name in template.Headers.AllKeys)
+			{
+				request.Headers[name] = template.Headers[name];
+			}
+		}
+
 		public EltenoPrincipal Authenticate(EltenoIdentity identity)
 		{
 		    return Authenticate(identity, Thread.CurrentThread.CurrentCulture, Thread.CurrentThread.CurrentUICulture);

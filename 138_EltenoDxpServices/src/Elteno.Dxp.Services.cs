@@ -9,7 +9,7 @@ namespace Elteno.Dxp.Services {
 
     using Localization = Elteno.Dxp.Internal.Utilities.Localization;
     using Strings = Elteno.Dxp.Internal.Utilities.Strings;
-    using TraceLogger = Elteno.Dxp.Internal.Utilities.TraceLogger;
+    using TraceLogger = Elteno.Dxp.Internal.Diagnostics.TraceLogger;
     using Cryptography = Elteno.Dxp.Internal.Utilities.Cryptography;
 
     using log4net;

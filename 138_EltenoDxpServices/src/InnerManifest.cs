@@ -5,6 +5,7 @@ using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Internal.Xml;
 using Elteno.Dxp.Services.Http;
 using System.Runtime.Serialization;
+using Elteno.Dxp.Internal.Diagnostics;
 
 namespace Elteno.Dxp.Services
 {

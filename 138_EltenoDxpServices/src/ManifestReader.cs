@@ -10,6 +10,7 @@ using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Internal.Xml;
 using Elteno.Dxp.Services.Http;
 using Elteno.Dxp.Services.Properties;
+using Elteno.Dxp.Internal;
 
 namespace Elteno.Dxp.Services
 {

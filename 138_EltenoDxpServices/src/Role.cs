@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Elteno.Dxp.Internal;
+using Elteno.Dxp.Shared;
 
 namespace Elteno.Dxp.Services
 {

@@ -10,6 +10,7 @@ using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Threading;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Services.Http;
+using Elteno.Dxp.Internal.Diagnostics;
 
 namespace Elteno.Dxp.Services
 {

@@ -6,6 +6,7 @@ using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Services.CommunicationUtilities;
 
 using log4net;
+using Elteno.Dxp.Internal.Diagnostics;
 
 namespace Elteno.Dxp.Services
 {

@@ -88,8 +88,8 @@ namespace Elteno.Dxp.Services.Tests
 				new Preference { key = new PreferenceKey { categoryName = "Other", name = "MATLABR URL" } },
 			};
 
-			PreferenceService.FixPreferencesFromJa16SjistildeCharacterSet(preferences);
-			PreferenceService.FixPreferencesFromJa16SjistildeCharacterSet(null);
+			Preferences.PreferenceService.FixPreferencesFromJa16SjistildeCharacterSet(preferences);
+			Preferences.PreferenceService.FixPreferencesFromJa16SjistildeCharacterSet(null);
 
 			Assert.Equal("MATLAB® URL", preferences[0].key.name);
 			Assert.Equal("SAS® Software URL", preferences[1].key.name);

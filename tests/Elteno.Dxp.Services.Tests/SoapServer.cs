@@ -36,6 +36,7 @@ namespace Elteno.Dxp.Services.Tests
 					"<s:Envelope xmlns:s=\"http://schemas.xmlsoap.org/soap/envelope/\"><s:Body>" + responseBody + "</s:Body></s:Envelope>");
 				context.Response.StatusCode = statusCode;
 				context.Response.ContentType = "text/xml; charset=utf-8";
+				context.Response.ContentLength64 = bytes.Length;
 				context.Response.OutputStream.Write(bytes, 0, bytes.Length);
 				context.Response.Close();
 			});

@@ -25,6 +25,8 @@ namespace Elteno.Dxp.Internal.Diagnostics
 
 		private static OutgoingRequestLogger outgoingRequestLog;
 
+		private static WebLiveJobsLogger webLiveJobsLog;
+
 		/// <summary>
 		/// When set, every dispose tracker records the call stack of the allocation.
 		/// </summary>
@@ -49,6 +51,14 @@ namespace Elteno.Dxp.Internal.Diagnostics
 		}
 
 		/// <summary>
+		/// The log of work items that stay alive, sampled (see the LogLiveWorkItems settings).
+		/// </summary>
+		internal static WebLiveJobsLogger WebLiveJobsLog
+		{
+			get { return webLiveJobsLog ?? (webLiveJobsLog = new WebLiveJobsLogger("WebLogger.WebLiveJobsLog")); }
+		}
+
+		/// <summary>
 		/// Formats the current time, local and UTC, as the logs write it, and returns it.
 		/// </summary>
 		internal static DateTime SetNowString(out string now, out string nowUtc)
@@ -68,6 +78,19 @@ namespace Elteno.Dxp.Internal.Diagnostics
 			if (time.Kind == DateTimeKind.Utc)
 			{
 				return time.ToString("yyyy-MM-dd'T'HH:mm:ss.fff'Z'", CultureInfo.InvariantCulture);
+			}
+			return time.ToString("yyyy-MM-dd'T'HH:mm:ss.fffzzz", CultureInfo.InvariantCulture);
+		}
+
+		/// <summary>
+		/// Formats <paramref name="time"/> as ISO 8601 with milliseconds and always with its offset
+		/// from UTC, e.g. "2024-01-31T13:45:12.345+01:00" (a UTC time gives "+00:00").
+		/// </summary>
+		internal static string FormatTimeIso8601Tz(DateTime time)
+		{
+			if (time.Kind == DateTimeKind.Utc)
+			{
+				return time.ToString("yyyy-MM-dd'T'HH:mm:ss.fff'+00:00'", CultureInfo.InvariantCulture);
 			}
 			return time.ToString("yyyy-MM-dd'T'HH:mm:ss.fffzzz", CultureInfo.InvariantCulture);
 		}
@@ -163,6 +186,43 @@ namespace Elteno.Dxp.Internal.Diagnostics
 			public string User { get; set; }
 
 			public string SessionId { get; set; }
+		}
+
+		/// <summary>
+		/// One work item that was still alive: where it was created, for which session and
+		/// analysis, and how long it lived.
+		/// </summary>
+		internal sealed class WebLiveJobsEventData : EventData
+		{
+			public WebLiveJobsEventData(long itemId, string sessionId, string analysisInstanceId, string analysisPath, string stackTrace, string workItem, double secondsAlive, bool terminated, Level level)
+			{
+				Level = level;
+				SetNowString();
+				ItemId = itemId;
+				SessionId = sessionId;
+				AnalysisInstanceId = analysisInstanceId;
+				AnalysisPath = analysisPath;
+				StackTrace = stackTrace;
+				WorkItem = workItem;
+				SecondsAlive = secondsAlive;
+				Terminated = terminated;
+			}
+
+			public long ItemId { get; set; }
+
+			public string SessionId { get; set; }
+
+			public string AnalysisInstanceId { get; set; }
+
+			public string AnalysisPath { get; set; }
+
+			public string StackTrace { get; set; }
+
+			public string WorkItem { get; set; }
+
+			public double SecondsAlive { get; set; }
+
+			public bool Terminated { get; set; }
 		}
 
 		/// <summary>
@@ -263,6 +323,38 @@ namespace Elteno.Dxp.Internal.Diagnostics
 				loggingEvent.Properties["time"] = eventData.Milliseconds.ToString(CultureInfo.InvariantCulture);
 				loggingEvent.Properties["user"] = eventData.User ?? string.Empty;
 				loggingEvent.Properties["sessionId"] = eventData.SessionId ?? string.Empty;
+				Log(loggingEvent);
+			}
+		}
+
+		/// <summary>
+		/// The log of work items that stay alive.
+		/// </summary>
+		internal sealed class WebLiveJobsLogger : NamedLogger
+		{
+			internal WebLiveJobsLogger(string name) : base(name)
+			{
+			}
+
+			/// <summary>
+			/// Writes the work item when its level is enabled.
+			/// </summary>
+			internal void LogToWebLiveJobsLog(WebLiveJobsEventData eventData)
+			{
+				if (!IsEnabledFor(eventData.Level))
+				{
+					return;
+				}
+
+				var loggingEvent = CreateLoggingEvent(eventData);
+				loggingEvent.Properties["itemId"] = eventData.ItemId.ToString(CultureInfo.InvariantCulture);
+				loggingEvent.Properties["sessionId"] = eventData.SessionId ?? string.Empty;
+				loggingEvent.Properties["analysisInstanceId"] = eventData.AnalysisInstanceId ?? string.Empty;
+				loggingEvent.Properties["analysisPath"] = eventData.AnalysisPath ?? string.Empty;
+				loggingEvent.Properties["workItem"] = eventData.WorkItem ?? string.Empty;
+				loggingEvent.Properties["secondsAlive"] = eventData.SecondsAlive.ToString("0.000", CultureInfo.InvariantCulture);
+				loggingEvent.Properties["terminated"] = eventData.Terminated ? "true" : "false";
+				loggingEvent.Properties["stackTrace"] = eventData.StackTrace ?? string.Empty;
 				Log(loggingEvent);
 			}
 		}

@@ -20,3 +20,4 @@ using System.Runtime.CompilerServices;
 [assembly: InternalsVisibleTo("Elteno.Dxp.Loader.Shared")]
 [assembly: InternalsVisibleTo("Elteno.Dxp.SubProcess")]
 [assembly: InternalsVisibleTo("Elteno.Dxp.Internal.Tests")]
+[assembly: InternalsVisibleTo("Elteno.Dxp.Framework.Tests")]

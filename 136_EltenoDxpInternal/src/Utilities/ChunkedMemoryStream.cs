@@ -162,6 +162,14 @@ namespace Elteno.Dxp.Internal.Utilities
 			return result;
 		}
 
+		/// <summary>
+		/// Returns the content of the stream as a base64 string.
+		/// </summary>
+		public string AsBase64String()
+		{
+			return Convert.ToBase64String(ToArray());
+		}
+
 		protected override void Dispose(bool disposing)
 		{
 			disposed = true;

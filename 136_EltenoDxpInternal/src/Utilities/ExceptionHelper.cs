@@ -379,7 +379,7 @@ namespace Elteno.Dxp.Internal.Utilities
         /// <param name="args">Arguments to substitute the string placeholders in message.</param>
         /// <returns>The exception.</returns>
         [StringFormatMethod("message")]
-        internal static T SetUserMessage<T>(T exception, string message, params object[] args) where T : Exception
+        internal static T SetUserMessage<T>(this T exception, string message, params object[] args) where T : Exception
         {
             // Arguments are formatted through Localization before storing, and any existing user
             // message is always overwritten.
@@ -396,7 +396,7 @@ namespace Elteno.Dxp.Internal.Utilities
         /// </param>
         /// <param name="overwriteExistingUserMessage">Indicates if an existing message should be overwritten.</param>
         /// <returns>The exception.</returns>
-        internal static T SetUserMessage<T>(T exception, string message, bool overwriteExistingUserMessage = true) where T : Exception
+        internal static T SetUserMessage<T>(this T exception, string message, bool overwriteExistingUserMessage = true) where T : Exception
         {
             Robustness.ValidateArgumentNotNull("exception", exception);
 

@@ -28,5 +28,45 @@ namespace Elteno.Dxp.Internal.Utilities
 
 			return text.Substring(text.Length - length);
 		}
+
+		/// <summary>
+		/// Replaces the line breaks ("\r\n", "\r" or "\n") of a string with <paramref name="replacement"/>.
+		/// </summary>
+		/// <param name="text">The string; null gives null.</param>
+		/// <param name="collapse">Whether a run of several line breaks is replaced only once.</param>
+		/// <param name="replacement">The text that takes the place of a line break.</param>
+		/// <returns>The string without line breaks.</returns>
+		public static string RemoveLineBreaks(this string text, bool collapse, string replacement)
+		{
+			if (text == null)
+			{
+				return null;
+			}
+
+			var result = new System.Text.StringBuilder(text.Length);
+			bool inBreak = false;
+			for (int i = 0; i < text.Length; i++)
+			{
+				char c = text[i];
+				if (c == '\r' || c == '\n')
+				{
+					if (c == '\r' && i + 1 < text.Length && text[i + 1] == '\n')
+					{
+						i++;
+					}
+					if (!collapse || !inBreak)
+					{
+						result.Append(replacement);
+					}
+					inBreak = true;
+				}
+				else
+				{
+					result.Append(c);
+					inBreak = false;
+				}
+			}
+			return result.ToString();
+		}
 	}
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 
@@ -7,12 +8,14 @@ namespace Elteno.Dxp.Internal.Utilities
 	/// <summary>
 	/// Writes a zip archive entry by entry. Each entry is buffered while it is written and goes
 	/// into the archive when its stream is closed, so several entry streams may be open at once.
+	/// Deferred operations (see <see cref="AddDeferredOperation"/>) run on the file once it is finished.
 	/// </summary>
 	public sealed class ZipWriter : IDisposable
 	{
 		private readonly Stream stream;
 		private readonly bool leaveOpen;
 		private readonly object lockObject = new object();
+		private readonly List<KeyValuePair<string, IZipDeferredOperation>> deferredOperations = new List<KeyValuePair<string, IZipDeferredOperation>>();
 		private ZipArchive archive;
 
 		/// <summary>
@@ -63,7 +66,52 @@ namespace Elteno.Dxp.Internal.Utilities
 		}
 
 		/// <summary>
-		/// Finishes the archive, and closes the stream unless it is to stay open.
+		/// Registers work to be done on the zip file once the archive is finished, under a key by
+		/// which it can be found again; operations run in the order they were added.
+		/// </summary>
+		/// <param name="key">The key of the operation.</param>
+		/// <param name="operation">The operation.</param>
+		public void AddDeferredOperation(string key, IZipDeferredOperation operation)
+		{
+			lock (lockObject)
+			{
+				IZipDeferredOperation existing;
+				if (TryGetDeferredOperation(key, out existing))
+				{
+					throw new ArgumentException("A deferred operation is already registered under '" + key + "'.", "key");
+				}
+
+				deferredOperations.Add(new KeyValuePair<string, IZipDeferredOperation>(key, operation));
+			}
+		}
+
+		/// <summary>
+		/// Gets the deferred operation registered under a key.
+		/// </summary>
+		/// <param name="key">The key of the operation.</param>
+		/// <param name="operation">The operation, or null.</param>
+		/// <returns>True when an operation is registered under the key.</returns>
+		public bool TryGetDeferredOperation(string key, out IZipDeferredOperation operation)
+		{
+			lock (lockObject)
+			{
+				foreach (var pair in deferredOperations)
+				{
+					if (string.Equals(pair.Key, key, StringComparison.Ordinal))
+					{
+						operation = pair.Value;
+						return true;
+					}
+				}
+			}
+
+			operation = null;
+			return false;
+		}
+
+		/// <summary>
+		/// Finishes the archive, and closes the stream unless it is to stay open. Then the deferred
+		/// operations run on the zip file, which requires the archive to be written to a file.
 		/// </summary>
 		public void Close()
 		{
@@ -78,6 +126,8 @@ namespace Elteno.Dxp.Internal.Utilities
 				archive = null;
 			}
 
+			FileStream fileStream = stream as FileStream;
+			string fileName = fileStream != null ? fileStream.Name : null;
 			if (leaveOpen)
 			{
 				stream.Flush();
@@ -85,6 +135,19 @@ namespace Elteno.Dxp.Internal.Utilities
 			else
 			{
 				stream.Close();
+			}
+
+			if (deferredOperations.Count > 0)
+			{
+				if (fileName == null)
+				{
+					throw new InvalidOperationException("Deferred zip operations need the archive to be written to a file.");
+				}
+
+				foreach (var pair in deferredOperations)
+				{
+					pair.Value.PerformOperation(fileName);
+				}
 			}
 		}
 

@@ -21,7 +21,8 @@ namespace Elteno.Dxp.Services.Deployment
 			// handled by the generic helper.
 			return CreateCustomException<ClientDeploymentServiceException, FaultInfo>(
 				exception,
-				delegate(ServiceException serviceException) { return new ClientDeploymentServiceException(serviceException); });
+				delegate(ServiceException serviceException) { return new ClientDeploymentServiceException(serviceException); },
+				null);
 		}
 	}
 

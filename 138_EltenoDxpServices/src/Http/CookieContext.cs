@@ -143,6 +143,50 @@ internal class CookieContext
         }
     }
 
+    /// <summary>
+    /// Lets a SOAP request that WCF sends to an Elteno Server carry the principal's cookies: WCF
+    /// shares the principal's container when it manages cookies itself, else they go in the
+    /// Cookie header. Sets the X-XSRF-TOKEN header when the principal holds an XSRF cookie.
+    /// </summary>
+    public void ApplyCookiesToHttpRequestMessageProperty(System.ServiceModel.Channels.HttpRequestMessageProperty request, System.ServiceModel.Channels.IHttpCookieContainerManager cookieManager, Uri absoluteUri)
+    {
+        Robustness.ValidateArgumentNotNull(nameof(request), request);
+        Robustness.ValidateArgumentNotNull(nameof(absoluteUri), absoluteUri);
+
+        if (cookieManager != null)
+        {
+            cookieManager.CookieContainer = cookieContainer;
+        }
+        else
+        {
+            string cookieHeader;
+            lock (cookieContainer)
+            {
+                cookieHeader = cookieContainer.GetCookieHeader(absoluteUri);
+            }
+            if (!string.IsNullOrEmpty(cookieHeader))
+            {
+                request.Headers[HttpRequestHeader.Cookie] = cookieHeader;
+            }
+        }
+
+        Cookie xsrfTokenCookie = GetCookiesForUrl(absoluteUri)[XsrfTokenCookieName];
+        if (xsrfTokenCookie != null)
+        {
+            request.Headers[XsrfTokenHeaderName] = xsrfTokenCookie.Value;
+        }
+    }
+
+    /// <summary>
+    /// Logs the Set-Cookie header of a response of the older <see cref="HttpWebRequest"/> path.
+    /// </summary>
+    public static void LogSetCookieHeader(HttpWebResponse response, EltenoPrincipal principal)
+    {
+        Robustness.ValidateArgumentNotNull(nameof(response), response);
+        Robustness.ValidateArgumentNotNull(nameof(principal), principal);
+        LogSetCookieHeader(response.Headers[HttpResponseHeader.SetCookie], response.ResponseUri, principal);
+    }
+
     private CookieCollection GetCookiesForUrl(Uri requestUri)
     {
         // CookieContainer is locked for every read so that reads are serialized with the

@@ -49,7 +49,11 @@ namespace Elteno.Dxp.Services.Http
 			/// <summary>
 			/// Unit tests
 			/// </summary>
-			UnitTest
+			UnitTest,
+			/// <summary>
+			/// A server process acting for many users.
+			/// </summary>
+			Server
 		}
 
 		/// <summary>

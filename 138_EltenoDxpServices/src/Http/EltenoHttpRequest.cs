@@ -17,6 +17,7 @@ using System.Runtime.CompilerServices;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading;
+using Elteno.Dxp.Shared;
 
 namespace Elteno.Dxp.Services.Http;
 
@@ -566,6 +567,16 @@ public abstract class EltenoHttpRequest : IDisposable
         }
     }
 
+    /// <summary>
+    /// Wraps a request of the older <see cref="HttpWebRequest"/> path, so that what is set through
+    /// the wrapper (credentials, headers, cookies) lands on that request.
+    /// </summary>
+    internal static EltenoHttpRequest Wrap(HttpWebRequest request)
+    {
+        Robustness.ValidateArgumentNotNull(nameof(request), request);
+        return new EltenoHttpRequestNetFramework(request);
+    }
+
     private class EltenoHttpRequestNetFramework : EltenoHttpRequest
     {
         private bool hasBodyBeenWritten;
@@ -666,6 +677,14 @@ public abstract class EltenoHttpRequest : IDisposable
             request.ServerCertificateValidationCallback = EltenoHttpClient.Instance.RemoteCertificateValidationCallback;
             request.ServicePoint.UseNagleAlgorithm = HttpSettings.UseNagleAlgorithm;
 
+            this.request = request;
+        }
+
+        /// <summary>
+        /// Wraps a request that is already made and set up.
+        /// </summary>
+        internal EltenoHttpRequestNetFramework(HttpWebRequest request) : base(request.RequestUri, null)
+        {
             this.request = request;
         }
 

@@ -12,6 +12,7 @@ using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Json;
 using Elteno.Dxp.Services;
 using Elteno.Dxp.Services.Exceptions;
+using Elteno.Dxp.Shared;
 
 namespace Elteno.Dxp.Services.Http
 {
@@ -208,7 +209,7 @@ namespace Elteno.Dxp.Services.Http
 
 				using (StreamReader reader = new StreamReader(stream, encoding ?? Encoding.UTF8))
 				{
-					return JsonBundle.Deserialize(reader);
+					return JsonBundle.Deserialize(reader.ReadToEnd());
 				}
 			}
 		}

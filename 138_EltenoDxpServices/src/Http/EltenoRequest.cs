@@ -13,6 +13,7 @@ using System.Security;
 using System.Security.Cryptography.X509Certificates;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
+using Elteno.Dxp.Shared;
 
 namespace Elteno.Dxp.Services.Http
 {
@@ -448,7 +449,7 @@ namespace Elteno.Dxp.Services.Http
 
             // The retry context is disposed on every exit path, including success and the final
             // rethrow.
-            using (var context = new ServerRetryContext(principal, server, true, retryOptions))
+            using (var context = new ServerRetryContext(principal, retryOptions))
             {
                 HttpWebRequest request = null;
                 while (true)
@@ -497,14 +498,14 @@ namespace Elteno.Dxp.Services.Http
 
                         // Any exception type can be retried here, not only WebException. The
                         // decision rests entirely with ServerRetryContext.
-                        if (!context.ShouldRetry(e, null))
+                        if (!context.ShouldRetry(Wrapped(request), AsHttpClientException(e, request)))
                         {
                             HttpClient.LogHttpWarningException(nameof(ExecuteEltenoServerRequestWithRetry), "Failed to make request, giving up.", e, request, false);
                             throw;
                         }
 
                         Log.Debug(string.Format("{0}: Waiting to retry request to {1}...", nameof(ExecuteEltenoServerRequestWithRetry), request?.RequestUri));
-                        context.WaitBeforeNextRetry();
+                        context.WaitBeforeNextRetry(Wrapped(request));
                     }
                 }
             }
@@ -558,13 +559,13 @@ namespace Elteno.Dxp.Services.Http
                 {
                     // The request is reset to null before each attempt. If the creator throws,
                     // ShouldRetry receives null, and the log line below prints an empty URI.
-                    if (!context.ShouldRetry(request, e))
+                    if (!context.ShouldRetry(Wrapped(request), AsHttpClientException(e, request)))
                     {
                         HttpClient.LogHttpWarningException(nameof(ExecuteNonEltenoServerRequestWithRetry), "Failed to make request, giving up.", e, request, false);
                         throw;
                     }
                     Log.Debug(string.Format("{0}: Waiting to retry request to {1}...", nameof(ExecuteNonEltenoServerRequestWithRetry), request?.RequestUri));
-                    context.WaitBeforeNextRetry();
+                    context.WaitBeforeNextRetry(Wrapped(request));
                 }
             }
         }
@@ -645,7 +646,7 @@ namespace Elteno.Dxp.Services.Http
                 }
                 catch (WebException webex)
                 {
-                    if (HttpRetryContext.CheckAndPromptForClientCertificateAuthenticationError(absoluteUri, webex))
+                    if (HttpRetryContext.CheckAndPromptForClientCertificateAuthenticationError(absoluteUri, AsHttpClientException(webex, request)))
                     {
                         // The prompt resolved a client certificate error, so the whole request is
                         // rebuilt. CreateWithProxyAndEltenoServerCertificate then picks up
@@ -748,6 +749,33 @@ namespace Elteno.Dxp.Services.Http
             // Returns null when tracing was off at creation, because the header is added only
             // while tracing is enabled.
             return request?.Headers[EltenoReqIdHeaderName];
+        }
+
+        /// <summary>
+        /// The request as the retry contexts take it, or null.
+        /// </summary>
+        private static EltenoHttpRequest Wrapped(HttpWebRequest request)
+        {
+            return request == null ? null : EltenoHttpRequest.Wrap(request);
+        }
+
+        /// <summary>
+        /// The failure as the retry contexts take it: a <see cref="WebException"/> with its status
+        /// and response, any other exception as an unknown error.
+        /// </summary>
+        private static EltenoHttpClientException AsHttpClientException(Exception exception, HttpWebRequest request)
+        {
+            if (exception is EltenoHttpClientException httpException)
+            {
+                return httpException;
+            }
+
+            if (exception is WebException webException)
+            {
+                return EltenoHttpClientException.Create(webException, request?.RequestUri, TryGetRequestId(request));
+            }
+
+            return new EltenoHttpClientException(exception.Message, WebExceptionStatus.UnknownError, request?.RequestUri, TryGetRequestId(request), exception);
         }
 
         /// <summary>

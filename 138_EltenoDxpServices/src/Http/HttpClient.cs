@@ -554,7 +554,7 @@ namespace Elteno.Dxp.Services.Http
 		/// <summary>
 		/// Creates a user agent string using Elteno.Dxp.Framework.HttpClient version, Managed.Net version and Elteno.Dxp.VersionInfo version.
 		/// </summary>
-		private static string GetUserAgentString(ClientType clientType)
+		private static string GetUserAgentString(EltenoHttpClient.ClientType clientType)
 		{
 			var userAgent = new StringBuilder();
 
@@ -616,37 +616,6 @@ namespace Elteno.Dxp.Services.Http
 				}
 			}
 			return sb.ToString();
-		}
-
-		/// <summary>
-		/// Indicates what type of client the HttpClient lives in.
-		/// </summary>
-		public enum ClientType
-		{
-			/// <summary>
-			/// WebPlayer GUI User.
-			/// </summary>
-			WebPlayer,
-
-			/// <summary>
-			/// Automation Services GUI User.
-			/// </summary>
-			AutomationServices,
-
-			/// <summary>
-			/// Professional GUI User.
-			/// </summary>
-			Professional,
-
-			/// <summary>
-			/// For non-GUI-based scripting.
-			/// </summary>
-			NonInteractiveProfessional,
-
-			/// <summary>
-			/// The Package Builder.
-			/// </summary>
-			PackageBuilder,
 		}
 	}
 }

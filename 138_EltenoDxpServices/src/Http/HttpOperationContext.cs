@@ -205,6 +205,28 @@ internal class HttpOperationContext : IDisposable
         }
     }
 
+    /// <summary>
+    /// Sets the operation header on a request of the older <see cref="System.Net.HttpWebRequest"/> path.
+    /// </summary>
+    internal void SetContextHttpHeader(System.Net.HttpWebRequest request)
+    {
+        SetContextHttpHeader(EltenoHttpRequest.Wrap(request), request.RequestUri);
+    }
+
+    /// <summary>
+    /// Sets the operation header on a SOAP request that WCF sends.
+    /// </summary>
+    internal void SetContextHttpHeader(System.ServiceModel.Channels.HttpRequestMessageProperty request, Uri requestUri)
+    {
+        Robustness.ValidateArgumentNotNull(nameof(request), request);
+        request.Headers[HttpHeader] = OperationId.AsUrlFriendlyBase64String();
+
+        if (EltenoHttpClient.IsHttpTraceEnabled)
+        {
+            Log.Debug($"{nameof(SetContextHttpHeader)}({requestUri}): Set {HttpHeader} header = '{OperationId.AsUrlFriendlyBase64String()}.");
+        }
+    }
+
     private sealed class ImmutableContextStack
     {
         private readonly IReadOnlyList<HttpOperationContext> items;

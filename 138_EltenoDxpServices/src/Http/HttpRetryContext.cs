@@ -6,6 +6,7 @@ using System.Threading;
 using log4net;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
+using Elteno.Dxp.Shared;
 
 namespace Elteno.Dxp.Services.Http
 {

@@ -7,6 +7,7 @@ using System.Net.Http;
 using System.Reflection;
 using log4net;
 using Elteno.Dxp.Internal.Utilities;
+using Elteno.Dxp.Internal.Diagnostics;
 
 namespace Elteno.Dxp.Services.Http
 {

@@ -7,6 +7,7 @@ using Elteno.Dxp.Internal.Diagnostics;
 using Elteno.Dxp.Internal.Utilities;
 using log4net;
 using Elteno.Dxp.Services.Http;
+using Elteno.Dxp.Shared;
 
 namespace Elteno.Dxp.Services.WCF
 {
@@ -299,12 +300,12 @@ namespace Elteno.Dxp.Services.WCF
 
             if (s.ContainsOrdinal("Services.Data.InformationModel"))
             {
-                return WebServicePerformance.RequestType.Data;
+                return WebServicePerformance.RequestType.InformationModel;
             }
 
             if (s.ContainsOrdinal("Services.Preferences"))
             {
-                return WebServicePerformance.RequestType.Preferences;
+                return WebServicePerformance.RequestType.Preference;
             }
 
             return WebServicePerformance.RequestType.Other;

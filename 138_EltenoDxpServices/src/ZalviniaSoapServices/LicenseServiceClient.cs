@@ -26,5 +26,33 @@ namespace Elteno.Dxp.Services.ZalviniaSoapServices
             getLicensesResponse retVal = ((LicenseService)(this)).getLicenses(inValue);
             return retVal.@return;
         }
+
+        public string[] getAllAssemblyQualifiedNames() {
+            return base.Channel.getAllAssemblyQualifiedNames();
+        }
+
+        public LicenseNameGroupIDs[] getLicensesForGroup(string groupId) {
+            return base.Channel.getLicensesForGroup(groupId);
+        }
+
+        public string[] getLicensesForUser(string userName) {
+            return base.Channel.getLicensesForUser(userName);
+        }
+
+        public LicenseNameGroupIDs[] getAllEnabledFunctionsForGroup(string groupId, string licenseName) {
+            return base.Channel.getAllEnabledFunctionsForGroup(groupId, licenseName);
+        }
+
+        public LicenseNameGroupIDs[] getAllEnabledFunctionsForUser(string userName, string licenseName) {
+            return base.Channel.getAllEnabledFunctionsForUser(userName, licenseName);
+        }
+
+        public void setLicenseAndExcludedFunctionsForGroup(string groupId, string licenseName, string[] licenseFunctionsNames) {
+            base.Channel.setLicenseAndExcludedFunctionsForGroup(groupId, licenseName, licenseFunctionsNames);
+        }
+
+        public void disableLicenseForGroup(string groupId, string licenseName) {
+            base.Channel.disableLicenseForGroup(groupId, licenseName);
+        }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Runtime.InteropServices;
 
 namespace Elteno.Dxp.Internal.Utilities.Collections
@@ -20,6 +21,31 @@ namespace Elteno.Dxp.Internal.Utilities.Collections
 		internal static int MaximumLengthNotOnLargeObjectHeap<T>(T example)
 		{
 			return (LargeObjectHeapThreshold - 3 * IntPtr.Size) / ElementSize(typeof(T));
+		}
+
+		/// <summary>
+		/// Whether the two arrays hold equal elements (by Equals) in the same order; two null
+		/// arrays are equal, a null and a non-null array are not.
+		/// </summary>
+		internal static bool AllElementsAreEqual<T>(T[] first, T[] second)
+		{
+			if (ReferenceEquals(first, second))
+			{
+				return true;
+			}
+			if (first == null || second == null || first.Length != second.Length)
+			{
+				return false;
+			}
+			EqualityComparer<T> comparer = EqualityComparer<T>.Default;
+			for (int i = 0; i < first.Length; i++)
+			{
+				if (!comparer.Equals(first[i], second[i]))
+				{
+					return false;
+				}
+			}
+			return true;
 		}
 
 		private static int ElementSize(Type type)

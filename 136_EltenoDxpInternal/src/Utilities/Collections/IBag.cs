@@ -7,5 +7,9 @@ namespace Elteno.Dxp.Internal.Utilities.Collections
 	/// </summary>
 	internal interface IBag<T> : ICollection<T>
 	{
+		/// <summary>
+		/// Returns the multiplicity (number of occurrences) of an item; 0 when it is absent.
+		/// </summary>
+		int GetMultiplicity(T item);
 	}
 }

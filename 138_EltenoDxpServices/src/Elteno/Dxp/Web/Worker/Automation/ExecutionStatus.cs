@@ -84,8 +84,12 @@ namespace Elteno.Dxp.Web.Worker.Automation
 					WebExceptionStatus.ReceiveFailure,
 					response.StatusCode,
 					response.StatusDescription,
+					response.Request.Uri,
+					response.Request.Id,
+					null,
+					null,
 					response.ResponseUri,
-					response.Request.Id);
+					null);
 			}
 
 			JavaScriptSerializer serializer = new JavaScriptSerializer();
