@@ -150,7 +150,7 @@ namespace Elteno.Dxp.Framework
             LicenseManager licenseManager;
             // Only the Professional client reads and writes a local licence cache; other clients
             // use the cache from the server directly.
-            if (currentClientType == ClientType.Professional)
+            if (currentClientType == ClientType.Client)
             {
                 licenseManager = CreateLicenseManager(serviceRegistry, currentClientType);
             }

@@ -1,6 +1,7 @@
 using System;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
+using Elteno.Dxp.Shared;
 
 namespace Elteno.Dxp.Framework
 {
@@ -8,7 +9,7 @@ namespace Elteno.Dxp.Framework
     /// Utility methods for working with files and paths. Can be used to get locations of temp files.
     /// </summary>
     [ApiVersion("2.0")]
-    [ActionModsApi("2.0", ActionModsApproval.Approved, ActionModCapability.NoFileSystemIO, approvalComment: "No file system IO")]
+    [ActionModsApi("2.0", ActionModsApproval.Approved, ActionModCapability.NoFileSystemIO, approvalInfo: "No file system IO")]
     public static class PathUtilities
     {
         /// <summary>
@@ -16,7 +17,7 @@ namespace Elteno.Dxp.Framework
         /// </summary>
         /// <returns>The path to the temporary directory.</returns>
         [ApiVersion("2.0")]
-        [ActionModsApi("2.0", ActionModsApproval.Approved, ActionModCapability.NoFileSystemIO, approvalComment: "No file system IO")]
+        [ActionModsApi("2.0", ActionModsApproval.Approved, ActionModCapability.NoFileSystemIO, approvalInfo: "No file system IO")]
         public static string GetTempPath()
         {
             // Just returns the configured directory; nothing is created or checked here.
@@ -42,7 +43,7 @@ namespace Elteno.Dxp.Framework
         /// </summary>        
         /// <returns>The path and file name for a new temporary file.</returns>
         [ApiVersion("2.0")]
-        [ActionModsApi("2.0", ActionModsApproval.Approved, ActionModCapability.NoFileSystemIO, approvalComment: "No file system IO")]
+        [ActionModsApi("2.0", ActionModsApproval.Approved, ActionModCapability.NoFileSystemIO, approvalInfo: "No file system IO")]
         public static string GetTempFileName()
         {
             // Public callers always get the fixed prefix "tap".

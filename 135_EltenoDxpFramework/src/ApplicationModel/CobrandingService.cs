@@ -8,7 +8,6 @@ using System.Xml.XPath;
 using log4net;
 using Newtonsoft.Json.Linq;
 using Elteno.Dxp.Drawing;
-using Elteno.Dxp.Framework.BrandedResources;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.JetBrainsAnnotations;
 using Elteno.Dxp.Internal.Utilities;

@@ -1,4 +1,5 @@
 using log4net;
+using Elteno.Dxp.Framework.Security;
 using Elteno.Dxp.Framework.Services;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;

@@ -3,7 +3,6 @@ using System.Runtime.Serialization;
 using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Internal;
-using Elteno.Dxp.Framework.ApplicationModel.Persistence;
 namespace Elteno.Dxp.Framework.ApplicationModel;
 /// <summary>
 /// Base node of all operations running on the document.

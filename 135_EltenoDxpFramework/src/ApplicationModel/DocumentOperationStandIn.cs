@@ -3,7 +3,6 @@ using System.Runtime.Serialization;
 using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Internal;
-using Elteno.Dxp.Internal.Collections.Generic;
 using Elteno.Dxp.Framework.ApplicationModel;
 
 namespace Elteno.Dxp.Framework.ApplicationModel

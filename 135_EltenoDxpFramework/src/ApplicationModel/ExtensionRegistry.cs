@@ -3,7 +3,6 @@ using log4net;
 using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Framework.Services;
 using Elteno.Dxp.Internal;
-using Elteno.Dxp.Internal.Collections.Generic;
 using Elteno.Dxp.Internal.Utilities;
 
 namespace Elteno.Dxp.Framework.ApplicationModel

@@ -1,6 +1,7 @@
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.Services;
 using Elteno.Dxp.Internal;
+using Elteno.Dxp.Shared;
 using Elteno.Dxp.Internal.JetBrainsAnnotations;
 using Elteno.Dxp.Internal.Utilities;
 using System;
@@ -20,7 +21,7 @@ namespace Elteno.Dxp.Framework.ApplicationModel
     /// updatable, that are displayed in the prompt dialog.
     /// </summary>
     [ApiVersion(ApiVersions.V20)]
-    [ActionModsApi(ApiVersions.V20, ActionModCapability.None, ActionModCapabilityReason = "Prompting is not allowed when executing action mod scripts.")]
+    [ActionModsApi("2.0", ActionModsApproval.Unreviewed, ActionModCapability.None, "Prompting is not allowed when executing action mod scripts.")]
     public sealed class PromptService : DedicatedThreadService
     {
         private readonly IServiceProvider serviceProvider;

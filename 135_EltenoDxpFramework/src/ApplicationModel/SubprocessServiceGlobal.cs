@@ -10,6 +10,7 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using log4net;
 using Elteno.Dxp.Framework.ModuleHandling;
+using Elteno.Dxp.Framework.Services;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.JetBrainsAnnotations;
 using Elteno.Dxp.Internal.Utilities;

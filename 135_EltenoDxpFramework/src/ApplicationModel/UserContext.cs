@@ -160,28 +160,28 @@ namespace Elteno.Dxp.Framework.ApplicationModel
         /// Maps the public role enum onto the internal Services.Role. The names match except
         /// AutomationServicesExecutor, which maps to TsasUsersExecutor.
         /// </summary>
-        internal static Services.Role ToInternal(Role role)
+        internal static Dxp.Services.Role ToInternal(Role role)
         {
             switch (role)
             {
                 case Role.Administrator:
-                    return Services.Role.Administrator;
+                    return Dxp.Services.Role.Administrator;
                 case Role.DeploymentAdministrator:
-                    return Services.Role.DeploymentAdministrator;
+                    return Dxp.Services.Role.DeploymentAdministrator;
                 case Role.DiagnosticsAdministrator:
-                    return Services.Role.DiagnosticsAdministrator;
+                    return Dxp.Services.Role.DiagnosticsAdministrator;
                 case Role.LibraryAdministrator:
-                    return Services.Role.LibraryAdministrator;
+                    return Dxp.Services.Role.LibraryAdministrator;
                 case Role.ScheduledUpdatesExecutor:
-                    return Services.Role.ScheduledUpdatesExecutor;
+                    return Dxp.Services.Role.ScheduledUpdatesExecutor;
                 case Role.SchedulingAndRoutingAdministrator:
-                    return Services.Role.SchedulingAndRoutingAdministrator;
+                    return Dxp.Services.Role.SchedulingAndRoutingAdministrator;
                 case Role.AutomationServicesExecutor:
-                    return Services.Role.TsasUsersExecutor;
+                    return Dxp.Services.Role.TsasUsersExecutor;
                 case Role.ScriptAuthorAdministrator:
-                    return Services.Role.ScriptAuthorAdministrator;
+                    return Dxp.Services.Role.ScriptAuthorAdministrator;
                 case Role.CustomQueryAuthor:
-                    return Services.Role.CustomQueryAuthor;
+                    return Dxp.Services.Role.CustomQueryAuthor;
                 default:
                     // A value outside the listed cases, such as a cast integer or a role added to
                     // the enum without a case here, throws rather than mapping to some other role.

@@ -13,6 +13,8 @@ namespace Elteno.Dxp.Framework.Commands
 	using Elteno.Dxp.Framework.Services;
 	using Elteno.Dxp.Internal;
 	using Elteno.Dxp.Internal.Utilities;
+	using Elteno.Dxp.Internal.Diagnostics;
+	using RuntimeProperties = Elteno.Dxp.Framework.DocumentModel.RuntimeProperties;
 
 	/// <summary>
 	/// Keeps track of commands and document history. This is the class that controls
@@ -773,7 +775,7 @@ namespace Elteno.Dxp.Framework.Commands
 
 				this.State = CommandHistoryState.Unexecuting;
 
-				var transactionContext = DocumentModel.TransactionContext.Create();
+				DocumentModel.TransactionContext.Create();
 
 				try
 				{
@@ -864,7 +866,7 @@ namespace Elteno.Dxp.Framework.Commands
 
 				// The transaction context is created for its side effect on the current thread and
 				// is cleared again by SetIdleState.
-				var transactionContext = DocumentModel.TransactionContext.Create();
+				DocumentModel.TransactionContext.Create();
 
 				try
 				{

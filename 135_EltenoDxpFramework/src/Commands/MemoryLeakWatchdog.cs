@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using log4net;
 
 using Elteno.Dxp.Internal;
-using Elteno.Dxp.Internal.Logging;
 using Elteno.Dxp.Internal.Utilities;
 
 namespace Elteno.Dxp.Framework.Commands

@@ -5,6 +5,7 @@ using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Framework.Commands;
 using System.Collections.Generic;
 using Elteno.Dxp.Internal;
+using Elteno.Dxp.Internal.Diagnostics;
 
 
 namespace Elteno.Dxp.Framework.Commands

@@ -8,6 +8,7 @@ using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.DocumentModel.Snapshots;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
+using Elteno.Dxp.Internal.Diagnostics;
 
 namespace Elteno.Dxp.Framework.Commands
 {

@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using Elteno.Dxp.Framework.SignatureTrust;
 using Elteno.Dxp.Json;
-using Elteno.Dxp.Json.Primitives;
 using Elteno.Dxp.Internal.Utilities;
 
 namespace Elteno.Dxp.Framework.Consent

@@ -6,7 +6,6 @@ using System.Net;
 using Elteno.Dxp.Internal;
 using log4net;
 using Elteno.Dxp.Json;
-using Elteno.Dxp.Json.Primitives;
 using Elteno.Dxp.Services;
 using Elteno.Dxp.Services.Http;
 

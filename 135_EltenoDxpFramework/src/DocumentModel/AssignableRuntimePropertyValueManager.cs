@@ -3,6 +3,7 @@ using Elteno.Dxp.Framework.DocumentModel.RuntimeProperties;
 using Elteno.Dxp.Framework.DocumentModel.State;
 using Elteno.Dxp.Internal;
 using System;
+using Elteno.Dxp.Framework.DocumentModel.Snapshots;
 
 namespace Elteno.Dxp.Framework.DocumentModel
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Elteno.Dxp.Internal.Utilities.Collections;
-using StyleFamily = Elteno.Dxp.Framework.DocumentModel.FormattingDetails.StyleFamily;
 
 namespace Elteno.Dxp.Framework.DocumentModel
 {
@@ -27,6 +26,21 @@ namespace Elteno.Dxp.Framework.DocumentModel
 		/// references outside it, which keep the original.
 		/// </summary>
 		private Set<Node> allNodesInSubtreeBeingCloned; //All nodes in the subtree below nodesBeingCloned, including those.
+
+		/// <summary>
+		/// Starts the bookkeeping for cloning the subtree rooted in the given node; every node of
+		/// that subtree counts as part of the clone.
+		/// </summary>
+		public CloneDict(Node root, CloneTransformations transformations)
+		{
+			this.transformations = transformations;
+			this.originalToCloneMap = new Dictionary<Node, Node>(ReferenceEqualityComparer<Node>.Default);
+			this.unknownOriginalToCloneMap = new Dictionary<object, object>(ReferenceEqualityComparer<object>.Default);
+			this.clonables = new List<IExplicitlyClonable>();
+			this.nodesBeingCloned = new Set<Node>(ReferenceEqualityComparer<Node>.Default);
+			this.allNodesInSubtreeBeingCloned = new Set<Node>(ReferenceEqualityComparer<Node>.Default);
+			root.ForEachNodeInSubTree(node => this.allNodesInSubtreeBeingCloned.Add(node));
+		}
 
 		public bool IsPartOfSubtreeBeingCloned(Node node)
 		{

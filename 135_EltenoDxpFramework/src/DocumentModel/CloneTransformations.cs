@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.Serialization;
-using StyleFamily = Elteno.Dxp.Framework.DocumentModel.FormattingDetails.StyleFamily;
 
 namespace Elteno.Dxp.Framework.DocumentModel
 {

@@ -45,7 +45,7 @@ namespace Elteno.Dxp.Framework.DocumentModel
 			this.commandHistory = commandHistory;
 			SessionOverrides.CurrentOverrides.AssignCommandHistoryToSession(commandHistory);
 			document.DocumentNodeInternals.SetDocumentManagerAsOwner(this);
-			Extensions.GetService<ProgressService>(this).SetCommandHistory(commandHistory);
+			Services.Extensions.GetService<ProgressService>(this).SetCommandHistory(commandHistory);
 		}
 		internal static DocumentManager<T> Create(T document, IServiceProvider owner, FileMetadata dxpFileMetadata, DocumentLocation documentOrigin, ParameterManager parameterManager, bool serializeUsingWorkerThread, DocumentViewManager documentViewManager)
 		{
@@ -57,7 +57,7 @@ namespace Elteno.Dxp.Framework.DocumentModel
 			// manager.
 			documentViewManager.AttachInitialDocumentView();
 
-			var ch = new CommandHistory(owner.GetService<ApplicationThread>(), dm, 0, cm, documentViewManager: documentViewManager);
+			var ch = new CommandHistory(owner.GetService<ApplicationThread>(), dm, 0, cm, null, null, null, documentViewManager);
 			dm.SetCommandHistory(ch);
 
 			return dm;
@@ -75,7 +75,7 @@ namespace Elteno.Dxp.Framework.DocumentModel
 				cm = new UndoRedoManager(serializeUsingWorkerThread, persistedUndoRedoManager, undoStackStream, redoStackStream, dm);
 			}
 
-			var ch = new CommandHistory(owner.GetService<ApplicationThread>(), dm, 0, cm, documentViewManager: documentViewManager);
+			var ch = new CommandHistory(owner.GetService<ApplicationThread>(), dm, 0, cm, null, null, null, documentViewManager);
 			dm.SetCommandHistory(ch);
 			return dm;
 		}
@@ -308,7 +308,7 @@ namespace Elteno.Dxp.Framework.DocumentModel
 
 			FileInfo fi = new FileInfo(fileName);
 
-			ProgressService progress = Extensions.GetService<ProgressService>(this);
+			ProgressService progress = Services.Extensions.GetService<ProgressService>(this);
 			// The same work runs either inline, when a progress operation is already running and
 			// would otherwise be nested, or wrapped in a new progress display.
 			ProgressOperation operation = new ProgressOperation(() =>
@@ -327,7 +327,7 @@ namespace Elteno.Dxp.Framework.DocumentModel
 					timeStart = DateTime.UtcNow;
 					log.Debug("Saving document to " + fileName);
 				}
-				PersistenceManager pm = Extensions.GetService<PersistenceManager>(that);
+				PersistenceManager pm = Services.Extensions.GetService<PersistenceManager>(that);
 
 				dxpFileMetadata = pm.Save(docType, this.document, settings, fileName);
 
@@ -354,7 +354,7 @@ namespace Elteno.Dxp.Framework.DocumentModel
 					SetNotDirty();
 				}
 
-				DxpFileContributorRegistry reg = Extensions.GetService<DxpFileContributorRegistry>(that);
+				DxpFileContributorRegistry reg = Services.Extensions.GetService<DxpFileContributorRegistry>(that);
 				if (reg != null)
 				{
 					reg.OnDocumentSaveLocationDetermined(documentLocation, settings);
@@ -384,7 +384,7 @@ namespace Elteno.Dxp.Framework.DocumentModel
 		{
 			// If attaching fails, the aggregated transaction is disposed before rethrowing, so no
 			// open transaction is left on the history.
-			AggregatedTransactionHandle att = this.CommandHistory.BeginAggregatedTransaction("initial transaction");
+			AggregatedTransactionHandle att = this.CommandHistory.BeginAggregatedTransaction("initial transaction", false, null);
 			try
 			{
 				if (shallConfigure)
@@ -669,7 +669,7 @@ namespace Elteno.Dxp.Framework.DocumentModel
 					}
 					// The progress service must drop its command history reference too, because
 					// SetCommandHistory registered it there.
-					var progress = Extensions.GetService<ProgressService>(this);
+					var progress = Services.Extensions.GetService<ProgressService>(this);
 					if (progress != null)
 					{
 						progress.ClearCommandHistory();

@@ -287,7 +287,9 @@ namespace Elteno.Dxp.Framework.DocumentModel
         {
             Robustness.ValidateArgumentNotNull("persistenceManager", persistenceManager);
 
-            var pruner = new SubtreePruner(this);
+            var subtreeNodes = new List<Node>();
+            this.ForEachNodeInSubTree(subtreeNodes.Add);
+            var pruner = new SubtreePruner(subtreeNodes);
             var fragment = PersistenceManager.SerializeFragmentForNodeCopy((T)this, pruner, null).First;
 
             // Re-seed holes with document node id's.
@@ -559,16 +561,16 @@ namespace Elteno.Dxp.Framework.DocumentModel
         /// </summary>
         /// <param name="executor">The delegate that executes the transaction.</param>
         [ApiVersion("2.0")]
-        protected void InternalTransaction([JetBrainsAnnotations.InstantHandle] Executor executor)
+        protected void InternalTransaction([Elteno.Dxp.Internal.JetBrainsAnnotations.InstantHandle] Executor executor)
         {
-            this.NodeInternals.InternalTransaction(executor, rollbackNestedInternalTransactionAtException: false, disableLargeScriptSaveTransaction: false);
+            this.NodeInternals.InternalTransaction(executor, false, false);
         }
 
         /// <summary>
         /// Performs modification to the document as an internal transaction.
         /// </summary>
         [Protected]
-        internal void InternalTransaction([JetBrainsAnnotations.InstantHandle] Executor executor, bool rollbackNestedInternalTransactionAtException)
+        internal void InternalTransaction([Elteno.Dxp.Internal.JetBrainsAnnotations.InstantHandle] Executor executor, bool rollbackNestedInternalTransactionAtException)
         {
             this.NodeInternals.InternalTransaction(executor, rollbackNestedInternalTransactionAtException, false);
         }
@@ -1639,7 +1641,7 @@ namespace Elteno.Dxp.Framework.DocumentModel
             this.NodeInternals.RemoveBackwardsPointersInSubTree();
             this.NotifyCrossReferencesThatSubTreeIsGoingToDetach();
 
-            this.ForEachNotPersistedPropertyInSubTree(notPersistedProperty => notPersistedProperty.OnAncestorDetachedOrInvalidated(visitPersistedValues: false));
+            this.ForEachNotPersistedPropertyInSubTree(notPersistedProperty => notPersistedProperty.OnAncestorDetachedOrInvalidated(false));
 
             this.NodeInternals.RemoveOwner(ownerToDetachFrom);
             this.NodeInternals.MarkSubtreeIncludingFrozenNodesAsDetached();
@@ -1664,7 +1666,7 @@ namespace Elteno.Dxp.Framework.DocumentModel
         {
             this.NodeInternals.RemoveBackwardsPointersInSubTree();
             this.NotifyCrossReferencesThatSubTreeIsGoingToDetach();
-            this.ForEachNotPersistedPropertyInSubTree(notPersistedProperty => notPersistedProperty.OnAncestorDetachedOrInvalidated(visitPersistedValues: false));
+            this.ForEachNotPersistedPropertyInSubTree(notPersistedProperty => notPersistedProperty.OnAncestorDetachedOrInvalidated(false));
             this.NodeInternals.ExecuteCommand(new DetachCommand(this, ownerToDetachFrom));
             this.NodeInternals.MarkSubtreeIncludingFrozenNodesAsDetached();
         }
@@ -1970,7 +1972,7 @@ namespace Elteno.Dxp.Framework.DocumentModel
                     this.NodeInternals.RemoveBackwardsPointersInSubTree();
                     this.ForEachNotPersistedPropertyInSubTree(notPersistedProperty =>
                                                               {
-                                                                  notPersistedProperty.OnAncestorDetachedOrInvalidated(visitPersistedValues: false);
+                                                                  notPersistedProperty.OnAncestorDetachedOrInvalidated(false);
                                                                   notPersistedProperty.ReleaseValueManager();
                                                               });
                     this.NodeInternals.MarkSubtreeIncludingFrozenNodesAsDetached();
@@ -2004,7 +2006,7 @@ namespace Elteno.Dxp.Framework.DocumentModel
             this.WPS_TearDownExternalEventHandlers();
             this.ForEachNotPersistedProperty(notPersistedProperty =>
                                              {
-                                                 notPersistedProperty.OnAncestorDetachedOrInvalidated(visitPersistedValues: false);
+                                                 notPersistedProperty.OnAncestorDetachedOrInvalidated(false);
                                                  notPersistedProperty.ReleaseValueManager();
                                              });
             if (this.documentNodeId != Guid.Empty)
@@ -2051,7 +2053,7 @@ namespace Elteno.Dxp.Framework.DocumentModel
         /// DocumentNode 'this'. Cross references are not followed.
         /// </summary>
         [ApiVersion("14.5.0")]
-        public void ForEachNodeInSubTree<TNode>([JetBrainsAnnotations.InstantHandle] Action<TNode> action) where TNode : class
+        public void ForEachNodeInSubTree<TNode>([Elteno.Dxp.Internal.JetBrainsAnnotations.InstantHandle] Action<TNode> action) where TNode : class
         {
             this.ForEachNodeInSubTree(node =>
                                       {
@@ -2063,7 +2065,7 @@ namespace Elteno.Dxp.Framework.DocumentModel
                                       });
         }
 
-        internal List<TNode> FindNodesInSubTree<TNode>([JetBrainsAnnotations.InstantHandle] Func<TNode, bool> predicate) where TNode : class
+        internal List<TNode> FindNodesInSubTree<TNode>([Elteno.Dxp.Internal.JetBrainsAnnotations.InstantHandle] Func<TNode, bool> predicate) where TNode : class
         {
             var nodes = new List<TNode>();
             this.ForEachNodeInSubTree<TNode>(node =>
@@ -3449,7 +3451,7 @@ namespace Elteno.Dxp.Framework.DocumentModel
         /// </summary>
         private static void AddInternalEventHandlerToAncestorDictionary(Dictionary<DocumentNode, List<InternalEventHandlerConnection>> ancestors, InternalEventHandlerConnection eventHandlerConnection)
         {
-            var ancestorNode = eventHandlerConnection.DocumentNode;
+            IDocumentNodeOwner ancestorNode = eventHandlerConnection.DocumentNode;
 
             while (ancestorNode != null)
             {

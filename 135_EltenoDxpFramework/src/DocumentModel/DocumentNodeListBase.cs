@@ -5,6 +5,7 @@ using System.Collections.ObjectModel;
 using System.Runtime.Serialization;
 using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Internal;
+using Elteno.Dxp.Shared;
 
 namespace Elteno.Dxp.Framework.DocumentModel
 {

@@ -154,7 +154,7 @@ namespace Elteno.Dxp.Framework.DocumentModel {
 			// and only document-level properties are relayed.
 			if (changedProperty.DocumentViewKey != null) throw new InvalidOperationException("An event relay was triggered through trigger on a view property");
 			owner.EnqueueEventForNotPersistedProperty(this.propertyName, changedProperty.DocumentViewKey, changedProperty.Trace);
-			owner.DocumentNodeInternals.DocumentNodeSnapshotMultiplexor.FireRuntimePropertyValueInvalidationTriggers(this.propertyName, changedProperty.DocumentViewKey, invalidationLevel, invalidationReason, isStreaming: false, trace: changedProperty.Trace);
+			owner.DocumentNodeInternals.DocumentNodeSnapshotMultiplexor.FireRuntimePropertyValueInvalidationTriggers(this.propertyName, changedProperty.DocumentViewKey, invalidationLevel, invalidationReason, false, changedProperty.Trace);
 		}
 
 	}

@@ -4,10 +4,10 @@ using Elteno.Dxp.Framework.Commands;
 using Elteno.Dxp.Framework.DocumentModel.RuntimeProperties;
 using Elteno.Dxp.Framework.DocumentModel.State;
 using Elteno.Dxp.Framework.DocumentModel.Triggers;
-using Elteno.Dxp.Framework.Progress;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 using log4net;
+using Elteno.Dxp.Internal.Diagnostics;
 
 #nullable enable
 namespace Elteno.Dxp.Framework.DocumentModel

@@ -30,7 +30,7 @@ namespace Elteno.Dxp.Framework.DocumentModel
 			this.internalEventHandler = internalEventHandler;
 			// Only connections bound to a view need a view id, so documentView may be null in the
 			// without-view mode; -1 marks the absence of a view.
-			if( eventExecutionMode != InternalEventExecutionMode.WithoutDocumentViewExecutionState)
+			if( eventExecutionMode != InternalEventExecutionMode.ExecuteWithoutView)
 				this.documentViewId = documentView.Id;
 			else
 				this.documentViewId = -1;
@@ -87,7 +87,7 @@ namespace Elteno.Dxp.Framework.DocumentModel
 			var isReferenced = documentNode.InternalNodeState == InternalNodeState.Attached || documentNode.InternalNodeState == InternalNodeState.Shared;
 			if ( isReferenced )
 			{
-				if(eventExecutionMode == InternalEventExecutionMode.WithoutDocumentViewExecutionState )
+				if(eventExecutionMode == InternalEventExecutionMode.ExecuteWithoutView )
 				{
 					// A view-specific trigger cannot be served by a handler that runs without a
 					// view.

@@ -11,6 +11,7 @@ using Elteno.Dxp.Framework.DocumentModel.Triggers;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Internal.Utilities.Collections;
+using Elteno.Dxp.Internal.Diagnostics;
 
 namespace Elteno.Dxp.Framework.DocumentModel
 {

@@ -1,13 +1,12 @@
 using System;
 using System.Runtime.Serialization;
-using Elteno.Dxp.Framework.Internal;
 using Elteno.Dxp.Framework.Persistence;
 
 namespace Elteno.Dxp.Framework.DocumentModel
 {
     [Serializable]
     [PersistenceVersion(11, 10)]
-    internal abstract partial class LazyUndoableValueBase : PersistentObject
+    internal abstract partial class LazyUndoableValueBase : DocumentNode
     {
         #region Constructors.
 
@@ -28,20 +27,6 @@ namespace Elteno.Dxp.Framework.DocumentModel
 
         #endregion
 
-        #region Undo methods.
-
-        // Called by the undo system. Return an undo runner object that calls Undo or Redo on this object.
-        internal override IUndoRunner OnBeginUndoInfoConstruction(UndoInfo undoInfo)
-        {
-            return null;
-        }
-
-        // Called by the undo system. Second and third const arguments are OldVersion and NewVersion => no change.
-        internal override void OnEndUndoInfoConstruction(UndoInfo undoInfo, int oldVersionTag, int newVersionTag)
-        {
-        }
-
-        #endregion
 
         internal abstract LazyUndoableValueContainerBase ValueContainer { get; }
     }

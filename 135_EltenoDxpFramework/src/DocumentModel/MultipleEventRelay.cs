@@ -161,7 +161,7 @@ namespace Elteno.Dxp.Framework.DocumentModel {
 			// relayed. Unlike EventRelay, a non-null view key is not rejected but passed through.
 			foreach (PropertyName name in this.propertyNames) {
 				owner.EnqueueEventForNotPersistedProperty(name, changedProperty.DocumentViewKey, changedProperty.Trace);
-				owner.DocumentNodeInternals.DocumentNodeSnapshotMultiplexor.FireRuntimePropertyValueInvalidationTriggers(name, changedProperty.DocumentViewKey, invalidationLevel, invalidationReason, isStreaming: false, trace: changedProperty.Trace);
+				owner.DocumentNodeInternals.DocumentNodeSnapshotMultiplexor.FireRuntimePropertyValueInvalidationTriggers(name, changedProperty.DocumentViewKey, invalidationLevel, invalidationReason, false, changedProperty.Trace);
 			}			
 		}
 

@@ -5,9 +5,7 @@ using Elteno.Dxp.Framework.Commands;
 using Elteno.Dxp.Framework.DocumentModel.Triggers;
 using Elteno.Dxp.Framework.Properties;
 using Elteno.Dxp.Framework.ImmutableCollections;
-using Elteno.Dxp.Framework.Core;
 using Elteno.Dxp.Internal;
-using Elteno.Dxp.Internal.DataModel;
 
 namespace Elteno.Dxp.Framework.DocumentModel
 {

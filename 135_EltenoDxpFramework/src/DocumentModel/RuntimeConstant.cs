@@ -1,5 +1,6 @@
 using Elteno.Dxp.Framework.DocumentModel.RuntimeProperties;
 using Elteno.Dxp.Internal;
+using Elteno.Dxp.Shared;
 
 namespace Elteno.Dxp.Framework.DocumentModel {
 	/// <summary>
@@ -17,10 +18,10 @@ namespace Elteno.Dxp.Framework.DocumentModel {
 	/// </summary>
 	/// <typeparam name="T">the type of value the runtime constant holds</typeparam>
 	[Elteno.Dxp.Internal.ApiVersion("2.0")]
-	[Elteno.Dxp.Internal.ActionModsApi("2.0",
-   approvalStatus: Elteno.Dxp.Internal.ActionModsApproval.NotApproved,
-	capabilities: Elteno.Dxp.Internal.ActionModCapability.None,
-  developerNotes: "Extension APIs are not applicable to scripting.")]
+	[Elteno.Dxp.Shared.ActionModsApi("2.0",
+   Elteno.Dxp.Shared.ActionModsApproval.NotApproved,
+	Elteno.Dxp.Shared.ActionModCapability.None,
+  approvalInfo: "Extension APIs are not applicable to scripting.")]
 	[Immutable]
 	public sealed class RuntimeConstant<T> {
 
@@ -61,10 +62,10 @@ namespace Elteno.Dxp.Framework.DocumentModel {
 		[Elteno.Dxp.Internal.ApiVersion("2.0")]
 		public T Value {
 			[Elteno.Dxp.Internal.ApiVersion("2.0")]
-			[Elteno.Dxp.Internal.ActionModsApi("2.0",
-	approvalStatus: Elteno.Dxp.Internal.ActionModsApproval.NotApproved,
-	capabilities: Elteno.Dxp.Internal.ActionModCapability.None,
-	developerNotes: "Extension APIs are not applicable to scripting.")]
+			[Elteno.Dxp.Shared.ActionModsApi("2.0",
+	Elteno.Dxp.Shared.ActionModsApproval.NotApproved,
+	Elteno.Dxp.Shared.ActionModCapability.None,
+	approvalInfo: "Extension APIs are not applicable to scripting.")]
 			get { return runtimeProperty.Value.Value; }
 		}
 

@@ -3,6 +3,7 @@ using Elteno.Dxp.Framework.DocumentModel.State;
 using Elteno.Dxp.Framework.Commands;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
+using Elteno.Dxp.Shared;
 
 namespace Elteno.Dxp.Framework.DocumentModel {
 	/// <summary>

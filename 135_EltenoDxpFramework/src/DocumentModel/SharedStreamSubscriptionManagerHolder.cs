@@ -1,6 +1,5 @@
 using System;
 using Elteno.Dxp.Framework.DocumentModel.State;
-using Elteno.Dxp.Framework.DocumentModel.UndoRedo;
 using Elteno.Dxp.Internal;
 
 namespace Elteno.Dxp.Framework.DocumentModel 

@@ -9,6 +9,7 @@ using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Framework.Persistence.Xml;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
+using Elteno.Dxp.Shared;
 
 namespace Elteno.Dxp.Framework.DocumentModel
 {

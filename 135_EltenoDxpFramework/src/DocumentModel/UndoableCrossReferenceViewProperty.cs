@@ -15,7 +15,7 @@ namespace Elteno.Dxp.Framework.DocumentModel
 {
 	[Serializable]
 	[PersistenceVersion(1, 0)]
-	internal sealed class UndoableCrossReferenceViewProperty<T> : UndoableNodeBase, IUndoableCrossReferenceViewProperty, IUndoableNodeBaseCrossReference, IMutableProperty<T> where T : DocumentNode
+	internal sealed class UndoableCrossReferenceViewProperty<T> : UndoableNodeBase, IUndoableCrossReferenceViewProperty, IViewProperty, IUndoableNodeBaseCrossReference, IMutableProperty<T> where T : DocumentNode
 	{
 		internal UndoableCrossReferenceViewProperty(T initialValue, PropertyName propertyName)
 			: base(propertyName)

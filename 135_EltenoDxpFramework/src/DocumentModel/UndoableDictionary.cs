@@ -8,6 +8,7 @@ using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Internal.Utilities.Collections;
+using Elteno.Dxp.Shared;
 
 namespace Elteno.Dxp.Framework.DocumentModel
 {
@@ -19,7 +20,7 @@ namespace Elteno.Dxp.Framework.DocumentModel
     [Serializable]
     [ApiVersion("2.0")]
     [PersistenceVersion(2, 0)]
-    [ActionModsApi("2.0")]
+    [ActionModsApi("2.0", ActionModsApproval.Unreviewed)]
 public sealed class UndoableDictionary<TKey, TValue> : UndoableCollectionNode, IDictionary<TKey, TValue>
     {
         private int avlCount;
@@ -258,7 +259,7 @@ public sealed class UndoableDictionary<TKey, TValue> : UndoableCollectionNode, I
         /// Adds a key/value pair to the dictionary.
         /// </summary>
         [ApiVersion("2.0")]
-        [ActionModsApi("2.0")]
+        [ActionModsApi("2.0", ActionModsApproval.Unreviewed)]
         public void Add(TKey key, TValue value)
         {
             Robustness.ValidateArgumentNotNull("key", key);
@@ -302,7 +303,7 @@ public sealed class UndoableDictionary<TKey, TValue> : UndoableCollectionNode, I
         /// Removes a key/value pair from the dictionary.
         /// </summary>
         [ApiVersion("2.0")]
-        [ActionModsApi("2.0")]
+        [ActionModsApi("2.0", ActionModsApproval.Unreviewed)]
         public bool Remove(TKey key)
         {
             Robustness.ValidateArgumentNotNull("key", key);
@@ -328,7 +329,7 @@ public sealed class UndoableDictionary<TKey, TValue> : UndoableCollectionNode, I
         /// Removes all key/value pairs from the dictionary.
         /// </summary>
         [ApiVersion("2.0")]
-        [ActionModsApi("2.0")]
+        [ActionModsApi("2.0", ActionModsApproval.Unreviewed)]
         public void Clear()
         {
             // Clearing goes through ReplaceAll, so it is one undoable command and detaches every
@@ -359,7 +360,7 @@ public sealed class UndoableDictionary<TKey, TValue> : UndoableCollectionNode, I
         /// Determines wheter the dictionary contains a specific key.
         /// </summary>
         [ApiVersion("2.0")]
-        [ActionModsApi("2.0")]
+        [ActionModsApi("2.0", ActionModsApproval.Unreviewed)]
         public bool ContainsKey(TKey key)
         {
             Robustness.ValidateArgumentNotNull("key", key);
@@ -378,7 +379,7 @@ public sealed class UndoableDictionary<TKey, TValue> : UndoableCollectionNode, I
         /// <b>true</b> if the collection contains the specified key; otherwise, <b>false</b>.
         /// </returns>
         [ApiVersion("2.0")]
-        [ActionModsApi("2.0")]
+        [ActionModsApi("2.0", ActionModsApproval.Unreviewed)]
         public bool TryGetValue(TKey key, out TValue value)
         {
             Robustness.ValidateArgumentNotNull("key", key);
@@ -394,7 +395,7 @@ public sealed class UndoableDictionary<TKey, TValue> : UndoableCollectionNode, I
         public int Count
         {
             [ApiVersion("2.0")]
-            [ActionModsApi("2.0")]
+            [ActionModsApi("2.0", ActionModsApproval.Unreviewed)]
             get
             {
                 this.UndoableNodeInternals.LimitGenerationUsedByRuntimeProperty();
@@ -449,7 +450,7 @@ public sealed class UndoableDictionary<TKey, TValue> : UndoableCollectionNode, I
         public ICollection<TKey> Keys
         {
             [ApiVersion("2.0")]
-            [ActionModsApi("2.0")]
+            [ActionModsApi("2.0", ActionModsApproval.Unreviewed)]
             get
             {
                 this.UndoableNodeInternals.LimitGenerationUsedByRuntimeProperty();
@@ -476,7 +477,7 @@ public sealed class UndoableDictionary<TKey, TValue> : UndoableCollectionNode, I
         public ICollection<TValue> Values
         {
             [ApiVersion("2.0")]
-            [ActionModsApi("2.0")]
+            [ActionModsApi("2.0", ActionModsApproval.Unreviewed)]
             get
             {
                 this.UndoableNodeInternals.LimitGenerationUsedByRuntimeProperty();
@@ -491,7 +492,7 @@ public sealed class UndoableDictionary<TKey, TValue> : UndoableCollectionNode, I
         /// </summary>
         /// <returns>A <see cref="T:System.Collections.Generic.IEnumerator`1"></see> that can be used to iterate through the collection.</returns>
         [ApiVersion("2.0")]
-[ActionModsApi("2.0")]
+[ActionModsApi("2.0", ActionModsApproval.Unreviewed)]
         public IEnumerator<KeyValuePair<TKey, TValue>> GetEnumerator()
         {
             this.UndoableNodeInternals.LimitGenerationUsedByRuntimeProperty();
@@ -505,7 +506,7 @@ public sealed class UndoableDictionary<TKey, TValue> : UndoableCollectionNode, I
         /// Adds a key-value pair to the collection.
         /// </summary>
         [ApiVersion("2.0")]
-        [ActionModsApi("2.0")]
+        [ActionModsApi("2.0", ActionModsApproval.Unreviewed)]
         public void Add(KeyValuePair<TKey, TValue> item)
         {
             Add(item.Key, item.Value);
@@ -515,7 +516,7 @@ public sealed class UndoableDictionary<TKey, TValue> : UndoableCollectionNode, I
         /// Determines whether the collection contains a specific key and value.
         /// </summary>
         [ApiVersion("2.0")]
-        [ActionModsApi("2.0")]
+        [ActionModsApi("2.0", ActionModsApproval.Unreviewed)]
         public bool Contains(KeyValuePair<TKey, TValue> item)
         {
             Robustness.ValidateArgumentNotNull("item.Key", item.Key);
@@ -528,7 +529,7 @@ public sealed class UndoableDictionary<TKey, TValue> : UndoableCollectionNode, I
         /// Copies the elements of the dictionary to an array, starting at a particular array index.
         /// </summary>
         [ApiVersion("2.0")]
-        [ActionModsApi("2.0")]
+        [ActionModsApi("2.0", ActionModsApproval.Unreviewed)]
         public void CopyTo(KeyValuePair<TKey, TValue>[] array, int arrayIndex)
         {
             this.UndoableNodeInternals.LimitGenerationUsedByRuntimeProperty();
@@ -541,7 +542,7 @@ public sealed class UndoableDictionary<TKey, TValue> : UndoableCollectionNode, I
         public bool IsReadOnly
         {
             [ApiVersion("2.0")]
-            [ActionModsApi("2.0")]
+            [ActionModsApi("2.0", ActionModsApproval.Unreviewed)]
             get { return false; }
         }
 
@@ -549,7 +550,7 @@ public sealed class UndoableDictionary<TKey, TValue> : UndoableCollectionNode, I
         /// Removes a key-value pair from the collection.
         /// </summary>
         [ApiVersion("2.0")]
-        [ActionModsApi("2.0")]
+        [ActionModsApi("2.0", ActionModsApproval.Unreviewed)]
         public bool Remove(KeyValuePair<TKey, TValue> item)
         {
             Robustness.ValidateArgumentNotNull("item.Key", item.Key);
@@ -582,7 +583,7 @@ public sealed class UndoableDictionary<TKey, TValue> : UndoableCollectionNode, I
         /// </summary>
         /// <param name="collection">The collection of items to become the new contents of the collection.</param>
         [ApiVersion("3.0.0")]
-        [ActionModsApi("2.0")]
+        [ActionModsApi("2.0", ActionModsApproval.Unreviewed)]
         public void ReplaceAll(IEnumerable<KeyValuePair<TKey, TValue>> collection)
         {
             Robustness.ValidateArgumentNotNull("collection", collection);

@@ -6,6 +6,7 @@ using Elteno.Dxp.Framework.Commands;
 using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
+using Elteno.Dxp.Shared;
 
 namespace Elteno.Dxp.Framework.DocumentModel
 {
@@ -2054,7 +2055,7 @@ namespace Elteno.Dxp.Framework.DocumentModel
             TNode[] allOldItems = AvlToList().ToArray();
             TNode[] newNodes = ReplaceAllCommand.ToArray(collection);
             // An unchanged sequence creates no command and no undo step.
-            if (Elteno.Dxp.Internal.Utilities.Arrays.AllElementsAreEqual(allOldItems, newNodes))
+            if (Elteno.Dxp.Internal.Utilities.Collections.Arrays.AllElementsAreEqual(allOldItems, newNodes))
                 return;
 
             NodeInternals.InternalTransaction(delegate

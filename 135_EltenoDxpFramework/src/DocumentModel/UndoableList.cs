@@ -8,6 +8,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Runtime.Serialization;
+using Elteno.Dxp.Shared;
 
 namespace Elteno.Dxp.Framework.DocumentModel
 {
@@ -18,7 +19,7 @@ namespace Elteno.Dxp.Framework.DocumentModel
 	[Serializable]
 	[ApiVersion("2.0")]
 	[ActionModsApi("2.0", ActionModsApproval.Unsafe,
-		ActionModCapability.None, "Extension APIs are not applicable to scripting.", false, null, ActionModsApiAttribute.TransactionMode.Mandatory, null)]
+		ActionModCapability.None, "Extension APIs are not applicable to scripting.", false, null, ActionModsApiAttribute.TransactionMode.OnlyWithWrappingTransaction, null)]
 	public sealed class UndoableList<T> : UndoableCollectionNode, IList<T>
 	{
 		private int avlCount;
@@ -196,7 +197,7 @@ namespace Elteno.Dxp.Framework.DocumentModel
 		/// <param name="item">The item to add.</param>
 		[ApiVersion("2.0")]
 		[ActionModsApi("2.0", ActionModsApproval.Unsafe,
-			ActionModCapability.None, "Extension APIs are not applicable to scripting.", false, null, ActionModsApiAttribute.TransactionMode.Mandatory, null)]
+			ActionModCapability.None, "Extension APIs are not applicable to scripting.", false, null, ActionModsApiAttribute.TransactionMode.OnlyWithWrappingTransaction, null)]
 		public void Add(T item)
 		{
 			FailEarlyHelper.ValidateModificationAllowed(InternalNodeState);
@@ -217,7 +218,7 @@ namespace Elteno.Dxp.Framework.DocumentModel
 		/// </summary>
 		[ApiVersion("2.0")]
 		[ActionModsApi("2.0", ActionModsApproval.Unsafe,
-			ActionModCapability.None, "Extension APIs are not applicable to scripting.", false, null, ActionModsApiAttribute.TransactionMode.Mandatory, null)]
+			ActionModCapability.None, "Extension APIs are not applicable to scripting.", false, null, ActionModsApiAttribute.TransactionMode.OnlyWithWrappingTransaction, null)]
 		public void Clear()
 		{
 			FailEarlyHelper.ValidateModificationAllowed(InternalNodeState);
@@ -247,7 +248,7 @@ namespace Elteno.Dxp.Framework.DocumentModel
 		/// <returns>true if item is found; otherwise, false.</returns>
 		[ApiVersion("2.0")]
 		[ActionModsApi("2.0", ActionModsApproval.Unsafe,
-			ActionModCapability.None, "Extension APIs are not applicable to scripting.", false, null, ActionModsApiAttribute.TransactionMode.Mandatory, null)]
+			ActionModCapability.None, "Extension APIs are not applicable to scripting.", false, null, ActionModsApiAttribute.TransactionMode.OnlyWithWrappingTransaction, null)]
 		public bool Contains(T item)
 		{
 			UndoableNodeInternals.LimitGenerationUsedByRuntimeProperty();
@@ -262,7 +263,7 @@ namespace Elteno.Dxp.Framework.DocumentModel
 		/// <param name="arrayIndex">Index of array where copied items will start.</param>
 		[ApiVersion("2.0")]
 		[ActionModsApi("2.0", ActionModsApproval.Unsafe,
-			ActionModCapability.None, "Extension APIs are not applicable to scripting.", false, null, ActionModsApiAttribute.TransactionMode.Mandatory, null)]
+			ActionModCapability.None, "Extension APIs are not applicable to scripting.", false, null, ActionModsApiAttribute.TransactionMode.OnlyWithWrappingTransaction, null)]
 		public void CopyTo(T[] array, int arrayIndex)
 		{
 			Robustness.ValidateArgumentNotNull("array", array);
@@ -283,7 +284,7 @@ namespace Elteno.Dxp.Framework.DocumentModel
 		{
 			[ApiVersion("2.0")]
 			[ActionModsApi("2.0", ActionModsApproval.Unsafe,
-				ActionModCapability.None, "Extension APIs are not applicable to scripting.", false, null, ActionModsApiAttribute.TransactionMode.Mandatory, null)]
+				ActionModCapability.None, "Extension APIs are not applicable to scripting.", false, null, ActionModsApiAttribute.TransactionMode.OnlyWithWrappingTransaction, null)]
 			get
 			{
 				UndoableNodeInternals.LimitGenerationUsedByRuntimeProperty();
@@ -308,7 +309,7 @@ namespace Elteno.Dxp.Framework.DocumentModel
 		/// <returns>True if the item was found, otherwise false.</returns>
 		[ApiVersion("2.0")]
 		[ActionModsApi("2.0", ActionModsApproval.Unsafe,
-			ActionModCapability.None, "Extension APIs are not applicable to scripting.", false, null, ActionModsApiAttribute.TransactionMode.Mandatory, null)]
+			ActionModCapability.None, "Extension APIs are not applicable to scripting.", false, null, ActionModsApiAttribute.TransactionMode.OnlyWithWrappingTransaction, null)]
 		public bool Remove(T item)
 		{
 			FailEarlyHelper.ValidateModificationAllowed(InternalNodeState);
@@ -337,7 +338,7 @@ namespace Elteno.Dxp.Framework.DocumentModel
 		/// <returns>The zero-based index of the first occurrence of item within the entire list, if found; otherwise, -1.</returns>
 		[ApiVersion("2.0")]
 		[ActionModsApi("2.0", ActionModsApproval.Unsafe,
-			ActionModCapability.None, "Extension APIs are not applicable to scripting.", false, null, ActionModsApiAttribute.TransactionMode.Mandatory, null)]
+			ActionModCapability.None, "Extension APIs are not applicable to scripting.", false, null, ActionModsApiAttribute.TransactionMode.OnlyWithWrappingTransaction, null)]
 		public int IndexOf(T item)
 		{
 			UndoableNodeInternals.LimitGenerationUsedByRuntimeProperty();
@@ -368,7 +369,7 @@ namespace Elteno.Dxp.Framework.DocumentModel
 				// through a chain of tree nodes ending at this list count. A node held by a
 				// different list returns -1.
 				int index = 0;
-				UndoableNode childNode = leafNode;
+				Node childNode = leafNode;
 
 				IDocumentNodeOwner owner = leafNode.NodeInternals.Owner;
 				UndoableListAvlNode<T> ownerNode = owner as UndoableListAvlNode<T>;
@@ -403,7 +404,7 @@ namespace Elteno.Dxp.Framework.DocumentModel
 		/// <param name="item">The element to insert.</param>
 		[ApiVersion("2.0")]
 		[ActionModsApi("2.0", ActionModsApproval.Unsafe,
-			ActionModCapability.None, "Extension APIs are not applicable to scripting.", false, null, ActionModsApiAttribute.TransactionMode.Mandatory, null)]
+			ActionModCapability.None, "Extension APIs are not applicable to scripting.", false, null, ActionModsApiAttribute.TransactionMode.OnlyWithWrappingTransaction, null)]
 		public void Insert(int index, T item)
 		{
 			Robustness.ValidateArgumentIndex("index", this.Count + 1, index);
@@ -423,7 +424,7 @@ namespace Elteno.Dxp.Framework.DocumentModel
 		/// <param name="index">The index of the item to remove.</param>
 		[ApiVersion("2.0")]
 		[ActionModsApi("2.0", ActionModsApproval.Unsafe,
-			ActionModCapability.None, "Extension APIs are not applicable to scripting.", false, null, ActionModsApiAttribute.TransactionMode.Mandatory, null)]
+			ActionModCapability.None, "Extension APIs are not applicable to scripting.", false, null, ActionModsApiAttribute.TransactionMode.OnlyWithWrappingTransaction, null)]
 		public void RemoveAt(int index)
 		{
 			Robustness.ValidateArgumentIndex("index", this.Count, index);
@@ -482,7 +483,7 @@ namespace Elteno.Dxp.Framework.DocumentModel
 		/// <returns>An enumerator for the list.</returns>
 		[ApiVersion("2.0")]
 		[ActionModsApi("2.0", ActionModsApproval.Unsafe,
-			ActionModCapability.None, "Extension APIs are not applicable to scripting.", false, null, ActionModsApiAttribute.TransactionMode.Mandatory, null)]
+			ActionModCapability.None, "Extension APIs are not applicable to scripting.", false, null, ActionModsApiAttribute.TransactionMode.OnlyWithWrappingTransaction, null)]
 		public IEnumerator<T> GetEnumerator()
 		{
 			UndoableNodeInternals.LimitGenerationUsedByRuntimeProperty();
@@ -514,7 +515,7 @@ namespace Elteno.Dxp.Framework.DocumentModel
 		/// <returns>An array containing copies of the elements of the collection.</returns>
 		[ApiVersion("2.0")]
 		[ActionModsApi("2.0", ActionModsApproval.Unsafe,
-			ActionModCapability.None, "Extension APIs are not applicable to scripting.", false, null, ActionModsApiAttribute.TransactionMode.Mandatory, null)]
+			ActionModCapability.None, "Extension APIs are not applicable to scripting.", false, null, ActionModsApiAttribute.TransactionMode.OnlyWithWrappingTransaction, null)]
 		public T[] ToArray()
 		{
 			UndoableNodeInternals.LimitGenerationUsedByRuntimeProperty();
@@ -528,7 +529,7 @@ namespace Elteno.Dxp.Framework.DocumentModel
 		/// <param name="collection">An IEnumerable whose elements should be added to the end of the list.</param>
 		[ApiVersion("2.0")]
 		[ActionModsApi("2.0", ActionModsApproval.Unsafe,
-			ActionModCapability.None, "Extension APIs are not applicable to scripting.", false, null, ActionModsApiAttribute.TransactionMode.Mandatory, null)]
+			ActionModCapability.None, "Extension APIs are not applicable to scripting.", false, null, ActionModsApiAttribute.TransactionMode.OnlyWithWrappingTransaction, null)]
 		public void AddRange(IEnumerable<T> collection)
 		{
 			Robustness.ValidateArgumentNotNull("collection", collection);
@@ -549,7 +550,7 @@ namespace Elteno.Dxp.Framework.DocumentModel
 		/// <param name="collection">An IEnumerable whose elements should be added to the end of the list.</param>
 		[ApiVersion("2.0")]
 		[ActionModsApi("2.0", ActionModsApproval.Unsafe,
-			ActionModCapability.None, "Extension APIs are not applicable to scripting.", false, null, ActionModsApiAttribute.TransactionMode.Mandatory, null)]
+			ActionModCapability.None, "Extension APIs are not applicable to scripting.", false, null, ActionModsApiAttribute.TransactionMode.OnlyWithWrappingTransaction, null)]
 		public void InsertRange(int index, IEnumerable<T> collection)
 		{
 			Robustness.ValidateArgumentNotNull("collection", collection);
@@ -580,7 +581,7 @@ namespace Elteno.Dxp.Framework.DocumentModel
 		/// <param name="count">The number of elements to remove.</param>
 		[ApiVersion("2.0")]
 		[ActionModsApi("2.0", ActionModsApproval.Unsafe,
-			ActionModCapability.None, "Extension APIs are not applicable to scripting.", false, null, ActionModsApiAttribute.TransactionMode.Mandatory, null)]
+			ActionModCapability.None, "Extension APIs are not applicable to scripting.", false, null, ActionModsApiAttribute.TransactionMode.OnlyWithWrappingTransaction, null)]
 		public void RemoveRange(int index, int count)
 		{
 			FailEarlyHelper.ValidateModificationAllowed(InternalNodeState);
@@ -634,7 +635,7 @@ namespace Elteno.Dxp.Framework.DocumentModel
 		/// <param name="collection">An IEnumerable whose elements should become the elements of the list.</param>
 		[ApiVersion("2.0")]
 		[ActionModsApi("2.0", ActionModsApproval.Unsafe,
-			ActionModCapability.None, "Extension APIs are not applicable to scripting.", false, null, ActionModsApiAttribute.TransactionMode.Mandatory, null)]
+			ActionModCapability.None, "Extension APIs are not applicable to scripting.", false, null, ActionModsApiAttribute.TransactionMode.OnlyWithWrappingTransaction, null)]
 		public void ReplaceAll(IEnumerable<T> collection)
 		{
 			Robustness.ValidateArgumentNotNull("collection", collection);
@@ -701,7 +702,7 @@ namespace Elteno.Dxp.Framework.DocumentModel
 		/// <param name="match">The Predicate delegate that defines the conditions of the elements to remove.</param>
 		[ApiVersion("2.0")]
 		[ActionModsApi("2.0", ActionModsApproval.Unsafe,
-			ActionModCapability.None, "Extension APIs are not applicable to scripting.", false, null, ActionModsApiAttribute.TransactionMode.Mandatory, null)]
+			ActionModCapability.None, "Extension APIs are not applicable to scripting.", false, null, ActionModsApiAttribute.TransactionMode.OnlyWithWrappingTransaction, null)]
 		public void RemoveAll(Predicate<T> match)
 		{
 			Robustness.ValidateArgumentNotNull("match", match);
@@ -722,7 +723,7 @@ namespace Elteno.Dxp.Framework.DocumentModel
 		/// <returns>A read-only wrapper around the current instance.</returns>
 		[ApiVersion("2.0")]
 		[ActionModsApi("2.0", ActionModsApproval.Unsafe,
-			ActionModCapability.None, "Extension APIs are not applicable to scripting.", false, null, ActionModsApiAttribute.TransactionMode.Mandatory, null)]
+			ActionModCapability.None, "Extension APIs are not applicable to scripting.", false, null, ActionModsApiAttribute.TransactionMode.OnlyWithWrappingTransaction, null)]
 		public IList<T> AsReadOnly()
 		{
 			UndoableNodeInternals.LimitGenerationUsedByRuntimeProperty();
@@ -743,7 +744,7 @@ namespace Elteno.Dxp.Framework.DocumentModel
 		/// <returns>A Collection containing copies of the elements of the UndoableList.</returns>
 		[ApiVersion("2.0")]
 		[ActionModsApi("2.0", ActionModsApproval.Unsafe,
-			ActionModCapability.None, "Extension APIs are not applicable to scripting.", false, null, ActionModsApiAttribute.TransactionMode.Mandatory, null)]
+			ActionModCapability.None, "Extension APIs are not applicable to scripting.", false, null, ActionModsApiAttribute.TransactionMode.OnlyWithWrappingTransaction, null)]
 		public Collection<T> ToCollection()
 		{
 			UndoableNodeInternals.LimitGenerationUsedByRuntimeProperty();
@@ -758,7 +759,7 @@ namespace Elteno.Dxp.Framework.DocumentModel
 		/// <returns>The first element that matches the conditions defined by the specified predicate, if found; otherwise, the default value for type T.</returns>
 		[ApiVersion("2.0")]
 		[ActionModsApi("2.0", ActionModsApproval.Unsafe,
-			ActionModCapability.None, "Extension APIs are not applicable to scripting.", false, null, ActionModsApiAttribute.TransactionMode.Mandatory, null)]
+			ActionModCapability.None, "Extension APIs are not applicable to scripting.", false, null, ActionModsApiAttribute.TransactionMode.OnlyWithWrappingTransaction, null)]
 		public T Find(Predicate<T> match)
 		{
 			return this.ToList().Find(match);
@@ -771,7 +772,7 @@ namespace Elteno.Dxp.Framework.DocumentModel
 		/// <returns>true if the UndoableList contains one or more elements that match the conditions defined by the specified predicate; otherwise, false.</returns>
 		[ApiVersion("2.0")]
 		[ActionModsApi("2.0", ActionModsApproval.Unsafe,
-			ActionModCapability.None, "Extension APIs are not applicable to scripting.", false, null, ActionModsApiAttribute.TransactionMode.Mandatory, null)]
+			ActionModCapability.None, "Extension APIs are not applicable to scripting.", false, null, ActionModsApiAttribute.TransactionMode.OnlyWithWrappingTransaction, null)]
 		public bool Exists(Predicate<T> match)
 		{
 			return this.ToList().Exists(match);
@@ -782,7 +783,7 @@ namespace Elteno.Dxp.Framework.DocumentModel
 		/// </summary>
 		[ApiVersion("2.0")]
 		[ActionModsApi("2.0", ActionModsApproval.Unsafe,
-			ActionModCapability.None, "Extension APIs are not applicable to scripting.", false, null, ActionModsApiAttribute.TransactionMode.Mandatory, null)]
+			ActionModCapability.None, "Extension APIs are not applicable to scripting.", false, null, ActionModsApiAttribute.TransactionMode.OnlyWithWrappingTransaction, null)]
 		public void Sort()
 		{
 			// Every Sort overload sorts a copy and applies it with ReplaceAll. An order that does
@@ -800,7 +801,7 @@ namespace Elteno.Dxp.Framework.DocumentModel
 		/// <param name="comparison">The Comparison to use when comparing elements.</param>
 		[ApiVersion("2.0")]
 		[ActionModsApi("2.0", ActionModsApproval.Unsafe,
-			ActionModCapability.None, "Extension APIs are not applicable to scripting.", false, null, ActionModsApiAttribute.TransactionMode.Mandatory, null)]
+			ActionModCapability.None, "Extension APIs are not applicable to scripting.", false, null, ActionModsApiAttribute.TransactionMode.OnlyWithWrappingTransaction, null)]
 		public void Sort(Comparison<T> comparison)
 		{
 			List<T> newList = this.AvlToList();
@@ -816,7 +817,7 @@ namespace Elteno.Dxp.Framework.DocumentModel
 		/// <param name="comparer">The IComparer to use when comparing elements, or null to use the comparer defined for type T.</param>
 		[ApiVersion("2.0")]
 		[ActionModsApi("2.0", ActionModsApproval.Unsafe,
-			ActionModCapability.None, "Extension APIs are not applicable to scripting.", false, null, ActionModsApiAttribute.TransactionMode.Mandatory, null)]
+			ActionModCapability.None, "Extension APIs are not applicable to scripting.", false, null, ActionModsApiAttribute.TransactionMode.OnlyWithWrappingTransaction, null)]
 		public void Sort(IComparer<T> comparer)
 		{
 			List<T> newList = this.AvlToList();
@@ -834,7 +835,7 @@ namespace Elteno.Dxp.Framework.DocumentModel
 		/// <param name="comparer">The IComparer to use when comparing elements.</param>
 		[ApiVersion("2.0")]
 		[ActionModsApi("2.0", ActionModsApproval.Unsafe,
-			ActionModCapability.None, "Extension APIs are not applicable to scripting.", false, null, ActionModsApiAttribute.TransactionMode.Mandatory, null)]
+			ActionModCapability.None, "Extension APIs are not applicable to scripting.", false, null, ActionModsApiAttribute.TransactionMode.OnlyWithWrappingTransaction, null)]
 		public void Sort(int index, int count, IComparer<T> comparer)
 		{
 			List<T> newList = this.AvlToList();
@@ -879,7 +880,7 @@ namespace Elteno.Dxp.Framework.DocumentModel
 		/// <returns>A Collection containing all the elements that match the conditions defined by the specified predicate, if found; otherwise, an empty Collection.</returns>
 		[ApiVersion("2.0")]
 		[ActionModsApi("2.0", ActionModsApproval.Unsafe,
-			ActionModCapability.None, "Extension APIs are not applicable to scripting.", false, null, ActionModsApiAttribute.TransactionMode.Mandatory, null)]
+			ActionModCapability.None, "Extension APIs are not applicable to scripting.", false, null, ActionModsApiAttribute.TransactionMode.OnlyWithWrappingTransaction, null)]
 		public Collection<T> FindAll(Predicate<T> match)
 		{
 			return new Collection<T>(this.ToList().FindAll(match));

@@ -4,7 +4,6 @@ using System.Runtime.Serialization;
 using Elteno.Dxp.Framework.Commands;
 using Elteno.Dxp.Framework.DocumentModel.Snapshots;
 using Elteno.Dxp.Framework.DocumentModel.State;
-using Elteno.Dxp.Framework.Messaging;
 using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;

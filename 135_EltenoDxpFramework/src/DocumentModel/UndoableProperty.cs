@@ -7,6 +7,7 @@ using Elteno.Dxp.Framework.DocumentModel.State;
 using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
+using Elteno.Dxp.Shared;
 
 namespace Elteno.Dxp.Framework.DocumentModel
 {
@@ -16,14 +17,14 @@ namespace Elteno.Dxp.Framework.DocumentModel
 	/// </summary>
 	[Serializable]
 	[ApiVersion("2.0")]
-	[ActionModsApi("2.0", ActionModsApproval.NotApproved, ActionModCapability.NotApplicable, "Extension APIs are not applicable to scripting.", false, null, ActionModsApiAttribute.TransactionMode.Default, null, false, null)]
+	[ActionModsApi("2.0", ActionModsApproval.NotApproved, ActionModCapability.NotApplicable, "Extension APIs are not applicable to scripting.", false, null, ActionModsApiAttribute.TransactionMode.Any, null, false, null)]
 	public sealed class UndoableProperty<T> : UndoablePropertyNode, IUndoableProperty<T>, IMutableProperty<T>, IMutableProperty {
 
 		[ApiVersion("2.0")]
 		public T Value {
 		
 			[ApiVersion("2.0")]
-			[ActionModsApi("2.0", ActionModsApproval.NotApproved, ActionModCapability.NotApplicable, "Extension APIs are not applicable to scripting.", false, null, ActionModsApiAttribute.TransactionMode.Default, null, false, null)]
+			[ActionModsApi("2.0", ActionModsApproval.NotApproved, ActionModCapability.NotApplicable, "Extension APIs are not applicable to scripting.", false, null, ActionModsApiAttribute.TransactionMode.Any, null, false, null)]
 			get {
 				
 				UndoableNodeInternals.LimitGenerationUsedByRuntimeProperty();
@@ -38,7 +39,7 @@ namespace Elteno.Dxp.Framework.DocumentModel
 			}
 
 			[ApiVersion("2.0")]
-			[ActionModsApi("2.0", ActionModsApproval.NotApproved, ActionModCapability.NotApplicable, "Extension APIs are not applicable to scripting.", false, null, ActionModsApiAttribute.TransactionMode.Default, null, false, null)]
+			[ActionModsApi("2.0", ActionModsApproval.NotApproved, ActionModCapability.NotApplicable, "Extension APIs are not applicable to scripting.", false, null, ActionModsApiAttribute.TransactionMode.Any, null, false, null)]
 			set {
 				// An equal value is a no-op: no command is recorded and no listener is called.
 				if (object.Equals(this.NodeState.Value, value)) {
@@ -68,7 +69,7 @@ namespace Elteno.Dxp.Framework.DocumentModel
 					case InternalNodeState.Reconfiguring:
 					case InternalNodeState.ConfiguringForRuntimeAttach:
 					case InternalNodeState.Shared:
-						NodeInternals.InternalTransaction(new Framework.Commands.Executor(delegate {
+						NodeInternals.InternalTransaction(new Executor(delegate {
 							T oldValue = NodeState.Value;
 							// The new value is attached before the command and the old value is
 							// detached after it. The keyed collection is told only once the value

@@ -5,15 +5,13 @@ using System.Linq;
 using System.Runtime.Serialization;
 using System.Security.Permissions;
 
-using Elteno.Dxp.Framework.Changelog;
 using Elteno.Dxp.Framework.Commands;
 using Elteno.Dxp.Framework.Persistence;
-using Elteno.Dxp.Framework.Transactions;
 using Elteno.Dxp.Framework.Utilities;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Internal.Utilities.Collections;
-using Elteno.Dxp.Internal.Utilities.Text;
+using Elteno.Dxp.Shared;
 
 namespace Elteno.Dxp.Framework.DocumentModel
 {
@@ -203,7 +201,7 @@ namespace Elteno.Dxp.Framework.DocumentModel
 
 				// Elements are only registered and inserted after the whole graph is deserialized,
 				// because their hash codes may depend on state not yet restored.
-				context.AddPostDeserializationCallback(() => PerformPostDeserializationInitialization(elements));
+				DeserializationContext.AddPostDeserializationCallback(context, () => PerformPostDeserializationInitialization(elements));
 
 				// The tree stays empty until the callback runs.
 				this.avlCount = 0;
@@ -527,7 +525,7 @@ namespace Elteno.Dxp.Framework.DocumentModel
 			}
 			public override ChangedProperty GetChangedProperty()
 			{
-				return new ChangedProperty(target.NodeInternals.Owner, target.UndoableNodeInternals.PropertyName);
+				return new ChangedProperty((DocumentNode)target.NodeInternals.Owner, target.UndoableNodeInternals.PropertyName);
 			}
 		}
 

@@ -140,7 +140,7 @@ namespace Elteno.Dxp.Framework.DocumentModel {
 		}
 
 		internal IUndoableViewPropertyNodeState<T> UndoableViewPropertyNodeState {
-			get { return (IUndoableViewPropertyNodeState<T>)NodeState; }
+			get { return (IUndoableViewPropertyNodeState<T>)((INode)this).NodeState; }
 		}
 		
 		/// <summary>

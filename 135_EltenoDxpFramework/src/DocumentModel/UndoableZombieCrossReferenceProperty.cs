@@ -1,6 +1,6 @@
 using System;
 using System.Runtime.Serialization;
-using JetBrains.Annotations;
+using Elteno.Dxp.Internal.JetBrainsAnnotations;
 using Elteno.Dxp.Framework.Commands;
 using Elteno.Dxp.Framework.DocumentModel.State;
 using Elteno.Dxp.Framework.Persistence;

@@ -8,6 +8,7 @@ using System.Text;
 using System.Web;
 using HtmlAgilityPack;
 using Elteno.Dxp.Internal;
+using Elteno.Dxp.Shared;
 
 namespace Elteno.Dxp.Framework.Html
 {

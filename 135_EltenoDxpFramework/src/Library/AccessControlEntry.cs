@@ -2,6 +2,7 @@ using System;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Services;
 using Elteno.Dxp.Services.ZalviniaSoapServices;
+using EltenoPrincipal = Elteno.Dxp.Services.ZalviniaSoapServices.EltenoPrincipal;
 
 namespace Elteno.Dxp.Framework.Library
 {
@@ -39,7 +40,7 @@ namespace Elteno.Dxp.Framework.Library
         /// null, because its members are read straight away. The ids go through GuidConverter, and
         /// the permissions go through the access control manager's conversion.
         /// </summary>
-        internal AccessControlEntry(Services.ZalviniaSoapServices.AccessControlEntry entry)
+        internal AccessControlEntry(Dxp.Services.ZalviniaSoapServices.AccessControlEntry entry)
         {
             parentFolderId = GuidConverter.Convert(entry.inheritedFrom);
             folderItem = GuidConverter.Convert(entry.item);

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using log4net;
 
 using Elteno.Dxp.Framework.Persistence;
-using Elteno.Dxp.Framework.Settings;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Services;

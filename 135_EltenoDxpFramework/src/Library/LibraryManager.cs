@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Internal;
-using Elteno.Dxp.Internal.ServiceClient;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Services;
 using Elteno.Dxp.Services.Library;
@@ -373,20 +372,20 @@ namespace Elteno.Dxp.Framework.Library
 		}
 
 		/// <summary>
-		/// Helper method for converting between Elteno.Dxp.Framework.Library.LibraryManager.ConflictResolution and Elteno.Dxp.Services.ZalviniaSoapServices.ConflictResolution
+		/// Helper method for converting between Elteno.Dxp.Framework.Library.LibraryManager.ConflictResolution and Elteno.Dxp.Dxp.Services.ZalviniaSoapServices.ConflictResolution
 		/// </summary>
-		static Services.ZalviniaSoapServices.ConflictResolution ToInternalConflictResolution(LibraryManager.ConflictResolution conflictResolution)
+		static Dxp.Services.ZalviniaSoapServices.ConflictResolution ToInternalConflictResolution(LibraryManager.ConflictResolution conflictResolution)
 		{
 			// Maps the public enum onto the service enum. Any value outside the three names
 			// throws.
 			switch (conflictResolution)
 			{
 				case LibraryManager.ConflictResolution.KeepOld:
-					return Services.ZalviniaSoapServices.ConflictResolution.KeepOld;
+					return Dxp.Services.ZalviniaSoapServices.ConflictResolution.KeepOld;
 				case LibraryManager.ConflictResolution.KeepNew:
-					return Services.ZalviniaSoapServices.ConflictResolution.KeepNew;
+					return Dxp.Services.ZalviniaSoapServices.ConflictResolution.KeepNew;
 				case LibraryManager.ConflictResolution.KeepBoth:
-					return Services.ZalviniaSoapServices.ConflictResolution.KeepOld;
+					return Dxp.Services.ZalviniaSoapServices.ConflictResolution.KeepOld;
 				default:
 					throw new EnumNotImplementedException<LibraryManager.ConflictResolution>(conflictResolution);
 			}

@@ -28,19 +28,19 @@ namespace Elteno.Dxp.Framework.Library
             return this.Service.LoadVisibleTypes(purposes);
         }
 
-        public LibraryItem Save(LibraryItem item, string attachmentId, Fields[] fields)
+        public Elteno.Dxp.Services.ZalviniaSoapServices.LibraryItem Save(Elteno.Dxp.Services.ZalviniaSoapServices.LibraryItem item, string attachmentId, Fields[] fields)
         {
             return this.Service.Save(item, attachmentId, fields);
         }
 
-        public string BeginSave(LibraryItem item, string attachmentId, Fields[] fields)
+        public string BeginSave(Elteno.Dxp.Services.ZalviniaSoapServices.LibraryItem item, string attachmentId, Fields[] fields)
         {
             // Each Begin method returns a job id; the matching End method, JobStatus or CancelJob
             // takes that id.
             return this.Service.BeginSave(item, attachmentId, fields);
         }
 
-        public LibraryItem EndSave(string jobId)
+        public Elteno.Dxp.Services.ZalviniaSoapServices.LibraryItem EndSave(string jobId)
         {
             return this.Service.EndSave(jobId);
         }
@@ -55,7 +55,7 @@ namespace Elteno.Dxp.Framework.Library
             return this.Service.CancelJob(jobId);
         }
 
-        public LibraryItem[] ListSubItems(string parentId, ItemType[] types, Fields[] fields)
+        public Elteno.Dxp.Services.ZalviniaSoapServices.LibraryItem[] ListSubItems(string parentId, ItemType[] types, Fields[] fields)
         {
             return this.Service.ListSubItems(parentId, types, fields);
         }
@@ -78,7 +78,7 @@ namespace Elteno.Dxp.Framework.Library
         /// <summary>
         /// Which ids count as loadable, and what happens to the rest, is decided by the server.
         /// </summary>
-        public LibraryItem[] SafeLoadItems(string[] ids, Fields[] fields)
+        public Elteno.Dxp.Services.ZalviniaSoapServices.LibraryItem[] SafeLoadItems(string[] ids, Fields[] fields)
         {
             return this.Service.SafeLoadItems(ids, fields);
         }
@@ -88,7 +88,7 @@ namespace Elteno.Dxp.Framework.Library
             return this.Service.BeginSafeLoadItems(ids, fields);
         }
 
-        public LibraryItem[] EndSafeLoadItems(String jobId)
+        public Elteno.Dxp.Services.ZalviniaSoapServices.LibraryItem[] EndSafeLoadItems(String jobId)
         {
             return this.Service.EndSafeLoadItems(jobId);
         }
@@ -123,7 +123,7 @@ namespace Elteno.Dxp.Framework.Library
             return this.Service.SafeIdToPath(id);
         }
 
-        public LibraryItem[] Search(Elteno.Dxp.Services.ZalviniaSoapServices.SearchParameters searchParams, Fields[] fields)
+        public Elteno.Dxp.Services.ZalviniaSoapServices.LibraryItem[] Search(Elteno.Dxp.Services.ZalviniaSoapServices.SearchParameters searchParams, Fields[] fields)
         {
             return this.Service.Search(searchParams, fields);
         }
@@ -133,7 +133,7 @@ namespace Elteno.Dxp.Framework.Library
             return this.Service.BeginSearch(searchParams, fields);
         }
 
-        public LibraryItem[] EndSearch(String jobId)
+        public Elteno.Dxp.Services.ZalviniaSoapServices.LibraryItem[] EndSearch(String jobId)
         {
             return this.Service.EndSearch(jobId);
         }
@@ -197,7 +197,7 @@ namespace Elteno.Dxp.Framework.Library
         /// Name clashes at the destination are handled as conflictResolution says. The moved items
         /// are returned with the requested fields.
         /// </summary>
-        public LibraryItem[] Move(string[] itemIds, string destinationId, ConflictResolution conflictResolution, Fields[] fields)
+        public Elteno.Dxp.Services.ZalviniaSoapServices.LibraryItem[] Move(string[] itemIds, string destinationId, ConflictResolution conflictResolution, Fields[] fields)
         {
             return this.Service.Move(itemIds, destinationId, conflictResolution, fields);
         }
@@ -207,12 +207,12 @@ namespace Elteno.Dxp.Framework.Library
             return this.Service.BeginMove(itemIds, destinationId, conflictResolution, fields);
         }
 
-        public LibraryItem[] EndMove(string jobId)
+        public Elteno.Dxp.Services.ZalviniaSoapServices.LibraryItem[] EndMove(string jobId)
         {
             return this.Service.EndMove(jobId);
         }
 
-        public LibraryItem[] Copy(string[] itemIds, string destinationId, ConflictResolution conflictResolution, Fields[] fields)
+        public Elteno.Dxp.Services.ZalviniaSoapServices.LibraryItem[] Copy(string[] itemIds, string destinationId, ConflictResolution conflictResolution, Fields[] fields)
         {
             return this.Service.Copy(itemIds, destinationId, conflictResolution, fields);
         }
@@ -222,17 +222,17 @@ namespace Elteno.Dxp.Framework.Library
             return this.Service.BeginCopy(itemIds, destinationId, conflictResolution, fields);
         }
 
-        public LibraryItem[] EndCopy(string jobId)
+        public Elteno.Dxp.Services.ZalviniaSoapServices.LibraryItem[] EndCopy(string jobId)
         {
             return this.Service.EndCopy(jobId);
         }
 
-        public LibraryItem[] ListFavoritedItems(Fields[] fields)
+        public Elteno.Dxp.Services.ZalviniaSoapServices.LibraryItem[] ListFavoritedItems(Fields[] fields)
         {
             return this.Service.ListFavoritedItems(fields);
         }
 
-        public LibraryItem SetFavoritedItem(string itemId, bool isFavorite)
+        public Elteno.Dxp.Services.ZalviniaSoapServices.LibraryItem SetFavoritedItem(string itemId, bool isFavorite)
         {
             return this.Service.SetFavoritedItem(itemId, isFavorite);
         }

@@ -170,10 +170,10 @@ namespace Elteno.Dxp.Framework.License {
 		/// A null or empty function array leaves HiddenFunctions unset, so the licence is declared
 		/// with every function enabled.
 		/// </summary>
-		private static License.Cache.License GetLicense(string licenseId, System.Func<string, string[]> getDisabledFunctions) {
+		private static Cache.License GetLicense(string licenseId, System.Func<string, string[]> getDisabledFunctions) {
 			Robustness.ValidateArgumentNotNullOrEmptyString(nameof(licenseId), licenseId);
 
-			License.Cache.License result = new License.Cache.License { Id = licenseId };
+			Cache.License result = new Cache.License { Id = licenseId };
 
 			var functions = getDisabledFunctions(licenseId);
 
@@ -227,7 +227,7 @@ namespace Elteno.Dxp.Framework.License {
 			declaredLicenseIdToHiddenFunctionIds.Clear();
 
 			if (cache.License != null) {
-				foreach (License.Cache.License ls in cache.License) {
+				foreach (Cache.License ls in cache.License) {
 					// Repeated licence ids merge their hidden functions into one set rather than
 					// throwing.
 					if (!declaredLicenseIdToHiddenFunctionIds.ContainsKey(ls.Id))
@@ -322,10 +322,10 @@ namespace Elteno.Dxp.Framework.License {
 			licenseIdsAndFunctionIdsAllowedToBeVisibleByDefaultToAllUsers.Keys.CopyTo(licenseIds, 0);
 
 			var result = new LicenseCache();
-			result.License = new License.Cache.License[licenseIds.Length];
+			result.License = new Cache.License[licenseIds.Length];
 
 			for (int i = 0; i < licenseIds.Length; i++) {
-				License.Cache.License license = new License.Cache.License { Id = licenseIds[i] };
+				Cache.License license = new Cache.License { Id = licenseIds[i] };
 
 				var functions = licenseIdsAndFunctionIdsAllowedToBeVisibleByDefaultToAllUsers[licenseIds[i]];
 				// Null or empty entries produce a licence with no hidden functions.
@@ -359,7 +359,7 @@ namespace Elteno.Dxp.Framework.License {
 			licensesAndDisabledFunctions.Keys.CopyTo(licenseIds, 0);
 
 			var cache = new LicenseCache();
-			cache.License = new License.Cache.License[licenseIds.Length];
+			cache.License = new Cache.License[licenseIds.Length];
 
 			for (int i = 0; i < licenseIds.Length; i++) {
 				// Every key comes from the same dictionary, so the lookup inside the lambda always

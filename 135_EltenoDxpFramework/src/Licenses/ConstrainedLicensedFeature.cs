@@ -1,4 +1,5 @@
 using Elteno.Dxp.Framework.License;
+using Elteno.Dxp.Framework.License.Logging;
 
 namespace Elteno.Dxp.Framework.Licenses
 	{
@@ -49,6 +50,16 @@ namespace Elteno.Dxp.Framework.Licenses
 			{
 			// Only the display text is delegated to the wrapped feature.
 			return licensedFeature.GetDisplayString(licenseManager);
+			}
+
+		void ILicensedFeature.LogUsage(params SupplementaryInfo[] supplementaryInfo)
+			{
+			licensedFeature.LogUsage(supplementaryInfo);
+			}
+
+		void ILicensedFeature.LogSupplementaryUsage(params SupplementaryInfo[] info)
+			{
+			licensedFeature.LogSupplementaryUsage(info);
 			}
 
 		#endregion

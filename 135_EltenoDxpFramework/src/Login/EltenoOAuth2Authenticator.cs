@@ -12,6 +12,7 @@ using Elteno.Dxp.Framework.Services;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Services;
+using Elteno.Dxp.Services.Http;
 
 namespace Elteno.Dxp.Framework.Login
 {
@@ -29,17 +30,8 @@ namespace Elteno.Dxp.Framework.Login
         }
 
         /// <inheritdoc />
-        internal override void ConfigureWebRequest(WebRequest request, EltenoPrincipal principal, bool eltenoServer)
+        internal override void ConfigureWebRequest(EltenoHttpRequest request, EltenoPrincipal principal)
         {
-            base.ConfigureWebRequest(request, principal, eltenoServer);
-
-            // Other servers never receive the bearer token, so it is not sent to them.
-            if (!eltenoServer)
-            {
-                //Only Elteno Server supports OAuth2 so don't add auth header in other cases
-                return;
-            }
-
             if (principal.Identity is EltenoOAuth2Identity oAuth2Identity)
             {
                 if (TraceLogger.IsTraceEnabled(Log))
@@ -47,7 +39,7 @@ namespace Elteno.Dxp.Framework.Login
 
                 // The header is set on every configured request, so a refreshed token on the
                 // identity is picked up by the next request without further changes.
-                request.Headers[HttpRequestHeader.Authorization] = Localization.FormatInvariant("Bearer {0}", oAuth2Identity.AuthorizationToken);
+                request.AddOAuth2Authentication(oAuth2Identity.AuthorizationToken);
             }
             else
             {
@@ -59,22 +51,16 @@ namespace Elteno.Dxp.Framework.Login
         }
 
         /// <inheritdoc />
-        internal override bool TryReAuthenticate(Exception exceptionToCheck, List<Cookie> serverSessionIdsOnOriginalRequest)
+        internal override bool TryReAuthenticate(EltenoPrincipal principal, DateTime? userAuthenticationTimeBeforeRequest, IServiceProvider promptingServiceProvider)
         {
-            // Re-authentication is attempted only for OAuth2 servers and only for 401 responses;
-            // any other error is left for the caller to handle.
+            // Re-authentication is attempted only for OAuth2 servers; any other scheme is left
+            // for the caller to handle.
             if (ServerInformation.Authentication != AuthenticationScheme.OAuth2)
             {
                 return false;
             }
 
-            if (!EltenoPrincipal.IsUnauthorized(exceptionToCheck, out var affectedUri))
-            {
-                Log.Debug($"Cannot re-authenticate {affectedUri}, not a 401 error: {exceptionToCheck}");
-                return false;
-            }
-
-            return TryReAuthenticateUsingBrowser(ServerInformation, AnalysisServices.CurrentServiceProvider);
+            return TryReAuthenticateUsingBrowser(ServerInformation, promptingServiceProvider);
         }
 
         /// <summary>

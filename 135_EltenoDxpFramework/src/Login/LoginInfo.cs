@@ -545,7 +545,7 @@ namespace Elteno.Dxp.Framework.Login
                 case AuthenticationScheme.OAuth2Implicit:
                 case AuthenticationScheme.OAuth2AuthorizationCode:
                 case AuthenticationScheme.OAuth2ImplicitWindows:
-                    return new OAuth2Authenticator(this.Server);
+                    return new EltenoOAuth2Authenticator(this.Server);
                 case AuthenticationScheme.Basic:
                     return new BasicAuthenticator(this.Server);
                 case AuthenticationScheme.ClientCertificate:

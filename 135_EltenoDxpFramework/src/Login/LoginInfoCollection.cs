@@ -8,7 +8,6 @@ using log4net;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.ModuleHandling;
 using Elteno.Dxp.Framework.Persistence;
-using Elteno.Dxp.Framework.Utility;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Services;
 using Elteno.Dxp.Framework.Services;

@@ -6,7 +6,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
-using Elteno.Dxp.Internal.Utilities.DotNetRuntime;
+using static Elteno.Dxp.Internal.Utilities.DotNetRuntime;
 
 namespace Elteno.Dxp.Framework.ModuleHandling
 {

@@ -5,6 +5,7 @@ using System.Runtime.Serialization;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Diagnostics;
 using Elteno.Dxp.Internal.Utilities;
+using Elteno.Dxp.Shared;
 
 namespace Elteno.Dxp.Framework.Persistence
 {
@@ -48,7 +49,7 @@ namespace Elteno.Dxp.Framework.Persistence
 	/// </code>
 	/// </example>
 	[ApiVersion("2.0")]
-	[ActionModsApi(ApiVersion="2.0", Approval=ActionModsApproval.Prohibited, Capability=ActionModCapability.Never, Note="Serialization/deserialization not applicable in scripts.")]
+	[ActionModsApi("2.0", ActionModsApproval.Prohibited, ActionModCapability.Never, "Serialization/deserialization not applicable in scripts.")]
 	public sealed class DeserializationContext : PersistenceContextBase
 	{
 		#region fields

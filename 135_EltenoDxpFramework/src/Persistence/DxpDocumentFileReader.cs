@@ -400,6 +400,25 @@ namespace Elteno.Dxp.Framework.Persistence {
       }
 
       /// <summary>
+      /// Reads the document; an uploaded file is first copied to a temp file, deleted on Dispose.
+      /// The returned DxpFileReadResult keeps the archive open until it is disposed.
+      /// </summary>
+      public object GetDocument(IServiceProvider serviceProvider) {
+        string path = fileHandle.FilePath;
+        if (fileHandle.IsUploadedFile) {
+          this.tempFile = InternalIOUtilities.WriteToTempfile(fileHandle.FileName, fileHandle.OpenRead);
+          path = this.tempFile;
+        }
+        FileStream docStream = File.OpenRead(path);
+        try {
+          return LoadDocument(docStream, null, this.persistenceMgr, serviceProvider);
+        } catch {
+          docStream.Close();
+          throw;
+        }
+      }
+
+      /// <summary>
       /// Deletes the temp file at most once; tempFile is cleared so a second Dispose skips it.
       /// </summary>
       public void Dispose() {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Elteno.Dxp.Drawing;
 using Elteno.Dxp.Framework.DocumentModel;
-using Elteno.Dxp.Framework.MainEntryPointDetection;
 using Elteno.Dxp.Framework.Persistence.FileFormat;
 using Elteno.Dxp.Framework.Properties;
 using Elteno.Dxp.Framework.ScriptTrust;

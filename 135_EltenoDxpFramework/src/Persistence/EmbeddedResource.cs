@@ -15,6 +15,7 @@ using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.Properties;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
+using Elteno.Dxp.Shared;
 
 namespace Elteno.Dxp.Framework.Persistence
 {
@@ -157,7 +158,7 @@ namespace Elteno.Dxp.Framework.Persistence
             // throw. The content goes out through the scheduled proxy.
             SerializationContext serializationContext = (SerializationContext) context.Context;
 
-            EmbeddedResourceDataProxy proxy = serializationContext.Schedule(this);
+            ObjectReference<EmbeddedResource> proxy = serializationContext.Schedule(this);
             proxy.GetObjectData(info, context);
         }
 

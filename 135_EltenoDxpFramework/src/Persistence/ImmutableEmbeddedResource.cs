@@ -8,6 +8,7 @@ using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Internal.Xml;
+using Elteno.Dxp.Shared;
 
 namespace Elteno.Dxp.Framework.Persistence
 {
@@ -25,7 +26,7 @@ namespace Elteno.Dxp.Framework.Persistence
     [PersistenceVersion(6, 0)]
     [ApiVersion("3.1.0")]
     [ActionModsApi("2.0", ActionModsApproval.Approved, ActionModCapability.Public, "Serialization/deserialization not applicable in scripts.", false, null,
-        ActionModsApiAttribute.TransactionMode.None, null, false, null)]
+        ActionModsApiAttribute.TransactionMode.Any, null, false, null)]
     public sealed class ImmutableEmbeddedResource : ISerializable
     {
         private readonly EmbeddedResource embeddedResource;
@@ -56,7 +57,7 @@ namespace Elteno.Dxp.Framework.Persistence
 
             // The hash covers the UTF-8 name bytes followed by the content, so equal content under
             // different names gives different hashes.
-            using(var hashAlgorithm = Cryptography.CreateHashAlgorithmProvider(Cryptography.HashAlgorithmType.SHA1))
+            using(var hashAlgorithm = Cryptography.CreateHashAlgorithmProvider(Cryptography.HashAlgorithmType.Sha1))
             {
                 var contentName = Encoding.UTF8.GetBytes(name);
                 hashAlgorithm.TransformBlock(contentName, 0, contentName.Length, null, 0);
@@ -111,7 +112,7 @@ namespace Elteno.Dxp.Framework.Persistence
             else
             {
                 // Backwards compatibility, hash is generated from embedded stream for existing binaries.
-                using(var hashAlgorithm = Cryptography.CreateHashAlgorithmProvider(Cryptography.HashAlgorithmType.SHA1))
+                using(var hashAlgorithm = Cryptography.CreateHashAlgorithmProvider(Cryptography.HashAlgorithmType.Sha1))
                 {
                     var contentName = Encoding.UTF8.GetBytes(embeddedResource.Name);
                     hashAlgorithm.TransformBlock(contentName, 0, contentName.Length, null, 0);

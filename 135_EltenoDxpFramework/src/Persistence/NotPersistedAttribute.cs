@@ -1,5 +1,6 @@
 using System;
 using Elteno.Dxp.Internal;
+using Elteno.Dxp.Shared;
 
 namespace Elteno.Dxp.Framework.Persistence
 {

@@ -402,7 +402,7 @@ namespace Elteno.Dxp.Framework.Persistence
 				{
 					if (log.IsDebugEnabled)
 					{
-						log.Debug(StringExtensions.Printf("Failed to copy saved file from {0} to {1}", tmpFileName, fileName), e);
+						log.Debug(StringExtensionMethods.Printf("Failed to copy saved file from {0} to {1}", tmpFileName, fileName), e);
 					}
 
 					// Just let the exception flow for now.
@@ -443,7 +443,7 @@ namespace Elteno.Dxp.Framework.Persistence
 			{
 				if (log.IsDebugEnabled)
 				{
-					log.Debug(StringExtensions.Printf("Failed to save file. Cannot write to '{0}'", fileName), e);
+					log.Debug(StringExtensionMethods.Printf("Failed to save file. Cannot write to '{0}'", fileName), e);
 				}
 
 				// Just let the exception flow for now.
@@ -586,7 +586,7 @@ namespace Elteno.Dxp.Framework.Persistence
 								{
 									analysisMetadata.SetProperty("Elteno."+p.Key, p.Value);
 								}
-								analysisMetadata.ToBundle().ToJson(writer);
+								writer.Write(analysisMetadata.ToBundle().ToJson());
 								fmd.AnalysisMetadata = analysisMetadata;
 							}
 						}

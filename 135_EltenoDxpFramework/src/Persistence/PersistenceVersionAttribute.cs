@@ -4,6 +4,7 @@ using Elteno.Dxp.Framework.Persistence.FileFormat;
 using System.Collections.Generic;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
+using Elteno.Dxp.Shared;
 
 namespace Elteno.Dxp.Framework.Persistence
 {

@@ -4,13 +4,13 @@ using System.Linq;
 using System.Runtime.Serialization;
 using System.Security.Claims;
 using System.Text;
-using Elteno.Dxp.Framework.DocumentModel.DocumentState;
 using Elteno.Dxp.Framework.Login;
 using Elteno.Dxp.Framework.Persistence.Xml;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Services;
 using Elteno.Dxp.Services.OAuth2;
+using static Elteno.Dxp.Framework.DocumentModel.DocumentState;
 
 namespace Elteno.Dxp.Framework.Persistence
 {
@@ -108,7 +108,7 @@ namespace Elteno.Dxp.Framework.Persistence
 				return IsSystemTypeAllowedToBePersisted(sysEnumCopy.CopyOf, settings);
 			}
 
-			if (!systemType.OriginatesFromSystemAssemblyWithTypesAllowedToBePersisted())
+			if (!TypeSerializationForwarding.OriginatesFromSystemAssemblyWithTypesAllowedToBePersisted(systemType))
 			{
 				return false;
 			}

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
-using Elteno.Dxp.Framework.DocumentModel.DocumentState;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 

@@ -1,6 +1,8 @@
 using System;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
+using Elteno.Dxp.Shared;
+using Elteno.Dxp.Internal.Utilities.Collections;
 
 namespace Elteno.Dxp.Framework.Persistence {
 	/// <summary>

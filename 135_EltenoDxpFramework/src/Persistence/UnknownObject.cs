@@ -4,7 +4,6 @@ using System.Linq;
 using System.Runtime.Serialization;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Internal;
-using Elteno.Dxp.Internal.Collections.Generic;
 
 namespace Elteno.Dxp.Framework.Persistence
 {

@@ -2,7 +2,6 @@ using System;
 using System.Runtime.Serialization;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Internal;
-using Elteno.Dxp.Internal.Collections.Generic;
 
 namespace Elteno.Dxp.Framework.Persistence
 {

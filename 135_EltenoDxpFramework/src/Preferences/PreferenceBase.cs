@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Internal;
+using Elteno.Dxp.Shared;
 using Elteno.Dxp.Internal.Utilities;
 
 namespace Elteno.Dxp.Framework.Preferences

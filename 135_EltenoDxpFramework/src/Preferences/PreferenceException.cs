@@ -4,8 +4,6 @@ using System.Runtime.Serialization;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Services;
-using Elteno.Dxp.Services.Application;
-using Elteno.Dxp.Services.Authorization;
 using Elteno.Dxp.Services.Preferences;
 using Elteno.Dxp.Services.ZalviniaSoapServices;
 using Elteno.Dxp.Xml;

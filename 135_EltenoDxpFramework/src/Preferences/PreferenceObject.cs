@@ -3,6 +3,7 @@ using System;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Internal;
+using Elteno.Dxp.Shared;
 using Elteno.Dxp.Internal.Utilities;
 
 namespace Elteno.Dxp.Framework.Preferences

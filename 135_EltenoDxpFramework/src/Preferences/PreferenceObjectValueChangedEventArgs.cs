@@ -1,5 +1,6 @@
 using System;
 using Elteno.Dxp.Internal;
+using Elteno.Dxp.Shared;
 
 namespace Elteno.Dxp.Framework.Preferences
 {
@@ -11,7 +12,7 @@ namespace Elteno.Dxp.Framework.Preferences
 	/// when raising a property value changed event on a preference object.
 	/// </remarks>
 	[ApiVersion("2.0")]
-	[ActionModsApi("2.0", ApprovalStatus = ActionModsApproval.Excluded, Capability = ActionModCapability.Read, Reason = "Events cannot be used in scripts.")]
+	[ActionModsApi("2.0", ActionModsApproval.Excluded, ActionModCapability.Read, "Events cannot be used in scripts.")]
 	public sealed class PreferenceObjectValueChangedEventArgs<T> : EventArgs
 	{
 		private readonly T oldValue;
@@ -22,7 +23,7 @@ namespace Elteno.Dxp.Framework.Preferences
 		public T OldValue
 		{
 			[ApiVersion("2.0")]
-			[ActionModsApi("2.0", ApprovalStatus = ActionModsApproval.InternalOnly, Capability = ActionModCapability.Read)]
+			[ActionModsApi("2.0", ActionModsApproval.InternalOnly, ActionModCapability.Read)]
 			get
 			{
 				return (T)oldValue;
@@ -33,7 +34,7 @@ namespace Elteno.Dxp.Framework.Preferences
 		public T NewValue
 		{
 			[ApiVersion("2.0")]
-			[ActionModsApi("2.0", ApprovalStatus = ActionModsApproval.InternalOnly, Capability = ActionModCapability.Read)]
+			[ActionModsApi("2.0", ActionModsApproval.InternalOnly, ActionModCapability.Read)]
 			get
 			{
 				return (T)newValue;
@@ -44,7 +45,7 @@ namespace Elteno.Dxp.Framework.Preferences
 		public PreferenceObjectIdentifier Id
 		{
 			[ApiVersion("2.0")]
-			[ActionModsApi("2.0", ApprovalStatus = ActionModsApproval.InternalOnly, Capability = ActionModCapability.Read)]
+			[ActionModsApi("2.0", ActionModsApproval.InternalOnly, ActionModCapability.Read)]
 			get
 			{
 				return id;

@@ -2,7 +2,7 @@ namespace Elteno.Dxp.Framework.Preferences
 {
 	using System;
 	using log4net;
-	using Elteno.Dxp.Framework.ApplicationModel.DedicatedThreadAccessible;
+	using static Elteno.Dxp.Framework.ApplicationModel.DedicatedThreadAccessible;
 	using Elteno.Dxp.Framework.Properties;
 	using Elteno.Dxp.Internal;
 	using Elteno.Dxp.Internal.Utilities;

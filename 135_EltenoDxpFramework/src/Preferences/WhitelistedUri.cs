@@ -3,7 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using log4net;
 using Elteno.Dxp.Internal.Utilities;
-using StringExtensions = Elteno.Dxp.Internal.StringExtensions;
+using Elteno.Dxp.Internal;
+using Elteno.Dxp.Shared;
 
 namespace Elteno.Dxp.Framework.Preferences
 {
@@ -15,7 +16,7 @@ namespace Elteno.Dxp.Framework.Preferences
 
         public WhitelistedUriPattern(IEnumerable<string> uriPatterns)
         {
-            this.uriPatterns = uriPatterns.Select(v => StringExtensions.EndsWithOrdinal(v, "/") || StringExtensions.ContainsOrdinal(v, "?") ? v : v + "/").ToArray();
+            this.uriPatterns = uriPatterns.Select(v => v.EndsWithOrdinal("/") || v.ContainsOrdinal("?") ? v : v + "/").ToArray();
         }
 
         public IEnumerable<string> Patterns

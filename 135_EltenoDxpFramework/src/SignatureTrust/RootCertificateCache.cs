@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Collections.Immutable;
 using System.Threading;
 using Elteno.Dxp.Framework.ApplicationModel;
-using Elteno.Dxp.Framework.ScriptTrust.UserTrustService;
+using static Elteno.Dxp.Framework.ScriptTrust.UserTrustService;
 using Elteno.Dxp.Internal.Utilities;
 
 namespace Elteno.Dxp.Framework.SignatureTrust;

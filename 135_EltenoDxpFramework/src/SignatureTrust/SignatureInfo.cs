@@ -1,4 +1,3 @@
-using Elteno.Dxp.Framework.ApplicationModel.ModSecurity;
 using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Internal.Utilities;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.Properties;
 using Elteno.Dxp.Framework.ScriptTrust;
-using Elteno.Dxp.Framework.UI;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Internal.Utilities.Collections;
 using Elteno.Dxp.Services;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Elteno.Dxp.Framework.ApplicationModel.PackageSignature;
 
 namespace Elteno.Dxp.Framework.SignatureTrust
 {

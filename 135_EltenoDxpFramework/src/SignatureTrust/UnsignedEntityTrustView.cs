@@ -1,8 +1,3 @@
-using Elteno.Dxp.Framework.Facts.Serialization;
-using Elteno.Dxp.Internal.DataFacts;
-using Elteno.Dxp.Framework.DataFacts;
-using Elteno.Dxp.Internal.DataProperties;
-using Elteno.Dxp.Internal.EltenoObjectModel;
 
 namespace Elteno.Dxp.Framework.SignatureTrust
 {

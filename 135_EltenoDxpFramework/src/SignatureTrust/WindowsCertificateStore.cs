@@ -1,4 +1,3 @@
-using Elteno.Dxp.Framework.ApplicationModel.PackageSignature;
 
 namespace Elteno.Dxp.Framework.SignatureTrust
 {

@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
+using Elteno.Dxp.Shared;
 
 namespace Elteno.Dxp.Framework.Styles
 {
@@ -10,7 +11,7 @@ namespace Elteno.Dxp.Framework.Styles
     /// </summary>
     [Serializable]
 	[ApiVersion("7.5.0")]
-	[Elteno.Dxp.Framework.Persistence.PersistenceVersion(major: 15, minor: 0)]
+	[Elteno.Dxp.Framework.Persistence.PersistenceVersion(majorVersion: 15, minorVersion: 0)]
 	public struct BorderRadius : IEquatable<BorderRadius>
     {
         /// <summary>
@@ -100,7 +101,7 @@ namespace Elteno.Dxp.Framework.Styles
         /// <param name="r2">The second object.</param>
         /// <returns><c>true</c> if the border radii are equal; otherwise <c>false</c>.</returns>
         [ApiVersion("7.5.0")]
-        [ActionModsApi("2.0", ActionModsApproval.Rejected, ActionModCapability.ReadOnly, "V8 does not support operator overriding", false, null, ActionModsApiAttribute.TransactionMode.None, null, false, null)]
+        [ActionModsApi("2.0", ActionModsApproval.Rejected, ActionModCapability.ReadOnly, "V8 does not support operator overriding", false, null, ActionModsApiAttribute.TransactionMode.Any, null, false, null)]
 		public static bool operator ==(BorderRadius r1, BorderRadius r2)
         {
             return r1.x == r2.x && r1.y == r2.y;
@@ -113,7 +114,7 @@ namespace Elteno.Dxp.Framework.Styles
         /// <param name="r2">The second object.</param>
         /// <returns><c>true</c> if the border radii are not equal; otherwise <c>false</c>.</returns>
         [ApiVersion("7.5.0")]
-        [ActionModsApi("2.0", ActionModsApproval.Rejected, ActionModCapability.ReadOnly, "V8 does not support operator overriding", false, null, ActionModsApiAttribute.TransactionMode.None, null, false, null)]
+        [ActionModsApi("2.0", ActionModsApproval.Rejected, ActionModCapability.ReadOnly, "V8 does not support operator overriding", false, null, ActionModsApiAttribute.TransactionMode.Any, null, false, null)]
 		public static bool operator !=(BorderRadius r1, BorderRadius r2)
         {
             // Defined through == so the two operators cannot disagree.

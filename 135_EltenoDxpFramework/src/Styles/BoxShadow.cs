@@ -4,6 +4,7 @@ using System.Runtime.Serialization;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Internal;
+using Elteno.Dxp.Shared;
 
 namespace Elteno.Dxp.Framework.Styles
 {

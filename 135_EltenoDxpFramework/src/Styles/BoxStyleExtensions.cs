@@ -51,7 +51,7 @@ namespace Elteno.Dxp.Framework.Styles
             }
         }
 
-        public static bool IsBold(FontWeight weight)
+        public static bool IsBold(this FontWeight weight)
         {
             switch (weight)
             {

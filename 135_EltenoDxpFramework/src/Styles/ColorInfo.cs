@@ -12,6 +12,7 @@ using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Json;
+using Elteno.Dxp.Shared;
 
 namespace Elteno.Dxp.Framework.Styles
 {
@@ -179,7 +180,7 @@ namespace Elteno.Dxp.Framework.Styles
 		/// <summary>
 		/// Checks for equality between two colors.
 		/// </summary>
-		[ActionModsApi("2.0", ActionModsApproval.NotApproved, ActionModCapability.Unsupported, "V8 does not support operator overriding", false, null, ActionModsApiAttribute.TransactionMode.Default, null, false, null)]
+		[ActionModsApi("2.0", ActionModsApproval.NotApproved, ActionModCapability.Unsupported, "V8 does not support operator overriding", false, null, ActionModsApiAttribute.TransactionMode.Any, null, false, null)]
 		[ApiVersion("7.5.0")]
 		public static bool operator ==(ColorInfo c1, ColorInfo c2)
 		{
@@ -191,7 +192,7 @@ namespace Elteno.Dxp.Framework.Styles
 		/// <summary>
 		/// Checks for inequality between two colors.
 		/// </summary>
-		[ActionModsApi("2.0", ActionModsApproval.NotApproved, ActionModCapability.Unsupported, "V8 does not support operator overriding", false, null, ActionModsApiAttribute.TransactionMode.Default, null, false, null)]
+		[ActionModsApi("2.0", ActionModsApproval.NotApproved, ActionModCapability.Unsupported, "V8 does not support operator overriding", false, null, ActionModsApiAttribute.TransactionMode.Any, null, false, null)]
 		[ApiVersion("7.5.0")]
 		public static bool operator !=(ColorInfo c1, ColorInfo c2)
 		{
@@ -627,11 +628,13 @@ namespace Elteno.Dxp.Framework.Styles
 
 		internal JsonBundle ToBundle()
 		{
-			return new JsonBundle()
-				.Add("A", (int)A)
-				.Add("R", (int)R)
-				.Add("G", (int)G)
-				.Add("B", (int)B);
+			return new JsonBundle
+			{
+				["A"] = (int)A,
+				["R"] = (int)R,
+				["G"] = (int)G,
+				["B"] = (int)B
+			};
 		}
 
 		static byte ClampToByte(int value)
@@ -685,7 +688,7 @@ namespace Elteno.Dxp.Framework.Styles
 		/// Keys must be lowercase because lookups use lowercased input. A duplicate key would throw
 		/// while the type initialises.
 		/// </summary>
-		internal static readonly IDictionary<string, ColorInfo> KnownColors = new ImmutableDictionary<string, ColorInfo>(new Dictionary<string, ColorInfo>
+		internal static readonly IReadOnlyDictionary<string, ColorInfo> KnownColors = new ImmutableDictionary<string, ColorInfo>(new Dictionary<string, ColorInfo>
 		{
 			{ "transparent", new ColorInfo((byte)0, (byte)0, (byte)0, (byte)0) }, // This is not quite right, but almost.
 			{ "aliceblue", new ColorInfo(240, 248, 255) },

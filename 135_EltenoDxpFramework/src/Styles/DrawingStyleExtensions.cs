@@ -7,6 +7,7 @@ using Elteno.Dxp.Drawing;
 using Elteno.Dxp.Drawing.Enums;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
+using Elteno.Dxp.Shared;
 
 namespace Elteno.Dxp.Framework.Styles;
 

@@ -7,10 +7,11 @@ using System.Runtime.Serialization;
 using System.Text;
 using Elteno.Dxp.Drawing;
 using Elteno.Dxp.Drawing.Enums;
-using Elteno.Dxp.Framework.Internal.Styles;
 using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Json;
+using Elteno.Dxp.Shared;
+using Elteno.Dxp.Internal.Utilities;
 
 namespace Elteno.Dxp.Framework.Styles {
   /// <summary>
@@ -285,7 +286,7 @@ namespace Elteno.Dxp.Framework.Styles {
     /// <param name="fontStyle">The font style.</param>
     /// <param name="unit">The graphics unit.</param>
     /// <returns>An font instance. Either the requested style or a supported style or Roboto (※) or bust.</returns>
-    public static Drawing.SfFont SafeCreateCachedFont(string familyName, float size, SfFontStyle fontStyle, SfGraphicsUnit unit = SfGraphicsUnit.Point) {
+    public static SfFont SafeCreateCachedFont(string familyName, float size, SfFontStyle fontStyle, SfGraphicsUnit unit = SfGraphicsUnit.Point) {
       // If the platform resolves the name to a different family, the stored name may be a
       // mis-serialized one, so two corrections are tried in turn. If neither applies, the first
       // resolved family is used.
@@ -357,11 +358,11 @@ namespace Elteno.Dxp.Framework.Styles {
       if (!string.IsNullOrEmpty(this.family)) {
         // Family is wrapped in single quotes; size is formatted invariantly, so 10.5 becomes
         // "10.5px".
-        yield return new KeyValuePair<string, string>("font-family", Utilities.Localization.FormatInvariant("'{0}'", this.family));
+        yield return new KeyValuePair<string, string>("font-family", Localization.FormatInvariant("'{0}'", this.family));
       }
 
       if (this.size != null) {
-        yield return new KeyValuePair<string, string>("font-size", Utilities.Localization.FormatInvariant("{0}px", this.size.Value));
+        yield return new KeyValuePair<string, string>("font-size", Localization.FormatInvariant("{0}px", this.size.Value));
       }
 
       if (this.bold != null) {
@@ -719,11 +720,11 @@ namespace Elteno.Dxp.Framework.Styles {
     /// </summary>
     private IEnumerable<Tuple<string, string>> ToAss() {
       if (!string.IsNullOrEmpty(this.family)) {
-        yield return new Tuple<string, string>("font-family", Utilities.Localization.FormatInvariant("\"{0}\"", this.family));
+        yield return new Tuple<string, string>("font-family", Localization.FormatInvariant("\"{0}\"", this.family));
       }
 
       if (this.size != null) {
-        yield return new Tuple<string, string>("font-size", Utilities.Localization.FormatInvariant("{0}", this.size.Value));
+        yield return new Tuple<string, string>("font-size", Localization.FormatInvariant("{0}", this.size.Value));
       }
 
       if (this.bold != null) {

@@ -105,7 +105,7 @@ namespace Elteno.Dxp.Framework.Styles
             rules = new ImmutableList<RuleStatement>(Array.Empty<RuleStatement>());
             this.rulesPerElementName = new Dictionary<string, List<RuleStatement>>();
             this.exception = exception;
-            this.variables = new ImmutableDictionary<string, StyleExpression>();
+            this.variables = ImmutableDictionary<string, StyleExpression>.Empty;
         }
 
         private StyleSheet(
@@ -222,7 +222,7 @@ namespace Elteno.Dxp.Framework.Styles
         private static StyleSheet AddOverride(StyleSheet styleSheet, StyleSheet overrideStyleSheet)
         {
             // Variable assignments can be overridden.
-            var mergedVariables = new Dictionary<string, StyleExpression>(styleSheet.Variables);
+            var mergedVariables = styleSheet.Variables.ToDictionary(pair => pair.Key, pair => pair.Value);
             foreach (var keyValuePair in overrideStyleSheet.Variables)
             {
                 // Override values win for names defined in both sheets; names only in the base are

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using antlr;
 using antlr.collections;
 using antlr.debug;
+using Elteno.Dxp.Shared;
 
 
 namespace Elteno.Dxp.Framework.Styles

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
+using Elteno.Dxp.Shared;
 
 namespace Elteno.Dxp.Framework.Styles
 {

@@ -2,7 +2,6 @@ using System;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Internal;
-using Elteno.Dxp.Internal.DataFunctions;
 
 namespace Elteno.Dxp.Framework.Threading
 {

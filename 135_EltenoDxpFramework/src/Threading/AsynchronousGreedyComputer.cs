@@ -1,10 +1,8 @@
 using System;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.DocumentModel;
-using Elteno.Dxp.Framework.ExternalServices;
 using Elteno.Dxp.Framework.ImmutableCollections;
 using Elteno.Dxp.Internal;
-using Elteno.Dxp.Internal.Job;
 using Elteno.Dxp.Internal.Utilities;
 
 namespace Elteno.Dxp.Framework.Threading

@@ -1,7 +1,6 @@
 using System;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Internal;
-using Elteno.Dxp.Internal.MemoryManagement;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Framework.Properties;
 

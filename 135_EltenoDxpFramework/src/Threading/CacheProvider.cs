@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Internal;
-using Elteno.Dxp.Internal.MemoryManagement;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Internal.Utilities.Collections;
 using Elteno.Dxp.Framework.Properties;

@@ -1,6 +1,5 @@
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Internal;
-using Elteno.Dxp.Internal.MemoryManagement;
 
 namespace Elteno.Dxp.Framework.Threading
 {

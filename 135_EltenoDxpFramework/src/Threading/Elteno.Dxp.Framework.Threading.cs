@@ -3,6 +3,8 @@ using System.Threading;
 using log4net;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
+using Elteno.Dxp.Shared;
+using Elteno.Dxp.Internal.Diagnostics;
 
 namespace Elteno.Dxp.Framework.Threading
 {

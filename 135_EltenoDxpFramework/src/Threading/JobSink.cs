@@ -1,7 +1,5 @@
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Internal;
-using Elteno.Dxp.Internal.DataFunctions;
-using Elteno.Dxp.Internal.PerformanceTracking;
 using Elteno.Dxp.Internal.Utilities;
 
 namespace Elteno.Dxp.Framework.Threading

@@ -129,7 +129,7 @@ namespace Elteno.Dxp.Framework.Threading
       });
       // The handler gets a ResultContainer that owns the item; the handler is responsible for
       // disposing it.
-      workItem.PushResultHandler(processedItem =>
+      workItem.PushResultHandler<JobSinkHelper.JobWorkItem>(processedItem =>
       {
         resultHandler(new ResultContainer<TOutput>(processedItem));
       });

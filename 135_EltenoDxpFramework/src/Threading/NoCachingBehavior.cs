@@ -1,6 +1,4 @@
 using Elteno.Dxp.Internal;
-using Elteno.Dxp.Internal.Transactions;
-using Elteno.Dxp.Internal.Transactions.SchedulingTransactions;
 
 namespace Elteno.Dxp.Framework.Threading
 {

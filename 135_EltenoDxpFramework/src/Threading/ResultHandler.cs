@@ -1,5 +1,4 @@
 using System.ComponentModel.Design;
-using Elteno.Dxp.Framework.Application.Extension;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Framework.DocumentModel;
 

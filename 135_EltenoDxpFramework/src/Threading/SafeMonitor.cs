@@ -3,6 +3,7 @@ using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 using System;
 using System.Threading;
+using Elteno.Dxp.Shared;
 
 namespace Elteno.Dxp.Framework.Threading
 {

@@ -8,6 +8,8 @@ using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.ApplicationModel;
+using Elteno.Dxp.Shared;
+using Elteno.Dxp.Internal.Diagnostics;
 
 namespace Elteno.Dxp.Framework.Threading
 {
@@ -167,7 +169,7 @@ namespace Elteno.Dxp.Framework.Threading
             "Elteno.Dxp.Framework.Threading.WorkDispatcher",
             false,
             null,
-            ActionModsApiAttribute.TransactionMode.NotApplicable,
+            ActionModsApiAttribute.TransactionMode.Any,
             null,
             false,
             null
@@ -192,7 +194,7 @@ namespace Elteno.Dxp.Framework.Threading
             "Elteno.Dxp.Framework.Threading.WorkDispatcher",
             false,
             null,
-            ActionModsApiAttribute.TransactionMode.NotApplicable,
+            ActionModsApiAttribute.TransactionMode.Any,
             null,
             false,
             null
@@ -213,7 +215,7 @@ namespace Elteno.Dxp.Framework.Threading
             "Elteno.Dxp.Framework.Threading.WorkDispatcher",
             false,
             null,
-            ActionModsApiAttribute.TransactionMode.NotApplicable,
+            ActionModsApiAttribute.TransactionMode.Any,
             null,
             false,
             null
@@ -291,7 +293,7 @@ namespace Elteno.Dxp.Framework.Threading
             "Elteno.Dxp.Framework.Threading.WorkDispatcher",
             false,
             null,
-            ActionModsApiAttribute.TransactionMode.NotApplicable,
+            ActionModsApiAttribute.TransactionMode.Any,
             null,
             false,
             null
@@ -402,7 +404,7 @@ namespace Elteno.Dxp.Framework.Threading
             "Elteno.Dxp.Framework.Threading.WorkDispatcher",
             false,
             null,
-            ActionModsApiAttribute.TransactionMode.NotApplicable,
+            ActionModsApiAttribute.TransactionMode.Any,
             null,
             false,
             null
@@ -509,7 +511,7 @@ namespace Elteno.Dxp.Framework.Threading
             "Elteno.Dxp.Framework.Threading.WorkDispatcher",
             false,
             null,
-            ActionModsApiAttribute.TransactionMode.NotApplicable,
+            ActionModsApiAttribute.TransactionMode.Any,
             null,
             false,
             null
@@ -634,7 +636,7 @@ namespace Elteno.Dxp.Framework.Threading
             "Elteno.Dxp.Framework.Threading.WorkDispatcher",
             false,
             null,
-            ActionModsApiAttribute.TransactionMode.NotApplicable,
+            ActionModsApiAttribute.TransactionMode.Any,
             null,
             false,
             null
@@ -659,7 +661,7 @@ namespace Elteno.Dxp.Framework.Threading
             "Elteno.Dxp.Framework.Threading.WorkDispatcher",
             false,
             null,
-            ActionModsApiAttribute.TransactionMode.NotApplicable,
+            ActionModsApiAttribute.TransactionMode.Any,
             null,
             false,
             null
@@ -690,7 +692,7 @@ namespace Elteno.Dxp.Framework.Threading
             "Elteno.Dxp.Framework.Threading.WorkDispatcher",
             false,
             null,
-            ActionModsApiAttribute.TransactionMode.NotApplicable,
+            ActionModsApiAttribute.TransactionMode.Any,
             null,
             false,
             null
@@ -727,7 +729,7 @@ namespace Elteno.Dxp.Framework.Threading
             "Elteno.Dxp.Framework.Threading.WorkDispatcher",
             false,
             null,
-            ActionModsApiAttribute.TransactionMode.NotApplicable,
+            ActionModsApiAttribute.TransactionMode.Any,
             null,
             false,
             null

@@ -6,6 +6,7 @@ using log4net;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
+using Elteno.Dxp.Internal.Diagnostics;
 
 /// <remarks>
 /// This class handles a list of dispatchers and their queues with work items.

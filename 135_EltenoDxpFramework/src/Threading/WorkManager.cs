@@ -2,11 +2,11 @@ using System;
 using System.Collections.Generic;
 using log4net;
 using Elteno.Dxp.Framework.DocumentModel;
-using Elteno.Dxp.Framework.Statistics;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Diagnostics;
 using Elteno.Dxp.Internal.Utilities;
 using System.Threading;
+using Elteno.Dxp.Shared;
 
 namespace Elteno.Dxp.Framework.Threading
 {
@@ -23,7 +23,7 @@ namespace Elteno.Dxp.Framework.Threading
     /// </para>
     /// </summary>
     [ApiVersion("2.2.0")]
-    [ActionModsApi("2.0", ActionModsApproval.NotAllowed, ActionModCapability.Basic, "Threading is not allowed.", false, null, ActionModsApiAttribute.TransactionMode.None, null, false, null)]
+    [ActionModsApi("2.0", ActionModsApproval.NotAllowed, ActionModCapability.Basic, "Threading is not allowed.", false, null, ActionModsApiAttribute.TransactionMode.Any, null, false, null)]
     public sealed class WorkManager
     {
         private static readonly ILog log = LogManager.GetLogger(typeof(WorkManager));
@@ -57,7 +57,7 @@ namespace Elteno.Dxp.Framework.Threading
         }
 
         [ApiVersion("2.2.0")]
-        [ActionModsApi("2.0", ActionModsApproval.ModifiesContext, ActionModCapability.Basic, "Elteno.Dxp.Framework.Threading.WorkManager", false, null, ActionModsApiAttribute.TransactionMode.None, null, false, null)]
+        [ActionModsApi("2.0", ActionModsApproval.ModifiesContext, ActionModCapability.Basic, "Elteno.Dxp.Framework.Threading.WorkManager", false, null, ActionModsApiAttribute.TransactionMode.Any, null, false, null)]
         public void CreateDispatcher<TItem>(WorkerFactory workerFactory, DocumentNode workerModel, out WorkDispatcher<TItem> dispatcher)
             where TItem : WorkItem {
             Robustness.ValidateArgumentNotNull("workerFactory", workerFactory);

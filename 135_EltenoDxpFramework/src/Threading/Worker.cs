@@ -5,6 +5,8 @@ using Elteno.Dxp.Internal.Utilities;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Elteno.Dxp.Shared;
+using Elteno.Dxp.Internal.Diagnostics;
 
 namespace Elteno.Dxp.Framework.Threading
 {

@@ -5,6 +5,7 @@ using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Framework.DocumentModel;
 using System.Diagnostics.CodeAnalysis;
+using Elteno.Dxp.Shared;
 
 namespace Elteno.Dxp.Framework.Threading
 {

@@ -1,10 +1,12 @@
 using Elteno.Dxp.Framework.ApplicationModel;
+using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading;
+using Elteno.Dxp.Internal.Diagnostics;
 
 namespace Elteno.Dxp.Framework.Threading
 {

@@ -231,7 +231,7 @@ namespace Elteno.Dxp.Framework.Utilities
 			// The lookup is done on the calling thread, before any switch to a background thread,
 			// and the result is captured by SendLog.
 			var applicationThread = AnalysisServices.GetServiceSafe<ApplicationThread>();
-			if (Log.IsDebugEnabled && applicationThread == null && client == ClientType.WindowsPro)
+			if (Log.IsDebugEnabled && applicationThread == null && client == ClientType.Client)
 			{
 				Log.Debug("Failed to acquire application thread, continuing without ensuring thread settings are applied");
 			}
@@ -702,7 +702,7 @@ namespace Elteno.Dxp.Framework.Utilities
 
 			// These two categories are enabled only by naming them explicitly. "all" does not turn
 			// them on.
-			if (StringExtensions.EqualsOrdinal(category, FormatCategory(MonitoringExtra)) || StringExtensions.EqualsOrdinal(category, FormatCategory(MonitoringResource)))
+			if (StringExtensionMethods.EqualsOrdinal(category, FormatCategory(MonitoringExtra)) || StringExtensionMethods.EqualsOrdinal(category, FormatCategory(MonitoringResource)))
 			{
 				//If category is monitoring_extra or monitoring_resource they are disabled unless
 				//specifically wanted. Including in generic "all" category which might be used for debugging.
@@ -726,10 +726,10 @@ namespace Elteno.Dxp.Framework.Utilities
 				case ClientType.WebPlayer:
 					return category + "_wp";
 
-				case ClientType.ThinClient:
+				case ClientType.AutomationServices:
 					return category + "_as";
 
-				case ClientType.WindowsPro:
+				case ClientType.Client:
 					return category + "_pro";
 
 				default:

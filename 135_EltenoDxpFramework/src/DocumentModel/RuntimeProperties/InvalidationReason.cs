@@ -14,5 +14,30 @@ namespace Elteno.Dxp.Framework.DocumentModel.RuntimeProperties
 		ModificationOfLive = 0,
 		ModificationOfLiveDueToUndoRedoOrRollback = 1,
 		ModificationOfConfiguringForRuntimeAttach = 2,
+
+		/// <summary>
+		/// An edit of a node that is being configured to be detached.
+		/// </summary>
+		ModificationOfConfiguringForDetach = 3,
+
+		/// <summary>
+		/// A property changed outside a transaction on the document (out of band).
+		/// </summary>
+		OutOfBandPropertyChanged = 4,
+
+		/// <summary>
+		/// The first event after a runtime property value is set up.
+		/// </summary>
+		InitialEvent = 5,
+
+		/// <summary>
+		/// A query asked for the value.
+		/// </summary>
+		Query = 6,
+
+		/// <summary>
+		/// A change made by the user; a user's change is a plain edit in live.
+		/// </summary>
+		User = ModificationOfLive,
 	}
 }

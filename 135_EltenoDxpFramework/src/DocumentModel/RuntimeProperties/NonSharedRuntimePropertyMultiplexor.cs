@@ -5,7 +5,6 @@ using Elteno.Dxp.Framework;
 using Elteno.Dxp.Framework.Commands;
 using Elteno.Dxp.Framework.DocumentModel.State;
 using Elteno.Dxp.Framework.DocumentModel.Triggers;
-using Elteno.Dxp.Framework.Implementation;
 using Elteno.Dxp.Framework.ApplicationModel;
 
 namespace Elteno.Dxp.Framework.DocumentModel.RuntimeProperties

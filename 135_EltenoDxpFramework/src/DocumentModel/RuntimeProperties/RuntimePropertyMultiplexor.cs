@@ -19,7 +19,7 @@ namespace Elteno.Dxp.Framework.DocumentModel.RuntimeProperties
 	/// lookup and the invalidation core.
 	/// </summary>
 	[DoNotUseOutsideAssembly]
-	internal abstract class RuntimePropertyMultiplexor<T> : ValueManager<T>, IRuntimePropertyMultiplexor
+	internal abstract class RuntimePropertyMultiplexor<T> : ValueManager<T>, IRuntimePropertyMultiplexor, IThreadSafeInvalidationTarget
 	{
 		private readonly PropertyName propertyName;
 

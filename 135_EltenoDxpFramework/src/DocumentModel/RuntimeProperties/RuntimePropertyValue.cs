@@ -8,7 +8,7 @@ using Elteno.Dxp.Internal;
 namespace Elteno.Dxp.Framework.DocumentModel.RuntimeProperties
 {
 	[DoNotUseOutsideAssembly]
-	internal abstract class RuntimePropertyValue<T> : IRuntimePropertyValue
+	internal abstract class RuntimePropertyValue<T> : IRuntimePropertyValue, IDocumentNodeOwner
 	{
 		public abstract RuntimePropertyMultiplexor<T> Mux { get; }
 

@@ -9,6 +9,7 @@ namespace Elteno.Dxp.Framework.DocumentModel.State
 	/// </summary>
 	[DoNotUseOutsideAssembly]
 	internal class AttachedUndoableZombieCrossReferencePropertyNodeState<TNode,TZombie> : AttachedUndoableCrossReferencePropertyNodeState<TNode>, IUndoableZombieCrossReferencePropertyNodeState<TNode, TZombie>
+		where TNode : DocumentNode
 	{
 		/// <summary>
 		/// Initializes an instance of the AttachedUndoableZombieCrossReferencePropertyNodeState class.

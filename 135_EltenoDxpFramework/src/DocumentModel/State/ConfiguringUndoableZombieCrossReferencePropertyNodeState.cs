@@ -9,6 +9,7 @@ namespace Elteno.Dxp.Framework.DocumentModel.State
 	/// </summary>
 	[DoNotUseOutsideAssembly]
 	internal class ConfiguringUndoableZombieCrossReferencePropertyNodeState<TNode,TZombie> : ConfiguringUndoableCrossReferencePropertyNodeState<TNode>, IUndoableZombieCrossReferencePropertyNodeState<TNode, TZombie>
+		where TNode : DocumentNode
 	{
 		/// <summary>
 		/// Initializes an instance of the ConfiguringUndoableZombieCrossReferencePropertyNodeState class.

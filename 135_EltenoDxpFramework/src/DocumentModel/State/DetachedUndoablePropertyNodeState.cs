@@ -1,5 +1,4 @@
 using Elteno.Dxp.Internal;
-using Elteno.Dxp.Internal.Workers;
 
 namespace Elteno.Dxp.Framework.DocumentModel.State
 {

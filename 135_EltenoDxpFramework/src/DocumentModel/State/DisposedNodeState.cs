@@ -1,5 +1,4 @@
 using System;
-using Elteno.Dxp.Framework.DocumentModel.State.SnapshotInfo;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 

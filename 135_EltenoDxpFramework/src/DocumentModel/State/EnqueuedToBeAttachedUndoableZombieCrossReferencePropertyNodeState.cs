@@ -8,6 +8,7 @@ namespace Elteno.Dxp.Framework.DocumentModel.State
 	/// </summary>
 	[DoNotUseOutsideAssembly]
 	internal class EnqueuedToBeAttachedUndoableZombieCrossReferencePropertyNodeState<TNode, TZombie> : EnqueuedToBeAttachedUndoableCrossReferencePropertyNodeState<TNode>, IUndoableZombieCrossReferencePropertyNodeState<TNode, TZombie>
+		where TNode : DocumentNode
 	{
 		/// <summary>
 		/// Initializes an instance of the EnqueuedToBeAttachedUndoableZombieCrossReferencePropertyNodeState class.

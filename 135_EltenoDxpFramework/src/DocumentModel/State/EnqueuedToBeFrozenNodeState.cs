@@ -48,7 +48,7 @@ namespace Elteno.Dxp.Framework.DocumentModel.State
 		{
 			if (owner == null)
 			{
-				throw NodeState.AttemptToAddNullOwner();
+				throw AttemptToAddNullOwner();
 			}
 
 			if (this.owner == null)
@@ -57,7 +57,7 @@ namespace Elteno.Dxp.Framework.DocumentModel.State
 			}
 			else 
 			{
-				throw NodeState.AttemptToAddOwnerToOwnedNode();
+				throw AttemptToAddOwnerToOwnedNode();
 			}
 		}
 
@@ -73,7 +73,7 @@ namespace Elteno.Dxp.Framework.DocumentModel.State
 			}
 			else
 			{
-				throw NodeState.AttemptToRemoveNonOwner();
+				throw AttemptToRemoveNonOwner();
 			}
 		}
 

@@ -8,6 +8,7 @@ namespace Elteno.Dxp.Framework.DocumentModel.State
 	/// </summary>
 	[DoNotUseOutsideAssembly]
 	internal class EnqueuedToBeFrozenUndoableZombieCrossReferencePropertyNodeState<TNode, TZombie> : EnqueuedToBeFrozenUndoableCrossReferencePropertyNodeState<TNode>, IUndoableZombieCrossReferencePropertyNodeState<TNode, TZombie>
+		where TNode : DocumentNode
 	{
 		/// <summary>
 		/// Initializes an instance of the EnqueuedToBeFrozenUndoableZombieCrossReferencePropertyNodeState class.

@@ -19,7 +19,7 @@ namespace Elteno.Dxp.Framework.DocumentModel.State
             value = previousState.Value;
         }
 
-        public FrozenUndoableCrossReferenceListLeafNodeState() : base(null)
+        public FrozenUndoableCrossReferenceListLeafNodeState() : base((IDocumentNodeOwner)null)
         {
             value = default;
         }

@@ -68,7 +68,7 @@ namespace Elteno.Dxp.Framework.DocumentModel.State
 		{
 			if (owner == null)
 			{
-				throw NodeState.AttemptToAddNullOwner();
+				throw AttemptToAddNullOwner();
 			}
 
 			if (this.owner == null)
@@ -77,7 +77,7 @@ namespace Elteno.Dxp.Framework.DocumentModel.State
 			}
 			else
 			{
-				throw NodeState.AttemptToAddOwnerToOwnedNode();
+				throw AttemptToAddOwnerToOwnedNode();
 			}
 		}
 
@@ -92,7 +92,7 @@ namespace Elteno.Dxp.Framework.DocumentModel.State
 			}
 			else
 			{
-				throw NodeState.AttemptToRemoveNonOwner();
+				throw AttemptToRemoveNonOwner();
 			}
 		}
 

@@ -8,6 +8,7 @@ namespace Elteno.Dxp.Framework.DocumentModel.State
 	/// </summary>
 	[DoNotUseOutsideAssembly]
 	internal class NewUndoableZombieCrossReferencePropertyNodeState<TNode, TZombie> : NewUndoableCrossReferencePropertyNodeState<TNode>, IUndoableZombieCrossReferencePropertyNodeState<TNode, TZombie>
+		where TNode : DocumentNode
 	{
 		/// <summary>
 		/// Initializes an instance of the NewUndoableZombieCrossReferencePropertyNodeState class.

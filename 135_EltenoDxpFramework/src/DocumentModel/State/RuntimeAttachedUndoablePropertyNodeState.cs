@@ -1,4 +1,3 @@
-using Elteno.Dxp.Framework.DocumentModel.PropertyTriggers;
 using Elteno.Dxp.Internal;
 
 namespace Elteno.Dxp.Framework.DocumentModel.State

@@ -10,6 +10,7 @@ namespace Elteno.Dxp.Framework.DocumentModel.State
 	/// </summary>
 	[DoNotUseOutsideAssembly]
 	internal class RuntimeAttachedUndoableZombieCrossReferencePropertyNodeState<TNode, TZombie> : RuntimeAttachedUndoableCrossReferencePropertyNodeState<TNode>, IUndoableZombieCrossReferencePropertyNodeState<TNode, TZombie>
+		where TNode : DocumentNode
 	{
 		/// <summary>
 		/// Initializes an instance of the RuntimeAttachedUndoableZombieCrossReferencePropertyNodeState class.

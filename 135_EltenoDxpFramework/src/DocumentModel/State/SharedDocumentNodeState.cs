@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using Elteno.Dxp.Framework.DocumentModel.PropertyTriggers;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Diagnostics;
 

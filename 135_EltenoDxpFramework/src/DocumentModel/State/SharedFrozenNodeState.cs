@@ -91,7 +91,7 @@ namespace Elteno.Dxp.Framework.DocumentModel.State
 		{
 			if (owner == null)
 			{
-				throw NodeState.AttemptToAddNullOwner();
+				throw AttemptToAddNullOwner();
 			}
 
 			// Uses InternalOwner so that the add rules are checked against the owner seen by the
@@ -102,7 +102,7 @@ namespace Elteno.Dxp.Framework.DocumentModel.State
 			}
 			else
 			{
-				throw NodeState.AttemptToAddOwnerToOwnedNode();
+				throw AttemptToAddOwnerToOwnedNode();
 			}
 		}
 
@@ -114,7 +114,7 @@ namespace Elteno.Dxp.Framework.DocumentModel.State
 			}
 			else
 			{
-				throw NodeState.AttemptToRemoveNonOwner();
+				throw AttemptToRemoveNonOwner();
 			}
 		}
 

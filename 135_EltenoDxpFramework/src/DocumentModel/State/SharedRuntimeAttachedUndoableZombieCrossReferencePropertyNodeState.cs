@@ -11,6 +11,7 @@ namespace Elteno.Dxp.Framework.DocumentModel.State
 	[DoNotUseOutsideAssembly]
     internal class SharedRuntimeAttachedUndoableZombieCrossReferencePropertyNodeState<TNode, TZombie> :
         SharedRuntimeAttachedUndoableCrossReferencePropertyNodeState<TNode>, IUndoableZombieCrossReferencePropertyNodeState<TNode, TZombie>
+    	where TNode : DocumentNode
     {
         private TZombie snapshotZombie;
 

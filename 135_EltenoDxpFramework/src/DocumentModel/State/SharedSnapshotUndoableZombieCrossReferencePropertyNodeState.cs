@@ -9,6 +9,7 @@ namespace Elteno.Dxp.Framework.DocumentModel.State
     /// </summary>
     [DoNotUseOutsideAssemblyAttribute]
     internal class SharedSnapshotUndoableZombieCrossReferencePropertyNodeState<TNode, TZombie> : SharedSnapshotUndoableCrossReferencePropertyNodeState<TNode>, IUndoableZombieCrossReferencePropertyNodeState<TNode, TZombie>
+    	where TNode : DocumentNode
     {
         private readonly TZombie snapshotZombie;
 

@@ -1,4 +1,5 @@
 using Elteno.Dxp.Internal;
+using Elteno.Dxp.Internal.Utilities;
 
 namespace Elteno.Dxp.Framework.DocumentModel.State
 {
@@ -30,6 +31,23 @@ namespace Elteno.Dxp.Framework.DocumentModel.State
 			{
 				this.value = value;
 			}
+		}
+
+		/// <summary>
+		/// A snapshot is read only, so it holds no mutable property triggers.
+		/// </summary>
+		public MutablePropertyTriggerManager<T> MutablePropertyTriggerManager
+		{
+			get { throw ExceptionHelper.InvalidOperation("Attempt to get MutablePropertyTriggerManager from node in state {0}.", InternalNodeState); }
+			set { throw ExceptionHelper.InvalidOperation("Attempt to set MutablePropertyTriggerManager from node in state {0}.", InternalNodeState); }
+		}
+
+		/// <summary>
+		/// A snapshot is read only, so no keyed collection listens to its value.
+		/// </summary>
+		public IKeyedCollectionEntry<T> GetKeyedCollectionListener(UndoableProperty<T> undoableProperty)
+		{
+			throw ExceptionHelper.InvalidOperation("Attempt to get keyed collection listener from node in state {0}.", InternalNodeState);
 		}
 
 		public override NodeState CreateSharedSnapshotNodeState(SharedComponentFactory sharedComponentFactory)

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Elteno.Dxp.Framework.DocumentModel.Triggers.Declarers;
 using Elteno.Dxp.Internal;
 
 namespace Elteno.Dxp.Framework.DocumentModel.Triggers

@@ -1,5 +1,4 @@
 using Elteno.Dxp.Framework.DocumentModel.RuntimeProperties;
-using Elteno.Dxp.Framework.DocumentModel.Triggers.Declarers;
 using Elteno.Dxp.Internal;
 
 namespace Elteno.Dxp.Framework.DocumentModel.Triggers

@@ -1,4 +1,3 @@
-using Elteno.Dxp.Framework.DocumentModel.Triggers.Declarers;
 using Elteno.Dxp.Internal;
 
 namespace Elteno.Dxp.Framework.DocumentModel.Triggers

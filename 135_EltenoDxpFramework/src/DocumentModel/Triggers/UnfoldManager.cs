@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Elteno.Dxp.Framework.DocumentModel.State;
-using Elteno.Dxp.Framework.DocumentModel.Triggers.Declarers;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Internal.Utilities.Collections;

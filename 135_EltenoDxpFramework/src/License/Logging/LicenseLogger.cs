@@ -9,6 +9,7 @@ using System.Text;
 using System.Threading;
 using log4net;
 using Elteno.Dxp.Framework.ApplicationModel;
+using Elteno.Dxp.Framework.Services;
 using Elteno.Dxp.Framework.License;
 using Elteno.Dxp.Framework.Recommendation;
 using Elteno.Dxp.Framework.Scripting;

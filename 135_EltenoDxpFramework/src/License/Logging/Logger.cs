@@ -3,6 +3,7 @@ using System.Globalization;
 using System.Threading;
 using log4net;
 using Elteno.Dxp.Framework.ApplicationModel;
+using Elteno.Dxp.Framework.Services;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Threading;
 using Elteno.Dxp.Internal.Utilities;

@@ -1,6 +1,5 @@
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Internal.Utilities.Collections;
-using Elteno.Dxp.Internal.Utilities.Web.OAuth2;
 
 namespace Elteno.Dxp.Framework.Login.OAuth2
 {

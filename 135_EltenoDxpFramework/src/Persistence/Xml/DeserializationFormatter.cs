@@ -14,6 +14,7 @@ using System.Collections.Generic;
 using System.Text;
 using Elteno.Dxp.Framework.Preferences;
 using System.Linq;
+using Elteno.Dxp.Internal.Diagnostics;
 
 namespace Elteno.Dxp.Framework.Persistence.Xml
 {

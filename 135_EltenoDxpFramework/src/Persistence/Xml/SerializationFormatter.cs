@@ -12,6 +12,7 @@ using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Internal.Xml;
 using Elteno.Dxp.Internal.Utilities.Collections;
+using Elteno.Dxp.Internal.Diagnostics;
 
 namespace Elteno.Dxp.Framework.Persistence.Xml {
 

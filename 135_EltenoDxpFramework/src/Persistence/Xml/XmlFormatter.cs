@@ -12,7 +12,7 @@ namespace Elteno.Dxp.Framework.Persistence.Xml
     /// </summary>
     internal static class XmlFormatter
     {
-        public static System.Runtime.Serialization.ObjectIDGenerator Serialize(Stream serializationStream, object graph, System.Runtime.Serialization.StreamingContext context, PrunerBase pruner, SystemTypeSerializationSettings systemTypeSerializationSettings = null, CompatibilityTable compatibilityTable = null)
+        public static System.Runtime.Serialization.ObjectIDGenerator Serialize(Stream serializationStream, object graph, System.Runtime.Serialization.StreamingContext context, PrunerBase pruner = null, SystemTypeSerializationSettings systemTypeSerializationSettings = null, CompatibilityTable compatibilityTable = null)
         {
             // NewLine is forced to "\n" so the written XML uses the same line endings on every
             // machine, whatever Environment.NewLine is.

@@ -5,7 +5,7 @@ using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
 
-namespace Elteno.Ixtevio.Framework.DocumentModel
+namespace Elteno.Dxp.Framework.DocumentModel
 {
     /// <summary>
     /// Start and stop calls and every write share lockObject, so the writer is never used while

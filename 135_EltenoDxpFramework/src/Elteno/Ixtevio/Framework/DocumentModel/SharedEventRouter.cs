@@ -1,7 +1,7 @@
-using Elteno.Ixtevio.Internal;
-using Elteno.Ixtevio.Framework.DocumentModel.State;
+using Elteno.Dxp.Internal;
+using Elteno.Dxp.Framework.DocumentModel.State;
 
-namespace Elteno.Ixtevio.Framework.DocumentModel {
+namespace Elteno.Dxp.Framework.DocumentModel {
 	/// <summary>
 	/// Thread-isolated EventRouter.
 	/// </summary>

@@ -1,10 +1,10 @@
 using log4net;
 using System.Collections.Generic;
-using Elteno.Ixtevio.Framework.AddIn.Registry;
-using Elteno.Ixtevio.Internal;
-using Elteno.Ixtevio.Internal.Xml;
+using Elteno.Dxp.Framework.AddIn.Registry;
+using Elteno.Dxp.Internal;
+using Elteno.Dxp.Internal.Xml;
 
-namespace Elteno.Ixtevio.Framework.ModuleHandling
+namespace Elteno.Dxp.Framework.ModuleHandling
 {
     /// <summary>
     /// Builds the add-in registry from the extensions of the modules allowed to load.

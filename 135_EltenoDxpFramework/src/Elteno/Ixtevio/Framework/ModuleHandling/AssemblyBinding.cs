@@ -5,9 +5,9 @@ using System.IO;
 using System.Reflection;
 using System.Runtime.Serialization;
 using System.Xml;
-using Elteno.Ixtevio.Internal.Xml;
+using Elteno.Dxp.Internal.Xml;
 
-namespace Elteno.Ixtevio.Framework.ModuleHandling
+namespace Elteno.Dxp.Framework.ModuleHandling
 {
 	/// <summary>
 	/// Describes one dependent assembly and the range of versions it is compatible with, read from

@@ -3,12 +3,12 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Globalization;
 using System.IO;
-using Elteno.Ixtevio.Internal;
+using Elteno.Dxp.Internal;
 using System.Reflection;
 using System.Xml;
-using Elteno.Ixtevio.Internal.Xml;
+using Elteno.Dxp.Internal.Xml;
 
-namespace Elteno.Ixtevio.Framework.ModuleHandling
+namespace Elteno.Dxp.Framework.ModuleHandling
 {
     /// <summary>
     /// Represents a Elteno client module.

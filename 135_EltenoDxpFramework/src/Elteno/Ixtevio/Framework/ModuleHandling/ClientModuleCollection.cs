@@ -1,11 +1,11 @@
 using System;
 using System.IO;
 using System.Reflection;
-using Elteno.Ixtevio.Internal;
+using Elteno.Dxp.Internal;
 using System.Collections.Generic;
 using System.Collections;
 
-namespace Elteno.Ixtevio.Framework.ModuleHandling
+namespace Elteno.Dxp.Framework.ModuleHandling
 {
     [Serializable]
     internal class ClientModuleCollection : IEnumerable<ClientModule>

@@ -6,7 +6,7 @@ using System.Globalization;
 using System.IO;
 using System.Reflection;
 
-namespace Elteno.Ixtevio.Framework.ModuleHandling
+namespace Elteno.Dxp.Framework.ModuleHandling
 {
     internal class ConfigurationBuilder
     {

@@ -1,6 +1,6 @@
 using System.Runtime.Serialization;
 
-namespace Elteno.Ixtevio.Framework.Monitoring
+namespace Elteno.Dxp.Framework.Monitoring
 {
     /// <summary>
     /// Monitoring event recording that a cached analysis was released, with the reference count at

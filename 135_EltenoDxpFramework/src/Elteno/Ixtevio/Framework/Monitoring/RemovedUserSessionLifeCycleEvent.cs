@@ -1,6 +1,6 @@
 using System.Runtime.Serialization;
 
-namespace Elteno.Ixtevio.Framework.Monitoring
+namespace Elteno.Dxp.Framework.Monitoring
 {
     [DataContract]
     internal class RemovedUserSessionLifeCycleEvent : UserSessionLifeCycleEvent

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization;
 
-namespace Elteno.Ixtevio.Framework.Monitoring
+namespace Elteno.Dxp.Framework.Monitoring
 {
     /// <summary>
     /// Snapshot of the scheduled-update slots and the per-rule state at the time of the event.

@@ -1,6 +1,6 @@
 using System.Runtime.Serialization;
 
-namespace Elteno.Ixtevio.Framework.Monitoring
+namespace Elteno.Dxp.Framework.Monitoring
 {
     /// <summary>
     /// Base for events tied to a user and session; derived types wrap this text in parentheses.

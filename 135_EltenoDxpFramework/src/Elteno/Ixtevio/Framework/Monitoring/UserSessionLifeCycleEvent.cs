@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.Serialization;
 
-namespace Elteno.Ixtevio.Framework.Monitoring
+namespace Elteno.Dxp.Framework.Monitoring
 {
     [DataContract]
     internal abstract class UserSessionLifeCycleEvent : UserLifeCycleEvent

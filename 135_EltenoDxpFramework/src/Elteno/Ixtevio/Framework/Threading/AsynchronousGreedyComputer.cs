@@ -1,10 +1,10 @@
 using System;
 
-using Elteno.Ixtevio.Framework.ApplicationModel;
+using Elteno.Dxp.Framework.ApplicationModel;
 
-namespace Elteno.Ixtevio.Framework.Threading
+namespace Elteno.Dxp.Framework.Threading
 {
-    using Elteno.Ixtevio.Internal;
+    using Elteno.Dxp.Internal;
 
     /// <summary>
     /// An abstraction for a thread that computes the latest triggered job greedily in a one-shot fashion.

@@ -1,9 +1,9 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
-using Elteno.Ixtevio.Internal;
-using Elteno.Ixtevio.Internal.Utilities;
+using Elteno.Dxp.Internal;
+using Elteno.Dxp.Internal.Utilities;
 
-namespace Elteno.Ixtevio.Framework.Threading
+namespace Elteno.Dxp.Framework.Threading
 {
 	/// <summary>
 	/// 	<para>

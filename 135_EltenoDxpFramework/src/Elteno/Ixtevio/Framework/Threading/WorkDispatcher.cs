@@ -4,12 +4,13 @@ using System.Diagnostics.CodeAnalysis;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using log4net;
-using Elteno.Ixtevio.Framework.ApplicationModel;
-using Elteno.Ixtevio.Framework.DocumentModel;
-using Elteno.Ixtevio.Internal;
-using Elteno.Ixtevio.Internal.Utilities;
+using Elteno.Dxp.Framework.ApplicationModel;
+using Elteno.Dxp.Framework.DocumentModel;
+using Elteno.Dxp.Internal;
+using Elteno.Dxp.Shared;
+using Elteno.Dxp.Internal.Utilities;
 
-namespace Elteno.Ixtevio.Framework.Threading
+namespace Elteno.Dxp.Framework.Threading
 {
 	/// <summary>
 	/// 	<para>

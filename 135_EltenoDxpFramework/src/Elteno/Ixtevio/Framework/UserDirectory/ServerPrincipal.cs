@@ -1,4 +1,4 @@
-namespace Elteno.Ixtevio.Framework.UserDirectory
+namespace Elteno.Dxp.Framework.UserDirectory
 {
     /// <summary>
     /// Base for server-side users and groups. CompositeName and DisplayName fall back to Name when

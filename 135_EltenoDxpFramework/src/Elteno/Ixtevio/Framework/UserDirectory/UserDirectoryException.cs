@@ -1,10 +1,10 @@
 using System;
-using Elteno.Ixtevio.Services.UserDirectory;
+using Elteno.Dxp.Services.UserDirectory;
 
-namespace Elteno.Ixtevio.Framework.UserDirectory
+namespace Elteno.Dxp.Framework.UserDirectory
 {
     using System.Diagnostics.CodeAnalysis;
-    using Elteno.Ixtevio.Internal;
+    using Elteno.Dxp.Internal;
 
     /// <summary>
     /// Carries the server fault code and, when built from a service exception, the server's stack

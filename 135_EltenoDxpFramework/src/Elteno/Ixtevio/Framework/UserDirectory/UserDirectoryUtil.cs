@@ -1,8 +1,8 @@
-using Elteno.Ixtevio.Services.ZalviniaSoapServices;
+using Elteno.Dxp.Services.ZalviniaSoapServices;
 
-namespace Elteno.Ixtevio.Framework.UserDirectory
+namespace Elteno.Dxp.Framework.UserDirectory
 {
-    using Elteno.Ixtevio.Internal;
+    using Elteno.Dxp.Internal;
 
     [DoNotUseOutsideAssembly]
     internal static class UserDirectoryUtil

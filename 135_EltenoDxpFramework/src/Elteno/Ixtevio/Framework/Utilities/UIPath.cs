@@ -1,8 +1,8 @@
 using System.Diagnostics.CodeAnalysis;
-using Elteno.Ixtevio.Framework.Properties;
-using Elteno.Ixtevio.Internal.Utilities;
+using Elteno.Dxp.Framework.Properties;
+using Elteno.Dxp.Internal.Utilities;
 
-namespace Elteno.Ixtevio.Framework.Utilities
+namespace Elteno.Dxp.Framework.Utilities
 {
     [SuppressMessage("Microsoft.Design", "CA1034:NestedTypesShouldNotBeVisible", Justification = "Interface Oriented.")]
     [SuppressMessage("Microsoft.StyleCop.CSharp.MaintainabilityRules", "SA1402:FileMayOnlyContainASingleClass", Justification = "Interface Oriented.")]

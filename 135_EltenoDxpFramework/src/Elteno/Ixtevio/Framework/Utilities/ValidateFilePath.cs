@@ -4,7 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
 
-namespace Elteno.Ixtevio.Framework.Utilities
+namespace Elteno.Dxp.Framework.Utilities
 {
     using log4net;
 

@@ -4,10 +4,10 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Threading;
 
-using Elteno.Ixtevio.Framework.ApplicationModel;
-using Elteno.Ixtevio.Internal.Utilities;
+using Elteno.Dxp.Framework.ApplicationModel;
+using Elteno.Dxp.Internal.Utilities;
 
-namespace Elteno.Ixtevio.Framework.Utilities
+namespace Elteno.Dxp.Framework.Utilities
 {
     /// <summary>
     /// Test-only artificial delays at named points. Every delay is disabled by default, so Wait

@@ -1,4 +1,4 @@
-namespace Elteno.Ixtevio.Framework.Utilities
+namespace Elteno.Dxp.Framework.Utilities
 {
     using System;
     using System.ComponentModel;
@@ -8,11 +8,11 @@ namespace Elteno.Ixtevio.Framework.Utilities
     using System.Runtime.InteropServices;
     using System.Security;
     using log4net;
-    using Elteno.Ixtevio.Framework.ApplicationModel;
-    using Elteno.Ixtevio.Framework.DocumentModel;
-    using Elteno.Ixtevio.Framework.Preferences;
-    using Elteno.Ixtevio.Internal;
-    using Properties = Elteno.Ixtevio.Framework.Properties.Resources;
+    using Elteno.Dxp.Framework.ApplicationModel;
+    using Elteno.Dxp.Framework.DocumentModel;
+    using Elteno.Dxp.Framework.Preferences;
+    using Elteno.Dxp.Internal;
+    using Properties = Elteno.Dxp.Framework.Properties.Resources;
 
     /// <summary>
     /// Contains methods and constants for handling hyperlinks.

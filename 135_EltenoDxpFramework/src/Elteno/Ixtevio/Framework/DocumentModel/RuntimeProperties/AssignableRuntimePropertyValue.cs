@@ -1,18 +1,18 @@
 using System;
 
-using Elteno.Ixtevio.Framework.Commands;
-using Elteno.Ixtevio.Framework.DocumentModel.State;
-using Elteno.Ixtevio.Framework.DocumentModel.ThreadContext;
+using Elteno.Dxp.Framework.Commands;
+using Elteno.Dxp.Framework.DocumentModel.State;
+using Elteno.Dxp.Framework.DocumentModel.ThreadContext;
 
 
-namespace Elteno.Ixtevio.Framework.DocumentModel.RuntimeProperties {
+namespace Elteno.Dxp.Framework.DocumentModel.RuntimeProperties {
     /// <summary>
     /// common base-class for SharedAssignableRuntimePropertyValue and NonSharedAssignableRuntimePropertyValue
     /// 
     /// since this is a generic class, specialization for different types of the generic parameter T
     /// must not require members, otherwise several implementations of the class will be instantiated
     /// </summary>
-    [global::Elteno.Ixtevio.Internal.DoNotUseOutsideAssemblyAttribute]
+    [global::Elteno.Dxp.Internal.DoNotUseOutsideAssemblyAttribute]
     internal abstract class AssignableRuntimePropertyValue<T> : IAssignableRuntimePropertyValue, ILimitationSource {
         private readonly Int32 firstGeneration;
 

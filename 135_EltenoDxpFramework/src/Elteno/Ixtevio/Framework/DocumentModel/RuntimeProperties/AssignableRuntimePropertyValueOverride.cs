@@ -1,14 +1,14 @@
 using System;
 
-using Elteno.Ixtevio.Framework.DocumentModel.State;
+using Elteno.Dxp.Framework.DocumentModel.State;
 
 
-namespace Elteno.Ixtevio.Framework.DocumentModel.RuntimeProperties {
+namespace Elteno.Dxp.Framework.DocumentModel.RuntimeProperties {
     /// <summary>
     /// Holds the end of a closed validity span together with the user modification manager that was
     /// current when it closed.
     /// </summary>
-    [global::Elteno.Ixtevio.Internal.DoNotUseOutsideAssemblyAttribute]
+    [global::Elteno.Dxp.Internal.DoNotUseOutsideAssemblyAttribute]
     internal class AssignableRuntimePropertyValueOverride {
         private readonly AssignableRuntimePropertyUserModificationManager assignableRuntimePropertyUserModificationManager;
 

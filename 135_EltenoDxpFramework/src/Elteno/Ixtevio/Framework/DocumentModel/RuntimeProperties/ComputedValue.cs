@@ -1,8 +1,8 @@
-namespace Elteno.Ixtevio.Framework.DocumentModel.RuntimeProperties {
+namespace Elteno.Dxp.Framework.DocumentModel.RuntimeProperties {
     /// <summary>
     /// Pairs a computed value with the validity that says for which generations it can be reused.
     /// </summary>
-    [global::Elteno.Ixtevio.Internal.DoNotUseOutsideAssemblyAttribute]
+    [global::Elteno.Dxp.Internal.DoNotUseOutsideAssemblyAttribute]
     internal class ComputedValue<T> {
         private readonly RuntimePropertyValueValidity runtimePropertyValueValidity;
 

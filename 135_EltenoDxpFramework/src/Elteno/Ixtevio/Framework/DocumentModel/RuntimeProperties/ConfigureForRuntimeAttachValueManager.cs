@@ -1,18 +1,18 @@
 using System;
 
-using Elteno.Ixtevio.Framework.Commands;
-using Elteno.Ixtevio.Framework.DocumentModel.State;
-using Elteno.Ixtevio.Framework.DocumentModel.ThreadContext;
-using Elteno.Ixtevio.Framework.DocumentModel.Triggers;
-using Elteno.Ixtevio.Internal.Utilities;
+using Elteno.Dxp.Framework.Commands;
+using Elteno.Dxp.Framework.DocumentModel.State;
+using Elteno.Dxp.Framework.DocumentModel.ThreadContext;
+using Elteno.Dxp.Framework.DocumentModel.Triggers;
+using Elteno.Dxp.Internal.Utilities;
 
 
-namespace Elteno.Ixtevio.Framework.DocumentModel.RuntimeProperties {
+namespace Elteno.Dxp.Framework.DocumentModel.RuntimeProperties {
     /// <summary>
     /// class that manages the value of a configure-for-runtime-attach property owned by a document node
     /// </summary>
     /// <typeparam name="T"></typeparam>
-    [global::Elteno.Ixtevio.Internal.DoNotUseOutsideAssemblyAttribute]
+    [global::Elteno.Dxp.Internal.DoNotUseOutsideAssemblyAttribute]
     internal class ConfigureForRuntimeAttachValueManager<T> : ValueManager<T>, IDocumentNodeOwner, IConfigureForRuntimeAttachValueManager {
         /// <summary>
         /// indicates whether this configure-for-runtime-attach property has been published

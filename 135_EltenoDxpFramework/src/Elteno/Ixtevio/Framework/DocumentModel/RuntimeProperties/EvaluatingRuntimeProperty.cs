@@ -2,19 +2,19 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using Elteno.Ixtevio.Framework.Commands;
-using Elteno.Ixtevio.Framework.DocumentModel.State;
-using Elteno.Ixtevio.Framework.DocumentModel.ThreadContext;
-using Elteno.Ixtevio.Framework.DocumentModel.Triggers;
+using Elteno.Dxp.Framework.Commands;
+using Elteno.Dxp.Framework.DocumentModel.State;
+using Elteno.Dxp.Framework.DocumentModel.ThreadContext;
+using Elteno.Dxp.Framework.DocumentModel.Triggers;
 
 
-namespace Elteno.Ixtevio.Framework.DocumentModel.RuntimeProperties {
+namespace Elteno.Dxp.Framework.DocumentModel.RuntimeProperties {
     /// <summary>
     /// class that implements capabilities of a runtime property value that is evaluating;
     /// the capabilities used to evaluate a runtime property which means that other runtime properties
     /// can declare dependencies on it
     /// </summary>
-    [global::Elteno.Ixtevio.Internal.DoNotUseOutsideAssemblyAttribute]
+    [global::Elteno.Dxp.Internal.DoNotUseOutsideAssemblyAttribute]
     internal class EvaluatingRuntimeProperty : ILimitationTarget {
 
         /// <summary>

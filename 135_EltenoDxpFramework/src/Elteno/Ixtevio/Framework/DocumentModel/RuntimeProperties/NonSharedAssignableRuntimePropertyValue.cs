@@ -1,16 +1,16 @@
 using System;
 
-using Elteno.Ixtevio.Framework.Commands;
-using Elteno.Ixtevio.Framework.DocumentModel.State;
-using Elteno.Ixtevio.Internal.Utilities;
+using Elteno.Dxp.Framework.Commands;
+using Elteno.Dxp.Framework.DocumentModel.State;
+using Elteno.Dxp.Internal.Utilities;
 
 
-namespace Elteno.Ixtevio.Framework.DocumentModel.RuntimeProperties {
+namespace Elteno.Dxp.Framework.DocumentModel.RuntimeProperties {
     /// <summary>
     /// implements an assignable runtime property value which is owned by a thread-transaction only and to which a document node owning 
     /// this value can assign a new value
     /// </summary>
-    [global::Elteno.Ixtevio.Internal.DoNotUseOutsideAssemblyAttribute]
+    [global::Elteno.Dxp.Internal.DoNotUseOutsideAssemblyAttribute]
     internal sealed class NonSharedAssignableRuntimePropertyValue<T> : AssignableRuntimePropertyValue<T> {
 
         /// <summary>

@@ -1,15 +1,15 @@
 using System;
 
-using Elteno.Ixtevio.Framework.Commands;
-using Elteno.Ixtevio.Framework.DocumentModel.Triggers;
+using Elteno.Dxp.Framework.Commands;
+using Elteno.Dxp.Framework.DocumentModel.Triggers;
 
 
-namespace Elteno.Ixtevio.Framework.DocumentModel.Snapshots {
+namespace Elteno.Dxp.Framework.DocumentModel.Snapshots {
     /// <summary>
     /// Validity span that also records the transient transaction context it belongs to and the
     /// first generation of the hole that encloses it.
     /// </summary>
-    [global::Elteno.Ixtevio.Internal.DoNotUseOutsideAssemblyAttribute]
+    [global::Elteno.Dxp.Internal.DoNotUseOutsideAssemblyAttribute]
     internal class TTValiditySpan : ValiditySpan {
 
         private readonly ThreadSafeTransientTransactionContext threadSafeTransientTransactionContext;

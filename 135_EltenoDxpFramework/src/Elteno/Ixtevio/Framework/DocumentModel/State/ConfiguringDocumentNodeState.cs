@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Elteno.Ixtevio.Internal;
+using Elteno.Dxp.Internal;
 
-namespace Elteno.Ixtevio.Framework.DocumentModel.State
+namespace Elteno.Dxp.Framework.DocumentModel.State
 {
 	/// <summary>
 	/// State in a document node is under (re)configuration to become attached to its
@@ -21,7 +21,7 @@ namespace Elteno.Ixtevio.Framework.DocumentModel.State
 		}
 
 		/// <summary>
-		/// Gets the <see cref="Elteno.Ixtevio.Framework.DocumentModel.AsConfiguringDocumentNodeState"/> property.
+		/// Gets the <see cref="Elteno.Dxp.Framework.DocumentModel.AsConfiguringDocumentNodeState"/> property.
 		/// </summary>
 		/// <value>As configuring document node state.</value>
 		public override ConfiguringDocumentNodeState AsConfiguringDocumentNodeState
@@ -33,7 +33,7 @@ namespace Elteno.Ixtevio.Framework.DocumentModel.State
 		}
 
 		/// <summary>
-		/// Gets the <see cref="Elteno.Ixtevio.Framework.DocumentModel.NodeType"/> property.
+		/// Gets the <see cref="Elteno.Dxp.Framework.DocumentModel.NodeType"/> property.
 		/// </summary>
 		/// <value>The type of node.</value>
 		public override Type NodeType

@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
-using Elteno.Ixtevio.Internal;
+using Elteno.Dxp.Internal;
 
-namespace Elteno.Ixtevio.Framework.DocumentModel.State
+namespace Elteno.Dxp.Framework.DocumentModel.State
 {
 	[DoNotUseOutsideAssembly]
 	internal class ConfiguringForRuntimeAttachDocumentNodeState : ConfiguringForRuntimeAttachNodeState

@@ -1,7 +1,7 @@
 using System;
-using Elteno.Ixtevio.Internal;
+using Elteno.Dxp.Internal;
 
-namespace Elteno.Ixtevio.Framework.DocumentModel.State
+namespace Elteno.Dxp.Framework.DocumentModel.State
 {
 	[DoNotUseOutsideAssembly]
 	internal class ConfiguringForRuntimeAttachUndoableNodeState : ConfiguringForRuntimeAttachNodeState

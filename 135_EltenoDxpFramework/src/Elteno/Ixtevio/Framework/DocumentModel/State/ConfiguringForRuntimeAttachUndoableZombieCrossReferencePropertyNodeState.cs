@@ -1,8 +1,8 @@
-using Elteno.Ixtevio.Internal;
-using Elteno.Ixtevio.Internal.Utilities;
+using Elteno.Dxp.Internal;
+using Elteno.Dxp.Internal.Utilities;
 
 
-namespace Elteno.Ixtevio.Framework.DocumentModel.State
+namespace Elteno.Dxp.Framework.DocumentModel.State
 {
 	[DoNotUseOutsideAssembly]
 	internal class ConfiguringForRuntimeAttachUndoableZombieCrossReferencePropertyNodeState<TNode, TZombie> : ConfiguringForRuntimeAttachUndoableCrossReferencePropertyNodeState<TNode>, IUndoableZombieCrossReferencePropertyNodeState<TNode, TZombie>

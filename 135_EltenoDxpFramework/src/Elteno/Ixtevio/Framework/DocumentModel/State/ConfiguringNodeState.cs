@@ -1,9 +1,9 @@
-using Elteno.Ixtevio.Internal;
-using Elteno.Ixtevio.Internal.Utilities;
-using Elteno.Ixtevio.Internal.Diagnostics;
+using Elteno.Dxp.Internal;
+using Elteno.Dxp.Internal.Utilities;
+using Elteno.Dxp.Internal.Diagnostics;
 
 
-namespace Elteno.Ixtevio.Framework.DocumentModel.State
+namespace Elteno.Dxp.Framework.DocumentModel.State
 {
 	/// <summary>
 	/// State in which a <see cref="DocumentNode"/> is under (re)configuration to become attached to its
@@ -31,7 +31,7 @@ namespace Elteno.Ixtevio.Framework.DocumentModel.State
 		}
 
 		/// <summary>
-		/// Gets the <see cref="Elteno.Ixtevio.Framework.DocumentModel.InternalNodeState"/> property.
+		/// Gets the <see cref="Elteno.Dxp.Framework.DocumentModel.InternalNodeState"/> property.
 		/// </summary>
 		/// <value>The internal node state.</value>
 		public override InternalNodeState InternalNodeState
@@ -43,7 +43,7 @@ namespace Elteno.Ixtevio.Framework.DocumentModel.State
 		}
 
 		/// <summary>
-		/// Gets the <see cref="Elteno.Ixtevio.Framework.DocumentModel.AsConfiguringNodeState"/> property.
+		/// Gets the <see cref="Elteno.Dxp.Framework.DocumentModel.AsConfiguringNodeState"/> property.
 		/// </summary>
 		/// <value>As configuring node state.</value>
 		public override ConfiguringNodeState AsConfiguringNodeState
@@ -86,7 +86,7 @@ namespace Elteno.Ixtevio.Framework.DocumentModel.State
 		// IDocumentNodeStateBase presentation
 		//
 		/// <summary>
-		/// Gets the <see cref="Elteno.Ixtevio.Framework.DocumentModel.Owner"/> property.
+		/// Gets the <see cref="Elteno.Dxp.Framework.DocumentModel.Owner"/> property.
 		/// </summary>
 		/// <value>The owner.</value>
 		public override IDocumentNodeOwner Owner
@@ -142,7 +142,7 @@ namespace Elteno.Ixtevio.Framework.DocumentModel.State
 		}
 
 		/// <summary>
-		/// Gets the <see cref="Elteno.Ixtevio.Framework.DocumentModel.Visited"/> property.
+		/// Gets the <see cref="Elteno.Dxp.Framework.DocumentModel.Visited"/> property.
 		/// </summary>
 		/// <value>true if <see cref="MarkAsVisited"/> has been called.</value>
 		public bool Visited

@@ -1,8 +1,8 @@
-using Elteno.Ixtevio.Internal;
-using Elteno.Ixtevio.Framework.Commands;
-using Elteno.Ixtevio.Framework.ImmutableCollections;
+using Elteno.Dxp.Internal;
+using Elteno.Dxp.Framework.Commands;
+using Elteno.Dxp.Framework.ImmutableCollections;
 
-namespace Elteno.Ixtevio.Framework.DocumentModel.State
+namespace Elteno.Dxp.Framework.DocumentModel.State
 {
 	/// <summary>
 	/// State in which an <see cref="UndoableCrossReferenceViewProperty{T}"/> or subclass thereof is under configuration to become attached to its

@@ -1,8 +1,8 @@
 using System;
-using Elteno.Ixtevio.Internal;
+using Elteno.Dxp.Internal;
 
 
-namespace Elteno.Ixtevio.Framework.DocumentModel.State
+namespace Elteno.Dxp.Framework.DocumentModel.State
 {
 	/// <summary>
 	/// State in which an <see cref="UndoableNode"/> or subclass thereof is under (re)configuration to become attached to its
@@ -19,7 +19,7 @@ namespace Elteno.Ixtevio.Framework.DocumentModel.State
 		}
 
 		/// <summary>
-		/// Gets the <see cref="Elteno.Ixtevio.Framework.DocumentModel.NodeType"/> property.
+		/// Gets the <see cref="Elteno.Dxp.Framework.DocumentModel.NodeType"/> property.
 		/// </summary>
 		/// <value>The type of node.</value>
 		public override Type NodeType

@@ -1,7 +1,7 @@
-using Elteno.Ixtevio.Internal;
-using Elteno.Ixtevio.Internal.Utilities;
+using Elteno.Dxp.Internal;
+using Elteno.Dxp.Internal.Utilities;
 
-namespace Elteno.Ixtevio.Framework.DocumentModel.State
+namespace Elteno.Dxp.Framework.DocumentModel.State
 {
 	[DoNotUseOutsideAssembly]
 	internal class ReconfiguringUndoableZombieCrossReferencePropertyNodeState<TNode, TZombie> : ReconfiguringUndoableCrossReferencePropertyNodeState<TNode>, IUndoableZombieCrossReferencePropertyNodeState<TNode, TZombie>

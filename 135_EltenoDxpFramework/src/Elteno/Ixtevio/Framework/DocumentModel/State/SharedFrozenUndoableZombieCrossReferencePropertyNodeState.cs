@@ -1,8 +1,8 @@
-using Elteno.Ixtevio.Internal;
-using Elteno.Ixtevio.Internal.Diagnostics;
-using Elteno.Ixtevio.Internal.Utilities;
+using Elteno.Dxp.Internal;
+using Elteno.Dxp.Internal.Diagnostics;
+using Elteno.Dxp.Internal.Utilities;
 
-namespace Elteno.Ixtevio.Framework.DocumentModel.State
+namespace Elteno.Dxp.Framework.DocumentModel.State
 {
 	[DoNotUseOutsideAssembly]
 	internal class SharedFrozenUndoableZombieCrossReferencePropertyNodeState<TNode, TZombie> : SharedFrozenUndoableCrossReferencePropertyNodeState<TNode>, IUndoableZombieCrossReferencePropertyNodeState<TNode, TZombie>

@@ -1,14 +1,14 @@
-namespace Elteno.Ixtevio.Framework.DocumentModel.State
+namespace Elteno.Dxp.Framework.DocumentModel.State
 {
 	using System;
 	using System.Collections.Generic;
-	using Elteno.Ixtevio.Framework.Commands;
-	using Elteno.Ixtevio.Framework.DocumentModel.Snapshots;
-	using Elteno.Ixtevio.Framework.DocumentModel.Triggers;
-	using Elteno.Ixtevio.Framework.ImmutableCollections;
-	using Elteno.Ixtevio.Internal;
-	using Elteno.Ixtevio.Internal.Diagnostics;
-	using Elteno.Ixtevio.Internal.Utilities;
+	using Elteno.Dxp.Framework.Commands;
+	using Elteno.Dxp.Framework.DocumentModel.Snapshots;
+	using Elteno.Dxp.Framework.DocumentModel.Triggers;
+	using Elteno.Dxp.Framework.ImmutableCollections;
+	using Elteno.Dxp.Internal;
+	using Elteno.Dxp.Internal.Diagnostics;
+	using Elteno.Dxp.Internal.Utilities;
 
 	/// <summary>
 	/// Represents state shared between a number of properties with the same value.

@@ -1,7 +1,7 @@
-using Elteno.Ixtevio.Framework.DocumentModel.State;
-using Elteno.Ixtevio.Internal;
+using Elteno.Dxp.Framework.DocumentModel.State;
+using Elteno.Dxp.Internal;
 
-namespace Elteno.Ixtevio.Framework.DocumentModel.Triggers
+namespace Elteno.Dxp.Framework.DocumentModel.Triggers
 {
 	/// <summary>
 	/// A trigger complex owned by a shared object

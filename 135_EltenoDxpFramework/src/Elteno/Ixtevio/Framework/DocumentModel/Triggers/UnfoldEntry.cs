@@ -1,10 +1,10 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
-using Elteno.Ixtevio.Framework.DocumentModel.State;
-using Elteno.Ixtevio.Internal;
-using Elteno.Ixtevio.Internal.Utilities;
+using Elteno.Dxp.Framework.DocumentModel.State;
+using Elteno.Dxp.Internal;
+using Elteno.Dxp.Internal.Utilities;
 
-namespace Elteno.Ixtevio.Framework.DocumentModel.Triggers
+namespace Elteno.Dxp.Framework.DocumentModel.Triggers
 {
 	/// <summary>
 	/// A trigger complex
