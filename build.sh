@@ -10,7 +10,7 @@ rm -f tests/bin/*.results.xml
 status=0
 for project in $(dotnet sln Elteno.Dxp.sln list | tr '\\' '/' | grep '^tests/.*\.csproj$'); do
 	name=$(basename "$project" .csproj)
-	xvfb-run -a mono "$runner" "tests/bin/$name.dll" -parallel none -noshadow -xml "tests/bin/$name.results.xml" || status=1
+	timeout 900 xvfb-run -a mono "$runner" "tests/bin/$name.dll" -parallel none -noshadow -xml "tests/bin/$name.results.xml" || status=1
 done
 python3 - <<'PY'
 import glob, xml.etree.ElementTree as ET
