@@ -11,6 +11,18 @@ namespace Elteno.Dxp.Internal
 	internal static class Disposer
 	{
 		/// <summary>
+		/// Disposes an object if not null
+		/// </summary>
+		/// <param name="disposable"></param>
+		public static void DisposeIfNotNull(this IDisposable disposable)
+		{
+			if (disposable != null)
+			{
+				disposable.Dispose();
+			}
+		}
+
+		/// <summary>
 		/// Disposes an object using a container of IDisposable objects.  This is useful for objects whose IDisposable
 		/// interface is explicitly implemented.
 		/// </summary>

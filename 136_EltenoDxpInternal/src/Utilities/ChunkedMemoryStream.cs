@@ -33,6 +33,14 @@ namespace Elteno.Dxp.Internal.Utilities
 			position = 0;
 		}
 
+		/// <summary>
+		/// Creates a stream holding the bytes that <paramref name="base64String"/> encodes, positioned at its start.
+		/// </summary>
+		public static ChunkedMemoryStream CreateFromBase64String(string base64String)
+		{
+			return new ChunkedMemoryStream(Convert.FromBase64String(base64String));
+		}
+
 		public override bool CanRead { get { return !disposed; } }
 
 		public override bool CanSeek { get { return !disposed; } }

@@ -244,7 +244,7 @@ namespace Elteno.Dxp.Internal.Utilities
         /// <param name="exception">The exception instance from which to retrieve the user message, if any. If this parameter is <see langword="null"/>, the defaultMessage will be returned.</param>
         /// <param name="defaultMessage">The default message to return if no valid user message is found in the exception instance.</param>
         /// <returns>A user message, or the defaultMessage if the user message is not present in the exception instance or is invalid.</returns>
-        internal static string GetuserMessageOrDefault(Exception exception, string defaultMessage)
+        internal static string GetuserMessageOrDefault(this Exception exception, string defaultMessage)
         {
             Robustness.ValidateArgumentNotNullOrEmptyString("defaultMessage", defaultMessage);
 
@@ -258,7 +258,7 @@ namespace Elteno.Dxp.Internal.Utilities
         /// </summary>
         /// <param name="exception">The exception instance from which the user message or message will be retrieved.</param>
         /// <returns>The user message from <paramref name="exception"/>, or its exception message if user message is not present or invalid.</returns>
-        internal static string GetUserMessageOrMessage(Exception exception)
+        internal static string GetUserMessageOrMessage(this Exception exception)
         {
             Exception _;
             return GetUserMessageOrMessage(exception, out _);
@@ -419,6 +419,21 @@ namespace Elteno.Dxp.Internal.Utilities
         /// </param>
         /// <param name="args">Arguments to substitute the string placeholders in message.</param>
         /// <returns>An exception of correct type with a message.</returns>
+        /// <summary>
+        /// Gets a <see cref="System.ComponentModel.Win32Exception"/> for the last Win32 error, with a message.
+        /// Must be called right after the failing native call, before anything can reset the last error.
+        /// </summary>
+        /// <param name="nonLocalizedMessage">The message of the exception, followed by the system text of the error.</param>
+        /// <param name="args">Arguments to substitute the string placeholders in message.</param>
+        /// <returns>An exception holding the last Win32 error code.</returns>
+        [StringFormatMethod("nonLocalizedMessage")]
+        internal static Exception NativeException(string nonLocalizedMessage, params object[] args)
+        {
+            int errorCode = Marshal.GetLastWin32Error();
+            var systemException = new System.ComponentModel.Win32Exception(errorCode);
+            return new System.ComponentModel.Win32Exception(errorCode, Localization.Format(nonLocalizedMessage, args) + " " + systemException.Message);
+        }
+
         [StringFormatMethod("nonLocalizedMessage")]
         internal static InvalidOperationException InvalidOperation(string nonLocalizedMessage, params object[] args)
         {
@@ -611,7 +626,7 @@ namespace Elteno.Dxp.Internal.Utilities
         /// </summary>
         /// <param name="exception">The exception</param>
         /// <returns>A non TargetInvocationException exception</returns>
-        internal static Exception Unwrap(Exception exception)
+        internal static Exception Unwrap(this Exception exception)
         {
             // If a wrapper has no inner exception, the loop returns null.
             while (exception is TargetInvocationException ex)

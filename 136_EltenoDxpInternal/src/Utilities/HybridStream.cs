@@ -325,6 +325,25 @@ namespace Elteno.Dxp.Internal.Utilities
 		}
 
 		/// <summary>
+		/// Gets the whole content of the stream, memory and file part, as one array. The position is kept.
+		/// </summary>
+		/// <returns>An array of <see cref="Length"/> bytes.</returns>
+		public byte[] GetBuffer()
+		{
+			long oldPosition = this.Position;
+			var buffer = new byte[this.Length];
+			this.Position = 0;
+			int offset = 0;
+			int read;
+			while (offset < buffer.Length && (read = this.Read(buffer, offset, buffer.Length - offset)) > 0)
+			{
+				offset += read;
+			}
+			this.Position = oldPosition;
+			return buffer;
+		}
+
+		/// <summary>
 		/// When overridden in a derived class, sets the length of the current stream.
 		/// </summary>
 		/// <param name="value">The desired length of the current stream in bytes.</param>

@@ -8,6 +8,28 @@ namespace Elteno.Dxp.Internal.Utilities
 	internal static class Strings
 	{
 		/// <summary>
+		/// Cuts a string to at most <paramref name="maxLength"/> characters; a shorter string (or null)
+		/// is given back as it is.
+		/// </summary>
+		/// <param name="text">The string to cut.</param>
+		/// <param name="maxLength">The greatest number of characters to keep.</param>
+		/// <returns>The first characters of <paramref name="text"/>.</returns>
+		public static string Truncate(string text, int maxLength)
+		{
+			if (maxLength < 0)
+			{
+				throw new ArgumentOutOfRangeException(nameof(maxLength));
+			}
+
+			if (text == null || text.Length <= maxLength)
+			{
+				return text;
+			}
+
+			return text.Substring(0, maxLength);
+		}
+
+		/// <summary>
 		/// Gets the last <paramref name="length"/> characters of a string, or the whole string
 		/// when it is not that long.
 		/// </summary>
