@@ -34,6 +34,14 @@ namespace Elteno.Dxp.Json
 		}
 
 		/// <summary>
+		/// Reads a bundle from the JSON text that <paramref name="reader"/> gives to its end.
+		/// </summary>
+		public static JsonBundle Deserialize(System.IO.TextReader reader)
+		{
+			return Deserialize(reader.ReadToEnd());
+		}
+
+		/// <summary>
 		/// Reads a bundle from its JSON text; false, with a null bundle, where the text is no JSON object.
 		/// </summary>
 		public static bool TryDeserialize(string json, out JsonBundle bundle)

@@ -139,6 +139,18 @@ namespace Elteno.Dxp.Drawing
 		/// </summary>
 		public void RotateCounterClockwise() => Impl.RotateCounterClockwise();
 
+		/// <summary>
+		/// The image encoded as PNG, in base 64 (as for a "data:image/png;base64," URL).
+		/// </summary>
+		public string ToPngBase64String()
+		{
+			using (var stream = new MemoryStream())
+			{
+				Save(stream, SfImageFormat.Png);
+				return Convert.ToBase64String(stream.ToArray());
+			}
+		}
+
 		public void Save(Stream stream, SfImageFormat format)
 		{
 			ValidateNotDisposed();

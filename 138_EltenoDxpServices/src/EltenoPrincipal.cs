@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Net;
 using System.Reflection;
 using System.Security.Principal;
 using System.Threading;
@@ -24,6 +25,8 @@ namespace Elteno.Dxp.Services
 		private readonly Dictionary<Type, object> webServices = new Dictionary<Type, object>();
 
 		private readonly HashSet<Role> roles = new HashSet<Role>();
+
+		private readonly List<string> groups = new List<string>();
 
 		private Dictionary<string, string[]> temporaryLicenseCacheData;
 
@@ -92,7 +95,7 @@ namespace Elteno.Dxp.Services
 		/// <summary>
 		/// The language the server answers the user in.
 		/// </summary>
-		public CultureInfo UiCulture { get; }
+		public CultureInfo UiCulture { get; private set; }
 
 		/// <summary>
 		/// The Accept-Language header value for <see cref="UiCulture"/>, e.g. "sv-SE, sv;q=0.9";
@@ -205,6 +208,106 @@ namespace Elteno.Dxp.Services
 		}
 
 		/// <summary>
+		/// The name of the user the current thread acts as, or null when it acts as no <see cref="EltenoPrincipal"/>.
+		/// </summary>
+		public static string CurrentEltenoPrincipalName => Current?.Identity.Name;
+
+		/// <summary>
+		/// The domain of the user: the part before '\\' of a "DOMAIN\\user" name, else empty.
+		/// </summary>
+		public string Domain
+		{
+			get
+			{
+				string name = EltenoIdentity.Name ?? string.Empty;
+				int separator = name.IndexOf('\\');
+				return separator > 0 ? name.Substring(0, separator) : string.Empty;
+			}
+		}
+
+		/// <summary>
+		/// The names of the groups the server lists the user in (see <see cref="SetGroupsAndRoles(IEnumerable{ValueTuple{string, string}})"/>).
+		/// </summary>
+		public ICollection<string> Groups
+		{
+			get
+			{
+				lock (this.syncRoot)
+				{
+					return this.groups.ToList();
+				}
+			}
+		}
+
+		/// <summary>
+		/// Sets the language the server should answer in.
+		/// </summary>
+		public void SetUiCulture(CultureInfo uiCulture)
+		{
+			Robustness.ValidateArgumentNotNull(nameof(uiCulture), uiCulture);
+			UiCulture = uiCulture;
+		}
+
+		/// <summary>
+		/// Describes a principal for a log line: its type, user name and authentication type.
+		/// </summary>
+		public static string GetPrincipalInfo(IPrincipal principal)
+		{
+			if (principal == null)
+			{
+				return "(none)";
+			}
+
+			var identity = principal.Identity;
+			return principal.GetType().FullName + " " + (identity == null ? "(no identity)" : identity.Name + " (" + identity.AuthenticationType + ", authenticated: " + identity.IsAuthenticated + ")");
+		}
+
+		/// <summary>
+		/// The cookies the principal sends to <paramref name="requestUri"/>.
+		/// </summary>
+		public CookieCollection GetCookies(Uri requestUri)
+		{
+			return CookieContext.GetCookies(requestUri);
+		}
+
+		/// <summary>
+		/// Keeps the cookies that <paramref name="response"/> sets (its Set-Cookie header).
+		/// </summary>
+		public void SetCookies(WebResponse response)
+		{
+			Robustness.ValidateArgumentNotNull(nameof(response), response);
+			if (response.ResponseUri == null)
+			{
+				return;
+			}
+
+			CookieContext.SetCookies(response.ResponseUri, response.Headers?[HttpResponseHeader.SetCookie]);
+		}
+
+		/// <summary>
+		/// The value of a Cookie header carrying <paramref name="cookies"/>, e.g. "a=1; b=2"; empty when there are none.
+		/// </summary>
+		public static string GetCookieString(CookieCollection cookies, bool excludeHttpOnlyCookies)
+		{
+			if (cookies == null)
+			{
+				return string.Empty;
+			}
+
+			return string.Join("; ", cookies.Cast<Cookie>()
+				.Where(cookie => cookie != null && !cookie.Expired && !(excludeHttpOnlyCookies && cookie.HttpOnly))
+				.Select(cookie => cookie.Name + "=" + cookie.Value));
+		}
+
+		/// <summary>
+		/// Describes a cookie for a log line, with the session id hashed.
+		/// </summary>
+		public static string GetCookieLogString(Cookie cookie)
+		{
+			return CookieContext.GetCookieLogString(cookie);
+		}
+
+		/// <summary>
 		/// Gets the client of a web service that acts for this principal, created on first use and
 		/// then kept until the principal is disposed. A client is created through its constructor
 		/// taking the principal, or taking the server and the principal. Must be called while
@@ -250,8 +353,13 @@ namespace Elteno.Dxp.Services
 			lock (this.syncRoot)
 			{
 				this.roles.Clear();
+				this.groups.Clear();
 				foreach (var group in parentGroups)
 				{
+					if (!string.IsNullOrEmpty(group.Name))
+					{
+						this.groups.Add(group.Name);
+					}
 					if (Role.TryGetRole(group.Name, out var role))
 					{
 						this.roles.Add(role);

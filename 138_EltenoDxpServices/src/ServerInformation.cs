@@ -279,6 +279,143 @@ namespace Elteno.Dxp.Services
 			}
 		}
 
+		/// <summary>
+		/// The first server technical version that stores mods (visualization and action mods) in the library.
+		/// </summary>
+		public static readonly Version ModsVersion = new Version(43, 0);
+
+		/// <summary>
+		/// The first server technical version that stores shape collections in the library.
+		/// </summary>
+		public static readonly Version ShapeCollectionsVersion = new Version(44, 0);
+
+		/// <summary>
+		/// The first server technical version with the library service for items shared between users.
+		/// </summary>
+		private static readonly Version TcsLibraryServiceMinimumVersion = new Version(44, 0);
+
+		/// <summary>
+		/// The first server technical version that signs users in to data virtualization sources through its own OAuth2.
+		/// </summary>
+		private static readonly Version TdvOAuthMinimumVersion = new Version(45, 0);
+
+		/// <summary>
+		/// The stand-in server of the client when it runs without any server.
+		/// </summary>
+		public static readonly ServerInformation ServerlessServer = new ServerInformation(
+			new Uri("http://serverless.localhost/"), new Version(0, 0), AuthenticationScheme.Basic, default(AuthenticationSchemeSubType),
+			true, false, false, default(LoginFormShowStyle), 0, null, null, null, 0, 0, null, null, null, null, false, null, "Serverless", null);
+
+		/// <summary>
+		/// Whether requests keep their connection open, as the settings say.
+		/// </summary>
+		public static bool DefaultKeepAliveFlag => ServicesSettings.Instance.KeepAlive.Value;
+
+		/// <summary>
+		/// The address the server is reached on from outside: its first public endpoint, else its own address.
+		/// </summary>
+		public Uri PublicEndpointUri => PublicEndpointUriOrNull ?? Uri;
+
+		/// <summary>
+		/// The first public endpoint of the server, or null when it names none.
+		/// </summary>
+		public Uri PublicEndpointUriOrNull => PublicEndpoints.Length > 0 ? PublicEndpoints[0] : null;
+
+		/// <summary>
+		/// Whether the server has the library service for items shared between users.
+		/// </summary>
+		public bool SupportsTcsLibraryService => TechnicalVersion >= TcsLibraryServiceMinimumVersion;
+
+		/// <summary>
+		/// Whether the server signs users in to data virtualization sources through its own OAuth2.
+		/// </summary>
+		public bool SupportsTdvOAuth => TechnicalVersion >= TdvOAuthMinimumVersion;
+
+		/// <summary>
+		/// The registered server that <paramref name="uri"/> belongs to, or null.
+		/// </summary>
+		public static ServerInformation GetServerInformation(Uri uri)
+		{
+			return uri == null ? null : Servers.TryGetSpecificServerInformation(uri);
+		}
+
+		/// <summary>
+		/// Whether the user's Windows credentials may be sent to the host of <paramref name="request"/>
+		/// without a challenge: a registered server, or a host (or "*.domain") the settings list.
+		/// </summary>
+		public static bool IsAmongPreAuthenticationServers(WebRequest request)
+		{
+			if (request == null || request.RequestUri == null)
+			{
+				return false;
+			}
+
+			if (GetServerInformation(request.RequestUri) != null)
+			{
+				return true;
+			}
+
+			string host = request.RequestUri.Host;
+			foreach (string allowed in ServicesSettings.Instance.Authentication.HostsToAuthenticate)
+			{
+				if (allowed.StartsWith("*.", StringComparison.Ordinal)
+					? host.EndsWith(allowed.Substring(1), StringComparison.OrdinalIgnoreCase)
+					: string.Equals(host, allowed, StringComparison.OrdinalIgnoreCase))
+				{
+					return true;
+				}
+			}
+
+			return false;
+		}
+
+		/// <summary>
+		/// The path, relative to the server, of a file of the client update area <paramref name="area"/>.
+		/// </summary>
+		public static Uri GetRelativeUpdateFilePath(string area, string fileName)
+		{
+			Robustness.ValidateArgumentNotNullOrEmptyString(nameof(fileName), fileName);
+
+			string areaName = string.IsNullOrEmpty(area) ? "Production" : area;
+			return new Uri("/elteno/deployment/" + Uri.EscapeDataString(areaName) + "/" + Uri.EscapeDataString(fileName), UriKind.Relative);
+		}
+
+		/// <summary>
+		/// The id this client is registered with at the server's OAuth2 authorization server, or null before it is registered.
+		/// </summary>
+		public string OAuth2ClientId { get; set; }
+
+		/// <summary>
+		/// The secret of the client registration, or null for a public client.
+		/// </summary>
+		public string OAuth2ClientSecret { get; set; }
+
+		/// <summary>
+		/// Takes over the OAuth2 client registration (client id and secret, and the authorization
+		/// server's metadata) of <paramref name="other"/>, when both servers use the same OAuth2
+		/// authorization server and this one has no registration yet.
+		/// </summary>
+		public void CopyOAuth2ClientRegistrationFromServerIfTheSameOAuth2Server(ServerInformation other)
+		{
+			if (other == null || ReferenceEquals(other, this))
+			{
+				return;
+			}
+
+			bool sameServer = this.oAuth2Metadata != null && other.oAuth2Metadata != null
+				? this.oAuth2Metadata.AreTheSameServer(other.oAuth2Metadata)
+				: OAuth2TokenEndpoint != null && OAuth2TokenEndpoint == other.OAuth2TokenEndpoint && OAuth2AuthorizationEndpoint == other.OAuth2AuthorizationEndpoint;
+			if (sameServer && string.IsNullOrEmpty(OAuth2ClientId))
+			{
+				OAuth2ClientId = other.OAuth2ClientId;
+				OAuth2ClientSecret = other.OAuth2ClientSecret;
+				if (this.oAuth2Metadata == null)
+				{
+					this.oAuth2Metadata = other.oAuth2Metadata;
+				}
+			}
+		}
+
 		public override string ToString()
 		{
 			return Localization.FormatInvariant("{0} ({1}, {2})", Uri, TechnicalVersion, Authentication);

@@ -90,10 +90,40 @@ namespace Elteno.Dxp.Drawing.Tests
 				Assert.Equal(0, copy.GetPixel(0, 0).A);
 			}
 
+			using (var fromBase64 = (SfBitmap)SfImage.FromStream(new MemoryStream(Convert.FromBase64String(bitmap.ToPngBase64String()))))
+			{
+				Assert.Equal(Red, fromBase64.GetPixel(1, 2));
+			}
+
 			var error = Assert.Throws<UnsupportedImageFormatException>(() => bitmap.Save(new MemoryStream(), SfImageFormat.Bmp));
 			Assert.Equal(SfImageFormat.Bmp, error.ImageFormat);
 			Assert.Contains("Bmp", error.LocalizedMessage);
 			Assert.Null(SfImage.FromStreamSafe(new MemoryStream(new byte[] { 1, 2, 3, 4 })));
+		}
+
+		[Fact]
+		public void LinearGradientRunsBetweenItsColorsAndGammaCorrectionBrightensTheMiddle()
+		{
+			Color Middle(bool gammaCorrection)
+			{
+				using var bitmap = new SfBitmap(101, 4);
+				using (var graphics = SfGraphics.FromImage(bitmap))
+				using (var brush = new SfLinearGradientBrush(new PointF(0, 0), new PointF(100, 0), Color.Black, White) { GammaCorrection = gammaCorrection })
+				{
+					Assert.Equal(gammaCorrection, brush.GammaCorrection);
+					graphics.FillRectangle(brush, 0, 0, 101, 4);
+				}
+
+				Assert.True(bitmap.GetPixel(1, 2).R < 32);
+				Assert.True(bitmap.GetPixel(99, 2).R > 240);
+				return bitmap.GetPixel(50, 2);
+			}
+
+			var plain = Middle(false);
+			var corrected = Middle(true);
+			Assert.InRange(plain.R, 112, 144);
+			// Half way in linear light is 0.5^(1/2.2) of full brightness, about 186 of 255.
+			Assert.InRange(corrected.R, 175, 197);
 		}
 
 		[Fact]

@@ -13,8 +13,20 @@ namespace Elteno.Dxp.Drawing.Skia
 	[DoNotUseOutsideAssembly]
 	internal class SkiaLinearGradientBrush : SkiaBrush, ILinearGradientBrushImpl
 	{
+		/// <summary>
+		/// Stops added between two given colours when blending in linear light, so the gamma
+		/// curve is followed closely.
+		/// </summary>
+		private const int GammaSteps = 16;
+
+		/// <summary>
+		/// The gamma that GDI+ assumes for colour values when it corrects a gradient.
+		/// </summary>
+		private const double Gamma = 2.2;
+
 		private SfColorBlend blend;
         private Color color1, color2;
+		private bool gammaCorrection;
 		private SKPoint point1, point2;
 
         public SkiaLinearGradientBrush(SKPoint point1, SKPoint point2, Color color1, Color color2, SKPaint paint) : base(paint)
@@ -25,7 +37,15 @@ namespace Elteno.Dxp.Drawing.Skia
             this.color2 = color2;
         }
 
-		public bool GammaCorrection { get; set; }
+		public bool GammaCorrection
+		{
+			get { return gammaCorrection; }
+			set
+			{
+				gammaCorrection = value;
+				UpdatePaint();
+			}
+		}
 
 		public SfColorBlend InterpolationColors
 		{
@@ -58,10 +78,29 @@ namespace Elteno.Dxp.Drawing.Skia
 
 		/// <summary>
 		/// When a blend is given it replaces the two end colors; its positions must match its
-		/// colors in length. The gradient repeats beyond the end points.
+		/// colors in length. The gradient repeats beyond the end points. With gamma correction the
+		/// colours between each pair of stops are blended in linear light, as extra stops.
 		/// </summary>
-		public static SKPaint CreatePaint(SKPoint point1, SKPoint point2, Color color1, Color color2, SfColorBlend blend = null)
+		public static SKPaint CreatePaint(SKPoint point1, SKPoint point2, Color color1, Color color2, SfColorBlend blend = null, bool gammaCorrection = false)
 		{
+			if (gammaCorrection && (blend == null || blend.Colors.Length > 1))
+			{
+				var given = blend?.Colors ?? new[] { color1, color2 };
+				var givenPositions = blend?.Positions ?? new[] { 0f, 1f };
+				var stops = (given.Length - 1) * GammaSteps + 1;
+				var colors = new SKColor[stops];
+				var positions = new float[stops];
+				for (var i = 0; i < stops; i++)
+				{
+					var segment = System.Math.Min(i / GammaSteps, given.Length - 2);
+					var t = (i - segment * GammaSteps) / (float)GammaSteps;
+					colors[i] = BlendLinear(given[segment], given[segment + 1], t).ToSkia();
+					positions[i] = givenPositions[segment] + (givenPositions[segment + 1] - givenPositions[segment]) * t;
+				}
+
+                return new SKPaint { Shader = SKShader.CreateLinearGradient(point1, point2, colors, positions, SKShaderTileMode.Repeat) };
+			}
+
 			if (blend != null)
 			{
 				var colors = new SKColor[blend.Colors.Length];
@@ -77,13 +116,29 @@ namespace Elteno.Dxp.Drawing.Skia
 		}
 
 		/// <summary>
+		/// Blends two colours at t (0 gives from, 1 gives to) with the colour channels taken to
+		/// linear light and back; alpha is blended as it is.
+		/// </summary>
+		private static Color BlendLinear(Color from, Color to, float t)
+		{
+			int Channel(int a, int b)
+			{
+				var linear = System.Math.Pow(a / 255.0, Gamma) * (1 - t) + System.Math.Pow(b / 255.0, Gamma) * t;
+				return (int)System.Math.Round(System.Math.Pow(linear, 1 / Gamma) * 255);
+			}
+
+			var alpha = (int)System.Math.Round(from.A + (to.A - from.A) * t);
+			return Color.FromArgb(alpha, Channel(from.R, to.R), Channel(from.G, to.G), Channel(from.B, to.B));
+		}
+
+		/// <summary>
 		/// Replaces the old paint after disposing it, so references to the previous paint must not
 		/// be kept.
 		/// </summary>
 		private void UpdatePaint()
 		{
 			Impl?.Dispose();
-            Impl = CreatePaint(point1, point2, color1, color2, blend);
+            Impl = CreatePaint(point1, point2, color1, color2, blend, gammaCorrection);
 		}
 	}
 }

@@ -305,6 +305,8 @@ namespace Elteno.Dxp.Drawing.SystemDrawing
                     return SfStringTrimming.EllipsisPath;
                 case System.Drawing.StringTrimming.Character:
                     return SfStringTrimming.Character;
+                case System.Drawing.StringTrimming.Word:
+                    return SfStringTrimming.Word;
                 default:
                     throw new ArgumentOutOfRangeException(nameof(trimming), trimming, null);
             }
@@ -357,6 +359,8 @@ namespace Elteno.Dxp.Drawing.SystemDrawing
                     return System.Drawing.StringTrimming.EllipsisPath;
                 case SfStringTrimming.Character:
                     return System.Drawing.StringTrimming.Character;
+                case SfStringTrimming.Word:
+                    return System.Drawing.StringTrimming.Word;
                 default:
                     throw new ArgumentOutOfRangeException(nameof(trimming), trimming, null);
             }

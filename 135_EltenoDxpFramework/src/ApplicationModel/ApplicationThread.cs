@@ -189,7 +189,7 @@ namespace Elteno.Dxp.Framework.ApplicationModel
 				{
 					if (Log.IsWarnEnabled)
 					{
-						Log.Warn(StringExtensions.Printf("SafeExecuteOnWorkerThread: Exception during execution of '{0}'.", new object[] {
+						Log.Warn(StringExtensionMethods.Printf("SafeExecuteOnWorkerThread: Exception during execution of '{0}'.", new object[] {
 							threadName
 						}), ex);
 					}

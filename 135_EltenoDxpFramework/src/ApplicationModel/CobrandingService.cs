@@ -1,3 +1,5 @@
+using Elteno.Dxp.Shared;
+using Elteno.Dxp.Internal.Diagnostics;
 using System;
 using System.Drawing;
 using System.IO;
@@ -558,7 +560,7 @@ namespace Elteno.Dxp.Framework.ApplicationModel
 				}
 				return value;
 			}
-			Internal.Utilities.TraceLogger.Trace(Logger, Localization.Format("Could not find a cobranding value for preference named {0}", preferenceName));
+			Internal.Diagnostics.TraceLogger.Trace(Logger, Localization.Format("Could not find a cobranding value for preference named {0}", preferenceName));
 			return null;
 		}
 

@@ -29,7 +29,7 @@ namespace Elteno.Dxp.Framework.ApplicationModel
     /// Description and less detailed description are passed as null here.
     /// </summary>
     public ErrorDialogPromptModel(string title, string message, Exception exception)
-      : this(title, message, exception, Severity.Error, null, null)
+      : this(title, message, null, null, exception, Severity.Error)
     {
     }
 

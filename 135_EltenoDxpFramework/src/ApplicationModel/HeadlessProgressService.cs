@@ -38,9 +38,10 @@ namespace Elteno.Dxp.Framework.ApplicationModel
           {
             var progress = new MonitorableProgress(title, description);
             CurrentProgress = progress;
-            progress.Start(delegate
+            progress.Start<object>(delegate
             {
               operation();
+              return null;
             });
           }
           finally

@@ -120,7 +120,7 @@ namespace Elteno.Dxp.Framework.ApplicationModel
 			//that are forcefully kept in sync. Therefore, we can use their version for determining
 			//available cultures, rather than having to read assemblies' internal metadata.
 			var builtInModules = new HashSet<string>();
-			builtInModules.AddRange(Module.GetEltenoDistributionModuleSeriesIds());
+			builtInModules.AddRange(ModuleHandling.Module.GetEltenoDistributionModuleSeriesIds());
 
 			foreach (ClientModule clientModule in clientModules)
 			{

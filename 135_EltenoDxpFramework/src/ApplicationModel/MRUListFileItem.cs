@@ -1,3 +1,4 @@
+using Elteno.Dxp.Shared;
 using System;
 using System.Runtime.Serialization;
 using Elteno.Dxp.Framework.Persistence;

@@ -17,6 +17,11 @@ namespace Elteno.Dxp.Framework.ApplicationModel
 		/// <summary>
 		/// The session that new notifications belong to.
 		/// </summary>
+		/// <summary>
+		/// The log that notifications meant for diagnostics are also written to.
+		/// </summary>
+		internal static readonly log4net.ILog Logger = log4net.LogManager.GetLogger(typeof(NotificationService));
+
 		private static readonly Guid CurrentSessionId = Guid.NewGuid();
 
 		/// <summary>

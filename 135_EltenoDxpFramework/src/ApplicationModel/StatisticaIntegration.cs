@@ -83,7 +83,7 @@ namespace Elteno.Dxp.Framework.ApplicationModel
 					EltenoHttpClient.ExecuteRequestOnSpecificEltenoServerWithRetry(
 						absoluteUri,
 						EltenoPrincipal.CurrentNotNull,
-						new RetryOptions() { AllowRetryToCauseDuplicateRequests = requestMethod == RequestMethod.GET },
+						new RetryOptions() { AllowRetryToCauseDuplicateRequests = requestMethod == RequestMethod.Get },
 						httpRequest => ApplyRequestInformation(request, httpRequest),
 						new RequestOptions()
 						{
@@ -111,7 +111,7 @@ namespace Elteno.Dxp.Framework.ApplicationModel
 					EltenoHttpClient.ExecuteRequestOnAnyEltenoServerWithRetry(
 						relativeUri,
 						EltenoPrincipal.CurrentNotNull,
-						new RetryOptions() { AllowRetryToCauseDuplicateRequests = requestMethod == RequestMethod.GET },
+						new RetryOptions() { AllowRetryToCauseDuplicateRequests = requestMethod == RequestMethod.Get },
 						httpRequest => ApplyRequestInformation(request, httpRequest),
 						new RequestOptions()
 						{

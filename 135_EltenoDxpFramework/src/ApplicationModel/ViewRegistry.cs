@@ -309,7 +309,7 @@ namespace Elteno.Dxp.Framework.ApplicationModel
                 var secondPart = string.Empty;
                 if (additionalArgumentTypes.Length > 0)
                 {
-                    secondPart = " followed by " + string.Join(", ", additionalArgumentTypes.Select((t) => StringExtensions.Printf("'{0}'",t)));
+                    secondPart = " followed by " + string.Join(", ", additionalArgumentTypes.Select((t) => StringExtensionMethods.Printf("'{0}'",t)));
                 }
                 throw new ArgumentException(Localization.Format("Unable to find a public constructor of the Type '{0}' taking an argument of Type '{1}'{2}.", viewType, modelType, secondPart));
             }

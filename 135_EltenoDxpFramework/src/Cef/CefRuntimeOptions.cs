@@ -158,7 +158,7 @@ namespace Elteno.Dxp.Framework.Cef {
 		/// <returns>The path to the folder.</returns>
 		public static string GetAppDataPath()
 		{
-			return Path.Combine(ProductConstants.GetLocalApplicationBaseDirectory(true), "CEF");
+			return Path.Combine(ProductConstants.GetLocalApplicationBaseDirectory(), "CEF");
 		}
 		
 		/// <summary>

@@ -477,11 +477,11 @@ namespace Elteno.Dxp.Framework.HttpClient {
                 AuthenticationSchemes schemes = AuthenticationSchemes.None;
                 // Only Basic and Ntlm are copied from the server's settings. Ntlm is widened to
                 // IntegratedWindowsAuthentication; any other scheme is dropped.
-                if ((AuthenticationSchemes.Basic == (serverInformation.Authentication & AuthenticationSchemes.Basic))) {
+                if (serverInformation.Authentication == AuthenticationScheme.Basic) {
                     schemes |= AuthenticationSchemes.Basic;
                 }
 
-                if ((AuthenticationSchemes.Ntlm == (serverInformation.Authentication & AuthenticationSchemes.Ntlm))) {
+                if (serverInformation.Authentication == AuthenticationScheme.IntegratedWindowsAuthentication) {
                     schemes |= AuthenticationSchemes.IntegratedWindowsAuthentication;
                 }
 

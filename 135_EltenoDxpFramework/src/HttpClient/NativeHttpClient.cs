@@ -115,7 +115,7 @@ namespace Elteno.Dxp.Framework.HttpClient {
                     }
 
                     if (!EndSession(sessionHandle)) {
-                        nint currentSessionHandle = sessionHandle;
+                        IntPtr currentSessionHandle = sessionHandle;
                         // The handle is cleared before the throw, so a later Dispose does not try
                         // to end the same session again.
                         sessionHandle = IntPtr.Zero;

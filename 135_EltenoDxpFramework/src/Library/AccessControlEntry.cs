@@ -76,7 +76,7 @@ namespace Elteno.Dxp.Framework.Library
         /// </summary>
         public override string ToString()
         {
-            return Utilities.Localization.FormatInvariant("{0} for {1}, id {2}, inherit {3}", permissions, Principal, Item, InheritedFrom);
+            return Localization.FormatInvariant("{0} for {1}, id {2}, inherit {3}", permissions, Principal, Item, InheritedFrom);
         }
     }
 }

@@ -1,3 +1,4 @@
+using Elteno.Dxp.Shared;
 using System;
 using System.Collections.Generic;
 using log4net;
@@ -326,7 +327,7 @@ namespace Elteno.Dxp.Framework.Library
 					// The indexer overwrites instead of adding, so a type returned twice keeps the
 					// last one; a returned label missing from the table throws
 					// KeyNotFoundException.
-					EnumToType[LabelToKnownType[type.label].KnownType] = type;
+					EnumToType[LabelToKnownType[type.label].KnownType] = new InternalLibraryItemType(type);
 				}
 
 				// These requests run after the batch, and their results may replace batch entries
@@ -337,7 +338,7 @@ namespace Elteno.Dxp.Framework.Library
 					{
 						foreach (var type in mgr.GetItemTypes(new[] { labelToGet }))
 						{
-							EnumToType[LabelToKnownType[type.label].KnownType] = type;
+							EnumToType[LabelToKnownType[type.label].KnownType] = new InternalLibraryItemType(type);
 						}
 					}
 					catch (LibraryException libraryException)

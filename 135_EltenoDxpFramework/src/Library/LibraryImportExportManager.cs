@@ -5,6 +5,8 @@ using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Services.Library;
 using Elteno.Dxp.Services.ZalviniaSoapServices;
 using Elteno.Dxp.Services;
+using EltenoPrincipal = Elteno.Dxp.Services.EltenoPrincipal;
+using LibraryImportExportService = Elteno.Dxp.Services.Library.LibraryImportExportService;
 
 namespace Elteno.Dxp.Framework.Library
 {

@@ -397,10 +397,10 @@ namespace Elteno.Dxp.Framework.Library
 
 			var fields = LibraryEntry.Fields.Default;
 			// The path is requested only if the caller's item has one loaded.
-			fields |= item.Path == null ? LibraryEntry.Fields.Blank : LibraryEntry.Fields.Path;
+			fields |= item.Path == null ? LibraryEntry.Fields.Default : LibraryEntry.Fields.Path;
 
 			// Properties are requested only if the caller's item has them loaded.
-			fields |= item.Properties == null ? LibraryEntry.Fields.Blank : LibraryEntry.Fields.Properties;
+			fields |= item.Properties == null ? LibraryEntry.Fields.Default : LibraryEntry.Fields.Properties;
 
 			return internalLibraryManager.TryGetEntry(item.Id, fields, true);
 		}

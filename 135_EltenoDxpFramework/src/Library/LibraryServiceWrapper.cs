@@ -4,6 +4,8 @@ using Elteno.Dxp.Internal;
 using Elteno.Dxp.Services;
 using Elteno.Dxp.Services.Library;
 using Elteno.Dxp.Services.ZalviniaSoapServices;
+using LibraryService = Elteno.Dxp.Services.Library.LibraryService;
+using EltenoPrincipal = Elteno.Dxp.Services.EltenoPrincipal;
 
 namespace Elteno.Dxp.Framework.Library
 {

@@ -63,9 +63,9 @@ namespace Elteno.Dxp.Framework.License
 					if (functionsType == null)
 						continue;
 
-					foreach (FieldInfo field in functionsType.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.FlattenHierarchy))
+					foreach (FieldInfo functionField in functionsType.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.FlattenHierarchy))
 					{
-						if (field.GetValue(null) is LicensedFunction function && function.ParentId == id && !result.Contains(function))
+						if (functionField.GetValue(null) is LicensedFunction function && function.ParentId == id && !result.Contains(function))
 							result.Add(function);
 					}
 				}

@@ -4,6 +4,7 @@ using Elteno.Dxp.Framework.License.Cache;
 using Elteno.Dxp.Framework.Licenses;
 using Elteno.Dxp.Framework.Services;
 using Elteno.Dxp.Internal;
+using Elteno.Dxp.Internal.Diagnostics;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Services;
 using Elteno.Dxp.Services.License;
@@ -105,9 +106,9 @@ namespace Elteno.Dxp.Framework.License {
 
 			// These checks come before the privileged-mode shortcut, so AlwaysDisabled and
 			// explicit Disable calls win even on the server.
-			if (licensedFunction.Equals(Functions.AlwaysEnabled)) {
+			if (licensedFunction.Equals(License.Functions.AlwaysEnabled)) {
 				return true;
-			} else if (licensedFunction.Equals(Functions.AlwaysDisabled)) {
+			} else if (licensedFunction.Equals(License.Functions.AlwaysDisabled)) {
 				return false;
 			} else if (disabledFunctions.Contains(licensedFunction)) {
 				return false;
@@ -281,9 +282,9 @@ namespace Elteno.Dxp.Framework.License {
 				}
 			);
 			var dataScienceDisabledFunctions = new List<string>();
-			// For the Professional product this list stays empty, giving a declared DataScience
+			// For the Data Science product this list stays empty, giving a declared DataScience
 			// licence with nothing hidden.
-			if (ProductConstants.InstalledLicensedProduct != InstalledLicensedProductEnum.EltenoProfessional) {
+			if (ProductConstants.InstalledLicensedProduct != InstalledLicensedProductEnum.EltenoDataScience) {
 				// Disabled serverside, but we might as well explicitly disable them client-side too
 				dataScienceDisabledFunctions.Add(Licenses.DataScience.Functions.CreateAndConfigureDataScienceMods.Id);
 				dataScienceDisabledFunctions.Add(Licenses.DataScience.Functions.AddAndConfigureBuiltInDataFunctions.Id);

@@ -195,6 +195,11 @@ namespace Elteno.Dxp.Framework.Licenses
             /// <see cref="LicensedFunction"/> for saving shape collections.
             /// </summary>
             public static readonly LicensedFunction SaveShapeCollections = CreateLicensedFunction("saveShapeCollections", Framework.Properties.Resources.LicenseFeatureNameProfessionalSaveShapeCollections, Framework.Properties.Resources.LicenseFeatureNameProfessionalSaveShapeCollectionsDescription);
+
+            /// <summary>
+            /// <see cref="LicensedFunction"/> for the Active Spaces feature (<see cref="ActiveSpacesLicense"/>).
+            /// </summary>
+            public static readonly LicensedFunction ActiveSpaces = CreateLicensedFunction("activeSpaces", Framework.Properties.Resources.LicenseFeatureNameProfessionalActiveSpaces, Framework.Properties.Resources.LicenseFeatureNameProfessionalActiveSpacesDescription);
         }
     }
 }

@@ -1,3 +1,4 @@
+using Elteno.Dxp.Internal.Diagnostics;
 using System;
 using System.Collections.Generic;
 using System.Net;
@@ -7,6 +8,7 @@ using log4net;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.Commands;
 using Elteno.Dxp.Framework.DocumentModel;
+using Elteno.Dxp.Framework.Login.OAuth2;
 using Elteno.Dxp.Framework.Properties;
 using Elteno.Dxp.Framework.Services;
 using Elteno.Dxp.Internal;
@@ -55,7 +57,7 @@ namespace Elteno.Dxp.Framework.Login
         {
             // Re-authentication is attempted only for OAuth2 servers; any other scheme is left
             // for the caller to handle.
-            if (ServerInformation.Authentication != AuthenticationScheme.OAuth2)
+            if (ServerInformation.Authentication != AuthenticationScheme.EltenoOAuth2)
             {
                 return false;
             }
@@ -116,7 +118,7 @@ namespace Elteno.Dxp.Framework.Login
                                 using (ProgressService.CreateCurrentProgressCancellationToken(out var cancellationToken))
                                 {
                                     var promptResult = promptService.Prompt(new OAuth2PromptModel());
-                                    if (promptResult == DialogResult.Cancel)
+                                    if (promptResult == PromptResult.Cancel)
                                     {
                                         Log.Debug(
                                             "Cannot re-authenticate, user canceled the launch of the login browser.");
@@ -173,7 +175,7 @@ namespace Elteno.Dxp.Framework.Login
                     }
                     catch (TargetInvocationException ex)
                     {
-                        if (ex.Unwrap() is CanceledException)
+                        if (ExceptionHelper.Unwrap(ex) is CanceledException)
                         {
                             Log.Info("User canceled re-authenticate.");
                         }
@@ -295,12 +297,12 @@ namespace Elteno.Dxp.Framework.Login
                 Log.Warn("Failed to re-authenticate, authentication failed: " + ae.Message, ae);
                 // The message returned to the caller comes from the exception when it carries one,
                 // otherwise the generic cannot-login text is used.
-                errors = ae.GetuserMessageOrDefault(Resources.OAuth2_Authentication_CannotLogin);
+                errors = ExceptionHelper.GetuserMessageOrDefault(ae, Resources.OAuth2_Authentication_CannotLogin);
             }
             catch (Exception e)
             {
                 Log.Warn("Failed to re-authenticate", e);
-                errors = e.GetuserMessageOrDefault(Resources.OAuth2_Authentication_CannotLogin);
+                errors = ExceptionHelper.GetuserMessageOrDefault(e, Resources.OAuth2_Authentication_CannotLogin);
             }
 
             return false;

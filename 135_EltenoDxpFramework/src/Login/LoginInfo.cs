@@ -1,3 +1,5 @@
+using Elteno.Dxp.Shared;
+using Elteno.Dxp.Internal.Diagnostics;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
@@ -107,7 +109,7 @@ namespace Elteno.Dxp.Framework.Login
             this.ClientCertificateIdentityForTwoFactorAuthentication = TryGetSerializedValueOrNull<ClientCertificateIdentity>(info, IdentityExSerializationName);
 
             // UGLY-SPECIAL-CASE: In pre-5.0, it was possible to login with no identity. Translate them to homeless windows identity.
-            if (this.Identity != null && loginInfoVersion.IsLessThan(40, 0) && this.Server.Authentication == AuthenticationScheme.Windows)
+            if (this.Identity != null && loginInfoVersion.IsLessThan(40, 0) && this.Server.Authentication == AuthenticationScheme.IntegratedWindowsAuthentication)
             {
                 // The name and password from the old serializable identity are carried over into
                 // the Windows integrated identity.
@@ -540,11 +542,11 @@ namespace Elteno.Dxp.Framework.Login
         {
             switch (this.Server.Authentication)
             {
-                case AuthenticationScheme.Windows:
+                case AuthenticationScheme.IntegratedWindowsAuthentication:
                     return new WindowsIntegratedAuthenticator(this.Server);
-                case AuthenticationScheme.OAuth2Implicit:
-                case AuthenticationScheme.OAuth2AuthorizationCode:
-                case AuthenticationScheme.OAuth2ImplicitWindows:
+                case AuthenticationScheme.EltenoOAuth2:
+                case AuthenticationScheme.EltenoTscOAuth2:
+                case AuthenticationScheme.EltenoOAuth2Password:
                     return new EltenoOAuth2Authenticator(this.Server);
                 case AuthenticationScheme.Basic:
                     return new BasicAuthenticator(this.Server);

@@ -1,3 +1,4 @@
+using Elteno.Dxp.Internal.Diagnostics;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -80,7 +81,7 @@ namespace Elteno.Dxp.Framework.Login {
 				// clock moved back therefore triggers, as does having no chosen login.
 				if (days < -0.1
 					|| ChosenLogin == null
-					|| days > ChosenLogin.Server.AllowedWorkOfflineDayCount
+					|| days > ChosenLogin.Server.OfflineDaysPermitted
 					) {
 					return true;
 				}
@@ -93,7 +94,7 @@ namespace Elteno.Dxp.Framework.Login {
 			get {
 				// All three must hold. A never-used collection has MinValue as its last login,
 				// which would otherwise give a huge day count.
-				return !HasTimebombTriggered && (ChosenLogin?.Server.IsWorkOfflineAllowed == true) && UserHasPreviouslyLoggedIn;
+				return !HasTimebombTriggered && (ChosenLogin?.Server.IsOfflineAllowed == true) && UserHasPreviouslyLoggedIn;
 			}
 		}
 
@@ -117,6 +118,33 @@ namespace Elteno.Dxp.Framework.Login {
 				chosenLogin = value;
 				UpholdChosenLoginInvariant();
 			}
+		}
+
+		/// <summary>
+		/// Changes the identity stored on disk for <paramref name="modifiedLoginInfo"/> with
+		/// <paramref name="updateStoredIdentity"/>, so only what it sets (e.g. a new refresh token) is
+		/// saved. Nothing happens when the user did not choose remember-me, the server was not saved, or
+		/// the stored identity is no <typeparamref name="TIdentity"/>.
+		/// </summary>
+		/// <param name="modifiedLoginInfo">The current server</param>
+		/// <param name="updateStoredIdentity">Changes the stored identity.</param>
+		public static void UpdateLoginInformationToDisk<TIdentity>(LoginInfo modifiedLoginInfo, Action<TIdentity> updateStoredIdentity) where TIdentity : EltenoIdentity {
+			Robustness.ValidateArgumentNotNull("modifiedLoginInfo", modifiedLoginInfo);
+			Robustness.ValidateArgumentNotNull("updateStoredIdentity", updateStoredIdentity);
+			if (modifiedLoginInfo.UserAllowsRememberMe == false) {
+				Log.Debug("No need to update remember-me information to disk, user did not select remember-me.");
+				return;
+			}
+
+			LoginInfoCollection storedLogins = Load(ProductConstants.GetLocalApplicationSettingsDirectory());
+			LoginInfo found = storedLogins.Find(modifiedLoginInfo.Equals);
+			if (!(found?.Identity is TIdentity storedIdentity)) {
+				Log.Info(string.Format("Cannot update remember-me information to disk, current server '{0}' was not in saved collection with a {1}.", modifiedLoginInfo, typeof(TIdentity)));
+				return;
+			}
+
+			updateStoredIdentity(storedIdentity);
+			storedLogins.Persist(ProductConstants.GetLocalApplicationSettingsDirectory());
 		}
 
 		/// <summary>
@@ -494,7 +522,7 @@ namespace Elteno.Dxp.Framework.Login {
 			// not interleave. FileMode.Create truncates any existing file.
 			InternalIOUtilities.DoMutexOperation("Serialize Logininfo", () => {
 				using (FileStream fs = new FileStream(fileName, FileMode.Create, FileAccess.Write)) {
-					PersistenceManager.SerializeForPersistence(fs, collection, null, null, null, new SystemTypeSerializationSettings(true));
+					PersistenceManager.SerializeForPersistence(fs, collection, null, null, null, new SystemTypeSerializationSettings(true, Array.Empty<string>()));
 				}
 			});
 		}
@@ -507,7 +535,7 @@ namespace Elteno.Dxp.Framework.Login {
 					using (FileStream fs = new FileStream(filePath, FileMode.Open, FileAccess.Read)) {
 						// "as" yields null when the file holds a graph of another type. Callers
 						// treat null as "nothing loaded".
-						retVal = pm.DeserializePersistedGraph(fs, new SystemTypeSerializationSettings(true)) as LoginInfoCollection;
+						retVal = pm.DeserializePersistedGraph(fs, new SystemTypeSerializationSettings(true, Array.Empty<string>())) as LoginInfoCollection;
 					}
 				});
 				return retVal;

@@ -1,3 +1,4 @@
+using Elteno.Dxp.Shared;
 using System;
 using System.Runtime.Serialization;
 using Elteno.Dxp.Internal;
@@ -50,7 +51,7 @@ namespace Elteno.Dxp.Framework.Login
             // Only the OAuth2 family of schemes is accepted; any other scheme fails validation
             // before tokens are stored.
             Robustness.Validate(
-                scheme == AuthenticationScheme.OAuth2 || scheme == AuthenticationScheme.OAuth2UsernamePassword || scheme == AuthenticationScheme.OpenIdConnect,
+                scheme == AuthenticationScheme.EltenoOAuth2 || scheme == AuthenticationScheme.EltenoOAuth2Password || scheme == AuthenticationScheme.EltenoTscOAuth2,
                 $"Invalid {nameof(AuthenticationScheme)} for type {nameof(OAuth2Identity)}.");
             AuthorizationToken = authorizationToken;
             RefreshToken = refreshToken;
@@ -108,13 +109,13 @@ namespace Elteno.Dxp.Framework.Login
             {
                 // A missing or undecryptable value yields an empty string rather than null or an
                 // exception.
-                return Cryptography.TryDecrypt(_encryptedRefreshToken, out string clear) ? clear : string.Empty;
+                return Cryptography.TryDecrypt(_encryptedRefreshToken, Cryptography.ApplicationType.Default, out string clear) ? clear : string.Empty;
             }
 
             private set
             {
                 // Every assignment re-encrypts, including empty strings set by EmptyTokens.
-                _encryptedRefreshToken = Cryptography.Encrypt(value);
+                _encryptedRefreshToken = Cryptography.Encrypt(value, Cryptography.ApplicationType.Default);
             }
         }
 

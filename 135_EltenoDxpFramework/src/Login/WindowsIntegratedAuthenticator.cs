@@ -26,7 +26,7 @@ namespace Elteno.Dxp.Framework.Login
 
         protected override bool IsCorrectAuthenticationScheme(AuthenticationScheme authenticationScheme)
         {
-            return authenticationScheme == AuthenticationScheme.WindowsIntegrated;
+            return authenticationScheme == AuthenticationScheme.IntegratedWindowsAuthentication;
         }
 
         protected override bool TryReAuthenticateUsingPrompt(

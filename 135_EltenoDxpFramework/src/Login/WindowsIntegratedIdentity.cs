@@ -24,7 +24,7 @@ namespace Elteno.Dxp.Framework.Login
         /// <param name="username">Username.</param>
         /// <param name="password">Password.</param>
         public WindowsIntegratedIdentity(string username, string password)
-            : base(username, null, password, AuthenticationScheme.WindowsIntegrated)
+            : base(username, null, password, AuthenticationScheme.IntegratedWindowsAuthentication)
         {
             // Both public constructors go through here; the parameterless one then overrides this
             // to true.

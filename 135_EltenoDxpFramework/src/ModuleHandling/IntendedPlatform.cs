@@ -1,3 +1,4 @@
+using Elteno.Dxp.Shared;
 using System;
 
 namespace Elteno.Dxp.Framework.ModuleHandling

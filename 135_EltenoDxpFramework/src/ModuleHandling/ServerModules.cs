@@ -65,7 +65,7 @@ namespace Elteno.Dxp.Framework.ModuleHandling
                 // Only EltenoHttpClientException is caught. Invalid XML or a bad module element
                 // propagates to the caller, while a failed request leaves the list empty and sets
                 // FailedToFetchAreaManifest.
-                EltenoHttpClient.ExecuteRequestOnAnyEltenoServerWithRetry(relativeUriString, EltenoPrincipal.CurrentNotNull, RetryOptions.AllowDuplicates, RequestOptions.Get(), configureRequest: null, response =>
+                EltenoHttpClient.ExecuteRequestOnAnyEltenoServerWithRetry(relativeUriString, EltenoPrincipal.CurrentNotNull, RetryOptions.AllowDuplicates, RequestOptions.Get(), requestApply: null, response =>
                 {
                     using (Stream stream = response.GetBodyAsStreamNotNull())
                     {

@@ -12,6 +12,7 @@ using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Services;
 using Elteno.Dxp.Services.Preferences;
 using Elteno.Dxp.Services.ZalviniaSoapServices;
+using EltenoPrincipal = Elteno.Dxp.Services.EltenoPrincipal;
 
 
 namespace Elteno.Dxp.Framework.Preferences
@@ -667,7 +668,7 @@ namespace Elteno.Dxp.Framework.Preferences
 				// A Total response replaces everything. The User and GlobalAndGroup files and the
 				// in-memory server values are cleared first, so entries missing from the response
 				// do not survive.
-				if (synchronizationResponse.SynchronizationExtent == PreferenceSynchronizationExtent.Total)
+				if (synchronizationResponse.SynchronizationExtent == SynchronizationExtent.Full)
 				{
 					this.ClearCacheFile(PreferenceCacheType.User);
 					this.ClearCacheFile(PreferenceCacheType.GlobalAndGroup);
@@ -1159,7 +1160,7 @@ namespace Elteno.Dxp.Framework.Preferences
 				{
 					// A Total response means the server sent the full set. Both object caches are
 					// emptied first so stale objects are not kept.
-					if (psd.SynchronizationExtent == PreferenceSynchronizationExtent.Total)
+					if (psd.SynchronizationExtent == SynchronizationExtent.Full)
 					{
 						this.fileManager.SaveFile(new PreferenceClassCache(), PreferenceObjectCacheType.GlobalAndGroup);
 						this.fileManager.SaveFile(new PreferenceClassCache(), PreferenceObjectCacheType.User);

@@ -50,7 +50,7 @@ namespace Elteno.Dxp.Framework.Preferences
 
 		[DoNotUseOutsideAssembly]
 		internal PreferenceException(PreferenceServiceException serviceException)
-			: this(serviceException.FaultString, serviceException.Message, serviceException)
+			: this(serviceException.FaultCode, serviceException.Message, serviceException)
 		{
 			// Keeps the service exception as the inner exception and copies its server stack
 			// trace, so both survive serialization.

@@ -25,6 +25,26 @@ namespace Elteno.Dxp.Framework.Preferences
         /// leading to a memory leak.
 		/// </summary>
         [ApiVersion("2.0")]
-        UserGroup = 1
+        UserGroup = 1,
+		/// <summary>
+		/// The preference has only a group value; setting a user value is ignored.
+		/// </summary>
+		[DoNotUseOutsideAssembly]
+		GroupOnly = 2,
+		/// <summary>
+		/// The preference has only a user value; administration removes any group value.
+		/// </summary>
+		[DoNotUseOutsideAssembly]
+		UserOnly = 3,
+		/// <summary>
+		/// The preference is kept on this computer only and never taken from the server.
+		/// </summary>
+		[DoNotUseOutsideAssembly]
+		UserLocal = 4,
+		/// <summary>
+		/// The preference is not shown for editing in the administration.
+		/// </summary>
+		[DoNotUseOutsideAssembly]
+		NotEditable = 5
 	}
 }

@@ -1,3 +1,4 @@
+using Elteno.Dxp.Internal.Diagnostics;
 using log4net;
 using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Internal;
@@ -57,7 +58,7 @@ namespace Elteno.Dxp.Framework.Preferences
                     {
                         // A user-only property sent in Administration mode goes out with a null
                         // value, which asks the server to remove any group value for it.
-                        if (prefProp.Usage == PreferencePropertyUsage.UserOnly)
+                        if (prefProp.Usage == PreferenceUsage.UserOnly)
                         {
                             pref.value = null;
                             continue;

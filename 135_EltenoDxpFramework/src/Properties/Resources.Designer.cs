@@ -2280,22 +2280,22 @@ namespace Elteno.Dxp.Framework.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized resource of type System.Drawing.Bitmap.
+        ///   Looks up a localized resource of type System.Byte[].
         /// </summary>
-        internal static System.Drawing.Bitmap LoginSideImage {
+        internal static byte[] LoginSideImage {
             get {
                 object obj = ResourceManager.GetObject("LoginSideImage", resourceCulture);
-                return ((System.Drawing.Bitmap)(obj));
+                return ((byte[])(obj));
             }
         }
 
         /// <summary>
-        ///   Looks up a localized resource of type System.Drawing.Bitmap.
+        ///   Looks up a localized resource of type System.Byte[].
         /// </summary>
-        internal static System.Drawing.Bitmap LogoBannerImage {
+        internal static byte[] LogoBannerImage {
             get {
                 object obj = ResourceManager.GetObject("LogoBannerImage", resourceCulture);
-                return ((System.Drawing.Bitmap)(obj));
+                return ((byte[])(obj));
             }
         }
 
@@ -3092,6 +3092,33 @@ namespace Elteno.Dxp.Framework.Properties {
         }
 
         /// <summary>
+        ///   Looks up a localized string similar to {0} - Select certificate.
+        /// </summary>
+        internal static string ClientCertificatePromptCaption {
+            get {
+                return ResourceManager.GetString("ClientCertificatePromptCaption", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Select a certificate to log in to {0}..
+        /// </summary>
+        internal static string ClientCertificatePromptMessage {
+            get {
+                return ResourceManager.GetString("ClientCertificatePromptMessage", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Waiting for the login in the web browser to complete....
+        /// </summary>
+        internal static string OAuth2_Authentication_ProgressMessage {
+            get {
+                return ResourceManager.GetString("OAuth2_Authentication_ProgressMessage", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to O auth2 authentication successful..
         /// </summary>
         internal static string OAuth2_Authentication_Successful {
@@ -3119,12 +3146,12 @@ namespace Elteno.Dxp.Framework.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized resource of type System.Drawing.Bitmap.
+        ///   Looks up a localized resource of type System.Byte[].
         /// </summary>
-        internal static System.Drawing.Bitmap OAuth2_favicon {
+        internal static byte[] OAuth2_favicon {
             get {
                 object obj = ResourceManager.GetObject("OAuth2_favicon", resourceCulture);
-                return ((System.Drawing.Bitmap)(obj));
+                return ((byte[])(obj));
             }
         }
 
@@ -3890,6 +3917,555 @@ namespace Elteno.Dxp.Framework.Properties {
         internal static string HtmlSanitationMessageInvalidStylePropertyValue {
             get {
                 return ResourceManager.GetString("HtmlSanitationMessageInvalidStylePropertyValue", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Job builder license description..
+        /// </summary>
+        internal static string JobBuilderLicenseDescription {
+            get {
+                return ResourceManager.GetString("JobBuilderLicenseDescription", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Job builder license name..
+        /// </summary>
+        internal static string JobBuilderLicenseName {
+            get {
+                return ResourceManager.GetString("JobBuilderLicenseName", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to License feature description author custom query..
+        /// </summary>
+        internal static string LicenseFeatureDescriptionAuthorCustomQuery {
+            get {
+                return ResourceManager.GetString("LicenseFeatureDescriptionAuthorCustomQuery", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to License feature description author scripts..
+        /// </summary>
+        internal static string LicenseFeatureDescriptionAuthorScripts {
+            get {
+                return ResourceManager.GetString("LicenseFeatureDescriptionAuthorScripts", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to License feature name author scripts..
+        /// </summary>
+        internal static string LicenseFeatureNameAuthorScripts {
+            get {
+                return ResourceManager.GetString("LicenseFeatureNameAuthorScripts", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to License feature name configure external actions..
+        /// </summary>
+        internal static string LicenseFeatureNameConfigureExternalActions {
+            get {
+                return ResourceManager.GetString("LicenseFeatureNameConfigureExternalActions", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to License feature name configure external actions description..
+        /// </summary>
+        internal static string LicenseFeatureNameConfigureExternalActionsDescription {
+            get {
+                return ResourceManager.GetString("LicenseFeatureNameConfigureExternalActionsDescription", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to License feature name create multiple views..
+        /// </summary>
+        internal static string LicenseFeatureNameCreateMultipleViews {
+            get {
+                return ResourceManager.GetString("LicenseFeatureNameCreateMultipleViews", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to License feature name create multiple views description..
+        /// </summary>
+        internal static string LicenseFeatureNameCreateMultipleViewsDescription {
+            get {
+                return ResourceManager.GetString("LicenseFeatureNameCreateMultipleViewsDescription", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to License feature name custom query..
+        /// </summary>
+        internal static string LicenseFeatureNameCustomQuery {
+            get {
+                return ResourceManager.GetString("LicenseFeatureNameCustomQuery", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to License feature name launch alert ui..
+        /// </summary>
+        internal static string LicenseFeatureNameLaunchAlertUi {
+            get {
+                return ResourceManager.GetString("LicenseFeatureNameLaunchAlertUi", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to License feature name launch alert ui description..
+        /// </summary>
+        internal static string LicenseFeatureNameLaunchAlertUiDescription {
+            get {
+                return ResourceManager.GetString("LicenseFeatureNameLaunchAlertUiDescription", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to License feature name open from library..
+        /// </summary>
+        internal static string LicenseFeatureNameOpenFromLibrary {
+            get {
+                return ResourceManager.GetString("LicenseFeatureNameOpenFromLibrary", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to License feature name open from library description..
+        /// </summary>
+        internal static string LicenseFeatureNameOpenFromLibraryDescription {
+            get {
+                return ResourceManager.GetString("LicenseFeatureNameOpenFromLibraryDescription", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to License feature name open linked data..
+        /// </summary>
+        internal static string LicenseFeatureNameOpenLinkedData {
+            get {
+                return ResourceManager.GetString("LicenseFeatureNameOpenLinkedData", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to License feature name open linked data description..
+        /// </summary>
+        internal static string LicenseFeatureNameOpenLinkedDataDescription {
+            get {
+                return ResourceManager.GetString("LicenseFeatureNameOpenLinkedDataDescription", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to License feature name open web player..
+        /// </summary>
+        internal static string LicenseFeatureNameOpenWebPlayer {
+            get {
+                return ResourceManager.GetString("LicenseFeatureNameOpenWebPlayer", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to License feature name open web player description..
+        /// </summary>
+        internal static string LicenseFeatureNameOpenWebPlayerDescription {
+            get {
+                return ResourceManager.GetString("LicenseFeatureNameOpenWebPlayerDescription", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to License feature name professional advanced document properties..
+        /// </summary>
+        internal static string LicenseFeatureNameProfessionalAdvancedDocumentProperties {
+            get {
+                return ResourceManager.GetString("LicenseFeatureNameProfessionalAdvancedDocumentProperties", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to License feature name professional advanced document properties description..
+        /// </summary>
+        internal static string LicenseFeatureNameProfessionalAdvancedDocumentPropertiesDescription {
+            get {
+                return ResourceManager.GetString("LicenseFeatureNameProfessionalAdvancedDocumentPropertiesDescription", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to License feature name professional advanced filter panel properties..
+        /// </summary>
+        internal static string LicenseFeatureNameProfessionalAdvancedFilterPanelProperties {
+            get {
+                return ResourceManager.GetString("LicenseFeatureNameProfessionalAdvancedFilterPanelProperties", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to License feature name professional advanced filter panel properties description..
+        /// </summary>
+        internal static string LicenseFeatureNameProfessionalAdvancedFilterPanelPropertiesDescription {
+            get {
+                return ResourceManager.GetString("LicenseFeatureNameProfessionalAdvancedFilterPanelPropertiesDescription", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to License feature name professional create graphical table..
+        /// </summary>
+        internal static string LicenseFeatureNameProfessionalCreateGraphicalTable {
+            get {
+                return ResourceManager.GetString("LicenseFeatureNameProfessionalCreateGraphicalTable", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to License feature name professional create graphical table description..
+        /// </summary>
+        internal static string LicenseFeatureNameProfessionalCreateGraphicalTableDescription {
+            get {
+                return ResourceManager.GetString("LicenseFeatureNameProfessionalCreateGraphicalTableDescription", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to License feature name professional create heat map..
+        /// </summary>
+        internal static string LicenseFeatureNameProfessionalCreateHeatMap {
+            get {
+                return ResourceManager.GetString("LicenseFeatureNameProfessionalCreateHeatMap", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to License feature name professional create heat map description..
+        /// </summary>
+        internal static string LicenseFeatureNameProfessionalCreateHeatMapDescription {
+            get {
+                return ResourceManager.GetString("LicenseFeatureNameProfessionalCreateHeatMapDescription", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to License feature name professional create information link..
+        /// </summary>
+        internal static string LicenseFeatureNameProfessionalCreateInformationLink {
+            get {
+                return ResourceManager.GetString("LicenseFeatureNameProfessionalCreateInformationLink", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to License feature name professional create information link description..
+        /// </summary>
+        internal static string LicenseFeatureNameProfessionalCreateInformationLinkDescription {
+            get {
+                return ResourceManager.GetString("LicenseFeatureNameProfessionalCreateInformationLinkDescription", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to License feature name professional create scatter plot3d..
+        /// </summary>
+        internal static string LicenseFeatureNameProfessionalCreateScatterPlot3d {
+            get {
+                return ResourceManager.GetString("LicenseFeatureNameProfessionalCreateScatterPlot3d", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to License feature name professional create scatter plot3d description..
+        /// </summary>
+        internal static string LicenseFeatureNameProfessionalCreateScatterPlot3dDescription {
+            get {
+                return ResourceManager.GetString("LicenseFeatureNameProfessionalCreateScatterPlot3dDescription", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to License feature name professional create summary table..
+        /// </summary>
+        internal static string LicenseFeatureNameProfessionalCreateSummaryTable {
+            get {
+                return ResourceManager.GetString("LicenseFeatureNameProfessionalCreateSummaryTable", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to License feature name professional create summary table description..
+        /// </summary>
+        internal static string LicenseFeatureNameProfessionalCreateSummaryTableDescription {
+            get {
+                return ResourceManager.GetString("LicenseFeatureNameProfessionalCreateSummaryTableDescription", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to License feature name professional create text area..
+        /// </summary>
+        internal static string LicenseFeatureNameProfessionalCreateTextArea {
+            get {
+                return ResourceManager.GetString("LicenseFeatureNameProfessionalCreateTextArea", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to License feature name professional create text area description..
+        /// </summary>
+        internal static string LicenseFeatureNameProfessionalCreateTextAreaDescription {
+            get {
+                return ResourceManager.GetString("LicenseFeatureNameProfessionalCreateTextAreaDescription", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to License feature name professional exportability..
+        /// </summary>
+        internal static string LicenseFeatureNameProfessionalExportability {
+            get {
+                return ResourceManager.GetString("LicenseFeatureNameProfessionalExportability", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to License feature name professional exportability description..
+        /// </summary>
+        internal static string LicenseFeatureNameProfessionalExportabilityDescription {
+            get {
+                return ResourceManager.GetString("LicenseFeatureNameProfessionalExportabilityDescription", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to License feature name professional load data on demand..
+        /// </summary>
+        internal static string LicenseFeatureNameProfessionalLoadDataOnDemand {
+            get {
+                return ResourceManager.GetString("LicenseFeatureNameProfessionalLoadDataOnDemand", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to License feature name professional load data on demand description..
+        /// </summary>
+        internal static string LicenseFeatureNameProfessionalLoadDataOnDemandDescription {
+            get {
+                return ResourceManager.GetString("LicenseFeatureNameProfessionalLoadDataOnDemandDescription", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to License feature name professional open database data..
+        /// </summary>
+        internal static string LicenseFeatureNameProfessionalOpenDatabaseData {
+            get {
+                return ResourceManager.GetString("LicenseFeatureNameProfessionalOpenDatabaseData", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to License feature name professional open database data description..
+        /// </summary>
+        internal static string LicenseFeatureNameProfessionalOpenDatabaseDataDescription {
+            get {
+                return ResourceManager.GetString("LicenseFeatureNameProfessionalOpenDatabaseDataDescription", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to License feature name professional open file..
+        /// </summary>
+        internal static string LicenseFeatureNameProfessionalOpenFile {
+            get {
+                return ResourceManager.GetString("LicenseFeatureNameProfessionalOpenFile", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to License feature name professional open file description..
+        /// </summary>
+        internal static string LicenseFeatureNameProfessionalOpenFileDescription {
+            get {
+                return ResourceManager.GetString("LicenseFeatureNameProfessionalOpenFileDescription", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to License feature name professional open shape collections..
+        /// </summary>
+        internal static string LicenseFeatureNameProfessionalOpenShapeCollections {
+            get {
+                return ResourceManager.GetString("LicenseFeatureNameProfessionalOpenShapeCollections", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to License feature name professional open shape collections description..
+        /// </summary>
+        internal static string LicenseFeatureNameProfessionalOpenShapeCollectionsDescription {
+            get {
+                return ResourceManager.GetString("LicenseFeatureNameProfessionalOpenShapeCollectionsDescription", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to License feature name professional record tag panel..
+        /// </summary>
+        internal static string LicenseFeatureNameProfessionalRecordTagPanel {
+            get {
+                return ResourceManager.GetString("LicenseFeatureNameProfessionalRecordTagPanel", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to License feature name professional record tag panel description..
+        /// </summary>
+        internal static string LicenseFeatureNameProfessionalRecordTagPanelDescription {
+            get {
+                return ResourceManager.GetString("LicenseFeatureNameProfessionalRecordTagPanelDescription", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to License feature name professional save shape collections..
+        /// </summary>
+        internal static string LicenseFeatureNameProfessionalSaveShapeCollections {
+            get {
+                return ResourceManager.GetString("LicenseFeatureNameProfessionalSaveShapeCollections", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to License feature name professional save shape collections description..
+        /// </summary>
+        internal static string LicenseFeatureNameProfessionalSaveShapeCollectionsDescription {
+            get {
+                return ResourceManager.GetString("LicenseFeatureNameProfessionalSaveShapeCollectionsDescription", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to License feature name professional simple data properties..
+        /// </summary>
+        internal static string LicenseFeatureNameProfessionalSimpleDataProperties {
+            get {
+                return ResourceManager.GetString("LicenseFeatureNameProfessionalSimpleDataProperties", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to License feature name professional simple data properties description..
+        /// </summary>
+        internal static string LicenseFeatureNameProfessionalSimpleDataPropertiesDescription {
+            get {
+                return ResourceManager.GetString("LicenseFeatureNameProfessionalSimpleDataPropertiesDescription", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to License name lists..
+        /// </summary>
+        internal static string LicenseNameLists {
+            get {
+                return ResourceManager.GetString("LicenseNameLists", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to License name lists description..
+        /// </summary>
+        internal static string LicenseNameListsDescription {
+            get {
+                return ResourceManager.GetString("LicenseNameListsDescription", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to License name professional..
+        /// </summary>
+        internal static string LicenseNameProfessional {
+            get {
+                return ResourceManager.GetString("LicenseNameProfessional", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to License name view..
+        /// </summary>
+        internal static string LicenseNameView {
+            get {
+                return ResourceManager.GetString("LicenseNameView", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Manage trust cannot toggle author pinned certificate..
+        /// </summary>
+        internal static string ManageTrust_CannotToggleAuthor_PinnedCertificate {
+            get {
+                return ResourceManager.GetString("ManageTrust_CannotToggleAuthor_PinnedCertificate", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Manage trust details data science pinned trust..
+        /// </summary>
+        internal static string ManageTrust_Details_DataSciencePinnedTrust {
+            get {
+                return ResourceManager.GetString("ManageTrust_Details_DataSciencePinnedTrust", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Manage trust trust reason generic trusted data science..
+        /// </summary>
+        internal static string ManageTrust_TrustReason_Generic_TrustedDataScience {
+            get {
+                return ResourceManager.GetString("ManageTrust_TrustReason_Generic_TrustedDataScience", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Signature trust windows certificate store..
+        /// </summary>
+        internal static string SignatureTrust_WindowsCertificateStore {
+            get {
+                return ResourceManager.GetString("SignatureTrust_WindowsCertificateStore", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to License feature name professional active spaces..
+        /// </summary>
+        internal static string LicenseFeatureNameProfessionalActiveSpaces {
+            get {
+                return ResourceManager.GetString("LicenseFeatureNameProfessionalActiveSpaces", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to License feature name professional active spaces description..
+        /// </summary>
+        internal static string LicenseFeatureNameProfessionalActiveSpacesDescription {
+            get {
+                return ResourceManager.GetString("LicenseFeatureNameProfessionalActiveSpacesDescription", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Trusted by an administrator for the group '{0}'..
+        /// </summary>
+        internal static string TrustReason_TrustedForGroupByAdmin {
+            get {
+                return ResourceManager.GetString("TrustReason_TrustedForGroupByAdmin", resourceCulture);
             }
         }
     }

@@ -17,7 +17,7 @@ namespace Elteno.Dxp.Framework.ScriptTrust
 	{
 		internal static string Create(string hash)
 		{
-			return Cryptography.Encrypt(hash, Cryptography.ApplicationType.Elteno);
+			return Cryptography.Encrypt(hash, Cryptography.ApplicationType.SingleUser);
 		}
 
 		/// <summary>
@@ -43,7 +43,7 @@ namespace Elteno.Dxp.Framework.ScriptTrust
 				if (approvalStampDecryptionCache.TryGetValue(stamp, out decryptedHash))
 					return !string.IsNullOrEmpty(decryptedHash);
 			}
-			var decryptionResult = Cryptography.TryDecrypt(stamp, Cryptography.ApplicationType.Elteno, out decryptedHash, false);
+			var decryptionResult = Cryptography.TryDecrypt(stamp, Cryptography.ApplicationType.SingleUser, out decryptedHash, false);
 			lock (approvalStampDecryptionCache)
 			{
 				// The check is strictly greater than, so the cache holds up to 10001 entries

@@ -112,7 +112,7 @@ namespace Elteno.Dxp.Framework.ScriptTrust
 		/// </summary>
 		private static string ComputeApprovalFromHash(string theHash)
 		{
-			return Cryptography.Encrypt(theHash, Cryptography.ApplicationType.Elteno);
+			return Cryptography.Encrypt(theHash, Cryptography.ApplicationType.SingleUser);
 		}
 	}
 }

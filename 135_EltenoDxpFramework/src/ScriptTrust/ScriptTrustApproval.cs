@@ -6,6 +6,7 @@ using Elteno.Dxp.Framework.ImmutableCollections;
 using Elteno.Dxp.Framework.Properties;
 using Elteno.Dxp.Framework.Services;
 using Elteno.Dxp.Internal;
+using Elteno.Dxp.Internal.Utilities;
 
 namespace Elteno.Dxp.Framework.ScriptTrust
 {

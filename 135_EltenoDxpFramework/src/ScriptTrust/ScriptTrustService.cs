@@ -25,7 +25,7 @@ namespace Elteno.Dxp.Framework.ScriptTrust
 		{
 			// Only desktop clients distinguish between online and offline. Other clients get no
 			// server name and no offline cache.
-			if (currentClientType == ClientType.Desktop)
+			if (currentClientType == ClientType.Client)
 			{
 				if (connectivityService.IsOnline)
 					return CreateForOnlineDesktop(connectivityService.ServerPublicUri.ToString());
@@ -44,7 +44,7 @@ namespace Elteno.Dxp.Framework.ScriptTrust
 		[DoNotUseOutsideAssembly]
 		internal static ScriptTrustService CreateForOfflineDesktop()
 		{
-			var scriptTrustService = new ScriptTrustService(null, ClientType.Desktop);
+			var scriptTrustService = new ScriptTrustService(null, ClientType.Client);
 			scriptTrustService.InitializeFromOfflineCache();
 			return scriptTrustService;
 		}
@@ -52,7 +52,7 @@ namespace Elteno.Dxp.Framework.ScriptTrust
 		[DoNotUseOutsideAssembly]
 		internal static ScriptTrustService CreateForOnlineDesktop(string serverName)
 		{
-			return new ScriptTrustService(serverName, ClientType.Desktop);
+			return new ScriptTrustService(serverName, ClientType.Client);
 		}
 
 		/// <summary>
@@ -589,7 +589,7 @@ namespace Elteno.Dxp.Framework.ScriptTrust
 			// it was cached as untrusted, so it is re-searched later, and it is never marked
 			// untrusted here. A null trusted list invalidates them all.
 			foreach (var scriptHash in scriptHashes)
-				if (trustedScriptHashes != null && trustedScriptHashes.Exists(trusted => trusted.Key == scriptHash.Key && StringExtensions.EqualsOrdinal(trusted.Value, scriptHash.Value)))
+				if (trustedScriptHashes != null && trustedScriptHashes.Exists(trusted => trusted.Key == scriptHash.Key && StringExtensionMethods.EqualsOrdinal(trusted.Value, scriptHash.Value)))
 				{
 					updateTrustedScripts[scriptHash] = true;
 				}

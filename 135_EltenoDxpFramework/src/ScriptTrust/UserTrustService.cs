@@ -6,6 +6,7 @@ using System.IO;
 using System.Net;
 using System.Runtime.Serialization;
 using Elteno.Dxp.Internal;
+using Elteno.Dxp.Shared;
 using Elteno.Dxp.Internal.Utilities;
 using Newtonsoft.Json;
 using Elteno.Dxp.Services;
@@ -43,25 +44,25 @@ internal class UserTrustService {
 
     internal IList<UsersForCertsResponse> GetUsersForCerts(IList<CertificateIdentifier> certificateIdentifiers) =>
         PerformHttpCall<DataEnvelope<IList<UsersForCertsResponse>>, IList<CertificateIdentifier>>(
-            UsersForCertsUri, RequestMethod.POST, certificateIdentifiers).Data;
+            UsersForCertsUri, RequestMethod.Post, certificateIdentifiers).Data;
 
     internal JwkSet GetAllTrustedCaCerts() =>
-        PerformHttpCall<JwkSet, object>(AllCaCertsUri, RequestMethod.GET, null);
+        PerformHttpCall<JwkSet, object>(AllCaCertsUri, RequestMethod.Get, null);
 
     internal JwkSet GetEltenoServerCaCerts() =>
-        PerformHttpCall<JwkSet, object>(SelfCaCertsUri, RequestMethod.GET, null);
+        PerformHttpCall<JwkSet, object>(SelfCaCertsUri, RequestMethod.Get, null);
 
     internal TrustedIdentifiers Query(Identifiers identifiers) => PerformHttpCall<DataEnvelope<TrustedIdentifiers>, Identifiers>(
-        QueryTrustedUriV3, RequestMethod.POST, identifiers).Data;
+        QueryTrustedUriV3, RequestMethod.Post, identifiers).Data;
 
     internal void Add(Entities entities) =>
         PerformHttpCall<object, Entities>(
-            TrustedEntitiesUriV3, RequestMethod.POST, entities, DefaultContentType, DefaultAcceptHeader,
+            TrustedEntitiesUriV3, RequestMethod.Post, entities, DefaultContentType, DefaultAcceptHeader,
             VoidResponseStreamHandler);
 
     internal void Revoke(Identifiers identifiers) =>
         PerformHttpCall<object, Identifiers>(
-            RevokeTrustedUriV3, RequestMethod.POST, identifiers, DefaultContentType, DefaultAcceptHeader,
+            RevokeTrustedUriV3, RequestMethod.Post, identifiers, DefaultContentType, DefaultAcceptHeader,
             VoidResponseStreamHandler);
 
     /// <summary>
@@ -73,7 +74,7 @@ internal class UserTrustService {
         // The manifest is posted as raw text, and the response body is copied by the handler
         // rather than deserialized, so the generic result is ignored.
         PerformHttpCall<object, string>(
-            SignUri, RequestMethod.POST, manifest, "text/plain", "application/octet-stream",
+            SignUri, RequestMethod.Post, manifest, "text/plain", "application/octet-stream",
             (headers, response) => {
                 if (headers == null) {
                     throw new ArgumentNullException(nameof(headers));
@@ -111,7 +112,7 @@ internal class UserTrustService {
                 uri,
                 EltenoPrincipal.CurrentNotNull,
                 new RetryOptions {
-                    AllowRetryToCauseDuplicateRequests = method == RequestMethod.GET
+                    AllowRetryToCauseDuplicateRequests = method == RequestMethod.Get
                 },
                 new RequestOptions {
                     Method = method
@@ -119,7 +120,7 @@ internal class UserTrustService {
                 r => {
                     r.Accept = acceptHeader;
 
-                    if (method == RequestMethod.POST) {
+                    if (method == RequestMethod.Post) {
                         r.ContentType = contentType;
                         r.SetBody(writer => {
                             if (contentType.ContainsOrdinal("application/json")) {

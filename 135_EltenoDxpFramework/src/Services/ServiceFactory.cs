@@ -1,3 +1,4 @@
+using Elteno.Dxp.Internal.Diagnostics;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Framework.Persistence;
 

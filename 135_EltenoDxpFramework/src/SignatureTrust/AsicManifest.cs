@@ -3,6 +3,7 @@ using System.IO;
 using System.Text;
 using System.Xml;
 using Elteno.Dxp.Internal;
+using Elteno.Dxp.Internal.Utilities;
 
 namespace Elteno.Dxp.Framework.SignatureTrust
 {

@@ -1,4 +1,5 @@
 using Elteno.Dxp.Internal;
+using Elteno.Dxp.Shared;
 
 namespace Elteno.Dxp.Framework.SignatureTrust
 {

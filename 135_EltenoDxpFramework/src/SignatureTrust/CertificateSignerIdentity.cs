@@ -1,5 +1,6 @@
 using System;
 using Elteno.Dxp.Internal;
+using Elteno.Dxp.Shared;
 using Elteno.Dxp.Json;
 
 namespace Elteno.Dxp.Framework.SignatureTrust

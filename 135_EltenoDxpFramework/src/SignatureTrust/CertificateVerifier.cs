@@ -8,6 +8,7 @@ using log4net;
 
 using Elteno.Dxp.Framework.Properties;
 using Elteno.Dxp.Internal;
+using Elteno.Dxp.Shared;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Services;
 

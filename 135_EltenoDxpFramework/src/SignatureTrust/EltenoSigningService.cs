@@ -23,7 +23,7 @@ namespace Elteno.Dxp.Framework.SignatureTrust
 
 		public static EltenoSigningService Create(ClientType clientType, ConnectivityService connectivityService)
 		{
-			if (connectivityService.IsOnline && !EltenoPrincipal.CurrentNotNull.IsAnonymous)
+			if (connectivityService.IsOnline && EltenoPrincipal.CurrentNotNull.Identity.IsAuthenticated)
 			{
 				return new EltenoSigningService(new ServerSigningService());
 			}

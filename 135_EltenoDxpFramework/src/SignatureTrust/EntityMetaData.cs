@@ -108,7 +108,7 @@ namespace Elteno.Dxp.Framework.SignatureTrust
         public abstract Dictionary<string, string> ServerProperties { get; }
         public abstract TrustViewEntityMetaData ViewEntityMetaData { get; }
         /// <summary>
-        /// Formats the header with the entity name as {0}; only the Valid case also passes the
+        /// Formats the header with the entity name as {0}; only the Signed case also passes the
         /// author as {1}, so only ReviewEntityHeader may use {1}.
         /// </summary>
         public string CreateReviewEntityHeaderText(SignatureStatus signatureStatus, string authorName)
@@ -121,7 +121,7 @@ namespace Elteno.Dxp.Framework.SignatureTrust
                 case SignatureStatus.Invalid:
                     return string.Format(ReviewInvalidEntityHeader, name);
 
-                case SignatureStatus.Valid:
+                case SignatureStatus.Signed:
                     return string.Format(ReviewEntityHeader, name, authorName);
 
                 default:

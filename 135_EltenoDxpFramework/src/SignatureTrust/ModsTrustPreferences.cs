@@ -17,13 +17,13 @@ class ModsTrustPreferences : PreferenceBase, IModsTrustPreferences
     public ModsTrustPreferences()
     {
         this.signerDisplayNameTemplates = AddPreference(new PreferenceProperty<string[]>(
-            key: "Signer display name templates",
+            name: "Signer display name templates",
             version: "1.0",
             persistenceScope: PreferencePersistenceScope.Server,
             usage: PreferenceUsage.UserGroup,
             defaultValue: Array.Empty<string>()));
         this.requireValidSignatureToAllowTrust = AddPreference(new PreferenceProperty<bool>(
-            key: "Require valid signature to allow trust",
+            name: "Require valid signature to allow trust",
             version: "1.0",
             persistenceScope: PreferencePersistenceScope.Server,
             usage: PreferenceUsage.UserGroup,

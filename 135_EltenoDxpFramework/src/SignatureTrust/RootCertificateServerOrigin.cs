@@ -1,6 +1,7 @@
 using System.Xml;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Internal;
+using Elteno.Dxp.Shared;
 using Elteno.Dxp.Xml;
 
 namespace Elteno.Dxp.Framework.SignatureTrust;
@@ -29,7 +30,7 @@ internal sealed class RootCertificateServerOrigin
             return null;
         }
 
-        return new RootCertificateServerOrigin(connectivityService.Server.PublicEndpointUri.Host);
+        return new RootCertificateServerOrigin(connectivityService.ServerPublicUri.Host);
     }
 
     public static RootCertificateServerOrigin? Read(XmlNode entryElement)

@@ -31,7 +31,7 @@ namespace Elteno.Dxp.Framework.SignatureTrust
         /// </summary>
         public static RootCertificatesOfflineCache Create(ClientType clientType, ConnectivityService connectivityService)
         {
-            if (clientType != ClientType.WindowsDesktop)
+            if (clientType != ClientType.Client)
             {
                 return null;
             }

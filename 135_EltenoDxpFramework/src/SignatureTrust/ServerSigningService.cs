@@ -13,23 +13,15 @@ namespace Elteno.Dxp.Framework.SignatureTrust
         }
 
         /// <summary>
-        /// The returned array may be longer than the signature data, because GetBuffer returns the
-        /// whole internal buffer.
+        /// The returned array holds exactly the signature data.
         /// </summary>
         public override byte[] Sign(string manifest)
         {
             using (var chunks = trustService.Sign(manifest))
             {
-                /*
-				 * Using GetBuffer to avoid a temporary doubling of required (native) memory
-				 * 
-				 * We're guaranteed not to get hurt from the fact that the buffer may be too
-				 * big, because the stream will not expand above the position where we stopped
-				 * writing. (The Stream.Position is here the size of the data.)
-				 * 
-				 * (We could of course use chunks.ToArray(), which would be a safer approach.)
-				 */
-                return chunks.GetBuffer();
+                // ChunkedMemoryStream keeps its data in blocks, so there is no single
+                // internal buffer to hand out; the data is copied into one array.
+                return chunks.ToArray();
             }
         }
     }

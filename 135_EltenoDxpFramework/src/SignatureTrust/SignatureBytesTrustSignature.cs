@@ -101,7 +101,7 @@ namespace Elteno.Dxp.Framework.SignatureTrust
         /// </summary>
         public CachedVerifiedCertificate VerifyAndCacheSignature(SignatureVerificationCache signatureVerificationCache, Hash hash)
         {
-            if (!StringExtensions.EqualsOrdinal(manifest.DigestValue, hash.DigestValue))
+            if (!StringExtensionMethods.EqualsOrdinal(manifest.DigestValue, hash.DigestValue))
             {
                 return null;
             }
@@ -116,7 +116,7 @@ namespace Elteno.Dxp.Framework.SignatureTrust
         {
             // A digest mismatch means the signature covers other content, so it is reported as
             // Critical, which makes GetEntityTrustInfo block the entity.
-            if (!StringExtensions.EqualsOrdinal(manifest.DigestValue, hash.DigestValue))
+            if (!StringExtensionMethods.EqualsOrdinal(manifest.DigestValue, hash.DigestValue))
             {
 
                 return SignatureVerificationResult.CreateError(Resources.SignatureTrust_SignatureError, SignatureVerificationError.Severity.Critical);

@@ -496,7 +496,7 @@ namespace Elteno.Dxp.Framework.SignatureTrust
 		{
 			var usersForCertsService = ServerUsersForCertsService.Create(connectivityService);
 			EltenoSigningService signingService = EltenoSigningService.Create(currentClientType, connectivityService);
-			bool verifyApprovalStamps = currentClientType == ClientType.AnalyticsServer;
+			bool verifyApprovalStamps = currentClientType == ClientType.Server;
 			var trustStoreOfflineCache = TrustStoreOfflineCache.Create(currentClientType, connectivityService);
 			var usersForCertsOfflineCache = UsersForCertsOfflineCache.Create(currentClientType);
 			var signerDisplayNameFormatter = new SignerDisplayNameFormatter(preferences);
@@ -504,7 +504,7 @@ namespace Elteno.Dxp.Framework.SignatureTrust
 			if (connectivityService.IsOnline)
 			{
 				TrustStore trustStore = TrustStore.Create();
-				bool isAnonymous = EltenoPrincipal.CurrentNotNull.IsAnonymous;
+				bool isAnonymous = !EltenoPrincipal.CurrentNotNull.Identity.IsAuthenticated;
 				return new SignatureTrustService(verifyApprovalStamps, isAnonymous, signingService, trustStore,
 					trustStoreOfflineCache, certificateVerificationService, usersForCertsService, usersForCertsOfflineCache,
 					signerDisplayNameFormatter, preferences);

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using log4net;
 using Elteno.Dxp.Framework.Properties;
 using Elteno.Dxp.Internal.Utilities;
+using Elteno.Dxp.Internal.Utilities.Collections;
 
 namespace Elteno.Dxp.Framework.SignatureTrust
 {

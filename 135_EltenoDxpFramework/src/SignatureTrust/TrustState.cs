@@ -229,9 +229,9 @@ namespace Elteno.Dxp.Framework.SignatureTrust
 
 			if (trustReasons.Count == 0)
 			{
-				// With no reasons, a signature that is not ValidTime blocks granting trust when
+				// With no reasons, a signature that is not Signed blocks granting trust when
 				// the service requires valid signatures.
-				if (signatureTrustService.RequireValidSignatureToAllowTrust && signatureStatus != SignatureStatus.ValidTime)
+				if (signatureTrustService.RequireValidSignatureToAllowTrust && signatureStatus != SignatureStatus.Signed)
 					return metaData.CreateUntrustedNoValidSignatureWhenSignatureRequired();
 
 				return EntityTrustInfo.CreateUntrusted(Resources.ManageTrust_AuthorMessage_Generic_Untrusted, Resources.ManageTrust_Message_Generic_NotTrusted, authorName, metaData, signatureStatus);

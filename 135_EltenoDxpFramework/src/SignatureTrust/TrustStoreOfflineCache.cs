@@ -39,7 +39,7 @@ namespace Elteno.Dxp.Framework.SignatureTrust
 				// start writes entries without an origin.
 				if (connectivityService.IsOnline)
 				{
-					var trustOrigin = new TrustOrigin(EltenoPrincipal.CurrentEltenoPrincipalName, connectivityService.ServerPublicUri.Host);
+					var trustOrigin = new TrustOrigin(EltenoPrincipal.Current?.Identity.Name, connectivityService.ServerPublicUri.Host);
 					return new TrustStoreOfflineCache(cacheFile, trustOrigin);
 				}
 				return new TrustStoreOfflineCache(cacheFile, null);

@@ -1,5 +1,6 @@
 using System.Xml;
 using Elteno.Dxp.Internal;
+using Elteno.Dxp.Shared;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Xml;
 

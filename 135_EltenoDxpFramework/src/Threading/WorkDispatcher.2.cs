@@ -41,6 +41,10 @@ namespace Elteno.Dxp.Framework.Threading
 		/// Running a method.
 		/// </summary>
 		Running,
+		/// <summary>
+		/// Aborted; the thread keeps this state when it goes idle.
+		/// </summary>
+		Aborted,
 	}
 	#endregion Misc
 }

@@ -197,7 +197,41 @@ internal class CookieContext
         }
     }
 
-    private static string GetCookieLogString(Cookie cookie)
+    /// <summary>
+    /// The cookies the principal holds for <paramref name="requestUri"/>.
+    /// </summary>
+    public CookieCollection GetCookies(Uri requestUri)
+    {
+        Robustness.ValidateArgumentNotNull(nameof(requestUri), requestUri);
+        return GetCookiesForUrl(requestUri);
+    }
+
+    /// <summary>
+    /// Takes the cookies of a Set-Cookie header (several cookies separated by ',') that
+    /// <paramref name="responseUri"/> answered with; a header that cannot be read is logged and skipped.
+    /// </summary>
+    public void SetCookies(Uri responseUri, string setCookieHeader)
+    {
+        Robustness.ValidateArgumentNotNull(nameof(responseUri), responseUri);
+        if (string.IsNullOrEmpty(setCookieHeader))
+        {
+            return;
+        }
+
+        lock (cookieContainer)
+        {
+            try
+            {
+                cookieContainer.SetCookies(responseUri, setCookieHeader);
+            }
+            catch (CookieException e)
+            {
+                Log.Warn("Could not read the cookies that " + responseUri + " set.", e);
+            }
+        }
+    }
+
+    internal static string GetCookieLogString(Cookie cookie)
     {
         if (cookie == null)
         {

@@ -19,6 +19,18 @@ namespace Elteno.Dxp.Services.ZalviniaSoapServices {
         
         [EditorBrowsable(EditorBrowsableState.Never)]
         KeepOld,
+        
+        /// <summary>Import: the incoming item gets a unique name (item1, item2, ...).</summary>
+        [EditorBrowsable(EditorBrowsableState.Never)]
+        Rename,
+        
+        /// <summary>Import: the incoming folder's contents are merged into the existing folder.</summary>
+        [EditorBrowsable(EditorBrowsableState.Never)]
+        Merge,
+        
+        /// <summary>Import: the incoming item replaces the existing one.</summary>
+        [EditorBrowsable(EditorBrowsableState.Never)]
+        Replace,
     }
     
     [System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.Tools.ServiceModel.Svcutil", "2.0.1")]

@@ -7,64 +7,16 @@ namespace Elteno.Dxp.Services.ZalviniaSoapServices
     [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://elteno.tibco.com/ws/2008/10/preferences.xsd")]
     public partial class PreferenceDiff
     {
-        private Preference[] groupPreferencesField;
-
-        private Preference[] userPreferencesField;
-
-        private bool fullSynchronizationField;
-
-        private long timestampField;
-
         [System.Xml.Serialization.XmlElementAttribute("groupPreferences", Form=System.Xml.Schema.XmlSchemaForm.Unqualified, Order=0)]
-        public Preference[] groupPreferences
-        {
-            get
-            {
-                return this.groupPreferencesField;
-            }
-            set
-            {
-                this.groupPreferencesField = value;
-            }
-        }
+        public Preference[] groupPreferences { get; set; }
 
         [System.Xml.Serialization.XmlElementAttribute("userPreferences", Form=System.Xml.Schema.XmlSchemaForm.Unqualified, Order=1)]
-        public Preference[] userPreferences
-        {
-            get
-            {
-                return this.userPreferencesField;
-            }
-            set
-            {
-                this.userPreferencesField = value;
-            }
-        }
+        public Preference[] userPreferences { get; set; }
 
         [System.Xml.Serialization.XmlElementAttribute(Form=System.Xml.Schema.XmlSchemaForm.Unqualified, Order=2)]
-        public bool fullSynchronization
-        {
-            get
-            {
-                return this.fullSynchronizationField;
-            }
-            set
-            {
-                this.fullSynchronizationField = value;
-            }
-        }
+        public bool fullSynchronization { get; set; }
 
         [System.Xml.Serialization.XmlElementAttribute(Form=System.Xml.Schema.XmlSchemaForm.Unqualified, Order=3)]
-        public long timestamp
-        {
-            get
-            {
-                return this.timestampField;
-            }
-            set
-            {
-                this.timestampField = value;
-            }
-        }
+        public string timestamp { get; set; }
     }
 }

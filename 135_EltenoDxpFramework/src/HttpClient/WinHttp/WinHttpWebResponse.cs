@@ -1,3 +1,4 @@
+using Elteno.Dxp.Internal.Diagnostics;
 using System;
 using System.Globalization;
 using System.Security.Cryptography.X509Certificates;

@@ -1,3 +1,4 @@
+using Elteno.Dxp.Internal.Diagnostics;
 namespace Elteno.Dxp.Framework.HttpClient.WinSolriVik
 {
 	using System;
@@ -40,7 +41,7 @@ namespace Elteno.Dxp.Framework.HttpClient.WinSolriVik
 		{
 			// The Web browser isn't notified of this event, no need to keep the session related cookie updated after EndBrowserSession.
 			// It seems to work to do the order as under so that the new cookie will be updated if we use the new SSO web browser.
-			if ( Settings.Default.SetCookiesFederated && cookieString != null )
+			if ( Properties.Settings.Default.SetCookiesFederated && cookieString != null )
 			{
 				Log.Debug( "Reset browser session " + EltenoPrincipal.HashServerSessionIdInCookieHeader( cookieString ) );
 				// The browser session is ended before cookies are set so the new cookies replace
@@ -183,7 +184,7 @@ namespace Elteno.Dxp.Framework.HttpClient.WinSolriVik
 		protected override void ReplaceRequestHeader( IntPtr requestHandle, string header )
 		{
 			// Replace swaps out any existing header of the same name.
-			if ( !NativeMethods.HttpAddRequestHeadersW( requestHandle, header + Environment.NewLine, header.Length, (uint) ( (int) NativeMethods.RequestHeaderFlag.Add | (int) NativeMethods.RequestHeaderFlag.Replace ) ) )
+			if ( !NativeMethods.HttpAddRequestHeadersW( requestHandle, header + Environment.NewLine, header.Length, unchecked( (uint) ( (int) NativeMethods.RequestHeaderFlag.Add | (int) NativeMethods.RequestHeaderFlag.Replace ) ) ) )
 			{
 				int errorCode = Marshal.GetLastWin32Error();
 				Log.DebugFormat( CultureInfo.InvariantCulture, "Failed to set request header on {0}, error {1}, header {2}", request.RequestId, errorCode, header );
@@ -513,7 +514,7 @@ namespace Elteno.Dxp.Framework.HttpClient.WinSolriVik
 				{
 					using ( MemoryStream ms = new MemoryStream() )
 					{
-						InternalIOUtilities.CopyContent( requestStream, ms );
+						InternalIOUtilities.CopyContentTo( requestStream, ms );
 						requestData = ms.GetBuffer();
 					}
 				}

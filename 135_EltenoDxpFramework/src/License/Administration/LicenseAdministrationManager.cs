@@ -340,7 +340,7 @@ namespace Elteno.Dxp.Framework.License.Administration
 				// Don't retain a reference to the SoapHttps_LicenseManager any longer, that will cause problems
 				// after login/logout since a new instance of the SoapHttps_LicenseManager has to be created with
 				// the new session cookie.
-				return Servers.GetWebService<LicenseAdministrationService>(EltenoPrincipal.Current);
+				return Servers.GetWebService<LicenseAdministrationService>(Elteno.Dxp.Services.EltenoPrincipal.Current);
 			}
 		}
 

@@ -158,7 +158,7 @@ namespace Elteno.Dxp.Framework.License.Cache
 		[DoNotUseOutsideAssembly]
 		internal bool HasValidSignature()
 		{
-			return Cryptography.VerifySignature(GenerateDataToSign(), Signature, Cryptography.ApplicationType.Framework);
+			return Cryptography.VerifySignature(GenerateDataToSign(), Signature, Cryptography.ApplicationType.SingleUser);
 		}
 
 		[DoNotUseOutsideAssembly]
@@ -220,7 +220,7 @@ namespace Elteno.Dxp.Framework.License.Cache
 
 		private string GenerateLicenseSignature()
 		{
-			return Cryptography.GetSignature(GenerateDataToSign(), Cryptography.ApplicationType.Framework);
+			return Cryptography.GetSignature(GenerateDataToSign(), Cryptography.ApplicationType.SingleUser);
 		}
 
 		private string GenerateDataToSign()

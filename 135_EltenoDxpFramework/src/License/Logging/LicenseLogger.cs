@@ -55,7 +55,7 @@ namespace Elteno.Dxp.Framework.License.Logging
 		private static string FolderPath =>
 			Path.Combine(ProductConstants.GetLocalApplicationSettingsDirectory(), FolderName);
 
-		private static string UserName => EltenoPrincipal.CurrentEltenoPrincipalName;
+		private static string UserName => EltenoPrincipal.Current?.Identity.Name;
 
 		private string FileNamePrefix => $"{ServerHostName}_{UserName}";
 
@@ -220,13 +220,13 @@ namespace Elteno.Dxp.Framework.License.Logging
 				licenses.Clear();
 			}
 
-			var metadata = new JsonBundle()
-				.Add("start", lastFlush.ToString("yyyy-MM-ddTHH:mm:sszzz", CultureInfo.InvariantCulture))
-				.Add("end", DateTime.Now.ToString("yyyy-MM-ddTHH:mm:sszzz", CultureInfo.InvariantCulture));
+			var metadata = new JsonBundle
+				{ { "start", lastFlush.ToString("yyyy-MM-ddTHH:mm:sszzz", CultureInfo.InvariantCulture) },
+				{ "end", DateTime.Now.ToString("yyyy-MM-ddTHH:mm:sszzz", CultureInfo.InvariantCulture) } };
 
-			var licenseBundle = new JsonBundle()
-				.Add("metadata", metadata)
-				.Add("licenses", licensesBundle);
+			var licenseBundle = new JsonBundle
+				{ { "metadata", metadata },
+				{ "licenses", licensesBundle } };
 			lastFlush = DateTime.Now;
 
 			return licenseBundle;
@@ -350,8 +350,8 @@ namespace Elteno.Dxp.Framework.License.Logging
 				if (isPrimaryUsed)
 				{
 					bundle = bundle.Append(
-						new JsonBundle()
-							.Add(OperationId, "primary"));
+						new JsonBundle
+							{ { OperationId, "primary" } });
 				}
 				return bundle;
 			}

@@ -1,3 +1,5 @@
+using Elteno.Dxp.Shared;
+using Elteno.Dxp.Internal.Diagnostics;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -558,6 +560,36 @@ namespace Elteno.Dxp.Framework.Login.OAuth2
 			// isPasswordRequest is false, so an invalid_grant answer maps to the
 			// refresh-token-invalid user message.
 			if (!TryExecuteTokenPostRequest(authenticationSettings, tokenRequestBody, false, out var result, out var error))
+			{
+				Logger.Debug("Could not execute token request: " + (error != null ? error.Message : null));
+				throw error;
+			}
+			return result;
+		}
+
+		/// <summary>
+		/// Gets tokens for a user name and password (the resource owner password grant).
+		/// </summary>
+		/// <param name="authenticationSettings">The details for authentication</param>
+		/// <param name="username">The user name.</param>
+		/// <param name="password">The password.</param>
+		/// <returns>The tokens for the scope</returns>
+		public static OAuth2AuthenticationResponse GetTokensUsingPassword(OAuth2AuthenticationSettings authenticationSettings, string username, string password)
+		{
+			Logger.Debug("Requesting OAuth2 tokens using password...");
+			string tokenRequestBody = Localization.FormatInvariant("grant_type=password&username={0}&password={1}&scope={2}",
+				WebLink.EncodeUrlParameter(username ?? string.Empty),
+				WebLink.EncodeUrlParameter(password ?? string.Empty),
+				WebLink.EncodeUrlParameter(authenticationSettings.Scope ?? string.Empty));
+			if (!ClientSecretBasic.Equals(authenticationSettings.TokenEndpointAuthMethod, StringComparison.OrdinalIgnoreCase))
+			{
+				tokenRequestBody += "&client_id=" + WebLink.EncodeUrl(authenticationSettings.ClientId);
+				if (!string.IsNullOrEmpty(authenticationSettings.ClientSecret))
+				{
+					tokenRequestBody += "&client_secret=" + WebLink.EncodeUrl(authenticationSettings.ClientSecret);
+				}
+			}
+			if (!TryExecuteTokenPostRequest(authenticationSettings, tokenRequestBody, true, out var result, out var error))
 			{
 				Logger.Debug("Could not execute token request: " + (error != null ? error.Message : null));
 				throw error;

@@ -122,7 +122,7 @@ namespace Elteno.Dxp.Framework.Preferences.Administration
 
 				foreach (var propBase in resultPrefBase.AllProperties)
 				{
-					if (propBase.Usage != PreferencePropertyUsingMode.NotEditable)
+					if (propBase.Usage != PreferenceUsage.NotEditable)
 					{
 						// A match needs category, name, version and sub category all equal. A
 						// stored value from another property version is therefore ignored.

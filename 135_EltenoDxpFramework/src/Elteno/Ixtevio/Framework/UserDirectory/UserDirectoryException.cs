@@ -31,7 +31,7 @@ namespace Elteno.Dxp.Framework.UserDirectory
 
         [DoNotUseOutsideAssembly]
         internal UserDirectoryException(UserDirectoryServiceException serviceException)
-            : this(serviceException.FaultString, serviceException.Message, serviceException)
+            : this(serviceException.FaultCode, serviceException.Message, serviceException)
         {
             this.serverStackTrace = serviceException.ServerStackTrace;
         }

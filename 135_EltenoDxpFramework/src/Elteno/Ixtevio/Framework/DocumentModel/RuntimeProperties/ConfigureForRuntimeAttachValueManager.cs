@@ -13,7 +13,7 @@ namespace Elteno.Dxp.Framework.DocumentModel.RuntimeProperties {
     /// </summary>
     /// <typeparam name="T"></typeparam>
     [global::Elteno.Dxp.Internal.DoNotUseOutsideAssemblyAttribute]
-    internal class ConfigureForRuntimeAttachValueManager<T> : ValueManager<T>, IDocumentNodeOwner, IConfigureForRuntimeAttachValueManager {
+    internal class ConfigureForRuntimeAttachValueManager<T> : ValueManager<T>, IDocumentNodeOwner, IConfigureForRuntimeAttachValueManager, IThreadSafeInvalidationTarget {
         /// <summary>
         /// indicates whether this configure-for-runtime-attach property has been published
         /// </summary>
@@ -112,7 +112,7 @@ namespace Elteno.Dxp.Framework.DocumentModel.RuntimeProperties {
                 DocumentNode documentNode = value as DocumentNode;
 
                 if (documentNode != null) {
-                    documentNode.ForEachNotPersistedPropertyInSubTree(notPersistedProperty => notPersistedProperty.OnAncestorDetachedOrInvalidated(isStreaming));
+                    ((IDocumentNode)documentNode).ForEachNotPersistedPropertyInSubTree(notPersistedProperty => notPersistedProperty.OnAncestorDetachedOrInvalidated(isStreaming));
                 }
             }
             else {
@@ -135,7 +135,7 @@ namespace Elteno.Dxp.Framework.DocumentModel.RuntimeProperties {
                     DocumentNode documentNode = value as DocumentNode;
 
                     if (documentNode != null) {
-                        documentNode.ForEachNotPersistedPropertyInSubTree(notPersistedProperty => notPersistedProperty.OnAncestorDetachedOrInvalidatedDuringConfigureForRuntimeAttach());
+                        ((IDocumentNode)documentNode).ForEachNotPersistedPropertyInSubTree(notPersistedProperty => notPersistedProperty.OnAncestorDetachedOrInvalidatedDuringConfigureForRuntimeAttach());
                     }
                 }
             }
@@ -146,7 +146,7 @@ namespace Elteno.Dxp.Framework.DocumentModel.RuntimeProperties {
                 DocumentNode documentNode = value as DocumentNode;
 
                 if (documentNode != null) {
-                    documentNode.ForEachRuntimePropertyInSubTree(runtimeProperty => runtimeProperty.PropagateDeterminedLastGenerationInSubTreeToBePublished(lastGeneration));
+                    ((IDocumentNode)documentNode).ForEachRuntimePropertyInSubTree(runtimeProperty => runtimeProperty.PropagateDeterminedLastGenerationInSubTreeToBePublished(lastGeneration));
                 }
             }
             else {

@@ -1,0 +1,71 @@
+using System;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.IO;
+using Elteno.Dxp.Framework.ModuleHandling;
+
+namespace Elteno.Dxp.Framework.ApplicationModel
+{
+	/// <summary>
+	/// Starts the sub processes that run work for the user of the current session.
+	/// </summary>
+	internal class Subprocess
+	{
+		/// <summary>
+		/// Starts <paramref name="fileName"/> with <paramref name="arguments"/> as a sub process of the
+		/// current user, without a window. A .NET (Core) sub process, given as its .dll, is run through
+		/// the dotnet host.
+		/// </summary>
+		/// <param name="fileName">The program (or .dll) to run.</param>
+		/// <param name="arguments">The command line arguments.</param>
+		/// <param name="errorText">Why the process could not be started; empty when it was.</param>
+		/// <param name="targetFramework">The framework the sub process is built for.</param>
+		/// <returns>The started process, which the caller disposes; null when it could not be started.</returns>
+		public static Process StartImpersonationSubprocess(string fileName, string arguments, out string errorText, TargetFramework targetFramework)
+		{
+			errorText = string.Empty;
+			if (string.IsNullOrEmpty(fileName) || !File.Exists(fileName))
+			{
+				errorText = "The sub process file '" + fileName + "' does not exist.";
+				return null;
+			}
+
+			var startInfo = new ProcessStartInfo
+			{
+				UseShellExecute = false,
+				CreateNoWindow = true,
+				WorkingDirectory = Path.GetDirectoryName(Path.GetFullPath(fileName))
+			};
+			if (targetFramework == TargetFramework.NetCore && fileName.EndsWith(".dll", StringComparison.OrdinalIgnoreCase))
+			{
+				startInfo.FileName = "dotnet";
+				startInfo.Arguments = "\"" + fileName + "\" " + (arguments ?? string.Empty);
+			}
+			else
+			{
+				startInfo.FileName = fileName;
+				startInfo.Arguments = arguments ?? string.Empty;
+			}
+
+			try
+			{
+				var process = Process.Start(startInfo);
+				if (process == null)
+				{
+					errorText = "The sub process '" + fileName + "' was not started.";
+				}
+				return process;
+			}
+			catch (Win32Exception e)
+			{
+				errorText = e.Message;
+				return null;
+			}
+			catch (InvalidOperationException e)
+			{
+				errorText = e.Message;
+				return null;
+			}
+		}
+	}
+}
