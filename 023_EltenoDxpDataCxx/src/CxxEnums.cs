@@ -312,7 +312,13 @@ namespace Elteno.Dxp.Data.Cxx
 		/// <summary>
 		/// The query was expected to finish and return data, but the quota (roughly, time) was exceeded.
 		/// </summary>
-		ExecutionTimeQuotaExceeded = 5
+		ExecutionTimeQuotaExceeded = 5,
+
+		/// <summary>
+		/// The query cannot give what was asked of it, such as a single value from a query giving
+		/// more than one.
+		/// </summary>
+		NotSupported = 6
 	}
 
 	/// <summary>

@@ -6,7 +6,7 @@ using System.Reflection;
 using System.Runtime.CompilerServices;
 using log4net;
 using Elteno.Dxp.Data.Cxx.Internal;
-using Elteno.Dxp.Data.Cxx.Properties;
+using Elteno.Dxp.Data.Properties;
 
 namespace Elteno.Dxp.Data.Cxx
 {

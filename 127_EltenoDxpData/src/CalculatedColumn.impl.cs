@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
-using Elteno.Dxp.Data.Internal;
 using Elteno.Dxp.Data.Columns;
 using Elteno.Dxp.Data.Producers;
 using Elteno.Dxp.Data.DataProperties;

@@ -1,7 +1,5 @@
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Data.DataProperties;
-using Elteno.Dxp.Data.Internal.Expressions;
-using Elteno.Dxp.Data.Internal.Expressions.Nodes;
 
 namespace Elteno.Dxp.Data
 {

@@ -1,3 +1,4 @@
+using Elteno.Dxp.Internal.Diagnostics;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -8,7 +9,6 @@ using System.Diagnostics;
 using Elteno.Dxp.Data.DataProperties;
 using Elteno.Dxp.Data.Expressions;
 using Elteno.Dxp.Data.Exceptions;
-using Elteno.Dxp.Data.Internal.DataViews.QueryBuilders;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.ImmutableCollections;
 using Elteno.Dxp.Internal;

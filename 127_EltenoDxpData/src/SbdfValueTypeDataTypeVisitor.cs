@@ -1,6 +1,6 @@
 using System;
 using Elteno.Dxp.Data.Cxx;
-using Elteno.Dxp.Data.Formats.Sbdf;
+using Elteno.Dxp.Data.Formats.Stdf;
 using Elteno.Dxp.Data.Formatters;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
@@ -10,84 +10,84 @@ namespace Elteno.Dxp.Data
 {
     /// <summary>
     /// An <see cref="IDataTypeVisitor{T}"/> that converts the visited type to the corresponding
-    /// <see cref="SbdfValueType"/>.
+    /// <see cref="StdfValueType"/>.
     /// </summary>
-    internal sealed class SbdfValueTypeDataTypeVisitor : IDataTypeVisitor<SbdfValueType>
+    internal sealed class SbdfValueTypeDataTypeVisitor : IDataTypeVisitor<StdfValueType>
     {
         /// <summary>
         /// Each Visit method maps one engine data type to the storage value type that holds it; the
         /// mapping is one to one except that undefined has no storage type.
         /// </summary>
-        public SbdfValueType VisitBinary()
+        public StdfValueType VisitBinary()
         {
-            return SbdfValueType.Binary;
+            return StdfValueType.Binary;
         }
 
-        public SbdfValueType VisitBoolean()
+        public StdfValueType VisitBoolean()
         {
-            return SbdfValueType.Bool;
+            return StdfValueType.Bool;
         }
 
         /// <summary>
         /// Currency has no storage type of its own and is written as a decimal value.
         /// </summary>
-        public SbdfValueType VisitCurrency()
+        public StdfValueType VisitCurrency()
         {
-            return SbdfValueType.Decimal;
+            return StdfValueType.Decimal;
         }
 
-        public SbdfValueType VisitDate()
+        public StdfValueType VisitDate()
         {
-            return SbdfValueType.Date;
+            return StdfValueType.Date;
         }
 
-        public SbdfValueType VisitDateTime()
+        public StdfValueType VisitDateTime()
         {
-            return SbdfValueType.DateTime;
+            return StdfValueType.DateTime;
         }
 
-        public SbdfValueType VisitInteger()
+        public StdfValueType VisitInteger()
         {
-            return SbdfValueType.Int;
+            return StdfValueType.Int;
         }
 
-        public SbdfValueType VisitLongInteger()
+        public StdfValueType VisitLongInteger()
         {
-            return SbdfValueType.Long;
+            return StdfValueType.Long;
         }
 
-        public SbdfValueType VisitReal()
+        public StdfValueType VisitReal()
         {
-            return SbdfValueType.Double;
+            return StdfValueType.Double;
         }
 
-        public SbdfValueType VisitSingleReal()
+        public StdfValueType VisitSingleReal()
         {
-            return SbdfValueType.Float;
+            return StdfValueType.Float;
         }
 
-        public SbdfValueType VisitString()
+        public StdfValueType VisitString()
         {
-            return SbdfValueType.String;
+            return StdfValueType.String;
         }
 
-        public SbdfValueType VisitTime()
+        public StdfValueType VisitTime()
         {
-            return SbdfValueType.Time;
+            return StdfValueType.Time;
         }
 
-        public SbdfValueType VisitTimeSpan()
+        public StdfValueType VisitTimeSpan()
         {
-            return SbdfValueType.TimeSpan;
+            return StdfValueType.TimeSpan;
         }
 
         /// <summary>
         /// An undefined type cannot be stored, so reaching this visitor with it is treated as a
         /// caller error rather than mapped to a default.
         /// </summary>
-        public SbdfValueType VisitUndefined()
+        public StdfValueType VisitUndefined()
         {
-            throw ExceptionHelper.InvalidOperation("Cannot convert undefined type to SbdfValueType.");
+            throw ExceptionHelper.InvalidOperation("Cannot convert undefined type to StdfValueType.");
         }
     }
 }

@@ -73,12 +73,26 @@ namespace Elteno.Dxp.Json
 		}
 
 		/// <summary>
-		/// Adds a named value; the name must not be there yet.
+		/// Writes this bundle as JSON text to <paramref name="writer"/>.
 		/// </summary>
-		public void Add(string name, object value)
+		public void ToJson(System.IO.TextWriter writer)
+		{
+			writer.Write(ToJson());
+		}
+
+		/// <summary>
+		/// Adds a named value, the name not being there yet, and gives this bundle back for the next.
+		/// </summary>
+		public JsonBundle Add(string name, object value)
 		{
 			data.Add(name, value);
+			return this;
 		}
+
+		/// <summary>
+		/// Whether the bundle holds no value.
+		/// </summary>
+		public bool IsEmpty => data.Count == 0;
 
 		/// <summary>
 		/// Whether a value of the given name is held.
@@ -122,6 +136,14 @@ namespace Elteno.Dxp.Json
 		}
 
 		/// <summary>
+		/// The string value of the given name, or the default where it is missing.
+		/// </summary>
+		public string GetString(string name, string defaultValue)
+		{
+			return GetString(name) ?? defaultValue;
+		}
+
+		/// <summary>
 		/// The integer value of the given name; throws where it is missing.
 		/// </summary>
 		public int GetInt(string name)
@@ -159,6 +181,14 @@ namespace Elteno.Dxp.Json
 		public double GetDouble(string name, double defaultValue)
 		{
 			return TryGet(name, out double value) ? value : defaultValue;
+		}
+
+		/// <summary>
+		/// The boolean value of the given name; throws where it is missing.
+		/// </summary>
+		public bool GetBool(string name)
+		{
+			return Convert.ToBoolean(GetRequired(name), CultureInfo.InvariantCulture);
 		}
 
 		/// <summary>

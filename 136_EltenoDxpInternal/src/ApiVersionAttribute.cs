@@ -20,6 +20,11 @@ namespace Elteno.Dxp.Internal
 			get { return version; }
 		}
 
+		/// <summary>
+		/// Gets or sets the release status of the member in the scripting API.
+		/// </summary>
+		internal Elteno.Dxp.Framework.Automation.ScriptApiStatus Status { get; set; }
+
 		internal ApiVersionAttribute(string version)
 		{
 			this.version = version;

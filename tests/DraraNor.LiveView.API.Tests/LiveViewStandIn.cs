@@ -58,12 +58,25 @@ namespace DraraNor.LiveView.API.Tests
 
         internal LiveViewStandIn()
         {
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            Port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            listener.Prefixes.Add("http://127.0.0.1:" + Port + "/");
-            listener.Start();
+            // The free port found is released before the listener binds it, so another process
+            // may take it in between: then another port is tried.
+            for (int attempt = 1; ; attempt++)
+            {
+                TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+                probe.Start();
+                Port = ((IPEndPoint)probe.LocalEndpoint).Port;
+                probe.Stop();
+                listener.Prefixes.Clear();
+                listener.Prefixes.Add("http://127.0.0.1:" + Port + "/");
+                try
+                {
+                    listener.Start();
+                    break;
+                }
+                catch (Exception e) when (attempt < 10 && (e is SocketException || e is HttpListenerException))
+                {
+                }
+            }
             Thread t = new Thread(Listen) { IsBackground = true, Name = "LiveView stand-in" };
             t.Start();
         }

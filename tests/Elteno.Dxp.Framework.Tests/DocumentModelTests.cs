@@ -1,11 +1,18 @@
 using System;
 using System.IO;
+using System.Globalization;
+using System.Reflection;
 using System.Runtime.Serialization;
+using System.Threading;
+using Elteno.Dxp.Framework.AddIn;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.Commands;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.Persistence;
+using Elteno.Dxp.Framework.Services;
+using Elteno.Dxp.Framework.ModuleHandling;
 using Elteno.Dxp.Internal;
+using Elteno.Dxp.Internal.Utilities;
 using Xunit;
 
 namespace Elteno.Dxp.Framework.Tests
@@ -56,27 +63,6 @@ namespace Elteno.Dxp.Framework.Tests
 	/// </summary>
 	public class DocumentModelTests
 	{
-		/// <summary>The services a document manager asks its owner for.</summary>
-		private sealed class Host : IServiceProvider
-		{
-			private readonly ApplicationThread thread;
-			private readonly ProgressService progress = new HeadlessProgressService(false);
-			internal readonly PersistenceManager Persistence = new PersistenceManager();
-
-			internal Host(ApplicationThread thread)
-			{
-				this.thread = thread;
-			}
-
-			public object GetService(Type serviceType)
-			{
-				if (serviceType == typeof(ApplicationThread)) return this.thread;
-				if (serviceType == typeof(ProgressService)) return this.progress;
-				if (serviceType == typeof(PersistenceManager)) return this.Persistence;
-				return null;
-			}
-		}
-
 		private sealed class SaveAs : IDocumentSaveSettings
 		{
 			public string ConfigurationBlockText => null;
@@ -86,26 +72,67 @@ namespace Elteno.Dxp.Framework.Tests
 			public bool SaveCompatibilityVersion => false;
 		}
 
-		/// <summary>Runs <paramref name="test"/> on an application thread with an attached document.</summary>
-		private static void WithDocument(string text, Action<DocumentManager<NoteDocument>, Host> test)
+		/// <summary>
+		/// An application thread takes the signed-in user from the calling thread. Elteno.Dxp.Services
+		/// keeps its principal internal, so the test signs in an offline user through reflection.
+		/// </summary>
+		private static void SignInOfflineUser()
 		{
+			var services = Assembly.Load("Elteno.Dxp.Services");
+			Type identityType = services.GetType("Elteno.Dxp.Services.EltenoIdentity", true);
+			Type schemeType = services.GetType("Elteno.Dxp.Services.AuthenticationScheme", true);
+			Type principalType = services.GetType("Elteno.Dxp.Services.EltenoPrincipal", true);
+			object identity = Activator.CreateInstance(identityType, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null,
+				new object[] { "tester", "Tester", Enum.ToObject(schemeType, 0) }, null);
+			Thread.CurrentPrincipal = (System.Security.Principal.IPrincipal)Activator.CreateInstance(principalType,
+				BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null,
+				new object[] { identity, CultureInfo.InvariantCulture, CultureInfo.InvariantCulture, null }, null);
+		}
+
+		/// <summary>Runs <paramref name="test"/> on an application thread with an attached document.</summary>
+		private static void WithDocument(string text, Action<DocumentManager<NoteDocument>, IServiceProvider> test)
+		{
+			SignInOfflineUser();
 			var thread = new HeadlessApplicationThread();
 			thread.AssociateAndImpersonate(() =>
 			{
-				var host = new Host(thread);
+				// The service registries as the application builds them, with only the framework's
+				// own services: persistence (global) and a headless progress service (analysis).
+				var factory = new ServiceFactory(null);
+				var addIns = new AddInManager(new IAddIn[0], new ModulesService(new ClientModule[0]));
+				var global = new GlobalServiceRegistry(ConnectivityService.CreateServerlessService(), factory, addIns);
+				global.Register(new PersistenceManager());
+				global.GlobalServicesCreated(factory, addIns);
+				var user = new UserServiceRegistry(global, factory, addIns);
+				var host = new AnalysisServiceRegistry(user, factory, addIns);
+				host.Register<ProgressService>(new HeadlessProgressService(false));
+				host.AnalysisServicesCreated(factory, addIns);
 				var document = new NoteDocument(text);
+				// One analysis view, as the application adds before it creates a document.
+				var views = DocumentViewManager.Create(false);
+				var view = new AnalysisView();
+				views.AddUnattachedView(view, thread);
+				views.DefaultDocumentView = view.DocumentView;
 				var manager = DocumentManager<NoteDocument>.Create(document, host, null,
-					new DocumentLocation(DocumentLocationType.Other, string.Empty), null, false, DocumentViewManager.Create(false));
+					new DocumentLocation(DocumentLocationType.Other, string.Empty), null, false, views);
 				using (manager.AttachDocument(true))
 				{
 				}
+				manager.AttachUnattachedDocumentViews();
+				manager.StartUndoRedoManager();
 				try
 				{
-					test(manager, host);
+					using (AnalysisView.BeginUse(view))
+					{
+						test(manager, host);
+					}
 				}
 				finally
 				{
 					manager.Dispose();
+					host.Dispose();
+					user.Dispose();
+					global.Dispose();
 				}
 			});
 		}
@@ -123,6 +150,24 @@ namespace Elteno.Dxp.Framework.Tests
 				Assert.Equal("final", document.Text);
 				Assert.True(manager.CommandHistory.CanUndo());
 				Assert.True(manager.IsDirty);
+			});
+		}
+
+		[Fact]
+		public void AFailedTransactionIsRolledBack()
+		{
+			WithDocument("kept", (manager, host) =>
+			{
+				var document = manager.Document;
+
+				Assert.ThrowsAny<Exception>(() => document.Transactions.ExecuteTransaction(() =>
+				{
+					document.Text = "half done";
+					throw new InvalidOperationException("fails");
+				}));
+
+				Assert.Equal("kept", document.Text);
+				Assert.False(manager.CommandHistory.CanUndo());
 			});
 		}
 
@@ -157,6 +202,9 @@ namespace Elteno.Dxp.Framework.Tests
 		public void SavedDocumentLoadsBackWithItsValues()
 		{
 			string file = Path.Combine(Path.GetTempPath(), "DocumentModelTests-" + Guid.NewGuid().ToString("N") + ".dxp");
+			// Saving writes through a temp file in the product's temp folder, which
+			// ProductConstants creates only on Windows (see the report); make it here.
+			Directory.CreateDirectory(ProductConstants.GetPidBasedDirectoryName(Path.Combine(ProductConstants.TempDirectory, "Misc")));
 			try
 			{
 				WithDocument("draft", (manager, host) =>
@@ -169,7 +217,7 @@ namespace Elteno.Dxp.Framework.Tests
 
 					using (var stream = File.OpenRead(file))
 					{
-						var loaded = (NoteDocument)DxpDocumentFileReader.LoadDocument(stream, null, host.Persistence, host).Document;
+						var loaded = (NoteDocument)DxpDocumentFileReader.LoadDocument(stream, null, host.GetService<PersistenceManager>(), host).Document;
 						Assert.NotSame(document, loaded);
 						Assert.Equal("saved text", loaded.Text);
 					}

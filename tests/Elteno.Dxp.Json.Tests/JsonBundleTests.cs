@@ -35,6 +35,13 @@ namespace Elteno.Dxp.Json.Tests
 			Assert.Equal(2, read.GetArray("mixed", o => o).Length);
 			// An empty list of objects becomes an empty bundle array.
 			Assert.Empty(JsonBundle.Deserialize("{\"rules\":[]}").GetBundles("rules"));
+
+			// Chained adds written to a writer, as the license logger and the document writer do.
+			var writer = new System.IO.StringWriter();
+			new JsonBundle().Add("start", "s").Add("end", "e").ToJson(writer);
+			var chained = JsonBundle.Deserialize(writer.ToString());
+			Assert.Equal("e", chained.GetString("end"));
+			Assert.False(chained.IsEmpty);
 		}
 
 		[Fact]
@@ -46,6 +53,8 @@ namespace Elteno.Dxp.Json.Tests
 			Assert.Equal(7, bundle.GetInt("n", 7));
 			Assert.False(bundle.TryGet("n", out int _));
 			Assert.Null(bundle.GetString("missing"));
+			Assert.Equal("d", bundle.GetString("missing", "d"));
+			Assert.Equal("x", bundle.GetString("n", "d"));
 			Assert.Null(bundle.GetStringArray("missing"));
 			Assert.Equal(DayOfWeek.Tuesday, bundle.GetEnumValue("level", DayOfWeek.Sunday));
 			Assert.Equal(DayOfWeek.Sunday, bundle.GetEnumValue("mode", DayOfWeek.Sunday));

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
 using System.IO;
+using System.Runtime.InteropServices;
 using System.Security;
 using System.Text;
 
@@ -728,5 +729,276 @@ namespace Elteno.Dxp.Data.Cxx.Internal {
 			// ColumnManagerMakeStrongTable.
 			return new TableHandle(table);
 		}
+
+		#region Native declarations.
+
+		[DllImport(DllName, EntryPoint = "LogManagerSetLogLevel", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		[return: MarshalAs(UnmanagedType.U1)]
+		private static extern bool LogManagerSetLogLevel_(string key, CxxLogLevel logLevel);
+
+		[DllImport(DllName, EntryPoint = "ColumnManagerGetTableCount", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern UInt64 ColumnManagerGetTableCount_(IntPtr session);
+
+		[DllImport(DllName, EntryPoint = "ColumnManagerGetTableFromId", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern IntPtr ColumnManagerGetTableFromId_(IntPtr session, string tableId);
+
+		[DllImport(DllName, EntryPoint = "ColumnManagerAddColumnCopyToTable", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void ColumnManagerAddColumnCopyToTable_(IntPtr session, string columnId, IntPtr tableHandle, StringBuilder sb);
+
+		[DllImport(DllName, EntryPoint = "ColumnManagerRemoveColumn", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		[return: MarshalAs(UnmanagedType.U1)]
+		private static extern bool ColumnManagerRemoveColumn_(IntPtr session, string columnId);
+
+		[DllImport(DllName, EntryPoint = "ColumnManagerReadTableFromZip", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern IntPtr ColumnManagerReadTableFromZip_(IntPtr session, IntPtr file, CxxReadTableSettings settings, string entry, string[] columnsToIgnore, ulong columnsToIgnoreLength);
+
+		[DllImport(DllName, EntryPoint = "ColumnManagerRemoveTable", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		[return: MarshalAs(UnmanagedType.U1)]
+		private static extern bool ColumnManagerRemoveTable_(IntPtr session, string tableId);
+
+		[DllImport(DllName, EntryPoint = "ColumnManagerColumnExists", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		[return: MarshalAs(UnmanagedType.U1)]
+		private static extern bool ColumnManagerColumnExists_(IntPtr session, string columnId);
+
+		[DllImport(DllName, EntryPoint = "ColumnManagerMakeWeakTable", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void ColumnManagerMakeWeakTable_(IntPtr session, IntPtr handle);
+
+		[DllImport(DllName, EntryPoint = "ColumnManagerMakeStrongTable", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern IntPtr ColumnManagerMakeStrongTable_(IntPtr session, string tableId);
+
+		[DllImport(DllName, EntryPoint = "ColumnManagerRemoveWeakTable", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		[return: MarshalAs(UnmanagedType.U1)]
+		private static extern bool ColumnManagerRemoveWeakTable_(IntPtr session, string tableId);
+
+		[DllImport(DllName, EntryPoint = "ColumnManagerCloneTable", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern IntPtr ColumnManagerCloneTable_(IntPtr session, string tableId);
+
+		[DllImport(DllName, EntryPoint = "ColumnManagerCloneColumn", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void ColumnManagerCloneColumn_(IntPtr session, string columnId);
+
+		[DllImport(DllName, EntryPoint = "ColumnManagerSortColumnValues", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void ColumnManagerSortColumnValues_(IntPtr session, string columnId, IntPtr comparer, IntPtr formatter, [MarshalAs(UnmanagedType.U1)] bool background);
+
+		[DllImport(DllName, EntryPoint = "ColumnManagerReindexColumn", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void ColumnManagerReindexColumn_(IntPtr session, string columnId, [MarshalAs(UnmanagedType.U1)] bool background);
+
+		[DllImport(DllName, EntryPoint = "WriteTableSettingsCreate", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern IntPtr WriteTableSettingsCreate_(string tableId, [MarshalAs(UnmanagedType.U1)] bool includeFreeColumns);
+
+		[DllImport(DllName, EntryPoint = "WriteTableSettingsDestroy", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void WriteTableSettingsDestroy_(IntPtr handle);
+
+		[DllImport(DllName, EntryPoint = "WriteTableSettingsIncludeColumn", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void WriteTableSettingsIncludeColumn_(IntPtr handle, string columnId);
+
+		[DllImport(DllName, EntryPoint = "WriteTableSettingsWriteToZip", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void WriteTableSettingsWriteToZip_(IntPtr sessionHandle, IntPtr writeTableSettingsHandle, IntPtr file, string entry);
+
+		[DllImport(DllName, EntryPoint = "ColumnGetRowCount", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern UInt64 ColumnGetRowCount_(IntPtr session, string columnId);
+
+		[DllImport(DllName, EntryPoint = "ColumnGuessMemorySize", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern UInt64 ColumnGuessMemorySize_(IntPtr session, string columnId);
+
+		[DllImport(DllName, EntryPoint = "DataTableGetColumnCount", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern UInt64 DataTableGetColumnCount_(IntPtr table);
+
+		[DllImport(DllName, EntryPoint = "DataTableGuessMemorySize", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern UInt64 DataTableGuessMemorySize_(IntPtr table);
+
+		[DllImport(DllName, EntryPoint = "DataTableGetColumnFromIndex", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		[return: MarshalAs(UnmanagedType.U1)]
+		private static extern bool DataTableGetColumnFromIndex_(IntPtr table, ulong index, StringBuilder sb);
+
+		[DllImport(DllName, EntryPoint = "DataTableIsCorrupt", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		[return: MarshalAs(UnmanagedType.U1)]
+		private static extern bool DataTableIsCorrupt_(IntPtr session, IntPtr table);
+
+		[DllImport(DllName, EntryPoint = "RegisterExternalRowOp", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void RegisterExternalRowOp_(IntPtr session, string operatorType, CxxDataType resultType, IntPtr functionPointer);
+
+		[DllImport(DllName, EntryPoint = "RegisterExternalColumnOp", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void RegisterExternalColumnOp_(IntPtr session, string operatorType, CxxDataType resultType, IntPtr functionPointer);
+
+		[DllImport(DllName, EntryPoint = "RegisterExternalDependentIterativeAggregationOp", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void RegisterExternalDependentIterativeAggregationOp_(IntPtr session, string operatorType, CxxDataType resultType, IntPtr functionPointer, string[] dependencyMethods, CxxDataType[] dependencyResultTypes, int[] dependencyArgIndices, int dependencies);
+
+		[DllImport(DllName, EntryPoint = "RegisterExternalIterativeAggregationOp", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void RegisterExternalIterativeAggregationOp_(IntPtr session, string operatorType, CxxDataType resultType, IntPtr functionPointer);
+
+		[DllImport(DllName, EntryPoint = "RegisterExternalDependentSortedAggregationOp", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void RegisterExternalDependentSortedAggregationOp_(IntPtr session, string operatorType, CxxDataType argumentType, CxxDataType resultType, IntPtr functionPointer, string[] dependencyMethods, CxxDataType[] dependencyResultTypes, int[] dependencyArgIndices, int dependencies);
+
+		[DllImport(DllName, EntryPoint = "RegisterExternalSortedAggregationOp", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void RegisterExternalSortedAggregationOp_(IntPtr session, string operatorType, CxxDataType argumentType, CxxDataType resultType, IntPtr functionPointer);
+
+		[DllImport(DllName, EntryPoint = "RegisterExternalDependentAggregationOp", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void RegisterExternalDependentAggregationOp_(IntPtr session, string operatorType, CxxDataType resultType, IntPtr functionPointer, string[] dependencyMethods, CxxDataType[] dependencyResultTypes, int[] dependencyArgIndices, int dependencies);
+
+		[DllImport(DllName, EntryPoint = "ReaderAvailable", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern UInt64 ReaderAvailable_(IntPtr reader);
+
+		[DllImport(DllName, EntryPoint = "ReaderIsEndOfStream", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		[return: MarshalAs(UnmanagedType.U1)]
+		private static extern bool ReaderIsEndOfStream_(IntPtr reader);
+
+		[DllImport(DllName, EntryPoint = "ReaderReadInt", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void ReaderReadInt_(IntPtr reader, ulong index, [Out] int[] data, [Out] [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.U1)] bool[] validFlags, ulong count);
+
+		[DllImport(DllName, EntryPoint = "ReaderReadBool", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void ReaderReadBool_(IntPtr reader, ulong index, [Out] [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.U1)] bool[] data, [Out] [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.U1)] bool[] validFlags, ulong count);
+
+		[DllImport(DllName, EntryPoint = "ReaderReadDouble", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void ReaderReadDouble_(IntPtr reader, ulong index, [Out] double[] data, [Out] [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.U1)] bool[] validFlags, ulong count);
+
+		[DllImport(DllName, EntryPoint = "ReaderReadDecimal", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void ReaderReadDecimal_(IntPtr reader, ulong index, [Out] DecimalStruct[] data, [Out] [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.U1)] bool[] validFlags, ulong count);
+
+		[DllImport(DllName, EntryPoint = "ReaderReadFloat", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void ReaderReadFloat_(IntPtr reader, ulong index, [Out] float[] data, [Out] [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.U1)] bool[] validFlags, ulong count);
+
+		[DllImport(DllName, EntryPoint = "ReaderReadLong", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void ReaderReadLong_(IntPtr reader, ulong index, [Out] long[] data, [Out] [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.U1)] bool[] validFlags, ulong count);
+
+		[DllImport(DllName, EntryPoint = "ReaderGetStringLengthFrom", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void ReaderGetStringLengthFrom_(IntPtr reader, ulong index, uint[] lengths, [Out] [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.U1)] bool[] validFlags, ulong startRow, ulong count);
+
+		[DllImport(DllName, EntryPoint = "ReaderReadStringFrom", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void ReaderReadStringFrom_(IntPtr reader, ulong index, [In, Out] string[] data, ulong startRow, ulong count);
+
+		[DllImport(DllName, EntryPoint = "ReaderReadStringOffsets", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void ReaderReadStringOffsets_(IntPtr reader, ulong index, [Out] ulong[] offsets, ulong count);
+
+		[DllImport(DllName, EntryPoint = "ReaderReadBlobOffsets", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void ReaderReadBlobOffsets_(IntPtr reader, ulong index, [Out] ulong[] offsets, ulong count);
+
+		[DllImport(DllName, EntryPoint = "ReaderReadStringUtf8FromOffset", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern BytesAndLength ReaderReadStringUtf8FromOffset_(IntPtr reader, ulong index, ulong offset);
+
+		[DllImport(DllName, EntryPoint = "ReaderReadBlobFromOffset", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern BytesAndLength ReaderReadBlobFromOffset_(IntPtr reader, ulong index, ulong offset);
+
+		[DllImport(DllName, EntryPoint = "ReaderReadTimeSpan", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void ReaderReadTimeSpan_(IntPtr reader, ulong index, [Out] long[] data, [Out] [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.U1)] bool[] validFlags, ulong count);
+
+		[DllImport(DllName, EntryPoint = "ReaderReadTime", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void ReaderReadTime_(IntPtr reader, ulong index, [Out] long[] data, [Out] [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.U1)] bool[] validFlags, ulong count);
+
+		[DllImport(DllName, EntryPoint = "ReaderReadDate", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void ReaderReadDate_(IntPtr reader, ulong index, [Out] long[] data, [Out] [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.U1)] bool[] validFlags, ulong count);
+
+		[DllImport(DllName, EntryPoint = "ReaderReadDateTime", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void ReaderReadDateTime_(IntPtr reader, ulong index, [Out] long[] data, [Out] [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.U1)] bool[] validFlags, ulong count);
+
+		[DllImport(DllName, EntryPoint = "ReaderCursorCount", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern UInt64 ReaderCursorCount_(IntPtr reader);
+
+		[DllImport(DllName, EntryPoint = "ReaderAdvance", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void ReaderAdvance_(IntPtr reader, ulong count);
+
+		[DllImport(DllName, EntryPoint = "ReaderGetDataType", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern CxxDataType ReaderGetDataType_(IntPtr reader, ulong index);
+
+		[DllImport(DllName, EntryPoint = "WriterAvailable", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern UInt64 WriterAvailable_(IntPtr writer);
+
+		[DllImport(DllName, EntryPoint = "WriterIsEndOfStream", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		[return: MarshalAs(UnmanagedType.U1)]
+		private static extern bool WriterIsEndOfStream_(IntPtr writer);
+
+		[DllImport(DllName, EntryPoint = "WriterSetEndOfStream", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void WriterSetEndOfStream_(IntPtr writer);
+
+		[DllImport(DllName, EntryPoint = "WriterWriteIntOnlyValid", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void WriterWriteIntOnlyValid_(IntPtr writer, ulong index, int[] data, ulong count);
+
+		[DllImport(DllName, EntryPoint = "WriterWriteInt", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void WriterWriteInt_(IntPtr writer, ulong index, int[] data, [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.U1)] bool[] valid, ulong count);
+
+		[DllImport(DllName, EntryPoint = "WriterWriteBool", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void WriterWriteBool_(IntPtr writer, ulong index, [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.U1)] bool[] data, [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.U1)] bool[] valid, ulong count);
+
+		[DllImport(DllName, EntryPoint = "WriterWriteBoolOnlyValid", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void WriterWriteBoolOnlyValid_(IntPtr writer, ulong index, [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.U1)] bool[] data, ulong count);
+
+		[DllImport(DllName, EntryPoint = "WriterWriteBitVector", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void WriterWriteBitVector_(IntPtr writer, ulong index, uint[] data, ulong count);
+
+		[DllImport(DllName, EntryPoint = "WriterWriteConstantBoolAsBitVector", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void WriterWriteConstantBoolAsBitVector_(IntPtr writer, ulong index, [MarshalAs(UnmanagedType.U1)] bool value, ulong count);
+
+		[DllImport(DllName, EntryPoint = "WriterWriteDouble", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void WriterWriteDouble_(IntPtr writer, ulong index, double[] data, ulong count);
+
+		[DllImport(DllName, EntryPoint = "WriterWriteDecimal", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void WriterWriteDecimal_(IntPtr writer, ulong index, DecimalStruct[] data, [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.U1)] bool[] valid, ulong count);
+
+		[DllImport(DllName, EntryPoint = "WriterWriteDecimalOnlyValid", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void WriterWriteDecimalOnlyValid_(IntPtr writer, ulong index, DecimalStruct[] data, ulong count);
+
+		[DllImport(DllName, EntryPoint = "WriterWriteFloat", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void WriterWriteFloat_(IntPtr writer, ulong index, float[] data, ulong count);
+
+		[DllImport(DllName, EntryPoint = "WriterWriteLong", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void WriterWriteLong_(IntPtr writer, ulong index, long[] data, [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.U1)] bool[] valid, ulong count);
+
+		[DllImport(DllName, EntryPoint = "WriterWriteLongOnlyValid", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void WriterWriteLongOnlyValid_(IntPtr writer, ulong index, long[] data, ulong count);
+
+		[DllImport(DllName, EntryPoint = "WriterWriteString", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void WriterWriteString_(IntPtr writer, ulong index, string[] data, uint[] lengths, ulong count);
+
+		[DllImport(DllName, EntryPoint = "WriterWriteStringOnlyValid", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void WriterWriteStringOnlyValid_(IntPtr writer, ulong index, string[] data, uint[] lengths, ulong count);
+
+		[DllImport(DllName, EntryPoint = "WriterGetStringOffsets", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void WriterGetStringOffsets_(IntPtr writer, ulong index, string[] data, uint[] lengths, [Out] ulong[] dest, ulong count);
+
+		[DllImport(DllName, EntryPoint = "WriterWriteStringOffsets", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void WriterWriteStringOffsets_(IntPtr writer, ulong index, ulong[] offsets, ulong count);
+
+		[DllImport(DllName, EntryPoint = "WriterWriteBinary", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void WriterWriteBinary_(IntPtr writer, ulong index, byte[] data, uint length, ulong offset);
+
+		[DllImport(DllName, EntryPoint = "WriterWriteTime", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void WriterWriteTime_(IntPtr writer, ulong index, long[] data, [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.U1)] bool[] valid, ulong count);
+
+		[DllImport(DllName, EntryPoint = "WriterWriteTimeOnlyValid", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void WriterWriteTimeOnlyValid_(IntPtr writer, ulong index, long[] data, ulong count);
+
+		[DllImport(DllName, EntryPoint = "WriterWriteDate", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void WriterWriteDate_(IntPtr writer, ulong index, long[] data, [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.U1)] bool[] valid, ulong count);
+
+		[DllImport(DllName, EntryPoint = "WriterWriteDateTime", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void WriterWriteDateTime_(IntPtr writer, ulong index, long[] data, [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.U1)] bool[] valid, ulong count);
+
+		[DllImport(DllName, EntryPoint = "WriterWriteTimeSpan", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void WriterWriteTimeSpan_(IntPtr writer, ulong index, long[] data, [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.U1)] bool[] valid, ulong count);
+
+		[DllImport(DllName, EntryPoint = "WriterWriteDateOnlyValid", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void WriterWriteDateOnlyValid_(IntPtr writer, ulong index, long[] data, ulong count);
+
+		[DllImport(DllName, EntryPoint = "WriterWriteDateTimeOnlyValid", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void WriterWriteDateTimeOnlyValid_(IntPtr writer, ulong index, long[] data, ulong count);
+
+		[DllImport(DllName, EntryPoint = "WriterWriteTimeSpanOnlyValid", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void WriterWriteTimeSpanOnlyValid_(IntPtr writer, ulong index, long[] data, ulong count);
+
+		[DllImport(DllName, EntryPoint = "WriterCursorCount", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern UInt64 WriterCursorCount_(IntPtr writer);
+
+		[DllImport(DllName, EntryPoint = "WriterAdvance", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void WriterAdvance_(IntPtr writer, ulong count);
+
+		[DllImport(DllName, EntryPoint = "WriterGetDataType", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern CxxDataType WriterGetDataType_(IntPtr writer, ulong index);
+
+		[DllImport(DllName, EntryPoint = "ImportSbdfImproved", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern IntPtr ImportSbdfImproved_(IntPtr handle, IntPtr fileHandle, IntPtr callbackPtr);
+
+		[DllImport(DllName, EntryPoint = "ImportSbdf", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern IntPtr ImportSbdf_(IntPtr handle, IntPtr fileHandle, IntPtr callbackPtr);
+
+		#endregion Native declarations.
 	}
 }

@@ -5,8 +5,6 @@ using System.Security;
 using System.Security.Permissions;
 using System.Text;
 using System.Collections.Generic;
-using Elteno.Dxp.Data.Cxx.Exceptions;
-using Elteno.Dxp.Data.Cxx.Expressions;
 
 namespace Elteno.Dxp.Data.Cxx.Internal
 {
@@ -742,5 +740,315 @@ namespace Elteno.Dxp.Data.Cxx.Internal
 		/// each created formatter or pair comparer pins its delegate permanently.
 		/// </summary>
 		readonly List<Delegate> delegates = new List<Delegate>();
+
+		#region Native declarations.
+
+		[DllImport(DllName, EntryPoint = "ImportStdf", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern IntPtr ImportStdf_(IntPtr handle, IntPtr fileHandle, StringBuilder sb, ref int errorMessageSize, IntPtr callbackPtr);
+
+		[DllImport(DllName, EntryPoint = "CreateTableBuilder", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern IntPtr CreateTableBuilder_(IntPtr sessionHandle);
+
+		[DllImport(DllName, EntryPoint = "CreateColumnBuilder", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern IntPtr CreateColumnBuilder_(IntPtr tableBuilderHandle, CxxDataType dataType);
+
+		[DllImport(DllName, EntryPoint = "CreateColumnBuilderAllValid", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern IntPtr CreateColumnBuilderAllValid_(IntPtr tableBuilderHandle, CxxDataType dataType);
+
+		[DllImport(DllName, EntryPoint = "GetRowValuesWriter", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern IntPtr GetRowValuesWriter_(IntPtr columnBuilderHandle);
+
+		[DllImport(DllName, EntryPoint = "BuildTable", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern IntPtr BuildTable_(IntPtr tableBuilderHandle, [MarshalAs(UnmanagedType.U1)] bool continueWriting);
+
+		[DllImport(DllName, EntryPoint = "FreeTableBuilder", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void FreeTableBuilder_(IntPtr tableBuilderHandle);
+
+		[DllImport(DllName, EntryPoint = "TableBuilderAddColumn", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void TableBuilderAddColumn_(IntPtr tableBuilderHandle, string columnId);
+
+		[DllImport(DllName, EntryPoint = "CreateFreeColumnModifier", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern IntPtr CreateFreeColumnModifier_(IntPtr sessionHandle, IntPtr table);
+
+		[DllImport(DllName, EntryPoint = "FreeColumnModifierCreateColumnBuilderAllValid", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern IntPtr FreeColumnModifierCreateColumnBuilderAllValid_(IntPtr freeColumnModifierHandle, CxxDataType dataType);
+
+		[DllImport(DllName, EntryPoint = "FreeColumnModifierAddColumn", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		[return: MarshalAs(UnmanagedType.U1)]
+		private static extern bool FreeColumnModifierAddColumn_(IntPtr freeColumnModifierHandle, IntPtr columnBuilderHandle, StringBuilder sb);
+
+		[DllImport(DllName, EntryPoint = "FreeFreeColumnModifier", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void FreeFreeColumnModifier_(IntPtr freeColumnModifierHandle);
+
+		[DllImport(DllName, EntryPoint = "SettingsServiceRemoveSetting", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void SettingsServiceRemoveSetting_(IntPtr session, string setting);
+
+		[DllImport(DllName, EntryPoint = "SettingsServiceSetString", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void SettingsServiceSetString_(IntPtr session, string setting, string value);
+
+		[DllImport(DllName, EntryPoint = "SettingsServiceSetInt", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void SettingsServiceSetInt_(IntPtr session, string setting, int value);
+
+		[DllImport(DllName, EntryPoint = "SettingsServiceSetBool", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void SettingsServiceSetBool_(IntPtr session, string setting, [MarshalAs(UnmanagedType.U1)] bool value);
+
+		[DllImport(DllName, EntryPoint = "SettingsServiceSetDouble", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void SettingsServiceSetDouble_(IntPtr session, string setting, double value);
+
+		[DllImport(DllName, EntryPoint = "SettingsServiceSetFloat", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void SettingsServiceSetFloat_(IntPtr session, string setting, float value);
+
+		[DllImport(DllName, EntryPoint = "SettingsServiceSetLong", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void SettingsServiceSetLong_(IntPtr session, string setting, long value);
+
+		[DllImport(DllName, EntryPoint = "SettingsServiceSetDecimal", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void SettingsServiceSetDecimal_(IntPtr session, string setting, DecimalStruct[] value);
+
+		[DllImport(DllName, EntryPoint = "SettingsServiceSetDate", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void SettingsServiceSetDate_(IntPtr session, string setting, ulong value);
+
+		[DllImport(DllName, EntryPoint = "SettingsServiceSetTime", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void SettingsServiceSetTime_(IntPtr session, string setting, ulong value);
+
+		[DllImport(DllName, EntryPoint = "SettingsServiceSetDateTime", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void SettingsServiceSetDateTime_(IntPtr session, string setting, ulong value);
+
+		[DllImport(DllName, EntryPoint = "SettingsServiceSetTimeSpan", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void SettingsServiceSetTimeSpan_(IntPtr session, string setting, long value);
+
+		[DllImport(DllName, EntryPoint = "FileOpenRead", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern IntPtr FileOpenRead_(string filename);
+
+		[DllImport(DllName, EntryPoint = "FileOpenWrite", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern IntPtr FileOpenWrite_(string filename);
+
+		[DllImport(DllName, EntryPoint = "FileOpenAnonymousPipeReader", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern IntPtr FileOpenAnonymousPipeReader_(SafeHandle handle);
+
+		[DllImport(DllName, EntryPoint = "FileOpenPipe", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern IntPtr FileOpenPipe_(string filename);
+
+		[DllImport(DllName, EntryPoint = "FileClose", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void FileClose_(IntPtr handle);
+
+		[DllImport(DllName, EntryPoint = "FileCancel", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void FileCancel_(IntPtr handle);
+
+		[DllImport(DllName, EntryPoint = "FileIsError", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		[return: MarshalAs(UnmanagedType.U1)]
+		private static extern bool FileIsError_(IntPtr handle);
+
+		[DllImport(DllName, EntryPoint = "FileGetError", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern int FileGetError_(IntPtr handle);
+
+		[DllImport(DllName, EntryPoint = "FileGetPos", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern long FileGetPos_(IntPtr handle);
+
+		[DllImport(DllName, EntryPoint = "ArrayReaderAvailable", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern ulong ArrayReaderAvailable_(IntPtr handle);
+
+		[DllImport(DllName, EntryPoint = "ArrayReaderReadInt", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void ArrayReaderReadInt_(IntPtr handle, [Out] int[] data);
+
+		[DllImport(DllName, EntryPoint = "ArrayReaderReadBool", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void ArrayReaderReadBool_(IntPtr handle, [Out] [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.U1)] bool[] data);
+
+		[DllImport(DllName, EntryPoint = "ArrayReaderReadDouble", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void ArrayReaderReadDouble_(IntPtr handle, [Out] double[] data);
+
+		[DllImport(DllName, EntryPoint = "ArrayReaderReadFloat", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void ArrayReaderReadFloat_(IntPtr handle, [Out] float[] data);
+
+		[DllImport(DllName, EntryPoint = "ArrayReaderReadLong", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void ArrayReaderReadLong_(IntPtr handle, [Out] long[] data);
+
+		[DllImport(DllName, EntryPoint = "ArrayReaderReadDecimal", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void ArrayReaderReadDecimal_(IntPtr handle, [Out] DecimalStruct[] decimalStructArray);
+
+		[DllImport(DllName, EntryPoint = "ArrayReaderGetStringLength", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void ArrayReaderGetStringLength_(IntPtr handle, uint[] lengths);
+
+		[DllImport(DllName, EntryPoint = "ArrayReaderReadString", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void ArrayReaderReadString_(IntPtr handle, [In, Out] string[] data);
+
+		[DllImport(DllName, EntryPoint = "ArrayReaderGetBinaryDataLength", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern uint ArrayReaderGetBinaryDataLength_(IntPtr handle, uint row);
+
+		[DllImport(DllName, EntryPoint = "ArrayReaderReadBinaryData", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void ArrayReaderReadBinaryData_(IntPtr handle, byte[] data, uint row);
+
+		[DllImport(DllName, EntryPoint = "ArrayReaderReadTimeSpan", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void ArrayReaderReadTimeSpan_(IntPtr handle, [Out] long[] longs);
+
+		[DllImport(DllName, EntryPoint = "ArrayReaderReadTime", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void ArrayReaderReadTime_(IntPtr handle, [Out] long[] longs);
+
+		[DllImport(DllName, EntryPoint = "ArrayReaderReadDate", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void ArrayReaderReadDate_(IntPtr handle, [Out] long[] longs);
+
+		[DllImport(DllName, EntryPoint = "ArrayReaderReadDateTime", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void ArrayReaderReadDateTime_(IntPtr handle, [Out] long[] longs);
+
+		[DllImport(DllName, EntryPoint = "CursorMetaDataBuilderSetPropertiesCallback", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void CursorMetaDataBuilderSetPropertiesCallback_(IntPtr builder, IntPtr ptr);
+
+		[DllImport(DllName, EntryPoint = "CursorMetaDataBuilderSetComparer", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void CursorMetaDataBuilderSetComparer_(IntPtr builder, IntPtr comparer);
+
+		[DllImport(DllName, EntryPoint = "CursorMetaDataBuilderSetFormatter", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void CursorMetaDataBuilderSetFormatter_(IntPtr builder, IntPtr formatter);
+
+		[DllImport(DllName, EntryPoint = "SessionCreateFormatter", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern IntPtr SessionCreateFormatter_(IntPtr ptr, CxxDataType dataType, string invalidValue);
+
+		[DllImport(DllName, EntryPoint = "SessionCreateCultureAwareStringComparer", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern IntPtr SessionCreateCultureAwareStringComparer_(string localeName, [MarshalAs(UnmanagedType.U1)] bool ignoreCase);
+
+		[DllImport(DllName, EntryPoint = "SessionCreateNaturalStringComparer", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern IntPtr SessionCreateNaturalStringComparer_(string localeName);
+
+		[DllImport(DllName, EntryPoint = "SessionCreateInlineComparer", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern IntPtr SessionCreateInlineComparer_(CxxDataType dataType);
+
+		[DllImport(DllName, EntryPoint = "SessionCreatePairComparerCallback", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern IntPtr SessionCreatePairComparerCallback_(IntPtr ptr, CxxDataType dataType);
+
+		[DllImport(DllName, EntryPoint = "ReleaseComparerRef", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void ReleaseComparerRef_(IntPtr comparer);
+
+		[DllImport(DllName, EntryPoint = "ReleaseFormatterRef", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void ReleaseFormatterRef_(IntPtr formatter);
+
+		[DllImport(DllName, EntryPoint = "CreateStringFormatter", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern IntPtr CreateStringFormatter_([MarshalAs(UnmanagedType.U1)] bool truncate, string invalidValue);
+
+		[DllImport(DllName, EntryPoint = "CreateNumericFormatter", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern IntPtr CreateNumericFormatter_(CxxDataType dataType, string negativeSign, int negativePattern, int[] groupSizes, int groupSizesLength, string groupSeparator, string decimalSeparator, int decimalDigits, string invalidValue);
+
+		[DllImport(DllName, EntryPoint = "FormatterFormatInt", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern BytesAndLength FormatterFormatInt_(IntPtr formatterHandle, int value);
+
+		[DllImport(DllName, EntryPoint = "FormatterFormatLong", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern BytesAndLength FormatterFormatLong_(IntPtr formatterHandle, long value);
+
+		[DllImport(DllName, EntryPoint = "FormatterFormatDouble", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern BytesAndLength FormatterFormatDouble_(IntPtr formatterHandle, double value);
+
+		[DllImport(DllName, EntryPoint = "FormatterFormatFloat", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern BytesAndLength FormatterFormatFloat_(IntPtr formatterHandle, float value);
+
+		[DllImport(DllName, EntryPoint = "SessionCreateCustomOrderComparerInt", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern IntPtr SessionCreateCustomOrderComparerInt_(int[] values, int[] keys, ulong count, [MarshalAs(UnmanagedType.U1)] bool isOperatorDefined);
+
+		[DllImport(DllName, EntryPoint = "SessionCreateCustomOrderComparerBool", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern IntPtr SessionCreateCustomOrderComparerBool_(int[] values, [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.U1)] bool[] keys, ulong count, [MarshalAs(UnmanagedType.U1)] bool isOperatorDefined);
+
+		[DllImport(DllName, EntryPoint = "SessionCreateCustomOrderComparerDouble", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern IntPtr SessionCreateCustomOrderComparerDouble_(int[] values, double[] keys, ulong count, [MarshalAs(UnmanagedType.U1)] bool isOperatorDefined);
+
+		[DllImport(DllName, EntryPoint = "SessionCreateCustomOrderComparerDecimal", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern IntPtr SessionCreateCustomOrderComparerDecimal_(int[] values, DecimalStruct[] keys, ulong count, [MarshalAs(UnmanagedType.U1)] bool isOperatorDefined);
+
+		[DllImport(DllName, EntryPoint = "SessionCreateCustomOrderComparerFloat", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern IntPtr SessionCreateCustomOrderComparerFloat_(int[] values, float[] keys, ulong count, [MarshalAs(UnmanagedType.U1)] bool isOperatorDefined);
+
+		[DllImport(DllName, EntryPoint = "SessionCreateCustomOrderComparerLong", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern IntPtr SessionCreateCustomOrderComparerLong_(int[] values, long[] keys, ulong count, [MarshalAs(UnmanagedType.U1)] bool isOperatorDefined);
+
+		[DllImport(DllName, EntryPoint = "SessionCreateCustomOrderComparerString", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern IntPtr SessionCreateCustomOrderComparerString_(int[] values, string[] keys, uint[] lengths, ulong count, [MarshalAs(UnmanagedType.U1)] bool isOperatorDefined);
+
+		[DllImport(DllName, EntryPoint = "AddToBinaryCustomOrderComparer", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void AddToBinaryCustomOrderComparer_(IntPtr comparer, byte[] key, uint length);
+
+		[DllImport(DllName, EntryPoint = "SessionCreateBinaryCustomOrderComparer", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern IntPtr SessionCreateBinaryCustomOrderComparer_();
+
+		[DllImport(DllName, EntryPoint = "SessionCreateCustomOrderComparerTime", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern IntPtr SessionCreateCustomOrderComparerTime_(int[] values, long[] keys, ulong count, [MarshalAs(UnmanagedType.U1)] bool isOperatorDefined);
+
+		[DllImport(DllName, EntryPoint = "SessionCreateCustomOrderComparerDate", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern IntPtr SessionCreateCustomOrderComparerDate_(int[] values, long[] keys, ulong count, [MarshalAs(UnmanagedType.U1)] bool isOperatorDefined);
+
+		[DllImport(DllName, EntryPoint = "SessionCreateCustomOrderComparerDateTime", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern IntPtr SessionCreateCustomOrderComparerDateTime_(int[] values, long[] keys, ulong count, [MarshalAs(UnmanagedType.U1)] bool isOperatorDefined);
+
+		[DllImport(DllName, EntryPoint = "SessionCreateCustomOrderComparerTimeSpan", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern IntPtr SessionCreateCustomOrderComparerTimeSpan_(int[] values, long[] keys, ulong count, [MarshalAs(UnmanagedType.U1)] bool isOperatorDefined);
+
+		[DllImport(DllName, EntryPoint = "SessionSetDefaultMetaData", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void SessionSetDefaultMetaData_(IntPtr session, CxxDataType dataType, IntPtr defaultFormatter, IntPtr defaultComparer, IntPtr defaultProperties);
+
+		[DllImport(DllName, EntryPoint = "ComparerGetCustomOrderComparerItemsCount", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern ulong ComparerGetCustomOrderComparerItemsCount_(IntPtr comparer);
+
+		[DllImport(DllName, EntryPoint = "ComparerGetCustomOrderComparerItems", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void ComparerGetCustomOrderComparerItems_(IntPtr comparer, IntPtr exporter);
+
+		[DllImport(DllName, EntryPoint = "ComparerCompareBoolean", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern int ComparerCompareBoolean_(IntPtr comparer, [MarshalAs(UnmanagedType.U1)] bool x, [MarshalAs(UnmanagedType.U1)] bool y);
+
+		[DllImport(DllName, EntryPoint = "ComparerCompareString", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern int ComparerCompareString_(IntPtr comparer, string x, string y, int xLen, int yLen);
+
+		[DllImport(DllName, EntryPoint = "ComparerCompareInteger", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern int ComparerCompareInteger_(IntPtr comparer, int x, int y);
+
+		[DllImport(DllName, EntryPoint = "ComparerCompareLongInteger", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern int ComparerCompareLongInteger_(IntPtr comparer, long x, long y);
+
+		[DllImport(DllName, EntryPoint = "ComparerCompareSingleReal", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern int ComparerCompareSingleReal_(IntPtr comparer, float x, float y);
+
+		[DllImport(DllName, EntryPoint = "ComparerCompareReal", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern int ComparerCompareReal_(IntPtr comparer, double x, double y);
+
+		[DllImport(DllName, EntryPoint = "ComparerCompareCurrency", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern int ComparerCompareCurrency_(IntPtr comparer, DecimalStruct[] x, DecimalStruct[] y);
+
+		[DllImport(DllName, EntryPoint = "ComparerCompareDate", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern int ComparerCompareDate_(IntPtr comparer, long x, long y);
+
+		[DllImport(DllName, EntryPoint = "ComparerCompareTime", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern int ComparerCompareTime_(IntPtr comparer, long x, long y);
+
+		[DllImport(DllName, EntryPoint = "ComparerCompareDateTime", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern int ComparerCompareDateTime_(IntPtr comparer, long x, long y);
+
+		[DllImport(DllName, EntryPoint = "ComparerCompareTimeSpan", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern int ComparerCompareTimeSpan_(IntPtr comparer, long x, long y);
+
+		[DllImport(DllName, EntryPoint = "ComparerCompareBinary", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern int ComparerCompareBinary_(IntPtr comparer, byte[] x, byte[] y, int xlen, int ylen);
+
+		[DllImport(DllName, EntryPoint = "PerformanceCounterGetCount", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern int PerformanceCounterGetCount_();
+
+		[DllImport(DllName, EntryPoint = "PerformanceCounterGetKey", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern IntPtr PerformanceCounterGetKey_(int index);
+
+		[DllImport(DllName, EntryPoint = "PerformanceCounterGetDescription", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern IntPtr PerformanceCounterGetDescription_(int index);
+
+		[DllImport(DllName, EntryPoint = "PerformanceCounterGetValues", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void PerformanceCounterGetValues_([Out] long[] values);
+
+		[DllImport(DllName, EntryPoint = "ProjectionCreate", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern IntPtr ProjectionCreate_(string definition);
+
+		[DllImport(DllName, EntryPoint = "ProjectionFree", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void ProjectionFree_(IntPtr projection);
+
+		[DllImport(DllName, EntryPoint = "ProjectionProject", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		[return: MarshalAs(UnmanagedType.U1)]
+		private static extern bool ProjectionProject_(IntPtr fromProjection, IntPtr toProjection, [Out] double[] x, [Out] double[] y, [Out] double[] z, ulong count);
+
+		[DllImport(DllName, EntryPoint = "CreateInExpression", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern IntPtr CreateInExpression_([MarshalAs(UnmanagedType.U1)] bool isIn, IntPtr lhs, IntPtr[] rhs, ulong rhsLength, string metaDataId);
+
+		[DllImport(DllName, EntryPoint = "CreateTupleInExpression", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern IntPtr CreateTupleInExpression_([MarshalAs(UnmanagedType.U1)] bool isIn, IntPtr[] lhs, ulong columnCount, IntPtr[,] rhs, ulong tupleCount, string metaDataId);
+
+		#endregion Native declarations.
 	}
 }

@@ -4,7 +4,6 @@ using System.Runtime.CompilerServices;
 using System.Security.Principal;
 
 using Elteno.Dxp.Data.Cxx.Diagnostics;
-using Elteno.Dxp.Data.Formats.Stdf.Cxx;
 
 namespace Elteno.Dxp.Data.Cxx.Internal
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.InteropServices;
-using Elteno.Dxp.Data.Formats.Stdf.Internal;
 using System.Linq;
 using System.Text;
 using System.Threading;
@@ -9,6 +8,27 @@ namespace Elteno.Dxp.Data.Cxx.Internal
 {
 	internal sealed partial class NativeMethods
 	{
+		/// <summary>
+		/// The native data engine library that the declarations below are bound to.
+		/// </summary>
+		private const string DllName = "EltenoDataEngine64.dll";
+
+		/// <summary>
+		/// Number of characters in a GUID string such as a table or column id
+		/// (xxxxxxxx-xxxx-xxxx-xxxx-xxxxxxxxxxxx).
+		/// </summary>
+		private const int GuidStringLen = 36;
+
+		/// <summary>
+		/// Decodes the UTF-8 strings that the engine returns.
+		/// </summary>
+		private static readonly UTF8Encoding utf8EncodingWithoutBom;
+
+		/// <summary>
+		/// The single shared instance.
+		/// </summary>
+		public static readonly NativeMethods Instance;
+
 		#region Session.
 
 		static NativeMethods()
@@ -126,12 +146,12 @@ namespace Elteno.Dxp.Data.Cxx.Internal
 
 		public long GetMaxProcessMemorySize(SessionHandle session)
 		{
-			return Helper.SafeExecute(() => GetMaxProcessMemorySize(session.Pointer));
+			return Helper.SafeExecute(() => GetMaxProcessMemorySize_(session.Pointer));
 		}
 
 		public void SetMaxProcessMemorySize(SessionHandle session, long size)
 		{
-			Helper.SafeExecute(() => SetMaxProcessMemorySize(session.Pointer, size));
+			Helper.SafeExecute(() => SetMaxProcessMemorySize_(session.Pointer, size));
 		}
 
 		/// <summary>
@@ -654,7 +674,7 @@ namespace Elteno.Dxp.Data.Cxx.Internal
 		{
 			// Both args and overExpressions must be non-null. Pass empty arrays when there are
 			// none.
-			return Helper.SafeExecute(() => CreateFunctionCall_(name, args, (ulong)args.Length, resultType, metaDataId, overExpressions, (ulong)overExpressions.Length, cache, distinct, disableOverOptimizations));
+			return Helper.SafeExecute(() => CreateFunctionCall_(name, args, (ulong)args.Length, resultType, metaDataId?.LowLevelRepresentation, overExpressions, (ulong)overExpressions.Length, cache, distinct, disableOverOptimizations));
 		}
 
 		public IntPtr CreateScalarSubQuery(IntPtr select)
@@ -667,12 +687,6 @@ namespace Elteno.Dxp.Data.Cxx.Internal
 			return Helper.SafeExecute(() => CreateSubQuery_(select));
 		}
 
-		public IntPtr CreateInExpression(bool isIn, IntPtr lhs, IntPtr[] rhs, CxxMetaDataId metaDataId)
-		{
-			// The number of right-hand values comes from rhs.Length.
-			return Helper.SafeExecute(() => CreateInExpression_(isIn, lhs, rhs, (ulong)rhs.Length, metaDataId));
-		}
-
 		public IntPtr CreateTupleInExpression(bool isIn, IntPtr[] lhs, IntPtr[,] rhs, CxxMetaDataId metaDataId)
 		{
 			// The first dimension is the tuple count and the second the number of columns per
@@ -681,12 +695,12 @@ namespace Elteno.Dxp.Data.Cxx.Internal
 			var tupleCount = rhs.GetLength(0);
 			var columnCount = rhs.GetLength(1);
 
-			return Helper.SafeExecute(() => CreateTupleInExpression_(isIn, lhs, (ulong)lhs.Length, rhs, (ulong)tupleCount, (ulong)columnCount, metaDataId));
+			return Helper.SafeExecute(() => CreateTupleInExpression_(isIn, lhs, (ulong)columnCount, rhs, (ulong)tupleCount, metaDataId?.LowLevelRepresentation));
 		}
 
 		public IntPtr CreateTupleInExpression(bool isIn, IntPtr[] lhs, IntPtr rhs, CxxMetaDataId metaDataId)
 		{
-			return Helper.SafeExecute(() => CreateTupleInExpressionWithSubQuery_(isIn, lhs, (ulong)lhs.Length, rhs, metaDataId));
+			return Helper.SafeExecute(() => CreateTupleInExpressionWithSubQuery_(isIn, lhs, (ulong)lhs.Length, rhs, metaDataId?.LowLevelRepresentation));
 		}
 
 		public IntPtr ParseColumnExpression(string lowLevelExpression)
@@ -776,5 +790,314 @@ namespace Elteno.Dxp.Data.Cxx.Internal
 			// delegates.
 			return Helper.SafeExecute(() => LogManagerSetLogger_(implPtr, implWidePtr));
 		}
+
+		#region Native declarations.
+
+		[DllImport(DllName, EntryPoint = "SessionGlobalShutdown", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void SessionGlobalShutdown_();
+
+		[DllImport(DllName, EntryPoint = "ColumnManagerGenerateSystemTable", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern IntPtr ColumnManagerGenerateSystemTable_(IntPtr session);
+
+		[DllImport(DllName, EntryPoint = "ReaderEnableSeek", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void ReaderEnableSeek_(IntPtr reader);
+
+		[DllImport(DllName, EntryPoint = "ReaderSeek", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern ulong ReaderSeek_(IntPtr reader, ulong index);
+
+		[DllImport(DllName, EntryPoint = "StartSession", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern IntPtr StartSession_(string tempDirectory, string dumpFileDirectory, [MarshalAs(UnmanagedType.U1)] bool createDumpFileOnException);
+
+		[DllImport(DllName, EntryPoint = "EndSession", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void EndSession_(IntPtr handle);
+
+		[DllImport(DllName, EntryPoint = "SessionDataStorageTrim", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		[return: MarshalAs(UnmanagedType.U1)]
+		private static extern bool SessionDataStorageTrim_(int ticksToWait);
+
+		[DllImport(DllName, EntryPoint = "SessionIsPagerDiskFull", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		[return: MarshalAs(UnmanagedType.U1)]
+		private static extern bool SessionIsPagerDiskFull_();
+
+		[DllImport(DllName, EntryPoint = "SessionTryCompactPageFile", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void SessionTryCompactPageFile_(IntPtr handle);
+
+		[DllImport(DllName, EntryPoint = "DumpAllocatorDebugData", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void DumpAllocatorDebugData_(string filepath);
+
+		[DllImport(DllName, EntryPoint = "DumpStorageDebugData", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void DumpStorageDebugData_(IntPtr handle, string filepath);
+
+		[DllImport(DllName, EntryPoint = "EnableAssertCatching", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void EnableAssertCatching_([MarshalAs(UnmanagedType.U1)] bool install);
+
+		[DllImport(DllName, EntryPoint = "GetMinFreeMemoryPercentage", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern double GetMinFreeMemoryPercentage_(IntPtr session);
+
+		[DllImport(DllName, EntryPoint = "SetMinFreeMemoryPercentage", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void SetMinFreeMemoryPercentage_(IntPtr session, double percentage);
+
+		[DllImport(DllName, EntryPoint = "GetGlobalMemoryStatus", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void GetGlobalMemoryStatus_(out ulong totalPhys, out ulong availPhys);
+
+		[DllImport(DllName, EntryPoint = "GetMemoryStatus", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void GetMemoryStatus_(out ulong totalPhys, out ulong availPhys);
+
+		[DllImport(DllName, EntryPoint = "GetSystemCpuUsage", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern double GetSystemCpuUsage_();
+
+		[DllImport(DllName, EntryPoint = "EnableSystemCpuPolling", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void EnableSystemCpuPolling_();
+
+		[DllImport(DllName, EntryPoint = "GetQueryCacheMemoryUsage", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern ulong GetQueryCacheMemoryUsage_(IntPtr session);
+
+		[DllImport(DllName, EntryPoint = "GetQueryCacheMemoryUsageLimit", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern ulong GetQueryCacheMemoryUsageLimit_(IntPtr session);
+
+		[DllImport(DllName, EntryPoint = "SetQueryCacheMemoryUsageLimit", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void SetQueryCacheMemoryUsageLimit_(IntPtr session, ulong limit);
+
+		[DllImport(DllName, EntryPoint = "GetQueryCacheExecutionTimeLimit", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern double GetQueryCacheExecutionTimeLimit_(IntPtr session);
+
+		[DllImport(DllName, EntryPoint = "SetQueryCacheExecutionTimeLimit", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void SetQueryCacheExecutionTimeLimit_(IntPtr session, double limit);
+
+		[DllImport(DllName, EntryPoint = "QueryCacheGetNormalSafeTime", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern uint QueryCacheGetNormalSafeTime_(IntPtr session);
+
+		[DllImport(DllName, EntryPoint = "QueryCacheSetNormalSafeTime", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void QueryCacheSetNormalSafeTime_(IntPtr session, uint safeSeconds);
+
+		[DllImport(DllName, EntryPoint = "QueryCacheGetCriticalSafeTime", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern uint QueryCacheGetCriticalSafeTime_(IntPtr session);
+
+		[DllImport(DllName, EntryPoint = "QueryCacheSetCriticalSafeTime", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void QueryCacheSetCriticalSafeTime_(IntPtr session, uint safeSeconds);
+
+		[DllImport(DllName, EntryPoint = "QueryCacheSetMaxAgeTime", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void QueryCacheSetMaxAgeTime_(IntPtr session, int maxMinutes);
+
+		[DllImport(DllName, EntryPoint = "QueryCacheGetScoreLimit", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern double QueryCacheGetScoreLimit_(IntPtr session);
+
+		[DllImport(DllName, EntryPoint = "QueryCacheSetScoreLimit", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void QueryCacheSetScoreLimit_(IntPtr session, double scoreLimit);
+
+		[DllImport(DllName, EntryPoint = "QueryCacheInfoCreate", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern IntPtr QueryCacheInfoCreate_(IntPtr session);
+
+		[DllImport(DllName, EntryPoint = "QueryCacheInfoFree", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void QueryCacheInfoFree_(IntPtr cacheInfo);
+
+		[DllImport(DllName, EntryPoint = "QueryCacheGetMemoryUsage", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern IntPtr QueryCacheGetMemoryUsage_(IntPtr cacheInfo);
+
+		[DllImport(DllName, EntryPoint = "QueryCacheGetExecutionTime", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern IntPtr QueryCacheGetExecutionTime_(IntPtr cacheInfo);
+
+		[DllImport(DllName, EntryPoint = "QueryCacheGetLastAccessed", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern IntPtr QueryCacheGetLastAccessed_(IntPtr cacheInfo);
+
+		[DllImport(DllName, EntryPoint = "QueryCacheGetTimesAccessed", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern IntPtr QueryCacheGetTimesAccessed_(IntPtr cacheInfo);
+
+		[DllImport(DllName, EntryPoint = "QueryCacheGetExecutionPlan", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern IntPtr QueryCacheGetExecutionPlan_(IntPtr cacheInfo);
+
+		[DllImport(DllName, EntryPoint = "QueryCacheGenerateTable", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern IntPtr QueryCacheGenerateTable_(IntPtr session);
+
+		[DllImport(DllName, EntryPoint = "HasDataMethod", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		[return: MarshalAs(UnmanagedType.U1)]
+		private static extern bool HasDataMethod_(IntPtr session, string methodName, CxxDataType resultType);
+
+		[DllImport(DllName, EntryPoint = "IsExternalMethod", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		[return: MarshalAs(UnmanagedType.U1)]
+		private static extern bool IsExternalMethod_(IntPtr session, string queryOperatorName, CxxDataType resultType);
+
+		[DllImport(DllName, EntryPoint = "DataTableWriteBlockInfo", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void DataTableWriteBlockInfo_(IntPtr session, IntPtr tableHandle, string filePath);
+
+		[DllImport(DllName, EntryPoint = "DataTableGetId", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void DataTableGetId_(IntPtr table, StringBuilder sb, ref int bufferSize);
+
+		[DllImport(DllName, EntryPoint = "QueryExecutorGetInfoCodes", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern CxxQueryExecutionInfoCodes QueryExecutorGetInfoCodes_(IntPtr queryExecutor);
+
+		[DllImport(DllName, EntryPoint = "QueryExecutorGetErrorCodes", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern CxxQueryExecutionErrorCodes QueryExecutorGetErrorCodes_(IntPtr queryExecutor);
+
+		[DllImport(DllName, EntryPoint = "QueryExecutorGetTotalExecutionTime", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern double QueryExecutorGetTotalExecutionTime_(IntPtr queryExecutor);
+
+		[DllImport(DllName, EntryPoint = "QueryExecutorGetOverheadTime", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern double QueryExecutorGetOverheadTime_(IntPtr queryExecutor);
+
+		[DllImport(DllName, EntryPoint = "QueryExecutorSetExecutionTimeQuota", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void QueryExecutorSetExecutionTimeQuota_(IntPtr handle, double ms);
+
+		[DllImport(DllName, EntryPoint = "QueryExecutorFree", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void QueryExecutorFree_(IntPtr queryExecutor);
+
+		[DllImport(DllName, EntryPoint = "QueryExecutorCreateForImport", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern IntPtr QueryExecutorCreateForImport_(IntPtr session, string expression, [MarshalAs(UnmanagedType.U1)] bool createDot, [MarshalAs(UnmanagedType.U1)] bool reserved, IntPtr metaData, [MarshalAs(UnmanagedType.U1)] bool doConstantPropagation);
+
+		[DllImport(DllName, EntryPoint = "QueryExecutorCreate", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern IntPtr QueryExecutorCreate_(IntPtr session, string expression, [MarshalAs(UnmanagedType.U1)] bool createDot, [MarshalAs(UnmanagedType.U1)] bool reserved, IntPtr metaData, [MarshalAs(UnmanagedType.U1)] bool doConstantPropagation);
+
+		[DllImport(DllName, EntryPoint = "QueryExecutorCreateForImportNoParse", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern IntPtr QueryExecutorCreateForImportNoParse_(IntPtr session, IntPtr expression, [MarshalAs(UnmanagedType.U1)] bool createDot, [MarshalAs(UnmanagedType.U1)] bool reserved, IntPtr metaData, [MarshalAs(UnmanagedType.U1)] bool doConstantPropagation);
+
+		[DllImport(DllName, EntryPoint = "QueryExecutorCreateNoParse", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern IntPtr QueryExecutorCreateNoParse_(IntPtr session, IntPtr expression, [MarshalAs(UnmanagedType.U1)] bool createDot, [MarshalAs(UnmanagedType.U1)] bool reserved, IntPtr metaData, [MarshalAs(UnmanagedType.U1)] bool doConstantPropagation);
+
+		[DllImport(DllName, EntryPoint = "QueryExecutorCreateForRandomAccess", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern IntPtr QueryExecutorCreateForRandomAccess_(IntPtr session, string columnId, int rowIndex);
+
+		[DllImport(DllName, EntryPoint = "QueryExecutorExecute", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern CxxQueryExecutionStatus QueryExecutorExecute_(IntPtr queryExecutor);
+
+		[DllImport(DllName, EntryPoint = "QueryExecutorCreateView", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern CxxQueryExecutionStatus QueryExecutorCreateView_(IntPtr queryExecutor);
+
+		[DllImport(DllName, EntryPoint = "QueryExecutorGetMaterializedTable", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern IntPtr QueryExecutorGetMaterializedTable_(IntPtr queryExecutor);
+
+		[DllImport(DllName, EntryPoint = "QueryExecutorCreateReader", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern IntPtr QueryExecutorCreateReader_(IntPtr queryExecutor);
+
+		[DllImport(DllName, EntryPoint = "QueryExecutorCancel", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void QueryExecutorCancel_(IntPtr queryExecutor);
+
+		[DllImport(DllName, EntryPoint = "QueryExecutorSetLocale", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void QueryExecutorSetLocale_(IntPtr queryExecutor, string localeName);
+
+		[DllImport(DllName, EntryPoint = "QueryExecutorGetPlannerStepsCount", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern ulong QueryExecutorGetPlannerStepsCount_(IntPtr queryExecutor);
+
+		[DllImport(DllName, EntryPoint = "QueryExecutorGetPlannerStringLengths", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void QueryExecutorGetPlannerStringLengths_(IntPtr queryExecutor, uint[] stringLengths);
+
+		[DllImport(DllName, EntryPoint = "QueryExecutorGetPlannerSteps", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void QueryExecutorGetPlannerSteps_(IntPtr queryExecutor, [In, Out] string[] dots);
+
+		[DllImport(DllName, EntryPoint = "QueryExecutorGetTimingDot", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void QueryExecutorGetTimingDot_(IntPtr handle, StringBuilder sb, ref int size);
+
+		[DllImport(DllName, EntryPoint = "SelectStatementFree", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void SelectStatementFree_(IntPtr select);
+
+		[DllImport(DllName, EntryPoint = "CreateSelectStatement", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern IntPtr CreateSelectStatement_(IntPtr[] selectExpressions, string[] selectAliases, ulong selectExpressionsLength, CxxAggregationMode aggregationMode, [MarshalAs(UnmanagedType.U1)] bool distinct, [MarshalAs(UnmanagedType.U1)] bool cached, int topLimit, IntPtr fromTable, IntPtr whereExpression, IntPtr[] groupByExpressions, ulong groupByExpressionsLength, IntPtr[] orderByExpressions, [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.U1)] bool[] orderByAscending, ulong orderByExpressionsLength, [MarshalAs(UnmanagedType.U1)] bool materialize, [MarshalAs(UnmanagedType.U1)] bool containsOverExpression, string[] uniqueMethodNames, uint uniqueMethodNamesLength);
+
+		[DllImport(DllName, EntryPoint = "CreateColumnReference", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern IntPtr CreateColumnReference_(string columnId, CxxDataType dataType, string metaDataId);
+
+		[DllImport(DllName, EntryPoint = "CreateTableReference", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern IntPtr CreateTableReference_(string tableId);
+
+		[DllImport(DllName, EntryPoint = "CreateUnpivotTableDefinition", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern IntPtr CreateUnpivotTableDefinition_(IntPtr table, IntPtr[] configurations, ulong configurationsLength);
+
+		[DllImport(DllName, EntryPoint = "CreateUnpivotConfiguration", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern IntPtr CreateUnpivotConfiguration_(IntPtr valueColumn, IntPtr pivotColumn, IntPtr[] columns, string[] aliases, ulong columnsLength);
+
+		[DllImport(DllName, EntryPoint = "CreateInvalidConstant", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern IntPtr CreateInvalidConstant_(CxxDataType dataType);
+
+		[DllImport(DllName, EntryPoint = "CreateValidIntConstant", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern IntPtr CreateValidIntConstant_(int value);
+
+		[DllImport(DllName, EntryPoint = "CreateValidLongConstant", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern IntPtr CreateValidLongConstant_(long value);
+
+		[DllImport(DllName, EntryPoint = "CreateValidFloatConstant", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern IntPtr CreateValidFloatConstant_(float value);
+
+		[DllImport(DllName, EntryPoint = "CreateValidDoubleConstant", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern IntPtr CreateValidDoubleConstant_(double value);
+
+		[DllImport(DllName, EntryPoint = "CreateValidBoolConstant", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern IntPtr CreateValidBoolConstant_([MarshalAs(UnmanagedType.U1)] bool value);
+
+		[DllImport(DllName, EntryPoint = "CreateValidDateTimeConstant", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern IntPtr CreateValidDateTimeConstant_(long value);
+
+		[DllImport(DllName, EntryPoint = "CreateValidTimeConstant", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern IntPtr CreateValidTimeConstant_(long value);
+
+		[DllImport(DllName, EntryPoint = "CreateValidDateConstant", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern IntPtr CreateValidDateConstant_(long value);
+
+		[DllImport(DllName, EntryPoint = "CreateValidTimeSpanConstant", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern IntPtr CreateValidTimeSpanConstant_(long value);
+
+		[DllImport(DllName, EntryPoint = "CreateValidDecimalConstant", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern IntPtr CreateValidDecimalConstant_(ref DecimalStruct dec);
+
+		[DllImport(DllName, EntryPoint = "CreateValidStringConstant", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern IntPtr CreateValidStringConstant_(string value);
+
+		[DllImport(DllName, EntryPoint = "CreateValidBinaryConstant", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern IntPtr CreateValidBinaryConstant_(byte[] data, uint dataLength);
+
+		[DllImport(DllName, EntryPoint = "CreateHierarchyReference", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern IntPtr CreateHierarchyReference_(IntPtr[] columns, ulong columnsLength);
+
+		[DllImport(DllName, EntryPoint = "CreateFunctionCall", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern IntPtr CreateFunctionCall_(string name, IntPtr[] args, ulong argsLength, CxxDataType resultType, string metaDataId, IntPtr[] overExpressions, ulong overExpressionsLength, [MarshalAs(UnmanagedType.U1)] bool cache, [MarshalAs(UnmanagedType.U1)] bool distinct, [MarshalAs(UnmanagedType.U1)] bool disableOverOptimizations);
+
+		[DllImport(DllName, EntryPoint = "CreateScalarSubQuery", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern IntPtr CreateScalarSubQuery_(IntPtr select);
+
+		[DllImport(DllName, EntryPoint = "CreateSubQuery", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern IntPtr CreateSubQuery_(IntPtr select);
+
+		[DllImport(DllName, EntryPoint = "CreateTupleInExpressionWithSubQuery", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern IntPtr CreateTupleInExpressionWithSubQuery_([MarshalAs(UnmanagedType.U1)] bool isIn, IntPtr[] lhs, ulong lhsLength, IntPtr rhs, string metaDataId);
+
+		[DllImport(DllName, EntryPoint = "CreateColumnExpressionFromString", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern IntPtr CreateColumnExpressionFromString_(string lowLevelExpression);
+
+		[DllImport(DllName, EntryPoint = "CreateJoin", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern IntPtr CreateJoin_(IntPtr left, IntPtr right, CxxJoinType type, IntPtr condition);
+
+		[DllImport(DllName, EntryPoint = "CreateUnion", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern IntPtr CreateUnion_(IntPtr left, IntPtr right, [MarshalAs(UnmanagedType.U1)] bool isUnionAll, IntPtr[] leftConditions, IntPtr[] rightConditions, string[] aliases, ulong leftConditionsLength);
+
+		[DllImport(DllName, EntryPoint = "CreateInlineTable", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern IntPtr CreateInlineTable_(IntPtr[,] values, string[] columnAliases, ulong columnCount, ulong rowCount);
+
+		[DllImport(DllName, EntryPoint = "MetaDataCallbacksBuilderCreate", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern IntPtr MetaDataCallbacksBuilderCreate_();
+
+		[DllImport(DllName, EntryPoint = "MetaDataCallbacksBuilderFree", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void MetaDataCallbacksBuilderFree_(IntPtr builder);
+
+		[DllImport(DllName, EntryPoint = "MetaDataCallbacksBuilderBuild", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern IntPtr MetaDataCallbacksBuilderBuild_(IntPtr builder, IntPtr session);
+
+		[DllImport(DllName, EntryPoint = "MetaDataCallbacksBuilderCreateCursorBuilder", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern IntPtr MetaDataCallbacksBuilderCreateCursorBuilder_(IntPtr builder, string id);
+
+		[DllImport(DllName, EntryPoint = "MetaDataCallbacksFree", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void MetaDataCallbacksFree_(IntPtr callbacks);
+
+		[DllImport(DllName, EntryPoint = "ArrayWriterWriteString", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void ArrayWriterWriteString_(IntPtr handle, string[] data, uint[] lengths, ulong count);
+
+		[DllImport(DllName, EntryPoint = "LogManagerSetLogger", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		[return: MarshalAs(UnmanagedType.U1)]
+		private static extern bool LogManagerSetLogger_(IntPtr implPtr, IntPtr implWidePtr);
+
+		[DllImport(DllName, EntryPoint = "GetMaxProcessMemorySize", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern long GetMaxProcessMemorySize_(IntPtr session);
+
+		[DllImport(DllName, EntryPoint = "SetMaxProcessMemorySize", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		private static extern void SetMaxProcessMemorySize_(IntPtr session, long size);
+
+		#endregion Native declarations.
 	}
 }

@@ -22,7 +22,7 @@ namespace Elteno.Dxp.Data.Cxx.Internal
 		public TableBuilderHandle(IntPtr pointer, bool owning = true)
 		{
 			if (owning)
-				this.disposeTracker = DisposeTrackerLog<TableBuilderHandle>.CreateDisposeTracker(DisposeTrackerLogOverhead.MediumPerInstanceOverhead);
+				this.disposeTracker = DisposeTrackerLog<TableBuilderHandle>.CreateDisposeTracker(DisposeTrackerLogOverhead.Normal);
 			this.pointer = pointer;
 			this.owning = owning;
 		}

@@ -7,14 +7,12 @@ using Elteno.Dxp.Data.Cxx;
 using Elteno.Dxp.Data.DataProperties;
 using Elteno.Dxp.Data.Expressions;
 using Elteno.Dxp.Data.Hub;
-using Elteno.Dxp.Data.Internal.Cursors;
 using Elteno.Dxp.Data.Persistence;
 using Elteno.Dxp.Data.Transformations;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.ImmutableCollections;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Internal.Utilities.Collections;
-using Elteno.Dxp.Data.Internal.Import;
 
 namespace Elteno.Dxp.Data.AsyncImport {
 	internal sealed class LoadingViewTable : IDataTable {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Elteno.Dxp.Data.Custom.Format;
 using Elteno.Dxp.Data.Properties;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Internal;
@@ -175,7 +174,7 @@ namespace Elteno.Dxp.Data.Collections
 
 							if (useStableSort)
 							{
-								Sorter.Sort(blockBase, valueBase, 0, blockBase.Length, comparer);
+								Sorter.Sort(blockBase, valueBase, 0, blockBase.Length, comparer, SorterPolicy.Stable);
 							}
 							else
 							{

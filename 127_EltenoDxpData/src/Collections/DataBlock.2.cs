@@ -13,6 +13,15 @@ namespace Elteno.Dxp.Data.Collections
 	{
 	    private T[] cachedBlock;
 
+        /// <summary>
+        /// Makes this data block read only, as <see cref="DataBlock.AsReadOnly"/> does, keeping its
+        /// element type.
+        /// </summary>
+        internal new DataBlock<T> AsReadOnly()
+        {
+            return (DataBlock<T>)base.AsReadOnly();
+        }
+
         internal override bool BlockIsInMemory
         {
             get { return (cachedBlock != null); }

@@ -401,7 +401,7 @@ namespace Elteno.Dxp.Data.Collections
                         else
                         {
                             // Not found environment variable, use configured size
-                            long maxProcessMemorySizeMB = Data.Cxx.Properties.Settings.Default.MaxProcessMemorySizeMB;
+                            long maxProcessMemorySizeMB = Data.Properties.Settings.Default.MaxProcessMemorySizeMB;
                             // Converts megabytes to bytes, e.g. 8192 gives 8,589,934,592. A
                             // setting of 0 leaves the system-derived limit in force.
                             maxProcessMemorySize = maxProcessMemorySizeMB * 1024L * 1024L;
@@ -1895,7 +1895,7 @@ namespace Elteno.Dxp.Data.Collections
             minMilliSecondsBetweenMemoryLoadUpdate = Properties.Settings.Default.DataBlockStorage_MinMilliSecondsBetweenMemoryLoadUpdate;
             percentageOfCurrentStorageToKeepDuringTrimming = Properties.Settings.Default.DataBlockStorage_PercentageOfCurrentCacheToKeepDuringCacheTrimming;
             // E.g. MinFreeMemoryPercent 10 gives a page-out limit of 90.
-            memoryLoadPageOutLimit = (uint)(100 - Data.Cxx.Properties.Settings.Default.MinFreeMemoryPercent);
+            memoryLoadPageOutLimit = (uint)(100 - Data.Properties.Settings.Default.MinFreeMemoryPercent);
 
             HealthStatus.ValidateAndSetLevels(HealthStatus.HealthStatusType.Memory,
                 Properties.Settings.Default.DataBlockStorage_MemoryLoadExhaustedLimit,
@@ -3572,6 +3572,19 @@ namespace Elteno.Dxp.Data.Collections
 
                 disposed = true;
             }
+        }
+
+        /// <summary>
+        /// Windows functions used by the storage.
+        /// </summary>
+        private static class NativeMethods
+        {
+            /// <summary>
+            /// Reads the cluster and sector sizes of the volume that holds rootPathName.
+            /// </summary>
+            [DllImport("kernel32.dll", EntryPoint = "GetDiskFreeSpaceW", CharSet = CharSet.Unicode, SetLastError = true)]
+            [return: MarshalAs(UnmanagedType.Bool)]
+            internal static extern bool GetDiskFreeSpace(string rootPathName, out uint sectorsPerCluster, out uint bytesPerSector, out uint numberOfFreeClusters, out uint totalNumberOfClusters);
         }
     }
 }

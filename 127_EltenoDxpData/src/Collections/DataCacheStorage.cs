@@ -435,7 +435,7 @@ namespace Elteno.Dxp.Data.Collections
 
 				oldObjectsRemovalThread = new Thread(RemoveOldObjects) { Priority = ThreadPriority.BelowNormal };
 				oldObjectsRemovalCancellationSource = new CancellationTokenSource();
-				BackgroundThread.SetupBackgroundThread("DataCacheStorage.OldObjectsRemovalThread", oldObjectsRemovalThread, oldObjectsRemovalCancellationSource.Token, ApartmentState.Unknown, true);
+				BackgroundThread.SetupBackgroundThread("DataCacheStorage.OldObjectsRemovalThread", oldObjectsRemovalThread, ApartmentState.Unknown, true);
 			}
 		}
 

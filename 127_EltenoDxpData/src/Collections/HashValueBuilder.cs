@@ -27,7 +27,7 @@ namespace Elteno.Dxp.Data.Collections
 
 		private HashValueBuilder()
 		{
-			hashAlgorithm = Cryptography.CreateHashAlgorithmProvider(Cryptography.HashAlgorithmType.SHA1);
+			hashAlgorithm = Cryptography.CreateHashAlgorithmProvider(Cryptography.HashAlgorithmType.Sha1);
 			// Initialize is also called on every reuse from the pool, so a recycled builder starts
 			// a fresh hash.
 			hashAlgorithm.Initialize();

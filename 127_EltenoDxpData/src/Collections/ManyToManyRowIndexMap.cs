@@ -5,9 +5,7 @@ using System.Linq;
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using Elteno.Dxp.Internal.Utilities;
-using Elteno.Dxp.Data.Internal;
 using Elteno.Dxp.Data.Cursors;
-using Elteno.Dxp.Data.Formats.Slf;
 using Elteno.Dxp.Data.Cxx;
 using Elteno.Dxp.Data.Persistence;
 

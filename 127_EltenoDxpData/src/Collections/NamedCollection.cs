@@ -1,7 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
 
-using Elteno.Dxp.Utilities;
 using Elteno.Dxp.Framework.Persistence;
 
 namespace Elteno.Dxp.Data.Collections

@@ -13,8 +13,6 @@ using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Framework.Persistence;
 using System.Collections;
-using EltenoStatSvcsApi.Common;
-using Elteno.Dxp.Data.Cxx.References;
 using Elteno.Dxp.Data.Hub;
 
 

@@ -1,5 +1,4 @@
 using System;
-using Elteno.Dxp.Data.Conversion;
 using Elteno.Dxp.Data.Formatters;
 
 namespace Elteno.Dxp.Data.Cursors

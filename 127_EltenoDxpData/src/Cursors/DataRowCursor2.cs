@@ -354,18 +354,18 @@ namespace Elteno.Dxp.Data.Cursors {
 				do {
 					// Execute is only called when the executor asks for more rows; other statuses
 					// mean the reader may still hold data.
-					if (this.status == CxxQueryExecutionStatus.NextRowRequested) {
+					if (this.status == CxxQueryExecutionStatus.DataAvailable) {
 						this.status = this.queryExecutor.Execute();
 					}
 					//might not have actually done any work in executing
 					ProgressService.CurrentProgress.CheckCancel();
-					if (this.status == CxxQueryExecutionStatus.Error) {
+					if (this.status == CxxQueryExecutionStatus.Failure) {
 						Logger.ErrorFormat("Failed to execute query: {0}", this.typeChecked.TypecheckedSyntaxTree.Parsed);
 						throw new QueryExecutionException("Failed to execute query: " + this.queryExecutor.ErrorCodes.ToString());
 					}
 					// None means the query is finished; the executor is dropped so later MoveNext
 					// calls return false straight away through the null check.
-					if (this.status == CxxQueryExecutionStatus.None) {
+					if (this.status == CxxQueryExecutionStatus.Finished) {
 						this.availableInBlock = 0;
 						this.queryExecutor.Dispose();
 						this.queryExecutor = null;
@@ -418,7 +418,7 @@ namespace Elteno.Dxp.Data.Cursors {
 				this.queryExecutor = null;
 			}
 
-			this.status = CxxQueryExecutionStatus.NextRowRequested;
+			this.status = CxxQueryExecutionStatus.DataAvailable;
 			this.queryExecutor = new CxxQueryExecutor(this.session, this.query, this.flags, this.context, false);
 			this.reader = this.queryExecutor.Reader;
 

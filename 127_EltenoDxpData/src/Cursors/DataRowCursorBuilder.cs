@@ -12,7 +12,6 @@ using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities.Collections;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Data.Expressions;
-using Elteno.Dxp.Data.Expressions.QueryCompiler;
 using Elteno.Dxp.Data.Expressions.SyntaxTree.Parsed;
 using Elteno.Dxp.Data.Expressions.Visitors.Parsed;
 using Elteno.Dxp.Data.Hub;

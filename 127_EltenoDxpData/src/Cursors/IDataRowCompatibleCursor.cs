@@ -3,7 +3,6 @@ using System.Runtime.CompilerServices;
 using Elteno.Dxp.Data.Cursors;
 using Elteno.Dxp.Data.Cxx;
 using Elteno.Dxp.Data.DataProperties;
-using Elteno.Dxp.Data.Internal;
 
 namespace Elteno.Dxp.Data.Cursors
 {

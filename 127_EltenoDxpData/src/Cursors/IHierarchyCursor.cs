@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
-using Elteno.Dxp.Data.ColumnProperties;
 using Elteno.Dxp.Data.Cxx;
 using Elteno.Dxp.Data.Hub;
 using Elteno.Dxp.Internal.Utilities;

@@ -1,4 +1,3 @@
-using Elteno.Dxp.Data.ColumnProperties;
 using Elteno.Dxp.Data.Cxx;
 using Elteno.Dxp.Data.Expressions.SyntaxTree.Parsed;
 using Elteno.Dxp.Data.Hub;

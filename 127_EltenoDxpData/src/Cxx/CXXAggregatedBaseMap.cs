@@ -471,15 +471,15 @@ namespace Elteno.Dxp.Data.Cxx
                 {
                     // The size of the CxxReader internal buffer limit the chunk we get here, usually 128 rows, we just read the number of rows available in the buffer.
                     var status = handle.Execute();
-                    if (status == CxxQueryExecutionStatus.QueryCompleted)
+                    if (status == CxxQueryExecutionStatus.Finished)
                     {
                         break;
                     }
-                    else if (status == CxxQueryExecutionStatus.QueryCancelled)
+                    else if (status == CxxQueryExecutionStatus.Cancelled)
                     {
                         throw new ProgressCanceledException();
                     }
-                    else if (status == CxxQueryExecutionStatus.QueryFailed)
+                    else if (status == CxxQueryExecutionStatus.Failure)
                     {
                         Logger.ErrorFormat("Failed to execute query: {0}", typechecked.TypecheckedSyntaxTree.Parsed);
                         throw new QueryExecutionException("Failed to execute query: " + handle.ErrorCodes);
@@ -765,15 +765,15 @@ namespace Elteno.Dxp.Data.Cxx
                 {
                     // The size of the CxxReader internal buffer limit the chunk we get here, usually 128 rows, we just read the number of rows available in the buffer.
                     var status = handle.Execute();
-                    if (status == CxxQueryExecutionStatus.QueryCompleted)
+                    if (status == CxxQueryExecutionStatus.Finished)
                     {
                         break;
                     }
-                    else if (status == CxxQueryExecutionStatus.QueryCancelled)
+                    else if (status == CxxQueryExecutionStatus.Cancelled)
                     {
                         throw new ProgressCanceledException();
                     }
-                    else if (status == CxxQueryExecutionStatus.QueryFailed)
+                    else if (status == CxxQueryExecutionStatus.Failure)
                     {
                         Logger.ErrorFormat("Failed to execute query: {0}", typechecked.TypecheckedSyntaxTree.Parsed);
                         throw new QueryExecutionException("Failed to execute query: " + handle.ErrorCodes);
@@ -1141,15 +1141,15 @@ namespace Elteno.Dxp.Data.Cxx
                     while (true)
                     {
                         var status = handle.Execute();
-                        if (status == CxxQueryExecutionStatus.QueryCompleted)
+                        if (status == CxxQueryExecutionStatus.Finished)
                         {
                             break;
                         }
-                        else if (status == CxxQueryExecutionStatus.QueryCancelled)
+                        else if (status == CxxQueryExecutionStatus.Cancelled)
                         {
                             throw new ProgressCanceledException();
                         }
-                        else if (status == CxxQueryExecutionStatus.QueryFailed)
+                        else if (status == CxxQueryExecutionStatus.Failure)
                         {
                             Logger.ErrorFormat("Failed to execute query: {0}", typechecked.TypecheckedSyntaxTree.Parsed);
                             throw new QueryExecutionException("Failed to execute query: " + handle.ErrorCodes);

@@ -619,7 +619,7 @@ namespace Elteno.Dxp.Data.Cxx
                                 session.ColumnManager.Tables.Remove(tableId);
                             }
                             string message = "Failed to execute query: " + exec.ErrorCodes;
-                            if (status == CxxQueryExecutionStatus.Canceled)
+                            if (status == CxxQueryExecutionStatus.Cancelled)
                                 throw new ProgressCanceledException();
                                 
                             throw new QueryExecutionException(message);

@@ -17,8 +17,6 @@ namespace Elteno.Dxp.Data.Cxx {
     using Elteno.Dxp.Internal.Search;
     using Elteno.Dxp.Internal.Utilities;
     using Elteno.Dxp.Internal.Utilities.Collections;
-    using Elteno.Dxp.Internal.Utilities.Diagnostics;
-    using Elteno.Dxp.Internal.Utilities.Framework;
     using static Elteno.Dxp.Internal.Utilities.Localization;
     using Elteno.Dxp.Framework.ImmutableCollections;
     using System;
@@ -1653,13 +1651,13 @@ namespace Elteno.Dxp.Data.Cxx {
                         do {
                             status = queryExecutor.Execute();
                             switch (status) {
-                                case CxxQueryExecutionStatus.Error: {
+                                case CxxQueryExecutionStatus.Failure: {
                                     Cxx.InternalRowValues.Logger.ErrorFormat(
                                         "Failed to execute query to get value for row {0} for column {1}", index, impl.Properties.Name);
 
                                     throw new QueryExecutionException("Failed to execute query: " + queryExecutor.ErrorCodes);
                                 }
-                                case CxxQueryExecutionStatus.Canceled:
+                                case CxxQueryExecutionStatus.Cancelled:
                                     throw new ProgressCanceledException();
                                 case CxxQueryExecutionStatus.NotSupported:
                                     throw new InvalidOperationException("Should return exactly one value");
@@ -1674,12 +1672,12 @@ namespace Elteno.Dxp.Data.Cxx {
 
                         bool[] notNull = new bool[1];
                         switch (impl.DataType.CxxDataType) {
-                            case CxxDataType.Int: {
+                            case CxxDataType.Integer: {
                                     int[] dest = new int[1];
                                     reader.ReadInt(0, dest, notNull, 1);
                                     return notNull[0] ? dest[0] : (object)null;
                                 }
-                            case CxxDataType.Double: {
+                            case CxxDataType.Real: {
                                     double[] dest = new double[1];
                                     reader.ReadDouble(0, dest, notNull, 1);
                                     return notNull[0] ? dest[0] : (object)null;
@@ -1690,18 +1688,18 @@ namespace Elteno.Dxp.Data.Cxx {
                                         reader.ReadString(0, dest, notNull, 1);
                                         return notNull[0] ? dest[0] : (object)null;
                                     }
-                            case CxxDataType.Bool: {
+                            case CxxDataType.Boolean: {
                                     bool[] dest = new bool[1];
                                     reader.ReadBool(0, dest, notNull, 1);
                                     return notNull[0] ? dest[0] : (object)null;
                                 }
-                            case CxxDataType.Long: {
+                            case CxxDataType.LongInteger: {
                                     long[] dest = new long[1];
                                     reader.ReadLong(0, dest, notNull, 1);
                                     return notNull[0] ? dest[0] : (object)null;
 
                                 }
-                            case CxxDataType.Float: {
+                            case CxxDataType.SingleReal: {
                                     float[] dest = new float[1];
                                     reader.ReadFloat(0, dest, notNull, 1);
                                     return notNull[0] ? dest[0] : (object)null;
@@ -1712,7 +1710,7 @@ namespace Elteno.Dxp.Data.Cxx {
                                     reader.ReadBinary(0, dest, notNull, 1, BinaryLargeObject.Create);
                                     return notNull[0] ? dest[0] : (object)null;
                                 }
-                            case CxxDataType.Decimal: {
+                            case CxxDataType.Currency: {
                                     decimal[] dest = new decimal[1];
                                     reader.ReadDecimal(0, dest, notNull, 1);
                                     return notNull[0] ? dest[0] : (object)null;

@@ -8,7 +8,6 @@ using System.Threading;
 using log4net;
 using Microsoft.Win32.SafeHandles;
 using Elteno.Dxp.Data.AsyncImport;
-using Elteno.Dxp.Data.Cxx.STLTypeLibrary;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
@@ -48,7 +47,7 @@ namespace Elteno.Dxp.Data.Cxx
 			{
 				using (CxxFreeColumnModifier modifier = new CxxFreeColumnModifier(session, tableId))
 				{
-					ColumnBuilderHandle builderHandle = modifier.CreateColumnBuilderAllValid(CxxDataType.Bool);
+					ColumnBuilderHandle builderHandle = modifier.CreateColumnBuilderAllValid(CxxDataType.Boolean);
 
 					CxxWriter cxxWriter = new CxxWriter(NativeMethods.Instance.GetRowValuesWriter(builderHandle));
 					IndexSet.BitBlock[] blocks = indexSet.Blocks;

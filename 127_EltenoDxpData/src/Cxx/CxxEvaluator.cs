@@ -139,7 +139,7 @@ namespace Elteno.Dxp.Data.Cxx {
 		public bool MoveNext() {
 			var status = executor.Execute();
 			switch (status) {
-				case CxxQueryExecutionStatus.Ok:
+				case CxxQueryExecutionStatus.DataAvailable:
 					var available = reader.Available;
 					// The arrays are reallocated only when the block size changes, so consecutive
 					// blocks of equal size overwrite the same arrays that Current returned.
@@ -155,11 +155,11 @@ namespace Elteno.Dxp.Data.Cxx {
 					return true;
 				// DataUnavailable ends enumeration the same way as EndOfStream, so a caller cannot
 				// tell a stall from the real end.
-				case CxxQueryExecutionStatus.DataUnavailable:
+				case CxxQueryExecutionStatus.ExecutionTimeQuotaExceeded:
 					return false;
-				case CxxQueryExecutionStatus.Error:
+				case CxxQueryExecutionStatus.Failure:
 					throw new QueryExecutionException("Failed to execute query: " + executor.ErrorCodes);
-				case CxxQueryExecutionStatus.EndOfStream:
+				case CxxQueryExecutionStatus.Finished:
 					return false;
 				default:
 					throw ExceptionHelper.InvalidOperation("Invalid status code.");
@@ -172,7 +172,7 @@ namespace Elteno.Dxp.Data.Cxx {
 		/// </summary>
 		private CxxTableId GenerateTempTable(IEnumerable<double> input) {
 			using (var tableBuilder = new CxxTableBuilder(this.session)) {
-				var writer = tableBuilder.GetRowValuesWriter(CxxDataType.Float);
+				var writer = tableBuilder.GetRowValuesWriter(CxxDataType.SingleReal);
 
 				using (var e = input.GetEnumerator()) {
 					ulong count = 0;

@@ -40,7 +40,7 @@ namespace Elteno.Dxp.Data.Cxx {
 							CxxWriterUtilities.WriteBlock(writer, 0, availableCount, enumerator);
 						}
 					} catch (CanceledException) {
-						return CxxQueryOperatorStatus.Canceled;
+						return CxxQueryOperatorStatus.Cancelled;
 					}
 					writer.Advance(availableCount);
 					foreach (var reader in readers) {
@@ -56,7 +56,7 @@ namespace Elteno.Dxp.Data.Cxx {
 				}
 			} catch (Exception error) {
 				log.Error(Localization.FormatInvariant("Exception during call to external aggregation {0}", Method.Name), error);
-				return CxxQueryOperatorStatus.Error;
+				return CxxQueryOperatorStatus.Failure;
 			}
 			return CxxQueryOperatorStatus.Ok;
 		}

@@ -56,10 +56,10 @@ namespace Elteno.Dxp.Data.Cxx {
 				}
 				writer.SetEndOfStream();
 			} catch (CanceledException) {
-				return CxxQueryOperatorStatus.Canceled;
+				return CxxQueryOperatorStatus.Cancelled;
 			} catch (Exception error) {
 				log.Error(Localization.FormatInvariant("Exception during call to external ncfe method {0}", method.Name), error);
-				return CxxQueryOperatorStatus.Error;
+				return CxxQueryOperatorStatus.Failure;
 			} finally {
 				if (methodResult != null) {
 					//We don't need this column anymore, so remove its table.

@@ -47,7 +47,7 @@ namespace Elteno.Dxp.Data.Cxx {
 								CxxWriterUtilities.WriteBlock(writer, 0, availableCount, resultEnumerator);
 							}
 						} catch (CanceledException) {
-							return CxxQueryOperatorStatus.Canceled;
+							return CxxQueryOperatorStatus.Cancelled;
 						}
 						// Advances only after a successful write; a canceled call leaves every
 						// position unchanged.
@@ -70,7 +70,7 @@ namespace Elteno.Dxp.Data.Cxx {
 				}
 			} catch (Exception error) {
 				log.Error(Localization.FormatInvariant("Exception during call to external row method {0}", MethodName), error);
-				return CxxQueryOperatorStatus.Error;
+				return CxxQueryOperatorStatus.Failure;
 			}
 			return CxxQueryOperatorStatus.Ok;
 		}

@@ -35,10 +35,10 @@ namespace Elteno.Dxp.Data.Cxx {
 				writer.Advance(1);
 				return CxxQueryOperatorStatus.Ok;
 			} catch (CanceledException) {
-				return CxxQueryOperatorStatus.Canceled;
+				return CxxQueryOperatorStatus.Cancelled;
 			} catch (Exception error) {
 				log.Error(Localization.FormatInvariant("Exception during call to external aggregation {0}", Method.Name), error);
-				return CxxQueryOperatorStatus.Error;
+				return CxxQueryOperatorStatus.Failure;
 			}
 		}
 	}

@@ -252,15 +252,15 @@ namespace Elteno.Dxp.Data.Cxx {
 					// the loop runs until the executor reports Completed.
 					while (true) {
 						CxxQueryExecutionStatus status = queryExecutor.Execute();
-						if (status == CxxQueryExecutionStatus.Completed) {
+						if (status == CxxQueryExecutionStatus.Finished) {
 							break;
 						}
 
-						if (status == CxxQueryExecutionStatus.Canceled) {
+						if (status == CxxQueryExecutionStatus.Cancelled) {
 							throw new ProgressCanceledException();
 						}
 
-						if (status == CxxQueryExecutionStatus.Failed) {
+						if (status == CxxQueryExecutionStatus.Failure) {
 							Logger.ErrorFormat("Failed to execute query: {0}", typechecked.TypecheckedSyntaxTree.Parsed);
 							throw new QueryExecutionException("Failed to execute query: " + queryExecutor.ErrorCodes);
 						}

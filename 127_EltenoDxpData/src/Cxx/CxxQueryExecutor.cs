@@ -73,7 +73,7 @@ namespace Elteno.Dxp.Data.Cxx
             // A cancelled status is turned into the progress service's own cancel handling, so
             // user cancellation surfaces the same way as elsewhere; other statuses go back to the
             // caller unchanged.
-            if (status == CxxQueryExecutionStatus.CxxQuery_Cancelled)
+            if (status == CxxQueryExecutionStatus.Cancelled)
             {
                 ProgressService.CurrentProgress.CheckCancel();
             }
@@ -83,7 +83,7 @@ namespace Elteno.Dxp.Data.Cxx
         public CxxQueryExecutionStatus CreateView()
         {
             var status = impl.CreateView();
-            if (status == CxxQueryExecutionStatus.CxxQuery_Cancelled)
+            if (status == CxxQueryExecutionStatus.Cancelled)
             {
                 ProgressService.CurrentProgress.CheckCancel();
             }

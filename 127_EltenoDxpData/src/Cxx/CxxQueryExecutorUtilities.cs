@@ -111,12 +111,12 @@ namespace Elteno.Dxp.Data.Cxx
 
 					executionStatus = exec.Execute();
 
-					if (executionStatus == CxxQueryExecutionStatus.Error)
+					if (executionStatus == CxxQueryExecutionStatus.Failure)
 					{
 						Logger.ErrorFormat("Failed to execute query: {0}", query);
 						throw new QueryExecutionException("Failed to execute query: " + exec.ErrorCodes);
 					}
-					if (executionStatus == CxxQueryExecutionStatus.Canceled)
+					if (executionStatus == CxxQueryExecutionStatus.Cancelled)
 					{
 						throw new ProgressCanceledException();
 					}
@@ -179,12 +179,12 @@ namespace Elteno.Dxp.Data.Cxx
 
 				executionStatus = exec.Execute();
 
-				if (executionStatus == CxxQueryExecutionStatus.Error)
+				if (executionStatus == CxxQueryExecutionStatus.Failure)
 				{
 					Logger.ErrorFormat("Failed to execute query: {0}", query);
 					throw new QueryExecutionException("Failed to execute query: " + exec.ErrorCodes);
 				}
-				if (executionStatus == CxxQueryExecutionStatus.Canceled)
+				if (executionStatus == CxxQueryExecutionStatus.Cancelled)
 				{
 					throw new ProgressCanceledException();
 				}
@@ -225,12 +225,12 @@ namespace Elteno.Dxp.Data.Cxx
 
 					executionStatus = exec.Execute();
 
-					if (executionStatus == CxxQueryExecutionStatus.Error)
+					if (executionStatus == CxxQueryExecutionStatus.Failure)
 					{
 						Logger.ErrorFormat("Failed to execute query: {0}", query);
 						throw new QueryExecutionException("Failed to execute query: " + exec.ErrorCodes);
 					}
-					if (executionStatus == CxxQueryExecutionStatus.Canceled)
+					if (executionStatus == CxxQueryExecutionStatus.Cancelled)
 					{
 						throw new ProgressCanceledException();
 					}
@@ -270,12 +270,12 @@ namespace Elteno.Dxp.Data.Cxx
 
 					executionStatus = exec.Execute();
 
-					if (executionStatus == CxxQueryExecutionStatus.Error)
+					if (executionStatus == CxxQueryExecutionStatus.Failure)
 					{
 						Logger.ErrorFormat("Failed to execute query: {0}", query);
 						throw new QueryExecutionException("Failed to execute query: " + exec.ErrorCodes);
 					}
-					if (executionStatus == CxxQueryExecutionStatus.Canceled)
+					if (executionStatus == CxxQueryExecutionStatus.Cancelled)
 					{
 						throw new ProgressCanceledException();
 					}
@@ -339,12 +339,12 @@ namespace Elteno.Dxp.Data.Cxx
 				{
 					var executionStatus = exec.Execute();
 
-					if (executionStatus == CxxQueryExecutionStatus.Error)
+					if (executionStatus == CxxQueryExecutionStatus.Failure)
 					{
 						Logger.ErrorFormat("Failed to execute query: {0}", query);
 						throw new QueryExecutionException("Failed to execute query: " + exec.ErrorCodes);
 					}
-					if (executionStatus == CxxQueryExecutionStatus.Canceled)
+					if (executionStatus == CxxQueryExecutionStatus.Cancelled)
 					{
 						throw new ProgressCanceledException();
 					}
@@ -394,19 +394,19 @@ namespace Elteno.Dxp.Data.Cxx
 			{
 				case CxxDataType.Integer:
 					return EnumerateBlock<int>(available, index, reader.ReadInt);
-				case CxxDataType.Double:
+				case CxxDataType.Real:
 					return EnumerateBlock<double>(available, index, reader.ReadDouble);
 				case CxxDataType.String:
 					return EnumerateBlock<string>(available, index, reader.ReadString);
 				case CxxDataType.Boolean:
 					return EnumerateBlock<bool>(available, index, reader.ReadBool);
-				case CxxDataType.Long:
+				case CxxDataType.LongInteger:
 					return EnumerateBlock<long>(available, index, reader.ReadLong);
-				case CxxDataType.Float:
+				case CxxDataType.SingleReal:
 					return EnumerateBlock<float>(available, index, reader.ReadFloat);
 				case CxxDataType.Binary:
 					return EnumerateBlock<BinaryLargeObject>(available, index, (ix, data, valid, count) => reader.ReadBinary<BinaryLargeObject>(ix, data, valid, count, (Func<Stream, BinaryLargeObject>)BinaryLargeObject.Create));
-				case CxxDataType.Decimal:
+				case CxxDataType.Currency:
 					return EnumerateBlock<decimal>(available, index, reader.ReadDecimal);
 				case CxxDataType.Time:
 					return EnumerateBlock<DateTime>(available, index, reader.ReadTime);

@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using Elteno.Dxp.Data;
+using Elteno.Dxp.Data.Cursors;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 
@@ -281,21 +282,21 @@ namespace Elteno.Dxp.Data.Cxx
         {
             switch (reader.GetDataType(index))
             {
-                case CxxDataType.Int:
+                case CxxDataType.Integer:
                     return new CxxReaderImmutableList<int>(reader, valueCount, index, reader.ReadInt);
                 case CxxDataType.Real:
                     return new CxxReaderImmutableList<double>(reader, valueCount, index, reader.ReadDouble);
                 case CxxDataType.String:
                     return new CxxReaderImmutableList<string>(reader, valueCount, index, reader.ReadString);
-                case CxxDataType.Bool:
+                case CxxDataType.Boolean:
                     return new CxxReaderImmutableList<bool>(reader, valueCount, index, reader.ReadBool);
-                case CxxDataType.Long:
+                case CxxDataType.LongInteger:
                     return new CxxReaderImmutableList<long>(reader, valueCount, index, reader.ReadLong);
-                case CxxDataType.Float:
+                case CxxDataType.SingleReal:
                     return new CxxReaderImmutableList<float>(reader, valueCount, index, reader.ReadFloat);
                 case CxxDataType.Binary:
                     return new CxxReaderImmutableList<BinaryLargeObject>(reader, valueCount, index, delegate(ulong ix, BinaryLargeObject[] data, bool[] valid, ulong count) { reader.ReadBinary<BinaryLargeObject>(ix, data, valid, count, BinaryLargeObject.Create); });
-                case CxxDataType.Decimal:
+                case CxxDataType.Currency:
                     return new CxxReaderImmutableList<decimal>(reader, valueCount, index, reader.ReadDecimal);
                 case CxxDataType.Time:
                     return new CxxReaderImmutableList<DateTime>(reader, valueCount, index, reader.ReadTime);

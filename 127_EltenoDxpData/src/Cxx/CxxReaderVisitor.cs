@@ -14,7 +14,7 @@ namespace Elteno.Dxp.Data.Cxx
         {
             switch (reader.GetDataType(index))
             {
-                case CxxDataType.Int:
+                case CxxDataType.Integer:
                     impl = new Impl<int>((int[] buffer, bool[] valid, ulong count) =>
                     {
                         reader.ReadInt(index, buffer, valid, count);
@@ -35,21 +35,21 @@ namespace Elteno.Dxp.Data.Cxx
                         ReadString(buffer, valid, count);
                     });
                     break;
-                case CxxDataType.Bool:
+                case CxxDataType.Boolean:
                     impl = new Impl<bool>((bool[] buffer, bool[] valid, ulong count) =>
                     {
                         reader.ReadBool(index, buffer, valid, count);
                         ReadBool(buffer, valid, count);
                     });
                     break;
-                case CxxDataType.Long:
+                case CxxDataType.LongInteger:
                     impl = new Impl<long>((long[] buffer, bool[] valid, ulong count) =>
                     {
                         reader.ReadLong(index, buffer, valid, count);
                         ReadLong(buffer, valid, count);
                     });
                     break;
-                case CxxDataType.Float:
+                case CxxDataType.SingleReal:
                     impl = new Impl<float>((float[] buffer, bool[] valid, ulong count) =>
                     {
                         reader.ReadFloat(index, buffer, valid, count);
@@ -63,7 +63,7 @@ namespace Elteno.Dxp.Data.Cxx
                         ReadBinary(buffer, valid, count);
                     });
                     break;
-                case CxxDataType.Decimal:
+                case CxxDataType.Currency:
                     impl = new Impl<decimal>((decimal[] buffer, bool[] valid, ulong count) =>
                     {
                         reader.ReadDecimal(index, buffer, valid, count);

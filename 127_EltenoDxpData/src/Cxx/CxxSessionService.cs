@@ -2,6 +2,7 @@ using Elteno.Dxp.Data.Collections;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Data.DataProperties;
+using Elteno.Dxp.Framework.Services;
 
 namespace Elteno.Dxp.Data.Cxx
 {

@@ -14,7 +14,6 @@ using Elteno.Dxp.Framework.ImmutableCollections;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Internal.Utilities.Collections;
-using Elteno.Dxp.Internal.Utilities.Collections.Pooled;
 
 namespace Elteno.Dxp.Data.Cxx {
 

@@ -24,7 +24,7 @@ namespace Elteno.Dxp.Data.Cxx {
 		/// Copies both value sequences into one new engine table, so the two columns share a table
 		/// and their rows line up.
 		/// </summary>
-		public Internal.Utilities.Collections.Pair<CxxDataColumn, CxxDataColumn> CreateColumns<T>(
+		public Pair<CxxDataColumn, CxxDataColumn> CreateColumns<T>(
 			IEnumerable<DataValue<T>> xValues, ColumnOrigin xOrigin,
 			IEnumerable<DataValue<T>> yValues, ColumnOrigin yOrigin) {
 			CxxDataColumn xCol = CreateColumn(xValues, xOrigin);

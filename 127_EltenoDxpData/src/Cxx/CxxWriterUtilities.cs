@@ -54,7 +54,7 @@ namespace Elteno.Dxp.Data.Cxx
 					return WriteBlock<long>(index, count, values, writer.WriteLong, writer.WriteLongOnlyValid);
 				case CxxDataType.SingleReal:
 					return WriteBlock<float>(index, count, values, writer.WriteFloat, writer.WriteFloat);
-				case CxxDataType.BinaryLargeObject:
+				case CxxDataType.Binary:
 					// Binary values bypass the generic block writer and are written element by
 					// element.
 					return WriteBinaryBlock(writer, index, count, values);

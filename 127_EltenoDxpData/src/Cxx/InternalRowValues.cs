@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using Elteno.Dxp.Framework.Collections;
 using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Internal;
 using log4net;

@@ -1,5 +1,4 @@
 using Elteno.Dxp.Data.DataProperties;
-using Elteno.Dxp.Data.Cxx.ColumnProperties;
 
 namespace Elteno.Dxp.Data.Cxx
 {

@@ -4,9 +4,6 @@ using System.Runtime.Serialization;
 
 using Elteno.Dxp.Data.Calculations;
 using Elteno.Dxp.Data.DataTables;
-using Elteno.Dxp.Data.Internal.Collections;
-using Elteno.Dxp.Data.Internal.Tables;
-using Elteno.Dxp.Data.Internal.Expressions;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.ImmutableCollections;
 using Elteno.Dxp.Framework.Persistence;

@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.CompilerServices;
 using Elteno.Dxp.Data.Collections;
-using Elteno.Dxp.Data.Internal;
 using Elteno.Dxp.Internal;
 
 namespace Elteno.Dxp.Data.DataProperties

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Elteno.Dxp.Data.Internal;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;

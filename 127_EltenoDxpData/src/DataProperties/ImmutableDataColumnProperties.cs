@@ -11,17 +11,12 @@ using Elteno.Dxp.Data.DataTables;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Data.Collections;
 using Elteno.Dxp.Data.Formatters;
-using Elteno.Dxp.Data.Internal.Columns;
 using Elteno.Dxp.Data.BigData;
-using Elteno.Dxp.Data.Internal.Columns.Vector;
-using Elteno.Dxp.Data.Internal.Documents;
 using Elteno.Dxp.Data.Calculations;
 using Elteno.Dxp.Data.Calculations.Internal;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 using System.Linq;
-using Elteno.Dxp.Data.Internal.Collections;
-using ColumnTools = Elteno.Dxp.Data.Internal.Columns.ColumnTools;
 
 
 using Elteno.Dxp.Framework.ImmutableCollections;

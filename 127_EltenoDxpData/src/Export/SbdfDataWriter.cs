@@ -5,7 +5,7 @@ using System.IO;
 using Elteno.Dxp.Data.Collections;
 using Elteno.Dxp.Data.Cursors;
 using Elteno.Dxp.Data.DataProperties;
-using Elteno.Dxp.Data.Formats.Sbdf;
+using Elteno.Dxp.Data.Formats.Stdf;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
@@ -135,52 +135,52 @@ namespace Elteno.Dxp.Data.Export
 			for (int colIndex = 0; colIndex < cursors.Count; colIndex++)
 			{
 				dataTypes.Add(cursors[colIndex].DataType);
-				SbdfValueType valueType = MapValueType(cursors[colIndex].DataType);
-				if (valueType == SbdfValueType.Binary)
+				StdfValueType valueType = MapValueType(cursors[colIndex].DataType);
+				if (valueType == StdfValueType.Binary)
 				{
 					cursorWriters.Add(new BlobCursorWriter(new BlobCursor((DataValueCursor<BinaryLargeObject>)cursors[colIndex])));
 				}
-				else if (valueType == SbdfValueType.String)
+				else if (valueType == StdfValueType.String)
 				{
 					cursorWriters.Add(new StringCursorWriter(cursors[colIndex], this.UseRunLengthEncoding));
 				}
-				else if (valueType == SbdfValueType.Int)
+				else if (valueType == StdfValueType.Int)
 				{
 					cursorWriters.Add(new StructCursorWriter<int>(cursors[colIndex], valueType, this.UseRunLengthEncoding));
 				}
-				else if (valueType == SbdfValueType.Double)
+				else if (valueType == StdfValueType.Double)
 				{
 					cursorWriters.Add(new StructCursorWriter<double>(cursors[colIndex], valueType, this.UseRunLengthEncoding));
 				}
-				else if (valueType == SbdfValueType.Time)
+				else if (valueType == StdfValueType.Time)
 				{
 					cursorWriters.Add(new StructCursorWriter<DateTime>(cursors[colIndex], valueType, this.UseRunLengthEncoding));
 				}
-				else if (valueType == SbdfValueType.Date)
+				else if (valueType == StdfValueType.Date)
 				{
 					cursorWriters.Add(new StructCursorWriter<DateTime>(cursors[colIndex], valueType, this.UseRunLengthEncoding));
 				}
-				else if (valueType == SbdfValueType.DateTime)
+				else if (valueType == StdfValueType.DateTime)
 				{
 					cursorWriters.Add(new StructCursorWriter<DateTime>(cursors[colIndex], valueType, this.UseRunLengthEncoding));
 				}
-				else if (valueType == SbdfValueType.Decimal)
+				else if (valueType == StdfValueType.Decimal)
 				{
 					cursorWriters.Add(new StructCursorWriter<decimal>(cursors[colIndex], valueType, this.UseRunLengthEncoding));
 				}
-				else if (valueType == SbdfValueType.Bool)
+				else if (valueType == StdfValueType.Bool)
 				{
 					cursorWriters.Add(new StructCursorWriter<bool>(cursors[colIndex], valueType, this.UseRunLengthEncoding));
 				}
-				else if (valueType == SbdfValueType.Long)
+				else if (valueType == StdfValueType.Long)
 				{
 					cursorWriters.Add(new StructCursorWriter<long>(cursors[colIndex], valueType, this.UseRunLengthEncoding));
 				}
-				else if (valueType == SbdfValueType.Float)
+				else if (valueType == StdfValueType.Float)
 				{
 					cursorWriters.Add(new StructCursorWriter<float>(cursors[colIndex], valueType, this.UseRunLengthEncoding));
 				}
-				else if (valueType == SbdfValueType.TimeSpan)
+				else if (valueType == StdfValueType.TimeSpan)
 				{
 					cursorWriters.Add(new StructCursorWriter<TimeSpan>(cursors[colIndex], valueType, this.UseRunLengthEncoding));
 				}
@@ -265,7 +265,7 @@ namespace Elteno.Dxp.Data.Export
 		/// registry is given, non-exported ones, names already present and values whose runtime
 		/// type differs from the declared type.
 		/// </summary>
-		private static void AddToMetadataCollection(IDataPropertyContainer src, SbdfMetadataCollection dest, DataPropertyRegistry registry, UnboundPropertyContainer doNotExport, bool table)
+		private static void AddToMetadataCollection(IDataPropertyContainer src, StdfMetadataCollection dest, DataPropertyRegistry registry, UnboundPropertyContainer doNotExport, bool table)
 		{
 			if (src == null)
 			{
@@ -274,7 +274,7 @@ namespace Elteno.Dxp.Data.Export
 
 			foreach (var propertyName in src.PropertyNames)
 			{
-				SbdfValueType valueType = null;
+				StdfValueType valueType = null;
 				var metaDataPropertyName = propertyName;
 				DataProperty prop = null;
 				if (registry != null)
@@ -305,14 +305,14 @@ namespace Elteno.Dxp.Data.Export
 				}
 				// The value's own type decides when the registry gives no type, and must match the
 				// registry type otherwise.
-				var valueRuntimeType = SbdfValueType.FromRuntimeType(value.GetType());
+				var valueRuntimeType = StdfValueType.FromRuntimeType(value.GetType());
 				if (valueType == null)
 				{
 					valueType = valueRuntimeType;
 				}
-				if (valueType.TypeId != SbdfValueTypeId.Unknown && valueType.Equals(valueRuntimeType) && !dest.TryGetProperty(metaDataPropertyName, out _))
+				if (valueType.TypeId != StdfValueTypeId.Unknown && valueType.Equals(valueRuntimeType) && !dest.TryGetProperty(metaDataPropertyName, out _))
 				{
-					dest.AddProperty(new SbdfMetadataProperty(metaDataPropertyName, valueType, value));
+					dest.AddProperty(new StdfMetadataProperty(metaDataPropertyName, valueType, value));
 				}
 			}
 		}
@@ -321,7 +321,7 @@ namespace Elteno.Dxp.Data.Export
 		/// Writes the file header and then the table metadata; the returned metadata is what every
 		/// slice is built against.
 		/// </summary>
-		private static SbdfTableMetadata BuildAndWriteMetaData(
+		private static StdfTableMetadata BuildAndWriteMetaData(
 			BinaryWriter writer,
 			IDataPropertyContainer tableMetadata,
 			IList<string> columnNames,
@@ -330,7 +330,7 @@ namespace Elteno.Dxp.Data.Export
 			DataPropertyRegistry registry,
             bool includeAllProperties)
 		{
-			var builder = new SbdfTableMetadataBuilder();
+			var builder = new StdfTableMetadataBuilder();
 
 			UnboundPropertyContainer columnPropertiesToNotExport = new UnboundPropertyContainer();
 			foreach (var prop in DataPropertyRegistry.ListDefaultColumnProperties())
@@ -353,7 +353,7 @@ namespace Elteno.Dxp.Data.Export
 
 			for (int x = 0; x < columnNames.Count; x++)
 			{
-				var colmd = new SbdfColumnMetadata(columnNames[x], MapValueType(dataTypes[x]));
+				var colmd = new StdfColumnMetadata(columnNames[x], MapValueType(dataTypes[x]));
 
 				// Without includeAllProperties only column names and types are written.
 				if (columnMetadata != null & includeAllProperties)
@@ -438,55 +438,55 @@ namespace Elteno.Dxp.Data.Export
 			return true;
 		}
 
-		public static SbdfValueType MapValueType(DataType inp)
+		public static StdfValueType MapValueType(DataType inp)
 		{
 			if (inp == DataType.String)
 			{
-				return SbdfValueType.String;
+				return StdfValueType.String;
 			}
 			if (inp == DataType.Integer)
 			{
-				return SbdfValueType.Int;
+				return StdfValueType.Int;
 			}
 			if (inp == DataType.Real)
 			{
-				return SbdfValueType.Double;
+				return StdfValueType.Double;
 			}
 			if (inp == DataType.Date)
 			{
-				return SbdfValueType.Date;
+				return StdfValueType.Date;
 			}
 			if (inp == DataType.DateTime)
 			{
-				return SbdfValueType.DateTime;
+				return StdfValueType.DateTime;
 			}
 			if (inp == DataType.Time)
 			{
-				return SbdfValueType.Time;
+				return StdfValueType.Time;
 			}
 			if (inp == DataType.Currency)
 			{
-				return SbdfValueType.Decimal;
+				return StdfValueType.Decimal;
 			}
 			if (inp == DataType.Binary)
 			{
-				return SbdfValueType.Binary;
+				return StdfValueType.Binary;
 			}
 			if (inp == DataType.Boolean)
 			{
-				return SbdfValueType.Bool;
+				return StdfValueType.Bool;
 			}
 			if (inp == DataType.LongInteger)
 			{
-				return SbdfValueType.Long;
+				return StdfValueType.Long;
 			}
 			if (inp == DataType.SingleReal)
 			{
-				return SbdfValueType.Float;
+				return StdfValueType.Float;
 			}
 			if (inp == DataType.TimeSpan)
 			{
-				return SbdfValueType.TimeSpan;
+				return StdfValueType.TimeSpan;
 			}
 			throw Utilities.ExceptionHelper.InvalidOperation("Unknown DataType '{0}'.", inp);
 		}
@@ -515,7 +515,7 @@ namespace Elteno.Dxp.Data.Export
 
 		private abstract class CursorWriter
 		{
-			protected abstract SbdfValueType ValueType { get; }
+			protected abstract StdfValueType ValueType { get; }
 			protected abstract int ApproximateDefaultSizeOnDisk { get; }
 			protected abstract int ApproximateRleSizeOnDisk { get; }
 
@@ -575,15 +575,15 @@ namespace Elteno.Dxp.Data.Export
 
 			private readonly DataValueCursor<T> cursor;
 
-			private readonly SbdfValueType valueType;
+			private readonly StdfValueType valueType;
 
-			protected CursorWriter(DataValueCursor cursor, SbdfValueType valueType, bool useRunLengthEncoding) : base(useRunLengthEncoding)
+			protected CursorWriter(DataValueCursor cursor, StdfValueType valueType, bool useRunLengthEncoding) : base(useRunLengthEncoding)
 			{
 				this.cursor = (DataValueCursor<T>)cursor;
 				this.valueType = valueType;
 			}
 
-			protected override SbdfValueType ValueType => this.valueType;
+			protected override StdfValueType ValueType => this.valueType;
 
 			public override void WriteOne()
 			{
@@ -645,7 +645,7 @@ namespace Elteno.Dxp.Data.Export
 
 			private int approximateRleSize;
 
-			public StructCursorWriter(DataValueCursor cursor, SbdfValueType valueType, bool useRunLengthEncoding)
+			public StructCursorWriter(DataValueCursor cursor, StdfValueType valueType, bool useRunLengthEncoding)
 				: base(cursor, valueType, useRunLengthEncoding)
 			{
 				ResetRleStats();
@@ -654,7 +654,7 @@ namespace Elteno.Dxp.Data.Export
 			/// <summary>
 			/// Bool values are sized by bits, so the plain estimate is divided by 8.
 			/// </summary>
-			protected override int ApproximateDefaultSizeOnDisk => this.ValueType.Equals(SbdfValueType.Bool) ? approximateDefaultSize / 8 : approximateDefaultSize;
+			protected override int ApproximateDefaultSizeOnDisk => this.ValueType.Equals(StdfValueType.Bool) ? approximateDefaultSize / 8 : approximateDefaultSize;
 
 			protected override int ApproximateRleSizeOnDisk => approximateRleSize;
 
@@ -689,7 +689,7 @@ namespace Elteno.Dxp.Data.Export
 			private int approximateRleSize;
 
 			public StringCursorWriter(DataValueCursor cursor, bool useRunLengthEncoding) 
-				: base(cursor, SbdfValueType.String, useRunLengthEncoding)
+				: base(cursor, StdfValueType.String, useRunLengthEncoding)
 			{
 				this.ResetRleStats();
 			}
@@ -720,7 +720,7 @@ namespace Elteno.Dxp.Data.Export
 		private sealed class BlobCursorWriter : CursorWriter<byte[]>
 		{
 			public BlobCursorWriter(DataValueCursor cursor) 
-				: base(cursor, SbdfValueType.Binary, false)
+				: base(cursor, StdfValueType.Binary, false)
 			{
 			}
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Elteno.Dxp.Data.DataProperties;
 using Elteno.Dxp.Data.Expressions.Preprocessing;
-using Elteno.Dxp.Data.Expressions.Services;
 using Elteno.Dxp.Data.Expressions.SyntaxTree.Parsed;
 using Elteno.Dxp.Data.Expressions.SyntaxTree.Typechecked;
 using Elteno.Dxp.Data.Expressions.Visitors.Parsed;

@@ -1,6 +1,5 @@
 using Elteno.Dxp.Data.Expressions.Preprocessing;
 using Elteno.Dxp.Internal;
-using Elteno.Dxp.Internal.Unit;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Internal.Utilities.Collections;
 

@@ -4,7 +4,6 @@ using System.Linq;
 using Elteno.Dxp.Data.Collections;
 using Elteno.Dxp.Data.Exceptions;
 using Elteno.Dxp.Data.Expressions.Preprocessing;
-using Elteno.Dxp.Data.Expressions.Services;
 using Elteno.Dxp.Data.Expressions.Visitors.Parsed.TypeCheck;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.Persistence;

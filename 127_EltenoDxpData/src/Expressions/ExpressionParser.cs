@@ -307,7 +307,7 @@ namespace Elteno.Dxp.Data.Expressions
 				var second = lexer.nextToken();
 				multipleTokens = second.Type != Token.EOF_TYPE;
 
-				return !multipleTokens && first.Type == SqlParserTokenTypes.IDENT;
+				return !multipleTokens && first.Type == SqlParser.NonQuotedIdentifier;
 			}
 			catch (antlr.ANTLRException)
 			{
@@ -723,7 +723,7 @@ namespace Elteno.Dxp.Data.Expressions
 			var tokenStreamHiddenTokenFilter = new antlr.TokenStreamHiddenTokenFilter(lexer);
 			// Whitespace is hidden instead of dropped, which keeps it reachable through
 			// getHiddenBefore/After for layout and for IdentifierNeedsEscaping.
-			tokenStreamHiddenTokenFilter.hide(SqlParserTokenTypes.WS);
+			tokenStreamHiddenTokenFilter.hide(SqlParser.Whitespace);
 			var parser = new SqlParser(tokenStreamHiddenTokenFilter) {MaxNestingDepth = MaxNestingDepth};
 			parser.getASTFactory().setASTNodeCreator(AnnotatedASTNodeCreator.Instance);
 			return parser;
@@ -825,7 +825,7 @@ namespace Elteno.Dxp.Data.Expressions
 				// A no-viable-alternative at end of input whose text holds only whitespace tokens
 				// is reported as an empty expression, not as a syntax error.
 				if (parser is SqlParser && noViableAltException.token != null && noViableAltException.token.Type == Token.EOF_TYPE &&
-				    EnumerateTokens(preprocessedExpression).All(token => token.Type == SqlParserTokenTypes.WS))
+				    EnumerateTokens(preprocessedExpression).All(token => token.Type == SqlParser.Whitespace))
 				{
 					throw ExpressionEmptyException.Create();
 				}
@@ -1010,7 +1010,7 @@ namespace Elteno.Dxp.Data.Expressions
 			try
 			{
 				var t = (CommonHiddenStreamToken) lexer.nextToken();
-				if (t.Type != SqlParserTokenTypes.IDENT || t.getHiddenBefore() != null || t.getHiddenAfter() != null)
+				if (t.Type != SqlParser.NonQuotedIdentifier || t.getHiddenBefore() != null || t.getHiddenAfter() != null)
 					return true;
 				t = (CommonHiddenStreamToken)lexer.nextToken();
 				if (t.Type != Token.EOF_TYPE || t.getHiddenBefore() != null || t.getHiddenAfter() != null)

@@ -1,6 +1,5 @@
 using System;
 using Elteno.Dxp.Data.Expressions.SyntaxTree.Parsed;
-using Elteno.Dxp.Data.Internal.Expressions;
 using Elteno.Dxp.Internal;
 
 namespace Elteno.Dxp.Data.Expressions

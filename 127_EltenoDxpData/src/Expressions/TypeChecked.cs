@@ -15,7 +15,6 @@ namespace Elteno.Dxp.Data.Expressions {
     using Elteno.Dxp.Framework.License;
     using Elteno.Dxp.Framework.Persistence;
     using Elteno.Dxp.Internal;
-    using Elteno.Dxp.Internal.Data.Expressions;
     using Elteno.Dxp.Internal.Utilities;
     using Elteno.Dxp.Internal.Utilities.Collections;
     using System.Globalization;

@@ -4,7 +4,6 @@ namespace Elteno.Dxp.Data.Formatters
     using System.Collections.Generic;
 
     using Elteno.Dxp.Data.Formatters;
-    using Elteno.Dxp.Data.Formatters.Impl;
 
     /// <summary>
     /// Settings for <see cref="BooleanFormatter"/>.

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Runtime.Serialization;
 using System.Text;
 
-using Elteno.Dxp.Data.Formats.Arbd;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.Persistence;
 

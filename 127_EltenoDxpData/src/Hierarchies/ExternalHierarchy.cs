@@ -5,7 +5,6 @@ using Elteno.Dxp.Data.Cursors;
 using Elteno.Dxp.Data.Cxx;
 using Elteno.Dxp.Data.Persistence;
 using Elteno.Dxp.Framework.ImmutableCollections;
-using Elteno.Dxp.Internal.Data;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Internal.Utilities.Collections;
 using Elteno.Dxp.Data.Properties;

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using CT = Elteno.Dxp.Data.Hierarchies.TimeHierarchyLevel;
+using CT = Elteno.Dxp.Data.TimeHierarchyLevel;
 
 using Elteno.Dxp.Framework.ImmutableCollections;
 

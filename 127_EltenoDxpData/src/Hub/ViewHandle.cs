@@ -1,5 +1,6 @@
 namespace Elteno.Dxp.Data.Hub
 {
+    using Elteno.Dxp.Internal.Diagnostics;
     using System;
     using System.Collections.Generic;
     using System.Threading;

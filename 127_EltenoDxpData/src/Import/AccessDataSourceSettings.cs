@@ -14,7 +14,7 @@ using Elteno.Dxp.Framework.DocumentModel;
 using Microsoft.Win32;
 using System.Data;
 using System.Data.Common;
-using Elteno.Dxp.Data.Formats.Sbdf;
+using Elteno.Dxp.Data.Formats.Stdf;
 using Elteno.Dxp.Framework.ImmutableCollections;
 using log4net;
 using Elteno.Dxp.Framework.Services;

@@ -16,7 +16,7 @@ using System.IO;
 using Microsoft.Win32;
 using System.Data;
 using System.Data.Common;
-using Elteno.Dxp.Data.Formats.Sbdf;
+using Elteno.Dxp.Data.Formats.Stdf;
 using Elteno.Dxp.Framework.ImmutableCollections;
 using System.Diagnostics;
 using log4net;

@@ -10,7 +10,7 @@ using Elteno.Dxp.Data.Access.Adapters;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.Services;
-using Elteno.Dxp.Data.Formats.Sbdf;
+using Elteno.Dxp.Data.Formats.Stdf;
 using Elteno.Dxp.Internal.Utilities.Collections;
 
 namespace Elteno.Dxp.Data.Import

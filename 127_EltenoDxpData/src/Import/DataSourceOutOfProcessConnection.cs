@@ -4,7 +4,7 @@ using System.Data;
 using System.Data.Common;
 using Elteno.Dxp.Data.Access.Adapters;
 using Elteno.Dxp.Data.Export;
-using Elteno.Dxp.Data.Formats.Sbdf;
+using Elteno.Dxp.Data.Formats.Stdf;
 
 namespace Elteno.Dxp.Data.Import
 {
@@ -30,14 +30,14 @@ namespace Elteno.Dxp.Data.Import
         /// Builds one column per reader field, in reader order, so column i of the metadata matches
         /// field i of the reader. CopyData relies on this alignment.
         /// </summary>
-        public static SbdfTableMetadata CreateMetadata(IDataReader reader, Action<int, SbdfColumnMetadata> propertyAssigner = null)
+        public static StdfTableMetadata CreateMetadata(IDataReader reader, Action<int, StdfColumnMetadata> propertyAssigner = null)
         {
-            SbdfTableMetadataBuilder builder = new SbdfTableMetadataBuilder();
+            StdfTableMetadataBuilder builder = new StdfTableMetadataBuilder();
             for (int index = 0; index < reader.FieldCount; index++)
             {
                 DataType dataType = DataType.FromImportReaderColumn(reader, index);
 
-                SbdfColumnMetadata column = new SbdfColumnMetadata(reader.GetName(index),
+                StdfColumnMetadata column = new StdfColumnMetadata(reader.GetName(index),
                                                                    SbdfDataWriter.MapValueType(dataType));
 
                 // Lets the caller set extra column properties before the column is added to the
@@ -55,7 +55,7 @@ namespace Elteno.Dxp.Data.Import
         /// <summary>
         /// Copies all remaining rows; int.MaxValue serves as the no-limit value.
         /// </summary>
-        public static void CopyData(IDataReader reader, SbdfTableMetadata metadata, SbdfTableWriter writer)
+        public static void CopyData(IDataReader reader, StdfTableMetadata metadata, StdfTableWriter writer)
         {
             CopyData(reader, metadata, writer, int.MaxValue);
         }
@@ -65,7 +65,7 @@ namespace Elteno.Dxp.Data.Import
         /// after maxRows rows or when the reader is exhausted. A maxRows of zero or less writes
         /// nothing.
         /// </summary>
-        public static void CopyData(IDataReader reader, SbdfTableMetadata metadata, SbdfTableWriter writer, int maxRows)
+        public static void CopyData(IDataReader reader, StdfTableMetadata metadata, StdfTableWriter writer, int maxRows)
         {
             // The metadata's column count drives the loop, not reader.FieldCount, so the metadata
             // must describe this same reader.

@@ -6,7 +6,7 @@ using Elteno.Dxp.Data.Access.Adapters;
 using Elteno.Dxp.Data.DataOverview;
 using Elteno.Dxp.Data.Exceptions;
 using Elteno.Dxp.Data.Export;
-using Elteno.Dxp.Data.Formats.Sbdf;
+using Elteno.Dxp.Data.Formats.Stdf;
 using Elteno.Dxp.Data.Import;
 using Elteno.Dxp.Data.Properties;
 using Elteno.Dxp.Framework;
@@ -96,7 +96,7 @@ namespace Elteno.Dxp.Data.Import
         /// <summary>
         /// Transfers the column properties, ensuring properties needed for proper linking are preserved.
         /// </summary>
-        public static void TransferColumnProperties(DataColumnProperties oldProperties, SbdfColumnMetadata newProperties)
+        public static void TransferColumnProperties(DataColumnProperties oldProperties, StdfColumnMetadata newProperties)
         {
             // The column index property is the only one carried over into the output metadata.
             if(oldProperties.HasPropertyValue("ExcelDataSource.ColumnIndex")) 
@@ -184,12 +184,12 @@ namespace Elteno.Dxp.Data.Import
         {
             using (var reader = new Excel2DataRowReader(this.Settings, true, (Action<string, string>)null, this.CreateOrigin(), true) )
             {
-                SbdfTableMetadataBuilder builder = new SbdfTableMetadataBuilder();
+                StdfTableMetadataBuilder builder = new StdfTableMetadataBuilder();
                 foreach (var column in reader.Columns)
                 {                    
 
-                    SbdfColumnMetadata metaData =
-                        new SbdfColumnMetadata(column.Name,
+                    StdfColumnMetadata metaData =
+                        new StdfColumnMetadata(column.Name,
                             SbdfDataWriter.MapValueType(column.DataType));
 
                     TransferColumnProperties(column.Properties, metaData);
@@ -225,11 +225,11 @@ namespace Elteno.Dxp.Data.Import
                                 {
                                     // Invalid values carry the recorded error when one exists;
                                     // otherwise a plain invalid value is written.
-                                    outputWriter.AddValue(SbdfValueType.Int.ErrorValue(error));
+                                    outputWriter.AddValue(StdfValueType.Int.ErrorValue(error));
                                 }
                                 else
                                 {
-                                    outputWriter.AddValue(SbdfValueType.Int.InvalidValue);
+                                    outputWriter.AddValue(StdfValueType.Int.InvalidValue);
                                 }
                             }
                         }

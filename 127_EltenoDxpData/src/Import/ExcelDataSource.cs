@@ -8,7 +8,7 @@ using System.Runtime.Serialization;
 using System.Text;
 using Elteno.Dxp.Data.Access.Adapters;
 using Elteno.Dxp.Data.Exceptions;
-using Elteno.Dxp.Data.Formats.Sbdf;
+using Elteno.Dxp.Data.Formats.Stdf;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Framework.Services;
@@ -721,9 +721,9 @@ namespace Elteno.Dxp.Data.Import
 			using (var dataReader = new ExcelDataReader(Settings))
 			{
 				var dataColumnPropertyList = dataReader.GetDataColumnProperties();
-				SbdfTableMetadata metadata = DataSourceOutOfProcessConnection.CreateMetadata(dataReader, (i, columnMetadata) => Excel2FileDataSource.TransferColumnProperties(dataColumnPropertyList[i], columnMetadata));
+				StdfTableMetadata metadata = DataSourceOutOfProcessConnection.CreateMetadata(dataReader, (i, columnMetadata) => Excel2FileDataSource.TransferColumnProperties(dataColumnPropertyList[i], columnMetadata));
 
-				using (SbdfTableWriter writer = wr.AcquireSbdfTableWriter(metadata))
+				using (StdfTableWriter writer = wr.AcquireSbdfTableWriter(metadata))
 				{
 					// Int32.MaxValue means no row limit.
 					if (maxRows < Int32.MaxValue)

@@ -14,7 +14,7 @@ using Elteno.Dxp.Internal.Utilities.Collections;
 using Elteno.Dxp.Data.Access.Adapters;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.Licenses;
-using Elteno.Dxp.Data.Formats.Sbdf;
+using Elteno.Dxp.Data.Formats.Stdf;
 
 namespace Elteno.Dxp.Data.Import
 {

@@ -4,7 +4,7 @@ using System.IO;
 using System.Text;
 using Elteno.Dxp.Data.AsyncImport;
 using Elteno.Dxp.Data.Cxx;
-using Elteno.Dxp.Data.Formats.Sbdf;
+using Elteno.Dxp.Data.Formats.Stdf;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Data.Properties;
@@ -39,7 +39,7 @@ namespace Elteno.Dxp.Data.Import
 		/// <summary>
 		/// The metadata of the SBDF table.
 		/// </summary>
-		private SbdfTableMetadata tm;
+		private StdfTableMetadata tm;
 
 		/// <summary>
 		/// The current position in the data stream.
@@ -54,7 +54,7 @@ namespace Elteno.Dxp.Data.Import
 		/// <summary>
 		/// The reader with which the values of the current portion of the SBDF table is read.
 		/// </summary>
-		private SbdfTableReader tr;
+		private StdfTableReader tr;
 
 		private readonly Func<ColumnOrigin, ColumnOrigin> columnOriginUpdater = c => c;
 
@@ -172,57 +172,57 @@ namespace Elteno.Dxp.Data.Import
 		/// The corresponding <see cref="DataType"/>.
 		/// </returns>
 		/// <exception cref="InvalidOperationException">
-		/// If the <paramref name="inp"/> isn't a known <see cref="SbdfValueType"/>.
+		/// If the <paramref name="inp"/> isn't a known <see cref="StdfValueType"/>.
 		/// </exception>
 		[DoNotUseOutsideAssembly]
-		internal static DataType UnmapValueType(SbdfValueType inp)
+		internal static DataType UnmapValueType(StdfValueType inp)
 		{
 			//Can't use switch since the Sbdf types aren't constants.
-			if (inp == SbdfValueType.String)
+			if (inp == StdfValueType.String)
 			{
 				return DataType.String;
 			}
-			if (inp == SbdfValueType.Int)
+			if (inp == StdfValueType.Int)
 			{
 				return DataType.Integer;
 			}
-			if (inp == SbdfValueType.Double)
+			if (inp == StdfValueType.Double)
 			{
 				return DataType.Real;
 			}
-			if (inp == SbdfValueType.Float)
+			if (inp == StdfValueType.Float)
 			{
 				return DataType.SingleReal;
 			}
-			if (inp == SbdfValueType.Date)
+			if (inp == StdfValueType.Date)
 			{
 				return DataType.Date;
 			}
-			if (inp == SbdfValueType.Time)
+			if (inp == StdfValueType.Time)
 			{
 				return DataType.Time;
 			}
-			if (inp == SbdfValueType.DateTime)
+			if (inp == StdfValueType.DateTime)
 			{
 				return DataType.DateTime;
 			}
-			if (inp == SbdfValueType.Decimal)
+			if (inp == StdfValueType.Decimal)
 			{
 				return DataType.Currency;
 			}
-			if (inp == SbdfValueType.Binary)
+			if (inp == StdfValueType.Binary)
 			{
 				return DataType.Binary;
 			}
-			if (inp == SbdfValueType.Bool)
+			if (inp == StdfValueType.Bool)
 			{
 				return DataType.Boolean;
 			}
-			if (inp == SbdfValueType.Long)
+			if (inp == StdfValueType.Long)
 			{
 				return DataType.LongInteger;
 			}
-			if (inp == SbdfValueType.TimeSpan)
+			if (inp == StdfValueType.TimeSpan)
 			{
 				return DataType.TimeSpan;
 			}
@@ -406,7 +406,7 @@ namespace Elteno.Dxp.Data.Import
 		{
 			this.DelayedInit();
 			ResultProperties rp = new ResultProperties();
-			foreach (SbdfMetadataProperty sbdfmp in this.tm)
+			foreach (StdfMetadataProperty sbdfmp in this.tm)
 			{
 				rp.SetProperty(sbdfmp.Name, sbdfmp.Value);
 			}
@@ -460,8 +460,8 @@ namespace Elteno.Dxp.Data.Import
 			this.br.BaseStream.Position = 0;
 			SbdfFileHeader.Read(this.br);
 			// The metadata is re-read only to move past it; the cached tm is still used.
-			SbdfTableMetadata.Read(this.br);
-			this.tr = new SbdfTableReader(this.br, this.tm);
+			StdfTableMetadata.Read(this.br);
+			this.tr = new StdfTableReader(this.br, this.tm);
 
 			this.cc.Reset();
 		}
@@ -485,7 +485,7 @@ namespace Elteno.Dxp.Data.Import
 				this.br = new BinaryReader(this.stream, new UTF8Encoding(), this.leaveStreamOpen);
 
 				SbdfFileHeader.Read(this.br);
-				this.tm = SbdfTableMetadata.Read(this.br);
+				this.tm = StdfTableMetadata.Read(this.br);
 				this.cc = new CursorController();
 				this.BuildColumns();
 			}
@@ -503,7 +503,7 @@ namespace Elteno.Dxp.Data.Import
 		private void BuildColumns()
 		{
 			var newCols = new List<DataRowReaderColumn>();
-			var invalidColumns = new List<SbdfValueType>();
+			var invalidColumns = new List<StdfValueType>();
 			var colIndex = 0;
 			foreach (var sbdfcm in this.tm.Columns)
 			{
@@ -563,7 +563,7 @@ namespace Elteno.Dxp.Data.Import
 				}
 
 				var sbdfColProps = new DataColumnProperties();
-				foreach (SbdfMetadataProperty colProp in sbdfcm.AssignedProperties)
+				foreach (StdfMetadataProperty colProp in sbdfcm.AssignedProperties)
 				{
 					sbdfColProps.SetProperty(colProp.Name, colProp.Value);
 				}
@@ -576,7 +576,7 @@ namespace Elteno.Dxp.Data.Import
 
 			this.cols = newCols.ToArray();
 
-			this.tr = new SbdfTableReader(this.br, this.tm);
+			this.tr = new StdfTableReader(this.br, this.tm);
 		}
 
 		private interface ICursorUpdate { void Update(); }

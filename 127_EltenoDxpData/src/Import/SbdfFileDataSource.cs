@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.IO.Compression;
 using System.Runtime.Serialization;
-using Elteno.Dxp.Data.Formats.Sbdf;
+using Elteno.Dxp.Data.Formats.Stdf;
 using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
@@ -132,11 +132,11 @@ namespace Elteno.Dxp.Data.Import
 				using (BinaryReader br = new BinaryReader(stm))
 				{
 					SbdfFileHeader.Read(br);
-					var tableMetaData = SbdfTableMetadata.Read(br);
+					var tableMetaData = StdfTableMetadata.Read(br);
 
 					using (var tableWriter = wr.AcquireSbdfTableWriter(tableMetaData))
 					{
-						using (var tableReader = new SbdfTableReader(br, tableMetaData))
+						using (var tableReader = new StdfTableReader(br, tableMetaData))
 						{
 							while (true)
 							{

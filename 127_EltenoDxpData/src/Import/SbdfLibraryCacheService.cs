@@ -1,3 +1,4 @@
+using Elteno.Dxp.Internal.Diagnostics;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

@@ -6,7 +6,6 @@ using Elteno.Dxp.Data.Collections;
 using Elteno.Dxp.Data.Columns;
 using Elteno.Dxp.Data.DataProperties;
 using Elteno.Dxp.Data.Expressions;
-using Elteno.Dxp.Data.Preprocessing;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Internal.Utilities;

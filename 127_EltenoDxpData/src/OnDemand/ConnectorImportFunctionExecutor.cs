@@ -17,7 +17,7 @@ namespace Elteno.Dxp.Data.OnDemand
 	using Elteno.Dxp.Data.Computations;
 	using Elteno.Dxp.Data.Cxx;
 	using Elteno.Dxp.Data.DataProperties;
-	using Elteno.Dxp.Data.Formats.Sbdf;
+	using Elteno.Dxp.Data.Formats.Stdf;
 	using Elteno.Dxp.Framework.ImmutableCollections;
 	using Elteno.Dxp.Data.DataFunctions;
 	using Elteno.Dxp.Data.Persistence;

@@ -15,7 +15,6 @@ using Elteno.Dxp.Data.Cxx;
 using Elteno.Dxp.Data.DataFunctions;
 using Elteno.Dxp.Data.DataOverview;
 using Elteno.Dxp.Data.Import;
-using Elteno.Dxp.Data.Internal;
 using Elteno.Dxp.Data.NameMappers;
 using Elteno.Dxp.Data.Persistence;
 using Elteno.Dxp.Data.Producers;

@@ -1,5 +1,6 @@
 namespace Elteno.Dxp.Data.Persistence
 {
+    using Elteno.Dxp.Internal.Diagnostics;
     using System.Collections.Generic;
     using Elteno.Dxp.Data.Cxx;
     using Elteno.Dxp.Data.DataProperties;

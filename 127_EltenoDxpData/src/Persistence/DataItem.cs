@@ -1,5 +1,6 @@
 namespace Elteno.Dxp.Data.Persistence
 {
+	using Elteno.Dxp.Internal.Diagnostics;
 	using System;
 	using System.Threading;
 	using log4net;

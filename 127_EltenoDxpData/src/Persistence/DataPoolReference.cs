@@ -1,3 +1,4 @@
+using Elteno.Dxp.Internal.Diagnostics;
 using System.Collections.Generic;
 using Elteno.Dxp.Data.Cxx;
 using Elteno.Dxp.Framework.DocumentModel;

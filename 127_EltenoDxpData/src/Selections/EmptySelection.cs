@@ -12,7 +12,6 @@ using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Internal.Utilities.Collections;
 using Elteno.Dxp.Data.Collections;
-using Elteno.Dxp.Data.Templating;
 
 namespace Elteno.Dxp.Data.Selections
 {

@@ -2,22 +2,15 @@ using System;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Data.Cxx;
 using Elteno.Dxp.Data.DataProperties;
-using Elteno.Dxp.Data.Events;
 using Elteno.Dxp.Data.Exceptions;
 using Elteno.Dxp.Data.Expressions;
-using Elteno.Dxp.Data.Internal;
 using Elteno.Dxp.Data.Visuals;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.DocumentModel;
-using Elteno.Dxp.Framework.FileHandling;
 using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Internal;
-using Elteno.Dxp.Internal.Annotations;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Internal.Utilities.Collections;
-using Elteno.Dxp.Internal.Utilities.Security;
-using Elteno.Dxp.Internal.Utilities.Threading;
-using Elteno.TeraData;
 
 namespace Elteno.Dxp.Data.Selections {
 	using Elteno.Dxp.Data;

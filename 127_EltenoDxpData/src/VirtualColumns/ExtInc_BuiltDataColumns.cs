@@ -15,7 +15,6 @@ namespace Elteno.Dxp.Data.VirtualColumns
     using Elteno.Dxp.Framework.DocumentModel;
     using Elteno.Dxp.Internal.Utilities.Collections;
     using Elteno.Dxp.Framework.Preferences;
-    using Elteno.Dxp.Framework.Preferences.Client;
 
     using Resources = Elteno.Dxp.Data.Resources;
     

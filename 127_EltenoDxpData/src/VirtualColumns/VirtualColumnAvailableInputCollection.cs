@@ -5,9 +5,7 @@ using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.ImmutableCollections;
 using Elteno.Dxp.Framework.Persistence;
 using System.Runtime.Serialization;
-using Elteno.Dxp.Framework.Diagnostics;
 using Elteno.Dxp.Internal;
-using Elteno.Dxp.Internal.Tracing;
 using Elteno.Dxp.Internal.Utilities.Collections;
 
 namespace Elteno.Dxp.Data.VirtualColumns

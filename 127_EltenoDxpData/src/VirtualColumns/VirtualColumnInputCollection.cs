@@ -4,9 +4,7 @@ using System.Collections.Generic;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.Persistence;
 using System.Runtime.Serialization;
-using Elteno.Dxp.Framework.Diagnostics;
 using Elteno.Dxp.Internal;
-using Elteno.Dxp.Internal.Tracing;
 using Elteno.Dxp.Internal.Utilities.Collections;
 
 namespace Elteno.Dxp.Data.VirtualColumns

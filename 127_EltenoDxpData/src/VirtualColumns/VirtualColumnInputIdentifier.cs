@@ -2,7 +2,6 @@ using System;
 using Elteno.Dxp.Framework.Persistence;
 using System.Runtime.Serialization;
 using Elteno.Dxp.Internal;
-using Elteno.Dxp.Internal.Tracing;
 
 
 namespace Elteno.Dxp.Data.VirtualColumns

@@ -5,7 +5,6 @@ namespace Elteno.Dxp.Data.VirtualColumns {
 	using Elteno.Dxp.Framework.Threading;
 	using Elteno.Dxp.Internal.Diagnostics;
 	using Elteno.Dxp.Internal.Utilities;
-	using Elteno.Dxp.Internal.Utilities.ASPRuntime;
 
 	/// <summary>
 	/// This class delegates final calls back to the producers

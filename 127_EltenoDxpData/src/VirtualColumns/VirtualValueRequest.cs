@@ -7,7 +7,6 @@ namespace Elteno.Dxp.Data.VirtualColumns {
 	using Elteno.Dxp.Framework.Threading;
 	using Elteno.Dxp.Internal;
 	using Elteno.Dxp.Internal.Diagnostics;
-	using Elteno.Dxp.Internal.ServiceObjectLevel;
 	using Elteno.Dxp.Internal.Utilities;
 
 	/// <summary>

@@ -1,5 +1,4 @@
 namespace Elteno.Dxp.Data.VirtualColumns {
-	using Elteno.Dxp.Data.Worker;
 	using Elteno.Dxp.Framework.Threading;
 	using Elteno.Dxp.Internal;
 

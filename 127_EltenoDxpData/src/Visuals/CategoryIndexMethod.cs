@@ -1,7 +1,6 @@
 using Elteno.Dxp.Data.Computations;
 using Elteno.Dxp.Data.Computations.Internals;
 using Elteno.Dxp.Data.Cursors;
-using Elteno.Dxp.Data.Internal.Utility;
 using Elteno.Dxp.Internal;
 
 namespace Elteno.Dxp.Data.Visuals

@@ -5,7 +5,6 @@ using System.Diagnostics.Contracts;
 using System.Linq;
 using Elteno.Dxp.Data.DataProperties;
 using Elteno.Dxp.Data.Expressions;
-using Elteno.Dxp.Data.Internal.Visuals.MarkingSummary;
 using Elteno.Dxp.Framework.ImmutableCollections;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Internal.Utilities.Collections;

@@ -5,7 +5,7 @@ using System.Linq;
 using System.Text;
 using Elteno.Dxp.Data.Expressions;
 using Elteno.Dxp.Data.Expressions.SyntaxTree;
-using Elteno.Dxp.Data.Formats.Sbdf;
+using Elteno.Dxp.Data.Formats.Stdf;
 using Elteno.Dxp.Data.IO;
 using Elteno.Dxp.Data.Producers;
 using Elteno.Dxp.Framework.ImmutableCollections;

@@ -24,7 +24,26 @@ namespace Elteno.Dxp.Framework.ImmutableCollections
 		/// <param name="dictionary">The entries to hold.</param>
 		public ImmutableDictionary(IDictionary<TKey, TValue> dictionary)
 		{
-			this.dictionary = new Dictionary<TKey, TValue>(dictionary);
+			this.dictionary = new Dictionary<TKey, TValue>(dictionary, (dictionary as Dictionary<TKey, TValue>)?.Comparer);
+		}
+
+		/// <summary>
+		/// Creates an empty immutable dictionary.
+		/// </summary>
+		public ImmutableDictionary()
+		{
+			this.dictionary = new Dictionary<TKey, TValue>();
+		}
+
+		/// <summary>
+		/// Creates an immutable dictionary holding a copy of the given entries, comparing keys with
+		/// the given comparer.
+		/// </summary>
+		/// <param name="dictionary">The entries to hold.</param>
+		/// <param name="comparer">The key comparer.</param>
+		public ImmutableDictionary(IDictionary<TKey, TValue> dictionary, IEqualityComparer<TKey> comparer)
+		{
+			this.dictionary = new Dictionary<TKey, TValue>(dictionary, comparer);
 		}
 
 		/// <summary>

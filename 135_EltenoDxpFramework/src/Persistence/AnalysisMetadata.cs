@@ -7,7 +7,6 @@ using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Internal.Utilities.Collections;
 using Elteno.Dxp.Json;
-using System.Web.Script.Serialization;
 
 namespace Elteno.Dxp.Framework.Persistence
 {
@@ -85,11 +84,9 @@ namespace Elteno.Dxp.Framework.Persistence
 		{
 			JsonBundle EntryToBundle(KeyValuePair<string, string[]> prop)
 			{
-				return new JsonBundle
-				{
-					[JsonKeys.Key] = prop.Key,
-					[JsonKeys.Value] = prop.Value
-				};
+				return new JsonBundle()
+					.Add(JsonKeys.Key, prop.Key)
+					.Add(JsonKeys.Value, prop.Value);
 			}
 
 			return new JsonBundle
@@ -133,13 +130,13 @@ namespace Elteno.Dxp.Framework.Persistence
 		/// </summary>
 		internal static AnalysisMetadata Convert(string json)
 		{
-			var metadata = new JavaScriptSerializer().Deserialize<AnalysisMetadata>(json);
+			var metadata = JsonSerializer.Deserialize<AnalysisMetadata>(json);
 
 			if (JsonBundle.Deserialize(json).TryGet(JsonKeys.Properties, out IEnumerable<JsonBundle> properties))
 			{
 				properties.ForEach(property =>
 				{
-					string key = property.GetString(JsonKeys.Key);
+					string key = property.GetString(JsonKeys.Key, null);
 					string[] value = property.GetStringArray(JsonKeys.Value, true);
 					metadata.SetProperty(key, value);
 				});

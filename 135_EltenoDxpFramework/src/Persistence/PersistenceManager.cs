@@ -586,7 +586,7 @@ namespace Elteno.Dxp.Framework.Persistence
 								{
 									analysisMetadata.SetProperty("Elteno."+p.Key, p.Value);
 								}
-								writer.Write(analysisMetadata.ToBundle().ToJson());
+								analysisMetadata.ToBundle().ToJson(writer);
 								fmd.AnalysisMetadata = analysisMetadata;
 							}
 						}

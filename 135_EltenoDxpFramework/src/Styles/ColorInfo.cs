@@ -628,13 +628,11 @@ namespace Elteno.Dxp.Framework.Styles
 
 		internal JsonBundle ToBundle()
 		{
-			return new JsonBundle
-			{
-				["A"] = (int)A,
-				["R"] = (int)R,
-				["G"] = (int)G,
-				["B"] = (int)B
-			};
+			return new JsonBundle()
+				.Add("A", (int)A)
+				.Add("R", (int)R)
+				.Add("G", (int)G)
+				.Add("B", (int)B);
 		}
 
 		static byte ClampToByte(int value)

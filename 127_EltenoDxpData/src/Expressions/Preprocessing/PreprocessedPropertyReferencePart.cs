@@ -1,9 +1,6 @@
 using System;
 using System.Linq;
 using System.Text;
-using Elteno.Dxp.Data.Expressions.Parsers;
-using Elteno.Dxp.Data.Expressions.Preprocessing.Query;
-using Elteno.Dxp.Data.Expressions.Query;
 using Elteno.Dxp.Data.Expressions.SyntaxTree;
 using Elteno.Dxp.Data.NameMappers;
 

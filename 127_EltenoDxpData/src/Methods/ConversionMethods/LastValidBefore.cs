@@ -1,6 +1,5 @@
 using Elteno.Dxp.Data.Columns;
 using Elteno.Dxp.Data.Computations;
-using Elteno.Dxp.Data.Computations.TypeChecking;
 using Elteno.Dxp.Data.Cursors;
 using Elteno.Dxp.Data.DataProperties;
 using Elteno.Dxp.Data.Properties;

@@ -5,7 +5,6 @@ using Elteno.Dxp.Framework.License;
 
 namespace Elteno.Dxp.Data.Methods.InternalMethods
 {
-	using Elteno.Dxp.Data.Formats.Sbdf.Private;
 	using Elteno.Dxp.Framework.ImmutableCollections;
 	/// <summary>
 	/// Internal boolean aggregation taking one or more arguments of a single input type, registered

@@ -2,7 +2,6 @@ using System;
 using Elteno.Dxp.Data.Columns;
 using Elteno.Dxp.Data.Computations;
 using Elteno.Dxp.Data.Computations.Internals;
-using Elteno.Dxp.Data.Formats.Sbdf.Private;
 using Elteno.Dxp.Framework.ImmutableCollections;
 
 namespace Elteno.Dxp.Data.Methods.InternalMethods {

@@ -34,7 +34,7 @@ namespace Elteno.Dxp.Data.Access.Adapters.DraraNorLdm
 					if (exception.Message.ContainsOrdinal("serialize request to server"))
 					{
 						// Serialize failures count as temporary host errors.
-						return new LdmConnectionError(canReconnect ? Elteno.Dxp.Data.Access.Properties.Resources.LdmConnectionHostErrorReconnecting : Elteno.Dxp.Data.Access.Properties.Resources.LdmConnectionHostError, externalError, shouldRetryConnect: true);
+						return new LdmConnectionError(canReconnect ? Resources.LdmConnectionHostErrorReconnecting : Resources.LdmConnectionHostError, externalError, shouldRetryConnect: true);
 					}
 
 					if (exception.Message.ContainsOrdinal("getting response from server") || exception.Message.ContainsOrdinal("send request to server"))
@@ -42,7 +42,7 @@ namespace Elteno.Dxp.Data.Access.Adapters.DraraNorLdm
 						// 503 and 404 responses count as temporary and are retried.
 						if (exception.Message.ContainsOrdinal("error: (503)") || exception.Message.ContainsOrdinal("error: (404)"))
 						{
-							return new LdmConnectionError(canReconnect ? Elteno.Dxp.Data.Access.Properties.Resources.LdmConnectionHostErrorReconnecting : Elteno.Dxp.Data.Access.Properties.Resources.LdmConnectionHostError, externalError, shouldRetryConnect: true);
+							return new LdmConnectionError(canReconnect ? Resources.LdmConnectionHostErrorReconnecting : Resources.LdmConnectionHostError, externalError, shouldRetryConnect: true);
 						}
 						else if (exception.Message.ContainsOrdinal("error: (401)"))
 						{
@@ -50,7 +50,7 @@ namespace Elteno.Dxp.Data.Access.Adapters.DraraNorLdm
 							// message instead of the generic login error.
 							if (isCloudAuthentication)
 							{
-								return new LdmConnectionError(Elteno.Dxp.Data.Access.Properties.Resources.LdmConnectionCloudAuthorizationError, externalError, shouldRetryConnect: false);
+								return new LdmConnectionError(Resources.LdmConnectionCloudAuthorizationError, externalError, shouldRetryConnect: false);
 							}
 
 							return new LdmConnectionError(Elteno.Dxp.Data.Access.Properties.Resources.DataAdapterConnectionLoginError, externalError, shouldRetryConnect: false);
@@ -64,16 +64,16 @@ namespace Elteno.Dxp.Data.Access.Adapters.DraraNorLdm
 
 					if (exception.Message.ContainsOrdinal("is still starting"))
 					{
-						return new LdmConnectionError(canReconnect ? Elteno.Dxp.Data.Access.Properties.Resources.ServerStillStartingErrorReconnecting : Elteno.Dxp.Data.Access.Properties.Resources.ServerStillStartingError, externalError, shouldRetryConnect: true);
+						return new LdmConnectionError(canReconnect ? Resources.ServerStillStartingErrorReconnecting : Resources.ServerStillStartingError, externalError, shouldRetryConnect: true);
 					}
 
 					break;
 				case LiveViewExceptionCode.USER_CLOSED_QUERY:
 					// CanReconnect only chooses between the "reconnecting" and plain message
 					// texts; each case decides on its own whether it is retryable.
-					return new LdmConnectionError(canReconnect ? Elteno.Dxp.Data.Access.Properties.Resources.ConnectionClosedErrorReconecting : Elteno.Dxp.Data.Access.Properties.Resources.ConnectionClosedError, externalError, shouldRetryConnect: true);
+					return new LdmConnectionError(canReconnect ? Resources.ConnectionClosedErrorReconecting : Resources.ConnectionClosedError, externalError, shouldRetryConnect: true);
 				case LiveViewExceptionCode.NET_REMOTE_CONNECTION_CLOSED:
-					return new LdmConnectionError(canReconnect ? Elteno.Dxp.Data.Access.Properties.Resources.RemoteConnectionClosedErrorReconnecting : Elteno.Dxp.Data.Access.Properties.Resources.RemoteConnectionClosedError, externalError, shouldRetryConnect: true);
+					return new LdmConnectionError(canReconnect ? Resources.RemoteConnectionClosedErrorReconnecting : Resources.RemoteConnectionClosedError, externalError, shouldRetryConnect: true);
 			}
 
 			return null;

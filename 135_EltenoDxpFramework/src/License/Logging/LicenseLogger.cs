@@ -220,13 +220,13 @@ namespace Elteno.Dxp.Framework.License.Logging
 				licenses.Clear();
 			}
 
-			var metadata = new JsonBundle
-				{ { "start", lastFlush.ToString("yyyy-MM-ddTHH:mm:sszzz", CultureInfo.InvariantCulture) },
-				{ "end", DateTime.Now.ToString("yyyy-MM-ddTHH:mm:sszzz", CultureInfo.InvariantCulture) } };
+			var metadata = new JsonBundle()
+				.Add("start", lastFlush.ToString("yyyy-MM-ddTHH:mm:sszzz", CultureInfo.InvariantCulture))
+				.Add("end", DateTime.Now.ToString("yyyy-MM-ddTHH:mm:sszzz", CultureInfo.InvariantCulture));
 
-			var licenseBundle = new JsonBundle
-				{ { "metadata", metadata },
-				{ "licenses", licensesBundle } };
+			var licenseBundle = new JsonBundle()
+				.Add("metadata", metadata)
+				.Add("licenses", licensesBundle);
 			lastFlush = DateTime.Now;
 
 			return licenseBundle;
@@ -350,8 +350,8 @@ namespace Elteno.Dxp.Framework.License.Logging
 				if (isPrimaryUsed)
 				{
 					bundle = bundle.Append(
-						new JsonBundle
-							{ { OperationId, "primary" } });
+						new JsonBundle()
+							.Add(OperationId, "primary"));
 				}
 				return bundle;
 			}

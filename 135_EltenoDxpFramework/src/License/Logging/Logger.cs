@@ -1,6 +1,5 @@
 using System;
 using System.Globalization;
-using System.Linq;
 using System.Threading;
 using log4net;
 using Elteno.Dxp.Framework.ApplicationModel;
@@ -68,16 +67,16 @@ internal abstract class Logger : IDisposableService
 	{
 		bundle = new JsonBundle();
 		var payload = GetPayload();
-		if (!payload.GetKeys().Any())
+		if (payload.IsEmpty)
 		{
 			// An empty payload still moves the start time, so the next window does not reach back
 			// over the idle period.
 			lastFlush = DateTime.Now;
 			return false;
 		}
-		var metadata = new JsonBundle
-			{ { "start", lastFlush.ToString("yyyy-MM-ddTHH:mm:sszzz", CultureInfo.InvariantCulture) },
-			{ "end", DateTime.Now.ToString("yyyy-MM-ddTHH:mm:sszzz", CultureInfo.InvariantCulture) } };
+		var metadata = new JsonBundle()
+			.Add("start", lastFlush.ToString("yyyy-MM-ddTHH:mm:sszzz", CultureInfo.InvariantCulture))
+			.Add("end", DateTime.Now.ToString("yyyy-MM-ddTHH:mm:sszzz", CultureInfo.InvariantCulture));
 		lastFlush = DateTime.Now;
 
 		bundle.Add("metadata", metadata);

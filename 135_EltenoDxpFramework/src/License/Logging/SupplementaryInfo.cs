@@ -38,10 +38,10 @@ namespace Elteno.Dxp.Framework.License.Logging
 
 		internal JsonBundle ToBundle()
 		{
-			return new JsonBundle
-				{ { LicenseLogger.OperationId, operation.ToString() },
-				{ "target", target.ToString() },
-				{ "info", info } };
+			return new JsonBundle()
+				.Add(LicenseLogger.OperationId, operation.ToString())
+				.Add("target", target.ToString())
+				.Add("info", info);
 		}
 
 		public override string ToString()

@@ -5,7 +5,6 @@ using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Data.Exceptions;
 using Elteno.Dxp.Data.Properties;
-using Elteno.Dxp.Data.Expressions.Discovery;
 using Elteno.Dxp.Data.Expressions.Parser;
 using Elteno.Dxp.Framework.Persistence;
 

@@ -1,6 +1,5 @@
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Data.Exceptions;
-using Elteno.Dxp.Data.Expressions.Discovery;
 using Elteno.Dxp.Data.Expressions.Parser;
 using Elteno.Dxp.Data.Visuals;
 using Elteno.Dxp.Framework.ImmutableCollections;

@@ -1,6 +1,5 @@
 using System;
 using System.Text;
-using Elteno.Dxp.Data.Expressions.Discovery;
 using Elteno.Dxp.Data.Expressions.Parser;
 using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Internal;

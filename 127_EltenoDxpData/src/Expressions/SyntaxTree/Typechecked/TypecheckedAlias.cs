@@ -1,7 +1,5 @@
 using System;
 using Elteno.Dxp.Data.Expressions.SyntaxTree.Parsed;
-using Elteno.Dxp.Data.Expressions.SyntaxTree.TableReferences;
-using Elteno.Dxp.Data.Expressions.UserInformation;
 using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Internal;
 

@@ -1,7 +1,6 @@
 using System;
 using Elteno.Dxp.Data.Computations;
 using Elteno.Dxp.Data.Expressions.SyntaxTree.Parsed;
-using Elteno.Dxp.Data.Expressions.UserInformation;
 using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Internal;
 

@@ -6,7 +6,7 @@ using Elteno.Dxp.Data.Hierarchies.Navigation;
 using Elteno.Dxp.Data.Visuals;
 using Elteno.Dxp.Internal.Utilities.Collections;
 
-using QualifiedName=Elteno.Dxp.Data.QualifiedName;
+using QualifiedName=Elteno.Dxp.Data.Expressions.QualifiedName;
 
 namespace Elteno.Dxp.Data.Expressions.Visitors.Parsed
 {

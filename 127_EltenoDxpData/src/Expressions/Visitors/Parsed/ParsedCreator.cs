@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Elteno.Dxp.Data.Expressions.SyntaxTree.Parsed;
-using Elteno.Dxp.Data.Internal;
 
 
 

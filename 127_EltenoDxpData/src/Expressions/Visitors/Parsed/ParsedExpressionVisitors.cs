@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Text.RegularExpressions;
-using Elteno.Dxp.Data.Calculations.Internal;
 using Elteno.Dxp.Data.DataProperties;
 using Elteno.Dxp.Data.Expressions.Parser;
 using Elteno.Dxp.Data.Expressions.SyntaxTree.Parsed;
@@ -13,9 +12,6 @@ using Elteno.Dxp.Data.Properties;
 using Elteno.Dxp.Data.Visuals;
 using Elteno.Dxp.Framework.ImmutableCollections;
 using Elteno.Dxp.Internal;
-using Elteno.Dxp.Internal.FileFormat;
-using Elteno.Dxp.Internal.MetadataExtraction;
-using Elteno.Dxp.Internal.MetadataExtraction.Extensions;
 using Elteno.Dxp.Internal.Utilities;
 
 namespace Elteno.Dxp.Data.Expressions.Visitors.Parsed {

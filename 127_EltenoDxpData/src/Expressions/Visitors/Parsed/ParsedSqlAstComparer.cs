@@ -6,8 +6,6 @@ using Elteno.Dxp.Internal;
 namespace Elteno.Dxp.Data.Expressions.Visitors.Parsed
 {
     using Elteno.Dxp.Data.Expressions.SyntaxTree;
-    using Elteno.Dxp.Data.FunctionRepository;
-    using Elteno.Dxp.Data.Relations.Sql;
 
     [DoNotUseOutsideAssemblyAttribute]
     internal class ParsedSqlAstComparer : IParsedSqlAstVisitor<bool>

@@ -4,7 +4,6 @@ using System.Diagnostics.CodeAnalysis;
 using Elteno.Dxp.Data.Expressions.SyntaxTree.Parsed;
 using Elteno.Dxp.Data.NameMappers;
 using Elteno.Dxp.Internal;
-using Elteno.Dxp.Internal.Reflection;
 using Elteno.Dxp.Internal.Utilities;
 
 namespace Elteno.Dxp.Data.Expressions.Visitors.Parsed 

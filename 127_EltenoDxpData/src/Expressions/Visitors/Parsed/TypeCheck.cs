@@ -16,14 +16,9 @@ namespace Elteno.Dxp.Data.Expressions.Visitors.Parsed
     using Elteno.Dxp.Data.Columns;
     using Elteno.Dxp.Data.DataOperations;
     using Elteno.Dxp.Data.Exceptions;
-    using Elteno.Dxp.Data.Expressions.SyntaxTree.Operations;
     using Elteno.Dxp.Data.Expressions.Visitors.Typechecked;
-    using Elteno.Dxp.Data.Relations;
-    using Elteno.Dxp.Data.Relations.Builder;
-    using Elteno.Dxp.Data.Type;
     using Elteno.Dxp.Framework.DocumentModel;
     using Elteno.Dxp.Framework.ImmutableCollections;
-    using Elteno.Dxp.Internal.Framework;
     using Elteno.Dxp.Internal.Utilities;
     using Elteno.Dxp.Internal.Utilities.Collections;
     using PairColumnOrigin = Elteno.Dxp.Internal.Utilities.Collections.Pair<Elteno.Dxp.Data.DataProperties.ImmutableDataColumnProperties, ColumnOrigin>;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
-using Elteno.Dxp.Data.Expressions.SyntaxTree.Comments;
 using Elteno.Dxp.Data.Expressions.SyntaxTree.Parsed;
 using Elteno.Dxp.Internal.Exceptions;
 using Elteno.Dxp.Internal.Utilities.Collections;

@@ -1,5 +1,4 @@
 using System;
-using Elteno.Dxp.Data.Calculated.Preprocessing.Optimizing;
 using Elteno.Dxp.Data.Expressions.SyntaxTree.Parsed;
 using Elteno.Dxp.Data.Expressions.SyntaxTree.Typechecked;
 using Elteno.Dxp.Framework.ImmutableCollections;

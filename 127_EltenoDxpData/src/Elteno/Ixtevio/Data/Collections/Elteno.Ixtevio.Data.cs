@@ -1,13 +1,13 @@
-namespace Elteno.Ixtevio.Data.Collections {
-    [Elteno.Ixtevio.Internal.DoNotUseOutsideAssemblyAttribute()]
+namespace Elteno.Dxp.Data.Collections {
+    [Elteno.Dxp.Internal.DoNotUseOutsideAssemblyAttribute()]
     internal class DataBufferIterators {
         
         internal static System.Collections.Generic.IEnumerator<T> CreateDefaultRangeEnumerator<T>(DataBlock<T>[] blockList, int start, int end) {
-            return new Elteno.Ixtevio.Data.Collections.DataBufferIterators.RangeEnumerator<T>(blockList, start, end);
+            return new Elteno.Dxp.Data.Collections.DataBufferIterators.RangeEnumerator<T>(blockList, start, end);
         }
         
         internal static System.Collections.Generic.IEnumerator<T> CreateRangeEnumeratorNoCompressedBlocks<T>(DataBlock<T>[] blockList, int start, int end) {
-            return new Elteno.Ixtevio.Data.Collections.DataBufferIterators.RangeEnumeratorNoCompressedDataBlocks<T>(blockList, start, end);
+            return new Elteno.Dxp.Data.Collections.DataBufferIterators.RangeEnumeratorNoCompressedDataBlocks<T>(blockList, start, end);
         }
         
         /// <summary>
@@ -15,267 +15,267 @@ namespace Elteno.Ixtevio.Data.Collections {
         /// mismatched T yields null, not an exception.
         /// </summary>
         internal static System.Collections.Generic.IEnumerator<T> CreateRangeEnumeratorIntAsByte<T>(DataBlock<T>[] blockList, int start, int end) {
-            return ((object)new Elteno.Ixtevio.Data.Collections.DataBufferIterators.RangeEnumeratorIntAsByte(((object)blockList) as Elteno.Ixtevio.Data.Collections.DataBlock<int>[], start, end)) as System.Collections.Generic.IEnumerator<T>;
+            return ((object)new Elteno.Dxp.Data.Collections.DataBufferIterators.RangeEnumeratorIntAsByte(((object)blockList) as Elteno.Dxp.Data.Collections.DataBlock<int>[], start, end)) as System.Collections.Generic.IEnumerator<T>;
         }
         
         internal static System.Collections.Generic.IEnumerator<T> CreateRangeEnumeratorIntAsUShort<T>(DataBlock<T>[] blockList, int start, int end) {
-            return ((object)new Elteno.Ixtevio.Data.Collections.DataBufferIterators.RangeEnumeratorIntAsUShort(((object)blockList) as Elteno.Ixtevio.Data.Collections.DataBlock<int>[], start, end)) as System.Collections.Generic.IEnumerator<T>;
+            return ((object)new Elteno.Dxp.Data.Collections.DataBufferIterators.RangeEnumeratorIntAsUShort(((object)blockList) as Elteno.Dxp.Data.Collections.DataBlock<int>[], start, end)) as System.Collections.Generic.IEnumerator<T>;
         }
         
         internal static System.Collections.Generic.IEnumerator<T> CreateRangeEnumeratorLongAsByte<T>(DataBlock<T>[] blockList, int start, int end) {
-            return ((object)new Elteno.Ixtevio.Data.Collections.DataBufferIterators.RangeEnumeratorLongAsByte(((object)blockList) as Elteno.Ixtevio.Data.Collections.DataBlock<long>[], start, end)) as System.Collections.Generic.IEnumerator<T>;
+            return ((object)new Elteno.Dxp.Data.Collections.DataBufferIterators.RangeEnumeratorLongAsByte(((object)blockList) as Elteno.Dxp.Data.Collections.DataBlock<long>[], start, end)) as System.Collections.Generic.IEnumerator<T>;
         }
         
         internal static System.Collections.Generic.IEnumerator<T> CreateRangeEnumeratorLongAsUShort<T>(DataBlock<T>[] blockList, int start, int end) {
-            return ((object)new Elteno.Ixtevio.Data.Collections.DataBufferIterators.RangeEnumeratorLongAsUShort(((object)blockList) as Elteno.Ixtevio.Data.Collections.DataBlock<long>[], start, end)) as System.Collections.Generic.IEnumerator<T>;
+            return ((object)new Elteno.Dxp.Data.Collections.DataBufferIterators.RangeEnumeratorLongAsUShort(((object)blockList) as Elteno.Dxp.Data.Collections.DataBlock<long>[], start, end)) as System.Collections.Generic.IEnumerator<T>;
         }
         
         internal static System.Collections.Generic.IEnumerator<T> CreateRangeEnumeratorLongAsUInt<T>(DataBlock<T>[] blockList, int start, int end) {
-            return ((object)new Elteno.Ixtevio.Data.Collections.DataBufferIterators.RangeEnumeratorLongAsUInt(((object)blockList) as Elteno.Ixtevio.Data.Collections.DataBlock<long>[], start, end)) as System.Collections.Generic.IEnumerator<T>;
+            return ((object)new Elteno.Dxp.Data.Collections.DataBufferIterators.RangeEnumeratorLongAsUInt(((object)blockList) as Elteno.Dxp.Data.Collections.DataBlock<long>[], start, end)) as System.Collections.Generic.IEnumerator<T>;
         }
         
         internal static System.Collections.Generic.IEnumerator<T> CreateRangeEnumeratorTimeSpanAsByte<T>(DataBlock<T>[] blockList, int start, int end) {
-            return ((object)new Elteno.Ixtevio.Data.Collections.DataBufferIterators.RangeEnumeratorTimeSpanAsByte(((object)blockList) as Elteno.Ixtevio.Data.Collections.DataBlock<System.TimeSpan>[], start, end)) as System.Collections.Generic.IEnumerator<T>;
+            return ((object)new Elteno.Dxp.Data.Collections.DataBufferIterators.RangeEnumeratorTimeSpanAsByte(((object)blockList) as Elteno.Dxp.Data.Collections.DataBlock<System.TimeSpan>[], start, end)) as System.Collections.Generic.IEnumerator<T>;
         }
         
         internal static System.Collections.Generic.IEnumerator<T> CreateRangeEnumeratorTimeSpanAsUShort<T>(DataBlock<T>[] blockList, int start, int end) {
-            return ((object)new Elteno.Ixtevio.Data.Collections.DataBufferIterators.RangeEnumeratorTimeSpanAsUShort(((object)blockList) as Elteno.Ixtevio.Data.Collections.DataBlock<System.TimeSpan>[], start, end)) as System.Collections.Generic.IEnumerator<T>;
+            return ((object)new Elteno.Dxp.Data.Collections.DataBufferIterators.RangeEnumeratorTimeSpanAsUShort(((object)blockList) as Elteno.Dxp.Data.Collections.DataBlock<System.TimeSpan>[], start, end)) as System.Collections.Generic.IEnumerator<T>;
         }
         
         internal static System.Collections.Generic.IEnumerator<T> CreateRangeEnumeratorTimeSpanAsUInt<T>(DataBlock<T>[] blockList, int start, int end) {
-            return ((object)new Elteno.Ixtevio.Data.Collections.DataBufferIterators.RangeEnumeratorTimeSpanAsUInt(((object)blockList) as Elteno.Ixtevio.Data.Collections.DataBlock<System.TimeSpan>[], start, end)) as System.Collections.Generic.IEnumerator<T>;
+            return ((object)new Elteno.Dxp.Data.Collections.DataBufferIterators.RangeEnumeratorTimeSpanAsUInt(((object)blockList) as Elteno.Dxp.Data.Collections.DataBlock<System.TimeSpan>[], start, end)) as System.Collections.Generic.IEnumerator<T>;
         }
         
         internal static System.Collections.Generic.IEnumerator<T> CreateRangeEnumeratorStringAsUtf8<T>(DataBlock<T>[] blockList, int start, int end) {
-            return ((object)new Elteno.Ixtevio.Data.Collections.DataBufferIterators.RangeEnumeratorStringAsUtf8(((object)blockList) as Elteno.Ixtevio.Data.Collections.DataBlock<string>[], start, end)) as System.Collections.Generic.IEnumerator<T>;
+            return ((object)new Elteno.Dxp.Data.Collections.DataBufferIterators.RangeEnumeratorStringAsUtf8(((object)blockList) as Elteno.Dxp.Data.Collections.DataBlock<string>[], start, end)) as System.Collections.Generic.IEnumerator<T>;
         }
         
         internal static System.Collections.Generic.IEnumerator<T> CreateRangeEnumeratorBooleanAsBitArray<T>(DataBlock<T>[] blockList, int start, int end) {
-            return ((object)new Elteno.Ixtevio.Data.Collections.DataBufferIterators.RangeEnumeratorBooleanAsBitArray(((object)blockList) as Elteno.Ixtevio.Data.Collections.DataBlock<bool>[], start, end)) as System.Collections.Generic.IEnumerator<T>;
+            return ((object)new Elteno.Dxp.Data.Collections.DataBufferIterators.RangeEnumeratorBooleanAsBitArray(((object)blockList) as Elteno.Dxp.Data.Collections.DataBlock<bool>[], start, end)) as System.Collections.Generic.IEnumerator<T>;
         }
         
         internal static System.Collections.Generic.IEnumerator<T> CreateRangeEnumeratorMixedInt<T>(DataBlock<T>[] blockList, int start, int end) {
-            return ((object)new Elteno.Ixtevio.Data.Collections.DataBufferIterators.RangeEnumeratorInt(((object)blockList) as Elteno.Ixtevio.Data.Collections.DataBlock<int>[], start, end)) as System.Collections.Generic.IEnumerator<T>;
+            return ((object)new Elteno.Dxp.Data.Collections.DataBufferIterators.RangeEnumeratorInt(((object)blockList) as Elteno.Dxp.Data.Collections.DataBlock<int>[], start, end)) as System.Collections.Generic.IEnumerator<T>;
         }
         
         internal static System.Collections.Generic.IEnumerator<T> CreateRangeEnumeratorMixedLong<T>(DataBlock<T>[] blockList, int start, int end) {
-            return ((object)new Elteno.Ixtevio.Data.Collections.DataBufferIterators.RangeEnumeratorLong(((object)blockList) as Elteno.Ixtevio.Data.Collections.DataBlock<long>[], start, end)) as System.Collections.Generic.IEnumerator<T>;
+            return ((object)new Elteno.Dxp.Data.Collections.DataBufferIterators.RangeEnumeratorLong(((object)blockList) as Elteno.Dxp.Data.Collections.DataBlock<long>[], start, end)) as System.Collections.Generic.IEnumerator<T>;
         }
         
         internal static System.Collections.Generic.IEnumerator<T> CreateRangeEnumeratorMixedTimeSpan<T>(DataBlock<T>[] blockList, int start, int end) {
-            return ((object)new Elteno.Ixtevio.Data.Collections.DataBufferIterators.RangeEnumeratorTimeSpan(((object)blockList) as Elteno.Ixtevio.Data.Collections.DataBlock<System.TimeSpan>[], start, end)) as System.Collections.Generic.IEnumerator<T>;
+            return ((object)new Elteno.Dxp.Data.Collections.DataBufferIterators.RangeEnumeratorTimeSpan(((object)blockList) as Elteno.Dxp.Data.Collections.DataBlock<System.TimeSpan>[], start, end)) as System.Collections.Generic.IEnumerator<T>;
         }
         
         internal static System.Collections.Generic.IEnumerator<T> CreateRangeEnumeratorMixedString<T>(DataBlock<T>[] blockList, int start, int end) {
-            return ((object)new Elteno.Ixtevio.Data.Collections.DataBufferIterators.RangeEnumeratorString(((object)blockList) as Elteno.Ixtevio.Data.Collections.DataBlock<string>[], start, end)) as System.Collections.Generic.IEnumerator<T>;
+            return ((object)new Elteno.Dxp.Data.Collections.DataBufferIterators.RangeEnumeratorString(((object)blockList) as Elteno.Dxp.Data.Collections.DataBlock<string>[], start, end)) as System.Collections.Generic.IEnumerator<T>;
         }
         
         internal static System.Collections.Generic.IEnumerator<T> CreateRangeEnumeratorMixedBoolean<T>(DataBlock<T>[] blockList, int start, int end) {
-            return ((object)new Elteno.Ixtevio.Data.Collections.DataBufferIterators.RangeEnumeratorBoolean(((object)blockList) as Elteno.Ixtevio.Data.Collections.DataBlock<bool>[], start, end)) as System.Collections.Generic.IEnumerator<T>;
+            return ((object)new Elteno.Dxp.Data.Collections.DataBufferIterators.RangeEnumeratorBoolean(((object)blockList) as Elteno.Dxp.Data.Collections.DataBlock<bool>[], start, end)) as System.Collections.Generic.IEnumerator<T>;
         }
         
         internal static System.Collections.Generic.IEnumerator<T> CreateRangeEnumeratorConstantDataBlock<T>(DataBlock<T>[] blockList, int start, int end) {
-            return new Elteno.Ixtevio.Data.Collections.DataBufferIterators.RangeEnumeratorConstantBlock<T>(blockList, start, end);
+            return new Elteno.Dxp.Data.Collections.DataBufferIterators.RangeEnumeratorConstantBlock<T>(blockList, start, end);
         }
         
         internal static System.Collections.Generic.IEnumerator<T> CreateRangeEnumeratorLinearRampBlock<T>(DataBlock<T>[] blockList, int start, int end) {
-            return ((object)new Elteno.Ixtevio.Data.Collections.DataBufferIterators.RangeEnumeratorLinearRampBlock(((object)blockList) as Elteno.Ixtevio.Data.Collections.DataBlock<int>[], start, end)) as System.Collections.Generic.IEnumerator<T>;
+            return ((object)new Elteno.Dxp.Data.Collections.DataBufferIterators.RangeEnumeratorLinearRampBlock(((object)blockList) as Elteno.Dxp.Data.Collections.DataBlock<int>[], start, end)) as System.Collections.Generic.IEnumerator<T>;
         }
         
         internal static System.Collections.Generic.IEnumerator<T> CreateRangeEnumeratorStepWiseConstantBlock<T>(DataBlock<T>[] blockList, int start, int end) {
-            return new Elteno.Ixtevio.Data.Collections.DataBufferIterators.RangeEnumeratorStepWiseConstantBlock<T>(blockList, start, end);
+            return new Elteno.Dxp.Data.Collections.DataBufferIterators.RangeEnumeratorStepWiseConstantBlock<T>(blockList, start, end);
         }
         
         internal static System.Collections.Generic.IEnumerator<T> CreateRangeEnumeratorNoArrayBlocks<T>(DataBlock<T>[] blockList, int start, int end) {
-            return new Elteno.Ixtevio.Data.Collections.DataBufferIterators.RangeEnumeratorNoArrayBlocks<T>(blockList, start, end);
+            return new Elteno.Dxp.Data.Collections.DataBufferIterators.RangeEnumeratorNoArrayBlocks<T>(blockList, start, end);
         }
         
         internal static System.Collections.Generic.IEnumerator<T> CreateDefaultForwardEnumerator<T>(DataBlock<T>[] blockList, System.Collections.Generic.IEnumerable<int> indexes) {
-            return new Elteno.Ixtevio.Data.Collections.DataBufferIterators.ForwardEnumerator<T>(blockList, indexes);
+            return new Elteno.Dxp.Data.Collections.DataBufferIterators.ForwardEnumerator<T>(blockList, indexes);
         }
         
         internal static System.Collections.Generic.IEnumerator<T> CreateForwardEnumeratorNoCompressedBlocks<T>(DataBlock<T>[] blockList, System.Collections.Generic.IEnumerable<int> indexes) {
-            return new Elteno.Ixtevio.Data.Collections.DataBufferIterators.ForwardEnumeratorNoCompressedDataBlocks<T>(blockList, indexes);
+            return new Elteno.Dxp.Data.Collections.DataBufferIterators.ForwardEnumeratorNoCompressedDataBlocks<T>(blockList, indexes);
         }
         
         internal static System.Collections.Generic.IEnumerator<T> CreateForwardEnumeratorIntAsByte<T>(DataBlock<T>[] blockList, System.Collections.Generic.IEnumerable<int> indexes) {
-            return ((object)new Elteno.Ixtevio.Data.Collections.DataBufferIterators.ForwardEnumeratorIntAsByte(((object)blockList) as Elteno.Ixtevio.Data.Collections.DataBlock<int>[], indexes)) as System.Collections.Generic.IEnumerator<T>;
+            return ((object)new Elteno.Dxp.Data.Collections.DataBufferIterators.ForwardEnumeratorIntAsByte(((object)blockList) as Elteno.Dxp.Data.Collections.DataBlock<int>[], indexes)) as System.Collections.Generic.IEnumerator<T>;
         }
         
         internal static System.Collections.Generic.IEnumerator<T> CreateForwardEnumeratorIntAsUShort<T>(DataBlock<T>[] blockList, System.Collections.Generic.IEnumerable<int> indexes) {
-            return ((object)new Elteno.Ixtevio.Data.Collections.DataBufferIterators.ForwardEnumeratorIntAsUShort(((object)blockList) as Elteno.Ixtevio.Data.Collections.DataBlock<int>[], indexes)) as System.Collections.Generic.IEnumerator<T>;
+            return ((object)new Elteno.Dxp.Data.Collections.DataBufferIterators.ForwardEnumeratorIntAsUShort(((object)blockList) as Elteno.Dxp.Data.Collections.DataBlock<int>[], indexes)) as System.Collections.Generic.IEnumerator<T>;
         }
         
         internal static System.Collections.Generic.IEnumerator<T> CreateForwardEnumeratorLongAsByte<T>(DataBlock<T>[] blockList, System.Collections.Generic.IEnumerable<int> indexes) {
-            return ((object)new Elteno.Ixtevio.Data.Collections.DataBufferIterators.ForwardEnumeratorLongAsByte(((object)blockList) as Elteno.Ixtevio.Data.Collections.DataBlock<long>[], indexes)) as System.Collections.Generic.IEnumerator<T>;
+            return ((object)new Elteno.Dxp.Data.Collections.DataBufferIterators.ForwardEnumeratorLongAsByte(((object)blockList) as Elteno.Dxp.Data.Collections.DataBlock<long>[], indexes)) as System.Collections.Generic.IEnumerator<T>;
         }
         
         internal static System.Collections.Generic.IEnumerator<T> CreateForwardEnumeratorLongAsUShort<T>(DataBlock<T>[] blockList, System.Collections.Generic.IEnumerable<int> indexes) {
-            return ((object)new Elteno.Ixtevio.Data.Collections.DataBufferIterators.ForwardEnumeratorLongAsUShort(((object)blockList) as Elteno.Ixtevio.Data.Collections.DataBlock<long>[], indexes)) as System.Collections.Generic.IEnumerator<T>;
+            return ((object)new Elteno.Dxp.Data.Collections.DataBufferIterators.ForwardEnumeratorLongAsUShort(((object)blockList) as Elteno.Dxp.Data.Collections.DataBlock<long>[], indexes)) as System.Collections.Generic.IEnumerator<T>;
         }
         
         internal static System.Collections.Generic.IEnumerator<T> CreateForwardEnumeratorLongAsUInt<T>(DataBlock<T>[] blockList, System.Collections.Generic.IEnumerable<int> indexes) {
-            return ((object)new Elteno.Ixtevio.Data.Collections.DataBufferIterators.ForwardEnumeratorLongAsUInt(((object)blockList) as Elteno.Ixtevio.Data.Collections.DataBlock<long>[], indexes)) as System.Collections.Generic.IEnumerator<T>;
+            return ((object)new Elteno.Dxp.Data.Collections.DataBufferIterators.ForwardEnumeratorLongAsUInt(((object)blockList) as Elteno.Dxp.Data.Collections.DataBlock<long>[], indexes)) as System.Collections.Generic.IEnumerator<T>;
         }
         
         internal static System.Collections.Generic.IEnumerator<T> CreateForwardEnumeratorTimeSpanAsByte<T>(DataBlock<T>[] blockList, System.Collections.Generic.IEnumerable<int> indexes) {
-            return ((object)new Elteno.Ixtevio.Data.Collections.DataBufferIterators.ForwardEnumeratorTimeSpanAsByte(((object)blockList) as Elteno.Ixtevio.Data.Collections.DataBlock<System.TimeSpan>[], indexes)) as System.Collections.Generic.IEnumerator<T>;
+            return ((object)new Elteno.Dxp.Data.Collections.DataBufferIterators.ForwardEnumeratorTimeSpanAsByte(((object)blockList) as Elteno.Dxp.Data.Collections.DataBlock<System.TimeSpan>[], indexes)) as System.Collections.Generic.IEnumerator<T>;
         }
         
         internal static System.Collections.Generic.IEnumerator<T> CreateForwardEnumeratorTimeSpanAsUShort<T>(DataBlock<T>[] blockList, System.Collections.Generic.IEnumerable<int> indexes) {
-            return ((object)new Elteno.Ixtevio.Data.Collections.DataBufferIterators.ForwardEnumeratorTimeSpanAsUShort(((object)blockList) as Elteno.Ixtevio.Data.Collections.DataBlock<System.TimeSpan>[], indexes)) as System.Collections.Generic.IEnumerator<T>;
+            return ((object)new Elteno.Dxp.Data.Collections.DataBufferIterators.ForwardEnumeratorTimeSpanAsUShort(((object)blockList) as Elteno.Dxp.Data.Collections.DataBlock<System.TimeSpan>[], indexes)) as System.Collections.Generic.IEnumerator<T>;
         }
         
         internal static System.Collections.Generic.IEnumerator<T> CreateForwardEnumeratorTimeSpanAsUInt<T>(DataBlock<T>[] blockList, System.Collections.Generic.IEnumerable<int> indexes) {
-            return ((object)new Elteno.Ixtevio.Data.Collections.DataBufferIterators.ForwardEnumeratorTimeSpanAsUInt(((object)blockList) as Elteno.Ixtevio.Data.Collections.DataBlock<System.TimeSpan>[], indexes)) as System.Collections.Generic.IEnumerator<T>;
+            return ((object)new Elteno.Dxp.Data.Collections.DataBufferIterators.ForwardEnumeratorTimeSpanAsUInt(((object)blockList) as Elteno.Dxp.Data.Collections.DataBlock<System.TimeSpan>[], indexes)) as System.Collections.Generic.IEnumerator<T>;
         }
         
         internal static System.Collections.Generic.IEnumerator<T> CreateForwardEnumeratorStringAsUtf8<T>(DataBlock<T>[] blockList, System.Collections.Generic.IEnumerable<int> indexes) {
-            return ((object)new Elteno.Ixtevio.Data.Collections.DataBufferIterators.ForwardEnumeratorStringAsUtf8(((object)blockList) as Elteno.Ixtevio.Data.Collections.DataBlock<string>[], indexes)) as System.Collections.Generic.IEnumerator<T>;
+            return ((object)new Elteno.Dxp.Data.Collections.DataBufferIterators.ForwardEnumeratorStringAsUtf8(((object)blockList) as Elteno.Dxp.Data.Collections.DataBlock<string>[], indexes)) as System.Collections.Generic.IEnumerator<T>;
         }
         
         internal static System.Collections.Generic.IEnumerator<T> CreateForwardEnumeratorBooleanAsBitArray<T>(DataBlock<T>[] blockList, System.Collections.Generic.IEnumerable<int> indexes) {
-            return ((object)new Elteno.Ixtevio.Data.Collections.DataBufferIterators.ForwardEnumeratorBooleanAsBitArray(((object)blockList) as Elteno.Ixtevio.Data.Collections.DataBlock<bool>[], indexes)) as System.Collections.Generic.IEnumerator<T>;
+            return ((object)new Elteno.Dxp.Data.Collections.DataBufferIterators.ForwardEnumeratorBooleanAsBitArray(((object)blockList) as Elteno.Dxp.Data.Collections.DataBlock<bool>[], indexes)) as System.Collections.Generic.IEnumerator<T>;
         }
         
         internal static System.Collections.Generic.IEnumerator<T> CreateForwardEnumeratorMixedInt<T>(DataBlock<T>[] blockList, System.Collections.Generic.IEnumerable<int> indexes) {
-            return ((object)new Elteno.Ixtevio.Data.Collections.DataBufferIterators.ForwardEnumeratorInt(((object)blockList) as Elteno.Ixtevio.Data.Collections.DataBlock<int>[], indexes)) as System.Collections.Generic.IEnumerator<T>;
+            return ((object)new Elteno.Dxp.Data.Collections.DataBufferIterators.ForwardEnumeratorInt(((object)blockList) as Elteno.Dxp.Data.Collections.DataBlock<int>[], indexes)) as System.Collections.Generic.IEnumerator<T>;
         }
         
         internal static System.Collections.Generic.IEnumerator<T> CreateForwardEnumeratorMixedLong<T>(DataBlock<T>[] blockList, System.Collections.Generic.IEnumerable<int> indexes) {
-            return ((object)new Elteno.Ixtevio.Data.Collections.DataBufferIterators.ForwardEnumeratorLong(((object)blockList) as Elteno.Ixtevio.Data.Collections.DataBlock<long>[], indexes)) as System.Collections.Generic.IEnumerator<T>;
+            return ((object)new Elteno.Dxp.Data.Collections.DataBufferIterators.ForwardEnumeratorLong(((object)blockList) as Elteno.Dxp.Data.Collections.DataBlock<long>[], indexes)) as System.Collections.Generic.IEnumerator<T>;
         }
         
         internal static System.Collections.Generic.IEnumerator<T> CreateForwardEnumeratorMixedTimeSpan<T>(DataBlock<T>[] blockList, System.Collections.Generic.IEnumerable<int> indexes) {
-            return ((object)new Elteno.Ixtevio.Data.Collections.DataBufferIterators.ForwardEnumeratorTimeSpan(((object)blockList) as Elteno.Ixtevio.Data.Collections.DataBlock<System.TimeSpan>[], indexes)) as System.Collections.Generic.IEnumerator<T>;
+            return ((object)new Elteno.Dxp.Data.Collections.DataBufferIterators.ForwardEnumeratorTimeSpan(((object)blockList) as Elteno.Dxp.Data.Collections.DataBlock<System.TimeSpan>[], indexes)) as System.Collections.Generic.IEnumerator<T>;
         }
         
         internal static System.Collections.Generic.IEnumerator<T> CreateForwardEnumeratorMixedString<T>(DataBlock<T>[] blockList, System.Collections.Generic.IEnumerable<int> indexes) {
-            return ((object)new Elteno.Ixtevio.Data.Collections.DataBufferIterators.ForwardEnumeratorString(((object)blockList) as Elteno.Ixtevio.Data.Collections.DataBlock<string>[], indexes)) as System.Collections.Generic.IEnumerator<T>;
+            return ((object)new Elteno.Dxp.Data.Collections.DataBufferIterators.ForwardEnumeratorString(((object)blockList) as Elteno.Dxp.Data.Collections.DataBlock<string>[], indexes)) as System.Collections.Generic.IEnumerator<T>;
         }
         
         internal static System.Collections.Generic.IEnumerator<T> CreateForwardEnumeratorMixedBoolean<T>(DataBlock<T>[] blockList, System.Collections.Generic.IEnumerable<int> indexes) {
-            return ((object)new Elteno.Ixtevio.Data.Collections.DataBufferIterators.ForwardEnumeratorBoolean(((object)blockList) as Elteno.Ixtevio.Data.Collections.DataBlock<bool>[], indexes)) as System.Collections.Generic.IEnumerator<T>;
+            return ((object)new Elteno.Dxp.Data.Collections.DataBufferIterators.ForwardEnumeratorBoolean(((object)blockList) as Elteno.Dxp.Data.Collections.DataBlock<bool>[], indexes)) as System.Collections.Generic.IEnumerator<T>;
         }
         
         internal static System.Collections.Generic.IEnumerator<T> CreateForwardEnumeratorConstantDataBlock<T>(DataBlock<T>[] blockList, System.Collections.Generic.IEnumerable<int> indexes) {
-            return new Elteno.Ixtevio.Data.Collections.DataBufferIterators.ForwardEnumeratorConstantBlock<T>(blockList, indexes);
+            return new Elteno.Dxp.Data.Collections.DataBufferIterators.ForwardEnumeratorConstantBlock<T>(blockList, indexes);
         }
         
         internal static System.Collections.Generic.IEnumerator<T> CreateForwardEnumeratorLinearRampBlock<T>(DataBlock<T>[] blockList, System.Collections.Generic.IEnumerable<int> indexes) {
-            return ((object)new Elteno.Ixtevio.Data.Collections.DataBufferIterators.ForwardEnumeratorLinearRampBlock(((object)blockList) as Elteno.Ixtevio.Data.Collections.DataBlock<int>[], indexes)) as System.Collections.Generic.IEnumerator<T>;
+            return ((object)new Elteno.Dxp.Data.Collections.DataBufferIterators.ForwardEnumeratorLinearRampBlock(((object)blockList) as Elteno.Dxp.Data.Collections.DataBlock<int>[], indexes)) as System.Collections.Generic.IEnumerator<T>;
         }
         
         internal static System.Collections.Generic.IEnumerator<T> CreateForwardEnumeratorStepwiseConstantDataBlock<T>(DataBlock<T>[] blockList, System.Collections.Generic.IEnumerable<int> indexes) {
-            return new Elteno.Ixtevio.Data.Collections.DataBufferIterators.ForwardEnumeratorStepwiseConstantDataBlock<T>(blockList, indexes);
+            return new Elteno.Dxp.Data.Collections.DataBufferIterators.ForwardEnumeratorStepwiseConstantDataBlock<T>(blockList, indexes);
         }
         
         internal static System.Collections.Generic.IEnumerator<T> CreateForwardEnumeratorNoArrayBlocks<T>(DataBlock<T>[] blockList, System.Collections.Generic.IEnumerable<int> indexes) {
-            return new Elteno.Ixtevio.Data.Collections.DataBufferIterators.ForwardEnumeratorNoArrayBlocks<T>(blockList, indexes);
+            return new Elteno.Dxp.Data.Collections.DataBufferIterators.ForwardEnumeratorNoArrayBlocks<T>(blockList, indexes);
         }
         
         /// <summary>
         /// Returns a reusable bulk copier bound to the buffer rather than to a fixed block array.
         /// </summary>
-        internal static Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValues<T> CreateDefaultGetValuesEnumerator<T>(DataBuffer<T> buffer) {
-            return new Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValues<T>(buffer);
+        internal static Elteno.Dxp.Data.Collections.DataBufferIterators.GetValues<T> CreateDefaultGetValuesEnumerator<T>(DataBuffer<T> buffer) {
+            return new Elteno.Dxp.Data.Collections.DataBufferIterators.GetValues<T>(buffer);
         }
         
-        internal static Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValues<T> CreateGetValuesEnumeratorNoCompressedBlocks<T>(DataBuffer<T> buffer) {
-            return new Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValuesNoCompressedDataBlocks<T>(buffer);
+        internal static Elteno.Dxp.Data.Collections.DataBufferIterators.GetValues<T> CreateGetValuesEnumeratorNoCompressedBlocks<T>(DataBuffer<T> buffer) {
+            return new Elteno.Dxp.Data.Collections.DataBufferIterators.GetValuesNoCompressedDataBlocks<T>(buffer);
         }
         
-        internal static Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValues<T> CreateGetValuesEnumeratorIntAsByte<T>(DataBuffer<T> buffer) {
-            return ((object)new Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValuesIntAsByte(((object)buffer) as Elteno.Ixtevio.Data.Collections.DataBuffer<int>)) as Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValues<T>;
+        internal static Elteno.Dxp.Data.Collections.DataBufferIterators.GetValues<T> CreateGetValuesEnumeratorIntAsByte<T>(DataBuffer<T> buffer) {
+            return ((object)new Elteno.Dxp.Data.Collections.DataBufferIterators.GetValuesIntAsByte(((object)buffer) as Elteno.Dxp.Data.Collections.DataBuffer<int>)) as Elteno.Dxp.Data.Collections.DataBufferIterators.GetValues<T>;
         }
         
-        internal static Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValues<T> CreateGetValuesEnumeratorIntAsUShort<T>(DataBuffer<T> buffer) {
-            return ((object)new Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValuesIntAsUShort(((object)buffer) as Elteno.Ixtevio.Data.Collections.DataBuffer<int>)) as Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValues<T>;
+        internal static Elteno.Dxp.Data.Collections.DataBufferIterators.GetValues<T> CreateGetValuesEnumeratorIntAsUShort<T>(DataBuffer<T> buffer) {
+            return ((object)new Elteno.Dxp.Data.Collections.DataBufferIterators.GetValuesIntAsUShort(((object)buffer) as Elteno.Dxp.Data.Collections.DataBuffer<int>)) as Elteno.Dxp.Data.Collections.DataBufferIterators.GetValues<T>;
         }
         
-        internal static Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValues<T> CreateGetValuesEnumeratorLongAsByte<T>(DataBuffer<T> buffer) {
-            return ((object)new Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValuesLongAsByte(((object)buffer) as Elteno.Ixtevio.Data.Collections.DataBuffer<long>)) as Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValues<T>;
+        internal static Elteno.Dxp.Data.Collections.DataBufferIterators.GetValues<T> CreateGetValuesEnumeratorLongAsByte<T>(DataBuffer<T> buffer) {
+            return ((object)new Elteno.Dxp.Data.Collections.DataBufferIterators.GetValuesLongAsByte(((object)buffer) as Elteno.Dxp.Data.Collections.DataBuffer<long>)) as Elteno.Dxp.Data.Collections.DataBufferIterators.GetValues<T>;
         }
         
-        internal static Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValues<T> CreateGetValuesEnumeratorLongAsUShort<T>(DataBuffer<T> buffer) {
-            return ((object)new Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValuesLongAsUShort(((object)buffer) as Elteno.Ixtevio.Data.Collections.DataBuffer<long>)) as Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValues<T>;
+        internal static Elteno.Dxp.Data.Collections.DataBufferIterators.GetValues<T> CreateGetValuesEnumeratorLongAsUShort<T>(DataBuffer<T> buffer) {
+            return ((object)new Elteno.Dxp.Data.Collections.DataBufferIterators.GetValuesLongAsUShort(((object)buffer) as Elteno.Dxp.Data.Collections.DataBuffer<long>)) as Elteno.Dxp.Data.Collections.DataBufferIterators.GetValues<T>;
         }
         
-        internal static Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValues<T> CreateGetValuesEnumeratorLongAsUInt<T>(DataBuffer<T> buffer) {
-            return ((object)new Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValuesLongAsUInt(((object)buffer) as Elteno.Ixtevio.Data.Collections.DataBuffer<long>)) as Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValues<T>;
+        internal static Elteno.Dxp.Data.Collections.DataBufferIterators.GetValues<T> CreateGetValuesEnumeratorLongAsUInt<T>(DataBuffer<T> buffer) {
+            return ((object)new Elteno.Dxp.Data.Collections.DataBufferIterators.GetValuesLongAsUInt(((object)buffer) as Elteno.Dxp.Data.Collections.DataBuffer<long>)) as Elteno.Dxp.Data.Collections.DataBufferIterators.GetValues<T>;
         }
         
-        internal static Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValues<T> CreateGetValuesEnumeratorTimeSpanAsByte<T>(DataBuffer<T> buffer) {
-            return ((object)new Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValuesTimeSpanAsByte(((object)buffer) as Elteno.Ixtevio.Data.Collections.DataBuffer<System.TimeSpan>)) as Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValues<T>;
+        internal static Elteno.Dxp.Data.Collections.DataBufferIterators.GetValues<T> CreateGetValuesEnumeratorTimeSpanAsByte<T>(DataBuffer<T> buffer) {
+            return ((object)new Elteno.Dxp.Data.Collections.DataBufferIterators.GetValuesTimeSpanAsByte(((object)buffer) as Elteno.Dxp.Data.Collections.DataBuffer<System.TimeSpan>)) as Elteno.Dxp.Data.Collections.DataBufferIterators.GetValues<T>;
         }
         
-        internal static Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValues<T> CreateGetValuesEnumeratorTimeSpanAsUShort<T>(DataBuffer<T> buffer) {
-            return ((object)new Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValuesTimeSpanAsUShort(((object)buffer) as Elteno.Ixtevio.Data.Collections.DataBuffer<System.TimeSpan>)) as Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValues<T>;
+        internal static Elteno.Dxp.Data.Collections.DataBufferIterators.GetValues<T> CreateGetValuesEnumeratorTimeSpanAsUShort<T>(DataBuffer<T> buffer) {
+            return ((object)new Elteno.Dxp.Data.Collections.DataBufferIterators.GetValuesTimeSpanAsUShort(((object)buffer) as Elteno.Dxp.Data.Collections.DataBuffer<System.TimeSpan>)) as Elteno.Dxp.Data.Collections.DataBufferIterators.GetValues<T>;
         }
         
-        internal static Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValues<T> CreateGetValuesEnumeratorTimeSpanAsUInt<T>(DataBuffer<T> buffer) {
-            return ((object)new Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValuesTimeSpanAsUInt(((object)buffer) as Elteno.Ixtevio.Data.Collections.DataBuffer<System.TimeSpan>)) as Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValues<T>;
+        internal static Elteno.Dxp.Data.Collections.DataBufferIterators.GetValues<T> CreateGetValuesEnumeratorTimeSpanAsUInt<T>(DataBuffer<T> buffer) {
+            return ((object)new Elteno.Dxp.Data.Collections.DataBufferIterators.GetValuesTimeSpanAsUInt(((object)buffer) as Elteno.Dxp.Data.Collections.DataBuffer<System.TimeSpan>)) as Elteno.Dxp.Data.Collections.DataBufferIterators.GetValues<T>;
         }
         
-        internal static Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValues<T> CreateGetValuesEnumeratorStringAsUtf8<T>(DataBuffer<T> buffer) {
-            return ((object)new Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValuesStringAsUtf8(((object)buffer) as Elteno.Ixtevio.Data.Collections.DataBuffer<string>)) as Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValues<T>;
+        internal static Elteno.Dxp.Data.Collections.DataBufferIterators.GetValues<T> CreateGetValuesEnumeratorStringAsUtf8<T>(DataBuffer<T> buffer) {
+            return ((object)new Elteno.Dxp.Data.Collections.DataBufferIterators.GetValuesStringAsUtf8(((object)buffer) as Elteno.Dxp.Data.Collections.DataBuffer<string>)) as Elteno.Dxp.Data.Collections.DataBufferIterators.GetValues<T>;
         }
         
-        internal static Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValues<T> CreateGetValuesEnumeratorBooleanAsBitArray<T>(DataBuffer<T> buffer) {
-            return ((object)new Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValuesBooleanAsBitArray(((object)buffer) as Elteno.Ixtevio.Data.Collections.DataBuffer<bool>)) as Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValues<T>;
+        internal static Elteno.Dxp.Data.Collections.DataBufferIterators.GetValues<T> CreateGetValuesEnumeratorBooleanAsBitArray<T>(DataBuffer<T> buffer) {
+            return ((object)new Elteno.Dxp.Data.Collections.DataBufferIterators.GetValuesBooleanAsBitArray(((object)buffer) as Elteno.Dxp.Data.Collections.DataBuffer<bool>)) as Elteno.Dxp.Data.Collections.DataBufferIterators.GetValues<T>;
         }
         
-        internal static Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValues<T> CreateGetValuesEnumeratorMixedInt<T>(DataBuffer<T> buffer) {
-            return ((object)new Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValuesInt(((object)buffer) as Elteno.Ixtevio.Data.Collections.DataBuffer<int>)) as Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValues<T>;
+        internal static Elteno.Dxp.Data.Collections.DataBufferIterators.GetValues<T> CreateGetValuesEnumeratorMixedInt<T>(DataBuffer<T> buffer) {
+            return ((object)new Elteno.Dxp.Data.Collections.DataBufferIterators.GetValuesInt(((object)buffer) as Elteno.Dxp.Data.Collections.DataBuffer<int>)) as Elteno.Dxp.Data.Collections.DataBufferIterators.GetValues<T>;
         }
         
-        internal static Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValues<T> CreateGetValuesEnumeratorMixedLong<T>(DataBuffer<T> buffer) {
-            return ((object)new Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValuesLong(((object)buffer) as Elteno.Ixtevio.Data.Collections.DataBuffer<long>)) as Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValues<T>;
+        internal static Elteno.Dxp.Data.Collections.DataBufferIterators.GetValues<T> CreateGetValuesEnumeratorMixedLong<T>(DataBuffer<T> buffer) {
+            return ((object)new Elteno.Dxp.Data.Collections.DataBufferIterators.GetValuesLong(((object)buffer) as Elteno.Dxp.Data.Collections.DataBuffer<long>)) as Elteno.Dxp.Data.Collections.DataBufferIterators.GetValues<T>;
         }
         
-        internal static Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValues<T> CreateGetValuesEnumeratorMixedTimeSpan<T>(DataBuffer<T> buffer) {
-            return ((object)new Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValuesTimeSpan(((object)buffer) as Elteno.Ixtevio.Data.Collections.DataBuffer<System.TimeSpan>)) as Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValues<T>;
+        internal static Elteno.Dxp.Data.Collections.DataBufferIterators.GetValues<T> CreateGetValuesEnumeratorMixedTimeSpan<T>(DataBuffer<T> buffer) {
+            return ((object)new Elteno.Dxp.Data.Collections.DataBufferIterators.GetValuesTimeSpan(((object)buffer) as Elteno.Dxp.Data.Collections.DataBuffer<System.TimeSpan>)) as Elteno.Dxp.Data.Collections.DataBufferIterators.GetValues<T>;
         }
         
-        internal static Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValues<T> CreateGetValuesEnumeratorMixedString<T>(DataBuffer<T> buffer) {
-            return ((object)new Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValuesString(((object)buffer) as Elteno.Ixtevio.Data.Collections.DataBuffer<string>)) as Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValues<T>;
+        internal static Elteno.Dxp.Data.Collections.DataBufferIterators.GetValues<T> CreateGetValuesEnumeratorMixedString<T>(DataBuffer<T> buffer) {
+            return ((object)new Elteno.Dxp.Data.Collections.DataBufferIterators.GetValuesString(((object)buffer) as Elteno.Dxp.Data.Collections.DataBuffer<string>)) as Elteno.Dxp.Data.Collections.DataBufferIterators.GetValues<T>;
         }
         
-        internal static Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValues<T> CreateGetValuesEnumeratorMixedBoolean<T>(DataBuffer<T> buffer) {
-            return ((object)new Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValuesBoolean(((object)buffer) as Elteno.Ixtevio.Data.Collections.DataBuffer<bool>)) as Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValues<T>;
+        internal static Elteno.Dxp.Data.Collections.DataBufferIterators.GetValues<T> CreateGetValuesEnumeratorMixedBoolean<T>(DataBuffer<T> buffer) {
+            return ((object)new Elteno.Dxp.Data.Collections.DataBufferIterators.GetValuesBoolean(((object)buffer) as Elteno.Dxp.Data.Collections.DataBuffer<bool>)) as Elteno.Dxp.Data.Collections.DataBufferIterators.GetValues<T>;
         }
         
-        internal static Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValues<T> CreateGetValuesEnumeratorConstantDataBlock<T>(DataBuffer<T> buffer) {
-            return new Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValuesConstantBlock<T>(buffer);
+        internal static Elteno.Dxp.Data.Collections.DataBufferIterators.GetValues<T> CreateGetValuesEnumeratorConstantDataBlock<T>(DataBuffer<T> buffer) {
+            return new Elteno.Dxp.Data.Collections.DataBufferIterators.GetValuesConstantBlock<T>(buffer);
         }
         
-        internal static Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValues<T> CreateGetValuesEnumeratorLinearRampBlock<T>(DataBuffer<T> buffer) {
-            return ((object)new Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValuesLinearRampBlock(((object)buffer) as Elteno.Ixtevio.Data.Collections.DataBuffer<int>)) as Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValues<T>;
+        internal static Elteno.Dxp.Data.Collections.DataBufferIterators.GetValues<T> CreateGetValuesEnumeratorLinearRampBlock<T>(DataBuffer<T> buffer) {
+            return ((object)new Elteno.Dxp.Data.Collections.DataBufferIterators.GetValuesLinearRampBlock(((object)buffer) as Elteno.Dxp.Data.Collections.DataBuffer<int>)) as Elteno.Dxp.Data.Collections.DataBufferIterators.GetValues<T>;
         }
         
-        internal static Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValues<T> CreateGetValuesEnumeratorStepwiseConstantDataBlock<T>(DataBuffer<T> buffer) {
-            return new Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValuesStepwiseConstantDataBlock<T>(buffer);
+        internal static Elteno.Dxp.Data.Collections.DataBufferIterators.GetValues<T> CreateGetValuesEnumeratorStepwiseConstantDataBlock<T>(DataBuffer<T> buffer) {
+            return new Elteno.Dxp.Data.Collections.DataBufferIterators.GetValuesStepwiseConstantDataBlock<T>(buffer);
         }
         
-        internal static Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValues<T> CreateGetValuesEnumeratorNoArrayBlocks<T>(DataBuffer<T> buffer) {
-            return new Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValuesNoArrayBlocks<T>(buffer);
+        internal static Elteno.Dxp.Data.Collections.DataBufferIterators.GetValues<T> CreateGetValuesEnumeratorNoArrayBlocks<T>(DataBuffer<T> buffer) {
+            return new Elteno.Dxp.Data.Collections.DataBufferIterators.GetValuesNoArrayBlocks<T>(buffer);
         }
         
         /// <summary>
         /// Picks range, forward and bulk-copy factories and stores them at EnumeratorReturnIndex
         /// positions 0, 1 and 2.
         /// </summary>
-        internal static void DetermineIterators<T>(Elteno.Ixtevio.Data.Collections.DataBlock<T>[] dataBlocks, bool allBlocksHaveTheSameType, bool noBlocksHaveArrayStorage, out object[] enumeratorDelegates) {
+        internal static void DetermineIterators<T>(Elteno.Dxp.Data.Collections.DataBlock<T>[] dataBlocks, bool allBlocksHaveTheSameType, bool noBlocksHaveArrayStorage, out object[] enumeratorDelegates) {
             enumeratorDelegates = new object[3];
-            Elteno.Ixtevio.Data.Collections.DataBufferIterators.RangeEnumeratorDelegate<T> rangeEnumeratorDelegate;
-            Elteno.Ixtevio.Data.Collections.DataBufferIterators.ForwardEnumeratorDelegate<T> forwardEnumeratorDelegate;
-            Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValuesEnumeratorDelegate<T> getValuesEnumeratorDelegate;
+            Elteno.Dxp.Data.Collections.DataBufferIterators.RangeEnumeratorDelegate<T> rangeEnumeratorDelegate;
+            Elteno.Dxp.Data.Collections.DataBufferIterators.ForwardEnumeratorDelegate<T> forwardEnumeratorDelegate;
+            Elteno.Dxp.Data.Collections.DataBufferIterators.GetValuesEnumeratorDelegate<T> getValuesEnumeratorDelegate;
             // With no blocks the general enumerators are used; they handle the empty case
             // themselves.
             if ((dataBlocks.Length == 0)) {
-                forwardEnumeratorDelegate = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.ForwardEnumeratorDelegate<T>(Elteno.Ixtevio.Data.Collections.DataBufferIterators.CreateDefaultForwardEnumerator<T>);
-                rangeEnumeratorDelegate = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.RangeEnumeratorDelegate<T>(Elteno.Ixtevio.Data.Collections.DataBufferIterators.CreateDefaultRangeEnumerator<T>);
-                getValuesEnumeratorDelegate = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValuesEnumeratorDelegate<T>(Elteno.Ixtevio.Data.Collections.DataBufferIterators.CreateDefaultGetValuesEnumerator<T>);
+                forwardEnumeratorDelegate = new Elteno.Dxp.Data.Collections.DataBufferIterators.ForwardEnumeratorDelegate<T>(Elteno.Dxp.Data.Collections.DataBufferIterators.CreateDefaultForwardEnumerator<T>);
+                rangeEnumeratorDelegate = new Elteno.Dxp.Data.Collections.DataBufferIterators.RangeEnumeratorDelegate<T>(Elteno.Dxp.Data.Collections.DataBufferIterators.CreateDefaultRangeEnumerator<T>);
+                getValuesEnumeratorDelegate = new Elteno.Dxp.Data.Collections.DataBufferIterators.GetValuesEnumeratorDelegate<T>(Elteno.Dxp.Data.Collections.DataBufferIterators.CreateDefaultGetValuesEnumerator<T>);
             }
             else {
                 System.Type dataType = typeof(T);
@@ -283,83 +283,83 @@ namespace Elteno.Ixtevio.Data.Collections {
                 // readers skip per-block checks.
                 if (allBlocksHaveTheSameType) {
                     switch (dataBlocks[0].BlockType) {
-                        case Elteno.Ixtevio.Data.Collections.DataBlock.DataBlockType.FixedSizedDataBlock:
-                        case Elteno.Ixtevio.Data.Collections.DataBlock.DataBlockType.VariableSizedDataBlock:
-                            forwardEnumeratorDelegate = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.ForwardEnumeratorDelegate<T>(Elteno.Ixtevio.Data.Collections.DataBufferIterators.CreateForwardEnumeratorNoCompressedBlocks<T>);
-                            rangeEnumeratorDelegate = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.RangeEnumeratorDelegate<T>(Elteno.Ixtevio.Data.Collections.DataBufferIterators.CreateRangeEnumeratorNoCompressedBlocks<T>);
-                            getValuesEnumeratorDelegate = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValuesEnumeratorDelegate<T>(Elteno.Ixtevio.Data.Collections.DataBufferIterators.CreateGetValuesEnumeratorNoCompressedBlocks<T>);
+                        case Elteno.Dxp.Data.Collections.DataBlock.DataBlockType.FixedSizedDataBlock:
+                        case Elteno.Dxp.Data.Collections.DataBlock.DataBlockType.VariableSizedDataBlock:
+                            forwardEnumeratorDelegate = new Elteno.Dxp.Data.Collections.DataBufferIterators.ForwardEnumeratorDelegate<T>(Elteno.Dxp.Data.Collections.DataBufferIterators.CreateForwardEnumeratorNoCompressedBlocks<T>);
+                            rangeEnumeratorDelegate = new Elteno.Dxp.Data.Collections.DataBufferIterators.RangeEnumeratorDelegate<T>(Elteno.Dxp.Data.Collections.DataBufferIterators.CreateRangeEnumeratorNoCompressedBlocks<T>);
+                            getValuesEnumeratorDelegate = new Elteno.Dxp.Data.Collections.DataBufferIterators.GetValuesEnumeratorDelegate<T>(Elteno.Dxp.Data.Collections.DataBufferIterators.CreateGetValuesEnumeratorNoCompressedBlocks<T>);
                             break;
-                        case Elteno.Ixtevio.Data.Collections.DataBlock.DataBlockType.DataBlockConstantValue:
-                            forwardEnumeratorDelegate = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.ForwardEnumeratorDelegate<T>(Elteno.Ixtevio.Data.Collections.DataBufferIterators.CreateForwardEnumeratorConstantDataBlock<T>);
-                            rangeEnumeratorDelegate = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.RangeEnumeratorDelegate<T>(Elteno.Ixtevio.Data.Collections.DataBufferIterators.CreateRangeEnumeratorConstantDataBlock<T>);
-                            getValuesEnumeratorDelegate = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValuesEnumeratorDelegate<T>(Elteno.Ixtevio.Data.Collections.DataBufferIterators.CreateGetValuesEnumeratorConstantDataBlock<T>);
+                        case Elteno.Dxp.Data.Collections.DataBlock.DataBlockType.DataBlockConstantValue:
+                            forwardEnumeratorDelegate = new Elteno.Dxp.Data.Collections.DataBufferIterators.ForwardEnumeratorDelegate<T>(Elteno.Dxp.Data.Collections.DataBufferIterators.CreateForwardEnumeratorConstantDataBlock<T>);
+                            rangeEnumeratorDelegate = new Elteno.Dxp.Data.Collections.DataBufferIterators.RangeEnumeratorDelegate<T>(Elteno.Dxp.Data.Collections.DataBufferIterators.CreateRangeEnumeratorConstantDataBlock<T>);
+                            getValuesEnumeratorDelegate = new Elteno.Dxp.Data.Collections.DataBufferIterators.GetValuesEnumeratorDelegate<T>(Elteno.Dxp.Data.Collections.DataBufferIterators.CreateGetValuesEnumeratorConstantDataBlock<T>);
                             break;
-                        case Elteno.Ixtevio.Data.Collections.DataBlock.DataBlockType.DataBlockLinearRampInt:
-                            forwardEnumeratorDelegate = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.ForwardEnumeratorDelegate<T>(Elteno.Ixtevio.Data.Collections.DataBufferIterators.CreateForwardEnumeratorLinearRampBlock<T>);
-                            rangeEnumeratorDelegate = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.RangeEnumeratorDelegate<T>(Elteno.Ixtevio.Data.Collections.DataBufferIterators.CreateRangeEnumeratorLinearRampBlock<T>);
-                            getValuesEnumeratorDelegate = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValuesEnumeratorDelegate<T>(Elteno.Ixtevio.Data.Collections.DataBufferIterators.CreateGetValuesEnumeratorLinearRampBlock<T>);
+                        case Elteno.Dxp.Data.Collections.DataBlock.DataBlockType.DataBlockLinearRampInt:
+                            forwardEnumeratorDelegate = new Elteno.Dxp.Data.Collections.DataBufferIterators.ForwardEnumeratorDelegate<T>(Elteno.Dxp.Data.Collections.DataBufferIterators.CreateForwardEnumeratorLinearRampBlock<T>);
+                            rangeEnumeratorDelegate = new Elteno.Dxp.Data.Collections.DataBufferIterators.RangeEnumeratorDelegate<T>(Elteno.Dxp.Data.Collections.DataBufferIterators.CreateRangeEnumeratorLinearRampBlock<T>);
+                            getValuesEnumeratorDelegate = new Elteno.Dxp.Data.Collections.DataBufferIterators.GetValuesEnumeratorDelegate<T>(Elteno.Dxp.Data.Collections.DataBufferIterators.CreateGetValuesEnumeratorLinearRampBlock<T>);
                             break;
-                        case Elteno.Ixtevio.Data.Collections.DataBlock.DataBlockType.DataBlockStepwiseConstant:
-                            forwardEnumeratorDelegate = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.ForwardEnumeratorDelegate<T>(Elteno.Ixtevio.Data.Collections.DataBufferIterators.CreateForwardEnumeratorStepwiseConstantDataBlock<T>);
-                            rangeEnumeratorDelegate = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.RangeEnumeratorDelegate<T>(Elteno.Ixtevio.Data.Collections.DataBufferIterators.CreateRangeEnumeratorStepWiseConstantBlock<T>);
-                            getValuesEnumeratorDelegate = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValuesEnumeratorDelegate<T>(Elteno.Ixtevio.Data.Collections.DataBufferIterators.CreateGetValuesEnumeratorStepwiseConstantDataBlock<T>);
+                        case Elteno.Dxp.Data.Collections.DataBlock.DataBlockType.DataBlockStepwiseConstant:
+                            forwardEnumeratorDelegate = new Elteno.Dxp.Data.Collections.DataBufferIterators.ForwardEnumeratorDelegate<T>(Elteno.Dxp.Data.Collections.DataBufferIterators.CreateForwardEnumeratorStepwiseConstantDataBlock<T>);
+                            rangeEnumeratorDelegate = new Elteno.Dxp.Data.Collections.DataBufferIterators.RangeEnumeratorDelegate<T>(Elteno.Dxp.Data.Collections.DataBufferIterators.CreateRangeEnumeratorStepWiseConstantBlock<T>);
+                            getValuesEnumeratorDelegate = new Elteno.Dxp.Data.Collections.DataBufferIterators.GetValuesEnumeratorDelegate<T>(Elteno.Dxp.Data.Collections.DataBufferIterators.CreateGetValuesEnumeratorStepwiseConstantDataBlock<T>);
                             break;
                         // DateAsUShort has no specialized reader and uses the general enumerators
                         // through the block indexer.
-                        case Elteno.Ixtevio.Data.Collections.DataBlock.DataBlockType.DataBlockDateAsUShort:
-                            forwardEnumeratorDelegate = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.ForwardEnumeratorDelegate<T>(Elteno.Ixtevio.Data.Collections.DataBufferIterators.CreateDefaultForwardEnumerator<T>);
-                            rangeEnumeratorDelegate = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.RangeEnumeratorDelegate<T>(Elteno.Ixtevio.Data.Collections.DataBufferIterators.CreateDefaultRangeEnumerator<T>);
-                            getValuesEnumeratorDelegate = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValuesEnumeratorDelegate<T>(Elteno.Ixtevio.Data.Collections.DataBufferIterators.CreateDefaultGetValuesEnumerator<T>);
+                        case Elteno.Dxp.Data.Collections.DataBlock.DataBlockType.DataBlockDateAsUShort:
+                            forwardEnumeratorDelegate = new Elteno.Dxp.Data.Collections.DataBufferIterators.ForwardEnumeratorDelegate<T>(Elteno.Dxp.Data.Collections.DataBufferIterators.CreateDefaultForwardEnumerator<T>);
+                            rangeEnumeratorDelegate = new Elteno.Dxp.Data.Collections.DataBufferIterators.RangeEnumeratorDelegate<T>(Elteno.Dxp.Data.Collections.DataBufferIterators.CreateDefaultRangeEnumerator<T>);
+                            getValuesEnumeratorDelegate = new Elteno.Dxp.Data.Collections.DataBufferIterators.GetValuesEnumeratorDelegate<T>(Elteno.Dxp.Data.Collections.DataBufferIterators.CreateDefaultGetValuesEnumerator<T>);
                             break;
-                        case Elteno.Ixtevio.Data.Collections.DataBlock.DataBlockType.DataBlockIntAsByte:
-                            forwardEnumeratorDelegate = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.ForwardEnumeratorDelegate<T>(Elteno.Ixtevio.Data.Collections.DataBufferIterators.CreateForwardEnumeratorIntAsByte<T>);
-                            rangeEnumeratorDelegate = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.RangeEnumeratorDelegate<T>(Elteno.Ixtevio.Data.Collections.DataBufferIterators.CreateRangeEnumeratorIntAsByte<T>);
-                            getValuesEnumeratorDelegate = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValuesEnumeratorDelegate<T>(Elteno.Ixtevio.Data.Collections.DataBufferIterators.CreateGetValuesEnumeratorIntAsByte<T>);
+                        case Elteno.Dxp.Data.Collections.DataBlock.DataBlockType.DataBlockIntAsByte:
+                            forwardEnumeratorDelegate = new Elteno.Dxp.Data.Collections.DataBufferIterators.ForwardEnumeratorDelegate<T>(Elteno.Dxp.Data.Collections.DataBufferIterators.CreateForwardEnumeratorIntAsByte<T>);
+                            rangeEnumeratorDelegate = new Elteno.Dxp.Data.Collections.DataBufferIterators.RangeEnumeratorDelegate<T>(Elteno.Dxp.Data.Collections.DataBufferIterators.CreateRangeEnumeratorIntAsByte<T>);
+                            getValuesEnumeratorDelegate = new Elteno.Dxp.Data.Collections.DataBufferIterators.GetValuesEnumeratorDelegate<T>(Elteno.Dxp.Data.Collections.DataBufferIterators.CreateGetValuesEnumeratorIntAsByte<T>);
                             break;
-                        case Elteno.Ixtevio.Data.Collections.DataBlock.DataBlockType.DataBlockIntAsUShort:
-                            forwardEnumeratorDelegate = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.ForwardEnumeratorDelegate<T>(Elteno.Ixtevio.Data.Collections.DataBufferIterators.CreateForwardEnumeratorIntAsUShort<T>);
-                            rangeEnumeratorDelegate = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.RangeEnumeratorDelegate<T>(Elteno.Ixtevio.Data.Collections.DataBufferIterators.CreateRangeEnumeratorIntAsUShort<T>);
-                            getValuesEnumeratorDelegate = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValuesEnumeratorDelegate<T>(Elteno.Ixtevio.Data.Collections.DataBufferIterators.CreateGetValuesEnumeratorIntAsUShort<T>);
+                        case Elteno.Dxp.Data.Collections.DataBlock.DataBlockType.DataBlockIntAsUShort:
+                            forwardEnumeratorDelegate = new Elteno.Dxp.Data.Collections.DataBufferIterators.ForwardEnumeratorDelegate<T>(Elteno.Dxp.Data.Collections.DataBufferIterators.CreateForwardEnumeratorIntAsUShort<T>);
+                            rangeEnumeratorDelegate = new Elteno.Dxp.Data.Collections.DataBufferIterators.RangeEnumeratorDelegate<T>(Elteno.Dxp.Data.Collections.DataBufferIterators.CreateRangeEnumeratorIntAsUShort<T>);
+                            getValuesEnumeratorDelegate = new Elteno.Dxp.Data.Collections.DataBufferIterators.GetValuesEnumeratorDelegate<T>(Elteno.Dxp.Data.Collections.DataBufferIterators.CreateGetValuesEnumeratorIntAsUShort<T>);
                             break;
-                        case Elteno.Ixtevio.Data.Collections.DataBlock.DataBlockType.DataBlockLongAsByte:
-                            forwardEnumeratorDelegate = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.ForwardEnumeratorDelegate<T>(Elteno.Ixtevio.Data.Collections.DataBufferIterators.CreateForwardEnumeratorLongAsByte<T>);
-                            rangeEnumeratorDelegate = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.RangeEnumeratorDelegate<T>(Elteno.Ixtevio.Data.Collections.DataBufferIterators.CreateRangeEnumeratorLongAsByte<T>);
-                            getValuesEnumeratorDelegate = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValuesEnumeratorDelegate<T>(Elteno.Ixtevio.Data.Collections.DataBufferIterators.CreateGetValuesEnumeratorLongAsByte<T>);
+                        case Elteno.Dxp.Data.Collections.DataBlock.DataBlockType.DataBlockLongAsByte:
+                            forwardEnumeratorDelegate = new Elteno.Dxp.Data.Collections.DataBufferIterators.ForwardEnumeratorDelegate<T>(Elteno.Dxp.Data.Collections.DataBufferIterators.CreateForwardEnumeratorLongAsByte<T>);
+                            rangeEnumeratorDelegate = new Elteno.Dxp.Data.Collections.DataBufferIterators.RangeEnumeratorDelegate<T>(Elteno.Dxp.Data.Collections.DataBufferIterators.CreateRangeEnumeratorLongAsByte<T>);
+                            getValuesEnumeratorDelegate = new Elteno.Dxp.Data.Collections.DataBufferIterators.GetValuesEnumeratorDelegate<T>(Elteno.Dxp.Data.Collections.DataBufferIterators.CreateGetValuesEnumeratorLongAsByte<T>);
                             break;
-                        case Elteno.Ixtevio.Data.Collections.DataBlock.DataBlockType.DataBlockLongAsUShort:
-                            forwardEnumeratorDelegate = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.ForwardEnumeratorDelegate<T>(Elteno.Ixtevio.Data.Collections.DataBufferIterators.CreateForwardEnumeratorLongAsUShort<T>);
-                            rangeEnumeratorDelegate = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.RangeEnumeratorDelegate<T>(Elteno.Ixtevio.Data.Collections.DataBufferIterators.CreateRangeEnumeratorLongAsUShort<T>);
-                            getValuesEnumeratorDelegate = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValuesEnumeratorDelegate<T>(Elteno.Ixtevio.Data.Collections.DataBufferIterators.CreateGetValuesEnumeratorLongAsUShort<T>);
+                        case Elteno.Dxp.Data.Collections.DataBlock.DataBlockType.DataBlockLongAsUShort:
+                            forwardEnumeratorDelegate = new Elteno.Dxp.Data.Collections.DataBufferIterators.ForwardEnumeratorDelegate<T>(Elteno.Dxp.Data.Collections.DataBufferIterators.CreateForwardEnumeratorLongAsUShort<T>);
+                            rangeEnumeratorDelegate = new Elteno.Dxp.Data.Collections.DataBufferIterators.RangeEnumeratorDelegate<T>(Elteno.Dxp.Data.Collections.DataBufferIterators.CreateRangeEnumeratorLongAsUShort<T>);
+                            getValuesEnumeratorDelegate = new Elteno.Dxp.Data.Collections.DataBufferIterators.GetValuesEnumeratorDelegate<T>(Elteno.Dxp.Data.Collections.DataBufferIterators.CreateGetValuesEnumeratorLongAsUShort<T>);
                             break;
-                        case Elteno.Ixtevio.Data.Collections.DataBlock.DataBlockType.DataBlockLongAsUInt:
-                            forwardEnumeratorDelegate = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.ForwardEnumeratorDelegate<T>(Elteno.Ixtevio.Data.Collections.DataBufferIterators.CreateForwardEnumeratorLongAsUInt<T>);
-                            rangeEnumeratorDelegate = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.RangeEnumeratorDelegate<T>(Elteno.Ixtevio.Data.Collections.DataBufferIterators.CreateRangeEnumeratorLongAsUInt<T>);
-                            getValuesEnumeratorDelegate = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValuesEnumeratorDelegate<T>(Elteno.Ixtevio.Data.Collections.DataBufferIterators.CreateGetValuesEnumeratorLongAsUInt<T>);
+                        case Elteno.Dxp.Data.Collections.DataBlock.DataBlockType.DataBlockLongAsUInt:
+                            forwardEnumeratorDelegate = new Elteno.Dxp.Data.Collections.DataBufferIterators.ForwardEnumeratorDelegate<T>(Elteno.Dxp.Data.Collections.DataBufferIterators.CreateForwardEnumeratorLongAsUInt<T>);
+                            rangeEnumeratorDelegate = new Elteno.Dxp.Data.Collections.DataBufferIterators.RangeEnumeratorDelegate<T>(Elteno.Dxp.Data.Collections.DataBufferIterators.CreateRangeEnumeratorLongAsUInt<T>);
+                            getValuesEnumeratorDelegate = new Elteno.Dxp.Data.Collections.DataBufferIterators.GetValuesEnumeratorDelegate<T>(Elteno.Dxp.Data.Collections.DataBufferIterators.CreateGetValuesEnumeratorLongAsUInt<T>);
                             break;
-                        case Elteno.Ixtevio.Data.Collections.DataBlock.DataBlockType.DataBlockStringAsUtf8:
-                            forwardEnumeratorDelegate = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.ForwardEnumeratorDelegate<T>(Elteno.Ixtevio.Data.Collections.DataBufferIterators.CreateForwardEnumeratorStringAsUtf8<T>);
-                            rangeEnumeratorDelegate = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.RangeEnumeratorDelegate<T>(Elteno.Ixtevio.Data.Collections.DataBufferIterators.CreateRangeEnumeratorStringAsUtf8<T>);
-                            getValuesEnumeratorDelegate = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValuesEnumeratorDelegate<T>(Elteno.Ixtevio.Data.Collections.DataBufferIterators.CreateGetValuesEnumeratorStringAsUtf8<T>);
+                        case Elteno.Dxp.Data.Collections.DataBlock.DataBlockType.DataBlockStringAsUtf8:
+                            forwardEnumeratorDelegate = new Elteno.Dxp.Data.Collections.DataBufferIterators.ForwardEnumeratorDelegate<T>(Elteno.Dxp.Data.Collections.DataBufferIterators.CreateForwardEnumeratorStringAsUtf8<T>);
+                            rangeEnumeratorDelegate = new Elteno.Dxp.Data.Collections.DataBufferIterators.RangeEnumeratorDelegate<T>(Elteno.Dxp.Data.Collections.DataBufferIterators.CreateRangeEnumeratorStringAsUtf8<T>);
+                            getValuesEnumeratorDelegate = new Elteno.Dxp.Data.Collections.DataBufferIterators.GetValuesEnumeratorDelegate<T>(Elteno.Dxp.Data.Collections.DataBufferIterators.CreateGetValuesEnumeratorStringAsUtf8<T>);
                             break;
-                        case Elteno.Ixtevio.Data.Collections.DataBlock.DataBlockType.DataBlockBooleanAsBitArray:
-                            forwardEnumeratorDelegate = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.ForwardEnumeratorDelegate<T>(Elteno.Ixtevio.Data.Collections.DataBufferIterators.CreateForwardEnumeratorBooleanAsBitArray<T>);
-                            rangeEnumeratorDelegate = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.RangeEnumeratorDelegate<T>(Elteno.Ixtevio.Data.Collections.DataBufferIterators.CreateRangeEnumeratorBooleanAsBitArray<T>);
-                            getValuesEnumeratorDelegate = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValuesEnumeratorDelegate<T>(Elteno.Ixtevio.Data.Collections.DataBufferIterators.CreateGetValuesEnumeratorBooleanAsBitArray<T>);
+                        case Elteno.Dxp.Data.Collections.DataBlock.DataBlockType.DataBlockBooleanAsBitArray:
+                            forwardEnumeratorDelegate = new Elteno.Dxp.Data.Collections.DataBufferIterators.ForwardEnumeratorDelegate<T>(Elteno.Dxp.Data.Collections.DataBufferIterators.CreateForwardEnumeratorBooleanAsBitArray<T>);
+                            rangeEnumeratorDelegate = new Elteno.Dxp.Data.Collections.DataBufferIterators.RangeEnumeratorDelegate<T>(Elteno.Dxp.Data.Collections.DataBufferIterators.CreateRangeEnumeratorBooleanAsBitArray<T>);
+                            getValuesEnumeratorDelegate = new Elteno.Dxp.Data.Collections.DataBufferIterators.GetValuesEnumeratorDelegate<T>(Elteno.Dxp.Data.Collections.DataBufferIterators.CreateGetValuesEnumeratorBooleanAsBitArray<T>);
                             break;
-                        case Elteno.Ixtevio.Data.Collections.DataBlock.DataBlockType.DataBlockTimeSpanAsByte:
-                            forwardEnumeratorDelegate = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.ForwardEnumeratorDelegate<T>(Elteno.Ixtevio.Data.Collections.DataBufferIterators.CreateForwardEnumeratorTimeSpanAsByte<T>);
-                            rangeEnumeratorDelegate = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.RangeEnumeratorDelegate<T>(Elteno.Ixtevio.Data.Collections.DataBufferIterators.CreateRangeEnumeratorTimeSpanAsByte<T>);
-                            getValuesEnumeratorDelegate = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValuesEnumeratorDelegate<T>(Elteno.Ixtevio.Data.Collections.DataBufferIterators.CreateGetValuesEnumeratorTimeSpanAsByte<T>);
+                        case Elteno.Dxp.Data.Collections.DataBlock.DataBlockType.DataBlockTimeSpanAsByte:
+                            forwardEnumeratorDelegate = new Elteno.Dxp.Data.Collections.DataBufferIterators.ForwardEnumeratorDelegate<T>(Elteno.Dxp.Data.Collections.DataBufferIterators.CreateForwardEnumeratorTimeSpanAsByte<T>);
+                            rangeEnumeratorDelegate = new Elteno.Dxp.Data.Collections.DataBufferIterators.RangeEnumeratorDelegate<T>(Elteno.Dxp.Data.Collections.DataBufferIterators.CreateRangeEnumeratorTimeSpanAsByte<T>);
+                            getValuesEnumeratorDelegate = new Elteno.Dxp.Data.Collections.DataBufferIterators.GetValuesEnumeratorDelegate<T>(Elteno.Dxp.Data.Collections.DataBufferIterators.CreateGetValuesEnumeratorTimeSpanAsByte<T>);
                             break;
-                        case Elteno.Ixtevio.Data.Collections.DataBlock.DataBlockType.DataBlockTimeSpanAsUShort:
-                            forwardEnumeratorDelegate = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.ForwardEnumeratorDelegate<T>(Elteno.Ixtevio.Data.Collections.DataBufferIterators.CreateForwardEnumeratorTimeSpanAsUShort<T>);
-                            rangeEnumeratorDelegate = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.RangeEnumeratorDelegate<T>(Elteno.Ixtevio.Data.Collections.DataBufferIterators.CreateRangeEnumeratorTimeSpanAsUShort<T>);
-                            getValuesEnumeratorDelegate = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValuesEnumeratorDelegate<T>(Elteno.Ixtevio.Data.Collections.DataBufferIterators.CreateGetValuesEnumeratorTimeSpanAsUShort<T>);
+                        case Elteno.Dxp.Data.Collections.DataBlock.DataBlockType.DataBlockTimeSpanAsUShort:
+                            forwardEnumeratorDelegate = new Elteno.Dxp.Data.Collections.DataBufferIterators.ForwardEnumeratorDelegate<T>(Elteno.Dxp.Data.Collections.DataBufferIterators.CreateForwardEnumeratorTimeSpanAsUShort<T>);
+                            rangeEnumeratorDelegate = new Elteno.Dxp.Data.Collections.DataBufferIterators.RangeEnumeratorDelegate<T>(Elteno.Dxp.Data.Collections.DataBufferIterators.CreateRangeEnumeratorTimeSpanAsUShort<T>);
+                            getValuesEnumeratorDelegate = new Elteno.Dxp.Data.Collections.DataBufferIterators.GetValuesEnumeratorDelegate<T>(Elteno.Dxp.Data.Collections.DataBufferIterators.CreateGetValuesEnumeratorTimeSpanAsUShort<T>);
                             break;
-                        case Elteno.Ixtevio.Data.Collections.DataBlock.DataBlockType.DataBlockTimeSpanAsUInt:
-                            forwardEnumeratorDelegate = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.ForwardEnumeratorDelegate<T>(Elteno.Ixtevio.Data.Collections.DataBufferIterators.CreateForwardEnumeratorTimeSpanAsUInt<T>);
-                            rangeEnumeratorDelegate = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.RangeEnumeratorDelegate<T>(Elteno.Ixtevio.Data.Collections.DataBufferIterators.CreateRangeEnumeratorTimeSpanAsUInt<T>);
-                            getValuesEnumeratorDelegate = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValuesEnumeratorDelegate<T>(Elteno.Ixtevio.Data.Collections.DataBufferIterators.CreateGetValuesEnumeratorTimeSpanAsUInt<T>);
+                        case Elteno.Dxp.Data.Collections.DataBlock.DataBlockType.DataBlockTimeSpanAsUInt:
+                            forwardEnumeratorDelegate = new Elteno.Dxp.Data.Collections.DataBufferIterators.ForwardEnumeratorDelegate<T>(Elteno.Dxp.Data.Collections.DataBufferIterators.CreateForwardEnumeratorTimeSpanAsUInt<T>);
+                            rangeEnumeratorDelegate = new Elteno.Dxp.Data.Collections.DataBufferIterators.RangeEnumeratorDelegate<T>(Elteno.Dxp.Data.Collections.DataBufferIterators.CreateRangeEnumeratorTimeSpanAsUInt<T>);
+                            getValuesEnumeratorDelegate = new Elteno.Dxp.Data.Collections.DataBufferIterators.GetValuesEnumeratorDelegate<T>(Elteno.Dxp.Data.Collections.DataBufferIterators.CreateGetValuesEnumeratorTimeSpanAsUInt<T>);
                             break;
                         // A block type not listed here throws instead of falling back to the
                         // general reader.
@@ -371,46 +371,46 @@ namespace Elteno.Ixtevio.Data.Collections {
                     // Mixed blocks without arrays always need the indexer, whatever the element
                     // type.
                     if (noBlocksHaveArrayStorage) {
-                        forwardEnumeratorDelegate = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.ForwardEnumeratorDelegate<T>(Elteno.Ixtevio.Data.Collections.DataBufferIterators.CreateForwardEnumeratorNoArrayBlocks<T>);
-                        rangeEnumeratorDelegate = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.RangeEnumeratorDelegate<T>(Elteno.Ixtevio.Data.Collections.DataBufferIterators.CreateRangeEnumeratorNoArrayBlocks<T>);
-                        getValuesEnumeratorDelegate = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValuesEnumeratorDelegate<T>(Elteno.Ixtevio.Data.Collections.DataBufferIterators.CreateGetValuesEnumeratorNoArrayBlocks<T>);
+                        forwardEnumeratorDelegate = new Elteno.Dxp.Data.Collections.DataBufferIterators.ForwardEnumeratorDelegate<T>(Elteno.Dxp.Data.Collections.DataBufferIterators.CreateForwardEnumeratorNoArrayBlocks<T>);
+                        rangeEnumeratorDelegate = new Elteno.Dxp.Data.Collections.DataBufferIterators.RangeEnumeratorDelegate<T>(Elteno.Dxp.Data.Collections.DataBufferIterators.CreateRangeEnumeratorNoArrayBlocks<T>);
+                        getValuesEnumeratorDelegate = new Elteno.Dxp.Data.Collections.DataBufferIterators.GetValuesEnumeratorDelegate<T>(Elteno.Dxp.Data.Collections.DataBufferIterators.CreateGetValuesEnumeratorNoArrayBlocks<T>);
                     }
                     else {
                         // Mixed blocks with some arrays get a per-type reader for int, long,
                         // string, bool and TimeSpan; other types use the general one.
                         if ((dataType == typeof(int))) {
-                            forwardEnumeratorDelegate = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.ForwardEnumeratorDelegate<T>(Elteno.Ixtevio.Data.Collections.DataBufferIterators.CreateForwardEnumeratorMixedInt<T>);
-                            rangeEnumeratorDelegate = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.RangeEnumeratorDelegate<T>(Elteno.Ixtevio.Data.Collections.DataBufferIterators.CreateRangeEnumeratorMixedInt<T>);
-                            getValuesEnumeratorDelegate = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValuesEnumeratorDelegate<T>(Elteno.Ixtevio.Data.Collections.DataBufferIterators.CreateGetValuesEnumeratorMixedInt<T>);
+                            forwardEnumeratorDelegate = new Elteno.Dxp.Data.Collections.DataBufferIterators.ForwardEnumeratorDelegate<T>(Elteno.Dxp.Data.Collections.DataBufferIterators.CreateForwardEnumeratorMixedInt<T>);
+                            rangeEnumeratorDelegate = new Elteno.Dxp.Data.Collections.DataBufferIterators.RangeEnumeratorDelegate<T>(Elteno.Dxp.Data.Collections.DataBufferIterators.CreateRangeEnumeratorMixedInt<T>);
+                            getValuesEnumeratorDelegate = new Elteno.Dxp.Data.Collections.DataBufferIterators.GetValuesEnumeratorDelegate<T>(Elteno.Dxp.Data.Collections.DataBufferIterators.CreateGetValuesEnumeratorMixedInt<T>);
                         }
                         else {
                             if ((dataType == typeof(long))) {
-                                forwardEnumeratorDelegate = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.ForwardEnumeratorDelegate<T>(Elteno.Ixtevio.Data.Collections.DataBufferIterators.CreateForwardEnumeratorMixedLong<T>);
-                                rangeEnumeratorDelegate = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.RangeEnumeratorDelegate<T>(Elteno.Ixtevio.Data.Collections.DataBufferIterators.CreateRangeEnumeratorMixedLong<T>);
-                                getValuesEnumeratorDelegate = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValuesEnumeratorDelegate<T>(Elteno.Ixtevio.Data.Collections.DataBufferIterators.CreateGetValuesEnumeratorMixedLong<T>);
+                                forwardEnumeratorDelegate = new Elteno.Dxp.Data.Collections.DataBufferIterators.ForwardEnumeratorDelegate<T>(Elteno.Dxp.Data.Collections.DataBufferIterators.CreateForwardEnumeratorMixedLong<T>);
+                                rangeEnumeratorDelegate = new Elteno.Dxp.Data.Collections.DataBufferIterators.RangeEnumeratorDelegate<T>(Elteno.Dxp.Data.Collections.DataBufferIterators.CreateRangeEnumeratorMixedLong<T>);
+                                getValuesEnumeratorDelegate = new Elteno.Dxp.Data.Collections.DataBufferIterators.GetValuesEnumeratorDelegate<T>(Elteno.Dxp.Data.Collections.DataBufferIterators.CreateGetValuesEnumeratorMixedLong<T>);
                             }
                             else {
                                 if ((dataType == typeof(string))) {
-                                    forwardEnumeratorDelegate = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.ForwardEnumeratorDelegate<T>(Elteno.Ixtevio.Data.Collections.DataBufferIterators.CreateForwardEnumeratorMixedString<T>);
-                                    rangeEnumeratorDelegate = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.RangeEnumeratorDelegate<T>(Elteno.Ixtevio.Data.Collections.DataBufferIterators.CreateRangeEnumeratorMixedString<T>);
-                                    getValuesEnumeratorDelegate = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValuesEnumeratorDelegate<T>(Elteno.Ixtevio.Data.Collections.DataBufferIterators.CreateGetValuesEnumeratorMixedString<T>);
+                                    forwardEnumeratorDelegate = new Elteno.Dxp.Data.Collections.DataBufferIterators.ForwardEnumeratorDelegate<T>(Elteno.Dxp.Data.Collections.DataBufferIterators.CreateForwardEnumeratorMixedString<T>);
+                                    rangeEnumeratorDelegate = new Elteno.Dxp.Data.Collections.DataBufferIterators.RangeEnumeratorDelegate<T>(Elteno.Dxp.Data.Collections.DataBufferIterators.CreateRangeEnumeratorMixedString<T>);
+                                    getValuesEnumeratorDelegate = new Elteno.Dxp.Data.Collections.DataBufferIterators.GetValuesEnumeratorDelegate<T>(Elteno.Dxp.Data.Collections.DataBufferIterators.CreateGetValuesEnumeratorMixedString<T>);
                                 }
                                 else {
                                     if ((dataType == typeof(bool))) {
-                                        forwardEnumeratorDelegate = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.ForwardEnumeratorDelegate<T>(Elteno.Ixtevio.Data.Collections.DataBufferIterators.CreateForwardEnumeratorMixedBoolean<T>);
-                                        rangeEnumeratorDelegate = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.RangeEnumeratorDelegate<T>(Elteno.Ixtevio.Data.Collections.DataBufferIterators.CreateRangeEnumeratorMixedBoolean<T>);
-                                        getValuesEnumeratorDelegate = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValuesEnumeratorDelegate<T>(Elteno.Ixtevio.Data.Collections.DataBufferIterators.CreateGetValuesEnumeratorMixedBoolean<T>);
+                                        forwardEnumeratorDelegate = new Elteno.Dxp.Data.Collections.DataBufferIterators.ForwardEnumeratorDelegate<T>(Elteno.Dxp.Data.Collections.DataBufferIterators.CreateForwardEnumeratorMixedBoolean<T>);
+                                        rangeEnumeratorDelegate = new Elteno.Dxp.Data.Collections.DataBufferIterators.RangeEnumeratorDelegate<T>(Elteno.Dxp.Data.Collections.DataBufferIterators.CreateRangeEnumeratorMixedBoolean<T>);
+                                        getValuesEnumeratorDelegate = new Elteno.Dxp.Data.Collections.DataBufferIterators.GetValuesEnumeratorDelegate<T>(Elteno.Dxp.Data.Collections.DataBufferIterators.CreateGetValuesEnumeratorMixedBoolean<T>);
                                     }
                                     else {
                                         if ((dataType == typeof(System.TimeSpan))) {
-                                            forwardEnumeratorDelegate = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.ForwardEnumeratorDelegate<T>(Elteno.Ixtevio.Data.Collections.DataBufferIterators.CreateForwardEnumeratorMixedTimeSpan<T>);
-                                            rangeEnumeratorDelegate = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.RangeEnumeratorDelegate<T>(Elteno.Ixtevio.Data.Collections.DataBufferIterators.CreateRangeEnumeratorMixedTimeSpan<T>);
-                                            getValuesEnumeratorDelegate = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValuesEnumeratorDelegate<T>(Elteno.Ixtevio.Data.Collections.DataBufferIterators.CreateGetValuesEnumeratorMixedTimeSpan<T>);
+                                            forwardEnumeratorDelegate = new Elteno.Dxp.Data.Collections.DataBufferIterators.ForwardEnumeratorDelegate<T>(Elteno.Dxp.Data.Collections.DataBufferIterators.CreateForwardEnumeratorMixedTimeSpan<T>);
+                                            rangeEnumeratorDelegate = new Elteno.Dxp.Data.Collections.DataBufferIterators.RangeEnumeratorDelegate<T>(Elteno.Dxp.Data.Collections.DataBufferIterators.CreateRangeEnumeratorMixedTimeSpan<T>);
+                                            getValuesEnumeratorDelegate = new Elteno.Dxp.Data.Collections.DataBufferIterators.GetValuesEnumeratorDelegate<T>(Elteno.Dxp.Data.Collections.DataBufferIterators.CreateGetValuesEnumeratorMixedTimeSpan<T>);
                                         }
                                         else {
-                                            forwardEnumeratorDelegate = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.ForwardEnumeratorDelegate<T>(Elteno.Ixtevio.Data.Collections.DataBufferIterators.CreateDefaultForwardEnumerator<T>);
-                                            rangeEnumeratorDelegate = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.RangeEnumeratorDelegate<T>(Elteno.Ixtevio.Data.Collections.DataBufferIterators.CreateDefaultRangeEnumerator<T>);
-                                            getValuesEnumeratorDelegate = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValuesEnumeratorDelegate<T>(Elteno.Ixtevio.Data.Collections.DataBufferIterators.CreateDefaultGetValuesEnumerator<T>);
+                                            forwardEnumeratorDelegate = new Elteno.Dxp.Data.Collections.DataBufferIterators.ForwardEnumeratorDelegate<T>(Elteno.Dxp.Data.Collections.DataBufferIterators.CreateDefaultForwardEnumerator<T>);
+                                            rangeEnumeratorDelegate = new Elteno.Dxp.Data.Collections.DataBufferIterators.RangeEnumeratorDelegate<T>(Elteno.Dxp.Data.Collections.DataBufferIterators.CreateDefaultRangeEnumerator<T>);
+                                            getValuesEnumeratorDelegate = new Elteno.Dxp.Data.Collections.DataBufferIterators.GetValuesEnumeratorDelegate<T>(Elteno.Dxp.Data.Collections.DataBufferIterators.CreateDefaultGetValuesEnumerator<T>);
                                         }
                                     }
                                 }
@@ -437,11 +437,11 @@ namespace Elteno.Ixtevio.Data.Collections {
             GetValuesEnumerator = 2,
         }
         
-        internal delegate System.Collections.Generic.IEnumerator<T> ForwardEnumeratorDelegate<T>(Elteno.Ixtevio.Data.Collections.DataBlock<T>[] blockList, System.Collections.Generic.IEnumerable<int> indexes);
+        internal delegate System.Collections.Generic.IEnumerator<T> ForwardEnumeratorDelegate<T>(Elteno.Dxp.Data.Collections.DataBlock<T>[] blockList, System.Collections.Generic.IEnumerable<int> indexes);
         
-        internal delegate Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValues<T> GetValuesEnumeratorDelegate<T>(Elteno.Ixtevio.Data.Collections.DataBuffer<T> buffer);
+        internal delegate Elteno.Dxp.Data.Collections.DataBufferIterators.GetValues<T> GetValuesEnumeratorDelegate<T>(Elteno.Dxp.Data.Collections.DataBuffer<T> buffer);
         
-        internal delegate System.Collections.Generic.IEnumerator<T> RangeEnumeratorDelegate<T>(Elteno.Ixtevio.Data.Collections.DataBlock<T>[] blockList, int start, int end);
+        internal delegate System.Collections.Generic.IEnumerator<T> RangeEnumeratorDelegate<T>(Elteno.Dxp.Data.Collections.DataBlock<T>[] blockList, int start, int end);
         
         /// <summary>
         /// Stores the factory and arguments so each GetEnumerator call makes a new enumerator that
@@ -449,15 +449,15 @@ namespace Elteno.Ixtevio.Data.Collections {
         /// </summary>
         internal class RangeEnumerable<T> : System.Collections.Generic.IEnumerable<T>, System.Collections.IEnumerable {
             
-            private Elteno.Ixtevio.Data.Collections.DataBufferIterators.RangeEnumeratorDelegate<T> creator;
+            private Elteno.Dxp.Data.Collections.DataBufferIterators.RangeEnumeratorDelegate<T> creator;
             
-            private Elteno.Ixtevio.Data.Collections.DataBlock<T>[] blockList;
+            private Elteno.Dxp.Data.Collections.DataBlock<T>[] blockList;
             
             private int start;
             
             private int end;
             
-            public RangeEnumerable(Elteno.Ixtevio.Data.Collections.DataBufferIterators.RangeEnumeratorDelegate<T> creator, Elteno.Ixtevio.Data.Collections.DataBlock<T>[] blockList, int start, int end) {
+            public RangeEnumerable(Elteno.Dxp.Data.Collections.DataBufferIterators.RangeEnumeratorDelegate<T> creator, Elteno.Dxp.Data.Collections.DataBlock<T>[] blockList, int start, int end) {
                 this.creator = creator;
                 this.blockList = blockList;
                 this.start = start;
@@ -475,9 +475,9 @@ namespace Elteno.Ixtevio.Data.Collections {
         
         internal class RangeEnumerator<T> : System.Collections.Generic.IEnumerator<T>, System.IDisposable, System.Collections.IEnumerator {
             
-            private Elteno.Ixtevio.Data.Collections.DataBlock<T>[] blockList;
+            private Elteno.Dxp.Data.Collections.DataBlock<T>[] blockList;
             
-            protected Elteno.Ixtevio.Data.Collections.DataBlock<T> dataBlock;
+            protected Elteno.Dxp.Data.Collections.DataBlock<T> dataBlock;
             
             protected T[] blockArray;
             
@@ -503,7 +503,7 @@ namespace Elteno.Ixtevio.Data.Collections {
             
             protected int firstIndexInCurrentBlock;
             
-            public RangeEnumerator(Elteno.Ixtevio.Data.Collections.DataBlock<T>[] blockList, int start, int end) {
+            public RangeEnumerator(Elteno.Dxp.Data.Collections.DataBlock<T>[] blockList, int start, int end) {
                 // An empty list or an empty first block marks the enumerator empty; MoveNext then
                 // returns false without touching any block or lock.
                 if (((blockList.Length == 0) 
@@ -525,19 +525,19 @@ namespace Elteno.Ixtevio.Data.Collections {
                 // Fixed-size element types use equal block sizes, so the block is found by
                 // division; e.g. blockSize 1000, start 2500 gives block 2. Variable-size types
                 // need FindBlock.
-                if (Elteno.Ixtevio.Data.DataType.HasFixedSize(typeof(T))) {
+                if (Elteno.Dxp.Data.DataType.HasFixedSize(typeof(T))) {
                     this.indexForCurrentBlock = (start / this.blockSize);
                     this.indexForLastBlock = (end / this.blockSize);
                 }
                 else {
-                    Elteno.Ixtevio.Data.Collections.DataBlock[] blocks = blockList;
-                    this.indexForCurrentBlock = Elteno.Ixtevio.Data.Collections.DataBlock.FindBlock(blocks, start);
-                    this.indexForLastBlock = Elteno.Ixtevio.Data.Collections.DataBlock.FindBlock(blocks, end);
+                    Elteno.Dxp.Data.Collections.DataBlock[] blocks = blockList;
+                    this.indexForCurrentBlock = Elteno.Dxp.Data.Collections.DataBlock.FindBlock(blocks, start);
+                    this.indexForLastBlock = Elteno.Dxp.Data.Collections.DataBlock.FindBlock(blocks, end);
                 }
                 // Paging in the whole block span in the background is only started when the
                 // storage reports paged-out items.
                 if ((blockList[0].Storage.PagedOutItemCount > 0)) {
-                    Elteno.Ixtevio.Data.Collections.DataBuffer<T>.InitBackgroundPageIn(blockList, this.indexForCurrentBlock, this.indexForLastBlock);
+                    Elteno.Dxp.Data.Collections.DataBuffer<T>.InitBackgroundPageIn(blockList, this.indexForCurrentBlock, this.indexForLastBlock);
                 }
                 this.dataBlock = blockList[this.indexForCurrentBlock];
                 // The current block stays locked while it is read; blockIsLocked records this so
@@ -565,7 +565,7 @@ namespace Elteno.Ixtevio.Data.Collections {
             /// Runs when Dispose was never called, so that the held block lock is still released.
             /// </summary>
             ~RangeEnumerator() {
-                Elteno.Ixtevio.Internal.Diagnostics.CorePerformanceCounters.DocumentModelFramework.FinalizerCalledData();
+                Elteno.Dxp.Internal.Diagnostics.CorePerformanceCounters.DocumentModelFramework.FinalizerCalledData();
                 this.Dispose(false);
             }
             
@@ -587,8 +587,8 @@ namespace Elteno.Ixtevio.Data.Collections {
                 // before the next block is locked, so at most one block is held at a time.
                 this.dataBlock.Unlock();
                 if (this.dataBlock.HasBeenRegistred) {
-                    Elteno.Ixtevio.Data.Collections.DataBlockStorage storage = this.blockList[0].Storage;
-                    Elteno.Ixtevio.Data.Collections.DataBlock[] blocks = this.blockList;
+                    Elteno.Dxp.Data.Collections.DataBlockStorage storage = this.blockList[0].Storage;
+                    Elteno.Dxp.Data.Collections.DataBlock[] blocks = this.blockList;
                     storage.MarkBlockLRULocallyInCollection(blocks, this.indexForCurrentBlock);
                 }
                 // Cleared before the next Lock so that, if there are no more blocks, Dispose does
@@ -659,8 +659,8 @@ namespace Elteno.Ixtevio.Data.Collections {
                         this.dataBlock.Unlock();
                         if (((disposing && (this.blockList != null)) 
                                     && this.dataBlock.HasBeenRegistred)) {
-                            Elteno.Ixtevio.Data.Collections.DataBlockStorage storage = this.blockList[0].Storage;
-                            Elteno.Ixtevio.Data.Collections.DataBlock[] blocks = this.blockList;
+                            Elteno.Dxp.Data.Collections.DataBlockStorage storage = this.blockList[0].Storage;
+                            Elteno.Dxp.Data.Collections.DataBlock[] blocks = this.blockList;
                             storage.MarkBlockLRULocallyInCollection(blocks, this.indexForCurrentBlock);
                         }
                         this.dataBlock = null;
@@ -689,9 +689,9 @@ namespace Elteno.Ixtevio.Data.Collections {
         /// Chosen only when every block is fixed-size or variable-size with array storage, so Block
         /// can always be cast to T[] without checks.
         /// </summary>
-        internal class RangeEnumeratorNoCompressedDataBlocks<T> : Elteno.Ixtevio.Data.Collections.DataBufferIterators.RangeEnumerator<T> {
+        internal class RangeEnumeratorNoCompressedDataBlocks<T> : Elteno.Dxp.Data.Collections.DataBufferIterators.RangeEnumerator<T> {
             
-            public RangeEnumeratorNoCompressedDataBlocks(Elteno.Ixtevio.Data.Collections.DataBlock<T>[] dataBlocks, int start, int end) : 
+            public RangeEnumeratorNoCompressedDataBlocks(Elteno.Dxp.Data.Collections.DataBlock<T>[] dataBlocks, int start, int end) : 
                     base(dataBlocks, start, end) {
             }
             
@@ -710,7 +710,7 @@ namespace Elteno.Ixtevio.Data.Collections {
         /// For int columns whose blocks use different encodings; a read delegate is picked again
         /// for each block.
         /// </summary>
-        internal class RangeEnumeratorInt : Elteno.Ixtevio.Data.Collections.DataBufferIterators.RangeEnumerator<int> {
+        internal class RangeEnumeratorInt : Elteno.Dxp.Data.Collections.DataBufferIterators.RangeEnumerator<int> {
             
             private int offset;
             
@@ -718,9 +718,9 @@ namespace Elteno.Ixtevio.Data.Collections {
             
             private ushort[] ushortData;
             
-            private Elteno.Ixtevio.Data.Collections.DataBufferIterators.RangeEnumeratorInt.IntBlockGetter currentValue;
+            private Elteno.Dxp.Data.Collections.DataBufferIterators.RangeEnumeratorInt.IntBlockGetter currentValue;
             
-            public RangeEnumeratorInt(Elteno.Ixtevio.Data.Collections.DataBlock<int>[] dataBlocks, int start, int end) : 
+            public RangeEnumeratorInt(Elteno.Dxp.Data.Collections.DataBlock<int>[] dataBlocks, int start, int end) : 
                     base(dataBlocks, start, end) {
             }
             
@@ -730,21 +730,21 @@ namespace Elteno.Ixtevio.Data.Collections {
             /// </summary>
             protected override void SetBlockData() {
                 if ((this.dataBlock.ContainsBlockArray == false)) {
-                    this.currentValue = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.RangeEnumeratorInt.IntBlockGetter(this.GetFromCompactBlock);
+                    this.currentValue = new Elteno.Dxp.Data.Collections.DataBufferIterators.RangeEnumeratorInt.IntBlockGetter(this.GetFromCompactBlock);
                 }
                 else {
-                    if ((this.dataBlock.BlockType == Elteno.Ixtevio.Data.Collections.DataBlock.DataBlockType.FixedSizedDataBlock)) {
-                        this.currentValue = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.RangeEnumeratorInt.IntBlockGetter(this.GetFromTrueIntBlock);
+                    if ((this.dataBlock.BlockType == Elteno.Dxp.Data.Collections.DataBlock.DataBlockType.FixedSizedDataBlock)) {
+                        this.currentValue = new Elteno.Dxp.Data.Collections.DataBufferIterators.RangeEnumeratorInt.IntBlockGetter(this.GetFromTrueIntBlock);
                         this.blockArray = ((int[])(this.dataBlock.Block));
                     }
                     else {
-                        if ((this.dataBlock.BlockType == Elteno.Ixtevio.Data.Collections.DataBlock.DataBlockType.DataBlockIntAsByte)) {
-                            this.currentValue = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.RangeEnumeratorInt.IntBlockGetter(this.GetFromByteBlock);
+                        if ((this.dataBlock.BlockType == Elteno.Dxp.Data.Collections.DataBlock.DataBlockType.DataBlockIntAsByte)) {
+                            this.currentValue = new Elteno.Dxp.Data.Collections.DataBufferIterators.RangeEnumeratorInt.IntBlockGetter(this.GetFromByteBlock);
                             this.byteData = ((byte[])(this.dataBlock.Block));
                         }
                         else {
-                            if ((this.dataBlock.BlockType == Elteno.Ixtevio.Data.Collections.DataBlock.DataBlockType.DataBlockIntAsUShort)) {
-                                this.currentValue = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.RangeEnumeratorInt.IntBlockGetter(this.GetFromUShortBlock);
+                            if ((this.dataBlock.BlockType == Elteno.Dxp.Data.Collections.DataBlock.DataBlockType.DataBlockIntAsUShort)) {
+                                this.currentValue = new Elteno.Dxp.Data.Collections.DataBufferIterators.RangeEnumeratorInt.IntBlockGetter(this.GetFromUShortBlock);
                                 this.ushortData = ((ushort[])(this.dataBlock.Block));
                             }
                             else {
@@ -789,7 +789,7 @@ namespace Elteno.Ixtevio.Data.Collections {
         /// For long columns with mixed encodings; each block picks a byte, ushort, uint, plain
         /// array or indexer read.
         /// </summary>
-        internal class RangeEnumeratorLong : Elteno.Ixtevio.Data.Collections.DataBufferIterators.RangeEnumerator<long> {
+        internal class RangeEnumeratorLong : Elteno.Dxp.Data.Collections.DataBufferIterators.RangeEnumerator<long> {
             
             private long offset;
             
@@ -799,34 +799,34 @@ namespace Elteno.Ixtevio.Data.Collections {
             
             private uint[] uintData;
             
-            private Elteno.Ixtevio.Data.Collections.DataBufferIterators.RangeEnumeratorLong.LongBlockGetter currentValue;
+            private Elteno.Dxp.Data.Collections.DataBufferIterators.RangeEnumeratorLong.LongBlockGetter currentValue;
             
-            public RangeEnumeratorLong(Elteno.Ixtevio.Data.Collections.DataBlock<long>[] dataBlocks, int start, int end) : 
+            public RangeEnumeratorLong(Elteno.Dxp.Data.Collections.DataBlock<long>[] dataBlocks, int start, int end) : 
                     base(dataBlocks, start, end) {
             }
             
             protected override void SetBlockData() {
                 if ((this.dataBlock.ContainsBlockArray == false)) {
-                    this.currentValue = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.RangeEnumeratorLong.LongBlockGetter(this.GetFromCompactBlock);
+                    this.currentValue = new Elteno.Dxp.Data.Collections.DataBufferIterators.RangeEnumeratorLong.LongBlockGetter(this.GetFromCompactBlock);
                 }
                 else {
-                    if ((this.dataBlock.BlockType == Elteno.Ixtevio.Data.Collections.DataBlock.DataBlockType.FixedSizedDataBlock)) {
-                        this.currentValue = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.RangeEnumeratorLong.LongBlockGetter(this.GetFromTrueLongBlock);
+                    if ((this.dataBlock.BlockType == Elteno.Dxp.Data.Collections.DataBlock.DataBlockType.FixedSizedDataBlock)) {
+                        this.currentValue = new Elteno.Dxp.Data.Collections.DataBufferIterators.RangeEnumeratorLong.LongBlockGetter(this.GetFromTrueLongBlock);
                         this.blockArray = ((long[])(this.dataBlock.Block));
                     }
                     else {
-                        if ((this.dataBlock.BlockType == Elteno.Ixtevio.Data.Collections.DataBlock.DataBlockType.DataBlockLongAsByte)) {
-                            this.currentValue = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.RangeEnumeratorLong.LongBlockGetter(this.GetFromByteBlock);
+                        if ((this.dataBlock.BlockType == Elteno.Dxp.Data.Collections.DataBlock.DataBlockType.DataBlockLongAsByte)) {
+                            this.currentValue = new Elteno.Dxp.Data.Collections.DataBufferIterators.RangeEnumeratorLong.LongBlockGetter(this.GetFromByteBlock);
                             this.byteData = ((byte[])(this.dataBlock.Block));
                         }
                         else {
-                            if ((this.dataBlock.BlockType == Elteno.Ixtevio.Data.Collections.DataBlock.DataBlockType.DataBlockLongAsUShort)) {
-                                this.currentValue = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.RangeEnumeratorLong.LongBlockGetter(this.GetFromUShortBlock);
+                            if ((this.dataBlock.BlockType == Elteno.Dxp.Data.Collections.DataBlock.DataBlockType.DataBlockLongAsUShort)) {
+                                this.currentValue = new Elteno.Dxp.Data.Collections.DataBufferIterators.RangeEnumeratorLong.LongBlockGetter(this.GetFromUShortBlock);
                                 this.ushortData = ((ushort[])(this.dataBlock.Block));
                             }
                             else {
-                                if ((this.dataBlock.BlockType == Elteno.Ixtevio.Data.Collections.DataBlock.DataBlockType.DataBlockLongAsUInt)) {
-                                    this.currentValue = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.RangeEnumeratorLong.LongBlockGetter(this.GetFromUIntBlock);
+                                if ((this.dataBlock.BlockType == Elteno.Dxp.Data.Collections.DataBlock.DataBlockType.DataBlockLongAsUInt)) {
+                                    this.currentValue = new Elteno.Dxp.Data.Collections.DataBufferIterators.RangeEnumeratorLong.LongBlockGetter(this.GetFromUIntBlock);
                                     this.uintData = ((uint[])(this.dataBlock.Block));
                                 }
                                 else {
@@ -874,7 +874,7 @@ namespace Elteno.Ixtevio.Data.Collections {
         /// For TimeSpan columns with mixed encodings; narrow blocks hold a tick count divided by a
         /// per-block factor.
         /// </summary>
-        internal class RangeEnumeratorTimeSpan : Elteno.Ixtevio.Data.Collections.DataBufferIterators.RangeEnumerator<System.TimeSpan> {
+        internal class RangeEnumeratorTimeSpan : Elteno.Dxp.Data.Collections.DataBufferIterators.RangeEnumerator<System.TimeSpan> {
             
             private long offset;
             
@@ -886,38 +886,38 @@ namespace Elteno.Ixtevio.Data.Collections {
             
             private uint[] uintData;
             
-            private Elteno.Ixtevio.Data.Collections.DataBufferIterators.RangeEnumeratorTimeSpan.TimeSpanBlockGetter currentValue;
+            private Elteno.Dxp.Data.Collections.DataBufferIterators.RangeEnumeratorTimeSpan.TimeSpanBlockGetter currentValue;
             
-            public RangeEnumeratorTimeSpan(Elteno.Ixtevio.Data.Collections.DataBlock<System.TimeSpan>[] dataBlocks, int start, int end) : 
+            public RangeEnumeratorTimeSpan(Elteno.Dxp.Data.Collections.DataBlock<System.TimeSpan>[] dataBlocks, int start, int end) : 
                     base(dataBlocks, start, end) {
             }
             
             protected override void SetBlockData() {
                 if ((this.dataBlock.ContainsBlockArray == false)) {
-                    this.currentValue = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.RangeEnumeratorTimeSpan.TimeSpanBlockGetter(this.GetFromCompactBlock);
+                    this.currentValue = new Elteno.Dxp.Data.Collections.DataBufferIterators.RangeEnumeratorTimeSpan.TimeSpanBlockGetter(this.GetFromCompactBlock);
                 }
                 else {
-                    if ((this.dataBlock.BlockType == Elteno.Ixtevio.Data.Collections.DataBlock.DataBlockType.FixedSizedDataBlock)) {
-                        this.currentValue = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.RangeEnumeratorTimeSpan.TimeSpanBlockGetter(this.GetFromTrueTimeSpanBlock);
+                    if ((this.dataBlock.BlockType == Elteno.Dxp.Data.Collections.DataBlock.DataBlockType.FixedSizedDataBlock)) {
+                        this.currentValue = new Elteno.Dxp.Data.Collections.DataBufferIterators.RangeEnumeratorTimeSpan.TimeSpanBlockGetter(this.GetFromTrueTimeSpanBlock);
                         this.blockArray = ((System.TimeSpan[])(this.dataBlock.Block));
                     }
                     else {
-                        if ((this.dataBlock.BlockType == Elteno.Ixtevio.Data.Collections.DataBlock.DataBlockType.DataBlockTimeSpanAsByte)) {
-                            this.currentValue = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.RangeEnumeratorTimeSpan.TimeSpanBlockGetter(this.GetFromByteBlock);
+                        if ((this.dataBlock.BlockType == Elteno.Dxp.Data.Collections.DataBlock.DataBlockType.DataBlockTimeSpanAsByte)) {
+                            this.currentValue = new Elteno.Dxp.Data.Collections.DataBufferIterators.RangeEnumeratorTimeSpan.TimeSpanBlockGetter(this.GetFromByteBlock);
                             this.byteData = ((byte[])(this.dataBlock.Block));
-                            this.factor = (dataBlock as Elteno.Ixtevio.Data.Collections.DataBlockTimeSpanAsByte).Factor;
+                            this.factor = (dataBlock as Elteno.Dxp.Data.Collections.DataBlockTimeSpanAsByte).Factor;
                         }
                         else {
-                            if ((this.dataBlock.BlockType == Elteno.Ixtevio.Data.Collections.DataBlock.DataBlockType.DataBlockTimeSpanAsUShort)) {
-                                this.currentValue = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.RangeEnumeratorTimeSpan.TimeSpanBlockGetter(this.GetFromUShortBlock);
+                            if ((this.dataBlock.BlockType == Elteno.Dxp.Data.Collections.DataBlock.DataBlockType.DataBlockTimeSpanAsUShort)) {
+                                this.currentValue = new Elteno.Dxp.Data.Collections.DataBufferIterators.RangeEnumeratorTimeSpan.TimeSpanBlockGetter(this.GetFromUShortBlock);
                                 this.ushortData = ((ushort[])(this.dataBlock.Block));
-                                this.factor = (dataBlock as Elteno.Ixtevio.Data.Collections.DataBlockTimeSpanAsUShort).Factor;
+                                this.factor = (dataBlock as Elteno.Dxp.Data.Collections.DataBlockTimeSpanAsUShort).Factor;
                             }
                             else {
-                                if ((this.dataBlock.BlockType == Elteno.Ixtevio.Data.Collections.DataBlock.DataBlockType.DataBlockTimeSpanAsUInt)) {
-                                    this.currentValue = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.RangeEnumeratorTimeSpan.TimeSpanBlockGetter(this.GetFromUIntBlock);
+                                if ((this.dataBlock.BlockType == Elteno.Dxp.Data.Collections.DataBlock.DataBlockType.DataBlockTimeSpanAsUInt)) {
+                                    this.currentValue = new Elteno.Dxp.Data.Collections.DataBufferIterators.RangeEnumeratorTimeSpan.TimeSpanBlockGetter(this.GetFromUIntBlock);
                                     this.uintData = ((uint[])(this.dataBlock.Block));
-                                    this.factor = (dataBlock as Elteno.Ixtevio.Data.Collections.DataBlockTimeSpanAsUInt).Factor;
+                                    this.factor = (dataBlock as Elteno.Dxp.Data.Collections.DataBlockTimeSpanAsUInt).Factor;
                                 }
                                 else {
                                     throw new System.InvalidOperationException("RangeEnumeratorTimeSpan was used with unknown DataBlock type: " + dataBlock.BlockType);
@@ -968,7 +968,7 @@ namespace Elteno.Ixtevio.Data.Collections {
         /// For string columns mixing plain string arrays, UTF-8 byte arrays and constant blocks;
         /// any other block type throws.
         /// </summary>
-        internal class RangeEnumeratorString : Elteno.Ixtevio.Data.Collections.DataBufferIterators.RangeEnumerator<string> {
+        internal class RangeEnumeratorString : Elteno.Dxp.Data.Collections.DataBufferIterators.RangeEnumerator<string> {
             
             private byte[][] utf8Data;
             
@@ -976,28 +976,28 @@ namespace Elteno.Ixtevio.Data.Collections {
             
             private string constValue;
             
-            private Elteno.Ixtevio.Data.Collections.DataBufferIterators.RangeEnumeratorString.StringBlockGetter currentValue;
+            private Elteno.Dxp.Data.Collections.DataBufferIterators.RangeEnumeratorString.StringBlockGetter currentValue;
             
-            public RangeEnumeratorString(Elteno.Ixtevio.Data.Collections.DataBlock<string>[] dataBlocks, int start, int end) : 
+            public RangeEnumeratorString(Elteno.Dxp.Data.Collections.DataBlock<string>[] dataBlocks, int start, int end) : 
                     base(dataBlocks, start, end) {
                 // One encoder per enumerator, reused for every decoded value.
                 this.utf8Encoder = new System.Text.UTF8Encoding();
             }
             
             protected override void SetBlockData() {
-                if ((this.dataBlock.BlockType == Elteno.Ixtevio.Data.Collections.DataBlock.DataBlockType.VariableSizedDataBlock)) {
-                    this.currentValue = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.RangeEnumeratorString.StringBlockGetter(this.GetFromTrueStringBlock);
+                if ((this.dataBlock.BlockType == Elteno.Dxp.Data.Collections.DataBlock.DataBlockType.VariableSizedDataBlock)) {
+                    this.currentValue = new Elteno.Dxp.Data.Collections.DataBufferIterators.RangeEnumeratorString.StringBlockGetter(this.GetFromTrueStringBlock);
                     this.blockArray = ((string[])(this.dataBlock.Block));
                 }
                 else {
-                    if ((this.dataBlock.BlockType == Elteno.Ixtevio.Data.Collections.DataBlock.DataBlockType.DataBlockStringAsUtf8)) {
-                        this.currentValue = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.RangeEnumeratorString.StringBlockGetter(this.GetFromUtf8Block);
+                    if ((this.dataBlock.BlockType == Elteno.Dxp.Data.Collections.DataBlock.DataBlockType.DataBlockStringAsUtf8)) {
+                        this.currentValue = new Elteno.Dxp.Data.Collections.DataBufferIterators.RangeEnumeratorString.StringBlockGetter(this.GetFromUtf8Block);
                         this.utf8Data = ((byte[][])(this.dataBlock.Block));
                     }
                     else {
-                        if ((this.dataBlock.BlockType == Elteno.Ixtevio.Data.Collections.DataBlock.DataBlockType.DataBlockConstantValue)) {
-                            this.currentValue = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.RangeEnumeratorString.StringBlockGetter(this.GetFromConstantBlock);
-                            this.constValue = (dataBlock as Elteno.Ixtevio.Data.Collections.DataBlockConstantValue<string>).Value;
+                        if ((this.dataBlock.BlockType == Elteno.Dxp.Data.Collections.DataBlock.DataBlockType.DataBlockConstantValue)) {
+                            this.currentValue = new Elteno.Dxp.Data.Collections.DataBufferIterators.RangeEnumeratorString.StringBlockGetter(this.GetFromConstantBlock);
+                            this.constValue = (dataBlock as Elteno.Dxp.Data.Collections.DataBlockConstantValue<string>).Value;
                         }
                         else {
                             throw new System.InvalidOperationException("RangeEnumeratorString was used with unknown DataBlock type: " + dataBlock.BlockType);
@@ -1039,16 +1039,16 @@ namespace Elteno.Ixtevio.Data.Collections {
         /// All blocks are constant, so the value is read once per block and Current never indexes
         /// anything.
         /// </summary>
-        internal class RangeEnumeratorConstantBlock<T> : Elteno.Ixtevio.Data.Collections.DataBufferIterators.RangeEnumerator<T> {
+        internal class RangeEnumeratorConstantBlock<T> : Elteno.Dxp.Data.Collections.DataBufferIterators.RangeEnumerator<T> {
             
             private T value;
             
-            public RangeEnumeratorConstantBlock(Elteno.Ixtevio.Data.Collections.DataBlock<T>[] dataBlocks, int start, int end) : 
+            public RangeEnumeratorConstantBlock(Elteno.Dxp.Data.Collections.DataBlock<T>[] dataBlocks, int start, int end) : 
                     base(dataBlocks, start, end) {
             }
             
             protected override void SetBlockData() {
-                this.value = (dataBlock as Elteno.Ixtevio.Data.Collections.DataBlockConstantValue<T>).Value;
+                this.value = (dataBlock as Elteno.Dxp.Data.Collections.DataBlockConstantValue<T>).Value;
             }
             
             public override T Current {
@@ -1062,18 +1062,18 @@ namespace Elteno.Ixtevio.Data.Collections {
         /// Value at local position i is StartValue plus Step times i; e.g. start 100, step 5,
         /// position 3 gives 115.
         /// </summary>
-        internal class RangeEnumeratorLinearRampBlock : Elteno.Ixtevio.Data.Collections.DataBufferIterators.RangeEnumerator<int> {
+        internal class RangeEnumeratorLinearRampBlock : Elteno.Dxp.Data.Collections.DataBufferIterators.RangeEnumerator<int> {
             
             private int startValue;
             
             private int step;
             
-            public RangeEnumeratorLinearRampBlock(Elteno.Ixtevio.Data.Collections.DataBlock<int>[] dataBlocks, int start, int end) : 
+            public RangeEnumeratorLinearRampBlock(Elteno.Dxp.Data.Collections.DataBlock<int>[] dataBlocks, int start, int end) : 
                     base(dataBlocks, start, end) {
             }
             
             protected override void SetBlockData() {
-                Elteno.Ixtevio.Data.Collections.DataBlockLinearRampInt block = (dataBlock as Elteno.Ixtevio.Data.Collections.DataBlockLinearRampInt);
+                Elteno.Dxp.Data.Collections.DataBlockLinearRampInt block = (dataBlock as Elteno.Dxp.Data.Collections.DataBlockLinearRampInt);
                 this.startValue = block.StartValue;
                 this.step = block.Step;
             }
@@ -1090,24 +1090,24 @@ namespace Elteno.Ixtevio.Data.Collections {
         /// Step blocks store run start indexes with one value per run; Current keeps the current
         /// run and searches again only when the index passes the next run start.
         /// </summary>
-        internal class RangeEnumeratorStepWiseConstantBlock<T> : Elteno.Ixtevio.Data.Collections.DataBufferIterators.RangeEnumerator<T> {
+        internal class RangeEnumeratorStepWiseConstantBlock<T> : Elteno.Dxp.Data.Collections.DataBufferIterators.RangeEnumerator<T> {
             
             private T[] values;
             
             private int[] indexes;
             
-            private Elteno.Ixtevio.Data.Collections.DataBlockStepwiseConstant<T> stepBlock;
+            private Elteno.Dxp.Data.Collections.DataBlockStepwiseConstant<T> stepBlock;
             
             private int nextLocalIndexValue;
             
             private int localIndex;
             
-            public RangeEnumeratorStepWiseConstantBlock(Elteno.Ixtevio.Data.Collections.DataBlock<T>[] dataBlocks, int start, int end) : 
+            public RangeEnumeratorStepWiseConstantBlock(Elteno.Dxp.Data.Collections.DataBlock<T>[] dataBlocks, int start, int end) : 
                     base(dataBlocks, start, end) {
             }
             
             protected override void SetBlockData() {
-                this.stepBlock = (dataBlock as Elteno.Ixtevio.Data.Collections.DataBlockStepwiseConstant<T>);
+                this.stepBlock = (dataBlock as Elteno.Dxp.Data.Collections.DataBlockStepwiseConstant<T>);
                 this.values = stepBlock.Values;
                 this.indexes = stepBlock.Indexes;
                 this.localIndex = 0;
@@ -1141,9 +1141,9 @@ namespace Elteno.Ixtevio.Data.Collections {
         /// Used for mixed block types when none has array storage, so every read goes through the
         /// block indexer.
         /// </summary>
-        internal class RangeEnumeratorNoArrayBlocks<T> : Elteno.Ixtevio.Data.Collections.DataBufferIterators.RangeEnumerator<T> {
+        internal class RangeEnumeratorNoArrayBlocks<T> : Elteno.Dxp.Data.Collections.DataBufferIterators.RangeEnumerator<T> {
             
-            public RangeEnumeratorNoArrayBlocks(Elteno.Ixtevio.Data.Collections.DataBlock<T>[] dataBlocks, int start, int end) : 
+            public RangeEnumeratorNoArrayBlocks(Elteno.Dxp.Data.Collections.DataBlock<T>[] dataBlocks, int start, int end) : 
                     base(dataBlocks, start, end) {
             }
             
@@ -1160,13 +1160,13 @@ namespace Elteno.Ixtevio.Data.Collections {
         /// <summary>
         /// Used only when every block is int stored as bytes; no per-block type check is made.
         /// </summary>
-        internal class RangeEnumeratorIntAsByte : Elteno.Ixtevio.Data.Collections.DataBufferIterators.RangeEnumerator<int> {
+        internal class RangeEnumeratorIntAsByte : Elteno.Dxp.Data.Collections.DataBufferIterators.RangeEnumerator<int> {
             
             private byte[] nativeArray;
             
             private int offset;
             
-            public RangeEnumeratorIntAsByte(Elteno.Ixtevio.Data.Collections.DataBlock<int>[] dataBlocks, int start, int end) : 
+            public RangeEnumeratorIntAsByte(Elteno.Dxp.Data.Collections.DataBlock<int>[] dataBlocks, int start, int end) : 
                     base(dataBlocks, start, end) {
             }
             
@@ -1183,13 +1183,13 @@ namespace Elteno.Ixtevio.Data.Collections {
             }
         }
         
-        internal class RangeEnumeratorIntAsUShort : Elteno.Ixtevio.Data.Collections.DataBufferIterators.RangeEnumerator<int> {
+        internal class RangeEnumeratorIntAsUShort : Elteno.Dxp.Data.Collections.DataBufferIterators.RangeEnumerator<int> {
             
             private ushort[] nativeArray;
             
             private int offset;
             
-            public RangeEnumeratorIntAsUShort(Elteno.Ixtevio.Data.Collections.DataBlock<int>[] dataBlocks, int start, int end) : 
+            public RangeEnumeratorIntAsUShort(Elteno.Dxp.Data.Collections.DataBlock<int>[] dataBlocks, int start, int end) : 
                     base(dataBlocks, start, end) {
             }
             
@@ -1205,13 +1205,13 @@ namespace Elteno.Ixtevio.Data.Collections {
             }
         }
         
-        internal class RangeEnumeratorLongAsByte : Elteno.Ixtevio.Data.Collections.DataBufferIterators.RangeEnumerator<long> {
+        internal class RangeEnumeratorLongAsByte : Elteno.Dxp.Data.Collections.DataBufferIterators.RangeEnumerator<long> {
             
             private byte[] nativeArray;
             
             private long offset;
             
-            public RangeEnumeratorLongAsByte(Elteno.Ixtevio.Data.Collections.DataBlock<long>[] dataBlocks, int start, int end) : 
+            public RangeEnumeratorLongAsByte(Elteno.Dxp.Data.Collections.DataBlock<long>[] dataBlocks, int start, int end) : 
                     base(dataBlocks, start, end) {
             }
             
@@ -1227,13 +1227,13 @@ namespace Elteno.Ixtevio.Data.Collections {
             }
         }
         
-        internal class RangeEnumeratorLongAsUShort : Elteno.Ixtevio.Data.Collections.DataBufferIterators.RangeEnumerator<long> {
+        internal class RangeEnumeratorLongAsUShort : Elteno.Dxp.Data.Collections.DataBufferIterators.RangeEnumerator<long> {
             
             private ushort[] nativeArray;
             
             private long offset;
             
-            public RangeEnumeratorLongAsUShort(Elteno.Ixtevio.Data.Collections.DataBlock<long>[] dataBlocks, int start, int end) : 
+            public RangeEnumeratorLongAsUShort(Elteno.Dxp.Data.Collections.DataBlock<long>[] dataBlocks, int start, int end) : 
                     base(dataBlocks, start, end) {
             }
             
@@ -1249,13 +1249,13 @@ namespace Elteno.Ixtevio.Data.Collections {
             }
         }
         
-        internal class RangeEnumeratorLongAsUInt : Elteno.Ixtevio.Data.Collections.DataBufferIterators.RangeEnumerator<long> {
+        internal class RangeEnumeratorLongAsUInt : Elteno.Dxp.Data.Collections.DataBufferIterators.RangeEnumerator<long> {
             
             private uint[] nativeArray;
             
             private long offset;
             
-            public RangeEnumeratorLongAsUInt(Elteno.Ixtevio.Data.Collections.DataBlock<long>[] dataBlocks, int start, int end) : 
+            public RangeEnumeratorLongAsUInt(Elteno.Dxp.Data.Collections.DataBlock<long>[] dataBlocks, int start, int end) : 
                     base(dataBlocks, start, end) {
             }
             
@@ -1274,7 +1274,7 @@ namespace Elteno.Ixtevio.Data.Collections {
         /// <summary>
         /// Used only when every block is TimeSpan stored as bytes with a per-block factor.
         /// </summary>
-        internal class RangeEnumeratorTimeSpanAsByte : Elteno.Ixtevio.Data.Collections.DataBufferIterators.RangeEnumerator<System.TimeSpan> {
+        internal class RangeEnumeratorTimeSpanAsByte : Elteno.Dxp.Data.Collections.DataBufferIterators.RangeEnumerator<System.TimeSpan> {
             
             private byte[] nativeArray;
             
@@ -1282,14 +1282,14 @@ namespace Elteno.Ixtevio.Data.Collections {
             
             private long factor;
             
-            public RangeEnumeratorTimeSpanAsByte(Elteno.Ixtevio.Data.Collections.DataBlock<System.TimeSpan>[] dataBlocks, int start, int end) : 
+            public RangeEnumeratorTimeSpanAsByte(Elteno.Dxp.Data.Collections.DataBlock<System.TimeSpan>[] dataBlocks, int start, int end) : 
                     base(dataBlocks, start, end) {
             }
             
             protected override void SetBlockData() {
                 this.nativeArray = ((byte[])(this.dataBlock.Block));
                 this.offset = this.dataBlock.Offset.Ticks;
-                this.factor = (dataBlock as Elteno.Ixtevio.Data.Collections.DataBlockTimeSpanAsByte).Factor;
+                this.factor = (dataBlock as Elteno.Dxp.Data.Collections.DataBlockTimeSpanAsByte).Factor;
             }
             
             public override System.TimeSpan Current {
@@ -1300,7 +1300,7 @@ namespace Elteno.Ixtevio.Data.Collections {
             }
         }
         
-        internal class RangeEnumeratorTimeSpanAsUShort : Elteno.Ixtevio.Data.Collections.DataBufferIterators.RangeEnumerator<System.TimeSpan> {
+        internal class RangeEnumeratorTimeSpanAsUShort : Elteno.Dxp.Data.Collections.DataBufferIterators.RangeEnumerator<System.TimeSpan> {
             
             private ushort[] nativeArray;
             
@@ -1308,14 +1308,14 @@ namespace Elteno.Ixtevio.Data.Collections {
             
             private long factor;
             
-            public RangeEnumeratorTimeSpanAsUShort(Elteno.Ixtevio.Data.Collections.DataBlock<System.TimeSpan>[] dataBlocks, int start, int end) : 
+            public RangeEnumeratorTimeSpanAsUShort(Elteno.Dxp.Data.Collections.DataBlock<System.TimeSpan>[] dataBlocks, int start, int end) : 
                     base(dataBlocks, start, end) {
             }
             
             protected override void SetBlockData() {
                 this.nativeArray = ((ushort[])(this.dataBlock.Block));
                 this.offset = this.dataBlock.Offset.Ticks;
-                this.factor = (dataBlock as Elteno.Ixtevio.Data.Collections.DataBlockTimeSpanAsUShort).Factor;
+                this.factor = (dataBlock as Elteno.Dxp.Data.Collections.DataBlockTimeSpanAsUShort).Factor;
             }
             
             public override System.TimeSpan Current {
@@ -1326,7 +1326,7 @@ namespace Elteno.Ixtevio.Data.Collections {
             }
         }
         
-        internal class RangeEnumeratorTimeSpanAsUInt : Elteno.Ixtevio.Data.Collections.DataBufferIterators.RangeEnumerator<System.TimeSpan> {
+        internal class RangeEnumeratorTimeSpanAsUInt : Elteno.Dxp.Data.Collections.DataBufferIterators.RangeEnumerator<System.TimeSpan> {
             
             private uint[] nativeArray;
             
@@ -1334,14 +1334,14 @@ namespace Elteno.Ixtevio.Data.Collections {
             
             private long factor;
             
-            public RangeEnumeratorTimeSpanAsUInt(Elteno.Ixtevio.Data.Collections.DataBlock<System.TimeSpan>[] dataBlocks, int start, int end) : 
+            public RangeEnumeratorTimeSpanAsUInt(Elteno.Dxp.Data.Collections.DataBlock<System.TimeSpan>[] dataBlocks, int start, int end) : 
                     base(dataBlocks, start, end) {
             }
             
             protected override void SetBlockData() {
                 this.nativeArray = ((uint[])(this.dataBlock.Block));
                 this.offset = this.dataBlock.Offset.Ticks;
-                this.factor = (dataBlock as Elteno.Ixtevio.Data.Collections.DataBlockTimeSpanAsUInt).Factor;
+                this.factor = (dataBlock as Elteno.Dxp.Data.Collections.DataBlockTimeSpanAsUInt).Factor;
             }
             
             public override System.TimeSpan Current {
@@ -1352,13 +1352,13 @@ namespace Elteno.Ixtevio.Data.Collections {
             }
         }
         
-        internal class RangeEnumeratorStringAsUtf8 : Elteno.Ixtevio.Data.Collections.DataBufferIterators.RangeEnumerator<string> {
+        internal class RangeEnumeratorStringAsUtf8 : Elteno.Dxp.Data.Collections.DataBufferIterators.RangeEnumerator<string> {
             
             private byte[][] nativeArray;
             
             private System.Text.UTF8Encoding utf8Encoder;
             
-            public RangeEnumeratorStringAsUtf8(Elteno.Ixtevio.Data.Collections.DataBlock<string>[] dataBlocks, int start, int end) : 
+            public RangeEnumeratorStringAsUtf8(Elteno.Dxp.Data.Collections.DataBlock<string>[] dataBlocks, int start, int end) : 
                     base(dataBlocks, start, end) {
                 this.utf8Encoder = new System.Text.UTF8Encoding();
             }
@@ -1381,18 +1381,18 @@ namespace Elteno.Ixtevio.Data.Collections {
         /// Booleans are packed 32 per uint, lowest bit first; position i is bit i % 32 of word i /
         /// 32.
         /// </summary>
-        internal class RangeEnumeratorBooleanAsBitArray : Elteno.Ixtevio.Data.Collections.DataBufferIterators.RangeEnumerator<bool> {
+        internal class RangeEnumeratorBooleanAsBitArray : Elteno.Dxp.Data.Collections.DataBufferIterators.RangeEnumerator<bool> {
             
             private uint[] bitArray;
             
             private int noOfValuesInBlock;
             
-            public RangeEnumeratorBooleanAsBitArray(Elteno.Ixtevio.Data.Collections.DataBlock<bool>[] dataBlocks, int start, int end) : 
+            public RangeEnumeratorBooleanAsBitArray(Elteno.Dxp.Data.Collections.DataBlock<bool>[] dataBlocks, int start, int end) : 
                     base(dataBlocks, start, end) {
             }
             
             protected override void SetBlockData() {
-                this.bitArray = ((Elteno.Ixtevio.Data.Collections.DataBlockBooleanAsBitArray)(this.dataBlock)).BitArray;
+                this.bitArray = ((Elteno.Dxp.Data.Collections.DataBlockBooleanAsBitArray)(this.dataBlock)).BitArray;
                 // The element count comes from the index span, because the last word may hold
                 // unused bits.
                 this.noOfValuesInBlock = ((this.dataBlock.LastIndex - this.dataBlock.FirstIndex) 
@@ -1416,7 +1416,7 @@ namespace Elteno.Ixtevio.Data.Collections {
         /// For bool columns mixing plain arrays, bit arrays, constants and step blocks; step blocks
         /// are read through the indexer.
         /// </summary>
-        internal class RangeEnumeratorBoolean : Elteno.Ixtevio.Data.Collections.DataBufferIterators.RangeEnumerator<bool> {
+        internal class RangeEnumeratorBoolean : Elteno.Dxp.Data.Collections.DataBufferIterators.RangeEnumerator<bool> {
             
             private uint[] bitArray;
             
@@ -1424,32 +1424,32 @@ namespace Elteno.Ixtevio.Data.Collections {
             
             private int noOfValuesInBlock;
             
-            private Elteno.Ixtevio.Data.Collections.DataBufferIterators.RangeEnumeratorBoolean.BooleanBlockGetter currentValue;
+            private Elteno.Dxp.Data.Collections.DataBufferIterators.RangeEnumeratorBoolean.BooleanBlockGetter currentValue;
             
-            public RangeEnumeratorBoolean(Elteno.Ixtevio.Data.Collections.DataBlock<bool>[] dataBlocks, int start, int end) : 
+            public RangeEnumeratorBoolean(Elteno.Dxp.Data.Collections.DataBlock<bool>[] dataBlocks, int start, int end) : 
                     base(dataBlocks, start, end) {
             }
             
             protected override void SetBlockData() {
-                if ((this.dataBlock.BlockType == Elteno.Ixtevio.Data.Collections.DataBlock.DataBlockType.FixedSizedDataBlock)) {
-                    this.currentValue = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.RangeEnumeratorBoolean.BooleanBlockGetter(this.GetFromTrueBooleanBlock);
+                if ((this.dataBlock.BlockType == Elteno.Dxp.Data.Collections.DataBlock.DataBlockType.FixedSizedDataBlock)) {
+                    this.currentValue = new Elteno.Dxp.Data.Collections.DataBufferIterators.RangeEnumeratorBoolean.BooleanBlockGetter(this.GetFromTrueBooleanBlock);
                     this.blockArray = ((bool[])(this.dataBlock.Block));
                 }
                 else {
-                    if ((this.dataBlock.BlockType == Elteno.Ixtevio.Data.Collections.DataBlock.DataBlockType.DataBlockBooleanAsBitArray)) {
-                        this.currentValue = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.RangeEnumeratorBoolean.BooleanBlockGetter(this.GetFromBitArrayBlock);
-                        this.bitArray = ((Elteno.Ixtevio.Data.Collections.DataBlockBooleanAsBitArray)(this.dataBlock)).BitArray;
+                    if ((this.dataBlock.BlockType == Elteno.Dxp.Data.Collections.DataBlock.DataBlockType.DataBlockBooleanAsBitArray)) {
+                        this.currentValue = new Elteno.Dxp.Data.Collections.DataBufferIterators.RangeEnumeratorBoolean.BooleanBlockGetter(this.GetFromBitArrayBlock);
+                        this.bitArray = ((Elteno.Dxp.Data.Collections.DataBlockBooleanAsBitArray)(this.dataBlock)).BitArray;
                         this.noOfValuesInBlock = ((this.dataBlock.LastIndex - this.dataBlock.FirstIndex) 
                                     + 1);
                     }
                     else {
-                        if ((this.dataBlock.BlockType == Elteno.Ixtevio.Data.Collections.DataBlock.DataBlockType.DataBlockConstantValue)) {
-                            this.currentValue = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.RangeEnumeratorBoolean.BooleanBlockGetter(this.GetFromConstantBlock);
-                            this.constValue = (dataBlock as Elteno.Ixtevio.Data.Collections.DataBlockConstantValue<bool>).Value;
+                        if ((this.dataBlock.BlockType == Elteno.Dxp.Data.Collections.DataBlock.DataBlockType.DataBlockConstantValue)) {
+                            this.currentValue = new Elteno.Dxp.Data.Collections.DataBufferIterators.RangeEnumeratorBoolean.BooleanBlockGetter(this.GetFromConstantBlock);
+                            this.constValue = (dataBlock as Elteno.Dxp.Data.Collections.DataBlockConstantValue<bool>).Value;
                         }
                         else {
-                            if ((this.dataBlock.BlockType == Elteno.Ixtevio.Data.Collections.DataBlock.DataBlockType.DataBlockStepwiseConstant)) {
-                                this.currentValue = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.RangeEnumeratorBoolean.BooleanBlockGetter(this.GetFromCompactBlock);
+                            if ((this.dataBlock.BlockType == Elteno.Dxp.Data.Collections.DataBlock.DataBlockType.DataBlockStepwiseConstant)) {
+                                this.currentValue = new Elteno.Dxp.Data.Collections.DataBufferIterators.RangeEnumeratorBoolean.BooleanBlockGetter(this.GetFromCompactBlock);
                             }
                             else {
                                 throw new System.InvalidOperationException("RangeEnumeratorBoolean was used with unknown DataBlock type: " + dataBlock.BlockType);
@@ -1493,13 +1493,13 @@ namespace Elteno.Ixtevio.Data.Collections {
         /// </summary>
         internal class ForwardEnumerable<T> : System.Collections.Generic.IEnumerable<T>, System.Collections.IEnumerable {
             
-            private Elteno.Ixtevio.Data.Collections.DataBufferIterators.ForwardEnumeratorDelegate<T> creator;
+            private Elteno.Dxp.Data.Collections.DataBufferIterators.ForwardEnumeratorDelegate<T> creator;
             
-            private Elteno.Ixtevio.Data.Collections.DataBlock<T>[] blockList;
+            private Elteno.Dxp.Data.Collections.DataBlock<T>[] blockList;
             
             private System.Collections.Generic.IEnumerable<int> indexes;
             
-            public ForwardEnumerable(Elteno.Ixtevio.Data.Collections.DataBufferIterators.ForwardEnumeratorDelegate<T> creator, Elteno.Ixtevio.Data.Collections.DataBlock<T>[] blockList, System.Collections.Generic.IEnumerable<int> indexes) {
+            public ForwardEnumerable(Elteno.Dxp.Data.Collections.DataBufferIterators.ForwardEnumeratorDelegate<T> creator, Elteno.Dxp.Data.Collections.DataBlock<T>[] blockList, System.Collections.Generic.IEnumerable<int> indexes) {
                 this.creator = creator;
                 this.blockList = blockList;
                 this.indexes = indexes;
@@ -1520,9 +1520,9 @@ namespace Elteno.Ixtevio.Data.Collections {
         /// </summary>
         internal class ForwardEnumerator<T> : System.Collections.Generic.IEnumerator<T>, System.IDisposable, System.Collections.IEnumerator {
             
-            private Elteno.Ixtevio.Data.Collections.DataBlock<T>[] blockList;
+            private Elteno.Dxp.Data.Collections.DataBlock<T>[] blockList;
             
-            protected Elteno.Ixtevio.Data.Collections.DataBlock<T> dataBlock;
+            protected Elteno.Dxp.Data.Collections.DataBlock<T> dataBlock;
             
             protected T[] blockArray;
             
@@ -1546,7 +1546,7 @@ namespace Elteno.Ixtevio.Data.Collections {
             
             private bool isFixedSize;
             
-            public ForwardEnumerator(Elteno.Ixtevio.Data.Collections.DataBlock<T>[] blockList, System.Collections.Generic.IEnumerable<int> indexes) {
+            public ForwardEnumerator(Elteno.Dxp.Data.Collections.DataBlock<T>[] blockList, System.Collections.Generic.IEnumerable<int> indexes) {
                 // A null sequence is rejected at once; an empty one leaves dataBlock null so
                 // Dispose does nothing.
                 if ((indexes == null)) {
@@ -1555,12 +1555,12 @@ namespace Elteno.Ixtevio.Data.Collections {
                 this.indexEnum = indexes.GetEnumerator();
                 // An IndexSet gives its first element without enumerating, and its capacity is
                 // checked against the last index in the buffer.
-                Elteno.Ixtevio.Data.IndexSet indexSet = (indexes as Elteno.Ixtevio.Data.IndexSet);
+                Elteno.Dxp.Data.IndexSet indexSet = (indexes as Elteno.Dxp.Data.IndexSet);
                 if ((indexSet != null)) {
                     if ((indexSet.Count == 0)) {
                         return;
                     }
-                    Elteno.Ixtevio.Internal.Utilities.Robustness.ValidateArgumentRangeAfterContractBlock("indexes", 0d, (double)(((blockList == null) 
+                    Elteno.Dxp.Internal.Utilities.Robustness.ValidateArgumentRangeAfterContractBlock("indexes", 0d, (double)(((blockList == null) 
                                     || (blockList.Length == 0)) ? -1 : blockList[(blockList.Length - 1)].LastIndex), (double)(indexSet.Capacity - 1));
                     this.globalIndex = indexSet.First;
                 }
@@ -1586,15 +1586,15 @@ namespace Elteno.Ixtevio.Data.Collections {
                 this.blockList = blockList;
                 this.blockSize = blockList[0].Count;
                 if ((blockList[0].Storage.PagedOutItemCount > 0)) {
-                    Elteno.Ixtevio.Data.Collections.DataBuffer<T>.InitBackgroundPageIn(blockList, indexes);
+                    Elteno.Dxp.Data.Collections.DataBuffer<T>.InitBackgroundPageIn(blockList, indexes);
                 }
-                this.isFixedSize = Elteno.Ixtevio.Data.DataType.HasFixedSize(typeof(T));
+                this.isFixedSize = Elteno.Dxp.Data.DataType.HasFixedSize(typeof(T));
                 if (this.isFixedSize) {
                     this.indexForCurrentBlock = (this.globalIndex / this.blockSize);
                 }
                 else {
-                    Elteno.Ixtevio.Data.Collections.DataBlock[] blocks = blockList;
-                    this.indexForCurrentBlock = Elteno.Ixtevio.Data.Collections.DataBlock.FindBlock(blocks, this.globalIndex);
+                    Elteno.Dxp.Data.Collections.DataBlock[] blocks = blockList;
+                    this.indexForCurrentBlock = Elteno.Dxp.Data.Collections.DataBlock.FindBlock(blocks, this.globalIndex);
                 }
                 this.dataBlock = blockList[this.indexForCurrentBlock];
                 this.dataBlock.Lock();
@@ -1605,7 +1605,7 @@ namespace Elteno.Ixtevio.Data.Collections {
             }
             
             ~ForwardEnumerator() {
-                Elteno.Ixtevio.Internal.Diagnostics.CorePerformanceCounters.DocumentModelFramework.FinalizerCalledData();
+                Elteno.Dxp.Internal.Diagnostics.CorePerformanceCounters.DocumentModelFramework.FinalizerCalledData();
                 this.Dispose(false);
             }
             
@@ -1623,9 +1623,9 @@ namespace Elteno.Ixtevio.Data.Collections {
                 // The old block is unlocked and marked used before the new one is found and
                 // locked, so only one lock is held.
                 this.dataBlock.Unlock();
-                Elteno.Ixtevio.Data.Collections.DataBlock[] blocks;
+                Elteno.Dxp.Data.Collections.DataBlock[] blocks;
                 if (this.dataBlock.HasBeenRegistred) {
-                    Elteno.Ixtevio.Data.Collections.DataBlockStorage storage = this.blockList[0].Storage;
+                    Elteno.Dxp.Data.Collections.DataBlockStorage storage = this.blockList[0].Storage;
                     blocks = this.blockList;
                     storage.MarkBlockLRULocallyInCollection(blocks, this.indexForCurrentBlock);
                 }
@@ -1635,7 +1635,7 @@ namespace Elteno.Ixtevio.Data.Collections {
                 }
                 else {
                     blocks = this.blockList;
-                    this.indexForCurrentBlock = Elteno.Ixtevio.Data.Collections.DataBlock.FindBlock(blocks, this.globalIndex);
+                    this.indexForCurrentBlock = Elteno.Dxp.Data.Collections.DataBlock.FindBlock(blocks, this.globalIndex);
                 }
                 this.dataBlock = this.blockList[this.indexForCurrentBlock];
                 this.dataBlock.Lock();
@@ -1680,8 +1680,8 @@ namespace Elteno.Ixtevio.Data.Collections {
                         if (((disposing 
                                     && (this.blockList != null)) 
                                     && this.dataBlock.HasBeenRegistred)) {
-                            Elteno.Ixtevio.Data.Collections.DataBlockStorage storage = this.blockList[0].Storage;
-                            Elteno.Ixtevio.Data.Collections.DataBlock[] blocks = this.blockList;
+                            Elteno.Dxp.Data.Collections.DataBlockStorage storage = this.blockList[0].Storage;
+                            Elteno.Dxp.Data.Collections.DataBlock[] blocks = this.blockList;
                             storage.MarkBlockLRULocallyInCollection(blocks, this.indexForCurrentBlock);
                         }
                         this.dataBlock = null;
@@ -1702,9 +1702,9 @@ namespace Elteno.Ixtevio.Data.Collections {
             }
         }
         
-        internal class ForwardEnumeratorNoCompressedDataBlocks<T> : Elteno.Ixtevio.Data.Collections.DataBufferIterators.ForwardEnumerator<T> {
+        internal class ForwardEnumeratorNoCompressedDataBlocks<T> : Elteno.Dxp.Data.Collections.DataBufferIterators.ForwardEnumerator<T> {
             
-            public ForwardEnumeratorNoCompressedDataBlocks(Elteno.Ixtevio.Data.Collections.DataBlock<T>[] blockList, System.Collections.Generic.IEnumerable<int> indexes) : 
+            public ForwardEnumeratorNoCompressedDataBlocks(Elteno.Dxp.Data.Collections.DataBlock<T>[] blockList, System.Collections.Generic.IEnumerable<int> indexes) : 
                     base(blockList, indexes) {
             }
             
@@ -1723,7 +1723,7 @@ namespace Elteno.Ixtevio.Data.Collections {
         /// Int reads over mixed blocks; besides the encodings of the range version it also handles
         /// constant and linear-ramp blocks.
         /// </summary>
-        internal class ForwardEnumeratorInt : Elteno.Ixtevio.Data.Collections.DataBufferIterators.ForwardEnumerator<int> {
+        internal class ForwardEnumeratorInt : Elteno.Dxp.Data.Collections.DataBufferIterators.ForwardEnumerator<int> {
             
             private int offset;
             
@@ -1737,43 +1737,43 @@ namespace Elteno.Ixtevio.Data.Collections {
             
             private int step;
             
-            private Elteno.Ixtevio.Data.Collections.DataBufferIterators.ForwardEnumeratorInt.IntBlockGetter currentValue;
+            private Elteno.Dxp.Data.Collections.DataBufferIterators.ForwardEnumeratorInt.IntBlockGetter currentValue;
             
-            public ForwardEnumeratorInt(Elteno.Ixtevio.Data.Collections.DataBlock<int>[] blockList, System.Collections.Generic.IEnumerable<int> indexes) : 
+            public ForwardEnumeratorInt(Elteno.Dxp.Data.Collections.DataBlock<int>[] blockList, System.Collections.Generic.IEnumerable<int> indexes) : 
                     base(blockList, indexes) {
             }
             
             protected override void SetBlockData() {
                 if ((this.dataBlock.ContainsBlockArray == false)) {
-                    if ((this.dataBlock.BlockType == Elteno.Ixtevio.Data.Collections.DataBlock.DataBlockType.DataBlockConstantValue)) {
-                        this.currentValue = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.ForwardEnumeratorInt.IntBlockGetter(this.GetFromConstantBlock);
-                        this.constValue = (dataBlock as Elteno.Ixtevio.Data.Collections.DataBlockConstantValue<int>).Value;
+                    if ((this.dataBlock.BlockType == Elteno.Dxp.Data.Collections.DataBlock.DataBlockType.DataBlockConstantValue)) {
+                        this.currentValue = new Elteno.Dxp.Data.Collections.DataBufferIterators.ForwardEnumeratorInt.IntBlockGetter(this.GetFromConstantBlock);
+                        this.constValue = (dataBlock as Elteno.Dxp.Data.Collections.DataBlockConstantValue<int>).Value;
                     }
                     else {
-                        if ((this.dataBlock.BlockType == Elteno.Ixtevio.Data.Collections.DataBlock.DataBlockType.DataBlockLinearRampInt)) {
-                            this.currentValue = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.ForwardEnumeratorInt.IntBlockGetter(this.GetFromLinearBlock);
-                            Elteno.Ixtevio.Data.Collections.DataBlockLinearRampInt block = (dataBlock as Elteno.Ixtevio.Data.Collections.DataBlockLinearRampInt);
+                        if ((this.dataBlock.BlockType == Elteno.Dxp.Data.Collections.DataBlock.DataBlockType.DataBlockLinearRampInt)) {
+                            this.currentValue = new Elteno.Dxp.Data.Collections.DataBufferIterators.ForwardEnumeratorInt.IntBlockGetter(this.GetFromLinearBlock);
+                            Elteno.Dxp.Data.Collections.DataBlockLinearRampInt block = (dataBlock as Elteno.Dxp.Data.Collections.DataBlockLinearRampInt);
                             this.startValue = block.StartValue;
                             this.step = block.Step;
                         }
                         else {
-                            this.currentValue = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.ForwardEnumeratorInt.IntBlockGetter(this.GetFromCompactBlock);
+                            this.currentValue = new Elteno.Dxp.Data.Collections.DataBufferIterators.ForwardEnumeratorInt.IntBlockGetter(this.GetFromCompactBlock);
                         }
                     }
                 }
                 else {
-                    if ((this.dataBlock.BlockType == Elteno.Ixtevio.Data.Collections.DataBlock.DataBlockType.FixedSizedDataBlock)) {
-                        this.currentValue = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.ForwardEnumeratorInt.IntBlockGetter(this.GetFromTrueIntBlock);
+                    if ((this.dataBlock.BlockType == Elteno.Dxp.Data.Collections.DataBlock.DataBlockType.FixedSizedDataBlock)) {
+                        this.currentValue = new Elteno.Dxp.Data.Collections.DataBufferIterators.ForwardEnumeratorInt.IntBlockGetter(this.GetFromTrueIntBlock);
                         this.blockArray = ((int[])(this.dataBlock.Block));
                     }
                     else {
-                        if ((this.dataBlock.BlockType == Elteno.Ixtevio.Data.Collections.DataBlock.DataBlockType.DataBlockIntAsByte)) {
-                            this.currentValue = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.ForwardEnumeratorInt.IntBlockGetter(this.GetFromByteBlock);
+                        if ((this.dataBlock.BlockType == Elteno.Dxp.Data.Collections.DataBlock.DataBlockType.DataBlockIntAsByte)) {
+                            this.currentValue = new Elteno.Dxp.Data.Collections.DataBufferIterators.ForwardEnumeratorInt.IntBlockGetter(this.GetFromByteBlock);
                             this.byteData = ((byte[])(this.dataBlock.Block));
                         }
                         else {
-                            if ((this.dataBlock.BlockType == Elteno.Ixtevio.Data.Collections.DataBlock.DataBlockType.DataBlockIntAsUShort)) {
-                                this.currentValue = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.ForwardEnumeratorInt.IntBlockGetter(this.GetFromUShortBlock);
+                            if ((this.dataBlock.BlockType == Elteno.Dxp.Data.Collections.DataBlock.DataBlockType.DataBlockIntAsUShort)) {
+                                this.currentValue = new Elteno.Dxp.Data.Collections.DataBufferIterators.ForwardEnumeratorInt.IntBlockGetter(this.GetFromUShortBlock);
                                 this.ushortData = ((ushort[])(this.dataBlock.Block));
                             }
                             else {
@@ -1820,7 +1820,7 @@ namespace Elteno.Ixtevio.Data.Collections {
             private delegate int IntBlockGetter();
         }
         
-        internal class ForwardEnumeratorLong : Elteno.Ixtevio.Data.Collections.DataBufferIterators.ForwardEnumerator<long> {
+        internal class ForwardEnumeratorLong : Elteno.Dxp.Data.Collections.DataBufferIterators.ForwardEnumerator<long> {
             
             private long offset;
             
@@ -1832,40 +1832,40 @@ namespace Elteno.Ixtevio.Data.Collections {
             
             private long constValue;
             
-            private Elteno.Ixtevio.Data.Collections.DataBufferIterators.ForwardEnumeratorLong.LongBlockGetter currentValue;
+            private Elteno.Dxp.Data.Collections.DataBufferIterators.ForwardEnumeratorLong.LongBlockGetter currentValue;
             
-            public ForwardEnumeratorLong(Elteno.Ixtevio.Data.Collections.DataBlock<long>[] blockList, System.Collections.Generic.IEnumerable<int> indexes) : 
+            public ForwardEnumeratorLong(Elteno.Dxp.Data.Collections.DataBlock<long>[] blockList, System.Collections.Generic.IEnumerable<int> indexes) : 
                     base(blockList, indexes) {
             }
             
             protected override void SetBlockData() {
                 if ((this.dataBlock.ContainsBlockArray == false)) {
-                    if ((this.dataBlock.BlockType == Elteno.Ixtevio.Data.Collections.DataBlock.DataBlockType.DataBlockConstantValue)) {
-                        this.currentValue = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.ForwardEnumeratorLong.LongBlockGetter(this.GetFromConstantBlock);
-                        this.constValue = (dataBlock as Elteno.Ixtevio.Data.Collections.DataBlockConstantValue<long>).Value;
+                    if ((this.dataBlock.BlockType == Elteno.Dxp.Data.Collections.DataBlock.DataBlockType.DataBlockConstantValue)) {
+                        this.currentValue = new Elteno.Dxp.Data.Collections.DataBufferIterators.ForwardEnumeratorLong.LongBlockGetter(this.GetFromConstantBlock);
+                        this.constValue = (dataBlock as Elteno.Dxp.Data.Collections.DataBlockConstantValue<long>).Value;
                     }
                     else {
-                        this.currentValue = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.ForwardEnumeratorLong.LongBlockGetter(this.GetFromCompactBlock);
+                        this.currentValue = new Elteno.Dxp.Data.Collections.DataBufferIterators.ForwardEnumeratorLong.LongBlockGetter(this.GetFromCompactBlock);
                     }
                 }
                 else {
-                    if ((this.dataBlock.BlockType == Elteno.Ixtevio.Data.Collections.DataBlock.DataBlockType.FixedSizedDataBlock)) {
-                        this.currentValue = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.ForwardEnumeratorLong.LongBlockGetter(this.GetFromTrueLongBlock);
+                    if ((this.dataBlock.BlockType == Elteno.Dxp.Data.Collections.DataBlock.DataBlockType.FixedSizedDataBlock)) {
+                        this.currentValue = new Elteno.Dxp.Data.Collections.DataBufferIterators.ForwardEnumeratorLong.LongBlockGetter(this.GetFromTrueLongBlock);
                         this.blockArray = ((long[])(this.dataBlock.Block));
                     }
                     else {
-                        if ((this.dataBlock.BlockType == Elteno.Ixtevio.Data.Collections.DataBlock.DataBlockType.DataBlockLongAsByte)) {
-                            this.currentValue = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.ForwardEnumeratorLong.LongBlockGetter(this.GetFromByteBlock);
+                        if ((this.dataBlock.BlockType == Elteno.Dxp.Data.Collections.DataBlock.DataBlockType.DataBlockLongAsByte)) {
+                            this.currentValue = new Elteno.Dxp.Data.Collections.DataBufferIterators.ForwardEnumeratorLong.LongBlockGetter(this.GetFromByteBlock);
                             this.byteData = ((byte[])(this.dataBlock.Block));
                         }
                         else {
-                            if ((this.dataBlock.BlockType == Elteno.Ixtevio.Data.Collections.DataBlock.DataBlockType.DataBlockLongAsUShort)) {
-                                this.currentValue = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.ForwardEnumeratorLong.LongBlockGetter(this.GetFromUShortBlock);
+                            if ((this.dataBlock.BlockType == Elteno.Dxp.Data.Collections.DataBlock.DataBlockType.DataBlockLongAsUShort)) {
+                                this.currentValue = new Elteno.Dxp.Data.Collections.DataBufferIterators.ForwardEnumeratorLong.LongBlockGetter(this.GetFromUShortBlock);
                                 this.ushortData = ((ushort[])(this.dataBlock.Block));
                             }
                             else {
-                                if ((this.dataBlock.BlockType == Elteno.Ixtevio.Data.Collections.DataBlock.DataBlockType.DataBlockLongAsUInt)) {
-                                    this.currentValue = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.ForwardEnumeratorLong.LongBlockGetter(this.GetFromUIntBlock);
+                                if ((this.dataBlock.BlockType == Elteno.Dxp.Data.Collections.DataBlock.DataBlockType.DataBlockLongAsUInt)) {
+                                    this.currentValue = new Elteno.Dxp.Data.Collections.DataBufferIterators.ForwardEnumeratorLong.LongBlockGetter(this.GetFromUIntBlock);
                                     this.uintData = ((uint[])(this.dataBlock.Block));
                                 }
                                 else {
@@ -1911,7 +1911,7 @@ namespace Elteno.Ixtevio.Data.Collections {
             private delegate long LongBlockGetter();
         }
         
-        internal class ForwardEnumeratorTimeSpan : Elteno.Ixtevio.Data.Collections.DataBufferIterators.ForwardEnumerator<System.TimeSpan> {
+        internal class ForwardEnumeratorTimeSpan : Elteno.Dxp.Data.Collections.DataBufferIterators.ForwardEnumerator<System.TimeSpan> {
             
             private long offset;
             
@@ -1925,44 +1925,44 @@ namespace Elteno.Ixtevio.Data.Collections {
             
             private System.TimeSpan constValue;
             
-            private Elteno.Ixtevio.Data.Collections.DataBufferIterators.ForwardEnumeratorTimeSpan.TimeSpanBlockGetter currentValue;
+            private Elteno.Dxp.Data.Collections.DataBufferIterators.ForwardEnumeratorTimeSpan.TimeSpanBlockGetter currentValue;
             
-            public ForwardEnumeratorTimeSpan(Elteno.Ixtevio.Data.Collections.DataBlock<System.TimeSpan>[] blockList, System.Collections.Generic.IEnumerable<int> indexes) : 
+            public ForwardEnumeratorTimeSpan(Elteno.Dxp.Data.Collections.DataBlock<System.TimeSpan>[] blockList, System.Collections.Generic.IEnumerable<int> indexes) : 
                     base(blockList, indexes) {
             }
             
             protected override void SetBlockData() {
                 if ((this.dataBlock.ContainsBlockArray == false)) {
-                    if ((this.dataBlock.BlockType == Elteno.Ixtevio.Data.Collections.DataBlock.DataBlockType.DataBlockConstantValue)) {
-                        this.currentValue = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.ForwardEnumeratorTimeSpan.TimeSpanBlockGetter(this.GetFromConstantBlock);
-                        this.constValue = (dataBlock as Elteno.Ixtevio.Data.Collections.DataBlockConstantValue<System.TimeSpan>).Value;
+                    if ((this.dataBlock.BlockType == Elteno.Dxp.Data.Collections.DataBlock.DataBlockType.DataBlockConstantValue)) {
+                        this.currentValue = new Elteno.Dxp.Data.Collections.DataBufferIterators.ForwardEnumeratorTimeSpan.TimeSpanBlockGetter(this.GetFromConstantBlock);
+                        this.constValue = (dataBlock as Elteno.Dxp.Data.Collections.DataBlockConstantValue<System.TimeSpan>).Value;
                     }
                     else {
-                        this.currentValue = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.ForwardEnumeratorTimeSpan.TimeSpanBlockGetter(this.GetFromCompactBlock);
+                        this.currentValue = new Elteno.Dxp.Data.Collections.DataBufferIterators.ForwardEnumeratorTimeSpan.TimeSpanBlockGetter(this.GetFromCompactBlock);
                     }
                 }
                 else {
-                    if ((this.dataBlock.BlockType == Elteno.Ixtevio.Data.Collections.DataBlock.DataBlockType.FixedSizedDataBlock)) {
-                        this.currentValue = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.ForwardEnumeratorTimeSpan.TimeSpanBlockGetter(this.GetFromTrueTimeSpanBlock);
+                    if ((this.dataBlock.BlockType == Elteno.Dxp.Data.Collections.DataBlock.DataBlockType.FixedSizedDataBlock)) {
+                        this.currentValue = new Elteno.Dxp.Data.Collections.DataBufferIterators.ForwardEnumeratorTimeSpan.TimeSpanBlockGetter(this.GetFromTrueTimeSpanBlock);
                         this.blockArray = ((System.TimeSpan[])(this.dataBlock.Block));
                     }
                     else {
-                        if ((this.dataBlock.BlockType == Elteno.Ixtevio.Data.Collections.DataBlock.DataBlockType.DataBlockTimeSpanAsByte)) {
-                            this.currentValue = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.ForwardEnumeratorTimeSpan.TimeSpanBlockGetter(this.GetFromByteBlock);
+                        if ((this.dataBlock.BlockType == Elteno.Dxp.Data.Collections.DataBlock.DataBlockType.DataBlockTimeSpanAsByte)) {
+                            this.currentValue = new Elteno.Dxp.Data.Collections.DataBufferIterators.ForwardEnumeratorTimeSpan.TimeSpanBlockGetter(this.GetFromByteBlock);
                             this.byteData = ((byte[])(this.dataBlock.Block));
-                            this.factor = (dataBlock as Elteno.Ixtevio.Data.Collections.DataBlockTimeSpanAsByte).Factor;
+                            this.factor = (dataBlock as Elteno.Dxp.Data.Collections.DataBlockTimeSpanAsByte).Factor;
                         }
                         else {
-                            if ((this.dataBlock.BlockType == Elteno.Ixtevio.Data.Collections.DataBlock.DataBlockType.DataBlockTimeSpanAsUShort)) {
-                                this.currentValue = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.ForwardEnumeratorTimeSpan.TimeSpanBlockGetter(this.GetFromUShortBlock);
+                            if ((this.dataBlock.BlockType == Elteno.Dxp.Data.Collections.DataBlock.DataBlockType.DataBlockTimeSpanAsUShort)) {
+                                this.currentValue = new Elteno.Dxp.Data.Collections.DataBufferIterators.ForwardEnumeratorTimeSpan.TimeSpanBlockGetter(this.GetFromUShortBlock);
                                 this.ushortData = ((ushort[])(this.dataBlock.Block));
-                                this.factor = (dataBlock as Elteno.Ixtevio.Data.Collections.DataBlockTimeSpanAsUShort).Factor;
+                                this.factor = (dataBlock as Elteno.Dxp.Data.Collections.DataBlockTimeSpanAsUShort).Factor;
                             }
                             else {
-                                if ((this.dataBlock.BlockType == Elteno.Ixtevio.Data.Collections.DataBlock.DataBlockType.DataBlockTimeSpanAsUInt)) {
-                                    this.currentValue = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.ForwardEnumeratorTimeSpan.TimeSpanBlockGetter(this.GetFromUIntBlock);
+                                if ((this.dataBlock.BlockType == Elteno.Dxp.Data.Collections.DataBlock.DataBlockType.DataBlockTimeSpanAsUInt)) {
+                                    this.currentValue = new Elteno.Dxp.Data.Collections.DataBufferIterators.ForwardEnumeratorTimeSpan.TimeSpanBlockGetter(this.GetFromUIntBlock);
                                     this.uintData = ((uint[])(this.dataBlock.Block));
-                                    this.factor = (dataBlock as Elteno.Ixtevio.Data.Collections.DataBlockTimeSpanAsUInt).Factor;
+                                    this.factor = (dataBlock as Elteno.Dxp.Data.Collections.DataBlockTimeSpanAsUInt).Factor;
                                 }
                                 else {
                                     throw new System.InvalidOperationException("ForwardEnumeratorTimeSpan was used with unknown DataBlock type: " + dataBlock.BlockType);
@@ -2010,7 +2010,7 @@ namespace Elteno.Ixtevio.Data.Collections {
             private delegate System.TimeSpan TimeSpanBlockGetter();
         }
         
-        internal class ForwardEnumeratorString : Elteno.Ixtevio.Data.Collections.DataBufferIterators.ForwardEnumerator<string> {
+        internal class ForwardEnumeratorString : Elteno.Dxp.Data.Collections.DataBufferIterators.ForwardEnumerator<string> {
             
             private byte[][] utf8Data;
             
@@ -2018,27 +2018,27 @@ namespace Elteno.Ixtevio.Data.Collections {
             
             private string constValue;
             
-            private Elteno.Ixtevio.Data.Collections.DataBufferIterators.ForwardEnumeratorString.StringBlockGetter currentValue;
+            private Elteno.Dxp.Data.Collections.DataBufferIterators.ForwardEnumeratorString.StringBlockGetter currentValue;
             
-            public ForwardEnumeratorString(Elteno.Ixtevio.Data.Collections.DataBlock<string>[] blockList, System.Collections.Generic.IEnumerable<int> indexes) : 
+            public ForwardEnumeratorString(Elteno.Dxp.Data.Collections.DataBlock<string>[] blockList, System.Collections.Generic.IEnumerable<int> indexes) : 
                     base(blockList, indexes) {
                 this.utf8Encoder = new System.Text.UTF8Encoding();
             }
             
             protected override void SetBlockData() {
-                if ((this.dataBlock.BlockType == Elteno.Ixtevio.Data.Collections.DataBlock.DataBlockType.VariableSizedDataBlock)) {
-                    this.currentValue = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.ForwardEnumeratorString.StringBlockGetter(this.GetFromTrueStringBlock);
+                if ((this.dataBlock.BlockType == Elteno.Dxp.Data.Collections.DataBlock.DataBlockType.VariableSizedDataBlock)) {
+                    this.currentValue = new Elteno.Dxp.Data.Collections.DataBufferIterators.ForwardEnumeratorString.StringBlockGetter(this.GetFromTrueStringBlock);
                     this.blockArray = ((string[])(this.dataBlock.Block));
                 }
                 else {
-                    if ((this.dataBlock.BlockType == Elteno.Ixtevio.Data.Collections.DataBlock.DataBlockType.DataBlockStringAsUtf8)) {
-                        this.currentValue = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.ForwardEnumeratorString.StringBlockGetter(this.GetFromUtf8Block);
+                    if ((this.dataBlock.BlockType == Elteno.Dxp.Data.Collections.DataBlock.DataBlockType.DataBlockStringAsUtf8)) {
+                        this.currentValue = new Elteno.Dxp.Data.Collections.DataBufferIterators.ForwardEnumeratorString.StringBlockGetter(this.GetFromUtf8Block);
                         this.utf8Data = ((byte[][])(this.dataBlock.Block));
                     }
                     else {
-                        if ((this.dataBlock.BlockType == Elteno.Ixtevio.Data.Collections.DataBlock.DataBlockType.DataBlockConstantValue)) {
-                            this.currentValue = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.ForwardEnumeratorString.StringBlockGetter(this.GetFromConstantBlock);
-                            this.constValue = (dataBlock as Elteno.Ixtevio.Data.Collections.DataBlockConstantValue<string>).Value;
+                        if ((this.dataBlock.BlockType == Elteno.Dxp.Data.Collections.DataBlock.DataBlockType.DataBlockConstantValue)) {
+                            this.currentValue = new Elteno.Dxp.Data.Collections.DataBufferIterators.ForwardEnumeratorString.StringBlockGetter(this.GetFromConstantBlock);
+                            this.constValue = (dataBlock as Elteno.Dxp.Data.Collections.DataBlockConstantValue<string>).Value;
                         }
                         else {
                             throw new System.InvalidOperationException("ForwardEnumeratorString was used with unknown DataBlock type: " + dataBlock.BlockType);
@@ -2072,16 +2072,16 @@ namespace Elteno.Ixtevio.Data.Collections {
             private delegate string StringBlockGetter();
         }
         
-        internal class ForwardEnumeratorConstantBlock<T> : Elteno.Ixtevio.Data.Collections.DataBufferIterators.ForwardEnumerator<T> {
+        internal class ForwardEnumeratorConstantBlock<T> : Elteno.Dxp.Data.Collections.DataBufferIterators.ForwardEnumerator<T> {
             
             private T value;
             
-            public ForwardEnumeratorConstantBlock(Elteno.Ixtevio.Data.Collections.DataBlock<T>[] blockList, System.Collections.Generic.IEnumerable<int> indexes) : 
+            public ForwardEnumeratorConstantBlock(Elteno.Dxp.Data.Collections.DataBlock<T>[] blockList, System.Collections.Generic.IEnumerable<int> indexes) : 
                     base(blockList, indexes) {
             }
             
             protected override void SetBlockData() {
-                this.value = (dataBlock as Elteno.Ixtevio.Data.Collections.DataBlockConstantValue<T>).Value;
+                this.value = (dataBlock as Elteno.Dxp.Data.Collections.DataBlockConstantValue<T>).Value;
             }
             
             public override T Current {
@@ -2091,18 +2091,18 @@ namespace Elteno.Ixtevio.Data.Collections {
             }
         }
         
-        internal class ForwardEnumeratorLinearRampBlock : Elteno.Ixtevio.Data.Collections.DataBufferIterators.ForwardEnumerator<int> {
+        internal class ForwardEnumeratorLinearRampBlock : Elteno.Dxp.Data.Collections.DataBufferIterators.ForwardEnumerator<int> {
             
             private int startValue;
             
             private int step;
             
-            public ForwardEnumeratorLinearRampBlock(Elteno.Ixtevio.Data.Collections.DataBlock<int>[] blockList, System.Collections.Generic.IEnumerable<int> indexes) : 
+            public ForwardEnumeratorLinearRampBlock(Elteno.Dxp.Data.Collections.DataBlock<int>[] blockList, System.Collections.Generic.IEnumerable<int> indexes) : 
                     base(blockList, indexes) {
             }
             
             protected override void SetBlockData() {
-                Elteno.Ixtevio.Data.Collections.DataBlockLinearRampInt block = (dataBlock as Elteno.Ixtevio.Data.Collections.DataBlockLinearRampInt);
+                Elteno.Dxp.Data.Collections.DataBlockLinearRampInt block = (dataBlock as Elteno.Dxp.Data.Collections.DataBlockLinearRampInt);
                 this.startValue = block.StartValue;
                 this.step = block.Step;
             }
@@ -2118,24 +2118,24 @@ namespace Elteno.Ixtevio.Data.Collections {
         /// Indexes can jump, so a lower index than the current run does not trigger a new search
         /// and reuses the run value.
         /// </summary>
-        internal class ForwardEnumeratorStepwiseConstantDataBlock<T> : Elteno.Ixtevio.Data.Collections.DataBufferIterators.ForwardEnumerator<T> {
+        internal class ForwardEnumeratorStepwiseConstantDataBlock<T> : Elteno.Dxp.Data.Collections.DataBufferIterators.ForwardEnumerator<T> {
             
             private T[] values;
             
             private int[] indexes;
             
-            private Elteno.Ixtevio.Data.Collections.DataBlockStepwiseConstant<T> stepBlock;
+            private Elteno.Dxp.Data.Collections.DataBlockStepwiseConstant<T> stepBlock;
             
             private int nextLocalIndexValue;
             
             private int localIndex;
             
-            public ForwardEnumeratorStepwiseConstantDataBlock(Elteno.Ixtevio.Data.Collections.DataBlock<T>[] blockList, System.Collections.Generic.IEnumerable<int> indexes) : 
+            public ForwardEnumeratorStepwiseConstantDataBlock(Elteno.Dxp.Data.Collections.DataBlock<T>[] blockList, System.Collections.Generic.IEnumerable<int> indexes) : 
                     base(blockList, indexes) {
             }
             
             protected override void SetBlockData() {
-                this.stepBlock = (dataBlock as Elteno.Ixtevio.Data.Collections.DataBlockStepwiseConstant<T>);
+                this.stepBlock = (dataBlock as Elteno.Dxp.Data.Collections.DataBlockStepwiseConstant<T>);
                 this.values = stepBlock.Values;
                 this.indexes = stepBlock.Indexes;
                 this.localIndex = 0;
@@ -2159,9 +2159,9 @@ namespace Elteno.Ixtevio.Data.Collections {
             }
         }
         
-        internal class ForwardEnumeratorNoArrayBlocks<T> : Elteno.Ixtevio.Data.Collections.DataBufferIterators.ForwardEnumerator<T> {
+        internal class ForwardEnumeratorNoArrayBlocks<T> : Elteno.Dxp.Data.Collections.DataBufferIterators.ForwardEnumerator<T> {
             
-            public ForwardEnumeratorNoArrayBlocks(Elteno.Ixtevio.Data.Collections.DataBlock<T>[] blockList, System.Collections.Generic.IEnumerable<int> indexes) : 
+            public ForwardEnumeratorNoArrayBlocks(Elteno.Dxp.Data.Collections.DataBlock<T>[] blockList, System.Collections.Generic.IEnumerable<int> indexes) : 
                     base(blockList, indexes) {
             }
             
@@ -2175,13 +2175,13 @@ namespace Elteno.Ixtevio.Data.Collections {
             }
         }
         
-        internal class ForwardEnumeratorIntAsByte : Elteno.Ixtevio.Data.Collections.DataBufferIterators.ForwardEnumerator<int> {
+        internal class ForwardEnumeratorIntAsByte : Elteno.Dxp.Data.Collections.DataBufferIterators.ForwardEnumerator<int> {
             
             private byte[] nativeArray;
             
             private int offset;
             
-            public ForwardEnumeratorIntAsByte(Elteno.Ixtevio.Data.Collections.DataBlock<int>[] blockList, System.Collections.Generic.IEnumerable<int> indexes) : 
+            public ForwardEnumeratorIntAsByte(Elteno.Dxp.Data.Collections.DataBlock<int>[] blockList, System.Collections.Generic.IEnumerable<int> indexes) : 
                     base(blockList, indexes) {
             }
             
@@ -2197,13 +2197,13 @@ namespace Elteno.Ixtevio.Data.Collections {
             }
         }
         
-        internal class ForwardEnumeratorIntAsUShort : Elteno.Ixtevio.Data.Collections.DataBufferIterators.ForwardEnumerator<int> {
+        internal class ForwardEnumeratorIntAsUShort : Elteno.Dxp.Data.Collections.DataBufferIterators.ForwardEnumerator<int> {
             
             private ushort[] nativeArray;
             
             private int offset;
             
-            public ForwardEnumeratorIntAsUShort(Elteno.Ixtevio.Data.Collections.DataBlock<int>[] blockList, System.Collections.Generic.IEnumerable<int> indexes) : 
+            public ForwardEnumeratorIntAsUShort(Elteno.Dxp.Data.Collections.DataBlock<int>[] blockList, System.Collections.Generic.IEnumerable<int> indexes) : 
                     base(blockList, indexes) {
             }
             
@@ -2219,13 +2219,13 @@ namespace Elteno.Ixtevio.Data.Collections {
             }
         }
         
-        internal class ForwardEnumeratorLongAsByte : Elteno.Ixtevio.Data.Collections.DataBufferIterators.ForwardEnumerator<long> {
+        internal class ForwardEnumeratorLongAsByte : Elteno.Dxp.Data.Collections.DataBufferIterators.ForwardEnumerator<long> {
             
             private byte[] nativeArray;
             
             private long offset;
             
-            public ForwardEnumeratorLongAsByte(Elteno.Ixtevio.Data.Collections.DataBlock<long>[] blockList, System.Collections.Generic.IEnumerable<int> indexes) : 
+            public ForwardEnumeratorLongAsByte(Elteno.Dxp.Data.Collections.DataBlock<long>[] blockList, System.Collections.Generic.IEnumerable<int> indexes) : 
                     base(blockList, indexes) {
             }
             
@@ -2241,13 +2241,13 @@ namespace Elteno.Ixtevio.Data.Collections {
             }
         }
         
-        internal class ForwardEnumeratorLongAsUShort : Elteno.Ixtevio.Data.Collections.DataBufferIterators.ForwardEnumerator<long> {
+        internal class ForwardEnumeratorLongAsUShort : Elteno.Dxp.Data.Collections.DataBufferIterators.ForwardEnumerator<long> {
             
             private ushort[] nativeArray;
             
             private long offset;
             
-            public ForwardEnumeratorLongAsUShort(Elteno.Ixtevio.Data.Collections.DataBlock<long>[] blockList, System.Collections.Generic.IEnumerable<int> indexes) : 
+            public ForwardEnumeratorLongAsUShort(Elteno.Dxp.Data.Collections.DataBlock<long>[] blockList, System.Collections.Generic.IEnumerable<int> indexes) : 
                     base(blockList, indexes) {
             }
             
@@ -2263,13 +2263,13 @@ namespace Elteno.Ixtevio.Data.Collections {
             }
         }
         
-        internal class ForwardEnumeratorLongAsUInt : Elteno.Ixtevio.Data.Collections.DataBufferIterators.ForwardEnumerator<long> {
+        internal class ForwardEnumeratorLongAsUInt : Elteno.Dxp.Data.Collections.DataBufferIterators.ForwardEnumerator<long> {
             
             private uint[] nativeArray;
             
             private long offset;
             
-            public ForwardEnumeratorLongAsUInt(Elteno.Ixtevio.Data.Collections.DataBlock<long>[] blockList, System.Collections.Generic.IEnumerable<int> indexes) : 
+            public ForwardEnumeratorLongAsUInt(Elteno.Dxp.Data.Collections.DataBlock<long>[] blockList, System.Collections.Generic.IEnumerable<int> indexes) : 
                     base(blockList, indexes) {
             }
             
@@ -2285,7 +2285,7 @@ namespace Elteno.Ixtevio.Data.Collections {
             }
         }
         
-        internal class ForwardEnumeratorTimeSpanAsByte : Elteno.Ixtevio.Data.Collections.DataBufferIterators.ForwardEnumerator<System.TimeSpan> {
+        internal class ForwardEnumeratorTimeSpanAsByte : Elteno.Dxp.Data.Collections.DataBufferIterators.ForwardEnumerator<System.TimeSpan> {
             
             private byte[] nativeArray;
             
@@ -2293,14 +2293,14 @@ namespace Elteno.Ixtevio.Data.Collections {
             
             private long factor;
             
-            public ForwardEnumeratorTimeSpanAsByte(Elteno.Ixtevio.Data.Collections.DataBlock<System.TimeSpan>[] blockList, System.Collections.Generic.IEnumerable<int> indexes) : 
+            public ForwardEnumeratorTimeSpanAsByte(Elteno.Dxp.Data.Collections.DataBlock<System.TimeSpan>[] blockList, System.Collections.Generic.IEnumerable<int> indexes) : 
                     base(blockList, indexes) {
             }
             
             protected override void SetBlockData() {
                 this.nativeArray = ((byte[])(this.dataBlock.Block));
                 this.offset = this.dataBlock.Offset.Ticks;
-                this.factor = (dataBlock as Elteno.Ixtevio.Data.Collections.DataBlockTimeSpanAsByte).Factor;
+                this.factor = (dataBlock as Elteno.Dxp.Data.Collections.DataBlockTimeSpanAsByte).Factor;
             }
             
             public override System.TimeSpan Current {
@@ -2311,7 +2311,7 @@ namespace Elteno.Ixtevio.Data.Collections {
             }
         }
         
-        internal class ForwardEnumeratorTimeSpanAsUShort : Elteno.Ixtevio.Data.Collections.DataBufferIterators.ForwardEnumerator<System.TimeSpan> {
+        internal class ForwardEnumeratorTimeSpanAsUShort : Elteno.Dxp.Data.Collections.DataBufferIterators.ForwardEnumerator<System.TimeSpan> {
             
             private ushort[] nativeArray;
             
@@ -2319,14 +2319,14 @@ namespace Elteno.Ixtevio.Data.Collections {
             
             private long factor;
             
-            public ForwardEnumeratorTimeSpanAsUShort(Elteno.Ixtevio.Data.Collections.DataBlock<System.TimeSpan>[] blockList, System.Collections.Generic.IEnumerable<int> indexes) : 
+            public ForwardEnumeratorTimeSpanAsUShort(Elteno.Dxp.Data.Collections.DataBlock<System.TimeSpan>[] blockList, System.Collections.Generic.IEnumerable<int> indexes) : 
                     base(blockList, indexes) {
             }
             
             protected override void SetBlockData() {
                 this.nativeArray = ((ushort[])(this.dataBlock.Block));
                 this.offset = this.dataBlock.Offset.Ticks;
-                this.factor = (dataBlock as Elteno.Ixtevio.Data.Collections.DataBlockTimeSpanAsUShort).Factor;
+                this.factor = (dataBlock as Elteno.Dxp.Data.Collections.DataBlockTimeSpanAsUShort).Factor;
             }
             
             public override System.TimeSpan Current {
@@ -2337,7 +2337,7 @@ namespace Elteno.Ixtevio.Data.Collections {
             }
         }
         
-        internal class ForwardEnumeratorTimeSpanAsUInt : Elteno.Ixtevio.Data.Collections.DataBufferIterators.ForwardEnumerator<System.TimeSpan> {
+        internal class ForwardEnumeratorTimeSpanAsUInt : Elteno.Dxp.Data.Collections.DataBufferIterators.ForwardEnumerator<System.TimeSpan> {
             
             private uint[] nativeArray;
             
@@ -2345,14 +2345,14 @@ namespace Elteno.Ixtevio.Data.Collections {
             
             private long factor;
             
-            public ForwardEnumeratorTimeSpanAsUInt(Elteno.Ixtevio.Data.Collections.DataBlock<System.TimeSpan>[] blockList, System.Collections.Generic.IEnumerable<int> indexes) : 
+            public ForwardEnumeratorTimeSpanAsUInt(Elteno.Dxp.Data.Collections.DataBlock<System.TimeSpan>[] blockList, System.Collections.Generic.IEnumerable<int> indexes) : 
                     base(blockList, indexes) {
             }
             
             protected override void SetBlockData() {
                 this.nativeArray = ((uint[])(this.dataBlock.Block));
                 this.offset = this.dataBlock.Offset.Ticks;
-                this.factor = (dataBlock as Elteno.Ixtevio.Data.Collections.DataBlockTimeSpanAsUInt).Factor;
+                this.factor = (dataBlock as Elteno.Dxp.Data.Collections.DataBlockTimeSpanAsUInt).Factor;
             }
             
             public override System.TimeSpan Current {
@@ -2363,13 +2363,13 @@ namespace Elteno.Ixtevio.Data.Collections {
             }
         }
         
-        internal class ForwardEnumeratorStringAsUtf8 : Elteno.Ixtevio.Data.Collections.DataBufferIterators.ForwardEnumerator<string> {
+        internal class ForwardEnumeratorStringAsUtf8 : Elteno.Dxp.Data.Collections.DataBufferIterators.ForwardEnumerator<string> {
             
             private byte[][] nativeArray;
             
             private System.Text.UTF8Encoding utf8Encoder;
             
-            public ForwardEnumeratorStringAsUtf8(Elteno.Ixtevio.Data.Collections.DataBlock<string>[] blockList, System.Collections.Generic.IEnumerable<int> indexes) : 
+            public ForwardEnumeratorStringAsUtf8(Elteno.Dxp.Data.Collections.DataBlock<string>[] blockList, System.Collections.Generic.IEnumerable<int> indexes) : 
                     base(blockList, indexes) {
                 this.utf8Encoder = new System.Text.UTF8Encoding();
             }
@@ -2388,18 +2388,18 @@ namespace Elteno.Ixtevio.Data.Collections {
             }
         }
         
-        internal class ForwardEnumeratorBooleanAsBitArray : Elteno.Ixtevio.Data.Collections.DataBufferIterators.ForwardEnumerator<bool> {
+        internal class ForwardEnumeratorBooleanAsBitArray : Elteno.Dxp.Data.Collections.DataBufferIterators.ForwardEnumerator<bool> {
             
             private uint[] bitArray;
             
             private int noOfValuesInBlock;
             
-            public ForwardEnumeratorBooleanAsBitArray(Elteno.Ixtevio.Data.Collections.DataBlock<bool>[] blockList, System.Collections.Generic.IEnumerable<int> indexes) : 
+            public ForwardEnumeratorBooleanAsBitArray(Elteno.Dxp.Data.Collections.DataBlock<bool>[] blockList, System.Collections.Generic.IEnumerable<int> indexes) : 
                     base(blockList, indexes) {
             }
             
             protected override void SetBlockData() {
-                this.bitArray = ((Elteno.Ixtevio.Data.Collections.DataBlockBooleanAsBitArray)(this.dataBlock)).BitArray;
+                this.bitArray = ((Elteno.Dxp.Data.Collections.DataBlockBooleanAsBitArray)(this.dataBlock)).BitArray;
                 this.noOfValuesInBlock = ((this.dataBlock.LastIndex - this.dataBlock.FirstIndex) 
                             + 1);
             }
@@ -2414,7 +2414,7 @@ namespace Elteno.Ixtevio.Data.Collections {
             }
         }
         
-        internal class ForwardEnumeratorBoolean : Elteno.Ixtevio.Data.Collections.DataBufferIterators.ForwardEnumerator<bool> {
+        internal class ForwardEnumeratorBoolean : Elteno.Dxp.Data.Collections.DataBufferIterators.ForwardEnumerator<bool> {
             
             private uint[] bitArray;
             
@@ -2422,32 +2422,32 @@ namespace Elteno.Ixtevio.Data.Collections {
             
             private int noOfValuesInBlock;
             
-            private Elteno.Ixtevio.Data.Collections.DataBufferIterators.ForwardEnumeratorBoolean.BooleanBlockGetter currentValue;
+            private Elteno.Dxp.Data.Collections.DataBufferIterators.ForwardEnumeratorBoolean.BooleanBlockGetter currentValue;
             
-            public ForwardEnumeratorBoolean(Elteno.Ixtevio.Data.Collections.DataBlock<bool>[] blockList, System.Collections.Generic.IEnumerable<int> indexes) : 
+            public ForwardEnumeratorBoolean(Elteno.Dxp.Data.Collections.DataBlock<bool>[] blockList, System.Collections.Generic.IEnumerable<int> indexes) : 
                     base(blockList, indexes) {
             }
             
             protected override void SetBlockData() {
-                if ((this.dataBlock.BlockType == Elteno.Ixtevio.Data.Collections.DataBlock.DataBlockType.FixedSizedDataBlock)) {
-                    this.currentValue = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.ForwardEnumeratorBoolean.BooleanBlockGetter(this.GetFromTrueBooleanBlock);
+                if ((this.dataBlock.BlockType == Elteno.Dxp.Data.Collections.DataBlock.DataBlockType.FixedSizedDataBlock)) {
+                    this.currentValue = new Elteno.Dxp.Data.Collections.DataBufferIterators.ForwardEnumeratorBoolean.BooleanBlockGetter(this.GetFromTrueBooleanBlock);
                     this.blockArray = ((bool[])(this.dataBlock.Block));
                 }
                 else {
-                    if ((this.dataBlock.BlockType == Elteno.Ixtevio.Data.Collections.DataBlock.DataBlockType.DataBlockBooleanAsBitArray)) {
-                        this.currentValue = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.ForwardEnumeratorBoolean.BooleanBlockGetter(this.GetFromBitArrayBlock);
-                        this.bitArray = ((Elteno.Ixtevio.Data.Collections.DataBlockBooleanAsBitArray)(this.dataBlock)).BitArray;
+                    if ((this.dataBlock.BlockType == Elteno.Dxp.Data.Collections.DataBlock.DataBlockType.DataBlockBooleanAsBitArray)) {
+                        this.currentValue = new Elteno.Dxp.Data.Collections.DataBufferIterators.ForwardEnumeratorBoolean.BooleanBlockGetter(this.GetFromBitArrayBlock);
+                        this.bitArray = ((Elteno.Dxp.Data.Collections.DataBlockBooleanAsBitArray)(this.dataBlock)).BitArray;
                         this.noOfValuesInBlock = ((this.dataBlock.LastIndex - this.dataBlock.FirstIndex) 
                                     + 1);
                     }
                     else {
-                        if ((this.dataBlock.BlockType == Elteno.Ixtevio.Data.Collections.DataBlock.DataBlockType.DataBlockConstantValue)) {
-                            this.currentValue = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.ForwardEnumeratorBoolean.BooleanBlockGetter(this.GetFromConstantBlock);
-                            this.constValue = (dataBlock as Elteno.Ixtevio.Data.Collections.DataBlockConstantValue<bool>).Value;
+                        if ((this.dataBlock.BlockType == Elteno.Dxp.Data.Collections.DataBlock.DataBlockType.DataBlockConstantValue)) {
+                            this.currentValue = new Elteno.Dxp.Data.Collections.DataBufferIterators.ForwardEnumeratorBoolean.BooleanBlockGetter(this.GetFromConstantBlock);
+                            this.constValue = (dataBlock as Elteno.Dxp.Data.Collections.DataBlockConstantValue<bool>).Value;
                         }
                         else {
-                            if ((this.dataBlock.BlockType == Elteno.Ixtevio.Data.Collections.DataBlock.DataBlockType.DataBlockStepwiseConstant)) {
-                                this.currentValue = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.ForwardEnumeratorBoolean.BooleanBlockGetter(this.GetFromCompactBlock);
+                            if ((this.dataBlock.BlockType == Elteno.Dxp.Data.Collections.DataBlock.DataBlockType.DataBlockStepwiseConstant)) {
+                                this.currentValue = new Elteno.Dxp.Data.Collections.DataBufferIterators.ForwardEnumeratorBoolean.BooleanBlockGetter(this.GetFromCompactBlock);
                             }
                             else {
                                 throw new System.InvalidOperationException("ForwardEnumeratorBoolean was used with unknown DataBlock type: " + dataBlock.BlockType);
@@ -2499,7 +2499,7 @@ namespace Elteno.Ixtevio.Data.Collections {
             
             protected int index;
             
-            protected Elteno.Ixtevio.Data.Collections.DataBlock<T> dataBlock;
+            protected Elteno.Dxp.Data.Collections.DataBlock<T> dataBlock;
             
             protected bool useArray;
             
@@ -2507,9 +2507,9 @@ namespace Elteno.Ixtevio.Data.Collections {
             
             protected int storeIndex;
             
-            private Elteno.Ixtevio.Data.Collections.DataBuffer<T> buffer;
+            private Elteno.Dxp.Data.Collections.DataBuffer<T> buffer;
             
-            internal GetValues(Elteno.Ixtevio.Data.Collections.DataBuffer<T> buffer) {
+            internal GetValues(Elteno.Dxp.Data.Collections.DataBuffer<T> buffer) {
                 this.buffer = buffer;
             }
             
@@ -2559,8 +2559,8 @@ namespace Elteno.Ixtevio.Data.Collections {
                     // the order the enumerators use.
                     if ((this.dataBlock != null)) {
                         if (this.dataBlock.HasBeenRegistred) {
-                            Elteno.Ixtevio.Data.Collections.DataBlockStorage storage = this.buffer.DataBlocks[0].Storage;
-                            Elteno.Ixtevio.Data.Collections.DataBlock[] blocks = this.buffer.DataBlocks;
+                            Elteno.Dxp.Data.Collections.DataBlockStorage storage = this.buffer.DataBlocks[0].Storage;
+                            Elteno.Dxp.Data.Collections.DataBlock[] blocks = this.buffer.DataBlocks;
                             storage.MarkBlockLRULocallyInCollection(blocks, this.currentBlockIndex);
                         }
                         this.dataBlock.Unlock();
@@ -2577,8 +2577,8 @@ namespace Elteno.Ixtevio.Data.Collections {
             protected void Epilogue() {
                 if ((this.dataBlock != null)) {
                     if (this.dataBlock.HasBeenRegistred) {
-                        Elteno.Ixtevio.Data.Collections.DataBlockStorage storage = this.buffer.DataBlocks[0].Storage;
-                        Elteno.Ixtevio.Data.Collections.DataBlock[] blocks = this.buffer.DataBlocks;
+                        Elteno.Dxp.Data.Collections.DataBlockStorage storage = this.buffer.DataBlocks[0].Storage;
+                        Elteno.Dxp.Data.Collections.DataBlock[] blocks = this.buffer.DataBlocks;
                         storage.MarkBlockLRULocallyInCollection(blocks, this.currentBlockIndex);
                     }
                     this.dataBlock.Unlock();
@@ -2601,9 +2601,9 @@ namespace Elteno.Ixtevio.Data.Collections {
         /// <summary>
         /// All blocks hold plain T[] arrays, so every copy is a direct array read.
         /// </summary>
-        internal class GetValuesNoCompressedDataBlocks<T> : Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValues<T> {
+        internal class GetValuesNoCompressedDataBlocks<T> : Elteno.Dxp.Data.Collections.DataBufferIterators.GetValues<T> {
             
-            internal GetValuesNoCompressedDataBlocks(Elteno.Ixtevio.Data.Collections.DataBuffer<T> buffer) : 
+            internal GetValuesNoCompressedDataBlocks(Elteno.Dxp.Data.Collections.DataBuffer<T> buffer) : 
                     base(buffer) {
             }
             
@@ -2632,7 +2632,7 @@ namespace Elteno.Ixtevio.Data.Collections {
         /// <summary>
         /// Copies int values from mixed blocks, choosing a read delegate on each block switch.
         /// </summary>
-        internal class GetValuesInt : Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValues<int> {
+        internal class GetValuesInt : Elteno.Dxp.Data.Collections.DataBufferIterators.GetValues<int> {
             
             private int offset;
             
@@ -2646,9 +2646,9 @@ namespace Elteno.Ixtevio.Data.Collections {
             
             private int step;
             
-            private Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValuesInt.IntBlockGetter currentValue;
+            private Elteno.Dxp.Data.Collections.DataBufferIterators.GetValuesInt.IntBlockGetter currentValue;
             
-            internal GetValuesInt(Elteno.Ixtevio.Data.Collections.DataBuffer<int> buffer) : 
+            internal GetValuesInt(Elteno.Dxp.Data.Collections.DataBuffer<int> buffer) : 
                     base(buffer) {
             }
             
@@ -2671,35 +2671,35 @@ namespace Elteno.Ixtevio.Data.Collections {
             
             protected override void SwitchBlock() {
                 if ((this.dataBlock.ContainsBlockArray == false)) {
-                    if ((this.dataBlock.BlockType == Elteno.Ixtevio.Data.Collections.DataBlock.DataBlockType.DataBlockConstantValue)) {
-                        this.currentValue = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValuesInt.IntBlockGetter(this.GetFromConstantBlock);
-                        this.constValue = (dataBlock as Elteno.Ixtevio.Data.Collections.DataBlockConstantValue<int>).Value;
+                    if ((this.dataBlock.BlockType == Elteno.Dxp.Data.Collections.DataBlock.DataBlockType.DataBlockConstantValue)) {
+                        this.currentValue = new Elteno.Dxp.Data.Collections.DataBufferIterators.GetValuesInt.IntBlockGetter(this.GetFromConstantBlock);
+                        this.constValue = (dataBlock as Elteno.Dxp.Data.Collections.DataBlockConstantValue<int>).Value;
                     }
                     else {
-                        if ((this.dataBlock.BlockType == Elteno.Ixtevio.Data.Collections.DataBlock.DataBlockType.DataBlockLinearRampInt)) {
-                            this.currentValue = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValuesInt.IntBlockGetter(this.GetFromLinearBlock);
-                            Elteno.Ixtevio.Data.Collections.DataBlockLinearRampInt block = (dataBlock as Elteno.Ixtevio.Data.Collections.DataBlockLinearRampInt);
+                        if ((this.dataBlock.BlockType == Elteno.Dxp.Data.Collections.DataBlock.DataBlockType.DataBlockLinearRampInt)) {
+                            this.currentValue = new Elteno.Dxp.Data.Collections.DataBufferIterators.GetValuesInt.IntBlockGetter(this.GetFromLinearBlock);
+                            Elteno.Dxp.Data.Collections.DataBlockLinearRampInt block = (dataBlock as Elteno.Dxp.Data.Collections.DataBlockLinearRampInt);
                             this.startValue = block.StartValue;
                             this.step = block.Step;
                         }
                         else {
-                            this.currentValue = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValuesInt.IntBlockGetter(this.GetFromCompactBlock);
+                            this.currentValue = new Elteno.Dxp.Data.Collections.DataBufferIterators.GetValuesInt.IntBlockGetter(this.GetFromCompactBlock);
                         }
                     }
                 }
                 else {
-                    if ((this.dataBlock.BlockType == Elteno.Ixtevio.Data.Collections.DataBlock.DataBlockType.FixedSizedDataBlock)) {
-                        this.currentValue = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValuesInt.IntBlockGetter(this.GetFromTrueIntBlock);
+                    if ((this.dataBlock.BlockType == Elteno.Dxp.Data.Collections.DataBlock.DataBlockType.FixedSizedDataBlock)) {
+                        this.currentValue = new Elteno.Dxp.Data.Collections.DataBufferIterators.GetValuesInt.IntBlockGetter(this.GetFromTrueIntBlock);
                         this.blockArray = ((int[])(this.dataBlock.Block));
                     }
                     else {
-                        if ((this.dataBlock.BlockType == Elteno.Ixtevio.Data.Collections.DataBlock.DataBlockType.DataBlockIntAsByte)) {
-                            this.currentValue = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValuesInt.IntBlockGetter(this.GetFromByteBlock);
+                        if ((this.dataBlock.BlockType == Elteno.Dxp.Data.Collections.DataBlock.DataBlockType.DataBlockIntAsByte)) {
+                            this.currentValue = new Elteno.Dxp.Data.Collections.DataBufferIterators.GetValuesInt.IntBlockGetter(this.GetFromByteBlock);
                             this.byteData = ((byte[])(this.dataBlock.Block));
                         }
                         else {
-                            if ((this.dataBlock.BlockType == Elteno.Ixtevio.Data.Collections.DataBlock.DataBlockType.DataBlockIntAsUShort)) {
-                                this.currentValue = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValuesInt.IntBlockGetter(this.GetFromUShortBlock);
+                            if ((this.dataBlock.BlockType == Elteno.Dxp.Data.Collections.DataBlock.DataBlockType.DataBlockIntAsUShort)) {
+                                this.currentValue = new Elteno.Dxp.Data.Collections.DataBufferIterators.GetValuesInt.IntBlockGetter(this.GetFromUShortBlock);
                                 this.ushortData = ((ushort[])(this.dataBlock.Block));
                             }
                             else {
@@ -2738,7 +2738,7 @@ namespace Elteno.Ixtevio.Data.Collections {
             private delegate int IntBlockGetter();
         }
         
-        internal class GetValuesLong : Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValues<long> {
+        internal class GetValuesLong : Elteno.Dxp.Data.Collections.DataBufferIterators.GetValues<long> {
             
             private long offset;
             
@@ -2750,9 +2750,9 @@ namespace Elteno.Ixtevio.Data.Collections {
             
             private long constValue;
             
-            private Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValuesLong.LongBlockGetter currentValue;
+            private Elteno.Dxp.Data.Collections.DataBufferIterators.GetValuesLong.LongBlockGetter currentValue;
             
-            internal GetValuesLong(Elteno.Ixtevio.Data.Collections.DataBuffer<long> buffer) : 
+            internal GetValuesLong(Elteno.Dxp.Data.Collections.DataBuffer<long> buffer) : 
                     base(buffer) {
             }
             
@@ -2775,32 +2775,32 @@ namespace Elteno.Ixtevio.Data.Collections {
             
             protected override void SwitchBlock() {
                 if ((this.dataBlock.ContainsBlockArray == false)) {
-                    if ((this.dataBlock.BlockType == Elteno.Ixtevio.Data.Collections.DataBlock.DataBlockType.DataBlockConstantValue)) {
-                        this.currentValue = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValuesLong.LongBlockGetter(this.GetFromConstantBlock);
-                        this.constValue = (dataBlock as Elteno.Ixtevio.Data.Collections.DataBlockConstantValue<long>).Value;
+                    if ((this.dataBlock.BlockType == Elteno.Dxp.Data.Collections.DataBlock.DataBlockType.DataBlockConstantValue)) {
+                        this.currentValue = new Elteno.Dxp.Data.Collections.DataBufferIterators.GetValuesLong.LongBlockGetter(this.GetFromConstantBlock);
+                        this.constValue = (dataBlock as Elteno.Dxp.Data.Collections.DataBlockConstantValue<long>).Value;
                     }
                     else {
-                        this.currentValue = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValuesLong.LongBlockGetter(this.GetFromCompactBlock);
+                        this.currentValue = new Elteno.Dxp.Data.Collections.DataBufferIterators.GetValuesLong.LongBlockGetter(this.GetFromCompactBlock);
                     }
                 }
                 else {
-                    if ((this.dataBlock.BlockType == Elteno.Ixtevio.Data.Collections.DataBlock.DataBlockType.FixedSizedDataBlock)) {
-                        this.currentValue = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValuesLong.LongBlockGetter(this.GetFromTrueLongBlock);
+                    if ((this.dataBlock.BlockType == Elteno.Dxp.Data.Collections.DataBlock.DataBlockType.FixedSizedDataBlock)) {
+                        this.currentValue = new Elteno.Dxp.Data.Collections.DataBufferIterators.GetValuesLong.LongBlockGetter(this.GetFromTrueLongBlock);
                         this.blockArray = ((long[])(this.dataBlock.Block));
                     }
                     else {
-                        if ((this.dataBlock.BlockType == Elteno.Ixtevio.Data.Collections.DataBlock.DataBlockType.DataBlockLongAsByte)) {
-                            this.currentValue = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValuesLong.LongBlockGetter(this.GetFromByteBlock);
+                        if ((this.dataBlock.BlockType == Elteno.Dxp.Data.Collections.DataBlock.DataBlockType.DataBlockLongAsByte)) {
+                            this.currentValue = new Elteno.Dxp.Data.Collections.DataBufferIterators.GetValuesLong.LongBlockGetter(this.GetFromByteBlock);
                             this.byteData = ((byte[])(this.dataBlock.Block));
                         }
                         else {
-                            if ((this.dataBlock.BlockType == Elteno.Ixtevio.Data.Collections.DataBlock.DataBlockType.DataBlockLongAsUShort)) {
-                                this.currentValue = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValuesLong.LongBlockGetter(this.GetFromUShortBlock);
+                            if ((this.dataBlock.BlockType == Elteno.Dxp.Data.Collections.DataBlock.DataBlockType.DataBlockLongAsUShort)) {
+                                this.currentValue = new Elteno.Dxp.Data.Collections.DataBufferIterators.GetValuesLong.LongBlockGetter(this.GetFromUShortBlock);
                                 this.ushortData = ((ushort[])(this.dataBlock.Block));
                             }
                             else {
-                                if ((this.dataBlock.BlockType == Elteno.Ixtevio.Data.Collections.DataBlock.DataBlockType.DataBlockLongAsUInt)) {
-                                    this.currentValue = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValuesLong.LongBlockGetter(this.GetFromUIntBlock);
+                                if ((this.dataBlock.BlockType == Elteno.Dxp.Data.Collections.DataBlock.DataBlockType.DataBlockLongAsUInt)) {
+                                    this.currentValue = new Elteno.Dxp.Data.Collections.DataBufferIterators.GetValuesLong.LongBlockGetter(this.GetFromUIntBlock);
                                     this.uintData = ((uint[])(this.dataBlock.Block));
                                 }
                                 else {
@@ -2840,7 +2840,7 @@ namespace Elteno.Ixtevio.Data.Collections {
             private delegate long LongBlockGetter();
         }
         
-        internal class GetValuesTimeSpan : Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValues<System.TimeSpan> {
+        internal class GetValuesTimeSpan : Elteno.Dxp.Data.Collections.DataBufferIterators.GetValues<System.TimeSpan> {
             
             private long offset;
             
@@ -2854,9 +2854,9 @@ namespace Elteno.Ixtevio.Data.Collections {
             
             private System.TimeSpan constValue;
             
-            private Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValuesTimeSpan.TimeSpanBlockGetter currentValue;
+            private Elteno.Dxp.Data.Collections.DataBufferIterators.GetValuesTimeSpan.TimeSpanBlockGetter currentValue;
             
-            internal GetValuesTimeSpan(Elteno.Ixtevio.Data.Collections.DataBuffer<System.TimeSpan> buffer) : 
+            internal GetValuesTimeSpan(Elteno.Dxp.Data.Collections.DataBuffer<System.TimeSpan> buffer) : 
                     base(buffer) {
             }
             
@@ -2879,36 +2879,36 @@ namespace Elteno.Ixtevio.Data.Collections {
             
             protected override void SwitchBlock() {
                 if ((this.dataBlock.ContainsBlockArray == false)) {
-                    if ((this.dataBlock.BlockType == Elteno.Ixtevio.Data.Collections.DataBlock.DataBlockType.DataBlockConstantValue)) {
-                        this.currentValue = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValuesTimeSpan.TimeSpanBlockGetter(this.GetFromConstantBlock);
-                        this.constValue = (dataBlock as Elteno.Ixtevio.Data.Collections.DataBlockConstantValue<System.TimeSpan>).Value;
+                    if ((this.dataBlock.BlockType == Elteno.Dxp.Data.Collections.DataBlock.DataBlockType.DataBlockConstantValue)) {
+                        this.currentValue = new Elteno.Dxp.Data.Collections.DataBufferIterators.GetValuesTimeSpan.TimeSpanBlockGetter(this.GetFromConstantBlock);
+                        this.constValue = (dataBlock as Elteno.Dxp.Data.Collections.DataBlockConstantValue<System.TimeSpan>).Value;
                     }
                     else {
-                        this.currentValue = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValuesTimeSpan.TimeSpanBlockGetter(this.GetFromCompactBlock);
+                        this.currentValue = new Elteno.Dxp.Data.Collections.DataBufferIterators.GetValuesTimeSpan.TimeSpanBlockGetter(this.GetFromCompactBlock);
                     }
                 }
                 else {
-                    if ((this.dataBlock.BlockType == Elteno.Ixtevio.Data.Collections.DataBlock.DataBlockType.FixedSizedDataBlock)) {
-                        this.currentValue = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValuesTimeSpan.TimeSpanBlockGetter(this.GetFromTrueTimeSpanBlock);
+                    if ((this.dataBlock.BlockType == Elteno.Dxp.Data.Collections.DataBlock.DataBlockType.FixedSizedDataBlock)) {
+                        this.currentValue = new Elteno.Dxp.Data.Collections.DataBufferIterators.GetValuesTimeSpan.TimeSpanBlockGetter(this.GetFromTrueTimeSpanBlock);
                         this.blockArray = ((System.TimeSpan[])(this.dataBlock.Block));
                     }
                     else {
-                        if ((this.dataBlock.BlockType == Elteno.Ixtevio.Data.Collections.DataBlock.DataBlockType.DataBlockTimeSpanAsByte)) {
-                            this.currentValue = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValuesTimeSpan.TimeSpanBlockGetter(this.GetFromByteBlock);
+                        if ((this.dataBlock.BlockType == Elteno.Dxp.Data.Collections.DataBlock.DataBlockType.DataBlockTimeSpanAsByte)) {
+                            this.currentValue = new Elteno.Dxp.Data.Collections.DataBufferIterators.GetValuesTimeSpan.TimeSpanBlockGetter(this.GetFromByteBlock);
                             this.byteData = ((byte[])(this.dataBlock.Block));
-                            this.factor = (dataBlock as Elteno.Ixtevio.Data.Collections.DataBlockTimeSpanAsByte).Factor;
+                            this.factor = (dataBlock as Elteno.Dxp.Data.Collections.DataBlockTimeSpanAsByte).Factor;
                         }
                         else {
-                            if ((this.dataBlock.BlockType == Elteno.Ixtevio.Data.Collections.DataBlock.DataBlockType.DataBlockTimeSpanAsUShort)) {
-                                this.currentValue = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValuesTimeSpan.TimeSpanBlockGetter(this.GetFromUShortBlock);
+                            if ((this.dataBlock.BlockType == Elteno.Dxp.Data.Collections.DataBlock.DataBlockType.DataBlockTimeSpanAsUShort)) {
+                                this.currentValue = new Elteno.Dxp.Data.Collections.DataBufferIterators.GetValuesTimeSpan.TimeSpanBlockGetter(this.GetFromUShortBlock);
                                 this.ushortData = ((ushort[])(this.dataBlock.Block));
-                                this.factor = (dataBlock as Elteno.Ixtevio.Data.Collections.DataBlockTimeSpanAsUShort).Factor;
+                                this.factor = (dataBlock as Elteno.Dxp.Data.Collections.DataBlockTimeSpanAsUShort).Factor;
                             }
                             else {
-                                if ((this.dataBlock.BlockType == Elteno.Ixtevio.Data.Collections.DataBlock.DataBlockType.DataBlockTimeSpanAsUInt)) {
-                                    this.currentValue = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValuesTimeSpan.TimeSpanBlockGetter(this.GetFromUIntBlock);
+                                if ((this.dataBlock.BlockType == Elteno.Dxp.Data.Collections.DataBlock.DataBlockType.DataBlockTimeSpanAsUInt)) {
+                                    this.currentValue = new Elteno.Dxp.Data.Collections.DataBufferIterators.GetValuesTimeSpan.TimeSpanBlockGetter(this.GetFromUIntBlock);
                                     this.uintData = ((uint[])(this.dataBlock.Block));
-                                    this.factor = (dataBlock as Elteno.Ixtevio.Data.Collections.DataBlockTimeSpanAsUInt).Factor;
+                                    this.factor = (dataBlock as Elteno.Dxp.Data.Collections.DataBlockTimeSpanAsUInt).Factor;
                                 }
                                 else {
                                     throw new System.InvalidOperationException("GetValuesTimeSpan was used with unknown DataBlock type: " + dataBlock.BlockType);
@@ -2950,7 +2950,7 @@ namespace Elteno.Ixtevio.Data.Collections {
             private delegate System.TimeSpan TimeSpanBlockGetter();
         }
         
-        internal class GetValuesString : Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValues<string> {
+        internal class GetValuesString : Elteno.Dxp.Data.Collections.DataBufferIterators.GetValues<string> {
             
             private byte[][] utf8Data;
             
@@ -2958,9 +2958,9 @@ namespace Elteno.Ixtevio.Data.Collections {
             
             private string constValue;
             
-            private Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValuesString.StringBlockGetter currentValue;
+            private Elteno.Dxp.Data.Collections.DataBufferIterators.GetValuesString.StringBlockGetter currentValue;
             
-            internal GetValuesString(Elteno.Ixtevio.Data.Collections.DataBuffer<string> buffer) : 
+            internal GetValuesString(Elteno.Dxp.Data.Collections.DataBuffer<string> buffer) : 
                     base(buffer) {
                 this.utf8Encoder = new System.Text.UTF8Encoding();
             }
@@ -2983,19 +2983,19 @@ namespace Elteno.Ixtevio.Data.Collections {
             }
             
             protected override void SwitchBlock() {
-                if ((this.dataBlock.BlockType == Elteno.Ixtevio.Data.Collections.DataBlock.DataBlockType.VariableSizedDataBlock)) {
-                    this.currentValue = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValuesString.StringBlockGetter(this.GetFromTrueStringBlock);
+                if ((this.dataBlock.BlockType == Elteno.Dxp.Data.Collections.DataBlock.DataBlockType.VariableSizedDataBlock)) {
+                    this.currentValue = new Elteno.Dxp.Data.Collections.DataBufferIterators.GetValuesString.StringBlockGetter(this.GetFromTrueStringBlock);
                     this.blockArray = ((string[])(this.dataBlock.Block));
                 }
                 else {
-                    if ((this.dataBlock.BlockType == Elteno.Ixtevio.Data.Collections.DataBlock.DataBlockType.DataBlockStringAsUtf8)) {
-                        this.currentValue = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValuesString.StringBlockGetter(this.GetFromUtf8Block);
+                    if ((this.dataBlock.BlockType == Elteno.Dxp.Data.Collections.DataBlock.DataBlockType.DataBlockStringAsUtf8)) {
+                        this.currentValue = new Elteno.Dxp.Data.Collections.DataBufferIterators.GetValuesString.StringBlockGetter(this.GetFromUtf8Block);
                         this.utf8Data = ((byte[][])(this.dataBlock.Block));
                     }
                     else {
-                        if ((this.dataBlock.BlockType == Elteno.Ixtevio.Data.Collections.DataBlock.DataBlockType.DataBlockConstantValue)) {
-                            this.currentValue = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValuesString.StringBlockGetter(this.GetFromConstantBlock);
-                            this.constValue = (dataBlock as Elteno.Ixtevio.Data.Collections.DataBlockConstantValue<string>).Value;
+                        if ((this.dataBlock.BlockType == Elteno.Dxp.Data.Collections.DataBlock.DataBlockType.DataBlockConstantValue)) {
+                            this.currentValue = new Elteno.Dxp.Data.Collections.DataBufferIterators.GetValuesString.StringBlockGetter(this.GetFromConstantBlock);
+                            this.constValue = (dataBlock as Elteno.Dxp.Data.Collections.DataBlockConstantValue<string>).Value;
                         }
                         else {
                             throw new System.InvalidOperationException("GetValuesString was used with unknown DataBlock type: " + dataBlock.BlockType);
@@ -3027,13 +3027,13 @@ namespace Elteno.Ixtevio.Data.Collections {
         /// When the whole range lies in the first block, a tight loop reads local positions,
         /// skipping the subtraction when the offset is zero.
         /// </summary>
-        internal class GetValuesIntAsByte : Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValues<int> {
+        internal class GetValuesIntAsByte : Elteno.Dxp.Data.Collections.DataBufferIterators.GetValues<int> {
             
             private byte[] byteData;
             
             private int offset;
             
-            internal GetValuesIntAsByte(Elteno.Ixtevio.Data.Collections.DataBuffer<int> buffer) : 
+            internal GetValuesIntAsByte(Elteno.Dxp.Data.Collections.DataBuffer<int> buffer) : 
                     base(buffer) {
             }
             
@@ -3083,13 +3083,13 @@ namespace Elteno.Ixtevio.Data.Collections {
             }
         }
         
-        internal class GetValuesIntAsUShort : Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValues<int> {
+        internal class GetValuesIntAsUShort : Elteno.Dxp.Data.Collections.DataBufferIterators.GetValues<int> {
             
             private ushort[] ushortData;
             
             private int offset;
             
-            internal GetValuesIntAsUShort(Elteno.Ixtevio.Data.Collections.DataBuffer<int> buffer) : 
+            internal GetValuesIntAsUShort(Elteno.Dxp.Data.Collections.DataBuffer<int> buffer) : 
                     base(buffer) {
             }
             
@@ -3135,13 +3135,13 @@ namespace Elteno.Ixtevio.Data.Collections {
             }
         }
         
-        internal class GetValuesLongAsByte : Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValues<long> {
+        internal class GetValuesLongAsByte : Elteno.Dxp.Data.Collections.DataBufferIterators.GetValues<long> {
             
             private byte[] byteData;
             
             private long offset;
             
-            internal GetValuesLongAsByte(Elteno.Ixtevio.Data.Collections.DataBuffer<long> buffer) : 
+            internal GetValuesLongAsByte(Elteno.Dxp.Data.Collections.DataBuffer<long> buffer) : 
                     base(buffer) {
             }
             
@@ -3168,13 +3168,13 @@ namespace Elteno.Ixtevio.Data.Collections {
             }
         }
         
-        internal class GetValuesLongAsUShort : Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValues<long> {
+        internal class GetValuesLongAsUShort : Elteno.Dxp.Data.Collections.DataBufferIterators.GetValues<long> {
             
             private ushort[] ushortData;
             
             private long offset;
             
-            internal GetValuesLongAsUShort(Elteno.Ixtevio.Data.Collections.DataBuffer<long> buffer) : 
+            internal GetValuesLongAsUShort(Elteno.Dxp.Data.Collections.DataBuffer<long> buffer) : 
                     base(buffer) {
             }
             
@@ -3201,13 +3201,13 @@ namespace Elteno.Ixtevio.Data.Collections {
             }
         }
         
-        internal class GetValuesLongAsUInt : Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValues<long> {
+        internal class GetValuesLongAsUInt : Elteno.Dxp.Data.Collections.DataBufferIterators.GetValues<long> {
             
             private uint[] uintData;
             
             private long offset;
             
-            internal GetValuesLongAsUInt(Elteno.Ixtevio.Data.Collections.DataBuffer<long> buffer) : 
+            internal GetValuesLongAsUInt(Elteno.Dxp.Data.Collections.DataBuffer<long> buffer) : 
                     base(buffer) {
             }
             
@@ -3234,7 +3234,7 @@ namespace Elteno.Ixtevio.Data.Collections {
             }
         }
         
-        internal class GetValuesTimeSpanAsByte : Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValues<System.TimeSpan> {
+        internal class GetValuesTimeSpanAsByte : Elteno.Dxp.Data.Collections.DataBufferIterators.GetValues<System.TimeSpan> {
             
             private byte[] byteData;
             
@@ -3242,7 +3242,7 @@ namespace Elteno.Ixtevio.Data.Collections {
             
             private long factor;
             
-            internal GetValuesTimeSpanAsByte(Elteno.Ixtevio.Data.Collections.DataBuffer<System.TimeSpan> buffer) : 
+            internal GetValuesTimeSpanAsByte(Elteno.Dxp.Data.Collections.DataBuffer<System.TimeSpan> buffer) : 
                     base(buffer) {
             }
             
@@ -3268,11 +3268,11 @@ namespace Elteno.Ixtevio.Data.Collections {
             protected override void SwitchBlock() {
                 this.byteData = ((byte[])(this.dataBlock.Block));
                 this.offset = this.dataBlock.Offset.Ticks;
-                this.factor = (dataBlock as Elteno.Ixtevio.Data.Collections.DataBlockTimeSpanAsByte).Factor;
+                this.factor = (dataBlock as Elteno.Dxp.Data.Collections.DataBlockTimeSpanAsByte).Factor;
             }
         }
         
-        internal class GetValuesTimeSpanAsUShort : Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValues<System.TimeSpan> {
+        internal class GetValuesTimeSpanAsUShort : Elteno.Dxp.Data.Collections.DataBufferIterators.GetValues<System.TimeSpan> {
             
             private ushort[] ushortData;
             
@@ -3280,7 +3280,7 @@ namespace Elteno.Ixtevio.Data.Collections {
             
             private long factor;
             
-            internal GetValuesTimeSpanAsUShort(Elteno.Ixtevio.Data.Collections.DataBuffer<System.TimeSpan> buffer) : 
+            internal GetValuesTimeSpanAsUShort(Elteno.Dxp.Data.Collections.DataBuffer<System.TimeSpan> buffer) : 
                     base(buffer) {
             }
             
@@ -3306,11 +3306,11 @@ namespace Elteno.Ixtevio.Data.Collections {
             protected override void SwitchBlock() {
                 this.ushortData = ((ushort[])(this.dataBlock.Block));
                 this.offset = this.dataBlock.Offset.Ticks;
-                this.factor = (dataBlock as Elteno.Ixtevio.Data.Collections.DataBlockTimeSpanAsUShort).Factor;
+                this.factor = (dataBlock as Elteno.Dxp.Data.Collections.DataBlockTimeSpanAsUShort).Factor;
             }
         }
         
-        internal class GetValuesTimeSpanAsUInt : Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValues<System.TimeSpan> {
+        internal class GetValuesTimeSpanAsUInt : Elteno.Dxp.Data.Collections.DataBufferIterators.GetValues<System.TimeSpan> {
             
             private uint[] uintData;
             
@@ -3318,7 +3318,7 @@ namespace Elteno.Ixtevio.Data.Collections {
             
             private long factor;
             
-            internal GetValuesTimeSpanAsUInt(Elteno.Ixtevio.Data.Collections.DataBuffer<System.TimeSpan> buffer) : 
+            internal GetValuesTimeSpanAsUInt(Elteno.Dxp.Data.Collections.DataBuffer<System.TimeSpan> buffer) : 
                     base(buffer) {
             }
             
@@ -3344,17 +3344,17 @@ namespace Elteno.Ixtevio.Data.Collections {
             protected override void SwitchBlock() {
                 this.uintData = ((uint[])(this.dataBlock.Block));
                 this.offset = this.dataBlock.Offset.Ticks;
-                this.factor = (dataBlock as Elteno.Ixtevio.Data.Collections.DataBlockTimeSpanAsUInt).Factor;
+                this.factor = (dataBlock as Elteno.Dxp.Data.Collections.DataBlockTimeSpanAsUInt).Factor;
             }
         }
         
-        internal class GetValuesStringAsUtf8 : Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValues<string> {
+        internal class GetValuesStringAsUtf8 : Elteno.Dxp.Data.Collections.DataBufferIterators.GetValues<string> {
             
             private byte[][] byteData;
             
             private System.Text.UTF8Encoding utf8Encoder;
             
-            internal GetValuesStringAsUtf8(Elteno.Ixtevio.Data.Collections.DataBuffer<string> buffer) : 
+            internal GetValuesStringAsUtf8(Elteno.Dxp.Data.Collections.DataBuffer<string> buffer) : 
                     base(buffer) {
                 this.utf8Encoder = new System.Text.UTF8Encoding();
             }
@@ -3387,11 +3387,11 @@ namespace Elteno.Ixtevio.Data.Collections {
             }
         }
         
-        internal class GetValuesConstantBlock<T> : Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValues<T> {
+        internal class GetValuesConstantBlock<T> : Elteno.Dxp.Data.Collections.DataBufferIterators.GetValues<T> {
             
             private T value;
             
-            internal GetValuesConstantBlock(Elteno.Ixtevio.Data.Collections.DataBuffer<T> buffer) : 
+            internal GetValuesConstantBlock(Elteno.Dxp.Data.Collections.DataBuffer<T> buffer) : 
                     base(buffer) {
             }
             
@@ -3413,17 +3413,17 @@ namespace Elteno.Ixtevio.Data.Collections {
             }
             
             protected override void SwitchBlock() {
-                this.value = (dataBlock as Elteno.Ixtevio.Data.Collections.DataBlockConstantValue<T>).Value;
+                this.value = (dataBlock as Elteno.Dxp.Data.Collections.DataBlockConstantValue<T>).Value;
             }
         }
         
-        internal class GetValuesLinearRampBlock : Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValues<int> {
+        internal class GetValuesLinearRampBlock : Elteno.Dxp.Data.Collections.DataBufferIterators.GetValues<int> {
             
             private int startValue;
             
             private int step;
             
-            internal GetValuesLinearRampBlock(Elteno.Ixtevio.Data.Collections.DataBuffer<int> buffer) : 
+            internal GetValuesLinearRampBlock(Elteno.Dxp.Data.Collections.DataBuffer<int> buffer) : 
                     base(buffer) {
             }
             
@@ -3445,19 +3445,19 @@ namespace Elteno.Ixtevio.Data.Collections {
             }
             
             protected override void SwitchBlock() {
-                Elteno.Ixtevio.Data.Collections.DataBlockLinearRampInt block = (dataBlock as Elteno.Ixtevio.Data.Collections.DataBlockLinearRampInt);
+                Elteno.Dxp.Data.Collections.DataBlockLinearRampInt block = (dataBlock as Elteno.Dxp.Data.Collections.DataBlockLinearRampInt);
                 this.startValue = block.StartValue;
                 this.step = block.Step;
             }
         }
         
-        internal class GetValuesStepwiseConstantDataBlock<T> : Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValues<T> {
+        internal class GetValuesStepwiseConstantDataBlock<T> : Elteno.Dxp.Data.Collections.DataBufferIterators.GetValues<T> {
             
             private T[] values;
             
             private int[] stepIndexes;
             
-            private Elteno.Ixtevio.Data.Collections.DataBlockStepwiseConstant<T> stepBlock;
+            private Elteno.Dxp.Data.Collections.DataBlockStepwiseConstant<T> stepBlock;
             
             private int nextLocalIndexValue;
             
@@ -3469,7 +3469,7 @@ namespace Elteno.Ixtevio.Data.Collections {
             /// </summary>
             private int localIndexValue;
             
-            internal GetValuesStepwiseConstantDataBlock(Elteno.Ixtevio.Data.Collections.DataBuffer<T> buffer) : 
+            internal GetValuesStepwiseConstantDataBlock(Elteno.Dxp.Data.Collections.DataBuffer<T> buffer) : 
                     base(buffer) {
             }
             
@@ -3502,7 +3502,7 @@ namespace Elteno.Ixtevio.Data.Collections {
             }
             
             protected override void SwitchBlock() {
-                this.stepBlock = (dataBlock as Elteno.Ixtevio.Data.Collections.DataBlockStepwiseConstant<T>);
+                this.stepBlock = (dataBlock as Elteno.Dxp.Data.Collections.DataBlockStepwiseConstant<T>);
                 this.values = stepBlock.Values;
                 this.stepIndexes = stepBlock.Indexes;
                 this.localIndex = 0;
@@ -3512,9 +3512,9 @@ namespace Elteno.Ixtevio.Data.Collections {
             }
         }
         
-        internal class GetValuesNoArrayBlocks<T> : Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValues<T> {
+        internal class GetValuesNoArrayBlocks<T> : Elteno.Dxp.Data.Collections.DataBufferIterators.GetValues<T> {
             
-            internal GetValuesNoArrayBlocks(Elteno.Ixtevio.Data.Collections.DataBuffer<T> buffer) : 
+            internal GetValuesNoArrayBlocks(Elteno.Dxp.Data.Collections.DataBuffer<T> buffer) : 
                     base(buffer) {
             }
             
@@ -3543,13 +3543,13 @@ namespace Elteno.Ixtevio.Data.Collections {
         /// Copies packed booleans, bit i % 32 of word i / 32 inside the block, and throws past the
         /// block's element count.
         /// </summary>
-        internal class GetValuesBooleanAsBitArray : Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValues<bool> {
+        internal class GetValuesBooleanAsBitArray : Elteno.Dxp.Data.Collections.DataBufferIterators.GetValues<bool> {
             
             private uint[] bitArray;
             
             private int noOfValuesInBlock;
             
-            internal GetValuesBooleanAsBitArray(Elteno.Ixtevio.Data.Collections.DataBuffer<bool> buffer) : 
+            internal GetValuesBooleanAsBitArray(Elteno.Dxp.Data.Collections.DataBuffer<bool> buffer) : 
                     base(buffer) {
             }
             
@@ -3575,13 +3575,13 @@ namespace Elteno.Ixtevio.Data.Collections {
             }
             
             protected override void SwitchBlock() {
-                this.bitArray = ((Elteno.Ixtevio.Data.Collections.DataBlockBooleanAsBitArray)(this.dataBlock)).BitArray;
+                this.bitArray = ((Elteno.Dxp.Data.Collections.DataBlockBooleanAsBitArray)(this.dataBlock)).BitArray;
                 this.noOfValuesInBlock = ((this.dataBlock.LastIndex - this.dataBlock.FirstIndex) 
                             + 1);
             }
         }
         
-        internal class GetValuesBoolean : Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValues<bool> {
+        internal class GetValuesBoolean : Elteno.Dxp.Data.Collections.DataBufferIterators.GetValues<bool> {
             
             private uint[] bitArray;
             
@@ -3589,9 +3589,9 @@ namespace Elteno.Ixtevio.Data.Collections {
             
             private int noOfValuesInBlock;
             
-            private Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValuesBoolean.BooleanBlockGetter currentValue;
+            private Elteno.Dxp.Data.Collections.DataBufferIterators.GetValuesBoolean.BooleanBlockGetter currentValue;
             
-            internal GetValuesBoolean(Elteno.Ixtevio.Data.Collections.DataBuffer<bool> buffer) : 
+            internal GetValuesBoolean(Elteno.Dxp.Data.Collections.DataBuffer<bool> buffer) : 
                     base(buffer) {
             }
             
@@ -3612,25 +3612,25 @@ namespace Elteno.Ixtevio.Data.Collections {
             }
             
             protected override void SwitchBlock() {
-                if ((this.dataBlock.BlockType == Elteno.Ixtevio.Data.Collections.DataBlock.DataBlockType.FixedSizedDataBlock)) {
-                    this.currentValue = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValuesBoolean.BooleanBlockGetter(this.GetFromTrueBooleanBlock);
+                if ((this.dataBlock.BlockType == Elteno.Dxp.Data.Collections.DataBlock.DataBlockType.FixedSizedDataBlock)) {
+                    this.currentValue = new Elteno.Dxp.Data.Collections.DataBufferIterators.GetValuesBoolean.BooleanBlockGetter(this.GetFromTrueBooleanBlock);
                     this.blockArray = ((bool[])(this.dataBlock.Block));
                 }
                 else {
-                    if ((this.dataBlock.BlockType == Elteno.Ixtevio.Data.Collections.DataBlock.DataBlockType.DataBlockBooleanAsBitArray)) {
-                        this.currentValue = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValuesBoolean.BooleanBlockGetter(this.GetFromBitArrayBlock);
-                        this.bitArray = ((Elteno.Ixtevio.Data.Collections.DataBlockBooleanAsBitArray)(this.dataBlock)).BitArray;
+                    if ((this.dataBlock.BlockType == Elteno.Dxp.Data.Collections.DataBlock.DataBlockType.DataBlockBooleanAsBitArray)) {
+                        this.currentValue = new Elteno.Dxp.Data.Collections.DataBufferIterators.GetValuesBoolean.BooleanBlockGetter(this.GetFromBitArrayBlock);
+                        this.bitArray = ((Elteno.Dxp.Data.Collections.DataBlockBooleanAsBitArray)(this.dataBlock)).BitArray;
                         this.noOfValuesInBlock = ((this.dataBlock.LastIndex - this.dataBlock.FirstIndex) 
                                     + 1);
                     }
                     else {
-                        if ((this.dataBlock.BlockType == Elteno.Ixtevio.Data.Collections.DataBlock.DataBlockType.DataBlockConstantValue)) {
-                            this.currentValue = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValuesBoolean.BooleanBlockGetter(this.GetFromConstantBlock);
-                            this.constValue = (dataBlock as Elteno.Ixtevio.Data.Collections.DataBlockConstantValue<bool>).Value;
+                        if ((this.dataBlock.BlockType == Elteno.Dxp.Data.Collections.DataBlock.DataBlockType.DataBlockConstantValue)) {
+                            this.currentValue = new Elteno.Dxp.Data.Collections.DataBufferIterators.GetValuesBoolean.BooleanBlockGetter(this.GetFromConstantBlock);
+                            this.constValue = (dataBlock as Elteno.Dxp.Data.Collections.DataBlockConstantValue<bool>).Value;
                         }
                         else {
-                            if ((this.dataBlock.BlockType == Elteno.Ixtevio.Data.Collections.DataBlock.DataBlockType.DataBlockStepwiseConstant)) {
-                                this.currentValue = new Elteno.Ixtevio.Data.Collections.DataBufferIterators.GetValuesBoolean.BooleanBlockGetter(this.GetFromCompactBlock);
+                            if ((this.dataBlock.BlockType == Elteno.Dxp.Data.Collections.DataBlock.DataBlockType.DataBlockStepwiseConstant)) {
+                                this.currentValue = new Elteno.Dxp.Data.Collections.DataBufferIterators.GetValuesBoolean.BooleanBlockGetter(this.GetFromCompactBlock);
                             }
                             else {
                                 // The message names GetValuesString though this is the boolean

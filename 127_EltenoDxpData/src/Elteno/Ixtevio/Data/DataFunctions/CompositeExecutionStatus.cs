@@ -1,10 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using Elteno.Ixtevio.Framework.ApplicationModel;
-using Elteno.Ixtevio.Internal.Utilities;
+using Elteno.Dxp.Framework.ApplicationModel;
+using Elteno.Dxp.Internal.Utilities;
 
-namespace Elteno.Ixtevio.Data.DataFunctions
+namespace Elteno.Dxp.Data.DataFunctions
 {
 	/// <summary>
 	/// Represents the status of a prepared data function execution.
@@ -15,7 +15,7 @@ namespace Elteno.Ixtevio.Data.DataFunctions
 
 		public CompositeExecutionStatus(IEnumerable<ExecutionStatus> executionStatuses)
 		{
-			Elteno.Ixtevio.Internal.Utilities.Robustness.ValidateArgumentNotNull("executionStatuses", executionStatuses);
+			Elteno.Dxp.Internal.Utilities.Robustness.ValidateArgumentNotNull("executionStatuses", executionStatuses);
 			// Copies the input into a read-only list, so later changes to the caller's sequence do
 			// not affect this status.
 			this.executionStatuses = new List<ExecutionStatus>(executionStatuses).AsReadOnly();

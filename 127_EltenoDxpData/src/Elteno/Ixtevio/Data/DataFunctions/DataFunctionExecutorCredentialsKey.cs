@@ -1,9 +1,9 @@
 using System;
-using Elteno.Ixtevio.Framework.DocumentModel;
-using Elteno.Ixtevio.Internal;
-using Elteno.Ixtevio.Internal.Utilities;
+using Elteno.Dxp.Framework.DocumentModel;
+using Elteno.Dxp.Internal;
+using Elteno.Dxp.Internal.Utilities;
 
-namespace Elteno.Ixtevio.Data.DataFunctions
+namespace Elteno.Dxp.Data.DataFunctions
 {
 	/// <summary>
 	/// A key by which a prompted execution service can be identified.

@@ -1,8 +1,8 @@
 using System.Net;
-using Elteno.Ixtevio.Framework.ApplicationModel;
-using Elteno.Ixtevio.Internal.Utilities;
+using Elteno.Dxp.Framework.ApplicationModel;
+using Elteno.Dxp.Internal.Utilities;
 
-namespace Elteno.Ixtevio.Data.DataFunctions
+namespace Elteno.Dxp.Data.DataFunctions
 {
 	/// <summary>
 	/// Model used in a prompt that requires credentials from the user. Has an optional validation method that can be

@@ -1,8 +1,8 @@
-using Elteno.Ixtevio.Framework.Library;
-using Elteno.Ixtevio.Internal;
-using Elteno.Ixtevio.Internal.Utilities;
+using Elteno.Dxp.Framework.Library;
+using Elteno.Dxp.Internal;
+using Elteno.Dxp.Internal.Utilities;
 
-namespace Elteno.Ixtevio.Data.DataOverview
+namespace Elteno.Dxp.Data.DataOverview
 {
 	/// <summary>
 	/// A data source node containing display data for a data source.

@@ -2,10 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 
-using Elteno.Ixtevio.Internal;
-using Elteno.Ixtevio.Json;
+using Elteno.Dxp.Internal;
+using Elteno.Dxp.Json;
 
-namespace Elteno.Ixtevio.Data.DataOverview
+namespace Elteno.Dxp.Data.DataOverview
 {
 	internal abstract class InfoItem
 	{

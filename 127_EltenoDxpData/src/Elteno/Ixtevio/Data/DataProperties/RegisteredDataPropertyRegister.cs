@@ -2,11 +2,11 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 
-using Elteno.Ixtevio.Data.Collections;
-using Elteno.Ixtevio.Framework.Services;
-using Elteno.Ixtevio.Internal;
+using Elteno.Dxp.Data.Collections;
+using Elteno.Dxp.Framework.Services;
+using Elteno.Dxp.Internal;
 
-namespace Elteno.Ixtevio.Data.DataProperties
+namespace Elteno.Dxp.Data.DataProperties
 {
 	/// <summary>
 	/// Keeps track of all registered data properties

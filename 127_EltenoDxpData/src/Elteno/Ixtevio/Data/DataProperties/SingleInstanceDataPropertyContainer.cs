@@ -2,11 +2,11 @@ using System;
 using System.Runtime.CompilerServices;
 using System.Runtime.Serialization;
 
-using Elteno.Ixtevio.Data.Collections;
-using Elteno.Ixtevio.Framework.DocumentModel;
-using Elteno.Ixtevio.Framework.Persistence;
+using Elteno.Dxp.Data.Collections;
+using Elteno.Dxp.Framework.DocumentModel;
+using Elteno.Dxp.Framework.Persistence;
 
-namespace Elteno.Ixtevio.Data.DataProperties
+namespace Elteno.Dxp.Data.DataProperties
 {
 	/// <summary>
 	/// A data property container for a single owner, whose managed data properties keep

@@ -2,10 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 
-using Elteno.Ixtevio.Data.Collections;
-using Elteno.Ixtevio.Framework.Persistence;
+using Elteno.Dxp.Data.Collections;
+using Elteno.Dxp.Framework.Persistence;
 
-namespace Elteno.Ixtevio.Data.DataProperties
+namespace Elteno.Dxp.Data.DataProperties
 {
 	/// <summary>
 	/// An <see cref="IDataPropertyContainer"/> suitable for serialization that contains a set of properties that are all unbound

@@ -2,12 +2,12 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 
-using Elteno.Ixtevio.Data.Collections;
-using Elteno.Ixtevio.Framework.ImmutableCollections;
-using Elteno.Ixtevio.Internal;
-using Elteno.Ixtevio.Internal.Utilities.Collections;
+using Elteno.Dxp.Data.Collections;
+using Elteno.Dxp.Framework.ImmutableCollections;
+using Elteno.Dxp.Internal;
+using Elteno.Dxp.Internal.Utilities.Collections;
 
-namespace Elteno.Ixtevio.Data.DataProperties
+namespace Elteno.Dxp.Data.DataProperties
 {
 	/// <summary>
 	/// An <see cref="IDataPropertyContainer"/> wrapping another <see cref="IDataPropertiesAccessor"/> and

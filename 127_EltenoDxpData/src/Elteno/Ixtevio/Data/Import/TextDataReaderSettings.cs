@@ -4,13 +4,13 @@ using System.Globalization;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Text.RegularExpressions;
-using Elteno.Ixtevio.Data.Properties;
-using Elteno.Ixtevio.Data.Formatters;
-using Elteno.Ixtevio.Framework.Persistence;
-using Elteno.Ixtevio.Internal;
-using Elteno.Ixtevio.Internal.Utilities;
+using Elteno.Dxp.Data.Properties;
+using Elteno.Dxp.Data.Formatters;
+using Elteno.Dxp.Framework.Persistence;
+using Elteno.Dxp.Internal;
+using Elteno.Dxp.Internal.Utilities;
 
-namespace Elteno.Ixtevio.Data.Import
+namespace Elteno.Dxp.Data.Import
 {
     /// <summary>
     /// Settings that describes a text files content. This class is serializable to make it possible to persist settings

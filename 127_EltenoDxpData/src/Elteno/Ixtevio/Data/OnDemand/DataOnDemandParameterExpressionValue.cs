@@ -2,14 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization;
-using Elteno.Ixtevio.Data.Expressions;
-using Elteno.Ixtevio.Data.Expressions.Preprocessing;
-using Elteno.Ixtevio.Data.Expressions.SyntaxTree.Parsed;
-using Elteno.Ixtevio.Framework.ImmutableCollections;
-using Elteno.Ixtevio.Framework.Persistence;
-using Elteno.Ixtevio.Internal.Utilities;
+using Elteno.Dxp.Data.Expressions;
+using Elteno.Dxp.Data.Expressions.Preprocessing;
+using Elteno.Dxp.Data.Expressions.SyntaxTree.Parsed;
+using Elteno.Dxp.Framework.ImmutableCollections;
+using Elteno.Dxp.Framework.Persistence;
+using Elteno.Dxp.Internal.Utilities;
 
-namespace Elteno.Ixtevio.Data.OnDemand {
+namespace Elteno.Dxp.Data.OnDemand {
 	/// <summary>
 	/// Expression based data on demand parameter value.
 	/// </summary>

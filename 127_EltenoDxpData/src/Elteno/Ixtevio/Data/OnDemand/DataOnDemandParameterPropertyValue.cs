@@ -1,9 +1,9 @@
 using System;
 using System.Runtime.Serialization;
-using Elteno.Ixtevio.Framework.Persistence;
-using Elteno.Ixtevio.Internal.Utilities;
+using Elteno.Dxp.Framework.Persistence;
+using Elteno.Dxp.Internal.Utilities;
 
-namespace Elteno.Ixtevio.Data.OnDemand {
+namespace Elteno.Dxp.Data.OnDemand {
 	/// <summary>
 	/// Property based data on-demand parameter value.
 	/// </summary>

@@ -1,8 +1,8 @@
 using System;
 using System.Runtime.Serialization;
-using Elteno.Ixtevio.Framework.Persistence;
+using Elteno.Dxp.Framework.Persistence;
 
-namespace Elteno.Ixtevio.Data.OnDemand {
+namespace Elteno.Dxp.Data.OnDemand {
 	/// <summary>
 	/// Defines a data on demand parameter value.
 	/// </summary>

@@ -1,14 +1,14 @@
 using System;
 using System.Linq;
 using System.Runtime.Serialization;
-using Elteno.Ixtevio.Data.Expressions;
-using Elteno.Ixtevio.Data.Expressions.Preprocessing;
-using Elteno.Ixtevio.Data.Expressions.SyntaxTree.Parsed;
-using Elteno.Ixtevio.Framework.Persistence;
-using Elteno.Ixtevio.Internal;
-using Elteno.Ixtevio.Internal.Utilities;
+using Elteno.Dxp.Data.Expressions;
+using Elteno.Dxp.Data.Expressions.Preprocessing;
+using Elteno.Dxp.Data.Expressions.SyntaxTree.Parsed;
+using Elteno.Dxp.Framework.Persistence;
+using Elteno.Dxp.Internal;
+using Elteno.Dxp.Internal.Utilities;
 
-namespace Elteno.Ixtevio.Data.OnDemand {
+namespace Elteno.Dxp.Data.OnDemand {
 	/// <summary>
 	/// Defines a methods which returns a range (lower and upper bounds) of a data on demand parameter value. Since
 	/// either a lower or upper bound can be null both bounds cannot be null at the same time.

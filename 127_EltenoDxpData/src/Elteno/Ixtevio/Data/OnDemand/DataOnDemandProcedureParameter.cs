@@ -1,9 +1,9 @@
 using System;
 using System.Runtime.Serialization;
-using Elteno.Ixtevio.Framework.Persistence;
-using Elteno.Ixtevio.Internal;
+using Elteno.Dxp.Framework.Persistence;
+using Elteno.Dxp.Internal;
 
-namespace Elteno.Ixtevio.Data.OnDemand {
+namespace Elteno.Dxp.Data.OnDemand {
 	/// <summary>
 	/// Defines a parameter of a stored procedure which allows data on demand.
 	/// </summary>

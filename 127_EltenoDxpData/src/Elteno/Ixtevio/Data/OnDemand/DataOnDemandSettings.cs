@@ -1,15 +1,15 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Elteno.Ixtevio.Data.DataProperties;
-using Elteno.Ixtevio.Data.Expressions;
-using Elteno.Ixtevio.Data.Expressions.Preprocessing;
-using Elteno.Ixtevio.Framework.DocumentModel;
-using Elteno.Ixtevio.Internal;
-using Elteno.Ixtevio.Internal.Utilities;
-using Elteno.Ixtevio.Internal.Utilities.Collections;
+using Elteno.Dxp.Data.DataProperties;
+using Elteno.Dxp.Data.Expressions;
+using Elteno.Dxp.Data.Expressions.Preprocessing;
+using Elteno.Dxp.Framework.DocumentModel;
+using Elteno.Dxp.Internal;
+using Elteno.Dxp.Internal.Utilities;
+using Elteno.Dxp.Internal.Utilities.Collections;
 
-namespace Elteno.Ixtevio.Data.OnDemand {
+namespace Elteno.Dxp.Data.OnDemand {
 	/// <summary>
 	/// Defines a set of parameter values that can be used when refreshing or moving a data on demand data table.
 	/// </summary>

@@ -1,16 +1,16 @@
 using System.Collections;
 using System.Collections.Generic;
-using Elteno.Ixtevio.Data.Collections;
-using Elteno.Ixtevio.Data.Cursors;
-using Elteno.Ixtevio.Data.Diagram;
-using Elteno.Ixtevio.Data.Cxx;
-using Elteno.Ixtevio.Framework.ImmutableCollections;
-using Elteno.Ixtevio.Internal.Utilities;
-using Elteno.Ixtevio.Internal.Utilities.Collections;
-using static Elteno.Ixtevio.Internal.Utilities.Robustness;
+using Elteno.Dxp.Data.Collections;
+using Elteno.Dxp.Data.Cursors;
+using Elteno.Dxp.Data.Diagram;
+using Elteno.Dxp.Data.Cxx;
+using Elteno.Dxp.Framework.ImmutableCollections;
+using Elteno.Dxp.Internal.Utilities;
+using Elteno.Dxp.Internal.Utilities.Collections;
+using static Elteno.Dxp.Internal.Utilities.Robustness;
 using System;
 
-namespace Elteno.Ixtevio.Data.Visuals {
+namespace Elteno.Dxp.Data.Visuals {
     /// <summary>
     /// Maps between leaf nodes (discrete values) and rows (indexes in the data table).
     /// </summary>

@@ -1,14 +1,14 @@
 using System;
-using Elteno.Ixtevio.Framework.ApplicationModel;
+using Elteno.Dxp.Framework.ApplicationModel;
 using System.IO;
-using Elteno.Ixtevio.Framework.Library;
+using Elteno.Dxp.Framework.Library;
 using System.Xml;
-using Elteno.Ixtevio.Framework.Persistence;
-using Elteno.Ixtevio.Internal.Utilities;
+using Elteno.Dxp.Framework.Persistence;
+using Elteno.Dxp.Internal.Utilities;
 using System.Runtime.Serialization;
-using Elteno.Ixtevio.Xml;
+using Elteno.Dxp.Xml;
 
-namespace Elteno.Ixtevio.Data.Access.Adapters
+namespace Elteno.Dxp.Data.Access.Adapters
 {
     /// <summary>
     /// Holds the description and the data source link to use for data source settings.

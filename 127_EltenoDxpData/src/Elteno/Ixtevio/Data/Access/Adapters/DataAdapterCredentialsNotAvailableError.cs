@@ -1,13 +1,13 @@
 using System.Collections.Generic;
-using Elteno.Ixtevio.Data.Access.Adapters;
+using Elteno.Dxp.Data.Access.Adapters;
 
-namespace Elteno.Ixtevio.Data.Access.Adapters
+namespace Elteno.Dxp.Data.Access.Adapters
 {
     internal sealed class DataAdapterCredentialsNotAvailableError : DataAdapterError
     {
         protected override string GetShortDisplayMessageCore()
         {
-            return Elteno.Ixtevio.Data.Properties.Resources.DataAdapterCredentialsNotAvailableError;
+            return Elteno.Dxp.Data.Properties.Resources.DataAdapterCredentialsNotAvailableError;
         }
 
         protected override void AddErrorDetailsCore(IList<LocalizedKeyValuePair> errorDetails)

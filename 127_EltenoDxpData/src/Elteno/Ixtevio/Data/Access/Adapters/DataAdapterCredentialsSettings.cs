@@ -8,11 +8,11 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.Xml;
 using log4net;
-using Elteno.Ixtevio.Internal.Utilities;
-using Elteno.Ixtevio.Xml;
-using Elteno.Ixtevio.Data.Access.Modeling;
+using Elteno.Dxp.Internal.Utilities;
+using Elteno.Dxp.Xml;
+using Elteno.Dxp.Data.Access.Modeling;
 
-namespace Elteno.Ixtevio.Data.Access.Adapters
+namespace Elteno.Dxp.Data.Access.Adapters
 {
     [ImmutableObject(true)]
     internal sealed class DataAdapterCredentialsSettings : IXmlSerializableObject

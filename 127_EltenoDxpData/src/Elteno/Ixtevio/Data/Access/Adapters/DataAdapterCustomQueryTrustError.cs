@@ -1,10 +1,10 @@
 using System.Collections.Generic;
-using Elteno.Ixtevio.Data.Access.Adapters;
-using Elteno.Ixtevio.Data.Properties;
-using Elteno.Ixtevio.Internal.Utilities;
-using Elteno.Ixtevio.Internal;
+using Elteno.Dxp.Data.Access.Adapters;
+using Elteno.Dxp.Data.Properties;
+using Elteno.Dxp.Internal.Utilities;
+using Elteno.Dxp.Internal;
 
-namespace Elteno.Ixtevio.Data.Access.Adapters
+namespace Elteno.Dxp.Data.Access.Adapters
 {
     [DoNotUseOutsideAssembly]
     internal class DataAdapterCustomQueryTrustError : DataAdapterError

@@ -1,10 +1,10 @@
 using System.Collections.Generic;
 using System.Linq;
-using Elteno.Ixtevio.Data.Access.Modeling;
-using Elteno.Ixtevio.Data.Properties;
-using Elteno.Ixtevio.Internal;
+using Elteno.Dxp.Data.Access.Modeling;
+using Elteno.Dxp.Data.Properties;
+using Elteno.Dxp.Internal;
 
-namespace Elteno.Ixtevio.Data.Access.Adapters
+namespace Elteno.Dxp.Data.Access.Adapters
 {
     [DoNotUseOutsideAssembly]
     internal class DataAdapterErrorContext : DataAdapterError

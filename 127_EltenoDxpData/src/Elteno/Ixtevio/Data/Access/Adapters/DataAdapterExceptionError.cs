@@ -1,11 +1,11 @@
 using System;
 using System.Collections.Generic;
-using Elteno.Ixtevio.Data.Access.Adapters;
-using Elteno.Ixtevio.Data.Properties;
+using Elteno.Dxp.Data.Access.Adapters;
+using Elteno.Dxp.Data.Properties;
 using log4net.Core;
-using Elteno.Ixtevio.Internal;
+using Elteno.Dxp.Internal;
 
-namespace Elteno.Ixtevio.Data.Access.Adapters
+namespace Elteno.Dxp.Data.Access.Adapters
 {
     [DoNotUseOutsideAssembly]
     internal class DataAdapterExceptionError : DataAdapterError

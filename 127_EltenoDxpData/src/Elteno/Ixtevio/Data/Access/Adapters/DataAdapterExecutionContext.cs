@@ -1,10 +1,10 @@
 using System;
-using Elteno.Ixtevio.Data.Cxx;
-using Elteno.Ixtevio.Framework.ApplicationModel;
-using Elteno.Ixtevio.Framework.Services;
-using Elteno.Ixtevio.Data.Computations;
+using Elteno.Dxp.Data.Cxx;
+using Elteno.Dxp.Framework.ApplicationModel;
+using Elteno.Dxp.Framework.Services;
+using Elteno.Dxp.Data.Computations;
 
-namespace Elteno.Ixtevio.Data.Access.Adapters
+namespace Elteno.Dxp.Data.Access.Adapters
 {
     internal class DataAdapterExecutionContext : IDataAdapterExecutionContext, IServiceProvider
     {

@@ -1,7 +1,7 @@
-using Elteno.Ixtevio.Data.Properties;
-using Elteno.Ixtevio.Framework.ApplicationModel;
+using Elteno.Dxp.Data.Properties;
+using Elteno.Dxp.Framework.ApplicationModel;
 
-namespace Elteno.Ixtevio.Data.Access.Adapters
+namespace Elteno.Dxp.Data.Access.Adapters
 {
     internal static class DataAdapterExtensions
     {

@@ -1,9 +1,9 @@
 using System.Collections.Generic;
-using Elteno.Ixtevio.Data.Access.Adapters;
-using Elteno.Ixtevio.Data.Properties;
-using Elteno.Ixtevio.Internal;
+using Elteno.Dxp.Data.Access.Adapters;
+using Elteno.Dxp.Data.Properties;
+using Elteno.Dxp.Internal;
 
-namespace Elteno.Ixtevio.Data.Access.Adapters
+namespace Elteno.Dxp.Data.Access.Adapters
 {
     [DoNotUseOutsideAssembly]
     internal sealed class DataAdapterFilterTranslationError : DataAdapterError

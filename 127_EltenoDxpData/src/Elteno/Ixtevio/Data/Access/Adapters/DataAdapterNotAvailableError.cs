@@ -1,9 +1,9 @@
-using Elteno.Ixtevio.Internal;
-using Elteno.Ixtevio.Internal.Utilities;
-using Elteno.Ixtevio.Data.Properties;
+using Elteno.Dxp.Internal;
+using Elteno.Dxp.Internal.Utilities;
+using Elteno.Dxp.Data.Properties;
 using System.Collections.Generic;
 
-namespace Elteno.Ixtevio.Data.Access.Adapters
+namespace Elteno.Dxp.Data.Access.Adapters
 {
     [DoNotUseOutsideAssembly]
     internal sealed class DataAdapterNotAvailableError : DataAdapterError

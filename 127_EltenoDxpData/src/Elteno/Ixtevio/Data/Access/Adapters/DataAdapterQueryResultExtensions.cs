@@ -1,7 +1,7 @@
-using Elteno.Ixtevio.Data.Access.QueryExecution;
-using Elteno.Ixtevio.Internal.Utilities;
+using Elteno.Dxp.Data.Access.QueryExecution;
+using Elteno.Dxp.Internal.Utilities;
 
-namespace Elteno.Ixtevio.Data.Access.Adapters
+namespace Elteno.Dxp.Data.Access.Adapters
 {
     internal static class DataAdapterQueryResultExtensions
     {

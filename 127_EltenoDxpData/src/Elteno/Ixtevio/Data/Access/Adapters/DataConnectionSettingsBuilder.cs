@@ -1,14 +1,14 @@
-using Elteno.Ixtevio.Framework.ApplicationModel;
-using Elteno.Ixtevio.Framework.Library;
-using Elteno.Ixtevio.Framework.Persistence;
-using Elteno.Ixtevio.Data.Access.Modeling;
-using Elteno.Ixtevio.Internal.Utilities;
+using Elteno.Dxp.Framework.ApplicationModel;
+using Elteno.Dxp.Framework.Library;
+using Elteno.Dxp.Framework.Persistence;
+using Elteno.Dxp.Data.Access.Modeling;
+using Elteno.Dxp.Internal.Utilities;
 using System.Diagnostics.CodeAnalysis;
-using Elteno.Ixtevio.Xml;
+using Elteno.Dxp.Xml;
 
 #pragma warning disable 1591
 
-namespace Elteno.Ixtevio.Data.Access.Adapters
+namespace Elteno.Dxp.Data.Access.Adapters
 {
     /// <summary>
     /// Holds what desciption and what connection link builder to be used when creating a data adapter.

@@ -1,8 +1,8 @@
 using System;
-using Elteno.Ixtevio.Framework.ImmutableCollections;
-using Elteno.Ixtevio.Internal;
+using Elteno.Dxp.Framework.ImmutableCollections;
+using Elteno.Dxp.Internal;
 
-namespace Elteno.Ixtevio.Data.Computations.CalculationMethods
+namespace Elteno.Dxp.Data.Computations.CalculationMethods
 {
     /// <summary>
     /// A method representing the "Log10" function.

@@ -1,8 +1,8 @@
 using System;
-using Elteno.Ixtevio.Framework.ImmutableCollections;
-using Elteno.Ixtevio.Internal;
+using Elteno.Dxp.Framework.ImmutableCollections;
+using Elteno.Dxp.Internal;
 
-namespace Elteno.Ixtevio.Data.Computations.CalculationMethods
+namespace Elteno.Dxp.Data.Computations.CalculationMethods
 {
     /// <summary>
     /// Implements "Log" with two Real column arguments; the second argument is the base.

@@ -1,9 +1,9 @@
 using System.Collections.Generic;
-using Elteno.Ixtevio.Framework.ImmutableCollections;
-using Elteno.Ixtevio.Internal;
-using Elteno.Ixtevio.Data.Computations.Internals;
+using Elteno.Dxp.Framework.ImmutableCollections;
+using Elteno.Dxp.Internal;
+using Elteno.Dxp.Data.Computations.Internals;
 
-namespace Elteno.Ixtevio.Data.Computations.CalculationMethods
+namespace Elteno.Dxp.Data.Computations.CalculationMethods
 {
     /// <summary>
     /// Shared base for the row-wise Max and Min methods. It accepts the input type's calculation
@@ -102,7 +102,7 @@ namespace Elteno.Ixtevio.Data.Computations.CalculationMethods
         /// Gets the full description of this mehtod.
         /// </summary>
         public string Description
-            { get { return Elteno.Ixtevio.Data.Properties.Resources.MaxAggregation_Description; } }
+            { get { return Elteno.Dxp.Data.Properties.Resources.MaxAggregation_Description; } }
 
         /// <summary>
         /// Gets the section in which this method should appear (for instance, in a tool-tip).
@@ -118,7 +118,7 @@ namespace Elteno.Ixtevio.Data.Computations.CalculationMethods
         /// Gets the name used in the user interface to present this method.
         /// </summary>
         public string DisplayName
-            { get { return Elteno.Ixtevio.Data.Properties.Resources.MaxAggregation_DisplayName; } }
+            { get { return Elteno.Dxp.Data.Properties.Resources.MaxAggregation_DisplayName; } }
  
         #endregion IDataMethod Members
 
@@ -167,7 +167,7 @@ namespace Elteno.Ixtevio.Data.Computations.CalculationMethods
         /// Gets the full description of this mehtod.
         /// </summary>
         public string Description
-            { get { return Elteno.Ixtevio.Data.Properties.Resources.MinAggregation_Description; } }
+            { get { return Elteno.Dxp.Data.Properties.Resources.MinAggregation_Description; } }
 
         /// <summary>
         /// Gets the section in which this method should appear (for instance, in a tool-tip).
@@ -183,7 +183,7 @@ namespace Elteno.Ixtevio.Data.Computations.CalculationMethods
         /// Gets the name used in the user interface to present this method.
         /// </summary>
         public string DisplayName
-            { get { return Elteno.Ixtevio.Data.Properties.Resources.MinAggregation_DisplayName; } }
+            { get { return Elteno.Dxp.Data.Properties.Resources.MinAggregation_DisplayName; } }
  
         #endregion IDataMethod Members
 

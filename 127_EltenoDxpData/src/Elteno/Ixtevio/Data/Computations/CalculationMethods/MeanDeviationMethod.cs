@@ -1,9 +1,9 @@
 using System;
-using Elteno.Ixtevio.Framework.ImmutableCollections;
-using Elteno.Ixtevio.Internal;
-using Elteno.Ixtevio.Data.Computations.Internals;
+using Elteno.Dxp.Framework.ImmutableCollections;
+using Elteno.Dxp.Internal;
+using Elteno.Dxp.Data.Computations.Internals;
 
-namespace Elteno.Ixtevio.Data.Computations.CalculationMethods
+namespace Elteno.Dxp.Data.Computations.CalculationMethods
 {
     /// <summary>
     /// A method implementing the mean deviation aggregation method.
@@ -81,7 +81,7 @@ namespace Elteno.Ixtevio.Data.Computations.CalculationMethods
         /// Gets the full description of this method.
         /// </summary>
         public override string Description
-            { get { return Elteno.Ixtevio.Data.Properties.Resources.MeanDeviationAggregation_Description; } }
+            { get { return Elteno.Dxp.Data.Properties.Resources.MeanDeviationAggregation_Description; } }
 
         #endregion INamedObject Members
 
@@ -101,7 +101,7 @@ namespace Elteno.Ixtevio.Data.Computations.CalculationMethods
         /// Gets the name used in the user interface to present this method.
         /// </summary>
         public override string DisplayName
-            { get { return Elteno.Ixtevio.Data.Properties.Resources.MeanDeviationAggregation_DisplayName; } }
+            { get { return Elteno.Dxp.Data.Properties.Resources.MeanDeviationAggregation_DisplayName; } }
 
         #endregion IDataMethod Members
 

@@ -1,10 +1,10 @@
 using System;
-using Elteno.Ixtevio.Framework.ImmutableCollections;
-using Elteno.Ixtevio.Internal;
-using Elteno.Ixtevio.Internal.Utilities;
-using Elteno.Ixtevio.Internal.Utilities.Collections;
+using Elteno.Dxp.Framework.ImmutableCollections;
+using Elteno.Dxp.Internal;
+using Elteno.Dxp.Internal.Utilities;
+using Elteno.Dxp.Internal.Utilities.Collections;
 
-namespace Elteno.Ixtevio.Data.Computations.CalculationMethods
+namespace Elteno.Dxp.Data.Computations.CalculationMethods
 {
     /// <summary>
     /// A method implementing the median absolute deviation method.
@@ -28,7 +28,7 @@ namespace Elteno.Ixtevio.Data.Computations.CalculationMethods
         /// Gets the full description of this method.
         /// </summary>
         public override string Description
-        { get { return Elteno.Ixtevio.Data.Properties.Resources.MedianAbsoluteDeviationAggregation_Description; } }
+        { get { return Elteno.Dxp.Data.Properties.Resources.MedianAbsoluteDeviationAggregation_Description; } }
 
         #endregion INamedObject Members
 
@@ -48,7 +48,7 @@ namespace Elteno.Ixtevio.Data.Computations.CalculationMethods
         /// Gets the name used in the user interface to present this method.
         /// </summary>
         public override string DisplayName
-        { get { return Elteno.Ixtevio.Data.Properties.Resources.MedianAbsoluteDeviationAggregation_DisplayName; } }
+        { get { return Elteno.Dxp.Data.Properties.Resources.MedianAbsoluteDeviationAggregation_DisplayName; } }
 
         #endregion IDataMethod Members
 

@@ -1,11 +1,11 @@
 using System;
 using System.Collections.Generic;
-using Elteno.Ixtevio.Framework.ImmutableCollections;
-using Elteno.Ixtevio.Internal;
-using Elteno.Ixtevio.Internal.Utilities;
-using Elteno.Ixtevio.Data.Computations.Internals;
+using Elteno.Dxp.Framework.ImmutableCollections;
+using Elteno.Dxp.Internal;
+using Elteno.Dxp.Internal.Utilities;
+using Elteno.Dxp.Data.Computations.Internals;
 
-namespace Elteno.Ixtevio.Data.Computations.CalculationMethods
+namespace Elteno.Dxp.Data.Computations.CalculationMethods
 {
     /// <summary>
     /// A method implementing the minus operator for decimals.

@@ -2,9 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using Elteno.Ixtevio.Json;
+using Elteno.Dxp.Json;
 
-namespace Elteno.Ixtevio.Data.Access.Query
+namespace Elteno.Dxp.Data.Access.Query
 {
 	/// <summary>
 	/// Deserializes the SQL query parts from a JSON structure.

@@ -1,13 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Elteno.Ixtevio.Data.Access.Query;
-using Elteno.Ixtevio.Data.Access.Query.Transformations;
-using Elteno.Ixtevio.Data.Access.Query.Visitors;
-using Elteno.Ixtevio.Internal;
-using Resources = Elteno.Ixtevio.Data.Access.Resources;
+using Elteno.Dxp.Data.Access.Query;
+using Elteno.Dxp.Data.Access.Query.Transformations;
+using Elteno.Dxp.Data.Access.Query.Visitors;
+using Elteno.Dxp.Internal;
+using Resources = Elteno.Dxp.Data.Access.Resources;
 
-namespace Elteno.Ixtevio.Data.Access.Adapters.DraraNorLdm
+namespace Elteno.Dxp.Data.Access.Adapters.DraraNorLdm
 {
 	[DoNotUseOutsideAssembly]
 	internal sealed class DraraNorLdmWhenClauseExtractor : CopyVisitor

@@ -3,11 +3,11 @@ using System.Collections.Generic;
 using System.Data.Common;
 using System.Globalization;
 using System.Threading;
-using Elteno.Ixtevio.Data.Access.Query;
-using Elteno.Ixtevio.Internal;
-using Elteno.Ixtevio.Internal.Utilities;
+using Elteno.Dxp.Data.Access.Query;
+using Elteno.Dxp.Internal;
+using Elteno.Dxp.Internal.Utilities;
 
-namespace Elteno.Ixtevio.Data.Access.Adapters.Hierarchy
+namespace Elteno.Dxp.Data.Access.Adapters.Hierarchy
 {
 	/// <summary>
 	/// Base class to be used in addition to <see cref="CubeDataAdapter"/>. It is used to build the hierarchy tree

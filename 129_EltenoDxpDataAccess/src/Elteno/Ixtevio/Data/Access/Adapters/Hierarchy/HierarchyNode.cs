@@ -2,9 +2,9 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Text;
-using Elteno.Ixtevio.Internal;
+using Elteno.Dxp.Internal;
 
-namespace Elteno.Ixtevio.Data.Access.Adapters.Hierarchy
+namespace Elteno.Dxp.Data.Access.Adapters.Hierarchy
 {
 	/// <summary>
 	/// Immutable representation of a tree node.

@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 using System.ComponentModel;
-using Elteno.Ixtevio.Internal;
+using Elteno.Dxp.Internal;
 
-namespace Elteno.Ixtevio.Data.Access.Adapters.Hierarchy
+namespace Elteno.Dxp.Data.Access.Adapters.Hierarchy
 {
 	/// <summary>
 	/// Information regarding the cost and/or limitations that will occur when importing the query.

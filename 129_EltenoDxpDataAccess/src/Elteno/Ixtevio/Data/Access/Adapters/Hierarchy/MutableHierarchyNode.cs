@@ -1,10 +1,10 @@
 using System;
 using System.Collections.ObjectModel;
 using System.Text;
-using Elteno.Ixtevio.Internal;
-using Elteno.Ixtevio.Internal.Utilities;
+using Elteno.Dxp.Internal;
+using Elteno.Dxp.Internal.Utilities;
 
-namespace Elteno.Ixtevio.Data.Access.Adapters.Hierarchy
+namespace Elteno.Dxp.Data.Access.Adapters.Hierarchy
 {
 	/// <summary>
 	/// Mutable node for building a tree.

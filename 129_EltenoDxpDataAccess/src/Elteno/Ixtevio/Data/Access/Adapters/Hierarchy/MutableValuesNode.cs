@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Elteno.Ixtevio.Internal;
+using Elteno.Dxp.Internal;
 
-namespace Elteno.Ixtevio.Data.Access.Adapters.Hierarchy
+namespace Elteno.Dxp.Data.Access.Adapters.Hierarchy
 {
 	/// <summary>
 	/// Mutable node for building a tree.

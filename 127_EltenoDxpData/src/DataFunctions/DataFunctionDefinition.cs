@@ -1,0 +1,534 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Runtime.Serialization;
+using System.Xml;
+using System.Xml.Serialization;
+using System.Xml.XPath;
+using Elteno.Dxp.Data.Collections;
+using Elteno.Dxp.Framework.DocumentModel;
+using Elteno.Dxp.Framework.ImmutableCollections;
+using Elteno.Dxp.Framework.Library;
+using Elteno.Dxp.Framework.Persistence;
+using Elteno.Dxp.Framework.Preferences;
+using Elteno.Dxp.Framework.ScriptTrust;
+using Elteno.Dxp.Internal;
+using Elteno.Dxp.Internal.Utilities;
+
+namespace Elteno.Dxp.Data.DataFunctions
+{
+    /// <summary>
+    /// Defines a data function: its name, the service type that executes it, its input and output
+    /// parameters and the settings of that service type (for a script function, the script).
+    /// <para>This object is immutable; use a <see cref="DataFunctionDefinitionBuilder"/> to create one.</para>
+    /// </summary>
+    [Serializable]
+    [ApiVersion("3.1.0")]
+    [PersistenceVersion(3, 0)]
+    public sealed class DataFunctionDefinition : ISerializable, IApprovedScriptTrustIdentity
+    {
+        private readonly string functionName;
+        private readonly TypeIdentifier serviceType;
+        private readonly ImmutableList<InputParameter> inputParameters;
+        private readonly ImmutableList<OutputParameter> outputParameters;
+        private readonly string description;
+        private readonly string displayName;
+        private readonly ImmutableDictionary<string, string> settings;
+        private readonly bool allowCaching;
+        private readonly Guid libraryIdentifier;
+        private readonly ScriptTrustApproval trustApproval;
+        private readonly DataFunctionCategory category;
+        private readonly string customIconName;
+        private readonly byte[] customIcon;
+        private readonly bool createdProgrammatically;
+
+        /// <summary>
+        /// Creates a definition; called by <see cref="DataFunctionDefinitionBuilder.Build"/>.
+        /// </summary>
+        internal DataFunctionDefinition(
+            string functionName,
+            TypeIdentifier serviceType,
+            IEnumerable<InputParameter> inputParameters,
+            IEnumerable<OutputParameter> outputParameters,
+            string description,
+            string displayName,
+            IDictionary<string, string> settings,
+            bool allowCaching,
+            Guid libraryIdentifier,
+            ScriptTrustApproval trustApproval,
+            DataFunctionCategory category,
+            string customIconName,
+            byte[] customIcon,
+            bool createdProgrammatically)
+        {
+            this.functionName = functionName;
+            this.serviceType = serviceType;
+            this.inputParameters = new ImmutableList<InputParameter>(inputParameters);
+            this.outputParameters = new ImmutableList<OutputParameter>(outputParameters);
+            this.description = description ?? string.Empty;
+            this.displayName = displayName;
+            this.settings = new ImmutableDictionary<string, string>(settings, StringComparer.InvariantCultureIgnoreCase);
+            this.allowCaching = allowCaching;
+            this.libraryIdentifier = libraryIdentifier;
+            this.trustApproval = trustApproval ?? CreateScriptTrustApprovalFromSettings(settings);
+            this.category = category ?? DataFunctionCategory.Default;
+            this.customIconName = customIconName;
+            this.customIcon = customIcon;
+            this.createdProgrammatically = createdProgrammatically;
+        }
+
+        /// <summary>Gets the function name.</summary>
+        public string FunctionName { [ApiVersion("3.1.0")] get { return this.functionName; } }
+
+        /// <summary>Gets the type of service that executes the function.</summary>
+        public TypeIdentifier ServiceType { [ApiVersion("3.1.0")] get { return this.serviceType; } }
+
+        /// <summary>Gets the input parameters.</summary>
+        public ImmutableList<InputParameter> InputParameters { [ApiVersion("3.1.0")] get { return this.inputParameters; } }
+
+        /// <summary>Gets the output parameters.</summary>
+        public ImmutableList<OutputParameter> OutputParameters { [ApiVersion("3.1.0")] get { return this.outputParameters; } }
+
+        /// <summary>Gets the description.</summary>
+        public string Description { [ApiVersion("3.1.0")] get { return this.description; } }
+
+        /// <summary>Gets the display name.</summary>
+        public string DisplayName { [ApiVersion("3.1.0")] get { return this.displayName; } }
+
+        /// <summary>Gets the settings of the service type; keys ignore case.</summary>
+        public ImmutableDictionary<string, string> Settings { [ApiVersion("3.1.0")] get { return this.settings; } }
+
+        /// <summary>Gets a value indicating whether results of the function may be cached.</summary>
+        public bool AllowCaching { [ApiVersion("3.1.0")] get { return this.allowCaching; } }
+
+        /// <summary>Gets the library identifier; <see cref="Guid.Empty"/> when not from the library.</summary>
+        public Guid LibraryIdentifier { [ApiVersion("3.2.0")] get { return this.libraryIdentifier; } }
+
+        /// <summary>Gets a value indicating whether the function was loaded from or saved to the library.</summary>
+        public bool HasLibraryIdentifier { [ApiVersion("3.2.0")] get { return this.libraryIdentifier != Guid.Empty; } }
+
+        /// <summary>Gets the category.</summary>
+        public DataFunctionCategory Category { [ApiVersion("12.1.0")] get { return this.category; } }
+
+        /// <summary>Gets the file name of the custom icon, or null.</summary>
+        internal string CustomIconName => this.customIconName;
+
+        /// <summary>Gets the custom icon SVG image data, or null.</summary>
+        internal byte[] CustomIcon => this.customIcon;
+
+        /// <summary>Gets the trust approval of the script.</summary>
+        internal ScriptTrustApproval TrustApproval => this.trustApproval;
+
+        /// <summary>Gets a value indicating whether the function is a DALDATRO script.</summary>
+        internal bool IsDaldatroScript => this.serviceType == DataFunctionExecutorTypeIdentifiers.DALDATROScriptExecutor;
+
+        /// <summary>
+        /// Gets the script of the function, if its settings hold one.
+        /// </summary>
+        internal bool TryGetScript(out string script)
+        {
+            return this.settings.TryGetValue(DataFunctionConstants.ScriptKey, out script);
+        }
+
+        /// <summary>
+        /// Creates an unapproved trust approval whose hash is computed from the script in the
+        /// settings (an empty script when there is none).
+        /// </summary>
+        internal static ScriptTrustApproval CreateScriptTrustApprovalFromSettings(IDictionary<string, string> settings)
+        {
+            string script = null;
+            if (settings != null)
+            {
+                settings.TryGetValue(DataFunctionConstants.ScriptKey, out script);
+            }
+
+            return ScriptTrustApproval.CreateUntrustedFromHashInput(script ?? string.Empty);
+        }
+
+        /// <summary>
+        /// Creates a copy of this definition carrying an approval by the current user.
+        /// </summary>
+        internal DataFunctionDefinition CreateWithAdditionalApprovalForCurrentUser()
+        {
+            return this.WithTrustApproval(this.trustApproval.WithAdditionalApproval());
+        }
+
+        /// <summary>
+        /// Creates a copy of this definition without the current user's approval.
+        /// </summary>
+        internal DataFunctionDefinition CreateWithRevokedApprovalForCurrentUser()
+        {
+            return this.WithTrustApproval(this.trustApproval.WithRevokedApproval());
+        }
+
+        private DataFunctionDefinition WithTrustApproval(ScriptTrustApproval approval)
+        {
+            return new DataFunctionDefinition(
+                this.functionName, this.serviceType, this.inputParameters, this.outputParameters, this.description,
+                this.displayName, this.settings, this.allowCaching, this.libraryIdentifier, approval, this.category,
+                this.customIconName, this.customIcon, this.createdProgrammatically);
+        }
+
+        /// <summary>
+        /// Adds the parts of the definition that decide the function's result to the hash.
+        /// </summary>
+        internal void AddToHashValueBuilder(HashValueBuilder hashValueBuilder)
+        {
+            hashValueBuilder.Add(this.functionName);
+            hashValueBuilder.Add(this.serviceType.Name);
+            foreach (KeyValuePair<string, string> pair in this.settings)
+            {
+                hashValueBuilder.Add(pair.Key ?? string.Empty);
+                hashValueBuilder.Add(pair.Value ?? string.Empty);
+            }
+
+            foreach (InputParameter inputParameter in this.inputParameters)
+            {
+                inputParameter.AddToHashValueBuilder(hashValueBuilder);
+            }
+
+            foreach (OutputParameter outputParameter in this.outputParameters)
+            {
+                outputParameter.AddToHashValueBuilder(hashValueBuilder);
+            }
+        }
+
+        #region Loading
+
+        /// <summary>
+        /// Loads a data function definition from the library.
+        /// </summary>
+        /// <param name="libraryItem">The library item of the data function.</param>
+        /// <param name="libraryManager">The library manager to read it with.</param>
+        [ApiVersion("3.2.0")]
+        internal static DataFunctionDefinition Load(LibraryItem libraryItem, InternalLibraryManager libraryManager)
+        {
+            Robustness.ValidateArgumentNotNull("libraryItem", libraryItem);
+            Robustness.ValidateArgumentNotNull("libraryManager", libraryManager);
+            return Load(libraryManager.GetEntry(libraryItem.Id, LibraryEntry.Fields.Default), libraryManager, null);
+        }
+
+        /// <summary>
+        /// Loads a data function definition from a library entry; its content is the XML that
+        /// <see cref="Save(XmlDocument)"/> writes.
+        /// </summary>
+        internal static DataFunctionDefinition Load(LibraryEntry libraryEntry, InternalLibraryManager libraryManager, ScriptTrustService scriptTrustService)
+        {
+            Robustness.ValidateArgumentNotNull("libraryEntry", libraryEntry);
+            Robustness.ValidateArgumentNotNull("libraryManager", libraryManager);
+            string content = libraryManager.LoadContent(libraryEntry);
+            LibraryEntryRedirector redirector = LibraryEntryRedirector.CreateForLibraryEntry(libraryManager, libraryEntry.Id);
+            XmlDocument document = new XmlDocument();
+            try
+            {
+                document.LoadXml(content);
+            }
+            catch (XmlException ex)
+            {
+                throw new LibraryException("The library item is not a valid data function definition.", ex);
+            }
+
+            return FromXml(document, redirector, libraryEntry.Id);
+        }
+
+        /// <summary>
+        /// Reads a definition from the XML that <see cref="Save(XmlDocument)"/> writes.
+        /// </summary>
+        internal static DataFunctionDefinition FromXml(XmlDocument document, LibraryEntryRedirector redirector, Guid libraryIdentifier)
+        {
+            XPathNavigator root = document.CreateNavigator().SelectSingleNode("DataFunctionDefinition");
+            if (root == null)
+            {
+                throw new LibraryException("The library item is not a valid data function definition.");
+            }
+
+            string functionName = ReadString(root, "FunctionName");
+            string serviceTypeName = ReadString(root, "ServiceType");
+            DataFunctionDefinitionBuilder builder = new DataFunctionDefinitionBuilder(functionName, ToServiceType(serviceTypeName));
+            builder.DisplayName = ReadString(root, "DisplayName") ?? functionName;
+            builder.Description = ReadString(root, "Description") ?? string.Empty;
+            builder.AllowCaching = !"false".Equals(ReadString(root, "AllowCaching"), StringComparison.OrdinalIgnoreCase);
+            string categoryName = ReadString(root, "Category");
+            if (!string.IsNullOrEmpty(categoryName) && categoryName != DataFunctionCategory.Custom.Name)
+            {
+                builder.Category = DataFunctionCategory.FromName(categoryName);
+            }
+
+            string iconName = ReadString(root, "CustomIconName");
+            string iconData = ReadString(root, "CustomIconData");
+            if (!string.IsNullOrEmpty(iconName) && !string.IsNullOrEmpty(iconData))
+            {
+                builder.SetCustomIcon(iconName, Convert.FromBase64String(iconData));
+            }
+
+            foreach (XPathNavigator settingNode in root.Select("Settings/*"))
+            {
+                builder.Settings[settingNode.Name] = redirector.RedirectIdentifiersInText(settingNode.Value);
+            }
+
+            foreach (XPathNavigator inputNode in root.Select("InputParameters/InputParameter"))
+            {
+                builder.InputParameters.Add(new InputParameter(inputNode, redirector));
+            }
+
+            foreach (XPathNavigator outputNode in root.Select("OutputParameters/OutputParameter"))
+            {
+                builder.OutputParameters.Add(new OutputParameter(outputNode));
+            }
+
+            builder.LibraryIdentifier = libraryIdentifier;
+            builder.CreatedProgrammatically = false;
+            return builder.Build();
+        }
+
+        /// <summary>
+        /// Writes the definition as the XML that <see cref="FromXml"/> reads.
+        /// </summary>
+        internal XmlDocument Save(XmlDocument xmlDocument)
+        {
+            XmlElement root = xmlDocument.CreateElement("DataFunctionDefinition");
+            xmlDocument.AppendChild(root);
+            AddField(xmlDocument, root, "FunctionName", this.functionName);
+            AddField(xmlDocument, root, "ServiceType", this.serviceType.Name);
+            AddField(xmlDocument, root, "DisplayName", this.displayName);
+            AddField(xmlDocument, root, "Description", this.description);
+            AddField(xmlDocument, root, "AllowCaching", this.allowCaching ? "true" : "false");
+            AddField(xmlDocument, root, "Category", this.category.Name);
+            if (this.customIcon != null)
+            {
+                AddField(xmlDocument, root, "CustomIconName", this.customIconName);
+                AddField(xmlDocument, root, "CustomIconData", Convert.ToBase64String(this.customIcon));
+            }
+
+            XmlElement settingsElement = xmlDocument.CreateElement("Settings");
+            foreach (KeyValuePair<string, string> pair in this.settings)
+            {
+                AddField(xmlDocument, settingsElement, pair.Key, pair.Value);
+            }
+
+            root.AppendChild(settingsElement);
+            XmlElement inputs = xmlDocument.CreateElement("InputParameters");
+            foreach (InputParameter inputParameter in this.inputParameters)
+            {
+                XmlElement element = xmlDocument.CreateElement("InputParameter");
+                inputParameter.Save(xmlDocument, element);
+                inputs.AppendChild(element);
+            }
+
+            root.AppendChild(inputs);
+            XmlElement outputs = xmlDocument.CreateElement("OutputParameters");
+            foreach (OutputParameter outputParameter in this.outputParameters)
+            {
+                XmlElement element = xmlDocument.CreateElement("OutputParameter");
+                outputParameter.Save(xmlDocument, element);
+                outputs.AppendChild(element);
+            }
+
+            root.AppendChild(outputs);
+            return xmlDocument;
+        }
+
+        /// <summary>
+        /// Loads a definition from a script function definition file (.sfd).
+        /// </summary>
+        /// <param name="stream">The file's content.</param>
+        [ApiVersion("5.0.0")]
+        public static DataFunctionDefinition LoadScriptFile(Stream stream)
+        {
+            Robustness.ValidateArgumentNotNull("stream", stream);
+            ScriptFunctionDefinition file = (ScriptFunctionDefinition)new XmlSerializer(typeof(ScriptFunctionDefinition)).Deserialize(stream);
+            DataFunctionDefinitionBuilder builder = new DataFunctionDefinitionBuilder(file.Name ?? string.Empty, ToServiceType(file.Language));
+            builder.DisplayName = file.Name ?? string.Empty;
+            builder.Description = file.Description ?? string.Empty;
+            builder.AllowCaching = file.AllowCaching;
+            builder.Settings[DataFunctionConstants.ScriptKey] = file.Script ?? string.Empty;
+            if (!string.IsNullOrEmpty(file.Category) && file.Category != DataFunctionCategory.Custom.Name)
+            {
+                builder.Category = DataFunctionCategory.FromName(file.Category);
+            }
+
+            if (!string.IsNullOrEmpty(file.CustomIconName) && !string.IsNullOrEmpty(file.CustomIconData))
+            {
+                builder.SetCustomIcon(file.CustomIconName, Convert.FromBase64String(file.CustomIconData));
+            }
+
+            foreach (ScriptFunctionDefinitionInput input in file.Input ?? new ScriptFunctionDefinitionInput[0])
+            {
+                IEnumerable<DataType> allowed = (input.AllowedDataType ?? new ScriptFunctionDefinitionInputAllowedDataType[0]).Select(ToDataType);
+                builder.InputParameters.Add(new InputParameter(input.Name, input.DisplayName ?? input.Name, ToParameterType(input.Type.ToString()), input.Description ?? string.Empty, input.IsOptional, new Dictionary<string, string>(), allowed));
+            }
+
+            foreach (ScriptFunctionDefinitionOutput output in file.Output ?? new ScriptFunctionDefinitionOutput[0])
+            {
+                builder.OutputParameters.Add(new OutputParameter(output.Name, output.DisplayName ?? output.Name, ToParameterType(output.Type.ToString()), output.Description ?? string.Empty, new Dictionary<string, string>()));
+            }
+
+            builder.CreatedProgrammatically = false;
+            builder.TrustApproval = string.IsNullOrEmpty(file.ApprovalStamp)
+                ? CreateScriptTrustApprovalFromSettings(builder.Settings)
+                : ScriptTrustApproval.CreateApprovedFromHashInput(file.Script ?? string.Empty, file.ApprovalStamp, file.AdditionalApprovalStamps ?? string.Empty);
+            return builder.Build();
+        }
+
+        private static TypeIdentifier ToServiceType(ScriptFunctionDefinitionLanguage language)
+        {
+            switch (language)
+            {
+                case ScriptFunctionDefinitionLanguage.SPlus:
+                    return DataFunctionExecutorTypeIdentifiers.SPlusScriptExecutor;
+                case ScriptFunctionDefinitionLanguage.DALDATRO:
+                    return DataFunctionExecutorTypeIdentifiers.DALDATROScriptExecutor;
+                case ScriptFunctionDefinitionLanguage.MATLAB:
+                    return DataFunctionExecutorTypeIdentifiers.MatlabScriptExecutor;
+                case ScriptFunctionDefinitionLanguage.SAS:
+                    return DataFunctionExecutorTypeIdentifiers.SasScriptExecutor;
+                case ScriptFunctionDefinitionLanguage.R:
+                    return DataFunctionExecutorTypeIdentifiers.RScriptExecutor;
+                case ScriptFunctionDefinitionLanguage.Python:
+                    return DataFunctionExecutorTypeIdentifiers.PythonScriptExecutor;
+                default:
+                    throw ExceptionHelper.InvalidOperation("Invalid script language {0}.", language);
+            }
+        }
+
+        private static TypeIdentifier ToServiceType(string name)
+        {
+            TypeIdentifier[] known =
+            {
+                DataFunctionExecutorTypeIdentifiers.SPlusExecutor, DataFunctionExecutorTypeIdentifiers.SPlusScriptExecutor,
+                DataFunctionExecutorTypeIdentifiers.RExecutor, DataFunctionExecutorTypeIdentifiers.RScriptExecutor,
+                DataFunctionExecutorTypeIdentifiers.SasScriptExecutor, DataFunctionExecutorTypeIdentifiers.MatlabScriptExecutor,
+                DataFunctionExecutorTypeIdentifiers.DALDATROScriptExecutor, DataFunctionExecutorTypeIdentifiers.PythonScriptExecutor,
+            };
+            return known.FirstOrDefault(t => t.Name == name) ?? new TypeIdentifier(name ?? string.Empty, name ?? string.Empty, string.Empty);
+        }
+
+        private static ParameterType ToParameterType(string type)
+        {
+            return (ParameterType)Enum.Parse(typeof(ParameterType), type);
+        }
+
+        private static DataType ToDataType(ScriptFunctionDefinitionInputAllowedDataType type)
+        {
+            switch (type)
+            {
+                case ScriptFunctionDefinitionInputAllowedDataType.String: return DataType.String;
+                case ScriptFunctionDefinitionInputAllowedDataType.Bool: return DataType.Boolean;
+                case ScriptFunctionDefinitionInputAllowedDataType.Integer: return DataType.Integer;
+                case ScriptFunctionDefinitionInputAllowedDataType.Decimal: return DataType.Currency;
+                case ScriptFunctionDefinitionInputAllowedDataType.Date: return DataType.Date;
+                case ScriptFunctionDefinitionInputAllowedDataType.Time: return DataType.Time;
+                case ScriptFunctionDefinitionInputAllowedDataType.DateTime: return DataType.DateTime;
+                case ScriptFunctionDefinitionInputAllowedDataType.TimeSpan: return DataType.TimeSpan;
+                case ScriptFunctionDefinitionInputAllowedDataType.Long: return DataType.LongInteger;
+                case ScriptFunctionDefinitionInputAllowedDataType.Float: return DataType.SingleReal;
+                case ScriptFunctionDefinitionInputAllowedDataType.Double: return DataType.Real;
+                case ScriptFunctionDefinitionInputAllowedDataType.Binary: return DataType.Binary;
+                default: throw ExceptionHelper.InvalidOperation("Invalid data type {0}.", type);
+            }
+        }
+
+        private static string ReadString(XPathNavigator root, string name)
+        {
+            XPathNavigator node = root.SelectSingleNode(name);
+            return node == null ? null : node.Value;
+        }
+
+        private static void AddField(XmlDocument xmlDocument, XmlNode rootNode, string nodeName, string value)
+        {
+            XmlElement element = xmlDocument.CreateElement(nodeName);
+            element.InnerText = value ?? string.Empty;
+            rootNode.AppendChild(element);
+        }
+
+        #endregion
+
+        /// <inheritdoc />
+        public override string ToString()
+        {
+            return Localization.FormatInvariant("{0} ({1})", this.functionName, this.serviceType.Name);
+        }
+
+        #region Script trust
+
+        string IScriptTrustIdentity.Hash => this.trustApproval.Hash;
+
+        bool IScriptTrustIdentity.IsPythonScript => this.serviceType == DataFunctionExecutorTypeIdentifiers.PythonScriptExecutor;
+
+        bool IScriptTrustIdentity.IsRScript => this.serviceType == DataFunctionExecutorTypeIdentifiers.RScriptExecutor;
+
+        bool IScriptTrustIdentity.IsDaldatroScript => this.IsDaldatroScript;
+
+        bool IScriptTrustIdentity.IsBuiltInDataFunction => false;
+
+        string IScriptTrustIdentity.LanguageName => this.serviceType.DisplayName;
+
+        string IScriptTrustIdentity.Name => this.displayName;
+
+        ScriptTrustService.ScriptType IScriptTrustIdentity.ScriptType => ScriptTrustService.ScriptType.OldScripts;
+
+        string IApprovedScriptTrustIdentity.ApprovalStamp => this.trustApproval.ApprovalStamp;
+
+        IEnumerable<string> IApprovedScriptTrustIdentity.AdditionalApprovalStamps => this.trustApproval.AdditionalApprovalStamps;
+
+        bool IApprovedScriptTrustIdentity.CreatedProgrammatically => this.createdProgrammatically;
+
+        bool IApprovedScriptTrustIdentity.IgnoreTrustCheck(IImmutablePreferences preferences) => false;
+
+        #endregion
+
+        #region Serialization
+
+        private DataFunctionDefinition(SerializationInfo info, StreamingContext context)
+        {
+            this.functionName = info.GetString("FunctionName");
+            this.serviceType = info.GetValue<TypeIdentifier>("ServiceType");
+            this.inputParameters = new ImmutableList<InputParameter>(info.GetValue<InputParameter[]>("InputParameters"));
+            this.outputParameters = new ImmutableList<OutputParameter>(info.GetValue<OutputParameter[]>("OutputParameters"));
+            this.description = info.GetString("Description");
+            this.displayName = info.GetString("DisplayName");
+            Dictionary<string, string> loadedSettings = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
+            LibraryEntryRedirector redirector = LibraryEntryRedirector.GetRedirector(context);
+            foreach (KeyValuePair<string, string> pair in info.GetValue<KeyValuePair<string, string>[]>("Settings"))
+            {
+                loadedSettings[pair.Key] = redirector == null ? pair.Value : redirector.RedirectIdentifiersInText(pair.Value);
+            }
+
+            this.settings = new ImmutableDictionary<string, string>(loadedSettings, StringComparer.InvariantCultureIgnoreCase);
+            this.allowCaching = info.GetBoolean("AllowCaching");
+            this.libraryIdentifier = info.GetValue<Guid>("LibraryIdentifier");
+            string script;
+            loadedSettings.TryGetValue(DataFunctionConstants.ScriptKey, out script);
+            this.trustApproval = new ScriptTrustApproval(
+                HashComputer.Compute(script ?? string.Empty),
+                info.GetString("ApprovalStamp"),
+                info.GetValue<ImmutableList<string>>("AdditionalApprovalStamps"));
+            this.category = DataFunctionCategory.FromName(info.GetString("Category"));
+            this.customIconName = info.GetString("CustomIconName");
+            this.customIcon = info.GetValue<byte[]>("CustomIcon");
+            this.createdProgrammatically = false;
+        }
+
+        /// <inheritdoc />
+        void ISerializable.GetObjectData(SerializationInfo info, StreamingContext context)
+        {
+            info.AddValue("FunctionName", this.functionName);
+            info.AddValue("ServiceType", this.serviceType);
+            info.AddValue("InputParameters", this.inputParameters.ToArray());
+            info.AddValue("OutputParameters", this.outputParameters.ToArray());
+            info.AddValue("Description", this.description);
+            info.AddValue("DisplayName", this.displayName);
+            info.AddValue("Settings", this.settings.ToArray());
+            info.AddValue("AllowCaching", this.allowCaching);
+            info.AddValue("LibraryIdentifier", this.libraryIdentifier);
+            info.AddValue("ApprovalStamp", this.trustApproval.ApprovalStamp);
+            info.AddValue("AdditionalApprovalStamps", this.trustApproval.AdditionalApprovalStamps);
+            info.AddValue("Category", this.category.Name);
+            info.AddValue("CustomIconName", this.customIconName);
+            info.AddValue("CustomIcon", this.customIcon);
+        }
+
+        #endregion
+    }
+}
