@@ -23,7 +23,7 @@ namespace Elteno.Dxp.Internal
 		/// <summary>
 		/// Gets or sets the release status of the member in the scripting API.
 		/// </summary>
-		internal Elteno.Dxp.Framework.Automation.ScriptApiStatus Status { get; set; }
+		public Elteno.Dxp.Framework.Automation.ScriptApiStatus Status { get; set; }
 
 		internal ApiVersionAttribute(string version)
 		{

@@ -1,11 +1,10 @@
-using System;
 using System.Collections.Generic;
 
 namespace Elteno.Dxp.Internal.Utilities
 {
 	/// <summary>
 	/// Orders items by their position in a given list: an item earlier in the list compares as
-	/// smaller. An item that is not in the list is an error.
+	/// smaller. Items that are not in the list come after all listed ones, in their default order.
 	/// </summary>
 	internal sealed class OrderedListComparer<T> : IComparer<T>
 	{
@@ -21,15 +20,22 @@ namespace Elteno.Dxp.Internal.Utilities
 
 		public int Compare(T x, T y)
 		{
-			return GetPosition(x).CompareTo(GetPosition(y));
+			int positionX = GetPosition(x);
+			int positionY = GetPosition(y);
+			if (positionX == int.MaxValue && positionY == int.MaxValue)
+			{
+				return Comparer<T>.Default.Compare(x, y);
+			}
+
+			return positionX.CompareTo(positionY);
 		}
 
 		private int GetPosition(T item)
 		{
 			int position;
-			if (!this.positions.TryGetValue(item, out position))
+			if (item == null || !this.positions.TryGetValue(item, out position))
 			{
-				throw new ArgumentException("The item is not in the list of ordered items.", "item");
+				return int.MaxValue;
 			}
 
 			return position;
