@@ -20,7 +20,15 @@ namespace DraraNor.LiveView.API {
             /// <summary>
             /// The underlying connection has become non-responsive for some reason.
             /// </summary>
-            CONNECTION_LOST
+            CONNECTION_LOST,
+            /// <summary>
+            /// The client closed the connection: another name of <see cref="CONNECTION_CLOSED"/>.
+            /// </summary>
+            CLOSED_CLIENT = CONNECTION_CLOSED,
+            /// <summary>
+            /// The server side of the connection went away: another name of <see cref="CONNECTION_LOST"/>.
+            /// </summary>
+            CLOSED_SERVER = CONNECTION_LOST
         }
 
         /// <summary>

@@ -32,6 +32,16 @@ namespace DraraNor.LiveView.API
         QUERY_SYNTAX = 5,
 
         /// <summary>
+        /// The HTTP exchange with the server failed. Raised by this client, never sent by a server.
+        /// </summary>
+        NET_ERROR = -1,
+
+        /// <summary>
+        /// The query ended because its connection was closed: another name of <see cref="CONNECTION_CLOSED"/>.
+        /// </summary>
+        USER_CLOSED_QUERY = CONNECTION_CLOSED,
+
+        /// <summary>
         /// Unexpected error on server side
         /// </summary>
         UNEXPECTED = 7,
@@ -76,6 +86,11 @@ namespace DraraNor.LiveView.API
         NOT_AUTHORIZED = 20,
 
         /// <summary>
+        /// The user may not do this (for example list the tables): another name of <see cref="NOT_AUTHORIZED"/>.
+        /// </summary>
+        ILLEGAL_MODE_ACCESS = NOT_AUTHORIZED,
+
+        /// <summary>
         /// Server is not started
         /// </summary>
         SERVER_NOT_STARTED = 21,
@@ -94,6 +109,11 @@ namespace DraraNor.LiveView.API
         /// Binary connection is closed
         /// </summary>
         REMOTE_CONNECTION_CLOSE = 25,
+
+        /// <summary>
+        /// Another name of <see cref="REMOTE_CONNECTION_CLOSE"/>.
+        /// </summary>
+        NET_REMOTE_CONNECTION_CLOSED = REMOTE_CONNECTION_CLOSE,
 
         /// <summary>
         /// Authentication, credentials are incorrect
@@ -136,6 +156,11 @@ namespace DraraNor.LiveView.API
         /// query results
         /// </summary>
         QUERY_RESULT_QUEUE_SIZE_EXCEEDED = 33,
+
+        /// <summary>
+        /// Another name of <see cref="QUERY_RESULT_QUEUE_SIZE_EXCEEDED"/>.
+        /// </summary>
+        EXCESSIVE_RESULT_QUEUE_SIZE = QUERY_RESULT_QUEUE_SIZE_EXCEEDED,
 
         /// <summary>
         /// Amount of updates is over the limit
@@ -354,6 +379,11 @@ namespace DraraNor.LiveView.API
         /// The supplied query is not supported by the server. Check the associated text for details.
         /// </summary>
         INVALID_QUERY = 73,
+
+        /// <summary>
+        /// Another name of <see cref="INVALID_QUERY"/>.
+        /// </summary>
+        QUERY_INVALID = INVALID_QUERY,
 
         /// <summary>
         /// The client subscription is already active. This is not an error.

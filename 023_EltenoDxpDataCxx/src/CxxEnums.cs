@@ -278,6 +278,11 @@ namespace Elteno.Dxp.Data.Cxx
 		/// results.
 		/// </summary>
 		TopLimitExceeded = (1 << 0),
+
+		/// <summary>
+		/// The query gave more crossed hierarchy nodes than the engine allows.
+		/// </summary>
+		TooManyCrossNodes = (1 << 1),
 	}
 
 	/// <summary>
@@ -390,5 +395,15 @@ namespace Elteno.Dxp.Data.Cxx
 		/// block will be dropped and not available after reading.
 		/// </summary>
 		ValidateUniqueRepresentation = 2,
+
+		/// <summary>
+		/// The relation indicators stored with the table are replaced when it is read.
+		/// </summary>
+		OverwriteRelationIndicators = 4,
+
+		/// <summary>
+		/// The metadata of each column is checked when the table is read.
+		/// </summary>
+		ValidateColumnMetadata = 8,
 	}
 }

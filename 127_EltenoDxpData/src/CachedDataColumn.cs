@@ -7,7 +7,6 @@ using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Data.Cursors;
 using Elteno.Dxp.Data.Formats;
 using Elteno.Dxp.Data.Formatters;
-using Elteno.Dxp.Data.Transform;
 
 namespace Elteno.Dxp.Data
 {

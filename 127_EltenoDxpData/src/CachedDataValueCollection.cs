@@ -7,8 +7,6 @@ using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Data.Cursors;
 using Elteno.Dxp.Data.Formatters;
-using Elteno.Dxp.Framework.Globalization;
-using Elteno.Dxp.Data.Transform;
 using Elteno.Dxp.Framework.Scripting;
 
 namespace Elteno.Dxp.Data

@@ -1,3 +1,5 @@
+using Elteno.Dxp.Internal;
+using Elteno.Dxp.Framework.Persistence;
 using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
@@ -6,7 +8,6 @@ using Elteno.Dxp.Data.Producers;
 using Elteno.Dxp.Data.DataProperties;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Data.Exceptions;
-using Elteno.Dxp.Data.Events;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Data.Access.Adapters;
 

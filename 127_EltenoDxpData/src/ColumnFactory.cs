@@ -102,7 +102,7 @@ internal static class ColumnFactory
 				immutableListBuilder.Add(column.ColumnOrigin);
 				num++;
 			}
-			CxxViewResult cxxViewResult = new CxxViewResult(new CxxCreateViewResult(resultId, cxxTable.Id, new ImmutableList<string>(list), new ImmutableList<CxxColumnId>(list2), new ImmutableList<ImmutableDataColumnProperties>(list3), immutableListBuilder.Build(), CxxQueryExecutionInfoCodes.NONE, CxxQueryExecutionErrorCodes.NONE), resultProperties, session, globalMethodRegistry);
+			CxxViewResult cxxViewResult = new CxxViewResult(new CxxCreateViewResult(resultId, cxxTable.Id, new ImmutableList<string>(list), new ImmutableList<CxxColumnId>(list2), new ImmutableList<ImmutableDataColumnProperties>(list3), immutableListBuilder.Build(), CxxQueryExecutionInfoCodes.None, CxxQueryExecutionErrorCodes.None), resultProperties, session, globalMethodRegistry);
 			// Row counts are read from the first column, so nothing is logged when there are no
 			// columns.
 			if (Log.IsDebugEnabled && cxxViewResult.Columns.Count > 0)
@@ -211,7 +211,7 @@ internal static class ColumnFactory
 		CxxTableId cxxTableId = cxxTableBuilder.BuildTable();
 		ImmutableList<CxxColumnId> immutableList = new ImmutableList<CxxColumnId>(session.ColumnManager.Tables.GetAllCurrentColumnIds(cxxTableId));
 		string resultId = Guid.NewGuid().ToString();
-		return new CxxViewResult(new CxxCreateViewResult(resultId, cxxTableId, immutableListBuilder.Build(), immutableList, immutableListBuilder2.Build(), columnOrigins, CxxQueryExecutionInfoCodes.NONE, CxxQueryExecutionErrorCodes.NONE), resultProperties, session, globalMethodRegistry);
+		return new CxxViewResult(new CxxCreateViewResult(resultId, cxxTableId, immutableListBuilder.Build(), immutableList, immutableListBuilder2.Build(), columnOrigins, CxxQueryExecutionInfoCodes.None, CxxQueryExecutionErrorCodes.None), resultProperties, session, globalMethodRegistry);
 	}
 
 	/// <summary>
@@ -331,7 +331,7 @@ internal static class ColumnFactory
 		CxxTableId cxxTableId = cxxTableBuilder.BuildTable();
 		ImmutableList<CxxColumnId> immutableList = new ImmutableList<CxxColumnId>(session.ColumnManager.Tables.GetAllCurrentColumnIds(cxxTableId));
 		string resultId = Guid.NewGuid().ToString();
-		return new CxxViewResult(new CxxCreateViewResult(resultId, cxxTableId, immutableListBuilder.Build(), immutableList, immutableListBuilder2.Build(), columnOrigins, CxxQueryExecutionInfoCodes.NONE, CxxQueryExecutionErrorCodes.NONE), new ResultProperties(), session, globalMethodRegistry);
+		return new CxxViewResult(new CxxCreateViewResult(resultId, cxxTableId, immutableListBuilder.Build(), immutableList, immutableListBuilder2.Build(), columnOrigins, CxxQueryExecutionInfoCodes.None, CxxQueryExecutionErrorCodes.None), new ResultProperties(), session, globalMethodRegistry);
 	}
 
 	/// <summary>

@@ -19,7 +19,6 @@ using Elteno.Dxp.Data.ConversionExpressions;
 using Elteno.Dxp.Data.Exceptions;
 using Elteno.Dxp.Data.Producers;
 using Elteno.Dxp.Data.Properties;
-using Elteno.Dxp.Framework.DocumentModel.TransactionLog;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 

@@ -1,4 +1,5 @@
 namespace Elteno.Dxp.Data {
+	using GuidConverter = Elteno.Dxp.Services.GuidConverter;
 	using System;
 	using System.Collections.Generic;
 	using System.ComponentModel;
@@ -111,7 +112,7 @@ namespace Elteno.Dxp.Data {
     public DataColumnSignature(DataColumnProperties properties) {
       // The name is checked here, before the field is set, because CalculateHashCode needs a
       // non-null name.
-      Robustness.ValidateArgumentNotNullOrEmptyString(name: "properties.Name", value: properties.Name);
+      Robustness.ValidateArgumentNotNullOrEmptyString("properties.Name", value: properties.Name);
       name = properties.Name;
       externalName = FixExternalString(external: properties.ExternalName);
       externalIdentifier = FixExternalString(external: properties.ExternalId);
@@ -155,17 +156,17 @@ namespace Elteno.Dxp.Data {
     public DataColumnSignature(DataSourceConnection connection, DataReader reader, string name) {
       // A name that is not found must yield an ordinal outside 0 to ColumnCount - 1. That case is
       // reported as ArgumentException, not the ArgumentOutOfRangeException the docs list.
-      int o = reader.GetOrdinal(name: name);
+      int o = reader.GetOrdinal(name);
       if(o < 0 || o >= reader.ColumnCount) {
         throw new ArgumentException(message: "The column does not exist in the data source");
       }
       DataColumnProperties dataColumnProperties = reader.GetColumnProperties(
-        ordinal: o
+        o
       );
-      this.name = reader.GetName(ordinal: o);
+      this.name = reader.GetName(o);
       externalName = FixExternalString(external: dataColumnProperties.ExternalName);
       externalIdentifier = FixExternalString(external: dataColumnProperties.ExternalId);
-      dataType = reader.GetDataType(ordinal: o);
+      dataType = reader.GetDataType(o);
       CalculateHashCode();
     }
 
@@ -197,12 +198,12 @@ namespace Elteno.Dxp.Data {
         throw new ArgumentException(message: "The column does not exist in the data source");
       }
       DataColumnProperties dataColumnProperties = reader.GetColumnProperties(
-        ordinal: columnIndex
+        columnIndex
       );
-      name = reader.GetName(ordinal: columnIndex);
+      name = reader.GetName(columnIndex);
       externalName = FixExternalString(external: dataColumnProperties.ExternalName);
       externalIdentifier = FixExternalString(external: dataColumnProperties.ExternalId);
-      dataType = reader.GetDataType(ordinal: columnIndex);
+      dataType = reader.GetDataType(columnIndex);
       CalculateHashCode();
     }
 
@@ -426,8 +427,8 @@ namespace Elteno.Dxp.Data {
     /// constructor runs.
     /// </summary>
     private static DataColumnProperties BuildDataColumnProperties(string name, DataType dataType) {
-      Robustness.ValidateArgumentNotNullOrEmptyString(name: "name", value: name);
-      Robustness.ValidateArgumentNotNull(name: nameof(dataType), value: dataType);
+      Robustness.ValidateArgumentNotNullOrEmptyString("name", value: name);
+      Robustness.ValidateArgumentNotNull(nameof(dataType), value: dataType);
       return new DataColumnProperties {Name = name, DataType = dataType};
     }
 

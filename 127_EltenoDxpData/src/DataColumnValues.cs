@@ -7,9 +7,7 @@ using System.IO;
 using System.Security.Cryptography;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.Persistence;
-using Elteno.Dxp.Framework.Communication;
 
-using Elteno.Dxp.Data.Access.Plugin;
 using Elteno.Dxp.Data.Access;
 using Elteno.Dxp.Data.Access.QueryExecution;
 using Elteno.Dxp.Data.Cxx;
@@ -18,29 +16,21 @@ using Elteno.Dxp.Data.Expressions.SyntaxTree.Parsed;
 using Elteno.Dxp.Data.Expressions.SyntaxTree;
 using Elteno.Dxp.Data.Expressions;
 using Elteno.Dxp.Data.DataProperties;
-using Elteno.Dxp.Data.Expressions.SyntaxTree.TypeChecked;
 using Elteno.Dxp.Data.Hub;
-using Elteno.Dxp.Data.MemoryBinding;
-using Elteno.Dxp.Data.Queries;
-using Elteno.Dxp.Data.Traversals;
 using Elteno.Dxp.Data.Visuals;
-using Elteno.Dxp.Data.Expressions.ExpressionTypes;
 
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Internal.Utilities.Collections;
-using Elteno.Dxp.Internal.Utilities.Calculations;
 
 using Elteno.Dxp.Data.Formatters;
 
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Data.Collections;
 using Elteno.Dxp.Data.Exceptions;
-using Elteno.Dxp.Data.Visuals.Favorites;
 using Elteno.Dxp.Data.Computations;
 using Elteno.Dxp.Data.Import;
 using Elteno.Dxp.Data.Producers;
 using Elteno.Dxp.Internal;
-using Elteno.Dxp.Data.Connectors.ConnectionSharing;
 
 namespace Elteno.Dxp.Data {
     [Serializable]

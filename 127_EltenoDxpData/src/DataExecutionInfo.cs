@@ -14,10 +14,10 @@ namespace Elteno.Dxp.Data
     /// still read and written.
     /// </summary>
     [Serializable]
-    [Persistence.PersistenceVersion(33)]
-    [Persistence.PersistenceCompatibilityTypeAdded(30)]
-    [Persistence.PersistenceCompatibilityFieldRemovedAttribute(33, 0, "additionalInformationDictionary", typeof(ImmutableDictionary<string, string>))]                                         //Version 33
-    [Persistence.PersistenceCompatibilityFieldAddedAttribute(33, 0, "additionalInformationDictionary", typeof(ImmutableDictionary<string, Framework.ImmutableCollections.ImmutableList<string>>))] //Version 33
+    [Framework.Persistence.PersistenceVersion(33)]
+    [Framework.Persistence.PersistenceCompatibilityTypeAdded(30)]
+    [Framework.Persistence.PersistenceCompatibilityFieldRemovedAttribute(33, 0, "additionalInformationDictionary", typeof(ImmutableDictionary<string, string>))]                                         //Version 33
+    [Framework.Persistence.PersistenceCompatibilityFieldAddedAttribute(33, 0, "additionalInformationDictionary", typeof(ImmutableDictionary<string, Framework.ImmutableCollections.ImmutableList<string>>))] //Version 33
 
     [global::Elteno.Dxp.Framework.DocumentModel.Immutable]
     internal class DataExecutionInfo : ISerializable

@@ -26,9 +26,9 @@ namespace Elteno.Dxp.Data
     /// </summary>
     [Serializable]
     [ApiVersion("2.1.0")]
-    [Persistence.PersistenceVersion(29)]
-    [Persistence.PersistenceCompatibilityFieldRemoved(29, 0, "Transformations", typeof(List<DataTransformation>))]
-    [Persistence.PersistenceCompatibilityFieldAdded(29, 0, "Transformations", typeof(ImmutableList<DataTransformation>))]
+    [Framework.Persistence.PersistenceVersion(29)]
+    [Framework.Persistence.PersistenceCompatibilityFieldRemoved(29, 0, "Transformations", typeof(List<DataTransformation>))]
+    [Framework.Persistence.PersistenceCompatibilityFieldAdded(29, 0, "Transformations", typeof(ImmutableList<DataTransformation>))]
     public sealed class DataFlow : DataSource, IEquatable<DataFlow>
     {
         /// <summary>

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using Elteno.Dxp.Data.DataProperties;
 using Elteno.Dxp.Data.Properties;
 using Elteno.Dxp.Framework.ImmutableCollections;
-using Elteno.Dxp.Framework.Utilities.UIPath;
+using static Elteno.Dxp.Framework.Utilities.UIPath;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 

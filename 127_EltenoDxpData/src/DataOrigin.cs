@@ -6,11 +6,9 @@ namespace Elteno.Dxp.Data
     using System.Linq;
     using System.Runtime.Serialization;
     using Elteno.Dxp.Data.Access.Authentication;
-    using Elteno.Dxp.Data.AdHoc;
     using Elteno.Dxp.Data.DataFunctions;
     using Elteno.Dxp.Framework.ImmutableCollections;
     using Elteno.Dxp.Framework.Persistence;
-    using Elteno.Dxp.Framework.Persistence.Runtime;
     using Elteno.Dxp.Internal;
     using Elteno.Dxp.Internal.Utilities;
     using DocumentModel = Elteno.Dxp.Framework.DocumentModel;

@@ -20,10 +20,7 @@ using Elteno.Dxp.Data.Computations;
 using Elteno.Dxp.Data.Computations.Internals;
 using Elteno.Dxp.Data.Cxx;
 using Elteno.Dxp.Data.Selections;
-using Elteno.Dxp.Framework.Annotations;
-using Elteno.Dxp.Communication;
 using Elteno.Dxp.Internal.Utilities.Collections;
-using Elteno.Dxp.Data.Services;
 using Elteno.Dxp.Internal;
 
 using System.Collections.Immutable;
@@ -200,9 +197,9 @@ namespace Elteno.Dxp.Data {
 		/// </exception>
 		[DoNotUseOutsideAssembly]
 		internal DataRelation(DataTable leftTable, DataTable rightTable, string expression) {
-			Utilities.Robustness.ValidateArgumentNotNull("leftTable", leftTable);
-			Utilities.Robustness.ValidateArgumentNotNull("rightTable", rightTable);
-			Utilities.Robustness.ValidateArgumentNotNullOrEmptyString("expression", expression);
+			Elteno.Dxp.Internal.Utilities.Robustness.ValidateArgumentNotNull("leftTable", leftTable);
+			Elteno.Dxp.Internal.Utilities.Robustness.ValidateArgumentNotNull("rightTable", rightTable);
+			Elteno.Dxp.Internal.Utilities.Robustness.ValidateArgumentNotNullOrEmptyString("expression", expression);
 			
 			if (leftTable == rightTable)
 			{
@@ -267,7 +264,7 @@ namespace Elteno.Dxp.Data {
 			get { return expression.Value; }
 			[ApiVersion("2.0")]
 			set {
-				Utilities.Robustness.ValidateArgumentNotNullOrEmptyString("value", value);
+				Elteno.Dxp.Internal.Utilities.Robustness.ValidateArgumentNotNullOrEmptyString("value", value);
 				var cxxSession = Context.GetService<CxxSession>();
 				string thisTableName;
 				string otherTableName;
@@ -316,7 +313,7 @@ namespace Elteno.Dxp.Data {
 		internal string Expression2 {
 			get { return expression.Value; }
 			set {
-				Utilities.Robustness.ValidateArgumentNotNullOrEmptyString("value", value);
+				Elteno.Dxp.Internal.Utilities.Robustness.ValidateArgumentNotNullOrEmptyString("value", value);
 
 				InternalTransaction(
 					delegate {
@@ -394,7 +391,7 @@ namespace Elteno.Dxp.Data {
 		/// <exception cref="ArgumentNullException"> If <paramref name="dataTable"/> is null.</exception>
 		[ApiVersion("2.0")]
 		public bool ConnectsTable(DataTable dataTable) {
-			Utilities.Robustness.ValidateArgumentNotNull("dataTable", dataTable);
+			Elteno.Dxp.Internal.Utilities.Robustness.ValidateArgumentNotNull("dataTable", dataTable);
 			return IsLeftTable(dataTable) || IsRightTable(dataTable);
 		}
 
@@ -408,7 +405,7 @@ namespace Elteno.Dxp.Data {
 		/// <exception cref="ArgumentException"> If the <paramref name="dataTable"/> is not used as part of the relation.</exception>
 		[ApiVersion("2.0")]
 		public DataTable GetRelatedTable(DataTable dataTable) {
-			Utilities.Robustness.ValidateArgumentNotNull("dataTable", dataTable);
+			Elteno.Dxp.Internal.Utilities.Robustness.ValidateArgumentNotNull("dataTable", dataTable);
 
 			if (IsLeftTable(dataTable)) {
 				return RightTable;
@@ -566,7 +563,7 @@ namespace Elteno.Dxp.Data {
 			// here instead of just marking the relation invalid.
 			RelationExpressionParsed parsed = ExpressionParser.ParseRelationExpression(expression.Value);
 			if (!parsed.IsValid) {
-				throw new ExpressionException(Utilities.Localization.FormatInvariant(
+				throw new ExpressionException(Elteno.Dxp.Internal.Utilities.Localization.FormatInvariant(
 					"The relation with expression \"{0}\" could not be created. {1}", expression.Value, parsed.ErrorMessage));
 			}
 
@@ -836,7 +833,7 @@ namespace Elteno.Dxp.Data {
 				if (tableStore.Tables.TryGetValue(name, out table)) {
 					tableMapper.Add(name, table);
 				} else {
-					throw new ArgumentException(Utilities.Localization.FormatInvariant("Invalid relation, could not find table {0}.", name));
+					throw new ArgumentException(Elteno.Dxp.Internal.Utilities.Localization.FormatInvariant("Invalid relation, could not find table {0}.", name));
 				}
 			}
 		}
@@ -1168,7 +1165,7 @@ namespace Elteno.Dxp.Data {
 					var dataManager = targetTable.Context.GetService<DataManager>();
 					var scriptingInfo = string.Format("{0}->{1}", rightTableName, leftTableName);
 					var queryLogContext = LogHelper.CreateQueryLogContextFromDocument(
-						Utilities.Localization.FormatInvariant("Calculating Selection Translation Tuples for {0}", scriptingInfo),
+						Elteno.Dxp.Internal.Utilities.Localization.FormatInvariant("Calculating Selection Translation Tuples for {0}", scriptingInfo),
 						DataManager.GetDocumentPath(dataManager));
 
 					var sanitizedGuid = Guid.NewGuid().ToString();

@@ -13,7 +13,6 @@ using Elteno.Dxp.Data.Computations;
 using Elteno.Dxp.Data.DataProperties;
 using Elteno.Dxp.Data.Exceptions;
 using Elteno.Dxp.Data.Expressions;
-using Elteno.Dxp.Data.Information;
 using Elteno.Dxp.Data.Properties;
 
 namespace Elteno.Dxp.Data

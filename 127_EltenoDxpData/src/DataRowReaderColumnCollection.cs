@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections;
 using Elteno.Dxp.Data.Collections;
 using Elteno.Dxp.Data.Import;
-using Elteno.Dxp.Data.Seal;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 

@@ -1,3 +1,4 @@
+using Settings = Elteno.Dxp.Data.Properties.Settings;
 using System;
 using System.Collections.Generic;
 using Elteno.Dxp.Data.Access;

@@ -1,3 +1,5 @@
+using Elteno.Dxp.Data.InformationModel;
+using Elteno.Dxp.Data.Access;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -7,7 +9,6 @@ using Elteno.Dxp.Data.Computations;
 using Elteno.Dxp.Data.DataOverview;
 using Elteno.Dxp.Data.Exceptions;
 using Elteno.Dxp.Data.Import;
-using Elteno.Dxp.Data.InformationModel;
 using Elteno.Dxp.Data.Metadata;
 using Elteno.Dxp.Framework.ImmutableCollections;
 using Elteno.Dxp.Framework.ApplicationModel;

@@ -15,17 +15,12 @@ using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Diagnostics;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Data.Import;
-using Elteno.Dxp.Internal.Diagnostics.ErrorReporting;
-using Elteno.Dxp.Data.Utility;
 using Elteno.Dxp.Data.AsyncImport;
 
 using Elteno.Dxp.Data.Exceptions;
-using Elteno.Dxp.Framework.ApplicationModel.Progress;
-using Elteno.Dxp.Data.Import.Database;
+using static Elteno.Dxp.Framework.ApplicationModel.Progress;
 using Elteno.Dxp.Data.Transformations;
-using Elteno.Dxp.Compiler;
 
-using Elteno.Dxp.Internal.Compatibility;
 using Elteno.Dxp.Services;
 
 namespace Elteno.Dxp.Data

@@ -2,7 +2,7 @@ using Elteno.Dxp.Data.Collections;
 using Elteno.Dxp.Data.Computations;
 using Elteno.Dxp.Data.Cursors;
 using Elteno.Dxp.Data.Cxx;
-using Elteno.Dxp.Data.DataColumnProperties;
+using static Elteno.Dxp.Data.DataColumnProperties;
 using Elteno.Dxp.Data.DataProperties;
 using Elteno.Dxp.Data.Expressions;
 using Elteno.Dxp.Data.Export;

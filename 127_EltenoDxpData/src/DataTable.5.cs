@@ -22,11 +22,11 @@ using Elteno.Dxp.Framework.Licenses;
 using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Framework.Services;
 using Elteno.Dxp.Framework.Utilities;
-using Elteno.Dxp.Framework.Utilities.UIPath;
+using static Elteno.Dxp.Framework.Utilities.UIPath;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Internal.Utilities.Collections;
-using Elteno.Dxp.Internal.Utilities.Timing;
+using static Elteno.Dxp.Internal.Utilities.Timing;
 using Resources = Elteno.Dxp.Data.Properties.Resources;
 
 namespace Elteno.Dxp.Data

@@ -32,14 +32,6 @@ namespace Elteno.Dxp.Data
   /// A DataTable is a central type in the Elteno object model and is contained 
   /// by the DataTableCollection class.
   /// </summary>
-  [Serializable]
-  [ApiVersion("2.0")]
-  [PersistenceVersion(57, 0)]
-  [ExcludeSubtreeFromState]
-  [DebuggerDisplay("DataTable {" + nameof(Name) + "}")]
-  [PersistenceCompatibilityFieldAdded(20, 0, "PreferredSorting", typeof(ImmutablePair<DataTableSortMode, SortOrder>))]
-  [PersistenceCompatibilityFieldAdded(29, 0, "InDbConnection", typeof(ManagedDataConnection))]
-  [PersistenceCompatibilityFieldAdded(57, 0, "ShowColumnMatchPrompt", typeof(bool))]
   public partial class DataTable : DocumentNode, IDataPropertyContainer, IDataPropertiesAccessor, IDataTable, IDataPropertyContainerOwner, IMarkableTable, IPersistentDataProvider, INamable
   {
     /// <summary>

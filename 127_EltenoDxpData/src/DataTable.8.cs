@@ -1,3 +1,4 @@
+using Elteno.Dxp.Data.Collections;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -6,13 +6,11 @@ using System.Linq;
 
 using log4net;
 
-using Elteno.Dxp.Data.Annotations;
 using Elteno.Dxp.Data.Access.Modeling;
 using Elteno.Dxp.Data.Collections;
 using Elteno.Dxp.Data.Computations;
 using Elteno.Dxp.Data.DataProperties;
 using Elteno.Dxp.Data.Expressions;
-using Elteno.Dxp.Data.Filters;
 using Elteno.Dxp.Data.Import;
 using Elteno.Dxp.Data.Operations;
 using Elteno.Dxp.Framework.DocumentModel;
@@ -21,16 +19,12 @@ using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities.Collections;
 using Elteno.Dxp.Services;
-using Elteno.Dxp.Services.Scheduling;
 using Elteno.Dxp.Data.Persistence;
 using Elteno.Dxp.Data.Visuals;
 using Elteno.Dxp.Data.Selections;
-using Elteno.Dxp.Data.History;
-using Elteno.Dxp.Services.Logging;
 
 using Guid = System.Guid;
 using Elteno.Dxp.Data.Cxx;
-using Elteno.Dxp.Internal.Utilities.Debug;
 using System.Data.Common;
 using Elteno.Dxp.Data.Exceptions;
 using Elteno.Dxp.Internal.Utilities;

@@ -12,17 +12,14 @@ using Elteno.Dxp.Data.Cxx;
 using Elteno.Dxp.Data.DataProperties;
 using Elteno.Dxp.Data.Expressions;
 using Elteno.Dxp.Data.Import;
-using Elteno.Dxp.Data.Mutable.Columns;
 using Elteno.Dxp.Data.Persistence;
 using Elteno.Dxp.Data.Producers;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.ImmutableCollections;
 using Elteno.Dxp.Framework.Persistence;
-using Elteno.Dxp.Framework.Persistence.Serialization;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Internal.Utilities.Collections;
-using Elteno.Dxp.Utility;
 
 namespace Elteno.Dxp.Data
 {

@@ -17,7 +17,7 @@ using Elteno.Dxp.Data.Producers.Visitors;
 using Elteno.Dxp.Data.Properties;
 using Elteno.Dxp.Data.Selections;
 using Elteno.Dxp.Framework.ApplicationModel;
-using Elteno.Dxp.Framework.ApplicationModel.Notification;
+using static Elteno.Dxp.Framework.ApplicationModel.Notification;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.ImmutableCollections;
 using Elteno.Dxp.Framework.Persistence;
@@ -48,7 +48,7 @@ namespace Elteno.Dxp.Data
 	[Serializable]
 	[ApiVersion("2.0")]
 	[PersistenceVersion(20, 0)]
-	[PersistenceCompatibilityFieldAdded(20, 0, "PreferredSorting", typeof(Elteno.Dxp.Framework.ImmutableCollections.ImmutablePair<DataTableSortMode, Elteno.Dxp.Framework.Sorting.SortOrder>))]
+	[PersistenceCompatibilityFieldAdded(20, 0, "PreferredSorting", typeof(Elteno.Dxp.Framework.ImmutableCollections.ImmutablePair<DataTableSortMode, Elteno.Dxp.Data.SortOrder>))]
 	public sealed class DataTableCollection : DocumentNode, IEnumerable<DataTable>
 	{
 		private static readonly StatelessDependencyDeclarer TableNamesTrigger = TableNamesTrigger_;
@@ -58,7 +58,7 @@ namespace Elteno.Dxp.Data
 		private readonly UndoableKeyedZombieCollection<string, DataTable, RemovedDataTable> tables;
 		private readonly DataTableGroupCollection groupCollection;
 		private readonly UndoableCrossReferenceProperty<DataTable> defaultTable;
-		private readonly UndoableProperty<ImmutablePair<DataTableSortMode, Elteno.Dxp.Framework.Sorting.SortOrder>> preferredSorting;
+		private readonly UndoableProperty<ImmutablePair<DataTableSortMode, Elteno.Dxp.Data.SortOrder>> preferredSorting;
 
 		[NonSerialized] private readonly RuntimeProperty<ImmutableSet<string>> tableNames;
 
@@ -337,7 +337,7 @@ namespace Elteno.Dxp.Data
 			CreateProperty(PropertyNames.Items, DataTable.PropertyNames.Name, RemovedDataTable.Create, out tables);
 			CreateProperty(PropertyNames.DefaultTableReference, out defaultTable, null);
 			CreateReadOnlyProperty(PrivatePropertyNames.GroupCollection, new DataTableGroupCollection(), out groupCollection);
-			CreateProperty(PropertyNames.PreferredSorting, out preferredSorting, new ImmutablePair<DataTableSortMode, Framework.Sorting.SortOrder>(DataTableSortMode.Categorized, Elteno.Dxp.Framework.Sorting.SortOrder.Ascending));
+			CreateProperty(PropertyNames.PreferredSorting, out preferredSorting, new ImmutablePair<DataTableSortMode, Elteno.Dxp.Data.SortOrder>(DataTableSortMode.Categorized, Elteno.Dxp.Data.SortOrder.Ascending));
 
 			InitRuntimeProperties(out tableNames);
 		}
@@ -356,7 +356,7 @@ namespace Elteno.Dxp.Data
 			}
 			else
 			{
-				CreateProperty(PropertyNames.PreferredSorting, out preferredSorting, new ImmutablePair<DataTableSortMode, Framework.Sorting.SortOrder>(DataTableSortMode.Categorized, Elteno.Dxp.Framework.Sorting.SortOrder.Ascending));
+				CreateProperty(PropertyNames.PreferredSorting, out preferredSorting, new ImmutablePair<DataTableSortMode, Elteno.Dxp.Data.SortOrder>(DataTableSortMode.Categorized, Elteno.Dxp.Data.SortOrder.Ascending));
 			}
 			DeserializeProperty(info, context, PropertyNames.Items, DataTable.PropertyNames.Name, RemovedDataTable.Create, out tables);
 			DeserializeReadOnlyProperty(info, context, PrivatePropertyNames.GroupCollection, out groupCollection);
@@ -408,7 +408,7 @@ namespace Elteno.Dxp.Data
 			}
 		}
 
-		internal ImmutablePair<DataTableSortMode, Framework.Sorting.SortOrder> PreferredSorting
+		internal ImmutablePair<DataTableSortMode, Elteno.Dxp.Data.SortOrder> PreferredSorting
 		{
 			get
 			{

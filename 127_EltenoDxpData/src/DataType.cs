@@ -160,13 +160,13 @@ namespace Elteno.Dxp.Data
                        {
                            {Binary, CxxDataType.Binary},
                            {Boolean, CxxDataType.Boolean},
-                           {Currency, CxxDataType.Decimal},
+                           {Currency, CxxDataType.Currency},
                            {Date, CxxDataType.Date},
                            {DateTime, CxxDataType.DateTime},
-                           {Integer, CxxDataType.Int},
-                           {LongInteger, CxxDataType.Long},
-                           {Real, CxxDataType.Double},
-                           {SingleReal, CxxDataType.Float},
+                           {Integer, CxxDataType.Integer},
+                           {LongInteger, CxxDataType.LongInteger},
+                           {Real, CxxDataType.Real},
+                           {SingleReal, CxxDataType.SingleReal},
                            {String, CxxDataType.String},
                            {Time, CxxDataType.Time},
                            {TimeSpan, CxxDataType.TimeSpan}
@@ -1214,21 +1214,21 @@ namespace Elteno.Dxp.Data
         {
             switch (valueType)
             {
-                case CxxDataType.Int:
+                case CxxDataType.Integer:
                     return DataType.Integer;
-                case CxxDataType.Double:
+                case CxxDataType.Real:
                     return DataType.Real;
                 case CxxDataType.String:
                     return DataType.String;
                 case CxxDataType.Boolean:
                     return DataType.Boolean;
-                case CxxDataType.Long:
+                case CxxDataType.LongInteger:
                     return DataType.LongInteger;
-                case CxxDataType.Float:
+                case CxxDataType.SingleReal:
                     return DataType.SingleReal;
                 case CxxDataType.Binary:
                     return DataType.Binary;
-                case CxxDataType.Decimal:
+                case CxxDataType.Currency:
                     return DataType.Currency;
                 case CxxDataType.Time:
                     return DataType.Time;

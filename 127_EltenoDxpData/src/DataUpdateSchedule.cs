@@ -1,6 +1,4 @@
 using System;
-using Elteno.Dxp.Internal.Diagnostics.ErrorReporting;
-using Elteno.Dxp.Internal.Extensions;
 using Elteno.Dxp.Internal.Utilities;
 
 using Elteno.Dxp.Framework.Persistence;

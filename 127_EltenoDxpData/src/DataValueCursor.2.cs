@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 using System.Diagnostics.CodeAnalysis;
-using Elteno.Dxp.Data.DataAccess;
 using Elteno.Dxp.Data.Expressions;
 using Elteno.Dxp.Data.Formatters;
 using Elteno.Dxp.Internal;

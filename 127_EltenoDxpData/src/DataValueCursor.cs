@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Diagnostics.CodeAnalysis;
 using Elteno.Dxp.Data.Cursors;
 using Elteno.Dxp.Data.Cxx;
-using Elteno.Dxp.Data.DataAccess;
 using Elteno.Dxp.Data.Expressions;
 using Elteno.Dxp.Data.Formatters;
 using Elteno.Dxp.Data.Hub;

@@ -17,8 +17,6 @@ using Elteno.Dxp.Internal.Utilities.Collections;
 using Elteno.Dxp.Data.Producers;
 using Elteno.Dxp.Data.Computations;
 using Elteno.Dxp.Data.Computations.Internals;
-using Elteno.Dxp.Data.Factories;
-using Elteno.Dxp.Data.Factories.SortSpecificationFactories;
 using Elteno.Dxp.Framework.Persistence;
 
 namespace Elteno.Dxp.Data {

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Runtime.Serialization;
 using Elteno.Dxp.Data.Columns;
 using Elteno.Dxp.Data.Cxx;
-using Elteno.Dxp.Data.DataTableTranslation;
 using Elteno.Dxp.Data.DataProperties;
 using Elteno.Dxp.Data.Expressions;
 using Elteno.Dxp.Data.Expressions.SyntaxTree.Parsed;
@@ -18,7 +17,6 @@ using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Internal.Utilities.Collections;
 using Elteno.Dxp.Data.Computations;
-using Elteno.Dxp.Internal.Msgs;
 
 namespace Elteno.Dxp.Data
 {

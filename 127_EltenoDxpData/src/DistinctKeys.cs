@@ -18,7 +18,6 @@ using Elteno.Dxp.Data.Hub;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Framework.ImmutableCollections;
 using Elteno.Dxp.Data.Cxx;
-using Elteno.Dxp.Internal.Cxx;
 using Elteno.Dxp.Internal.Search;
 using Elteno.Dxp.Internal.Utilities;
 

@@ -16,7 +16,7 @@ namespace Elteno.Dxp.Data
 	using System;
 	using System.Collections.Generic;
 	using System.Runtime.Serialization;
-	using Properties = Elteno.Dxp.Data.Properties.Resources;
+	using Resources = Elteno.Dxp.Data.Properties.Resources;
 
 	/// <summary>
 	/// An empty data source for Information link data sources.
@@ -195,7 +195,7 @@ namespace Elteno.Dxp.Data
 
 		protected override void GenerateDataHistoryCore(DataHistoryBuilder builder)
 		{
-			builder.AddDetail(Properties.DataTableHistory_Type, Properties.DataTableHistory_InformationLink);
+			builder.AddDetail(Resources.DataTableHistory_Type, Resources.DataTableHistory_InformationLink);
 
 			string linkPath = string.Empty;
 			if (this.informationLink != null && this.informationLink.Path != null)
@@ -203,10 +203,10 @@ namespace Elteno.Dxp.Data
 				linkPath = this.informationLink.Path;
 			}
 
-			builder.AddDetail(Properties.DataTableHistory_LibraryPath, linkPath);
+			builder.AddDetail(Resources.DataTableHistory_LibraryPath, linkPath);
 			// InformationLink is dereferenced here even though the path step above allows it to be
 			// null.
-			builder.AddDetail(Properties.DataTableHistory_LibraryId, GuidConverter.Convert(this.InformationLink.Id));
+			builder.AddDetail(Resources.DataTableHistory_LibraryId, GuidConverter.Convert(this.InformationLink.Id));
 		}
 
 		/// <summary>

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 
 using Elteno.Dxp.Data.Columns;
-using Elteno.Dxp.Data.DataTableTranslation;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Data.Expressions;

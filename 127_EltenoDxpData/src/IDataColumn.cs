@@ -1,6 +1,5 @@
 namespace Elteno.Dxp.Data
 {
-	using Elteno.Dxp.Framework.Predicates;
 	using Elteno.Dxp.Internal;
 
 	/// <summary>

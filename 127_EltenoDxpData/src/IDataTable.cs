@@ -8,7 +8,6 @@ namespace Elteno.Dxp.Data
 	using Elteno.Dxp.Data.Transformations;
 	using Elteno.Dxp.Framework.Persistence;
 	using Elteno.Dxp.Internal;
-	using Elteno.ServiceCore.Services;
 
 	/// <summary>
 	/// The data visualizations are associated with this interface.

@@ -8,7 +8,7 @@ namespace Elteno.Dxp.Data
 	/// expected.
 	/// </summary>
 	[ApiVersion("2.0", Status = ScriptApiStatus.Released)]
-	public interface IValidator<in T>
+	public interface IValidator<in T> : IValidator
 	{
 		[ApiVersion("2.0")]
 		bool Validate(T item, out string error);

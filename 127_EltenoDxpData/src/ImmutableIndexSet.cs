@@ -11,7 +11,7 @@ namespace Elteno.Dxp.Data
     /// </summary>
     [Framework.DocumentModel.Immutable]
     [Serializable]
-    [Persistence.PersistenceVersion(11)]
+    [Framework.Persistence.PersistenceVersion(11)]
     internal sealed class ImmutableIndexSet : ISerializable
     {
         private readonly IndexSet indexSet;

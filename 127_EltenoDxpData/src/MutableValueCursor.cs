@@ -1,6 +1,4 @@
 using System;
-using Elteno.Dxp.Data.DataAccess;
-using Elteno.Dxp.Data.DataAccess.NotifyCollectionChange;
 using Elteno.Dxp.Data.Formatters;
 using Elteno.Dxp.Internal;
 using System.ComponentModel;

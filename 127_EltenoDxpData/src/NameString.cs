@@ -11,7 +11,6 @@ namespace Elteno.Dxp.Data
 	using Elteno.Dxp.Internal;
 	using Elteno.Dxp.Internal.Utilities;
 	using Elteno.Dxp.Internal.Utilities.Collections;
-	using Elteno.Dxp.Internal.Utilities.Extensions;
 
 	/// <summary>
 	/// Provides helper methods and constants for instances of <see cref="string"/> that are used to

@@ -1,3 +1,4 @@
+using Elteno.Dxp.Data.Persistence;
 using Elteno.Dxp.Internal.Diagnostics;
 using System.Threading;
 using log4net;

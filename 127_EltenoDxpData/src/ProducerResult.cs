@@ -8,7 +8,7 @@ namespace Elteno.Dxp.Data {
 	/// A class that holds the result from the producing engine.
 	/// </summary>
 	[Immutable]
-	internal abstract class ProducerResult : IDisposableRuntimePropertyValue {
+	internal abstract class ProducerResult : IDisposableRuntimePropertyValue, System.IDisposable {
 		/// <summary>
 		/// Gets the table identifier of this producer result.
 		/// </summary>

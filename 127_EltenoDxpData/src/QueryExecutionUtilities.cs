@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Elteno.Dxp.Data.Computations;
 using Elteno.Dxp.Data.Cxx;
-using Elteno.Dxp.Data.DataAccess;
 using Elteno.Dxp.Data.DataProperties;
 using Elteno.Dxp.Data.Expressions;
 using Elteno.Dxp.Data.Hub;

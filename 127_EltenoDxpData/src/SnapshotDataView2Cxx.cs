@@ -14,10 +14,8 @@ namespace Elteno.Dxp.Data
 
 	using Elteno.Dxp.Data.Access;
 	using Elteno.Dxp.Data.Access.Adapters;
-	using Elteno.Dxp.Data.Access.Facade;
 	using Elteno.Dxp.Data.Access.QueryExecution;
 	using Elteno.Dxp.Data.Computations;
-	using Elteno.Dxp.Data.Computations.ValueTrackers;
 	using Elteno.Dxp.Data.Cxx;
 	using Elteno.Dxp.Data.DataProperties;
 	using Elteno.Dxp.Data.Expressions;
@@ -28,7 +26,6 @@ namespace Elteno.Dxp.Data
 	using Elteno.Dxp.Framework.Persistence;
 	using Elteno.Dxp.Internal;
 	using Elteno.Dxp.Internal.Utilities;
-	using Properties = Elteno.Dxp.Data.Properties;
 
 	/// <summary>
 	/// A common type for all data views that work on a snapshot copy of data.

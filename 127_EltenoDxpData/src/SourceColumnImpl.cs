@@ -7,39 +7,19 @@ using Elteno.Dxp.Data.Columns;
 using Elteno.Dxp.Data.Computations;
 using Elteno.Dxp.Data.Cxx;
 using Elteno.Dxp.Data.DataProperties;
-using Elteno.Dxp.Data.Demos;
-using Elteno.Dxp.Data.ExpressionBuilder;
 using Elteno.Dxp.Data.ConversionExpressions;
 using Elteno.Dxp.Data.Exceptions;
 using Elteno.Dxp.Data.Expressions;
-using Elteno.Dxp.Data.Expressions.FormatString;
-using Elteno.Dxp.Data.Expressions.FormatString.FormatString;
-using Elteno.Dxp.Data.Expressions.FormatString.TimeZone;
 using Elteno.Dxp.Data.Expressions.Preprocessing;
 using Elteno.Dxp.Data.Expressions.SyntaxTree.Parsed;
-using Elteno.Dxp.Data.Expressions.SyntaxTree.TyCheck;
-using Elteno.Dxp.Data.Expressions.TypeCheckMethodRegistries;
 using Elteno.Dxp.Data.Formatters;
 using Elteno.Dxp.Data.Hub;
 using Elteno.Dxp.Data.Import;
-using Elteno.Dxp.Data.Observation;
-using Elteno.Dxp.Data.OperationalModel;
-using Elteno.Dxp.Data.OperationalModel.Legacy;
 using Elteno.Dxp.Data.Persistence;
 using Elteno.Dxp.Data.Producers;
 using Elteno.Dxp.Data.Properties;
-using Elteno.Dxp.Data.SourceBindings;
-using Elteno.Dxp.Data.Storage.Readers;
-using Elteno.Dxp.Data.Storage.Writers;
 using Elteno.Dxp.Data.Transformations;
-using Elteno.Dxp.Data.Views;
 using Elteno.Dxp.Framework.DocumentModel;
-using Elteno.Dxp.Framework.DocumentModel.PropertySerializations;
-using Elteno.Dxp.Framework.Exceptions;
-using Elteno.Dxp.Framework.ExtensionBase;
-using Elteno.Dxp.Framework.ExtensionBase.PropertySerializations;
-using Elteno.Dxp.Framework.ExtensionUtility;
-using Elteno.Dxp.Framework.Internal;
 using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
@@ -84,7 +64,7 @@ namespace Elteno.Dxp.Data
 		private readonly DataColumnType? columnType;
 		private readonly UndoableList<ConversionExpression> conversionExpressions;
 		[NonSerialized]
-		private readonly RuntimeProperty<Data.Persistence.ProducerResult> convertedColumn;
+		private readonly RuntimeProperty<ProducerResult> convertedColumn;
 
 		internal SourceColumnImpl(string columnProducerName)
 			: this(null, columnProducerName, null, new Dictionary<string, object>())
@@ -230,7 +210,7 @@ namespace Elteno.Dxp.Data
 					dependency);
 		}
 
-		private static readonly StatelessPropertyComputer<Data.Persistence.ProducerResult> ConvertedColumnCompute = ConvertedColumnCompute_;
+		private static readonly StatelessPropertyComputer<ProducerResult> ConvertedColumnCompute = ConvertedColumnCompute_;
 
 		/// <remarks>
 		/// Typecheck the conversion expressions and execute them to get the new data.
@@ -483,7 +463,7 @@ namespace Elteno.Dxp.Data
 		/// Runtime properties are not serialized, so both constructors have to recreate this one;
 		/// convertedColumn is marked NonSerialized.
 		/// </summary>
-		private void InitRuntimeProperties(out RuntimeProperty<Data.Persistence.ProducerResult> convertedColumn)
+		private void InitRuntimeProperties(out RuntimeProperty<ProducerResult> convertedColumn)
 		{
 			CreateRuntimeProperty(PropertyNames.ConvertedColumn, out convertedColumn,
 			                      ConvertedColumnTrigger, ConvertedColumnCompute);

@@ -4,11 +4,9 @@ namespace Elteno.Dxp.Data
 	using System;
 	using System.Collections.Generic;
 	using Elteno.Dxp.Data.AsyncImport;
-	using Elteno.Dxp.Data.Common;
 	using Elteno.Dxp.Data.Computations;
 	using Elteno.Dxp.Data.Cxx;
 	using Elteno.Dxp.Data.DataProperties;
-	using Elteno.Dxp.Data.Delegates;
 	using Elteno.Dxp.Data.Persistence;
 	using Elteno.Dxp.Data.Transformations;
 	using Elteno.Dxp.Framework.ApplicationModel;

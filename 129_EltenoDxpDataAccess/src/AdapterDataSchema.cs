@@ -119,6 +119,13 @@ namespace Elteno.Dxp.Data.Access {
 		}
 
 		/// <summary>
+		/// Writes this object as an XML string, in the form <see cref="WriteToXml"/> writes.
+		/// </summary>
+		internal string WriteToXmlString() {
+			return XmlSerializableObject.WriteToXmlString(this);
+		}
+
+		/// <summary>
 		/// Gets a hash of the content of this object.
 		/// </summary>
 		/// <returns>A hash of this object.</returns>

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Elteno.Dxp.Internal;
+using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Json;
 
 namespace Elteno.Dxp.Data.Access {

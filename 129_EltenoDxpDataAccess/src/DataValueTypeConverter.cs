@@ -2,6 +2,7 @@ namespace Elteno.Dxp.Data.Access
 {
 	using Elteno.Dxp.Data.Access.Query;
 	using Elteno.Dxp.Data.Formats.Sbdf;
+using Elteno.Dxp.Data.Formats.Stdf;
 	using Elteno.Dxp.Internal;
 	using Elteno.Dxp.Internal.Utilities;
 	using System;
@@ -17,7 +18,7 @@ namespace Elteno.Dxp.Data.Access
 		///Converts from one type system to another. 
 		///</summary>
 		[SuppressMessage("Microsoft.Design", "CA1062:ValidateArgumentsOfPublicMethods", MessageId = "dataValueType", Justification = "This is checked.")]
-		public static SbdfValueType ToSbdfValueType(DataValueType dataValueType)
+		public static StdfValueType ToSbdfValueType(DataValueType dataValueType)
 		{
 			// Null throws before TypeId is read.
 			Robustness.ValidateArgumentNotNull("dataValueType", dataValueType);
@@ -28,29 +29,29 @@ namespace Elteno.Dxp.Data.Access
 			switch (typeId)
 			{
 				case DataValueType.DataValueTypeId.BoolType:
-					return SbdfValueType.Bool;
+					return StdfValueType.Bool;
 				case DataValueType.DataValueTypeId.IntType:
-					return SbdfValueType.Int;
+					return StdfValueType.Int;
 				case DataValueType.DataValueTypeId.LongType:
-					return SbdfValueType.Long;
+					return StdfValueType.Long;
 				case DataValueType.DataValueTypeId.FloatType:
-					return SbdfValueType.Float;
+					return StdfValueType.Float;
 				case DataValueType.DataValueTypeId.DoubleType:
-					return SbdfValueType.Double;
+					return StdfValueType.Double;
 				case DataValueType.DataValueTypeId.DateTimeType:
-					return SbdfValueType.DateTime;
+					return StdfValueType.DateTime;
 				case DataValueType.DataValueTypeId.DateType:
-					return SbdfValueType.Date;
+					return StdfValueType.Date;
 				case DataValueType.DataValueTypeId.TimeType:
-					return SbdfValueType.Time;
+					return StdfValueType.Time;
 				case DataValueType.DataValueTypeId.TimeSpanType:
-					return SbdfValueType.TimeSpan;
+					return StdfValueType.TimeSpan;
 				case DataValueType.DataValueTypeId.StringType:
-					return SbdfValueType.String;
+					return StdfValueType.String;
 				case DataValueType.DataValueTypeId.BinaryType:
-					return SbdfValueType.Binary;
+					return StdfValueType.Binary;
 				case DataValueType.DataValueTypeId.DecimalType:
-					return SbdfValueType.Decimal;
+					return StdfValueType.Decimal;
 				default:
 					throw new EnumNotImplementedException<DataValueType.DataValueTypeId>(typeId);
 			}
@@ -60,7 +61,7 @@ namespace Elteno.Dxp.Data.Access
 		///Converts from one type system to another. 
 		///</summary>
 		[SuppressMessage("Microsoft.Design", "CA1062:ValidateArgumentsOfPublicMethods", MessageId = "sbdfValueType", Justification = "This is checked.")]
-		public static DataValueType ToDataValueType(SbdfValueType sbdfValueType)
+		public static DataValueType ToDataValueType(StdfValueType sbdfValueType)
 		{
 			Robustness.ValidateArgumentNotNull("sbdfValueType", sbdfValueType);
 
@@ -69,32 +70,32 @@ namespace Elteno.Dxp.Data.Access
 
 			switch (typeId)
 			{
-				case SbdfValueTypeId.BoolType:
+				case StdfValueTypeId.BoolType:
 					return DataValueType.Bool;
-				case SbdfValueTypeId.IntType:
+				case StdfValueTypeId.IntType:
 					return DataValueType.Int;
-				case SbdfValueTypeId.LongType:
+				case StdfValueTypeId.LongType:
 					return DataValueType.Long;
-				case SbdfValueTypeId.FloatType:
+				case StdfValueTypeId.FloatType:
 					return DataValueType.Float;
-				case SbdfValueTypeId.DoubleType:
+				case StdfValueTypeId.DoubleType:
 					return DataValueType.Double;
-				case SbdfValueTypeId.DateTimeType:
+				case StdfValueTypeId.DateTimeType:
 					return DataValueType.DateTime;
-				case SbdfValueTypeId.DateType:
+				case StdfValueTypeId.DateType:
 					return DataValueType.Date;
-				case SbdfValueTypeId.TimeType:
+				case StdfValueTypeId.TimeType:
 					return DataValueType.Time;
-				case SbdfValueTypeId.TimeSpanType:
+				case StdfValueTypeId.TimeSpanType:
 					return DataValueType.TimeSpan;
-				case SbdfValueTypeId.StringType:
+				case StdfValueTypeId.StringType:
 					return DataValueType.String;
-				case SbdfValueTypeId.BinaryType:
+				case StdfValueTypeId.BinaryType:
 					return DataValueType.Binary;
-				case SbdfValueTypeId.DecimalType:
+				case StdfValueTypeId.DecimalType:
 					return DataValueType.Decimal;
 				default:
-					throw new EnumNotImplementedException<SbdfValueTypeId>(typeId);
+					throw new EnumNotImplementedException<StdfValueTypeId>(typeId);
 			}
 		}
 
@@ -145,7 +146,7 @@ namespace Elteno.Dxp.Data.Access
 		/// </summary>
 		[SuppressMessage("Microsoft.Design", "CA1062:ValidateArgumentsOfPublicMethods", MessageId = "dataValueType", Justification = "This is checked.")]
 		[SuppressMessage("Microsoft.Maintainability", "CA1502:AvoidExcessiveComplexity", Justification = "Convert switches.")]
-		public static SqlDataType ToSqlDataType(DataValueType dataValueType)
+		public static SqlDataType ToSqlDataType(this DataValueType dataValueType)
 		{
 			Robustness.ValidateArgumentNotNull("dataValueType", dataValueType);
 

@@ -3,6 +3,7 @@ using System.IO;
 using System.Threading;
 
 using Elteno.Dxp.Data.Formats.Sbdf;
+using Elteno.Dxp.Data.Formats.Stdf;
 using Elteno.Dxp.Internal;
 
 
@@ -33,7 +34,7 @@ namespace Elteno.Dxp.Data.Access {
 		/// <param name="resultWriter">Target where the loaded data is to be written. 
 		/// <para>The <see cref="SbdfTableWriter"/> is used by the TextIdentifierAdapter.</para></param>
 		/// <param name="cancellationToken">Allows loading to be cancelled.</param>
-		DataReaderResult ReadData(Stream textDataStream, DataAccessTextDataReaderSettings settings, SbdfTableMetadata tableMetadata,
+		DataReaderResult ReadData(Stream textDataStream, DataAccessTextDataReaderSettings settings, StdfTableMetadata tableMetadata,
 			SbdfTableWriter resultWriter, CancellationToken cancellationToken);
 	}
 }

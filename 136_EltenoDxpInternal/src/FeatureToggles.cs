@@ -341,6 +341,7 @@ namespace Elteno.Dxp.Internal
         public static bool InDbColumnHeuristics => inDbColumnHeuristics.Value;
         public static bool InDbDataFunctions => inDbDataFunctions.Value;
         public static bool AllowEltenoNotificationsForPython => allowEltenoNotificationsForPython.Value;
+        public static bool PythonHotSpares => pythonHotSpares.Value;
         public static bool InformationFlowDebugging
         {
             get { return informationFlowDebugging.Value; }
@@ -411,6 +412,9 @@ namespace Elteno.Dxp.Internal
         private static readonly Toggle allowEltenoNotificationsForPython = new Toggle(
                 "Allow EltenoNotifications for Python", initialValue: false);
 
+        private static readonly Toggle pythonHotSpares = new Toggle(
+                "Data Functions: Keep started Python processes ready (hot spares)", initialValue: false);
+
         private static readonly Toggle replaceCorruptEmbeddedDataWithEmptyData = new Toggle(
                 "Replace corrupt embedded data with empty data", initialValue: false);
 
@@ -465,6 +469,7 @@ namespace Elteno.Dxp.Internal
                         ignoreForceLocalEngineFlag,
                         inDbDataFunctions,
                         allowEltenoNotificationsForPython,
+                        pythonHotSpares,
                         tablePlotDataFunctionTool,
                         allowDragAndDropDfd),
                 asyncDataLoadDebugging,

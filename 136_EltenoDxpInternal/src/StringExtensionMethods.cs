@@ -14,6 +14,14 @@ namespace Elteno.Dxp.Internal
 			return string.Equals(value, other, StringComparison.Ordinal);
 		}
 
+		/// <summary>
+		/// Compares the two strings by their character codes, as <see cref="string.CompareOrdinal(string, string)"/>.
+		/// </summary>
+		internal static int CompareToOrdinal(this string value, string other)
+		{
+			return string.CompareOrdinal(value, other);
+		}
+
 		internal static bool StartsWithOrdinal(this string value, string prefix)
 		{
 			return value.StartsWith(prefix, StringComparison.Ordinal);
@@ -30,6 +38,14 @@ namespace Elteno.Dxp.Internal
 		internal static string Printf(this string format, params object[] args)
 		{
 			return string.Format(CultureInfo.InvariantCulture, format, args);
+		}
+
+		/// <summary>
+		/// Formats the localized <paramref name="format"/> with <paramref name="args"/> in the current culture.
+		/// </summary>
+		internal static string Format(this string format, params object[] args)
+		{
+			return string.Format(CultureInfo.CurrentCulture, format, args);
 		}
 
 		/// <summary>

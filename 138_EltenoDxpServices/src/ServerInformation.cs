@@ -143,6 +143,11 @@ namespace Elteno.Dxp.Services
 		public Uri CloudServiceRegistryUri { get; }
 
 		/// <summary>
+		/// The address of the cloud service registry: the same as <see cref="CloudServiceRegistryUri"/>.
+		/// </summary>
+		public Uri CloudServiceRegistryEndpoint => CloudServiceRegistryUri;
+
+		/// <summary>
 		/// The OAuth2 authorization server metadata read by <see cref="LoadExtendedInformation"/>,
 		/// or null when the manifest names no metadata endpoint.
 		/// </summary>

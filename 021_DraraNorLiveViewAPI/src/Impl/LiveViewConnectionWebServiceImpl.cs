@@ -1159,7 +1159,7 @@ namespace DraraNor.LiveView.API.Impl
                     
                     }
                 }
-                throw new LiveViewException(LiveViewExceptionCode.UNEXPECTED,
+                throw new LiveViewException(LiveViewExceptionCode.NET_ERROR,
                     "Error getting response from server: " + string.Format(Strings.LVEWebError, we.Message, exceptionMsg));
             }
             catch (Exception e)

@@ -1,4 +1,5 @@
 using Elteno.Dxp.Data.Formats.Sbdf;
+using Elteno.Dxp.Data.Formats.Stdf;
 using Elteno.Dxp.Data.Import;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
@@ -47,7 +48,7 @@ namespace Elteno.Dxp.Data.Access
             }
         }
 
-        public DataReaderResult ReadData(Stream textDataStream, DataAccessTextDataReaderSettings settings, SbdfTableMetadata tableMetadata, SbdfTableWriter resultWriter,
+        public DataReaderResult ReadData(Stream textDataStream, DataAccessTextDataReaderSettings settings, StdfTableMetadata tableMetadata, SbdfTableWriter resultWriter,
             CancellationToken cancellationToken)
         {
             var dataReaderSettings = new Import.TextDataReaderSettings();
@@ -57,7 +58,7 @@ namespace Elteno.Dxp.Data.Access
             for (var col = 0; col < tableMetadata.Columns.Count; col++)
             {
                 var columnData = tableMetadata.Columns[col];
-                var columnDataType = DataType.FromImportType(columnData.DataType.ValueType);
+                var columnDataType = DataType.FromImportType(columnData.DataType.RuntimeType);
 
                 if (settings.MapDataOnColumnNames)
                 {
@@ -105,29 +106,29 @@ namespace Elteno.Dxp.Data.Access
                         // (missing) value so the cell stays blank in a typed column.
                         if (value == null || (settings.ImportEmptyStringAsNull && value is string && string.IsNullOrEmpty((string)value)))
                         {
-                            resultWriter.AddValue(SbdfValueType.Int.InvalidValue);
+                            resultWriter.AddValue(StdfValueType.Int.InvalidValue);
                             continue;
                         }
                         
                         // Values already of the target type are written as is; others are
                         // converted using the chosen culture.
-                        if (columnData.DataType.ValueType != value.GetType())
+                        if (columnData.DataType.RuntimeType != value.GetType())
                         {
                             try
                             {
-                                value = Convert.ChangeType(value, columnData.DataType.ValueType, culture);
+                                value = Convert.ChangeType(value, columnData.DataType.RuntimeType, culture);
                             }
                             catch (FormatException)
                             {
                                 // CXX-4049: Add missing values in a correctly typed column in case of parse errors. Not doing this would add a column that only contains the
                                 // strings we failed trying to parse, which would be very wrong. Ideally we we should add more diagnostics to the Info, like which cell it failed to parse
                                 // and where indicate that it was set to a blank value.
-                                resultWriter.AddValue(SbdfValueType.Int.InvalidValue);
+                                resultWriter.AddValue(StdfValueType.Int.InvalidValue);
                                 continue;
                             }
                             catch (InvalidCastException)
                             {
-                                resultWriter.AddValue(SbdfValueType.Int.InvalidValue);
+                                resultWriter.AddValue(StdfValueType.Int.InvalidValue);
                                 continue;
                             }
                         }

@@ -94,7 +94,7 @@ namespace Elteno.Dxp.Data.Access
                 }
 
                 // Any creation failure is logged and rethrown with a user-facing message attached.
-                throw new InvalidOperationException(message, exception).SetUserMessage(Properties.Resources.CertificateFileExceptionUserMessage);
+                throw new InvalidOperationException(message, exception).SetUserMessage(Elteno.Dxp.Data.Properties.Resources.CertificateFileExceptionUserMessage);
             }
 
             lock (this.tempFileMappings)

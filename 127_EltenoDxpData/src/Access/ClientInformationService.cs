@@ -30,7 +30,7 @@ namespace Elteno.Dxp.Data.Access
         /// </summary>
         private DateTime expiryTime = DateTime.Now;
 
-        public string ProductCaption => Properties.VersionInfo.ProductCaption;
+        public string ProductCaption => Elteno.Dxp.Data.Properties.VersionInfo.ProductCaption;
 
         public string ProductVersion
         {
@@ -52,7 +52,7 @@ namespace Elteno.Dxp.Data.Access
                 {
                     Logger.DebugFormat("Initializing the principal caching interval: {0}.", serverInformation.PrincipalCachingInterval);
                 }
-                principalCachingInterval = serverInformation.PrincipalCachingInterval;
+                principalCachingInterval = (int)serverInformation.PrincipalCachingInterval.TotalSeconds;
             }
         }
 

@@ -31,7 +31,7 @@ namespace Elteno.Dxp.Data.Access
 		private const string DataAccessEndPointServicePath = "/elteno/wp/dataaccess/endpoint";
 		private const string DataAccessServicePath = "/DataAccessService";
 
-		private static readonly bool AllowNonServerSideFallback = Properties.Settings.Default.DataAccess_AllowNonServerSideFallback;
+		private static readonly bool AllowNonServerSideFallback = Elteno.Dxp.Data.Properties.Settings.Default.DataAccess_AllowNonServerSideFallback;
 
 		private readonly ConnectivityService connectivityService;
 		private readonly TokenAuthenticationService tokenAuthenticationService;
@@ -412,7 +412,7 @@ namespace Elteno.Dxp.Data.Access
 			// A response without a content type is treated as a node that is down, not as an
 			// unfinished job.
 			if (contentType == null)
-				throw new DataAdapterException(new DataAccessServiceError(DataAccessServiceError.ErrorCode.Other, Properties.Resources.DataAccessServiceError_NodeIsDown));
+				throw new DataAdapterException(new DataAccessServiceError(DataAccessServiceError.ErrorCode.ServiceIsDown, Elteno.Dxp.Data.Properties.Resources.DataAccessServiceError_NodeIsDown));
 			return contentType.StartsWith(@"application/octet-stream", StringComparison.OrdinalIgnoreCase);
 		}
 
@@ -549,11 +549,11 @@ namespace Elteno.Dxp.Data.Access
 					switch (headerValue.ToUpperInvariant())
 					{
 						case @"NO-DATA_ACCESS-SERVICES":
-							return new DataAccessServiceError(DataAccessServiceError.ErrorCode.NotAvailable, displayMessage);
+							return new DataAccessServiceError(DataAccessServiceError.ErrorCode.NoServices, displayMessage);
 						case @"DATA_ACCESS-SERVICE-DOWN":
-							return new DataAccessServiceError(DataAccessServiceError.ErrorCode.ServiceDown, displayMessage);
+							return new DataAccessServiceError(DataAccessServiceError.ErrorCode.ServiceIsDown, displayMessage);
 						default:
-							return new DataAccessServiceError(DataAccessServiceError.ErrorCode.Other, displayMessage);
+							return new DataAccessServiceError(DataAccessServiceError.ErrorCode.Unexpected, displayMessage);
 					}
 				}
 				var details = new List<LocalizedKeyValuePair>();
@@ -652,7 +652,7 @@ namespace Elteno.Dxp.Data.Access
 			// licensed factory can run locally; otherwise the proxy handler gets null.
 			if (AllowNonServerSideFallback && licensedAdapterRegistry.TryGetFactory(typeId, out factory))
 			{
-				if (factory.DriverAvailability != DriverAvailability.LocalCapable)
+				if (factory.DriverAvailability != DriverAvailability.Installed)
 					return null;
 				return factory.CreateWebUIHandler(executionContext);
 			}

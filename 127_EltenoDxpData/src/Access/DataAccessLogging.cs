@@ -30,7 +30,7 @@ namespace Elteno.Dxp.Data.Access
             LogDataConnection(executionContext, dataSourceLink, dataSourceLibraryItem, connectionLibraryItem, ServerLoggerManager.AuditAction.WebAuthorSynchronizedDataConnection);
         }
 
-        public static void LogCreateDataSource(DataAdapterExecutionContext executionContext, DataAccessDataSourceLink dataSourceLink, DataAccessLibraryItem libraryItem)
+        public static void LogCreateDataSource(DataAdapterExecutionContext executionContext, DataAccessDataSourceLink dataSourceLink, DataAccessLibraryItem libraryItem = null)
         {
             LogDataSource(executionContext, dataSourceLink, libraryItem, ServerLoggerManager.AuditAction.WebAuthorAddNewDataSource);
         }

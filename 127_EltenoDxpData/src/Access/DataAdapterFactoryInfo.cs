@@ -23,7 +23,7 @@ namespace Elteno.Dxp.Data.Access
             this.SupportsWebUI = factory.SupportsWebUI;
             // A factory counts as enabled only when its driver is available; any other
             // availability value disables it.
-            this.IsEnabled = factory.DriverAvailability == DriverAvailability.Available;
+            this.IsEnabled = factory.DriverAvailability == DriverAvailability.Installed;
             this.Resources = factory.AdapterFactoryResources;
             this.Aliases = factory.AdapterAliases;
             this.DriverAvailability = factory.DriverAvailability;

@@ -55,7 +55,7 @@ namespace Elteno.Dxp.Data.Access
             this.IsEnabled = !adapter.Capabilities.PerformsImplicitAggregation && !adapter.Capabilities.SupportsContinuousQueries;
             if (!this.IsEnabled)
             {
-                this.DisabledMessage = Properties.Resources.ServerSideNotSupported;
+                this.DisabledMessage = Elteno.Dxp.Data.Properties.Resources.ServerSideNotSupported;
             }
 
             this.DisplayName = factory.DisplayName;
@@ -109,7 +109,7 @@ namespace Elteno.Dxp.Data.Access
 
         public static DataAdapterInfo CreateDisabled()
         {
-            return new DataAdapterInfo(Properties.Resources.AdapterDisabledMessage);
+            return new DataAdapterInfo(Elteno.Dxp.Data.Properties.Resources.AdapterDisabledMessage);
         }
 
         public JsonBundle ToJsonBundle()

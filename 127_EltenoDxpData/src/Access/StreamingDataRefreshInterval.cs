@@ -22,7 +22,7 @@ namespace Elteno.Dxp.Data.Access
         /// </summary>
         public StreamingDataRefreshInterval()
         {
-            this.defaultDelayMilliseconds = Properties.Settings.Default.StreamingDataDefaultRefreshInterval;
+            this.defaultDelayMilliseconds = Elteno.Dxp.Data.Properties.Settings.Default.StreamingDataDefaultRefreshInterval;
             // The intervals are sorted from highest to lowest CPU threshold, so UpdateDelay can
             // stop at the first match. For example, with (80, 60000) and (50, 30000), a load of 85
             // gives 60000 and a load of 60 gives 30000.
@@ -48,7 +48,7 @@ namespace Elteno.Dxp.Data.Access
         /// <returns>Throttling intervals; Cpu load and delay milliseconds. </returns>
         private static IEnumerable<(int CpuLoad, int DelayMilliseconds)> ParseThrottlingIntervals()
         {
-            var parts = Properties.Settings.Default.StreamingDataThrottlingRefreshIntervals;
+            var parts = Elteno.Dxp.Data.Properties.Settings.Default.StreamingDataThrottlingRefreshIntervals;
 
             foreach (string configuredIntervalDefinition in parts)
             {
@@ -74,7 +74,7 @@ namespace Elteno.Dxp.Data.Access
                 }
                 else
                 {
-                    Logger.WarnFormat("Invalid value configured for '{0}': '{1}'. The expected format is 'CPU, DELAY', e.g. '50, 30000' for a 30 second delay when the CPU load is above 50%.", nameof(Properties.Settings.StreamingDataThrottlingRefreshIntervals), configuredIntervalDefinition);
+                    Logger.WarnFormat("Invalid value configured for '{0}': '{1}'. The expected format is 'CPU, DELAY', e.g. '50, 30000' for a 30 second delay when the CPU load is above 50%.", nameof(Elteno.Dxp.Data.Properties.Settings.StreamingDataThrottlingRefreshIntervals), configuredIntervalDefinition);
                 }
             }
         }

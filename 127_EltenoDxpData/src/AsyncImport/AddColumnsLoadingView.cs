@@ -1,13 +1,12 @@
 using System.Collections.Generic;
 using Elteno.Dxp.Data.Computations;
-using Elteno.Dxp.Data.Operations.AddColumnsImplementation;
+using static Elteno.Dxp.Data.Operations.AddColumnsImplementation;
 using Elteno.Dxp.Data.Persistence;
 using Elteno.Dxp.Data.Cxx;
 using Elteno.Dxp.Data.DataProperties;
 using Elteno.Dxp.Data.Producers;
 using Elteno.Dxp.Data.Properties;
 using Elteno.Dxp.Framework.ApplicationModel;
-using static Elteno.Dxp.Data.Operations.AddColumnsImplementation.AddColumnsImplementation;
 
 namespace Elteno.Dxp.Data.AsyncImport {
 

@@ -3,14 +3,12 @@ using System.Linq;
 using Elteno.Dxp.Data.Cxx;
 using Elteno.Dxp.Data.DataProperties;
 using Elteno.Dxp.Data.Computations;
-using Elteno.Dxp.Data.Operations.AddColumnsImplementation;
 using Elteno.Dxp.Data.Persistence;
 using Elteno.Dxp.Data.Producers;
-using Elteno.Dxp.Data.Producers.AddRowsImplementation;
+using static Elteno.Dxp.Data.Producers.AddRowsImplementation;
 using Elteno.Dxp.Data.Properties;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Internal.Utilities.Collections;
-using static Elteno.Dxp.Data.Producers.AddRowsImplementation.AddRowsImplementation;
 
 namespace Elteno.Dxp.Data.AsyncImport {
 	/// <summary>

@@ -7,7 +7,6 @@ using Elteno.Dxp.Data.Persistence;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.ImmutableCollections;
-using Elteno.Dxp.Framework.ImmutableCollections.CollectionUtilities;
 using Elteno.Dxp.Framework.Library;
 using Elteno.Dxp.Internal.Utilities.Collections;
 using Elteno.Dxp.Data.Computations;

@@ -209,8 +209,8 @@ namespace Elteno.Dxp.Data.AsyncImport
                     cxxColumnIdsBuilder.Build(),
                     last.ColumnProperties,
                     last.ColumnOrigins,
-                    CxxQueryExecutionInfoCodes.NoErrorOrWarning,
-                    CxxQueryExecutionErrorCodes.NoErrorOrWarning),
+                    CxxQueryExecutionInfoCodes.None,
+                    CxxQueryExecutionErrorCodes.None),
                 combination.FirstInput.ResultProperties,
                 Session,
                 GlobalMethodRegistry);

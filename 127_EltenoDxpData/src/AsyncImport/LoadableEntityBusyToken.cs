@@ -6,7 +6,6 @@ using Elteno.Dxp.Data.Cxx;
 using Elteno.Dxp.Data.DataProperties;
 using Elteno.Dxp.Data.Expressions;
 using Elteno.Dxp.Data.Import;
-using Elteno.Dxp.Data.Import.Sql;
 using Elteno.Dxp.Data.Persistence;
 using Elteno.Dxp.Data.Transformations;
 using Elteno.Dxp.Framework.ApplicationModel;

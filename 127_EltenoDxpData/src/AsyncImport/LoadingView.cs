@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Threading;
 using Elteno.Dxp.Data.Cursors;
 using Elteno.Dxp.Data.Persistence;
-using Elteno.Dxp.Data.Streams;
 using Elteno.Dxp.Data.Transformations;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.Threading;

@@ -1,8 +1,8 @@
+using static Elteno.Dxp.Data.AsyncImport.AsyncTree;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.Contracts;
 using System.Linq;
-using AsyncTree;
 using Elteno.Dxp.Data.Cxx;
 using Elteno.Dxp.Data.DataProperties;
 using Elteno.Dxp.Data.Persistence;

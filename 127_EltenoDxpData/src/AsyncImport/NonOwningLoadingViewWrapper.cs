@@ -1,4 +1,4 @@
-using AsyncTree;
+using static Elteno.Dxp.Data.AsyncImport.AsyncTree;
 using Elteno.Dxp.Data.Persistence;
 using Elteno.Dxp.Framework.ApplicationModel;
 

@@ -226,8 +226,8 @@ namespace Elteno.Dxp.Data.AsyncImport
                             new ImmutableList<CxxColumnId>(columnIds),
                             new ImmutableList<ImmutableDataColumnProperties>(cxxDataColumnProperties),
                             columnOrigins.Build(),
-                            CxxQueryExecutionInfoCodes.NoInfo,
-                            CxxQueryExecutionErrorCodes.NoError);
+                            CxxQueryExecutionInfoCodes.None,
+                            CxxQueryExecutionErrorCodes.None);
                         var created = new CxxViewResult(createView, properties.ResultProperties, this.session, this.globalMethodRegistry, false, null, null);
 
                         lock (this.lockObject)

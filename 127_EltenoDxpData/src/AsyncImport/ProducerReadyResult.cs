@@ -10,7 +10,6 @@ namespace Elteno.Dxp.Data.AsyncImport
 	using Elteno.Dxp.Data.Collections;
 	using Elteno.Dxp.Data.Computations;
 	using Elteno.Dxp.Data.Cxx;
-	using Elteno.Dxp.Data.Common;
 	using Elteno.Dxp.Data.DataProperties;
 	using Elteno.Dxp.Data.Persistence;
 	using Elteno.Dxp.Internal.JetBrainsAnnotations;
@@ -255,7 +254,7 @@ namespace Elteno.Dxp.Data.AsyncImport
 			// properties and marks execution as OK.
 			CxxCreateViewResult newView = new CxxCreateViewResult(view.View.ViewName, view.TableId, new ImmutableList<string>(columnNames),
 				view.View.ColumnIds, new ImmutableList<ImmutableDataColumnProperties>(columnProperties), newColumnOriginsHandlerBuilder.Build(),
-				CxxQueryExecutionInfoCodes.OK, CxxQueryExecutionErrorCodes.OK);
+				CxxQueryExecutionInfoCodes.None, CxxQueryExecutionErrorCodes.None);
 
 			ResultProperties newResultProperties = new ResultProperties(view.ResultProperties, false);
 			// Conversion problems go into the same report as the column properties, so one notice

@@ -3,10 +3,8 @@ using System.Linq;
 using System.Runtime.Serialization;
 
 using Elteno.Dxp.Framework.DocumentModel;
-using Elteno.Dxp.Utilities;
 using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Framework.Scripting;
-using Elteno.Dxp.Framework.GUI;
 
 using Elteno.Dxp.Data.DataFunctions;
 namespace Elteno.Dxp.Data.Canvas

@@ -7,7 +7,6 @@ using Elteno.Dxp.Data.DataFunctions;
 using Elteno.Dxp.Data.Properties;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.DocumentModel;
-using Elteno.Dxp.Framework.DocumentModel.Utilities;
 using Elteno.Dxp.Framework.Persistence;
 
 

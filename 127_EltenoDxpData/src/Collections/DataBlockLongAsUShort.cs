@@ -264,7 +264,7 @@ namespace Elteno.Dxp.Data.Collections {
 			// A read-only copy of a shared block goes through storage sharing rather than a new
 			// array.
 			if (!writable && Shared) {
-				return Storage.ShareDataBlock(this);
+				return (DataBlock<long>)Storage.ShareDataBlock(this);
 			}
 			DataBlockLongAsUShort newBlock = new DataBlockLongAsUShort(this);	// deep copy
 			newBlock.Writeable = writable;

@@ -270,7 +270,7 @@ namespace Elteno.Dxp.Data.Collections {
 				return CreateNonCompressedBlock(true);
 			}
 			if (Shared) {
-				return Storage.ShareDataBlock(this);
+				return (DataBlock<T>)Storage.ShareDataBlock(this);
 			}
 			return new DataBlockStepwiseConstant<T>(this);
 		}

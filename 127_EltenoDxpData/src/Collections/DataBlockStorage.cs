@@ -1281,7 +1281,7 @@ namespace Elteno.Dxp.Data.Collections
                 // CompactOnce compacts the large object heap during the next blocking full
                 // collection, then resets itself to the default.
                 GCSettings.LargeObjectHeapCompactionMode = GCLargeObjectHeapCompactionMode.CompactOnce;
-                MemoryInternals.RunTheActualGc(force);
+                MemoryInternals.RunTheActualGc(force, false);
                 lock (dataBlockStorageLock)
                 {
                     latestGcTime = DateTime.UtcNow;
@@ -3155,7 +3155,7 @@ namespace Elteno.Dxp.Data.Collections
                     DoUpdateMaxStorageSize();
                 }
             }
-            if ((long)memoryHealthStatus >= (long)HealthStatus.Status.ExhaustedMemory)
+            if ((long)memoryHealthStatus >= (long)HealthStatus.Status.Exhausted)
             {
                 if (InMemoryItemCount > 0)
                 {
@@ -3166,7 +3166,7 @@ namespace Elteno.Dxp.Data.Collections
                     TrimStorage();
                 }
             }
-            return (long)memoryHealthStatus >= (long)HealthStatus.Status.ExhaustedMemory;
+            return (long)memoryHealthStatus >= (long)HealthStatus.Status.Exhausted;
         }
 
         private void UpdateMaxStorageSize()

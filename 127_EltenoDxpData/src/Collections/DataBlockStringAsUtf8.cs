@@ -402,7 +402,7 @@ namespace Elteno.Dxp.Data.Collections
 			// A read-only copy of a shared block reuses the shared instance through storage
 			// instead of duplicating the data.
 			if (!writable && Shared) {
-				return Storage.ShareDataBlock(this);
+				return (DataBlock<string>)Storage.ShareDataBlock(this);
 			}
 			return new DataBlockStringAsUtf8(this) { Writeable = writable };
 		}

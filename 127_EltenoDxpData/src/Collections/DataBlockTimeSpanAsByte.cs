@@ -353,7 +353,7 @@ namespace Elteno.Dxp.Data.Collections
 		internal override DataBlock<TimeSpan> DeepCopy(bool writable)
 		{
 			if (!writable && Shared) {
-				return Storage.ShareDataBlock(this);
+				return (DataBlock<TimeSpan>)Storage.ShareDataBlock(this);
 			}
 			return new DataBlockTimeSpanAsByte(this) { Writeable = writable };
 		}

@@ -1347,7 +1347,7 @@ namespace Elteno.Dxp.Data.Collections
 			}
 			catch (OutOfMemoryException)
 			{
-                DataBlockStorage.Instance.PerformGc(decommit: true);
+                DataBlockStorage.Instance.PerformGc(force: true);
                 retry = true;
             }
 

@@ -186,7 +186,7 @@ namespace Elteno.Dxp.Data.Collections
 			// Check if shared or not.
 			if (!writable && this.Shared)
 			{
-				return Storage.ShareDataBlock(this);
+				return (DataBlock<T>)Storage.ShareDataBlock(this);
 			}
 			else
 			{

@@ -1,10 +1,8 @@
 using System;
 using Elteno.Dxp.Data.Columns;
 using Elteno.Dxp.Data.DataProperties;
-using Elteno.Dxp.Data.SortRules;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
-using Elteno.Dxp.Data.OperationHistory;
 using Elteno.Dxp.Framework.Persistence;
 
 namespace Elteno.Dxp.Data.ColumnHeuristics

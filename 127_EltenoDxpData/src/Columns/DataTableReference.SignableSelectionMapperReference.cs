@@ -7,9 +7,7 @@ namespace Elteno.Dxp.Data.Columns
 	using Elteno.Dxp.Framework.Persistence;
 	using Elteno.Dxp.Data;
 	using Elteno.Dxp.Data.NameMappers;
-	using Elteno.Dxp.Data.Visitor;
 	using Elteno.Dxp.Framework.ApplicationModel;
-	using Elteno.Dxp.Framework.Persistence.SchemaBased;
 
 
 	/// <summary>

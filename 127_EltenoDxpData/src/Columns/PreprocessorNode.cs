@@ -1,3 +1,4 @@
+using Elteno.Dxp.Data.Expressions;
 using System;
 using System.Runtime.Serialization;
 using System.Text;

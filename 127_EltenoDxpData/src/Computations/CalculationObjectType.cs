@@ -1,5 +1,4 @@
 using Elteno.Dxp.Data.Columns;
-using Elteno.Dxp.Data.SourceProperties;
 using Elteno.Dxp.Internal;
 
 namespace Elteno.Dxp.Data.Computations
@@ -42,6 +41,27 @@ namespace Elteno.Dxp.Data.Computations
 		/// indicate that a method shall unpivot its argument. The unpivot marker is never returned by a <see cref="IColumn.ParseNode"/>
 		/// so all usages are within a method(schema).
 		/// </summary>
-		UnpivotMarker
+		UnpivotMarker,
+
+		/// <summary>
+		/// An object type not known yet; no calculation type is created with it.
+		/// </summary>
+		Unknown,
+
+		/// <summary>
+		/// The plain value (column) arguments: another name of <see cref="Column"/>, read where a
+		/// slot typed with <see cref="DataType.Undefined"/> accepts any value argument.
+		/// </summary>
+		Value = Column,
+
+		/// <summary>
+		/// Another name of <see cref="Column"/>, used where a slot of undefined data type accepts any value argument.
+		/// </summary>
+		Any = Column,
+
+		/// <summary>
+		/// Another name of <see cref="Column"/>, used where a slot of undefined data type accepts any value argument.
+		/// </summary>
+		Undefined = Column
 	}
 }

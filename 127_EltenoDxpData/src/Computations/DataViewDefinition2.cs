@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Elteno.Dxp.Framework.DocumentModel;
-using Elteno.Dxp.Framework.ExceptionHandling;
 using Elteno.Dxp.Framework.ImmutableCollections;
 
 

@@ -1,12 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Elteno.Dxp.ContentServices.Automation;
 using Elteno.Dxp.Data.Computations.Internals;
 using Elteno.Dxp.Data.DataFunctions;
 using Elteno.Dxp.Framework.ImmutableCollections;
 using Elteno.Dxp.Framework.License;
-using Elteno.Dxp.Framework.Storage.Automation;
+using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 
 namespace Elteno.Dxp.Data.Computations

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Elteno.Dxp.Data.Cursors;
 using Elteno.Dxp.Data.DataProperties;
-using Elteno.Dxp.Data.DataProperties.ApiVersion;
 using Elteno.Dxp.Data.Collections;
 using Elteno.Dxp.Data.Columns;
 using Elteno.Dxp.Data.Computations.Internals;

@@ -89,10 +89,10 @@ internal abstract class ApiCompatibilityDataRowCursorContext
                 // is connected to whatever tableId we have. So we create the view and we populate it with the data we lost when we saved this cursor.
                 // It should be enough for us to properly re-save the cursor afterwards though
                 typeCheckContext.Add(new CxxCreateViewResult(tableName, column.TableId,
-                    new ImmutableList<string>(column.Properties.Name),
-                    new ImmutableList<CxxColumnId>(column.Id),
-                    new ImmutableList<Data.DataProperties.ImmutableDataColumnProperties>(column.Properties),
-                    new ImmutableList<ColumnOrigin>(column.ColumnOrigin)));
+                    new ImmutableList<string>(new[] { column.Properties.Name }),
+                    new ImmutableList<CxxColumnId>(new[] { column.Id }),
+                    new ImmutableList<Data.DataProperties.ImmutableDataColumnProperties>(new[] { column.Properties }),
+                    new ImmutableList<ColumnOrigin>(new[] { column.ColumnOrigin })));
             }
 
             else

@@ -91,7 +91,7 @@ internal sealed class DataColumnValueCursor<T> : DataRowCompatibleCursor<T>
     public static DataColumnValueCursor<T> Create(CxxDataColumn column, bool replaceInvalid, T invalidReplacement,
         ApiCompatibilityDataRowCursorContext context)
     {
-        var expression = ParsedSelectItem.Column(new QualifiedName(column.Properties.Name));
+        ParsedSelectItem expression = ParsedSelectItem.Column(new QualifiedName(column.Properties.Name));
 
         if (replaceInvalid)
         {

@@ -1010,21 +1010,21 @@ namespace Elteno.Dxp.Data.ConversionExpressions
 			{
 				// Time-only values convert as milliseconds, while dates and date-times convert at
 				// the level of years.
-				return new TimeToNumericConversion(resultType, (originalDataType == DataType.Time) ? TimeHierarchyLevel.Milliseconds : TimeHierarchyLevel.Years);
+				return new TimeToNumericConversion(resultType, (originalDataType == DataType.Time) ? TimeHierarchyLevel.Millisecond : TimeHierarchyLevel.Year);
 			}
 
 			private ChangeDataTypeConversion GenerateStringToTime()
 			{
 				if (resultType == DataType.Time)
 				{
-					return new StringToTimeConversion(resultType, null, "T", addSuffixes: false);
+					return new StringToTimeConversion(resultType, null, "T", false);
 				}
-				return new StringToTimeConversion(resultType, null, "d", addSuffixes: false);
+				return new StringToTimeConversion(resultType, null, "d", false);
 			}
 
 			private ChangeDataTypeConversion GenerateStringToTimeSpan()
 			{
-				return new StringToTimeConversion(resultType, null, "hh:mm:ss", addSuffixes: false);
+				return new StringToTimeConversion(resultType, null, "hh:mm:ss", false);
 			}
 		}
 

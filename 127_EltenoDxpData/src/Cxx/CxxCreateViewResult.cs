@@ -41,10 +41,10 @@ namespace Elteno.Dxp.Data.Cxx
 		internal CxxCreateViewResult(CxxTableId viewId, string columnName, CxxColumnId columnId, IDataPropertiesAccessor properties, ColumnOrigin columnOrigin)
 			: this(Guid.NewGuid().ToString(),
 				  viewId,
-				  new ImmutableList<string>(columnName),
-				  new ImmutableList<CxxColumnId>(columnId),
-				  new ImmutableList<ImmutableDataColumnProperties>(new ImmutableDataColumnProperties(properties)),
-				  new ImmutableList<ColumnOrigin>(columnOrigin),
+				  new ImmutableList<string>(new[] { columnName }),
+				  new ImmutableList<CxxColumnId>(new[] { columnId }),
+				  new ImmutableList<ImmutableDataColumnProperties>(new[] { new ImmutableDataColumnProperties(properties) }),
+				  new ImmutableList<ColumnOrigin>(new[] { columnOrigin }),
                   CxxQueryExecutionInfoCodes.None,
                   CxxQueryExecutionErrorCodes.None)
 		{
@@ -90,6 +90,14 @@ namespace Elteno.Dxp.Data.Cxx
         public ImmutableList<CxxColumnId> ColumnIds
         {
             get { return columnIds; }
+        }
+
+        /// <summary>
+        /// The number of columns in the view.
+        /// </summary>
+        public int ColumnCount
+        {
+            get { return columnIds.Count; }
         }
 
         public ImmutableList<string> ColumnNames
@@ -209,7 +217,7 @@ namespace Elteno.Dxp.Data.Cxx
         {
             // In import mode the executor is asked to append table properties. Otherwise no flags
             // are passed.
-            var flags = importMode ? CxxQueryExecutorFlags.AppendTableProperties : CxxQueryExecutorFlags.None;
+            var flags = importMode ? CxxQueryExecutorFlags.ImportMode : CxxQueryExecutorFlags.None;
 
             var viewId = ExecuteQuery(expression, metaData, session, flags, out CxxQueryExecutionInfoCodes infoCodes,
                     out CxxQueryExecutionErrorCodes errorCodes, cancellationToken);
@@ -473,7 +481,7 @@ namespace Elteno.Dxp.Data.Cxx
                 items.Add(ParsedSelectItem.Column(new QualifiedName(name, ViewName), name));
             }
             var select = new ParsedSelectStatement(
-                new ParsedSelectClause(items.Build(), false, false, false),
+                new ParsedSelectClause(items.Build(), false, false, false, null),
                 new ParsedFromClause(new ParsedViewObject(ViewName, null), ImmutableList<ParsedUnpivotExpression>.Empty),
                 new ParsedWhereClause(ParsedSelectItem.FirstNWhere((int)numberOfRows)), null,
                 null);
@@ -552,7 +560,7 @@ namespace Elteno.Dxp.Data.Cxx
             }
             string innerQuery = SimplifiedQueryBuilder.RowCount<SimplifiedQueryBuilder.SelectItemBuilder>(SimplifiedQueryBuilder.Select).From(viewId).Query;
             // The engine returns the count as one single value; casting it to int assumes it fits.
-            return (int)CxxQueryExecutorUtilities.CalculateSingleRowOneColumn(session, new CxxSelectStatement(innerQuery));
+            return (int)CxxQueryExecutorUtilities.CalculateSingleRowOneColumn(session, new CxxSelectStatement(innerQuery), null);
         }
 
         public CxxColumnId GetIdentifier(string name)

@@ -10,7 +10,6 @@ namespace Elteno.Dxp.Data.Cxx {
     using Elteno.Dxp.Data.Expressions.Visitors.Typechecked;
     using Elteno.Dxp.Data.Hub;
     using Elteno.Dxp.Data.Selections;
-    using Elteno.Dxp.Data.Settings;
     using Elteno.Dxp.Framework.DocumentModel;
     using Elteno.Dxp.Framework.ApplicationModel;
     using Elteno.Dxp.Internal;
@@ -1105,8 +1104,8 @@ namespace Elteno.Dxp.Data.Cxx {
 
                     CxxSelectStatement query = selectClause.CreateLowLevelQuery(session, metaData.Build(), queryContext);
 
-                    foreach (string value in CxxQueryExecutorUtilities.CalculateSingleColumnValues<string>(impl.session, query, queryContext, CxxReader.StringMethodGetter)) {
-                        yield return value;
+                    foreach (DataValue<string> value in CxxQueryExecutorUtilities.CalculateSingleColumnValues<string>(impl.session, query, queryContext, CxxReader.StringMethodGetter)) {
+                        yield return (string)value.ValidValue;
                     }
                 }
             }

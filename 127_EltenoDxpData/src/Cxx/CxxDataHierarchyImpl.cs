@@ -44,7 +44,7 @@ namespace Elteno.Dxp.Data.Cxx
         private readonly string originalTableName;
         private readonly bool isPartialHierarchy;
 
-        public CxxDataHierarchyImpl(string name, string expression, ViewHandle rowsTable, ViewHandle hierarchyTable, IDataTable originalLevelTable, List<string> levelNames, int columnNamesLevel, bool isValid, GlobalMethodRegistry globalMethodRegistry, QualifiedTypeCheckContext originalLevelTableContext, bool isPartialHierarchy)
+        public CxxDataHierarchyImpl(string name, string expression, ViewHandle rowsTable, ViewHandle hierarchyTable, IDataTable originalLevelTable, List<string> levelNames, int columnNamesLevel, bool isValid, GlobalMethodRegistry globalMethodRegistry, QualifiedTypeCheckContext originalLevelTableContext, bool isPartialHierarchy = false)
             : this(name, name, expression, rowsTable, hierarchyTable, levelNames, columnNamesLevel, isValid, globalMethodRegistry, (DataPropertyRegistry)originalLevelTable.PropertyRegistry, originalLevelTable.CxxSession, originalLevelTableContext, originalLevelTable.Name, isPartialHierarchy)
         {
         }

@@ -12,7 +12,7 @@ namespace Elteno.Dxp.Data.Cxx
     /// </summary>
     internal sealed class CxxSessionService : CxxSession, IDisposableService
     {
-        private CxxSessionService() : base(() => MetadataStorage.Create(), ProductConstants.TempDirectory, ProductConstants.GetDumpDirectory(),
+        private CxxSessionService() : base(session => MetadataStorage.Create(session), ProductConstants.TempDirectory, ProductConstants.GetDumpDirectory(),
             (long)DataBlockStorage.ReadEnvironmentVariablesAndGetMaxProcessMemorySize()
         )
         {

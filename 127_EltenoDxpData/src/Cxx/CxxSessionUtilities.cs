@@ -29,7 +29,7 @@ namespace Elteno.Dxp.Data.Cxx {
 			foreach (DataMethod method in allMethods.GetAllMethodsExceptExpressionFunctions()) {
 				if (method is INcfeMethod || method is IAggregationMethod) {
 					DataMethod method1 = method;
-					DataType resultType = method1.ResultType;
+					DataType resultType = ((IDataMethodSignature)method1).ResultType;
 
 					string operatorName = method1.QueryOperatorName;
 					// A method with no query operator name cannot be called by the engine, so it

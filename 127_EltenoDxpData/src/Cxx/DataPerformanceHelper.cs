@@ -16,7 +16,7 @@ namespace Elteno.Dxp.Data.Cxx
 		#region Constructor
 		[DoNotUseOutsideAssembly]
 		internal DataEnginePerformance(string categoryName)
-		  : base(categoryName, DataEnginePerformance.GetCounterCreationData(AvailabilityLevel.Disabled))
+		  : base(categoryName, DataEnginePerformance.GetCounterCreationData(AvailabilityLevel.Uninstall))
 		{
 		}
 		#endregion
@@ -40,16 +40,16 @@ namespace Elteno.Dxp.Data.Cxx
 		{
 			CounterCreationDataCollectionWrapper collectionList = new CounterCreationDataCollectionWrapper();
 
-			// Counters are listed only at InstallationCounters availability or above; below that
+			// Counters are listed at every availability that installs them (Minimal or above); below that
 			// the collection stays empty.
-			if (availability >= AvailabilityLevel.InstallationCounters)
+			if (availability >= AvailabilityLevel.Minimal)
 			{
 				int numPerformanceCounters = CxxSession.PerformanceCounterGetCount();
 				for (int i = 0; i < numPerformanceCounters; ++i)
 				{
 					collectionList.Add(new EltenoCounterCreationData(CxxSession.PerformanceCounterGetKey(i),
 					                                                   CxxSession.PerformanceCounterGetDescription(i),
-					                                                   EltenoPerformanceCounterType.NumberOfItems64));
+					                                                   EltenoPerformanceCounterType.Count));
 				}
 			}
 
@@ -213,7 +213,7 @@ namespace Elteno.Dxp.Data.Cxx
 				// Always remove existing performance counters.
 				PerformanceCounterUtils.DeleteCategory(dataEnginePerformance.CategoryName);
 
-				if (availability != AvailabilityLevel.Disabled)
+				if (availability != AvailabilityLevel.Uninstall)
 				{
 					// Install the counters to the OS.
 					var list = DataEnginePerformance.GetCounterCreationData(availability);

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
-using Elteno.Dxp.Data.Arguments;
 using Elteno.Dxp.Data.NameMappers;
 using Elteno.Dxp.Data.Properties;
 using Elteno.Dxp.Framework.DocumentModel;

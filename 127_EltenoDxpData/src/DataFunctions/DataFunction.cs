@@ -7,7 +7,6 @@ using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Data.Collections;
 
 using Elteno.Dxp.Framework.Persistence;
-using Elteno.Dxp.Framework.Persistence.Serialization;
 
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;

@@ -78,6 +78,36 @@ namespace Elteno.Dxp.Data.DataFunctions
             this.createdProgrammatically = createdProgrammatically;
         }
 
+        /// <summary>
+        /// Reads a definition from a stream holding the XML that <see cref="Save(Stream)"/> writes.
+        /// </summary>
+        internal DataFunctionDefinition(Stream stream, LibraryEntryRedirector redirector)
+            : this(FromXml(LoadDocument(stream), redirector, Guid.Empty))
+        {
+        }
+
+        private DataFunctionDefinition(DataFunctionDefinition other)
+            : this(other.functionName, other.serviceType, other.inputParameters, other.outputParameters, other.description,
+                other.displayName, other.settings, other.allowCaching, other.libraryIdentifier, other.trustApproval,
+                other.category, other.customIconName, other.customIcon, other.createdProgrammatically)
+        {
+        }
+
+        private static XmlDocument LoadDocument(Stream stream)
+        {
+            XmlDocument document = new XmlDocument();
+            document.Load(stream);
+            return document;
+        }
+
+        /// <summary>
+        /// Writes the definition to the stream as XML.
+        /// </summary>
+        internal void Save(Stream stream)
+        {
+            this.Save(new XmlDocument()).Save(stream);
+        }
+
         /// <summary>Gets the function name.</summary>
         public string FunctionName { [ApiVersion("3.1.0")] get { return this.functionName; } }
 
@@ -120,8 +150,38 @@ namespace Elteno.Dxp.Data.DataFunctions
         /// <summary>Gets the trust approval of the script.</summary>
         internal ScriptTrustApproval TrustApproval => this.trustApproval;
 
+        /// <summary>
+        /// The function name of the definitions that methods build to run a DALDATRO script
+        /// written inside an expression.
+        /// </summary>
+        private const string InlinedDaldatroFunctionName = "InternalDaldatroCall";
+
+        /// <summary>
+        /// Gets a value indicating whether the function is a DALDATRO script written inside an
+        /// expression; those definitions keep the function name as display name.
+        /// </summary>
+        internal bool IsInlinedDaldatroScript => this.IsDaldatroScript && this.functionName == InlinedDaldatroFunctionName && this.displayName == this.functionName;
+
+        /// <summary>
+        /// Gets a value indicating whether the function runs an expression function: a DALDATRO
+        /// call built from an expression whose display name is the expression function's name.
+        /// </summary>
+        internal bool IsExpressionFunction => this.IsDaldatroScript && this.functionName == InlinedDaldatroFunctionName && this.displayName != this.functionName;
+
+        /// <summary>Gets a value indicating whether the function is an R script.</summary>
+        internal bool IsRScript => this.serviceType == DataFunctionExecutorTypeIdentifiers.RScriptExecutor;
+
         /// <summary>Gets a value indicating whether the function is a DALDATRO script.</summary>
         internal bool IsDaldatroScript => this.serviceType == DataFunctionExecutorTypeIdentifiers.DALDATROScriptExecutor;
+
+        /// <summary>
+        /// Gets a value indicating whether the function must be approved or trusted before it runs:
+        /// every function but the built-in information link and connector ones, which run no user code.
+        /// </summary>
+        internal bool RequiresTrustToExecute =>
+            this.serviceType != DataFunctionExecutorTypeIdentifiers.InformationLinkExecutor
+            && this.serviceType != DataFunctionExecutorTypeIdentifiers.ConnectorImportExecutor
+            && this.serviceType != DataFunctionExecutorTypeIdentifiers.ConnectorInDbExecutor;
 
         /// <summary>
         /// Gets the script of the function, if its settings hold one.
@@ -194,6 +254,36 @@ namespace Elteno.Dxp.Data.DataFunctions
             }
         }
 
+        /// <summary>
+        /// Adds the definition's name, description, caching, script (when asked for) and
+        /// parameters to the data history.
+        /// </summary>
+        /// <param name="builder">The history to add to.</param>
+        /// <param name="includeScript">Whether the script text is added.</param>
+        internal void GenerateDataHistory(DataHistoryBuilder builder, bool includeScript)
+        {
+            builder.AddDetail(Properties.Resources.DataTableHistory_FunctionName, this.displayName);
+            builder.AddDetail(Properties.Resources.DataTableHistory_Description, this.description);
+            builder.AddDetail(Properties.Resources.DataTableHistory_Caching, this.allowCaching ? Properties.Resources.Yes : Properties.Resources.No);
+            string script;
+            if (includeScript && this.TryGetScript(out script))
+            {
+                builder.AddDetail(Properties.Resources.DataTableHistory_Script, script);
+            }
+
+            DataHistoryBuilder inputs = builder.AddDetailGroup(Properties.Resources.DataTableHistory_InputParameters);
+            foreach (InputParameter inputParameter in this.inputParameters)
+            {
+                inputParameter.AddDataHistoryInformation(inputs.AddUnnamedItem());
+            }
+
+            DataHistoryBuilder outputs = builder.AddDetailGroup(Properties.Resources.DataTableHistory_OutputParameters);
+            foreach (OutputParameter outputParameter in this.outputParameters)
+            {
+                outputParameter.AddDataHistoryInformation(outputs.AddUnnamedItem());
+            }
+        }
+
         #region Loading
 
         /// <summary>
@@ -202,6 +292,17 @@ namespace Elteno.Dxp.Data.DataFunctions
         /// <param name="libraryItem">The library item of the data function.</param>
         /// <param name="libraryManager">The library manager to read it with.</param>
         [ApiVersion("3.2.0")]
+        public static DataFunctionDefinition Load(LibraryItem libraryItem, LibraryManager libraryManager)
+        {
+            Robustness.ValidateArgumentNotNull("libraryManager", libraryManager);
+            return Load(libraryItem, libraryManager.InternalLibraryManager);
+        }
+
+        /// <summary>
+        /// Loads a data function definition from the library.
+        /// </summary>
+        /// <param name="libraryItem">The library item of the data function.</param>
+        /// <param name="libraryManager">The library manager to read it with.</param>
         internal static DataFunctionDefinition Load(LibraryItem libraryItem, InternalLibraryManager libraryManager)
         {
             Robustness.ValidateArgumentNotNull("libraryItem", libraryItem);
@@ -277,7 +378,8 @@ namespace Elteno.Dxp.Data.DataFunctions
                 builder.OutputParameters.Add(new OutputParameter(outputNode));
             }
 
-            builder.LibraryIdentifier = libraryIdentifier;
+            string storedIdentifier = ReadString(root, "LibraryIdentifier");
+            builder.LibraryIdentifier = libraryIdentifier == Guid.Empty && !string.IsNullOrEmpty(storedIdentifier) ? new Guid(storedIdentifier) : libraryIdentifier;
             builder.CreatedProgrammatically = false;
             return builder.Build();
         }
@@ -295,6 +397,7 @@ namespace Elteno.Dxp.Data.DataFunctions
             AddField(xmlDocument, root, "Description", this.description);
             AddField(xmlDocument, root, "AllowCaching", this.allowCaching ? "true" : "false");
             AddField(xmlDocument, root, "Category", this.category.Name);
+            AddField(xmlDocument, root, "LibraryIdentifier", this.libraryIdentifier.ToString());
             if (this.customIcon != null)
             {
                 AddField(xmlDocument, root, "CustomIconName", this.customIconName);
@@ -456,7 +559,7 @@ namespace Elteno.Dxp.Data.DataFunctions
 
         bool IScriptTrustIdentity.IsPythonScript => this.serviceType == DataFunctionExecutorTypeIdentifiers.PythonScriptExecutor;
 
-        bool IScriptTrustIdentity.IsRScript => this.serviceType == DataFunctionExecutorTypeIdentifiers.RScriptExecutor;
+        bool IScriptTrustIdentity.IsRScript => this.IsRScript;
 
         bool IScriptTrustIdentity.IsDaldatroScript => this.IsDaldatroScript;
 
@@ -480,53 +583,37 @@ namespace Elteno.Dxp.Data.DataFunctions
 
         #region Serialization
 
+        /// <summary>
+        /// The definition is persisted as the XML that <see cref="Save(XmlDocument)"/> writes
+        /// (the parameters persist themselves as XML), with the approval stamps beside it; the
+        /// library redirector of the context is applied to identifiers in the settings.
+        /// </summary>
         private DataFunctionDefinition(SerializationInfo info, StreamingContext context)
+            : this(FromSerializationInfo(info, context))
         {
-            this.functionName = info.GetString("FunctionName");
-            this.serviceType = info.GetValue<TypeIdentifier>("ServiceType");
-            this.inputParameters = new ImmutableList<InputParameter>(info.GetValue<InputParameter[]>("InputParameters"));
-            this.outputParameters = new ImmutableList<OutputParameter>(info.GetValue<OutputParameter[]>("OutputParameters"));
-            this.description = info.GetString("Description");
-            this.displayName = info.GetString("DisplayName");
-            Dictionary<string, string> loadedSettings = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
-            LibraryEntryRedirector redirector = LibraryEntryRedirector.GetRedirector(context);
-            foreach (KeyValuePair<string, string> pair in info.GetValue<KeyValuePair<string, string>[]>("Settings"))
-            {
-                loadedSettings[pair.Key] = redirector == null ? pair.Value : redirector.RedirectIdentifiersInText(pair.Value);
-            }
+        }
 
-            this.settings = new ImmutableDictionary<string, string>(loadedSettings, StringComparer.InvariantCultureIgnoreCase);
-            this.allowCaching = info.GetBoolean("AllowCaching");
-            this.libraryIdentifier = info.GetValue<Guid>("LibraryIdentifier");
+        private static DataFunctionDefinition FromSerializationInfo(SerializationInfo info, StreamingContext context)
+        {
+            XmlDocument document = new XmlDocument();
+            document.LoadXml(info.GetString("Definition"));
+            LibraryEntryRedirector redirector = LibraryEntryRedirector.GetRedirector(context) ?? new LibraryEntryRedirector();
+            DataFunctionDefinition loaded = FromXml(document, redirector, Guid.Empty);
             string script;
-            loadedSettings.TryGetValue(DataFunctionConstants.ScriptKey, out script);
-            this.trustApproval = new ScriptTrustApproval(
-                HashComputer.Compute(script ?? string.Empty),
-                info.GetString("ApprovalStamp"),
-                info.GetValue<ImmutableList<string>>("AdditionalApprovalStamps"));
-            this.category = DataFunctionCategory.FromName(info.GetString("Category"));
-            this.customIconName = info.GetString("CustomIconName");
-            this.customIcon = info.GetValue<byte[]>("CustomIcon");
-            this.createdProgrammatically = false;
+            loaded.TryGetScript(out script);
+            string approvalStamp = info.GetString("ApprovalStamp") ?? string.Empty;
+            ScriptTrustApproval approval = string.IsNullOrEmpty(approvalStamp)
+                ? CreateScriptTrustApprovalFromSettings(loaded.settings)
+                : ScriptTrustApproval.CreateApprovedFromHashInput(script ?? string.Empty, approvalStamp, info.GetString("AdditionalApprovalStamps") ?? string.Empty);
+            return loaded.WithTrustApproval(approval);
         }
 
         /// <inheritdoc />
         void ISerializable.GetObjectData(SerializationInfo info, StreamingContext context)
         {
-            info.AddValue("FunctionName", this.functionName);
-            info.AddValue("ServiceType", this.serviceType);
-            info.AddValue("InputParameters", this.inputParameters.ToArray());
-            info.AddValue("OutputParameters", this.outputParameters.ToArray());
-            info.AddValue("Description", this.description);
-            info.AddValue("DisplayName", this.displayName);
-            info.AddValue("Settings", this.settings.ToArray());
-            info.AddValue("AllowCaching", this.allowCaching);
-            info.AddValue("LibraryIdentifier", this.libraryIdentifier);
+            info.AddValue("Definition", this.Save(new XmlDocument()).OuterXml);
             info.AddValue("ApprovalStamp", this.trustApproval.ApprovalStamp);
-            info.AddValue("AdditionalApprovalStamps", this.trustApproval.AdditionalApprovalStamps);
-            info.AddValue("Category", this.category.Name);
-            info.AddValue("CustomIconName", this.customIconName);
-            info.AddValue("CustomIcon", this.customIcon);
+            info.AddValue("AdditionalApprovalStamps", this.trustApproval.AdditionalApprovalStampsJoined);
         }
 
         #endregion

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Elteno.Dxp.Data.AsyncImport;
 using Elteno.Dxp.Data.DataFunctions.Executors;
-using Elteno.Dxp.Data.DataFunctions.Runtime;
 using Elteno.Dxp.Data.Exceptions;
 using Elteno.Dxp.Data.Import;
 using Elteno.Dxp.Data.OnDemand;

@@ -197,6 +197,11 @@ namespace Elteno.Dxp.Data.DataFunctions
 			get { return IsPythonScript; }
 		}
 
+		bool IScriptTrustIdentity.IsBuiltInDataFunction
+		{
+			get { return false; }
+		}
+
 		bool IScriptTrustIdentity.IsRScript
 		{
 			get { return IsRScript; }
@@ -219,7 +224,7 @@ namespace Elteno.Dxp.Data.DataFunctions
 
 		ScriptTrustService.ScriptType IScriptTrustIdentity.ScriptType
 		{
-			get { return ScriptTrustService.ScriptType.DataFunction; }
+			get { return ScriptTrustService.ScriptType.OldScripts; }
 		}
 
 		string IScriptTrustIdentity.Hash

@@ -16,7 +16,6 @@ using Elteno.Dxp.Data.Exceptions;
 using Elteno.Dxp.Data.Cxx;
 using Elteno.Dxp.Data.Persistence;
 using Elteno.Dxp.Framework.ImmutableCollections;
-using CreateStatus = Elteno.Dxp.Data.DataFunctions.DataFunctionImpl.CreateStatus;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Data.Properties;
 
@@ -251,12 +250,12 @@ namespace Elteno.Dxp.Data.DataFunctions
             if (TryGetValue(dataManager, expression, out DataValue value))
             {
                 // If scalar value return scalar. Otherwise return the general expression.
-                return inputParameter.ParameterType == ParameterType.Scalar ? DataFunctionInputType.Value : DataFunctionInputType.Expression;
+                return inputParameter.ParameterType == ParameterType.Value ? DataFunctionInputType.Value : DataFunctionInputType.Expression;
             }
 
             if (TryGetSimpleColumnName(dataManager, expression, out QualifiedName simpleColumn))
             {
-                if (inputParameter.ParameterType == ParameterType.Scalar)
+                if (inputParameter.ParameterType == ParameterType.Value)
                 {
                     return DataFunctionInputType.Expression;
                 }
@@ -292,7 +291,7 @@ namespace Elteno.Dxp.Data.DataFunctions
                     return searchExpr == "*" ? DataFunctionInputType.Table : DataFunctionInputType.ColumnSearch;
                 }
             }
-            else if (inputParameter.ParameterType == ParameterType.Scalar) // Non-table input
+            else if (inputParameter.ParameterType == ParameterType.Value) // Non-table input
             {
                 if (TryGetSimpleTablePropertyName(dataManager, expression, out _, out _))
                 {

@@ -22,7 +22,6 @@ using Elteno.Dxp.Data.Expressions.Parser;
 using Elteno.Dxp.Data.Expressions.SyntaxTree;
 using Elteno.Dxp.Data.Expressions.SyntaxTree.Parsed;
 using Elteno.Dxp.Data.Hub;
-using Elteno.Dxp.Data.Issues;
 using Elteno.Dxp.Data.NameMappers;
 using Elteno.Dxp.Data.Persistence;
 using Elteno.Dxp.Data.Properties;
@@ -523,7 +522,7 @@ namespace Elteno.Dxp.Data.DataFunctions {
             }
 
             if (inputArgument != null) {
-                if (inputArgument.ParameterType == ParameterType.String || inputArgument.ParameterType == ParameterType.Column) {
+                if (inputArgument.ParameterType == ParameterType.Value || inputArgument.ParameterType == ParameterType.Column) {
                     // String and Column parameters must receive exactly one expression; for
                     // example "[A], [B]" gives a count of 2 and fails.
                     if (inputExpressions.Count != 1) {
@@ -935,7 +934,7 @@ namespace Elteno.Dxp.Data.DataFunctions {
         }
 
         private void InitializeRuntimeProperties(out StreamingProperty<ViewHandle, DataFunctionInputExpressionImpl> inputData) {
-            CreateStreamingProperty(PropertyNames.StreamingData, ref inputData, null, CreateInputDataStreamer, InputDataTrigger_);
+            CreateStreamingProperty(PropertyNames.StreamingData, out inputData, null, CreateInputDataStreamer, InputDataTrigger_);
         }
 
         private static Trigger InputDataTrigger_(DocumentNode node) {

@@ -322,7 +322,7 @@ namespace Elteno.Dxp.Data.DataFunctions
 			}
 
 			// A scalar value cannot be list-valued
-			if (inputArgument.ParameterType == InputParameterType.Scalar)
+			if (inputArgument.ParameterType == ParameterType.Value)
 			{
 				if (property.Metadata.IsListValued)
 				{

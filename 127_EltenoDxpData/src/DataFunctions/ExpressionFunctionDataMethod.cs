@@ -129,8 +129,9 @@ namespace Elteno.Dxp.Data.DataFunctions {
 		public bool IsDaldatroScript =>true;
 		public bool IsPythonScript => false;
 		public bool IsRScript => false;
+		bool IScriptTrustIdentity.IsBuiltInDataFunction => false;
 		string IScriptTrustIdentity.LanguageName => "DALDATRO";
-		ScriptTrustService.ScriptType IScriptTrustIdentity.ScriptType => ScriptTrustService.ScriptType.DataFunctionScript;
+		ScriptTrustService.ScriptType IScriptTrustIdentity.ScriptType => ScriptTrustService.ScriptType.OldScripts;
 		string IScriptTrustIdentity.Hash => trustApproval.Hash;
 		string IApprovedScriptTrustIdentity.ApprovalStamp => trustApproval.ApprovalStamp;
 		IEnumerable<string> IApprovedScriptTrustIdentity.AdditionalApprovalStamps =>

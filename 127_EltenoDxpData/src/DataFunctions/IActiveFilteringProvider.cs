@@ -1,4 +1,3 @@
-using Elteno.Dxp.Data.Filters;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Internal;
 

@@ -481,7 +481,7 @@ namespace Elteno.Dxp.Data.DataFunctions
         /// <returns>Collection of columns that is allowed by this parameter.</returns>
         internal IEnumerable<DataColumn> GetAllowedDataColumns(IEnumerable<DataColumn> columns)
         {
-            return columns.Where(IsAllowedDataColumn);
+            return columns.Where(column => IsAllowedDataType(column.DataType));
         }
 
         /// <summary>

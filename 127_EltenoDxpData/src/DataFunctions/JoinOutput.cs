@@ -98,7 +98,7 @@ namespace Elteno.Dxp.Data.DataFunctions
         /// The cast assumes this wrapper was always built around a JoinOutputImpl; any other
         /// implementation type throws.
         /// </summary>
-        private JoinOutputImpl Impl { get { return (JoinOutputImpl)OutputMappingImpl; } }
+        internal JoinOutputImpl Impl { get { return (JoinOutputImpl)OutputMappingImpl; } }
 
         #endregion
 

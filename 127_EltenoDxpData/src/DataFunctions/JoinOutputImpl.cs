@@ -315,7 +315,7 @@ namespace Elteno.Dxp.Data.DataFunctions
 
                     // Only for Autoupdate: joining onto a table that already feeds this function
                     // would make each update trigger another.
-                    if (function.UpdateBehavior == DataFunctionUpdateBehavior.Autoupdate && DataManager.IsCyclic(function, DataTableReference.Producer, out var cycleDescription))
+                    if (function.UpdateBehavior == DataFunctionUpdateBehavior.Automatic && DataManager.IsCyclic(function, DataTableReference.Producer, out var cycleDescription))
                     {
                         throw ExceptionHelper.InvalidOperation(cycleDescription);
                     }

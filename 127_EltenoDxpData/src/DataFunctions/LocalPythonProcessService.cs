@@ -7,7 +7,7 @@ using System.Text;
 using System.Threading;
 using log4net;
 using Elteno.Dxp.Data.DataFunctions.Executors;
-using Elteno.Dxp.Data.DataFunctions.Executors.LocalPythonFunctionClient;
+using static Elteno.Dxp.Data.DataFunctions.Executors.LocalPythonFunctionClient;
 using Elteno.Dxp.Data.Properties;
 using Elteno.Dxp.Data.SPlus;
 using Elteno.Dxp.Framework.Services;

@@ -306,7 +306,7 @@ namespace Elteno.Dxp.Data.DataFunctions
 				{
 					// Only re-executing functions are checked, since a cycle between the function
 					// and the table it feeds would re-run endlessly.
-					if (function.UpdateBehavior == UpdateBehavior.ReExecute && DataManager.IsCyclic(function, TableReference.Producer, out var cyclicityMessage))
+					if (function.UpdateBehavior == DataFunctionUpdateBehavior.Automatic && DataManager.IsCyclic(function, TableReference.Producer, out var cyclicityMessage))
 					{
 						throw ExceptionHelper.InvalidOperation(cyclicityMessage);
 					}

@@ -3,11 +3,8 @@ using System.CodeDom.Compiler;
 using System.ComponentModel;
 using System.Xml.Serialization;
 using Elteno.Dxp.Data.Import;
-using Elteno.Dxp.Data.Internal;
-using Elteno.Dxp.Data.Schema;
 using Elteno.Dxp.Data.Transformations;
 using Elteno.Dxp.Framework.ImmutableCollections;
-using Elteno.Dxp.Data.Import.Stdf;
 using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
@@ -16,7 +13,6 @@ using System.Diagnostics.CodeAnalysis;
 using Elteno.Dxp.Framework.Library;
 using Elteno.Dxp.Data.Expressions.SyntaxTree.Parsed;
 using Elteno.Dxp.Data.Expressions.SyntaxTree;
-using Elteno.Dxp.Data.Internal.Expressions;
 namespace Elteno.Dxp.Data.DataFunctions
 {
     [XmlType(AnonymousType = true)]

@@ -9,7 +9,6 @@ namespace Elteno.Dxp.Data.DataOperations
 	using Elteno.Dxp.Data.Import;
 	using Elteno.Dxp.Data.Producers;
 	using Elteno.Dxp.Data.Producers.Visitors;
-	using Elteno.Dxp.Data.Validation;
 	using Elteno.Dxp.Framework.ApplicationModel;
 	using Elteno.Dxp.Framework.ImmutableCollections;
 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Elteno.Dxp.Data.Producers;
-using Elteno.Dxp.Data.Validation;
 using Elteno.Dxp.Framework.ImmutableCollections;
 using Elteno.Dxp.Internal;
 

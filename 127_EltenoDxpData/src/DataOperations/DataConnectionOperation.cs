@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Elteno.Dxp.Data.Import;
 using Elteno.Dxp.Data.Producers;
-using Elteno.Dxp.Data.Validation;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.ImmutableCollections;
 using Elteno.Dxp.Internal;

@@ -5,7 +5,6 @@ using Elteno.Dxp.Data.DataFunctions;
 using Elteno.Dxp.Data.Import;
 using Elteno.Dxp.Data.Producers;
 using Elteno.Dxp.Data.Properties;
-using Elteno.Dxp.Data.Validation;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.ImmutableCollections;
 using Elteno.Dxp.Internal;

@@ -10,8 +10,6 @@ using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
-using Elteno.Dxp.Internal.ExceptionHelpers.Validation.Messages;
-using Elteno.Dxp.Internal.ExceptionHelpers.Validation;
 
 namespace Elteno.Dxp.Data.DataOperations
 {

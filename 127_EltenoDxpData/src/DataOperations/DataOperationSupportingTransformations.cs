@@ -2,8 +2,6 @@ using System.Collections.Generic;
 
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
-using Elteno.Dxp.Internal.ExceptionHelpers.Validation.Messages;
-using Elteno.Dxp.Internal.ExceptionHelpers.Validation;
 
 namespace Elteno.Dxp.Data.DataOperations
 {

@@ -7,9 +7,7 @@ using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.ImmutableCollections;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
-using Elteno.Dxp.Internal.ExceptionHelpers.Validation.Messages;
 using Elteno.Dxp;
-using Elteno.Dxp.Internal.ExceptionHelpers.Validation;
 
 namespace Elteno.Dxp.Data.DataOperations
 {

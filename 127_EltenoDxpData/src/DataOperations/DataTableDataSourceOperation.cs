@@ -6,8 +6,6 @@ using Elteno.Dxp.Data.Producers;
 using Elteno.Dxp.Framework.ImmutableCollections;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
-using Elteno.Dxp.Internal.ExceptionHelpers.Validation.Messages;
-using Elteno.Dxp.Internal.ExceptionHelpers.Validation;
 
 namespace Elteno.Dxp.Data.DataOperations
 {
@@ -68,9 +66,9 @@ namespace Elteno.Dxp.Data.DataOperations
 				var newDataFlow = new DataFlow(originalDataSource, dataFlow.Transformations, dataFlow.DocumentTitle);
 				switch (value)
 				{
-					// TableRefresh reloads the data now; Manual only stores the new flow and loads
+					// Automatic reloads the data now; Manual only stores the new flow and loads
 					// nothing.
-					case DataTableDataSourceUpdateBehavior.TableRefresh:
+					case DataTableDataSourceUpdateBehavior.Automatic:
 						EditAndRefreshSynchronously(this.producer, (p, loadSettings) => p.ReplaceDataFlowAndLoadData(newDataFlow, loadSettings, false), refreshProducer: false);
 						break;
 					case DataTableDataSourceUpdateBehavior.Manual:
@@ -155,7 +153,7 @@ namespace Elteno.Dxp.Data.DataOperations
 		{
 			if (behavior == this.UpdateBehavior)
 				return null;
-			if (behavior == DataTableDataSourceUpdateBehavior.TableRefresh)
+			if (behavior == DataTableDataSourceUpdateBehavior.Automatic)
 			{
 				if (!this.producer.IsRefreshable(true))
 					return SourceCannotBeRefreshedExceptionMessage;

@@ -8,7 +8,6 @@ using Elteno.Dxp.Framework.ImmutableCollections;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Data.Properties;
-using Elteno.Dxp.Internal.ExceptionHelpers.Validation.Messages;
 
 namespace Elteno.Dxp.Data.DataOperations
 {
@@ -81,9 +80,9 @@ namespace Elteno.Dxp.Data.DataOperations
 				this.producer,
 				(p, _) =>
 					{
-						// Cached data is kept, and the true flag passed below makes the edit
+						// Notifications are not copied, and the true flag passed below makes the edit
 						// refresh this producer afterwards.
-						p.ReplaceTransformations(transformationsList, releaseCachedData: false);
+						p.ReplaceTransformations(transformationsList, copyNotifications: false);
 						return System.Array.Empty<Framework.ApplicationModel.PromptRequest>(); // No prompting
 					},
 				true);

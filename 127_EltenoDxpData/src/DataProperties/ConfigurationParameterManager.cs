@@ -3,7 +3,7 @@ using System.IO;
 using Elteno.Dxp.Data.Properties;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.License;
-using Elteno.Dxp.Framework.Licenses.InformationModeler;
+using static Elteno.Dxp.Framework.Licenses.InformationModeler;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 

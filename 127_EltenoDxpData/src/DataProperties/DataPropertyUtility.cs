@@ -4,11 +4,9 @@ using System.Collections;
 using System.Text;
 
 using Elteno.Dxp.Data.Columns;
-using Elteno.Dxp.Data.DataTables;
 using Elteno.Dxp.Data.Expressions;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.DocumentModel;
-using Elteno.Dxp.Data.Relations;
 using System.Resources;
 using Elteno.Dxp.Data.Formatters;
 using Elteno.Dxp.Data.Collections;

@@ -1,7 +1,4 @@
-using Elteno.Dxp.Internal.Collections;
-using Elteno.Dxp.Internal.Collections.Generic;
 using Elteno.Dxp.Framework.ImmutableCollections;
-using Elteno.Dxp.Utilities;
 
 namespace Elteno.Dxp.Data.DataProperties
 {

@@ -1,7 +1,6 @@
 using System;
 using Elteno.Dxp.Data.Collections;
 using Elteno.Dxp.Framework.ImmutableCollections;
-using Elteno.Dxp.Utilities;
 
 namespace Elteno.Dxp.Data.DataProperties
 {

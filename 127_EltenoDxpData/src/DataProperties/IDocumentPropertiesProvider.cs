@@ -1,5 +1,4 @@
 using Elteno.Dxp.Data.Transformations;
-using Elteno.Dxp.Framework.DocumentModel.Undo;
 
 namespace Elteno.Dxp.Data.DataProperties
 {

@@ -1,5 +1,4 @@
 using Elteno.Dxp.Framework.ImmutableCollections;
-using Elteno.Dxp.Utilities;
 
 namespace Elteno.Dxp.Data.DataProperties
 {

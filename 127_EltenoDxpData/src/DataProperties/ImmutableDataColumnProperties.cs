@@ -7,13 +7,9 @@ using System.Runtime.Serialization;
 using System.Security.Permissions;
 
 using Elteno.Dxp.Data.Columns;
-using Elteno.Dxp.Data.DataTables;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Data.Collections;
 using Elteno.Dxp.Data.Formatters;
-using Elteno.Dxp.Data.BigData;
-using Elteno.Dxp.Data.Calculations;
-using Elteno.Dxp.Data.Calculations.Internal;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 using System.Linq;

@@ -86,8 +86,8 @@ namespace Elteno.Dxp.Data.DataProperties
         /// </summary>
         public DataType DataType
         {
-            get { return (DataType)((IDataPropertiesAccessor)this.properties).GetProperty(DataProperty.PropertyNames.DataType); }
-            set { this.properties.SetProperty(DataProperty.PropertyNames.DataType, value); }
+            get { return (DataType)((IDataPropertiesAccessor)this.properties).GetProperty(DataColumnProperties.DefaultProperties.DataType); }
+            set { this.properties.SetProperty(DataColumnProperties.DefaultProperties.DataType, value); }
         }
 
         /// <summary>
@@ -95,8 +95,8 @@ namespace Elteno.Dxp.Data.DataProperties
         /// </summary>
         public string Name
         {
-            get { return (string)((IDataPropertiesAccessor)this.properties).GetProperty(DataProperty.PropertyNames.Name); }
-            set { this.properties.SetProperty(DataProperty.PropertyNames.Name, value); }
+            get { return (string)((IDataPropertiesAccessor)this.properties).GetProperty(DataColumnProperties.DefaultProperties.Name); }
+            set { this.properties.SetProperty(DataColumnProperties.DefaultProperties.Name, value); }
         }
 
         /// <summary>
@@ -106,8 +106,8 @@ namespace Elteno.Dxp.Data.DataProperties
         /// </summary>
         public IComparer Comparer
         {
-            get { return (IComparer)((IDataPropertiesAccessor)this.properties).GetProperty(DataProperty.PropertyNames.Comparer); }
-            set { this.properties.SetProperty(DataProperty.PropertyNames.Comparer, value); }
+            get { return (IComparer)((IDataPropertiesAccessor)this.properties).GetProperty(DataColumnProperties.DefaultProperties.Comparer); }
+            set { this.properties.SetProperty(DataColumnProperties.DefaultProperties.Comparer, value); }
         }
 
         /// <summary>
@@ -116,8 +116,8 @@ namespace Elteno.Dxp.Data.DataProperties
         /// </summary>
         public string ExternalName
         {
-            get { return (string)((IDataPropertiesAccessor)this.properties).GetProperty(DataProperty.PropertyNames.ExternalName); }
-            set { this.properties.SetProperty(DataProperty.PropertyNames.ExternalName, value); }
+            get { return (string)((IDataPropertiesAccessor)this.properties).GetProperty(DataColumnProperties.DefaultProperties.ExternalName); }
+            set { this.properties.SetProperty(DataColumnProperties.DefaultProperties.ExternalName, value); }
         }
 
         /// <summary>
@@ -126,8 +126,8 @@ namespace Elteno.Dxp.Data.DataProperties
         /// </summary>
         public string ExternalId
         {
-            get { return (string)((IDataPropertiesAccessor)this.properties).GetProperty(DataProperty.PropertyNames.ExternalId); }
-            set { this.properties.SetProperty(DataProperty.PropertyNames.ExternalId, value); }
+            get { return (string)((IDataPropertiesAccessor)this.properties).GetProperty(DataColumnProperties.DefaultProperties.ExternalId); }
+            set { this.properties.SetProperty(DataColumnProperties.DefaultProperties.ExternalId, value); }
         }
 
         /// <summary>
@@ -137,8 +137,8 @@ namespace Elteno.Dxp.Data.DataProperties
         {
             // This pair goes through the builder's own public GetProperty and SetProperty, which
             // forward to the same container as the other properties.
-            get { return (DataColumnType)GetProperty(DataProperty.PropertyNames.ColumnType); }
-            set { SetProperty(DataProperty.PropertyNames.ColumnType, value); }
+            get { return (DataColumnType)GetProperty(DataColumnProperties.DefaultProperties.ColumnType); }
+            set { SetProperty(DataColumnProperties.DefaultProperties.ColumnType, value); }
         }
 
         /// <summary>
@@ -146,8 +146,8 @@ namespace Elteno.Dxp.Data.DataProperties
         /// </summary>
         public IDataFormatter Formatter
         {
-            get { return (IDataFormatter)((IDataPropertiesAccessor)this.properties).GetProperty(DataProperty.PropertyNames.Formatter); }
-            set { this.properties.SetProperty(DataProperty.PropertyNames.Formatter, value); }
+            get { return (IDataFormatter)((IDataPropertiesAccessor)this.properties).GetProperty(DataColumnProperties.DefaultProperties.Formatter); }
+            set { this.properties.SetProperty(DataColumnProperties.DefaultProperties.Formatter, value); }
         }
 
         #endregion

@@ -150,11 +150,11 @@ namespace Elteno.Dxp.Data.DataProperties
             // upgrade.
             if (this.DataPropertyClass == DataPropertyClass.Column)
             {
-                var dt = (DataType)GetProperty(DataProperty.PropertyNames.DataType);
+                var dt = (DataType)GetProperty(DataColumnProperties.DefaultProperties.DataType);
 
                 ManagedDataProperty managedDataProperty;
                 object formatter;
-                if (TryGetExistingManagedDataProperty(DataProperty.PropertyNames.Formatter, out managedDataProperty)
+                if (TryGetExistingManagedDataProperty(DataColumnProperties.DefaultProperties.Formatter, out managedDataProperty)
                     && TryGetAssignedValue(managedDataProperty, out formatter))
                 {
                     var validFormatter = GetValidFormatter((Formatters.IDataFormatter)formatter, dt);

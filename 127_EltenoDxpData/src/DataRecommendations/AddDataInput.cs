@@ -14,7 +14,6 @@ using Elteno.Dxp.Data.Producers;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.Services;
 using Elteno.Dxp.Internal.Utilities;
-using Elteno.Dxp.Internal.Utilities.Diagnostics;
 using Elteno.Dxp.Internal.Utilities.Collections;
 using Elteno.Dxp.Data.Operations;
 using JetBrains.Annotations;
@@ -63,7 +62,7 @@ namespace Elteno.Dxp.Data.DataRecommendations
             // In-db mode is offered only when the data becomes a whole new table or replaces one.
             // For adding rows or columns and the other destinations, InDb is filtered out even if
             // the source supports it.
-            var allowInDb = dataDestination == DataDestination.NewTable ||
+            var allowInDb = dataDestination == DataDestination.AddData ||
                             dataDestination == DataDestination.ReplaceTable;
             // Modes are yielded in enum declaration order: Import, OnDemand, InDb. A mode is
             // listed only if the matching capability flag is set, so the result can be empty.

@@ -1,3 +1,4 @@
+using Elteno.Dxp.Data.Computations;
 using Elteno.Dxp.Data.Cursors;
 using Elteno.Dxp.Data.Cxx;
 using Elteno.Dxp.Data.Expressions;

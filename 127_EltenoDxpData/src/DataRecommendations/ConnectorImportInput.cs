@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Elteno.Dxp.Data.Access;
 using Elteno.Dxp.Data.Access.Adapters;
 using Elteno.Dxp.Data.Access.AddData;
-using Elteno.Dxp.Data.Access.AddDataPlugins;
 using Elteno.Dxp.Data.Access.Modeling;
 using Elteno.Dxp.Data.AsyncImport;
 using Elteno.Dxp.Data.Computations;
@@ -14,7 +13,6 @@ using Elteno.Dxp.Data.Persistence;
 using Elteno.Dxp.Data.Producers;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.ImmutableCollections;
-using Elteno.Dxp.Framework.InformationModel;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 

@@ -121,7 +121,7 @@ namespace Elteno.Dxp.Data.DataRecommendations
 			// Every output type allows table, rows, columns, calculated columns and replace; the
 			// three property targets are added only for property parameters.
 			var allowed = new HashSet<AddDataOutputType> { AddDataOutputType.Table, AddDataOutputType.Rows, AddDataOutputType.Columns, AddDataOutputType.CalculatedColumns, AddDataOutputType.Replace };
-			if (parameter.ParameterType == ParameterType.Property)
+			if (parameter.ParameterType == ParameterType.Value)
 			{
 				allowed.Add(AddDataOutputType.DocumentProperty);
 				allowed.Add(AddDataOutputType.DataTableProperty);
@@ -156,7 +156,7 @@ namespace Elteno.Dxp.Data.DataRecommendations
 		{
 			// A property output goes straight to a document property whenever that type is
 			// allowed, named from the output parameter and made unique among analysis properties.
-			if (outputParameter.ParameterType == ParameterType.Property && allowedTypesToMinConfidence.ContainsKey(AddDataOutputType.DocumentProperty))
+			if (outputParameter.ParameterType == ParameterType.Value && allowedTypesToMinConfidence.ContainsKey(AddDataOutputType.DocumentProperty))
 			{
 				TryGetSuggestedPropertyName(out var name);
 				result = MutableDataFunctionSpecificOutputConfiguration.CreateDocumentProperty(this, documentPropertyUniqueNameGenerator.CreateUniqueValidCustomPropertyName(name: name, DataPropertyClass.Analysis), this.DataManager);
@@ -205,7 +205,7 @@ namespace Elteno.Dxp.Data.DataRecommendations
 					foreach (var input in this.dataFunction.DataFunctionDefinition.InputParameters)
 					{
 						//we can ignore Properties as they cannot have data selections
-						if (input.ParameterType != ParameterType.Property && this.dataFunction.Inputs.TryGetValue(input, out var dfInput))
+						if (input.ParameterType != ParameterType.Value && this.dataFunction.Inputs.TryGetValue(input, out var dfInput))
 						{
 							var currentSelections = dfInput.Selections;
 

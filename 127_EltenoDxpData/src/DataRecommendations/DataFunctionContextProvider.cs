@@ -124,7 +124,7 @@ namespace Elteno.Dxp.Data.DataRecommendations
 		{
 			foreach (KeyValuePair<DataFunctionImpl, bool> p in updateAutomatically)
 			{
-				p.Key.SetUpdateBehaviorWithoutExecution(p.Value ? DataFunctionUpdateBehavior.Automatic : DataFunctionUpdateBehavior.ManualRefresh);
+				p.Key.SetUpdateBehaviorWithoutExecution(p.Value ? DataFunctionUpdateBehavior.Automatic : DataFunctionUpdateBehavior.Manual);
 			}
 		}
 

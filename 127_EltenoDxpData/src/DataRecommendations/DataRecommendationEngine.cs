@@ -13,7 +13,6 @@ using Elteno.Dxp.Framework.ImmutableCollections;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Internal.Utilities.Collections;
-using Elteno.Dxp.Internal.Utilities.TopologicalSort;
 
 namespace Elteno.Dxp.Data.DataRecommendations
 {

@@ -24,7 +24,7 @@ namespace Elteno.Dxp.Data.DataRecommendations
 
 		private DataSourceInput(DataManager dataManager, DataSource input, string suggestedTableName, CxxSession session, GlobalMethodRegistry globalMethodRegistry, LoadingView loadingView, string displayName, Data.Access.AddData.SupportedImportCapabilities supportedImportCapabilities, ImportMode initialImportMode)
 			: base(suggestedTableName, new HashSet<AddDataOutputType> { AddDataOutputType.Table, AddDataOutputType.Columns, AddDataOutputType.Rows }, supportedImportCapabilities, initialImportMode,
-				  dataManager, session, globalMethodRegistry, input is DataTableDataSource ? CircularReferenceBehavior.NotAllowed : CircularReferenceBehavior.Allowed)
+				  dataManager, session, globalMethodRegistry, input is DataTableDataSource ? CircularReferenceBehavior.Embed : CircularReferenceBehavior.NotApplicable)
 		{
 			this.input = input;
 			this.DisplayName = displayName;

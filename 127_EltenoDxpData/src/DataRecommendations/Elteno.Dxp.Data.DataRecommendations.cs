@@ -21,12 +21,9 @@ using Elteno.Dxp.Data.Expressions;
 using Elteno.Dxp.Data.Producers.Visitors;
 using Elteno.Dxp.Framework.ImmutableCollections;
 using Elteno.Dxp.Internal;
-using Elteno.Dxp.Internal.Data.Access;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Internal.Utilities.Collections;
 using properties = Elteno.Dxp.Data.Properties;
-using Elteno.Dxp.Internal.Annotation;
-using Elteno.Dxp.Data.Rights;
 
 namespace Elteno.Dxp.Data.DataRecommendations {
 	internal class AddCalculatedColumnsAction : DataFunctionSpecificOutputAction {

@@ -18,7 +18,7 @@ namespace Elteno.Dxp.Data.DataRecommendations
 		private ExistingTableOutputConfiguration(DataTable dataTable, DataColumnProducer target,
 			ReferenceCounted<LoadingView> targetProducerLoadingView, List<ConfigurationItem> items, bool isRecommended,
 			CxxViewResult targetMetadata)
-			: base(items, hasRowsToAdd: false, canAddInput: GetCanAddInput(items, dataTable), isDefaultConfiguration: false, isRecommended)
+			: base(items, isExcluded: false, canAddInput: GetCanAddInput(items, dataTable), createsNewTable: false, isRecommended)
 		{
 			this.DataTable = dataTable;
 			this.TargetProducer = target;

@@ -5,10 +5,7 @@ using System.Linq;
 using Elteno.Dxp.Data.AsyncImport;
 using Elteno.Dxp.Data.DataFunctions;
 using Elteno.Dxp.Data.Exceptions;
-using Elteno.Dxp.Data.Formats.Sbdf.Io;
 using Elteno.Dxp.Data.Import;
-using Elteno.Dxp.Data.Import.Progressive;
-using Elteno.Dxp.Data.Import.Transactional;
 using Elteno.Dxp.Data.Persistence;
 using Elteno.Dxp.Data.Transformations;
 using Elteno.Dxp.Framework.ApplicationModel;
@@ -17,7 +14,6 @@ using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Internal.Utilities.Collections;
 using Elteno.Dxp.Data.Access.AddData;
 using Elteno.Dxp.Data.Properties;
-using Elteno.Dxp.Data.Import.Transactional.Advanced;
 using Elteno.Dxp.Framework.ImmutableCollections;
 using Elteno.Dxp.Internal;
 

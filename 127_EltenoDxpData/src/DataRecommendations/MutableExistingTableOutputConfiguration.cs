@@ -83,7 +83,7 @@ namespace Elteno.Dxp.Data.DataRecommendations
             // Data that will be replaced must never be read, so the target is given a loading view
             // that throws on read.
             var replaceLoadingView = new Elteno.Dxp.Internal.Utilities.ReferenceCounted<LoadingView>(new ReplaceDataLoadingView(target.Context.GetService<IPendingViewRequestsTrackerService>()));
-            MutableConfigurationItem item = MutableConfigurationItem.Create(input, action: action, target: new ExistingProducerTarget(target, replaceLoadingView.Value, null), dataManager: dataTable.Context.GetService<DataManager>());
+            MutableConfigurationItem item = MutableConfigurationItem.Create(input, outputAction: action, target: new ExistingProducerTarget(target, replaceLoadingView.Value, null), dataManager: dataTable.Context.GetService<DataManager>());
 
             // Replacing configurations start with a recommendation flag of false and no target
             // metadata.

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Elteno.Dxp.Data.Access.AddData;
-using Elteno.Dxp.Data.Adaptivity;
 using Elteno.Dxp.Data.AsyncImport;
 using Elteno.Dxp.Data.Computations;
 using Elteno.Dxp.Data.DataProperties;
@@ -52,7 +51,7 @@ namespace Elteno.Dxp.Data.DataRecommendations
         {
             // A property action writes into a property, not a table, so a non-null target here is
             // treated as a broken precondition.
-            Utilities.Robustness.Validate(target == null, "Should not have target");
+            Elteno.Dxp.Internal.Utilities.Robustness.Validate(target == null, "Should not have target");
             return new NonOwningLoadingViewWrapper(input, dataManager.Context.GetService<IPendingViewRequestsTrackerService>());
         }
 
@@ -74,7 +73,7 @@ namespace Elteno.Dxp.Data.DataRecommendations
 
         public sealed override CxxViewResult ComputeMetadataAndConfigurationIssues(CxxViewResult input, CxxViewResult target, DataManager dataManager, out DataExecutionInfo info)
         {
-            throw Utilities.ExceptionHelper.InvalidOperation("Should not compute metadata for a property action.");
+            throw Elteno.Dxp.Internal.Utilities.ExceptionHelper.InvalidOperation("Should not compute metadata for a property action.");
         }
 
         public override bool IsDependentOnInputDataForConfigurationIssues()
@@ -84,12 +83,12 @@ namespace Elteno.Dxp.Data.DataRecommendations
 
         public sealed override DataRecommendationPromptModel CreatePromptModel(DataManager dataManager, CxxViewResult originalViewResult, CxxViewResult addedViewResult, AddDataInput input)
         {
-            throw Utilities.ExceptionHelper.InvalidOperation("Should not show any ui for editing add data table recommendation");
+            throw Elteno.Dxp.Internal.Utilities.ExceptionHelper.InvalidOperation("Should not show any ui for editing add data table recommendation");
         }
 
         public sealed override AddDataOutputAction CloneWithNewSettings(DataRecommendationPromptModel promptControl)
         {
-            throw Utilities.ExceptionHelper.InvalidOperation("Should not show any ui for editing add data table recommendation");
+            throw Elteno.Dxp.Internal.Utilities.ExceptionHelper.InvalidOperation("Should not show any ui for editing add data table recommendation");
         }
 
         /// <summary>

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Elteno.Dxp.Data.Access.AddData;
-using Elteno.Dxp.Data.Adaptivity;
 using Elteno.Dxp.Data.AsyncImport;
 using Elteno.Dxp.Data.Computations;
 using Elteno.Dxp.Data.Cxx;
@@ -89,7 +88,7 @@ namespace Elteno.Dxp.Data.DataRecommendations
 
             var newTargetColumn = input.ReplaceDataSource(targetTable, dataSourceOperation, inputResult, dataFunctionContextProvider);
             // The table itself is kept, so only the new target column is returned and no table.
-            return new AddDataOutputExecutionResult(null, newTargetColumn);
+            return new AddDataOutputExecutionResult(null, newTargetColumn, false);
         }
     }
 }

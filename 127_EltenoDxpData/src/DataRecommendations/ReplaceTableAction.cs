@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Elteno.Dxp.Data.Access.AddData;
 using Elteno.Dxp.Data.Access.Adapters;
-using Elteno.Dxp.Data.Adaptivity;
 using Elteno.Dxp.Data.AsyncImport;
 using Elteno.Dxp.Data.Computations;
 using Elteno.Dxp.Data.Cxx;
@@ -104,7 +103,7 @@ namespace Elteno.Dxp.Data.DataRecommendations
             input.ReplaceTable(targetTable, inputResult, dataFunctionContextProvider);
             // The result points at the existing table's producer, which stays valid because the
             // table is replaced in place.
-            return new AddDataOutputExecutionResult(null, targetTable.Producer);
+            return new AddDataOutputExecutionResult(null, targetTable.Producer, false);
         }
     }
 }

@@ -1,5 +1,4 @@
 using Elteno.Dxp.Data.Access.AddData;
-using Elteno.Dxp.Data.Adaptivity;
 using Elteno.Dxp.Data.Persistence;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
@@ -42,12 +41,12 @@ namespace Elteno.Dxp.Data.DataRecommendations
         {
             // The column is fixed at construction, so a target passed in here breaks the
             // precondition.
-            Utilities.Robustness.Validate(target == null, "Should not have a target");
+            Elteno.Dxp.Internal.Utilities.Robustness.Validate(target == null, "Should not have a target");
 
             input.SetDataColumnProperty(this.DataManager, this.PropertyName, this.dataColumn, inputResult, dataFunctionContextProvider);
             // Returns the column's current parent table, looked up at execution time, as the
             // changed table.
-            return new AddDataOutputExecutionResult(dataColumn.Context.GetAncestor<DataTable>(), null);
+            return new AddDataOutputExecutionResult(dataColumn.Context.GetAncestor<DataTable>(), null, false);
         }
 
         /// <summary>

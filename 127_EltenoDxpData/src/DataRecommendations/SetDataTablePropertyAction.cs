@@ -1,5 +1,4 @@
 using Elteno.Dxp.Data.Access.AddData;
-using Elteno.Dxp.Data.Adaptivity;
 using Elteno.Dxp.Data.Persistence;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
@@ -48,12 +47,12 @@ namespace Elteno.Dxp.Data.DataRecommendations
 
         public override AddDataOutputExecutionResult Execute(AddDataInput input, CxxViewResult inputResult, CxxViewResult actionResult, DataColumnProducer target, ExecuteSettings settings, DataFunctionContextProvider dataFunctionContextProvider)
         {
-            Utilities.Robustness.Validate(target == null, "Should not have a target");
+            Elteno.Dxp.Internal.Utilities.Robustness.Validate(target == null, "Should not have a target");
 
             input.SetDataTableProperty(this.DataManager, this.PropertyName, this.dataTable, inputResult, dataFunctionContextProvider);
             // The changed table is reported so the caller can act on it; there is no column
             // producer result.
-            return new AddDataOutputExecutionResult(this.dataTable, null);
+            return new AddDataOutputExecutionResult(this.dataTable, null, false);
         }
 
         public override bool OutputCanHaveTransformations

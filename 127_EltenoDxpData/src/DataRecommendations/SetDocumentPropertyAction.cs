@@ -1,5 +1,4 @@
 using Elteno.Dxp.Data.Access.AddData;
-using Elteno.Dxp.Data.Adaptivity;
 using Elteno.Dxp.Data.Persistence;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
@@ -41,11 +40,11 @@ namespace Elteno.Dxp.Data.DataRecommendations
 
         public override AddDataOutputExecutionResult Execute(AddDataInput input, CxxViewResult inputResult, CxxViewResult actionResult, DataColumnProducer target, ExecuteSettings settings, DataFunctionContextProvider dataFunctionContextProvider)
         {
-            Utilities.Robustness.Validate(target == null, "Should not have a target");
+            Elteno.Dxp.Internal.Utilities.Robustness.Validate(target == null, "Should not have a target");
 
             input.SetDocumentProperty(this.DataManager, this.PropertyName, inputResult, dataFunctionContextProvider);
             // A document property belongs to no table or column, so both results are null.
-            return new AddDataOutputExecutionResult(null, null);
+            return new AddDataOutputExecutionResult(null, null, false);
         }
 
         public override bool OutputCanHaveTransformations

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Elteno.Dxp.Data.Access.AddData;
-using Elteno.Dxp.Data.Adaptivity;
 using Elteno.Dxp.Data.AsyncImport;
 using Elteno.Dxp.Data.DataFunctions;
 using Elteno.Dxp.Data.Persistence;
@@ -34,11 +33,11 @@ namespace Elteno.Dxp.Data.DataRecommendations
 
         public override AddDataOutputExecutionResult Execute(AddDataInput input, CxxViewResult inputResult, CxxViewResult actionResult, DataColumnProducer target, ExecuteSettings settings, DataFunctionContextProvider dataFunctionContextProvider)
         {
-            Utilities.Robustness.Validate(target == null, "Should not have a target");
+            Elteno.Dxp.Internal.Utilities.Robustness.Validate(target == null, "Should not have a target");
 
             // Uses the manager stored at construction, not one passed in by the caller.
             input.UpdateData(this.dataManager, inputResult, dataFunctionContextProvider);
-            return new AddDataOutputExecutionResult(null, null);
+            return new AddDataOutputExecutionResult(null, null, false);
         }
 
         public override AddDataOutputAction CloneWithNewConfidence(ushort newConfidence)
@@ -61,7 +60,7 @@ namespace Elteno.Dxp.Data.DataRecommendations
 
         public override LoadingView CreateLoadingView(LoadingView input, LoadingView target, DataManager dataManager)
         {
-            Utilities.Robustness.Validate(target == null, "Should not have target");
+            Elteno.Dxp.Internal.Utilities.Robustness.Validate(target == null, "Should not have target");
             return new NonOwningLoadingViewWrapper(input, dataManager.Context.GetService<IPendingViewRequestsTrackerService>());
         }
 

@@ -1,6 +1,5 @@
 using System;
 using System.Globalization;
-using Elteno.Dxp.Data.Expressions.Internal;
 using Elteno.Dxp.Data.Expressions.Parser;
 using Elteno.Dxp.Data.Expressions.SyntaxTree.Parsed;
 using Elteno.Dxp.Internal;

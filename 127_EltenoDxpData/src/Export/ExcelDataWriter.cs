@@ -1,3 +1,4 @@
+using Syncfusion.XlsIO;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -11,7 +12,6 @@ using Elteno.Dxp.Internal.Utilities;
 
 using static Elteno.Dxp.Data.DataValueCursor;
 using Elteno.Dxp.Data.Properties;
-using Syncfusion.XlsIO;
 using Elteno.Dxp.Framework.ApplicationModel;
 using static Elteno.Dxp.Data.Export.DataWriter;
 

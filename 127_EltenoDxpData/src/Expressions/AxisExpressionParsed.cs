@@ -182,7 +182,7 @@ namespace Elteno.Dxp.Data.Expressions
 			Robustness.ValidateArgumentNotNullOrEmptyString("newName", newName);
 			var visitor = new RenameHierarchyVisitor(oldName, newName);
 			SyntaxTree.Accept(visitor);
-			return impl.Create(visitor.Result);
+			return impl.Create((ParsedSelectItem)visitor.Result);
 		}
 
 		/// <summary>
@@ -197,7 +197,7 @@ namespace Elteno.Dxp.Data.Expressions
 			Robustness.ValidateArgumentNotNull("newName", newName);
 			var visitor = new RenameColumnVisitor(oldName, newName);
 			SyntaxTree.Accept(visitor);
-			return impl.Create(visitor.Result);
+			return impl.Create((ParsedSelectItem)visitor.Result);
 		}
 
 		/// <summary>
@@ -344,7 +344,7 @@ namespace Elteno.Dxp.Data.Expressions
 		{
 			var visitor = new QualifyNamesVisitor(tableName);
 			SyntaxTree.Accept(visitor);
-			return impl.Create(visitor.Result);
+			return impl.Create((ParsedSelectItem)visitor.Result);
 		}
 
 		public bool TryGetSimpleMethodEvenIfPostAggregatingExpressionsExist(out string methodName, out bool complicatedAggregated)
@@ -405,21 +405,21 @@ namespace Elteno.Dxp.Data.Expressions
 		{
 			var unqualifier = new Expressions.Visitors.Parsed.Unqualifier(new [] { tableName });
 			SyntaxTree.Accept(unqualifier);
-			return impl.Create(unqualifier.Result);
+			return impl.Create((ParsedSelectItem)unqualifier.Result);
 		}
 
 		public AxisExpressionParsed AddDisableOverExpressionOptimizationsAnnotations(HashSet<string> groupingColumns)
 		{
 			var rewriter = new AddDisableOverOptimizationsAnnotationVisitor(groupingColumns);
 			SyntaxTree.Accept(rewriter);
-			return impl.Create(rewriter.Result);
+			return impl.Create((ParsedSelectItem)rewriter.Result);
 		}
 
 		public bool TryRewriteMethodArguments(QualifiedTypeCheckContext context, out string error, out AxisExpressionParsed newExpr)
 		{
 			var rewriter = new RewriteMethodArgumentsVisitor(context);
 			SyntaxTree.Accept(rewriter);
-			newExpr = impl.Create(rewriter.Result);
+			newExpr = impl.Create((ParsedSelectItem)rewriter.Result);
 			error = rewriter.Error;
 			return string.IsNullOrEmpty(error);
 		}
@@ -518,7 +518,7 @@ namespace Elteno.Dxp.Data.Expressions
 			// an alias inside it would be misplaced.
 			this.WithoutAlias().SyntaxTree.Accept(visitor);
 
-			var whenClause = new ParsedWhenClause(tableSelection, visitor.Result, null, null);
+			var whenClause = new ParsedWhenClause(tableSelection, (ParsedSelectItem)visitor.Result, (ASTLayoutInformation)null, null);
 			// This builds CASE WHEN FilteredRows THEN <expr> ELSE NULL. Rows removed by the filter
 			// produce null, which keeps them out of the aggregations.
 			var searchedCase = new ParsedSearchedCase(new ImmutableList<ParsedWhenClause>(new[] { whenClause }), new ParsedNullConstant(null, null), false, null, null, null, null);
@@ -1867,7 +1867,7 @@ namespace Elteno.Dxp.Data.Expressions
 		{
 			var visitor = new Visitors.Parsed.AddImplicitIntersections(hierarchies);
 			SyntaxTree.Accept(visitor);
-			return impl.Create(visitor.Result);
+			return impl.Create((ParsedSelectItem)visitor.Result);
 		}
 
 		[DoNotUseOutsideAssembly]
@@ -1880,7 +1880,7 @@ namespace Elteno.Dxp.Data.Expressions
 		{
 			var visitor = new OverToGroupByOverRewriter(axisHierarchies, dummyColumn);
 			SyntaxTree.Accept(visitor);
-			return impl.Create(visitor.Result);
+			return impl.Create((ParsedSelectItem)visitor.Result);
 		}
 
 		internal AxisExpressionParsed StripHierarchyFromOverExpressions(HashSet<QualifiedName> hierarchyNames, string columnToReplaceWithInPostAggregation)
@@ -1891,7 +1891,7 @@ namespace Elteno.Dxp.Data.Expressions
 			// references in post-aggregations that would otherwise point at the stripped axis.
 			var wrapper = new OverExpressionRemover(new OverExpressionRemover.Transformation(hierarchyRemover.Method), columnToReplaceWithInPostAggregation);
 			this.SyntaxTree.Accept(wrapper);
-			return impl.Create(wrapper.Result);
+			return impl.Create((ParsedSelectItem)wrapper.Result);
 		}
 	}
 }

@@ -4,7 +4,7 @@ using System.Linq;
 using Elteno.Dxp.Data.Collections;
 using Elteno.Dxp.Data.Exceptions;
 using Elteno.Dxp.Data.Expressions.Preprocessing;
-using Elteno.Dxp.Data.Expressions.Visitors.Parsed.TypeCheck;
+using static Elteno.Dxp.Data.Expressions.Visitors.Parsed.TypeCheck;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Internal;
@@ -386,7 +386,7 @@ namespace Elteno.Dxp.Data.Expressions
 			}
 
 			var settings = new Settings(typecheckOverExpressions, true, true, false);
-			TypecheckedColumnExpressions axisPlotTypeChecked = qualifiedColumnExpression
+			PlotExpressionTypeChecked axisPlotTypeChecked = qualifiedColumnExpression
 				.AsPlotExpressionWithoutPreprocessor()
 				.CreateTypecheckedExpression(typeCheckContext, table.Name, settings);
 			// A plot built from one axis expression gives exactly one typed axis, so index 0 is

@@ -15,7 +15,7 @@ using Elteno.Dxp.Data.Expressions.Visitors.Parsed;
 using Elteno.Dxp.Data.Expressions.SyntaxTree.Parsed;
 using Elteno.Dxp.Data.Exceptions;
 using Elteno.Dxp.Data.Expressions.Parser;
-using Elteno.Dxp.Data.Expressions.Visitors.Parsed.TypeCheck;
+using static Elteno.Dxp.Data.Expressions.Visitors.Parsed.TypeCheck;
 
 namespace Elteno.Dxp.Data.Expressions
 {

@@ -221,9 +221,9 @@ namespace Elteno.Dxp.Data.Expressions
             // Validity follows only the reference itself; name and value changes are followed
             // through the referenced DataProperty, so replacing the reference also re-targets
             // them.
-            CreateEventRelay(PropertyNames.IsValid, IsValidTrigger, EventRelayMode.ForwardNow);
-            CreateEventRelay(PropertyNames.Name, NameTrigger, EventRelayMode.ForwardNow);
-            CreateEventRelay(PropertyNames.Values, ValuesTrigger, EventRelayMode.ForwardNow);
+            CreateEventRelay(PropertyNames.IsValid, IsValidTrigger, EventRelayMode.PropagateEventsInAffectedViews);
+            CreateEventRelay(PropertyNames.Name, NameTrigger, EventRelayMode.PropagateEventsInAffectedViews);
+            CreateEventRelay(PropertyNames.Values, ValuesTrigger, EventRelayMode.PropagateEventsInAffectedViews);
         }
 
         public new abstract class PropertyNames : MapperReference.PropertyNames

@@ -172,7 +172,7 @@ namespace Elteno.Dxp.Data.Expressions
             {
                 if (!string.IsNullOrEmpty(this.PreProcessedExpression))
                 {
-                    return InformationFlowVerificationError.CreateInconsistencyError(new ConsistencyError(InconsistentReason.InconsistentValueFields,
+                    return InformationFlowVerificationError.CreateInconsistencyError(new ConsistencyError(InconsistentReason.EqualsDiffer,
                         new List<(string, string)>
                         {
                             new ("PreProcessedExpression", typeof(string).ToString()),
@@ -191,7 +191,7 @@ namespace Elteno.Dxp.Data.Expressions
                 }
                 if (!preprocessedExpression.Equals(this.PreProcessedExpression, StringComparison.Ordinal))
                 {
-                    return InformationFlowVerificationError.CreateInconsistencyError(new ConsistencyError(InconsistentReason.InconsistentValueFields,
+                    return InformationFlowVerificationError.CreateInconsistencyError(new ConsistencyError(InconsistentReason.EqualsDiffer,
                         new List<(string, string)>
                         {
                             new ("PreProcessedExpression", typeof(string).ToString()),
@@ -336,7 +336,7 @@ namespace Elteno.Dxp.Data.Expressions
                 PrivatePropertyNames.PreprocessorInputDataPropertyChangedInvariantKeeper, preProcessorInputDataTrigger);
 
             //Invariant keeper to make sure all properties in this ManagedExpression is in a consistent state 
-            eventManager.AddEventHandler(InternalEventExecutionMode.AfterPropertyChange,
+            eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteInCurrentView,
                 delegate
                 {
                     EnsureInvariantHolds(PrivatePropertyNames.PreprocessorInputDataPropertyChangedInvariantKeeper);
@@ -344,19 +344,19 @@ namespace Elteno.Dxp.Data.Expressions
                 preProcessorInputDataTrigger);
 
             //Event handler to make sure Expression Property is in a consistent state if changes where done to the preprocessorNameMapper 
-            eventManager.AddEventHandler(InternalEventExecutionMode.AfterPropertyChange,
+            eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteInCurrentView,
                 PreprocessorInputNamesChanged,
                 Trigger.CreateSubTreeTrigger(preProcessorNameMapper, typeof(Data.Columns.MapperReference),
                     Data.Columns.MapperReference.PropertyNames.Name));
 
             DataManager dataManager = base.Context.GetService<DataManager>();
             //Event handler to make sure PreprocessedExpression property is in a consistent state (and checks the validity of the expression) if changes where done to the NameMapper 
-            eventManager.AddEventHandler(InternalEventExecutionMode.AfterPropertyChange,
+            eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteInCurrentView,
                 PreprocessedExpressionNamesChanged,
                 Trigger.CreateSubTreeTrigger(nameMapper, typeof(Data.Columns.MapperReference),
                     Data.Columns.MapperReference.PropertyNames.Name));
 
-            eventManager.AddEventHandler(InternalEventExecutionMode.AfterPropertyChange,
+            eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteInCurrentView,
                                         RebuildInCaseOfZombies,
                                         Trigger.CreateMutablePropertyTrigger(this, PropertyNames.TableReference, ColumnIsAttachedTrigger),
                                         Trigger.CreateSubTreeTrigger(dataManager.Properties, typeof(DataProperty), DocumentNode.PropertyNames.IsAttached));
@@ -439,7 +439,7 @@ namespace Elteno.Dxp.Data.Expressions
 
         private static Trigger GetTableRepresentationTrigger(DocumentNode node)
         {
-            return Trigger.CreateMutablePropertyTrigger(node, PropertyNames.TableReference, DataTable.PropertyNames.ColumnProducer);
+            return Trigger.CreateMutablePropertyTrigger<DataTable>(node, PropertyNames.TableReference, DataTable.PropertyNames.ColumnProducer);
         }
 
         private static Trigger GetColumnIsAttachedTrigger(DataTable table)

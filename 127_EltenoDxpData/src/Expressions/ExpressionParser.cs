@@ -348,7 +348,7 @@ namespace Elteno.Dxp.Data.Expressions
 			{
 				// Failures are folded into a SearchExpression carrying both the invariant and the
 				// localized message, so callers of this overload never see a parse exception.
-				string localizedMessage = e.GetUserMessage();
+				string localizedMessage = ExceptionHelper.GetUserMessage(e);
 				return new SearchExpression(expression, e.Message, localizedMessage);
 			}
 		}
@@ -935,14 +935,14 @@ namespace Elteno.Dxp.Data.Expressions
 				{
 					var error = new ColumnExpressionParsed(localExpression, preprocessor.UsedPreprocessorVariables,
 					                                       preprocessor.Errors[0]);
-					return ColumnExpressionList.FromList(error);
+					return ColumnExpressionList.FromList(new[] { error });
 				}
 
 				if (string.IsNullOrWhiteSpace(preprocessResult))
 				{
 					var error = new ColumnExpressionParsed(string.Empty, preprocessor.UsedPreprocessorVariables,
 					                                       ExpressionEmptyException.Create());
-					return ColumnExpressionList.FromList(error);
+					return ColumnExpressionList.FromList(new[] { error });
 				}
 
 				SqlLexer lexer = CreateLexer(new System.IO.StringReader(preprocessResult));
@@ -995,7 +995,7 @@ namespace Elteno.Dxp.Data.Expressions
 				catch (ExpressionParseException ex)
 				{
 					var error = new ColumnExpressionParsed(localExpression, preprocessor.UsedPreprocessorVariables, ex);
-					return ColumnExpressionList.FromList(error);
+					return ColumnExpressionList.FromList(new[] { error });
 				}
 			}
 		}

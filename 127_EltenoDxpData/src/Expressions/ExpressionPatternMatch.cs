@@ -101,7 +101,7 @@ namespace Elteno.Dxp.Data.Expressions {
 			SubstitutionVisitor visitor = new SubstitutionVisitor(substitutionTable, this.assignedFunctionNames);
 			this.expression.Accept(visitor);
 
-			return new ColumnExpressionParsed(visitor.Result);
+			return new ColumnExpressionParsed((ParsedSelectItem)visitor.Result);
 		}
 
 		public bool TryGetAxisName(string key, out string axisName) {

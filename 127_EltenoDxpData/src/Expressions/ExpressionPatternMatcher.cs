@@ -24,7 +24,7 @@ namespace Elteno.Dxp.Data.Expressions
 		{
 			Elteno.Dxp.Internal.Utilities.Robustness.ValidateArgumentNotNullOrEmptyString("pattern", pattern);
 
-			AxisExpressionParsed patternExpression = ExpressionParser.ParseAxisExpressionWithException(pattern, Preprocessing.PreprocessorContext.Default);
+			ColumnExpressionParsed patternExpression = ExpressionParser.ParseAxisExpressionWithException(pattern, Preprocessing.PreprocessorContext.Default);
 			return new ExpressionPatternMatcher(patternExpression.SyntaxTree);
 		}
 

@@ -31,7 +31,7 @@ namespace Elteno.Dxp.Data.Expressions
 		/// <param name="identifier">The input string used as identifier.</param>
 		/// <returns>A string suitable for using as identifier in an expression.</returns>
 		[ApiVersion("2.0")]
-		public static string EscapeIdentifier(string identifier)
+		public static string EscapeIdentifier(this string identifier)
 		{
 			Robustness.ValidateArgumentNotNull("identifier", identifier);
 
@@ -271,7 +271,7 @@ namespace Elteno.Dxp.Data.Expressions
 			return DataType.DateTime;
 		}
 
-		internal static string EscapeQualifiedName(QualifiedName name)
+		internal static string EscapeQualifiedName(this QualifiedName name)
 		{
 			return ExpressionUtilities.EscapeQualifiedName(name.Name, name.TableName);
 		}

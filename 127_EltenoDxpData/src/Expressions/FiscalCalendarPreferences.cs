@@ -9,9 +9,9 @@ namespace Elteno.Dxp.Data.Expressions
 		
 		public FiscalCalendarPreferences()
 		{
-			// Registers a shared, per-session integer setting tagged "1.0" with a default of 0, so
+			// Registers a server-stored, single-user integer setting tagged "1.0" with a default of 0, so
 			// a fiscal year starting with the calendar year needs no stored value.
-			var prop = new PreferenceProperty<int>(nameof(OffsetInMonths), "1.0", PreferencePersistenceScope.Shared, PreferenceUsage.UserSession, 0);
+			var prop = new PreferenceProperty<int>(nameof(OffsetInMonths), "1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, 0);
 			this.offsetInMonths = this.AddPreference<int>(prop);
 		}
 

@@ -1071,7 +1071,7 @@ namespace Elteno.Dxp.Data.Expressions {
 		private void InitRuntimeProperties(out RuntimeProperty<bool> isBroken) {
 			// AfterTransaction means Items fires once after the surrounding transaction, not once
 			// for each dictionary edit made inside it.
-			CreateEventRelay(PropertyNames.Items, ItemsTrigger, EventRelayMode.AfterTransaction);
+			CreateEventRelay(PropertyNames.Items, ItemsTrigger, EventRelayMode.PropagateEventsInAffectedViews);
 			CreateRuntimeProperty(PropertyNames.IsBroken, out isBroken, IsBrokenTrigger, IsBrokenCompute);
 		}
 		#endregion

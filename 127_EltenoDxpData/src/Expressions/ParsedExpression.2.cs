@@ -61,7 +61,7 @@ namespace Elteno.Dxp.Data.Expressions
         /// <param name="originalExpressionGenerator"></param>
         /// <param name="usedPreprocessorVariables"></param>
         /// <param name="comments"></param>
-        protected ParsedExpression(TAst expression, Func<string> originalExpressionGenerator, UsedPreprocessorVariables usedPreprocessorVariables, IEnumerable<ASTLayoutInformation> comments)
+        protected ParsedExpression(TAst expression, Func<string> originalExpressionGenerator, UsedPreprocessorVariables usedPreprocessorVariables, IEnumerable<ASTLayoutInformation> comments = null)
             : this(expression, originalExpressionGenerator, usedPreprocessorVariables, null, comments)
         {
             Robustness.ValidateArgumentNotNull("expression", expression);

@@ -19,7 +19,7 @@ namespace Elteno.Dxp.Data.Expressions {
 		/// </summary>
 		/// <param name="columnName">The name of the column</param>
 		/// <param name="tableName">The name of the table</param>
-		public QualifiedName(string columnName, string tableName) {
+		public QualifiedName(string columnName, string tableName = null) {
 			this.columnName = columnName;
 			// A null table is stored as an empty string, so an unqualified name always has an
 			// empty TableName and never a null one.

@@ -156,7 +156,7 @@ namespace Elteno.Dxp.Data.Expressions
     private void InitRuntimeProperties(out RuntimeProperty<bool> isBroken)
     {
       // The Items relay is created before IsBroken, because IsBroken's trigger listens on Items.
-      CreateEventRelay(PropertyNames.Items, ItemsTrigger, EventRelayMode.Default);
+      CreateEventRelay(PropertyNames.Items, ItemsTrigger, EventRelayMode.PropagateEventsInAffectedViews);
       CreateRuntimeProperty(PropertyNames.IsBroken, out isBroken, IsBrokenTrigger, IsBrokenCompute);
     }
 

@@ -7,7 +7,7 @@ using Elteno.Dxp.Data.Expressions.SyntaxTree;
 using Elteno.Dxp.Data.Expressions.SyntaxTree.Parsed;
 using Elteno.Dxp.Data.Expressions.SyntaxTree.Typechecked;
 using Elteno.Dxp.Data.Expressions.Visitors.Parsed;
-using Elteno.Dxp.Data.Expressions.Visitors.Parsed.TypeCheck;
+using static Elteno.Dxp.Data.Expressions.Visitors.Parsed.TypeCheck;
 using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Internal;
 
@@ -107,7 +107,7 @@ namespace Elteno.Dxp.Data.Expressions
 
 				// The result carries no preprocessor variables, unlike AddSelectColumns and
 				// WithCaching, which pass them on.
-				return new QueryExpressionParsed(qualifier.Result);
+				return new QueryExpressionParsed((ParsedSelectStatement)qualifier.Result);
 			}
 			return this;
 		}
@@ -149,7 +149,7 @@ namespace Elteno.Dxp.Data.Expressions
 		{
 			var replacer = new ColumnWithConstantReplacer<T>(columnToReplace, newValue, dataType);
 			SyntaxTree.Accept(replacer);
-			return new QueryExpressionParsed(replacer.Result);
+			return new QueryExpressionParsed((ParsedSelectStatement)replacer.Result);
 		}
 
 		public QueryExpressionParsed ReplaceTableWithSubQuery(string tableToReplace, QueryExpressionParsed query)
@@ -159,14 +159,14 @@ namespace Elteno.Dxp.Data.Expressions
 			var sq = new ParsedSubQuery(query.SyntaxTree, new ParsedAlias(tableToReplace));
 			var replacer = new ReplaceTableReferenceVisitor(tableToReplace, sq);
 			SyntaxTree.Accept(replacer);
-			return new QueryExpressionParsed(replacer.Result);
+			return new QueryExpressionParsed((ParsedSelectStatement)replacer.Result);
 		}
 
 		internal QueryExpressionParsed RenameTable(string oldName, string newName)
 		{
 			var renamer = new RenameTableVisitor(oldName, newName);
 			SyntaxTree.Accept(renamer);
-			return new QueryExpressionParsed(renamer.Result);
+			return new QueryExpressionParsed((ParsedSelectStatement)renamer.Result);
 		}
 
 
@@ -179,14 +179,14 @@ namespace Elteno.Dxp.Data.Expressions
 		{
 			var replacer = new ReplaceFreeColumnMarkersVisitor(freeColumns);
 			SyntaxTree.Accept(replacer);
-			return new QueryExpressionParsed(replacer.Result);
+			return new QueryExpressionParsed((ParsedSelectStatement)replacer.Result);
 		}
 
 		internal QueryExpressionParsed AddSelectColumns(IEnumerable<QualifiedName> columns)
 		{
-			var adder = new AddSelectItemsVisitor(columns.Select(ParsedSelectItem.Column).ToList());
+			var adder = new AddSelectItemsVisitor(columns.Select(ParsedSelectItem.Column).ToList<ParsedSelectItem>());
 			SyntaxTree.Accept(adder);
-			return new QueryExpressionParsed(adder.Result, UsedPreprocessorVariables);
+			return new QueryExpressionParsed((ParsedSelectStatement)adder.Result, UsedPreprocessorVariables);
 		}
 
 		public CreateViewExpressionParsed AsCreateViewExpression(string viewName)

@@ -9,7 +9,7 @@ using Elteno.Dxp.Data.Expressions.SyntaxTree;
 using Elteno.Dxp.Data.Expressions.SyntaxTree.Parsed;
 using Elteno.Dxp.Data.Expressions.SyntaxTree.Typechecked;
 using Elteno.Dxp.Data.Expressions.Visitors.Parsed;
-using Elteno.Dxp.Data.Expressions.Visitors.Parsed.TypeCheck;
+using static Elteno.Dxp.Data.Expressions.Visitors.Parsed.TypeCheck;
 using Elteno.Dxp.Data.Expressions.Visitors.Typechecked;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
@@ -31,7 +31,7 @@ namespace Elteno.Dxp.Data.Expressions
 
 		[DoNotUseOutsideAssembly]
 		internal RelationExpressionParsed(ParsedSelectItem syntaxTree, string firstTableName, string secondTableName)
-			: base(syntaxTree, syntaxTree.PrettyPrint)
+			: base(syntaxTree, syntaxTree.PrettyPrint, UsedPreprocessorVariables.None)
 		{
 			this.firstTableName = firstTableName;
 			this.secondTableName = secondTableName;
@@ -39,7 +39,7 @@ namespace Elteno.Dxp.Data.Expressions
 
 		[DoNotUseOutsideAssembly]
 		internal RelationExpressionParsed(Func<string> originalExpressionGenerator, ExpressionParseException parseException)
-			: base(originalExpressionGenerator, syntaxTree: null, preprocessorVariables:  UsedPreprocessorVariables.None, parseException: parseException)
+			: base(originalExpressionGenerator, UsedPreprocessorVariables.None, parseException)
 		{
 			// The parse-failure constructor requires both the generator and the exception, since
 			// it has no syntax tree to fall back on.
@@ -91,7 +91,7 @@ namespace Elteno.Dxp.Data.Expressions
 						{secondTableName, newSecondTableName}
 					});
 			SyntaxTree.Accept(renamer);
-			return new RelationExpressionParsed(renamer.Result, newFirstTableName, newSecondTableName);
+			return new RelationExpressionParsed((ParsedSelectItem)renamer.Result, newFirstTableName, newSecondTableName);
 		}
 
 		public IEnumerable<QualifiedName> GetColumnNames(string tableName)
@@ -107,7 +107,7 @@ namespace Elteno.Dxp.Data.Expressions
 			return SyntaxTree.Accept(comparer);
 		}
 
-		internal void GetExpressionParts(string otherTableName, List<string> thisExpressions, List<string> otherExpressions, bool addCacheAnnotations)
+		internal void GetExpressionParts(string otherTableName, List<string> thisExpressions, List<string> otherExpressions, bool addCacheAnnotations = false)
 		{
 			var partExtractor = new RelationPartialExpressionFinder(otherTableName, thisExpressions, otherExpressions, addCacheAnnotations);
 			SyntaxTree.Accept(partExtractor);
@@ -118,7 +118,7 @@ namespace Elteno.Dxp.Data.Expressions
 			// The first table acts as the main table when unqualified names are resolved.
 			var rewriter = new Pre50RelationExpressionRewriter(methodRegistry, propertyRegistry, session, typeCheckContext, firstTableName);
 			SyntaxTree.Accept(rewriter);
-			return new RelationExpressionParsed(rewriter.Result, firstTableName, secondTableName);
+			return new RelationExpressionParsed((ParsedSelectItem)rewriter.Result, firstTableName, secondTableName);
 		}
 
 		private sealed class Pre50RelationExpressionRewriter : ParsedCreator
@@ -184,9 +184,9 @@ namespace Elteno.Dxp.Data.Expressions
 				// form.
 				var datePartRewriter = new DatePartRewriter();
 				parsed.Accept(datePartRewriter);
-				parsed = datePartRewriter.Result;
+				parsed = (ParsedSelectItem)datePartRewriter.Result;
 
-				ParsedSql rewriter = new TypeCheck(
+				TypeCheck rewriter = new TypeCheck(
 					typeCheckContext,
 					tableScope,
 					settings,

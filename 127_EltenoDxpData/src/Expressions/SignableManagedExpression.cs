@@ -96,7 +96,7 @@ namespace Elteno.Dxp.Data.Expressions
 			// text can be parsed and compared with renames.
 			if (other.usesPreprocessor != this.usesPreprocessor)
 			{
-				context.AddError(InconsistentReason.Mismatch, "Preprocessor usage not equal.");
+				context.AddError(InconsistentReason.EqualsDiffer, "Preprocessor usage not equal.");
 				return;
 			}
 
@@ -119,21 +119,21 @@ namespace Elteno.Dxp.Data.Expressions
 
 						if (!thisString.EqualsOrdinal(otherString))
 						{
-							context.AddError(InconsistentReason.NameSubstitution, thisString + " != " + otherString);
+							context.AddError(InconsistentReason.RenameDiffer, thisString + " != " + otherString);
 						}
 					}
 					else
 					{
 						if (!this.expression.Equals(other.expression, StringComparison.Ordinal))
 						{
-							context.AddError(InconsistentReason.Mismatch, this.expression + " != " + other.expression);
+							context.AddError(InconsistentReason.EqualsDiffer, this.expression + " != " + other.expression);
 						}
 					}
 				}
 			}
 			else if (this.expression != other.expression)
 			{
-				context.AddError(InconsistentReason.Mismatch, (this.expression ?? "null") + " != " + (other.expression ?? "null"));
+				context.AddError(InconsistentReason.EqualsDiffer, (this.expression ?? "null") + " != " + (other.expression ?? "null"));
 			}
 
 			using (context.NewFrame("tableReference", this.tableReference.GetType()))

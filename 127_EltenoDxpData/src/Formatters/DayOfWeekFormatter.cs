@@ -48,9 +48,9 @@ namespace Elteno.Dxp.Data.Formatters
 			// as the empty-value text.
 			if (value < 0 || value > 6) return FormatInvalid(null);
 
-			if (Category == DatePartFormatCategory.National)
+			if (Category == DatePartFormatCategory.Numeric)
 			{
-				// National numbering counts from 1, so 0 shows as "1".
+				// Numeric numbering counts from 1, so 0 shows as "1".
 				return string.Empty + (value + 1);
 			}
 
@@ -78,7 +78,7 @@ namespace Elteno.Dxp.Data.Formatters
 			}
 			if (index == -1)
 			{
-				// A number is read as 1-based, the inverse of the National format: "1" gives 0.
+				// A number is read as 1-based, the inverse of the Numeric format: "1" gives 0.
 				// The result is not range-checked.
 				return int.Parse(str, CultureInfo) - 1;
 			}

@@ -351,7 +351,7 @@ namespace Elteno.Dxp.Data.Formatters
                 // Only standard format letters with an all-digit tail are clamped, so "P150" is
                 // stored as "P99". Custom patterns such as "#,##0.00" and strings such as "P2x"
                 // pass through unchanged.
-                if (!string.IsNullOrEmpty(formatString) && formatString.IndexOfOrdinal("CDEFGNPRX", char.ToUpperInvariant(formatString[0])) != -1 && Int32.TryParse(formatString.Substring(1), out numPart))
+                if (!string.IsNullOrEmpty(formatString) && "CDEFGNPRX".IndexOf(char.ToUpperInvariant(formatString[0])) != -1 && Int32.TryParse(formatString.Substring(1), out numPart))
                 {
                     numPart = Math.Min(99, numPart);
                     formatString = formatString[0] + numPart.ToString(CultureInfo.InvariantCulture);
@@ -1213,7 +1213,7 @@ namespace Elteno.Dxp.Data.Formatters
             nfi.CurrencySymbol = CurrencyCulture.NumberFormat.CurrencySymbol;
             nfi.CurrencyPositivePattern = CurrencyCulture.NumberFormat.CurrencyPositivePattern;
 
-            if (negativePattern == NumberFormatNegativePattern.Sign)
+            if (negativePattern == NumberFormatNegativePattern.NegativeSign)
             {
                 nfi.NumberNegativePattern = NumberNegativePatternSign;
                 // The tables are indexed by the positive pattern 0 to 3; for example positive

@@ -399,6 +399,31 @@ namespace Elteno.Dxp.Data.Hierarchies {
 			return cursorBuilder.Create(generator);
 		}
 
+		/// <summary>
+		/// The measure names are the leaves, so they form the bottom level.
+		/// </summary>
+		public override int GetColumnNamesLevel() {
+			return LevelCount - 1;
+		}
+
+		internal override CxxDataHierarchy Clone(string name, string expression) {
+			throw ExceptionHelper.NotSupported("Not supported for this kind of hierarchy.");
+		}
+
+		/// <summary>
+		/// The hash covers the nesting, the wrapped hierarchy and the measure-name level.
+		/// </summary>
+		internal override void AddToHashValueBuilder(Elteno.Dxp.Data.Collections.HashValueBuilder hashValueBuilder) {
+			hashValueBuilder.Add(Nesting.ToString());
+			if (wrappedHierarchy != null) {
+				wrappedHierarchy.AddToHashValueBuilder(hashValueBuilder);
+			}
+			hashValueBuilder.Add(columnNamesLevelName);
+			foreach (string columnName in columnNames) {
+				hashValueBuilder.Add(columnName);
+			}
+		}
+
 		internal override CxxDataColumn GetHierarchyLevelColumn(int level) {
 			throw ExceptionHelper.NotSupported("Not supported for this kind of hierarchy.");
 		}

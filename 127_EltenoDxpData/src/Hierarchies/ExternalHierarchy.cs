@@ -519,7 +519,7 @@ namespace Elteno.Dxp.Data.Hierarchies
 		{
 			// Heights are stored in sorted node order by AssignHeights, so the index is the sorted
 			// node index.
-			return this.heights.InternalRowValues[nodeIndex];
+			return (double)this.heights.InternalRowValues[nodeIndex];
 		}
 
 		public override double LevelHeight(int levelIndex)

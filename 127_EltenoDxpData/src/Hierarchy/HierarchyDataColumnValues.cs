@@ -3,7 +3,6 @@ using System.Runtime.Serialization;
 
 using Elteno.Dxp.Data.Cxx;
 using Elteno.Dxp.Framework.Persistence;
-using Elteno.Dxp.Internal.PropertyBag;
 
 namespace Elteno.Dxp.Data.Hierarchy
 {

@@ -8,7 +8,6 @@ namespace Elteno.Dxp.Data.Hub
     using Elteno.Dxp.Data.Access.Adapters;
     using Elteno.Dxp.Data.Collections;
     using Elteno.Dxp.Data.Computations;
-    using Elteno.Dxp.Data.Configuration;
     using Elteno.Dxp.Data.Cursors;
     using Elteno.Dxp.Data.Cxx;
     using Elteno.Dxp.Data.DataProperties;

@@ -1,3 +1,4 @@
+using Elteno.Dxp.Data.Formats.Sbdf;
 using System;
 using Elteno.Dxp.Data.DataOverview;
 using Elteno.Dxp.Data.Exceptions;

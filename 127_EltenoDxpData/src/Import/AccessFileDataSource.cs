@@ -1,3 +1,4 @@
+using Elteno.Dxp.Data.Formats.Sbdf;
 using System;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Data.DataOverview;

@@ -6,7 +6,6 @@ using Elteno.Dxp.Data.Cursors;
 using Elteno.Dxp.Data.DataProperties;
 using Elteno.Dxp.Data.Computations;
 using Elteno.Dxp.Data.Cxx;
-using Elteno.Dxp.Internal.Data;
 using Elteno.Dxp.Framework.ImmutableCollections;
 
 namespace Elteno.Dxp.Data.Import

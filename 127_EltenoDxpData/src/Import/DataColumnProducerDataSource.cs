@@ -6,7 +6,6 @@ using Elteno.Dxp.Data.DataOverview;
 using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Data.Properties;
 using Elteno.Dxp.Data.Cxx;
-using Elteno.Dxp.Internal.Data;
 
 namespace Elteno.Dxp.Data.Import
 {

@@ -54,33 +54,33 @@ namespace Elteno.Dxp.Data.Import
 		{
 			// IgnoreUserValue makes this a system-wide setting that user-level values cannot
 			// override.
-			enableAllowSavingDatabaseCredentials = AddPreference(new PreferenceProperty<bool>("EnableAllowSavingDatabaseCredentials", "1.0", PreferencePersistenceScope.SystemWide, PreferenceUsage.NoChoice, true) { IgnoreUserValue = true });
-			allowSavingCredentialsForWmsLayers = AddPreference(new PreferenceProperty<bool>("AllowSavingCredentialsForWmsLayers", "1.0", PreferencePersistenceScope.SystemWide, PreferenceUsage.NoChoice, true));
-			allowSharingOfCachedDataBetweenUsers = AddPreference(new PreferenceProperty<bool>("AllowSharingOfCachedDataBetweenUsers", "1.0", PreferencePersistenceScope.SystemWide, PreferenceUsage.NoChoice, false) { IgnoreUserValue = true });
+			enableAllowSavingDatabaseCredentials = AddPreference(new PreferenceProperty<bool>("EnableAllowSavingDatabaseCredentials", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.NotEditable, true) { IgnoreUserValue = true });
+			allowSavingCredentialsForWmsLayers = AddPreference(new PreferenceProperty<bool>("AllowSavingCredentialsForWmsLayers", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.NotEditable, true));
+			allowSharingOfCachedDataBetweenUsers = AddPreference(new PreferenceProperty<bool>("AllowSharingOfCachedDataBetweenUsers", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.NotEditable, false) { IgnoreUserValue = true });
 			// Arguments after the default give the allowed range; the import limit defaults to 0
 			// and its minimum is 0.
-			connectorImportRowLimit = AddPreference(new PreferenceProperty<int>("ConnectorImportRowLimit", "1.0", PreferencePersistenceScope.SystemWide, PreferenceUsage.NoChoice, 0, 0, int.MaxValue));
+			connectorImportRowLimit = AddPreference(new PreferenceProperty<int>("ConnectorImportRowLimit", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.NotEditable, 0, 0, int.MaxValue));
 			// Default 0 lies below the minimum of 1000, so any stored value must be at least 1000.
-			connectorExternalRowLimit = AddPreference(new PreferenceProperty<int>("ConnectorExternalRowLimit", "1.0", PreferencePersistenceScope.SystemWide, PreferenceUsage.NoChoice, 0, 1000, int.MaxValue));
+			connectorExternalRowLimit = AddPreference(new PreferenceProperty<int>("ConnectorExternalRowLimit", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.NotEditable, 0, 1000, int.MaxValue));
 			// Table plot limits have a minimum of 1, so a limit of 0 cannot be stored.
-			tableVisualizationExternalRowLimit = AddPreference(new PreferenceProperty<int>("TableVisualizationExternalRowLimit", "1.0", PreferencePersistenceScope.SystemWide, PreferenceUsage.NoChoice, DataImportSettings.DefaultTablePlotExternalRowLimit, 1, int.MaxValue));
-			tableVisualizationStreamingDataRowLimit = AddPreference(new PreferenceProperty<int>("TableVisualizationStreamingDataRowLimit", "1.0", PreferencePersistenceScope.SystemWide, PreferenceUsage.NoChoice, DataImportSettings.DefaultTablePlotStreamingDataRowLimit, 1, int.MaxValue));
+			tableVisualizationExternalRowLimit = AddPreference(new PreferenceProperty<int>("TableVisualizationExternalRowLimit", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.NotEditable, DataImportSettings.DefaultTablePlotExternalRowLimit, 1, int.MaxValue));
+			tableVisualizationStreamingDataRowLimit = AddPreference(new PreferenceProperty<int>("TableVisualizationStreamingDataRowLimit", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.NotEditable, DataImportSettings.DefaultTablePlotStreamingDataRowLimit, 1, int.MaxValue));
 			// The default is an empty array, and user values are ignored, so only system-wide
 			// settings grant adapters.
-			serverSideAdapters = AddPreference(new PreferenceProperty<string[]>("AllowedServerSideConnectors", "1.0", PreferencePersistenceScope.SystemWide, PreferenceUsage.NoChoice, new string[] { }) { IgnoreUserValue = true });
-			defaultFileDataSourceSaveBehavior = AddPreference(new PreferenceProperty<DataCachingBehavior>("DefaultFileDataSourceSaveBehavior", "1.0", PreferencePersistenceScope.SystemWide, PreferenceUsage.NoChoice, DataCachingBehavior.Linked));
-			defaultPasswordProtectedFileDataSourceSaveBehavior = AddPreference(new PreferenceProperty<DataCachingBehavior>("DefaultPasswordProtectedFileDataSourceSaveBehavior", "1.0", PreferencePersistenceScope.SystemWide, PreferenceUsage.NoChoice, DataCachingBehavior.Linked));
+			serverSideAdapters = AddPreference(new PreferenceProperty<string[]>("AllowedServerSideConnectors", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.NotEditable, new string[] { }) { IgnoreUserValue = true });
+			defaultFileDataSourceSaveBehavior = AddPreference(new PreferenceProperty<DataCachingBehavior>("DefaultFileDataSourceSaveBehavior", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.NotEditable, DataCachingBehavior.Linked));
+			defaultPasswordProtectedFileDataSourceSaveBehavior = AddPreference(new PreferenceProperty<DataCachingBehavior>("DefaultPasswordProtectedFileDataSourceSaveBehavior", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.NotEditable, DataCachingBehavior.Linked));
 			// The only user-specific, internal preference here; the rest are system-wide.
 			showCompactDataLoadingSettings = AddPreference(new PreferenceProperty<bool>("showCompactDataLoadingSettings", "1.0", PreferencePersistenceScope.UserSpecific, PreferenceUsage.Internal, true));
 
-			loadDataFromCustomDataSourcesOnApplicationThread = AddPreference(new PreferenceProperty<bool>("LoadDataFromCustomDataSourcesOnApplicationThread", "1.0", PreferencePersistenceScope.SystemWide, PreferenceUsage.NoChoice, false));
-			allowAddDataRecommendations = AddPreference(new PreferenceProperty<bool>(AllowAddDataRecommendationsPreferenceName, "1.0", PreferencePersistenceScope.SystemWide, PreferenceUsage.NoChoice, true));
-			showColumnMatchPrompts = AddPreference(new PreferenceProperty<bool>(ShowColumnMatchPromptsPreferenceName, "1.0", PreferencePersistenceScope.SystemWide, PreferenceUsage.NoChoice, true));
+			loadDataFromCustomDataSourcesOnApplicationThread = AddPreference(new PreferenceProperty<bool>("LoadDataFromCustomDataSourcesOnApplicationThread", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.NotEditable, false));
+			allowAddDataRecommendations = AddPreference(new PreferenceProperty<bool>(AllowAddDataRecommendationsPreferenceName, "1.0", PreferencePersistenceScope.Server, PreferenceUsage.NotEditable, true));
+			showColumnMatchPrompts = AddPreference(new PreferenceProperty<bool>(ShowColumnMatchPromptsPreferenceName, "1.0", PreferencePersistenceScope.Server, PreferenceUsage.NotEditable, true));
 			// Parallel loading is on by default; forceSerialDocumentDataLoading is a separate flag
 			// defaulting to false, and both are exposed.
-			loadDocumentDataInParallel = AddPreference(new PreferenceProperty<bool>(LoadDocumentDataInParallelPreferenceName, "1.0", PreferencePersistenceScope.SystemWide, PreferenceUsage.NoChoice, true));
-			forceSerialDocumentDataLoading = AddPreference(new PreferenceProperty<bool>(ForceSerialDocumentDataLoadingPreferenceName, "1.0", PreferencePersistenceScope.SystemWide, PreferenceUsage.NoChoice, false));
-			allowExportRefreshToken = AddPreference(new PreferenceProperty<bool>(AllowExportRefreshTokenName, "1.0", PreferencePersistenceScope.SystemWide, PreferenceUsage.NoChoice, false));
+			loadDocumentDataInParallel = AddPreference(new PreferenceProperty<bool>(LoadDocumentDataInParallelPreferenceName, "1.0", PreferencePersistenceScope.Server, PreferenceUsage.NotEditable, true));
+			forceSerialDocumentDataLoading = AddPreference(new PreferenceProperty<bool>(ForceSerialDocumentDataLoadingPreferenceName, "1.0", PreferencePersistenceScope.Server, PreferenceUsage.NotEditable, false));
+			allowExportRefreshToken = AddPreference(new PreferenceProperty<bool>(AllowExportRefreshTokenName, "1.0", PreferencePersistenceScope.Server, PreferenceUsage.NotEditable, false));
 		}
 
 		public DataCachingBehavior DefaultFileDataSourceCachingBehavior { get { return defaultFileDataSourceSaveBehavior.Value; } }

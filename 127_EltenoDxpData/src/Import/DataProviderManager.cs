@@ -1,10 +1,10 @@
+using System.Data.OracleClient;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
 using System.Data.OleDb;
 using System.Data.Odbc;
-using System.Data.OracleClient;
 using System.Data.SqlClient;
 using System.Linq;
 using log4net;
@@ -13,6 +13,8 @@ using Elteno.Dxp.Internal.Utilities.Collections;
 
 namespace Elteno.Dxp.Data.Import
 {
+	using DataTable = System.Data.DataTable;
+	using DataRow = System.Data.DataRow;
 	/// <summary>
 	/// Provides metadata for a database connection.
 	/// </summary>

@@ -1,3 +1,4 @@
+using Elteno.Dxp.Data.Formats.Sbdf;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -55,7 +56,7 @@ namespace Elteno.Dxp.Data.Import
         /// <summary>
         /// Copies all remaining rows; int.MaxValue serves as the no-limit value.
         /// </summary>
-        public static void CopyData(IDataReader reader, StdfTableMetadata metadata, StdfTableWriter writer)
+        public static void CopyData(IDataReader reader, StdfTableMetadata metadata, SbdfTableWriter writer)
         {
             CopyData(reader, metadata, writer, int.MaxValue);
         }
@@ -65,7 +66,7 @@ namespace Elteno.Dxp.Data.Import
         /// after maxRows rows or when the reader is exhausted. A maxRows of zero or less writes
         /// nothing.
         /// </summary>
-        public static void CopyData(IDataReader reader, StdfTableMetadata metadata, StdfTableWriter writer, int maxRows)
+        public static void CopyData(IDataReader reader, StdfTableMetadata metadata, SbdfTableWriter writer, int maxRows)
         {
             // The metadata's column count drives the loop, not reader.FieldCount, so the metadata
             // must describe this same reader.

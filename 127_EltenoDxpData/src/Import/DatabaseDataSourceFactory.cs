@@ -1,5 +1,6 @@
-using System.Data.Odbc;
 using System.Data.OleDb;
+using Elteno.Dxp.Data.Access;
+using System.Data.Odbc;
 using System.Data.OracleClient;
 using System.Data.SqlClient;
 using System.Diagnostics.CodeAnalysis;

@@ -11,11 +11,12 @@ using Elteno.Dxp.Internal.Utilities;
 
 namespace Elteno.Dxp.Data.Import
 {
+	using DataTable = System.Data.DataTable;
 	/// <summary>
 	/// Reads data from a database connection.
 	/// </summary>
 	[DoNotUseOutsideAssembly]
-	internal class DatabaseExtendedReader : IErrorProviderDataReader
+	internal class DatabaseExtendedReader : IDataReader, IErrorProviderDataReader
 	{
 		#region Constructor
 		/// <summary>

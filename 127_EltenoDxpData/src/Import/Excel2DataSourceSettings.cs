@@ -1,3 +1,4 @@
+using Syncfusion.XlsIO;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -12,7 +13,6 @@ using Elteno.Dxp.Framework.Services;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Internal.Utilities.Collections;
-using Syncfusion.XlsIO;
 
 #pragma warning disable CS0618 // Type or member is obsolete
 namespace Elteno.Dxp.Data.Import

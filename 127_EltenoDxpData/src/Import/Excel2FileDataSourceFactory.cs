@@ -1,3 +1,4 @@
+using Syncfusion.XlsIO.Parser;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -9,7 +10,6 @@ using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 
-using Syncfusion.XlsIO.Parser;
 
 namespace Elteno.Dxp.Data.Import
 {

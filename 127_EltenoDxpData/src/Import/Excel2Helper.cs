@@ -1,9 +1,9 @@
+using Syncfusion.XlsIO.Implementation;
+using Syncfusion.XlsIO;
 using System;
 using System.Collections.Generic;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
-using Syncfusion.XlsIO;
-using Syncfusion.XlsIO.Implementation;
 
 namespace Elteno.Dxp.Data.Import
 {

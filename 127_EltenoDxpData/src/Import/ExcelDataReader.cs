@@ -14,6 +14,7 @@ using log4net;
 
 namespace Elteno.Dxp.Data.Import
 {
+	using DataTable = System.Data.DataTable;
 	internal class ExcelDataReader : IDataReader, IErrorProviderDataReader
 	{
 		private ExcelDataSourceSettings settings;

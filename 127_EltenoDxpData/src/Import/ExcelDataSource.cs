@@ -1,3 +1,4 @@
+using Elteno.Dxp.Data.Formats.Sbdf;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -723,7 +724,7 @@ namespace Elteno.Dxp.Data.Import
 				var dataColumnPropertyList = dataReader.GetDataColumnProperties();
 				StdfTableMetadata metadata = DataSourceOutOfProcessConnection.CreateMetadata(dataReader, (i, columnMetadata) => Excel2FileDataSource.TransferColumnProperties(dataColumnPropertyList[i], columnMetadata));
 
-				using (StdfTableWriter writer = wr.AcquireSbdfTableWriter(metadata))
+				using (SbdfTableWriter writer = wr.AcquireSbdfTableWriter(metadata))
 				{
 					// Int32.MaxValue means no row limit.
 					if (maxRows < Int32.MaxValue)

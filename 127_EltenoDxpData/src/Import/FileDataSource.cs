@@ -1,3 +1,4 @@
+using Elteno.Dxp.Data.Access;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

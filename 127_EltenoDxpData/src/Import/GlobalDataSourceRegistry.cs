@@ -1,3 +1,4 @@
+using Elteno.Dxp.Data.Access;
 using System.Collections.Generic;
 using Elteno.Dxp.Framework.License;
 using Elteno.Dxp.Framework.Persistence;

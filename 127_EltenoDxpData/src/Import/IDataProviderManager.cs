@@ -3,6 +3,7 @@ using System.Data;
 
 
 namespace Elteno.Dxp.Data.Import {
+	using DataTable = System.Data.DataTable;
 	/// <summary>
 	/// Wraps one database provider's schema queries; the DataTable results carry the provider's own
 	/// schema columns.

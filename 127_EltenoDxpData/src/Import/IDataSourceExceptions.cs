@@ -1,7 +1,6 @@
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Framework.Services;
 using Elteno.Dxp.Data.InformationModel;
-using Elteno.Dxp.Data.InformationModel.Client;
 
 namespace Elteno.Dxp.Data.Import {
 	/// <summary>

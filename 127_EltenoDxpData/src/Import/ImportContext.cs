@@ -1,5 +1,4 @@
 using System;
-using Elteno.Dxp.Data.Binding;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.Services;

@@ -1,3 +1,6 @@
+using LibraryItem = Elteno.Dxp.Framework.Library.LibraryItem;
+using SearchParameters = Elteno.Dxp.Framework.Library.SearchParameters;
+using Parameter = Elteno.Dxp.Data.InformationModel.Parameter;
 using System;
 using System.Collections;
 using System.Collections.Generic;

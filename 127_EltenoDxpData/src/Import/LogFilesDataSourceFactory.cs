@@ -7,7 +7,6 @@ using Elteno.Dxp.Framework.Licenses;
 using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Diagnostics;
-using Elteno.Dxp.Internal.Import;
 using Elteno.Dxp.Internal.Utilities;
 
 namespace Elteno.Dxp.Data.Import

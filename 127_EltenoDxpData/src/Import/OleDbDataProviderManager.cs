@@ -7,6 +7,8 @@ using Elteno.Dxp.Internal.Utilities;
 
 namespace Elteno.Dxp.Data.Import
 {
+	using DataTable = System.Data.DataTable;
+	using DataRow = System.Data.DataRow;
     /// <summary>
     /// Manages an OLE DB data provider.
     /// </summary>

@@ -12,6 +12,7 @@ using Elteno.Dxp.Internal.Utilities;
 
 namespace Elteno.Dxp.Data.Import
 {
+	using DataTable = System.Data.DataTable;
     /// <summary>
     /// Reader for SAS datasets.
     /// </summary>

@@ -1,3 +1,4 @@
+using Elteno.Dxp.Data.Formats.Sbdf;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -54,7 +55,7 @@ namespace Elteno.Dxp.Data.Import
 		/// <summary>
 		/// The reader with which the values of the current portion of the SBDF table is read.
 		/// </summary>
-		private StdfTableReader tr;
+		private SbdfTableReader tr;
 
 		private readonly Func<ColumnOrigin, ColumnOrigin> columnOriginUpdater = c => c;
 
@@ -461,7 +462,7 @@ namespace Elteno.Dxp.Data.Import
 			SbdfFileHeader.Read(this.br);
 			// The metadata is re-read only to move past it; the cached tm is still used.
 			StdfTableMetadata.Read(this.br);
-			this.tr = new StdfTableReader(this.br, this.tm);
+			this.tr = new SbdfTableReader(this.br, this.tm);
 
 			this.cc.Reset();
 		}
@@ -576,7 +577,7 @@ namespace Elteno.Dxp.Data.Import
 
 			this.cols = newCols.ToArray();
 
-			this.tr = new StdfTableReader(this.br, this.tm);
+			this.tr = new SbdfTableReader(this.br, this.tm);
 		}
 
 		private interface ICursorUpdate { void Update(); }

@@ -1,3 +1,4 @@
+using Elteno.Dxp.Data.Formats.Sbdf;
 using System;
 using System.IO;
 using System.IO.Compression;
@@ -136,7 +137,7 @@ namespace Elteno.Dxp.Data.Import
 
 					using (var tableWriter = wr.AcquireSbdfTableWriter(tableMetaData))
 					{
-						using (var tableReader = new StdfTableReader(br, tableMetaData))
+						using (var tableReader = new SbdfTableReader(br, tableMetaData))
 						{
 							while (true)
 							{

@@ -1,3 +1,4 @@
+using Elteno.Dxp.Data.Formats.Sbdf;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -15,7 +15,6 @@ using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Internal.Utilities.Collections;
 using Elteno.Dxp.Services;
 using Elteno.Dxp.Data.Properties;
-using Elteno.Dxp.Internal.Utilities.Generic;
 
 namespace Elteno.Dxp.Data.Import
 {

@@ -1,7 +1,6 @@
 using System;
 
 using Elteno.Dxp.Data.Import;
-using Elteno.Dxp.Data.Import.DavDataSource;
 using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Framework.Services;
 using Elteno.Dxp.Internal;

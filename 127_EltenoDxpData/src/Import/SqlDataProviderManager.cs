@@ -5,6 +5,7 @@ using System.Linq;
 using Elteno.Dxp.Internal.Utilities;
 
 namespace Elteno.Dxp.Data.Import;
+using DataTable = System.Data.DataTable;
 
 internal sealed class SqlDataProviderManager : DataProviderManager
 {

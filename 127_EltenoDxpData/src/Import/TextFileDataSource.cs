@@ -4,7 +4,6 @@ using System.Linq;
 using Elteno.Dxp.Data.DataOverview;
 using Elteno.Dxp.Data.Exceptions;
 using Elteno.Dxp.Framework.ApplicationModel;
-using Elteno.Dxp.Framework.DocumentModel.Library;
 using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;

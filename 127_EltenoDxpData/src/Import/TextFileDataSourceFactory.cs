@@ -7,7 +7,6 @@ using Elteno.Dxp.Framework.Licenses;
 using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
-using Elteno.Dxp.Framework.DocumentModel.Library;
 
 namespace Elteno.Dxp.Data.Import {
     /// <summary>

@@ -1,7 +1,7 @@
+using LibraryItem = Elteno.Dxp.Framework.Library.LibraryItem;
 using System;
 using System.Collections.Generic;
 using Elteno.Dxp.Data.Exceptions;
-using Elteno.Dxp.Data.Formats.Stdf.Schema;
 using Elteno.Dxp.Data.Properties;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.Library;

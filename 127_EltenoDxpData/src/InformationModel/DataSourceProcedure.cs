@@ -1,3 +1,4 @@
+using LibraryItem = Elteno.Dxp.Framework.Library.LibraryItem;
 using System.Collections.Generic;
 using System.Text;
 using Elteno.Dxp.Data.Exceptions;

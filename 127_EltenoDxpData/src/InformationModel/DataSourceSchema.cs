@@ -1,3 +1,4 @@
+using LibraryItem = Elteno.Dxp.Framework.Library.LibraryItem;
 using System;
 using System.Collections.Generic;
 using System.Text;

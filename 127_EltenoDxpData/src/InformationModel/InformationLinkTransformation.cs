@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.Serialization;
-using Elteno.Dxp.Data.InformationModel.Serialization;
 using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Services.ZalviniaSoapServices;
 using Elteno.Dxp.Internal.Utilities.Collections;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 using System.Diagnostics.CodeAnalysis;
-using Elteno.Dxp.Data.InformationModel.Serialization;
 using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Services;

@@ -1,3 +1,4 @@
+using LibraryItem = Elteno.Dxp.Framework.Library.LibraryItem;
 using System.Diagnostics.CodeAnalysis;
 using System.Collections.Generic;
 using Elteno.Dxp.Internal;
@@ -5,7 +6,6 @@ using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Framework;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.Automation;
-using Elteno.Dxp.Framework.Extending;
 using Elteno.Dxp.Framework.Library;
 using Elteno.Dxp.Services.ZalviniaSoapServices;
 

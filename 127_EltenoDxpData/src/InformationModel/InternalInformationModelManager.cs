@@ -1,3 +1,7 @@
+using LibraryItem = Elteno.Dxp.Framework.Library.LibraryItem;
+using SearchParameters = Elteno.Dxp.Framework.Library.SearchParameters;
+using AccessControlEntry = Elteno.Dxp.Framework.Library.AccessControlEntry;
+using EltenoPrincipal = Elteno.Dxp.Services.EltenoPrincipal;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.Library;
 using Elteno.Dxp.Framework.Services;

@@ -8,7 +8,6 @@ using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Internal.Utilities.Collections;
-using Elteno.Dxp.Internal.Utilities.Serialization;
 using Elteno.Dxp.Services;
 using Elteno.Dxp.Services.ZalviniaSoapServices;
 

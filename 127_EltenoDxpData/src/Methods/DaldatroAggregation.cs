@@ -431,11 +431,11 @@ namespace Elteno.Dxp.Data.Methods
 					}
 				}
 				writer.SetEndOfStream();
-				return CxxQueryOperatorStatus.Success;
+				return CxxQueryOperatorStatus.Ok;
 			}
 			catch (CanceledException)
 			{
-				return CxxQueryOperatorStatus.Canceled;
+				return CxxQueryOperatorStatus.Cancelled;
 			}
 			catch (Exception ex)
 			{
@@ -488,7 +488,7 @@ namespace Elteno.Dxp.Data.Methods
 				}
 			}
 			writer.SetEndOfStream();
-			return CxxQueryOperatorStatus.Success;
+			return CxxQueryOperatorStatus.Ok;
 		}
 
 		private CxxDataColumn CreateColumnWrapper(CxxSession session, CxxColumnId columnId,

@@ -138,7 +138,7 @@ namespace Elteno.Dxp.Data.Methods
 			var fc = functionCall.Arguments[0].As<ParsedConstant<string>>();
 			if (fc == null) return false;
 
-			DefaultScriptTruster approval = new DefaultScriptTruster(fc.Value, "Inline DALDATRO script", ScriptTrustService.ScriptType.Daldatro, string.Empty);
+			DefaultScriptTruster approval = new DefaultScriptTruster(fc.Value, "Inline DALDATRO script", ScriptTrustService.ScriptType.DALDATRO, string.Empty);
 			return scriptTrustService.IsTrusted(approval, libraryManager);
 		}
 

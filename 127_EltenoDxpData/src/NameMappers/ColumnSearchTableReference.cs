@@ -91,7 +91,7 @@ namespace Elteno.Dxp.Data.NameMappers
 			// Column additions, removals and property changes are all reported as a change to
 			// Values.
 			CreateEventRelay(Columns.MapperReference.PropertyNames.Values,
-				DataColumnChangesTrigger, EventRelayMode.AlwaysRelay);
+				DataColumnChangesTrigger, EventRelayMode.PropagateEventsInAffectedViews);
 		}
 
 		/// <summary>

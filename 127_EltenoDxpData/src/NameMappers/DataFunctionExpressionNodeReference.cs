@@ -139,13 +139,13 @@ namespace Elteno.Dxp.Data.NameMappers
 		private void InitRuntimeNodes()
 		{
 			CreateEventRelay(Columns.MapperReference.PropertyNames.Values,
-				ValuesTrigger, EventRelayMode.AlwaysRelay);
+				ValuesTrigger, EventRelayMode.PropagateEventsInAffectedViews);
 			CreateEventRelay(Columns.MapperReference.PropertyNames.Name,
-				NameTrigger, EventRelayMode.AlwaysRelay);
+				NameTrigger, EventRelayMode.PropagateEventsInAffectedViews);
 			// Properties is relayed with the same trigger as Values, so any change to the function
 			// value reports both.
 			CreateEventRelay(Columns.MapperReference.PropertyNames.Properties,
-				ValuesTrigger, EventRelayMode.AlwaysRelay);
+				ValuesTrigger, EventRelayMode.PropagateEventsInAffectedViews);
 		}
 
 		/// <summary>

@@ -208,10 +208,10 @@ namespace Elteno.Dxp.Data.NameMappers
 		private void InitEventRelays()
 		{
 			CreateEventRelay(Columns.MapperReference.PropertyNames.Name,
-				NameTrigger, EventRelayMode.AlwaysRelay);
+				NameTrigger, EventRelayMode.PropagateEventsInAffectedViews);
 			// Unlike the name relay, this one is published under this class's own Columns property
 			// name.
-			CreateEventRelay(PropertyNames.Columns, ColumnsTrigger, EventRelayMode.AlwaysRelay);
+			CreateEventRelay(PropertyNames.Columns, ColumnsTrigger, EventRelayMode.PropagateEventsInAffectedViews);
 		}
 
 		/// <summary>

@@ -80,7 +80,7 @@ namespace Elteno.Dxp.Data.NameMappers
 					return Trigger.CreateMutablePropertyTrigger<DataView2>(node,
 						PropertyNames.Reference,
 						new PropertyName[] { DataView2.PropertyNames.Columns });
-				}, EventRelayMode.AlwaysRelay);
+				}, EventRelayMode.PropagateEventsInAffectedViews);
 			// Given no relay mode, unlike the other relays, so it runs under the default mode.
 			CreateEventRelay(PropertyNames.ViewDefinition, delegate(DocumentNode node)
 			{

@@ -154,7 +154,7 @@ namespace Elteno.Dxp.Data.NameMappers
 
         static Trigger ValuesTrigger_(DocumentNode node)
         {
-            return Trigger.CreateMutablePropertyTrigger(node, PropertyNames.Reference, ManagedDataProperty.PropertyNames.Value);
+            return Trigger.CreateMutablePropertyTrigger<ManagedDataProperty>(node, PropertyNames.Reference, ManagedDataProperty.PropertyNames.Value);
         }
 
         /// <summary>
@@ -162,7 +162,7 @@ namespace Elteno.Dxp.Data.NameMappers
         /// </summary>
         static Trigger IsValidTrigger_(DocumentNode node)
         {
-            return Trigger.CreateMutablePropertyTrigger(node, PropertyNames.Reference, ManagedDataProperty.PropertyNames.Value);
+            return Trigger.CreateMutablePropertyTrigger<ManagedDataProperty>(node, PropertyNames.Reference, ManagedDataProperty.PropertyNames.Value);
         }
 
         static bool IsValidCompute_(DocumentNode node)

@@ -78,8 +78,8 @@ namespace Elteno.Dxp.Data.NameMappers
             // restore them as written.
             if (context.IsPersistenceSerialization())
             {
-                CreateProperty(PropertyNames.PartialSelectionReference, out partialSelectionReference);
-                CreateProperty(PropertyNames.SelectionReferenceForTrigger, out selectionReferenceForTrigger);
+                CreateProperty(PropertyNames.PartialSelectionReference, out partialSelectionReference, null);
+                CreateProperty(PropertyNames.SelectionReferenceForTrigger, out selectionReferenceForTrigger, null);
 
             }
             else
@@ -108,8 +108,8 @@ namespace Elteno.Dxp.Data.NameMappers
             CreateProperty(PropertyNames.PartialSelections, out partialSelections);
             CreateProperty(PropertyNames.TableReference, out tableReference, table);
             CreateReadOnlyProperty(PropertyNames.UsesActiveFiltering, usesActiveFiltering, out this.usesActiveFiltering);
-            CreateProperty(PropertyNames.PartialSelectionReference, out partialSelectionReference);
-            CreateProperty(PropertyNames.SelectionReferenceForTrigger, out selectionReferenceForTrigger);
+            CreateProperty(PropertyNames.PartialSelectionReference, out partialSelectionReference, null);
+            CreateProperty(PropertyNames.SelectionReferenceForTrigger, out selectionReferenceForTrigger, null);
 
             InitRuntimeNodes();
         }
@@ -281,15 +281,15 @@ namespace Elteno.Dxp.Data.NameMappers
             base.DeclareInternalEventHandlers(eventManager);
             // Runs in Pre mode so the selection is switched to the new active filtering before
             // dependents react; for non-filtering references the trigger never fires.
-            eventManager.AddEventHandler(InternalEventExecutionMode.Pre, ActiveFilteringReferenceChanged,
+            eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteInCurrentView, ActiveFilteringReferenceChanged,
                                          GetActiveFilteringReferenceTrigger());
-            eventManager.AddEventHandler(InternalEventExecutionMode.Immediate, FilterConfigurationChanged,
+            eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteInCurrentView, FilterConfigurationChanged,
                                          GetFilterTableConnectionChangedTrigger());
 
             // Keeps PartialSelectionReference in step with changes to the referenced selection or
             // its translated-selection table.
             eventManager.AddInvariantKeeper(UpdatePartialSelectionsList, PropertyNames.PartialSelectionReference,
-                                            Trigger.CreateMutablePropertyTrigger(this,
+                                            Trigger.CreateMutablePropertyTrigger<DataSelection>(this,
                                                                                  Data.Columns.MapperReference.PropertyNames
                                                                                                              .Reference,
                                                                                  DataSelection.PropertyNames
@@ -490,7 +490,7 @@ namespace Elteno.Dxp.Data.NameMappers
 
         Trigger GetFilterTableConnectionChangedTrigger()
         {
-            return Trigger.CreateMutablePropertyTrigger(this,
+            return Trigger.CreateMutablePropertyTrigger<DataSelection>(this,
                                                         Data.Columns.MapperReference.PropertyNames.Reference,
                                                         GetFilterTableConnectionChangedReferenceTrigger);
         }
@@ -526,7 +526,7 @@ namespace Elteno.Dxp.Data.NameMappers
                     // not cleared, so any earlier content remains.
                     if (filteringSelection != null && table != null)
                     {
-                        partialSelections.Clear();
+                        this.partialSelections.Clear();
 
                         IEnumerable<PartialExternalSelection> partialSelections
                             = filteringSelection.GetPartialSelectionsThatAffectFilteringForTable(table);
@@ -547,11 +547,11 @@ namespace Elteno.Dxp.Data.NameMappers
         /// </summary>
         private void InitRuntimeNodes()
         {
-            // InterceptChildInput makes Values and Name report changes according to these triggers
+            // These relays make Values and Name report changes according to these triggers
             // rather than their own child input.
             CreateEventRelay(Data.Columns.MapperReference.PropertyNames.Values, ValuesTrigger,
-                             EventRelayMode.InterceptChildInput);
-            CreateEventRelay(PropertyNames.Name, NameTrigger, EventRelayMode.InterceptChildInput);
+                             EventRelayMode.PropagateEventsInAffectedViews);
+            CreateEventRelay(PropertyNames.Name, NameTrigger, EventRelayMode.PropagateEventsInAffectedViews);
         }
 
         #endregion

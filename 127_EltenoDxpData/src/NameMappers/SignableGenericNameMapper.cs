@@ -82,7 +82,7 @@ namespace Elteno.Dxp.Data.NameMappers
             {
                 if (mapperReferences.Count != otherMapper.mapperReferences.Count)
                 {
-                    context.AddError(InconsistentReason.PropertyValueDifference, string.Empty);
+                    context.AddError(InconsistentReason.EqualsDiffer, string.Empty);
                     return;
                 }
 
@@ -96,7 +96,7 @@ namespace Elteno.Dxp.Data.NameMappers
                     // reported, not just the first.
                     if (!otherMapper.mapperReferences.TryGetValue(reference, out otherSignableMapperReference))
                     {
-                        context.AddError(InconsistentReason.MissingProperty,
+                        context.AddError(InconsistentReason.MissingField,
                             "Could not find " + reference);
                         continue;
                     }

@@ -1,3 +1,4 @@
+using Elteno.Dxp.Data.Formats.Sbdf;
 using System.IO;
 namespace Elteno.Dxp.Data.OnDemand
 {

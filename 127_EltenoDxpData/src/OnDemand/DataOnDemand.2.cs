@@ -35,7 +35,7 @@ namespace Elteno.Dxp.Data.OnDemand
         {
             // The parameter is fixed at construction and is never replaced. It is persisted as a
             // read-only property.
-            _ = CreateReadOnlyProperty(DataOnDemandFunctionInputReference.PropertyNames.Parameter, parameter, out this.parameter);
+            CreateReadOnlyProperty(DataOnDemandFunctionInputReference.PropertyNames.Parameter, parameter, out this.parameter);
         }
 
         protected DataOnDemandFunctionInputReference(SerializationInfo info, StreamingContext context) : base(info, context)
@@ -137,14 +137,14 @@ namespace Elteno.Dxp.Data.OnDemand
             Robustness.ValidateArgumentNotNull("value", value);
             Robustness.ValidateArgumentNotNullOrEmptyString("functionArgument", functionArgument);
 
-            _ = CreateReadOnlyProperty(DataOnDemandFunctionInputReferenceExpression.PrivatePropertyNames.Value, value, out this.value);
-            _ = CreateReadOnlyProperty(DataOnDemandFunctionInputReferenceExpression.PrivatePropertyNames.FunctionArgument, functionArgument, out this.functionArgument);
+            CreateReadOnlyProperty(DataOnDemandFunctionInputReferenceExpression.PrivatePropertyNames.Value, value, out this.value);
+            CreateReadOnlyProperty(DataOnDemandFunctionInputReferenceExpression.PrivatePropertyNames.FunctionArgument, functionArgument, out this.functionArgument);
             // The table reference is an undoable cross reference so it can be set after a legacy
             // load. The other fields stay read-only.
-            _ = CreateProperty(DataOnDemandFunctionInputReferenceExpression.PrivatePropertyNames.TableReference, out tableReference, tableRef);
+            CreateProperty(DataOnDemandFunctionInputReferenceExpression.PrivatePropertyNames.TableReference, out tableReference, tableRef);
             // The managed expression is built from the stored value's expression together with the
             // table. UpdateValue uses its input expression rather than the raw value expression.
-            _ = CreateReadOnlyProperty(DataOnDemandFunctionInputReferenceExpression.PrivatePropertyNames.Expression, new ManagedExpression(value.Expression, tableRef), out expression);
+            CreateReadOnlyProperty(DataOnDemandFunctionInputReferenceExpression.PrivatePropertyNames.Expression, new ManagedExpression(value.Expression, tableRef), out expression);
         }
 
         private DataOnDemandFunctionInputReferenceExpression(SerializationInfo info, StreamingContext context) : base(info, context)
@@ -163,10 +163,10 @@ namespace Elteno.Dxp.Data.OnDemand
             else
             {
                 // Legacy file. Compatibility.ResolveCompatibility will be called after document load completes.
-                _ = CreateProperty(DataOnDemandFunctionInputReferenceExpression.PrivatePropertyNames.TableReference, out tableReference, null);
+                CreateProperty(DataOnDemandFunctionInputReferenceExpression.PrivatePropertyNames.TableReference, out tableReference, null);
                 // The "NoTableRef" marker is what ResolveCompatibility looks for. Without it the
                 // table reference of a legacy object would stay null after load.
-                _ = AddCompatibilityItem(context, "NoTableRef", true);
+                AddCompatibilityItem(context, "NoTableRef", true);
             }
         }
 
@@ -285,8 +285,8 @@ namespace Elteno.Dxp.Data.OnDemand
             Robustness.ValidateArgumentNotNull("value", value);
             Robustness.ValidateArgumentNotNullOrEmptyString("functionArgument", functionArgument);
 
-            _ = CreateReadOnlyProperty(DataOnDemandFunctionInputReferenceProperty.PrivatePropertyNames.Value, value, out this.value);
-            _ = CreateReadOnlyProperty(DataOnDemandFunctionInputReferenceProperty.PrivatePropertyNames.FunctionArgument, functionArgument, out this.functionArgument);
+            CreateReadOnlyProperty(DataOnDemandFunctionInputReferenceProperty.PrivatePropertyNames.Value, value, out this.value);
+            CreateReadOnlyProperty(DataOnDemandFunctionInputReferenceProperty.PrivatePropertyNames.FunctionArgument, functionArgument, out this.functionArgument);
         }
 
         private DataOnDemandFunctionInputReferenceProperty(SerializationInfo info, StreamingContext context) : base(info, context)
@@ -402,8 +402,8 @@ namespace Elteno.Dxp.Data.OnDemand
             // yields null for a missing bound.
             Robustness.Validate(lowerBound != null || upperBound != null, "Both bounds cannot be null.");
 
-            _ = CreateProperty(DataOnDemandFunctionInputReferenceRange.PrivatePropertyNames.LowerBound, out this.lowerBound, lowerBound);
-            _ = CreateProperty(DataOnDemandFunctionInputReferenceRange.PrivatePropertyNames.UpperBound, out this.upperBound, upperBound);
+            CreateProperty(DataOnDemandFunctionInputReferenceRange.PrivatePropertyNames.LowerBound, out this.lowerBound, lowerBound);
+            CreateProperty(DataOnDemandFunctionInputReferenceRange.PrivatePropertyNames.UpperBound, out this.upperBound, upperBound);
         }
 
         private DataOnDemandFunctionInputReferenceRange(SerializationInfo info, StreamingContext context) : base(info, context)

@@ -627,18 +627,18 @@ namespace Elteno.Dxp.Data.OnDemand
                 //Dispose call frees unmanaged memory that XmlWriter<XmlCxxWriter> accesses while SBDFWriter doesn't
                 //Hence an additional copy is needed here so the underlying data does not get disposed.
 
-                Dictionary<Guid, Persistence.ProducerResult> results =
-                    (Dictionary<Guid, Persistence.ProducerResult>)container.GetSerializationContextProperty("EmptyOnDemandData");
+                Dictionary<Guid, ProducerResult> results =
+                    (Dictionary<Guid, ProducerResult>)container.GetSerializationContextProperty("EmptyOnDemandData");
                 // One dictionary per serialization pass is shared under the "EmptyOnDemandData"
                 // key. It lets every producer with the same node id reuse a single empty result
                 // instead of building a new one each time.
                 if (results == null)
                 {
-                    results = new Dictionary<Guid, Persistence.ProducerResult>();
+                    results = new Dictionary<Guid, ProducerResult>();
                     container.SetSerializationContextProperty("EmptyOnDemandData", results);
                 }
 
-                Persistence.ProducerResult cachedResult;
+                ProducerResult cachedResult;
                 // The empty copy is built only the first time a node id is seen in this pass.
                 // Later calls reuse the stored result.
                 if (!results.TryGetValue(this.DocumentNodeId, out cachedResult))

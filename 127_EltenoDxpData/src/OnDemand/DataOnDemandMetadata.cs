@@ -1,3 +1,4 @@
+using Parameter = Elteno.Dxp.Data.InformationModel.Parameter;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,3 +1,4 @@
+using GuidConverter = Elteno.Dxp.Services.GuidConverter;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.Serialization;
-using Elteno.Dxp.Data.Analysis;
 using Elteno.Dxp.Data.DataFunctions;
 using Elteno.Dxp.Data.InformationModel;
 using Elteno.Dxp.Framework.Persistence;

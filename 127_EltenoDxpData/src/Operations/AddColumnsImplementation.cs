@@ -8,7 +8,7 @@ using Elteno.Dxp.Data.Expressions;
 using Elteno.Dxp.Data.Hub;
 using Elteno.Dxp.Data.Persistence;
 using Elteno.Dxp.Data.Producers;
-using Elteno.Dxp.Data.Producers.ConfigurationResult;
+using static Elteno.Dxp.Data.Producers.ConfigurationResult;
 using Elteno.Dxp.Framework.ImmutableCollections;
 using Elteno.Dxp.Internal.Utilities;
 using SR=Elteno.Dxp.Data.Properties.Resources;

@@ -6,7 +6,6 @@ namespace Elteno.Dxp.Data.Persistence
 	using log4net;
 	using Elteno.Dxp.Framework.ApplicationModel;
 	using Elteno.Dxp.Framework.DocumentModel;
-	using Elteno.Dxp.Framework.Util;
 	using Elteno.Dxp.Internal;
 	using Elteno.Dxp.Internal.Utilities;
 	using Elteno.Dxp.Data.Exceptions;

@@ -11,7 +11,6 @@ using Elteno.Dxp.Data.DataProperties;
 using Elteno.Dxp.Data.Hub;
 using Elteno.Dxp.Data.Import;
 using Elteno.Dxp.Data.Persistence;
-using Elteno.Dxp.Data.Producers.DataHistory;
 using Elteno.Dxp.Data.Properties;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.DocumentModel;

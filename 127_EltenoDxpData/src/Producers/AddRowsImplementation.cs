@@ -8,14 +8,11 @@ using Elteno.Dxp.Data.DataProperties;
 using Elteno.Dxp.Data.Expressions;
 using Elteno.Dxp.Data.Expressions.SyntaxTree.Parsed;
 using Elteno.Dxp.Data.Hub;
-using Elteno.Dxp.Data.Internal;
-using Elteno.Dxp.Data.Internal.Expression;
 using Elteno.Dxp.Data.Persistence;
 using Elteno.Dxp.Framework.ImmutableCollections;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Internal.Utilities.Collections;
-using Elteno.Dxp.Internal.Utilities.Compatibility;
 
 using static Elteno.Dxp.Data.Expressions.SyntaxTree.Parsed.ParsedSelectItem;
 

@@ -14,7 +14,6 @@ using Elteno.Dxp.Data.Expressions;
 using Elteno.Dxp.Data.Expressions.SyntaxTree;
 using Elteno.Dxp.Data.ColumnHeuristics;
 using Elteno.Dxp.Data.Expressions.SyntaxTree.Parsed;
-using Elteno.Dxp.Data.Expressions.SyntaxTree.TypeChecked;
 using Elteno.Dxp.Data.Hub;
 using Elteno.Dxp.Data.Import;
 using Elteno.Dxp.Data.NameMappers;

@@ -11,7 +11,6 @@ using Elteno.Dxp.Data.ColumnHeuristics;
 using Elteno.Dxp.Data.Computations;
 using Elteno.Dxp.Data.Cxx;
 using Elteno.Dxp.Data.Exceptions;
-using Elteno.Dxp.Data.Formats.Sbdf;
 using Elteno.Dxp.Data.Hub;
 using Elteno.Dxp.Data.Import;
 using Elteno.Dxp.Data.Persistence;

@@ -4,7 +4,6 @@ using System.Runtime.Serialization;
 
 using log4net;
 
-using Elteno.Dxp.Data.Calculations;
 using Elteno.Dxp.Data.DataOverview;
 using Elteno.Dxp.Data.Import;
 using Elteno.Dxp.Data.Persistence;

@@ -5,8 +5,6 @@ using Elteno.Dxp.Data.AsyncImport;
 using Elteno.Dxp.Data.Computations;
 using Elteno.Dxp.Data.Cxx;
 using Elteno.Dxp.Data.Persistence;
-using Elteno.Dxp.Data.Serialization;
-using Elteno.Dxp.Data.Serialization.DxpImport;
 using Elteno.Dxp.Data.Transformations;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.ImmutableCollections;
@@ -611,7 +609,7 @@ namespace Elteno.Dxp.Data.Producers
 		{
 			// Reference equality is used, so the original counts as a dependency by identity and
 			// not by Equals.
-			return new HashSet<IDependentComponent>(Utilities.Collections.ReferenceEqualityComparer<IDependentComponent>.Default) { this.OriginalData };
+			return new HashSet<IDependentComponent>(Elteno.Dxp.Internal.Utilities.Collections.ReferenceEqualityComparer<IDependentComponent>.Default) { this.OriginalData };
 		}
 
 		protected override IList<CxxDataColumn> ColumnsCoreCompute()
@@ -706,7 +704,7 @@ namespace Elteno.Dxp.Data.Producers
                     foreach (DataTransformation transformation in clonedTransformations)
                     {
                         ProgressService.CurrentProgress.ExecuteSubtask(
-                            Utilities.Localization.Format(Properties.Resources.ProgressForTheTransformation, transformation.Name),
+                            Elteno.Dxp.Internal.Utilities.Localization.Format(Properties.Resources.ProgressForTheTransformation, transformation.Name),
                             () =>
                             {
                                 DataTransformationConnection connection = transformation.Connect(importContext, readerToUse);

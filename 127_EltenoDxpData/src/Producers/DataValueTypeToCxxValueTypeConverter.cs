@@ -25,32 +25,29 @@ namespace Elteno.Dxp.Data.Producers
 			// added to both switches.
 			switch (dataType)
 			{
-				case CxxDataType.CXX_BOOL:
+				case CxxDataType.Boolean:
 					return DataValueType.Bool;
-				case CxxDataType.CXX_INTEGER:
+				case CxxDataType.Integer:
 					return DataValueType.Int;
-				case CxxDataType.CXX_LONG_INTEGER:
+				case CxxDataType.LongInteger:
 					return DataValueType.Long;
-				case CxxDataType.CXX_FLOAT:
+				case CxxDataType.SingleReal:
 					return DataValueType.Float;
-				case CxxDataType.CXX_REAL:
+				case CxxDataType.Real:
 					return DataValueType.Double;
-				// The date pairs cross over: CXX_DATE maps to DateTime, while CXX_BINARY_DATE maps
-				// to Date. In the same way, CXX_TIME maps to Time and CXX_BINARY_TIME maps to
-				// TimeSpan.
-				case CxxDataType.CXX_DATE:
+				case CxxDataType.DateTime:
 					return DataValueType.DateTime;
-				case CxxDataType.CXX_BINARY_DATE:
+				case CxxDataType.Date:
 					return DataValueType.Date;
-				case CxxDataType.CXX_TIME:
+				case CxxDataType.Time:
 					return DataValueType.Time;
-				case CxxDataType.CXX_BINARY_TIME:
+				case CxxDataType.TimeSpan:
 					return DataValueType.TimeSpan;
-				case CxxDataType.CXX_STRING:
+				case CxxDataType.String:
 					return DataValueType.String;
-				case CxxDataType.CXX_BINARY:
+				case CxxDataType.Binary:
 					return DataValueType.Binary;
-				case CxxDataType.CXX_DECIMAL:
+				case CxxDataType.Currency:
 					return DataValueType.Decimal;
 				default:
 					// An unrecognized enum value, including one cast from an integer, raises an
@@ -73,30 +70,30 @@ namespace Elteno.Dxp.Data.Producers
 			DataValueType.DataValueTypeId id = dataValueType.TypeId;
 			switch (id)
 			{
-				case DataValueType.DataValueTypeId.Bool:
-					return CxxDataType.CXX_BOOL;
-				case DataValueType.DataValueTypeId.Int:
-					return CxxDataType.CXX_INTEGER;
-				case DataValueType.DataValueTypeId.Long:
-					return CxxDataType.CXX_LONG_INTEGER;
-				case DataValueType.DataValueTypeId.Float:
-					return CxxDataType.CXX_FLOAT;
-				case DataValueType.DataValueTypeId.Double:
-					return CxxDataType.CXX_REAL;
-				case DataValueType.DataValueTypeId.DateTime:
-					return CxxDataType.CXX_DATE;
-				case DataValueType.DataValueTypeId.Date:
-					return CxxDataType.CXX_BINARY_DATE;
-				case DataValueType.DataValueTypeId.Time:
-					return CxxDataType.CXX_TIME;
-				case DataValueType.DataValueTypeId.TimeSpan:
-					return CxxDataType.CXX_BINARY_TIME;
-				case DataValueType.DataValueTypeId.String:
-					return CxxDataType.CXX_STRING;
-				case DataValueType.DataValueTypeId.Binary:
-					return CxxDataType.CXX_BINARY;
-				case DataValueType.DataValueTypeId.Decimal:
-					return CxxDataType.CXX_DECIMAL;
+				case DataValueType.DataValueTypeId.BoolType:
+					return CxxDataType.Boolean;
+				case DataValueType.DataValueTypeId.IntType:
+					return CxxDataType.Integer;
+				case DataValueType.DataValueTypeId.LongType:
+					return CxxDataType.LongInteger;
+				case DataValueType.DataValueTypeId.FloatType:
+					return CxxDataType.SingleReal;
+				case DataValueType.DataValueTypeId.DoubleType:
+					return CxxDataType.Real;
+				case DataValueType.DataValueTypeId.DateTimeType:
+					return CxxDataType.DateTime;
+				case DataValueType.DataValueTypeId.DateType:
+					return CxxDataType.Date;
+				case DataValueType.DataValueTypeId.TimeType:
+					return CxxDataType.Time;
+				case DataValueType.DataValueTypeId.TimeSpanType:
+					return CxxDataType.TimeSpan;
+				case DataValueType.DataValueTypeId.StringType:
+					return CxxDataType.String;
+				case DataValueType.DataValueTypeId.BinaryType:
+					return CxxDataType.Binary;
+				case DataValueType.DataValueTypeId.DecimalType:
+					return CxxDataType.Currency;
 				default:
 					// The message shows the id rather than the instance, so the id that failed to
 					// map is what gets reported.

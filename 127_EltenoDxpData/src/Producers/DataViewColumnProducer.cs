@@ -10,6 +10,7 @@ namespace Elteno.Dxp.Data.Producers
 	using Elteno.Dxp.Framework.ApplicationModel;
 	using Elteno.Dxp.Framework.DocumentModel;
 	using Elteno.Dxp.Framework.ImmutableCollections;
+	using Elteno.Dxp.Framework.Persistence;
 	using Elteno.Dxp.Internal;
 	using Elteno.Dxp.Internal.Utilities;
 	using Elteno.Dxp.Internal.Utilities.Collections;
@@ -199,6 +200,14 @@ namespace Elteno.Dxp.Data.Producers
 		public override bool UseStickyData
 		{
 			get { return false; }
+		}
+
+		/// <summary>
+		/// A data view has no settings of its own to edit.
+		/// </summary>
+		public override bool EditSettings(bool topEmbedded)
+		{
+			throw ExceptionHelper.NotSupported("The settings of this producer cannot be edited.");
 		}
 
 		/// <summary>

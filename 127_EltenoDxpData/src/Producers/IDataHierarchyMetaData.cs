@@ -1,6 +1,4 @@
 using Elteno.Dxp.Data.DataProperties;
-using Elteno.Dxp.Data.DataProperties.Modification;
-using Elteno.Dxp.Framework.Annotations;
 using Elteno.Dxp.Internal;
 
 namespace Elteno.Dxp.Data.Producers {

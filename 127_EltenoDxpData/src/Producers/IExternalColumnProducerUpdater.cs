@@ -1,5 +1,3 @@
-using Elteno.Dxp.Data.ApplicationModel.ToolActions;
-using Elteno.Dxp.Data.DataHistory;
 using Elteno.Dxp.Data.DataOverview;
 using Elteno.Dxp.Data.Import;
 using Elteno.Dxp.Data.Persistence;

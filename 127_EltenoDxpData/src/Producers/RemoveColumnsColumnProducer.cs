@@ -22,7 +22,6 @@ using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Diagnostics;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Internal.Utilities.Collections;
-using Elteno.Dxp.Internal.Utilities.Cxx;
 using Elteno.Dxp.Data.Access.Modeling;
 
 namespace Elteno.Dxp.Data.Producers

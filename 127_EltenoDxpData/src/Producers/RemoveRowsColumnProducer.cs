@@ -13,8 +13,6 @@ using Elteno.Dxp.Data.DataProperties;
 using Elteno.Dxp.Data.Expressions;
 using Elteno.Dxp.Data.Hub;
 using Elteno.Dxp.Data.Import;
-using Elteno.Dxp.Data.Internal;
-using Elteno.Dxp.Data.Internal.Persistence;
 using Elteno.Dxp.Data.Persistence;
 using Elteno.Dxp.Data.Properties;
 using Elteno.Dxp.Framework.ApplicationModel;
@@ -24,7 +22,6 @@ using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Internal.Utilities.Collections;
 using Elteno.Dxp.Data.Computations;
 using Elteno.Dxp.Data.Computations.Internals;
-using Elteno.Dxp.Data.Import.Internals;
 
 namespace Elteno.Dxp.Data.Producers
 {

@@ -6,7 +6,6 @@ using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Data.Cxx;
-using Elteno.Dxp.Data.Internal.Persistence;
 using Elteno.Dxp.Data.Computations;
 
 

@@ -3,7 +3,6 @@ using System.Runtime.Serialization;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.Persistence;
-using Elteno.Dxp.Framework.Persistence.Serializers;
 using log4net;
 
 namespace Elteno.Dxp.Data.Producers {

@@ -12,7 +12,6 @@ using Elteno.Dxp.Data.Cxx;
 using Elteno.Dxp.Data.DataOperations;
 using Elteno.Dxp.Data.DataOverview;
 using Elteno.Dxp.Data.Exceptions;
-using Elteno.Dxp.Data.Formats.Sbdf;
 using Elteno.Dxp.Data.Hub;
 using Elteno.Dxp.Data.Import;
 using Elteno.Dxp.Data.InformationModel;

@@ -7,8 +7,6 @@ using Elteno.Dxp.Data.Exceptions;
 using OperatorsM = Elteno.Dxp.Data.Rules.Operators;
 using Elteno.Dxp.Data.Expressions.SyntaxTree.Typechecked;
 using Elteno.Dxp.Internal.Utilities.Collections;
-using Elteno.Dxp.Data.Marking;
-using Elteno.Dxp.Data.Marking.Scorecard;
 using Elteno.Dxp.Framework.DocumentModel;
 
 namespace Elteno.Dxp.Data.Rules {

@@ -1,5 +1,5 @@
-using System;
 using TIBCO.DALDATRO;
+using System;
 
 namespace Elteno.Dxp.Data.SPlus
 {

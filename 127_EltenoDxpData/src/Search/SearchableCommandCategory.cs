@@ -1,4 +1,3 @@
-using Elteno.Dxp.Framework.UI.Actions;
 
 namespace Elteno.Dxp.Data.Search
 {

@@ -150,7 +150,7 @@ namespace Elteno.Dxp.Data.Selections
 
         public override bool CanEvaluateUsingOnlyColumnsFrom(List<ColumnExpressionTypeChecked> sourceColumnExpressions)
         {
-            return selections.TrueForAll(selection => selection.CanEvaluateUsingOnlyColumnsFrom(sourceColumnExpressions));
+            return selections.All(selection => selection.CanEvaluateUsingOnlyColumnsFrom(sourceColumnExpressions));
         }
 
         public override IEnumerable<QualifiedName> GetReferredColumns()

@@ -177,7 +177,7 @@ namespace Elteno.Dxp.Data.Selections
 		{
 			// True only if every child can be evaluated from the given columns. With no children,
 			// TrueForAll would return true.
-			return selections.TrueForAll(delegate(Selection selection)
+			return selections.All(delegate(Selection selection)
 				{
 					return selection.CanEvaluateUsingOnlyColumnsFrom(sourceColumnExpressions);
 				});

@@ -326,7 +326,7 @@ namespace Elteno.Dxp.Data.Selections
 				// Each selection name is replaced in turn by its own expanded where clause, which
 				// has already had its named selections substituted, so nesting resolves
 				// recursively.
-				result = result.ReplaceSelection(namedSelection.Key, dataTable.Name, whereClause2Parsed);
+				result = result.ReplaceSelection<ColumnExpressionParsed>(namedSelection.Key, dataTable.Name, whereClause2Parsed);
 			}
 
 			return result;
@@ -848,7 +848,7 @@ namespace Elteno.Dxp.Data.Selections
 			var dataManager = nameMapper.Context.GetService<DataManager>();
 
 			var whereClauseParsed = ColumnExpressionParsed.Create(this.whereClause, dataManager);
-			nameMapper.Add(whereClauseParsed, dataManager.Tables);
+			nameMapper.Add(whereClauseParsed, dataManager.Tables, null);
 
 			foreach (KeyValuePair<string, Selection> pair in this.namedSelections)
 			{

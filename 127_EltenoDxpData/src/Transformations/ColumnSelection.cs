@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Framework.Persistence;
 using System.Collections;
+using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Internal.Utilities.Collections;
 using Elteno.Dxp.Data.Formatters;
 

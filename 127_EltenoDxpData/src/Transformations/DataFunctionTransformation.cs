@@ -246,7 +246,7 @@ namespace Elteno.Dxp.Data.Transformations
 			{
 				// Columns are resolved only when the step runs, so the selection applies to the
 				// input as it is then; problems go to LoadReport.
-				List<DataRowReaderColumn> columns = new List<DataRowReaderColumn>(selectedColumns.GetColumns<DataRowReaderColumn>(input, LoadReport));
+				List<DataRowReaderColumn> columns = new List<DataRowReaderColumn>(selectedColumns.GetColumns<DataRowReaderColumn>(input, LoadReport, null, false));
 				SelectColumnsTransformationReader reader = new SelectColumnsTransformationReader(input, columns);
 				// The reader is reset before being handed to the function so reading starts from
 				// the first row.
@@ -293,7 +293,7 @@ namespace Elteno.Dxp.Data.Transformations
 					var loadReport = new PartialDataLoadReport();
 					// Resolution problems go into the same load report that is later returned as
 					// notifications.
-					var selectedColumns = transformation.selectedColumns.GetColumns<CxxDataColumn>(inputView, loadReport);
+					var selectedColumns = transformation.selectedColumns.GetColumns<CxxDataColumn>(inputView, loadReport, null, false);
 					var resultNames = new ImmutableListBuilder<string>();
 					var ids = new ImmutableListBuilder<CxxColumnId>();
 					var properties = new ImmutableListBuilder<ImmutableDataColumnProperties>();

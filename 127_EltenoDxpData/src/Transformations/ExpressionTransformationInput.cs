@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Elteno.Dxp.Data.Cursors;
 
 using Elteno.Dxp.Data.Hub;
-using Elteno.Dxp.Data.Model.ComputedColumns;
 using Elteno.Dxp.Data.Expressions;
 using Elteno.Dxp.Data.Computations;
 using Elteno.Dxp.Data.Collections;
@@ -11,7 +10,6 @@ using Elteno.Dxp.Data.DataProperties;
 using Elteno.Dxp.Data.Import;
 using Elteno.Dxp.Framework.ImmutableCollections;
 using Elteno.Dxp.Data.Persistence;
-using Elteno.Dxp.Data.Internal.Expressions;
 using Elteno.Dxp.Data.Cxx;
 using Elteno.Dxp.Internal;
 

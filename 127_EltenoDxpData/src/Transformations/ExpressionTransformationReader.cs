@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Elteno.Dxp.Data.Cursors;
 using Elteno.Dxp.Data.Import;
-using Elteno.Dxp.Data.Formats.Sbdf;
 using Elteno.Dxp.Data.DataProperties;
 using Elteno.Dxp.Data.Formatters;
 

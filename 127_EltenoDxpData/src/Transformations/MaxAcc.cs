@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 using Elteno.Dxp.Data.Computations;
 using Elteno.Dxp.Internal;
-using Elteno.Dxp.Internal.Metadata;
 using Elteno.Dxp.Internal.Utilities;
 
 

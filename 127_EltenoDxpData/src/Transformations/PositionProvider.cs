@@ -84,6 +84,14 @@ namespace Elteno.Dxp.Data.Transformations
             return result != null ? ((Leaf)result).Position : 0;
         }
 
+        /// <summary>
+        /// An entry of the trie: a <see cref="Branch"/> on inner levels, a <see cref="Leaf"/> on
+        /// the last one.
+        /// </summary>
+        private interface IDictEntry
+        {
+        }
+
         [DoNotUseOutsideAssembly]
         private struct Branch : IDictEntry
         {

@@ -13,7 +13,6 @@ using Elteno.Dxp.Data.Expressions;
 using Elteno.Dxp.Data.Formatters;
 using Elteno.Dxp.Data.Hub;
 using Elteno.Dxp.Data.Import;
-using Elteno.Dxp.Data.Metadata;
 using Elteno.Dxp.Data.Persistence;
 using Elteno.Dxp.Data.Producers;
 using Elteno.Dxp.Data.Properties;
@@ -281,8 +280,8 @@ namespace Elteno.Dxp.Data.Transformations {
             if (producer == null || !dataTable.Producer.CanProducerBeRefreshed(producer)
                 || (editSpecificValue && !producer.ImmutableTransformations.All(dt => dt is ReplaceSpecificValueTransformation))
                 || (!editSpecificValue && !producer.ImmutableTransformations.All(dt => dt is ReplaceValuesTransformation))) {
-                _ = dataTable.Transactions.ExecuteTransaction(new Executor(delegate () {
-                    _ = dataTable.AddTransformation(transformation);
+                dataTable.Transactions.ExecuteTransaction(new Executor(delegate () {
+                    dataTable.AddTransformation(transformation);
                 }));
             } else {
                 // Works on a cloned list so the producer's own list changes only through
@@ -290,9 +289,9 @@ namespace Elteno.Dxp.Data.Transformations {
                 List<DataTransformation> transformations = producer!.ClonedTransformations;
                 transformations.Add(transformation);
 
-                _ = dataTable.Transactions.ExecuteTransaction(new Executor(delegate () {
-                    _ = dataTable.InternalTransaction(new Executor(delegate () {
-                        producer.ReplaceTransformations(transformations, configureLoadingErrors: false);
+                dataTable.Transactions.ExecuteTransaction(new Executor(delegate () {
+                    dataTable.InternalTransaction(new Executor(delegate () {
+                        producer.ReplaceTransformations(transformations, copyNotifications: false);
                     }), preventRefresh: false);
 
                     // The loop is empty on purpose; enumerating the sequence is what drives the
@@ -395,7 +394,7 @@ namespace Elteno.Dxp.Data.Transformations {
             // Clearing first makes each call replace the earlier expression rather than stack a
             // second one on the same column.
             this.ExpressionTransformation.ColumnReplacements.Clear();
-            this.ExpressionTransformation.ColumnReplacements.Add(ExpressionUtilities.EscapeStringLiteral(colName), replaceExpression, new ColumnSelection(Column!));
+            this.ExpressionTransformation.ColumnReplacements.Add(ExpressionUtilities.EscapeStringLiteral(colName), replaceExpression, new ColumnSelection(new[] { Column! }));
         }
 
         #endregion

@@ -16,7 +16,6 @@ namespace Elteno.Dxp.Data.VirtualColumns
     using Elteno.Dxp.Internal.Utilities.Collections;
     using Elteno.Dxp.Framework.Preferences;
 
-    using Resources = Elteno.Dxp.Data.Resources;
     
     /// <summary>
     /// Handles column signature dependency for virtual columns.
@@ -587,6 +586,11 @@ namespace System.Runtime.CompilerServices
     internal sealed partial class RefSafetyRulesAttribute : global::System.Attribute
 #pragma warning restore 436
     {
+        /// <summary>
+        /// The ref safety rules version.
+        /// </summary>
+        public readonly int Version;
+
         /// <summary>
         /// Creates a new instance. Only used internally.
         /// </summary>

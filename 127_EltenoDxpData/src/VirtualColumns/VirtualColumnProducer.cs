@@ -193,7 +193,7 @@ namespace Elteno.Dxp.Data.VirtualColumns
 
             private void InitRuntimeProperties()
             {
-                CreateEventRelay(PropertyNames.RowValues, RowValuesTrigger, EventRelayMode.UpdateRelayTriggerAndCurrentValue);
+                CreateEventRelay(PropertyNames.RowValues, RowValuesTrigger, EventRelayMode.PropagateEventsInAffectedViews);
             }
 
             private static readonly StatelessDependencyDeclarer RowValuesTrigger = new StatelessDependencyDeclarer(RowValuesTrigger_);
@@ -320,7 +320,7 @@ namespace Elteno.Dxp.Data.VirtualColumns
 
             private void InitRuntimeProperties()
             {
-                CreateEventRelay(PropertyNames.RowValues, RowValuesTrigger, EventRelayMode.UpdateRelayTriggerAndCurrentValue);
+                CreateEventRelay(PropertyNames.RowValues, RowValuesTrigger, EventRelayMode.PropagateEventsInAffectedViews);
             }
 
             private static readonly StatelessDependencyDeclarer RowValuesTrigger = new StatelessDependencyDeclarer(RowValuesTrigger_);
@@ -380,7 +380,7 @@ namespace Elteno.Dxp.Data.VirtualColumns
         {
             CreateRuntimeProperty(PrivatePropertyNames.AllSelectedInputSignatures, out set, AllSelectedInputSignaturesTrigger, AllSelectedInputSignaturesCompute);
 
-            CreateEventRelay(PropertyNames.RowValues, RowValuesTrigger, EventRelayMode.UpdateRelayTriggerAndCurrentValue);
+            CreateEventRelay(PropertyNames.RowValues, RowValuesTrigger, EventRelayMode.PropagateEventsInAffectedViews);
             CreateRuntimeProperty(PrivatePropertyNames.NameMapper, out nameMapper, NameMapperTrigger, NameMapperCompute);
             CreateRuntimeProperty(PrivatePropertyNames.ModelCacheKey, out modelKey, RowValuesTrigger, ModelCacheKeyCompute);
             // A new Guid per instance in memory; it is never persisted, so it differs after each
@@ -618,17 +618,17 @@ namespace Elteno.Dxp.Data.VirtualColumns
         [ApiVersion("2.2.0")]
         public void Prompt(PromptMode promptMode)
         {
-            // Never skips the prompt. WhenNeeded skips it unless the derived class asks for it.
+            // NotAllowed skips the prompt. Allowed skips it unless the derived class asks for it.
             // Any other mode always prompts. A cancel is raised as an exception so the caller's
             // operation aborts.
-            if (promptMode == PromptMode.Never || promptMode == PromptMode.WhenNeeded && !GetNeedsPrompting())
+            if (promptMode == PromptMode.NotAllowed || promptMode == PromptMode.Allowed && !GetNeedsPrompting())
             {
                 return;
             }
 
             PromptService service = Context.GetService<PromptService>();
             PromptResult result = service.Prompt(this);
-            if (result == PromptResult.Canceled)
+            if (result == PromptResult.Cancel)
             {
                 throw new PromptCanceledException();
             }
@@ -642,7 +642,7 @@ namespace Elteno.Dxp.Data.VirtualColumns
         {
             // Same rule as Prompt, but it asks only for credentials, and only when a credentials
             // model exists and has none yet.
-            if (promptMode == PromptMode.Never || promptMode == PromptMode.WhenNeeded && !NeedsCredentialsPrompting)
+            if (promptMode == PromptMode.NotAllowed || promptMode == PromptMode.Allowed && !NeedsCredentialsPrompting)
             {
                 return;
             }
@@ -650,7 +650,7 @@ namespace Elteno.Dxp.Data.VirtualColumns
             CredentialsModel model = GetCredentialsModel();
             PromptService service = Context.GetService<PromptService>();
             PromptResult result = service.Prompt(model);
-            if (result == PromptResult.Canceled)
+            if (result == PromptResult.Cancel)
             {
                 throw new PromptCanceledException();
             }

@@ -1,10 +1,11 @@
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Internal;
 using License = Elteno.Dxp.Framework.License;
-using Threading = Elteno.Dxp.Framework.Threading;
 
 namespace Elteno.Dxp.Data.VirtualColumns
 {
+	using Threading = Elteno.Dxp.Framework.Threading;
+
 	/// <summary>
 	/// Each factory is tied to a type identifier and the license its producers require.
 	/// </summary>

@@ -273,7 +273,7 @@ namespace Elteno.Dxp.Data.VirtualColumns {
 				return this.VirtualColumn.Properties.GetProperty(name);
 			}
 			object result = null;
-			ReadModel(col => result = this.VirtualColumn.Properties.GetProperty(name));
+			ReadModel<VirtualColumn>(col => result = this.VirtualColumn.Properties.GetProperty(name));
 			return result;
 		}
 
@@ -283,7 +283,7 @@ namespace Elteno.Dxp.Data.VirtualColumns {
 					return this.VirtualColumn.Properties.PropertyNames;
 				}
 				IEnumerable<string> propertyNames = null;
-				ReadModel(col => propertyNames = this.VirtualColumn.Properties.PropertyNames);
+				ReadModel<VirtualColumn>(col => propertyNames = this.VirtualColumn.Properties.PropertyNames);
 				return propertyNames;
 			}
 		}
@@ -293,7 +293,7 @@ namespace Elteno.Dxp.Data.VirtualColumns {
 				return this.VirtualColumn.Properties.PropertyExists(name);
 			}
 			bool result = false;
-			ReadModel(col => result = this.VirtualColumn.Properties.PropertyExists(name));
+			ReadModel<VirtualColumn>(col => result = this.VirtualColumn.Properties.PropertyExists(name));
 			return result;
 		}
 
@@ -302,7 +302,7 @@ namespace Elteno.Dxp.Data.VirtualColumns {
 				return this.VirtualColumn.Properties.HasPropertyValue(name);
 			}
 			bool result = false;
-			ReadModel(col => result = this.VirtualColumn.Properties.HasPropertyValue(name));
+			ReadModel<VirtualColumn>(col => result = this.VirtualColumn.Properties.HasPropertyValue(name));
 			return result;
 		}
 

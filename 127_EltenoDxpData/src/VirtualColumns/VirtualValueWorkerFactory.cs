@@ -52,7 +52,7 @@ namespace Elteno.Dxp.Data.VirtualColumns
 		{
 			// Keys wrap the model's cache key, so two producer instances with equal ModelCacheKey
 			// values share one cache entry.
-			return new CacheableObjectWrapper(CacheableObject.Create(model.ModelCacheKey));
+			return new CacheableObjectWrapper(CacheableObject.AsCachableObject(model.ModelCacheKey));
 		}
 
 		/// <summary>
@@ -66,7 +66,7 @@ namespace Elteno.Dxp.Data.VirtualColumns
 			// The cast assumes every work item given to this factory is a VirtualValueRequest; any
 			// other item type throws InvalidCastException.
 			VirtualValueRequest request = (VirtualValueRequest)workItem;
-			return new CacheableObjectWrapper(CacheableObject.Create(request.VirtualValueRequestKey));
+			return new CacheableObjectWrapper(CacheableObject.AsCachableObject(request.VirtualValueRequestKey));
 		}
 
 		/// <summary>

@@ -25,7 +25,7 @@ namespace Elteno.Dxp.Data.VirtualColumns
 	[DoNotUseOutsideAssembly]
     internal sealed class VirtualValueWorkerStandInFactory : VirtualValueWorkerFactory<VirtualValueWorkerStandIn, VirtualColumnProducerStandIn>
 	{
-		public VirtualValueWorkerStandInFactory() : base(ThreadingModel.CreateDedicatedThreadingModel(), string.Empty)
+		public VirtualValueWorkerStandInFactory() : base(ThreadingModel.CreateDedicatedThreadingModel(1), string.Empty)
 		{
 		}
 

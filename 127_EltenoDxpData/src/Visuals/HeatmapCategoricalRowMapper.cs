@@ -6,7 +6,6 @@ namespace Elteno.Dxp.Data.Visuals
 	using Elteno.Dxp.Framework.ImmutableCollections;
 	using Elteno.Dxp.Data.Hierarchies;
 	using Elteno.Dxp.Data.Collections;
-	using Elteno.Dxp.Data.Schema;
 	using Elteno.Dxp.Internal.Utilities;
 	using System.Diagnostics.CodeAnalysis;
 

@@ -13,7 +13,6 @@ using Elteno.Dxp.Data.Hierarchies;
 using Elteno.Dxp.Data.Producers;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.ImmutableCollections;
-using Elteno.Dxp.Framework.PackageManagement;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 

@@ -1,6 +1,5 @@
 using System.Collections.ObjectModel;
 using Elteno.Dxp.Framework.ImmutableCollections;
-using Elteno.Dxp.Data.DataViews;
 using Elteno.Dxp.Data.Expressions;
 using Elteno.Dxp.Data.Expressions.SyntaxTree.Parsed;
 using Elteno.Dxp.Data.InformationModel;

@@ -1,3 +1,4 @@
+using Elteno.Dxp.Data.Formats.Sbdf;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -6,7 +7,6 @@ using System.Text;
 using Elteno.Dxp.Data.Expressions;
 using Elteno.Dxp.Data.Expressions.SyntaxTree;
 using Elteno.Dxp.Data.Formats.Stdf;
-using Elteno.Dxp.Data.IO;
 using Elteno.Dxp.Data.Producers;
 using Elteno.Dxp.Framework.ImmutableCollections;
 using Elteno.Dxp.Internal.Utilities;

@@ -132,7 +132,7 @@ namespace Elteno.Dxp.Data.Visuals
             var additionalSourceTables = new List<DataTable>();
             var additionalSourceViews = new List<DataView2>();
             // Empty lists are passed because an inline table has no extra source tables or views.
-            return DataView2Cxx.Create(mainTable, builder.ViewName, expr, builder.NeedsAggregation ? DataViewAggregationBehavior.Aggregated : DataViewAggregationBehavior.UnAggregated,
+            return DataView2Cxx.Create(mainTable, builder.ViewName, expr, builder.NeedsAggregation ? DataViewAggregationBehavior.Aggregate : DataViewAggregationBehavior.DoNotAggregate,
                 additionalSourceTables, additionalSourceViews, hierarchyTables, hierarchyTablesInOverExpressions, columnMarkerNameToTable,
                 additionalSelections, dataViewType, gapFillingEnabled, onlyOneNonInteractiveSubset);
         }

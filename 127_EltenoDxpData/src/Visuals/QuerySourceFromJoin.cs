@@ -4,7 +4,6 @@ using System.Diagnostics.CodeAnalysis;
 using Elteno.Dxp.Data.Expressions;
 using Elteno.Dxp.Data.Hub;
 using Elteno.Dxp.Internal;
-using Elteno.Dxp.Internal.Portability;
 using Elteno.Dxp.Internal.Utilities;
 
 namespace Elteno.Dxp.Data.Visuals
@@ -138,7 +137,7 @@ namespace Elteno.Dxp.Data.Visuals
             // Aggregation is set fully on or fully off by the builder's flag; no mixed behavior is
             // requested.
             DataViewAggregationBehavior aggregationBehavior = builder.NeedsAggregation ?
-                DataViewAggregationBehavior.AlwaysAggregate : DataViewAggregationBehavior.NeverAggregate;
+                DataViewAggregationBehavior.Aggregate : DataViewAggregationBehavior.DoNotAggregate;
 
             return DataView2Cxx.Create(
                 mainTable, 

@@ -3,7 +3,6 @@ using System.Diagnostics.CodeAnalysis;
 
 using Elteno.Dxp.Data.Expressions;
 using Elteno.Dxp.Data.Hub;
-using Elteno.Dxp.Internal.Expressions;
 
 namespace Elteno.Dxp.Data.Visuals
 {

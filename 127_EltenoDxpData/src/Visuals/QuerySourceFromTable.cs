@@ -75,7 +75,7 @@ namespace Elteno.Dxp.Data.Visuals
             List<DataView2> sourceViews = new List<DataView2>();
 
             DataViewAggregationBehavior aggregationBehavior = builder.NeedsAggregation ?
-                DataViewAggregationBehavior.AlwaysAggregate : DataViewAggregationBehavior.NeverAggregate;
+                DataViewAggregationBehavior.Aggregate : DataViewAggregationBehavior.DoNotAggregate;
 
             return DataView2Cxx.Create(
                 mainTable, 

@@ -5,7 +5,6 @@ using Elteno.Dxp.Data.Computations.Internals;
 using Elteno.Dxp.Data.Expressions;
 using Elteno.Dxp.Data.Hub;
 using Elteno.Dxp.Internal;
-using Elteno.Dxp.Internal.Expressions;
 using Elteno.Dxp.Internal.Utilities;
 
 namespace Elteno.Dxp.Data.Visuals
@@ -74,7 +73,7 @@ namespace Elteno.Dxp.Data.Visuals
             }
 
             DataViewAggregationBehavior aggregationBehavior = builder.NeedsAggregation ?
-                DataViewAggregationBehavior.AlwaysAggregate : DataViewAggregationBehavior.NeverAggregate;
+                DataViewAggregationBehavior.Aggregate : DataViewAggregationBehavior.DoNotAggregate;
 
             return DataView2Cxx.Create(
                 mainTable,

@@ -3,7 +3,6 @@ using System.Diagnostics.CodeAnalysis;
 
 using Elteno.Dxp.Data.Expressions;
 using Elteno.Dxp.Data.Hub;
-using Elteno.Dxp.Internal.Portability;
 
 namespace Elteno.Dxp.Data.Visuals
 {
@@ -87,7 +86,7 @@ namespace Elteno.Dxp.Data.Visuals
             sourceViews.Add(parentTable);
 
             DataViewAggregationBehavior aggregationBehavior = builder.NeedsAggregation ?
-                DataViewAggregationBehavior.AlwaysAggregate : DataViewAggregationBehavior.NeverAggregate;
+                DataViewAggregationBehavior.Aggregate : DataViewAggregationBehavior.DoNotAggregate;
 
             return DataView2Cxx.Create(
                 mainTable,

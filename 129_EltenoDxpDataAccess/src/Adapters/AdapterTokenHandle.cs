@@ -270,7 +270,7 @@ namespace Elteno.Dxp.Data.Access.Adapters
                     currentToken.ValidUntilUtc.HasValue, newToken.ValidUntilUtc.HasValue);
                 return DataAdapterMethodError.CreateTokenRefreshError(
                     LocalizedStrings.DataAdapterTokenError_InternalError,
-                    irrevocable: false);
+                    isIrrevocable: false);
             }
 
             if (!currentToken.Key.Equals(newToken.Key))
@@ -278,7 +278,7 @@ namespace Elteno.Dxp.Data.Access.Adapters
                 Logger.Debug("The new token is different from the current token.");
                 return DataAdapterMethodError.CreateTokenRefreshError(
                     LocalizedStrings.DataAdapterTokenError_InternalError,
-                    irrevocable: false);
+                    isIrrevocable: false);
             }
 
             if (currentToken.ValidUntilUtc > newToken.ValidUntilUtc)
@@ -289,7 +289,7 @@ namespace Elteno.Dxp.Data.Access.Adapters
                     newToken.ValidUntilUtc);
                 return DataAdapterMethodError.CreateTokenRefreshError(
                     LocalizedStrings.DataAdapterTokenError_InternalError,
-                    irrevocable: false);
+                    isIrrevocable: false);
             }
 
             Logger.Debug("Validating tokens succeeded.");

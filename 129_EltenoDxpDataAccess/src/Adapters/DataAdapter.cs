@@ -7,14 +7,10 @@ using System.Text;
 using System.Threading;
 using System.Xml;
 using Elteno.Dxp.Data.Access.Adapters.Hierarchy;
-using Elteno.Dxp.Data.Access.Export;
 using Elteno.Dxp.Data.Access.Modeling;
 using Elteno.Dxp.Data.Access.Properties;
-using Elteno.Dxp.Data.Access.Provider;
 using Elteno.Dxp.Data.Access.Query;
 using Elteno.Dxp.Data.Access.Query.Visitors;
-using Elteno.Dxp.Data.Access.Services;
-using Elteno.Dxp.Data.Access.Utilities;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Xml;
@@ -908,7 +904,7 @@ namespace Elteno.Dxp.Data.Access.Adapters
                 // The database user is recorded only when credentials are present. For null
                 // credentials the attribute set stays empty, which is the normal case for adapters
                 // that connect without credentials.
-                credentials?.Value.Handle(x => attrs["DatabaseUser"] = x.Username);
+                credentials?.Value.Handle(x => attrs["DatabaseUser"] = x.Username, _ => { });
 
                 var dataSourceInfo = new ReadOnlyAttributes(attrs);
                 var queryExecutionInfo = new MutableQueryExecutionInfo
@@ -972,7 +968,7 @@ namespace Elteno.Dxp.Data.Access.Adapters
             // skipped here.
             foreach (var table in schema.DataSchema.Tables.Where(t => tableReferenceFinder.TableNames.Contains(t.Name)))
             {
-                if (!Settings.Default.AllowCustomQueries && table.IsCustomQuery)
+                if (!Properties.Settings.Default.AllowCustomQueries && table.IsCustomQuery)
                 {
                     Log.Error("Trying to execute a custom query when custom queries have been disabled.");
                     return new DataAdapterInternalError("Custom Queries have been disabled.");

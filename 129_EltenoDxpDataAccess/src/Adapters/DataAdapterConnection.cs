@@ -246,7 +246,7 @@ namespace Elteno.Dxp.Data.Access.Adapters {
         {
             // Checked before the stopwatch starts, so a disabled setting produces no timing log
             // and never reaches the adapter.
-            if (!Settings.Default.AllowCustomQueries)
+            if (!Properties.Settings.Default.AllowCustomQueries)
             {
                 log.Error("Trying to validate a custom query when custom queries has been disabled.");
                 // Out parameter must be assigned before the early return.

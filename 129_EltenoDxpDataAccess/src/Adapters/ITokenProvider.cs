@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Elteno.Dxp.Data.Access.Adapters.TokenImplementations;
 using Elteno.Dxp.Framework.ApplicationModel;
 
 

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Elteno.Dxp.Data.Access.Adapters.TokenImplementations;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Internal;
 

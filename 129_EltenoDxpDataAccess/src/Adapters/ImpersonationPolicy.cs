@@ -13,6 +13,16 @@ namespace Elteno.Dxp.Data.Access.Adapters
 		public abstract void RunImpersonated(Action action);
 
 		/// <summary>
+		/// Runs <paramref name="function"/> under the identity of this policy and returns its result.
+		/// </summary>
+		public T RunImpersonated<T>(Func<T> function)
+		{
+			T result = default(T);
+			RunImpersonated(() => { result = function(); });
+			return result;
+		}
+
+		/// <summary>
 		/// Releases what the policy holds, such as the identity it impersonates.
 		/// </summary>
 		public void Dispose()

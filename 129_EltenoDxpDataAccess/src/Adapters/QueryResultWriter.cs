@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using Elteno.Dxp.Data.Formats.Sbdf;
+using Elteno.Dxp.Data.Formats.Stdf;
 using Elteno.Dxp.Internal;
 
 namespace Elteno.Dxp.Data.Access.Adapters;
@@ -39,7 +40,7 @@ public sealed class QueryResultWriter
         this.sliceHint = isAggregatingHint ? SliceHintAggregatedData : SliceHintUnaggregatedData;
     }
 
-    internal SbdfTableMetadata? SbdfTableMetadata { get; set; }
+    internal StdfTableMetadata? SbdfTableMetadata { get; set; }
 
     private BinaryWriter BinaryWriter => this.binaryWriter;
 
@@ -72,7 +73,7 @@ public sealed class QueryResultWriter
     /// <returns>A table writer instance.</returns>
     /// <exception cref="InvalidOperationException">Thrown when AcquireSbdfTableWriter has been called more than 
     /// once.</exception>
-    public SbdfTableWriter AcquireSbdfTableWriter(SbdfTableMetadata metadata)
+    public SbdfTableWriter AcquireSbdfTableWriter(StdfTableMetadata metadata)
     {
         // The metadata property doubles as the "already acquired" flag, so a second call fails
         // before anything more is written to the stream.

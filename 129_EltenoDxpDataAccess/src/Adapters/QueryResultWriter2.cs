@@ -1,4 +1,5 @@
 using Elteno.Dxp.Data.Formats.Sbdf;
+using Elteno.Dxp.Data.Formats.Stdf;
 using Elteno.Dxp.Internal;
 
 namespace Elteno.Dxp.Data.Access.Adapters;
@@ -20,7 +21,7 @@ public abstract class QueryResultWriter2
     /// names used to columns that are determined by a given current marking.
     /// <br/><br/>
     /// If eliminating columns not containing values for the current set of marked rows is desired, see
-    /// <see cref="SbdfTableMetadata.WithoutEmptyColumns()"/>.
+    /// <see cref="StdfTableMetadata.WithoutEmptyColumns()"/>.
     /// </para>
     /// <para>
     /// This method can only be called once. Multiple calls will result in exceptions thrown, or possibly undefined behavior and output.
@@ -33,5 +34,5 @@ public abstract class QueryResultWriter2
     /// The table metadata containing the definitions of columns to write to the table.
     /// </param>
     /// <returns>A table writer instance.</returns>
-    public abstract TableWriter GetWriter(SbdfTableMetadata metadata);
+    public abstract TableWriter GetWriter(StdfTableMetadata metadata);
 }

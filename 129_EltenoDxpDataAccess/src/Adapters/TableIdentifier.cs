@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Collections.ObjectModel;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
@@ -82,7 +83,7 @@ public sealed class TableIdentifier
         this.displayGroup = displayGroup;
         // The attributes are copied, so later changes to the caller's dictionary do not reach this
         // instance.
-        this.attributes = new ReadOnlyDictionary<string, string>(attributes.ToDictionary());
+        this.attributes = new ReadOnlyDictionary<string, string>(attributes.ToDictionary(pair => pair.Key, pair => pair.Value));
     }
 
     /// <summary>
@@ -143,6 +144,19 @@ public sealed class TableIdentifier
     {
         // Must use the same ordinal name as Equals so that equal instances hash alike.
         return this.Name.GetHashCodeOrdinal();
+    }
+
+    /// <summary>
+    /// Reads a table identifier written by <see cref="ToJsonBundle"/>; a bundle without attributes gives none.
+    /// </summary>
+    internal TableIdentifier(JsonBundle bundle)
+        : this(bundle.GetString(NameJsonKey), bundle.GetString(DisplayNameJsonKey), bundle.GetString(DisplayGroupJsonKey, null), ReadAttributes(bundle.GetBundle(AttributesJsonKey)))
+    {
+    }
+
+    private static IReadOnlyDictionary<string, string>? ReadAttributes(JsonBundle? attributes)
+    {
+        return attributes?.GetKeys().ToDictionary(key => key, key => attributes.GetString(key, null));
     }
 
     internal JsonBundle ToJsonBundle()

@@ -1,5 +1,6 @@
 using System;
 using Elteno.Dxp.Data.Formats.Sbdf;
+using Elteno.Dxp.Data.Formats.Stdf;
 using Elteno.Dxp.Internal;
 
 // ReSharper disable once CheckNamespace
@@ -52,7 +53,7 @@ namespace Elteno.Dxp.Data.Access.Adapters
 			{
 				// A null value is written as the invalid value of the Int type, so callers can add
 				// null for a missing value without knowing the column type.
-				writer.AddValue(value ?? SbdfValueType.Int.InvalidValue);
+				writer.AddValue(value ?? StdfValueType.Int.InvalidValue);
 			}
 
 			/// <summary>

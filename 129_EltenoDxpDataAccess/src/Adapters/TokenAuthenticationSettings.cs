@@ -160,7 +160,7 @@ namespace Elteno.Dxp.Data.Access.Adapters
 			var rfc8707Resources = string.IsNullOrEmpty(Resource) ? Rfc8707Resource.ToString() : Rfc8707Resource.Add(OAuth2Resource.Create(Resource)).ToString();
 
 			return new OAuth2AuthenticationSettings(Scope.ToString(), UseResource, rfc8707Resources, ClientId, ClientSecret, AuthorizationEndpoint?.OriginalString,
-					TokenEndpoint?.OriginalString, redirectUri, true);
+					TokenEndpoint?.OriginalString, null, redirectUri, true);
 		}
 
 		internal AdapterTokenKey CreateKey()

@@ -7,8 +7,7 @@ using log4net;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.JetBrainsAnnotations;
-using Elteno.Dxp.Framework.Diagnostics;
-using Elteno.Dxp.Framework.Management.Secrets;
+using Elteno.Dxp.Internal.Diagnostics;
 
 namespace Elteno.Dxp.Data.Access.Adapters
 {

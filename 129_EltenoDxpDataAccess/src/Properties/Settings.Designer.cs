@@ -36,5 +36,21 @@ namespace Elteno.Dxp.Data.Access.Properties
         {
             get { return (bool)this["AllowCalculatedColumns"]; }
         }
+
+        [ApplicationScopedSetting]
+        [DebuggerNonUserCode]
+        [DefaultSettingValue("")]
+        public string AdapterSecretsDirectory
+        {
+            get { return (string)this["AdapterSecretsDirectory"]; }
+        }
+
+        [ApplicationScopedSetting]
+        [DebuggerNonUserCode]
+        [DefaultSettingValue("10")]
+        public int AdapterSecretsDirtyAgeMinutes
+        {
+            get { return (int)this["AdapterSecretsDirtyAgeMinutes"]; }
+        }
     }
 }

@@ -23,6 +23,14 @@ namespace Elteno.Dxp.Data.Access.Query
             Values = new List<object>(values).AsReadOnly();
         }
 
+        /// <summary>
+        /// A parameter of the single <paramref name="value"/>.
+        /// </summary>
+        internal SqlParameterValue(DataValueType valueType, ExternalTypeInfo externalTypeInfo, object value)
+            : this(valueType, externalTypeInfo, new[] { value })
+        {
+        }
+
 		/// <summary>
 		/// Gets the data value type of this parameter.
 		/// </summary>
@@ -499,7 +507,7 @@ namespace Elteno.Dxp.Data.Access.Query
         {
         }
 
-        internal SqlSelectClause(IList<SqlColumnReference> columns, bool distinct, int? topClause)
+        internal SqlSelectClause(IList<SqlColumnReference> columns, bool distinct, int? topClause = null)
         {
             // The columns are copied into a read-only list, and null becomes empty, so Columns is
             // never null.

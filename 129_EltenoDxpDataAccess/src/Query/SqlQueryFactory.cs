@@ -94,9 +94,9 @@ namespace Elteno.Dxp.Data.Access.Query
 		/// <param name="distinct">A boolean indicating if select query is distinct.</param>
 		/// <param name="topClause">optional value specifying # of rows to include.  null means all rows.</param>
 		/// <returns>the instance</returns>
-		public static SqlSelectClause CreateSelectClause(IList<SqlColumnReference> columns, 
-		                                                        bool distinct,
-		                                                        int? topClause)
+		public static SqlSelectClause CreateSelectClause(IList<SqlColumnReference> columns,
+		                                                        bool distinct = false,
+		                                                        int? topClause = null)
 		{
 			// A null topClause means no row limit is applied.
 			return new SqlSelectClause(columns, distinct, topClause);
@@ -253,7 +253,7 @@ namespace Elteno.Dxp.Data.Access.Query
 		/// <param name="rightExpression">The right expression</param>
 		/// <param name="expectedType">The expected type of the expression.</param>
 		/// <returns>the instance</returns>
-		public static SqlExpression CreateOrExpression(SqlExpression leftExpression, SqlExpression rightExpression, DataValueType expectedType)
+		public static SqlExpression CreateOrExpression(SqlExpression leftExpression, SqlExpression rightExpression, DataValueType expectedType = null)
 		{
 			// The operator is stored as the literal text "OR"; the And, Equals and comparison
 			// factories below follow the same pattern with their own operator text.
@@ -268,7 +268,7 @@ namespace Elteno.Dxp.Data.Access.Query
 		/// <param name="rightExpression">The right expression</param>
 		/// <param name="expectedType">The expected type of the expression.</param>
 		/// <returns>the instance</returns>
-		public static SqlExpression CreateXorExpression(SqlExpression leftExpression, SqlExpression rightExpression, DataValueType expectedType)
+		public static SqlExpression CreateXorExpression(SqlExpression leftExpression, SqlExpression rightExpression, DataValueType expectedType = null)
 		{
 			// XOR is expanded into plain boolean operators as (left AND NOT right) OR (NOT left
 			// AND right). Each input subtree is therefore referenced twice in the result.
@@ -287,7 +287,7 @@ namespace Elteno.Dxp.Data.Access.Query
 		/// <param name="rightExpression">The right expression</param>
 		/// <param name="expectedType">The expected type of the expression.</param>
 		/// <returns>the instance</returns>
-		public static SqlExpression CreateAndExpression(SqlExpression leftExpression, SqlExpression rightExpression, DataValueType expectedType)
+		public static SqlExpression CreateAndExpression(SqlExpression leftExpression, SqlExpression rightExpression, DataValueType expectedType = null)
 		{
 			return new SqlBinaryExpression("AND", leftExpression, rightExpression, expectedType);
 		}
@@ -299,7 +299,7 @@ namespace Elteno.Dxp.Data.Access.Query
 		/// <param name="expression">The expression.</param>
 		/// <param name="expectedType">The expected type of the expression.</param>
 		/// <returns>the instance</returns>
-		public static SqlExpression CreateNotExpression(SqlExpression expression, DataValueType expectedType)
+		public static SqlNotExpression CreateNotExpression(SqlExpression expression, DataValueType expectedType = null)
 		{
 			return new SqlNotExpression(expression, expectedType);
 		}
@@ -311,7 +311,7 @@ namespace Elteno.Dxp.Data.Access.Query
 		/// <param name="rightExpression">The right expression</param>
 		/// <param name="expectedType">The expected type of the expression.</param>
 		/// <returns>the instance</returns>
-		public static SqlExpression CreateEqualsExpression(SqlExpression leftExpression, SqlExpression rightExpression, DataValueType expectedType)
+		public static SqlExpression CreateEqualsExpression(SqlExpression leftExpression, SqlExpression rightExpression, DataValueType expectedType = null)
 		{
 			return new SqlBinaryExpression("=", leftExpression, rightExpression, expectedType);
 		}
@@ -324,7 +324,7 @@ namespace Elteno.Dxp.Data.Access.Query
 		/// <param name="rightExpression">The right expression</param>
 		/// <param name="expectedType">The expected type of the expression.</param>
 		/// <returns>the instance</returns>
-		public static SqlExpression CreateNotEqualsExpression(SqlExpression leftExpression, SqlExpression rightExpression, DataValueType expectedType)
+		public static SqlExpression CreateNotEqualsExpression(SqlExpression leftExpression, SqlExpression rightExpression, DataValueType expectedType = null)
 		{
 			return new SqlBinaryExpression("<>", leftExpression, rightExpression, expectedType);
 		}
@@ -336,7 +336,7 @@ namespace Elteno.Dxp.Data.Access.Query
 		/// <param name="rightExpression">The right expression</param>
 		/// <param name="expectedType">The expected type of the expression.</param>
 		/// <returns>the instance</returns>
-		public static SqlExpression CreateLessThanExpression(SqlExpression leftExpression, SqlExpression rightExpression, DataValueType expectedType)
+		public static SqlExpression CreateLessThanExpression(SqlExpression leftExpression, SqlExpression rightExpression, DataValueType expectedType = null)
 		{
 			return new SqlBinaryExpression("<", leftExpression, rightExpression, expectedType);
 		}
@@ -349,7 +349,7 @@ namespace Elteno.Dxp.Data.Access.Query
 		/// <param name="rightExpression">The right expression</param>
 		/// <param name="expectedType">The expected type of the expression.</param>
 		/// <returns>the instance</returns>
-		public static SqlExpression CreateGreaterThanExpression(SqlExpression leftExpression, SqlExpression rightExpression, DataValueType expectedType)
+		public static SqlExpression CreateGreaterThanExpression(SqlExpression leftExpression, SqlExpression rightExpression, DataValueType expectedType = null)
 		{
 			return new SqlBinaryExpression(">", leftExpression, rightExpression, expectedType);
 		}
@@ -362,7 +362,7 @@ namespace Elteno.Dxp.Data.Access.Query
 		/// <param name="rightExpression">The right expression</param>
 		/// <param name="expectedType">The expected type of the expression.</param>
 		/// <returns>the instance</returns>
-		public static SqlExpression CreateLessThanOrEqualExpression(SqlExpression leftExpression, SqlExpression rightExpression, DataValueType expectedType)
+		public static SqlExpression CreateLessThanOrEqualExpression(SqlExpression leftExpression, SqlExpression rightExpression, DataValueType expectedType = null)
 		{
 			return new SqlBinaryExpression("<=", leftExpression, rightExpression, expectedType);
 		}
@@ -374,7 +374,7 @@ namespace Elteno.Dxp.Data.Access.Query
 		/// <param name="rightExpression">The right expression</param>
 		/// <param name="expectedType">The expected type of the expression.</param>
 		/// <returns>the instance</returns>
-		public static SqlExpression CreateGreaterThanOrEqualExpression(SqlExpression leftExpression, SqlExpression rightExpression, DataValueType expectedType)
+		public static SqlExpression CreateGreaterThanOrEqualExpression(SqlExpression leftExpression, SqlExpression rightExpression, DataValueType expectedType = null)
 		{
 			return new SqlBinaryExpression(">=", leftExpression, rightExpression, expectedType);
 		}
@@ -387,7 +387,7 @@ namespace Elteno.Dxp.Data.Access.Query
 		/// <param name="rightExpression">The right expression</param>
 		/// <param name="expectedType">The expected type of the expression.</param>
 		/// <returns>the instance</returns>
-		public static SqlExpression CreateConcatenationExpression(SqlExpression leftExpression, SqlExpression rightExpression, DataValueType expectedType)
+		public static SqlExpression CreateConcatenationExpression(SqlExpression leftExpression, SqlExpression rightExpression, DataValueType expectedType = null)
 		{
 			// Concatenation is always emitted with the "||" operator text, whatever the target
 			// dialect.
@@ -402,7 +402,7 @@ namespace Elteno.Dxp.Data.Access.Query
 		/// <param name="rightExpression">The right expression</param>
 		/// <param name="expectedType">The expected type of the expression.</param>
 		/// <returns>the instance</returns>
-		public static SqlExpression CreateBinaryOperatorExpression(string operatorName, SqlExpression leftExpression, SqlExpression rightExpression, DataValueType expectedType)
+		public static SqlExpression CreateBinaryOperatorExpression(string operatorName, SqlExpression leftExpression, SqlExpression rightExpression, DataValueType expectedType = null)
 		{
 			// operatorName is stored as given without any validation, so the caller is responsible
 			// for passing a valid operator.
@@ -417,7 +417,7 @@ namespace Elteno.Dxp.Data.Access.Query
 		/// <param name="rightExpression">The right expression</param>
 		/// <param name="expectedType">The expected type of the expression.</param>
 		/// <returns>the instance</returns>
-		public static SqlExpression CreateAddExpression(SqlExpression leftExpression, SqlExpression rightExpression, DataValueType expectedType)
+		public static SqlExpression CreateAddExpression(SqlExpression leftExpression, SqlExpression rightExpression, DataValueType expectedType = null)
 		{
 			// Add, subtract, multiply and divide all route through CreateBinaryOperatorExpression
 			// with the matching operator text.
@@ -431,7 +431,7 @@ namespace Elteno.Dxp.Data.Access.Query
 		/// <param name="rightExpression">The right expression</param>
 		/// <param name="expectedType">The expected type of the expression.</param>
 		/// <returns>the instance</returns>
-		public static SqlExpression CreateSubtractExpression(SqlExpression leftExpression, SqlExpression rightExpression, DataValueType expectedType)
+		public static SqlExpression CreateSubtractExpression(SqlExpression leftExpression, SqlExpression rightExpression, DataValueType expectedType = null)
 		{
 			return CreateBinaryOperatorExpression("-", leftExpression, rightExpression, expectedType);
 		}
@@ -443,7 +443,7 @@ namespace Elteno.Dxp.Data.Access.Query
 		/// <param name="rightExpression">The right expression</param>
 		/// <param name="expectedType">The expected type of the expression.</param>
 		/// <returns>the instance</returns>
-		public static SqlExpression CreateMultiplyExpression(SqlExpression leftExpression, SqlExpression rightExpression, DataValueType expectedType)
+		public static SqlExpression CreateMultiplyExpression(SqlExpression leftExpression, SqlExpression rightExpression, DataValueType expectedType = null)
 		{
 			return CreateBinaryOperatorExpression("*", leftExpression, rightExpression, expectedType);
 		}
@@ -456,7 +456,7 @@ namespace Elteno.Dxp.Data.Access.Query
 		/// <param name="rightExpression">The right expression</param>
 		/// <param name="expectedType">The expected type of the expression.</param>
 		/// <returns>the instance</returns>
-		public static SqlExpression CreateDivideExpression(SqlExpression leftExpression, SqlExpression rightExpression, DataValueType expectedType)
+		public static SqlExpression CreateDivideExpression(SqlExpression leftExpression, SqlExpression rightExpression, DataValueType expectedType = null)
 		{
 			return CreateBinaryOperatorExpression("/", leftExpression, rightExpression, expectedType);
 		}
@@ -467,7 +467,7 @@ namespace Elteno.Dxp.Data.Access.Query
 		/// <param name="expression">The expression.</param>
 		/// <param name="expectedType">The expected type of the expression.</param>
 		/// <returns>the instance</returns>
-		public static SqlExpression CreateUnaryMinusExpression(SqlExpression expression, DataValueType expectedType)
+		public static SqlExpression CreateUnaryMinusExpression(SqlExpression expression, DataValueType expectedType = null)
 		{
 			return new SqlUnaryMinusExpression(expression, expectedType);
 		}
@@ -480,7 +480,7 @@ namespace Elteno.Dxp.Data.Access.Query
 		/// <param name="rightExpression">The right expression</param>
 		/// <param name="expectedType">The expected type of the expression.</param>
 		/// <returns>the instance</returns>
-		public static SqlExpression CreateIsExpression(SqlExpression leftExpression, SqlTruthValue rightExpression, DataValueType expectedType)
+		public static SqlExpression CreateIsExpression(SqlExpression leftExpression, SqlTruthValue rightExpression, DataValueType expectedType = null)
 		{
 			return new SqlIsExpression(leftExpression, rightExpression, expectedType);
 		}
@@ -493,7 +493,7 @@ namespace Elteno.Dxp.Data.Access.Query
 		/// <param name="rightExpression">The right expression</param>
 		/// <param name="expectedType">The expected type of the expression.</param>
 		/// <returns>the instance</returns>
-		public static SqlExpression CreateIsNotExpression(SqlExpression leftExpression, SqlTruthValue rightExpression, DataValueType expectedType)
+		public static SqlExpression CreateIsNotExpression(SqlExpression leftExpression, SqlTruthValue rightExpression, DataValueType expectedType = null)
 		{
 			return new SqlIsNotExpression(leftExpression, rightExpression, expectedType);
 		}
@@ -505,7 +505,7 @@ namespace Elteno.Dxp.Data.Access.Query
 		/// <param name="expression">The expression.</param>
 		/// <param name="expectedType">The expected type of the expression.</param>
 		/// <returns>the instance</returns>
-		public static SqlExpression CreateIsNullExpression(SqlExpression expression, DataValueType expectedType)
+		public static SqlIsNullExpression CreateIsNullExpression(SqlExpression expression, DataValueType expectedType = null)
 		{
 			return new SqlIsNullExpression(expression, expectedType);
 		}
@@ -517,7 +517,7 @@ namespace Elteno.Dxp.Data.Access.Query
 		/// <param name="expression">The expression.</param>
 		/// <param name="expectedType">The expected type of the expression.</param>
 		/// <returns>the instance</returns>
-		public static SqlExpression CreateIsNotNullExpression(SqlExpression expression, DataValueType expectedType)
+		public static SqlIsNotNullExpression CreateIsNotNullExpression(SqlExpression expression, DataValueType expectedType = null)
 		{
 			return new SqlIsNotNullExpression(expression, expectedType);
 		}
@@ -530,7 +530,7 @@ namespace Elteno.Dxp.Data.Access.Query
 		/// <param name="negated">Negates the expression (NOT IN).</param>
 		/// <param name="expectedType">The expected type of the expression.</param>
 		/// <returns>the instance</returns>
-		public static SqlInOperator CreateInExpression(SqlExpression left, SqlQuery right, bool negated, DataValueType expectedType)
+		public static SqlInQueryExpression CreateInExpression(SqlExpression left, SqlQuery right, bool negated, DataValueType expectedType = null)
 		{
 			// A subquery right-hand side builds an IN-subquery node, while the IList overload
 			// below builds an IN-values node; negated selects NOT IN.
@@ -546,7 +546,7 @@ namespace Elteno.Dxp.Data.Access.Query
 		/// <param name="negated">Negates the expression (NOT IN).</param>
 		/// <param name="expectedType">The expected type of the expression.</param>
 		/// <returns>the instance</returns>
-		public static SqlInOperator CreateInExpression(SqlExpression left, IList<SqlExpression> right, bool negated, DataValueType expectedType)
+		public static SqlInValuesExpression CreateInExpression(SqlExpression left, IList<SqlExpression> right, bool negated, DataValueType expectedType = null)
 		{
 			return new SqlInValuesExpression(left, right, negated, expectedType);
 		}
@@ -560,8 +560,8 @@ namespace Elteno.Dxp.Data.Access.Query
 		/// <param name="upperBoundExpression">The upper bound expression.</param>
 		/// <param name="expectedType">The expected type of the expression.</param>
 		/// <returns>the instance</returns>
-		public static SqlExpression CreateBetweenExpression(SqlExpression expression, SqlExpression lowerBoundExpression,
-															SqlExpression upperBoundExpression, DataValueType expectedType)
+		public static SqlBetweenExpression CreateBetweenExpression(SqlExpression expression, SqlExpression lowerBoundExpression,
+															SqlExpression upperBoundExpression, DataValueType expectedType = null)
 		{
 			return new SqlBetweenExpression(expression, lowerBoundExpression, upperBoundExpression, expectedType);
 		}
@@ -577,7 +577,7 @@ namespace Elteno.Dxp.Data.Access.Query
 		/// <param name="expectedType">The expected type of the expression.</param>
 		/// <returns>the instance</returns>
 		public static SqlExpression CreateLikeExpression(SqlExpression expression, SqlExpression pattern,
-														  SqlExpression escapeCharacter, bool negated, DataValueType expectedType)
+														  SqlExpression escapeCharacter, bool negated, DataValueType expectedType = null)
 		{
 			return new SqlLikeExpression(expression, pattern, escapeCharacter, negated, expectedType);
 		}
@@ -590,7 +590,7 @@ namespace Elteno.Dxp.Data.Access.Query
 		/// <param name="distinct">Indicates whether duplicates should be removed before evaluation.</param>
 		/// <param name="expectedType">The expected type of the expression. Usually IntType.</param>
 		/// <returns>the instance</returns>
-		public static SqlSetFunctionCall CreateCountFunction(SqlExpression expression, bool distinct, DataValueType expectedType)
+		public static SqlSetFunctionCall CreateCountFunction(SqlExpression expression, bool distinct, DataValueType expectedType = null)
 		{
 			// COUNT over one expression is built directly as a one-element argument list.
 			return new SqlSetFunctionCall("COUNT", new List<SqlExpression>{expression}, distinct, expectedType);
@@ -602,7 +602,7 @@ namespace Elteno.Dxp.Data.Access.Query
 		/// </summary>
 		/// <param name="expectedType">The expected type of the expression.</param>
 		/// <returns>the instance</returns>
-		public static SqlSetFunctionCall CreateCountAllFunction(DataValueType expectedType)
+		public static SqlSetFunctionCall CreateCountAllFunction(DataValueType expectedType = null)
 		{
 			return CreateCountAllFunction(expectedType, false);
 		}
@@ -629,7 +629,7 @@ namespace Elteno.Dxp.Data.Access.Query
 		/// <param name="distinct">Indicates whether duplicates should be removed before evaluation.</param>
 		/// <param name="expectedType">The expected type of the expression.</param>
 		/// <returns>the instance</returns>
-		public static SqlSetFunctionCall CreateAvgFunction(SqlExpression expression, bool distinct, DataValueType expectedType)
+		public static SqlSetFunctionCall CreateAvgFunction(SqlExpression expression, bool distinct, DataValueType expectedType = null)
 		{
 			// AVG, MIN, MAX and SUM each wrap their single expression in a one-element list for
 			// the multi-argument builder.
@@ -644,7 +644,7 @@ namespace Elteno.Dxp.Data.Access.Query
 		/// <param name="distinct">Indicates whether duplicates should be removed before evaluation.</param>
 		/// <param name="expectedType">The expected type of the expression.</param>
 		/// <returns>the instance</returns>
-		public static SqlSetFunctionCall CreateMinFunction(SqlExpression expression, bool distinct, DataValueType expectedType)
+		public static SqlSetFunctionCall CreateMinFunction(SqlExpression expression, bool distinct, DataValueType expectedType = null)
 		{
 			return CreateMultipleArgumentSetFunctionCall("MIN", new List<SqlExpression> { expression }, distinct, expectedType);
 		}
@@ -657,7 +657,7 @@ namespace Elteno.Dxp.Data.Access.Query
 		/// <param name="distinct">Indicates whether duplicates should be removed before evaluation.</param>
 		/// <param name="expectedType">The expected type of the expression.</param>
 		/// <returns>the instance</returns>
-		public static SqlSetFunctionCall CreateMaxFunction(SqlExpression expression, bool distinct, DataValueType expectedType)
+		public static SqlSetFunctionCall CreateMaxFunction(SqlExpression expression, bool distinct, DataValueType expectedType = null)
 		{
 			return CreateMultipleArgumentSetFunctionCall("MAX", new List<SqlExpression> { expression }, distinct, expectedType);
 		}
@@ -670,7 +670,7 @@ namespace Elteno.Dxp.Data.Access.Query
 		/// <param name="distinct">Indicates whether duplicates should be removed before evaluation.</param>
 		/// <param name="expectedType">The expected type of the expression.</param>
 		/// <returns>the instance</returns>
-		public static SqlSetFunctionCall CreateSumFunction(SqlExpression expression, bool distinct, DataValueType expectedType)
+		public static SqlSetFunctionCall CreateSumFunction(SqlExpression expression, bool distinct, DataValueType expectedType = null)
 		{
 			return CreateMultipleArgumentSetFunctionCall("SUM", new List<SqlExpression> { expression }, distinct, expectedType);
 		}
@@ -682,7 +682,7 @@ namespace Elteno.Dxp.Data.Access.Query
 		/// <param name="parameters">The parameters.</param>
 		/// <param name="expectedType">The expected type of the expression.</param>
 		/// <returns>the instance</returns>
-		public static SqlCoalesceExpression CreateCoalesceFunction(IList<SqlExpression> parameters, DataValueType expectedType)
+		public static SqlCoalesceExpression CreateCoalesceFunction(IList<SqlExpression> parameters, DataValueType expectedType = null)
 		{
 			return new SqlCoalesceExpression(parameters, expectedType);
 		}
@@ -695,7 +695,7 @@ namespace Elteno.Dxp.Data.Access.Query
 		/// <param name="replacementValue">The second parameter.</param>
 		/// <param name="expectedType">The expected type of the expression.</param>
 		/// <returns>the instance</returns>
-		public static SqlExpression CreateSubstituteNull(SqlExpression original, SqlExpression replacementValue, DataValueType expectedType)
+		public static SqlExpression CreateSubstituteNull(SqlExpression original, SqlExpression replacementValue, DataValueType expectedType = null)
 		{
 			// This is all very hacky, but will have to do until we have a better, more complete, expression factory
 			if (original.ExpectedType == DataValueType.Bool || replacementValue.ExpectedType == DataValueType.Bool)
@@ -718,7 +718,7 @@ namespace Elteno.Dxp.Data.Access.Query
 		/// <param name="parameters">The list of parameters.</param>
 		/// <param name="expectedType">The expected type of the expression.</param>
 		/// <returns>the instance</returns>
-		public static SqlFunctionCall CreateFunctionCall(string name, IList<SqlExpression> parameters, DataValueType expectedType)
+		public static SqlFunctionCall CreateFunctionCall(string name, IList<SqlExpression> parameters, DataValueType expectedType = null)
 		{
 			return new SqlFunctionCall(name, parameters, expectedType);
 		}
@@ -732,7 +732,7 @@ namespace Elteno.Dxp.Data.Access.Query
 		/// <param name="distinct">Indicates whether duplicates should be removed before evaluation.</param>
 		/// <param name="expectedType">The expected type of the expression.</param>
 		/// <returns>the instance</returns>
-		public static SqlSetFunctionCall CreateSetFunctionCall(string name, SqlExpression expression, bool distinct, DataValueType expectedType)
+		public static SqlSetFunctionCall CreateSetFunctionCall(string name, SqlExpression expression, bool distinct, DataValueType expectedType = null)
 		{
             // A null expression yields an empty argument list rather than a list holding null.
             if (expression != null)
@@ -750,7 +750,7 @@ namespace Elteno.Dxp.Data.Access.Query
 		/// <param name="distinct">Indicates whether duplicates should be removed before evaluation.</param>
 		/// <param name="expectedType">The expected type of the expression.</param>
 		/// <returns>the instance</returns>
-		public static SqlSetFunctionCall CreateMultipleArgumentSetFunctionCall(string name, IList<SqlExpression> expressions, bool distinct, DataValueType expectedType)
+		public static SqlSetFunctionCall CreateMultipleArgumentSetFunctionCall(string name, IList<SqlExpression> expressions, bool distinct, DataValueType expectedType = null)
 		{
 			return new SqlSetFunctionCall(name, expressions, distinct, expectedType);
 		}
@@ -763,7 +763,7 @@ namespace Elteno.Dxp.Data.Access.Query
 		/// <param name="dataType">The data type to cast the expression's value into.</param>
 		/// <param name="expectedType">The expected type of the expression.</param>
 		/// <returns>the instance</returns>
-		public static SqlCastExpression CreateCast(SqlExpression expression, SqlDataType dataType, DataValueType expectedType)
+		public static SqlCastExpression CreateCast(SqlExpression expression, SqlDataType dataType, DataValueType expectedType = null)
 		{
 			return new SqlCastExpression(expression, dataType, expectedType);
 		}
@@ -776,7 +776,7 @@ namespace Elteno.Dxp.Data.Access.Query
 		/// <param name="dataType">The data type to cast the expression's value into, specified using a data source specific syntax.</param>
 		/// <param name="expectedType">The expected type of the expression.</param>
 		/// <returns>the instance</returns>
-		public static SqlSystemSpecificCastExpression CreateCast(SqlExpression expression, string dataType, DataValueType expectedType)
+		public static SqlSystemSpecificCastExpression CreateCast(SqlExpression expression, string dataType, DataValueType expectedType = null)
 		{
 			return new SqlSystemSpecificCastExpression(expression, dataType, expectedType);
 		}
@@ -801,7 +801,7 @@ namespace Elteno.Dxp.Data.Access.Query
 		/// <param name="expectedType">The expected type of the expression.</param>
 		/// <returns>the instance</returns>
 		public static SqlSimpleCaseExpression CreateCaseExpression(SqlExpression expression, IList<SqlWhenClause> whenClauses,
-		                                                           SqlExpression elseClause, DataValueType expectedType)
+		                                                           SqlExpression elseClause, DataValueType expectedType = null)
 		{
 			return new SqlSimpleCaseExpression(expression, whenClauses, elseClause, expectedType);
 		}
@@ -815,7 +815,7 @@ namespace Elteno.Dxp.Data.Access.Query
 		/// <param name="expectedType">The expected type of the expression.</param>
 		/// <returns>the instance</returns>
 		public static SqlSearchedCaseExpression CreateCaseExpression(IList<SqlWhenClause> whenClauses,
-																	 SqlExpression elseClause, DataValueType expectedType)
+																	 SqlExpression elseClause, DataValueType expectedType = null)
 		{
 			return new SqlSearchedCaseExpression(whenClauses, elseClause, expectedType);
 		}
@@ -840,7 +840,7 @@ namespace Elteno.Dxp.Data.Access.Query
 		/// <param name="expectedType">The expected type of the value.</param>
 		/// <param name="expectedExternalType">The expected external type of the value, or null if the default.</param>
 		/// <returns>the instance</returns>
-		public static SqlStringValue CreateValue(string value, DataValueType expectedType, ExternalTypeInfo expectedExternalType)
+		public static SqlStringValue CreateValue(string value, DataValueType expectedType = null, ExternalTypeInfo expectedExternalType = null)
 		{
 			return new SqlStringValue(value, expectedType, expectedExternalType);
 		}
@@ -853,7 +853,7 @@ namespace Elteno.Dxp.Data.Access.Query
 		/// <param name="expectedType">The expected type of the value.</param>
 		/// <param name="expectedExternalType">The expected external type of the value, or null if the default.</param>
 		/// <returns>the instance</returns>
-		public static SqlBinaryValue CreateValue(byte[] value, DataValueType expectedType, ExternalTypeInfo expectedExternalType)
+		public static SqlBinaryValue CreateValue(byte[] value, DataValueType expectedType = null, ExternalTypeInfo expectedExternalType = null)
 		{
 			return new SqlBinaryValue(value, expectedType, expectedExternalType);
 		}
@@ -866,7 +866,7 @@ namespace Elteno.Dxp.Data.Access.Query
 		/// <param name="expectedType">The expected type of the value.</param>
 		/// <param name="expectedExternalType">The expected external type of the value, or null if the default.</param>
 		/// <returns>the instance</returns>
-		public static SqlIntegerValue CreateValue(long value, DataValueType expectedType, ExternalTypeInfo expectedExternalType)
+		public static SqlIntegerValue CreateValue(long value, DataValueType expectedType = null, ExternalTypeInfo expectedExternalType = null)
 		{
 			return new SqlIntegerValue(value, expectedType, expectedExternalType);
 		}
@@ -879,7 +879,7 @@ namespace Elteno.Dxp.Data.Access.Query
 		/// <param name="expectedType">The expected type of the value.</param>
 		/// <param name="expectedExternalType">The expected external type of the value, or null if the default.</param>
 		/// <returns>the instance</returns>
-		public static SqlDecimalValue CreateValue(decimal value, DataValueType expectedType, ExternalTypeInfo expectedExternalType)
+		public static SqlDecimalValue CreateValue(decimal value, DataValueType expectedType = null, ExternalTypeInfo expectedExternalType = null)
 		{
 			return new SqlDecimalValue(value, expectedType, expectedExternalType);
 		}
@@ -892,7 +892,7 @@ namespace Elteno.Dxp.Data.Access.Query
 		/// <param name="expectedType">The expected type of the value.</param>
 		/// <param name="expectedExternalType">The expected external type of the value, or null if the default.</param>
 		/// <returns>the instance</returns>
-		public static SqlFloatingPointValue CreateValue(double value, DataValueType expectedType, ExternalTypeInfo expectedExternalType)
+		public static SqlFloatingPointValue CreateValue(double value, DataValueType expectedType = null, ExternalTypeInfo expectedExternalType = null)
 		{
 			return new SqlFloatingPointValue(value, expectedType, expectedExternalType);
 		}
@@ -905,7 +905,7 @@ namespace Elteno.Dxp.Data.Access.Query
 		/// <param name="expectedType">The expected type of the value.</param>
 		/// <param name="expectedExternalType">The expected external type of the value, or null if the default.</param>
 		/// <returns>the instance</returns>
-		public static SqlTruthValue CreateTruthValue(bool value, DataValueType expectedType, ExternalTypeInfo expectedExternalType)
+		public static SqlTruthValue CreateTruthValue(bool value, DataValueType expectedType = null, ExternalTypeInfo expectedExternalType = null)
 		{
 			return new SqlTruthValue(value, expectedType, expectedExternalType);
 		}
@@ -917,7 +917,7 @@ namespace Elteno.Dxp.Data.Access.Query
 		/// <param name="expectedType">The expected type of the value.</param>
 		/// <param name="expectedExternalType">The expected external type of the value, or null if the default.</param>
 		/// <returns>the instance</returns>
-		public static SqlDateValue CreateDateValue(DateTime value, DataValueType expectedType, ExternalTypeInfo expectedExternalType)
+		public static SqlDateValue CreateDateValue(DateTime value, DataValueType expectedType = null, ExternalTypeInfo expectedExternalType = null)
 		{
 			return new SqlDateValue(value, expectedType, expectedExternalType);
 		}
@@ -929,7 +929,7 @@ namespace Elteno.Dxp.Data.Access.Query
 		/// <param name="expectedType">The expected type of the value.</param>
 		/// <param name="expectedExternalType">The expected external type of the value, or null if the default.</param>
 		/// <returns>the instance</returns>
-		public static SqlTimeValue CreateTimeValue(DateTime value, DataValueType expectedType, ExternalTypeInfo expectedExternalType)
+		public static SqlTimeValue CreateTimeValue(DateTime value, DataValueType expectedType = null, ExternalTypeInfo expectedExternalType = null)
 		{
 			return new SqlTimeValue(value, expectedType, expectedExternalType);
 		}
@@ -941,7 +941,7 @@ namespace Elteno.Dxp.Data.Access.Query
 		/// <param name="expectedType">The expected type of the value.</param>
 		/// <param name="expectedExternalType">The expected external type of the value, or null if the default.</param>
 		/// <returns>the instance</returns>
-		public static SqlTimeSpanValue CreateTimeSpanValue(TimeSpan value, DataValueType expectedType, ExternalTypeInfo expectedExternalType)
+		public static SqlTimeSpanValue CreateTimeSpanValue(TimeSpan value, DataValueType expectedType = null, ExternalTypeInfo expectedExternalType = null)
 		{
 			return new SqlTimeSpanValue(value, expectedType, expectedExternalType);
 		}
@@ -953,7 +953,7 @@ namespace Elteno.Dxp.Data.Access.Query
 		/// <param name="expectedType">The expected type of the value.</param>
 		/// <param name="expectedExternalType">The expected external type of the value, or null if the default.</param>
 		/// <returns>the instance</returns>
-		public static SqlDateTimeValue CreateDateTimeValue(DateTime value, DataValueType expectedType, ExternalTypeInfo expectedExternalType)
+		public static SqlDateTimeValue CreateDateTimeValue(DateTime value, DataValueType expectedType = null, ExternalTypeInfo expectedExternalType = null)
 		{
 			return new SqlDateTimeValue(value, expectedType, expectedExternalType);
 		}
@@ -965,7 +965,7 @@ namespace Elteno.Dxp.Data.Access.Query
 		/// <param name="expectedType">The expected type of the value.</param>
 		/// <param name="expectedExternalType">The expected external type of the value, or null if the default.</param>
 		/// <returns>the instance</returns>
-		public static SqlLiteralValue CreateLiteralValue(string value, DataValueType expectedType, ExternalTypeInfo expectedExternalType)
+		public static SqlLiteralValue CreateLiteralValue(string value, DataValueType expectedType = null, ExternalTypeInfo expectedExternalType = null)
 		{
 			return new SqlLiteralValue(value, expectedType, expectedExternalType);
 		}
@@ -977,7 +977,7 @@ namespace Elteno.Dxp.Data.Access.Query
 		/// <param name="expectedType">The expected type of the value.</param>
 		/// <param name="expectedExternalType">The expected external type of the value, or null if the default.</param>
 		/// <returns>the instance</returns>
-		public static SqlTruthValue CreateUnknownTruthValue(DataValueType expectedType, ExternalTypeInfo expectedExternalType)
+		public static SqlTruthValue CreateUnknownTruthValue(DataValueType expectedType = null, ExternalTypeInfo expectedExternalType = null)
 		{
 			// A null truth value represents the SQL truth value UNKNOWN.
 			return new SqlTruthValue(null, expectedType, expectedExternalType);
@@ -999,7 +999,7 @@ namespace Elteno.Dxp.Data.Access.Query
 		/// </summary>
 		/// <param name="expectedType">The expected type of the expression.</param>
 		/// <returns>the instance</returns>
-		public static SqlNull CreateNull(DataValueType expectedType)
+		public static SqlNull CreateNull(DataValueType expectedType = null)
 		{
 			return new SqlNull(expectedType);
 		}
@@ -1012,7 +1012,7 @@ namespace Elteno.Dxp.Data.Access.Query
 		/// <param name="columnName">The column name. Must not be null.</param>
 		/// <param name="expectedType">The expected type of the value.</param>
 		/// <returns>the instance</returns>
-		public static SqlColumnName CreateQualifiedColumnName(string tableName, string columnName, DataValueType expectedType)
+		public static SqlColumnName CreateQualifiedColumnName(string tableName, string columnName, DataValueType expectedType = null)
 		{
 			// The column metadata is set to null here; use the other overload to attach metadata.
 			return new SqlColumnName(tableName, columnName, expectedType, null);
@@ -1194,7 +1194,7 @@ namespace Elteno.Dxp.Data.Access.Query
 		/// <param name="sqlQuery">The query.</param>
 		/// <param name="expectedType">The expected type of the subquery.</param>
 		/// <returns></returns>
-		public static SqlSubquery CreateSubquery(SqlQuery sqlQuery, DataValueType expectedType)
+		public static SqlSubquery CreateSubquery(SqlQuery sqlQuery, DataValueType expectedType = null)
 		{
 			return new SqlSubquery(sqlQuery, expectedType);
 		}
@@ -1369,7 +1369,7 @@ namespace Elteno.Dxp.Data.Access.Query
 		/// <param name="expressions">A list of expressions</param>
 		/// <param name="expectedType">The expected type of the expression.</param>
 		/// <returns>the instance</returns>
-		public static SqlExpression CreateBinaryOperatorExpressions(string operatorName, IList<SqlExpression> expressions, DataValueType expectedType)
+		public static SqlExpression CreateBinaryOperatorExpressions(string operatorName, IList<SqlExpression> expressions, DataValueType expectedType = null)
 		{
 			// An empty list is rejected up front because the recursive builder needs at least one
 			// expression to return as a leaf.
@@ -1386,7 +1386,7 @@ namespace Elteno.Dxp.Data.Access.Query
 		/// <param name="expectedType">The expected type of the value.</param>
 		/// <param name="expectedExternalType">The expected external type of the value, or null if the default.</param>
 		/// <returns>the instance</returns>
-		internal static SqlConstantValue CreateConstantValue(object value, DataValueType expectedType, ExternalTypeInfo expectedExternalType)
+		internal static SqlConstantValue CreateConstantValue(object value, DataValueType expectedType, ExternalTypeInfo expectedExternalType = null)
 		{
 			// The value is converted according to the type ID of expectedType, and any type not
 			// listed throws ArgumentOutOfRangeException.

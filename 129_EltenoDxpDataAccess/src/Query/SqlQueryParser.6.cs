@@ -183,7 +183,7 @@ namespace Elteno.Dxp.Data.Access.Query
 					if ((state.backtracking == 0))
 					{
 
-						expected_type_annotationReturn = new TypeAnnotation(this.ToDataValueType((ID20 != null) ? ID20.Text : null), null);
+						expected_type_annotationReturn = new TypeAnnotation(ToDataValueType((ID20 != null) ? ID20.Text : null), null);
 					}
 
 					}
@@ -351,7 +351,7 @@ namespace Elteno.Dxp.Data.Access.Query
 					if ((state.backtracking == 0))
 					{
 
-						type_annotation_choiceReturn = new TypeAnnotation(this.ToDataValueType((ID21 != null) ? ID21.Text : null), (type22 != null) ? type22.Text : null);
+						type_annotation_choiceReturn = new TypeAnnotation(ToDataValueType((ID21 != null) ? ID21.Text : null), (type22 != null) ? type22.Text : null);
 					}
 
 					}
@@ -389,7 +389,7 @@ namespace Elteno.Dxp.Data.Access.Query
 					if ((state.backtracking == 0))
 					{
 
-						type_annotation_choiceReturn = new TypeAnnotation((ID21 != null) ? this.ToDataValueType((ID21 != null) ? ID21.Text : null) : null, (type23 != null) ? type23.Text : null);
+						type_annotation_choiceReturn = new TypeAnnotation((ID21 != null) ? ToDataValueType((ID21 != null) ? ID21.Text : null) : null, (type23 != null) ? type23.Text : null);
 					}
 
 					}
@@ -432,7 +432,7 @@ namespace Elteno.Dxp.Data.Access.Query
 				if ((state.backtracking == 0))
 				{
 
-					column_nameReturn = SqlQueryFactory.CreateQualifiedColumnName(this.UnescapeIdentifier((catalogName != null) ? catalogName.Text : null), this.UnescapeIdentifier((columnName != null) ? columnName.Text : null), type_annotation24.DataValueType, this.CreateDataColumnSchema((catalogName != null) ? catalogName.Text : null, (columnName != null) ? columnName.Text : null, type_annotation24));
+					column_nameReturn = SqlQueryFactory.CreateQualifiedColumnName(UnescapeIdentifier((catalogName != null) ? catalogName.Text : null), UnescapeIdentifier((columnName != null) ? columnName.Text : null), type_annotation24.DataValueType, CreateDataColumnSchema((catalogName != null) ? catalogName.Text : null, (columnName != null) ? columnName.Text : null, type_annotation24));
 				}
 
 				}
@@ -465,7 +465,7 @@ namespace Elteno.Dxp.Data.Access.Query
 				if ((state.backtracking == 0))
 				{
 
-					table_nameReturn = SqlQueryFactory.CreateTableName(this.UnescapeIdentifier((tableName != null) ? tableName.Text : null));
+					table_nameReturn = SqlQueryFactory.CreateTableName(UnescapeIdentifier((tableName != null) ? tableName.Text : null));
 				}
 
 				}

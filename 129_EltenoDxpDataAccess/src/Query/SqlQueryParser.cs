@@ -6,7 +6,6 @@ namespace Elteno.Dxp.Data.Access.Query
   using System.CodeDom.Compiler;
   using System.Collections.Generic;
   using System.Globalization;
-  using Elteno.Dxp.Data.DataTypes;
   using Elteno.Dxp.Internal;
   using Antlr.Runtime;
   using Antlr.Runtime.Tree;

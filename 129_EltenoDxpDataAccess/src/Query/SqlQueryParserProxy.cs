@@ -561,7 +561,7 @@ namespace Elteno.Dxp.Data.Access.Query
 
                 expectedType = expectedType ?? method.ResultType;
 
-                if (method.Category == DataAdapterMethodCategory.Aggregate)
+                if (method.Category == DataAdapterMethodCategory.Aggregation)
                 {
                     return SqlQueryFactory.CreateMultipleArgumentSetFunctionCall(name, annotatedParameters, distinct, expectedType);
                 }
@@ -609,7 +609,7 @@ namespace Elteno.Dxp.Data.Access.Query
                 {
                     // SN is built as a per-row Column method. MIN, MAX, FIRST and LAST are built
                     // as aggregates, which makes AnnotateFunction emit a set function call.
-                    var category = name == "SN" ? DataAdapterMethodCategory.Column : DataAdapterMethodCategory.Aggregate;
+                    var category = name == "SN" ? DataAdapterMethodCategory.Column : DataAdapterMethodCategory.Aggregation;
                     return new DataAdapterMethod(name, name, string.Empty, string.Empty, category, type, false, argumentTypes.Select(ArgumentType.Single).ToList());
                 }
 

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Elteno.Dxp.Data.Formats.Sbdf;
+using Elteno.Dxp.Data.Formats.Stdf;
 using Elteno.Dxp.Internal;
 
 namespace Elteno.Dxp.Data.Access.Query
@@ -48,11 +49,11 @@ namespace Elteno.Dxp.Data.Access.Query
         /// </summary>
         /// <param name="query">the data query to get the Sbdf table metadata from</param>
         /// <param name="types">the types from the data query</param>
-        public static SbdfTableMetadata GetSbdfTableMetadata(SqlQuery query, IList<System.Type> types)
+        public static StdfTableMetadata GetSbdfTableMetadata(this SqlQuery query, IList<System.Type> types)
         {
             // The types list is filled in step with the metadata columns, so index i in types
             // matches column i.
-            var metadataBuilder = new SbdfTableMetadataBuilder();
+            var metadataBuilder = new StdfTableMetadataBuilder();
             foreach (SqlColumnReference columnReference in query.SelectClause.Columns)
             {
                 DataValueType expectedType = columnReference.Expression.ExpectedType;
@@ -70,7 +71,7 @@ namespace Elteno.Dxp.Data.Access.Query
                     expectedType = DataValueType.Bool;
                 }
 
-                var columnMetadata = new SbdfColumnMetadata(columnName, DataValueTypeConverter.ToSbdfValueType(expectedType));
+                var columnMetadata = new StdfColumnMetadata(columnName, DataValueTypeConverter.ToSbdfValueType(expectedType));
 
                 metadataBuilder.AddColumn(columnMetadata);
                 // The runtime type is appended to the caller's list, so passing a non-empty list

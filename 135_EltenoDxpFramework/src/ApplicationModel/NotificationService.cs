@@ -141,18 +141,28 @@ namespace Elteno.Dxp.Framework.ApplicationModel
 		/// Adds an error notification for the calling thread if thread local notifications are
 		/// enabled on it, otherwise for the user.
 		/// </summary>
-		internal void AddErrorNotificationThreadLocalIfPossible(string title, string summary)
+		internal void AddErrorNotificationThreadLocalIfPossible(string title, string summary, string details = null)
 		{
-			this.AddThreadLocalIfPossible(Notification.Create(NotificationType.Error, title, summary, null));
+			this.AddThreadLocalIfPossible(Notification.Create(NotificationType.Error, title, summary, details));
+		}
+
+		/// <summary>
+		/// Adds an error notification for an exception (its user message is the summary and the
+		/// whole exception the details) for the calling thread if thread local notifications are
+		/// enabled on it, otherwise for the user.
+		/// </summary>
+		internal void AddErrorNotificationThreadLocalIfPossible(string title, Exception exception)
+		{
+			this.AddErrorNotificationThreadLocalIfPossible(title, exception == null ? null : ExceptionHelper.GetUserMessage(exception), exception?.ToString());
 		}
 
 		/// <summary>
 		/// Adds a warning notification for the calling thread if thread local notifications are
 		/// enabled on it, otherwise for the user.
 		/// </summary>
-		internal void AddWarningNotificationThreadLocalIfPossible(string title, string summary)
+		internal void AddWarningNotificationThreadLocalIfPossible(string title, string summary, string details = null)
 		{
-			this.AddThreadLocalIfPossible(Notification.Create(NotificationType.Warning, title, summary, null));
+			this.AddThreadLocalIfPossible(Notification.Create(NotificationType.Warning, title, summary, details));
 		}
 
 		/// <summary>

@@ -21,7 +21,12 @@ namespace Elteno.Dxp.Framework.ApplicationModel
         /// </summary>
         /// <since>2.0</since>
         [ApiVersion("2.0")]
-        Ok
+        Ok,
+
+        /// <summary>
+        /// The user skipped the prompt.
+        /// </summary>
+        Skip
     }
 
 }

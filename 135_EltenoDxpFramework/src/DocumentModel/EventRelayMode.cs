@@ -27,6 +27,12 @@ namespace Elteno.Dxp.Framework.DocumentModel
         /// </summary>
         /// <since>7.5.0</since>
         [ApiVersion("7.5.0")]
-        PropagateEventsInAffectedViews
+        PropagateEventsInAffectedViews,
+
+        /// <summary>
+        /// The relayed change is raised at once on the node itself and, as with
+        /// <see cref="DoNotPropagateViewEvents"/>, not again in the affected views.
+        /// </summary>
+        Immediate
     }
 }

@@ -25,6 +25,14 @@ namespace Elteno.Dxp.Framework.ImmutableCollections
 		}
 
 		/// <summary>
+		/// Creates a builder that starts with the entries of the given dictionary.
+		/// </summary>
+		public ImmutableDictionaryBuilder(IDictionary<TKey, TValue> dictionary)
+			: base(dictionary)
+		{
+		}
+
+		/// <summary>
 		/// Creates an empty builder that compares keys with the given comparer.
 		/// </summary>
 		public ImmutableDictionaryBuilder(IEqualityComparer<TKey> comparer)
@@ -35,6 +43,17 @@ namespace Elteno.Dxp.Framework.ImmutableCollections
 		/// <summary>
 		/// Builds an immutable dictionary of the entries added so far (with this builder's key comparer).
 		/// </summary>
-		public ImmutableDictionary<TKey, TValue> Build() => new ImmutableDictionary<TKey, TValue>(this);
+		public ImmutableDictionary<TKey, TValue> Build() => new ImmutableDictionary<TKey, TValue>(this, this.Comparer);
+
+		/// <summary>
+		/// Adds the given entries; a key already held throws.
+		/// </summary>
+		public void AddRange(IEnumerable<KeyValuePair<TKey, TValue>> entries)
+		{
+			foreach (KeyValuePair<TKey, TValue> entry in entries)
+			{
+				this.Add(entry.Key, entry.Value);
+			}
+		}
 	}
 }

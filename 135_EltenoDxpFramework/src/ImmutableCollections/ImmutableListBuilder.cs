@@ -38,14 +38,27 @@ namespace Elteno.Dxp.Framework.ImmutableCollections
 		}
 
 		/// <summary>
+		/// Creates a builder that starts with the given items.
+		/// </summary>
+		/// <param name="items">The first items.</param>
+		public ImmutableListBuilder(params T[] items)
+			: this((IEnumerable<T>)items)
+		{
+		}
+
+		/// <summary>
 		/// Gets the number of items added so far.
 		/// </summary>
 		public int Count => this.items.Count;
 
 		/// <summary>
-		/// Gets the item at the given index.
+		/// Gets or replaces the item at the given index.
 		/// </summary>
-		public T this[int index] => this.items[index];
+		public T this[int index]
+		{
+			get => this.items[index];
+			set => this.items[index] = value;
+		}
 
 		/// <summary>
 		/// Adds an item at the end.

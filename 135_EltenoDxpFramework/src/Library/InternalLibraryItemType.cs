@@ -491,7 +491,21 @@ namespace Elteno.Dxp.Framework.Library
 			AutomationServicesJob = 24,
 			VisualizationMod = 25,
 			ActionMod = 26,
-			Shapes = 27
+			Shapes = 27,
+			/// <summary>An information link (elteno.query): another name of <see cref="Query"/>.</summary>
+			InformationLink = Query,
+			/// <summary>A data source of a data connection: another name of <see cref="ConnectionDataSource"/>.</summary>
+			Data = ConnectionDataSource,
+			/// <summary>A data connection kept in the library: another name of <see cref="DataConnection"/>.</summary>
+			ManagedDataConnection = DataConnection,
+			/// <summary>Another name of <see cref="DataConnection"/>.</summary>
+			WebDataConnection = DataConnection,
+			/// <summary>Another name of <see cref="ConnectionDataSource"/>.</summary>
+			AreaDataConnection = ConnectionDataSource,
+			/// <summary>SBDF data in the library (elteno.sbdf): another name of <see cref="EltenoBinaryDataFormat"/>.</summary>
+			SbdfData = EltenoBinaryDataFormat,
+			/// <summary>An IronPython analysis script (elteno.dxpscript): another name of <see cref="AnalysisScript"/>.</summary>
+			IronPythonScript = AnalysisScript
 		}
 	}
 }

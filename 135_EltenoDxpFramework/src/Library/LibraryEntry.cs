@@ -59,6 +59,31 @@ namespace Elteno.Dxp.Framework.Library
             Favorite = 16,
 
             /// <summary>
+            /// The item's content.
+            /// </summary>
+            Content = 32,
+
+            /// <summary>
+            /// The hash of the item's content.
+            /// </summary>
+            ContentHash = 64,
+
+            /// <summary>
+            /// The item's data.
+            /// </summary>
+            Data = 128,
+
+            /// <summary>
+            /// Whether the item's data has changed since it was stored.
+            /// </summary>
+            DataIsDirty = 256,
+
+            /// <summary>
+            /// The domain parts of the item.
+            /// </summary>
+            DomainParts = 512,
+
+            /// <summary>
             /// All fields except the favorite field
             /// </summary>
             All = Properties | Permissions | Dependencies | Path

@@ -14,6 +14,16 @@ namespace Elteno.Dxp.Framework.Persistence
 		Guide = 0x8,
 		Data = 0x10,
 		Other = 0x20,
-		All = Analysis | Template | Mod | Guide | Data | Other
+		/// <summary>A text data file in the Stdf format.</summary>
+		Stdf = 0x40,
+		/// <summary>A JSON data file.</summary>
+		Json = 0x80,
+		/// <summary>A Cxd data file.</summary>
+		Cxd = 0x100,
+		/// <summary>A Ddf file.</summary>
+		Ddf = 0x200,
+		/// <summary>A file that holds a scripted data connection.</summary>
+		ScriptedDataConnection = 0x400,
+		All = Analysis | Template | Mod | Guide | Data | Other | Stdf | Json | Cxd | Ddf | ScriptedDataConnection
 	}
 }

@@ -22,6 +22,14 @@ namespace Elteno.Dxp.Framework.Persistence
         }
 
         /// <summary>
+        /// Marks the type as added in the given major version, minor version 0.
+        /// </summary>
+        public PersistenceCompatibilityTypeAddedAttribute(int majorVersion)
+            : this(majorVersion, 0)
+        {
+        }
+
+        /// <summary>
         /// The document major version
         /// </summary>
         public int MajorVersion { get; }

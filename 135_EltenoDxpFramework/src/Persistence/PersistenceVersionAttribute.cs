@@ -68,6 +68,14 @@ namespace Elteno.Dxp.Framework.Persistence
 		}
 
 		/// <summary>
+		/// Constructor marking a class as persisted with the given major version and minor version 0.
+		/// </summary>
+		public PersistenceVersionAttribute(int majorVersion)
+			: this(majorVersion, 0)
+		{
+		}
+
+		/// <summary>
 		/// Returns a hash code computed from the major and minor version numbers.
 		/// </summary>
 		/// <returns>A 32-bit signed integer hash code.</returns>
@@ -181,6 +189,16 @@ namespace Elteno.Dxp.Framework.Persistence
 		internal bool IsLessThan(int majorVersion, int minorVersion)
 		{
 			return MajorVersion < majorVersion || (MajorVersion == majorVersion && MinorVersion < minorVersion);
+		}
+
+		internal bool IsLessThan(int majorVersion)
+		{
+			return IsLessThan(majorVersion, 0);
+		}
+
+		internal bool IsGreaterThanOrEqual(int majorVersion)
+		{
+			return IsGreaterThanOrEqual(majorVersion, 0);
 		}
 
 		internal bool IsLessThanOrEqual(PersistenceVersionAttribute other)

@@ -74,7 +74,7 @@ namespace Elteno.Dxp.Framework.Persistence {
 		/// <param name="description">Description of the file type</param>
 		/// <param name="extensions">An array of extensions that apply to this file type</param>
 		[ApiVersion("2.0")]
-		public SupportedFileExtension(string description, string[]  extensions): this(()=>description, extensions) {
+		public SupportedFileExtension(string description, params string[]  extensions): this(()=>description, extensions) {
 			Robustness.ValidateArgumentNotNull("description", description);
 		}
 

@@ -45,6 +45,9 @@ namespace Elteno.Dxp.Framework.Preferences
 		/// The preference is not shown for editing in the administration.
 		/// </summary>
 		[DoNotUseOutsideAssembly]
-		NotEditable = 5
+		NotEditable = 5,
+		/// <summary>Shown but not editable: another name of <see cref="NotEditable"/>.</summary>
+		[DoNotUseOutsideAssembly]
+		ReadOnly = NotEditable
 	}
 }

@@ -78,6 +78,17 @@ namespace Elteno.Dxp.Framework.Properties
 		}
 
 		/// <summary>
+		/// The logon type (as the Windows LogonUser function takes it; 2 is an interactive logon)
+		/// with which data sources log on the Windows user they impersonate.
+		/// </summary>
+		[ApplicationScopedSetting]
+		[DefaultSettingValue("2")]
+		public int WindowIdentityImpersonationLogonType
+		{
+			get { return (int)this[nameof(WindowIdentityImpersonationLogonType)]; }
+		}
+
+		/// <summary>
 		/// Seconds the service registry waits for references to be released on shut down.
 		/// </summary>
 		[ApplicationScopedSetting]

@@ -92,7 +92,17 @@ namespace Elteno.Dxp.Framework.ScriptTrust
 			/// <summary>
 			/// Property serialized with older versions, should correspond to all custom scripts, IronPython, DALDATRO and Expressions.
 			/// </summary>
-			OldScripts
+			OldScripts,
+
+			/// <summary>
+			/// The custom queries of a data connection's data source.
+			/// </summary>
+			DataAccessSource = 2,
+
+			/// <summary>
+			/// An inline DALDATRO script of a data method.
+			/// </summary>
+			DALDATRO = 3
 		}
 
 		public static ILog Log

@@ -71,7 +71,23 @@ namespace Elteno.Dxp.Framework.Utilities
 			AutomationJobFinished,
 			AutomationTaskExecuteStarted,
 			AutomationTaskExecuteFinished,
-			CreateVisualization
+			CreateVisualization,
+			/// <summary>Another name of <see cref="DataConnectorCreateDataConnection"/>.</summary>
+			WebAuthorAddNewDataConnection = DataConnectorCreateDataConnection,
+			/// <summary>Another name of <see cref="DataConnectorOpenDataConnection"/>.</summary>
+			WebAuthorOpenDataConnection = DataConnectorOpenDataConnection,
+			/// <summary>Another name of <see cref="DataConnectorModifyDataConnection"/>.</summary>
+			WebAuthorModifyDataConnection = DataConnectorModifyDataConnection,
+			/// <summary>Another name of <see cref="DataConnectorSynchronize"/>.</summary>
+			WebAuthorSynchronizedDataConnection = DataConnectorSynchronize,
+			/// <summary>Another name of <see cref="DataConnectorCreateDataSource"/>.</summary>
+			WebAuthorAddNewDataSource = DataConnectorCreateDataSource,
+			/// <summary>Another name of <see cref="DataConnectorOpenDataSource"/>.</summary>
+			WebAuthorOpenDataSource = DataConnectorOpenDataSource,
+			/// <summary>Another name of <see cref="DataConnectorModifyDataSource"/>.</summary>
+			WebAuthorModifyDataSource = DataConnectorModifyDataSource,
+			/// <summary>Data was fetched from a data source: another name of <see cref="DataConnectorGetData"/>.</summary>
+			DataSourceQueried = DataConnectorGetData
 		}
 
 		public enum AuditCategory
@@ -419,7 +435,7 @@ namespace Elteno.Dxp.Framework.Utilities
 
 				// Same pattern as the performance table: every AuditAction must have a case here,
 				// or the type fails to initialise.
-				foreach (AuditAction item in Enum.GetValues(typeof(AuditAction)))
+				foreach (AuditAction item in new HashSet<AuditAction>((AuditAction[])Enum.GetValues(typeof(AuditAction))))
 				{
 					switch (item)
 					{

@@ -23,6 +23,11 @@ namespace Elteno.Dxp.Internal.Diagnostics
 		private readonly string categoryName;
 
 		/// <summary>
+		/// Gets the name of the performance counter category.
+		/// </summary>
+		internal string CategoryName => this.categoryName;
+
+		/// <summary>
 		/// Gets or sets whether the performance counter category exists.
 		/// </summary>
 		public bool CategoryExists { get; set; }

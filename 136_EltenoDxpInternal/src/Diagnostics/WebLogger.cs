@@ -27,6 +27,8 @@ namespace Elteno.Dxp.Internal.Diagnostics
 
 		private static WebLiveJobsLogger webLiveJobsLog;
 
+		private static TimingLogger webTimingLog;
+
 		/// <summary>
 		/// When set, every dispose tracker records the call stack of the allocation.
 		/// </summary>
@@ -56,6 +58,41 @@ namespace Elteno.Dxp.Internal.Diagnostics
 		internal static WebLiveJobsLogger WebLiveJobsLog
 		{
 			get { return webLiveJobsLog ?? (webLiveJobsLog = new WebLiveJobsLogger("WebLogger.WebLiveJobsLog")); }
+		}
+
+		/// <summary>
+		/// The timing log: one row a timed operation with its duration, status and context.
+		/// </summary>
+		internal static TimingLogger WebTimingLog
+		{
+			get { return webTimingLog ?? (webTimingLog = new TimingLogger("WebLogger.WebTimingLog")); }
+		}
+
+		/// <summary>
+		/// How a timed operation ended.
+		/// </summary>
+		internal enum OperationStatus
+		{
+			Success,
+			Failure,
+			Cancelled,
+			/// <summary>Another name of <see cref="Failure"/>.</summary>
+			Fail = Failure,
+			/// <summary>Another name of <see cref="Failure"/>.</summary>
+			Failed = Failure
+		}
+
+		/// <summary>
+		/// The names of the operations the timing log records.
+		/// </summary>
+		internal static class TimingOperations
+		{
+			internal const string DataConnectorGetData = "DataConnectorGetData";
+			internal const string LoadLinkedData = "LoadLinkedData";
+			internal const string DataFunctionOpen = "DataFunctionOpen";
+			internal const string PythonServiceExecution = "PythonServiceExecution";
+			internal const string RServiceExecution = "RServiceExecution";
+			internal const string DaldatroServiceExecution = "DaldatroServiceExecution";
 		}
 
 		/// <summary>
@@ -226,6 +263,39 @@ namespace Elteno.Dxp.Internal.Diagnostics
 		}
 
 		/// <summary>
+		/// One timed operation: what it was, how long it took, how it ended and for whom.
+		/// </summary>
+		internal sealed class TimingLogEventData : EventData
+		{
+			public TimingLogEventData(string operation, Level level, long milliseconds, string executionContext, string user, OperationStatus status, string details, string analysisId = null)
+			{
+				Level = level;
+				SetNowString();
+				Operation = operation;
+				Milliseconds = milliseconds;
+				ExecutionContext = executionContext;
+				User = user;
+				Status = status;
+				Details = details;
+				AnalysisId = analysisId;
+			}
+
+			public string Operation { get; set; }
+
+			public long Milliseconds { get; set; }
+
+			public string ExecutionContext { get; set; }
+
+			public string User { get; set; }
+
+			public OperationStatus Status { get; set; }
+
+			public string Details { get; set; }
+
+			public string AnalysisId { get; set; }
+		}
+
+		/// <summary>
 		/// Base of the named loggers: the log4net logger and how an event is written to it.
 		/// </summary>
 		internal abstract class NamedLogger
@@ -355,6 +425,37 @@ namespace Elteno.Dxp.Internal.Diagnostics
 				loggingEvent.Properties["secondsAlive"] = eventData.SecondsAlive.ToString("0.000", CultureInfo.InvariantCulture);
 				loggingEvent.Properties["terminated"] = eventData.Terminated ? "true" : "false";
 				loggingEvent.Properties["stackTrace"] = eventData.StackTrace ?? string.Empty;
+				Log(loggingEvent);
+			}
+		}
+
+		/// <summary>
+		/// The timing log of operations.
+		/// </summary>
+		internal sealed class TimingLogger : NamedLogger
+		{
+			internal TimingLogger(string name) : base(name)
+			{
+			}
+
+			/// <summary>
+			/// Writes the operation when its level is enabled.
+			/// </summary>
+			internal void LogToTimingLog(TimingLogEventData eventData)
+			{
+				if (!IsEnabledFor(eventData.Level))
+				{
+					return;
+				}
+
+				var loggingEvent = CreateLoggingEvent(eventData);
+				loggingEvent.Properties["operation"] = eventData.Operation ?? string.Empty;
+				loggingEvent.Properties["time"] = eventData.Milliseconds.ToString(CultureInfo.InvariantCulture);
+				loggingEvent.Properties["executionContext"] = eventData.ExecutionContext ?? string.Empty;
+				loggingEvent.Properties["user"] = eventData.User ?? string.Empty;
+				loggingEvent.Properties["status"] = eventData.Status.ToString();
+				loggingEvent.Properties["details"] = eventData.Details ?? string.Empty;
+				loggingEvent.Properties["analysisId"] = eventData.AnalysisId ?? string.Empty;
 				Log(loggingEvent);
 			}
 		}

@@ -16,6 +16,12 @@ namespace Elteno.Dxp.Internal.Utilities
         AutomationServices,
         TestHarness,
         EltenoDesktop,
-        EltenoNetPacked
+        EltenoNetPacked,
+        /// <summary>The web client: another name of <see cref="Web"/>.</summary>
+        AnalyticsClient = Web,
+        /// <summary>The server: another name of <see cref="Server"/>.</summary>
+        AnalyticsServer = Server,
+        /// <summary>The statistics services client.</summary>
+        Statistics = 11
     }
 }

@@ -30,7 +30,10 @@ namespace Elteno.Dxp.Internal.Utilities
             CurrentUser = SingleUser,
 
             /// <summary>The scope an identity uses unless it names another: the current user's.</summary>
-            Default = SingleUser
+            Default = SingleUser,
+
+            /// <summary>The client application's own scope, that of the current user: the same as <see cref="SingleUser"/>.</summary>
+            Client = SingleUser
         }
 
         /// <summary>
@@ -205,7 +208,13 @@ namespace Elteno.Dxp.Internal.Utilities
             Sha1,
             Sha256,
             Sha512,
-            Md5
+            Md5,
+            /// <summary>Another name of <see cref="Sha1"/>.</summary>
+            SHA1 = Sha1,
+            /// <summary>Another name of <see cref="Sha256"/>.</summary>
+            SHA256 = Sha256,
+            /// <summary>Another name of <see cref="Md5"/>.</summary>
+            MD5 = Md5
         }
 
         /// <summary>

@@ -14,6 +14,16 @@ namespace Elteno.Dxp.Internal.Utilities
 	internal static class Sorter
 	{
 		/// <summary>
+		/// Sorts the whole list with the default comparer, keeping equal items in their order.
+		/// </summary>
+		/// <typeparam name="T">The type of the list elements.</typeparam>
+		/// <param name="values">The list to sort.</param>
+		internal static void Sort<T>(IList<T> values)
+		{
+			Sort(values, 0, values.Count, null, SorterPolicy.Stable);
+		}
+
+		/// <summary>
 		/// Sorts the values using a sorting algorithm suitable for the specified list, and appropriate to the specified
 		/// quality (time vs. space).
 		/// </summary>

@@ -30,6 +30,33 @@ namespace Elteno.Dxp.Internal.Utilities
 		}
 
 		/// <summary>
+		/// Cuts a string that is longer than <paramref name="maxLength"/> characters; a shorter
+		/// string (or null) is given back as it is.
+		/// </summary>
+		/// <param name="text">The string to cut.</param>
+		/// <param name="maxLength">The greatest number of characters to keep.</param>
+		/// <param name="appendEllipsis">Whether "..." is added to a string that was cut.</param>
+		/// <param name="ellipsisWithinMaxLength">Whether the added "..." counts in
+		/// <paramref name="maxLength"/>, so that the result is never longer than it.</param>
+		/// <returns>The string, cut when it was too long.</returns>
+		public static string EnforceMaxLength(this string text, int maxLength, bool appendEllipsis = false, bool ellipsisWithinMaxLength = false)
+		{
+			if (text == null || text.Length <= maxLength)
+			{
+				return text;
+			}
+
+			if (!appendEllipsis)
+			{
+				return Truncate(text, maxLength);
+			}
+
+			const string Ellipsis = "...";
+			int keep = ellipsisWithinMaxLength ? Math.Max(0, maxLength - Ellipsis.Length) : maxLength;
+			return Truncate(text, keep) + Ellipsis;
+		}
+
+		/// <summary>
 		/// Gets the last <paramref name="length"/> characters of a string, or the whole string
 		/// when it is not that long.
 		/// </summary>

@@ -84,14 +84,14 @@ namespace Elteno.Dxp.Internal.Utilities
 		/// Records the start of the block <paramref name="name"/>; disposing the result records
 		/// its end.
 		/// </summary>
-		internal static IDisposable BeginBlock(string name)
+		internal static BlockTimer BeginBlock(string name)
 		{
 			if (!isLogging)
 			{
-				return new Block(null);
+				return new BlockTimer(null);
 			}
 			Add("BEGIN " + name);
-			return new Block(name);
+			return new BlockTimer(name);
 		}
 
 		/// <summary>
@@ -132,25 +132,6 @@ namespace Elteno.Dxp.Internal.Utilities
 			lock (list)
 			{
 				list.Add(new TimingLogEntry(message, Stopwatch.ElapsedTicks));
-			}
-		}
-
-		private sealed class Block : IDisposable
-		{
-			private string name;
-
-			internal Block(string name)
-			{
-				this.name = name;
-			}
-
-			public void Dispose()
-			{
-				if (name != null)
-				{
-					EndBlock(name);
-					name = null;
-				}
 			}
 		}
 	}

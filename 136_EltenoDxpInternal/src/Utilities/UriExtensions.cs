@@ -10,6 +10,19 @@ namespace Elteno.Dxp.Internal.Utilities
 	internal static class UriExtensions
 	{
 		/// <summary>
+		/// Appends <paramref name="path"/> to the path of <paramref name="uri"/>, with one '/'
+		/// between them, e.g. "https://host/realm" and ".well-known/x" give
+		/// "https://host/realm/.well-known/x". The query and fragment are dropped.
+		/// </summary>
+		internal static Uri AppendPath(this Uri uri, string path)
+		{
+			Robustness.ValidateArgumentNotNull(nameof(uri), uri);
+			var builder = new UriBuilder(uri) { Query = string.Empty, Fragment = string.Empty };
+			builder.Path = builder.Path.TrimEnd('/') + "/" + (path ?? string.Empty).TrimStart('/');
+			return builder.Uri;
+		}
+
+		/// <summary>
 		/// Opens the address in the user's default web browser; returns at once.
 		/// </summary>
 		/// <param name="uri">An absolute http or https address.</param>

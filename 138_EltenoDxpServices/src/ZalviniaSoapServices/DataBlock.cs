@@ -7,5 +7,10 @@ namespace Elteno.Dxp.Services.ZalviniaSoapServices
     [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://elteno.tibco.com/ws/2008/11/im.xsd")]
     public partial class DataBlock
     {
+        /// <remarks/>
+        public string id;
+
+        /// <remarks/>
+        public bool endOfFile;
     }
 }

@@ -7,5 +7,10 @@ namespace Elteno.Dxp.Services.ZalviniaSoapServices
     [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://elteno.tibco.com/ws/2008/11/im.xsd")]
     public partial class DataSourceElement
     {
+        /// <remarks/>
+        public DataSourceElementLabel label;
+
+        /// <remarks/>
+        public DataSourceElementAttribute[] attributes;
     }
 }

@@ -7,5 +7,34 @@ namespace Elteno.Dxp.Services.ZalviniaSoapServices
     [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://elteno.tibco.com/ws/2008/11/im.xsd")]
     public partial class DataSourceType
     {
+        /// <remarks/>
+        public string typeName;
+
+        /// <remarks/>
+        public string displayName;
+
+        /// <remarks/>
+        public string urlPattern;
+
+        /// <remarks/>
+        public string pingCommand;
+
+        /// <remarks/>
+        public bool usernamePassword;
+
+        /// <remarks/>
+        public bool userAuthentication;
+
+        /// <remarks/>
+        public int fetchSize;
+
+        /// <remarks/>
+        public int batchSize;
+
+        /// <remarks/>
+        public int credentialsTimeout;
+
+        /// <remarks/>
+        public string authenticationMethod;
     }
 }

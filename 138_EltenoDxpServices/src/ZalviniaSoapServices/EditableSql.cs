@@ -7,5 +7,25 @@ namespace Elteno.Dxp.Services.ZalviniaSoapServices
     [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://elteno.tibco.com/ws/2008/11/im.xsd")]
     public partial class EditableSql
     {
+        /// <remarks/>
+        public string dataSourceId;
+
+        /// <remarks/>
+        public string generatedQuery;
+
+        /// <remarks/>
+        public string modifiedQuery;
+
+        /// <remarks/>
+        public string[] generatedPreCommands;
+
+        /// <remarks/>
+        public string[] generatedPostCommands;
+
+        /// <remarks/>
+        public string[] modifiedPreCommands;
+
+        /// <remarks/>
+        public string[] modifiedPostCommands;
     }
 }

@@ -8,5 +8,19 @@ namespace Elteno.Dxp.Services.ZalviniaSoapServices
     [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://elteno.tibco.com/ws/2008/11/im.xsd")]
     public partial class IMElement
     {
+        /// <remarks/>
+        public string id;
+
+        /// <remarks/>
+        public string name;
+
+        /// <remarks/>
+        public string description;
+
+        /// <remarks/>
+        public string parentId;
+
+        /// <remarks/>
+        public string path;
     }
 }

@@ -7,5 +7,19 @@ namespace Elteno.Dxp.Services.ZalviniaSoapServices
     [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://elteno.tibco.com/ws/2008/11/im.xsd")]
     public partial class InformationLink : IMElement
     {
+        /// <remarks/>
+        public string joinDataSourceId;
+
+        /// <remarks/>
+        public string[] preProcedureRefs;
+
+        /// <remarks/>
+        public string[] postProcedureRefs;
+
+        /// <remarks/>
+        public string[] joins;
+
+        /// <remarks/>
+        public EditableSql[] SQL;
     }
 }

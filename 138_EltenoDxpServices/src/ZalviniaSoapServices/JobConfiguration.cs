@@ -7,5 +7,13 @@ namespace Elteno.Dxp.Services.ZalviniaSoapServices
     [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://elteno.tibco.com/ws/2008/11/im.xsd")]
     public partial class JobConfiguration
     {
+        /// <remarks/>
+        public bool includeHeaderRows;
+
+        /// <remarks/>
+        public int formatter;
+
+        /// <remarks/>
+        public int blockSize;
     }
 }

@@ -7,5 +7,22 @@ namespace Elteno.Dxp.Services.ZalviniaSoapServices
     [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://elteno.tibco.com/ws/2008/11/im.xsd")]
     public partial class JobSpec
     {
+        /// <remarks/>
+        public InformationLink informationLink;
+
+        /// <remarks/>
+        public DataSourceStatus[] dataSourceStatusesRefs;
+
+        /// <remarks/>
+        public string[] referencedElementsRefs;
+
+        /// <remarks/>
+        public string[] preProceduresRefs;
+
+        /// <remarks/>
+        public string[] postProceduresRefs;
+
+        /// <remarks/>
+        public string[] namedParameterReferencesRefs;
     }
 }

@@ -7,5 +7,34 @@ namespace Elteno.Dxp.Services.ZalviniaSoapServices
     [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://elteno.tibco.com/ws/2008/11/im.xsd")]
     public partial class Parameter
     {
+        /// <remarks/>
+        public string parameterId;
+
+        /// <remarks/>
+        public string elementId;
+
+        /// <remarks/>
+        public string description;
+
+        /// <remarks/>
+        public string dataType;
+
+        /// <remarks/>
+        public string expression;
+
+        /// <remarks/>
+        public bool nullable;
+
+        /// <remarks/>
+        public string promptType;
+
+        /// <remarks/>
+        public string[] values;
+
+        /// <remarks/>
+        public Parameter[] parameters;
+
+        /// <remarks/>
+        public string attachmentId;
     }
 }

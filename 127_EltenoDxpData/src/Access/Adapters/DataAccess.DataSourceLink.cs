@@ -23,6 +23,7 @@ using Elteno.Dxp.Data.Access.Query.Visitors;
 using Elteno.Dxp.Data.Computations;
 using Elteno.Dxp.Data.Cxx;
 using Elteno.Dxp.Data.Formats.Sbdf;
+using Elteno.Dxp.Data.Formats.Stdf;
 using Elteno.Dxp.Data.Hub;
 using Elteno.Dxp.Data.Import;
 using Elteno.Dxp.Framework.ApplicationModel;
@@ -34,7 +35,7 @@ using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Framework.ScriptTrust;
 using Elteno.Dxp.Framework.Services;
 using Elteno.Dxp.Framework.Utilities;
-using Elteno.Dxp.Internal.Diagnostics.WebLogger;
+using static Elteno.Dxp.Internal.Diagnostics.WebLogger;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Internal.Utilities.Collections;
 using Elteno.Dxp.Internal.Xml;
@@ -632,7 +633,7 @@ namespace Elteno.Dxp.Data.Access.Adapters
 				// value returned is built from that same variable.
 				error = ExecuteAdapterMethod(credentialsInfo.ImpersonationPolicy, token =>
 					DataAdapter.TryExecuteStreamingQuery(executionContext, AdapterCredentialsValue.Create(credentialsInfo.Credentials),
-						query, adapterDataSchema, callback, logContext, ref connection, token), cancellationToken);
+						query, adapterDataSchema, callback, logContext, out connection, token), cancellationToken);
 				return error is not null ? new DataAdapterMethodResult<IDisposable>(error) : new DataAdapterMethodResult<IDisposable>(connection);
 			}
 
@@ -763,7 +764,7 @@ namespace Elteno.Dxp.Data.Access.Adapters
 										}
 										else
 										{
-											sbdfTableWriter.AddValue(SbdfValueType.Int.InvalidValue);
+											sbdfTableWriter.AddValue(StdfValueType.Int.InvalidValue);
 										}
 									}
 								}
@@ -965,7 +966,7 @@ namespace Elteno.Dxp.Data.Access.Adapters
 		/// <param name="cancellationToken">The cancellation token.</param>
 		/// <returns>The tables, or an error.</returns>
 		public DataAdapterMethodResult<IReadOnlyList<TableIdentifier>> GetTables(DataAdapterExecutionContext executionContext,
-			AdapterCredentials transientCredentials, CancellationToken? cancellationToken)
+			AdapterCredentials transientCredentials, CancellationToken? cancellationToken = null)
 		{
 			var error = TryGetCredentialsInfo(executionContext, transientCredentials, out CredentialsInfo credentialsInfo);
 			if (error is not null)
@@ -1770,14 +1771,14 @@ namespace Elteno.Dxp.Data.Access.Adapters
 				string errorMessage = null;
 				if (queryResult.Successful)
 				{
-					stat = LogHelper.ExecutionStatus.Normal;
+					stat = LogHelper.ExecutionStatus.Success;
 				}
 				else
 				{
 					// Timeouts get a status of their own, so they can be told apart from other
 					// failures in the query log.
 					stat = (queryResult.Error is DataAdapterQueryTimeoutError)
-						? LogHelper.ExecutionStatus.QueryTimeout
+						? LogHelper.ExecutionStatus.Timeout
 						: LogHelper.ExecutionStatus.Error;
 					errorMessage = queryResult.Error.GetLogMessage();
 				}
@@ -1937,7 +1938,7 @@ namespace Elteno.Dxp.Data.Access.Adapters
 			var dataAdapterFactory = adapterRegistry.GetDataAdapterFactory(typeId);
 			if (dataAdapterFactory is not null)
 			{
-				if (dataAdapterFactory.DriverAvailability != DriverAvailability.Available)
+				if (dataAdapterFactory.DriverAvailability != DriverAvailability.Installed)
 				{
 					return new StandInDataAdapter(
 							Internal.Utilities.Localization.Format(Dxp.Data.Properties.Resources.AdapterIsNotAvailable, dataAdapterFactory.DisplayName),

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 
 using Elteno.Dxp.Data.Cxx;
 using Elteno.Dxp.Data.Formats.Sbdf;
+using Elteno.Dxp.Data.Formats.Stdf;
 using Elteno.Dxp.Data.Import;
 
 namespace Elteno.Dxp.Data.Access.Adapters
@@ -18,7 +19,7 @@ namespace Elteno.Dxp.Data.Access.Adapters
             this.session = session;
         }
 
-        public SbdfTableMetadata SbdfTableMetadata { get; private set; }
+        public StdfTableMetadata SbdfTableMetadata { get; private set; }
 
         public CxxTable Table => table;
 
@@ -26,7 +27,7 @@ namespace Elteno.Dxp.Data.Access.Adapters
         /// Only one table writer may be created per result writer; the metadata stored here is read
         /// by the writer's constructor, so it must be set before the writer is constructed.
         /// </summary>
-        public override TableWriter GetWriter(SbdfTableMetadata metadata)
+        public override TableWriter GetWriter(StdfTableMetadata metadata)
         {
             if (writer is object)
             {
@@ -70,7 +71,7 @@ namespace Elteno.Dxp.Data.Access.Adapters
                 Factory factory = new Factory();
                 // One column writer and one appender are created per metadata column, in the same
                 // order, so index i of both lists refers to the same column.
-                foreach (SbdfColumnMetadata metadata in parent.SbdfTableMetadata.Columns)
+                foreach (StdfColumnMetadata metadata in parent.SbdfTableMetadata.Columns)
                 {
                     DataType sourceType = SbdfDataRowReader.UnmapValueType(metadata.DataType);
                     columnWriters.Add(builder.GetRowValuesWriter(sourceType.CxxDataType));
@@ -141,6 +142,31 @@ namespace Elteno.Dxp.Data.Access.Adapters
                 data = new T[128];
                 valid = new bool[128];
                 rowsWritten = 0;
+            }
+
+            /// <summary>
+            /// Buffers one value of the column; a value that is not of the column's type (null or
+            /// an invalid value) is buffered as a missing value. A full buffer is flushed first.
+            /// </summary>
+            public override void AddValue(CxxWriter writer, object value)
+            {
+                if (rowsWritten == (ulong)data.Length)
+                {
+                    Flush(writer);
+                }
+
+                if (value is T typedValue)
+                {
+                    data[rowsWritten] = typedValue;
+                    valid[rowsWritten] = true;
+                }
+                else
+                {
+                    data[rowsWritten] = default(T);
+                    valid[rowsWritten] = false;
+                }
+
+                rowsWritten++;
             }
 
             /// <summary>

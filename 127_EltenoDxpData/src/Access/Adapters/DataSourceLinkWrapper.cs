@@ -3,7 +3,6 @@ using System.Threading;
 
 using log4net;
 
-using Elteno.Dxp.Data.Access.FrameworkInterop;
 using Elteno.Dxp.Data.Access.Loader;
 using Elteno.Dxp.Data.Access.Query;
 using Elteno.Dxp.Data.Access.QueryExecution;
@@ -51,7 +50,7 @@ namespace Elteno.Dxp.Data.Access.Adapters
         /// </summary>
         public void ExecuteWithConnection<TConnection>(
             CancellationToken? cancellationToken,
-            ConnectionHandler<TConnection> method) where TConnection : Elteno.Dxp.Data.Access.DataAdapterConnection
+            ConnectionHandler<TConnection> method) where TConnection : Elteno.Dxp.Data.Access.Adapters.DataAdapterConnection
         {
             this.dataSourceLink.ExecuteWithConnection<TConnection>(
                 this.executionContext,
@@ -66,7 +65,7 @@ namespace Elteno.Dxp.Data.Access.Adapters
 
         public void ExecuteWithConnection<TConnection>(
             CancellationToken? cancellationToken,
-            CancelableConnectionHandler<TConnection> method) where TConnection : Elteno.Dxp.Data.Access.DataAdapterConnection
+            CancelableConnectionHandler<TConnection> method) where TConnection : Elteno.Dxp.Data.Access.Adapters.DataAdapterConnection
         {
             this.dataSourceLink.ExecuteWithConnection(this.executionContext, this.credentials, cancellationToken, method);
         }

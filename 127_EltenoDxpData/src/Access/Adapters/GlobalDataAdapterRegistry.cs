@@ -5,8 +5,6 @@ using System.Runtime.Serialization;
 
 using log4net;
 
-using Elteno.Dxp.Data.Access.FrameworkInterop;
-using Elteno.Dxp.Data.Internal;
 using Elteno.Dxp.Framework.License;
 using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Framework.Services;

@@ -1,7 +1,7 @@
 using log4net;
 using Elteno.Dxp.Data.Access.Libraries;
 using Elteno.Dxp.Data.DataFunctions;
-using Elteno.Dxp.Data.DataRecommendations.AddDataInput;
+using static Elteno.Dxp.Data.DataRecommendations.AddDataInput;
 using Elteno.Dxp.Data.Exceptions;
 using Elteno.Dxp.Data.Import;
 using Elteno.Dxp.Data.OnDemand;

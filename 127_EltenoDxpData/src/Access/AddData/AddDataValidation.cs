@@ -50,8 +50,8 @@ namespace Elteno.Dxp.Data.Access.AddData
             {
                 messages.Add(new JsonBundle
                 {
-                    ["title"] = Properties.Resources.CyclicDependencyWarningCaption,
-                    ["message"] = Localization.Format(Properties.Resources.DataTableCircularReferenceCausesEmbedWarning, string.Join(Environment.NewLine, InputsThatWillBeEmbeddedDueToCircularReference)),
+                    ["title"] = Elteno.Dxp.Data.Properties.Resources.CyclicDependencyWarningCaption,
+                    ["message"] = Localization.Format(Elteno.Dxp.Data.Properties.Resources.DataTableCircularReferenceCausesEmbedWarning, string.Join(Environment.NewLine, InputsThatWillBeEmbeddedDueToCircularReference)),
                 });
             }
 
@@ -59,8 +59,8 @@ namespace Elteno.Dxp.Data.Access.AddData
             {
                 messages.Add(new JsonBundle
                 {
-                    ["title"] = Properties.Resources.CyclicDependencyWarningCaption,
-                    ["message"] = Localization.Format(Properties.Resources.DataTableCircularReferenceCausesManualRefreshWarning, string.Join(Environment.NewLine, InputsThatWillUseManualRefreshDueToCircularReference)),
+                    ["title"] = Elteno.Dxp.Data.Properties.Resources.CyclicDependencyWarningCaption,
+                    ["message"] = Localization.Format(Elteno.Dxp.Data.Properties.Resources.DataTableCircularReferenceCausesManualRefreshWarning, string.Join(Environment.NewLine, InputsThatWillUseManualRefreshDueToCircularReference)),
                 });
             }
 
@@ -68,8 +68,8 @@ namespace Elteno.Dxp.Data.Access.AddData
             {
                 messages.Add(new JsonBundle
                 {
-                    ["title"] = Properties.Resources.ReplaceDataTableWithExternalWillEmbedTitle,
-                    ["message"] = Localization.Format(Properties.Resources.ReplaceDataTableWithExternalWillEmbed, string.Join(Environment.NewLine, TablesThatWillBeEmdeddedByReplaceWithExternal))
+                    ["title"] = Elteno.Dxp.Data.Properties.Resources.ReplaceDataTableWithExternalWillEmbedTitle,
+                    ["message"] = Localization.Format(Elteno.Dxp.Data.Properties.Resources.ReplaceDataTableWithExternalWillEmbed, string.Join(Environment.NewLine, TablesThatWillBeEmdeddedByReplaceWithExternal))
                 });
             }
 
@@ -77,8 +77,8 @@ namespace Elteno.Dxp.Data.Access.AddData
             {
                 messages.Add(new JsonBundle
                 {
-                    ["title"] = Properties.Resources.ReplaceDataTableWithExternalWillDeleteTitle,
-                    ["message"] = Localization.Format(Properties.Resources.ReplaceDataTableWithExternalWillDelete, string.Join(Environment.NewLine, ColumnsToRemoveBeforeReplaceWithExternal))
+                    ["title"] = Elteno.Dxp.Data.Properties.Resources.ReplaceDataTableWithExternalWillDeleteTitle,
+                    ["message"] = Localization.Format(Elteno.Dxp.Data.Properties.Resources.ReplaceDataTableWithExternalWillDelete, string.Join(Environment.NewLine, ColumnsToRemoveBeforeReplaceWithExternal))
                 });
             }
 

@@ -217,7 +217,7 @@ namespace Elteno.Dxp.Data.Access.AddData
             private static SupportedImportCapabilities GetImportCapabilities(DataAdapterCapabilities capabilities, DataTableSchema dataTableSchema)
             {
                 var supportedCapabilites = SupportedImportCapabilities.None;
-                if (capabilities.SupportsInDb && dataTableSchema.AllowedImportModes.HasFlag(AllowedImportModes.InDb))
+                if (capabilities.SupportsInDb && dataTableSchema.AllowedImportModes.HasFlag(AllowedImportModes.InDatabase))
                 {
                     supportedCapabilites |= SupportedImportCapabilities.InDb;
                 }
@@ -283,15 +283,15 @@ namespace Elteno.Dxp.Data.Access.AddData
                 string userMessage;
                 if (unsupportedReasons.Contains(ViewNotSupportedReason.MissingCapabilities) && unsupportedReasons.Contains(ViewNotSupportedReason.OnDemandRequired))
                 {
-                    userMessage = Properties.Resources.DataConnection_NotSupportedImportOnDemandRequired;
+                    userMessage = Elteno.Dxp.Data.Properties.Resources.DataConnection_NotSupportedImportOnDemandRequired;
                 }
                 else if (unsupportedReasons.Contains(ViewNotSupportedReason.MissingCapabilities))
                 {
-                    userMessage = Properties.Resources.DataConnection_NotSupportedImportRequired;
+                    userMessage = Elteno.Dxp.Data.Properties.Resources.DataConnection_NotSupportedImportRequired;
                 }
                 else
                 {
-                    userMessage = Properties.Resources.DataConnection_NotSupportedOnDemandRequired;
+                    userMessage = Elteno.Dxp.Data.Properties.Resources.DataConnection_NotSupportedOnDemandRequired;
                 }
 
                 throw ExceptionHelper.SetUserMessage(new ImportException("The data connection does not contain any supported views."), userMessage, isStrictlyUserMessage: true);
@@ -355,8 +355,8 @@ namespace Elteno.Dxp.Data.Access.AddData
         {
             foreach (VirtualJoinView vjv in skippedViews)
             {
-                string summary = Localization.Format(Properties.Resources.DataManager_ViewWithRequiredParametersNotAddedSummary, vjv.Name);
-                Context.NotificationService.AddInformationNotification(Properties.Resources.DataManager_ViewWithRequiredParametersNotAddedTitle, summary);
+                string summary = Localization.Format(Elteno.Dxp.Data.Properties.Resources.DataManager_ViewWithRequiredParametersNotAddedSummary, vjv.Name);
+                Context.NotificationService.AddInformationNotification(Elteno.Dxp.Data.Properties.Resources.DataManager_ViewWithRequiredParametersNotAddedTitle, summary);
             }
         }
     }

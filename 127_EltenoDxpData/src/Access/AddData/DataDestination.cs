@@ -12,6 +12,16 @@ namespace Elteno.Dxp.Data.Access.AddData
 		ReplaceSource,
 		AddColumns,
 		AddImportedTables,
-		EditDataFunctionOutput
+		EditDataFunctionOutput,
+
+		/// <summary>
+		/// The data goes to a new page.
+		/// </summary>
+		AddNewPage,
+
+		/// <summary>
+		/// No destination has been chosen yet.
+		/// </summary>
+		Unspecified
 	}
 }

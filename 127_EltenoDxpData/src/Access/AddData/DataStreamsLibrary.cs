@@ -21,7 +21,7 @@ namespace Elteno.Dxp.Data.Access.AddData
 			AdapterLibraryItemType
 				.Create(
 					"StreamingTable",
-					() => Properties.Resources.DataStreamsLibrary_ItemTypeDisplayName)
+					() => Elteno.Dxp.Data.Properties.Resources.DataStreamsLibrary_ItemTypeDisplayName)
 					.Icon(new AdapterLibraryItemIcon(AdapterLibraryItemIcon.Known.DraraNorStreamingTable))
 					.IconDisabled(new AdapterLibraryItemIcon(AdapterLibraryItemIcon.Known.DraraNorStreamingTableDisabled));
 
@@ -34,7 +34,7 @@ namespace Elteno.Dxp.Data.Access.AddData
 			this.isVisible = visible;
 		}
 
-		public override string DisplayName => Properties.Resources.DataStreamsLibrary_DisplayName;
+		public override string DisplayName => Elteno.Dxp.Data.Properties.Resources.DataStreamsLibrary_DisplayName;
 
 		public override AdapterLibraryIcon Icon => new AdapterLibraryIcon(AdapterLibraryIcon.Known.TibcoCloud);
 
@@ -53,17 +53,17 @@ namespace Elteno.Dxp.Data.Access.AddData
 			new AdapterLibraryResources.Builder
 			{
 				[AdapterLibraryResources.EmptyLibraryDescription] =
-					Properties.Resources.DataStreamsLibrary_EmptyLibraryDescription,
+					Elteno.Dxp.Data.Properties.Resources.DataStreamsLibrary_EmptyLibraryDescription,
 				[AdapterLibraryResources.EmptyLibraryLink] =
 					this.tcdsEndpoint.Invoke()?.AbsoluteUri,
 				[AdapterLibraryResources.EmptyLibraryLinkText] =
-					Properties.Resources.DataStreamsLibrary_HelpLinkText,
+					Elteno.Dxp.Data.Properties.Resources.DataStreamsLibrary_HelpLinkText,
 				[AdapterLibraryResources.EmptyLibrarySvg] =
 					"Images/Data/DataStreamsLibrary_EmptyLibrary.svg",
 				[AdapterLibraryResources.EmptyDetailsMessage] =
-					Properties.Resources.DataStreamsLibrary_EmptyDetailsMessage,
+					Elteno.Dxp.Data.Properties.Resources.DataStreamsLibrary_EmptyDetailsMessage,
 				[AdapterLibraryResources.OpenLibraryItemDescriptionFormat] =
-					Properties.Resources.DataStreamsLibrary_OpenItemDescriptionFormat,
+					Elteno.Dxp.Data.Properties.Resources.DataStreamsLibrary_OpenItemDescriptionFormat,
 			};
 
 		/// <summary>
@@ -93,7 +93,7 @@ namespace Elteno.Dxp.Data.Access.AddData
 					.Enabled(stream.IsRunning)
 					.WarningDescription(stream.IsRunning
 						? string.Empty
-						: Properties.Resources.DataStreamsLibrary_UnavailableStreamError);
+						: Elteno.Dxp.Data.Properties.Resources.DataStreamsLibrary_UnavailableStreamError);
 			}
 		}
 
@@ -106,7 +106,7 @@ namespace Elteno.Dxp.Data.Access.AddData
 			{
 				throw (AdapterLibraryException)
 					AdapterLibraryError.Create("The selected TIBCO Cloud data stream is no longer available.")
-						.LocalizedShortMessage(Properties.Resources.DataStreamsLibrary_UnavailableStreamError);
+						.LocalizedShortMessage(Elteno.Dxp.Data.Properties.Resources.DataStreamsLibrary_UnavailableStreamError);
 			}
 
 			var adapter = DraraNorLdmAdapterFactory.CreateFromCloudUrl(stream.ConnectionUrl);
@@ -124,19 +124,19 @@ namespace Elteno.Dxp.Data.Access.AddData
 			{
 				throw (AdapterLibraryException)
 					AdapterLibraryError.Create("The selected TIBCO Cloud data stream is no longer available.")
-						.LocalizedShortMessage(Properties.Resources.DataStreamsLibrary_UnavailableStreamError);
+						.LocalizedShortMessage(Elteno.Dxp.Data.Properties.Resources.DataStreamsLibrary_UnavailableStreamError);
 			}
 
 			return new List<LocalizedKeyValuePair>
 			{
-				new LocalizedKeyValuePair(Properties.Resources.DataStreamsLibrary_DetailsAuthor, stream.Author),
-				new LocalizedKeyValuePair(Properties.Resources.DataStreamsLibrary_DetailsStatus, $"{stream.Status}"),
-				new LocalizedKeyValuePair(Properties.Resources.DataStreamsLibrary_DetailsCreateTime, FormatMs(stream.CreateTime)),
-				new LocalizedKeyValuePair(Properties.Resources.DataStreamsLibrary_DetailsLastModifiedTime, FormatMs(stream.LastModifiedTime)),
-				new LocalizedKeyValuePair(Properties.Resources.DataStreamsLibrary_DetailsLastModifiedBy, stream.LastModifiedBy),
-				new LocalizedKeyValuePair(Properties.Resources.DataStreamsLibrary_DetailsConnectionUrl, stream.ConnectionUrl),
-				new LocalizedKeyValuePair(Properties.Resources.DataStreamsLibrary_DetailsLvUrl, stream.LvUrl),
-				new LocalizedKeyValuePair(Properties.Resources.DataStreamsLibrary_DetailsError, stream.Error?.Message),
+				new LocalizedKeyValuePair(Elteno.Dxp.Data.Properties.Resources.DataStreamsLibrary_DetailsAuthor, stream.Author),
+				new LocalizedKeyValuePair(Elteno.Dxp.Data.Properties.Resources.DataStreamsLibrary_DetailsStatus, $"{stream.Status}"),
+				new LocalizedKeyValuePair(Elteno.Dxp.Data.Properties.Resources.DataStreamsLibrary_DetailsCreateTime, FormatMs(stream.CreateTime)),
+				new LocalizedKeyValuePair(Elteno.Dxp.Data.Properties.Resources.DataStreamsLibrary_DetailsLastModifiedTime, FormatMs(stream.LastModifiedTime)),
+				new LocalizedKeyValuePair(Elteno.Dxp.Data.Properties.Resources.DataStreamsLibrary_DetailsLastModifiedBy, stream.LastModifiedBy),
+				new LocalizedKeyValuePair(Elteno.Dxp.Data.Properties.Resources.DataStreamsLibrary_DetailsConnectionUrl, stream.ConnectionUrl),
+				new LocalizedKeyValuePair(Elteno.Dxp.Data.Properties.Resources.DataStreamsLibrary_DetailsLvUrl, stream.LvUrl),
+				new LocalizedKeyValuePair(Elteno.Dxp.Data.Properties.Resources.DataStreamsLibrary_DetailsError, stream.Error?.Message),
 			}.Where(kvp => !string.IsNullOrEmpty(kvp.Value));
 
 			string FormatMs(long milliseconds) =>

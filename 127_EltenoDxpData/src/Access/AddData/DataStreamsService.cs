@@ -73,8 +73,8 @@ namespace Elteno.Dxp.Data.Access.AddData
 			{
 				throw (AdapterLibraryException)
 						AdapterLibraryError.Create("Could not determine the Elteno Cloud Data Streams endpoint")
-							.LocalizedShortMessage(Properties.Resources.DataStreamsService_CommunicationErrorTitle)
-							.LocalizedShortDescription(Properties.Resources.DataStreamsService_CommunicationErrorDescription)
+							.LocalizedShortMessage(Elteno.Dxp.Data.Properties.Resources.DataStreamsService_CommunicationErrorTitle)
+							.LocalizedShortDescription(Elteno.Dxp.Data.Properties.Resources.DataStreamsService_CommunicationErrorDescription)
 							.Severity(AdapterLibraryErrorSeverity.Error);
 			}
 
@@ -92,10 +92,10 @@ namespace Elteno.Dxp.Data.Access.AddData
 			var failureMessage = result.Right;
 			throw (AdapterLibraryException)
 					AdapterLibraryError.Create($"Could not access the EltenoCloud Data Streams API.{Environment.NewLine}{Environment.NewLine}Details:{Environment.NewLine}{failureMessage}")
-						.LocalizedShortMessage(Properties.Resources.DataStreamsService_CommunicationErrorTitle)
-						.LocalizedShortDescription(Properties.Resources.DataStreamsService_CommunicationErrorDescription)
+						.LocalizedShortMessage(Elteno.Dxp.Data.Properties.Resources.DataStreamsService_CommunicationErrorTitle)
+						.LocalizedShortDescription(Elteno.Dxp.Data.Properties.Resources.DataStreamsService_CommunicationErrorDescription)
 						.Severity(AdapterLibraryErrorSeverity.Error)
-						.HelpLink(dataStreamsEndpoint.ToString(), Properties.Resources.DataStreamsLibrary_HelpLinkText);
+						.HelpLink(dataStreamsEndpoint.ToString(), Elteno.Dxp.Data.Properties.Resources.DataStreamsLibrary_HelpLinkText);
 		}
 
 		private class DataStreamsDiscoverResponse

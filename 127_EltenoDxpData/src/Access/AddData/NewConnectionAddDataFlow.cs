@@ -4,7 +4,6 @@ using System.Linq;
 using log4net;
 using Elteno.Dxp.Data.Access.Adapters;
 using Elteno.Dxp.Data.Access.Modeling;
-using Elteno.Dxp.Data.Access.Rdbms.Views;
 using Elteno.Dxp.Data.Exceptions;
 using Elteno.Dxp.Data.Properties;
 using Elteno.Dxp.Framework.ApplicationModel;

@@ -12,6 +12,12 @@ namespace Elteno.Dxp.Data.Access.AddData
 		Import = 1 << 0,
 		InDb = 1 << 1,
 		OnDemand = 1 << 2,
+
+		/// <summary>
+		/// The data can go into a table that already exists; not part of <see cref="All"/>.
+		/// </summary>
+		ExistingTable = 1 << 3,
+
 		All = SupportedImportCapabilities.Import | SupportedImportCapabilities.InDb | SupportedImportCapabilities.OnDemand
 	}
 }

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 
-using Elteno.Dxp.Data.Access.UI;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Internal;
 

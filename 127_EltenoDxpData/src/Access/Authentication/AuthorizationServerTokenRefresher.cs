@@ -62,7 +62,7 @@ namespace Elteno.Dxp.Data.Access.Authentication
 			if (newToken == null || !newToken.HasAccessToken)
 			{
 				refreshedToken = null;
-				return DataAdapterMethodError.CreateTokenRefreshError(Resources.DataAdapterTokenRefreshError_UnknownError, retryMayHelp: false);
+				return DataAdapterMethodError.CreateTokenRefreshError(Resources.DataAdapterTokenRefreshError_UnknownError, isIrrevocable: true);
 			}
 
 			refreshedToken = newToken;

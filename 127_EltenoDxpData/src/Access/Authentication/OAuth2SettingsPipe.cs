@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading;
 using log4net;
 using Elteno.Dxp.Data.Access.Adapters;
+using Elteno.Dxp.Internal.Diagnostics;
 using Elteno.Dxp.Internal.Utilities;
 
 namespace Elteno.Dxp.Data.Access.Authentication

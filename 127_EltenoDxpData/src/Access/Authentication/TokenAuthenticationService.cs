@@ -3,6 +3,7 @@ using Elteno.Dxp.Data.Access.Adapters;
 using Elteno.Dxp.Data.Access.Properties;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.Login.OAuth2;
+using Elteno.Dxp.Internal.Diagnostics;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Services;
 using System;

@@ -5,7 +5,9 @@ using System.Threading;
 using System.Threading.Tasks;
 using log4net;
 using Elteno.Dxp.Framework.ApplicationModel;
+using Elteno.Dxp.Framework.Services;
 using Elteno.Dxp.Internal;
+using Elteno.Dxp.Internal.Diagnostics;
 using Elteno.Dxp.Internal.JetBrainsAnnotations;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Internal.Utilities.Collections;
@@ -294,14 +296,14 @@ namespace Elteno.Dxp.Data.Access.Cloud
 				Regions = regions.ToList();
 				Tenants = tenants.ToDictionary(t => t.Name, t => t);
 
-				if (Logger.IsTraceEnabled())
+				if (TraceLogger.IsTraceEnabled(Logger))
 				{
-					Logger.TraceFormat("Found {0} region(s) in total. (Current region: '{1}'.)", Regions.Count, CurrentRegion?.Name);
-					Logger.TraceFormat("Found {0} tenant(s) in total.", Tenants.Count);
+					TraceLogger.TraceFormat(Logger, "Found {0} region(s) in total. (Current region: '{1}'.)", Regions.Count, CurrentRegion?.Name);
+					TraceLogger.TraceFormat(Logger, "Found {0} tenant(s) in total.", Tenants.Count);
 
 					foreach (var tenant in Tenants.Values)
 					{
-						Logger.TraceFormat(
+						TraceLogger.TraceFormat(Logger, 
 							"Tenant '{0}' is available in the following regions: {1}.",
 							tenant.Name,
 							string.Join(", ", tenant.Endpoints.Select(e => $"'{e.RegionName} ({e.Url})'")));

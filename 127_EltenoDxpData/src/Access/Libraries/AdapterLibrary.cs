@@ -124,7 +124,7 @@ internal sealed class AdapterLibraryRegistry {
 			if (this.licensedAdapters.TryGetFactory(typeId.Name, out var factory)) {
 				// A licensed adapter counts as available only when its driver is actually
 				// instantiated.
-				return factory.DriverAvailability == DriverAvailability.Instantiated;
+				return factory.DriverAvailability == DriverAvailability.Installed;
 			}
 			Logger.DebugFormat("Could not create '{0}' library, the '{1}' adapter is not enabled.", this.libraryTypeId.Name, typeId.Name);
 			return false;

@@ -1,5 +1,6 @@
 using Elteno.Dxp.Data.Cxx;
 using Elteno.Dxp.Data.Formats.Sbdf;
+using Elteno.Dxp.Data.Formats.Stdf;
 
 namespace Elteno.Dxp.Data.Access.Loader
 {
@@ -8,13 +9,13 @@ namespace Elteno.Dxp.Data.Access.Loader
 	/// </summary>
 	internal sealed class DataBundle
 	{
-		internal DataBundle(SbdfTableMetadata metadata, CxxTableId data)
+		internal DataBundle(StdfTableMetadata metadata, CxxTableId data)
 		{
 			Metadata = metadata;
 			Data = data;
 		}
 
-		public SbdfTableMetadata Metadata { get; }
+		public StdfTableMetadata Metadata { get; }
 		public CxxTableId Data { get; }
 	}
 }

@@ -138,7 +138,7 @@ namespace Elteno.Dxp.Data.Access.Loader
 		{
 			using (var context = new ImportQueryExecutionContext(executor, session, methodRegistry))
 			{
-				if (plan.ExecutionMode == ImportQueryExecutionMode.Sequential)
+				if (plan.ExecutionMode == ImportQueryExecutionMode.Serial)
 				{
 					ExecuteQueries(context, plan, cancellationToken);
 				}

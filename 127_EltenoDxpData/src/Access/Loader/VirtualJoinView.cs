@@ -61,17 +61,17 @@ namespace Elteno.Dxp.Data.Access.Loader {
 					DataValueType.Bool)).Aggregate((left, right) => SqlQueryFactory.CreateAndExpression(left, right, DataValueType.Bool));
 
 			switch (relationSchema.JoinType) {
-				// DataRelationJoinType.None still passes the join condition to the cross join
+				// DataRelationJoinType.Cross still passes the join condition to the cross join
 				// factory.
-				case DataRelationJoinType.None:
+				case DataRelationJoinType.Cross:
 					return SqlQueryFactory.CreateCrossJoin(previousExpression, namedTable, joinExpression);
-				case DataRelationJoinType.Full:
+				case DataRelationJoinType.FullOuter:
 					return SqlQueryFactory.CreateFullOuterJoin(previousExpression, namedTable, joinExpression);
 				case DataRelationJoinType.Inner:
 					return SqlQueryFactory.CreateInnerJoin(previousExpression, namedTable, joinExpression);
-				case DataRelationJoinType.Left:
+				case DataRelationJoinType.LeftOuter:
 					return SqlQueryFactory.CreateLeftOuterJoin(previousExpression, namedTable, joinExpression);
-				case DataRelationJoinType.Right:
+				case DataRelationJoinType.RightOuter:
 					return SqlQueryFactory.CreateRightOuterJoin(previousExpression, namedTable, joinExpression);
 				default:
 					throw new EnumNotImplementedException<DataRelationJoinType>(relationSchema.JoinType);

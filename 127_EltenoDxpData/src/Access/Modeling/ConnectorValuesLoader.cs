@@ -10,6 +10,7 @@ using Elteno.Dxp.Data.Computations;
 using Elteno.Dxp.Data.Cxx;
 using Elteno.Dxp.Data.DataProperties;
 using Elteno.Dxp.Data.Formats.Sbdf;
+using Elteno.Dxp.Data.Formats.Stdf;
 using Elteno.Dxp.Data.Import;
 using Elteno.Dxp.Data.Persistence;
 using Elteno.Dxp.Framework.ImmutableCollections;
@@ -96,7 +97,7 @@ namespace Elteno.Dxp.Data.Access.Modeling
 
 			CxxSession session = this.executionContext.GetService<CxxSession>();
 			var methodRegistry = this.executionContext.GetService<Computations.GlobalMethodRegistry>();
-			SbdfTableMetadata sbdfTableMetadata = queryResult.Content.Metadata;
+			StdfTableMetadata sbdfTableMetadata = queryResult.Content.Metadata;
 			var columnName1 = sbdfTableMetadata.Columns[0].Name;
 			CxxColumnId columnId = queryResult.Content.Data[0];
 			// A single-column view is built over the result data so it can be read through a view
@@ -106,7 +107,7 @@ namespace Elteno.Dxp.Data.Access.Modeling
 				0, 0);
 			var resultProperties = new ResultProperties();
 			// Metadata properties from the result are copied so the view keeps them.
-			foreach (SbdfMetadataProperty metadataProperty in sbdfTableMetadata)
+			foreach (StdfMetadataProperty metadataProperty in sbdfTableMetadata)
 			{
                 resultProperties.SetProperty(metadataProperty.Name, metadataProperty.Value);
 			}

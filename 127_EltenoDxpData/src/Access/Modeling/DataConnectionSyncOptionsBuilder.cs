@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Elteno.Dxp.Data.Spi;
 
 namespace Elteno.Dxp.Data.Access.Modeling
 {

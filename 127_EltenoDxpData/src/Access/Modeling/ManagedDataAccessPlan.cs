@@ -88,7 +88,7 @@ namespace Elteno.Dxp.Data.Access.Modeling
 						// found; the flag keeps later matches from adding duplicates.
 						if (!hasIssuedNotification)
 						{
-							notificationService.AddWarningNotification(Properties.Resources.DataConnectionsOfflineOutOfDateTitle, Properties.Resources.DataConnectionsOfflineOutOfDateSummary, string.Empty);
+							notificationService.AddWarningNotification(Elteno.Dxp.Data.Properties.Resources.DataConnectionsOfflineOutOfDateTitle, Elteno.Dxp.Data.Properties.Resources.DataConnectionsOfflineOutOfDateSummary, string.Empty);
 							hasIssuedNotification = true;
 						}
 

@@ -455,10 +455,10 @@ namespace Elteno.Dxp.Data.Access.Modeling
 			// read are not kept.
 			if (entry == null)
 			{
-				string details = Localization.Format(Properties.Resources.DataConnectionLibraryAccessSummary,
+				string details = Localization.Format(Elteno.Dxp.Data.Properties.Resources.DataConnectionLibraryAccessSummary,
 					LibraryItem.Path, Name);
-				notificationService.AddWarningNotification(Properties.Resources.DataConnectionLibraryAccessTitle,
-					details, Properties.Resources.DataConnectionLibraryAccessDetails);
+				notificationService.AddWarningNotification(Elteno.Dxp.Data.Properties.Resources.DataConnectionLibraryAccessTitle,
+					details, Elteno.Dxp.Data.Properties.Resources.DataConnectionLibraryAccessDetails);
 				LibraryItem = new DataAccessLibraryItem(LibraryItem, SynchronizationStatus.NoAccess);
 				ManagedDataConnectionLink.ManagedDataSource.RemoveEmbeddedCredentials();
 			}
@@ -868,14 +868,14 @@ namespace Elteno.Dxp.Data.Access.Modeling
 			GlobalDataAdapterRegistry adapterRegistry, string historyMenuPath, Guid promptCollectionId)
 		{
 			var historyBuilder = DataHistoryBuilder.CreateMenuPath(historyMenuPath);
-			historyBuilder.AddDetail(Properties.Resources.DataAdapterConnectionNameLabel, Name);
+			historyBuilder.AddDetail(Elteno.Dxp.Data.Properties.Resources.DataAdapterConnectionNameLabel, Name);
 			if (!string.IsNullOrEmpty(Description))
 			{
-				historyBuilder.AddDetail(Properties.Resources.DataAdapterConnectionDescriptionLabel, Description);
+				historyBuilder.AddDetail(Elteno.Dxp.Data.Properties.Resources.DataAdapterConnectionDescriptionLabel, Description);
 			}
 			if (IsLinked)
 			{
-				historyBuilder.AddDetail(Properties.Resources.DataConnectionInLibraryLabel, LibraryItem.Path);
+				historyBuilder.AddDetail(Elteno.Dxp.Data.Properties.Resources.DataConnectionInLibraryLabel, LibraryItem.Path);
 			}
 			string selectedView;
 			VirtualJoinView virtualJoinView;
@@ -885,9 +885,9 @@ namespace Elteno.Dxp.Data.Access.Modeling
 			}
 			else
 			{
-				selectedView = Properties.Resources.DataConnectionHistoryNonExistingView;
+				selectedView = Elteno.Dxp.Data.Properties.Resources.DataConnectionHistoryNonExistingView;
 			}
-			historyBuilder.AddDetail(Properties.Resources.ViewLabel, selectedView);
+			historyBuilder.AddDetail(Elteno.Dxp.Data.Properties.Resources.ViewLabel, selectedView);
 
 			ManagedDataConnectionLink.ManagedDataSource.DataSourceLink.PopulateDataHistory(adapterRegistry,
 				historyBuilder);
@@ -907,7 +907,7 @@ namespace Elteno.Dxp.Data.Access.Modeling
 						limitedHierarchies.Add(node.MetadataNode.Text);
 					}
 				}
-				historyBuilder.AddDetail(Properties.Resources.LimitedHierarchies, limitedHierarchies.Build());
+				historyBuilder.AddDetail(Elteno.Dxp.Data.Properties.Resources.LimitedHierarchies, limitedHierarchies.Build());
 			}
 
 			DataHistoryPromptValuesBuilder.GenerateDataHistory(historyBuilder, promptValues.Value, promptCollectionId);
@@ -936,7 +936,7 @@ namespace Elteno.Dxp.Data.Access.Modeling
 			}
 			else
 			{
-				selectedView = Properties.Resources.DataConnectionHistoryNonExistingView;
+				selectedView = Elteno.Dxp.Data.Properties.Resources.DataConnectionHistoryNonExistingView;
 			}
 				
 			var dataSourceLink = ManagedDataConnectionLink.ManagedDataSource.DataSourceLink;

@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.Globalization;
 using System.Linq;
 using System.Threading;
-using Elteno.Dxp.Data.Text.SqlCompletion;
 using Elteno.Dxp.Data.Access.Adapters;
 using Elteno.Dxp.Data.Access.AddData;
 using Elteno.Dxp.Data.Access.Authentication;
@@ -17,10 +16,8 @@ using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.ImmutableCollections;
 using Elteno.Dxp.Data.Persistence;
 using Elteno.Dxp.Internal.Utilities.Collections;
-using Elteno.Dxp.Data.Text;
 using Elteno.Dxp.Data.Cxx;
 using Elteno.Dxp.Data.Computations;
-using Elteno.Dxp.Internal.Annotations;
 
 namespace Elteno.Dxp.Data.Access.Modeling
 {
@@ -873,7 +870,7 @@ namespace Elteno.Dxp.Data.Access.Modeling
             if (table.Columns.Count == 0)
             {
                 return Either<CxxViewResult, DataAdapterError>
-                    .CreateRight(DataAdapterMethodError.CreateKnownRuntimeError(Properties.Resources.VirtualJoinViewsModel_PreviewNoColumns));
+                    .CreateRight(DataAdapterMethodError.CreateKnownRuntimeError(Elteno.Dxp.Data.Properties.Resources.VirtualJoinViewsModel_PreviewNoColumns));
             }
 
             DataRowReader dataRowReader;

@@ -76,9 +76,9 @@ namespace Elteno.Dxp.Data.Access.Modeling
                     // A range prompt reads the first two selected values as the lower and upper
                     // bounds; fewer than two values throws here.
                     return CreateInclusiveRange(promptDefinition.Name, values[0], values[1]);
-                case PromptType.IndividualValues:
-                case PromptType.ValuePrompt:
-                case PromptType.ExternalPrompt:
+                case PromptType.Multiple:
+                case PromptType.Single:
+                case PromptType.FreeText:
                     // These prompt types are always treated as a positive match on the chosen
                     // values.
                     return CreateInOrEqualsExpression(promptDefinition.Name, values, true);

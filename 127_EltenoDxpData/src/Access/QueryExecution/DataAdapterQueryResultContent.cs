@@ -2,13 +2,12 @@ using System;
 using System.Linq;
 using Elteno.Dxp.Data.Access.Adapters;
 using Elteno.Dxp.Data.Access.QueryExecution;
-using Elteno.Dxp.Data.Access.QueryExecution.Results;
-using Elteno.Dxp.Data.Access.QueryExecution.Results.Tables;
 using Elteno.Dxp.Data.Cxx;
 using Elteno.Dxp.Data.DataProperties;
 using Elteno.Dxp.Data.Import;
 using Elteno.Dxp.Data.Persistence;
 using Elteno.Dxp.Data.Formats.Sbdf;
+using Elteno.Dxp.Data.Formats.Stdf;
 using Elteno.Dxp.Framework.ImmutableCollections;
 
 namespace Elteno.Dxp.Data.Access.QueryExecution
@@ -19,7 +18,7 @@ namespace Elteno.Dxp.Data.Access.QueryExecution
     /// </summary>
     internal sealed class DataAdapterQueryResultContent
     {
-        internal DataAdapterQueryResultContent(CxxSession cxxSession, CxxTable cxxTable, SbdfTableMetadata tableMetadata)
+        internal DataAdapterQueryResultContent(CxxSession cxxSession, CxxTable cxxTable, StdfTableMetadata tableMetadata)
         {
             this.cxxSession = cxxSession;
             this.data = cxxTable;
@@ -37,7 +36,7 @@ namespace Elteno.Dxp.Data.Access.QueryExecution
         /// <summary>
         /// The metadata of the result.
         /// </summary>
-        public SbdfTableMetadata Metadata { get { return this.metadata; } }
+        public StdfTableMetadata Metadata { get { return this.metadata; } }
 
         /// <summary>
         /// Size of the result
@@ -75,7 +74,7 @@ namespace Elteno.Dxp.Data.Access.QueryExecution
         }
 
         private CxxSession cxxSession;
-        private SbdfTableMetadata metadata;
+        private StdfTableMetadata metadata;
         private CxxTable data;
         private Lazy<int> rowCount;
 

@@ -6,7 +6,6 @@ using Elteno.Dxp.Data.Expressions.SyntaxTree.Typechecked;
 using Elteno.Dxp.Data.Access.Query;
 using Elteno.Dxp.Data.Expressions.SyntaxTree.Parsed;
 using Elteno.Dxp.Data;
-using Elteno.Dxp.Data.ConnectionPool;
 using Elteno.Dxp.Data.Computations;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Framework.ImmutableCollections;

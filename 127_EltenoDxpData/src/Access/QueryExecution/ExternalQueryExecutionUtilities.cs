@@ -11,7 +11,7 @@ using Elteno.Dxp.Data.Access.Modeling;
 using Elteno.Dxp.Data.Access.Query;
 using Elteno.Dxp.Data.Access.Query.Transformations;
 using Elteno.Dxp.Data.Access.Query.Visitors;
-using Elteno.Dxp.Data.ColumnOrigin;
+using static Elteno.Dxp.Data.ColumnOrigin;
 using Elteno.Dxp.Data.Computations;
 using Elteno.Dxp.Data.Cxx;
 using Elteno.Dxp.Data.DataProperties;
@@ -22,18 +22,20 @@ using Elteno.Dxp.Data.Expressions.SyntaxTree.Typechecked;
 using Elteno.Dxp.Data.Expressions.Visitors.Parsed;
 using Elteno.Dxp.Data.Expressions.Visitors.Typechecked;
 using Elteno.Dxp.Data.Formats.Sbdf;
+using Elteno.Dxp.Data.Formats.Stdf;
 using Elteno.Dxp.Data.Hub;
 using Elteno.Dxp.Data.Import;
 using Elteno.Dxp.Data.OnDemand;
 using Elteno.Dxp.Data.Producers;
 using Elteno.Dxp.Data.Properties;
+using Settings = Elteno.Dxp.Data.Properties.Settings;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.ImmutableCollections;
 using Elteno.Dxp.Framework.Utilities;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Internal.Utilities.Collections;
-using Elteno.Dxp.Internal.Utilities.Timing;
+using static Elteno.Dxp.Internal.Utilities.Timing;
 
 namespace Elteno.Dxp.Data.Access.QueryExecution
 {
@@ -478,7 +480,7 @@ namespace Elteno.Dxp.Data.Access.QueryExecution
 
 			private bool TryMatchResultWithExpectedResult(DataAdapterQueryResultContent resultContent, out ViewHandle viewHandle, out DataAdapterError error)
 			{
-				SbdfTableMetadata metadata = resultContent.Metadata;
+				StdfTableMetadata metadata = resultContent.Metadata;
 				CxxTable resultTable = resultContent.Data;
 
 				int expectedColumnCount = createViewQuery.ViewColumnNames.Count;
@@ -497,9 +499,9 @@ namespace Elteno.Dxp.Data.Access.QueryExecution
 						details.AppendLine(createViewQuery.ViewColumnNames[c] + " : " + createViewQuery.ColumnProperties[c].DataType);
 					}
 					details.AppendLine(Elteno.Dxp.Data.Properties.Resources.DataAdapterResultDoesNotMatch_ActualColumnSignatures);
-					foreach(SbdfColumnMetadata m in metadata.Columns)
+					foreach(StdfColumnMetadata m in metadata.Columns)
 					{
-						details.AppendLine(m.Name + " : " + m.DataType.GetString());
+						details.AppendLine(m.Name + " : " + m.DataType.TypeName);
 					}
 
 					viewHandle = null;
@@ -511,7 +513,7 @@ namespace Elteno.Dxp.Data.Access.QueryExecution
 				// columnName->index map for metadata
 				var actualColumnLookup = new Dictionary<string, int>();
 				int actualIndex = 0;
-				foreach(SbdfColumnMetadata m in metadata.Columns)
+				foreach(StdfColumnMetadata m in metadata.Columns)
 				{
 					actualColumnLookup.Add(m.Name, actualIndex++);
 				}
@@ -753,7 +755,7 @@ namespace Elteno.Dxp.Data.Access.QueryExecution
 									return new DataAdapterMethodResult<DataAdapterQueryResultContent>(error);
 								}
 
-								SbdfTableMetadata metadata = resultWriter.SbdfTableMetadata;
+								StdfTableMetadata metadata = resultWriter.SbdfTableMetadata;
 								if(metadata == null)
 								{
 									throw new InvalidOperationException("Adapter did not provide metadata for the result.");
@@ -1109,12 +1111,12 @@ namespace Elteno.Dxp.Data.Access.QueryExecution
 			}
 			catch(InvalidOperationException e)
 			{
-				QueryLogHelper.LogQueryExecutionResult(logContext, LogHelper.ExecutionStatus.Failure, e.Message, 0);
+				QueryLogHelper.LogQueryExecutionResult(logContext, LogHelper.ExecutionStatus.Error, e.Message, 0);
 				throw;
 			}
 			catch (NotImplementedException e)
 			{
-				QueryLogHelper.LogQueryExecutionResult(logContext, LogHelper.ExecutionStatus.Failure, e.Message, 0);
+				QueryLogHelper.LogQueryExecutionResult(logContext, LogHelper.ExecutionStatus.Error, e.Message, 0);
 				throw;
 			}
 

@@ -8,7 +8,8 @@ using log4net;
 using Elteno.Dxp.Data.Access.Adapters;
 using Elteno.Dxp.Data.Access.Loader;
 using Elteno.Dxp.Data.Properties;
-using Elteno.Dxp.Internal.Diagnostics.QueryLogger;
+using Settings = Elteno.Dxp.Data.Properties.Settings;
+using static Elteno.Dxp.Internal.Diagnostics.QueryLogger;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Json;
 using Log4NET = log4net;
@@ -254,7 +255,7 @@ namespace Elteno.Dxp.Data.Access.QueryExecution
 
             // Saving also removes the query from the executing set.
             SaveExecutedQuery(queryDiagnosticsInfo.AsImmutable());
-            OperationStatus status = queryDiagnosticsInfo.Error == null ? OperationStatus.OK : OperationStatus.Error;
+            OperationStatus status = queryDiagnosticsInfo.Error == null ? OperationStatus.Success : OperationStatus.Failure;
             LogQuery(queryDiagnosticsInfo.AsImmutable(), status);
 
             if (Logger.IsDebugEnabled)

@@ -3,7 +3,6 @@ using System.Threading;
 using Elteno.Dxp.Data.Access.Adapters;
 using Elteno.Dxp.Data.Access.Loader;
 using Elteno.Dxp.Data.Cxx;
-using Elteno.Dxp.Internal.SafeHandles;
 using Elteno.Dxp.Internal.Utilities;
 
 namespace Elteno.Dxp.Data.Access.QueryExecution

@@ -1,7 +1,6 @@
 using System;
 
 using Elteno.Dxp.Data.Access.Adapters;
-using Elteno.Dxp.Data.DbInterface;
 using Elteno.Dxp.Internal;
 
 namespace Elteno.Dxp.Data.Access.QueryExecution

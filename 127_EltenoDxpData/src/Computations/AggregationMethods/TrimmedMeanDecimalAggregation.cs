@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Elteno.Dxp.Data.Computations.Internals;
-using Elteno.Dxp.Data.Internal.ExpressionEngine;
 using Elteno.Dxp.Framework.Licenses;
 using Elteno.Dxp.Internal;
 

@@ -1,11 +1,8 @@
 using Elteno.Dxp.Data.Columns;
 using Elteno.Dxp.Data.Computations.Internals;
 using Elteno.Dxp.Data.Formatters;
-using Elteno.Dxp.Data.Internal;
-using Elteno.Dxp.Data.Queries.Language;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.ImmutableCollections;
-using Elteno.Dxp.Framework.Settings;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 using System;
@@ -62,7 +59,7 @@ namespace Elteno.Dxp.Data.Computations.CalculationMethods
         {
             // The comparer orders the values before they are split into bins, and the formatter is
             // used to write the bin labels.
-            get { return new List<string> { DataPropertyNames.Comparer, DataPropertyNames.Formatter }; }
+            get { return new List<string> { DataColumnProperties.DefaultProperties.Comparer, DataColumnProperties.DefaultProperties.Formatter }; }
         }
 
         internal override string QueryOperatorName
@@ -131,7 +128,7 @@ namespace Elteno.Dxp.Data.Computations.CalculationMethods
 
         internal override IList<string> ColumnPropertiesUsed
         {
-            get { return new List<string> { DataPropertyNames.Comparer, DataPropertyNames.Formatter }; }
+            get { return new List<string> { DataColumnProperties.DefaultProperties.Comparer, DataColumnProperties.DefaultProperties.Formatter }; }
         }
 
         internal override string QueryOperatorName
@@ -260,7 +257,7 @@ namespace Elteno.Dxp.Data.Computations.CalculationMethods
 
         internal override IList<string> ColumnPropertiesUsed
         {
-            get { return new List<string> { DataPropertyNames.Comparer, DataPropertyNames.Formatter }; }
+            get { return new List<string> { DataColumnProperties.DefaultProperties.Comparer, DataColumnProperties.DefaultProperties.Formatter }; }
         }
     }
 
@@ -317,7 +314,7 @@ namespace Elteno.Dxp.Data.Computations.CalculationMethods
 
         internal override IList<string> ColumnPropertiesUsed
         {
-            get { return new List<string> { DataPropertyNames.Comparer, DataPropertyNames.Formatter }; }
+            get { return new List<string> { DataColumnProperties.DefaultProperties.Comparer, DataColumnProperties.DefaultProperties.Formatter }; }
         }
 
         #region IPublicMethod Members

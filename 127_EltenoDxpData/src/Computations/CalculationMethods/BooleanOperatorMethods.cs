@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Elteno.Dxp.Data.Columns;
 using Elteno.Dxp.Data.Computations.Internals;
-using Elteno.Dxp.Data.Queries.Language;
 using Elteno.Dxp.Framework.ImmutableCollections;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
@@ -114,7 +113,7 @@ namespace Elteno.Dxp.Data.Computations.CalculationMethods
 
         internal override IList<string> ColumnPropertiesUsed
         {
-            get { return new List<string> { DataPropertyNames.Comparer }; }
+            get { return new List<string> { DataColumnProperties.DefaultProperties.Comparer }; }
         }
 
         /// <summary>

@@ -24,7 +24,7 @@ namespace Elteno.Dxp.Data.Computations.CalculationMethods
 		/// <param name="methodProperties">The properties for this method.</param>
 		/// <param name="name">The name of the method.</param>
 		public ConcatOperator(MethodProperties methodProperties, string name)
-			: base(name, "Elteno", methodProperties, new ImmutableCollections.ImmutableList<CalculationType>(DataType.Undefined.CalculationType, DataType.Undefined.CalculationType, DataType.Undefined.MultipleArgumentsCalculationType))
+			: base(name, "Elteno", methodProperties, new Framework.ImmutableCollections.ImmutableList<CalculationType>(DataType.Undefined.CalculationType, DataType.Undefined.CalculationType, DataType.Undefined.MultipleArgumentsCalculationType))
 		{
 		}
 

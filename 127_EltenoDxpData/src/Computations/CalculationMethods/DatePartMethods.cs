@@ -12,7 +12,7 @@ namespace Elteno.Dxp.Data.Computations.CalculationMethods
 	internal class MinuteMethod : DatePartBase, IPublicMethod
 	{
 		private MinuteMethod(DataType inputType)
-			: base("Minute", inputType, null)
+			: base("Minute", inputType, null, null)
 		{
 		}
 
@@ -79,7 +79,7 @@ namespace Elteno.Dxp.Data.Computations.CalculationMethods
 	internal class MonthMethod : DatePartBase, IPublicMethod
 	{
 		private MonthMethod(DataType inputType)
-			: base("Month", inputType, new MonthFormatter())
+			: base("Month", inputType, new MonthFormatter(), null)
 		{
 		}
 
@@ -105,7 +105,7 @@ namespace Elteno.Dxp.Data.Computations.CalculationMethods
 	internal class QuarterMethod : DatePartBase, IPublicMethod
 	{
 		private QuarterMethod(DataType inputType)
-			: base("Quarter", inputType, new QuarterFormatter())
+			: base("Quarter", inputType, new QuarterFormatter(), null)
 		{
 		}
 
@@ -131,7 +131,7 @@ namespace Elteno.Dxp.Data.Computations.CalculationMethods
 	internal class SecondMethod : DatePartBase, IPublicMethod
 	{
 		private SecondMethod(DataType inputType)
-			: base("Second", inputType, null)
+			: base("Second", inputType, null, null)
 		{
 		}
 
@@ -702,7 +702,7 @@ namespace Elteno.Dxp.Data.Computations.CalculationMethods
 	internal class WeekMethod : DatePartBase, IPublicMethod
 	{
 		private WeekMethod(DataType inputType)
-			: base("Week", inputType, null)
+			: base("Week", inputType, null, null)
 		{
 		}
 
@@ -744,7 +744,7 @@ namespace Elteno.Dxp.Data.Computations.CalculationMethods
 	internal class YearAndWeekMethod : DatePartBase, IPublicMethod
 	{
 		private YearAndWeekMethod(DataType inputType)
-			: base("YearAndWeek", inputType, null)
+			: base("YearAndWeek", inputType, null, null)
 		{
 		}
 
@@ -802,7 +802,7 @@ namespace Elteno.Dxp.Data.Computations.CalculationMethods
 	internal class YearMethod : DatePartBase, IPublicMethod
 	{
 		private YearMethod(DataType inputType)
-			: base("Year", inputType, null)
+			: base("Year", inputType, null, null)
 		{
 		}
 

@@ -20,7 +20,7 @@ namespace Elteno.Dxp.Data.Computations.CalculationMethods
 		/// <param name="methodProperties">The properties for this method.</param>
 		/// <param name="name">The name of the method.</param>
 		public DecimalTimesOperator(MethodProperties methodProperties, string name)
-			: base(name, "Elteno", DataType.Currency, methodProperties, new ImmutableCollections.ImmutableList<CalculationType>(DataType.Currency.CalculationType, DataType.Currency.CalculationType, DataType.Currency.MultipleArgumentsCalculationType))
+			: base(name, "Elteno", DataType.Currency, methodProperties, new Framework.ImmutableCollections.ImmutableList<CalculationType>(DataType.Currency.CalculationType, DataType.Currency.CalculationType, DataType.Currency.MultipleArgumentsCalculationType))
 		{
 		}
 

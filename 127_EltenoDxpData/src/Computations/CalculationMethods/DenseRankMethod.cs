@@ -22,14 +22,14 @@ namespace Elteno.Dxp.Data.Computations.CalculationMethods
 		/// Initializes a new instance of <see cref="DenseRankMethod"/>.
 		/// </summary>
 		public DenseRankMethod(DataType inputType)
-			: base("DenseRank", "Elteno", DataType.Integer, false, Elteno.Dxp.Data.DataProperties.ImmutableDataColumnProperties.Create(DataType.Integer), new ImmutableCollections.ImmutableList<CalculationType>(inputType.CalculationType, DataType.Undefined.MultipleArgumentsCalculationType))
+			: base("DenseRank", "Elteno", DataType.Integer, false, Elteno.Dxp.Data.DataProperties.ImmutableDataColumnProperties.Create(DataType.Integer), new Framework.ImmutableCollections.ImmutableList<CalculationType>(inputType.CalculationType, DataType.Undefined.MultipleArgumentsCalculationType))
 		{
 			this.inputType = inputType;
 		}
 
 		internal override IList<string> ColumnPropertiesUsed
 		{
-			get { return new List<string> { StandardColumnDataPropertyDescriptions.Comparer }; }
+			get { return new List<string> { DataColumnProperties.DefaultProperties.Comparer }; }
 		}
 
 		/// <summary>

@@ -3,7 +3,6 @@ using Elteno.Dxp.Data.Properties;
 using Elteno.Dxp.Framework.ImmutableCollections;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
-using Elteno.Dxp.Utilities;
 
 namespace Elteno.Dxp.Data.Computations.CalculationMethods {
     /// <summary>

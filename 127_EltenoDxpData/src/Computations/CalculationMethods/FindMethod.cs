@@ -60,9 +60,9 @@ namespace Elteno.Dxp.Data.Computations.CalculationMethods
 			}
 		}
 
-		private static ImmutableCollections.ImmutableList<CalculationType> SpecifyArgumentTypes(bool includeThirdArgument)
+		private static Framework.ImmutableCollections.ImmutableList<CalculationType> SpecifyArgumentTypes(bool includeThirdArgument)
 		{
-			ImmutableCollections.ImmutableListBuilder<CalculationType> builder = new ImmutableCollections.ImmutableListBuilder<CalculationType>(DataType.String.CalculationType, DataType.String.CalculationType);
+			Framework.ImmutableCollections.ImmutableListBuilder<CalculationType> builder = new Framework.ImmutableCollections.ImmutableListBuilder<CalculationType>(DataType.String.CalculationType, DataType.String.CalculationType);
 			if (includeThirdArgument)
 				builder.Add(DataType.Integer.CalculationType);
 

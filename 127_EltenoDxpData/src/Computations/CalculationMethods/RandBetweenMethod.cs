@@ -140,7 +140,7 @@ namespace Elteno.Dxp.Data.Computations.CalculationMethods
 			}
 		}
 
-		private static ImmutableCollections.ImmutableList<CalculationType> SpecifyArgumentTypes()
+		private static Framework.ImmutableCollections.ImmutableList<CalculationType> SpecifyArgumentTypes()
 		{
 			return CalculationType.Columns(DataType.Integer, DataType.Integer, DataType.Integer);
 		}

@@ -18,7 +18,7 @@ namespace Elteno.Dxp.Data.Computations.CalculationMethods
 		/// Initializes a new instance of <see cref="RankMethod"/>.
 		/// </summary>
 		public RankMethod()
-			: base("Rank", "Elteno", DataType.Integer, false, Elteno.Dxp.Data.DataProperties.ImmutableDataColumnProperties.Create(DataType.Integer), new ImmutableCollections.ImmutableList<CalculationType>(DataType.Undefined.CalculationType, DataType.Undefined.MultipleArgumentsCalculationType))
+			: base("Rank", "Elteno", DataType.Integer, false, Elteno.Dxp.Data.DataProperties.ImmutableDataColumnProperties.Create(DataType.Integer), new Framework.ImmutableCollections.ImmutableList<CalculationType>(DataType.Undefined.CalculationType, DataType.Undefined.MultipleArgumentsCalculationType))
 		{
 		}
 
@@ -38,7 +38,7 @@ namespace Elteno.Dxp.Data.Computations.CalculationMethods
 		{
 			// The Comparer column property is required, because the last argument supplies the
 			// comparer that sets the ranking order.
-			get { return new List<string>() { StandardColumnDataPropertyDescriptions.Comparer }; }
+			get { return new List<string>() { DataColumnProperties.DefaultProperties.Comparer }; }
 		}
 
 		/// <summary>

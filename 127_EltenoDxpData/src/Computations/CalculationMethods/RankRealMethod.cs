@@ -18,7 +18,7 @@ namespace Elteno.Dxp.Data.Computations.CalculationMethods
 		/// Initializes a new instance of <see cref="RankRealMethod"/>.
 		/// </summary>
 		public RankRealMethod()
-			: base("RankReal", "Elteno", DataType.Real, false, Elteno.Dxp.Data.DataProperties.ImmutableDataColumnProperties.Create(DataType.Real), new ImmutableCollections.ImmutableList<CalculationType>(DataType.Undefined.CalculationType, DataType.Undefined.MultipleArgumentsCalculationType))
+			: base("RankReal", "Elteno", DataType.Real, false, Elteno.Dxp.Data.DataProperties.ImmutableDataColumnProperties.Create(DataType.Real), new Framework.ImmutableCollections.ImmutableList<CalculationType>(DataType.Undefined.CalculationType, DataType.Undefined.MultipleArgumentsCalculationType))
 		{
 		}
 
@@ -64,7 +64,7 @@ namespace Elteno.Dxp.Data.Computations.CalculationMethods
 		{
 			// The comparer property must be read from the arguments, because it decides the rank
 			// order.
-			get { return new List<string> { StandardColumnDataPropertyDescriptions.Comparer }; }
+			get { return new List<string> { DataColumnProperties.DefaultProperties.Comparer }; }
 		}
 
 		/// <summary>

@@ -1,6 +1,5 @@
 using Elteno.Dxp.Data.Properties;
 using Elteno.Dxp.Internal;
-using Elteno.Dxp.Utilities;
 using Elteno.Dxp.Internal.Utilities;
 
 namespace Elteno.Dxp.Data.Computations.CalculationMethods {

@@ -20,7 +20,7 @@ namespace Elteno.Dxp.Data.Computations.CalculationMethods
 		/// <param name="methodProperties">The properties for this method.</param>
 		/// <param name="name">The name of the method.</param>
 		public RealTimesOperator(MethodProperties methodProperties, string name)
-			: base(name, "Elteno", DataType.Real, methodProperties, new ImmutableCollections.ImmutableList<CalculationType>(DataType.Real.CalculationType, DataType.Real.CalculationType, DataType.Real.MultipleArgumentsCalculationType))
+			: base(name, "Elteno", DataType.Real, methodProperties, new Framework.ImmutableCollections.ImmutableList<CalculationType>(DataType.Real.CalculationType, DataType.Real.CalculationType, DataType.Real.MultipleArgumentsCalculationType))
 		{
 		}
 

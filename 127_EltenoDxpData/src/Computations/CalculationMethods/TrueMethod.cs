@@ -2,7 +2,6 @@ using System;
 using Elteno.Dxp.Data.Properties;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
-using Elteno.Dxp.Utilities;
 
 namespace Elteno.Dxp.Data.Computations.CalculationMethods {
     /// <summary>

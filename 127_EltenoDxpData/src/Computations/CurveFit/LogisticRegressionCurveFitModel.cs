@@ -5,7 +5,6 @@ using Elteno.Dxp.Data.Computations.Internals.NR;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Data.Properties;
-using Elteno.Dxp.Internal.Data;
 
 namespace Elteno.Dxp.Data.Computations.CurveFit
 {

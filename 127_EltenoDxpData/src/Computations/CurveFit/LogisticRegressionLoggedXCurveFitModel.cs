@@ -3,7 +3,6 @@ using System.Globalization;
 using System.Text;
 using Elteno.Dxp.Data.Computations.Internals.NR;
 using Elteno.Dxp.Data.Properties;
-using Elteno.Dxp.Internal.Data;
 
 namespace Elteno.Dxp.Data.Computations.CurveFit
 {
@@ -198,9 +197,9 @@ namespace Elteno.Dxp.Data.Computations.CurveFit
 
                 if (!converged)
                 {
-                    x50Init = x50ToUse.Clone();
-                    hillInit = hillToUse.Clone();
-                    isseInit = currIsse.Clone();
+                    x50Init = (DataValue<double>)x50ToUse.Clone();
+                    hillInit = (DataValue<double>)hillToUse.Clone();
+                    isseInit = (DataValue<double>)currIsse.Clone();
                 }
             }
 
@@ -259,7 +258,7 @@ namespace Elteno.Dxp.Data.Computations.CurveFit
             }
         }
 
-        internal override NR.mrqcofFUNCS MarquardtCoefficientsFunctions => this.LogisticRegressionOnLoggexX;
+        internal override NR.mrqcofFUNCS MarquardtCoefficientsFunctions => LogisticRegressionOnLoggexX;
 
         #endregion
 

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Text;
 using Elteno.Dxp.Data.Computations.Internals.NR;
-using Elteno.Dxp.Data.Computations.Internals.LAPACK;
 using Elteno.Dxp.Data.Computations.Internals;
 
 namespace Elteno.Dxp.Data.Computations.CurveFit

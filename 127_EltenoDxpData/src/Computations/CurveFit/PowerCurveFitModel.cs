@@ -1,6 +1,5 @@
 using System;
 using Elteno.Dxp.Data.Computations.Internals.NR;
-using Elteno.Dxp.Data.Computations.Internals.LAPACK;
 
 namespace Elteno.Dxp.Data.Computations.CurveFit
 {

@@ -40,13 +40,13 @@ namespace Elteno.Dxp.Data.Computations.DataRelationships
 				// them.
 				ResultHolder holder = new ResultHolder(
 					disposable,
-					columnNamesCount: 2,
-					numbersCount: 2,
-					integersCount: 2,
-					resultColumnNames: new[] { "Y (categorical)", "X (categorical)", "p-value", "Chi2-stat", "Df", "n" },
-					columnOrigin: ComputeOrigin(categoryColumnNames1, categoryColumnNames2),
-					dataManagerProperties: dataManager.Properties,
-					cxxSession: dataManager.Context.GetService<CxxSession>(),
+					countNameFields: 2,
+					countNumericFields: 2,
+					countIntegerFields: 2,
+					columnNames: new[] { "Y (categorical)", "X (categorical)", "p-value", "Chi2-stat", "Df", "n" },
+					inputOrigin: ComputeOrigin(categoryColumnNames1, categoryColumnNames2),
+					propertyRegistry: dataManager.Properties,
+					session: dataManager.Context.GetService<CxxSession>(),
 					globalMethodRegistry: dataManager.Context.GetService<GlobalMethodRegistry>());
 				// With no table, an empty result with only the column layout is returned.
 				if (dataTable == null)

@@ -36,13 +36,13 @@ namespace Elteno.Dxp.Data.Computations.DataRelationships
 			{
 				ResultHolder resultHolder = new ResultHolder(
 						disposable,
-						nOfIntegerColumns: 2,
-						nOfNumericalColumns: 2,
-						nOfCollectColumns: 2,
+						countIntegerFields: 2,
+						countNumericFields: 2,
+						countNameFields: 2,
 						columnNames: new[] { "Y (numerical)", "X (categorical)", "p-value", "H-stat", "Df", "n" },
-						origin: ComputeOrigin(valueColumnNames, categoryColumnNames),
-						dataPropertyManager: dataManager.Properties,
-						cxxAccelerator: dataManager.Context.GetService<CxxSession>(),
+						inputOrigin: ComputeOrigin(valueColumnNames, categoryColumnNames),
+						propertyRegistry: dataManager.Properties,
+						session: dataManager.Context.GetService<CxxSession>(),
 						globalMethodRegistry: dataManager.Context.GetService<GlobalMethodRegistry>());
 
 				// With no table, an empty result with the expected column layout is still

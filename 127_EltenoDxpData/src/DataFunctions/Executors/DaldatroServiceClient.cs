@@ -1,11 +1,7 @@
 #nullable enable
 using System.Globalization;
-using Elteno.Dxp.Data.Import.Entities;
-using Elteno.Dxp.Framework.LogHelpers;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Diagnostics;
-using Elteno.Dxp.Internal.Json;
-using Elteno.Dxp.Internal.Services;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Json;
 using Elteno.Dxp.Services;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Internal;
-using Elteno.Dxp.Internal.Communication;
 
 namespace Elteno.Dxp.Data.DataFunctions.Executors
 {

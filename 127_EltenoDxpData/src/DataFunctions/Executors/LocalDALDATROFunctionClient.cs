@@ -14,7 +14,6 @@ using Elteno.Dxp.Data.Properties;
 using Elteno.Dxp.Data.SPlus;
 using Elteno.Dxp.Framework;
 using Elteno.Dxp.Framework.ApplicationModel;
-using Elteno.Dxp.Framework.PromptUser;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 using TIBCO.DALDATRO;

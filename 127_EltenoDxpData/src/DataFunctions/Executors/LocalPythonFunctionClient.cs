@@ -9,7 +9,6 @@ using log4net;
 
 using Elteno.Dxp.Data.SPlus;
 using Elteno.Dxp.Framework.ApplicationModel;
-using Elteno.Dxp.Framework.PromptUser;
 using Elteno.Dxp.Framework.ScriptTrust;
 using Elteno.Dxp.Data.Export;
 using Elteno.Dxp.Internal;

@@ -8,6 +8,7 @@ using Elteno.Dxp.Data.Properties;
 using Elteno.Dxp.Data.SPlus;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.ImmutableCollections;
+using Elteno.Dxp.Framework.ScriptTrust;
 using Elteno.Dxp.Framework.Services;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Diagnostics;

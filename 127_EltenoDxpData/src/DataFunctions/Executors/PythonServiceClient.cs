@@ -15,14 +15,14 @@ namespace Elteno.Dxp.Data.DataFunctions.Executors
     {
         /// <summary>
         /// Polling intervals and upload compression and chunking come from application settings;
-        /// only the RLE choice for data is passed in, while objects always use RLE.
+        /// only the RLE choice for data is passed in, and the service setting for untrusted scripts is checked, as for R.
         /// </summary>
         public PythonServiceClient(bool useRle)
             : base(Properties.Settings.Default.DataFunctions_PythonServiceJobPollingMillisMin,
                 Properties.Settings.Default.DataFunctions_PythonServiceJobPollingMillisMax,
                 Properties.Settings.Default.DataFunctions_PythonServiceUseCompressedUploads,
                 Properties.Settings.Default.DataFunctions_PythonServiceUseChunkedUploads,
-                useRle, isObjectRLE: true)
+                useRle, true)
         {
         }
 
@@ -34,7 +34,7 @@ namespace Elteno.Dxp.Data.DataFunctions.Executors
         {
             var ex = ExceptionHelper.InvalidOperation(Resources.PythonEngineError);
             var details = DataFunctionExecutionError.Create(invocation, error.ReplaceOrdinal("\n", "\r\n"),
-                isBroken: false, ignoreTrustIssues: ignoreTrustIssues, isRTLError: false);
+                false, ignoreTrustIssues, false);
             ExceptionHelper.SetContextualData(ex, details);
             throw ex;
         }
@@ -45,7 +45,7 @@ namespace Elteno.Dxp.Data.DataFunctions.Executors
         /// </summary>
         protected override RemoteServiceSessionService GetSessionService(DataFunctionInvocation invocation)
         {
-            if (invocation.AdditionalSettings.AlwaysRunInSeparateSession())
+            if (DataFunctionConstants.AlwaysRunInSeparateSession(invocation.AdditionalSettings))
             {
                 var connectivityService = invocation.ImportContext.GetServiceInternal<ConnectivityService>();
                 return new PythonServiceSessionService(connectivityService);

@@ -3,8 +3,6 @@ using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Diagnostics;
-using Elteno.Dxp.Internal.Jobs;
-using Elteno.Dxp.Internal.Rest;
 using Elteno.Dxp.Json;
 using Elteno.Dxp.Services;
 

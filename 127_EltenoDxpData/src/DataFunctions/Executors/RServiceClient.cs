@@ -74,7 +74,7 @@ namespace Elteno.Dxp.Data.DataFunctions.Executors
 			var exception = ExceptionHelper.InvalidOperation(Resources.REngineError);
 			// Newlines in the service error are turned into CRLF before building the detail.
 			var detail = DataFunctionExecutionError.Create(invocation, error.ReplaceOrdinal("\n", "\r\n"), 
-				runSyntaxCheck: false, ignoreTrustIssues: ignoreTrustIssues, useRse: false);
+				false, ignoreTrustIssues, false);
 			exception.SetContextualData(detail);
 			throw exception;
 		}

@@ -7,7 +7,6 @@ using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
-using Elteno.Dxp.Data.Partial;
 using Elteno.Dxp.Data.Properties;
 using Elteno.Dxp.Data.SPlus;
 using Elteno.Dxp.Framework.Services;
@@ -352,7 +351,7 @@ namespace Elteno.Dxp.Data.DataFunctions.Executors
 
 			// The download is deferred until the reader first needs data, so the artifact must not
 			// be deleted before the output is read.
-			SeekableStream StreamCreator()
+			Stream StreamCreator()
 			{
 				return SeekableStream.MakeSeekable(funcClient.ArtifactManager.BeginDownload(resultGuid), "st1");
 			}

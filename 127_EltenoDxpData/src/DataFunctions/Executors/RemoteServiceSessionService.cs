@@ -5,6 +5,7 @@ using System.Threading;
 
 using log4net;
 
+using Elteno.Dxp.Framework.Services;
 using Elteno.Dxp.Data.Properties;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Internal;

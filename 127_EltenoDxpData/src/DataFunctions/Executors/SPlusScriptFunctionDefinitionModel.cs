@@ -3,7 +3,6 @@ using System.Globalization;
 
 using Elteno.Dxp.Data.Properties;
 using Elteno.Dxp.Internal;
-using Elteno.Dxp.Internal.Json;
 
 namespace Elteno.Dxp.Data.DataFunctions.Executors
 {

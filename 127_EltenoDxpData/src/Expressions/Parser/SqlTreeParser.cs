@@ -3510,7 +3510,7 @@ namespace Elteno.Dxp.Data.Expressions.Parser
             _t = _t.getNextSibling();
             var whenClausesList = new ImmutableListBuilder<ParsedWhenClause>
             {
-new ParsedWhenClause(expr1AST.Build(), expr2AST.Build(), null, null)
+new ParsedWhenClause(expr1AST.Build(), expr2AST.Build(), (ASTLayoutInformation)null, null)
             }.Build();
             ParsedSelectItemBuilder ret = new ParsedSearchedCaseBuilder(whenClausesList, expr3AST?.Build(), true, null, null, ifTmp_AST);
             retTree_ = _t;

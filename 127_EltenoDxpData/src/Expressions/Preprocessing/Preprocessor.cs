@@ -187,7 +187,7 @@ namespace Elteno.Dxp.Data.Expressions.Preprocessing
 			}
 			if (dataProperty.IsListValued)
 			{
-				expression = Utilities.Localization.FormatInvariant(listValuePropertyFormatting, expression);
+				expression = Localization.FormatInvariant(listValuePropertyFormatting, expression);
 			}
 			return expression;
 		}
@@ -486,8 +486,8 @@ namespace Elteno.Dxp.Data.Expressions.Preprocessing
 			string sp = stringPath.ToString();
 
 			// These non-localized messages are appended to the beginning of the localized one.
-			var shortMsg = Utilities.Localization.FormatInvariant("{0} has a circular definition via {1}", entity, sp);
-			var localizedMessage = Utilities.Localization.FormatInvariant(Resources.CircularDefinitionInPreprocessor, entity, sp);
+			var shortMsg = Localization.FormatInvariant("{0} has a circular definition via {1}", entity, sp);
+			var localizedMessage = Localization.FormatInvariant(Resources.CircularDefinitionInPreprocessor, entity, sp);
 			return new PreprocessorException(shortMsg).SetUserMessage(localizedMessage, true);
 		}
 
@@ -509,7 +509,7 @@ namespace Elteno.Dxp.Data.Expressions.Preprocessing
 			// These non-localized messages are appended to the beginning of the localized one.
 			var nonLocalizedMessage = nameForErrorVariable + " is undefined in " + errorVariable;
 
-			var localizedMessage = Utilities.Localization.Format(Resources.Expression_UndefinedPreprocessorEntity, nameForErrorVariable);
+			var localizedMessage = Localization.Format(Resources.Expression_UndefinedPreprocessorEntity, nameForErrorVariable);
 			return new PreprocessorException(nonLocalizedMessage).SetUserMessage(localizedMessage, true);
 		}
 
@@ -522,7 +522,7 @@ namespace Elteno.Dxp.Data.Expressions.Preprocessing
 										? sourceProperty + Resources.ColonWithSpaceStringForDisplay
 										: string.Empty) + "The table " + nameForErrorVariable + " could not be found";
 
-			var localizedMessage = Utilities.Localization.Format(Resources.Expression_TableNotFound, nameForErrorVariable);
+			var localizedMessage = Localization.Format(Resources.Expression_TableNotFound, nameForErrorVariable);
 
 			return new PreprocessorException(nonLocalizedMessage).SetUserMessage(localizedMessage, true);
 		}

@@ -270,7 +270,7 @@ namespace Elteno.Dxp.Data.Expressions.Preprocessing
             foreach (DataColumn existingColumn in table.Columns.Where(c => c.Source is CalculatedColumnImpl))
             {
                 CalculatedColumnImpl updatingDependentExistingColumn = existingColumn.Source as CalculatedColumnImpl;
-                if (updatingDependentExistingColumn != null && (existingColumn != column && updatingDependentExistingColumn.IsDependentOn(column)))
+                if (updatingDependentExistingColumn != null && (existingColumn != column && updatingDependentExistingColumn.IsDependentOn(new[] { column })))
                 {
                     AddCalculatedColumnAndAnyColumnsThatDependOnIt(foundCalculatedColumns, table, existingColumn);
                 }

@@ -418,7 +418,7 @@ namespace Elteno.Dxp.Data.Expressions.SyntaxTree
 			return ret;
 		}
 
-		internal virtual void AppendIdentifier(StringBuilder resultStringBuilder, string identifier, ASTLayoutInformation layout)
+		internal virtual void AppendIdentifier(StringBuilder resultStringBuilder, string identifier, ASTLayoutInformation layout = null)
 		{
 			// Original source text wins over re-escaping, keeping the user's own quoting.
 			string escapedIdentifier = layout?.Text ?? ExpressionUtilities.EscapeIdentifier(identifier);

@@ -51,7 +51,7 @@ namespace Elteno.Dxp.Data.Hierarchies.Navigation
 		{
 			// Shares the ordered node-tuple return type with the other navigation methods so that
 			// Previous can be used anywhere they can.
-			return GetReturnTypeNodeTuple(arguments, isOrdered: true);
+			return GetReturnTypeNodeTuple(arguments, allowOptionalArgument: true);
 		}
 	}
 }

@@ -51,7 +51,7 @@ namespace Elteno.Dxp.Data.Hierarchies.Navigation
 		{
 			// Passing isOrdered false would accept an unordered axis, where no earlier period can
 			// be defined.
-			return GetReturnTypeNodeTuple(arguments, isOrdered: true);
+			return GetReturnTypeNodeTuple(arguments, allowOptionalArgument: true);
 		}
 	}
 }

@@ -1,3 +1,4 @@
+using Elteno.Dxp.Internal;
 using System.Collections.Generic;
 using Elteno.Dxp.Data.Computations;
 using Elteno.Dxp.Data.Computations.Internals;

@@ -306,10 +306,10 @@ namespace Elteno.Dxp.Data.Methods.InternalMethods {
 
 				var minAndMax = i1.FindMaxAndMin();
 				if (showFiscalYear != 0) {
-					builder.AddItems(GetTimestampsFiscal(levels, showUnfiltered, minAndMax, showFiscalYear));
+					builder.AddItems(GetTimestampsFiscal(levels, showUnfiltered, minAndMax, showFiscalYear), null);
 				}
 				else {
-					builder.AddItems(GetTimestamps(levels, showUnfiltered, minAndMax));
+					builder.AddItems(GetTimestamps(levels, showUnfiltered, minAndMax), null);
 				}
 				return builder.Build();
 			}

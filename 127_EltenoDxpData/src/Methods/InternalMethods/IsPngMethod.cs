@@ -1,3 +1,4 @@
+using Elteno.Dxp.Internal;
 using System;
 using Elteno.Dxp.Data.Columns;
 using Elteno.Dxp.Data.Computations;

@@ -43,7 +43,7 @@ namespace Elteno.Dxp.Data.Producers.Visitors
 
 		public bool Visit(AddColumnsColumnProducer producer)
 		{
-			if (editType != StructuralOverviewEditType.Summary)
+			if (editType != StructuralOverviewEditType.Node)
 			{
 				return false;
 			}
@@ -59,7 +59,7 @@ namespace Elteno.Dxp.Data.Producers.Visitors
 
 		public bool Visit(AddRowsColumnProducer producer)
 		{
-			if (editType != StructuralOverviewEditType.Summary)
+			if (editType != StructuralOverviewEditType.Node)
 			{
 				return false;
 			}
@@ -82,7 +82,7 @@ namespace Elteno.Dxp.Data.Producers.Visitors
 		/// </summary>
 		public bool Visit(ConnectorImportColumnProducer producer)
 		{
-			if (editType == StructuralOverviewEditType.Summary)
+			if (editType == StructuralOverviewEditType.Node)
 			{
 				return producer.DataConnectionReference.IsEditable(producer, producer.VirtualJoinViewId);
 			}
@@ -96,7 +96,7 @@ namespace Elteno.Dxp.Data.Producers.Visitors
 
 		public bool Visit(ConnectorInDbDataOnDemandColumnProducer producer)
 		{
-			if (editType == StructuralOverviewEditType.Summary)
+			if (editType == StructuralOverviewEditType.Node)
 			{
 				return producer.DataConnectionReference.IsEditable(producer, producer.VirtualJoinViewId);
 			}
@@ -106,7 +106,7 @@ namespace Elteno.Dxp.Data.Producers.Visitors
 
 		public bool Visit(DataAccessColumnProducer producer)
 		{
-			if (editType == StructuralOverviewEditType.Summary)
+			if (editType == StructuralOverviewEditType.Node)
 			{
 				return producer.DataConnectionReference.IsEditable(producer, producer.VirtualJoinViewId);
 			}
@@ -120,7 +120,7 @@ namespace Elteno.Dxp.Data.Producers.Visitors
 		/// </summary>
 		public bool Visit(DataOnDemandColumnProducer producer)
 		{
-			if (editType == StructuralOverviewEditType.Summary)
+			if (editType == StructuralOverviewEditType.Node)
 			{
 				var connectorImportDataOnDemandImpl = producer.ConnectorImportDataOnDemand;
 				if (connectorImportDataOnDemandImpl != null && connectorImportDataOnDemandImpl.DataConnection != null)
@@ -156,7 +156,7 @@ namespace Elteno.Dxp.Data.Producers.Visitors
 				case StructuralOverviewEditType.DataSource:
 				case StructuralOverviewEditType.Transformations:
 					return true;
-				case StructuralOverviewEditType.Summary:
+				case StructuralOverviewEditType.Node:
 				default:
 					return false;
 			}

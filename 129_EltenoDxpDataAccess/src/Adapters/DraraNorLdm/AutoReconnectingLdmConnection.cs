@@ -8,6 +8,7 @@ using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Diagnostics;
 using Elteno.Dxp.Internal.Utilities;
 using DraraNor.LiveView.API;
+using ITable = DraraNor.LiveView.API.ITable;
 
 namespace Elteno.Dxp.Data.Access.Adapters.DraraNorLdm
 {

@@ -5,7 +5,6 @@ using System.Threading;
 using System.Xml;
 using DraraNor.LiveView.API;
 using DraraNor.SB.Client;
-using Elteno.Dxp.Framework.OAuth;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Xml;

@@ -5,16 +5,15 @@ using System.Collections.Immutable;
 using System.Globalization;
 using System.Linq;
 using System.Threading;
-using Elteno.Dxp.Data.Access.Adapters.Diagnostics;
-using Elteno.Dxp.Data.Access.Diagnostics;
 using Elteno.Dxp.Data.Access.Query;
-using Elteno.Dxp.Data.Access.Utilities;
 using Elteno.Dxp.Data.Formats.Sbdf;
+using Elteno.Dxp.Data.Formats.Stdf;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Diagnostics;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Internal.Utilities.Collections;
 using DraraNor.LiveView.API;
+using ITable = DraraNor.LiveView.API.ITable;
 using DraraNor.SB;
 
 namespace Elteno.Dxp.Data.Access.Adapters.DraraNorLdm {
@@ -86,7 +85,7 @@ namespace Elteno.Dxp.Data.Access.Adapters.DraraNorLdm {
 		internal static DataAdapterMethodError? WriteResult(
 			LdmSqlQuery query,
 			QueryResultWriter resultWriter,
-			SbdfTableMetadata tableMetadata,
+			StdfTableMetadata tableMetadata,
 			IEnumerable<IList<object>> tuples,
 			CancellationToken cancellationToken) {
 
@@ -106,7 +105,7 @@ namespace Elteno.Dxp.Data.Access.Adapters.DraraNorLdm {
 		internal static DataAdapterMethodError? WriteResult2(
 			LdmSqlQuery query,
 			QueryResultWriter2 resultWriter,
-			SbdfTableMetadata tableMetadata,
+			StdfTableMetadata tableMetadata,
 			IEnumerable<IList<object>> tuples,
 			CancellationToken cancellationToken) {
 
@@ -115,7 +114,7 @@ namespace Elteno.Dxp.Data.Access.Adapters.DraraNorLdm {
 			}
 		}
 
-		private static DataAdapterMethodError? WriteResultImpl(LdmSqlQuery query, TableWriter writer, SbdfTableMetadata tableMetadata, IEnumerable<IList<object>> tuples, CancellationToken cancellationToken) {
+		private static DataAdapterMethodError? WriteResultImpl(LdmSqlQuery query, TableWriter writer, StdfTableMetadata tableMetadata, IEnumerable<IList<object>> tuples, CancellationToken cancellationToken) {
 			// Values are written one cell at a time, row after row, so the order of each tuple
 			// must match the column order of tableMetadata. The first timestamp error or type
 			// mismatch stops writing and is returned, so the cells before it have already been
@@ -139,7 +138,7 @@ namespace Elteno.Dxp.Data.Access.Adapters.DraraNorLdm {
 					// The runtime type must match the column's value type exactly. A subtype or a
 					// convertible type fails. Null skips this check and is written as a missing
 					// value.
-					if(value != null && value.GetType() != column.DataType.ValueType) {
+					if(value != null && value.GetType() != column.DataType.RuntimeType) {
 						return InvalidDataTypeError(query, column, DataValueType.FromType(value.GetType()));
 					}
 					writer.AddValue(value);
@@ -555,7 +554,7 @@ namespace Elteno.Dxp.Data.Access.Adapters.DraraNorLdm {
 
 		private DataAdapterMethodError CreateConnectionError(LiveViewException exception, bool canReconnect) {
 			return LdmConnectionError.TryCreateConnectionError(exception, new LdmConnectionErrorContext(canReconnect, this.config.AuthenticationMode))
-				?? new LdmConnectionError(Elteno.Dxp.Data.Access.Properties.Resources.DataAdapterConnectionUnknownError, exception.Message);
+				?? new LdmConnectionError(Elteno.Dxp.Data.Access.Properties.Resources.DataAdapterConnectionUnknownError, exception.Message, shouldRetryConnect: false);
 		}
 
 		private DataAdapterMethodError CreateMethodError(LiveViewException exception, bool canReconnect, LdmSqlQuery query, string queryString) {
@@ -603,7 +602,7 @@ namespace Elteno.Dxp.Data.Access.Adapters.DraraNorLdm {
 			}
 		}
 
-		private static DataAdapterMethodError InvalidDataTypeError(LdmSqlQuery query, SbdfColumnMetadata column, DataValueType actualType) {
+		private static DataAdapterMethodError InvalidDataTypeError(LdmSqlQuery query, StdfColumnMetadata column, DataValueType actualType) {
 			var expectedType = DataValueTypeConverter.ToDataValueType(column.DataType);
 			var message = Resources.InvalidDataTypeError.Format(expectedType, actualType);
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Xml;
 using log4net;
-using Elteno.Dxp.Data.Access.Model;
 using DraraNor.LiveView.API;
 using DraraNor.SB;
 
@@ -120,7 +119,7 @@ namespace Elteno.Dxp.Data.Access.Adapters.DraraNorLdm
 
 			DataAdapterAuthenticationMethod method = DraraNorLdmAuthenticationMethods.TibcoCloudAuthentication;
 
-			DraraNorLdmTlsMode tlsMode = uri.UseSSL ? DraraNorLdmTlsMode.Enabled : DraraNorLdmTlsMode.Disabled;
+			DraraNorLdmTlsMode tlsMode = uri.UseSSL ? DraraNorLdmTlsMode.Enable : DraraNorLdmTlsMode.Disable;
 
 			return new DraraNorLdmAdapter(method, tlsMode, true, lvUrl, false, false);
 		}

@@ -1,4 +1,3 @@
-using Elteno.Dxp.Data.Access.Model;
 
 namespace Elteno.Dxp.Data.Access.Adapters.DraraNorLdm
 {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using log4net;
+using Elteno.Dxp.Framework.Services;
 using Elteno.Dxp.Internal;
 
 namespace Elteno.Dxp.Data.Access.Adapters.DraraNorLdm

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using Elteno.Dxp.Data.Formats.Sbdf;
+using Elteno.Dxp.Data.Formats.Stdf;
 using Elteno.Dxp.Internal;
 
 namespace Elteno.Dxp.Data.Access.Adapters.DraraNorLdm
@@ -10,12 +11,12 @@ namespace Elteno.Dxp.Data.Access.Adapters.DraraNorLdm
 	internal sealed class LdmStreamingQueryResult : StreamingQueryResult
 	{
 		private readonly LdmSqlQuery query;
-		private readonly SbdfTableMetadata tableMetadata;
+		private readonly StdfTableMetadata tableMetadata;
 		private readonly Action<DataAdapterMethodError>  onDataError;
 		private readonly DataAdapterMethodError error;
 		private readonly IEnumerable<IList<object>> data;
 
-		public LdmStreamingQueryResult(LdmSqlQuery query, SbdfTableMetadata tableMetadata, LdmTuples tuples, Action<DataAdapterMethodError> onDataError)
+		public LdmStreamingQueryResult(LdmSqlQuery query, StdfTableMetadata tableMetadata, LdmTuples tuples, Action<DataAdapterMethodError> onDataError)
 		{
 			this.query = query;
 			this.tableMetadata = tableMetadata;

@@ -6,6 +6,8 @@ namespace Elteno.Dxp.Framework.Login.OAuth2
 	enum ConfidentialClientMode
 	{
 		UseEltenoServer,
-		UseAppSettings
+		UseAppSettings,
+		/// <summary>A confidential client is always needed, so the server's registered client is used: another name of <see cref="UseEltenoServer"/>.</summary>
+		Always = UseEltenoServer
 	}
 }

@@ -6,6 +6,7 @@ using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.Properties;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Services;
+using Elteno.Dxp.Services.Http;
 
 namespace Elteno.Dxp.Framework.Login.OAuth2
 {
@@ -38,6 +39,51 @@ namespace Elteno.Dxp.Framework.Login.OAuth2
 		public static string ProgressMessage
 		{
 			get { return Resources.OAuth2_Authentication_ProgressMessage; }
+		}
+
+		/// <summary>
+		/// Registers this client at the authorization server's registration endpoint (OAuth 2.0
+		/// dynamic client registration, RFC 7591) with the given software statement. On success
+		/// <paramref name="response"/> holds the issued client id and secret and null is returned;
+		/// otherwise the error is returned and <paramref name="response"/> is left as it was.
+		/// </summary>
+		public static Exception TryRegisterClient(string softwareStatement, Uri registrationEndpoint, ref Elteno.Dxp.Services.OAuth2.OAuth2ClientRegistrationInformationResponse response)
+		{
+			if (registrationEndpoint == null || !registrationEndpoint.IsAbsoluteUri)
+			{
+				return new AuthenticationException("No absolute client registration endpoint is known.");
+			}
+
+			string requestBody = Newtonsoft.Json.JsonConvert.SerializeObject(new System.Collections.Generic.Dictionary<string, string> { { "software_statement", softwareStatement } });
+			try
+			{
+				// A registration POST is not repeated, so a retry cannot register a second client.
+				string result = EltenoHttpClient.ExecuteNonEltenoServerRequestWithRetry<string>(
+					() =>
+					{
+						var request = EltenoHttpRequest.Create(registrationEndpoint, RequestOptions.Post());
+						request.ContentType = "application/json";
+						request.Accept = "application/json";
+						request.SetBody(writer => writer.Write(requestBody));
+						return request;
+					},
+					RetryOptions.NoDuplicates,
+					registrationResponse => registrationResponse.GetBodyAsString());
+
+				var registration = string.IsNullOrEmpty(result) ? null : Newtonsoft.Json.JsonConvert.DeserializeObject<Elteno.Dxp.Services.OAuth2.OAuth2ClientRegistrationInformationResponse>(result);
+				if (registration == null || string.IsNullOrEmpty(registration.ClientId))
+				{
+					return new AuthenticationException(Localization.FormatInvariant("The client registration at {0} returned no client id.", registrationEndpoint));
+				}
+
+				response = registration;
+				return null;
+			}
+			catch (Exception e) when (!(e is OutOfMemoryException))
+			{
+				Log.Info(Localization.FormatInvariant("Client registration at {0} failed.", registrationEndpoint), e);
+				return e;
+			}
 		}
 
 		/// <summary>

@@ -6,7 +6,7 @@ namespace Elteno.Dxp.Internal.Utilities.Collections
 	/// Implements an unordered set of distinct elements.
 	/// </summary>
 	/// <typeparam name="T">The element type.</typeparam>
-	public class Set<T> : HashSet<T>
+	public class Set<T> : HashSet<T>, IImmutableSet<T>
 	{
 		/// <summary>
 		/// Creates a new empty set.
@@ -50,6 +50,26 @@ namespace Elteno.Dxp.Internal.Utilities.Collections
 		public void AddRange(IEnumerable<T> items)
 		{
 			UnionWith(items);
+		}
+
+		/// <summary>
+		/// Removes one element, whichever the set yields first, and returns it.
+		/// </summary>
+		/// <returns>The removed element.</returns>
+		/// <exception cref="System.InvalidOperationException">The set is empty.</exception>
+		public T RemoveOne()
+		{
+			using (Enumerator enumerator = GetEnumerator())
+			{
+				if (!enumerator.MoveNext())
+				{
+					throw new System.InvalidOperationException("The set is empty.");
+				}
+
+				T item = enumerator.Current;
+				Remove(item);
+				return item;
+			}
 		}
 	}
 }

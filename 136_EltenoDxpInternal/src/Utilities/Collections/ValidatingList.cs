@@ -29,6 +29,17 @@ namespace Elteno.Dxp.Internal.Utilities.Collections
 			}
 		}
 
+		/// <summary>
+		/// Adds the given items at the end, in their order; none may be null.
+		/// </summary>
+		public void AddRange(IEnumerable<T> items)
+		{
+			foreach (T item in items)
+			{
+				this.Add(item);
+			}
+		}
+
 		/// <inheritdoc />
 		protected override void InsertItem(int index, T item)
 		{

@@ -42,6 +42,22 @@ namespace Elteno.Dxp.Data.Formats.Stdf
             }
         }
 
+        /// <summary>
+        /// Reads table metadata in the binary form that <see cref="Write"/> writes.
+        /// </summary>
+        public static StdfTableMetadata Read(System.IO.BinaryReader reader)
+        {
+            return Elteno.Dxp.Data.Formats.Sbdf.SbdfValueCodec.ReadTableMetadata(reader);
+        }
+
+        /// <summary>
+        /// Writes this table metadata in binary form, as the binary table streams hold it after their header.
+        /// </summary>
+        public void Write(System.IO.BinaryWriter writer)
+        {
+            Elteno.Dxp.Data.Formats.Sbdf.SbdfValueCodec.WriteTableMetadata(writer, this);
+        }
+
         internal bool IsVersionOneCompatible
         {
             get

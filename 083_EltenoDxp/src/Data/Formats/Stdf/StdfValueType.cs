@@ -312,6 +312,19 @@ namespace Elteno.Dxp.Data.Formats.Stdf
         }
 
         /// <summary>
+        /// Gets the value that stands for a missing (invalid) value of this value type. It is the
+        /// same object as <see cref="NullValue"/>, shared by all value types, so it can be written
+        /// to a column of any type.
+        /// </summary>
+        public object InvalidValue
+        {
+            get
+            {
+                return NullValueHolder.Instance;
+            }
+        }
+
+        /// <summary>
         /// Gets the runtime type that represents this value type.
         /// </summary>
         public Type RuntimeType

@@ -4,6 +4,7 @@ using System.Threading;
 using Elteno.Dxp.Data.Access.Query;
 using Elteno.Dxp.Data.Access.Query.Visitors;
 using Elteno.Dxp.Data.Formats.Sbdf;
+using Elteno.Dxp.Data.Formats.Stdf;
 using System.IO;
 using Elteno.Dxp.Xml;
 using System.Text;
@@ -42,7 +43,7 @@ namespace Elteno.Dxp.Data.Access.Adapters.Proxy
 				// The header is read only to advance the stream, and it must come before the
 				// metadata.
 				SbdfFileHeader.Read(binaryReader);
-				SbdfTableMetadata metaData = SbdfTableMetadata.Read(binaryReader);
+				StdfTableMetadata metaData = StdfTableMetadata.Read(binaryReader);
 				var sbdfReader = new SbdfTableReader(binaryReader, metaData);
 				using (SbdfTableWriter queryOutput = resultWriter.AcquireSbdfTableWriter(metaData))
 				{

@@ -33,10 +33,10 @@ namespace Elteno.Dxp.Data.Access.Adapters.Proxy
 			/// </summary>
 			public ProxyAdapterQueryFormatterVisitor()
 				: base(
-					SqlQueryFormatter.IdentifierEscapeCharacterType.Bracket,
+					SqlQueryFormatter.IdentifierEscapeCharacterType.SquareBracket,
 					SqlQueryFormatter.StringLiteralEscapeCharacterType.DoubleQuote,
 					SqlQueryFormatter.Formatting.None,
-					SqlQueryFormatter.PreparedStatementMode.Forbidden,
+					SqlQueryFormatter.PreparedStatementMode.None,
 					null,
 					null)
 			{

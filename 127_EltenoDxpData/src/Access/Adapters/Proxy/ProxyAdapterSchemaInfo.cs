@@ -5,9 +5,6 @@ namespace Elteno.Dxp.Data.Access.Adapters.Proxy
 	using Elteno.Dxp.Data.Cxx;
 	using Elteno.Dxp.Framework.Services;
 	using Elteno.Dxp.Internal;
-	using Elteno.Dxp.Internal.Configuration;
-	using Elteno.Dxp.Internal.Persistence;
-	using Elteno.Dxp.Internal.Services;
 
 	/// <summary>
 	/// A schema represented as an <see cref="XmlElement"/>, retrieved from an <see cref="DataAccessClient"/>.

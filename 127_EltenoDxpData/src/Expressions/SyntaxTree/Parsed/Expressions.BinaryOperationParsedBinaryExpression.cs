@@ -19,7 +19,7 @@ namespace Elteno.Dxp.Data.Expressions.SyntaxTree.Parsed
 		/// <summary>
 		/// Height is one more than the taller operand, e.g. operands of height 1 and 3 give 4.
 		/// </summary>
-		public ParsedBinaryOperator(string operatorSymbol, ParsedSelectItem leftHandSide, ParsedSelectItem rightHandSide, ParsedAlias alias, ASTLayoutInformation astLayout)
+		public ParsedBinaryOperator(string operatorSymbol, ParsedSelectItem leftHandSide, ParsedSelectItem rightHandSide, ParsedAlias alias = null, ASTLayoutInformation astLayout = null)
 			: base(alias, astLayout, 1 + Math.Max(leftHandSide.Height, rightHandSide.Height))
 		{
 			Robustness.ValidateArgumentNotNullOrEmptyString("operatorSymbol", operatorSymbol);

@@ -91,8 +91,8 @@ namespace Elteno.Dxp.Data.Expressions.SyntaxTree.Parsed {
         private readonly ParsedGroupByClause gbc;
         private readonly ParsedOrderByClause obc;
 
-        public ParsedSelectStatement(ParsedSelectClause selectClause, ParsedFromClause fromClause, ParsedWhereClause whereClause,
-                                     ParsedGroupByClause groupByClause, ParsedOrderByClause orderByClause)
+        public ParsedSelectStatement(ParsedSelectClause selectClause, ParsedFromClause fromClause, ParsedWhereClause whereClause = null,
+                                     ParsedGroupByClause groupByClause = null, ParsedOrderByClause orderByClause = null)
         {
             Robustness.ValidateArgumentNotNull("selectClause", selectClause);
 

@@ -29,7 +29,7 @@ namespace Elteno.Dxp.Data.Expressions.SyntaxTree.Parsed
 		/// defaults.
 		/// </summary>
 		public ParsedAlias(string alias)
-			: this(alias, null, null)
+			: this(alias, (ASTLayoutInformation)null, null)
 		{
 		}
 

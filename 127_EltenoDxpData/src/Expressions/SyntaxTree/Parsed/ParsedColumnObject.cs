@@ -31,7 +31,7 @@ namespace Elteno.Dxp.Data.Expressions.SyntaxTree.Parsed
 		public override bool Composite => false;
 
 		internal ParsedColumnObject(QualifiedName name, ParsedAlias alias, ASTLayoutInformation ast, ASTLayoutInformation dot, ASTLayoutInformation second)
-			: base(alias, ast, name.Name)
+			: base(alias, ast, name.Name, 1)
 		{
 			// A dot layout implies a two-part name, so the layout of the part after the dot must
 			// exist too.

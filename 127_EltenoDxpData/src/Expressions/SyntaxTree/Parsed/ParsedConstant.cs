@@ -57,7 +57,7 @@ namespace Elteno.Dxp.Data.Expressions.SyntaxTree.Parsed
 		public override bool Composite => false;
 
 		public ParsedConstant(T value, DataType dataType, ParsedAlias alias, ASTLayoutInformation astLayout)
-			: base(alias, astLayout)
+			: base(alias, astLayout, 1)
 		{
 			Robustness.ValidateArgumentNotNull("dataType", dataType);
 			Robustness.ValidateArgumentNotNull("value", value);

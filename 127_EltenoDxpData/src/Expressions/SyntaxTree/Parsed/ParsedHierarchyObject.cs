@@ -25,7 +25,7 @@ namespace Elteno.Dxp.Data.Expressions.SyntaxTree.Parsed
         /// <param name="hierarchyName">The hierarchy name.</param>
         /// <param name="alias">Aliasing.</param>
         /// <param name="ast">The AST.</param>
-        public ParsedHierarchyObject(string hierarchyNamespace, QualifiedName hierarchyName, ParsedAlias alias, ASTLayoutInformation ast)
+        public ParsedHierarchyObject(string hierarchyNamespace, QualifiedName hierarchyName, ParsedAlias alias = null, ASTLayoutInformation ast = null)
             : base(alias, ast, 1)
         {
             // Only the name is checked; the namespace may be null, but IsAxisHierarchy, Equals and

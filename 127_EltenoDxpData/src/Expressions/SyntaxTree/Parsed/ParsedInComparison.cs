@@ -31,8 +31,8 @@ namespace Elteno.Dxp.Data.Expressions.SyntaxTree.Parsed
         /// <param name="alias">Optional alias.</param>
         /// <param name="layout">Layout information.</param>
         /// <param name="notLayout">The not layout.</param>
-        public ParsedInComparison(ParsedSelectItem lhs, ImmutableList<ParsedSelectItem> rhs, bool notIn,
-            ParsedAlias alias, ASTLayoutInformation layout, ASTLayoutInformation notLayout)
+        public ParsedInComparison(ParsedSelectItem lhs, ImmutableList<ParsedSelectItem> rhs, bool notIn = false,
+            ParsedAlias alias = null, ASTLayoutInformation layout = null, ASTLayoutInformation notLayout = null)
             : base(alias, layout, CalcHeight(lhs, rhs))
         {
             // Nothing is validated here; a null lhs already failed in CalcHeight, and a null rhs

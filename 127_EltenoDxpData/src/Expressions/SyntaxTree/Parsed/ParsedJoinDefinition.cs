@@ -20,7 +20,7 @@ namespace Elteno.Dxp.Data.Expressions.SyntaxTree.Parsed
 		/// <summary>
 		/// A cross join must have no condition, and every other join type must have one.
 		/// </summary>
-		public ParsedJoinDefinition(ParsedTableDefinition left, ParsedTableDefinition right, InternalJoinType joinType, ParsedSelectItem condition, ParsedAlias alias)
+		public ParsedJoinDefinition(ParsedTableDefinition left, ParsedTableDefinition right, InternalJoinType joinType, ParsedSelectItem condition, ParsedAlias alias = null)
 			: base(alias, CalcHeight(left, right, condition))
 		{
 			Robustness.ValidateArgumentNotNull("left", left);

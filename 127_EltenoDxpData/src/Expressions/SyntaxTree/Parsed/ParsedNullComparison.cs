@@ -22,7 +22,7 @@ namespace Elteno.Dxp.Data.Expressions.SyntaxTree.Parsed
 		/// Height is read before the null check, so a null expression fails with a
 		/// NullReferenceException instead of the validation message.
 		/// </summary>
-		public ParsedNullComparison(ParsedSelectItem expression, Boolean checkForNotNull, ParsedAlias alias, ASTLayoutInformation layout, ASTLayoutInformation notLayout, ASTLayoutInformation nullLayout)
+		public ParsedNullComparison(ParsedSelectItem expression, Boolean checkForNotNull, ParsedAlias alias = null, ASTLayoutInformation layout = null, ASTLayoutInformation notLayout = null, ASTLayoutInformation nullLayout = null)
 			: base(alias, layout, 1 + expression.Height)
 		{
 			Robustness.ValidateArgumentNotNull("expression", expression);

@@ -10,7 +10,7 @@ namespace Elteno.Dxp.Data.Expressions.SyntaxTree.Parsed
 	[Serializable, NotPersisted]
 	internal sealed class ParsedNullConstant : ParsedSelectItem
 	{
-		public ParsedNullConstant(ParsedAlias alias, ASTLayoutInformation astLayout)
+		public ParsedNullConstant(ParsedAlias alias = null, ASTLayoutInformation astLayout = null)
 			: base(alias, astLayout, 1)
 		{ }
 

@@ -29,7 +29,7 @@ namespace Elteno.Dxp.Data.Expressions.SyntaxTree.Parsed
 		/// <param name="second">The second parameter.</param>
 		/// <param name="alias">The alias node for this node, or null if the node has no alias.</param>
 		/// <param name="layout">The Selection Items' layout</param>
-		public ParsedSearchComparisonOperator(string op, ParsedSelectItem first, ParsedSelectItem second, ParsedAlias alias, ASTLayoutInformation layout)
+		public ParsedSearchComparisonOperator(string op, ParsedSelectItem first, ParsedSelectItem second, ParsedAlias alias = null, ASTLayoutInformation layout = null)
 			: base(alias, layout, 1 + Math.Max(first.Height, second.Height))
 		{
 			// The operator text is stored and printed verbatim, so an empty string would leave the

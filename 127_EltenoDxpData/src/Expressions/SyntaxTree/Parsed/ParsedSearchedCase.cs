@@ -35,7 +35,7 @@ namespace Elteno.Dxp.Data.Expressions.SyntaxTree.Parsed
 		/// <param name="ast"> The layout for the select item</param>
 		/// <param name="elseLayout">The layout for the else</param>
 		/// <param name="endLayout">The layout for the end case</param>
-		public ParsedSearchedCase(ImmutableList<ParsedWhenClause> whenClauses, ParsedSelectItem elseClause, bool isIf, ParsedAlias alias, ASTLayoutInformation ast, ASTLayoutInformation elseLayout, ASTLayoutInformation endLayout)
+		public ParsedSearchedCase(ImmutableList<ParsedWhenClause> whenClauses, ParsedSelectItem elseClause, bool isIf = false, ParsedAlias alias = null, ASTLayoutInformation ast = null, ASTLayoutInformation elseLayout = null, ASTLayoutInformation endLayout = null)
 			: base(alias, ast, CalcHeight(whenClauses, elseClause))
 		{
 			Robustness.ValidateArgumentNotNull("whenClauses", whenClauses);

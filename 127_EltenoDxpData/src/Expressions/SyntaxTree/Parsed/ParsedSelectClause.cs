@@ -31,7 +31,7 @@ namespace Elteno.Dxp.Data.Expressions.SyntaxTree.Parsed
 		/// <param name="notAggregated">Are the notAggregated hints present?</param>
 		/// <param name="distinct">Has the distinct hint been specified?</param>
 		/// <param name="topClause">The top clause value, or null of the select clause is not top-constrained.</param>
-		public ParsedSelectClause(ImmutableList<ParsedSelectItem> columns, bool cached, bool notAggregated, bool distinct, int? topClause)
+		public ParsedSelectClause(ImmutableList<ParsedSelectItem> columns, bool cached = false, bool notAggregated = false, bool distinct = false, int? topClause = null)
 		{
 			// Hierarchy objects are rejected even when they are aliased top-level columns. The
 			// check runs before any field is set.

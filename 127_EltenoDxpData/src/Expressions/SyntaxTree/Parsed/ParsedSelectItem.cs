@@ -711,7 +711,7 @@ namespace Elteno.Dxp.Data.Expressions.SyntaxTree.Parsed
 			ImmutableList<ParsedSelectItem> args = new ImmutableList<ParsedSelectItem>(values, Constant(GetSortOrderString(valuesSortOrder),DataType.String), categories);
 			// This is built directly rather than through FunctionCall, so that cache can be set to
 			// true.
-			return new ParsedFunctionCall(string.Empty, "_InternalBarSorting", null, null, new ParsedExpressionList<ParsedSelectItem>(args, ImmutableList<ASTLayoutInformation>.Empty), null, EmptyList, null, null, null, cache: true, sumOver: false);
+			return new ParsedFunctionCall(string.Empty, "_InternalBarSorting", null, null, new ParsedExpressionList<ParsedSelectItem>(args, ImmutableList<ASTLayoutInformation>.Empty), null, EmptyList, null, null, null, cache: true, disableOverOptimizations: false);
 		}
 
 		/// <summary>
@@ -730,7 +730,7 @@ namespace Elteno.Dxp.Data.Expressions.SyntaxTree.Parsed
 				builder.Add(groupByColumn);
 			}
 			ImmutableList<ParsedSelectItem> args = new ImmutableList<ParsedSelectItem>(sumExpression);
-			return new ParsedFunctionCall(null, "Sum", null, null, new ParsedExpressionList<ParsedSelectItem>(args, ImmutableList<ASTLayoutInformation>.Empty), null, builder.Build(), null, null, null, cache: false, sumOver: false);
+			return new ParsedFunctionCall(null, "Sum", null, null, new ParsedExpressionList<ParsedSelectItem>(args, ImmutableList<ASTLayoutInformation>.Empty), null, builder.Build(), null, null, null, cache: false, disableOverOptimizations: false);
 		}
 
 		/// <summary>
@@ -763,7 +763,7 @@ namespace Elteno.Dxp.Data.Expressions.SyntaxTree.Parsed
 					throw new EnumNotImplementedException<SortOrder>(sortOrder);
 			}
 			args.AddRange(sortByExpressions);
-			return new ParsedFunctionCall(null, "_InternalSortBy", null, null, new ParsedExpressionList<ParsedSelectItem>(args.Build(), ImmutableList<ASTLayoutInformation>.Empty), null, EmptyList, null, null, null, cache: cache, sumOver: false);
+			return new ParsedFunctionCall(null, "_InternalSortBy", null, null, new ParsedExpressionList<ParsedSelectItem>(args.Build(), ImmutableList<ASTLayoutInformation>.Empty), null, EmptyList, null, null, null, cache: cache, disableOverOptimizations: false);
 		}
 
 		/// <summary>

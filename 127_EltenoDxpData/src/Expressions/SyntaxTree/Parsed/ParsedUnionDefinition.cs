@@ -26,7 +26,7 @@ namespace Elteno.Dxp.Data.Expressions.SyntaxTree.Parsed
 		/// <summary>
 		/// Initializes a new instance of the ParsedUnionDefinition class.
 		/// </summary>
-		public ParsedUnionDefinition(ParsedTableDefinition left,ParsedTableDefinition right,InternalUnionType unionType,ImmutableList<ParsedSelectItem> leftMatches,ImmutableList<ParsedSelectItem> rightMatches,ImmutableList<ParsedAlias> aliases,ParsedAlias alias)
+		public ParsedUnionDefinition(ParsedTableDefinition left,ParsedTableDefinition right,InternalUnionType unionType,ImmutableList<ParsedSelectItem> leftMatches,ImmutableList<ParsedSelectItem> rightMatches,ImmutableList<ParsedAlias> aliases,ParsedAlias alias = null)
 			: base(alias, 1 + Math.Max(left.Height, right.Height))
 		{
 			// The base constructor reads left.Height and right.Height before these checks run, so

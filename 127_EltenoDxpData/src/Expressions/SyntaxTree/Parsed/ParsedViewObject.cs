@@ -18,7 +18,7 @@ namespace Elteno.Dxp.Data.Expressions.SyntaxTree.Parsed {
 		/// <summary>
 		/// Initializes a new instance of the ParsedViewObject class.
 		/// </summary>
-		public ParsedViewObject(string tableName, ParsedAlias alias)
+		public ParsedViewObject(string tableName, ParsedAlias alias = null)
 			: base(alias, 1) {
 			Robustness.ValidateArgumentNotNull("tableName", tableName);
 

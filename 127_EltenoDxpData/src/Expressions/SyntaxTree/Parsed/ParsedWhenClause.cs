@@ -31,7 +31,7 @@ namespace Elteno.Dxp.Data.Expressions.SyntaxTree.Parsed
 		/// <summary>
 		/// Initializes a new instance of the ParsedWhenClause class.
 		/// </summary>
-		public ParsedWhenClause(ParsedSelectItem ifExpression,ParsedSelectItem resultExpression, ASTLayoutInformation ast, ASTLayoutInformation thenAst)
+		public ParsedWhenClause(ParsedSelectItem ifExpression,ParsedSelectItem resultExpression, ASTLayoutInformation ast = null, ASTLayoutInformation thenAst = null)
 		{
 			Elteno.Dxp.Internal.Utilities.Robustness.ValidateArgumentNotNull("ifExpression", ifExpression);
 			Elteno.Dxp.Internal.Utilities.Robustness.ValidateArgumentNotNull("resultExpression", resultExpression);

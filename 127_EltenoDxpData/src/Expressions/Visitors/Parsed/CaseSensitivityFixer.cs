@@ -31,7 +31,7 @@ namespace Elteno.Dxp.Data.Expressions.Visitors.Parsed
 		protected override ParsedSqlAst Replace(ParsedColumnObject old)
 		{
 			// References qualified with a different table are not touched.
-			if (old.QualifiedColumnName.HasTableName && !Elteno.Dxp.Internal.StringExtensions.EqualsOrdinal(this.table.Name, old.QualifiedColumnName.TableName))
+			if (old.QualifiedColumnName.HasTableName && !Elteno.Dxp.Internal.StringExtensionMethods.EqualsOrdinal(this.table.Name, old.QualifiedColumnName.TableName))
 			{
 				return old;
 			}
@@ -92,7 +92,7 @@ namespace Elteno.Dxp.Data.Expressions.Visitors.Parsed
 			bool isAmbiguous;
 			// The early return here is for a matching table name, which is the reverse of the
 			// column rule above.
-			if(Elteno.Dxp.Internal.StringExtensions.EqualsOrdinal(table.Name, old.Name.TableName))
+			if(Elteno.Dxp.Internal.StringExtensionMethods.EqualsOrdinal(table.Name, old.Name.TableName))
 				return old;
 			
 			if (table.Contains(old.Name.Name))

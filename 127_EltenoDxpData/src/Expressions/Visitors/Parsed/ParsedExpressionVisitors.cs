@@ -55,7 +55,7 @@ namespace Elteno.Dxp.Data.Expressions.Visitors.Parsed {
 			// the Year and Quarter parts are added. When steps is not an integer constant it
 			// counts as 0, so only the first level is kept.
 			foreach (var level in levels) {
-				var methodName = level.GetDatePartMethod();
+				var methodName = DataTableCapabilites.TimeHierarchyLevelToMethodName(level);
 				var timePartFunctionCall = ParsedSelectItem.FunctionCall(methodName, lastResult, null, null);
 				newArgs.Add(timePartFunctionCall);
 				i++;
@@ -245,7 +245,7 @@ namespace Elteno.Dxp.Data.Expressions.Visitors.Parsed {
 				return old;
 
 			return newArguments == null ? old : new ParsedFunctionCall(old.Namespace, old.FunctionName, old.LeftParenLayout, old.DistinctLayout,
-						new ParsedExpressionList<ParsedSelectItem>(newArguments), old.RightParenLayout, old.OverExpressions,
+						new ParsedExpressionList<ParsedSelectItem>(newArguments, ImmutableList<ASTLayoutInformation>.Empty), old.RightParenLayout, old.OverExpressions,
 						old.OverLayout, old.Alias, old.LayoutInformation, old.Cache, old.DisableOverOptimizations);
 		} //end overridden function Replace
 

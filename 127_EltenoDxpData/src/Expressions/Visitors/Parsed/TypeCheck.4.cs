@@ -122,7 +122,7 @@ namespace Elteno.Dxp.Data.Expressions.Visitors.Parsed
 			{
 				throw ExceptionHelper.InvalidOperation("Invalid hierarchy reference.");
 			}
-			var typecheckedArguments = new Framework.ImmutableListBuilder<TypecheckedColumnObject>(Array.Empty<TypecheckedColumnObject>());
+			var typecheckedArguments = new Framework.ImmutableCollections.ImmutableListBuilder<TypecheckedColumnObject>(Array.Empty<TypecheckedColumnObject>());
 			TypecheckedColumnObject anchor = typeCheck.VisitChild<TypecheckedColumnObject>(functionCall.Arguments[0]);
 			typecheckedArguments.Add(anchor);
 			TypecheckedHierarchyObject typecheckedHierarchy = typeCheck.VisitChild<TypecheckedHierarchyObject>(functionCall.Arguments[1]);

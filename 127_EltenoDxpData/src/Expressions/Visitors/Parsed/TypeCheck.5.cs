@@ -336,17 +336,17 @@ namespace Elteno.Dxp.Data.Expressions.Visitors.Parsed
             // The result is always marked as aggregating and dependent on the analysis, whatever
             // its arguments are.
             MultiAggregation m = new MultiAggregation(method.ResultType);
-            this.result = new TypecheckedFunctionCall(functionCall: functionCall,
+            this.result = new TypecheckedFunctionCall(parsedFunctionCall: functionCall,
                 arguments: allArguments.Build(),
                 overExpressions: overexprs.Build(),
                 alias: VisitChild<TypecheckedAlias>(functionCall.Alias),
-                methodInformation: new DataMethodInformation(m),
+                implementationMethod: new DataMethodInformation(m),
                 method: m,
                 returnType: method.ResultType.CalculationType,
                 isAggregating: true,
-                isAnalysisDependant: true,
+                isAggregatingOrConstant: true,
                 metaDataId: new CxxMetaDataId(),
-                origin: this.preprocessorPropertiesColumnOrigin
+                preprocessorOrigin: this.preprocessorPropertiesColumnOrigin
                 );
         }
 
@@ -420,17 +420,17 @@ namespace Elteno.Dxp.Data.Expressions.Visitors.Parsed
 
             TablePropertyMethod m = new TablePropertyMethod(propertydatatype);
             typeCheck.result = TypecheckedFunctionCall.CreateWithSpecificOrigin(
-                functionCall: functionCall,
-                arguments: arguments,
+                parsedFunctionCall: functionCall,
+                arguments: new ImmutableList<TypecheckedColumnExpression>(arguments),
                 overExpressions: ImmutableList<TypecheckedColumnExpression>.Empty,
                 alias: typeCheck.VisitChild<TypecheckedAlias>(functionCall.Alias),
-                methodInformation: new DataMethodInformation(m, signatureMetaData),
+                implementationMethod: new DataMethodInformation(m, signatureMetaData),
                 method: m,
                 returnType: propertydatatype.CalculationType,
                 isAggregating: false,
-                isAnalysisDependant: true,
+                isAggregatingOrConstant: true,
                 metaDataId: new CxxMetaDataId(),
-                origin: ColumnOrigin.Combine(ColumnOrigin.DataTableProperty(property, tableOverride), arguments[0].ColumnOrigin)
+                columnOrigin: ColumnOrigin.Combine(ColumnOrigin.DataTableProperty(property, tableOverride), arguments[0].ColumnOrigin)
             );
         }
 
@@ -532,17 +532,17 @@ namespace Elteno.Dxp.Data.Expressions.Visitors.Parsed
             // properties with an inherited type.
             ColumnPropertyMethod m = new ColumnPropertyMethod(propertyDataType, column.ReturnType.DataType);
             typeCheck.result = TypecheckedFunctionCall.CreateWithSpecificOrigin(
-                functionCall: functionCall,
-                arguments: arguments,
+                parsedFunctionCall: functionCall,
+                arguments: new ImmutableList<TypecheckedColumnExpression>(arguments),
                 overExpressions: ImmutableList<TypecheckedColumnExpression>.Empty,
                 alias: typeCheck.VisitChild<TypecheckedAlias>(functionCall.Alias),
-                methodInformation: new DataMethodInformation(m),
+                implementationMethod: new DataMethodInformation(m),
                 method: m,
                 returnType: propertyDataType.CalculationType,
                 isAggregating: false,
-                isAnalysisDependant: true,
+                isAggregatingOrConstant: true,
                 metaDataId: new CxxMetaDataId(),
-                origin: origin
+                columnOrigin: origin
             );
         }
     }

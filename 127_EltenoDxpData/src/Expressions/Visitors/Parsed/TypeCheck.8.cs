@@ -36,7 +36,7 @@ namespace Elteno.Dxp.Data.Expressions.Visitors.Parsed
 			/// <summary>
 			/// The third parameter name lacks "Column" but maps to the same flag as the property.
 			/// </summary>
-			public Settings(bool typeCheckOverExpressions, bool allowMultipleTablesInColumnExpression, bool allArgumentsInExpressionsReferencingMultipleTablesMustBeAggregating, bool doNotOutputMainTableNameInUserMessages)
+			public Settings(bool typeCheckOverExpressions, bool allowMultipleTablesInColumnExpression, bool allArgumentsInExpressionsReferencingMultipleTablesMustBeAggregating, bool doNotOutputMainTableNameInUserMessages = false)
 			{
 				this.typeCheckOverExpressions = typeCheckOverExpressions;
 				this.allowMultipleTablesInColumnExpression = allowMultipleTablesInColumnExpression;

@@ -362,25 +362,25 @@ namespace Elteno.Dxp.Data.Expressions.Visitors.Typechecked
             switch (joinDefinition.Parsed.JoinType)
             {
                 case InternalJoinType.InnerJoin:
-                    joinType = CxxJoinType.Inner;
+                    joinType = CxxJoinType.InnerJoin;
                     break;
                 case InternalJoinType.LeftOuterJoin:
-                    joinType = CxxJoinType.Left;
+                    joinType = CxxJoinType.LeftOuterJoin;
                     break;
                 case InternalJoinType.RightOuterJoin:
-                    joinType = CxxJoinType.Right;
+                    joinType = CxxJoinType.RightOuterJoin;
                     break;
                 case InternalJoinType.FullOuterJoin:
-                    joinType = CxxJoinType.Full;
+                    joinType = CxxJoinType.FullOuterJoin;
                     break;
                 case InternalJoinType.CrossJoin:
-                    joinType = CxxJoinType.Cross;
+                    joinType = CxxJoinType.CrossJoin;
                     break;
                 case InternalJoinType.LeftSingleMatchJoin:
-                    joinType = CxxJoinType.LeftSingleMatch;
+                    joinType = CxxJoinType.LeftSingleMatchJoin;
                     break;
                 case InternalJoinType.RightSingleMatchJoin:
-                    joinType = CxxJoinType.RightSingleMatch;
+                    joinType = CxxJoinType.RightSingleMatchJoin;
                     break;
                 default:
                     throw new EnumNotImplementedException<InternalJoinType>(joinDefinition.Parsed.JoinType);
@@ -867,7 +867,7 @@ namespace Elteno.Dxp.Data.Expressions.Visitors.Typechecked
             }
 
             var result = NativeMethods.Instance.CreateSelectStatement(selectColumns, selectColumnIds,
-                selectStatement.Select.Parsed.NotAggregated ? CxxAggregationMode.RowLevel : CxxAggregationMode.Aggregated,
+                selectStatement.Select.Parsed.NotAggregated ? CxxAggregationMode.NotAggregated : CxxAggregationMode.Aggregated,
                 selectStatement.Select.Parsed.Distinct, selectStatement.Select.Parsed.Cached, selectStatement.Select.Parsed.TopClause, tableReferenceHandle, whereHandle, groupByHandles, orderByHandles, orderOrder, materialize, containsOverExpression, methodNamesArray);
 
             //Restore the method names as to behave like the other visitors that have a delegation setting

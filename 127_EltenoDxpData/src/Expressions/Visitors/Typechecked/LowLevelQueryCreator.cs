@@ -235,7 +235,7 @@ namespace Elteno.Dxp.Data.Expressions.Visitors.Typechecked
                 {
                     TypeCheckedNullConstant constant =
                         new TypeCheckedNullConstant(new ParsedNullConstant(null, null), null,
-                        functionCall.ReturnType, functionCall.Properties, functionCall.MetaDataId, Elteno.Dxp.Data.Expressions.ColumnOrigin.InvalidConstant(functionCall.ReturnType.DataType));
+                        functionCall.ReturnType, functionCall.Properties, functionCall.MetaDataId, Elteno.Dxp.Data.ColumnOrigin.InvalidConstant(functionCall.ReturnType.DataType));
                     Visit(constant);
                     return;
                 }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Immutable;
 using System.Diagnostics.CodeAnalysis;
 using Elteno.Dxp.Data.Access.Query.Visitors.Typing;
-using Elteno.Dxp.Data.Access.Sql;
 using Elteno.Dxp.Data.Formats.Sbdf;
 using Elteno.Dxp.Internal;
 

@@ -659,6 +659,50 @@ namespace Elteno.Dxp.Data.Access.Query.Visitors.Typing
 			return Record(subqueryNode, selectSubquery);
 		}
 
+		/// <summary>
+		/// Visits a SqlUnionOperation object and return an expression node. The columns of a union
+		/// take the names and types of its left operand, so the left table node stands for the union;
+		/// the right operand is visited so that its expressions are typed too.
+		/// </summary>
+		/// <param name="sqlUnionOperation">The SqlUnionOperation object to accept.</param>
+		public override TypeExpressionNode Visit(SqlUnionOperation sqlUnionOperation)
+		{
+			var left = sqlUnionOperation.Left.Accept(this);
+			sqlUnionOperation.Right.Accept(this);
+
+			return Record(left, sqlUnionOperation);
+		}
+
+		/// <summary>
+		/// Visits a SqlCorrespondingOnSpecification object; it names columns only, so no type is attached.
+		/// </summary>
+		/// <param name="sqlCorrespondingOnSpecification">The SqlCorrespondingOnSpecification object to accept.</param>
+		public override TypeExpressionNode Visit(SqlCorrespondingOnSpecification sqlCorrespondingOnSpecification)
+		{
+			return null;
+		}
+
+		/// <summary>
+		/// Visits a SqlCorrespondingColumnSpecification object; it names a column only, so no type is attached.
+		/// </summary>
+		/// <param name="sqlCorrespondingColumnSpecification">The SqlCorrespondingColumnSpecification object to accept.</param>
+		public override TypeExpressionNode Visit(SqlCorrespondingColumnSpecification sqlCorrespondingColumnSpecification)
+		{
+			return null;
+		}
+
+		/// <summary>
+		/// Visits a SqlUnpivotExpression object and return an expression node: the unpivoted table is
+		/// typed through its input table.
+		/// </summary>
+		/// <param name="unpivotExpression">The SqlUnpivotExpression object to accept.</param>
+		public override TypeExpressionNode Visit(SqlUnpivotExpression unpivotExpression)
+		{
+			var input = unpivotExpression.InputTable.Accept(this);
+
+			return Record(input, unpivotExpression);
+		}
+
         /// <summary>
 		/// Visits a SqlTableNameReference object and return an expression node.
 		/// </summary>

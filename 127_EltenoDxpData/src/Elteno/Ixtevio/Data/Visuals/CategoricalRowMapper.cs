@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using Elteno.Dxp.Data.Collections;
 using Elteno.Dxp.Data.Cursors;
-using Elteno.Dxp.Data.Diagram;
 using Elteno.Dxp.Data.Cxx;
 using Elteno.Dxp.Framework.ImmutableCollections;
 using Elteno.Dxp.Internal.Utilities;

@@ -15,9 +15,9 @@ namespace Elteno.Dxp.Data.Computations.CalculationMethods
     {
         protected MaxMinBase(string name, DataType inputType)
             : base(
-                name, inputType, new ImmutableList<CalculationType> {inputType.CalculationType,
+                name, inputType, new ImmutableList<CalculationType>(inputType.CalculationType,
                                                                 inputType.CalculationType,
-                                                                inputType.MultipleArgumentsCalculationType}) { }
+                                                                inputType.MultipleArgumentsCalculationType)) { }
 
         #region ICalculationMethod Members
 

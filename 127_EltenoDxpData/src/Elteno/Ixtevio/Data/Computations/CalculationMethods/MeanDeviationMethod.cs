@@ -17,9 +17,9 @@ namespace Elteno.Dxp.Data.Computations.CalculationMethods
         /// </summary>
         public MeanDeviationMethod() :
             base("MeanDeviation", "Elteno", MethodProperties.RemoveNullValues,
-                new ImmutableList<CalculationType>{DataType.Real.CalculationType,
+                new ImmutableList<CalculationType>(DataType.Real.CalculationType,
                                                    DataType.Real.CalculationType,
-                                                   DataType.Real.MultipleArgumentsCalculationType})
+                                                   DataType.Real.MultipleArgumentsCalculationType))
         {
         }
 

@@ -18,9 +18,9 @@ namespace Elteno.Dxp.Data.Computations.CalculationMethods
         /// </summary>
         public MedianAbsoluteDeviationMethod() :
             base("MedianAbsoluteDeviation", "Elteno", MethodProperties.RemoveNullValues,
-                new ImmutableList<CalculationType> { DataType.Real.CalculationType,
+                new ImmutableList<CalculationType>( DataType.Real.CalculationType,
                                                  DataType.Real.CalculationType,
-                                                 DataType.Real.MultipleArgumentsCalculationType }) { }
+                                                 DataType.Real.MultipleArgumentsCalculationType )) { }
 
         #region INamedObject Members
 

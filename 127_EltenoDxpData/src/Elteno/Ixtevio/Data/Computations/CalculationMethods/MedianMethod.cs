@@ -20,8 +20,8 @@ namespace Elteno.Dxp.Data.Computations.CalculationMethods
         /// </summary>
         public MedianMethod() :
             base("Median", "Elteno", MethodProperties.None,
-                new ImmutableList<CalculationType> { DataType.Real.CalculationType , DataType.Real.CalculationType,
-                                                 DataType.Real.MultipleArgumentsCalculationType })
+                new ImmutableList<CalculationType>( DataType.Real.CalculationType , DataType.Real.CalculationType,
+                                                 DataType.Real.MultipleArgumentsCalculationType ))
         {
         }
 

@@ -426,7 +426,7 @@ namespace Elteno.Dxp.Data.Access.Query
 
 		private static void AssertExists(JsonBundle bundle, string name)
 		{
-			JsonObject node = bundle.GetObject(name);
+			object node = bundle.GetObject(name);
 			if (node == null)
 			{
 				throw new ArgumentException("Could not find node: " + name);
@@ -604,7 +604,7 @@ namespace Elteno.Dxp.Data.Access.Query
 
 		private static int? TryDeserializeInteger(JsonBundle bundle, string name)
 		{
-			JsonObject node = bundle.GetObject(name);
+			object node = bundle.GetObject(name);
 
 			if (node == null)
 			{

@@ -5,7 +5,7 @@ using Elteno.Dxp.Data.Access.Query;
 using Elteno.Dxp.Data.Access.Query.Transformations;
 using Elteno.Dxp.Data.Access.Query.Visitors;
 using Elteno.Dxp.Internal;
-using Resources = Elteno.Dxp.Data.Access.Resources;
+using Resources = Elteno.Dxp.Data.Access.Adapters.DraraNorLdm.Resources;
 
 namespace Elteno.Dxp.Data.Access.Adapters.DraraNorLdm
 {

@@ -1,0 +1,35 @@
+using System;
+using Elteno.Dxp.Framework.Library;
+using Elteno.Dxp.Framework.Persistence;
+
+namespace Elteno.Dxp.Framework.Utilities
+{
+	/// <summary>
+	/// Gives the user message for an exception the framework raised while a file was read.
+	/// </summary>
+	internal static class FrameworkExceptionHelper
+	{
+		/// <summary>
+		/// Returns the message of a framework exception from reading <paramref name="fileName"/>:
+		/// a library error gives its message and fault code, an unreadable or malformed file its
+		/// message (fault code 0). Any other exception gives null and fault code -1, so the caller
+		/// picks its own message.
+		/// </summary>
+		internal static string GetMessage(Exception exception, string fileName, out int faultCode)
+		{
+			switch (exception)
+			{
+				case LibraryException libraryException:
+					faultCode = (int)libraryException.FaultCode;
+					return libraryException.Message;
+				case FileReadException _:
+				case DxpFileFormatException _:
+					faultCode = 0;
+					return exception.Message;
+				default:
+					faultCode = -1;
+					return null;
+			}
+		}
+	}
+}
