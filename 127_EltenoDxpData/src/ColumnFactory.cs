@@ -123,7 +123,7 @@ internal static class ColumnFactory
 		{
 			Log.Error((object)"Failed to create DataTable", innerException);
 			ImportException ex = new ImportException("Failed to create DataTable", innerException);
-			ExceptionHelper.SetUserMessage(ex, "Failed to create DataTable", isPlural: true);
+			ExceptionHelper.SetUserMessage(ex, "Failed to create DataTable");
 			throw ex;
 		}
 	}

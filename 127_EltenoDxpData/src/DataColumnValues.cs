@@ -212,9 +212,9 @@ namespace Elteno.Dxp.Data {
                 // The Id column is dropped because it duplicates the joined key.
                 querySourceOfJoin.PropagateAllSourceColumnsExcept(new QualifiedName(IdColumnName, querySourceOfViewResult.TableName));
 
-                // FirstShownValue sorts by label text; every other mode sorts by the underlying
+                // DisplayValues sorts by label text; every other mode sorts by the underlying
                 // value.
-                if (Settings.SortMode is DisplayValueSortMode.FirstShownValue)
+                if (Settings.SortMode is DisplayValueSortMode.DisplayValues)
                 {
                     querySourceOfJoin.AddOrderBySpecification(LabelColumnName, SortOrder.Ascending);
                 }

@@ -462,7 +462,7 @@ namespace Elteno.Dxp.Data {
 			}), PropertyNames.PartialSelections, Trigger.CreatePropertyTrigger(data.Tables, DataTableCollection.PropertyNames.Items));
 			// Runs before invariants so configurations for removed relations are gone before the
 			// translation is rebuilt from them.
-			eventManager.AddEventHandler(InternalEventExecutionMode.BeforeEnforcingInvariants, this.RelationsChanged, Trigger.CreatePropertyTrigger(data.Relations, DataRelationCollection.PropertyNames.Items));
+			eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteWithoutView, this.RelationsChanged, Trigger.CreatePropertyTrigger(data.Relations, DataRelationCollection.PropertyNames.Items));
 
 			// The translation is rebuilt when groups, relation validity, partial selections or any
 			// propagation setting changes.

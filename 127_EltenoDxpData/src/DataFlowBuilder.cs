@@ -365,9 +365,9 @@ namespace Elteno.Dxp.Data {
 				DataRowReader previousReader = null;
 				// Upstream steps are replayed without user prompts; only the step being configured
 				// is run in UserPrompt mode.
-				promptService.ExecuteInPromptMode(PromptMode.ConfigurationLoad, delegate { previousReader = this.Execute(transformationIndex, this.promptMode);} );
+				promptService.ExecuteInPromptMode(PromptMode.NotAllowed, delegate { previousReader = this.Execute(transformationIndex, this.promptMode);} );
 
-				promptService.ExecuteInPromptMode(PromptMode.UserPrompt, delegate {
+				promptService.ExecuteInPromptMode(PromptMode.Always, delegate {
 					// Wrap connecting and configuring the transformation in a progress service subtask
 					ProgressService.CurrentProgress.ExecuteSubtask(Localization.Format(Properties.Resources.DataFlowBuilderProgressTitleConfiguringTransformation, clonedTransformation.Name), new ProgressOperation(delegate {
 						DataRowReader currentReader = clonedTransformation.Connect(this.importContext, previousReader).ExecuteTransformation();
@@ -450,7 +450,7 @@ namespace Elteno.Dxp.Data {
 
 		private void ExecuteAndAddRemainingReaders() {
 			Progress progress = ProgressService.CurrentProgress;
-			this.importContext.PromptService.ExecuteInPromptMode(PromptMode.ConfigurationLoad, delegate {
+			this.importContext.PromptService.ExecuteInPromptMode(PromptMode.NotAllowed, delegate {
 				if (readers.Count == 0) {
 					this.CreateInitialSourceReader(this.promptMode);
 				} else {

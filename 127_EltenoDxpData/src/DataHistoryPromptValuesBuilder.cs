@@ -160,9 +160,7 @@ namespace Elteno.Dxp.Data
 				switch (prompt.SelectedPromptType)
 				{
 					case PromptType.Single:
-					case PromptType.Multi:
-					case PromptType.MultiMandatory:
-					case PromptType.MultiSoftSelection:
+					case PromptType.Multiple:
 						// Single prompts are joined with " - " and multi prompts with ", ".
 						result = string.Join(prompt.SelectedPromptType == PromptType.Single ? " - " : ", ", values.Take(ValuesToShow).Select(v => v == null ? Resources.Formatter_EmptyString : dataType.Accept(new FormatVisitor(v))));
 

@@ -349,8 +349,8 @@ public sealed class DataManager : DocumentNode
 	{
 		CreateReadOnlyProperty(PrivatePropertyNames.Tables, new DataTableCollection(), out tables);
 		CreateReadOnlyProperty(PrivatePropertyNames.Highlight, new HighlightSelection(), out highlight);
-		CreateReadOnlyProperty(PrivatePropertyNames.NoRows, (DataSelection)new DataSpecialSelection("NoRows", isAll: false), out noRows);
-		CreateReadOnlyProperty(PrivatePropertyNames.AllRows, (DataSelection)new DataSpecialSelection("AllRows", isAll: true), out allRows);
+		CreateReadOnlyProperty(PrivatePropertyNames.NoRows, (DataSelection)new DataSpecialSelection("NoRows", fill: false), out noRows);
+		CreateReadOnlyProperty(PrivatePropertyNames.AllRows, (DataSelection)new DataSpecialSelection("AllRows", fill: true), out allRows);
 		CreateReadOnlyProperty(PrivatePropertyNames.Markings, new DataMarkingSelectionCollection(), out markings);
 		CreateReadOnlyProperty(PrivatePropertyNames.Filterings, new DataFilteringSelectionCollection(), out filterings);
 		CreateReadOnlyProperty(PrivatePropertyNames.PropertyRegistry, new DataPropertyRegistry(), out propertyRegistry);
@@ -361,9 +361,9 @@ public sealed class DataManager : DocumentNode
 		CreateReadOnlyProperty(PrivatePropertyNames.ExpressionFunctions, new DataFunctionExpressionFunctionCollection(), out expressionFunctions);
 		CreateReadOnlyProperty(PrivatePropertyNames.DataOnDemand, new DataOnDemandCollection(), out dataOnDemand);
 		CreateReadOnlyProperty(PrivatePropertyNames.ManagedDataAccessPlan, new ManagedDataAccessPlan(), out managedDataAccessPlan);
-		CreateProperty(PrivatePropertyNames.ShowDialogWhenSaving, out showDialogWhenSaving, defaultValue: true);
+		CreateProperty(PrivatePropertyNames.ShowDialogWhenSaving, out showDialogWhenSaving, initialValue: true);
 		CreateReadOnlyProperty(PropertyNames.DataCanvas, new DataCanvas(null), out canvas);
-		CreateProperty(PrivatePropertyNames.LoadTransactionCompleted, out loadTransactionCompleted, defaultValue: true);
+		CreateProperty(PrivatePropertyNames.LoadTransactionCompleted, out loadTransactionCompleted, initialValue: true);
 		InitRuntimeProperties();
 	}
 
@@ -422,13 +422,13 @@ public sealed class DataManager : DocumentNode
 		if (context.State == StreamingContextStates.Persistence)
 		{
 			PersistentDataContainer persistentData = (PersistentDataContainer)info.GetValue("PersistentData", typeof(PersistentDataContainer));
-			context.SetProperty("PersistentData", persistentData);
+			PersistenceContextBase.SetProperty(context, "PersistentData", persistentData);
 		}
 		if (context.State == StreamingContextStates.Persistence)
 		{
-			CreateProperty(PrivatePropertyNames.ShowDialogWhenSaving, out showDialogWhenSaving, defaultValue: false);
+			CreateProperty(PrivatePropertyNames.ShowDialogWhenSaving, out showDialogWhenSaving, initialValue: false);
 			CreateReadOnlyProperty(PropertyNames.DataCanvas, new DataCanvas(Tables.DefaultTableReference), out canvas);
-			CreateProperty(PrivatePropertyNames.LoadTransactionCompleted, out loadTransactionCompleted, defaultValue: false);
+			CreateProperty(PrivatePropertyNames.LoadTransactionCompleted, out loadTransactionCompleted, initialValue: false);
 			DeserializationContext.AddPostDeserializationCallback(context, delegate
 			{
 				if (Canvas.ActiveTable == null)
@@ -1179,7 +1179,7 @@ public sealed class DataManager : DocumentNode
 	{
 		foreach (DataFunction dataFunction in DataFunctions)
 		{
-			if (dataFunction.UpdateBehavior != DataFunctionUpdateBehavior.AutomaticOnStartup)
+			if (dataFunction.UpdateBehavior != DataFunctionUpdateBehavior.Automatic)
 			{
 				continue;
 			}
@@ -1435,6 +1435,6 @@ public sealed class DataManager : DocumentNode
 
 	private void InitRuntimeProperties()
 	{
-		CreateEventRelay(PropertyNames.AccessPlan, AccessPlanTrigger, EventRelayMode.Delayed);
+		CreateEventRelay(PropertyNames.AccessPlan, AccessPlanTrigger, EventRelayMode.PropagateEventsInAffectedViews);
 	}
 }

@@ -94,7 +94,7 @@ namespace Elteno.Dxp.Data
 
 		private void InitRuntimeProperties()
 		{
-			CreateEventRelay(PropertyNames.Selection, SelectionTrigger, EventRelayMode.None);
+			CreateEventRelay(PropertyNames.Selection, SelectionTrigger, EventRelayMode.DoNotPropagateViewEvents);
 		}
 
 		private static readonly StatelessDependencyDeclarer SelectionTrigger = SelectionTrigger_;
@@ -142,7 +142,7 @@ namespace Elteno.Dxp.Data
 
 					// Index sets are read only after the whole document is deserialized, because
 					// the partial selections they fill in must exist by then.
-					context.AddPostDeserializationCallback(() =>
+					DeserializationContext.AddPostDeserializationCallback(context, () =>
 															{
 																Queue<IndexSet> restoredIndexSets = new Queue<IndexSet>(embeddedSelectionsCount);
 																using(Stream binaryStream = embeddedResource.OpenAndClear())
@@ -734,7 +734,7 @@ namespace Elteno.Dxp.Data
 			base.DeclareInternalEventHandlers(eventManager);
 			DataManager dataManager = Context.GetService<DataManager>();
 
-			eventManager.AddEventHandler(InternalEventExecutionMode.Default, TablesChanged,
+			eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteInCurrentView, TablesChanged,
 				 Trigger.CreatePropertyTrigger(dataManager.Tables, DataTableCollection.PropertyNames.Items));
 
 			// Rebuilds the where queries and the name mapper when a mapped name changes.

@@ -1048,9 +1048,9 @@ string.Format(global::System.Globalization.CultureInfo.InvariantCulture, "The pr
 
 		private void InitializeEventRelays()
 		{
-			this.CreateEventRelay(PropertyNames.ColumnProperties, ColumnPropertiesTrigger, EventRelayMode.Policy);
-			this.CreateEventRelay(PropertyNames.TableProperties, TablePropertiesTrigger, EventRelayMode.Policy);
-			this.CreateEventRelay(PropertyNames.AnalysisProperties, AnalysisPropertiesTrigger, EventRelayMode.Policy);
+			this.CreateEventRelay(PropertyNames.ColumnProperties, ColumnPropertiesTrigger, EventRelayMode.PropagateEventsInAffectedViews);
+			this.CreateEventRelay(PropertyNames.TableProperties, TablePropertiesTrigger, EventRelayMode.PropagateEventsInAffectedViews);
+			this.CreateEventRelay(PropertyNames.AnalysisProperties, AnalysisPropertiesTrigger, EventRelayMode.PropagateEventsInAffectedViews);
 		}
 		#endregion
 

@@ -526,12 +526,12 @@ namespace Elteno.Dxp.Data {
 			// When a mapped column is renamed, the expression text is rewritten with the new names
 			// so that it stays parseable.
 			Trigger columnNameTrigger = Trigger.CreateSubTreeTrigger(this, typeof(MapperReference), MapperReference.PropertyNames.Name);
-			eventManager.AddEventHandler(InternalEventExecutionMode.Immediate, ResetExpression, columnNameTrigger);
+			eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteWithoutView, ResetExpression, columnNameTrigger);
 
 			eventManager.AddInvariantKeeper(UpdateValidity, PrivatePropertyNames.UpdateValidity, TypeCheckedExpressionTrigger(this));
 
 			eventManager.AddEventHandler(
-				InternalEventExecutionMode.Immediate,
+				InternalEventExecutionMode.ExecuteWithoutView,
 				delegate {
 					// Mappers are rebuilt only while the relation is invalid, so a column that
 					// reappears can make it valid again.
@@ -929,9 +929,9 @@ namespace Elteno.Dxp.Data {
 
 		private void InitRuntimeProperties(out RuntimeProperty<RelationExpressionParsed> parsedExpression, out RuntimeProperty<ExpressionOrException<RelationExpressionTypeChecked, ExpressionException>> typecheckedExpression) {
 
-			CreateEventRelay(PropertyNames.LeftTable, LeftTableTrigger, EventRelayMode.ReplaceNodeValue);
-			CreateEventRelay(PropertyNames.RightTable, RightTableTrigger, EventRelayMode.ReplaceNodeValue);
-			CreateEventRelay(PropertyNames.IsValidImpl, TypeCheckedExpressionTrigger, EventRelayMode.ReplaceNodeValue);
+			CreateEventRelay(PropertyNames.LeftTable, LeftTableTrigger, EventRelayMode.PropagateEventsInAffectedViews);
+			CreateEventRelay(PropertyNames.RightTable, RightTableTrigger, EventRelayMode.PropagateEventsInAffectedViews);
+			CreateEventRelay(PropertyNames.IsValidImpl, TypeCheckedExpressionTrigger, EventRelayMode.PropagateEventsInAffectedViews);
 
 			CreateRuntimeProperty(PropertyNames.TypeCheckedExpression, out typecheckedExpression,
 				 TypeCheckedExpressionTrigger, TypeCheckedExpressionCompute);
@@ -980,7 +980,7 @@ namespace Elteno.Dxp.Data {
 
 		private Selection TranslateSelection(Selection sourceSelection, bool includeNonMatching, DataTable targetTable, DataTable sourceTable) {
 			if (!IsValid) {
-				throw Utilities.ExceptionHelper.InvalidOperation("The relation needs to be valid to use it to translate rows");
+				throw Elteno.Dxp.Internal.Utilities.ExceptionHelper.InvalidOperation("The relation needs to be valid to use it to translate rows");
 			}
 
 			return TranslateSelectionForRelatedTable(sourceSelection, TypecheckedExpression, includeNonMatching, targetTable, sourceTable, tableMapper);

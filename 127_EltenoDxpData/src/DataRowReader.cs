@@ -352,7 +352,7 @@ namespace Elteno.Dxp.Data
         List<T> IColumnSelectionInput.FindAll<T>(string expression)
         {
             List<T> convertedColumns = new List<T>();
-            List<DataRowReaderColumn> columns = Columns.FindAll(expression);
+            ICollection<DataRowReaderColumn> columns = Columns.FindAll(expression);
             foreach (DataRowReaderColumn col in columns)
             {
                 convertedColumns.Add((T)(object)col);

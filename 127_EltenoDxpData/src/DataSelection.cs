@@ -175,6 +175,7 @@ namespace Elteno.Dxp.Data
                         return DataSelectionResetBehavior.Fill;
                     case DataSelectionCategory.Mark:
                         return DataSelectionResetBehavior.Clear;
+                    case DataSelectionCategory.NoFilter:
                     case DataSelectionCategory.Other:
                         return DataSelectionResetBehavior.Clear;
                     default:
@@ -303,6 +304,7 @@ namespace Elteno.Dxp.Data
                     return Selection.CreateFull();
                 case DataSelectionCategory.Mark:
                     return Selection.CreateEmpty();
+                case DataSelectionCategory.NoFilter:
                 case DataSelectionCategory.Other:
                     return Selection.CreateEmpty();
                 default:
@@ -354,6 +356,7 @@ namespace Elteno.Dxp.Data
                     return DataSelectionResetBehavior.Fill;
                 case DataSelectionCategory.Mark:
                     return DataSelectionResetBehavior.Clear;
+                case DataSelectionCategory.NoFilter:
                 case DataSelectionCategory.Other:
                     return DataSelectionResetBehavior.Clear;
                 default:

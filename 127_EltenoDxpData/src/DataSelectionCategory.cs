@@ -22,6 +22,11 @@ namespace Elteno.Dxp.Data
 		Mark = 1,
 
 		/// <summary>
+		/// A selection that filters no table: relations do not propagate it.
+		/// </summary>
+		NoFilter = 2,
+
+		/// <summary>
 		/// Used for transfer of selection. Point selection will use this type.
 		/// </summary>
 		Other = 3,	

@@ -1272,7 +1272,7 @@ namespace Elteno.Dxp.Data
 				DataTransformationTypeIdentifiers.UnpivotDataTransformation,
 				new[] { License.Functions.AlwaysEnabled }
 				));
-			globalDataTransformationRegistry.Register(new SimpleTransformationFactory<PivotTransformation>(
+			globalDataTransformationRegistry.Register(new SimpleTransformationFactory<Transformations.PivotTransformation>(
 				DataTransformationTypeIdentifiers.PivotDataTransformation,
 				new[] { License.Functions.AlwaysEnabled }
 				));

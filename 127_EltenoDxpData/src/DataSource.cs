@@ -320,6 +320,15 @@ namespace Elteno.Dxp.Data
 			return null;
 		}
 
+		/// <summary>
+		/// Connects inside the out-of-process host. Only sources that can be read in another
+		/// process override this; the others are never sent there.
+		/// </summary>
+		internal virtual DataSourceOutOfProcessConnection ConnectOutOfProcess(IServiceProvider serviceProvider, DataSourcePromptMode promptMode)
+		{
+			throw ExceptionHelper.NotSupported("The data source '{0}' can not be read out of process.", GetType().Name);
+		}
+
 		internal virtual Set<Guid> GetLibraryDependencies()
 		{
 			return new Set<Guid>();
@@ -514,7 +523,7 @@ namespace Elteno.Dxp.Data
 		{
 			// isPromptingAllowed is not serialized, so the clone would fall back to its default of
 			// true. Both flags are copied back so the clone prompts exactly like the original.
-			DataSource clone = PersistenceManager.Clone(this);
+			DataSource clone = (DataSource)PersistenceManager.Clone(this);
 			clone.isPromptingAllowed = isPromptingAllowed;
 			clone.reuseSettingsWithoutPrompting = reuseSettingsWithoutPrompting;
 			return clone;

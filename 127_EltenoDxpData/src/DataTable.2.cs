@@ -103,7 +103,7 @@ namespace Elteno.Dxp.Data
                 HashSet<DataTable> nodes = new HashSet<DataTable>(ReferenceEqualityComparer<DataTable>.Default);
                 foreach (DataColumnProducer producer in columnProducers)
                 {
-                    foreach (IDependentComponent dependency in producer.GetHardDependencies())
+                    foreach (IDependentComponent dependency in ((IDependentComponent)producer).GetHardDependencies())
                     {
                         DocumentNode node = dependency as DocumentNode;
                         if (node != null)
@@ -664,7 +664,7 @@ namespace Elteno.Dxp.Data
 
             // Test that the user specified a valid item
             if (libraryItem.ItemType.LibraryEntryType != InternalLibraryItemType.KnownType.Folder
-                && libraryItem.ItemType.LibraryEntryType != InternalLibraryItemType.KnownType.DataTable)
+                && libraryItem.ItemType.LibraryEntryType != InternalLibraryItemType.KnownType.SbdfData)
             {
                 throw new LibraryException("The folder item specified is not a folder or data file.");
             }
@@ -672,7 +672,7 @@ namespace Elteno.Dxp.Data
             LibraryItem parentFolderItem = libraryItem;
 
             // Get the data item type
-            InternalLibraryItemType dataType = InternalLibraryItemType.Get(InternalLibraryItemType.KnownType.DataTable);
+            InternalLibraryItemType dataType = InternalLibraryItemType.Get(InternalLibraryItemType.KnownType.SbdfData);
             if (dataType == null)
             {
                 throw new LibraryException("The server does not support storing data files.");
@@ -694,11 +694,11 @@ namespace Elteno.Dxp.Data
                         this.Properties.Description);
             }
             else if (parentFolderItem.ItemType.LibraryEntryType ==
-                     InternalLibraryItemType.KnownType.DataTable)
+                     InternalLibraryItemType.KnownType.SbdfData)
             {
                 // The existing entry is fetched with no extra fields, and only its title and
                 // description are replaced before it is saved again.
-                LibraryEntry.Fields idFields = LibraryEntry.Fields.None;
+                LibraryEntry.Fields idFields = LibraryEntry.Fields.Default;
                 dataEntry = internalLMan.GetEntry(parentFolderItem.Id, idFields);
                 dataEntry.Title = title;
                 dataEntry.Description = this.Properties.Description;
@@ -764,7 +764,7 @@ namespace Elteno.Dxp.Data
                         SbdfDataWriter writer = new SbdfDataWriter(useRunLengthEncoding);
                         writer.Write(stream, reader);
                     },
-                    LibraryEntry.Fields.PrimaryDataFile,
+                    LibraryEntry.Fields.Data,
                     true);
 
                 Logger.DebugFormat("Writing table: {0} to entry {1}", Id, resultEntry.IdAsString);

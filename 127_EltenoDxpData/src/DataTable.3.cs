@@ -759,7 +759,7 @@ namespace Elteno.Dxp.Data
 			{
 				// The action runs inside the prompt service with import prompting suppressed, so
 				// prompts raised while it runs are suppressed too.
-				this.Context.GetService<PromptService>().ExecuteInPromptMode(PromptMode.ImportSuppressed, delegate () { action(); });
+				this.Context.GetService<PromptService>().ExecuteInPromptMode(PromptMode.NotAllowed, delegate () { action(); });
 			}
 			else
 			{

@@ -255,7 +255,7 @@ namespace Elteno.Dxp.Data
 							yield return promptRequest;
 							// Answering No, or declining to open empty data, aborts the whole load
 							// rather than just this table.
-							if (promptRequest.PromptResult == PromptResult.No || !failedToOpenModel.OpenEmptyData)
+							if (promptRequest.PromptResult == PromptResult.Cancel || !failedToOpenModel.OpenEmptyData)
 							{
 								throw new ProgressCanceledException();
 							}
@@ -353,7 +353,7 @@ namespace Elteno.Dxp.Data
 									// Yielding from inside the using keeps the producer's
 									// enumerator alive until the prompt is answered.
 									yield return pr;
-									if (pr.PromptResult == PromptResult.No || !failedToOpenModel.OpenEmptyData)
+									if (pr.PromptResult == PromptResult.Cancel || !failedToOpenModel.OpenEmptyData)
 									{
 										throw new ProgressCanceledException();
 									}
@@ -597,7 +597,7 @@ namespace Elteno.Dxp.Data
 					table = tableBuilder.BuildTable();
 				}
 
-				return new ViewHandle(new CxxCreateViewResult(Guid.NewGuid().ToString(), table, sortColumnNames.Build(), new ImmutableList<CxxColumnId>(cxxSession.ColumnManager.Tables.GetAllCurrentColumnIds(table)), sortColumnProperties.Build(), sortColumnSourceIndex.Build(), default(CxxQueryExecutionInfoCodes), default(CxxQueryExecutionErrorCodes)), cxxSession, globalMethods, null);
+				return new ViewHandle(new CxxCreateViewResult(Guid.NewGuid().ToString(), table, sortColumnNames.Build(), new ImmutableList<CxxColumnId>(cxxSession.ColumnManager.Tables.GetAllCurrentColumnIds(table)), sortColumnProperties.Build(), sortColumnSourceIndex.Build(), default(CxxQueryExecutionInfoCodes), default(CxxQueryExecutionErrorCodes)), cxxSession, globalMethods);
 			}
 			return null;
 		}
@@ -723,7 +723,7 @@ namespace Elteno.Dxp.Data
 				// caching distinct value bounds.
 				if (ForceStringIndexing && ReferenceEquals(column.DataType, DataType.String))
 				{
-					column.SortColumnValues();
+					column.SortColumnValues(asynchronous: true);
 				}
 				else
 				{
@@ -742,7 +742,7 @@ namespace Elteno.Dxp.Data
 
 		internal void Initialize()
 		{
-			using (Timing.BeginBlock())
+			using (Timing.BeginBlock("DataTable.Initialize"))
 			{
 				columns.AddBatchSourceColumns(columnProducer.Value);
 			}

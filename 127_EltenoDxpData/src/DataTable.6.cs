@@ -153,17 +153,17 @@ namespace Elteno.Dxp.Data
     {
       base.DeclareInternalEventHandlers(eventManager);
 
-      eventManager.AddEventHandler(InternalEventExecutionMode.Every, RowSelectionNeedsUpdateChanged, Trigger.CreatePropertyTrigger(this, PropertyNames.RowSelectionNeedsUpdate));
+      eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteInAffectedViews, RowSelectionNeedsUpdateChanged, Trigger.CreatePropertyTrigger(this, PropertyNames.RowSelectionNeedsUpdate));
 
       var dataColumnSourceChangedTrigger = Trigger.CreateCompositeTrigger(
         Trigger.CreatePropertyTrigger(Columns, DataColumnCollection.PropertyNames.Items),
         Trigger.CreateSubTreeTrigger(Columns, typeof(DataColumn), DataColumn.PropertyNames.Source)
       );
 
-      eventManager.AddEventHandler(InternalEventExecutionMode.Every, HasSourceColumnChanged,
+      eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteInAffectedViews, HasSourceColumnChanged,
         dataColumnSourceChangedTrigger);
 
-      eventManager.AddEventHandler(InternalEventExecutionMode.Every, UpdateInDbConnection,
+      eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteInAffectedViews, UpdateInDbConnection,
         Trigger.CreatePropertyTrigger(this, PropertyNames.ColumnProducer));
     }
 

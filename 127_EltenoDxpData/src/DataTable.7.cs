@@ -145,7 +145,7 @@ namespace Elteno.Dxp.Data
 			var table = (DataTable) node;
 			using (Timing.BeginBlock("DataTable.HashValueCompute"))
 			{
-				return ComputeHashValue(table.columns);				
+				return ComputeHashValue((IEnumerable<DataColumn>)table.columns);				
 			}
 		}
 
@@ -154,7 +154,7 @@ namespace Elteno.Dxp.Data
 			var table = (DataTable) node;
 			using (Timing.BeginBlock("DataTable.HashValueComputeOld"))
 			{
-				return ComputeHashValuePre50(table.columns); 				
+				return ComputeHashValuePre50((IEnumerable<DataColumn>)table.columns); 				
 			}
 		}
 

@@ -93,7 +93,7 @@ namespace Elteno.Dxp.Data
 				// MatchingModel.
 				if (!inHiddenGeocodingTable &&
                       promptService.IsPromptingAllowed &&
-                      promptService.PromptMode != PromptMode.None &&
+                      promptService.PromptMode != PromptMode.NotAllowed &&
 				    promptUserService.CanPrompt(typeof (MatchingModel)))
 				{
                     // Hierarchy columns are kept out of the sets handed to the matching model, so
@@ -155,7 +155,7 @@ namespace Elteno.Dxp.Data
 					{
 						var result = promptService.Prompt(matchingModel);
 
-						if (result == PromptResult.Canceled)
+						if (result == PromptResult.Cancel)
 							throw new PromptCanceledException();
 					}
 

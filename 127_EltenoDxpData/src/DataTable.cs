@@ -243,7 +243,7 @@ namespace Elteno.Dxp.Data
             this.CreateProperty(PropertyNames.IncludeInAxisControls, out this.includeInAxisControls, includeInAxisControls);
             CreateProperty(PropertyNames.ShowColumnMatchPrompt, out this.showColumnMatchPrompt, showColumnMatchPromptForNewDataTables);
             CreateProperty(PropertyNames.ExternalTableRefresh, out externalTableReferesh, 0);
-            CreateHighlightProperty(PropertyNames.Refreshing, ref refreshing);
+            CreateHighlightProperty(PropertyNames.Refreshing, out refreshing);
             CreateProperty(PropertyNames.PreferredSorting, out preferredSorting, new ImmutablePair<DataTableSortMode, SortOrder>(DataTableSortMode.Default, SortOrder.Ascending));
             CreateProperty(PrivatePropertyNames.LowLevelId, out lowLevelId, null);
             CreateProperty(PrivatePropertyNames.InDbConnection, out inDbConnection, null);

@@ -224,7 +224,7 @@ namespace Elteno.Dxp.Data
 			public override Selection Translate(Selection fromRowSelection)
 			{
 				IndexSet set = fromRowSelection.GetIndexSet(from);
-				IIndexSet derivedRows = to.BaseMap.GetDerivedRowIndexes(set);
+				IndexSet derivedRows = to.BaseMap.GetDerivedRowIndexes(set);
 				return Selection.CreateFromIndexSet(derivedRows, to);
 			}
 		}
@@ -266,7 +266,7 @@ namespace Elteno.Dxp.Data
 			/// </summary>
 			public override Selection Translate(Selection fromRowSelection)
 			{
-				IIndexSet baseRows = from.BaseMap.GetBaseRowIndexes(fromRowSelection.GetIndexSet(from));
+				IndexSet baseRows = from.BaseMap.GetBaseRowIndexes(fromRowSelection.GetIndexSet(from));
 				return Selection.CreateFromIndexSet(baseRows, to);
 			}
 		}
@@ -310,7 +310,7 @@ namespace Elteno.Dxp.Data
 				// up into it.
 				if (from.BaseTable == to)
 				{
-					IIndexSet baseRows = from.BaseMap.GetBaseRowIndexes(fromRowSelection.GetIndexSet(from));
+					IndexSet baseRows = from.BaseMap.GetBaseRowIndexes(fromRowSelection.GetIndexSet(from));
 					return Selection.CreateFromIndexSet(baseRows, to);
 				}
 
@@ -321,7 +321,7 @@ namespace Elteno.Dxp.Data
 				}
 
 				IndexSet set = fromRowSelection.GetIndexSet(from);
-				IIndexSet derivedRows = to.BaseMap.GetDerivedRowIndexes(set);
+				IndexSet derivedRows = to.BaseMap.GetDerivedRowIndexes(set);
 				return Selection.CreateFromIndexSet(derivedRows, to);
 			}
 		}

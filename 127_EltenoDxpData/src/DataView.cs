@@ -317,12 +317,12 @@ namespace Elteno.Dxp.Data {
 				// the group by columns that are not already existing ("group by" not mapping to
 				// any of the named columns above)
 				if (parsedColumnExpression.IsSimpleColumn) {
-					foreach (var name in parsedColumnExpression.ColumnNamesQualified) {
+					foreach (var columnName in parsedColumnExpression.ColumnNamesQualified) {
 						// Only the first simple column expression that selects a group-by column
 						// becomes its alias. Later duplicates keep their own aliases but are not
 						// used for grouping or ordering.
-						if (groupByToAliasMapping.Contains(name.Name) && !groupByViewAliases.ContainsKey(name.Name)) {
-							groupByViewAliases.Add(name.Name, escapedName);
+						if (groupByToAliasMapping.Contains(columnName.Name) && !groupByViewAliases.ContainsKey(columnName.Name)) {
+							groupByViewAliases.Add(columnName.Name, escapedName);
 						}
 					}
 				}
@@ -550,9 +550,9 @@ namespace Elteno.Dxp.Data {
 
 		private void InitRuntimeProperties() {
 			CreateEventRelay(PropertyNames.BaseTable, BaseTableTrigger,
-				EventRelayMode.BubblingOnly);
+				EventRelayMode.DoNotPropagateViewEvents);
 			CreateEventRelay(PropertyNames.BaseMap, BaseMapTrigger,
-				EventRelayMode.BubblingOnly);
+				EventRelayMode.DoNotPropagateViewEvents);
 		}
 
 		#region Persistence

@@ -2343,13 +2343,13 @@ namespace Elteno.Dxp.Data
 		{
 			// Value changes are relayed as view invalidations using the same trigger as the
 			// columns.
-			CreateEventRelay(DataView2.PropertyNames.Values, ColumnsTrigger, EventRelayMode.ViewInvalidation);
+			CreateEventRelay(DataView2.PropertyNames.Values, ColumnsTrigger, EventRelayMode.PropagateEventsInAffectedViews);
 
 			CreateRuntimeProperty(PropertyNames.DataViewDefinitionWithoutMarking, out viewDefinitionWithoutMarking, ViewDefinitionWithoutMarkingTrigger, ViewDefinitionWithoutMarkingCompute);
 			CreateRuntimeProperty(PrivatePropertyNames.DataViewDefinition, out viewDefinition, ViewDefinitionTrigger, ViewDefinitionCompute);
 			CreateRuntimeProperty<ViewHandle>(DataView2.PropertyNames.Columns, out calculationResultWithMarking, ColumnsWithMarkingTrigger, ColumnsWithMarkingCompute);
 
-			CreateEventRelay(PropertyNames.ResumeAutoZoom, GetResumeAutoZoomTrigger, EventRelayMode.TableInvalidation);
+			CreateEventRelay(PropertyNames.ResumeAutoZoom, GetResumeAutoZoomTrigger, EventRelayMode.PropagateEventsInAffectedViews);
 		}
 
 		/// <summary>

@@ -399,7 +399,7 @@ namespace Elteno.Dxp.Data
 
 				// First throws if the axis has no column index entry. The constructor always adds
 				// one per axis.
-				var levelNamesAndColumnNamesLevel = view.axisNameToColumnNameIndex.First(p => StringExtensions.EqualsOrdinal(p.First, axisName));
+				var levelNamesAndColumnNamesLevel = view.axisNameToColumnNameIndex.First(p => StringExtensionMethods.EqualsOrdinal(p.First, axisName));
 #pragma warning disable CS0618 // Type or member is obsolete
 				var hier = new CxxDataHierarchyImpl(axisName, syntaxTree.PrettyPrint(), view.MainView.GetViewHandle(),
 					hierView.GetViewHandle(), view.MainView, levelNames, levelNamesAndColumnNamesLevel.Second,
@@ -422,8 +422,8 @@ namespace Elteno.Dxp.Data
 		{
 			// Changes to mapper references in the subtree are relayed as both Values and Columns
 			// change events.
-			CreateEventRelay(PropertyNames.Values, ColumnsTrigger, EventRelayMode.AllChanges);
-			CreateEventRelay(PropertyNames.Columns, ColumnsTrigger, EventRelayMode.AllChanges);
+			CreateEventRelay(PropertyNames.Values, ColumnsTrigger, EventRelayMode.PropagateEventsInAffectedViews);
+			CreateEventRelay(PropertyNames.Columns, ColumnsTrigger, EventRelayMode.PropagateEventsInAffectedViews);
 			CreateRuntimeProperty(PrivatePropertyNames.CachedResults, out cachedResults, CachedResultsTrigger, CachedResultsCompute);
 		}
 	}

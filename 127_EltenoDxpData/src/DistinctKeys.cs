@@ -581,7 +581,7 @@ namespace Elteno.Dxp.Data
 				using (Timing.BeginBlock("RowSearch"))
 				{
 					// "*", null and empty all mean "match everything".
-					if (StringExtensions.EqualsOrdinal("*", expression) || string.IsNullOrEmpty(expression))
+					if (StringExtensionMethods.EqualsOrdinal("*", expression) || string.IsNullOrEmpty(expression))
 					{
 						return new IndexSet(this.Count, true);
 					}

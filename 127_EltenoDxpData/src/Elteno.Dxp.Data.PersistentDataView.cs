@@ -503,7 +503,7 @@ namespace Elteno.Dxp.Data
 			var triggerSelectionMapper =
 				Trigger.CreatePropertyTrigger(selectionNameMapper, new PropertyName[] { DocumentNodeDictionary<string, Columns.MapperReference>.PropertyNames.Items });
 
-			eventManager.AddEventHandler(InternalEventExecutionMode.Normal, ConfigurationChanged,
+			eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteInCurrentView, ConfigurationChanged,
 				config,
 				triggerSelectionMapper,
 				triggerMapperReferenceReference,

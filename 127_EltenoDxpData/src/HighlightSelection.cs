@@ -25,7 +25,7 @@ namespace Elteno.Dxp.Data
 		{
 			// The highlight lives in a document property so changes go through the property
 			// mechanism; the held value is marked NotPersisted.
-			CreateHighlightProperty(PropertyNames.Selection, ref highlight);
+			CreateHighlightProperty(PropertyNames.Selection, out highlight);
 		}
 
 		private HighlightSelection(SerializationInfo info, StreamingContext context)

@@ -255,7 +255,7 @@ namespace Elteno.Dxp.Data {
 			CreateRuntimeProperty(PropertyNames.JoinView, out valuesAndLabelsView, JoinViewTrigger, ComputeJoinView);
 			CreateEventRelay(DataColumnValues.PropertyNames.DistinctKeys2,
 				node => Trigger.CreatePropertyTrigger(node, DataColumnValues.PropertyNames.DistinctKeys2Impl,
-					InDbDataColumnValues.PropertyNames.JoinView), EventRelayMode.AllowMultiple);
+					InDbDataColumnValues.PropertyNames.JoinView), EventRelayMode.PropagateEventsInAffectedViews);
 		}
 
 		#region Helpers

@@ -351,16 +351,16 @@ namespace Elteno.Dxp.Data
         {
             CreateRuntimeProperty<ViewHandle>(PropertyNames.JoinView, out valuesAndLabelsView,
                 JoinViewTrigger, ComputeJoinView);
-            CreateEventRelay(PropertyNames.MinAndMax2, MinAndMaxTrigger, EventRelayMode.BetweenRegeneration);
-            CreateEventRelay(PropertyNames.HasInvalidRows, HasInvalidRowsTrigger, EventRelayMode.BetweenRegeneration);
-            CreateEventRelay(PropertyNames.DistinctKeys2Impl, DistinctKeysTrigger, EventRelayMode.BetweenRegeneration);
+            CreateEventRelay(PropertyNames.MinAndMax2, MinAndMaxTrigger, EventRelayMode.PropagateEventsInAffectedViews);
+            CreateEventRelay(PropertyNames.HasInvalidRows, HasInvalidRowsTrigger, EventRelayMode.PropagateEventsInAffectedViews);
+            CreateEventRelay(PropertyNames.DistinctKeys2Impl, DistinctKeysTrigger, EventRelayMode.PropagateEventsInAffectedViews);
             // DistinctKeys2 is raised when the raw distinct keys change or when the join view
             // changes, because the snapshot reads both.
             CreateEventRelay(PropertyNames.DistinctKeys2, node =>
                 Trigger.CreatePropertyTrigger((DocumentNode)node,
                     PropertyNames.DistinctKeys2Impl,
                     PropertyNames.JoinView)
-            , EventRelayMode.BetweenRegeneration);
+            , EventRelayMode.PropagateEventsInAffectedViews);
         }
 
         #endregion Runtime properties

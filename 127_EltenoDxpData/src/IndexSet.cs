@@ -725,6 +725,16 @@ public sealed class IndexSet : IEnumerable<int>, IEnumerable, IDataCacheValueTyp
 	}
 
 	/// <summary>
+	/// Constructs a new, empty IndexSet with the given capacity.
+	/// </summary>
+	/// <param name="capacity">Maximum size of the set.</param>
+	[ApiVersion("2.0")]
+	public IndexSet(int capacity)
+		: this(capacity, filled: false)
+	{
+	}
+
+	/// <summary>
 	/// Constructs a new IndexSet with the given capacity and included indexes.
 	/// </summary>
 	/// <param name="capacity">Maximum size of the set.</param>

@@ -324,7 +324,7 @@ namespace Elteno.Dxp.Data
 			Trigger propertyChanged = Trigger.CreateMutablePropertyTrigger<DataTable>(this, PropertyNames.Table, UpdateNeededReferenceTrigger);
 
 			// The handler runs deferred, after the triggering change has completed.
-			eventManager.AddEventHandler(InternalEventExecutionMode.Deferred, UpdateNeeded, propertyChanged);
+			eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteInAffectedViews, UpdateNeeded, propertyChanged);
 		}
 
 		/// <summary>

@@ -328,14 +328,14 @@ namespace Elteno.Dxp.Data
                             return BuildEmptyTable(viewDefinition.ExpressionHandle, v);
                         }
 
-                        result = new ViewHandle(cxxResult, cxxSession, globalMethodRegistry, null);
+                        result = new ViewHandle(cxxResult, cxxSession, globalMethodRegistry);
                     }
                     TraceLogger.Trace(Log, "Finished calculating data view result.");
 
                     // On success the timing block ends here. On any failure path it is not ended.
                     Timing.EndBlock(timingName);
 
-                    if (ViewType == DataViewType.Inner || DataViewType.Deterministic == ViewType)
+                    if (ViewType == DataViewType.Inner || DataViewType.ExternalInnerView == ViewType)
                     {
                         PlotDataConfiguration plotConfig = this.GetPlotDataConfiguration();
                         if (plotConfig != null)

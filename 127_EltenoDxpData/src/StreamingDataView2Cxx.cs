@@ -396,7 +396,7 @@ namespace Elteno.Dxp.Data
 
             try
             {
-                return new ViewHandle(Cxx.CxxCreateViewResult.Create(sortedCreateViewExpressionTypeChecked, metadata, cxxSession), cxxSession, methodRegistry, null);
+                return new ViewHandle(Cxx.CxxCreateViewResult.Create(sortedCreateViewExpressionTypeChecked, metadata, cxxSession), cxxSession, methodRegistry);
             }
             catch (Cxx.QueryExecutionException ex)
             {

@@ -154,6 +154,14 @@ using Elteno.Dxp.Data.Formats.Stdf;
 			SqlDataTypeConverter visitor = new SqlDataTypeConverter();
 			return dataValueType.Accept(visitor);
 		}
+
+		/// <summary>
+		/// Returns the corresponding <see cref="Elteno.Dxp.Data.DataType"/> of the <see cref="DataValueType"/>.
+		/// </summary>
+		internal static Elteno.Dxp.Data.DataType ToDataType(this DataValueType dataValueType)
+		{
+			return Elteno.Dxp.Data.DataType.ToDataType(dataValueType);
+		}
 		
 		/// <summary>
 		/// Implements every visit method; a type added to the visitor interface must be added here

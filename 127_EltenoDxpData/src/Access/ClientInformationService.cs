@@ -8,6 +8,7 @@ using Elteno.Dxp.Services.UserDirectory;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using UserDirectoryService = Elteno.Dxp.Services.UserDirectory.UserDirectoryService;
 
 namespace Elteno.Dxp.Data.Access
 {

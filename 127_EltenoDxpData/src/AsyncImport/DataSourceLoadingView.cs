@@ -262,7 +262,7 @@ namespace Elteno.Dxp.Data.AsyncImport
                 executionTime.ElapsedMilliseconds.ToString(CultureInfo.InvariantCulture),
                 rowCount.ToString(CultureInfo.InvariantCulture)
             };
-            serverLoggerManager.AuditLog(ServerLoggerManager.AuditAction.LoadLinkedData, success, null, dataSource.GetSourceInfo(), additionalData);
+            serverLoggerManager.AuditLog(ServerLoggerManager.AuditAction.DataSourceOpen, success, null, dataSource.GetSourceInfo(), additionalData);
 
             if (WebTimingLog.IsInfoEnabled)
             {

@@ -131,7 +131,7 @@ namespace Elteno.Dxp.Data.AsyncImport {
 			var handles = new DisposableCollection();
 			// The preview owns the view handle through this collection, so disposing the preview
 			// releases it.
-			handles.Add(new ViewHandle(view.View, session, globalMethodRegistry, null));
+			handles.Add(new ViewHandle(view.View, session, globalMethodRegistry));
 
 			var table = new PreviewTable(rowCursorBuilderContext, handles);
 			return table;

@@ -132,7 +132,7 @@ namespace Elteno.Dxp.Data.Canvas
         {
             base.DeclareInternalEventHandlers(eventManager);
 
-            eventManager.AddEventHandler(InternalEventExecutionMode.OnValueChanged,
+            eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteInCurrentView,
                 delegate(DocumentNode sender, PropertyName name)
                 {
                     DataManager mgr = Context.GetAncestor<DataManager>();
@@ -159,7 +159,7 @@ namespace Elteno.Dxp.Data.Canvas
                 },
                     Trigger.CreateMutablePropertyTrigger<DataCanvasView>(this, PropertyNames.ActiveView, DataCanvasView.PropertyNames.SideNavItems)
                 );
-            eventManager.AddEventHandler(InternalEventExecutionMode.OnValueChanged,
+            eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteInCurrentView,
                 delegate(DocumentNode sender, PropertyName name)
                 {
                     if (DataTables.ActiveTable != null)
@@ -170,7 +170,7 @@ namespace Elteno.Dxp.Data.Canvas
                 },
                     Trigger.CreatePropertyTrigger(DataTables, DataTablesCanvas.PropertyNames.ActiveTable)
                 );
-            eventManager.AddEventHandler(InternalEventExecutionMode.OnValueChanged,
+            eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteInCurrentView,
                 delegate(DocumentNode sender, PropertyName name)
                 {
                     if (DataFunctions.ActiveDataFunction != null)

@@ -131,7 +131,7 @@ namespace Elteno.Dxp.Data.Canvas {
             base.DeclareInternalEventHandlers(eventManager);
             // Whenever ActiveTable changes, the selected column is reset to the first visible
             // column of the new table, which discards any column chosen for the previous table.
-            eventManager.AddEventHandler(InternalEventExecutionMode.Update, 
+            eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteInCurrentView, 
                 (DocumentNode changeNode, PropertyName propertyName) =>
                 {
                     // Update SelectedColumn when active table changes

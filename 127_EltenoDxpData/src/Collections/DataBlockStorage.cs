@@ -1898,10 +1898,10 @@ namespace Elteno.Dxp.Data.Collections
             memoryLoadPageOutLimit = (uint)(100 - Data.Properties.Settings.Default.MinFreeMemoryPercent);
 
             HealthStatus.ValidateAndSetLevels(HealthStatus.HealthStatusType.Memory,
-                Properties.Settings.Default.DataBlockStorage_MemoryLoadExhaustedLimit,
-                Properties.Settings.Default.DataBlockStorage_MemoryLoadNotExhaustedLimit,
-                Properties.Settings.Default.DataBlockStorage_MemoryLoadStrainedLimit,
-                Properties.Settings.Default.DataBlockStorage_MemoryLoadNotStrainedLimit);
+                (int)Properties.Settings.Default.DataBlockStorage_MemoryLoadExhaustedLimit,
+                (int)Properties.Settings.Default.DataBlockStorage_MemoryLoadNotExhaustedLimit,
+                (int)Properties.Settings.Default.DataBlockStorage_MemoryLoadStrainedLimit,
+                (int)Properties.Settings.Default.DataBlockStorage_MemoryLoadNotStrainedLimit);
             HealthStatus.UseProcessSizeForHealthStatus = Properties.Settings.Default.DataBlockStorage_UseProcessSizeForExhaustedStatus;
             HealthStatus.MaxProcessSizeLimit = Properties.Settings.Default.DataBlockStorage_MaxProcessSizeLimit;
             memoryStatusUpdaterTimeout = Properties.Settings.Default.DataBlockStorage_MemoryStatusUpdaterTimeoutMs;

@@ -76,7 +76,7 @@ namespace Elteno.Dxp.Data.Collections
 			{
 				// A property that cannot be resolved is passed to the matcher as null, not treated
 				// as an error.
-				if (FindMatch(expressionHandle, item, (name, t) => { object value; TryGet(t, name, out value); return value; }))
+				if (expressionHandle.Match<T>(item, (T t, string name, out object value) => { TryGet(t, name, out value); return true; }))
 				{
 					yield return item;
 				}

@@ -9,6 +9,7 @@ using Elteno.Dxp.Data.Columns;
 using Elteno.Dxp.Data.DataProperties;
 using Elteno.Dxp.Data.Expressions;
 using Elteno.Dxp.Data.Expressions.SyntaxTree.Parsed;
+using Elteno.Dxp.Data.Expressions.Parser;
 using Elteno.Dxp.Framework.ImmutableCollections;
 using Elteno.Dxp.Data.Collections;
 using Elteno.Dxp.Data.Cxx;
@@ -108,7 +109,7 @@ namespace Elteno.Dxp.Data.ColumnHeuristics
 				                                     {
 				                                         // Works on a writable copy of the type's default
 				                                         // formatter, so the shared default is not changed.
-				                                         var newFormatter = (TimeSpanFormatter)DataType.TimeSpan.Formatter.AsWriteable();
+				                                         var newFormatter = (TimeSpanFormatter)((DataFormatterBase)DataType.TimeSpan.Formatter).AsWriteable();
 				                                         newFormatter.FormatString = x;
 				                                         return newFormatter.AsReadOnly();
 				                                     }, LazyThreadSafetyMode.ExecutionAndPublication);
@@ -135,9 +136,9 @@ namespace Elteno.Dxp.Data.ColumnHeuristics
 			// example, a maximum of 0:05:12.300 has 0 hours and 5 minutes, which gives "m:ss.f3".
 			// A maximum of 0:00:04 gives "s.f3".
 			var ns = ParsedSelectItem.LessThan(min, tsZero);
-			var f1 = new ParsedWhenClause(ParsedSelectItem.Or(days, ns), new ParsedNullConstant(null, null), null, null);
-			var f2 = new ParsedWhenClause(hours, ParsedSelectItem.Constant(@"h:mm:ss.f3", DataType.String), null, null);
-			var f3 = new ParsedWhenClause(minutes, ParsedSelectItem.Constant(@"m:ss.f3", DataType.String), null, null);
+			var f1 = new ParsedWhenClause(ParsedSelectItem.Or(days, ns), new ParsedNullConstant(null, null), (ASTLayoutInformation)null, null);
+			var f2 = new ParsedWhenClause(hours, ParsedSelectItem.Constant(@"h:mm:ss.f3", DataType.String), (ASTLayoutInformation)null, null);
+			var f3 = new ParsedWhenClause(minutes, ParsedSelectItem.Constant(@"m:ss.f3", DataType.String), (ASTLayoutInformation)null, null);
 			var f4 = ParsedSelectItem.Constant(@"s.f3", DataType.String);
 			var expr = new ParsedSearchedCase(new ImmutableList<ParsedWhenClause>(f1, f2, f3), f4, false, null, null, null, null);
 			// Adjusts only columns that still use the TimeSpan type's default formatter. A

@@ -8,6 +8,7 @@ using Elteno.Dxp.Data.Expressions;
 using Elteno.Dxp.Data.Expressions.SyntaxTree.Parsed;
 using Elteno.Dxp.Data.Expressions.SyntaxTree.Typechecked;
 using Elteno.Dxp.Data.Hub;
+using Elteno.Dxp.Framework.Services;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.ImmutableCollections;
 using Elteno.Dxp.Internal;
@@ -188,14 +189,14 @@ namespace Elteno.Dxp.Data.ColumnHeuristics
                 var status = executor.Execute();
                 switch (status)
                 {
-                    case CxxQueryExecutionStatus.Canceled:
+                    case CxxQueryExecutionStatus.Cancelled:
                         throw new ProgressCanceledException();
-                    case CxxQueryExecutionStatus.Error:
+                    case CxxQueryExecutionStatus.Failure:
                         Logger.ErrorFormat("Failed to execute query: {0}", typecheckedExpression.TypecheckedSyntaxTree.Parsed);
                         throw new QueryExecutionException("Failed to execute query: " + executor.ErrorCodes.ToString());
                     // A select with at least one item over the input table is expected to yield a
                     // row, so no data is treated as a failure.
-                    case CxxQueryExecutionStatus.NoData:
+                    case CxxQueryExecutionStatus.Finished:
                         throw new InvalidOperationException("Expected data");
                 }
 

@@ -76,9 +76,9 @@ namespace Elteno.Dxp.Data.ColumnHeuristics
                 // Reading Value builds the ListComparer on first use, which is a column match
                 // rather than registration.
                 builder.Comparer = comparer.Value;
-                if (category != ColumnCategory.Unknown)
+                if (category != ColumnCategory.Automatic)
                 {
-                    // Only a known category sets the property; ColumnCategory.Unknown leaves the
+                    // Only a known category sets the property; ColumnCategory.Automatic leaves the
                     // column's category as it was.
                     builder.SetProperty("EltenoDefaultCategory", category.ToString());
                 }

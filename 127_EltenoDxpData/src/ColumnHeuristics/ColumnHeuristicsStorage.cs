@@ -1,4 +1,5 @@
 using System;
+using Elteno.Dxp.Framework.Services;
 using System.Collections;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

@@ -112,7 +112,7 @@ namespace Elteno.Dxp.Data.ColumnHeuristics
                 {
                     // Trailing empty pieces are dropped, so "a;b;" counts as 2 columns rather than
                     // 3, while leading and inner empty pieces still count.
-                    int trimmedNCols = value.Split(new[] { candidate.Delim }, StringSplitOptions.None)
+                    int trimmedNCols = value.Split(new[] { candidate.Delim }, StringSplitOptions.None).AsEnumerable()
                         .Reverse().SkipWhile(s => s.Length == 0).Count();
                     candidate.Accumulate(trimmedNCols);
                 }
@@ -146,7 +146,7 @@ namespace Elteno.Dxp.Data.ColumnHeuristics
                 // The same number of characters was matched on both ends, so the inner part is
                 // initialTrim characters shorter on each side.
                 var trimmed = value.Substring(initialTrim, value.Length - 2 * initialTrim).
-                    Split(new[] { delimiter }, StringSplitOptions.None).Reverse().SkipWhile(s => s.Length == 0).
+                    Split(new[] { delimiter }, StringSplitOptions.None).AsEnumerable().Reverse().SkipWhile(s => s.Length == 0).
                     ToList();
 
                 int length = initialTrim;

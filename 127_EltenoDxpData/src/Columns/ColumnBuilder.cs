@@ -566,14 +566,14 @@ namespace Elteno.Dxp.Data.Columns
 		{
 			// Each relay pairs a property of this reference with a trigger, so listeners to this
 			// node see the matching changes on whichever column it points at.
-			CreateEventRelay(PropertyNames.IsValid, IsValidTrigger, EventRelayMode.Replicating);
-			CreateEventRelay(PropertyNames.Properties, PropertiesTrigger, EventRelayMode.Replicating);
-			CreateEventRelay(PropertyNames.Values, ValuesTrigger, EventRelayMode.Replicating);
-			CreateEventRelay(PropertyNames.Name, NameTrigger, EventRelayMode.Replicating);
-            CreateEventRelay(PropertyNames.DataType, DataTypeTrigger, EventRelayMode.Replicating);
-            CreateEventRelay(PropertyNames.Reference, ReferenceTrigger, EventRelayMode.Replicating);
-            CreateEventRelay(PropertyNames.DisplayValueSettings, DsiplayValueSettingsTrigger, EventRelayMode.Replicating);
-            CreateEventRelay(PropertyNames.DisplayValueInputColumns, DisplayValueInputColumnsTrigger, EventRelayMode.Replicating);
+			CreateEventRelay(PropertyNames.IsValid, IsValidTrigger, EventRelayMode.PropagateEventsInAffectedViews);
+			CreateEventRelay(PropertyNames.Properties, PropertiesTrigger, EventRelayMode.PropagateEventsInAffectedViews);
+			CreateEventRelay(PropertyNames.Values, ValuesTrigger, EventRelayMode.PropagateEventsInAffectedViews);
+			CreateEventRelay(PropertyNames.Name, NameTrigger, EventRelayMode.PropagateEventsInAffectedViews);
+            CreateEventRelay(PropertyNames.DataType, DataTypeTrigger, EventRelayMode.PropagateEventsInAffectedViews);
+            CreateEventRelay(PropertyNames.Reference, ReferenceTrigger, EventRelayMode.PropagateEventsInAffectedViews);
+            CreateEventRelay(PropertyNames.DisplayValueSettings, DsiplayValueSettingsTrigger, EventRelayMode.PropagateEventsInAffectedViews);
+            CreateEventRelay(PropertyNames.DisplayValueInputColumns, DisplayValueInputColumnsTrigger, EventRelayMode.PropagateEventsInAffectedViews);
         }
 
 		/// <summary>

@@ -268,11 +268,11 @@ namespace Elteno.Dxp.Data.Columns {
 
 			// A change to a referenced value reprocesses the expression, while a change to a
 			// referenced name rewrites the input text through PreprocessorInputNamesChanged.
-			eventManager.AddEventHandler(InternalEventExecutionMode.Normal, PreprocessorInputDataPropertyChanged,
+			eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteInCurrentView, PreprocessorInputDataPropertyChanged,
 				Trigger.CreateSubTreeTrigger(
 					preProcessorNameMapper, typeof(MapperReference), MapperReference.PropertyNames.Values));
 
-			eventManager.AddEventHandler(InternalEventExecutionMode.Normal, PreprocessorInputNamesChanged,
+			eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteInCurrentView, PreprocessorInputNamesChanged,
 				Trigger.CreateSubTreeTrigger(
 					preProcessorNameMapper, typeof(MapperReference), MapperReference.PropertyNames.Name));
 		}

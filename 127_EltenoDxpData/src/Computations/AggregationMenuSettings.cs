@@ -16,7 +16,7 @@ namespace Elteno.Dxp.Data.Computations
 
         public AggregationMenuSettings()
 		{
-			this.aggregationsToShow = base.AddPreference("AggregationsToShow", "2.0", PreferencePersistenceScope.ApplicationWide, PreferenceUsage.AppAuthorization, new PreferenceProperty<string[]>.DefaultValueCalculatorCallback(DefaultAggregationsToShow));
+			this.aggregationsToShow = base.AddPreference(new PreferenceProperty<string[]>("AggregationsToShow", "2.0", PreferencePersistenceScope.Server, PreferenceUsage.GroupOnly, new PreferenceProperty<string[]>.DefaultValueCalculatorCallback(DefaultAggregationsToShow)));
 		}
 
 		public override string Category

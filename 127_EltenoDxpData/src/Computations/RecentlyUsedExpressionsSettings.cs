@@ -20,9 +20,9 @@ namespace Elteno.Dxp.Data.Computations
         {
             // The default is a factory method, giving an empty list when nothing has been stored
             // yet.
-            this.recentExpressions = this.AddPreference(new PreferenceProperty<IList<string>>("RecentExpressions", "1.0", PreferencePersistenceScope.User, PreferenceUsage.Hidden, DefaultRecentExpressions));
+            this.recentExpressions = this.AddPreference(new PreferenceProperty<IList<string>>("RecentExpressions", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.NotEditable, DefaultRecentExpressions));
             // Ten expressions are remembered by default.
-            this.numberOfExpressionsToRemember = this.AddPreference(new PreferenceProperty<int>("NumberOfExpressionsToRemember", "1.0", PreferencePersistenceScope.User, PreferenceUsage.Hidden, 10));
+            this.numberOfExpressionsToRemember = this.AddPreference(new PreferenceProperty<int>("NumberOfExpressionsToRemember", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.NotEditable, 10));
         }
 
         #region PreferenceBase

@@ -78,7 +78,7 @@ namespace Elteno.Dxp.Data.Cursors {
 				var expression = cursor.GetExpression();
 				var qualifyNames = new QualifyNamesVisitor(rowCursorBuilder.TableName);
 				expression.Accept(qualifyNames);
-				expression = qualifyNames.Result;
+				expression = (ParsedSelectItem)qualifyNames.Result;
 
 				// Top-level aliases can cause trouble further down, so we replace them with unique aliases.
 				// We don't have to revert these changes anywhere because the alias is already in the mapping.
@@ -114,7 +114,7 @@ namespace Elteno.Dxp.Data.Cursors {
 					}
 					var renamer = new TableRenamer(rowCursorBuilder.TableName, SubQueryName, false);
 					expression.Accept(renamer);
-					expression = renamer.Result;
+					expression = (ParsedSelectItem)renamer.Result;
 					selectParts.Add(expression);
 					//go through the subqueryparts of the original expression
 					foreach (var subQueryPart in subQueryParts) {
@@ -125,7 +125,7 @@ namespace Elteno.Dxp.Data.Cursors {
 						addedParts.Add(subQueryPart.Alias.Name);
 						var qualify = new QualifyNamesVisitor(rowCursorBuilder.TableName);
 						subQueryPart.Accept(qualify);
-						extraSelectParts.Add(qualify.Result);
+						extraSelectParts.Add((ParsedSelectItem)qualify.Result);
 					}
 				} else {
 					if (needSubSelect) {
@@ -134,7 +134,7 @@ namespace Elteno.Dxp.Data.Cursors {
 						extraColumnsNeededForSubquery.AddRange(allNames.QualifiedColumnNames);
 						var renamer = new TableRenamer(rowCursorBuilder.TableName, SubQueryName, false);
 						expression.Accept(renamer);
-						expression = renamer.Result;
+						expression = (ParsedSelectItem)renamer.Result;
 						selectParts.Add(expression);
 					} else {
 						selectParts.Add(expression);
@@ -169,7 +169,7 @@ namespace Elteno.Dxp.Data.Cursors {
 
 				var qualify = new QualifyNamesVisitor(rowCursorBuilder.TableName);
 				whereClausePart.Accept(qualify);
-				whereClausePart = qualify.Result;
+				whereClausePart = (ParsedSelectItem)qualify.Result;
 				if (needSubSelect) {
 					var allNames = new AllColumnsFinder();
 					whereClausePart.Accept(allNames);
@@ -182,7 +182,7 @@ namespace Elteno.Dxp.Data.Cursors {
 					}
 					var renamer = new TableRenamer(rowCursorBuilder.TableName, SubQueryName, false);
 					whereClausePart.Accept(renamer);
-					whereClausePart = renamer.Result;
+					whereClausePart = (ParsedSelectItem)renamer.Result;
 				}
 
 				//add the where clause

@@ -352,7 +352,7 @@ namespace Elteno.Dxp.Data.Cursors
 			var subQueryParts = new ImmutableListBuilder<ParsedSelectItem>(Array.Empty<ParsedSelectItem>());
 			foreach (var condition in conditions)
 			{
-				whenClauses.Add(new ParsedWhenClause(condition.Expression, thenClauses[thenId].Expression, null, null));
+				whenClauses.Add(new ParsedWhenClause(condition.Expression, thenClauses[thenId].Expression));
 				subQueryParts.AddRange(condition.SubQueryParts);
 				subQueryParts.AddRange(thenClauses[thenId].subQueryParts);
 				origins.Add(condition.Origin);

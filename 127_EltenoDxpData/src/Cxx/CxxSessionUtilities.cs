@@ -98,7 +98,7 @@ namespace Elteno.Dxp.Data.Cxx {
 					// create a sample accumulator and learn its kind and dependencies.
 					List<DataColumnProperties> probeProperties = new List<DataColumnProperties>();
 					foreach (CalculationType argType in aggregationMethod.ArgumentTypes) {
-						DataColumnProperties properties = new DataColumnProperties(propReg.GetStandardProperties());
+						DataColumnProperties properties = new DataColumnProperties(((IDataPropertyRegistry)propReg).GetStandardProperties());
 						properties.DataType = argType.DataType;
 						properties.Comparer = argType.DataType.DefaultComparer;
 						properties.Formatter = argType.DataType.Formatter;

@@ -193,7 +193,7 @@ namespace Elteno.Dxp.Data.DataFunctions
         {
             // If TableReference changes, send an update event from the special DataTableReference 
             // property.
-            this.CreateEventRelay(PropertyNames.DataTableReference, TableReferenceTrigger_, EventRelayMode.UpdateOnly);
+            this.CreateEventRelay(PropertyNames.DataTableReference, TableReferenceTrigger_, EventRelayMode.PropagateEventsInAffectedViews);
         }
 
     }

@@ -65,7 +65,7 @@ namespace Elteno.Dxp.Data.DataFunctions
 			};
 			// When the definition has no library identifier, an empty string is logged in its
 			// place.
-			serverLoggerManager.AuditLog(ServerLoggerManager.AuditCategory.DataFunctions, "add_instance", true, dataFunctionDefinition.HasLibraryIdentifier ? dataFunctionDefinition.LibraryIdentifier.ToString() : string.Empty, string.Empty, customParams, true, false);
+			serverLoggerManager.AuditLog(ServerLoggerManager.AuditCategory.DataFunction, "add_instance", true, dataFunctionDefinition.HasLibraryIdentifier ? dataFunctionDefinition.LibraryIdentifier.ToString() : string.Empty, string.Empty, customParams, true, false);
 		}
 
 		/// <summary>
@@ -89,7 +89,7 @@ namespace Elteno.Dxp.Data.DataFunctions
 				this.actionLogOrigin
 			};
 
-            serverLoggerManager.AuditLog(ServerLoggerManager.AuditCategory.DataFunctions, "remove_instance", success,
+            serverLoggerManager.AuditLog(ServerLoggerManager.AuditCategory.DataFunction, "remove_instance", success,
 				dataFunctionDefinition.HasLibraryIdentifier ? dataFunctionDefinition.LibraryIdentifier.ToString() : string.Empty,
                 string.Empty, parameters, true, false);
 		}
@@ -110,7 +110,7 @@ namespace Elteno.Dxp.Data.DataFunctions
 				null,
 				actionLogOrigin
 			};
-			serverLoggerManager.AuditLog(ServerLoggerManager.AuditCategory.DataFunctions, "explicit_execute", true, dataFunctionDefinition.HasLibraryIdentifier ? dataFunctionDefinition.LibraryIdentifier.ToString() : string.Empty, string.Empty, customParams, true, false);
+			serverLoggerManager.AuditLog(ServerLoggerManager.AuditCategory.DataFunction, "explicit_execute", true, dataFunctionDefinition.HasLibraryIdentifier ? dataFunctionDefinition.LibraryIdentifier.ToString() : string.Empty, string.Empty, customParams, true, false);
 		}
 
 		/// <summary>
@@ -133,7 +133,7 @@ namespace Elteno.Dxp.Data.DataFunctions
 				null, //siteinfo is used by other log messages to add server name, not used here.
     			actionLogOrigin
 			};
-			serverLoggerManager.AuditLog(ServerLoggerManager.AuditCategory.DataFunctions, "set_input", true, dataFunctionDefinition.HasLibraryIdentifier ? dataFunctionDefinition.LibraryIdentifier.ToString() : string.Empty, string.Empty, customParams, true, false);
+			serverLoggerManager.AuditLog(ServerLoggerManager.AuditCategory.DataFunction, "set_input", true, dataFunctionDefinition.HasLibraryIdentifier ? dataFunctionDefinition.LibraryIdentifier.ToString() : string.Empty, string.Empty, customParams, true, false);
 		}
 
 		public void LogSetOutput(DataFunction dataFunction, OutputParameter outputParameter)
@@ -152,7 +152,7 @@ namespace Elteno.Dxp.Data.DataFunctions
 				null, //siteinfo is used by other log messages to add server name, not used here.
     			actionLogOrigin
 			};
-			serverLoggerManager.AuditLog(ServerLoggerManager.AuditCategory.DataFunctions, "set_output", true, dataFunctionDefinition.HasLibraryIdentifier ? dataFunctionDefinition.LibraryIdentifier.ToString() : string.Empty, string.Empty, customParams, true, false);
+			serverLoggerManager.AuditLog(ServerLoggerManager.AuditCategory.DataFunction, "set_output", true, dataFunctionDefinition.HasLibraryIdentifier ? dataFunctionDefinition.LibraryIdentifier.ToString() : string.Empty, string.Empty, customParams, true, false);
 		}
 
 		/// <summary>
@@ -175,7 +175,7 @@ namespace Elteno.Dxp.Data.DataFunctions
 				null, //siteinfo is used by other log messages to add server name, not used here.
     			actionLogOrigin
 			};
-			serverLoggerManager.AuditLog(ServerLoggerManager.AuditCategory.DataFunctions, "remove_input", success, dataFunctionDefinition.HasLibraryIdentifier ? dataFunctionDefinition.LibraryIdentifier.ToString() : string.Empty, string.Empty, customParams, true, false);
+			serverLoggerManager.AuditLog(ServerLoggerManager.AuditCategory.DataFunction, "remove_input", success, dataFunctionDefinition.HasLibraryIdentifier ? dataFunctionDefinition.LibraryIdentifier.ToString() : string.Empty, string.Empty, customParams, true, false);
 		}
 
 		public void LogRemoveOutput(DataFunction dataFunction, string outputParameterName, bool success)
@@ -194,7 +194,7 @@ namespace Elteno.Dxp.Data.DataFunctions
 				null, //siteinfo is used by other log messages to add server name, not used here.
 				actionLogOrigin
 			};
-			serverLoggerManager.AuditLog(ServerLoggerManager.AuditCategory.DataFunctions, "remove_output", success, dataFunctionDefinition.HasLibraryIdentifier ? dataFunctionDefinition.LibraryIdentifier.ToString() : string.Empty, string.Empty, customParams, true, false);
+			serverLoggerManager.AuditLog(ServerLoggerManager.AuditCategory.DataFunction, "remove_output", success, dataFunctionDefinition.HasLibraryIdentifier ? dataFunctionDefinition.LibraryIdentifier.ToString() : string.Empty, string.Empty, customParams, true, false);
 		}
 	}
 }

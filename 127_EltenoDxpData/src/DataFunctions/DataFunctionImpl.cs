@@ -666,7 +666,7 @@ namespace Elteno.Dxp.Data.DataFunctions {
             }
 
             var libraryEntry = libraryManager.InternalLibraryManager.TryGetEntry(
-                FunctionDefinition.LibraryIdentifier, LibraryEntry.Fields.None);
+                FunctionDefinition.LibraryIdentifier, LibraryEntry.Fields.Default);
             if (libraryEntry == null) {
                 if (log.IsWarnEnabled) {
                     log.WarnFormat("Could not retrieve library entry '{0}'.", FunctionDefinition.LibraryIdentifier);
@@ -950,13 +950,13 @@ namespace Elteno.Dxp.Data.DataFunctions {
             // Result properties are registered in the registry so that the document's property set
             // can hold them.
             var resultProperties = new ResultProperties(outputEntry.ResultProperties, false);
-            propertyRegistry.ConvertValuesAndRegisterResultPropertiesIfNecessary(resultProperties, true, true);
+            propertyRegistry.ConvertValuesAndRegisterResultPropertiesIfNecessary(resultProperties, true, true, null);
 
             var columnProperties = new ImmutableListBuilder<ImmutableDataColumnProperties>(outputEntry.Columns.Count);
 
             foreach (var column in outputEntry.Columns) {
                 var properties = propertyRegistry.GetStandardProperties();
-                propertyRegistry.AssignPropertiesFromDataRowReader(true, column.Properties, properties);
+                propertyRegistry.AssignPropertiesFromDataRowReader(true, column.Properties, properties, null);
                 columnProperties.Add(new ImmutableDataColumnProperties(properties));
             }
 
@@ -1542,7 +1542,7 @@ namespace Elteno.Dxp.Data.DataFunctions {
                 if (serverLoggerManager != null) {
                     string historyText = DataHistoryTextGenerator.GenerateHistoryText(
                         Model.GenerateDataHistoryCore().BuildDataHistoryTree());
-                    serverLoggerManager.AuditLog(ServerLoggerManager.AuditAction.DataFunctionExecution, wasSuccess, null, ModelName,
+                    serverLoggerManager.AuditLog(ServerLoggerManager.AuditAction.DataFunctionOpen, wasSuccess, null, ModelName,
                         new string[] { ModelName, historyText, startedExecuting.ElapsedMilliseconds.ToString(CultureInfo.InvariantCulture) },
                         true, false);
                 }
@@ -2316,7 +2316,7 @@ namespace Elteno.Dxp.Data.DataFunctions {
             try {
                 // The transaction is committed only if execution and result handling return
                 // normally. A thrown exception leaves it uncommitted.
-                using (var transaction = BeginInternalTransaction(true)) {
+                using (var transaction = BeginInternalTransaction(true, false)) {
                     using (var workItemState = new DataFunctionWorkItemState(this)) {
                         workItemState.Execute();
                         // Errors become notifications only when the caller has not asked for them
@@ -2417,7 +2417,7 @@ namespace Elteno.Dxp.Data.DataFunctions {
             out RuntimeProperty<ImmutableObjectCache<DataFunctionContext, DataFunctionCacheEntry>> cache) {
             // The public NeedsRefresh event is relayed from the same triggers that recompute the
             // private value.
-            CreateEventRelay(PropertyNames.NeedsRefresh, NeedsRefreshTrigger, EventRelayMode.Default);
+            CreateEventRelay(PropertyNames.NeedsRefresh, NeedsRefreshTrigger, EventRelayMode.PropagateEventsInAffectedViews);
             CreateRuntimeProperty(PrivatePropertyNames.NeedsRefreshImpl, out needsRefresh, NeedsRefreshTrigger,
                 NeedsRefreshComputer);
             // The cache is a runtime property, so its contents are never persisted with the

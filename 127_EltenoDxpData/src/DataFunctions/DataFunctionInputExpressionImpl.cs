@@ -775,7 +775,7 @@ namespace Elteno.Dxp.Data.DataFunctions {
             if (UseDistinct && distinctIsAvailable) {
                 plotQueryStringBuilder.Append(" DISTINCT ");
             }
-            ColumnExpressionList.FromList(inputExpressions).PrettyPrint(plotQueryStringBuilder, null, null);
+            ColumnExpressionList.FromList(inputExpressions).PrettyPrint(plotQueryStringBuilder);
 
             // Grouping columns come after the caller's expressions so that taking the first
             // realColumnCount columns drops them.
@@ -894,7 +894,7 @@ namespace Elteno.Dxp.Data.DataFunctions {
                             reader = new CastDataRowReader(context, inputColumns, dataTypes);
                         } else {
                             var cxxViewResult = new CxxViewResult(viewResult, new ResultProperties(), cxxSession, globalMethodRegistry);
-                            reader = CxxViewReader.CreateNonOwningReader(cxxViewResult);
+                            reader = CxxViewReader.CreateNonOwningReader(cxxViewResult, null);
                         }
                     } else {
                         return ExecutionStatus.ValidInput();
@@ -926,7 +926,7 @@ namespace Elteno.Dxp.Data.DataFunctions {
                         }
                         // The owning reader gets a clone of the view, because the viewResult it
                         // came from is disposed at the end of this using block.
-                        reader = CxxViewReader.CreateOwningReader(viewResult.CloneUnderlyingView());
+                        reader = CxxViewReader.CreateOwningReader(viewResult.CloneUnderlyingView(), null);
                     }
                 }
                 return ExecutionStatus.ValidInput();

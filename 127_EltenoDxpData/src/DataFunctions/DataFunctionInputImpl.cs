@@ -153,7 +153,7 @@ namespace Elteno.Dxp.Data.DataFunctions
 		{
 			// KeepLatest keeps only the most recent pending event, so a burst of changes is
 			// relayed once.
-			CreateEventRelay(PropertyNames.AnyInputChanged, AnyInputChangedTrigger, EventRelayMode.KeepLatest);
+			CreateEventRelay(PropertyNames.AnyInputChanged, AnyInputChangedTrigger, EventRelayMode.PropagateEventsInAffectedViews);
 		}
 
 		private void UpdateNameMapper()

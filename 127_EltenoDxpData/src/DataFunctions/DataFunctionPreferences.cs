@@ -284,58 +284,58 @@ namespace Elteno.Dxp.Data.DataFunctions
 		public DataFunctionPreferences()
 		{
 			useDefaultServerURL =
-				AddPreference(new PreferenceProperty<bool>(DefaultNameUseDefaultServerURL, "1.0", PreferencePersistenceScope.Global, PreferenceUsage.User, DefaultUseDefaultServerURL));
+				AddPreference(new PreferenceProperty<bool>(DefaultNameUseDefaultServerURL, "1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, DefaultUseDefaultServerURL));
 			customServerURL =
-				AddPreference(new PreferenceProperty<string>(DefaultNameCustomServerURL, "1.0", PreferencePersistenceScope.Global, PreferenceUsage.User, DefaultCustomServerURL));
+				AddPreference(new PreferenceProperty<string>(DefaultNameCustomServerURL, "1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, DefaultCustomServerURL));
 			useLocalEngine =
-				AddPreference(new PreferenceProperty<bool>(DefaultNameUseLocalEngine, "1.0", PreferencePersistenceScope.Global, PreferenceUsage.User, DefaultUseLocalDALDATROEngine));
+				AddPreference(new PreferenceProperty<bool>(DefaultNameUseLocalEngine, "1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, DefaultUseLocalDALDATROEngine));
 			enableDebug =
-				AddPreference(new PreferenceProperty<bool>(DefaultNameEnableDebug, "1.0", PreferencePersistenceScope.Global, PreferenceUsage.User, DefaultEnableDebug));
+				AddPreference(new PreferenceProperty<bool>(DefaultNameEnableDebug, "1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, DefaultEnableDebug));
 			showFxIconInVisualizations =
-				AddPreference(new PreferenceProperty<bool>(DefaultNameShowFxIconInVisualizations, "1.0", PreferencePersistenceScope.User, PreferenceUsage.Application, true));
+				AddPreference(new PreferenceProperty<bool>(DefaultNameShowFxIconInVisualizations, "1.0", PreferencePersistenceScope.Server, PreferenceUsage.UserGroup, true));
 			// IgnoreUserValue is set so a stored user value does not take effect for this flag.
 			ignoreTrustCheck =
-				AddPreference(new PreferenceProperty<bool>("IgnoreTrustCheck", "1.0", PreferencePersistenceScope.User, PreferenceUsage.Application, false)
+				AddPreference(new PreferenceProperty<bool>("IgnoreTrustCheck", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.UserGroup, false)
 				{
 					IgnoreUserValue = true
 				});
 			useDefaultPythonEngine =
-				AddPreference(new PreferenceProperty<bool>(DefaultNameUseDefaultPythonEngine, "1.0", PreferencePersistenceScope.User, PreferenceUsage.Application, DefaultUseDefaultPythonEngine));
+				AddPreference(new PreferenceProperty<bool>(DefaultNameUseDefaultPythonEngine, "1.0", PreferencePersistenceScope.Server, PreferenceUsage.UserGroup, DefaultUseDefaultPythonEngine));
 			allowLocalDefaultPythonIfAvailable =
-				AddPreference(new PreferenceProperty<bool>(DefaultNameAllowLocalDefaultPythonIfAvailable, "1.0", PreferencePersistenceScope.User, PreferenceUsage.Application, DefaultAllowLocalDefaultPythonIfAvailable));
+				AddPreference(new PreferenceProperty<bool>(DefaultNameAllowLocalDefaultPythonIfAvailable, "1.0", PreferencePersistenceScope.Server, PreferenceUsage.UserGroup, DefaultAllowLocalDefaultPythonIfAvailable));
 			customPythonFilename =
-				AddPreference(new PreferenceProperty<string>(DefaultNameCustomPythonFilename, "1.0", PreferencePersistenceScope.User, PreferenceUsage.User, DefaultCustomPythonFilename));
+				AddPreference(new PreferenceProperty<string>(DefaultNameCustomPythonFilename, "1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, DefaultCustomPythonFilename));
 
 			// Empty string is the reset state that ResetPinnedFunctions restores.
 			pinnedFunctionDefinitions =
-				AddPreference<string>(new PreferenceProperty<string>("PinnedFunctionDefinitions", "1.0", PreferencePersistenceScope.User, PreferenceUsage.Application, string.Empty));
+				AddPreference<string>(new PreferenceProperty<string>("PinnedFunctionDefinitions", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.UserGroup, string.Empty));
 			pythonRepositoryIndexUrl =
-				AddPreference(new PreferenceProperty<string>(DefaultNamePythonRepositoryIndexUrl, "1.0", PreferencePersistenceScope.User, PreferenceUsage.Application, DefaultPythonRepositoryIndexUrl));
+				AddPreference(new PreferenceProperty<string>(DefaultNamePythonRepositoryIndexUrl, "1.0", PreferencePersistenceScope.Server, PreferenceUsage.UserGroup, DefaultPythonRepositoryIndexUrl));
 			pythonToolsProxyUrl =
-				AddPreference(new PreferenceProperty<string>(DefaultNamePythonToolsProxyUrl, "1.0", PreferencePersistenceScope.User, PreferenceUsage.Application, DefaultPythonToolsProxyUrl));
+				AddPreference(new PreferenceProperty<string>(DefaultNamePythonToolsProxyUrl, "1.0", PreferencePersistenceScope.Server, PreferenceUsage.UserGroup, DefaultPythonToolsProxyUrl));
 			pythonToolsProxyAutodetect =
-				AddPreference(new PreferenceProperty<bool>(DefaultNamePythonToolsProxyAutodetect, "1.0", PreferencePersistenceScope.User, PreferenceUsage.Application, DefaultPythonToolsProxyAutodetect));
+				AddPreference(new PreferenceProperty<bool>(DefaultNamePythonToolsProxyAutodetect, "1.0", PreferencePersistenceScope.Server, PreferenceUsage.UserGroup, DefaultPythonToolsProxyAutodetect));
 			rUseRleSbdf =
-				AddPreference(new PreferenceProperty<bool>(DefaultNameRUseRleSbdf, "1.0", PreferencePersistenceScope.User, PreferenceUsage.Application, DefaultRUseRleSbdf));
+				AddPreference(new PreferenceProperty<bool>(DefaultNameRUseRleSbdf, "1.0", PreferencePersistenceScope.Server, PreferenceUsage.UserGroup, DefaultRUseRleSbdf));
 			daldatroUseRleSbdf =
-				AddPreference(new PreferenceProperty<bool>(DefaultNameDaldatroUseRleSbdf, "1.0", PreferencePersistenceScope.User, PreferenceUsage.Application, DefaultDaldatroUseRleSbdf));
+				AddPreference(new PreferenceProperty<bool>(DefaultNameDaldatroUseRleSbdf, "1.0", PreferencePersistenceScope.Server, PreferenceUsage.UserGroup, DefaultDaldatroUseRleSbdf));
 			pythonUseRleSbdf =
-				AddPreference(new PreferenceProperty<bool>(DefaultNamePythonUseRleSbdf, "1.0", PreferencePersistenceScope.User, PreferenceUsage.Application, DefaultPythonUseRleSbdf));
+				AddPreference(new PreferenceProperty<bool>(DefaultNamePythonUseRleSbdf, "1.0", PreferencePersistenceScope.Server, PreferenceUsage.UserGroup, DefaultPythonUseRleSbdf));
 
 			// Global scope with User usage, unlike the Python settings below which are User scope
 			// with Application usage.
 			groupOptionalParameters =
-				AddPreference(new PreferenceProperty<bool>("GroupOptionalParameters", "1.0", PreferencePersistenceScope.Global, PreferenceUsage.User, false));
+				AddPreference(new PreferenceProperty<bool>("GroupOptionalParameters", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, false));
 
 			// Must not change scopes on the following for backwards compatibility
 			pythonHotSpares =
-				AddPreference(new PreferenceProperty<bool>(DefaultNameLocalPythonHotSpares, "1.0", PreferencePersistenceScope.User, PreferenceUsage.Application, DefaultLocalPythonHotSpares));
+				AddPreference(new PreferenceProperty<bool>(DefaultNameLocalPythonHotSpares, "1.0", PreferencePersistenceScope.Server, PreferenceUsage.UserGroup, DefaultLocalPythonHotSpares));
 			pythonNoOfDefaultHotSpares =
-				AddPreference(new PreferenceProperty<int>(DefaultNameLocalPythonNoOfDefaultHotSpares, "1.0", PreferencePersistenceScope.User, PreferenceUsage.Application, DefaultLocalPythonNoOfDefaultHotSpares));
+				AddPreference(new PreferenceProperty<int>(DefaultNameLocalPythonNoOfDefaultHotSpares, "1.0", PreferencePersistenceScope.Server, PreferenceUsage.UserGroup, DefaultLocalPythonNoOfDefaultHotSpares));
 			pythonNoOfPackageSpecificHotSpares =
-				AddPreference(new PreferenceProperty<int>(DefaultNameLocalPythonNoOfPackageSpecificHotSpares, "1.0", PreferencePersistenceScope.User, PreferenceUsage.Application, DefaultLocalPythonNoOfPackageSpecificHotSpares));
+				AddPreference(new PreferenceProperty<int>(DefaultNameLocalPythonNoOfPackageSpecificHotSpares, "1.0", PreferencePersistenceScope.Server, PreferenceUsage.UserGroup, DefaultLocalPythonNoOfPackageSpecificHotSpares));
 			pythonHotSpareTimeOutInSecond =
-				AddPreference(new PreferenceProperty<int>(DefaultNameLocalPythonHotSpareTimeOutInSecond, "1.0", PreferencePersistenceScope.User, PreferenceUsage.Application, DefaultLocalPythonHotSpareTimeOutInSecond));
+				AddPreference(new PreferenceProperty<int>(DefaultNameLocalPythonHotSpareTimeOutInSecond, "1.0", PreferencePersistenceScope.Server, PreferenceUsage.UserGroup, DefaultLocalPythonHotSpareTimeOutInSecond));
 		}
 
 		/// <summary>

@@ -9,7 +9,7 @@ namespace Elteno.Dxp.Data.DataFunctions
         /// <summary>
         /// Only the name and trust fields are fetched for an entry, which keeps lookups small.
         /// </summary>
-        const LibraryEntry.Fields LibraryEntryFields = LibraryEntry.Fields.Name | LibraryEntry.Fields.Trust;
+        const LibraryEntry.Fields LibraryEntryFields = LibraryEntry.Fields.Properties | LibraryEntry.Fields.Properties;
         readonly InternalLibraryManager libraryManager;
         readonly ScriptTrustService scriptTrustService;
 
@@ -33,7 +33,7 @@ namespace Elteno.Dxp.Data.DataFunctions
                 libraryEntry = libraryManager.TryGetEntry(libraryId, LibraryEntryFields);
                 if (libraryEntry == null && libraryPath != null)
                 {
-                    Guid id = libraryManager.PathToId(libraryPath, InternalLibraryItemType.Get(InternalLibraryItemType.KnownType.MelbeNoDataFunctions));
+                    Guid id = libraryManager.PathToId(libraryPath, InternalLibraryItemType.Get(InternalLibraryItemType.KnownType.DataFunction));
                     if (id != Guid.Empty)
                     {
                         libraryEntry = libraryManager.TryGetEntry(id, LibraryEntryFields);

@@ -39,7 +39,7 @@ namespace Elteno.Dxp.Data.DataFunctions
             this.preference = preference;
             this.cache = cache;
 
-            if (clientType == ClientType.AnalyticClient)
+            if (clientType == ClientType.AnalyticsClient)
             {
                 this.waitForDiskSynchronization = true;
                 this.StartDiskSynchronization();
@@ -480,7 +480,7 @@ namespace Elteno.Dxp.Data.DataFunctions
         {
             // Local approval copies exist only for the analytic client, so other clients ignore
             // approval changes.
-            if (this.clientType != ClientType.AnalyticClient)
+            if (this.clientType != ClientType.AnalyticsClient)
             {
                 return;
             }
@@ -501,7 +501,7 @@ namespace Elteno.Dxp.Data.DataFunctions
 
                 foreach (var kvp in updatedFunctions)
                 {
-                    var isApprovedBeforeChange = kvp.Value.FunctionDefinition.IsApprovedByCurrentUser(ClientType.AnalyticClient);
+                    var isApprovedBeforeChange = kvp.Value.FunctionDefinition.IsApprovedByCurrentUser(ClientType.AnalyticsClient);
                     // Only entries whose approval state actually flips are replaced, so approving
                     // an already approved function writes nothing.
                     if ((approved && !isApprovedBeforeChange) || (!approved && isApprovedBeforeChange))

@@ -17,10 +17,10 @@ namespace Elteno.Dxp.Data.DataFunctions
         {
             // The default is produced by a factory so each instance starts from its own empty
             // list.
-            recentFunctionDefinitionGuids = AddPreference("RecentFunctionDefinitions", "1.0", PreferencePersistenceScope.User, PreferenceUsage.DefaultPreference, DefaultRecentFunctionDefinition);
-            numberOfFunctionDefinitionsToRemember = AddPreference("NumberOfFunctionDefinitionsToRemember", "1.0", PreferencePersistenceScope.User, PreferenceUsage.DefaultPreference, 10);
+            recentFunctionDefinitionGuids = AddPreference(new PreferenceProperty<IList<Guid>>("RecentFunctionDefinitions", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, DefaultRecentFunctionDefinition));
+            numberOfFunctionDefinitionsToRemember = AddPreference(new PreferenceProperty<int>("NumberOfFunctionDefinitionsToRemember", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, 10));
             // Defaults the executor choice to the S-PLUS executor name stored as a string.
-            dataFunctionExecutorTypeIdentifierName = AddPreference("DataFunctionExecutorTypeIdentifierName", "1.0", PreferencePersistenceScope.User, PreferenceUsage.DefaultPreference, DataFunctionExecutorTypeIdentifiers.SPlusExecutor.Name);
+            dataFunctionExecutorTypeIdentifierName = AddPreference(new PreferenceProperty<string>("DataFunctionExecutorTypeIdentifierName", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, DataFunctionExecutorTypeIdentifiers.SPlusExecutor.Name));
         }
 
         public override string Category

@@ -208,7 +208,7 @@ namespace Elteno.Dxp.Data.DataFunctions
                     }
 
                     // Insert data directly into the map in the data table
-                    var producer = new ExternalColumnProducer(result, function);
+                    var producer = new ExternalColumnProducer(result, function, null);
                     // When a specific producer is given, only that producer is swapped. Otherwise
                     // the whole table's data is replaced.
                     if (ProducerToReplace != null)

@@ -157,7 +157,7 @@ namespace Elteno.Dxp.Data.DataFunctions
             CreateEventRelay(
                 PropertyNames.DataTableReference,
                 TableReferenceTrigger_,
-                EventRelayMode.RecursiveDownwardsOnce
+                EventRelayMode.PropagateEventsInAffectedViews
                 );
         }        
     }

@@ -340,7 +340,7 @@ namespace Elteno.Dxp.Data.DataOperations
 			{
 				// Searches every frozen child of the table's top producer, so the cost grows with
 				// the size of the data history.
-				return producer.GetAncestor<DataTable>().Producer.GetAllFrozenChildren().Contains(producer);
+				return producer.Context.GetAncestor<DataTable>().Producer.GetAllFrozenChildren().Contains(producer);
 			}
 		}
 

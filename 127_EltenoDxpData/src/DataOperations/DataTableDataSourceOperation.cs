@@ -144,7 +144,7 @@ namespace Elteno.Dxp.Data.DataOperations
 						return p.ReplaceDataFlowAndLoadData(
 							newDataFlow,
 							loadSettings,
-							keepExistingOperationIdentifiers: false);
+							resetCachingBehavior: false);
 					},
 				refreshProducer: false);
 		}

@@ -310,7 +310,7 @@ namespace Elteno.Dxp.Data.DataProperties
 			base.DeclareInternalEventHandlers(eventManager);
 			// Handles the removal of a managed property's data property, so the dictionary entry
 			// can be dropped.
-			eventManager.AddEventHandler(InternalEventExecutionMode.ProgrammaticTransaction, DataPropertyRemoved, Trigger.CreateSubTreeTrigger(this, typeof(ManagedDataProperty), ManagedDataProperty.PropertyNames.DataProperty));
+			eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteWithoutView, DataPropertyRemoved, Trigger.CreateSubTreeTrigger(this, typeof(ManagedDataProperty), ManagedDataProperty.PropertyNames.DataProperty));
 		}
 
 		protected override void GetObjectData(SerializationInfo info, StreamingContext context)

@@ -16,7 +16,7 @@ using Elteno.Dxp.Framework.Services;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Internal.Utilities.Collections;
 using Elteno.Dxp.Data.Operations;
-using JetBrains.Annotations;
+using Elteno.Dxp.Internal.JetBrainsAnnotations;
 
 namespace Elteno.Dxp.Data.DataRecommendations
 {

@@ -191,7 +191,7 @@ internal abstract class AddDataOutputConfiguration : IDisposable {
             DataColumnProducer targetProducer = (this as ExistingTableOutputConfiguration)?.TargetProducer;
             if (i == 0) {
                 if (targetProducer != null) {
-                    targetHardDependencies = targetProducer.GetHardDependencies();
+                    targetHardDependencies = ((IDependentComponent)targetProducer).GetHardDependencies();
                 }
             }
             else {

@@ -159,7 +159,7 @@ namespace Elteno.Dxp.Data.DataRecommendations
 			if (outputParameter.ParameterType == ParameterType.Value && allowedTypesToMinConfidence.ContainsKey(AddDataOutputType.DocumentProperty))
 			{
 				TryGetSuggestedPropertyName(out var name);
-				result = MutableDataFunctionSpecificOutputConfiguration.CreateDocumentProperty(this, documentPropertyUniqueNameGenerator.CreateUniqueValidCustomPropertyName(name: name, DataPropertyClass.Analysis), this.DataManager);
+				result = MutableDataFunctionSpecificOutputConfiguration.CreateDocumentProperty(this, documentPropertyUniqueNameGenerator.CreateUniqueValidCustomPropertyName(suggestedName: name, DataPropertyClass.Analysis), this.DataManager);
 				return true;
 			}
 

@@ -57,7 +57,7 @@ namespace Elteno.Dxp.Data.DataRecommendations
             /// </summary>
             public IEnumerable<Pair<int, Range<int>>> ColumnsWithOriginalData()
             {
-                Range<int> range = Range.New(0, this.originalRowCount - 1);
+                Range<int> range = new Range<int>(0, this.originalRowCount - 1);
                 foreach (int index in containsOriginalDataForColumn)
                     yield return new Pair<int, Range<int>>(index, range);
             }
@@ -66,7 +66,7 @@ namespace Elteno.Dxp.Data.DataRecommendations
             {
                 // The added range starts right after the last original row; zero added rows give
                 // an empty range such as 3..2.
-                Range<int> range = Range.New(this.originalRowCount, this.originalRowCount + addedRowCount - 1);
+                Range<int> range = new Range<int>(this.originalRowCount, this.originalRowCount + addedRowCount - 1);
                 foreach (int index in containsAddedDataForColumn)
                     yield return new Pair<int, Range<int>>(index, range);
             }

@@ -30,7 +30,7 @@ namespace Elteno.Dxp.Data.Exceptions
 			// The plain message is for diagnostics; the user message is attached separately from a
 			// localized resource, which is why the constructor is private and Create is the only
 			// way in.
-			return ExceptionHelper.SetUserMessage(new ExpressionEmptyException(), Resources.Expression_EmptyExpression, allowMultipleLines: true);
+			return ExceptionHelper.SetUserMessage(new ExpressionEmptyException(), Resources.Expression_EmptyExpression);
 		}
 
 		/// <summary>

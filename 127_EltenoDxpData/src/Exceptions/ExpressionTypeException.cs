@@ -96,7 +96,7 @@ namespace Elteno.Dxp.Data.Exceptions
 			var resourceString = hierarchyObject.IsAxisHierarchy ? Resources.Expression_CouldNotFindAxis : Resources.Expression_CouldNotFindHierarchy;
 
 			var exception = new ExpressionTypeException(string.Format(CultureInfo.InvariantCulture, "Could not find {0} {1}.", hierarchyType, hierarchyObject.Name));
-			ExceptionHelper.SetUserMessage(exception, Localization.Format(resourceString, hierarchyObject.Name), allowMultipleLines: true);
+			ExceptionHelper.SetUserMessage(exception, Localization.Format(resourceString, hierarchyObject.Name));
 			throw exception;
 		}
 
@@ -121,7 +121,7 @@ namespace Elteno.Dxp.Data.Exceptions
 			// Two messages: an invariant one for logs and a localized one shown to the user
 			// through ExceptionHelper.
 			var exception = new ExpressionTypeException(Localization.FormatInvariant("Recursive expression, the column '{0}' used causes the expression to be recursive.", columnName));
-			ExceptionHelper.SetUserMessage(exception, Localization.Format(Resources.Expression_RecursiveExpressionByColumn, columnName), allowMultipleLines: true);
+			ExceptionHelper.SetUserMessage(exception, Localization.Format(Resources.Expression_RecursiveExpressionByColumn, columnName));
 			return exception;
 		}
 
@@ -132,7 +132,7 @@ namespace Elteno.Dxp.Data.Exceptions
 		internal static ExpressionTypeException GroupByOverInAggregatedView()
 		{
 			var exception = new ExpressionTypeException("Group by over expression not allowed in aggregated view");
-			ExceptionHelper.SetUserMessage(exception, Resources.Expression_GroupByOverNotAllowed, allowMultipleLines: true);
+			ExceptionHelper.SetUserMessage(exception, Resources.Expression_GroupByOverNotAllowed);
 			return exception;
 		}
 
@@ -143,7 +143,7 @@ namespace Elteno.Dxp.Data.Exceptions
 		internal static ExpressionTypeException NestedAggregationMethods()
 		{
 			var exception = new ExpressionTypeException("Nested aggregation methods are not allowed.");
-			ExceptionHelper.SetUserMessage(exception, Resources.Expression_NestedAggregationMethods, allowMultipleLines: true);
+			ExceptionHelper.SetUserMessage(exception, Resources.Expression_NestedAggregationMethods);
 			return exception;
 		}
 
@@ -155,7 +155,7 @@ namespace Elteno.Dxp.Data.Exceptions
 		internal static ExpressionTypeException ColumnNotInGroupByClause(string columnName)
 		{
 			var exception = new ExpressionTypeException(string.Format(CultureInfo.InvariantCulture, "Column {0} is not in group by clause and cannot be selected without aggregation method.", columnName));
-			ExceptionHelper.SetUserMessage(exception, Localization.Format(Resources.Expression_ColumnNotInGroupBy, columnName), allowMultipleLines: true);
+			ExceptionHelper.SetUserMessage(exception, Localization.Format(Resources.Expression_ColumnNotInGroupBy, columnName));
 			return exception;
 		}
 

@@ -281,27 +281,27 @@ namespace Elteno.Dxp.Data.Exceptions
 		{
 			switch(libraryException.FaultCode)
 			{
-				case LibraryExceptionFaultCode.ElementNotFound:
+				case LibraryExceptionFaultCode.EntryDoesNotExist:
 					{
 						return InformationModelExceptionFaultCode.InvalidElementId;
 					}
-				case LibraryExceptionFaultCode.Unauthorized:
+				case LibraryExceptionFaultCode.UserUnauthorized:
 					{
 						return InformationModelExceptionFaultCode.Unauthorized;
 					}
-				case LibraryExceptionFaultCode.InvalidExpression:
+				case LibraryExceptionFaultCode.InvalidSearchExpression:
 					{
 						return InformationModelExceptionFaultCode.InvalidSearchExpression;
 					}
-				case LibraryExceptionFaultCode.ClientOffline:
+				case LibraryExceptionFaultCode.ClientIsOffline:
 					{
 						return InformationModelExceptionFaultCode.ClientOffline;
 					}
-				case LibraryExceptionFaultCode.ItemNotFound:
+				case LibraryExceptionFaultCode.EntryWrongType:
 					{
 						return InformationModelExceptionFaultCode.InternalError;
 					}
-				case LibraryExceptionFaultCode.Service:
+				case LibraryExceptionFaultCode.LibraryServiceException:
 					{
 						return InformationModelExceptionFaultCode.InternalError;
 					}

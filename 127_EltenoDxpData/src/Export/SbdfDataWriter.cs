@@ -25,7 +25,7 @@ namespace Elteno.Dxp.Data.Export
 
 		public static String FormatVersion
 		{
-			get { return Utilities.Localization.FormatInvariant("{0}.{1}", 1, 0); }
+			get { return Localization.FormatInvariant("{0}.{1}", 1, 0); }
 		}
 
 		private bool UseRunLengthEncoding { get; }
@@ -311,7 +311,7 @@ namespace Elteno.Dxp.Data.Export
 				{
 					valueType = valueRuntimeType;
 				}
-				if (valueType.TypeId != StdfValueTypeId.Unknown && valueType.Equals(valueRuntimeType) && !dest.TryGetProperty(metaDataPropertyName, out _))
+				if (valueType.TypeId != StdfValueTypeId.UnknownType && valueType.Equals(valueRuntimeType) && !dest.TryGetProperty(metaDataPropertyName, out _))
 				{
 					dest.AddProperty(new StdfMetadataProperty(metaDataPropertyName, valueType, value));
 				}
@@ -489,7 +489,7 @@ namespace Elteno.Dxp.Data.Export
 			{
 				return StdfValueType.TimeSpan;
 			}
-			throw Utilities.ExceptionHelper.InvalidOperation("Unknown DataType '{0}'.", inp);
+			throw ExceptionHelper.InvalidOperation("Unknown DataType '{0}'.", inp);
 		}
 
 		private class ArrayTuple

@@ -125,7 +125,7 @@ namespace Elteno.Dxp.Data.Export
 
 					// A value whose runtime type differs from the registered type, or that has no
 					// mapped type, is dropped instead of written with a type that does not match.
-					if (valueType.TypeId != StdfValueTypeId.InvalidType && valueType.Equals(propertyType) && !target.TryGetProperty(name, out _))
+					if (valueType.TypeId != StdfValueTypeId.UnknownType && valueType.Equals(propertyType) && !target.TryGetProperty(name, out _))
 						target.AddProperty(new StdfMetadataProperty(name, valueType, propertyValue));
 				}
 				else if (name == "DataType" && propertyValue is DataType)

@@ -1732,7 +1732,7 @@ namespace Elteno.Dxp.Data.Expressions
 			public static NodeWrapper<T> Create(T node)
 			{
 				// Deserialized nodes are held directly rather than through a document node handle.
-				if (node.InternalNodeState == InternalNodeState.Deserialized)
+				if (node.InternalNodeState == InternalNodeState.Uninitialized)
 				{
 					return new DeserializationWrapper(node);
 				}

@@ -463,12 +463,12 @@ namespace Elteno.Dxp.Data.Hierarchies
 					ParsedSelectItem.If( isLeaf,
 						leafCount,
 						ParsedSelectItem.Minus( maxInternalRowIndex, internalRowIndex ) ), ParsedSelectItem.One,
-					"PruningLevel" );
+					new ParsedAlias("PruningLevel") );
 			// Leaf node ids equal their display position. Merged nodes get null here.
-			ParsedSelectItem leafOrder = ParsedSelectItem.If( isLeaf, internalRowIndex, ParsedSelectItem.Null, "LeafOrder" );
+			ParsedSelectItem leafOrder = ParsedSelectItem.If( isLeaf, internalRowIndex, ParsedSelectItem.Null, new ParsedAlias("LeafOrder") );
 
 			var builder = ImmutableList<ParsedSelectItem>.Empty.ToBuilder();
-			builder.Add( ParsedSelectItem.FunctionCall( "_InternalRowIndex", ImmutableList<ParsedSelectItem>.Empty, "NodeID" ) );
+			builder.Add( ParsedSelectItem.FunctionCall( "_InternalRowIndex", ImmutableList<ParsedSelectItem>.Empty, new ParsedAlias("NodeID") ) );
 			builder.Add( ParsedSelectItem.Column( new QualifiedName( this.attributes.Columns[0].Name,
 				this.attributes.View.ViewName ), this.attributes.Columns[0].Name ) );
 

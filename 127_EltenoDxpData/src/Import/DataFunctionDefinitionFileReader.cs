@@ -70,7 +70,7 @@ namespace Elteno.Dxp.Data.Import
 		/// </summary>
 		public DocumentTypes DocumentType
 		{
-			get { return DocumentTypes.DataFunctionDefinitionDocumentType; }
+			get { return DocumentTypes.Other; }
 		}
 
 		/// <summary>

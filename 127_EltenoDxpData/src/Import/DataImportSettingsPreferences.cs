@@ -71,7 +71,7 @@ namespace Elteno.Dxp.Data.Import
 			defaultFileDataSourceSaveBehavior = AddPreference(new PreferenceProperty<DataCachingBehavior>("DefaultFileDataSourceSaveBehavior", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.NotEditable, DataCachingBehavior.Linked));
 			defaultPasswordProtectedFileDataSourceSaveBehavior = AddPreference(new PreferenceProperty<DataCachingBehavior>("DefaultPasswordProtectedFileDataSourceSaveBehavior", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.NotEditable, DataCachingBehavior.Linked));
 			// The only user-specific, internal preference here; the rest are system-wide.
-			showCompactDataLoadingSettings = AddPreference(new PreferenceProperty<bool>("showCompactDataLoadingSettings", "1.0", PreferencePersistenceScope.UserSpecific, PreferenceUsage.Internal, true));
+			showCompactDataLoadingSettings = AddPreference(new PreferenceProperty<bool>("showCompactDataLoadingSettings", "1.0", PreferencePersistenceScope.Local, PreferenceUsage.NotEditable, true));
 
 			loadDataFromCustomDataSourcesOnApplicationThread = AddPreference(new PreferenceProperty<bool>("LoadDataFromCustomDataSourcesOnApplicationThread", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.NotEditable, false));
 			allowAddDataRecommendations = AddPreference(new PreferenceProperty<bool>(AllowAddDataRecommendationsPreferenceName, "1.0", PreferencePersistenceScope.Server, PreferenceUsage.NotEditable, true));

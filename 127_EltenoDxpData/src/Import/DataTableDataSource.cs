@@ -318,7 +318,7 @@ public sealed class DataTableDataSource : DataSource
 		var service = serviceProvider.GetService<PromptService>();
 		var pauseMode = service.PromptMode;
 
-		if ((dataTableId == Guid.Empty && PromptMode.Never != pauseMode) || pauseMode == PromptMode.Always)
+		if ((dataTableId == Guid.Empty && PromptMode.NotAllowed != pauseMode) || pauseMode == PromptMode.Always)
 		{
 			var promptUserService = serviceProvider.GetService<IPromptUserService>();
 			var manager = serviceProvider.GetService<DataManager>();
@@ -330,7 +330,7 @@ public sealed class DataTableDataSource : DataSource
 				foreach (var request in this.EditSettings(manager, columnProducer))
 				{
 					// Any result other than Edit cancels the whole connection by throwing.
-					if (PromptResult.Edit != service.Prompt(request.PromptModel))
+					if (PromptResult.Ok != service.Prompt(request.PromptModel))
 					{
 						throw new PromptCanceledException();
 					}

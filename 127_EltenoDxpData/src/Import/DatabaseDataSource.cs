@@ -337,7 +337,7 @@ namespace Elteno.Dxp.Data.Import
 						{
 							// In NeverPrompt mode a credential failure becomes an error rather
 							// than a prompt.
-							if (promptMode == DataSourcePromptMode.NeverPrompt)
+							if (promptMode == DataSourcePromptMode.None)
 								throw new InvalidOperationException("User input is need");
 
 							if (IsUndefinedError(settings.Provider, ex))

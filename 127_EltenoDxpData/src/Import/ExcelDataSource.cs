@@ -466,7 +466,7 @@ namespace Elteno.Dxp.Data.Import
 					var dataTable = dataProvider.GetTables();
 					if (dataTable != null && dataTable.Rows.Count > 0)
 					{
-						foreach (DataRow dataRow in dataTable.Rows)
+						foreach (System.Data.DataRow dataRow in dataTable.Rows)
 						{
 							worksheetNames.Add(UnquoteExcelName(dataRow["TABLE_NAME"].ToString()));
 						}

@@ -226,7 +226,7 @@ namespace Elteno.Dxp.Data.Import {
 				}
 
 				// Check if prompting is allowed.
-				if (!loadSettings.PromptService.IsPromptingAllowed || promptMode == DataSourcePromptMode.Never) {
+				if (!loadSettings.PromptService.IsPromptingAllowed || promptMode == DataSourcePromptMode.None) {
 					if (foundRelativePath) {
 						this.FilePath = resolvedFilePath;
 					}
@@ -281,7 +281,7 @@ namespace Elteno.Dxp.Data.Import {
 				PromptResult promptResult = loadSettings.PromptService.Prompt(missingFile);
 				// Cancel ends the whole connect with an exception rather than a return, so the
 				// caller stops loading.
-				if (promptResult == PromptResult.Canceled) {
+				if (promptResult == PromptResult.Cancel) {
 					throw new PromptCanceledException();
 				}
 
@@ -777,7 +777,7 @@ namespace Elteno.Dxp.Data.Import {
 		/// Gets the type of this document.
 		/// </summary>
 		public DocumentTypes DocumentType {
-			get { return DocumentTypes.ProprietaryDataFormat; }
+			get { return DocumentTypes.Data; }
 		}
 
 		/// <summary>
@@ -867,7 +867,7 @@ namespace Elteno.Dxp.Data.Import {
 		/// Gets the type of documents this reader can handle.
 		/// </summary>
 		public DocumentTypes DocumentType {
-			get { return DocumentTypes.ProprietaryDataFormat; }
+			get { return DocumentTypes.Data; }
 		}
 
 		/// <summary>

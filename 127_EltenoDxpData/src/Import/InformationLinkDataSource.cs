@@ -1,6 +1,7 @@
 using LibraryItem = Elteno.Dxp.Framework.Library.LibraryItem;
 using SearchParameters = Elteno.Dxp.Framework.Library.SearchParameters;
 using Parameter = Elteno.Dxp.Data.InformationModel.Parameter;
+using PivotTransformation = Elteno.Dxp.Data.InformationModel.PivotTransformation;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -55,7 +55,7 @@ namespace Elteno.Dxp.Data.Import
             // "app.log.10" are tested as "app.log". The length check keeps at least one character.
             while (cleaned.Length > 1 && (char.IsDigit(cleaned[cleaned.Length - 1]) || cleaned[cleaned.Length - 1] == '.'))
             {
-                cleaned = Strings.Left(cleaned, cleaned.Length - 1);
+                cleaned = cleaned.Substring(0, cleaned.Length - 1);
             }
 
             if (cleaned.EndsWith(".log", StringComparison.OrdinalIgnoreCase))

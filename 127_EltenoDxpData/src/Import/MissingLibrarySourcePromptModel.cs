@@ -289,7 +289,7 @@ namespace Elteno.Dxp.Data.Import
                 Resources.MissingLibraryDataFileBrowseText,
                 "211003",
                 Resources.MissingLibraryDataFileTitle,
-                InternalLibraryItemType.KnownType.EltenoDataFile,
+                InternalLibraryItemType.KnownType.SbdfData,
                 Resources.LibraryOpenSelectDataFile,
                 "216000",
                 hasSourceData,

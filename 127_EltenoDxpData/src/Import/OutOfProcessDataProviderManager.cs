@@ -4,6 +4,8 @@ using Elteno.Dxp.Internal;
 
 namespace Elteno.Dxp.Data.Import
 {
+	using DataTable = System.Data.DataTable;
+
 	/// <summary>
 	/// The OleDbSchemaProvider/GdaSchemaProvider that we use from the GUI-thread discovers schema information
 	/// with the help of the DatabaseToImportController.exe process. That process can end up doing unmanaged interop 

@@ -86,7 +86,7 @@ namespace Elteno.Dxp.Data.Import
                     return;
                 }
 
-                LibraryEntry entry = libraryManager.GetEntry(libraryId, LibraryEntry.Fields.None);
+                LibraryEntry entry = libraryManager.GetEntry(libraryId, LibraryEntry.Fields.Default);
 
                 Preload(serviceProvider, entry);
             }
@@ -192,7 +192,7 @@ namespace Elteno.Dxp.Data.Import
 
             // Only library items of the SBDF file type may be looked up. Any other type is treated
             // as a caller error and throws rather than returning false.
-            if (libraryEntry.ItemType.Type != InternalLibraryItemType.KnownType.SbdfFile)
+            if (libraryEntry.ItemType.Type != InternalLibraryItemType.KnownType.SbdfData)
             {
                 Logger.ErrorFormat("Trying to get cached data for library entry which is not sbdf: {0}.", libraryEntry.IdAsString);
                 throw new InvalidOperationException("Trying to get cached data for library entry which is not sbdf.");
@@ -282,7 +282,7 @@ namespace Elteno.Dxp.Data.Import
                 TraceLogger.TraceFormat(Logger, "Trying to cache data for library entry: {0}.", libraryEntry.IdAsString);
             }
 
-            if (libraryEntry.ItemType.Type != InternalLibraryItemType.KnownType.SbdfFile)
+            if (libraryEntry.ItemType.Type != InternalLibraryItemType.KnownType.SbdfData)
             {
                 Logger.ErrorFormat("Trying to cache data for library entry which is not sbdf: {0}.", libraryEntry.IdAsString);
                 throw new InvalidOperationException("Trying to cache data for library entry which is not sbdf.");
@@ -408,7 +408,7 @@ namespace Elteno.Dxp.Data.Import
                 this.lastAccessed = DateTime.Now;
 
                 // Clone the library entry to not hold on to the data source of it.
-                this.libraryEntry = libraryEntry.Clone(LibraryEntry.Fields.None);
+                this.libraryEntry = libraryEntry.Clone(LibraryEntry.Fields.Default);
             }
 
             /// <summary>

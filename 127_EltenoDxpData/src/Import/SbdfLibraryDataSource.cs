@@ -40,7 +40,7 @@ namespace Elteno.Dxp.Data.Import
 			// The item must be a data file; any other library type is rejected before any field is
 			// set.
 			Robustness.ValidateArgumentNotNull("libraryItem", libraryItem);
-			if (libraryItem.ItemType.LibraryEntryType != InternalLibraryItemType.KnownType.DataFile)
+			if (libraryItem.ItemType.LibraryEntryType != InternalLibraryItemType.KnownType.SbdfData)
 			{
 				throw ExceptionHelper.Argument("Library item must be a data file");
 			}
@@ -58,7 +58,7 @@ namespace Elteno.Dxp.Data.Import
 		internal SbdfLibraryDataSource(LibraryEntry libraryEntry, bool includeInMru = true)
 		{
 			Robustness.ValidateArgumentNotNull("libraryEntry", libraryEntry);
-			if (libraryEntry.ItemType.Type != InternalLibraryItemType.KnownType.DataFile)
+			if (libraryEntry.ItemType.Type != InternalLibraryItemType.KnownType.SbdfData)
 			{
 				throw ExceptionHelper.Argument("Library entry must be a data file");
 			}
@@ -141,7 +141,7 @@ namespace Elteno.Dxp.Data.Import
 				mruListItem = null;
 				return false;
 			}
-			mruListItem = new MRUListLibraryItem(libraryId, Name, InternalLibraryItemType.KnownType.DataFile);
+			mruListItem = new MRUListLibraryItem(libraryId, Name, InternalLibraryItemType.KnownType.SbdfData);
 			return true;
 		}
 
@@ -174,7 +174,7 @@ namespace Elteno.Dxp.Data.Import
 					// properties into the result and the path replaces the stored one.
 					entry = ilm.GetEntry(libraryId, LibraryEntry.Fields.Path | LibraryEntry.Fields.Properties);
 				}
-				catch (LibraryException e) when (e.FaultCode == LibraryExceptionFaultCode.NotFound)
+				catch (LibraryException e) when (e.FaultCode == LibraryExceptionFaultCode.EntryDoesNotExist)
 				{
 					var promptUserService = context.GetServiceInternal<IPromptUserService>();
 					// Without a service able to show this prompt, a missing entry becomes an
@@ -186,7 +186,7 @@ namespace Elteno.Dxp.Data.Import
 						throw exception;
 					}
 					var promptService = context.PromptService;
-					if (promptMode == DataSourcePromptMode.Never || !promptService.IsPromptingAllowed)
+					if (promptMode == DataSourcePromptMode.None || !promptService.IsPromptingAllowed)
 					{
 						// We don't want to wrap the exception in an ImportException because existing code is relying on this type
 						// to handle the exception
@@ -229,7 +229,7 @@ namespace Elteno.Dxp.Data.Import
 						model = MissingLibrarySourcePromptModel.FromSbdf(libraryId, path, context, loadSettings.CanLoadEmpty, loadSettings.CanTryLoad, loadSettings.HasTopLevelData, loadSettings.EnableApplyToAllMissing);
 						var result = promptService.Prompt(model);
 
-						if (result == PromptResult.Canceled)
+						if (result == PromptResult.Cancel)
 						{
 							// Cancelling stops the whole load rather than falling back to a
 							// strategy.

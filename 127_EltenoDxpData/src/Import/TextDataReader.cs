@@ -1305,7 +1305,7 @@ namespace Elteno.Dxp.Data.Import
 			return false;
 		}
 
-		public DataTable GetSchemaTable()
+		public System.Data.DataTable GetSchemaTable()
 		{
 			throw new NotSupportedException();
 		}
@@ -3773,7 +3773,7 @@ namespace Elteno.Dxp.Data.Import
 						// With ColumnLeft, an empty name cell takes the value to its left after
 						// that cell was itself filled in, so one name spreads right across the
 						// empty cells.
-						if (i > 0 && settings.ColumnNameNullValueReplacement == TextDataReaderSettings.ColumnNameNullValueReplacementType.ColumnLeft)
+						if (i > 0 && settings.ColumnNameNullValueReplacement == TextDataReaderSettings.ColumnNameNullValueReplacementType.FromLeft)
 						{ /* Use col-1 if null and col-1 is not null either */
 							namesToConcatenate[j][i] = namesToConcatenate[j][i - 1];
 						}
@@ -4107,7 +4107,7 @@ namespace Elteno.Dxp.Data.Import
 			int forwardsScore = (int)(type & IsTextUnicodeFlags.UnicodeMask);
 
 			// Calculate backwards
-			int backwardsscore = (int)((type & IsTextUnicodeFlags.ReverseMask) >> 4);
+			int backwardsscore = (int)(type & IsTextUnicodeFlags.ReverseMask) >> 4;
 
 			// No info => Not unicode!
 			if (result == 0 && forwardsScore == 0 && backwardsscore == 0)

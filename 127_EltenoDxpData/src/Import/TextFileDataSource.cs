@@ -142,7 +142,7 @@ namespace Elteno.Dxp.Data.Import
                         if (promptMode == DataSourcePromptMode.All ||
                             promptMode == DataSourcePromptMode.RequiredOnly && reader.HasUndefinedTypes) {
                             TextDataSourceUIHelper promptobject = new TextDataSourceUIHelper(inputStream, reader);
-                            if (loadSettings.PromptService.Prompt(promptobject) != PromptResult.OK) {
+                            if (loadSettings.PromptService.Prompt(promptobject) != PromptResult.Ok) {
                                 throw new PromptCanceledException();
                             }
                             // The dialog edits the reader's settings, so they are copied back

@@ -133,7 +133,7 @@ namespace Elteno.Dxp.Data.Import {
                             /* For authentification failure we are asking for the username and password */
                             if (canPrompt) {
                                 var credentials = new DataSourceCredentials(Path.GetFileNameWithoutExtension(this.FilePathInternal), true, dataSourceSettings.User);
-                                if (loadSettings.PromptService.Prompt(credentials) != PromptResult.OK) {
+                                if (loadSettings.PromptService.Prompt(credentials) != PromptResult.Ok) {
                                     throw new PromptCanceledException();
                                 }
 
@@ -176,7 +176,7 @@ namespace Elteno.Dxp.Data.Import {
                         dlg.SqlStatement = dataSourceSettings.SqlStatement;
                         dlg.DataSourceName = dataSourceSettings.DataSourceName;
 
-                        if (PromptResult.OK != loadSettings.PromptService.Prompt(dlg))
+                        if (PromptResult.Ok != loadSettings.PromptService.Prompt(dlg))
                             throw new PromptCanceledException();
 
                         this.settings = new UdlDataSourceSettings(dataSourceSettings.FilePath, dlg.SqlStatement, dlg.DataSourceName);

@@ -5,6 +5,8 @@ using Elteno.Dxp.Services.ZalviniaSoapServices;
 
 namespace Elteno.Dxp.Data.InformationModel
 {
+	using DataSource = Elteno.Dxp.Services.ZalviniaSoapServices.DataSource;
+
 	/// <summary>
 	/// Information-model element describing a data-source connection: URL, credentials, pool sizes
 	/// and session commands. It converts to and from the service record DataSource.

@@ -151,7 +151,7 @@ namespace Elteno.Dxp.Data.InformationModel
 			switch (element.label.type)
 			{
 			
-			case DataSourceElementType.Database:
+			case DataSourceElementType.DataSource:
 				throw new InformationModelException(InformationModelExceptionFaultCode.InternalError, "Data bases should not be nested.");
 			case DataSourceElementType.Schema:
 				return new DataSourceSchema(dataSourceId, dataSourceName, element);

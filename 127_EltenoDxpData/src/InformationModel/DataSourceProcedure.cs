@@ -321,7 +321,7 @@ namespace Elteno.Dxp.Data.InformationModel
                     if (procedureColumn.ProcedureColumnType == ProcedureColumnType.In ||
                         procedureColumn.ProcedureColumnType == ProcedureColumnType.InOut)
                     {
-                        if (procedureColumn.DataType == DataType.NotSupported)
+                        if (procedureColumn.DataType == ExternalDataType.Undefined)
                         {
                             errorMessage = Localization.Format(Resources.IsProcedureParamsWithUnsupportedDataTypeAreInvalid, procedureParameter.ParameterId, System.Environment.NewLine);
                             isValidProcedure = false;

@@ -126,12 +126,12 @@ namespace Elteno.Dxp.Data.InformationModel
 
 		private Elteno.Dxp.Services.Data.InformationModel.IQueryManager QueryManager
 		{
-			get { return Servers.GetWebService<QueryManagerService>(EltenoPrincipal.Current); }
+			get { return Servers.GetWebService<Elteno.Dxp.Services.Data.InformationModel.QueryManager>(EltenoPrincipal.Current); }
 		}
 
 		private Elteno.Dxp.Services.Data.InformationModel.IElementManager ElementManager
 		{
-			get { return Servers.GetWebService<ElementManagerService>(EltenoPrincipal.Current); }
+			get { return Servers.GetWebService<Elteno.Dxp.Services.Data.InformationModel.ElementManager>(EltenoPrincipal.Current); }
 		}
 
 		/// <summary>
@@ -309,7 +309,7 @@ namespace Elteno.Dxp.Data.InformationModel
 				catch (InformationModelException iex)
 				{
 					if (iex.FaultCode == InformationModelExceptionFaultCode.ConflictingName &&
-						 conflictStrategy != NameConflictStrategy.Fail)
+						 conflictStrategy != NameConflictStrategy.ThrowException)
 					{
 						switch (conflictStrategy)
 						{
@@ -420,7 +420,7 @@ namespace Elteno.Dxp.Data.InformationModel
 		{
 			try
 			{
-				return libraryManager.ListSubItems(parentId, libraryManager.GetTypesForOperation("client.information_elements.all"), LibraryEntry.Fields.Path | LibraryEntry.Fields.CorrectCase);
+				return libraryManager.ListSubItems(parentId, libraryManager.GetTypesForOperation("client.information_elements.all"), LibraryEntry.Fields.Path | LibraryEntry.Fields.Default);
 			}
 			catch (LibraryException x)
 			{
@@ -458,7 +458,7 @@ namespace Elteno.Dxp.Data.InformationModel
 		/// <returns>Collection of <see cref="LibraryEntry"/>.</returns>
 		public List<LibraryEntry> Search(SearchParameters searchParameters)
 		{
-			return Search(searchParameters, LibraryEntry.Fields.Unspecified);
+			return Search(searchParameters, LibraryEntry.Fields.Default);
 		}
 
 		/// <summary>
@@ -526,7 +526,7 @@ namespace Elteno.Dxp.Data.InformationModel
 				if (elementIds.Count == 0)
 					return new List<LibraryEntry>();
 
-				return this.libraryManager.Move(elementIds, parentId, ConflictResolution.Abort, LibraryEntry.Fields.Path | LibraryEntry.Fields.CorrectCase);
+				return this.libraryManager.Move(elementIds, parentId, ConflictResolution.Abort, LibraryEntry.Fields.Path | LibraryEntry.Fields.Default);
 			}
 			catch (LibraryException ex)
 			{
@@ -547,7 +547,7 @@ namespace Elteno.Dxp.Data.InformationModel
 				if (elementIds.Count == 0)
 					return new List<LibraryEntry>();
 
-				return this.libraryManager.Copy(elementIds, destinationId, ConflictResolution.Abort, LibraryEntry.Fields.Path | LibraryEntry.Fields.CorrectCase);
+				return this.libraryManager.Copy(elementIds, destinationId, ConflictResolution.Abort, LibraryEntry.Fields.Path | LibraryEntry.Fields.Default);
 			}
 			catch (LibraryException ex)
 			{
@@ -571,9 +571,9 @@ namespace Elteno.Dxp.Data.InformationModel
 				// Analyses are added so dependencies on information elements from analyses are
 				// reported too.
 				List<InternalLibraryItemType> types = new List<InternalLibraryItemType>(libraryManager.GetTypesForOperation("client.information_elements.all"));
-				types.Add(InternalLibraryItemType.Get(InternalLibraryItemType.KnownType.Analysis));
+				types.Add(InternalLibraryItemType.Get(InternalLibraryItemType.KnownType.AnalysisDxp));
 
-				Dictionary<Guid, List<LibraryEntry>> dependents = this.libraryManager.ListDependentItems(ids, types, LibraryEntry.Fields.Path | LibraryEntry.Fields.CorrectCase);
+				Dictionary<Guid, List<LibraryEntry>> dependents = this.libraryManager.ListDependentItems(ids, types, LibraryEntry.Fields.Path | LibraryEntry.Fields.Default);
 
 				// Every requested id gets a key, with an empty list when nothing depends on it.
 				foreach (Guid id in ids)
@@ -1047,7 +1047,7 @@ namespace Elteno.Dxp.Data.InformationModel
 
 			var promptResult = this.serviceProvider.GetService<PromptService>().Prompt(promptModel);
 
-			if (promptResult != PromptResult.OK)
+			if (promptResult != PromptResult.Ok)
 				throw importEx;
 		}
 
@@ -1614,6 +1614,9 @@ namespace Elteno.Dxp.Data.InformationModel
 				null,
 				null,
 				null,
+				null,
+				null,
+				false,
 				null);
 
 			var additionalInformation = new List<LocalizedKeyValuePair>()
@@ -1669,14 +1672,14 @@ namespace Elteno.Dxp.Data.InformationModel
 				try
 				{
 					settings.Update(newFolder);
-					return new LibraryItem(libraryManager.Save(newFolder, LibraryEntry.Fields.Unspecified));
+					return new LibraryItem(libraryManager.Save(newFolder, LibraryEntry.Fields.Default));
 				}
 				catch (LibraryException exc)
 				{
 					// Only an existing-entry conflict is handled. Any other library fault, or the
-					// Fail strategy, is wrapped and thrown.
-					if (exc.FaultCode == LibraryExceptionFaultCode.EntryAlreadyExists
-						 && conflictStrategy != NameConflictStrategy.Fail)
+					// ThrowException strategy, is wrapped and thrown.
+					if (exc.FaultCode == LibraryExceptionFaultCode.EntryExist
+						 && conflictStrategy != NameConflictStrategy.ThrowException)
 					{
 						switch (conflictStrategy)
 						{
@@ -1690,7 +1693,7 @@ namespace Elteno.Dxp.Data.InformationModel
 								var existingId = GetExistingFolderId(libraryManager, parentFolder, finalSaveName);
 								// Ignore returns the existing folder unchanged, without applying
 								// the metadata settings.
-								return new LibraryItem(libraryManager.GetEntry(existingId, LibraryEntry.Fields.Unspecified));
+								return new LibraryItem(libraryManager.GetEntry(existingId, LibraryEntry.Fields.Default));
 							}
 
 							case NameConflictStrategy.Replace:
@@ -1700,9 +1703,9 @@ namespace Elteno.Dxp.Data.InformationModel
 									var existingId = GetExistingFolderId(libraryManager, parentFolder, finalSaveName);
 									// Replace keeps the existing folder and its id, applies the
 									// new metadata and saves it.
-									newFolder = libraryManager.GetEntry(existingId, LibraryEntry.Fields.CorrectCase);
+									newFolder = libraryManager.GetEntry(existingId, LibraryEntry.Fields.Default);
 									settings.Update(newFolder);
-									return new LibraryItem(libraryManager.Save(newFolder, LibraryEntry.Fields.Unspecified));
+									return new LibraryItem(libraryManager.Save(newFolder, LibraryEntry.Fields.Default));
 								}
 								catch (LibraryException e)
 								{
@@ -1905,7 +1908,7 @@ namespace Elteno.Dxp.Data.InformationModel
 					}
 					else if (unescape)
 					{
-						w.Write(Data.Parameter.UnescapeStringValue(value));
+						w.Write(Parameter.UnescapeStringValue(value));
 					}
 					else
 					{

@@ -77,6 +77,7 @@ namespace Elteno.Dxp.Data.InformationModel
 
             this.keyReferences = builder.Build();
 
+            builder = new ImmutableListBuilder<string>(Array.Empty<string>());
             if (transformation.categoryRefs != null)
             {
                 builder.AddRange(transformation.categoryRefs);
@@ -98,6 +99,7 @@ namespace Elteno.Dxp.Data.InformationModel
 
             this.dataColumns = aggBuilder.Build();
 
+            aggBuilder = new ImmutableListBuilder<PivotAggregation>(Array.Empty<PivotAggregation>());
             if (transformation.additionalColumns != null)
             {
                 foreach (var additionalColumn in transformation.additionalColumns)

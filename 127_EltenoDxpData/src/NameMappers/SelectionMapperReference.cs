@@ -308,7 +308,7 @@ namespace Elteno.Dxp.Data.NameMappers
                 // While the selection is itself executing, its translated reference is not read;
                 // the update is deferred to the end of the transaction, and only when a command
                 // history exists to run the callback.
-                if (selection.Value.InternalNodeState != InternalNodeState.Executing)
+                if (selection.Value.InternalNodeState != InternalNodeState.Configuring)
                 {
                     partialSelectionReference.Value =
                         selection.Value.GetTranslatedSelectionReference(tableReference.Value);

@@ -402,7 +402,7 @@ namespace Elteno.Dxp.Data.OnDemand
 			var promptService = Context.GetService<PromptService>();
 
 			// When prompting is off, editing cannot be offered, so the edit counts as not done.
-			if (promptService.PromptMode == PromptMode.None)
+			if (promptService.PromptMode == PromptMode.NotAllowed)
 				return false;
 
 			try
@@ -419,7 +419,7 @@ namespace Elteno.Dxp.Data.OnDemand
 					if (ex is ImportException)
 					{
 						var errorPromptModel = new ErrorDialogPromptModel(Resources.DataOnDemandFailedToEdit, 
-                            ExceptionHelper.GetUserMessage(ex), ex, 
+                            ExceptionHelper.GetUserMessage(ex), null, null, ex, 
                             ErrorDialogPromptModel.Severity.Error, string.Empty, string.Empty);
 						promptService.Prompt(errorPromptModel);
 						return false;
@@ -473,7 +473,7 @@ namespace Elteno.Dxp.Data.OnDemand
 			
 			// The prompt request is dropped when either the prompt service or the user prompt
 			// service cannot show a MatchingModel, so matching then stays purely automatic.
-			if (promptService.PromptMode == PromptMode.None)
+			if (promptService.PromptMode == PromptMode.NotAllowed)
 				prompt = false;
 
 			if (false == Context.GetService<IPromptUserService>().CanPrompt(typeof (MatchingModel)))
@@ -488,7 +488,7 @@ namespace Elteno.Dxp.Data.OnDemand
 				var result = promptService.Prompt(model);
 				// A cancel is honoured only when canCancel is set. Otherwise the conversion goes
 				// on with whatever matches exist.
-				if (result == PromptResult.Cancelled && canCancel)
+				if (result == PromptResult.Cancel && canCancel)
 					return null;
 			}
 
@@ -546,13 +546,13 @@ namespace Elteno.Dxp.Data.OnDemand
 			var observer = Trigger.CreateCompositeTrigger(mapperObserver, activeFilteringObserver);
 			// CheckTableUsage must be executed after all other handlers to guarantee that mapped
 			// filtering is up to date.
-			eventManager.AddEventHandler(InternalEventExecutionMode.AfterParentsProcessed, CheckTableUsage, observer);
+			eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteInAffectedViews, CheckTableUsage, observer);
 
 			// Remove function if referred to columns are removed manually (only on-demand bound columns are allowed for dominating mode)
 			var mappingObserver = Trigger.CreateSubTreeTrigger(OutputsImpl, typeof (MapperReference), MapperReference.PropertyNames.Reference);
 			// This handler runs directly, not deferred, so the function is removed as soon as a
 			// mapped output loses its reference.
-			eventManager.AddEventHandler(InternalEventExecutionMode.Direct, RemoveFunctionIfNeeded, mappingObserver);
+			eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteWithoutView, RemoveFunctionIfNeeded, mappingObserver);
 		}
 
 		/// <summary>
@@ -652,7 +652,7 @@ namespace Elteno.Dxp.Data.OnDemand
 					item.Key.Accept(visitor);
 				}
 			}
-			group.AddDetail(Resources.DataTableHistory_UpdateBehavior, UpdateBehavior == UpdateBehavior.Automatic ? Resources.DataTableHistory_Automatic : Resources.DataTableHistory_Manual);
+			group.AddDetail(Resources.DataTableHistory_UpdateBehavior, UpdateBehavior == DataFunctionUpdateBehavior.Automatic ? Resources.DataTableHistory_Automatic : Resources.DataTableHistory_Manual);
 			group.AddDetail(Resources.DataTableHistory_Caching, FunctionDefinition.AllowCaching ? Resources.Yes : Resources.No);
 
 			if (Transformations != null)

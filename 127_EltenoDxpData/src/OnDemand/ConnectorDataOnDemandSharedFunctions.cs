@@ -148,9 +148,9 @@ namespace Elteno.Dxp.Data.OnDemand {
                         }
 
                         facade.RefreshMode = promptModel.RefreshMode;
-                        // Only OnLoad executes right away; other refresh modes keep the new
+                        // Only Automatic executes right away; other refresh modes keep the new
                         // settings and wait for a later refresh.
-                        if (promptModel.RefreshMode == RefreshMode.OnLoad) {
+                        if (promptModel.RefreshMode == DataTableRefreshMode.Automatic) {
                             dataOnDemandImpl.Execute();
                         }
                         // Committing only after every prompt has been validated makes the edit

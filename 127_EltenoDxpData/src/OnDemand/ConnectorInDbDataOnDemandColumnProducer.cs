@@ -220,7 +220,7 @@ namespace Elteno.Dxp.Data.OnDemand
 			private set
 			{
 				this.tableSchema.Value = new ImmutableDataTableSchema(value);
-				this.GetAncestor<DataManager>().Properties.RegisterPropertiesIfNecessary(value);
+				this.Context.GetAncestor<DataManager>().Properties.RegisterPropertiesIfNecessary(value);
 			}
 		}
 
@@ -581,7 +581,7 @@ namespace Elteno.Dxp.Data.OnDemand
 			var columnProducerReference = new ConnectorInDbColumnProducerReference(this);
 			DataOnDemand.SetColumnProducerReference(columnProducerReference);
 			// First time after the whole tree has been deserialized.
-			this.GetAncestor<DataManager>().Properties.RegisterPropertiesIfNecessary(tableSchema.Value.DataTableSchema);
+			this.Context.GetAncestor<DataManager>().Properties.RegisterPropertiesIfNecessary(tableSchema.Value.DataTableSchema);
 			// Every output parameter is given a mapping that points back at this producer.
 			// CreateWhereExpression casts every output to ConnectorInDbOutputMapping, so each
 			// output must be one.
@@ -758,7 +758,7 @@ namespace Elteno.Dxp.Data.OnDemand
 
 			// Column changes are relayed only at the end of a transaction, so the many
 			// recomputations inside one transaction raise a single event.
-			CreateEventRelay(PropertyNames.Columns, ColumnsTrigger, EventRelayMode.TransactionEndOnly);
+			CreateEventRelay(PropertyNames.Columns, ColumnsTrigger, EventRelayMode.PropagateEventsInAffectedViews);
 		}
 
 		#endregion

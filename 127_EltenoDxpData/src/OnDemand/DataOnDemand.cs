@@ -76,14 +76,14 @@ namespace Elteno.Dxp.Data.OnDemand
         {
             get
             {
-                // Only Auto counts as Automatic. Every other update behavior is reported as
+                // Only Automatic counts as Automatic. Every other update behavior is reported as
                 // Manual.
-                return impl.UpdateBehavior == DataFunctionUpdateBehavior.Auto ? DataTableRefreshMode.Automatic : DataTableRefreshMode.Manual;
+                return impl.UpdateBehavior == DataFunctionUpdateBehavior.Automatic ? DataTableRefreshMode.Automatic : DataTableRefreshMode.Manual;
             }
 
             set
             {
-                impl.UpdateBehavior = value == DataTableRefreshMode.Automatic ? DataFunctionUpdateBehavior.Auto : DataFunctionUpdateBehavior.Manual;
+                impl.UpdateBehavior = value == DataTableRefreshMode.Automatic ? DataFunctionUpdateBehavior.Automatic : DataFunctionUpdateBehavior.Manual;
             }
         }
 
@@ -97,7 +97,7 @@ namespace Elteno.Dxp.Data.OnDemand
         /// <param name="refreshMode">The refresh mode.</param>
         public void SetRefreshModeWithoutExecuting(DataTableRefreshMode refreshMode)
         {
-            var updateBehavior = refreshMode == DataTableRefreshMode.Automatic ? DataFunctionUpdateBehavior.Auto : DataFunctionUpdateBehavior.Manual;
+            var updateBehavior = refreshMode == DataTableRefreshMode.Automatic ? DataFunctionUpdateBehavior.Automatic : DataFunctionUpdateBehavior.Manual;
             // This changes the behavior without triggering a load, unlike the RefreshMode setter,
             // which goes through the implementation's UpdateBehavior.
             impl.SetUpdateBehaviorWithoutExecution(updateBehavior);
@@ -210,7 +210,7 @@ namespace Elteno.Dxp.Data.OnDemand
         {
             // ReflectOwn relays changes from the trigger as this node's own RefreshMode property
             // change.
-            this.CreateEventRelay(PropertyNames.RefreshMode, RefreshModeTrigger, EventRelayMode.ReflectOwn);
+            this.CreateEventRelay(PropertyNames.RefreshMode, RefreshModeTrigger, EventRelayMode.DoNotPropagateViewEvents);
         }
     }
 

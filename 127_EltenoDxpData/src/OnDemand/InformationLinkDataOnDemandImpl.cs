@@ -163,7 +163,7 @@ namespace Elteno.Dxp.Data.OnDemand
 				{
 					return false;
 				}
-				var licenseManager = Context.GetService<LicenseManager>();
+				var licenseManager = Context.GetService<Elteno.Dxp.Framework.License.LicenseManager>();
 				return licenseManager.IsEnabled(LicensedFeatures.LoadDataOnDemand) && licenseManager.IsEnabled(LicensedFeatures.OpenInformationLinks);
 			}
 		}
@@ -322,7 +322,7 @@ namespace Elteno.Dxp.Data.OnDemand
 			mruListItem = new MRUListLibraryItem(
 				InformationLink.Id,
 				InformationLink.Name,
-				InternalLibraryItemType.KnownType.InformationLinkElement);
+				InternalLibraryItemType.KnownType.InformationLink);
 			return true;
 		}
 
@@ -383,7 +383,7 @@ namespace Elteno.Dxp.Data.OnDemand
 					facade.RefreshMode = promptModel.RefreshMode;
 					// Only the automatic refresh mode runs the query right away; other modes wait
 					// for a later trigger.
-					if (promptModel.RefreshMode == OnDemandRefreshMode.Automatically)
+					if (promptModel.RefreshMode == DataTableRefreshMode.Automatic)
 					{
 						Execute();
 					}

@@ -103,7 +103,7 @@ namespace Elteno.Dxp.Data.Persistence
 
 		private static ReferenceReason GetReferenceReason(bool isClone)
 		{
-			return isClone ? ReferenceReason.Clone : ReferenceReason.ShortLivedTemporary;
+			return isClone ? ReferenceReason.DataPoolReferenceClone : ReferenceReason.ShortLivedTemporary;
 		}
 
 		private void Dispose(bool disposing)

@@ -159,7 +159,7 @@ namespace Elteno.Dxp.Data.Persistence
 
 				var persistentTableLoadOrderComparor = new PersistentTableLoadOrderComparer();
 
-				Sorter.Sort(tablesInLoadOrder, persistentTableLoadOrderComparor);
+				Sorter.Sort(tablesInLoadOrder, 0, tablesInLoadOrder.Count, persistentTableLoadOrderComparor, SorterPolicy.Stable);
 
 				int numberOfVisible = 0;
 				foreach (PersistentDataTable2 table in tablesInLoadOrder)

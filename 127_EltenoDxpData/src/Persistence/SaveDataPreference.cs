@@ -16,7 +16,7 @@ namespace Elteno.Dxp.Data.Persistence {
 			// Stored per installation and defaults to true, so calculated columns are saved unless
 			// the user turns it off.
 			defaultBehaviorForCalculatedColumns = AddPreference(new PreferenceProperty<bool>("CacheCalculatedColumnsDefaultBehavior", "1.0",
-																		PreferencePersistenceScope.Installation, PreferenceUsage.Editable,
+																		PreferencePersistenceScope.Local, PreferenceUsage.SingleUser,
 																		true));
 		}
 

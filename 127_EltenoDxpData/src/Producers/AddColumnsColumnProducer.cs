@@ -841,7 +841,7 @@ namespace Elteno.Dxp.Data.Producers
             });
             // Issues are collected in a local report inside the subtask and reported once after
             // the calculation finishes.
-            ReportIssuesForAttachedProducer(DataExecutionInfo.Create(addColumnsIssues));
+            ReportIssuesForAttachedProducer(new[] { DataExecutionInfo.Create(addColumnsIssues) });
             return result;
         }
 

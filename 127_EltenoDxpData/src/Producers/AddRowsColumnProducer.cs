@@ -19,6 +19,7 @@ using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Framework.Utilities;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Diagnostics;
+using Elteno.Dxp.Internal.JetBrainsAnnotations;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Internal.Utilities.Collections;
 using log4net;
@@ -366,7 +367,7 @@ namespace Elteno.Dxp.Data.Producers
 												Context.GetService<CxxSession>(),
 												Context.GetService<GlobalMethodRegistry>(),
 												Context.GetService<IDataPropertyRegistry>(),
-												includeUnreferencedSourceColumns: true,
+												importMode: true,
 												AddRowsImplementation.CalculationMode.ConfigurationResult, out var _, out var result,
 												out var _, int.MaxValue, int.MaxValue);
 
@@ -798,13 +799,13 @@ namespace Elteno.Dxp.Data.Producers
 														Context.GetService<CxxSession>(),
 														Context.GetService<GlobalMethodRegistry>(),
 														Context.GetService<IDataPropertyRegistry>(),
-														includeUnreferencedSourceColumns: true,
+														importMode: true,
 														AddRowsImplementation.CalculationMode.Data, out var _, out var _, out var _, int.MaxValue, int.MaxValue);
 			});
 
 			// The issues are wrapped in a new DataExecutionInfo for reporting only. The stored
 			// dataExecutionInfo is left unchanged.
-			ReportIssuesForAttachedProducer(DataExecutionInfo.Create(addRowsIssues));
+			ReportIssuesForAttachedProducer(new[] { DataExecutionInfo.Create(addRowsIssues) });
 
 			return result;
 		}

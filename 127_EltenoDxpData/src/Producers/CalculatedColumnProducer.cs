@@ -870,7 +870,7 @@ namespace Elteno.Dxp.Data.Producers
             // expression changes. This keeps references in step with the text.
             eventManager.AddInvariantKeeper(BuildNameMapper_, PrivatePropertyNames.PreProcessorChanged, PreprocessedExpressionTrigger_(this));
             // A renamed mapper reference rewrites the stored expression text synchronously.
-            eventManager.AddEventHandler(InternalEventExecutionMode.Synchronous, UpdateExpression, Trigger.CreateSubTreeTrigger(mapper, typeof(MapperReference), MapperReference.PropertyNames.Name));
+            eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteWithoutView, UpdateExpression, Trigger.CreateSubTreeTrigger(mapper, typeof(MapperReference), MapperReference.PropertyNames.Name));
 
         }
 
@@ -1021,7 +1021,7 @@ namespace Elteno.Dxp.Data.Producers
             CalculatedColumnProducer producer = (CalculatedColumnProducer)node;
             // Data recomputes when the table's row count or producer changes, when references or
             // their values change, or when the key or the parsed expression changes.
-            Trigger ourTrigger = Trigger.CreateMutablePropertyTrigger(producer, PropertyNames.SourceTable, DataTable.PropertyNames.RowCount, DataTable.PropertyNames.ColumnProducer);
+            Trigger ourTrigger = Trigger.CreateMutablePropertyTrigger<DataTable>(producer, PropertyNames.SourceTable, DataTable.PropertyNames.RowCount, DataTable.PropertyNames.ColumnProducer);
             Trigger childTrigger = Trigger.CreateSubTreeTrigger(producer.mapper, typeof(MapperReference), MapperReference.PropertyNames.Values, MapperReference.PropertyNames.Reference, MapperReference.PropertyNames.Properties);
             return Trigger.CreateCompositeTrigger(
                 Trigger.CreatePropertyTrigger(producer, PrivatePropertyNames.ProducerKey, PrivatePropertyNames.ParsedExpression),
@@ -1080,7 +1080,7 @@ namespace Elteno.Dxp.Data.Producers
 
         private void InitRuntimeProperties(out RuntimeProperty<DataPoolReference> dataReference, out RuntimeProperty<ColumnExpressionParsed> parsedExpression)
         {
-            CreateEventRelay(PropertyNames.Expression, PreprocessedExpressionTrigger, EventRelayMode.MutableSubtree);
+            CreateEventRelay(PropertyNames.Expression, PreprocessedExpressionTrigger, EventRelayMode.PropagateEventsInAffectedViews);
             CreateRuntimeProperty(PrivatePropertyNames.ParsedExpression, out parsedExpression, ParsedExpressionTrigger, ParsedExpressionCompute);
             CreateRuntimeProperty(PropertyNames.Columns, out dataReference, ColumnsTrigger, GetDataReference);
         }

@@ -227,7 +227,7 @@ namespace Elteno.Dxp.Data.Producers
 			else
 			{
 				// Forced update because our producer may be inside an if_invalid that was not considered when the table (or ourselves) were invalidated.
-				this.Calculation.Update(refreshDependent: true);
+				this.Calculation.Update(refreshDependentPartsOfTable: true);
 			}
 
 			yield break;
@@ -412,7 +412,7 @@ namespace Elteno.Dxp.Data.Producers
 				else
 				{
 					// Forced update because our producer may be inside an if_invalid that was not considered when the table (or ourselves) were invalidated.
-					this.Calculation.Update(refreshDependent: true);
+					this.Calculation.Update(refreshDependentPartsOfTable: true);
 				}
 			}
 			catch (Exception ex)
@@ -607,7 +607,7 @@ namespace Elteno.Dxp.Data.Producers
 					{
 						// Forced update because our producer may be inside an if_invalid that was not considered when the table (or ourselves) were invalidated.
 						this.Calculation.ForceCheckNeedsUpdating();
-						this.Calculation.Update(refreshDependent: true);
+						this.Calculation.Update(refreshDependentPartsOfTable: true);
 					}
 				}
 			}

@@ -577,7 +577,7 @@ namespace Elteno.Dxp.Data.Producers
 				// ending the enumeration, so the continuation always runs, and is told whether
 				// this leaf was affected.
 				if (changed)
-					foreach (PromptRequest promptRequest in TryLoadData(loadSettings, CachingBehavior == DataCachingBehavior.Cached).EnumerateWithExceptionHandling(e => { exception = e; }))
+					foreach (PromptRequest promptRequest in TryLoadData(loadSettings, CachingBehavior == DataCachingBehavior.Cached).EnumerateWithExceptionHandling((Exception e) => { exception = e; }))
 						yield return promptRequest;
 				foreach (PromptRequest promptRequest in continuation(exception, changed, primaryKeyTable))
 					yield return promptRequest;
@@ -627,7 +627,7 @@ namespace Elteno.Dxp.Data.Producers
 			Robustness.Validate(!HasInvalidVirtualJoinView, "Should not be able to edit settings for broken column producer.");
 
 			PromptService promptService = Context.GetService<PromptService>();
-			if (promptService.PromptMode == PromptMode.Never)
+			if (promptService.PromptMode == PromptMode.NotAllowed)
 				return false;
 
 			DataManager dataManager = Context.GetService<DataManager>();
@@ -782,7 +782,7 @@ namespace Elteno.Dxp.Data.Producers
 			{
 				// Each reader and connection is added to toDispose, so all of them are disposed
 				// when the block ends. Each transformation reads the output of the previous one.
-				DataRowReader reader = CxxViewReader.CreateOwningReader(viewResult);
+				DataRowReader reader = CxxViewReader.CreateOwningReader(viewResult, null);
 				toDispose.Add(reader);
 
 				try
@@ -815,7 +815,7 @@ namespace Elteno.Dxp.Data.Producers
 
 				reader.DisableReset();
 				ResultProperties resultProperties = reader.ResultProperties.Clone();
-				dataPropertyRegistry.ConvertValuesAndRegisterResultPropertiesIfNecessary(resultProperties, true, false);
+				dataPropertyRegistry.ConvertValuesAndRegisterResultPropertiesIfNecessary(resultProperties, true, false, null);
 				cxxResult = ColumnFactory.CreateColumns(reader, null, dataPropertyRegistry.GetStandardProperties(), dataPropertyRegistry, globalMethodRegistry,
 					session, false, new PartialDataLoadReport(), reader.ResultProperties.Clone(), null, false);
 
@@ -913,7 +913,7 @@ namespace Elteno.Dxp.Data.Producers
 					" The VirtualJoinViewId was: " + virtualJoinViewId);
 			// A view that does not allow regular import produces an error entry and an empty
 			// result instead of throwing.
-			if (!virtualJoinView.AllowedImportModes.HasFlag(AllowedImportModes.Regular))
+			if (!virtualJoinView.AllowedImportModes.HasFlag(AllowedImportModes.Import))
 			{
 				loadReport.AddError(Localization.Format(Resources.ConnectorImport_ImportNotAllowedSummary, virtualJoinView.Name));
 				CxxViewResult nonAllowedImportModeEmptyResult = CxxViewResult.CreateEmpty(session, globalMethodRegistry, resultProperties);
@@ -969,7 +969,7 @@ namespace Elteno.Dxp.Data.Producers
 
 			var viewResult = new CxxViewResult(
 				new CxxCreateViewResult(Guid.NewGuid().ToString(), loadResult.Content.Data.Id,
-					columnNames, resultDataColumnIds.Build(), columnProperties, columnOrigins, CxxQueryExecutionInfoCodes.Unknown, CxxQueryExecutionErrorCodes.Unknown),
+					columnNames, resultDataColumnIds.Build(), columnProperties, columnOrigins, CxxQueryExecutionInfoCodes.None, CxxQueryExecutionErrorCodes.None),
 				resultProperties, session, globalMethodRegistry);
 
 			// Truncates to rowLimit rows only when the source returned more, which the extra
@@ -977,7 +977,7 @@ namespace Elteno.Dxp.Data.Producers
 			// rowLimit 1000 and 1001 rows returned, 1000 rows are kept.
 			if (rowLimit > 0 && viewResult.Columns[0].RowCount > rowLimit)
 			{
-				using (var limitedReader = new FirstNRowsReader(CxxViewReader.CreateOwningReader(viewResult), rowLimit, true))
+				using (var limitedReader = new FirstNRowsReader(CxxViewReader.CreateOwningReader(viewResult, null), rowLimit, true))
 				{
 					viewResult = new CxxViewResult(CxxCreateViewResult.Create(limitedReader, session, viewResult.View.ViewName, ulong.MaxValue, false),
 						resultProperties, session, globalMethodRegistry);
@@ -1098,7 +1098,7 @@ namespace Elteno.Dxp.Data.Producers
 					producerKey.Value = Guid.NewGuid().ToString();
 				return TransactionHandle.CreateDummyHandle();
 			}
-			TransactionHandle handle = BeginInternalTransaction(true);
+			TransactionHandle handle = BeginInternalTransaction(true, false);
 			// The new key is set inside the same internal transaction as the load, so that a
 			// failed load rolls it back.
 			producerKey.Value = Guid.NewGuid().ToString(); //Need to load in same transaction else we might create a chain of producers and we don't want that
@@ -1172,15 +1172,15 @@ namespace Elteno.Dxp.Data.Producers
 				foreach (DataTransformation transformation in transformations)
 					executionInfo[transformation.Id] = DataExecutionInfo.Create(transformation.LoadReport);
 				transformationNotifications.ReplaceAll(executionInfo);
-				DataPropertyRegistry registry = GetAncestor<DataManager>().Properties;
+				DataPropertyRegistry registry = Context.GetAncestor<DataManager>().Properties;
 
 				CxxViewResult queryResult = (CxxViewResult)savedData.ProducerResult;
 				foreach (CxxDataColumn column in queryResult.Columns)
 				{
 					WrappedPropertyContainer container = new WrappedPropertyContainer(column.Properties);
-					registry.AssignPropertiesFromDataRowReader(true, container, registry.GetStandardProperties());
+					registry.AssignPropertiesFromDataRowReader(true, container, registry.GetStandardProperties(), null);
 				}
-				registry.ConvertValuesAndRegisterResultPropertiesIfNecessary(queryResult.ResultProperties, false, true);
+				registry.ConvertValuesAndRegisterResultPropertiesIfNecessary(queryResult.ResultProperties, false, true, null);
 			}
 		}
 	}

@@ -137,7 +137,7 @@ namespace Elteno.Dxp.Data.Producers {
             // the producer to be attached under a DataManager.
             private set {
                 this.tableSchema.Value = new ImmutableDataTableSchema(value);
-                this.GetAncestor<DataManager>().Properties.RegisterPropertiesIfNecessary(value);
+                this.Context.GetAncestor<DataManager>().Properties.RegisterPropertiesIfNecessary(value);
             }
         }
 
@@ -239,7 +239,7 @@ namespace Elteno.Dxp.Data.Producers {
         /// <inheritdoc/>
         protected override void OnConfigure() {
             base.OnConfigure();
-            this.GetAncestor<DataManager>().Properties.RegisterPropertiesIfNecessary(this.tableSchema.Value.DataTableSchema);
+            this.Context.GetAncestor<DataManager>().Properties.RegisterPropertiesIfNecessary(this.tableSchema.Value.DataTableSchema);
         }
 
         /// <inheritdoc/>
@@ -284,7 +284,7 @@ namespace Elteno.Dxp.Data.Producers {
             if (changed) {
                 DataTable table = this.Context.GetAncestor<DataTable>();
                 foreach (var p in GetAllDataConnectionPromptRequests(table.Name, table.Id, loadSettings).
-                                   EnumerateWithExceptionHandling(e => exception = e)) {
+                                   EnumerateWithExceptionHandling((Exception e) => exception = e)) {
                     yield return p;
                 }
 
@@ -336,7 +336,7 @@ namespace Elteno.Dxp.Data.Producers {
             Robustness.Validate(!this.HasInvalidVirtualJoinView, "Should not be able to edit settings for broken column producer.");
 
             PromptService promptService = this.Context.GetService<PromptService>();
-            if (promptService.PromptMode == PromptMode.NoPrompt) {
+            if (promptService.PromptMode == PromptMode.NotAllowed) {
                 return false;
             }
 
@@ -356,7 +356,7 @@ namespace Elteno.Dxp.Data.Producers {
 
                         {
                             DataTable table = promptModel.DataTableReference;
-                            var loadSettings = new DataLoadSettings(true, true, table, refreshEmbeddedSources: true, table.Producer.GetConnectionsWithCachedDataForAllProducers());
+                            var loadSettings = new DataLoadSettings(true, true, table, canSkipConnectionLogin: true, table.Producer.GetConnectionsWithCachedDataForAllProducers());
                             // Each connection prompt is answered right away. An invalid answer
                             // throws out of Execute before the table is replaced, so the table
                             // keeps its current producer.
@@ -372,7 +372,7 @@ namespace Elteno.Dxp.Data.Producers {
                         this.InternalTransaction(new Executor(() => {
                             this.Context.GetAncestor<DataTable>().ReplaceWithExternal(newDataOnDemand.CreateProducer());
                             newDataOnDemand.RefreshMode = promptModel.RefreshMode;
-                            if (promptModel.RefreshMode == RefreshType.Automatic) {
+                            if (promptModel.RefreshMode == DataTableRefreshMode.Automatic) {
                                 newDataOnDemand.Execute();
                             }
                         }));

@@ -347,7 +347,7 @@ namespace Elteno.Dxp.Data.Producers
 			Trigger owningTableProducerTrigger = Trigger.CreatePropertyTrigger(this.OwningTable, DataTable.PropertyNames.ColumnProducer);
 			// A change to the owning table's producer can create or remove a cycle, so the
 			// embedding check is repeated immediately.
-			eventManager.AddEventHandler(InternalEventExecutionMode.Immediate, new InternalEventHandler(this.OwningTableProducerChanged), owningTableProducerTrigger);
+			eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteWithoutView, new InternalEventHandler(this.OwningTableProducerChanged), owningTableProducerTrigger);
 		}
 
 		private static readonly ReferenceTriggerDeclarer<DataTable> SourceTableChangedReferenceTrigger = SourceTableChangedReferenceTrigger_;
@@ -415,7 +415,7 @@ namespace Elteno.Dxp.Data.Producers
 				var dataSource = this.DataSource;
 				// Only sources set to update automatically reload on a source change. Other update
 				// behaviors keep the current data until an explicit refresh.
-				if (dataSource.UpdateBehavior == DataUpdateBehavior.AutomaticOnDocumentOpen)
+				if (dataSource.UpdateBehavior == DataTableDataSourceUpdateBehavior.Automatic)
 				{
 					var settings = new DataLoadSettings(false, false, this, true, new HashSet<Guid>());
 					// The predicate limits the refresh to this producer, so the other producers in

@@ -73,14 +73,14 @@ namespace Elteno.Dxp.Data.Producers
 		{
             flow.UseInitialReaderOnce();
             DataLoadSettings loadSettings = new DataLoadSettings(
-                useAsyncImporter: false,
-                importInBackground: false,
+                canTryLoad: false,
+                canLoadEmpty: false,
                 serviceProvider: dataManager,
-                isEmbedded: true,
-                linkTables: new HashSet<Guid>());
+                canSkipConnectionLogin: true,
+                connectionsWithCachedDataForAllProducers: new HashSet<Guid>());
 
             using (DataSourceConnection connection = flow.Connect(new ImportContext(dataManager), DataSourcePromptMode.None,
-                throwOnCancelPrompt: true,
+                updateInternalState: true,
                 loadSettings: loadSettings))
             {
                 using (DataRowReader dataRowReader = connection.ExecuteQuery2())
@@ -543,7 +543,7 @@ namespace Elteno.Dxp.Data.Producers
 
 		protected override CxxViewResult GetViewResultCore()
 		{
-            return this.dataReference.Value.ProducerResult;
+            return (CxxViewResult)this.dataReference.Value.ProducerResult;
 		}
 
 		internal override void GetAllProducersInTree(HashSet<DataColumnProducer> producers)
@@ -622,9 +622,8 @@ namespace Elteno.Dxp.Data.Producers
 			// The columns are recomputed when the producer key changes or when the original
 			// producer's columns change.
 			return Trigger.CreateCompositeTrigger(
-				node,
 				Trigger.CreatePropertyTrigger(node, PrivatePropertyNames.ProducerKey),
-				Trigger.CreateMutablePropertyTrigger(node, PrivatePropertyNames.OriginalData, DataColumnProducer.PropertyNames.Columns));
+				Trigger.CreateMutablePropertyTrigger<DataColumnProducer>(node, PrivatePropertyNames.OriginalData, DataColumnProducer.PropertyNames.Columns));
 		}
 
 		#region serialization implementation
@@ -687,7 +686,7 @@ namespace Elteno.Dxp.Data.Producers
                 // The first reader does not own the original producer's view. Each step then
                 // replaces readerToUse with the reader its connection produces.
                 readerToUse = CxxViewReader.CreateNonOwningReader(
-                    OriginalData.GetViewResult());
+                    OriginalData.GetViewResult(), null);
 
                 // Every reader and connection in the chain goes into disposables. It is disposed
                 // only when the using block ends, after CreateColumnsCore has read the last
@@ -745,7 +744,7 @@ namespace Elteno.Dxp.Data.Producers
         {
             ResultProperties resultProperties = reader.ResultProperties.Clone();
             DataPropertyRegistry registry = dataManager.Properties;
-            registry.ConvertValuesAndRegisterResultPropertiesIfNecessary(resultProperties, true, true);
+            registry.ConvertValuesAndRegisterResultPropertiesIfNecessary(resultProperties, true, true, null);
             // The reader is kept from resetting after the columns are built from it. The same call
             // is made in the flow constructor before this method runs.
             reader.DisableReset(); // Prevent Sticky Reader to be reset.

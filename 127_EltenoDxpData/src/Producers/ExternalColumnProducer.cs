@@ -453,7 +453,7 @@ namespace Elteno.Dxp.Data.Producers
 			{
 				return Trigger.CreateCompositeTrigger(
 					base.SettingsTrigger,
-					Trigger.CreateMutablePropertyTrigger(this, PrivatePropertyNames.NeedsRefreshComputer, node => ((IExternalColumnProducerUpdater) node).GetSettingsTrigger()),
+					Trigger.CreateMutablePropertyTrigger<DocumentNode>(this, PrivatePropertyNames.NeedsRefreshComputer, node => ((IExternalColumnProducerUpdater) node).GetSettingsTrigger()),
 					Trigger.CreatePropertyTrigger(this, PropertyNames.DataLoadTimeStamp)
 				);
 			}
@@ -708,7 +708,7 @@ namespace Elteno.Dxp.Data.Producers
 				e = DataFunctionImpl.UnwrapDataFunctionExecutorException(e);
 				ImportException importException = new ImportException(e.Message, e);
 
-				if (e.GetUserMessage() == null)
+				if (ExceptionHelper.GetUserMessage(e) == null)
 				{
 					importException = importException.SetUserMessage(impl.FailedToExecuteMessage, true);
 				}
@@ -843,12 +843,12 @@ namespace Elteno.Dxp.Data.Producers
 
 					// Errors from the prompts and from execution are captured in ex and passed to
 					// the continuation, so the refresh does not abort partway.
-					foreach (var pr in GetAllDataConnectionPromptRequests(table.Name, table.Id, loadSettings).EnumerateWithExceptionHandling(e => ex = e))
+					foreach (var pr in GetAllDataConnectionPromptRequests(table.Name, table.Id, loadSettings).EnumerateWithExceptionHandling((Exception e) => ex = e))
 					{
 						yield return pr;
 					}
 
-					foreach (var pr in NeedsRefreshComputer.Execute(callback).EnumerateWithExceptionHandling(e => ex = e))
+					foreach (var pr in NeedsRefreshComputer.Execute(callback).EnumerateWithExceptionHandling((Exception e) => ex = e))
 					{
 						yield return pr;
 					}
@@ -1027,7 +1027,7 @@ namespace Elteno.Dxp.Data.Producers
 				.Select(kvp => kvp.Key)
 				.FirstOrDefault();
 
-			return DataFunctionLoader.CreateSpecificLoadingViewAndExecuteFunction(impl.GetAncestor<DataFunction>(), key);
+			return DataFunctionLoader.CreateSpecificLoadingViewAndExecuteFunction(impl.Context.GetAncestor<DataFunction>(), key);
 		}
 
 		/// <summary>
@@ -1436,7 +1436,7 @@ namespace Elteno.Dxp.Data.Producers
 
 			// The handler is deferred, so it runs after the change that nulled the updater
 			// reference, for example deleting the updater or calling Embed.
-			eventManager.AddEventHandler(InternalEventExecutionMode.Deferred, this.ReferenceRemoved,
+			eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteInAffectedViews, this.ReferenceRemoved,
 			                             Trigger.CreatePropertyTrigger(this, PrivatePropertyNames.NeedsRefreshComputer));
 		}
 

@@ -366,7 +366,7 @@ namespace Elteno.Dxp.Data.Producers
                     // The copy gets a new id in the new table, so the clone id is listed rather
                     // than the original frozen id.
                     CxxColumnId cloneId = columnManager.AddColumnCopy(tableId, this.frozenColumnId);
-                    allColumnNames.Add((string)this.frozenColumnProperties.GetProperty(DataColumnProperty.Name));
+                    allColumnNames.Add((string)this.frozenColumnProperties.GetProperty(DataColumnProperties.DefaultProperties.Name));
                     allColumnIds.Add(cloneId);
                     allColumnProperties.Add(this.frozenColumnProperties);
                     allColumnOrigins.Add(this.frozenColumnOrigin);
@@ -382,14 +382,14 @@ namespace Elteno.Dxp.Data.Producers
                 // then.
                 if (this.frozenColumnProperties != null)
                 {
-                    allColumnNames.Add((string)this.frozenColumnProperties.GetProperty(DataColumnProperty.Name));
+                    allColumnNames.Add((string)this.frozenColumnProperties.GetProperty(DataColumnProperties.DefaultProperties.Name));
                     allColumnIds.Add(this.frozenColumnId);
                     allColumnProperties.Add(this.frozenColumnProperties);
                     allColumnOrigins.Add(this.frozenColumnOrigin);
                 }
             }
 
-            CxxCreateViewResult result = new CxxCreateViewResult(tableId.LowLevelRepresentation, tableId, allColumnNames.Build(), allColumnIds.Build(), allColumnProperties.Build(), allColumnOrigins.Build(), CxxQueryExecutionInfoCodes.NoError, CxxQueryExecutionErrorCodes.NoError);
+            CxxCreateViewResult result = new CxxCreateViewResult(tableId.LowLevelRepresentation, tableId, allColumnNames.Build(), allColumnIds.Build(), allColumnProperties.Build(), allColumnOrigins.Build(), CxxQueryExecutionInfoCodes.None, CxxQueryExecutionErrorCodes.None);
 
             return new CxxViewResult(result, this.BaseProducer.ResultProperties, session, registry);
         }

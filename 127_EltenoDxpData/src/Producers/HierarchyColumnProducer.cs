@@ -1041,9 +1041,9 @@ namespace Elteno.Dxp.Data.Producers {
 				parsedHierarchyExpression,
 				new ColumnExpressionParsed[parsedHierarchyExpression.LevelExpressions.Count],
 				hierarchyTableQuerySource,
-				resultIsFrozenDefinition: false,
-				addNonJoinedHierarchiesToEmptyAxis: false,
-				hasCaseInsensitiveAlphabet: sourceTable.Capabilites.HasCaseInsensitiveCollation);
+				addLeafNodeIndexes: false,
+				addMinMax: false,
+				caseInsensitiveCollation: sourceTable.Capabilites.HasCaseInsensitiveCollation);
 				var orderedAndReJoinedHierarchyQuery = QueryBuilder.CreateNonAggregated("Sorted", re_joined);
 				orderedAndReJoinedHierarchyQuery.PropagateAllSourceColumns();
 				// Sorting by row id keeps the main table rows in the same order as the source

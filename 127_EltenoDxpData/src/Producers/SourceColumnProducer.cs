@@ -481,7 +481,7 @@ namespace Elteno.Dxp.Data.Producers {
 			DataTable dataTable;
 			DataOnDemand dataOnDemand;
 			var prompter = Context.GetService<PromptService>();
-			if (prompter.PromptMode == PromptMode.None)
+			if (prompter.PromptMode == PromptMode.NotAllowed)
 				return false;
 			var manager = Context.GetService<DataManager>();
 			var informationLink = DataOnDemandMetadata.LoadInformationLink(manager, GetInformationLinkId());
@@ -584,8 +584,7 @@ namespace Elteno.Dxp.Data.Producers {
 
 					resultProducer = ColumnFactory.CreateColumns(
 						reader, connection.DocumentTitle, defaultColumnProperties, propertyRegistry,
-						globalMethodRegistry, session, true, partialDataLoadReport, resultProperties,
-						requiresSoftTypeConversionInfo: false);
+						globalMethodRegistry, session, true, partialDataLoadReport, resultProperties);
 
 					partialDataLoadReport.AddItems(connection.DataSource.LoadReport.Items);
 				}
@@ -787,6 +786,26 @@ namespace Elteno.Dxp.Data.Producers {
 			producerKey.Value = Guid.NewGuid().ToString();
 
 			return handle;
+		}
+
+		/// <summary>
+		/// Loads the data through the pool with a copy of the settings that carries
+		/// <paramref name="tryLoad"/>. What the load gathers in that copy is copied back even when
+		/// the enumeration stops early or throws. The handle is flagged for commit only when the
+		/// load completes.
+		/// </summary>
+		private IEnumerable<PromptRequest> LoadDataImpl(DataLoadSettings loadSettings, TransactionHandle handle, bool tryLoad) {
+			var manager = Context.GetService<DataPool>();
+			var localLoadSettings = loadSettings.CloneWithNewTryLoad(tryLoad);
+			try {
+				foreach (var request in manager.LoadData(this, localLoadSettings, false)) {
+					yield return request;
+				}
+			}
+			finally {
+				loadSettings.CopyMutablesFrom(localLoadSettings);
+			}
+			handle.FlagForCommit();
 		}
 
 		private Guid GetInformationLinkId() {

@@ -171,10 +171,10 @@ namespace Elteno.Dxp.Data.SPlus
         }
 
         public bool IsREngine { get { return EngineType == EngineType.R; } }
-        public bool IsSplusEngine { get { return EngineType == EngineType.StatServer; } }
-        public bool IsSNextEngine { get { return EngineType == EngineType.SNext; } }
-        public bool IsSasEngine { get { return EngineType == EngineType.Sas; } }
-        public bool IsMatlabEngine { get { return EngineType == EngineType.Matlab; } }
+        public bool IsSplusEngine { get { return EngineType == EngineType.Splus; } }
+        public bool IsSNextEngine { get { return EngineType == EngineType.SNEXT; } }
+        public bool IsSasEngine { get { return EngineType == EngineType.SAS; } }
+        public bool IsMatlabEngine { get { return EngineType == EngineType.MATLAB; } }
 
         public static string NormalizeUrl(string inputUrl)
         {
@@ -398,7 +398,7 @@ namespace Elteno.Dxp.Data.SPlus
                     // Convert to better typed value
                     status = (SplusStatus)int.Parse(statusValue, System.Globalization.CultureInfo.InvariantCulture);
                     
-                    if (status != SplusStatus.Running && status != SplusStatus.Queued)
+                    if (status != SplusStatus.Running && status != SplusStatus.Waiting)
                     {
                         break;
                     }
@@ -412,7 +412,7 @@ namespace Elteno.Dxp.Data.SPlus
                 // Abort job on failure
                 try
                 {
-                    DeserializeAndClose<JobAdminResult>(ExecuteRequestAndAddXmlData("/api/v8/jobs/" + jobId, "PUT", new JobAdminRequest(JobAdminAction.Abort)));
+                    DeserializeAndClose<JobAdminResult>(ExecuteRequestAndAddXmlData("/api/v8/jobs/" + jobId, "PUT", new JobAdminRequest(JobAdminAction.Interrupt)));
                 }
                 catch (WebException)
                 {
@@ -440,7 +440,7 @@ namespace Elteno.Dxp.Data.SPlus
             }
 
             // Get result
-            if (status == SplusStatus.Complete || status == SplusStatus.Incomplete)
+            if (status == SplusStatus.Done || status == SplusStatus.DoneWithError)
             {
                 return DeserializeAndClose<SplusDataResult>(ExecuteRequest("/api/v8/jobs/" + jobId));
             }

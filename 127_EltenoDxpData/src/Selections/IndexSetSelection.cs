@@ -677,7 +677,7 @@ namespace Elteno.Dxp.Data.Selections
 			}
 
 			DataViewType viewType = dataView.ViewType;
-			if (viewType != DataViewType.Table && viewType != DataViewType.Categorization && viewType != DataViewType.CompoundCategorization)
+			if (viewType != DataViewType.Outer && viewType != DataViewType.Inner)
 			{
 				return false;
 			}

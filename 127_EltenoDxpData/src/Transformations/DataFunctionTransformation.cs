@@ -128,7 +128,7 @@ namespace Elteno.Dxp.Data.Transformations
 					// Throws for a function with the wrong signature, so the column prompt is
 					// never reached with an unusable function.
 					SetSelectedFunction(libraryManager, selectedEntry, importContext);
-					return importContext.PromptService.Prompt(t) == PromptResult.OK;
+					return importContext.PromptService.Prompt(t) == PromptResult.Ok;
 				}, Resources.DataFunctionTransformationTitle, "205029", Resources.AvailableDataFunctions, FunctionDefinitionSearchExpression, InitialSelector));
 			});
 			return true;
@@ -307,7 +307,7 @@ namespace Elteno.Dxp.Data.Transformations
 					}
 					// A new view over the same source view that exposes only the chosen columns,
 					// in selection order, keeping their ids, properties and origins.
-					inputView = new CxxViewResult(new CxxCreateViewResult(inputView.View.ViewName, inputView.View.ViewId, resultNames.Build(), ids.Build(), properties.Build(), origins.Build(), CxxQueryExecutionInfoCodes.NoError, CxxQueryExecutionErrorCodes.NoError), inputView.ResultProperties, Session, GlobalMethodRegistry, false);
+					inputView = new CxxViewResult(new CxxCreateViewResult(inputView.View.ViewName, inputView.View.ViewId, resultNames.Build(), ids.Build(), properties.Build(), origins.Build(), CxxQueryExecutionInfoCodes.None, CxxQueryExecutionErrorCodes.None), inputView.ResultProperties, Session, GlobalMethodRegistry, false);
 
 					// Create reader for selected columns
 					using (DataRowReader inputReader = CxxViewReader.CreateNonOwningReader(inputView, owned))
@@ -339,7 +339,7 @@ namespace Elteno.Dxp.Data.Transformations
 							resultViewNames.Build(),
 							resultViewIds.Build(),
 							resultViewProperties.Build(),
-							resultViewOrigins.Build(), CxxQueryExecutionInfoCodes.NoError, CxxQueryExecutionErrorCodes.NoError),
+							resultViewOrigins.Build(), CxxQueryExecutionInfoCodes.None, CxxQueryExecutionErrorCodes.None),
 							transformationResultReader.ResultProperties, Session, GlobalMethodRegistry, false);
 						// Set before returning so errors from the function, which ExecuteFunction
 						// records in loadReport, reach the caller.

@@ -295,7 +295,7 @@ namespace Elteno.Dxp.Data.Transformations
 			// created.
 			using (var inputReader = new LoadingViewReader(inputView, promptService, inputMeta))
 			{
-				promptService.ExecuteInPromptMode(PromptMode.NotCreateDataTableNonInteractive, () =>
+				promptService.ExecuteInPromptMode(PromptMode.NotAllowed, () =>
 				{
 					using (transformation.Connect(importContext, inputReader))
 					{

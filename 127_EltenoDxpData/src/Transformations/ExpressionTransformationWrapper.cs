@@ -98,9 +98,9 @@ namespace Elteno.Dxp.Data.Transformations
 		{
 			PromptService promptService = importContext.PromptService;
 
-			// A prompt is shown when the subclass asks for one, or always when the service prompts
-			// only for the last step.
-			bool showPrompt = ShouldPrompt || promptService.PromptMode == PromptMode.PromptingLastStep;
+			// A prompt is shown when the subclass asks for one, or always when the prompt mode is
+			// Always.
+			bool showPrompt = ShouldPrompt || promptService.PromptMode == PromptMode.Always;
 
 			List<object> prompts = new List<object>();
 			var ownedData = new DisposableCollection();
@@ -111,8 +111,8 @@ namespace Elteno.Dxp.Data.Transformations
 			{
 				switch (promptService.PromptMode)
 				{
-					case PromptMode.Prompting:
-					case PromptMode.PromptingLastStep:
+					case PromptMode.Allowed:
+					case PromptMode.Always:
 						{
 							if (showPrompt)
 							{

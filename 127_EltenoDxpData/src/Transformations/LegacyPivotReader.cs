@@ -387,7 +387,7 @@ namespace Elteno.Dxp.Data.Transformations
                 // After running out of memory the large object heap is compacted once and a
                 // collection forced before reporting the failure.
                 GCSettings.LargeObjectHeapCompactionMode = GCLargeObjectHeapCompactionMode.CompactOnce;
-                MemoryInternals.RunTheActualGc(true);
+                MemoryInternals.RunTheActualGc(true, false);
 
                 throw GetMemoryException(ex);
             }

@@ -15,7 +15,7 @@ namespace Elteno.Dxp.Data.Transformations {
 		internal PivotAggregationSettings() {
 			// Stored per computer under the key "StandardMethods". DefaultStandardMethods supplies
 			// the value until one is set.
-			standardMethods = AddPreference(new PreferenceProperty<List<string>>("StandardMethods", "1.1", PreferencePersistenceScope.Computer, PreferenceUsage.Full, DefaultStandardMethods));
+			standardMethods = AddPreference(new PreferenceProperty<List<string>>("StandardMethods", "1.1", PreferencePersistenceScope.Local, PreferenceUsage.UserGroup, DefaultStandardMethods));
 		}
 
 		/// <summary>

@@ -323,7 +323,7 @@ namespace Elteno.Dxp.Data.Transformations
 
         protected override ResultProperties GetResultPropertiesCore()
         {
-            var result = new ResultProperties(input.ResultProperties);
+            var result = new ResultProperties(input.ResultProperties, false);
             result.SetProperty("Transformation", PivotTransformation.PropertyPrefix);
             return result;
         }
@@ -437,7 +437,7 @@ namespace Elteno.Dxp.Data.Transformations
             // An empty group-by list is treated like null, which produces no GROUP BY clause.
             ParsedGroupByClause groupByClause = groupBy != null && groupBy.Count > 0 ? new ParsedGroupByClause(groupBy) : null;
             // The ordering is always ascending on a single named column.
-            ParsedOrderByClause orderByClause = orderBy != null ? new ParsedOrderByClause(new ParsedSortSpecification(new QualifiedName(orderBy, null), SortOrder.Ascending)) : null;
+            ParsedOrderByClause orderByClause = orderBy != null ? new ParsedOrderByClause(new[] { new ParsedSortSpecification(new QualifiedName(orderBy, null), SortOrder.Ascending) }) : null;
 
             return new ParsedSelectStatement(selectClause, fromClause, whereClause, groupByClause, orderByClause);
         }
@@ -1053,7 +1053,7 @@ namespace Elteno.Dxp.Data.Transformations
                 var comparer = new NameComparer();
                 foreach (var partition in deferredColumns)
                 {
-                    Sorter.Sort(partition, 0, partition.Count, comparer, SorterPolicy.Default);
+                    Sorter.Sort(partition, 0, partition.Count, comparer, SorterPolicy.Stable);
                     foreach (var column in partition)
                         resultColumns.Add(column);
                 }

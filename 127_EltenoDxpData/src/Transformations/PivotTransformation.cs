@@ -393,7 +393,7 @@ namespace Elteno.Dxp.Data.Transformations {
 			if (promptService.IsPromptingAllowed) {
 				switch (promptService.PromptMode) {
 					case PromptMode.Always:
-					case PromptMode.WhenNecessary:
+					case PromptMode.Allowed:
 						if (notAllowedToTryAlternatives) {
 							models.Add(CreateLoadingViewPromptModel(importContext, input, disposables, out loadingViewForPrompting));
 						}

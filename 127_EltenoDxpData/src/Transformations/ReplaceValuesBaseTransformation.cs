@@ -292,7 +292,7 @@ namespace Elteno.Dxp.Data.Transformations {
                 dataTable.Transactions.ExecuteTransaction(new Executor(delegate () {
                     dataTable.InternalTransaction(new Executor(delegate () {
                         producer.ReplaceTransformations(transformations, copyNotifications: false);
-                    }), preventRefresh: false);
+                    }), false);
 
                     // The loop is empty on purpose; enumerating the sequence is what drives the
                     // refresh, and the prompt requests it yields are dropped.

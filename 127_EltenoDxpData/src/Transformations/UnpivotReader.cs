@@ -48,7 +48,7 @@ namespace Elteno.Dxp.Data.Transformations
 			DataType categoryType,
 			string resultName, DataType resultType, bool removeNullValue, PartialDataLoadReport loadReport, bool ownsInput,
 			List<ImmutableDataColumnProperties> inputColumnProperties
-			) : base(loadReport, resetSupported: true)
+			) : base(loadReport)
 		{
 			// Only an owned input is disposed by this reader.
 			if (ownsInput)
@@ -69,7 +69,7 @@ namespace Elteno.Dxp.Data.Transformations
 			{
 				int inputColumnIndex;
 				if (DataRowReaderColumnCollection.TryGetColumn(identityColumnSig, DataColumnSignature.MatchBehavior.Default,
-					ref cachedLookupDictionary, () => inputColumnProperties.Select(x=>new DataColumnSignature(new DataColumnProperties(x, isReadOnly: true))), out inputColumnIndex))
+					ref cachedLookupDictionary, () => inputColumnProperties.Select(x=>new DataColumnSignature(new DataColumnProperties(x, isReadonly: true))), out inputColumnIndex))
 				{
 					// The match index is used for both input.Columns and inputColumnProperties, so
 					// both lists must be in the same order.
@@ -98,7 +98,7 @@ namespace Elteno.Dxp.Data.Transformations
 			{
 				int inputColumnIndex;
 				if (DataRowReaderColumnCollection.TryGetColumn(valueColumnSig, DataColumnSignature.MatchBehavior.Default,
-					ref cachedLookupDictionary, () => inputColumnProperties.Select(x => new DataColumnSignature(new DataColumnProperties(x, isReadOnly: true))), out inputColumnIndex))
+					ref cachedLookupDictionary, () => inputColumnProperties.Select(x => new DataColumnSignature(new DataColumnProperties(x, isReadonly: true))), out inputColumnIndex))
 				{
 					var valueColumn = input.Columns[inputColumnIndex];
 					valueColumns.Add(valueColumn);

@@ -351,7 +351,7 @@ namespace Elteno.Dxp.Data.Transformations
             {
                 switch (promptService.PromptMode)
                 {
-                    case PromptMode.Never:
+                    case PromptMode.NotAllowed:
                         if (optionsMissing)
                         {
                             // In Never mode, missing options cannot be asked for, so the import is
@@ -359,7 +359,7 @@ namespace Elteno.Dxp.Data.Transformations
                             throw new PromptCanceledException();
                         }
                         break;
-                    case PromptMode.Whenever:
+                    case PromptMode.Allowed:
                     case PromptMode.Always:
                         if (optionsMissing)
                         {

@@ -202,7 +202,7 @@ namespace Elteno.Dxp.Data.Visuals
         /// </summary>
         /// <param name="parts">A list of objects that are formatted and concatenatd to create the category key</param>
         /// <returns>A new instance of an ICategoryKey used to represent a category</returns>
-        ICategoryKey Create(object[] parts);
+        ICategoryKey Create(params object[] parts);
 	}
 }
 #endregion

@@ -491,7 +491,7 @@ namespace Elteno.Dxp.Data.Visuals
             }
 
             // Mark it for the final ordering
-            if (sortMode == DisplayValueSortMode.Length)
+            if (sortMode == DisplayValueSortMode.DisplayValues)
                 orderByColumns.Insert(0, "Label" + level);
 
             builder.AddExpression(labelExpression.QualifyNames(labelSourceTable.Name).WithoutAlias(false).ToString(), "Label" + level, out _);
@@ -952,11 +952,11 @@ namespace Elteno.Dxp.Data.Visuals
                     }
 
                     var labelExpression = axisConfiguration?.LabelExpressions[levelIdx].Item1;
-                    var sortMode = axisConfiguration != null ? axisConfiguration.LabelExpressions[levelIdx].Item2 : DisplayValueSortMode.Alphabetic;
-                    // Alphabetic label mode sorts by the level value unless an external sort order
+                    var sortMode = axisConfiguration != null ? axisConfiguration.LabelExpressions[levelIdx].Item2 : DisplayValueSortMode.DataValues;
+                    // DataValues mode sorts by the level value unless an external sort order
                     // applies. Otherwise sorting is left to AddLabelColumns, or to the source
                     // order.
-                    string sortOrder = sortMode == DisplayValueSortMode.Alphabetic && useExternalSortOrder == false ? levelExpression : null;
+                    string sortOrder = sortMode == DisplayValueSortMode.DataValues && useExternalSortOrder == false ? levelExpression : null;
 
                     ColumnExpressionParsed keyExpression = keyExpressions[levelIdx];
                     // Reading distinct values from the aggregated view is only valid when there is

@@ -288,7 +288,7 @@ namespace Elteno.Dxp.Data.Visuals {
 		public bool CanEvaluateAfterFiltering(QualifiedTypeCheckContext typecheckContext, string mainTableName) {
 			// Only hierarchies evaluated after filtering are checked; every other axis counts as
 			// evaluable.
-			if (hierarchyExpression != null && evaluationMode == PlotDataAxisEvaluationMode.ProcessAfterFiltering) {
+			if (hierarchyExpression != null && evaluationMode == PlotDataAxisEvaluationMode.AfterFiltering) {
 				foreach (ColumnExpressionParsed expression in hierarchyExpression.LevelExpressions) {
 					// Every level other than column names or subsets must reduce to row methods,
 					// with BinByDateTime the only method allowed.

@@ -371,9 +371,9 @@ namespace Elteno.Dxp.Data.Visuals
 					escapedYTopColumnName = "if (" + ExpressionUtilities.EscapeQualifiedName(level0XColumn) + " is not null, " + escapedYTopColumnName + ", null)";
 				}
 
-				// Only the Normal modifier also takes raw Y into account. The other modifiers use
+				// Only unmodified stacking (None) also takes raw Y into account. The other modifiers use
 				// only the stacked bounds.
-				if (conf.Stacking.StackingModifier == StackingModifier.Normal) {
+				if (conf.Stacking.StackingModifier == StackingModifier.None) {
 					minExpression = "Min(NumericValue(Min(" + escapedYColumnName + ")), NumericValue(Min(" + escapedYBottomColumnName + ")), NumericValue(Min(" + escapedYTopColumnName + ")))";
 					maxExpression = "Max(NumericValue(Max(" + escapedYColumnName + ")), NumericValue(Max(" + escapedYBottomColumnName + ")), NumericValue(Max(" + escapedYTopColumnName + ")))";
 				} else {
@@ -1179,7 +1179,7 @@ namespace Elteno.Dxp.Data.Visuals
 
 			// With no join columns, every inner row is paired with every outer row through a cross
 			// join.
-			var innerWithOuterSource = new QuerySourceFromJoin(conf, innerQuerySource, withRowIdInOuterSource, (joinStringBuilder.Length == 0) ? InternalJoinType.Cross : InternalJoinType.LeftOuterJoin, joinStringBuilder.ToString());
+			var innerWithOuterSource = new QuerySourceFromJoin(conf, innerQuerySource, withRowIdInOuterSource, (joinStringBuilder.Length == 0) ? InternalJoinType.CrossJoin : InternalJoinType.LeftOuterJoin, joinStringBuilder.ToString());
 
 			//
 			// Add the index column from the "innerWithOuter" to the select outer used/displayed.

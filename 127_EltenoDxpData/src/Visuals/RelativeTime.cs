@@ -21,7 +21,7 @@ namespace Elteno.Dxp.Data.Visuals
             // dropped and AmountBeforeNow stays null.
             if (type.RequiresAmountBeforeNow)
             {
-                Robustness.Validate(amountBeforeNow != null, StringExtensions.Printf("An amount is required for {0}.", type));
+                Robustness.Validate(amountBeforeNow != null, StringExtensionMethods.Printf("An amount is required for {0}.", type));
                 this.AmountBeforeNow = amountBeforeNow;
             }
         }
@@ -244,7 +244,7 @@ namespace Elteno.Dxp.Data.Visuals
         public RelativeTime GetDefaultEnd(RelativeTime start)
         {
             var endType = RelativeTimeRange.GetDefaultEndType(start.Type);
-            Robustness.Validate(endType != null, StringExtensions.Printf("There is no default for '{0}'.", start.Type));
+            Robustness.Validate(endType != null, StringExtensionMethods.Printf("There is no default for '{0}'.", start.Type));
             return this.Create(endType, null);
         }
     }

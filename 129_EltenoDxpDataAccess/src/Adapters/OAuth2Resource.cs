@@ -39,6 +39,24 @@ namespace Elteno.Dxp.Data.Access.Adapters
         }
 
         /// <summary>
+        /// Creates a resource holding the values of <paramref name="resources"/>, each in its
+        /// space-separated string form. No values give the empty resource.
+        /// </summary>
+        public static OAuth2Resource Create(params string[] resources)
+        {
+            if (resources == null)
+            {
+                return Empty;
+            }
+
+            var values = resources
+                .Where(resource => !string.IsNullOrWhiteSpace(resource))
+                .SelectMany(resource => resource.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
+                .ToList();
+            return values.Count == 0 ? Empty : new OAuth2Resource(values);
+        }
+
+        /// <summary>
         /// Gets whether every value of <paramref name="other"/> is also in this resource.
         /// </summary>
         public bool Includes(OAuth2Resource other)

@@ -211,6 +211,18 @@ namespace Elteno.Dxp.Framework.ApplicationModel
 		internal abstract TResult Start<TResult>(Func<TResult> action);
 
 		/// <summary>
+		/// Runs the operation, which gives no result, under this progress.
+		/// </summary>
+		internal void Start(Action action)
+		{
+			Start<bool>(() =>
+			{
+				action();
+				return true;
+			});
+		}
+
+		/// <summary>
 		/// Runs the enumerating operation under this progress.
 		/// </summary>
 		internal abstract IEnumerable<TYield> Start<TYield>(Func<IEnumerable<TYield>> action);

@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using Elteno.Dxp.Internal.Utilities;
 
 namespace Elteno.Dxp.Framework.ApplicationModel
@@ -25,6 +27,48 @@ namespace Elteno.Dxp.Framework.ApplicationModel
 		public bool Available
 		{
 			get { return this.subprocessServiceGlobal.Available; }
+		}
+
+		/// <summary>
+		/// Starts a sub process of the host's bitness that runs <paramref name="type"/>, constructed
+		/// with <paramref name="arguments"/>.
+		/// </summary>
+		/// <param name="type">The type the sub process creates.</param>
+		/// <param name="arguments">The arguments given to <paramref name="type"/>.</param>
+		/// <param name="redirectOutput">True to collect the standard output and error of the sub process.</param>
+		/// <param name="errorText">Why the sub process could not be started.</param>
+		/// <returns>The started sub process, which the caller disposes; null when it could not be started.</returns>
+		public Subprocess StartSubprocess(Type type, IEnumerable<string> arguments, bool redirectOutput, out string errorText)
+		{
+			return this.subprocessServiceGlobal.StartSubprocess(type, null, arguments, false, redirectOutput, out errorText);
+		}
+
+		/// <summary>
+		/// As <see cref="StartSubprocess(Type, IEnumerable{string}, bool, out string)"/>, with the
+		/// path where the sub process finds its assemblies and whether that path is canonical.
+		/// </summary>
+		public Subprocess StartSubprocess(Type type, Tuple<string, bool> subprocessAssemblies, IEnumerable<string> arguments, bool redirectOutput, out string errorText)
+		{
+			return this.subprocessServiceGlobal.StartSubprocess(type, subprocessAssemblies, arguments, false, redirectOutput, out errorText);
+		}
+
+		/// <summary>
+		/// Starts a 32 bit sub process that runs <paramref name="type"/>, constructed with
+		/// <paramref name="arguments"/>.
+		/// </summary>
+		/// <returns>The started sub process, which the caller disposes; null when it could not be started.</returns>
+		public Subprocess StartSubprocess32(Type type, IEnumerable<string> arguments, out string errorText)
+		{
+			return this.subprocessServiceGlobal.StartSubprocess(type, null, arguments, true, false, out errorText);
+		}
+
+		/// <summary>
+		/// As <see cref="StartSubprocess32(Type, IEnumerable{string}, out string)"/>, with the path
+		/// where the sub process finds its assemblies and whether that path is canonical.
+		/// </summary>
+		public Subprocess StartSubprocess32(Type type, Tuple<string, bool> subprocessAssemblies, IEnumerable<string> arguments, out string errorText)
+		{
+			return this.subprocessServiceGlobal.StartSubprocess(type, subprocessAssemblies, arguments, true, false, out errorText);
 		}
 	}
 }

@@ -349,8 +349,21 @@ namespace Elteno.Dxp.Framework.ApplicationModel
 
         private string BuildTestArgumentList()
         {
-            string executingAssemblyName = Assembly.GetExecutingAssembly().FullName;
-            string testProcessTypeName = typeof(TestProcess).FullName;
+            return BuildArgumentList(this.subProcessFileName, typeof(TestProcess), null, null);
+        }
+
+        /// <summary>
+        /// Builds the command line of a sub process that runs <paramref name="type"/> (constructed
+        /// with the argument array), followed by <paramref name="arguments"/>.
+        /// </summary>
+        /// <param name="fileName">The sub process file (passed first when run through dotnet).</param>
+        /// <param name="type">The type the sub process creates.</param>
+        /// <param name="subprocessAssemblies">Where the sub process looks for assemblies, and whether that path is canonical; null for the default.</param>
+        /// <param name="arguments">The arguments handed to <paramref name="type"/>; may be null.</param>
+        private string BuildArgumentList(string fileName, Type type, Tuple<string, bool> subprocessAssemblies, IEnumerable<string> arguments)
+        {
+            string executingAssemblyName = type.Assembly.FullName;
+            string testProcessTypeName = type.FullName;
             string sessionGuid = Guid.NewGuid().ToString();
             // Left empty under .NET Framework, so the joined list then starts with a space before
             // the assembly name.
@@ -361,7 +374,12 @@ namespace Elteno.Dxp.Framework.ApplicationModel
             // A modules folder, when one is found, overrides pathToSubProcessAssemblies and marks
             // the path as canonical.
             string applicationModulePath = InternalIOUtilities.GetPathToModulesFolder();
-            if (applicationModulePath != null)
+            if (subprocessAssemblies != null)
+            {
+                subprocessAssembliesPath = subprocessAssemblies.Item1;
+                isCanonical = subprocessAssemblies.Item2;
+            }
+            else if (applicationModulePath != null)
             {
                 subprocessAssembliesPath = applicationModulePath;
                 isCanonical = true;
@@ -369,9 +387,8 @@ namespace Elteno.Dxp.Framework.ApplicationModel
 
             if (RunNetframework() == false)
             {
-               // Reads the field directly; callers reach this only after Setup has filled in
-               // subProcessFileName.
-               assemblyPath = $"\"{this.subProcessFileName}\"";
+               // Callers reach this only after Setup has filled in the sub process file names.
+               assemblyPath = $"\"{fileName}\"";
             }
 
             // The order of the tokens is what the sub process reads, so do not reorder them. Paths
@@ -387,7 +404,72 @@ namespace Elteno.Dxp.Framework.ApplicationModel
             assemblyPath = string.Join(" ", assemblyPath, sessionGuid);
             assemblyPath = string.Join(" ", assemblyPath, sessionGuid);
 
+            if (arguments != null)
+            {
+                foreach (string argument in arguments)
+                {
+                    // An empty argument or one with white space is quoted so it stays one argument.
+                    bool quote = argument.Length == 0 || argument.Any(char.IsWhiteSpace);
+                    assemblyPath = string.Join(" ", assemblyPath, quote ? $"\"{argument}\"" : argument);
+                }
+            }
+
             return assemblyPath;
+        }
+
+        /// <summary>
+        /// Starts a sub process (<see cref="SubprocessFileName"/>, or <see cref="Subprocess32FileName"/>
+        /// when <paramref name="as32Bit"/>) that runs <paramref name="type"/> with <paramref name="arguments"/>.
+        /// </summary>
+        /// <returns>The started sub process, which the caller disposes; null when it could not be started, with the reason in <paramref name="errorText"/>.</returns>
+        [SuppressMessage("Microsoft.Reliability", "CA2000:DisposeObjectsBeforeLosingScope", Justification = "Need to return the process.")]
+        internal Subprocess StartSubprocess(Type type, Tuple<string, bool> subprocessAssemblies, IEnumerable<string> arguments, bool as32Bit, bool redirectOutput, out string errorText)
+        {
+            Robustness.ValidateArgumentNotNull("type", type);
+            errorText = string.Empty;
+            if (!Available)
+            {
+                errorText = "The sub process service is not available.";
+                return null;
+            }
+
+            string spFileName = as32Bit ? subProcess32FileName : subProcessFileName;
+            if (spFileName == null || !File.Exists(spFileName))
+            {
+                errorText = "The sub process file '" + spFileName + "' does not exist.";
+                return null;
+            }
+
+            var process = new Process();
+            process.StartInfo.Arguments = BuildArgumentList(spFileName, type, subprocessAssemblies, arguments);
+            process.StartInfo.UseShellExecute = false;
+            process.StartInfo.FileName = RunNetframework() ? spFileName : "dotnet";
+            process.StartInfo.CreateNoWindow = true;
+            process.StartInfo.RedirectStandardOutput = redirectOutput;
+            process.StartInfo.RedirectStandardError = redirectOutput;
+
+            if (Logger.IsDebugEnabled)
+            {
+                Logger.DebugFormat("Start subprocess {0} for {1}.", spFileName, type.FullName);
+            }
+
+            try
+            {
+                if (!process.Start())
+                {
+                    errorText = "The sub process '" + spFileName + "' was not started.";
+                    process.Dispose();
+                    return null;
+                }
+            }
+            catch (System.ComponentModel.Win32Exception e)
+            {
+                errorText = e.Message;
+                process.Dispose();
+                return null;
+            }
+
+            return new Subprocess(process, redirectOutput);
         }
 
         /// <summary>

@@ -97,7 +97,10 @@ namespace Elteno.Dxp.Framework.ImmutableCollections
 
 		bool ICollection<T>.Remove(T item) => throw ReadOnly();
 
-		void ICollection<T>.CopyTo(T[] array, int arrayIndex) => this.items.CopyTo(array, arrayIndex);
+		/// <summary>
+		/// Copies the items into <paramref name="array"/>, starting at <paramref name="arrayIndex"/>.
+		/// </summary>
+		public void CopyTo(T[] array, int arrayIndex) => this.items.CopyTo(array, arrayIndex);
 
 		object IList.this[int index] { get => this.items[index]; set => throw ReadOnly(); }
 

@@ -304,6 +304,31 @@ namespace Elteno.Dxp.Framework.Library
 		}
 
 		/// <summary>
+		/// Uploads the content that <paramref name="contentWriter"/> writes, then saves the entry's
+		/// metadata with that content and gives back the saved entry with the given fields. The
+		/// writer may still set properties of the entry, as they are sent after it has run. A saved
+		/// entry (<paramref name="asUpdate"/> true for callers replacing an existing item's content)
+		/// is matched by the server through its id; an unsaved one is created.
+		/// </summary>
+		public LibraryEntry Save(LibraryEntry entry, Action<Stream> contentWriter, LibraryEntry.Fields fields, bool asUpdate)
+		{
+			Robustness.ValidateArgumentNotNull("entry", entry);
+			Robustness.ValidateArgumentNotNull("contentWriter", contentWriter);
+			ValidateOnline();
+			string attachmentId = Invoke(() => libraryService.UploadAttachment(contentWriter));
+			if (string.IsNullOrEmpty(attachmentId))
+			{
+				throw new LibraryException(LibraryExceptionFaultCode.AttachmentFailure, Localization.FormatInvariant("The content of the library entry {0} could not be uploaded.", entry.Title));
+			}
+			var saved = Invoke(() => libraryService.Save(ToServerItem(entry), attachmentId, LibraryEntry.ToServerType(fields)));
+			if (saved == null)
+			{
+				throw new LibraryException(LibraryExceptionFaultCode.UnexpectedResult, Localization.FormatInvariant("The library entry {0} was not saved.", entry.Title));
+			}
+			return new LibraryEntry(saved);
+		}
+
+		/// <summary>
 		/// Copies the items into the folder <paramref name="destination"/>.
 		/// </summary>
 		public List<LibraryEntry> Copy(IEnumerable<Guid> items, Guid destination, ConflictResolution conflictResolution, LibraryEntry.Fields fields)

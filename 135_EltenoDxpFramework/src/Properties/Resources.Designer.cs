@@ -110,6 +110,15 @@ namespace Elteno.Dxp.Framework.Properties {
         }
 
         /// <summary>
+        ///   Looks up a localized string similar to Data function.
+        /// </summary>
+        internal static string DataFunction {
+            get {
+                return ResourceManager.GetString("DataFunction", resourceCulture);
+            }
+        }
+
+        /// <summary>
         ///   Looks up a localized string similar to Data table properties relations..
         /// </summary>
         internal static string DataTablePropertiesRelations {

@@ -31,6 +31,10 @@ namespace Elteno.Dxp.Services.ZalviniaSoapServices {
         /// <summary>Import: the incoming item replaces the existing one.</summary>
         [EditorBrowsable(EditorBrowsableState.Never)]
         Replace,
+        
+        /// <summary>Move and copy: the operation stops at a name conflict and the server reports it.</summary>
+        [EditorBrowsable(EditorBrowsableState.Never)]
+        Abort,
     }
     
     [System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.Tools.ServiceModel.Svcutil", "2.0.1")]

@@ -20,10 +20,10 @@ namespace Elteno.Dxp.Services.ZalviniaSoapServices
         public string pingCommand;
 
         /// <remarks/>
-        public bool usernamePassword;
+        public string usernamePassword;
 
         /// <remarks/>
-        public bool userAuthentication;
+        public string userAuthentication;
 
         /// <remarks/>
         public int fetchSize;

@@ -640,6 +640,26 @@ namespace Elteno.Dxp.Services.ZalviniaSoapServices {
         }
 
         [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
+        updateDataSourceResponse ElementManagerService.updateDataSource(updateDataSource request) {
+            return base.Channel.updateDataSource(request);
+        }
+
+        [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
+        System.Threading.Tasks.Task<updateDataSourceResponse> ElementManagerService.updateDataSourceAsync(updateDataSource request) {
+            return base.Channel.updateDataSourceAsync(request);
+        }
+
+        [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
+        testUpdateDataSourceResponse ElementManagerService.testUpdateDataSource(testUpdateDataSource request) {
+            return base.Channel.testUpdateDataSource(request);
+        }
+
+        [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
+        System.Threading.Tasks.Task<testUpdateDataSourceResponse> ElementManagerService.testUpdateDataSourceAsync(testUpdateDataSource request) {
+            return base.Channel.testUpdateDataSourceAsync(request);
+        }
+
+        [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
         removeTableAliasesResponse ElementManagerService.removeTableAliases(removeTableAliases request) {
             return base.Channel.removeTableAliases(request);
         }

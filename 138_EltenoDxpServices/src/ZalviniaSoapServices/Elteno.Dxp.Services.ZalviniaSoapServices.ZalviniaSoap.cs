@@ -155,6 +155,26 @@ namespace Elteno.Dxp.Services.ZalviniaSoapServices {
         [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
         [System.ServiceModel.ServiceKnownTypeAttribute(typeof(Elteno.Dxp.Services.ZalviniaSoapServices.FaultInfo))]
         [return: System.ServiceModel.MessageParameterAttribute(Name="return")]
+        Elteno.Dxp.Services.ZalviniaSoapServices.updateDataSourceResponse updateDataSource(Elteno.Dxp.Services.ZalviniaSoapServices.updateDataSource request);
+        
+        [System.ServiceModel.OperationContractAttribute(Action="", ReplyAction="*")]
+        System.Threading.Tasks.Task<Elteno.Dxp.Services.ZalviniaSoapServices.updateDataSourceResponse> updateDataSourceAsync(Elteno.Dxp.Services.ZalviniaSoapServices.updateDataSource request);
+        
+        [System.ServiceModel.OperationContractAttribute(Action="", ReplyAction="*")]
+        [System.ServiceModel.FaultContractAttribute(typeof(Elteno.Dxp.Services.ZalviniaSoapServices.IMFaultInfo), Action="", Name="InformationModelWebServiceException", Namespace="http://elteno.tibco.com/ws/2008/11/faults.xsd")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        [System.ServiceModel.ServiceKnownTypeAttribute(typeof(Elteno.Dxp.Services.ZalviniaSoapServices.FaultInfo))]
+        [return: System.ServiceModel.MessageParameterAttribute(Name="return")]
+        Elteno.Dxp.Services.ZalviniaSoapServices.testUpdateDataSourceResponse testUpdateDataSource(Elteno.Dxp.Services.ZalviniaSoapServices.testUpdateDataSource request);
+        
+        [System.ServiceModel.OperationContractAttribute(Action="", ReplyAction="*")]
+        System.Threading.Tasks.Task<Elteno.Dxp.Services.ZalviniaSoapServices.testUpdateDataSourceResponse> testUpdateDataSourceAsync(Elteno.Dxp.Services.ZalviniaSoapServices.testUpdateDataSource request);
+        
+        [System.ServiceModel.OperationContractAttribute(Action="", ReplyAction="*")]
+        [System.ServiceModel.FaultContractAttribute(typeof(Elteno.Dxp.Services.ZalviniaSoapServices.IMFaultInfo), Action="", Name="InformationModelWebServiceException", Namespace="http://elteno.tibco.com/ws/2008/11/faults.xsd")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        [System.ServiceModel.ServiceKnownTypeAttribute(typeof(Elteno.Dxp.Services.ZalviniaSoapServices.FaultInfo))]
+        [return: System.ServiceModel.MessageParameterAttribute(Name="return")]
         Elteno.Dxp.Services.ZalviniaSoapServices.updateElementResponse updateElement(Elteno.Dxp.Services.ZalviniaSoapServices.updateElement request);
         
         [System.ServiceModel.OperationContractAttribute(Action="", ReplyAction="*")]

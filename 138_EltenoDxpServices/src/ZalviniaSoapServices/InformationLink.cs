@@ -21,5 +21,23 @@ namespace Elteno.Dxp.Services.ZalviniaSoapServices
 
         /// <remarks/>
         public EditableSql[] SQL;
+
+        /// <remarks/>
+        public ElementReference[] elementRefs;
+
+        /// <remarks/>
+        public Transformation transformation;
+
+        /// <remarks/>
+        public Parameter[] staticFilters;
+
+        /// <remarks/>
+        public Parameter[] promptableFilters;
+
+        /// <remarks/>
+        public Parameter[] namedParameterDefinitions;
+
+        /// <remarks/>
+        public CacheSettings cacheSettings;
     }
 }

@@ -8,7 +8,7 @@ namespace Elteno.Dxp.Services.ZalviniaSoapServices
     public partial class JobConfiguration
     {
         /// <remarks/>
-        public bool includeHeaderRows;
+        public string includeHeaderRows;
 
         /// <remarks/>
         public int formatter;

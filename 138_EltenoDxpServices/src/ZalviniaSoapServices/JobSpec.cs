@@ -14,13 +14,13 @@ namespace Elteno.Dxp.Services.ZalviniaSoapServices
         public DataSourceStatus[] dataSourceStatusesRefs;
 
         /// <remarks/>
-        public string[] referencedElementsRefs;
+        public IMElement[] referencedElementsRefs;
 
         /// <remarks/>
-        public string[] preProceduresRefs;
+        public Procedure[] preProceduresRefs;
 
         /// <remarks/>
-        public string[] postProceduresRefs;
+        public Procedure[] postProceduresRefs;
 
         /// <remarks/>
         public string[] namedParameterReferencesRefs;

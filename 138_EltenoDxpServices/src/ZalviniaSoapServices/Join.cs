@@ -5,12 +5,15 @@ namespace Elteno.Dxp.Services.ZalviniaSoapServices
     [System.SerializableAttribute()]
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://elteno.tibco.com/ws/2008/11/im.xsd")]
-    public partial class Join
+    public partial class Join : IMElement
     {
         /// <remarks/>
         public DataSourceElementPath[] targetTables;
 
         /// <remarks/>
         public bool defaultJoin;
+
+        /// <remarks/>
+        public JoinCondition joinCondition;
     }
 }

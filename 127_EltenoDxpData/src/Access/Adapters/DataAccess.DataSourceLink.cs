@@ -748,7 +748,7 @@ namespace Elteno.Dxp.Data.Access.Adapters
 							// with other views in the session.
 							string viewName = Guid.NewGuid().ToString();
 							var viewHandle = new ViewHandle(directQueryResult.Content.CreateCxxView(viewName, globalMethodRegistry, ColumnOrigin.Temporary).View, session,
-								globalMethodRegistry, null);
+								globalMethodRegistry);
 							using (var directDataRowReader = viewHandle.CreateReader(null))
 							{
 								while (directDataRowReader.MoveNext())
@@ -2249,7 +2249,7 @@ namespace Elteno.Dxp.Data.Access.Adapters
 			{
 				// Null values are shown with the formatter's invalid-value text, so they are not
 				// dropped from the prompt list.
-				var text = value == null ? factory.FormatInvalid() : factory.Format(value);
+				var text = value == null ? factory.FormatInvalid(null) : factory.Format(value);
 				rootNode.Children.Add(new MutableValuesNode { Text = text, Value = value });
 			}
 
@@ -2334,7 +2334,7 @@ namespace Elteno.Dxp.Data.Access.Adapters
 
 			foreach (var table in queriedCustomQueries)
 			{
-				DefaultScriptTruster trusterToUse = new DefaultScriptTruster(table.CustomQuery, table.DisplayName, ScriptTrustService.ScriptType.SQLQuery, table.CustomQueryApprovedStamp);
+				DefaultScriptTruster trusterToUse = new DefaultScriptTruster(table.CustomQuery, table.DisplayName, ScriptTrustService.ScriptType.CustomQuery, table.CustomQueryApprovedStamp);
 				var isTrusted = scriptTrustService.IsTrusted(trusterToUse, libraryManager);
 				// A query the service does not trust may still run if the current user approved it
 				// and holds the custom query licence. Both are required.

@@ -5,7 +5,6 @@ namespace Elteno.Dxp.Data.Access.Adapters
 	using System.Text;
 	using System.Xml;
 
-	using Elteno.Dxp.Data.Access.UI;
 	using Elteno.Dxp.Data.Properties;
 	using Elteno.Dxp.Framework.ApplicationModel;
 	using Elteno.Dxp.Framework.Library;
@@ -58,7 +57,7 @@ namespace Elteno.Dxp.Data.Access.Adapters
 			else
 			{
 				// -- Description.
-				this.description = element.ReadElementString("Description");
+				this.description = element.ReadElementString("Description", null);
 
 				// -- Library item.
 				XmlElement libItemElement = element.SelectSingleNode("LibraryItem") as XmlElement;

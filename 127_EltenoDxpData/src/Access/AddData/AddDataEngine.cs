@@ -170,7 +170,7 @@ namespace Elteno.Dxp.Data.Access.AddData
                 if (IsInProgress)
                 {
                     // can not open dxp while other stuff is in progress
-                    types &= ~DocumentTypes.Dxp;
+                    types &= ~DocumentTypes.Analysis;
                 }
 
                 return types;
@@ -688,7 +688,7 @@ namespace Elteno.Dxp.Data.Access.AddData
         private DocumentTypes GetSupportedDocumentTypes()
         {
             var manager = Context.LicenseManager;
-            var types = DocumentTypes.Dxp | DocumentTypes.Stdf | DocumentTypes.Json | DocumentTypes.Cxd | DocumentTypes.Mod | DocumentTypes.Ddf;
+            var types = DocumentTypes.Analysis | DocumentTypes.Stdf | DocumentTypes.Json | DocumentTypes.Cxd | DocumentTypes.Mod | DocumentTypes.Ddf;
             // Ddf needs both the ManageDataTables and OpenFileData licenses.
             if (!LicensedFeatures.ManageDataTables.IsEnabled(manager) || !LicensedFeatures.OpenFileData.IsEnabled(manager))
             {

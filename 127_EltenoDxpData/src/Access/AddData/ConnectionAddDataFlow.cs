@@ -114,7 +114,7 @@ namespace Elteno.Dxp.Data.Access.AddData
                         Guid promptCollectionId = Guid.NewGuid();
 
                         // save placeholder, needed to support using local cache to avoid prompt for phantom prompt bugs
-                        ManagedDataConnection.SaveReuseSettingsWithoutPrompting(promptCollectionId);
+                        ManagedDataConnection.SaveReuseSettingsWithoutPrompting(promptCollectionId, ManagedDataConnection.GetReuseSettingsWithoutPrompting(promptCollectionId));
 
                         DataLoadSettings dataLoadSettings = new DataLoadSettings(false, false, false, dataManager.GetService<IDocumentManager>(), context.PromptService, context.PromptUserService, false, new HashSet<Guid>(), true);
 
@@ -127,7 +127,7 @@ namespace Elteno.Dxp.Data.Access.AddData
                             promptCollectionId,
                             vjv.Name,
                             vjv.CreateSchema(ManagedDataConnection.ManagedDataConnectionLink.ExtendedDataSchema, true, true),
-                            userSelectedSchema: null,
+                            null,
                             vjv.NamedParameterValues); // use the current values while preparing
 
                         // Prompts are yielded one at a time. If the caller stops early or a prompt
@@ -294,7 +294,7 @@ namespace Elteno.Dxp.Data.Access.AddData
                     userMessage = Elteno.Dxp.Data.Properties.Resources.DataConnection_NotSupportedOnDemandRequired;
                 }
 
-                throw ExceptionHelper.SetUserMessage(new ImportException("The data connection does not contain any supported views."), userMessage, isStrictlyUserMessage: true);
+                throw ExceptionHelper.SetUserMessage(new ImportException("The data connection does not contain any supported views."), userMessage);
             }
         }
 

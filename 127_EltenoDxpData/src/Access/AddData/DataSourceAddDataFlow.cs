@@ -209,8 +209,8 @@ namespace Elteno.Dxp.Data.Access.AddData {
                 }
                 try {
                     using DataSourceConnection connection =
-                        dataSource.ConnectWithoutPrompting(dataManager, promptMode, promptUserForFileLocation: false,
-                                                           dataLoadSettings: loadSettings);
+                        dataSource.ConnectWithoutPrompting(dataManager, promptMode, false,
+                                                           loadSettings);
                     foreach (object promptModel in connection.GetPromptModels()) {
                         var promptRequest = new PromptRequest(promptModel);
                         yield return promptRequest;

@@ -22,8 +22,8 @@ namespace Elteno.Dxp.Data.Access.AddData
 				.Create(
 					"StreamingTable",
 					() => Elteno.Dxp.Data.Properties.Resources.DataStreamsLibrary_ItemTypeDisplayName)
-					.Icon(new AdapterLibraryItemIcon(AdapterLibraryItemIcon.Known.DraraNorStreamingTable))
-					.IconDisabled(new AdapterLibraryItemIcon(AdapterLibraryItemIcon.Known.DraraNorStreamingTableDisabled));
+					.Icon(new AdapterLibraryItemIcon(AdapterLibraryItemIcon.Known.EnabledStreamingTable))
+					.IconDisabled(new AdapterLibraryItemIcon(AdapterLibraryItemIcon.Known.DisabledStreamingTable));
 
 		private readonly TenantUrl tcdsEndpoint;
 		private readonly Func<bool> isVisible;
@@ -36,7 +36,7 @@ namespace Elteno.Dxp.Data.Access.AddData
 
 		public override string DisplayName => Elteno.Dxp.Data.Properties.Resources.DataStreamsLibrary_DisplayName;
 
-		public override AdapterLibraryIcon Icon => new AdapterLibraryIcon(AdapterLibraryIcon.Known.TibcoCloud);
+		public override AdapterLibraryIcon Icon => new AdapterLibraryIcon(AdapterLibraryIcon.Known.DataStreams);
 
 		public override AdapterLibraryCapabilities Capabilities =>
 			AdapterLibraryCapabilities.Create()

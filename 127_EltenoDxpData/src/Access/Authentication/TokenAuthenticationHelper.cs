@@ -43,8 +43,8 @@ namespace Elteno.Dxp.Data.Access.Authentication
                 DataAdapterError error = integratedTokenError;
     
                 // The help topic falls back to a fixed id when the error supplies none.
-                var errorModel = new ErrorDialogPromptModel(errorDialogTitle, error.GetShortDisplayMessage(), error.GetErrorDetails(), exception: new DataAdapterException(error), helpTopicId: error.GetHelpTopicId() ?? "450008");
-                invokePromptingOperation.Invoke(new AddDataPromptingOperation(PromptForCredentials()));
+                var errorModel = new ErrorDialogPromptModel(errorDialogTitle, error.GetShortDisplayMessage(), error.GetErrorDetails(), null, new DataAdapterException(error), ErrorDialogPromptModel.Severity.Error, helpKeyword: error.GetHelpTopicId() ?? "450008");
+                invokePromptingOperation.Invoke(new AddDataPromptingOperation(PromptForCredentials));
 
                 IEnumerable<PromptRequest> PromptForCredentials()
                 {
@@ -86,7 +86,7 @@ namespace Elteno.Dxp.Data.Access.Authentication
                     }
                 }
                 // Also reached when a prompt was not required but no valid stored token was found.
-                invokePromptingOperation.Invoke(new AddDataPromptingOperation(PromptForCredentials()));
+                invokePromptingOperation.Invoke(new AddDataPromptingOperation(PromptForCredentials));
 
                 IEnumerable<PromptRequest> PromptForCredentials()
                 {

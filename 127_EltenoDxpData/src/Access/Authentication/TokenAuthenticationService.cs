@@ -213,9 +213,8 @@ namespace Elteno.Dxp.Data.Access.Authentication
 
             try
             {
-                ServerInformation serverInformation = this.connectivityService.Server;
                 TokenResponse.AuthenticationToken responseToken =
-                    OAuth2AuthenticationHelper.AddConsentedResourceToTokenEltenoServer(tokenId, tokenSettings.Resource, AddResourceEndpoint, serverInformation).Token;
+                    OAuth2AuthenticationHelper.AddConsentedResourceToTokenEltenoServer(tokenId, tokenSettings.Resource, AddResourceEndpoint).Token;
                 var token = AdapterToken.CreateIntegrated(
                     responseToken.Protocol,
                     new Uri(responseToken.Issuer),
@@ -297,9 +296,8 @@ namespace Elteno.Dxp.Data.Access.Authentication
 
             try
             {
-                ServerInformation serverInformation = this.connectivityService.Server;
                 TokenResponse.AuthenticationToken responseToken =
-                    OAuth2AuthenticationHelper.GetAccessTokenByIdFromEltenoServer(id, getTokenByIdEndpoint, serverInformation).Token;
+                    OAuth2AuthenticationHelper.GetAccessTokenByIdFromEltenoServer(id, getTokenByIdEndpoint).Token;
 
                 adapterToken = AdapterToken.CreateIntegrated(
                     responseToken.Protocol,

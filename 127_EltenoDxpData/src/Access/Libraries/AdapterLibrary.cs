@@ -98,7 +98,7 @@ internal class AdapterLibraryPreferences : PreferenceBase {
 internal sealed class AdapterLibraryRegistry {
 	private sealed class LibraryCollection : KeyedCollection<Guid, AdapterLibrary> {
 		public LibraryCollection(IEnumerable<AdapterLibrary> items) {
-			this.AddRange(items);
+			foreach (var item in items) this.Add(item);
 		}
 
 		/// <summary>

@@ -561,7 +561,7 @@ namespace Elteno.Dxp.Data.Access.Loader
 								.Where(c => c.TableName == aliasedTableName)
 								.Select(c => SqlQueryFactory.CreateAliasColumnReference(c, c.ColumnName)).ToList()),
 							SqlQueryFactory.CreateFromClause(tableNameReference),
-							null)),
+							null, null, null, null)),
 					tableNameReference.Alias);
 
 				this.Stack.Push(subquery);

@@ -75,9 +75,9 @@ namespace Elteno.Dxp.Data.Access.Modeling
             // fall back when absent.
             id = element.ReadAttributeGuid("Id");
             name = element.ReadAttribute("Name", null);
-            // A missing JoinType attribute means Equals, matching the writer, which omits the
-            // attribute when the value is Equals.
-            joinType = element.ReadAttribute("JoinType", DataRelationJoinType.Equals);
+            // A missing JoinType attribute means an inner (equality) join, matching the writer, which omits the
+            // attribute when the value is Inner.
+            joinType = element.ReadAttribute("JoinType", DataRelationJoinType.Inner);
             // Missing table name elements read as empty strings, not null, so a relation read from
             // XML never has a null table name.
             leftTableName = element.ReadElementString("LeftTableName", string.Empty);
@@ -221,7 +221,7 @@ namespace Elteno.Dxp.Data.Access.Modeling
             writer.WriteStartElement(XmlLocalName);
             writer.WriteAttributeGuid("Id", id);
             writer.WriteAttributeIfNotNullOrEmpty("Name", name);
-            writer.WriteAttributeIfNotDefault("JoinType", joinType, DataRelationJoinType.Equals);
+            writer.WriteAttributeIfNotDefault("JoinType", joinType, DataRelationJoinType.Inner);
             writer.WriteElementStringEncoded("LeftTableName", leftTableName);
             writer.WriteElementStringEncoded("RightTableName", rightTableName);
             writer.WriteElement("Couplings", relationCouplings);

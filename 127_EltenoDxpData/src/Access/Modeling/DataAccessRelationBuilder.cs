@@ -28,7 +28,7 @@ namespace Elteno.Dxp.Data.Access.Modeling
         {
             this.id = Guid.NewGuid();
             this.columnNamePairs = new List<Tuple<string, string>>();
-            this.joinType = DataRelationJoinType.Equals;
+            this.joinType = DataRelationJoinType.Inner;
         }
 
         /// <summary>

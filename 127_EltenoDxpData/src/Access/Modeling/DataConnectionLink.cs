@@ -224,7 +224,7 @@ namespace Elteno.Dxp.Data.Access.Modeling
                         var dataConnectionLink = new DataConnectionLink(element, globalDataAdapterRegistry, libraryEntryRedirector, dataAccessClient);
 
                         // SECURITY: Library data is untrusted until proven trustworthy.
-                        scriptTrustService.Update(internalLibraryManager, libraryEntry, ScriptTrustService.ScriptType.DataAccessSource);
+                        scriptTrustService.Update(libraryEntry, ScriptTrustService.ScriptType.DataAccessSource);
 
                         return dataConnectionLink;
                     }
@@ -273,7 +273,7 @@ namespace Elteno.Dxp.Data.Access.Modeling
                     }
                 },
                 LibraryEntry.Fields.Data | LibraryEntry.Fields.DataIsDirty,
-                temp: true);
+                true);
         }
 
         /// <summary>

@@ -107,7 +107,7 @@ namespace Elteno.Dxp.Data.Access.Modeling
 			var client = this.Context.GetService<DataAccessClient>();
 			// Connections are synchronized without refreshing their data, so the load does not
 			// fetch data at this point.
-			const DataConnectionSyncOptions SyncOptions = DataConnectionSyncOptions.NoDataRefresh;
+			DataConnectionSyncOptions SyncOptions = DataConnectionSyncOptions.NoDataRefresh;
 			foreach (var connection in this.DataConnections)
 			{
 				// Synchronization at load time must not ask the user anything; any prompt request

@@ -779,7 +779,7 @@ namespace Elteno.Dxp.Data.Access.Modeling
 		/// <param name="tableId">the id of the table with 'promptCollectionId'</param>
 		public IEnumerable<PromptRequest> GetAllPromptRequests(DataLoadSettings loadSettings,
 			Guid promptCollectionId, string tableName, DataTableSchema tableSchema, DataOnDemandSettings onDemandSettings,
-			ImmutableList<NamedValues> connectionNamedParameterValues, Guid? tableId)
+			ImmutableList<NamedValues> connectionNamedParameterValues, Guid? tableId = null)
 		{
 			// When prompting is not allowed no credentials or parameters are requested at all, and
 			// the load proceeds with what is already stored.

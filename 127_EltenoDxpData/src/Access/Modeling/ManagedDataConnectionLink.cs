@@ -407,9 +407,9 @@ namespace Elteno.Dxp.Data.Access.Modeling {
 					var loadSettings = new DataLoadSettings(false, false, this, false, new HashSet<Guid>());
 					// Only producers returned by the update above, and whose table's producer
 					// reports it can be refreshed, are reloaded.
-					IEnumerable<PromptRequest> requests = dataManager.Tables.RefreshProducersYield(tablesUsingThisDataSource, asynchronous: false,
-						predicate : producer => dependentProducers.Contains(producer)
-							&& producer.GetAncestor<DataTable>().Producer.CanProducerBeRefreshed(producer), loadSettings:loadSettings);
+					IEnumerable<PromptRequest> requests = dataManager.Tables.RefreshProducersYield(tablesUsingThisDataSource, reportColumnsChangedResultToNotificationService: false,
+						isLeafAffected: producer => dependentProducers.Contains(producer)
+							&& producer.Context.GetAncestor<DataTable>().Producer.CanProducerBeRefreshed(producer), loadSettings:loadSettings);
 					foreach (PromptRequest e in requests) {
 						yield return e;
 					}
@@ -440,7 +440,7 @@ namespace Elteno.Dxp.Data.Access.Modeling {
 									yield return req;
 									req.ValidateAndThrowExceptionIfNecessary();
 								}
-								dataManager.Tables.Add(tableName, producer, syncOptions.AutoCreateFilters, addToLayout: true);
+								dataManager.Tables.Add(tableName, producer, syncOptions.AutoCreateFilters, includeInAxisControls: true);
 							}
 						}
 					}

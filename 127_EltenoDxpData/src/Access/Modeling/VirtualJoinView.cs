@@ -177,9 +177,9 @@ sealed class VirtualJoinView : XmlSerializableObject, ISerializable
 		columnsHidden = new ImmutableList<ColumnHide>(columnHideElements);
 		IEnumerable<ColumnRename> hierarchyRenameElements = element.SelectElements("HierarchyRenames/ColumnRename").Select(hr => new ColumnRename(hr));
 		hierarchyRenames = new ImmutableList<ColumnRename>(hierarchyRenameElements);
-		List<string> hiddenHierarchyElements = element.SelectElements($"{HiddenHierarchiesXmlElements}/{HiddenHierarchyXmlElement}").Select(ch => ch.ReadElementString(HierarchyXmlElement)).ToList();
+		List<string> hiddenHierarchyElements = element.SelectElements($"{HiddenHierarchiesXmlElements}/{HiddenHierarchyXmlElement}").Select(ch => ch.ReadElementString(HierarchyXmlElement, null)).ToList();
 		hiddenHierarchies = new ImmutableList<string>(hiddenHierarchyElements);
-		List<string> partialHierarchyElements = element.SelectElements($"{PartialHierarchiesXmlElements}/{PartialHierarchyXmlElement}").Select(ch => ch.ReadElementString(HierarchyXmlElement)).ToList();
+		List<string> partialHierarchyElements = element.SelectElements($"{PartialHierarchiesXmlElements}/{PartialHierarchyXmlElement}").Select(ch => ch.ReadElementString(HierarchyXmlElement, null)).ToList();
 		partialHierarchies = new ImmutableList<string>(partialHierarchyElements);
 		IEnumerable<ColumnPath> pkCollumnPathElements = element.SelectElements($"{PrimaryKeyColumnsXmlElements}/ColumnPath").Select(ch => new ColumnPath(ch));
 		primaryKeyColumns = new ImmutableList<ColumnPath>(pkCollumnPathElements);

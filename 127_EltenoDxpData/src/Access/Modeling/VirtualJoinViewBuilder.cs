@@ -37,7 +37,7 @@ namespace Elteno.Dxp.Data.Access.Modeling
             Id = Guid.NewGuid();
             BaseTableName = baseTableName;
             Name = name;
-            AllowedImportModes = AllowedImportModes.Unpivot | AllowedImportModes.Basic;
+            AllowedImportModes = AllowedImportModes.All;
 
             columnRenames = new List<ColumnRename>();
             columnsHidden = new List<ColumnHide>();

@@ -63,7 +63,7 @@ namespace Elteno.Dxp.Data.Access.QueryExecution
                 // Each loop iteration should add single column
                 ++i;
             }
-            var result = new CxxCreateViewResult(name, this.Data.Id, columnNames.Build(), columnIds.Build(), columnProperties.Build(), columnOrigins.Build(), CxxQueryExecutionInfoCodes.NoCode, CxxQueryExecutionErrorCodes.NoCode);
+            var result = new CxxCreateViewResult(name, this.Data.Id, columnNames.Build(), columnIds.Build(), columnProperties.Build(), columnOrigins.Build(), CxxQueryExecutionInfoCodes.None, CxxQueryExecutionErrorCodes.None);
             var resultProperties = new ResultProperties();
             // Table-level metadata entries are copied onto the view result's properties.
             foreach (var property in this.Metadata)
@@ -83,7 +83,7 @@ namespace Elteno.Dxp.Data.Access.QueryExecution
             // The count is taken by a query over the table id, not from the metadata.
             var sql = SimplifiedQueryBuilder.RowCount(SimplifiedQueryBuilder.Select).From(this.data.Id).Query;
             // The single value is cast to int, so the count must fit in Int32.
-            return (int)CxxQueryExecutorUtilities.CalculateSingleRowOneColumn(this.cxxSession, new CxxSelectStatement(sql));
+            return (int)CxxQueryExecutorUtilities.CalculateSingleRowOneColumn(this.cxxSession, new CxxSelectStatement(sql), null);
         }
     }
 }

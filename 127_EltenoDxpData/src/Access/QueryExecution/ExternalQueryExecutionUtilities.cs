@@ -893,7 +893,7 @@ namespace Elteno.Dxp.Data.Access.QueryExecution
 			// Every error raises a notification here, because addNotificationForAllErrors is true.
 			ViewHandle view = ExecuteQuery(dataManager, expression, logContext, true);
 
-			using (DataRowReader reader = view.CreateReader())
+			using (DataRowReader reader = view.CreateReader(null))
 			{
 				List<DataValueCursor> cursors = reader.Columns.Select(c => c.Cursor).ToList();
 				while (reader.MoveNext())

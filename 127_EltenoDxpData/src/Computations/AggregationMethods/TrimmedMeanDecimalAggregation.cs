@@ -46,7 +46,7 @@ namespace Elteno.Dxp.Data.Computations.AggregationMethods
 			{
 				// The trim argument is reduced with First, so a single value per group is supplied
 				// here.
-				return new[] { nameof(ExpressionNames.First) };
+				return new[] { "First" };
 			}
 
 			return Array.Empty<string>();

@@ -139,7 +139,7 @@ namespace Elteno.Dxp.Data.DataFunctions.Executors
             // The invariant culture keeps the text as "True" or "False" whatever the user's
             // locale.
             valueList.Add(new Item(value.ToString(System.Globalization.CultureInfo.InvariantCulture)));
-            return new Vector(name, Tibco.SplusServer.Api.Domain.DataType.S4, null, valueList);
+            return new Vector(name, Tibco.SplusServer.Api.Domain.DataType.logical, null, valueList);
         }
 
         /// <summary>
@@ -149,7 +149,7 @@ namespace Elteno.Dxp.Data.DataFunctions.Executors
         {
             List<Item> valueList = new List<Item>();
             valueList.Add(new Item(value));
-            return new Vector(name, Tibco.SplusServer.Api.Domain.DataType.String, null, valueList);
+            return new Vector(name, Tibco.SplusServer.Api.Domain.DataType.character, null, valueList);
         }
 
         /// <summary>
@@ -185,7 +185,7 @@ namespace Elteno.Dxp.Data.DataFunctions.Executors
             {
                 valueList.Add(new Item(item));
             }
-            return new Vector(name, Tibco.SplusServer.Api.Domain.DataType.String, null, valueList);
+            return new Vector(name, Tibco.SplusServer.Api.Domain.DataType.character, null, valueList);
         }
 
         #region IFunctionClient Members

@@ -136,11 +136,11 @@ namespace Elteno.Dxp.Data.DataFunctions.Executors
 			invocation.AddDisposable(new ArtifactCleaner(funcClient.ArtifactManager, artifacts));
 
 			var engineType = funcClient.EngineType;
-			var isSplusEngine = engineType == splus.Configuration.EngineType.SPlus;
+			var isSplusEngine = engineType == splus.Configuration.EngineType.Splus;
 			var isREngine = engineType == splus.Configuration.EngineType.R;
-			var isDaldatroEngine = engineType == splus.Configuration.EngineType.BuiltInDALDATRO;
+			var isDaldatroEngine = engineType == splus.Configuration.EngineType.DALDATRO;
 			var isSasEngine = engineType == splus.Configuration.EngineType.SAS;
-			var isMatlabEngine = engineType == splus.Configuration.EngineType.Matlab;
+			var isMatlabEngine = engineType == splus.Configuration.EngineType.MATLAB;
 
 			// Each executor type accepts only its matching engine; a mismatch fails here, before
 			// any data is uploaded.

@@ -9,6 +9,7 @@ using Elteno.Dxp.Framework.Services;
 using Elteno.Dxp.Data.Properties;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Internal;
+using Elteno.Dxp.Internal.Diagnostics;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Services;
 using Elteno.Dxp.Services.Http;

@@ -41,12 +41,12 @@ namespace Elteno.Dxp.Data.DataFunctions.Executors
         {
             // Every server URL defaults to empty, which IsEnabled in the executor reads as no
             // configured server.
-            snextUrl = AddPreference(new PreferenceProperty<string>("TIBCO Enterprise Runtime for R URL", "1.0", PreferencePersistenceScope.AllUsers, PreferenceUsage.User, string.Empty));
-            splusUrl = AddPreference(new PreferenceProperty<string>("S-PLUS URL", "1.0", PreferencePersistenceScope.AllUsers, PreferenceUsage.User, string.Empty));
-            rlangUrl = AddPreference(new PreferenceProperty<string>("R URL", "1.0", PreferencePersistenceScope.AllUsers, PreferenceUsage.User, string.Empty));
-            sasUrl = AddPreference(new PreferenceProperty<string>("SAS® Software URL", "1.1", PreferencePersistenceScope.AllUsers, PreferenceUsage.User, string.Empty));
-            matlabUrl = AddPreference(new PreferenceProperty<string>("MATLAB® URL", "1.1", PreferencePersistenceScope.AllUsers, PreferenceUsage.User, string.Empty));
-            connectTimeoutSeconds = AddPreference(new PreferenceProperty<int>("Server Connect Timeout Seconds", "1.0", PreferencePersistenceScope.AllUsers, PreferenceUsage.User, DefaultConnectionTimeoutSeconds));
+            snextUrl = AddPreference(new PreferenceProperty<string>("TIBCO Enterprise Runtime for R URL", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, string.Empty));
+            splusUrl = AddPreference(new PreferenceProperty<string>("S-PLUS URL", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, string.Empty));
+            rlangUrl = AddPreference(new PreferenceProperty<string>("R URL", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, string.Empty));
+            sasUrl = AddPreference(new PreferenceProperty<string>("SAS® Software URL", "1.1", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, string.Empty));
+            matlabUrl = AddPreference(new PreferenceProperty<string>("MATLAB® URL", "1.1", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, string.Empty));
+            connectTimeoutSeconds = AddPreference(new PreferenceProperty<int>("Server Connect Timeout Seconds", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, DefaultConnectionTimeoutSeconds));
         }
 
         /// <summary>

@@ -281,7 +281,7 @@ namespace Elteno.Dxp.Data.InformationModel.Prompts
 
 			// Unknown types default to String unless a column or procedure parameter supplies the
 			// real type. If several procedure parameters share the id, the last one wins.
-			if (definition.DataType == ExternalDataType.Unknown)
+			if (definition.DataType == ExternalDataType.Undefined)
 			{
 				definition.DataType = ExternalDataType.String;
 

@@ -1,4 +1,5 @@
 using System;
+using Elteno.Dxp.Framework.Services;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Elteno.Dxp.Data.Import;
 
 namespace Elteno.Dxp.Data.Producers.Visitors
 {
@@ -60,10 +61,10 @@ namespace Elteno.Dxp.Data.Producers.Visitors
 			if (!this.connectionToHasCachedData.TryGetValue(producer.DataConnectionReference.Id, out var _)) {
 				this.connectionToHasCachedData[producer.DataConnectionReference.Id] = true;
 			}
-			// No data, or caching set to Same while linked sources are excluded, marks the
+			// No data, or caching set to Linked while linked sources are excluded, marks the
 			// connection as uncached; this overrides an earlier true from another producer of the
 			// same connection.
-			if (!producer.HasData || (producer.CachingBehavior == DataConnectionCachingEnum.Same && !includeLinkedSources)) {
+			if (!producer.HasData || (producer.CachingBehavior == DataCachingBehavior.Linked && !includeLinkedSources)) {
 				this.connectionToHasCachedData[producer.DataConnectionReference.Id] = false;
 			}
 		}

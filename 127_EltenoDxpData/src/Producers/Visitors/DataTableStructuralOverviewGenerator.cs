@@ -836,7 +836,7 @@ namespace Elteno.Dxp.Data.Producers.Visitors
 			{
 				// The predicate is evaluated last and only when the first two checks pass, which
 				// keeps connection lookups lazy.
-				bundle["refreshEnabled"] = producer.IsRefreshable(true) && producer.GetAncestor<DataTable>().Producer.CanProducerBeRefreshed(producer) && enablePredicate();
+				bundle["refreshEnabled"] = producer.IsRefreshable(true) && producer.Context.GetAncestor<DataTable>().Producer.CanProducerBeRefreshed(producer) && enablePredicate();
 			}
 		}
 
@@ -877,7 +877,7 @@ namespace Elteno.Dxp.Data.Producers.Visitors
 
 			// isSource is always set, but isReplaceable depends on the same visibility rule and on
 			// the table allowing this producer to be refreshed.
-			if (!beforeFrozenNode && !isTopEmbedded && producer.GetAncestor<DataTable>().Producer.CanProducerBeRefreshed(producer))
+			if (!beforeFrozenNode && !isTopEmbedded && producer.Context.GetAncestor<DataTable>().Producer.CanProducerBeRefreshed(producer))
 			{
 				bundle["isReplaceable"] = true;
 			}

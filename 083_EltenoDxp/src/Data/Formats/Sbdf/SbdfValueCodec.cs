@@ -57,10 +57,21 @@ namespace Elteno.Dxp.Data.Formats.Sbdf
         /// </summary>
         public static object ReadValue(BinaryReader reader, StdfValueType valueType)
         {
+            object value = ReadValue(reader, valueType, out bool isValid);
+            return isValid ? value : valueType.NullValue;
+        }
+
+        /// <summary>
+        /// Reads a value written by <see cref="WriteValue"/>; an invalid value is read as the
+        /// default value of the type with <paramref name="isValid"/> false.
+        /// </summary>
+        public static object ReadValue(BinaryReader reader, StdfValueType valueType, out bool isValid)
+        {
             byte marker = reader.ReadByte();
+            isValid = marker != InvalidMarker;
             if (marker == InvalidMarker)
             {
-                return valueType.NullValue;
+                return valueType.DefaultValue;
             }
 
             if (marker != ValidMarker)
@@ -84,6 +95,29 @@ namespace Elteno.Dxp.Data.Formats.Sbdf
                 case StdfValueTypeId.DecimalType: return reader.ReadDecimal();
                 default:
                     throw Robustness.ArgumentException("Unrecognized type id: {0}", valueType.TypeId);
+            }
+        }
+
+        /// <summary>
+        /// Gets the number of bytes that <see cref="WriteValue"/> writes for <paramref name="value"/>
+        /// of the type <paramref name="valueType"/>, its marker byte included.
+        /// </summary>
+        public static long GetEncodedSize(StdfValueType valueType, object value, bool isValid)
+        {
+            if (!isValid || value == null || valueType.IsInvalidValue(value))
+            {
+                return 1;
+            }
+
+            switch (valueType.TypeId)
+            {
+                case StdfValueTypeId.StringType:
+                    int byteCount = System.Text.Encoding.UTF8.GetByteCount((string)value);
+                    return 1 + IOHelpers.GetPackedIntLen(byteCount) + byteCount;
+                case StdfValueTypeId.BinaryType:
+                    return 1 + 4 + ((byte[])value).Length;
+                default:
+                    return 1 + IOHelpers.GetTypeSize(valueType);
             }
         }
 

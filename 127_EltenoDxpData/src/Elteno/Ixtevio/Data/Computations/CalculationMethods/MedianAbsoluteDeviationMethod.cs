@@ -108,7 +108,7 @@ namespace Elteno.Dxp.Data.Computations.CalculationMethods
             }
 
             //Early termination in this case will prevent exception
-            Sorter.Sort(nonNullValues, 0, nonNullCount);
+            Sorter.Sort(nonNullValues, 0, nonNullCount, null, SorterPolicy.Speed);
             // n is the lower middle index. For 5 values n = 2, the middle one; for 4 values n = 1,
             // so slots 1 and 2 are averaged.
             int n = (nonNullCount - 1) / 2;
@@ -121,7 +121,7 @@ namespace Elteno.Dxp.Data.Computations.CalculationMethods
             }
             // The deviations must be sorted again before their median can be taken; their order
             // differs from the order of the values.
-            Sorter.Sort(nonNullValues, 0, nonNullCount);
+            Sorter.Sort(nonNullValues, 0, nonNullCount, null, SorterPolicy.Speed);
             if(nonNullCount % 2 != 0)
             {
                 result.ValidValue = nonNullValues[n];

@@ -108,7 +108,7 @@ namespace Elteno.Dxp.Data.Computations.CalculationMethods
             }
 
             //Early termination in this case will prevent exception
-            Sorter.Sort(nonNullValues, 0, nonNullCount);
+            Sorter.Sort(nonNullValues, 0, nonNullCount, null, SorterPolicy.Speed);
             // n is the lower middle index. With an even count, n + 1 is the upper middle index and
             // is always within the filled range.
             int n = (nonNullCount - 1) / 2;

@@ -1,0 +1,11 @@
+namespace Elteno.Dxp.Services.ZalviniaSoapServices
+{
+    /// <summary>A folder element of the information model; it holds only the shared element fields.</summary>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.Tools.ServiceModel.Svcutil", "2.0.1")]
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://elteno.tibco.com/ws/2008/11/im.xsd")]
+    public partial class Folder : IMElement
+    {
+    }
+}

@@ -1,0 +1,16 @@
+namespace Elteno.Dxp.Services.ZalviniaSoapServices
+{
+    /// <summary>A key/value property of an information model element or element reference.</summary>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.Tools.ServiceModel.Svcutil", "2.0.1")]
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://elteno.tibco.com/ws/2008/11/im.xsd")]
+    public partial class Property
+    {
+        /// <remarks/>
+        public string key;
+
+        /// <remarks/>
+        public string value;
+    }
+}
