@@ -338,7 +338,7 @@ namespace Elteno.Dxp.Data
                         ColumnExpressionParsed.Create(string.IsNullOrWhiteSpace(convertedWhereClauses[0]) ? "True" : convertedWhereClauses[0], baseView);
                     var supportedFilterExpression = ColumnExpressionParsed.Create(baseExpression.Expression, baseView);
                     supportedFilterExpression =
-                        supportedFilterExpression.ReplaceSelection("FilteredRows", baseView.Name, expressionParsed);
+                        supportedFilterExpression.ReplaceSelection<ColumnExpressionParsed>("FilteredRows", baseView.Name, expressionParsed);
 
                     baseExpressions.Add(new BaseExpression(supportedFilterExpression.Expression,
                         baseExpression.IsUnpivotAxis, baseExpression.EvaluationMode));

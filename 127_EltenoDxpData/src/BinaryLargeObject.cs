@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using Elteno.Dxp.Data.Collections;
+using Elteno.Dxp.Framework;
 
 namespace Elteno.Dxp.Data
 {
@@ -8,7 +10,7 @@ namespace Elteno.Dxp.Data
 	/// Built with a <see cref="BinaryLargeObjectBuilder"/> or one of the <c>Create</c> methods.
 	/// </summary>
 	[Serializable]
-	public sealed class BinaryLargeObject : IComparable<BinaryLargeObject>, IComparable
+	public sealed class BinaryLargeObject : IComparable<BinaryLargeObject>, IComparable, IDataCacheValueType
 	{
 		/// <summary>
 		/// The fixed size in bytes that a binary value is costed at in memory estimates.
@@ -16,6 +18,9 @@ namespace Elteno.Dxp.Data
 		public const int SizeInMemory = 64;
 
 		private readonly byte[] bytes;
+
+		[NonSerialized]
+		private HashValue hashValue;
 
 		internal BinaryLargeObject(byte[] bytes)
 		{
@@ -28,6 +33,57 @@ namespace Elteno.Dxp.Data
 		public int Length
 		{
 			get { return this.bytes.Length; }
+		}
+
+		/// <summary>
+		/// The paged data blocks that hold the bytes. The bytes of this value are held in one
+		/// array in memory, so there are no blocks to page in.
+		/// </summary>
+		internal DataBlock<byte>[] Value
+		{
+			get { return Array.Empty<DataBlock<byte>>(); }
+		}
+
+		/// <summary>
+		/// The hash of the bytes held, computed on first use.
+		/// </summary>
+		internal HashValue HashValue
+		{
+			get
+			{
+				if (this.hashValue == null)
+				{
+					HashValueBuilder builder = HashValueBuilder.CreateHashValueBuilder();
+					builder.Add(this.bytes);
+					this.hashValue = builder.Build();
+				}
+
+				return this.hashValue;
+			}
+		}
+
+		int IDataCacheValueType.ByteSize
+		{
+			get { return SizeInMemory + this.bytes.Length; }
+		}
+
+		bool IDataCacheValueType.Immutable
+		{
+			get { return true; }
+		}
+
+		int IDataCacheValueType.SizeWithChildren
+		{
+			get { return SizeInMemory + this.bytes.Length; }
+		}
+
+		/// <summary>
+		/// Lets the value's paged blocks be written out of memory. The bytes of this value are
+		/// held in one array in memory with no paged blocks, so there is nothing to page out.
+		/// </summary>
+		/// <param name="forcePageOut">Whether the blocks are paged out at once.</param>
+		internal void MinimizeMemoryFootprint(bool forcePageOut)
+		{
 		}
 
 		/// <summary>

@@ -30,6 +30,22 @@ namespace Elteno.Dxp.Data
 		}
 
 		/// <summary>
+		/// Creates a binary value holding everything that is left to read in the stream.
+		/// </summary>
+		public static BinaryLargeObject Create(Stream stream)
+		{
+			return BinaryLargeObject.Create(stream);
+		}
+
+		/// <summary>
+		/// Adds a range of bytes to the value being built.
+		/// </summary>
+		public void Add(byte[] buffer, int offset, int count)
+		{
+			this.Write(buffer, offset, count);
+		}
+
+		/// <summary>
 		/// Builds a binary value of the bytes written so far.
 		/// </summary>
 		public BinaryLargeObject Build()

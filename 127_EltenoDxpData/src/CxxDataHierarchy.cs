@@ -214,7 +214,7 @@ namespace Elteno.Dxp.Data
 		/// Indicates if the values of nodes in this hierarchy are nested or no.
 		/// </summary>
 		[DoNotUseOutsideAssembly]
-		internal abstract Collections.NestingMode Nesting { get; }
+		internal abstract NestingMode Nesting { get; }
 
 		/// <summary>
 		/// Formats a category key based on the formatters for the respective levels.

@@ -26,6 +26,7 @@ using Elteno.Dxp.Data.Formatters;
 
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Data.Collections;
+using Elteno.Dxp.Data.Hierarchy;
 using Elteno.Dxp.Data.Exceptions;
 using Elteno.Dxp.Data.Computations;
 using Elteno.Dxp.Data.Import;
@@ -362,7 +363,7 @@ namespace Elteno.Dxp.Data {
             {
                 CreateStreamingProperty(
                     PropertyNames.LabelColumnView,
-                    ref labelColumnView,
+                    out labelColumnView,
                     null,
                     CreateLabelColumnViewStreamer,
                     GetLabelColumnViewTrigger

@@ -510,7 +510,7 @@ public sealed class DataManager : DocumentNode
 				CxxSession cxxSession = base.Context.GetService<CxxSession>();
 				GlobalMethodRegistry globalMethodRegistry = base.Context.GetService<GlobalMethodRegistry>();
 				List<DataColumnProducer> list = producersInPathToSourceDataProducer.ToList();
-				DataColumnProducerList sortedProducers = DataTable.SortProducersTopologically(list);
+				ICollection<DataColumnProducer> sortedProducers = DataTable.SortProducersTopologically(list);
 				Dictionary<DataTable, IList<CxxDataColumn>> tablePrimaryKeys = new Dictionary<DataTable, IList<CxxDataColumn>>();
 				foreach (DataColumnProducer producer in sortedProducers)
 				{
@@ -997,7 +997,7 @@ public sealed class DataManager : DocumentNode
 		{
 			Logger.Debug("Adapting save settings.");
 			DataSaveSettings dataSaveSettings = new DataSaveSettings(this, SaveSettings);
-			SaveSettings = new DataSaveSettings(this, SaveSettings, useDefaultsForAllExceptEmbededSources: true);
+			SaveSettings = new DataSaveSettings(this, SaveSettings, updateTablesAccordingToEmbedAll: true);
 			Logger.Debug("Creating persistent data container.");
 			ValidateTableOwnership();
 			PersistentDataContainerBuilder persistentDataContainerBuilder = new PersistentDataContainerBuilder(this, (SerializationContext)context.Context);
@@ -1056,7 +1056,7 @@ public sealed class DataManager : DocumentNode
 					}
 					Logger.Debug("Internal transaction event sending complete.");
 				}
-				SaveSettings = new DataSaveSettings(this, SaveSettings, useDefaultsForAllExceptEmbededSources: true)
+				SaveSettings = new DataSaveSettings(this, SaveSettings, updateTablesAccordingToEmbedAll: true)
 				{
 					EmbedAllSourceData = false
 				};
@@ -1307,9 +1307,9 @@ public sealed class DataManager : DocumentNode
 		}
 	}
 
-	internal DataShelf.ShelfDataHandle TryReadLinkedDataFromCache(DocumentLocation documentLocation, DateTime? timestamp, DataLoadSettings loadSettings)
+	internal Persistence.DataShelf.ShelfDataHandle TryReadLinkedDataFromCache(DocumentLocation documentLocation, DateTime? timestamp, DataLoadSettings loadSettings)
 	{
-		return new DataShelf.ShelfDataHandle(this, documentLocation, timestamp, loadSettings);
+		return new Persistence.DataShelf.ShelfDataHandle(this, documentLocation, timestamp, loadSettings);
 	}
 
 	private IEnumerable<PromptRequest> LoadDataTables(DataLoadSettings loadSettings)
@@ -1334,7 +1334,7 @@ public sealed class DataManager : DocumentNode
 		TransactionContext.SetInfo(LoadTransactionMarker, "PendingProducers", pendingProducers);
 		TraceLogger.Trace(Logger, "Sorting producers in topological order.");
 		DataPool pool = base.Context.GetService<DataPool>();
-		DataColumnProducerList canBeSortedAfterTableSourceProducers = DataTable.SortProducersTopologically(list);
+		ICollection<DataColumnProducer> canBeSortedAfterTableSourceProducers = DataTable.SortProducersTopologically(list);
 		foreach (DataColumnProducer producer in canBeSortedAfterTableSourceProducers)
 		{
 			DataTable t = producer.Context.GetAncestor<DataTable>();

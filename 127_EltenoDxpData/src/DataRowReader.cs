@@ -319,13 +319,13 @@ namespace Elteno.Dxp.Data
             {
                 foreach (CxxDataType dataType in dataTypes)
                 {
-                    ICxxRowValuesWriter writer = tableBuilder.GetRowValuesWriter(dataType);
+                    CxxWriter writer = tableBuilder.GetRowValuesWriter(dataType);
                     // Ending each stream at once gives every column zero rows while keeping its
                     // type.
                     writer.SetEndOfStream();
                 }
 
-                CxxTable dataTable = tableBuilder.BuildTable();
+                CxxTableId dataTable = tableBuilder.BuildTable();
 
                 // Returned from inside the using block; the builder is disposed after BuildTable,
                 // so the table must not depend on it staying open.

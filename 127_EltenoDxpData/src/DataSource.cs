@@ -9,7 +9,6 @@ using Elteno.Dxp.Data.Computations;
 using Elteno.Dxp.Data.DataOverview;
 using Elteno.Dxp.Data.Exceptions;
 using Elteno.Dxp.Data.Import;
-using Elteno.Dxp.Data.Metadata;
 using Elteno.Dxp.Framework.ImmutableCollections;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.DocumentModel;
@@ -265,11 +264,11 @@ namespace Elteno.Dxp.Data
 		{
 			get
 			{
-				// Local cache storage is always supported. Remote storage is added only for
+				// Import is always supported. On demand is added only for
 				// sources that can load on demand.
-				SupportedImportCapabilities capabilities = SupportedImportCapabilities.LocalCacheStorage;
+				SupportedImportCapabilities capabilities = SupportedImportCapabilities.Import;
 				if (IsOnDemandLoadable)
-					capabilities |= SupportedImportCapabilities.RemoteCacheStorage;
+					capabilities |= SupportedImportCapabilities.OnDemand;
 				return capabilities;
 			}
 		}

@@ -107,7 +107,7 @@ namespace Elteno.Dxp.Data
 			// Producers already added above are added again here with the same embed choice; each
 			// producer in the tree writes its own persistent data, so the table's saved form
 			// depends on this call running after any primary key view.
-			this.Producer.AddPersistentData(container, embedSourceData, limitSize: false);
+			this.Producer.AddPersistentData(container, embedSourceData, isFrozenChild: false);
 			// Producers reachable from the root producer were saved by the call above; the loops
 			// below save only producers the table owns or columns point at that lie outside that
 			// tree, so nothing in the tree is written twice.
@@ -119,7 +119,7 @@ namespace Elteno.Dxp.Data
 			{
 				allProducers.Add(producer);
 				if (!firstGeneration.Contains(producer))
-					producer.AddPersistentData(container, embedSourceData, limitSize: false);
+					producer.AddPersistentData(container, embedSourceData, isFrozenChild: false);
 			}
 			// A column can take its values from a producer that is neither in the tree nor in the
 			// owned set; without this loop its source data would be missing from the saved
@@ -127,7 +127,7 @@ namespace Elteno.Dxp.Data
 			foreach (DataColumn dataColumn in Columns)
 			{
 				if (dataColumn.Source.Producer != null && !allProducers.Contains(dataColumn.Source.Producer))
-					dataColumn.Source.Producer.AddPersistentData(container, embedSourceData, limitSize: false);
+					dataColumn.Source.Producer.AddPersistentData(container, embedSourceData, isFrozenChild: false);
 			}
 		}
 
@@ -521,7 +521,7 @@ namespace Elteno.Dxp.Data
 				// Because this method is an iterator, nothing refreshes until the caller
 				// enumerates it, and the prompt handles live until enumeration ends or the
 				// enumerator is disposed.
-				foreach (var item in BeginRefreshYield(reportColumnsChangedResultToNotificationService: reportColumnsChangedResultToNotificationService, promptsAllowed: false, prompts: disposable, isLeafAffected: isLeafAffected, refreshEmbeddedSources: refreshEmbeddedSources, loadSettings: loadSettings, errorHandler: delegate(Exception e) { if (e != null) throw e; }))
+				foreach (var item in BeginRefreshYield(reportColumnsChangedResultToNotificationService: reportColumnsChangedResultToNotificationService, async: false, disposableCollection: disposable, isLeafAffected: isLeafAffected, refreshEmbeddedSources: refreshEmbeddedSources, loadSettings: loadSettings, resultContinuation: delegate(Exception e) { if (e != null) throw e; }))
 				{
 					yield return item;
 				}

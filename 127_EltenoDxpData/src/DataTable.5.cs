@@ -52,11 +52,11 @@ namespace Elteno.Dxp.Data
 					var dataColumnProducer = column.Source.Producer;
 					if (dataColumnProducer == null)
 					{
-						result.AddNextEntry(column.Source.GenerateDataHistory(addLoadPart: false));
+						result.AddNextEntry(column.Source.GenerateDataHistory(includeChildProducers: false));
 					}
 					else if (!columnProducers.Contains(dataColumnProducer))// Don't generate history for the same producer more than once
 					{
-						result.AddNextEntry(column.Source.GenerateDataHistory(addLoadPart: false));
+						result.AddNextEntry(column.Source.GenerateDataHistory(includeChildProducers: false));
 						columnProducers.Add(dataColumnProducer);
 					}
 				}

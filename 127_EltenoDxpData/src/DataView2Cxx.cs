@@ -873,8 +873,8 @@ namespace Elteno.Dxp.Data
 					convertedSelection = Data.Selections.Selection.CreateFromIndexSet(convertedSelection.GetIndexSet(finalTable), finalTable);
 				}
 
-				ColumnExpressionParsed expression = convertedSelection.GetParsedWhereQuery(rootTable, objectsToDispose);
-				columnExpression = columnExpression.ReplaceSelection(selection.SelectionName, selection.TableName, expression);
+				ColumnExpressionParsed expression = convertedSelection.GetParsedWhereQuery(rootTable, objectsToDispose, null);
+				columnExpression = columnExpression.ReplaceSelection<ColumnExpressionParsed>(selection.SelectionName, selection.TableName, expression);
 			}
 
 			columnExpression = columnExpression.QualifyNames(rootTable.Name);
@@ -1935,7 +1935,7 @@ namespace Elteno.Dxp.Data
 				if (!convertedSelection.IsValid)
 				{
 					SelectionValidity validity = convertedSelection.Validity;
-					fixedSelection = convertedSelection.GetParsedWhereQuery(mainDataTable, disposableCollection);
+					fixedSelection = convertedSelection.GetParsedWhereQuery(mainDataTable, disposableCollection, null);
 					// If the no data then we need to use the cxx api for that
 					if (validity == SelectionValidity.NoDataYet)
 					{
@@ -1957,7 +1957,7 @@ namespace Elteno.Dxp.Data
 				}
 				else
 				{
-					fixedSelection = convertedSelection.GetParsedWhereQuery(mainDataTable, disposableCollection);
+					fixedSelection = convertedSelection.GetParsedWhereQuery(mainDataTable, disposableCollection, null);
 					if (!fixedSelection.IsValid)
 					{
 						// Might be a type error among other things
@@ -2027,7 +2027,7 @@ namespace Elteno.Dxp.Data
 				// This replacement targets only the outside-where occurrence, as set by the last
 				// two arguments. The inside-where occurrences were already replaced in
 				// ApplySelectionsInsideWhereClauses.
-				expression = expression.ReplaceSelection(tableSelection.SelectionName, tableSelection.TableName, fixedSelection, false, true);
+				expression = expression.ReplaceSelection<QueryExpressionParsed>(tableSelection.SelectionName, tableSelection.TableName, fixedSelection, false, true);
 			}
 
 			// Every column the expression references on a related table is recorded, without
@@ -2125,7 +2125,7 @@ namespace Elteno.Dxp.Data
 						}
 						hasFilteringIssue = true;
 
-						queryExpression = queryExpression.ReplaceSelection(selectionName, sourceTable.Name, new ColumnExpressionParsed(ParsedSelectItem.False), true, false);
+						queryExpression = queryExpression.ReplaceSelection<QueryExpressionParsed>(selectionName, sourceTable.Name, new ColumnExpressionParsed(ParsedSelectItem.False), true, false);
 					}
 					else
 					{
@@ -2149,7 +2149,7 @@ namespace Elteno.Dxp.Data
 							if (containsSelection && ((combinationMethodIsAnd) || hasEmptyMarking) &&
 							    plotDataConfiguration.AllowIgnoreMarkingSelections && convertedSelection.IsEmpty())
 							{
-								queryExpression = queryExpression.ReplaceSelection(selectionName, sourceTable.Name, new ColumnExpressionParsed(ParsedSelectItem.True), true, false);
+								queryExpression = queryExpression.ReplaceSelection<QueryExpressionParsed>(selectionName, sourceTable.Name, new ColumnExpressionParsed(ParsedSelectItem.True), true, false);
 								continue;
 							}
 						}
@@ -2160,7 +2160,7 @@ namespace Elteno.Dxp.Data
 						if (!finalExpression.IsValid)
 						{
 							hasFilteringIssue = true;
-							queryExpression = queryExpression.ReplaceSelection(selectionName, sourceTable.Name, new ColumnExpressionParsed(ParsedSelectItem.False), true, false);
+							queryExpression = queryExpression.ReplaceSelection<QueryExpressionParsed>(selectionName, sourceTable.Name, new ColumnExpressionParsed(ParsedSelectItem.False), true, false);
 						}
 						else
 						{
@@ -2174,7 +2174,7 @@ namespace Elteno.Dxp.Data
 							catch (Data.Exceptions.ExpressionTypeException)
 							{
 								hasFilteringIssue = true;
-								queryExpression = queryExpression.ReplaceSelection(selectionName, sourceTable.Name, new ColumnExpressionParsed(ParsedSelectItem.False), true, false);
+								queryExpression = queryExpression.ReplaceSelection<QueryExpressionParsed>(selectionName, sourceTable.Name, new ColumnExpressionParsed(ParsedSelectItem.False), true, false);
 								continue;
 							}
 							foreach (QualifiedName qualifiedName in finalExpression.GetQualifiedColumnNames(false))
@@ -2192,14 +2192,14 @@ namespace Elteno.Dxp.Data
 								}
 							}
 
-							queryExpression = queryExpression.ReplaceSelection(selectionName, sourceTable.Name, finalExpression, true, false);
+							queryExpression = queryExpression.ReplaceSelection<QueryExpressionParsed>(selectionName, sourceTable.Name, finalExpression, true, false);
 							// On the main table the selection is also replaced under the main
 							// table's name, so the predicate is found even when the table is
 							// referred to by an alias.
 							if (sourceTable == mainDataTable)
 							{
 								// hack to be able to find free columns that ae not hijacked due to aliasing, needed for aggregated external datatables in cubes
-								queryExpression = queryExpression.ReplaceSelection(selectionName, mainDataTable.Name, finalExpression, true, false);
+								queryExpression = queryExpression.ReplaceSelection<QueryExpressionParsed>(selectionName, mainDataTable.Name, finalExpression, true, false);
 							}
 						}
 					}

@@ -3918,7 +3918,7 @@ public sealed class IndexSet : IEnumerable<int>, IEnumerable, IDataCacheValueTyp
 	/// </summary>
 	internal void AddToHashValue(HashValueBuilder hvb)
 	{
-		if (hvb.Compatibility == DataCacheSha256Compatibility.Pre60)
+		if (hvb.Compatibility == CompatibilityHashVersion.Pre60)
 		{
 			for (int i = 0; i < blocks.Length; i++)
 			{

@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.Serialization;
 using Elteno.Dxp.Data.Cxx;
+using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Internal;
 
 namespace Elteno.Dxp.Data

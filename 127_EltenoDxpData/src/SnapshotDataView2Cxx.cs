@@ -213,7 +213,7 @@ namespace Elteno.Dxp.Data
 
 			try
 			{
-				Timing.BeginBlockOld(timingName);
+				Timing.BeginBlock(timingName);
 
 				TraceLogger.Trace(Log, "Calculating data view result.");
 

@@ -20,7 +20,7 @@ namespace Elteno.Dxp.Data
     /// Data hierarchy source column container.
     /// </summary>
     [Serializable]
-    [PersistenceVersion(11, minor: 0)]
+    [PersistenceVersion(11, minorVersion: 0)]
     [DoNotUseOutsideAssembly]
     sealed internal class SourceHierarchyImpl
         : DataColumnImpl,

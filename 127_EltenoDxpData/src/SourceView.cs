@@ -749,9 +749,9 @@ namespace Elteno.Dxp.Data
 			{
 				dataOnDemand.RefreshMode = refreshMode;
 
-				// Only Condition mode runs the data-on-demand at this point. Other modes leave
+				// Only Automatic mode runs the data-on-demand at this point. Other modes leave
 				// execution to their own triggers.
-				if (dataOnDemand.RefreshMode == DataTableRefreshMode.Condition)
+				if (dataOnDemand.RefreshMode == DataTableRefreshMode.Automatic)
 				{
 					dataOnDemand.Execute();
 				}

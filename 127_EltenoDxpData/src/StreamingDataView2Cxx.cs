@@ -121,10 +121,10 @@ namespace Elteno.Dxp.Data
         {
             var viewDefinition = dataView.ViewDefinition;
 
-            // The fallback query only runs when marking is not computed. In the other modes the
+            // The fallback query only runs when marking is computed before aggregation, inside it. In the other modes the
             // without-marking and marking properties take over, so exactly one of fallback or
             // without-marking is applicable for a given marking mode.
-            if (viewDefinition.MarkingMode != DataViewMarkingComputation.NotComputed)
+            if (viewDefinition.MarkingMode != DataViewMarkingComputation.BeforeAggregation)
             {
                 return new NotApplicableStreamingQueryInitializationResult<ViewHandle>();
             }
@@ -137,9 +137,9 @@ namespace Elteno.Dxp.Data
             bool triggeredByUser,
             StreamingPropertySink<ViewHandle> streamingPropertySink)
         {
-            // This is the mirror of the fallback check. It runs only when marking is computed in
-            // some way, and it uses the definition with marking removed.
-            if (dataView.ViewDefinition.MarkingMode == DataViewMarkingComputation.NotComputed)
+            // This is the mirror of the fallback check. It runs only when marking is computed outside
+            // the main query, and it uses the definition with marking removed.
+            if (dataView.ViewDefinition.MarkingMode == DataViewMarkingComputation.BeforeAggregation)
             {
                 return new NotApplicableStreamingQueryInitializationResult<ViewHandle>();
             }

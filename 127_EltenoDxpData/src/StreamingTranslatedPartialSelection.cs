@@ -132,7 +132,7 @@ namespace Elteno.Dxp.Data
 
 		void InitializeRuntimeProperties(out StreamingProperty<ViewHandle,StreamingTranslatedPartialSelection> relationColumnValues)
 		{
-			CreateStreamingProperty(TranslatedPartialSelection.PropertyNames.RelationColumnValues, ref relationColumnValues,
+			CreateStreamingProperty(TranslatedPartialSelection.PropertyNames.RelationColumnValues, out relationColumnValues,
 				null, CreateRelationColumnValuesStreamer, RelationColumnValuesTrigger_);
 		}
 

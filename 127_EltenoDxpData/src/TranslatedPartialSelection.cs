@@ -614,7 +614,7 @@ namespace Elteno.Dxp.Data
                     query,
                     internalRightAlias,
                     onClause,
-                    aliases[0].EscapeQualifiedName(internalRightAlias));
+                    ExpressionUtilities.EscapeQualifiedName(aliases[0], internalRightAlias));
                 executeTemporaryRelationQuery.Append(notNullClauses);
 
                 relationColumnValuesQuery = executeTemporaryRelationQuery.ToString();

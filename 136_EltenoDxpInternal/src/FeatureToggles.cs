@@ -378,6 +378,16 @@ namespace Elteno.Dxp.Internal
             set { enableParallellReload.Value = value; }
         }
 
+        /// <summary>
+        /// Whether the data tables of a document being opened are loaded in parallel; off, they
+        /// load one after another.
+        /// </summary>
+        public static bool ParallelDataLoadingOnDocumentLoad
+        {
+            get { return parallelDataLoadingOnDocumentLoad.Value; }
+            set { parallelDataLoadingOnDocumentLoad.Value = value; }
+        }
+
         private static readonly Toggle informationFlowDebugging = new Toggle("Information flow debugging", initialValue: false);
 
         private static readonly Toggle mockExternalLibraries = new Toggle("Show mock external libraries", initialValue: false);
@@ -449,6 +459,9 @@ namespace Elteno.Dxp.Internal
         private static readonly Toggle enableParallellReload = new Toggle(
                 "Enable parallell reload", initialValue: false);
 
+        private static readonly Toggle parallelDataLoadingOnDocumentLoad = new Toggle(
+                "Parallel data loading on document load", initialValue: true);
+
         private static MenuNode CreateDataMenu()
         {
             // Sub-categories are interleaved with leaves; after sorting, everything appears
@@ -474,6 +487,7 @@ namespace Elteno.Dxp.Internal
                         allowDragAndDropDfd),
                 asyncDataLoadDebugging,
                 enableParallellReload,
+                parallelDataLoadingOnDocumentLoad,
                 debugDataSourcesMockInformationServices,
                 dataCanvasDetailsGuidsAreClickableToSearchTheLibrary,
                 mockExternalLibraries,

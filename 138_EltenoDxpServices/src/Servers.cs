@@ -447,6 +447,15 @@ namespace Elteno.Dxp.Services
 		}
 
 		/// <summary>
+		/// Gets a connection to the attachment servlet of a registered server.
+		/// </summary>
+		/// <exception cref="InvalidOperationException">Thrown in case no servers are registed.</exception>
+		internal static AttachmentServletConnection GetAttachmentServletConnection()
+		{
+			return new AttachmentServletConnection(GetAnyServerInformation());
+		}
+
+		/// <summary>
 		/// Gets a registered server information object. 
 		/// </summary>
 		/// <exception cref="InvalidOperationException">Thrown in case no servers are registed.</exception>

@@ -13,7 +13,6 @@ using Elteno.Dxp.Framework.ImmutableCollections;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Internal.Utilities.Collections;
-using ConnectionSet = Elteno.Dxp.Data.Import.Sql.ConnectionSet;
 
 namespace Elteno.Dxp.Data.AsyncImport {
 	#region Internal stuff

@@ -22,5 +22,13 @@ namespace Elteno.Dxp.Data.AsyncImport
 		/// The values in the excess columns will not be valid.
 		/// </summary>
 		AllowFudgingColumnsOutOnThisOne = 1 << 2,
+		/// <summary>
+		/// The requested rows may be a sample of the data rather than its first rows.
+		/// </summary>
+		SampleRows = 1 << 3,
+		/// <summary>
+		/// The row count reported for the first requested rows must be exact even when the rest is approximate.
+		/// </summary>
+		EnsureAtLeastFirstRowCountIsExact = 1 << 4,
 	}
 }

@@ -167,7 +167,7 @@ namespace Elteno.Dxp.Data.Canvas
                 // results may be kept.
                 using var objectsToDispose = new Elteno.Dxp.Internal.Utilities.Collections.DisposableCollection();
                 var getter = new DataFunctionOutputDataGetter(
-                    disableColumnNamesMangling: false,
+                    shouldGetView: false,
                     cxxSession,
                     globalMethodRegistry,
                     objectsToDispose);

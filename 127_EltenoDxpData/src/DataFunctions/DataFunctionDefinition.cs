@@ -108,6 +108,56 @@ namespace Elteno.Dxp.Data.DataFunctions
             this.Save(new XmlDocument()).Save(stream);
         }
 
+        /// <summary>
+        /// Tells whether the function can be run when loading data in the present context: each
+        /// mandatory table or column input needs an open document with an in-memory (not
+        /// external) data table to bind to, the function must have an output, and where only one
+        /// result can be taken, exactly one output.
+        /// </summary>
+        /// <param name="dataTablesExist">Whether the document holds a data table that is not external.</param>
+        /// <param name="needsExactlyOneOutput">Whether only one output can be taken (no multiple selection).</param>
+        /// <param name="documentExists">Whether a document with data is open.</param>
+        /// <param name="reason">Why the function cannot be used, or null when it can.</param>
+        /// <returns><c>true</c> if the function can be used; otherwise <c>false</c>.</returns>
+        internal bool IsUsableForLoad(bool dataTablesExist, bool needsExactlyOneOutput, bool documentExists, out string reason)
+        {
+            reason = null;
+            bool tablesAvailable = documentExists && dataTablesExist;
+            foreach (InputParameter input in this.inputParameters)
+            {
+                if (input.IsOptional || tablesAvailable)
+                {
+                    continue;
+                }
+
+                if (input.ParameterType == ParameterType.Table)
+                {
+                    reason = Properties.Resources.DataFunctionUnusableReasonMandatoryTable;
+                    return false;
+                }
+
+                if (input.ParameterType == ParameterType.Column)
+                {
+                    reason = Properties.Resources.DataFunctionUnusableReasonMandatoryColumns;
+                    return false;
+                }
+            }
+
+            if (this.outputParameters.Count == 0)
+            {
+                reason = Properties.Resources.DataFunctionUnusableReasonAtLeastOneOutput;
+                return false;
+            }
+
+            if (needsExactlyOneOutput && this.outputParameters.Count != 1)
+            {
+                reason = Properties.Resources.DataFunctionUnusableReasonNeedExactlyOneOutput;
+                return false;
+            }
+
+            return true;
+        }
+
         /// <summary>Gets the function name.</summary>
         public string FunctionName { [ApiVersion("3.1.0")] get { return this.functionName; } }
 

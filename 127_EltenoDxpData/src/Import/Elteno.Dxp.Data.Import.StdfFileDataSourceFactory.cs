@@ -29,7 +29,7 @@ namespace Elteno.Dxp.Data.Import
 			return new StdfFileDataSource();
 		}
 
-		internal override Elteno.Dxp.Data.DataSources.FileDataSource Create(Elteno.Dxp.Internal.Utilities.IFileHandle fileHandle)
+		internal override Elteno.Dxp.Data.Import.FileDataSource Create(Elteno.Dxp.Internal.Utilities.IFileHandle fileHandle)
 		{
 			return new StdfFileDataSource(fileHandle);
 		}

@@ -327,10 +327,10 @@ namespace Elteno.Dxp.Data.Import
         {
             get
             {
-                // Data is always supported. The information-model capability is withdrawn once the
-                // user has chosen on-demand in the prompt.
-                var result = SupportedImportCapabilities.Data;
-                return result | (forceUseOnDemand ? 0 : SupportedImportCapabilities.InformationModel);
+                // On demand is always supported. Import (which adds the information model and
+                // then its data) is withdrawn once the user has chosen on-demand in the prompt.
+                var result = SupportedImportCapabilities.OnDemand;
+                return result | (forceUseOnDemand ? 0 : SupportedImportCapabilities.Import);
             }
         }
 

@@ -392,12 +392,12 @@ namespace Elteno.Dxp.Data.OnDemand
 				var table = base.Context.GetAncestor<DataTable>();
 				// Exceptions here are recorded instead of thrown, so that the continuation still
 				// runs and receives the failure.
-				foreach (var promptRequest in GetAllDataConnectionPromptRequests(table.Name, table.Id, loadSettings).EnumerateWithExceptionHandling(e => exception = e))
+				foreach (var promptRequest in GetAllDataConnectionPromptRequests(table.Name, table.Id, loadSettings).EnumerateWithExceptionHandling<PromptRequest, Exception>(e => exception = e))
 				{
 					yield return promptRequest;
 				}
 
-				foreach (var promptRequest in ExternalColumnProducerUpdater.Execute(callback).EnumerateWithExceptionHandling(e => exception = e))
+				foreach (var promptRequest in ExternalColumnProducerUpdater.Execute(callback).EnumerateWithExceptionHandling<PromptRequest, Exception>(e => exception = e))
 				{
 					yield return promptRequest;
 				}

@@ -12,7 +12,6 @@ using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Internal.Utilities.Collections;
 
 using InternalEventManager = Elteno.Dxp.Framework.DocumentModel.InternalEventManager;
-using EventManager = Elteno.Dxp.Framework.DocumentModel.EventManager;
 
 namespace Elteno.Dxp.Data.OnDemand
 {

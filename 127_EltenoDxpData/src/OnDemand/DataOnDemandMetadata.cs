@@ -345,13 +345,13 @@ namespace Elteno.Dxp.Data.OnDemand
 		{
 			// Named parameters from an information link are always required and never have a
 			// defined prompt.
-			return new DataOnDemandNamedParameter(parameter.ParameterId, parameter.DataType.ToDataType(), parameter.AllowsMultipleValues,
+			return new DataOnDemandNamedParameter(parameter.ParameterId, DataTypes.ToDataType(parameter.DataType), parameter.AllowsMultipleValues,
 			                                      true, false);
 		}
 
 		private static DataOnDemandProcedureParameter CreateInformationLinkProcedureParameter(ProcedureElement procedure, Parameter parameter)
 		{
-			return new DataOnDemandProcedureParameter(GuidConverter.Convert(procedure.Id), procedure.Name, parameter.ParameterId, parameter.DataType.ToDataType(), parameter.AllowsMultipleValues, false);
+			return new DataOnDemandProcedureParameter(GuidConverter.Convert(procedure.Id), procedure.Name, parameter.ParameterId, DataTypes.ToDataType(parameter.DataType), parameter.AllowsMultipleValues, false);
 		}
 
 		private static DataOnDemandFilterParameter CreateInformationLinkFilterParameter(ColumnElement column, bool required)

@@ -120,6 +120,15 @@ namespace Elteno.Dxp.Data.Access.Adapters
 		}
 
 		/// <summary>
+		/// Options for signing in again to a named source: the name is shown under the given
+		/// label before the additional information, and there is no skip or cached-data option.
+		/// </summary>
+		internal static CredentialsPromptOptions CreateForReconnect(string name, string nameLabel, IEnumerable<LocalizedKeyValuePair> additionalInformation)
+		{
+			return new CredentialsPromptOptions(name, false, false, additionalInformation, nameLabel);
+		}
+
+		/// <summary>
 		/// An empty name and no skip or cached-data option mean the prompt can only be answered.
 		/// </summary>
 		internal static CredentialsPromptOptions CreateMandatory(IEnumerable<LocalizedKeyValuePair> displayInfo)

@@ -518,7 +518,7 @@ namespace Elteno.Dxp.Framework.ApplicationModel
 			this.SetStatus(Status.Canceled);
 		}
 
-		internal MonitorableProgress CreateChild(string title, bool visible)
+		internal MonitorableProgress CreateChild(string title, bool visible = true)
 		{
 			// The finished check and the add are not under one lock, so a parent finishing
 			// concurrently can still gain a child.
@@ -538,6 +538,33 @@ namespace Elteno.Dxp.Framework.ApplicationModel
 			}
 
 			return child;
+		}
+
+		/// <summary>
+		/// Makes this the current progress of the calling thread until the returned handle is
+		/// disposed, which puts back the progress that was current before.
+		/// </summary>
+		internal IDisposable SetAsCurrentProgress()
+		{
+			Progress oldProgress = ProgressService.CurrentProgress;
+			ProgressService.CurrentProgress = this;
+			return new DisposableAction(() => ProgressService.CurrentProgress = oldProgress);
+		}
+
+		/// <summary>
+		/// Runs the action on the calling thread with this as the current progress and with the
+		/// given application thread settings applied; both are put back afterwards, also when
+		/// the action throws.
+		/// </summary>
+		internal void SetCurrentProgressAndApplicationThreadSettings(ApplicationThreadSettings applicationThreadSettings, Action action)
+		{
+			Robustness.ValidateArgumentNotNull("applicationThreadSettings", applicationThreadSettings);
+			Robustness.ValidateArgumentNotNull("action", action);
+
+			using (this.SetAsCurrentProgress())
+			{
+				applicationThreadSettings.ImpersonateWithNoCheck(action);
+			}
 		}
 
 		internal MonitorableProgress CreateWrappedChild(MonitorableProgress progressToWrap)

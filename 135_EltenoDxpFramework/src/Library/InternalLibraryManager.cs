@@ -124,6 +124,16 @@ namespace Elteno.Dxp.Framework.Library
 		}
 
 		/// <summary>
+		/// Gets the entries with the given ids; ids with no entry are left out.
+		/// </summary>
+		public List<LibraryEntry> TryGetEntries(IEnumerable<Guid> ids, LibraryEntry.Fields fieldsToGet)
+		{
+			Robustness.ValidateArgumentNotNull("ids", ids);
+			ValidateOnline();
+			return Convert(Invoke(() => libraryService.SafeLoadItems(GuidConverter.Convert(ids), LibraryEntry.ToServerType(fieldsToGet))));
+		}
+
+		/// <summary>
 		/// Gets the entries from the root down to the entry with id <paramref name="childId"/>, both included.
 		/// </summary>
 		public IList<LibraryEntry> GetParentBranchForEntry(Guid childId, LibraryEntry.Fields fieldsToGet)
@@ -183,6 +193,40 @@ namespace Elteno.Dxp.Framework.Library
 				return new ServerItemType[0];
 			}
 			return Invoke(() => libraryService.LoadTypes(labels)) ?? new ServerItemType[0];
+		}
+
+		/// <summary>
+		/// Gets the item types the server shows for the operation (purpose) <paramref name="operation"/>,
+		/// e.g. "client.administrator.show.all".
+		/// </summary>
+		public IList<InternalLibraryItemType> GetTypesForOperation(string operation)
+		{
+			var pairs = Invoke(() => libraryService.LoadVisibleTypes(new[] { operation })) ?? new Elteno.Dxp.Services.ZalviniaSoapServices.VisibleTypesKeyValuePair[0];
+			return pairs.Where(pair => pair != null && pair.key == operation && pair.value != null)
+				.SelectMany(pair => pair.value)
+				.Select(itemType => new InternalLibraryItemType(itemType))
+				.ToList();
+		}
+
+		/// <summary>
+		/// Lists, for each of the items <paramref name="ids"/>, the items of the given types (all types
+		/// when null) that depend on it.
+		/// </summary>
+		public Dictionary<Guid, List<LibraryEntry>> ListDependentItems(IEnumerable<Guid> ids, IEnumerable<InternalLibraryItemType> types, LibraryEntry.Fields fields)
+		{
+			Robustness.ValidateArgumentNotNull("ids", ids);
+			ValidateOnline();
+			ServerItemType[] serverTypes = types == null ? null : types.Where(type => type != null).Select(ToServerType).ToArray();
+			var pairs = Invoke(() => libraryService.ListDependentItems(GuidConverter.Convert(ids), serverTypes, LibraryEntry.ToServerType(fields)));
+			var result = new Dictionary<Guid, List<LibraryEntry>>();
+			if (pairs != null)
+			{
+				foreach (var pair in pairs)
+				{
+					result[GuidConverter.Convert(pair.key)] = Convert(pair.value);
+				}
+			}
+			return result;
 		}
 
 		/// <summary>
@@ -364,6 +408,14 @@ namespace Elteno.Dxp.Framework.Library
 				}
 			}
 			return result;
+		}
+
+		/// <summary>
+		/// Gets the manager of the library's access rules: the registered one, or else a new one.
+		/// </summary>
+		public LibraryAccessControlManager AccessControlManager
+		{
+			get { return serviceProvider.GetService(typeof(LibraryAccessControlManager)) as LibraryAccessControlManager ?? new LibraryAccessControlManager(); }
 		}
 
 		/// <summary>

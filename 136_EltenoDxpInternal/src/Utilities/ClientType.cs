@@ -22,6 +22,8 @@ namespace Elteno.Dxp.Internal.Utilities
         /// <summary>The server: another name of <see cref="Server"/>.</summary>
         AnalyticsServer = Server,
         /// <summary>The statistics services client.</summary>
-        Statistics = 11
+        Statistics = 11,
+        /// <summary>The administration console client.</summary>
+        Admin = 12
     }
 }

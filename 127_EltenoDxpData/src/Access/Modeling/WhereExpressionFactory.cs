@@ -13,11 +13,18 @@ namespace Elteno.Dxp.Data.Access.Modeling
     {
         private readonly DataTableSchema schema;
         private readonly bool useKeyOf;
+        private readonly bool fillEmptyWithNull;
 
-        public WhereExpressionFactory(DataTableSchema schema, bool useKeyOf = false)
+        /// <param name="schema">The schema of the table that the expressions filter.</param>
+        /// <param name="useKeyOf">Whether columns are compared through KEYOF(...).</param>
+        /// <param name="fillEmptyWithNull">Whether an empty list of values is filled with a null
+        /// value, giving an IS NULL test instead of no condition (drivers that need a value for
+        /// every filter throw on an empty one).</param>
+        public WhereExpressionFactory(DataTableSchema schema, bool useKeyOf = false, bool fillEmptyWithNull = false)
         {
             this.schema = schema;
             this.useKeyOf = useKeyOf;
+            this.fillEmptyWithNull = fillEmptyWithNull;
         }
 
         /// <summary>
@@ -139,8 +146,13 @@ namespace Elteno.Dxp.Data.Access.Modeling
         public SqlExpression CreateInOrEqualsExpression(string columnName, IReadOnlyCollection<object> values, bool positive)
         {
             // An empty list yields no condition at all, not one that matches nothing; callers that
-            // AND conditions together skip the null.
-            if (values.Count == 0) return null;
+            // AND conditions together skip the null. With fillEmptyWithNull it is filled with a
+            // null value instead.
+            if (values.Count == 0)
+            {
+                if (!fillEmptyWithNull) return null;
+                values = new object[] { null };
+            }
             var nonNullValues = values.Where(v => v != null).ToList();
             // A null in the list means the caller asked for empty values; SQL IN and = never match
             // NULL, so the null is split out and tested with IS NULL instead.

@@ -23,6 +23,17 @@ namespace Elteno.Dxp.Internal.Utilities.Collections
         }
 
         /// <summary>
+        /// Adds the given items to the collection, in their order.
+        /// </summary>
+        public static void AddRange<T>(this ICollection<T> collection, IEnumerable<T> items)
+        {
+            foreach (T item in items)
+            {
+                collection.Add(item);
+            }
+        }
+
+        /// <summary>
         /// Adds the given entries to the dictionary; a key already held throws.
         /// </summary>
         public static void AddRange<TKey, TValue>(this IDictionary<TKey, TValue> dictionary, IEnumerable<KeyValuePair<TKey, TValue>> entries)

@@ -26,9 +26,9 @@ namespace Elteno.Dxp.Data.DataFunctions
 		{
 			get
 			{
-				// An empty composite reports Success and is valid, with empty messages and a count
+				// An empty composite reports Information, as a success status does, and is valid, with empty messages and a count
 				// of zero.
-				NotificationType severity = NotificationType.Success;
+				NotificationType severity = NotificationType.Information;
 				foreach (ExecutionStatus status in this.executionStatuses)
 				{
 					severity = MostSevere(severity, status.Severity);

@@ -150,7 +150,7 @@ namespace Elteno.Dxp.Data.DataProperties
 				{
 					if (!builder.ContainsKey(property.Key))
 					{
-						builder.Add(property);
+						builder.Add(property.Key, property.Value);
 					}
 				}
 			}

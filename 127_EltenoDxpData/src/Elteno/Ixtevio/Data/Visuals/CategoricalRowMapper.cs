@@ -743,7 +743,7 @@ namespace Elteno.Dxp.Data.Visuals {
                     ExpressionCursorBuilder.SumOver(optionalSortRowsLimiter != null ? ExpressionCursorBuilder.If(optionalSortRowsLimiter, sortByTransformCursorBuilder, ExpressionCursorBuilder.InvalidConstant<double>(DataType.Real)) : sortByTransformCursorBuilder, sumOverSortOrder.Build()), 
                     sortOrder, categoryIndicesCursorBuilder, true);
                 // We return a number interpretable as a rank for this category
-                transformedCursor = ExpressionCursorBuilder.Cast(ExpressionCursorBuilder.Minus(sortRankCursor, ExpressionCursorBuilder.ValidConstant(1, DataType.Integer)), DataType.Real);
+                transformedCursor = ExpressionCursorBuilder.Cast<double>(ExpressionCursorBuilder.Minus(sortRankCursor, ExpressionCursorBuilder.ValidConstant(1, DataType.Integer)), DataType.Real);
             } else if (gapParentNodeToGapCategory != null && extraGapCategories > 1) {
                 var catCursorBuilder = ExpressionCursorBuilder.Column<int>(categoryIndices);
                 var gaps = 0;
@@ -763,7 +763,7 @@ namespace Elteno.Dxp.Data.Visuals {
                         gaps++;
                     }
                 }
-                transformedCursor = ExpressionCursorBuilder.Cast(ExpressionCursorBuilder.Case(conditions, outcomes, defaultOutcome), DataType.Real);
+                transformedCursor = ExpressionCursorBuilder.Cast<double>(ExpressionCursorBuilder.Case(conditions, outcomes, defaultOutcome), DataType.Real);
             } else {
                 transformedCursor = ExpressionCursorBuilder.CreateNumeric(categoryIndices);
             }

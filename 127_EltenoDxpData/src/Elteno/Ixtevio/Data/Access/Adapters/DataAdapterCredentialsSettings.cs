@@ -26,7 +26,7 @@ namespace Elteno.Dxp.Data.Access.Adapters
         /// <summary>
         /// Indicates that no adapter credentials is needed.
         /// </summary>
-        public static readonly DataAdapterCredentialsSettings NotApplicable = Create(DataAdapterAuthenticationMethod.None("NotApplicable"));
+        public static readonly DataAdapterCredentialsSettings NotApplicable = Create(DataAdapterAuthenticationMethod.None("NotApplicable", null));
         private static readonly ILog Logger = LogManager.GetLogger(typeof(DataAdapterCredentialsSettings));
 
         #region Constructors
