@@ -1450,12 +1450,12 @@ namespace Elteno.Dxp.Data
 			UniqueNameGenerator uniqueNameGenerator = new UniqueNameGenerator();
 			foreach (DataColumnSchema column in tableSchema.Columns)
 			{
-				DataColumnProperties dataColumnProperties = DataColumnProperties.Create(column, uniqueNameGenerator);
+				DataColumnProperties dataColumnProperties = DataColumnProperties.Create(column, uniqueNameGenerator, true);
 				list.Add(SqlQueryFactory.CreateAliasColumnReference(SqlQueryFactory.CreateQualifiedColumnName(tableSchema.Name, column.Name, column.ValueType), dataColumnProperties.Name));
 			}
 			SqlSelectClause selectClause = SqlQueryFactory.CreateSelectClause(list);
 			SqlFromClause fromClause = SqlQueryFactory.CreateFromClause(SqlQueryFactory.CreateTableNameReference(SqlQueryFactory.CreateTableName(tableSchema.Name), tableSchema.Name));
-			SqlQuery query = SqlQueryFactory.CreateQuery(selectClause, fromClause);
+			SqlQuery query = SqlQueryFactory.CreateQuery(selectClause, fromClause, null, null, null, null);
 			// The query is rewritten against the schema relations before origins are derived, so
 			// columns reached through virtual joins are traced to their real tables.
 			query = VirtualJoinViewQueryTransformer.AnalyzeAndTransform(query, tableSchema, extendedDataSchema.Relations);

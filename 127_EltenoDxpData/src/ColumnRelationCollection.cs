@@ -579,7 +579,7 @@ namespace Elteno.Dxp.Data
 				foreach (var pair in relations)
 				{
 					relationsOrderBuiler.Add(pair.Key);
-					relationsByTableBuilder.Add(pair);
+					relationsByTableBuilder.Add(pair.Key, pair.Value);
 				}
 				this.relationsOrder = relationsOrderBuiler.Build();
 				this.relationsByTable = relationsByTableBuilder.Build();

@@ -193,7 +193,7 @@ namespace Elteno.Dxp.Data {
                         // left out, since that function refreshes them itself. Any other external
                         // or non-external producer is reported.
                         if (dataFunc == null
-                            || dataFunc.UpdateBehavior != FunctionUpdateBehavior.Automatic)
+                            || dataFunc.UpdateBehavior != DataFunctionUpdateBehavior.Automatic)
                         {
                             invalidatedColumnNames.Add(column.Name);
                         }

@@ -204,7 +204,7 @@ namespace Elteno.Dxp.Data
 			{
 				var mandatoryRegistry = new DataAdapterMethodRegistrar();
 
-				var method = mandatoryRegistry.Section("Required", DataAdapterMethodCategory.Miscellaneous);
+				var method = mandatoryRegistry.Section("Required", DataAdapterMethodCategory.Column);
 
 				method.Method("Is Null")
 					.UnaryOverloads(DataValueType.Bool, DataValueType.AllTypes);
@@ -275,7 +275,7 @@ namespace Elteno.Dxp.Data
 							"If",
 							string.Empty,
 							"Required",
-							DataAdapterMethodCategory.Miscellaneous,
+							DataAdapterMethodCategory.Column,
 							queryType,
 							false,
 							new ArgumentType[]
@@ -299,9 +299,9 @@ namespace Elteno.Dxp.Data
 						queryCapabilities.WhenBetweenMethodName,
 						string.Empty,
 						"Required",
-						DataAdapterMethodCategory.Miscellaneous,
+						DataAdapterMethodCategory.Column,
 						DataValueType.Bool,
-						false,
+						false, false,
 						DataValueType.DateTime,
 						DataValueType.DateTime,
 						DataValueType.DateTime);

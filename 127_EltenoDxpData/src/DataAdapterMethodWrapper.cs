@@ -13,7 +13,7 @@ namespace Elteno.Dxp.Data
 	/// <summary>
 	/// Class that wraps an <see cref="Elteno.Dxp.Data.Access.Adapters.DataAdapterMethod"/> and provide an implementation of <see cref="Elteno.Dxp.Data.Computations.IDataMethodSignature"/> and <see cref="Elteno.Dxp.Data.Computations.IPublicMethod"/>
 	/// </summary>
-	internal sealed class DataAdapterMethodWrapper : IPublicMethod
+	internal sealed class DataAdapterMethodWrapper : IPublicMethod, IDataMethodSignature
 	{
 		private readonly IList<CalculationType> argumentTypes;
 		private readonly DataAdapterMethod method;

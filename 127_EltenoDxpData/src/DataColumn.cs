@@ -165,8 +165,8 @@ namespace Elteno.Dxp.Data
 			CreateProperty(PropertyNames.Name, out this.name, name);
 			CreateProperty(PrivatePropertyNames.ExternalId, out externalId, (string)null);
 			CreateProperty(PrivatePropertyNames.ExternalName, out externalName, (string)null);
-			CreateProperty(PropertyNames.DataType, out dataType);
-			CreateProperty(PropertyNames.Visible, out visible);
+			CreateProperty(PropertyNames.DataType, out dataType, null);
+			CreateProperty(PropertyNames.Visible, out visible, null);
 			CreateReadOnlyProperty(PropertyNames.DisplayValueSettings, new DisplayValueSettings(), out displayValueSettings);
 			CreateProperty(PropertyNames.Values, out values, DataColumnValues.Create(isExternal, dataColumn is IHierarchyColumnImpl, isStreaming));
 			InitRuntimeProperties(out hashValue, out hashValuePre50, out category);
@@ -184,7 +184,7 @@ namespace Elteno.Dxp.Data
 			// Visible was added in ZALVINIA 7.6, so it may not exist
 			if (persistedVersion.IsLessThan(24, 0))
 			{
-				CreateProperty(PropertyNames.Visible, out visible);
+				CreateProperty(PropertyNames.Visible, out visible, null);
 			}
 			else
 			{
@@ -1474,10 +1474,10 @@ namespace Elteno.Dxp.Data
 					return;
 				}
 				List<ConversionExpression> expressions = new List<ConversionExpression>();
-				// Existing source-type conversions and null-replacement conversions are removed
+				// Existing data-type conversions and null-replacement conversions are removed
 				// first. The new type conversion is then inserted at index 0, so it runs before
 				// the remaining expressions.
-				expressions.AddRange(column.ConversionExpressions.Where(n => n.ExpressionType == ConversionExpressionType.Source || n is ReplaceNullValuesWithSpecficValueConversion));
+				expressions.AddRange(column.ConversionExpressions.Where(n => n.ExpressionType == ConversionExpressionType.ChangeDataType || n is ReplaceNullValuesWithSpecficValueConversion));
 				foreach (ConversionExpression conversion in expressions)
 					column.ConversionExpressions.Remove(conversion);
 				ChangeDataTypeConversion replacement = ChangeDataTypeConversionFactory.GenerateDefault(this, newDataType);

@@ -654,7 +654,7 @@ namespace Elteno.Dxp.Data {
       this.name = info.GetString(name: "name");
       this.externalName = info.GetString(name: "externalName");
       string toRedirect = info.GetString(name: "externalIdentifier");
-      this.externalIdentifier = redirector.Redirect(toRedirect: toRedirect);
+      this.externalIdentifier = redirector.Redirect(toRedirect);
       this.columnProducerName = info.GetString(name: "columnProducerName");
       this.dataType = (DataType)info.GetValue(name: "dataType", type: typeof(DataType));
       contentType = info.GetString(name: "contentType");

@@ -99,7 +99,7 @@ namespace Elteno.Dxp.Data {
                     return null;
                 }
 
-                var relPath = dataManager.ColumnRelations.GetMatches(column.Context.GetAncestor<DataTable>(), ColumnExpressionParsed.Column(column.QualifiedName), displayColumnTable)
+                var relPath = dataManager.ColumnRelations.GetMatches(column.Context.GetAncestor<DataTable>(), ColumnExpressionParsed.Column(column.QualifiedName), displayColumnTable, Enumerable.Empty<ColumnRelationNode>())
                     ?.FirstOrDefault();
                 return relPath?.First;
             }

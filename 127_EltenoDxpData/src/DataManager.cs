@@ -543,7 +543,7 @@ public sealed class DataManager : DocumentNode
 								throw new TargetInvocationException(exception);
 							}
 							return new PromptRequest[0];
-						}, forced: false, (DataColumnProducer p) => true, null, skipPrompts: false, loadSettings))
+						}, false, (DataColumnProducer p) => true, null, false, loadSettings))
 						{
 							yield return item;
 						}

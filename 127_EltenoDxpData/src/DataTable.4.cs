@@ -670,7 +670,7 @@ namespace Elteno.Dxp.Data
                     // Make sure that a new ColumnType  is assigned by just assigning all from the above and the new frozen ColumnType above
                     if (!propertyPair.Key.Equals("ColumnType", StringComparison.OrdinalIgnoreCase))
                     {
-                        builder.Add(propertyPair);
+                        builder.Add(propertyPair.Key, propertyPair.Value);
                     }
                 }
                 // Maintain the column expression property for calculated columns.

@@ -83,7 +83,7 @@ namespace Elteno.Dxp.Data {
 			IList<DataSelection> additionalSelections,
 			string rowIndexColumn, IList<string> groupByNames, Dictionary<string, string> groupByViewAliases,
 			uint visibleColumnCount, string whereQuery)
-			: base(name, null, false, true, false) {
+			: base(name, (DataColumnProducer)null, false, true, false) {
 			Robustness.ValidateArgumentNotNullOrEmptyString("name", name);
 			Robustness.ValidateArgumentNotNull("expression", expression);
 			Robustness.ValidateArgumentNotNull("sourceTable", sourceTable);

@@ -2270,7 +2270,7 @@ namespace Elteno.Dxp.Data
 				{
 					if (configuration.DetailMarkings.Count > 0)
 					{
-						if (configuration.MarkingCombinationMethod == SelectionCombinationMethod.Intersection)
+						if (configuration.MarkingCombinationMethod == DataSelectionCombinationMethod.Intersection)
 						{
 							hasEmptyMarking = emptyMarkingCount > 0;
 

@@ -203,7 +203,7 @@ namespace Elteno.Dxp.Data
 
 		private static Trigger ExpressionTrigger(DocumentNode node)
 		{
-			return Trigger.CreateMutablePropertyTrigger((DisplayValueSettings)node, PrivatePropertyNames.ExpressionImpl, ManagedExpression.PropertyNames.PreProcessedExpression);
+			return Trigger.CreateMutablePropertyTrigger<ManagedExpression>((DisplayValueSettings)node, PrivatePropertyNames.ExpressionImpl, ManagedExpression.PropertyNames.PreProcessedExpression);
 		}
 
 		/// <summary>
@@ -220,7 +220,7 @@ namespace Elteno.Dxp.Data
 			}
 			ColumnRelationCollection relations = table.Context.GetAncestor<DataManager>().ColumnRelations;
 			return Trigger.CreateCompositeTrigger(
-				Trigger.CreateMutablePropertyTrigger(this, PrivatePropertyNames.ExpressionImpl, ManagedExpression.PropertyNames.Value),
+				Trigger.CreateMutablePropertyTrigger<ManagedExpression>(this, PrivatePropertyNames.ExpressionImpl, ManagedExpression.PropertyNames.Value),
 				Trigger.CreatePropertyTrigger(this, PropertyNames.SortMode),
 				relations.ColumnRelationsTrigger
 			);
@@ -228,12 +228,12 @@ namespace Elteno.Dxp.Data
 
 		private static Trigger LabelTableSourceTrigger(DocumentNode node)
 		{
-			return Trigger.CreateMutablePropertyTrigger((DisplayValueSettings)node, PrivatePropertyNames.ExpressionImpl, ManagedExpression.PropertyNames.TableRepresentation);
+			return Trigger.CreateMutablePropertyTrigger<ManagedExpression>((DisplayValueSettings)node, PrivatePropertyNames.ExpressionImpl, ManagedExpression.PropertyNames.TableRepresentation);
 		}
 
 		private static Trigger LabelInputColumnsTrigger(DocumentNode node)
 		{
-			return Trigger.CreateMutablePropertyTrigger((DisplayValueSettings)node, PrivatePropertyNames.ExpressionImpl, ManagedExpression.PropertyNames.InputChangedButNotExpression, ManagedExpression.PropertyNames.ParsedExpressionMayHaveChanged);
+			return Trigger.CreateMutablePropertyTrigger<ManagedExpression>((DisplayValueSettings)node, PrivatePropertyNames.ExpressionImpl, ManagedExpression.PropertyNames.InputChangedButNotExpression, ManagedExpression.PropertyNames.ParsedExpressionMayHaveChanged);
 		}
 
 		/// <summary>

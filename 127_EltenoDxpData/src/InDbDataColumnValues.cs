@@ -238,7 +238,7 @@ namespace Elteno.Dxp.Data {
 			// Otherwise a clone is returned, so this property does not share the handle owned by
 			// the sorted-values property.
 			if(c.LabelProvider?.LabelColumnView != null && unjoinedView!=null) {
-				IQuerySource src = new QuerySourceFromViewHandle(unjoinedView.ViewResult,
+				QuerySource src = new QuerySourceFromViewHandle(unjoinedView.ViewResult,
 					c.Context.GetService<GlobalMethodRegistry>(), c.Context.GetService<IDataPropertyRegistry>(), c.Context.GetService<CxxSession>());
 				return c.LabelProvider.JoinWithKeyValueView(src);
 			} else {

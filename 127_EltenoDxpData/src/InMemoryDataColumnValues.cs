@@ -324,7 +324,7 @@ namespace Elteno.Dxp.Data
             DataColumnValues.LabelColumnProvider provider = data.LabelProvider;
             // With no provider, or a provider without a label view, there is nothing to join, and
             // the null drives DistinctKeysSnapshot back to the plain values.
-            SourceQueryElement valueView = provider?.LabelColumnView;
+            ViewHandle valueView = provider?.LabelColumnView;
             if (valueView == null)
             {
                 return null;
@@ -339,7 +339,7 @@ namespace Elteno.Dxp.Data
             // Grouping by the column itself collapses the rows to one per distinct value, so the
             // label join yields one row per key.
             builder.AddGroupByColumn(data.DataColumn.QualifiedName);
-            SourceQueryElement aggregationSourceElement = new QuerySourceFromSubQuery(builder.Build());
+            QuerySource aggregationSourceElement = new QuerySourceFromSubQuery(builder.Build());
             return provider.JoinWithKeyValueView(aggregationSourceElement);
         }
 

@@ -116,7 +116,7 @@ namespace Elteno.Dxp.Data
 			// at hand.
 			selection = this.selection.Value;
 			if (selection != null) return true;
-			if (lazySelection.Value.IsComputed)
+			if (lazySelection.Value.ValueContainer.IsComputed())
 			{
 				selection = lazySelection.Value.Value;
 				return true;
@@ -230,7 +230,7 @@ namespace Elteno.Dxp.Data
 				if (!cep.IsValid)
 					return false;
 
-				foreach (string tableName in cep.GetTableNames())
+				foreach (string tableName in cep.TableNames)
 				{
 					if (!dataManager.Tables.Contains(tableName))
 					{

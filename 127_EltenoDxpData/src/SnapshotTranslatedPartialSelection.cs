@@ -96,7 +96,7 @@ namespace Elteno.Dxp.Data
 			using (DisposableCollection disposableTemporaryColumnWrappers = new DisposableCollection())
 			{
 				var metadataBuilder = new MetadataBuilder(typeCheckContext.PropertyRegistry);
-				metadataBuilder.Add(originalTable, includeRowCount: true);
+				metadataBuilder.Add(originalTable);
 				metadataBuilder.Add(originalTable.TableGroup);
 
 				string query = thisNode.GetRelationColumnValuesQuery(
@@ -127,7 +127,7 @@ namespace Elteno.Dxp.Data
 				}
 				else
 				{
-					var createViewResult = CxxCreateViewResult.Create(viewExpression, metadataBuilder.Build(), typeCheckContext.Session, isLive: false);
+					var createViewResult = CxxCreateViewResult.Create(viewExpression, metadataBuilder.Build(), typeCheckContext.Session);
 					return new ViewHandle(createViewResult, typeCheckContext.Session, typeCheckContext.GlobalMethodRegistry, null, null);
 				}
 			}

@@ -223,7 +223,7 @@ namespace Elteno.Dxp.Data
         {
             // Records the hierarchy under this column's current Name, followed by the producer's
             // valid-level details nested beneath it.
-            var ch = builder.AddDetail(Properties.Resources.DataTableHistory_IncludedHierarchy, Name);
+            var ch = builder.AddDetail(Elteno.Dxp.Data.Properties.Resources.DataTableHistory_IncludedHierarchy, Name);
             hierarchyColumnProducer.AddValidLevelDetails(ch);
         }
 

@@ -516,7 +516,7 @@ namespace Elteno.Dxp.Data
 
             // This dataproperty builder will have a value at each of the old indices.
             // It will either map the old rowindex to the new rowindex after the removal or -1 if it was removed.
-            var mappingBuilder = Collections.DataBufferBuilder<int>.CreateCompactIntBuilder(-1, notRemovedRows.Capacity);
+            var mappingBuilder = Collections.DataBufferBuilder<int>.CreateCompactIntBuilder(-1, notRemovedRows.Capacity, false);
 
             // Builds the old-to-new index map. For example, removing row 1 of 4 rows gives the map
             // [0, -1, 1, 2].
@@ -1014,7 +1014,7 @@ namespace Elteno.Dxp.Data
 
             dataColumnProperties.Name = tags.Name;
             dataColumnProperties.DataType = DataType.String;
-            dataColumnProperties.Formatter = AnnotationFormatter.Create();
+            dataColumnProperties.Formatter = StdfFormatterFactory.CreateAnnotationFormatter();
 
             // Prepare the tag comparer so that the column will sort according to the tag value order
             List<string> orderedTagValues = new List<string>();

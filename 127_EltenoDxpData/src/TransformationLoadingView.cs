@@ -125,8 +125,7 @@ namespace Elteno.Dxp.Data
 
 					// For some really quick transforms it doesn't make any difference if you request all the rows so better to request them then 
 					// than doing another request later
-					if (mapping == InputRowMapTo.NoMappingSupport ||
-						(mapping == InputRowMapTo.DifferentRow && options.HasFlag(LoadingViewRequestOptions.AllowArbitraryRowValues)) ||
+					if ((mapping == InputRowMapTo.DifferentRow && options.HasFlag(LoadingViewRequestOptions.AllowArbitraryRowValues)) ||
 						(mapping == InputRowMapTo.Columns && options.HasFlag(LoadingViewRequestOptions.AllowFudgingColumnsOutOnThisOne)))
 					{
 						containsAllRows = false;

@@ -337,6 +337,12 @@ namespace Elteno.Dxp.Services
 		public bool SupportsTdvOAuth => TechnicalVersion >= TdvOAuthMinimumVersion;
 
 		/// <summary>
+		/// Whether the server keeps data source credentials for its clients. No server version that
+		/// does is known to this client, so the client keeps them itself.
+		/// </summary>
+		public bool SupportsDistributedCredentialsCache => false;
+
+		/// <summary>
 		/// The registered server that <paramref name="uri"/> belongs to, or null.
 		/// </summary>
 		public static ServerInformation GetServerInformation(Uri uri)

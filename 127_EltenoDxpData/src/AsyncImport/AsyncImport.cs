@@ -32,7 +32,7 @@ namespace Elteno.Dxp.Data.AsyncImport {
         /// </summary>
         /// <param name="action">The action to execute.</param>
         public static void Execute(PromptService promptService, [InstantHandle] Action<AsyncTree> action) {
-            DoWork(promptService, delegate(AsyncTree root) {
+            DoWork<object>(promptService, delegate(AsyncTree root) {
                 action(root);
                 return null;
             });

@@ -24,7 +24,7 @@ namespace Elteno.Dxp.Data.AsyncImport
 			// Output names become keys, so two outputs with one name would collide in the lookup.
 			var outputParameterDictionary = from o in dataFunction.DataFunctionDefinition.OutputParameters
 											select new KeyValuePair<string, OutputParameter>(o.Name, o);
-			var outputParameterLookup = CollectionUtilities.ToDictionary(outputParameterDictionary);
+			var outputParameterLookup = CollectionUtilities.ToDictionaryEx(outputParameterDictionary);
 
 			if (outputParameterLookup.TryGetValue(outputParameterName, out output) == false)
 				throw new System.InvalidOperationException($"Output parameter '{outputParameterName}' was not found.");

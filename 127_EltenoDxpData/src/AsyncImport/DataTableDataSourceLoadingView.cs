@@ -96,7 +96,7 @@ namespace Elteno.Dxp.Data.AsyncImport
             // The disposables collection releases what CreateView registers once the view has been
             // used.
             using (DisposableCollection disposables = new DisposableCollection())
-            using (CxxViewResult fullView = new CxxViewResult(DataTableDataSourceReader.CreateView(dataTable, dataManager.Properties, null, visibleColumns, session, disposables), resultProperties, session, globalMethodRegistry))
+            using (CxxViewResult fullView = new CxxViewResult(DataTableDataSourceReader.CreateView(dataTable, dataManager.Properties, null, visibleColumns, session, disposables, 0, ulong.MaxValue), resultProperties, session, globalMethodRegistry))
             {
                 // The full table is cloned only when a pending view request asks for it; there is
                 // no row limit.

@@ -853,9 +853,9 @@ namespace Elteno.Dxp.Data.AsyncImport {
 						reasonToLimitations = new Dictionary<LoadableEntityLimitationReason, HashSet<Limitation>>();
 						entityToLimitations.Add(entity, reasonToLimitations);
 					}
-					if (!reasonToLimitations.TryGetValue(LoadableEntityLimitationReason.DataSourceLeafThread, out var limitations)) {
+					if (!reasonToLimitations.TryGetValue(LoadableEntityLimitationReason.InformationLinkDataSourceBusy, out var limitations)) {
 						limitations = new HashSet<Limitation>(ReferenceEqualityComparer<Limitation>.Default);
-						reasonToLimitations.Add(LoadableEntityLimitationReason.DataSourceLeafThread, limitations);
+						reasonToLimitations.Add(LoadableEntityLimitationReason.InformationLinkDataSourceBusy, limitations);
 					}
 					limitations.Add(directoryLimitation);
 				}
@@ -869,9 +869,9 @@ namespace Elteno.Dxp.Data.AsyncImport {
 					reasonToLimitations = new Dictionary<LoadableEntityLimitationReason, HashSet<Limitation>>();
 					entityToLimitations.Add(entity, reasonToLimitations);
 				}
-				if (!reasonToLimitations.TryGetValue(LoadableEntityLimitationReason.ImplementationSerializing, out var limitations)) {
+				if (!reasonToLimitations.TryGetValue(LoadableEntityLimitationReason.InformationLinkServerBusy, out var limitations)) {
 					limitations = new HashSet<Limitation>(ReferenceEqualityComparer<Limitation>.Default);
-					reasonToLimitations.Add(LoadableEntityLimitationReason.ImplementationSerializing, limitations);
+					reasonToLimitations.Add(LoadableEntityLimitationReason.InformationLinkServerBusy, limitations);
 				}
 				limitations.Add(serializingLimitation);
 			}

@@ -38,7 +38,7 @@ namespace Elteno.Dxp.Data.AsyncImport
                 globalMethodRegistry,
                 tableName,
                 threadSettings,
-                useThreadWhenCloningView: false)
+                false)
         {
             this.originColumn = originColumn;
             this.started = false;

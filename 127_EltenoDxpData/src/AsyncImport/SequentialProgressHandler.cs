@@ -114,7 +114,7 @@ namespace Elteno.Dxp.Data.AsyncImport
 			System.Func<ProgressHandler, T> operation)
 		{
 			MonitorableProgress? monitorableProgress = this.parentProgress as MonitorableProgress;
-			Progress subProgress = monitorableProgress?.CreateWrappedChild(progressToWrap) ?? new IgnoringReportsProgress();
+			Progress subProgress = (Progress)monitorableProgress?.CreateWrappedChild(progressToWrap) ?? new IgnoringReportsProgress();
 
 			return this.ExecuteAsyncSubOperation(subProgress, operation, progressesForDependencies);
 		}

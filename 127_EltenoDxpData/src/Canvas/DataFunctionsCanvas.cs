@@ -69,7 +69,7 @@ namespace Elteno.Dxp.Data.Canvas
             CreateProperty(PropertyNames.DataFunctionToSelectedNode, out dataFunctionToSelectedNode);
 
             // Starts with the upper pane at 60% of the height.
-            CreateProperty(PrivatePropertyNames.UpperPaneHeightPercentage, ref upperPaneHeightPercentage, 0.6);
+            CreateProperty(PrivatePropertyNames.UpperPaneHeightPercentage, out upperPaneHeightPercentage, 0.6);
         }
 
         private DataFunctionsCanvas(SerializationInfo info, StreamingContext context)

@@ -90,7 +90,7 @@ namespace Elteno.Dxp.Data.Canvas {
             CreateProperty(PropertyNames.TableToSelectedNode, out tableToSelectedNode);
             CreateProperty(PropertyNames.TableToSelectedGroup, out tableToSelectedGroup);
             CreateProperty(PropertyNames.ActiveTable, out this.activeTable, activeTable);
-            CreateProperty(PrivatePropertyNames.UpperPaneHeightPercentage, ref upperPaneHeightPercentage, 0.6);
+            CreateProperty(PrivatePropertyNames.UpperPaneHeightPercentage, out upperPaneHeightPercentage, 0.6);
         }
 
         /// <summary>

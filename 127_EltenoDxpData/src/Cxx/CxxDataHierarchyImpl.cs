@@ -1,6 +1,7 @@
 namespace Elteno.Dxp.Data.Cxx
 {
     using System;
+    using Range = Elteno.Dxp.Data.Range;
     using System.Collections.Generic;
     using System.Linq;
     using System.Text;

@@ -29,7 +29,7 @@ namespace Elteno.Dxp.Data.DataProperties
     [Serializable]
 	[NotPersisted]
     [Immutable]
-    sealed class ImmutableDataColumnProperties : IDataColumnPropertiesAccessor, ISerializable, IImmutablePropertyDictionaryBuilder
+    sealed class ImmutableDataColumnProperties : IDataColumnPropertiesAccessor, IEnumerable<KeyValuePair<string, object>>, ISerializable, IImmutablePropertyDictionaryBuilder
 	{
 		private readonly ImmutableDictionary<string, object> properties;
 
@@ -201,7 +201,7 @@ namespace Elteno.Dxp.Data.DataProperties
 			foreach (KeyValuePair<string, object> pair in this.properties)
 			{
 				if (!builder.ContainsKey(pair.Key))
-					builder.Add(pair);
+					builder.Add(pair.Key, pair.Value);
 			}
 		}
 

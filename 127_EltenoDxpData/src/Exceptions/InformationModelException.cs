@@ -12,6 +12,8 @@ using ZalviniaValidationResult = Elteno.Dxp.Services.ZalviniaSoapServices.Valida
 
 namespace Elteno.Dxp.Data.Exceptions
 {
+	using ValidationResult = Elteno.Dxp.Data.InformationModel.ValidationResult;
+
 	/// <summary>
 	/// Exception that declares that something went wrong in a communication with the Information model service. 
 	/// </summary>

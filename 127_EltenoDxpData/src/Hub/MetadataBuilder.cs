@@ -518,7 +518,7 @@ namespace Elteno.Dxp.Data.Hub
 					// the shortest sequence, so the endless ids from CreateWithoutIds end with the
 					// properties. A repeated name makes the build fail on first use, assuming
 					// AddRange adds rather than overwrites.
-					kvps.AddRange(names.Zip(columnProperties.Zip(columnIds, (p, i) => Tuple.Create(p, i)), Tuple.Create));
+					kvps.AddRange(names.Zip(columnProperties.Zip(columnIds, (p, i) => Tuple.Create(p, i)), (n, v) => new KeyValuePair<string, Tuple<IDataPropertiesAccessor, CxxColumnId>>(n, v)));
 
 					return kvps;
 				});

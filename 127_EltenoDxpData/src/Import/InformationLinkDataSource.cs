@@ -440,7 +440,7 @@ namespace Elteno.Dxp.Data.Import
             {
                 var informationModelManager = GetInformationModelManager(null);
                 var searchParameters = new SearchParameters();
-                searchParameters.AddItemType(InternalLibraryItemType.Get(InformationModelElementLibraryEntryType.LibraryType));
+                searchParameters.AddItemType(InternalLibraryItemType.Get(InternalLibraryItemType.KnownType.InformationLink));
                 searchParameters.SearchPattern = searchExpression;
                 var entries = informationModelManager.Search(searchParameters);
                 var entryList = new List<Guid>();
@@ -575,7 +575,7 @@ namespace Elteno.Dxp.Data.Import
                 return false;
             }
 
-            mruListItem = new MRUListLibraryItem(Id, Name, InformationModelElementLibraryEntryType.LibraryType);
+            mruListItem = new MRUListLibraryItem(Id, Name, InternalLibraryItemType.KnownType.InformationLink);
             return true;
         }
 

@@ -83,7 +83,7 @@ namespace Elteno.Dxp.Data.Import
 				resultProperties.SetProperty(property.Key, propertyValue);
 			}
 
-			IList<DataColumnProperties> columnProperties = informationLinkElement.GetStaticResultColumnMetadata(readExtendedMetadataForStaticSelect: true);
+			IList<DataColumnProperties> columnProperties = informationLinkElement.GetStaticResultColumnMetadata(true);
 
 #pragma warning disable InternalAPI
 			// The lambda runs the query lazily, so nothing is sent to the server until the reader
@@ -330,7 +330,7 @@ namespace Elteno.Dxp.Data.Import
 
 				DataOrigin origin = DataSource.CreateOrigin();
 
-				if (InformationModelQueryResultFormatter.Sbdf == result.Formatter)
+				if (InternalInformationModelManager.SBDFv1 == result.Formatter)
 				{
 #pragma warning disable InternalAPI
 					rowReader = new SbdfDataRowReader(dataStream, DataSource.LoadReport, origin, false);

@@ -247,7 +247,7 @@ namespace Elteno.Dxp.Data.Import
 			if (values == null || values.Length == 0)
 				return ExternalDataType.String;
 			ExternalDataType dataType = DataTypes.ToDataTypeName(values[0].GetType());
-			if (dataType == ExternalDataType.Unknown)
+			if (dataType == ExternalDataType.Undefined)
 			{
 				throw new ArgumentException("invalid value type: " + values[0].GetType());
 			}

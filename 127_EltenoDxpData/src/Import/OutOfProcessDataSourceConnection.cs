@@ -688,6 +688,14 @@ namespace Elteno.Dxp.Data.Import
 
 				throw new InvalidOperationException(@"Prompt model type not listed.");
 			}
+
+			/// <summary>
+			/// Like direct prompting, running custom prompt scripts is rejected in the subprocess.
+			/// </summary>
+			public void ExecuteCustomScript(Action action)
+			{
+				throw new NotSupportedException(@"Custom scripts cannot prompt in out of process data sources.");
+			}
 		}
 
 		private sealed class OutOfProcessDataSourceServiceProvider : IServiceProvider

@@ -77,7 +77,7 @@ namespace Elteno.Dxp.Data.LibraryXmlSerialization
         /// <returns>the deserialized object.</returns>
         public T /*!*/ Deserialize<T>(string /*!*/ nodeName) where T : ILibraryXmlSerializable
         {
-            return this.Deserialize<T>(nodeName, ReflectionDeserializer);
+            return this.Deserialize<T>(nodeName, ReflectionDeserializer<T>);
         }
 
         /// <summary>
@@ -104,7 +104,7 @@ namespace Elteno.Dxp.Data.LibraryXmlSerialization
         /// <returns>the list of deserialized objects held by the container.</returns>
         public IEnumerable<T> /*!*/ DeserializeContainer<T>(string /*!*/ containerName) where T : ILibraryXmlSerializable
         {
-            return this.DeserializeContainer<T>(containerName, ReflectionDeserializer);
+            return this.DeserializeContainer<T>(containerName, ReflectionDeserializer<T>);
         }
 
         /// <summary>

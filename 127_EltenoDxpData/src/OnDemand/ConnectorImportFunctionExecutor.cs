@@ -268,7 +268,7 @@ namespace Elteno.Dxp.Data.OnDemand
 			Log.Debug("Creating CxxViewReader.");
 			// The owning reader is handed to the invocation as the output, together with the view
 			// result it was built from.
-			var rowReader = CxxViewReader.CreateOwningReader(viewResult);
+			DataRowReader rowReader = CxxViewReader.CreateOwningReader(viewResult, null);
 
 			// If we have enough rows, filter out the non-required rows.
 			var rowsInResult =  viewResult.Columns[0].RowCount;

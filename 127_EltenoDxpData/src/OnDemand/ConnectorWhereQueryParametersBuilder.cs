@@ -347,7 +347,7 @@ namespace Elteno.Dxp.Data.OnDemand
                 // Binary named parameters are passed as byte arrays. Any value that is not a
                 // BinaryLargeObject, null included, becomes a null entry, so the count and order
                 // of values stay the same.
-                if (valueType.TypeId == DataValueType.DataValueTypeId.Binary)
+                if (valueType.TypeId == DataValueType.DataValueTypeId.BinaryType)
                 {
                     List<byte[]> bytes = new List<byte[]>();
                     foreach (object value in values)

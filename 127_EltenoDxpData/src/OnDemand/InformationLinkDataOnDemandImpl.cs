@@ -349,7 +349,7 @@ namespace Elteno.Dxp.Data.OnDemand
 			var informationLinkElement = DataOnDemandMetadata.LoadInformationLink(this, InformationLink.Id);
 			var currentMetadata = DataOnDemandMetadata.CreateFromInformationLink(informationLinkElement);
 
-			var currentSettings = ConvertSettingsForNewMetadata(currentMetadata, convertRefreshMode: true, convertSelectionRefreshMode: true);
+			var currentSettings = ConvertSettingsForNewMetadata(currentMetadata, true, true);
 
 			if (currentSettings == null)
 			{
@@ -367,7 +367,7 @@ namespace Elteno.Dxp.Data.OnDemand
 				{
 					var dataTable = ResultTable;
 					var informationLinkDataSource = new InformationLinkDataSource(InformationLink.Id);
-					informationLinkDataSource.Connect(this, DataSourcePromptMode.All, includeColumns: true, loadSettings: new DataLoadSettings(false, false, this, true, new HashSet<Guid>()));
+					informationLinkDataSource.Connect(this, DataSourcePromptMode.All, updateInternalState: true, loadSettings: new DataLoadSettings(false, false, this, true, new HashSet<Guid>()));
 					var sourceView = dataTable.GenerateSourceView();
 					var pointOfReplacement = sourceView.Internals.GetOperation(GetResultProducer());
 					sourceView.Internals.ReplaceSourceOperation(pointOfReplacement, new DataFlowBuilder(informationLinkDataSource, new ImportContext(dataTable)), false);

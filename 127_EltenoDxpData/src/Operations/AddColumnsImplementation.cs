@@ -10,6 +10,7 @@ using Elteno.Dxp.Data.Persistence;
 using Elteno.Dxp.Data.Producers;
 using static Elteno.Dxp.Data.Producers.ConfigurationResult;
 using Elteno.Dxp.Framework.ImmutableCollections;
+using Elteno.Dxp.Internal.JetBrainsAnnotations;
 using Elteno.Dxp.Internal.Utilities;
 using SR=Elteno.Dxp.Data.Properties.Resources;
 using Elteno.Dxp.Data.Computations;
@@ -187,7 +188,7 @@ namespace Elteno.Dxp.Data.Operations
 				properties = null;
 				CxxCreateViewResult createEmptyTableResult;
 				CxxColumnId mappingColumn = null;
-				ColumnOrigin mappingColumnOrigin = null;
+				ColumnOrigin emptyTableMappingOrigin = null;
 				// A temporary integer column is created and then stripped from the visible columns
 				// without removing it from the engine. The result therefore still carries a row
 				// mapping column id and origin.
@@ -201,14 +202,14 @@ namespace Elteno.Dxp.Data.Operations
 						}),
 						new ImmutableList<ColumnOrigin>(new [] {ColumnOrigin.Temporary}));
 					mappingColumn = createEmptyTableResult.ColumnIds[0];
-					mappingColumnOrigin = createEmptyTableResult.ColumnOrigins[0];
+					emptyTableMappingOrigin = createEmptyTableResult.ColumnOrigins[0];
 					createEmptyTableResult = createEmptyTableResult.StripColumnButDoNotRemoveInEngine(0);
 				}
 				else
 				{
 					createEmptyTableResult = CxxCreateViewResult.CreateEmptyTable(session, ImmutableList<string>.Empty, ImmutableList<ImmutableDataColumnProperties>.Empty, ImmutableList<ColumnOrigin>.Empty);
 				}
-				return new CxxViewResult(createEmptyTableResult, new ResultProperties(), session, methodRegistry, forceReferenceDataFalse: false, mappingColumn, mappingColumnOrigin);
+				return new CxxViewResult(createEmptyTableResult, new ResultProperties(), session, methodRegistry, persistFreeColumns: false, mappingColumn, emptyTableMappingOrigin);
 			}
 			ResultProperties newProperties = ResultProperties.Merge(originalTable.ResultProperties, addedTable.ResultProperties);
 
@@ -418,7 +419,7 @@ namespace Elteno.Dxp.Data.Operations
 			}
 			// The updaters are applied to the stripped view, so their count must match its column
 			// count.
-			CxxViewResult views = new CxxViewResult(CxxCreateViewResult.Create(unstripped, updatePropertiesOnResultColumns), newProperties, session, methodRegistry, forceReferenceDataFalse: false, mappingColumnId, mappingColumnOrigin);
+			CxxViewResult views = new CxxViewResult(CxxCreateViewResult.Create(unstripped, updatePropertiesOnResultColumns), newProperties, session, methodRegistry, persistFreeColumns: false, mappingColumnId, mappingColumnOrigin);
 			log.Debug("Finished calculation join for add columns.");
 			properties = null;
 			return views;

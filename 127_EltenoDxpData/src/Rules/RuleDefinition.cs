@@ -4,7 +4,6 @@ using System;
 using Elteno.Dxp.Data.Computations;
 using Elteno.Dxp.Data.Expressions;
 using Elteno.Dxp.Data.Exceptions;
-using OperatorsM = Elteno.Dxp.Data.Rules.Operators;
 using Elteno.Dxp.Data.Expressions.SyntaxTree.Typechecked;
 using Elteno.Dxp.Internal.Utilities.Collections;
 using Elteno.Dxp.Framework.DocumentModel;
@@ -100,7 +99,7 @@ namespace Elteno.Dxp.Data.Rules {
 				if (typeCheckContext.ContainsColumn(trellisName)) {
 					ColumnExpressionParsed trellisScoreboardExpression = ColumnExpressionParsed.Column(trellisName);
 					ColumnExpressionTypeChecked trellisScoreboardExpressionTC = trellisScoreboardExpression.CreateTypecheckedExpression(typeCheckContext, tableName);
-					scoreboardColumns.Add(trellisScoreboardExpressionTC.TypecheckedSyntaxTree);
+					scoreboardColumns.Add((TypecheckedColumnObject)trellisScoreboardExpressionTC.TypecheckedSyntaxTree);
 					scoreboardSourceExpressions.Add(trellisScoreboardExpression.ToString());
 				}
 			}
@@ -111,7 +110,7 @@ namespace Elteno.Dxp.Data.Rules {
 				if (typeCheckContext.ContainsColumn(categoryName)) {
 					ColumnExpressionParsed columnScoreboardExpression = ColumnExpressionParsed.Column(categoryName);
 					ColumnExpressionTypeChecked columnScoreboardExpressionTC = columnScoreboardExpression.CreateTypecheckedExpression(typeCheckContext, tableName);
-					scoreboardColumns.Add(columnScoreboardExpressionTC.TypecheckedSyntaxTree);
+					scoreboardColumns.Add((TypecheckedColumnObject)columnScoreboardExpressionTC.TypecheckedSyntaxTree);
 					scoreboardSourceExpressions.Add(columnScoreboardExpression.ToString());
 				}
 			}

@@ -273,7 +273,7 @@ namespace Elteno.Dxp.Data.SPlus
             {
                 throw new InvalidOperationException("The current principal is on set.");
             }
-            principal.CookieContext.ApplyCookiesToNonEltenoServerRequest(request);
+            principal.CookieContext.ApplyCookiesToNonEltenoServerRequest(EltenoHttpRequest.Wrap(request));
             if (!string.IsNullOrEmpty(method))
             {
                 request.Method = method;

@@ -19,6 +19,11 @@ namespace Elteno.Dxp.Data.Visuals
         /// </summary>
         private IList<Range> minMaxRanges;
 
+        public CxxHierarchyContinuousRowMapper(IDataColumn dataColumn, IValueTransformer valueTransformer, Range transformedRange, Range rawRange, IDataFormatter explicitColumnFormatter)
+            : this(GetDataType(dataColumn, out CxxDataHierarchyImpl hierarchyImpl), hierarchyImpl, valueTransformer, transformedRange, rawRange, explicitColumnFormatter, null)
+        {
+        }
+
         private CxxHierarchyContinuousRowMapper(DataType dataType, CxxDataHierarchyImpl hierarchyImpl, IValueTransformer valueTransformer, Range transformedRange, Range rawRange, IDataFormatter explicitColumnFormatter, IList<Range> minMaxRanges)
             : base(dataType, valueTransformer, transformedRange, rawRange, explicitColumnFormatter)
         {

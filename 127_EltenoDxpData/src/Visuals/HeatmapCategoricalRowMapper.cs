@@ -1,6 +1,7 @@
 namespace Elteno.Dxp.Data.Visuals
 {
 	using System;
+	using Range = Elteno.Dxp.Data.Range;
 	using System.Collections.Generic;
 	using Elteno.Dxp.Data.Cursors;
 	using Elteno.Dxp.Framework.ImmutableCollections;

@@ -1697,7 +1697,7 @@ namespace Elteno.Dxp.Data.Visuals
             }
 
             QueryBuilder cubeMeasureFreeBuilder = QueryBuilder.CreateNonAggregated(axisName + "WithoutCubeMeasures", querySource);
-            cubeMeasureFreeBuilder.PropagateAllSourceColumnsExcept(addedCubeMeasureExpressionAliases);
+            cubeMeasureFreeBuilder.PropagateAllSourceColumnsExcept(new HashSet<string>(addedCubeMeasureExpressionAliases));
             return new QuerySourceFromSubQuery(cubeMeasureFreeBuilder.Build());
         }
 

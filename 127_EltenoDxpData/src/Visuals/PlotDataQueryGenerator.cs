@@ -1220,7 +1220,7 @@ namespace Elteno.Dxp.Data.Visuals
 				string orderExpression = axisConfig.Name;
 				// Categorical and binned axes sort by index. A continuous axis with a row method
 				// sorts on an added <name>_Order column; otherwise it sorts on the raw column.
-				if (axisConfig.AxisMode == PlotDataAxisMode.Categorical || axisConfig.IsContinuousBinning)
+				if (axisConfig.AxisMode == InternalAxisMode.Categorical || axisConfig.IsContinuousBinning)
 					orderExpression = PlotDataModelNames.GetAxisIndexColumnName(orderExpression);
 				else if (!string.IsNullOrEmpty(axisRel.RowMethod)) {
 					string methodCall = string.Format(CultureInfo.InvariantCulture, "{0}({1}.{2})", axisRel.RowMethod, ExpressionUtilities.EscapeIdentifier(view.TableName), ExpressionUtilities.EscapeIdentifier(orderExpression));
@@ -1268,7 +1268,7 @@ namespace Elteno.Dxp.Data.Visuals
 				// ignore list. Example: Color is ignored, so bars in the same X category stack
 				// across colors.
 				if (!axisConfiguration.IsEmpty && String.IsNullOrEmpty(axisConfiguration.AnnotatesAxis) && !conf.Stacking.AxesToIgnoreForStacking.Contains(axisConfiguration.Name)) {
-					if (axisConfiguration.AxisMode == PlotDataAxisMode.Categorical || axisConfiguration.IsContinuousBinning) {
+					if (axisConfiguration.AxisMode == InternalAxisMode.Categorical || axisConfiguration.IsContinuousBinning) {
 						axisStackGroupExpressions.Append(", ");
 						axisStackGroupExpressions.Append(ExpressionUtilities.EscapeQualifiedName(new QualifiedName(PlotDataModelNames.GetAxisIndexColumnName(axisConfiguration.Name), view.TableName)));
 					} else {
@@ -1491,7 +1491,7 @@ namespace Elteno.Dxp.Data.Visuals
 						}
 						// For unpivotations with one category we group up similar expressions into a single column 
 						else {
-							bool isMultiple = axisConf.Expressions.IsMultiple;
+							bool isMultiple = axisConf.Expressions.Count > 1;
 							var unusedDisplayNames = new HashSet<string>(conf.UnpivotCategoriesMap.Keys);
 
 							for (int expressionIndex = 0; expressionIndex < axisConf.Expressions.Count; expressionIndex++) {

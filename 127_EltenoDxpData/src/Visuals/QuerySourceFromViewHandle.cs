@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Data.Cxx;
@@ -34,6 +35,15 @@ namespace Elteno.Dxp.Data.Visuals
         /// </summary>
         public override void AddSources(HashSet<DataTable> sourceTables, HashSet<DataView2> sourceViews)
         {            
+        }
+
+        /// <summary>
+        /// A data view is built from source tables and views, and the handle has neither (see
+        /// <see cref="AddSources"/>); this source is only queried through <see cref="PopulateContexts"/>.
+        /// </summary>
+        public override DataView2 CreateView(DataTable mainTable, Query builder, Dictionary<AxisInformation, DataView2> hierarchyTables, Dictionary<AxisInformation, DataView2> hierarchyTablesInOverExpressions, IDictionary<string, DataTable> columnMarkerNameToTable, IList<DataSelection> additionalSelections, DataViewType dataViewType, bool gapFillingEnabled, bool onlyOneNonInteractiveSubset = false)
+        {
+            throw new NotSupportedException("A query source over a view handle cannot create a data view.");
         }
 
         public override void PopulateContexts(QualifiedTypeCheckContext context, MetadataBuilder metadata)

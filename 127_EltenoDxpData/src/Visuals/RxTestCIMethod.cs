@@ -61,7 +61,7 @@ namespace Elteno.Dxp.Data.Visuals
 				if (type == null)
 					return null; // Signal error.
 
-				if(type.ObjectType != ObjectType.Column)
+				if(type.ObjectType != CalculationObjectType.Column)
 					return null;
 
 				if(DataType.String != type.DataType)

@@ -125,5 +125,31 @@ namespace Elteno.Dxp.Internal.Utilities
 				return SafeXmlHelper.LoadSchema(schemaStream, (sender, e) => throw e.Exception);
 			}
 		}
+
+		/// <summary>
+		/// The text encoding that a response's Content-Type header names in its charset; UTF-8, the
+		/// encoding XML defaults to, where it names none or an unknown one.
+		/// </summary>
+		public static Encoding ParseContentEncoding(string contentType)
+		{
+			if (!string.IsNullOrEmpty(contentType))
+			{
+				try
+				{
+					string charset = new System.Net.Mime.ContentType(contentType).CharSet;
+					if (!string.IsNullOrEmpty(charset))
+					{
+						return Encoding.GetEncoding(charset);
+					}
+				}
+				catch (FormatException)
+				{
+				}
+				catch (ArgumentException)
+				{
+				}
+			}
+			return Encoding.UTF8;
+		}
 	}
 }

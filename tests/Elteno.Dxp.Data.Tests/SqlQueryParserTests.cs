@@ -1,0 +1,55 @@
+using System;
+using System.Linq;
+using Antlr.Runtime;
+using Elteno.Dxp.Data.Access.Query;
+using Xunit;
+
+namespace Elteno.Dxp.Data.Tests
+{
+	/// <summary>
+	/// Parses SQL through <see cref="SqlQueryParserProxy"/>, the entry point the data access code uses.
+	/// </summary>
+	public class SqlQueryParserTests
+	{
+		[Fact]
+		public void ParseQuery_KeepsEveryClause()
+		{
+			var query = SqlQueryParserProxy.ParseQuery("select a, SUM(b) AS s FROM t WHERE a > 1 AND c BETWEEN 2 AND 3 GROUP BY a ORDER BY s DESC");
+
+			var columns = query.SelectClause.Columns;
+			Assert.Equal(2, columns.Count);
+			Assert.Equal("a", Assert.IsType<SqlColumnName>(columns[0].Expression).ColumnName);
+			var sum = Assert.IsType<SqlSetFunctionCall>(columns[1].Expression);
+			Assert.Equal("SUM", sum.Name, StringComparer.OrdinalIgnoreCase);
+			Assert.Equal("b", Assert.IsType<SqlColumnName>(Assert.Single(sum.Parameters)).ColumnName);
+			Assert.Equal("s", columns[1].Alias);
+
+			Assert.Equal("t", Assert.IsType<SqlTableNameReference>(query.FromClause.TableReference).TableName.Name);
+
+			var and = Assert.IsType<SqlBinaryExpression>(query.WhereClause.Expression);
+			Assert.Equal("AND", and.OperatorName, StringComparer.OrdinalIgnoreCase);
+			var greater = Assert.IsType<SqlBinaryExpression>(and.Left);
+			Assert.Equal(">", greater.OperatorName);
+			Assert.Equal("a", Assert.IsType<SqlColumnName>(greater.Left).ColumnName);
+			Assert.Equal(1, Assert.IsType<SqlIntegerValue>(greater.Right).Value);
+			var between = Assert.IsType<SqlBetweenExpression>(and.Right);
+			Assert.Equal("c", Assert.IsType<SqlColumnName>(between.Expression).ColumnName);
+			Assert.Equal(2, Assert.IsType<SqlIntegerValue>(between.LowerBound).Value);
+			Assert.Equal(3, Assert.IsType<SqlIntegerValue>(between.UpperBound).Value);
+
+			Assert.Equal("a", Assert.IsType<SqlColumnName>(Assert.Single(query.GroupByClause.Columns).Expression).ColumnName);
+			Assert.Null(query.HavingClause);
+
+			var order = Assert.Single(query.OrderByClause.OrderedColumns);
+			Assert.Equal("s", order.Column);
+			Assert.Equal(SqlOrderBySpecification.SortOrdering.Descending, order.SortOrder);
+		}
+
+		[Fact]
+		public void ParseQuery_MalformedStatement_Throws()
+		{
+			Assert.ThrowsAny<RecognitionException>(() => SqlQueryParserProxy.ParseQuery("SELECT a FROM WHERE a > 1"));
+			Assert.ThrowsAny<RecognitionException>(() => SqlQueryParserProxy.ParseQuery("SELECT a FROM t WHERE a BETWEEN 2"));
+		}
+	}
+}
