@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using Antlr.Runtime;
 using Elteno.Dxp.Data.Access.Query;
 using Xunit;
@@ -8,17 +7,20 @@ namespace Elteno.Dxp.Data.Tests
 {
 	/// <summary>
 	/// Parses SQL through <see cref="SqlQueryParserProxy"/>, the entry point the data access code uses.
+	/// Column names in this grammar are always qualified (table.column).
 	/// </summary>
 	public class SqlQueryParserTests
 	{
 		[Fact]
 		public void ParseQuery_KeepsEveryClause()
 		{
-			var query = SqlQueryParserProxy.ParseQuery("select a, SUM(b) AS s FROM t WHERE a > 1 AND c BETWEEN 2 AND 3 GROUP BY a ORDER BY s DESC");
+			var query = SqlQueryParserProxy.ParseQuery("select t.a, SUM(t.b) AS s FROM t WHERE t.a > 1 AND t.c BETWEEN 2 AND 3 GROUP BY t.a ORDER BY s DESC");
 
 			var columns = query.SelectClause.Columns;
 			Assert.Equal(2, columns.Count);
-			Assert.Equal("a", Assert.IsType<SqlColumnName>(columns[0].Expression).ColumnName);
+			var first = Assert.IsType<SqlColumnName>(columns[0].Expression);
+			Assert.Equal("t", first.TableName);
+			Assert.Equal("a", first.ColumnName);
 			var sum = Assert.IsType<SqlSetFunctionCall>(columns[1].Expression);
 			Assert.Equal("SUM", sum.Name, StringComparer.OrdinalIgnoreCase);
 			Assert.Equal("b", Assert.IsType<SqlColumnName>(Assert.Single(sum.Parameters)).ColumnName);
@@ -48,8 +50,8 @@ namespace Elteno.Dxp.Data.Tests
 		[Fact]
 		public void ParseQuery_MalformedStatement_Throws()
 		{
-			Assert.ThrowsAny<RecognitionException>(() => SqlQueryParserProxy.ParseQuery("SELECT a FROM WHERE a > 1"));
-			Assert.ThrowsAny<RecognitionException>(() => SqlQueryParserProxy.ParseQuery("SELECT a FROM t WHERE a BETWEEN 2"));
+			Assert.ThrowsAny<RecognitionException>(() => SqlQueryParserProxy.ParseQuery("SELECT t.a FROM WHERE t.a > 1"));
+			Assert.ThrowsAny<RecognitionException>(() => SqlQueryParserProxy.ParseQuery("SELECT t.a FROM t WHERE t.a BETWEEN 2"));
 		}
 	}
 }
