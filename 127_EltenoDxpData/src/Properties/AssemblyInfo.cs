@@ -1,0 +1,9 @@
+using System.Runtime.CompilerServices;
+
+// The application and user-interface parts above the data layer use its internal classes.
+[assembly: InternalsVisibleTo("Elteno.Dxp.Application")]
+[assembly: InternalsVisibleTo("Elteno.Dxp.Web")]
+[assembly: InternalsVisibleTo("Elteno.Dxp.Forms.SharedComponents")]
+[assembly: InternalsVisibleTo("Elteno.Dxp.Forms")]
+[assembly: InternalsVisibleTo("Elteno.Dxp.Forms.Data.Access")]
+[assembly: InternalsVisibleTo("Elteno.Dxp.Main")]
