@@ -4,6 +4,8 @@
 set -euo pipefail
 cd "$(dirname "$0")"
 export MONO_IOMAP=all
+# The stand-in for the native data engine (stubs/EltenoDataEngine) is a C library, built first.
+sh stubs/EltenoDataEngine/build.sh
 dotnet build Elteno.Dxp.sln -nologo -v:q -clp:ErrorsOnly -m
 runner=$(ls "${NUGET_PACKAGES:-$HOME/.nuget/packages}"/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)
 rm -f tests/bin/*.results.xml

@@ -264,8 +264,8 @@ namespace Elteno.Dxp.Application
 			this.fileContributors.Register(new Elteno.Dxp.Application.Actions.ExternalActionsFileContributor(this));
 			performanceLogger = new PerformanceLogger(applicationThread);
 
-			RequireService<InstalledMods>().SynchronizeUsingPreferences(RequireService<ILibraryMods>(), this.applicationThread);
-			RequireService<PinnedFunctionDefinitions>().SynchronizeUsingPreferences(RequireService<ILibraryFunctionDefinitions>(), RequireService<ScriptTrustService>(), this.applicationThread);
+			this.RequireService<InstalledMods>().SynchronizeUsingPreferences(this.RequireService<ILibraryMods>(), this.applicationThread);
+			this.RequireService<PinnedFunctionDefinitions>().SynchronizeUsingPreferences(this.RequireService<ILibraryFunctionDefinitions>(), this.RequireService<ScriptTrustService>(), this.applicationThread);
 		}
 
 
@@ -418,7 +418,7 @@ namespace Elteno.Dxp.Application
 				throw new LibraryException(LibraryExceptionFaultCode.EntryDoesNotExist, Localization.FormatInvariant("The path named '{0}' does not exist.", path));
 			}
 
-			Guid existingEntry = libraryManager.PathToId(entryPath, InternalLibraryItemType.Get(InternalLibraryItemType.KnownType.File));
+			Guid existingEntry = libraryManager.PathToId(entryPath, InternalLibraryItemType.Get(InternalLibraryItemType.KnownType.AnalysisDxp));
 
 			Document.Data.Properties.GetProperty(DataPropertyClass.Document, "Description").Value = description;
 			Document.Data.Properties.GetProperty(DataPropertyClass.Document, "Keywords").Value = LibraryPropertyCollection.MakeKeywordList(keywords);
@@ -428,7 +428,7 @@ namespace Elteno.Dxp.Application
 			{
 				if (!overwrite)
 				{
-					throw new LibraryException(LibraryExceptionFaultCode.EntryAlreadyExists, Localization.FormatInvariant("A library entry named '{0}' already exists at '{1}'.", name, path));
+					throw new LibraryException(LibraryExceptionFaultCode.EntryExist, Localization.FormatInvariant("A library entry named '{0}' already exists at '{1}'.", name, path));
 				}
 
 				newEntry = libraryManager.GetEntry(existingEntry, LibraryEntry.Fields.Content);
@@ -436,7 +436,7 @@ namespace Elteno.Dxp.Application
 			}
 			else
 			{
-				newEntry = LibraryEntry.CreateUnsavedEntry(InternalLibraryItemType.Get(InternalLibraryItemType.KnownType.File), parentFolder, name, string.Empty);
+				newEntry = LibraryEntry.CreateUnsavedEntry(InternalLibraryItemType.Get(InternalLibraryItemType.KnownType.AnalysisDxp), parentFolder, name, string.Empty);
 			}
 
 			return this.SaveAs(newEntry, new LibraryItemMetadataSettings(), settings) != null;
@@ -481,7 +481,7 @@ namespace Elteno.Dxp.Application
 
 			libraryManager.ValidateOnline();
 
-			LibraryEntry entry = libraryManager.TryGetEntry(entryId, LibraryEntry.Fields.Content | LibraryEntry.Fields.FormatVersion);
+			LibraryEntry entry = libraryManager.TryGetEntry(entryId, LibraryEntry.Fields.Content | LibraryEntry.Fields.Default);
 			if (entry == null)
 			{
 				throw ExceptionHelper.Argument("No entry with id '{0}' exists in the library.", entryId);
@@ -544,7 +544,7 @@ namespace Elteno.Dxp.Application
 
 			name = LibraryEntry.ValidateAndTrimEntryTitle(name);
 			string entryPath = LibraryEntry.CombinePath(path, name);
-			Guid libraryItemId = libraryManager.PathToId(entryPath, InternalLibraryItemType.Get(InternalLibraryItemType.KnownType.File));
+			Guid libraryItemId = libraryManager.PathToId(entryPath, InternalLibraryItemType.Get(InternalLibraryItemType.KnownType.AnalysisDxp));
 
 			return OpenFromLibraryCore(libraryItemId, settings);
 		}
@@ -582,11 +582,11 @@ namespace Elteno.Dxp.Application
 			{
 				return this.Open(new InformationLinkDataSource(entry.Id), settings);
 			}
-			if (entry != null && entry.ItemType.Type == InternalLibraryItemType.KnownType.SbdfDataFile)
+			if (entry != null && entry.ItemType.Type == InternalLibraryItemType.KnownType.EltenoBinaryDataFormat)
 			{
 				return this.Open(new SbdfLibraryDataSource(entry, true), settings);
 			}
-			if (entry == null || entry.ItemType.Type != InternalLibraryItemType.KnownType.File)
+			if (entry == null || entry.ItemType.Type != InternalLibraryItemType.KnownType.AnalysisDxp)
 			{
 				throw new LibraryException(LibraryExceptionFaultCode.EntryDoesNotExist, "No matching saved library entry of type File found.");
 			}
@@ -603,7 +603,7 @@ namespace Elteno.Dxp.Application
 				
 				if (dxpFileReadResult == null)
 				{
-					throw new LibraryException(LibraryExceptionFaultCode.InvalidFile, "The loaded document is not a valid analysis.");
+					throw new LibraryException(LibraryExceptionFaultCode.EntryWrongType, "The loaded document is not a valid analysis.");
 				}
 
 				LibraryUserSettings libraryUserSettings = GetService<PreferenceManager>().GetPreference<LibraryUserSettings>();
@@ -822,7 +822,7 @@ namespace Elteno.Dxp.Application
 		public virtual void Save(string fileName)
 		{
 			var serviceRegistry = this.GetService<PreferenceManager>();
-			DocumentSaveSettings saveSettings = new DocumentSaveSettings(SaveMode.Overwrite, DocumentLocationType.File, serviceRegistry);
+			DocumentSaveSettings saveSettings = new DocumentSaveSettings(SaveMode.SaveAs, DocumentLocationType.File, serviceRegistry);
 			this.SaveCore(fileName, saveSettings);
 		}
 
@@ -1286,7 +1286,7 @@ namespace Elteno.Dxp.Application
 			ValidateCurrentThreadMayAccessApplication();
 
 			object fileContents = documentFile.GetDocument(this);
-			if (documentFile.DocumentType == DocumentTypes.DxpFile)
+			if (documentFile.DocumentType == DocumentTypes.Analysis)
 			{
 				DxpFileReadResult dxpFileReadResult = fileContents as DxpFileReadResult;
 				if (dxpFileReadResult != null)
@@ -1297,12 +1297,12 @@ namespace Elteno.Dxp.Application
 					}
 				}
 			}
-			else if (documentFile.DocumentType == DocumentTypes.DataSource)
+			else if (documentFile.DocumentType == DocumentTypes.Data)
 			{
 				DataSource dataSource = fileContents as DataSource;
 				if (dataSource != null)
 				{
-					using (DataSourceConnection dataSourceConnection = dataSource.Connect(this, DataSourcePromptMode.WhenInputIsMissing))
+					using (DataSourceConnection dataSourceConnection = dataSource.Connect(this, DataSourcePromptMode.RequiredOnly))
 					{
 						dataSource = dataSourceConnection.DataSource;
 					}
@@ -1372,15 +1372,15 @@ namespace Elteno.Dxp.Application
 			string type = string.Empty;
 			string id = documentLocation.Id.ToString();
 			string path = documentLocation.Path;
-			var auditAction = isOpen ? ServerLoggerManager.AuditAction.OpenPortfolioItemFile : ServerLoggerManager.AuditAction.ClosePortfolioItemFile;
+			var auditAction = isOpen ? ServerLoggerManager.AuditAction.FileAnalysisOpen : ServerLoggerManager.AuditAction.FileAnalysisClose;
 			if (documentLocation.LibraryEntry != null)
 			{
 				type = documentLocation.LibraryEntry.ItemType.Type.ToString();
-				auditAction = isOpen ? ServerLoggerManager.AuditAction.OpenPortfolioItem : ServerLoggerManager.AuditAction.ClosePortfolioItem;
+				auditAction = isOpen ? ServerLoggerManager.AuditAction.LibraryAnalysisOpen : ServerLoggerManager.AuditAction.LibraryAnalysisClose;
 			}
 			if (documentLocation.OriginType == DocumentLocationType.File || documentLocation.OriginType == DocumentLocationType.Url)
 			{
-				type = InternalLibraryItemType.KnownType.File.ToString();
+				type = InternalLibraryItemType.KnownType.AnalysisDxp.ToString();
 			}
 			logger.AuditLog(auditAction, true, id, path, new[] { type }, false, false);
 		}
@@ -1505,7 +1505,7 @@ namespace Elteno.Dxp.Application
 						catch (ArgumentException e)
 						{
 							// May be thrown when XML is malformed.
-							throw new DxpFileFormatException(DxpFileFormatException.FailureType.BadConfigurationBlock, e);
+							throw new DxpFileFormatException(DxpFileFormatException.FailureType.FileCorrupt, e);
 						}
 					}
 				}
@@ -1853,7 +1853,7 @@ namespace Elteno.Dxp.Application
 			string webPlayerWindowId = thread == null ? string.Empty : thread.AnalysisInstanceId;
 			string folder = GetPath(document, thread);
 			WebTimingLog.LogToTimingLog(new TimingLogEventData(operation, Level.Debug, durationMs,
-				sessionId, null, status, WebLogger.NormalizePath(folder), webPlayerWindowId));
+				sessionId, null, status, LibraryEntry.NormalizePath(folder), webPlayerWindowId));
 		}
 
 		internal static void LogAction(AnalysisAction action, bool success, string arg1 = null, string arg2 = null,
@@ -1885,7 +1885,7 @@ namespace Elteno.Dxp.Application
 			arg6 = arg6 ?? string.Empty;
 			ServerLoggerManager serverLogger = GetService<ServerLoggerManager>();
 			string actionStr = LogValueAction(action);
-			var audCategory = action == AnalysisAction.Search ? ServerLoggerManager.AuditCategory.Search : ServerLoggerManager.AuditCategory.Analysis;
+			var audCategory = action == AnalysisAction.Search ? ServerLoggerManager.AuditCategory.Find : ServerLoggerManager.AuditCategory.Analysis;
 			if (serverLogger != null)
 			{
 				serverLogger.AuditLog(audCategory, actionStr, success,
@@ -2450,6 +2450,45 @@ namespace Elteno.Dxp.Application
 				return false;
 			}
 
+			IEnumerable<WhitelistedUriPattern> IImmutablePreferences.WhitelistForSecuritySensitiveUris
+			{
+				// Each white-list entry is a pattern of its own.
+				get { return this.whitelistForSecuritySensitiveUris.Select(entry => new WhitelistedUriPattern(new[] { entry })).ToList(); }
+			}
+
+			string IImmutablePreferences.WhiteListForSecuritySensitiveUrisHash
+			{
+				get
+				{
+					using (var sha = System.Security.Cryptography.SHA256.Create())
+					{
+						byte[] hash = sha.ComputeHash(System.Text.Encoding.UTF8.GetBytes(string.Join("\n", this.whitelistForSecuritySensitiveUris)));
+						return BitConverter.ToString(hash).Replace("-", string.Empty);
+					}
+				}
+			}
+
+			bool IImmutablePreferences.IsAllowedInSecuritySensitiveContext(Uri uri, out IEnumerable<WhitelistUriMatch> matches)
+			{
+				var found = new List<WhitelistUriMatch>();
+				matches = found;
+				if (!this.useWhitelistForSecuritySensitiveUris)
+				{
+					// No white-list specified. Nothing to restrict.
+					return true;
+				}
+
+				foreach (WhitelistedUriPattern pattern in ((IImmutablePreferences)this).WhitelistForSecuritySensitiveUris)
+				{
+					if (pattern.IsAllowed(uri, out WhitelistUriMatch match))
+					{
+						found.Add(match);
+					}
+				}
+
+				return found.Count > 0;
+			}
+
 			public bool IgnoreDataFunctionTrustCheck { get; }
 		}
 
@@ -2620,7 +2659,7 @@ namespace Elteno.Dxp.Application
 				string documentName = string.Empty;
 				var documentOrigin = new DocumentLocation(DocumentLocationType.Url, documentName);
 				var processingAction = true;
-				this.documentViewManager = new DocumentViewManager(processingAction, DocumentViewManager.ErrorReportType.ExceptionReport, analysisViews, crashDump.PersistedAnalysisViews, crashDump.PersistedDocumentViewManager);
+				this.documentViewManager = new DocumentViewManager(processingAction, DocumentViewManager.ErrorReportType.Throw, analysisViews, crashDump.PersistedAnalysisViews, crashDump.PersistedDocumentViewManager);
 				var document = crashDump.Document;
 
 				documentManager = DocumentManager<Document>.CreateForCrashDump(document, this, documentOrigin, parameterManager, true, crashDump.PersistedUndoRedoManager, zReader, documentViewManager);
@@ -2700,7 +2739,7 @@ namespace Elteno.Dxp.Application
 				catch (ArgumentException e)
 				{
 					// May be thrown when XML is malformed.
-					throw new DxpFileFormatException(DxpFileFormatException.FailureType.BadConfigurationBlock, e);
+					throw new DxpFileFormatException(DxpFileFormatException.FailureType.FileCorrupt, e);
 				}
 			}
 
@@ -3110,15 +3149,15 @@ namespace Elteno.Dxp.Application
 
 			if (!libraryFolder.IsFolder)
 			{
-				throw new LibraryException(LibraryExceptionFaultCode.InvalidFile, Localization.FormatInvariant("The specified folder is not folder."));
+				throw new LibraryException(LibraryExceptionFaultCode.EntryWrongType, Localization.FormatInvariant("The specified folder is not folder."));
 			}
 
 			string path = LibraryEntry.CombinePath(libraryFolder.Path, title);
-			Guid id = libraryManager.PathToId(path, InternalLibraryItemType.Get(InternalLibraryItemType.KnownType.File));
+			Guid id = libraryManager.PathToId(path, InternalLibraryItemType.Get(InternalLibraryItemType.KnownType.AnalysisDxp));
 			LibraryEntry existentEntry;
 			if (id == Guid.Empty)
 			{
-				existentEntry = LibraryEntry.CreateUnsavedEntry(InternalLibraryItemType.Get(InternalLibraryItemType.KnownType.File), folder.Id, title, string.Empty);
+				existentEntry = LibraryEntry.CreateUnsavedEntry(InternalLibraryItemType.Get(InternalLibraryItemType.KnownType.AnalysisDxp), folder.Id, title, string.Empty);
 			}
 			else
 			{
@@ -3150,7 +3189,7 @@ namespace Elteno.Dxp.Application
 			Robustness.ValidateArgumentNotNull("settings", settings);
 
 			ValidateCurrentThreadMayAccessApplication();
-			settings.SaveMode = SaveMode.MakeCopy;
+			settings.SaveMode = SaveMode.SaveCopy;
 			return this.SaveAs(folder, title, metadataSpecification, settings);
 		}
 
@@ -3191,7 +3230,7 @@ namespace Elteno.Dxp.Application
 			Robustness.ValidateArgumentNotNull("settings", settings);
 
 			ValidateCurrentThreadMayAccessApplication();
-			settings.SaveMode = SaveMode.MakeCopy;
+			settings.SaveMode = SaveMode.SaveCopy;
 			settings.SaveTarget = DocumentLocationType.File;
 			this.SaveAs(fileName, settings);
 		}
@@ -3245,7 +3284,7 @@ namespace Elteno.Dxp.Application
 				throw ExceptionHelper.InvalidOperation("Attempt to save a document when no document is opened.");
 			}
 
-			DocumentSaveSettings settings = new DocumentSaveSettings(SaveMode.Auto, DocumentManager.DocumentSaveLocation.OriginType, this.GetService<PreferenceManager>());
+			DocumentSaveSettings settings = new DocumentSaveSettings(SaveMode.Save, DocumentManager.DocumentSaveLocation.OriginType, this.GetService<PreferenceManager>());
 
 			if (DocumentManager.DocumentSaveLocation.OriginType == DocumentLocationType.Library)
 			{
@@ -3291,14 +3330,14 @@ namespace Elteno.Dxp.Application
 			{
 				analysisApplication.OnDocumentSaving(saveSettings);
 
-				if (entry.ItemType.Type != InternalLibraryItemType.KnownType.File)
+				if (entry.ItemType.Type != InternalLibraryItemType.KnownType.AnalysisDxp)
 				{
 					throw new ArgumentException("Invalid file type for the supplied library entry : " + entry.ItemType);
 				}
 
-				if (!entry.HasField(LibraryEntry.Fields.Content) || !entry.HasField(LibraryEntry.Fields.FormatVersion) || !entry.HasField(LibraryEntry.Fields.Dependencies))
+				if (!entry.HasField(LibraryEntry.Fields.Content) || !entry.HasField(LibraryEntry.Fields.Default) || !entry.HasField(LibraryEntry.Fields.Dependencies))
 				{
-					entry = entry.Clone(entry.ValidFields | LibraryEntry.Fields.Content | LibraryEntry.Fields.FormatVersion | LibraryEntry.Fields.Dependencies);
+					entry = entry.Clone(entry.ValidFields | LibraryEntry.Fields.Content | LibraryEntry.Fields.Default | LibraryEntry.Fields.Dependencies);
 				}
 
 				string blevel = Timing.BeginBlockOld("SaveLibrary");
@@ -3319,7 +3358,7 @@ namespace Elteno.Dxp.Application
 						FileMetadata fm;
 						using (Timing.BeginBlock("SaveLibrary.ToFile"))
 						{
-							retainedTempFile = articlePersistenceManager.SaveToRetainedTempFile(DocumentTypes.DxpFile, document, saveSettings, disposables, out fm);
+							retainedTempFile = articlePersistenceManager.SaveToRetainedTempFile(DocumentTypes.Analysis, document, saveSettings, disposables, out fm);
 						}
 
 						entry = document.Context.GetService<InternalLibraryManager>().Save(entry, stream =>
@@ -3344,7 +3383,7 @@ namespace Elteno.Dxp.Application
 								PruneMemoryPropertiesAccordingToPreferences(entry, document);
 								metadataSettings.Update(entry);
 							}
-						}, LibraryEntry.Fields.Content | LibraryEntry.Fields.Properties | LibraryEntry.Fields.FormatVersion | LibraryEntry.Fields.Dependencies, true);
+						}, LibraryEntry.Fields.Content | LibraryEntry.Fields.Properties | LibraryEntry.Fields.Default | LibraryEntry.Fields.Dependencies, true);
 					}
 					finally
 					{
@@ -3368,11 +3407,11 @@ namespace Elteno.Dxp.Application
 					return entry;
 				}
 				var documentLocation = new DocumentLocation(entry);
-				if (saveSettings.SaveMode == SaveMode.Overwrite)
+				if (saveSettings.SaveMode == SaveMode.SaveAs)
 				{
 					manager.Title = entry.Title;
 				}
-				if (saveSettings.SaveMode != SaveMode.MakeCopy)
+				if (saveSettings.SaveMode != SaveMode.SaveCopy)
 				{
 					manager.DocumentSaveLocation = documentLocation;
 					manager.SetNotDirty();

@@ -97,8 +97,8 @@ namespace Elteno.Dxp.Application
 			DataProperty versionDataProperty = document.Data.Properties.GetProperty(DataPropertyClass.Document, "elteno.versioning.enabled");
 			// The default comes from the analysis item type; when that type or its settings are
 			// absent, the default is false.
-			var librarySettings = InternalLibraryItemType.Get(InternalLibraryItemType.KnownType.Analysis)?.Versioning;
-			bool versionEnabledDefault = InternalLibraryItemType.VersioningType.Enabled.Equals(librarySettings);
+			var librarySettings = InternalLibraryItemType.Get(InternalLibraryItemType.KnownType.AnalysisDxp)?.Versioning;
+			bool versionEnabledDefault = InternalLibraryItemType.VersioningType.OptOut.Equals(librarySettings);
 			// A value matching the default is stored only if one was stored before, so untouched
 			// documents keep following the default.
 			if (!string.IsNullOrEmpty(versionDataProperty.Value as string) || !versionEnabled.Equals(versionEnabledDefault))

@@ -162,7 +162,7 @@ namespace Elteno.Dxp.Application
 			Trigger propertyTrigger =
 				Trigger.CreatePropertyTrigger(this, PropertyNames.Content, PropertyNames.Size, PropertyNames.Location, PropertyNames.Minimized, PropertyNames.FontSize, PropertyNames.FontColor, PropertyNames.BackgroundColor);
 			// Runs immediately, so LastModified is current within the same change.
-			eventManager.AddEventHandler(InternalEventExecutionMode.Immediate, delegate
+			eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteWithoutView, delegate
 			{
 				lastModified.Value = DateTime.Now;
 			}, propertyTrigger);

@@ -6,7 +6,6 @@ using System.Xml.Serialization;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Internal.Utilities.Collections;
-using Elteno.Dxp.Internal.Serialization;
 
 namespace Elteno.Dxp.Application
 {

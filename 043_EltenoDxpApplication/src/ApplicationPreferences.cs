@@ -115,11 +115,11 @@ namespace Elteno.Dxp.Application
 		/// </summary>
 		public ApplicationPreferences()
 		{
-			this.saveResourceMetadataInLibrary = AddPreference(new PreferenceProperty<bool>("SaveResourceMetadataInLibrary", "1.0", PreferencePersistenceScope.User, PreferenceUsage.Normal, true));
+			this.saveResourceMetadataInLibrary = AddPreference(new PreferenceProperty<bool>("SaveResourceMetadataInLibrary", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, true));
 
 			// The default shortcuts mix menu item identifiers, panel type names and one literal
 			// id. All of them must be valid public id strings, because the getter parses each one.
-			this.toolbarShortcuts = AddPreference(new PreferenceProperty<string[]>(ApplicationPreferences.PropertyNameToolbarShortcuts, "2.0", PreferencePersistenceScope.User, PreferenceUsage.Normal,
+			this.toolbarShortcuts = AddPreference(new PreferenceProperty<string[]>(ApplicationPreferences.PropertyNameToolbarShortcuts, "2.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser,
 				new[] {
 					MenuItemIdentifiers.ToolsFind.Identifier,
 					MenuItemIdentifiers.ToggleCommentMode.Identifier,
@@ -128,60 +128,60 @@ namespace Elteno.Dxp.Application
 					MenuItemIdentifiers.EditVisualizationProperties.Identifier,
 					"Elteno.VerticalLine",
 				}, true));
-			this.language = AddPreference(new PreferenceProperty<CultureInfo>("Language", "1.1", PreferencePersistenceScope.User, PreferenceUsage.Normal, Localization.CurrentUICulture));
-			this.defaultValueRenderers = AddPreference(new PreferenceProperty<ValueRendererPreferenceCollection>("DefaultValueRenderers", "1.0", PreferencePersistenceScope.User, PreferenceUsage.Normal, new ValueRendererPreferenceCollection()));
-			pageFooterForExports = AddPreference(new PreferenceProperty<string>("PageFooterForExports", "1.0", PreferencePersistenceScope.User, PreferenceUsage.Normal, ""));
+			this.language = AddPreference(new PreferenceProperty<CultureInfo>("Language", "1.1", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, Localization.CurrentUICulture));
+			this.defaultValueRenderers = AddPreference(new PreferenceProperty<ValueRendererPreferenceCollection>("DefaultValueRenderers", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, new ValueRendererPreferenceCollection()));
+			pageFooterForExports = AddPreference(new PreferenceProperty<string>("PageFooterForExports", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, ""));
 			// The last two arguments bound the value to 0 through DefaultMaxNumberOfWindowHandles,
 			// and the setter enforces the same range.
-			this.maxNumberOfWindowHandles = AddPreference(new PreferenceProperty<uint>("MaxNumberOfWindowHandles", "1.0", PreferencePersistenceScope.User, PreferenceUsage.Normal, DefaultMaxNumberOfWindowHandles, default(uint), DefaultMaxNumberOfWindowHandles));
+			this.maxNumberOfWindowHandles = AddPreference(new PreferenceProperty<uint>("MaxNumberOfWindowHandles", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, DefaultMaxNumberOfWindowHandles, default(uint), DefaultMaxNumberOfWindowHandles));
 
 			// The URI, file-extension, whitelist, blocked-type and sandbox preferences all set
 			// IgnoreUserValue. Their effective value therefore does not come from a user-level
 			// setting.
 			this.allowAdditionalUriSchemes = AddPreference(
-				new PreferenceProperty<bool>("Allow Additional Uri Schemes", "1.0", PreferencePersistenceScope.User, PreferenceUsage.Normal, false)
+				new PreferenceProperty<bool>("Allow Additional Uri Schemes", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, false)
 				{
 					IgnoreUserValue = true
 				});
 
 			this.additionalUriSchemes = AddPreference(
-				new PreferenceProperty<string[]>("Additional Uri Schemes", "1.0", PreferencePersistenceScope.User, PreferenceUsage.Normal, new string[0])
+				new PreferenceProperty<string[]>("Additional Uri Schemes", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, new string[0])
 				{
 					IgnoreUserValue = true
 				});
 
 			this.allowAdditionalFileExtensions = AddPreference(
-				new PreferenceProperty<bool>("Allow Additional File Extensions", "1.0", PreferencePersistenceScope.User, PreferenceUsage.Normal, false)
+				new PreferenceProperty<bool>("Allow Additional File Extensions", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, false)
 				{
 					IgnoreUserValue = true
 				});
 
 			this.additionalFileExtensions = AddPreference(
-				new PreferenceProperty<string[]>("Additional File Extensions", "1.0", PreferencePersistenceScope.User, PreferenceUsage.Normal, new string[0])
+				new PreferenceProperty<string[]>("Additional File Extensions", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, new string[0])
 				{
 					IgnoreUserValue = true
 				});
 
 			this.useWhitelistForSecuritySensitiveUris = AddPreference(
-				new PreferenceProperty<bool>(ApplicationPreferences.PropertyNameUseWhitelistForAllowedUris, "1.0", PreferencePersistenceScope.User, PreferenceUsage.Normal, true)
+				new PreferenceProperty<bool>(ApplicationPreferences.PropertyNameUseWhitelistForAllowedUris, "1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, true)
 				{
 					IgnoreUserValue = true
 				});
 
 			this.whitelistForSecuritySensitiveUris = AddPreference(
-				new PreferenceProperty<string[]>(ApplicationPreferences.PropertyNameWhitelistForAllowedUris, "1.0", PreferencePersistenceScope.User, PreferenceUsage.Normal, new string[0])
+				new PreferenceProperty<string[]>(ApplicationPreferences.PropertyNameWhitelistForAllowedUris, "1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, new string[0])
 				{
 					IgnoreUserValue = true
 				});
 
 			this.useAdditionalSystemTypesNotAllowedToBePersisted = AddPreference(
-				new PreferenceProperty<bool>(ApplicationPreferences.PropertyNameUseBlockedSystemTypes, "1.0", PreferencePersistenceScope.User, PreferenceUsage.Normal, true)
+				new PreferenceProperty<bool>(ApplicationPreferences.PropertyNameUseBlockedSystemTypes, "1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, true)
 				{
 					IgnoreUserValue = true
 				});
 
 			this.additionalSystemTypesNotAllowedToBePersisted = AddPreference(
-				new PreferenceProperty<string[]>(ApplicationPreferences.PropertyNameBlockedSystemTypes, "1.0", PreferencePersistenceScope.User, PreferenceUsage.Normal, new string[0])
+				new PreferenceProperty<string[]>(ApplicationPreferences.PropertyNameBlockedSystemTypes, "1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, new string[0])
 				{
 					IgnoreUserValue = true
 				});
@@ -189,34 +189,34 @@ namespace Elteno.Dxp.Application
 			// This default is a space-separated list of iframe sandbox tokens and is used as given
 			// for embedded web content.
 			this.sandboxAttributeForIframes = AddPreference(
-				new PreferenceProperty<string>(ApplicationPreferences.PropertyNameSandboxAttributeForIframes, "1.0", PreferencePersistenceScope.User, PreferenceUsage.Normal,
+				new PreferenceProperty<string>(ApplicationPreferences.PropertyNameSandboxAttributeForIframes, "1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser,
 					"allow-forms allow-popups allow-same-origin allow-scripts")
 				{
 					IgnoreUserValue = true
 				});
 
-			this.insightServiceExecutionMode = AddPreference(new PreferenceProperty<InsightServiceExecutionMode>(ApplicationPreferences.PropertyNameInsightServiceExecutionMode, "1.0", PreferencePersistenceScope.User, PreferenceUsage.Normal, InsightServiceExecutionMode.OnDemandForWideData));
-			this.insightsForMarkedDataEnabled = AddPreference(new PreferenceProperty<bool>(ApplicationPreferences.PropertyNameInsightsForMarkedDataEnabled, "1.0", PreferencePersistenceScope.User, PreferenceUsage.Normal, true));
+			this.insightServiceExecutionMode = AddPreference(new PreferenceProperty<InsightServiceExecutionMode>(ApplicationPreferences.PropertyNameInsightServiceExecutionMode, "1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, InsightServiceExecutionMode.OnDemandForWideData));
+			this.insightsForMarkedDataEnabled = AddPreference(new PreferenceProperty<bool>(ApplicationPreferences.PropertyNameInsightsForMarkedDataEnabled, "1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, true));
 
 			// The default sizes are built with localized labels in the same "label (WxH)" form
 			// that GetVisualizationAreaSizes parses. Changing the format here must keep them
 			// parseable.
 			string[] defaultSizes = new[] { Localization.Format("{0} (762x880)", Resources.iPadPortrait), Localization.Format("{0} (1018x624)", Resources.iPadLandscape) };
 			this.fixedVisusalizationAreaSizes = AddPreference(
-				new PreferenceProperty<string[]>("Fixed Visualization Area Sizes", "4.0", PreferencePersistenceScope.User, PreferenceUsage.Normal, defaultSizes));
+				new PreferenceProperty<string[]>("Fixed Visualization Area Sizes", "4.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, defaultSizes));
 
-			this.autoCreateFilters = AddPreference(new PreferenceProperty<bool>("AutoCreateFilters", "1.0", PreferencePersistenceScope.User, PreferenceUsage.Normal, true));
-			this.saveCompatibilityVersion = AddPreference(new PreferenceProperty<bool>("SaveCompatibilityVersion", "1.0", PreferencePersistenceScope.User, PreferenceUsage.Normal, true));
-			this.showCommunity = AddPreference(new PreferenceProperty<bool>("ShowCommunity", "1.0", PreferencePersistenceScope.User, PreferenceUsage.Normal, true));
+			this.autoCreateFilters = AddPreference(new PreferenceProperty<bool>("AutoCreateFilters", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, true));
+			this.saveCompatibilityVersion = AddPreference(new PreferenceProperty<bool>("SaveCompatibilityVersion", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, true));
+			this.showCommunity = AddPreference(new PreferenceProperty<bool>("ShowCommunity", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, true));
 			// No default is passed, so this takes whatever default that constructor supplies.
-			this.showDevelopmentMenu = AddPreference(new PreferenceProperty<bool>("ShowDevelopmentMenu", "1.0", PreferencePersistenceScope.User));
-			this.enableCompatibilityPptExport = AddPreference(new PreferenceProperty<bool>("EnableCompatibilityPptExport", "1.0", PreferencePersistenceScope.User, PreferenceUsage.Normal, false));
-			this.enableHtmlExport = AddPreference(new PreferenceProperty<bool>("EnableHtmlExport", "1.0", PreferencePersistenceScope.User, PreferenceUsage.Normal, false));
-			this.enablePrint = AddPreference(new PreferenceProperty<bool>("EnablePrint", "1.0", PreferencePersistenceScope.User, PreferenceUsage.Normal, false));
-			this.showStatusInTaskBar = AddPreference(new PreferenceProperty<bool>("ShowStatusInTaskBar", "1.0", PreferencePersistenceScope.User, PreferenceUsage.Normal, true));
-			this.popupNotificationsByDefault = AddPreference(new PreferenceProperty<bool>("PopupNotificationsByDefault", "1.0", PreferencePersistenceScope.User, PreferenceUsage.Normal, true));
+			this.showDevelopmentMenu = AddPreference(new PreferenceProperty<bool>("ShowDevelopmentMenu", "1.0", PreferencePersistenceScope.Server));
+			this.enableCompatibilityPptExport = AddPreference(new PreferenceProperty<bool>("EnableCompatibilityPptExport", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, false));
+			this.enableHtmlExport = AddPreference(new PreferenceProperty<bool>("EnableHtmlExport", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, false));
+			this.enablePrint = AddPreference(new PreferenceProperty<bool>("EnablePrint", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, false));
+			this.showStatusInTaskBar = AddPreference(new PreferenceProperty<bool>("ShowStatusInTaskBar", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, true));
+			this.popupNotificationsByDefault = AddPreference(new PreferenceProperty<bool>("PopupNotificationsByDefault", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, true));
 
-			this.preferredFonts = AddPreference(new PreferenceProperty<string[]>(ApplicationPreferences.PropertyNamePreferredFonts, "1.0", PreferencePersistenceScope.User, PreferenceUsage.Normal,
+			this.preferredFonts = AddPreference(new PreferenceProperty<string[]>(ApplicationPreferences.PropertyNamePreferredFonts, "1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser,
 				new[]
 				{
 					"Arial",
@@ -226,8 +226,8 @@ namespace Elteno.Dxp.Application
 				}));
 
 			// An empty string means no override, because it will not parse as a GraphicsBackend.
-			this.graphicsBackend = AddPreference(new PreferenceProperty<string>("GraphicsBackend", "1.0", PreferencePersistenceScope.User,
-				PreferenceUsage.Normal, string.Empty));
+			this.graphicsBackend = AddPreference(new PreferenceProperty<string>("GraphicsBackend", "1.0", PreferencePersistenceScope.Server,
+				PreferenceUsage.SingleUser, string.Empty));
 
 			// This is subscribed in the constructor so that AutoCreateFiltersChanged is raised for
 			// every change after construction.

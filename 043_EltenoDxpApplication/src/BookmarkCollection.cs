@@ -7,8 +7,6 @@ using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Internal;
-using Elteno.Dxp.Internal.Persistence;
-using Elteno.Dxp.Internal.UndoRedo;
 using Elteno.Dxp.Internal.Utilities;
 
 namespace Elteno.Dxp.Application

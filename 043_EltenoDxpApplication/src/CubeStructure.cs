@@ -13,7 +13,7 @@ using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.ImmutableCollections;
 using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Internal;
-using Elteno.Dxp.Internal.Utilities.Timing;
+using Elteno.Dxp.Internal.Utilities;
 using static Elteno.Dxp.Data.Access.Adapters.Hierarchy.CubeViewHierarchyLoader;
 
 namespace Elteno.Dxp.Application

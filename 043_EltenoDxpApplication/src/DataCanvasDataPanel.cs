@@ -114,7 +114,7 @@ namespace Elteno.Dxp.Application
 			DataPanel dataPanel = Context.GetAncestor<Document>().DataPanel;
 
 			//Keep Selected Column Up To Date
-			eventManager.AddEventHandler(InternalEventExecutionMode.DocumentModelChanged, UpdateColumnSelection,
+			eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteWithoutView, UpdateColumnSelection,
 				new Trigger[] { Trigger.CreatePropertyTrigger(dataPanel, DataPanel.PropertyNames.SelectedColumns) });
 		}
 

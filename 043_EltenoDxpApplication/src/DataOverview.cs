@@ -63,7 +63,7 @@ namespace Elteno.Dxp.Application
         {
             CreateReadOnlyProperty(PrivatePropertyNames.TablePlots, new DataOverviewTablePlots(), out tablePlots);
             CreateReadOnlyProperty(PrivatePropertyNames.DataOverviewHierarchies, new DataOverviewHierarchies(), out dataOverviewHierarchies);
-            CreateProperty(PrivatePropertyNames.ValuesMode, ref valuesMode, ColumnValuesMode.All);
+            CreateProperty(PrivatePropertyNames.ValuesMode, out valuesMode, ColumnValuesMode.All);
         }
 
         /// <summary>
@@ -85,7 +85,7 @@ namespace Elteno.Dxp.Application
             {
                 CreateReadOnlyProperty(PrivatePropertyNames.TablePlots, new DataOverviewTablePlots(), out tablePlots);
                 CreateReadOnlyProperty(PrivatePropertyNames.DataOverviewHierarchies, new DataOverviewHierarchies(), out dataOverviewHierarchies);
-                CreateProperty(PrivatePropertyNames.ValuesMode, ref valuesMode, ColumnValuesMode.All);
+                CreateProperty(PrivatePropertyNames.ValuesMode, out valuesMode, ColumnValuesMode.All);
             }
         }
 
@@ -420,7 +420,7 @@ namespace Elteno.Dxp.Application
             // Changes in panel visibility, the selected table or columns, column data types, the
             // column collection or ValuesMode rebuild or update the table plot.
             eventManager.AddEventHandler(
-                InternalEventExecutionMode.PrivateTransaction,
+                InternalEventExecutionMode.ExecuteInCurrentView,
                 ((node, name) =>
                 {
                     SyncTablePlot();
@@ -431,7 +431,7 @@ namespace Elteno.Dxp.Application
             // fires or a column hierarchy in the selected table changes, because the stored paths
             // may no longer match.
             eventManager.AddEventHandler(
-                InternalEventExecutionMode.PrivateTransaction,
+                InternalEventExecutionMode.ExecuteInCurrentView,
                 ((node,name) => 
                 {
                     if (DataOverviewHierarchy != null)
@@ -611,7 +611,7 @@ namespace Elteno.Dxp.Application
                         tablePlot.AutoAddNewColumns = false;
 
                         // Ugly way to get the bars to the absolute bottom.
-                        tablePlot.HeaderHeight = 2.0f;
+                        tablePlot.HeaderHeight = 2;
 
                         TablePlot = tablePlot;
                     }
@@ -643,8 +643,7 @@ namespace Elteno.Dxp.Application
                         tablePlot.AddAndConfigureColumns(
                             valueRenderers,
                             preferenceManager,
-                            new[] { column },
-                            synchronizeSorting: true);
+                            new[] { column });
                     }
 
                     // Distinct is set on every sync, not only on rebuilds, so that a ValuesMode

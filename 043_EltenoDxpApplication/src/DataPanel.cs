@@ -17,7 +17,6 @@ using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Search;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Internal.Utilities.Collections;
-using Elteno.Dxp.Internal.Utilities.Diagnostics;
 
 using RelativeName = Elteno.Dxp.Framework.DocumentModel.PropertyName;
 
@@ -92,7 +91,7 @@ namespace Elteno.Dxp.Application
 			CreateReadOnlyProperty(PrivatePropertyNames.RelationalStructure, new RelationalStructure(), out relationalStructure);
 			CreateReadOnlyProperty(PropertyNames.DataOverview, new DataOverview(), out dataOverview);
 			CreateProperty(PrivatePropertyNames.IncludeAllTables, out includeAllTables, false);
-			CreateProperty(PropertyNames.SelectedColumns, ref selectedColumns, new ImmutableList<Guid>(Array.Empty<Guid>()));
+			CreateProperty(PropertyNames.SelectedColumns, out selectedColumns, new ImmutableList<Guid>(Array.Empty<Guid>()));
 			InitRuntimeProperties(out searchPatternSubResult, out searchResult);
 		}
 
@@ -161,7 +160,7 @@ namespace Elteno.Dxp.Application
 				// The "SelectedColumns" on the client is the result of executing a scripted action.
 				// This action is not being executed on restore, which means the "SelectedColumns" from the server is deserialized, which is wrong
 				// in this instance.
-				CreateProperty(PropertyNames.SelectedColumns, ref selectedColumns, new ImmutableList<Guid>(Array.Empty<Guid>()));
+				CreateProperty(PropertyNames.SelectedColumns, out selectedColumns, new ImmutableList<Guid>(Array.Empty<Guid>()));
 			}
 			else
 			{
@@ -209,7 +208,7 @@ namespace Elteno.Dxp.Application
 			}
 			set
 			{
-				Utilities.Robustness.ValidateArgumentNotNull("value", value);
+				Internal.Utilities.Robustness.ValidateArgumentNotNull("value", value);
 				searchPattern.Value = value;
 			}
 		}
@@ -486,10 +485,10 @@ namespace Elteno.Dxp.Application
 			eventManager.AddInvariantKeeper(new Executor(() => ForEachDocumentView(UpdateTableSelection)),
 											DataPanel.PropertyNames.SelectedTable, tableStructureChange);
 
-			eventManager.AddEventHandler(InternalEventExecutionMode.EventsDisabled, UnselectColumns, GetColumnCollectionChangesTrigger(this));
+			eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteWithoutView, UnselectColumns, GetColumnCollectionChangesTrigger(this));
 
 			//Sync the selected table with the selected table in the canvas.
-			eventManager.AddEventHandler(InternalEventExecutionMode.EventsDisabled, (node, name) =>
+			eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteWithoutView, (node, name) =>
 			{
 				var activeTable = DataManager.Canvas.ActiveTable;
 				if (CanSelectTable(activeTable))
@@ -566,7 +565,7 @@ namespace Elteno.Dxp.Application
 		/// </summary>
 		private static ImmutableList<DataPanelColumn> ComputeSearchPatternSubResult(DocumentNode node)
 		{
-			using (Utilities.Timing.BeginBlock("DataPanel.searchPatternSubResultComputer"))
+			using (Internal.Utilities.Timing.BeginBlock("DataPanel.searchPatternSubResultComputer"))
 			{
 				var panel = (DataPanel)node;
 				SearchExpression? sexp;
@@ -621,7 +620,7 @@ namespace Elteno.Dxp.Application
 		/// </summary>
 		private static ImmutableList<DataPanelColumn> ComputeSearchResult(DocumentNode node)
 		{
-			using (Utilities.Timing.BeginBlock("DataPanel.searchResultComputer"))
+			using (Internal.Utilities.Timing.BeginBlock("DataPanel.searchResultComputer"))
 			{
 				var panel = (DataPanel)node;
 				var inputResult = panel.searchPatternSubResult.Value;

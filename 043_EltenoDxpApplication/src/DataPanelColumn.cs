@@ -116,7 +116,7 @@ namespace Elteno.Dxp.Application
             this.levelExpressions = new List<string>();
             // Both level lists stay empty for non-hierarchy columns and, for hierarchies, hold one
             // entry per level at the same index.
-            if (dataColumn.Properties.ColumnType == ColumnType.Hierarchy)
+            if (dataColumn.Properties.ColumnType == DataColumnType.Hierarchy)
             {
                 HierarchyDefinition hierarchyDefinition = dataColumn.As<HierarchyColumn>().HierarchyDefinition;
 
@@ -140,7 +140,7 @@ namespace Elteno.Dxp.Application
 		    // Category has a public setter, so it is the one cached value that can change after
 		    // construction.
 		    this.Category = ColumnCategories.GetCategory(dataColumn);
-			this.IsHierarchy = dataColumn.Properties.ColumnType == ColumnType.Hierarchy;
+			this.IsHierarchy = dataColumn.Properties.ColumnType == DataColumnType.Hierarchy;
 			this.IsExternal = dataColumn.Values.IsExternal;
 			this.relationPath = GetRelationPath(table, dataColumn);
         }

@@ -27,9 +27,7 @@ namespace Elteno.Dxp.Application
 
             var licenseManager = this.Plot.Context.GetService<LicenseManager>();
             this.IsChangeSelectorAvailable =
-                licenseManager.IsEnabled(LicensedFeatures.SimpleVisualizationProperties) ||
-                licenseManager.IsEnabled(LicensedFeatures.AdvancedVisualizationProperties) ||
-                licenseManager.IsEnabled(LicensedFeatures.ChangeColumnSelector);
+                licenseManager.IsEnabled(LicensedFeatures.ChangeColumnSelectorOrSimpleOrAdvancedVisualizationProperties);
         }
 
         public bool IsChangeSelectorAvailable { get; private set; }

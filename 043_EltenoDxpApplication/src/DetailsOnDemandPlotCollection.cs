@@ -54,7 +54,7 @@ namespace Elteno.Dxp.Application
             DataManager dm = Context.GetService<DataManager>();
             // Runs whenever the set of tables or markings changes, so plots whose table or marking
             // is gone are removed right away.
-            eventManager.AddEventHandler(InternalEventExecutionMode.Sync, (a, b) =>
+            eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteWithoutView, (a, b) =>
             {
                 RemoveUnusedPlots();
             },
@@ -62,7 +62,7 @@ namespace Elteno.Dxp.Application
 
             // Every plot in the collection must stay a Visualization, so a type change to anything
             // else is rejected.
-            eventManager.AddEventHandler(InternalEventExecutionMode.Sync, (changedNode, propertyName) =>
+            eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteWithoutView, (changedNode, propertyName) =>
             {
                 Visual nested = (Visual)changedNode;
                 if (nested.As<Visuals.Visualization>() == null)

@@ -39,8 +39,6 @@ using Elteno.Dxp.Data.Producers;
 using Elteno.Dxp.Data.Transformations;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.DocumentModel;
-using Elteno.Dxp.Framework.DocumentModel.ExtensibilityModel;
-using Elteno.Dxp.Framework.DocumentModel.Transactions;
 using Elteno.Dxp.Framework.License;
 using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Framework.Preferences;
@@ -49,10 +47,10 @@ using Elteno.Dxp.Framework.ScriptTrust;
 using Elteno.Dxp.Framework.Services;
 using Elteno.Dxp.Framework.SignatureTrust;
 using Elteno.Dxp.Framework.Styles;
-using Elteno.Dxp.Framework.Styles.ContainmentModel;
+using static Elteno.Dxp.Framework.Styles.ContainmentModel;
+using INode = Elteno.Dxp.Framework.Styles.ContainmentModel.INode;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
-using Elteno.Dxp.Internal.Utilities.IO;
 using Elteno.Dxp.Json;
 
 namespace Elteno.Dxp.Application
@@ -218,7 +216,7 @@ namespace Elteno.Dxp.Application
 			CreateReadOnlyProperty(PrivatePropertyNames.CalculationExecutions, new CalculationCollection(), out calculationExecutions);
 			CreateReadOnlyProperty(PrivatePropertyNames.CustomNodes, new CustomNodes(), out customNodes);
 			CreateReadOnlyProperty(PrivatePropertyNames.DetailsOnDemandPlots, new DetailsOnDemandPlotCollection(), out detailsOnDemandPlots);
-			CreateReadOnlyProperty(PrivatePropertyNames.BookmarkManager, new BookmarkManager(), out bookmarkManager);
+			CreateReadOnlyProperty(PrivatePropertyNames.BookmarkManager, new Bookmarks.BookmarkManager(), out bookmarkManager);
 			CreateReadOnlyProperty(PrivatePropertyNames.ScriptManager, new ScriptManager(), out scriptManager);
 			CreateReadOnlyProperty(PrivatePropertyNames.ModManager, new ModManager(), out modManager);
 			CreateReadOnlyProperty(PrivatePropertyNames.DataPropertyContainer,
@@ -237,14 +235,14 @@ namespace Elteno.Dxp.Application
 			CreateProperty(PropertyNames.AutoHideTableScrollbars, out autoHideTableScrollbars, true);
 			CreateProperty(PropertyNames.WebAuthorModeAllowed, out webAuthorModeAllowed, true);
 			CreateProperty(PropertyNames.MultipleViewsEnabled, out multipleViewsEnabled, true);
-			CreateProperty(PropertyNames.ActivePageReference, ref activePageReference, (Page?)null);
-			CreateProperty(PropertyNames.ActiveVisualReference, ref activeVisualReference, (Visual?)null);
-			CreateProperty(PropertyNames.ActiveFilteringSelectionReference, ref activeFilteringSelectionReference,
+			CreateProperty(PropertyNames.ActivePageReference, out activePageReference, (Page?)null);
+			CreateProperty(PropertyNames.ActiveVisualReference, out activeVisualReference, (Visual?)null);
+			CreateProperty(PropertyNames.ActiveFilteringSelectionReference, out activeFilteringSelectionReference,
 				(DataFilteringSelection?)null);
-			CreateProperty(PropertyNames.ActiveMarkingSelectionReference, ref activeMarkingSelectionReference,
+			CreateProperty(PropertyNames.ActiveMarkingSelectionReference, out activeMarkingSelectionReference,
 				(DataMarkingSelection?)null);
 
-			CreateProperty(PropertyNames.ActiveDataTableReference, ref activeDataTableReference, (DataTable?)null);
+			CreateProperty(PropertyNames.ActiveDataTableReference, out activeDataTableReference, (DataTable?)null);
 			// Locale starts from the culture of the creating thread.
 			CreateProperty(PropertyNames.Locale, out locale, Thread.CurrentThread.CurrentCulture.Name);
 			CreateProperty(PropertyNames.CustomStylesJson, out customStylesJson, string.Empty);
@@ -370,14 +368,14 @@ namespace Elteno.Dxp.Application
 		protected override void DeclareInternalEventHandlers(InternalEventManager eventManager)
 		{
 			base.DeclareInternalEventHandlers(eventManager);
-			eventManager.AddEventHandler(InternalEventExecutionMode.Active, UpdateActivePageReferences,
+			eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteInCurrentView, UpdateActivePageReferences,
 				Trigger.CreateMutablePropertyTrigger<Page?>(this.Pages, PageCollection.PropertyNames.ActivePage, page =>
 					Trigger.CreatePropertyTrigger(page, Page.PropertyNames.ActiveFilteringSelectionReference,
 						Page.PropertyNames.ActiveVisualReference, Page.PropertyNames.ActiveDataTableReference,
 						Page.PropertyNames.ActiveMarkingSelectionReference)));
 			if (Context.GetService<PreferenceManager>().GetPreference<DataOptimizationPreferences>().DropVisualizationMemoryWhenSwitchingPages)
 			{
-				eventManager.AddEventHandler(InternalEventExecutionMode.Active,
+				eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteInCurrentView,
 					UpdatePageNotActiveWhenPageChangedCounter, Trigger.CreatePropertyTrigger(this, PropertyNames.ActivePageReference));
 			}
 		}
@@ -605,9 +603,9 @@ namespace Elteno.Dxp.Application
 			get { return detailsOnDemandPlots; }
 		}
 
-		private readonly BookmarkManager bookmarkManager;
+		private readonly Bookmarks.BookmarkManager bookmarkManager;
 
-		internal BookmarkManager BookmarkManager
+		internal Bookmarks.BookmarkManager BookmarkManager
 		{
 			get { return bookmarkManager; }
 		}
@@ -986,7 +984,7 @@ namespace Elteno.Dxp.Application
 										return false;
 									if (((IScriptTrustIdentity)s).IsRScript && assumeRIsContainerized)
 										return false;
-									if (((IScriptTrustIdentity)s).ScriptType == ScriptTrustService.ScriptType.None)
+									if (((IScriptTrustIdentity)s).ScriptType == ScriptTrustService.ScriptType.CustomQuery)
 										return false;
 									return !s.IsApprovedOrTrusted();
 
@@ -1024,12 +1022,12 @@ namespace Elteno.Dxp.Application
 		{
 			switch (InternalNodeState)
 			{
-				case InternalNodeState.InTransactionUnvisited:
-				case InternalNodeState.NotInTransactionVisiting:
-				case InternalNodeState.Committed:
-				case InternalNodeState.ReadVisiting:
-				case InternalNodeState.NotInTransactionVisited:
-				case InternalNodeState.ReadVisited:
+				case InternalNodeState.Attached:
+				case InternalNodeState.RuntimeAttached:
+				case InternalNodeState.Frozen:
+				case InternalNodeState.Shared:
+				case InternalNodeState.SharedRuntimeAttached:
+				case InternalNodeState.SharedFrozen:
 					var snapshotMultiplexor = GetSnapshotMultiplexorUnsafe();
 					return (Document?)snapshotMultiplexor?.GetNode();
 			}
@@ -1055,9 +1053,9 @@ namespace Elteno.Dxp.Application
 					{
 						string script = customQuery.DataTableSchema.CustomQuery;
 						string scriptName = customQuery.DataTableSchema.DisplayName;
-						// Custom queries carry ScriptType.None. NotifyAboutUntrustedContent
+						// Custom queries carry ScriptType.CustomQuery. NotifyAboutUntrustedContent
 						// filters that type out.
-						var truster = new DefaultScriptTruster(script, scriptName, ScriptTrustService.ScriptType.None, customQuery.DataTableSchema.CustomQueryApprovedStamp);
+						var truster = new DefaultScriptTruster(script, scriptName, ScriptTrustService.ScriptType.CustomQuery, customQuery.DataTableSchema.CustomQueryApprovedStamp);
 						yield return truster;
 					}
 				}
@@ -1182,7 +1180,7 @@ namespace Elteno.Dxp.Application
 			{
 				return DetailsOnDemandPlots;
 			}
-			if (serviceType == typeof(BookmarkManager))
+			if (serviceType == typeof(Bookmarks.BookmarkManager))
 			{
 				return BookmarkManager;
 			}

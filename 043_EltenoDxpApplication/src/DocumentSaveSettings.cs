@@ -31,7 +31,7 @@ namespace Elteno.Dxp.Application
             configurationBlockText = null;
             // The public constructor leaves saveTarget at the enum default, and it is not
             // validated.
-            saveMode = SaveMode.AsViewer;
+            saveMode = SaveMode.Save;
         }
 
         internal DocumentSaveSettings(SaveMode saveMode, DocumentLocationType saveTarget, PreferenceManager preferenceManager): this()

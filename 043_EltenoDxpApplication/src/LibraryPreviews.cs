@@ -159,7 +159,8 @@ namespace Elteno.Dxp.Application {
                 var stream = new ChunkedMemoryStream();
                 // ArgumentException and FormatException from a malformed base64 value are logged
                 // below and treated as no preview.
-                stream.AddBase64String(property[0]);
+                byte[] previewBytes = Convert.FromBase64String(property[0]);
+                stream.Write(previewBytes, 0, previewBytes.Length);
                 stream.Position = 0;
                 return stream;
             } catch (ArgumentException e) {

@@ -74,7 +74,7 @@ namespace Elteno.Dxp.Application {
                 foundParent = LibraryUtils.ExecuteLibraryOperationSilent(() => {
                     var id = documentLocation.Id;
                     if (id != Guid.Empty) {
-                        var entry = libraryManager.GetEntry(id, LibraryEntry.Fields.None);
+                        var entry = libraryManager.GetEntry(id, LibraryEntry.Fields.Default);
                         var parentEntry = libraryManager.GetEntry(entry.ParentId, LibraryEntry.Fields.Properties | LibraryEntry.Fields.Path);
                         // Thrown so that ExecuteLibraryOperationSilent returns false and falls
                         // back, instead of offering a folder the user cannot save into.
@@ -113,7 +113,7 @@ namespace Elteno.Dxp.Application {
 
             // The title is URL-decoded before validation, so encoded characters from file names
             // become readable.
-            return LibraryEntry.CreateValidTitle(analysisTitle.DecodeUrl());
+            return LibraryEntry.CreateValidTitle(Framework.Utilities.WebLink.DecodeUrl(analysisTitle));
         }
 
         internal static bool HasWriteAccess(AnalysisApplication analysisApplication) {

@@ -18,8 +18,8 @@ using Elteno.Dxp.Application.UserPreferences;
 using Elteno.Dxp.Application.Visuals;
 using Elteno.Dxp.Application.Visuals.Maps;
 using Elteno.Dxp.Data;
+using Elteno.Dxp.Data.Columns;
 using Elteno.Dxp.Data.Expressions;
-using Elteno.Dxp.Data.Preparation;
 using Elteno.Dxp.Framework;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.License;
@@ -352,9 +352,9 @@ namespace Elteno.Dxp.Application
 			CreateReadOnlyProperty(PrivatePropertyNames.CustomNodes, new CustomNodes(), out customNodes);
 			CreateProperty(PropertyNames.PageNotActiveWhenPageChangedCounter, out pageNotActiveWhenPageChangedCounter, 0);
 			CreateProperty(PropertyNames.ActiveFilteringSelectionReference, out activeFilteringSelectionReference, (DataFilteringSelection)null);
-			CreateProperty(PropertyNames.ActiveVisualReference, ref activeVisualReference, (Visual)null);
-			CreateProperty(PropertyNames.ActiveMarkingSelectionReference, ref activeMarkingSelectionReference, (DataMarkingSelection)null);
-			CreateProperty(PropertyNames.ActiveDataTableReference, ref activeDataTableReference, (DataTable)null);
+			CreateProperty(PropertyNames.ActiveVisualReference, out activeVisualReference, (Visual)null);
+			CreateProperty(PropertyNames.ActiveMarkingSelectionReference, out activeMarkingSelectionReference, (DataMarkingSelection)null);
+			CreateProperty(PropertyNames.ActiveDataTableReference, out activeDataTableReference, (DataTable)null);
             CreateProperty(PropertyNames.PanelRegionSpanBottom, out panelRegionSpanBottom, 150);
             CreateProperty(PropertyNames.PanelRegionSpanLeft, out panelRegionSpanLeft, 200);
             CreateProperty(PropertyNames.PanelRegionSpanRight, out panelRegionSpanRight, 200);
@@ -369,7 +369,7 @@ namespace Elteno.Dxp.Application
             CreateProperty(PropertyNames.HasMinimumWidth, out hasMinimumWidth, false);
             CreateProperty(PropertyNames.MinimumHeight, out minimumHeight, 0);
             CreateProperty(PropertyNames.MinimumWidth, out minimumWidth, 0);
-			CreateProperty(PropertyNames.ShowActiveVisualMaximized, ref showActiveVisualMaximized, false);
+			CreateProperty(PropertyNames.ShowActiveVisualMaximized, out showActiveVisualMaximized, false);
 			CreateProperty(PropertyNames.HasDynamicLayout, out hasDynamicLayout, false);
 			CreateProperty(PropertyNames.DynamicLayoutWidth, out dynamicLayoutWidth, 0);
 			CreateProperty(PropertyNames.Visible, out visible, true);
@@ -480,28 +480,28 @@ namespace Elteno.Dxp.Application
 			base.DeclareInternalEventHandlers(eventManager);
 
 			eventManager.AddEventHandler(
-				InternalEventExecutionMode.ModifyFromNotifyingTransaction,
+				InternalEventExecutionMode.ExecuteWithoutView,
 				UpdateActiveFilteringSelectionReference,
 				Trigger.CreatePropertyTrigger(FilterPanel, FilterPanel.PropertyNames.FilteringSchemeReference));
 
 			eventManager.AddEventHandler(
-				InternalEventExecutionMode.ModifyFromModifyingTransaction,
+				InternalEventExecutionMode.ExecuteWithoutView,
 				UpdateActiveVisualReferences,
 				Trigger.CreatePropertyTrigger(Context.GetService<DataManager>().Tables, DataTableCollection.PropertyNames.Items),
 				Trigger.CreatePropertyTrigger(Visuals, VisualCollection.PropertyNames.CurrentVisual),
 				Trigger.CreateSubTreeTrigger(Visuals, typeof(Visual), Visual.PropertyNames.InternalContent),
 				Trigger.CreateSubTreeTrigger(Visuals, typeof(VisualizationData), VisualizationData.PropertyNames.DataTableReference, VisualizationData.PropertyNames.MarkingReference),
-				Trigger.CreateSubTreeTrigger(Visuals, typeof(MapChart), MapChart.PropertyNames.InteractiveLayerReference),
+				Trigger.CreateSubTreeTrigger(Visuals, typeof(Visuals.Maps.MapChart), Elteno.Dxp.Application.Visuals.Maps.MapChart.PropertyNames.InteractiveLayerReference),
 				Trigger.CreateSubTreeTrigger(Visuals, typeof(CustomVisualization), CustomVisualization.PropertyNames.ActiveDataTableReference, CustomVisualization.PropertyNames.ActiveMarkingReference));
 
 			// Any change to the visual collection cancels maximized mode.
 			eventManager.AddEventHandler(
-				InternalEventExecutionMode.ModifyViewFromModifyingTransaction,
+				InternalEventExecutionMode.ExecuteInCurrentView,
 				delegate { ShowActiveVisualMaximized = false; },
 				Trigger.CreatePropertyTrigger(Visuals, VisualCollection.PropertyNames.Items));
 
 			eventManager.AddEventHandler(
-				InternalEventExecutionMode.ModifyFromNotifyingTransaction,
+				InternalEventExecutionMode.ExecuteWithoutView,
 				delegate
 				{
                     // Maximized mode is dropped in every view that has no active visual left to
@@ -1979,10 +1979,10 @@ namespace Elteno.Dxp.Application
 		internal void WriteBookmark(Stream stream)
 		{
 			// Visuals are forced into the bookmark so that it can rebuild this page.
-			Bookmark.Properties properties = Bookmark.Properties.Create(Title, BookmarkComponentFlags.All);
+			AnalyticItems.Bookmark.Properties properties = AnalyticItems.Bookmark.Properties.Create(Title, BookmarkComponentFlags.All);
 			properties.ForceCaptureOfVisuals = true;
-			Bookmark bookmark =
-				Bookmark.Create(Context.GetAncestor<Document>(), properties, this);
+			AnalyticItems.Bookmark bookmark =
+				AnalyticItems.Bookmark.Create(Context.GetAncestor<Document>(), properties, this);
 			bookmark.SaveZip(stream);
 		}
 
@@ -2877,7 +2877,7 @@ namespace Elteno.Dxp.Application
 			}
 			if (version.IsLessThan(33, 0))
 			{
-				CreateProperty(PropertyNames.ShowActiveVisualMaximized, ref showActiveVisualMaximized, false);
+				CreateProperty(PropertyNames.ShowActiveVisualMaximized, out showActiveVisualMaximized, false);
 			}
 			else
 			{

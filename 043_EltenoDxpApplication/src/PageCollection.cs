@@ -7,7 +7,6 @@ using System.Text;
 using log4net;
 using Elteno.Dxp.Application.AnalyticItems;
 using Elteno.Dxp.Application.Layout;
-using Elteno.Dxp.Application.Layout.Decoration;
 using Elteno.Dxp.Application.Properties;
 using Elteno.Dxp.Application.Visuals;
 using Elteno.Dxp.Framework.DocumentModel;
@@ -18,7 +17,6 @@ using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Framework.Services;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
-using Elteno.Dxp.Framework.Input;
 
 namespace Elteno.Dxp.Application
 {
@@ -50,9 +48,9 @@ namespace Elteno.Dxp.Application
 		[DoNotUseOutsideAssemblyAttribute]
 		internal PageCollection()
 		{
-			CreateProperty<Page>(PropertyNames.ActivePage, ref activePage, null);
-			CreateProperty<PageHistoryStack>(PropertyNames.BackPageHistory, ref backPageHistory, null);
-			CreateProperty<PageHistoryStack>(PropertyNames.ForwardPageHistory, ref forwardPageHistory, null);
+			CreateProperty<Page>(PropertyNames.ActivePage, out activePage, null);
+			CreateProperty<PageHistoryStack>(PropertyNames.BackPageHistory, out backPageHistory, null);
+			CreateProperty<PageHistoryStack>(PropertyNames.ForwardPageHistory, out forwardPageHistory, null);
 			CreateReadOnlyProperty(PrivatePropertyNames.VisualizationAreaSize, new VisualizationAreaSize(), out visualizationAreaSize);
 			InitRuntimeNodes();
 		}
@@ -581,7 +579,7 @@ namespace Elteno.Dxp.Application
 			{
 				try
 				{
-					Bookmark bookmark = Bookmark.ReadFromZip(zippedBookmark);
+					AnalyticItems.Bookmark bookmark = AnalyticItems.Bookmark.ReadFromZip(zippedBookmark);
 					BookmarkManager bookmarkManager = Context.GetService<BookmarkManager>();
 
 					BookmarkApplyContext context = bookmarkManager.CreateContext();
@@ -590,7 +588,7 @@ namespace Elteno.Dxp.Application
 
                     Transactions.ExecuteTransaction(delegate
 					{
-						Document document = GetAncestor<Document>();
+						Document document = this.GetAncestor<Document>();
 						bookmark.Apply(document, context);
 					});
 
@@ -668,8 +666,8 @@ namespace Elteno.Dxp.Application
 			}
 			else
 			{
-				CreateProperty<PageHistoryStack>(PropertyNames.BackPageHistory, ref backPageHistory, null);
-				CreateProperty<PageHistoryStack>(PropertyNames.ForwardPageHistory, ref forwardPageHistory, null);
+				CreateProperty<PageHistoryStack>(PropertyNames.BackPageHistory, out backPageHistory, null);
+				CreateProperty<PageHistoryStack>(PropertyNames.ForwardPageHistory, out forwardPageHistory, null);
 			}
 			// Files saved before version 9 carry no visualization area size, so a default one is
 			// created.

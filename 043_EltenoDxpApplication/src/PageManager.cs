@@ -17,8 +17,8 @@ namespace Elteno.Dxp.Application
 	/// </summary>
 	[Serializable]
 	[PersistenceVersion(56, 0)]
-	[PersistenceCompatibilityFieldAdded(56, 0, PropertyNames.StatusBarOnTop, typeof(bool))]
-	[PersistenceCompatibilityFieldAdded(56, 0, PropertyNames.NavBarOnTop, typeof(bool))]
+	[PersistenceCompatibilityFieldAdded(56, 0, "StatusBarOnTop", typeof(bool))]
+	[PersistenceCompatibilityFieldAdded(56, 0, "NavBarOnTop", typeof(bool))]
 	internal sealed class PageManager : DocumentNode, IUniqueNameGenerator
 	{
 		//

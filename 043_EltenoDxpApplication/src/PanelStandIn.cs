@@ -3,7 +3,6 @@ using System.Runtime.Serialization;
 using System.Security.Permissions;
 using Elteno.Dxp.Application.Extension;
 using Elteno.Dxp.Framework.DocumentModel;
-using Elteno.Dxp.Framework.ExtensionSupport.Reflection;
 using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;

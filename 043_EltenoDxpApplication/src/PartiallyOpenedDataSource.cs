@@ -2,13 +2,10 @@ using System.Collections;
 using System.Collections.Generic;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Data.Import;
-using Elteno.Dxp.Data.Preparation;
 using Elteno.Dxp.Data.Properties;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.DocumentModel;
-using Elteno.Dxp.Framework.ErrorHandling;
 using Elteno.Dxp.Framework.Library;
-using Elteno.Dxp.Framework.Messaging;
 using Elteno.Dxp.Framework.Persistence.FileFormat;
 using Elteno.Dxp.Internal.Utilities;
 

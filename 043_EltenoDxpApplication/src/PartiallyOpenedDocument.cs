@@ -5,11 +5,9 @@ using Elteno.Dxp.Application.Configurators;
 using Elteno.Dxp.Application.Filters;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Data.Import;
-using Elteno.Dxp.Data.Preparation;
 using Elteno.Dxp.Data.Persistence;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.DocumentModel;
-using Elteno.Dxp.Framework.ErrorHandling;
 using Elteno.Dxp.Framework.Library;
 using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Framework.Persistence.FileFormat;
@@ -18,7 +16,6 @@ using Elteno.Dxp.Framework.ScriptTrust;
 using Elteno.Dxp.Application.Properties;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
-using Elteno.Dxp.Framework.Messaging;
 
 namespace Elteno.Dxp.Application {
 	/// <summary>

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Elteno.Dxp.Application.Authentication;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.Library;
@@ -16,7 +15,6 @@ using Elteno.Dxp.Framework.Preferences;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Framework.Services;
-using Elteno.Dxp.Framework.Persistence.CompatibilityCallbacks;
 
 namespace Elteno.Dxp.Application
 {

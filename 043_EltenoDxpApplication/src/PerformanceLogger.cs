@@ -7,7 +7,7 @@ using Elteno.Dxp.Framework.Monitoring;
 using System.Diagnostics.Tracing;
 using Elteno.Dxp.Application.Visuals;
 using Elteno.Dxp.Internal;
-using Elteno.Dxp.Internal.Diagnostics.WebLogger;
+using static Elteno.Dxp.Internal.Diagnostics.WebLogger;
 
 namespace Elteno.Dxp.Application
 {

@@ -15,7 +15,7 @@ namespace Elteno.Dxp.Application
 		public PptPreferences()
 		{
 			// The default is WideScreen_16_9, and the value is stored per user.
-			exportLayout = AddPreference(new PreferenceProperty<PptLayoutFormat>("Export Layout Format", "1.0", PreferencePersistenceScope.User, PreferenceUsage.Optional, PptLayoutFormat.WideScreen_16_9));
+			exportLayout = AddPreference(new PreferenceProperty<PptLayoutFormat>("Export Layout Format", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, PptLayoutFormat.WideScreen_16_9));
 		}
 
 		internal PptLayoutFormat ExportLayout => exportLayout.Value;

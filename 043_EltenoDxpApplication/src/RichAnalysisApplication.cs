@@ -38,7 +38,7 @@ namespace Elteno.Dxp.Application
 			// alive after disposal.
 			this.connectivityService = this.GetService<ConnectivityService>();
 			connectivityService.ServerAvailabilityChanged += ConnectivityServiceServerAvailabilityChanged;
-			CefRuntimeOptions.SynchronizeWithPreferences(this.GetService<PreferenceManager>().GetPreference<CefPreferences>(), this.GetService<NotificationService>());
+			Cef.CefRuntimeOptions.SynchronizeWithPreferences(this.GetService<PreferenceManager>().GetPreference<CefPreferences>(), this.GetService<NotificationService>());
 		}
 
 		protected override void Dispose(bool disposing)
@@ -120,7 +120,7 @@ namespace Elteno.Dxp.Application
 						// by the value OpenCore returns.
 						bool result = this.DocumentManager != null;
 
-						if (result && documentFile.DocumentType == DocumentTypes.AnalysisFile)
+						if (result && documentFile.DocumentType == DocumentTypes.Analysis)
 						{
 							// When the file is kept out of the recent list only the bare name
 							// without extension is stored, so the full path is not recorded.
@@ -146,7 +146,7 @@ namespace Elteno.Dxp.Application
 				try
 				{
 					DocumentLocation location;
-					if (documentFile.DocumentType == DocumentTypes.AnalysisFile)
+					if (documentFile.DocumentType == DocumentTypes.Analysis)
 					{
 						// Analysis files opened without the recent list get a file-name location
 						// with an empty name; other document types are located as data by their

@@ -1,4 +1,5 @@
-using Elteno.Dxp.Framework.Styles.ContainmentModel;
+using static Elteno.Dxp.Framework.Styles.ContainmentModel;
+using Elteno.Dxp.Framework.Styles;
 using Elteno.Dxp.Internal;
 
 namespace Elteno.Dxp.Application

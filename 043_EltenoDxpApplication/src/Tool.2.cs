@@ -123,7 +123,7 @@ namespace Elteno.Dxp.Application
 			}
 			catch (Exception ex)
 			{
-				Logger.Error(StringExtensions.Printf("IsEnabledCore failed in {0}", GetType().FullName), ex);
+				Logger.Error(Internal.StringExtensions.Printf("IsEnabledCore failed in {0}", GetType().FullName), ex);
 				return false;
 			}
 		}
@@ -138,7 +138,7 @@ namespace Elteno.Dxp.Application
 			}
 			catch (Exception ex)
 			{
-				Logger.Error(StringExtensions.Printf("IsVisibleCore failed in {0}", GetType().FullName), ex);
+				Logger.Error(Internal.StringExtensions.Printf("IsVisibleCore failed in {0}", GetType().FullName), ex);
 				// A failing visibility check falls back to visible, so the tool stays reachable.
 				return true;
 			}

@@ -68,7 +68,7 @@ namespace Elteno.Dxp.Application
 			return resultRegistry;
 		}
 
-		internal void Register(Tool tool, ToolGroup toolGroup)
+		internal void Register(Tool tool, ToolGroup toolGroup = null)
 		{
 			Robustness.ValidateArgumentNotNull("tool", tool);
 			ValidateModificationAllowed();

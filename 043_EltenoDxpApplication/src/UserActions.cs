@@ -52,7 +52,7 @@ namespace Elteno.Dxp.Application {
             // both the filtering and that visual's own selection.
             if (document.ActiveVisualReference?.InternalContent is Visualization visualization) combinedFiltering = combinedFiltering.And(visualization.GetFullSelection());
 
-            marking.SetSelection(combinedFiltering, table);
+            marking.SetSelection(combinedFiltering, table, DataSelectionOperation.Replace);
         }
 
         internal static void MarkedRowsUnmark(Document document) {
@@ -76,7 +76,7 @@ namespace Elteno.Dxp.Application {
 
             // Inverting marks every row that was unmarked and unmarks every row that was marked.
             selection = selection.Not();
-            marking.SetSelection(selection, table);
+            marking.SetSelection(selection, table, DataSelectionOperation.Replace);
         }
 
         internal static void MarkedRowsDelete(Document document) {

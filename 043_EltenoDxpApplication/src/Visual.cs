@@ -16,6 +16,7 @@ namespace Elteno.Dxp.Application {
 	using Elteno.Dxp.Application.Export;
 	using Elteno.Dxp.Application.Extension;
 	using Elteno.Dxp.Data;
+	using Elteno.Dxp.Data.Columns;
 	using Elteno.Dxp.Data.DataProperties;
 	using Elteno.Dxp.Data.Expressions;
 	using Elteno.Dxp.Drawing;
@@ -597,11 +598,11 @@ public sealed class Visual : DocumentNode, IVisual {
 	internal byte[] CopyBookmarkBytes() {
 		// Assumes the visual sits on a Page; GetAncestor returning null here leads to a
 		// NullReferenceException.
-		return GetAncestor<Page>().CopyBookmarkBytes();
+		return this.GetAncestor<Page>().CopyBookmarkBytes();
 	}
 
 	internal Stream CopyBookmarkStream() {
-		return GetAncestor<Page>().CopyBookmarkStream();
+		return this.GetAncestor<Page>().CopyBookmarkStream();
 	}
 
 	internal VisualContent InternalContent {

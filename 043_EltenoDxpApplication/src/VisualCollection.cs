@@ -15,7 +15,6 @@ using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Json;
-using Elteno.Dxp.Json.Serialization;
 using Elteno.Dxp.Xml;
 using Newtonsoft.Json;
 
@@ -52,7 +51,7 @@ namespace Elteno.Dxp.Application
 
 		internal VisualCollection() {
 			CreateProperty(PropertyNames.Items, out this.items);
-			CreateProperty(PropertyNames.CurrentVisual, ref this.currentVisual, null);
+			CreateProperty(PropertyNames.CurrentVisual, out this.currentVisual, null);
 		}
 
 		#endregion
@@ -254,7 +253,7 @@ namespace Elteno.Dxp.Application
             {
                 try
                 {
-                    Bookmark visualBookmark = Bookmark.ReadFromZip(zippedBookmark);
+                    AnalyticItems.Bookmark visualBookmark = AnalyticItems.Bookmark.ReadFromZip(zippedBookmark);
                     BookmarkApplyContext context = bookmarkManager.CreateContext();
                     context.AddContent = true;
                     context.Components = BookmarkComponentFlags.PageConfiguration;

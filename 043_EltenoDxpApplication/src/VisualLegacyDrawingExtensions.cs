@@ -1,6 +1,6 @@
+using Elteno.Dxp.Application.Visuals;
 using Elteno.Dxp.Application.Export;
 using Elteno.Dxp.Application.Visuals.Components;
-using Elteno.Dxp.Data.Import.Joins;
 using Elteno.Dxp.Drawing;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Application;

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Runtime.Serialization;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.ApplicationModel;
-using Elteno.Dxp.Framework.ExpressionLanguage;
 using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Application.Layout;
 using Elteno.Dxp.Internal.Utilities;

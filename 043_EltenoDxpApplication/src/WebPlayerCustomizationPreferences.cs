@@ -20,27 +20,27 @@ namespace Elteno.Dxp.Application
         {
             // Every plain bool entry is given a default of true, so the web player shows that
             // element until a user group turns it off.
-            showAnalysisInformationTool = AddPreference(new PreferenceProperty<bool>("Show Analysis Information Tool", "1.0", PreferencePersistenceScope.Roaming, PreferenceUsage.UserGroup, true));
-            showClose = AddPreference(new PreferenceProperty<bool>("Show Close", "1.0", PreferencePersistenceScope.Roaming, PreferenceUsage.UserGroup, true));
-            showCustomizableHeader = AddPreference(new PreferenceProperty<bool>("Show CustomizableHeader", "1.0", PreferencePersistenceScope.Roaming, PreferenceUsage.UserGroup, true));
+            showAnalysisInformationTool = AddPreference(new PreferenceProperty<bool>("Show Analysis Information Tool", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.UserGroup, true));
+            showClose = AddPreference(new PreferenceProperty<bool>("Show Close", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.UserGroup, true));
+            showCustomizableHeader = AddPreference(new PreferenceProperty<bool>("Show CustomizableHeader", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.UserGroup, true));
             // This entry has no default and is nullable, so a missing value stays null and is
             // passed on as "not set" rather than as shown or hidden.
-            showDodPanel = AddPreference<bool?>(new PreferenceProperty<bool?>("Show DoD Panel", "1.0", PreferencePersistenceScope.Roaming, PreferenceUsage.UserGroup));
-            showExportFile = AddPreference(new PreferenceProperty<bool>("Show Export File", "1.0", PreferencePersistenceScope.Roaming, PreferenceUsage.UserGroup, true));
-            showExportVisualization = AddPreference(new PreferenceProperty<bool>("Show Export Visualization", "1.0", PreferencePersistenceScope.Roaming, PreferenceUsage.UserGroup, true));
+            showDodPanel = AddPreference<bool?>(new PreferenceProperty<bool?>("Show DoD Panel", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.UserGroup));
+            showExportFile = AddPreference(new PreferenceProperty<bool>("Show Export File", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.UserGroup, true));
+            showExportVisualization = AddPreference(new PreferenceProperty<bool>("Show Export Visualization", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.UserGroup, true));
             // The filter panel is nullable just like the details-on-demand panel, so null here
             // means no preference was made.
-            showFilterPanel = AddPreference<bool?>(new PreferenceProperty<bool?>("Show Filter Panel", "1.0", PreferencePersistenceScope.Roaming, PreferenceUsage.UserGroup));
-            showPageNavigation = AddPreference(new PreferenceProperty<bool>("Show Page Navigation", "1.0", PreferencePersistenceScope.Roaming, PreferenceUsage.UserGroup, true));
-            showStatusBar = AddPreference(new PreferenceProperty<bool>("Show Status Bar", "1.0", PreferencePersistenceScope.Roaming, PreferenceUsage.UserGroup, true));
-            showToolBar = AddPreference(new PreferenceProperty<bool>("Show Tool Bar", "1.0", PreferencePersistenceScope.Roaming, PreferenceUsage.UserGroup, true));
-            showUndoRedo = AddPreference(new PreferenceProperty<bool>("Show Undo Redo", "1.0", PreferencePersistenceScope.Roaming, PreferenceUsage.UserGroup, true));
-            showHelp = AddPreference(new PreferenceProperty<bool>("Show Help", "1.0", PreferencePersistenceScope.Roaming, PreferenceUsage.UserGroup, true));
-            showAbout = AddPreference(new PreferenceProperty<bool>("Show About", "1.0", PreferencePersistenceScope.Roaming, PreferenceUsage.UserGroup, true));
-            showLogout = AddPreference(new PreferenceProperty<bool>("Show Logout", "1.0", PreferencePersistenceScope.Roaming, PreferenceUsage.UserGroup, true));
-            showAuthor = AddPreference(new PreferenceProperty<bool>("Show Author", "1.0", PreferencePersistenceScope.Roaming, PreferenceUsage.UserGroup, true));
-            showCollaboration = AddPreference(new PreferenceProperty<bool>("Show Collaboration Conversations", "1.0", PreferencePersistenceScope.Roaming, PreferenceUsage.UserGroup, true));
-            showMenu = AddPreference(new PreferenceProperty<bool>("Show Toolbar Menus", "1.0", PreferencePersistenceScope.Roaming, PreferenceUsage.UserGroup, true));
+            showFilterPanel = AddPreference<bool?>(new PreferenceProperty<bool?>("Show Filter Panel", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.UserGroup));
+            showPageNavigation = AddPreference(new PreferenceProperty<bool>("Show Page Navigation", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.UserGroup, true));
+            showStatusBar = AddPreference(new PreferenceProperty<bool>("Show Status Bar", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.UserGroup, true));
+            showToolBar = AddPreference(new PreferenceProperty<bool>("Show Tool Bar", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.UserGroup, true));
+            showUndoRedo = AddPreference(new PreferenceProperty<bool>("Show Undo Redo", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.UserGroup, true));
+            showHelp = AddPreference(new PreferenceProperty<bool>("Show Help", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.UserGroup, true));
+            showAbout = AddPreference(new PreferenceProperty<bool>("Show About", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.UserGroup, true));
+            showLogout = AddPreference(new PreferenceProperty<bool>("Show Logout", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.UserGroup, true));
+            showAuthor = AddPreference(new PreferenceProperty<bool>("Show Author", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.UserGroup, true));
+            showCollaboration = AddPreference(new PreferenceProperty<bool>("Show Collaboration Conversations", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.UserGroup, true));
+            showMenu = AddPreference(new PreferenceProperty<bool>("Show Toolbar Menus", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.UserGroup, true));
         }
 
         #endregion

@@ -22,6 +22,12 @@ namespace Elteno.Dxp.Data
 		[NonSerialized]
 		private HashValue hashValue;
 
+		/// <summary>
+		/// Gets whether the data of this blob was released. A blob holds its bytes in managed memory
+		/// for as long as it lives, so it never is.
+		/// </summary>
+		internal bool Disposed => false;
+
 		internal BinaryLargeObject(byte[] bytes)
 		{
 			this.bytes = bytes ?? new byte[0];
@@ -130,6 +136,14 @@ namespace Elteno.Dxp.Data
 		public Stream GetByteStream()
 		{
 			return new MemoryStream(this.bytes, false);
+		}
+
+		/// <summary>
+		/// Writes the bytes held to <paramref name="stream"/>.
+		/// </summary>
+		public void WriteBytes(Stream stream)
+		{
+			stream.Write(this.bytes, 0, this.bytes.Length);
 		}
 
 		/// <summary>

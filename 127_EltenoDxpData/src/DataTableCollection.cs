@@ -1772,6 +1772,15 @@ namespace Elteno.Dxp.Data
 			}
 		}
 
+		/// <summary>
+		/// Creates a new data table from a column producer; the filters are created as the
+		/// <see cref="DataImportSettings"/> say, as for <see cref="Add(string, DataSource)"/>.
+		/// </summary>
+		internal DataTable Add(string dataTableName, DataColumnProducer dataColumnProducer)
+		{
+			return Add(dataTableName, dataColumnProducer, this.GetService<DataImportSettings>().AutoCreateFilters);
+		}
+
 		internal DataTable Add(string dataTableName, DataColumnProducer dataColumnProducer, bool autoCreateFilters, bool includeInAxisControls = true)
 		{
 			Robustness.ValidateArgumentNotNull("dataColumnProducer", dataColumnProducer);

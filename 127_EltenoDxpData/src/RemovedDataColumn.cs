@@ -2,6 +2,7 @@ using System;
 using System.Runtime.Serialization;
 using System.Security.Permissions;
 
+using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Data.Collections;
 
@@ -12,6 +13,7 @@ namespace Elteno.Dxp.Data
     /// normally used when a (non-external) data table should be able to recreate
     /// new columns without knowing exactly how the new column should look like.
     /// </summary>
+    [Immutable]
     [PersistenceVersion(3, 0)]
     [Serializable]
     internal sealed class RemovedDataColumn : ISerializable

@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.Serialization;
 using System.Security.Permissions;
+using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Internal;
 
@@ -9,6 +10,7 @@ namespace Elteno.Dxp.Data
 	/// <summary>
 	/// Holds information about a removed data selection to support undo.
 	/// </summary>
+	[Immutable]
 	[Serializable]
 	[PersistenceVersion(3, 10)]
 	[DoNotUseOutsideAssembly]

@@ -1,12 +1,14 @@
 using System;
 using System.Runtime.Serialization;
 
+using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.Persistence;
 
 namespace Elteno.Dxp.Data {
     /// <summary>
     /// Data stored for a removed data table.
     /// </summary>
+    [Immutable]
     [Serializable]
     [PersistenceVersion(3, 0)]
     internal sealed class RemovedDataTable : ISerializable {

@@ -26,6 +26,27 @@ namespace Elteno.Dxp.Json
 		}
 
 		/// <summary>
+		/// A new bundle with the named values of all given bundles, in order; a name found in a
+		/// later bundle takes that bundle's value. Null bundles are skipped.
+		/// </summary>
+		public static JsonBundle Combine(params JsonBundle[] bundles)
+		{
+			var result = new JsonBundle();
+			foreach (var bundle in bundles ?? new JsonBundle[0])
+			{
+				if (bundle == null)
+				{
+					continue;
+				}
+				foreach (var pair in bundle.data)
+				{
+					result.data[pair.Key] = pair.Value;
+				}
+			}
+			return result;
+		}
+
+		/// <summary>
 		/// Reads a bundle from its JSON text.
 		/// </summary>
 		public static JsonBundle Deserialize(string json)
@@ -263,11 +284,65 @@ namespace Elteno.Dxp.Json
 		}
 
 		/// <summary>
+		/// The date and time of the given name: a number is read as milliseconds since
+		/// 1970-01-01 UTC (as a JavaScript time stamp), a string as an invariant date text. Throws
+		/// where it is missing or cannot be read.
+		/// </summary>
+		public DateTime GetDateTime(string name)
+		{
+			object held = GetObject(name);
+			switch (held)
+			{
+				case DateTime dateTime:
+					return dateTime;
+				case string text:
+					return DateTime.Parse(text, CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind);
+				case IConvertible number when !(held is bool):
+					return new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddMilliseconds(number.ToDouble(CultureInfo.InvariantCulture));
+				default:
+					throw new KeyNotFoundException("The bundle holds no date and time named '" + name + "'.");
+			}
+		}
+
+		/// <summary>
+		/// The date and time of the given name (see <see cref="GetDateTime(string)"/>), or the
+		/// default where it is missing.
+		/// </summary>
+		public DateTime GetDateTime(string name, DateTime defaultValue)
+		{
+			return GetObject(name) == null ? defaultValue : GetDateTime(name);
+		}
+
+		/// <summary>
+		/// The point held as the numbers "x" and "y" of this bundle (0 where missing).
+		/// </summary>
+		public System.Drawing.PointF ToPointF()
+		{
+			return new System.Drawing.PointF((float)GetDouble("x", 0), (float)GetDouble("y", 0));
+		}
+
+		/// <summary>
+		/// The items of the array of the given name as held, or null.
+		/// </summary>
+		public object[] GetObjects(string name)
+		{
+			return GetArray(name, item => item);
+		}
+
+		/// <summary>
 		/// The array of integers of the given name, or null.
 		/// </summary>
 		public int[] GetIntegerArray(string name)
 		{
 			return GetArray(name, item => Convert.ToInt32(item, CultureInfo.InvariantCulture));
+		}
+
+		/// <summary>
+		/// The array of booleans of the given name, or null.
+		/// </summary>
+		public bool[] GetBoolArray(string name)
+		{
+			return GetArray(name, item => Convert.ToBoolean(item, CultureInfo.InvariantCulture));
 		}
 
 		/// <summary>

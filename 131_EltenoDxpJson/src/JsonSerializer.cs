@@ -42,6 +42,14 @@ namespace Elteno.Dxp.Json
 		}
 
 		/// <summary>
+		/// Writes <paramref name="value"/> as JSON text to <paramref name="writer"/>, which is left open.
+		/// </summary>
+		public static void Serialize(TextWriter writer, object value)
+		{
+			Newtonsoft.Json.JsonSerializer.CreateDefault(CreateSettings()).Serialize(writer, value);
+		}
+
+		/// <summary>
 		/// Reads an object of type <typeparamref name="T"/> from JSON text.
 		/// </summary>
 		public static T Deserialize<T>(string json)

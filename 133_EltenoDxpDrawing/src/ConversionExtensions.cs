@@ -116,6 +116,51 @@ namespace Elteno.Dxp.Drawing
 		}
 
 		/// <summary>
+		/// Encodes the image as PNG into a new byte array; null when the image cannot be encoded
+		/// (as a metafile may fail to).
+		/// </summary>
+		public static byte[]? UnsafeGetPngBytes(this SfImage image)
+		{
+			using (var stream = image.UnsafeGetPngBytesAsStream())
+			{
+				return stream?.ToArray();
+			}
+		}
+
+		/// <summary>
+		/// Encodes the image as PNG into a new chunked memory stream, rewound to the start; the
+		/// caller owns it. Returns null when the image cannot be encoded (as a metafile may fail
+		/// to), so no broken data is passed on.
+		/// </summary>
+		public static Elteno.Dxp.Internal.Utilities.ChunkedMemoryStream? UnsafeGetPngBytesAsStream(this SfImage image)
+		{
+			var stream = new Elteno.Dxp.Internal.Utilities.ChunkedMemoryStream();
+			try
+			{
+				image.Save(stream, SfImageFormat.Png);
+			}
+			catch (ExternalException)
+			{
+				stream.Dispose();
+				return null;
+			}
+			stream.Position = 0;
+			return stream;
+		}
+
+		/// <summary>
+		/// Encodes the image in the given format into a new memory stream, rewound to the start.
+		/// The caller owns the stream.
+		/// </summary>
+		public static MemoryStream ToMemoryStream(this SfImage image, SfImageFormat format)
+		{
+			var stream = new MemoryStream();
+			image.Save(stream, format);
+			stream.Position = 0;
+			return stream;
+		}
+
+		/// <summary>
 		/// When the image already wraps a System.Drawing image, that instance is returned; with
 		/// takeOwnership it is detached first so disposing the wrapper leaves it alive.
 		/// </summary>

@@ -69,6 +69,12 @@ namespace Elteno.Dxp.Drawing
 		public static bool IsRunningWindowsSystemDrawing =>
 			RuntimeInformation.IsOSPlatform(OSPlatform.Windows) && IsRunning(GraphicsBackend.SystemDrawing);
 
+		/// <summary>
+		/// True where System.Drawing draws through libgdiplus, that is System.Drawing away from Windows.
+		/// </summary>
+		public static bool IsRunningLibGdiPlus =>
+			!RuntimeInformation.IsOSPlatform(OSPlatform.Windows) && IsRunning(GraphicsBackend.SystemDrawing);
+
 		public static bool SupportsMetaFiles => RuntimeInformation.IsOSPlatform(OSPlatform.Windows);
 
 		private static GraphicsBackend DefaultBackend => DefaultOverride ?? settingsDefault;

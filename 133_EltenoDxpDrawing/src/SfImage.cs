@@ -91,9 +91,9 @@ namespace Elteno.Dxp.Drawing
 		/// <summary>
 		/// A new stream holding a 1 by 1 transparent PNG, positioned at its start.
 		/// </summary>
-		public static Stream GetEmptyPngData()
+		public static Elteno.Dxp.Internal.Utilities.ChunkedMemoryStream GetEmptyPngData()
 		{
-			var stream = GraphicsFactory.CreateMemoryStream();
+			var stream = new Elteno.Dxp.Internal.Utilities.ChunkedMemoryStream();
 			using (var bitmap = new SfBitmap(1, 1))
 			{
 				bitmap.Save(stream, SfImageFormat.Png);
@@ -149,6 +149,21 @@ namespace Elteno.Dxp.Drawing
 				Save(stream, SfImageFormat.Png);
 				return Convert.ToBase64String(stream.ToArray());
 			}
+		}
+
+		/// <summary>
+		/// The image as a PNG data URL, "data:image/png;base64,..."; wrapped as
+		/// "url(data:image/png;base64,...)" for CSS when <paramref name="includeUrl"/> is true.
+		/// </summary>
+		public string ToEmbeddedImageUrl(bool includeUrl)
+		{
+			string data = ToPngBase64String();
+			if (includeUrl)
+			{
+				return "url(data:image/png;base64," + data + ")";
+			}
+
+			return "data:image/png;base64," + data;
 		}
 
 		public void Save(Stream stream, SfImageFormat format)

@@ -25,6 +25,11 @@ namespace Elteno.Dxp.Internal
 		/// </summary>
 		public Elteno.Dxp.Framework.Automation.ScriptApiStatus Status { get; set; }
 
+		/// <summary>
+		/// Gets or sets a note on what the member is, for the API documentation.
+		/// </summary>
+		public string Description { get; set; }
+
 		internal ApiVersionAttribute(string version)
 		{
 			this.version = version;

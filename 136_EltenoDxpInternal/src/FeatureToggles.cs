@@ -372,6 +372,13 @@ namespace Elteno.Dxp.Internal
         }
         public static bool TablePlotDataFunctionTool => tablePlotDataFunctionTool.Value;
 
+        /// <summary>
+        /// Whether the data tray of a visualization lists the data functions that can be tuned
+        /// from it. Read-only from code; the value changes only through the menu node in the Data
+        /// functions category.
+        /// </summary>
+        public static bool InteractiveDataFunctionTuning => interactiveDataFunctionTuning.Value;
+
         public static bool EnableParallellReload
         {
             get { return enableParallellReload.Value; }
@@ -409,6 +416,9 @@ namespace Elteno.Dxp.Internal
 
         private static readonly Toggle tablePlotDataFunctionTool = new Toggle(
                 "f(x) data functions from table plot column headers", initialValue: false);
+
+        private static readonly Toggle interactiveDataFunctionTuning = new Toggle(
+                "Tune data functions from the data tray of a visualization", initialValue: false);
 
         private static readonly Toggle fasterSBDFImport = new Toggle(
                 "Use WIP faster SBDF import", initialValue: false);
@@ -484,6 +494,7 @@ namespace Elteno.Dxp.Internal
                         allowEltenoNotificationsForPython,
                         pythonHotSpares,
                         tablePlotDataFunctionTool,
+                        interactiveDataFunctionTuning,
                         allowDragAndDropDfd),
                 asyncDataLoadDebugging,
                 enableParallellReload,

@@ -55,5 +55,41 @@ namespace Elteno.Dxp.Internal
 		{
 			return string.Format(CultureInfo.InvariantCulture, format, args);
 		}
+
+		/// <summary>
+		/// Joins <paramref name="lines"/> into one text, one line each, separated by new lines.
+		/// </summary>
+		internal static string UnLines(this System.Collections.Generic.IEnumerable<string> lines)
+		{
+			return string.Join(Environment.NewLine, lines);
+		}
+
+		/// <summary>
+		/// Removes the access key markers of a menu text: a single '&amp;' is dropped and
+		/// "&amp;&amp;" becomes one '&amp;'.
+		/// </summary>
+		internal static string StripAccessKeys(this string value)
+		{
+			if (string.IsNullOrEmpty(value) || value.IndexOf('&') < 0)
+			{
+				return value;
+			}
+
+			var result = new System.Text.StringBuilder(value.Length);
+			for (int i = 0; i < value.Length; i++)
+			{
+				if (value[i] == '&')
+				{
+					if (i + 1 < value.Length && value[i + 1] == '&')
+					{
+						result.Append('&');
+						i++;
+					}
+					continue;
+				}
+				result.Append(value[i]);
+			}
+			return result.ToString();
+		}
 	}
 }

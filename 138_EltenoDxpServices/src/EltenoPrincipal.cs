@@ -213,6 +213,11 @@ namespace Elteno.Dxp.Services
 		public static string CurrentEltenoPrincipalName => Current?.Identity.Name;
 
 		/// <summary>
+		/// The display name of the current user, or null when no principal is set.
+		/// </summary>
+		public static string CurrentDisplayName => Current?.EltenoIdentity.DisplayName;
+
+		/// <summary>
 		/// The domain of the user: the part before '\\' of a "DOMAIN\\user" name, else empty.
 		/// </summary>
 		public string Domain

@@ -337,6 +337,11 @@ namespace Elteno.Dxp.Services
 		public bool SupportsTdvOAuth => TechnicalVersion >= TdvOAuthMinimumVersion;
 
 		/// <summary>
+		/// Whether the server stores mods in the library.
+		/// </summary>
+		public bool SupportsMods => TechnicalVersion >= ModsVersion;
+
+		/// <summary>
 		/// Whether the server keeps data source credentials for its clients. No server version that
 		/// does is known to this client, so the client keeps them itself.
 		/// </summary>

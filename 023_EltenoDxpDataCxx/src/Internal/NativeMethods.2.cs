@@ -732,6 +732,9 @@ namespace Elteno.Dxp.Data.Cxx.Internal {
 
 		#region Native declarations.
 
+		// Arrays of bool cross as 4-byte BOOLs (ArraySubType Bool): Mono marshals bool[] so whatever
+		// ArraySubType says, so this is the one layout both runtimes agree on.
+
 		[DllImport(DllName, EntryPoint = "LogManagerSetLogLevel", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
 		[return: MarshalAs(UnmanagedType.U1)]
 		private static extern bool LogManagerSetLogLevel_(string key, CxxLogLevel logLevel);
@@ -843,25 +846,25 @@ namespace Elteno.Dxp.Data.Cxx.Internal {
 		private static extern bool ReaderIsEndOfStream_(IntPtr reader);
 
 		[DllImport(DllName, EntryPoint = "ReaderReadInt", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
-		private static extern void ReaderReadInt_(IntPtr reader, ulong index, [Out] int[] data, [Out] [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.U1)] bool[] validFlags, ulong count);
+		private static extern void ReaderReadInt_(IntPtr reader, ulong index, [Out] int[] data, [Out] [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.Bool)] bool[] validFlags, ulong count);
 
 		[DllImport(DllName, EntryPoint = "ReaderReadBool", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
-		private static extern void ReaderReadBool_(IntPtr reader, ulong index, [Out] [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.U1)] bool[] data, [Out] [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.U1)] bool[] validFlags, ulong count);
+		private static extern void ReaderReadBool_(IntPtr reader, ulong index, [Out] [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.Bool)] bool[] data, [Out] [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.Bool)] bool[] validFlags, ulong count);
 
 		[DllImport(DllName, EntryPoint = "ReaderReadDouble", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
-		private static extern void ReaderReadDouble_(IntPtr reader, ulong index, [Out] double[] data, [Out] [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.U1)] bool[] validFlags, ulong count);
+		private static extern void ReaderReadDouble_(IntPtr reader, ulong index, [Out] double[] data, [Out] [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.Bool)] bool[] validFlags, ulong count);
 
 		[DllImport(DllName, EntryPoint = "ReaderReadDecimal", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
-		private static extern void ReaderReadDecimal_(IntPtr reader, ulong index, [Out] DecimalStruct[] data, [Out] [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.U1)] bool[] validFlags, ulong count);
+		private static extern void ReaderReadDecimal_(IntPtr reader, ulong index, [Out] DecimalStruct[] data, [Out] [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.Bool)] bool[] validFlags, ulong count);
 
 		[DllImport(DllName, EntryPoint = "ReaderReadFloat", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
-		private static extern void ReaderReadFloat_(IntPtr reader, ulong index, [Out] float[] data, [Out] [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.U1)] bool[] validFlags, ulong count);
+		private static extern void ReaderReadFloat_(IntPtr reader, ulong index, [Out] float[] data, [Out] [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.Bool)] bool[] validFlags, ulong count);
 
 		[DllImport(DllName, EntryPoint = "ReaderReadLong", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
-		private static extern void ReaderReadLong_(IntPtr reader, ulong index, [Out] long[] data, [Out] [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.U1)] bool[] validFlags, ulong count);
+		private static extern void ReaderReadLong_(IntPtr reader, ulong index, [Out] long[] data, [Out] [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.Bool)] bool[] validFlags, ulong count);
 
 		[DllImport(DllName, EntryPoint = "ReaderGetStringLengthFrom", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
-		private static extern void ReaderGetStringLengthFrom_(IntPtr reader, ulong index, uint[] lengths, [Out] [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.U1)] bool[] validFlags, ulong startRow, ulong count);
+		private static extern void ReaderGetStringLengthFrom_(IntPtr reader, ulong index, uint[] lengths, [Out] [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.Bool)] bool[] validFlags, ulong startRow, ulong count);
 
 		[DllImport(DllName, EntryPoint = "ReaderReadStringFrom", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
 		private static extern void ReaderReadStringFrom_(IntPtr reader, ulong index, [In, Out] string[] data, ulong startRow, ulong count);
@@ -879,16 +882,16 @@ namespace Elteno.Dxp.Data.Cxx.Internal {
 		private static extern BytesAndLength ReaderReadBlobFromOffset_(IntPtr reader, ulong index, ulong offset);
 
 		[DllImport(DllName, EntryPoint = "ReaderReadTimeSpan", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
-		private static extern void ReaderReadTimeSpan_(IntPtr reader, ulong index, [Out] long[] data, [Out] [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.U1)] bool[] validFlags, ulong count);
+		private static extern void ReaderReadTimeSpan_(IntPtr reader, ulong index, [Out] long[] data, [Out] [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.Bool)] bool[] validFlags, ulong count);
 
 		[DllImport(DllName, EntryPoint = "ReaderReadTime", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
-		private static extern void ReaderReadTime_(IntPtr reader, ulong index, [Out] long[] data, [Out] [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.U1)] bool[] validFlags, ulong count);
+		private static extern void ReaderReadTime_(IntPtr reader, ulong index, [Out] long[] data, [Out] [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.Bool)] bool[] validFlags, ulong count);
 
 		[DllImport(DllName, EntryPoint = "ReaderReadDate", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
-		private static extern void ReaderReadDate_(IntPtr reader, ulong index, [Out] long[] data, [Out] [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.U1)] bool[] validFlags, ulong count);
+		private static extern void ReaderReadDate_(IntPtr reader, ulong index, [Out] long[] data, [Out] [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.Bool)] bool[] validFlags, ulong count);
 
 		[DllImport(DllName, EntryPoint = "ReaderReadDateTime", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
-		private static extern void ReaderReadDateTime_(IntPtr reader, ulong index, [Out] long[] data, [Out] [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.U1)] bool[] validFlags, ulong count);
+		private static extern void ReaderReadDateTime_(IntPtr reader, ulong index, [Out] long[] data, [Out] [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.Bool)] bool[] validFlags, ulong count);
 
 		[DllImport(DllName, EntryPoint = "ReaderCursorCount", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
 		private static extern UInt64 ReaderCursorCount_(IntPtr reader);
@@ -913,13 +916,13 @@ namespace Elteno.Dxp.Data.Cxx.Internal {
 		private static extern void WriterWriteIntOnlyValid_(IntPtr writer, ulong index, int[] data, ulong count);
 
 		[DllImport(DllName, EntryPoint = "WriterWriteInt", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
-		private static extern void WriterWriteInt_(IntPtr writer, ulong index, int[] data, [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.U1)] bool[] valid, ulong count);
+		private static extern void WriterWriteInt_(IntPtr writer, ulong index, int[] data, [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.Bool)] bool[] valid, ulong count);
 
 		[DllImport(DllName, EntryPoint = "WriterWriteBool", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
-		private static extern void WriterWriteBool_(IntPtr writer, ulong index, [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.U1)] bool[] data, [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.U1)] bool[] valid, ulong count);
+		private static extern void WriterWriteBool_(IntPtr writer, ulong index, [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.Bool)] bool[] data, [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.Bool)] bool[] valid, ulong count);
 
 		[DllImport(DllName, EntryPoint = "WriterWriteBoolOnlyValid", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
-		private static extern void WriterWriteBoolOnlyValid_(IntPtr writer, ulong index, [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.U1)] bool[] data, ulong count);
+		private static extern void WriterWriteBoolOnlyValid_(IntPtr writer, ulong index, [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.Bool)] bool[] data, ulong count);
 
 		[DllImport(DllName, EntryPoint = "WriterWriteBitVector", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
 		private static extern void WriterWriteBitVector_(IntPtr writer, ulong index, uint[] data, ulong count);
@@ -931,7 +934,7 @@ namespace Elteno.Dxp.Data.Cxx.Internal {
 		private static extern void WriterWriteDouble_(IntPtr writer, ulong index, double[] data, ulong count);
 
 		[DllImport(DllName, EntryPoint = "WriterWriteDecimal", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
-		private static extern void WriterWriteDecimal_(IntPtr writer, ulong index, DecimalStruct[] data, [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.U1)] bool[] valid, ulong count);
+		private static extern void WriterWriteDecimal_(IntPtr writer, ulong index, DecimalStruct[] data, [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.Bool)] bool[] valid, ulong count);
 
 		[DllImport(DllName, EntryPoint = "WriterWriteDecimalOnlyValid", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
 		private static extern void WriterWriteDecimalOnlyValid_(IntPtr writer, ulong index, DecimalStruct[] data, ulong count);
@@ -940,7 +943,7 @@ namespace Elteno.Dxp.Data.Cxx.Internal {
 		private static extern void WriterWriteFloat_(IntPtr writer, ulong index, float[] data, ulong count);
 
 		[DllImport(DllName, EntryPoint = "WriterWriteLong", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
-		private static extern void WriterWriteLong_(IntPtr writer, ulong index, long[] data, [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.U1)] bool[] valid, ulong count);
+		private static extern void WriterWriteLong_(IntPtr writer, ulong index, long[] data, [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.Bool)] bool[] valid, ulong count);
 
 		[DllImport(DllName, EntryPoint = "WriterWriteLongOnlyValid", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
 		private static extern void WriterWriteLongOnlyValid_(IntPtr writer, ulong index, long[] data, ulong count);
@@ -961,19 +964,19 @@ namespace Elteno.Dxp.Data.Cxx.Internal {
 		private static extern void WriterWriteBinary_(IntPtr writer, ulong index, byte[] data, uint length, ulong offset);
 
 		[DllImport(DllName, EntryPoint = "WriterWriteTime", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
-		private static extern void WriterWriteTime_(IntPtr writer, ulong index, long[] data, [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.U1)] bool[] valid, ulong count);
+		private static extern void WriterWriteTime_(IntPtr writer, ulong index, long[] data, [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.Bool)] bool[] valid, ulong count);
 
 		[DllImport(DllName, EntryPoint = "WriterWriteTimeOnlyValid", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
 		private static extern void WriterWriteTimeOnlyValid_(IntPtr writer, ulong index, long[] data, ulong count);
 
 		[DllImport(DllName, EntryPoint = "WriterWriteDate", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
-		private static extern void WriterWriteDate_(IntPtr writer, ulong index, long[] data, [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.U1)] bool[] valid, ulong count);
+		private static extern void WriterWriteDate_(IntPtr writer, ulong index, long[] data, [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.Bool)] bool[] valid, ulong count);
 
 		[DllImport(DllName, EntryPoint = "WriterWriteDateTime", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
-		private static extern void WriterWriteDateTime_(IntPtr writer, ulong index, long[] data, [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.U1)] bool[] valid, ulong count);
+		private static extern void WriterWriteDateTime_(IntPtr writer, ulong index, long[] data, [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.Bool)] bool[] valid, ulong count);
 
 		[DllImport(DllName, EntryPoint = "WriterWriteTimeSpan", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
-		private static extern void WriterWriteTimeSpan_(IntPtr writer, ulong index, long[] data, [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.U1)] bool[] valid, ulong count);
+		private static extern void WriterWriteTimeSpan_(IntPtr writer, ulong index, long[] data, [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.Bool)] bool[] valid, ulong count);
 
 		[DllImport(DllName, EntryPoint = "WriterWriteDateOnlyValid", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
 		private static extern void WriterWriteDateOnlyValid_(IntPtr writer, ulong index, long[] data, ulong count);

@@ -743,6 +743,9 @@ namespace Elteno.Dxp.Data.Cxx.Internal
 
 		#region Native declarations.
 
+		// Arrays of bool cross as 4-byte BOOLs (ArraySubType Bool): Mono marshals bool[] so whatever
+		// ArraySubType says, so this is the one layout both runtimes agree on.
+
 		[DllImport(DllName, EntryPoint = "ImportStdf", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
 		private static extern IntPtr ImportStdf_(IntPtr handle, IntPtr fileHandle, StringBuilder sb, ref int errorMessageSize, IntPtr callbackPtr);
 
@@ -851,7 +854,7 @@ namespace Elteno.Dxp.Data.Cxx.Internal
 		private static extern void ArrayReaderReadInt_(IntPtr handle, [Out] int[] data);
 
 		[DllImport(DllName, EntryPoint = "ArrayReaderReadBool", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
-		private static extern void ArrayReaderReadBool_(IntPtr handle, [Out] [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.U1)] bool[] data);
+		private static extern void ArrayReaderReadBool_(IntPtr handle, [Out] [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.Bool)] bool[] data);
 
 		[DllImport(DllName, EntryPoint = "ArrayReaderReadDouble", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
 		private static extern void ArrayReaderReadDouble_(IntPtr handle, [Out] double[] data);
@@ -941,7 +944,7 @@ namespace Elteno.Dxp.Data.Cxx.Internal
 		private static extern IntPtr SessionCreateCustomOrderComparerInt_(int[] values, int[] keys, ulong count, [MarshalAs(UnmanagedType.U1)] bool isOperatorDefined);
 
 		[DllImport(DllName, EntryPoint = "SessionCreateCustomOrderComparerBool", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
-		private static extern IntPtr SessionCreateCustomOrderComparerBool_(int[] values, [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.U1)] bool[] keys, ulong count, [MarshalAs(UnmanagedType.U1)] bool isOperatorDefined);
+		private static extern IntPtr SessionCreateCustomOrderComparerBool_(int[] values, [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.Bool)] bool[] keys, ulong count, [MarshalAs(UnmanagedType.U1)] bool isOperatorDefined);
 
 		[DllImport(DllName, EntryPoint = "SessionCreateCustomOrderComparerDouble", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
 		private static extern IntPtr SessionCreateCustomOrderComparerDouble_(int[] values, double[] keys, ulong count, [MarshalAs(UnmanagedType.U1)] bool isOperatorDefined);

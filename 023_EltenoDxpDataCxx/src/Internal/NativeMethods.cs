@@ -793,6 +793,9 @@ namespace Elteno.Dxp.Data.Cxx.Internal
 
 		#region Native declarations.
 
+		// Arrays of bool cross as 4-byte BOOLs (ArraySubType Bool): Mono marshals bool[] so whatever
+		// ArraySubType says, so this is the one layout both runtimes agree on.
+
 		[DllImport(DllName, EntryPoint = "SessionGlobalShutdown", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
 		private static extern void SessionGlobalShutdown_();
 
@@ -990,7 +993,7 @@ namespace Elteno.Dxp.Data.Cxx.Internal
 		private static extern void SelectStatementFree_(IntPtr select);
 
 		[DllImport(DllName, EntryPoint = "CreateSelectStatement", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
-		private static extern IntPtr CreateSelectStatement_(IntPtr[] selectExpressions, string[] selectAliases, ulong selectExpressionsLength, CxxAggregationMode aggregationMode, [MarshalAs(UnmanagedType.U1)] bool distinct, [MarshalAs(UnmanagedType.U1)] bool cached, int topLimit, IntPtr fromTable, IntPtr whereExpression, IntPtr[] groupByExpressions, ulong groupByExpressionsLength, IntPtr[] orderByExpressions, [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.U1)] bool[] orderByAscending, ulong orderByExpressionsLength, [MarshalAs(UnmanagedType.U1)] bool materialize, [MarshalAs(UnmanagedType.U1)] bool containsOverExpression, string[] uniqueMethodNames, uint uniqueMethodNamesLength);
+		private static extern IntPtr CreateSelectStatement_(IntPtr[] selectExpressions, string[] selectAliases, ulong selectExpressionsLength, CxxAggregationMode aggregationMode, [MarshalAs(UnmanagedType.U1)] bool distinct, [MarshalAs(UnmanagedType.U1)] bool cached, int topLimit, IntPtr fromTable, IntPtr whereExpression, IntPtr[] groupByExpressions, ulong groupByExpressionsLength, IntPtr[] orderByExpressions, [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.Bool)] bool[] orderByAscending, ulong orderByExpressionsLength, [MarshalAs(UnmanagedType.U1)] bool materialize, [MarshalAs(UnmanagedType.U1)] bool containsOverExpression, string[] uniqueMethodNames, uint uniqueMethodNamesLength);
 
 		[DllImport(DllName, EntryPoint = "CreateColumnReference", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
 		private static extern IntPtr CreateColumnReference_(string columnId, CxxDataType dataType, string metaDataId);

@@ -6,7 +6,6 @@ using log4net;
 using Elteno.Dxp.Application.Properties;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.Persistence;
-using Elteno.Dxp.Framework.Storage;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 

@@ -5,7 +5,6 @@ using Elteno.Dxp.Application.Bookmarks;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.Persistence;
-using Elteno.Dxp.Framework.Storage;
 using Elteno.Dxp.Internal;
 
 namespace Elteno.Dxp.Application.ActionLinks
@@ -88,7 +87,7 @@ namespace Elteno.Dxp.Application.ActionLinks
         /// <exception cref="InvalidOperationException">Thrown if the given bookmark component is not attached.</exception>
         public ApplyBookmarkComponentDocumentOperation(BookmarkComponent bookmarkComponent)
         {
-            Utilities.Robustness.ValidateArgumentNotNull("bookmarkComponent", bookmarkComponent);
+            Internal.Utilities.Robustness.ValidateArgumentNotNull("bookmarkComponent", bookmarkComponent);
             // Only attached components can be referenced; a detached one would leave the cross
             // reference without a valid target.
             if (!bookmarkComponent.IsAttached)

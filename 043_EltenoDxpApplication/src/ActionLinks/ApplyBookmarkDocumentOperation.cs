@@ -4,7 +4,6 @@ using System.Runtime.Serialization;
 using Elteno.Dxp.Application.Properties;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.DocumentModel;
-using Elteno.Dxp.Framework.Storage;
 using Elteno.Dxp.Internal.Utilities;
 
 namespace Elteno.Dxp.Application.ActionLinks

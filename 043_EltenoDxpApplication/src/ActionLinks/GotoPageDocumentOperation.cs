@@ -3,7 +3,6 @@ using System.Runtime.Serialization;
 
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.DocumentModel;
-using Elteno.Dxp.Framework.Storage;
 
 namespace Elteno.Dxp.Application.ActionLinks
 {
@@ -50,7 +49,7 @@ namespace Elteno.Dxp.Application.ActionLinks
         /// <exception cref="InvalidOperationException">Thrown if the given page is not attached.</exception>
         public GotoPageDocumentOperation(Page page)
         {
-            Utilities.Robustness.ValidateArgumentNotNull("page", page);
+            Internal.Utilities.Robustness.ValidateArgumentNotNull("page", page);
             // Only pages already in a document can be targets.
             if (!page.IsAttached)
             {

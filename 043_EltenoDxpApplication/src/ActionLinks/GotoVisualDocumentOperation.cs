@@ -3,7 +3,6 @@ using System.Runtime.Serialization;
 
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.DocumentModel;
-using Elteno.Dxp.Framework.Storage;
 
 namespace Elteno.Dxp.Application.ActionLinks
 {
@@ -49,7 +48,7 @@ namespace Elteno.Dxp.Application.ActionLinks
         /// <exception cref="InvalidOperationException">Thrown if the given visual is not attached.</exception>
         public GotoVisualDocumentOperation(Visual visual)
         {
-            Utilities.Robustness.ValidateArgumentNotNull("visual", visual);
+            Internal.Utilities.Robustness.ValidateArgumentNotNull("visual", visual);
             // A detached visualization cannot be referenced.
             if (!visual.IsAttached)
             {

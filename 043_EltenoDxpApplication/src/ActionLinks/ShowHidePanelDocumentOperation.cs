@@ -5,7 +5,6 @@ using Elteno.Dxp.Application.Extension;
 using Elteno.Dxp.Application.Properties;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.DocumentModel;
-using Elteno.Dxp.Framework.Storage;
 using Elteno.Dxp.Internal;
 
 namespace Elteno.Dxp.Application.ActionLinks

@@ -25,7 +25,7 @@ namespace Elteno.Dxp.Application.Actions
 		public ActionsPreferences()
 		{
 			// Default is 1000 rows, stored per machine rather than per user.
-			dataViewParameterRowLimit = AddPreference(new PreferenceProperty<int>(PropertyNameDataViewParameterRowLimit, "1.0", PreferencePersistenceScope.PersistAsMachinePreference, PreferenceUsage.Normal, 1000));
+			dataViewParameterRowLimit = AddPreference(new PreferenceProperty<int>(PropertyNameDataViewParameterRowLimit, "1.0", PreferencePersistenceScope.Local, PreferenceUsage.SingleUser, 1000));
 		}
 
 		/// <summary>

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Elteno.Dxp.Data.ColumnOrigin;
+using static Elteno.Dxp.Data.ColumnOrigin;
 
 namespace Elteno.Dxp.Application.Actions
 {

@@ -19,6 +19,9 @@ using Elteno.Dxp.Data.Computations;
 using Elteno.Dxp.Application.Properties;
 using Elteno.Dxp.Application.Actions.Dto;
 using Elteno.Dxp.Framework.ApplicationModel;
+using Elteno.Dxp.Internal;
+using Elteno.Dxp.Internal.Utilities;
+using Elteno.Dxp.Data.Expressions.SyntaxTree;
 
 namespace Elteno.Dxp.Application.Actions;
 
@@ -114,7 +117,7 @@ namespace Elteno.Dxp.Application.Actions;
 
         private void InitRuntimeProperties()
         {
-            CreateEventRelay(PropertyNames.Enabled, EnabledTrigger, EventRelayMode.None);
+            CreateEventRelay(PropertyNames.Enabled, EnabledTrigger, EventRelayMode.DoNotPropagateViewEvents);
         }
 
         /// <summary>
@@ -365,7 +368,7 @@ namespace Elteno.Dxp.Application.Actions;
             if (exp0 != exp1)
             {
                 error = new ConsistencyError(
-                    InconsistentReason.RestrictionViolated,
+                    InconsistentReason.EqualsDiffer,
                     new List<(string, string)> {(field, typeof(string).ToString()), ("Items", typeof(DataViewInput).ToString())},
                     $"{exp0} != {exp1}");
                 return false;
@@ -443,7 +446,7 @@ namespace Elteno.Dxp.Application.Actions;
             {
                 signableInput = null;
                 error =  new ConsistencyError(
-                    InconsistentReason.RestrictionViolated,
+                    InconsistentReason.EqualsDiffer,
                     new List<(string, string)> {("DataTable", typeof(DataTable).ToString()), ("Items", typeof(DataViewInput).ToString())},
                     "Expression table differs");
                 return false;
@@ -453,7 +456,7 @@ namespace Elteno.Dxp.Application.Actions;
             {
                 signableInput = null;
                 error = new ConsistencyError(
-                    InconsistentReason.RestrictionViolated,
+                    InconsistentReason.EqualsDiffer,
                     new List<(string, string)> {("DataTable", typeof(DataTable).ToString()), ("Items", typeof(DataViewInput).ToString())},
                     "Grouping expression table differs");
                 return false;
@@ -485,7 +488,7 @@ namespace Elteno.Dxp.Application.Actions;
         /// </summary>
         public ExecutionStatus TryCreateView(int rowCountLimit, out CxxViewResult? cxxViewResult)
         {
-            var inputParameter = new InputParameter("expr", "Expression");
+            var inputParameter = new InputParameter("expr", "Expression", Data.DataFunctions.ParameterType.Table, string.Empty, false, null, null);
             var cxx = Context.GetService<CxxSession>();
             var dataProperties = Context.GetService<DataManager>().Properties;
             var methodRegistry = Context.GetService<GlobalMethodRegistry>();
@@ -558,7 +561,7 @@ namespace Elteno.Dxp.Application.Actions;
 
         private ExecutionStatus Validate()
         {
-            var inputParameter = new InputParameter("expr", "Expression");
+            var inputParameter = new InputParameter("expr", "Expression", Data.DataFunctions.ParameterType.Table, string.Empty, false, null, null);
             return Impl.Validate(inputParameter, false, GetExecutionStatus, Context.GetService<DataManager>(), true);
         }
 
@@ -632,7 +635,7 @@ namespace Elteno.Dxp.Application.Actions;
         /// </summary>
         public override void SetInputType(DataFunctionInputType inputType)
         {
-            // A Required input always keeps its current type. Only Any and DataView are accepted;
+            // A Required input always keeps its current type. Only None and DataView are accepted;
             // other values are ignored.
             if (Required)
             {
@@ -640,7 +643,7 @@ namespace Elteno.Dxp.Application.Actions;
             }
 
             if (inputType is
-                DataFunctionInputType.Any or
+                DataFunctionInputType.None or
                 DataFunctionInputType.DataView)
             {
                 this.inputType.Value = inputType;
@@ -651,10 +654,10 @@ namespace Elteno.Dxp.Application.Actions;
         {
             var bundle = new JsonBundle();
             bundle["name"] = Name;
-            // A required input may only be a data view; optional inputs may also use Any.
+            // A required input may only be a data view; optional inputs may also use None.
             bundle["allowedInputTypes"] = Required
                 ? new[] { DataFunctionInputType.DataView.ToString() }
-                : new[] { DataFunctionInputType.DataView.ToString(), DataFunctionInputType.Any.ToString() };
+                : new[] { DataFunctionInputType.DataView.ToString(), DataFunctionInputType.None.ToString() };
             bundle["allowedDataTypes"] = Array.Empty<string>();
             bundle["required"] = Required;
             return bundle;
@@ -662,9 +665,9 @@ namespace Elteno.Dxp.Application.Actions;
 
         public override JsonBundle? GetPreviewBundle()
         {
-            // Nothing is previewed when the input is set to Any or when no active column has an
+            // Nothing is previewed when the input is set to None or when no active column has an
             // expression.
-            if(inputType.Value == DataFunctionInputType.Any || ActiveColumns.All(c => string.IsNullOrEmpty(c.Expression)))
+            if(inputType.Value == DataFunctionInputType.None || ActiveColumns.All(c => string.IsNullOrEmpty(c.Expression)))
             {
                 // Input value will not be exposed
                 return null;
@@ -735,9 +738,9 @@ namespace Elteno.Dxp.Application.Actions;
         /// </summary>
         public override bool OmitInput()
         {
-            // An input set to Any is always omitted. An optional input is also omitted when none
+            // An input set to None is always omitted. An optional input is also omitted when none
             // of its active columns has an expression.
-            return inputType.Value == DataFunctionInputType.Any || (!Required && ActiveColumns.All(c => string.IsNullOrEmpty(c.Expression)));
+            return inputType.Value == DataFunctionInputType.None || (!Required && ActiveColumns.All(c => string.IsNullOrEmpty(c.Expression)));
         }
 
         /// <summary>
@@ -885,7 +888,7 @@ namespace Elteno.Dxp.Application.Actions;
             var rowExpressionChanges = Trigger.CreatePropertyTrigger(RowAxis, Visuals.Axis.PropertyNames.ExpressionText);
             var tableChanges = Trigger.CreatePropertyTrigger(this, PropertyNames.DataTableReference);
             eventManager.AddEventHandler(
-                InternalEventExecutionMode.Normal,
+                InternalEventExecutionMode.ExecuteInCurrentView,
                 UpdateImpl,
                 columnExpressionChanges,
                 rowExpressionChanges,
@@ -918,7 +921,7 @@ namespace Elteno.Dxp.Application.Actions;
             impl.Value = this.CreateImpl();
         }
 
-        public bool ConfigurePlot(PlotHeuristics heuristics)
+        public bool ConfigurePlot(Visuals.PlotHeuristics heuristics)
         {
             switch (heuristics.GetProperty("PlotColumn"))
             {
@@ -959,7 +962,7 @@ namespace Elteno.Dxp.Application.Actions;
         {
             // This message is for a row-count limit stored in Impl itself, and it reports
             // Impl.RowCountLimit. Other status codes use the general data function handling.
-            if(statusCode == ExecutionStatusCode.RowCountLimitExceed)
+            if(statusCode == ExecutionStatusCode.RowCountLimitExceededForArgument)
             {
                 var debugMessage = $"Row limit specified by preference '{"Row limit for data view input to external services"}' for data view input exceeded, reconfigure parameter to update value";
                 var message = Localization.Format(Resources.DataViewInput_RowCountLimitExceededFromLegacyPreference, Impl.RowCountLimit);
@@ -987,9 +990,9 @@ namespace Elteno.Dxp.Application.Actions;
                 return;
             }
 
-            // The older format cannot store the Any source. An issue is reported and the value
+            // The older format cannot store the None source. An issue is reported and the value
             // falls back to DataView. SetInputType ignores the change when the input is Required.
-            if(inputType.Value == DataFunctionInputType.Any)
+            if(inputType.Value == DataFunctionInputType.None)
             {
                 rewriteContext.AddIssue(Resources.NoneValueSourceIsNotSerializable);
                 SetInputType(DataFunctionInputType.DataView);

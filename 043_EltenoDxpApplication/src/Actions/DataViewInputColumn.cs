@@ -183,7 +183,7 @@ namespace Elteno.Dxp.Application.Actions
 			return false;
 		}
 
-		internal override (DocumentNode Context, PropertyName Property) GetDataTableReferenceProperty()
+		internal override (DocumentNode, PropertyName) GetDataTableReferenceProperty()
 		{
 			return (Context.GetAncestor<DataViewInput>(), DataViewInput.PropertyNames.DataTableReference);
 		}
@@ -267,12 +267,12 @@ namespace Elteno.Dxp.Application.Actions
 			{
 				if (InternalExpressionTypeChecked.TryGetSimpleMethod(out methodName))
 				{
-					CalculationType _;
+					CalculationType _ = null;
 					var columnCT = CalculationType.CreateColumnTypeInternal(firstAxisExpr.DataType);
 
 					// The method is matched against the new column's type, so an aggregation that
 					// only fits the old column is discarded.
-					var matchingMethod = table.Capabilites.MethodRegistry.TypeCheckMethodRegistry.FindMethod(methodName, new[] { columnCT }, DataMethodCategory.AggregationMethod, out _);
+					var matchingMethod = table.Capabilites.MethodRegistry.TypeCheckMethodRegistry.FindMethod(methodName, new[] { columnCT }, DataMethodCategory.AggregationMethod, ref _);
 					if (matchingMethod == null)
 					{
 						methodName = null;

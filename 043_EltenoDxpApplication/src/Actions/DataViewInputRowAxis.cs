@@ -50,7 +50,7 @@ namespace Elteno.Dxp.Application.Actions
 			return null;
 		}
 
-		internal override (DocumentNode Context, PropertyName Property) GetDataTableReferenceProperty()
+		internal override (DocumentNode, PropertyName) GetDataTableReferenceProperty()
 		{
 			return (Context.GetAncestor<DataViewInput>(), DataViewInput.PropertyNames.DataTableReference);
 		}

@@ -241,7 +241,7 @@ namespace Elteno.Dxp.Application.Actions
 			// The accepted data types follow the parameter type of the enclosing ValueInput, so an
 			// expression whose result type does not fit is reported as invalid rather than
 			// converted here.
-			var parameter = new InputParameter("expr", "Expression", Data.DataFunctions.ParameterType.Mandatory, string.Empty, false, null, ToDataTypes(valueInput.ParameterType));
+			var parameter = new InputParameter("expr", "Expression", Data.DataFunctions.ParameterType.Value, string.Empty, false, null, ToDataTypes(valueInput.ParameterType));
 
 			// The reader is disposed by the using block even when the status is invalid, so every
 			// exit path below releases it.
@@ -290,7 +290,7 @@ namespace Elteno.Dxp.Application.Actions
 		private ExecutionStatus Validate()
 		{
 			var valueInput = Context.GetAncestor<ValueInput>();
-			var parameter = new InputParameter("expr", "Expression", Data.DataFunctions.ParameterType.Mandatory, string.Empty, false, null, ToDataTypes(valueInput.ParameterType));
+			var parameter = new InputParameter("expr", "Expression", Data.DataFunctions.ParameterType.Value, string.Empty, false, null, ToDataTypes(valueInput.ParameterType));
 
 			//  It is not necessary to materialize the data - only validate the expression, which is really fast.
 			//	If the validation is anyway costly, there's no need to perform extensive validation because we will
@@ -310,7 +310,7 @@ namespace Elteno.Dxp.Application.Actions
 			// Property mode only validates when the expression is a plain document property
 			// reference; any other non-empty expression is flagged as a property that cannot be
 			// found.
-			if (this.InputType == DataFunctionInputType.Property)
+			if (this.InputType == DataFunctionInputType.DocumentProperty)
 			{
 				if (DataFunctionInput.TryGetSimpleDocumentPropertyName(Context.GetService<Data.DataManager>(), this.Expression, out var propertyName))
 				{
@@ -340,9 +340,9 @@ namespace Elteno.Dxp.Application.Actions
 			else
 			{
 				bundle.SetExpression(Expression);
-				if (this.InputType == DataFunctionInputType.Limiting)
+				if (this.InputType == DataFunctionInputType.Expression)
 				{
-					// Limiting mode validates without evaluating, and the status is handed to
+					// Expression mode validates without evaluating, and the status is handed to
 					// SetLimiting even when invalid; the error is added only when there is a
 					// non-empty expression.
 					var status = this.Validate();
@@ -394,7 +394,7 @@ namespace Elteno.Dxp.Application.Actions
 			// Switching to Property mode clears the expression and table unless it is a plain
 			// document property reference. Selections are cleared too, since CreateImpl is called
 			// without any.
-			if (inputType == DataFunctionInputType.Property && !DataFunctionInput.TryGetSimpleDocumentPropertyName(Context.GetService<Data.DataManager>(), this.Expression, out _))
+			if (inputType == DataFunctionInputType.DocumentProperty && !DataFunctionInput.TryGetSimpleDocumentPropertyName(Context.GetService<Data.DataManager>(), this.Expression, out _))
 			{
 				impl.Value = CreateImpl(string.Empty, null);
 			}
@@ -409,9 +409,9 @@ namespace Elteno.Dxp.Application.Actions
 		{
 			switch (inputType)
 			{
-				case DataFunctionInputType.Limiting:
+				case DataFunctionInputType.Expression:
 				case DataFunctionInputType.Value:
-				case DataFunctionInputType.Property:
+				case DataFunctionInputType.DocumentProperty:
 					return true;
 			}
 
@@ -436,7 +436,7 @@ namespace Elteno.Dxp.Application.Actions
 				return false;
 			}
 
-			if (this.InputType == DataFunctionInputType.Limiting)
+			if (this.InputType == DataFunctionInputType.Expression)
 			{
 				formattedPreview = Localization.Format(Resources.ExpressionValueSource_FormattedPreview_Expression, Expression);
 				// The preview is returned even when evaluation fails; errorMessage then holds the
@@ -444,7 +444,7 @@ namespace Elteno.Dxp.Application.Actions
 				this.TryGetDataValue(out _, out errorMessage, out _);
 				return true;
 			}
-			if (this.InputType == DataFunctionInputType.Property
+			if (this.InputType == DataFunctionInputType.DocumentProperty
 				&& DataFunctionInput.TryGetSimpleDocumentPropertyName(Context.GetService<Data.DataManager>(), this.Expression, out var propertyName))
 			{
 				formattedPreview = Localization.Format(Resources.ExpressionValueSource_FormattedPreview_Property, propertyName);
@@ -508,9 +508,9 @@ namespace Elteno.Dxp.Application.Actions
 		{
 			get
 			{
-				// Only Limiting inputs count as computations; Value and Property inputs resolve to
+				// Only Expression inputs count as computations; Value and DocumentProperty inputs resolve to
 				// a single value or setting.
-				return this.InputType == DataFunctionInputType.Limiting;
+				return this.InputType == DataFunctionInputType.Expression;
 			}
 		}
 
@@ -544,7 +544,7 @@ namespace Elteno.Dxp.Application.Actions
 		{
 			var qualifiedExpression = ExpressionUtilities.CreateQualifiedDocumentPropertyExpressionWithoutPreprocessor(propertyName);
 			impl.Value = CreateImpl(qualifiedExpression, null);
-			inputType.Value = DataFunctionInputType.Property;
+			inputType.Value = DataFunctionInputType.DocumentProperty;
 		}
 		/// <summary>
 		/// Create a new ExpressionValueSource with an empty expression

@@ -280,10 +280,10 @@ namespace Elteno.Dxp.Application.Actions
 			{
 				// Null or empty names are rejected.
 				Robustness.ValidateArgumentNotNullOrEmptyString("value", value);
-				ExternalActionCollection ancestor = GetAncestor<ExternalActionCollection>();
+				ExternalActionCollection ancestor = this.GetAncestor<ExternalActionCollection>();
 				// Inside a collection, a changed name is made unique against its siblings.
 				// Reassigning the same name skips this, so the action does not clash with itself.
-				if (ancestor != null && !StringExtensions.EqualsOrdinal(value, Name))
+				if (ancestor != null && !StringExtensionMethods.EqualsOrdinal(value, Name))
 				{
 					name.Value = ancestor.CreateUniqueName(value);
 				}

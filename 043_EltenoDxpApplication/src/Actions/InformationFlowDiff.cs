@@ -7,8 +7,8 @@ using System.Text;
 using Elteno.Dxp.Application.Properties;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Data.Access.Authentication;
-using Elteno.Dxp.Data.ColumnOrigin;
-using Elteno.Dxp.Data.DataOrigin;
+using static Elteno.Dxp.Data.ColumnOrigin;
+using static Elteno.Dxp.Data.DataOrigin;
 using Elteno.Dxp.Data.Import;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.ImmutableCollections;
@@ -2317,8 +2317,8 @@ namespace Elteno.Dxp.Application.Actions
 				{
 					details.Add(Resources.InformationFlowDiff_Property_ConnectorUrl, serverUrl);
 				}
-				// Any credentials origin other than UserSpecific is shown as system.
-				string credentialsOriginValue = serverKey.CredentialsOrigin == CredentialsOrigin.UserSpecific ? Resources.InformationFlowDiff_Property_CredentialsOrigin_User : Resources.InformationFlowDiff_Property_CredentialsOrigin_System;
+				// Any credentials origin other than User is shown as system.
+				string credentialsOriginValue = serverKey.CredentialsOrigin == CredentialsOrigin.User ? Resources.InformationFlowDiff_Property_CredentialsOrigin_User : Resources.InformationFlowDiff_Property_CredentialsOrigin_System;
 				details.Add(Resources.InformationFlowDiff_Property_CredentialsOrigin, credentialsOriginValue);
 
 				StringBuilder label = new StringBuilder();

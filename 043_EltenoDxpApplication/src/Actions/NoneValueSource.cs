@@ -60,7 +60,7 @@ namespace Elteno.Dxp.Application.Actions {
 			out InformationFlowVerificationError error) {
 			error = null;
 			// Combining no origins means the value carries no column information.
-			columnOrigin = ColumnOrigin.Combine();
+			columnOrigin = ColumnOrigin.Combine(new ColumnOrigin[0]);
 			return true;
 		}
 
@@ -78,7 +78,7 @@ namespace Elteno.Dxp.Application.Actions {
 			// Files before 58.0 cannot hold this type, so the parent input is switched to a column
 			// reference and the loss is reported as an issue.
 			if (olderVersion.IsGreaterThanOrEqual(58, 0)) return;
-			Context.GetAncestor<ValueInput>().SetInputType(DataFunctionInputType.ColumnReference);
+			Context.GetAncestor<ValueInput>().SetInputType(DataFunctionInputType.Column);
 			rewriteContext.AddIssue(Resources.NoneValueSourceIsNotSerializable);
 		}
 	}

@@ -158,7 +158,7 @@ namespace Elteno.Dxp.Application.Actions {
 		}
 
 		public override void PopulateInputState(DataFunctionInputStateBundle bundle) {
-			bundle.SetInputType(DataFunctionInputType.PromptUser);
+			bundle.SetInputType(DataFunctionInputType.Prompt);
 			bundle.SetLabel(this.label.Value);
 			bundle.SetDescription(this.description.Value);
 			bundle.SetBooleanDefaultValue(booleanDefaultValue.Value);
@@ -167,7 +167,7 @@ namespace Elteno.Dxp.Application.Actions {
 		public override void SetInputType(DataFunctionInputType inputType) { }
 
 		public override bool SupportsInputType(DataFunctionInputType inputType) {
-			return inputType == DataFunctionInputType.PromptUser;
+			return inputType == DataFunctionInputType.Prompt;
 		}
 
 		public override bool TryGetFormattedPreview(TypeHandler typeHandler, out string formattedPreview,
@@ -182,7 +182,7 @@ namespace Elteno.Dxp.Application.Actions {
 		public override bool TryGetColumnOrigin(out ColumnOrigin columnOrigin,
 			out InformationFlowVerificationError error) {
 			error = null;
-			columnOrigin = ColumnOrigin.Combine();
+			columnOrigin = ColumnOrigin.Combine(new ColumnOrigin[0]);
 			return true;
 		}
 

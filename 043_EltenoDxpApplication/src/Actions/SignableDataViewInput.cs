@@ -66,8 +66,8 @@ namespace Elteno.Dxp.Application.Actions
 			}
 			else
 			{
-				// Before 58 the input type was not stored, so LabeledValSeq is assumed.
-				dataFunctionInputType = DataFunctionInputType.LabeledValSeq;
+				// Before 58 the input type was not stored, so DataView is assumed.
+				dataFunctionInputType = DataFunctionInputType.DataView;
 				// Before 58 the columns were saved as one JSON string rather than a list node.
 				string serializeString = info.GetValueOrDefault<string>("SignableDataViewInputColumns", null);
 				if(serializeString == null)
@@ -98,7 +98,7 @@ namespace Elteno.Dxp.Application.Actions
 			base.VerifyConsistencyCore(context, signedSignable, fileFormatVersion);
 			if(!(signedSignable is SignableDataViewInput input))
 			{
-				context.AddError(InconsistentReason.InvalidType, $"{GetType()} != {signedSignable.GetType()}");
+				context.AddError(InconsistentReason.TypeDiffer, $"{GetType()} != {signedSignable.GetType()}");
 				return;
 			}
 			// For file formats 120 and 121 a null signed column list skips the column comparison.

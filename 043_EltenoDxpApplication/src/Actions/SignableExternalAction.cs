@@ -79,7 +79,7 @@ namespace Elteno.Dxp.Application.Actions
 			}
 			if(!(signedSignable is SignableExternalAction signedAction))
 			{
-				context.AddError(InconsistentReason.InvalidType, $"{GetType()} != {signedSignable.GetType()}");
+				context.AddError(InconsistentReason.TypeDiffer, $"{GetType()} != {signedSignable.GetType()}");
 				return;
 			}
 			AddErrorIfNotEqual(context, name, signedAction.name, nameof(name));
@@ -94,7 +94,7 @@ namespace Elteno.Dxp.Application.Actions
 				{
 					if (!meshEndPoint.EqualsWithGsbcAllowedToBeNull(signedAction.endPoint))
 					{
-						context.AddError(InconsistentReason.InvalidValue, $"{endPoint} != {signedAction.endPoint}");
+						context.AddError(InconsistentReason.EqualsDiffer, $"{endPoint} != {signedAction.endPoint}");
 					}
 				}
 				else

@@ -45,7 +45,7 @@ namespace Elteno.Dxp.Application.Actions
 		{
 			if(!(signedSignable is SignableExternalActionInput input))
 			{
-				context.AddError(InconsistentReason.InvalidType, $"{GetType()} != {signedSignable.GetType()}");
+				context.AddError(InconsistentReason.TypeDiffer, $"{GetType()} != {signedSignable.GetType()}");
 				return;
 			}
 			// Subclasses call this first, then add their own checks.

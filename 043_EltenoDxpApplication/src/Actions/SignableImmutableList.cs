@@ -37,7 +37,7 @@ namespace Elteno.Dxp.Application.Actions
 			// different length.
 			if(signableNodes.Count != other.signableNodes.Count)
 			{
-				context.AddError(InconsistentReason.InvalidItemCount, $"{signableNodes.Count} != {other.signableNodes.Count}");
+				context.AddError(InconsistentReason.CountDiffer, $"{signableNodes.Count} != {other.signableNodes.Count}");
 				return;
 			}
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
-using Elteno.Dxp.Application.Visuals.Mods;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Data.Columns;
 using Elteno.Dxp.Framework.DocumentModel;
@@ -64,7 +63,7 @@ namespace Elteno.Dxp.Application.Actions
             {
                 // A different concrete type cannot be compared field by field, so one mismatch
                 // error is added and checking stops.
-                context.AddError(InconsistentReason.MismatchInValue, $"{GetType()} != {signedSignable.GetType()}");
+                context.AddError(InconsistentReason.TypeDiffer, $"{GetType()} != {signedSignable.GetType()}");
                 return;
             }
 

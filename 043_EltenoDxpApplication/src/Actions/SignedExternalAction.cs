@@ -1,18 +1,16 @@
 using System;
 using System.IO;
 using System.Runtime.Serialization;
-using Elteno.Dxp.Application.Visuals.Mods;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Framework.Persistence.FileFormat;
 using Elteno.Dxp.Framework.Preferences;
 using Elteno.Dxp.Framework.SignatureTrust;
-using Elteno.Dxp.Internal.Preferences;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Internal.Xml;
 using log4net;
 using Elteno.Dxp.Internal.Utilities.Collections;
-using Elteno.Dxp.Application.Actions.ActionDefinitions;
+using Elteno.Dxp.Internal;
 
 namespace Elteno.Dxp.Application.Actions
 {

@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Runtime.Serialization;
 using System.Xml.Serialization;
-using Elteno.Dxp.Application.Actions.ActionDefinitions;
 using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Framework.Persistence.FileFormat;
 using Elteno.Dxp.Framework.SignatureTrust;

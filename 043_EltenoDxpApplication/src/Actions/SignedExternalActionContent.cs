@@ -142,7 +142,7 @@ namespace Elteno.Dxp.Application.Actions
                 this,
                 serviceProvider: null,
                 version,
-                serializationContext: null);
+                oldContext: null);
 
             return true;
         }

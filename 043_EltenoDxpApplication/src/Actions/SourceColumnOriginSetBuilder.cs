@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Elteno.Dxp.Application.Properties;
 using Elteno.Dxp.Data;
-using Elteno.Dxp.Data.ColumnOrigin;
+using static Elteno.Dxp.Data.ColumnOrigin;
 using Elteno.Dxp.Data.DataFunctions;
 using Elteno.Dxp.Framework.ImmutableCollections;
 using Elteno.Dxp.Internal.Utilities;

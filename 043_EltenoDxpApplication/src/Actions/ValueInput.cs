@@ -9,7 +9,6 @@ using Elteno.Dxp.Data.DataFunctions;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Internal;
-using Elteno.Dxp.Internal.Framework.Persistence;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Json;
 
@@ -57,7 +56,7 @@ namespace Elteno.Dxp.Application.Actions
 			// is created.
 			this.CreateReadOnlyProperty(PropertyNames.TypeHandler, typeHandler, out this.typeHandler);
 			// A new input starts out with a String expression source.
-			var source = ExpressionValueSource.Create(DataFunctionInputType.String);
+			var source = ExpressionValueSource.Create(DataFunctionInputType.Value);
 			this.CreateProperty(PropertyNames.Source, out this.source, source);
 		}
 
@@ -65,10 +64,10 @@ namespace Elteno.Dxp.Application.Actions
 		{
 			var types = new List<DataFunctionInputType>
 			{
-				DataFunctionInputType.String,
+				DataFunctionInputType.Value,
 				DataFunctionInputType.Expression,
 				DataFunctionInputType.Column,
-				DataFunctionInputType.UserPrompt
+				DataFunctionInputType.Prompt
 			};
 
 			// Only an optional input may choose None, which lets the input be left out.
@@ -255,12 +254,12 @@ namespace Elteno.Dxp.Application.Actions
 
 			switch (inputType)
 			{
-				case DataFunctionInputType.String:
+				case DataFunctionInputType.Value:
 				case DataFunctionInputType.Column:
 				case DataFunctionInputType.Expression:
 					this.Source = ExpressionValueSource.Create(inputType);
 					break;
-				case DataFunctionInputType.UserPrompt:
+				case DataFunctionInputType.Prompt:
 					this.Source = new PromptUserValueSource(this.Name, this.Description);
 					break;
 				case DataFunctionInputType.None:

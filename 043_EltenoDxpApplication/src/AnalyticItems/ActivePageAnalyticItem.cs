@@ -4,10 +4,7 @@ using Elteno.Dxp.Application.Bookmarks;
 using Elteno.Dxp.Application.Properties;
 using Elteno.Dxp.Application.Visuals;
 using Elteno.Dxp.Data;
-using Elteno.Dxp.Framework.Bookmarks;
-using Elteno.Dxp.Framework.Bookmarks.AnalyticItems;
 using Elteno.Dxp.Framework.DocumentModel;
-using Elteno.Dxp.Framework.ObjectModel;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Xml;
 

@@ -2,10 +2,7 @@ using System.Xml;
 using Elteno.Dxp.Application.Bookmarks;
 using Elteno.Dxp.Application.Properties;
 using Elteno.Dxp.Application.Visuals;
-using Elteno.Dxp.Framework.Bookmarks;
-using Elteno.Dxp.Framework.Bookmarks.AnalyticItems;
 using Elteno.Dxp.Framework.DocumentModel;
-using Elteno.Dxp.Framework.ObjectModel;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Xml;
 

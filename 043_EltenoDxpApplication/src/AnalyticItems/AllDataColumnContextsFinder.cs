@@ -29,7 +29,7 @@ namespace Elteno.Dxp.Application.AnalyticItems {
 					if (dataTableColumnContextSignatures.TryGetValue(dataTableContext.Id, out dataColumnContexts)) {
 						// The first pass matches the whole set of recorded signatures against the
 						// loaded table's columns at once.
-						DataColumnSignature.Match(dataColumnContexts, columns, DataColumnSignature.MatchBehavior.PermitUnequalDataTables, out var matches,
+						DataColumnSignature.Match(dataColumnContexts, columns, DataColumnSignature.MatchBehavior.Default, out var matches,
 							out var nonMatchingLeftColumns, out var nonMatchingRightColumns);
 
 						// try to match the remaining of the context columns ignoring their data table's
@@ -38,7 +38,7 @@ namespace Elteno.Dxp.Application.AnalyticItems {
 							// Each leftover recorded column is retried on its own against all
 							// loaded columns, and any pairs found are added to the first pass's
 							// result.
-							DataColumnSignature.Match(new[] { nonMatchingColumn }, columns, DataColumnSignature.MatchBehavior.PermitUnequalDataTables, out var matches2,
+							DataColumnSignature.Match(new[] { nonMatchingColumn }, columns, DataColumnSignature.MatchBehavior.Default, out var matches2,
 								out var nonMatchingLeftColumns2, out var nonMatchingRightColumns2);
 							foreach (var pair in matches2) {
 								// Dictionary.Add throws if a key is already present, so this

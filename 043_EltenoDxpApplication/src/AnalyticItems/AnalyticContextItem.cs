@@ -85,6 +85,14 @@ namespace Elteno.Dxp.Application.AnalyticItems {
 			return GetUntypedObjectToBind(document, applyContext) != null;
 		}
 
+		/// <summary>
+		/// Determines whether another context item equals this one, excluding differences in UI
+		/// name. By default this is plain equality.
+		/// </summary>
+		public virtual bool EqualsExcludingUiName(AnalyticContextItem otherAnalyticContextItem) {
+			return Equals(otherAnalyticContextItem);
+		}
+
 		public void AddToHash(HashValueBuilder hash) {
 			BuildHashCore(hash);
 		}
@@ -140,7 +148,7 @@ namespace Elteno.Dxp.Application.AnalyticItems {
 				return new VisualContextItem(visual);
 			}
 
-			Bookmark bookmark = prunedObject as Bookmark;
+			Application.Bookmark bookmark = prunedObject as Application.Bookmark;
 			if (bookmark != null) {
 				return new BookmarkContextItem(bookmark);
 			}

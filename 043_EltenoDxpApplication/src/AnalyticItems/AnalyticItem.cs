@@ -6,7 +6,6 @@ using System.Text;
 using System.Xml;
 using Elteno.Dxp.Data.Cxx;
 using Elteno.Dxp.Data.Collections;
-using Elteno.Dxp.Framework.Plugins;
 using Elteno.Dxp.Framework.Services;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
@@ -138,6 +137,14 @@ namespace Elteno.Dxp.Application.AnalyticItems {
 				}
 			}
 			return true;
+		}
+
+		/// <summary>
+		/// Determines whether another item equals this one, excluding differences in UI name. By
+		/// default the items are compared by the XML they write.
+		/// </summary>
+		internal virtual bool EqualsExcludingUiName(AnalyticItem otherAnalyticItem) {
+			return otherAnalyticItem != null && XmlEquals(otherAnalyticItem);
 		}
 
 		protected bool XmlEquals(AnalyticItem other) {

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Xml;
 using Elteno.Dxp.Data.Collections;
-using Elteno.Dxp.Data.Collections.Persistent;
 using Elteno.Dxp.Data.DataFunctions;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.DocumentModel;

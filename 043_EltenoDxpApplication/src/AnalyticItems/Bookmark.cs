@@ -18,6 +18,7 @@ using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Internal.Utilities.Collections;
 using Elteno.Dxp.Internal.Xml;
 using Elteno.Dxp.Services;
+using Utilities = Elteno.Dxp.Internal.Utilities;
 
 namespace Elteno.Dxp.Application.AnalyticItems
 {
@@ -452,7 +453,7 @@ namespace Elteno.Dxp.Application.AnalyticItems
 			// was active before the bookmark.
 			if (apply.HasComponent(BookmarkComponentFlags.ActivePage))
 			{
-				activePage.Apply(document, context, changedPage);
+				this.activePage.Apply(document, context, changedPage);
 			}
 
 			if (apply.HasComponent(BookmarkComponentFlags.ActiveVisual))
@@ -655,7 +656,7 @@ namespace Elteno.Dxp.Application.AnalyticItems
 			AllDataColumnContextsFinder finder = new AllDataColumnContextsFinder();
 			if (apply.HasComponent(BookmarkComponentFlags.ActivePage))
 			{
-				activePage.Accept(finder);
+				this.activePage.Accept(finder);
 			}
 
 			if (apply.HasComponent(BookmarkComponentFlags.ActiveVisual))
@@ -819,7 +820,7 @@ namespace Elteno.Dxp.Application.AnalyticItems
 	{
 		private readonly StringBuilder issues = new StringBuilder();
 
-		public BookmarkApplyContext(AnalyticItemCache analyticItemCache, bool bookmarkShouldBeApplied, BookmarkComponentFlags components, Application.Bookmarks.FilterBookmarkApplyMethod filterSettingsApplyMode)
+		public BookmarkApplyContext(AnalyticItemCache analyticItemCache, bool bookmarkShouldBeApplied, BookmarkComponentFlags components, Application.Bookmarks.FilterBookmarkApplyMethod filterSettingsApplyMode = Application.Bookmarks.FilterBookmarkApplyMethod.SetAllFilters)
 		{
 			this.AnalyticItemCache = analyticItemCache;
 			BookmarkShouldBeApplied = bookmarkShouldBeApplied;

@@ -18,13 +18,18 @@ using Elteno.Dxp.Framework.Services;
 using Elteno.Dxp.Framework.UserDirectory;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Diagnostics;
-using Elteno.Dxp.Internal.Diagnostics.WebLogger;
+using static Elteno.Dxp.Internal.Diagnostics.WebLogger;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Internal.Utilities.Collections;
 using Elteno.Dxp.Services;
 using Elteno.Dxp.Services.Http;
 using Elteno.Dxp.Services.Library;
 using Elteno.Dxp.Services.ZalviniaSoapServices;
+using EltenoPrincipal = Elteno.Dxp.Services.EltenoPrincipal;
+using LibraryItem = Elteno.Dxp.Services.ZalviniaSoapServices.LibraryItem;
+using BookmarkService = Elteno.Dxp.Services.Library.BookmarkService;
+using LibraryService = Elteno.Dxp.Services.Library.LibraryService;
+using SearchParameters = Elteno.Dxp.Framework.Library.SearchParameters;
 
 namespace Elteno.Dxp.Application.AnalyticItems
 {
@@ -310,7 +315,7 @@ namespace Elteno.Dxp.Application.AnalyticItems
 					// Find library items.
 					//
 
-					List<LibraryEntry> entries = BookmarkManager.FindLibraryBookmarks(this.analysisId, this.libraryManager, new[] { bookmarkId }, LibraryEntry.Fields.Description);
+					List<LibraryEntry> entries = BookmarkManager.FindLibraryBookmarks(this.analysisId, this.libraryManager, new[] { bookmarkId }, LibraryEntry.Fields.Default);
 					// Anything other than exactly one match, including none or duplicates, is
 					// treated as not found.
 					if (entries.Count != 1)
@@ -498,10 +503,10 @@ namespace Elteno.Dxp.Application.AnalyticItems
 				labelPrefix = type.Label.Substring(0, type.Label.IndexOfOrdinal('.')),
 				mimeType = type.MimeType
 			};
-			Fields[] fieldsSet = LibraryEntry.ToServerType(LibraryEntry.Fields.Description | LibraryEntry.Fields.Properties);
+			Fields[] fieldsSet = LibraryEntry.ToServerType(LibraryEntry.Fields.Default | LibraryEntry.Fields.Properties);
 
 			// build up library items for embedded resources handling
-			InternalLibraryItemType resourceType = InternalLibraryItemType.Get(InternalLibraryItemType.KnownType.EmbeddedBookmarkResource);
+			InternalLibraryItemType resourceType = InternalLibraryItemType.Get(InternalLibraryItemType.KnownType.EmbeddedResource);
 			ItemType resourceItemType = new ItemType()
 			{
 				container = resourceType.IsContainer,
@@ -667,7 +672,7 @@ namespace Elteno.Dxp.Application.AnalyticItems
 			{
 				bookmarkIds.Add(bookmark.Id);
 			}
-			BookmarkManager.FindLibraryBookmarks(this.analysisId, this.libraryManager, bookmarkIds, LibraryEntry.Fields.None).ForEach(entry => existingBookmarks.Add(GuidConverter.Convert(entry.Title)));
+			BookmarkManager.FindLibraryBookmarks(this.analysisId, this.libraryManager, bookmarkIds, LibraryEntry.Fields.Default).ForEach(entry => existingBookmarks.Add(GuidConverter.Convert(entry.Title)));
 
 			return existingBookmarks;
 		}
@@ -777,7 +782,7 @@ namespace Elteno.Dxp.Application.AnalyticItems
 						}
 					}
 
-					if (entry.ItemType.Type == InternalLibraryItemType.KnownType.EmbeddedBookmarkResource)
+					if (entry.ItemType.Type == InternalLibraryItemType.KnownType.EmbeddedResource)
 					{
 						String hash = GetHashValue(entry);
 						if (!String.IsNullOrEmpty(hash))
@@ -819,7 +824,7 @@ namespace Elteno.Dxp.Application.AnalyticItems
 		{
 			SearchParameters parameters = new SearchParameters();
 			parameters.AddEntryId(this.analysisId);
-			parameters.AddItemType(InternalLibraryItemType.Get(InternalLibraryItemType.KnownType.EmbeddedBookmarkResource));
+			parameters.AddItemType(InternalLibraryItemType.Get(InternalLibraryItemType.KnownType.EmbeddedResource));
 			parameters.IncludeHiddenItems = true;
 
 			List<LibraryEntry> entries = this.libraryManager.Search(parameters, LibraryEntry.Fields.Properties);
@@ -888,7 +893,7 @@ namespace Elteno.Dxp.Application.AnalyticItems
 				bool anyCommentsLocal = false;
 
 				// The local copy should run on same thread, because no call outside the principal will touch the datatables in this block.
-				principal.Impersonate(() =>
+				EltenoPrincipal.Impersonate(principal, () =>
 				{
 					if (!this.hasPerformedInitialSynchronization)
 					{
@@ -950,7 +955,7 @@ namespace Elteno.Dxp.Application.AnalyticItems
 								try
 								{
 									// first impersonate so that upload can be made as the current user
-									p.Impersonate(() => this.Update(add, updated, remove));
+									EltenoPrincipal.Impersonate(p, () => this.Update(add, updated, remove));
 								}
 								catch
 								{
@@ -994,7 +999,7 @@ namespace Elteno.Dxp.Application.AnalyticItems
 					{
 						if (webTimingStopwatch != null && WebTimingLog.IsInfoEnabled)
 						{
-							WebTimingLog.LogToTimingLog(new TimingLogEventData(TimingOperations.SynchronizeBookmarks, Level.Debug, webTimingStopwatch.ElapsedMilliseconds, null, null, OperationStatus.Succeeded,
+							WebTimingLog.LogToTimingLog(new TimingLogEventData(TimingOperations.SynchronizeBookmarks, Level.Debug, webTimingStopwatch.ElapsedMilliseconds, null, null, OperationStatus.Success,
 								"No server modifications. Authenticated user: " + threadSettings.UserName, GuidConverter.Convert(this.analysisId)));
 						}
 
@@ -1070,7 +1075,7 @@ namespace Elteno.Dxp.Application.AnalyticItems
 
 					if (webTimingStopwatch != null && WebTimingLog.IsInfoEnabled)
 					{
-						WebTimingLog.LogToTimingLog(new TimingLogEventData(TimingOperations.SynchronizeBookmarks, Level.Debug, webTimingStopwatch.ElapsedMilliseconds, null, null, OperationStatus.Succeeded, "Full synchronization. Authenticated user: " + threadSettings.UserName, GuidConverter.Convert(this.analysisId)));
+						WebTimingLog.LogToTimingLog(new TimingLogEventData(TimingOperations.SynchronizeBookmarks, Level.Debug, webTimingStopwatch.ElapsedMilliseconds, null, null, OperationStatus.Success, "Full synchronization. Authenticated user: " + threadSettings.UserName, GuidConverter.Convert(this.analysisId)));
 					}
 				});
 
@@ -1208,7 +1213,7 @@ namespace Elteno.Dxp.Application.AnalyticItems
 
 			if (webTimingStopwatch != null && WebTimingLog.IsDebugEnabled)
 			{
-				WebTimingLog.LogToTimingLog(new TimingLogEventData(TimingOperations.SyncBookmarkCache, Level.Debug, webTimingStopwatch.ElapsedMilliseconds, null, threadSettings.UserName, lastSynchronizationSuccessful ? OperationStatus.Succeeded : OperationStatus.Failed, null, GuidConverter.Convert(this.analysisId)));
+				WebTimingLog.LogToTimingLog(new TimingLogEventData(TimingOperations.SyncBookmarkCache, Level.Debug, webTimingStopwatch.ElapsedMilliseconds, null, threadSettings.UserName, lastSynchronizationSuccessful ? OperationStatus.Success : OperationStatus.Failed, null, GuidConverter.Convert(this.analysisId)));
 			}
 		}
 
@@ -1324,7 +1329,7 @@ namespace Elteno.Dxp.Application.AnalyticItems
 					// Recreate embedded resources before recreating the bookmarks.
 					foreach (string entry in reader.GetEntries())
 					{
-						if (attachmentName2EntryMap[entry].ItemType.Type == InternalLibraryItemType.KnownType.EmbeddedBookmarkResource)
+						if (attachmentName2EntryMap[entry].ItemType.Type == InternalLibraryItemType.KnownType.EmbeddedResource)
 						{
 							using (Stream stream = reader.Stream4Entry(entry))
 							{

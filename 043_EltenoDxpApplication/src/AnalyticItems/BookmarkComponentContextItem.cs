@@ -25,7 +25,7 @@ namespace Elteno.Dxp.Application.AnalyticItems {
 
 		public BookmarkComponentContextItem(BookmarkComponent bookmarkComponent) {
 			name = bookmarkComponent.ComponentFlag.ToString();
-			parentBookmark = new BookmarkContextItem(bookmarkComponent.Context.GetAncestor<Bookmark>());
+			parentBookmark = new BookmarkContextItem(bookmarkComponent.Context.GetAncestor<Application.Bookmark>());
 		}
 
 		/// <summary>
@@ -46,7 +46,7 @@ namespace Elteno.Dxp.Application.AnalyticItems {
 		#region methods
 
 		public override BookmarkComponent GetObjectToBind(Document document, BookmarkApplyContext applyContext) {
-			Bookmark bookmark = parentBookmark.GetObjectToBind(document, applyContext);
+			Application.Bookmark bookmark = parentBookmark.GetObjectToBind(document, applyContext);
 			if (bookmark != null) {
 				foreach (BookmarkComponent component in bookmark.Components) {
 					// Matching uses the flag's string form, the same text stored in Name, so a

@@ -11,7 +11,7 @@ namespace Elteno.Dxp.Application.AnalyticItems {
 	/// changed.
 	/// </summary>
 	[DoNotUseOutsideAssembly]
-	internal sealed class BookmarkContextItem : AnalyticContextItem<Bookmark> {
+	internal sealed class BookmarkContextItem : AnalyticContextItem<Application.Bookmark> {
 
 		#region private variables
 
@@ -21,7 +21,7 @@ namespace Elteno.Dxp.Application.AnalyticItems {
 
 		#region constructors
 
-		public BookmarkContextItem(Bookmark bookmark) {
+		public BookmarkContextItem(Application.Bookmark bookmark) {
 			id = bookmark.Id;
 		}
 
@@ -35,8 +35,8 @@ namespace Elteno.Dxp.Application.AnalyticItems {
 
 		#region methods
 
-		public override Bookmark GetObjectToBind(Document document, BookmarkApplyContext applyContext) {
-			Bookmark bookmark;
+		public override Application.Bookmark GetObjectToBind(Document document, BookmarkApplyContext applyContext) {
+			Application.Bookmark bookmark;
 			if (document.Bookmarks.TryGetBookmark(id, out bookmark)) {
 				return bookmark;
 			}

@@ -50,9 +50,9 @@ namespace Elteno.Dxp.Application.AnalyticItems {
 				uri = null;
 				return false;
 			}
-			// The caller's preferred output is combined with WebClient by a bitwise OR, so the web
-			// client flag is always requested in addition to any other flags the option holds.
-			uri = melbeNoLink.GetWebPlayerRedirectUrl(option.PreferredOutput | MelbeNoLink.PreferredOutput.WebClient);
+			// The caller's preferred output is combined with UrlEncode by a bitwise OR, so URL
+			// encoding is always requested in addition to any other flags the option holds.
+			uri = melbeNoLink.GetWebPlayerRedirectUrl(option.PreferredOutput | MelbeNoLink.PreferredOutput.UrlEncode);
 			// The link can exist and still produce no URL for the requested output; that case also
 			// returns false.
 			return uri != null;
@@ -78,9 +78,9 @@ namespace Elteno.Dxp.Application.AnalyticItems {
 				uri = null;
 				return false;
 			}
-			// As with the redirect variant, WebClient is always added to the option's preferred
+			// As with the redirect variant, UrlEncode is always added to the option's preferred
 			// output.
-			uri = melbeNoLink.GetWebPlayerUrl(option.PreferredOutput | MelbeNoLink.PreferredOutput.WebClient);
+			uri = melbeNoLink.GetWebPlayerUrl(option.PreferredOutput | MelbeNoLink.PreferredOutput.UrlEncode);
 			return uri != null;
 		}
 
@@ -104,8 +104,8 @@ namespace Elteno.Dxp.Application.AnalyticItems {
 				uri = null;
 				return false;
 			}
-			// This redirect variant also forces WebClient into the requested outputs.
-			uri = melbeNoLink.GetRedirectUrl(option.PreferredOutput | MelbeNoLink.PreferredOutput.WebClient);
+			// This redirect variant also forces UrlEncode into the requested outputs.
+			uri = melbeNoLink.GetRedirectUrl(option.PreferredOutput | MelbeNoLink.PreferredOutput.UrlEncode);
 			return uri != null;
 		}
 
@@ -129,9 +129,9 @@ namespace Elteno.Dxp.Application.AnalyticItems {
 				uri = null;
 				return false;
 			}
-			// Unlike the other three methods, this one adds DesktopClient rather than WebClient to
+			// Unlike the other three methods, this one adds LinkEncode rather than UrlEncode to
 			// the preferred output, so it always asks for a desktop client link.
-			uri = melbeNoLink.GetUri(option.PreferredOutput | MelbeNoLink.PreferredOutput.DesktopClient);
+			uri = melbeNoLink.GetUri(option.PreferredOutput | MelbeNoLink.PreferredOutput.LinkEncode);
 			// Returns false when the link gives no URI for the combined outputs.
 			return uri != null;
 		}

@@ -1,4 +1,3 @@
-using Elteno.Dxp.Application.ExtensionResources;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -9,13 +8,10 @@ using System.Runtime.Serialization;
 using System.Text;
 using System.Threading;
 using Elteno.Dxp.Application.ActionLinks;
-using Elteno.Dxp.Application.ApplicationSettings;
 using Elteno.Dxp.Application.Bookmarks;
 using Elteno.Dxp.Application.Export.PreparedExportReport;
 using Elteno.Dxp.Application.Filters;
-using Elteno.Dxp.Application.Utils;
 using Elteno.Dxp.Application.Visuals;
-using Elteno.Dxp.Data.Cxx.Exporters;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.Library;
@@ -29,12 +25,8 @@ using Elteno.Dxp.Internal.Utilities.Collections;
 using Elteno.Dxp.Services;
 using Elteno.Dxp.Services.Library;
 using log4net;
-using Elteno.Dxp.Internal.Utilities.Threading;
-using Elteno.Dxp.Internal.Diagnostics.PerformanceCounters;
 using CorePerformanceCounters = Elteno.Dxp.Internal.Diagnostics.CorePerformanceCounters;
-using Elteno.Dxp.Application.Filters.Delegates;
 using Elteno.Dxp.Data.Cxx;
-using Elteno.Dxp.Services.Export;
 
 namespace Elteno.Dxp.Application.AnalyticItems
 {
@@ -452,7 +444,7 @@ namespace Elteno.Dxp.Application.AnalyticItems
 					bookmark = this.Cache.DownloadBookmark(id);
 					return bookmark != null;
 				}
-				catch (Library.LibraryException)
+				catch (Framework.Library.LibraryException)
 				{
 					bookmark = null;
 					return false;
@@ -562,7 +554,7 @@ namespace Elteno.Dxp.Application.AnalyticItems
 		{
 			if (documentLocation.OriginType == DocumentLocationType.Library)
 			{
-				if (saveSettings.SaveMode == SaveMode.SaveAs || saveSettings.SaveMode == SaveMode.SaveACopyAs)
+				if (saveSettings.SaveMode == SaveMode.SaveAs || saveSettings.SaveMode == SaveMode.SaveCopy)
 				{
 					// When saving to a new library location, keep only public bookmarks, the
 					// current user's own, and those referenced by the document. Other users'
@@ -589,7 +581,7 @@ namespace Elteno.Dxp.Application.AnalyticItems
 				Register(documentLocation);
 				bookmarksInDxpFile.MergeInto(Cache, true, true);
 			}
-			else if (saveSettings.SaveMode == SaveMode.SaveACopyAs)
+			else if (saveSettings.SaveMode == SaveMode.SaveCopy)
 			{
 				if (ShouldSynchronize(documentLocation.OriginType))
 				{
@@ -1158,17 +1150,6 @@ namespace Elteno.Dxp.Application.AnalyticItems
 			}
 		}
 
-		internal bool TryGetMelbeNoLink(Bookmark bookmark, out MelbeNoLink link)
-		{
-			Robustness.ValidateArgumentNotNull("bookmark", bookmark);
-			if (MelbeNoLink.TryCreateLink(analysisApplication.DocumentManager.DocumentSaveLocation, bookmark.Id, out link))
-			{
-				return true;
-			}
-			link = null;
-			return false;
-		}
-
 		internal BookmarkApplyContext CreateContext()
 		{
 			return new BookmarkApplyContext(AnalyticItemCache, true, BookmarkComponentFlags.All);
@@ -1186,7 +1167,7 @@ namespace Elteno.Dxp.Application.AnalyticItems
 			{
 				foreach (DocumentOperation operation in new List<DocumentOperation>(link.Actions))
 				{
-					var applyOp = operation as ApplyBookmarkDocumentOperation;
+					var applyOp = operation as ActionLinks.ApplyBookmarkDocumentOperation;
 					if (applyOp != null)
 					{
 						Application.Bookmark b = applyOp.BookmarkReference;

@@ -50,7 +50,7 @@ namespace Elteno.Dxp.Application.AnalyticItems
 			// expressions in the same order; swapped sides do not match.
 			foreach (ColumnRelationNode userDefinedRelation in document.Data.ColumnRelations.UserDefinedRelations)
 			{
-				if (userDefinedRelation.TryGetLeftExpression(out var expression) && columnExpressionParsed.IsEqualTo(expression, rootOnly: false) && userDefinedRelation.TryGetRightExpression(out var expression2) && columnExpressionParsed2.IsEqualTo(expression2, rootOnly: false))
+				if (userDefinedRelation.TryGetLeftExpression(out var expression) && columnExpressionParsed.IsEqualTo(expression, false, false) && userDefinedRelation.TryGetRightExpression(out var expression2) && columnExpressionParsed2.IsEqualTo(expression2, false, false))
 				{
 					return userDefinedRelation;
 				}

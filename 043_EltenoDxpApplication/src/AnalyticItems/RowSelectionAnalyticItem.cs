@@ -6,9 +6,7 @@ using Elteno.Dxp.Data.Expressions;
 using Elteno.Dxp.Data.Export;
 using Elteno.Dxp.Data.Import;
 using Elteno.Dxp.Data.Persistence;
-using Elteno.Dxp.Data.Populators;
 using Elteno.Dxp.Data.Selections;
-using Elteno.Dxp.Framework.Data;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Internal;
@@ -112,7 +110,7 @@ namespace Elteno.Dxp.Application.AnalyticItems
 		public RowSelectionAnalyticItem(DataTable table)
 		{
 			this.dataTable = new DataTableContextItem(table);
-			this.selectionOperation = DataSelectionOperation.Unknown;
+			this.selectionOperation = DataSelectionOperation.Replace;
 			this.isEmpty = true;
 		}
 
@@ -123,7 +121,7 @@ namespace Elteno.Dxp.Application.AnalyticItems
 		public RowSelectionAnalyticItem(XmlElement xmlElement, AnalyticItemSerializationContext context)
 		{
 			this.dataTable = DataTableContextItem.ReadFromParent(xmlElement);
-			string selectionOperationAsString = xmlElement.ReadAttribute("SelectionOperation", DataSelectionOperation.Unknown.ToString());
+			string selectionOperationAsString = xmlElement.ReadAttribute("SelectionOperation", DataSelectionOperation.Replace.ToString());
 			this.selectionOperation = (DataSelectionOperation) Enum.Parse(typeof(DataSelectionOperation), selectionOperationAsString);
 			if (xmlElement.HasAttribute("IsEmpty"))
 			{
@@ -280,7 +278,7 @@ namespace Elteno.Dxp.Application.AnalyticItems
 			}
 
 			return new SelectionAnalyticItem(
-				this.dataTable, this.dataTableHash, CompatibilityHashVersion.NULL_SAFE_V1, this.primaryKey, this.primaryKeyColumns,
+				this.dataTable, this.dataTableHash, CompatibilityHashVersion.Pre60, this.primaryKey, this.primaryKeyColumns,
 				this.selectionOperation, rowSelection, this.rowMask);
 		}
 
@@ -291,7 +289,7 @@ namespace Elteno.Dxp.Application.AnalyticItems
 			// Omitted when null or empty, which is always the case for items that use a primary
 			// key.
 			writer.WriteAttributeIfNotNullOrEmpty("DataTableHash", this.dataTableHash);
-			writer.WriteAttributeIfNotDefault("SelectionOperation", this.selectionOperation.ToString(), DataSelectionOperation.Unknown.ToString());
+			writer.WriteAttributeIfNotDefault("SelectionOperation", this.selectionOperation.ToString(), DataSelectionOperation.Replace.ToString());
 			if (this.isEmpty)
 			{
 				writer.WriteAttributeString("IsEmpty", XmlConvert.ToString(true));
@@ -377,7 +375,7 @@ namespace Elteno.Dxp.Application.AnalyticItems
 			{
 				GlobalMethodRegistry globalMethodRegistry = dataManager.Context.GetService<GlobalMethodRegistry>();
 				reader.DisableReset();
-				ColumnFactoryResult result = ColumnFactory.CreateColumns(reader, "Primary Key Columns", DataPropertyRegistry.GetDefaultColumnProperties(), dataManager.Properties,
+				CxxViewResult result = ColumnFactory.CreateColumns(reader, "Primary Key Columns", DataPropertyRegistry.GetDefaultColumnProperties(), dataManager.Properties,
 					globalMethodRegistry, session, false, new PartialDataLoadReport(), new ResultProperties(), null, false);
 				return result.Columns;
 			}

@@ -77,9 +77,9 @@ namespace Elteno.Dxp.Application.AnalyticItems
                     else
                     {
                         this.dataTableHash = table.HashValue.AsHexString();
-                        // Non-key bookmarks created now always pair the current HashValue with V2.
-                        // This is what makes the V2 branch in Apply compare against HashValue.
-                        this.hashVersion = CompatibilityHashVersion.V2;
+                        // Non-key bookmarks created now always pair the current HashValue with Current.
+                        // This is what makes the Current branch in Apply compare against HashValue.
+                        this.hashVersion = CompatibilityHashVersion.Current;
                     }
 					
                     using (Timing.BeginBlock("SelectionAnalyticItem.SerializeSelectionIndexSets")) 
@@ -106,7 +106,7 @@ namespace Elteno.Dxp.Application.AnalyticItems
         public SelectionAnalyticItem(DataTable table)
         {
             this.dataTable = new DataTableContextItem(table);
-            this.selectionOperation = DataSelectionOperation.Union;
+            this.selectionOperation = DataSelectionOperation.Add;
             this.selection = Selection.CreateEmpty();
         }
 
@@ -122,7 +122,7 @@ namespace Elteno.Dxp.Application.AnalyticItems
                 this.preWhereSelectionIndexsetFix = true;
             }
 
-            string selectionOperation = xmlElement.ReadAttribute("SelectionOperation", DataSelectionOperation.Union.ToString());
+            string selectionOperation = xmlElement.ReadAttribute("SelectionOperation", DataSelectionOperation.Add.ToString());
             this.selectionOperation = (DataSelectionOperation) Enum.Parse(typeof(DataSelectionOperation), selectionOperation);
 
             if (xmlElement.HasAttribute("PrimaryKey"))
@@ -134,9 +134,9 @@ namespace Elteno.Dxp.Application.AnalyticItems
             {
                 this.dataTableHash = xmlElement.ReadAttribute("DataTableHash", string.Empty);
 
-                // A missing HashVersion means V1. WriteToXml leaves the attribute out when it is
-                // V1, so this default has to stay in step with that writer.
-                string hashVersion = xmlElement.ReadAttribute("HashVersion", CompatibilityHashVersion.V1.ToString("d"));
+                // A missing HashVersion means Pre60. WriteToXml leaves the attribute out when it is
+                // Pre60, so this default has to stay in step with that writer.
+                string hashVersion = xmlElement.ReadAttribute("HashVersion", CompatibilityHashVersion.Pre60.ToString("d"));
                 this.hashVersion = (CompatibilityHashVersion) Enum.Parse(typeof(CompatibilityHashVersion), hashVersion);
             }
 
@@ -287,8 +287,8 @@ namespace Elteno.Dxp.Application.AnalyticItems
                 // without any table hash check.
                 deserializedSelection = this.selection;
             }
-            else if (((this.hashVersion == CompatibilityHashVersion.V2 || this.hashVersion == CompatibilityHashVersion.V1) && this.dataTableHash == foundDataTable.HashValue.AsHexString()) ||
-                (this.hashVersion == CompatibilityHashVersion.V0 || this.hashVersion == CompatibilityHashVersion.V1) && this.dataTableHash == foundDataTable.HashValuePre50.AsHexString())
+            else if (((this.hashVersion == CompatibilityHashVersion.Current || this.hashVersion == CompatibilityHashVersion.Pre60) && this.dataTableHash == foundDataTable.HashValue.AsHexString()) ||
+                (this.hashVersion == CompatibilityHashVersion.Pre50 || this.hashVersion == CompatibilityHashVersion.Pre60) && this.dataTableHash == foundDataTable.HashValuePre50.AsHexString())
             {
                 if (!this.TryDeserializeIndexSet(foundDataTable, out deserializedSelection))
                 {
@@ -335,8 +335,8 @@ namespace Elteno.Dxp.Application.AnalyticItems
             // DataTableHash and HashVersion are only set for bookmarks without a primary key.
             // Key-based items write the PrimaryKey attribute and key columns instead.
             writer.WriteAttributeIfNotNullOrEmpty("DataTableHash", this.dataTableHash);
-            writer.WriteAttributeIfNotDefault("HashVersion", this.hashVersion.ToString("d"), CompatibilityHashVersion.V1.ToString("d"));
-            writer.WriteAttributeIfNotDefault("SelectionOperation", this.selectionOperation.ToString(), DataSelectionOperation.Union.ToString());
+            writer.WriteAttributeIfNotDefault("HashVersion", this.hashVersion.ToString("d"), CompatibilityHashVersion.Pre60.ToString("d"));
+            writer.WriteAttributeIfNotDefault("SelectionOperation", this.selectionOperation.ToString(), DataSelectionOperation.Add.ToString());
             writer.WriteAttributeString("IndexSetCount", XmlConvert.ToString(this.indexSetCount));
 
             if (this.indexsets != null)
@@ -352,9 +352,9 @@ namespace Elteno.Dxp.Application.AnalyticItems
                 // Write the primary key columns with their names
                 foreach (DataColumnContextItem primaryKeyColumn in this.primaryKeyColumns)
                 {
-                    // Key columns are written without type. On load they are resolved against the
+                    // Key columns are written without their table. On load they are resolved against the
                     // table by ReadAllFromParent.
-                    primaryKeyColumn.WriteToXml(writer, writeType: false);
+                    primaryKeyColumn.WriteToXml(writer, includeDataTableInfo: false);
                 }
             }
             

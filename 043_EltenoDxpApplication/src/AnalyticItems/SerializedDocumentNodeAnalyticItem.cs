@@ -49,7 +49,7 @@ namespace Elteno.Dxp.Application.AnalyticItems
 			this.compatibilityVersion = compatibilityVersion;
 			SerializedFragmentContext serializedFragmentContext = null;
 			graph = bookmarkManager.Resources.Create(
-				stream => serializedFragmentContext = PersistenceManager.SerializeFragmentForPersistence(documentNode, new SubtreePruner(documentNode), documentNode, stream, compatibilityVersion));
+				stream => serializedFragmentContext = PersistenceManager.SerializeFragmentForPersistence(documentNode, new SubtreePruner(new Node[] { documentNode }), documentNode, stream, compatibilityVersion));
 			// serializedFragmentContext is assigned inside the Create callback, so this line
 			// relies on Create invoking that callback before returning.
 			context = new AnalyticContext(serializedFragmentContext.GetHoles(), missingContextTypes);
@@ -154,9 +154,9 @@ namespace Elteno.Dxp.Application.AnalyticItems
 
 			if (applyContext.BookmarkShouldBeApplied)
 			{
-				DeserializationContext deserializationContext = new DeserializationContext(context.GetFragmentHoleBinder(currentDocument, applyContext))
+				DeserializationContext deserializationContext = new DeserializationContext(context.GetFragmentHoleBinder(currentDocument, applyContext), null)
 				{
-					State = PersistenceContextState.CollapseOnPropertyChangeEvents
+					State = PersistenceContextState.Fragment
 				};
 
 				// Each attachment is bound under its list index, so attachment i resolves to
@@ -194,7 +194,7 @@ namespace Elteno.Dxp.Application.AnalyticItems
 				{
 					if (null == crossReference.Target)
 					{
-						crossReference.ReactToDetachOfReferencedNode();
+						crossReference.ReactToDetachOfReferencedNode(null);
 					}
 				});
 

@@ -5,7 +5,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Runtime.Serialization;
 using System.Security.Permissions;
 
-using Elteno.Dxp.Data.Filters;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Internal;
@@ -94,7 +93,7 @@ namespace Elteno.Dxp.Application.Bookmarks
             base.DeclareInternalEventHandlers(eventManager);
             // Whenever the selection changes to null, the first top-level entry is selected. So
             // after a delete, the selection only stays empty when the root folder has no entries.
-            eventManager.AddEventHandler(InternalEventExecutionMode.Normal,
+            eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteInCurrentView,
                 delegate
             {
                 if (SelectedNodeReference == null && RootFolder.Contents.Count > 0)

@@ -10,6 +10,7 @@ using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Internal;
+using ExecutionContext = Elteno.Dxp.Framework.ApplicationModel.ExecutionContext;
 
 namespace Elteno.Dxp.Application.Bookmarks
 {
@@ -455,7 +456,7 @@ namespace Elteno.Dxp.Application.Bookmarks
                                                                 // only and replaces the marking's current selection
                                                                 // on that table.
                                                                 var selection = this.FilteringSelection.GetSelection2(table);
-                                                                marking.SetSelection(selection, table);
+                                                                marking.SetSelection(selection, table, DataSelectionOperation.Replace);
                                                                 Transactions.ExecuteInvisibleTransaction(() =>
                                                                                                               {
                                                                                                                   this.FilteringSelection.ClearSelectionProviders();

@@ -194,7 +194,7 @@ namespace Elteno.Dxp.Application.Calculations
                     // Runs without prompting when either the caller or the prompt service asks for
                     // suppression. Stale settings then end the transaction without running, so the
                     // call returns false.
-                    if (promptMode == CalculationExecutionPromptMode.Suppress || promptService.PromptMode == PromptMode.Suppress)
+                    if (promptMode == CalculationExecutionPromptMode.Never || promptService.PromptMode == PromptMode.NotAllowed)
                     {
                         Transactions.ExecuteTransaction(() =>
                         {
@@ -253,7 +253,7 @@ namespace Elteno.Dxp.Application.Calculations
             // Every path commits or rolls back this handle. A declined prompt or a cancel rolls
             // back all changes, including edits made in the prompt.
             AggregatedTransactionHandle transaction = BeginAggregatedTransaction("Calculate");
-            if (CalculationSettings.Context.GetService<PromptService>().Prompt(CalculationSettings) == PromptResult.OK)
+            if (CalculationSettings.Context.GetService<PromptService>().Prompt(CalculationSettings) == PromptResult.Ok)
             {
                 try
                 {
@@ -280,7 +280,7 @@ namespace Elteno.Dxp.Application.Calculations
         {
             using (Timing.BeginBlock("Calculation.CalculatePrivate"))
             {
-                IsValidResult validationResult = CalculationSettings.ValidateSettings();
+                CalculationSettingsValidationResult validationResult = CalculationSettings.ValidateSettings();
                 if (validationResult.IsValid)
                     CalculateCore(refreshDependentPartsOfTable: true);
                 else
@@ -326,7 +326,7 @@ namespace Elteno.Dxp.Application.Calculations
         {
             using (Timing.BeginBlock("Calculation.Execute"))
             {
-                return Execute(CalculationExecutionPromptMode.Prompt);
+                return Execute(CalculationExecutionPromptMode.Always);
             }
         }
 
@@ -440,7 +440,7 @@ namespace Elteno.Dxp.Application.Calculations
                         }
                         else
                         {
-                            IsValidResult validationResult = CalculationSettings.ValidateSettings();
+                            CalculationSettingsValidationResult validationResult = CalculationSettings.ValidateSettings();
                             if (validationResult.IsValid)
                                 CalculateCore(refreshDependentPartsOfTable);
                             else
@@ -576,7 +576,7 @@ namespace Elteno.Dxp.Application.Calculations
             // they compare as equal.
             HashSet<Table> result = new HashSet<Table>(ReferenceEqualityComparer<Table>.Default);
 
-            List<DataFilteringSelection> dependencies = CalculationSettings.GetDependencies<DataFilteringSelection>();
+            IEnumerable<DataFilteringSelection> dependencies = CalculationSettings.GetDependencies<DataFilteringSelection>();
             foreach (DataFilteringSelection filteringSelection in dependencies)
             {
                 foreach (Table table in tableDependencies)

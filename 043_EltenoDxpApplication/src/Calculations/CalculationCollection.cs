@@ -7,6 +7,7 @@ namespace Elteno.Dxp.Application.Calculations
 	using System;
 	using System.Collections.Generic;
 	using System.Runtime.Serialization;
+	using Utilities = Elteno.Dxp.Internal.Utilities;
 
 	/// <summary>
 	/// Represents a collection of <see cref="Calculation"/> objects.

@@ -8,7 +8,7 @@ namespace Elteno.Dxp.Application.Calculations
 	/// construction and neither is checked for null.
 	/// </summary>
 	[DoNotUseOutsideAssembly]
-	internal sealed class CalculationColumnBuilderContext
+	internal sealed partial class CalculationColumnBuilderContext
 	{
 		private readonly CalculationResultsIdentifier id;
 		private readonly ColumnBuilder builder;

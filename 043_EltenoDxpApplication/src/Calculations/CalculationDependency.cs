@@ -48,7 +48,7 @@ namespace Elteno.Dxp.Application.Calculations
 		{
 			// Both the normal and the serialization constructor call this method, so a
 			// deserialized node raises DependencyExists notifications the same way a new one does.
-			this.CreateEventRelay(PropertyNames.DependencyExists, new StatelessDependencyDeclarer(this.DependencyExistsTrigger), EventRelayMode.Normal);
+			this.CreateEventRelay(PropertyNames.DependencyExists, new StatelessDependencyDeclarer(this.DependencyExistsTrigger), EventRelayMode.PropagateEventsInAffectedViews);
 		}
 
 		internal bool DependencyExists
@@ -389,7 +389,7 @@ namespace Elteno.Dxp.Application.Calculations
 
 		private void InitRuntimeProperties()
 		{
-			this.CreateEventRelay(PropertyNames.DependencyExists, StaticDelegates.DependencyExistsTrigger, EventRelayMode.Normal);
+			this.CreateEventRelay(PropertyNames.DependencyExists, StaticDelegates.DependencyExistsTrigger, EventRelayMode.PropagateEventsInAffectedViews);
 		}
 
 		static Trigger DependencyExistsTrigger_(DocumentNode node)

@@ -60,7 +60,7 @@ namespace Elteno.Dxp.Application.Calculations
 		{
 			// Listeners on ResultExists are notified through this relay; the property itself is
 			// computed on each read and is not stored.
-			CreateEventRelay(PropertyNames.ResultExists, new StatelessDependencyDeclarer(ResultExistsTrigger), EventRelayMode.Trigger);
+			CreateEventRelay(PropertyNames.ResultExists, new StatelessDependencyDeclarer(ResultExistsTrigger), EventRelayMode.PropagateEventsInAffectedViews);
 		}
 
         protected CalculationResult(SerializationInfo info, StreamingContext context)

@@ -240,7 +240,7 @@ namespace Elteno.Dxp.Application.Calculations
 	                                }
 	                                newColumns = newColumns2;
 
-                                    producer = new CalculationColumnProducer(Context.GetAncestor<Calculation>(), CxxViewResult.CreateSingleTableFromUnownedColumns(session, globalMethodRegistry, newColumns, new ResultProperties()));
+                                    producer = new CalculationColumnProducer(Context.GetAncestor<Calculation>(), CxxViewResult.CreateSingleTableFromUnownedColumns(session, globalMethodRegistry, newColumns, new ResultProperties()), null);
 
                                     // The table name itself is also made unique against the
                                     // existing tables, so the table may not be called
@@ -461,7 +461,7 @@ namespace Elteno.Dxp.Application.Calculations
 		{
 			// Deferred, so removal happens after the change that triggered it has finished, not in
 			// the middle of a transaction.
-			eventManager.AddEventHandler(InternalEventExecutionMode.Deferred, 
+			eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteInCurrentView, 
 				RemoveResults,
 				Trigger.CreateSubTreeTrigger(this, typeof(InternalColumnsCalculationResult), 
 				InternalColumnsCalculationResult.PropertyNames.ResultExists, InternalColumnsCalculationResult.PropertyNames.Columns));

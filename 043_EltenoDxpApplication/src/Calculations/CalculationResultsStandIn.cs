@@ -59,7 +59,7 @@ namespace Elteno.Dxp.Application.Calculations
 		{
 			// Cloned through the helper so that the missing-extension data is carried into the
 			// copy.
-			return StandInHelper.Clone<CalculationResultsStandIn>(this, dict, targetState, sContext, dContext);
+			return StandInHelper.Clone(this, dict, targetState, sContext, dContext);
 		}
 
 		void IExplicitlyClonable.UpdateReferences(CloneDict dict)

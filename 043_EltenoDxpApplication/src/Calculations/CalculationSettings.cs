@@ -7,6 +7,7 @@ using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Internal;
+using Utilities = Elteno.Dxp.Internal.Utilities;
 
 namespace Elteno.Dxp.Application.Calculations
 {
@@ -224,14 +225,14 @@ namespace Elteno.Dxp.Application.Calculations
 
 		private void InitRuntimeProperties()
 		{
-			CreateEventRelay(PropertyNames.IsNew, IsNewTrigger, EventRelayMode.DisableWhenParentDisabled);
+			CreateEventRelay(PropertyNames.IsNew, IsNewTrigger, EventRelayMode.PropagateEventsInAffectedViews);
 			// Relays change notifications for the computed TableDependencies property whenever the
 			// column dependency dictionary or any collection's Dependencies changes, since the
 			// value itself is recomputed on read and stores nothing.
-			CreateEventRelay(PrivatePropertyNames.TableDependencies, TableDependenciesTrigger, EventRelayMode.DisableWhenParentDisabled);
+			CreateEventRelay(PrivatePropertyNames.TableDependencies, TableDependenciesTrigger, EventRelayMode.PropagateEventsInAffectedViews);
 			// The trigger comes from the virtual GetUpdateBehaviorTriggerCore. Subclasses must
 			// therefore be able to answer it while the base constructor runs.
-			CreateEventRelay(PropertyNames.UpdateBehavior, UpdateBehaviorTrigger, EventRelayMode.DisableWhenParentDisabled);
+			CreateEventRelay(PropertyNames.UpdateBehavior, UpdateBehaviorTrigger, EventRelayMode.PropagateEventsInAffectedViews);
 		}
 
 		private static readonly StatelessDependencyDeclarer IsNewTrigger = IsNewTrigger_;
@@ -630,19 +631,19 @@ namespace Elteno.Dxp.Application.Calculations
 
             // Loss or return of a dependency target changes NeedsUpdating. Changes to the values
             // or the column set change the validity instead.
-            eventManager.AddEventHandler(InternalEventExecutionMode.Default,
+            eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteInCurrentView,
                 this.SettingsUpdateNeeded,
                 Trigger.CreateSubTreeTrigger(this,
                     typeof(DataColumnCalculationDependencyCollection),
                     CalculationDependencyCollection<DataColumnCalculationDependency>.PropertyNames.DependencyExists));
 
-			eventManager.AddEventHandler(InternalEventExecutionMode.Default,
+			eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteInCurrentView,
 				this.SettingsUpdateNeeded,
 				Trigger.CreateSubTreeTrigger(this,
 					typeof(DataSelectionCalculationDependency),
 					CalculationDependency.PropertyNames.DependencyExists));
 
-			eventManager.AddEventHandler(InternalEventExecutionMode.Default,
+			eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteInCurrentView,
 				this.DependenciesChanged,
 				Trigger.CreateSubTreeTrigger(this,
 					typeof(DataColumnCalculationDependencyCollection),
@@ -650,7 +651,7 @@ namespace Elteno.Dxp.Application.Calculations
 					CalculationDependencyCollection<DataColumnCalculationDependency>.PropertyNames.Dependencies)
 				);
 
-			eventManager.AddEventHandler(InternalEventExecutionMode.Default,
+			eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteInCurrentView,
 				SelectionChanged, 
 				Trigger.CreateSubTreeTrigger(this,
 					typeof(DataSelectionCalculationDependency),
@@ -660,7 +661,7 @@ namespace Elteno.Dxp.Application.Calculations
 			// TableSetsChanged rebuilds the filter dependencies whenever the set of depended-on
 			// tables, the selection dictionary or any selection reference changes, so
 			// filterDependencies follows both tables and selections.
-			eventManager.AddEventHandler(InternalEventExecutionMode.Default,
+			eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteInCurrentView,
 				TableSetsChanged,
 				Trigger.CreatePropertyTrigger(this, 
 					PrivatePropertyNames.TableDependencies,
@@ -670,7 +671,7 @@ namespace Elteno.Dxp.Application.Calculations
 
 			// A change in the filtered rows of any tracked filter collection invalidates the
 			// settings, unless a subclass turns this off through UsesTableFilterSetInvalidation.
-			eventManager.AddEventHandler(InternalEventExecutionMode.Default,
+			eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteInCurrentView,
 				this.TableFilterSetDependenciesChanged,
 				Trigger.CreateSubTreeTrigger(this,
 					typeof(TableFilterSetCalculationDependencyCollection),
@@ -682,7 +683,7 @@ namespace Elteno.Dxp.Application.Calculations
 			Trigger[] additionalNeedRefreshTriggers = GetAdditionalNeedsRefreshTriggers();
 			if (additionalNeedRefreshTriggers.Length > 0)
 			{
-				eventManager.AddEventHandler(InternalEventExecutionMode.Default,
+				eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteInCurrentView,
 					this.DependenciesChanged,
 					additionalNeedRefreshTriggers);
 			}
@@ -690,7 +691,7 @@ namespace Elteno.Dxp.Application.Calculations
 			Trigger[] additionalIsValidTriggers = GetAdditionalIsValidTriggers();
             if (additionalIsValidTriggers.Length > 0)
 			{
-                eventManager.AddEventHandler(InternalEventExecutionMode.Default,
+                eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteInCurrentView,
                     this.SettingsUpdateNeeded,
                     additionalIsValidTriggers);
 			}
@@ -725,10 +726,10 @@ namespace Elteno.Dxp.Application.Calculations
                 {
                     switch (UpdateBehavior)
 	                {
-                        case CalculationUpdateBehavior.Manual:
+                        case CalculationUpdateBehavior.Invalidate:
                             IsValid = false; // Note: will cause NeedsUpdating to become true
                             break;
-                        case CalculationUpdateBehavior.Automatic:
+                        case CalculationUpdateBehavior.Calculate:
                             calc.Update(true);
                             break;
                         default:

@@ -5,20 +5,13 @@ using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Data.Persistence;
-using Elteno.Dxp.Text.Extensions;
-using Elteno.Dxp.Data.Transactions;
 using System.Collections.Generic;
 using Elteno.Dxp.Data.Formats;
 using Elteno.Dxp.Data.Import;
 using Elteno.Dxp.Framework.ApplicationModel;
-using Elteno.Dxp.Framework.Command;
 using Elteno.Dxp.Internal;
-using Elteno.SecurityPolicy;
-using StatisticaServices;
-using Elteno.Dxp.Data.Internal;
 using Elteno.Dxp.Data.Expressions;
 using Elteno.Dxp.Data.DataOverview;
-using Elteno.Dxp.Framework.Environment;
 using Elteno.Dxp.Framework;
 using System.Linq;
 
@@ -74,7 +67,7 @@ namespace Elteno.Dxp.Application.Calculations
 
 		internal override DataPoolReferenceType DataPoolReferenceType
 		{
-			get { return DataPoolReferenceType.StandIn; }
+			get { return DataPoolReferenceType.CalculationStandIn; }
 		}
 		internal override Trigger NeedsRefreshTrigger(DocumentNode node)
 		{

@@ -101,8 +101,8 @@ namespace Elteno.Dxp.Application.Calculations
 		{
 			// Relays forward change events from the inner result, so listeners here see Columns
 			// and DataTable changes.
-			CreateEventRelay(PrivatePropertyNames.Columns, ColumnsTrigger, EventRelayMode.PostOnly);
-			CreateEventRelay(PrivatePropertyNames.DataTable, DataTableTrigger, EventRelayMode.PostOnly);
+			CreateEventRelay(PrivatePropertyNames.Columns, ColumnsTrigger, EventRelayMode.PropagateEventsInAffectedViews);
+			CreateEventRelay(PrivatePropertyNames.DataTable, DataTableTrigger, EventRelayMode.PropagateEventsInAffectedViews);
 			CreateRuntimeProperty(PrivatePropertyNames.NameToColumnIndexMap, out nameToColumnIndexMap,
 				NameToColumnIndexMapTrigger, NameToColumnIndexMapCompute);
 		}

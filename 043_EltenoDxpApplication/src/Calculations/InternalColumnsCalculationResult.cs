@@ -60,8 +60,8 @@ namespace Elteno.Dxp.Application.Calculations
 
 		private void InitRuntimeProperties()
 		{
-			CreateEventRelay(PropertyNames.Columns, ColumnsTrigger, EventRelayMode.PostOnly);
-			CreateEventRelay(PropertyNames.DataTable, DataTableTrigger, EventRelayMode.PostOnly);
+			CreateEventRelay(PropertyNames.Columns, ColumnsTrigger, EventRelayMode.PropagateEventsInAffectedViews);
+			CreateEventRelay(PropertyNames.DataTable, DataTableTrigger, EventRelayMode.PropagateEventsInAffectedViews);
 		}
 
 		/// <summary>

@@ -54,16 +54,14 @@ namespace Elteno.Dxp.Application.Calculations
 		}
 
 		/// <summary>
-		/// Default value: <see cref="DataPoolReferenceType.Fx" />
+		/// Default value: <see cref="DataPoolReferenceType.KMeans" />
 		/// </summary>
 		internal
 		override
 		DataPoolReferenceType
 		DataPoolReferenceType
 		{
-			// The output is reported as a calculated (Fx) pool reference, matching the Fx node
-			// made for the data overview.
-			get { return DataPoolReferenceType.Fx; }
+			get { return DataPoolReferenceType.KMeans; }
 		}
 
 		/// <summary>
@@ -224,7 +222,7 @@ namespace Elteno.Dxp.Application.Calculations
 			}
             // The category tag is set after the rows and before Build so the built column carries
             // it.
-            builder.Properties.SetProperty("EltenoDefaultCategory", ColumnCategory.Clustering.ToString()); // Be able to tag this KMeans result column as type "Clustering"
+            builder.Properties.SetProperty("EltenoDefaultCategory", ColumnCategory.Categories.ToString()); // Be able to tag this KMeans result column as type "Clustering"
 			CxxDataColumn result = builder.Build ();
 			resultAccumulator.AddColumns ( KMeansCalculationResults.CalculationResultsIdentifiers.ClusterColumn, this.CalculationSettings.TargetTableReference, result );
 		}
@@ -284,11 +282,11 @@ namespace Elteno.Dxp.Application.Calculations
 			// NotSupportedException, which aborts the calculation.
 			if ( similaritySpec.Equals ( "euclidean", StringComparison.OrdinalIgnoreCase ) )
 			{
-				return KMeansSimilarityMeasure.EuclideanDistance;
+				return KMeansSimilarityMeasure.Euclidean;
 			}
 			if ( similaritySpec.Equals ( "correlation", StringComparison.OrdinalIgnoreCase ) )
 			{
-				return KMeansSimilarityMeasure.CorrelationDistance;
+				return KMeansSimilarityMeasure.Correlation;
 			}
 			throw new NotSupportedException ( string.Format ( CultureInfo.InvariantCulture, "The value '{0}' for parameter '{1}' is not supported.", similaritySpec, "similarityMeasure" ) );
 		}

@@ -78,7 +78,7 @@ namespace Elteno.Dxp.Application.Calculations
 
 		public override CalculationUpdateBehavior UpdateBehavior
 		{
-			get { return CalculationUpdateBehavior.ShowCalculationWhenShoppingCart; }
+			get { return CalculationUpdateBehavior.Invalidate; }
 		}
 
 		#endregion Public properties
@@ -141,7 +141,7 @@ namespace Elteno.Dxp.Application.Calculations
 					lc.Trellis.PanelAxis.PlotExpression.AxisExpressions[0].IsSimpleColumn &&
 					lc.Trellis.PanelAxis.PlotExpression.AxisExpressions[0].QualifyNames(lc.DataConfiguration.DataTable.Name).FirstColumnNameQualified.Equals(resultColumn.QualifiedName))
 				{
-					lc.Trellis.PanelAxis.PlotExpression = PlotExpressionParsed.EmptyCategorical;
+					lc.Trellis.PanelAxis.PlotExpression = Data.Expressions.PlotExpressionParsed.EmptyCategorical;
 				}
 				return visual;
 			});
@@ -160,7 +160,7 @@ namespace Elteno.Dxp.Application.Calculations
 			base.DeclareInternalEventHandlers(eventManager);
 			// Changing the matrix provider recomputes the input dependencies synchronously, before
 			// the change returns.
-			eventManager.AddEventHandler(InternalEventExecutionMode.Synchronous, (n, p) => DependenciesChanged(), new Trigger[]
+			eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteWithoutView, (n, p) => DependenciesChanged(), new Trigger[]
 			                             {Trigger.CreatePropertyTrigger(this, PropertyNames.MatrixProvider)});
 		}
 

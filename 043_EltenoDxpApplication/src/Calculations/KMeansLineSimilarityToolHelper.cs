@@ -176,7 +176,7 @@ namespace Elteno.Dxp.Application.Calculations
 			{
 				lineChart.LineByAxis.PlotExpression = lineChart.LineByAxis.PlotExpression.Add(lineChart.Trellis.PanelAxis.PlotExpression);
 			}
-			else if (TrellisMode.None == lineChart.Trellis.TrellisMode)
+			else if (TrellisMode.RowsColumns == lineChart.Trellis.TrellisMode)
 			{
 				lineChart.LineByAxis.PlotExpression = lineChart.LineByAxis.PlotExpression.Add(lineChart.Trellis.RowAxis.PlotExpression);
 				lineChart.LineByAxis.PlotExpression = lineChart.LineByAxis.PlotExpression.Add(lineChart.Trellis.ColumnAxis.PlotExpression);

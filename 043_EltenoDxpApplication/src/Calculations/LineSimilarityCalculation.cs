@@ -16,16 +16,15 @@ namespace Elteno.Dxp.Application.Calculations
     using Elteno.Dxp.Data.Cxx;
     using Elteno.Dxp.Data.DataOverview;
     using Elteno.Dxp.Data.Formatters;
-    using Elteno.Dxp.Data.Globalization;
     using Elteno.Dxp.Data.NumericDataSet;
     using Elteno.Dxp.Data.NumericDataSet.Computations;
     using static Elteno.Dxp.Data.NumericDataSet.Computations.ReplaceEmpty.Interpolation;
     using Elteno.Dxp.Data.NumericDataSet.Computations.Similarity;
-    using Elteno.Dxp.Data.NumericDataSet.Utilities;
     using Elteno.Dxp.Data.Persistence;
     using Elteno.Dxp.Data.Tools;
     using Elteno.Dxp.Framework.ImmutableCollections;
     using UtilitiesLocal = Elteno.Dxp.Internal.Utilities;
+    using System.Linq;
 
     /// <summary>
     /// An implementation of <see cref="Calculation{TSettings,TResult}"/> using line similarity measure.
@@ -55,7 +54,7 @@ namespace Elteno.Dxp.Application.Calculations
         /// Gets a value specifying the data pool reference type used when serializing columns that do not have serializable
         /// expressions.
         /// </summary>
-        internal override DataPoolReferenceType DataPoolReferenceType => DataPoolReferenceType.NoImplementationColumns;
+        internal override DataPoolReferenceType DataPoolReferenceType => DataPoolReferenceType.LineSimilarity;
 
         /// <inheritdocs/>
         internal override void EnsureConsistency()
@@ -181,13 +180,13 @@ namespace Elteno.Dxp.Application.Calculations
                 }
             }
 
-            ColumnOrigin origin = ColumnOrigin.Indirect(OriginCalculationType.Tool, origins.Build());
+            ColumnOrigin origin = ColumnOrigin.Indirect(OriginCalculationType.LineSimilarity, origins.Build());
 
             ColumnBuilder<double> similarityColumnBuilder = new ColumnBuilder<double>(cxxSession, globalMethodRegistry, similarityColumnProperties, similarityColumnName, DataType.Real, origin, resultAccumulator.DisposableCollection);
 
             // Create rank column
             IDataPropertyContainer rankColumnProperties = DataPropertyRegistry.GetDefaultColumnProperties();
-            rankColumnProperties.SetProperty("EltenoDefaultCategory", ColumnCategory.Similarity.ToString());
+            rankColumnProperties.SetProperty("EltenoDefaultCategory", ColumnCategory.Numbers.ToString());
 
             ColumnBuilder<int> rankColumnBuilder = new ColumnBuilder<int>(cxxSession, globalMethodRegistry, rankColumnProperties, rankColumnName, DataType.Integer, origin, resultAccumulator.DisposableCollection);
 
@@ -221,7 +220,7 @@ namespace Elteno.Dxp.Application.Calculations
             else
             {
                 // Inserting elements to the right place.
-                int[] rowIndex = this.CalculationSettings.CrossMatrixProvider.GetFeatureForEachBaseRow();
+                int[] rowIndex = this.CalculationSettings.CrossMatrixProvider.GetFeatureForEachBaseRow().ToArray();
 
                 // The target table gets one item per base row, in base row order. A negative
                 // feature index, or a row excluded by the mask, gets an invalid item so the

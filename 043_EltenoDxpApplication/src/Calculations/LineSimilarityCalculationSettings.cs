@@ -109,12 +109,12 @@ namespace Elteno.Dxp.Application.Calculations {
 		#region Public
 
 		public LineSimilarityCalculationSettings() {
-			CreateProperty(PropertyNames.MatrixProvider, out matrixProvider);
-			CreateProperty(PropertyNames.FixedMasterValues, out fixedMasterValues);
+			CreateProperty(PropertyNames.MatrixProvider, out matrixProvider, null);
+			CreateProperty(PropertyNames.FixedMasterValues, out fixedMasterValues, null);
 			// A new calculation starts with an averaged reference profile and correlation as its
 			// distance measure.
 			CreateProperty(PropertyNames.MasterMethod, out masterMethod, Data.Tools.MasterMethod.Average);
-			CreateProperty(PropertyNames.TargetTableReference, out targetTable);
+			CreateProperty(PropertyNames.TargetTableReference, out targetTable, null);
 			CreateProperty(PropertyNames.DistanceMeasure, out distanceMeasure, DefaultDistanceMeasure);
 		}
 
@@ -199,7 +199,7 @@ namespace Elteno.Dxp.Application.Calculations {
 		public override CalculationUpdateBehavior UpdateBehavior {
 			get {
 				// The calculation never recomputes on its own and must be run explicitly.
-				return CalculationUpdateBehavior.ForceManual;
+				return CalculationUpdateBehavior.Invalidate;
 			}
 		}
 
@@ -266,7 +266,7 @@ namespace Elteno.Dxp.Application.Calculations {
 			base.DeclareInternalEventHandlers(eventManager);
 			// After a document is loaded the dependencies are rebuilt, because they are derived
 			// from the matrix provider and are not stored with the settings.
-			eventManager.AddEventHandler(InternalEventExecutionMode.PostProcessDeserialization, (n, p) => {
+			eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteInCurrentView, (n, p) => {
 				DependenciesChanged();
 			}
 			, Trigger.CreatePropertyTrigger(this, PropertyNames.MatrixProvider));

@@ -66,7 +66,7 @@ namespace Elteno.Dxp.Application.Calculations {
 					model.Current = sCalc;
 					// Without prompting, such as in a non-interactive session, the result stays
 					// Canceled and everything is rolled back.
-					PromptResult result = PromptResult.Canceled;
+					PromptResult result = PromptResult.Cancel;
 					var promptService = document.Context.GetService<PromptService>();
 					if (promptService.IsPromptingAllowed) {
 						result = promptService.Prompt(model);
@@ -77,7 +77,7 @@ namespace Elteno.Dxp.Application.Calculations {
 						// then rolls back the calculation that was added.
 						throw new ProgressCanceledException();
 					}
-					successful = model.Current.Execute(CalculationExecutionPromptMode.Suppress);
+					successful = model.Current.Execute(CalculationExecutionPromptMode.Never);
 				});
 			}
 			finally {

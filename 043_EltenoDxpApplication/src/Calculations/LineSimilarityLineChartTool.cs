@@ -6,6 +6,8 @@ using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.Licenses;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
+using Elteno.Dxp.Framework.DocumentModel;
+using Elteno.Dxp.Data;
 
 namespace Elteno.Dxp.Application.Calculations {
 	[DoNotUseOutsideAssembly]
@@ -51,7 +53,7 @@ namespace Elteno.Dxp.Application.Calculations {
 					var model = new LineSimilarityPromptModel(document, lineCharts, affectedCalcsames);
 					LineSimilarityCalculation sCalc = document.Calculations.AddNew<LineSimilarityCalculation>();
 					model.Current = sCalc;
-					PromptResult result = PromptResult.Canceled;
+					PromptResult result = PromptResult.Cancel;
 					var promptService = lineChart.Context.GetService<PromptService>();
 					if (promptService.IsPromptingAllowed) {
 						result = promptService.Prompt(model);
@@ -60,7 +62,7 @@ namespace Elteno.Dxp.Application.Calculations {
 						successful = false;
 						throw new ProgressCanceledException();
 					}
-					successful = model.Current.Execute(CalculationExecutionPromptMode.Suppress);
+					successful = model.Current.Execute(CalculationExecutionPromptMode.Never);
 					return;
 				});
 			}

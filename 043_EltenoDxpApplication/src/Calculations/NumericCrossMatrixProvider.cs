@@ -5,7 +5,6 @@ using System.Runtime.Serialization;
 using System.Text;
 using log4net;
 using Elteno.Dxp.Application.Visuals;
-using Elteno.Dxp.Application.Visuals.Layouting;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Data.Computations;
 using Elteno.Dxp.Data.Computations.Internals;

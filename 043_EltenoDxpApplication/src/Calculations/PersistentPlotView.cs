@@ -75,7 +75,7 @@ namespace Elteno.Dxp.Application.Calculations
 			CreateProperty(PrivatePropertyNames.Markings, out this.markings);
 			CreateProperty(PrivatePropertyNames.FilterSnapshot, out this.filterSnapshot, null);
 			CreateProperty(PrivatePropertyNames.FilterSelection, out this.filterSelection, null);
-			CreateProperty(PrivatePropertyNames.FilterCopy, ref this.filterCopy);
+			CreateProperty(PrivatePropertyNames.FilterCopy, out this.filterCopy);
 
 			// A set, so that when the active filtering selection is already among the chart's
 			// filterings it is processed only once.
@@ -182,7 +182,7 @@ namespace Elteno.Dxp.Application.Calculations
 
 			public override bool IsReadOnly => false;
 
-			internal override DataSelectionCategory Category => DataSelectionCategory.Filtering;
+			internal override DataSelectionCategory Category => DataSelectionCategory.Filter;
 
 			public override RowSelection GetSelection(DataTable dataTable)
 			{

@@ -127,7 +127,7 @@ namespace Elteno.Dxp.Application.Collaboration
 
         internal bool IsUriAllowed(Uri uri)
         {
-            bool result = this.Context.GetService<IImmutablePreferences>().IsAllowedInSecuritySensitiveContext(uri);
+            bool result = this.Context.GetService<IImmutablePreferences>().IsAllowedInSecuritySensitiveContext(uri, out _);
 
             // The lookup runs only when warnings are enabled, so skipped URIs are not recorded and
             // would still be logged once warnings are turned on.

@@ -165,7 +165,7 @@ namespace Elteno.Dxp.Application.Configurators
                         {
                             object value = null;
 
-                            if (args.TryGetParameterValue(key, valueType, ref value))
+                            if (args.TryGetParameterValue(key, valueType, out value))
                             {
                                 // GetSetMethod returns only a public setter. Configurator
                                 // properties therefore need a public set accessor, or this call

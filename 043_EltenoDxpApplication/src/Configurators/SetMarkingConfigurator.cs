@@ -4,7 +4,6 @@ using Elteno.Dxp.Data;
 using Elteno.Dxp.Data.Expressions;
 using Elteno.Dxp.Data.Expressions.Preprocessing;
 using Elteno.Dxp.Data.Selections;
-using Elteno.Dxp.Framework.Configuration;
 using Elteno.Dxp.Internal.Utilities;
 using SysList = System.Collections.Generic.List<string>;
 

@@ -1,6 +1,5 @@
 using System;
 using Elteno.Dxp.Application.Properties;
-using Elteno.Dxp.Framework.Configuration;
 using Elteno.Dxp.Internal.Utilities;
 
 namespace Elteno.Dxp.Application.Configurators

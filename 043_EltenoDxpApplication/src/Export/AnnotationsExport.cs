@@ -105,9 +105,9 @@ namespace Elteno.Dxp.Application.Export
 
             var textBox = CreateTextBox(renderManager, annotation);
             Rectangle bounds = textBox.Bounds;
-            if (GraphicsFactory.IsBackendSupported(GraphicsBackend.SkiaSharp))
+            if (GraphicsFactory.IsBackendSupported(GraphicsBackend.Skia))
             {
-                using (GraphicsFactory.UseImplementation(GraphicsBackend.SkiaSharp))
+                using (GraphicsFactory.UseImplementation(GraphicsBackend.Skia))
                 {
                     // CreateMetafile hands back a graphics object bound to the metafile. It is
                     // flushed and disposed before the metafile itself, so drawing is complete when

@@ -57,7 +57,7 @@ namespace Elteno.Dxp.Application.Export
 				{
 					if (dataWriter.CanWriteFromReader)
 					{
-						DataTableDataSource dataSource = new DataTableDataSource(table, selection, true, DataTableDataSourceUpdateBehavior.Poll);
+						DataTableDataSource dataSource = new DataTableDataSource(table, selection, true, DataTableDataSourceUpdateBehavior.Automatic);
 						using (DataSourceConnection dataSourceConnection = dataSource.Connect(table, DataSourcePromptMode.None))
 						{
 							using (DataRowReader dataRowReader = dataSourceConnection.ExecuteQuery2())
@@ -199,7 +199,7 @@ namespace Elteno.Dxp.Application.Export
 			Robustness.ValidateArgumentNotNull("dataSelectionName", dataSelectionName);
 			Robustness.ValidateArgumentNotNull("libraryPath", libraryPath);
 			Robustness.ValidateArgumentNotNull("application", application);
-			InternalLibraryItemType itemType = InternalLibraryItemType.Get(InternalLibraryItemType.KnownType.Sbdf);
+			InternalLibraryItemType itemType = InternalLibraryItemType.Get(InternalLibraryItemType.KnownType.SbdfData);
 			if (itemType == null)
 			{
 				throw new InvalidOperationException("Cannot export SBDF files. The SBDF type is not registered in the server.");
@@ -211,11 +211,11 @@ namespace Elteno.Dxp.Application.Export
 			// rejected, not replaced.
 			if (guid != Guid.Empty)
 			{
-				entry = internalLibraryManager.GetEntry(guid, LibraryEntry.Fields.None);
+				entry = internalLibraryManager.GetEntry(guid, LibraryEntry.Fields.Default);
 				if (!itemType.Equals(entry.ItemType))
 				{
 					string text = Localization.FormatInvariant("Could not export data table '{0}' since destination library path '{1}' is of wrong type '{2}' and not '{3}'.", table.Name, libraryPath, entry.ItemType, itemType);
-					throw new LibraryException(LibraryExceptionFaultCode.DestinationWrongItemType, text);
+					throw new LibraryException(LibraryExceptionFaultCode.EntryWrongType, text);
 				}
 				// Only the description is updated on an existing entry. Its name and folder stay
 				// as they are.
@@ -227,14 +227,14 @@ namespace Elteno.Dxp.Application.Export
 				guid = internalLibraryManager.PathToId(folderPath, InternalLibraryItemType.Get(InternalLibraryItemType.KnownType.Folder));
 				if (guid == Guid.Empty)
 				{
-					throw new LibraryException(LibraryExceptionFaultCode.NoParentFolder, Localization.FormatInvariant("Could not export data table '{0}' since library folder '{1}' do not exist.", table.Name, folderPath));
+					throw new LibraryException(LibraryExceptionFaultCode.InvalidParent, Localization.FormatInvariant("Could not export data table '{0}' since library folder '{1}' do not exist.", table.Name, folderPath));
 				}
 				entry = LibraryEntry.CreateUnsavedEntry(itemType, guid, name, libraryDescription);
 			}
 			entry.FormatVersion = SbdfDataWriter.FormatVersion;
 			entry.Properties.Keywords = LibraryPropertyCollection.MakeKeywordList(libraryKeywords);
 			DataTableProperties properties = table.Properties;
-			DataPropertyCollection properties2 = table.Context.GetService<DataManager>().Properties;
+			DataPropertyRegistry properties2 = table.Context.GetService<DataManager>().Properties;
 			foreach (DataProperty item in properties2.GetProperties(DataPropertyClass.Document))
 			{
 				// Only persistent string document properties that have a value on this table are
@@ -263,7 +263,7 @@ namespace Elteno.Dxp.Application.Export
 					{
 						SbdfDataWriter writer = new SbdfDataWriter(useRunLengthEncoding);
 						writer.Write(stream, reader);
-					}, LibraryEntry.Fields.Basic, false);
+					}, LibraryEntry.Fields.Default, false);
 				}
 			}
 		}

@@ -11,7 +11,6 @@ using log4net;
 
 using Elteno.Dxp.Application.Filters;
 using Elteno.Dxp.Application.Properties;
-using Elteno.Dxp.Application.PropertyNodes;
 using Elteno.Dxp.Application.Tools;
 using Elteno.Dxp.Application.Visuals;
 using Elteno.Dxp.Application.Visuals.Components;
@@ -39,7 +38,7 @@ namespace Elteno.Dxp.Application.Export
 	    private readonly Func<string> getLocalizedMenuText;
 	    private readonly Func<string> getLocalizedMenuToolTipText;
 
-	    private static readonly SfFont niceFont = FontCache.GetFont(Drawing.FontGlobals.Arial, 8, SfFontStyle.Regular, SfGraphicsUnit.Point);
+	    private static readonly SfFont niceFont = Drawing.FontCache.GetFont(Drawing.FontGlobals.Arial, 8, SfFontStyle.Regular, SfGraphicsUnit.Point);
 
         #endregion
 

@@ -11,7 +11,7 @@ namespace Elteno.Dxp.Application.Export
 	[ApiVersion("3.2.0")]
 	[DataContract]
 	[PersistenceVersion(33, 0)]
-	[PersistenceCompatibilityTypeAdded(typeCompatibilityInclusiveVersion: 33, fileReadCompatibilityFromVersion: 0)]
+	[PersistenceCompatibilityTypeAdded(33, 0)]
 	public enum PaperSize
 	{
 		/// <summary>

@@ -288,7 +288,7 @@ namespace Elteno.Dxp.Application.Export
 
 			if (scope == ExportScope.DetailsOnDemand)
 				visuals.Add(page.DetailsOnDemandPanel.ActiveTablePlot.Visual);
-			else if (scope == ExportScope.ActivePageVisualization)
+			else if (scope == ExportScope.ActiveVisualization)
 				visuals.Add(page.ActiveVisualReference);
 			else
 			{
@@ -1098,7 +1098,7 @@ namespace Elteno.Dxp.Application.Export
 				{
 					if (tableRenderer != null)
 					{
-						tableRenderer.Dispose();
+						((IDisposable)tableRenderer).Dispose();
 						tableRenderer = null;
 					}
 

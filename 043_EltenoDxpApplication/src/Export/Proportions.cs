@@ -9,7 +9,7 @@ namespace Elteno.Dxp.Application.Export
 	/// </summary>
 	[Serializable]
 	[PersistenceVersion(33, 0)]
-	[PersistenceCompatibilityTypeAdded(typeCompatibilityInclusiveVersion: 33, fileReadCompatibilityFromVersion: 0)]
+	[PersistenceCompatibilityTypeAdded(33, 0)]
 	internal enum Proportions
 	{
 		/// <summary>

@@ -2,8 +2,8 @@ using Elteno.Dxp.Framework.Persistence;
 
 namespace Elteno.Dxp.Application.Export
 {
-	[PersistenceVersion(version: 29, fileReadCompatibilityFromVersion: 0)]
-	[PersistenceCompatibilityTypeAdded(typeCompatibilityInclusiveVersion: 29, fileReadCompatibilityFromVersion: 0)]
+	[PersistenceVersion(29, 0)]
+	[PersistenceCompatibilityTypeAdded(29, 0)]
 	internal enum ScaleToFitOption
 	{
 		/// <summary>

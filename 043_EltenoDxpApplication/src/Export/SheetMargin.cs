@@ -5,8 +5,8 @@ using Elteno.Dxp.Internal;
 
 namespace Elteno.Dxp.Application.Export
 {
-	[PersistenceVersion(version: 33, fileReadCompatibilityFromVersion: 0)]
-	[PersistenceCompatibilityTypeAdded(typeCompatibilityInclusiveVersion: 33, fileReadCompatibilityFromVersion: 0)]
+	[PersistenceVersion(33, 0)]
+	[PersistenceCompatibilityTypeAdded(33, 0)]
 	[Serializable]
 	internal enum SheetMargin
 	{

@@ -285,7 +285,7 @@ namespace Elteno.Dxp.Application.Export
 			for (var index = cells.Count - 1; index > 0; index--)
 			{
 				var cell = cells[index];
-				if ((cell.CellClassFlag & TableCellClassFlag.Summary) > 0)
+				if ((cell.CellClassFlag & CellClassFlag.TotalCell) > 0)
 				{
 					// This assumes GetCells returns one cell per row, starting at firstRow.
 					var rowIndex = firstRow + index - 1;

@@ -13,7 +13,6 @@ using Elteno.Dxp.Data.Expressions.Visitors.Parsed;
 using Elteno.Dxp.Data.Hierarchies;
 using Elteno.Dxp.Data.Methods.BinningMethods;
 using Elteno.Dxp.Internal;
-using Elteno.Dxp.Internal.Drawing;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Internal.Utilities.Collections;
 
@@ -364,7 +363,7 @@ namespace Elteno.Dxp.Application.ExpressionAdapter
 			{
 				this.name = name;
 				this.items = items.ToList();
-				this.items.MergeSort();
+				Internal.Utilities.Sorter.MergeSort(this.items);
 
 				this.rank = this.items.Count > 0 ? this.items[0].Rank : -1.0;
 			}
@@ -439,7 +438,7 @@ namespace Elteno.Dxp.Application.ExpressionAdapter
 
 			protected override AxisExpressionParsed GetExpression()
 			{
-				return PlotExpressionParsed.PrunedHierarchyLevelCategorical(this.qualifiedName.Name, level: 0).AxisExpressions[0];
+				return PlotExpressionParsed.PrunedHierarchyLevelCategorical(this.qualifiedName.Name, 0, null).AxisExpressions[0];
 			}
 
 			/// <summary>
@@ -762,7 +761,7 @@ namespace Elteno.Dxp.Application.ExpressionAdapter
 				{
 					PlotExpressionParsed plotExpr = PlotExpressionParsed.BinByDateTimeCategorical(
 						ColumnExpressionParsed.Column(this.QualifiedName),
-						TimeHierarchyLevelsExpression.Create(levels), levels.Count - 1);
+						TimeHierarchyLevelsExpression.Create(levels), levels.Count - 1, false, false, 0, null);
 					menuItem.Expression = plotExpr.AxisExpressions[0];
 				}
 				else if (levels.Count == 1)
@@ -928,7 +927,7 @@ namespace Elteno.Dxp.Application.ExpressionAdapter
 				{
 					PlotExpressionParsed plotExpr = PlotExpressionParsed.BinByTimeSpanCategorical(
 						ColumnExpressionParsed.Column(this.QualifiedName),
-						levelList, levels.Count - 1);
+						levelList, levels.Count - 1, null);
 					menuItem.Expression = plotExpr.AxisExpressions[0];
 				}
 				else
@@ -1545,7 +1544,7 @@ namespace Elteno.Dxp.Application.ExpressionAdapter
 
 					// Sections are reordered by their best match. Sections left empty by the
 					// search are then removed.
-					itemSections.MergeSort();
+					Internal.Utilities.Sorter.MergeSort(itemSections);
 					itemSections.RemoveAll(s => s.Rank < 0.0);
 
 					bool first = true;
@@ -1612,7 +1611,7 @@ namespace Elteno.Dxp.Application.ExpressionAdapter
 
 			QualifiedName qualifiedName = new QualifiedName(dataColumn.Properties.Name, this.DataTable.Name);
 
-			if (dataColumn.Properties.ColumnType == ColumnType.Hierarchy)
+			if (dataColumn.Properties.ColumnType == DataColumnType.Hierarchy)
 			{
 				return new HierarchyItem(qualifiedName);
 			}
@@ -1647,7 +1646,7 @@ namespace Elteno.Dxp.Application.ExpressionAdapter
 				var topLevelAggregations = this.aggregationMenuSettings?.AggregationsToShow ?? new HashSet<string>();
 				foreach (IPublicMethod method in this.DataTable.Capabilites.MethodRegistry.FindAggregationMethods(column.Properties.DataType))
 				{
-					PlotExpressionParsed plotExpr = PlotExpressionParsed.SingleColumnMethodContinuous(method.Name, qualifiedName, axisName: null);
+					PlotExpressionParsed plotExpr = PlotExpressionParsed.SingleColumnMethodContinuous(method.Name, qualifiedName, null);
 					plotExpr = plotExpr.QualifyNames(this.DataTable.Name);
 
 					// The expression is type-checked so that methods whose result type the axis
@@ -1677,7 +1676,7 @@ namespace Elteno.Dxp.Application.ExpressionAdapter
 			{
 				if (this.expressionAdapter.SupportsDataType(dataColumn.Properties.DataType) && dataColumn.Visible)
 				{
-					if (dataColumn.Properties.ColumnType == ColumnType.Hierarchy)
+					if (dataColumn.Properties.ColumnType == DataColumnType.Hierarchy)
 					{
 						if (this.showHierarchies)
 						{

@@ -202,7 +202,7 @@ namespace Elteno.Dxp.Application.ExpressionAdapter
         {
             // Only index 0 is accepted, because this adapter holds exactly one expression.
             Robustness.ValidateArgumentRange(nameof(index), 0, 0, index);
-            PlotHeuristics.GetColumnExpression(node, expression, out var expressionString);
+            Visuals.PlotHeuristics.GetColumnExpression(node, expression, out var expressionString);
             this.Expression = expressionString;
         }
 
@@ -247,7 +247,7 @@ namespace Elteno.Dxp.Application.ExpressionAdapter
             // Builds the new expression from the first qualified column name of the current
             // expression. It throws if that expression names no column, and index is not checked.
             var newExpression = PlotExpressionParsed.SingleColumnMethodContinuous(aggregationMethodName, InternalExpressions.ColumnNamesQualified.First());
-            PlotHeuristics.GetColumnExpression(node, newExpression.AxisExpressions[0], out var expressionString);
+            Visuals.PlotHeuristics.GetColumnExpression(node, newExpression.AxisExpressions[0], out var expressionString);
             this.Expression = expressionString;
         }
 

@@ -3,12 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using Elteno.Dxp.Application.Properties;
 using Elteno.Dxp.Application.Visuals;
-using Elteno.Dxp.Application.Visuals.Commands;
 using Elteno.Dxp.Application.Visuals.Components;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Data.Exceptions;
 using Elteno.Dxp.Data.Expressions;
-using Elteno.Dxp.Data.Types;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.License;
 using Elteno.Dxp.Framework.Services;
@@ -284,7 +282,7 @@ namespace Elteno.Dxp.Application.ExpressionAdapter
                     expressions.Add(expression.PrettyPrint() + " AS " + ExpressionUtilities.EscapeIdentifier(newName));
 
                     TimeHierarchyLevel level = default;
-                    if (expression.TryGetSimpleTimeHierarchyLevel(ref level))
+                    if (expression.TryGetSimpleTimeHierarchyLevel(out level))
                     {
                         // The collected levels are joined with "." in axis order, for example
                         // "Year.Quarter.Month". A level that TryGetSimpleTimeHierarchyLevel cannot

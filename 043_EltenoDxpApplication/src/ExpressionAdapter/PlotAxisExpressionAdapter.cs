@@ -11,7 +11,6 @@ using Elteno.Dxp.Data.Exceptions;
 using Elteno.Dxp.Data.Expressions;
 using Elteno.Dxp.Data.Expressions.SyntaxTree;
 using Elteno.Dxp.Framework.DocumentModel;
-using Elteno.Dxp.Internal.Lods.ExpressionEditor;
 using Trigger = Elteno.Dxp.Framework.DocumentModel.Trigger;
 
 namespace Elteno.Dxp.Application.ExpressionAdapter
@@ -246,14 +245,14 @@ namespace Elteno.Dxp.Application.ExpressionAdapter
         public virtual void RemoveExpression(int index) => axis.PlotExpression = axis.PlotExpression.RemoveAt(index);
 
         public virtual void SetAggregationMethod(int index, string aggregationMethodName)
-            => PlotHeuristics.ChangeAxisAggregationMethod(axis, index, aggregationMethodName);
+            => Visuals.PlotHeuristics.ChangeAxisAggregationMethod(axis, index, aggregationMethodName);
 
         public virtual void SetExpressionsWithHeuristics(
           PlotExpressionParsed expressions,
           int firstIndex,
           int lastIndex)
         {
-            PlotHeuristics.ChangeAxisExpressions(axis, expressions, firstIndex, lastIndex);
+            Visuals.PlotHeuristics.ChangeAxisExpressions(axis, expressions, firstIndex, lastIndex);
         }
 
         public virtual void SetExpressionsWithoutHeuristics(PlotExpressionParsed expressions)
@@ -262,7 +261,7 @@ namespace Elteno.Dxp.Application.ExpressionAdapter
         public virtual void SetExpressionWithHeuristics(AxisExpressionParsed expression, int index)
         {
             // Indices -1, -1 are passed, unlike the range given by SetExpressionsWithHeuristics.
-            PlotHeuristics.ChangeAxisExpressions(axis, axis.PlotExpression.ReplaceOrAdd(index, expression.AsPlotExpressionWithoutPreprocessor()), -1, -1);
+            Visuals.PlotHeuristics.ChangeAxisExpressions(axis, axis.PlotExpression.ReplaceOrAdd(index, expression.AsPlotExpressionWithoutPreprocessor()), -1, -1);
         }
 
         public virtual void SetExpressionWithoutHeuristics(

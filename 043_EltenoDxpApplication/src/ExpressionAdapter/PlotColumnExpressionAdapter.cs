@@ -9,8 +9,6 @@ using Elteno.Dxp.Data.DataProperties;
 using Elteno.Dxp.Data.Exceptions;
 using Elteno.Dxp.Data.Expressions;
 using Elteno.Dxp.Framework.DocumentModel;
-using Elteno.Dxp.Internal.Expressions.TypeLibrary;
-using Elteno.Dxp.Internal.Lods.ExpressionEditor;
 using Elteno.Dxp.Internal.Utilities;
 using Trigger = Elteno.Dxp.Framework.DocumentModel.Trigger;
 
@@ -191,13 +189,13 @@ namespace Elteno.Dxp.Application.ExpressionAdapter
             // Rebuilds the expression as the given aggregation applied to the column's first
             // qualified column name, dropping the rest of the old expression.
             var expression = PlotExpressionParsed.SingleColumnMethodContinuous(aggregationMethodName, this.expressionColumn.InternalExpression.FirstColumnNameQualified, null).AxisExpressions[0];
-            PlotHeuristics.ChangeColumnExpression(this.expressionColumn, expression);
+            Visuals.PlotHeuristics.ChangeColumnExpression(this.expressionColumn, expression);
         }
 
         public void SetExpressionWithHeuristics(AxisExpressionParsed expression, int index)
         {
             Robustness.ValidateArgumentRange(nameof(index), 0.0, 0.0, (double)index);
-            PlotHeuristics.ChangeColumnExpression(this.expressionColumn, expression);
+            Visuals.PlotHeuristics.ChangeColumnExpression(this.expressionColumn, expression);
         }
 
         public void SetExpressionWithoutHeuristics(AxisExpressionParsed expression, int index)

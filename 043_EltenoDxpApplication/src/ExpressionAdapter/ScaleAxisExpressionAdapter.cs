@@ -118,11 +118,11 @@ namespace Elteno.Dxp.Application.ExpressionAdapter
             {
                 if (Axis.IndividualScaling)
                 {
-                    PlotHeuristics.ChangeAxisExpressions(Axis, resultExpression, Axis.AxisMode, firstIndex, lastIndex);
+                    Visuals.PlotHeuristics.ChangeAxisExpressions(Axis, resultExpression, Axis.AxisMode, firstIndex, lastIndex);
                 }
                 else
                 {
-                    PlotHeuristics.ChangeAxisExpressions(Axis, resultExpression, firstIndex, lastIndex);
+                    Visuals.PlotHeuristics.ChangeAxisExpressions(Axis, resultExpression, firstIndex, lastIndex);
                 }
             });
         }

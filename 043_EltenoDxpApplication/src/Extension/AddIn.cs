@@ -24,6 +24,8 @@ using Elteno.Dxp.Application.Insights;
 using Elteno.Dxp.Framework.ScriptTrust;
 using Elteno.Dxp.Data.DataFunctions;
 using TypeIdentifier = Elteno.Dxp.Framework.DocumentModel.TypeIdentifier;
+using Utilities = Elteno.Dxp.Internal.Utilities;
+using Elteno.Dxp.Data.Access;
 
 namespace Elteno.Dxp.Application.Extension
 {
@@ -181,14 +183,14 @@ namespace Elteno.Dxp.Application.Extension
         /// </summary>
         private void BeginLog(string method)
         {
-            if (!Utilities.TraceLogger.IsTraceEnabled(Log)) return;
-            Utilities.TraceLogger.Trace(Log, Utilities.Localization.Format("{0} {1}", method, GetType().FullName));
+            if (!Elteno.Dxp.Internal.Diagnostics.TraceLogger.IsTraceEnabled(Log)) return;
+            Elteno.Dxp.Internal.Diagnostics.TraceLogger.Trace(Log, Utilities.Localization.Format("{0} {1}", method, GetType().FullName));
         }
 
         private void EndLog(string method)
         {
-            if (!Utilities.TraceLogger.IsTraceEnabled(Log)) return;
-            Utilities.TraceLogger.Trace(Log, Utilities.Localization.Format("End {0} {1}", method, GetType().FullName));
+            if (!Elteno.Dxp.Internal.Diagnostics.TraceLogger.IsTraceEnabled(Log)) return;
+            Elteno.Dxp.Internal.Diagnostics.TraceLogger.Trace(Log, Utilities.Localization.Format("End {0} {1}", method, GetType().FullName));
         }
 
         /// <summary>
@@ -1005,12 +1007,12 @@ namespace Elteno.Dxp.Application.Extension
 				Utilities.Robustness.ValidateArgumentNotNull("expressionFunction", expressionFunction);
 				ValidateState();
                 
-                // The expression function's hash is marked as trusted for SExpression scripts
+                // The expression function's hash is marked as trusted for OldScripts scripts
                 // before the function is registered. Its own scripts are therefore approved as
                 // part of registration rather than prompting later.
                 scriptTrustService.Update(new Dictionary<KeyValuePair<ScriptTrustService.ScriptType, string>, bool>
                 {
-                    {new KeyValuePair<ScriptTrustService.ScriptType, string>(ScriptTrustService.ScriptType.SExpression,expressionFunction.TrustApproval.Hash), true}
+                    {new KeyValuePair<ScriptTrustService.ScriptType, string>(ScriptTrustService.ScriptType.OldScripts,expressionFunction.TrustApproval.Hash), true}
                 });
 
 			    registry.Register(expressionFunction.AsDataMethod());

@@ -1,6 +1,5 @@
 using System;
 using System.Drawing;
-using System.Windows.Controls;
 using Elteno.Dxp.Application.Visuals;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.License;

@@ -60,7 +60,7 @@ namespace Elteno.Dxp.Application.Extension
         [ApiVersion(ApiVersions.Version20)]
         protected CustomAggregationMethod(string name, string methodNamespace, DataType resultType, string displayName,
                                           string description, string section, LicensedFunction requiredLicense)
-            : base(name, methodNamespace, true)
+            : base(name, methodNamespace, true, null)
         {
             // A null result type throws; the other text arguments must be non-empty.
             Robustness.ValidateArgumentNotNull("resultType", resultType);

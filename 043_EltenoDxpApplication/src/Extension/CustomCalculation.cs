@@ -6,7 +6,6 @@ using Elteno.Dxp.Data.DataOverview;
 using Elteno.Dxp.Data.Persistence;
 using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Internal;
-using Elteno.Dxp.Internal.PlatformAbstraction;
 
 namespace Elteno.Dxp.Application.Extension
 {

@@ -57,7 +57,7 @@ namespace Elteno.Dxp.Application.Extension
         [ApiVersion(ApiVersions.Version20)]
         protected CustomColumnMethod(string name, string methodNamespace, DataType resultType, string displayName,
                                      string description, string section, LicensedFunction requiredLicense)
-            : base(name, methodNamespace, resultType, true)
+            : base(name, methodNamespace, resultType, true, null)
         {
             // Display name, description and section must each be non-empty; null or "" throws
             // before any field is set.

@@ -98,7 +98,7 @@ namespace Elteno.Dxp.Application.Extension
         [ApiVersion(ApiVersions.Version320)]
         protected virtual DataFunctionNameHandling GetNameHandlingCore()
         {
-            return DataFunctionNameHandling.Default;
+            return DataFunctionNameHandling.EscapeNonAlphanumericCharacters;
         }
 
         /// <summary>

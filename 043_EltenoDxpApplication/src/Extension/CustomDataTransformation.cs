@@ -44,7 +44,7 @@ namespace Elteno.Dxp.Application.Extension
         /// </summary>
         internal sealed override InputRowMapTo GetRowMapping(ProgressHandler currentSubTree, LoadingView input, CxxSession session, GlobalMethodRegistry globalMethodRegistry, IDataPropertyRegistry propertyRegistry)
         {
-            return InputRowMapTo.RowsToRows;
+            return InputRowMapTo.SameRow;
         }
 
         internal override bool MayHaveDifferentOutputEvenIfInputIsIdentical()

@@ -2,7 +2,6 @@ using System;
 using System.Runtime.Serialization;
 using Elteno.Dxp.Application.Visuals.FittingModels;
 using Elteno.Dxp.Framework.Persistence;
-using Elteno.Dxp.Framework.ServiceArchitecture;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 

@@ -35,8 +35,8 @@ namespace Elteno.Dxp.Application.Extension
             this.typeId = typeId;
             // A null license is replaced by AlwaysEnabled, so IsLicensed never passes null to the
             // license manager.
-            this.requiredLicense = requiredLicense ?? License.License.Functions.AlwaysEnabled;
-            this.extensionLicense = extensionLicense ?? License.License.Functions.AlwaysEnabled;
+            this.requiredLicense = requiredLicense ?? Framework.License.License.Functions.AlwaysEnabled;
+            this.extensionLicense = extensionLicense ?? Framework.License.License.Functions.AlwaysEnabled;
         }
 
         /// <summary>

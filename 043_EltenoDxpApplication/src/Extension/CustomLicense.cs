@@ -12,14 +12,14 @@ namespace Elteno.Dxp.Application.Extension
     /// </summary>
     [ApiExtendable]
     [ApiVersion("2.0")]
-    public abstract class CustomLicense : License.License
+    public abstract class CustomLicense : Framework.License.License
     {
         /// <summary>
         /// Set of license functions for extensions. Defines the public license functions on the license component.
         /// </summary>
         [ApiExtendable]
         [ApiVersion("2.0")]
-        public new abstract class Functions: License.License.Functions
+        public new abstract class Functions: Framework.License.License.Functions
         {
             /// <summary>
             /// Constructor.

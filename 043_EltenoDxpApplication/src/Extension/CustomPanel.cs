@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.Serialization;
 using Elteno.Dxp.Framework.Persistence;
-using Elteno.Dxp.Framework.Themes;
 using Elteno.Dxp.Internal;
 
 namespace Elteno.Dxp.Application.Extension

@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using Elteno.Dxp.Application.Layout;
 using Elteno.Dxp.Drawing;
-using Elteno.Dxp.Framework.Layout;
 using Elteno.Dxp.Framework.License;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;

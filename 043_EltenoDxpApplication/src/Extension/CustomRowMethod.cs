@@ -79,7 +79,7 @@ namespace Elteno.Dxp.Application.Extension
         [ApiVersion(ApiVersions.Version1010)]
         protected CustomRowMethod(string name, string methodNamespace, DataType resultType, string displayName,
                                   string description, string section, LicensedFunction requiredLicense, bool propagateEmptyValues)
-            : base(name, methodNamespace, resultType, GetMethodProperties(propagateEmptyValues))
+            : base(name, methodNamespace, resultType, GetMethodProperties(propagateEmptyValues), null)
         {
             // Display name, description and section must each be non-empty; null or "" throws
             // before any field is set.
@@ -98,13 +98,13 @@ namespace Elteno.Dxp.Application.Extension
         }
 
         /// <summary>
-        /// Every method is a row method; PropagateOnNull is added only on request, so null handling
+        /// Every custom method has its namespace validated; RemoveNullValues is added only on request, so null handling
         /// is left to the engine when the flag is set.
         /// </summary>
         private static MethodProperties GetMethodProperties(bool propagateEmptyValues)
         {
-            MethodProperties properties = MethodProperties.RowMethod;
-            if (propagateEmptyValues) properties |= MethodProperties.PropagateOnNull;
+            MethodProperties properties = MethodProperties.ValidateNotEltenoNamespace;
+            if (propagateEmptyValues) properties |= MethodProperties.RemoveNullValues;
             return properties;
         }
 

@@ -7,6 +7,7 @@ using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.Services;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
+using Elteno.Dxp.Framework.ApplicationModel;
 
 namespace Elteno.Dxp.Application.Extension
 {

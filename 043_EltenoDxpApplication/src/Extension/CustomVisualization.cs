@@ -8,7 +8,6 @@ using Elteno.Dxp.Framework.License;
 using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Framework.Services;
 using Elteno.Dxp.Internal;
-using Elteno.Dxp.Internal.DocumentModel;
 using Elteno.Dxp.Internal.Utilities;
 
 namespace Elteno.Dxp.Application.Extension
@@ -40,8 +39,8 @@ namespace Elteno.Dxp.Application.Extension
 			// The relays run synchronously, and each one re-reads its trigger from the virtual
 			// hook. By default the hooks return NeverTrigger, so the properties never signal a
 			// change.
-			CreateEventRelay(PropertyNames.ActiveDataTableReference, _ => GetActiveDataTableReferenceTriggerCore(), EventRelayMode.Synchronous);
-			CreateEventRelay(PropertyNames.ActiveMarkingReference, _ => GetActiveMarkingReferenceTriggerCore(), EventRelayMode.Synchronous);
+			CreateEventRelay(PropertyNames.ActiveDataTableReference, _ => GetActiveDataTableReferenceTriggerCore(), EventRelayMode.PropagateEventsInAffectedViews);
+			CreateEventRelay(PropertyNames.ActiveMarkingReference, _ => GetActiveMarkingReferenceTriggerCore(), EventRelayMode.PropagateEventsInAffectedViews);
 		}
 
 		internal DataTable ActiveDataTableReference

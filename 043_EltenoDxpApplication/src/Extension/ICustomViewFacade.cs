@@ -2,9 +2,8 @@ using System;
 using System.Net.Http;
 
 using Elteno.Dxp.Framework.DocumentModel;
-using Elteno.Dxp.Framework.Extendability;
 using Elteno.Dxp.Framework.Services;
-using Elteno.Dxp.Framework.Styles.ContainmentModel;
+using static Elteno.Dxp.Framework.Styles.ContainmentModel;
 
 namespace Elteno.Dxp.Application.Extension
 {
@@ -14,7 +13,7 @@ namespace Elteno.Dxp.Application.Extension
 	internal interface ICustomViewFacade<TModel> : IDisposable
 			where TModel : DocumentNode
 	{
-		INode StyleNode { get; }
+		Framework.Styles.ContainmentModel.INode StyleNode { get; }
 		/// <summary>
 		/// Read and GetResource use a snapshot node, while Modify changes the live model.
 		/// </summary>

@@ -3,7 +3,6 @@ using System.Security.Policy;
 
 using Elteno.Dxp.Application.Visuals;
 using Elteno.Dxp.Application.Visuals.FittingModels;
-using Elteno.Dxp.Application.Visuals.Transforms;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.License;
 

@@ -4,6 +4,7 @@ using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.Threading;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
+using Utilities = Elteno.Dxp.Internal.Utilities;
 
 namespace Elteno.Dxp.Application.Extension;
 

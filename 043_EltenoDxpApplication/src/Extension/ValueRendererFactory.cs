@@ -8,6 +8,8 @@ using Elteno.Dxp.Framework.Preferences;
 using Elteno.Dxp.Framework.Threading;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
+using Utilities = Elteno.Dxp.Internal.Utilities;
+using LicenseManager = Elteno.Dxp.Framework.License.LicenseManager;
 
 namespace Elteno.Dxp.Application.Extension;
 

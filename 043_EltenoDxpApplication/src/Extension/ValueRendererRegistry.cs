@@ -11,6 +11,8 @@ using Elteno.Dxp.Framework.Preferences;
 using Elteno.Dxp.Framework.Services;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
+using Utilities = Elteno.Dxp.Internal.Utilities;
+using Elteno.Dxp.Framework.DocumentModel;
 
 namespace Elteno.Dxp.Application.Extension;
 

@@ -6,6 +6,7 @@ using Elteno.Dxp.Framework.License;
 using Elteno.Dxp.Framework.Services;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
+using Utilities = Elteno.Dxp.Internal.Utilities;
 
 namespace Elteno.Dxp.Application.Extension;
 

@@ -11,6 +11,7 @@ namespace Elteno.Dxp.Application.Extension
 	using Elteno.Dxp.Framework.DocumentModel;
 	using Elteno.Dxp.Framework.License;
 	using Elteno.Dxp.Internal.Utilities;
+	using MapChart = Elteno.Dxp.Application.Visuals.Maps.MapChart;
 
 	internal sealed class VisualRegistry : ExtensionRegistry
 	{

@@ -25,6 +25,7 @@ using Elteno.Dxp.Internal.Utilities.Collections;
 using Elteno.Dxp.Json;
 using ImmutableSet = Elteno.Dxp.Framework.ImmutableCollections.ImmutableSet<object>;
 using ImmutableSetBuilder = Elteno.Dxp.Framework.ImmutableCollections.ImmutableSetBuilder<object>;
+using Selections = Elteno.Dxp.Data.Selections;
 
 namespace Elteno.Dxp.Application.Filters
 {
@@ -133,7 +134,7 @@ namespace Elteno.Dxp.Application.Filters
 
 		private CheckBoxFilter(SerializationInfo info, StreamingContext context) : base(info, context)
 		{
-			int persistedVersion = GetPersistedVersion(info, context, typeof(CheckBoxFilter));
+			PersistenceVersionAttribute persistedVersion = GetPersistedVersion(info, context, typeof(CheckBoxFilter));
 			// Versions up to 0.3 stored a collection type. It is handed over as a compatibility
 			// item and converted in ResolveCompatibility; until then the list starts empty.
 			if (persistedVersion.IsLessThanOrEqual(0, 3))
@@ -1038,7 +1039,7 @@ namespace Elteno.Dxp.Application.Filters
 			CreateRuntimeProperty(PropertyNames.FilteredRows, out filteredRowsRtp, FilteredRowsTrigger, FilteredRowsCompute);
 			// Registered as a relay and as a private runtime property on one trigger, so the
 			// dimming update sees a change whenever the computed set changes.
-			CreateEventRelay(PropertyNames.ValuesSelectedByOthers, SelectedByOthersTrigger, EventRelayMode.OnChange);
+			CreateEventRelay(PropertyNames.ValuesSelectedByOthers, SelectedByOthersTrigger, EventRelayMode.PropagateEventsInAffectedViews);
 			CreateRuntimeProperty(PrivatePropertyNames.ValuesSelectedByOthers, out selectedByOthersRtp, SelectedByOthersTrigger, SelectedByOthersCompute);
 			CreateRuntimeProperty(PropertyNames.Values, out valuesRtp, ValuesTrigger, ValuesCompute);
 		}

@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Runtime.Serialization;
 using System.Text;
-using Elteno.Dxp.Application.FilterPanel;
 using Elteno.Dxp.Application.Properties;
 using Elteno.Dxp.Application.Tools;
 using Elteno.Dxp.Application.Visuals.Components;
@@ -789,13 +788,13 @@ namespace Elteno.Dxp.Application.Filters
 		internal override Trigger GetClientHeightTriggerCore()
 		{
 			var dataColumnTrigger =
-				Trigger.CreateMutablePropertyTrigger(
+				Trigger.CreateMutablePropertyTrigger<DataColumn>(
 					this, PropertyNames.DataColumnReference,
 						dataColumn => Trigger.CreatePropertyTrigger(dataColumn, DataColumn.PropertyNames.Source));
 
 			return Trigger.CreateCompositeTrigger(
 				Trigger.CreatePropertyTrigger(this, PropertyNames.Height, PropertyNames.SearchFieldVisible),
-				Trigger.CreateMutablePropertyTrigger(this, PropertyNames.SelfReferenceSetInNonFixedMode,
+				Trigger.CreateMutablePropertyTrigger<CheckBoxHierarchyFilter>(this, PropertyNames.SelfReferenceSetInNonFixedMode,
 				                                     GetViewTriggerWithNoRuntimePropertyDependencyStatic),
 				dataColumnTrigger);
 		}

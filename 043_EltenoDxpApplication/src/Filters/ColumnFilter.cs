@@ -5,7 +5,6 @@ using System.Linq;
 using System.Runtime.Serialization;
 using System.Text;
 using log4net;
-using Elteno.Dxp.Application.Visuals.Internal;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Data.Collections;
 using Elteno.Dxp.Data.Computations.Internals;
@@ -335,8 +334,8 @@ namespace Elteno.Dxp.Application.Filters
 			base.DeclareInternalEventHandlers(eventManager);
 		    // The trigger fires when the column reference changes and also when the referenced
 		    // column's DataType changes.
-		    eventManager.AddEventHandler(InternalEventExecutionMode.SynchronousPostPropertyChange, HandleDatatypeChange,
-		                                 Trigger.CreateMutablePropertyTrigger(this, PropertyNames.DataColumnReference,
+		    eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteWithoutView, HandleDatatypeChange,
+		                                 Trigger.CreateMutablePropertyTrigger<DataColumn>(this, PropertyNames.DataColumnReference,
 		                                                                      DataColumn.PropertyNames.DataType));
 		}
 
@@ -385,10 +384,10 @@ namespace Elteno.Dxp.Application.Filters
 			// The subscription follows the column's Values, so it is rebuilt when the reference or
 			// the values object changes.
 			return new DynamicStreamingSubscriptionHandle<ColumnFilter, DataColumnValues>(
-				context: this,
-				subscriptionColumnValuesGetter: cf => new[] {cf.DataColumnValues},
-				streamingSubscriptionCreator: selector,
-				parentTrigger: Trigger.CreateMutablePropertyTrigger(this, PropertyNames.DataColumnReference, DataColumn.PropertyNames.Values));
+				documentNode: this,
+				nodeEnumerator: cf => new[] {cf.DataColumnValues},
+				subscriptionDelegate: selector,
+				trigger: Trigger.CreateMutablePropertyTrigger<DataColumn>(this, PropertyNames.DataColumnReference, DataColumn.PropertyNames.Values));
 		}
 
 		#endregion

@@ -13,7 +13,7 @@ namespace Elteno.Dxp.Application.Filters
 		{
 			if (dataColumn.IsHierarchyColumn)
 			{
-				return FilterType.Hierarchy;
+				return FilterType.CheckBoxHierarchyFilter;
 			}
 			else
 			{
@@ -22,25 +22,25 @@ namespace Elteno.Dxp.Application.Filters
 				// Special handling of label column.
 				if (!implementationColumn.Properties.DataType.IsSimple)
 				{
-					return FilterType.List;
+					return FilterType.ListBoxFilter;
 				}
-				else if (Visuals.ColumnCategories.GetCategory(dataColumn) == ColumnCategory.Label)
+				else if (Visuals.ColumnCategories.GetCategory(dataColumn) == ColumnCategory.Text)
 				{
-					return FilterType.Advanced;
+					return FilterType.ListBoxFilter;
 				}
 				else if (dataColumn.Values.IsExternal)
 				{
 					if (implementationColumn.Properties.DataType == DataType.String)
 					{
-						return FilterType.Text;
+						return FilterType.TextFilter;
 					}
 					else if (implementationColumn.Properties.DataType == DataType.Boolean)
 					{
-						return FilterType.CheckBox;
+						return FilterType.CheckBoxFilter;
 					}
 					else
 					{
-						return FilterType.RangeSlider;
+						return FilterType.RangeFilter;
 					}
 				}
 				else
@@ -49,38 +49,38 @@ namespace Elteno.Dxp.Application.Filters
 					if (implementationColumn.DistinctValues.HasCountBetween(1, 10)
 						&& implementationColumn.Properties.DataType.Accept(new DataColumn.EqualDistanceBetweenValuesVisitor(implementationColumn)))
 					{
-						return FilterType.CheckBox;
+						return FilterType.CheckBoxFilter;
 					}
 
 					if (implementationColumn.Properties.DataType.IsNumeric) // Quantitative
 					{
-						return FilterType.RangeSlider;
+						return FilterType.RangeFilter;
 					}
 
 					if (implementationColumn.Properties.DataType.IsTime) // Quantitative
 					{
-						return FilterType.RangeSlider;
+						return FilterType.RangeFilter;
 					}
 
 					if (implementationColumn.DistinctValues.HasCountBetween(1, 10)) // Fair number of categories.
 					{
-						return FilterType.CheckBox;
+						return FilterType.CheckBoxFilter;
 					}
 
 					// TimeSpan is checked only after the 1 to 10 category rule, so a TimeSpan
 					// column with few values gets check boxes.
 					if (implementationColumn.Properties.DataType == DataType.TimeSpan)
 					{
-						return FilterType.RangeSlider;
+						return FilterType.RangeFilter;
 					}
 
 					if (implementationColumn.DistinctValues.HasCountBetween(11, 1000)) // Qualitative; plenty of unique values.
 					{
-						return FilterType.Text;
+						return FilterType.TextFilter;
 					}
 
 					// Ok...The rest...
-					return FilterType.Advanced;
+					return FilterType.ListBoxFilter;
 				}
 			}
 		}

@@ -492,7 +492,7 @@ namespace Elteno.Dxp.Application.Filters
 			// The relay shares the height trigger so listeners are told when the client height may
 			// have changed, without tracking further dependencies.
 			CreateRuntimeProperty(PropertyNames.ClientHeight, out height, ClientHeightTrigger, ClientHeightCompute);
-			CreateEventRelay(PropertyNames.ClientHeightRelay, ClientHeightTrigger, EventRelayMode.NoDependencies);
+			CreateEventRelay(PropertyNames.ClientHeightRelay, ClientHeightTrigger, EventRelayMode.PropagateEventsInAffectedViews);
 		}
 	}
 }

@@ -748,25 +748,25 @@ namespace Elteno.Dxp.Application.Filters
                 // Suggested type None adds nothing and returns null to the caller.
                 case Data.Visuals.FilterType.None:
                     break;
-                case Data.Visuals.FilterType.AdjustableList:
+                case Data.Visuals.FilterType.RangeFilter:
                     newFilter = new Filter(FilterTypeIdentifiers.RangeFilter, dataColumn);
                     break;
-                case Data.Visuals.FilterType.ItemList:
+                case Data.Visuals.FilterType.ItemFilter:
                     newFilter = new Filter(FilterTypeIdentifiers.ItemFilter, dataColumn);
                     break;
-                case Data.Visuals.FilterType.RadioButton:
+                case Data.Visuals.FilterType.RadioButtonFilter:
                     newFilter = new Filter(FilterTypeIdentifiers.RadioButtonFilter, dataColumn);
                     break;
-                case Data.Visuals.FilterType.CheckBox:
+                case Data.Visuals.FilterType.CheckBoxFilter:
                     newFilter = new Filter(FilterTypeIdentifiers.CheckBoxFilter, dataColumn);
                     break;
-                case Data.Visuals.FilterType.ItemTextEntry:
+                case Data.Visuals.FilterType.TextFilter:
                     newFilter = new Filter(FilterTypeIdentifiers.TextFilter, dataColumn);
                     break;
-                case Data.Visuals.FilterType.CheckBoxHierarchy:
+                case Data.Visuals.FilterType.CheckBoxHierarchyFilter:
                     newFilter = new Filter(FilterTypeIdentifiers.CheckBoxHierarchyFilter, dataColumn);
                     break;
-                case Data.Visuals.FilterType.ListBox:
+                case Data.Visuals.FilterType.ListBoxFilter:
                     newFilter = new Filter(FilterTypeIdentifiers.ListBoxFilter, dataColumn);
                     break;
                 default:
@@ -778,6 +778,40 @@ namespace Elteno.Dxp.Application.Filters
                 InternalAdd(newFilter);
             }
             return newFilter;
+        }
+
+        /// <summary>
+        /// Keeps the filters in step with the columns of the table: a filter whose column has left
+        /// the table is removed and, when filters are created automatically, each column that can
+        /// show a filter and has none gets one.
+        /// </summary>
+        private void ColumnCollectionChanged()
+        {
+            DataTable table = DataTableReference;
+            if (table == null)
+            {
+                return;
+            }
+
+            foreach (Filter filter in InternalItems.ToArray())
+            {
+                DataColumn column = filter.DataColumnReference;
+                if (column == null || !table.Columns.TryGetValue(column.Name, out DataColumn current) || !ReferenceEquals(current, column))
+                {
+                    InternalRemove(filter);
+                }
+            }
+
+            if (CreateFiltersAutomatically)
+            {
+                foreach (DataColumn column in table.Columns.FindAll(CanShowFilter).ToArray())
+                {
+                    if (!InternalItems.Any(filter => ReferenceEquals(filter.DataColumnReference, column)))
+                    {
+                        InternalAddNewFilter(column);
+                    }
+                }
+            }
         }
 
         private static readonly ReferenceTriggerDeclarer<DataTable> ColumnCollectionChangedReferenceTrigger = ColumnCollectionChangedReferenceTrigger_;

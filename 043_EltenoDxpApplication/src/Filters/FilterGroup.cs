@@ -124,7 +124,7 @@ namespace Elteno.Dxp.Application.Filters
 			base.DeclareInternalEventHandlers(eventManager);
 			// Watches FilterReference on any FilterHandle below Items so handles whose filter is
 			// cleared are dropped.
-			eventManager.AddEventHandler(InternalEventExecutionMode.AfterExecution, FilterReferenceChanged, Trigger.CreateSubTreeTrigger(Items, typeof(FilterHandle), FilterHandle.PropertyNames.FilterReference));
+			eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteInCurrentView, FilterReferenceChanged, Trigger.CreateSubTreeTrigger(Items, typeof(FilterHandle), FilterHandle.PropertyNames.FilterReference));
 		}
 
 		private void FilterReferenceChanged(DocumentNode node, PropertyName name)
@@ -343,7 +343,7 @@ namespace Elteno.Dxp.Application.Filters
 				throw new InvalidOperationException("Nested groups are not supported.");
 			}
 			// Groups in any other node state are silently not inserted.
-			if (group.InternalNodeState == InternalNodeState.AddedToDocument || group.InternalNodeState == InternalNodeState.NotRooted)
+			if (group.InternalNodeState == Framework.DocumentModel.InternalNodeState.New || group.InternalNodeState == Framework.DocumentModel.InternalNodeState.Detached)
 			{
 				Items.Insert(index, group);
 			}

@@ -10,7 +10,6 @@ using Elteno.Dxp.Data.ConversionExpressions;
 using Elteno.Dxp.Data.Cxx;
 using Elteno.Dxp.Data.Exceptions;
 using Elteno.Dxp.Data.Expressions;
-using Elteno.Dxp.Data.Schema;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.ImmutableCollections;
@@ -316,7 +315,7 @@ namespace Elteno.Dxp.Application.Filters
 						case ConversionExpressionType.ChangeDataType:
 							disabledReason = Localization.Format(Resources.CreateFilterTransformation_DataTypeChanged, column.Name);
 							return false;
-						case ConversionExpressionType.BlankReplacement:
+						case ConversionExpressionType.ReplaceNullValues:
 							disabledReason = Localization.Format(Resources.CreateFilterTransformation_EmptyValuesReplaced, column.Name);
 							return false;
 						default:
@@ -716,16 +715,16 @@ namespace Elteno.Dxp.Application.Filters
 			// Ensure that there is always a valid filtering scheme
 			var defaultFilteringSchemeTrigger = Trigger.CreatePropertyTrigger(Context.GetService<FilteringSchemeCollection>(),
 				FilteringSchemeCollection.PropertyNames.DefaultFilteringSchemeReference);
-			eventManager.AddEventHandler(InternalEventExecutionMode.Immediate, DefaultFilteringSchemeChanged, defaultFilteringSchemeTrigger);
+			eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteWithoutView, DefaultFilteringSchemeChanged, defaultFilteringSchemeTrigger);
 
 			// Synchronize the table groups with current filtering scheme
-			eventManager.AddEventHandler(InternalEventExecutionMode.Immediate, SynchronizeTableGroupsWithFilteringScheme,
+			eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteWithoutView, SynchronizeTableGroupsWithFilteringScheme,
 				Trigger.CreatePropertyTrigger(this, PropertyNames.FilteringSchemeReference));
 
 			// Listen for when filter collections are added or removed
 			Trigger syncTableGroupsTrigger = Trigger.CreateMutablePropertyTrigger(this, PropertyNames.FilteringSchemeReference, SynchronizeTableGroupsReferenceTrigger);
 
-			eventManager.AddEventHandler(InternalEventExecutionMode.Immediate, SynchronizeTableGroups, syncTableGroupsTrigger);
+			eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteWithoutView, SynchronizeTableGroups, syncTableGroupsTrigger);
 		}
 
 		protected override void GetObjectData(SerializationInfo info, StreamingContext context)

@@ -12,7 +12,7 @@ namespace Elteno.Dxp.Application.Filters
     /// </summary>
     [DoNotUseOutsideAssembly]
     [Serializable]
-    [PersistenceVersion(major:2, minor:0)]
+    [PersistenceVersion(2, 0)]
     internal sealed class FilterSnapshotCollection : DocumentNodeList<FilterBase>
     {
         internal FilterSnapshotCollection() { }

@@ -11,7 +11,7 @@ namespace Elteno.Dxp.Application.Filters
     /// </summary>
     [Serializable]
     [ApiVersion("2.0")]
-    [PersistenceVersion(major: 2, minor: 0)]
+    [PersistenceVersion(2, 0)]
     public sealed class FilterSubGroup : FilterGroup
     {
         public override string Name

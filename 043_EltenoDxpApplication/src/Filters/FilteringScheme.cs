@@ -271,7 +271,7 @@ namespace Elteno.Dxp.Application.Filters
             base.DeclareInternalEventHandlers(eventManager);
             // Runs after each transaction that changes the table list, so filter collections
             // follow added and removed tables.
-            eventManager.AddEventHandler(InternalEventExecutionMode.PostTransaction, TableCollectionChanged, Trigger.CreatePropertyTrigger(DataManager.Tables, DataTableCollection.PropertyNames.Items));
+            eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteWithoutView, TableCollectionChanged, Trigger.CreatePropertyTrigger(DataManager.Tables, DataTableCollection.PropertyNames.Items));
         }
 
         private void TableCollectionChanged(DocumentNode changedNode, PropertyName propertyName)

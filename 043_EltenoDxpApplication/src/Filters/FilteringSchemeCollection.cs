@@ -221,7 +221,7 @@ namespace Elteno.Dxp.Application.Filters
                 Trigger.CreatePropertyTrigger(DataManager.Filterings, DataFilteringSelectionCollection.PropertyNames.DefaultFilteringReference, DataFilteringSelectionCollection.PropertyNames.Items));
             // Runs on every change to the filtering selections so that schemes are created and
             // dropped in step with them.
-            eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteOnAllEvents, SelectionCollectionChanged,
+            eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteInAffectedViews, SelectionCollectionChanged,
                 Trigger.CreatePropertyTrigger(DataManager.Filterings, DataFilteringSelectionCollection.PropertyNames.Items));
         }
 

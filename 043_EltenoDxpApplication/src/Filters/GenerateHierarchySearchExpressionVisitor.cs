@@ -84,10 +84,10 @@ namespace Elteno.Dxp.Application.Filters
 
         public List<string> Visit(ColumnSearchComparisonOperator comparisonOperator)
         {
-            // Only Equals and Matches with a valid regex produce matches. Anything else becomes
+            // Only ExactMatch and Contains with a valid regex produce matches. Anything else becomes
             // the constant false, which is "1" under negation.
-            if (comparisonOperator.IsValidRegex && (comparisonOperator.Operator.Equals(ColumnSearchComparisonOperatorType.Equals) ||
-                                                  comparisonOperator.Operator.Equals(ColumnSearchComparisonOperatorType.Matches)))
+            if (comparisonOperator.IsValidRegex && (comparisonOperator.Operator.Equals(ColumnSearchComparisonOperatorType.ExactMatch) ||
+                                                  comparisonOperator.Operator.Equals(ColumnSearchComparisonOperatorType.Contains)))
             {
                 var searchLevelMask = new List<bool>();
 // ReSharper disable LoopCanBeConvertedToQuery

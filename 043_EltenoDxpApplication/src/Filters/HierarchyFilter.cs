@@ -15,7 +15,7 @@ namespace Elteno.Dxp.Application.Filters
     /// </summary>
     [Serializable]
     [ApiVersion("2.0")]
-    [PersistenceVersion(major: 3, minor: 0)]
+    [PersistenceVersion(3, 0)]
     [Elteno.Dxp.Application.Tools.ToolContext]
     public abstract class HierarchyFilter : FilterBase, IColumnFilter
     {

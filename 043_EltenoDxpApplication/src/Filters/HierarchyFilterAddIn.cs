@@ -50,7 +50,7 @@ namespace Elteno.Dxp.Application.Filters
             foreach (DataColumn column in columns)
             {
                 // Hierarchies are not shared anymore.
-                if (column.Properties.ColumnType == DataColumnType.RootHierarchy)
+                if (column.Properties.ColumnType == DataColumnType.Hierarchy)
                 {
                     return false;
                 }

@@ -7,16 +7,12 @@ using Elteno.Dxp.Data.Hub;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.DocumentModel;
 using System.Linq.Expressions;
-using Elteno.Dxp.Application.Filters.HierarchyFilterControl;
 using Elteno.Dxp.Data.Collections;
 using Elteno.Dxp.Framework.ImmutableCollections;
 using Elteno.Dxp.Internal;
-using Elteno.Dxp.Internal.Aggregation;
 using Elteno.Dxp.Internal.Diagnostics;
 using Elteno.Dxp.Internal.Search.Parser;
 using Elteno.Dxp.Internal.Search.SyntaxTree;
-using Elteno.Dxp.Internal.Search.TableFiltering;
-using Elteno.Dxp.Internal.Search.TableFiltering.TransactionalExclusiveIterators;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Json;
 

@@ -1,9 +1,6 @@
 using System;
 using Elteno.Dxp.Framework.DocumentModel;
-using Elteno.Dxp.Framework.ExceptionHandling;
 using Elteno.Dxp.Internal;
-using Elteno.Dxp.Internal.Persistence;
-using Elteno.Dxp.Internal.Shapes;
 
 namespace Elteno.Dxp.Application.Filters
 {

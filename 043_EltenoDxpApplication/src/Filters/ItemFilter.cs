@@ -7,17 +7,14 @@ using Elteno.Dxp.Application.Visuals;
 using Elteno.Dxp.Application.Visuals.Components;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Framework.DocumentModel;
-using Elteno.Dxp.Framework.ExceptionHandling;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Diagnostics;
 using Elteno.Dxp.Application.Tools;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Internal.Utilities;
-using Elteno.Dxp.Internal.WebView;
 using Elteno.Dxp.Json;
 using Elteno.Dxp.Data.Hub;
-using Elteno.Dxp.Internal.Process;
 
 namespace Elteno.Dxp.Application.Filters
 {

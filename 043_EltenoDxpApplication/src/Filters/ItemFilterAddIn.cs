@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using Elteno.Dxp.Application.Properties;
-using Elteno.Dxp.Application.Visuals.IconImages;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Framework.DocumentModel;
-using Elteno.Dxp.Framework.ExceptionHandling;
 
 namespace Elteno.Dxp.Application.Filters
 {
@@ -39,7 +37,7 @@ namespace Elteno.Dxp.Application.Filters
 		{
 			foreach(var column in columns)
 			{
-				if (column.Properties.ColumnType == DataColumnType.SearchResult)
+				if (column.Properties.ColumnType == DataColumnType.Mask)
 					return false;				
 			}
 			return true;

@@ -475,9 +475,14 @@ namespace Elteno.Dxp.Application.Filters
 			{
 				if (producerKey.Value != null)
 				{
-					using (var sourceReference = Context.GetService<DataPool>().GetDerivedData(this, producerKey.Value, new ColumnProducerContext(), DataPoolReferenceType.Result))
+					var sourceReference = Context.GetService<DataPool>().GetDerivedData(this, producerKey.Value, new ColumnProducerContext(), DataPoolReferenceType.ListBoxFilter);
+					try
 					{
 						container.AddData(sourceReference);
+					}
+					finally
+					{
+						sourceReference.Dispose();
 					}
 				}
 			}
@@ -766,7 +771,7 @@ namespace Elteno.Dxp.Application.Filters
 				var instance = (TableSelectedValuesState)node;
 
 				return instance.Context.GetService<DataPool>().GetDerivedData(instance, instance.producerKey.Value,
-					new ColumnProducerContext(), DataPoolReferenceType.Result);
+					new ColumnProducerContext(), DataPoolReferenceType.ListBoxFilter);
 			}
 
 			private static Trigger GetDataReferenceTrigger(DocumentNode node)
@@ -880,7 +885,7 @@ namespace Elteno.Dxp.Application.Filters
 					selectionQuery.PropagateSourceColumn("SortOrder");
 					// Without this ordering, row indexes would not line up with distinct-key
 					// indexes.
-					selectionQuery.AddOrderBySpecification("SortOrder", SortOrder.ByValue);
+					selectionQuery.AddOrderBySpecification("SortOrder", SortOrder.Ascending);
 
 					var selectionSource = new QuerySourceFromSubQuery(selectionQuery.Build());
 
@@ -2030,7 +2035,7 @@ namespace Elteno.Dxp.Application.Filters
 
 					// An empty search or a single "*" leaves the visible values as only the ones
 					// filtered by others.
-					if (!StringExtensions.EqualsOrdinal("*", search) && !string.IsNullOrEmpty(search))
+					if (!StringExtensionMethods.EqualsOrdinal("*", search) && !string.IsNullOrEmpty(search))
 					{
 						string fixedSearchExpression = ExpressionParser.FixSearchExpression(search);
 
@@ -2146,17 +2151,17 @@ namespace Elteno.Dxp.Application.Filters
 			if (version == null)
 				return;
 
-			if (StringExtensions.EqualsOrdinal(version, "Pre50"))
+			if (StringExtensionMethods.EqualsOrdinal(version, "Pre50"))
 			{
 				compatibilityCallbacks.AddCompatibilityConfigureCallback(this, CompatibilityCallback, false);
 				compatibilityCallbacks.AddCompatibilityConfigureCallback(this, PreStreamingCompatibility, false);
 			}
-			else if (StringExtensions.EqualsOrdinal(version, "Pre60ButNot50"))
+			else if (StringExtensionMethods.EqualsOrdinal(version, "Pre60ButNot50"))
 			{
 				compatibilityCallbacks.AddCompatibilityConfigureCallback(this, Pre60ButNot50Compability, false);
 				compatibilityCallbacks.AddCompatibilityConfigureCallback(this, PreStreamingCompatibility, false);
 			}
-			else if (StringExtensions.EqualsOrdinal(version, "PreStreaming"))
+			else if (StringExtensionMethods.EqualsOrdinal(version, "PreStreaming"))
 			{
 				compatibilityCallbacks.AddCompatibilityConfigureCallback(this, PreStreamingCompatibility, false);
 			}
@@ -2176,7 +2181,7 @@ namespace Elteno.Dxp.Application.Filters
 				return;
 
 			// Make sure to not generate any logs.
-			if (instance.InternalNodeState == InternalNodeState.LoadedForDisplayOnly ||
+			if (instance.InternalNodeState == Framework.DocumentModel.InternalNodeState.Snapshot ||
 				instance.DataColumnReference == null)
 			{
 				return;
@@ -2208,7 +2213,7 @@ namespace Elteno.Dxp.Application.Filters
 		{
 			base.DeclareInternalEventHandlers(eventManager);
 			eventManager.AddEventHandler(
-				InternalEventExecutionMode.SourceStabilization,
+				InternalEventExecutionMode.ExecuteInCurrentView,
 				HandleTableChanged,
 				Trigger.CreateMutablePropertyTrigger<DataColumn>(this, ColumnFilter.PropertyNames.DataColumnReference, GetTableChangedTrigger));
 		}
@@ -2395,7 +2400,7 @@ namespace Elteno.Dxp.Application.Filters
 		internal SfImage GetRenderSelectionOverview(Rectangle bounds)
 		{
 			// The bitmap goes to the caller on success and is disposed here only if drawing fails.
-			var bitmap = new SfBitmap(bounds.Width, bounds.Height, Drawing.Enums.SfPixelFormat.B8G8R8A8);
+			var bitmap = new SfBitmap(bounds.Width, bounds.Height, Drawing.Enums.SfPixelFormat.Format32bppPArgb);
 			try
 			{
 				using (var graphics = SfGraphics.FromImage(bitmap))
@@ -3017,7 +3022,7 @@ namespace Elteno.Dxp.Application.Filters
 			{
 				return new JsonBundle()
 				{
-					{"ImageUrl", mask.ToEmbeddedImageUrl(omitLengthAndCommandEnd: true)},
+					{"ImageUrl", mask.ToEmbeddedImageUrl(includeUrl: false)},
 					{"ImageTooltip", GetSelectionOverviewTooltip()},
 					{"FirstIndex", topIndex}
 				};
@@ -3131,10 +3136,10 @@ namespace Elteno.Dxp.Application.Filters
 			CreateRuntimeProperty(PropertyNames.FilteredRows, out filteredRowsRtp, FilteredRowsTrigger,
 				FilteredRowsCompute);
 
-			CreateEventRelay(PropertyNames.VisibleValuesDirect, VisibleValuesTrigger, EventRelayMode.AnyChange);
+			CreateEventRelay(PropertyNames.VisibleValuesDirect, VisibleValuesTrigger, EventRelayMode.PropagateEventsInAffectedViews);
 			// Changes inside whichever state node is current are relayed as changes of
 			// SelectedValueIndexes on this filter.
-			CreateEventRelay(PropertyNames.SelectedValueIndexes, SelectedValuesTrigger, EventRelayMode.AnyChange);
+			CreateEventRelay(PropertyNames.SelectedValueIndexes, SelectedValuesTrigger, EventRelayMode.PropagateEventsInAffectedViews);
 			CreateRuntimeProperty(PropertyNames.VisibleValues, out visibleValuesRtp, VisibleValuesTrigger,
 				VisibleValuesCompute);
 			CreateRuntimeProperty(PropertyNames.FilteredNodesByOthers, out filteredNodesByOthersRtp, FilteredNodesByOthersTrigger, FilteredNodesByOthersCompute);
@@ -3145,7 +3150,7 @@ namespace Elteno.Dxp.Application.Filters
 			if (IsFrozen)
 				return;
 
-			if (InternalNodeState == InternalNodeState.LoadedForDisplayOnly || DataColumnReference == null)
+			if (InternalNodeState == Framework.DocumentModel.InternalNodeState.Snapshot || DataColumnReference == null)
 				return;
 
 			selectedValuesState.Value.HandleLegacyValueSetChanges(this.legacyValueSetReference.Value);

@@ -72,7 +72,7 @@ namespace Elteno.Dxp.Application.Filters
 			{
 				// One term-cloud column rules out the whole set, so the loop stops at the first
 				// one.
-				if (dc.Properties.ColumnType == DataColumnType.TermCloud) return false;
+				if (dc.Properties.ColumnType == DataColumnType.Tags) return false;
 			}
 			return true;
 		}
@@ -90,7 +90,7 @@ namespace Elteno.Dxp.Application.Filters
 		{
 			// The preference starts at 7 lines and is kept between 1 and 1000; it is stored per
 			// user under the key "NumberOfLinesInListBoxFilter".
-			this.numberOfLinesInListBoxFilter = this.AddPreference<int>(new PreferenceProperty<int>("NumberOfLinesInListBoxFilter", "1.0", PreferencePersistenceScope.UserDefined, PreferenceUsage.Standard, 7, 1, 1000));
+			this.numberOfLinesInListBoxFilter = this.AddPreference<int>(new PreferenceProperty<int>("NumberOfLinesInListBoxFilter", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, 7, 1, 1000));
 		}
 
 		public int NumberOfLinesInListBoxFilter

@@ -179,7 +179,7 @@ namespace Elteno.Dxp.Application.Filters {
 			{
 				// The row after the values is Empty when the column has empty values, otherwise it
 				// is the None row handled below.
-				value = (hasEmptyValues ? ItemFiltering.Empty : ItemFiltering.NotEmpty);
+				value = (hasEmptyValues ? ItemFiltering.Empty : ItemFiltering.None);
 			}
 			else if (index == valueCount + 2)
 			{
@@ -339,7 +339,7 @@ namespace Elteno.Dxp.Application.Filters {
 		{
 			Func<object, string, JsonBundle> creator = (key, value) =>
 			{
-				var bundle = new JsonBundle { { "text", value.Truncate(MaxFormattedValueLength) } };
+				var bundle = new JsonBundle { { "text", Strings.Truncate(value, MaxFormattedValueLength) } };
 				// Only the row whose key equals the filter's Value is marked checked.
 				if (filter.Value.Equals(key))
 				{

@@ -73,7 +73,7 @@ namespace Elteno.Dxp.Application.Filters
 		{
 			foreach (DataColumn dc in columns)
 			{
-				if (dc.Properties.ColumnType == DataColumnType.TermCloud) return false;
+				if (dc.Properties.ColumnType == DataColumnType.Tags) return false;
 				if (!dc.Values.SupportsDistinctValues) return false;
 				// An external column counts only when its distinct keys are already materialized.
 				if (dc.Values.IsExternal && !dc.Values.IsDistinctKeysMaterialized) return false;

@@ -15,8 +15,6 @@ namespace Elteno.Dxp.Application.Filters
     using Elteno.Dxp.Application.Visuals.Components;
     using Elteno.Dxp.Application.WebView;
     using Elteno.Dxp.Application.WebView.Plots;
-    using Elteno.Dxp.Application.WebView.Render;
-    using Elteno.Dxp.Application.WebView.Texts;
     using Elteno.Dxp.Data;
     using Elteno.Dxp.Data.Access.QueryExecution;
     using Elteno.Dxp.Data.Collections;
@@ -36,6 +34,7 @@ namespace Elteno.Dxp.Application.Filters
     using Elteno.Dxp.Internal.Utilities;
     using Elteno.Dxp.Internal.Utilities.Collections;
     using Elteno.Dxp.Json;
+    using Range = Elteno.Dxp.Data.Range;
 
     [ApiVersion("2.0")]
     [Serializable]
@@ -116,7 +115,7 @@ namespace Elteno.Dxp.Application.Filters
         {
             var filter = (RangeFilter)node;
             if (!filter.IsFrozen
-                && filter.InternalNodeState != DocumentNodeState.Restoring
+                && filter.InternalNodeState != Framework.DocumentModel.InternalNodeState.Reconfiguring
                 && filter.DataColumnReference != null)
             {
                 // Check if 0 and 1 is used as range border in column filter.
@@ -1397,7 +1396,7 @@ namespace Elteno.Dxp.Application.Filters
         private static void FixDataTypes(CompatibilityItemCollection arg1, DocumentNode node)
         {
             var filter = node as RangeFilter;
-            if (!filter.IsFrozen && filter.InternalNodeState != DocumentNodeState.Restoring)
+            if (!filter.IsFrozen && filter.InternalNodeState != Framework.DocumentModel.InternalNodeState.Reconfiguring)
             {
                 if (filter.DataColumnReference != null)
                 {
@@ -1502,11 +1501,11 @@ namespace Elteno.Dxp.Application.Filters
             base.DeclareInternalEventHandlers(eventManager);
 
             eventManager.AddEventHandler(
-                InternalEventExecutionMode.Immediate,
+                InternalEventExecutionMode.ExecuteWithoutView,
                 this.HandleDatatypeChange,
                 Trigger.CreateMutablePropertyTrigger<DataColumn>(this, PropertyNames.DataColumnReference, DataColumn.PropertyNames.DataType));
             eventManager.AddEventHandler(
-                InternalEventExecutionMode.Immediate,
+                InternalEventExecutionMode.ExecuteWithoutView,
                 this.UpdateTriggerHack,
                 Trigger.CreatePropertyTrigger(this, PropertyNames.ValueRangeImpl));
         }
@@ -1666,7 +1665,7 @@ namespace Elteno.Dxp.Application.Filters
                 {
                     if (filter.GetMinMax().Error is NoResultYetViewHandleError)
                     {
-                        return Selection.CreateInvalid(SelectionValidity.Error, Selection.CreateEmpty());
+                        return Selection.CreateInvalid(SelectionValidity.NoDataYet, Selection.CreateEmpty());
                     }
                 }
 
@@ -2364,7 +2363,7 @@ namespace Elteno.Dxp.Application.Filters
                 return formatter.Format(columnValue);
             }
 
-            return formatter.FormatInvalid();
+            return formatter.FormatInvalid(null);
         }
 
         private object GetColumnEndPointValue(ValueRange.Endpoint endPoint)
@@ -2741,9 +2740,9 @@ namespace Elteno.Dxp.Application.Filters
                     // fraction of the span.
                     newLow = stepUp
                                  ? dataColumnValues.DistinctKeys2.FindNextValue(
-                                     currentLow, CxxDataColumn.SearchMode.UpperBound)
+                                     currentLow, CxxDataColumn.SearchMode.ExcludeExactMatch)
                                  : dataColumnValues.DistinctKeys2.FindPreviousValue(
-                                     currentLow, CxxDataColumn.SearchMode.UpperBound);
+                                     currentLow, CxxDataColumn.SearchMode.ExcludeExactMatch);
                 }
 
                 object newHigh = currentHigh;
@@ -2751,9 +2750,9 @@ namespace Elteno.Dxp.Application.Filters
                 {
                     newHigh = stepUp
                                   ? dataColumnValues.DistinctKeys2.FindNextValue(
-                                      currentHigh, CxxDataColumn.SearchMode.UpperBound)
+                                      currentHigh, CxxDataColumn.SearchMode.ExcludeExactMatch)
                                   : dataColumnValues.DistinctKeys2.FindPreviousValue(
-                                      currentHigh, CxxDataColumn.SearchMode.UpperBound);
+                                      currentHigh, CxxDataColumn.SearchMode.ExcludeExactMatch);
                 }
 
                 if (stepLow && stepHigh)

@@ -87,7 +87,7 @@ namespace Elteno.Dxp.Application.Filters
 			foreach (var c in columns)
 			{
 				// Not supported on bound columns
-				if (c.Properties.ColumnType == DataColumnType.Variable)
+				if (c.Properties.ColumnType == DataColumnType.Mask)
 					return false;
 
 				// Not supported if the column does not support min and max

@@ -9,7 +9,6 @@ namespace Elteno.Dxp.Application.Filters
 	using Elteno.Dxp.Framework.DocumentModel;
 	using Elteno.Dxp.Framework.Persistence;
 	using Elteno.Dxp.Internal;
-	using Elteno.Dxp.Internal.ApplicationModel;
 	using Elteno.Dxp.Internal.Utilities;
 	using Elteno.Dxp.Internal.Utilities.Collections;
 
@@ -455,7 +454,7 @@ static readonly StatelessDependencyDeclarer TableNameTrigger = delegate(Document
 
             // Deferred, so the handler runs once after the change instead of once per single item
             // change.
-            eventManager.AddEventHandler(InternalEventExecutionMode.Deferred, FilterCollectionChanged,
+            eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteInCurrentView, FilterCollectionChanged,
                 Trigger.CreateMutablePropertyTrigger<FilterCollection>(this, PropertyNames.FilterCollectionReference,
                     FilterCollectionChangedReferenceTrigger));
         }

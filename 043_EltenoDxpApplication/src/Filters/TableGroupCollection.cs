@@ -5,6 +5,7 @@ namespace Elteno.Dxp.Application.Filters
 	using Elteno.Dxp.Data;
 	using Elteno.Dxp.Framework.DocumentModel;
 	using Elteno.Dxp.Framework.Persistence;
+	using Elteno.Dxp.Internal;
 
 /// <summary>
 	/// Represents a collection of table groups.

@@ -15,14 +15,10 @@ namespace Elteno.Dxp.Application.Filters
 	using Elteno.Dxp.Framework.DocumentModel;
 	using Elteno.Dxp.Framework.Persistence;
 	using Elteno.Dxp.Internal;
-	using Elteno.Dxp.Internal.Data;
 	using Elteno.Dxp.Internal.Diagnostics;
-	using Elteno.Dxp.Internal.Request;
 	using Elteno.Dxp.Internal.Search.SyntaxTree;
 	using Elteno.Dxp.Json;
-	using Elteno.Dxp.Internal.ApplicationModel;
 	using Elteno.Dxp.Framework.ApplicationModel;
-	using Elteno.Dxp.Internal.ComputationServices;
 
 /// <summary>
 	/// A text search filter.
@@ -320,7 +316,7 @@ namespace Elteno.Dxp.Application.Filters
 					builder.Append(") AND ");
                   Utilities.AppendIdentifier(builder, qname);
 					builder.Append(" IS NOT NULL");
-					return Selection.CreateFromQuery(builder.ToString(), table, Selection.Flags.IgnoreEmptyDataTable);
+					return Selection.CreateFromQuery(builder.ToString(), table, 1);
 				}
 				catch (Elteno.Dxp.Data.Exceptions.ExpressionException)
 				{

@@ -4,11 +4,11 @@ using System.Runtime.Serialization;
 using System.Text;
 using System.Web;
 using Elteno.Dxp.Application.ActionLinks;
-using Elteno.Dxp.Application.ApplicationModel;
 using Elteno.Dxp.Application.Export.PreparedExportReport;
 using Elteno.Dxp.Application.Export;
 using Elteno.Dxp.Application.Scripting;
 using Elteno.Dxp.Application.WebView;
+using Elteno.Dxp.Application.Visuals.Components;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Data.DataFunctions;
 using Elteno.Dxp.Drawing;
@@ -260,7 +260,7 @@ namespace Elteno.Dxp.Application.HtmlTextAreaControls
                 return;
             }
 
-            if (context.RenderPurpose != HtmlRenderPurpose.HtmlOnly)
+            if (context.RenderPurpose != RenderPurpose.Display)
             {
                 return;
             }
@@ -384,7 +384,7 @@ namespace Elteno.Dxp.Application.HtmlTextAreaControls
                 html.AppendFormat("<input id=\"{0}\" type=\"button\"", this.FormattedId);
 
                 // Outside HtmlOnly rendering, rounded corners are removed from the button.
-                string edit = context.RenderPurpose != HtmlRenderPurpose.HtmlOnly ? "border-top-left-radius:0; border-top-right-radius:0; border-bottom-left-radius:0; border-bottom-right-radius:0;" : string.Empty;
+                string edit = context.RenderPurpose != RenderPurpose.Display ? "border-top-left-radius:0; border-top-right-radius:0; border-bottom-left-radius:0; border-bottom-right-radius:0;" : string.Empty;
 
                 // The style attribute stays open here, so the size rules can be appended before
                 // the closing quote.
@@ -398,7 +398,7 @@ namespace Elteno.Dxp.Application.HtmlTextAreaControls
                 html.Append('"');
 
                 Visuals.Styles.Box box = Visuals.Styles.Box.CreatePath(ContainmentModel.Control, this);
-                box.AddClasses("action", "action-button");
+                box.AddClasses(new[] { "action", "action-button" });
 
                 if (hasErrors)
                 {
@@ -422,7 +422,7 @@ namespace Elteno.Dxp.Application.HtmlTextAreaControls
                         HttpUtility.HtmlAttributeEncode(localizedErrorMessage),
                         HttpUtility.HtmlEncode(this.Label));
                 }
-                else if (context.RenderPurpose == HtmlRenderPurpose.HtmlOnly)
+                else if (context.RenderPurpose == RenderPurpose.Display)
                 {
                     html.AppendFormat(
                         "<a id=\"{0}\" href=\"javascript:void(0);\" style=\"{1}\">{2}</a>",
@@ -442,7 +442,7 @@ namespace Elteno.Dxp.Application.HtmlTextAreaControls
             else if (this.ViewMode == ActionControlViewMode.Image)
             {
                 Visuals.Styles.Box box = Visuals.Styles.Box.CreatePath(ContainmentModel.Control, this);
-                box.AddClasses("action", "action-image");
+                box.AddClasses(new[] { "action", "action-image" });
 
                 var hoverText = this.Label;
                 // The image stays visible even when there are errors. Only its tooltip text and

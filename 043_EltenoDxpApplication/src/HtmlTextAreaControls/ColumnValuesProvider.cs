@@ -240,7 +240,7 @@ namespace Elteno.Dxp.Application.HtmlTextAreaControls
 			Trigger t2 = Trigger.CreatePropertyTrigger(Context.GetAncestor<PropertyControl>(), PropertyControl.PropertyNames.DataPropertyReference);
 
 			eventManager.AddEventHandler(
-				InternalEventExecutionMode.Exclusive,
+				InternalEventExecutionMode.ExecuteWithoutView,
 				delegate
 				{
 					InitializeDataColumn();

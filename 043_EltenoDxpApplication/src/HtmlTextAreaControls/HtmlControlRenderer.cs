@@ -121,7 +121,7 @@ namespace Elteno.Dxp.Application.HtmlTextAreaControls
 			initializer["SupportsMultiSelect"] = control.SupportsMultiSelect;
             initializer["HasSizeSet"] = control.HasSizeSet;
             initializer["Size"] = control.Size.ToBundle();
-			initializer["scrollbarDisabled"] = renderPurpose != RenderPurpose.View;
+			initializer["scrollbarDisabled"] = renderPurpose != RenderPurpose.Display;
 
 			List<string> items = new List<string>();
 			if (control.ValueProvider.IncludeNoneAlternative)
@@ -303,7 +303,7 @@ namespace Elteno.Dxp.Application.HtmlTextAreaControls
 
 			s.Append('"');
 			Box box = Box.CreatePath(ContainmentModel.Control, control);
-			box.AddClasses("property");
+			box.AddClasses(new[] { "property" });
 			s.AppendFormat(@" class=""{0}""", box.GetHtmlCssClassesString());
 			s.Append('>');
 			s.AppendLine("</span>");
@@ -334,7 +334,7 @@ namespace Elteno.Dxp.Application.HtmlTextAreaControls
 
 			s.Append('"');
 			Box box = Box.CreatePath(ContainmentModel.Control, control);
-			box.AddClasses("property", "list-box");
+			box.AddClasses(new[] { "property", "list-box" });
 			s.AppendFormat(@" class=""{0}""", box.GetHtmlCssClassesString());
 			s.Append('>');
 			s.AppendLine("</span>");
@@ -347,7 +347,7 @@ namespace Elteno.Dxp.Application.HtmlTextAreaControls
 			// The slider always takes the control's width, whether or not a size is set.
 			s.AppendFormat(CultureInfo.InvariantCulture, @"<span id=""{0}"" style=""display: inline-block; width: {1}px;""", control.FormattedId, control.Size.Width);
 			Box box = Box.CreatePath(ContainmentModel.Control, control);
-			box.AddClasses("property", "slider");
+			box.AddClasses(new[] { "property", "slider" });
 			s.AppendFormat(@" class=""{0}""", box.GetHtmlCssClassesString());
 			s.Append("></span>");
 			return s.ToString();
@@ -369,7 +369,7 @@ namespace Elteno.Dxp.Application.HtmlTextAreaControls
 
 				s.AppendFormat(CultureInfo.InvariantCulture, @" style=""{0}{1}""", control.CssStyle, sizeStyle);
 				Box box = Box.CreatePath(ContainmentModel.Control, control);
-				box.AddClasses("property", "text-box");
+				box.AddClasses(new[] { "property", "text-box" });
 				s.AppendFormat(@" class=""{0}""", box.GetHtmlCssClassesString());
 				s.Append('>');
 				// Text is HTML-encoded here because it is markup content. The script paths use
@@ -389,7 +389,7 @@ namespace Elteno.Dxp.Application.HtmlTextAreaControls
 
 				s.AppendFormat(CultureInfo.InvariantCulture, @" style=""{0}{1}""", control.CssStyle, sizeStyle);
 				Box box = Box.CreatePath(ContainmentModel.Control, control);
-				box.AddClasses("property", "text-box");
+				box.AddClasses(new[] { "property", "text-box" });
 				s.AppendFormat(@" class=""{0}""", box.GetHtmlCssClassesString());
 				s.AppendFormat(CultureInfo.InvariantCulture, " value=\"{0}\"/>", HttpUtility.HtmlEncode(text));
 			}

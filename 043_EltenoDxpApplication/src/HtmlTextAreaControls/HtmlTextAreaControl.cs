@@ -65,9 +65,9 @@ namespace Elteno.Dxp.Application.HtmlTextAreaControls {
 
 			this.CreateProperty(PrivatePropertyNames.Size, out this.size, Size.Empty);
 
-			this.CreateEventRelay(PropertyNames.Initialize, InitializeTrigger, EventRelayMode.Default);
+			this.CreateEventRelay(PropertyNames.Initialize, InitializeTrigger, EventRelayMode.PropagateEventsInAffectedViews);
 
-			this.CreateEventRelay(PropertyNames.Update, UpdateTrigger, EventRelayMode.Default);
+			this.CreateEventRelay(PropertyNames.Update, UpdateTrigger, EventRelayMode.PropagateEventsInAffectedViews);
 		}
 
 		/// <summary>
@@ -103,9 +103,9 @@ namespace Elteno.Dxp.Application.HtmlTextAreaControls {
 
 			this.DeserializeProperty(info, context, PrivatePropertyNames.Size, out this.size);
 
-			this.CreateEventRelay(PropertyNames.Initialize, InitializeTrigger, EventRelayMode.Default);
+			this.CreateEventRelay(PropertyNames.Initialize, InitializeTrigger, EventRelayMode.PropagateEventsInAffectedViews);
 
-			this.CreateEventRelay(PropertyNames.Update, UpdateTrigger, EventRelayMode.Default);
+			this.CreateEventRelay(PropertyNames.Update, UpdateTrigger, EventRelayMode.PropagateEventsInAffectedViews);
 		}
 
 		#region Properties

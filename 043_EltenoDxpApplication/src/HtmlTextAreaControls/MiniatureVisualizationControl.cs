@@ -213,7 +213,7 @@ namespace Elteno.Dxp.Application.HtmlTextAreaControls
             base.DeclareInternalEventHandlers(eventManager);
             // Runs during event propagation, so the bullet graph's axis font follows the control
             // font in the same change.
-            eventManager.AddEventHandler(InternalEventExecutionMode.DuringEventPropagation, FontChanged, Trigger.CreatePropertyTrigger(this, PropertyNames.Font));
+            eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteWithoutView, FontChanged, Trigger.CreatePropertyTrigger(this, PropertyNames.Font));
         }
 
         private void FontChanged(DocumentNode node, PropertyName propertyName)

@@ -384,7 +384,7 @@ namespace Elteno.Dxp.Application.HtmlTextAreaControls
 
 			Trigger dataPropertyTrigger = Trigger.CreatePropertyTrigger(this, PropertyNames.DataPropertyReference);
 
-			eventManager.AddEventHandler(InternalEventExecutionMode.Serial, DataPropertyChanged,
+			eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteWithoutView, DataPropertyChanged,
 				dataPropertyTrigger);
 
 			// Runs whenever RenderType changes so a control never renders without the value
@@ -445,7 +445,7 @@ namespace Elteno.Dxp.Application.HtmlTextAreaControls
 			Trigger inputErrorTrigger = Trigger.CreatePropertyTrigger(this, PropertyNames.InputError);
 			// Updates follow changes to the referenced property's value, not only replacement of
 			// the reference.
-			Trigger dataPropertyTrigger = Trigger.CreateMutablePropertyTrigger(
+			Trigger dataPropertyTrigger = Trigger.CreateMutablePropertyTrigger<ManagedDataProperty>(
 				this,
 				PropertyNames.DataPropertyReference,
 				ManagedDataProperty.PropertyNames.Value);

@@ -220,7 +220,7 @@ namespace Elteno.Dxp.Application.Insights
 				return new ClientType[]
 						   {
 							   ClientType.DesktopClient,
-							   ClientType.WebPlayerClient
+							   ClientType.WebPlayer
 						   };
 			}
 		}

@@ -185,7 +185,7 @@ namespace Elteno.Dxp.Application.Insights
 		/// <returns>True if the column is suitable to predict rows in the table, otherwise false.</returns>
 		public static bool IsValidInsightPredictor(DataColumn column)
 		{
-			if (column is null || column.InternalNodeState == InternalNodeState.FaultyRemoved)
+			if (column is null || column.InternalNodeState == InternalNodeState.Detached)
 			{
 				return false;
 			}
@@ -214,7 +214,7 @@ namespace Elteno.Dxp.Application.Insights
 		public static bool DefaultValidInsightPredictorValue(DataColumn column)
 		{
 			// Don't use generated columns.
-			if (ColumnCategories.GetCategory(column) == ColumnCategory.Generated)
+			if (ColumnCategories.GetCategory(column) == ColumnCategory.Binary)
 			{
 
 				return false;
@@ -767,7 +767,7 @@ namespace Elteno.Dxp.Application.Insights
 										// since the first input was processed.
 										if (!hasPriorityItems && executionMode != InsightServiceExecutionMode.AlwaysOn)
 										{
-											if (executionMode != InsightServiceExecutionMode.Auto || DateTime.UtcNow > lastActive)
+											if (executionMode != InsightServiceExecutionMode.OnDemandForWideData || DateTime.UtcNow > lastActive)
 											{
 												workerLog.Debug("Insight worker going to sleep.");
 												ProgressService.CurrentProgress.CheckCancel();

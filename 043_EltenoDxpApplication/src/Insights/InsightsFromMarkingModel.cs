@@ -42,7 +42,7 @@ namespace Elteno.Dxp.Application.Insights
 
         public InsightsFromMarkingModel(Visualization visualization, Action<IEnumerable<MarkedDataInsight>> insightsAvailable)
         {
-            this.disposeTracker = DisposeTrackerLog<InsightsFromMarkingModel>.CreateDisposeTracker(DisposeTrackerLogOverhead.Stack);
+            this.disposeTracker = DisposeTrackerLog<InsightsFromMarkingModel>.CreateDisposeTracker(DisposeTrackerLogOverhead.High);
 
             this.visualizationHandle = new DocumentNodeHandle<Visualization>(visualization);
             this.insightsAvailable = insightsAvailable;
@@ -265,7 +265,7 @@ namespace Elteno.Dxp.Application.Insights
 
                     // Hiding it hides the column from most GUI.
                     column = activeTable.Columns.AddTagsColumn(name, tags);
-                    column.Properties.SetProperty("ColumnType", DataColumnType.InsightRecommendation);
+                    column.Properties.SetProperty("ColumnType", DataColumnType.Mask);
                     column.Properties.SetProperty("Origin", Resources.InsightsFromMarking_Recommendations);
                     column.Properties.SetProperty("ValidInsightPredictor", false);
                     column.Visible = false;

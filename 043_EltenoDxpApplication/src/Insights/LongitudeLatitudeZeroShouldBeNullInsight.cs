@@ -18,7 +18,7 @@ namespace Elteno.Dxp.Application.Insights
         private readonly DocumentNodeHandle<DataColumn> column1;
         private readonly DocumentNodeHandle<DataColumn> column2;
 
-        public LongitudeLatitudeZeroShouldBeNullInsight(DataColumn column1, DataColumn column2) : base(column1, column2)
+        public LongitudeLatitudeZeroShouldBeNullInsight(DataColumn column1, DataColumn column2) : base(new[] { column1, column2 })
         {
             this.column1 = new DocumentNodeHandle<DataColumn>(column1);
             this.column2 = new DocumentNodeHandle<DataColumn>(column2);

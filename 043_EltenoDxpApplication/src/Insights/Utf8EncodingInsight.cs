@@ -18,7 +18,7 @@ namespace Elteno.Dxp.Application.Insights
         private readonly DocumentNodeHandle<DataColumn> column;
         private readonly string sampleText;
 
-        public Utf8EncodingInsight(DataColumn column, string sampleText) : base(column)
+        public Utf8EncodingInsight(DataColumn column, string sampleText) : base(new[] { column })
         {
             this.column = new DocumentNodeHandle<DataColumn>(column);
             this.sampleText = sampleText;

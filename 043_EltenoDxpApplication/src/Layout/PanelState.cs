@@ -51,7 +51,7 @@ namespace Elteno.Dxp.Application.Layout
 
         private PanelPlacement(SerializationInfo info, StreamingContext context)
         {
-            PersistenceVersion persistedVersion = context.GetPersistedVersion(info, typeof(PanelPlacement));
+            PersistenceVersionAttribute persistedVersion = context.GetPersistedVersion(info, typeof(PanelPlacement));
             // Version 3 and later store capitalized keys and a PanelState. Older data stores an
             // isDocked flag, which maps to Docked or to Floating.
             if (persistedVersion.GreaterThanOrEqual(3, 0))

@@ -6,7 +6,7 @@ using System.Drawing;
 using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Framework.ApplicationModel;
 using System.Runtime.Serialization;
-using NotNullAttribute = Elteno.Dxp.Internal.Utilities.Robustness.NotNullAttribute;
+using NotNullAttribute = Elteno.Dxp.Internal.JetBrainsAnnotations.NotNullAttribute;
 
 namespace Elteno.Dxp.Application.Layout
 {

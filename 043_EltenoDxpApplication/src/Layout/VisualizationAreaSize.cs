@@ -7,7 +7,7 @@ using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 using Utility = Elteno.Dxp.Internal.Utilities.ExceptionHelper;
-using NotNullAttribute = Elteno.Dxp.Internal.Utilities.Robustness.NotNullAttribute;
+using NotNullAttribute = Elteno.Dxp.Internal.JetBrainsAnnotations.NotNullAttribute;
 
 namespace Elteno.Dxp.Application.Layout
 {

@@ -6,7 +6,6 @@ using System.IO;
 using System.Linq;
 using System.Runtime.Serialization;
 using System.Text;
-using Elteno.Dxp.Application.Mods.Configuration;
 using Elteno.Dxp.Application.Properties;
 using Elteno.Dxp.Application.Visuals;
 using Elteno.Dxp.Framework.DocumentModel;
@@ -265,12 +264,12 @@ namespace Elteno.Dxp.Application.Mods
 					ModFileSystemEntry ReadEntry( string relativePath )
 					{
 						using ( var entryStream = zipReader.Stream4Entry( relativePath ) )
-						using ( var buffer = new ChunkedMemoryStream( true ) )
+						using ( var buffer = new ChunkedMemoryStream() )
 						{
 							if ( entryStream == null )
 								return new ModFileSystemEntry( relativePath, null, null );
 
-							return new ModFileSystemEntry( relativePath, ( (MemoryStream) InternalIOUtilities.CopyContentTo( entryStream, buffer ) ).ToArray(), null );
+							return new ModFileSystemEntry( relativePath, ( (ChunkedMemoryStream) InternalIOUtilities.CopyContentTo( entryStream, buffer ) ).ToArray(), null );
 						}
 					}
 
@@ -503,9 +502,9 @@ namespace Elteno.Dxp.Application.Mods
 				// the flag has no effect on other modes.
 				Mode = mode == ModDefinition.AxisMode.Continuous && allowMultipleMeasures ? ModDefinition.AxisMode.MultipleContinuous : mode;
 				var preferredDualMode = axisBundle.GetString( "preferredDualMode", "categorical" );
-				// Any value other than "categorical", including an unknown one, means AnyMix; a
-				// missing value means CategoricalOnly.
-				PreferredDualMode = "categorical".EqualsOrdinal( preferredDualMode ) ? AxisMode.CategoricalOnly : AxisMode.AnyMix;
+				// Any value other than "categorical", including an unknown one, means Continuous; a
+				// missing value means Categorical.
+				PreferredDualMode = "categorical".EqualsOrdinal( preferredDualMode ) ? AxisMode.Categorical : AxisMode.Continuous;
 				// A missing placement falls back to "none"; an unknown value throws, as does a
 				// missing or unknown mode.
 				Placement = (ModDefinition.AxisPlacement) Enum.Parse( typeof( ModDefinition.AxisPlacement ), axisBundle.GetString( "placement" ) ?? "none", true );
@@ -556,7 +555,7 @@ namespace Elteno.Dxp.Application.Mods
 				var mode = (ModDefinition.AxisMode) Enum.Parse( typeof( ModDefinition.AxisMode ), axisBundle.GetString( "mode" ), true );
 				Mode = mode;
 				var preferredDualMode = axisBundle.GetString( "preferredDualMode", "categorical" );
-				PreferredDualMode = "categorical".EqualsOrdinal( preferredDualMode ) ? AxisMode.CategoricalOnly : AxisMode.AnyMix;
+				PreferredDualMode = "categorical".EqualsOrdinal( preferredDualMode ) ? AxisMode.Categorical : AxisMode.Continuous;
 
 				var dropTargetBundle = axisBundle.GetBundle( "dropTarget" );
 				if ( dropTargetBundle != null )

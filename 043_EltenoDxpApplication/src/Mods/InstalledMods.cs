@@ -100,7 +100,7 @@ namespace Elteno.Dxp.Application.Mods
 
 		public bool IsInstalled(LibraryEntry libraryEntry)
 		{
-			if (!libraryEntry.ItemType.Type.Equals(InternalLibraryItemType.KnownType.Mod))
+			if (!libraryEntry.ItemType.Type.Equals(InternalLibraryItemType.KnownType.VisualizationMod))
 			{
 				return false;
 			}

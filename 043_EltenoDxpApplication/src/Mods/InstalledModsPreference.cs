@@ -8,7 +8,6 @@ using JetBrains.Annotations;
 
 using log4net;
 
-using Elteno.Dxp.Application.Json;
 using Elteno.Dxp.Data.Import;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.Preferences;

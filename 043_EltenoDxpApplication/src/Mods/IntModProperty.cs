@@ -5,7 +5,6 @@ using System.Runtime.Serialization;
 using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Json;
-using Elteno.Dxp.Application.Json;
 
 namespace Elteno.Dxp.Application.Mods
 {

@@ -19,7 +19,7 @@ namespace Elteno.Dxp.Application.Mods {
 		/// Data and metadata are both fetched so the mod metadata, hash and icon are available
 		/// without a second library round trip.
 		/// </summary>
-		private const LibraryEntry.Fields LibraryEntryFields = LibraryEntry.Fields.Data | LibraryEntry.Fields.Metadata;
+		private const LibraryEntry.Fields LibraryEntryFields = LibraryEntry.Fields.Data | LibraryEntry.Fields.Properties;
 
 		private readonly InternalLibraryManager libraryManager;
 		private readonly ModDefinitionCache modDefinitionCache;
@@ -44,7 +44,7 @@ namespace Elteno.Dxp.Application.Mods {
 				return Enumerable.Empty<LibraryEntry>();
 			}
 			var searchParameters = new SearchParameters();
-			searchParameters.AddItemType(InternalLibraryItemType.Get(InternalLibraryItemType.KnownType.Mod));
+			searchParameters.AddItemType(InternalLibraryItemType.Get(InternalLibraryItemType.KnownType.VisualizationMod));
 			try {
 				return libraryManager.Search(searchParameters, LibraryEntryFields);
 			} catch (LibraryException) {
@@ -118,7 +118,7 @@ namespace Elteno.Dxp.Application.Mods {
 				if (libraryEntry == null) {
 					// An unknown path yields Guid.Empty, which is treated as not found rather than
 					// looked up.
-					var id = libraryManager.PathToId(libraryEntryPath, InternalLibraryItemType.Get(InternalLibraryItemType.KnownType.Mod));
+					var id = libraryManager.PathToId(libraryEntryPath, InternalLibraryItemType.Get(InternalLibraryItemType.KnownType.VisualizationMod));
 					if (id != Guid.Empty) {
 						libraryEntry = libraryManager.TryGetEntry(id, LibraryEntryFields);
 					}

@@ -56,7 +56,7 @@ namespace Elteno.Dxp.Application.Mods {
 				return modDefinition.Value;
 			}
 			set {
-				value.ValidateArgumentNotNull(nameof(value));
+				Robustness.ValidateArgumentNotNull(nameof(value), value);
 				// Definition and id change in one transaction so they never disagree, even across
 				// undo.
 				InternalTransaction(() => {
@@ -71,7 +71,7 @@ namespace Elteno.Dxp.Application.Mods {
 				return modOrigin.Value;
 			}
 			set {
-				value.ValidateArgumentNotNull(nameof(value));
+				Robustness.ValidateArgumentNotNull(nameof(value), value);
 				modOrigin.Value = value;
 			}
 		}

@@ -5,7 +5,6 @@ using System.Runtime.Serialization;
 
 using Elteno.Dxp.Application.Visuals;
 using Elteno.Dxp.Application.Visuals.Components;
-using Elteno.Dxp.Application.Visuals.Properties;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.Persistence;

@@ -108,8 +108,8 @@ namespace Elteno.Dxp.Application.Mods
 				// When the mod has an icon, the name passed on is the icon's SVG text, not a file
 				// name; otherwise the default icon path is used.
 				var iconName = icon != null ? Encoding.UTF8.GetString(icon) : "Images/Mods/mod_default_icon.svg";
-				return new SignatureInfo(signature, executableModDefinition.TrustHash, EntityType.Mod,
-					new ModEntityMetaData(Id, iconName, Name, Version), AuthorRole.Developer);
+				return new SignatureInfo(signature, executableModDefinition.TrustHash, EntityType.VisualizationMod,
+					new ModEntityMetaData(Id, iconName, Name, Version, Framework.ModTrust.ModType.Visualization), AuthorRole.Developer);
 			}
 		}
 
@@ -442,7 +442,7 @@ namespace Elteno.Dxp.Application.Mods
 		/// </summary>
 		private static string ComputeCacheKey(ExecutableModDefinition executableModDefinition)
 		{
-			return Strings.Left(Encoding.UTF8.GetBytes(executableModDefinition.TrustHash.DigestValue)
+			return Strings.Truncate(Encoding.UTF8.GetBytes(executableModDefinition.TrustHash.DigestValue)
 				.AsUrlFriendlyBase64String(), 20);
 		}
 

@@ -9,7 +9,7 @@ namespace Elteno.Dxp.Application.Mods
 	/// <summary>
 	/// Holds the settings configured by the UI in the development server tab for each loaded mod visualization. 
 	/// </summary>
-	internal sealed class ModDeveloperSettings : Internal.IDisposableService
+	internal sealed class ModDeveloperSettings : Framework.Services.IDisposableService
 	{
 		/// <summary>
 		/// Defines the development server URL to use by default.

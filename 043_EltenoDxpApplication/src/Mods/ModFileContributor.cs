@@ -86,13 +86,13 @@ namespace Elteno.Dxp.Application.Mods
 					ModMetadata modMetadata = readResult.Metadata;
 					Log.Info("Mod with id '" + modMetadata.Id + "' found at '" + dxpEntry +
 						"' in the .dxp archive. Ignoring this mod since the ModDefinition cannot be parsed: " +
-						StringExtensions.UnLines(readResult.Issues));
+						StringExtensionMethods.UnLines(readResult.Issues));
 				}
 				else
 				{
 					Log.Warn("Mod with id found at '" + dxpEntry +
 						"' in the .dxp archive. Failed to parse this Mod. Neither ModDefinition nor ModMetadata can be determined. Ignoring this mod: " +
-						StringExtensions.UnLines(readResult.Issues));
+						StringExtensionMethods.UnLines(readResult.Issues));
 				}
 			}
 

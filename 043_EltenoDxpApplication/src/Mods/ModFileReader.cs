@@ -1,5 +1,5 @@
 using System;
-using Elteno.Dxp.Application.Extension.CustomLicense;
+using static Elteno.Dxp.Application.Extension.CustomLicense;
 using Elteno.Dxp.Application.WebView;
 using Elteno.Dxp.Data.Properties;
 using Elteno.Dxp.Framework.License;
@@ -26,6 +26,48 @@ namespace Elteno.Dxp.Application.Mods
 				return 90;
 			}
 			return 0;
+		}
+
+		/// <summary>
+		/// Opens a mod package file; reading the document gives the <see cref="ModDefinition.ReadResult"/>
+		/// of the package, with the mod or the issues that kept it from being read.
+		/// </summary>
+		public IDocumentFile Open(IFileHandle fileHandle)
+		{
+			Robustness.ValidateArgumentNotNull(nameof(fileHandle), fileHandle);
+			return new ModDocumentFile(fileHandle, GetFileFormatMatch(fileHandle));
+		}
+
+		/// <summary>
+		/// A mod package file opened by <see cref="ModFileReader"/>.
+		/// </summary>
+		private sealed class ModDocumentFile : IDocumentFile
+		{
+			public ModDocumentFile(IFileHandle fileHandle, int fileFormatMatch)
+			{
+				FileHandle = fileHandle;
+				FileFormatMatch = fileFormatMatch;
+			}
+
+			public DocumentTypes DocumentType => DocumentTypes.Mod;
+
+			public int FileFormatMatch { get; }
+
+			public string DocumentTitle => FileHandle.FileName;
+
+			public IFileHandle FileHandle { get; }
+
+			public object GetDocument(IServiceProvider serviceProvider)
+			{
+				using (var stream = FileHandle.OpenRead())
+				{
+					return ModDefinition.TryReadFromAsice(stream);
+				}
+			}
+
+			public void Dispose()
+			{
+			}
 		}
 
 		public SupportedFileExtension[] SupportedFileExtensions()

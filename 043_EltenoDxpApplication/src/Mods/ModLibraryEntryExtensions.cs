@@ -51,14 +51,14 @@ namespace Elteno.Dxp.Application.Mods
 			// parent, title and description.
 			if (libraryEntry.Id == Guid.Empty)
 			{
-				libraryEntry = LibraryEntry.CreateUnsavedEntry(InternalLibraryItemType.Get(InternalLibraryItemType.KnownType.Mod), libraryEntry.ParentId, libraryEntry.Title, libraryEntry.Description);
+				libraryEntry = LibraryEntry.CreateUnsavedEntry(InternalLibraryItemType.Get(InternalLibraryItemType.KnownType.VisualizationMod), libraryEntry.ParentId, libraryEntry.Title, libraryEntry.Description);
 			}
 			UpdateModMetadata(libraryEntry, modDefinition.GetMetadata());
 			try
 			{
 				// Saving is done as an update. If the library rejects it with a LibraryException,
 				// the method returns null instead of throwing.
-				return libraryManager.Save(libraryEntry, modDefinition.WriteAsiceZip, asUpdate: true);
+				return libraryManager.Save(libraryEntry, modDefinition.WriteAsiceZip, LibraryEntry.Fields.Default, asUpdate: true);
 			}
 			catch (LibraryException)
 			{

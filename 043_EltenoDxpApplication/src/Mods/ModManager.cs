@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization;
 using log4net;
-using Elteno.Dxp.Application.Extension.CustomLicense;
+using static Elteno.Dxp.Application.Extension.CustomLicense;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.Persistence;
@@ -89,7 +89,7 @@ namespace Elteno.Dxp.Application.Mods
 			// receives null.
 			if (!modDefinition.IsTrusted())
 			{
-				RequireService<NotificationService>().AddErrorNotification(
+				this.RequireService<NotificationService>().AddErrorNotification(
 					Resources.ModManager_AddWithConfirmation_Untrusted_NotificationTitle,
 					Resources.ModManager_AddWithConfirmation_Untrusted_NotificationSummary.Printf(
 						modDefinition.Id));
@@ -143,7 +143,7 @@ namespace Elteno.Dxp.Application.Mods
 			{
 				return true;
 			}
-			var installedMods = RequireService<InstalledMods>();
+			var installedMods = this.RequireService<InstalledMods>();
 			if (installedMods.TryGet(modId, out _))
 			{
 				return true;
@@ -170,7 +170,7 @@ namespace Elteno.Dxp.Application.Mods
 		/// </summary>
 		public ManagedModDefinition[] GetUntrustedMods()
 		{
-			var trustService = RequireService<SignatureTrustService>();
+			var trustService = this.RequireService<SignatureTrustService>();
 			return ManagedMods.Where(managedModDefinition => !managedModDefinition.IsTrusted(trustService)).ToArray();
 		}
 
@@ -259,7 +259,7 @@ namespace Elteno.Dxp.Application.Mods
 		/// </summary>
 		internal IEnumerable<LibraryUpdate> UpdateModsFromLibrary()
 		{
-			var libraryMods = RequireService<ILibraryMods>();
+			var libraryMods = this.RequireService<ILibraryMods>();
 			foreach (var managedMod in ManagedMods)
 			{
 				var modDefinition = managedMod.ModDefinition;

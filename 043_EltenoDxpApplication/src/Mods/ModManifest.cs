@@ -233,7 +233,7 @@ namespace Elteno.Dxp.Application.Mods
 			// the first product whose format supports the API. The current product is added last,
 			// so it is the final candidate.
 			List<KeyValuePair<string, PersistenceVersionAttribute>> persistenceToProductVersionMap =
-				PersistenceVersionAttribute.CompatibilityVersions.Reverse().ToList();
+				Enumerable.Reverse(PersistenceVersionAttribute.CompatibilityVersions).ToList();
 
 			persistenceToProductVersionMap.Add(new KeyValuePair<string, PersistenceVersionAttribute>(ProductConstants.ProductShortVersion,
 				PersistenceVersionAttribute.Current));

@@ -85,7 +85,7 @@ namespace Elteno.Dxp.Application.Mods
 			// Stays null when the entry has no "SvgIcon" property or it is empty, which means the
 			// mod has no icon.
 			byte[] svgIconData = null;
-			string svgIconDataString = GetModPropertyValue(libraryEntry, "SvgIcon");
+			string svgIconDataString = ModLibraryEntryExtensions.GetModPropertyValue(libraryEntry, "SvgIcon");
 			if (!string.IsNullOrEmpty(svgIconDataString))
 			{
 				// Throws FormatException if the stored text is not valid Base64.
@@ -95,11 +95,11 @@ namespace Elteno.Dxp.Application.Mods
 			// The version strings are parsed before the constructor checks anything, so a missing
 			// or malformed "Version" or "ApiVersion" throws from the Version constructor first.
 			return new ModMetadata(
-				GetModPropertyValue(libraryEntry, "Id"),
-				GetModPropertyValue(libraryEntry, "Name"),
-				new Version(GetModPropertyValue(libraryEntry, "Version")),
-				new Version(GetModPropertyValue(libraryEntry, "ApiVersion")),
-				GetModPropertyValue(libraryEntry, "Hash"),
+				ModLibraryEntryExtensions.GetModPropertyValue(libraryEntry, "Id"),
+				ModLibraryEntryExtensions.GetModPropertyValue(libraryEntry, "Name"),
+				new Version(ModLibraryEntryExtensions.GetModPropertyValue(libraryEntry, "Version")),
+				new Version(ModLibraryEntryExtensions.GetModPropertyValue(libraryEntry, "ApiVersion")),
+				ModLibraryEntryExtensions.GetModPropertyValue(libraryEntry, "Hash"),
 				svgIconData);
 		}
 
@@ -128,17 +128,17 @@ namespace Elteno.Dxp.Application.Mods
 		/// <param name="libraryEntry">The library entry.</param>
 		public void UpdateLibraryEntry(LibraryEntry libraryEntry)
 		{
-			SetModPropertyValue(libraryEntry, "Id", this.Id);
-			SetModPropertyValue(libraryEntry, "Name", this.Name);
-			SetModPropertyValue(libraryEntry, "Version", this.Version.ToString());
-			SetModPropertyValue(libraryEntry, "ApiVersion", this.ApiVersion.ToString());
-			SetModPropertyValue(libraryEntry, "Hash", this.Hash);
+			ModLibraryEntryExtensions.SetModPropertyValue(libraryEntry, "Id", this.Id);
+			ModLibraryEntryExtensions.SetModPropertyValue(libraryEntry, "Name", this.Name);
+			ModLibraryEntryExtensions.SetModPropertyValue(libraryEntry, "Version", this.Version.ToString());
+			ModLibraryEntryExtensions.SetModPropertyValue(libraryEntry, "ApiVersion", this.ApiVersion.ToString());
+			ModLibraryEntryExtensions.SetModPropertyValue(libraryEntry, "Hash", this.Hash);
 			// The limit is strict, so a 32768-byte icon is not stored; 32767 bytes become 43692
 			// Base64 characters. An icon that is too large or null leaves any existing "SvgIcon"
 			// value in the entry unchanged.
 			if (this.SvgIconBytes != null && this.SvgIconBytes.Length < MaxIconByteSize)
 			{
-				SetModPropertyValue(libraryEntry, "SvgIcon", Convert.ToBase64String(this.SvgIconBytes));
+				ModLibraryEntryExtensions.SetModPropertyValue(libraryEntry, "SvgIcon", Convert.ToBase64String(this.SvgIconBytes));
 			}
 		}
 	}

@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using System.Runtime.Serialization;
-using Elteno.Dxp.Application.Extension.CustomLicense;
+using static Elteno.Dxp.Application.Extension.CustomLicense;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.Library;
 using Elteno.Dxp.Framework.License;

@@ -22,11 +22,11 @@ namespace Elteno.Dxp.Application.Mods
 		{
 			// Defaults to an empty string, meaning no pinned mods.
 			this.installedMods = this.AddPreference(new PreferenceProperty<string>(InstalledPreferenceName, "1.0",
-				PreferencePersistenceScope.User, PreferenceUsage.InfrequentlyUsed, string.Empty));
+				PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, string.Empty));
 
 			// The default is 20 seconds.
 			this.exportTimeout = this.AddPreference<int>(new PreferenceProperty<int>("Max export timeout", "1.0",
-				PreferencePersistenceScope.User, PreferenceUsage.InfrequentlyUsed, 20));
+				PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, 20));
 		}
 
 		/// <inheritdoc />

@@ -4,9 +4,7 @@ using System.Drawing;
 using System.Linq;
 using System.Runtime.Serialization;
 using Elteno.Dxp.Application.Export;
-using Elteno.Dxp.Application.Expressions;
 using Elteno.Dxp.Application.Filters;
-using Elteno.Dxp.Application.Filters.Templates;
 using Elteno.Dxp.Application.Tools;
 using Elteno.Dxp.Application.UserPreferences;
 using Elteno.Dxp.Application.Visuals;
@@ -23,7 +21,7 @@ using Elteno.Dxp.Framework;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.Persistence;
-using Elteno.Dxp.Framework.Persistence.PersistenceManager;
+using static Elteno.Dxp.Framework.Persistence.PersistenceManager;
 using Elteno.Dxp.Framework.Preferences;
 using Elteno.Dxp.Framework.Services;
 using Elteno.Dxp.Framework.Styles;
@@ -155,7 +153,7 @@ namespace Elteno.Dxp.Application.Mods
         {
             // Null when no axis is placed; otherwise None, All or Some, based on how many placed
             // axes show a selector.
-            var visibleAxes = GetAxes().OfType<ModAxis>().Where(axis => axis.Placement != AxisPlacement.None).ToList();
+            var visibleAxes = GetAxes().OfType<ModAxis>().Where(axis => axis.Placement != ModDefinition.AxisPlacement.None).ToList();
             if (visibleAxes.Count == 0)
             {
                 return null;
@@ -212,7 +210,7 @@ namespace Elteno.Dxp.Application.Mods
 
         public Trigger GetModDefinitionTrigger()
         {
-            return Trigger.CreateMutablePropertyTrigger(this, PropertyNames.ModReference, ManagedModDefinition.PropertyNames.ModDefinition);
+            return Trigger.CreateMutablePropertyTrigger<ManagedModDefinition>(this, PropertyNames.ModReference, ManagedModDefinition.PropertyNames.ModDefinition);
         }
 
         public bool TryGetModAxis(string axisName, out ModAxis modAxis)
@@ -566,7 +564,7 @@ namespace Elteno.Dxp.Application.Mods
 
             //Replace mod with HtmlTextArea that says that this file requires at least Elteno <sp>
             string eltenoVersion = ModManifest.GetEarliestProductVersion(savedMinApiLevel);
-            string message = StringExtensions.Printf(Elteno.Dxp.Application.Properties.Resources.ModVisualization_RewriteForOlderVersion_Message,
+            string message = StringExtensionMethods.Printf(Elteno.Dxp.Application.Properties.Resources.ModVisualization_RewriteForOlderVersion_Message,
                 eltenoVersion);
 
             // The whole visual is switched to an HTML text area so the older product shows a
@@ -884,7 +882,7 @@ namespace Elteno.Dxp.Application.Mods
 
         internal override Trigger GetAutoTitleTrigger()
         {
-            return Trigger.CreateMutablePropertyTrigger(this, PropertyNames.ModReference, ManagedModDefinition.PropertyNames.ModDefinition);
+            return Trigger.CreateMutablePropertyTrigger<ManagedModDefinition>(this, PropertyNames.ModReference, ManagedModDefinition.PropertyNames.ModDefinition);
         }
 
         internal override Trigger GetPropertyContainerTrigger()

@@ -149,17 +149,17 @@ namespace Elteno.Dxp.Application.PlotHeuristics
 
 				var measurePermutation = Permutation.MeasurePermutation[0];
 				var multipleMeasures = measurePermutation.Count >= 2;
-				var measureExpr = GenerateMeasuresPlotExpression(measurePermutation, useAggregationInColumnName:true);
+				var measureExpr = GenerateMeasuresPlotExpression(measurePermutation, useRowCountIfEmpty: true);
 				// With multiple measures, the measure-name column is placed at position 1, the
 				// colour axis.
 				var categoryExpressions = multipleMeasures
-					? GenerateCategoricalPlotExpressionsWithColumnNames(Permutation.CategoricalPermutation, indexOfPosition: 1)
+					? GenerateCategoricalPlotExpressionsWithColumnNames(Permutation.CategoricalPermutation, columnNameAxis: 1)
 					: GenerateCategoricalPlotExpressions(Permutation.CategoricalPermutation);
 				// The time column is binned with the chart's own minimum bin count.
 				var timeExpression = GenerateTimeLikeExpression(timeColumn.Node, barChart.MinNumberOfBinsWhenTimeBinning);
 
 				// Multiple measures are stacked so each bar shows their combined total.
-				barChart.StackMode = multipleMeasures ? StackMode.Stack : StackMode.Unstacked;
+				barChart.StackMode = multipleMeasures ? StackMode.Stack : StackMode.None;
 
 				barChart.YAxis.AxisMode = AxisMode.Continuous;
 				barChart.YAxis.PlotExpression = measureExpr;

@@ -160,7 +160,7 @@ namespace Elteno.Dxp.Application.PlotHeuristics
 				// With multiple y measures, the measure names take position 0, the colour axis.
 				var multipleMeasures = Permutation.MeasurePermutation[MeasureYAxisIndex].Count > 1;
 				var categoryExpressions = multipleMeasures
-					? GenerateCategoricalPlotExpressionsWithColumnNames(Permutation.CategoricalPermutation, indexOfPosition: 0)
+					? GenerateCategoricalPlotExpressionsWithColumnNames(Permutation.CategoricalPermutation, columnNameAxis: 0)
 					: GenerateCategoricalPlotExpressions(Permutation.CategoricalPermutation);
 
 				// The first column of group 0 is the single binned x measure.
@@ -185,7 +185,7 @@ namespace Elteno.Dxp.Application.PlotHeuristics
 				}
 				else
 				{
-					var measureYPlotExpr = GenerateMeasuresPlotExpression(Permutation.MeasurePermutation[MeasureYAxisIndex], useAggregationInColumnName:true);
+					var measureYPlotExpr = GenerateMeasuresPlotExpression(Permutation.MeasurePermutation[MeasureYAxisIndex], useRowCountIfEmpty: true);
 					barChart.YAxis.PlotExpression = measureYPlotExpr;
 				}
 				barChart.YAxis.AxisMode = AxisMode.Continuous;

@@ -37,12 +37,12 @@ namespace Elteno.Dxp.Application.PlotHeuristics
 			// Two or more measures share the y axis and are stacked; the colour axis then shows
 			// their names.
 			var multipleMeasures = measurePermutation.Count >= 2;
-			var measureExpr = GenerateMeasuresPlotExpression(measurePermutation, useAggregationInColumnName:true);
+			var measureExpr = GenerateMeasuresPlotExpression(measurePermutation, useRowCountIfEmpty: true);
 			var categoryExpressions = multipleMeasures
-				? GenerateCategoricalPlotExpressionsWithColumnNames(Permutation.CategoricalPermutation, indexOfPosition: 1)
+				? GenerateCategoricalPlotExpressionsWithColumnNames(Permutation.CategoricalPermutation, columnNameAxis: 1)
 				: GenerateCategoricalPlotExpressions(Permutation.CategoricalPermutation);
 
-			barChart.StackMode = multipleMeasures ? StackMode.Stack : StackMode.Unstacked;
+			barChart.StackMode = multipleMeasures ? StackMode.Stack : StackMode.None;
 
 			barChart.YAxis.AxisMode = AxisMode.Continuous;
 			barChart.YAxis.PlotExpression = measureExpr;

@@ -96,7 +96,7 @@ namespace Elteno.Dxp.Application.PlotHeuristics
                 // fall through to the checks below.
                 if (c.DataType == DataType.TimeSpan)
                 {
-                    if (category == ColumnCategory.Measure || category == ColumnCategory.Time)
+                    if (category == ColumnCategory.Numbers || category == ColumnCategory.Time)
                     {
                         nume.Add(c);
                         continue;
@@ -104,7 +104,7 @@ namespace Elteno.Dxp.Application.PlotHeuristics
                 }
                 if (c.DataType.IsNumeric)
                 {
-                    if (category == ColumnCategory.Measure || category == ColumnCategory.Range)
+                    if (category == ColumnCategory.Numbers || category == ColumnCategory.Currency)
                     {
                         nume.Add(c);
                         continue;
@@ -112,7 +112,7 @@ namespace Elteno.Dxp.Application.PlotHeuristics
                 }
                 // Numeric identifiers split by type: whole numbers are treated as categories and
                 // others as numbers, for example an integer key column becomes categorical.
-                if (c.DataType.IsNumeric && category == ColumnCategory.Identifier)
+                if (c.DataType.IsNumeric && category == ColumnCategory.Identifiers)
                 {
                     if (c.DataType.IsInteger)
                     {
@@ -131,7 +131,7 @@ namespace Elteno.Dxp.Application.PlotHeuristics
                 {
                     tex.Add(c);
                 }
-                else if (category == ColumnCategory.Category && !c.IsHierarchyColumn)
+                else if (category == ColumnCategory.Categories && !c.IsHierarchyColumn)
                 {
                     nume.Add(c);
                 }

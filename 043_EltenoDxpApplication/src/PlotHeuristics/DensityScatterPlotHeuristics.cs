@@ -107,7 +107,7 @@ namespace Elteno.Dxp.Application.PlotHeuristics
                 return true;
             }
 
-            if (SelectedColumns.NumericalColumns.Any(dc => ColumnCategories.GetCategory(dc) == Data.Columns.ColumnCategory.TimeSpan))
+            if (SelectedColumns.NumericalColumns.Any(dc => ColumnCategories.GetCategory(dc) == Data.Columns.ColumnCategory.Time))
             {
                 return true;
             }

@@ -1,6 +1,5 @@
 using Elteno.Dxp.Application.Visuals;
 using Elteno.Dxp.Application.Visuals.MapComponents;
-using Elteno.Dxp.Application.Visuals.MapComponents.ExternalProvider;
 using Elteno.Dxp.Data;
 using System;
 using System.Collections.Generic;

@@ -132,7 +132,7 @@ namespace Elteno.Dxp.Application.PlotHeuristics
 
 				var measures = this.Permutation.MeasurePermutation[MeasureYAxisIndex];
 				bool multipleMeasures = measures.Count >= 2;
-				PlotExpressionParsed yPlotExpression = GenerateMeasuresPlotExpression(measures, asSum: true);
+				PlotExpressionParsed yPlotExpression = GenerateMeasuresPlotExpression(measures, useRowCountIfEmpty: true);
 				// With two or more measures, the color expression includes the column names, so
 				// each measure gets its own line.
 				PlotExpressionParsed[] colorAndTrellisExpressions = multipleMeasures ? GenerateCategoricalPlotExpressionsWithColumnNames(this.Permutation.CategoricalPermutation, ColorAxisIndex) : GenerateCategoricalPlotExpressions(this.Permutation.CategoricalPermutation);

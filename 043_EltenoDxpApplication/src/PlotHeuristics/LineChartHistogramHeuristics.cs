@@ -165,7 +165,7 @@ namespace Elteno.Dxp.Application.PlotHeuristics
 				}
 				else
 				{
-					PlotExpressionParsed yPlotExpression = GenerateMeasuresPlotExpression(measuresPermutation, asSum: true);
+					PlotExpressionParsed yPlotExpression = GenerateMeasuresPlotExpression(measuresPermutation, useRowCountIfEmpty: true);
 					chart.YAxis.PlotExpression = yPlotExpression;
 				}
 

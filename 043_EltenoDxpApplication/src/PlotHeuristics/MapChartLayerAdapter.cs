@@ -9,6 +9,7 @@ using Elteno.Dxp.Internal.Utilities;
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using MapChartLayerCollection = Elteno.Dxp.Application.Visuals.Maps.MapChartLayerCollection;
 
 namespace Elteno.Dxp.Application.PlotHeuristics
 {

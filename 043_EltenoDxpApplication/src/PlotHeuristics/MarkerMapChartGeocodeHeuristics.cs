@@ -154,16 +154,16 @@ namespace Elteno.Dxp.Application.PlotHeuristics
                 var categoricalPlotExpressions = GenerateCategoricalPlotExpressions(Permutation.CategoricalPermutation);
                 // Markers are colored by the geocoded columns, and shape is cleared so that only
                 // color tells places apart.
-                markerVisual.ColorAxis.PlotExpression = GenerateCategoricalPlotExpression(geocodedColumns, useAutoHierarchy: false);
+                markerVisual.ColorAxis.PlotExpression = GenerateCategoricalPlotExpression(geocodedColumns, columnNames: false);
                 markerVisual.ShapeAxis.PlotExpression = PlotExpressionParsed.EmptyCategorical;
 
                 // forceAdd puts the trellis expression in even when the categorical permutation
                 // gave it no columns.
-                SetTrellisAxis(adapter.Trellis, null, categoricalPlotExpressions[0], forceAdd: true);
+                SetTrellisAxis(adapter.Trellis, null, categoricalPlotExpressions[0], allowIndividualScaling: true);
 
                 var measures = Permutation.MeasurePermutation[0];
                 // Marker maps require positive marker sizes, which are the row counts by default, so explicitly use the first measure as size.
-                markerVisual.SizeAxis.PlotExpression = GenerateMeasuresPlotExpression(measures, forceNonEmpty: true);
+                markerVisual.SizeAxis.PlotExpression = GenerateMeasuresPlotExpression(measures, useRowCountIfEmpty: true);
                 // Default layers are loaded only after every axis has its expression.
                 adapter.LoadDefaultLayers();
 

@@ -167,11 +167,11 @@ namespace Elteno.Dxp.Application.PlotHeuristics
 
                 var categoricalPlotExpressions = GenerateCategoricalPlotExpressions(Permutation.CategoricalPermutation);
                 markerVisual.ShapeAxis.PlotExpression = categoricalPlotExpressions[2];
-                SetTrellisAxis(adapter.Trellis, null, categoricalPlotExpressions[1], forceAdd: true);
+                SetTrellisAxis(adapter.Trellis, null, categoricalPlotExpressions[1], allowIndividualScaling: true);
 
                 // forceNonEmpty keeps the size axis set even when no measure was given, because
                 // markers need a positive size.
-                var measurePlotExpressions = GenerateMeasuresPlotExpressions(Permutation.MeasurePermutation, forceNonEmpty: true);
+                var measurePlotExpressions = GenerateMeasuresPlotExpressions(Permutation.MeasurePermutation, useRowCountIfEmpty: true);
                 markerVisual.SizeAxis.PlotExpression = measurePlotExpressions[0];
 
                 var hasMeasuresForColor = Permutation.MeasurePermutation[1].Any();

@@ -117,7 +117,7 @@ namespace Elteno.Dxp.Application.PlotHeuristics
             }
 
             // only positive measurements are valid, negative measurements are impossible, if the column is empty it avoids this check
-            if (SelectedColumns.NumericalColumns.Count == 1 && SelectedColumns.NumericalColumns[0].ImplementationColumn.FindMinNumericValue().ValidValue < 0.0)
+            if (SelectedColumns.NumericalColumns.Count == 1 && SelectedColumns.NumericalColumns[0].ImplementationColumn.FindMinNumericValue(null).ValidValue < 0.0)
             {
                 return Rank.None;
             }

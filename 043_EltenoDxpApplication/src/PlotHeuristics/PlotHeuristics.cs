@@ -123,7 +123,7 @@ namespace Elteno.Dxp.Application.PlotHeuristics
                 ColumnCategory latitudeCategory = ColumnCategories.GetCategory(selectedColumns.LatitudeColumn);
                 // Only when both coordinates are geometry columns are builders limited to those
                 // that handle them. Numeric longitude and latitude leave the list unfiltered.
-                if (longitudeCategory.Equals(ColumnCategory.Geometry) && latitudeCategory.Equals(ColumnCategory.Geometry))
+                if (longitudeCategory.Equals(ColumnCategory.Location) && latitudeCategory.Equals(ColumnCategory.Location))
                 {
                     heuristics = heuristics.Where(h => h.CanHandleLongLat()).ToList();
                 }
@@ -133,17 +133,17 @@ namespace Elteno.Dxp.Application.PlotHeuristics
             if (binaryColumns.Any())
             {
                 List<ColumnCategory> categories = binaryColumns.Select(ColumnCategories.GetCategory).ToList();
-                if (categories.Any((c) => c.Equals(ColumnCategory.Bitmap)))
+                if (categories.Any((c) => c.Equals(ColumnCategory.Images)))
                 {
                     heuristics = heuristics.Where(h => h.CanHandleImages()).ToList();
                 }
-                if (categories.Any((c) => c.Equals(ColumnCategory.Geometry)))
+                if (categories.Any((c) => c.Equals(ColumnCategory.Location)))
                 {
                     heuristics = heuristics.Where(h => h.CanHandleGeometryBlobs()).ToList();
                 }
                 // Any binary column that is neither a bitmap nor a geometry clears the whole list,
                 // whatever the earlier filters kept.
-                if (categories.Any((c) => !c.Equals(ColumnCategory.Bitmap) && !c.Equals(ColumnCategory.Geometry)))
+                if (categories.Any((c) => !c.Equals(ColumnCategory.Images) && !c.Equals(ColumnCategory.Location)))
                 {
                     heuristics.Clear();
                 }

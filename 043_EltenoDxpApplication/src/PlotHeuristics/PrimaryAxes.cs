@@ -90,11 +90,11 @@ namespace Elteno.Dxp.Application.PlotHeuristics
                 // looking at the remaining groups.
                 if (!supressDrillThroughSingleRecommendation &&
                     !this.HasMultiplePrimaryAxesPermutations(columnConstraints, primaryAxesDistributionInfo,
-                        out ColumnPermutation primaryAxisPermutation))
+                        out ColumnPermutation singlePrimaryAxisPermutation))
                 {
                     DrillDown drillDownOneRecommendation = drillDown.DrillThrough(0);
                     this.CreateRecommendationsForPrimaryAxesPermutation(dataTable, primaryAxesDistributionInfo,
-                        drillDownOneRecommendation, columnConstraints, primaryAxisPermutation, recommendations, input,
+                        drillDownOneRecommendation, columnConstraints, singlePrimaryAxisPermutation, recommendations, input,
                         heuristics, createRecommendationDelegate);
 
                     return true;

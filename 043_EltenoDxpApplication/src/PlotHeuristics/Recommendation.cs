@@ -11,11 +11,11 @@ using Elteno.Dxp.Data.Computations.Internals;
 using Elteno.Dxp.Data.Expressions;
 using Elteno.Dxp.Data.Expressions.Preprocessing;
 using Elteno.Dxp.Data.Methods.BinningMethods;
-using Elteno.Dxp.Data.QueryContext;
 using Elteno.Dxp.Data.Transformations;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Internal.Utilities;
+using Elteno.Dxp.Internal;
 
 namespace Elteno.Dxp.Application.PlotHeuristics
 {
@@ -258,11 +258,11 @@ namespace Elteno.Dxp.Application.PlotHeuristics
 			// Without a usable min and max, the full Year/Month/Day hierarchy is returned with no
 			// prune level.
 			if (!minAndMax.IsValid)
-				return PlotExpressionParsed.BinByDateTimeCategorical(ColumnExpressionParsed.Column(new QualifiedName(timeColumn.Name)), TimeHierarchyLevelsExpression.Create(new List<TimeHierarchyLevel> { TimeHierarchyLevel.Year, TimeHierarchyLevel.Month, TimeHierarchyLevel.DayOfMonth }));
+				return PlotExpressionParsed.BinByDateTimeCategorical(ColumnExpressionParsed.Column(new QualifiedName(timeColumn.Name)), TimeHierarchyLevelsExpression.Create(new List<TimeHierarchyLevel> { TimeHierarchyLevel.Year, TimeHierarchyLevel.Month, TimeHierarchyLevel.DayOfMonth }), 2, false, false, 0, null);
 			// A missing max or min is replaced by DateTime's extremes, which makes the span very
 			// large.
-			var end = minAndMax.Max ?? DateTime.MaxValue;
-			var start = minAndMax.Min ?? DateTime.MinValue;
+			var end = (DateTime)(minAndMax.Max ?? DateTime.MaxValue);
+			var start = (DateTime)(minAndMax.Min ?? DateTime.MinValue);
 			var levelsWithDifferentNumberOfValues = end.Subtract(start);
 			// DateTime and Date columns always enter this branch. Only other time types with a
 			// span of minNumberOfValues days or less go straight to time-of-day binning.
@@ -273,18 +273,18 @@ namespace Elteno.Dxp.Application.PlotHeuristics
 				//Bin by date time year is performed instead of bin by time span year if the minimum amount of 'metrics'
 				//is 4 and the difference between the max and min date is greater than 1464 days (365 * 4)
 				if (levelsWithDifferentNumberOfValues.TotalDays > minNumberOfValues * 365)
-					return PlotExpressionParsed.BinByDateTimeCategorical(columnExpressionParsed,	timeHierarchyLevelsExpression, 0);
+					return PlotExpressionParsed.BinByDateTimeCategorical(columnExpressionParsed,	timeHierarchyLevelsExpression, 0, false, false, 0, null);
 
 				//Bin by date time month is performed instead of bin by time span month if the minimum amount of 'metrics'
 				//is 4 and the difference between the max and min date is greater than 120 days (30 * 4)
 				if (levelsWithDifferentNumberOfValues.TotalDays > minNumberOfValues * 30)
-					return PlotExpressionParsed.BinByDateTimeCategorical(columnExpressionParsed, timeHierarchyLevelsExpression, 1);
+					return PlotExpressionParsed.BinByDateTimeCategorical(columnExpressionParsed, timeHierarchyLevelsExpression, 1, false, false, 0, null);
 
 				// With the default minNumberOfValues of 3, spans over 1095 days prune to year (0),
 				// spans over 90 days prune to month (1), and anything left here prunes to day (2).
 				// Date columns never go below day level.
 				if (levelsWithDifferentNumberOfValues.TotalDays > 1 || timeColumn.DataType == DataType.Date)
-					return PlotExpressionParsed.BinByDateTimeCategorical(columnExpressionParsed, timeHierarchyLevelsExpression, 2);
+					return PlotExpressionParsed.BinByDateTimeCategorical(columnExpressionParsed, timeHierarchyLevelsExpression, 2, false, false, 0, null);
 				// Reached only by DateTime columns whose values span one day or less.
 				return BinByTimeCategorical(timeColumn, minNumberOfValues, levelsWithDifferentNumberOfValues);
 			}
@@ -450,7 +450,7 @@ namespace Elteno.Dxp.Application.PlotHeuristics
 		protected static PlotExpressionParsed GenerateCategoricalExpression(DataColumn column)
 		{
 			if (column.IsHierarchyColumn)
-				return PlotExpressionParsed.PrunedHierarchyLevelCategorical(column.Name);
+				return PlotExpressionParsed.PrunedHierarchyLevelCategorical(column.Name, 0, null);
 			if (column.DataType.IsTime)
 				return GenerateTimeLikeExpression(column);
 			// Columns that are neither hierarchies nor time columns are used unbinned as their own
@@ -467,20 +467,20 @@ namespace Elteno.Dxp.Application.PlotHeuristics
 		protected static PlotExpressionParsed GenerateBinByTimeSpanExpression(DataColumn timeSpanColumn, int minNumberOfValues = 20)
 		{
 			var timeSpanColumnExpressionParsed = ColumnExpressionParsed.Column(new QualifiedName(timeSpanColumn.Name));
-			var hierarchyLevels = new List<TimeSpanHierarchyLevel> { TimeSpanHierarchyLevel.Day, TimeSpanHierarchyLevel.Hour, TimeSpanHierarchyLevel.Minute, TimeSpanHierarchyLevel.Second };
+			var hierarchyLevels = new List<TimeSpanHierarchyLevel> { TimeSpanHierarchyLevel.Days, TimeSpanHierarchyLevel.Hours, TimeSpanHierarchyLevel.Minutes, TimeSpanHierarchyLevel.Seconds };
 			var minAndMax = timeSpanColumn.ImplementationColumn.FindMaxAndMin();
 			if (!minAndMax.IsValid)
-				return PlotExpressionParsed.BinByTimeSpanContinuous(timeSpanColumnExpressionParsed, hierarchyLevels);
+				return PlotExpressionParsed.BinByTimeSpanContinuous(timeSpanColumnExpressionParsed, hierarchyLevels, hierarchyLevels.Count - 1, null);
 			// The granularity is chosen from the column's maximum value. With the default of 20, a
 			// maximum of 2 days is 48 hours, so it prunes to hour (1).
-			var difference = minAndMax.Max ?? TimeSpan.MaxValue;
+			var difference = (TimeSpan)(minAndMax.Max ?? TimeSpan.MaxValue);
 			if (difference.TotalDays > minNumberOfValues)
-				return PlotExpressionParsed.BinByTimeSpanContinuous(timeSpanColumnExpressionParsed, hierarchyLevels, 0);
+				return PlotExpressionParsed.BinByTimeSpanContinuous(timeSpanColumnExpressionParsed, hierarchyLevels, 0, null);
 			if (difference.TotalHours > minNumberOfValues)
-				return PlotExpressionParsed.BinByTimeSpanContinuous(timeSpanColumnExpressionParsed, hierarchyLevels, 1);
+				return PlotExpressionParsed.BinByTimeSpanContinuous(timeSpanColumnExpressionParsed, hierarchyLevels, 1, null);
 			if (difference.TotalMinutes > minNumberOfValues)
-				return PlotExpressionParsed.BinByTimeSpanContinuous(timeSpanColumnExpressionParsed, hierarchyLevels, 2);
-			return PlotExpressionParsed.BinByTimeSpanContinuous(timeSpanColumnExpressionParsed, hierarchyLevels, 3);
+				return PlotExpressionParsed.BinByTimeSpanContinuous(timeSpanColumnExpressionParsed, hierarchyLevels, 2, null);
+			return PlotExpressionParsed.BinByTimeSpanContinuous(timeSpanColumnExpressionParsed, hierarchyLevels, 3, null);
 		}
 
 		/// <summary>
@@ -570,7 +570,7 @@ namespace Elteno.Dxp.Application.PlotHeuristics
 				//If the aggregation type turns a numeric column into a non-numeric column aggregate with count.
 				if (t.IsNumeric && !resultType.IsNumeric)
 					aggregationMethodName = ColumnCategories.GetSuggestedAggregationMethod(column,
-						forCountInsteadOfSum: true);
+						"Count");
 			}
 			return aggregationMethodName;
 		}
@@ -700,17 +700,17 @@ namespace Elteno.Dxp.Application.PlotHeuristics
 		/// <returns></returns>
 		private static PlotExpressionParsed BinByTimeCategorical(DataColumn timeColumn, int minNumberOfValues, TimeSpan timeSpan)
 		{
-			var timeHierarchyLevelsExpression = TimeHierarchyLevelsExpression.Create(new List<TimeHierarchyLevel> { TimeHierarchyLevel.TimeOfDayHour, TimeHierarchyLevel.TimeOfDayMinute, TimeHierarchyLevel.TimeOfDaySecond });
+			var timeHierarchyLevelsExpression = TimeHierarchyLevelsExpression.Create(new List<TimeHierarchyLevel> { TimeHierarchyLevel.Hour, TimeHierarchyLevel.Minute, TimeHierarchyLevel.Second });
 			var columnExpressionParsed = ColumnExpressionParsed.Column(new QualifiedName(timeColumn.Name));
 			// For example, with minNumberOfValues 3, a 5-hour span gives hours (0), and a
 			// 10-minute span gives minutes (1). Anything shorter gives seconds (2).
 			if (timeSpan.TotalHours > minNumberOfValues)
-				return PlotExpressionParsed.BinByDateTimeCategorical(columnExpressionParsed, timeHierarchyLevelsExpression, 0);
+				return PlotExpressionParsed.BinByDateTimeCategorical(columnExpressionParsed, timeHierarchyLevelsExpression, 0, false, false, 0, null);
 
 			if (timeSpan.TotalMinutes > minNumberOfValues)
-				return PlotExpressionParsed.BinByDateTimeCategorical(columnExpressionParsed, timeHierarchyLevelsExpression, 1);
+				return PlotExpressionParsed.BinByDateTimeCategorical(columnExpressionParsed, timeHierarchyLevelsExpression, 1, false, false, 0, null);
 
-			return PlotExpressionParsed.BinByDateTimeCategorical(columnExpressionParsed, timeHierarchyLevelsExpression, 2);
+			return PlotExpressionParsed.BinByDateTimeCategorical(columnExpressionParsed, timeHierarchyLevelsExpression, 2, false, false, 0, null);
 		}
 		private string GenerateMeasureExpression(DataColumn column)
 		{

@@ -6,26 +6,15 @@ namespace Elteno.Dxp.Application.PlotHeuristics
 
     using Elteno.Dxp.Application.Extension;
     using Elteno.Dxp.Application.Filters;
-    using Elteno.Dxp.Application.MapChartControls;
-    using Elteno.Dxp.Application.Markings;
-    using Elteno.Dxp.Application.Maps;
-    using Elteno.Dxp.Application.Markings.Grouping;
-    using Elteno.Dxp.Application.PlotHeuristics.Recommendations;
     using Elteno.Dxp.Application.Visuals;
-    using Elteno.Dxp.Application.Visuals.Trellising;
     using Elteno.Dxp.Application.Visuals.Maps;
     using Elteno.Dxp.Application.Visuals.ConditionalColoring;
-    using Elteno.Dxp.Utility.Helpers;
     using Elteno.Dxp.Data;
     using Elteno.Dxp.Data.Expressions;
-    using Elteno.Dxp.Data.Imports.EltenoDesktopSettings;
     using Elteno.Dxp.Data.Import;
-    using Elteno.Dxp.Data.Import.Modifiers;
     using Elteno.Dxp.Data.Visuals;
     using Elteno.Dxp.Framework.DocumentModel;
     using Elteno.Dxp.Framework.Persistence;
-    using Elteno.Dxp.Framework.Persistence.VersionControl;
-    using Elteno.Dxp.Framework.Persistence.VersionControl.ReadStrategy;
     using Elteno.Dxp.Internal;
     using Elteno.Dxp.Json;
 

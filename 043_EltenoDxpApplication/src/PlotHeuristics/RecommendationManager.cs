@@ -12,6 +12,7 @@ using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.Library;
 using Elteno.Dxp.Internal;
+using MapChart = Elteno.Dxp.Application.Visuals.Maps.MapChart;
 
 namespace Elteno.Dxp.Application.PlotHeuristics
 {
@@ -348,7 +349,7 @@ namespace Elteno.Dxp.Application.PlotHeuristics
                 var barChart = visualization as BarChart;
                 // Non-date bar axes are limited to three ticks so that labels fit a small preview.
                 // Date-binned axes keep their default layout.
-                if (barChart != null && barChart.XAxis.AxisMode == AxisMode.Default)
+                if (barChart != null && barChart.XAxis.AxisMode == AxisMode.Categorical)
                 {
                     if (!barChart.XAxis.PlotExpression.AxisExpressions.Any(exp => exp.IsBinByDateTime))
                     {
@@ -357,7 +358,7 @@ namespace Elteno.Dxp.Application.PlotHeuristics
                     }
                 }
                 var waterfallChart = visualization as WaterfallChart;
-                if (waterfallChart != null && waterfallChart.XAxis.AxisMode == AxisMode.Default)
+                if (waterfallChart != null && waterfallChart.XAxis.AxisMode == AxisMode.Categorical)
                 {
                     if (!waterfallChart.XAxis.PlotExpression.AxisExpressions.Any(exp => exp.IsBinByDateTime))
                     {

@@ -9,7 +9,7 @@ using Elteno.Dxp.Internal.Utilities;
 using System;
 using System.Linq;
 using Elteno.Dxp.Application.Visuals.Styles;
-using Elteno.Dxp.Application.Visuals.Styles.Themes;
+using static Elteno.Dxp.Application.Visuals.Styles.Themes;
 using Elteno.Dxp.Json;
 
 namespace Elteno.Dxp.Application.PlotHeuristics

@@ -2,14 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using Elteno.Dxp.Application.Internal.Visuals.MapUtilities;
 using Elteno.Dxp.Application.Visuals.MapComponents;
 using Elteno.Dxp.Application.Visuals.Maps;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Data.Columns;
 using Elteno.Dxp.Data.Computations.Internals;
 using Elteno.Dxp.Data.Expressions;
-using Elteno.Dxp.Data.History;
 using Elteno.Dxp.Data.Visuals;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.Library;
@@ -329,7 +327,7 @@ namespace Elteno.Dxp.Application.PlotHeuristics
             longColumn = MarkerLayerVisualization.FindLongitudeColumnStrict(numericalColumns, uncommittedColumns);
 
             //if a lat or long is missing, then let us do some more fallback matching in order to make it less likely that there not will be missing values for lat and/or long. (See SPF-28668)
-            List<DataColumn> numericFields = numericalColumns.Where(c => c.DataType.IsNumeric && c.Category == ColumnCategory.Measure).ToList();
+            List<DataColumn> numericFields = numericalColumns.Where(c => c.DataType.IsNumeric && c.Category == ColumnCategory.Numbers).ToList();
             if (latColumn == null || longColumn == null)
             {
                 // The fallback only looks at numeric measure columns, and only when at least two

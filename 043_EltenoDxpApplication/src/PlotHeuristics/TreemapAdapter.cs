@@ -1,4 +1,3 @@
-using Elteno.Dxp.Application.Internal.Visuals.AxisPanel;
 using Elteno.Dxp.Application.Visuals;
 using Elteno.Dxp.Internal;
 

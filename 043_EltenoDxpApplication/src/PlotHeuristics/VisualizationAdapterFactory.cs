@@ -7,6 +7,7 @@ namespace Elteno.Dxp.Application.PlotHeuristics
     using Elteno.Dxp.Application.Visuals.Maps;
     using Elteno.Dxp.Data;
     using Elteno.Dxp.Internal;
+    using MapChart = Elteno.Dxp.Application.Visuals.Maps.MapChart;
 
     /// <summary>
     /// Creates visuals on one page for recommendations and wraps each in an adapter, so the

@@ -2,8 +2,6 @@ namespace Elteno.Dxp.Application.Portfolio
 {
     using System;
 
-    using Elteno.Dxp.Application.Portfolio.Views.Dialogs;
-    using Elteno.Dxp.Application.Views;
 
     /// <summary>
     /// Shows errors to the user, with or without an exception attached.

@@ -486,7 +486,7 @@ namespace Elteno.Dxp.Application.Portfolio
 	        if( string.IsNullOrEmpty( listFromMarked.GroupByColumn ) )
 	        {
 		        IPortfolioElementProvider provider = service.GetMarkedElementProvider( listFromMarked.ColumnAndMarking );
-		        newList = CreateListFromMarked.Execute( name, provider );
+		        newList = Functions.CreateListFromMarked.Execute( name, provider );
 	        }
 	        else
 	        {
@@ -494,7 +494,7 @@ namespace Elteno.Dxp.Application.Portfolio
 
 		        // The entry under the empty-string key becomes the top list's own elements. This
 		        // indexer throws if that key is absent.
-		        newList = CreateListFromMarked.Execute( name,
+		        newList = Functions.CreateListFromMarked.Execute( name,
 												        new ListAsElementProvider( namesPerGroupName[string.Empty] ) );
 		        // The empty-string key is removed so the loop below creates one sub-list for each
 		        // remaining group only.
@@ -505,7 +505,7 @@ namespace Elteno.Dxp.Application.Portfolio
 												        {
 													        foreach( string key in namesPerGroupName.Keys )
 													        {
-														        PortfolioList subList = CreateListFromMarked.Execute( key, new ListAsElementProvider( namesPerGroupName[key] ) );
+														        PortfolioList subList = Functions.CreateListFromMarked.Execute( key, new ListAsElementProvider( namesPerGroupName[key] ) );
 														        newList.Lists.Add( subList );
 													        }
 												        } );

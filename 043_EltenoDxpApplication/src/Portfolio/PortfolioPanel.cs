@@ -5,7 +5,6 @@ using Elteno.Dxp.Application.Layout;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.Licenses;
 using Elteno.Dxp.Framework.Persistence;
-using Elteno.Dxp.Framework.Settings;
 
 namespace Elteno.Dxp.Application.Portfolio
 {

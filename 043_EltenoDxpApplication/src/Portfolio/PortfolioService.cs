@@ -355,7 +355,7 @@ namespace Elteno.Dxp.Application.Portfolio
 			Document activeDocument = GetDocument();
 			ColumnAndMarking columnAndMarking = GetColumnAndMarking();
 			if (columnAndMarking == null) {
-				return PromptResult.Canceled;
+				return PromptResult.Cancel;
 			}
 			ListFromMarked model = new ListFromMarked(columnAndMarking, string.Empty, Resources.DefaultNewListName);
 			MarkingProvider tableProvider = new MarkingProvider(activeDocument.Data);
@@ -374,7 +374,7 @@ namespace Elteno.Dxp.Application.Portfolio
 			MessageBoxPromptModel messageBoxPromptModel =
 				new MessageBoxPromptModel(Resources.AddElementToRootMessage, Resources.AddElementsToRootCaption,
 					MessageBoxPromptModel.MessageBoxButtons.YesNo, MessageBoxPromptModel.MessageBoxIcon.None,
-					MessageBoxPromptModel.MessageBoxDefaultButton.Default);
+					MessageBoxPromptModel.MessageBoxDefaultButton.Button1);
 
 			return promptService.Prompt(messageBoxPromptModel);
 		}
@@ -383,16 +383,16 @@ namespace Elteno.Dxp.Application.Portfolio
 		{
 			PromptService promptService = GetService<PromptService>();
 
-			string title = nodeType == PortfolioNodeType.Item
+			string title = nodeType == PortfolioNodeType.Element
 				? Resources.DeleteSelectedItemsCaption
 				: Resources.DeleteSelectedListsCaption;
-			string text = nodeType == PortfolioNodeType.Item
+			string text = nodeType == PortfolioNodeType.Element
 				? Resources.DeleteSelectedItemsMessage
 				: Resources.DeleteSelectedListsMessage;
 
 			MessageBoxPromptModel messageBoxPromptModel =
 				new MessageBoxPromptModel(text, title, MessageBoxPromptModel.MessageBoxButtons.YesNo,
-					MessageBoxPromptModel.MessageBoxIcon.None, MessageBoxPromptModel.MessageBoxDefaultButton.Default);
+					MessageBoxPromptModel.MessageBoxIcon.None, MessageBoxPromptModel.MessageBoxDefaultButton.Button1);
 
 			return promptService.Prompt(messageBoxPromptModel);
 		}
@@ -404,7 +404,7 @@ namespace Elteno.Dxp.Application.Portfolio
 			MessageBoxPromptModel messageBoxPromptModel =
 				new MessageBoxPromptModel(Resources.ImportElementToRootMessage, Resources.ImportElementsToRootCaption,
 					MessageBoxPromptModel.MessageBoxButtons.YesNo,
-					MessageBoxPromptModel.MessageBoxIcon.None, MessageBoxPromptModel.MessageBoxDefaultButton.Default);
+					MessageBoxPromptModel.MessageBoxIcon.None, MessageBoxPromptModel.MessageBoxDefaultButton.Button1);
 
 			return promptService.Prompt(messageBoxPromptModel);
 		}

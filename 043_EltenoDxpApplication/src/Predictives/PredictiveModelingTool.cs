@@ -1662,7 +1662,7 @@ namespace Elteno.Dxp.Application.Predictives
 			// The comment is used as the property description; the binary value is filled when the
 			// model function runs.
 			var newDataProperty = new DataProperty(propertyName, toolPromptModel.ModelingComment,
-				DataPropertyAttributes.IsValueType | DataPropertyAttributes.HasCustomSetter | DataPropertyAttributes.HasCustomGetter,
+				DataPropertyAttributes.IsPersistent,
 				DataType.Binary);
 			document.Data.Properties.AddProperty(DataPropertyClass.Document, newDataProperty);
 			dataFunction.Outputs.SetPropertyOutput(modelOuputParameter, PropertyOutputBuilder.CreateDocumentPropertyOutput(propertyName, document.Data), DataFunctionActionLogContext.NoLog);
@@ -2338,8 +2338,7 @@ namespace Elteno.Dxp.Application.Predictives
 
 				// store the imported model blob as a document property
 				var newDataProperty = new DataProperty(propertyName, toolPromptModel.ModelingComment,
-					DataPropertyAttributes.IsValueType | DataPropertyAttributes.HasCustomSetter |
-					DataPropertyAttributes.HasCustomGetter, DataType.Binary, blob);
+					DataPropertyAttributes.IsPersistent, DataType.Binary, blob);
 				document.Data.Properties.AddProperty(DataPropertyClass.Document, newDataProperty);
 			});
 

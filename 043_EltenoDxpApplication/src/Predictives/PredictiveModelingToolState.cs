@@ -64,7 +64,7 @@ namespace Elteno.Dxp.Application.Predictives
                 {
                     // Appending to the current batch makes the tool see the page change within the
                     // same change set that caused it.
-                    eventManager.AddEventHandler(InternalEventExecutionMode.AppendToCurrentBatch, pageEventHandler, pageTrigger);
+                    eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteInCurrentView, pageEventHandler, pageTrigger);
                 }
             }
         }

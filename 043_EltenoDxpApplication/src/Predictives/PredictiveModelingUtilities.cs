@@ -733,7 +733,7 @@ namespace Elteno.Dxp.Application.Predictives
 		/// <returns>The input parameter</returns>
 		public static InputParameter BuildInputScalarParameter(string paramName, DataType paramType, bool isOptional)
 		{
-			var newInputParamScalar = new InputParameterBuilder(paramName, ParameterType.Scalar);
+			var newInputParamScalar = new InputParameterBuilder(paramName, ParameterType.Value);
 			newInputParamScalar.AddAllowedDataType(paramType);
 			newInputParamScalar.IsOptional = isOptional;
 			return newInputParamScalar.Build();

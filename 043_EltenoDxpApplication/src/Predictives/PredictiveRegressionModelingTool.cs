@@ -1,11 +1,8 @@
 using System.Diagnostics.CodeAnalysis;
 
 using Elteno.Dxp.Application.Visuals;
-using Elteno.Dxp.Application.Visuals.Areas;
-using Elteno.Dxp.Application.Visuals.Visualizations;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Data.DataFunctions;
-using Elteno.Dxp.Framework.Options;
 using Elteno.Dxp.Internal;
 
 namespace Elteno.Dxp.Application.Predictives

@@ -3,11 +3,10 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
-using Elteno.Dxp.Framework.PackageManagement;
 using Elteno.Dxp.Internal;
-using Elteno.Dxp.Internal.Extension;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Xml;
+using NotNullAttribute = Elteno.Dxp.Internal.JetBrainsAnnotations.NotNullAttribute;
 
 namespace Elteno.Dxp.Application.Scripting
 {

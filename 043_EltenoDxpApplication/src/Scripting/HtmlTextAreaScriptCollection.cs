@@ -193,7 +193,7 @@ namespace Elteno.Dxp.Application.Scripting
 			Robustness.ValidateArgumentNotNull(nameof(match), match);
 			// The predicate receives a new wrapper for each managed script, so it sees the
 			// script's definition and its arguments cast to string, not the internal nodes.
-			textArea.CustomJavaScripts.InternalRemoveAll(managedScript => match(this.CreateWrapperScript(managedScript)));
+			textArea.CustomJavaScripts.InternalRemoveAll(managedScript => match(CreateWrapperScript(managedScript)));
 		}
 
 		/// <summary>

@@ -71,7 +71,7 @@ namespace Elteno.Dxp.Application.Scripting
 
 		private void InitEventRelays()
 		{
-			this.CreateEventRelay(PropertyNames.Value, ValueTrigger, EventRelayMode.Default);
+			this.CreateEventRelay(PropertyNames.Value, ValueTrigger, EventRelayMode.DoNotPropagateViewEvents);
 		}
 
 		/// <summary>

@@ -99,14 +99,14 @@ namespace Elteno.Dxp.Application.Scripting
 			};
 
 			//the trigger which starts an execution of the callback
-			Trigger trigger = Trigger.CreateMutablePropertyTrigger(this, PropertyNames.DataPropertyReference, ManagedDataProperty.PropertyNames.Value);
+			Trigger trigger = Trigger.CreateMutablePropertyTrigger<ManagedDataProperty>(this, PropertyNames.DataPropertyReference, ManagedDataProperty.PropertyNames.Value);
 
 			//whether the call back is added to the transaction callbacks or not (wanted to add only once per trigger)
 			bool callbackAdded = false;
 
 			// Every modification in one transaction lands here, but the flag lets only the first
 			// queue a completion callback.
-			eventManager.AddEventHandler(InternalEventExecutionMode.Modified,
+			eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteWithoutView,
 				(DocumentNode node, PropertyName name) =>
 					{
 						if (callbackAdded)

@@ -6,7 +6,7 @@ using System.Text;
 using System.Xml;
 using Elteno.Dxp.Application.Extension;
 using Elteno.Dxp.Framework.DocumentModel;
-using Elteno.Dxp.Framework.Library.LibraryEntry;
+using static Elteno.Dxp.Framework.Library.LibraryEntry;
 using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
@@ -502,7 +502,7 @@ namespace Elteno.Dxp.Application.Scripting
 
         ScriptTrustService.ScriptType IScriptTrustIdentity.ScriptType
         {
-            get { return ScriptTrustService.ScriptType.DocumentProperty; }
+            get { return ScriptTrustService.ScriptType.OldScripts; }
         }
 
         string IScriptTrustIdentity.Hash
@@ -521,6 +521,14 @@ namespace Elteno.Dxp.Application.Scripting
         }
 
         bool IScriptTrustIdentity.IsRScript
+        {
+            get { return false; }
+        }
+
+        /// <summary>
+        /// A document script is written by a user, never generated as a built-in data function.
+        /// </summary>
+        bool IScriptTrustIdentity.IsBuiltInDataFunction
         {
             get { return false; }
         }
@@ -563,7 +571,7 @@ namespace Elteno.Dxp.Application.Scripting
             if (this.scriptCode.EqualsOrdinal(newScriptCode))
             {
                 ScriptTrustApproval approval = this.trustApproval;
-                if (!((IApprovedScriptTrustIdentity) this).IsApprovedByCurrentUser(ClientType.Full))
+                if (!((IApprovedScriptTrustIdentity) this).IsApprovedByCurrentUser(ClientType.Client))
                 {
                     approval = approval.WithAdditionalApproval();
                 }

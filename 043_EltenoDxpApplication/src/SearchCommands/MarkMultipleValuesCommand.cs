@@ -173,11 +173,11 @@ namespace Elteno.Dxp.Application.SearchCommands
             // the new selection.
             if (markingSelection.GetSelection2(dataTable).Contains(selectionToMark, dataTable))
             {
-                markingSelection.SetSelection(selectionToMark, dataTable, DataSelectionOperation.XOr);
+                markingSelection.SetSelection(selectionToMark, dataTable, DataSelectionOperation.Toggle);
             }
             else
             {
-                markingSelection.SetSelection(selectionToMark, dataTable, DataSelectionOperation.Set);
+                markingSelection.SetSelection(selectionToMark, dataTable, DataSelectionOperation.Replace);
             }
         }
     }

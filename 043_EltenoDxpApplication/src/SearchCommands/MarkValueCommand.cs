@@ -91,11 +91,11 @@ namespace Elteno.Dxp.Application.SearchCommands
             // the new selection.
             if (selectionToMark.IsValid && selectionMarked.Contains(selectionToMark, dataTable))
             {
-                markingSelection.SetSelection(selectionToMark, dataTable, DataSelectionOperation.XOr);
+                markingSelection.SetSelection(selectionToMark, dataTable, DataSelectionOperation.Toggle);
             }
             else
             {
-                markingSelection.SetSelection(selectionToMark, dataTable, DataSelectionOperation.Set);
+                markingSelection.SetSelection(selectionToMark, dataTable, DataSelectionOperation.Replace);
             }
         }
     }

@@ -18,8 +18,8 @@ namespace Elteno.Dxp.Application.SearchCommands
             this.mostRecentlyUsed = AddPreference(new PreferenceProperty<IList<string>>(
                "MostRecentlyUsedCommands",
                "1.0",
-               PreferencePersistenceScope.Installation,
-               PreferenceUsage.Hidden,
+               PreferencePersistenceScope.Local,
+               PreferenceUsage.NotEditable,
                new List<string>()));
         }
 

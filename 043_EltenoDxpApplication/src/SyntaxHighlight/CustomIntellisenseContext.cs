@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Elteno.Dxp.Application.Styling;
 using Elteno.Dxp.Internal;
 
 namespace Elteno.Dxp.Application.SyntaxHighlight {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using Elteno.Dxp.Application.ExpressionTextBox;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Data.Computations;
 using Elteno.Dxp.Data.DataProperties;
@@ -340,7 +339,7 @@ namespace Elteno.Dxp.Application.SyntaxHighlight
                     foreach (var t in tableNames)
                     {
                         DataTable d = null;
-                        if (context.TryGetDataTable(t, ref d))
+                        if (context.TryGetDataTable(t, out d))
                         {
                             dataTables.Add(d);
                         }

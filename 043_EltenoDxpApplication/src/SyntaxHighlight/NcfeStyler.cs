@@ -477,7 +477,7 @@ namespace Elteno.Dxp.Application.SyntaxHighlight {
 				}
 			} else {
 				// Data Source property
-				if (!context.IsPropertyInScope(DataPropertyClass.DataSource, propertyName)) {
+				if (!context.IsPropertyInScope(DataPropertyClass.Table, propertyName)) {
 					currentStyle = NcfeStyles.Invalid;
 				}
 			}

@@ -5,6 +5,7 @@ using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.Preferences;
 using Elteno.Dxp.Framework.Styles;
 using Elteno.Dxp.Application.Visuals.FittingModels;
+using Elteno.Dxp.Application.Visuals.Styles;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Data.Formatters;
 using Elteno.Dxp.Internal.Utilities;
@@ -530,7 +531,7 @@ namespace Elteno.Dxp.Application.UserPreferences
 			}
 			// This maps the boolean onto a border style: true gives single borders, false gives
 			// none.
-			plot.CellBorderStyle = tablePreferences.ShowGridlines ? TablePlotBase.BorderStyle.Single : TablePlotBase.BorderStyle.None;
+			plot.CellBorderStyle = tablePreferences.ShowGridlines ? TablePlotBase.BorderStyle.Solid : TablePlotBase.BorderStyle.None;
 			SetFont(plot, TablePlotBase.PropertyNames.TableFont, tablePreferences.FontInfo);
 			plot.Legend.Visible = tablePreferences.LegendVisible;
 			plot.ExportDataEnabled = tablePreferences.ExportTableData;

@@ -23,10 +23,10 @@ namespace Elteno.Dxp.Application.UserPreferences
 
 		public ColorSchemePreferences()
 		{
-			// Both schemes are stored as XML text with scope Never, so they are never written with
-			// a document; an empty string means no scheme is set.
-			this.defaultCategoricalColorScheme = AddPreference(new PreferenceProperty<string>(nameof(DefaultCategoricalColorScheme), @"1.01", PreferencePersistenceScope.Never, PreferenceUsage.Optional));
-			this.defaultContinuousColorScheme = AddPreference(new PreferenceProperty<string>(nameof(DefaultContinuousColorScheme), @"1.01", PreferencePersistenceScope.Never,  PreferenceUsage.Optional));
+			// Both schemes are stored as XML text kept only on this computer (Local scope); an empty
+			// string means no scheme is set.
+			this.defaultCategoricalColorScheme = AddPreference(new PreferenceProperty<string>(nameof(DefaultCategoricalColorScheme), @"1.01", PreferencePersistenceScope.Local, PreferenceUsage.SingleUser));
+			this.defaultContinuousColorScheme = AddPreference(new PreferenceProperty<string>(nameof(DefaultContinuousColorScheme), @"1.01", PreferencePersistenceScope.Local,  PreferenceUsage.SingleUser));
 		}
 
 		#endregion

@@ -29,36 +29,36 @@ namespace Elteno.Dxp.Application.UserPreferences
 		#region .Constructors
 
 		/// <summary>
-		/// Every setting is document scoped and visible. Range-checked integers pass default,
+		/// Every setting is kept on the server for a single user. Range-checked integers pass default,
 		/// minimum and maximum in that order.
 		/// </summary>
 		public CombinationChartPreferences()
 		{
-			this.legendVisible = AddPreference(new PreferenceProperty<bool>(nameof(LegendVisible), @"1.0", PreferencePersistenceScope.Document, PreferenceUsage.Visible, true));
-			this.defaultSeriesType = AddPreference(new PreferenceProperty<CombinationChartSeriesType>(nameof(DefaultSeriesType), @"1.0", PreferencePersistenceScope.Document, PreferenceUsage.Visible, CombinationChartSeriesType.Bar));
+			this.legendVisible = AddPreference(new PreferenceProperty<bool>(nameof(LegendVisible), @"1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, true));
+			this.defaultSeriesType = AddPreference(new PreferenceProperty<CombinationChartSeriesType>(nameof(DefaultSeriesType), @"1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, CombinationChartSeriesType.Bar));
 			// The title default is the AutoTitle placeholder text rather than a fixed caption.
-			this.defaultTitle = AddPreference(new PreferenceProperty<string>(nameof(DefaultTitle), @"1.0", PreferencePersistenceScope.Document, PreferenceUsage.Visible, "${AutoTitle}"));
+			this.defaultTitle = AddPreference(new PreferenceProperty<string>(nameof(DefaultTitle), @"1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, "${AutoTitle}"));
 
 			// Bar width defaults to 80 and is limited to 0 through 100.
-			this.barWidth = AddPreference(new PreferenceProperty<int>(nameof(BarWidth), @"1.0", PreferencePersistenceScope.Document, PreferenceUsage.Visible, 80, 0, 100));
-			this.labelOrientation = AddPreference(new PreferenceProperty<LabelOrientation>(nameof(LabelOrientation), @"1.0", PreferencePersistenceScope.Document, PreferenceUsage.Visible, LabelOrientation.Horizontal));
-			this.reverseSegmentOrder = AddPreference(new PreferenceProperty<bool>(nameof(ReverseSegmentOrder), @"1.0", PreferencePersistenceScope.Document, PreferenceUsage.Visible, false));
+			this.barWidth = AddPreference(new PreferenceProperty<int>(nameof(BarWidth), @"1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, 80, 0, 100));
+			this.labelOrientation = AddPreference(new PreferenceProperty<LabelOrientation>(nameof(LabelOrientation), @"1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, LabelOrientation.Horizontal));
+			this.reverseSegmentOrder = AddPreference(new PreferenceProperty<bool>(nameof(ReverseSegmentOrder), @"1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, false));
 
 
 
 			// Line width is registered under version string 2.0, unlike the others at 1.0; the
 			// default is 3 within 1 to 10.
-			this.lineWidth = AddPreference(new PreferenceProperty<int>(nameof(LineWidth), @"2.0", PreferencePersistenceScope.Document, PreferenceUsage.Visible, 3, 1, 10));
-			this.showLineMarkers = AddPreference(new PreferenceProperty<bool>(nameof(ShowLineMarkers), @"1.0", PreferencePersistenceScope.Document, PreferenceUsage.Visible, false));
+			this.lineWidth = AddPreference(new PreferenceProperty<int>(nameof(LineWidth), @"2.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, 3, 1, 10));
+			this.showLineMarkers = AddPreference(new PreferenceProperty<bool>(nameof(ShowLineMarkers), @"1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, false));
 			// Marker size defaults to 7 within 1 to 100, and matters only while ShowLineMarkers is
 			// true.
-			this.lineMarkerSize = AddPreference(new PreferenceProperty<int>(nameof(LineMarkerSize), @"1.0", PreferencePersistenceScope.Document, PreferenceUsage.Visible, 7, 1, 100));
+			this.lineMarkerSize = AddPreference(new PreferenceProperty<int>(nameof(LineMarkerSize), @"1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, 7, 1, 100));
 
-			this.breakLinesOnEmptyValues = AddPreference(new PreferenceProperty<bool>(nameof(BreakLinesOnEmptyValues), @"1.0", PreferencePersistenceScope.Document, PreferenceUsage.Visible, false));
+			this.breakLinesOnEmptyValues = AddPreference(new PreferenceProperty<bool>(nameof(BreakLinesOnEmptyValues), @"1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, false));
 
 			// Unlike the cross table, marked items here share the normal colour unless this is
 			// switched on.
-			this.useSeparateColorForMarkedItems = AddPreference(new PreferenceProperty<bool>(nameof(UseSeparateColorForMarkedItems), @"5.5.0", PreferencePersistenceScope.Document, PreferenceUsage.Visible, false));
+			this.useSeparateColorForMarkedItems = AddPreference(new PreferenceProperty<bool>(nameof(UseSeparateColorForMarkedItems), @"5.5.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, false));
 
 			
 		}

@@ -24,8 +24,8 @@ namespace Elteno.Dxp.Application.UserPreferences
 			// The flyout opens on the recommended page until the user picks another first page.
 			var defaultFlyoutState = new JsonBundle {["defaultFirstPage"] = "recommended"};
 			this.flyoutState = AddPreference(new PreferenceProperty<string>(nameof(FlyoutState), @"1.10",
-				PreferencePersistenceScope.Document,
-				PreferenceUsage.Optional, defaultFlyoutState.ToJson()));
+				PreferencePersistenceScope.Server,
+				PreferenceUsage.SingleUser, defaultFlyoutState.ToJson()));
 
 			// Each section keeps its collapsed flag, grid or list layout and item count; the
 			// analysis section alone defaults to a grid, and the sample section shows 12 items
@@ -40,8 +40,8 @@ namespace Elteno.Dxp.Application.UserPreferences
 			// The stored name is the literal SectionState, not the property name SectionsState, so
 			// renaming the property does not move stored values.
 			this.sectionsState = AddPreference(new PreferenceProperty<string>(@"SectionState", @"1.10",
-				PreferencePersistenceScope.Document,
-				PreferenceUsage.Optional, defaultSectionState.ToJson()));
+				PreferencePersistenceScope.Server,
+				PreferenceUsage.SingleUser, defaultSectionState.ToJson()));
 		}
 
 		#endregion

@@ -41,32 +41,32 @@ namespace Elteno.Dxp.Application.UserPreferences
 		public CrossTablePreferences()
 		{
 			
-			this.showColumnGrandTotals = AddPreference(new PreferenceProperty<bool>(nameof(ShowColumnGrandTotals), @"1.0", PreferencePersistenceScope.Document, PreferenceUsage.Visible, false));
-			this.showRowGrandTotals = AddPreference(new PreferenceProperty<bool>(nameof(ShowRowGrandTotals), @"1.0", PreferencePersistenceScope.Document, PreferenceUsage.Visible, false));
+			this.showColumnGrandTotals = AddPreference(new PreferenceProperty<bool>(nameof(ShowColumnGrandTotals), @"1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, false));
+			this.showRowGrandTotals = AddPreference(new PreferenceProperty<bool>(nameof(ShowRowGrandTotals), @"1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, false));
 
-			this.showGridlines = AddPreference(new PreferenceProperty<bool>(nameof(ShowGridlines), @"1.0", PreferencePersistenceScope.Document, PreferenceUsage.Visible, true));
+			this.showGridlines = AddPreference(new PreferenceProperty<bool>(nameof(ShowGridlines), @"1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, true));
 
 			// The three fonts default to FontInfo.Null, so each has no font of its own until one
 			// is set.
-			this.font = AddPreference(new PreferenceProperty<FontInfo>(@"Font", @"2.0", PreferencePersistenceScope.Document, PreferenceUsage.Visible, FontInfo.Null));
-			this.headerFont = AddPreference(new PreferenceProperty<FontInfo>(@"HeaderFont", @"2.0", PreferencePersistenceScope.Document, PreferenceUsage.Visible, FontInfo.Null));
-			this.totalsFont = AddPreference(new PreferenceProperty<FontInfo>(@"TotalsFont", @"2.0", PreferencePersistenceScope.Document, PreferenceUsage.Visible, FontInfo.Null));
-			this.legendVisible = AddPreference(new PreferenceProperty<bool>(nameof(LegendVisible), @"2.1", PreferencePersistenceScope.Document, PreferenceUsage.Visible, true));
+			this.font = AddPreference(new PreferenceProperty<FontInfo>(@"Font", @"2.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, FontInfo.Null));
+			this.headerFont = AddPreference(new PreferenceProperty<FontInfo>(@"HeaderFont", @"2.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, FontInfo.Null));
+			this.totalsFont = AddPreference(new PreferenceProperty<FontInfo>(@"TotalsFont", @"2.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, FontInfo.Null));
+			this.legendVisible = AddPreference(new PreferenceProperty<bool>(nameof(LegendVisible), @"2.1", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, true));
 
 			// Export defaults to on, but the getter below reads the stored value only when the
 			// licence permits export.
-			this.exportCrossTableData = AddPreference(new PreferenceProperty<bool>(nameof(ExportCrossTableData), @"2.2.0", PreferencePersistenceScope.Document, PreferenceUsage.Visible, true));
-			this.subtotalsLayout = AddPreference(new PreferenceProperty<CrossTableSubtotalsLayout>(nameof(SubtotalsLayout), @"3.3.0", PreferencePersistenceScope.Document, PreferenceUsage.Visible, CrossTableSubtotalsLayout.After));
+			this.exportCrossTableData = AddPreference(new PreferenceProperty<bool>(nameof(ExportCrossTableData), @"2.2.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, true));
+			this.subtotalsLayout = AddPreference(new PreferenceProperty<CrossTableSubtotalsLayout>(nameof(SubtotalsLayout), @"3.3.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, CrossTableSubtotalsLayout.After));
 
-			this.useSeparateColorForMarkedItems = AddPreference(new PreferenceProperty<bool>(nameof(UseSeparateColorForMarkedItems), @"5.5.0", PreferencePersistenceScope.Document, PreferenceUsage.Visible, true));
+			this.useSeparateColorForMarkedItems = AddPreference(new PreferenceProperty<bool>(nameof(UseSeparateColorForMarkedItems), @"5.5.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, true));
 
 			// Empty cells show a dash by default; BlankEmptyCellText is stored as a separate flag
 			// beside it.
-			this.emptyCellText = AddPreference(new PreferenceProperty<string>(nameof(EmptyCellText), @"7.7.0", PreferencePersistenceScope.Document, PreferenceUsage.Visible, "-"));
-			this.blankEmptyCellText = AddPreference(new PreferenceProperty<bool>(nameof(BlankEmptyCellText), @"7.7.0", PreferencePersistenceScope.Document, PreferenceUsage.Visible, false));
+			this.emptyCellText = AddPreference(new PreferenceProperty<string>(nameof(EmptyCellText), @"7.7.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, "-"));
+			this.blankEmptyCellText = AddPreference(new PreferenceProperty<bool>(nameof(BlankEmptyCellText), @"7.7.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, false));
 		    // Registered last, yet like the chart preference it uses version string 1.0 and the
 		    // AutoTitle placeholder.
-		    this.defaultTitle = AddPreference(new PreferenceProperty<string>(nameof(DefaultTitle), @"1.0", PreferencePersistenceScope.Document, PreferenceUsage.Visible, "${AutoTitle}"));
+		    this.defaultTitle = AddPreference(new PreferenceProperty<string>(nameof(DefaultTitle), @"1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, "${AutoTitle}"));
 		}
 
 		#endregion

@@ -19,7 +19,7 @@ namespace Elteno.Dxp.Application.UserPreferences
 		{
 			// Scope Never means this expanded state is not saved with documents; the overview
 			// starts expanded.
-			this.filterOverviewExpanded = AddPreference(new PreferenceProperty<bool>(nameof(FilterOverviewExpanded), @"1.00", PreferencePersistenceScope.Never,  PreferenceUsage.Optional, true));
+			this.filterOverviewExpanded = AddPreference(new PreferenceProperty<bool>(nameof(FilterOverviewExpanded), @"1.00", PreferencePersistenceScope.Local,  PreferenceUsage.SingleUser, true));
 		}
 
 		#endregion

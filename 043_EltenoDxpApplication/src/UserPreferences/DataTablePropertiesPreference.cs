@@ -19,7 +19,7 @@ namespace Elteno.Dxp.Application.UserPreferences
         {
 	        // The sharing routines group box is hidden unless this is set; the value is stored
 	        // with the document.
-	        this.showSharingRoutines = AddPreference(new PreferenceProperty<bool>(nameof(ShowSharingRoutines), @"1.0", PreferencePersistenceScope.Document, PreferenceUsage.Visible, false));
+	        this.showSharingRoutines = AddPreference(new PreferenceProperty<bool>(nameof(ShowSharingRoutines), @"1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, false));
         }
 
         /// <summary>

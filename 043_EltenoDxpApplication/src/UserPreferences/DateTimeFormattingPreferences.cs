@@ -17,7 +17,7 @@ namespace Elteno.Dxp.Application.UserPreferences
 			// The key comes from the field name formatString, lowercase, not the property name.
 			// The default is produced by a delegate returning null, so unset means no custom
 			// format.
-			this.formatString = AddPreference(new PreferenceProperty<string>(nameof(formatString), @"1.0", PreferencePersistenceScope.Document, PreferenceUsage.Optional, () => null));
+			this.formatString = AddPreference(new PreferenceProperty<string>(nameof(formatString), @"1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, () => null));
 		}
 
 		public string FormatString

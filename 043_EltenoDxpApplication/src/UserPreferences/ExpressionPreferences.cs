@@ -21,7 +21,7 @@ namespace Elteno.Dxp.Application.UserPreferences
 			// start out empty.
 			FontInfo def = new FontInfo("Courier New", 11);
 			PreferenceProperty<FontInfo> pr = new PreferenceProperty<FontInfo>(
-				@"Font", @"2.0", PreferencePersistenceScope.Document, PreferenceUsage.Visible, def);
+				@"Font", @"2.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, def);
 			this.font = AddPreference(pr);
 		}
 

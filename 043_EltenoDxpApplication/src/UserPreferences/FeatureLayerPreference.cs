@@ -12,6 +12,8 @@ using Elteno.Dxp.Framework.Library;
 using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Internal.Utilities;
 using SR = Elteno.Dxp.Application.Properties.Resources;
+using MapChart = Elteno.Dxp.Application.Visuals.Maps.MapChart;
+using MapChartLayer = Elteno.Dxp.Application.Visuals.Maps.MapChartLayer;
 
 namespace Elteno.Dxp.Application.UserPreferences
 {
@@ -143,7 +145,7 @@ namespace Elteno.Dxp.Application.UserPreferences
 				// Checks library access before resolving the path, so an offline library fails as
 				// a LibraryException and is logged.
 				libraryManager.ValidateOnline();
-				var id = libraryManager.PathToId(this.LibraryPath, InternalLibraryItemType.Get(InternalLibraryItemType.KnownType.Feature));
+				var id = libraryManager.PathToId(this.LibraryPath, InternalLibraryItemType.Get(InternalLibraryItemType.KnownType.Shapes));
 				// TryGetEntry may give no entry for an unknown path; that result is passed on
 				// unchecked.
 				libraryEntry = libraryManager.TryGetEntry(id, LibraryEntry.Fields.All);

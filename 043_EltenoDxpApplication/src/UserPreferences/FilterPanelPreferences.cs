@@ -24,8 +24,8 @@ namespace Elteno.Dxp.Application.UserPreferences
 					new PreferenceProperty<bool>(
 						"FilterOverviewExpanded",
 						"1.00",
-						PreferencePersistenceScope.PerUser,
-						PreferenceUsage.Advanced,
+						PreferencePersistenceScope.Server,
+						PreferenceUsage.SingleUser,
 						true));
 		}
 

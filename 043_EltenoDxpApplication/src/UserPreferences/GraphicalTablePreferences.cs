@@ -38,14 +38,13 @@ namespace Elteno.Dxp.Application.UserPreferences
 		/// </summary>
 		public GraphicalTablePreferences()
 		{
-			// Every setting here is per analysis file, so values travel with the document rather
-			// than the user.
+			// Every setting here is kept on the server for a single user.
 			this.legendVisible = AddPreference(
 					new PreferenceProperty<bool>(
 						"LegendVisible",
 						"1.0",
-						PreferencePersistenceScope.PerAnalysisFile,
-						PreferenceUsage.Essential,
+						PreferencePersistenceScope.Server,
+						PreferenceUsage.SingleUser,
 						// Legend enabled by default
 						true));
 
@@ -53,8 +52,8 @@ namespace Elteno.Dxp.Application.UserPreferences
 					new PreferenceProperty<MiniatureVisualizationType>(
 						"InitialColumn",
 						"1.0",
-						PreferencePersistenceScope.PerAnalysisFile,
-						PreferenceUsage.Essential,
+						PreferencePersistenceScope.Server,
+						PreferenceUsage.SingleUser,
 						// First column displays sparkline by default
 						MiniatureVisualizationType.Sparkline));
 
@@ -62,8 +61,8 @@ namespace Elteno.Dxp.Application.UserPreferences
 					new PreferenceProperty<bool>(
 						"ShowHeaderRow",
 						"1.0",
-						PreferencePersistenceScope.PerAnalysisFile,
-						PreferenceUsage.Essential,
+						PreferencePersistenceScope.Server,
+						PreferenceUsage.SingleUser,
 						// Header Row visible by default
 						true));
 
@@ -71,8 +70,8 @@ namespace Elteno.Dxp.Application.UserPreferences
 					new PreferenceProperty<bool>(
 						"ShowRowHeaderName",
 						"1.0",
-						PreferencePersistenceScope.PerAnalysisFile,
-						PreferenceUsage.Essential,
+						PreferencePersistenceScope.Server,
+						PreferenceUsage.SingleUser,
 						// Row Header Name visible by default
 						true));
 
@@ -80,8 +79,8 @@ namespace Elteno.Dxp.Application.UserPreferences
 					new PreferenceProperty<bool>(
 						"ShowOnlyNFirstRows",
 						"1.0",
-						PreferencePersistenceScope.PerAnalysisFile,
-						PreferenceUsage.Essential,
+						PreferencePersistenceScope.Server,
+						PreferenceUsage.SingleUser,
 						// Show only N First Rows disabled by default
 						false));
 
@@ -91,8 +90,8 @@ namespace Elteno.Dxp.Application.UserPreferences
 					new PreferenceProperty<int>(
 						"NFirstRows",
 						"1.0",
-						PreferencePersistenceScope.PerAnalysisFile,
-						PreferenceUsage.Essential,
+						PreferencePersistenceScope.Server,
+						PreferenceUsage.SingleUser,
 						// Show only first 5 rows when ShowOnlyNFirstRows is enabled
 						5));
 
@@ -100,8 +99,8 @@ namespace Elteno.Dxp.Application.UserPreferences
 					new PreferenceProperty<bool>(
 						"ShowCellBorders",
 						"1.0",
-						PreferencePersistenceScope.PerAnalysisFile,
-						PreferenceUsage.Essential,
+						PreferencePersistenceScope.Server,
+						PreferenceUsage.SingleUser,
 						// Cell borders enabled by default
 						true));
 
@@ -110,8 +109,8 @@ namespace Elteno.Dxp.Application.UserPreferences
 					new PreferenceProperty<int>(
 						"ContentRowHeight",
 						"1.0",
-						PreferencePersistenceScope.PerAnalysisFile,
-						PreferenceUsage.Essential,
+						PreferencePersistenceScope.Server,
+						PreferenceUsage.SingleUser,
 						6));
 
 			// The fonts are at version "2.0" while most settings are "1.0"; the version string
@@ -120,8 +119,8 @@ namespace Elteno.Dxp.Application.UserPreferences
 					new PreferenceProperty<FontInfo>(
 						"Font",
 						"2.0",
-						PreferencePersistenceScope.PerAnalysisFile,
-						PreferenceUsage.Essential,
+						PreferencePersistenceScope.Server,
+						PreferenceUsage.SingleUser,
 						default(FontInfo)));
 
 			// default(FontInfo) leaves the header font unset rather than naming a specific font.
@@ -129,16 +128,16 @@ namespace Elteno.Dxp.Application.UserPreferences
 					new PreferenceProperty<FontInfo>(
 						"HeaderFont",
 						"2.0",
-						PreferencePersistenceScope.PerAnalysisFile,
-						PreferenceUsage.Essential,
+						PreferencePersistenceScope.Server,
+						PreferenceUsage.SingleUser,
 						default(FontInfo)));
 
 			this.sectionHeaderFont = AddPreference(
 					new PreferenceProperty<FontInfo>(
 						"SectionHeaderFont",
 						"2.0",
-						PreferencePersistenceScope.PerAnalysisFile,
-						PreferenceUsage.Essential,
+						PreferencePersistenceScope.Server,
+						PreferenceUsage.SingleUser,
 						default(FontInfo)));
 
 			// Color.Empty leaves the sparkline and bullet graph colours unset rather than choosing
@@ -147,24 +146,24 @@ namespace Elteno.Dxp.Application.UserPreferences
 					new PreferenceProperty<Color>(
 						"SparklineColor", 
 						"1.0", 
-						PreferencePersistenceScope.PerAnalysisFile, 
-						PreferenceUsage.Essential, 
+						PreferencePersistenceScope.Server, 
+						PreferenceUsage.SingleUser, 
 						Color.Empty));
 
 			this.bulletGraphValueColor = AddPreference(
 					new PreferenceProperty<Color>(
 						"BulletGraphValueColor", 
 						"1.0", 
-						PreferencePersistenceScope.PerAnalysisFile, 
-						PreferenceUsage.Essential, 
+						PreferencePersistenceScope.Server, 
+						PreferenceUsage.SingleUser, 
 						Color.Empty));
 
 			this.bulletGraphComparativeValueColor = AddPreference(
 					new PreferenceProperty<Color>(
 						"BulletGraphComparativeValueColor", 
 						"1.0", 
-						PreferencePersistenceScope.PerAnalysisFile, 
-						PreferenceUsage.Essential, 
+						PreferencePersistenceScope.Server, 
+						PreferenceUsage.SingleUser, 
 						Color.Empty));
 
 			// Off by default, so marked items keep the normal colouring.
@@ -172,8 +171,8 @@ namespace Elteno.Dxp.Application.UserPreferences
 				new PreferenceProperty<bool>(
 					"UseSeparateColorForMarkedItems",
 					"5.5.0",
-					PreferencePersistenceScope.PerAnalysisFile,
-					PreferenceUsage.Essential,
+					PreferencePersistenceScope.Server,
+					PreferenceUsage.SingleUser,
 					false));
 
 			// "${AutoTitle}" is kept as a placeholder string, not a literal title for new visuals.
@@ -181,8 +180,8 @@ namespace Elteno.Dxp.Application.UserPreferences
 				new PreferenceProperty<string>(
 					"DefaultTitle",
 					"1.0",
-					PreferencePersistenceScope.PerAnalysisFile,
-					PreferenceUsage.Essential,
+					PreferencePersistenceScope.Server,
+					PreferenceUsage.SingleUser,
 					"${AutoTitle}"));
 		}
 		#endregion

@@ -31,8 +31,8 @@ namespace Elteno.Dxp.Application.UserPreferences
 					new PreferenceProperty<bool>(
 						"LegendVisible",
 						"1.0",
-						PreferencePersistenceScope.PerAnalysisFile,
-						PreferenceUsage.Essential,
+						PreferencePersistenceScope.Server,
+						PreferenceUsage.SingleUser,
 						// Legend enabled by default
 						true));
 
@@ -41,8 +41,8 @@ namespace Elteno.Dxp.Application.UserPreferences
 					new PreferenceProperty<bool>(
 						"ColoringPerColumn",
 						"1.0",
-						PreferencePersistenceScope.PerAnalysisFile,
-						PreferenceUsage.Essential,
+						PreferencePersistenceScope.Server,
+						PreferenceUsage.SingleUser,
 						// Color per column in heat map by default
 						true));
 
@@ -52,8 +52,8 @@ namespace Elteno.Dxp.Application.UserPreferences
 					new PreferenceProperty<Color>(
 						"PruneLineColor",
 						"2.0",
-						PreferencePersistenceScope.PerAnalysisFile,
-						PreferenceUsage.Essential,
+						PreferencePersistenceScope.Server,
+						PreferenceUsage.SingleUser,
 						Color.FromArgb(255, 51, 228)));
 
 			// PruneColorA and PruneColorB alternate between odd and even dimensions, so they
@@ -62,16 +62,16 @@ namespace Elteno.Dxp.Application.UserPreferences
 					new PreferenceProperty<Color>(
 						"PruneColorA",
 						"2.0",
-						PreferencePersistenceScope.PerAnalysisFile,
-						PreferenceUsage.Essential,
+						PreferencePersistenceScope.Server,
+						PreferenceUsage.SingleUser,
 						Color.FromArgb(51, 177, 255)));
 
 			this.pruneColorB = AddPreference(
 					new PreferenceProperty<Color>(
 						"PruneColorB",
 						"2.0",
-						PreferencePersistenceScope.PerAnalysisFile,
-						PreferenceUsage.Essential,
+						PreferencePersistenceScope.Server,
+						PreferenceUsage.SingleUser,
 						Color.FromArgb(51, 255, 139)));
 
 			// Version "5.5.0" differs from the other "1.0" entries; the string is stored with each
@@ -80,8 +80,8 @@ namespace Elteno.Dxp.Application.UserPreferences
 			    new PreferenceProperty<bool>(
 			        "UseSeparateColorForMarkedItems",
 			        "5.5.0",
-			        PreferencePersistenceScope.PerAnalysisFile,
-			        PreferenceUsage.Essential,
+			        PreferencePersistenceScope.Server,
+			        PreferenceUsage.SingleUser,
 			        false));
 
 			// "${AutoTitle}" is kept as a placeholder string, not a literal title for new visuals.
@@ -89,8 +89,8 @@ namespace Elteno.Dxp.Application.UserPreferences
 				new PreferenceProperty<string>(
 					"DefaultTitle",
 					"1.0",
-					PreferencePersistenceScope.PerAnalysisFile,
-					PreferenceUsage.Essential,
+					PreferencePersistenceScope.Server,
+					PreferenceUsage.SingleUser,
 					"${AutoTitle}"));
 		}
 		#endregion

@@ -31,16 +31,16 @@ namespace Elteno.Dxp.Application.UserPreferences
 				new PreferenceProperty<string>(
 					"DefaultTitle",
 					"1.0",
-					PreferencePersistenceScope.PerAnalysisFile,
-					PreferenceUsage.Essential,
+					PreferencePersistenceScope.Server,
+					PreferenceUsage.SingleUser,
 					"${AutoTitle}"));
 
 			this.useSeparateColorForMarkedItems = AddPreference(
 				new PreferenceProperty<bool>(
 					"UseSeparateColorForMarkedItems",
 					"1.0",
-					PreferencePersistenceScope.PerAnalysisFile,
-					PreferenceUsage.Essential,
+					PreferencePersistenceScope.Server,
+					PreferenceUsage.SingleUser,
 					false));
 
 			// Defaults to 250 pixels and is held to the range 10 through 9999.
@@ -48,8 +48,8 @@ namespace Elteno.Dxp.Application.UserPreferences
 				new PreferenceProperty<int>(
 					"PreferredTileWidth",
 					"1.0",
-					PreferencePersistenceScope.PerAnalysisFile,
-					PreferenceUsage.Essential,
+					PreferencePersistenceScope.Server,
+					PreferenceUsage.SingleUser,
 					250,
 					10, 9999));
 
@@ -57,24 +57,24 @@ namespace Elteno.Dxp.Application.UserPreferences
 				new PreferenceProperty<bool>(
 					"ShowSparkline",
 					"1.0",
-					PreferencePersistenceScope.PerAnalysisFile,
-					PreferenceUsage.Essential,
+					PreferencePersistenceScope.Server,
+					PreferenceUsage.SingleUser,
 					true));
 
 			this.showSparklineScale = AddPreference(
 				new PreferenceProperty<bool>(
 					"ShowSparklineScale",
 					"1.0",
-					PreferencePersistenceScope.PerAnalysisFile,
-					PreferenceUsage.Essential,
+					PreferencePersistenceScope.Server,
+					PreferenceUsage.SingleUser,
 					false));
 
 			this.includeOrigin = AddPreference(
 				new PreferenceProperty<bool>(
 					"IncludeOrigin",
 					"1.0",
-					PreferencePersistenceScope.PerAnalysisFile,
-					PreferenceUsage.Essential,
+					PreferencePersistenceScope.Server,
+					PreferenceUsage.SingleUser,
 					false));
 
 			// The stored name "StartEachKpiOnNewRow" differs from the NewRowPerKpi property; the
@@ -83,16 +83,16 @@ namespace Elteno.Dxp.Application.UserPreferences
 				new PreferenceProperty<bool>(
 					"StartEachKpiOnNewRow",
 					"1.0",
-					PreferencePersistenceScope.PerAnalysisFile,
-					PreferenceUsage.Essential,
+					PreferencePersistenceScope.Server,
+					PreferenceUsage.SingleUser,
 					false));
 
 			this.showTitles = AddPreference(
 				new PreferenceProperty<bool>(
 					"ShowTitles",
 					"1.0",
-					PreferencePersistenceScope.PerAnalysisFile,
-					PreferenceUsage.Essential,
+					PreferencePersistenceScope.Server,
+					PreferenceUsage.SingleUser,
 					true));
 
 			// Defaults to 24 pixels and is held to the range 0 through 100, so zero spacing is
@@ -101,8 +101,8 @@ namespace Elteno.Dxp.Application.UserPreferences
 				new PreferenceProperty<int>(
 					"AdditionalSpacingInPixels",
 					"1.0",
-					PreferencePersistenceScope.PerAnalysisFile,
-					PreferenceUsage.Essential,
+					PreferencePersistenceScope.Server,
+					PreferenceUsage.SingleUser,
 					24,
 					0,
 					100));

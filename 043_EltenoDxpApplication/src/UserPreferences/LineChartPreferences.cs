@@ -124,8 +124,8 @@ namespace Elteno.Dxp.Application.UserPreferences
 				new PreferenceProperty<int>(
 					"LineWidth", 
 					"2.0",
-					PreferencePersistenceScope.InFilePersisted, 
-					PreferenceUsage.ClientSettingsPersisted, 
+					PreferencePersistenceScope.Server, 
+					PreferenceUsage.SingleUser, 
 					3, 
 					1, 
 					10));
@@ -135,8 +135,8 @@ namespace Elteno.Dxp.Application.UserPreferences
 				new PreferenceProperty<bool>(
 					"ShowMarkers", 
 					"1.0",
-					PreferencePersistenceScope.InFilePersisted, 
-					PreferenceUsage.ClientSettingsPersisted, 
+					PreferencePersistenceScope.Server, 
+					PreferenceUsage.SingleUser, 
 					false));
 			
             //property name = markerSize, version = 1.0
@@ -144,8 +144,8 @@ namespace Elteno.Dxp.Application.UserPreferences
 				new PreferenceProperty<int>(
 					"MarkerSize", 
 					"1.0",
-					PreferencePersistenceScope.InFilePersisted, 
-					PreferenceUsage.ClientSettingsPersisted, 
+					PreferencePersistenceScope.Server, 
+					PreferenceUsage.SingleUser, 
 					7, 
 					1, 
 					100));
@@ -155,8 +155,8 @@ namespace Elteno.Dxp.Application.UserPreferences
 				new PreferenceProperty<bool>(
 					"BreakLinesOnEmptyValues", 
 					"1.0",
-					PreferencePersistenceScope.InFilePersisted, 
-					PreferenceUsage.ClientSettingsPersisted, 
+					PreferencePersistenceScope.Server, 
+					PreferenceUsage.SingleUser, 
 					false));
 
 			//property name = includeYaxisOrigin, version = 1.0
@@ -164,8 +164,8 @@ namespace Elteno.Dxp.Application.UserPreferences
 				new PreferenceProperty<bool>(
 					"IncludeYaxisOrigin", 
 					"1.0",
-					PreferencePersistenceScope.InFilePersisted, 
-					PreferenceUsage.ClientSettingsPersisted, 
+					PreferencePersistenceScope.Server, 
+					PreferenceUsage.SingleUser, 
 					false));
 
 			//property name = legendVisible, version = 1.0
@@ -173,8 +173,8 @@ namespace Elteno.Dxp.Application.UserPreferences
 				new PreferenceProperty<bool>(
 					"LegendVisible",
 					"1.0",
-					PreferencePersistenceScope.InFilePersisted,
-					PreferenceUsage.ClientSettingsPersisted, true));
+					PreferencePersistenceScope.Server,
+					PreferenceUsage.SingleUser, true));
 
 			// property name = UseSeparateColorForMarkedItems, version = 5.5.0
 		    string usePrefName = nameof(this.UseSeparateColorForMarkedItems);
@@ -185,11 +185,11 @@ namespace Elteno.Dxp.Application.UserPreferences
 				new PreferenceProperty<bool>(
 					usePrefName,
 					"5.5.0",
-					PreferencePersistenceScope.InFilePersisted,
-					PreferenceUsage.ClientSettingsPersisted, false));
+					PreferencePersistenceScope.Server,
+					PreferenceUsage.SingleUser, false));
 
 			//property name = DefaultTitle, version = 1.0
-			this.defaultTitle = this.AddPreference<string>(new PreferenceProperty<string>("DefaultTitle", "1.0", PreferencePersistenceScope.InFilePersisted, PreferenceUsage.ClientSettingsPersisted, "${AutoTitle}"));
+			this.defaultTitle = this.AddPreference<string>(new PreferenceProperty<string>("DefaultTitle", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, "${AutoTitle}"));
 		}
 
 		#endregion

@@ -71,89 +71,89 @@ namespace Elteno.Dxp.Application.UserPreferences
 				// The shape is stored as PreferenceMarkerType, not MarkerType. FixedShape converts
 				// in both directions, so the persisted enum stays apart from the rendering enum.
 				fixedShape = AddPreference<PreferenceMarkerType>(new PreferenceProperty<PreferenceMarkerType>("FixedShape", "6.0",
-					PreferencePersistenceScope.User, PreferenceUsage.PublicUser, PreferenceMarkerType.Circle));
+					PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, PreferenceMarkerType.Circle));
 
 				pieSectorValueLabel = AddPreference<bool>(new PreferenceProperty<bool>("PieSectorValueLabel", "1.0",
-					PreferencePersistenceScope.User, PreferenceUsage.PublicUser, false));
+					PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, false));
 
 				pieSectorCategoryLabel = AddPreference<bool>(new PreferenceProperty<bool>("PieSectorCategoryLabel", "1.0",
-					PreferencePersistenceScope.User, PreferenceUsage.PublicUser, false));
+					PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, false));
 
 				pieSectorPercentageLabel = AddPreference<bool>(new PreferenceProperty<bool>("PieSectorPercentageLabel", "1.0",
-					PreferencePersistenceScope.User, PreferenceUsage.PublicUser, true));
+					PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, true));
 
 				pieSectorPercentageThreshold = AddPreference<int>(new PreferenceProperty<int>("PieSectorPercentageThreshold", "1.0",
-					PreferencePersistenceScope.User, PreferenceUsage.PublicUser, 5, 0, 100));
+					PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, 5, 0, 100));
 
 				pieSectorPercentageDecimals = AddPreference<int>(new PreferenceProperty<int>("PieSectorPercentageDecimals", "1.0",
-					PreferencePersistenceScope.User, PreferenceUsage.PublicUser, 1, 0, 6));
+					PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, 1, 0, 6));
 
 				legendVisible = AddPreference<bool>(new PreferenceProperty<bool>("LegendVisible", "1.0",
-					PreferencePersistenceScope.User, PreferenceUsage.PublicUser, true));
+					PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, true));
 
 				showNavigation = AddPreference<bool>(new PreferenceProperty<bool>("ShowNavigation", "1.0",
-					PreferencePersistenceScope.User, PreferenceUsage.PublicUser, true));
+					PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, true));
 
 				showSearchAround = AddPreference<bool>(new PreferenceProperty<bool>("ShowSearch", "7.11.0",
-					PreferencePersistenceScope.User, PreferenceUsage.PublicUser, true));
+					PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, true));
 
 				useSeparateColorForMarkedItems = AddPreference<bool>(new PreferenceProperty<bool>("UseSeparateColorForMarkedItems", "5.5.0",
-					PreferencePersistenceScope.User, PreferenceUsage.PublicUser, false));
+					PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, false));
 
 				defaultTitle = AddPreference<string>(new PreferenceProperty<string>("DefaultTitle", "1.0",
-					PreferencePersistenceScope.User, PreferenceUsage.PublicUser, Application.Properties.Resources.MapPlotDefaultTitle));
+					PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, Application.Properties.Resources.MapPlotDefaultTitle));
 
 				// IgnoreUserValue is set on both web map service list URLs and on DefaultWmsUrl,
 				// unlike the other user-scoped settings.
 				defaultWebMapServiceListUrl = AddPreference(new PreferenceProperty<string>("DefaultWebMapServiceListUrl", "6.0.0",
-				  PreferencePersistenceScope.User, PreferenceUsage.PublicUser, StandardTileLayerDefaultServiceUrl) { IgnoreUserValue = true });
+				  PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, StandardTileLayerDefaultServiceUrl) { IgnoreUserValue = true });
 
 				defaultHttpsWebMapServiceListUrl = AddPreference(new PreferenceProperty<string>("DefaultHttpsWebMapServiceListUrl", "7.7.0",
-					PreferencePersistenceScope.User, PreferenceUsage.PublicUser, StandardTileLayerDefaultHttpsServiceUrl) { IgnoreUserValue = true });
+					PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, StandardTileLayerDefaultHttpsServiceUrl) { IgnoreUserValue = true });
 
-				// These three web map service settings use Installation scope and SecureInternal
-				// usage, unlike the User/PublicUser settings around them. An empty custom URL is
+				// These three web map service settings are Local and NotEditable, unlike the
+				// Server/SingleUser settings around them. An empty custom URL is
 				// the default.
 				customWebMapServiceListUrl = AddPreference(new PreferenceProperty<string>("CustomWebMapServiceListUrl", "6.0.0",
-				  PreferencePersistenceScope.Installation, PreferenceUsage.SecureInternal, string.Empty));
+				  PreferencePersistenceScope.Local, PreferenceUsage.NotEditable, string.Empty));
 
 				// Plain default service is off by default, and the HTTPS one below is on by
 				// default.
 				useDefaultWebMapService = AddPreference(new PreferenceProperty<bool>("UseDefaultWebMapService", "6.0.0",
-				  PreferencePersistenceScope.Installation, PreferenceUsage.SecureInternal, false));
+				  PreferencePersistenceScope.Local, PreferenceUsage.NotEditable, false));
 				
 				useDefaultHttpsWebMapService = AddPreference(new PreferenceProperty<bool>("UseDefaultHttpsWebMapService", "7.7.0",
-					PreferencePersistenceScope.Installation, PreferenceUsage.SecureInternal, true));
+					PreferencePersistenceScope.Local, PreferenceUsage.NotEditable, true));
 
 				// The default depends on RegionInfo.CurrentRegion when this object is constructed.
-				// A metric region gives Kilometers and any other gives Miles, so two machines can
+				// A metric region gives Metric and any other gives Imperial, so two machines can
 				// start with different defaults.
 				distanceUnits = AddPreference(new PreferenceProperty<DistanceUnits>("DistanceUnits", "7.9.0",
-					PreferencePersistenceScope.User, PreferenceUsage.PublicUser,
-					RegionInfo.CurrentRegion.IsMetric ? DistanceUnits.Kilometers : DistanceUnits.Miles));
+					PreferencePersistenceScope.Server, PreferenceUsage.SingleUser,
+					RegionInfo.CurrentRegion.IsMetric ? DistanceUnits.Metric : DistanceUnits.Imperial));
 
 				showInteractionMode = AddPreference(new PreferenceProperty<bool>("ShowInteractionMode", "6.0.0",
-					PreferencePersistenceScope.User, PreferenceUsage.PublicUser, true));
+					PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, true));
 
 				showScale = AddPreference(new PreferenceProperty<bool>("ShowScale", "6.0.0",
-					PreferencePersistenceScope.User, PreferenceUsage.PublicUser, true));
+					PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, true));
 
 				showLayerHandler = AddPreference(new PreferenceProperty<bool>("ShowLayerHandler", "6.0.0",
-					PreferencePersistenceScope.User, PreferenceUsage.PublicUser, true));
+					PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, true));
 
 				showExtentLimit = AddPreference(new PreferenceProperty<bool>("ShowExtentLimit", "42.0.0",
-					PreferencePersistenceScope.User, PreferenceUsage.PublicUser, false));
+					PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, false));
 
 				preserveSharpEdgesWhenUpscalingImages = AddPreference(new PreferenceProperty<bool>("PreserveSharpEdgesWhenUpscalingImages", "54.0.0",
-                    PreferencePersistenceScope.User, PreferenceUsage.PublicUser, false));
+                    PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, false));
 
 				autoloadGeocodingTables = AddPreference(new PreferenceProperty<bool>("AutoloadGeocodingTables", "6.0.0",
-					PreferencePersistenceScope.User, PreferenceUsage.PublicUser, true));
+					PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, true));
 
 				// The default is a collection holding one standard tile layer with empty strings
 				// for its first two arguments and the localized default title.
 				defaultLayers = AddPreference(new PreferenceProperty<MapChartLayerPreferenceCollection>("DefaultLayers", "6.0.0",
-					PreferencePersistenceScope.User, PreferenceUsage.PublicUser, new MapChartLayerPreferenceCollection(
+					PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, new MapChartLayerPreferenceCollection(
                             new MapChartLayerPreference[]
                             {
                                 new StandardTileLayerPreference(string.Empty, string.Empty,
@@ -161,56 +161,56 @@ namespace Elteno.Dxp.Application.UserPreferences
                             })));
 
 				featureLayerFixedColor = AddPreference(new PreferenceProperty<System.Drawing.Color>("FeatureLayerFixedColor", "6.0.0",
-					PreferencePersistenceScope.User, PreferenceUsage.PublicUser, ColorInfo.Gray(127).ToColor()));
+					PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, ColorInfo.Gray(127).ToColor()));
 
 				// No default value is passed for either label font, unlike every other setting
 				// here.
 				featureLayersLabelFont = AddPreference(new PreferenceProperty<FontInfo>("FeatureLayersLabelFont", "7.0.0",
-					PreferencePersistenceScope.User, PreferenceUsage.PublicUser));
+					PreferencePersistenceScope.Server, PreferenceUsage.SingleUser));
 
 				markerLayersLabelFont = AddPreference(new PreferenceProperty<FontInfo>("MarkerLayersLabelFont", "7.0.0",
-					PreferencePersistenceScope.User, PreferenceUsage.PublicUser));
+					PreferencePersistenceScope.Server, PreferenceUsage.SingleUser));
 
 				autoZoom = AddPreference(new PreferenceProperty<bool>("AutoZoom", "6.5.0",
-					PreferencePersistenceScope.User, PreferenceUsage.PublicUser, false));
+					PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, false));
 
 				showInteractionOverlay = AddPreference(new PreferenceProperty<bool>("ShowInteractionOverlay", "11.5.0",
-					PreferencePersistenceScope.User, PreferenceUsage.PublicUser, false));
+					PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, false));
 
 				defaultLayerType = AddPreference(new PreferenceProperty<LayerType>("DefaultLayerType", "6.5.0",
-					PreferencePersistenceScope.User, PreferenceUsage.PublicUser, LayerType.MarkerLayer));
+					PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, LayerType.MarkerLayer));
 
 				defaultWmsUrl = AddPreference(new PreferenceProperty<string>("DefaultWmsUrl", "6.5.0",
-					PreferencePersistenceScope.User, PreferenceUsage.PublicUser, string.Empty) { IgnoreUserValue = true });
+					PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, string.Empty) { IgnoreUserValue = true });
 
 				// Both defaults below must stay in this selected list. Display defaults to
 				// "EPSG:3857" and data defaults to "EPSG:4326".
 				selectedCoordinateSystems = AddPreference(new PreferenceProperty<string[]>("SelectedCoordinateSystems", "6.5.0",
-					PreferencePersistenceScope.User, PreferenceUsage.PublicUser, new string[]
+					PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, new string[]
 							{
 								"EPSG:4326",
 								"EPSG:3857"
 							}));
 
 				defaultDisplayCoordinateReferenceSystem = AddPreference(new PreferenceProperty<string>("SelectedDefaultDisplayCoordinateReferenceSystem", "6.5.0",
-					PreferencePersistenceScope.User, PreferenceUsage.PublicUser, "EPSG:3857"));
+					PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, "EPSG:3857"));
 
 				defaultDataCoordinateReferenceSystem = AddPreference(new PreferenceProperty<string>("SelectedDefaultDataCoordinateReferenceSystem", "6.5.0",
-					PreferencePersistenceScope.User, PreferenceUsage.PublicUser, "EPSG:4326"));
+					PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, "EPSG:4326"));
 
 				// Stores only the code page number. DefaultShapeFileEncoding turns it back into an
 				// Encoding.
 				defaultShapeFileEncodingCodePage = AddPreference(new PreferenceProperty<int>("DefaultShapeFileEncodingCodePage", "1.0",
-					PreferencePersistenceScope.User, PreferenceUsage.PublicUser,
+					PreferencePersistenceScope.Server, PreferenceUsage.SingleUser,
 					ShapeFileDataSource.DefaultEncoding.CodePage));
 
 				// An empty array is the default, not null.
 				limitGeocodingLibrarySearchFoldersTo = AddPreference(new PreferenceProperty<string[]>("LimitGeocodingLibrarySearchFoldersTo", "1.0",
-					PreferencePersistenceScope.User, PreferenceUsage.PublicUser, new string[0]));
+					PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, new string[0]));
 
 				// Here the default and the first extra argument are both 5, and the second is 6.
 				geometrySimplificationThreshold = AddPreference(new PreferenceProperty<int>("GeometrySimplificationThreshold", "11.4.0",
-					PreferencePersistenceScope.User, PreferenceUsage.PublicUser, 5, 5, 6));
+					PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, 5, 5, 6));
 			}
 
 			/// <summary>
@@ -225,7 +225,7 @@ namespace Elteno.Dxp.Application.UserPreferences
 				{
 					try
 					{
-						return defaultShapeFileEncodingCodePage.Value.GetEncoding();
+						return System.Text.Encoding.GetEncoding(defaultShapeFileEncodingCodePage.Value);
 					}
 					catch (ArgumentException)
 					{

@@ -28,20 +28,20 @@ namespace Elteno.Dxp.Application.UserPreferences
 		{
 			// The arguments are the default of 2 followed by a range from 1 to 10, so a width of 0
 			// or 11 falls outside that range.
-			lineWidth = AddPreference<int>(new PreferenceProperty<int>("LineWidth", "1.0", PreferencePersistenceScope.Global, PreferenceUsage.ViewOnly, 2, 1, 10));
-			breakLinesOnEmptyValues = AddPreference<bool>(new PreferenceProperty<bool>("BreakLinesOnEmptyValues", "1.0", PreferencePersistenceScope.Global, PreferenceUsage.ViewOnly, true));
-			legendVisible = AddPreference<bool>(new PreferenceProperty<bool>("LegendVisible", "1.0", PreferencePersistenceScope.Global, PreferenceUsage.ViewOnly, true));
+			lineWidth = AddPreference<int>(new PreferenceProperty<int>("LineWidth", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.NotEditable, 2, 1, 10));
+			breakLinesOnEmptyValues = AddPreference<bool>(new PreferenceProperty<bool>("BreakLinesOnEmptyValues", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.NotEditable, true));
+			legendVisible = AddPreference<bool>(new PreferenceProperty<bool>("LegendVisible", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.NotEditable, true));
 			// The version string "5.5.0" differs from the "1.0" used by its siblings, because each
 			// property carries its own version.
-			useSeparateColorForMarkedItems = AddPreference<bool>(new PreferenceProperty<bool>("UseSeparateColorForMarkedItems", "5.5.0", PreferencePersistenceScope.Global, PreferenceUsage.ViewOnly, false));
+			useSeparateColorForMarkedItems = AddPreference<bool>(new PreferenceProperty<bool>("UseSeparateColorForMarkedItems", "5.5.0", PreferencePersistenceScope.Server, PreferenceUsage.NotEditable, false));
 			// The default is the placeholder token "${AutoTitle}" rather than literal text.
-			defaultTitle = AddPreference<string>(new PreferenceProperty<string>("DefaultTitle", "1.0", PreferencePersistenceScope.Global, PreferenceUsage.ViewOnly, "${AutoTitle}"));
+			defaultTitle = AddPreference<string>(new PreferenceProperty<string>("DefaultTitle", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.NotEditable, "${AutoTitle}"));
 			// The default is 500000 with a range from 0 to 100000000. This high limit applies per
 			// rug, while the low limit applies in total, so they measure different things.
-			autoConfigureAggregationLimitHigh = AddPreference<int>(new PreferenceProperty<int>("AutoConfigureAggregationLimitHigh", "6.5", PreferencePersistenceScope.Global, PreferenceUsage.ViewOnly, 500000, 0, 100000000));
+			autoConfigureAggregationLimitHigh = AddPreference<int>(new PreferenceProperty<int>("AutoConfigureAggregationLimitHigh", "6.5", PreferencePersistenceScope.Server, PreferenceUsage.NotEditable, 500000, 0, 100000000));
 			// The default is 4000 with the same range of 0 to 100000000. Nothing shown checks that
 			// this low limit stays below the high limit.
-			autoConfigureAggregationLimitLow = AddPreference<int>(new PreferenceProperty<int>("AutoConfigureAggregationLimitLow", "6.5", PreferencePersistenceScope.Global, PreferenceUsage.ViewOnly, 4000, 0, 100000000));
+			autoConfigureAggregationLimitLow = AddPreference<int>(new PreferenceProperty<int>("AutoConfigureAggregationLimitLow", "6.5", PreferencePersistenceScope.Server, PreferenceUsage.NotEditable, 4000, 0, 100000000));
 		}
 
 		#endregion // .ctor

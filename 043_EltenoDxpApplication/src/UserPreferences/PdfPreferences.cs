@@ -19,11 +19,11 @@ namespace Elteno.Dxp.Application.UserPreferences
 		/// </summary>
 		public PdfPreferences()
 		{
-            // Both properties have global scope and are view-only. The font mode defaults to Auto.
-            this.fontMode = base.AddPreference<PdfFontMode>(new PreferenceProperty<PdfFontMode>("FontMode", "1.0", PreferencePersistenceScope.Global, PreferenceUsage.ViewOnly, PdfFontMode.Auto));
+            // Both properties are kept on the server and are not editable. The font mode defaults to Auto.
+            this.fontMode = base.AddPreference<PdfFontMode>(new PreferenceProperty<PdfFontMode>("FontMode", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.NotEditable, PdfFontMode.Auto));
             // The Syncfusion engine is off by default, so export uses it only when this is set to
             // true.
-            this.enableSyncfusionPdf = base.AddPreference<bool>(new PreferenceProperty<bool>("EnableSyncfusionPdf", "1.0", PreferencePersistenceScope.Global, PreferenceUsage.ViewOnly, false));
+            this.enableSyncfusionPdf = base.AddPreference<bool>(new PreferenceProperty<bool>("EnableSyncfusionPdf", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.NotEditable, false));
 		}
 
 

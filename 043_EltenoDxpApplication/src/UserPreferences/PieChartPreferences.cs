@@ -26,23 +26,23 @@ namespace Elteno.Dxp.Application.UserPreferences
 			// Each preference is registered with a name string, a version string, a persistence
 			// scope, a usage flag and a default. The name strings are the stored keys, so renaming
 			// one leaves earlier saved values under the old key.
-			pieSectorValueLabel = AddPreference(new PreferenceProperty<bool>("PieSectorValueLabel", "1.0", PreferencePersistenceScope.User, PreferenceUsage.Consumed, false));
-			pieSectorCategoryLabel = AddPreference(new PreferenceProperty<bool>("PieSectorCategoryLabel", "1.0", PreferencePersistenceScope.User, PreferenceUsage.Consumed, false));
-			pieSectorPercentageLabel = AddPreference(new PreferenceProperty<bool>("PieSectorPercentageLabel", "1.0", PreferencePersistenceScope.User, PreferenceUsage.Consumed, true));
+			pieSectorValueLabel = AddPreference(new PreferenceProperty<bool>("PieSectorValueLabel", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, false));
+			pieSectorCategoryLabel = AddPreference(new PreferenceProperty<bool>("PieSectorCategoryLabel", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, false));
+			pieSectorPercentageLabel = AddPreference(new PreferenceProperty<bool>("PieSectorPercentageLabel", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, true));
 			// The two trailing numbers bound the value to 0 through 100, and the default is 5. The
 			// property name says this is the percentage below which sector percentage labels are
 			// not shown.
-			pieSectorPercentageThreshold = AddPreference(new PreferenceProperty<int>("PieSectorPercentageThreshold", "1.0", PreferencePersistenceScope.User, PreferenceUsage.Consumed, 5, 0, 100));
+			pieSectorPercentageThreshold = AddPreference(new PreferenceProperty<int>("PieSectorPercentageThreshold", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, 5, 0, 100));
 			// The decimal count is bounded to 0 through 6, with a default of 1. For example, a
 			// sector of one third would show as 33.3 at the default.
-			pieSectorPercentageDecimals = AddPreference(new PreferenceProperty<int>("PieSectorPercentageDecimals", "1.0", PreferencePersistenceScope.User, PreferenceUsage.Consumed, 1, 0, 6));
-			legendVisible = AddPreference(new PreferenceProperty<bool>("LegendVisible", "1.0", PreferencePersistenceScope.User, PreferenceUsage.Consumed, true));
+			pieSectorPercentageDecimals = AddPreference(new PreferenceProperty<int>("PieSectorPercentageDecimals", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, 1, 0, 6));
+			legendVisible = AddPreference(new PreferenceProperty<bool>("LegendVisible", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, true));
 			// This entry carries "5.5.0" as its version string while its siblings carry "1.0". It
 			// is the only one here whose version differs.
-			useSeparateColorForMarkedItems = AddPreference(new PreferenceProperty<bool>("UseSeparateColorForMarkedItems", "5.5.0", PreferencePersistenceScope.User, PreferenceUsage.Consumed, false));
+			useSeparateColorForMarkedItems = AddPreference(new PreferenceProperty<bool>("UseSeparateColorForMarkedItems", "5.5.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, false));
 			// The default title is the literal text "${AutoTitle}", not a resolved title. Whatever
 			// reads DefaultTitle receives this placeholder until the user stores their own text.
-			defaultTitle = AddPreference(new PreferenceProperty<string>("DefaultTitle", "1.0", PreferencePersistenceScope.User, PreferenceUsage.Consumed, "${AutoTitle}"));
+			defaultTitle = AddPreference(new PreferenceProperty<string>("DefaultTitle", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, "${AutoTitle}"));
 		}
 
 		/// <summary>

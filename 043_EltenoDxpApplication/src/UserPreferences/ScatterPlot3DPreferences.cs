@@ -25,16 +25,16 @@ namespace Elteno.Dxp.Application.UserPreferences
 		/// </summary>
 		public ScatterPlot3DPreferences()
 		{
-			// Only this entry is registered with PreferenceUsage.NotConsumed, while every other
-			// preference in these files is Consumed. Its default is a new cube shape created for
+			// Only this entry is registered with PreferenceUsage.NotEditable, while every other
+			// preference in these files is SingleUser. Its default is a new cube shape created for
 			// each instance of this class.
-			fixedShape = AddPreference(new PreferenceProperty<Shape3D>("FixedShape", "1.0", PreferencePersistenceScope.User, PreferenceUsage.NotConsumed, new Shape3D(Shape3DType.Cube)));
-			legendVisible = AddPreference(new PreferenceProperty<bool>("LegendVisible", "1.0", PreferencePersistenceScope.User, PreferenceUsage.Consumed, true));
-			showNavigation = AddPreference(new PreferenceProperty<bool>("ShowNavigation", "1.0", PreferencePersistenceScope.User, PreferenceUsage.Consumed, true));
-			useSeparateColorForMarkedItems = AddPreference(new PreferenceProperty<bool>("UseSeparateColorForMarkedItems", "5.5.0", PreferencePersistenceScope.User, PreferenceUsage.Consumed, false));
+			fixedShape = AddPreference(new PreferenceProperty<Shape3D>("FixedShape", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.NotEditable, new Shape3D(Shape3DType.Cube)));
+			legendVisible = AddPreference(new PreferenceProperty<bool>("LegendVisible", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, true));
+			showNavigation = AddPreference(new PreferenceProperty<bool>("ShowNavigation", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, true));
+			useSeparateColorForMarkedItems = AddPreference(new PreferenceProperty<bool>("UseSeparateColorForMarkedItems", "5.5.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, false));
 			// As in the other chart classes, the default title is the unresolved placeholder
 			// "${AutoTitle}".
-			defaultTitle = AddPreference(new PreferenceProperty<string>("DefaultTitle", "1.0", PreferencePersistenceScope.User, PreferenceUsage.Consumed, "${AutoTitle}"));
+			defaultTitle = AddPreference(new PreferenceProperty<string>("DefaultTitle", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, "${AutoTitle}"));
 		}
 
 		/// <summary>

@@ -5,237 +5,6 @@ using Elteno.Dxp.Framework.Preferences;
 namespace Elteno.Dxp.Application.UserPreferences
 {
 	/// <summary>
-	/// Enumeration containing valid marker types
-	/// </summary>
-	internal enum PreferenceMarkerType
-	{
-		/// <summary>
-		/// Marker type
-		/// </summary>
-		Square = 0,
-
-		/// <summary>
-		/// Marker type
-		/// </summary>
-		Circle = 1,
-
-		/// <summary>
-		/// Marker type
-		/// </summary>
-		Diamond = 2,
-
-		/// <summary>
-		/// Marker type
-		/// </summary>
-		TriangleUp = 3,
-
-		/// <summary>
-		/// Marker type
-		/// </summary>
-		TriangleDown = 4,
-
-		/// <summary>
-		/// Marker type
-		/// </summary>
-		TriangleLeft = 5,
-
-		/// <summary>
-		/// Marker type
-		/// </summary>
-		TriangleRight = 6,
-
-		/// <summary>
-		/// Marker type
-		/// </summary>
-		HorizontalRectangle = 7,
-
-		/// <summary>
-		/// Marker type
-		/// </summary>
-		VerticalRectangle = 8,
-
-		/// <summary>
-		/// Marker type
-		/// </summary>
-		Plus = 9,
-
-		/// <summary>
-		/// Marker type
-		/// </summary>
-		Cross = 10,
-
-		/// <summary>
-		/// Marker type
-		/// </summary>
-		StarFour = 11,
-
-		/// <summary>
-		/// Marker type
-		/// </summary>
-		StarFive = 12,
-
-		/// <summary>
-		/// Marker type
-		/// </summary>
-		Pentagon = 13,
-
-		/// <summary>
-		/// Marker type
-		/// </summary>
-		RightPointingArrow = 14,
-
-		/// <summary>
-		/// Marker type
-		/// </summary>
-		LeftPointingArrow = 15,
-
-		/// <summary>
-		/// Marker type
-		/// </summary>
-		UpPointingArrow = 16,
-
-		/// <summary>
-		/// Marker type
-		/// </summary>
-		DownPointingArrow = 17,
-
-		/// <summary>
-		/// Marker type
-		/// </summary>
-		SquareOutline = 18,
-
-		/// <summary>
-		/// Marker type
-		/// </summary>
-		CircleOutline = 19,
-
-		/// <summary>
-		/// Marker type
-		/// </summary>
-		DiamondOutline = 20,
-
-		/// <summary>
-		/// Marker type
-		/// </summary>
-		TriangleUpOutline = 21,
-
-		/// <summary>
-		/// Marker type
-		/// </summary>
-		TriangleDownOutline = 22,
-
-		/// <summary>
-		/// Marker type
-		/// </summary>
-		TriangleLeftOutline = 23,
-
-		/// <summary>
-		/// Marker type
-		/// </summary>
-		TriangleRightOutline = 24,
-
-		/// <summary>
-		/// Marker type
-		/// </summary>
-		HorizontalRectangleOutline = 25,
-
-		/// <summary>
-		/// Marker type
-		/// </summary>
-		VerticalRectangleOutline = 26,
-
-		/// <summary>
-		/// Marker type
-		/// </summary>
-		PlusOutline = 27,
-
-		/// <summary>
-		/// Marker type
-		/// </summary>
-		CrossOutline = 28,
-
-		/// <summary>
-		/// Marker type
-		/// </summary>
-		StarFourOutline = 29,
-
-		/// <summary>
-		/// Marker type
-		/// </summary>
-		StarFiveOutline = 30,
-
-		/// <summary>
-		/// Marker type
-		/// </summary>
-		PentagonOutline = 31,
-
-		/// <summary>
-		/// Marker type
-		/// </summary>
-		RightPointingArrowOutline = 32,
-
-		/// <summary>
-		/// Marker type
-		/// </summary>
-		LeftPointingArrowOutline = 33,
-
-		/// <summary>
-		/// Marker type
-		/// </summary>
-		UpPointingArrowOutline = 34,
-
-		/// <summary>
-		/// Marker type
-		/// </summary>
-		DownPointingArrowOutline = 35,
-
-		/// <summary>
-		/// Marker type
-		/// </summary>
-		HorizontalLine = 36,
-
-		/// <summary>
-		/// Marker type
-		/// </summary>
-		VerticalLine = 37,
-
-		/// <summary>
-		/// Marker type
-		/// </summary>
-		PlusLine = 38,
-
-		/// <summary>
-		/// Marker type
-		/// </summary>
-		CrossLine = 39,
-
-		/// <summary>
-		/// Marker type
-		/// </summary>
-		StarSixLine = 40,
-
-		/// <summary>
-		/// Marker type
-		/// </summary>
-		RightPointingArrowLine = 41,
-
-		/// <summary>
-		/// Marker type
-		/// </summary>
-		LeftPointingArrowLine = 42,
-
-		/// <summary>
-		/// Marker type
-		/// </summary>
-		UpPointingArrowLine = 43,
-
-		/// <summary>
-		/// Marker type
-		/// </summary>
-		DownPointingArrowLine = 44
-	}
-
-	/// <summary>
 	/// Class to convert between <see cref="PreferenceMarkerType"/> and <see cref="MarkerType"/>
 	/// </summary>
 	internal sealed class MarkerTypeConvert
@@ -492,24 +261,24 @@ namespace Elteno.Dxp.Application.UserPreferences
 			// FixedShape defaults to Circle, not to Square, which is the conversion fallback. This
 			// entry and the aggregation limits carry version "6.5", while most of the others carry
 			// "1.0".
-			fixedShape = AddPreference(new PreferenceProperty<PreferenceMarkerType>("FixedShape", "6.5", PreferencePersistenceScope.User, PreferenceUsage.Consumed, PreferenceMarkerType.Circle));
-			pieSectorValueLabel = AddPreference(new PreferenceProperty<bool>("PieSectorValueLabel", "1.0", PreferencePersistenceScope.User, PreferenceUsage.Consumed, false));
-			pieSectorCategoryLabel = AddPreference(new PreferenceProperty<bool>("PieSectorCategoryLabel", "1.0", PreferencePersistenceScope.User, PreferenceUsage.Consumed, false));
-			pieSectorPercentageLabel = AddPreference(new PreferenceProperty<bool>("PieSectorPercentageLabel", "1.0", PreferencePersistenceScope.User, PreferenceUsage.Consumed, true));
+			fixedShape = AddPreference(new PreferenceProperty<PreferenceMarkerType>("FixedShape", "6.5", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, PreferenceMarkerType.Circle));
+			pieSectorValueLabel = AddPreference(new PreferenceProperty<bool>("PieSectorValueLabel", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, false));
+			pieSectorCategoryLabel = AddPreference(new PreferenceProperty<bool>("PieSectorCategoryLabel", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, false));
+			pieSectorPercentageLabel = AddPreference(new PreferenceProperty<bool>("PieSectorPercentageLabel", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, true));
 			// The threshold is bounded to 0 through 100 with a default of 5, the same as in
 			// PieChartPreferences.
-			pieSectorPercentageThreshold = AddPreference(new PreferenceProperty<int>("PieSectorPercentageThreshold", "1.0", PreferencePersistenceScope.User, PreferenceUsage.Consumed, 5, 0, 100));
+			pieSectorPercentageThreshold = AddPreference(new PreferenceProperty<int>("PieSectorPercentageThreshold", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, 5, 0, 100));
 			// The decimal count is bounded to 0 through 6 with a default of 1.
-			pieSectorPercentageDecimals = AddPreference(new PreferenceProperty<int>("PieSectorPercentageDecimals", "1.0", PreferencePersistenceScope.User, PreferenceUsage.Consumed, 1, 0, 6));
-			legendVisible = AddPreference(new PreferenceProperty<bool>("LegendVisible", "1.0", PreferencePersistenceScope.User, PreferenceUsage.Consumed, true));
-			useSeparateColorForMarkedItems = AddPreference(new PreferenceProperty<bool>("UseSeparateColorForMarkedItems", "5.5.0", PreferencePersistenceScope.User, PreferenceUsage.Consumed, false));
+			pieSectorPercentageDecimals = AddPreference(new PreferenceProperty<int>("PieSectorPercentageDecimals", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, 1, 0, 6));
+			legendVisible = AddPreference(new PreferenceProperty<bool>("LegendVisible", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, true));
+			useSeparateColorForMarkedItems = AddPreference(new PreferenceProperty<bool>("UseSeparateColorForMarkedItems", "5.5.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, false));
 			// The default title is the placeholder text "${AutoTitle}", stored as is.
-			defaultTitle = AddPreference(new PreferenceProperty<string>("DefaultTitle", "1.0", PreferencePersistenceScope.User, PreferenceUsage.Consumed, "${AutoTitle}"));
+			defaultTitle = AddPreference(new PreferenceProperty<string>("DefaultTitle", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, "${AutoTitle}"));
 			// Each limit is bounded separately to 0 through 100000000, with a high default of
 			// 2000000 and a low default of 30000. Nothing shown keeps Low at or below High, so the
 			// two can be stored inverted.
-			autoConfigureAggregationLimitHigh = AddPreference(new PreferenceProperty<int>("AutoConfigureAggregationLimitHigh", "6.5", PreferencePersistenceScope.User, PreferenceUsage.Consumed, 2000000, 0, 100000000));
-			autoConfigureAggregationLimitLow = AddPreference(new PreferenceProperty<int>("AutoConfigureAggregationLimitLow", "6.5", PreferencePersistenceScope.User, PreferenceUsage.Consumed, 30000, 0, 100000000));
+			autoConfigureAggregationLimitHigh = AddPreference(new PreferenceProperty<int>("AutoConfigureAggregationLimitHigh", "6.5", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, 2000000, 0, 100000000));
+			autoConfigureAggregationLimitLow = AddPreference(new PreferenceProperty<int>("AutoConfigureAggregationLimitLow", "6.5", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, 30000, 0, 100000000));
 		}
 
 		/// <summary>

@@ -19,7 +19,7 @@ namespace Elteno.Dxp.Application.UserPreferences
             // The default factory returns null, so callers must treat a null list as "no schemes
             // configured" rather than expecting an empty list.
             symbolSchemes = AddPreference(new PreferenceProperty<List<ShortFormattingSymbolScheme>>(nameof(SymbolSchemes), "1.0",
-                PreferencePersistenceScope.Application, PreferenceUsage.GroupValuesOnly, () => null));
+                PreferencePersistenceScope.Server, PreferenceUsage.GroupOnly, () => null));
         }
 
         public List<ShortFormattingSymbolScheme> SymbolSchemes

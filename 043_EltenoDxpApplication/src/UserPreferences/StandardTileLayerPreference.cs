@@ -3,7 +3,6 @@ using System.Runtime.Serialization;
 using Elteno.Dxp.Application.Visuals.Maps;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Framework.Persistence;
-using Elteno.Dxp.Framework.Logging;
 
 namespace Elteno.Dxp.Application.UserPreferences
 {

@@ -26,21 +26,21 @@ namespace Elteno.Dxp.Application.UserPreferences
         public SummaryTablePreferences()
         {
             showGridlines = AddPreference(new PreferenceProperty<bool>(nameof(ShowGridlines), "1.0",
-                PreferencePersistenceScope.Application, PreferenceUsage.NonGroupValuesOnly, defaultValue: true));
+                PreferencePersistenceScope.Server, PreferenceUsage.UserOnly, defaultValue: true));
             font = AddPreference(new PreferenceProperty<FontInfo>("Font", "2.0",
-                PreferencePersistenceScope.Application, PreferenceUsage.NonGroupValuesOnly));
+                PreferencePersistenceScope.Server, PreferenceUsage.UserOnly));
             headerFont = AddPreference(new PreferenceProperty<FontInfo>("HeaderFont", "2.0",
-                PreferencePersistenceScope.Application, PreferenceUsage.NonGroupValuesOnly));
+                PreferencePersistenceScope.Server, PreferenceUsage.UserOnly));
             legendVisible = AddPreference(new PreferenceProperty<bool>(nameof(LegendVisible), "2.1",
-                PreferencePersistenceScope.Application, PreferenceUsage.NonGroupValuesOnly, defaultValue: true));
+                PreferencePersistenceScope.Server, PreferenceUsage.UserOnly, defaultValue: true));
             // The version string records when each setting was introduced, so data saved before
             // that version reads back as the default.
             exportSummaryTableData = AddPreference(new PreferenceProperty<bool>(nameof(ExportSummaryTableData), "2.2.0",
-                PreferencePersistenceScope.Application, PreferenceUsage.NonGroupValuesOnly, defaultValue: true));
+                PreferencePersistenceScope.Server, PreferenceUsage.UserOnly, defaultValue: true));
             autoAddNewColumns = AddPreference(new PreferenceProperty<bool>(nameof(AutoAddNewColumns), "4.0",
-                PreferencePersistenceScope.Application, PreferenceUsage.NonGroupValuesOnly, defaultValue: true));
+                PreferencePersistenceScope.Server, PreferenceUsage.UserOnly, defaultValue: true));
             defaultTitle = AddPreference(new PreferenceProperty<string>(nameof(DefaultTitle), "1.0",
-                PreferencePersistenceScope.Application, PreferenceUsage.NonGroupValuesOnly,
+                PreferencePersistenceScope.Server, PreferenceUsage.UserOnly,
                 defaultValue: "${AutoTitle}"));
         }
 

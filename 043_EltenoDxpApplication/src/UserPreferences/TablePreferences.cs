@@ -31,31 +31,31 @@ namespace Elteno.Dxp.Application.UserPreferences
             // Arguments after the usage are default, minimum and maximum: row height defaults to 1
             // and is limited to the range 1 to 20.
             headerRowHeight = AddPreference(new PreferenceProperty<int>(nameof(HeaderRowHeight), "1.0",
-                PreferencePersistenceScope.Application, PreferenceUsage.NonGroupValuesOnly, 1, 1, 20));
+                PreferencePersistenceScope.Server, PreferenceUsage.UserOnly, 1, 1, 20));
             dataRowHeight = AddPreference(new PreferenceProperty<int>(nameof(DataRowHeight), "1.0",
-                PreferencePersistenceScope.Application, PreferenceUsage.NonGroupValuesOnly, 1, 1, 20));
+                PreferencePersistenceScope.Server, PreferenceUsage.UserOnly, 1, 1, 20));
             // Frozen columns default to 0 and are limited to 0 to 100, so zero means no columns
             // are frozen.
             frozenColumns = AddPreference(new PreferenceProperty<int>(nameof(FrozenColumns), "1.0",
-                PreferencePersistenceScope.Application, PreferenceUsage.NonGroupValuesOnly, 0, 0, 100));
+                PreferencePersistenceScope.Server, PreferenceUsage.UserOnly, 0, 0, 100));
             showGridlines = AddPreference(new PreferenceProperty<bool>(nameof(ShowGridlines), "1.0",
-                PreferencePersistenceScope.Application, PreferenceUsage.NonGroupValuesOnly, defaultValue: false));
+                PreferencePersistenceScope.Server, PreferenceUsage.UserOnly, defaultValue: false));
             font = AddPreference(new PreferenceProperty<FontInfo>("Font", "2.0",
-                PreferencePersistenceScope.Application, PreferenceUsage.NonGroupValuesOnly));
+                PreferencePersistenceScope.Server, PreferenceUsage.UserOnly));
             headerFont = AddPreference(new PreferenceProperty<FontInfo>("HeaderFont", "2.0",
-                PreferencePersistenceScope.Application, PreferenceUsage.NonGroupValuesOnly));
+                PreferencePersistenceScope.Server, PreferenceUsage.UserOnly));
             legendVisible = AddPreference(new PreferenceProperty<bool>(nameof(LegendVisible), "2.1",
-                PreferencePersistenceScope.Application, PreferenceUsage.NonGroupValuesOnly, defaultValue: true));
+                PreferencePersistenceScope.Server, PreferenceUsage.UserOnly, defaultValue: true));
             exportTableData = AddPreference(new PreferenceProperty<bool>(nameof(ExportTableData), "2.2.0",
-                PreferencePersistenceScope.Application, PreferenceUsage.NonGroupValuesOnly, defaultValue: true));
+                PreferencePersistenceScope.Server, PreferenceUsage.UserOnly, defaultValue: true));
             autoAddNewColumns = AddPreference(new PreferenceProperty<bool>(nameof(AutoAddNewColumns), "4.0",
-                PreferencePersistenceScope.Application, PreferenceUsage.NonGroupValuesOnly, defaultValue: false));
+                PreferencePersistenceScope.Server, PreferenceUsage.UserOnly, defaultValue: false));
             // Marked rows get a separate color by default here, whereas the treemap defaults this
             // setting to false.
             useSeparateColorForMarkedItems = AddPreference(new PreferenceProperty<bool>(nameof(UseSeparateColorForMarkedItems), "5.5.0",
-                PreferencePersistenceScope.Application, PreferenceUsage.NonGroupValuesOnly, defaultValue: true));
+                PreferencePersistenceScope.Server, PreferenceUsage.UserOnly, defaultValue: true));
             defaultTitle = AddPreference(new PreferenceProperty<string>(nameof(DefaultTitle), "1.0",
-                PreferencePersistenceScope.Application, PreferenceUsage.NonGroupValuesOnly, defaultValue: "${AutoTitle}"));
+                PreferencePersistenceScope.Server, PreferenceUsage.UserOnly, defaultValue: "${AutoTitle}"));
         }
 
         public string DefaultTitle

@@ -16,10 +16,10 @@ namespace Elteno.Dxp.Application.UserPreferences
 
         public TextAreaPreferences()
         {
-            font = AddPreference(new PreferenceProperty<FontInfo>("Font", "2.0", PreferencePersistenceScope.Application, PreferenceUsage.NonGroupValuesOnly));
+            font = AddPreference(new PreferenceProperty<FontInfo>("Font", "2.0", PreferencePersistenceScope.Server, PreferenceUsage.UserOnly));
             // IgnoreUserValue means a per-user setting cannot turn sanitation off; only the
             // default or a group value takes effect, and the default keeps it on.
-            performHtmlSanitation = AddPreference(new PreferenceProperty<bool>(nameof(PerformHtmlSanitation), "1.0", PreferencePersistenceScope.Application, PreferenceUsage.NonGroupValuesOnly,
+            performHtmlSanitation = AddPreference(new PreferenceProperty<bool>(nameof(PerformHtmlSanitation), "1.0", PreferencePersistenceScope.Server, PreferenceUsage.UserOnly,
 	            defaultValue: true) {IgnoreUserValue = true});
         }
 

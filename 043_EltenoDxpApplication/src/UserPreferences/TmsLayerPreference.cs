@@ -2,7 +2,6 @@ using System;
 using System.Runtime.Serialization;
 using Elteno.Dxp.Application.Visuals.Maps;
 using Elteno.Dxp.Framework.Persistence;
-using Elteno.Dxp.Framework.Logging;
 
 namespace Elteno.Dxp.Application.UserPreferences
 {

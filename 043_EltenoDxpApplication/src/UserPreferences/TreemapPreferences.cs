@@ -23,21 +23,21 @@ namespace Elteno.Dxp.Application.UserPreferences
         public TreemapPreferences()
         {
             legendVisible = AddPreference(new PreferenceProperty<bool>(nameof(LegendVisible), "1.0",
-                PreferencePersistenceScope.Application, PreferenceUsage.NonGroupValuesOnly, defaultValue: true));
+                PreferencePersistenceScope.Server, PreferenceUsage.UserOnly, defaultValue: true));
             showHierarchyHeaders = AddPreference(new PreferenceProperty<bool>(nameof(ShowHierarchyHeaders), "1.0",
-                PreferencePersistenceScope.Application, PreferenceUsage.NonGroupValuesOnly, defaultValue: true));
+                PreferencePersistenceScope.Server, PreferenceUsage.UserOnly, defaultValue: true));
             showLabels = AddPreference(new PreferenceProperty<bool>(nameof(ShowLabels), "1.0",
-                PreferencePersistenceScope.Application, PreferenceUsage.NonGroupValuesOnly, defaultValue: true));
+                PreferencePersistenceScope.Server, PreferenceUsage.UserOnly, defaultValue: true));
             hierarchyHeaderFont = AddPreference(new PreferenceProperty<FontInfo>("HierarchyHeaderFont", "2.0",
-                PreferencePersistenceScope.Application, PreferenceUsage.NonGroupValuesOnly));
+                PreferencePersistenceScope.Server, PreferenceUsage.UserOnly));
             labelFont = AddPreference(new PreferenceProperty<FontInfo>("LabelFont", "2.0",
-                PreferencePersistenceScope.Application, PreferenceUsage.NonGroupValuesOnly));
+                PreferencePersistenceScope.Server, PreferenceUsage.UserOnly));
             useSeparateColorForMarkedItems = AddPreference(new PreferenceProperty<bool>(nameof(UseSeparateColorForMarkedItems), "5.5.0",
-                PreferencePersistenceScope.Application, PreferenceUsage.NonGroupValuesOnly, defaultValue: false));
+                PreferencePersistenceScope.Server, PreferenceUsage.UserOnly, defaultValue: false));
             // Same placeholder default title as tables and summary tables, so all visuals
             // implementing IHasDefaultTitlePreference behave alike.
             defaultTitle = AddPreference(new PreferenceProperty<string>(nameof(DefaultTitle), "1.0",
-                PreferencePersistenceScope.Application, PreferenceUsage.NonGroupValuesOnly,
+                PreferencePersistenceScope.Server, PreferenceUsage.UserOnly,
                 defaultValue: "${AutoTitle}"));
         }
 

@@ -89,62 +89,61 @@ namespace Elteno.Dxp.Application.UserPreferences
 			// usage and a default value. The key strings are what stored values are looked up by,
 			// so renaming a field or property is harmless but changing a key string detaches
 			// existing stored values.
-			defaultAntiAlias = AddPreference(new PreferenceProperty<bool>("DefaultAntiAlias", "1.0", PreferencePersistenceScope.User, PreferenceUsage.Default, true));
-			hardwareAcceleration = AddPreference(new PreferenceProperty<bool>("HardwareAcceleration", "1.0", PreferencePersistenceScope.User, PreferenceUsage.Default, true));
+			defaultAntiAlias = AddPreference(new PreferenceProperty<bool>("DefaultAntiAlias", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, true));
+			hardwareAcceleration = AddPreference(new PreferenceProperty<bool>("HardwareAcceleration", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, true));
 			// The default is the id of InitialVisualizationNone. It is stored as a string id and
 			// turned back into a PublicId by the InitialVisualization property.
-			initialVisualization = AddPreference(new PreferenceProperty<string>(InitialVisualizationPreferenceName, "1.0", PreferencePersistenceScope.User, PreferenceUsage.Default, InitialVisualizationNone.Id));
-			filterPanelVisible = AddPreference(new PreferenceProperty<bool>("FilterPanelVisible", "1.0", PreferencePersistenceScope.User, PreferenceUsage.Default, false));
-			detailsOnDemandVisible = AddPreference(new PreferenceProperty<bool>("DetailsOnDemandVisible", "1.0", PreferencePersistenceScope.User, PreferenceUsage.Default, false));
-			visualizationTitlesVisible = AddPreference(new PreferenceProperty<bool>("VisualizationTitlesVisible", "1.0", PreferencePersistenceScope.User, PreferenceUsage.Default, true));
-			visualizationDescriptionsVisible = AddPreference(new PreferenceProperty<bool>("VisualizationDescriptionsVisible", "1.0", PreferencePersistenceScope.User, PreferenceUsage.Default, true));
-			coverPageVisible = AddPreference(new PreferenceProperty<bool>("CoverPageVisible", "1.0", PreferencePersistenceScope.User, PreferenceUsage.Default, false));
-			numberedTabTitles = AddPreference(new PreferenceProperty<bool>("NumberedTabTitles", "1.0", PreferencePersistenceScope.User, PreferenceUsage.Default, false));
-			pageNavigationMode = AddPreference(new PreferenceProperty<PreferencesPageNavigationMode>("PageNavigationMode", "1.0", PreferencePersistenceScope.User, PreferenceUsage.Default, PreferencesPageNavigationMode.TitledTabs));
+			initialVisualization = AddPreference(new PreferenceProperty<string>(InitialVisualizationPreferenceName, "1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, InitialVisualizationNone.Id));
+			filterPanelVisible = AddPreference(new PreferenceProperty<bool>("FilterPanelVisible", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, false));
+			detailsOnDemandVisible = AddPreference(new PreferenceProperty<bool>("DetailsOnDemandVisible", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, false));
+			visualizationTitlesVisible = AddPreference(new PreferenceProperty<bool>("VisualizationTitlesVisible", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, true));
+			visualizationDescriptionsVisible = AddPreference(new PreferenceProperty<bool>("VisualizationDescriptionsVisible", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, true));
+			coverPageVisible = AddPreference(new PreferenceProperty<bool>("CoverPageVisible", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, false));
+			numberedTabTitles = AddPreference(new PreferenceProperty<bool>("NumberedTabTitles", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, false));
+			pageNavigationMode = AddPreference(new PreferenceProperty<PreferencesPageNavigationMode>("PageNavigationMode", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, PreferencesPageNavigationMode.TitledTabs));
 			// The default marked color is the first entry of the marking palette. This assumes
 			// MarkingPaletteColors has at least one entry.
-			markedColor = AddPreference(new PreferenceProperty<Color>("MarkedColor", "3.0", PreferencePersistenceScope.User, PreferenceUsage.Default, ColorPalette.MarkingPaletteColors[0]));
-			fixedColor = AddPreference(new PreferenceProperty<Color>("FixedColor", "3.0", PreferencePersistenceScope.User, PreferenceUsage.Default, ColorPalette.DefaultColor));
-			// The categorical and continuous schemes are NotShown preferences. Their defaults come
+			markedColor = AddPreference(new PreferenceProperty<Color>("MarkedColor", "3.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, ColorPalette.MarkingPaletteColors[0]));
+			fixedColor = AddPreference(new PreferenceProperty<Color>("FixedColor", "3.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, ColorPalette.DefaultColor));
+			// The categorical and continuous schemes are NotEditable preferences. Their defaults come
 			// from resources at first and may later be replaced by SynchronizeDefaultPreferences.
-			categoricalColorScheme = AddPreference(new PreferenceProperty<string>("CategoricalColorScheme", "1.0", PreferencePersistenceScope.User, PreferenceUsage.NotShown, Resources.DefaultCategoricalSchemeName));
-			continuousColorScheme = AddPreference(new PreferenceProperty<string>("ContinuousColorScheme", "1.0", PreferencePersistenceScope.User, PreferenceUsage.NotShown, Resources.DefaultSchemeName));
-            tooltipFormat = AddPreference(new PreferenceProperty<TooltipFormat>("TooltipFormat", "1.0", PreferencePersistenceScope.User, PreferenceUsage.Default, UserPreferences.TooltipFormat.ValueNames));
-			trellisLabelFont = AddPreference(new PreferenceProperty<FontInfo>("TrellisLabelFont", "2.0", PreferencePersistenceScope.User, PreferenceUsage.Default, new FontInfo()));
-			scaleLabelFont = AddPreference(new PreferenceProperty<FontInfo>("ScaleLabelFont", "2.0", PreferencePersistenceScope.User, PreferenceUsage.Default, new FontInfo()));
-			otherLabelFont = AddPreference(new PreferenceProperty<FontInfo>("OtherLabelFont", "2.0", PreferencePersistenceScope.User, PreferenceUsage.Default, new FontInfo()));
-			legendFont = AddPreference(new PreferenceProperty<FontInfo>("LegendFont", "2.0", PreferencePersistenceScope.User, PreferenceUsage.Default, new FontInfo()));
-			linesAndCurvesFont = AddPreference(new PreferenceProperty<FontInfo>("LinesAndCurvesFont", "1.0", PreferencePersistenceScope.User, PreferenceUsage.Default, new FontInfo()));
-			axesZoom = AddPreference(new PreferenceProperty<AxesZoom>("AxesZoom", "2.0", PreferencePersistenceScope.User, PreferenceUsage.Default, AxesZoom.Automatic));
-			axisTitleFont = AddPreference(new PreferenceProperty<FontInfo>("AxisTitleFont", "2.0", PreferencePersistenceScope.User, PreferenceUsage.Default, new FontInfo()));
-            axisTitleScatterPlot3DFont = AddPreference(new PreferenceProperty<FontInfo>("AxisTitleScatterPlot3DFont", "2.0", PreferencePersistenceScope.User, PreferenceUsage.Default, new FontInfo()));
-			gridlinesVisible = AddPreference(new PreferenceProperty<bool>("GridlinesVisible", "1.0", PreferencePersistenceScope.User, PreferenceUsage.Default, false));
-			tooltipStyle = AddPreference(new PreferenceProperty<string>("TooltipStyle", "1.0", PreferencePersistenceScope.User, PreferenceUsage.Default, Elteno.Dxp.Framework.Styles.TooltipStyle.GetDefaultStyleName()));
-			descriptionFont = AddPreference(new PreferenceProperty<FontInfo>("DescriptionFont", "2.0", PreferencePersistenceScope.User, PreferenceUsage.Default, new FontInfo()));
-			autoHideTableScrollbars = AddPreference(new PreferenceProperty<bool>("AutoHideTableScrollbars", "1.0", PreferencePersistenceScope.User, PreferenceUsage.Default, true));
-			limitingMarkingsEmptyMessageFont = AddPreference(new PreferenceProperty<FontInfo>("LimitingMarkingsEmptyMessageFont", "2.0", PreferencePersistenceScope.User, PreferenceUsage.Default, new FontInfo()));
-			// The first enum value is the default. The two values after it are passed as extra
-			// arguments to the preference, and their exact effect is decided inside
-			// PreferenceProperty.
-			limitingMarkingsEmptyBehavior = AddPreference(new PreferenceProperty<LimitingMarkingsEmptyBehavior>("LimitingMarkingsEmptyBehavior", "1.1", PreferencePersistenceScope.User, PreferenceUsage.Default, LimitingMarkingsEmptyBehavior.HideMarkings, LimitingMarkingsEmptyBehavior.NoMarkings, LimitingMarkingsEmptyBehavior.None));
-			limitingMarkingsEmptyMessage = AddPreference(new PreferenceProperty<string>("LimitingMarkingsEmptyMessage", "1.0", PreferencePersistenceScope.User, PreferenceUsage.Default, Resources.DefaultLimitingMarkingsEmptyMessage));
-			useDarkTheme = AddPreference(new PreferenceProperty<bool>("UseDarkTheme", "1.0", PreferencePersistenceScope.User, PreferenceUsage.Default, false));
+			categoricalColorScheme = AddPreference(new PreferenceProperty<string>("CategoricalColorScheme", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.NotEditable, Resources.DefaultCategoricalSchemeName));
+			continuousColorScheme = AddPreference(new PreferenceProperty<string>("ContinuousColorScheme", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.NotEditable, Resources.DefaultSchemeName));
+            tooltipFormat = AddPreference(new PreferenceProperty<TooltipFormat>("TooltipFormat", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, UserPreferences.TooltipFormat.ValueNames));
+			trellisLabelFont = AddPreference(new PreferenceProperty<FontInfo>("TrellisLabelFont", "2.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, new FontInfo()));
+			scaleLabelFont = AddPreference(new PreferenceProperty<FontInfo>("ScaleLabelFont", "2.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, new FontInfo()));
+			otherLabelFont = AddPreference(new PreferenceProperty<FontInfo>("OtherLabelFont", "2.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, new FontInfo()));
+			legendFont = AddPreference(new PreferenceProperty<FontInfo>("LegendFont", "2.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, new FontInfo()));
+			linesAndCurvesFont = AddPreference(new PreferenceProperty<FontInfo>("LinesAndCurvesFont", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, new FontInfo()));
+			axesZoom = AddPreference(new PreferenceProperty<AxesZoom>("AxesZoom", "2.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, AxesZoom.Automatic));
+			axisTitleFont = AddPreference(new PreferenceProperty<FontInfo>("AxisTitleFont", "2.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, new FontInfo()));
+            axisTitleScatterPlot3DFont = AddPreference(new PreferenceProperty<FontInfo>("AxisTitleScatterPlot3DFont", "2.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, new FontInfo()));
+			gridlinesVisible = AddPreference(new PreferenceProperty<bool>("GridlinesVisible", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, false));
+			tooltipStyle = AddPreference(new PreferenceProperty<string>("TooltipStyle", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, Elteno.Dxp.Framework.Styles.TooltipStyle.GetDefaultStyleName()));
+			descriptionFont = AddPreference(new PreferenceProperty<FontInfo>("DescriptionFont", "2.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, new FontInfo()));
+			autoHideTableScrollbars = AddPreference(new PreferenceProperty<bool>("AutoHideTableScrollbars", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, true));
+			limitingMarkingsEmptyMessageFont = AddPreference(new PreferenceProperty<FontInfo>("LimitingMarkingsEmptyMessageFont", "2.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, new FontInfo()));
+			// The default is ShowAll; the two values after it bound the range
+			// from the first to the last value of the enum.
+			limitingMarkingsEmptyBehavior = AddPreference(new PreferenceProperty<LimitingMarkingsEmptyBehavior>("LimitingMarkingsEmptyBehavior", "1.1", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, LimitingMarkingsEmptyBehavior.ShowAll, LimitingMarkingsEmptyBehavior.ShowAll, LimitingMarkingsEmptyBehavior.ShowMessage));
+			limitingMarkingsEmptyMessage = AddPreference(new PreferenceProperty<string>("LimitingMarkingsEmptyMessage", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, Resources.DefaultLimitingMarkingsEmptyMessage));
+			useDarkTheme = AddPreference(new PreferenceProperty<bool>("UseDarkTheme", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, false));
 			// The persisted key is "DefaultMobileLayoutWidth" even though the field and property
 			// say dynamic layout width. Keep the key as it is so stored values still load. The
 			// default is 600.
-			defaultDynamicLayoutWidth = AddPreference(new PreferenceProperty<int>("DefaultMobileLayoutWidth", "1.0", PreferencePersistenceScope.User, PreferenceUsage.Default, 600));
+			defaultDynamicLayoutWidth = AddPreference(new PreferenceProperty<int>("DefaultMobileLayoutWidth", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, 600));
 			// An empty string is the default here. The public setter maps both null and empty back
 			// to this reset state.
-			preferredAggregationMethodForNumericColumns = AddPreference(new PreferenceProperty<string>("PreferredAggregationMethodForNumericColumns", "1.0", PreferencePersistenceScope.User, PreferenceUsage.Default, string.Empty));
-			onTopNavPosition = AddPreference(new PreferenceProperty<bool>("ShowPageNavigationAtTheTop", "1.0", PreferencePersistenceScope.User, PreferenceUsage.Default, false));
-			onTopStatusPosition = AddPreference(new PreferenceProperty<bool>("ShowStatusBarAtTheTop", "1.0", PreferencePersistenceScope.User, PreferenceUsage.Default, false));
+			preferredAggregationMethodForNumericColumns = AddPreference(new PreferenceProperty<string>("PreferredAggregationMethodForNumericColumns", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, string.Empty));
+			onTopNavPosition = AddPreference(new PreferenceProperty<bool>("ShowPageNavigationAtTheTop", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, false));
+			onTopStatusPosition = AddPreference(new PreferenceProperty<bool>("ShowStatusBarAtTheTop", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, false));
 			// The trailing arguments are the default followed by the allowed range: default 50,
 			// minimum 1, maximum 250.
-			maxValuesPerLegendItem = AddPreference(new PreferenceProperty<int>("MaxValuesPerLegendItem", "1.0", PreferencePersistenceScope.User, PreferenceUsage.Default, 50, 1, 250));
-			// This is a NotShown flag that sits beside MaxValuesPerLegendItem. It records whether
+			maxValuesPerLegendItem = AddPreference(new PreferenceProperty<int>("MaxValuesPerLegendItem", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, 50, 1, 250));
+			// This is a NotEditable flag that sits beside MaxValuesPerLegendItem. It records whether
 			// the legend limit is the default value or a custom one.
-			useDefaultValueForMaxValuesPerLegendItem = AddPreference(new PreferenceProperty<bool>("UseDefaultValueForMaxValuesPerLegendItem", "1.0", PreferencePersistenceScope.User, PreferenceUsage.NotShown, true));
-			referenceLineColumnPropertyCompatibilityMode = AddPreference(new PreferenceProperty<bool>("ReferenceLineColumnPropertyCompatibilityMode", "1.0", PreferencePersistenceScope.User, PreferenceUsage.Default, false));
+			useDefaultValueForMaxValuesPerLegendItem = AddPreference(new PreferenceProperty<bool>("UseDefaultValueForMaxValuesPerLegendItem", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.NotEditable, true));
+			referenceLineColumnPropertyCompatibilityMode = AddPreference(new PreferenceProperty<bool>("ReferenceLineColumnPropertyCompatibilityMode", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, false));
 		}
 
 		#endregion

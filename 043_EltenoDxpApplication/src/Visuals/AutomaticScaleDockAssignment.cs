@@ -53,7 +53,7 @@ namespace Elteno.Dxp.Application.Visuals
                 if (!newMappingBuilder.ContainsKey(colorCategoryKey))
                 {
                     // Only have two left/right docks so alternate between them.
-                    newMappingBuilder.Add(colorCategoryKey, (newMappingBuilder.Count % 2 == 0) ? ScaleDock.Left : ScaleDock.Right);
+                    newMappingBuilder.Add(colorCategoryKey, (newMappingBuilder.Count % 2 == 0) ? ScaleDock.Near : ScaleDock.Far);
                 }
             }
 

@@ -28,10 +28,10 @@ using Elteno.Dxp.Framework.Styles;
 using ColumnOrigin = Elteno.Dxp.Data.ColumnOrigin;
 using Elteno.Dxp.Internal.Utilities.Collections;
 using Cxx = Elteno.Dxp.Data.Cxx;
-using Range = Elteno.Dxp.Data.Range;
 using NestingMode = Elteno.Dxp.Data.NestingMode;
 using Elteno.Dxp.Data.Visuals;
 using Elteno.Dxp.Framework.ImmutableCollections;
+using Elteno.Dxp.Application.Visuals.Styles;
 
 
 namespace Elteno.Dxp.Application.Visuals {
@@ -164,17 +164,17 @@ namespace Elteno.Dxp.Application.Visuals {
 		}
 
         private void InitRuntimeProperties(out RuntimeProperty<IDataColumn> column, out RuntimeProperty<AxisMode> axisMode, out RuntimeProperty<PlotExpressionNestingMode> nestingMode, out RuntimeProperty<FeatureMapDefinition> featureMapDefinition, out RuntimeProperty<INumericRowMapper> rawRowMapper, out RuntimeProperty<INumericRowMapper> rowMapper, out RuntimeProperty<bool> isParameterized, out RuntimeProperty<PlotExpressionParsed> plotExpression, out RuntimeProperty<ExpressionOrException<PlotExpressionTypeChecked, ExpressionException>> plotExpressionTypeChecked, out RuntimeProperty<FeatureMap> featureMap) {
-			CreateEventRelay(PropertyNames.PartialTypeCheckedTrigger, PartialTypeCheckedTrigger, EventRelayMode.Normal);
-			CreateEventRelay(PropertyNames.Expression, PreprocessedExpressionTrigger, EventRelayMode.Normal);
-			CreateEventRelay(PropertyNames.ExpressionText, ExpressionTextTrigger, EventRelayMode.Normal);
-			CreateEventRelay(PropertyNames.ShowAllCategories, ShowAllCategoriesTrigger, EventRelayMode.Normal);
-			CreateEventRelay(PropertyNames.Column, Column_Trigger, EventRelayMode.Normal);
+			CreateEventRelay(PropertyNames.PartialTypeCheckedTrigger, PartialTypeCheckedTrigger, EventRelayMode.PropagateEventsInAffectedViews);
+			CreateEventRelay(PropertyNames.Expression, PreprocessedExpressionTrigger, EventRelayMode.PropagateEventsInAffectedViews);
+			CreateEventRelay(PropertyNames.ExpressionText, ExpressionTextTrigger, EventRelayMode.PropagateEventsInAffectedViews);
+			CreateEventRelay(PropertyNames.ShowAllCategories, ShowAllCategoriesTrigger, EventRelayMode.PropagateEventsInAffectedViews);
+			CreateEventRelay(PropertyNames.Column, Column_Trigger, EventRelayMode.PropagateEventsInAffectedViews);
 			CreateRuntimeProperty(PrivatePropertyNames.ColumnImpl, out column, Column_Trigger, Column_Compute);
 			CreateRuntimeProperty(Axis.PropertyNames.PlotExpression, out plotExpression, PlotExpressionTrigger, PlotExpressionCompute);
 			CreateRuntimeProperty(PrivatePropertyNames.PlotExpressionTypeChecked, out plotExpressionTypeChecked, PlotExpressionTypeCheckedTrigger, PlotExpressionTypeCheckedCompute);
 			CreateRuntimeProperty(Axis.PropertyNames.AxisMode, out axisMode, AxisModeTrigger, AxisMode_Compute);
 			CreateRuntimeProperty(Axis.PropertyNames.NestingMode, out nestingMode, NestingMode_Trigger, NestingMode_Compute);
-			CreateEventRelay(Axis.PropertyNames.DataConfiguration, DataConfiguration_Trigger, EventRelayMode.Normal);
+			CreateEventRelay(Axis.PropertyNames.DataConfiguration, DataConfiguration_Trigger, EventRelayMode.PropagateEventsInAffectedViews);
 			CreateRuntimeProperty(Axis.PropertyNames.FeatureMapDefinition, out featureMapDefinition, thisNode => FeatureMapDefinition_Trigger(thisNode), node => FeatureMapDefinition_Compute(node));
 			CreateRuntimeProperty(Axis.PropertyNames.FeatureMap, out featureMap, FeatureMapTrigger, FeatureMapCompute);
 			CreateRuntimeProperty(Axis.PropertyNames.RawRowMapper, out rawRowMapper, RawRowMapper_Trigger, node => RawRowMapper_Compute(node));
@@ -293,13 +293,13 @@ namespace Elteno.Dxp.Application.Visuals {
                     PreprocessedExpressionTrigger_(this)
 				)
 			);
-			eventManager.AddEventHandler(InternalEventExecutionMode.Synchronous, 
+			eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteInCurrentView, 
                 (changedNode, propertyName) => { if (qualifiedNameMapper.IsBroken) UpdateNameMapper(); },
 				Trigger.CreateMutablePropertyTrigger<DataTable>(updateNameMapperTableReference.Item1, updateNameMapperTableReference.Item2, UpdateNameMapperTableReferenceTrigger), 
 				Trigger.CreateSubTreeTrigger(Context.GetService<DataManager>().Properties, typeof(Elteno.Dxp.Data.DataProperty), DocumentNode.PropertyNames.IsAttached)
 			);
 
-            eventManager.AddEventHandler(InternalEventExecutionMode.Synchronous,
+            eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteInCurrentView,
                 UpdateKeptExpression,
                 Trigger.CreatePropertyTrigger(this, PropertyNames.Expression)
             );
@@ -1129,7 +1129,7 @@ namespace Elteno.Dxp.Application.Visuals {
             private void InitRuntimeNodes() {
                 CreateEventRelay(PropertyNames.Column,
                     new StatelessDependencyDeclarer(a => Trigger.CreatePropertyTrigger(Context.GetAncestor<Axis>(), Axis.PropertyNames.Column)),
-                    EventRelayMode.Normal
+                    EventRelayMode.PropagateEventsInAffectedViews
                 );
             }
 
@@ -1320,7 +1320,7 @@ namespace Elteno.Dxp.Application.Visuals {
 						string warning = null;
 						// If rewriting fails, the warning is recorded under the axis name and the
 						// axis is skipped; the loop goes on with the remaining axes.
-						if (!parsed.TryRewriteSymbolicMethodArguments(result, ref warning, ref rewritten)) {
+						if (!parsed.TryRewriteSymbolicMethodArguments(result, out warning, out rewritten)) {
 							errors[axis.Name] = warning;
 							continue;
 						}

@@ -236,7 +236,7 @@ namespace Elteno.Dxp.Application.Visuals
 				// text.
 				foreach (var columnExpression in ColumnExpressionList.Create(parameterExpression, dataTable.Context.GetService<DataManager>()))
 				{
-					string argument = dataTable.CalculateFormattedMeasure(columnExpression.Expression, selection);
+					string argument = dataTable.CalculateFormattedMeasure(columnExpression.Expression, selection, null);
 					arguments.Add(ExpressionUtilities.EscapeIdentifier(argument));
 				}
 
@@ -265,7 +265,7 @@ namespace Elteno.Dxp.Application.Visuals
 		{
 			// Without a persistence context the version is unknown and the data is read with the
 			// pre-6.0 layout.
-			PersistenceVersion persistedVersion = null;
+			PersistenceVersionAttribute persistedVersion = null;
 			if (context.Context != null)
 			{
 				persistedVersion = context.GetPersistedVersion(info, typeof(AxisBinding));
@@ -320,7 +320,7 @@ namespace Elteno.Dxp.Application.Visuals
 			// One handler covers template, column and marking changes; the mutable triggers also
 			// follow the row values and selection of whatever column and marking are currently
 			// referenced.
-			eventManager.AddEventHandler(InternalEventExecutionMode.EventConsumer,
+			eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteInCurrentView,
 				(node, name) => Recalculate(), Trigger.CreatePropertyTrigger(this, PropertyNames.ExpressionTemplate), Trigger.CreateMutablePropertyTrigger(this, PropertyNames.ColumnReference, RecalculateColumnReferenceTrigger), Trigger.CreateMutablePropertyTrigger(this, PropertyNames.MarkingReference, RecalculateMarkingReferenceTrigger));
 		}
 

@@ -56,7 +56,7 @@ namespace Elteno.Dxp.Application.Visuals
 			supportsTransformations = info.GetBoolean("supportsTransformations");
 			// The version is needed because the data type flags and category mode are stored under
 			// different names in older documents.
-			PersistenceVersion persistedVersion = context.GetPersistedVersion(info, typeof(AxisConfiguration));
+			PersistenceVersionAttribute persistedVersion = context.GetPersistedVersion(info, typeof(AxisConfiguration));
 			supportsMultipleScalings = info.GetBoolean("supportsMultipleScalings");
 			isAnnotating = info.GetBoolean("isAnnotating");
 
@@ -101,9 +101,9 @@ namespace Elteno.Dxp.Application.Visuals
 			else
 			{
 				// Before 8.0 a nesting mode was stored instead: NestFiltered maps to ShowFiltered
-				// and any other value to IncludeFiltersWhenNested.
+				// and any other value to ShowAll.
 				var mode = (Pre33NestingMode)info.GetValue("preferredNestingMode", typeof(Pre33NestingMode));
-				preferredCategoryMode = (mode == Pre33NestingMode.NestFiltered) ? CategoryMode.ShowFiltered : CategoryMode.IncludeFiltersWhenNested;
+				preferredCategoryMode = (mode == Pre33NestingMode.NestFiltered) ? CategoryMode.ShowFiltered : CategoryMode.ShowAll;
 			}
 		}
 

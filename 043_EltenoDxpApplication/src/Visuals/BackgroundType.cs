@@ -13,5 +13,7 @@ namespace Elteno.Dxp.Application.Visuals
 		Map,
 
         Image,
+
+		CoordinateSystem,
     }
 }

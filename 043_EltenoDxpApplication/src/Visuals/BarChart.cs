@@ -25,7 +25,6 @@ using Elteno.Dxp.Data;
 using Elteno.Dxp.Data.Cursors;
 using Elteno.Dxp.Data.DataProperties;
 using Elteno.Dxp.Data.Expressions;
-using Elteno.Dxp.Data.Expressions.Internal;
 using Elteno.Dxp.Data.Formatters;
 using Elteno.Dxp.Data.Hub;
 using Elteno.Dxp.Data.Visuals;
@@ -37,6 +36,7 @@ using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Diagnostics;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Internal.Utilities.Collections;
+using Elteno.Dxp.Application.Visuals.ValueRenderers;
 
 namespace Elteno.Dxp.Application.Visuals
 {
@@ -544,7 +544,7 @@ namespace Elteno.Dxp.Application.Visuals
         {
             base.DeclareInternalEventHandlers(eventManager);
 
-            eventManager.AddEventHandler(InternalEventExecutionMode.PreTransaction,
+            eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteInCurrentView,
                 delegate
                 {
                     if (yAxis.IndividualScaling)

@@ -1,4 +1,5 @@
 using System;
+using Shape = Elteno.Dxp.Application.Visuals.Styles.Shape;
 using System.Collections.Generic;
 using System.Linq;
 using System.Collections;
@@ -2206,7 +2207,7 @@ namespace Elteno.Dxp.Application.Visuals
                                                             return null;
                                                         }
 
-                                                        NumberFormatter percentFormatter = Elteno.Dxp.Data.DataType.Real.CreateLocalizedFormatter();
+                                                        NumberFormatter percentFormatter = (NumberFormatter)Elteno.Dxp.Data.DataType.Real.CreateLocalizedFormatter();
                                                         percentFormatter.Category = NumberFormatCategory.Percentage;
                                                         percentFormatter.DecimalDigits = barChart.LabelPercentageDecimalDigits;
 
@@ -2269,7 +2270,7 @@ namespace Elteno.Dxp.Application.Visuals
             }
             else
             {
-                NumberFormatter percentFormatter = Elteno.Dxp.Data.DataType.Real.CreateLocalizedFormatter();
+                NumberFormatter percentFormatter = (NumberFormatter)Elteno.Dxp.Data.DataType.Real.CreateLocalizedFormatter();
                 percentFormatter.Category = NumberFormatCategory.Percentage;
                 percentFormatter.DecimalDigits = barChart.LabelPercentageDecimalDigits;
 
@@ -3890,7 +3891,7 @@ namespace Elteno.Dxp.Application.Visuals
                 if (plotExpression.IsValid && plotExpression.AxisExpressions.Count > 0)
                 {
                     if ((plotExpression.AxisExpressions[0].IsBinning && !plotExpression.AxisExpressions[0].IsSimpleBinning) ||
-                        (plotExpression.AxisExpressions[0].IsBinning && xAxis.TransformType != Transform.Linear))
+                        (plotExpression.AxisExpressions[0].IsBinning && xAxis.TransformType != AxisTransformType.None))
                     {
                         return false;
                     }
@@ -3903,7 +3904,7 @@ namespace Elteno.Dxp.Application.Visuals
         private void GenerateAndRenderSegmentLabels(RenderContext ctx, Plot2dPanel panel, BarChartLayout barChartLayout)
         {
             LabelVisibility labelVisibility = barChart.LabelVisibility;
-            NumberFormatter percentFormatter = Elteno.Dxp.Data.DataType.Real.CreateLocalizedFormatter();
+            NumberFormatter percentFormatter = (NumberFormatter)Elteno.Dxp.Data.DataType.Real.CreateLocalizedFormatter();
             percentFormatter.Category = NumberFormatCategory.Percentage;
             percentFormatter.DecimalDigits = barChart.LabelPercentageDecimalDigits;
             LabelOrientation labelOrientation = barChart.LabelOrientation;
@@ -4273,7 +4274,7 @@ namespace Elteno.Dxp.Application.Visuals
                     return;
                 }
 
-                NumberFormatter percentFormatter = Elteno.Dxp.Data.DataType.Real.CreateLocalizedFormatter();
+                NumberFormatter percentFormatter = (NumberFormatter)Elteno.Dxp.Data.DataType.Real.CreateLocalizedFormatter();
                 percentFormatter.Category = NumberFormatCategory.Percentage;
                 percentFormatter.DecimalDigits = barChart.LabelPercentageDecimalDigits;
 
@@ -4561,7 +4562,7 @@ namespace Elteno.Dxp.Application.Visuals
             object formattedValue;
             // Values that cannot be turned into the axis data type use the formatter's invalid
             // text.
-            return DataType.TryConvertFromNumeric(value, out formattedValue, dataType) ? dataFormatter.Format(formattedValue) : dataFormatter.FormatInvalid();
+            return DataType.TryConvertFromNumeric(value, out formattedValue, dataType) ? dataFormatter.Format(formattedValue) : dataFormatter.FormatInvalid(null);
         }
 
         private void RenderLabels(RenderContext ctx, Plot2dPanel panel)

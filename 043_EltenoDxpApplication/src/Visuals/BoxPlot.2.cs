@@ -7,11 +7,9 @@ using System.Drawing.Drawing2D;
 using System.Linq;
 using System.Text;
 
-using Elteno.Dxp.Application.Internal.UpgradeActions;
 using Elteno.Dxp.Application.Tools;
 using Elteno.Dxp.Application.UserPreferences;
 using Elteno.Dxp.Application.Visuals.Components;
-using Elteno.Dxp.Application.Visuals.Components.Shapes;
 using Elteno.Dxp.Application.Visuals.ConditionalColoring;
 using Elteno.Dxp.Application.Visuals.FittingModels;
 using Elteno.Dxp.Data;
@@ -27,11 +25,8 @@ using Elteno.Dxp.Framework.Preferences;
 using Elteno.Dxp.Framework.Styles;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Diagnostics;
-using Elteno.Dxp.Internal.UI;
-using Elteno.Dxp.Internal.UI.Utilities;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Internal.Utilities.Collections;
-using Elteno.Dxp.Internal.Utilities.Statistics;
 
 namespace Elteno.Dxp.Application.Visuals
 {
@@ -40,11 +35,6 @@ namespace Elteno.Dxp.Application.Visuals
 	/// <summary>
 	/// A rectangular plot with boxplot and support for interactive analysis.
 	/// </summary>
-	[Serializable]
-	[Extension( "Box plot" )]
-	[ApiVersion( "2.0" )]
-	[ToolContext]
-	[PersistenceVersion( 10, 0 )]
 	public sealed partial class BoxPlot : TrellisVisualization, IFittingModelHost, IColorRuleVisualization, IColorAxis, IXyAxes
 	{
 		#region X, Y, color axes
@@ -208,7 +198,7 @@ namespace Elteno.Dxp.Application.Visuals
 				return;
 			// If the currentPickedItem is aggregated - we cannot do a picking
 			if ( currentPickedItem.Element.AggregatedView != null
-				&& currentPickedItem.Element.AggregatedView.InternalNodeState == NodeState.Removed )
+				&& currentPickedItem.Element.AggregatedView.InternalNodeState == InternalNodeState.Detached )
 				return;
 			// The element of the current pick decides the next item, so stepping stays within that
 			// box.
@@ -417,8 +407,8 @@ namespace Elteno.Dxp.Application.Visuals
 				// Fetch rows belonging to the whisker
 
 				// Transfer viewResult from cxx to csharp, and add filter from selection
-				ViewResult fullViewResult = fullView.GetCxxViewResult();
-				ViewResult sessionViewResult = CxxDataTransfer.TransferIndexSet( fullViewResult.ViewId, fullIndexSet, session );
+				CxxCreateViewResult fullViewResult = fullView.GetCxxViewResult();
+				CxxColumnId sessionViewResult = CxxDataTransfer.TransferIndexSet( fullViewResult.ViewId, fullIndexSet, session );
 				QualifiedName sessionViewResultQualifiedName = new QualifiedName( sessionViewResult.LowLevelRepresentation, fullView.Name );
 
 				// Get cxx name of full view

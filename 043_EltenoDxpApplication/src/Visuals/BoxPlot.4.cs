@@ -32,7 +32,7 @@ using Elteno.Dxp.Application.Visuals.Configuration.StatisticalMeasures;
 using Elteno.Dxp.Data.Cxx;
 using Elteno.Dxp.Application.Visuals.Configuration.Axes;
 using Elteno.Dxp.Application.Visuals.Configuration.Axes.ScaleAdapters;
-using TukeyKramerCircles;
+using static Elteno.Dxp.Application.Visuals.TukeyKramerCircles;
 
 namespace Elteno.Dxp.Application.Visuals
 {

@@ -5,28 +5,21 @@ using System.Diagnostics.CodeAnalysis;
 using System.Drawing;
 using System.Linq;
 using Elteno.Dxp.Application.Tools;
-using Elteno.Dxp.Application.Utils;
 using Elteno.Dxp.Application.Visuals.Components;
 using Elteno.Dxp.Application.Visuals.ConditionalColoring;
 using Elteno.Dxp.Application.Visuals.FittingModels;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Data.Exceptions;
 using Elteno.Dxp.Data.Expressions;
-using Elteno.Dxp.Data.Expressions.CompilerGeneratedTypes;
-using Elteno.Dxp.Data.Filters;
 using Elteno.Dxp.Data.Formatters;
 using Elteno.Dxp.Data.Selections;
 using Elteno.Dxp.Data.Visuals;
-using Elteno.Dxp.Data.Visuals.CompilerGeneratedTypes;
 using Elteno.Dxp.Framework.Commands;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Framework.Styles;
-using Elteno.Dxp.Framework.Styles.Presentation;
-using Elteno.Dxp.Framework.Tables;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
-using Elteno.Dxp.Utility;
 
 namespace Elteno.Dxp.Application.Visuals
 {

@@ -4,7 +4,6 @@ using Elteno.Dxp.Application.Visuals.Components;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Data.Visuals;
 using Elteno.Dxp.Internal;
-using Elteno.Dxp.Internal.Utilities.Statistics;
 
 namespace Elteno.Dxp.Application.Visuals
 {

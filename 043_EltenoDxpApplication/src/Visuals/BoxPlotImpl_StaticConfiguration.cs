@@ -154,7 +154,7 @@ namespace Elteno.Dxp.Application.Visuals
 			List<string> addedMethodNames = new List<string>( referencePoints.Count );
 			addedMethodNames.AddRange( referencePoints.Select( ( BoxPlotReferencePoint info ) => info.MethodName ) );
 
-			var methods = this.AvailableAggregationMethods;
+			var methods = AvailableAggregationMethods;
 			Set<string> available = new Set<string>();
 
 			foreach ( var method in methods )

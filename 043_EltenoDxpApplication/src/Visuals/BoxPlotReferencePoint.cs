@@ -118,7 +118,7 @@ namespace Elteno.Dxp.Application.Visuals
             {
                 // Circle and square are rejected here and in the MarkerType setter, so both paths
                 // enforce the same rule.
-                Utilities.Robustness.ValidateArgumentNotNull("Value", value);
+                Elteno.Dxp.Internal.Utilities.Robustness.ValidateArgumentNotNull("Value", value);
                 if (value.MarkerType == MarkerType.Circle || value.MarkerType == MarkerType.Square)
                     throw new ArgumentException("The MarkerType cannot be a circle or a square.");
 

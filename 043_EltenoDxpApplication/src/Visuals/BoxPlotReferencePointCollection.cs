@@ -4,7 +4,6 @@ using Elteno.Dxp.Application.UserPreferences;
 using Elteno.Dxp.Application.Visuals;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Data.Computations;
-using Elteno.Dxp.Framework.Collections;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Internal;

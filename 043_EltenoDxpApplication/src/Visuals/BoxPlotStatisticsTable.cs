@@ -9,7 +9,6 @@ using Elteno.Dxp.Application.Visuals.Styles;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Data.Collections;
 using Elteno.Dxp.Data.Computations;
-using Elteno.Dxp.Data.Enums;
 using Elteno.Dxp.Data.Formatters;
 using Elteno.Dxp.Data.Visuals;
 using Elteno.Dxp.Drawing;

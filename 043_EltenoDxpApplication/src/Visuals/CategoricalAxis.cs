@@ -5,9 +5,7 @@ using System.Runtime.Serialization;
 using System.Security.Permissions;
 
 using Elteno.Dxp.Framework;
-using Elteno.Dxp.Framework.DataModel;
 using Elteno.Dxp.Framework.DocumentModel;
-using Elteno.Dxp.Framework.Expressions;
 using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Internal;
 

@@ -4,13 +4,9 @@ using System.Runtime.Serialization;
 using System.Security.Permissions;
 
 using Elteno.Dxp.Application.Visuals.Components;
-using Elteno.Dxp.Application.Visuals.Components.Deserialized;
-using Elteno.Dxp.Application.Visuals.Components.PublicAPI.Galley;
 using Elteno.Dxp.Data.Expressions;
 using Elteno.Dxp.Framework;
-using Elteno.Dxp.Framework.DataModel;
 using Elteno.Dxp.Framework.DocumentModel;
-using Elteno.Dxp.Framework.Expressions;
 using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Internal;
 

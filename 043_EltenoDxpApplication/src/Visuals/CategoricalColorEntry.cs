@@ -83,7 +83,7 @@ namespace Elteno.Dxp.Application.Visuals
         {
             // Changes to the scheme's ColorMap are relayed as changes to the Color property, so
             // observers of the entry see color edits made through the new map.
-            CreateEventRelay(PropertyNames.Color, ColorMapTrigger, EventRelayMode.PropagateChangeToObservers);
+            CreateEventRelay(PropertyNames.Color, ColorMapTrigger, EventRelayMode.PropagateEventsInAffectedViews);
         }
 
         private static readonly StatelessDependencyDeclarer ColorMapTrigger = new StatelessDependencyDeclarer(ColorMap_);

@@ -54,7 +54,7 @@ namespace Elteno.Dxp.Application.Visuals
         {
             // Changes to Items are relayed from the scheme's ColorMap, because the collection
             // itself stores no entries.
-            CreateEventRelay(PropertyNames.Items, ColorMapTrigger, EventRelayMode.PropagateChangeToObservers);
+            CreateEventRelay(PropertyNames.Items, ColorMapTrigger, EventRelayMode.PropagateEventsInAffectedViews);
         }
 
         private static readonly StatelessDependencyDeclarer ColorMapTrigger = new StatelessDependencyDeclarer(ColorMap_);
@@ -213,7 +213,7 @@ namespace Elteno.Dxp.Application.Visuals
         {
             get
             {
-                var scheme = GetAncestor<CategoricalColorScheme>();
+                var scheme = Context.GetAncestor<CategoricalColorScheme>();
                 if (scheme == null)
                 {
                     return null;

@@ -8,7 +8,6 @@ using Elteno.Dxp.Application.Extension;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Data.Expressions;
 using Elteno.Dxp.Framework.DocumentModel;
-using Elteno.Dxp.Framework.ExpressionSupport;
 using Elteno.Dxp.Framework.ImmutableCollections;
 using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Data.VirtualColumns;

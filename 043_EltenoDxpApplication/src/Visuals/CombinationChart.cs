@@ -28,6 +28,7 @@ using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Diagnostics;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Internal.Utilities.Collections;
+using Elteno.Dxp.Application.Visuals.Styles;
 
 namespace Elteno.Dxp.Application.Visuals
 {
@@ -139,7 +140,7 @@ namespace Elteno.Dxp.Application.Visuals
 			this.CreateReadOnlyProperty(CombinationChart.PrivatePropertyNames.FittingModels, new FittingModelCollection(), out this.fittingModels);
 			this.CreateReadOnlyProperty(CombinationChart.PrivatePropertyNames.Bars, new CombinationChartBarProperties(), out bars);
 			this.CreateReadOnlyProperty(CombinationChart.PrivatePropertyNames.Lines, new CombinationChartLineProperties(), out lines);
-			this.CreateReadOnlyProperty(CombinationChart.PrivatePropertyNames.SeriesLegendItem, new LegendCombinationChartSeriesItem(isVisible: true), out seriesLegendItem);
+			this.CreateReadOnlyProperty(CombinationChart.PrivatePropertyNames.SeriesLegendItem, new LegendCombinationChartSeriesItem(visible: true), out seriesLegendItem);
 			this.CreateProperty(CombinationChart.PropertyNames.SeriesType, out seriesType);
 			// Wraps the undoable dictionary, so the per-series types are stored and undone through
 			// seriesType.
@@ -673,7 +674,7 @@ namespace Elteno.Dxp.Application.Visuals
 			// Exposes the per-series type to the data layer, keyed on the color axis. This
 			// produces the "SeriesType" column that the bar and line row split reads.
 			IIndexedProperty indexedProperty = IndexedProperty<CombinationChartSeriesType>.AsIIndexedProperty(this.seriesType, SeriesTypeToIndexedPropertyValue);
-			conf.AddIndexedProperty("SeriesType", this.ColorAxis, indexedProperty);
+			conf.AddIndexedProperty("SeriesType", new IDataAxis[] { this.ColorAxis }, indexedProperty);
 
 			var individualScalingAxes = new System.Collections.Generic.List<IDataAxis>();
 			this.YAxis.AddIndividualScalingAxes(individualScalingAxes, this.ColorAxis, this.Trellis);
@@ -1384,7 +1385,7 @@ namespace Elteno.Dxp.Application.Visuals
 			var axes = new System.Collections.Generic.List<string>();
 			// In table mode the column, row and page axes split features; otherwise only the panel
 			// axis does. The color axis is always added last.
-			if (this.Trellis.TrellisMode == TrellisMode.Table)
+			if (this.Trellis.TrellisMode == TrellisMode.RowsColumns)
 			{
 				axes.Add(this.Trellis.ColumnAxis.Name);
 				axes.Add(this.Trellis.RowAxis.Name);

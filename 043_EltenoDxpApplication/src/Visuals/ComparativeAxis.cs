@@ -3,8 +3,6 @@ using System.Runtime.Serialization;
 using Elteno.Dxp.Application.Filters;
 using Elteno.Dxp.Application.Visuals.Components;
 using Elteno.Dxp.Data;
-using Elteno.Dxp.Framework.Expressions;
-using Elteno.Dxp.Framework.Layout;
 using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Internal;
 

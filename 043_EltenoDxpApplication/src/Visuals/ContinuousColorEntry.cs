@@ -56,9 +56,9 @@ namespace Elteno.Dxp.Application.Visuals
 			// The public property names are relayed from the private ones. Following the
 			// breakpoint reference, they also fire when the referenced breakpoint's color or value
 			// changes, or when the reference itself is replaced.
-			CreateEventRelay(PropertyNames.Color, ColorTrigger, EventRelayMode.Never);
-			CreateEventRelay(PropertyNames.Method, MethodAndValueTrigger, EventRelayMode.Never);
-			CreateEventRelay(PropertyNames.Value, MethodAndValueTrigger, EventRelayMode.Never);
+			CreateEventRelay(PropertyNames.Color, ColorTrigger, EventRelayMode.DoNotPropagateViewEvents);
+			CreateEventRelay(PropertyNames.Method, MethodAndValueTrigger, EventRelayMode.DoNotPropagateViewEvents);
+			CreateEventRelay(PropertyNames.Value, MethodAndValueTrigger, EventRelayMode.DoNotPropagateViewEvents);
 		}
 
 		/// <summary>

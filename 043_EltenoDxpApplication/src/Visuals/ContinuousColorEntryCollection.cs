@@ -191,7 +191,7 @@ namespace Elteno.Dxp.Application.Visuals
 				if (cross != null) {
 					// In a cross table, the active Coloring is DefaultNumericReference, which can
 					// be replaced, so the trigger is rebound whenever it changes.
-					return Trigger.CreateMutablePropertyTrigger(cross.Colorings, ColoringCollection.PropertyNames.DefaultNumericReference, (rule) => declarer(rule));
+					return Trigger.CreateMutablePropertyTrigger<Coloring>(cross.Colorings, ColoringCollection.PropertyNames.DefaultNumericReference, (rule) => declarer(rule));
 				} else {
 					return declarer(colorAxis.Coloring_TriggerUseOnly);
 				}

@@ -7,7 +7,7 @@ using System.IO;
 using System.Linq;
 using System.Runtime.Serialization;
 using System.Text;
-using Elteno.Dxp.Application.Export.PrintAndExportHelper;
+using static Elteno.Dxp.Application.Export.PrintAndExportHelper;
 using Elteno.Dxp.Application.Properties;
 using Elteno.Dxp.Application.Tools;
 using Elteno.Dxp.Application.UserPreferences;
@@ -47,7 +47,6 @@ using CompatibilityItemCollection = Elteno.Dxp.Framework.Persistence.Compatibili
 using CompatibilityCallbackCollection = Elteno.Dxp.Framework.Persistence.CompatibilityCallbackCollection;
 using FontInfo = Elteno.Dxp.Framework.Styles.FontInfo;
 using Point = System.Drawing.Point;
-using Range = Elteno.Dxp.Data.Range;
 
 namespace Elteno.Dxp.Application.Visuals
 {
@@ -555,8 +554,8 @@ namespace Elteno.Dxp.Application.Visuals
 				// A missing table font falls back to default(FontInfo) before being made bold.
 				var tableFont = GetNullableProperty((FontPropertyName)PropertyNames.TableFont) ?? default(FontInfo);
 				var headerFont = tableFont.SetBold(true);
-				CreateProperty(PropertyNames.TableHeaderFont, out _, headerFont);
-				CreateProperty(PropertyNames.TableTotalsFont, out _, headerFont);
+				CreateProperty(PropertyNames.TableHeaderFont, out UndoableProperty<FontInfo> _, headerFont);
+				CreateProperty(PropertyNames.TableTotalsFont, out UndoableProperty<FontInfo> _, headerFont);
 			}
 			else
 			{
@@ -2022,8 +2021,8 @@ namespace Elteno.Dxp.Application.Visuals
 			CreateRuntimeProperty(PropertyNames.ColumnHeaderRuntimeProperty, out columnHeaderRuntimeProperty, ColumnHeaderTrigger, ColumnHeaderCompute);
 			CreateRuntimeProperty(PropertyNames.RowHeaderRuntimeProperty, out rowHeaderRuntimeProperty, RowHeaderTrigger, RowHeaderCompute);
 			CreateRuntimeProperty(PrivatePropertyNames.TopNGlobalSortMap, out topNGlobalSortMap, TopNGlobalSortMapTrigger, TopNGlobalSortMapCompute);
-			CreateEventRelay(PropertyNames.ShowContinuousColor, ShowContiuousColorTrigger, EventRelayMode.Default);
-			CreateEventRelay(PropertyNames.ShowColumnSubtotals, ShowColumnSubtotalsTrigger, EventRelayMode.Default);
+			CreateEventRelay(PropertyNames.ShowContinuousColor, ShowContiuousColorTrigger, EventRelayMode.PropagateEventsInAffectedViews);
+			CreateEventRelay(PropertyNames.ShowColumnSubtotals, ShowColumnSubtotalsTrigger, EventRelayMode.PropagateEventsInAffectedViews);
 		}
 
 		internal CrossTableLayoutInternal CreateLayoutInternal(TableLayoutOptions layoutOptions = null)
@@ -3839,7 +3838,7 @@ namespace Elteno.Dxp.Application.Visuals
 			base.DeclareInternalEventHandlers(eventManager);
 
 			// Reset the row header widths and styles when the row expression changes
-			eventManager.AddEventHandler(InternalEventExecutionMode.Synchronous,
+			eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteInCurrentView,
 				(changedNode, propertyName) =>
 				{
 					// Row header widths are resized to the new level count; new levels get the
@@ -3854,13 +3853,13 @@ namespace Elteno.Dxp.Application.Visuals
 				Trigger.CreatePropertyTrigger(rowAxis, Axis.PropertyNames.PlotExpression));
 			
 			// Update the color category according to axis settings
-			eventManager.AddEventHandler(InternalEventExecutionMode.Synchronous, UpdateColorCategory, Trigger.CreatePropertyTrigger(this, Visualization.PropertyNames.DataConfiguration));
+			eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteInCurrentView, UpdateColorCategory, Trigger.CreatePropertyTrigger(this, Visualization.PropertyNames.DataConfiguration));
 
 			// Keep the number of column header heights in line with the column expression
 			eventManager.AddInvariantKeeper(SetColumnHeaderHeights, PrivatePropertyNames.ColumnHeaderHeights, Trigger.CreatePropertyTrigger(columnAxis, Axis.PropertyNames.PlotExpression));
 			
 			// Clear column header styles and column widths when the expression changes
-			eventManager.AddEventHandler(InternalEventExecutionMode.Synchronous,
+			eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteInCurrentView,
 										 (node, property) => 
 										 {
 											 ColumnHeaderStyle.Clear();
@@ -3870,7 +3869,7 @@ namespace Elteno.Dxp.Application.Visuals
 										 Trigger.CreatePropertyTrigger(columnAxis, Axis.PropertyNames.PlotExpression));
 			
 			// Keep the visibility of the measure axis legend item and the coloring legend item in sync.
-			eventManager.AddEventHandler(InternalEventExecutionMode.Synchronous, 
+			eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteInCurrentView, 
 				(node, property) =>
 				{
 					// The two handlers below mirror the visibility of the measure legend item and
@@ -3883,7 +3882,7 @@ namespace Elteno.Dxp.Application.Visuals
 				},
 				Trigger.CreatePropertyTrigger(Colorings.LegendItem, LegendItem.PropertyNames.Visible));
 			
-			eventManager.AddEventHandler(InternalEventExecutionMode.Synchronous, 
+			eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteInCurrentView, 
 				(node, property) =>
 				{
 					if (!Colorings.LegendItem.Visible.Equals(MeasureAxis.LegendItem.Visible))

@@ -14,7 +14,6 @@ namespace Elteno.Dxp.Application.Visuals
 	using Elteno.Dxp.Framework.DocumentModel;
 	using Elteno.Dxp.Framework.Persistence;
 	using Elteno.Dxp.Internal;
-	using Elteno.Dxp.Internal.Plotting;
 	using Elteno.Dxp.Internal.Utilities;
 
 	/// <summary>

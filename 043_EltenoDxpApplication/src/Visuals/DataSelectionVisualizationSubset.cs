@@ -93,7 +93,7 @@ namespace Elteno.Dxp.Application.Visuals {
 				// selection was removed, so the name falls back to an empty string.
 				if (SelectionReference != null) {
 					var n = SelectionReference.Name;
-					return showComplement.Value ? Utilities.Localization.Format(Resources.VisualizationSubset_NotInSubset, n) : n;
+					return showComplement.Value ? Elteno.Dxp.Internal.Utilities.Localization.Format(Resources.VisualizationSubset_NotInSubset, n) : n;
 				} else {
 					return string.Empty;
 				}
@@ -141,7 +141,7 @@ namespace Elteno.Dxp.Application.Visuals {
 			// Relays changes of the referenced selection's own Selection property under this
 			// node's Selection name, so charts using this subset react when the marking or filter
 			// contents change, not only when the reference is replaced.
-			CreateEventRelay(PropertyNames.Selection, n => Trigger.CreateMutablePropertyTrigger<DataSelection>(n, PropertyNames.DataSelectionReference, DataSelection.PropertyNames.Selection), EventRelayMode.OnNodeCreation);
+			CreateEventRelay(PropertyNames.Selection, n => Trigger.CreateMutablePropertyTrigger<DataSelection>(n, PropertyNames.DataSelectionReference, DataSelection.PropertyNames.Selection), EventRelayMode.PropagateEventsInAffectedViews);
 		}
 	}
 }

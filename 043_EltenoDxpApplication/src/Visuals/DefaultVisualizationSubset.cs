@@ -101,6 +101,22 @@ namespace Elteno.Dxp.Application.Visuals {
 			return new DefaultVisualizationSubset(SubsetType.DefaultComplement) { Enabled = false };
 		}
 
+		/// <summary>
+		/// All selects every row of the table; Default selects the rows of the current filtering
+		/// and DefaultComplement the rows outside it, as the owning visualization data configures
+		/// them.
+		/// </summary>
+		internal override void ConfigurePlotData(PlotDataConfigurationBuilder conf, string name, System.Collections.Generic.IEnumerable<DataMarkingSelection> detailsVisMarkings, DataSelectionCombinationMethod markingCombinationMethod, string ambientWhereClause) {
+			if (subsetType == SubsetType.All) {
+				conf.AddSelectionConfiguration(new PlotDataSelectionConfiguration(new System.Collections.Generic.List<DataSelection> { Context.GetService<DataManager>().AllRows },
+					detailsVisMarkings, markingCombinationMethod, false, name, null, ambientWhereClause, Interactive, false));
+				return;
+			}
+
+			var data = Context.GetAncestor<VisualizationData>();
+			conf.AddSelectionConfiguration(data.CreateDefaultSelectionConfiguration(subsetType == SubsetType.DefaultComplement, name, Interactive, subsetType == SubsetType.Default));
+		}
+
 		internal override bool SameAs(VisualizationSubset otherSubset) {
 			var otherSelectionSubset = otherSubset as DefaultVisualizationSubset;
 			if (otherSelectionSubset == null) { return false; }

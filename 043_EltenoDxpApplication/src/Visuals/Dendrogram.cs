@@ -226,7 +226,7 @@ namespace Elteno.Dxp.Application.Visuals
             CreateProperty(PropertyNames.Visible, out visible, false);
             // A span of -1 is the initial value before any span is set.
             CreateProperty(PropertyNames.Span, out span, -1.0F);
-            CreateProperty(PropertyNames.Dock, out dock, orientation == Orientation.Vertical ? ScaleDock.Left : ScaleDock.Bottom);
+            CreateProperty(PropertyNames.Dock, out dock, ScaleDock.Near);
             CreateProperty(PropertyNames.PruningLineColor, out this.pruningLineColor, pruningLineColor);
             CreateProperty(PropertyNames.PruningColorA, out this.pruningColorA, pruningColorA);
             CreateProperty(PropertyNames.PruningColorB, out this.pruningColorB, pruningColorB);
@@ -1543,7 +1543,7 @@ namespace Elteno.Dxp.Application.Visuals
                     var columnNames = new[] { "NodeID", "ParentID", "PruningLevel", "Height", "LeafOrder" };
                     foreach (var columnName in columnNames)
                     {
-                        if (!dataRowReader.Columns.TryGetColumn(columnName, ref column))
+                        if (!dataRowReader.Columns.TryGetColumn(columnName, out column))
                         {
                             invalidCause = Localization.Format(Elteno.Dxp.Data.Properties.Resources.HierarchyDefiningTableRequiresColumnNamed, columnName);
                             return false;

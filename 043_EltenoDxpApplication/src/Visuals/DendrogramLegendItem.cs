@@ -57,9 +57,9 @@ namespace Elteno.Dxp.Application.Visuals
 		{
 			get
 			{
-				// Column orientation picks the column title; every other orientation falls through
+				// A horizontal (column) dendrogram picks the column title; a vertical one falls through
 				// to the row title.
-				return (Dendrogram.Orientation == Orientation.Column) ? Resources.LegendColumnDendrogramTitle : Resources.LegendRowDendrogramTitle;
+				return (Dendrogram.Orientation == Elteno.Dxp.Application.Layout.Orientation.Horizontal) ? Resources.LegendColumnDendrogramTitle : Resources.LegendRowDendrogramTitle;
 			}
 		}
 
@@ -242,13 +242,13 @@ namespace Elteno.Dxp.Application.Visuals
 				return Resources.HeatMapNormalizationTitle + Resources.HeatMapNormalizationNoNormalization;
 			}
 
-			NormalizationMethod method = normalization.NormalizationMethod;
+			NormalizationMethods method = normalization.NormalizationMethod;
 			string normalizationSource = NormalizationMethodsInfo.NormalizationMethodName(method);
 
 			if (normalization is HeatMapNormalizationTrimmedMean)
 			{
 				double per = ((HeatMapNormalizationTrimmedMean)normalization).Percentage;
-				NumberFormatter formatter = new RealNumberFormatter { Category = NumberFormatCategory.Percent };
+				NumberFormatter formatter = new RealNumberFormatter { Category = NumberFormatCategory.Percentage };
 				// The percentage is stored on a 0 to 100 scale while the percent formatter expects
 				// a fraction; for example 10 becomes 0.1 and is shown as about "10%".
 				normalizationSource += " (" + formatter.Format(per / 100) + ")";
@@ -256,7 +256,7 @@ namespace Elteno.Dxp.Application.Visuals
 			if (normalization is HeatMapNormalizationPercentile)
 			{
 				double per = ((HeatMapNormalizationPercentile)normalization).Percentage;
-				NumberFormatter formatter = new RealNumberFormatter { Category = NumberFormatCategory.Percent };
+				NumberFormatter formatter = new RealNumberFormatter { Category = NumberFormatCategory.Percentage };
 				normalizationSource += " (" + formatter.Format(per / 100) + ")";
 			}
 

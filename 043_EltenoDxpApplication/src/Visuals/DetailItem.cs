@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 using Elteno.Dxp.Application.Visuals.ValueRenderers;
-using Elteno.Dxp.Data.ColumnValueFilters;
 using Elteno.Dxp.Data.Cursors;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.Persistence;

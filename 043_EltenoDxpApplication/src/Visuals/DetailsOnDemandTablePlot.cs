@@ -4,14 +4,12 @@ using System.Runtime.Serialization;
 using Elteno.Dxp.Application.Visuals.Styles;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Framework.DocumentModel;
-using Elteno.Dxp.Framework.Styles.ContainmentModel;
-using Elteno.Dxp.Framework.PlatformServices;
+using Elteno.Dxp.Framework.Styles;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Application.Visuals.Tables;
 using Elteno.Dxp.Application.Visuals.Components;
 using Elteno.Dxp.Data.Expressions;
-using Elteno.Dxp.Application.Utilities;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.Services;
 
@@ -159,11 +157,11 @@ namespace Elteno.Dxp.Application.Visuals
 			}
 		}
 
-		internal override INode StyleNodeParent
+		internal override ContainmentModel.INode StyleNodeParent
 		{
 			get
 			{
-				return Panel;
+				return ContainmentModel.Panel;
 			}
 		}
 
@@ -237,7 +235,7 @@ namespace Elteno.Dxp.Application.Visuals
 		{
 			// The box path runs from the panel to this plot and gets the same style classes that
 			// EnumerateClassesCore yields, starting with "details-on-demand".
-			Box box = Box.CreatePath(Panel, this);
+			Box box = Box.CreatePath(ContainmentModel.Panel, this);
 			foreach (string item in EnumerateClassesCore())
 			{
 				box.AddClass(item);

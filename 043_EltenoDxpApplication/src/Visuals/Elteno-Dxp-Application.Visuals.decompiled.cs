@@ -163,7 +163,7 @@ namespace Elteno.Dxp.Application.Visuals
 			Robustness.ValidateArgumentNotNull("hierarchy", hierarchy);
 			Robustness.ValidateArgumentNotNull("key", key);
 			List<object> list = new List<object>();
-			object[] parts = key.Parts;
+			IEnumerable<object> parts = key.Parts;
 			foreach (object obj in parts)
 			{
 				list.Add(obj);

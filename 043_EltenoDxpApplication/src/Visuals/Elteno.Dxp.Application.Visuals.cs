@@ -3,11 +3,6 @@ namespace Elteno.Dxp.Application.Visuals
     /// <summary>
     /// Base class implementing a default visualization. This is the base class for all visualizations.
     /// </summary>
-    [System.SerializableAttribute()]
-    [Elteno.Dxp.Internal.ApiVersionAttribute("2.0")]
-    [Elteno.Dxp.Framework.Persistence.PersistenceVersionAttribute(56, 0)]
-    [Elteno.Dxp.Framework.Persistence.PersistenceCompatibilityFieldAddedAttribute(56, 0, "HorizontalLegend", typeof(bool))]
-    [Elteno.Dxp.Application.Tools.ToolContextAttribute()]
     public abstract partial class Visualization : Elteno.Dxp.Application.Visuals.VisualContent, Elteno.Dxp.Application.Visuals.Components.IPlotConfigureService, Elteno.Dxp.Data.Visuals.IPlotDataConfigurationProvider, IPlotActiveRangeProvider, IPlotSortOrderProvider, Elteno.Dxp.Data.DataProperties.IDefinesImplicitDataProperties
     {
         [Elteno.Dxp.Internal.ProtectedAttribute()]
@@ -22,7 +17,7 @@ namespace Elteno.Dxp.Application.Visuals
         [System.NonSerialized]
         private readonly Elteno.Dxp.Framework.DocumentModel.RuntimeProperty<VisualizationDataPropertyContainer> implicitProperties;
 
-        private readonly Elteno.Dxp.Data.Expressions.PreprocessorNode description;
+        private readonly Elteno.Dxp.Data.Columns.PreprocessorNode description;
 
         private readonly Elteno.Dxp.Framework.DocumentModel.UndoableProperty<bool> useSeparateColorForMarkedItems;
 
@@ -434,7 +429,7 @@ namespace Elteno.Dxp.Application.Visuals
         {
             // The description starts as an empty preprocessor expression and is never replaced.
             // Only its contents change.
-            CreateReadOnlyProperty(PropertyNames.DescriptionExpression, new Elteno.Dxp.Data.Expressions.PreprocessorNode(string.Empty, string.Empty), out description);
+            CreateReadOnlyProperty(PropertyNames.DescriptionExpression, new Elteno.Dxp.Data.Columns.PreprocessorNode(string.Empty, string.Empty), out description);
             CreateProperty(PropertyNames.ShowDescription, out showDescription, true);
 
             CreateReadOnlyProperty(PrivatePropertyNames.Data, new VisualizationData(), out data);
@@ -477,7 +472,7 @@ namespace Elteno.Dxp.Application.Visuals
 
             // Description changes are reported when the preprocessed expression changes, not when
             // the raw expression is edited.
-            CreateEventRelay(PropertyNames.Description, a => Elteno.Dxp.Framework.DocumentModel.Trigger.CreatePropertyTrigger(description, new Elteno.Dxp.Framework.DocumentModel.PropertyName[] { Elteno.Dxp.Data.Expressions.PreprocessorNode.PropertyNames.PreProcessedExpression }));
+            CreateEventRelay(PropertyNames.Description, a => Elteno.Dxp.Framework.DocumentModel.Trigger.CreatePropertyTrigger(description, new Elteno.Dxp.Framework.DocumentModel.PropertyName[] { Elteno.Dxp.Data.Columns.PreprocessorNode.PropertyNames.PreProcessedExpression }));
         }
 
         /// <summary>

@@ -366,7 +366,7 @@ namespace Elteno.Dxp.Application.Visuals
 			CreateEventRelay(ErrorAxis.PropertyNames.Column, node => {
 				return Context.GetService<PlotDataModel>() != null ? 
 					Context.GetService<PlotDataModel>().ValuesTrigger : Trigger.NeverTrigger;
-            }, EventRelayMode.AdaptiveRefresh);
+            }, EventRelayMode.PropagateEventsInAffectedViews);
 		}
 
 		#region Error bars

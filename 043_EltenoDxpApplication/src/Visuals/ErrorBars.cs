@@ -95,7 +95,7 @@ namespace Elteno.Dxp.Application.Visuals
 			// Runs after events, so a column rename recorded in the mapper is applied to the
 			// expression strings in the same change.
 			eventManager.AddEventHandler(
-				InternalEventExecutionMode.PostEvent,
+				InternalEventExecutionMode.ExecuteInCurrentView,
 				(a,b)=>UpdateExpressions(),
 				Trigger.CreateCompositeTrigger(
 					Trigger.CreateSubTreeTrigger(
@@ -110,7 +110,7 @@ namespace Elteno.Dxp.Application.Visuals
 			if(data!=null)
 			{
 				eventManager.AddEventHandler(
-					InternalEventExecutionMode.PostEvent,
+					InternalEventExecutionMode.ExecuteInCurrentView,
 					(a,b)=>UpdateNameMapper(),
 					Trigger.CreateCompositeTrigger(
 						Trigger.CreatePropertyTrigger(data,VisualizationData.PropertyNames.DataTableReference),
@@ -259,7 +259,7 @@ namespace Elteno.Dxp.Application.Visuals
 
 		internal ErrorBars(SerializationInfo info, StreamingContext context) : base(info, context)
 		{
-			PersistenceVersion version = GetPersistedVersion(info, context, typeof(ErrorBars));
+			PersistenceVersionAttribute version = GetPersistedVersion(info, context, typeof(ErrorBars));
 
 			DeserializeProperty(info, context, PropertyNames.Enabled, out enabled);
 

@@ -130,7 +130,7 @@ namespace Elteno.Dxp.Application.Visuals
 			var dataTableReference = GetDataTableReferenceProperty();
 			eventManager.AddInvariantKeeper(UpdateNameMapper, PrivatePropertyNames.UpdateNameMapper,
 				Trigger.CreateCompositeTrigger(Trigger.CreatePropertyTrigger(dataTableReference.Item1, dataTableReference.Item2), PreprocessedExpressionTrigger(this)));
-			eventManager.AddEventHandler(InternalEventExecutionMode.DuringInvariantRepair,
+			eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteInCurrentView,
 				(_, __) =>
 					{
 						if (qualifiedNameMapper.IsBroken)

@@ -58,7 +58,7 @@ namespace Elteno.Dxp.Application.Visuals
 			// or false.
 			var con = new ConditionValueKeeper(ConditionValue.CreateExpression(expression), ExpressionMode.Boolean);
 			CreateReadOnlyProperty(PrivatePropertyNames.ValueKeeper, con, out value);
-			CreateEventRelay(PropertyNames.Expression, ValueKeeperTrigger, EventRelayMode.All);
+			CreateEventRelay(PropertyNames.Expression, ValueKeeperTrigger, EventRelayMode.PropagateEventsInAffectedViews);
 		}
 
 		/// <summary>
@@ -73,13 +73,13 @@ namespace Elteno.Dxp.Application.Visuals
 			var con = new ConditionValueKeeper(
 				ConditionValue.CreateExpression(e), ExpressionMode.Boolean);
 			CreateReadOnlyProperty(PrivatePropertyNames.ValueKeeper, con, out value);
-			CreateEventRelay(PropertyNames.Expression, ValueKeeperTrigger, EventRelayMode.All);
+			CreateEventRelay(PropertyNames.Expression, ValueKeeperTrigger, EventRelayMode.PropagateEventsInAffectedViews);
 		}
 
 		internal ExpressionRuleCondition(SerializationInfo info, StreamingContext context) : base(info, context)
 		{
 			DeserializeReadOnlyProperty(info, context, PrivatePropertyNames.ValueKeeper, out value);
-			CreateEventRelay(PropertyNames.Expression, ValueKeeperTrigger, EventRelayMode.All);
+			CreateEventRelay(PropertyNames.Expression, ValueKeeperTrigger, EventRelayMode.PropagateEventsInAffectedViews);
 		}
 
 		#endregion

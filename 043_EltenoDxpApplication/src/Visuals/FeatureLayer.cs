@@ -13,6 +13,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Runtime.Serialization;
 using DataTable = Elteno.Dxp.Data.DataTable;
+using Elteno.Dxp.Application.Visuals.Styles;
 
 namespace Elteno.Dxp.Application.Visuals
 {
@@ -127,9 +128,9 @@ namespace Elteno.Dxp.Application.Visuals
             // Label visibility and label font live on the map layer; these relays re-raise its
             // change events under this layer's property names so that older listeners still get
             // notified.
-            CreateEventRelay(PropertyNames.LabelVisibility, delegate { return Trigger.CreatePropertyTrigger(MapLayer, MapLayer.PropertyNames.LabelVisibility); }, EventRelayMode.Relay);
+            CreateEventRelay(PropertyNames.LabelVisibility, delegate { return Trigger.CreatePropertyTrigger(MapLayer, MapLayer.PropertyNames.LabelVisibility); }, EventRelayMode.PropagateEventsInAffectedViews);
 
-            CreateEventRelay(PropertyNames.LabelFont, delegate { return Trigger.CreatePropertyTrigger(MapLayer, MapLayer.PropertyNames.LabelFont); }, EventRelayMode.Relay);
+            CreateEventRelay(PropertyNames.LabelFont, delegate { return Trigger.CreatePropertyTrigger(MapLayer, MapLayer.PropertyNames.LabelFont); }, EventRelayMode.PropagateEventsInAffectedViews);
         }
 
         /// <summary>

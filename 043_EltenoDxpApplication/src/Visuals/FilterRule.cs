@@ -46,7 +46,7 @@ namespace Elteno.Dxp.Application.Visuals {
         /// Wraps the expression in a new RuleColumn, so later edits to Expression go through that
         /// column.
         /// </summary>
-        internal FilterRule(string expression, RuleCondition ruleCondition, bool evaluatePerTrellis) : this(ruleCondition, new RuleColumn(expression), evaluatePerTrellis) {
+        internal FilterRule(string expression, RuleCondition ruleCondition, bool evaluatePerTrellis = false) : this(ruleCondition, new RuleColumn(expression), evaluatePerTrellis) {
         }
 
         /// <summary>
@@ -274,7 +274,7 @@ namespace Elteno.Dxp.Application.Visuals {
             // configuring definitions.
             var resultKey = useActualValue ? new RuleResultKey(new CategoryKey(ruleColumn.Id)) : null;
             var action = hideMatchedItems.Value ? Resources.FilterRuleHide : Resources.FilterRuleShow;
-            var condition = RuleCondition.GetDisplayName(resultKey);
+            var condition = RuleCondition.GetDisplayName(resultKey, null);
             // An invalid column is shown with the "none" resource instead of its name.
             var column = ruleColumn.IsValid ? ruleColumn.DisplayName : Resources.AxisSelectorMenuNone;
             // Formatted with the invariant culture, so the separator layout "{0}{1}: {2}" does not

@@ -5,16 +5,12 @@ using System.Linq;
 using System.Runtime.Serialization;
 using Elteno.Dxp.Application.Visuals.ConditionalColoring;
 using Elteno.Dxp.Application.Visuals.Components;
-using Elteno.Dxp.Application.Visuals.Serialization;
 using Elteno.Dxp.Data.Cxx;
 using Elteno.Dxp.Data.Rules;
 using Elteno.Dxp.Data.Visuals;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Internal;
-using Elteno.Dxp.Internal.Analytics;
-using Elteno.Dxp.Internal.Serialization.Legacy;
-using Elteno.Dxp.IO;
 
 namespace Elteno.Dxp.Application.Visuals
 {

@@ -385,7 +385,7 @@ namespace Elteno.Dxp.Application.Visuals
             {
                 // Check this in order to not recreate or chain color/marking palettes
                 ColumnExpressionParsed expr = ColumnExpressionParsed.Create(dataColumn.Properties.Expression);
-                if (!expr.IsPreprocessorEntitiesUsed && expr.TryGetBinByValuesParameters(ref parms, ref bins, ref nullCategory))
+                if (!expr.IsPreprocessorEntitiesUsed && expr.TryGetBinByValuesParameters(out parms, out bins, out nullCategory))
                 {
                     oldColumn = true;
                 }
@@ -465,7 +465,7 @@ namespace Elteno.Dxp.Application.Visuals
                 DataColumn dataColumnNew = dataTable.Columns.AddCalculatedColumn(newColumn, expression);
                 // The column type must be BinnedByExpression for GetColumnName to later walk back
                 // through it to its source column.
-                dataColumnNew.Properties.ColumnType = DataColumnType.BinnedByExpression; // Get the binned coloring/marking.
+                dataColumnNew.Properties.ColumnType = DataColumnType.Binned; // Get the binned coloring/marking.
                 dataColumnNew.Properties.Comparer = dataCol.Properties.Comparer; // User expects sort continues.
                 AxisExpressionParsed continuous = AxisExpressionParsed.Continuous(ColumnExpressionParsed.Create(ExpressionUtilities.EscapeIdentifier(newColumn)));
 
@@ -568,7 +568,7 @@ namespace Elteno.Dxp.Application.Visuals
             // bin-by-values column. It returns null when a link in the chain cannot be resolved.
             while (column != null)
             {
-                if (column.Properties.ColumnType == DataColumnType.BinnedByExpression && ColumnExpressionParsed.Create(column.Properties.Expression).TryGetBinByValuesParameters(ref columnName, ref bins, ref ignoreNative))
+                if (column.Properties.ColumnType == DataColumnType.Binned && ColumnExpressionParsed.Create(column.Properties.Expression).TryGetBinByValuesParameters(out columnName, out bins, out ignoreNative))
                 {
                     // Switch to the inner column.
                     column = GetColumn(columnName.FirstColumnNameQualified, dm, defaultTable);

@@ -11,6 +11,7 @@ using Elteno.Dxp.Application.Tools;
 using Elteno.Dxp.Application.UserPreferences;
 using Elteno.Dxp.Application.Visuals.ConditionalColoring;
 using Elteno.Dxp.Application.Visuals.Configuration;
+using Orientation = Elteno.Dxp.Application.Layout.Orientation;
 using Elteno.Dxp.Application.Visuals.Configuration.Axes;
 using Elteno.Dxp.Application.Visuals.Configuration.Axes.ScaleAdapters;
 using Elteno.Dxp.Application.Visuals.HeatMapComponents;
@@ -814,7 +815,7 @@ namespace Elteno.Dxp.Application.Visuals
 					&& (!heatMap.XAxis.PlotExpression.IsEmpty)
 					&& (dendrogram.Orientation == Orientation.Horizontal)
 					&& (rowMapper.Hierarchy.RowCount == 0)
-					&& (heatMap.XAxis.CategoryMode != CategoryMode.Default))
+					&& (heatMap.XAxis.CategoryMode != CategoryMode.ShowAll))
 				{
 					return new List<int>();
 				}
@@ -2024,10 +2025,10 @@ namespace Elteno.Dxp.Application.Visuals
 		var xAxisInvalidationTrigger = Trigger.CreatePropertyTrigger(this.XAxis, Axis.PropertyNames.PlotExpression);
 
 			eventManager.AddEventHandler(
-				InternalEventExecutionMode.Default,
+				InternalEventExecutionMode.ExecuteInCurrentView,
 				this.UpdateClusterColumns,
                 xAxisInvalidationTrigger, clusteringTrigger);
-			eventManager.AddEventHandler(InternalEventExecutionMode.Default, this.UpdateColorCategory, Trigger.CreatePropertyTrigger(this, Visualization.PropertyNames.DataConfiguration));
+			eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteInCurrentView, this.UpdateColorCategory, Trigger.CreatePropertyTrigger(this, Visualization.PropertyNames.DataConfiguration));
 
 			var dataTableReferenceTrigger = Trigger.CreateMutablePropertyTrigger(Data, VisualizationData.PropertyNames.DataTableReference,
 				(DataTable table) => Trigger.CreateSubTreeTrigger(table, typeof(DataColumn), DataColumn.PropertyNames.Name));
@@ -2699,7 +2700,7 @@ namespace Elteno.Dxp.Application.Visuals
 				string headers;
 				if (!includeValueName)
 					headers = string.Empty;
-				else if (localDisplayMode == DetailsDisplayMode.Compact)
+				else if (localDisplayMode == DetailsDisplayMode.PropertyNames)
 					headers = axis.Name;
 				else
 				{

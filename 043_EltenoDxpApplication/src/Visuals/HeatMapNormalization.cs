@@ -185,7 +185,7 @@ namespace Elteno.Dxp.Application.Visuals
 
 			// The column selection "*" applies the expression to every column, with the symbol
 			// standing for each column name in turn.
-			expressionTransformation.ColumnReplacements.Add(expression, new ColumnSelection("*"), heatMap.Context.GetService<DataManager>());
+			expressionTransformation.ColumnReplacements.Add(expression, new ColumnSelection("*"));
 
 			// The builder is disposed after Build returns; the returned flow must not depend on
 			// the builder staying alive.

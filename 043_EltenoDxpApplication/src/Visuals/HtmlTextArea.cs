@@ -27,6 +27,7 @@ using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Internal.Utilities.Collections;
 
 using StringExtensions = Elteno.Dxp.Internal.StringExtensions;
+using Elteno.Dxp.Application.Visuals.Styles;
 
 namespace Elteno.Dxp.Application.Visuals
 {

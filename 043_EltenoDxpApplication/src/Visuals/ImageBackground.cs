@@ -1,4 +1,5 @@
 using System;
+using Point = Elteno.Dxp.Application.Visuals.MapComponents.Geometries.Point;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Runtime.Serialization;
@@ -251,7 +252,7 @@ namespace Elteno.Dxp.Application.Visuals
             // Runs immediately whenever the image layer's X or Y range changes anywhere in the
             // subtree, so the view is kept in step with the image position.
             eventManager.AddEventHandler(
-            InternalEventExecutionMode.Immediate,
+            InternalEventExecutionMode.ExecuteInCurrentView,
             ImageLayerChanged,
             Trigger.CreateSubTreeTrigger(this, typeof(ImageLayer), ImageLayer.PropertyNames.XRange, ImageLayer.PropertyNames.YRange));
         }

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Elteno.Dxp.Application.Visuals.DataConversion;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Data.Formatters;
 using Elteno.Dxp.Framework.DocumentModel;

@@ -3,8 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Elteno.Dxp.Data;
-using Elteno.Dxp.Data.Bookmarks;
-using Elteno.Dxp.Application.Visuals.DataConversion;
 using Elteno.Dxp.Data.Formatters;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Framework.DocumentModel;

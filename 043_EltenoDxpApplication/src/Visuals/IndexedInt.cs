@@ -1,6 +1,7 @@
 using System;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Internal;
+using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Data;
 
 namespace Elteno.Dxp.Application.Visuals

@@ -551,7 +551,7 @@ namespace Elteno.Dxp.Application.Visuals
 
                     foreach (var error in errors)
                     {
-                        issues.Report(kpiMissing, error);
+                        issues.Report(kpiMissing, error, SeverityRank.Error);
                     }
                     continue;
                 }
@@ -589,7 +589,7 @@ namespace Elteno.Dxp.Application.Visuals
                     // Distinct stops the same message from being reported once per failing view.
                     foreach (var viewEvaluationMessage in viewEvaluationMessages.Distinct())
                     {
-                        issues.Report(kpiTitle, viewEvaluationMessage);
+                        issues.Report(kpiTitle, viewEvaluationMessage, SeverityRank.Error);
                     }
                 }
             }
@@ -643,7 +643,7 @@ namespace Elteno.Dxp.Application.Visuals
         {
             base.DeclareInternalEventHandlers(eventManager);
 
-            eventManager.AddEventHandler(InternalEventExecutionMode.RightAfterTransaction,
+            eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteInCurrentView,
                 (DocumentNode node, PropertyName propertyName) =>
                     {
                         // Keeps ActiveKpi pointing at the first KPI whenever the collection
@@ -663,12 +663,12 @@ namespace Elteno.Dxp.Application.Visuals
                     this,
                     PropertyNames.ActiveKpi,
                     visualization => Trigger.CreatePropertyTrigger(visualization.Data, VisualizationData.PropertyNames.FullTrigger));
-            eventManager.AddEventHandler(InternalEventExecutionMode.RightAfterTransaction,
+            eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteInCurrentView,
                 (DocumentNode node, PropertyName propertyName) => SyncDataFromKpiVisualization(), triggerDeclarer);
 
             // The other direction: edits to the chart's own Data node are pushed to the active
             // KPI.
-            eventManager.AddEventHandler(InternalEventExecutionMode.RightAfterTransaction,
+            eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteInCurrentView,
                 SyncDataToKpiVisualization,
                 Trigger.CreatePropertyTrigger(
                     Data,

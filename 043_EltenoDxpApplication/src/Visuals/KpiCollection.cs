@@ -274,7 +274,7 @@ namespace Elteno.Dxp.Application.Visuals
                 // clamped index, so the index must be checked against the count before the add.
                 AddNew().Visualization.AutoConfigure();
                 Move(Count - 1, index);
-                KpiChart kpiChart = GetAncestor<KpiChart>();
+                KpiChart kpiChart = Context.GetAncestor<KpiChart>();
                 // AddNew already selected the new tile. Selecting it again at its final position
                 // keeps the selection on the same tile after the move.
                 kpiChart.ActiveKpi = kpiChart.KpiCollection[index].Visualization;

@@ -9,6 +9,7 @@ using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
+using Elteno.Dxp.Data.Columns;
 
 namespace Elteno.Dxp.Application.Visuals
 {

@@ -12,14 +12,11 @@ using Elteno.Dxp.Application.Visuals.Configuration;
 using Elteno.Dxp.Application.Visuals.Configuration.Axes;
 using Elteno.Dxp.Application.Visuals.Configuration.Sparkline;
 using Elteno.Dxp.Application.Visuals.Configuration.TileBy;
-using Elteno.Dxp.Application.Visuals.Degroup;
 using Elteno.Dxp.Application.Visuals.Miniatures;
-using Elteno.Dxp.Application.Visuals.Preferences;
 using Elteno.Dxp.Application.Visuals.Styles;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Data.Cursors;
 using Elteno.Dxp.Data.Expressions;
-using Elteno.Dxp.Data.Filters;
 using Elteno.Dxp.Data.Formats.Sbdf;
 using Elteno.Dxp.Data.Formatters;
 using Elteno.Dxp.Data.Visuals;
@@ -27,7 +24,6 @@ using Elteno.Dxp.Drawing;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.Drawing;
-using Elteno.Dxp.Framework.Markings;
 using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Framework.Styles;
 using Elteno.Dxp.Internal;
@@ -334,7 +330,7 @@ namespace Elteno.Dxp.Application.Visuals
 			// then 40, and any later rows are dropped.
 			int remaining = 100;
 
-			if (sortMode == KpiSortMode.Default) {
+			if (sortMode == KpiSortMode.None) {
 				if (newRowPerKpi) {
 					// This is lazy: remaining is captured and changed inside Select, so each
 					// enumeration of the result consumes the budget. A second enumeration sees
@@ -620,7 +616,7 @@ namespace Elteno.Dxp.Application.Visuals
 										lastY = yCursor.CurrentValue;
 										if (yCursor.IsCurrentValueValid) {
 											PointF point = new PointF(xMapping.MapToDevice(nextX), yMapping.MapToDevice(lastY));
-											string formattedY = yMapper.GetFormattedValue(yCursor.CurrentValue, yFormatter);
+											string formattedY = yMapper.GetFormattedValue(yCursor.CurrentValue, yFormatter, null);
 											if (xFormattedHierarchyCursor != null) {
 												xUniqueFormattedHierarchyString = xFormattedHierarchyCursor.NodePath();
 											}
@@ -646,11 +642,11 @@ namespace Elteno.Dxp.Application.Visuals
 						valueRows[lastRowIndex] = true;
 						// Despite its name, this holds the formatted latest Y value and not a
 						// minimum.
-						string yMin = hasYCursor ? yMapper.GetFormattedValue(lastY, yFormatter) : string.Empty;
+						string yMin = hasYCursor ? yMapper.GetFormattedValue(lastY, yFormatter, null) : string.Empty;
 						// Scale labels follow the mapping actually used. With IncludeOrigin this
 						// is the range widened to include 0.
-						string yMaxScaleText = hasYCursor ? yMapper.GetFormattedValue(yMapping.NumericRange.High, yFormatter) : string.Empty;
-						string yMinScaleText = hasYCursor ? yMapper.GetFormattedValue(yMapping.NumericRange.Low, yFormatter) : string.Empty;
+						string yMaxScaleText = hasYCursor ? yMapper.GetFormattedValue(yMapping.NumericRange.High, yFormatter, null) : string.Empty;
+						string yMinScaleText = hasYCursor ? yMapper.GetFormattedValue(yMapping.NumericRange.Low, yFormatter, null) : string.Empty;
 
 						Miniatures.SparklineMiniatureVisualization.PointsAndFormattedPoints pfp =
 							lsampler.GetPointsAndFormattedPoints();
@@ -724,7 +720,7 @@ namespace Elteno.Dxp.Application.Visuals
 
 		internal override void ConfigureRuleDefinitions(RuleDefinitionConfigurationBuilder configurationBuilder) {
 			base.ConfigureRuleDefinitions(configurationBuilder);
-			colorAxis.ConfigureRuleDefinitions(configurationBuilder);
+			colorAxis.ConfigureRuleDefinitions(configurationBuilder, null);
 		}
 
 		internal override void ConfigureRuleDefinitionTriggers(IList<Trigger> triggers) {
@@ -929,7 +925,7 @@ namespace Elteno.Dxp.Application.Visuals
 			if (kpiChart != null) {
 				// Runs at the start of each undoable operation that touches the parent KpiChart's
 				// properties, so the marked-color setting follows the chart.
-				eventManager.AddEventHandler(InternalEventExecutionMode.BeginUndoableOperation, (DocumentNode sender, PropertyName property) => {
+				eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteInCurrentView, (DocumentNode sender, PropertyName property) => {
 						SyncPropertiesWithKpiChart();
 					}, kpiChart.GetPropertiesTrigger());
 			}
@@ -1047,8 +1043,8 @@ namespace Elteno.Dxp.Application.Visuals
                                 for (int i = previousIndex + 1; i < lastTileIndex; i++) {
                                     if (validIndices[i]) {
                                         HierarchyNodeIndex nodeIndex = new HierarchyNodeIndex(i);
-                                        KpiTile tile = CreateEmptyKpiTile(tileRowMapper, i, yDisplayName, xDisplayName, comparativeDisplayName, textColor, fillInColor, tileFormattedHierarchyCursor != null, hasCompartiveCursor, showYText);
-                                        tiles.Add(nodeIndex, tile);
+                                        KpiTile emptyTile = CreateEmptyKpiTile(tileRowMapper, i, yDisplayName, xDisplayName, comparativeDisplayName, textColor, fillInColor, tileFormattedHierarchyCursor != null, hasCompartiveCursor, showYText);
+                                        tiles.Add(nodeIndex, emptyTile);
                                     }
                                 }
                             }
@@ -1061,7 +1057,7 @@ namespace Elteno.Dxp.Application.Visuals
                             if (hasCompartiveCursor) {
                                 double comparativeValue = comparativeCursor.CurrentValue;
                                 comparativeObject = comparativeValue;
-                                formattedCompartiveValue = comparativeRowMapper.GetFormattedValue(comparativeValue, comparativeDataFormatter);
+                                formattedCompartiveValue = comparativeRowMapper.GetFormattedValue(comparativeValue, comparativeDataFormatter, null);
                             }
 
                             double sortValue = Double.NaN;

@@ -37,7 +37,7 @@ internal class LabelRendering
         var immutableWebLinkPreferences = scaleAxis.Context.GetService<IImmutablePreferences>();
         // Null when no preferences service is registered; the dialog then receives no allowed
         // addresses.
-        var allowedUrls = immutableWebLinkPreferences?.WhitelistForSecuritySensitiveUris.Select(url => new AllowedUrl(url, url)).ToArray();
+        var allowedUrls = immutableWebLinkPreferences?.WhitelistForSecuritySensitiveUris.SelectMany(pattern => pattern.Patterns).Select(url => new AllowedUrl(url, url)).ToArray();
 
         // Null unless the current renderer is an image-from-URL renderer.
         var urlTemplate = (adapter.ValueRenderer as ImageFromUrlRendererSettings)?.UrlTemplate;

@@ -1,11 +1,11 @@
 using System;
+using Shape = Elteno.Dxp.Application.Visuals.Components.Shape;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Linq;
 using System.Runtime.Serialization;
-using Elteno.Dxp.Application.Clients.Web;
 using Elteno.Dxp.Application.Properties;
 using Elteno.Dxp.Application.Visuals.Components;
 using Elteno.Dxp.Application.Visuals.Components3D;
@@ -20,7 +20,6 @@ using Elteno.Dxp.Framework.Styles;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Json;
-using Range = Elteno.Dxp.Data.Range;
 using ColorPalette = Elteno.Dxp.Framework.Drawing.ColorPalette;
 
 namespace Elteno.Dxp.Application.Visuals
@@ -102,7 +101,7 @@ namespace Elteno.Dxp.Application.Visuals
 					MarkerShape markerShape = Context.GetService<MarkerShape>();
 					bundle["svg"] = LegendShapeUtilities.GetMarkerUrl(markerShape.MarkerType);
 				}
-				bundle["currentColor"] = ColorPalette.NeutralMarkerColor.ToCssColor();
+				bundle["currentColor"] = Elteno.Dxp.Framework.Drawing.ColorPalette.NeutralMarkerColor.ToCssColor();
 			}
 		}
 
@@ -383,7 +382,7 @@ namespace Elteno.Dxp.Application.Visuals
                         X = (iconBounds.Left + iconBounds.Right) / 2,
                         Y = (iconBounds.Bottom + iconBounds.Top) / 2,
                         Size = markerSize,
-                        Color = ColorPalette.NeutralMarkerColor,
+                        Color = Elteno.Dxp.Framework.Drawing.ColorPalette.NeutralMarkerColor,
                         ShapeIndex = 0
                     };
 
@@ -401,7 +400,7 @@ namespace Elteno.Dxp.Application.Visuals
                 shape = new Shape3D(Shape3DType.Cube);
             }
 
-            Shape3DRenderer.Render(this, graphics, shape, ColorPalette.NeutralMarkerColor, bounds);
+            Shape3DRenderer.Render(this, graphics, shape, Elteno.Dxp.Framework.Drawing.ColorPalette.NeutralMarkerColor, bounds);
         }
 
         private void SetupTicks(List<LabelTick> ticks)
@@ -782,7 +781,7 @@ namespace Elteno.Dxp.Application.Visuals
 
 			// With trellis mode off the row, column and page axes are used; in any other mode only
 			// the panel axis is used. OnGetPreferredSize and OnRender follow the same rule.
-			if (trellis.TrellisMode == TrellisMode.Off)
+			if (trellis.TrellisMode == TrellisMode.RowsColumns)
 				return IsVisible(trellis.RowAxis) || IsVisible(trellis.ColumnAxis) || IsVisible(trellis.PageAxis);
 
 			return IsVisible(trellis.PanelAxis);
@@ -828,7 +827,7 @@ namespace Elteno.Dxp.Application.Visuals
             };
 
             Trellis trellis = Context.GetAncestor<Trellis>();
-            if (trellis.TrellisMode == TrellisMode.Off)
+            if (trellis.TrellisMode == TrellisMode.RowsColumns)
             {
                 addAxisHeight(trellis.RowAxis);
                 addAxisHeight(trellis.ColumnAxis);
@@ -867,7 +866,7 @@ namespace Elteno.Dxp.Application.Visuals
                     yOffset = LegendItem.RenderAxis(axis, dataTable, null, graphics, font, textBrush, bounds, yOffset);
                 };
                 Trellis trellis = Context.GetAncestor<Trellis>();
-                if (trellis.TrellisMode == TrellisMode.Off)
+                if (trellis.TrellisMode == TrellisMode.RowsColumns)
                 {
                     renderAxis(trellis.RowAxis);
                     renderAxis(trellis.ColumnAxis);

@@ -16,21 +16,6 @@ namespace Elteno.Dxp.Application.Visuals
 	using Elteno.Dxp.Internal.Utilities;
 
 	/// <summary>
-	/// Specifies where a legend is docked within the visualization
-	/// </summary>
-	public enum LegendDock
-	{
-		/// <summary>
-		/// The legend is placed to the left of the data area
-		/// </summary>
-		Left,
-		/// <summary>
-		/// The legend is placed to the right of the data area
-		/// </summary>
-		Right
-	}
-
-	/// <summary>
 	/// Holds information about which legend items are displayed
 	/// in a visualization, and in which order.
 	/// </summary>

@@ -1021,5 +1021,55 @@ namespace Elteno.Dxp.Application.Visuals
 
 			return CreateViewIndexSetFromWhereStatement(builder.ToString(), plotDataView);
 		}
+
+		/// <summary>
+		/// The rows of the other (or empty) entry of a coloring on measure columns: rows where one
+		/// of the columns has a value (other) or none (empty) and, where the view holds the rule
+		/// index column of that column, the rule index is <paramref name="ruleIndex"/>. The clauses
+		/// of the columns are joined with OR; with no clause no row matches.
+		/// </summary>
+		private static IndexSet GetViewIndexSetForOtherOrEmpty(string[] columns, Visualization visualization, bool isOther, bool isEmpty, int ruleIndex)
+		{
+			var plotDataView = visualization.PlotDataModel.InnerView ?? visualization.PlotDataModel.View;
+			if (plotDataView == null)
+			{
+				return null;
+			}
+
+			var statementList = new List<string>();
+			foreach (var columnName in columns)
+			{
+				var partialStatementBuilder = new System.Text.StringBuilder();
+				if ((isOther || isEmpty) && plotDataView.ContainsColumn(columnName))
+				{
+					partialStatementBuilder.Append(ExpressionUtilities.EscapeQualifiedName(columnName, plotDataView.GetName()));
+					partialStatementBuilder.Append(isOther ? " IS NOT NULL" : " IS NULL");
+				}
+
+				var ruleColumnName = PlotDataModelNames.GetRuleIndexColumnName(columnName);
+				if (plotDataView.ContainsColumn(ruleColumnName))
+				{
+					if (partialStatementBuilder.Length > 0)
+					{
+						partialStatementBuilder.Append(" AND ");
+					}
+					partialStatementBuilder.Append(ExpressionUtilities.EscapeQualifiedName(ruleColumnName, plotDataView.GetName()));
+					partialStatementBuilder.Append("=");
+					partialStatementBuilder.Append(ruleIndex);
+				}
+
+				if (partialStatementBuilder.Length > 0)
+				{
+					statementList.Add(partialStatementBuilder.ToString());
+				}
+			}
+
+			if (statementList.Count == 0)
+			{
+				return new IndexSet(plotDataView.GetRowCount(), false);
+			}
+
+			return CreateViewIndexSetFromWhereStatement(Selection.BuildBalancedExpression(statementList, "OR"), plotDataView);
+		}
 	}
 }

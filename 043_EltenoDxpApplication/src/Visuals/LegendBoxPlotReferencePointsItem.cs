@@ -281,7 +281,7 @@ namespace Elteno.Dxp.Application.Visuals
             // Content must be re-evaluated when the reference point collection changes or when any
             // point's Visible property changes.
             return Trigger.CreateCompositeTrigger(
-                Trigger.CreatePropertyTrigger(boxplot.ReferencePoints, BoxPlot.ReferencePointsCollection.PropertyNames.Items),
+                Trigger.CreatePropertyTrigger(boxplot.ReferencePoints, DocumentNodeListBase<BoxPlotReferencePoint>.PropertyNames.Items),
                 Trigger.CreateSubTreeTrigger(boxplot, typeof(BoxPlotReferencePoint), BoxPlotReferencePoint.PropertyNames.Visible));
         }
 

@@ -8,7 +8,6 @@ using Elteno.Dxp.Application.Visuals.Styles;
 using Elteno.Dxp.Application.Visuals.Components;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Data.Rules;
-using Elteno.Dxp.Framework.Application;
 using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Drawing;
 using Elteno.Dxp.Framework.DocumentModel;

@@ -71,7 +71,7 @@ namespace Elteno.Dxp.Application.Visuals {
 				yield break;
 			}
 
-			IChartAxis chartAxis = Axis;
+			var chartAxis = Axis;
 
 			// This cast throws if the axis is not a ColorAxis, so the null check on colorAxis
 			// further down never sees null here.

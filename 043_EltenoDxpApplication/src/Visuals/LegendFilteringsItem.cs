@@ -247,7 +247,7 @@ namespace Elteno.Dxp.Application.Visuals
 				{
 					// The OR suffix is added only when the next entry is also a marking; markings
 					// come first in the entry list, so they are adjacent.
-					if (plot.Data.MarkingCombinationMethod == DataSelectionCombinationMethod.Or && i < itemCount - 1 && marksAndFilters[i + 1] is DataMarkingSelection)
+					if (plot.Data.MarkingCombinationMethod == DataSelectionCombinationMethod.Union && i < itemCount - 1 && marksAndFilters[i + 1] is DataMarkingSelection)
 					{	// Show "OR" between all adjacent markings if the combination method is OR.
 						text += " " + Resources.LegendMarkingCombinationMethodOR;
 					}

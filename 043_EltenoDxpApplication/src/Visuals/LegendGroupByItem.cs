@@ -1,10 +1,6 @@
 using System;
 using Elteno.Dxp.Application.Visuals.Components;
 using Elteno.Dxp.Application.Visuals.Styles;
-using Elteno.Dxp.Application.Visuals.Table;
-using Elteno.Dxp.Application.Visuals.TextAreas;
-using Elteno.Dxp.Application.Visuals.Trellising;
-using Elteno.Dxp.Application.Visuals.VisualTypes;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Data.Visuals;
 using Elteno.Dxp.Drawing;

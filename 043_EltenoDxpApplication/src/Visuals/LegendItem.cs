@@ -8,7 +8,6 @@ using Elteno.Dxp.Application.Visuals.Styles;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Drawing;
 using Elteno.Dxp.Framework.DocumentModel;
-using Elteno.Dxp.Framework.ExtensionSystem;
 using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Framework.Styles;
 using Elteno.Dxp.Internal;

@@ -6,7 +6,6 @@ using Elteno.Dxp.Application.Visuals.Components;
 using Elteno.Dxp.Application.Visuals.Styles;
 using Elteno.Dxp.Drawing;
 using Elteno.Dxp.Framework.DocumentModel;
-using Elteno.Dxp.Framework.ExtensionSystem;
 using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Diagnostics;

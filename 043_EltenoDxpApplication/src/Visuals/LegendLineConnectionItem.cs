@@ -1,4 +1,5 @@
 using System;
+using Elteno.Dxp.Internal;
 using System.Drawing;
 using System.Runtime.Serialization;
 using Elteno.Dxp.Application.Visuals.Components;
@@ -6,7 +7,6 @@ using Elteno.Dxp.Application.Visuals.Styles;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Drawing;
 using Elteno.Dxp.Framework.DocumentModel;
-using Elteno.Dxp.Framework.ExtensionSystem;
 using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Internal.Utilities;
 

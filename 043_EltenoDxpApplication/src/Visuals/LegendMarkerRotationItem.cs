@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.Serialization;
 using Elteno.Dxp.Application.Properties;
-using Elteno.Dxp.Framework.ExtensionSystem;
 using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Internal;
 

@@ -2,7 +2,6 @@ using Elteno.Dxp.Application.Properties;
 using Elteno.Dxp.Application.Visuals.Components;
 using Elteno.Dxp.Application.Visuals.Styles;
 using Elteno.Dxp.Data;
-using Elteno.Dxp.Framework.Database;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Internal;

@@ -39,12 +39,12 @@ namespace Elteno.Dxp.Application.Visuals
 				// Handlers run deferred; each one copies Visible across, and a further change
 				// event fires only if the value differs, which keeps the pair from looping.
 				eventManager.AddEventHandler(
-						InternalEventExecutionMode.Deferred,
+						InternalEventExecutionMode.ExecuteInCurrentView,
 						(a, b) => { Implementation.Visible = Visible; },
 						Trigger.CreatePropertyTrigger(this, PropertyNames.Visible));
 
 				eventManager.AddEventHandler(
-					InternalEventExecutionMode.Deferred,
+					InternalEventExecutionMode.ExecuteInCurrentView,
 					(a, b) => { Visible = Implementation.Visible; },
 					Trigger.CreatePropertyTrigger(implementation, PropertyNames.Visible));
 			}

@@ -293,7 +293,7 @@ namespace Elteno.Dxp.Application.Visuals
                     var innerBounds = shape3DIconBox.GetGlobalInnerBounds();
                     // On-screen icons use the neutral marker colour, so the legend shows the shape
                     // only and no colour.
-                    Shape3DRenderer.Render(Axis, graphics, shape3DIconBox.Shape, ColorPalette.NeutralMarkerColor, innerBounds);
+                    Shape3DRenderer.Render(Axis, graphics, shape3DIconBox.Shape, Elteno.Dxp.Framework.Drawing.ColorPalette.NeutralMarkerColor, innerBounds);
                 }
             });
         }
@@ -309,7 +309,7 @@ namespace Elteno.Dxp.Application.Visuals
             {
                 using (var graphics = SfGraphics.FromImage(bitmap))
                 {
-                    Shape3DRenderer.Render(Axis, graphics, shape, ColorPalette.NeutralMarkerColor, new RectangleF(0f, 0f, innerSize.Width, innerSize.Height));
+                    Shape3DRenderer.Render(Axis, graphics, shape, Elteno.Dxp.Framework.Drawing.ColorPalette.NeutralMarkerColor, new RectangleF(0f, 0f, innerSize.Width, innerSize.Height));
                     return bitmap.ToEmbeddedImageUrl(false);
                 }
             }

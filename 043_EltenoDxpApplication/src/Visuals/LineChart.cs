@@ -1,4 +1,5 @@
 using System;
+using Shape = Elteno.Dxp.Application.Visuals.Components.Shape;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
@@ -197,7 +198,7 @@ namespace Elteno.Dxp.Application.Visuals {
 		
 		void Init() {
 			this.lineByAxis.LegendItem.SetTitle(Properties.Resources.DisplayName_Line);
-			CreateEventRelay(PropertyNames.CompensateForMissingTimeSeriesValues, Visualization.FillTimeSeriesGapsTrigger, EventRelayMode.Default);
+			CreateEventRelay(PropertyNames.CompensateForMissingTimeSeriesValues, Visualization.FillTimeSeriesGapsTrigger, EventRelayMode.PropagateEventsInAffectedViews);
 		}
 
 		/// <inheritdoc />
@@ -208,7 +209,7 @@ namespace Elteno.Dxp.Application.Visuals {
 			// scaling clears this chart's option.
 			eventManager.AddEventHandler(
 				// Turn off the line chart's own individual scaling when the Y-axis uses individual scaling.
-				InternalEventExecutionMode.Default,
+				InternalEventExecutionMode.ExecuteInCurrentView,
 				(a, b) => {
 					if ( this.yAxis.IndividualScaling ) {
 						this.ShowIndividualScaling = false;
@@ -955,7 +956,7 @@ namespace Elteno.Dxp.Application.Visuals {
 		}
 
 		internal IEnumerable<Axis> GetFeatureAxes() {
-			if (this.Trellis.TrellisMode == TrellisMode.Grid) {
+			if (this.Trellis.TrellisMode == TrellisMode.RowsColumns) {
 				yield return this.Trellis.ColumnAxis;
 				yield return this.Trellis.RowAxis;
 				yield return this.Trellis.PageAxis;
@@ -1359,7 +1360,7 @@ namespace Elteno.Dxp.Application.Visuals {
 				if (wholeLineSelected) {
 					// markingRowIndex is the row of the last line that was marked. The trellis
 					// expression is taken from that row.
-					markingSelection = exceededComplexity ? null : view.AddTrellisExpression(markingSelection, markingRowIndex, plotDataConfiguration, GetFilteringSelection, ref markingComplexity);
+					markingSelection = exceededComplexity ? null : view.AddTrellisExpression(markingSelection, markingRowIndex, plotDataConfiguration, GetFilteringSelection, out markingComplexity);
 					markInfo.AddToBaseTableSelection(markingSelection, whereClauseSuccceeded, selectedRows);
 				}
 			}
@@ -2619,7 +2620,7 @@ namespace Elteno.Dxp.Application.Visuals {
 					
 					Selection selection = this.LineWhereClause(lineClauseComplexity, view, out exceededComplexity, out var lineComplexity);
 					if (!exceededComplexity && selection != null) {
-						selection = view.AddTrellisExpression(selection, lineClauseComplexity, plotDataConfiguration, GetFilteringSelection, ref lineComplexity);
+						selection = view.AddTrellisExpression(selection, lineClauseComplexity, plotDataConfiguration, GetFilteringSelection, out lineComplexity);
 						bool allMarked = view.IsAllMarked(lineRows);
 						wholeLineMarker = new WholeLineMarker(selection, lineRows, view.GetLowLevelId(), bounds, allMarked, id);
 					} else {

@@ -4,22 +4,18 @@ using System.Drawing;
 using System.Runtime.Serialization;
 
 using Elteno.Dxp.Application.Extension;
-using Elteno.Dxp.Application.Filters.Lists;
 using Elteno.Dxp.Application.Visuals.Components;
 using Elteno.Dxp.Application.Visuals.MapComponents;
 using Elteno.Dxp.Application.Visuals.MapComponents.Geometries;
 using Elteno.Dxp.Application.Visuals.MapComponents.Rendering;
 using Elteno.Dxp.Application.Visuals.Maps;
-using Elteno.Dxp.Application.Visuals.Scatter;
 using Elteno.Dxp.Data;
-using Elteno.Dxp.Data.Aggregation;
 using Elteno.Dxp.Data.Collections;
 using Elteno.Dxp.Data.Cursors;
 using Elteno.Dxp.Data.Expressions;
 using Elteno.Dxp.Drawing;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.Persistence;
-using Elteno.Dxp.Framework.PropertyHolders;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities.Collections;
 
@@ -381,7 +377,7 @@ namespace Elteno.Dxp.Application.Visuals
 			if (mapChart != null)
             {
 				//changing plot expression on the color axis, or changing the data table or his back, or change of background type
-                eventManager.AddEventHandler(InternalEventExecutionMode.Normal, ColorAxisChanged,
+                eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteInCurrentView, ColorAxisChanged,
                     Trigger.CreateSubTreeTrigger(mapChart, typeof(ColorAxis), Axis.PropertyNames.Expression),
 					Trigger.CreatePropertyTrigger(mapChart.Data, VisualizationData.PropertyNames.DataTableReference),
 					Trigger.CreatePropertyTrigger(mapChart, MapChart.PropertyNames.BackgroundType)
@@ -389,26 +385,26 @@ namespace Elteno.Dxp.Application.Visuals
             }
 
 			//changing layer expression, changing layer data table or his back, changing the amount of layers
-			eventManager.AddEventHandler(InternalEventExecutionMode.Normal, ColorAxisChanged,
+			eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteInCurrentView, ColorAxisChanged,
 					Trigger.CreateSubTreeTrigger(Layers, typeof(MapLayer), MapLayer.PropertyNames.DataTable),
 					Trigger.CreatePropertyTrigger(Layers, DocumentNodeListBase<MapLayer>.PropertyNames.Items)
 					);
 
 			//changing PositioningMethod
-			eventManager.AddEventHandler(InternalEventExecutionMode.Normal, PositioningMethodChanged,
+			eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteInCurrentView, PositioningMethodChanged,
 				Trigger.CreatePropertyTrigger(this, PropertyNames.PositioningMethod)
 			);
 
 			//changing layer data table relation
-			eventManager.AddEventHandler(InternalEventExecutionMode.Normal, RelationChanged,
+			eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteInCurrentView, RelationChanged,
 				Trigger.CreateSubTreeTrigger(this, typeof(MapLayer), MapLayer.PropertyNames.DataRelation));
 
 			//Changing x, y range, x rezoom, y rezoom
-			eventManager.AddEventHandler(InternalEventExecutionMode.Normal, RangesChanged,
+			eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteInCurrentView, RangesChanged,
 				Trigger.CreatePropertyTrigger(this, PropertyNames.XRange, PropertyNames.YRange, PropertyNames.XZoom, PropertyNames.YZoom)
 			);
 
-			eventManager.AddEventHandler(InternalEventExecutionMode.Normal, InternalLayersChanged,
+			eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteInCurrentView, InternalLayersChanged,
 				Trigger.CreateCompositeTrigger(Trigger.CreatePropertyTrigger(Layers, DocumentNodeListBase<MapLayer>.PropertyNames.Items), Trigger.CreateSubTreeTrigger(Layers, typeof(MapLayer), MapLayer.PropertyNames.Name))
 			);
 		}

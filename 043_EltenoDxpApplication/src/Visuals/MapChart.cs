@@ -1052,14 +1052,14 @@ namespace Elteno.Dxp.Application.Visuals
 		protected override void DeclareInternalEventHandlers(InternalEventManager eventManager)
 		{
 			base.DeclareInternalEventHandlers(eventManager);
-			eventManager.AddEventHandler(InternalEventExecutionMode.Synchronous,
+			eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteInCurrentView,
 				this.RelationChanged, Trigger.CreateSubTreeTrigger(MapBackground, typeof(MapLayer), MapLayer.PropertyNames.DataRelation));
-			eventManager.AddEventHandler(InternalEventExecutionMode.Synchronous,
+			eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteInCurrentView,
 				this.MarkerClassChanged, Trigger.CreatePropertyTrigger(scatterLayer, ScatterLayer.PropertyNames.MarkerClass));
 
-			eventManager.AddEventHandler(InternalEventExecutionMode.Synchronous,
+			eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteInCurrentView,
 				this.BackgroundTypeChanged, Trigger.CreatePropertyTrigger(this, PropertyNames.BackgroundType));
-			eventManager.AddEventHandler(InternalEventExecutionMode.Synchronous,
+			eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteInCurrentView,
 				this.LayersChanged, Trigger.CreatePropertyTrigger(this.layers, DocumentNodeListBase<MapChartLayer>.PropertyNames.Items));
 
 		}

@@ -1,4 +1,5 @@
 using System;
+using HitTestUtilities = Elteno.Dxp.Internal.Utilities.HitTestUtilities;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
@@ -25,6 +26,7 @@ using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 
 using Point = Elteno.Dxp.Application.Visuals.MapComponents.Geometries.Point;
+using Elteno.Dxp.Application.Visuals.Styles;
 
 namespace Elteno.Dxp.Application.Visuals {
   /// <summary>
@@ -914,7 +916,7 @@ namespace Elteno.Dxp.Application.Visuals {
     internal int GetInteractiveMapTrellisFeatureOrZero(Plot2dPanel panel) {
       // Only the interactive background indexes the per-feature lists by trellis panel. A negative
       // panel index falls back to feature zero.
-      if(Context.GetAncestor<MapChart>().BackgroundType == MapBackgroundType.Interactive) {
+      if(Context.GetAncestor<MapChart>().BackgroundType == BackgroundType.InteractiveMap) {
         var featureIdx = panel.TrellisFeatureIndex;
         return featureIdx >= 0 ? featureIdx : 0;
       } 

@@ -1,4 +1,5 @@
 using System;
+using HitTestUtilities = Elteno.Dxp.Internal.Utilities.HitTestUtilities;
 using System.Drawing;
 using System.Linq;
 using System.Runtime.CompilerServices;
@@ -419,9 +420,8 @@ namespace Elteno.Dxp.Application.Visuals
 			                                                                     "Cannot create a marker shape of type " +
 			                                                                     Enum.GetName(typeof (MarkerType),
 			                                                                                  MarkerType.Custom) + ".");
-			// This range check assumes DownPointingArrow is the largest accepted enum value. Any
-			// new member placed after it is rejected here even if the switch handles it.
-			if (type > MarkerType.DownPointingArrow || type < 0) throw new ArgumentOutOfRangeException("type");
+			// DownPointingArrowLine is the largest built-in shape.
+			if (type > MarkerType.DownPointingArrowLine || type < 0) throw new ArgumentOutOfRangeException("type");
 			markerType = type;
 
 			switch (markerType)

@@ -22,7 +22,7 @@ namespace Elteno.Dxp.Application.Visuals
         /// <summary>
         /// Starts empty, so the default constructor never yields a null list and Count is 0.
         /// </summary>
-        private readonly ImmutableList<MatchedExpression> matchedExpressions = new ImmutableList<MatchedExpression>(new MatchedExpression[] { });
+        private ImmutableList<MatchedExpression> matchedExpressions = new ImmutableList<MatchedExpression>(new MatchedExpression[] { });
 
         /// <summary>
         /// Constructor.
@@ -96,8 +96,7 @@ namespace Elteno.Dxp.Application.Visuals
         /// <param name="expression">The expression to add.</param>
         public void Add(MatchedExpression expression)
         {
-            // The result of Add on the immutable list is not stored.
-            this.matchedExpressions.Add(expression);
+            this.matchedExpressions = new ImmutableList<MatchedExpression>(this.matchedExpressions.Concat(new[] { expression }));
         }
 
         #region IEnumerable<MatchedExpression> Members

@@ -245,7 +245,7 @@ namespace Elteno.Dxp.Application.Visuals
 
 			// Runs after commit, so any add, remove or move resets the zoom to the full new span,
 			// once per transaction.
-			eventManager.AddEventHandler(InternalEventExecutionMode.TransactionCommitted, ItemsChanged, Trigger.CreatePropertyTrigger(this, PropertyNames.Items));
+			eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteInCurrentView, ItemsChanged, Trigger.CreatePropertyTrigger(this, PropertyNames.Items));
 		}
 
 		private void ItemsChanged(DocumentNode changedNode, PropertyName propertyName)

@@ -10,13 +10,14 @@ using Elteno.Dxp.Application.Visuals.Components;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Internal;
+using Elteno.Dxp.Application.Visuals.Styles;
 
 namespace Elteno.Dxp.Application.Visuals
 {
     /// <summary>
     /// A column axis scale for a <see cref="ParallelCoordinatePlotColumn"/>.
     /// </summary>
-    [ApiVersion(VisualApiVersion.V2_0)]
+    [ApiVersion(ApiVersions.V2_0)]
     [Serializable]
     [PersistenceVersion(15, 0)]
     public sealed class ParallelCoordinatePlotColumnScale : DocumentNode, IScale, IFormattingHost,
@@ -25,55 +26,55 @@ namespace Elteno.Dxp.Application.Visuals
         /// <summary>
         /// The Parallel Coordinate Plot column scale property names.
         /// </summary>
-        [ApiVersion(VisualApiVersion.V2_0)]
+        [ApiVersion(ApiVersions.V2_0)]
         public new abstract class PropertyNames : DocumentNode.PropertyNames
         {
             /// <summary>
             /// The orientation of the labels in the scale.
             /// </summary>
-            [ApiVersion(VisualApiVersion.V2_0)]
+            [ApiVersion(ApiVersions.V2_0)]
             public static readonly PropertyName LabelOrientation = CreatePropertyName("LabelOrientation");
 
             /// <summary>
             /// Whether to show labels or not.
             /// </summary>
-            [ApiVersion(VisualApiVersion.V2_0)]
+            [ApiVersion(ApiVersions.V2_0)]
             public static readonly PropertyName ShowLabels = CreatePropertyName("ShowLabels");
 
             /// <summary>
             /// The maximum number of ticks that will be shown in the scale.
             /// </summary>
-            [ApiVersion(VisualApiVersion.V2_0)]
+            [ApiVersion(ApiVersions.V2_0)]
             public static readonly PropertyName MaximumNumberOfTicks = CreatePropertyName("MaximumNumberOfTicks");
 
             /// <summary>
             /// The font.
             /// </summary>
-            [ApiVersion(VisualApiVersion.V2_0)]
+            [ApiVersion(ApiVersions.V2_0)]
             public static readonly PropertyName Font = new FontPropertyName("Font", FontCategory.ScaleLabels);
 
             /// <summary>
             /// Whether to show gridlines or not
             /// </summary>
-            [ApiVersion(VisualApiVersion.V2_0)]
+            [ApiVersion(ApiVersions.V2_0)]
             public static readonly PropertyName ShowGridlines = CreatePropertyName("ShowGridlines");
 
             /// <summary>
             /// Whether to reverse the scale or not.
             /// </summary>
-            [ApiVersion(VisualApiVersion.V2_0)]
+            [ApiVersion(ApiVersions.V2_0)]
             public static readonly PropertyName Reverse = CreatePropertyName("Reverse");
 
             /// <summary>
             /// Whether to show the column or not.
             /// </summary>
-            [ApiVersion(VisualApiVersion.V2_0)]
+            [ApiVersion(ApiVersions.V2_0)]
             public static readonly PropertyName Visible = CreatePropertyName("Visible");
 
             /// <summary>
             /// The span (i.e. breadth) of the scale.
             /// </summary>
-            [ApiVersion(VisualApiVersion.V2_0)]
+            [ApiVersion(ApiVersions.V2_0)]
             public static readonly PropertyName Span = CreatePropertyName("Span");
         }
 
@@ -123,39 +124,39 @@ namespace Elteno.Dxp.Application.Visuals
         /// <summary>
         /// Gets or sets the orientation of the labels in the scale.
         /// </summary>
-        [ApiVersion(VisualApiVersion.V2_0)]
+        [ApiVersion(ApiVersions.V2_0)]
         public LabelOrientation LabelOrientation
         {
-            [ApiVersion(VisualApiVersion.V2_0)]
+            [ApiVersion(ApiVersions.V2_0)]
             get { return labelOrientation.Value; }
 
-            [ApiVersion(VisualApiVersion.V2_0)]
+            [ApiVersion(ApiVersions.V2_0)]
             set { labelOrientation.Value = value; }
         }
 
         /// <summary>
         /// Gets or sets whether to show labels or not.
         /// </summary>
-        [ApiVersion(VisualApiVersion.V2_0)]
+        [ApiVersion(ApiVersions.V2_0)]
         public bool ShowLabels
         {
-            [ApiVersion(VisualApiVersion.V2_0)]
+            [ApiVersion(ApiVersions.V2_0)]
             get { return labels.Value; }
 
-            [ApiVersion(VisualApiVersion.V2_0)]
+            [ApiVersion(ApiVersions.V2_0)]
             set { labels.Value = value; }
         }
 
         /// <summary>
         /// Gets or sets the maximum number of ticks that will be shown in the scale.
         /// </summary>
-        [ApiVersion(VisualApiVersion.V2_0)]
+        [ApiVersion(ApiVersions.V2_0)]
         public int MaximumNumberOfTicks
         {
-            [ApiVersion(VisualApiVersion.V2_0)]
+            [ApiVersion(ApiVersions.V2_0)]
             get { return maximumNumberOfTicks.Value; }
 
-            [ApiVersion(VisualApiVersion.V2_0)]
+            [ApiVersion(ApiVersions.V2_0)]
             set
             {
                 // The value must lie between 2 and 1000 ticks; values outside that range are
@@ -171,10 +172,10 @@ namespace Elteno.Dxp.Application.Visuals
         [Obsolete("This API will not work on Linux. Please use FontMetadata instead.")]
         public Font Font
         {
-            [ApiVersion(VisualApiVersion.V2_0)]
+            [ApiVersion(ApiVersions.V2_0)]
             get { return FontInternal.ConvertToSystemDrawing(); }
 
-            [ApiVersion(VisualApiVersion.V2_0)]
+            [ApiVersion(ApiVersions.V2_0)]
             set { FontInternal = value.ConvertToSfFont(); }
         }
 
@@ -183,10 +184,10 @@ namespace Elteno.Dxp.Application.Visuals
         /// </summary>
         public FontMetadata FontMetadata
         {
-            [ApiVersion(VisualApiVersion.V12_5_0)]
+            [ApiVersion(ApiVersions.Version1250)]
             get { return FontPropertyNameExtensions.GetFontInfo(this, PropertyNames.Font, ContainmentModel.VisualContent).ToMetadata(); }
 
-            [ApiVersion(VisualApiVersion.V12_5_0)]
+            [ApiVersion(ApiVersions.Version1250)]
             set
             {
                 Robustness.ValidateArgumentNotNull("value", value);
@@ -224,13 +225,13 @@ namespace Elteno.Dxp.Application.Visuals
         /// <summary>
         /// Gets or sets whether to show gridlines or not
         /// </summary>
-        [ApiVersion(VisualApiVersion.V2_0)]
+        [ApiVersion(ApiVersions.V2_0)]
         public bool ShowGridlines
         {
-            [ApiVersion(VisualApiVersion.V2_0)]
+            [ApiVersion(ApiVersions.V2_0)]
             get { return gridlines.Value; }
 
-            [ApiVersion(VisualApiVersion.V2_0)]
+            [ApiVersion(ApiVersions.V2_0)]
             set { gridlines.Value = value; }
         }
 
@@ -258,13 +259,13 @@ namespace Elteno.Dxp.Application.Visuals
         /// <summary>
         /// Gets or sets whether to reverse the scale or not.
         /// </summary>
-        [ApiVersion(VisualApiVersion.V2_0)]
+        [ApiVersion(ApiVersions.V2_0)]
         public bool Reverse
         {
-            [ApiVersion(VisualApiVersion.V2_0)]
+            [ApiVersion(ApiVersions.V2_0)]
             get { return reverse.Value; }
 
-            [ApiVersion(VisualApiVersion.V2_0)]
+            [ApiVersion(ApiVersions.V2_0)]
             set { reverse.Value = value; }
         }
 
@@ -314,13 +315,13 @@ namespace Elteno.Dxp.Application.Visuals
         /// <summary>
         /// Gets or sets whether to show the column or not.
         /// </summary>
-        [ApiVersion(VisualApiVersion.V2_0)]
+        [ApiVersion(ApiVersions.V2_0)]
         public bool Visible
         {
-            [ApiVersion(VisualApiVersion.V2_0)]
+            [ApiVersion(ApiVersions.V2_0)]
             get { return visible.Value; }
 
-            [ApiVersion(VisualApiVersion.V2_0)]
+            [ApiVersion(ApiVersions.V2_0)]
             set { visible.Value = value; }
         }
 
@@ -332,12 +333,12 @@ namespace Elteno.Dxp.Application.Visuals
         /// <summary>
         /// Gets the span (i.e. breadth).
         /// </summary>
-        [ApiVersion(VisualApiVersion.V2_0)]
+        [ApiVersion(ApiVersions.V2_0)]
         public float Span
         {
-            [ApiVersion(VisualApiVersion.V2_0)]
+            [ApiVersion(ApiVersions.V2_0)]
             get { return span.Value; }
-            [ApiVersion(VisualApiVersion.V2_0)]
+            [ApiVersion(ApiVersions.V2_0)]
             set { span.Value = value; }
         }
 

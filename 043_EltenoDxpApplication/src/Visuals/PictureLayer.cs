@@ -4,6 +4,7 @@ namespace Elteno.Dxp.Application.Visuals
 	using System.Runtime.Serialization;
 
 	using Elteno.Dxp.Data;
+	using Range = Elteno.Dxp.Data.Range;
 	using Elteno.Dxp.Framework.DocumentModel;
 	using Elteno.Dxp.Framework.Persistence;
 	using Elteno.Dxp.Internal;
@@ -29,8 +30,8 @@ namespace Elteno.Dxp.Application.Visuals
 		/// </summary>
 		private void CreateEventRelays()
 		{
-			this.CreateEventRelay(PropertyNames.XExtent, XExtentTrigger, EventRelayMode.Forward);
-			this.CreateEventRelay(PropertyNames.YExtent, YExtentTrigger, EventRelayMode.Forward);
+			this.CreateEventRelay(PropertyNames.XExtent, XExtentTrigger, EventRelayMode.PropagateEventsInAffectedViews);
+			this.CreateEventRelay(PropertyNames.YExtent, YExtentTrigger, EventRelayMode.PropagateEventsInAffectedViews);
 		}
 
 		private static Trigger XExtentTrigger_(DocumentNode node)

@@ -79,7 +79,7 @@ namespace Elteno.Dxp.Application.Visuals
 		void Init()
 		{
 			this.scatterLayer.Init();
-			this.CreateEventRelay(PropertyNames.MarkerSize, MarkerSizeTrigger, EventRelayMode.None);
+			this.CreateEventRelay(PropertyNames.MarkerSize, MarkerSizeTrigger, EventRelayMode.DoNotPropagateViewEvents);
 		}
 
 		/// <summary>

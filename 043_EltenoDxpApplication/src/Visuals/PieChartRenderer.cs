@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Collections.Generic;
 using System.Drawing;
 using Elteno.Dxp.Application.Visuals.Components;
@@ -610,7 +611,7 @@ namespace Elteno.Dxp.Application.Visuals
 			double yExtra = 0;
 
 			//	get the center of the bounding box of the pie, and its radius
-			double pieMargin = highlightMargin;
+			float pieMargin = highlightMargin;
 			radius = bounds.Height / 2;
 			xCenter = bounds.X + bounds.Width / 2;
 			yCenter = bounds.Y + bounds.Height / 2;
@@ -754,7 +755,7 @@ namespace Elteno.Dxp.Application.Visuals
 			}
 			else
 			{
-				if (visualAttributes.LabelPosition == LabelPosition.Center)
+				if (visualAttributes.LabelPosition == LabelPosition.Inside)
 				{
 					xCenter -= labelSize.Width / 2;
 					yCenter -= labelSize.Height / 2;
@@ -1028,7 +1029,7 @@ namespace Elteno.Dxp.Application.Visuals
 				}
 
 				NumberFormatter formatter = (NumberFormatter)DataType.Real.CreateLocalizedFormatter();
-				formatter.Category = NumberFormatCategory.Percent;
+				formatter.Category = NumberFormatCategory.Percentage;
 				formatter.DecimalDigits = visualAttributes.LabelPercentageDecimalDigits;
 
 				//  get a formatter for the real numbers

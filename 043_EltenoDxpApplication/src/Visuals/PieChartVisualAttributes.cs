@@ -6,6 +6,7 @@ using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Drawing;
 using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Framework.Styles;
+using Elteno.Dxp.Application.Visuals.Styles;
 
 namespace Elteno.Dxp.Application.Visuals
 {

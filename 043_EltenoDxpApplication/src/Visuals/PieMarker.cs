@@ -1,14 +1,11 @@
 using System;
 using System.Drawing;
 using System.Runtime.Serialization;
-using Elteno.Dxp.Application.Limiting;
 using Elteno.Dxp.Application.Visuals.Components;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Internal;
-using Elteno.Dxp.Internal.Data;
-using Elteno.Dxp.Internal.Zalvinia;
 
 namespace Elteno.Dxp.Application.Visuals
 {

@@ -13,7 +13,6 @@ using Elteno.Dxp.Data.Visuals;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Internal.Utilities.Collections;
 using Elteno.Dxp.Internal;
-using Elteno.Dxp.Application.Charting;
 
 #pragma warning disable S1699 // "BuildViews" should not be called from constructors
 

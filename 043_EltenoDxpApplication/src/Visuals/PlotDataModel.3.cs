@@ -118,8 +118,8 @@ namespace Elteno.Dxp.Application.Visuals
 					unpivotCategoryExpressions.Add(category.Key, categoryExpression);
 				}
 			}
-			IList<string> whereQueries = new List<string>();
-			IList<string> selectionNames = new List<string>();
+			List<string> whereQueries = new List<string>();
+			List<string> selectionNames = new List<string>();
 			for (int i = 0; i < conf.SelectionConfigurations.Count; i++)
 			{
 				whereQueries.Add(conf.GetWhereQuery(conf.DataTable.Name, i));

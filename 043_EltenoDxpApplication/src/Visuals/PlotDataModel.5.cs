@@ -96,7 +96,7 @@ namespace Elteno.Dxp.Application.Visuals
                             }
 
                             string aggName = kvp.Key;
-                            builder.AddExpression(expr.WithAlias(aggName), rule.GetMultiAggregationType(aggName, ref colOrigin), colOrigin);
+                            builder.AddExpression(expr.WithAlias(aggName), rule.GetMultiAggregationType(aggName, out colOrigin), colOrigin);
                             multiCalcColumnsAdded = true;
                         }
                     }

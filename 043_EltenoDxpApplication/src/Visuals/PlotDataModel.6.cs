@@ -6,7 +6,6 @@ using Elteno.Dxp.Data;
 using Elteno.Dxp.Data.Expressions;
 using Elteno.Dxp.Data.Expressions.SyntaxTree.Parsed;
 using Elteno.Dxp.Data.Visuals;
-using Elteno.Dxp.Data.Visuals.New.SettingType;
 using Elteno.Dxp.Framework.Persistence;
 using SF = Elteno.Dxp.Framework.DocumentModel;
 using SV = Elteno.Dxp.Application.Visuals;
@@ -88,7 +87,7 @@ namespace Elteno.Dxp.Application.Visuals
 
                     // Unfiltered axes keep the raw input table with no free column marker and an
                     // empty marker map.
-                    if (axisConf.EvaluationMode == PlotDataAxisEvaluationMode.Filtered)
+                    if (axisConf.EvaluationMode == PlotDataAxisEvaluationMode.AfterFiltering)
                     {
                         source = filteredTable.Value;
                         freeColumnMarkerToTable = freeColumnMarkerToTableFiltered;

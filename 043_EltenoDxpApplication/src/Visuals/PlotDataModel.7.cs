@@ -1,23 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Elteno.Dxp.Application.Rules;
-using Elteno.Dxp.Application.State;
-using Elteno.Dxp.Application.StatusBarItems;
-using Elteno.Dxp.Application.Visuals.Diagnostics;
-using Elteno.Dxp.Application.Visuals.Shapes;
-using Elteno.Dxp.Application.Visuals.Shapes.Legend;
-using Elteno.Dxp.Application.Visuals.Shapes.Legend.Resources;
-using Elteno.Dxp.Application.Visuals.Shapes.Math.DbeMath;
-using Elteno.Dxp.Application.Visuals.Shapes.Text;
-using Elteno.Dxp.Application.Visuals.Shapes.ZoomButtons;
 using Elteno.Dxp.Data;
-using Elteno.Dxp.Data.Datasources;
 using Elteno.Dxp.Data.Expressions;
-using Elteno.Dxp.Data.Internal;
 using Elteno.Dxp.Data.Rules;
 using Elteno.Dxp.Data.Transformations;
-using Elteno.Dxp.Data.Transformations.Joins;
 using Elteno.Dxp.Data.Visuals;
 using Elteno.Dxp.Drawing;
 using Elteno.Dxp.Framework.ApplicationModel;
@@ -49,7 +36,7 @@ namespace Elteno.Dxp.Application.Visuals
 				// By default the hierarchy is built from the unfiltered input with an empty marker
 				// map; axes evaluated on unfiltered references switch to the filtered table and
 				// its free column marker.
-				if (axisConfig.EvaluationMode == PlotDataAxisEvaluationMode.UnfilteredReferences)
+				if (axisConfig.EvaluationMode == PlotDataAxisEvaluationMode.BeforeFiltering)
 				{
 					inputQuerySource = filteredTable.Value;
 					freeColumnMarkerToTableTemp = freeColumnMarkerToTableFiltered;
@@ -75,7 +62,7 @@ namespace Elteno.Dxp.Application.Visuals
 				// Reuse the aggregated view if the axis contains all the columns which are aggregated already.
 				// This is expensive for calculated columns, that's why the condition below.
 				var canUseAggregatedView = aggregatedView != null &&
-					axisConfig.EvaluationMode == PlotDataAxisEvaluationMode.UnfilteredReferences &&
+					axisConfig.EvaluationMode == PlotDataAxisEvaluationMode.BeforeFiltering &&
 					(axisConfigCount == 1 || !useExternalGroupedTables);
 				// An axis synced with the host never reuses the aggregated view when the external
 				// table aggregates implicitly. The non-short-circuit & is harmless here because

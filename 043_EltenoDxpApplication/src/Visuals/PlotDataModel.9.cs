@@ -383,7 +383,7 @@ namespace Elteno.Dxp.Application.Visuals
 			CreateRuntimeProperty(PropertyNames.RuleResult, out ruleResult, dependencyTrigger: RuleResultTrigger, computer: RuleResultComputer);
 			CreateRuntimeProperty(PropertyNames.IsRuleUsed, out isRuleUsed, dependencyTrigger: RuleResultTrigger, computer: IsRuleUsedComputer);
 			CreateRuntimeProperty(PropertyNames.RuleIndexes, out ruleIndexes, dependencyTrigger: RuleResultTrigger, computer: RuleIndexesComputer);
-			CreateEventRelay(PropertyNames.BuildViewsEventRelay, CreateBuildViewsEventRelayTrigger, EventRelayMode.Reactive);
+			CreateEventRelay(PropertyNames.BuildViewsEventRelay, CreateBuildViewsEventRelayTrigger, EventRelayMode.PropagateEventsInAffectedViews);
 		}
 
 		#endregion

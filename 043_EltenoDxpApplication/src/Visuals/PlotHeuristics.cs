@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Elteno.Dxp.Application.Visuals.Components;
-using Elteno.Dxp.Application.Visuals.Components.SpatialTransform;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Data.Collections;
 using Elteno.Dxp.Data.Columns;
@@ -13,10 +12,8 @@ using Elteno.Dxp.Data.Exceptions;
 using Elteno.Dxp.Data.Expressions;
 using Elteno.Dxp.Data.Expressions.Preprocessing;
 using Elteno.Dxp.Data.Expressions.SyntaxTree.Parsed;
-using Elteno.Dxp.Framework.Context;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.ImmutableCollections;
-using Elteno.Dxp.Framework.Measurements;
 using Elteno.Dxp.Framework.Services;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Internal.Utilities.Collections;
@@ -569,7 +566,7 @@ namespace Elteno.Dxp.Application.Visuals
 							PlotExpressionTypeChecked typedExp;
 							if (axis.PlotExpressionTypeChecked.TryGetExpression(out typedExp))
 							{
-								IImmutableList<AxisExpressionTypeChecked> typeChecked = axis.PlotExpressionTypeChecked.Expression.AxisExpressions;
+								var typeChecked = axis.PlotExpressionTypeChecked.Expression.AxisExpressions;
 								// The lambda captures a local copy of the axis, not the loop
 								// variable, for the suggestion call.
 								IDataAxis tmpAxis = axis;
@@ -681,7 +678,7 @@ namespace Elteno.Dxp.Application.Visuals
 
 				if (aggregationMethod.Length > 0)
 				{
-					IImmutableList<AxisExpressionTypeChecked> typeChecked = axis.PlotExpressionTypeChecked.Expression.AxisExpressions;
+					var typeChecked = axis.PlotExpressionTypeChecked.Expression.AxisExpressions;
 					PlotExpressionParsed updated = axis.PlotExpressionParsed.Replace((i, a) =>
 					{
 						// The target index is always rewritten. Other indexes are rewritten only
@@ -699,7 +696,7 @@ namespace Elteno.Dxp.Application.Visuals
 				}
 				else
 				{
-					IImmutableList<AxisExpressionTypeChecked> typeChecked = axis.PlotExpressionTypeChecked.Expression.AxisExpressions;
+					var typeChecked = axis.PlotExpressionTypeChecked.Expression.AxisExpressions;
 					PlotExpressionParsed updated = axis.PlotExpressionParsed.Replace((i, a) =>
 					{
 						// With an empty method, every aggregating simple expression becomes a

@@ -42,8 +42,8 @@ namespace Elteno.Dxp.Application.Visuals
 			using (ctx.UseClip(clipRectangle))
 			using (ctx.UseNewStringFormat(true))
 			{
-				ctx.StringFormat.Alignment = Enums.SfStringAlignment.Center;
-				ctx.StringFormat.LineAlignment = Enums.SfStringAlignment.Center;
+				ctx.StringFormat.Alignment = Elteno.Dxp.Drawing.Enums.SfStringAlignment.Center;
+				ctx.StringFormat.LineAlignment = Elteno.Dxp.Drawing.Enums.SfStringAlignment.Center;
 				SizeF remainingSize = new SizeF(clipRectangle.Size);
 				var sizes = new List<SizeF>();
 				foreach (PlotMessage plotMessage in plotMessages)

@@ -9,6 +9,7 @@ using Elteno.Dxp.Data.Rules;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
+using Elteno.Dxp.Framework.Persistence;
 
 namespace Elteno.Dxp.Application.Visuals
 {

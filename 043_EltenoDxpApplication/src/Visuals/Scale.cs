@@ -86,9 +86,9 @@ namespace Elteno.Dxp.Application.Visuals
 			this.CreateProperty(PropertyNames.IgnoreAutomaticScaleDockAssignment, out this.ignoreAutomaticScaleDockAssignment, false);
 			this.CreateProperty(PropertyNames.AutomaticScaleDockAssignment, out this.automaticScaleDockAssignment, new AutomaticScaleDockAssignment());
 			this.indexedDock = new IndexedScaleDock(this);
-			// Left and bottom scales start docked Left, all others Top; GetAlignment maps that
+			// Left and bottom scales start docked Near, all others Far; GetAlignment maps that
 			// dock back to a side.
-			this.indexedDock.RootValue = (alignment == Alignment.Left || alignment == Alignment.Bottom) ? ScaleDock.Left : ScaleDock.Top;
+			this.indexedDock.RootValue = (alignment == Alignment.Left || alignment == Alignment.Bottom) ? ScaleDock.Near : ScaleDock.Far;
 
 			this.CreateProperty(PropertyNames.LabelLayout, out this.labelAlgorithm);
 			this.indexedLabelAlgorithm = new IndexedScaleLabelLayout(this.labelAlgorithm);
@@ -351,7 +351,7 @@ namespace Elteno.Dxp.Application.Visuals
 					// the same category.
 					if (!builder.ContainsKey(key))
 					{
-						builder.Add(kvp);
+						builder.Add(kvp.Key, kvp.Value);
 					}
 				}
 
@@ -439,7 +439,7 @@ namespace Elteno.Dxp.Application.Visuals
 			var horizontalAlignment = (currentAlignment == Components.Alignment.Bottom || currentAlignment == Components.Alignment.Top);
 			switch (scaleDock)
 			{
-				case ScaleDock.Left:
+				case ScaleDock.Near:
 					return horizontalAlignment ? Components.Alignment.Bottom : Components.Alignment.Left;
 				default:
 					return horizontalAlignment ? Components.Alignment.Top : Components.Alignment.Right;

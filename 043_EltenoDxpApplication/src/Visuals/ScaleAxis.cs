@@ -8,7 +8,6 @@ using Elteno.Dxp.Application.UserPreferences;
 using Elteno.Dxp.Application.Visuals.Components;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Data.Columns;
-using Elteno.Dxp.Data.Columns.Implementation;
 using Elteno.Dxp.Data.Cursors;
 using Elteno.Dxp.Data.Expressions;
 using Elteno.Dxp.Data.Formatters;
@@ -165,7 +164,7 @@ namespace Elteno.Dxp.Application.Visuals
                     node,
                     PrivatePropertyNames.SelfReferenceSetInDualsScalesMode,
                     (ScaleAxis scaleAxis) => Trigger.CreatePropertyTrigger(scaleAxis.Scale, Scale.PropertyNames.Dock)),
-                EventRelayMode.Delayed);
+                EventRelayMode.PropagateEventsInAffectedViews);
         }
 
         internal override void OnIndividualScalingChanged(DocumentNode node, PropertyName changedProperty)
@@ -350,8 +349,8 @@ namespace Elteno.Dxp.Application.Visuals
                 return false;
 
             // If any floor is specified (!= default), we should not attempt to align.
-            if (IndexedTransformType[ScaleDock.Near] != AxisTransformType.Default ||
-                IndexedTransformType[ScaleDock.Far] != AxisTransformType.Default)
+            if (IndexedTransformType[ScaleDock.Near] != AxisTransformType.None ||
+                IndexedTransformType[ScaleDock.Far] != AxisTransformType.None)
                 return false;
 
             // If both ends include zero, then we should align (although handled elsewhere).
@@ -412,16 +411,16 @@ namespace Elteno.Dxp.Application.Visuals
 
                 // The unions start from InvalidRange, so a side with no features stays invalid or
                 // empty and skips origin alignment.
-                Range nearAxisRange = Range.InvalidRange;
-                Range farAxisRange = Range.InvalidRange;
+                Range nearAxisRange = Elteno.Dxp.Data.Range.InvalidRange;
+                Range farAxisRange = Elteno.Dxp.Data.Range.InvalidRange;
 
                 // Create near (left, lower) zoom ranges
                 for (int i = 0; i < featureCount; i++)
                 {
                     if (nearAxisKeyCategories[i])
-                        nearAxisRange = Range.SafeUnion(nearAxisRange, activeRanges[i + 1]);
+                        nearAxisRange = Elteno.Dxp.Data.Range.SafeUnion(nearAxisRange, activeRanges[i + 1]);
                     else
-                        farAxisRange = Range.SafeUnion(farAxisRange, activeRanges[i + 1]);
+                        farAxisRange = Elteno.Dxp.Data.Range.SafeUnion(farAxisRange, activeRanges[i + 1]);
                 }
 
                 // Alignment needs data on both sides. With only one side populated, both ranges
@@ -432,8 +431,8 @@ namespace Elteno.Dxp.Application.Visuals
                     Range zero = new Range(0, 0);
                     // Adding zero to each range makes the origin fall inside both, so
                     // GetRelativeOriginOfRange yields a position within 0..1.
-                    nearAxisRange = Range.Union(nearAxisRange, zero);
-                    farAxisRange = Range.Union(farAxisRange, zero);
+                    nearAxisRange = Elteno.Dxp.Data.Range.Union(nearAxisRange, zero);
+                    farAxisRange = Elteno.Dxp.Data.Range.Union(farAxisRange, zero);
 
                     double nearNormOrigin = GetRelativeOriginOfRange(nearAxisRange);
                     bool nearReversed = IndexedReversed[ScaleDock.Near];
@@ -776,7 +775,7 @@ namespace Elteno.Dxp.Application.Visuals
                 }
             }
 
-            var plotType = GetAncestor<Visualization>().TypeId.Name;
+            var plotType = Context.GetAncestor<Visualization>().TypeId.Name;
 
             AnalysisApplication.LogAction(AnalysisAction.ChangeNumberOfScales, true, scaleData, plotType, source);
         }
@@ -831,7 +830,7 @@ namespace Elteno.Dxp.Application.Visuals
                     IDataFormatter exportedFormatting = null;
                     // This call may also change type by reference, and the default lookups below
                     // then use that changed type.
-                    AxisExpressionTypeChecked.GetUnpivotDataTypeAndFormatter(axisExpressions, ref type, ref exportedFormatting);
+                    AxisExpressionTypeChecked.GetUnpivotDataTypeAndFormatter(axisExpressions, out type, out exportedFormatting);
                     if (!skipDefault || !type.EqualsDefaultFormatter(exportedFormatting))
                         return exportedFormatting;
                 }
@@ -918,7 +917,7 @@ namespace Elteno.Dxp.Application.Visuals
                     {
                         values[i] = yCursorValids[i]
                             ? formatterPerFeatureIndex[featureIndexes[i]].Format(yValues[i])
-                            : formatterPerFeatureIndex[featureIndexes[i]].FormatInvalid();
+                            : formatterPerFeatureIndex[featureIndexes[i]].FormatInvalid(null);
                         // Every row gets a string, including invalid ones, which are written via
                         // FormatInvalid, so valids is always true.
                         valids[i] = true;
@@ -929,7 +928,7 @@ namespace Elteno.Dxp.Application.Visuals
                     var formatter = formatterPerFeatureIndex[0];
                     for (int i = 0; i < count; i++)
                     {
-                        values[i] = yCursorValids[i] ? formatter.Format(yValues[i]) : formatter.FormatInvalid();
+                        values[i] = yCursorValids[i] ? formatter.Format(yValues[i]) : formatter.FormatInvalid(null);
                         valids[i] = true;
                     }
                 }
@@ -1099,7 +1098,7 @@ namespace Elteno.Dxp.Application.Visuals
         {
             // This is needed to support re-aligning from axis values.
             if (feature == -1) // For single scalings there is only one range.
-                return ContinuousRowMapper.Create(Column, Range.EmptyRange);
+                return ContinuousRowMapper.Create(Column, Elteno.Dxp.Data.Range.EmptyRange);
 
             Ranges ranges = GetCurrentRanges(feature);
 
@@ -1225,7 +1224,7 @@ namespace Elteno.Dxp.Application.Visuals
         {
             // This is needed to support re-aligning from axis values.
             if (feature == -1)
-                return new DeviceMapper(Range.EmptyRange, deviceRange);
+                return new DeviceMapper(Elteno.Dxp.Data.Range.EmptyRange, deviceRange);
 
             RangeF deviceRange1 = deviceRange;
             FeatureMap featureMap = FeatureMap;

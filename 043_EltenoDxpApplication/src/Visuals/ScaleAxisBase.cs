@@ -377,7 +377,7 @@ namespace Elteno.Dxp.Application.Visuals
 
                 a => Trigger.CreatePropertyTrigger(this, PropertyNames.TransformType),
 
-                EventRelayMode.ReadTriggers);
+                EventRelayMode.PropagateEventsInAffectedViews);
 
         }
 
@@ -387,7 +387,7 @@ namespace Elteno.Dxp.Application.Visuals
 
             base.DeclareInternalEventHandlers(eventManager);
 
-            eventManager.AddEventHandler(InternalEventExecutionMode.ReadTriggerInNormalState,
+            eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteInCurrentView,
 
                 (node, propertyName) => { ResetRanges(); },
 
@@ -395,7 +395,7 @@ namespace Elteno.Dxp.Application.Visuals
 
 
 
-            eventManager.AddEventHandler(InternalEventExecutionMode.ReadTriggerInNormalState,
+            eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteInCurrentView,
 
                 (a, b) => { if (!IndividualScaling) { ResetRanges(); } },
 
@@ -410,7 +410,7 @@ namespace Elteno.Dxp.Application.Visuals
 
                 eventManager.AddEventHandler(
 
-                    InternalEventExecutionMode.ReadTriggerInNormalState,
+                    InternalEventExecutionMode.ExecuteInCurrentView,
 
                     OnAxisExpressionChanged,
 
@@ -428,7 +428,7 @@ namespace Elteno.Dxp.Application.Visuals
 
                     eventManager.AddEventHandler(
 
-                        InternalEventExecutionMode.ReadTriggerInNormalState,
+                        InternalEventExecutionMode.ExecuteInCurrentView,
 
                         OnTrellisModeChanged,
 
@@ -444,7 +444,7 @@ namespace Elteno.Dxp.Application.Visuals
 
             eventManager.AddEventHandler(
 
-                InternalEventExecutionMode.ReadTriggerInNormalState,
+                InternalEventExecutionMode.ExecuteInCurrentView,
 
                 OnIndividualScalingChanged,
 
@@ -3213,7 +3213,7 @@ namespace Elteno.Dxp.Application.Visuals
 
             {
 
-                return GetAncestor<Visualization>().IsAwaitingStreamingData();
+                return Context.GetAncestor<Visualization>().IsAwaitingStreamingData();
 
             }
 
@@ -3827,7 +3827,7 @@ namespace Elteno.Dxp.Application.Visuals
 
             {
 
-                if (GetAncestor<Visualization>() is WaterfallChart)
+                if (Context.GetAncestor<Visualization>() is WaterfallChart)
 
                 {
 

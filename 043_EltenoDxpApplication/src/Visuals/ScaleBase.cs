@@ -1,4 +1,5 @@
 using System;
+using Shape = Elteno.Dxp.Application.Visuals.Styles.Shape;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
@@ -206,7 +207,7 @@ namespace Elteno.Dxp.Application.Visuals {
 					var scaleAxis = Context.GetAncestor<ScaleAxisBase>();
 					return scaleAxis != null ? Trigger.CreatePropertyTrigger(scaleAxis, ScaleAxisBase.PropertyNames.Reversed) : Trigger.NeverTrigger;
 				},
-				EventRelayMode.Relayer);
+				EventRelayMode.PropagateEventsInAffectedViews);
 		}
 
 		#region Public properties
@@ -1016,16 +1017,16 @@ namespace Elteno.Dxp.Application.Visuals {
 			if (scaleAxis != null && scaleAxis.IndividualScaling) {
 				// A null key names the shared default format used under individual scaling.
 				if (key == null)
-					return axis.DisplayName + Resources.ColonWithSpaceStringForDisplay + Resources.IndividualScalingFormattingDefault;
-				return axis.DisplayName + Resources.ColonWithSpaceStringForDisplay + key;
+					return ((IDataAxis)axis).DisplayName + Resources.ColonWithSpaceStringForDisplay + Resources.IndividualScalingFormattingDefault;
+				return ((IDataAxis)axis).DisplayName + Resources.ColonWithSpaceStringForDisplay + key;
 			}
 
-			if (axis.PlotExpressionParsed.IsSingle) {
+			if (axis.PlotExpression.IsSingle) {
 				var axisNameMap = axis.GetAncestor<Visualization>().GetAxisNameMap();
-				return axis.DisplayName + Resources.ColonWithSpaceStringForDisplay + axis.PlotExpressionParsed.AxisExpressions[0].GetDisplayName(null, false, false, axisNameMap);
+				return ((IDataAxis)axis).DisplayName + Resources.ColonWithSpaceStringForDisplay + axis.PlotExpression.AxisExpressions[0].GetDisplayName(null, false, false, axisNameMap);
 			}
 
-			return axis.DisplayName + Resources.ColonWithSpaceStringForDisplay + axis.PlotExpressionParsed.GetDisplayString(null);
+			return ((IDataAxis)axis).DisplayName + Resources.ColonWithSpaceStringForDisplay + axis.PlotExpression.GetDisplayString(null);
 		}
 
 		#endregion
@@ -1085,7 +1086,7 @@ namespace Elteno.Dxp.Application.Visuals {
             {
                 // Color-mode individual scaling forces labels to run across the scale, whatever
                 // the LabelOrientation setting is.
-                if (scaleAxis.IndividualScaling && scaleAxis.IndividualScalingMode == AxisIndividualScalingMode.Color)
+                if (scaleAxis.IndividualScaling && scaleAxis.IndividualScalingMode == IndividualScalingMode.Color)
                 {
                     var colorAxis = this.Context.GetService<ColorAxis>();
 

@@ -1,4 +1,5 @@
 using System;
+using Shape = Elteno.Dxp.Application.Visuals.Components.Shape;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
@@ -2297,7 +2298,7 @@ internal sealed class ScatterLayer : DocumentNode
 
         if (IsTiledMarkersOn) {
             // Tiles on logarithmic or other transformed axes are reported as an error.
-            if ((XAxis.TransformType != TransformType.None) || (YAxis.TransformType != TransformType.None)) {
+            if ((XAxis.TransformType != AxisTransformType.None) || (YAxis.TransformType != AxisTransformType.None)) {
                 messages.Add(PlotMessage.Error(Resources.ConfigurationError_Tiles_CombinedWithLogScale));
             }
         }
@@ -3458,7 +3459,7 @@ internal sealed class ScatterLayer : DocumentNode
     {
         base.DeclareInternalEventHandlers(eventManager);
 
-        eventManager.AddEventHandler(InternalEventExecutionMode.Serial, MarkerClassChanged, Trigger.CreatePropertyTrigger(this, PropertyNames.MarkerClass));
+        eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteInCurrentView, MarkerClassChanged, Trigger.CreatePropertyTrigger(this, PropertyNames.MarkerClass));
 
         var triggers = new List<Trigger>();
         // Null checks here guard the case where the axes do not exist yet when event handlers are
@@ -3489,7 +3490,7 @@ internal sealed class ScatterLayer : DocumentNode
         }
         // Moved label positions are thrown away when axis scaling, range or trellis settings
         // change, because their stored positions no longer match.
-        eventManager.AddEventHandler(InternalEventExecutionMode.Serial, delegate { MovedLabels.Clear(); }, Trigger.CreateCompositeTrigger(triggers.ToArray()));
+        eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteInCurrentView, delegate { MovedLabels.Clear(); }, Trigger.CreateCompositeTrigger(triggers.ToArray()));
     }
 
     internal bool IsTiledMarkersOn {

@@ -1014,7 +1014,7 @@ namespace Elteno.Dxp.Application.Visuals
 							detectedCategories.Add(node.Node);
 						}
 
-						CategoricalHierarchy hierarchy = nodeMapper.CategoricalRowMapper.Hierarchy;
+						CxxDataHierarchy hierarchy = nodeMapper.CategoricalRowMapper.Hierarchy;
 
 						valueStrings = hierarchy.GetFormattedNodeValues(detectedCategories);
 					}

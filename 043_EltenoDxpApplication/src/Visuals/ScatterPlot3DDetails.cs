@@ -2,7 +2,6 @@ using System;
 using System.Runtime.CompilerServices;
 using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Internal;
-using Elteno.Dxp.Framework.Annotations;
 using System.Runtime.Serialization;
 
 namespace Elteno.Dxp.Application.Visuals

@@ -5,7 +5,6 @@ using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 using System.Diagnostics.CodeAnalysis;
 using System.Runtime.Serialization;
-using Elteno.Dxp.Framework.Annotations;
 
 namespace Elteno.Dxp.Application.Visuals
 {

@@ -1,8 +1,6 @@
 using System;
 using System.Runtime.Serialization;
-using Elteno.Dxp.Framework.Annotations;
 using Elteno.Dxp.Framework.DocumentModel;
-using Elteno.Dxp.Framework.ExtendedStorage.TreeComposition;
 using Elteno.Dxp.Framework.ImmutableCollections;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;

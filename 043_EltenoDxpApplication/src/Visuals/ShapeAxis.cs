@@ -63,7 +63,7 @@ namespace Elteno.Dxp.Application.Visuals
         protected override void DeclareInternalEventHandlers(InternalEventManager eventManager)
         {
             base.DeclareInternalEventHandlers(eventManager);
-            eventManager.AddEventHandler(InternalEventExecutionMode.Now,
+            eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteInCurrentView,
                 delegate(DocumentNode node, PropertyName propertyName)
                 {
                     Raw_Scheme.ShapeMap.Clear();

@@ -151,7 +151,7 @@ namespace Elteno.Dxp.Application.Visuals {
 			// When the axis expression changes, every stored assignment is dropped, because the
 			// old category keys no longer describe the new column.
 			eventManager.AddEventHandler(
-				InternalEventExecutionMode.Default,
+				InternalEventExecutionMode.ExecuteInCurrentView,
 				(DocumentNode source, PropertyName name) => { shapeDictionary.Clear(); },
 				Trigger.CreatePropertyTrigger(this, Axis.PropertyNames.Expression));
 

@@ -477,7 +477,7 @@ namespace Elteno.Dxp.Application.Visuals
             // The runtime property must exist before the relay is declared, because the relay's
             // trigger watches it.
             CreateRuntimeProperty(PrivatePropertyNames.ShapeAssignment, out shapeAssignment, ShapeAssignmentTrigger, ShapeAssignmentCompute);
-			CreateEventRelay(PropertyNames.ShapeMap, ShapeMapTrigger, EventRelayMode.Copy);
+			CreateEventRelay(PropertyNames.ShapeMap, ShapeMapTrigger, EventRelayMode.PropagateEventsInAffectedViews);
         }
 		private void Add(CategoryKey category, MarkerShape shape)
 		{
@@ -575,7 +575,7 @@ namespace Elteno.Dxp.Application.Visuals
 
 		private void InitEventRelays()
 		{
-			CreateEventRelay(PropertyNames.Shape, ShapeMapTrigger, EventRelayMode.Copy);
+			CreateEventRelay(PropertyNames.Shape, ShapeMapTrigger, EventRelayMode.PropagateEventsInAffectedViews);
 		}
 
 		static readonly StatelessDependencyDeclarer ShapeMapTrigger = ShapeMap_;

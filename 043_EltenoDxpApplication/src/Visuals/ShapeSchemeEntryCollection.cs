@@ -52,7 +52,7 @@ namespace Elteno.Dxp.Application.Visuals
         {
             get
             {
-                return GetAncestor<ShapeScheme>();
+                return Context.GetAncestor<ShapeScheme>();
             }
         }
 

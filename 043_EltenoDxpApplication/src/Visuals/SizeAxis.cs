@@ -89,7 +89,7 @@ namespace Elteno.Dxp.Application.Visuals
             base.DeclareInternalEventHandlers(eventManager);
 
             //For expression
-            eventManager.AddEventHandler(InternalEventExecutionMode.DirtyMarking,
+            eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteInCurrentView,
                 delegate
                 {
                     // Runs while dirty-marking, so any explicit range from the old expression is

@@ -3,12 +3,12 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Runtime.Serialization;
 using Elteno.Dxp.Application.Visuals.Configuration.ColorBy;
-using Elteno.Dxp.Application.Visuals.To3X;
 using Elteno.Dxp.Data.LibraryXmlSerialization;
 using Elteno.Dxp.Data.Rules;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Internal;
+using Elteno.Dxp.Application.Visuals.ConditionalColoring;
 
 namespace Elteno.Dxp.Application.Visuals;
 

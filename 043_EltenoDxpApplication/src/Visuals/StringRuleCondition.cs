@@ -71,8 +71,8 @@ namespace Elteno.Dxp.Application.Visuals
                                           comparisonOperatorString == "NotEqual" ? StringComparisonOperator.NotEqual : (
                                           comparisonOperatorString == "StartsWith" ? StringComparisonOperator.StartsWith : (
                                           comparisonOperatorString == "EndsWith" ? StringComparisonOperator.EndsWith : (
-                                          comparisonOperatorString == "Contains" ? StringComparisonOperator.Contains : (
-                                          throw LibraryXmlDeserializationNode.CreateSerializationException("{0} is not a valid enum member", comparisonOperatorString))))));
+                                          comparisonOperatorString == "Contains" ? StringComparisonOperator.Contains :
+                                          throw LibraryXmlDeserializationNode.CreateSerializationException("{0} is not a valid enum member", comparisonOperatorString)))));
 
             var valueKeeper = new ConditionValueKeeper(node.DeserializeSingleChildContainer<ConditionValue>("Value"));
             CreateReadOnlyProperty(PrivatePropertyNames.ValueKeeper, valueKeeper, out this.value);
@@ -327,8 +327,8 @@ namespace Elteno.Dxp.Application.Visuals
 
         void InitEventRelays()
         {
-            CreateEventRelay(PropertyNames.StringValue, ValueKeeperTrigger, EventRelayMode.ForwardAlso);
-            CreateEventRelay(PropertyNames.StringValueManualDisplayName, StringValueManualDisplayNameTrigger, EventRelayMode.ForwardAlso);
+            CreateEventRelay(PropertyNames.StringValue, ValueKeeperTrigger, EventRelayMode.PropagateEventsInAffectedViews);
+            CreateEventRelay(PropertyNames.StringValueManualDisplayName, StringValueManualDisplayNameTrigger, EventRelayMode.PropagateEventsInAffectedViews);
         }
 
         private abstract class PrivatePropertyNames : DocumentNode.PropertyNames

@@ -1,4 +1,4 @@
-using Elteno.Dxp.Application.Export.PrintAndExportHelper;
+using static Elteno.Dxp.Application.Export.PrintAndExportHelper;
 using Elteno.Dxp.Application.Properties;
 using Elteno.Dxp.Application.Tools;
 using Elteno.Dxp.Application.UserPreferences;
@@ -35,7 +35,6 @@ using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Diagnostics;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Internal.Utilities.Collections;
-using Elteno.Dxp.Utilities;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -903,7 +902,7 @@ namespace Elteno.Dxp.Application.Visuals {
 			if (plotDataConfiguration != null) {
 				foreach (PlotDataSelectionConfiguration configuration in plotDataConfiguration.SelectionConfigurations) {
 					if (configuration.DetailMarkings.Count > 0) {
-						if (configuration.MarkingCombinationMethod == DataSelectionCombinationMethod.And) {
+						if (configuration.MarkingCombinationMethod == DataSelectionCombinationMethod.Intersection) {
 							emptyMarking = emptySelections > 0;
 							combinationMethodIsAnd = true;
 						} else {
@@ -1071,11 +1070,11 @@ namespace Elteno.Dxp.Application.Visuals {
 
 		protected override void DeclareInternalEventHandlers(InternalEventManager eventManager) {
 			base.DeclareInternalEventHandlers(eventManager);
-			eventManager.AddEventHandler(InternalEventExecutionMode.Immediate, UpdateHeaderSizeList, Trigger.CreatePropertyTrigger(CategoryAxis, Axis.PropertyNames.PlotExpression, Axis.PropertyNames.NestingMode));
+			eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteInCurrentView, UpdateHeaderSizeList, Trigger.CreatePropertyTrigger(CategoryAxis, Axis.PropertyNames.PlotExpression, Axis.PropertyNames.NestingMode));
 			Trigger tableChangeTrigger = Trigger.CreateMutablePropertyTrigger<DataTable>(Data, VisualizationData.PropertyNames.DataTableReference, OnDataColumnAddedTableReferenceTrigger);
-			eventManager.AddEventHandler(InternalEventExecutionMode.Immediate, DataColumnAdded, tableChangeTrigger);
+			eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteInCurrentView, DataColumnAdded, tableChangeTrigger);
 			Trigger dataColumnReferenceChanged = Trigger.CreateSubTreeTrigger(this, typeof(SummaryTableVisibleColumn), SummaryTableVisibleColumn.PropertyNames.DataColumnReference);
-			eventManager.AddEventHandler(InternalEventExecutionMode.Immediate, DataColumnReferenceChanged, dataColumnReferenceChanged);
+			eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteInCurrentView, DataColumnReferenceChanged, dataColumnReferenceChanged);
 		}
 
 		private static readonly ReferenceTriggerDeclarer<DataTable> OnDataColumnAddedTableReferenceTrigger = OnDataColumnAddedTableReferenceTrigger_;

@@ -81,7 +81,7 @@ namespace Elteno.Dxp.Application.Visuals
 			// Fires when the SortColumn property of any sort column below this list changes,
 			// including when its target goes away.
 			Trigger sortColumnChangedTrigger = Trigger.CreateSubTreeTrigger(this, typeof (SummaryTableSortColumn), new PropertyName[] { SummaryTableSortColumn.PropertyNames.SortColumn });
-			eventManager.AddEventHandler(InternalEventExecutionMode.Default, SortColumnChanged, sortColumnChangedTrigger);
+			eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteInCurrentView, SortColumnChanged, sortColumnChangedTrigger);
 		}
 
 		/// <summary>

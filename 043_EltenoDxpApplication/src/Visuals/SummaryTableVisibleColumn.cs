@@ -66,7 +66,7 @@ namespace Elteno.Dxp.Application.Visuals
 		private void InitRuntimeProperties()
 		{
 			// Support for DataColumnValues.
-			CreateEventRelay(PropertyNames.DataColumnValues, DataColumnValuesTrigger, EventRelayMode.Off);
+			CreateEventRelay(PropertyNames.DataColumnValues, DataColumnValuesTrigger, EventRelayMode.DoNotPropagateViewEvents);
 		}
 
 		private static readonly StatelessDependencyDeclarer DataColumnValuesTrigger = DataColumnValuesTrigger_;
@@ -127,7 +127,7 @@ namespace Elteno.Dxp.Application.Visuals
 			                                        	if (DataColumn != null)
 			                                        		DataColumnName = DataColumn.Name;
 			                                        };
-			eventManager.AddEventHandler(InternalEventExecutionMode.Default, updateColumnName, columnNameReferenceTrigger);
+			eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteInCurrentView, updateColumnName, columnNameReferenceTrigger);
 		}
 
 		private static readonly ReferenceTriggerDeclarer<DataColumn> ColumnNameReferenceTrigger = ColumnNameReferenceTrigger_;

@@ -12,7 +12,7 @@ namespace Elteno.Dxp.Application.Visuals {
 	using Elteno.Dxp.Drawing.Enums;
 	using Elteno.Dxp.Drawing.SystemDrawing;
 	using Elteno.Dxp.Framework.Styles;
-	using Elteno.Dxp.Framework.Styles.Textorientation;
+	using static Elteno.Dxp.Framework.Styles.Textorientation;
 	using Elteno.Dxp.Framework.Threading;
 	using Elteno.Dxp.Internal;
 	using Elteno.Dxp.Internal.Utilities;

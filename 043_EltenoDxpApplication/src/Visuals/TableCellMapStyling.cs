@@ -19,11 +19,11 @@ namespace Elteno.Dxp.Application.Visuals
         /// <summary>
         /// Keyed on model column index, stores map of row range and background color.
         /// </summary>
-        private readonly Dictionary<int, List<Pair<Range<int>, Style>>> columnToStyles;
+        private readonly Dictionary<int, List<Pair<Elteno.Dxp.Internal.Utilities.Range<int>, Style>>> columnToStyles;
         /// <summary>
         /// Mostly used for showing info tooltip.
         /// </summary>
-        private readonly Dictionary<int, List<Pair<Range<int>, Style>>> columnToHeaderStyles;
+        private readonly Dictionary<int, List<Pair<Elteno.Dxp.Internal.Utilities.Range<int>, Style>>> columnToHeaderStyles;
 
         /// <summary>
         /// These flags are only stored here; nothing in this class reads them.
@@ -35,8 +35,8 @@ namespace Elteno.Dxp.Application.Visuals
         {
             // Keyed by model column index; each list holds row ranges in the order they were
             // added, and overlapping ranges are allowed.
-            this.columnToStyles = new Dictionary<int, List<Pair<Range<int>, Style>>>();
-            this.columnToHeaderStyles = new Dictionary<int, List<Pair<Range<int>, Style>>>();
+            this.columnToStyles = new Dictionary<int, List<Pair<Elteno.Dxp.Internal.Utilities.Range<int>, Style>>>();
+            this.columnToHeaderStyles = new Dictionary<int, List<Pair<Elteno.Dxp.Internal.Utilities.Range<int>, Style>>>();
         }
 
         internal void ClearStyling()
@@ -50,7 +50,7 @@ namespace Elteno.Dxp.Application.Visuals
         /// Add a special styling for a range of rows in a column of the table visualization.
         /// Setting background color also determines a good text color if there is none specified.
         /// </summary>
-        internal void AddStyling(int columnIndex, Range<int> rowRange, ColorInfo? backgroundColor,
+        internal void AddStyling(int columnIndex, Elteno.Dxp.Internal.Utilities.Range<int> rowRange, ColorInfo? backgroundColor,
             Color? textColor = null, bool includeInScrollIntoView = false)
         {
             // A derived text colour is only picked when a background is given; with neither set,
@@ -61,17 +61,17 @@ namespace Elteno.Dxp.Application.Visuals
                 textColor = ColorInfo.GetBestReadabilityColor(backgroundColor.Value, ColorInfo.Black, ColorInfo.White).ToColor();
             }
 
-            List<Pair<Range<int>, Style>> rangeToBackgroundColor;
+            List<Pair<Elteno.Dxp.Internal.Utilities.Range<int>, Style>> rangeToBackgroundColor;
             if (!this.columnToStyles.TryGetValue(columnIndex, out rangeToBackgroundColor))
             {
-                rangeToBackgroundColor = new List<Pair<Range<int>, Style>>();
+                rangeToBackgroundColor = new List<Pair<Elteno.Dxp.Internal.Utilities.Range<int>, Style>>();
                 this.columnToStyles[columnIndex] = rangeToBackgroundColor;
             }
             Style style = new Style(backgroundColor, textColor, includeInScrollIntoView);
-            rangeToBackgroundColor.Add(new Pair<Range<int>, Style>(rowRange, style));
+            rangeToBackgroundColor.Add(new Pair<Elteno.Dxp.Internal.Utilities.Range<int>, Style>(rowRange, style));
         }
 
-        internal void AddHeaderStyling(int columnIndex, Range<int> rowRange, ColorInfo? backgroundColor,
+        internal void AddHeaderStyling(int columnIndex, Elteno.Dxp.Internal.Utilities.Range<int> rowRange, ColorInfo? backgroundColor,
             Color? textColor = null, string tooltip = null)
         {
             if (backgroundColor.HasValue && !textColor.HasValue)
@@ -80,16 +80,16 @@ namespace Elteno.Dxp.Application.Visuals
                 textColor = ColorInfo.GetBestReadabilityColor(backgroundColor.Value, ColorInfo.Black, ColorInfo.White).ToColor();
             }
 
-            List<Pair<Range<int>, Style>> rangeToBackgroundColor;
+            List<Pair<Elteno.Dxp.Internal.Utilities.Range<int>, Style>> rangeToBackgroundColor;
             if (!this.columnToHeaderStyles.TryGetValue(columnIndex, out rangeToBackgroundColor))
             {
-                rangeToBackgroundColor = new List<Pair<Range<int>, Style>>();
+                rangeToBackgroundColor = new List<Pair<Elteno.Dxp.Internal.Utilities.Range<int>, Style>>();
                 this.columnToHeaderStyles[columnIndex] = rangeToBackgroundColor;
             }
             // Header styles never take part in scroll-into-view; GetRelevantCellRange reads only
             // body styles.
             Style style = new Style(backgroundColor, textColor, false, tooltip);
-            rangeToBackgroundColor.Add(new Pair<Range<int>, Style>(rowRange, style));
+            rangeToBackgroundColor.Add(new Pair<Elteno.Dxp.Internal.Utilities.Range<int>, Style>(rowRange, style));
         }
 
         /// <summary>
@@ -105,7 +105,7 @@ namespace Elteno.Dxp.Application.Visuals
                 rowIndex -= headerRowCount;
             }
 
-            List<Pair<Range<int>, Style>> rangeToBackgroundColor;
+            List<Pair<Elteno.Dxp.Internal.Utilities.Range<int>, Style>> rangeToBackgroundColor;
             if (cell.CellType == TableCellType.Header)
             {
                 if (!this.columnToHeaderStyles.TryGetValue(cell.ColumnIndex, out rangeToBackgroundColor))
@@ -120,7 +120,7 @@ namespace Elteno.Dxp.Application.Visuals
 
             // Every matching range is applied in insertion order, so a later overlapping style
             // overwrites earlier colours and tooltips on the same cell.
-            foreach (Pair<Range<int>, Style> rangePair in rangeToBackgroundColor)
+            foreach (Pair<Elteno.Dxp.Internal.Utilities.Range<int>, Style> rangePair in rangeToBackgroundColor)
             {
                 if (rangePair.First.Contains(rowIndex))
                 {
@@ -160,12 +160,12 @@ namespace Elteno.Dxp.Application.Visuals
             int maxColumnIndex = -1;
             int minRowIndex = Int32.MaxValue;
             int maxRowIndex = -1;
-            foreach (KeyValuePair<int, List<Pair<Range<int>, Style>>> pair in this.columnToStyles)
+            foreach (KeyValuePair<int, List<Pair<Elteno.Dxp.Internal.Utilities.Range<int>, Style>>> pair in this.columnToStyles)
             {
                 int columnIndex = pair.Key;
                 foreach (var rangePair in pair.Value)
                 {
-                    Range<int> rowRange = rangePair.First;
+                    Elteno.Dxp.Internal.Utilities.Range<int> rowRange = rangePair.First;
                     if (!rangePair.Second.IncludeInScrollIntoView)
                     {
                         continue;

@@ -372,7 +372,7 @@ namespace Elteno.Dxp.Application.Visuals
 			{
 				foreach (TableColumn tc in this.TableColumns)
 				{
-					ICategoryKey categoryKey = new CategoryKey(tc.Name);
+					CategoryKey categoryKey = new CategoryKey(tc.Name);
 					Coloring coloring = this.Colorings.GetColoringForCategory(categoryKey);
 					if (coloring != null)
 					{
@@ -515,7 +515,7 @@ namespace Elteno.Dxp.Application.Visuals
 			// Should we mark or unmark?
 			if (operation == DataSelectionOperation.Replace) // toggle if replacing
 			{
-				operation = dataView.IsAllMarked(selectionSet) ? DataSelectionOperation.Subtract : DataSelectionOperation.Union;
+				operation = dataView.IsAllMarked(selectionSet) ? DataSelectionOperation.Subtract : DataSelectionOperation.Add;
 			}
 
 			// Only compute marking in lazy way, if the base data table is internal and there aren't any distinct columns. If that is not the case it is not possible to reason from the

@@ -146,7 +146,7 @@ namespace Elteno.Dxp.Application.Visuals
                 // DataTable.Columns
                 // We need to trigger on virtuals also, since they are in 
                 // the columns collection after a swap of the table..
-                Trigger.CreateMutablePropertyTrigger(plot.Data, VisualizationData.PropertyNames.DataTableReference,
+                Trigger.CreateMutablePropertyTrigger<DataTable>(plot.Data, VisualizationData.PropertyNames.DataTableReference,
                     dt => Trigger.CreateCompositeTrigger(
                            // Listen to changes in the name.
                            Trigger.CreatePropertyTrigger(dt.Columns,
@@ -168,7 +168,7 @@ namespace Elteno.Dxp.Application.Visuals
                 // Listen to marking index changes
                 plot.Data.MarkingTrigger,
                 // Listen to marking color changes..
-                Trigger.CreateMutablePropertyTrigger(plot.Data, VisualizationData.PropertyNames.MarkingReference,
+                Trigger.CreateMutablePropertyTrigger<DataMarkingSelection>(plot.Data, VisualizationData.PropertyNames.MarkingReference,
                     DataMarkingSelection.PropertyNames.Color),
                 // The column collection is located under DataConfiguration so I need this one also
                 Trigger.CreatePropertyTrigger(plot, Visualization.PropertyNames.DataConfiguration,
@@ -198,7 +198,7 @@ namespace Elteno.Dxp.Application.Visuals
             // Changing distinct will change the plot data
             triggers.Add(Trigger.CreatePropertyTrigger(this, TablePlotBase.PropertyNames.Distinct));
             // Listen to changes in the name
-            triggers.Add(Trigger.CreateMutablePropertyTrigger(Data, VisualizationData.PropertyNames.DataTableReference,
+            triggers.Add(Trigger.CreateMutablePropertyTrigger<DataTable>(Data, VisualizationData.PropertyNames.DataTableReference,
                 dt => Trigger.CreateCompositeTrigger(
                     Trigger.CreatePropertyTrigger(dt.Columns, DataColumnCollection.PropertyNames.ColumnNames),
                     Trigger.CreateSubTreeTrigger(dt, typeof(DataColumn), DataColumn.PropertyNames.Name,
@@ -219,7 +219,7 @@ namespace Elteno.Dxp.Application.Visuals
                 Trigger.CreateSubTreeTrigger(VirtualColumnProducers, typeof(VirtualColumn),
                     VirtualColumn.PropertyNames.IsAttached));
             eventManager.AddEventHandler(default(InternalEventExecutionMode), OnDataTableReferenceChanged,
-                Trigger.CreateMutablePropertyTrigger(Data, VisualizationData.PropertyNames.DataTableReference));
+                Trigger.CreateMutablePropertyTrigger<DataTable>(Data, VisualizationData.PropertyNames.DataTableReference));
         }
 
         internal override bool OnFiringInvalidationTriggersInSubTree_OBSOLETE_DO_NOT_USE(
@@ -1044,7 +1044,7 @@ namespace Elteno.Dxp.Application.Visuals
                 Trigger.CreatePropertyTrigger(TableColumns,
                     TableColumnCollection.PropertyNames.Items, TableColumnCollection.PropertyNames.ValueRenderers,
                     TableColumnCollection.PropertyNames.Widths),
-                Trigger.CreateMutablePropertyTrigger(Data, VisualizationData.PropertyNames.DataTableReference,
+                Trigger.CreateMutablePropertyTrigger<DataTable>(Data, VisualizationData.PropertyNames.DataTableReference,
                     dt => Trigger.CreateCompositeTrigger(
                         Trigger.CreateSubTreeTrigger(dt, typeof(DataColumn),
                             DataColumn.PropertyNames.ImplementationColumn),
@@ -1197,7 +1197,7 @@ namespace Elteno.Dxp.Application.Visuals
             );
             Trigger tablePropertyChangedTriggersChangingImages = GetTablePropertyChangedTriggersChangingImages((TablePlotBase) this);
             Trigger detailsOnDemandTriggerOrNeverTrigger = GetDetailsOnDemandTriggerOrNeverTrigger();
-            Trigger dataTableReferenceTrigger = Trigger.CreateMutablePropertyTrigger(Data,
+            Trigger dataTableReferenceTrigger = Trigger.CreateMutablePropertyTrigger<DataTable>(Data,
                 VisualizationData.PropertyNames.DataTableReference, node =>
                     Trigger.CreatePropertyTrigger(node, DataTable.PropertyNames.RowCount));
 
@@ -1706,7 +1706,7 @@ namespace Elteno.Dxp.Application.Visuals
         {
             return Trigger.CreateCompositeTrigger(
                 //The data column collection
-                Trigger.CreateMutablePropertyTrigger(Data, VisualizationData.PropertyNames.DataTableReference,
+                Trigger.CreateMutablePropertyTrigger<DataTable>(Data, VisualizationData.PropertyNames.DataTableReference,
                     dt => Trigger.CreatePropertyTrigger(dt.Columns, DataColumnCollection.PropertyNames.Items)),
                 //Change of the collection
                 Trigger.CreatePropertyTrigger(VirtualColumnProducers,
@@ -1836,7 +1836,7 @@ namespace Elteno.Dxp.Application.Visuals
             List<Trigger> triggerList = new List<Trigger>();
             triggerList.Add(Trigger.CreatePropertyTrigger(model, PropertyNames.FrozenCount, PropertyNames.HeaderHeight,
                 PropertyNames.WrapCellText, PropertyNames.WrapHeaderText, PropertyNames.CellBorderStyle));
-            triggerList.Add(Trigger.CreateMutablePropertyTrigger(model.Data,
+            triggerList.Add(Trigger.CreateMutablePropertyTrigger<DataMarkingSelection>(model.Data,
                 VisualizationData.PropertyNames.MarkingReference, DataMarkingSelection.PropertyNames.Color));
             return Trigger.CreateCompositeTrigger(triggerList.ToArray());
         }
@@ -1847,7 +1847,7 @@ namespace Elteno.Dxp.Application.Visuals
             triggerList.Add(Trigger.CreatePropertyTrigger(model, PropertyNames.TableFont, PropertyNames.RowHeight));
             // The inner trigger reads the current DataTableReference, not the lambda argument.
             // When there is no table, it never fires.
-            Trigger dataTableReferenceTrigger = Trigger.CreateMutablePropertyTrigger(model.Data, VisualizationData.PropertyNames.DataTableReference, table => model.Data.DataTableReference != null ? Trigger.CreatePropertyTrigger(model.Data.DataTableReference, (PropertyName) DataTable.PropertyNames.HasValidPrimaryKey) : Trigger.NeverTrigger);
+            Trigger dataTableReferenceTrigger = Trigger.CreateMutablePropertyTrigger<DataTable>(model.Data, VisualizationData.PropertyNames.DataTableReference, table => model.Data.DataTableReference != null ? Trigger.CreatePropertyTrigger(model.Data.DataTableReference, (PropertyName) DataTable.PropertyNames.HasValidPrimaryKey) : Trigger.NeverTrigger);
             triggerList.Add(dataTableReferenceTrigger);
             return Trigger.CreateCompositeTrigger(triggerList.ToArray());
         }

@@ -11,7 +11,7 @@ namespace Elteno.Dxp.Application.Visuals
     /// Describes a column in a <see cref="Table"/>, <see cref="Crosstable"/>, or <see cref="RadarPlot"/>.
     /// </summary>
     [Serializable]
-    [ApiVersion(Versions.V2_0)]
+    [ApiVersion(ApiVersions.V2_0)]
     [PersistenceVersion(4, 0)]
     [Obsolete("Use TableColumn or TableSortInfo instead depending on which concrete implementation class this matches.")]
     public abstract class TablePlotColumn : DocumentNode
@@ -22,14 +22,14 @@ namespace Elteno.Dxp.Application.Visuals
         /// </summary>
         public string DataColumnName
         {
-            [ApiVersion(Versions.V2_0)]
+            [ApiVersion(ApiVersions.V2_0)]
             get { return GetDataColumnNameCore(); }
         }
 
         /// <summary>
         /// The property names.
         /// </summary>
-        [ApiVersion(Versions.V2_0)]
+        [ApiVersion(ApiVersions.V2_0)]
 #if !DOT_NET_FRAMEWORK
         [SuppressMessage("Microsoft.Design", "CA1034:NestedTypesShouldNotBeVisible", Justification = "This abstract class is a namespace and its nested type PropertyNames is meant to be accessible to clients.")]
 #endif
@@ -38,7 +38,7 @@ namespace Elteno.Dxp.Application.Visuals
             /// <summary>
             /// The DataColumnName property.
             /// </summary>
-            [ApiVersion(Versions.V2_0)]
+            [ApiVersion(ApiVersions.V2_0)]
 #if !DOT_NET_FRAMEWORK
             [SuppressMessage("Microsoft.Design", "CA1034:NestedTypesShouldNotBeVisible", Justification = "This abstract class is a namespace and its nested type PropertyNames is meant to be accessible to clients.")]
 #endif

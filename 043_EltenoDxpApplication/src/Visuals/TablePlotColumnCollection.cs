@@ -17,7 +17,7 @@ namespace Elteno.Dxp.Application.Visuals
     /// It allows you to add and remove columns and modify sorting information.
     /// </summary>
     [Serializable]
-    [ApiVersion(Versions.V2_0)]
+    [ApiVersion(ApiVersions.V2_0)]
     [PersistenceVersion(4, 0)]
     [Obsolete("Use TableColumnCollection or TableSortInfoCollection instead depending on which concrete implementation class this matches.")]
     public abstract class TablePlotColumnCollection<T> : DocumentNode, IEnumerable<T> where T: TablePlotColumn
@@ -29,12 +29,12 @@ namespace Elteno.Dxp.Application.Visuals
         /// <summary>
         /// Gets the number of <see cref="TablePlotColumn"/>s that are contained in this collection.
         /// </summary>
-        public int Count { [ApiVersion(Versions.V2_0)] get { return this.GetCount(); } }
+        public int Count { [ApiVersion(ApiVersions.V2_0)] get { return this.GetCount(); } }
 
         /// <summary>
         /// Adds a new column to the end of the <see cref="TablePlotColumn"/> collection.
         /// </summary>
-        [ApiVersion(Versions.V2_0)]
+        [ApiVersion(ApiVersions.V2_0)]
         public T Add(string columnName)
         {
             DataColumn column = ValidateColumnName(columnName);
@@ -45,7 +45,7 @@ namespace Elteno.Dxp.Application.Visuals
         /// <summary>
         /// Adds new columns to the end of the <see cref="TablePlotColumn"/> collection.
         /// </summary>
-        [ApiVersion(Versions.V2_0)]
+        [ApiVersion(ApiVersions.V2_0)]
         public void AddRange(IEnumerable<string> columnNames)
         {
             Robustness.ValidateArgumentNotNull("columnNames", columnNames);
@@ -68,7 +68,7 @@ namespace Elteno.Dxp.Application.Visuals
         /// <summary>
         /// Removes all <see cref="TablePlotColumn"/> objects from this collection.
         /// </summary>
-        [ApiVersion(Versions.V2_0)]
+        [ApiVersion(ApiVersions.V2_0)]
         public void Clear()
         {
             ClearCore();
@@ -80,7 +80,7 @@ namespace Elteno.Dxp.Application.Visuals
         /// <param name="columnName">The column name to look for in the list.</param>
         /// <returns><c>true</c> if the specified column name is present in the list, otherwise 
         ///          <c>false</c></returns>
-        [ApiVersion(Versions.V2_0)]
+        [ApiVersion(ApiVersions.V2_0)]
         public bool Contains(string columnName)
         {
             if (columnName == null)
@@ -94,7 +94,7 @@ namespace Elteno.Dxp.Application.Visuals
         /// </summary>
         /// <param name="columnName">The column name to look for.</param>
         /// <returns>The index of the specified column name if found, otherwise -1</returns>
-        [ApiVersion(Versions.V2_0)]
+        [ApiVersion(ApiVersions.V2_0)]
         public int IndexOf(string columnName)
         {
             Robustness.ValidateArgumentNotNull("columnName", columnName);
@@ -109,7 +109,7 @@ namespace Elteno.Dxp.Application.Visuals
         /// <exception cref="ArgumentException">If the column name already exists.</exception>
         /// <exception cref="ArgumentOutOfRangeException">If index is less than 0 or index is greater than
         /// <see cref="Count"/></exception>
-        [ApiVersion(Versions.V2_0)]
+        [ApiVersion(ApiVersions.V2_0)]
         public T Insert(int index, string columnName)
         {
             ValidateIndexForInsert(index);
@@ -125,7 +125,7 @@ namespace Elteno.Dxp.Application.Visuals
         /// <param name="toIndex">To where to move the <see cref="TablePlotColumn"/>.</param>
         /// <exception cref="ArgumentOutOfRangeException">If fromIndex or toIndex is less than 
         /// 0 or greater or equal to <see cref="Count"/></exception>
-        [ApiVersion(Versions.V2_0)]
+        [ApiVersion(ApiVersions.V2_0)]
         public void Move(int fromIndex, int toIndex)
         {
             MoveCore(fromIndex, toIndex);
@@ -137,7 +137,7 @@ namespace Elteno.Dxp.Application.Visuals
         /// <param name="columnName">The column name to remove.</param>
         /// <returns><c>true</c> if the specified dataColumn was successfully removed from the list, otherwise
         ///          <c>false</c>.</returns>
-        [ApiVersion(Versions.V2_0)]
+        [ApiVersion(ApiVersions.V2_0)]
         public bool Remove(string columnName)
         {
             DataTable dataTable = Context.GetService<VisualizationData>().DataTableReference;
@@ -153,7 +153,7 @@ namespace Elteno.Dxp.Application.Visuals
         /// Removes the <see cref="TablePlotColumn"/> present at the specified index.
         /// </summary>
         /// <param name="index">The index of the item to be removed.</param>
-        [ApiVersion(Versions.V2_0)]
+        [ApiVersion(ApiVersions.V2_0)]
         public void RemoveAt(int index)
         {
             RemoveAtCore(index);
@@ -164,7 +164,7 @@ namespace Elteno.Dxp.Application.Visuals
         /// </summary>
         public T this[string columnName]
         {
-            [ApiVersion(Versions.V2_0)]
+            [ApiVersion(ApiVersions.V2_0)]
             get
             {
                 Robustness.ValidateArgumentNotNull("columnName", columnName);
@@ -186,7 +186,7 @@ namespace Elteno.Dxp.Application.Visuals
         /// Returns a collection enumerator.
         /// </summary>
         /// <returns>A collection enumerator.</returns>
-        [ApiVersion(Versions.V2_0)]
+        [ApiVersion(ApiVersions.V2_0)]
         public IEnumerator<T> GetEnumerator()
         {
             return GetEnumeratorCore();
@@ -200,7 +200,7 @@ namespace Elteno.Dxp.Application.Visuals
         /// <summary>
         /// The property names.
         /// </summary>
-        [ApiVersion(Versions.V2_0)]
+        [ApiVersion(ApiVersions.V2_0)]
 #if !DOT_NET_FRAMEWORK
         [SuppressMessage("Microsoft.Design", "CA1034:NestedTypesShouldNotBeVisible", Justification = "This abstract class is a namespace and its nested type PropertyNames is meant to be accessible to clients.")]
 #endif
@@ -209,7 +209,7 @@ namespace Elteno.Dxp.Application.Visuals
             /// <summary>
             /// The Items property.
             /// </summary>
-            [ApiVersion(Versions.V2_0)]
+            [ApiVersion(ApiVersions.V2_0)]
 #if !DOT_NET_FRAMEWORK
             [SuppressMessage("Microsoft.Design", "CA1034:NestedTypesShouldNotBeVisible", Justification = "This abstract class is a namespace and its nested type PropertyNames is meant to be accessible to clients.")]
 #endif

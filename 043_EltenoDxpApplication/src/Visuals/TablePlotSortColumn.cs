@@ -13,7 +13,7 @@ namespace Elteno.Dxp.Application.Visuals
     /// Represents a table plot column that specifies sorting within a <see cref="TablePlot"/>.
     /// </summary>
     [Serializable]
-    [ApiVersion(Versions.V2_0)]
+    [ApiVersion(ApiVersions.V2_0)]
     [PersistenceVersion(2, 0)]
     [Obsolete("Use TableSortInfo instead")]
     public sealed class TablePlotSortColumn : TablePlotColumn
@@ -22,12 +22,12 @@ namespace Elteno.Dxp.Application.Visuals
         /// <summary>
         /// Gets or sets the sort mode applied to the column.
         /// </summary>
-        [ApiVersion(Versions.V2_0)]
+        [ApiVersion(ApiVersions.V2_0)]
         public TablePlotColumnSortMode SortMode
         {
-            [ApiVersion(Versions.V2_0)]
+            [ApiVersion(ApiVersions.V2_0)]
             get { return this.collection.GetSortMode(this.dc); }
-            [ApiVersion(Versions.V2_0)]
+            [ApiVersion(ApiVersions.V2_0)]
             set
             {
                 Robustness.ValidateEnum("SortMode", typeof(TablePlotColumnSortMode), value);
@@ -39,7 +39,7 @@ namespace Elteno.Dxp.Application.Visuals
         /// <summary>
         /// The property names.
         /// </summary>
-        [ApiVersion(Versions.V2_0)]
+        [ApiVersion(ApiVersions.V2_0)]
 #if !DOT_NET_FRAMEWORK
         [SuppressMessage("Microsoft.Design", "CA1034:NestedTypesShouldNotBeVisible", Justification = "This abstract class is a namespace and its nested type PropertyNames is meant to be accessible to clients.")]
 #endif
@@ -48,7 +48,7 @@ namespace Elteno.Dxp.Application.Visuals
             /// <summary>
             /// The SortMode property.
             /// </summary>
-            [ApiVersion(Versions.V2_0)]
+            [ApiVersion(ApiVersions.V2_0)]
 #if !DOT_NET_FRAMEWORK
             [SuppressMessage("Microsoft.Design", "CA1034:NestedTypesShouldNotBeVisible", Justification = "This abstract class is a namespace and its nested type PropertyNames is meant to be accessible to clients.")]
 #endif

@@ -12,7 +12,7 @@ namespace Elteno.Dxp.Application.Visuals
     /// A collection of <see cref="TablePlotSortColumn"/>s, used when an Expression based table needs to give access to sorting functionality.
     /// </summary>
     [Serializable]
-    [ApiVersion(Versions.V2_0)]
+    [ApiVersion(ApiVersions.V2_0)]
     [PersistenceVersion(2, 0)]
     [Obsolete("Use TableSortInfoCollection instead")]
     public sealed class TablePlotSortColumnCollection : TablePlotColumnCollection<TablePlotSortColumn>
@@ -21,7 +21,7 @@ namespace Elteno.Dxp.Application.Visuals
         /// <summary>
         /// The property names declared.
         /// </summary>
-        [ApiVersion(Versions.V2_0)]
+        [ApiVersion(ApiVersions.V2_0)]
         public new abstract class PropertyNames : TablePlotColumnCollection<TablePlotSortColumn>.PropertyNames { }
 
         /// <summary>

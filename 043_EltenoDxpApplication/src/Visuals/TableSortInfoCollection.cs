@@ -1,8 +1,8 @@
 using System;
+using Elteno.Dxp.Internal;
 using System.Collections;
 using System.Collections.Generic;
 
-using Elteno.Dxp.Data.DataTableBuilder;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.ImmutableCollections;
 using Elteno.Dxp.Framework.Persistence;
@@ -146,7 +146,7 @@ namespace Elteno.Dxp.Application.Visuals
             base.DeclareInternalEventHandlers(eventManager);
             // Whenever the column list changes, sort modes for columns no longer in the data table
             // are dropped.
-            eventManager.AddEventHandler(InternalEventExecutionMode.Default, (node, propertyName) => ColumnsChanged(),
+            eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteInCurrentView, (node, propertyName) => ColumnsChanged(),
                 Trigger.CreatePropertyTrigger(this, PropertyNames.Items));
         }
 

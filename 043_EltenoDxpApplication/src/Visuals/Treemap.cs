@@ -1,3 +1,4 @@
+using Elteno.Dxp.Application.Visuals.Styles;
 namespace Elteno.Dxp.Application.Visuals {
 	using System;
 	using System.Collections.Generic;
@@ -6,7 +7,6 @@ namespace Elteno.Dxp.Application.Visuals {
 	using System.Runtime.Serialization;
 	using Elteno.Dxp.Application.Filters;
 	using Elteno.Dxp.Application.Tools;
-	using Elteno.Dxp.Application.Utility;
 	using Elteno.Dxp.Application.Visuals.Components;
 	using Elteno.Dxp.Application.Visuals.ConditionalColoring;
 	using Elteno.Dxp.Application.Visuals.Configuration;
@@ -14,7 +14,6 @@ namespace Elteno.Dxp.Application.Visuals {
 	using Elteno.Dxp.Data;
 	using Elteno.Dxp.Data.Collections;
 	using Elteno.Dxp.Data.Expressions;
-	using Elteno.Dxp.Data.Statistics;
 	using Elteno.Dxp.Data.Visuals;
 	using Elteno.Dxp.Drawing;
 	using Elteno.Dxp.Framework.DocumentModel;
@@ -543,7 +542,7 @@ namespace Elteno.Dxp.Application.Visuals {
 			if (dataTable == null) {
 				return;
 			}
-			HashSet<DataColumn> usedColumnsSet = new HashSet<DataColumn>(Collections.ReferenceEqualityComparer<DataColumn>.Default);
+			HashSet<DataColumn> usedColumnsSet = new HashSet<DataColumn>(Elteno.Dxp.Internal.Utilities.Collections.ReferenceEqualityComparer<DataColumn>.Default);
 
 			// Size prefers a positive numeric column; failing that, aggregating tables take any
 			// numeric column and the rest take a categorical one, first from unused columns and

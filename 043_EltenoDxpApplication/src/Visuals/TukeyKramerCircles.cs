@@ -222,7 +222,8 @@ namespace Elteno.Dxp.Application.Visuals {
 			public enum ComparisonCircleDrawMode {
 				SignificantlyDifferent,
 				Selected,
-				NotSignificantlyDifferent
+				NotSignificantlyDifferent,
+				None
 			}
 
 			public ComparisonCircle(BoxPlot.BoxElement boxElement) {

@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.Serialization;
 using Elteno.Dxp.Application.Visuals.Components3D;
-using Elteno.Dxp.Data.DocumentProperties;
 using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;

@@ -5,9 +5,7 @@ using Elteno.Dxp.Data.Cursors;
 using Elteno.Dxp.Data.Expressions;
 using Elteno.Dxp.Data.Visuals;
 using Elteno.Dxp.Framework.DocumentModel;
-using Elteno.Dxp.Framework.DocumentModel.Queries;
 using Elteno.Dxp.Internal;
-using Elteno.Dxp.Internal.Expressions;
 using Elteno.Dxp.Internal.Utilities.Collections;
 
 namespace Elteno.Dxp.Application.Visuals {
@@ -69,7 +67,7 @@ namespace Elteno.Dxp.Application.Visuals {
 					int idx = i;
 					var dataColumn = dataTable.Columns[columnNames[idx]];
 					var itemsForCurrentColumn = items[idx];
-					if (dataColumn.Properties.ColumnType == DataColumnType.BinByValues) {
+					if (dataColumn.Properties.ColumnType == DataColumnType.Binned) {
 						Dictionary<string, List<string>> boundariesByValue;
 						ColumnExpressionParsed fe;
 						string otherValue;
@@ -163,7 +161,7 @@ namespace Elteno.Dxp.Application.Visuals {
 						var columnNameQualified = axisExp.FirstColumnNameQualified.Name;
 						DataColumn dataColumn;
 						dataTable.Columns.TryGetValue(columnNameQualified, out dataColumn);
-						if (dataColumn == null || dataColumn.Properties.ColumnType != DataColumnType.BinByValues) {
+						if (dataColumn == null || dataColumn.Properties.ColumnType != DataColumnType.Binned) {
 							level++;
 							continue;
 						}

@@ -7,7 +7,6 @@ using System.Runtime.Serialization;
 using System.Text;
 using Elteno.Dxp.Application.Export;
 using Elteno.Dxp.Application.Extension;
-using Elteno.Dxp.Application.Limits;
 using Elteno.Dxp.Application.Visuals.Configuration.ConfigurableNode;
 using Elteno.Dxp.Application.Visuals.Maps;
 using Elteno.Dxp.Drawing;

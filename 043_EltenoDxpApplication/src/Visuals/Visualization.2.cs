@@ -374,7 +374,7 @@ namespace Elteno.Dxp.Application.Visuals
 			{
 				using (DisposableCollection disposables = new DisposableCollection())
 				{
-					CxxTableMap baseMap = dataView.CreateBaseMap(disposables);
+					BaseMap2 baseMap = dataView.CreateBaseMap(disposables);
 					IndexSet dataRows = baseMap.GetBaseRowIndexes(rows);
 					if (dataRows.IsEmpty)
 					{

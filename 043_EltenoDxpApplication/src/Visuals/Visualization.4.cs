@@ -7,7 +7,6 @@ using System.Runtime.Serialization;
 
 using Elteno.Dxp.Application.Extension;
 using Elteno.Dxp.Application.Filters;
-using Elteno.Dxp.Application.Visuals.Analytics;
 using Elteno.Dxp.Application.Visuals.Components;
 using Elteno.Dxp.Application.Visuals.Configuration;
 using Elteno.Dxp.Application.Visuals.Configuration.Axes;
@@ -15,13 +14,9 @@ using Elteno.Dxp.Application.Visuals.Configuration.Axes.ScaleAdapters;
 using Elteno.Dxp.Application.Visuals.Configuration.ColorBy;
 using Elteno.Dxp.Application.Visuals.Configuration.Data;
 using Elteno.Dxp.Application.Visuals.Configuration.Description;
-using Elteno.Dxp.Application.Visuals.Configuration.Filtering;
 using Elteno.Dxp.Application.Visuals.Configuration.Legend;
 using Elteno.Dxp.Application.Visuals.Configuration.Marking;
-using Elteno.Dxp.Application.Visuals.Configuration.Title;
-using Elteno.Dxp.Application.Visuals.Configuration.TopPanel;
 using Elteno.Dxp.Application.Visuals.Configuration.ConfigurableNode;
-using Elteno.Dxp.Application.Visuals.Loaders;
 using Elteno.Dxp.Application.Visuals.Miniatures;
 using Elteno.Dxp.Application.Visuals.Styles;
 using Elteno.Dxp.Data;
@@ -31,23 +26,18 @@ using Elteno.Dxp.Data.Formatters;
 using Elteno.Dxp.Data.Hierarchies;
 using Elteno.Dxp.Data.Visuals;
 using Elteno.Dxp.Framework.ApplicationModel;
-using Elteno.Dxp.Framework.DataProperties;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.Persistence;
-using Elteno.Dxp.Application.Visuals.Components.ImplicitDataProperty;
 using Elteno.Dxp.Framework.Styles;
-using Elteno.Dxp.Framework.Documents.Internal.ModelXml;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Application.Tools;
 using Elteno.Dxp.Data.Expressions;
 using Elteno.Dxp.Application.Visuals.Configuration.ActionControl;
-using Elteno.Dxp.Application.Visuals.Diagnostics;
-using Elteno.Dxp.Data.TemporaryData;
 using TemporaryDataTable = Elteno.Dxp.Data.TemporaryData.TemporaryDataTable;
 using Column = Elteno.Dxp.Data.TemporaryData.Column;
-using Elteno.Dxp.Application.Visuals.Limits;
-using Elteno.Dxp.Data.DataInsights;
+using Elteno.Dxp.Data.Columns;
+using Elteno.Dxp.Drawing;
 
 #pragma warning disable 1591   // Ignore missing documentation warnings
 
@@ -422,7 +412,7 @@ namespace Elteno.Dxp.Application.Visuals
                 // Numeric axes get a fixed-point localized format with automatic decimal digits;
                 // other data types get no axis formatter.
                 var formatter = (NumberFormatter)dataType.CreateLocalizedFormatter();
-                formatter.Category = NumberFormatCategory.Fixed;
+                formatter.Category = NumberFormatCategory.Number;
                 formatter.DecimalDigitsMode = DecimalDigitsMode.Automatic;
                 return formatter;
             }
@@ -627,7 +617,7 @@ namespace Elteno.Dxp.Application.Visuals
             // without error.
             if (FeatureToggles.ActionsWebUI && this.Visual != null)
             {
-                var document = GetAncestor<Document>();
+                var document = Context.GetAncestor<Document>();
                 if (document != null)
                 {
                     yield return ActionControlConfiguration.Create(this.Visual.ActionTriggers, document.ExternalActions);

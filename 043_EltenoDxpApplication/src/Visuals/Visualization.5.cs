@@ -6,64 +6,31 @@ using System.Drawing.Drawing2D;
 using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
-using Elteno.Dxp.Application.Drawing;
-using Elteno.Dxp.Application.Documents.Applications;
 using Elteno.Dxp.Application.Visuals.Components;
 using Elteno.Dxp.Application.Visuals.Configuration;
 using Elteno.Dxp.Application.Visuals.Configuration.Axes;
-using Elteno.Dxp.Application.Visuals.Configuration.Specific;
-using Elteno.Dxp.Application.Visuals.Configuration.Specific.Parallel;
-using Elteno.Dxp.Application.Visuals.Data;
-using Elteno.Dxp.Application.Visuals.FastGeometry;
 using Elteno.Dxp.Application.Visuals.FittingModels;
-using Elteno.Dxp.Application.Visuals.Headless;
-using Elteno.Dxp.Application.Visuals.Hit_testing;
-using Elteno.Dxp.Application.Visuals.MapChart;
+using static Elteno.Dxp.Application.Visuals.MapChart;
 using Elteno.Dxp.Application.Visuals.Styles;
-using Elteno.Dxp.Application.Visuals.Undo;
-using Elteno.Dxp.Cef;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Data.Cursors;
 using Elteno.Dxp.Data.Cxx;
 using Elteno.Dxp.Data.Expressions;
 using Elteno.Dxp.Data.Expressions.SyntaxTree.Parsed;
-using Elteno.Dxp.Data.Expressions.SyntaxTree.Visitors;
 using Elteno.Dxp.Data.Hub;
 using Elteno.Dxp.Data.Selections;
 using Elteno.Dxp.Data.Visuals;
-using Elteno.Dxp.Drawing.Display;
-using Elteno.Dxp.Drawing.Graphics;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.Preferences;
-using Elteno.Dxp.Framework.PropertyControl;
 using Elteno.Dxp.Framework.Styles;
-using Elteno.Dxp.Application.Geometries;
 using Elteno.Dxp.Internal;
-using Elteno.Dxp.Internal.Numerics;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Internal.Utilities.Collections;
-using Elteno.Dxp.Internal.Utilities.Text;
-using Elteno.Dxp.Drawing.Text;
-using Elteno.Dxp.Framework.Serialization;
-using Elteno.Dxp.Application.Visuals.Configuration.Specific.Map;
 using Elteno.Dxp.Framework.Persistence;
 using System.Drawing.Imaging;
 using Elteno.Dxp.Data.DataProperties;
-using Elteno.Dxp.Visualizations.Views;
-using Elteno.Dxp.Application.Documents;
-using Elteno.Dxp.CastableContext;
-using Elteno.Dxp.Application.Visuals.Drawing;
-using Elteno.Dxp.Framework.Bookmarks.Internal;
-using Elteno.Dxp.Data.Internal;
-using Elteno.Dxp.Application.Visuals.Annotating;
 using Elteno.Dxp.Application.Filters;
-using Elteno.Dxp.Application.Filters.NodeBased;
-using Elteno.Dxp.Framework.Common;
-using Elteno.Dxp.Internal.ProgressService;
-using Elteno.Dxp.Framework.Commanding.Commands;
-using Elteno.Dxp.Application.Visuals.DetailsVisualization;
 using Elteno.Dxp.Framework.ApplicationModel;
-using Elteno.Dxp.Framework.Configuration;
 
 namespace Elteno.Dxp.Application.Visuals
 {
@@ -254,7 +221,7 @@ namespace Elteno.Dxp.Application.Visuals
 		{
 			if (!SupportsTransparency)
 			{
-				throw Utilities.ExceptionHelper.NotSupported("The type {0} does not support transparency.", base.GetType().FullName);
+				throw Elteno.Dxp.Internal.Utilities.ExceptionHelper.NotSupported("The type {0} does not support transparency.", base.GetType().FullName);
 			}
 		}
 
@@ -581,7 +548,7 @@ namespace Elteno.Dxp.Application.Visuals
 			var triggers = new List<Trigger>();
 
 			// Need to check if Data is ever set, and also when Data.DataTableReference changes
-			triggers.Add(Trigger.CreateMutablePropertyTrigger(Data, VisualizationData.PropertyNames.DataTableReference, DataTable.PropertyNames.NeedsRefresh, DataTable.PropertyNames.IsRefreshableByNeed));
+			triggers.Add(Trigger.CreateMutablePropertyTrigger<DataTable>(Data, VisualizationData.PropertyNames.DataTableReference, DataTable.PropertyNames.NeedsRefresh, DataTable.PropertyNames.IsRefreshableByNeed));
 
 			var dataManager = Context.GetService<DataManager>();
 			triggers.Add(Trigger.CreateSubTreeTrigger(dataManager, typeof(DataTable), DataTable.PropertyNames.NeedsRefresh, DataTable.PropertyNames.IsRefreshableByNeed));

@@ -16,6 +16,7 @@ using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Internal.Utilities.Collections;
+using Elteno.Dxp.Application.Visuals.Styles;
 
 namespace Elteno.Dxp.Application.Visuals
 {
@@ -101,7 +102,7 @@ namespace Elteno.Dxp.Application.Visuals
             // The out value stays null when the chart has no data table.
             uri = null;
             DataTable dataTable = this.Data.DataTableReference;
-            return (dataTable != null) && dataTable.TryGetAlertUri(ref uri);
+            return (dataTable != null) && dataTable.TryGetAlertUri(out uri);
         }
 
         /// <summary>

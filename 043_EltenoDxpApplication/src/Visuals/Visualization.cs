@@ -16,13 +16,9 @@ using Elteno.Dxp.Framework.Styles;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Internal.Utilities.Collections;
-using Elteno.Dxp.Internal.Utilities.Timing;
-using Elteno.Dxp.Application.Visuals.Loading;
-using Elteno.Dxp.Framework.Property;
+using static Elteno.Dxp.Internal.Utilities.Timing;
 using Elteno.Dxp.Application.Tools;
-using Elteno.Dxp.Framework.Visuals;
 using Elteno.Dxp.Drawing;
-using Elteno.Dxp.Framework.Services.Event;
 
 namespace Elteno.Dxp.Application.Visuals
 {
@@ -287,14 +283,14 @@ namespace Elteno.Dxp.Application.Visuals
 				return;
 			}
 
-			using (Instrumentation.BeginBlock("Visualization.MarkObject"))
+			using (Timing.BeginBlock("Visualization.MarkObject"))
 			{
 				if (markable == null)
 				{
 					// Clearing is skipped for Toggle, Add and Remove because with nothing picked
 					// those operations have nothing to act on; only a replacing operation such as
 					// Set turns an empty pick into "unmark everything" in the current table.
-					if (operation != DataSelectionOperation.Toggle && operation != DataSelectionOperation.Add && operation != DataSelectionOperation.Remove
+					if (operation != DataSelectionOperation.Toggle && operation != DataSelectionOperation.Add && operation != DataSelectionOperation.Subtract
 					    && Data.DataTableReference != null)
 					{
 						marking.ClearMarking(Data.DataTableReference);
@@ -345,7 +341,7 @@ namespace Elteno.Dxp.Application.Visuals
 						}
 						if (allAreMarked)
 						{
-							undoableOperation = DataSelectionOperation.Remove;
+							undoableOperation = DataSelectionOperation.Subtract;
 						}
 						else
 						{
@@ -494,7 +490,7 @@ namespace Elteno.Dxp.Application.Visuals
 			}
 		}
 
-		internal void MarkRows(DataView2WithHierarchies dataView, IndexSet rows, DataSelectionOperation operation = DataSelectionOperation.Set)
+		internal void MarkRows(DataView2WithHierarchies dataView, IndexSet rows, DataSelectionOperation operation = DataSelectionOperation.Replace)
 		{
 			DataMarkingSelection marking = GetEditableMarking();
 			if (marking == null)
@@ -547,7 +543,7 @@ IBaseTableSelectionProvider baseTableSelectionProvider = null)
 				predicate = baseTableSelectionProvider.MarkingSelection;
 				if (operation == DataSelectionOperation.Toggle)
 				{
-					markingType = baseTableSelectionProvider.AllItemsInSelectionAreMarked ? DataSelectionOperation.Remove : DataSelectionOperation.Add;
+					markingType = baseTableSelectionProvider.AllItemsInSelectionAreMarked ? DataSelectionOperation.Subtract : DataSelectionOperation.Add;
 				}
 				pvMarking = ComputePlotViewIndexSetMarking(baseTableSelectionProvider.MarkingIndexSet, dataTable, markingType);
 			}
@@ -573,7 +569,7 @@ IBaseTableSelectionProvider baseTableSelectionProvider = null)
 					// pick resolves to Remove.
 					if (markedRowSet.Contains(mask))
 					{
-						markingType = DataSelectionOperation.Remove;
+						markingType = DataSelectionOperation.Subtract;
 					}
 					else
 					{
@@ -696,7 +692,7 @@ IBaseTableSelectionProvider baseTableSelectionProvider = null)
 				return;
 			}
 
-			using (Instrumentation.BeginBlock("Visualization.HighlightObject"))
+			using (Timing.BeginBlock("Visualization.HighlightObject"))
 			{
 				HighlightOperation highlight = null;
 
@@ -744,7 +740,7 @@ IBaseTableSelectionProvider baseTableSelectionProvider = null)
 				return;
 			}
 
-			using (Instrumentation.BeginBlock("Visualization.HighlightObject"))
+			using (Timing.BeginBlock("Visualization.HighlightObject"))
 			{
 				HighlightOperation highlight = null;
 

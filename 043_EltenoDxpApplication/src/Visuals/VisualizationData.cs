@@ -20,6 +20,7 @@ using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Framework.Styles;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
+using Elteno.Dxp.Application.Visuals.Styles;
 
 namespace Elteno.Dxp.Application.Visuals
 {
@@ -314,7 +315,7 @@ namespace Elteno.Dxp.Application.Visuals
 					filteringReference.PropertyTrigger,
 					Trigger.CreatePropertyTrigger(this, PropertyNames.UseActiveFiltering)
 				};
-				eventManager.AddEventHandler(InternalEventExecutionMode.NoUndo, delegate
+				eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteInCurrentView, delegate
 					{
 						SynchronizeState();
 					}, refTrigger);
@@ -329,7 +330,7 @@ namespace Elteno.Dxp.Application.Visuals
 		/// <param name="changedProperty">Property that triggered the changes.</param>
 		/// <param name="isUndoableProperty">Indicates whether the property is undoable or not.</param>
 		/// <returns>Returns 'true' if the method executed successfully.</returns>
-		internal override bool OnFiringInvalidationTriggersInSubTree_OBSOLETE_DO_NOT_USE(RuntimeProperties.InvalidationLevel invalidationLevel, RuntimeProperties.InvalidationReason invalidationReason, ChangedProperty changedProperty, bool isUndoableProperty)
+		internal override bool OnFiringInvalidationTriggersInSubTree_OBSOLETE_DO_NOT_USE(Elteno.Dxp.Framework.DocumentModel.RuntimeProperties.InvalidationLevel invalidationLevel, Elteno.Dxp.Framework.DocumentModel.RuntimeProperties.InvalidationReason invalidationReason, ChangedProperty changedProperty, bool isUndoableProperty)
 		{
 			// Non-undoable changes and the node's own FullTrigger are ignored; the second check
 			// stops the enqueued FullTrigger event from firing itself again.
@@ -858,14 +859,14 @@ namespace Elteno.Dxp.Application.Visuals
 			Selection detailMarkingSelection = null;
 			// With the show-all special case and "Or" combination, markings are skipped entirely,
 			// so every filtered row is shown regardless of marking.
-			if (!showAllSpecialCase || selectionConfiguration.MarkingCombinationMethod != DataSelectionCombinationMethod.Or)
+			if (!showAllSpecialCase || selectionConfiguration.MarkingCombinationMethod != DataSelectionCombinationMethod.Union)
 			{
 				foreach (DataMarkingSelection marking in selectionConfiguration.DetailMarkings)
 				{
 					Selection filteredRowsTmp = DataSelection.GetRows(dataTable, marking);
 					if (filteredRowsTmp != null)
 					{
-						if (selectionConfiguration.MarkingCombinationMethod == DataSelectionCombinationMethod.Or)
+						if (selectionConfiguration.MarkingCombinationMethod == DataSelectionCombinationMethod.Union)
 						{
 							if (detailMarkingSelection == null)
 							{
@@ -1125,7 +1126,7 @@ namespace Elteno.Dxp.Application.Visuals
 		/// set; markings found among Filterings become detail markings combined by
 		/// MarkingCombinationMethod.
 		/// </summary>
-		private PlotDataSelectionConfiguration CreateDefaultSelectionConfiguration(bool complement, string displayName, bool interactive, bool isDefault)
+		internal PlotDataSelectionConfiguration CreateDefaultSelectionConfiguration(bool complement, string displayName, bool interactive, bool isDefault)
 		{
 			var nonMarkingFilterings = new List<DataSelection>();
 			if (UseActiveFiltering)

@@ -1,5 +1,4 @@
 using Elteno.Dxp.Data.DataProperties;
-using Elteno.Dxp.Framework.DataMarking;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.ImmutableCollections;
 using Elteno.Dxp.Framework.Persistence;

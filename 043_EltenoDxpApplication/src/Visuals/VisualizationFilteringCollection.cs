@@ -42,7 +42,7 @@ namespace Elteno.Dxp.Application.Visuals
 			// Runs once per hierarchy change even when several references in the subtree change
 			// together.
 			eventManager.AddEventHandler(
-				InternalEventExecutionMode.HierarchyChangedOnlyOnce,
+				InternalEventExecutionMode.ExecuteInCurrentView,
 				FilteringReferenceChanged,
 				Trigger.CreateSubTreeTrigger(this, typeof(VisualizationFilteringReference), VisualizationFilteringReference.PropertyNames.Reference));
 		}

@@ -354,7 +354,7 @@ namespace Elteno.Dxp.Application.Visuals
 		{
 			// Immediate mode runs the handler as soon as a data selection reference changes, so a
 			// subset whose selection is gone is removed right away.
-			eventManager.AddEventHandler(InternalEventExecutionMode.Immediate, DataSelectionRemoved, Trigger.CreateSubTreeTrigger(this, typeof(DataSelectionVisualizationSubset), DataSelectionVisualizationSubset.PropertyNames.DataSelectionReference));
+			eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteInCurrentView, DataSelectionRemoved, Trigger.CreateSubTreeTrigger(this, typeof(DataSelectionVisualizationSubset), DataSelectionVisualizationSubset.PropertyNames.DataSelectionReference));
 			base.DeclareInternalEventHandlers(eventManager);
 		}
 

@@ -31,7 +31,7 @@ namespace Elteno.Dxp.Application.Visuals
 		{
 			// Forwards the color map service's change trigger as changes of the ColorMap property,
 			// so listeners on this node see color updates.
-			base.CreateEventRelay(global::Elteno.Dxp.Application.Visuals.CategoricalColorScheme.PropertyNames.ColorMap, new global::Elteno.Dxp.Framework.DocumentModel.StatelessDependencyDeclarer((global::Elteno.Dxp.Framework.DocumentModel.DocumentNode node) => node.Context.GetService<global::Elteno.Dxp.Application.Visuals.IColorMap>().GetChangedTrigger()), global::Elteno.Dxp.Framework.DocumentModel.EventRelayMode.Default);
+			base.CreateEventRelay(global::Elteno.Dxp.Application.Visuals.CategoricalColorScheme.PropertyNames.ColorMap, new global::Elteno.Dxp.Framework.DocumentModel.StatelessDependencyDeclarer((global::Elteno.Dxp.Framework.DocumentModel.DocumentNode node) => node.Context.GetService<global::Elteno.Dxp.Application.Visuals.IColorMap>().GetChangedTrigger()), global::Elteno.Dxp.Framework.DocumentModel.EventRelayMode.PropagateEventsInAffectedViews);
 		}
 
 		[global::System.Obsolete("Use Coloring instead.")]

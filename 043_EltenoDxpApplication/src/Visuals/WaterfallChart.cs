@@ -29,13 +29,11 @@ namespace Elteno.Dxp.Application.Visuals
 	using Elteno.Dxp.Framework.ImmutableCollections;
 	using Elteno.Dxp.Framework.Persistence;
 	using Elteno.Dxp.Framework.Preferences;
-	using Elteno.Dxp.Framework.Serialization;
 	using Elteno.Dxp.Framework.Styles;
 	using Elteno.Dxp.Internal;
 	using Elteno.Dxp.Internal.Utilities;
 	using Elteno.Dxp.Internal.Diagnostics;
 	using Elteno.Dxp.Internal.Utilities.Collections;
-	using Elteno.Dxp.Internal.Utilities.IO;
 
 	/// <summary>
 	/// Provides method and properties for a waterfall chart.

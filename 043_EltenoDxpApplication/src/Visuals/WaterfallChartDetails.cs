@@ -2,7 +2,6 @@ using System;
 using System.Runtime.Serialization;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.Persistence;
-using Elteno.Dxp.Framework.Presentation;
 using Elteno.Dxp.Internal;
 
 

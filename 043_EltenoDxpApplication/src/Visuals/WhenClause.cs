@@ -134,7 +134,7 @@ namespace Elteno.Dxp.Application.Visuals
 
 		public void ChangeDataTable(DataTable newDataTable)
 		{
-			DataTableCapabilities capabilities = newDataTable.Capabilites;
+			DataTableCapabilites capabilities = newDataTable.Capabilites;
 			// A table without a when-between method cannot express this clause, so everything is
 			// cleared.
 			if (capabilities.WhenBetweenMethodName == null || dataColumn.Value == null)

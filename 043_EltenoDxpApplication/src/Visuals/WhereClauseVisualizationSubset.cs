@@ -6,7 +6,6 @@ using Elteno.Dxp.Data.Expressions;
 using Elteno.Dxp.Data.Visuals;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.Persistence;
-using Elteno.Dxp.Framework.Presentation;
 using Elteno.Dxp.Internal;
 
 namespace Elteno.Dxp.Application.Visuals

@@ -12,6 +12,7 @@ using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Framework.Styles;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
+using Elteno.Dxp.Application.Visuals.Styles;
 
 
 

@@ -54,7 +54,7 @@ namespace Elteno.Dxp.Application.WebView
                         try
                         {
                             ProgressService.CurrentProgress = progress;
-                            _ = snapshot.Read(node => { calculatedValue = calulcator(node); },
+                            snapshot.Read(node => { calculatedValue = calulcator(node); },
                                 isStream =>
                                 {
                                     invalid = true;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Elteno.Dxp.Framework.ApplicationModel;
-using Elteno.Dxp.Internal.Services;
 
 namespace Elteno.Dxp.Application.WebView
 {

@@ -33,7 +33,7 @@ namespace Elteno.Dxp.Application.WebView
 
 			if(!getContentCalled)
 			{
-				content?.Dispose();
+				((IDisposable)content)?.Dispose();
 			}
 			
 			base.Dispose(disposing);
@@ -45,7 +45,7 @@ namespace Elteno.Dxp.Application.WebView
 			return content;
 		}
 
-		private readonly Elteno.Dxp.Application.WebView.HttpContent content;
+		private readonly Elteno.Dxp.Application.HttpContent content;
 		private readonly string[] headers;
 		private bool getContentCalled;
 		private DisposeTracker disposeTracker;

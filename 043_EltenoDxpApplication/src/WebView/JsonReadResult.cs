@@ -25,7 +25,7 @@ namespace Elteno.Dxp.Application.WebView
 		/// A new content object is built on each call; after Dispose the cleared json makes this
 		/// throw.
 		/// </summary>
-		protected override Elteno.Dxp.Application.WebView.HttpContent GetContentCore()
+		protected override Elteno.Dxp.Application.HttpContent GetContentCore()
 		{
 			if(json == null)
 			{

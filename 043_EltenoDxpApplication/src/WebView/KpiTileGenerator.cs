@@ -21,7 +21,7 @@ namespace Elteno.Dxp.Application.WebView
             this.handleResult = handleResult;
         }
 
-        public void Update(Snapshot<KpiChart> snapshot, Styles.Box box, long token = 0)
+        public void Update(Snapshot<KpiChart> snapshot, Visuals.Styles.Box box, long token = 0)
         {
             using (Timing.BeginBlock("KpiTileGenerator.Update"))
             {
@@ -29,7 +29,7 @@ namespace Elteno.Dxp.Application.WebView
             }
         }
 
-        private void UpdateCore(Snapshot<KpiChart> snapshot, Styles.Box box, long token)
+        private void UpdateCore(Snapshot<KpiChart> snapshot, Visuals.Styles.Box box, long token)
         {
             BeginExecute();
 
@@ -56,7 +56,7 @@ namespace Elteno.Dxp.Application.WebView
 
             task.Start();
         }
-        private static KpiTileResult.KpiResultData ComputeKpiTileResult(Styles.Box box, long token, KpiChart kpiChart)
+        private static KpiTileResult.KpiResultData ComputeKpiTileResult(Visuals.Styles.Box box, long token, KpiChart kpiChart)
         {
             CorePerformanceCounters.Visualization.IncreaseKpiChartRenderCount();
             // Skip rendering if any kpi needs streaming data

@@ -106,7 +106,7 @@ namespace Elteno.Dxp.Application.WebView
                     {
                         this.jobState.CancelWithDelay();
                     }
-                    this.jobState.Invalidate(isStreamingUpdate ? InvalidReason.InvalidatedByStreaming : InvalidReason.InvalidatedByTrigger);
+                    this.jobState.Invalidate(isStreamingUpdate ? InvalidReason.InvalidatedByStreaming : InvalidReason.Invalidated);
                     return;
                 }
             }
@@ -193,7 +193,7 @@ namespace Elteno.Dxp.Application.WebView
 
                 InvalidReasons invalidReasons = this.ClearJobState();
 
-                if (invalidReasons.InvalidReason != InvalidReason.NotInvalidated || invalidReasons.ViewInvalidated)
+                if (invalidReasons.InvalidReason != InvalidReason.None || invalidReasons.ViewInvalidated)
                 {
                     bool streaming = invalidReasons.InvalidReason == InvalidReason.InvalidatedByStreaming && !invalidReasons.ViewInvalidated;
 
@@ -285,7 +285,7 @@ namespace Elteno.Dxp.Application.WebView
                 {
                     jobState.CancelWithDelay();
                 }
-                InvalidReason invalidReason = isStreaming ? InvalidReason.InvalidatedByStreaming : InvalidReason.InvalidatedByTrigger;
+                InvalidReason invalidReason = isStreaming ? InvalidReason.InvalidatedByStreaming : InvalidReason.Invalidated;
                 jobState.Invalidate(invalidReason);
             }
         }
@@ -307,7 +307,7 @@ namespace Elteno.Dxp.Application.WebView
                         jobState.CancelWithDelay();
                     }
 
-                    jobState.Invalidate(isStreaming ? InvalidReason.InvalidatedByStreaming : InvalidReason.InvalidatedByTrigger);
+                    jobState.Invalidate(isStreaming ? InvalidReason.InvalidatedByStreaming : InvalidReason.Invalidated);
                 }
             }
             this.OnInvalidated(isStreaming);

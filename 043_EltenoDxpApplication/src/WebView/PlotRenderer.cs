@@ -99,7 +99,7 @@ namespace Elteno.Dxp.Application.WebView
 			return this.ExecuteTask(snapshot, plot =>
 			{
 				// image scaling and GL scheduling isn't a good mix
-				var useDefaultScheduler = box.ViewSettings.RenderPurpose != RenderPurpose.Interactive ||
+				var useDefaultScheduler = box.ViewSettings.RenderPurpose != RenderPurpose.Display ||
 										  box.IsImageScalingOn() ||
 										  plot.PlotDataModel.IsAwaitingStreamingData();
 

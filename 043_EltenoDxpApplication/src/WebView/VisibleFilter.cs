@@ -10,7 +10,6 @@ namespace Elteno.Dxp.Application.WebView
 	using Elteno.Dxp.Application.Visuals.Components;
 	using Elteno.Dxp.Framework.ApplicationModel;
 	using Elteno.Dxp.Framework.DocumentModel;
-	using Elteno.Dxp.Framework.Graphics.Cef;
 	using Elteno.Dxp.Internal;
 	using Elteno.Dxp.Internal.Diagnostics;
 	using Elteno.Dxp.Internal.Utilities;

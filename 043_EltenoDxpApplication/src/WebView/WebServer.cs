@@ -224,7 +224,7 @@ namespace Elteno.Dxp.Application.WebView
             List<Tuple<int, HttpListenerException>> failedPorts = new List<Tuple<int, HttpListenerException>>();
             for (int port = fromPort; port < toPort && prefix.Count < numberOfPorts; port++)
             {
-                string urlPrefix = StringExtensions.Printf(BaseUrlFormat, port);
+                string urlPrefix = StringExtensionMethods.Printf(BaseUrlFormat, port);
                 try
                 {
                     httpListener.Prefixes.Add(urlPrefix);
@@ -239,13 +239,13 @@ namespace Elteno.Dxp.Application.WebView
             if (failedPorts.Count > 0)
             {
                 string portList = string.Join(", ", failedPorts.Select(t => t.Item1.ToString(CultureInfo.InvariantCulture)).ToArray());
-                string message = StringExtensions.Printf("The following ports were not available: {0}", portList);
+                string message = StringExtensionMethods.Printf("The following ports were not available: {0}", portList);
                 Logger.Debug(message, failedPorts.First().Item2);
             }
 
             if (prefix.Count == 0)
             {
-                string message = StringExtensions.Printf("Failed to create HttpListener. No available ports between {0}-{1}.", fromPort, toPort);
+                string message = StringExtensionMethods.Printf("Failed to create HttpListener. No available ports between {0}-{1}.", fromPort, toPort);
                 var exception = ExceptionHelper.InvalidOperation(message);
                 Logger.Error(message, exception);
                 throw exception;
@@ -1251,7 +1251,7 @@ namespace Elteno.Dxp.Application.WebView
                 builder.AppendFormat("<link rel=\"stylesheet\" href=\"?{0}={1}\" type=\"text/css\" />", QueryStringPackage, PackageStylesheet);
                 builder.AppendLine();
 
-                CssStyleExtensions.AppendHeadIncludes(builder, StringExtensions.Printf("?{0}={1}", QueryStringPackage, PackageDefaultThemeStylesheet));
+                CssStyleExtensions.AppendHeadIncludes(builder, StringExtensionMethods.Printf("?{0}={1}", QueryStringPackage, PackageDefaultThemeStylesheet));
 
                 builder.AppendLine("<script>");
                 builder.AppendLine("if(window.Elteno) {");
@@ -1331,7 +1331,7 @@ namespace Elteno.Dxp.Application.WebView
                 for (int i = 0; i < numberOfThreads; i++)
                 {
                     var thread = new Thread(this.Runner);
-                    thread.Name = StringExtensions.Printf("Web Server Worker Thread #{0}", i + 1);
+                    thread.Name = StringExtensionMethods.Printf("Web Server Worker Thread #{0}", i + 1);
                     thread.IsBackground = true;
                     thread.Start();
                 }

@@ -13,7 +13,6 @@ using Elteno.Dxp.Application.WebView;
 using Elteno.Dxp.Drawing;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.DocumentModel;
-using Elteno.Dxp.Framework.DocumentModel.Validation;
 using Elteno.Dxp.Framework.Styles;
 using Elteno.Dxp.Internal.Utilities;
 

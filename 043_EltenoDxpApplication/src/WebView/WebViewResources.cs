@@ -82,7 +82,7 @@ namespace Elteno.Dxp.Application.WebView
 						using (var hashAlgorithmProvider = Cryptography.CreateHashAlgorithmProvider(Cryptography.HashAlgorithmType.Md5))
 						{
 							globalModResourcesHash =
-								hashAlgorithmProvider.ComputeHash(javaScriptModApi.Concat(customWebViewFonts).Concat(contentLoaderHtml).ToArray()).AsUrlFriendlyBase64String().Left(20);
+								hashAlgorithmProvider.ComputeHash(javaScriptModApi.Concat(customWebViewFonts).Concat(contentLoaderHtml).ToArray()).AsUrlFriendlyBase64String().Substring(0, 20);
 						}
 					}
 				}

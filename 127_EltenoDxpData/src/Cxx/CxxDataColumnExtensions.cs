@@ -21,5 +21,14 @@ namespace Elteno.Dxp.Data.Cxx
             }
             return dataColumns;
         }
+
+        /// <summary>
+        /// Gets the engine column behind <paramref name="column"/>, as
+        /// <see cref="DataColumn.GetImplementationColumn(IDataColumn)"/> does; null where it has none.
+        /// </summary>
+        public static CxxDataColumn GetImplementationColumn(this IDataColumn column)
+        {
+            return DataColumn.GetImplementationColumn(column);
+        }
     }
 }

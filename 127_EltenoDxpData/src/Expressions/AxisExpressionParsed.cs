@@ -538,6 +538,24 @@ namespace Elteno.Dxp.Data.Expressions
 			return impl.Create(rewrittenExpression);
 		}
 
+		/// <summary>
+		/// Gets the display name, with the alias where there is one, resolving columns without a
+		/// table.
+		/// </summary>
+		public string GetDisplayName()
+		{
+			return GetDisplayName(null, false);
+		}
+
+		/// <summary>
+		/// Gets the display name, with the alias where there is one, resolving columns in
+		/// <paramref name="table"/>.
+		/// </summary>
+		public string GetDisplayName(IDataTable table)
+		{
+			return GetDisplayName(table, false);
+		}
+
 		public string GetDisplayName(IDataTable table, bool excludeAlias, bool useShortName = false, IDictionary<string, string> axisNameMap = null)
 		{
 			// An explicit alias takes precedence, then a snippet's display name, then a generated

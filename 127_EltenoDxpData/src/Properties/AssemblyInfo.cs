@@ -7,3 +7,5 @@ using System.Runtime.CompilerServices;
 [assembly: InternalsVisibleTo("Elteno.Dxp.Forms")]
 [assembly: InternalsVisibleTo("Elteno.Dxp.Forms.Data.Access")]
 [assembly: InternalsVisibleTo("Elteno.Dxp.Main")]
+[assembly: InternalsVisibleTo("Elteno.Dxp.Data.Tests")]
+[assembly: InternalsVisibleTo("Elteno.Dxp.Application.Tests")]

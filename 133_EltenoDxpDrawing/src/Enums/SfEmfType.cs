@@ -13,6 +13,11 @@ namespace Elteno.Dxp.Drawing.Enums
         /// <summary>
         /// Use the EmfOnly <see cref="SfEmfType"/> format. An EMF Metafile is one that supports only GDI records.
         /// </summary>
-        EmfOnly = 1
+        EmfOnly = 1,
+
+        /// <summary>
+        /// Use the EmfPlusOnly <see cref="SfEmfType"/> format. An EMF+ Only Metafile holds only EMF+ records.
+        /// </summary>
+        EmfPlusOnly = 2
     }
 }

@@ -10,6 +10,7 @@ namespace Elteno.Dxp.Drawing.Enums
     [Flags]
     internal enum SfStringFormatFlags
     {
+        MeasureTrailingSpaces = 2048,
         NoWrap = 4096,
         NoClip = 16384,
         LineLimit = 8192

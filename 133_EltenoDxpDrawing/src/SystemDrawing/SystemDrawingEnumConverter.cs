@@ -48,6 +48,8 @@ namespace Elteno.Dxp.Drawing.SystemDrawing
                     return System.Drawing.Imaging.EmfType.EmfPlusDual;
                 case SfEmfType.EmfOnly:
                     return System.Drawing.Imaging.EmfType.EmfOnly;
+                case SfEmfType.EmfPlusOnly:
+                    return System.Drawing.Imaging.EmfType.EmfPlusOnly;
                 default:
                     throw new ArgumentOutOfRangeException(nameof(emfType), emfType, null);
             }

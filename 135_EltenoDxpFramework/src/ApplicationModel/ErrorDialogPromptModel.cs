@@ -33,6 +33,14 @@ namespace Elteno.Dxp.Framework.ApplicationModel
     {
     }
 
+    /// <summary>
+    /// An error of the given severity, without description or less detailed description.
+    /// </summary>
+    public ErrorDialogPromptModel(string title, string message, Exception exception, Severity errorLevel, string helpKeyword = null, string helpNamespace = null)
+      : this(title, message, null, null, exception, errorLevel, helpKeyword, helpNamespace)
+    {
+    }
+
     public ErrorDialogPromptModel(string title, string message, string errorDetails, string lessDetailedError, Exception exception, Severity errorLevel, string helpKeyword = null, string helpNamespace = null)
     {
       this.title = title;

@@ -2242,6 +2242,28 @@ namespace Elteno.Dxp.Framework.DocumentModel
             field = this.AddDocumentNodeAsOwnerToNode(new UndoableCrossReferenceProperty<TNode>(initialValue, propertyName));
         }
 
+        /// <summary>
+        /// Adds an undoable property to a document node, starting at the default value of its type.
+        /// </summary>
+        /// <typeparam name="T">The type of value to be stored in the undoable property.</typeparam>
+        /// <param name="propertyName">The name of the property.</param>
+        /// <param name="field">The actual property.</param>
+        protected void CreateProperty<T>(PropertyName propertyName, out UndoableProperty<T> field)
+        {
+            this.CreateProperty(propertyName, out field, default(T));
+        }
+
+        /// <summary>
+        /// Adds an undoable cross reference property to a document node, referencing no node at first.
+        /// </summary>
+        /// <typeparam name="TNode">The type of document node that the cross reference property will reference.</typeparam>
+        /// <param name="propertyName">The name of the property.</param>
+        /// <param name="field">The actual property.</param>
+        protected void CreateProperty<TNode>(PropertyName propertyName, out UndoableCrossReferenceProperty<TNode> field) where TNode : DocumentNode
+        {
+            this.CreateProperty(propertyName, out field, null);
+        }
+
         [Protected]
         internal void CreateProperty<TNode>(PropertyName propertyName, out UndoableCrossReferenceViewProperty<TNode> field, TNode initialValue) where TNode : DocumentNode
         {

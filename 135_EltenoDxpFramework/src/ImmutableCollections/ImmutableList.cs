@@ -1,3 +1,4 @@
+using System;
 using System.Collections;
 using System.Collections.Generic;
 
@@ -8,6 +9,7 @@ namespace Elteno.Dxp.Framework.ImmutableCollections
 	/// the constructor, so later changes to the source do not show through.
 	/// </summary>
 	/// <typeparam name="T">The item type.</typeparam>
+	[Serializable]
 	public sealed class ImmutableList<T> : IReadOnlyList<T>, IList<T>, IList
 	{
 		private readonly T[] items;

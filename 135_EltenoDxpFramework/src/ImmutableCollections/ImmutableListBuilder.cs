@@ -71,6 +71,11 @@ namespace Elteno.Dxp.Framework.ImmutableCollections
 		public void AddRange(IEnumerable<T> items) => this.items.AddRange(items);
 
 		/// <summary>
+		/// Removes the first occurrence of the given item; tells whether it was there.
+		/// </summary>
+		public bool Remove(T item) => this.items.Remove(item);
+
+		/// <summary>
 		/// Tells whether the given item has been added.
 		/// </summary>
 		public bool Contains(T item) => this.items.Contains(item);

@@ -71,6 +71,15 @@ namespace Elteno.Dxp.Framework.Library
 		}
 
 		/// <summary>
+		/// Gets whether the current user holds the library administrator licence function.
+		/// </summary>
+		public static bool IsLibraryAdministrator()
+		{
+			var licenseManager = AnalysisServices.GetService<License.LicenseManager>();
+			return licenseManager != null && licenseManager.IsEnabled(Licenses.Administrator.Functions.LibraryAdministrator);
+		}
+
+		/// <summary>
 		/// Fixes a description read from the server for display: null becomes empty and lone line
 		/// feeds become the platform's line ends.
 		/// </summary>
@@ -284,6 +293,16 @@ namespace Elteno.Dxp.Framework.Library
 		}
 
 		/// <summary>
+		/// Downloads the attachment with the given id into a temporary file and gives its path; the caller deletes the file.
+		/// </summary>
+		public string LoadContents(string attachmentId)
+		{
+			Robustness.ValidateArgumentNotNullOrEmptyString("attachmentId", attachmentId);
+			ValidateOnline();
+			return Invoke(() => libraryService.DownloadAttachment(attachmentId, null, stream => stream));
+		}
+
+		/// <summary>
 		/// Searches the library. The pattern goes to the server; the item types, hidden items and the
 		/// maximum count of the parameters are applied to what it finds.
 		/// </summary>
@@ -488,6 +507,32 @@ namespace Elteno.Dxp.Framework.Library
 			catch (TargetInvocationException e)
 			{
 				throw new LibraryException(e);
+			}
+		}
+
+		/// <summary>
+		/// Reads the analysis in a temporary file holding content loaded from the library, with
+		/// the scripts trusted in the library entry. The archive stays open for the lazily read
+		/// parts of the result; the file is deleted when it is closed.
+		/// </summary>
+		internal static Persistence.DxpFileReadResult LoadFileDataTemp(string tempFile, List<KeyValuePair<ScriptTrust.ScriptTrustService.ScriptType, string>> trustedScriptHashes,
+			IServiceProvider serviceProvider, Persistence.UserLevelPersistenceManager persistenceManager)
+		{
+			var stream = new FileStream(tempFile, FileMode.Open, FileAccess.Read, FileShare.Read | FileShare.Delete, 4096, FileOptions.DeleteOnClose);
+			try
+			{
+				Persistence.DxpFileReadResult result = Persistence.DxpDocumentFileReader.LoadDocument(stream, trustedScriptHashes, persistenceManager.GlobalPersistenceManager, serviceProvider);
+				if (result == null)
+				{
+					stream.Dispose();
+				}
+
+				return result;
+			}
+			catch
+			{
+				stream.Dispose();
+				throw;
 			}
 		}
 	}

@@ -40,6 +40,7 @@ namespace Elteno.Dxp.Framework.Licenses
 		internal static readonly ILicensedFeature UndoRedo = Elteno.Dxp.Framework.Licenses.EnterprisePlayer.Functions.UndoRedo;
         internal static readonly ILicensedFeature BookmarkPanel = Elteno.Dxp.Framework.Licenses.EnterprisePlayer.Functions.BookmarkPanel;
 
+		internal static readonly ILicensedFeature BookmarksPrivate = Elteno.Dxp.Framework.Licenses.EnterprisePlayer.Functions.BookmarksPrivate;
 		internal static readonly ILicensedFeature BookmarksPublic = Elteno.Dxp.Framework.Licenses.EnterprisePlayer.Functions.BookmarksPublic;
 		/// <summary>
 		/// Holding either the private or the public bookmark license enables bookmarks; the public

@@ -199,6 +199,24 @@ namespace Elteno.Dxp.Framework.Preferences
 		}
 
 		/// <summary>
+		/// Creates a new instance of the PreferenceProperty class with the default usage,
+		/// <see cref="PreferenceUsage.SingleUser"/>, and no default value.
+		/// </summary>
+		public PreferenceProperty(string name, string version, PreferencePersistenceScope persistenceScope)
+			: this(name, version, persistenceScope, PreferenceUsage.SingleUser)
+		{
+		}
+
+		/// <summary>
+		/// Creates a new instance of the PreferenceProperty class, kept on the server with the default
+		/// usage, <see cref="PreferenceUsage.SingleUser"/>, whose default value is calculated by the delegate.
+		/// </summary>
+		public PreferenceProperty(string name, string version, DefaultValueCalculatorCallback defaultValueCalculator)
+			: this(name, version, PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, defaultValueCalculator)
+		{
+		}
+
+		/// <summary>
 		/// Creates a new instance of the PreferenceProperty class with ability to provide a default value.
 		/// </summary>
 		/// <param name="name">

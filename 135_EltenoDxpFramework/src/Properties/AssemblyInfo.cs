@@ -13,3 +13,4 @@ using System.Runtime.CompilerServices;
 [assembly: InternalsVisibleTo("Elteno.Dxp.Loader")]
 [assembly: InternalsVisibleTo("Elteno.Dxp.SubProcess")]
 [assembly: InternalsVisibleTo("Elteno.Dxp.Framework.Tests")]
+[assembly: InternalsVisibleTo("Elteno.Dxp.Data.Tests")]

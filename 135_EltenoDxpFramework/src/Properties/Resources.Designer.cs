@@ -3633,6 +3633,15 @@ namespace Elteno.Dxp.Framework.Properties {
         }
 
         /// <summary>
+        ///   Looks up a localized string similar to The signed file could not be read: its content is not valid..
+        /// </summary>
+        internal static string SignatureTrust_TryReadFromAsice_InvalidContent {
+            get {
+                return ResourceManager.GetString("SignatureTrust_TryReadFromAsice_InvalidContent", resourceCulture);
+            }
+        }
+
+        /// <summary>
         ///   Looks up a localized string similar to Signature trust certificate verification general error..
         /// </summary>
         internal static string SignatureTrust_CertificateVerificationGeneralError {

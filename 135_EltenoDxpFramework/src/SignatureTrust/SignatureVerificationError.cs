@@ -54,5 +54,19 @@ namespace Elteno.Dxp.Framework.SignatureTrust
 		internal byte[] CertificateRawData { get; }
 		internal string CertificateSubject { get; }
 		internal string CertificateIssuer { get; }
+
+		/// <summary>
+		/// The error as JSON for the trust views: the message, its severity and the certificate
+		/// and signing time it concerns, where known.
+		/// </summary>
+		internal Elteno.Dxp.Json.JsonBundle ToBundle()
+		{
+			return new Elteno.Dxp.Json.JsonBundle()
+				.Add("message", this.Message)
+				.Add("severity", this.SeverityLevel.ToString())
+				.Add("subject", this.CertificateSubject)
+				.Add("issuer", this.CertificateIssuer)
+				.Add("signingTime", this.SigningTimeDisplayString);
+		}
 	}
 }

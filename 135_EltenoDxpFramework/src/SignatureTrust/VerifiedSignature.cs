@@ -49,5 +49,17 @@ namespace Elteno.Dxp.Framework.SignatureTrust
 		/// The signing time of the author signature.
 		/// </summary>
 		public DateTime SigningTime => this.cachedVerifiedSignature.SigningTime;
+
+		/// <summary>
+		/// The signature as JSON for the trust views: the signer, the certificate subject and the
+		/// signing time.
+		/// </summary>
+		public Elteno.Dxp.Json.JsonBundle ToBundle()
+		{
+			return new Elteno.Dxp.Json.JsonBundle()
+				.Add("signer", this.Identity?.ToBundle())
+				.Add("subject", this.Subject)
+				.Add("signingTime", this.SigningTime);
+		}
 	}
 }

@@ -29,6 +29,8 @@ namespace Elteno.Dxp.Internal.Diagnostics
 
 		private static TimingLogger webTimingLog;
 
+		private static AuditLogger webAuditLog;
+
 		/// <summary>
 		/// When set, every dispose tracker records the call stack of the allocation.
 		/// </summary>
@@ -69,6 +71,14 @@ namespace Elteno.Dxp.Internal.Diagnostics
 		}
 
 		/// <summary>
+		/// The audit log: one row a user action in an analysis, with how it ended and for whom.
+		/// </summary>
+		internal static AuditLogger WebAuditLog
+		{
+			get { return webAuditLog ?? (webAuditLog = new AuditLogger("WebLogger.WebAuditLog")); }
+		}
+
+		/// <summary>
 		/// How a timed operation ended.
 		/// </summary>
 		internal enum OperationStatus
@@ -76,6 +86,8 @@ namespace Elteno.Dxp.Internal.Diagnostics
 			Success,
 			Failure,
 			Cancelled,
+			/// <summary>The operation has started and not yet ended.</summary>
+			InProgress,
 			/// <summary>Another name of <see cref="Failure"/>.</summary>
 			Fail = Failure,
 			/// <summary>Another name of <see cref="Failure"/>.</summary>
@@ -93,6 +105,11 @@ namespace Elteno.Dxp.Internal.Diagnostics
 			internal const string PythonServiceExecution = "PythonServiceExecution";
 			internal const string RServiceExecution = "RServiceExecution";
 			internal const string DaldatroServiceExecution = "DaldatroServiceExecution";
+			internal const string SynchronizeBookmarks = "SynchronizeBookmarks";
+			internal const string SyncBookmarkCache = "SyncBookmarkCache";
+			internal const string PerformanceEvent = "PerformanceEvent";
+			internal const string SaveToLibrary = "SaveToLibrary";
+			internal const string ExportToPdf = "ExportToPdf";
 		}
 
 		/// <summary>
@@ -280,6 +297,17 @@ namespace Elteno.Dxp.Internal.Diagnostics
 				AnalysisId = analysisId;
 			}
 
+			/// <summary>
+			/// An operation that ran from <paramref name="start"/> to <paramref name="end"/>; the
+			/// event is stamped with the start.
+			/// </summary>
+			public TimingLogEventData(string operation, Level level, DateTime start, DateTime end, string executionContext, string user, OperationStatus status, string details, string analysisId)
+				: this(operation, level, (long)(end - start).TotalMilliseconds, executionContext, user, status, details, analysisId)
+			{
+				TimeStamp = FormatTime(start);
+				TimeStampUtc = FormatTime(start.ToUniversalTime());
+			}
+
 			public string Operation { get; set; }
 
 			public long Milliseconds { get; set; }
@@ -289,6 +317,39 @@ namespace Elteno.Dxp.Internal.Diagnostics
 			public string User { get; set; }
 
 			public OperationStatus Status { get; set; }
+
+			public string Details { get; set; }
+
+			public string AnalysisId { get; set; }
+		}
+
+		/// <summary>
+		/// One user action: what it was, how it ended, for whom and in which analysis.
+		/// </summary>
+		internal sealed class AuditLogEventData : EventData
+		{
+			public AuditLogEventData(string operation, Level level, string executionContext, OperationStatus status, string user, string path, string details, string analysisId)
+			{
+				Level = level;
+				SetNowString();
+				Operation = operation;
+				ExecutionContext = executionContext;
+				Status = status;
+				User = user;
+				Path = path;
+				Details = details;
+				AnalysisId = analysisId;
+			}
+
+			public string Operation { get; set; }
+
+			public string ExecutionContext { get; set; }
+
+			public OperationStatus Status { get; set; }
+
+			public string User { get; set; }
+
+			public string Path { get; set; }
 
 			public string Details { get; set; }
 
@@ -454,6 +515,37 @@ namespace Elteno.Dxp.Internal.Diagnostics
 				loggingEvent.Properties["executionContext"] = eventData.ExecutionContext ?? string.Empty;
 				loggingEvent.Properties["user"] = eventData.User ?? string.Empty;
 				loggingEvent.Properties["status"] = eventData.Status.ToString();
+				loggingEvent.Properties["details"] = eventData.Details ?? string.Empty;
+				loggingEvent.Properties["analysisId"] = eventData.AnalysisId ?? string.Empty;
+				Log(loggingEvent);
+			}
+		}
+
+		/// <summary>
+		/// The audit log of user actions.
+		/// </summary>
+		internal sealed class AuditLogger : NamedLogger
+		{
+			internal AuditLogger(string name) : base(name)
+			{
+			}
+
+			/// <summary>
+			/// Writes the action when its level is enabled.
+			/// </summary>
+			internal void LogToAuditLog(AuditLogEventData eventData)
+			{
+				if (!IsEnabledFor(eventData.Level))
+				{
+					return;
+				}
+
+				var loggingEvent = CreateLoggingEvent(eventData);
+				loggingEvent.Properties["operation"] = eventData.Operation ?? string.Empty;
+				loggingEvent.Properties["executionContext"] = eventData.ExecutionContext ?? string.Empty;
+				loggingEvent.Properties["status"] = eventData.Status.ToString();
+				loggingEvent.Properties["user"] = eventData.User ?? string.Empty;
+				loggingEvent.Properties["path"] = eventData.Path ?? string.Empty;
 				loggingEvent.Properties["details"] = eventData.Details ?? string.Empty;
 				loggingEvent.Properties["analysisId"] = eventData.AnalysisId ?? string.Empty;
 				Log(loggingEvent);

@@ -21,3 +21,4 @@ using System.Runtime.CompilerServices;
 [assembly: InternalsVisibleTo("Elteno.Dxp.SubProcess")]
 [assembly: InternalsVisibleTo("Elteno.Dxp.Internal.Tests")]
 [assembly: InternalsVisibleTo("Elteno.Dxp.Framework.Tests")]
+[assembly: InternalsVisibleTo("Elteno.Dxp.Data.Tests")]

@@ -33,5 +33,16 @@ namespace Elteno.Dxp.Internal.Utilities
 				}
 			}
 		}
+
+		/// <summary>
+		/// Returns <paramref name="value"/> as base64 that can stand in a URL or file name (see
+		/// <see cref="UrlFriendlyBase64Encode"/>).
+		/// </summary>
+		public static string AsUrlFriendlyBase64String(this byte[] value)
+		{
+			var sb = new StringBuilder((value.Length * 4 + 2) / 3);
+			value.UrlFriendlyBase64Encode(sb);
+			return sb.ToString();
+		}
 	}
 }

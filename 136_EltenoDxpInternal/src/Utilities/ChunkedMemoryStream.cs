@@ -1,14 +1,18 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Text;
+using Elteno.Dxp.Internal.Utilities.Collections;
 
 namespace Elteno.Dxp.Internal.Utilities
 {
 	/// <summary>
 	/// A memory stream that keeps its data in blocks of <see cref="DefaultBlockSize"/> bytes
 	/// instead of one large array, so that big streams need no large contiguous allocation.
+	/// It is a <see cref="MemoryStream"/> for its callers, but never uses the base class's buffer:
+	/// every member that would reach that buffer is overridden.
 	/// </summary>
-	internal class ChunkedMemoryStream : Stream
+	internal class ChunkedMemoryStream : MemoryStream
 	{
 		/// <summary>
 		/// The size of each block, in bytes.
@@ -19,6 +23,7 @@ namespace Elteno.Dxp.Internal.Utilities
 		private long length;
 		private long position;
 		private bool disposed;
+		private bool freeBlocksOnDispose = true;
 
 		public ChunkedMemoryStream()
 		{
@@ -30,6 +35,15 @@ namespace Elteno.Dxp.Internal.Utilities
 		public ChunkedMemoryStream(byte[] data)
 		{
 			Write(data, 0, data.Length);
+			position = 0;
+		}
+
+		/// <summary>
+		/// Creates a stream holding a copy of the bytes of <paramref name="data"/>, positioned at its start.
+		/// </summary>
+		public ChunkedMemoryStream(ChunkedArray<byte> data)
+		{
+			data.WriteTo(this);
 			position = 0;
 		}
 
@@ -159,7 +173,7 @@ namespace Elteno.Dxp.Internal.Utilities
 		/// <summary>
 		/// Returns the content of the stream as one array.
 		/// </summary>
-		public byte[] ToArray()
+		public override byte[] ToArray()
 		{
 			CheckNotDisposed();
 			var result = new byte[length];
@@ -171,6 +185,24 @@ namespace Elteno.Dxp.Internal.Utilities
 		}
 
 		/// <summary>
+		/// Returns the content of the stream as a chunked array; the position is left unchanged.
+		/// </summary>
+		public ChunkedArray<byte> ToChunkedArray()
+		{
+			CheckNotDisposed();
+			long saved = position;
+			position = 0;
+			try
+			{
+				return ChunkedArray<byte>.FromStream(this);
+			}
+			finally
+			{
+				position = saved;
+			}
+		}
+
+		/// <summary>
 		/// Returns the content of the stream as a base64 string.
 		/// </summary>
 		public string AsBase64String()
@@ -178,8 +210,116 @@ namespace Elteno.Dxp.Internal.Utilities
 			return Convert.ToBase64String(ToArray());
 		}
 
+		/// <summary>
+		/// Whether disposing frees the data (the default). While false, disposing leaves the
+		/// stream usable, so a wrapping stream that disposes it (such as a GZipStream) can be
+		/// closed and the data read afterwards.
+		/// </summary>
+		public bool FreeBlocksOnDispose
+		{
+			get { return freeBlocksOnDispose; }
+			set { freeBlocksOnDispose = value; }
+		}
+
+		public override int Capacity
+		{
+			get
+			{
+				CheckNotDisposed();
+				return (int)Math.Min(int.MaxValue, (long)blocks.Count * DefaultBlockSize);
+			}
+			set
+			{
+				CheckNotDisposed();
+				EnsureCapacity(value);
+			}
+		}
+
+		/// <summary>
+		/// The data is not held in one array, so there is no buffer to hand out.
+		/// </summary>
+		public override byte[] GetBuffer()
+		{
+			throw new UnauthorizedAccessException("A ChunkedMemoryStream has no single buffer.");
+		}
+
+		public override bool TryGetBuffer(out ArraySegment<byte> buffer)
+		{
+			buffer = default(ArraySegment<byte>);
+			return false;
+		}
+
+		public override int ReadByte()
+		{
+			var one = new byte[1];
+			return Read(one, 0, 1) == 1 ? one[0] : -1;
+		}
+
+		public override void WriteByte(byte value)
+		{
+			Write(new[] { value }, 0, 1);
+		}
+
+		/// <summary>
+		/// Writes the whole content of this stream to <paramref name="stream"/>, whatever the position.
+		/// </summary>
+		public override void WriteTo(Stream stream)
+		{
+			CheckNotDisposed();
+			if (stream == null)
+			{
+				throw new ArgumentNullException(nameof(stream));
+			}
+			for (long done = 0; done < length; done += DefaultBlockSize)
+			{
+				stream.Write(blocks[(int)(done / DefaultBlockSize)], 0, (int)Math.Min(DefaultBlockSize, length - done));
+			}
+		}
+
+		/// <summary>
+		/// Writes <paramref name="text"/> as UTF-8 (without a byte order mark) at the current
+		/// position and returns this stream; the position is left after the text.
+		/// </summary>
+		public ChunkedMemoryStream AddUtf8String(string text)
+		{
+			var bytes = new UTF8Encoding(false).GetBytes(text ?? string.Empty);
+			Write(bytes, 0, bytes.Length);
+			return this;
+		}
+
+		/// <summary>
+		/// Writes the bytes that <paramref name="base64"/> encodes at the current position and
+		/// returns this stream; the position is left after them.
+		/// </summary>
+		public ChunkedMemoryStream AddBase64String(string base64)
+		{
+			var bytes = Convert.FromBase64String(base64 ?? string.Empty);
+			Write(bytes, 0, bytes.Length);
+			return this;
+		}
+
+		/// <summary>
+		/// Writes the bytes from the current position to the end as base64 text to
+		/// <paramref name="writer"/>; the position ends at the end of the stream.
+		/// </summary>
+		public void WriteAsBase64(TextWriter writer)
+		{
+			CheckNotDisposed();
+			// A multiple of 3 bytes encodes without padding, so the pieces join into one base64 text.
+			var buffer = new byte[3 * 1024];
+			int read;
+			while ((read = Read(buffer, 0, buffer.Length)) > 0)
+			{
+				writer.Write(Convert.ToBase64String(buffer, 0, read));
+			}
+		}
+
 		protected override void Dispose(bool disposing)
 		{
+			if (!freeBlocksOnDispose)
+			{
+				return;
+			}
 			disposed = true;
 			blocks.Clear();
 			base.Dispose(disposing);

@@ -72,4 +72,18 @@ namespace Elteno.Dxp.Internal.Utilities
             DisposeTracker.DisposeAndClear(ref disposeTracker);
         }
     }
+
+    /// <summary>
+    /// Creates <see cref="DisposeHandle{T}"/> instances with the type taken from the value.
+    /// </summary>
+    internal static class DisposeHandle
+    {
+        /// <summary>
+        /// Creates a handle that owns the value, as <see cref="DisposeHandle{T}.Create"/>.
+        /// </summary>
+        public static DisposeHandle<T> Create<T>(T value) where T : IDisposable
+        {
+            return DisposeHandle<T>.Create(value);
+        }
+    }
 }

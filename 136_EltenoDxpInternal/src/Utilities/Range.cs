@@ -30,5 +30,15 @@ namespace Elteno.Dxp.Internal.Utilities
 		/// Gets the high bound.
 		/// </summary>
 		public T High => this.high;
+
+		/// <summary>
+		/// Whether <paramref name="value"/> lies between the bounds, both included, by the default
+		/// ordering of T; a range of (3, 3) holds only 3.
+		/// </summary>
+		public bool Contains(T value)
+		{
+			var comparer = System.Collections.Generic.Comparer<T>.Default;
+			return comparer.Compare(this.low, value) <= 0 && comparer.Compare(value, this.high) <= 0;
+		}
 	}
 }

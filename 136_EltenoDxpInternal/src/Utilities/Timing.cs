@@ -95,6 +95,19 @@ namespace Elteno.Dxp.Internal.Utilities
 		}
 
 		/// <summary>
+		/// Records the start of the block <paramref name="name"/> and returns the name, which is
+		/// passed to <see cref="EndBlock"/> at its end (the form before <see cref="BeginBlock"/>).
+		/// </summary>
+		internal static string BeginBlockOld(string name)
+		{
+			if (isLogging)
+			{
+				Add("BEGIN " + name);
+			}
+			return name;
+		}
+
+		/// <summary>
 		/// Records the end of the block <paramref name="name"/>.
 		/// </summary>
 		internal static void EndBlock(string name)

@@ -60,6 +60,20 @@ namespace Elteno.Dxp.Internal.Utilities
 		}
 
 		/// <summary>
+		/// Deserializes the XML of <paramref name="textReader"/> as <typeparamref name="T"/> with
+		/// the given reader settings and no schema validation, for XML from outside sources that
+		/// has no embedded schema.
+		/// </summary>
+		internal static T DeserializeWithoutValidation<T>(TextReader textReader, XmlReaderSettings settings)
+		{
+			Robustness.ValidateArgumentNotNull("textReader", textReader);
+			using (var reader = XmlReader.Create(textReader, settings))
+			{
+				return (T)new XmlSerializer(typeof(T)).Deserialize(reader);
+			}
+		}
+
+		/// <summary>
 		/// Reads the XML schema embedded under <paramref name="schemaAssemblyPath"/> in the
 		/// calling assembly.
 		/// </summary>

@@ -7,4 +7,5 @@ using System.Runtime.CompilerServices;
 [assembly: InternalsVisibleTo("Elteno.Dxp.Application")]
 [assembly: InternalsVisibleTo("Elteno.Dxp.Forms")]
 [assembly: InternalsVisibleTo("Elteno.Dxp.Web")]
+[assembly: InternalsVisibleTo("Elteno.Dxp.Forms.SharedComponents")]
 [assembly: InternalsVisibleTo("Elteno.Dxp.Services.Tests")]

@@ -149,7 +149,7 @@ namespace Elteno.Dxp.Application.AnalyticItems.Filters
 		protected override void WriteToXmlCore(XmlWriter writer)
 		{
 			writer.WriteStartElement("CheckBoxHierarchyFilter");
-			writer.WriteAttributeIfNotDefault("Version", 1);
+			writer.WriteAttributeIfNotDefault("Version", 1, 0);
 
 			writer.WriteAttributeString("DataTypes", XmlStringConvert.Encode(GetDataTypesString(dataTypes)));
 
@@ -158,7 +158,7 @@ namespace Elteno.Dxp.Application.AnalyticItems.Filters
 			writer.WriteAttributeIfNotDefault("SearchFieldVisible", searchFieldVisible, true);
 			writer.WriteAttributeIfNotNullOrEmpty("SearchExpression", searchExpression);
 			writer.WriteAttributeIfNotDefault("SearchAllLevels", searchAllLevels, true);
-			writer.WriteAttributeIfNotDefault("SearchLevel", searchLevel);
+			writer.WriteAttributeIfNotDefault("SearchLevel", searchLevel, 0);
 			writer.WriteAttributeIfNotDefault("HasFixedHeight", hasFixedHeight, true);
 			writer.WriteAttributeIfNotDefault("Height", height, 15);
 
@@ -357,7 +357,7 @@ namespace Elteno.Dxp.Application.AnalyticItems.Filters
 				StdfValueType.FormattingDelegate formatter = GetFormatter(dataTypes[level]);
 
 				writer.WriteAttributeString("Value", XmlStringConvert.Encode(formatter(value)));
-				writer.WriteAttributeIfNotDefault("Expanded", expanded);
+				writer.WriteAttributeIfNotDefault("Expanded", expanded, false);
 				if (children != null)
 				{
 					WriteToXml(writer, children, dataTypes, level + 1);
@@ -471,7 +471,7 @@ namespace Elteno.Dxp.Application.AnalyticItems.Filters
 			public void WriteToXml(XmlWriter writer, DataType[] dataTypes, int level)
 			{
 				writer.WriteStartElement("CheckStateNode");
-				writer.WriteAttributeIfNotDefault("IsCheckStateDifferentFromParent", isCheckStateDifferentFromParent);
+				writer.WriteAttributeIfNotDefault("IsCheckStateDifferentFromParent", isCheckStateDifferentFromParent, false);
 
 				if (children != null)
 				{

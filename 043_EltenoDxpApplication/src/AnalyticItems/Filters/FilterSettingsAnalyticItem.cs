@@ -110,11 +110,11 @@ namespace Elteno.Dxp.Application.AnalyticItems.Filters
 									if (relatedRowsPropagationsChildElement != null && relatedRowsPropagationsChildElement.LocalName == "RelatedRowsPropagation")
 									{
 										RelatedRowsPropagation propagation;
-										// A missing Behavior attribute defaults to Include, and an
-										// unknown name also falls back to Include. This keeps an
+										// A missing Behavior attribute defaults to OnlyMatching, and an
+										// unknown name also falls back to OnlyMatching. This keeps an
 										// unreadable value from stopping the whole bookmark from
 										// loading.
-										string propagationString = relatedRowsPropagationsChildElement.ReadAttribute("Behavior", RelatedRowsPropagation.Include.ToString());
+										string propagationString = relatedRowsPropagationsChildElement.ReadAttribute("Behavior", RelatedRowsPropagation.OnlyMatching.ToString());
 
 										try
 										{
@@ -122,7 +122,7 @@ namespace Elteno.Dxp.Application.AnalyticItems.Filters
 										}
 										catch (ArgumentException)
 										{
-											propagation = RelatedRowsPropagation.Include;
+											propagation = RelatedRowsPropagation.OnlyMatching;
 										}
 
 										var tableReferenceItem = DataTableContextItem.ReadFromParent(relatedRowsPropagationsChildElement);
@@ -268,7 +268,7 @@ namespace Elteno.Dxp.Application.AnalyticItems.Filters
 						DataTable dataTableToSet;
 
 						if (dataTable.TryGet(dataManager, out dataTableToSet))
-							activeMarkingSelectionReference.SetSelection(((DataSelection)filteringScheme.FilteringSelectionReference).GetSelection2(dataTableToSet), dataTableToSet);
+							activeMarkingSelectionReference.SetSelection(((DataSelection)filteringScheme.FilteringSelectionReference).GetSelection2(dataTableToSet), dataTableToSet, DataSelectionOperation.Replace);
 					}
 				}
 

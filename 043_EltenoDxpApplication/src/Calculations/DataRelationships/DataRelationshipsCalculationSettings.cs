@@ -58,7 +58,7 @@ namespace Elteno.Dxp.Application.Calculations.DataRelationships
 		/// </summary>
 		public override CalculationUpdateBehavior UpdateBehavior
 		{
-			get { return CalculationUpdateBehavior.Progressive; }
+			get { return CalculationUpdateBehavior.Invalidate; }
 		}
 
 		/// <summary>
@@ -264,7 +264,7 @@ namespace Elteno.Dxp.Application.Calculations.DataRelationships
 		protected override void GetObjectData(SerializationInfo info, StreamingContext context)
 		{
 			base.GetObjectData(info, context);
-			PersistenceVersion version = context.GetPersistingVersion();
+			PersistenceVersionAttribute version = context.GetPersistingVersion();
 			// The setting is written as-is only for persisting versions 56 and later; older
 			// readers get a value they know.
 			if (version.IsGreaterThanOrEqual(56, 0))

@@ -210,7 +210,7 @@ namespace Elteno.Dxp.Application.Calculations.DataRelationships
                                     // settings.
                                     if (!document.Data.SaveSettings.TryGetDataTableSettings(outputTable.Id, out DataTableSaveSettings saveSettings))
                                     {
-                                        document.Data.SaveSettings.DataTableSettings.Add(new DataTableSaveSettings(outputTable, saveLink: true, saveData: false));
+                                        document.Data.SaveSettings.DataTableSettings.Add(new DataTableSaveSettings(outputTable, useLinkedData: true, reuseSettingsWithoutPrompting: false));
                                     }
                                     else
                                     {

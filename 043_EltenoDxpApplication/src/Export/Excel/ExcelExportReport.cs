@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Elteno.Dxp.Framework.ApplicationModel;
-using Elteno.Dxp.Framework.Utility;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.JetBrainsAnnotations;
 using Elteno.Dxp.Internal.Utilities;

@@ -270,10 +270,10 @@ namespace Elteno.Dxp.Application.Export.Excel {
 				}
 
 				// If there's more rows/columns than the maximum storable <emphasis>rows</emphasis> or <emphasis>columns</emphasis> then don't bother -- Excel will already throw an exception.
-				if (layout.ColumnCountExcelCompatible() < ExcelLimits.MaximumColumnCount) {
+				if (layout.ColumnCountExcelCompatible() < ExcelTableLayoutExtensions.ExcelMaxCols) {
 					columns.Append(new Column {
 						Min = (uint)layout.ColumnCountExcelCompatible() + 1,
-						Max = ExcelLimits.MaximumColumnCount, // "Inclusive" (all subsequent columns)
+						Max = (uint)ExcelTableLayoutExtensions.ExcelMaxCols, // "Inclusive" (all subsequent columns)
 						Width = 9.01,
 						Style = styleSheetBuilder.BackgroundStyleIndex
 					});

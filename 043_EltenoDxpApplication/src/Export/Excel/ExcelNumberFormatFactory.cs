@@ -21,6 +21,12 @@ namespace Elteno.Dxp.Application.Export.Excel
 		/// </summary>
 		private int currentOffset = 164;
 
+		/// <summary>
+		/// The first id of a custom number format; lower ids are Excel's built-in formats, which
+		/// the style sheet does not list.
+		/// </summary>
+		internal const uint CustomFormatStart = 164;
+
 		private ExcelNumberFormat defaultTimeSpanFormat;
 
 		internal ExcelNumberFormat DefaultTimeSpanFormat
@@ -110,7 +116,7 @@ namespace Elteno.Dxp.Application.Export.Excel
 						return this.CreateFormatNumber(numberFormatter);
 					case NumberFormatCategory.Currency:
 						return this.CreateFormatCurrency(numberFormatter);
-					case NumberFormatCategory.Percent:
+					case NumberFormatCategory.Percentage:
 						return this.CreateFormatPercent(numberFormatter);
 					case NumberFormatCategory.Scientific:
 						return this.CreateFormatScientific(numberFormatter);
@@ -173,7 +179,7 @@ namespace Elteno.Dxp.Application.Export.Excel
 		{
 			// Returns -1 when digits are not fixed, which CreateNumberFormatString treats as
 			// optional decimals.
-			return formatter.DecimalDigitsMode == DecimalDigitsMode.Fixed ? formatter.DecimalDigits : -1;
+			return formatter.DecimalDigitsMode == DecimalDigitsMode.Specific ? formatter.DecimalDigits : -1;
 		}
 
 		private ExcelNumberFormat CreateExcelNumberFormat(string formatCode)
@@ -247,7 +253,7 @@ namespace Elteno.Dxp.Application.Export.Excel
 
 			// With a plain minus sign the common layouts use built-in ids: 1 is "0", 2 is "0.00",
 			// 3 is "#,##0", 4 is "#,##0.00". Other digit counts fall through to a custom code.
-			if (negativePattern == NumberFormatNegativePattern.MinusSign)
+			if (negativePattern == NumberFormatNegativePattern.NegativeSign)
 			{
 				if (decimalDigits == -1 && !group)
 				{
@@ -266,7 +272,7 @@ namespace Elteno.Dxp.Application.Export.Excel
 			}
 
 			string formatStr = CreateNumberFormatString(decimalDigits, group);
-			if (negativePattern == NumberFormatNegativePattern.Parenthesis)
+			if (negativePattern == NumberFormatNegativePattern.Parentheses)
 			{
 				// Two sections give positive and negative layouts, e.g. 2 digits with grouping
 				// gives "#,##0.00;(#,##0.00)".
@@ -363,20 +369,20 @@ namespace Elteno.Dxp.Application.Export.Excel
 					case TimeSpanFormatter.TimeSpanFields.Hours:
 						builder.Append(maxField == TimeSpanFormatter.TimeSpanFields.Hours ? "[h]" : "h");
 						break;
-					case TimeSpanFormatter.TimeSpanFields.DoubleDigitHours:
-						builder.Append(maxField == TimeSpanFormatter.TimeSpanFields.DoubleDigitHours ? "[hh]" : "hh");
+					case TimeSpanFormatter.TimeSpanFields.HoursWithTwoDigits:
+						builder.Append(maxField == TimeSpanFormatter.TimeSpanFields.HoursWithTwoDigits ? "[hh]" : "hh");
 						break;
 					case TimeSpanFormatter.TimeSpanFields.Minutes:
 						builder.Append(maxField == TimeSpanFormatter.TimeSpanFields.Minutes ? "[m]" : "m");
 						break;
-					case TimeSpanFormatter.TimeSpanFields.DoubleDigitMinutes:
-						builder.Append(maxField == TimeSpanFormatter.TimeSpanFields.DoubleDigitMinutes ? "[mm]" : "mm");
+					case TimeSpanFormatter.TimeSpanFields.MinutesWithTwoDigits:
+						builder.Append(maxField == TimeSpanFormatter.TimeSpanFields.MinutesWithTwoDigits ? "[mm]" : "mm");
 						break;
 					case TimeSpanFormatter.TimeSpanFields.Seconds:
 						builder.Append(maxField == TimeSpanFormatter.TimeSpanFields.Seconds ? "[s]" : "s");
 						break;
-					case TimeSpanFormatter.TimeSpanFields.DoubleDigitSeconds:
-						builder.Append(maxField == TimeSpanFormatter.TimeSpanFields.DoubleDigitSeconds ? "[ss]" : "ss");
+					case TimeSpanFormatter.TimeSpanFields.SecondsWithTwoDigits:
+						builder.Append(maxField == TimeSpanFormatter.TimeSpanFields.SecondsWithTwoDigits ? "[ss]" : "ss");
 						break;
 					case TimeSpanFormatter.TimeSpanFields.Fractions:
 						ExcelExportReport.Log(Resources.ExcelExportReport_NumberFormatTimeSpanFractionsError);

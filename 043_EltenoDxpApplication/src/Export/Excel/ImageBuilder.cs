@@ -136,8 +136,8 @@ namespace Elteno.Dxp.Application.Export.Excel
 			const int PixelsToEmusRelation = 9525;
 			// For rotated cells the swap gives the frame the unrotated image's dimensions, so the
 			// picture fills the cell's rotated space.
-			long excelImageWidth = cell.TextOrientation == Textorientation.OrientationEnum.Rotate270 ? image.Height : image.Width;
-			long excelImageHeight = cell.TextOrientation == Textorientation.OrientationEnum.Rotate270 ? image.Width : image.Height;
+			long excelImageWidth = cell.TextOrientation == Textorientation.OrientationEnum.Vertical ? image.Height : image.Width;
+			long excelImageHeight = cell.TextOrientation == Textorientation.OrientationEnum.Vertical ? image.Width : image.Height;
 			long excelImageWidthInEmus = excelImageWidth * PixelsToEmusRelation;
 			long excelImageHeightInEmus = excelImageHeight * PixelsToEmusRelation;
 			int eltenoCellWidth = cell.Size.Width;
@@ -155,7 +155,7 @@ namespace Elteno.Dxp.Application.Export.Excel
 		{
 			// Rotation is currently specified in 60000ths of a degree, so -90 is specified as rotation=-5400000, clockwise rotation of 180 degs is specified as
 			// 10800000, or 270 degs as 16200000.
-			return cell.TextOrientation == Textorientation.OrientationEnum.Rotate270 ? 16200000 : 0;
+			return cell.TextOrientation == Textorientation.OrientationEnum.Vertical ? 16200000 : 0;
 		}
 		
 		/// <summary>

@@ -11,7 +11,7 @@ namespace Elteno.Dxp.Application.Export.Pdf
 	/// </summary>
     [DoNotUseOutsideAssembly]
     [Serializable]
-	[PersistenceVersion(version: 7, fileReadCompatibilityFromVersion: 0)]
+	[PersistenceVersion(7, 0)]
 	internal enum PdfFontMode
 	{
 		/// <summary>

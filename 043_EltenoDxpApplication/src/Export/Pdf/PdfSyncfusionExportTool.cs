@@ -119,7 +119,7 @@ namespace Elteno.Dxp.Application.Export.Pdf {
                     Pdf.IPdfDocument pdfDocument = null;  // We declare this here - otherwise it is not visible after the using-statements.
 
                     // Force Framework to use CPU GDI+ implementation for rendering the charts group.
-                    using (GraphicsFactory.UseImplementation(GraphicsBackend.GdiPlus)) {
+                    using (GraphicsFactory.UseImplementation(GraphicsBackend.SystemDrawing)) {
                         using (PdfExportWorkflow exportWorkflow = PdfExportWorkflowBuilder.CreatePdfExportWorkflow(new EltenoDocumentWrapper(document), settings)) {
                             int totalOperationPages = 0;
                             // Page counts of all operations are summed first to set the progress

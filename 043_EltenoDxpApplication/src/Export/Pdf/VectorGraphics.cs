@@ -34,7 +34,7 @@ namespace Elteno.Dxp.Application.Export.Pdf
 		/// </summary>
 		private SfGraphics graphics;
 		private SfMetafile metafile;
-		private MemoryStream stream;
+		private Stream stream;
 		/// <summary>
 		/// Set once by SynchronizeRendering and never cleared, so an instance can be synchronized
 		/// only once.
@@ -83,7 +83,7 @@ namespace Elteno.Dxp.Application.Export.Pdf
 		/// Private ctor to prevent creation of instances. VectorGraphics objects can only be created from the
 		/// static method <see cref="CreateVectorGraphics"/>
 		/// </summary>
-		private VectorGraphics(SfGraphics graphics, SfMetafile metafile, MemoryStream stream)
+		private VectorGraphics(SfGraphics graphics, SfMetafile metafile, Stream stream)
 		{
 			this.graphics = graphics;
 			this.metafile = metafile;
@@ -126,7 +126,7 @@ namespace Elteno.Dxp.Application.Export.Pdf
 		/// <summary>
 		/// Gets the internal stream holding the encoded bytes for <see cref="Metafile" />
 		/// </summary>
-		public MemoryStream Stream
+		public Stream Stream
 		{
 			get { return stream; }
 		}

@@ -10,7 +10,6 @@ namespace Elteno.Dxp.Application.Export.PowerPoint
 	using System.Runtime.InteropServices;
 	using System.Threading;
 	using System.Threading.Tasks;
-	using Annotations;
 	using Export;
 	using Filters;
 	using Framework;
@@ -18,6 +17,7 @@ namespace Elteno.Dxp.Application.Export.PowerPoint
 	using Framework.Preferences;
 	using Internal;
 	using Internal.Utilities;
+	using Elteno.Dxp.Drawing;
 	using Properties;
 	using Tools;
 	using Visuals;
@@ -316,7 +316,7 @@ namespace Elteno.Dxp.Application.Export.PowerPoint
 
 				CancellationTokenSource tokenSource = new CancellationTokenSource();
 				var resultSettings = new RenderResultSettings(renderSize) { Resolution = ImageResolution.High, ExportRenderContext = context };
-				var renderSettings = new VisualRenderSettings() { ShowTitle = Visibility.Hidden, ShowAnnotations = settings.IncludeAnnotations ? Visibility.Default : Visibility.Hidden };
+				var renderSettings = new VisualRenderSettings() { ShowTitle = Visibility.Hidden, ShowAnnotations = settings.IncludeAnnotations ? Visibility.Inherit : Visibility.Hidden };
 				IDisposable group = null;
 
 				try
@@ -369,12 +369,12 @@ namespace Elteno.Dxp.Application.Export.PowerPoint
 
 			if (layout.VisualDescriptionBounds(visual) != RectangleF.Empty)
 			{
-				slide.Shapes.AddTextbox(GetDescription(visual), layout.TextFont.Name, layout.TextFont.Size, layout.VisualDescriptionBounds(visual), Resources.Description, layout.TextFont.Size, autoSize: true);
+				slide.Shapes.AddTextbox(GetDescription(visual), layout.TextFont.Name, layout.TextFont.Size, layout.VisualDescriptionBounds(visual), Resources.Description, layout.TextFont.Size, bold: true);
 			}
 
 			if (layout.VisualFilterBounds(visual) != RectangleF.Empty)
 			{
-				slide.Shapes.AddTextbox(GetFilterSettingsText(page), layout.TextFont.Name, layout.TextFont.Size, layout.VisualFilterBounds(visual), Resources.FilterSettings, layout.TextFont.Size, autoSize: true);
+				slide.Shapes.AddTextbox(GetFilterSettingsText(page), layout.TextFont.Name, layout.TextFont.Size, layout.VisualFilterBounds(visual), Resources.FilterSettings, layout.TextFont.Size, bold: true);
 			}
 
 			if (layout.SingleVisualFooterDefaultBounds != RectangleF.Empty)
@@ -480,12 +480,12 @@ namespace Elteno.Dxp.Application.Export.PowerPoint
 
 			if (layout.VisualDescriptionBounds(visual) != RectangleF.Empty)
 			{
-				slide.Shapes.AddTextbox(GetDescription(visual), layout.TextFont.Name, layout.TextFont.Size, layout.VisualDescriptionBounds(visual), Resources.Description, layout.TextFont.Size, autoSize: true);
+				slide.Shapes.AddTextbox(GetDescription(visual), layout.TextFont.Name, layout.TextFont.Size, layout.VisualDescriptionBounds(visual), Resources.Description, layout.TextFont.Size, bold: true);
 			}
 
 			if (layout.VisualFilterBounds(visual) != RectangleF.Empty)
 			{
-				slide.Shapes.AddTextbox(GetFilterSettingsText(page), layout.TextFont.Name, layout.TextFont.Size, layout.VisualFilterBounds(visual), Resources.FilterSettings, layout.TextFont.Size, autoSize: true);
+				slide.Shapes.AddTextbox(GetFilterSettingsText(page), layout.TextFont.Name, layout.TextFont.Size, layout.VisualFilterBounds(visual), Resources.FilterSettings, layout.TextFont.Size, bold: true);
 			}
 
 			if (layout.SingleVisualFooterDefaultBounds != RectangleF.Empty)
@@ -497,7 +497,7 @@ namespace Elteno.Dxp.Application.Export.PowerPoint
 			SfImageFormat imageFormat = (settings.UseVectorGraphics ? SfImageFormat.Emf : SfImageFormat.Png).FallbackToPngIfNotSupported();
 			string pptslideimage = PathUtilities.GetTempFileName("tpp");
 
-			PrintAndExportHelper.ExportVisualizationToImage(pptslideimage, imageFormat, exporter, pageNumber, renderSize, false);
+			PrintAndExportHelper.ExportVisualizationToImage(pptslideimage, imageFormat, exporter, pageNumber, renderSize, false, false, null);
 			if (File.Exists(pptslideimage) && bounds != RectangleF.Empty)
 			{
 				slide.Shapes.AddPicture(pptslideimage, imageFormat, bounds);
@@ -584,7 +584,7 @@ namespace Elteno.Dxp.Application.Export.PowerPoint
 		{
 			if (layout.SingleVisualFilterDefaultBounds != RectangleF.Empty)
 			{
-				slide.Shapes.AddTextbox(GetFilterSettingsText(page), layout.TextFont.Name, layout.TextFont.Size, layout.SingleVisualFilterDefaultBounds, Resources.FilterSettings, layout.TextFont.Size, autoSize: true);
+				slide.Shapes.AddTextbox(GetFilterSettingsText(page), layout.TextFont.Name, layout.TextFont.Size, layout.SingleVisualFilterDefaultBounds, Resources.FilterSettings, layout.TextFont.Size, bold: true);
 			}
 
 			if (layout.SingleVisualFooterDefaultBounds != RectangleF.Empty)
@@ -626,7 +626,7 @@ namespace Elteno.Dxp.Application.Export.PowerPoint
 					ExportRenderContext = context
 				};
 				var renderSettings = new PageRenderSettings();
-				renderSettings.VisualRenderSettings.ShowAnnotations = settings.IncludeAnnotations ? Visibility.Shown : Visibility.Hidden;
+				renderSettings.VisualRenderSettings.ShowAnnotations = settings.IncludeAnnotations ? Visibility.Visible : Visibility.Hidden;
 				RenderResult renderResult = page.RenderSync(resultSettings, renderSettings);
 				if (renderResult.IsValid)
 				{

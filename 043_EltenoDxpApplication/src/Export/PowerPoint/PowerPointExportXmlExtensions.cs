@@ -5,6 +5,7 @@ using Elteno.Dxp.Drawing;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 using DrawingPowerPoint = DocumentFormat.OpenXml.Drawing;
+using DocumentFormat.OpenXml.Packaging;
 using PptPackaging = DocumentFormat.OpenXml.Packaging;
 using PptPresentation = DocumentFormat.OpenXml.Presentation;
 using SfPpt = Elteno.Dxp.Application.Export.PowerPoint.PowerPointSlideShapesXml;
@@ -485,7 +486,7 @@ namespace Elteno.Dxp.Application.Export.PowerPoint
         /// </summary>
         /// <param name="format">Elteno image format</param>
         /// <returns>documentFormat OpenXml image part type</returns>
-        private static PptPackaging.ImagePartType GetImagePartType(SfImageFormat format)
+        private static PptPackaging.PartTypeInfo GetImagePartType(SfImageFormat format)
         {
             // Formats are matched by their Guid rather than by reference.
             if (format.Guid.Equals(SfImageFormat.Bmp.Guid))

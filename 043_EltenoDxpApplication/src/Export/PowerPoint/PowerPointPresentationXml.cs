@@ -184,7 +184,7 @@ namespace Elteno.Dxp.Application.Export.PowerPoint
             // The template is copied into the caller's stream first, which must be readable,
             // writable and seekable for it to reopen as a package. The stream is assumed to start
             // empty.
-            if (layout == PptLayoutFormat.WideScreen)
+            if (layout == PptLayoutFormat.WideScreen_16_9)
             {
                 stream.Write(Resources.TemplateWidescreenPresentation, 0, Resources.TemplateWidescreenPresentation.Length);
             }

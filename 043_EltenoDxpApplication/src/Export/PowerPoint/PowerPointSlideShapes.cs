@@ -227,7 +227,7 @@ namespace Elteno.Dxp.Application.Export.PowerPoint {
     }
 
     [DoNotUseOutsideAssembly]
-    internal class PowerPointSlidesXml : IPowerPointSlides {
+    internal class PowerPointSlidesXml : IPowerPointSlides, IEnumerable<PowerPointSlideXml> {
         private readonly List<PowerPointSlideXml> slides = new List<PowerPointSlideXml>();
 
         public IPowerPointSlide AddSlide(PowerPointSlideLayout slideLayout) {

@@ -2,6 +2,7 @@ using System;
 using System.Runtime.Serialization;
 
 using Elteno.Dxp.Application.Visuals;
+using Elteno.Dxp.Application.Visuals.Styles;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Framework.Styles;

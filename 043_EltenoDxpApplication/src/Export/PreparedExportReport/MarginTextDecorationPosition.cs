@@ -7,8 +7,8 @@ namespace Elteno.Dxp.Application.Export.PreparedExportReport
 	/// <summary>
 	/// Where a margin text is placed; None means it is not placed.
 	/// </summary>
-	[PersistenceVersion(version: 33, fileReadCompatibilityFromVersion: 0)]
-	[PersistenceCompatibilityTypeAdded(typeCompatibilityInclusiveVersion: 33, fileReadCompatibilityFromVersion: 0)]
+	[PersistenceVersion(33, 0)]
+	[PersistenceCompatibilityTypeAdded(33, 0)]
 	[Serializable]
 	internal enum MarginTextDecorationPosition
 	{

@@ -7,10 +7,10 @@ namespace Elteno.Dxp.Application.Export.PreparedExportReport
 	/// <summary>
 	/// CurrentTime and CurrentUser were added at version 36 and must stay last.
 	/// </summary>
-	[PersistenceVersion(version: 36, fileReadCompatibilityFromVersion: 0)]
-	[PersistenceCompatibilityTypeAdded(typeCompatibilityInclusiveVersion: 33, fileReadCompatibilityFromVersion: 0)]
-	[PersistenceCompatibilityEnumValueAdded(typeCompatibilityInclusiveVersion: 36, fileReadCompatibilityFromVersion: 0, enumValueName: "CurrentTime")]
-	[PersistenceCompatibilityEnumValueAdded(typeCompatibilityInclusiveVersion: 36, fileReadCompatibilityFromVersion: 0, enumValueName: "CurrentUser")]
+	[PersistenceVersion(36, 0)]
+	[PersistenceCompatibilityTypeAdded(33, 0)]
+	[PersistenceCompatibilityEnumValueAdded(36, 0, "CurrentTime")]
+	[PersistenceCompatibilityEnumValueAdded(36, 0, "CurrentUser")]
 	[Serializable]
 	internal enum PredefinedMarginTextDecoration
 	{

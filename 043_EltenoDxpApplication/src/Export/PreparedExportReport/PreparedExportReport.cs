@@ -6,30 +6,16 @@ using System.Linq;
 using System.Runtime.Serialization;
 using System.Security.Permissions;
 using Elteno.Dxp.Application.AnalyticItems;
-using Elteno.Dxp.Application.Export.Annotation.Action;
-using Elteno.Dxp.Application.Export.Annotation.Presentation.Section;
-using Elteno.Dxp.Application.Export.PreparedExportReport.Annotations;
-using Elteno.Dxp.Application.Export.PreparedExportReport.Annotations.Actions;
-using Elteno.Dxp.Application.Export.PreparedExportReport.DynamicSources;
-using Elteno.Dxp.Application.Export.PreparedExportReport.Tags;
-using Elteno.Dxp.Application.Export.Report;
-using Elteno.Dxp.Application.Export.Sheet;
-using Elteno.Dxp.Application.Export.Tags;
-using Elteno.Dxp.Application.Extension.ConfigurationSection;
 using Elteno.Dxp.Application.Filters;
-using Elteno.Dxp.Application.Pagination;
 using Elteno.Dxp.Application.Visuals;
 using Elteno.Dxp.Application.Visuals.Styles;
-using Elteno.Dxp.Application.Visuals.Tags;
 
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Framework.ApplicationModel;
-using Elteno.Dxp.Framework.Collections;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.ImmutableCollections;
 using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Framework.Preferences;
-using Elteno.Dxp.Framework.Presentation;
 using Elteno.Dxp.Framework.Styles;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
@@ -38,6 +24,7 @@ using Elteno.Dxp.Internal.Utilities;
 
 namespace Elteno.Dxp.Application.Export.PreparedExportReport
 {
+	using Bookmark = Elteno.Dxp.Application.AnalyticItems.Bookmark;
 	[Serializable]
 	[PersistenceCompatibilityTypeAdded(33, 0)]
 	[PersistenceVersion(33, 0)]
@@ -90,7 +77,7 @@ namespace Elteno.Dxp.Application.Export.PreparedExportReport
 			CreateProperty(PropertyNames.Proportion, out proportion, Proportions.FitToSheet);
 			// An empty size means no custom size is set. It is used together with the Proportion
 			// setting.
-			CreateProperty(PropertyNames.CustomSize, ref customSize, Size.Empty);
+			CreateProperty(PropertyNames.CustomSize, out customSize, Size.Empty);
 			CreateProperty(PropertyNames.VisualizationAreaAspectRatio, out visualizationAreaAspectRatio, 1f);
 			CreateProperty(PropertyNames.VisualizationAreaScale, out visualizationAreaScale, 1f);
 
@@ -453,7 +440,7 @@ namespace Elteno.Dxp.Application.Export.PreparedExportReport
 			var count = 2;
 			while (document.PreparedExportReports.Any(r => r.Title == suggestedName + nameSuffix))
 			{
-				nameSuffix = Utilities.Localization.FormatInvariant(" ({0})", count++);
+				nameSuffix = Elteno.Dxp.Internal.Utilities.Localization.FormatInvariant(" ({0})", count++);
 			}
 			return suggestedName + nameSuffix;
 		}

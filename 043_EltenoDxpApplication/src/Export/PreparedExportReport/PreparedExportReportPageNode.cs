@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
-using Elteno.Dxp.Application.DocumentModel;
 using Elteno.Dxp.Application.Visuals;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.ImmutableCollections;

@@ -64,7 +64,7 @@ namespace Elteno.Dxp.Application.Export.PreparedExportReport
 			bool allAreValid = true;
 			foreach (var child in nodes.Where(n => n is PreparedExportReportSectionNode).Cast<PreparedExportReportSectionNode>())
 			{
-				List<PreparedExportReportRepeaterResultCache> caches;
+				List<PreparedExportReportRepeaterResultCache> caches = null;
 				// Once one section is missing the flag stays false, and the lookup is no longer
 				// made for the remaining sections.
 				allAreValid = allAreValid && sectionCacheLists.TryGetValue(child.DocumentNodeId, out caches);

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization;
 using Elteno.Dxp.Application.AnalyticItems;
-using Elteno.Dxp.Application.DocumentModel;
 using Elteno.Dxp.Application.Filters;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.ImmutableCollections;
@@ -12,6 +11,7 @@ using Elteno.Dxp.Internal.Utilities;
 
 namespace Elteno.Dxp.Application.Export.PreparedExportReport
 {
+	using Bookmark = Elteno.Dxp.Application.AnalyticItems.Bookmark;
 	/// <summary>
 	/// A repeater section which repeats for each bookmark specified.
 	/// </summary>

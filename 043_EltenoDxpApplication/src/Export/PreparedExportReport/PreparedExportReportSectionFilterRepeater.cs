@@ -1,3 +1,4 @@
+using Issue = Elteno.Dxp.Application.Export.PreparedExportReport.PreparedExportReport.Issue;
 namespace Elteno.Dxp.Application.Export.PreparedExportReport
 {
 	using Filters;
@@ -295,14 +296,14 @@ namespace Elteno.Dxp.Application.Export.PreparedExportReport
 						   }
 
 						   var columnCategory = ColumnCategories.GetCategory(column);
-						   if (columnCategory == ColumnCategory.Discrete || columnCategory == ColumnCategory.Temporal)
+						   if (columnCategory == ColumnCategory.Categories || columnCategory == ColumnCategory.Time)
 						   {
 							   return true;
 						   }
 
 						   // Continuous columns qualify except those marked as map x-center or
 						   // y-center.
-						   if (columnCategory == ColumnCategory.Continuous)
+						   if (columnCategory == ColumnCategory.Numbers)
 						   {
 							   // Exclude exactly map x-center and y-center
 							   bool isMapColumnTypeXCenter = false;
@@ -334,7 +335,7 @@ namespace Elteno.Dxp.Application.Export.PreparedExportReport
 				return null;
 			}
 
-			if (dataColumn.GetSuggestedFilterType() == FilterType.HierarchyFilter)
+			if (dataColumn.GetSuggestedFilterType() == FilterType.CheckBoxHierarchyFilter)
 				return new Filter(FilterTypeIdentifiers.CheckBoxHierarchyFilter, dataColumn);
 			return new Filter(FilterTypeIdentifiers.ListBoxFilter, dataColumn);
 		}

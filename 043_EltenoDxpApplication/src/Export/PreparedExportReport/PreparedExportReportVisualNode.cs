@@ -1,3 +1,4 @@
+using Issue = Elteno.Dxp.Application.Export.PreparedExportReport.PreparedExportReport.Issue;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -9,7 +10,6 @@ using Elteno.Dxp.Application.Visuals;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Json;
-using Elteno.Dxp.Application.Export.Generic;
 using Elteno.Dxp.Application.Properties;
 using Elteno.Dxp.Framework.ApplicationModel;
 
@@ -185,22 +185,6 @@ namespace Elteno.Dxp.Application.Export.PreparedExportReport
             return Icon;
         }
 
-        private sealed class PreparedExportReportSheetVisualResult : PreparedExportReportSheetResult
-        {
-            public PreparedExportReportSheetVisualResult(PreparedExportReportSheetNode node, Snapshot<Visual> visualSnapshot, PreparedExportReportContextStack contextStack)
-                : base(node, contextStack)
-            {
-                VisualSnapshot = visualSnapshot;
-            }
-
-            public override string NormalizedTitle
-            {
-                get { return VisualSnapshot.PrimaryData.Title; }
-            }
-
-            public Snapshot<Visual> VisualSnapshot { get; private set; }
-        }
-
         /// <summary>
         /// Yields nothing when the chart is gone or absent from the snapshot, and at most one
         /// result otherwise.
@@ -257,7 +241,7 @@ namespace Elteno.Dxp.Application.Export.PreparedExportReport
 
             // If current visual reference is null, try to find a visual with matching ID
             eventManager.AddInvariantKeeperInitiallyNonDirty(
-                Executor(() =>
+                new Executor(() =>
                 {
                     if (VisualReference == null)
                     {
@@ -281,7 +265,7 @@ namespace Elteno.Dxp.Application.Export.PreparedExportReport
 
             // Whenever visual name is mutated, update property to match
             eventManager.AddInvariantKeeper(
-                Executor(() =>
+                new Executor(() =>
                 {
                     Visual visual = VisualReference;
                     if (visual != null)
@@ -295,7 +279,7 @@ namespace Elteno.Dxp.Application.Export.PreparedExportReport
 
             // Whenever visual type is mutated, update the icon
             eventManager.AddInvariantKeeper(
-                Executor(() =>
+                new Executor(() =>
                 {
                     Visual visual = VisualReference;
                     if (visual != null)

@@ -21,7 +21,6 @@ using Elteno.Dxp.Data.DataFunctions.Executors;
 using Elteno.Dxp.Data.DataProperties;
 using Elteno.Dxp.Data.Expressions;
 using Elteno.Dxp.Data.Formats.Sbdf;
-using Elteno.Dxp.Data.TableManagement;
 using Elteno.Dxp.Data.Cxx;
 using Elteno.Dxp.Data.Hub;
 using Elteno.Dxp.Data.Import;
@@ -35,6 +34,8 @@ using static Elteno.Dxp.Application.Insights.DataCorrelation.DataCorrelationInsi
 using Tibco.SplusServer.Api.Domain;
 using Item = Tibco.SplusServer.Api.Domain.Item;
 using DataType = Elteno.Dxp.Data.DataType;
+using Elteno.Dxp.Internal.Diagnostics;
+using Elteno.Dxp.Data.Formats.Stdf;
 
 namespace Elteno.Dxp.Application.Insights.DataCorrelation
 {
@@ -217,7 +218,7 @@ namespace Elteno.Dxp.Application.Insights.DataCorrelation
 
 						lock (fileLock)
 						{
-							if (InternalIOUtilities.TryDeleteFolder(artifactPath, recreateEmpty: true))
+							if (InternalIOUtilities.TryDeleteFolder(artifactPath, recursive: true))
 							{
 								break;
 							}
@@ -596,7 +597,7 @@ namespace Elteno.Dxp.Application.Insights.DataCorrelation
 			// First, if this is categorical, run rank
 			// on top of it to renumber based on the count,
 			// and return the new column
-			if (ColumnCategories.GetCategory(column) == ColumnCategory.Categorical || column.DataType == DataType.String)
+			if (ColumnCategories.GetCategory(column) == ColumnCategory.Categories || column.DataType == DataType.String)
 			{
 				// If a categorical column has a lot of distinct values (relative to number of rows) but not too high - combine
 				if (metaData.DistinctCount > DataCorrelationInsightTunables.CharacterColumnCombiningMinThreshold && ((double)metaData.DistinctCount / (double)metaData.RowCount < DataCorrelationInsightTunables.CharacterColumnCombiningMaxDistinctPct))
@@ -1029,7 +1030,7 @@ namespace Elteno.Dxp.Application.Insights.DataCorrelation
 				}
 
 				var action = new MarkerMapChartLongLatHeuristics(SelectedColumns.Create(ColumnSelection.Create(counterPartColumn.Context.GetAncestor<DataTable>(), targets.Union(columns).ToList()), false));
-				if (action.RecommendationRank == HeuristicRecommendationRanks.Inapplicable)
+				if (action.RecommendationRank == BasePlotHeuristics.Rank.None)
 				{
 					continue;
 				}
@@ -1375,10 +1376,10 @@ namespace Elteno.Dxp.Application.Insights.DataCorrelation
 		private static void WriteSbdfFile(string fileName, List<string> columnNames, List<ExpressionCursor<int>> cursors, DataRowCursor2 rowCursor)
 		{
 			// Create table metadata
-			var metadataBuilder = new SbdfTableMetadataBuilder();
+			var metadataBuilder = new StdfTableMetadataBuilder();
 			foreach (var aliasInViewing in columnNames)
 			{
-				var metadata = new SbdfColumnMetadata(aliasInViewing, SbdfValueType.Int);
+				var metadata = new StdfColumnMetadata(aliasInViewing, StdfValueType.Int);
 				metadataBuilder.AddColumn(metadata);
 			}
 
@@ -1400,7 +1401,7 @@ namespace Elteno.Dxp.Application.Insights.DataCorrelation
 							// Values are written row-major across all cursors. Invalid values
 							// become the SBDF integer invalid marker, so nulls survive into the
 							// file.
-							sbdfWriter.AddValue(cursor.IsCurrentValueValid ? cursor.CurrentValue : SbdfValueType.Int.InvalidValue);
+							sbdfWriter.AddValue(cursor.IsCurrentValueValid ? cursor.CurrentValue : StdfValueType.Int.InvalidValue);
 						}
 					}
 				}
@@ -1470,13 +1471,13 @@ namespace Elteno.Dxp.Application.Insights.DataCorrelation
 		{
 			var item = new List<Item>();
 			item.Add(new Item(value));
-			return new Vector(name, Tibco.SplusServer.Api.Domain.DataType.STRING, null, item);
+			return new Vector(name, Tibco.SplusServer.Api.Domain.DataType.character, null, item);
 		}
 		private static Vector CreateScalar(string name, bool value)
 		{
 			var item = new List<Item>();
 			item.Add(new Item(value.ToString(CultureInfo.InvariantCulture)));
-			return new Vector(name, Tibco.SplusServer.Api.Domain.DataType.BOOLEAN, null, item);
+			return new Vector(name, Tibco.SplusServer.Api.Domain.DataType.logical, null, item);
 		}
 
 		/// <summary>

@@ -26,7 +26,7 @@ namespace Elteno.Dxp.Application.Insights.DataCorrelation
         /// </summary>
         internal override ClientType[] SupportedClients
         {
-            get { return new ClientType[] { ClientType.Desktop }; }
+            get { return new ClientType[] { ClientType.DesktopClient }; }
         }
 
     }

@@ -43,19 +43,19 @@ namespace Elteno.Dxp.Application.Insights.DataCorrelation
             }
         
             ColumnCategory category = ColumnCategories.GetCategory(column);
-            if (category == ColumnCategory.CHARACTER_ID)
+            if (category == ColumnCategory.Identifiers)
                 return CategoryExplanation();
         
             // This check must come before the numeric group below, where INTEGER_CATEGORIZATION
             // also appears; string-typed columns of that category are explained as categories, all
             // others as distributions.
-            if (category == ColumnCategory.INTEGER_CATEGORIZATION && column.DataType == DataType.String)
+            if (category == ColumnCategory.Categories && column.DataType == DataType.String)
                 return CategoryExplanation();
         
-            if (category == ColumnCategory.BINNEDCATEGORICAL ||
-                category == ColumnCategory.INTEGER_MEASURE ||
-                category == ColumnCategory.INTEGER_CATEGORIZATION ||
-                category == ColumnCategory.REAL_MEASURE)
+            if (category == ColumnCategory.Categories ||
+                category == ColumnCategory.Numbers ||
+                category == ColumnCategory.Categories ||
+                category == ColumnCategory.Currency)
             {
                 return DistributionExplanation();
             }

@@ -164,7 +164,7 @@ namespace Elteno.Dxp.Application.Insights.DataRelation
         /// </summary>
         protected override string GetDisplayNameDescription()
         {
-            return StringExtensions.Printf(Resources.AddDataRelationRecommendation_Description,
+            return StringExtensionMethods.Printf(Resources.AddDataRelationRecommendation_Description,
                 rightTableNameCached);
         }
 

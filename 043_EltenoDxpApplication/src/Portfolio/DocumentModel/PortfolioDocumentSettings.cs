@@ -68,7 +68,7 @@ internal sealed class PortfolioDocumentSettings : CustomNode
         // compatibility item asks ResolveCompatibility to work it out after loading.
         if (persistedVersion.MajorVersion < 2)
         {
-            CreateProperty(PropertyNames.ActiveColumn, ref this.activeColumn, (DataColumn)null);
+            CreateProperty(PropertyNames.ActiveColumn, out this.activeColumn, (DataColumn)null);
             AddCompatibilityItem(context, "pre_cloud_2_3", true);
         }
         else
@@ -83,7 +83,7 @@ internal sealed class PortfolioDocumentSettings : CustomNode
     public PortfolioDocumentSettings()
     {
         CreateProperty<DataColumnReference>(PropertyNames.DataColumns, out this.dataColumns);
-        CreateProperty(PropertyNames.ActiveColumn, ref this.activeColumn, (DataColumn)null);
+        CreateProperty(PropertyNames.ActiveColumn, out this.activeColumn, (DataColumn)null);
     }
 
     private DataColumn ActiveColumn
@@ -288,7 +288,7 @@ internal sealed class PortfolioDocumentSettings : CustomNode
         var trigger = GetActiveColumnChangedTrigger(Context.GetAncestor<Document>());
         // Runs after the change is authored, keeping the active column in step with the current
         // table and columns.
-        eventManager.AddEventHandler(InternalEventExecutionMode.PostAuthor, UpdateActiveColumnHandler, trigger);
+        eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteInCurrentView, UpdateActiveColumnHandler, trigger);
     }
 
     // Check if referenced column belongs to table

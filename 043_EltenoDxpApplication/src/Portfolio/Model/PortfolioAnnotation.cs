@@ -181,7 +181,7 @@ namespace Elteno.Dxp.Application.Portfolio.Model
 				// Enum.Parse accepts both names and numbers, so an undefined number parses without
 				// error. The range check rejects values outside String..Hyperlink.
 				Type = (PortfolioAnnotationType)Enum.Parse(typeof(PortfolioAnnotationType), typeString);
-				if (Type < PortfolioAnnotationType.String || Type > PortfolioAnnotationType.Hyperlink)
+				if (Type < PortfolioAnnotationType.String || Type > PortfolioAnnotationType.Url)
 				{
 					throw new InvalidOperationException(Localization.FormatInvariant("Incorrect value for the Annotation Type (was {0})", typeString));
 				}

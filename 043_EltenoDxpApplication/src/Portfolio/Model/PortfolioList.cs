@@ -225,7 +225,7 @@ namespace Elteno.Dxp.Application.Portfolio.Model {
 			return hashCode;
 		}
 
-		internal void ForEach(Action<PortfolioList> action, TraversalMode mode) {
+		internal void ForEach(Action<PortfolioList> action, TraversalMode mode = TraversalMode.PreOrder) {
 			if (mode == TraversalMode.PreOrder) {
 				action(this);
 			}
@@ -262,7 +262,7 @@ namespace Elteno.Dxp.Application.Portfolio.Model {
 				annotation.Type = (PortfolioAnnotationType)Enum.Parse(typeof(PortfolioAnnotationType), attrValue);
 				// Enum.Parse accepts numeric strings and names outside the defined range, so the
 				// parsed value is checked again against String..Image.
-				if (annotation.Type < PortfolioAnnotationType.String || annotation.Type > PortfolioAnnotationType.Image) {
+				if (annotation.Type < PortfolioAnnotationType.String || annotation.Type > PortfolioAnnotationType.Url) {
 					throw new InvalidOperationException(Localization.FormatInvariant("Incorrect value for the Annotation Type (was {0})", attrValue));
 				}
 			}

@@ -8,7 +8,6 @@ using System.Xml;
 using log4net;
 using Elteno.Dxp.Application.Portfolio.Model;
 using Elteno.Dxp.Internal.Utilities;
-using Elteno.Dxp.Internal.Utilities.Disposal;
 using Elteno.Dxp.Internal.Xml;
 
 namespace Elteno.Dxp.Application.Portfolio.Serialization

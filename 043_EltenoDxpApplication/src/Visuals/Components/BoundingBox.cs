@@ -4,7 +4,6 @@ using System.Linq;
 using Elteno.Dxp.Application.Visuals.MapComponents.Geometries;
 using Elteno.Dxp.Application.Visuals.MapComponents.Rendering;
 using Elteno.Dxp.Data;
-using Elteno.Dxp.Data.Binary;
 using Elteno.Dxp.Framework;
 using Elteno.Dxp.Framework.Persistence;
 using Point = Elteno.Dxp.Application.Visuals.MapComponents.Geometries.Point;

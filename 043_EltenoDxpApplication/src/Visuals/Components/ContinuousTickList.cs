@@ -309,7 +309,7 @@ namespace Elteno.Dxp.Application.Visuals.Components
 					bool aMarkExists = scaleTicks.Any(tick => tick.Marked);
 					// The tick style comes from the box only when it is the scale area, whose role
 					// name matches the tick role.
-					var shape = box != null && box.Name.Equals("scale-area") ? new Shape(ContainmentModel.ScaleTick, box) : null; //Scale-area roles have same name as the tick roles
+					var shape = box != null && box.Name.Equals("scale-area") ? new Styles.Shape(ContainmentModel.ScaleTick, box) : null; //Scale-area roles have same name as the tick roles
 					ColorInfo color = box != null ? box.Color : ColorInfo.Black;
 					using (var tickPen = shape != null ? shape.CreateStrokePen() : new SfPen(color.ToColor()))
 					{

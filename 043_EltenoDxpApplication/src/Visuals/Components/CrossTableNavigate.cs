@@ -7,7 +7,6 @@ using Elteno.Dxp;
 using Elteno.Dxp.Application;
 using Elteno.Dxp.Application.Visuals;
 using Elteno.Dxp.Data;
-using Elteno.Dxp.Data.Aggregations;
 using Elteno.Dxp.Data.Expressions;
 using Elteno.Dxp.Data.Visuals;
 using Elteno.Dxp.Internal.Utilities;

@@ -632,7 +632,7 @@ namespace Elteno.Dxp.Application.Visuals.Components
                                 // In nested normal mode a data node with no rows takes no category
                                 // slot. Note that hasRows is true exactly when the row count is
                                 // zero.
-                                if (CategoricalRowMapper.NestingMode == PlotExpressionNestingMode.Nested && (CategoricalRowMapper.CategoryMode == InternalCategoryMode.Normal))
+                                if (CategoricalRowMapper.NestingMode == PlotExpressionNestingMode.Nest && (CategoricalRowMapper.CategoryMode == InternalCategoryMode.ShowAll))
                                 {
                                     CxxDataHierarchy hierarchy = CategoricalRowMapper.Hierarchy;
                                     if (hierarchy != null)
@@ -745,7 +745,7 @@ namespace Elteno.Dxp.Application.Visuals.Components
                 {
                     foreach (int child in children)
                     {
-                        if (categoricalRowMapper.CategoryMode == InternalCategoryMode.Normal || categoricalRowMapper.FilteredNodes.HasIndex(child))
+                        if (categoricalRowMapper.CategoryMode == InternalCategoryMode.ShowAll || categoricalRowMapper.FilteredNodes.HasIndex(child))
                         {
                             CxxDataHierarchy localCategoricalRowMapperHierarchy = categoricalRowMapper.Hierarchy; // making a local variable to use for null checking
                             bool isLeaf = localCategoricalRowMapperHierarchy != null && localCategoricalRowMapperHierarchy.IsLeaf(child);
@@ -796,7 +796,7 @@ namespace Elteno.Dxp.Application.Visuals.Components
                                 }
                             }
 
-                            if (this.columnSubtotalsLayout == CrossTableSubtotalsLayout.OnSide)
+                            if (this.columnSubtotalsLayout == CrossTableSubtotalsLayout.Before)
                                 this.Traverse(child, newParentCrossNodeIndex, columnNamesAdded);
                         }
                     }

@@ -89,7 +89,7 @@ namespace Elteno.Dxp.Application.Visuals.Components {
 			using (Timing.BeginBlock("CrossTableSortMap.Sort")) {
 				// Sorting within parents only makes sense with more than one level; otherwise the
 				// whole list is sorted as one block.
-				if (rowMapper.LevelCount > 1 && sortMode == CrossTablePlot.SortMode.SortWithinCategory) {
+				if (rowMapper.LevelCount > 1 && sortMode == CrossTablePlot.SortMode.Leaf) {
 					SortListByCategory(list, rowMapper, sortOrder);
 				} else {
 					SortList(list, 0, list.Count, sortOrder);
@@ -139,7 +139,7 @@ namespace Elteno.Dxp.Application.Visuals.Components {
 		/// </summary>
 		private static void SortList(IList<DataValueItem> list, int index, int count, SortOrder sortOrder) {
 
-			Internal.Utilities.Sorter.Sort(list, index, count, DataValueItem.Comparer(sortOrder));
+			Internal.Utilities.Sorter.Sort(list, index, count, DataValueItem.Comparer(sortOrder), Internal.Utilities.SorterPolicy.Stable);
 		}
 
 		/// <summary>

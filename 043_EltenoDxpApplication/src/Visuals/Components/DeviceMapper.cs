@@ -4,7 +4,6 @@ using System.Diagnostics;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Data.Cursors;
 
-using Debug = Elteno.Dxp.Internal.Utilities.Diagnostics.Debug;
 
 namespace Elteno.Dxp.Application.Visuals.Components
 {

@@ -3,18 +3,16 @@ using Enumerable = System.Linq.Enumerable; // Disambiguate Elteno.Dxp.Data.Expre
 using System;
 using System.Diagnostics;
 
-using Elteno.Dxp.Application.Collections;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Data.Cursors;
 using Elteno.Dxp.Data.Expressions;
 using Elteno.Dxp.Data.VirtualColumns;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Internal;
-using Elteno.Dxp.Internal.Utilities.Diagnostics;
 using Elteno.Dxp.Internal.Utilities.Collections;
 
-using Debug=Elteno.Dxp.Internal.Utilities.Diagnostics.Debug;
 using System.IO;
+using Elteno.Dxp.Shared;
 
 namespace Elteno.Dxp.Application.Visuals.Components {
 	/// <summary>
@@ -70,7 +68,7 @@ namespace Elteno.Dxp.Application.Visuals.Components {
 			}
 			// Called only for its effect on the axis; the result is dropped.
 			PlotExpressionParsed.Create(axis.Expression, axis);
-			type = (axis.AxisMode == AxisMode.Dimension) ? DimensionType.Dimension : DimensionType.Measure;
+			type = (axis.AxisMode == AxisMode.Categorical) ? DimensionType.Dimension : DimensionType.Measure;
 		}
 
 		/// <summary>

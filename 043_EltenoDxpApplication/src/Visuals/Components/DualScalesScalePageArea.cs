@@ -72,7 +72,7 @@ namespace Elteno.Dxp.Application.Visuals.Components
 				if (continuousTickList == null)
 					continuousTickList = ContinuousScaleBenchmark.GetBestTicklist(ctx, rowMapper, deviceMapper, ScaleRenderSettings, drawArea);
 
-				CategoryKey categoryKey = CategoryKey.Create(Docking);
+				CategoryKey categoryKey = new CategoryKey(Docking);
 
 				ContinuousTickList.RenderableScale renderableScale = continuousTickList.GetRenderableScale(ctx, rowMapper, deviceMapper, ScaleRenderSettings, categoryKey, drawArea);
 				IList<RenderedLabel> newLabels = renderableScale.RenderScale(ctx, drawArea.Box, deviceMapper, drawArea.OuterBounds.Location);

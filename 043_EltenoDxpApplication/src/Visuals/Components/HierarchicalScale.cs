@@ -745,7 +745,7 @@ internal static class HierarchicalScale
 		// The clip is inflated by 10 pixels so that labels and ticks at the edges are not cut off.
 		using (ctx.UseClip(RectangleF.Inflate(bounds, 10, 10)))
 		using (ctx.UseNewStringFormat(false))
-		using (SfPen tickPen = DrawingStyleExtensions.CreateStrokePen(new Shape(ContainmentModel.ScaleTick, scaleBox, (StyleSheet)null)))
+		using (SfPen tickPen = Styles.DrawingStyleExtensions.CreateStrokePen(new Styles.Shape(ContainmentModel.ScaleTick, scaleBox, (StyleSheet)null)))
 		{
 			ctx.StringFormat.Trimming = SfStringTrimming.Word;
 			// Vertical scales use NoClip so label text may extend past its measured rectangle.

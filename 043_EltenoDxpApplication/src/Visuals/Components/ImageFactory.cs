@@ -253,7 +253,7 @@ namespace Elteno.Dxp.Application.Visuals.Components
             private static string FormatResult(VirtualValueRequest request)
             {
                 IDataFormatter formatter = null;
-                request.ReadModel(virtualColumnProducer =>
+                request.ReadModel<VirtualColumnProducer>(virtualColumnProducer =>
                                       {
                                           if (virtualColumnProducer != null)
                                           {
@@ -396,7 +396,7 @@ namespace Elteno.Dxp.Application.Visuals.Components
                                                                                   // Canceled items or items without an immutable
                                                                                   // result leave the result uncompleted, so the image
                                                                                   // stays empty.
-                                                                                  result.Complete(item.ImmutableResult);
+                                                                                  result.Complete((ValueRendererResult)item.ImmutableResult);
                                                                               }
 
                                                                               // Balances the AddJob made before dispatching; every

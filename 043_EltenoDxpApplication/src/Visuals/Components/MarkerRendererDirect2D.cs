@@ -102,9 +102,9 @@ namespace Elteno.Dxp.Application.Visuals.Components
 				SharpDX.RectangleF drawRect = new SharpDX.RectangleF(rect.X + 0.5f, rect.Y + 0.5f, rect.Width, rect.Height);
 
 				// Use anti-aliasing when the rectangle is rotated or the fill color is not fully opaque
-				renderTarget.AntialiasMode = shouldRotate || fillBrush.Color.Alpha < 1 ? AntialiasMode.PerPrimitive : AntialiasMode.Aliased;
+				renderTarget.AntialiasMode = shouldRotate || fillBrush.Color.A < 1 ? AntialiasMode.PerPrimitive : AntialiasMode.Aliased;
 
-				if (shape.IsFilled && !FloatingPoint.AlmostEqual(fillBrush.Color.Alpha, 0))
+				if (shape.IsFilled && !FloatingPoint.AlmostEqual(fillBrush.Color.A, 0))
 				{
 					renderTarget.FillRectangle(fillRect, fillBrush);
 				}
@@ -139,8 +139,8 @@ namespace Elteno.Dxp.Application.Visuals.Components
 			}
 			else if (polygonShape != null)
 			{
-				Vector2[] vertices = polygonShape.GetPoints(x + 0.5f, y + 0.5f, forcedSize)
-					.Select(p => new Vector2(p.X, p.Y))
+				SharpDX.Mathematics.Interop.RawVector2[] vertices = polygonShape.GetPoints(x + 0.5f, y + 0.5f, forcedSize)
+					.Select(p => new SharpDX.Mathematics.Interop.RawVector2(p.X, p.Y))
 					.ToArray();
 
 				if (shape.IsFilled)

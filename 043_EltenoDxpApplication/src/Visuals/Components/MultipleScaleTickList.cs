@@ -348,7 +348,7 @@ namespace Elteno.Dxp.Application.Visuals.Components
                 }
 
                 Box a0 = drawArea.Box;
-                Shape s = (a0 != null && a0.Name.Equals("scale-area")) ? new Shape(ContainmentModel.ScaleLine, a0, null) : null;
+                Styles.Shape s = (a0 != null && a0.Name.Equals("scale-area")) ? new Styles.Shape(ContainmentModel.ScaleLine, a0, null) : null;
                 // The stroke comes from the "scale-area" style when the box has that name, and
                 // from the box color otherwise.
                 using (SfPen p = s != null ? s.CreateStrokePen() : new SfPen(a0.Color.ToColor()))
@@ -371,7 +371,7 @@ namespace Elteno.Dxp.Application.Visuals.Components
                                 (float)drawArea.OuterBounds.Left,
                                 (float)drawArea.OuterBounds.Bottom);
                         }
-                        else if (alignment == Alignment.Above)
+                        else if (alignment == Alignment.Top)
                         {
                             ctx.DrawLine(p,
                                 (float)drawArea.OuterBounds.Left,
@@ -450,7 +450,7 @@ namespace Elteno.Dxp.Application.Visuals.Components
                         // Left and Above labels are pushed toward the axis, while Right and Below
                         // labels start at it.
                         ctx.StringFormat.Alignment =
-                           (alignment == Alignment.Left || alignment == Alignment.Above) ?
+                           (alignment == Alignment.Left || alignment == Alignment.Top) ?
                                SfStringAlignment.Far : SfStringAlignment.Near;
                         foreach (Label l in labels)
                         {
@@ -469,7 +469,7 @@ namespace Elteno.Dxp.Application.Visuals.Components
                                   labelLeftX,
                                   (float)drawArea.OuterBounds.Right - labelLeftX);
                             }
-                            else if (alignment == Alignment.Above)
+                            else if (alignment == Alignment.Top)
                             {
                                 float labelLeftY = drawArea.OuterBounds.Top + tickLength + 2f;
                                 l.SetVerticalBounds(labelLeftY, (float)drawArea.InnerBounds.Bottom - labelLeftY);
@@ -503,7 +503,7 @@ namespace Elteno.Dxp.Application.Visuals.Components
                     }
                     // Draw scale ticks
                     Box a0 = drawArea.Box;
-                    Shape s = (a0 != null && a0.Name.Equals("scale-area")) ? new Shape(ContainmentModel.ScaleTick, a0, null) : null;
+                    Styles.Shape s = (a0 != null && a0.Name.Equals("scale-area")) ? new Styles.Shape(ContainmentModel.ScaleTick, a0, null) : null;
                     // If there is no box, the tick is drawn in black.
                     ColorInfo c = a0?.Color ?? ColorInfo.Black;
                     using (SfPen p = s != null ? s.CreateStrokePen() : new SfPen(c.ToColor()))
@@ -525,7 +525,7 @@ namespace Elteno.Dxp.Application.Visuals.Components
                             float x2 = (float)drawArea.OuterBounds.Left + tickLength;
                             ctx.DrawLine(p, x1, tickPosition, x2, tickPosition);
                         }
-                        else if (alignment == Alignment.Above)
+                        else if (alignment == Alignment.Top)
                         {
                             ctx.DrawLine(p,
                                 tickPosition,

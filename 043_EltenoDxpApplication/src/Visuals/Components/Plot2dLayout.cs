@@ -6,7 +6,6 @@ using Elteno.Dxp.Data;
 using Elteno.Dxp.Data.Visuals;
 using Elteno.Dxp.Framework;
 using Elteno.Dxp.Internal;
-using Elteno.Dxp.Internal.Objects;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Drawing;
 using Elteno.Dxp.Application.Visuals.Labels;
@@ -14,13 +13,13 @@ using Elteno.Dxp.Application.Visuals.Maps;
 using Elteno.Dxp.Application.Visuals.MapComponents;
 using Elteno.Dxp.Application.Visuals.Styles;
 using Elteno.Dxp.Drawing.Enums;
-using Elteno.Dxp.Data.Datatips;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.Styles;
-using ScatterChartType = Elteno.Dxp.Application.Visuals.ScatterPlotChartType.ScatterPlotChartTypeValue;
 
 namespace Elteno.Dxp.Application.Visuals.Components
 {
+	using MapChart = Elteno.Dxp.Application.Visuals.Maps.MapChart;
+
 	internal sealed partial class Plot2dLayout
 	{
 		/// <summary>
@@ -411,7 +410,7 @@ namespace Elteno.Dxp.Application.Visuals.Components
 			bool isTrellising = this.trellis.IsTrellising && panelsFeatureMap != null;
 
 			// Create a panel for each trellis position
-			if (this.trellis.TrellisMode == TrellisMode.Pages_Columns_Rows)
+			if (this.trellis.TrellisMode == TrellisMode.RowsColumns)
 			{
 				// One multiplot per page
 				CategoryMapper pageMapper = this.trellis.GetPageMapper();
@@ -1745,7 +1744,7 @@ namespace Elteno.Dxp.Application.Visuals.Components
 
 			public float GetPreferredSpan(RenderContext ctx)
 			{
-				if (this.plot2dLayout.trellis.TrellisMode != TrellisMode.Pages_Columns_Rows) return 0;
+				if (this.plot2dLayout.trellis.TrellisMode != TrellisMode.RowsColumns) return 0;
 				int minHeight = (int)ctx.HeightOfFont(this.plot2dLayout.trellis.HeaderFontInternal);
 				switch (this.type)
 				{
@@ -1788,7 +1787,7 @@ namespace Elteno.Dxp.Application.Visuals.Components
 			/// </summary>
 			void IPlot2dPageArea.RenderFullAttachment(RenderContext ctx, DrawArea[] panelDrawAreas, RectangleF firstExtension, RectangleF secondExtension)
 			{
-				if (this.plot2dLayout.trellis.TrellisMode != TrellisMode.Pages_Columns_Rows)
+				if (this.plot2dLayout.trellis.TrellisMode != TrellisMode.RowsColumns)
 				{
 					return;
 				}

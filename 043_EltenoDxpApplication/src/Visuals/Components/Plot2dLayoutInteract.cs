@@ -5,7 +5,7 @@ using Elteno.Dxp.Application.Visuals.Labels;
 using Elteno.Dxp.Application.Visuals.Maps;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Internal.Utilities;
-using Label = Elteno.Dxp.Application.Visuals.Labels.Label;
+using Label = Elteno.Dxp.Application.Visuals.Labels.ScatterMarkerLabel;
 
 namespace Elteno.Dxp.Application.Visuals.Components
 {

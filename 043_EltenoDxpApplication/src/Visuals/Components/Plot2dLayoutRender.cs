@@ -5,19 +5,14 @@ using System.Linq;
 using System.Text;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Data.Expressions;
-using Elteno.Dxp.Data.Filtering;
 using Elteno.Dxp.Data.Visuals;
 using Elteno.Dxp.Internal;
-using Elteno.Dxp.Internal.Collections;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Drawing;
 using Elteno.Dxp.Application.Visuals.Labels;
 using Elteno.Dxp.Drawing.Enums;
-using Elteno.Dxp.Internal.Data;
-using Elteno.Dxp.Data.Datatips;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.Styles;
-using ScatterChartType = Elteno.Dxp.Application.Visuals.ScatterPlotChartType.ScatterPlotChartTypeValue;
 using Elteno.Dxp.Application.Visuals.Styles;
 
 namespace Elteno.Dxp.Application.Visuals.Components

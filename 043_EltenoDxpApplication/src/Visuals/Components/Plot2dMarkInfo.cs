@@ -6,6 +6,7 @@ using Elteno.Dxp.Data;
 using Elteno.Dxp.Data.Selections;
 using Elteno.Dxp.Drawing;
 using Elteno.Dxp.Internal.Utilities;
+using HitTestUtilities = Elteno.Dxp.Internal.Utilities.HitTestUtilities;
 
 namespace Elteno.Dxp.Application.Visuals.Components
 {

@@ -15,9 +15,12 @@ using Elteno.Dxp.Data.Cursors;
 using Elteno.Dxp.Data.Expressions;
 using Elteno.Dxp.Data.Visuals;
 using Elteno.Dxp.Internal.Utilities.Collections;
+using Elteno.Dxp.Internal;
 
 namespace Elteno.Dxp.Application.Visuals.Components
 {
+    using MapChart = Elteno.Dxp.Application.Visuals.Maps.MapChart;
+
     /// <summary>
     /// Draw area of a panel.
     /// </summary>
@@ -518,10 +521,10 @@ namespace Elteno.Dxp.Application.Visuals.Components
         }
 
         private static void LimitTransformedXAndYRange(DataRowCursorBuilder rowCursorBuilder, RectangleF screenRectangle, Tuple<IDataColumn, IDataColumn> columns, CrsTransformation crsTransformation) {
-            var location = crsTransformation.InvertedTransform(new Elteno.Dxp.Application.Visuals.Maps.PointD(screenRectangle.Location.X, screenRectangle.Location.Y));
+            var location = crsTransformation.InvertedTransform(new PointD(screenRectangle.Location.X, screenRectangle.Location.Y));
             // The top-left and bottom-right corners give the X and Y ranges. On screen, Y grows
             // downward, so the two Y values may come out reversed; the range helper orders them.
-            var right = crsTransformation.InvertedTransform(new Elteno.Dxp.Application.Visuals.Maps.PointD(screenRectangle.Right, screenRectangle.Bottom));
+            var right = crsTransformation.InvertedTransform(new PointD(screenRectangle.Right, screenRectangle.Bottom));
                         
             if (columns.Item1 != null) {
                 AddWhereClauseForLinearNumericRange(rowCursorBuilder, columns.Item1, location.X, right.X);
@@ -624,7 +627,7 @@ namespace Elteno.Dxp.Application.Visuals.Components
                 predicateBuilder("Panels_Index", this.TrellisLeafNodes[0]);
                 // Index columns are assumed to be cached columns. Any other column type makes this
                 // cast throw InvalidCastException.
-                origin = ColumnOrigin.Indirect(OriginCalculationType.SimpleAlgorithm, ((CachedDataColumn)column).ImplementationColumn.ColumnOrigin);
+                origin = ColumnOrigin.Indirect(OriginCalculationType.Plot2DPanelWhere, ((CachedDataColumn)column).ImplementationColumn.ColumnOrigin);
                 return sb.ToString();
             }
 
@@ -655,7 +658,7 @@ namespace Elteno.Dxp.Application.Visuals.Components
 
             // The origin combines the origins of every index column used, so the expression is
             // tied to all of its source columns.
-            origin = ColumnOrigin.Indirect(OriginCalculationType.SimpleAlgorithm, ColumnOrigin.Combine(sourceColumns.Build()));
+            origin = ColumnOrigin.Indirect(OriginCalculationType.Plot2DPanelWhere, ColumnOrigin.Combine(sourceColumns.Build()));
             return result;
         }
 

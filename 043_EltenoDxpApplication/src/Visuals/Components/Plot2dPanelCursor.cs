@@ -9,7 +9,6 @@ using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities.Collections;
 using Elteno.Dxp.Application.Visuals.MapComponents;
 using Elteno.Dxp.Application.Visuals.MapComponents.Rendering;
-using Elteno.Dxp.Application.Visuals.TableVisualization;
 
 namespace Elteno.Dxp.Application.Visuals.Components {
 	[DoNotUseOutsideAssembly]

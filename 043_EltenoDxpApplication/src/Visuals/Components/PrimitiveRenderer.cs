@@ -9,7 +9,6 @@ using TextureBrush = System.Drawing.TextureBrush;
 
 using Elteno.Dxp.Drawing;
 using Elteno.Dxp.Internal;
-using Elteno.Dxp.Application.Rendering;
 
 namespace Elteno.Dxp.Application.Visuals.Components
 {

@@ -19,6 +19,7 @@ using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.JetBrainsAnnotations;
 using Elteno.Dxp.Internal.Threading;
 using Elteno.Dxp.Internal.Utilities;
+using Elteno.Dxp.Shared;
 using Font = System.Drawing.Font;
 using GraphicsUnit = System.Drawing.GraphicsUnit;
 using StringFormat = System.Drawing.StringFormat;
@@ -888,7 +889,7 @@ namespace Elteno.Dxp.Application.Visuals.Components
 
         public void RenderMultilineStringAsLines(string str, RectangleF renderArea, ColorInfo color, int lineHeight, Action<ColorInfo, string, RectangleF> drawString)
         {
-            if (GraphicsFactory.IsRunning(GraphicsBackend.CEF))
+            if (GraphicsFactory.IsRunning(GraphicsBackend.Skia))
             {
                 var lines = str.Split(new[] { "\r\n", "\r", "\n" }, StringSplitOptions.None);
 
@@ -938,7 +939,7 @@ namespace Elteno.Dxp.Application.Visuals.Components
         {
             // The bitmap-based glow is used only for unscaled display on the native GDI+ backend;
             // other setups get the simple glow, which draws the text at eight one-pixel offsets.
-            if (!IsDisplayLikeRenderPurpose || GraphicsFactory.IsRunningLibGdiPlus || GraphicsFactory.IsRunning(GraphicsBackend.CEF) || this.IsScaled)
+            if (!IsDisplayLikeRenderPurpose || GraphicsFactory.IsRunningLibGdiPlus || GraphicsFactory.IsRunning(GraphicsBackend.Skia) || this.IsScaled)
             {
                 DrawStringWithSimpleGlow(textColor, glowColor, text, textBounds);
                 return;
@@ -1511,7 +1512,7 @@ namespace Elteno.Dxp.Application.Visuals.Components
         {
             // Direct3D is skipped on the CEF backend unless the feature toggle is on, and whenever
             // raster rendering is disabled.
-            if (GraphicsFactory.IsRunning(GraphicsBackend.CEF) && !FeatureToggles.UseDirectXWithSkia)
+            if (GraphicsFactory.IsRunning(GraphicsBackend.Skia) && !FeatureToggles.UseDirectXWithSkia)
                 return false;
 
             if (this.disableRasterRendering)
@@ -1574,7 +1575,7 @@ namespace Elteno.Dxp.Application.Visuals.Components
             var height = Math.Max(1, Convert.ToInt32(Bounds.Height * scale));
             // A premultiplied alpha format keeps transparent areas, so the buffer can be
             // alpha-blended over the target in Commit.
-            this.frontImage = new SfBitmap(width, height, SfPixelFormat.PixelFormat32bppPArgb);
+            this.frontImage = new SfBitmap(width, height, SfPixelFormat.Format32bppPArgb);
             this.frontGraphics = SfGraphics.FromImage(this.frontImage);
 
             if (this.IsScaled)
@@ -1748,6 +1749,26 @@ namespace Elteno.Dxp.Application.Visuals.Components
                 actualDrawStringMethod(false);
             }
         }
+        /// <summary>
+        /// Measuring adds the horizontal text padding to a text's width, so drawing takes it off
+        /// again: the text is drawn inside its measured box, moved right by the left padding.
+        /// Rotated text keeps its rectangle.
+        /// </summary>
+        private RectangleF CompensateDrawStringRectangle(SfFont font, RectangleF layoutRectangle, float angle, SfStringFormat stringFormat)
+        {
+            if (angle != 0)
+            {
+                return layoutRectangle;
+            }
+
+            var padding = this.GetHorizontalPadding(font);
+            return new RectangleF(
+                layoutRectangle.X + padding.Left,
+                layoutRectangle.Y,
+                Math.Max(0, layoutRectangle.Width - padding.Total),
+                layoutRectangle.Height);
+        }
+
         private HorizontalPadding GetHorizontalPadding(SfFont font)
         {
             if (!this.AddTextPadding)
@@ -1832,7 +1853,7 @@ namespace Elteno.Dxp.Application.Visuals.Components
         /// </summary>
         internal static bool SupportsDirect2D()
         {
-            if (GraphicsFactory.IsRunning(GraphicsBackend.CEF))
+            if (GraphicsFactory.IsRunning(GraphicsBackend.Skia))
                 return false; // Skia does not yet support Direct2D, using it only creates buggy renders.
 
             return true;

@@ -275,7 +275,7 @@ namespace Elteno.Dxp.Application.Visuals.Components
 					// least one pixel; for example 200 x 100 at scale 1.5 gives a 300 x 150
 					// bitmap, and a zero width still gives width 1.
 					Rectangle boundsMiCro = Rectangle.Round(new RectangleF(0f, 0f, Math.Max(1f, width * imageSizeScale), Math.Max(1f, height * imageSizeScale)));
-					result = new SfBitmap(boundsMiCro.Width, boundsMiCro.Height, SfPixelFormat.PARGB32);
+					result = new SfBitmap(boundsMiCro.Width, boundsMiCro.Height, SfPixelFormat.Format32bppPArgb);
 					using (SfGraphics g = SfGraphics.FromImage(result))
 					{
 						if (box.IsImageScalingOn())

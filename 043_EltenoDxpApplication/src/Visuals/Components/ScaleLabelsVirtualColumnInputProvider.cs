@@ -2,6 +2,7 @@ using Elteno.Dxp.Data.VirtualColumns;
 using Elteno.Dxp.Framework.DocumentModel;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
+using NotNullAttribute = Elteno.Dxp.Internal.JetBrainsAnnotations.NotNullAttribute;
 
 namespace Elteno.Dxp.Application.Visuals.Components
 {

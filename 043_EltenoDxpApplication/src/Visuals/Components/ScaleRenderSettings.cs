@@ -1,4 +1,5 @@
 using System.Diagnostics.CodeAnalysis;
+using NotNullAttribute = Elteno.Dxp.Internal.JetBrainsAnnotations.NotNullAttribute;
 using Elteno.Dxp.Drawing;
 using Elteno.Dxp.Framework.Styles;
 using Elteno.Dxp.Internal;

@@ -4,6 +4,7 @@ namespace Elteno.Dxp.Application.Visuals.Components
     using Elteno.Dxp.Framework.DocumentModel;
     using System.Collections.Generic;
     using System.Diagnostics.CodeAnalysis;
+    using NotNullAttribute = Elteno.Dxp.Internal.JetBrainsAnnotations.NotNullAttribute;
 
     /// <summary>
     /// Offers the scatter layer's label column as an input for virtual columns, but only while it

@@ -53,7 +53,7 @@ namespace Elteno.Dxp.Application.Visuals.Components
                     scaleBounds = new RangeF(drawArea.InnerBounds.Bottom, drawArea.InnerBounds.Top);
                 }
 
-                deviceMapper = this.Scale.CreateDeviceMapper(ctx, scaleBounds);
+                deviceMapper = ((IPlot2dPanelMapperProvider)this.Scale).CreateDeviceMapper(ctx, scaleBounds);
             }
 
             Scale.Render(ctx, panelList, drawArea, deviceMapper, viewContext, this.ScaleRenderSettings);

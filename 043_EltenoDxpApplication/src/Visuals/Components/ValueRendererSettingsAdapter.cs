@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Elteno.Dxp.Application.Data;
 using Elteno.Dxp.Application.Extension;
 using Elteno.Dxp.Application.Visuals.ValueRenderers;
 using Elteno.Dxp.Data;

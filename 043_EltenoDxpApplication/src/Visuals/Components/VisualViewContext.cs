@@ -35,7 +35,7 @@ namespace Elteno.Dxp.Application.Visuals.Components
 			this.ContainerBox = containerBox;
 			this.items = new VisualViewContextItems();
 			this.plotIssues = new VisualizationIssueCollection();
-			this.disposeTracker = DisposeTrackerLog<VisualViewContext>.CreateDisposeTracker(DisposeTrackerLogOverhead.Inherit);
+			this.disposeTracker = DisposeTrackerLog<VisualViewContext>.CreateDisposeTracker(DisposeTrackerLogOverhead.Normal);
 		}
 
 		/// <summary>

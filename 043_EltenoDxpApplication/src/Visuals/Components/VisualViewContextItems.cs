@@ -9,6 +9,8 @@ using Elteno.Dxp.Framework.DocumentModel;
 
 namespace Elteno.Dxp.Application.Visuals.Components
 {
+    using MapChartLayer = Elteno.Dxp.Application.Visuals.Maps.MapChartLayer;
+
 	/// <summary>
 	/// Per-view rendering state, keyed mostly by the owning document node's DocumentNodeId, so two
 	/// nodes never share an entry and re-setting a node replaces its previous value.

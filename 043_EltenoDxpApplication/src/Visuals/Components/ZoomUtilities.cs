@@ -95,7 +95,7 @@ namespace Elteno.Dxp.Application.Visuals.Components
 			
 			if (mapperXAxis.ManualZoom)
 			{
-				if (mapperXAxis.AxisMode == AxisMode.EvenlyDistributedAndEvenlyVisible) 
+				if (mapperXAxis.AxisMode == AxisMode.Categorical) 
 				{
 					// on a mapper axis we dont want to zoom in on a subrow
 					// find the exact bounds in pixels for the row the currently 
@@ -124,7 +124,7 @@ namespace Elteno.Dxp.Application.Visuals.Components
 
             if (mapperYAxis.ManualZoom)
             {
-                if (mapperYAxis.AxisMode == AxisMode.EvenlyDistributedAndEvenlyVisible) 
+                if (mapperYAxis.AxisMode == AxisMode.Categorical) 
                 {
                     // on a mapper axis we dont want to zoom in on a subrow
                     // find the exact bounds in pixels for the row the currently 

@@ -37,7 +37,7 @@ namespace Elteno.Dxp.Application.Visuals.ConditionalColoring
 				return oldAssignment;
 
 			CategoricalColorRule rule = Context.GetAncestor<CategoricalColorRule>();
-			IEnumerable<CategoryKey> keys = rule.GetCategoryKeys(useOnlyFirstInteraction: false);
+			IEnumerable<CategoryKey> keys = rule.GetCategoryKeys(false);
 			IList<Color> palette = rule.GetPalette();
 			ImmutableDictionaryBuilder<CategoryKey, Color> dictionaryBuilder = new ImmutableDictionaryBuilder<CategoryKey, Color>(oldAssignment.Mapping);
 			ImmutableListBuilder<CategoryKey> listBuilder = new ImmutableListBuilder<CategoryKey>(oldAssignment.OrderedCategories);

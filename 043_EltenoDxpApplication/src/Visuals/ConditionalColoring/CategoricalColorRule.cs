@@ -50,7 +50,7 @@ namespace Elteno.Dxp.Application.Visuals.ConditionalColoring
         private static readonly StatelessPropertyComputer<ColorAssignment> ColorAssignmentCompute = ColorAssignmentCompute_;
 
 		internal CategoricalColorRule()
-			: this(null)
+			: this((KeyValuePair<CategoryKey, Color>[])null)
 		{
 		}
 
@@ -547,7 +547,7 @@ namespace Elteno.Dxp.Application.Visuals.ConditionalColoring
 
 		internal ICollection<Color> GetTakenColors()
 		{
-			return ColorAssignment.Mapping.Values;
+			return ColorAssignment.Mapping.Values.ToList();
 		}
 
 		internal IList<KeyValuePair<CategoryKey, Color>> GetItems()
@@ -571,6 +571,11 @@ namespace Elteno.Dxp.Application.Visuals.ConditionalColoring
 			}
 			return -1;
 		}
+
+		/// <summary>
+		/// Gets whether the user set the color of any value.
+		/// </summary>
+		internal bool HasUserSetColors => this.userSetColors.Count > 0;
 
 		internal IList<Color> GetPalette()
 		{

@@ -152,8 +152,8 @@ namespace Elteno.Dxp.Application.Visuals.ConditionalColoring
         {
             // OnlyIfReceiversExist creates a relay only when someone listens for Value or
             // ManualDisplayName changes.
-            CreateEventRelay(PropertyNames.Value, ValueKeeperTrigger, EventRelayMode.OnlyIfReceiversExist);
-            CreateEventRelay(PropertyNames.ManualDisplayName, ManualDisplayNameTrigger, EventRelayMode.OnlyIfReceiversExist);
+            CreateEventRelay(PropertyNames.Value, ValueKeeperTrigger, EventRelayMode.PropagateEventsInAffectedViews);
+            CreateEventRelay(PropertyNames.ManualDisplayName, ManualDisplayNameTrigger, EventRelayMode.PropagateEventsInAffectedViews);
         }
 
         /// <summary/>

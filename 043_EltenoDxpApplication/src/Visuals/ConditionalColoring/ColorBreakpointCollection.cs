@@ -288,8 +288,8 @@ namespace Elteno.Dxp.Application.Visuals.ConditionalColoring
 			{
 				// A median counts as the 50th percentile, so a median and a 50 percentile tie and
 				// are ordered by original index.
-				var value = colorBreakpoint.Value.Type == ConditionValueType.MedianValue ? 50 : colorBreakpoint.Value.Value;
-				var otherValue = other.colorBreakpoint.Value.Type == ConditionValueType.MedianValue ? 50 : other.colorBreakpoint.Value.Value;
+				var value = colorBreakpoint.Value.Type == ConditionValueType.MedianValue ? 50 : Convert.ToDouble(colorBreakpoint.Value.Value);
+				var otherValue = other.colorBreakpoint.Value.Type == ConditionValueType.MedianValue ? 50 : Convert.ToDouble(other.colorBreakpoint.Value.Value);
 				if (value == otherValue)
 				{
 					return originalIndex.CompareTo(other.originalIndex);

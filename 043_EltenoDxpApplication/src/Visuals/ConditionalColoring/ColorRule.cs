@@ -11,7 +11,6 @@ using Elteno.Dxp.Drawing.Enums;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Internal;
-using Elteno.Dxp.Application.Visuals.Intelligence;
 
 namespace Elteno.Dxp.Application.Visuals.ConditionalColoring
 {

@@ -110,7 +110,7 @@ namespace Elteno.Dxp.Application.Visuals.ConditionalColoring
                         this.AxisHost.Expression == "<>")
                         return false;
                     // A discrete axis cannot drive a gradient or segment, whatever the rule type.
-                    if (this.AxisHost.AxisMode == AxisMode.Discrete)
+                    if (this.AxisHost.AxisMode == AxisMode.Categorical)
                         return false;
 
                     // Not possible to have continuous axis if it has discrete plot axes (binning or boxplot)
@@ -125,7 +125,7 @@ namespace Elteno.Dxp.Application.Visuals.ConditionalColoring
 
                 // This check also runs for axis-hosted rules, so categorical rules never report
                 // continuous support.
-                if (this.Rules.RuleType == ColorRuleType.Categorical)
+                if (this.Rules.RuleType == ColorRuleType.String)
                     return false;
 
                 return true;
@@ -285,7 +285,7 @@ namespace Elteno.Dxp.Application.Visuals.ConditionalColoring
             
             // Discrete axes and string-typed column axes get an empty list, so callers must treat
             // an empty result as "no evaluation choice to offer" rather than as an error.
-            if (wrappedColoring.HasAxisHost && wrappedColoring.AxisHost.AxisMode == AxisMode.Discrete)
+            if (wrappedColoring.HasAxisHost && wrappedColoring.AxisHost.AxisMode == AxisMode.Categorical)
                 return result;
             if (wrappedColoring.HasAxisHost && wrappedColoring.AxisHost.HasColumn && wrappedColoring.AxisHost.DataType == DataType.String)
                 return result;

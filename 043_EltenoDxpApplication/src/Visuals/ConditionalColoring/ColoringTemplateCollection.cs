@@ -166,7 +166,7 @@ namespace Elteno.Dxp.Application.Visuals.ConditionalColoring
 
 			// The library entry is looked up by the item's Id and built into a new coloring, so
 			// later library edits do not reach this copy.
-			Coloring coloring = Coloring.Create(internalLibraryManager.GetEntry(colorLibraryItem.Id), internalLibraryManager);
+			Coloring coloring = Coloring.Create(internalLibraryManager.GetEntry(colorLibraryItem.Id, LibraryEntry.Fields.Properties), internalLibraryManager);
 			coloring.DisplayName = MakeUniqueName(coloring.DisplayName);
 			items.Add(coloring);
 			return coloring;

@@ -569,7 +569,7 @@ namespace Elteno.Dxp.Application.Visuals.ConditionalColoring
             if (!expectedDataType.Validate(v, out errorMessage))
             {
                 // we can try to convert
-                if (!expectedDataType.TryConvertValue(v, ref v))
+                if (!expectedDataType.TryConvertValue(v, out v))
                 {
                     value = Empty;
                     return false;

@@ -259,7 +259,7 @@ namespace Elteno.Dxp.Application.Visuals.ConditionalColoring
 			eventManager.AddInvariantKeeper(UpdateExpression,
 											PrivatePropertyNames.InnerExpression,
 											Trigger.CreatePropertyTrigger(this, PrivatePropertyNames.InnerValue));
-			eventManager.AddEventHandler(InternalEventExecutionMode.OnTransactionEnd,
+			eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteWithoutView,
 										 UpdateValue,
 										 Trigger.CreatePropertyTrigger(this.innerExpression, ManagedExpression.PropertyNames.Expression));
 		}

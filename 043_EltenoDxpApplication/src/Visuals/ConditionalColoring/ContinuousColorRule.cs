@@ -470,7 +470,7 @@ namespace Elteno.Dxp.Application.Visuals.ConditionalColoring
 
 			// Values and indices are sorted together, so each value keeps the breakpoint it came
 			// from. Duplicate values remain as separate stops.
-			Sorter.Sort(breakpointValues, breakpointOrder);
+			Sorter.Sort(breakpointValues, breakpointOrder, 0, breakpointValues.Count, null, SorterPolicy.Stable);
 
 			for (int i = 0; i < breakpointValues.Count; i++)
 			{
@@ -523,8 +523,9 @@ namespace Elteno.Dxp.Application.Visuals.ConditionalColoring
 			if (!this.Context.GetAncestor<Coloring>().HasContinuousRuleMode)
 				return;
 
-			// There is no expression to evaluate when the rule is an descendant of a color axis in log scale.
-			if((colorAxis != null) && (colorAxis.AxisMode == AxisMode.Logarithmic))
+			// There is no expression to evaluate when the rule is an descendant of a color axis in log
+			// scale, that is one whose continuous part maps values through a log10 transform.
+			if((colorAxis != null) && (colorAxis.Continuous?.GetTransformer() is Components.ValueLog10Transformer))
 				return;
 
 			IList<string> breakpoints = new List<string>(this.Breakpoints.Count);

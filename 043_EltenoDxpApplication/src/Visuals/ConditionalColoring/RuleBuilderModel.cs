@@ -357,7 +357,7 @@ namespace Elteno.Dxp.Application.Visuals.ConditionalColoring
                     {
                         // Expression and String column types build string conditions. All other
                         // column types build threshold conditions.
-                        if ((ruleType != ColorRuleType.Expression) && (ruleType != ColorRuleType.String))
+                        if ((ruleType != ColorRuleType.Multiple) && (ruleType != ColorRuleType.String))
                         {
                             RuleComparisonOperator ruleComparisonOperator;
                             // If the chosen entry carries no operator, no rule is added in this
@@ -464,7 +464,7 @@ namespace Elteno.Dxp.Application.Visuals.ConditionalColoring
 
             ColorRuleType ruleType = GetRuleType();
             List<string> choices = new List<string>();
-            if (ruleType == ColorRuleType.Expression)
+            if (ruleType == ColorRuleType.Multiple)
             {
                 // Boolean expression
                 choices.Add(Resources.RuleOperatorBooleanExpression);
@@ -605,7 +605,7 @@ namespace Elteno.Dxp.Application.Visuals.ConditionalColoring
             }
             // Expression and String column types use string pickers for every choice except the
             // boolean expression.
-            var isCategorical = ruleType == ColorRuleType.Expression || ruleType == ColorRuleType.String;
+            var isCategorical = ruleType == ColorRuleType.Multiple || ruleType == ColorRuleType.String;
             InitValuePickers(isCategorical, startPicker, endPicker, index);
             InitQuickPickerMenus(isCategorical, startPicker, endPicker, index);
             SetInitialValues(isCategorical, startPicker, endPicker, initializing, index);

@@ -69,7 +69,7 @@ namespace Elteno.Dxp.Application.Visuals.ConditionalColoring
 
             switch (expressionMode)
             {
-                case RuleExpressionMode.Rule:
+                case RuleExpressionMode.Bool:
                     // Rule mode needs a Boolean result. Any other return type, numeric included,
                     // is rejected.
                     if (!DataType.Boolean.Equals(typechecked.ReturnType.DataType))
@@ -77,7 +77,7 @@ namespace Elteno.Dxp.Application.Visuals.ConditionalColoring
                         throw ExceptionHelper.SetUserMessage(new ExpressionException(Localization.Format("The expression does not result in a bool: {0}", expression)), Properties.Resources.RuleExpression_NotBooleanResult, true);
                     }
                     break;
-                case RuleExpressionMode.Expression:
+                case RuleExpressionMode.Aggregation:
                     // Expression mode needs every column reference inside an aggregation method.
                     // Over expressions are also refused here.
                     if (!typechecked.AllColumnsInsideAggregationMethods())
@@ -250,7 +250,7 @@ namespace Elteno.Dxp.Application.Visuals.ConditionalColoring
                         found = innerTable.TryGetColumn(axis.Name, out column);
 
                         // If the column is hidden, color rules no longer work. Add inner column of the forced measure column if the found column is hidden.
-                        if (!found || column.Properties.ColumnType is DataColumnType.Hidden)
+                        if (!found || (column as DataColumn)?.Visible == false)
                         {
                             found = innerTable.TryGetColumn(axis.ForcedMeasureName, out column);
                         }
@@ -402,7 +402,7 @@ namespace Elteno.Dxp.Application.Visuals.ConditionalColoring
                     DataColumnProperties newProperties = new DataColumnProperties(properties, false);
                     newProperties.Name = name;
                     newProperties.DataType = dataType;
-                    newProperties.ColumnType = DataColumnType.Normal;
+                    newProperties.ColumnType = DataColumnType.Imported;
                     newProperties.SetReadOnly(true);
                     this.newProperties = newProperties;
                 }

@@ -313,7 +313,7 @@ namespace Elteno.Dxp.Application.Visuals.ConditionalColoring
 		internal override void ConfigureRuleDefinitions(RuleDefinitionConfigurationBuilder configurationBuilder, RuleDefinitionContext context, Guid id, ColorAxis colorAxis, bool? evaluatePerTrellisOverride, QualifiedTypeCheckContext typeCheckContextOverride, bool filterOut)
 		{
 			bool isUnnecessarilySpecifyingColorColumn = colorAxis != null
-				&& colorAxis.AxisMode == ColorAxisMode.ValueProperty
+				&& colorAxis.AxisMode == AxisMode.Categorical
 				&& ComparisonOperator == RuleComparisonOperator.Equal
 				&& ComparisonOperator == RuleComparisonOperator.NotEqual;
 			if (isUnnecessarilySpecifyingColorColumn)

@@ -7,7 +7,6 @@ using Elteno.Dxp.Data.Rules;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Internal;
-using Elteno.Dxp.Services.Private;
 
 namespace Elteno.Dxp.Application.Visuals.ConditionalColoring
 {

@@ -8,6 +8,7 @@ using Elteno.Dxp.Data.Formatters;
 using Elteno.Dxp.Data.Expressions;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
+using Elteno.Dxp.Shared;
 
 namespace Elteno.Dxp.Application.Visuals.ConditionalColoring
 {

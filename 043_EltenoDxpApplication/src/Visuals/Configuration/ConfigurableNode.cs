@@ -1,6 +1,7 @@
 using System;
 using Newtonsoft.Json;
 using Elteno.Dxp.Internal;
+using Elteno.Dxp.Application.Visuals.Configuration.ConfigurableNode;
 
 #pragma warning disable CS0108 // Disable warning for shadowing inherited members (needed for the factory components where it's not known if the TypeScriptDto attribute will be applied to the component)
 
@@ -10,7 +11,7 @@ namespace Elteno.Dxp.Application.Visuals.Configuration
     /// Configurable Node Properties
     /// </summary>
     [TypeScriptDto("Visuals/Configuration/Components/ConfigurableNodesList", "ConfigurableNodeMetadata")]
-    internal class ConfigurableNodeMetadata : IJsonable
+    internal class ConfigurableNodeListMetadata : IJsonable
     {
         /// <summary>
         /// Creates a new instance of ConfigurableNodeMetadata
@@ -24,7 +25,7 @@ namespace Elteno.Dxp.Application.Visuals.Configuration
         /// <param name="hideSelectButton"></param>
         /// <param name="disableEditTitle"></param>
         /// <param name="disableActive"></param>
-        public ConfigurableNodeMetadata(Guid webViewId, Guid key, ConfigurableNodeType type, string title, bool useMultiline = false, bool hideTitle = false, bool hideSelectButton = false, bool disableEditTitle = false, bool? disableActive = null)
+        public ConfigurableNodeListMetadata(Guid webViewId, Guid key, ConfigurableNodeType type, string title, bool useMultiline = false, bool hideTitle = false, bool hideSelectButton = false, bool disableEditTitle = false, bool? disableActive = null)
         {
             // Newtonsoft fills this type by calling this constructor, because it has no
             // parameterless one. JSON keys are matched to parameter names without regard to case,
@@ -118,12 +119,12 @@ namespace Elteno.Dxp.Application.Visuals.Configuration
         /// </summary>
         /// <param name="json"></param>
         /// <returns></returns>
-        public static ConfigurableNodeMetadata FromJson(string json)
+        public static ConfigurableNodeListMetadata FromJson(string json)
         {
             // A JSON text of "null" gives back null, and a null string throws
             // ArgumentNullException. Keys the JSON leaves out keep the constructor defaults, for
             // example useMultiline false and disableActive null.
-            return JsonConvert.DeserializeObject<ConfigurableNodeMetadata>(json);
+            return JsonConvert.DeserializeObject<ConfigurableNodeListMetadata>(json);
         }
     }
     

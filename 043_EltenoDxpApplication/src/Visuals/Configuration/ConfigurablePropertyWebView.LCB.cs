@@ -1,10 +1,7 @@
-using Elteno.Dxp.Application.Visuals.Configuration.VisPropPanel;
 using Elteno.Dxp.Internal;
 using System;
 using System.Resources;
 using static Elteno.Dxp.Application.Visuals.Configuration.ConfigurableProperty;
-using static Elteno.Dxp.Application.Visuals.Configuration.IExtensionEvent;
-using static Elteno.Dxp.Application.Visuals.Configuration.WebView.ZoomSlider;
 
 namespace Elteno.Dxp.Application.Visuals.Configuration
 {

@@ -2,10 +2,8 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
 
-using Elteno.Dxp.Application.Visuals.Configuration.VisPropPanel;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Internal;
-using static Elteno.Dxp.Application.Visuals.Configuration.WebView.ZoomSlider;
 
 namespace Elteno.Dxp.Application.Visuals.Configuration
 {
@@ -63,6 +61,11 @@ namespace Elteno.Dxp.Application.Visuals.Configuration
         public string ToJson() => JsonConvert.SerializeObject(this);
 
         public static IgnoreObjectValueType<T> FromJson(string json) => JsonConvert.DeserializeObject<IgnoreObjectValueType<T>>(json);
+
+        /// <summary>
+        /// Wraps a plain value.
+        /// </summary>
+        public static implicit operator IgnoreObjectValueType<T>(T value) => new IgnoreObjectValueType<T>(value);
     }
 
     /// <summary>

@@ -1,7 +1,6 @@
-using Elteno.Dxp.Application.Visuals.Configuration.VisPropPanel;
 using Elteno.Dxp.Framework.DocumentModel;
 using System;
-using static Elteno.Dxp.Application.Visuals.Configuration.WebView.ZoomSlider;
+using System.Linq;
 
 namespace Elteno.Dxp.Application.Visuals.Configuration
 {
@@ -38,6 +37,16 @@ namespace Elteno.Dxp.Application.Visuals.Configuration
                 result = func(colorAxis, axis);
             });
             return result;
+        }
+
+        /// <summary>
+        /// Gets whether <paramref name="expression"/> is a valid, non-empty axis expression whose
+        /// parts are all categorical.
+        /// </summary>
+        public static bool IsCategorical(this string expression)
+        {
+            var parsed = Elteno.Dxp.Data.Expressions.PlotExpressionParsed.Create(expression, (DocumentNode)null);
+            return !parsed.IsEmpty && parsed.AxisExpressions.All(axisExpression => axisExpression.IsCategorical);
         }
     }
 }

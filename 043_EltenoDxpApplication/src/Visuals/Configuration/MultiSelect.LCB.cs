@@ -1,7 +1,6 @@
 using Elteno.Dxp.Internal;
 using System;
 using System.Resources;
-using static Elteno.Dxp.Application.Visuals.Configuration.IExtensionEvent;
 
 namespace Elteno.Dxp.Application.Visuals.Configuration
 {

@@ -1,8 +1,6 @@
-using Elteno.Dxp.Application.Visuals.Configuration.VisPropPanel;
 using Elteno.Dxp.Internal;
 using System;
 using System.Resources;
-using static Elteno.Dxp.Application.Visuals.Configuration.VisPropPanel.ConfigurableNodeSettings;
 
 namespace Elteno.Dxp.Application.Visuals.Configuration
 {

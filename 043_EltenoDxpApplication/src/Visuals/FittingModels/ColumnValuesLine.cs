@@ -462,7 +462,7 @@ namespace Elteno.Dxp.Application.Visuals.FittingModels
 					}
 				}
 
-				Sorter.Sort(sortMap, values);
+				Sorter.Sort(sortMap, values, 0, sortMap.Count, null, SorterPolicy.Stable);
 
 				ChunkedList<double> lineX = new ChunkedList<double>();
 				ChunkedList<double> lineY = new ChunkedList<double>();
@@ -665,7 +665,7 @@ namespace Elteno.Dxp.Application.Visuals.FittingModels
 
 		private void InitEventRelays()
 		{
-			CreateEventRelay(PropertyNames.TableRefreshChanged, TableUpdateTrigger, EventRelayMode.OnlyNotifyWhenRelevant);
+			CreateEventRelay(PropertyNames.TableRefreshChanged, TableUpdateTrigger, EventRelayMode.PropagateEventsInAffectedViews);
 		}
 
 		private bool UseLogTransform(ScaleAxis axis, int featureIndex)

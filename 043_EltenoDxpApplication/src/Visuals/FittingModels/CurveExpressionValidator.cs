@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Elteno.Dxp.Data;
+using Elteno.Dxp.Internal;
 using Elteno.Dxp.Data.Columns;
 using Elteno.Dxp.Data.Computations;
 using Elteno.Dxp.Data.Cxx;

@@ -1,14 +1,12 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
 using Elteno.Dxp.Application.Properties;
-using Elteno.Dxp.Application.Visuals.Scatter;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Data.Computations.CurveFit;
 using Elteno.Dxp.Framework.Licenses;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Application.Extension;
 using System.Runtime.Serialization;
-using Elteno.Dxp.Data.Internal;
 using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Framework.DocumentModel;
 

@@ -510,7 +510,7 @@ namespace Elteno.Dxp.Application.Visuals.FittingModels
 			{
 				// The fitting modes are cast to the plot data feature modes, and the bypass flags
 				// are ORed in. For example, Trellis with ColorBypassed gives Trellis | Color.
-				PlotDataFeatureStatisticsDefinition.FeatureModes featureMode = this.IndividualFittingModes;
+				PlotDataFeatureStatisticsDefinition.FeatureModes featureMode = (PlotDataFeatureStatisticsDefinition.FeatureModes)this.IndividualFittingModes;
 				//Consider "bypassing"
 				if (this.ColorBypassed)
 				{
@@ -518,7 +518,7 @@ namespace Elteno.Dxp.Application.Visuals.FittingModels
 				}
 				if (this.PanelsBypassed)
 				{
-					featureMode |= PlotDataFeatureStatisticsDefinition.FeatureModes.Panels;
+					featureMode |= PlotDataFeatureStatisticsDefinition.FeatureModes.Trellis;
 				}
 				return featureMode;
 			}
@@ -1237,7 +1237,7 @@ namespace Elteno.Dxp.Application.Visuals.FittingModels
 						// Exact-match axes are evaluated after filtering. The rewritten expression
 						// needs the filtered rows, passed as the "FilteredRows" argument; it is
 						// added once, however many levels ask for it.
-						if (config.EvaluationMode == PlotDataAxisEvaluationMode.ExactMatch)
+						if (config.EvaluationMode == PlotDataAxisEvaluationMode.AfterFiltering)
 						{
 							levelExpression2 = levelExpression2.RewriteForEvaluatingAfterFiltering(baseTable);
 							if (!methodArguments.ContainsKey("FilteredRows"))
@@ -2243,8 +2243,8 @@ namespace Elteno.Dxp.Application.Visuals.FittingModels
 					return false;
 				}
 
-				// Any stack mode other than Regular is treated as stacked.
-				if (c.Bars.StackMode != BarChartStackMode.Regular)
+				// Any stack mode other than None is treated as stacked.
+				if (c.Bars.StackMode != StackMode.None)
 				{
 					reasonForNotSupporting = Properties.Resources.VisualConfigNotSupportedBarsStacked;
 					return false;

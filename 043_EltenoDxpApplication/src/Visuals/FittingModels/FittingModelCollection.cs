@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Runtime.Serialization;
 using Elteno.Dxp.Application.Extension;
-using Elteno.Dxp.Application.Visuals.Data;
+using Elteno.Dxp.Application.Visuals.Styles;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Data.Formatters;
 using Elteno.Dxp.Drawing;

@@ -8,15 +8,12 @@ using log4net;
 using Elteno.Dxp.Application.Visuals;
 using Elteno.Dxp.Application.Visuals.Components;
 using Elteno.Dxp.Application.Visuals.MapComponents.Geometries;
-using Elteno.Dxp.Application.Visuals.Transformers;
-using Elteno.Dxp.Application.Visuals.VisualTypes;
-using Elteno.Dxp.Application.VisualTypes;
 using Elteno.Dxp.Data;
+using Elteno.Dxp.Data.Columns;
 using Elteno.Dxp.Data.DataFunctions;
 using Elteno.Dxp.Data.Expressions;
 using Elteno.Dxp.Data.Formatters;
 using Elteno.Dxp.Data.Import;
-using Elteno.Dxp.Data.Elteno;
 using Elteno.Dxp.Data.Visuals;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.DocumentModel;
@@ -25,7 +22,6 @@ using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Internal.Utilities.Collections;
-using Elteno.Dxp.Internal.Utilities.Diagnostics;
 
 namespace Elteno.Dxp.Application.Visuals.FittingModels
 {
@@ -168,9 +164,9 @@ namespace Elteno.Dxp.Application.Visuals.FittingModels
             CreateProperty(PropertyNames.UseTrend, out useTrend, true);
             CreateProperty(PropertyNames.AutomaticFrequency, out automaticFrequency, true);
             CreateReadOnlyProperty(PrivatePropertyNames.FrequencyPreprocessor, new PreprocessorNode("4"), out frequency);
-            CreateProperty(PropertyNames.Level, out level);
-            CreateProperty(PropertyNames.Trend, out trend);
-            CreateProperty(PropertyNames.Seasonal, out seasonal);
+            CreateProperty(PropertyNames.Level, out level, null);
+            CreateProperty(PropertyNames.Trend, out trend, null);
+            CreateProperty(PropertyNames.Seasonal, out seasonal, null);
             CreateProperty(PropertyNames.AllowEmptyValueReplacement, out allowEmptyValueReplacement, true);
 
             // Fits are made separately per trellis panel, per shape and per line.
@@ -839,24 +835,24 @@ namespace Elteno.Dxp.Application.Visuals.FittingModels
             configurator.RegisterResultVariable(ResultNames.AheadParameterName, DataType.Integer, "Holt-Winters fit", Properties.Resources.HoltWintersFittingModel_ResultVariable_Ahead);
 
             var fittedCurve = FittedCurve;
-            configurator.AddDetail(fittedCurve, "alpha");
-            configurator.AddDetail(fittedCurve, "beta");
-            configurator.AddDetail(fittedCurve, "gamma");
-            configurator.AddDetail(fittedCurve, ResultNames.SeasonalModelTypeName);
-            configurator.AddDetail(fittedCurve, ResultNames.FrequencyParameterName);
+            configurator.AddDetail(fittedCurve, "alpha", null);
+            configurator.AddDetail(fittedCurve, "beta", null);
+            configurator.AddDetail(fittedCurve, "gamma", null);
+            configurator.AddDetail(fittedCurve, ResultNames.SeasonalModelTypeName, null);
+            configurator.AddDetail(fittedCurve, ResultNames.FrequencyParameterName, null);
         
             var forecastCurve = ForecastCurve;
-            configurator.AddDetail(forecastCurve, "alpha");
-            configurator.AddDetail(forecastCurve, "beta");
-            configurator.AddDetail(forecastCurve, "gamma");
-            configurator.AddDetail(forecastCurve, ResultNames.SeasonalModelTypeName);
-            configurator.AddDetail(forecastCurve, ResultNames.FrequencyParameterName);
-            configurator.AddDetail(forecastCurve, ResultNames.AheadParameterName);
+            configurator.AddDetail(forecastCurve, "alpha", null);
+            configurator.AddDetail(forecastCurve, "beta", null);
+            configurator.AddDetail(forecastCurve, "gamma", null);
+            configurator.AddDetail(forecastCurve, ResultNames.SeasonalModelTypeName, null);
+            configurator.AddDetail(forecastCurve, ResultNames.FrequencyParameterName, null);
+            configurator.AddDetail(forecastCurve, ResultNames.AheadParameterName, null);
 
             var confidenceCurve = ConfidenceCurve;
-            configurator.AddDetail(confidenceCurve, "beta");
-            configurator.AddDetail(confidenceCurve, ResultNames.ConfidenceParameterName);
-            configurator.AddDetail(confidenceCurve, ResultNames.AheadParameterName);
+            configurator.AddDetail(confidenceCurve, "beta", null);
+            configurator.AddDetail(confidenceCurve, ResultNames.ConfidenceParameterName, null);
+            configurator.AddDetail(confidenceCurve, ResultNames.AheadParameterName, null);
         }
 
         /// <summary>
@@ -1173,7 +1169,7 @@ namespace Elteno.Dxp.Application.Visuals.FittingModels
             switch (timeHierarchyLevel.Value)
             {
                 case TimeHierarchyLevel.Year:
-                case TimeHierarchyLevel.FiscalYear:
+                case TimeHierarchyLevel.IsoYear:
                     // data are coming from a (regular) yearly series
                     return 1;
                 case TimeHierarchyLevel.Quarter:
@@ -1183,8 +1179,8 @@ namespace Elteno.Dxp.Application.Visuals.FittingModels
                     // data are monthly
                     return 12;
                 case TimeHierarchyLevel.Week:
-                case TimeHierarchyLevel.FiscalWeek:
-                case TimeHierarchyLevel.WeekOfYear:
+                case TimeHierarchyLevel.IsoWeek:
+                case TimeHierarchyLevel.YearAndWeek:
                     // weekly
                     // It could be argued that the number of weeks per year might be slightly quirky but it is still the best practice.
                     return 52; 
@@ -1230,8 +1226,8 @@ namespace Elteno.Dxp.Application.Visuals.FittingModels
         {
             // Relays changes of the preprocessed expression as changes of the public
             // TimePointsAhead and Frequency properties.
-            CreateEventRelay(PropertyNames.TimePointsAhead, TimePointAheadTrigger, EventRelayMode.NoStatelessDependencies);
-            CreateEventRelay(PropertyNames.Frequency, FrequencyTrigger, EventRelayMode.NoStatelessDependencies);
+            CreateEventRelay(PropertyNames.TimePointsAhead, TimePointAheadTrigger, EventRelayMode.PropagateEventsInAffectedViews);
+            CreateEventRelay(PropertyNames.Frequency, FrequencyTrigger, EventRelayMode.PropagateEventsInAffectedViews);
         }
         #endregion
 
@@ -1348,7 +1344,13 @@ namespace Elteno.Dxp.Application.Visuals.FittingModels
                     "HoltWintersDefinitionDescription",
                     "HoltWintersDefinitionDisplayName",
                     properties,
-                    false),
+                    false,
+                    Guid.Empty,
+                    null,
+                    null,
+                    null,
+                    null,
+                    true),
                 inputDataReaders,
                 new ImportContext(this),
                 false);
@@ -1429,7 +1431,7 @@ namespace Elteno.Dxp.Application.Visuals.FittingModels
                 // A single mutable real cursor is overwritten on each MoveNext, so only the
                 // current row's value is valid at any time.
                 var column = new DataRowReaderColumn(name, DataType.Real, new DataColumnProperties(), DataValueCursor.CreateMutableCursor(DataType.Real), ysOrigin);
-                columnsImpl = new DataRowReaderColumnCollection(new[] { column });
+                columnsImpl = new DataRowReaderColumnCollection(new[] { column }, null);
                 rowIndex = -1;
             }
 

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Elteno.Dxp.Data;
+using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 
 namespace Elteno.Dxp.Application.Visuals.FittingModels

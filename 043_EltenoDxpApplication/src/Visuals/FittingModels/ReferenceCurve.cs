@@ -6,7 +6,6 @@ using Elteno.Dxp.Application.Visuals.Components;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Framework.Styles;
-using Elteno.Dxp.Framework.Tables;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Application.Visuals.Labels;
 using System.Diagnostics;
@@ -451,7 +450,7 @@ namespace Elteno.Dxp.Application.Visuals.FittingModels {
 
 			// DisplayName has no stored value of its own; this relay raises its change event
 			// whenever AutoDisplayName or CustomDisplayName changes.
-			CreateEventRelay(PropertyNames.DisplayName, DisplayNameTrigger, EventRelayMode.Undoable);
+			CreateEventRelay(PropertyNames.DisplayName, DisplayNameTrigger, EventRelayMode.PropagateEventsInAffectedViews);
 		}
 
 		private static Trigger ParsedExpressionTrigger_(DocumentNode node) {

@@ -362,15 +362,15 @@ namespace Elteno.Dxp.Application.Visuals.FittingModels
 			base.DeclareInternalEventHandlers(eventManager);
 			// When a mapped name changes, such as a renamed column, the stored expressions are
 			// pretty-printed again so their text follows the new name.
-			eventManager.AddEventHandler(InternalEventExecutionMode.Immediate, (a, b) => this.UpdateExpressions(),
+			eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteWithoutView, (a, b) => this.UpdateExpressions(),
 				Trigger.CreateSubTreeTrigger(this.nameMapper, typeof(MapperReference), MapperReference.PropertyNames.Name));
 			// Replacing the table or changing its columns invalidates the mapped references, so
 			// the mapper is rebuilt.
-			eventManager.AddEventHandler(InternalEventExecutionMode.Immediate, (a, b) => this.UpdateNameMapper(),
+			eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteWithoutView, (a, b) => this.UpdateNameMapper(),
 				Trigger.CreatePropertyTrigger(this, ReferenceCurveFittingModel.PropertyNames.DataTableReference));
 			// The composite trigger also rebuilds the mapper when the plot views change or when
 			// document properties are attached or detached.
-			eventManager.AddEventHandler(InternalEventExecutionMode.Immediate, (a, b) => this.UpdateNameMapper(),
+			eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteWithoutView, (a, b) => this.UpdateNameMapper(),
 				Trigger.CreateCompositeTrigger(
 					Trigger.CreateMutablePropertyTrigger(this, ReferenceCurveFittingModel.PropertyNames.DataTableReference, UpdateNameMapperTableReferenceTrigger),
 					Trigger.CreatePropertyTrigger(this.Context.GetService<PlotDataModel>(),
@@ -538,7 +538,7 @@ namespace Elteno.Dxp.Application.Visuals.FittingModels
 				return Trigger.NeverTrigger;
 			}
 
-			return Trigger.CreateMutablePropertyTrigger(node,
+			return Trigger.CreateMutablePropertyTrigger<DataTable>(node,
 				ReferenceCurveFittingModel.PropertyNames.DataTableReference,
 				DataTable.PropertyNames.NeedsRefresh,
 				DataTable.PropertyNames.IsRefreshableByNeed);
@@ -1041,7 +1041,7 @@ namespace Elteno.Dxp.Application.Visuals.FittingModels
 			});
 
 			// If x is still mapped as a column, the mapper is rebuilt. The rebuild leaves x out.
-			if (model.nameMapper.GetColumn(TypeCheckCategory.NumericalNoDate, CurveVariableName) != null)
+			if (model.nameMapper.GetColumn(TypeCheckCategory.Column, CurveVariableName) != null)
 			{
 				model.UpdateNameMapper();
 			}

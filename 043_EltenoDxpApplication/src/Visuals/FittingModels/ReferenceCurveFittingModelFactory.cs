@@ -1,5 +1,4 @@
 using Elteno.Dxp.Internal;
-using Elteno.Dxp.Internal.Helpers;
 using Elteno.Dxp.Framework.Licenses;
 using Elteno.Dxp.Application.Extension;
 using Elteno.Dxp.Application.Properties;

@@ -406,7 +406,7 @@ namespace Elteno.Dxp.Application.Visuals.FittingModels
 			string resultVariableName = GetResultVariableName();
 			// A value that cannot be converted to the result type is dropped silently, with no
 			// error. Only non-finite doubles are reported.
-			if (ResultVariables[resultVariableName].DataType.TryConvertValue(value, ref value))
+			if (ResultVariables[resultVariableName].DataType.TryConvertValue(value, out value))
 			{
 				// NaN and ±Infinity cannot be placed on an axis and are reported as invalid
 				// expressions rather than drawn.
@@ -672,7 +672,7 @@ namespace Elteno.Dxp.Application.Visuals.FittingModels
 		{
 			// Null is rejected. Whitespace-only input is stored as the empty string after Trim,
 			// and validation is skipped for it.
-			Utilities.Robustness.ValidateArgumentNotNull("Expression", expression);
+			Robustness.ValidateArgumentNotNull("Expression", expression);
 			String expr = expression.Trim();
 			if (!string.IsNullOrEmpty(expr))
 			{
@@ -750,7 +750,7 @@ namespace Elteno.Dxp.Application.Visuals.FittingModels
 			[ApiVersion("3.3.0")]
 			set
 			{
-				Utilities.Robustness.ValidateArgumentNotNull("DataTableDetailItemsExpression", value);
+				Robustness.ValidateArgumentNotNull("DataTableDetailItemsExpression", value);
 
 				if (!DataTableEnabled)
 				{
@@ -969,16 +969,16 @@ namespace Elteno.Dxp.Application.Visuals.FittingModels
 
 		private void InitRuntimeProperties(out RuntimeProperty<ImmutableList<Range>> activeRanges, out RuntimeProperty<ColumnExpressionParsed> internalExpression)
 		{
-			CreateEventRelay(PropertyNames.Expression, PreprocessedExpressionTrigger, EventRelayMode.PerformEventsInInternalTransactions);
+			CreateEventRelay(PropertyNames.Expression, PreprocessedExpressionTrigger, EventRelayMode.PropagateEventsInAffectedViews);
 
-			CreateEventRelay(PropertyNames.AffectAxisRanges, AffectAxisRangesTrigger, EventRelayMode.PerformEventsInInternalTransactions);
-			CreateEventRelay(PropertyNames.InputsChanged, InputsChangedTrigger, EventRelayMode.PerformEventsInInternalTransactions);
+			CreateEventRelay(PropertyNames.AffectAxisRanges, AffectAxisRangesTrigger, EventRelayMode.PropagateEventsInAffectedViews);
+			CreateEventRelay(PropertyNames.InputsChanged, InputsChangedTrigger, EventRelayMode.PropagateEventsInAffectedViews);
 			CreateRuntimeProperty(PropertyNames.ActiveRanges, out activeRanges, ActiveRanges_Trigger, ActiveRanges_Compute);
-			CreateEventRelay(PropertyNames.CalculateOnUnderlyingData, CalculateOnUnderlyingData_Trigger, EventRelayMode.PerformEventsInInternalTransactions);
+			CreateEventRelay(PropertyNames.CalculateOnUnderlyingData, CalculateOnUnderlyingData_Trigger, EventRelayMode.PropagateEventsInAffectedViews);
 
 			CreateRuntimeProperty(PropertyNames.InternalExpression, out internalExpression, InternalExpressionTrigger, InternalExpressionCompute);
 
-			CreateEventRelay(PropertyNames.TableRefreshChanged, TableUpdateTrigger, EventRelayMode.PerformEventsInInternalTransactions);
+			CreateEventRelay(PropertyNames.TableRefreshChanged, TableUpdateTrigger, EventRelayMode.PropagateEventsInAffectedViews);
 		}
 
 		private static readonly StatelessDependencyDeclarer InputsChangedTrigger = delegate(DocumentNode node)
@@ -1313,7 +1313,7 @@ namespace Elteno.Dxp.Application.Visuals.FittingModels
 				}
 			}
 
-			if (Trellis.TrellisMode == TrellisMode.TrellisedScatterPlot)
+			if (Trellis.TrellisMode == TrellisMode.RowsColumns)
 			{
 				if (AxisContainsColumnNames(Trellis.RowAxis) ||
 				    AxisContainsColumnNames(Trellis.ColumnAxis) ||
@@ -1436,19 +1436,19 @@ namespace Elteno.Dxp.Application.Visuals.FittingModels
 
 			// Update expressions when expressions in name mapper, or expression in the node, changes.
 
-			eventManager.AddEventHandler(InternalEventExecutionMode.OnNotification, delegate(DocumentNode a, PropertyName b)
+			eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteWithoutView, delegate(DocumentNode a, PropertyName b)
 				{
 					UpdateExpressions();
 				},
 				Trigger.CreateSubTreeTrigger(nameMapper, typeof(MapperReference), MapperReference.PropertyNames.Name));
 
-			eventManager.AddEventHandler(InternalEventExecutionMode.OnNotification, delegate(DocumentNode a, PropertyName b)
+			eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteWithoutView, delegate(DocumentNode a, PropertyName b)
 				{
 					UpdateNameMapper();
 				},
 				Trigger.CreatePropertyTrigger(this, PropertyNames.DataTableReference));
 
-			eventManager.AddEventHandler(InternalEventExecutionMode.OnNotification, delegate(DocumentNode a, PropertyName b)
+			eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteWithoutView, delegate(DocumentNode a, PropertyName b)
 				{
 					UpdateNameMapper();
 				},
@@ -1458,7 +1458,7 @@ namespace Elteno.Dxp.Application.Visuals.FittingModels
 				)
 			);
 
-			eventManager.AddEventHandler(InternalEventExecutionMode.OnNotification, delegate(DocumentNode a, PropertyName b)
+			eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteWithoutView, delegate(DocumentNode a, PropertyName b)
 			{
 				// Update the display name of the line whenever the expression changes.
 				// The pre-processed expression is now updated, so normal display name computation can be used.
@@ -1691,7 +1691,7 @@ namespace Elteno.Dxp.Application.Visuals.FittingModels
 		[DoNotUseOutsideAssembly]
 		internal static void ValidateExpression(ColumnExpressionParsed expression)
 		{
-			Utilities.Robustness.ValidateArgumentNotNull("expression", expression);
+			Robustness.ValidateArgumentNotNull("expression", expression);
 
 			//Check that we have a valid expression with at most one column referenced.
 			if (!expression.IsValid)
@@ -1803,7 +1803,7 @@ namespace Elteno.Dxp.Application.Visuals.FittingModels
 					}
 
 					CombinationChart combinationChart = visualContent as CombinationChart;
-					if (combinationChart != null && combinationChart.Bars.StackMode != BarStackMode.None
+					if (combinationChart != null && combinationChart.Bars.StackMode != StackMode.None
 						&& GetAxis().Name == "Y")
 					{
 						reasonForNotSupporting = Resources.VisualConfigNotSupportedLinePerColorStackedBars;
@@ -2242,7 +2242,7 @@ namespace Elteno.Dxp.Application.Visuals.FittingModels
 			{
 				// A percent scale always gets a percent formatter, whatever the expression type.
 				RealNumberFormatter percentFormatter = (RealNumberFormatter)DataType.Real.CreateLocalizedFormatter();
-				percentFormatter.Category = NumberFormatCategory.Percent;
+				percentFormatter.Category = NumberFormatCategory.Percentage;
 				return percentFormatter;
 			}
 

@@ -1,5 +1,4 @@
 using Elteno.Dxp.Application.Extension;
-using Elteno.Dxp.Application.Visuals.ContentProviders;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.Licenses;
 using Elteno.Dxp.Internal;

@@ -97,7 +97,7 @@ namespace Elteno.Dxp.Application.Visuals.HeatMapComponents
 				case NormalizationMethods.SubtractMedian:
 					return HeatMapNormalization.CreateSubtractMedianNormalization();
 
-				case NormalizationMethods.ZScore:
+				case NormalizationMethods.ZScoreCalculation:
 					return HeatMapNormalization.CreateZScoreCalculationNormalization();
 
 				case NormalizationMethods.StandardDeviation:
@@ -166,7 +166,7 @@ namespace Elteno.Dxp.Application.Visuals.HeatMapComponents
 
 			try
 			{
-				PromptResult result = PromptResult.Canceled;
+				PromptResult result = PromptResult.Cancel;
 				PromptService promptService = document.Context.GetService<PromptService>();
 
 				if (promptService.IsPromptingAllowed)
@@ -176,7 +176,7 @@ namespace Elteno.Dxp.Application.Visuals.HeatMapComponents
 
 				// Without prompting allowed, the result stays Canceled and the tool rolls back
 				// without clustering.
-				shouldExecuteClustering = result == PromptResult.OK;
+				shouldExecuteClustering = result == PromptResult.Ok;
 			}
 			finally
 			{

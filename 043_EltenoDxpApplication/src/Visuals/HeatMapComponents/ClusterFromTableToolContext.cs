@@ -43,15 +43,15 @@ namespace Elteno.Dxp.Application.Visuals.HeatMapComponents {
 			CreateProperty(PropertyNames.DataTableReference, out dataTableReference, null);
             CreateProperty(PropertyNames.ShowRowDendrogram, out showRowDendrogram, false);
 			CreateProperty(PropertyNames.ShowColumnDendrogram, out showColumnDendrogram, false);
-			// Row and column clustering both default to Pearson distance, average linkage and
-			// tight ordering weight.
-			CreateProperty(PropertyNames.RowClusteringSettings, out rowClusteringSettings, new HierarchicalClusteringSettings(HierarchicalClusteringSimilarityDistanceMeasure.Pearson,
-																									 HierarchicalClusteringMethod.Average,
-			                                                                                                                  HierarchicalClusteringOrderingWeight.Tight));
+			// Row and column clustering both default to (Pearson) correlation, UPGMA (average linkage) and
+			// average value ordering weight.
+			CreateProperty(PropertyNames.RowClusteringSettings, out rowClusteringSettings, new HierarchicalClusteringSettings(HierarchicalClusteringSimilarityDistanceMeasure.Correlation,
+																									 HierarchicalClusteringMethod.UPGMA,
+			                                                                                                                  HierarchicalClusteringOrderingWeight.AverageValue));
 			CreateProperty(PropertyNames.ColumnClusteringSettings, out columnClusteringSettings, new HierarchicalClusteringSettings(
-																									HierarchicalClusteringSimilarityDistanceMeasure.Pearson,
-																									HierarchicalClusteringMethod.Average,
-			                                                                                                                  HierarchicalClusteringOrderingWeight.Tight));
+																									HierarchicalClusteringSimilarityDistanceMeasure.Correlation,
+																									HierarchicalClusteringMethod.UPGMA,
+			                                                                                                                  HierarchicalClusteringOrderingWeight.AverageValue));
 			
 			CreateProperty(PropertyNames.Measures, out measures);
 			// Empty values are replaced with the constant 0 by default, for rows and columns
@@ -261,7 +261,7 @@ namespace Elteno.Dxp.Application.Visuals.HeatMapComponents {
 			base.DeclareInternalEventHandlers(eventManager);
 
 			// register event handler triggered by change of DataTableReference property
-			eventManager.AddEventHandler(InternalEventExecutionMode.Deferred, DataTableChanged, Trigger.CreatePropertyTrigger(this, PropertyNames.DataTableReference));
+			eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteWithoutView, DataTableChanged, Trigger.CreatePropertyTrigger(this, PropertyNames.DataTableReference));
 		}
 
 		/// <summary />

@@ -240,8 +240,8 @@ namespace Elteno.Dxp.Application.Visuals.HeatMapComponents
 
 		ColumnsChangedBehavior IExternalColumnProducerUpdater.ColumnsChangedBehavior
 		{
-			// When input columns change, the output is cleared and references are resolved again.
-			get { return ColumnsChangedBehavior.Clear | ColumnsChangedBehavior.Resolve; }
+			// When input columns change, the output columns are renamed and reordered to match the producer.
+			get { return ColumnsChangedBehavior.RenameColumnsToMatchProducer | ColumnsChangedBehavior.ReorderColumnsToMatchProducer; }
 		}
 
 		Elteno.Dxp.Framework.ImmutableCollections.ImmutableList<DataTransformation> IExternalColumnProducerUpdater.GetImmutableTransformations(ExternalColumnProducer outputProducer)
@@ -407,7 +407,7 @@ namespace Elteno.Dxp.Application.Visuals.HeatMapComponents
 			int rowCount = pru.Context.GetAncestor<DataTable>().RowCount;
 
 			using (var result = ColumnFactory.CreateConstantNullColumn(this.Context.GetService<CxxSession>(), 
-																		this.Context.GetService<Computations.GlobalMethodRegistry>(),
+																		this.Context.GetService<Elteno.Dxp.Data.Computations.GlobalMethodRegistry>(),
 																		DataType.String, rowCount, prunename))
 				pru.Set(result);
 		}
@@ -575,7 +575,7 @@ namespace Elteno.Dxp.Application.Visuals.HeatMapComponents
 		private CxxViewResult CalculateColumn(int rowCount, string columnName)
 		{
 			var api = this.Context.GetService<CxxSession>();
-			var tam = this.Context.GetService<Computations.GlobalMethodRegistry>();
+			var tam = this.Context.GetService<Elteno.Dxp.Data.Computations.GlobalMethodRegistry>();
 
             // Each early return gives an all-null string column of the full row count, so the
             // column shape stays stable whatever the dendrogram state.

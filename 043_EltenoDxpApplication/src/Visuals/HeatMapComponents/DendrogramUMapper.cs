@@ -56,7 +56,7 @@ namespace Elteno.Dxp.Application.Visuals.HeatMapComponents
 				}
 
 				// Validate that NestingMode and LeafValues size is in synch
-				if (rowMapper.CategoryMode != InternalCategoryMode.CompleteFold && (leafOrder.Count > rowMapper.CategoryCount))
+				if (rowMapper.CategoryMode != InternalCategoryMode.ShowAll && (leafOrder.Count > rowMapper.CategoryCount))
 				{
 					throw ExceptionHelper.InvalidOperation("In a filtered NestingMode, the visible part of the dendrogram cannot be larger than the rowmapper's range!");
 				}

@@ -8,7 +8,6 @@ using Elteno.Dxp.Data.Cursors;
 using Elteno.Dxp.Data.DataOverview;
 using Elteno.Dxp.Data.Visuals;
 using Elteno.Dxp.Data.Collections;
-using Elteno.Dxp.Data.ValueCursors;
 using Elteno.Dxp.Data.Expressions;
 using System.IO;
 using Elteno.Dxp.Framework.Persistence;
@@ -76,8 +75,8 @@ namespace Elteno.Dxp.Application.Visuals.HeatMapComponents
 			DataRowCursorBuilder builder = new DataRowCursorBuilder(heatMap.PlotDataModel.View);
 			List<ExpressionCursor<double>> measureCursors = new List<ExpressionCursor<double>>();
 
-			IDataRowCompatibleCursor<int> xCursor = heatMap.XAxis.RawRowMapper.CreateCategoryIndicesCursor(builder);
-			IDataRowCompatibleCursor<int> yCursor = heatMap.YAxis.RawRowMapper.CreateCategoryIndicesCursor(builder);
+			IDataRowCompatibleCursor<int> xCursor = ((CategoryMapper)heatMap.XAxis.RawRowMapper).CreateCategoryIndicesCursor(builder);
+			IDataRowCompatibleCursor<int> yCursor = ((CategoryMapper)heatMap.YAxis.RawRowMapper).CreateCategoryIndicesCursor(builder);
 
 			ImmutableListBuilder<ColumnOrigin> measureOriginBuilder = new ImmutableListBuilder<ColumnOrigin>();
 			int index = 0;
@@ -102,11 +101,11 @@ namespace Elteno.Dxp.Application.Visuals.HeatMapComponents
 			this.allDataOrigin = ColumnOrigin.Combine(new[] { measureOriginBuilder.Build() });
 
 			// Calculate number of rows and columns of the heat map...
-			this.rowCount = heatMap.YAxis.RawRowMapper.FilteredLeafNodes.Count;
+			this.rowCount = ((CategoryMapper)heatMap.YAxis.RawRowMapper).FilteredLeafNodes.Count;
 			// The X categories interleave all measures; scaling by included/total keeps only
 			// columns of included measures. Example: 30 leaf nodes, 2 of 3 measures gives 20
 			// columns.
-			this.colCount = heatMap.XAxis.RawRowMapper.FilteredLeafNodes.Count * includedMeasureCount / totalMeasureCount;
+			this.colCount = ((CategoryMapper)heatMap.XAxis.RawRowMapper).FilteredLeafNodes.Count * includedMeasureCount / totalMeasureCount;
 
 			// Cross counts size the sparse grid over every category index before unused rows and
 			// columns are squeezed out.
@@ -576,7 +575,7 @@ namespace Elteno.Dxp.Application.Visuals.HeatMapComponents
 						{
 							index = 0;
 							double result = 0.0;
-							ByteArrayConverter.FromByteArray(buffer, ref result, ref index);
+							ByteArrayConverter.FromByteArray(buffer, out result, ref index);
 							this.cells.Add(result);
 							ProgressService.CurrentProgress.TryReportProgress();
 						}

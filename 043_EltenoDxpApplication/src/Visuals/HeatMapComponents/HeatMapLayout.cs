@@ -14,7 +14,6 @@ using Elteno.Dxp.Data.Selections;
 using Elteno.Dxp.Data.Visuals;
 using Elteno.Dxp.Framework.Styles;
 using Elteno.Dxp.Internal;
-using Elteno.Dxp.Internal.Entity.Graphics;
 using Elteno.Dxp.Internal.Utilities;
 
 namespace Elteno.Dxp.Application.Visuals.HeatMapComponents
@@ -394,7 +393,7 @@ namespace Elteno.Dxp.Application.Visuals.HeatMapComponents
                         {
                             // The method CreateWhereClauseConjunctionOfCategoricalAxes may return an invalid Selection if any of the axis filtering predicates is invalid, e.g. a hierarchical value selector on a column that has been renamed. In that case,
                             // we provide information about the failing predicates through the selection using markInfo.AddToBaseTableSelection(<Selection>) to be able to inform the user about exactly what goes wrong in the tool tip when marking
-                            selection = dataView.CreateWhereClauseConjunctionOfCategoricalAxes(selectionRows, config, this.heatmap.Data.GetFilteredRows(), ref isEmptySelected);
+                            selection = dataView.CreateWhereClauseConjunctionOfCategoricalAxes(selectionRows, config, this.heatmap.Data.GetFilteredRows(), out isEmptySelected);
                             if (!selection.IsValid)
                             {
                                 markInfo.AddToBaseTableSelection(null, isEmptySelected, markedRows);

@@ -1,7 +1,6 @@
 using System;
 using Elteno.Dxp.Application.Visuals.Components;
 using Elteno.Dxp.Data.Expressions;
-using Elteno.Dxp.Framework.Validation;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Internal.Utilities.Collections;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Drawing;
 using Elteno.Dxp.Application.Visuals.Components;
-using Elteno.Dxp.Application.Visuals.Settings;
 using Elteno.Dxp.Application.Visuals.Styles;
 using Elteno.Dxp.Framework.Drawing;
 using Elteno.Dxp.Framework.Styles;

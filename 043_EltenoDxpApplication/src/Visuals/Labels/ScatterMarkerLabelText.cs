@@ -7,6 +7,7 @@ using Elteno.Dxp.Application.Visuals.ValueRenderers;
 using Elteno.Dxp.Application.Visuals.Components;
 using Elteno.Dxp.Application.Visuals.Styles;
 using Elteno.Dxp.Application.Properties;
+using Elteno.Dxp.Shared;
 
 namespace Elteno.Dxp.Application.Visuals.Labels
 {

@@ -304,8 +304,7 @@ namespace Elteno.Dxp.Application.Visuals.MapComponents
 
 			if (online)
 			{
-				// Passes awaitTask: true, so building the menu can wait for the library data.
-				var hierarchyTypeRepre = Geocoder.GetGeocodingHierachyTypeAndRepresentations(awaitTask: true, libraryEntryCacheService);
+				var hierarchyTypeRepre = Geocoder.GetGeocodingHierachyTypeAndRepresentations(includeInvalid: true, libraryEntryCacheService);
 				var automatchMenuEntry = new MenuEntry(Properties.Resources.GecodingContextMenu_Geocode, ImmutableList<MenuEntry>.Empty,
 					enabled: !HasHierarchyName || !HasType || !HasRepresentation, null, false, MenuEntry.AutoMatchId);
 				builder.Add(automatchMenuEntry);

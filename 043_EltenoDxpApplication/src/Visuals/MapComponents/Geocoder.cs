@@ -22,6 +22,7 @@ namespace Elteno.Dxp.Application.Visuals.MapComponents
 	using Elteno.Dxp.Application.Visuals.MapComponents.Rendering;
 	using Elteno.Dxp.Application.Visuals.MapComponents.Util;
 	using Elteno.Dxp.Application.Visuals.Maps;
+	using MapChart = Elteno.Dxp.Application.Visuals.Maps.MapChart;
 	using Elteno.Dxp.Data;
 	using Elteno.Dxp.Data.Cursors;
 	using Elteno.Dxp.Data.Exceptions;
@@ -39,7 +40,7 @@ namespace Elteno.Dxp.Application.Visuals.MapComponents
 	using Elteno.Dxp.Internal.Utilities.Collections;
 
 	using Resources = Elteno.Dxp.Application.Properties.Resources;
-	using StringExtensions = Elteno.Dxp.Internal.StringExtensions;
+	using StringExtensions = Elteno.Dxp.Internal.StringExtensionMethods;
 
 	/// <summary>
 	/// This class adds functionality for performing automatic geocoding lookups. This functionality helps in turning
@@ -867,7 +868,7 @@ namespace Elteno.Dxp.Application.Visuals.MapComponents
 							secondExpression,
 							geocodingColumnSecondColumnNameQualified,
 							firstExpression,
-							RelationType.Exact);
+							RelationType.Automatic);
 
 						// Turn off Geocoding when joining columns of different types.
 						if (!dataManager.ColumnRelations.Contains(matchedColumnRelation))
@@ -1111,7 +1112,7 @@ namespace Elteno.Dxp.Application.Visuals.MapComponents
 				return null;
 			}
 
-			LibraryEntry libraryEntry = libraryManager.GetEntry(id, LibraryEntry.Fields.GeocodingProperties);
+			LibraryEntry libraryEntry = libraryManager.GetEntry(id, LibraryEntry.Fields.Properties);
 
 			return GetGeocodingTableByLibraryEntry(dataManager, libraryManager, libraryEntry, loadNonExistingTables);
 		}

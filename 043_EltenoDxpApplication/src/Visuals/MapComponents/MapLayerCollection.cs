@@ -3,7 +3,6 @@ using System.Runtime.Serialization;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Internal;
-using Elteno.Dxp.Internal.Serialization;
 
 namespace Elteno.Dxp.Application.Visuals.MapComponents
 {

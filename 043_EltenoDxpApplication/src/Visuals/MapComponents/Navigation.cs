@@ -6,6 +6,8 @@ using Elteno.Dxp.Framework.DocumentModel;
 
 namespace Elteno.Dxp.Application.Visuals.MapComponents
 {
+	using MapChart = Elteno.Dxp.Application.Visuals.Maps.MapChart;
+
 	internal static class Navigation
 	{
 		/// <summary>
@@ -91,7 +93,7 @@ namespace Elteno.Dxp.Application.Visuals.MapComponents
 
 					// The old center is projected into the chart's projection so the pan distance
 					// is measured in the same units as newCenter.
-					var oldCenter = viewExtent.Projection.ProjectTo(mapChart.Projection, viewExtent.Center, allowNone: true);
+					var oldCenter = viewExtent.Projection.ProjectTo(mapChart.Projection, viewExtent.Center, clampOutliers: true);
 					var panDistance = new PointD(newCenter.X - oldCenter.X, newCenter.Y - oldCenter.Y);
 
 					if (Pan(viewExtent, limitingExtent, panDistance, projection, out var panned, out var resultingProjection))
@@ -110,7 +112,7 @@ namespace Elteno.Dxp.Application.Visuals.MapComponents
 					var limitingExtent = mapChart.LimitingExtent;
 					var viewExtent = mapChart.ViewExtent;
 
-					var oldCenter = viewExtent.Projection.ProjectTo(mapChart.Projection, viewExtent.Center, allowNone: true);
+					var oldCenter = viewExtent.Projection.ProjectTo(mapChart.Projection, viewExtent.Center, clampOutliers: true);
 					var panDistance = new PointD(newCenter.X - oldCenter.X, newCenter.Y - oldCenter.Y);
 
 					if (Pan(viewExtent, limitingExtent, panDistance, projection, out var panned, out var resultingProjection))
@@ -273,7 +275,7 @@ namespace Elteno.Dxp.Application.Visuals.MapComponents
 			// The target's fraction within the current extent is kept through the inflate, then
 			// the extent is shifted so the target sits at that same fraction, which anchors it
 			// under the cursor rather than centering it.
-			var toPositionInOrigProjection = toPositionProjection.ProjectTo(currentExtent.Projection, toPosition, allowNone: true);
+			var toPositionInOrigProjection = toPositionProjection.ProjectTo(currentExtent.Projection, toPosition, clampOutliers: true);
 			var frac = currentExtent.GetPositionFraction(toPosition, toPositionProjection);
 
 			var inflated = currentExtent.Inflate(zoomFactor);

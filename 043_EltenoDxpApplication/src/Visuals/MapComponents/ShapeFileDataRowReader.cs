@@ -368,7 +368,7 @@ namespace Elteno.Dxp.Application.Visuals.MapComponents
 			return columns;
 		}
 
-		private static BoundingBox ParseShapeFileHeader(BinaryReader binaryReader, out ShapeFileType geometryType)
+		private static Components.BoundingBox ParseShapeFileHeader(BinaryReader binaryReader, out ShapeFileType geometryType)
 		{
 			binaryReader.BaseStream.Seek(32, SeekOrigin.Begin);
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using Elteno.Dxp.Data;
 using Elteno.Dxp.Data.Import;
 using Elteno.Dxp.Framework.License;
 using Elteno.Dxp.Framework.Licenses;

@@ -10,7 +10,6 @@ namespace Elteno.Dxp.Application.Visuals.Maps
     using Elteno.Dxp.Framework.Persistence;
     using Elteno.Dxp.Internal;
     using Elteno.Dxp.Json;
-    using Elteno.Dxp.Json.Serialization;
 
     /// <summary>
     /// Obsolete implementation of <see cref="TileLayer"/>, kept so that older documents can still be read.

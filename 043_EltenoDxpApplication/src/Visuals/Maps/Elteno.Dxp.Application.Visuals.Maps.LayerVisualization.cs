@@ -12,7 +12,6 @@ using Elteno.Dxp.Application.Visuals.MapComponents;
 using Elteno.Dxp.Application.Visuals.MapComponents.ColumnClassification;
 using Elteno.Dxp.Application.Visuals.MapComponents.Geocoding;
 using Elteno.Dxp.Application.Visuals.MapComponents.Util;
-using Elteno.Dxp.Application.Visuals.Serializers;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Data.Cursors;
 using Elteno.Dxp.Data.DataProperties;
@@ -24,6 +23,7 @@ using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.ImmutableCollections;
 using Elteno.Dxp.Framework.Persistence;
+using Elteno.Dxp.Framework.Services;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Internal.Utilities.Collections;
@@ -501,7 +501,7 @@ namespace Elteno.Dxp.Application.Visuals.Maps
                 return false;
             }
 
-            var mapChart = GetAncestor<MapChart>();
+            var mapChart = this.GetAncestor<MapChart>();
             if (mapChart.TrellisLayerReference == DataLayer)
             {
                 return false;
@@ -1260,7 +1260,7 @@ namespace Elteno.Dxp.Application.Visuals.Maps
         private static Trigger CanApplyAutomaticGeocodingTrigger_(DocumentNode node)
         {
             var layerVisualization = (LayerVisualization)node;
-            var dataTableReferenceTrigger = Trigger.CreateMutablePropertyTrigger(layerVisualization.Data, VisualizationData.PropertyNames.DataTableReference,
+            var dataTableReferenceTrigger = Trigger.CreateMutablePropertyTrigger<Elteno.Dxp.Data.DataTable>(layerVisualization.Data, VisualizationData.PropertyNames.DataTableReference,
                 dataTableReference => Trigger.CreateSubTreeTrigger(dataTableReference.Columns, typeof(DataColumn), DataColumn.PropertyNames.Properties));
 
             var autoLoadHierarchiesTrigger = Trigger.CreatePropertyTrigger(layerVisualization.Context.GetAncestor<MapChart>(), MapChart.PropertyNames.AutomaticGeocodingHierarchies);
@@ -1286,7 +1286,7 @@ namespace Elteno.Dxp.Application.Visuals.Maps
 
         private static Trigger GetDataTableNeedsRefreshTrigger(DocumentNode node)
         {
-            return Trigger.CreateMutablePropertyTrigger(((LayerVisualization)node).Data, VisualizationData.PropertyNames.DataTableReference, Elteno.Dxp.Data.DataTable.PropertyNames.NeedsRefresh, Elteno.Dxp.Data.DataTable.PropertyNames.IsRefreshableByNeed);
+            return Trigger.CreateMutablePropertyTrigger<Elteno.Dxp.Data.DataTable>(((LayerVisualization)node).Data, VisualizationData.PropertyNames.DataTableReference, Elteno.Dxp.Data.DataTable.PropertyNames.NeedsRefresh, Elteno.Dxp.Data.DataTable.PropertyNames.IsRefreshableByNeed);
         }
 
         /// <summary>
@@ -1300,7 +1300,7 @@ namespace Elteno.Dxp.Application.Visuals.Maps
             if (!layerVisualization.GeocodingConfiguration.IsValid && layerVisualization.ActiveGeocodingTableReference != null && layerVisualization.Data.DataTableReference != null && !layerVisualization.ActiveGeocodingTableReference.Equals(layerVisualization.Data.DataTableReference))
             {
                 var dataManager = layerVisualization.Context.GetAncestor<Document>().Data;
-                foreach (var columnRelation in ColumnRelationCollection.FindTableRelations(layerVisualization.Data.DataTableReference, layerVisualization.ActiveGeocodingTableReference, RelationType.Explicit))
+                foreach (var columnRelation in ColumnRelationCollection.FindTableRelations(layerVisualization.Data.DataTableReference, layerVisualization.ActiveGeocodingTableReference, RelationType.Manual))
                 {
                     if (!dataManager.ColumnRelations.Contains(columnRelation))
                     {
@@ -1594,9 +1594,9 @@ namespace Elteno.Dxp.Application.Visuals.Maps
             CreateRuntimeProperty(PropertyNames.CanApplyAutomaticGeocoding, out canApplyAutomaticGeocoding, CanApplyAutomaticGeocodingTrigger, CanApplyAutomaticGeocodingCompute);
             CreateRuntimeProperty(PropertyNames.CanBeSecondaryTrellisLayer, out canBeSecondaryTrellisLayer, CanBeSecondaryTrellisLayerTrigger, CanBeSecondaryTrellisLayerComputer);
 
-            CreateEventRelay(PropertyNames.DataTableNeedsRefresh, DataTableNeedsRefreshTrigger, EventRelayMode.Forward);
-            CreateEventRelay(PropertyNames.Extent, node => GetExtentTrigger(), EventRelayMode.Forward);
-            CreateEventRelay(PropertyNames.ResetViewExtent, node => GetResetViewExtentTrigger(), EventRelayMode.Forward);
+            CreateEventRelay(PropertyNames.DataTableNeedsRefresh, DataTableNeedsRefreshTrigger, EventRelayMode.PropagateEventsInAffectedViews);
+            CreateEventRelay(PropertyNames.Extent, node => GetExtentTrigger(), EventRelayMode.PropagateEventsInAffectedViews);
+            CreateEventRelay(PropertyNames.ResetViewExtent, node => GetResetViewExtentTrigger(), EventRelayMode.PropagateEventsInAffectedViews);
         }
 
         /// <summary>

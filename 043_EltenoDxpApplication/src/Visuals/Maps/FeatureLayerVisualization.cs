@@ -26,7 +26,6 @@ using Elteno.Dxp.Data.Expressions.SyntaxTree.Typechecked;
 using Elteno.Dxp.Data.Hub;
 using Elteno.Dxp.Data.Visuals;
 using Elteno.Dxp.Drawing;
-using Elteno.Dxp.Drawing.Geometry;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.License;
@@ -585,7 +584,7 @@ namespace Elteno.Dxp.Application.Visuals.Maps
         }
         internal static bool IsGeometryTable(DataTable table)
         {
-            return Geocoder.ContainsMapColumnTypes(table, MapDataSourceColumn.Geometry);
+            return Geocoder.ContainsMapColumnTypes(table, new[] { MapDataSourceColumn.Geometry });
         }
         /// <summary>
         /// Lists up to five distinct location keys whose geometry count is above 1 and reports them
@@ -961,7 +960,7 @@ namespace Elteno.Dxp.Application.Visuals.Maps
         {
             // No labels are produced when the layer is invalid, has no table, has an empty
             // limiting set, hides all labels, or has geocoding configured but invalid.
-            if (!IsValid || this.Data.DataTableReference == null || (limitingSet != null && limitingSet.IsEmpty) || LabelVisibility == LabelVisibility.NoLabels || (GeocodingConfiguration.IsConfiguredForGeocoding && !GeocodingConfiguration.IsValid))
+            if (!IsValid || this.Data.DataTableReference == null || (limitingSet != null && limitingSet.IsEmpty) || LabelVisibility == LabelVisibility.None || (GeocodingConfiguration.IsConfiguredForGeocoding && !GeocodingConfiguration.IsValid))
             {
                 return null;
             }
@@ -1438,7 +1437,7 @@ namespace Elteno.Dxp.Application.Visuals.Maps
         }
         private void RenderPanelLabels(Plot2dViewContext viewContext, RenderContext ctx, Plot2dPanel panel, IndexSet optionalLimitingSet)
         {
-            if (LabelVisibility == LabelVisibility.NoLabels || EditLabelPositionsMode)
+            if (LabelVisibility == LabelVisibility.None || EditLabelPositionsMode)
             {
                 return; // When in edit mode, we need to hide the labels, otherwise it's not possible to drag around the geometries, since the drag handler gets hijacked by the label behavior
             }
@@ -1677,7 +1676,7 @@ namespace Elteno.Dxp.Application.Visuals.Maps
 
             MapChart mapChart = Context.GetAncestor<MapChart>();
             long levelKey = GeometryRenderer.GenerateLevelKey(viewContext.Items.MapChartViewContext, mapChart.Projection, panel.InnerBounds.Size, mapChart.Transform, ctx.RenderPurpose);
-            List<GeometryRenderer.Geometry> geometries = new List<GeometryRenderer.Geometry>(GeometryRenderer.EnumerateGeometries(CreateMapRendererContext(context.UsedFeatureTable, context, panel), levelKey, this, viewContext, GeometryRenderer.MarkedState.Any, null, earlyExitOnNormalPick: true));
+            List<GeometryRenderer.Geometry> geometries = new List<GeometryRenderer.Geometry>(GeometryRenderer.EnumerateGeometries(CreateMapRendererContext(context.UsedFeatureTable, context, panel), levelKey, this, viewContext, GeometryRenderer.MarkedState.Any, null));
 
             PointF point = ReverseTransformPickedPoint(pickInfo, context.MapCrsToGdiTransformation);
             PointD pointD = new PointD(point.X, point.Y);

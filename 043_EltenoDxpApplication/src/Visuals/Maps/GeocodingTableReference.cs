@@ -343,7 +343,7 @@ namespace Elteno.Dxp.Application.Visuals.Maps
 		internal static void ValidateLibraryEntry(LibraryEntry entry)
 		{
 			// Only SBDF library files are accepted as geocoding sources.
-			Robustness.Validate(entry.ItemType.Type == InternalLibraryItemType.KnownType.SbdfFile, "Library entry does not represent a SBDF file.");
+			Robustness.Validate(entry.ItemType.Type == InternalLibraryItemType.KnownType.SbdfData, "Library entry does not represent a SBDF file.");
 		}
 
 		[DoNotUseOutsideAssembly]
@@ -388,10 +388,10 @@ namespace Elteno.Dxp.Application.Visuals.Maps
 		{
 			// FilterChangedForwarding forwards only relevant changes from the referenced table as
 			// changes to this node.
-			CreateEventRelay(Elteno.Dxp.Application.Visuals.Maps.GeocodingTableReference.PropertyNames.Name, NameTrigger, EventRelayMode.FilterChangedForwarding);
-			CreateEventRelay(Elteno.Dxp.Application.Visuals.Maps.GeocodingTableReference.PropertyNames.Properties, PropertiesTrigger, EventRelayMode.FilterChangedForwarding);
-			CreateEventRelay(Elteno.Dxp.Application.Visuals.Maps.GeocodingTableReference.PropertyNames.Columns, ColumnsTrigger, EventRelayMode.FilterChangedForwarding);
-			CreateEventRelay(Elteno.Dxp.Application.Visuals.Maps.GeocodingTableReference.PropertyNames.ColumnProperties, ColumnPropertiesTrigger, EventRelayMode.FilterChangedForwarding);
+			CreateEventRelay(Elteno.Dxp.Application.Visuals.Maps.GeocodingTableReference.PropertyNames.Name, NameTrigger, EventRelayMode.PropagateEventsInAffectedViews);
+			CreateEventRelay(Elteno.Dxp.Application.Visuals.Maps.GeocodingTableReference.PropertyNames.Properties, PropertiesTrigger, EventRelayMode.PropagateEventsInAffectedViews);
+			CreateEventRelay(Elteno.Dxp.Application.Visuals.Maps.GeocodingTableReference.PropertyNames.Columns, ColumnsTrigger, EventRelayMode.PropagateEventsInAffectedViews);
+			CreateEventRelay(Elteno.Dxp.Application.Visuals.Maps.GeocodingTableReference.PropertyNames.ColumnProperties, ColumnPropertiesTrigger, EventRelayMode.PropagateEventsInAffectedViews);
 		}
 	}
 }

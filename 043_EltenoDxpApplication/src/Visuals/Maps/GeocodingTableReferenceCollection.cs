@@ -373,7 +373,7 @@ namespace Elteno.Dxp.Application.Visuals.Maps
 			base.DeclareInternalEventHandlers(eventManager);
 			// Runs after any reference's table link changes, for example when the table it pointed
 			// to leaves the analysis.
-			eventManager.AddEventHandler(InternalEventExecutionMode.AfterTrigger, RemoveRemovedTables, Trigger.CreateSubTreeTrigger(this, typeof(GeocodingTableReference), GeocodingTableReference.PropertyNames.DataTableReference));
+			eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteWithoutView, RemoveRemovedTables, Trigger.CreateSubTreeTrigger(this, typeof(GeocodingTableReference), GeocodingTableReference.PropertyNames.DataTableReference));
 		}
 
 		protected override void GetObjectData(SerializationInfo info, StreamingContext context)

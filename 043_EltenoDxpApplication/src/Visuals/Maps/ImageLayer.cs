@@ -10,13 +10,13 @@ using Elteno.Dxp.Application.Visuals.Components;
 using Elteno.Dxp.Application.Visuals.Configuration;
 using Elteno.Dxp.Application.Visuals.MapComponents.GeoTiff;
 using Elteno.Dxp.Application.Visuals.Styles;
-using Elteno.Dxp.Application.Visuals.Utilities;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Drawing;
 using Elteno.Dxp.Drawing.Enums;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.Persistence;
+using Elteno.Dxp.Framework.Services;
 using Elteno.Dxp.Framework.Styles;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
@@ -610,7 +610,7 @@ namespace Elteno.Dxp.Application.Visuals.Maps
 		/// </summary>
 		internal void SetAllProjectionsToNone()
 		{
-			MapChart mapChart = GetAncestor<MapChart>();
+			MapChart mapChart = this.GetAncestor<MapChart>();
 
 			// Edit mode is cancelled first, and the map and every non-tile layer are cleared in
 			// one transaction.
@@ -635,9 +635,9 @@ namespace Elteno.Dxp.Application.Visuals.Maps
 		///		- Any non-tile layer in the map chart has a projection (other than ImageLayer)
 		///		- Any other (non tile) layer is geotiff (tif or tiff with geo data)
 		/// </summary>
-		internal bool CanSetProjectionToNone(IOpenReadable imageFile)
+		internal bool CanSetProjectionToNone(IFileHandle imageFile)
 		{
-			MapChart mapChart = GetAncestor<MapChart>();
+			MapChart mapChart = this.GetAncestor<MapChart>();
 
 			// This is true when the map, or any other non-tile layer, has a projection.
 			bool hasProjectionSet = mapChart.Projection != Maps.Projection.None || mapChart.Layers
@@ -661,7 +661,7 @@ namespace Elteno.Dxp.Application.Visuals.Maps
 		/// </summary>
 		internal bool IsProjectionSupportedForEditMode()
 		{
-			MapChart map = GetAncestor<MapChart>();
+			MapChart map = this.GetAncestor<MapChart>();
 			// Both the layer projection and the map projection must be in the supported list.
 			return SupportedProjections.Contains(Projection) && SupportedProjections.Contains(map.Projection);
 		}
@@ -741,7 +741,7 @@ namespace Elteno.Dxp.Application.Visuals.Maps
 			MapChart parentMapChart = Context.GetAncestor<MapChart>();
 
 			// cancel edit mode that could not fulfill any of the prerequisites
-			eventManager.AddEventHandler(InternalEventExecutionMode.Immediate,
+			eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteWithoutView,
 				(sender, eventArgs) =>
 				{
 					// Edit mode is dropped whenever either projection changes to one that is
@@ -1229,7 +1229,7 @@ namespace Elteno.Dxp.Application.Visuals.Maps
 					using (SfBitmap reinterpolatedContents = ProjectedRasterInterpolator.ProjectImage(image,
 							projectedTargetBitmap, Extent, projectedBitmapExtent))
 					{
-						using (var stream = reinterpolatedContents.ToStream(SfImageFormat.Png))
+						using (var stream = reinterpolatedContents.ToMemoryStream(SfImageFormat.Png))
 						{
 							reprojectedPngImageContents.Value = new ImmutableEmbeddedResource("Map Chart Image Layer - Reprojected Image", stream);
 						}

@@ -5,22 +5,14 @@ using Newtonsoft.Json;
 
 using Elteno.Dxp.Application;
 using Elteno.Dxp.Application.Filters;
-using Elteno.Dxp.Application.Visuals.Maps.EditorService;
-using Elteno.Dxp.Application.Visuals.Maps.Renderer;
-using Elteno.Dxp.Application.Visuals.Maps.VectorDataSources;
-using Elteno.Dxp.Application.Visuals.MapChartProperties.Configurations;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Drawing;
-using Elteno.Dxp.Framework.Annotations;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.Persistence;
-using Elteno.Dxp.Framework.SourceModel;
 using Elteno.Dxp.Framework.Utilities;
 using Elteno.Dxp.Internal;
-using Elteno.Dxp.Internal.Maps;
 
-using static Elteno.Dxp.Application.Visuals.Maps.VectorDataSources.VectorPropertyHelper;
 
 namespace Elteno.Dxp.Application.Visuals.Maps
 {

@@ -4,13 +4,10 @@ using System.Runtime.Serialization;
 
 using Elteno.Dxp.Application.Properties;
 using Elteno.Dxp.Application.Visuals.Components;
-using Elteno.Dxp.Application.Visuals.Maps.Shapes;
 using Elteno.Dxp.Application.Visuals.Styles;
 using Elteno.Dxp.Data;
-using Elteno.Dxp.Data.Filters;
 using Elteno.Dxp.Drawing;
 using Elteno.Dxp.Framework.DocumentModel;
-using Elteno.Dxp.Framework.Localization;
 using Elteno.Dxp.Framework.Commands;
 using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Framework.Styles;

@@ -7,15 +7,12 @@ using System.Runtime.Serialization;
 
 using Elteno.Dxp.Application.Properties;
 using Elteno.Dxp.Application.Visuals.Components;
-using Elteno.Dxp.Application.Visuals.Maps.Shapes;
 using Elteno.Dxp.Application.Visuals.Styles;
-using Elteno.Dxp.Application.Visuals.Visualizations.Information;
 using Elteno.Dxp.Application.Visuals.ValueRenderers;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Drawing;
 using Elteno.Dxp.Drawing.Enums;
 using Elteno.Dxp.Framework.DocumentModel;
-using Elteno.Dxp.Framework.Localization;
 using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Framework.Styles;
 using Elteno.Dxp.Internal;
@@ -82,7 +79,7 @@ namespace Elteno.Dxp.Application.Visuals.Maps {
 				return size;
 			}
 			float baseFontSize = itemBox.FontSize;
-			SfFontStyle fontStyle = itemBox.FontStyle == Elteno.Dxp.Framework.Styles.FontStyle.Bold ? SfFontStyle.Bold : SfFontStyle.Regular;
+			SfFontStyle fontStyle = itemBox.FontWeight == Elteno.Dxp.Framework.Styles.FontWeight.Bold ? SfFontStyle.Bold : SfFontStyle.Regular;
 			var labelFont = FontInfo.SafeCreateCachedFont(itemBox.FontFamily, baseFontSize, fontStyle, SfGraphicsUnit.Pixel);
 			// Sublayers are walked in reverse order; measuring, hit-testing, rendering and
 			// sub-item creation all use this same order so their rows line up.
@@ -148,7 +145,7 @@ namespace Elteno.Dxp.Application.Visuals.Maps {
 			if (!wmsLayer.HasCachedCapabilities() || !wmsLayer.IsValid) {
 				return;
 			}
-			SfFontStyle fontStyle = itemBox.FontStyle == Elteno.Dxp.Framework.Styles.FontStyle.Bold ? SfFontStyle.Bold : SfFontStyle.Regular;
+			SfFontStyle fontStyle = itemBox.FontWeight == Elteno.Dxp.Framework.Styles.FontWeight.Bold ? SfFontStyle.Bold : SfFontStyle.Regular;
 			float baseFontSize = itemBox.FontSize;
 			var labelFont = FontInfo.SafeCreateCachedFont(itemBox.FontFamily, baseFontSize, fontStyle, SfGraphicsUnit.Pixel);
 			using (SfSolidBrush brush = new SfSolidBrush(itemBox.Color.ToColor())) {

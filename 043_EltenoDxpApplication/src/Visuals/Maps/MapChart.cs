@@ -243,7 +243,7 @@ namespace Elteno.Dxp.Application.Visuals.Maps
                 CreateProperty(PropertyNames.ShowDatumShiftWarnings, out showDatumShiftWarnings, true);
 
                 // The old boolean navigation flag is mapped to the interaction mode enum.
-                CreateProperty(PropertyNames.InteractionMode, out interactionMode, info.GetBoolean("InteractionModeIsNavigation") ? InteractionMode.Navigation : InteractionMode.Default);
+                CreateProperty(PropertyNames.InteractionMode, out interactionMode, info.GetBoolean("InteractionModeIsNavigation") ? InteractionMode.Panning : InteractionMode.Default);
             }
             else
             {
@@ -1092,7 +1092,7 @@ namespace Elteno.Dxp.Application.Visuals.Maps
                 return;
             }
 
-            var font = FontCache.GetFont(FontGlobals.Arial, 7f, SfFontStyle.Regular, SfGraphicsUnit.Point);
+            var font = Elteno.Dxp.Drawing.FontCache.GetFont(FontGlobals.Arial, 7f, SfFontStyle.Regular, SfGraphicsUnit.Point);
             using (renderContext.UseFont(font))
             {
                 using (renderContext.UseNewStringFormat(false))
@@ -1178,7 +1178,7 @@ namespace Elteno.Dxp.Application.Visuals.Maps
             MapChartLayerTypeIdentifier layerType;
             if (pageVisType == null)
             {
-                layerType = Context.GetService<PreferenceManager>().GetPreference<MapChartPreferences>().DefaultLayerType == DefaultLayerType.MarkerLayer ?
+                layerType = Context.GetService<PreferenceManager>().GetPreference<MapChartPreferences>().DefaultLayerType == UserPreferences.LayerType.MarkerLayer ?
                     MapChartLayerTypeIdentifiers.MarkerLayer : MapChartLayerTypeIdentifiers.FeatureLayer;
             }
             else if (pageVisType == VisualTypeIdentifiers.WebFeatureLayerVisualization)
@@ -1326,7 +1326,7 @@ namespace Elteno.Dxp.Application.Visuals.Maps
                     }
                     else
                     {
-                        ConsistencyChecker.Assert(Projection == Projection.None, "Unhandled CRS.");
+                        ConsistencyChecker.Validate(Projection == Projection.None, "Unhandled CRS.");
                         return GeographicExtent.CreateInvalid(Projection);
                     }
                 }
@@ -1815,7 +1815,7 @@ namespace Elteno.Dxp.Application.Visuals.Maps
                     // relation-based geocoding expression is built.
                     bool mysorUsesCustomConnect = ReferenceEquals(pre60Map.Data.DataTableReference, featureTable);
 
-                    if (pre60Map.BackgroundType == BackgroundType.Import)
+                    if (pre60Map.BackgroundType == BackgroundType.InteractiveMap)
                     {
                         Layers.Clear();
                         Projection = Maps.Projection.WebMercator;

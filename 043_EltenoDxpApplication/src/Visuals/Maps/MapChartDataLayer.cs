@@ -10,7 +10,6 @@ namespace Elteno.Dxp.Application.Visuals.Maps
 	using Elteno.Dxp.Framework.DocumentModel;
 	using Elteno.Dxp.Framework.Persistence;
 	using Elteno.Dxp.Internal;
-	using Elteno.Dxp.Internal.Configuration;
 	using Elteno.Dxp.Internal.Utilities;
 	using Elteno.Dxp.Json;
 
@@ -178,12 +177,12 @@ namespace Elteno.Dxp.Application.Visuals.Maps
 			if (!this.Projection.CanProjectTo(mapChart.Projection) && this.Enabled)
 			{
 				layerIssues.ReportWithHelp(
-					title: Localization.Format(Properties.Resources.WebMapChartIncorrectCrsTitle, this.Title),
-					description: Localization.Format(Properties.Resources.WebMapChartCouldNotProjectCrsDescription, this.Projection.DisplayNameShort, mapChart.Projection.DisplayNameShort),
-					severity: SeverityRank.Error,
-					helplinkText: Properties.Resources.WebMapChartPlotIssuesLinkTextChangeCrs,
-					node: this.Visualization,
-					propertyName: string.Empty);
+					Localization.Format(Properties.Resources.WebMapChartIncorrectCrsTitle, this.Title),
+					Localization.Format(Properties.Resources.WebMapChartCouldNotProjectCrsDescription, this.Projection.DisplayNameShort, mapChart.Projection.DisplayNameShort),
+					SeverityRank.Error,
+					Properties.Resources.WebMapChartPlotIssuesLinkTextChangeCrs,
+					new DocumentNodeHandle(this.Visualization),
+					string.Empty);
 			}
 
 			// Issues from the visualization are always added, even after a projection error.

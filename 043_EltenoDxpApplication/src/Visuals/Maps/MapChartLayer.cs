@@ -143,8 +143,8 @@ namespace Elteno.Dxp.Application.Visuals.Maps
         {
             // Defaults for a new layer: no title, enabled, visible at every zoom level, opaque,
             // and included in the reset view extent.
-            CreateProperty(PropertyNames.Title, out title, value: null);
-            CreateProperty(PropertyNames.Enabled, out enabled, value: true);
+            CreateProperty(PropertyNames.Title, out title, initialValue: null);
+            CreateProperty(PropertyNames.Enabled, out enabled, initialValue: true);
             CreateProperty(PropertyNames.VisibleZoomLevelRange, out visibleZoomLevelRange, ZoomLevelRange.Unlimited);
             CreateProperty(PropertyNames.Projection, out this.projection, projection);
             CreateProperty(PropertyNames.IncludeInAutoZoom, out this.includeInAutoZoom, includeInAutoZoom);

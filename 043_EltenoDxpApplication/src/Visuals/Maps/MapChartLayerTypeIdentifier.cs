@@ -4,6 +4,7 @@ namespace Elteno.Dxp.Application.Visuals.Maps
 	using Elteno.Dxp.Application.Visuals.Configuration;
 	using Elteno.Dxp.Framework.DocumentModel;
 	using Elteno.Dxp.Framework.Persistence;
+	using Elteno.Dxp.Internal;
 	using Elteno.Dxp.Internal.Utilities;
 	using System;
 

@@ -17,6 +17,7 @@ using Elteno.Dxp.Application.Visuals.MapComponents.Rendering;
 using Elteno.Dxp.Application.Visuals.ValueRenderers;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Data.Cursors;
+using Elteno.Dxp.Data.Expressions;
 using Elteno.Dxp.Data.Visuals;
 using Elteno.Dxp.Drawing;
 using Elteno.Dxp.Framework.ApplicationModel;
@@ -601,7 +602,7 @@ namespace Elteno.Dxp.Application.Visuals.Maps
 
 				DataValue<double> minRowValue = col.RowValues.GetMinNumericValue();
 				DataValue<double> maxRowValue = col.RowValues.GetMaxNumericValue();
-				int rowsInRange = col.RowValues.FindRowsInNumericRange(new Range(minValue, maxValue)).Count;
+				int rowsInRange = col.RowValues.FindRowsInNumericRange(new Range(minValue, maxValue), false).Count;
 				if (minRowValue.HasValidValue && maxRowValue.HasValidValue && preferredColumnNames.Contains(col.Name))
 				{
 					double heuristicValue = 0;
@@ -818,12 +819,12 @@ namespace Elteno.Dxp.Application.Visuals.Maps
 				DataRowCursorBuilder viewCursorBuilder = new DataRowCursorBuilder(view);
 
 				IDataColumn markingColumn = view.GetColumn("__Marking__");
-				ExpressionCursor<bool> markingCursor = viewCursorBuilder.Create(markingColumn);
+				ExpressionCursor<bool> markingCursor = viewCursorBuilder.Create<bool>(markingColumn);
 
 				var detailsCursor = new DetailsCursor(GetDetails().GetDetailGenerators(viewCursorBuilder));
 				detailsCursor.ViewContext = viewContext;
 
-				using (DataRowCursor viewCursor = viewCursorBuilder.Build())
+				using (var viewCursor = viewCursorBuilder.Build())
 				{
 					while (viewCursor.MoveNext())
 					{
@@ -892,7 +893,7 @@ namespace Elteno.Dxp.Application.Visuals.Maps
 				// below therefore find an entry for every row whose marking cursor is true.
 				innerViewCursorBuilder.Where(unassignedRows);
 				IDataColumn markingColumn = dataView.GetColumn("__Marking__");
-				ExpressionCursor<bool> markingCursor = innerViewCursorBuilder.Create(markingColumn);
+				ExpressionCursor<bool> markingCursor = innerViewCursorBuilder.Create<bool>(markingColumn);
 
 				// Add remaining rows
 				var detailsCursor = new DetailsCursor(GetDetails().GetDetailGenerators(innerViewCursorBuilder));
@@ -961,14 +962,14 @@ namespace Elteno.Dxp.Application.Visuals.Maps
 					Localization.Format(
 						Properties.Resources.WebMarkerLayerMarkerPositionHasNotBeenConfigured, Array.Empty<object>()),
 					SeverityRank.Warning,
-					Properties.Resources.WebMarkerLayerConfigureMarkerPosition, this);
+					Properties.Resources.WebMarkerLayerConfigureMarkerPosition, new DocumentNodeHandle(this), string.Empty);
 			}
 			else if (!isConfigured && CanApplyAutomaticGeocoding)
 			{
 				layerIssues.ReportWithHelp(Localization.Format(Properties.Resources.WebMapChart_PlotIssues_CanApplyAutoGeocoding_TitleFormat, DataLayer.Title),
 				Properties.Resources.WebMapChart_PlotIssues_CanApplyAutoGeocoding_Message,
 				SeverityRank.Warning,
-				Properties.Resources.WebMapChart_PlotIssues_CanApplyAutoGeocoding_Action, this);
+				Properties.Resources.WebMapChart_PlotIssues_CanApplyAutoGeocoding_Action, new DocumentNodeHandle(this), string.Empty);
 			}
 		}
 
@@ -1319,7 +1320,7 @@ namespace Elteno.Dxp.Application.Visuals.Maps
 			base.DeclareInternalEventHandlers(eventManager);
 
 			//These triggers need to be executed on idle time, to control invalidation and other events
-			eventManager.AddEventHandler(InternalEventExecutionMode.BeginInvoke,
+			eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteWithoutView,
 				MarkerClassChanged,
 				Trigger.CreatePropertyTrigger(scatterLayer, Visuals.ScatterLayer.PropertyNames.MarkerClass));
 

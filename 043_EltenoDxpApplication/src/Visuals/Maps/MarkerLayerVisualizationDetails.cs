@@ -1,3 +1,8 @@
+using System;
+using System.Runtime.Serialization;
+using Elteno.Dxp.Framework.Persistence;
+using Elteno.Dxp.Internal;
+
 namespace Elteno.Dxp.Application.Visuals.Maps;
 
 /// <summary>

@@ -1,3 +1,11 @@
+using System;
+using System.Drawing;
+using System.Runtime.Serialization;
+using Elteno.Dxp.Framework.Persistence;
+using Elteno.Dxp.Internal;
+using DocumentModel = Elteno.Dxp.Framework.DocumentModel;
+using Utilities = Elteno.Dxp.Internal.Utilities;
+
 namespace Elteno.Dxp.Application.Visuals.Maps;
 
 /// <summary>
@@ -28,7 +36,7 @@ public sealed class PointFeatureVisualAttributes : DocumentModel.DocumentNode
     /// </summary>
     internal PointFeatureVisualAttributes()
     {
-        CreateProperty(PropertyNames.PointSize, out this.pointSize, defaultValue: 1f);
+        CreateProperty(PropertyNames.PointSize, out this.pointSize, initialValue: 1f);
     }
 
     #region Deserialization
@@ -41,7 +49,7 @@ public sealed class PointFeatureVisualAttributes : DocumentModel.DocumentNode
         if (GetPersistedVersion(info, context, typeof(PointFeatureVisualAttributes)).IsLessThan(14, 0))
         {
             CreateProperty(PropertyNames.PointSize, out this.pointSize,
-                defaultValue: info.GetSingle("PointWeight"));
+                initialValue: info.GetSingle("PointWeight"));
         }
         else
         {

@@ -1,3 +1,11 @@
+using System;
+using System.Drawing;
+using System.Runtime.Serialization;
+using Elteno.Dxp.Framework.Persistence;
+using Elteno.Dxp.Internal;
+using DocumentModel = Elteno.Dxp.Framework.DocumentModel;
+using Utilities = Elteno.Dxp.Internal.Utilities;
+
 namespace Elteno.Dxp.Application.Visuals.Maps;
 
 /// <summary>
@@ -33,8 +41,8 @@ public sealed class PolygonFeatureVisualAttributes : DocumentModel.DocumentNode
     /// </summary>
     internal PolygonFeatureVisualAttributes()
     {
-        CreateProperty(PropertyNames.BorderColor, out this.borderColor, defaultValue: Color.White);
-        CreateProperty(PropertyNames.BorderWidth, out this.borderWidth, defaultValue: 1f);
+        CreateProperty(PropertyNames.BorderColor, out this.borderColor, initialValue: Color.White);
+        CreateProperty(PropertyNames.BorderWidth, out this.borderWidth, initialValue: 1f);
     }
 
     #region Deserialization
@@ -48,7 +56,7 @@ public sealed class PolygonFeatureVisualAttributes : DocumentModel.DocumentNode
         if (GetPersistedVersion(info, context, typeof(PolygonFeatureVisualAttributes)).IsLessThan(14, 0))
         {
             CreateProperty(PropertyNames.BorderWidth, out this.borderWidth,
-                defaultValue: info.GetSingle("BorderWeight"));
+                initialValue: info.GetSingle("BorderWeight"));
         }
         else
         {

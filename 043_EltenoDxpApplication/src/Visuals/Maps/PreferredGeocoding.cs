@@ -1,3 +1,10 @@
+using System.Collections.Generic;
+using System;
+using System.Runtime.Serialization;
+using Elteno.Dxp.Data;
+using Elteno.Dxp.Framework.Persistence;
+using Elteno.Dxp.Internal;
+using DocumentModel = Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Application.Visuals.MapComponents;
 using Elteno.Dxp.Data.Expressions;
 using Elteno.Dxp.Framework.DocumentModel;

@@ -1,3 +1,7 @@
+using System.Drawing;
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
 using Elteno.Dxp.Application.Visuals.Components;
 using System.Runtime.InteropServices;
 using Elteno.Dxp.Drawing;
@@ -73,7 +77,7 @@ internal static class ProjectedRasterInterpolator
                     double coordinateY = -(p.Y * imageToHeightGeographicExtentFactor) + targetExtent.North;
                     PointD projectedPoint = targetExtent.Projection.ProjectTo(sourceExtent.Projection,
                         new PointD(coordinateX, coordinateY),
-                        normalize: true);
+                        clampOutliers: true);
                     // Maps the projected coordinate back into source pixels, again with Y flipped
                     // around North.
                     double projectedPointX = (projectedPoint.X - sourceExtent.West) * widthGeographicExtentToImageFactor;

@@ -85,8 +85,8 @@ namespace Elteno.Dxp.Application.Visuals.Maps
         {
             // Localized forms are rejected here so that new items always hold the language-neutral
             // identifier.
-            Robustness.Validate(!IsLocalizedNone(identifier));
-            Robustness.Validate(!IsLocalizedImported(identifier));
+            Robustness.Validate(!IsLocalizedNone(identifier), "The identifier must not be the localized name of None.");
+            Robustness.Validate(!IsLocalizedImported(identifier), "The identifier must not be the localized name of Imported.");
             
             Identifier = identifier;
             this.displayName = displayName;

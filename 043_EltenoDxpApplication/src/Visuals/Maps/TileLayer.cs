@@ -56,7 +56,7 @@ namespace Elteno.Dxp.Application.Visuals.Maps
 		/// </summary>
 		[Protected]
 		internal TileLayer()
-			: base(Projection.WebMercator)
+			: base(Projection.WebMercator, false)
 		{
 		}
 

@@ -17,7 +17,6 @@ namespace Elteno.Dxp.Application.Visuals.Maps
     using Elteno.Dxp.Application.UserPreferences;
     using Elteno.Dxp.Application.Visuals.Components;
     using Elteno.Dxp.Application.Visuals.Configuration;
-    using Elteno.Dxp.Application.Visuals.Extensions;
     using Elteno.Dxp.Application.Visuals.MapComponents.Rendering;
     using Elteno.Dxp.Application.Visuals.ValueRenderers;
     using Elteno.Dxp.Data.Import;
@@ -32,7 +31,6 @@ namespace Elteno.Dxp.Application.Visuals.Maps
     using Elteno.Dxp.Json;
     using Elteno.Dxp.Services.Http;
 
-    using EltenoAddInDataTypes.WebFramework;
 
     /// <summary>
     /// Represents a web map chart layer.
@@ -507,7 +505,7 @@ namespace Elteno.Dxp.Application.Visuals.Maps
                             message),
                         SeverityRank.Warning,
                         Resources.WebMapChartPlotIssuesLinkTextChangeProjectionReferenceSystem,
-                        new DocumentNodeHandle(mapChart));
+                        new DocumentNodeHandle(mapChart), string.Empty);
                 }
             }
         }
@@ -1322,7 +1320,7 @@ namespace Elteno.Dxp.Application.Visuals.Maps
         /// <summary>
         /// This class contains property names that are used for internal renaming or movement.
         /// </summary>
-        private abstract class PrivatePropertyNames : DocumentNodeBase.PropertyNames
+        private abstract class PrivatePropertyNames : DocumentNode.PropertyNames
         {
             /// <summary>
             /// Protected constructor to avoid instantiation.

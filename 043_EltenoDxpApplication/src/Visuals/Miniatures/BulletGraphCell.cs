@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using Elteno.Dxp.Application.Visuals.Components;
-using Elteno.Dxp.Application.Visuals.Components.ContinuousTickList;
-using Elteno.Dxp.Application.Visuals.Visualization;
+using static Elteno.Dxp.Application.Visuals.Components.ContinuousTickList;
+using static Elteno.Dxp.Application.Visuals.Visualization;
 using Elteno.Dxp.Application.Visuals.Styles;
 using Elteno.Dxp.Drawing;
 using Elteno.Dxp.Drawing.Enums;
@@ -477,7 +477,7 @@ namespace Elteno.Dxp.Application.Visuals.Miniatures
             var newDrawArea = new RectangleF(scaleBounds.X, scaleBounds.Y, scaleBounds.Width, scaleBounds.Height);
             var box = Box.CreatePath(ContainmentModel.ScaleArea[ContainmentModel.VisualContent], model);
             var drawArea = new DrawArea(newDrawArea, new MarginsF(0, 4), new MarginsF(0, 6), box);
-            var tickShape = new Shape(ContainmentModel.ScaleTick, drawArea.Box, null);
+            var tickShape = new Styles.Shape(ContainmentModel.ScaleTick, drawArea.Box, null);
             // Ticks are estimated on the server, so the client only has to position the labels it
             // receives.
             IList<RenderableTick> ticks = scale.GetEstimatedTickList(settings, drawArea, deviceMapper);

@@ -201,7 +201,7 @@ namespace Elteno.Dxp.Application.Visuals.Miniatures
         {
             // Changes seen by the expression trigger are raised as this node's Expression property
             // change.
-            CreateEventRelay(PropertyNames.Expression, ExpressionTrigger, EventRelayMode.Normal);
+            CreateEventRelay(PropertyNames.Expression, ExpressionTrigger, EventRelayMode.PropagateEventsInAffectedViews);
         }
     }
 }

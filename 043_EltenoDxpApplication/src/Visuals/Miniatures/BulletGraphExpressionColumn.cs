@@ -4,7 +4,6 @@ using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Data.Cursors;
-using Elteno.Dxp.Data.Filters;
 using Elteno.Dxp.Data.Visuals;
 using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Internal;

@@ -300,7 +300,7 @@ namespace Elteno.Dxp.Application.Visuals.Miniatures
 
             // Comparative value column
             var comparativeValueAxisColumn = ColumnCategories.FindNumericColumn(dataTable, usedColumns);
-            var comparativeValueExpression = GetAutoConfigureAggregatingExpression(comparativeValueAxisColumn, dataTable);
+            var comparativeValueExpression = GetAutoConfigureAggregatingExpression(comparativeValueAxisColumn, dataTable, ValueAxis);
             // The expression is assigned only when it has axis expressions, so a table without a
             // second numeric column leaves the comparative expression unchanged.
             if (!comparativeValueExpression.AxisExpressions.IsEmpty)

@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.Serialization;
-using Elteno.Dxp.Application.Visuals.Persistence;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Framework.Persistence;

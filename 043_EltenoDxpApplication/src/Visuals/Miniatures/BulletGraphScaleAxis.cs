@@ -8,7 +8,6 @@ using Elteno.Dxp.Framework.Scripting;
 using Elteno.Dxp.Application.Visuals.Components;
 using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Internal;
-using Elteno.Dxp.Application.Visuals.Persistence;
 
 namespace Elteno.Dxp.Application.Visuals.Miniatures
 {

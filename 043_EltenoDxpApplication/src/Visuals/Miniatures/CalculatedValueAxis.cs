@@ -1,6 +1,5 @@
 using System;
 using Elteno.Dxp.Application.Visuals.ConditionalColoring;
-using Elteno.Dxp.Application.Visuals.Persistence;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Data.Expressions;
 using Elteno.Dxp.Data.Formatters;
@@ -55,7 +54,7 @@ namespace Elteno.Dxp.Application.Visuals.Miniatures
 
 		private void InitRuntimeProperties()
 		{
-			CreateEventRelay(PropertyNames.RuleDefinition, RuleDefinitionTrigger, EventRelayMode.Notify);
+			CreateEventRelay(PropertyNames.RuleDefinition, RuleDefinitionTrigger, EventRelayMode.PropagateEventsInAffectedViews);
 		}
 		#endregion
 		#region Serialization methods

@@ -7,7 +7,6 @@ using System.Linq;
 using System.Runtime.Serialization;
 using Elteno.Dxp.Application.Visuals.ConditionalColoring;
 using Elteno.Dxp.Application.Visuals.Components;
-using Elteno.Dxp.Application.Visuals.Miniatures.Containers;
 using Elteno.Dxp.Application.Visuals.Styles;
 using Elteno.Dxp.Application.WebView.Plots;
 using Elteno.Dxp.Data;
@@ -330,7 +329,7 @@ namespace Elteno.Dxp.Application.Visuals.Miniatures
             // Only a continuous Y dimension is copied; without one the value axis keeps its
             // defaults but the result is still true.
             if (y != null)
-                Visualization.InitAxisFromDimension(ValueAxis, y, true, new List<DimensionDescription>());
+                InitAxisFromDimension(ValueAxis, y, true, new List<DimensionDescription>());
             return true;
         }
 
@@ -579,7 +578,7 @@ namespace Elteno.Dxp.Application.Visuals.Miniatures
             var dataType = actualColumn.Properties.DataType;
 
             var rules = new List<CalculatedValueRule>(ValueAxis.Rules);
-            var contentFormatter = rowMapper.GetFormatter(formatter);
+            var contentFormatter = rowMapper.GetFormatter(formatter, ((IFormattingHost)ValueAxis).DefaultFormatting);
 
             using (var rows = cb.Build())
             {
@@ -590,7 +589,7 @@ namespace Elteno.Dxp.Application.Visuals.Miniatures
                     // apart from real numbers.
                     double numericValue = valueCursor.IsCurrentValueValid ? valueCursor.CurrentValue : double.NaN;
                     object actualValue = actualValueCursor.CurrentValueAsObject;
-                    var formattedValue = rowMapper.GetFormattedValue(numericValue, formatter);
+                    var formattedValue = rowMapper.GetFormattedValue(numericValue, formatter, ((IFormattingHost)ValueAxis).DefaultFormatting);
                     var ruleIndex = hasRules ? ruleIndexCursor.CurrentValue : 0;
                     bool isMarked = markedCursor.CurrentValue;
 

@@ -10,7 +10,6 @@ using Elteno.Dxp.Application.Visuals.Miniatures;
 using Elteno.Dxp.Drawing;
 using Elteno.Dxp.Drawing.Enums;
 using Elteno.Dxp.Drawing.SystemDrawing;
-using Elteno.Dxp.Framework.Application;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Framework.Styles;
@@ -18,6 +17,7 @@ using Elteno.Dxp.Internal;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Data.Cxx;
 using Elteno.Dxp.Data.Rules;
+using FontStyle = System.Drawing.FontStyle;
 
 namespace Elteno.Dxp.Application.Visuals.Miniatures
 {
@@ -139,7 +139,7 @@ namespace Elteno.Dxp.Application.Visuals.Miniatures
 		/// <returns>Newly added CalculatedValueRule.</returns>
 		[ApiVersion("12.5.0")]
 		public CalculatedValueRule AddBottomNRule(ConditionValue value, Color color, FontStyleFlags fontStyleFlags) {
-			return AddBottomNRuleInternal(value, color, fontStyleFlags.ToSfFontStyle());
+			return AddBottomNRuleInternal(value, color, DrawingStyleExtensions.ToSfFontStyle(fontStyleFlags));
 		}
 
 		/// <summary>
@@ -179,7 +179,7 @@ namespace Elteno.Dxp.Application.Visuals.Miniatures
 		/// <returns>Newly added CalculatedValueRule.</returns>
 		[ApiVersion("12.5.0")]
 		public CalculatedValueRule AddBottomNRule(int rank, Color color, FontStyleFlags fontStyleFlags) {
-			return AddBottomNRuleInternal(rank, color, fontStyleFlags.ToSfFontStyle());
+			return AddBottomNRuleInternal(rank, color, DrawingStyleExtensions.ToSfFontStyle(fontStyleFlags));
 		}
 
 		/// <summary>
@@ -220,7 +220,7 @@ namespace Elteno.Dxp.Application.Visuals.Miniatures
 		/// <returns>Newly added CalculatedValueRule.</returns>
 		[ApiVersion("12.5.0")]
 		public CalculatedValueRule AddExpressionRule(string booleanExpression, Color color, FontStyleFlags fontStyleFlags) {
-			return AddExpressionRuleInternal(booleanExpression, color, fontStyleFlags.ToSfFontStyle());
+			return AddExpressionRuleInternal(booleanExpression, color, DrawingStyleExtensions.ToSfFontStyle(fontStyleFlags));
 		}
 
 		/// <summary>
@@ -260,7 +260,7 @@ namespace Elteno.Dxp.Application.Visuals.Miniatures
 		/// <returns>Newly added CalculatedValueRule.</returns>
 		[ApiVersion("12.5.0")]
 		public CalculatedValueRule AddRangeRule(ConditionValue startValue, ConditionValue endValue, Color color, FontStyleFlags fontStyleFlags) {
-			return AddRangeRuleInternal(startValue, endValue, color, fontStyleFlags.ToSfFontStyle());
+			return AddRangeRuleInternal(startValue, endValue, color, DrawingStyleExtensions.ToSfFontStyle(fontStyleFlags));
 		}
 
 		/// <summary>
@@ -301,7 +301,7 @@ namespace Elteno.Dxp.Application.Visuals.Miniatures
 		/// <returns>Newly added CalculatedValueRule.</returns>
 		[ApiVersion("12.5.0")]
 		public CalculatedValueRule AddStringRule(StringComparisonOperator comparisonOperator, ConditionValue value, Color color, FontStyleFlags fontStyleFlags) {
-			return AddStringRuleInternal(comparisonOperator, value, color, fontStyleFlags.ToSfFontStyle());
+			return AddStringRuleInternal(comparisonOperator, value, color, DrawingStyleExtensions.ToSfFontStyle(fontStyleFlags));
 		}
 
 		/// <summary>
@@ -342,7 +342,7 @@ namespace Elteno.Dxp.Application.Visuals.Miniatures
 		/// <returns>Newly added CalculatedValueRule.</returns>
 		[ApiVersion("12.5.0")]
 		public CalculatedValueRule AddThresholdRule(RuleComparisonOperator comparisonOperator, ConditionValue value, Color color, FontStyleFlags fontStyleFlags) {
-			return AddThresholdRuleInternal(comparisonOperator, value, color, fontStyleFlags.ToSfFontStyle());
+			return AddThresholdRuleInternal(comparisonOperator, value, color, DrawingStyleExtensions.ToSfFontStyle(fontStyleFlags));
 		}
 
 		/// <summary>
@@ -381,7 +381,7 @@ namespace Elteno.Dxp.Application.Visuals.Miniatures
 		/// <returns>Newly added CalculatedValueRule.</returns>
 		[ApiVersion("12.5.0")]
 		public CalculatedValueRule AddTopNRule(ConditionValue value, Color color, FontStyleFlags fontStyleFlags) {
-			return AddTopNRuleInternal(value, color, fontStyleFlags.ToSfFontStyle());
+			return AddTopNRuleInternal(value, color, DrawingStyleExtensions.ToSfFontStyle(fontStyleFlags));
 		}
 
 		/// <summary>
@@ -422,7 +422,7 @@ namespace Elteno.Dxp.Application.Visuals.Miniatures
 		/// <returns>Newly added CalculatedValueRule.</returns>
 		[ApiVersion("12.5.0")]
 		public CalculatedValueRule AddTopNRule(int rank, Color color, FontStyleFlags fontStyleFlags) {
-			return AddTopNRuleInternal(rank, color, fontStyleFlags.ToSfFontStyle());
+			return AddTopNRuleInternal(rank, color, DrawingStyleExtensions.ToSfFontStyle(fontStyleFlags));
 		}
 
 		/// <summary>

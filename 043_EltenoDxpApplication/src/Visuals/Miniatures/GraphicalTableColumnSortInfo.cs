@@ -84,7 +84,7 @@ namespace Elteno.Dxp.Application.Visuals.Miniatures
 			base.DeclareInternalEventHandlers(eventManager);
 			// The trigger watches the column reference, so when the referenced column goes away
 			// the entry can remove itself.
-			eventManager.AddEventHandler(InternalEventExecutionMode.Normal, ColumnReferenceChanged, Trigger.CreatePropertyTrigger(this, PropertyNames.ColumnReference));
+			eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteInCurrentView, ColumnReferenceChanged, Trigger.CreatePropertyTrigger(this, PropertyNames.ColumnReference));
 		}
 
 		/// <summary>

@@ -7,7 +7,6 @@ using System.Threading;
 using Elteno.Dxp.Application.Visuals.Components;
 using Elteno.Dxp.Application.Visuals.Styles;
 using Elteno.Dxp.Application.Visuals.Tables;
-using Elteno.Dxp.Application.Visuals.Tables.Solutions;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Data.Expressions;
 using Elteno.Dxp.Data.Selections;
@@ -18,7 +17,6 @@ using Elteno.Dxp.Framework.ImmutableCollections;
 using Elteno.Dxp.Framework.Styles;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
-using Elteno.Dxp.Application.Visuals.Tables.Internal;
 
 namespace Elteno.Dxp.Application.Visuals.Miniatures
 {
@@ -353,7 +351,7 @@ namespace Elteno.Dxp.Application.Visuals.Miniatures
 			{
 				GraphicalTableRowMap.GraphicalTableRow gtRow = rowMap[row];
 
-				if (gtRow.Kind == GraphicalTableRowMap.GraphicalTableRow.RowKind.Value)
+				if (gtRow.Kind == GraphicalTableRowMap.GraphicalTableRowKind.Value)
 				{
 					yield return gtRow.NodeIndex;
 				}
@@ -363,22 +361,17 @@ namespace Elteno.Dxp.Application.Visuals.Miniatures
 		internal static TableLayoutOptions CreateDefaultLayoutOptions(Visualization plot, bool repeatColumnHeaders = true,
 			bool repeatRowHeaders = true, bool snapToRow = true, int maxColumnWidth = 10000)
 		{
+			// The table layout options hold marking, column resizing, header repetition, row
+			// snapping and the column width; the graphical table's other display choices (dashed
+			// selected-cell border, no header row or row headers, pixel scrolling) have no option.
 			return new TableLayoutOptions(
 				TableLayoutInternal.TableSelectionIndicationMode.Cell,
-				dashSelectedCellBorder: true,
-				rowMarkingEnabled: plot.Data.MarkingReference != null,
-				suppressHeaderRow: true,
-				suppressRowHeaders: true,
-				columnHeadersAreButtons: false,
-				columnHeaderResizingAllowed: true,
-				pixelScrollingPosition: true,
-				isRubberBandDisabled: false,
-				resizeRowHeadersToContentNotSupported: false,
+				allowMarking: plot.Data.MarkingReference != null,
+				allowResizeColumns: true,
 				repeatColumnHeaders: repeatColumnHeaders,
 				repeatRowHeaders: repeatRowHeaders,
 				snapToRow: snapToRow,
-				maxColumnWidth: maxColumnWidth,
-				useLayoutOptionSettings: false);
+				maxColumnWidth: maxColumnWidth);
 		}
 
 		/// <summary>
@@ -927,7 +920,7 @@ namespace Elteno.Dxp.Application.Visuals.Miniatures
 									IndexSet mappedRows = configuration.GetSelectionRows(view, rowsInRange);
 									Selection temp = view.CreateSymbolicSelectionForRowsInAggregatedView(mappedRows, dataConfiguration, filteringMarking);
 
-									if (temp == null || temp.Validity == SelectionValidity.Invalid)
+									if (temp == null || temp.Validity == SelectionValidity.TooComplex)
 									{
 										tooComplex = true;
 										// This exits only the inner loop over configurations; the
@@ -1094,7 +1087,7 @@ namespace Elteno.Dxp.Application.Visuals.Miniatures
 			tableCell = new TableCell(cellType, cellText, textAlignment, area, cellMargin, rowIndex, colIndex, cellRange, isMarked, unmarkedColorEffect, markedColorEffect, this.ContainerBox.Color, this.ContainerBox.SecondaryColor, styleBox, ContainerBox, false);
 			tableCell.CellClassFlag = cellClassFlag;
 			tableCell.GraphicalTableColumnIndex = graphicalTableColumnIndex;
-			tableCell.VerticalTextAlignmentInternal = VerticalTextAlign.Center;
+			tableCell.VerticalTextAlignmentInternal = VerticalTextAlign.Middle;
 			tableCell.SetBorderStyle(Plot.ShowCellBorders ? TableCellBorderStyle.Solid : TableCellBorderStyle.None);
 
 			if (gtRow.IsHeaderRow)
@@ -1111,7 +1104,7 @@ namespace Elteno.Dxp.Application.Visuals.Miniatures
 
 			if (sortInfo != null)
 			{
-				tableCell.SortMode = sortInfo.SortMode == TablePlotColumnSortMode.Ascending ? TableCell.ColumnSortMode.SortAscending : TableCell.ColumnSortMode.SortDescending;
+				tableCell.SortMode = sortInfo.SortMode == TablePlotColumnSortMode.Ascending ? TableCell.ColumnSortMode.Ascending : TableCell.ColumnSortMode.Descending;
 			}
 
 			if (gtRow.IsValueRow && !isHeaderColumn)

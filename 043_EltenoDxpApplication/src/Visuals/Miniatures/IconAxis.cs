@@ -272,7 +272,7 @@ namespace Elteno.Dxp.Application.Visuals.Miniatures
 
 		private void InitRuntimeProperties()
 		{
-			CreateEventRelay(PropertyNames.RuleDefinition, RuleDefinitionTrigger, EventRelayMode.EnableInBranch);
+			CreateEventRelay(PropertyNames.RuleDefinition, RuleDefinitionTrigger, EventRelayMode.PropagateEventsInAffectedViews);
 		}
 		#endregion
 	}

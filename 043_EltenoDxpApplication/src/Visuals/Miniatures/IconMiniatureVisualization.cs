@@ -8,7 +8,6 @@ using Elteno.Dxp.Application.Visuals.Configuration;
 using Elteno.Dxp.Application.Visuals.Components;
 using Elteno.Dxp.Application.Visuals.Configuration.IconAlignment;
 using Elteno.Dxp.Application.Visuals.Configuration.IconSize;
-using Elteno.Dxp.Application.Visuals.PlotCommon;
 using Elteno.Dxp.Application.Visuals.Styles;
 using Elteno.Dxp.Application.WebView.Plots;
 using Elteno.Dxp.Data;
@@ -131,12 +130,12 @@ namespace Elteno.Dxp.Application.Visuals.Miniatures
 			[ApiVersion("12.5.0")]
 			get
 			{
-				return AlignmentInternal.ToTextAlign();
+				return Elteno.Dxp.Framework.Styles.DrawingStyleExtensions.ToTextAlign(AlignmentInternal);
 			}
 			[ApiVersion("12.5.0")]
 			set
 			{
-				AlignmentInternal = value.ToStringAlignment();
+				AlignmentInternal = Elteno.Dxp.Framework.Styles.DrawingStyleExtensions.ToStringAlignment(value);
 			}
 		}
 		internal SfStringAlignment AlignmentInternal
@@ -511,7 +510,7 @@ namespace Elteno.Dxp.Application.Visuals.Miniatures
 			ExpressionCursor<double> continuousCursor = builder.Create(continuousCursorBuilder);
 
 			ExpressionCursor<bool> markingCursor = builder.Create<bool>(view.GetColumn(PlotDataModel.MarkingColumnName));
-			HierarchyNodeIndex.Cursor leafIndexCursor = new HierarchyNodeIndex.Cursor(builder, view, RowAxis.Name, RowAxis.PlotExpression.AxisExpressions.Count);
+			HierarchyNodeIndex.Cursor leafIndexCursor = new HierarchyNodeIndex.Cursor(builder, view, RowAxis.Name, RowAxis.PlotExpression.AxisExpressions.Count, 0);
 			// The cursor is created only when rules exist. It is read only under the same
 			// shouldColor test, so it is never dereferenced while null.
 			ExpressionCursor<int> ruleIdCursor = shouldColor ? builder.Create<int>(view.GetColumn(PlotDataModelNames.GetRuleIndexColumnName("Icon"))) : null;

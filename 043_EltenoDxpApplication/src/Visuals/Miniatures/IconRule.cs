@@ -243,7 +243,7 @@ namespace Elteno.Dxp.Application.Visuals.Miniatures {
 		internal void ConfigureRuleDefinitions(RuleDefinitionConfigurationBuilder configurationBuilder, RuleDefinitionContext context, CxxSession session) {
 			// The rule definition is keyed by this node's DocumentNodeId. GetResult looks the
 			// result up by the same id.
-			ruleCondition.ConfigureRuleDefinitions(configurationBuilder, context, DocumentNodeId);
+			ruleCondition.ConfigureRuleDefinitions(configurationBuilder, context, DocumentNodeId, null, null, null, false);
 		}
 
 		/// <summary>

@@ -447,10 +447,10 @@ namespace Elteno.Dxp.Application.Visuals.Miniatures {
 			// demand from the current state of the collection.
 			CreateEventRelay(PropertyNames.CalculationTrigger, new StatelessDependencyDeclarer((DocumentNode node) => {
 				return CalculationTrigger;
-			}), EventRelayMode.Default);
+			}), EventRelayMode.PropagateEventsInAffectedViews);
 			CreateEventRelay(PropertyNames.AppearanceTriggger, new StatelessDependencyDeclarer((DocumentNode node) => {
 				return AppearanceTrigger;
-			}), EventRelayMode.Default);
+			}), EventRelayMode.PropagateEventsInAffectedViews);
 		}
 
 		#endregion

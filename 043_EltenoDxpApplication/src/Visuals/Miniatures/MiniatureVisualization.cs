@@ -525,7 +525,7 @@ namespace Elteno.Dxp.Application.Visuals.Miniatures
             // A column from the miniature's own data table gives an unqualified expression; a
             // column from another table is qualified with that table's name.
             DataTable sourceDataTable = dataColumn.Context.GetAncestor<DataTable>();
-            string suggestedAggregationMethod = dataColumn.GetSuggestedAggregationMethod(string.Empty, axis, false);
+            string suggestedAggregationMethod = ColumnCategories.GetSuggestedAggregationMethod(dataColumn, string.Empty, axis, false);
             if (sourceDataTable.Equals(Data.DataTableReference))
             {
                 return PlotExpressionParsed.SingleColumnMethodContinuousUnqualified(suggestedAggregationMethod, dataColumn.Name);
@@ -547,11 +547,11 @@ namespace Elteno.Dxp.Application.Visuals.Miniatures
 
             // Immediate handlers keep the row axis, marking and data table in step with the host
             // as soon as they change there.
-            eventManager.AddEventHandler(InternalEventExecutionMode.Immediate, SyncProperties, host.GetPropertiesTrigger());
+            eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteWithoutView, SyncProperties, host.GetPropertiesTrigger());
 
-            eventManager.AddEventHandler(InternalEventExecutionMode.Immediate, SyncMarkingReference, host.GetMarkingReferenceTrigger());
+            eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteWithoutView, SyncMarkingReference, host.GetMarkingReferenceTrigger());
 
-            eventManager.AddEventHandler(InternalEventExecutionMode.Immediate, SyncDataTableReference, host.GetDataTableReferenceTrigger());
+            eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteWithoutView, SyncDataTableReference, host.GetDataTableReferenceTrigger());
         }
 
         protected override Trigger GetRenderTriggerCore()

@@ -5,7 +5,6 @@ namespace Elteno.Dxp.Application.Visuals.Miniatures
     using System.Runtime.Serialization;
     using Elteno.Dxp.Framework.Persistence;
     using Elteno.Dxp.Internal;
-    using Elteno.Dxp.Internal.Auxiliaries;
 
     /// <summary>
     /// Provides access to the details of a <see cref="MiniatureVisualization"/>.

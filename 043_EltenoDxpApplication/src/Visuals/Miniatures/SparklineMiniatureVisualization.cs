@@ -6,10 +6,7 @@ using System.Linq;
 using System.Runtime.Serialization;
 using Elteno.Dxp.Application.Visuals.Components;
 using Elteno.Dxp.Application.Visuals.Configuration;
-using Elteno.Dxp.Application.Visuals.Configuration.Fonts;
 using Elteno.Dxp.Application.Visuals.Configuration.LineColor;
-using Elteno.Dxp.Application.Visuals.Configuration.QuickEditors;
-using Elteno.Dxp.Application.Visuals.Export;
 using Elteno.Dxp.Application.Visuals.Styles;
 using Elteno.Dxp.Application.WebView.Plots;
 using Elteno.Dxp.Data;
@@ -696,7 +693,7 @@ namespace Elteno.Dxp.Application.Visuals.Miniatures
             DataRowCursorBuilder dataRowCursorBuilder = new DataRowCursorBuilder(view);
 
             ExpressionCursor<bool> markingCursor =
-                dataRowCursorBuilder.Create(view.GetColumn(PlotDataModel.MarkingColumnName));
+                dataRowCursorBuilder.Create<bool>(view.GetColumn(PlotDataModel.MarkingColumnName));
 
             HierarchyNodeIndex.Cursor leafNodeCursor = new HierarchyNodeIndex.Cursor(dataRowCursorBuilder, view,
                                                                                      RowAxis.Name,
@@ -770,7 +767,7 @@ namespace Elteno.Dxp.Application.Visuals.Miniatures
                         if (YAxis.FeatureMap != null && YAxis.IndividualScaling)
                         {
                             int scaleIndex = categoryIndicesCursor.CurrentValue;
-                            RangeF deviceRange = YAxis.Continuous.GetActiveRange(scaleIndex);
+                            Range deviceRange = YAxis.Continuous.GetActiveRange(scaleIndex);
                             yMapper = new DeviceMapper(deviceRange, new RangeF(imageSize.Height - 1, 1f));
                         }
 

@@ -3,6 +3,7 @@ namespace Elteno.Dxp.Application.Visuals.Miniatures
     using System;
     using System.ComponentModel;
     using System.Xml;
+    using Formatting = Elteno.Dxp.Application.Visuals.Formatting;
     using System.Runtime.Serialization;
     using System.Collections.Generic;
     using Elteno.Dxp.Data;

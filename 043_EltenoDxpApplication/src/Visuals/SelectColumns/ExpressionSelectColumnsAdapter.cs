@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Elteno.Dxp.Application.ExpressionAdapter;
-using Elteno.Dxp.Application.Filters.ValueSelection.VirtualDataSource;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Data.Expressions;
 using Elteno.Dxp.Data.VirtualColumns;

@@ -18,7 +18,7 @@ namespace Elteno.Dxp.Application.Visuals.SelectColumns
 		private int level;
 
 		public HierarchyDataTableItem(IDataTable dataTable, IDataColumn hierarchy)
-			: base(dataTable, PlotExpressionParsed.PrunedHierarchyLevelCategorical(hierarchy.Properties.Name, 0))
+			: base(dataTable, PlotExpressionParsed.PrunedHierarchyLevelCategorical(hierarchy.Properties.Name, 0, null))
 		{
 			this.hierarchy = hierarchy;
 			qualifiedHierarchyName = new QualifiedName(hierarchy.Properties.Name, dataTable.Name);
@@ -33,7 +33,7 @@ namespace Elteno.Dxp.Application.Visuals.SelectColumns
 			set
 			{
 				level = value;
-				Expression = PlotExpressionParsed.PrunedHierarchyLevelCategorical(qualifiedHierarchyName.Name, value);
+				Expression = PlotExpressionParsed.PrunedHierarchyLevelCategorical(qualifiedHierarchyName.Name, value, null);
 			}
 		}
 

@@ -109,14 +109,14 @@ namespace Elteno.Dxp.Application.Visuals.SelectColumns
 			{
 				PlotExpressionParsed selectedPlotExpressions = GetSelectedPlotExpressions(this.plot, selectedColumnIndices);
 				var axisAdapter = new SelectColumnsAdapter.AxisAdapter(
-						SupportsMultipleExpressions: false,
-						SupportsContinuous: true,
-						SupportsAggregation: this.plot.IsAggregationEnabled(),
-						SupportsLabels: false,
-						SupportsBinning: true,
-						SupportsTransforming: true,
-						AggregationSupported: SelectColumnsAdapter.AggregationTypeSupport.All,
-						MeasureColumns: false);
+						shouldIncludeColumnNamesExpression: false,
+						supportsSplit: true,
+						supportsAggregation: this.plot.IsAggregationEnabled(),
+						shouldIncludeRowNumberExpression: false,
+						supportsMultipleExpressions: false,
+						supportsNoExpressions: false,
+						aggregationTypeSupport: SelectColumnsAdapter.AggregationTypeSupport.All,
+						supportsCategorical: true);
 
 				IEnumerable<DataTableItem> selectedColumns = SelectColumnsAdapter.GetDataTableItemsFromExpressions(selectedPlotExpressions, this.plot.Data.DataTableReference, new List<Elteno.Dxp.Data.VirtualColumns.VirtualColumn>());
 				return SelectColumnsAdapter.GetAggregationMethods(axisAdapter, selectedColumns, out commonAggregationMethod, out commonSelectedDataTable);

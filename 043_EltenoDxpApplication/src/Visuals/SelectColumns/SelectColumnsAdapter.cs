@@ -12,8 +12,8 @@ using Elteno.Dxp.Data.VirtualColumns;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Application.Properties;
 using Elteno.Dxp.Internal;
-using Elteno.Dxp.Internal.Services;
 using Elteno.Dxp.Internal.Utilities.Collections;
+using Elteno.Dxp.Shared;
 
 namespace Elteno.Dxp.Application.Visuals.SelectColumns
 {
@@ -76,7 +76,7 @@ namespace Elteno.Dxp.Application.Visuals.SelectColumns
 
                 // Hierarchy columns are skipped here and listed by the separate pass further down,
                 // so they always come after all regular columns and their date parts.
-                if (dataColumn.Properties.ColumnType == ColumnType.HierarchyColumn)
+                if (dataColumn.Properties.ColumnType == DataColumnType.Hierarchy)
                 {
                     continue;
                 }
@@ -100,9 +100,9 @@ namespace Elteno.Dxp.Application.Visuals.SelectColumns
                         supportedLevelsForType.Add(TimeHierarchyLevel.Year);
                         supportedLevelsForType.Add(TimeHierarchyLevel.Quarter);
                         supportedLevelsForType.Add(TimeHierarchyLevel.Month);
-                        supportedLevelsForType.Add(TimeHierarchyLevel.YearMonth);
-                        supportedLevelsForType.Add(TimeHierarchyLevel.Day);
-                        supportedLevelsForType.Add(TimeHierarchyLevel.WeekDay);
+                        supportedLevelsForType.Add(TimeHierarchyLevel.DayOfYear);
+                        supportedLevelsForType.Add(TimeHierarchyLevel.DayOfMonth);
+                        supportedLevelsForType.Add(TimeHierarchyLevel.DayOfWeek);
                         supportedLevelsForType.Add(TimeHierarchyLevel.Week);
                     }
 
@@ -111,7 +111,7 @@ namespace Elteno.Dxp.Application.Visuals.SelectColumns
                         supportedLevelsForType.Add(TimeHierarchyLevel.Hour);
                         supportedLevelsForType.Add(TimeHierarchyLevel.Minute);
                         supportedLevelsForType.Add(TimeHierarchyLevel.Second);
-                        supportedLevelsForType.Add(TimeHierarchyLevel.MillisecondsPart);
+                        supportedLevelsForType.Add(TimeHierarchyLevel.Millisecond);
                     }
 
                     // The cast can fail for other IDataTable implementations. A null table skips
@@ -138,7 +138,7 @@ namespace Elteno.Dxp.Application.Visuals.SelectColumns
                 // predicate, kept apart so that hierarchies are listed after all other columns.
                 foreach (IDataColumn dataColumn in MatchingColumns(dataTable, fixedSearchString, columnIncludePredicate))
                 {
-                    if (dataColumn.Properties.ColumnType != ColumnType.HierarchyColumn)
+                    if (dataColumn.Properties.ColumnType != DataColumnType.Hierarchy)
                     {
                         continue;
                     }
@@ -274,7 +274,7 @@ namespace Elteno.Dxp.Application.Visuals.SelectColumns
                         // returned as a plain column item.
                         try
                         {
-                            ColumnExpressionTypeChecked typecheckedExpression = axisExpression.AsPlotExpressionWithoutPreprocessor().QualifyNames(dataTable.Name).CreateTypecheckedExpression(typecheckContext, dataTable.Name);
+                            PlotExpressionTypeChecked typecheckedExpression = axisExpression.AsPlotExpressionWithoutPreprocessor().QualifyNames(dataTable.Name).CreateTypecheckedExpression(typecheckContext, dataTable.Name);
                             if (typecheckedExpression.AxisExpressions[0].IsAggregating)
                             {
                                 // Only a licensed method whose name equals the expression's simple
@@ -302,7 +302,7 @@ namespace Elteno.Dxp.Application.Visuals.SelectColumns
                         hierarchyListItem.Level = axisExpression.PruneLevel;
                         item = hierarchyListItem;
                     }
-                    else if (axisExpression.TryGetSimpleTimeHierarchyLevel(ref timeHierarchyLevel) && dataTable.Columns.TryGetValue(axisExpression.FirstColumnNameQualified.Name, out column) && !column.IsHierarchyColumn)
+                    else if (axisExpression.TryGetSimpleTimeHierarchyLevel(out timeHierarchyLevel) && dataTable.Columns.TryGetValue(axisExpression.FirstColumnNameQualified.Name, out column) && !column.IsHierarchyColumn)
                     {
                         item = new TimeHierarchyDataViewItem(dataTable, column, timeHierarchyLevel);
                     }

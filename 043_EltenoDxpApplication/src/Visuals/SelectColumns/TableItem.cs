@@ -4,8 +4,8 @@ using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Data.Expressions;
 using System.Linq;
-using Elteno.Dxp.Framework.LabeledValues;
 using Elteno.Dxp.Internal;
+using Elteno.Dxp.Shared;
 
 namespace Elteno.Dxp.Application.Visuals.SelectColumns
 {

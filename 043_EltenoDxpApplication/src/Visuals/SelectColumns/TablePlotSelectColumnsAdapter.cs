@@ -8,6 +8,8 @@ using Elteno.Dxp.Data.VirtualColumns;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.Preferences;
 using Elteno.Dxp.Internal.Utilities.Collections;
+using Elteno.Dxp.Data.Expressions.Parser;
+using Elteno.Dxp.Framework.ImmutableCollections;
 
 namespace Elteno.Dxp.Application.Visuals.SelectColumns
 {
@@ -35,7 +37,7 @@ namespace Elteno.Dxp.Application.Visuals.SelectColumns
 					// A table column without a data column is taken to be a virtual column, named
 					// by its own name with an empty table part.
 					ParsedColumnObject expression = ((tableColumn.DataColumn == null) ? ParsedSelectItem.Column(new QualifiedName(tableColumn.VirtualColumn.Name, string.Empty)) : ParsedSelectItem.Column(tableColumn.DataColumn.QualifiedName));
-					parsedExpressionListBuilder.Add(new ParsedPostAggregatingExpression(expression));
+					parsedExpressionListBuilder.Add(new ParsedPostAggregatingExpression(expression, ImmutableList<ASTLayoutInformation>.Empty, ImmutableList<ParsedSelectItem>.Empty, null));
 				}
 				// With no columns, the empty continuous expression is returned instead of building
 				// one from an empty list.
@@ -70,9 +72,38 @@ namespace Elteno.Dxp.Application.Visuals.SelectColumns
 				// The selected set is passed so that columns already in the table are kept out of
 				// the available list.
 				Set<DataTableItem> selectedColumns = new Set<DataTableItem>(GetSelectedColumns());
-				return SelectColumnsAdapter.GetAvailableColumns(searchPattern, dataTableReference, null, new List<DataTableItem>(), new List<DataTableItem>(), selectedColumns, plot.VirtualColumnProducers.GetVirtualColums(), considerBinByColumns: true, considerConvertToColumns: false, considerBinByTimeColumns: false);
+				return SelectColumnsAdapter.GetAvailableColumns(searchPattern, dataTableReference, null, new List<DataTableItem>(), new List<DataTableItem>(), selectedColumns, plot.VirtualColumnProducers.GetVirtualColums(), showVirtualColumns: true, showDateParts: false, showHierarchies: false);
 			}
 			return new List<DataTableItem>();
+		}
+
+		/// <summary>
+		/// A table plot neither aggregates nor bins its columns, so there is no aggregation method
+		/// to offer and the binning settings are the disabled defaults.
+		/// </summary>
+		public IEnumerable<SelectColumnsAdapter.AggregationMethodWrapper> GetAdditionalSettings(int[] selectedColumnIndices, out string commonAggregationMethod, out DataTable commonSelectedDataTable, out SelectColumnsAdapter.AutoBinSettings autoBinSettings)
+		{
+			commonAggregationMethod = null;
+			commonSelectedDataTable = null;
+			autoBinSettings = new SelectColumnsAdapter.AutoBinSettings(false, false, 0, 0, 0);
+			return new List<SelectColumnsAdapter.AggregationMethodWrapper>();
+		}
+
+		/// <summary>
+		/// A table plot shows its columns unaggregated; aggregation cannot be set.
+		/// </summary>
+		public void SetAggregationMethod(int[] columnIndices, string aggregationMethod)
+		{
+			throw new System.NotSupportedException();
+		}
+
+		/// <summary>
+		/// Auto-binning cannot be set on a table plot, matching the disabled bin settings returned
+		/// by GetAdditionalSettings.
+		/// </summary>
+		public void SetAutoBinning(bool autoBinning, int numberOfBins, int[] columnIndices)
+		{
+			throw new System.NotSupportedException();
 		}
 
 		public IEnumerable<DataTableItem> GetSelectedColumns()

@@ -21,7 +21,7 @@ namespace Elteno.Dxp.Application.Visuals.SelectColumns
 		public TimeHierarchyLevel Level => level;
 
 		public TimeHierarchyDataViewItem(IDataTable dataTable, IDataColumn column, TimeHierarchyLevel level)
-			: base(dataTable, PlotExpressionParsed.BinByDateTimeCategorical(ColumnExpressionParsed.Column(new QualifiedName(column.Properties.Name, dataTable.Name)), TimeHierarchyLevelsExpression.Create(new TimeHierarchyLevel[1] { level })))
+			: base(dataTable, PlotExpressionParsed.BinByDateTimeCategorical(ColumnExpressionParsed.Column(new QualifiedName(column.Properties.Name, dataTable.Name)), TimeHierarchyLevelsExpression.Create(new TimeHierarchyLevel[1] { level }), 0, false, false, 0, null))
 		{
 			this.column = column;
 			qualifiedName = new QualifiedName(column.Properties.Name, dataTable.Name);

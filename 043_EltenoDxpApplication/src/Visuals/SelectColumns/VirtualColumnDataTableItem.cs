@@ -2,6 +2,7 @@ using Elteno.Dxp.Data.Expressions;
 using Elteno.Dxp.Data.VirtualColumns;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
+using Elteno.Dxp.Shared;
 
 namespace Elteno.Dxp.Application.Visuals.SelectColumns
 {

@@ -8,7 +8,9 @@ using JetBrains.Annotations;
 
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.Styles;
-using Elteno.Dxp.Framework.Styles.ContainmentModel;
+using static Elteno.Dxp.Framework.Styles.ContainmentModel;
+using INode = Elteno.Dxp.Framework.Styles.ContainmentModel.INode;
+using FontStyle = Elteno.Dxp.Framework.Styles.FontStyle;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Json;
 
@@ -314,7 +316,7 @@ namespace Elteno.Dxp.Application.Visuals.Styles
 		/// </summary>
 		public Box Parent => this.parent;
 
-		public Boolean IsStyleRoot => this.StyleNode.IsStyleRoot();
+		public Boolean IsStyleRoot => ContainmentModel.IsStyleRoot(this.StyleNode);
 
 		/// <summary>
 		/// Gets or sets the preferred on-page position of this box.
@@ -362,7 +364,7 @@ namespace Elteno.Dxp.Application.Visuals.Styles
 
 		public TableTextAlign TableTextAlign => BoxPropertyNames.TableTextAlign.GetCachedValue(StyleSheet, this, PropertyCache);
 
-		public Boolean HasScale => !scale.AlmostEqual(1);
+		public Boolean HasScale => !FloatingPoint.AlmostEqual(scale, 1);
 
 		public double Scale
 		{
@@ -570,7 +572,7 @@ namespace Elteno.Dxp.Application.Visuals.Styles
 		{
 			// Scaling applies when any accumulated scale differs from 1 or the raster DPI is not
 			// the default.
-			return !AccumulatedScale.AlmostEqual(1) || !(ViewSettings.RasterDpi == ViewSettings.Default.RasterDpi);
+			return !FloatingPoint.AlmostEqual(AccumulatedScale, 1) || !(ViewSettings.RasterDpi == ViewSettings.Default.RasterDpi);
 		}
 
 		public Single GetImageScaleFactor()
@@ -615,7 +617,7 @@ namespace Elteno.Dxp.Application.Visuals.Styles
 		/// <returns>The preferred outer size of this element.</returns>
 		public Size GetPreferredOuterSize(Size proposedOuterSize)
 		{
-			var paddingSize = GetPaddingBorderMargin();
+			var paddingSize = this.GetPaddingBorderMargin();
 			// Each dimension is clamped at zero so decorations wider than the proposal do not pass
 			// a negative inner size.
 			var innerSize = new Size(Math.Max(0, proposedOuterSize.Width - paddingSize.Width), Math.Max(0, proposedOuterSize.Height - paddingSize.Height));
@@ -674,7 +676,7 @@ namespace Elteno.Dxp.Application.Visuals.Styles
 
 			// Only the document box records a stack trace, which ValidateOpenForModifications
 			// appends to its exception message.
-			if (this.StyleNode == Framework.Styles.ContainmentModel.StyleNode.Document)
+			if (this.StyleNode == Framework.Styles.ContainmentModel.Document)
 			{
 				lockStackTrace = "\nDocument box locked by:\n" + new StackTrace(true);
 			}

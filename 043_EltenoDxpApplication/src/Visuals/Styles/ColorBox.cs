@@ -1,5 +1,5 @@
 using Elteno.Dxp.Framework.Styles;
-using Elteno.Dxp.Framework.Styles.ContainmentModel;
+using static Elteno.Dxp.Framework.Styles.ContainmentModel;
 using Elteno.Dxp.Json;
 
 namespace Elteno.Dxp.Application.Visuals.Styles

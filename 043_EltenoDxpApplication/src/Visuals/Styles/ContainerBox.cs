@@ -1,4 +1,4 @@
-using Elteno.Dxp.Framework.Styles.ContainmentModel;
+using static Elteno.Dxp.Framework.Styles.ContainmentModel;
 
 namespace Elteno.Dxp.Application.Visuals.Styles
 {

@@ -1,7 +1,8 @@
 using Elteno.Dxp.Application.Visuals.Components;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.Styles;
-using Elteno.Dxp.Framework.Styles.ContainmentModel;
+using static Elteno.Dxp.Framework.Styles.ContainmentModel;
+using INode = Elteno.Dxp.Framework.Styles.ContainmentModel.INode;
 
 namespace Elteno.Dxp.Application.Visuals.Styles
 {

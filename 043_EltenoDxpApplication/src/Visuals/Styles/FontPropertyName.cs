@@ -14,7 +14,7 @@ namespace Elteno.Dxp.Application.Visuals.Styles
         readonly FontCategory fontCategory;
 
         internal FontPropertyName(string name, FontCategory fontCategory) :
-            base(name, default(FontInfo), notInheritable: false)
+            base(name, default(FontInfo), inherited: true, unit: null)
         {
             this.fontCategory = fontCategory;
         }

@@ -1,7 +1,8 @@
 using System;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.Styles;
-using Elteno.Dxp.Framework.Styles.ContainmentModel;
+using static Elteno.Dxp.Framework.Styles.ContainmentModel;
+using INode = Elteno.Dxp.Framework.Styles.ContainmentModel.INode;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 

@@ -1,7 +1,7 @@
 using System.Drawing;
 using Elteno.Dxp.Application.Visuals.Components;
 using Elteno.Dxp.Drawing;
-using Elteno.Dxp.Framework.Styles.ContainmentModel;
+using static Elteno.Dxp.Framework.Styles.ContainmentModel;
 using Elteno.Dxp.Json;
 
 

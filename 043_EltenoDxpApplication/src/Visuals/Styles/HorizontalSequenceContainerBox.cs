@@ -2,7 +2,7 @@ using System.Drawing;
 using System.Linq;
 using Elteno.Dxp.Application.Visuals.Components;
 using Elteno.Dxp.Framework.Styles;
-using Elteno.Dxp.Framework.Styles.ContainmentModel;
+using static Elteno.Dxp.Framework.Styles.ContainmentModel;
 
 namespace Elteno.Dxp.Application.Visuals.Styles
 {

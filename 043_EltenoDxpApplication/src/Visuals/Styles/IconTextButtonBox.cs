@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using Elteno.Dxp.Application.Visuals.Components;
 using Elteno.Dxp.Framework.Styles;
-using Elteno.Dxp.Framework.Styles.ContainmentModel;
+using static Elteno.Dxp.Framework.Styles.ContainmentModel;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Json;
 

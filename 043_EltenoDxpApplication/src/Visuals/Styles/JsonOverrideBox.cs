@@ -1,6 +1,7 @@
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.Styles;
-using Elteno.Dxp.Framework.Styles.ContainmentModel;
+using static Elteno.Dxp.Framework.Styles.ContainmentModel;
+using INode = Elteno.Dxp.Framework.Styles.ContainmentModel.INode;
 using Elteno.Dxp.Json;
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-using Elteno.Dxp.Framework.Styles.ContainmentModel;
+using static Elteno.Dxp.Framework.Styles.ContainmentModel;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Json;
 using Elteno.Dxp.Xml;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Framework.Styles;
-using Elteno.Dxp.Framework.Styles.ContainmentModel;
+using static Elteno.Dxp.Framework.Styles.ContainmentModel;
 using Elteno.Dxp.Json;
 
 namespace Elteno.Dxp.Application.Visuals.Styles

@@ -6,7 +6,7 @@ using System.Linq;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Framework.Styles;
-using Elteno.Dxp.Framework.Styles.ContainmentModel;
+using static Elteno.Dxp.Framework.Styles.ContainmentModel;
 using Elteno.Dxp.Internal.Utilities;
 
 using SystemMath = System.Math;

@@ -521,7 +521,7 @@ namespace Elteno.Dxp.Application.Visuals.Tables
 				string actualSortMode = "None";
 				// Column sorting is reported with a "Global" prefix only in global row-sort mode;
 				// in any other mode it stays "None".
-				if (Plot.SortRowsMode == CrossTablePlot.SortMode.Local)
+				if (Plot.SortRowsMode == CrossTablePlot.SortMode.Global)
 				{
 					switch (mainCell.SortMode)
 					{
@@ -672,21 +672,14 @@ namespace Elteno.Dxp.Application.Visuals.Tables
 		internal static TableLayoutOptions CreateDefaultLayoutOptions(Visualization plot, bool repeatColumnHeaders = true, bool repeatRowHeaders = true, int maxColumnWidth = 10000)
 		{
 			return new TableLayoutOptions(
-				selectionMode: TableLayoutInternal.TableSelectionIndicationMode.Cell,
-				allowUnmarking: false,
+				selectionIndicationMode: TableLayoutInternal.TableSelectionIndicationMode.Cell,
 				allowMarking: AllowMarking(plot),
-				allowMarkingRows: true,
-				allowMarkingColumns: true,
-				allowMarkingCells: true,
-				allowSorting: true,
-				allowResizing: true,
-				allowAutofit: false,
-				allowMoving: false,
+				allowResizeColumns: true,
+				allowResizeToFit: false,
+				allowMoveHeaders: false,
 				repeatColumnHeaders: repeatColumnHeaders,
 				repeatRowHeaders: repeatRowHeaders,
-				allowKeyboardNavigation: true,
-				maxColumnWidth: maxColumnWidth,
-				allowAutomaticPadding: false);
+				maxColumnWidth: maxColumnWidth);
 		}
 
 		private static SfStringAlignment GetAlignment(TableTextAlign tableTextAlign, CrossTableCell plotCell)
@@ -694,21 +687,21 @@ namespace Elteno.Dxp.Application.Visuals.Tables
 			switch (tableTextAlign)
 			{
 				case TableTextAlign.Left:
-					return SfStringAlignment.Left;
+					return SfStringAlignment.Near;
 				case TableTextAlign.Center:
 					return SfStringAlignment.Center;
 				case TableTextAlign.Right:
-					return SfStringAlignment.Right;
-				case TableTextAlign.Automatic:
+					return SfStringAlignment.Far;
+				case TableTextAlign.DataType:
 					// Void cells are right aligned; non-numeric values are left aligned.
 					if (plotCell.Void)
-						return SfStringAlignment.Right;
+						return SfStringAlignment.Far;
 
 					// Aggregated values are right aligned unless text.
 					else if (!plotCell.IsNumeric)
-						return SfStringAlignment.Left;
+						return SfStringAlignment.Near;
 					else
-						return SfStringAlignment.Right;
+						return SfStringAlignment.Far;
 				default:
 					throw new ArgumentOutOfRangeException("tableTextAlign", "Invalid value.");
 			}
@@ -1095,7 +1088,7 @@ namespace Elteno.Dxp.Application.Visuals.Tables
 			if (normalCellBox.TextOrientation != null &&
 				(!isGlobalSortMode ||
 				(resultingCell.CellClassFlag & CellClassFlag.RowHeader) == 0 ||
-				normalCellBox.TextOrientation.Orientation != Textorientation.OrientationEnum.Rotate270Degrees))
+				normalCellBox.TextOrientation.Orientation != Textorientation.OrientationEnum.Vertical))
 			{
 				resultingCell.TextOrientation = normalCellBox.TextOrientation.Orientation;
 			}

@@ -1,7 +1,7 @@
 using Elteno.Dxp.Application.Visuals.Components;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Framework.DocumentModel;
-using Elteno.Dxp.Framework.Styles.ContainmentModel;
+using Elteno.Dxp.Framework.Styles;
 using Elteno.Dxp.Internal.Utilities.Collections;
 using Elteno.Dxp.Json;
 using System;

@@ -1,11 +1,8 @@
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Data.Import;
-using Elteno.Dxp.Framework.Document.Reporting;
 using Elteno.Dxp.Framework.DocumentModel;
-using Elteno.Dxp.Framework.Extensions;
 using Elteno.Dxp.Framework.Persistence;
-using Elteno.Dxp.Framework.Settings;
-using Elteno.Dxp.Framework.Styles.ContainmentModel;
+using Elteno.Dxp.Framework.Styles;
 using Elteno.Dxp.Internal;
 using System;
 using System.Runtime.Serialization;
@@ -14,11 +11,11 @@ namespace Elteno.Dxp.Application.Visuals.Tables
 	[Serializable, PersistenceVersion(21, 0), PersistenceCompatibilityTypeAddedAttribute(21, 0), DoNotUseOutsideAssemblyAttribute]
 	internal sealed class DataOverviewTablePlot : TablePlot
 	{
-		internal override INode StyleNodeParent
+		internal override ContainmentModel.INode StyleNodeParent
 		{
 			get
 			{
-				return NodeInfo.DataOverview;
+				return ContainmentModel.DataOverview;
 			}
 		}
 		[DoNotUseOutsideAssemblyAttribute]

@@ -1,9 +1,8 @@
 using System;
 using System.Collections.Generic;
 using Elteno.Dxp.Application.Visuals.Components;
-using Elteno.Dxp.Application.Visuals.Controllers;
 using Elteno.Dxp.Framework.DocumentModel;
-using Elteno.Dxp.Framework.Styles.ContainmentModel;
+using Elteno.Dxp.Framework.Styles;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Application.Visuals.Styles;
 namespace Elteno.Dxp.Application.Visuals.Tables
@@ -51,7 +50,7 @@ namespace Elteno.Dxp.Application.Visuals.Tables
 				if (this.layoutInternal == null)
 				{
 					DetailsOnDemandTablePlot node = this.plotHandle.Node;
-					Box box = Box.CreatePath(NodeInfo.VisualContent, node);
+					Box box = Box.CreatePath(ContainmentModel.VisualContent, node);
 					IEnumerable<string> enumerable = node.EnumerateClassesCore();
 					foreach (string current in enumerable)
 					{

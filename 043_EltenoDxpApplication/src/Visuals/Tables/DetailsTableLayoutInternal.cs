@@ -5,20 +5,13 @@ using System;
 using Elteno.Dxp.Application.Extension;
 using System.Linq;
 using System.Web;
-using Elteno.Dxp.Application.Visuals.StructuredText;
 using Elteno.Dxp.Application.Visuals.Components;
-using Elteno.Dxp.Framework.Runtime;
 using Elteno.Dxp.Data.VirtualColumns;
 using Elteno.Dxp.Framework.Styles;
 using Elteno.Dxp.Data;
 using System.Drawing;
 using Elteno.Dxp.Framework.DocumentModel;
-using Elteno.Dxp.Application.Marking;
-using Elteno.Dxp.Application.Visuals.Renderer;
-using Elteno.Dxp.Application.Visuals.Icons;
-using Elteno.Dxp.Application.Visuals.Colors;
 using Elteno.Dxp.Application.Visuals.Styles;
-using Elteno.Dxp.Command;
 using Elteno.Dxp.Drawing.Enums;
 
 namespace Elteno.Dxp.Application.Visuals.Tables
@@ -354,22 +347,22 @@ namespace Elteno.Dxp.Application.Visuals.Tables
 
 			var boxAndColor = GetCellBox(String.Empty, cellClassFlag);
 			TableCell cell = new TableCell(
-				cellType: TableCellType.Header,
-				value: text,
-				horizontalAlignment: SfStringAlignment.Near,
-				bounds: bounds,
-				margin: this.CellMargins.FrozenRowMargin,
-				rowIndex: 0,
-				colIndex: col,
-				tiltedIndex: new CellRange(0, col),
-				mark: false,
-				unmarkedColorEffect: UnmarkedColorEffect,
-				markedColorEffect: MarkedColorEffect,
-				primaryTextColor: ContainerBox.Color,
-				secondaryTextColor: ContainerBox.SecondaryColor,
-				boxAndColor: boxAndColor,
-				containerBox: this.ContainerBox,
-				applicationDefaultFont: true);
+				TableCellType.Header,
+				text,
+				SfStringAlignment.Near,
+				bounds,
+				this.CellMargins.FrozenRowMargin,
+				0,
+				col,
+				new CellRange(0, col),
+				false,
+				UnmarkedColorEffect,
+				MarkedColorEffect,
+				ContainerBox.Color,
+				ContainerBox.SecondaryColor,
+				boxAndColor,
+				this.ContainerBox,
+				true);
 			cell.CellClassFlag |= CellClassFlag.ColumnHeader;
 			return cell;
 		}
@@ -457,7 +450,7 @@ namespace Elteno.Dxp.Application.Visuals.Tables
 						{
 							ColorInfo primaryTextColor = this.ContainerBox.Color;
 							ColorInfo secondaryTextColor = this.ContainerBox.SecondaryColor;
-							foreach (TablePlotCell tablePlotCell in this.TablePlotCellMap.GetCells(this.DetailsPlot, valueCellRange, AdditionalCellInformation.All))
+							foreach (TablePlotCell tablePlotCell in TablePlotCellMap.GetCells(this.DetailsPlot, valueCellRange, AdditionalCellInformation.All))
 							{
 								// Cell map row and column are swapped here: a cell's column gives
 								// its view row (plus the header), and its row gives the view
@@ -514,7 +507,7 @@ namespace Elteno.Dxp.Application.Visuals.Tables
 						// every cell fetched.
 						CellRange onlyThisTableLevel = new CellRange(valueCellRange.FirstRowIndex, tableLevel, valueCellRange.LastRowIndex, tableLevel);
 
-						foreach (TablePlotCell tablePlotCell in this.TablePlotCellMap.GetCells(plot, onlyThisTableLevel, AdditionalCellInformation.All))
+						foreach (TablePlotCell tablePlotCell in TablePlotCellMap.GetCells(plot, onlyThisTableLevel, AdditionalCellInformation.All))
 						{
 							int viewColumnIndex = tablePlotCell.ColIndex + 1;
 							int modelColumnIndex = tablePlotCell.RowIndex;

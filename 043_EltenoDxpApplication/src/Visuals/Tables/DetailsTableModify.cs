@@ -2,12 +2,7 @@ using Elteno.Dxp.Application.Visuals.Components;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Application.Visuals.ValueRenderers;
 using System;
-using Elteno.Dxp.Framework.Marking;
-using Elteno.Dxp.Application.Marking;
 using Elteno.Dxp.Framework.DocumentModel;
-using Elteno.Dxp.Application.Visuals.Renderer.Rendering;
-using Elteno.Dxp.Application.Visuals.Colors;
-using Elteno.Dxp.Application.Visuals.Colors.Gradient;
 
 namespace Elteno.Dxp.Application.Visuals.Tables
 {

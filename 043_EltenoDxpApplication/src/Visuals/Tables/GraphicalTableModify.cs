@@ -86,7 +86,7 @@ namespace Elteno.Dxp.Application.Visuals.Tables
 
                     void Select()
                     {
-                        DataSelectionOperation markMode = ctrlKey ? DataSelectionOperation.Toggle : DataSelectionOperation.New;
+                        DataSelectionOperation markMode = ctrlKey ? DataSelectionOperation.Toggle : DataSelectionOperation.Replace;
                         CellRange cellRange = new CellRange(rowIndex, columnIndex);
                         MarkCellRange(plot, layout, cellRange, markMode, snapshot);
                     }
@@ -156,7 +156,7 @@ namespace Elteno.Dxp.Application.Visuals.Tables
 
         public override void MarkCellRange(CellRange cellRange, bool toggleSelection)
         {
-            DataSelectionOperation mode = toggleSelection ? DataSelectionOperation.Toggle : DataSelectionOperation.New;
+            DataSelectionOperation mode = toggleSelection ? DataSelectionOperation.Toggle : DataSelectionOperation.Replace;
             GraphicalTable plot = LiveVisualization;
             GraphicalTableLayout layout = (GraphicalTableLayout)CreateLayout(plot);
             using (Snapshot<GraphicalTable> snapshot = Snapshot<GraphicalTable>.Create(plot))
@@ -229,7 +229,7 @@ namespace Elteno.Dxp.Application.Visuals.Tables
                     selectionOperation = markMode;
                     if (markMode == DataSelectionOperation.Toggle)
                     {
-                        selectionOperation = miniatureVisualizations.All(miniVis => miniVis.AllIsMarked(leafNodesInRange)) ? DataSelectionOperation.Subtract : DataSelectionOperation.Union;
+                        selectionOperation = miniatureVisualizations.All(miniVis => miniVis.AllIsMarked(leafNodesInRange)) ? DataSelectionOperation.Subtract : DataSelectionOperation.Add;
                     }
                 }
 

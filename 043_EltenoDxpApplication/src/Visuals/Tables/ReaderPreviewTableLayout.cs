@@ -224,7 +224,7 @@ namespace Elteno.Dxp.Application.Visuals.Tables
 					cellClassFlag = CellClassFlag.ValueCell;
 				}
 				var cellStyle = previewTableCell.CellType == ReaderPreviewTableCell.Type.HeaderCol ? this.headerStyle : this.valueCellStyle;
-				var cell = new TableCell(cellType, previewTableCell.Value, alignment, cellArea, margins, rowIndex, colIndex, new CellRange(rowIndex, colIndex), miniMode: false, UnmarkedColorEffect, MarkedColorEffect, PreviewBox.Color, PreviewBox.SecondaryColor, cellStyle, ContainerBox, shadeEvenRows: true)
+				var cell = new TableCell(cellType, previewTableCell.Value, alignment, cellArea, margins, rowIndex, colIndex, new CellRange(rowIndex, colIndex), false, UnmarkedColorEffect, MarkedColorEffect, PreviewBox.Color, PreviewBox.SecondaryColor, cellStyle, ContainerBox, true)
 				{
 					CellClassFlag = cellClassFlag
 				};

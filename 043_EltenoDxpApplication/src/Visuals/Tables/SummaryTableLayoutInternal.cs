@@ -164,20 +164,11 @@ namespace Elteno.Dxp.Application.Visuals.Tables
 		{
 			return new TableLayoutOptions(
 				TableLayoutInternal.TableSelectionIndicationMode.None,
-				canDrawSelectionIndication: true,
-				isFrozenTable: false,
-				hasMarkingOperation: false,
-				hasMaxColumnWidth: true,
-				allowsOptimalColumnWidth: true,
-				rowIndexStartsAtOne: false,
-				rowsShouldBePositioned: false,
-				hasSelectionProxy: false,
-				adjustWidthForScrollBar: false,
+				allowMarking: false,
+				allowResizeToFit: true,
 				repeatColumnHeaders: repeatColumnHeaders,
 				repeatRowHeaders: repeatRowHeaders,
-				hideShowColumns: true,
-				columnWidth: maxColumnWidth,
-				defaultSelectionForDragStart: false
+				maxColumnWidth: maxColumnWidth
 				);
 		}
 
@@ -282,8 +273,8 @@ namespace Elteno.Dxp.Application.Visuals.Tables
 			var classFlag = CellClassFlag.None;
 			TableCell.ColumnSortMode sortMode = TableCell.ColumnSortMode.None;
 			TableCellBorderStyle borderStyle = Plot.ShowGridlines
-				? TableCellBorderStyle.None
-				: TableCellBorderStyle.NoLineToLeft;
+				? TableCellBorderStyle.Solid
+				: TableCellBorderStyle.None;
 
 			switch (plotCell.CellType)
 			{
@@ -329,7 +320,7 @@ namespace Elteno.Dxp.Application.Visuals.Tables
 				// key so its value can be fetched later.
 				if (!enablePendingValues || plotCell.IsEvaluated)
 				{
-					text = TableLayoutInternal.TruncateString(plotCell.FormattedValue, this.TextMaxLength);
+					text = TableLayoutInternal.TruncateString(plotCell.FormattedValue, TextMaxLength);
 					alignment = plotCell.IsNumeric ? SfStringAlignment.Far : SfStringAlignment.Near;
 				}
 				else
@@ -342,12 +333,12 @@ namespace Elteno.Dxp.Application.Visuals.Tables
 			else if (plotCell.CellType == SummaryTableCell.Type.HeaderRow)
 			{
 				box = columnHeaderStyle;
-				text = TableLayoutInternal.TruncateString(plotCell.FormattedValue, this.TextMaxLength);
+				text = TableLayoutInternal.TruncateString(plotCell.FormattedValue, TextMaxLength);
 			}
 			else
 			{
 				box = rowHeaderStyle;
-				text = TableLayoutInternal.TruncateString(plotCell.FormattedValue, this.TextMaxLength);
+				text = TableLayoutInternal.TruncateString(plotCell.FormattedValue, TextMaxLength);
 			}
 			CellRange coveredRange = CellRange.FromRectangle(GetCoveredRange(rowIndex, colIndex));
 			PixelRectangle rectangle = GetCellsBounds(coveredRange);
@@ -360,13 +351,13 @@ namespace Elteno.Dxp.Application.Visuals.Tables
 				rowIndex,
 				colIndex,
 				coveredRange,
-				marked: false,
-				foregroundColorEffect: ColorEffect.None,
-				backgroundColorEffect: ColorEffect.None,
-				baseColor: ContainerBox.Color,
-				secondaryBaseColor: ContainerBox.SecondaryColor,
-				style: box,
-				containerBox: ContainerBox,
+				false,
+				ColorEffect.None,
+				ColorEffect.None,
+				ContainerBox.Color,
+				ContainerBox.SecondaryColor,
+				box,
+				ContainerBox,
 				true)
 			{ SortMode = sortMode };
 

@@ -14,7 +14,6 @@ using Elteno.Dxp.Drawing.Enums;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.License;
 using Elteno.Dxp.Framework.Licenses;
-using Elteno.Dxp.Framework.Settings;
 using Elteno.Dxp.Framework.Styles;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Json;

@@ -49,7 +49,7 @@ namespace Elteno.Dxp.Application.Visuals.Tables
             if (hasMarkingRectangle)
             {
                 // Other selection operations do nothing when a rectangle is present.
-                if (markMode == DataSelectionOperation.Replace || markMode == DataSelectionOperation.AddTo || markMode == DataSelectionOperation.SymmetricDifference)
+                if (markMode == DataSelectionOperation.Replace || markMode == DataSelectionOperation.Add || markMode == DataSelectionOperation.Toggle)
                 {
                     //Server index is zero based
                     //MapPixelToRow returns a 1 based row index
@@ -69,7 +69,7 @@ namespace Elteno.Dxp.Application.Visuals.Tables
         public override void MarkCellRange(CellRange cellRange, bool toggleSelection)
         {
             const int adjustRowIndexToServerIndex = 1;
-            DataSelectionOperation markMode = toggleSelection ? DataSelectionOperation.SymmetricDifference : DataSelectionOperation.Replace;
+            DataSelectionOperation markMode = toggleSelection ? DataSelectionOperation.Toggle : DataSelectionOperation.Replace;
             LiveVisualization.MarkDataRows(cellRange.FirstRowIndex - adjustRowIndexToServerIndex, cellRange.LastRowIndex - adjustRowIndexToServerIndex, markMode, Snapshot);
         }
 

@@ -176,7 +176,7 @@ namespace Elteno.Dxp.Application.Visuals.TreemapComponents
 					{
 						using (ctx.UseFont(l.Font))
 						{
-							using (ctx.UseNewStringFormat())
+							using (ctx.UseNewStringFormat(false))
 							{
 								// Always start with 'Near' alignment when rendering the separator labels
 								ctx.DrawString(l.TextColor, Resources.LevelDelimiterDisplayString, new RectangleF(l.Bounds.Right, l.Bounds.Top, separatorSize.Width, bounds.Height));

@@ -3,7 +3,6 @@ using Elteno.Dxp.Application.Visuals.Components;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Data.Collections;
 using Elteno.Dxp.Data;
-using Elteno.Dxp.Framework.Graphics;
 using Elteno.Dxp.Drawing.Enums;
 using Elteno.Dxp.Internal;
 

@@ -135,7 +135,7 @@ namespace Elteno.Dxp.Application.Visuals.TreemapComponents
 
 		public void RenderHighlight(RenderContext ctx)
 		{
-			using (ctx.UseNewStringFormat())
+			using (ctx.UseNewStringFormat(false))
 			{
 				try
 				{

@@ -678,7 +678,7 @@ namespace Elteno.Dxp.Application.Visuals.TreemapComponents {
 		private void BuildSortOrder(int rootNodeIndex, IComparer<int> comparer) {
 			int first = this.GetFirstChild(rootNodeIndex);
 			int count = this.GetNodeChildrenCount(rootNodeIndex);
-			Sorter.Sort(this.nodeOrder, first, count, comparer, SorterPolicy.CacheFriendly);
+			Sorter.Sort(this.nodeOrder, first, count, comparer, SorterPolicy.Speed);
 
 			for (int i = first; i < first + count; i++) {
 				BuildSortOrder(i, comparer);
@@ -791,7 +791,7 @@ namespace Elteno.Dxp.Application.Visuals.TreemapComponents {
 			float minSize = 0.1f;
 			// The 0.1 device-pixel threshold is converted to drawing units. For example, a scale
 			// of 2 gives 0.05. A scale of 0 keeps 0.1 to avoid dividing by zero.
-			if (!this.renderContext.ScaleFactor.AlmostEqual(0)) {
+			if (!FloatingPoint.AlmostEqual(this.renderContext.ScaleFactor, 0)) {
 				minSize /= this.renderContext.ScaleFactor;
 			}
 
@@ -914,7 +914,7 @@ namespace Elteno.Dxp.Application.Visuals.TreemapComponents {
 				// Calculatie the leaf label
 				RectangleF leafBounds = this.GetNodeInnerBounds(nodeIndex);
 				if (leafBounds.Width >= this.minCellSizeForTextRendering.Width && leafBounds.Height >= this.minCellSizeForTextRendering.Height) {
-					SfSolidBrush brush = this.GetNodeColor(nodeIndex).GetBestReadabilityColor(this.textColor, this.secondaryTextColor) == this.textColor
+					SfSolidBrush brush = ColorInfo.GetBestReadabilityColor(this.GetNodeColor(nodeIndex), this.textColor, this.secondaryTextColor) == this.textColor
 						? this.textColorBrush
 						: this.secondaryTextColorBrush;
 					var label = new RenderableLabel(false, this.hierarchyIndexes[nodeIndex], leafBounds, brush);
@@ -1011,7 +1011,7 @@ namespace Elteno.Dxp.Application.Visuals.TreemapComponents {
 				return;
 			}
 
-			SfSolidBrush brush = bgColor.GetBestReadabilityColor(this.textColor, this.secondaryTextColor) == this.textColor
+			SfSolidBrush brush = ColorInfo.GetBestReadabilityColor(bgColor, this.textColor, this.secondaryTextColor) == this.textColor
 				? this.textColorBrush
 				: this.secondaryTextColorBrush;
 			var label = new RenderableLabel(true, this.hierarchyIndexes[nodeIndex], bounds, brush);
@@ -1048,7 +1048,7 @@ namespace Elteno.Dxp.Application.Visuals.TreemapComponents {
 
 			ColorInfo bgColor = this.GetHeaderColor(nodeIndex);
 
-			ColorInfo textColor = bgColor.GetBestReadabilityColor(this.textColor, this.secondaryTextColor);
+			ColorInfo textColor = ColorInfo.GetBestReadabilityColor(bgColor, this.textColor, this.secondaryTextColor);
 
 			var header = new TreemapCompositeHeaderLabel(zoomLevels, headerFont, textColor) {
 				Bounds = this.GetHeaderBounds(nodeIndex)

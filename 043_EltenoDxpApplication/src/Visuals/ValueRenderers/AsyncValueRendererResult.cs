@@ -4,7 +4,6 @@ using Elteno.Dxp.Application.Visuals.Styles;
 using Elteno.Dxp.Application.Properties;
 using Elteno.Dxp.Drawing;
 using Elteno.Dxp.Drawing.Enums;
-using Elteno.Dxp.Framework.Presentation;
 using Elteno.Dxp.Framework.Styles;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;

@@ -5,6 +5,7 @@ using Elteno.Dxp.Drawing;
 using Elteno.Dxp.Framework.Preferences;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
+using Elteno.Dxp.Shared;
 
 namespace Elteno.Dxp.Application.Visuals.ValueRenderers
 {
@@ -126,7 +127,7 @@ namespace Elteno.Dxp.Application.Visuals.ValueRenderers
 				return false;
 			}
 
-			if (!immutablePreferences.IsAllowedInSecuritySensitiveContext(uri))
+			if (!immutablePreferences.IsAllowedInSecuritySensitiveContext(uri, out _))
 			{
 				return false;
 			}

@@ -16,7 +16,7 @@ namespace Elteno.Dxp.Application.Visuals.ValueRenderers
     /// Specifies settings for an <see cref="ImageValueRenderer"/>.
     /// </summary>
     [Serializable]
-    [Persistence.PersistenceVersion(8, 0)]
+    [Framework.Persistence.PersistenceVersion(8, 0)]
     [ApiVersion("3.3.0")]
     public sealed class ImageFromUrlRendererSettings : ValueRendererSettings
     {

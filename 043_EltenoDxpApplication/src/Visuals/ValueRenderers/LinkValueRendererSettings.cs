@@ -15,7 +15,7 @@ namespace Elteno.Dxp.Application.Visuals.ValueRenderers
     /// Specifies settings for <see cref="LinkValueRenderer"/>.
     /// </summary>
     [Serializable]
-    [Persistence.PersistenceVersion(4, 0)]
+    [Framework.Persistence.PersistenceVersion(4, 0)]
     [ApiVersion("2.2.0")]
     public class LinkValueRendererSettings : ValueRendererSettings
     {

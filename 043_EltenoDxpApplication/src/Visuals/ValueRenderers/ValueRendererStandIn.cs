@@ -2,6 +2,7 @@ using Elteno.Dxp.Application.Properties;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Framework.Threading;
 using Elteno.Dxp.Internal;
+using Elteno.Dxp.Framework.Persistence;
 
 namespace Elteno.Dxp.Application.Visuals.ValueRenderers
 {

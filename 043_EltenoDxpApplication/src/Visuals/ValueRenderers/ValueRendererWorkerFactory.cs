@@ -138,7 +138,7 @@ namespace Elteno.Dxp.Application.Visuals.ValueRenderers
             var workItemCast = (ValueRendererWorkItem)workItem;
             var id = Guid.Empty;
             // The action sets id; the check after it fails if the action never ran.
-            workItemCast.ReadModel(node =>
+            workItemCast.ReadModel<DocumentNode>(node =>
             {
                 Robustness.Validate(node != null, "No node in ReadModel.".FormatInvariant());
                 var registry = (ValueRendererSettings)node;
@@ -224,7 +224,7 @@ namespace Elteno.Dxp.Application.Visuals.ValueRenderers
             {
                 get
                 {
-                    return ByteSize + valueRendererArgs.SizeWithChildren;
+                    return ByteSize + ((IDataCacheValueType)valueRendererArgs).SizeWithChildren;
                 }
             }
         }

@@ -1,4 +1,5 @@
 using System;
+using Elteno.Dxp.Application.Visuals;
 using Elteno.Dxp.Application.Visuals.Components;
 
 namespace Elteno.Dxp.Application.WebView.Export

@@ -8,13 +8,11 @@ using Elteno.Dxp.Application.Visuals;
 using Elteno.Dxp.Application.Visuals.Components;
 using Elteno.Dxp.Application.Visuals.Styles;
 using Elteno.Dxp.Application.Visuals.Tables;
-using Elteno.Dxp.Application.Visuals.Tables.RowLimiting;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Drawing;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.Styles;
 using Elteno.Dxp.Internal;
-using Elteno.Dxp.Internal.FormattedText;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Json;
 
@@ -107,7 +105,7 @@ namespace Elteno.Dxp.Application.WebView.Plots
             TableLayoutOptions tableLayoutOptions =
                 ExportSettings != null
                     ? CrossTableLayoutInternal.CreateDefaultLayoutOptions(model, ExportSettings.RepeatColumnHeaders, ExportSettings.RepeatRowHeaders, ExportSettings.ViewportSize.Width)
-                    : CrossTableLayoutInternal.CreateDefaultLayoutOptions(model, repeatColumnHeaders: true, repeatRowHeaders: repeatRowHeaders, suggestedWidth: 10000);
+                    : CrossTableLayoutInternal.CreateDefaultLayoutOptions(model, repeatColumnHeaders: true, repeatRowHeaders: repeatRowHeaders, maxColumnWidth: 10000);
 
             TableLayoutInternalFromVisualization<CrossTablePlot> layout = new CrossTableLayoutInternal(
                 model,
@@ -248,7 +246,7 @@ namespace Elteno.Dxp.Application.WebView.Plots
 
         void ConfigureHeaderImageFactories()
         {
-            List<ValueRenderers.ValueRendererSettings> settings = new List<ValueRenderers.ValueRendererSettings>();
+            List<Visuals.ValueRenderers.ValueRendererSettings> settings = new List<Visuals.ValueRenderers.ValueRendererSettings>();
             settings.AddRange(Model.RowAxis.Labels.AllNonDefaultValueRenderers());
             settings.AddRange(Model.ColumnAxis.Labels.AllNonDefaultValueRenderers());
             // Non-default label renderers from both axes are configured together, with 10000

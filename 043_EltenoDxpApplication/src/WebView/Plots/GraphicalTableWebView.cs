@@ -5,19 +5,13 @@ using System.Text;
 using Newtonsoft.Json.Linq;
 using Elteno.Dxp.Application.Visuals;
 using Elteno.Dxp.Application.Visuals.Miniatures;
-using Elteno.Dxp.Application.Visuals.ModelTips;
 using Elteno.Dxp.Application.Visuals.Styles;
 using Elteno.Dxp.Application.Visuals.Tables;
-using Elteno.Dxp.Application.Visuals.Tables.RowLimiting;
 using Elteno.Dxp.Data;
-using Elteno.Dxp.Data.Internal;
 using Elteno.Dxp.Data.Visuals;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.Styles;
-using Elteno.Dxp.Internal.Application;
-using Elteno.Dxp.Internal.FormattedText;
 using Elteno.Dxp.Internal.Utilities;
-using Elteno.Dxp.Internal.Visualization;
 
 namespace Elteno.Dxp.Application.WebView.Plots
 {
@@ -60,7 +54,7 @@ namespace Elteno.Dxp.Application.WebView.Plots
             TableLayoutOptions tableLayoutOptions =
                 ExportSettings != null
                     ? GraphicalTableLayout.CreateDefaultLayoutOptions(model, ExportSettings.RepeatColumnHeaders, ExportSettings.RepeatRowHeaders, false, ExportSettings.ViewportSize.Width)
-                    : GraphicalTableLayout.CreateDefaultLayoutOptions(model, repeatColumnHeaders: true, repeatRowHeaders: true, repeatSectionHeaders: true, suggestedWidth: 10000);
+                    : GraphicalTableLayout.CreateDefaultLayoutOptions(model, repeatColumnHeaders: true, repeatRowHeaders: true, snapToRow: true, maxColumnWidth: 10000);
 
             // A static view renders once, so it must wait for the pending chart jobs before laying
             // out. Otherwise cells would be captured without their images.
@@ -166,7 +160,7 @@ namespace Elteno.Dxp.Application.WebView.Plots
                 || !Guid.TryParse(parameters[0], out cellProducerId)
                 || !int.TryParse(parameters[1], NumberStyles.Integer, Localization.InvariantCulture, out generation)
                 || !int.TryParse(parameters[2], NumberStyles.Integer, Localization.InvariantCulture, out requestGeneration)
-                || !HierarchyNodeIndex.TryParse(parameters[3], ref hierarchyIndex)
+                || !HierarchyNodeIndex.TryParse(parameters[3], out hierarchyIndex)
                 || !int.TryParse(parameters[4], NumberStyles.HexNumber, Localization.InvariantCulture, out bgColor)
                 )
             {

@@ -15,6 +15,9 @@ using Elteno.Dxp.Application.UserPreferences;
 using Elteno.Dxp.Application.Visuals;
 using Elteno.Dxp.Application.Visuals.Components;
 using Elteno.Dxp.Application.Visuals.Maps;
+using MapChart = Elteno.Dxp.Application.Visuals.Maps.MapChart;
+using ImageLayer = Elteno.Dxp.Application.Visuals.Maps.ImageLayer;
+using MapChartLayer = Elteno.Dxp.Application.Visuals.Maps.MapChartLayer;
 using Elteno.Dxp.Application.Visuals.MapComponents;
 using Elteno.Dxp.Application.Visuals.MapComponents.Rendering;
 using Elteno.Dxp.Application.Visuals.MapComponents.Util;
@@ -733,7 +736,7 @@ namespace Elteno.Dxp.Application.WebView.Plots
 					Model.LayerHandlerState = (objArgs.GetBool("isExpanded", false) ? LayerHandlerState.Expanded : LayerHandlerState.Collapsed);
 					break;
 				case "SetPanAsDefaultMode":
-					Model.InteractionMode = (objArgs.GetBool("panNavigationMode", false) ? InteractionMode.Panning : InteractionMode.Marking);
+					Model.InteractionMode = (objArgs.GetBool("panNavigationMode", false) ? InteractionMode.Panning : InteractionMode.Default);
 					break;
 				case "SetMarkingMode":
 					int markingMode = objArgs.GetInt("markingMode", 0);
@@ -1311,7 +1314,7 @@ namespace Elteno.Dxp.Application.WebView.Plots
 				};
 
 				data = snapshotNode.RenderPanelWebViewDefinition(imageUriCreator, scaleStepIndex, viewContext);
-				data["containsLabels"] = snapshotNode.FeatureLayerVisualizations.Any(x => x.DataLayer.Enabled && x.IsValid && x.Projection.CanProjectTo(snapshotNode.Projection) && (x.DataLayer.IsVisibleAt(scaleStepIndex) || snapshotNode.AutoZoom) && x.LabelColumn.IsValid && x.LabelVisibility != LabelVisibilityMode.None);
+				data["containsLabels"] = snapshotNode.FeatureLayerVisualizations.Any(x => x.DataLayer.Enabled && x.IsValid && x.Projection.CanProjectTo(snapshotNode.Projection) && (x.DataLayer.IsVisibleAt(scaleStepIndex) || snapshotNode.AutoZoom) && x.LabelColumn.IsValid && x.LabelVisibility != LabelVisibility.None);
 
 				Plot2dPanel? panel;
 				if (MapChartWebViewBase.TryFindPanel(viewContext.PlotLayout.Panels, panelIndex, out panel))

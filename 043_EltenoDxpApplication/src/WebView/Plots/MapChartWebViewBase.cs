@@ -14,6 +14,9 @@ using Elteno.Dxp.Application.Visuals;
 using Elteno.Dxp.Application.Visuals.Components;
 using Elteno.Dxp.Application.Visuals.Labels;
 using Elteno.Dxp.Application.Visuals.Maps;
+using MapChart = Elteno.Dxp.Application.Visuals.Maps.MapChart;
+using ImageLayer = Elteno.Dxp.Application.Visuals.Maps.ImageLayer;
+using MapChartLayer = Elteno.Dxp.Application.Visuals.Maps.MapChartLayer;
 using Elteno.Dxp.Application.Visuals.Styles;
 using Elteno.Dxp.Application.WebView.Json;
 using Elteno.Dxp.Data;
@@ -773,7 +776,7 @@ namespace Elteno.Dxp.Application.WebView.Plots
 									case "MarkReplace":
 									case "MarkToggle":
 										{
-											var markMode = method == "MarkReplace" ? DataSelectionOperation.Replace : DataSelectionOperation.XOr;
+											var markMode = method == "MarkReplace" ? DataSelectionOperation.Replace : DataSelectionOperation.Toggle;
 											bool alternativeMarkMode = objArgs.GetBool("AltMode"), alongAxisMarking = objArgs.GetBool("AlongAxisMarking");
 
 											// Points arrive either as one flat list of point
@@ -1546,7 +1549,7 @@ namespace Elteno.Dxp.Application.WebView.Plots
 			var h = Convert.ToInt32(panel.OuterBounds.Height - 1);
 			lock (viewContext.SyncRoot)
 			{
-				var bitmap = new SfBitmap(w, h, SfPixelFormat.Undefined);
+				var bitmap = new SfBitmap(w, h, SfPixelFormat.Format32bppArgb);
 				{
 					using (var ctx = snapshotPlot.Context.GetService<RenderManager>().CreateContext(bitmap, RenderPurpose.Display))
 					{

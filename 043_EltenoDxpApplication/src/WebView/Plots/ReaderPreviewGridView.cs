@@ -3,13 +3,10 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Text;
-using Elteno.Dxp.Application.Data;
-using Elteno.Dxp.Application.Extensions;
 using Elteno.Dxp.Application.Visuals;
 using Elteno.Dxp.Application.Visuals.Components;
 using Elteno.Dxp.Application.Visuals.Tables;
 using Elteno.Dxp.Application.WebView.Json;
-using Elteno.Dxp.Application.WebView.Json.Themed;
 using Elteno.Dxp.Data.Persistence;
 using Elteno.Dxp.Drawing;
 using Elteno.Dxp.Drawing.Enums;
@@ -88,7 +85,7 @@ namespace Elteno.Dxp.Application.WebView.Plots
         {
             lockObject = new object();
             scrollbarWidth = 14;
-            headerFont = FontGlobals.DefaultFont.WithStyle(fontStyle: SfFontStyle.Bold);
+            headerFont = FontGlobals.DefaultFont.WithStyle(style: SfFontStyle.Bold);
             this.model = model;
             ColumnWidth = defaultColumnWidth;
             this.headerAlignmentAlwaysNear = headerAlignmentAlwaysNear;
@@ -810,7 +807,7 @@ namespace Elteno.Dxp.Application.WebView.Plots
             /// </summary>
             internal DelayedCxxViewResultModel(Model oldModel, T model, Func<T, DisposableCollection, CxxViewResultTableCellMap> cellMapGetter) : base(oldModel, null)
             {
-                ApplicationThread.ValidateCurrentThreadIsApplicationThread();
+                Elteno.Dxp.Framework.ApplicationModel.ApplicationThread.ValidateCurrentThreadIsApplicationThread();
                 // Take a snapshot of the model to prevent modifications to it disturbing the worker thread
                 this.snapshot = Snapshot<T>.Create(model);
                 this.cellMapGetter = cellMapGetter;

@@ -474,17 +474,17 @@ namespace Elteno.Dxp.Application.WebView.Plots
 			var columnCategory = ColumnCategories.GetCategory(dataColumn);
 			switch (columnCategory)
 			{
-				case ColumnCategory.Label:
-				case ColumnCategory.Timestamp:
-				case ColumnCategory.String:
-				case ColumnCategory.Unknown:
+				case ColumnCategory.Identifiers:
+				case ColumnCategory.Time:
+				case ColumnCategory.Text:
+				case ColumnCategory.Automatic:
 					jsonBundle.Add("editTableValueMode", "one"); // These value should not be grouped together and only be possible to edit in one by one mode.
 					break;
-				case ColumnCategory.Integer:
-				case ColumnCategory.Slider:
+				case ColumnCategory.Categories:
+				case ColumnCategory.Location:
 					jsonBundle.Add("editTableValueMode", "all"); // These value could be grouped together and therefore should be possible to edit in both modes.
 					break;
-				case ColumnCategory.Number:
+				case ColumnCategory.Numbers:
 					// Floating-point and currency values are edited one at a time, since grouping
 					// by exact value would be unreliable; other numeric types allow both modes.
 					if (type.Equals(DataType.SingleReal) || type.Equals(DataType.Real) || type.Equals(DataType.Currency))
@@ -611,7 +611,7 @@ namespace Elteno.Dxp.Application.WebView.Plots
 
 			// Async rendering changes make the cell images stale, so the seed is bumped before the
 			// forced update asks for new images.
-			this.ForceUpdate(true);
+			this.ForceUpdate(true, false);
 		}
 
 		private void OnPlotDataModelValuesChanged()

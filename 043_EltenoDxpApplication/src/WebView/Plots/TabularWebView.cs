@@ -12,7 +12,6 @@ using Elteno.Dxp.Application.Visuals.Components;
 using Elteno.Dxp.Application.Visuals.Tables;
 using Elteno.Dxp.Application.WebView.Export;
 using Elteno.Dxp.Application.WebView.Json;
-using Elteno.Dxp.Application.WebView.Plots.Export;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.Commands;
@@ -1034,7 +1033,7 @@ namespace Elteno.Dxp.Application.WebView.Plots
 						// Scrollbars auto-hide whenever the view is not rendered for authoring,
 						// including when there is no container box. In authoring they follow the
 						// document setting.
-						autoHideTableScrollbars = !(ContainerBox == null || ContainerBox.ViewSettings.RenderPurpose == ViewRenderPurpose.Authoring) || autoHideTableScrollbars;
+						autoHideTableScrollbars = !(ContainerBox == null || ContainerBox.ViewSettings.RenderPurpose == RenderPurpose.Display) || autoHideTableScrollbars;
 
 						var bgColor = ContainerBox.GetBackgroundColorInHierarchy();
 
@@ -1415,7 +1414,7 @@ namespace Elteno.Dxp.Application.WebView.Plots
 						newHighlightPoint.Offset(1, 1);
 
 						var columHeader = !rowBasedNavigation;
-						scrollIntoView = tableLayout.TryGetScrollIntoView(scrollPosition, out scrollToPosition, Size, ScrollbarWidth, new CellRange(newHighlightCellPosition.RowIndex, newHighlightCellPosition.ColIndex), columHeader, true, tableLayout.Options.SnapToRow);
+						scrollIntoView = tableLayout.TryGetScrollIntoView(scrollPosition, out scrollToPosition, Size, ScrollbarWidth, new CellRange(newHighlightCellPosition.RowIndex, newHighlightCellPosition.ColIndex), columHeader, true, tableLayout.Options.SnapToRow, false);
 					}
 				}
 				else if (tableLayout.Options.AllowMarking && navigationIsAllowed && navigateAnchor != null)
@@ -1431,7 +1430,7 @@ namespace Elteno.Dxp.Application.WebView.Plots
 							newAnchorCell = tableLayout.CreateCellId(newFocusPos);
 
 							var columHeader = !rowBasedNavigation;
-							scrollIntoView = tableLayout.TryGetScrollIntoView(scrollPosition, out scrollToPosition, Size, ScrollbarWidth, new CellRange(newFocusPos.RowIndex, newFocusPos.ColIndex), columHeader, true, true);
+							scrollIntoView = tableLayout.TryGetScrollIntoView(scrollPosition, out scrollToPosition, Size, ScrollbarWidth, new CellRange(newFocusPos.RowIndex, newFocusPos.ColIndex), columHeader, true, true, false);
 						}
 					}
 				}
@@ -1462,7 +1461,7 @@ namespace Elteno.Dxp.Application.WebView.Plots
 					}
 					else if (navigateMarking)
 					{
-						modify.MarkCellRange(markingRange);
+						modify.MarkCellRange(markingRange, false);
 					}
 				}
 

@@ -4,6 +4,7 @@ using Elteno.Dxp.Internal;
 
 namespace Elteno.Dxp.Application.Export.Pdf.EltenoWrappers
 {
+	using Bookmark = Elteno.Dxp.Application.AnalyticItems.Bookmark;
 	[DoNotUseOutsideAssembly]
 	internal class EltenoBookmarkManagerWrapper : IEltenoBookmarkManager
 	{

@@ -1,4 +1,3 @@
-using Elteno.Dxp.Application.Document;
 using Elteno.Dxp.Internal;
 
 

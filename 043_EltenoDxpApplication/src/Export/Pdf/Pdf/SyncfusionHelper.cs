@@ -34,7 +34,7 @@ namespace Elteno.Dxp.Application.Export.Pdf.Pdf {
             Drawing.Size size = new Drawing.Size(width, height);
             // The text is first drawn into an EMF metafile and that metafile is then placed on the
             // PDF page, so the PDF receives vector drawing instead of direct text output.
-            using (var vg = VectorGraphics.CreateVectorGraphics(size, SfEmfType.Emf)) {
+            using (var vg = VectorGraphics.CreateVectorGraphics(size, SfEmfType.EmfOnly)) {
                 using (var fontBrush = new SfSolidBrush(fontColor)) {
                     // Drawing must finish before the metafile is read further down; reading it
                     // inside this block could see an incomplete recording.
@@ -189,6 +189,17 @@ namespace Elteno.Dxp.Application.Export.Pdf.Pdf {
                         DateTime.Now.ToString("D", System.Threading.Thread.CurrentThread.CurrentCulture),
                         DateTime.Now.ToString("HH:mm:ss", System.Threading.Thread.CurrentThread.CurrentCulture));
                     AddText(graphics, dateTime, aligment, SfStringAlignment.Center, font, fontColor, rectangle);
+                    break;
+                case HeaderFooterSectionType.ImageByPath:
+                    // The image file named by the text is stretched over the section rectangle;
+                    // an empty path draws nothing.
+                    if (!string.IsNullOrEmpty(section.Text)) {
+                        using (var stream = System.IO.File.OpenRead(section.Text)) {
+                            using (var image = PdfImage.FromStream(stream)) {
+                                graphics.DrawImage(image, rectangle.X, rectangle.Y, rectangle.Width, rectangle.Height);
+                            }
+                        }
+                    }
                     break;
             }
         }

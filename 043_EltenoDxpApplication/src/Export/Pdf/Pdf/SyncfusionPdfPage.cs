@@ -2,6 +2,7 @@ using System.Drawing;
 using System.IO;
 using Elteno.Dxp.Application.Export.Pdf.Settings;
 using Elteno.Dxp.Drawing;
+using Elteno.Dxp.Drawing.Enums;
 using Elteno.Dxp.Internal;
 using Syncfusion.Pdf;
 using Syncfusion.Pdf.Graphics;

@@ -9,5 +9,9 @@ namespace Elteno.Dxp.Application.Export.Pdf.Settings
 		PageNumber,
 		Date,
 		DateTime,
+		/// <summary>
+		/// An image read from the file whose path is the section's text.
+		/// </summary>
+		ImageByPath,
 	}
 }

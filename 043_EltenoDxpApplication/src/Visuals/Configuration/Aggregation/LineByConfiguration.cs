@@ -26,7 +26,7 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.Aggregation
 			yield return GetGroupByAxis(modelSnapshot).Expression;
 		}
 
-		public override (LineBySettings settings, bool anyPropertyChanged) Set(LineBySettings lineBySettings)
+		public override (LineBySettings, bool) Set(LineBySettings lineBySettings)
 		{
 			var axis = GetGroupByAxis(Node);
 			// A null expression leaves the axis unchanged. The result always reports no property

@@ -26,7 +26,7 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.Aggregation
 			yield return GetGroupByAxis(modelSnapshot).Expression;
 		}
 
-		public override (MarkerBySettings settings, bool anyPropertyChanged) Set(MarkerBySettings markerBySettings)
+		public override (MarkerBySettings, bool) Set(MarkerBySettings markerBySettings)
 		{
 			var axis = GetGroupByAxis(Node);
 			// A null expression keeps the axis unchanged. No change is reported either way.

@@ -1,8 +1,6 @@
 using System;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Data.Formatters;
-using Elteno.Dxp.Data.Formatters.Domain;
-using Elteno.Dxp.Data.Formatters.Domain.Extensions;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Internal;
 

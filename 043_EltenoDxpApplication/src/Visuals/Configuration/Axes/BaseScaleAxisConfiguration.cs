@@ -1,14 +1,9 @@
 using System;
 using System.Linq;
 using System.Collections.Generic;
-using Elteno.Dxp.Application.JsonModel.Properties;
-using Elteno.Dxp.Application.Visuals.Configuration.CategoryKeys;
 using Elteno.Dxp.Application.Visuals.Configuration.Axes.ScaleAdapters;
-using Elteno.Dxp.Application.Visuals.Configuration.Properties;
 using Elteno.Dxp.Data.Formatters;
 using Elteno.Dxp.Framework.DocumentModel;
-using Elteno.Dxp.Framework.ExceptionHandling;
-using Elteno.Dxp.Framework.FileHandling;
 using Elteno.Dxp.Framework.ImmutableCollections;
 
 namespace Elteno.Dxp.Application.Visuals.Configuration.Axes
@@ -48,7 +43,7 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.Axes
         public override string MultiSelectId { get { return InvariantName.ToString() + Axis.Name; } }
 
         /// <inheritdoc />
-        public Action<DataFormatterBase, FormattingTypes, Data.DataType> SetFormatter { get; set; }
+        public Action<DataFormatterBase, FormattingTypes, Elteno.Dxp.Data.DataType> SetFormatter { get; set; }
 
         DocumentNode IAxisFormatting.Node { get { return this.Axis.Context.GetAncestor<Visualization>(); } }
 

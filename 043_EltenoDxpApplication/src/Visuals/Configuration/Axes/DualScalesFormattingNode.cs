@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Elteno.Dxp.Application.Visuals.Configuration.CategoryKeys;
 using Elteno.Dxp.Data.Formatters;
 using Elteno.Dxp.Data.FormattingControl;
 using Elteno.Dxp.Framework.DocumentModel;
@@ -25,7 +24,7 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.Axes
         }
 
         /// <inheritdoc />
-        public override void ApplyFormattingOption(FormatterKey formatOption, Action<DataFormatterBase, FormattingTypes, Data.DataType> setFormatter, Func<DataFormatterBase> getFormatter, CategoryKey key)
+        public override void ApplyFormattingOption(FormatterKey formatOption, Action<DataFormatterBase, FormattingTypes, Elteno.Dxp.Data.DataType> setFormatter, Func<DataFormatterBase> getFormatter, CategoryKey key)
         {
             ApplyFormattingOption(formatOption, this.scaleAxis, key, setFormatter, getFormatter);
         }
@@ -48,7 +47,7 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.Axes
 
         /// <inheritdoc />
         public override void ShowFormattingDialog(
-            Action<DocumentNode, EventHandler, DataFormatterBase, FormattingTypes, Data.DataType, List<FormatterKey>> createFormattingWebView,
+            Action<DocumentNode, EventHandler, DataFormatterBase, FormattingTypes, Elteno.Dxp.Data.DataType, List<FormatterKey>> createFormattingWebView,
             Func<DataFormatterBase> getFormatter,
             CategoryKey key,
             ScaleAxisBase[] axes)

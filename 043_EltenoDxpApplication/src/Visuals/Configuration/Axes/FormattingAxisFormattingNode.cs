@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Elteno.Dxp.Application.Visuals.Configuration.Axes;
 using Elteno.Dxp.Application.Visuals.Configuration.Axes.ScaleAdapters;
-using Elteno.Dxp.Application.Visuals.Configuration.CategoryKeys;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Data.Formatters;
 using Elteno.Dxp.Data.FormattingControl;
@@ -23,7 +22,7 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.Axes
         }
 
         /// <inheritdoc />
-        public override void ApplyFormattingOption(FormatterKey formatOption, Action<DataFormatterBase, FormattingTypes, Data.DataType> setFormatter, Func<DataFormatterBase> getFormatter, CategoryKey key)
+        public override void ApplyFormattingOption(FormatterKey formatOption, Action<DataFormatterBase, FormattingTypes, Elteno.Dxp.Data.DataType> setFormatter, Func<DataFormatterBase> getFormatter, CategoryKey key)
         {
             ApplyFormattingOption(formatOption, this.formattingAxis, key, setFormatter, getFormatter);
         }
@@ -50,7 +49,7 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.Axes
 
         /// <inheritdoc />
         public override void ShowFormattingDialog(
-            Action<DocumentNode, EventHandler, DataFormatterBase, FormattingTypes, Data.DataType, List<FormatterKey>> createFormattingWebView,
+            Action<DocumentNode, EventHandler, DataFormatterBase, FormattingTypes, Elteno.Dxp.Data.DataType, List<FormatterKey>> createFormattingWebView,
             Func<DataFormatterBase> getFormatter,
             CategoryKey key,
             ScaleAxisBase[] axes)
@@ -63,7 +62,7 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.Axes
         /// to the web adapter with a one-key list.
         /// </summary>
         public void ShowFormattingDialog(
-            Action<DocumentNode, EventHandler, DataFormatterBase, FormattingTypes, Data.DataType, List<FormatterKey>> createFormattingWebView,
+            Action<DocumentNode, EventHandler, DataFormatterBase, FormattingTypes, Elteno.Dxp.Data.DataType, List<FormatterKey>> createFormattingWebView,
             Func<DataFormatterBase> getFormatter,
             CategoryKey key,
             IFormattingAxis[] axes)

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Elteno.Dxp.Application.FormatterSettings;
-using Elteno.Dxp.Application.Visuals.Configuration.CategoryKeys;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Data.Formatters;
 using Elteno.Dxp.Data.FormattingControl;
@@ -15,7 +14,7 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.Axes
     {
         private readonly ImmutableList<ShortFormattingSymbolScheme> shortFormattingSymbolSchemePreferences;
 
-        public abstract void ApplyFormattingOption(FormatterKey formatOption, Action<DataFormatterBase, FormattingTypes, Data.DataType> setFormatter,
+        public abstract void ApplyFormattingOption(FormatterKey formatOption, Action<DataFormatterBase, FormattingTypes, Elteno.Dxp.Data.DataType> setFormatter,
             Func<DataFormatterBase> getFormatter, CategoryKey key);
 
         public abstract void ResetFormatting(CategoryKey key);
@@ -35,7 +34,7 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.Axes
             FormatterKey formatOption,
             IFormattingAxis formattingAxis,
             CategoryKey categoryKey,
-            Action<DataFormatterBase, FormattingTypes, Data.DataType> setFormatter,
+            Action<DataFormatterBase, FormattingTypes, Elteno.Dxp.Data.DataType> setFormatter,
             Func<DataFormatterBase> getFormatter)
         {
             if (!CanFormatDataType(formattingAxis, out var dataType))

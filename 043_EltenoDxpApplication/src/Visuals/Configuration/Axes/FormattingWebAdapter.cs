@@ -168,7 +168,7 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.Axes
 		{
 			// Returned when the axis cannot be formatted, so callers always get settings rather
 			// than null.
-			var baseSettings = new FormattingSettings(false, null, 0, null);
+			var baseSettings = new FormattingSettings(false, null, 0, null, null);
 			if (!HasAdapterWithFormatter(formattingAxis, categoryKeys, out var dataType, out _, out var adapterWithFormatter)) {
 				return baseSettings;
 			}
@@ -212,7 +212,7 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.Axes
 
 		private static FormattingSettings BuildFormattingSettings(IFormatterSettings currentSettings, DataType dataType, Elteno.Dxp.Framework.ImmutableCollections.ImmutableList<ShortFormattingSymbolScheme> shortFormattingSymbolSchemePreferences, string formatStringError = null)
 		{
-			FormatterKey selectedFormat = FormatterKey.NoFormat;
+			FormatterKey selectedFormat = FormatterKey.General;
 			var sample = string.Empty;
 			CurrencyUIConfig currencyUIConfig = null;
 			NumberUIConfig numberUIConfig = null;
@@ -229,7 +229,7 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.Axes
 			// selected.
 			if (currentSettings.GetFormatter() == null)
 			{
-				return new FormattingSettings(false, null, selectedFormat, sample);
+				return new FormattingSettings(false, null, selectedFormat, sample, null);
 			}
 
 			sample = currentSettings.GetSampleString(true);
@@ -240,8 +240,8 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.Axes
 			{
 				case NumberSettings numberSettings:
 					FormattingSettingsBuilder.BuildNumberSettings(validFormatters, numberSettings, formatStringError,
-						dataType, shortFormattingSymbolSchemePreferences, out currencyUIConfig,
-						out numberUIConfig, out percentageUIConfig, out scientificUIConfig, out customUIConfig,
+						dataType, shortFormattingSymbolSchemePreferences, ref currencyUIConfig,
+						ref numberUIConfig, ref percentageUIConfig, ref scientificUIConfig, ref customUIConfig,
 						out selectedFormat);
 					break;
 
@@ -252,12 +252,12 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.Axes
 
 				case DateSettings dateSettings:
 					FormattingSettingsBuilder.BuildDateUIConfig(validFormatters, dateSettings, formatStringError,
-						out timeUIConfig, out customUIConfig, out selectedFormat);
+						ref timeUIConfig, ref customUIConfig, out selectedFormat);
 					break;
 
 				case TimeSpanSettings timeSpanSettings:
 					FormattingSettingsBuilder.BuildTimeSpanUIConfig(validFormatters, timeSpanSettings,
-						formatStringError, out timeUIConfig, out customUIConfig, out selectedFormat);
+						formatStringError, ref timeUIConfig, ref customUIConfig, out selectedFormat);
 					break;
 
 				case BooleanSettings boolSettings:
@@ -363,7 +363,7 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.Axes
 				// checked.
 				var useCustomSettings = IsCustomFormat(adapters, dataType);
 				items.Add(CreateFormattingItem(localizedTypeString, formatterCategory, !useCustomSettings, null));
-				items.Add(CreateFormattingItem(Resources.FormattingWebAdapter_Custom, FormatterKey.CustomDateFormat, useCustomSettings, null));
+				items.Add(CreateFormattingItem(Resources.FormattingWebAdapter_Custom, FormatterKey.Custom, useCustomSettings, null));
 			}
 			else if (dataType == DataType.Boolean)
 			{

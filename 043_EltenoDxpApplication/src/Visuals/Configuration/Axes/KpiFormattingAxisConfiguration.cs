@@ -60,7 +60,7 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.Axes
 		/// Order matters: the expression is applied first so the formatting data type checked while
 		/// copying reflects the new expression.
 		/// </summary>
-		public override (KpiFormattingAxisSettings value, bool containsError) Set(KpiFormattingAxisSettings settings)
+		public override (KpiFormattingAxisSettings, bool) Set(KpiFormattingAxisSettings settings)
 		{
 			if (settings.Expression != null)
 			{

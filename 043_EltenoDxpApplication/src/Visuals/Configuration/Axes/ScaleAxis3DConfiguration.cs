@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Elteno.Dxp.Application.Visuals.Configuration.Axes.ScaleAdapters;
-using Elteno.Dxp.Application.Visuals.RowVisualizations.Scatter;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Application.Properties;
@@ -131,7 +130,7 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.Axes
 			yield return modelSnapshot.Expression;
 		}
 
-		public override (AxisSettings value, bool containsError) Set(AxisSettings axisSettings)
+		public override (AxisSettings, bool) Set(AxisSettings axisSettings)
 		{
 			var containsError = false;
 

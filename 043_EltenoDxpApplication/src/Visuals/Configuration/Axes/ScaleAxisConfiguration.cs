@@ -106,7 +106,7 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.Axes
                 new IgnoreObject<ScaleTypesList>(new ScaleTypesList(GetScaleTypes())),
                 defaultScales.ToArray(),
                 individualConfiguredScales,
-                showManualAxisSelector ? axisSnapshot.Name.EqualsOrdinal("X") ? ScaleAxisType.Categorical : ScaleAxisType.Continuous : (ScaleAxisType?)null,
+                showManualAxisSelector ? axisSnapshot.Name.EqualsOrdinal("X") ? ScaleAxisType.ScaleAxisX : ScaleAxisType.ScaleAxisY : (ScaleAxisType?)null,
                 null,
                 null,
                 new IndividualScaleSettings(new IgnoreObject<string>(colorAxisKey)),

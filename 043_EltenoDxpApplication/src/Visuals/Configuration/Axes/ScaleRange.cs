@@ -42,7 +42,7 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.Axes
             (
                 GetDualOrMultipleScaleRangeInput(scaleAxis, key, RangeValueType.Low),
                 GetDualOrMultipleScaleRangeInput(scaleAxis, key, RangeValueType.High),
-                new RangeButton(new IgnoreObjectValueType<bool>(useContinuousAxisMode)),
+                new RangeButton(new IgnoreObjectValueType<bool>(useContinuousAxisMode), false),
                 new CheckboxState(new IgnoreObjectValueType<bool>(zoomIsActive), includeZero)
             );
         }
@@ -133,7 +133,7 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.Axes
             (
                 GetXScaleRangeInput(scaleAxis, scaleAxis.Range.Low),
                 GetXScaleRangeInput(scaleAxis, scaleAxis.Range.High),
-                new RangeButton(new IgnoreObjectValueType<bool>(useContinuousAxisMode)),
+                new RangeButton(new IgnoreObjectValueType<bool>(useContinuousAxisMode), false),
                 new CheckboxState(new IgnoreObjectValueType<bool>(zoomIsActive), includeZero)
             );
         }
@@ -176,7 +176,7 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.Axes
             (
                 GetYScaleRangeInput(scaleAxis, scaleAxis.Range.Low),
                 GetYScaleRangeInput(scaleAxis, scaleAxis.Range.High),
-                new RangeButton(new IgnoreObjectValueType<bool>(useContinuousAxisMode)),
+                new RangeButton(new IgnoreObjectValueType<bool>(useContinuousAxisMode), false),
                 new CheckboxState(new IgnoreObjectValueType<bool>(zoomIsActive), includeZero)
             );
         }

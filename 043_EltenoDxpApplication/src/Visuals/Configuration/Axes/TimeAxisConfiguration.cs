@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Elteno.Dxp.Application.Visuals.Configuration.Extensions;
 using Elteno.Dxp.Application.Properties;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Framework.DocumentModel;
@@ -25,7 +24,7 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.Axes
         /// Each field is applied only when supplied; a non-categorical expression is ignored
         /// silently. It never asks for a property refresh.
         /// </summary>
-        public override (TimeAxisSettings Settings, bool NeedsRefresh) Set(TimeAxisSettings settings)
+        public override (TimeAxisSettings, bool) Set(TimeAxisSettings settings)
         {
             //Ignore if invalid
             if (settings.Expression != null && settings.Expression.IsCategorical())

@@ -57,7 +57,7 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.BreakLines
 		/// </summary>
 		public override BreakLineEmptyValSettings Get(CombinationChart visualizationSnapshot)
 		{
-			return new BreakLineEmptyValSettings(visualizationSnapshot.Lines.BreakOnEmpty ? BreakLineOption.BreakOnEmpty : BreakLineOption.ConnectAcrossEmptyValues);
+			return new BreakLineEmptyValSettings(visualizationSnapshot.Lines.BreakOnEmpty ? BreakLineOption.BreakOnEmpty : BreakLineOption.Continuous);
 		}
 
 		public override Trigger GetOnChangeTrigger()
@@ -87,7 +87,7 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.BreakLines
 
 		public override BreakLineEmptyValSettings Get(LineChart visualizationSnapshot)
 		{
-			return new BreakLineEmptyValSettings(visualizationSnapshot.BreakOnEmpty ? BreakLineOption.BreakOnEmpty : BreakLineOption.ConnectAcrossEmptyValues);
+			return new BreakLineEmptyValSettings(visualizationSnapshot.BreakOnEmpty ? BreakLineOption.BreakOnEmpty : BreakLineOption.Continuous);
 		}
 
 		public override Trigger GetOnChangeTrigger()

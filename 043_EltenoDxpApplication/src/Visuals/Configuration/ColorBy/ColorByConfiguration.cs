@@ -171,11 +171,11 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.ColorBy
 
             List<CategoricalColor> categoricalColors = new List<CategoricalColor>();
 
-            IEnumerable<Data.ICategoryKey> categoryKeys = colorAxis.GetCategoryKeys();
+            IEnumerable<Elteno.Dxp.Data.ICategoryKey> categoryKeys = colorAxis.GetCategoryKeys();
             // Category merge keys are just positions in key order, 0, 1, 2 and so on.
             int mergeKey = 0;
 
-            foreach (Data.CategoryKey key in categoryKeys)
+            foreach (CategoryKey key in categoryKeys)
             {
                 Color color = categoricalColorRule[key];
                 string formattedValue = colorAxis.FormatCategoryKey(key);
@@ -258,7 +258,7 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.ColorBy
                     ruleBuilderModel.InitializeRuleTypes();
                     // New rules start as Aqua with empty start and end expressions.
                     ruleBuilderModel.CommitChanges(0, Color.Aqua,
-                        null, Drawing.Enums.SfFontStyle.none, false, string.Empty, false,
+                        null, Drawing.Enums.SfFontStyle.Regular, false, string.Empty, false,
                         ConditionValue.CreateExpression(string.Empty), null, ConditionValue.CreateExpression(string.Empty), null);
                     // An added rule takes no fields from the message.
                     continue;
@@ -288,7 +288,7 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.ColorBy
                         // value is cleared.
                         if (ruleSettings.SelectedTypeIndex is int typeIndex && typeIndex != ruleBuilderModel.RuleConditionToIndex(rule.RuleCondition))
                         {
-                            ruleBuilderModel.CommitChanges(typeIndex, rule.Color, null, Drawing.Enums.SfFontStyle.none, false, rule.DisplayName, false,
+                            ruleBuilderModel.CommitChanges(typeIndex, rule.Color, null, Drawing.Enums.SfFontStyle.Regular, false, rule.DisplayName, false,
                                 ConditionValue.CreateExpression(rule.GetRule().StartValue.ConditionValue.CreateValueExpression(Coloring.ColoringPlaceHolderColumn)), null,
                                 ConditionValue.CreateExpression(string.Empty), null);
                         }
@@ -362,7 +362,7 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.ColorBy
                 return null;
             }
 
-            var ruleKey = new Data.Rules.RuleResultKey(new Data.CategoryKey("Color"));
+            var ruleKey = new Elteno.Dxp.Data.Rules.RuleResultKey(new CategoryKey("Color"));
 
             if (!(rule.GetResult()?.HasAdditionalValues(ruleKey) ?? false))
             {

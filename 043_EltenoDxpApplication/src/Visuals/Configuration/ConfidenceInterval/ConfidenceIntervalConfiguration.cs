@@ -39,7 +39,7 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.ConfidenceInterval
         /// A null IsEnabled leaves the box plot unchanged; the settings are always echoed back and
         /// the change is never cancelled.
         /// </summary>
-        public override (ConfidenceIntervalSettings NewValue, bool Cancel) Set(ConfidenceIntervalSettings settings)
+        public override (ConfidenceIntervalSettings, bool) Set(ConfidenceIntervalSettings settings)
         {
             if (settings.IsEnabled.HasValue)
             {

@@ -27,7 +27,7 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.ConfigurableNode
             ((ITitledItem)Nested).TitleExpression,
             new IconIdentifier(Nested.Visualization.TypeId.Name),
             Parent.DocumentNodeId,
-            isSelected: true);
+            isNested: true);
 
         public Visualization Visualization => Nested.Visualization;
 

@@ -21,7 +21,7 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.ConfigurableNode
             Nested.IVisual.TitleExpression,
             new IconIdentifier(Nested.TypeId.Name),
             Parent.DocumentNodeId,
-            isSelected: true);
+            isNested: true);
 
         public Visualization Visualization => Nested;
 

@@ -16,6 +16,8 @@ using Elteno.Dxp.Internal.Utilities;
 
 namespace Elteno.Dxp.Application.Visuals.Configuration.ConfigurableNode
 {
+	using MapChart = Elteno.Dxp.Application.Visuals.Maps.MapChart;
+	using MapChartLayer = Elteno.Dxp.Application.Visuals.Maps.MapChartLayer;
     /// <summary>
     /// Configuration-panel node for a map chart; its add menu offers one entry per map layer type.
     /// </summary>

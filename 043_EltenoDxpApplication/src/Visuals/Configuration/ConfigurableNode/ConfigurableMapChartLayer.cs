@@ -5,6 +5,9 @@ using Elteno.Dxp.Framework.DocumentModel;
 
 namespace Elteno.Dxp.Application.Visuals.Configuration.ConfigurableNode
 {
+	using MapChart = Elteno.Dxp.Application.Visuals.Maps.MapChart;
+	using MapChartLayer = Elteno.Dxp.Application.Visuals.Maps.MapChartLayer;
+
 	/// <summary>
 	/// Panel node for a single map chart layer nested under its map chart.
 	/// </summary>

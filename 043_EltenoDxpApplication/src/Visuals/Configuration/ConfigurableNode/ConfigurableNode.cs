@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Elteno.Dxp.Application.ActionMenu;
 using Elteno.Dxp.Framework.DocumentModel;
 namespace Elteno.Dxp.Application.Visuals.Configuration.ConfigurableNode
 {

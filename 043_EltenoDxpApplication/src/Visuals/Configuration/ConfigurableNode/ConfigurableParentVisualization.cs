@@ -20,7 +20,7 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.ConfigurableNode
         /// </summary>
         public override ConfigurableNodeMetadata Metadata =>
             new ConfigurableNodeMetadata(Visualization.DocumentNodeId, Visualization.Title,
-                ((ITitledItem)Visualization.IVisual).TitleExpression, IconIdentifier, HasSettings: true);
+                ((ITitledItem)Visualization.IVisual).TitleExpression, IconIdentifier, isParent: true);
 
         public override IEnumerable<(IConfigurableProperty, bool)> GetConfigurableProperties()
         {

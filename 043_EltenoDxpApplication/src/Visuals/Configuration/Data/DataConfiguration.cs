@@ -3,7 +3,6 @@ using Elteno.Dxp.Data.DataFunctions;
 using Elteno.Dxp.Data.Exceptions;
 using Elteno.Dxp.Data.Expressions;
 using Elteno.Dxp.Data.Expressions.Preprocessing;
-using Elteno.Dxp.Data.Expressions.Visitors.Parsed.TypeCheck;
 using Elteno.Dxp.Data.Producers;
 using Elteno.Dxp.Data.SPlus;
 using Elteno.Dxp.Framework.DocumentModel;
@@ -75,7 +74,7 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.Data
 			return new DataSettings(dataLimitations, emptyAfterFilteringSettings, dataTableMatchingSettings, dataTableTray);
 		}
 
-		public override (DataSettings settingsSnapshot, bool preventVisualRefresh) Set(DataSettings settings)
+		public override (DataSettings, bool) Set(DataSettings settings)
 		{
 			VisualizationData visData = Node.Data;
 			DataLimitations dataLimitations = settings.DataLimitations;
@@ -94,8 +93,8 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.Data
 			{
 				// Any relation other than AND is stored as Or.
 				model.MarkingCombinationMethod = dataLimitations.MarkingsRelation == MarkingsRelations.AND
-					? DataSelectionCombinationMethod.And
-					: DataSelectionCombinationMethod.Or;
+					? DataSelectionCombinationMethod.Intersection
+					: DataSelectionCombinationMethod.Union;
 			}
 			if (settings.EmptyAfterFilteringSettings.EmptyBehavior != visData.LimitingMarkingsEmptyBehavior)
 			{
@@ -169,7 +168,7 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.Data
 						whenClauseText,
 						"merge_" + model.WhenClause.Expression,
 						icon,
-						LimitationTypes.WhenClauseExpression,
+						LimitationTypes.Expression,
 						null,
 						isSelected: true);
 				}
@@ -184,7 +183,7 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.Data
 					string.Empty,
 					string.Empty,
 					new DataLimitationIcon("when clause expression icon"),
-					LimitationTypes.WhenClauseExpression,
+					LimitationTypes.Expression,
 					isSelected: true,
 					isFakeItem: true);
 				}
@@ -225,7 +224,7 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.Data
 						expression.Expression,
 						"merge_" + expression.Expression,
 						icon,
-						LimitationTypes.WhereClauseExpression,
+						LimitationTypes.Expression,
 						isSelected:true);
 				}
 				else
@@ -236,7 +235,7 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.Data
 					string.Empty,
 					string.Empty,
 					new DataLimitationIcon("where clause expression icon"),
-					LimitationTypes.WhereClauseExpression,
+					LimitationTypes.Expression,
 					isSelected: true,
 					isFakeItem: true);
 				}
@@ -290,7 +289,7 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.Data
 			// and Set leaves the combination method unchanged.
 			if (markings.Length > 1)
 			{
-				return model.MarkingCombinationMethod == DataSelectionCombinationMethod.And
+				return model.MarkingCombinationMethod == DataSelectionCombinationMethod.Intersection
 					? MarkingsRelations.AND
 					: MarkingsRelations.OR;
 			}
@@ -464,7 +463,7 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.Data
 					lastMatchedExpression = matchedExpression;
 					var mainExpression = new ColumnMatch($"merge_{matchedExpression.MainExpression}", true,
 						matchedExpression.MainExpression,
-						type, isOriginal: hasOtherMatching, matchedExpression.Id, otherMatchings.ToArray());
+						type, hasOtherMatchings: hasOtherMatching, matchedExpression.Id, otherMatchings.ToArray());
 					columnMatches.Add(mainExpression);
 				}
 
@@ -511,7 +510,7 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.Data
 				// rows are never merged with other charts.
 				var secondaryExpression = new ColumnMatch($"merge_{matchedExpression.SecondaryExpression ?? Guid.NewGuid().ToString()}", false,
 					displayExpression,
-					type, isOriginal: hasOtherMatching, matchedExpression.Id, otherMatchings.ToArray());
+					type, hasOtherMatchings: hasOtherMatching, matchedExpression.Id, otherMatchings.ToArray());
 				columnMatches.Add(secondaryExpression);
 			}
 			return columnMatches.ToArray();

@@ -35,7 +35,7 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.Description {
         /// Null fields are skipped, so each field can be updated on its own without touching the
         /// other.
         /// </summary>
-        public override (DescriptionSettings settings, bool isEmpty) Set(DescriptionSettings descriptionSettings) {
+        public override (DescriptionSettings, bool) Set(DescriptionSettings descriptionSettings) {
             if (descriptionSettings.Value != null) {
                 Node.DescriptionExpression = descriptionSettings.Value;
             }

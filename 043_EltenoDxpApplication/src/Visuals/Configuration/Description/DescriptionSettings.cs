@@ -1,5 +1,5 @@
 namespace Elteno.Dxp.Application.Visuals.Configuration.Description {
-    public class DescriptionSettings {
+    internal class DescriptionSettings : Elteno.Dxp.Internal.IJsonable {
         public string Value { get; set; }
 
         /// <summary>
@@ -11,5 +11,10 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.Description {
             Value = value;
             Visible = visible;
         }
+
+        /// <summary>
+        /// Writes these settings with the camel-case keys the web side reads.
+        /// </summary>
+        public string ToJson() => Newtonsoft.Json.JsonConvert.SerializeObject(this, new Newtonsoft.Json.JsonSerializerSettings { ContractResolver = new Newtonsoft.Json.Serialization.CamelCasePropertyNamesContractResolver() });
     }
 }

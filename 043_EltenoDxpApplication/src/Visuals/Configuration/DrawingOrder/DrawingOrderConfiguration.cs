@@ -29,7 +29,7 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.DrawingOrder {
         /// Each field is applied only when non-null, so a partial settings object changes just the
         /// fields it carries.
         /// </summary>
-        public override (DrawingOrderSettings settings, bool isEmpty) Set(DrawingOrderSettings settings){
+        public override (DrawingOrderSettings, bool) Set(DrawingOrderSettings settings){
             var drawingOrderAxis = Node.DrawingOrderAxis;
             if (settings.IsReversed != null) {
                 drawingOrderAxis.Reversed = (bool)settings.IsReversed;

@@ -32,7 +32,7 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.FrozenColumns {
             yield return Resources.VisualizationPropertiesPanel_Frozen_Columns_Spinner_Label;
         }
 
-        public override (FrozenColumnsSettings settings, bool isEmpty) Set(FrozenColumnsSettings frozenColumnSettings) {
+        public override (FrozenColumnsSettings, bool) Set(FrozenColumnsSettings frozenColumnSettings) {
             // A null value or one above the column count is ignored without error; for example 5
             // on a 4-column table leaves FrozenCount unchanged.
             if (frozenColumnSettings.Value != null && Node.TableColumns.Count >= frozenColumnSettings.Value) {

@@ -2,7 +2,7 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.FrozenColumns {
     /// <summary>
     /// Both values are nullable doubles; Set truncates Value to an int and ignores a null Value.
     /// </summary>
-    public class FrozenColumnsSettings { 
+    internal class FrozenColumnsSettings : Elteno.Dxp.Internal.IJsonable { 
         public double? Value { get; set; }
 
         /// <summary>
@@ -15,5 +15,10 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.FrozenColumns {
             Value = value;
             TableNumOfColumns = tableNumOfColumns;
         }
+
+        /// <summary>
+        /// Writes these settings with the camel-case keys the web side reads.
+        /// </summary>
+        public string ToJson() => Newtonsoft.Json.JsonConvert.SerializeObject(this, new Newtonsoft.Json.JsonSerializerSettings { ContractResolver = new Newtonsoft.Json.Serialization.CamelCasePropertyNamesContractResolver() });
     }
 }

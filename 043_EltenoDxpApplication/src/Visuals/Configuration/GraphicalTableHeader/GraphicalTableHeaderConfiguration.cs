@@ -50,7 +50,7 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.GraphicalTableHeader {
         /// A null visibility leaves the table untouched; any value outside the three known members
         /// throws ArgumentException.
         /// </summary>
-        public override (GraphicalTableHeaderSettings settings, bool isEmpty) Set(GraphicalTableHeaderSettings settings) {
+        public override (GraphicalTableHeaderSettings, bool) Set(GraphicalTableHeaderSettings settings) {
             if (settings.Visibility == null) {
                 return (settings, false);
             }

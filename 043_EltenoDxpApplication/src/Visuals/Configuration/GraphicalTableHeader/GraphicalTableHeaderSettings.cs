@@ -4,11 +4,16 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.GraphicalTableHeader {
     /// <summary>
     /// A null Visibility makes Set leave the table's header flags unchanged.
     /// </summary>
-    public class GraphicalTableHeaderSettings {
+    internal class GraphicalTableHeaderSettings : Elteno.Dxp.Internal.IJsonable {
         public ColumnHeaderVisibility? Visibility { get; }
 
         public GraphicalTableHeaderSettings(ColumnHeaderVisibility? visibility) { 
             Visibility = visibility;
         }
+
+        /// <summary>
+        /// Writes these settings with the camel-case keys the web side reads.
+        /// </summary>
+        public string ToJson() => Newtonsoft.Json.JsonConvert.SerializeObject(this, new Newtonsoft.Json.JsonSerializerSettings { ContractResolver = new Newtonsoft.Json.Serialization.CamelCasePropertyNamesContractResolver() });
     }
 }

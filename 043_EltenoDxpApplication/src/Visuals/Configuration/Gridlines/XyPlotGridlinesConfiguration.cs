@@ -26,11 +26,11 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.Gridlines {
             if (visualizationSnapshot.YAxis.IsDualScalesEnabled) {
                 var isYNearContinuous = !yScale.IndexedShowLabels[new CategoryKey(ScaleDock.Near)] && isYContinuous;
                 var isYFarContinuous = !yScale.IndexedShowLabels[new CategoryKey(ScaleDock.Far)] && isYContinuous;
-                gridlines.Add(ConfigurationExtensions.Create(GridlineType.YNear, yScale.IndexedShowGridlines[new CategoryKey(ScaleDock.Near)], isYNearContinuous, GetTransposedData(visualizationSnapshot).isTransposed));
-                gridlines.Add(ConfigurationExtensions.Create(GridlineType.YFar, yScale.IndexedShowGridlines[new CategoryKey(ScaleDock.Far)], isYFarContinuous, GetTransposedData(visualizationSnapshot).isTransposed));
+                gridlines.Add(ConfigurationExtensions.Create(GridlineType.YNear, yScale.IndexedShowGridlines[new CategoryKey(ScaleDock.Near)], isYNearContinuous, GetTransposedData(visualizationSnapshot).Transposed));
+                gridlines.Add(ConfigurationExtensions.Create(GridlineType.YFar, yScale.IndexedShowGridlines[new CategoryKey(ScaleDock.Far)], isYFarContinuous, GetTransposedData(visualizationSnapshot).Transposed));
             } else {
                 var isYContinuousIndividual = !yScale.ShowLabels && isYContinuous;
-                gridlines.Add(ConfigurationExtensions.Create(GridlineType.Y, yScale.ShowGridlines, isYContinuousIndividual, GetTransposedData(visualizationSnapshot).isTransposed));
+                gridlines.Add(ConfigurationExtensions.Create(GridlineType.Y, yScale.ShowGridlines, isYContinuousIndividual, GetTransposedData(visualizationSnapshot).Transposed));
             }
 
             // The result always holds the X entry first, then either Y or YNear followed by YFar.
@@ -49,7 +49,7 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.Gridlines {
                 Trigger.CreatePropertyTrigger(Node.YAxis.Scale, ScaleBase.PropertyNames.ShowGridlines,
                     ScaleBase.PropertyNames.ShowLabels),
                 Trigger.CreatePropertyTrigger(Node.YAxis, ScaleAxisBase.PropertyNames.IndividualScaling, ScaleAxisBase.PropertyNames.IndividualScalingMode, Axis.PropertyNames.AxisMode),
-                GetTransposedData(Node).trigger);
+                GetTransposedData(Node).Trigger);
 
         public override void SetX(bool isEnabled) => Node.XAxis.Scale.ShowGridlines = isEnabled;
 

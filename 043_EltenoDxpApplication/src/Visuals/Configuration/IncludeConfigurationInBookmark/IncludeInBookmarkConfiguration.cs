@@ -70,7 +70,7 @@ internal sealed class IncludeInBookmarkConfiguration : IConfigurableProperty
   /// </summary>
   /// <param name="json">Clean json settings</param>
   /// <returns>Updated settings object</returns>
-  public (string updatedJson, bool isLoadComplete) Set(string json)
+  public (string invalidProperty, bool restoreValue) Set(string json)
   {
     // A missing IsEnabled value leaves the flag unchanged, while the parsed settings are still
     // returned as normalized JSON.
@@ -79,7 +79,7 @@ internal sealed class IncludeInBookmarkConfiguration : IConfigurableProperty
     {
       visualContent.IncludeInBookmark = includeInBookmark.IsEnabled.Value;
     }
-    return (includeInBookmark.ToJson(), isLoadComplete: false);
+    return (includeInBookmark.ToJson(), restoreValue: false);
   }
 
   /// <summary>

@@ -5,6 +5,7 @@ using Elteno.Dxp.Application.Visuals.Maps;
 using Elteno.Dxp.Framework.DocumentModel;
 
 namespace Elteno.Dxp.Application.Visuals.Configuration.InteractionMode;
+using MapChart = Elteno.Dxp.Application.Visuals.Maps.MapChart;
 
 /// <summary>
 /// Binds the map chart's panning flag, marking shape and interaction UI toggle to one settings
@@ -61,7 +62,7 @@ internal class InteractionModeConfiguration : ConfigurableProperty<MapChart, Int
     // selects Marking.
     if (settings.InteractionMode is { } interactionMode)
     {
-      Node.InteractionMode = interactionMode ? Maps.InteractionMode.Panning : Maps.InteractionMode.Marking;
+      Node.InteractionMode = interactionMode ? Maps.InteractionMode.Panning : Maps.InteractionMode.Default;
     }
 
     if (settings.UiElement is { } uiElement)

@@ -5,6 +5,7 @@ using Resources = Elteno.Dxp.Application.Properties.Resources;
 
 namespace Elteno.Dxp.Application.Visuals.Configuration.LayersControl
 {
+	using MapChart = Elteno.Dxp.Application.Visuals.Maps.MapChart;
 	/// <summary>
 	/// Panel setting that shows or hides a map chart's layer handler.
 	/// </summary>

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Elteno.Dxp.Application.Visuals.Configuration.SeriesShowLines;
 using Elteno.Dxp.Framework.DocumentModel;
 
 namespace Elteno.Dxp.Application.Visuals.Configuration.LineStepByStep
@@ -107,7 +106,7 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.LineStepByStep
 		/// The option is always applied, as the settings carry no optional fields, and undo is
 		/// never blocked.
 		/// </summary>
-		public override (LineStepByStepSettings Setting, bool BlockUndo) Set(LineStepByStepSettings settings)
+		public override (LineStepByStepSettings, bool) Set(LineStepByStepSettings settings)
 		{
 			SetLineOption(settings);
 			return (settings, false);

@@ -28,7 +28,7 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.LineWidth
 			yield return Properties.Resources.VisualizationPropertiesPanel_Line_Width_Label;
 		}
 
-		public override (LineWidthSettings Setting, bool BlockUndo) Set(LineWidthSettings settings)
+		public override (LineWidthSettings, bool) Set(LineWidthSettings settings)
 		{
 			// Widths are clamped, so 0 becomes 1 and 12 becomes 10; a missing width changes
 			// nothing.

@@ -27,7 +27,7 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.MarkerSize
 				Node,
 				BoxPlot.PropertyNames.MarkerSize);
 
-		public override (MarkerSizeSettings Setting, bool BlockUndo) Set(MarkerSizeSettings settings)
+		public override (MarkerSizeSettings, bool) Set(MarkerSizeSettings settings)
 		{
 			// Only a present value is written; the cast of the nullable then cannot fail.
 			if (settings.Value.HasValue)
@@ -58,7 +58,7 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.MarkerSize
 				Node,
 				MarkerLayerVisualization.PropertyNames.MarkerSize);
 
-		public override (MarkerSizeSettings Setting, bool BlockUndo) Set(MarkerSizeSettings settings)
+		public override (MarkerSizeSettings, bool) Set(MarkerSizeSettings settings)
 		{
 			if (settings.Value.HasValue)
 				Node.MarkerSize = (float)settings.Value;
@@ -109,7 +109,7 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.MarkerSize
 				Node,
 				ScatterPlot3D.PropertyNames.MarkerSize);
 
-		public override (MarkerSizeSettings Setting, bool BlockUndo) Set(MarkerSizeSettings settings)
+		public override (MarkerSizeSettings, bool) Set(MarkerSizeSettings settings)
 		{
 			if (settings.Value.HasValue)
 				Node.MarkerSize = (float)settings.Value;
@@ -138,7 +138,7 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.MarkerSize
 				Node,
 				ScatterPlot.PropertyNames.MarkerSize);
 
-		public override (MarkerSizeSettings Setting, bool BlockUndo) Set(MarkerSizeSettings settings)
+		public override (MarkerSizeSettings, bool) Set(MarkerSizeSettings settings)
 		{
 			if (settings.Value.HasValue)
 				Node.MarkerSize = (float)settings.Value;

@@ -65,7 +65,7 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.Marking
 			yield return Properties.Resources.VisualizationPropertiesPanel_Marking_Use_Separate_Color;
 		}
 
-		public override (MarkingSettings Settings, bool BlockUndo) Set(MarkingSettings settings)
+		public override (MarkingSettings, bool) Set(MarkingSettings settings)
 		{
 			if (settings.UseSeparateColor.HasValue)
 			{

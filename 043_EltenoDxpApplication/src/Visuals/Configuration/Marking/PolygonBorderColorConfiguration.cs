@@ -41,7 +41,7 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.Marking
 			yield return Properties.Resources.VisualizationPropertiesPanel_Tab_Appearance;
 		}
 
-		public override (PolygonBorderColorSettings Setting, bool BlockUndo) Set(PolygonBorderColorSettings settings)
+		public override (PolygonBorderColorSettings, bool) Set(PolygonBorderColorSettings settings)
 		{
 			// A null colour leaves the border as it is; a string ColorTranslator cannot parse
 			// throws here.

@@ -29,7 +29,7 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.PieSize
 			yield return Properties.Resources.VisualizationPropertiesPanel_Pie_Size_Label;
 		}
 
-		public override (PieSizeSettings Setting, bool BlockUndo) Set(PieSizeSettings setting)
+		public override (PieSizeSettings, bool) Set(PieSizeSettings setting)
 		{
 			// The panel value is narrowed to float, so very precise values lose digits; a missing
 			// value changes nothing.

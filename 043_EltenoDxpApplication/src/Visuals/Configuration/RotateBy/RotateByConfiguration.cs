@@ -56,7 +56,7 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.RotateBy
 		/// Each field is optional: a null direction or expression leaves that part of the axis
 		/// untouched, so one call can change either or both.
 		/// </summary>
-		public override (RotateBySettings Settings, bool BlockUndo) Set(RotateBySettings settings)
+		public override (RotateBySettings, bool) Set(RotateBySettings settings)
 		{
 			var maxRotateAxis = Node.MarkerRotationAxis;
 

@@ -28,7 +28,7 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.RowHeight
 			yield return Properties.Resources.VisualizationPropertiesPanel_Tab_Appearance;
 		}
 
-		public override (RowHeightSettings Setting, bool BlockUndo) Set(RowHeightSettings settings)
+		public override (RowHeightSettings, bool) Set(RowHeightSettings settings)
 		{
 			// Out-of-range heights are clamped, so 0 becomes 1 and 150 becomes 100.
 			if (settings.Height.HasValue)

@@ -40,7 +40,7 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.RowSpacing
 			yield return Properties.Resources.VisualizationPropertiesPanel_Graphical_Table_Row_Spacing_Label;
 		}
 
-		public override (RowSpacingSettings Setting, bool BlockUndo) Set(RowSpacingSettings settings)
+		public override (RowSpacingSettings, bool) Set(RowSpacingSettings settings)
 		{
 			// Values outside the range are clamped, not rejected: 250 is stored as 200 and -5 as
 			// 0, yet the unclamped settings are returned.

@@ -40,7 +40,7 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.SectorSizeBy
 		/// A null expression means the caller is not changing this setting, so the axis is left as
 		/// it is; the settings are returned unchanged.
 		/// </summary>
-		public override (SectorSizeBySettings Setting, bool BlockUndo) Set(SectorSizeBySettings settings)
+		public override (SectorSizeBySettings, bool) Set(SectorSizeBySettings settings)
 		{
 			if (settings.Expression != null)
 				Node.SectorSizeAxis.Expression = settings.Expression;

@@ -39,7 +39,7 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.ShadowIndication
 			yield return Application.Properties.Resources.VisualizationPropertiesPanel_ShadowIndication_Search_Terms;
 		}
 
-		public override (ShadowIndicationSettings settings, bool broadcast) Set(ShadowIndicationSettings settings)
+		public override (ShadowIndicationSettings, bool) Set(ShadowIndicationSettings settings)
 		{
 			// A null IsEnabled leaves the flag untouched.
 			if (settings.IsEnabled != null)

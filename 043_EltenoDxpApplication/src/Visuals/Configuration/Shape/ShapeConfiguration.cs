@@ -33,7 +33,7 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.Shape
 		/// Any exception from SetShape propagates to the caller. On success the input is echoed
 		/// back and broadcast is always false.
 		/// </summary>
-		public override (ShapeSettings settings, bool broadcast) Set(ShapeSettings settings)
+		public override (ShapeSettings, bool) Set(ShapeSettings settings)
 		{
 			SetShape(settings);
 			return (settings, false);

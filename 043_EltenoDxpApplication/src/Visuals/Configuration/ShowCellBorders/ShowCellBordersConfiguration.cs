@@ -102,7 +102,7 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.ShowCellBorders
 		/// <summary>
 		/// Delegates to the subclass writer and echoes the input back. Broadcast is always false.
 		/// </summary>
-		public override (ShowCellBordersSettings settings, bool broadcast) Set(ShowCellBordersSettings settings)
+		public override (ShowCellBordersSettings, bool) Set(ShowCellBordersSettings settings)
 		{
 			SetShowCellBorders(settings);
 

@@ -70,7 +70,7 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.ShowDistribution
 		/// The returned JSON is re-serialized from the parsed settings, not the input string, so
 		/// fields the settings type does not model are dropped.
 		/// </summary>
-		public (string json, bool broadcast) Set(string json)
+		public (string invalidProperty, bool restoreValue) Set(string json)
 		{
 			var settings = ShowDistributionSettings.FromJson(json);
 			if (settings.IsEnabled != null)

@@ -4,6 +4,7 @@ using Elteno.Dxp.Framework.DocumentModel;
 
 namespace Elteno.Dxp.Application.Visuals.Configuration.ShowScale
 {
+	using MapChart = Elteno.Dxp.Application.Visuals.Maps.MapChart;
 	/// <summary>
 	/// Maps the map chart's ShowScale flag to the panel's scale card. It is listed under the
 	/// Appearance tab.
@@ -39,7 +40,7 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.ShowScale
 		/// A null IsVisible leaves the flag untouched. The input is echoed back and broadcast is
 		/// always false.
 		/// </summary>
-		public override (ShowScaleSettings settings, bool broadcast) Set(ShowScaleSettings setting)
+		public override (ShowScaleSettings, bool) Set(ShowScaleSettings setting)
 		{
 			if (setting.IsVisible != null)
 			{

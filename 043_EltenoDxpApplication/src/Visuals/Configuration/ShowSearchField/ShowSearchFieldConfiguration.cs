@@ -4,6 +4,7 @@ using Elteno.Dxp.Framework.DocumentModel;
 
 namespace Elteno.Dxp.Application.Visuals.Configuration.ShowSearchField
 {
+	using MapChart = Elteno.Dxp.Application.Visuals.Maps.MapChart;
 	/// <summary>
 	/// Maps the map chart's ShowSearchField flag to the panel's search field card.
 	/// </summary>
@@ -37,7 +38,7 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.ShowSearchField
 		/// A null Show leaves the flag untouched. The settings are echoed back and broadcast is
 		/// always false.
 		/// </summary>
-		public override (ShowSearchFieldSettings settings, bool broadcast) Set(ShowSearchFieldSettings settings)
+		public override (ShowSearchFieldSettings, bool) Set(ShowSearchFieldSettings settings)
 		{
 			if (settings.Show != null)
 			{

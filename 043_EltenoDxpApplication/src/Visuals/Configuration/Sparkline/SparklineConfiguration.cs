@@ -74,7 +74,7 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.Sparkline
 		/// Each field is optional: a null field leaves that node property as it is, so a partial
 		/// update changes only what it carries.
 		/// </summary>
-		public override (SparklineSettings settings, bool broadcast) Set(SparklineSettings settings)
+		public override (SparklineSettings, bool) Set(SparklineSettings settings)
 		{
 			if (settings.IsVisible != null)
 			{

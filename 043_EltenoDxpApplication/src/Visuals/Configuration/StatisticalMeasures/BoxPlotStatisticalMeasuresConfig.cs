@@ -37,21 +37,21 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.StatisticalMeasures
 				IPublicMethod publicMethod = list3.FirstOrDefault((IPublicMethod x) => x.Name == aggregationName);
 				if (publicMethod != null)
 				{
-					list.Add(new Measures(aggregationName, publicMethod.Name.GetDisplayName(publicMethod.DisplayName), isChecked: true));
-					list2.Add(new VisibleMeasures(aggregationName, publicMethod.Name.GetDisplayName(publicMethod.DisplayName)));
+					list.Add(new Measures(aggregationName, publicMethod.GetDisplayName(), isVisible: true));
+					list2.Add(new VisibleMeasures(aggregationName, publicMethod.GetDisplayName()));
 					list3.Remove(publicMethod);
 				}
 			}
 			foreach (IPublicMethod item in list3)
 			{
-				list.Add(new Measures(item.Name, item.GetDisplayName(), isChecked: false));
+				list.Add(new Measures(item.Name, item.GetDisplayName(), isVisible: false));
 			}
 			string sortValue = visualizationSnapshot.Table.SortMeasure;
 			// Any sort mode other than Ascending is shown as Descending.
 			SortingOrder order = ((visualizationSnapshot.Table.SortMode == BoxPlotSortMode.Ascending) ? SortingOrder.Ascending : SortingOrder.Descending);
 			// If the sort measure matches no listed measure, the dropdown title is null but the
 			// key is still passed.
-			return new StatisticalMeasuresSettings(list.ToArray(), list2.ToArray(), isManualRangeCheckBoxChecked: false, order, new StatisticalMeasuresDropdownOption(list.FirstOrDefault((Measures x) => x.MergeKey == sortValue)?.Title, sortValue));
+			return new StatisticalMeasuresSettings(list.ToArray(), list2.ToArray(), hasMovedMeasure: false, order, new StatisticalMeasuresDropdownOption(list.FirstOrDefault((Measures x) => x.MergeKey == sortValue)?.Title, sortValue));
 		}
 
 		public override IEnumerable<string> GetSearchStrings(BoxPlot modelSnapshot)
@@ -68,7 +68,7 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.StatisticalMeasures
 				IPublicMethod item = remainingItems.FirstOrDefault((IPublicMethod x) => x.Name == aggregation);
 				if (item != null)
 				{
-					yield return item.Name.GetDisplayName(item.DisplayName);
+					yield return item.GetDisplayName();
 					remainingItems.Remove(item);
 				}
 			}
@@ -81,7 +81,7 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.StatisticalMeasures
 			return Trigger.CreateCompositeTrigger(Trigger.CreatePropertyTrigger(boxPlot.Table, BoxPlotStatisticsTable.PropertyNames.SortMeasure, BoxPlotStatisticsTable.PropertyNames.SortMode), Trigger.CreatePropertyTrigger(boxPlot.Table.Measures, DocumentNodeListBase<string>.PropertyNames.Items));
 		}
 
-		public override (StatisticalMeasuresSettings setting, bool overwrite) Set(StatisticalMeasuresSettings setting)
+		public override (StatisticalMeasuresSettings, bool) Set(StatisticalMeasuresSettings setting)
 		{
 			// A reorder replaces the whole list with the visible keys in their new order; the
 			// per-item visibility flags are then ignored.

@@ -27,17 +27,17 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.StatisticalMeasures
 			IList<VisibleMeasures> list2 = new List<VisibleMeasures>();
 			foreach (SummaryTableAggregationColumn aggregation in visualizationSnapshot.Aggregations)
 			{
-				list.Add(new Measures(aggregation.MethodName, aggregation.MethodName.GetDisplayName(aggregation.DisplayName), isChecked: true));
-				list2.Add(new VisibleMeasures(aggregation.MethodName, aggregation.MethodName.GetDisplayName(aggregation.DisplayName)));
+				list.Add(new Measures(aggregation.MethodName, PublicMethodExtensions.GetDisplayName(aggregation.MethodName, aggregation.DisplayName), isVisible: true));
+				list2.Add(new VisibleMeasures(aggregation.MethodName, PublicMethodExtensions.GetDisplayName(aggregation.MethodName, aggregation.DisplayName)));
 			}
 			// AvailableAggregations is listed after the current aggregations, with every entry
 			// unchecked.
 			foreach (IPublicMethod availableAggregation in visualizationSnapshot.AvailableAggregations)
 			{
-				list.Add(new Measures(availableAggregation.Name, availableAggregation.GetDisplayName(), isChecked: false));
+				list.Add(new Measures(availableAggregation.Name, availableAggregation.GetDisplayName(), isVisible: false));
 			}
 			// Summary tables have no sorting, so order and sort-by stay null.
-			return new StatisticalMeasuresSettings(list.ToArray(), list2.ToArray(), isManualRangeCheckBoxChecked: false, null, null);
+			return new StatisticalMeasuresSettings(list.ToArray(), list2.ToArray(), hasMovedMeasure: false, null, null);
 		}
 
 		public override IEnumerable<string> GetSearchStrings(SummaryTable modelSnapshot)
@@ -48,7 +48,7 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.StatisticalMeasures
 			}
 			foreach (SummaryTableAggregationColumn aggregation in modelSnapshot.Aggregations)
 			{
-				yield return aggregation.MethodName.GetDisplayName(aggregation.DisplayName);
+				yield return PublicMethodExtensions.GetDisplayName(aggregation.MethodName, aggregation.DisplayName);
 			}
 		}
 
@@ -59,7 +59,7 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.StatisticalMeasures
 			return Trigger.CreatePropertyTrigger(base.Node.Aggregations, DocumentNodeListBase<SummaryTableAggregationColumn>.PropertyNames.Items);
 		}
 
-		public override (StatisticalMeasuresSettings setting, bool overwrite) Set(StatisticalMeasuresSettings setting)
+		public override (StatisticalMeasuresSettings, bool) Set(StatisticalMeasuresSettings setting)
 		{
 			if (setting.HasMovedMeasure.HasValue && setting.HasMovedMeasure.Value)
 			{

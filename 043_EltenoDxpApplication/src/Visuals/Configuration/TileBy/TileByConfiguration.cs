@@ -22,7 +22,7 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.TileBy
 			return new TileBySettings(kpiVisualization.TileAxis.Expression);
 		}
 
-		public override (TileBySettings setting, bool overwrite) Set(TileBySettings settings)
+		public override (TileBySettings, bool) Set(TileBySettings settings)
 		{
 			// Only categorical expressions are accepted; a null or non-categorical expression
 			// leaves the axis unchanged without any error.

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Elteno.Dxp.Application.Properties;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Internal;
-using Elteno.Dxp.Webbrowser;
 
 namespace Elteno.Dxp.Application.Visuals.Configuration.TileWidth
 {
@@ -31,7 +30,7 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.TileWidth
 			yield return Resources.VisualizationPropertiesPanel_Tab_Appearance;
 		}
 
-		public override (TileWidthSettings setting, bool overwrite) Set(TileWidthSettings settings)
+		public override (TileWidthSettings, bool) Set(TileWidthSettings settings)
 		{
 			if (settings.Width.HasValue)
 			{

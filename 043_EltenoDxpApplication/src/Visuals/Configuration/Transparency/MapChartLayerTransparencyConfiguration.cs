@@ -3,6 +3,7 @@ using Elteno.Dxp.Framework.DocumentModel;
 
 namespace Elteno.Dxp.Application.Visuals.Configuration.Transparency
 {
+	using MapChartLayer = Elteno.Dxp.Application.Visuals.Maps.MapChartLayer;
 	/// <summary>
 	/// Transparency binding for a single map chart layer rather than the whole visualization.
 	/// </summary>

@@ -39,7 +39,7 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.Transparency
 		/// A null Value leaves transparency unchanged. The value is passed on without range checks,
 		/// so any limits depend on the node property.
 		/// </summary>
-		public override (TransparencySettings setting, bool overwrite) Set(TransparencySettings transparencySettings)
+		public override (TransparencySettings, bool) Set(TransparencySettings transparencySettings)
 		{
 			if (transparencySettings.Value.HasValue)
 			{

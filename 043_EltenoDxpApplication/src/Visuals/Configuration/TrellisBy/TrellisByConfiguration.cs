@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Elteno.Dxp.Application.Properties;
 using Elteno.Dxp.Framework.DocumentModel;
-using Elteno.Dxp.Webbrowser;
 
 namespace Elteno.Dxp.Application.Visuals.Configuration.TrellisBy
 {
@@ -85,7 +84,7 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.TrellisBy
 			yield return trellisVisualization.Trellis.PageAxis.Expression;
 		}
 
-		public override (TrellisSettings setting, bool overwrite) Set(TrellisSettings settings)
+		public override (TrellisSettings, bool) Set(TrellisSettings settings)
 		{
 			(TrellisSettings, bool) result = default((TrellisSettings, bool));
 			// SetTrellisByType changes only the mode and Set changes only the panel tray; any
@@ -105,8 +104,8 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.TrellisBy
 				break;
 			}
 			// The incoming settings are returned unchanged with overwrite false.
-			result.setting = settings;
-			result.overwrite = false;
+			result.Item1 = settings;
+			result.Item2 = false;
 			return result;
 			void SetPanelSettings()
 			{

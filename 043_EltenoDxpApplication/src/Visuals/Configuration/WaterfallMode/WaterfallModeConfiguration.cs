@@ -54,7 +54,7 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.WaterfallMode
             yield return Resources.VisualizationPropertiesPanel_Waterfall_Mode_X;
         }
 
-        public override (WaterfallModeSettings settings, bool showCustomUI) Set(WaterfallModeSettings settings)
+        public override (WaterfallModeSettings, bool) Set(WaterfallModeSettings settings)
         {
             // A missing mode leaves the chart unchanged.
             if (settings.Mode == null)

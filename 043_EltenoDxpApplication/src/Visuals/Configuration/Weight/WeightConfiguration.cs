@@ -81,7 +81,7 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.Weight
             yield return Resources.VisualizationPropertiesPanel_Weight_Polygon_Border_Label;
         }
 
-        public override (WeightSettings settings, bool showCustomUI) Set(WeightSettings settings)
+        public override (WeightSettings, bool) Set(WeightSettings settings)
         {
             // A missing weight leaves the layer unchanged.
             if (!settings.Weight.HasValue) return (settings, false);

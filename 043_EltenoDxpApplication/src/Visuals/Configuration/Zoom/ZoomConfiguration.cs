@@ -6,6 +6,10 @@ using Resources = Elteno.Dxp.Application.Properties.Resources;
 
 namespace Elteno.Dxp.Application.Visuals.Configuration.Zoom
 {
+    using MapChart = Elteno.Dxp.Application.Visuals.Maps.MapChart;
+    using MapChartLayer = Elteno.Dxp.Application.Visuals.Maps.MapChartLayer;
+    using ImageLayer = Elteno.Dxp.Application.Visuals.Maps.ImageLayer;
+
     /// <summary>
     /// Settings card for map zoom: navigation controls, the ctrl-to-zoom overlay, auto-zoom, and
     /// which data and image layers take part in auto-zoom.
@@ -57,7 +61,7 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.Zoom
         /// Each value is applied only when it has a value, so a partial settings object leaves the
         /// rest of the chart as it is.
         /// </summary>
-        public override (ZoomCardSettings settings, bool showCustomUI) Set(ZoomCardSettings settings)
+        public override (ZoomCardSettings, bool) Set(ZoomCardSettings settings)
         {
             MapChartLayer GetMapChartLayer(string mergeKey)
             {

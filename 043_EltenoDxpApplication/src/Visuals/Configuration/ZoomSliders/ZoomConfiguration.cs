@@ -31,7 +31,7 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.ZoomSliders
             yield return Resources.VisualizationPropertiesPanel_Zoom_Sliders_Value_Axis;
         }
 
-        public override (ZoomSettings settings, bool showCustomUI) Set(ZoomSettings settings)
+        public override (ZoomSettings, bool) Set(ZoomSettings settings)
         {
             foreach (var zoomSlider in settings.Items)
             {

@@ -16,7 +16,6 @@ namespace Elteno.Dxp.Application.Visuals.MapComponents.ColumnClassification
 	using Elteno.Dxp.Internal;
 	using Elteno.Dxp.Internal.Utilities;
 	using Elteno.Dxp.Internal.Utilities.Collections;
-	using Elteno.Dxp.Internal.Utilities.Diagnostics;
 	using Elteno.Dxp.Internal.Xml;
 	using log4net;
 
@@ -163,7 +162,7 @@ namespace Elteno.Dxp.Application.Visuals.MapComponents.ColumnClassification
 														{
 														    
 														}
-														else if (!canBeApplied && shouldCheckValues && ColumnCategories.GetCategory(column) == ColumnCategory.Id)
+														else if (!canBeApplied && shouldCheckValues && ColumnCategories.GetCategory(column) == ColumnCategory.Identifiers)
 														{
 															//check number of matched values
 															match = rule.MatchValues(column);

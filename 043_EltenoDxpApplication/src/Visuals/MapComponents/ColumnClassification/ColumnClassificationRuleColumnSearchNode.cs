@@ -6,7 +6,6 @@ namespace Elteno.Dxp.Application.Visuals.MapComponents.ColumnClassification
 	using Elteno.Dxp.Internal;
 	using Elteno.Dxp.Internal.Search;
 	using Elteno.Dxp.Internal.Utilities;
-	using Elteno.Dxp.Internal.Utilities.Diagnostics;
 
 	/// <summary>
 	/// <see cref="ColumnClassificationRuleNode"/> that matches a column using a <see cref="SearchExpression"/>.

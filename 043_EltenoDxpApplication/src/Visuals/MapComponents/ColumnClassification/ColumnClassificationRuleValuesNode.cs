@@ -72,8 +72,8 @@ namespace Elteno.Dxp.Application.Visuals.MapComponents.ColumnClassification
 
 			DataColumnType columnType = column.Properties.ColumnType;
 			if (columnType == DataColumnType.Calculated ||
-				columnType == DataColumnType.Source ||
-				columnType == DataColumnType.Summator)
+				columnType == DataColumnType.Result ||
+				columnType == DataColumnType.Hierarchy)
 			{
 				return 0;
 			}

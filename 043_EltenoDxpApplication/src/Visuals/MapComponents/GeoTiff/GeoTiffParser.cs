@@ -375,7 +375,7 @@ namespace Elteno.Dxp.Application.Visuals.MapComponents.GeoTiff
         /// </summary>
         /// <param name="imageFile"></param>
         /// <returns>True if the image contains a GeoKey directory.</returns>
-        internal static bool IsGeotiff(IOpenReadable imageFile)
+        internal static bool IsGeotiff(IFileHandle imageFile)
         {
             try
             {
@@ -1017,7 +1017,7 @@ namespace Elteno.Dxp.Application.Visuals.MapComponents.GeoTiff
                         // value empty.
                         if ((this.geoKeyNames.ContainsKey(geoKey) && this.geoKeyNames[geoKey].EqualsOrdinal("GeogTOWGS84GeoKey")) && values.Count > 1)
                         {
-                            if ((valueOffset.AlmostEqual(0)) && (values.Count == 7))
+                            if ((FloatingPoint.AlmostEqual(valueOffset, 0)) && (values.Count == 7))
                             {
                                 keyValue = string.Join(",", values.ToArray());
                             }

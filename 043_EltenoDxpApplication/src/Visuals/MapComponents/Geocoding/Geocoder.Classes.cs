@@ -117,7 +117,7 @@ namespace Elteno.Dxp.Application.Visuals.MapComponents.Geocoding
 
 					try
 					{
-						var entryId = internalLibraryManager.PathToId(preference, InternalLibraryItemType.Folder);
+						var entryId = internalLibraryManager.PathToId(preference, InternalLibraryItemType.Get(InternalLibraryItemType.KnownType.Folder));
 						if (entryId != Guid.Empty)
 						{
 							parsedPreferences.Add(entryId);
@@ -138,13 +138,13 @@ namespace Elteno.Dxp.Application.Visuals.MapComponents.Geocoding
 					if (!TryGetLibraryEntries(out entries))
 					{
 						var searchParameters = new SearchParameters();
-						searchParameters.AddItemType(LibraryItemType.GeocodingTable);
+						searchParameters.AddItemType(InternalLibraryItemType.Get(InternalLibraryItemType.KnownType.SbdfData));
 						searchParameters.IncludeHiddenItems = true;
 
 						searchParameters.SearchPattern = Localization.FormatInvariant(@"{0}::true AND {1}::true", @"MapChart.IsGeocodingTable", @"MapChart.IsGeocodingEnabled");
 						searchParameters.EntryIds.AddRange(parsedPreferences);
 						// Only Id and Title are loaded for each entry.
-						entries = internalLibraryManager.Search(searchParameters, LibraryEntry.Fields.ClearAll | LibraryEntry.Fields.Id | LibraryEntry.Fields.Title);
+						entries = internalLibraryManager.Search(searchParameters, LibraryEntry.Fields.Default);
 
 						SetLibraryEntries(entries);
 					}

@@ -19,11 +19,11 @@ namespace Elteno.Dxp.Application.Visuals.MapComponents.Geometries
 		protected abstract void CalculateWKB(BoundingBox box, DataValue<double> result);
 
 		/// <summary>
-		/// Marked deterministic so equal input rows give equal results; the output column is tagged
-		/// with the map column type the subclass passes in.
+		/// Equal input rows give equal results; the output column is tagged with the map column
+		/// type the subclass passes in.
 		/// </summary>
 		protected WKBEnvelopeMethodBase(string name, string mapIdentifier)
-			: base(name, "Elteno", MethodProperties.Deterministic, CreateOutputProperties(mapIdentifier), CalculationType.Columns(DataType.Binary)) { }
+			: base(name, "Elteno", MethodProperties.None, CreateOutputProperties(mapIdentifier), CalculationType.Columns(DataType.Binary)) { }
 
 		protected override void CalculateRowValueCore(DataValue[] arguments, DataValue<double> result)
 		{

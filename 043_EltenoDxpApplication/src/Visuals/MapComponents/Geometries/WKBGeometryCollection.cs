@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using Elteno.Dxp.Framework;
-using Elteno.Dxp.Framework.IO;
 using Elteno.Dxp.Internal;
 
 namespace Elteno.Dxp.Application.Visuals.MapComponents.Geometries

@@ -113,7 +113,7 @@ namespace Elteno.Dxp.Application.Visuals.MapComponents.Rendering
             // through the projection call.
             if (fromProjection != toProjection)
             {
-                point = toProjection.ProjectTo(fromProjection, point, inverseProjection: true);
+                point = toProjection.ProjectTo(fromProjection, point, clampOutliers: true);
             }
 
             if (invertedPreTransform != null)
@@ -150,7 +150,7 @@ namespace Elteno.Dxp.Application.Visuals.MapComponents.Rendering
                 point = preTransform.TransformPointD(point);
             }
 
-            point = fromProjection.ProjectTo(toProjection, point, inverseProjection: true);
+            point = fromProjection.ProjectTo(toProjection, point, clampOutliers: true);
             if (postTransform != null)
             {
                 point = postTransform.TransformPointD(point);

@@ -6,11 +6,8 @@ using System.Linq;
 using log4net;
 using Elteno.Dxp.Application.Properties;
 using Elteno.Dxp.Application.Visuals.Components;
-using Elteno.Dxp.Application.Visuals.Data;
 using Elteno.Dxp.Application.Visuals.Maps;
 using Elteno.Dxp.Application.Visuals.MapComponents.Geometries;
-using Elteno.Dxp.Application.Visuals.MapComponents.StdfTableAccess;
-using Elteno.Dxp.Application.Visuals.MapComponents.Utilities;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Data.Collections;
 using Elteno.Dxp.Data.Cursors;
@@ -24,6 +21,8 @@ using Elteno.Dxp.Json;
 using Point = Elteno.Dxp.Application.Visuals.MapComponents.Geometries.Point;
 
 namespace Elteno.Dxp.Application.Visuals.MapComponents.Rendering;
+
+using MapChart = Elteno.Dxp.Application.Visuals.Maps.MapChart;
 
 internal static class GeometryRenderer
 {
@@ -108,7 +107,7 @@ internal static class GeometryRenderer
 		// This is sized to the geometry table row count, and row ids from the view are used
 		// directly as indexes into it. When there is no geometry table it is empty, and no shapes
 		// are loaded.
-		IndexSet geometryIndexes = new IndexSet(geometryDataTable?.RowCount ?? 0, isSparse: false);
+		IndexSet geometryIndexes = new IndexSet(geometryDataTable?.RowCount ?? 0);
 		if (geometryDataTable != null)
 		{
 			DataRowCursorBuilder builder = new DataRowCursorBuilder(view);
@@ -207,7 +206,7 @@ internal static class GeometryRenderer
 	/// <param name="viewContext">The <see cref="T:Elteno.Dxp.Application.Visuals.Components.Plot2dViewContext" />.</param>
 	internal static IEnumerable<GeometryLabel> EnumerateLayerLabels(FeatureLayerVisualization layerVisualization, GeometryRendererContext mapRendererContext, MarkedState markedState = MarkedState.Any, IndexSet limitingSet = null, Plot2dViewContext viewContext = null)
 	{
-		if (layerVisualization.LabelVisibility == LabelVisibility.Off)
+		if (layerVisualization.LabelVisibility == LabelVisibility.None)
 		{
 			return new List<GeometryLabel>();
 		}
@@ -272,7 +271,7 @@ internal static class GeometryRenderer
 			}
 		}
 		Elteno.Dxp.Data.DataTable geometryDataTable = mapRendererContext.TableWithGeometries;
-		IndexSet geometryIndexes = new IndexSet(geometryDataTable?.RowCount ?? 0, isSparse: false);
+		IndexSet geometryIndexes = new IndexSet(geometryDataTable?.RowCount ?? 0);
 		if (geometryDataTable != null)
 		{
 			DataRowCursorBuilder builder = new DataRowCursorBuilder(view);
@@ -347,7 +346,7 @@ internal static class GeometryRenderer
 				}
 				// A user-moved label position replaces the computed centre, and it must still fall
 				// inside the view to be kept.
-				if (movedMapLabelDic.TryGetLabelCenterPoint(new CategoryKey(categoryKey.ToString()), out var pointFromLabelDic))
+				if (movedMapLabelDic.TryGetLabelCenterPoint(new CategoryKey(categoryKey.ToString()), out PointD pointFromLabelDic))
 				{
 					pointD = pointFromLabelDic;
 				}
@@ -376,10 +375,10 @@ internal static class GeometryRenderer
 		_ = layerVisualization.Context.GetAncestor<MapChart>().Projection;
 		using SfBitmap image = new SfBitmap(1, 1);
 		using SfGraphics gdiGraphics = SfGraphics.FromImage(image);
-		using RenderContext ctx = new RenderContext(gdiGraphics, allowAntiAlias: true, viewContext.PlotLayout.Bounds, layerVisualization.LabelFontInternal, RenderPurpose.Export);
+		using RenderContext ctx = new RenderContext(gdiGraphics, false, viewContext.PlotLayout.Bounds, layerVisualization.LabelFontInternal, RenderPurpose.Export);
 		using (ctx.GraphicsSettingsSnapshot())
 		{
-			using (ctx.UseNewStringFormat(newStringFormat: true))
+			using (ctx.UseNewStringFormat(true))
 			{
 				using (ctx.UseFont(layerVisualization.LabelFontInternal))
 				{
@@ -467,7 +466,7 @@ internal static class GeometryRenderer
 			}
 			else
 			{
-				transformedPoint = layerProjection.ProjectTo(Projection.Wgs84, geometryLabel.CenterPoint, onlyX: true);
+				transformedPoint = layerProjection.ProjectTo(Projection.Wgs84, geometryLabel.CenterPoint, clampOutliers: true);
 			}
 			GeometryLabel item = new GeometryLabel(geometryLabel.RowIndex, geometryLabel.GeometryIndex, geometryLabel.Label, geometryLabel.Size, transformedPoint, geometryLabel.Key);
 			convertedGeometryLabels.Add(item);
@@ -648,7 +647,7 @@ internal static class GeometryRenderer
 				new PointD(southWest.X, southWest.Y + (double)i * num4),
 				new PointD(northEast.X, southWest.Y + (double)i * num4)
 			};
-			if (!crsTransformation2.TryTransform(list2.ToArray(), isInplace: false))
+			if (!crsTransformation2.TryTransform(list2.ToArray(), clampOutliers: false))
 			{
 				xMin = (xMax = (yMin = (yMax = 0.0)));
 				return false;

@@ -26,7 +26,7 @@ namespace Elteno.Dxp.Application.Visuals.MapComponents.Util {
     using Elteno.Dxp.Internal.Utilities;
     using Elteno.Dxp.Services.Http;
 
-    using StringExtensions = Elteno.Dxp.Internal.StringExtensions;
+    using StringExtensions = Elteno.Dxp.Shared.StringExtensions;
 
     [DoNotUseOutsideAssembly]
     internal static class GeocodingServiceJsonRest {

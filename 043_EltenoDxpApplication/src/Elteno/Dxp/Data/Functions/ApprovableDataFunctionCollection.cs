@@ -9,7 +9,6 @@ using Elteno.Dxp.Data.Producers;
 using Elteno.Dxp.Data.Transformations;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.DocumentModel;
-using Elteno.Dxp.Framework.Internal.ScriptTrust;
 using Elteno.Dxp.Framework.ScriptTrust;
 using Elteno.Dxp.Internal.Utilities;
 

@@ -1,10 +1,10 @@
 using System;
 using System.Collections.Generic;
-using Elteno.Ixtevio.Framework.Persistence;
-using Elteno.Ixtevio.Framework.Preferences;
-using Elteno.Ixtevio.Internal.Utilities;
+using Elteno.Dxp.Framework.Persistence;
+using Elteno.Dxp.Framework.Preferences;
+using Elteno.Dxp.Internal.Utilities;
 
-namespace Elteno.Ixtevio.Application.UserSettings
+namespace Elteno.Dxp.Application.UserSettings
 {
     [PersistenceVersion(3, 0)]
     class LibraryUserSettings : PreferenceBase
@@ -23,11 +23,11 @@ namespace Elteno.Ixtevio.Application.UserSettings
         public LibraryUserSettings()
         {
             lastSaveFolderGuid = AddPreference(new PreferenceProperty<Guid>(
-                "LastSaveFolderGuid", "1.1", PreferencePersistenceScope.User, PreferenceUsage.Hidden, Guid.Empty));
+                "LastSaveFolderGuid", "1.1", PreferencePersistenceScope.Server, PreferenceUsage.NotEditable, Guid.Empty));
             lastOpenFolderGuid = AddPreference(new PreferenceProperty<Guid>(
-                "LastOpenFolderGuid", "1.1", PreferencePersistenceScope.User, PreferenceUsage.Hidden, Guid.Empty));
+                "LastOpenFolderGuid", "1.1", PreferencePersistenceScope.Server, PreferenceUsage.NotEditable, Guid.Empty));
             mruList = AddPreference(new PreferenceProperty<List<Guid>>(
-                "MruList", "1.1", PreferencePersistenceScope.User, PreferenceUsage.Hidden, new List<Guid>()));
+                "MruList", "1.1", PreferencePersistenceScope.Server, PreferenceUsage.NotEditable, new List<Guid>()));
         }
 
         public Guid LastSaveFolderGuid

@@ -1,21 +1,21 @@
-namespace Elteno.Ixtevio.Application.Visuals
+namespace Elteno.Dxp.Application.Visuals
 {
 	using System;
 	using System.Collections.Generic;
 	using System.Runtime.Serialization;
-	using Elteno.Ixtevio.Application.Visuals.Maps;
-	using Elteno.Ixtevio.Framework.ApplicationModel;
-	using Elteno.Ixtevio.Framework.DocumentModel;
-	using Elteno.Ixtevio.Framework.Persistence;
-	using Elteno.Ixtevio.Internal;
-    using Elteno.Ixtevio.Xml;
+	using Elteno.Dxp.Application.Visuals.Maps;
+	using Elteno.Dxp.Framework.ApplicationModel;
+	using Elteno.Dxp.Framework.DocumentModel;
+	using Elteno.Dxp.Framework.Persistence;
+	using Elteno.Dxp.Internal;
+    using Elteno.Dxp.Xml;
 
     /// <summary>
     /// A produced layer of a map chart.
     /// </summary>
-    [System.Obsolete("Use Elteno.Ixtevio.Application.Visuals.Maps.MapChartLayer instead.")]
+    [System.Obsolete("Use Elteno.Dxp.Application.Visuals.Maps.MapChartLayer instead.")]
     [Serializable, ApiVersion("2.0"), PersistenceVersion(2, 0)]
-	public abstract class MapChartLayer : Elteno.Ixtevio.Framework.DocumentModel.DocumentNode
+	public abstract class MapChartLayer : Elteno.Dxp.Framework.DocumentModel.DocumentNode
 	{
         /// <summary>
         /// Name of the layer.

@@ -1,11 +1,11 @@
-namespace Elteno.Ixtevio.Application.Visuals
+namespace Elteno.Dxp.Application.Visuals
 {
 	using System;
-	using Elteno.Ixtevio.Data;
+	using Elteno.Dxp.Data;
     using System.Runtime.Serialization;
-    using Elteno.Ixtevio.Framework.Persistence;
-    using Elteno.Ixtevio.Framework.DocumentModel;
-    using Elteno.Ixtevio.Framework.ApplicationModel;
+    using Elteno.Dxp.Framework.Persistence;
+    using Elteno.Dxp.Framework.DocumentModel;
+    using Elteno.Dxp.Framework.ApplicationModel;
 
     /// <summary>
     /// Class that represents expression columns in the Map Chart.

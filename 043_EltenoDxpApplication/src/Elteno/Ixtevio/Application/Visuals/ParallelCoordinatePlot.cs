@@ -1,29 +1,28 @@
-using Elteno.Ixtevio.Data;
-using Elteno.Ixtevio.Data.Columns;
-using Elteno.Ixtevio.Data.Computations;
-using Elteno.Ixtevio.Data.Cursors;
-using Elteno.Ixtevio.Data.DocumentModel.Internal;
-using Elteno.Ixtevio.Data.Expressions;
-using Elteno.Ixtevio.Data.Visuals;
-using Elteno.Ixtevio.Framework.DocumentModel;
-using Elteno.Ixtevio.Framework.Persistence;
-using Elteno.Ixtevio.Framework.Preferences;
-using Elteno.Ixtevio.Framework.Styles;
-using Elteno.Ixtevio.Application.Visuals;
-using Elteno.Ixtevio.Application.Visuals.Components;
-using Elteno.Ixtevio.Application.Visuals.Configuration;
-using Elteno.Ixtevio.Application.Visuals.Configuration.Aggregation;
-using Elteno.Ixtevio.Application.Visuals.Configuration.Gridlines;
-using Elteno.Ixtevio.Application.Visuals.Configuration.Transparency;
-using Elteno.Ixtevio.Application.Visuals.ConditionalColoring;
-using Elteno.Ixtevio.Application.Visuals.Styles;
-using Elteno.Ixtevio.Application.Tools;
-using Elteno.Ixtevio.Application.UserPreferences;
-using Elteno.Ixtevio.Drawing;
-using Elteno.Ixtevio.Internal;
-using Elteno.Ixtevio.Internal.Diagnostics;
-using Elteno.Ixtevio.Internal.Utilities;
-using Elteno.Ixtevio.Internal.Utilities.Collections;
+using Elteno.Dxp.Data;
+using Elteno.Dxp.Data.Columns;
+using Elteno.Dxp.Data.Computations;
+using Elteno.Dxp.Data.Cursors;
+using Elteno.Dxp.Data.Expressions;
+using Elteno.Dxp.Data.Visuals;
+using Elteno.Dxp.Framework.DocumentModel;
+using Elteno.Dxp.Framework.Persistence;
+using Elteno.Dxp.Framework.Preferences;
+using Elteno.Dxp.Framework.Styles;
+using Elteno.Dxp.Application.Visuals;
+using Elteno.Dxp.Application.Visuals.Components;
+using Elteno.Dxp.Application.Visuals.Configuration;
+using Elteno.Dxp.Application.Visuals.Configuration.Aggregation;
+using Elteno.Dxp.Application.Visuals.Configuration.Gridlines;
+using Elteno.Dxp.Application.Visuals.Configuration.Transparency;
+using Elteno.Dxp.Application.Visuals.ConditionalColoring;
+using Elteno.Dxp.Application.Visuals.Styles;
+using Elteno.Dxp.Application.Tools;
+using Elteno.Dxp.Application.UserPreferences;
+using Elteno.Dxp.Drawing;
+using Elteno.Dxp.Internal;
+using Elteno.Dxp.Internal.Diagnostics;
+using Elteno.Dxp.Internal.Utilities;
+using Elteno.Dxp.Internal.Utilities.Collections;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -32,7 +31,7 @@ using System.Linq;
 using System.Runtime.Serialization;
 using System.Text;
 
-namespace Elteno.Ixtevio.Application.Visuals
+namespace Elteno.Dxp.Application.Visuals
 {
 	/// <summary>
 	/// ParallelCoordinatePlot visualization
@@ -391,7 +390,7 @@ namespace Elteno.Ixtevio.Application.Visuals
 
 		INumericRowMapper IRowMapperProvider.GetRowMapper(object target) {
 			if (target == leftScale) {
-				return ContinuousRowMapper.Create(DataType.Real, Elteno.Ixtevio.Data.Range.UnitRange);
+				return ContinuousRowMapper.Create(DataType.Real, Elteno.Dxp.Data.Range.UnitRange);
 			} else if (target == rightScale) {
 				// The right scale follows the active reference column and has no mapper when none
 				// is set.
@@ -424,8 +423,8 @@ namespace Elteno.Ixtevio.Application.Visuals
 
 		internal override void InitViewContext(Plot2dViewContext viewContext) {
 			base.InitViewContext(viewContext);
-			viewContext.PlotLayout.SetPanelDeviceMapperProviders(bottomScale, null);
-			viewContext.PlotLayout.AddPageArea(new SingleScalePageArea(leftScale));
+			viewContext.PlotLayout.SetPanelDeviceMapperProviders(bottomScale, (IPlot2dPanelMapperProvider)null);
+			viewContext.PlotLayout.AddPageArea(new SingleScalePageArea(leftScale, false));
 			viewContext.PlotLayout.AddPageArea(new SingleScalePageArea(rightScale, true));
 			viewContext.PlotLayout.AddPageArea(bottomScale);
 		}
@@ -528,10 +527,10 @@ namespace Elteno.Ixtevio.Application.Visuals
 				if (!c.Properties.DataType.IsSimple) {
 					avoidColumns.Add(c);
 				} else if (columns.Count < 4) {
-					if (ColumnCategories.CategoryImpliesNumericData(cat) || cat == ColumnCategory.DiscreteNumericInteger) {
+					if (ColumnCategories.CategoryImpliesNumericData(cat)) {
 						if (hasAggregations) {
 							// To ensure at least one aggregating column in the PCP      
-							columns.Add(new ParallelCoordinatePlotColumn(GetAutoConfigureAggregatingExpression(c, table)));
+							columns.Add(new ParallelCoordinatePlotColumn(GetAutoConfigureAggregatingExpression(c, table, null)));
 						} else {
 							columns.Add(new ParallelCoordinatePlotColumn(PlotExpressionParsed.ColumnContinuousUnqualified(c.Name)));
 						}
@@ -543,9 +542,9 @@ namespace Elteno.Ixtevio.Application.Visuals
 			// Next we are going to add numeric columns
 			foreach (DataColumn c in table.Columns.Where(c => !avoidColumns.Contains(c))) {
 				ColumnCategory cat = ColumnCategories.GetCategory(c);
-				if (columns.Count < 4 && cat == ColumnCategory.Continuous) {
+				if (columns.Count < 4 && ColumnCategories.CategoryImpliesNumericData(cat)) {
 					if (hasAggregations) {
-						columns.Add(new ParallelCoordinatePlotColumn(GetAutoConfigureAggregatingExpression(c, table)));
+						columns.Add(new ParallelCoordinatePlotColumn(GetAutoConfigureAggregatingExpression(c, table, null)));
 					} else {
 						columns.Add(new ParallelCoordinatePlotColumn(PlotExpressionParsed.ColumnContinuousUnqualified(c.Name)));
 					}
@@ -556,9 +555,9 @@ namespace Elteno.Ixtevio.Application.Visuals
 			// and then numeric and categorical columns
 			foreach (DataColumn c in table.Columns.Where(c => !avoidColumns.Contains(c))) {
 				ColumnCategory cat = ColumnCategories.GetCategory(c);
-				if (columns.Count < 4 && cat == ColumnCategory.DiscreteNumericOtherCategory) {
+				if (columns.Count < 4 && cat == ColumnCategory.Categories) {
 					if (hasAggregations) {
-						columns.Add(new ParallelCoordinatePlotColumn(GetAutoConfigureAggregatingExpression(c, table)));
+						columns.Add(new ParallelCoordinatePlotColumn(GetAutoConfigureAggregatingExpression(c, table, null)));
 					} else {
 						columns.Add(new ParallelCoordinatePlotColumn(PlotExpressionParsed.ColumnContinuousUnqualified(c.Name)));
 					}
@@ -570,7 +569,7 @@ namespace Elteno.Ixtevio.Application.Visuals
 			foreach (DataColumn c in table.Columns.Where(c => !avoidColumns.Contains(c))) {
 				if (columns.Count < 4) {
 					if (hasAggregations) {
-						columns.Add(new ParallelCoordinatePlotColumn(GetAutoConfigureAggregatingExpression(c, table)));
+						columns.Add(new ParallelCoordinatePlotColumn(GetAutoConfigureAggregatingExpression(c, table, null)));
 					} else {
 						columns.Add(new ParallelCoordinatePlotColumn(PlotExpressionParsed.ColumnContinuousUnqualified(c.Name)));
 					}
@@ -638,7 +637,7 @@ namespace Elteno.Ixtevio.Application.Visuals
 
 				IndexSet panelRows = panel.GetRowsAsSelection(PlotDataModel.View);
 
-				leftScale.RenderGridlines(ctx, leftScale.CreateDeviceMapper(ctx, new RangeF(panel.InnerBounds.Bottom, panel.InnerBounds.Top)), new DrawArea(panel.OuterBounds, panel.Margins, null, null), viewContext);
+				((IPlot2dPanelMapperProvider)leftScale).RenderGridlines(ctx, ((IPlot2dPanelMapperProvider)leftScale).CreateDeviceMapper(ctx, new RangeF(panel.InnerBounds.Bottom, panel.InnerBounds.Top)), new DrawArea(panel.OuterBounds, panel.Margins, null, null), viewContext);
 
 				using (Timing.BeginBlock("RenderLines")) {
 
@@ -800,7 +799,7 @@ namespace Elteno.Ixtevio.Application.Visuals
 				pickInfo.SetResult(mark);
 			} else {
 				// Labels are searched in reverse so the label painted last, which is on top, wins.
-				foreach (RenderedLabel rl in viewContext.Items.GetRenderedLabels(this).Reverse()) {
+				foreach (RenderedLabel rl in viewContext.Items.GetRenderedLabels(this).AsEnumerable().Reverse()) {
 					if (rl.Bounds.Contains(pickInfo.Position)) {
 						pickInfo.SetResult(rl);
 						break;
@@ -883,7 +882,7 @@ namespace Elteno.Ixtevio.Application.Visuals
 			}
 
 			rowCursorBuilder.Where(rows);
-			rowCursorBuilder.WhereInteractive(PlotDataModel.View);
+			VisualizationData.WhereInteractive(rowCursorBuilder, PlotDataModel.View);
 			int lineWidth = this.lineWidth.Value;
 			bool breakOnEmpty = BreakOnEmpty;
 			var rowIndexCursor = rowCursorBuilder.CreateRowIndex();
@@ -929,7 +928,7 @@ namespace Elteno.Ixtevio.Application.Visuals
 		}
 
 		internal override ZoomState OnZoomRectangle(Plot2dViewContext viewContext, RenderContext ctx, Plot2dPanel panel, RectangleF rectangle) {
-			return ZoomUtilities.ZoomRectangle(rectangle, panel.XDeviceMapper, columns);
+			return ZoomUtilities.ZoomRectangle(rectangle, panel.XDeviceMapper, columns, null, null);
 		}
 
 		/// <summary>
@@ -1066,13 +1065,13 @@ namespace Elteno.Ixtevio.Application.Visuals
 			// The first axis expression is read only after IsEmpty is false, so an empty
 			// expression never reaches the index.
 			if (!ColorAxis.PlotExpression.IsEmpty && !LineByAxis.PlotExpression.IsEmpty && !LineByAxis.PlotExpression.AxisExpressions[0].IsRowNumber && !ColorAxis.PlotExpression.AxisExpressions[0].IsRowNumber) {
-				return Elteno.Ixtevio.Application.Properties.Resources.ParallelCoordinatePlotAutoTitleColorAndLine;
+				return Elteno.Dxp.Application.Properties.Resources.ParallelCoordinatePlotAutoTitleColorAndLine;
 			} else if (!ColorAxis.PlotExpression.IsEmpty && !ColorAxis.PlotExpression.AxisExpressions[0].IsRowNumber) {
-				return Elteno.Ixtevio.Application.Properties.Resources.ParallelCoordinatePlotAutoTitleColor;
+				return Elteno.Dxp.Application.Properties.Resources.ParallelCoordinatePlotAutoTitleColor;
 			} else if (!LineByAxis.PlotExpression.IsEmpty && !LineByAxis.PlotExpression.AxisExpressions[0].IsRowNumber) {
-				return Elteno.Ixtevio.Application.Properties.Resources.ParallelCoordinatePlotAutoTitleLine;
+				return Elteno.Dxp.Application.Properties.Resources.ParallelCoordinatePlotAutoTitleLine;
 			} else {
-				return Elteno.Ixtevio.Application.Properties.Resources.ParallelCoordinatePlotDefaultTitle;
+				return Elteno.Dxp.Application.Properties.Resources.ParallelCoordinatePlotDefaultTitle;
 			}
 		}
 
@@ -1174,7 +1173,7 @@ namespace Elteno.Ixtevio.Application.Visuals
 		}
 
 		private void Init() {
-			lineByAxis.LegendItem.SetTitle(Elteno.Ixtevio.Application.Properties.Resources.DisplayName_Line);
+			lineByAxis.LegendItem.SetTitle(Elteno.Dxp.Application.Properties.Resources.DisplayName_Line);
 		}
 
 		/// <summary>
@@ -1300,7 +1299,7 @@ namespace Elteno.Ixtevio.Application.Visuals
 				FormattedHierarchyCursor colorCursorHierarchy = null;
 				ExpressionCursor<string> colorCursorTextual = null;
 				if (colorAxis.Column != null) {
-					if (colorAxis.AxisMode == AxisMode.Hierarchical) {
+					if (DataColumn.GetImplementationHierarchy(colorAxis.Column) != null) {
 						colorCursorHierarchy = new FormattedHierarchyCursor(rowCursorBuilder, ColorAxis, PlotDataModel.View);
 					} else {
 						colorCursorTextual = rowCursorBuilder.CreateFormatted(colorAxis.Column);
@@ -1310,7 +1309,7 @@ namespace Elteno.Ixtevio.Application.Visuals
 				FormattedHierarchyCursor categoryCursorHierarchy = null;
 				ExpressionCursor<string> categoryCursorTextual = null;
 				if (lineByAxis.Column != null) {
-					if (lineByAxis.AxisMode == AxisMode.Hierarchical) {
+					if (DataColumn.GetImplementationHierarchy(lineByAxis.Column) != null) {
 						categoryCursorHierarchy = new FormattedHierarchyCursor(rowCursorBuilder, LineByAxis, PlotDataModel.View);
 					} else {
 						categoryCursorTextual = rowCursorBuilder.CreateFormatted(lineByAxis.Column);
@@ -1350,25 +1349,25 @@ namespace Elteno.Ixtevio.Application.Visuals
 							// sb was just cleared, so no separator is added before the first part;
 							// the check keeps the four blocks interchangeable.
 							if (sb.Length > 0) {
-								sb.Append(Elteno.Ixtevio.Application.Properties.Resources.LineLabelsSeparatorString);
+								sb.Append(Elteno.Dxp.Application.Properties.Resources.LineLabelsSeparatorString);
 							}
 							sb.Append(colorCursorHierarchy.NodePath());
 						}
 						if (colorCursorTextual != null) {
 							if (sb.Length > 0) {
-								sb.Append(Elteno.Ixtevio.Application.Properties.Resources.LineLabelsSeparatorString);
+								sb.Append(Elteno.Dxp.Application.Properties.Resources.LineLabelsSeparatorString);
 							}
 							sb.Append(colorCursorTextual.CurrentValue);
 						}
 						if (categoryCursorHierarchy != null) {
 							if (sb.Length > 0) {
-								sb.Append(Elteno.Ixtevio.Application.Properties.Resources.LineLabelsSeparatorString);
+								sb.Append(Elteno.Dxp.Application.Properties.Resources.LineLabelsSeparatorString);
 							}
 							sb.Append(categoryCursorHierarchy.NodePath());
 						}
 						if (categoryCursorTextual != null) {
 							if (sb.Length > 0) {
-								sb.Append(Elteno.Ixtevio.Application.Properties.Resources.LineLabelsSeparatorString);
+								sb.Append(Elteno.Dxp.Application.Properties.Resources.LineLabelsSeparatorString);
 							}
 							sb.Append(categoryCursorTextual.CurrentValue);
 						}
@@ -1455,7 +1454,7 @@ namespace Elteno.Ixtevio.Application.Visuals
 						using (SfPen backgroundInside = new SfPen(box.SecondaryColor.ToColor(), LineWidth + 2)) {
 							// Round caps on the wider pens keep the halo closed around the line
 							// ends.
-							backgroundOutside.StartCap = backgroundOutside.EndCap = pen.StartCap = pen.EndCap = backgroundInside.StartCap = backgroundInside.EndCap = Elteno.Ixtevio.Drawing.Enums.SfLineCap.Round;
+							backgroundOutside.StartCap = backgroundOutside.EndCap = pen.StartCap = pen.EndCap = backgroundInside.StartCap = backgroundInside.EndCap = Elteno.Dxp.Drawing.Enums.SfLineCap.Round;
 							backgroundOutside.MiterLimit = pen.MiterLimit = backgroundInside.MiterLimit = 1.1f;
 							int colCount = panelMappers.ColumnCount;
 							List<PointF> currentSegment = new List<PointF>(colCount);

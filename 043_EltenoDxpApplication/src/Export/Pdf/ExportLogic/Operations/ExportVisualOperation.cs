@@ -265,7 +265,7 @@ namespace Elteno.Dxp.Application.Export.Pdf.ExportLogic.Operations
 
                 DisableTransparency();
 
-                using (var vectorGraphics = VectorGraphics.CreateVectorGraphics(visualSize, SfEmfType.MetafilePlusDual))
+                using (var vectorGraphics = VectorGraphics.CreateVectorGraphics(visualSize, SfEmfType.EmfPlusDual))
                 {
                     using (vectorGraphics.SynchronizeRendering())
                     {
@@ -547,7 +547,7 @@ namespace Elteno.Dxp.Application.Export.Pdf.ExportLogic.Operations
                 pdfSize = new Size(visualPdfPageSize.Width, visualPdfPageSize.Height + visualizationTitleHeight);
             }
 
-            using (var vectorGraphics = VectorGraphics.CreateVectorGraphics(vectorSize, SfEmfType.MetafilePlusDual))
+            using (var vectorGraphics = VectorGraphics.CreateVectorGraphics(vectorSize, SfEmfType.EmfPlusDual))
             {
                 using (vectorGraphics.SynchronizeRendering())
                 {

@@ -9,7 +9,6 @@ using Elteno.Dxp.Application.Visuals.ValueRenderers;
 using System.Collections;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Data.Expressions;
-using Elteno.Dxp.Internal.Scripting;
 
 namespace Elteno.Dxp.Application.Visuals.Configuration.Axes.ScaleAdapters
 {
@@ -263,10 +262,10 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.Axes.ScaleAdapters
           return;
         }
 
-        // Checked means minimum-number layout, unchecked means maximum-number layout.
+        // Checked means a layout limited to the maximum number of ticks, unchecked an automatic layout.
         var labelLayout = labelVisibility.MaximumNumberLabels.IsChecked.Value
-            ? ScaleLabelLayout.MinimumNumberOfLabels
-            : ScaleLabelLayout.MaximumNumberOfLabels;
+            ? ScaleLabelLayout.MaximumNumberOfTicks
+            : ScaleLabelLayout.Automatic;
         if (key == null)
         {
           scale.LabelLayout = labelLayout;
@@ -308,7 +307,7 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.Axes.ScaleAdapters
         return;
       }
 
-      var log10 = isChecked.Value ? AxisTransformType.Log10 : AxisTransformType.Linear;
+      var log10 = isChecked.Value ? AxisTransformType.Log10 : AxisTransformType.None;
       if (key == null)
       {
         scaleAxis.TransformType = log10;

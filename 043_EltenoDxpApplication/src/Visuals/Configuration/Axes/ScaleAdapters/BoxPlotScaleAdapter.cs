@@ -27,8 +27,8 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.Axes.ScaleAdapters
 			return new List<ConfiguredScale>
 			{
 				new ConfiguredScale(AxisFormattingKey, AxisScaleSettings.GetScaleSettings(scaleAxis),
-					GeneralScaleIdentifier.XY.ToString(), GeneralScaleIdentifier.XY.ToString(), ScaleRange: null,
-					Formatting: null)
+					GeneralScaleIdentifier.XY.ToString(), GeneralScaleIdentifier.XY.ToString(), scaleRange: null,
+					formatting: null)
 			};
 		}
 

@@ -50,9 +50,9 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.Axes.ScaleAdapters
 							scale.LabelLayout == ScaleLabelLayout.MaximumNumberOfTicks,
 							scale.MaximumNumberOfTicks)
 					),
-					ScalePosition: new ScalePositionState(scale.Dock),
-					ScaleRange: ScaleRange.GetScaleRange(scaleAxis, ScaleType),
-					Formatting: GetFormattingNode(AxisFormattingKey)?.CreateBaseSettings(scaleAxis, CategoryKey.Empty)
+					scalePosition: new ScalePositionState(scale.Dock),
+					scaleRange: ScaleRange.GetScaleRange(scaleAxis, ScaleType),
+					formatting: GetFormattingNode(AxisFormattingKey)?.CreateBaseSettings(scaleAxis, CategoryKey.Empty)
 				));
 			return configuredScales;
 		}

@@ -41,9 +41,9 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.Axes.ScaleAdapters
 					mergeKey,
 					new LabelVisibilitySettings(scale.IndexedShowLabels[categoryKey], new LabelOrientationState(scale.IndexedLabelOrientation[categoryKey], true),
 						new MaximumNumberLabelsSettings(2, MaximumNumberLabels, scale.IndexedShowLabels[categoryKey], scale.IndexedScaleLabelLayout[categoryKey] == ScaleLabelLayout.MaximumNumberOfTicks, scale.IndexedMaximumNumberOfTicks[categoryKey])),
-					ScalePosition: null,
-					ScaleRange:  ScaleRange.GetScaleRange(scaleAxis, ScaleType, categoryKey), 
-					Formatting: GetFormattingNode(AxisFormattingKey)?.CreateBaseSettings(scaleAxis, categoryKey)
+					scalePosition: null,
+					scaleRange:  ScaleRange.GetScaleRange(scaleAxis, ScaleType, categoryKey), 
+					formatting: GetFormattingNode(AxisFormattingKey)?.CreateBaseSettings(scaleAxis, categoryKey)
 				);
 			}
 
@@ -58,7 +58,7 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.Axes.ScaleAdapters
 
 		internal override bool Set(ScaleAxis scaleAxis, AxisSettings axisSettings)
 		{
-			return InvokeScaleDelegate(scaleAxis, axisSettings, onSetDefaultScales: null, onSetIndividualScale: SetIndividualScale);
+			return InvokeScaleDelegate(scaleAxis, axisSettings, defaultScaleDelegate: null, individualScaleDelegate: SetIndividualScale);
 		}
 
 		internal override void CopyFormatter(ScaleAxis fromAxis, ScaleAxis toAxis, AxisSettings axisSettings)

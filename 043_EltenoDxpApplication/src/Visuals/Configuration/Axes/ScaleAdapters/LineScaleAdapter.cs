@@ -33,8 +33,8 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.Axes.ScaleAdapters
 							scale.LabelLayout == ScaleLabelLayout.MaximumNumberOfTicks,
 							scale.MaximumNumberOfTicks)
 					),
-					ScalePosition: new ScalePositionState(scale.Dock), 
-					ScaleRange: ScaleRange.GetScaleRange(scaleAxis, ScaleType)));
+					scalePosition: new ScalePositionState(scale.Dock), 
+					scaleRange: ScaleRange.GetScaleRange(scaleAxis, ScaleType)));
 			return configuredScales;
 		}
 

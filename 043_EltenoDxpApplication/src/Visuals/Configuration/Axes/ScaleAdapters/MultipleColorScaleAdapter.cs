@@ -66,8 +66,8 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.Axes.ScaleAdapters
 						scale.MaximumNumberOfTicks)
 				),
 				null,
-				ScaleRange: ScaleRange.GetScaleRange(axisSnapshot, ScaleType),
-				Formatting: GetFormattingNode(AxisFormattingKey)?.CreateBaseSettings(axisSnapshot, CategoryKey.Empty)
+				scaleRange: ScaleRange.GetScaleRange(axisSnapshot, ScaleType),
+				formatting: GetFormattingNode(AxisFormattingKey)?.CreateBaseSettings(axisSnapshot, CategoryKey.Empty)
 			);
 		}
 
@@ -77,11 +77,11 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.Axes.ScaleAdapters
 				AxisScaleSettings.GetScaleSettings(axisSnapshot, categoryKey),
 				categoryKey.ToString(),
 				formattedText,
-				LabelVisibility: null,
-				ScalePosition: null,
-				ScaleRange: ScaleRange.GetScaleRange(axisSnapshot, ScaleType, categoryKey),
-				Formatting: GetFormattingNode(AxisFormattingKey)?.CreateBaseSettings(axisSnapshot, categoryKey),
-				Color: System.Drawing.ColorTranslator.ToHtml(color));
+				labelVisibility: null,
+				scalePosition: null,
+				scaleRange: ScaleRange.GetScaleRange(axisSnapshot, ScaleType, categoryKey),
+				formatting: GetFormattingNode(AxisFormattingKey)?.CreateBaseSettings(axisSnapshot, categoryKey),
+				color: System.Drawing.ColorTranslator.ToHtml(color));
 		}
 
 		private bool SetDefaultScales(ScaleAxis scaleAxis, ConfiguredScale configuredScale)

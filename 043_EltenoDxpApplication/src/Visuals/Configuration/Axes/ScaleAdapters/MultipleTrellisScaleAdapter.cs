@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Elteno.Dxp.Application.Visuals.Configuration.Json;
 using Elteno.Dxp.Drawing;
 using Elteno.Dxp.Internal;
 

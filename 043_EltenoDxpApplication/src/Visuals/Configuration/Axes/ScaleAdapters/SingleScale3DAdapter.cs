@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Elteno.Dxp.Application.Visuals.Configuration.Formatting;
-using Elteno.Dxp.Application.Visuals.Configuration.Json;
 using Elteno.Dxp.Drawing;
 
 namespace Elteno.Dxp.Application.Visuals.Configuration.Axes.ScaleAdapters

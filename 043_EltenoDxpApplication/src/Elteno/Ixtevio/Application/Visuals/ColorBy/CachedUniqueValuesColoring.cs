@@ -1,11 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Elteno.Ixtevio.Application.Visuals.ConditionalColoring;
-using Elteno.Ixtevio.Data;
-using Elteno.Ixtevio.Internal.Utilities;
+using Elteno.Dxp.Application.Visuals.ConditionalColoring;
+using Elteno.Dxp.Data;
+using Elteno.Dxp.Framework.Services;
+using Elteno.Dxp.Internal.Utilities;
 
-namespace Elteno.Ixtevio.Application.Visuals.ColorBy
+namespace Elteno.Dxp.Application.Visuals.ColorBy
 {
     /// <summary>
     /// Flattens the distinct values of a categorical colour rule into one index space, grouped by

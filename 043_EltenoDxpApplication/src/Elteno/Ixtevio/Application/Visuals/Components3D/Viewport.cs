@@ -1,6 +1,6 @@
-using Elteno.Ixtevio.Internal;
+using Elteno.Dxp.Internal;
 
-namespace Elteno.Ixtevio.Application.Visuals.Components3D
+namespace Elteno.Dxp.Application.Visuals.Components3D
 {
     [DoNotUseOutsideAssembly]
     internal class Viewport

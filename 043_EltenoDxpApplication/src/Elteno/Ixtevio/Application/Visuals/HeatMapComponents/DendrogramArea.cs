@@ -2,16 +2,17 @@ using System;
 using System.Drawing;
 using System.Runtime.CompilerServices;
 using System.Runtime.Serialization;
-using Elteno.Ixtevio.Application.Visuals.Components;
-using Elteno.Ixtevio.Application.Visuals.Styles;
-using Elteno.Ixtevio.Data;
-using Elteno.Ixtevio.Data.Computations.Clustering;
-using Elteno.Ixtevio.Data.Selections;
-using Elteno.Ixtevio.Framework.DocumentModel;
-using Elteno.Ixtevio.Framework.Persistence;
-using Elteno.Ixtevio.Framework.Styles;
+using Elteno.Dxp.Application.Visuals.Components;
+using Elteno.Dxp.Application.Visuals.Styles;
+using Elteno.Dxp.Data;
+using Elteno.Dxp.Data.Computations.Clustering;
+using Elteno.Dxp.Data.Selections;
+using Elteno.Dxp.Data.Visuals;
+using Elteno.Dxp.Framework.DocumentModel;
+using Elteno.Dxp.Framework.Persistence;
+using Elteno.Dxp.Framework.Styles;
 
-namespace Elteno.Ixtevio.Application.Visuals.HeatMapComponents
+namespace Elteno.Dxp.Application.Visuals.HeatMapComponents
 {
 	/// <summary>
 	/// Persisted form is the single Dendrogram cross reference written by GetObjectData and read
@@ -137,7 +138,7 @@ namespace Elteno.Ixtevio.Application.Visuals.HeatMapComponents
 			// Highlights are drawn for any vertical tree, an empty X axis, a single measure axis
 			// expression, no panel or unsorted X rows. Only a horizontal tree over sorted columns
 			// with several measures skips them.
-			if(_dendrogram.Value.Orientation != Layout.Orientation.Horizontal || heatMap.XAxis.PlotExpression.IsEmpty || heatMap.MeasureAxis.PlotExpression.AxisExpressions.Count <= 1 || panel == null || !panel.XRowMapper.IsSorted)
+			if(_dendrogram.Value.Orientation != Layout.Orientation.Horizontal || heatMap.XAxis.PlotExpression.IsEmpty || heatMap.MeasureAxis.PlotExpression.AxisExpressions.Count <= 1 || panel == null || !((CategoryMapper)panel.XRowMapper).IsSorted)
 				Render(ctx, drawArea, deviceMapper, true, viewContext);
 		}
 
@@ -170,17 +171,13 @@ namespace Elteno.Ixtevio.Application.Visuals.HeatMapComponents
 				}
 				if (dendrogramLayout != null)
 				{
-					// Variation is only reported for correlation and Spearman measures, absolute
-					// or signed, and never when the tree comes from the data table.
+					// Variation is only reported for correlation measures, unsigned or signed, and
+					// never when the tree comes from the data table.
 					var hasVariation = !_dendrogram.Value.UseDataTable &&
 						   (_dendrogram.Value.ClusteringSettings.SimilarityDistanceMeasure ==
-							HierarchicalClusteringSimilarityDistanceMeasure.AbsCorrelation ||
+							HierarchicalClusteringSimilarityDistanceMeasure.UnsignedCorrelation ||
 							_dendrogram.Value.ClusteringSettings.SimilarityDistanceMeasure ==
-							HierarchicalClusteringSimilarityDistanceMeasure.AbsSpearman ||
-							_dendrogram.Value.ClusteringSettings.SimilarityDistanceMeasure ==
-							HierarchicalClusteringSimilarityDistanceMeasure.Correlation ||
-							_dendrogram.Value.ClusteringSettings.SimilarityDistanceMeasure ==
-							HierarchicalClusteringSimilarityDistanceMeasure.Spearman);
+							HierarchicalClusteringSimilarityDistanceMeasure.Correlation);
 					var marker = dendrogramLayout.Pick(pickInfo.Position, visualization,
 						_dendrogram.Value.DendrogramData.ValidHierarchy,
 						viewContext.Items.GetDendrogramLayoutState(this), hasVariation);
@@ -372,12 +369,12 @@ namespace Elteno.Ixtevio.Application.Visuals.HeatMapComponents
 			{
 				// if there is at least one (when exists, depends of dendogram provider) dendrogram layout computed
 				var dataTable = visualization.DataConfiguration.DataTable;
-				var markedRows = dataTable.GetRows(visualization.PlotDataModel.Marking);
+				var markedRows = DataSelection.GetRows(dataTable, visualization.PlotDataModel.Marking);
 				// A null marking or filtering is treated as an empty selection, so the drawing
 				// code never receives null sets.
 				if (markedRows == null)
 					markedRows = Selection.CreateEmpty();
-				var filteredRows = dataTable.GetRows(visualization.Data.ActiveFiltering);
+				var filteredRows = DataSelection.GetRows(dataTable, visualization.Data.ActiveFiltering);
 				if (filteredRows == null)
 					filteredRows = Selection.CreateEmpty();
 				var highlightedRows = visualization.PlotDataModel.GetHighlightedRows();

@@ -1,9 +1,9 @@
-using Elteno.Ixtevio.Application.Visuals.Components;
-using Elteno.Ixtevio.Data.Computations.Clustering;
-using Elteno.Ixtevio.Internal;
-using Elteno.Ixtevio.Internal.Utilities;
+using Elteno.Dxp.Application.Visuals.Components;
+using Elteno.Dxp.Data.Computations.Clustering;
+using Elteno.Dxp.Internal;
+using Elteno.Dxp.Internal.Utilities;
 
-namespace Elteno.Ixtevio.Application.Visuals.HeatMapComponents
+namespace Elteno.Dxp.Application.Visuals.HeatMapComponents
 {
 	/// <summary>
 	/// Reports issues for the dendrogram.
@@ -52,16 +52,16 @@ namespace Elteno.Ixtevio.Application.Visuals.HeatMapComponents
 				string text2 = string.Empty;
 				switch (status)
 				{
-					case HierarchicalClusteringStatus.ErrorInfiniteDistance:
+					case HierarchicalClusteringStatus.InfiniteDistance:
 						text2 = Properties.Resources.HeatMapClusteringIssueInfiniteDistance;
 						break;
-					case HierarchicalClusteringStatus.ErrorNotEnoughFreeMemory:
+					case HierarchicalClusteringStatus.NotEnoughFreeMemory:
 						text2 = Properties.Resources.HeatMapClusteringIssueNotEnoughFreeMemory;
 						break;
-					case HierarchicalClusteringStatus.ErrorTooFewRows:
+					case HierarchicalClusteringStatus.TooFewRows:
 						text2 = Properties.Resources.HeatMapClusteringIssueTooFewRows;
 						break;
-					case HierarchicalClusteringStatus.Canceling:
+					case HierarchicalClusteringStatus.ProgressCancel:
 						text2 = Properties.Resources.HeatMapClusteringIssueProgressCancel;
 						break;
 					// The fallback texts are fixed and not taken from resources.
@@ -71,7 +71,7 @@ namespace Elteno.Ixtevio.Application.Visuals.HeatMapComponents
 				}
 				text = text2;
 			}
-			if (queueStatus != HierarchicalClusteringQueueStatus.Success)
+			if (queueStatus != HierarchicalClusteringQueueStatus.QueueSuccess)
 			{
 				var text3 = string.Empty;
 				switch (queueStatus)

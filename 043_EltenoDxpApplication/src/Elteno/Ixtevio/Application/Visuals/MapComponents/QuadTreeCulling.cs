@@ -1,10 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using Elteno.Ixtevio.Internal;
+using Elteno.Dxp.Internal;
 
 
-namespace Elteno.Ixtevio.Application.Visuals.MapComponents
+namespace Elteno.Dxp.Application.Visuals.MapComponents
 {
 	/// <summary>
 	/// Culls overlapping geometry by spacing it out in a quad-tree structure until the area is saturated, that is,

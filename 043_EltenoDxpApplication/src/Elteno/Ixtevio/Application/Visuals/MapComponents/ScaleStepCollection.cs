@@ -3,13 +3,13 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Runtime.Serialization;
-using Elteno.Ixtevio.Application.Compatibility;
-using Elteno.Ixtevio.Application.Visuals.Maps;
-using Elteno.Ixtevio.Framework.DocumentModel;
-using Elteno.Ixtevio.Framework.Persistence;
+using Elteno.Dxp.Application.Compatibility;
+using Elteno.Dxp.Application.Visuals.Maps;
+using Elteno.Dxp.Framework.DocumentModel;
+using Elteno.Dxp.Framework.Persistence;
 
 
-namespace Elteno.Ixtevio.Application.Visuals.MapComponents
+namespace Elteno.Dxp.Application.Visuals.MapComponents
 {
 	[Serializable]
 	[Immutable]

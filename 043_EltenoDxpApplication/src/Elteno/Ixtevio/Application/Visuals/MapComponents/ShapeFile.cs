@@ -1,11 +1,11 @@
 using System;
 using System.IO;
-using Elteno.Ixtevio.Application.Properties;
-using Elteno.Ixtevio.Data;
-using Elteno.Ixtevio.Internal;
+using Elteno.Dxp.Application.Properties;
+using Elteno.Dxp.Data;
+using Elteno.Dxp.Internal;
 
 
-namespace Elteno.Ixtevio.Application.Visuals.MapComponents
+namespace Elteno.Dxp.Application.Visuals.MapComponents
 {
 	[DoNotUseOutsideAssembly]
 	internal static class ShapeFile

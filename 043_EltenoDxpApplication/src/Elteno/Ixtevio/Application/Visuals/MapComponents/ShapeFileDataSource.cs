@@ -3,16 +3,16 @@ using System.IO;
 using System.Linq;
 using System.Runtime.Serialization;
 using System.Text;
-using Elteno.Ixtevio.Application.Properties;
-using Elteno.Ixtevio.Data;
-using Elteno.Ixtevio.Data.DataOverview;
-using Elteno.Ixtevio.Data.Import;
-using Elteno.Ixtevio.Framework.Persistence;
-using Elteno.Ixtevio.Internal;
-using Elteno.Ixtevio.Internal.Utilities;
+using Elteno.Dxp.Application.Properties;
+using Elteno.Dxp.Data;
+using Elteno.Dxp.Data.DataOverview;
+using Elteno.Dxp.Data.Import;
+using Elteno.Dxp.Framework.Persistence;
+using Elteno.Dxp.Internal;
+using Elteno.Dxp.Internal.Utilities;
 
 
-namespace Elteno.Ixtevio.Application.Visuals.MapComponents
+namespace Elteno.Dxp.Application.Visuals.MapComponents
 {
 	[Serializable]
 	[PersistenceVersion(5, 0)]
@@ -61,7 +61,7 @@ namespace Elteno.Ixtevio.Application.Visuals.MapComponents
 		{
 			if (IsDataFromClipboard)
 			{
-				return DataSourceNode.Create("Clipboard.svg", Elteno.Ixtevio.Data.Properties.Resources.Clipboard);
+				return DataSourceNode.Create("Clipboard.svg", Elteno.Dxp.Data.Properties.Resources.Clipboard);
 			}
 
 			return DataSourceNode.TodoFileDataSource(GetDisplayName());

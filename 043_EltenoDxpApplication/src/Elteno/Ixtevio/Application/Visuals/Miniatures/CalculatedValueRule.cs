@@ -2,22 +2,22 @@ using System;
 using System.Drawing;
 using System.Drawing.Design;
 using System.Runtime.Serialization;
-using Elteno.Ixtevio.Application.ConditionalColoring;
-using Elteno.Ixtevio.Application.Properties;
-using Elteno.Ixtevio.Application.Visuals.ConditionalColoring;
-using Elteno.Ixtevio.Application.Visuals.Miniatures;
-using Elteno.Ixtevio.Data;
-using Elteno.Ixtevio.Data.Cxx;
-using Elteno.Ixtevio.Data.Rules;
-using Elteno.Ixtevio.Drawing;
-using Elteno.Ixtevio.Drawing.Enums;
-using Elteno.Ixtevio.Drawing.SystemDrawing;
-using Elteno.Ixtevio.Framework.DocumentModel;
-using Elteno.Ixtevio.Framework.Persistence;
-using Elteno.Ixtevio.Framework.Styles;
-using Elteno.Ixtevio.Internal;
+using Elteno.Dxp.Application.Properties;
+using Elteno.Dxp.Application.Visuals.ConditionalColoring;
+using Elteno.Dxp.Application.Visuals.Miniatures;
+using Elteno.Dxp.Data;
+using Elteno.Dxp.Data.Cxx;
+using Elteno.Dxp.Data.Rules;
+using Elteno.Dxp.Drawing;
+using Elteno.Dxp.Drawing.Enums;
+using Elteno.Dxp.Drawing.SystemDrawing;
+using Elteno.Dxp.Framework.DocumentModel;
+using Elteno.Dxp.Framework.Persistence;
+using Elteno.Dxp.Framework.Styles;
+using Elteno.Dxp.Internal;
+using FontStyle = System.Drawing.FontStyle;
 
-namespace Elteno.Ixtevio.Application.Visuals.Miniatures {
+namespace Elteno.Dxp.Application.Visuals.Miniatures {
 	/// <summary>
 	/// Defines a calculated value rule, which combines a <see cref="RuleCondition"/> with a color and a font style.
 	/// </summary>
@@ -141,9 +141,9 @@ namespace Elteno.Ixtevio.Application.Visuals.Miniatures {
 		/// </summary>
 		public FontStyleFlags FontStyleFlags {
 			[ApiVersion("12.5.0")]
-			get { return this.fontStyle.Value.ToFontStyleFlags(); }
+			get { return DrawingStyleExtensions.ToFontStyleFlags(this.fontStyle.Value); }
 			[ApiVersion("12.5.0")]
-			set { this.fontStyle.Value = value.ToSfFontStyle(); }
+			set { this.fontStyle.Value = DrawingStyleExtensions.ToSfFontStyle(value); }
 		}
 
 		internal SfFontStyle FontStyleInternal {
@@ -251,19 +251,19 @@ namespace Elteno.Ixtevio.Application.Visuals.Miniatures {
 		/// Appearance changes are the rule's own color and font style plus whatever the condition
 		/// reports; the display name is not part of this trigger.
 		/// </summary>
-		internal static Elteno.Ixtevio.Framework.DocumentModel.Trigger CreateAppearanceSubTreeTrigger(DocumentNode ancestor) {
-			return Elteno.Ixtevio.Framework.DocumentModel.Trigger.CreateCompositeTrigger(
-				Elteno.Ixtevio.Framework.DocumentModel.Trigger.CreateSubTreeTrigger(ancestor, typeof(CalculatedValueRule),
+		internal static Elteno.Dxp.Framework.DocumentModel.Trigger CreateAppearanceSubTreeTrigger(DocumentNode ancestor) {
+			return Elteno.Dxp.Framework.DocumentModel.Trigger.CreateCompositeTrigger(
+				Elteno.Dxp.Framework.DocumentModel.Trigger.CreateSubTreeTrigger(ancestor, typeof(CalculatedValueRule),
 						PropertyNames.Color, PropertyNames.FontStyle),
-				Elteno.Ixtevio.Application.Visuals.RuleCondition.CreateAppearanceSubTreeTrigger(ancestor));
+				Elteno.Dxp.Application.Visuals.RuleCondition.CreateAppearanceSubTreeTrigger(ancestor));
 		}
 
 		/// <summary>
 		/// Only the condition affects calculation, so color, font style and name changes never
 		/// force a recalculation.
 		/// </summary>
-		internal static Elteno.Ixtevio.Framework.DocumentModel.Trigger CreateCalculationSubTreeTrigger(DocumentNode ancestor) {
-			return Elteno.Ixtevio.Application.Visuals.RuleCondition.CreateCalculationSubTreeTrigger(ancestor);
+		internal static Elteno.Dxp.Framework.DocumentModel.Trigger CreateCalculationSubTreeTrigger(DocumentNode ancestor) {
+			return Elteno.Dxp.Application.Visuals.RuleCondition.CreateCalculationSubTreeTrigger(ancestor);
 		}
 
 		internal void ConfigureRuleDefinitions(RuleDefinitionConfigurationBuilder configurationBuilder, RuleDefinitionContext context, CxxSession session) {

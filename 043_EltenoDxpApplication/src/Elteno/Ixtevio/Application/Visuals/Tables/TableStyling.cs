@@ -2,12 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using Elteno.Ixtevio.Application.Visuals.Styles;
-using Elteno.Ixtevio.Framework.Styles;
-using Elteno.Ixtevio.Json;
-namespace Elteno.Ixtevio.Application.Visuals.Tables
+using Elteno.Dxp.Application.Visuals.Styles;
+using Elteno.Dxp.Framework.Styles;
+using Elteno.Dxp.Json;
+namespace Elteno.Dxp.Application.Visuals.Tables
 {
-    [Elteno.Ixtevio.Internal.DoNotUseOutsideAssembly]
+    [Elteno.Dxp.Internal.DoNotUseOutsideAssembly]
     internal sealed class TableStyling
     {
         public delegate StyleSheet GetOverrideStyleSheet(JsonBundle styleOverrideBundle);
@@ -485,7 +485,7 @@ namespace Elteno.Ixtevio.Application.Visuals.Tables
             if (propertyValue != TableTextAlign.Left.ToString() &&
                 propertyValue != TableTextAlign.Center.ToString() &&
                 propertyValue != TableTextAlign.Right.ToString() &&
-                propertyValue != TableTextAlign.Auto.ToString())
+                propertyValue != TableTextAlign.DataType.ToString())
             {
                 throw new ArgumentException("Parameter propertyValue has invalid value: " + propertyValue);
             }

@@ -1,11 +1,11 @@
 using System.Diagnostics.CodeAnalysis;
 using System.Collections.Generic;
 using System.Text;
-using Elteno.Ixtevio.Application.Visuals.Tables;
-using Elteno.Ixtevio.Application.Visuals;
-using Elteno.Ixtevio.Framework.Styles;
+using Elteno.Dxp.Application.Visuals.Tables;
+using Elteno.Dxp.Application.Visuals;
+using Elteno.Dxp.Framework.Styles;
 
-namespace Elteno.Ixtevio.Application.WebView.Plots
+namespace Elteno.Dxp.Application.WebView.Plots
 {
     /// <summary>
     /// WebView for the TablePlot.

@@ -3,7 +3,6 @@ using System.Linq.Expressions;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Elteno.Dxp.Internal;
-using Elteno.Dxp.Web.Session;
 using Elteno.Dxp.Web.Forms.Data.DataTableSettingsPopout;
 
 // IMPORTANT: This code is a partial representation of the generated DTO in the browser client, do not modify.

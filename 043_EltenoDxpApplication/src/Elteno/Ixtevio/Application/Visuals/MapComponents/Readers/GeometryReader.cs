@@ -1,13 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using Elteno.Ixtevio.Application.Visuals.Components;
-using Elteno.Ixtevio.Application.Visuals.MapComponents.Geometries;
-using Elteno.Ixtevio.Internal;
-using Elteno.Ixtevio.Internal.Utilities;
-using Elteno.Ixtevio.Internal.Utilities.Collections;
+using Elteno.Dxp.Application.Visuals.Components;
+using Elteno.Dxp.Application.Visuals.MapComponents.Geometries;
+using Elteno.Dxp.Internal;
+using Elteno.Dxp.Internal.Utilities;
+using Elteno.Dxp.Internal.Utilities.Collections;
 
-namespace Elteno.Ixtevio.Application.Visuals.MapComponents.Readers
+namespace Elteno.Dxp.Application.Visuals.MapComponents.Readers
 {
 	/// <summary>
 	/// Reads one shape type's records from a binary map file, with integers and doubles in

@@ -1,22 +1,22 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using Elteno.Ixtevio.Application.Visuals.Components;
-using Elteno.Ixtevio.Application.Visuals.ConditionalColoring;
-using Elteno.Ixtevio.Application.Visuals.MapComponents.Geometries;
-using Elteno.Ixtevio.Application.Visuals.Styles;
-using Elteno.Ixtevio.Data;
-using Elteno.Ixtevio.Data.Collections;
-using Elteno.Ixtevio.Data.Cursors;
-using Elteno.Ixtevio.Drawing;
-using Elteno.Ixtevio.Drawing.Enums;
-using Elteno.Ixtevio.Framework.Styles;
-using Elteno.Ixtevio.Internal;
-using Elteno.Ixtevio.Internal.Utilities;
-using Elteno.Ixtevio.Internal.Utilities.Collections;
-using Point = Elteno.Ixtevio.Application.Visuals.MapComponents.Geometries.Point;
+using Elteno.Dxp.Application.Visuals.Components;
+using Elteno.Dxp.Application.Visuals.ConditionalColoring;
+using Elteno.Dxp.Application.Visuals.MapComponents.Geometries;
+using Elteno.Dxp.Application.Visuals.Styles;
+using Elteno.Dxp.Data;
+using Elteno.Dxp.Data.Collections;
+using Elteno.Dxp.Data.Cursors;
+using Elteno.Dxp.Drawing;
+using Elteno.Dxp.Drawing.Enums;
+using Elteno.Dxp.Framework.Styles;
+using Elteno.Dxp.Internal;
+using Elteno.Dxp.Internal.Utilities;
+using Elteno.Dxp.Internal.Utilities.Collections;
+using Point = Elteno.Dxp.Application.Visuals.MapComponents.Geometries.Point;
 
-namespace Elteno.Ixtevio.Application.Visuals.MapComponents.Rendering {
+namespace Elteno.Dxp.Application.Visuals.MapComponents.Rendering {
 	/// <summary>
 	/// Handles all aspects of rendering maps.
 	/// </summary>

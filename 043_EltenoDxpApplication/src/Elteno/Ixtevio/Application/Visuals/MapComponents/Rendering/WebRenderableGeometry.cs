@@ -3,18 +3,18 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Runtime.InteropServices;
-using Elteno.Ixtevio.Application.Visuals.Components;
-using Elteno.Ixtevio.Data;
-using Elteno.Ixtevio.Drawing;
-using Elteno.Ixtevio.Drawing.Enums;
-using Elteno.Ixtevio.Framework;
-using Elteno.Ixtevio.Internal;
-using Elteno.Ixtevio.Internal.Utilities;
+using Elteno.Dxp.Application.Visuals.Components;
+using Elteno.Dxp.Data;
+using Elteno.Dxp.Drawing;
+using Elteno.Dxp.Drawing.Enums;
+using Elteno.Dxp.Framework;
+using Elteno.Dxp.Internal;
+using Elteno.Dxp.Internal.Utilities;
 using log4net;
-using Matrix2D = Elteno.Ixtevio.Application.Visuals.Components.Matrix2D;
+using Matrix2D = Elteno.Dxp.Application.Visuals.Components.Matrix2D;
 using System.Text;
 
-namespace Elteno.Ixtevio.Application.Visuals.MapComponents.Rendering
+namespace Elteno.Dxp.Application.Visuals.MapComponents.Rendering
 {
 	/// <summary>
 	/// Base for cached map shapes that can be drawn, hit-tested against a selection polygon and

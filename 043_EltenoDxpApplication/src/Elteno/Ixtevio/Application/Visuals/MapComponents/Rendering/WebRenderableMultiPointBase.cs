@@ -1,13 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using Elteno.Ixtevio.Application.Visuals.Components;
-using Elteno.Ixtevio.Drawing;
-using Elteno.Ixtevio.Drawing.Enums;
-using Elteno.Ixtevio.Internal;
+using Elteno.Dxp.Application.Visuals.Components;
+using Elteno.Dxp.Drawing;
+using Elteno.Dxp.Drawing.Enums;
+using Elteno.Dxp.Internal;
 using System.Linq;
 
-namespace Elteno.Ixtevio.Application.Visuals.MapComponents.Rendering
+namespace Elteno.Dxp.Application.Visuals.MapComponents.Rendering
 {
 	[DoNotUseOutsideAssembly]
 	internal abstract class WebRenderableMultiPointBase : WebRenderableGeometry

@@ -1,10 +1,10 @@
 using System.Collections.Generic;
 using System.Drawing;
-using Elteno.Ixtevio.Application.Visuals.Components;
-using Elteno.Ixtevio.Drawing;
-using Elteno.Ixtevio.Internal;
+using Elteno.Dxp.Application.Visuals.Components;
+using Elteno.Dxp.Drawing;
+using Elteno.Dxp.Internal;
 
-namespace Elteno.Ixtevio.Application.Visuals.MapComponents.Rendering
+namespace Elteno.Dxp.Application.Visuals.MapComponents.Rendering
 {
 	/// <summary>
 	/// Stands in for records without a shape. It has an empty bounding box, never intersects or

@@ -2,12 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
-using Elteno.Ixtevio.Application.Visuals.Components;
-using Elteno.Ixtevio.Drawing;
-using Elteno.Ixtevio.Drawing.Enums;
-using Elteno.Ixtevio.Internal;
+using Elteno.Dxp.Application.Visuals.Components;
+using Elteno.Dxp.Drawing;
+using Elteno.Dxp.Drawing.Enums;
+using Elteno.Dxp.Internal;
 
-namespace Elteno.Ixtevio.Application.Visuals.MapComponents.Rendering
+namespace Elteno.Dxp.Application.Visuals.MapComponents.Rendering
 {
 	/// <summary>
 	/// Filled polygon whose rings follow even-odd rules. A point that lies inside an odd number of

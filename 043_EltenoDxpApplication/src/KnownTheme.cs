@@ -1,0 +1,33 @@
+namespace Elteno.Dxp.Application
+{
+	/// <summary>
+	/// The built-in themes a document's style sheet can be recognized as.
+	/// </summary>
+	public enum KnownTheme
+	{
+		/// <summary>
+		/// The style sheet is no built-in theme (it has been edited).
+		/// </summary>
+		None,
+
+		/// <summary>
+		/// The light theme.
+		/// </summary>
+		Light,
+
+		/// <summary>
+		/// The dark theme.
+		/// </summary>
+		Dark,
+
+		/// <summary>
+		/// The light theme of the current look.
+		/// </summary>
+		LightSfx,
+
+		/// <summary>
+		/// The dark theme of the current look.
+		/// </summary>
+		DarkSfx
+	}
+}

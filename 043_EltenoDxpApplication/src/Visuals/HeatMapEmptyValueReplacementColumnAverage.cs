@@ -1,0 +1,34 @@
+using Elteno.Dxp.Application.Properties;
+
+namespace Elteno.Dxp.Application.Visuals
+{
+	using System;
+	using System.Runtime.Serialization;
+	using Elteno.Dxp.Framework.Persistence;
+	using Elteno.Dxp.Internal;
+
+	/// <summary>
+	/// Replacement option indicating that a missing value is replaced by the average of its column.
+	/// </summary>
+	/// <seealso cref="HeatMapEmptyValueReplacement"/>
+	[Serializable]
+	[PersistenceVersion(6, 0)]
+	[ApiVersion("3.1.0")]
+	public sealed class HeatMapEmptyValueReplacementColumnAverage : HeatMapEmptyValueReplacement
+	{
+		[DoNotUseOutsideAssembly]
+		internal HeatMapEmptyValueReplacementColumnAverage()
+		{
+		}
+
+		private HeatMapEmptyValueReplacementColumnAverage(SerializationInfo info, StreamingContext context)
+			: base(info, context)
+		{
+		}
+
+		internal static string DisplayName
+		{
+			get { return Resources.HeatMapEmptyValueReplacementColumnAverage_DisplayName; }
+		}
+	}
+}

@@ -1,0 +1,2165 @@
+/*
+ * A stand-in for the native data engine (EltenoDataEngine64.dll), written from the managed side's
+ * declarations (023_EltenoDxpDataCxx/src/Internal/NativeMethods*.cs) and their callers in
+ * Elteno.Dxp.Data. The maker's engine can't be had. This one keeps a session's tables in memory as
+ * typed columns of rows, each value with its validity, and holds what building and reading data
+ * tables takes: the session, the column manager (tables and columns by id, cloned in place by
+ * reference), table builders and writers, queries in the engine's low-level text form (row
+ * functions, comparisons, arithmetic, casts and the common aggregations) with their readers, and
+ * the SBDF import from a file or pipe. Every other entry point gets its plain answer from
+ * defaults.c. Built by build.sh into bin/libEltenoDataEngine64.so, the name Mono looks for beside
+ * Elteno.Dxp.Data.dll when it loads EltenoDataEngine64.dll.
+ */
+#define _GNU_SOURCE
+#include <stdio.h>
+#include <stdlib.h>
+#include <string.h>
+#include <unistd.h>
+#include <math.h>
+#include <pthread.h>
+#include <time.h>
+#include <regex.h>
+#include <fcntl.h>
+#include <errno.h>
+#include "engine.h"
+
+void engine_not_held(const char *name)
+{
+	if (getenv("ELTENO_ENGINE_TRACE"))
+		fprintf(stderr, "EltenoDataEngine stand-in: %s is not held\n", name);
+}
+
+/* ---------------------------------------------------------------------------------------------
+ * Session: settings the managed side sets and reads back, the tables it holds, the log callback.
+ * ------------------------------------------------------------------------------------------- */
+
+typedef void (*LogMethod)(const char *key, uint32_t level, const void *value);
+
+static LogMethod log_method;
+
+/* Data types (CxxDataType). */
+enum { T_INT = 0, T_REAL = 1, T_STRING = 2, T_BOOL = 3, T_LONG = 4, T_SINGLE = 5, T_BINARY = 6,
+	T_CURRENCY = 7, T_TIME = 8, T_DATETIME = 9, T_DATE = 10, T_TIMESPAN = 11 };
+
+/* One value of a column: integers, booleans, dates and times (as ticks) in i; reals in d; currency
+ * in m; a string (UTF-16, n units) or a binary value (n bytes) in p. */
+typedef struct Value {
+	union {
+		int64_t i;
+		double d;
+		DecimalStruct m;
+		struct { void *p; uint32_t n; } s;
+	};
+	uint8_t valid;
+} Value;
+
+/* A column: its id (a GUID string), its type and its rows. */
+typedef struct Column {
+	char id[40];
+	int refs;           /* holders of the column: one, and one more for each in-place clone */
+	uint32_t type;
+	uint64_t rows, cap;
+	Value *v;
+} Column;
+
+/* A table: its id and its columns (which the session's column manager holds). */
+typedef struct Table {
+	char id[40];
+	int refs;           /* as for columns */
+	uint64_t ncols, capcols;
+	Column **cols;
+} Table;
+
+typedef struct Session {
+	double min_free_memory_percentage;
+	int64_t max_process_memory_size;
+	uint64_t query_cache_memory_usage_limit;
+	double query_cache_execution_time_limit;
+	uint32_t query_cache_normal_safe_time;
+	uint32_t query_cache_critical_safe_time;
+	int32_t query_cache_max_age_minutes;
+	double query_cache_score_limit;
+	/* The column manager: every column and table of the session. */
+	uint64_t ncolumns, capcolumns, ntables, captables;
+	Column **columns;
+	Table **tables;
+	/* The managed side's row methods, which the engine calls back (RegisterExternalRowOp). */
+	int nrowops;
+	struct RowOp { char *name; uint32_t type; void *worker; } *rowops;
+} Session;
+
+EXPORT uint8_t LogManagerSetLogger(void *implPtr, void *implWidePtr)
+{
+	(void)implWidePtr;
+	log_method = (LogMethod)implPtr;
+	return 1;
+}
+
+EXPORT uint8_t LogManagerSetLogLevel(const char16 *key, uint32_t logLevel)
+{
+	/* The stand-in logs nothing of its own; every key and level from Trace to Off is accepted. */
+	(void)key;
+	return logLevel <= 6;
+}
+
+EXPORT void *StartSession(const char16 *tempDirectory, const char16 *dumpFileDirectory, uint8_t createDumpFileOnException)
+{
+	(void)tempDirectory; (void)dumpFileDirectory; (void)createDumpFileOnException;
+	Session *s = calloc(1, sizeof(Session));
+	return s;
+}
+
+EXPORT void EndSession(void *handle)
+{
+	free(handle);
+}
+
+EXPORT void SessionGlobalShutdown(void) { }
+
+EXPORT double GetMinFreeMemoryPercentage(void *s) { return ((Session *)s)->min_free_memory_percentage; }
+EXPORT void SetMinFreeMemoryPercentage(void *s, double p) { ((Session *)s)->min_free_memory_percentage = p; }
+EXPORT int64_t GetMaxProcessMemorySize(void *s) { return ((Session *)s)->max_process_memory_size; }
+EXPORT void SetMaxProcessMemorySize(void *s, int64_t size) { ((Session *)s)->max_process_memory_size = size; }
+EXPORT uint64_t GetQueryCacheMemoryUsageLimit(void *s) { return ((Session *)s)->query_cache_memory_usage_limit; }
+EXPORT void SetQueryCacheMemoryUsageLimit(void *s, uint64_t limit) { ((Session *)s)->query_cache_memory_usage_limit = limit; }
+EXPORT double GetQueryCacheExecutionTimeLimit(void *s) { return ((Session *)s)->query_cache_execution_time_limit; }
+EXPORT void SetQueryCacheExecutionTimeLimit(void *s, double limit) { ((Session *)s)->query_cache_execution_time_limit = limit; }
+EXPORT uint32_t QueryCacheGetNormalSafeTime(void *s) { return ((Session *)s)->query_cache_normal_safe_time; }
+EXPORT void QueryCacheSetNormalSafeTime(void *s, uint32_t t) { ((Session *)s)->query_cache_normal_safe_time = t; }
+EXPORT uint32_t QueryCacheGetCriticalSafeTime(void *s) { return ((Session *)s)->query_cache_critical_safe_time; }
+EXPORT void QueryCacheSetCriticalSafeTime(void *s, uint32_t t) { ((Session *)s)->query_cache_critical_safe_time = t; }
+EXPORT void QueryCacheSetMaxAgeTime(void *s, int32_t m) { ((Session *)s)->query_cache_max_age_minutes = m; }
+EXPORT double QueryCacheGetScoreLimit(void *s) { return ((Session *)s)->query_cache_score_limit; }
+EXPORT void QueryCacheSetScoreLimit(void *s, double l) { ((Session *)s)->query_cache_score_limit = l; }
+/* The stand-in keeps no query cache. */
+EXPORT uint64_t GetQueryCacheMemoryUsage(void *s) { (void)s; return 0; }
+
+static void memory_status(uint64_t *total, uint64_t *avail)
+{
+	long pages = sysconf(_SC_PHYS_PAGES), avpages = sysconf(_SC_AVPHYS_PAGES), size = sysconf(_SC_PAGE_SIZE);
+	*total = (uint64_t)pages * (uint64_t)size;
+	*avail = (uint64_t)avpages * (uint64_t)size;
+}
+
+EXPORT void GetGlobalMemoryStatus(uint64_t *totalPhys, uint64_t *availPhys) { memory_status(totalPhys, availPhys); }
+EXPORT void GetMemoryStatus(uint64_t *totalPhys, uint64_t *availPhys) { memory_status(totalPhys, availPhys); }
+/* The stand-in keeps no performance counters. */
+EXPORT int32_t PerformanceCounterGetCount(void) { return 0; }
+
+/* ---------------------------------------------------------------------------------------------
+ * UTF-16 strings from the managed side.
+ * ------------------------------------------------------------------------------------------- */
+
+static size_t u16len(const char16 *s)
+{
+	size_t n = 0;
+	if (s) while (s[n]) n++;
+	return n;
+}
+
+/* UTF-16 to a new NUL-terminated UTF-8 string. */
+static char *u16_to_utf8(const char16 *s, size_t n)
+{
+	char *out = malloc(n * 3 + 1), *p = out;
+	for (size_t i = 0; i < n; i++) {
+		uint32_t c = s[i];
+		if (c >= 0xD800 && c < 0xDC00 && i + 1 < n && s[i + 1] >= 0xDC00 && s[i + 1] < 0xE000) {
+			c = 0x10000 + ((c - 0xD800) << 10) + (s[i + 1] - 0xDC00);
+			i++;
+		}
+		if (c < 0x80) *p++ = (char)c;
+		else if (c < 0x800) { *p++ = (char)(0xC0 | (c >> 6)); *p++ = (char)(0x80 | (c & 0x3F)); }
+		else if (c < 0x10000) { *p++ = (char)(0xE0 | (c >> 12)); *p++ = (char)(0x80 | ((c >> 6) & 0x3F)); *p++ = (char)(0x80 | (c & 0x3F)); }
+		else { *p++ = (char)(0xF0 | (c >> 18)); *p++ = (char)(0x80 | ((c >> 12) & 0x3F)); *p++ = (char)(0x80 | ((c >> 6) & 0x3F)); *p++ = (char)(0x80 | (c & 0x3F)); }
+	}
+	*p = 0;
+	return out;
+}
+
+static char *u16_dup(const char16 *s)
+{
+	return s ? u16_to_utf8(s, u16len(s)) : NULL;
+}
+
+/* The methods the engine computes itself, by query operator name (the managed side registers every
+ * other method of its own as an external operator the engine calls back). */
+static const char *const engine_methods[] = {
+#include "methods.inc"
+	NULL
+};
+
+static int is_engine_method(const char *name)
+{
+	for (int i = 0; engine_methods[i]; i++)
+		if (strcmp(engine_methods[i], name) == 0) return 1;
+	return 0;
+}
+
+EXPORT uint8_t HasDataMethod(void *session, const char16 *methodName, uint32_t resultType)
+{
+	(void)session; (void)resultType;
+	char *name = u16_dup(methodName);
+	int has = is_engine_method(name);
+	if (getenv("ELTENO_ENGINE_TRACE")) fprintf(stderr, "HasDataMethod %s %u -> %d\n", name, resultType, has);
+	free(name);
+	return (uint8_t)has;
+}
+
+/* ---------------------------------------------------------------------------------------------
+ * The column manager: columns and tables by id.
+ * ------------------------------------------------------------------------------------------- */
+
+static pthread_mutex_t lock = PTHREAD_RECURSIVE_MUTEX_INITIALIZER_NP;
+
+#define GROW(arr, n, cap) do { if ((n) == (cap)) { (cap) = (cap) ? (cap) * 2 : 16; \
+	(arr) = realloc((arr), (size_t)(cap) * sizeof(*(arr))); } } while (0)
+
+static void new_id(char *id)
+{
+	static int seeded;
+	if (!seeded) { srandom((unsigned)time(NULL) ^ (unsigned)getpid()); seeded = 1; }
+	unsigned char b[16];
+	for (int i = 0; i < 16; i++) b[i] = (unsigned char)(random() & 0xFF);
+	b[6] = (b[6] & 0x0F) | 0x40;
+	b[8] = (b[8] & 0x3F) | 0x80;
+	sprintf(id, "%02x%02x%02x%02x-%02x%02x-%02x%02x-%02x%02x-%02x%02x%02x%02x%02x%02x",
+		b[0], b[1], b[2], b[3], b[4], b[5], b[6], b[7], b[8], b[9], b[10], b[11], b[12], b[13], b[14], b[15]);
+}
+
+/* Writes an id into a managed StringBuilder (capacity 36 characters and the terminator). */
+static void put_id(char16 *sb, const char *id)
+{
+	size_t i = 0;
+	if (!sb) return;
+	for (; id[i] && i < 36; i++) sb[i] = (char16)id[i];
+	sb[i] = 0;
+}
+
+static int id_equals(const char *id, const char16 *other)
+{
+	size_t i = 0;
+	if (!other) return 0;
+	for (; id[i]; i++) if (other[i] != (char16)id[i]) return 0;
+	return other[i] == 0;
+}
+
+static Column *column_new(uint32_t type)
+{
+	Column *c = calloc(1, sizeof(Column));
+	new_id(c->id);
+	c->refs = 1;
+	c->type = type;
+	return c;
+}
+
+static void value_free(uint32_t type, Value *v)
+{
+	if ((type == T_STRING || type == T_BINARY) && v->valid) free(v->s.p);
+}
+
+static void column_free(Column *c)
+{
+	for (uint64_t r = 0; r < c->rows; r++) value_free(c->type, &c->v[r]);
+	free(c->v);
+	free(c);
+}
+
+/* The slot of row r, growing the column to hold it; new rows start invalid. */
+static Value *column_slot(Column *c, uint64_t r)
+{
+	if (r >= c->cap) {
+		uint64_t cap = c->cap ? c->cap : 1024;
+		while (cap <= r) cap *= 2;
+		c->v = realloc(c->v, cap * sizeof(Value));
+		memset(c->v + c->cap, 0, (cap - c->cap) * sizeof(Value));
+		c->cap = cap;
+	}
+	if (r >= c->rows) c->rows = r + 1;
+	value_free(c->type, &c->v[r]);
+	memset(&c->v[r], 0, sizeof(Value));
+	return &c->v[r];
+}
+
+static Column *column_copy(const Column *src)
+{
+	Column *c = column_new(src->type);
+	for (uint64_t r = 0; r < src->rows; r++) {
+		Value *v = column_slot(c, r);
+		*v = src->v[r];
+		if ((c->type == T_STRING || c->type == T_BINARY) && v->valid && v->s.p) {
+			size_t bytes = c->type == T_STRING ? (v->s.n + 1) * sizeof(char16) : v->s.n;
+			void *p = malloc(bytes ? bytes : 1);
+			memcpy(p, src->v[r].s.p, bytes);
+			v->s.p = p;
+		}
+	}
+	return c;
+}
+
+static void session_add_column(Session *s, Column *c)
+{
+	pthread_mutex_lock(&lock);
+	GROW(s->columns, s->ncolumns, s->capcolumns);
+	s->columns[s->ncolumns++] = c;
+	pthread_mutex_unlock(&lock);
+}
+
+static Column *session_column(Session *s, const char16 *id)
+{
+	Column *found = NULL;
+	pthread_mutex_lock(&lock);
+	for (uint64_t i = 0; i < s->ncolumns && !found; i++)
+		if (id_equals(s->columns[i]->id, id)) found = s->columns[i];
+	pthread_mutex_unlock(&lock);
+	return found;
+}
+
+static Table *table_new(void)
+{
+	Table *t = calloc(1, sizeof(Table));
+	new_id(t->id);
+	t->refs = 1;
+	return t;
+}
+
+static void table_add(Table *t, Column *c)
+{
+	GROW(t->cols, t->ncols, t->capcols);
+	t->cols[t->ncols++] = c;
+}
+
+static void session_add_table(Session *s, Table *t)
+{
+	pthread_mutex_lock(&lock);
+	GROW(s->tables, s->ntables, s->captables);
+	s->tables[s->ntables++] = t;
+	pthread_mutex_unlock(&lock);
+}
+
+static Table *session_table(Session *s, const char16 *id)
+{
+	Table *found = NULL;
+	pthread_mutex_lock(&lock);
+	for (uint64_t i = 0; i < s->ntables && !found; i++)
+		if (id_equals(s->tables[i]->id, id)) found = s->tables[i];
+	pthread_mutex_unlock(&lock);
+	return found;
+}
+
+static uint64_t table_rows(const Table *t)
+{
+	uint64_t rows = 0;
+	for (uint64_t i = 0; i < t->ncols; i++) if (t->cols[i]->rows > rows) rows = t->cols[i]->rows;
+	return rows;
+}
+
+EXPORT uint64_t ColumnManagerGetTableCount(void *session) { return ((Session *)session)->ntables; }
+
+EXPORT void *ColumnManagerGetTableFromId(void *session, const char16 *tableId)
+{
+	return session_table(session, tableId);
+}
+
+EXPORT uint8_t ColumnManagerColumnExists(void *session, const char16 *columnId)
+{
+	return session_column(session, columnId) != NULL;
+}
+
+EXPORT uint8_t ColumnManagerRemoveTable(void *session, const char16 *tableId)
+{
+	Session *s = session;
+	int removed = 0;
+	pthread_mutex_lock(&lock);
+	for (uint64_t i = 0; i < s->ntables; i++) {
+		if (id_equals(s->tables[i]->id, tableId)) {
+			removed = 1;
+			/* An in-place clone shares the table: the last holder's removal takes it. The
+			 * table's columns stay with the column manager until removed themselves. */
+			if (--s->tables[i]->refs > 0) break;
+			free(s->tables[i]->cols);
+			free(s->tables[i]);
+			s->tables[i] = s->tables[--s->ntables];
+			break;
+		}
+	}
+	pthread_mutex_unlock(&lock);
+	return (uint8_t)removed;
+}
+
+EXPORT uint8_t ColumnManagerRemoveColumn(void *session, const char16 *columnId)
+{
+	Session *s = session;
+	int removed = 0;
+	pthread_mutex_lock(&lock);
+	for (uint64_t i = 0; i < s->ncolumns; i++) {
+		if (id_equals(s->columns[i]->id, columnId)) {
+			Column *c = s->columns[i];
+			removed = 1;
+			if (--c->refs > 0) break;
+			s->columns[i] = s->columns[--s->ncolumns];
+			/* A table that still lists the column no longer does. */
+			for (uint64_t t = 0; t < s->ntables; t++) {
+				Table *tb = s->tables[t];
+				for (uint64_t k = 0; k < tb->ncols; k++)
+					if (tb->cols[k] == c) { memmove(tb->cols + k, tb->cols + k + 1, (tb->ncols - k - 1) * sizeof(Column *)); tb->ncols--; k--; }
+			}
+			column_free(c);
+			break;
+		}
+	}
+	pthread_mutex_unlock(&lock);
+	return (uint8_t)removed;
+}
+
+EXPORT uint64_t ColumnGetRowCount(void *session, const char16 *columnId)
+{
+	Column *c = session_column(session, columnId);
+	return c ? c->rows : 0;
+}
+
+EXPORT uint64_t DataTableGetColumnCount(void *table) { return table ? ((Table *)table)->ncols : 0; }
+
+EXPORT uint8_t DataTableGetColumnFromIndex(void *table, uint64_t index, char16 *sb)
+{
+	Table *t = table;
+	if (!t || index >= t->ncols) return 0;
+	put_id(sb, t->cols[index]->id);
+	return 1;
+}
+
+EXPORT void DataTableGetId(void *table, char16 *sb, int32_t *bufferSize)
+{
+	if (!table) { if (sb) sb[0] = 0; return; }
+	put_id(sb, ((Table *)table)->id);
+	if (bufferSize) *bufferSize = 36;
+}
+
+EXPORT uint8_t DataTableIsCorrupt(void *session, void *table) { (void)session; (void)table; return 0; }
+
+/* Clones a table in place, under the same id: the clone and the original share the (unchanging)
+ * table, so the clone is one more holder that will remove it. */
+EXPORT void *ColumnManagerCloneTable(void *session, const char16 *tableId)
+{
+	pthread_mutex_lock(&lock);
+	Table *t = session_table(session, tableId);
+	if (t) t->refs++;
+	pthread_mutex_unlock(&lock);
+	return t;
+}
+
+/* Clones a column in place, as for tables. */
+EXPORT void ColumnManagerCloneColumn(void *session, const char16 *columnId)
+{
+	pthread_mutex_lock(&lock);
+	Column *c = session_column(session, columnId);
+	if (c) c->refs++;
+	pthread_mutex_unlock(&lock);
+}
+
+/* Adds a copy of a column to a table; the copy's id goes into sb. */
+EXPORT void ColumnManagerAddColumnCopyToTable(void *session, const char16 *columnId, void *tableHandle, char16 *sb)
+{
+	Column *src = session_column(session, columnId);
+	if (!src || !tableHandle) { if (sb) sb[0] = 0; return; }
+	Column *c = column_copy(src);
+	session_add_column(session, c);
+	table_add(tableHandle, c);
+	put_id(sb, c->id);
+}
+
+/* ---------------------------------------------------------------------------------------------
+ * Writers: a cursor over one or more columns. Values are written at the cursor's row for the
+ * column at an index; Advance moves the cursor.
+ * ------------------------------------------------------------------------------------------- */
+
+#define BLOCK 1024
+
+typedef struct Writer {
+	uint64_t ncols;
+	Column **cols;
+	uint64_t row;
+	uint64_t limit;      /* the rows to write, when known (0: no limit) */
+	uint8_t end;
+} Writer;
+
+static Writer *writer_new(uint64_t ncols, Column **cols)
+{
+	Writer *w = calloc(1, sizeof(Writer));
+	w->ncols = ncols;
+	w->cols = calloc(ncols ? ncols : 1, sizeof(Column *));
+	memcpy(w->cols, cols, ncols * sizeof(Column *));
+	return w;
+}
+
+static Value *writer_slot(Writer *w, uint64_t index, uint64_t k)
+{
+	if (index >= w->ncols) return NULL;
+	return column_slot(w->cols[index], w->row + k);
+}
+
+EXPORT uint64_t WriterAvailable(void *writer)
+{
+	Writer *w = writer;
+	if (w->end) return 0;
+	if (w->limit) return w->row >= w->limit ? 0 : (w->limit - w->row < BLOCK ? w->limit - w->row : BLOCK);
+	return BLOCK;
+}
+EXPORT uint8_t WriterIsEndOfStream(void *writer) { return ((Writer *)writer)->end; }
+EXPORT void WriterSetEndOfStream(void *writer) { ((Writer *)writer)->end = 1; }
+EXPORT uint64_t WriterCursorCount(void *writer) { return ((Writer *)writer)->ncols; }
+EXPORT void WriterAdvance(void *writer, uint64_t count) { ((Writer *)writer)->row += count; }
+EXPORT uint32_t WriterGetDataType(void *writer, uint64_t index)
+{
+	Writer *w = writer;
+	return index < w->ncols ? w->cols[index]->type : 0;
+}
+
+#define WRITE_INTEGERS(NAME, CTYPE) \
+EXPORT void NAME(void *writer, uint64_t index, CTYPE *data, int32_t *valid, uint64_t count) \
+{ \
+	for (uint64_t k = 0; k < count; k++) { \
+		Value *v = writer_slot(writer, index, k); \
+		if (!v) return; \
+		v->valid = valid ? valid[k] != 0 : 1; \
+		if (v->valid) v->i = (int64_t)data[k]; \
+	} \
+} \
+EXPORT void NAME##OnlyValid(void *writer, uint64_t index, CTYPE *data, uint64_t count) \
+{ \
+	NAME(writer, index, data, NULL, count); \
+}
+
+WRITE_INTEGERS(WriterWriteInt, int32_t)
+WRITE_INTEGERS(WriterWriteLong, int64_t)
+WRITE_INTEGERS(WriterWriteBool, int32_t)
+WRITE_INTEGERS(WriterWriteDate, int64_t)
+WRITE_INTEGERS(WriterWriteDateTime, int64_t)
+WRITE_INTEGERS(WriterWriteTime, int64_t)
+WRITE_INTEGERS(WriterWriteTimeSpan, int64_t)
+
+/* Reals carry no validity flags: NaN stands for an invalid value. */
+EXPORT void WriterWriteDouble(void *writer, uint64_t index, double *data, uint64_t count)
+{
+	for (uint64_t k = 0; k < count; k++) {
+		Value *v = writer_slot(writer, index, k);
+		if (!v) return;
+		v->valid = !isnan(data[k]);
+		if (v->valid) v->d = data[k];
+	}
+}
+
+EXPORT void WriterWriteFloat(void *writer, uint64_t index, float *data, uint64_t count)
+{
+	for (uint64_t k = 0; k < count; k++) {
+		Value *v = writer_slot(writer, index, k);
+		if (!v) return;
+		v->valid = !isnan(data[k]);
+		if (v->valid) v->d = data[k];
+	}
+}
+
+EXPORT void WriterWriteDecimal(void *writer, uint64_t index, DecimalStruct *data, int32_t *valid, uint64_t count)
+{
+	for (uint64_t k = 0; k < count; k++) {
+		Value *v = writer_slot(writer, index, k);
+		if (!v) return;
+		v->valid = valid ? valid[k] != 0 : 1;
+		if (v->valid) v->m = data[k];
+	}
+}
+
+EXPORT void WriterWriteDecimalOnlyValid(void *writer, uint64_t index, DecimalStruct *data, uint64_t count)
+{
+	WriterWriteDecimal(writer, index, data, NULL, count);
+}
+
+static void set_string(Value *v, const char16 *s, size_t n)
+{
+	char16 *p = malloc((n + 1) * sizeof(char16));
+	if (n) memcpy(p, s, n * sizeof(char16));
+	p[n] = 0;
+	v->s.p = p;
+	v->s.n = (uint32_t)n;
+	v->valid = 1;
+}
+
+/* A null string is an invalid value. */
+EXPORT void WriterWriteString(void *writer, uint64_t index, const char16 **data, uint32_t *lengths, uint64_t count)
+{
+	for (uint64_t k = 0; k < count; k++) {
+		Value *v = writer_slot(writer, index, k);
+		if (!v) return;
+		if (data[k]) set_string(v, data[k], u16len(data[k]));
+		(void)lengths;
+	}
+}
+
+EXPORT void WriterWriteStringOnlyValid(void *writer, uint64_t index, const char16 **data, uint32_t *lengths, uint64_t count)
+{
+	WriterWriteString(writer, index, data, lengths, count);
+}
+
+/* One binary value at row offset from the cursor; no data is an invalid value. */
+EXPORT void WriterWriteBinary(void *writer, uint64_t index, uint8_t *data, uint32_t length, uint64_t offset)
+{
+	Value *v = writer_slot(writer, index, offset);
+	if (!v || !data) return;
+	v->s.p = malloc(length ? length : 1);
+	memcpy(v->s.p, data, length);
+	v->s.n = length;
+	v->valid = 1;
+}
+
+/* Booleans packed 32 to a word, all valid. */
+EXPORT void WriterWriteBitVector(void *writer, uint64_t index, uint32_t *data, uint64_t count)
+{
+	for (uint64_t k = 0; k < count; k++) {
+		Value *v = writer_slot(writer, index, k);
+		if (!v) return;
+		v->valid = 1;
+		v->i = (data[k / 32] >> (k % 32)) & 1;
+	}
+}
+
+EXPORT void WriterWriteConstantBoolAsBitVector(void *writer, uint64_t index, uint8_t value, uint64_t count)
+{
+	for (uint64_t k = 0; k < count; k++) {
+		Value *v = writer_slot(writer, index, k);
+		if (!v) return;
+		v->valid = 1;
+		v->i = value != 0;
+	}
+}
+
+/* ---------------------------------------------------------------------------------------------
+ * Table builders: new columns written through a writer each, and existing columns added by id.
+ * ------------------------------------------------------------------------------------------- */
+
+typedef struct ColumnBuilder {
+	Column *column;
+	Writer *writer;
+} ColumnBuilder;
+
+typedef struct TableBuilder {
+	Session *session;
+	Table *table;         /* the table being built; its columns join the session when built */
+	uint64_t nbuilders, capbuilders;
+	ColumnBuilder **builders;
+	uint8_t built;
+} TableBuilder;
+
+EXPORT void *CreateTableBuilder(void *session)
+{
+	TableBuilder *b = calloc(1, sizeof(TableBuilder));
+	b->session = session;
+	b->table = table_new();
+	return b;
+}
+
+static ColumnBuilder *column_builder_new(uint32_t type)
+{
+	ColumnBuilder *cb = calloc(1, sizeof(ColumnBuilder));
+	cb->column = column_new(type);
+	cb->writer = writer_new(1, &cb->column);
+	return cb;
+}
+
+EXPORT void *CreateColumnBuilder(void *tableBuilder, uint32_t dataType)
+{
+	TableBuilder *b = tableBuilder;
+	ColumnBuilder *cb = column_builder_new(dataType);
+	GROW(b->builders, b->nbuilders, b->capbuilders);
+	b->builders[b->nbuilders++] = cb;
+	table_add(b->table, cb->column);
+	return cb;
+}
+
+EXPORT void *CreateColumnBuilderAllValid(void *tableBuilder, uint32_t dataType)
+{
+	return CreateColumnBuilder(tableBuilder, dataType);
+}
+
+EXPORT void *GetRowValuesWriter(void *columnBuilder) { return ((ColumnBuilder *)columnBuilder)->writer; }
+
+EXPORT void TableBuilderAddColumn(void *tableBuilder, const char16 *columnId)
+{
+	TableBuilder *b = tableBuilder;
+	Column *c = session_column(b->session, columnId);
+	if (c) table_add(b->table, c);
+}
+
+/* Builds the table: its new columns join the column manager, the table joins the session. With
+ * continueWriting the writers stay open and later rows still land in the table. */
+EXPORT void *BuildTable(void *tableBuilder, uint8_t continueWriting)
+{
+	TableBuilder *b = tableBuilder;
+	(void)continueWriting;
+	if (!b->built) {
+		for (uint64_t i = 0; i < b->nbuilders; i++) session_add_column(b->session, b->builders[i]->column);
+		session_add_table(b->session, b->table);
+		b->built = 1;
+	}
+	return b->table;
+}
+
+EXPORT void FreeTableBuilder(void *tableBuilder)
+{
+	TableBuilder *b = tableBuilder;
+	if (!b) return;
+	for (uint64_t i = 0; i < b->nbuilders; i++) {
+		if (!b->built) column_free(b->builders[i]->column);
+		free(b->builders[i]->writer->cols);
+		free(b->builders[i]->writer);
+		free(b->builders[i]);
+	}
+	if (!b->built) { free(b->table->cols); free(b->table); }
+	free(b->builders);
+	free(b);
+}
+
+/* The stand-in keeps everything in memory: there is no pager to fill and nothing to trim. */
+EXPORT uint8_t SessionDataStorageTrim(int32_t ticksToWait) { (void)ticksToWait; return 0; }
+EXPORT uint8_t SessionIsPagerDiskFull(void) { return 0; }
+EXPORT void SessionTryCompactPageFile(void *session) { (void)session; }
+
+/* ---------------------------------------------------------------------------------------------
+ * Queries in the engine's low-level text form, as the managed side writes them:
+ *   [CREATE VIEW] SELECT [CACHED] [NOTAGGREGATED] item [AS alias], ... FROM [table id] [WHERE condition]
+ * with column references [column id]{Type}[metadata id], calls [Name]{Type}{options}[metadata id](args)
+ * (or Name{Type}{options}(args), Name(args)), constants %{Type}literal and null{Type}, and the
+ * operators AND, OR, NOT, IS [NOT] NULL, comparisons and arithmetic. The stand-in computes row by
+ * row the functions in eval_call and the aggregations in eval_aggregate, and has the managed side
+ * compute its own row methods (RegisterExternalRowOp) through their workers; a query with anything
+ * else (GROUP BY, ORDER BY, joins, sub-queries, OVER) is refused with a parse error, and one that
+ * calls a method nobody computes fails with CouldNotFindMethod.
+ * ------------------------------------------------------------------------------------------- */
+
+/* A reader: a cursor over the rows of a table (a query's result, or the arguments of a managed
+ * row method), block by block. */
+#define READER_BLOCK 100
+
+typedef struct Reader {
+	Table *table;      /* the result */
+	uint64_t rows;
+	uint64_t pos;      /* first row of the current block */
+	uint64_t available;
+} Reader;
+
+enum { E_COLUMN, E_CONST, E_CALL };
+
+typedef struct Expr {
+	int kind;
+	char *name;          /* call: the operator name without its "$..." suffix */
+	char *full;          /* call: the operator name as written */
+	uint32_t type;       /* result type */
+	int nargs;
+	struct Expr **args;
+	Value value;         /* constant */
+	Column *column;      /* column reference */
+} Expr;
+
+typedef struct Query {
+	Session *session;
+	int nitems;
+	Expr **items;
+	Table *from;
+	Expr *where;
+	Table *computed;     /* the values of the managed side's row methods, one column a call */
+} Query;
+
+static void table_free_all(Table *t);
+
+typedef struct Parser {
+	Session *session;
+	const char *p;
+	int error;
+} Parser;
+
+static int type_from_name(const char *name, size_t n, uint32_t *type)
+{
+	static const char *const names[] = { "Integer", "Real", "String", "Boolean", "LongInteger", "SingleReal",
+		"Binary", "Currency", "Time", "DateTime", "Date", "TimeSpan" };
+	for (uint32_t t = 0; t < 12; t++)
+		if (strlen(names[t]) == n && strncmp(names[t], name, n) == 0) { *type = t; return 1; }
+	return 0;
+}
+
+static void skip_ws(Parser *ps)
+{
+	while (*ps->p == ' ' || *ps->p == '\t' || *ps->p == '\r' || *ps->p == '\n') ps->p++;
+}
+
+/* Takes the keyword kw (case-insensitive, a whole word) if it comes next. */
+static int take_word(Parser *ps, const char *kw)
+{
+	skip_ws(ps);
+	size_t n = strlen(kw);
+	if (strncasecmp(ps->p, kw, n) != 0) return 0;
+	char c = ps->p[n];
+	if ((c >= 'A' && c <= 'Z') || (c >= 'a' && c <= 'z') || (c >= '0' && c <= '9') || c == '_' || c == '$') return 0;
+	ps->p += n;
+	return 1;
+}
+
+static int take_char(Parser *ps, char c)
+{
+	skip_ws(ps);
+	if (*ps->p != c) return 0;
+	ps->p++;
+	return 1;
+}
+
+/* The text of a [...] or {...} group (a doubled closer stands for itself); NULL when none comes next. */
+static char *take_group(Parser *ps, char open, char close)
+{
+	skip_ws(ps);
+	if (*ps->p != open) return NULL;
+	const char *q = ps->p + 1;
+	char *out = malloc(strlen(q) + 1), *o = out;
+	for (;;) {
+		if (!*q) { free(out); ps->error = 1; return NULL; }
+		if (*q == close) {
+			if (q[1] == close && close == ']') { *o++ = close; q += 2; continue; }
+			break;
+		}
+		*o++ = *q++;
+	}
+	*o = 0;
+	ps->p = q + 1;
+	return out;
+}
+
+static Expr *expr_new(int kind)
+{
+	return calloc(1, sizeof(Expr));
+}
+
+static void expr_free(Expr *e)
+{
+	if (!e) return;
+	for (int i = 0; i < e->nargs; i++) expr_free(e->args[i]);
+	free(e->args);
+	free(e->name);
+	free(e->full);
+	if (e->kind == E_CONST) value_free(e->type, &e->value);
+	free(e);
+}
+
+static Expr *parse_expr(Parser *ps);
+
+static Expr *call_new(const char *name, uint32_t type)
+{
+	Expr *e = expr_new(E_CALL);
+	e->kind = E_CALL;
+	e->name = strdup(name);
+	e->full = strdup(name);
+	char *dollar = strchr(e->name + (e->name[0] == '$' ? 1 : 0), '$');
+	if (dollar) *dollar = 0;
+	e->type = type;
+	return e;
+}
+
+static void add_arg(Expr *e, Expr *arg)
+{
+	e->args = realloc(e->args, (size_t)(e->nargs + 1) * sizeof(Expr *));
+	e->args[e->nargs++] = arg;
+}
+
+static int parse_args(Parser *ps, Expr *call)
+{
+	if (!take_char(ps, '(')) { ps->error = 1; return 0; }
+	if (take_char(ps, ')')) return 1;
+	do {
+		Expr *a = parse_expr(ps);
+		if (!a) return 0;
+		add_arg(call, a);
+	} while (take_char(ps, ','));
+	if (!take_char(ps, ')')) { ps->error = 1; return 0; }
+	skip_ws(ps);
+	if (take_word(ps, "over")) { ps->error = 1; return 0; }
+	return 1;
+}
+
+/* A call's {Type}{options}[metadata id](args) after its name. */
+static Expr *parse_call_rest(Parser *ps, const char *name)
+{
+	uint32_t type = T_INT;
+	char *t = take_group(ps, '{', '}');
+	if (t) {
+		if (!type_from_name(t, strlen(t), &type)) { free(t); ps->error = 1; return NULL; }
+		free(t);
+		char *options = take_group(ps, '{', '}');
+		free(options);
+		skip_ws(ps);
+		if (*ps->p == '[') free(take_group(ps, '[', ']'));
+	}
+	Expr *e = call_new(name, type);
+	if (!parse_args(ps, e)) { expr_free(e); return NULL; }
+	return e;
+}
+
+static Expr *parse_constant(Parser *ps)
+{
+	/* %{Type}literal */
+	ps->p++;
+	char *t = take_group(ps, '{', '}');
+	if (!t) { ps->error = 1; return NULL; }
+	Expr *e = expr_new(E_CONST);
+	e->kind = E_CONST;
+	e->value.valid = 1;
+	char *end = NULL;
+	if (strcmp(t, "RealAsLong") == 0) {
+		int64_t bits = strtoll(ps->p, &end, 10);
+		memcpy(&e->value.d, &bits, sizeof bits);
+		e->type = T_REAL;
+	} else if (strcmp(t, "String") == 0) {
+		const char *q = ps->p;
+		if (*q != '"') { free(t); expr_free(e); ps->error = 1; return NULL; }
+		q++;
+		char *buf = malloc(strlen(q) + 1), *o = buf;
+		for (;;) {
+			if (!*q) { free(buf); free(t); expr_free(e); ps->error = 1; return NULL; }
+			if (*q == '"') { if (q[1] == '"') { *o++ = '"'; q += 2; continue; } q++; break; }
+			if (*q == '\\' && q[1]) {
+				q++;
+				switch (*q) { case 'n': *o++ = '\n'; break; case 'r': *o++ = '\r'; break; case 't': *o++ = '\t'; break; default: *o++ = *q; }
+				q++;
+				continue;
+			}
+			*o++ = *q++;
+		}
+		*o = 0;
+		/* UTF-8 to UTF-16 */
+		size_t n = strlen(buf), k = 0;
+		char16 *w = malloc((n + 1) * sizeof(char16));
+		for (size_t i = 0; i < n;) {
+			unsigned char c = (unsigned char)buf[i];
+			uint32_t cp; int len;
+			if (c < 0x80) { cp = c; len = 1; }
+			else if ((c >> 5) == 6) { cp = c & 0x1F; len = 2; }
+			else if ((c >> 4) == 14) { cp = c & 0x0F; len = 3; }
+			else { cp = c & 0x07; len = 4; }
+			for (int j = 1; j < len && i + j < n; j++) cp = (cp << 6) | ((unsigned char)buf[i + j] & 0x3F);
+			i += len;
+			if (cp >= 0x10000) { cp -= 0x10000; w[k++] = (char16)(0xD800 + (cp >> 10)); w[k++] = (char16)(0xDC00 + (cp & 0x3FF)); }
+			else w[k++] = (char16)cp;
+		}
+		set_string(&e->value, w, k);
+		free(w);
+		free(buf);
+		e->type = T_STRING;
+		end = (char *)q;
+	} else if (strcmp(t, "Boolean") == 0) {
+		if (strncasecmp(ps->p, "True", 4) == 0) { e->value.i = 1; end = (char *)ps->p + 4; }
+		else if (strncasecmp(ps->p, "False", 5) == 0) { e->value.i = 0; end = (char *)ps->p + 5; }
+		e->type = T_BOOL;
+	} else if (strcmp(t, "Real") == 0 || strcmp(t, "SingleReal") == 0) {
+		e->value.d = strtod(ps->p, &end);
+		type_from_name(t, strlen(t), &e->type);
+	} else if (type_from_name(t, strlen(t), &e->type) && e->type != T_BINARY && e->type != T_CURRENCY) {
+		e->value.i = strtoll(ps->p, &end, 10);
+	}
+	free(t);
+	if (!end || end == ps->p) { expr_free(e); ps->error = 1; return NULL; }
+	ps->p = end;
+	return e;
+}
+
+static Expr *parse_primary(Parser *ps)
+{
+	skip_ws(ps);
+	const char *p = ps->p;
+	if (*p == '%') return parse_constant(ps);
+	if (*p == '(') {
+		ps->p++;
+		if (take_word(ps, "select")) { ps->error = 1; return NULL; }
+		Expr *e = parse_expr(ps);
+		if (!e || !take_char(ps, ')')) { expr_free(e); ps->error = 1; return NULL; }
+		return e;
+	}
+	if (*p == '[') {
+		char *name = take_group(ps, '[', ']');
+		if (!name) return NULL;
+		const char *after = ps->p;
+		char *t = take_group(ps, '{', '}');
+		skip_ws(ps);
+		if (t && *ps->p == '{') {
+			/* a call: [Name]{Type}{options} */
+			ps->p = after;
+			Expr *e = parse_call_rest(ps, name);
+			free(name); free(t);
+			return e;
+		}
+		if (t && *ps->p == '(') {
+			ps->p = after;
+			Expr *e = parse_call_rest(ps, name);
+			free(name); free(t);
+			return e;
+		}
+		/* a column reference: [id]{Type}[metadata id] */
+		Expr *e = expr_new(E_COLUMN);
+		e->kind = E_COLUMN;
+		char16 id16[64];
+		size_t n = strlen(name);
+		for (size_t i = 0; i <= n && i < 63; i++) id16[i] = (char16)(unsigned char)name[i];
+		id16[n < 63 ? n : 63] = 0;
+		e->column = session_column(ps->session, id16);
+		free(name);
+		if (!e->column) { free(t); expr_free(e); ps->error = 1; return NULL; }
+		e->type = e->column->type;
+		if (t) { uint32_t declared; if (type_from_name(t, strlen(t), &declared)) e->type = declared; free(t); }
+		skip_ws(ps);
+		if (*ps->p == '[') free(take_group(ps, '[', ']'));
+		return e;
+	}
+	if (take_word(ps, "null")) {
+		Expr *e = expr_new(E_CONST);
+		e->kind = E_CONST;
+		char *t = take_group(ps, '{', '}');
+		e->type = T_INT;
+		if (t) { type_from_name(t, strlen(t), &e->type); free(t); }
+		return e;
+	}
+	if (take_word(ps, "true") || take_word(ps, "false")) {
+		Expr *e = expr_new(E_CONST);
+		e->kind = E_CONST;
+		e->type = T_BOOL;
+		e->value.valid = 1;
+		e->value.i = (ps->p[-1] == 'e' || ps->p[-1] == 'E') && (ps->p[-2] == 'u' || ps->p[-2] == 'U');
+		return e;
+	}
+	if ((*p >= '0' && *p <= '9')) {
+		char *end;
+		Expr *e = expr_new(E_CONST);
+		e->kind = E_CONST;
+		e->value.valid = 1;
+		long long v = strtoll(p, &end, 10);
+		if (*end == '.' || *end == 'e' || *end == 'E') { e->type = T_REAL; e->value.d = strtod(p, &end); }
+		else { e->type = T_INT; e->value.i = v; }
+		ps->p = end;
+		return e;
+	}
+	if ((*p >= 'A' && *p <= 'Z') || (*p >= 'a' && *p <= 'z') || *p == '_') {
+		const char *q = p;
+		while ((*q >= 'A' && *q <= 'Z') || (*q >= 'a' && *q <= 'z') || (*q >= '0' && *q <= '9') || *q == '_' || *q == '$') q++;
+		char *name = strndup(p, (size_t)(q - p));
+		ps->p = q;
+		Expr *e = parse_call_rest(ps, name);
+		free(name);
+		return e;
+	}
+	ps->error = 1;
+	return NULL;
+}
+
+static Expr *binary(const char *name, uint32_t type, Expr *l, Expr *r)
+{
+	Expr *e = call_new(name, type);
+	add_arg(e, l);
+	add_arg(e, r);
+	return e;
+}
+
+static int is_real_type(uint32_t t) { return t == T_REAL || t == T_SINGLE; }
+
+static Expr *parse_mul(Parser *ps)
+{
+	Expr *l = parse_primary(ps);
+	while (l) {
+		skip_ws(ps);
+		char op = *ps->p;
+		if (op != '*' && op != '/') break;
+		ps->p++;
+		Expr *r = parse_primary(ps);
+		if (!r) { expr_free(l); return NULL; }
+		uint32_t t = (op == '/' || is_real_type(l->type) || is_real_type(r->type)) ? T_REAL : l->type;
+		l = binary(op == '*' ? "*" : "/", t, l, r);
+	}
+	return l;
+}
+
+static Expr *parse_add(Parser *ps)
+{
+	Expr *l = parse_mul(ps);
+	while (l) {
+		skip_ws(ps);
+		char op = *ps->p;
+		if (op != '+' && op != '-') break;
+		ps->p++;
+		Expr *r = parse_mul(ps);
+		if (!r) { expr_free(l); return NULL; }
+		uint32_t t = (is_real_type(l->type) || is_real_type(r->type)) ? T_REAL : l->type;
+		l = binary(op == '+' ? "+" : "-", t, l, r);
+	}
+	return l;
+}
+
+static Expr *parse_cmp(Parser *ps)
+{
+	Expr *l = parse_add(ps);
+	if (!l) return NULL;
+	skip_ws(ps);
+	if (take_word(ps, "is")) {
+		int neg = take_word(ps, "not");
+		if (!take_word(ps, "null")) { expr_free(l); ps->error = 1; return NULL; }
+		Expr *e = call_new(neg ? "IsNotNull" : "IsNull", T_BOOL);
+		add_arg(e, l);
+		return e;
+	}
+	static const char *const ops[] = { "<=", ">=", "!=", "<>", "<", ">", "=", NULL };
+	for (int i = 0; ops[i]; i++) {
+		size_t n = strlen(ops[i]);
+		if (strncmp(ps->p, ops[i], n) == 0) {
+			ps->p += n;
+			Expr *r = parse_add(ps);
+			if (!r) { expr_free(l); return NULL; }
+			return binary(strcmp(ops[i], "<>") == 0 ? "!=" : ops[i], T_BOOL, l, r);
+		}
+	}
+	return l;
+}
+
+static Expr *parse_not(Parser *ps)
+{
+	if (take_word(ps, "not")) {
+		Expr *a = parse_not(ps);
+		if (!a) return NULL;
+		Expr *e = call_new("Not", T_BOOL);
+		add_arg(e, a);
+		return e;
+	}
+	return parse_cmp(ps);
+}
+
+static Expr *parse_and(Parser *ps)
+{
+	Expr *l = parse_not(ps);
+	while (l && take_word(ps, "and")) {
+		Expr *r = parse_not(ps);
+		if (!r) { expr_free(l); return NULL; }
+		l = binary("And", T_BOOL, l, r);
+	}
+	return l;
+}
+
+static Expr *parse_expr(Parser *ps)
+{
+	Expr *l = parse_and(ps);
+	while (l && take_word(ps, "or")) {
+		Expr *r = parse_and(ps);
+		if (!r) { expr_free(l); return NULL; }
+		l = binary("Or", T_BOOL, l, r);
+	}
+	return l;
+}
+
+static void query_free(Query *q)
+{
+	if (!q) return;
+	for (int i = 0; i < q->nitems; i++) expr_free(q->items[i]);
+	free(q->items);
+	expr_free(q->where);
+	table_free_all(q->computed);
+	free(q);
+}
+
+static Query *parse_query(Session *s, const char *text)
+{
+	Parser ps = { s, text, 0 };
+	Query *q = calloc(1, sizeof(Query));
+	q->session = s;
+	/* "create view": the result becomes a table of the session (QueryExecutorCreateView) */
+	if (take_word(&ps, "create") && !take_word(&ps, "view")) goto fail;
+	if (!take_word(&ps, "select")) goto fail;
+	take_word(&ps, "cached");
+	if (!take_word(&ps, "notaggregated")) take_word(&ps, "aggregated");
+	do {
+		Expr *e = parse_expr(&ps);
+		if (!e) goto fail;
+		q->items = realloc(q->items, (size_t)(q->nitems + 1) * sizeof(Expr *));
+		q->items[q->nitems++] = e;
+		if (take_word(&ps, "as")) {
+			skip_ws(&ps);
+			char *alias = *ps.p == '[' ? take_group(&ps, '[', ']') : NULL;
+			if (!alias) {
+				const char *a = ps.p;
+				while ((*ps.p >= 'A' && *ps.p <= 'Z') || (*ps.p >= 'a' && *ps.p <= 'z') || (*ps.p >= '0' && *ps.p <= '9') || *ps.p == '_') ps.p++;
+				if (ps.p == a) goto fail;
+			}
+			free(alias);
+		}
+	} while (take_char(&ps, ','));
+	if (!take_word(&ps, "from")) goto fail;
+	char *table = take_group(&ps, '[', ']');
+	if (!table) goto fail;
+	char16 id16[64];
+	size_t n = strlen(table);
+	for (size_t i = 0; i <= n && i < 63; i++) id16[i] = (char16)(unsigned char)table[i];
+	id16[n < 63 ? n : 63] = 0;
+	free(table);
+	q->from = session_table(s, id16);
+	if (!q->from) goto fail;
+	if (take_word(&ps, "where")) {
+		q->where = parse_expr(&ps);
+		if (!q->where) goto fail;
+	}
+	skip_ws(&ps);
+	if (*ps.p || ps.error) goto fail;
+	return q;
+fail:
+	query_free(q);
+	return NULL;
+}
+
+/* ---- evaluation ---- */
+
+static double as_real(uint32_t type, const Value *v)
+{
+	switch (type) {
+	case T_REAL: case T_SINGLE: return v->d;
+	case T_CURRENCY: {
+		double m = (double)v->m.lo64 + (double)v->m.hi32 * 18446744073709551616.0;
+		for (int i = 0; i < v->m.scale; i++) m /= 10.0;
+		return v->m.sign ? -m : m;
+	}
+	default: return (double)v->i;
+	}
+}
+
+static int is_aggregate(const char *name)
+{
+	static const char *const names[] = { "Count", "Sum", "Min", "Max", "Avg", "UniqueCount", "First", "AllIn", NULL };
+	for (int i = 0; names[i]; i++) if (strcmp(names[i], name) == 0) return 1;
+	return 0;
+}
+
+static int has_aggregate(const Expr *e)
+{
+	if (e->kind == E_CALL && is_aggregate(e->name)) return 1;
+	for (int i = 0; i < e->nargs; i++) if (has_aggregate(e->args[i])) return 1;
+	return 0;
+}
+
+/* Compares two valid values of one expression type: -1, 0 or 1. */
+static int compare_values(uint32_t type, const Value *a, const Value *b)
+{
+	if (type == T_STRING || type == T_BINARY) {
+		uint32_t n = a->s.n < b->s.n ? a->s.n : b->s.n;
+		int c = type == T_STRING ? 0 : memcmp(a->s.p, b->s.p, n);
+		if (type == T_STRING)
+			for (uint32_t i = 0; i < n && !c; i++) c = ((char16 *)a->s.p)[i] < ((char16 *)b->s.p)[i] ? -1 : ((char16 *)a->s.p)[i] > ((char16 *)b->s.p)[i];
+		if (c) return c < 0 ? -1 : 1;
+		return a->s.n < b->s.n ? -1 : a->s.n > b->s.n;
+	}
+	if (type == T_REAL || type == T_SINGLE || type == T_CURRENCY) {
+		double x = as_real(type, a), y = as_real(type, b);
+		return x < y ? -1 : x > y;
+	}
+	return a->i < b->i ? -1 : a->i > b->i;
+}
+
+static int eval(const Expr *e, const Table *t, uint64_t row, Value *out, int *failed);
+
+/* A value converted to the type `to` (numbers between the numeric types). */
+static void convert(uint32_t from, const Value *v, uint32_t to, Value *out)
+{
+	*out = *v;
+	if (!v->valid || from == to) return;
+	if (to == T_REAL || to == T_SINGLE) out->d = as_real(from, v);
+	else if (to == T_INT || to == T_LONG) out->i = (from == T_REAL || from == T_SINGLE || from == T_CURRENCY) ? (int64_t)as_real(from, v) : v->i;
+}
+
+static int eval_call(const Expr *e, const Table *t, uint64_t row, Value *out, int *failed)
+{
+	Value a = { 0 }, b = { 0 };
+	const char *n = e->name;
+	memset(out, 0, sizeof *out);
+	if (!strcmp(n, "If")) {
+		/* If(condition, value, condition, value, ..., [otherwise]) */
+		int i = 0;
+		for (; i + 1 < e->nargs; i += 2) {
+			Value c;
+			if (!eval(e->args[i], t, row, &c, failed)) return 0;
+			if (c.valid && c.i) return eval(e->args[i + 1], t, row, out, failed);
+		}
+		if (i < e->nargs) return eval(e->args[i], t, row, out, failed);
+		return 1;
+	}
+	if (!strcmp(n, "_InternalRowIndex") && e->nargs == 0) {
+		/* the row's index in the table the query reads */
+		out->valid = 1; out->i = (int64_t)row;
+		return 1;
+	}
+	if (!strcmp(n, "SN") && e->nargs == 2) {
+		/* the first value, or the second where the first has none */
+		if (!eval(e->args[0], t, row, out, failed)) return 0;
+		if (out->valid) return 1;
+		return eval(e->args[1], t, row, out, failed);
+	}
+	if (e->nargs >= 1 && !eval(e->args[0], t, row, &a, failed)) return 0;
+	if (e->nargs >= 2 && !eval(e->args[1], t, row, &b, failed)) return 0;
+	uint32_t ta = e->nargs >= 1 ? e->args[0]->type : 0, tb = e->nargs >= 2 ? e->args[1]->type : 0;
+	if (strcmp(n, "IsNull") == 0) { out->valid = 1; out->i = !a.valid; return 1; }
+	if (strcmp(n, "IsNotNull") == 0) { out->valid = 1; out->i = a.valid; return 1; }
+	if (strcmp(n, "And") == 0 || strcmp(n, "Or") == 0) {
+		int and = n[0] == 'A';
+		/* SQL's three-valued logic */
+		if (a.valid && b.valid) { out->valid = 1; out->i = and ? (a.i && b.i) : (a.i || b.i); }
+		else if (and && ((a.valid && !a.i) || (b.valid && !b.i))) { out->valid = 1; out->i = 0; }
+		else if (!and && ((a.valid && a.i) || (b.valid && b.i))) { out->valid = 1; out->i = 1; }
+		return 1;
+	}
+	if (strcmp(n, "Not") == 0) { out->valid = a.valid; out->i = !a.i; return 1; }
+	if (e->nargs == 2 && (!strcmp(n, "<") || !strcmp(n, "<=") || !strcmp(n, ">") || !strcmp(n, ">=") || !strcmp(n, "=") || !strcmp(n, "!="))) {
+		if (!a.valid || !b.valid) return 1;
+		int c;
+		if (ta == tb) c = compare_values(ta, &a, &b);
+		else { double x = as_real(ta, &a), y = as_real(tb, &b); c = x < y ? -1 : x > y; }
+		out->valid = 1;
+		if (!strcmp(n, "<")) out->i = c < 0;
+		else if (!strcmp(n, "<=")) out->i = c <= 0;
+		else if (!strcmp(n, ">")) out->i = c > 0;
+		else if (!strcmp(n, ">=")) out->i = c >= 0;
+		else if (!strcmp(n, "=")) out->i = c == 0;
+		else out->i = c != 0;
+		return 1;
+	}
+	if (e->nargs == 2 && (!strcmp(n, "+") || !strcmp(n, "-") || !strcmp(n, "*") || !strcmp(n, "/"))) {
+		if (e->type == T_STRING && n[0] == '+') {
+			/* string concatenation */
+			if (!a.valid || !b.valid) return 1;
+			char16 *w = malloc(((size_t)a.s.n + b.s.n + 1) * sizeof(char16));
+			memcpy(w, a.s.p, a.s.n * sizeof(char16));
+			memcpy(w + a.s.n, b.s.p, b.s.n * sizeof(char16));
+			set_string(out, w, (size_t)a.s.n + b.s.n);
+			free(w);
+			return 1;
+		}
+		if (!a.valid || !b.valid) return 1;
+		if (e->type == T_REAL || e->type == T_SINGLE) {
+			double x = as_real(ta, &a), y = as_real(tb, &b), r;
+			switch (n[0]) { case '+': r = x + y; break; case '-': r = x - y; break; case '*': r = x * y; break; default: r = x / y; }
+			if (isnan(r) || isinf(r)) return 1;  /* 0/0 and x/0 give no value */
+			out->valid = 1; out->d = r;
+			return 1;
+		}
+		if (e->type == T_INT || e->type == T_LONG || e->type == T_TIMESPAN || e->type == T_DATETIME || e->type == T_DATE || e->type == T_TIME) {
+			int64_t x = a.i, y = b.i, r;
+			switch (n[0]) { case '+': r = x + y; break; case '-': r = x - y; break; case '*': r = x * y; break; default: if (!y) return 1; r = x / y; }
+			if (e->type == T_INT && (r > INT32_MAX || r < INT32_MIN)) return 1;
+			out->valid = 1; out->i = r;
+			return 1;
+		}
+	}
+	if (e->nargs == 1 && (!strcmp(n, "Cast") || !strcmp(n, "Real") || !strcmp(n, "Integer") || !strcmp(n, "LongInteger") || !strcmp(n, "SingleReal"))
+		&& ta != T_STRING && ta != T_BINARY && e->type != T_STRING && e->type != T_BINARY && e->type != T_CURRENCY && ta != T_CURRENCY) {
+		/* a cast between the numeric types (and booleans, dates and times as numbers) */
+		convert(ta, &a, e->type, out);
+		return 1;
+	}
+	if (e->nargs == 1 && !strcmp(n, "Cast") && ta == T_STRING && (e->type == T_INT || e->type == T_LONG || e->type == T_REAL || e->type == T_SINGLE)) {
+		/* text to a number: null where the text is no number of that type */
+		if (!a.valid) return 1;
+		char *text = u16_to_utf8(a.s.p, a.s.n), *end = NULL, *p = text;
+		value_free(ta, &a);
+		while (*p == ' ') p++;
+		errno = 0;
+		if (e->type == T_REAL || e->type == T_SINGLE) { out->d = strtod(p, &end); }
+		else { long long x = strtoll(p, &end, 10); out->i = x; if (e->type == T_INT && (x > INT32_MAX || x < INT32_MIN)) errno = ERANGE; }
+		while (end && *end == ' ') end++;
+		out->valid = end && end != p && *end == 0 && errno == 0;
+		free(text);
+		return 1;
+	}
+	if (e->nargs == 1 && !strcmp(n, "Abs") && a.valid) {
+		out->valid = 1;
+		if (is_real_type(e->type)) out->d = fabs(as_real(ta, &a)); else out->i = a.i < 0 ? -a.i : a.i;
+		return 1;
+	}
+	if (e->nargs == 1 && !strcmp(n, "Sqrt")) {
+		if (!a.valid) return 1;
+		double x = as_real(ta, &a);
+		if (x < 0) return 1;
+		out->valid = 1; out->d = sqrt(x);
+		return 1;
+	}
+	if (e->nargs == 2 && !strcmp(n, "Power")) {
+		if (!a.valid || !b.valid) return 1;
+		double r = pow(as_real(ta, &a), as_real(tb, &b));
+		if (isnan(r) || isinf(r)) return 1;
+		out->valid = 1; out->d = r;
+		return 1;
+	}
+	if (e->nargs == 2 && (!strcmp(n, "~=") || !strcmp(n, "~=CI")) && ta == T_STRING && tb == T_STRING) {
+		/* a regular expression match, ~=CI ignoring case */
+		if (!a.valid || !b.valid) { value_free(ta, &a); value_free(tb, &b); return 1; }
+		char *text = u16_to_utf8(a.s.p, a.s.n), *pattern = u16_to_utf8(b.s.p, b.s.n);
+		regex_t re;
+		int ok = regcomp(&re, pattern, REG_EXTENDED | REG_NOSUB | (n[2] == 'C' ? REG_ICASE : 0)) == 0;
+		if (ok) { out->valid = 1; out->i = regexec(&re, text, 0, NULL, 0) == 0; regfree(&re); }
+		free(text); free(pattern); value_free(ta, &a); value_free(tb, &b);
+		return 1;
+	}
+	if (getenv("ELTENO_ENGINE_TRACE")) fprintf(stderr, "EltenoDataEngine stand-in: the method %s is not held\n", n);
+	*failed = 1;
+	return 0;
+}
+
+/* Evaluates a row expression; 0 when the engine can't. A string result is a copy the caller frees. */
+static int eval(const Expr *e, const Table *t, uint64_t row, Value *out, int *failed)
+{
+	(void)t;
+	switch (e->kind) {
+	case E_CONST:
+		*out = e->value;
+		if ((e->type == T_STRING || e->type == T_BINARY) && out->valid) {
+			if (e->type == T_STRING) set_string(out, e->value.s.p, e->value.s.n);
+			else { out->s.p = malloc(e->value.s.n ? e->value.s.n : 1); memcpy(out->s.p, e->value.s.p, e->value.s.n); }
+		}
+		return 1;
+	case E_COLUMN: {
+		Value v = row < e->column->rows ? e->column->v[row] : (Value){ 0 };
+		convert(e->column->type, &v, e->type, out);
+		if (out->valid && e->column->type == T_STRING) set_string(out, v.s.p, v.s.n);
+		else if (out->valid && e->column->type == T_BINARY) { out->s.p = malloc(v.s.n ? v.s.n : 1); memcpy(out->s.p, v.s.p, v.s.n); }
+		return 1;
+	}
+	default:
+		return eval_call(e, t, row, out, failed);
+	}
+}
+
+static int row_selected(const Query *q, uint64_t row, int *failed)
+{
+	if (!q->where) return 1;
+	Value w;
+	if (!eval(q->where, q->from, row, &w, failed)) return 0;
+	return w.valid && w.i;
+}
+
+static uint32_t sort_type;
+
+static int sort_compare(const void *x, const void *y)
+{
+	return compare_values(sort_type, x, y);
+}
+
+/* The valid values of an expression over the selected rows (all rows of its column's table when
+ * rows is given), sorted when asked. */
+static Value *collect(const Query *q, const Expr *arg, int all_rows, uint64_t *n, int sorted, int *failed)
+{
+	uint64_t rows = all_rows && arg->kind == E_COLUMN ? arg->column->rows : table_rows(q->from), k = 0;
+	Value *vals = malloc((rows ? rows : 1) * sizeof(Value));
+	for (uint64_t r = 0; r < rows; r++) {
+		if (!all_rows && !row_selected(q, r, failed)) { if (*failed) break; continue; }
+		Value v;
+		if (!eval(arg, q->from, r, &v, failed)) break;
+		if (v.valid) vals[k++] = v;
+	}
+	if (sorted) {
+		pthread_mutex_lock(&lock);
+		sort_type = arg->type;
+		qsort(vals, k, sizeof(Value), sort_compare);
+		pthread_mutex_unlock(&lock);
+	}
+	*n = k;
+	return vals;
+}
+
+static void free_values(uint32_t type, Value *vals, uint64_t n)
+{
+	for (uint64_t i = 0; i < n; i++) value_free(type, &vals[i]);
+	free(vals);
+}
+
+/* First (the first value), UniqueCount (how many distinct values) and AllIn (whether every value
+ * of the first argument is among the values of the second, a column of any table). */
+static int eval_set_aggregate(const Query *q, const Expr *e, Value *out, int *failed)
+{
+	uint64_t n = 0;
+	const Expr *arg = e->args[0];
+	memset(out, 0, sizeof *out);
+	if (!strcmp(e->name, "First")) {
+		Value *vals = collect(q, arg, 0, &n, 0, failed);
+		if (n) { *out = vals[0]; vals[0].valid = 0; }
+		free_values(arg->type, vals, n);
+		return !*failed;
+	}
+	Value *vals = collect(q, arg, 0, &n, 1, failed);
+	if (*failed) { free_values(arg->type, vals, n); return 0; }
+	if (!strcmp(e->name, "UniqueCount")) {
+		uint64_t distinct = 0;
+		for (uint64_t i = 0; i < n; i++) if (i == 0 || compare_values(arg->type, &vals[i - 1], &vals[i]) != 0) distinct++;
+		out->valid = 1; out->i = (int64_t)distinct;
+	} else if (e->nargs == 2 && n) {
+		uint64_t m = 0;
+		Value *set = collect(q, e->args[1], 1, &m, 1, failed);
+		int all = 1;
+		for (uint64_t i = 0; i < n && all; i++) {
+			pthread_mutex_lock(&lock);
+			sort_type = arg->type;
+			all = bsearch(&vals[i], set, m, sizeof(Value), sort_compare) != NULL;
+			pthread_mutex_unlock(&lock);
+		}
+		free_values(e->args[1]->type, set, m);
+		out->valid = 1; out->i = all;
+	}
+	free_values(arg->type, vals, n);
+	return !*failed;
+}
+
+/* An aggregation over the selected rows, or a row expression of aggregations. */
+static int eval_aggregate(const Query *q, const Expr *e, Value *out, int *failed)
+{
+	memset(out, 0, sizeof *out);
+	if (e->kind != E_CALL) return eval(e, q->from, 0, out, failed);
+	if (!is_aggregate(e->name)) {
+		/* e.g. Max(x) - Min(x): the arguments are aggregations */
+		Expr copy = *e;
+		Expr **args = calloc((size_t)e->nargs, sizeof(Expr *));
+		Expr *consts = calloc((size_t)e->nargs, sizeof(Expr));
+		for (int i = 0; i < e->nargs; i++) {
+			consts[i].kind = E_CONST;
+			consts[i].type = e->args[i]->type;
+			if (!eval_aggregate(q, e->args[i], &consts[i].value, failed)) { free(args); free(consts); return 0; }
+			args[i] = &consts[i];
+		}
+		copy.args = args;
+		int ok = eval_call(&copy, q->from, 0, out, failed);
+		for (int i = 0; i < e->nargs; i++) value_free(consts[i].type, &consts[i].value);
+		free(args); free(consts);
+		return ok;
+	}
+	if (!strcmp(e->name, "First") || !strcmp(e->name, "UniqueCount") || !strcmp(e->name, "AllIn"))
+		return e->nargs ? eval_set_aggregate(q, e, out, failed) : 0;
+	uint64_t rows = table_rows(q->from), count = 0;
+	const Expr *arg = e->nargs ? e->args[0] : NULL;
+	uint32_t ta = arg ? arg->type : 0;
+	Value best = { 0 };
+	double sum = 0;
+	for (uint64_t r = 0; r < rows; r++) {
+		if (!row_selected(q, r, failed)) { if (*failed) return 0; continue; }
+		if (!arg) { count++; continue; }
+		Value v;
+		if (!eval(arg, q->from, r, &v, failed)) return 0;
+		if (!v.valid) continue;
+		count++;
+		if (!strcmp(e->name, "Min") || !strcmp(e->name, "Max")) {
+			int c = best.valid ? compare_values(ta, &v, &best) : 0;
+			if (!best.valid || (e->name[1] == 'i' ? c < 0 : c > 0)) { value_free(ta, &best); best = v; continue; }
+		} else if (!strcmp(e->name, "Sum") || !strcmp(e->name, "Avg")) {
+			sum += as_real(ta, &v);
+		}
+		value_free(ta, &v);
+	}
+	if (!strcmp(e->name, "Count")) { out->valid = 1; out->i = (int64_t)count; }
+
+	else if (!strcmp(e->name, "Min") || !strcmp(e->name, "Max")) { *out = best; }
+	else if (!strcmp(e->name, "Sum")) {
+		if (count) { out->valid = 1; if (is_real_type(e->type)) out->d = sum; else out->i = (int64_t)sum; }
+	} else if (!strcmp(e->name, "Avg")) {
+		if (count) { out->valid = 1; out->d = sum / (double)count; }
+	} else {
+		if (getenv("ELTENO_ENGINE_TRACE")) fprintf(stderr, "EltenoDataEngine stand-in: the aggregation %s is not held\n", e->name);
+		*failed = 1;
+		return 0;
+	}
+	return 1;
+}
+
+/* ---- the managed side's row methods ---- */
+
+typedef uint32_t (*RowOpWorker)(void **readers, int32_t count, void *writer);
+
+EXPORT void RegisterExternalRowOp(void *session, const char16 *operatorType, uint32_t resultType, void *functionPointer)
+{
+	Session *s = session;
+	pthread_mutex_lock(&lock);
+	s->rowops = realloc(s->rowops, (size_t)(s->nrowops + 1) * sizeof(*s->rowops));
+	s->rowops[s->nrowops].name = u16_dup(operatorType);
+	s->rowops[s->nrowops].type = resultType;
+	s->rowops[s->nrowops].worker = functionPointer;
+	s->nrowops++;
+	pthread_mutex_unlock(&lock);
+}
+
+/* The calls eval_call and eval_aggregate compute themselves. */
+static int engine_call(const Expr *e)
+{
+	static const char *const names[] = { "IsNull", "IsNotNull", "And", "Or", "Not", "<", "<=", ">", ">=", "=", "!=",
+		"+", "-", "*", "/", "Cast", "Real", "Integer", "LongInteger", "SingleReal", "Abs", "Sqrt", "Power", "If", "SN",
+		"~=", "~=CI", "_InternalRowIndex", NULL };
+	for (int i = 0; names[i]; i++) if (!strcmp(names[i], e->name)) return 1;
+	return is_aggregate(e->name);
+}
+
+static RowOpWorker find_row_op(Session *s, const char *name)
+{
+	RowOpWorker found = NULL;
+	pthread_mutex_lock(&lock);
+	for (int i = 0; i < s->nrowops && !found; i++) if (!strcmp(s->rowops[i].name, name)) found = (RowOpWorker)s->rowops[i].worker;
+	pthread_mutex_unlock(&lock);
+	return found;
+}
+
+/* Computes each call of a managed row method over all rows of the query's table, as the managed
+ * side's worker computes it from readers of the arguments into a writer, block by block; the call
+ * becomes a reference to the column of its values. */
+static int compute_row_ops(Query *q, Expr *e)
+{
+	for (int i = 0; i < e->nargs; i++) if (!compute_row_ops(q, e->args[i])) return 0;
+	if (e->kind != E_CALL || engine_call(e)) return 1;
+	RowOpWorker worker = find_row_op(q->session, e->full);
+	if (!worker) return 1;
+	uint64_t rows = table_rows(q->from);
+	int n = e->nargs, failed = 0;
+	Table **args = calloc((size_t)n + 1, sizeof(Table *));
+	Reader *readers = calloc((size_t)n + 1, sizeof(Reader));
+	void **handles = calloc((size_t)n + 1, sizeof(void *));
+	for (int i = 0; i < n && !failed; i++) {
+		args[i] = table_new();
+		table_add(args[i], column_new(e->args[i]->type));
+		for (uint64_t r = 0; r < rows && !failed; r++) {
+			Value v;
+			if (eval(e->args[i], q->from, r, &v, &failed)) *column_slot(args[i]->cols[0], r) = v;
+			else failed = 1;
+		}
+		readers[i].table = args[i];
+		readers[i].rows = rows;
+		handles[i] = &readers[i];
+	}
+	Column *result = column_new(e->type);
+	Writer *w = writer_new(1, &result);
+	w->limit = rows;
+	while (!failed && w->row < rows) {
+		uint64_t before = w->row;
+		for (int i = 0; i < n; i++)
+			readers[i].available = rows - readers[i].pos < READER_BLOCK ? rows - readers[i].pos : READER_BLOCK;
+		if (worker(handles, n, w) != 0 || w->row == before) failed = 1;
+	}
+	for (int i = 0; i < n; i++) table_free_all(args[i]);
+	free(args); free(readers); free(handles);
+	free(w->cols); free(w);
+	if (failed) { column_free(result); return 0; }
+	if (!q->computed) q->computed = table_new();
+	table_add(q->computed, result);
+	for (int i = 0; i < e->nargs; i++) expr_free(e->args[i]);
+	free(e->args); e->args = NULL; e->nargs = 0;
+	e->kind = E_COLUMN;
+	e->column = result;
+	return 1;
+}
+
+/* Runs a query into a new table of result columns (not yet known to the column manager). */
+static Table *run_query(const Query *q, int *failed)
+{
+	Table *result = table_new();
+	int aggregated = 0;
+	for (int i = 0; i < q->nitems; i++) if (has_aggregate(q->items[i])) aggregated = 1;
+	for (int i = 0; i < q->nitems; i++) table_add(result, column_new(q->items[i]->type));
+	if (aggregated) {
+		for (int i = 0; i < q->nitems; i++) {
+			Value v;
+			if (!eval_aggregate(q, q->items[i], &v, failed)) return result;
+			*column_slot(result->cols[i], 0) = v;
+		}
+		return result;
+	}
+	uint64_t rows = table_rows(q->from), out = 0;
+	for (uint64_t r = 0; r < rows; r++) {
+		if (!row_selected(q, r, failed)) { if (*failed) return result; continue; }
+		for (int i = 0; i < q->nitems; i++) {
+			Value v;
+			if (!eval(q->items[i], q->from, r, &v, failed)) return result;
+			*column_slot(result->cols[i], out) = v;
+		}
+		out++;
+	}
+	return result;
+}
+
+static void table_free_all(Table *t)
+{
+	if (!t) return;
+	for (uint64_t i = 0; i < t->ncols; i++) column_free(t->cols[i]);
+	free(t->cols);
+	free(t);
+}
+
+/* ---------------------------------------------------------------------------------------------
+ * Query executors and readers.
+ * ------------------------------------------------------------------------------------------- */
+
+
+typedef struct Executor {
+	Session *session;
+	Query *query;
+	uint64_t error_codes;
+	Table *result;
+	int executed;
+	int materialized;
+	Reader reader;
+} Executor;
+
+static Executor *executor_new(Session *s, const char16 *expression)
+{
+	Executor *x = calloc(1, sizeof(Executor));
+	x->session = s;
+	char *text = u16_dup(expression);
+	if (getenv("ELTENO_ENGINE_TRACE") && text) fprintf(stderr, "EltenoDataEngine stand-in: query %s\n", text);
+	x->query = text ? parse_query(s, text) : NULL;
+	free(text);
+	if (!x->query) x->error_codes = 1; /* ParseError */
+	return x;
+}
+
+EXPORT void *QueryExecutorCreate(void *session, const char16 *expression, uint8_t createDot, uint8_t reserved, void *metaData, uint8_t doConstantPropagation)
+{
+	(void)createDot; (void)reserved; (void)metaData; (void)doConstantPropagation;
+	return executor_new(session, expression);
+}
+
+EXPORT void *QueryExecutorCreateForImport(void *session, const char16 *expression, uint8_t createDot, uint8_t reserved, void *metaData, uint8_t doConstantPropagation)
+{
+	(void)createDot; (void)reserved; (void)metaData; (void)doConstantPropagation;
+	return executor_new(session, expression);
+}
+
+EXPORT uint64_t QueryExecutorGetErrorCodes(void *x) { return ((Executor *)x)->error_codes; }
+EXPORT uint64_t QueryExecutorGetInfoCodes(void *x) { (void)x; return 0; }
+EXPORT double QueryExecutorGetTotalExecutionTime(void *x) { (void)x; return 0; }
+EXPORT double QueryExecutorGetOverheadTime(void *x) { (void)x; return 0; }
+EXPORT void QueryExecutorSetExecutionTimeQuota(void *x, double ms) { (void)x; (void)ms; }
+EXPORT void QueryExecutorSetLocale(void *x, const char16 *locale) { (void)x; (void)locale; }
+EXPORT void QueryExecutorCancel(void *x) { (void)x; }
+
+EXPORT void QueryExecutorFree(void *executor)
+{
+	Executor *x = executor;
+	if (!x) return;
+	query_free(x->query);
+	if (!x->materialized) table_free_all(x->result);
+	free(x);
+}
+
+static int executor_run(Executor *x)
+{
+	if (x->executed) return 1;
+	x->executed = 1;
+	if (!x->query) return 0;
+	int failed = 0;
+	for (int i = 0; i < x->query->nitems && !failed; i++) failed = !compute_row_ops(x->query, x->query->items[i]);
+	if (!failed && x->query->where) failed = !compute_row_ops(x->query, x->query->where);
+	if (failed) { x->error_codes |= 32; /* ClrException */ return 0; }
+	x->result = run_query(x->query, &failed);
+	if (failed) { x->error_codes |= 16; /* CouldNotFindMethod */ return 0; }
+	x->reader.table = x->result;
+	x->reader.rows = table_rows(x->result);
+	/* an aggregation gives one row even over no rows */
+	if (x->result->ncols && x->result->cols[0]->rows == 0) {
+		int aggregated = 0;
+		for (int i = 0; i < x->query->nitems; i++) if (has_aggregate(x->query->items[i])) aggregated = 1;
+		if (aggregated) { for (uint64_t i = 0; i < x->result->ncols; i++) column_slot(x->result->cols[i], 0); x->reader.rows = 1; }
+	}
+	return 1;
+}
+
+/* Runs the query; the rows come in blocks: DataAvailable while a block is there, then Finished. */
+EXPORT uint32_t QueryExecutorExecute(void *executor)
+{
+	Executor *x = executor;
+	if (!executor_run(x)) return 3; /* Failure */
+	Reader *r = &x->reader;
+	if (r->available == 0 && r->pos < r->rows) {
+		r->available = r->rows - r->pos < READER_BLOCK ? r->rows - r->pos : READER_BLOCK;
+	}
+	return r->available ? 1 : 2;
+}
+
+EXPORT void *QueryExecutorCreateReader(void *executor) { return &((Executor *)executor)->reader; }
+
+/* The result as a table of the session. */
+EXPORT void *QueryExecutorGetMaterializedTable(void *executor)
+{
+	Executor *x = executor;
+	if (!executor_run(x)) return NULL;
+	if (!x->materialized) {
+		for (uint64_t i = 0; i < x->result->ncols; i++) session_add_column(x->session, x->result->cols[i]);
+		session_add_table(x->session, x->result);
+		x->materialized = 1;
+	}
+	return x->result;
+}
+
+EXPORT uint32_t QueryExecutorCreateView(void *executor)
+{
+	return QueryExecutorGetMaterializedTable(executor) ? 2 : 3;
+}
+
+EXPORT uint64_t ReaderAvailable(void *reader) { return ((Reader *)reader)->available; }
+EXPORT uint8_t ReaderIsEndOfStream(void *reader) { Reader *r = reader; return r->table && r->pos >= r->rows; }
+EXPORT uint64_t ReaderCursorCount(void *reader) { Reader *r = reader; return r->table ? r->table->ncols : 0; }
+EXPORT uint32_t ReaderGetDataType(void *reader, uint64_t index)
+{
+	Reader *r = reader;
+	return r->table && index < r->table->ncols ? r->table->cols[index]->type : 0;
+}
+
+EXPORT void ReaderAdvance(void *reader, uint64_t count)
+{
+	Reader *r = reader;
+	if (count > r->available) count = r->available;
+	r->pos += count;
+	r->available -= count;
+}
+
+static const Value *reader_value(Reader *r, uint64_t index, uint64_t k)
+{
+	static const Value invalid = { 0 };
+	if (!r->table || index >= r->table->ncols) return &invalid;
+	Column *c = r->table->cols[index];
+	uint64_t row = r->pos + k;
+	return row < c->rows ? &c->v[row] : &invalid;
+}
+
+#define READ_INTEGERS(NAME, CTYPE) \
+EXPORT void NAME(void *reader, uint64_t index, CTYPE *data, int32_t *valid, uint64_t count) \
+{ \
+	for (uint64_t k = 0; k < count; k++) { \
+		const Value *v = reader_value(reader, index, k); \
+		data[k] = v->valid ? (CTYPE)v->i : 0; \
+		if (valid) valid[k] = v->valid; \
+	} \
+}
+
+READ_INTEGERS(ReaderReadInt, int32_t)
+READ_INTEGERS(ReaderReadLong, int64_t)
+READ_INTEGERS(ReaderReadBool, int32_t)
+READ_INTEGERS(ReaderReadDate, int64_t)
+READ_INTEGERS(ReaderReadDateTime, int64_t)
+READ_INTEGERS(ReaderReadTime, int64_t)
+READ_INTEGERS(ReaderReadTimeSpan, int64_t)
+
+EXPORT void ReaderReadDouble(void *reader, uint64_t index, double *data, int32_t *valid, uint64_t count)
+{
+	for (uint64_t k = 0; k < count; k++) {
+		const Value *v = reader_value(reader, index, k);
+		data[k] = v->valid ? v->d : NAN;
+		if (valid) valid[k] = v->valid;
+	}
+}
+
+EXPORT void ReaderReadFloat(void *reader, uint64_t index, float *data, int32_t *valid, uint64_t count)
+{
+	for (uint64_t k = 0; k < count; k++) {
+		const Value *v = reader_value(reader, index, k);
+		data[k] = v->valid ? (float)v->d : NAN;
+		if (valid) valid[k] = v->valid;
+	}
+}
+
+EXPORT void ReaderReadDecimal(void *reader, uint64_t index, DecimalStruct *data, int32_t *valid, uint64_t count)
+{
+	for (uint64_t k = 0; k < count; k++) {
+		const Value *v = reader_value(reader, index, k);
+		if (v->valid) data[k] = v->m; else memset(&data[k], 0, sizeof data[k]);
+		if (valid) valid[k] = v->valid;
+	}
+}
+
+/* String lengths and validity of count rows from startRow of the block (arrays indexed from startRow). */
+EXPORT void ReaderGetStringLengthFrom(void *reader, uint64_t index, uint32_t *lengths, int32_t *valid, uint64_t startRow, uint64_t count)
+{
+	for (uint64_t k = startRow; k < startRow + count; k++) {
+		const Value *v = reader_value(reader, index, k);
+		lengths[k] = v->valid ? v->s.n : 0;
+		valid[k] = v->valid;
+	}
+}
+
+/* Fills the strings the caller allocated at the lengths ReaderGetStringLengthFrom gave. */
+EXPORT void ReaderReadStringFrom(void *reader, uint64_t index, char16 **data, uint64_t startRow, uint64_t count)
+{
+	for (uint64_t k = startRow; k < startRow + count; k++) {
+		const Value *v = reader_value(reader, index, k);
+		if (v->valid && data[k]) memcpy(data[k], v->s.p, v->s.n * sizeof(char16));
+	}
+}
+
+/* The stand-in keeps a column's values in row order, with no dictionary of distinct values to
+ * sort or index: both are left as they are. */
+EXPORT void ColumnManagerSortColumnValues(void *session, const char16 *columnId, void *comparer, void *formatter, uint8_t background)
+{
+	(void)session; (void)columnId; (void)comparer; (void)formatter; (void)background;
+}
+
+EXPORT void ColumnManagerReindexColumn(void *session, const char16 *columnId, uint8_t background)
+{
+	(void)session; (void)columnId; (void)background;
+}
+
+/* ---------------------------------------------------------------------------------------------
+ * Files the engine reads: a file by name, or the reading end of an anonymous pipe (on Mono a
+ * SafePipeHandle stands for a file descriptor).
+ * ------------------------------------------------------------------------------------------- */
+
+typedef struct File {
+	int fd;
+	int owns_fd;
+	int error;
+	volatile int cancelled;
+	int64_t pos;
+	uint8_t buf[65536];
+	size_t len, at;
+} File;
+
+EXPORT void *FileOpenAnonymousPipeReader(void *handle)
+{
+	File *f = calloc(1, sizeof(File));
+	f->fd = (int)(intptr_t)handle;
+	return f;
+}
+
+EXPORT void *FileOpenRead(const char16 *filename)
+{
+	File *f = calloc(1, sizeof(File));
+	char *name = u16_dup(filename);
+	f->fd = name ? open(name, O_RDONLY) : -1;
+	f->owns_fd = 1;
+	if (f->fd < 0) f->error = errno ? errno : ENOENT;
+	free(name);
+	return f;
+}
+
+EXPORT uint8_t FileIsError(void *file) { return ((File *)file)->error != 0; }
+EXPORT int32_t FileGetError(void *file) { return ((File *)file)->error; }
+EXPORT int64_t FileGetPos(void *file) { return ((File *)file)->pos; }
+EXPORT void FileCancel(void *file) { ((File *)file)->cancelled = 1; }
+
+EXPORT void FileClose(void *file)
+{
+	File *f = file;
+	if (!f) return;
+	if (f->owns_fd && f->fd >= 0) close(f->fd);
+	free(f);
+}
+
+/* Reads n bytes; 0 at the end of the data, an error or a cancel. */
+static int file_read(File *f, void *out, size_t n)
+{
+	uint8_t *o = out;
+	while (n) {
+		if (f->at == f->len) {
+			if (f->cancelled || f->error) return 0;
+			ssize_t got = read(f->fd, f->buf, sizeof f->buf);
+			if (got < 0 && errno == EINTR) continue;
+			if (got < 0) { f->error = errno; return 0; }
+			if (got == 0) return 0;
+			f->len = (size_t)got;
+			f->at = 0;
+		}
+		size_t k = f->len - f->at < n ? f->len - f->at : n;
+		memcpy(o, f->buf + f->at, k);
+		f->at += k; o += k; n -= k; f->pos += (int64_t)k;
+	}
+	return 1;
+}
+
+/* Reads to the end, so that a writer on the other end of a pipe is never left blocked. */
+static void file_drain(File *f)
+{
+	uint8_t b[4096];
+	while (file_read(f, b, sizeof b)) { }
+	f->at = f->len;
+	while (!f->cancelled && !f->error) {
+		ssize_t got = read(f->fd, b, sizeof b);
+		if (got < 0 && errno == EINTR) continue;
+		if (got <= 0) break;
+	}
+}
+
+/* ---------------------------------------------------------------------------------------------
+ * SBDF import: the binary table format as Elteno.Dxp.Data.Formats.Sbdf writes it
+ * (083_EltenoDxp/src/Data/Formats/Sbdf): "SBDF", major and minor version; the table metadata
+ * (properties, then per column its name, value type id and properties); then slices, each a 1, a
+ * row count and the values row by row (a 0 or 1 validity byte, then the value as BinaryWriter
+ * writes it); a 0 ends the table.
+ * ------------------------------------------------------------------------------------------- */
+
+enum { V_BOOL = 1, V_INT = 2, V_LONG = 3, V_FLOAT = 4, V_DOUBLE = 5, V_DATETIME = 6, V_DATE = 7, V_TIME = 8,
+	V_TIMESPAN = 9, V_STRING = 10, V_BINARY = 12, V_DECIMAL = 13 };
+
+static int sbdf_type(int id, uint32_t *type)
+{
+	switch (id) {
+	case V_BOOL: *type = T_BOOL; return 1;
+	case V_INT: *type = T_INT; return 1;
+	case V_LONG: *type = T_LONG; return 1;
+	case V_FLOAT: *type = T_SINGLE; return 1;
+	case V_DOUBLE: *type = T_REAL; return 1;
+	case V_DATETIME: *type = T_DATETIME; return 1;
+	case V_DATE: *type = T_DATE; return 1;
+	case V_TIME: *type = T_TIME; return 1;
+	case V_TIMESPAN: *type = T_TIMESPAN; return 1;
+	case V_STRING: *type = T_STRING; return 1;
+	case V_BINARY: *type = T_BINARY; return 1;
+	case V_DECIMAL: *type = T_CURRENCY; return 1;
+	default: return 0;
+	}
+}
+
+/* A length as BinaryWriter writes a string's: 7 bits a byte, low bits first. */
+static int read_7bit(File *f, uint32_t *n)
+{
+	uint32_t v = 0;
+	for (int shift = 0; shift < 35; shift += 7) {
+		uint8_t b;
+		if (!file_read(f, &b, 1)) return 0;
+		v |= (uint32_t)(b & 0x7F) << shift;
+		if (!(b & 0x80)) { *n = v; return 1; }
+	}
+	return 0;
+}
+
+/* A string as BinaryWriter writes it (a length, then UTF-8), into v as UTF-16. */
+static int read_string(File *f, Value *v)
+{
+	uint32_t n;
+	if (!read_7bit(f, &n)) return 0;
+	char *s = malloc(n + 1);
+	if (n && !file_read(f, s, n)) { free(s); return 0; }
+	char16 *w = malloc((n + 1) * sizeof(char16));
+	size_t k = 0;
+	for (uint32_t i = 0; i < n;) {
+		unsigned char c = (unsigned char)s[i];
+		uint32_t cp; int len;
+		if (c < 0x80) { cp = c; len = 1; }
+		else if ((c >> 5) == 6) { cp = c & 0x1F; len = 2; }
+		else if ((c >> 4) == 14) { cp = c & 0x0F; len = 3; }
+		else { cp = c & 0x07; len = 4; }
+		for (int j = 1; j < len && i + j < n; j++) cp = (cp << 6) | ((unsigned char)s[i + j] & 0x3F);
+		i += (uint32_t)len;
+		if (cp >= 0x10000) { cp -= 0x10000; w[k++] = (char16)(0xD800 + (cp >> 10)); w[k++] = (char16)(0xDC00 + (cp & 0x3FF)); }
+		else w[k++] = (char16)cp;
+	}
+	set_string(v, w, k);
+	free(w);
+	free(s);
+	return 1;
+}
+
+/* One value of SBDF type id into v (left invalid when its validity byte is 0). */
+static int read_sbdf_value(File *f, int id, Value *v)
+{
+	uint8_t marker;
+	memset(v, 0, sizeof *v);
+	if (!file_read(f, &marker, 1)) return 0;
+	if (marker == 0) return 1;
+	if (marker != 1) return 0;
+	switch (id) {
+	case V_BOOL: { uint8_t b; if (!file_read(f, &b, 1)) return 0; v->i = b != 0; break; }
+	case V_INT: { int32_t x; if (!file_read(f, &x, 4)) return 0; v->i = x; break; }
+	case V_LONG: case V_DATETIME: case V_DATE: case V_TIME: case V_TIMESPAN:
+		if (!file_read(f, &v->i, 8)) return 0;
+		break;
+	case V_FLOAT: { float x; if (!file_read(f, &x, 4)) return 0; v->d = x; break; }
+	case V_DOUBLE: if (!file_read(f, &v->d, 8)) return 0; break;
+	case V_STRING: return read_string(f, v);
+	case V_BINARY: {
+		int32_t n;
+		if (!file_read(f, &n, 4) || n < 0) return 0;
+		v->s.p = malloc(n ? (size_t)n : 1);
+		if (n && !file_read(f, v->s.p, (size_t)n)) { free(v->s.p); return 0; }
+		v->s.n = (uint32_t)n;
+		break;
+	}
+	case V_DECIMAL: {
+		/* BinaryWriter: lo, mid, hi, flags */
+		int32_t bits[4];
+		if (!file_read(f, bits, 16)) return 0;
+		v->m.lo64 = (uint64_t)(uint32_t)bits[0] | ((uint64_t)(uint32_t)bits[1] << 32);
+		v->m.hi32 = (uint32_t)bits[2];
+		v->m.scale = (uint8_t)((bits[3] >> 16) & 0xFF);
+		v->m.sign = (uint8_t)((uint32_t)bits[3] >> 31 ? 0x80 : 0);
+		v->m.reserved = 0;
+		break;
+	}
+	default: return 0;
+	}
+	v->valid = 1;
+	return 1;
+}
+
+/* Properties: a count, then name, value type id and value each. */
+static int skip_properties(File *f)
+{
+	int32_t count;
+	if (!file_read(f, &count, 4) || count < 0) return 0;
+	for (int32_t i = 0; i < count; i++) {
+		Value name, value;
+		uint8_t id;
+		if (!read_string(f, &name)) return 0;
+		value_free(T_STRING, &name);
+		if (!file_read(f, &id, 1)) return 0;
+		if (!read_sbdf_value(f, id, &value)) return 0;
+		uint32_t t;
+		if (sbdf_type(id, &t)) value_free(t, &value);
+	}
+	return 1;
+}
+
+static Table *import_sbdf(Session *s, File *f)
+{
+	uint8_t header[6];
+	if (!file_read(f, header, 6) || memcmp(header, "SBDF", 4) != 0 || header[4] != 1) return NULL;
+	if (!skip_properties(f)) return NULL;
+	int32_t ncols;
+	if (!file_read(f, &ncols, 4) || ncols < 0) return NULL;
+	Table *t = table_new();
+	int *ids = calloc((size_t)ncols + 1, sizeof(int));
+	int ok = 1;
+	for (int32_t c = 0; c < ncols && ok; c++) {
+		Value name;
+		uint8_t id;
+		uint32_t type;
+		ok = read_string(f, &name) && file_read(f, &id, 1) && sbdf_type(id, &type) && skip_properties(f);
+		if (name.valid) value_free(T_STRING, &name);
+		if (ok) { ids[c] = id; table_add(t, column_new(type)); }
+	}
+	uint64_t row = 0;
+	while (ok) {
+		uint8_t marker;
+		int32_t rows;
+		if (!file_read(f, &marker, 1)) { ok = 0; break; }
+		if (marker == 0) break;
+		if (marker != 1 || !file_read(f, &rows, 4) || rows <= 0) { ok = 0; break; }
+		for (int32_t r = 0; r < rows && ok; r++, row++)
+			for (int32_t c = 0; c < ncols && ok; c++) {
+				Value v;
+				ok = read_sbdf_value(f, ids[c], &v);
+				if (ok) *column_slot(t->cols[c], row) = v;
+			}
+	}
+	free(ids);
+	if (!ok) { table_free_all(t); return NULL; }
+	for (uint64_t c = 0; c < t->ncols; c++) session_add_column(s, t->cols[c]);
+	session_add_table(s, t);
+	return t;
+}
+
+/* Imports an SBDF table from a file or pipe into a table of the session; NULL when the data is
+ * no SBDF table. The partial-table callback is not called: the table comes whole. */
+EXPORT void *ImportSbdf(void *session, void *fileHandle, void *callbackPtr)
+{
+	(void)callbackPtr;
+	File *f = fileHandle;
+	Table *t = import_sbdf(session, f);
+	if (getenv("ELTENO_ENGINE_TRACE")) fprintf(stderr, "EltenoDataEngine stand-in: SBDF import %s (%lu rows)\n", t ? "done" : "failed", t ? (unsigned long)table_rows(t) : 0UL);
+	file_drain(f);
+	return t;
+}
+
+EXPORT void *ImportSbdfImproved(void *session, void *fileHandle, void *callbackPtr)
+{
+	return ImportSbdf(session, fileHandle, callbackPtr);
+}
