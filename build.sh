@@ -6,6 +6,8 @@ cd "$(dirname "$0")"
 export MONO_IOMAP=all
 # The stand-in for the native data engine (stubs/EltenoDataEngine) is a C library, built first.
 sh stubs/EltenoDataEngine/build.sh
+# So is the stand-in for advapi32's IsTextUnicode (stubs/advapi32), which the text reader calls.
+sh stubs/advapi32/build.sh
 dotnet build Elteno.Dxp.sln -nologo -v:q -clp:ErrorsOnly -m
 runner=$(ls "${NUGET_PACKAGES:-$HOME/.nuget/packages}"/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)
 rm -f tests/bin/*.results.xml

@@ -17,7 +17,7 @@ namespace Elteno.Dxp.Application
 			using (DxpDocumentFileReader.ZipArchiveReferenceCollection zipRefs = new DxpDocumentFileReader.ZipArchiveReferenceCollection(zipReader))
 			{
 				var context = new DeserializationContext(null, application)
-				{ State = PersistenceContextState.CrashDump, ZipReader = zipReader };
+				{ State = PersistenceContextState.UndoRedo, ZipReader = zipReader };
 
 				// Embedded resources are rebuilt before the dump is deserialized so the context
 				// can resolve them while the object graph is read.

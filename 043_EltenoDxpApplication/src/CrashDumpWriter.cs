@@ -1,3 +1,4 @@
+using Elteno.Dxp.Data;
 using System;
 using System.IO;
 using System.Linq;
@@ -55,7 +56,7 @@ namespace Elteno.Dxp.Application
 						// The crash dump state and the zip writer are set before building data so
 						// each reference can write its own entries into the archive.
 						serContext = new SerializationContext(doc, null, null);
-						serContext.State = PersistenceContextState.CrashDump;
+						serContext.State = PersistenceContextState.UndoRedo;
 						serContext.ZipWriter = zipWriter;
 
 						var dataContainerBuilder = new PersistentDataContainerBuilder(doc.Data, serContext);

@@ -356,7 +356,7 @@ namespace Elteno.Dxp.Application
 				}
 				else
 				{
-					node.IconId = Icon.VirtualStringDimension;
+					node.IconId = Icon.Dimension;
 				}
 				userCreatedNodes.Add(node);
 			}
@@ -377,22 +377,22 @@ namespace Elteno.Dxp.Application
 			switch (levelCount)
 			{
 				case 0:
-					icon = Icon.HierarchyLevelOne;
+					icon = Icon.HierarchyMember1;
 					break;
 				case 1:
-					icon = Icon.HierarchyLevelTwo;
+					icon = Icon.HierarchyMember2;
 					break;
 				case 2:
-					icon = Icon.HierarchyLevelThree;
+					icon = Icon.HierarchyMember3;
 					break;
 				case 3:
-					icon = Icon.HierarchyLevelFour;
+					icon = Icon.HierarchyMember4;
 					break;
 				case 4:
-					icon = Icon.HierarchyLevelFive;
+					icon = Icon.HierarchyMember5;
 					break;
 				default:
-					icon = Icon.HierarchyLevelAny;
+					icon = Icon.HierarchyMember;
 					break;
 			}
 			return icon;
@@ -428,7 +428,7 @@ namespace Elteno.Dxp.Application
 				var currentSelectedTableId = structure.DataPanel.SelectedTableId;
 				// Only the custom sort mode shows a cube tree; any other mode yields no search
 				// result.
-				if (structure.DataPanel.GetSorting(currentSelectedTableId).First != DataTableSortMode.Custom)
+				if (structure.DataPanel.GetSorting(currentSelectedTableId).First != DataTableSortMode.Structure)
 				{
 					return null;
 				}
@@ -473,10 +473,10 @@ namespace Elteno.Dxp.Application
 					// Copied into a local so the filter lambda captures this iteration's group
 					// name.
 					string measureNode = group;
-					// CloneBranch fills measureGroupRoot through ref with the nodes belonging to
-					// this group; its return value is discarded and the ref result is what gets
+					// CloneBranch fills measureGroupRoot through out with the nodes belonging to
+					// this group; its return value is discarded and the out result is what gets
 					// stored.
-					HierarchyNode.CreateRoot(HierarchyNodeTraverser.CloneBranch(structure.HierarchyStructure, ref measureGroupRoot, n => n.ShallowCopy, n => n.Groups.Contains(measureNode)));
+					HierarchyNode.CreateRoot(HierarchyNodeTraverser.CloneBranch(structure.HierarchyStructure, out measureGroupRoot, n => n.CreateShallowCopy(), n => n.Groups.Contains(measureNode)));
 					// Add throws if Groups lists the same name twice.
 					hierarchyMap.Add(measureNode, HierarchyNode.CreateRoot(measureGroupRoot));
 				}

@@ -204,8 +204,6 @@ namespace Xilium.CefGlue
             });
         }
 
-        public CefBrowser GetBrowser() => browser;
-
         public void CloseBrowser(bool forceClose)
         {
             CefRuntime.PostToUi(() => browser.Close(forceClose));
@@ -230,8 +228,11 @@ namespace Xilium.CefGlue
         {
         }
 
+        /// <summary>Releasing the right button asks the context menu handler for the page menu.</summary>
         public void SendMouseClickEvent(CefMouseEvent mouseEvent, CefMouseButtonType type, bool mouseUp, int clickCount)
         {
+            if (type == CefMouseButtonType.Right && mouseUp)
+                CefRuntime.PostToUi(() => browser.Client?.InvokeGetContextMenuHandler()?.InvokeOnBeforeContextMenu(browser, new CefFrame(browser), new CefMenuModel()));
         }
 
         public void SendMouseWheelEvent(CefMouseEvent mouseEvent, int deltaX, int deltaY)
@@ -300,8 +301,6 @@ namespace Xilium.CefGlue
         public string Url => browser.Url;
 
         public CefV8Context V8Context => browser.Context;
-
-        public CefBrowser Browser => browser;
 
         public void LoadUrl(string url)
         {

@@ -45,11 +45,6 @@ namespace Xilium.CefGlue
                 loaded = true;
         }
 
-        public static void Load(string path)
-        {
-            Load();
-        }
-
         /// <summary>
         /// Returns -1 in the browser process (no --type switch); a child process type runs here with
         /// nothing to do and exits with 0.

@@ -60,7 +60,6 @@ namespace Xilium.CefGlue
 
         internal CefContextMenuHandler InvokeGetContextMenuHandler() => GetContextMenuHandler();
         internal CefDisplayHandler InvokeGetDisplayHandler() => GetDisplayHandler();
-        internal CefDownloadHandler InvokeGetDownloadHandler() => GetDownloadHandler();
         internal CefKeyboardHandler InvokeGetKeyboardHandler() => GetKeyboardHandler();
         internal CefLifeSpanHandler InvokeGetLifeSpanHandler() => GetLifeSpanHandler();
         internal CefLoadHandler InvokeGetLoadHandler() => GetLoadHandler();
@@ -89,13 +88,6 @@ namespace Xilium.CefGlue
         internal bool InvokeDoClose(CefBrowser browser) => DoClose(browser);
         internal void InvokeOnBeforeClose(CefBrowser browser) => OnBeforeClose(browser);
 
-        internal bool InvokeOnBeforePopup(CefBrowser browser, CefFrame frame, string targetUrl, ref CefClient client)
-        {
-            CefDictionaryValue extraInfo = null;
-            bool noJavascriptAccess = false;
-            return OnBeforePopup(browser, frame, targetUrl, string.Empty, CefWindowOpenDisposition.NewPopup, false, new CefPopupFeatures(),
-                CefWindowInfo.Create(), ref client, new CefBrowserSettings(), ref extraInfo, ref noJavascriptAccess);
-        }
     }
 
     public abstract class CefLoadHandler
@@ -203,10 +195,7 @@ namespace Xilium.CefGlue
             return false;
         }
 
-        protected virtual bool OnKeyEvent(CefBrowser browser, CefKeyEvent keyEvent, IntPtr osEvent) => false;
-
         internal bool InvokeOnPreKeyEvent(CefBrowser browser, CefKeyEvent keyEvent) => OnPreKeyEvent(browser, keyEvent, IntPtr.Zero, out _);
-        internal bool InvokeOnKeyEvent(CefBrowser browser, CefKeyEvent keyEvent) => OnKeyEvent(browser, keyEvent, IntPtr.Zero);
     }
 
     public abstract class CefContextMenuHandler

@@ -118,11 +118,8 @@ namespace Xilium.CefGlue
     /// <summary>The menu model handed to the context menu handler; Clear empties it.</summary>
     public sealed class CefMenuModel
     {
-        public int Count { get; private set; }
-
         public bool Clear()
         {
-            Count = 0;
             return true;
         }
     }

@@ -11,16 +11,6 @@ namespace Xilium.CefGlue
     {
         private readonly List<object> values = new List<object>();
 
-        public static CefListValue Create()
-        {
-            return new CefListValue();
-        }
-
-        public int Count
-        {
-            get { lock (values) return values.Count; }
-        }
-
         public string GetString(int index)
         {
             lock (values)
@@ -75,8 +65,6 @@ namespace Xilium.CefGlue
 
         public CefListValue Arguments => arguments;
 
-        public bool IsValid { get; private set; } = true;
-
         public static CefProcessMessage Create(string name)
         {
             return new CefProcessMessage(name, new CefListValue());
@@ -89,7 +77,6 @@ namespace Xilium.CefGlue
 
         public void Dispose()
         {
-            IsValid = false;
         }
     }
 
@@ -111,16 +98,6 @@ namespace Xilium.CefGlue
         public void AppendSwitch(string name, string value)
         {
             switches.Add(new KeyValuePair<string, string>(Normalize(name), value));
-        }
-
-        public bool HasSwitch(string name)
-        {
-            return switches.Any(s => s.Key == Normalize(name));
-        }
-
-        public string GetSwitchValue(string name)
-        {
-            return switches.LastOrDefault(s => s.Key == Normalize(name)).Value;
         }
 
         public override string ToString()

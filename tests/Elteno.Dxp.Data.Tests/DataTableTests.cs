@@ -53,7 +53,7 @@ namespace Elteno.Dxp.Data.Tests
 
 		/// <summary>
 		/// A table of more rows than the engine takes or gives in one block keeps every row, read one
-		/// by one and all together.
+		/// by one and all together; the text has no byte order mark, so the reader guesses its encoding.
 		/// </summary>
 		[Fact]
 		public void ATableOfManyRowsKeepsEveryRow()
@@ -66,7 +66,7 @@ namespace Elteno.Dxp.Data.Tests
 				{
 					text.Append(i).Append('\t').Append((i * 0.5).ToString(System.Globalization.CultureInfo.InvariantCulture)).Append("\r\n");
 				}
-				DataTable table = AddTable(document, "T", TextSource(text.ToString()));
+				DataTable table = AddTable(document, "T", new TextFileDataSource(new MemoryStream(Encoding.ASCII.GetBytes(text.ToString()))));
 
 				Assert.Equal(Rows, table.RowCount);
 				DataValueCollection n = table.Columns["N"].RowValues;

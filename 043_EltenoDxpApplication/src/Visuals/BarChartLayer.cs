@@ -1,4 +1,5 @@
 using System;
+using Elteno.Dxp.Data.Cxx;
 using Shape = Elteno.Dxp.Application.Visuals.Styles.Shape;
 using System.Collections.Generic;
 using System.Linq;

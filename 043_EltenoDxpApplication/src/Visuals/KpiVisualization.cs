@@ -1,4 +1,5 @@
 using System;
+using Elteno.Dxp.Data.Cxx;
 using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;

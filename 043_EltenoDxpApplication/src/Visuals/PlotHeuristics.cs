@@ -200,7 +200,7 @@ namespace Elteno.Dxp.Application.Visuals
 		public static bool ChangeColumnExpression(ExpressionColumn plotColumn, string expression)
 		{
 			Robustness.ValidateArgumentNotNull(nameof(expression), expression);
-			return ChangeColumnExpression(plotColumn, PlotExpressionParsed.Create(expression, null).AxisExpressions[0]);
+			return ChangeColumnExpression(plotColumn, PlotExpressionParsed.Create(expression, (Elteno.Dxp.Framework.DocumentModel.DocumentNode)null).AxisExpressions[0]);
 		}
 
 		/// <summary>

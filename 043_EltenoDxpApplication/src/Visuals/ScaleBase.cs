@@ -1026,7 +1026,7 @@ namespace Elteno.Dxp.Application.Visuals {
 				return ((IDataAxis)axis).DisplayName + Resources.ColonWithSpaceStringForDisplay + axis.PlotExpression.AxisExpressions[0].GetDisplayName(null, false, false, axisNameMap);
 			}
 
-			return ((IDataAxis)axis).DisplayName + Resources.ColonWithSpaceStringForDisplay + axis.PlotExpression.GetDisplayString(null);
+			return ((IDataAxis)axis).DisplayName + Resources.ColonWithSpaceStringForDisplay + axis.PlotExpression.GetDisplayString();
 		}
 
 		#endregion

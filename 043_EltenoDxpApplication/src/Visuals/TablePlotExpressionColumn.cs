@@ -41,7 +41,7 @@ namespace Elteno.Dxp.Application.Visuals
                 Robustness.ValidateArgumentNotNull("value", value);
                 // Replacing the expression drops the cached type-checked form, so it is rebuilt
                 // against the new text on next access.
-                expression = PlotExpressionParsed.Create(value);
+                expression = PlotExpressionParsed.Create(value, (Elteno.Dxp.Framework.DocumentModel.DocumentNode)null);
                 expressionTypeChecked = null;
             }
         }

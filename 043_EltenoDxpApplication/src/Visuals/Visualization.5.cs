@@ -325,7 +325,7 @@ namespace Elteno.Dxp.Application.Visuals
 			{
 				var indexSetBuilder = new IndexSet(((DataView2)PlotDataModel.View).GetRowCount(), true);
 				string warningMessage;
-				selection = Visualization.CreateSymbolicSelectionWithIndexSetFallback(PlotDataModel.View, indexSetBuilder, DataConfiguration, out warningMessage);
+				selection = CreateSymbolicSelectionWithIndexSetFallback(PlotDataModel.View, indexSetBuilder, DataConfiguration, out warningMessage);
 			}
 			return selection;
 		}

@@ -500,7 +500,7 @@ namespace Elteno.Dxp.Application.Visuals
 
 			using (var mark = CreateMarkingOperation(dataView, rows, operation, marking))
 			{
-				mark?.Apply();
+				mark?.Apply(true);
 			}
 		}
 

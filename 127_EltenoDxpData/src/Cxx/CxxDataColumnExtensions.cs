@@ -30,5 +30,14 @@ namespace Elteno.Dxp.Data.Cxx
         {
             return DataColumn.GetImplementationColumn(column);
         }
+
+        /// <summary>
+        /// Gets the engine hierarchy behind <paramref name="column"/>, as
+        /// <see cref="DataColumn.GetImplementationHierarchy(IDataColumn)"/> does.
+        /// </summary>
+        public static CxxDataHierarchy GetImplementationHierarchy(this IDataColumn column)
+        {
+            return DataColumn.GetImplementationHierarchy(column);
+        }
     }
 }

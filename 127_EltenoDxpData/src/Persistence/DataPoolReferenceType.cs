@@ -144,5 +144,9 @@ namespace Elteno.Dxp.Data.Persistence
 		/// <see cref="Elteno.Dxp.Data.NumericDataSet.Computations.KMeans.KMeans"/>
 		/// </summary>
 		KMeans = 25,
+		/// <summary>
+		/// The data a crash dump keeps of every producer in the data pool.
+		/// </summary>
+		CrashDump = 27,
 	}
 }

@@ -1,0 +1,6 @@
+using System.Runtime.CompilerServices;
+
+// The loader's splash and server forms (137) and the forms (109) use the shared components.
+[assembly: InternalsVisibleTo("Elteno.Dxp.Loader")]
+[assembly: InternalsVisibleTo("Elteno.Dxp.Forms")]
+[assembly: InternalsVisibleTo("Elteno.Dxp.Forms.SharedComponents.Tests")]
