@@ -476,7 +476,7 @@ namespace Elteno.Dxp.Application
 					// CloneBranch fills measureGroupRoot through out with the nodes belonging to
 					// this group; its return value is discarded and the out result is what gets
 					// stored.
-					HierarchyNode.CreateRoot(HierarchyNodeTraverser.CloneBranch(structure.HierarchyStructure, out measureGroupRoot, n => n.CreateShallowCopy(), n => n.Groups.Contains(measureNode)));
+					HierarchyNode.CreateRoot(HierarchyNodeTraverser.CloneBranch(structure.HierarchyStructure, out measureGroupRoot, n => n.ShallowCopy, n => n.Groups.Contains(measureNode)));
 					// Add throws if Groups lists the same name twice.
 					hierarchyMap.Add(measureNode, HierarchyNode.CreateRoot(measureGroupRoot));
 				}

@@ -2367,7 +2367,7 @@ namespace Elteno.Dxp.Application
 			var stampedigestToAdd = new Dictionary<TypedHash, AddEntityTrustInfo>();
 			foreach (SignatureInfo? signatureInfo in signatureInfos)
 			{
-				VerifiedSignatureInfo verifiedSignature = signatureInfo.VerifySignature(trustService);
+				SignatureVerificationResult verifiedSignature = signatureInfo.VerifySignature(trustService);
 				if (verifiedSignature.IsUnsigned)
 				{
 					// The dictionary is keyed by hash, so duplicate entities add a single entry.

@@ -78,7 +78,7 @@ namespace Elteno.Dxp.Application {
                         var parentEntry = libraryManager.GetEntry(entry.ParentId, LibraryEntry.Fields.Properties | LibraryEntry.Fields.Path);
                         // Thrown so that ExecuteLibraryOperationSilent returns false and falls
                         // back, instead of offering a folder the user cannot save into.
-                        if (!parentEntry.Permissions.HasFlag(Permissions.Add))
+                        if (!parentEntry.Permissions.HasFlag(Permissions.Write))
                             throw new LibraryException("Invalid permissions for the parent folder");
 
                         newParentEntry = parentEntry;
@@ -119,9 +119,9 @@ namespace Elteno.Dxp.Application {
         internal static bool HasWriteAccess(AnalysisApplication analysisApplication) {
             var documentLocation = analysisApplication?.DocumentManager?.DocumentSaveLocation;
             // Locations outside the library always count as writable; library locations need a
-            // path-loaded entry with Add permission.
+            // path-loaded entry with Write permission.
             if (documentLocation?.OriginType == Dxp.Internal.DocumentLocationType.Library) {
-                if (documentLocation.LibraryEntry != null && documentLocation.LibraryEntry.HasField(LibraryEntry.Fields.Path) && (documentLocation.LibraryEntry.Permissions & Permissions.Add) != 0) {
+                if (documentLocation.LibraryEntry != null && documentLocation.LibraryEntry.HasField(LibraryEntry.Fields.Path) && (documentLocation.LibraryEntry.Permissions & Permissions.Write) != 0) {
                     return true;
                 }
             }

@@ -37,7 +37,7 @@ namespace Elteno.Dxp.Application
 		/// The embedded data is loaded before the zip archive is released, because loading reads
 		/// from the archive and the release cleans it up.
 		/// </summary>
-		internal PartiallyOpenedDxpFile(DxpFileReadResult dxpFileReadResult, DataPool dataPool, PersistenceManager persistenceManager, DocumentLocation documentOrigin, DateTime? lastNormalizedUpdateTime = null, Dictionary<string, string> parameters = null) : base(documentOrigin, dxpFileReadResult.Document)
+		internal PartiallyOpenedDxpFile(DxpFileReadResult dxpFileReadResult, DataPool dataPool, PersistenceManager persistenceManager, DocumentLocation documentOrigin, DateTime? lastNormalizedUpdateTime = null, Dictionary<string, string> parameters = null) : base(documentOrigin, (Document)dxpFileReadResult.Document)
 		{
 			Robustness.ValidateArgumentNotNull("dxpFileReadResult", dxpFileReadResult);
 			Robustness.ValidateArgumentNotNull("dataPool", dataPool);
@@ -286,7 +286,7 @@ namespace Elteno.Dxp.Application
 			using (ShelfDataHandle handle = Document.Data.TryReadLinkedDataFromCache(DocumentOrigin, lastNormalizedUpdateTime, loadSettings))
 			{
 				DataLoadInfo info = new DataLoadInfo(Document.LoadInfo);
-				using (info.BeginLoadBlock(DataLoadInfo.InfoType.LoadDataConfigure))
+				using (info.BeginLoadBlock(DataLoadInfo.InfoType.TotalTableLoadTime))
 				{
 					//Will only try to load the data from origin if the cache did not contain the data
 					DataLoadSettings loadSettingsWithScheduledUpdates = loadSettings.CloneWithNewTryLoad(!handle.FoundCachedData);

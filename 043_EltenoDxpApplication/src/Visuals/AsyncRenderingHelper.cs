@@ -36,7 +36,7 @@ namespace Elteno.Dxp.Application.Visuals
         public AsyncRenderingHelper()
         {
             // The tracker is released in Dispose.
-            this.disposeTracker = DisposeTrackerLog<AsyncRenderingHelper>.CreateDisposeTracker(DisposeTrackerLogOverhead.VerySmall);
+            this.disposeTracker = DisposeTrackerLog<AsyncRenderingHelper>.CreateDisposeTracker(DisposeTrackerLogOverhead.Low);
         }
 
         public WorkDispatcher<ValueRenderers.ValueRendererWorkItem> GetValueRendererWorkDispatcher(TableColumn tableColumn)

@@ -374,7 +374,7 @@ namespace Elteno.Dxp.Application.Visuals
 
             if (StackMode == StackMode.Stack100Percent)
             {
-                conf.StackingModifier = StackingModifier.Stack100Percent;
+                conf.StackingModifier = StackingModifier.Normalized;
             }
 
             // Sorting is added last, after every other setting of the builder.

@@ -507,7 +507,7 @@ namespace Elteno.Dxp.Application.Visuals
 			GetSortedXRowMapper( null, out sortedRowMapper );
 			// A null sorted mapper leaves the current order as is.
 			if ( sortedRowMapper != null )
-				rowMapper.SetSortOrder( sortedRowMapper, null, SortOrder.None, null );
+				rowMapper.SetSortOrder( sortedRowMapper, null, SortOrder.Ascending, null );
 		}
 
 		#endregion

@@ -227,7 +227,7 @@ namespace Elteno.Dxp.Application.Visuals {
 				// the x axis reversal, so arrow keys move in screen terms rather than in data
 				// terms.
 				bool yFlipped =
-					info.Direction == PickDirection.Default || info.Direction == PickDirection.Down
+					info.Direction == PickDirection.None || info.Direction == PickDirection.Down
 					? this.boxPlotPanelLayout.Plot.YAxis.Reversed
 					: this.boxPlotPanelLayout.Plot.XAxis.Reversed;
 
@@ -248,7 +248,7 @@ namespace Elteno.Dxp.Application.Visuals {
 
 				// Default behaves like Up: it moves to higher values unless the y axis is
 				// reversed, where Down does that instead.
-				bool higher = (info.Direction == PickDirection.Default && !yFlipped)
+				bool higher = (info.Direction == PickDirection.None && !yFlipped)
 					|| (info.Direction == PickDirection.Down && yFlipped);
 
 				return this.PickNextVertical(current, higher);

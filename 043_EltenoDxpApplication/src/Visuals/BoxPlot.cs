@@ -462,7 +462,7 @@ namespace Elteno.Dxp.Application.Visuals
 			if (numericColumn == null)
 			{
 				numericColumn = data.Columns.FindFirst(
-					col => col.DataType.IsNumeric && ColumnCategories.GetCategory(col) == ColumnCategory.Measure, usedColumns);
+					col => col.DataType.IsNumeric && ColumnCategories.GetCategory(col) == ColumnCategory.Numbers, usedColumns);
 			}
 			if (numericColumn == null)
 			{

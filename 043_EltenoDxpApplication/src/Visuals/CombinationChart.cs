@@ -668,7 +668,7 @@ namespace Elteno.Dxp.Application.Visuals
 			// 100% stacking turns each segment into its percent of the category total.
 			if (this.bars.StackMode == StackMode.Stack100Percent)
 			{
-				conf.StackingModifier = Elteno.Dxp.Data.Visuals.StackingModifier.PercentOfTotal;
+				conf.StackingModifier = Elteno.Dxp.Data.Visuals.StackingModifier.Normalized;
 			}
 
 			// Exposes the per-series type to the data layer, keyed on the color axis. This

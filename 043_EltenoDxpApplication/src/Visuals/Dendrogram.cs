@@ -1353,9 +1353,9 @@ namespace Elteno.Dxp.Application.Visuals
 
             // Status starts as Completed, so a failure in the queue is reported only by its queue
             // status, before the axis output is read.
-            var status = HierarchicalClusteringStatus.Completed;
+            var status = HierarchicalClusteringStatus.Success;
             var queueStatus = output.QueueStatus;
-            if (!queueStatus.Equals(HierarchicalClusteringQueueStatus.Completed))
+            if (!queueStatus.Equals(HierarchicalClusteringQueueStatus.QueueSuccess))
             {
                 return new PotentiallyInvalidDendrogramHierarchy(DendrogramIssueReporter.GetInvalidMessage(queueStatus, status));
             }
@@ -1371,7 +1371,7 @@ namespace Elteno.Dxp.Application.Visuals
                 hierarchicalClusteringResult = hierarchicalClusteringAxisOutput.RowResult;
             }
 
-            if (!status.Equals(HierarchicalClusteringStatus.Completed))
+            if (!status.Equals(HierarchicalClusteringStatus.Success))
             {
                 return new PotentiallyInvalidDendrogramHierarchy(DendrogramIssueReporter.GetInvalidMessage(queueStatus, status));
             }

@@ -98,17 +98,17 @@ namespace Elteno.Dxp.Application.Visuals
             mappedExpressions = null;
             // Despite its name, this flag is only used to let a scatter axis with a hierarchy take
             // the compound hierarchy path below.
-            bool optimizeForSingleConstantExpression = axis.AxisMode == Elteno.Dxp.Data.Visuals.InternalAxisMode.XyScatter
+            bool optimizeForSingleConstantExpression = axis.AxisMode == Elteno.Dxp.Data.Visuals.InternalAxisMode.Continuous
                 && axis.HierarchyExpression != null;
 
-            bool compoundHierarchyExpression = (axis.AxisMode == Elteno.Dxp.Data.Visuals.InternalAxisMode.Category
+            bool compoundHierarchyExpression = (axis.AxisMode == Elteno.Dxp.Data.Visuals.InternalAxisMode.Categorical
                 || optimizeForSingleConstantExpression) && axis.HierarchyExpression != null;
 
             // A scatter axis whose only expression is not aggregated, while the axis itself
             // aggregates, acts as a category and can be matched. This case and the compound
             // hierarchy case are exclusive.
             bool axisHasSingleCategoryExpression = !compoundHierarchyExpression
-                && axis.AxisMode == Elteno.Dxp.Data.Visuals.InternalAxisMode.XyScatter
+                && axis.AxisMode == Elteno.Dxp.Data.Visuals.InternalAxisMode.Continuous
                 && axis.Expressions.IsSingle
                 && axis.ShouldAggregate
                 && !axis.IsAggregating[0];

@@ -330,7 +330,7 @@ namespace Elteno.Dxp.Application.Visuals
 			}
 			// A Null shape type still gets a PolygonLayer; null is returned only for a type not
 			// listed here, so callers must allow for that.
-			if (internalLayer.ShapeFileType == ShapeFileType.Null)
+			if (internalLayer.ShapeFileType == ShapeFileType.NullShape)
 			{
 				return new PolygonLayer();
 			}

@@ -38,7 +38,7 @@ namespace Elteno.Dxp.Application.Visuals
 
             DataView2WithHierarchies dataView = this.visualization.PlotDataModel.InnerView ?? this.visualization.PlotDataModel.View;
             DataTable dataTable = this.visualization.Data.DataTableReference;
-            IEnumerable<PlotDataAxisConfiguration> axes = this.visualization.DataConfiguration.GetCategoricalNonEmptyAxisConfigurationsIncludingContinuousBinning((dataView.ViewType == DataViewType.Hierarchical));
+            IEnumerable<PlotDataAxisConfiguration> axes = this.visualization.DataConfiguration.GetCategoricalNonEmptyAxisConfigurationsIncludingContinuousBinning((dataView.ViewType == DataViewType.Inner));
             // Axes reported by the visualization as unfit for grouping are never offered as
             // candidates.
             axes = axes.Where((axis) => { return !this.visualization.GetUnfitGroupingAxisNames().Contains(axis.Name); });
@@ -256,7 +256,7 @@ namespace Elteno.Dxp.Application.Visuals
             {
                 return false;
             }
-            IEnumerable<PlotDataAxisConfiguration> axes = visualization.DataConfiguration.GetCategoricalNonEmptyAxisConfigurationsIncludingContinuousBinning((dataView.ViewType == DataViewType.Hierarchical));
+            IEnumerable<PlotDataAxisConfiguration> axes = visualization.DataConfiguration.GetCategoricalNonEmptyAxisConfigurationsIncludingContinuousBinning((dataView.ViewType == DataViewType.Inner));
             axes = axes.Where((axis) => { return !visualization.GetUnfitGroupingAxisNames().Contains(axis.Name); });
 
             List<string> m_columnNames;

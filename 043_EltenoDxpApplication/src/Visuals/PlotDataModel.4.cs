@@ -267,7 +267,7 @@ namespace Elteno.Dxp.Application.Visuals
                 if (joinColumnDict.Count == 0)
                 {
                     // We just do cross join here, selectors in QPM will reduce down size
-                    currentSource = new QuerySourceFromJoin(conf, currentSource, aggregation, InternalJoinType.Cross, null);
+                    currentSource = new QuerySourceFromJoin(conf, currentSource, aggregation, InternalJoinType.CrossJoin, null);
                 }
                 else
                 {
@@ -305,7 +305,7 @@ namespace Elteno.Dxp.Application.Visuals
                     }
 
 
-                    currentSource = new QuerySourceFromJoin(conf, currentSource, aggregation, InternalJoinType.Inner, joinExpression.ToString());
+                    currentSource = new QuerySourceFromJoin(conf, currentSource, aggregation, InternalJoinType.InnerJoin, joinExpression.ToString());
                 }
             }
 

@@ -373,7 +373,7 @@ namespace Elteno.Dxp.Application.Visuals
             QueryBuilder builder = QueryBuilder.CreateNonAggregated(viewNamePrefix + "_Final_Bar_Statistics", viewSource);
             builder.PropagateAllSourceColumns();
 
-            views[viewNamePrefix + BarStatisticsViewKey] = builder.Build().CreateView(conf.DataTable, new List<DataSelection> { }, DataViewType.BarStatisticsTotalView);
+            views[viewNamePrefix + BarStatisticsViewKey] = builder.Build().CreateView(conf.DataTable, new List<DataSelection> { }, DataViewType.BarStatistics);
         }
 
         /// <summary>
@@ -397,7 +397,7 @@ namespace Elteno.Dxp.Application.Visuals
                     Query finalQuery = PlotDataQueryGenerator.CreateContinuousScaleTable(axis, baseView, conf);
 
                     string finalTableName2 = PlotDataModelNames.GetFilteredContinuousScaleTableName(viewNamePrefix, axis.Name);
-                    CreateViewFromQuery(conf.DataTable, finalTableName2, finalQuery, DataViewType.FilteredContinuousScaleTable);
+                    CreateViewFromQuery(conf.DataTable, finalTableName2, finalQuery, DataViewType.ContinuousScaleTable);
                 }
             }
         }
@@ -557,7 +557,7 @@ namespace Elteno.Dxp.Application.Visuals
             {
                 // The inner view is built on top of the outer base view, so the outer one must be
                 // built first.
-                QuerySource innerBaseView = BuildView(viewNamePrefix + "Inner", conf, baseView);
+                QuerySource innerBaseView = BuildView(viewNamePrefix + "Inner", conf, baseView, featureIndexMapFromMainViewDefinitions);
                 GenerateBarStatisticsView(viewNamePrefix + "Inner", conf, innerBaseView);
                 CreateContinuousScaleTables(viewNamePrefix + "Inner", innerBaseView, conf, true);
             }

@@ -74,7 +74,7 @@ namespace Elteno.Dxp.Application.Visuals
             // Lazy, so the filtered table is only created when an axis is evaluated as Filtered, a
             // gap filler applies, or a later step reads Value. It is created at most once per
             // call.
-            var filteredTable = new Lazy<Elteno.Dxp.Data.Visuals.QuerySource>(() => PlotDataQueryGenerator.CreateFilteredTable(conf, inputTable, freeColumnMarkerFiltered));
+            var filteredTable = new Lazy<Elteno.Dxp.Data.Visuals.QuerySource>(() => new QuerySourceFromSubQuery(conf, PlotDataQueryGenerator.CreateFilteredTable(conf, inputTable, freeColumnMarkerFiltered, inputTable.DataTable, 0, true).Build()));
             var aggregatedViewsAccordingToInnerAxisHierarchy = new Dictionary<AxisInformation, DataView2>();
             //Only add new aggregated tables on categorical and continuous categorical axes
             if (isContinuousAxes)
@@ -118,7 +118,7 @@ namespace Elteno.Dxp.Application.Visuals
                         }, null, isInner);
                     // Hierarchy views get empty axis lookups, since they are the lookups
                     // themselves.
-                    var hierarchyView = hierarchyTable.Query.CreateView(conf.DataTable, new Dictionary<Elteno.Dxp.Data.Visuals.AxisInformation, DataView2>(), new Dictionary<Elteno.Dxp.Data.Visuals.AxisInformation, DataView2>(), freeColumnMarkerToTable, additionalSelections, DataViewType.Hierarchy);
+                    var hierarchyView = hierarchyTable.Query.CreateView(conf.DataTable, new Dictionary<Elteno.Dxp.Data.Visuals.AxisInformation, DataView2>(), new Dictionary<Elteno.Dxp.Data.Visuals.AxisInformation, DataView2>(), freeColumnMarkerToTable, additionalSelections, DataViewType.HierarchyTable, false);
 
                     // Uses Add, so a second axis with the same name, or a repeat call with the
                     // same prefix, throws.
@@ -166,14 +166,14 @@ namespace Elteno.Dxp.Application.Visuals
 
 				// High cardinality warnings are requested only when gap filling is active.
 				var warnForHighCardinality = (conf.GapFillerDefinition != null);
-                var realView = builder.Build().CreateView(conf.DataTable, aggregatedViewsAccordingToInnerAxisHierarchy2, aggregatedViewsAccordingToInnerAxisHierarchy, builderToOverFreeVar, additionalSelections, DataViewType.ContinuousVisual, warnForHighCardinality);
+                var realView = builder.Build().CreateView(conf.DataTable, aggregatedViewsAccordingToInnerAxisHierarchy2, aggregatedViewsAccordingToInnerAxisHierarchy, builderToOverFreeVar, additionalSelections, (isInner ? DataViewType.Inner : DataViewType.Outer), warnForHighCardinality);
 
                 this.views[viewNamePrefix + "ViewImpl"] = realView;
             }
             else
             {
                 var warnForHighCardinality = (conf.GapFillerDefinition != null);
-                var realView = view.CreateView(conf.DataTable, aggregatedViewsAccordingToInnerAxisHierarchy2, aggregatedViewsAccordingToInnerAxisHierarchy, builderToOverFreeVar, additionalSelections, DataViewType.Visual, warnForHighCardinality);
+                var realView = view.CreateView(conf.DataTable, aggregatedViewsAccordingToInnerAxisHierarchy2, aggregatedViewsAccordingToInnerAxisHierarchy, builderToOverFreeVar, additionalSelections, (isInner ? DataViewType.Inner : DataViewType.Outer), warnForHighCardinality);
 
                 this.views[viewNamePrefix + "ViewImpl"] = realView;
             }
@@ -214,7 +214,7 @@ namespace Elteno.Dxp.Application.Visuals
                 // Add throws if two categorical axes share a name.
                 categoricalAxisNameToHierarchyDictionary.Add(axisConf.Name, axisConf.HierarchyExpression);
             }
-			var viewWithHierarchies = new DataView2WithHierarchies(viewNamePrefix + conf.ViewName, this.views[viewNamePrefix + "ViewImpl"], aggregatedViewsAccordingToInnerAxisHierarchy2, axisToLevelNames, featureMapTables, conf.PrunedFeatureMapDefinitions, baseMapConf, isInner ? DataViewType.ContinuousVisual : DataViewType.Visual, categoricalAxisNameToHierarchyDictionary);
+			var viewWithHierarchies = new DataView2WithHierarchies(viewNamePrefix + conf.ViewName, this.views[viewNamePrefix + "ViewImpl"], aggregatedViewsAccordingToInnerAxisHierarchy2, axisToLevelNames, featureMapTables, conf.PrunedFeatureMapDefinitions, baseMapConf, isInner ? DataViewType.Inner : DataViewType.Outer, categoricalAxisNameToHierarchyDictionary);
 
             this.views[viewNamePrefix + ViewKey] = viewWithHierarchies;
 
@@ -308,7 +308,7 @@ namespace Elteno.Dxp.Application.Visuals
                 }
 
                 // Totals views use an empty free column marker map and no aggregated-view lookup.
-                var view = query.CreateView(conf.DataTable, axisToHierarchyView, new Dictionary<AxisInformation, DataView2>(), new Dictionary<string, DataTable>(), additionalSelections);
+                var view = query.CreateView(conf.DataTable, axisToHierarchyView, new Dictionary<AxisInformation, DataView2>(), new Dictionary<string, DataTable>(), additionalSelections, DataViewType.Outer, false);
 
                 // Add throws when a total view name repeats, including across two calls with the
                 // same prefix.
@@ -381,12 +381,12 @@ namespace Elteno.Dxp.Application.Visuals
 
                         var querySource = new QuerySourceFromSubQuery(conf, query);
 						var viewQuerySource = new QuerySourceFromView(conf, view, viewTypeCheckRegistry);
-						var joinQuerySource = new QuerySourceFromJoin(conf, (Elteno.Dxp.Data.Visuals.QuerySource)querySource, viewQuerySource, Elteno.Dxp.Data.InternalJoinType.And, join);
+						var joinQuerySource = new QuerySourceFromJoin(conf, (Elteno.Dxp.Data.Visuals.QuerySource)querySource, viewQuerySource, Elteno.Dxp.Data.InternalJoinType.LeftSingleMatchJoin, join);
 
 						// The rebuilt query keeps the original table name and every original
 						// column. The feature column is then added from the view, so later
 						// definitions can join again on the new query.
-						var builder = new QueryBuilder(querySource.TableName, joinQuerySource);
+						var builder = QueryBuilder.CreateNonAggregated(querySource.TableName, joinQuerySource);
 						foreach (var qualifiedName in querySource.ColumnNames)
 						{
 							builder.AddExpression(ExpressionUtilities.EscapeQualifiedName(qualifiedName), qualifiedName.Name, out _);

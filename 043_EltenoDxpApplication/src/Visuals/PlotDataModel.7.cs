@@ -104,7 +104,7 @@ namespace Elteno.Dxp.Application.Visuals
 						// subqueries.
 						if (query2.SourceTable.IsExternal)
 						{
-							return CreateViewFromQuery(conf, Guid.NewGuid().ToString(), query2, freeColumnMarkerToTableTemp, DataViewType.ExternalHierarchyAxis);
+							return CreateViewFromQuery(conf, Guid.NewGuid().ToString(), query2, freeColumnMarkerToTableTemp, DataViewType.ExternalHierarchy);
 						}
 
 						return new QuerySourceFromSubQuery(conf, query2);
@@ -113,7 +113,7 @@ namespace Elteno.Dxp.Application.Visuals
 				// We always view the unfiltered hierarchy as if it was filtered on one-self, just to see any potential empty
 				// categories in an axis column. Thus the table should have all selections as local selections with the interactive flags kept.
 				var hierarchyTableView = query.Query.CreateView(conf.DataTable, new Dictionary<AxisInformation, DataView2>(), new Dictionary<AxisInformation, DataView2>(),
-					freeColumnMarkerToTableTemp, additionalSelections, DataViewType.HierarchyAxis, false);
+					freeColumnMarkerToTableTemp, additionalSelections, DataViewType.HierarchyTable, false);
 				views.Add(tableName, hierarchyTableView);
 
 				var unfilteredHierarchyTable = new QuerySourceFromView(conf, hierarchyTableView, query.Query);

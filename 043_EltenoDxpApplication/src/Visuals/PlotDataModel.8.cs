@@ -262,7 +262,7 @@ namespace Elteno.Dxp.Application.Visuals
 						conf,
 						derivedQuerySource,
 						querySource2,
-						InternalJoinType.LeftOuter,
+						InternalJoinType.LeftOuterJoin,
 						joinConditions.ToString());
 
 					builderToCreateOverMethodViews = new QueryBuilder(derivedTableName, jointQuerySource, null, false, false);
@@ -326,7 +326,7 @@ namespace Elteno.Dxp.Application.Visuals
 						new Dictionary<AxisInformation, DataView2>(),
 						freeColumnMarkerToTable,
 						new List<DataSelection>(),
-						isInner ? DataViewType.ExternalFilteredAggregatedPlotSource : DataViewType.ExternalAggregatedPlotSource,
+						isInner ? DataViewType.ExternalInnerView : DataViewType.ExternalOuterView,
 						conf.GapFillerDefinition != null,
 						!conf.SelectionConfigurations[selectionIndex].Interactive);
 
@@ -446,7 +446,7 @@ namespace Elteno.Dxp.Application.Visuals
 				// give a distinct name.
 				views.Add(viewName,
 					ruleQueryBuilder.Build()
-						.CreateView(conf.DataTable, new List<DataSelection>(), DataViewType.PlotSource));
+						.CreateView(conf.DataTable, new List<DataSelection>(), DataViewType.RuleStatistics));
 			}
 		}
 

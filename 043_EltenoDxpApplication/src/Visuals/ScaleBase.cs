@@ -1090,7 +1090,7 @@ namespace Elteno.Dxp.Application.Visuals {
                 {
                     var colorAxis = this.Context.GetService<ColorAxis>();
 
-                    if (colorAxis != null && colorAxis.AxisMode == AxisMode.Color && !colorAxis.PlotExpression.IsEmpty)
+                    if (colorAxis != null && colorAxis.AxisMode == AxisMode.Categorical && !colorAxis.PlotExpression.IsEmpty)
                     {
                         if (!this.IsHorizontal)
                             return Visuals.LabelOrientation.Horizontal;

@@ -748,11 +748,11 @@ namespace Elteno.Dxp.Application.Visuals {
 						// advances past them; Done ends the loop, Canceled and Failed throw.
 						while (true) {
 							CxxQueryExecutionStatus status = queryExecutor.Execute();
-							if (status == CxxQueryExecutionStatus.Done) {
+							if (status == CxxQueryExecutionStatus.Finished) {
 								break;
-							} else if (status == CxxQueryExecutionStatus.Canceled) {
+							} else if (status == CxxQueryExecutionStatus.Cancelled) {
 								throw new ProgressCanceledException();
-							} else if (status == CxxQueryExecutionStatus.Failed) {
+							} else if (status == CxxQueryExecutionStatus.Failure) {
 								Logger.ErrorFormat("Failed to execute query: {0}", queryExpressionTypeChecked.TypecheckedSyntaxTree.Parsed);
 								throw new QueryExecutionException("Failed to execute query: " + queryExecutor.ErrorCodes.ToString());
 							}

@@ -738,7 +738,7 @@ namespace Elteno.Dxp.Application.Visuals {
 					return SfStringAlignment.Center;
 				case TableTextAlign.Right:
 					return SfStringAlignment.Far;
-				case TableTextAlign.Auto:
+				case TableTextAlign.DataType:
 					if (dataType == DataType.Binary) {
 						return SfStringAlignment.Center;
 					}

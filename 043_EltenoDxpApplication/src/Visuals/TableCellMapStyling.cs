@@ -99,7 +99,7 @@ namespace Elteno.Dxp.Application.Visuals
         internal void TryApplyStyling(TableCell cell, int headerRowCount)
         {
             int rowIndex = cell.RowIndex;
-            if (cell.CellType == TableCellType.Cell)
+            if (cell.CellType == TableCellType.Value)
             {
                 // Cell indexes are converted into header number in map HTML template
                 rowIndex -= headerRowCount;

@@ -14,7 +14,7 @@ namespace Elteno.Dxp.Application.Visuals
 
 		private string formattedValue;
 
-		private RequestState state = RequestState.None;
+		private RequestState state = RequestState.Unfinished;
 
 		private bool isTrulyFinished;
 
@@ -76,9 +76,9 @@ namespace Elteno.Dxp.Application.Visuals
 			}
 			lock (lockObject)
 			{
-				// Completing with None still runs the callback but leaves waiters blocked; only a
+				// Completing with Unfinished still runs the callback but leaves waiters blocked; only a
 				// final state releases Wait.
-				if (state != RequestState.None)
+				if (state != RequestState.Unfinished)
 				{
 					isTrulyFinished = true;
 					System.Threading.Monitor.PulseAll(lockObject);

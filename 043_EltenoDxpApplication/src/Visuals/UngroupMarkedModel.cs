@@ -32,7 +32,7 @@ namespace Elteno.Dxp.Application.Visuals {
 			}
 			var view = visualization.PlotDataModel.InnerView ?? visualization.PlotDataModel.View;
 			DataTable dataTable = visualization.Data.DataTableReference;
-			var axes = visualization.DataConfiguration.GetCategoricalNonEmptyAxisConfigurationsIncludingContinuousBinning(view.ViewType == DataViewType.PercentagesOfParent);
+			var axes = visualization.DataConfiguration.GetCategoricalNonEmptyAxisConfigurationsIncludingContinuousBinning(view.ViewType == DataViewType.Inner);
 
 			List<string> columnNames;
 			Dictionary<string, List<Pair<PlotDataAxisConfiguration, int>>> usedAxes;
@@ -120,7 +120,7 @@ namespace Elteno.Dxp.Application.Visuals {
 				return false;
 			}
 
-			var axes = context.DataConfiguration.GetCategoricalNonEmptyAxisConfigurationsIncludingContinuousBinning(view.ViewType == DataViewType.PercentagesOfParent);
+			var axes = context.DataConfiguration.GetCategoricalNonEmptyAxisConfigurationsIncludingContinuousBinning(view.ViewType == DataViewType.Inner);
 
 			List<string> columnNames;
 			List<IDataColumn> columns;

@@ -417,7 +417,7 @@ namespace Elteno.Dxp.Application.Visuals
 			{
 				throw ExceptionHelper.InvalidOperation("Attempting to create symbolic selection from unclear object.");
 			}
-			if (dataView.ViewType != DataViewType.NonAggregated && dataView.ViewType != DataViewType.ScatterPlot)
+			if (dataView.ViewType != DataViewType.Inner && dataView.ViewType != DataViewType.Outer)
 			{
 				throw ExceptionHelper.InvalidOperation("Attempting to create symbolic selection from unexpected data view.");
 			}

@@ -18,5 +18,25 @@ namespace Elteno.Dxp.Internal.Utilities
 				throw ExceptionHelper.InvalidOperation(message);
 			}
 		}
+
+		/// <summary>
+		/// Reports a failed assertion in debug builds; the program goes on either way.
+		/// </summary>
+		/// <param name="condition">The condition that is expected to hold.</param>
+		/// <param name="message">What is inconsistent when it does not.</param>
+		internal static void Assert(bool condition, string message)
+		{
+			System.Diagnostics.Debug.Assert(condition, message);
+		}
+
+		/// <summary>
+		/// As <see cref="Assert"/>, and returns the condition so that the caller can take another
+		/// way when it does not hold.
+		/// </summary>
+		internal static bool AssertAndReturnAssertValue(bool condition, string message)
+		{
+			Assert(condition, message);
+			return condition;
+		}
 	}
 }

@@ -320,7 +320,9 @@ namespace Elteno.Dxp.Application.Visuals.ConditionalColoring
 				return Trigger.CreateCompositeTrigger(
 					Trigger.CreatePropertyTrigger(this, PropertyNames.Items, PropertyNames.DefaultColor, PropertyNames.EmptyColor, PropertyNames.SetColorOnText),
 					ColorRule.CreateAppearanceSubTreeTrigger(this),
-					Trigger.CreateSubTreeTrigger(this, typeof(DocumentNode)));
+					ConditionalColorRule.CreateAppearanceSubTreeTrigger(this),
+					ContinuousColorRule.CreateAppearanceSubTreeTrigger(this),
+					CategoricalColorRule.CreateAppearanceSubTreeTrigger(this));
 			}
 		}
 
@@ -347,7 +349,8 @@ namespace Elteno.Dxp.Application.Visuals.ConditionalColoring
 			{
 				return Trigger.CreateCompositeTrigger(
 					Trigger.CreatePropertyTrigger(this, PropertyNames.Items, PropertyNames.EvaluatePerColumn, PropertyNames.EvaluatePerTrellis, PropertyNames.ColorByOther),
-					Trigger.CreateSubTreeTrigger(this, typeof(DocumentNode)));
+					ConditionalColorRule.CreateCalculationSubTreeTrigger(this),
+					ContinuousColorRule.CreateCalculationSubTreeTrigger(this));
 			}
 		}
 
