@@ -9,7 +9,7 @@ namespace Elteno.Dxp.Application
 	/// a graphical table column. Got from a visualization's context with
 	/// <c>GetService&lt;IVisual&gt;()</c>.
 	/// </summary>
-	internal interface IVisual : ITitledItem
+	internal interface IVisual : ITitledItem, IDocumentNode
 	{
 		/// <summary>
 		/// Gets the visualization shown.

@@ -276,7 +276,7 @@ namespace Elteno.Dxp.Application
             fittingModelRegistry.Register(new Visuals.FittingModels.LogisticRegressionFittingModelFactory());
             fittingModelRegistry.Register(new Visuals.FittingModels.PowerFittingModelFactory());
             fittingModelRegistry.Register(new Visuals.FittingModels.LogarithmicFittingModelFactory());
-            fittingModelRegistry.Register(new Visuals.FittingModels.ExponentialFittingModelFactory());
+            fittingModelRegistry.Register(new Extension.ExponentialFittingModelFactory());
             fittingModelRegistry.Register(new Visuals.FittingModels.GaussianFittingModelFactory());
             fittingModelRegistry.Register(new Visuals.FittingModels.HoltWintersFittingModelFactory());
 

@@ -62,6 +62,18 @@ namespace Elteno.Dxp.Data
 		/// Column that is a hierarchy created within the document.
 		/// </summary>
 		[ApiVersion("2.0")]
-		Hierarchy = 128
+		Hierarchy = 128,
+
+		/// <summary>
+		/// Column that identifies the rows of its table rather than holding data, such as a row
+		/// id column.
+		/// </summary>
+		RowIdentifiers = 256,
+
+		/// <summary>
+		/// Column that holds the time stamps of the rows rather than data, such as the arrival
+		/// time of streamed rows.
+		/// </summary>
+		Timestamps = 512
 	}
 }

@@ -304,6 +304,11 @@ namespace Elteno.Dxp.Internal
         /// </summary>
         public static bool AllowDragAndDropDfd => allowDragAndDropDfd.Value;
 
+        /// <summary>
+        /// Whether visualizations offer their actions in the web user interface; off by default.
+        /// </summary>
+        public static bool ActionsWebUI => actionsWebUI.Value;
+
         private static readonly Toggle cefDebugKeyEvents = new Toggle("Cef: Debug key events", initialValue: false);
 
         private static readonly Toggle useWindowLessCef = new Toggle("Use Windowless CEF", initialValue: false);
@@ -404,6 +409,9 @@ namespace Elteno.Dxp.Internal
 
         private static readonly Toggle allowDragAndDropDfd = new Toggle(
                 "Allow DFD drag-and-drop from f(x) panel (TS-64218) [requires browser refresh]", initialValue: false);
+
+        private static readonly Toggle actionsWebUI = new Toggle(
+                "Actions web UI", initialValue: false);
 
         private static readonly Toggle allowZeroDataTables = new Toggle(
                 "Allow zero DataTables", initialValue: false);

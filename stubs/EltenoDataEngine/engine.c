@@ -724,14 +724,21 @@ EXPORT void SessionTryCompactPageFile(void *session) { (void)session; }
 
 /* ---------------------------------------------------------------------------------------------
  * Queries in the engine's low-level text form, as the managed side writes them:
- *   [CREATE VIEW] SELECT [CACHED] [NOTAGGREGATED] item [AS alias], ... FROM [table id] [WHERE condition]
- * with column references [column id]{Type}[metadata id], calls [Name]{Type}{options}[metadata id](args)
- * (or Name{Type}{options}(args), Name(args)), constants %{Type}literal and null{Type}, and the
- * operators AND, OR, NOT, IS [NOT] NULL, comparisons and arithmetic. The stand-in computes row by
- * row the functions in eval_call and the aggregations in eval_aggregate, and has the managed side
- * compute its own row methods (RegisterExternalRowOp) through their workers; a query with anything
- * else (GROUP BY, ORDER BY, joins, sub-queries, OVER) is refused with a parse error, and one that
- * calls a method nobody computes fails with CouldNotFindMethod.
+ *   [CREATE VIEW] SELECT [CACHED] [NOTAGGREGATED] [TOP (n)] item [AS alias], ... FROM source
+ *   [WHERE condition] [GROUP BY expression, ...] [ORDER BY alias or expression [ASC|DESC], ...]
+ * where the source is a table, [table id], a sub-query, (SELECT ...), whose columns the query
+ * names by their aliases, or a join of two sources, (source kind JOIN source [ON condition]);
+ * with column references [column id]{Type}[metadata id], calls
+ * [Name]{Type}{options}[metadata id](args) (or Name{Type}{options}(args), Name(args)), constants
+ * %{Type}literal and null{Type}, and the operators AND, OR, NOT, IS [NOT] NULL,
+ * [NOT] IN (value, ...), comparisons and arithmetic. The stand-in computes row by row the
+ * functions in eval_call and the aggregations in eval_aggregate, and has the managed side compute
+ * its own row methods (RegisterExternalRowOp) through their workers. GROUP BY gives a row a group
+ * (the aggregations over the group's rows; NOTAGGREGATED gives every row its group's
+ * aggregations), ORDER BY sorts the result rows (empty values last) and TOP keeps the first n. A
+ * tuple comparison, {x, ...} [NOT] IN ({value, ...}, ...), matches value by value. A query with
+ * anything else (unions, UNPIVOT, OVER, IN with a sub-query) is refused with a parse error, and
+ * one that calls a method nobody computes fails with CouldNotFindMethod.
  * ------------------------------------------------------------------------------------------- */
 
 /* A reader: a cursor over the rows of a table (a query's result, or the arguments of a managed
@@ -755,7 +762,9 @@ typedef struct Expr {
 	int nargs;
 	struct Expr **args;
 	Value value;         /* constant */
-	Column *column;      /* column reference */
+	Column *column;      /* column reference (name: its id) */
+	int sub_item;        /* a column of the query's sub-query or join: its index there; else -1 */
+	int side;            /* in a join's condition: 1 for a column of the right source */
 } Expr;
 
 typedef struct Query {
@@ -764,8 +773,35 @@ typedef struct Query {
 	Expr **items;
 	Table *from;
 	Expr *where;
+	int ngroups;
+	Expr **groups;       /* GROUP BY */
+	int norders;
+	struct Order { int item; Expr *expr; int desc; } *orders;  /* ORDER BY: a result column (item) or an expression */
+	int64_t top;         /* TOP (n); -1: all rows */
+	int smeared;         /* NOTAGGREGATED: a row a source row, aggregations over its group */
+	const uint64_t *subset;  /* while a group is evaluated: its rows, on which aggregations run */
+	uint64_t nsubset;
 	Table *computed;     /* the values of the managed side's row methods, one column a call */
+	char **aliases;      /* the items' aliases (NULL where none), which ORDER BY and an outer query name */
+	struct Source *src;  /* FROM a sub-query or a join: the source whose result this one reads */
 } Query;
+
+/* What a query reads, other than a table of the session: a sub-query or a join of two sources,
+ * computed into a result table whose columns the query names by names[]. */
+enum { SRC_TABLE, SRC_SUB, SRC_JOIN };
+enum { J_INNER, J_LEFT, J_RIGHT, J_FULL, J_CROSS, J_LEFT_SINGLE, J_RIGHT_SINGLE };
+
+typedef struct Source {
+	int kind;
+	Table *table;            /* SRC_TABLE: the session's table */
+	struct Query *sub;       /* SRC_SUB */
+	struct Source *left, *right;  /* SRC_JOIN */
+	int join;
+	Expr *on;
+	int nnames;
+	char **names;            /* the result's columns: a table's column ids, a sub-query's aliases */
+	Table *result;           /* SRC_SUB, SRC_JOIN: computed when the query runs */
+} Source;
 
 static void table_free_all(Table *t);
 
@@ -831,7 +867,9 @@ static char *take_group(Parser *ps, char open, char close)
 
 static Expr *expr_new(int kind)
 {
-	return calloc(1, sizeof(Expr));
+	Expr *e = calloc(1, sizeof(Expr));
+	e->sub_item = -1;
+	return e;
 }
 
 static void expr_free(Expr *e)
@@ -846,6 +884,7 @@ static void expr_free(Expr *e)
 }
 
 static Expr *parse_expr(Parser *ps);
+static Expr *parse_add(Parser *ps);
 
 static Expr *call_new(const char *name, uint32_t type)
 {
@@ -855,6 +894,7 @@ static Expr *call_new(const char *name, uint32_t type)
 	e->full = strdup(name);
 	char *dollar = strchr(e->name + (e->name[0] == '$' ? 1 : 0), '$');
 	if (dollar) *dollar = 0;
+	if (!strcmp(e->name, "<>")) strcpy(e->name, "!=");
 	e->type = type;
 	return e;
 }
@@ -970,6 +1010,18 @@ static Expr *parse_primary(Parser *ps)
 	skip_ws(ps);
 	const char *p = ps->p;
 	if (*p == '%') return parse_constant(ps);
+	if (*p == '{') {
+		/* a tuple, {value, ...}, as a tuple comparison's sides are written */
+		ps->p++;
+		Expr *e = call_new("Tuple", T_BOOL);
+		do {
+			Expr *a = parse_add(ps);
+			if (!a) { expr_free(e); return NULL; }
+			add_arg(e, a);
+		} while (take_char(ps, ','));
+		if (!take_char(ps, '}')) { expr_free(e); ps->error = 1; return NULL; }
+		return e;
+	}
 	if (*p == '(') {
 		ps->p++;
 		if (take_word(ps, "select")) { ps->error = 1; return NULL; }
@@ -1004,10 +1056,11 @@ static Expr *parse_primary(Parser *ps)
 		for (size_t i = 0; i <= n && i < 63; i++) id16[i] = (char16)(unsigned char)name[i];
 		id16[n < 63 ? n : 63] = 0;
 		e->column = session_column(ps->session, id16);
-		free(name);
-		if (!e->column) { free(t); expr_free(e); ps->error = 1; return NULL; }
-		e->type = e->column->type;
-		if (t) { uint32_t declared; if (type_from_name(t, strlen(t), &declared)) e->type = declared; free(t); }
+		/* not a column of the session: a column of the FROM sub-query, bound once that is parsed */
+		e->name = name;
+		if (!e->column && !t) { expr_free(e); ps->error = 1; return NULL; }
+		if (e->column) e->type = e->column->type;
+		if (t) { uint32_t declared; if (type_from_name(t, strlen(t), &declared)) e->type = declared; else if (!e->column) ps->error = 1; free(t); }
 		skip_ws(ps);
 		if (*ps->p == '[') free(take_group(ps, '[', ']'));
 		return e;
@@ -1106,7 +1159,26 @@ static Expr *parse_cmp(Parser *ps)
 		add_arg(e, l);
 		return e;
 	}
-	static const char *const ops[] = { "<=", ">=", "!=", "<>", "<", ">", "=", NULL };
+	/* x [NOT] IN (value, ...): the call In(x, value, ...) */
+	const char *before_not = ps->p;
+	int not_in = take_word(ps, "not");
+	if (take_word(ps, "in")) {
+		Expr *e = call_new("In", T_BOOL);
+		add_arg(e, l);
+		if (!take_char(ps, '(')) { expr_free(e); ps->error = 1; return NULL; }
+		do {
+			Expr *v = parse_add(ps);
+			if (!v) { expr_free(e); return NULL; }
+			add_arg(e, v);
+		} while (take_char(ps, ','));
+		if (!take_char(ps, ')')) { expr_free(e); ps->error = 1; return NULL; }
+		if (!not_in) return e;
+		Expr *n = call_new("Not", T_BOOL);
+		add_arg(n, e);
+		return n;
+	}
+	ps->p = before_not;
+	static const char *const ops[] = { "<=>", "<=", ">=", "!=", "<>", "<", ">", "=", NULL };
 	for (int i = 0; ops[i]; i++) {
 		size_t n = strlen(ops[i]);
 		if (strncmp(ps->p, ops[i], n) == 0) {
@@ -1153,31 +1225,190 @@ static Expr *parse_expr(Parser *ps)
 	return l;
 }
 
+static void source_free(Source *src);
+
 static void query_free(Query *q)
 {
 	if (!q) return;
 	for (int i = 0; i < q->nitems; i++) expr_free(q->items[i]);
 	free(q->items);
 	expr_free(q->where);
+	for (int i = 0; i < q->ngroups; i++) expr_free(q->groups[i]);
+	free(q->groups);
+	for (int i = 0; i < q->norders; i++) expr_free(q->orders[i].expr);
+	free(q->orders);
+	if (q->aliases) for (int i = 0; i < q->nitems; i++) free(q->aliases[i]);
+	free(q->aliases);
+	source_free(q->src);
 	table_free_all(q->computed);
 	free(q);
 }
 
-static Query *parse_query(Session *s, const char *text)
+/* Binds the column references of e to the columns of the query's sub-query or join, by the
+ * names the source gives them (a sub-query's aliases, a table's column ids); 0 where one names
+ * neither such a column nor a column of the session. */
+static int bind_sub_columns(const Query *q, Expr *e)
 {
-	Parser ps = { s, text, 0 };
+	for (int i = 0; i < e->nargs; i++) if (!bind_sub_columns(q, e->args[i])) return 0;
+	if (e->kind != E_COLUMN || !e->name) return 1;
+	for (int i = 0; q->src && i < q->src->nnames; i++)
+		if (q->src->names[i] && strcmp(q->src->names[i], e->name) == 0) { e->sub_item = i; return 1; }
+	return e->column != NULL;
+}
+
+static Query *parse_select(Parser *ps, Session *s);
+
+/* Points the references in a join's condition at the columns of its two sources' tables. */
+static void bind_join_results(const Source *src, Expr *e, Table *l, Table *r)
+{
+	for (int i = 0; i < e->nargs; i++) bind_join_results(src, e->args[i], l, r);
+	if (e->kind == E_COLUMN && e->sub_item >= 0) e->column = (e->side ? r : l)->cols[e->sub_item];
+}
+
+/* Points the references to the columns of the query's sub-query or join at its result's. */
+static void bind_sub_results(const Query *q, Expr *e)
+{
+	for (int i = 0; i < e->nargs; i++) bind_sub_results(q, e->args[i]);
+	if (e->kind == E_COLUMN && e->sub_item >= 0) e->column = q->src->result->cols[e->sub_item];
+}
+
+/* The query's expressions, as a list for the walks over them all. */
+static int query_exprs(const Query *q, Expr ***out)
+{
+	int n = 0;
+	Expr **all = malloc((size_t)(q->nitems + 1 + q->ngroups + q->norders) * sizeof(Expr *));
+	for (int i = 0; i < q->nitems; i++) all[n++] = q->items[i];
+	if (q->where) all[n++] = q->where;
+	for (int i = 0; i < q->ngroups; i++) all[n++] = q->groups[i];
+	for (int i = 0; i < q->norders; i++) if (q->orders[i].expr) all[n++] = q->orders[i].expr;
+	*out = all;
+	return n;
+}
+
+static void source_free(Source *src)
+{
+	if (!src) return;
+	query_free(src->sub);
+	source_free(src->left);
+	source_free(src->right);
+	expr_free(src->on);
+	for (int i = 0; i < src->nnames; i++) free(src->names[i]);
+	free(src->names);
+	table_free_all(src->result);
+	free(src);
+}
+
+static void skip_alias(Parser *ps)
+{
+	if (!take_word(ps, "as")) return;
+	skip_ws(ps);
+	if (*ps->p == '[') { free(take_group(ps, '[', ']')); return; }
+	while ((*ps->p >= 'A' && *ps->p <= 'Z') || (*ps->p >= 'a' && *ps->p <= 'z') || (*ps->p >= '0' && *ps->p <= '9') || *ps->p == '_') ps->p++;
+}
+
+/* Binds the column references of a join's condition to the columns of its two sources. */
+static int bind_join_columns(const Source *src, Expr *e)
+{
+	for (int i = 0; i < e->nargs; i++) if (!bind_join_columns(src, e->args[i])) return 0;
+	if (e->kind != E_COLUMN || !e->name) return 1;
+	for (int i = 0; i < src->nnames; i++)
+		if (src->names[i] && strcmp(src->names[i], e->name) == 0) {
+			e->sub_item = i < src->left->nnames ? i : i - src->left->nnames;
+			e->side = i >= src->left->nnames;
+			return 1;
+		}
+	return 0;
+}
+
+/* A FROM source: [table id] [AS alias], (SELECT ...) [AS alias] or (source kind JOIN source [ON condition]). */
+static Source *parse_source(Parser *ps, Session *s)
+{
+	Source *src = calloc(1, sizeof(Source));
+	skip_ws(ps);
+	if (take_char(ps, '(')) {
+		const char *at = ps->p;
+		if (take_word(ps, "select")) {
+			ps->p = at;
+			src->kind = SRC_SUB;
+			if (!(src->sub = parse_select(ps, s)) || !take_char(ps, ')')) goto fail;
+			skip_alias(ps);
+			src->nnames = src->sub->nitems;
+			src->names = calloc((size_t)src->nnames + 1, sizeof(char *));
+			for (int i = 0; i < src->nnames; i++) src->names[i] = src->sub->aliases[i] ? strdup(src->sub->aliases[i]) : NULL;
+			return src;
+		}
+		src->kind = SRC_JOIN;
+		if (!(src->left = parse_source(ps, s))) goto fail;
+		static const struct { const char *words[3]; int join; } kinds[] = {
+			{ { "inner", NULL }, J_INNER }, { { "left", "outer" }, J_LEFT }, { { "right", "outer" }, J_RIGHT },
+			{ { "full", "outer" }, J_FULL }, { { "cross", NULL }, J_CROSS }, { { "left", "single", "match" }, J_LEFT_SINGLE },
+			{ { "right", "single", "match" }, J_RIGHT_SINGLE } };
+		src->join = -1;
+		for (size_t k = 0; k < sizeof kinds / sizeof kinds[0] && src->join < 0; k++) {
+			const char *before = ps->p;
+			int all = 1;
+			for (int w = 0; w < 3 && kinds[k].words[w] && all; w++) all = take_word(ps, kinds[k].words[w]);
+			if (all && take_word(ps, "join")) src->join = kinds[k].join;
+			else ps->p = before;
+		}
+		if (src->join < 0 || !(src->right = parse_source(ps, s))) goto fail;
+		src->nnames = src->left->nnames + src->right->nnames;
+		src->names = calloc((size_t)src->nnames + 1, sizeof(char *));
+		for (int i = 0; i < src->left->nnames; i++) src->names[i] = src->left->names[i] ? strdup(src->left->names[i]) : NULL;
+		for (int i = 0; i < src->right->nnames; i++) src->names[src->left->nnames + i] = src->right->names[i] ? strdup(src->right->names[i]) : NULL;
+		if (take_word(ps, "on") && (!(src->on = parse_expr(ps)) || !bind_join_columns(src, src->on))) goto fail;
+		if (!take_char(ps, ')')) goto fail;
+		skip_alias(ps);
+		return src;
+	}
+	char *table = take_group(ps, '[', ']');
+	if (!table) goto fail;
+	char16 id16[64];
+	size_t n = strlen(table);
+	for (size_t i = 0; i <= n && i < 63; i++) id16[i] = (char16)(unsigned char)table[i];
+	id16[n < 63 ? n : 63] = 0;
+	free(table);
+	src->kind = SRC_TABLE;
+	if (!(src->table = session_table(s, id16))) goto fail;
+	skip_alias(ps);
+	src->nnames = (int)src->table->ncols;
+	src->names = calloc((size_t)src->nnames + 1, sizeof(char *));
+	for (int i = 0; i < src->nnames; i++) src->names[i] = strdup(src->table->cols[i]->id);
+	return src;
+fail:
+	ps->error = 1;
+	source_free(src);
+	return NULL;
+}
+
+/* SELECT ... up to the end of the query or of a sub-query. */
+static Query *parse_select(Parser *ps_, Session *s)
+{
+	Parser ps = *ps_;
 	Query *q = calloc(1, sizeof(Query));
+	char **aliases = NULL;   /* the items' aliases, which ORDER BY and an outer query name */
 	q->session = s;
-	/* "create view": the result becomes a table of the session (QueryExecutorCreateView) */
-	if (take_word(&ps, "create") && !take_word(&ps, "view")) goto fail;
 	if (!take_word(&ps, "select")) goto fail;
 	take_word(&ps, "cached");
-	if (!take_word(&ps, "notaggregated")) take_word(&ps, "aggregated");
+	if (take_word(&ps, "notaggregated")) q->smeared = 1;
+	else take_word(&ps, "aggregated");
+	q->top = -1;
+	if (take_word(&ps, "top")) {
+		char *end;
+		if (!take_char(&ps, '(')) goto fail;
+		skip_ws(&ps);
+		q->top = strtoll(ps.p, &end, 10);
+		if (end == ps.p || q->top < 0) goto fail;
+		ps.p = end;
+		if (!take_char(&ps, ')')) goto fail;
+	}
 	do {
 		Expr *e = parse_expr(&ps);
 		if (!e) goto fail;
 		q->items = realloc(q->items, (size_t)(q->nitems + 1) * sizeof(Expr *));
 		q->items[q->nitems++] = e;
+		aliases = realloc(aliases, (size_t)q->nitems * sizeof(char *));
+		aliases[q->nitems - 1] = NULL;
 		if (take_word(&ps, "as")) {
 			skip_ws(&ps);
 			char *alias = *ps.p == '[' ? take_group(&ps, '[', ']') : NULL;
@@ -1185,31 +1416,83 @@ static Query *parse_query(Session *s, const char *text)
 				const char *a = ps.p;
 				while ((*ps.p >= 'A' && *ps.p <= 'Z') || (*ps.p >= 'a' && *ps.p <= 'z') || (*ps.p >= '0' && *ps.p <= '9') || *ps.p == '_') ps.p++;
 				if (ps.p == a) goto fail;
+				alias = strndup(a, (size_t)(ps.p - a));
 			}
-			free(alias);
+			aliases[q->nitems - 1] = alias;
 		}
 	} while (take_char(&ps, ','));
+	q->aliases = aliases;
 	if (!take_word(&ps, "from")) goto fail;
-	char *table = take_group(&ps, '[', ']');
-	if (!table) goto fail;
-	char16 id16[64];
-	size_t n = strlen(table);
-	for (size_t i = 0; i <= n && i < 63; i++) id16[i] = (char16)(unsigned char)table[i];
-	id16[n < 63 ? n : 63] = 0;
-	free(table);
-	q->from = session_table(s, id16);
-	if (!q->from) goto fail;
+	q->src = parse_source(&ps, s);
+	if (!q->src) goto fail;
+	if (q->src->kind == SRC_TABLE) {
+		/* a table of the session: the query reads it directly */
+		q->from = q->src->table;
+		source_free(q->src);
+		q->src = NULL;
+	}
 	if (take_word(&ps, "where")) {
 		q->where = parse_expr(&ps);
 		if (!q->where) goto fail;
 	}
-	skip_ws(&ps);
-	if (*ps.p || ps.error) goto fail;
+	if (take_word(&ps, "group")) {
+		if (!take_word(&ps, "by")) goto fail;
+		do {
+			Expr *e = parse_expr(&ps);
+			if (!e) goto fail;
+			q->groups = realloc(q->groups, (size_t)(q->ngroups + 1) * sizeof(Expr *));
+			q->groups[q->ngroups++] = e;
+		} while (take_char(&ps, ','));
+	}
+	if (take_word(&ps, "order")) {
+		if (!take_word(&ps, "by")) goto fail;
+		do {
+			struct Order o = { -1, NULL, 0 };
+			skip_ws(&ps);
+			if (*ps.p == '[') {
+				/* a result column by its alias: [alias]{Type} */
+				const char *at = ps.p;
+				char *name = take_group(&ps, '[', ']');
+				for (int i = 0; name && i < q->nitems && o.item < 0; i++)
+					if (aliases[i] && strcmp(aliases[i], name) == 0) o.item = i;
+				free(name);
+				if (o.item >= 0) { skip_ws(&ps); if (*ps.p == '{') free(take_group(&ps, '{', '}')); }
+				else ps.p = at;
+			}
+			if (o.item < 0 && !(o.expr = parse_expr(&ps))) goto fail;
+			if (take_word(&ps, "desc")) o.desc = 1;
+			else take_word(&ps, "asc");
+			q->orders = realloc(q->orders, (size_t)(q->norders + 1) * sizeof(struct Order));
+			q->orders[q->norders++] = o;
+		} while (take_char(&ps, ','));
+	}
+	if (ps.error) goto fail;
+	Expr **all;
+	int nall = query_exprs(q, &all), bound = 1;
+	for (int i = 0; i < nall && bound; i++) bound = bind_sub_columns(q, all[i]);
+	free(all);
+	if (!bound) goto fail;
+	ps_->p = ps.p;
 	return q;
 fail:
+	if (aliases && !q->aliases) { for (int i = 0; i < q->nitems; i++) free(aliases[i]); free(aliases); }
+	ps_->error = 1;
 	query_free(q);
 	return NULL;
 }
+
+static Query *parse_query(Session *s, const char *text)
+{
+	Parser ps = { s, text, 0 };
+	/* "create view": the result becomes a table of the session (QueryExecutorCreateView) */
+	if (take_word(&ps, "create") && !take_word(&ps, "view")) return NULL;
+	Query *q = parse_select(&ps, s);
+	if (!q) return NULL;
+	skip_ws(&ps);
+	if (*ps.p || ps.error) { query_free(q); return NULL; }
+	return q;
+}
+
 
 /* ---- evaluation ---- */
 
@@ -1228,7 +1511,9 @@ static double as_real(uint32_t type, const Value *v)
 
 static int is_aggregate(const char *name)
 {
-	static const char *const names[] = { "Count", "Sum", "Min", "Max", "Avg", "UniqueCount", "First", "AllIn", NULL };
+	static const char *const names[] = { "Count", "Sum", "Min", "Max", "Avg", "UniqueCount", "First", "AllIn",
+		"Median", "Q1", "Q3", "P10", "P90", "IQR", "Range", "Var", "StdDev", "StdErr", "Product", "CountBig", "Last",
+		"MostCommon", "Concatenate", "UniqueConcatenate", NULL };
 	for (int i = 0; names[i]; i++) if (strcmp(names[i], name) == 0) return 1;
 	return 0;
 }
@@ -1290,6 +1575,44 @@ static int eval_call(const Expr *e, const Table *t, uint64_t row, Value *out, in
 		out->valid = 1; out->i = (int64_t)row;
 		return 1;
 	}
+	if (!strcmp(n, "In") && e->nargs >= 1 && e->args[0]->kind == E_CALL && !strcmp(e->args[0]->name, "Tuple")) {
+		/* {x, y, ...} IN ({a, b, ...}, ...): whether a tuple of the list equals the first,
+		 * value by value (two empty values equal) */
+		const Expr *x = e->args[0];
+		out->valid = 1;
+		for (int i = 1; i < e->nargs && !out->i; i++) {
+			const Expr *c = e->args[i];
+			if (c->kind != E_CALL || strcmp(c->name, "Tuple") || c->nargs != x->nargs) continue;
+			int equal = 1;
+			for (int k = 0; k < x->nargs && equal; k++) {
+				Value a2, b2;
+				if (!eval(x->args[k], t, row, &a2, failed)) return 0;
+				if (!eval(c->args[k], t, row, &b2, failed)) { value_free(x->args[k]->type, &a2); return 0; }
+				uint32_t ta2 = x->args[k]->type, tb2 = c->args[k]->type;
+				if (!a2.valid || !b2.valid) equal = a2.valid == b2.valid;
+				else equal = ta2 == tb2 ? compare_values(ta2, &a2, &b2) == 0 : as_real(ta2, &a2) == as_real(tb2, &b2);
+				value_free(ta2, &a2); value_free(tb2, &b2);
+			}
+			out->i = equal;
+		}
+		return 1;
+	}
+	if (!strcmp(n, "In") && e->nargs >= 1) {
+		/* whether the first value is one of the others; no value where the first has none */
+		Value x;
+		if (!eval(e->args[0], t, row, &x, failed)) return 0;
+		if (!x.valid) return 1;
+		out->valid = 1;
+		for (int i = 1; i < e->nargs && !out->i; i++) {
+			Value v;
+			if (!eval(e->args[i], t, row, &v, failed)) { value_free(e->args[0]->type, &x); return 0; }
+			uint32_t tx = e->args[0]->type, tv = e->args[i]->type;
+			if (v.valid) out->i = tx == tv ? compare_values(tx, &x, &v) == 0 : as_real(tx, &x) == as_real(tv, &v);
+			value_free(tv, &v);
+		}
+		value_free(e->args[0]->type, &x);
+		return 1;
+	}
 	if (!strcmp(n, "SN") && e->nargs == 2) {
 		/* the first value, or the second where the first has none */
 		if (!eval(e->args[0], t, row, out, failed)) return 0;
@@ -1310,6 +1633,15 @@ static int eval_call(const Expr *e, const Table *t, uint64_t row, Value *out, in
 		return 1;
 	}
 	if (strcmp(n, "Not") == 0) { out->valid = a.valid; out->i = !a.i; return 1; }
+	if (e->nargs == 2 && !strcmp(n, "<=>")) {
+		/* equal, where two empty values are equal too */
+		out->valid = 1;
+		if (!a.valid || !b.valid) out->i = a.valid == b.valid;
+		else if (ta == tb) out->i = compare_values(ta, &a, &b) == 0;
+		else out->i = as_real(ta, &a) == as_real(tb, &b);
+		value_free(ta, &a); value_free(tb, &b);
+		return 1;
+	}
 	if (e->nargs == 2 && (!strcmp(n, "<") || !strcmp(n, "<=") || !strcmp(n, ">") || !strcmp(n, ">=") || !strcmp(n, "=") || !strcmp(n, "!="))) {
 		if (!a.valid || !b.valid) return 1;
 		int c;
@@ -1405,6 +1737,9 @@ static int eval_call(const Expr *e, const Table *t, uint64_t row, Value *out, in
 	return 0;
 }
 
+/* While a join's condition is evaluated for a pair of rows: the right source's row. */
+static __thread uint64_t join_right_row;
+
 /* Evaluates a row expression; 0 when the engine can't. A string result is a copy the caller frees. */
 static int eval(const Expr *e, const Table *t, uint64_t row, Value *out, int *failed)
 {
@@ -1418,6 +1753,7 @@ static int eval(const Expr *e, const Table *t, uint64_t row, Value *out, int *fa
 		}
 		return 1;
 	case E_COLUMN: {
+		if (e->side) row = join_right_row;
 		Value v = row < e->column->rows ? e->column->v[row] : (Value){ 0 };
 		convert(e->column->type, &v, e->type, out);
 		if (out->valid && e->column->type == T_STRING) set_string(out, v.s.p, v.s.n);
@@ -1437,6 +1773,26 @@ static int row_selected(const Query *q, uint64_t row, int *failed)
 	return w.valid && w.i;
 }
 
+/* The rows aggregations run over: a group's rows while a group is evaluated (selected already),
+ * else the selected rows of the table. The k-th of them in *row; 0 where row k is not selected. */
+static uint64_t scope_count(const Query *q)
+{
+	return q->subset ? q->nsubset : table_rows(q->from);
+}
+
+static int scope_row(const Query *q, uint64_t k, uint64_t *row, int *failed)
+{
+	if (q->subset) { *row = q->subset[k]; return 1; }
+	*row = k;
+	return row_selected(q, k, failed);
+}
+
+/* The row a plain (not aggregated) value of an aggregated row is taken from: the group's first. */
+static uint64_t scope_first(const Query *q)
+{
+	return q->subset && q->nsubset ? q->subset[0] : 0;
+}
+
 static uint32_t sort_type;
 
 static int sort_compare(const void *x, const void *y)
@@ -1448,10 +1804,11 @@ static int sort_compare(const void *x, const void *y)
  * rows is given), sorted when asked. */
 static Value *collect(const Query *q, const Expr *arg, int all_rows, uint64_t *n, int sorted, int *failed)
 {
-	uint64_t rows = all_rows && arg->kind == E_COLUMN ? arg->column->rows : table_rows(q->from), k = 0;
+	uint64_t rows = all_rows ? (arg->kind == E_COLUMN ? arg->column->rows : table_rows(q->from)) : scope_count(q), k = 0;
 	Value *vals = malloc((rows ? rows : 1) * sizeof(Value));
-	for (uint64_t r = 0; r < rows; r++) {
-		if (!all_rows && !row_selected(q, r, failed)) { if (*failed) break; continue; }
+	for (uint64_t i = 0; i < rows; i++) {
+		uint64_t r = i;
+		if (!all_rows && !scope_row(q, i, &r, failed)) { if (*failed) break; continue; }
 		Value v;
 		if (!eval(arg, q->from, r, &v, failed)) break;
 		if (v.valid) vals[k++] = v;
@@ -1508,11 +1865,99 @@ static int eval_set_aggregate(const Query *q, const Expr *e, Value *out, int *fa
 	return !*failed;
 }
 
+/* A number as a value of the type t (a real, or an integer, date, time or time span). */
+static void set_number(uint32_t t, double x, Value *out)
+{
+	if (isnan(x) || isinf(x)) return;
+	out->valid = 1;
+	if (is_real_type(t)) out->d = x; else out->i = (int64_t)llround(x);
+}
+
+/* The value at fraction p of the sorted values, between the two nearest ranks. */
+static double percentile(uint32_t t, const Value *sorted, uint64_t n, double p)
+{
+	double at = p * (double)(n - 1), lo = floor(at);
+	uint64_t k = (uint64_t)lo;
+	double x = as_real(t, &sorted[k]);
+	return k + 1 < n ? x + (at - lo) * (as_real(t, &sorted[k + 1]) - x) : x;
+}
+
+/* Joins string values with ", ". */
+static void join_strings(const Value *vals, uint64_t n, int unique, Value *out)
+{
+	size_t len = 0, k = 0;
+	for (uint64_t i = 0; i < n; i++) len += vals[i].s.n + 2;
+	char16 *w = malloc((len + 1) * sizeof(char16));
+	for (uint64_t i = 0; i < n; i++) {
+		if (unique && i > 0 && compare_values(T_STRING, &vals[i - 1], &vals[i]) == 0) continue;
+		if (k) { w[k++] = ','; w[k++] = ' '; }
+		memcpy(w + k, vals[i].s.p, vals[i].s.n * sizeof(char16));
+		k += vals[i].s.n;
+	}
+	set_string(out, w, k);
+	free(w);
+}
+
+/* The statistics of the valid values over the selected rows: Median, the quartiles Q1 and Q3
+ * and their distance IQR, the percentiles P10 and P90, Range (largest less smallest), Var and
+ * StdDev (of a sample) and StdErr, Product, Last, MostCommon (the most frequent value,
+ * the smallest of equally frequent ones), and Concatenate and UniqueConcatenate (the texts, in
+ * row order, or the distinct ones in order, joined with ", "). No value over no values. */
+static int eval_stat_aggregate(const Query *q, const Expr *e, Value *out, int *failed)
+{
+	const char *n = e->name;
+	const Expr *arg = e->args[0];
+	uint32_t ta = arg->type;
+	int ordered = strcmp(n, "Last") && strcmp(n, "Concatenate") && strcmp(n, "Product");
+	uint64_t count = 0;
+	memset(out, 0, sizeof *out);
+	if (!strcmp(n, "Concatenate") || !strcmp(n, "UniqueConcatenate")) {
+		if (ta != T_STRING || e->type != T_STRING) { *failed = 1; return 0; }
+	}
+	Value *vals = collect(q, arg, 0, &count, ordered, failed);
+	if (*failed) { free_values(ta, vals, count); return 0; }
+	if (!count) { }
+	else if (!strcmp(n, "Last")) { *out = vals[count - 1]; vals[count - 1].valid = 0; }
+	else if (!strcmp(n, "Concatenate")) join_strings(vals, count, 0, out);
+	else if (!strcmp(n, "UniqueConcatenate")) join_strings(vals, count, 1, out);
+	else if (!strcmp(n, "MostCommon")) {
+		uint64_t best = 0, best_run = 0;
+		for (uint64_t i = 0, run = 0; i < count; i++) {
+			run = i > 0 && compare_values(ta, &vals[i - 1], &vals[i]) == 0 ? run + 1 : 1;
+			if (run > best_run) { best_run = run; best = i; }
+		}
+		*out = vals[best]; vals[best].valid = 0;
+	}
+	else if (ta == T_STRING || ta == T_BINARY || ta == T_BOOL) { free_values(ta, vals, count); *failed = 1; return 0; }
+	else if (!strcmp(n, "Median")) set_number(e->type, percentile(ta, vals, count, 0.5), out);
+	else if (!strcmp(n, "Q1")) set_number(e->type, percentile(ta, vals, count, 0.25), out);
+	else if (!strcmp(n, "Q3")) set_number(e->type, percentile(ta, vals, count, 0.75), out);
+	else if (!strcmp(n, "P10")) set_number(e->type, percentile(ta, vals, count, 0.1), out);
+	else if (!strcmp(n, "P90")) set_number(e->type, percentile(ta, vals, count, 0.9), out);
+	else if (!strcmp(n, "IQR")) set_number(e->type, percentile(ta, vals, count, 0.75) - percentile(ta, vals, count, 0.25), out);
+	else if (!strcmp(n, "Range")) set_number(e->type, as_real(ta, &vals[count - 1]) - as_real(ta, &vals[0]), out);
+	else if (!strcmp(n, "Product")) {
+		double p = 1;
+		for (uint64_t i = 0; i < count; i++) p *= as_real(ta, &vals[i]);
+		set_number(e->type, p, out);
+	} else if (count > 1) {
+		/* Var, StdDev, StdErr */
+		double mean = 0, ss = 0;
+		for (uint64_t i = 0; i < count; i++) mean += as_real(ta, &vals[i]);
+		mean /= (double)count;
+		for (uint64_t i = 0; i < count; i++) { double d = as_real(ta, &vals[i]) - mean; ss += d * d; }
+		double var = ss / (double)(count - 1);
+		set_number(e->type, !strcmp(n, "Var") ? var : !strcmp(n, "StdDev") ? sqrt(var) : sqrt(var) / sqrt((double)count), out);
+	}
+	free_values(ta, vals, count);
+	return 1;
+}
+
 /* An aggregation over the selected rows, or a row expression of aggregations. */
 static int eval_aggregate(const Query *q, const Expr *e, Value *out, int *failed)
 {
 	memset(out, 0, sizeof *out);
-	if (e->kind != E_CALL) return eval(e, q->from, 0, out, failed);
+	if (!has_aggregate(e)) return eval(e, q->from, scope_first(q), out, failed);
 	if (!is_aggregate(e->name)) {
 		/* e.g. Max(x) - Min(x): the arguments are aggregations */
 		Expr copy = *e;
@@ -1525,20 +1970,26 @@ static int eval_aggregate(const Query *q, const Expr *e, Value *out, int *failed
 			args[i] = &consts[i];
 		}
 		copy.args = args;
-		int ok = eval_call(&copy, q->from, 0, out, failed);
+		int ok = eval_call(&copy, q->from, scope_first(q), out, failed);
 		for (int i = 0; i < e->nargs; i++) value_free(consts[i].type, &consts[i].value);
 		free(args); free(consts);
 		return ok;
 	}
 	if (!strcmp(e->name, "First") || !strcmp(e->name, "UniqueCount") || !strcmp(e->name, "AllIn"))
 		return e->nargs ? eval_set_aggregate(q, e, out, failed) : 0;
-	uint64_t rows = table_rows(q->from), count = 0;
+	if (strcmp(e->name, "Count") && strcmp(e->name, "CountBig") && strcmp(e->name, "Sum") && strcmp(e->name, "Min") && strcmp(e->name, "Max") && strcmp(e->name, "Avg")) {
+		if (e->nargs) return eval_stat_aggregate(q, e, out, failed);
+		*failed = 1;
+		return 0;
+	}
+	uint64_t rows = scope_count(q), count = 0;
 	const Expr *arg = e->nargs ? e->args[0] : NULL;
 	uint32_t ta = arg ? arg->type : 0;
 	Value best = { 0 };
 	double sum = 0;
-	for (uint64_t r = 0; r < rows; r++) {
-		if (!row_selected(q, r, failed)) { if (*failed) return 0; continue; }
+	for (uint64_t k = 0; k < rows; k++) {
+		uint64_t r;
+		if (!scope_row(q, k, &r, failed)) { if (*failed) return 0; continue; }
 		if (!arg) { count++; continue; }
 		Value v;
 		if (!eval(arg, q->from, r, &v, failed)) return 0;
@@ -1552,13 +2003,13 @@ static int eval_aggregate(const Query *q, const Expr *e, Value *out, int *failed
 		}
 		value_free(ta, &v);
 	}
-	if (!strcmp(e->name, "Count")) { out->valid = 1; out->i = (int64_t)count; }
+	if (!strcmp(e->name, "Count") || !strcmp(e->name, "CountBig")) { out->valid = 1; out->i = (int64_t)count; }
 
 	else if (!strcmp(e->name, "Min") || !strcmp(e->name, "Max")) { *out = best; }
 	else if (!strcmp(e->name, "Sum")) {
 		if (count) { out->valid = 1; if (is_real_type(e->type)) out->d = sum; else out->i = (int64_t)sum; }
 	} else if (!strcmp(e->name, "Avg")) {
-		if (count) { out->valid = 1; out->d = sum / (double)count; }
+		if (count) set_number(e->type, sum / (double)count, out);
 	} else {
 		if (getenv("ELTENO_ENGINE_TRACE")) fprintf(stderr, "EltenoDataEngine stand-in: the aggregation %s is not held\n", e->name);
 		*failed = 1;
@@ -1587,8 +2038,8 @@ EXPORT void RegisterExternalRowOp(void *session, const char16 *operatorType, uin
 static int engine_call(const Expr *e)
 {
 	static const char *const names[] = { "IsNull", "IsNotNull", "And", "Or", "Not", "<", "<=", ">", ">=", "=", "!=",
-		"+", "-", "*", "/", "Cast", "Real", "Integer", "LongInteger", "SingleReal", "Abs", "Sqrt", "Power", "If", "SN",
-		"~=", "~=CI", "_InternalRowIndex", NULL };
+		"+", "-", "*", "/", "<=>", "Cast", "Real", "Integer", "LongInteger", "SingleReal", "Abs", "Sqrt", "Power", "If", "SN",
+		"~=", "~=CI", "_InternalRowIndex", "In", "Tuple", NULL };
 	for (int i = 0; names[i]; i++) if (!strcmp(names[i], e->name)) return 1;
 	return is_aggregate(e->name);
 }
@@ -1650,31 +2101,185 @@ static int compute_row_ops(Query *q, Expr *e)
 	return 1;
 }
 
+/* Sorting rows by keys: the keys of row i are keys[i * nkeys ...], of the types in key_types, each
+ * ascending or descending; empty values sort last either way, and equal keys keep the row order. */
+static struct {
+	const Value *keys;
+	const uint32_t *types;
+	const int *desc;
+	int nkeys;
+} key_sort;
+
+static int compare_keys(const Value *a, const Value *b)
+{
+	for (int k = 0; k < key_sort.nkeys; k++) {
+		if (!a[k].valid || !b[k].valid) {
+			if (a[k].valid != b[k].valid) return a[k].valid ? -1 : 1;
+			continue;
+		}
+		int c = compare_values(key_sort.types[k], &a[k], &b[k]);
+		if (c) return key_sort.desc && key_sort.desc[k] ? -c : c;
+	}
+	return 0;
+}
+
+static int key_sort_compare(const void *x, const void *y)
+{
+	uint64_t i = *(const uint64_t *)x, j = *(const uint64_t *)y;
+	int c = compare_keys(key_sort.keys + i * (uint64_t)key_sort.nkeys, key_sort.keys + j * (uint64_t)key_sort.nkeys);
+	return c ? c : (i < j ? -1 : i > j);
+}
+
+/* Sorts the positions 0..n-1 by their keys. */
+static void sort_by_keys(uint64_t *positions, uint64_t n, const Value *keys, const uint32_t *types, const int *desc, int nkeys)
+{
+	pthread_mutex_lock(&lock);
+	key_sort.keys = keys; key_sort.types = types; key_sort.desc = desc; key_sort.nkeys = nkeys;
+	qsort(positions, n, sizeof(uint64_t), key_sort_compare);
+	pthread_mutex_unlock(&lock);
+}
+
+static void free_keys(const uint32_t *types, int nkeys, Value *keys, uint64_t n)
+{
+	for (uint64_t i = 0; i < n; i++)
+		for (int k = 0; k < nkeys; k++) value_free(types[k], &keys[i * (uint64_t)nkeys + k]);
+	free(keys);
+}
+
+/* An item of a result row of rows (a group, or one row): its aggregations over the rows, its
+ * other values from the first of them. */
+static int eval_over(Query *q, const Expr *e, const uint64_t *rows, uint64_t n, Value *out, int *failed)
+{
+	q->subset = rows; q->nsubset = n;
+	int ok = eval_aggregate(q, e, out, failed);
+	q->subset = NULL; q->nsubset = 0;
+	return ok;
+}
+
+static Value value_copy(uint32_t type, const Value *v)
+{
+	Value c = *v;
+	if (v->valid && type == T_STRING) set_string(&c, v->s.p, v->s.n);
+	else if (v->valid && type == T_BINARY) { c.s.p = malloc(v->s.n ? v->s.n : 1); memcpy(c.s.p, v->s.p, v->s.n); }
+	return c;
+}
+
 /* Runs a query into a new table of result columns (not yet known to the column manager). */
-static Table *run_query(const Query *q, int *failed)
+static Table *run_query(Query *q, int *failed)
 {
 	Table *result = table_new();
-	int aggregated = 0;
+	int aggregated = q->ngroups > 0;
 	for (int i = 0; i < q->nitems; i++) if (has_aggregate(q->items[i])) aggregated = 1;
 	for (int i = 0; i < q->nitems; i++) table_add(result, column_new(q->items[i]->type));
-	if (aggregated) {
-		for (int i = 0; i < q->nitems; i++) {
-			Value v;
-			if (!eval_aggregate(q, q->items[i], &v, failed)) return result;
-			*column_slot(result->cols[i], 0) = v;
-		}
-		return result;
-	}
-	uint64_t rows = table_rows(q->from), out = 0;
+	/* the selected rows, in order */
+	uint64_t rows = table_rows(q->from), nsel = 0, out = 0;
+	uint64_t *sel = malloc((rows ? rows : 1) * sizeof(uint64_t));
 	for (uint64_t r = 0; r < rows; r++) {
-		if (!row_selected(q, r, failed)) { if (*failed) return result; continue; }
-		for (int i = 0; i < q->nitems; i++) {
-			Value v;
-			if (!eval(q->items[i], q->from, r, &v, failed)) return result;
-			*column_slot(result->cols[i], out) = v;
-		}
-		out++;
+		if (row_selected(q, r, failed)) sel[nsel++] = r;
+		else if (*failed) { free(sel); return result; }
 	}
+	/* a result row: its first source row and how many (a group's rows from sel + first) */
+	uint64_t *first = malloc((nsel ? nsel : 1) * sizeof(uint64_t)), *count = malloc((nsel ? nsel : 1) * sizeof(uint64_t));
+	uint64_t *grouped = NULL;   /* the selected rows in the order of their groups */
+	if (!aggregated) {
+		for (uint64_t k = 0; k < nsel && !*failed; k++, out++) {
+			first[out] = k; count[out] = 1;
+			for (int i = 0; i < q->nitems; i++) {
+				Value v;
+				if (!eval(q->items[i], q->from, sel[k], &v, failed)) break;
+				*column_slot(result->cols[i], out) = v;
+			}
+		}
+	} else {
+		/* the groups: the selected rows sorted by their GROUP BY values, equal values one group */
+		int ng = q->ngroups;
+		uint64_t *pos = malloc((nsel ? nsel : 1) * sizeof(uint64_t)), ngroups = 0;
+		uint32_t *types = malloc((size_t)(ng ? ng : 1) * sizeof(uint32_t));
+		Value *keys = calloc((nsel ? nsel : 1) * (uint64_t)(ng ? ng : 1), sizeof(Value));
+		for (int k = 0; k < ng; k++) types[k] = q->groups[k]->type;
+		for (uint64_t j = 0; j < nsel && !*failed; j++) {
+			pos[j] = j;
+			for (int k = 0; k < ng; k++) if (!eval(q->groups[k], q->from, sel[j], &keys[j * (uint64_t)ng + k], failed)) break;
+		}
+		if (ng) sort_by_keys(pos, nsel, keys, types, NULL, ng);
+		grouped = malloc((nsel ? nsel : 1) * sizeof(uint64_t));
+		for (uint64_t j = 0; j < nsel; j++) {
+			grouped[j] = sel[pos[j]];
+			if (j == 0 || (ng && compare_keys(keys + pos[j - 1] * (uint64_t)ng, keys + pos[j] * (uint64_t)ng) != 0)) { first[ngroups] = j; count[ngroups++] = 0; }
+			count[ngroups - 1]++;
+		}
+		/* without GROUP BY the selected rows are one group, even when there are none */
+		if (!ng && !ngroups) { first[0] = 0; count[0] = 0; ngroups = 1; }
+		for (uint64_t g = 0; g < ngroups && !*failed; g++) {
+			for (int i = 0; i < q->nitems && !*failed; i++) {
+				Value v;
+				if (!eval_over(q, q->items[i], grouped + first[g], count[g], &v, failed)) break;
+				if (!q->smeared) { *column_slot(result->cols[i], g) = v; continue; }
+				/* NOTAGGREGATED: every row of the group, in the table's order, gets the group's
+				 * aggregations and its own other values */
+				for (uint64_t j = first[g]; j < first[g] + count[g] && !*failed; j++) {
+					Value w = v;
+					if (has_aggregate(q->items[i])) w = value_copy(q->items[i]->type, &v);
+					else if (!eval(q->items[i], q->from, grouped[j], &w, failed)) break;
+					*column_slot(result->cols[i], pos[j]) = w;
+				}
+				value_free(q->items[i]->type, &v);
+			}
+		}
+		out = q->smeared ? nsel : ngroups;
+		if (q->smeared) for (uint64_t k = 0; k < nsel; k++) { first[k] = k; count[k] = 1; }
+		if (q->smeared) { free(grouped); grouped = NULL; }
+		free_keys(types, ng, keys, nsel);
+		free(types); free(pos);
+	}
+	const uint64_t *src = grouped ? grouped : sel;
+	if (q->norders && out > 1 && !*failed) {
+		/* ORDER BY: the result rows sorted by result columns or by expressions over their rows */
+		int no = q->norders;
+		uint64_t *pos = malloc(out * sizeof(uint64_t));
+		uint32_t *types = malloc((size_t)no * sizeof(uint32_t));
+		int *desc = malloc((size_t)no * sizeof(int));
+		Value *keys = calloc(out * (uint64_t)no, sizeof(Value));
+		for (int k = 0; k < no; k++) {
+			struct Order *o = &q->orders[k];
+			types[k] = o->item >= 0 ? result->cols[o->item]->type : o->expr->type;
+			desc[k] = o->desc;
+		}
+		for (uint64_t r = 0; r < out && !*failed; r++) {
+			pos[r] = r;
+			for (int k = 0; k < no; k++) {
+				struct Order *o = &q->orders[k];
+				Value *key = &keys[r * (uint64_t)no + k];
+				if (o->item >= 0) {
+					Column *c = result->cols[o->item];
+					if (r < c->rows) *key = value_copy(c->type, &c->v[r]);
+				} else if (!eval_over(q, o->expr, src + first[r], count[r], key, failed)) break;
+			}
+		}
+		if (!*failed) {
+			sort_by_keys(pos, out, keys, types, desc, no);
+			for (uint64_t i = 0; i < result->ncols; i++) {
+				Column *c = result->cols[i];
+				uint64_t cap = c->cap > out ? c->cap : out;
+				Value *sorted = calloc(cap, sizeof(Value));
+				for (uint64_t r = 0; r < out; r++) if (pos[r] < c->rows) sorted[r] = c->v[pos[r]];
+				free(c->v);
+				c->v = sorted;
+				c->cap = cap;
+				c->rows = out;
+			}
+		}
+		free_keys(types, no, keys, out);
+		free(types); free(desc); free(pos);
+	}
+	/* TOP (n): the first n rows */
+	if (q->top >= 0 && (uint64_t)q->top < out)
+		for (uint64_t i = 0; i < result->ncols; i++) {
+			Column *c = result->cols[i];
+			for (uint64_t r = (uint64_t)q->top; r < c->rows; r++) { value_free(c->type, &c->v[r]); memset(&c->v[r], 0, sizeof(Value)); }
+			if (c->rows > (uint64_t)q->top) c->rows = (uint64_t)q->top;
+		}
+	free(sel); free(first); free(count); free(grouped);
 	return result;
 }
 
@@ -1742,21 +2347,119 @@ EXPORT void QueryExecutorFree(void *executor)
 	free(x);
 }
 
+static uint64_t prepare_query(Query *q);
+
+/* Computes a source into its result table (a table of the session is read as it is); 0, or the
+ * error code of the query that failed. */
+static uint64_t compute_source(Source *src)
+{
+	int failed = 0;
+	if (src->kind == SRC_TABLE) return 0;
+	if (src->kind == SRC_SUB) {
+		uint64_t code = prepare_query(src->sub);
+		if (code) return code;
+		src->result = run_query(src->sub, &failed);
+		return failed ? 16 : 0;
+	}
+	uint64_t code = compute_source(src->left);
+	if (!code) code = compute_source(src->right);
+	if (code) return code;
+	Table *l = src->left->kind == SRC_TABLE ? src->left->table : src->left->result;
+	Table *r = src->right->kind == SRC_TABLE ? src->right->table : src->right->result;
+	uint64_t nl = table_rows(l), nr = table_rows(r), out = 0;
+	if (src->on) bind_join_results(src, src->on, l, r);
+	/* the pairs of rows the condition matches, each left (right) row with its matches in order;
+	 * an outer join keeps a row without a match beside empty values, a single match join keeps a
+	 * row's first match only */
+	uint8_t *matched = calloc(nr ? nr : 1, 1);
+	int keep_left = src->join == J_LEFT || src->join == J_FULL || src->join == J_LEFT_SINGLE;
+	int keep_right = src->join == J_RIGHT || src->join == J_FULL || src->join == J_RIGHT_SINGLE;
+	uint64_t cap = 16, n = 0;
+	int64_t (*pairs)[2] = malloc(cap * sizeof *pairs);
+	uint8_t *right_taken = calloc(nr ? nr : 1, 1);
+	for (uint64_t i = 0; i < nl && !failed; i++) {
+		int any = 0;
+		for (uint64_t j = 0; j < nr && !failed; j++) {
+			if (src->join == J_LEFT_SINGLE && any) break;
+			if (src->join == J_RIGHT_SINGLE && right_taken[j]) continue;
+			if (src->on && src->join != J_CROSS) {
+				Value c;
+				join_right_row = j;
+				if (!eval(src->on, l, i, &c, &failed)) break;
+				if (!c.valid || !c.i) continue;
+			}
+			any = 1; matched[j] = 1; right_taken[j] = src->join == J_RIGHT_SINGLE;
+			if (n == cap) pairs = realloc(pairs, (cap *= 2) * sizeof *pairs);
+			pairs[n][0] = (int64_t)i; pairs[n][1] = (int64_t)j; n++;
+		}
+		if (!any && keep_left) {
+			if (n == cap) pairs = realloc(pairs, (cap *= 2) * sizeof *pairs);
+			pairs[n][0] = (int64_t)i; pairs[n][1] = -1; n++;
+		}
+	}
+	for (uint64_t j = 0; j < nr && keep_right; j++)
+		if (!matched[j]) {
+			if (n == cap) pairs = realloc(pairs, (cap *= 2) * sizeof *pairs);
+			pairs[n][0] = -1; pairs[n][1] = (int64_t)j; n++;
+		}
+	free(matched); free(right_taken);
+	if (failed) { free(pairs); return 16; }
+	/* the result: the left source's columns, then the right's */
+	Table *t = table_new();
+	for (int side = 0; side < 2; side++) {
+		Table *from = side ? r : l;
+		for (uint64_t c = 0; c < from->ncols; c++) {
+			Column *src_col = from->cols[c], *col = column_new(src_col->type);
+			for (out = 0; out < n; out++) {
+				int64_t row = pairs[out][side];
+				Value *v = column_slot(col, out);
+				if (row >= 0 && (uint64_t)row < src_col->rows) *v = value_copy(src_col->type, &src_col->v[row]);
+			}
+			table_add(t, col);
+		}
+	}
+	free(pairs);
+	src->result = t;
+	return 0;
+}
+
+/* Makes a query ready to run: its sub-query or join computed into the table it reads (its
+ * columns bound to that table's), then the managed side's row methods it calls computed. 0, or
+ * the error code: ClrException where a row method failed, CouldNotFindMethod where a sub-query
+ * or join calls a method nobody computes. */
+static uint64_t prepare_query(Query *q)
+{
+	int failed = 0;
+	if (q->src) {
+		uint64_t code = compute_source(q->src);
+		if (code) return code;
+		q->from = q->src->result;
+		Expr **all;
+		int n = query_exprs(q, &all);
+		for (int i = 0; i < n; i++) bind_sub_results(q, all[i]);
+		free(all);
+	}
+	Expr **all;
+	int n = query_exprs(q, &all);
+	for (int i = 0; i < n && !failed; i++) failed = !compute_row_ops(q, all[i]);
+	free(all);
+	return failed ? 32 : 0;
+}
+
 static int executor_run(Executor *x)
 {
-	if (x->executed) return 1;
+	if (x->executed) return x->result != NULL;
 	x->executed = 1;
 	if (!x->query) return 0;
 	int failed = 0;
-	for (int i = 0; i < x->query->nitems && !failed; i++) failed = !compute_row_ops(x->query, x->query->items[i]);
-	if (!failed && x->query->where) failed = !compute_row_ops(x->query, x->query->where);
-	if (failed) { x->error_codes |= 32; /* ClrException */ return 0; }
+	uint64_t code = prepare_query(x->query);
+	if (code) { x->error_codes |= code; return 0; }
 	x->result = run_query(x->query, &failed);
 	if (failed) { x->error_codes |= 16; /* CouldNotFindMethod */ return 0; }
 	x->reader.table = x->result;
 	x->reader.rows = table_rows(x->result);
 	/* an aggregation gives one row even over no rows */
-	if (x->result->ncols && x->result->cols[0]->rows == 0) {
+	if (x->result->ncols && x->result->cols[0]->rows == 0 && x->query->ngroups == 0) {
 		int aggregated = 0;
 		for (int i = 0; i < x->query->nitems; i++) if (has_aggregate(x->query->items[i])) aggregated = 1;
 		if (aggregated) { for (uint64_t i = 0; i < x->result->ncols; i++) column_slot(x->result->cols[i], 0); x->reader.rows = 1; }

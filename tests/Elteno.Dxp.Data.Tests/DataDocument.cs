@@ -38,6 +38,7 @@ namespace Elteno.Dxp.Data.Tests
 
 		private readonly DataManager dataManager;
 		private readonly DataPropertyContainer dataPropertyContainer;
+		private readonly UndoableDictionary<string, DocumentNode> nodes;
 
 		public new abstract class PropertyNames : DocumentNode.PropertyNames
 		{
@@ -45,6 +46,7 @@ namespace Elteno.Dxp.Data.Tests
 
 			public static readonly PropertyName DataManager = CreatePropertyName("DataManager");
 			public static readonly PropertyName DataPropertyContainer = CreatePropertyName("DataPropertyContainer");
+			public static readonly PropertyName Nodes = CreatePropertyName("Nodes");
 		}
 
 		public DataDocument()
@@ -52,6 +54,7 @@ namespace Elteno.Dxp.Data.Tests
 			CreateReadOnlyProperty(PropertyNames.DataManager, new DataManager(), out this.dataManager);
 			CreateReadOnlyProperty(PropertyNames.DataPropertyContainer,
 				new SingleInstanceDataPropertyContainer<DataDocument>(this), out this.dataPropertyContainer);
+			CreateProperty(PropertyNames.Nodes, out this.nodes);
 		}
 
 		private DataDocument(SerializationInfo info, StreamingContext context)
@@ -59,15 +62,25 @@ namespace Elteno.Dxp.Data.Tests
 		{
 			DeserializeReadOnlyProperty(info, context, PropertyNames.DataManager, out this.dataManager);
 			DeserializeReadOnlyProperty(info, context, PropertyNames.DataPropertyContainer, out this.dataPropertyContainer);
+			DeserializeProperty(info, context, PropertyNames.Nodes, out this.nodes);
 		}
 
 		public DataManager Data => this.dataManager;
+
+		/// <summary>
+		/// The nodes of the document's visuals and filters by name: data views, as a visual's plot
+		/// data model holds them, and filters' selection providers, as the filtering scheme holds
+		/// them. A view computes its data, and a filtering reads a provider, once it is attached to
+		/// the document.
+		/// </summary>
+		internal UndoableDictionary<string, DocumentNode> Nodes => this.nodes;
 
 		protected override void GetObjectData(SerializationInfo info, StreamingContext context)
 		{
 			base.GetObjectData(info, context);
 			SerializeReadOnlyProperty(info, context, PropertyNames.DataManager, this.dataManager);
 			SerializeReadOnlyProperty(info, context, PropertyNames.DataPropertyContainer, this.dataPropertyContainer);
+			SerializeProperty(info, context, this.nodes);
 		}
 
 		DataPropertyClass IDataPropertyContainerOwner.DataPropertyClass => DataPropertyClass.Document;

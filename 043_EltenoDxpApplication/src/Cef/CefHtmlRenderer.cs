@@ -204,7 +204,7 @@ namespace Elteno.Dxp.Application.Cef
 								screenshot.Width,
 								screenshot.Height,
 								screenshot.Stride,
-								SfPixelFormat.Format32bppPrArgb,
+								SfPixelFormat.Format32bppPArgb,
 								bits))
 							{
 								bitmap.Save(targetStream, SfImageFormat.Png);
@@ -212,11 +212,11 @@ namespace Elteno.Dxp.Application.Cef
 						}
 					}
 
-					// A partial screenshot is still written out but reported as Incomplete; any
-					// other status falls through to Failed.
+					// A screenshot taken while still waiting for the page's handshake is written out
+					// but reported as Incomplete; any other status falls through to Failed.
 					switch(screenshot.CurrentStatus)
 					{
-						case BrowserScreenshot.Status.Incomplete: return HtmlRenderResult.Incomplete;
+						case BrowserScreenshot.Status.WaitForHandshake: return HtmlRenderResult.Incomplete;
 						case BrowserScreenshot.Status.Complete: return HtmlRenderResult.Success;
 					}
 				}

@@ -441,7 +441,7 @@ namespace Elteno.Dxp.Application.Configurators
 		}
 		
 		
-		// list returns [IList<string> a] : ( '(' ')' | '(' a= atom ( ',' a= atom )* ')' );
+		// list returns [IList<string> a] : ( '{' '}' | '{' a= atom ( ',' a= atom )* '}' );
 		[GrammarRule("list")]
 		private IList<string> list()
 		{

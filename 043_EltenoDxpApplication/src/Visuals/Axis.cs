@@ -1327,13 +1327,13 @@ namespace Elteno.Dxp.Application.Visuals {
 						parsed = rewritten;
 					}
 
-					// Continuous axes, and categorical axes that do not use a single column, nest
-					// as Hierarchy; single-column categorical axes use Alias.
-					var nestingMode = axis.AxisMode == AxisMode.Continuous || !axis.Categorical.NestingMode.UseSingleColumn() ? Elteno.Dxp.Data.NestingMode.Hierarchy : Elteno.Dxp.Data.NestingMode.Alias;
+					// Continuous axes, and categorical axes that do not nest into a single column, use
+					// a Nested hierarchy; categorical axes with nested expressions use a Derived one.
+					var nestingMode = axis.AxisMode == AxisMode.Continuous || axis.Categorical.NestingMode != PlotExpressionNestingMode.Nest ? Elteno.Dxp.Data.NestingMode.Nested : Elteno.Dxp.Data.NestingMode.Derived;
 					// A single bin-by-date-time expression that asks for a dot hierarchy overrides
-					// the choice above with TimeHierarchy.
+					// the choice above with a Dot hierarchy.
 					if (parsed.AxisExpressions.Count == 1 && parsed.AxisExpressions[0].IsBinByDateTime && parsed.AxisExpressions[0].BinByDateTimeParameters.ShouldCreateDotHierarchy) {
-						nestingMode = Elteno.Dxp.Data.NestingMode.TimeHierarchy;
+						nestingMode = Elteno.Dxp.Data.NestingMode.Dot;
 					}
 
 					var temp = parsed.CreateHierarchyExpression(axis.Name, nestingMode, result, mainTableName);
@@ -1606,9 +1606,9 @@ namespace Elteno.Dxp.Application.Visuals {
         private static StatelessPropertyComputer<PlotExpressionNestingMode> NestingMode_Compute = new StatelessPropertyComputer<PlotExpressionNestingMode>(node => {
 			var expr = ((Axis)node).PlotExpression;
 			if(!expr.IsValid || expr.IsContinuous) {
-				// Invalid and continuous expressions report Alias, which gives continuous axes a
+				// Invalid and continuous expressions report Nest, which gives continuous axes a
 				// fixed nesting mode to serialize.
-				return PlotExpressionNestingMode.Alias; // For serialization of ContinuousAxis
+				return PlotExpressionNestingMode.Nest; // For serialization of ContinuousAxis
 			}
 			return expr.NestingMode;
 		});

@@ -234,10 +234,10 @@ namespace Elteno.Dxp.Application.Visuals
             // segment sorting unless SortSegmentsBySize is also set.
             CreateProperty(PropertyNames.ReverseSegmentOrder, out reverseSegmentOrder, true);
 
-            CreateReadOnlyProperty(PrivatePropertyNames.X, new ScaleAxis("X", AxisConfiguration.SplittingAxis(AxisMode.Categorical, isResizable: true), Visuals.Components.Alignment.Bottom), out xAxis);
+            CreateReadOnlyProperty(PrivatePropertyNames.X, new ScaleAxis("X", AxisConfiguration.SplittingAxis(AxisMode.Categorical, true), Visuals.Components.Alignment.Bottom), out xAxis);
             // The Y axis carries the error bar configuration. The legend item below and every
             // error bar range or issue check read it through yAxis.ErrorBars.
-            CreateReadOnlyProperty(PrivatePropertyNames.Y, new ScaleAxis("Y", AxisConfiguration.NumericAndTimeSpanMultipleAxis(false, supportsComplex: true, supportsMeasure: false, supportsMultipleScalings: true), Visuals.Components.Alignment.Left, Elteno.Dxp.Application.Visuals.Components.ErrorBarConfiguration.CreateWithFixedColor), out yAxis);
+            CreateReadOnlyProperty(PrivatePropertyNames.Y, new ScaleAxis("Y", AxisConfiguration.NumericAndTimeSpanMultipleAxis(false, true, false, supportsMultipleScalings: true), Visuals.Components.Alignment.Left, Elteno.Dxp.Application.Visuals.Components.ErrorBarConfiguration.CreateWithFixedColor), out yAxis);
             CreateReadOnlyProperty(PrivatePropertyNames.Color, new ColorAxis("Color"), out colorAxis);
             CreateReadOnlyProperty(PrivatePropertyNames.Details, new BarChartDetails(), out details);
 
@@ -1141,8 +1141,8 @@ namespace Elteno.Dxp.Application.Visuals
                     shadowXColumn != null ? DataColumn.GetImplementationHierarchy(shadowXColumn) : null, 
                     DataColumn.GetImplementationColumn(shadowXCatColumn),
                     DataColumn.GetImplementationColumn(shadowXLeafNodeIndexColumn),
-                    PlotExpressionNestingMode.ExpandDeterministicHierarchies,
-                    InternalCategoryMode.ExistingCategory,
+                    PlotExpressionNestingMode.Nest,
+                    InternalCategoryMode.ShowFiltered,
                     new IndexSet(dataView.GetRowCount(), true));
 
                 var shadowLeafIndexToMainLeafIndexMap = ShadowLeafToMainLeafMapping();
@@ -1559,7 +1559,7 @@ namespace Elteno.Dxp.Application.Visuals
                 messages.Add(PlotMessage.Error(Resources.BarChartConfigurationError_DualScalesAndStackedBars));
                 return;
             }
-            if (yAxis.IndividualScaling && IsPotentiallyStacked(configuration) && YAxis.IndividualScalingMode == IndividualScalingMode.ByCategoricalAxis)
+            if (yAxis.IndividualScaling && IsPotentiallyStacked(configuration) && YAxis.IndividualScalingMode == IndividualScalingMode.Color)
             {
                 messages.Add(PlotMessage.Error(Resources.BarChartConfigurationError_MultipleScalesAndStackedBars));
             }
@@ -1569,7 +1569,7 @@ namespace Elteno.Dxp.Application.Visuals
                 {
                     messages.Add(PlotMessage.Error(Resources.BarChartConfigurationError_DualScalesAndShadowbars));
                 }
-                else if (yAxis.IndividualScaling && yAxis.IndividualScalingMode == IndividualScalingMode.ByCategoricalAxis && StackMode == StackMode.None)
+                else if (yAxis.IndividualScaling && yAxis.IndividualScalingMode == IndividualScalingMode.Color && StackMode == StackMode.None)
                 {
                     messages.Add(PlotMessage.Error(Resources.BarChartConfigurationError_MultipleScalesAndSideBySideBarsAndShadowbars));
                 }

@@ -3638,7 +3638,7 @@ namespace Elteno.Dxp.Application.Visuals
                 {
                     if (i.Name == "Y")
                     {
-                    return new[]{ new DetailsRetriever(seg =>
+                    return new[]{ new DetailsRetriever((BarSegment seg) =>
                          {
                              if (i.Visible)
                              {
@@ -3674,7 +3674,7 @@ namespace Elteno.Dxp.Application.Visuals
                         if (xIncludesGaps && xMapper.GapLevel == 0)
                         {
                             // Simulate for each gap mapping instead of the actual data view of the underlying data.
-                            return new[] {new DetailsRetriever(seg =>
+                            return new[] {new DetailsRetriever((BarSegment seg) =>
                             {
                                 if(i.Visible)
                                 {
@@ -3719,8 +3719,8 @@ namespace Elteno.Dxp.Application.Visuals
                     xColumn != null ? xColumn.GetImplementationHierarchy() : null,
                     xCategoryColumn.GetImplementationColumn(),
                     xLeafColumn.GetImplementationColumn(),
-                    PlotExpressionNestingMode.NestingByLastExpression,
-                    InternalCategoryMode.Ascending,
+                    PlotExpressionNestingMode.Nest,
+                    InternalCategoryMode.ShowAll,
                     new IndexSet(dataView.GetRowCount(), true));
 
                 CategoricalRangeDeviceMapper xRangeDeviceMapper = new CategoricalRangeDeviceMapper(xRowMapper, panel.XDeviceMapper);

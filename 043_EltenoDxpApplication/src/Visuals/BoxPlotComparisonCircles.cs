@@ -25,7 +25,7 @@ namespace Elteno.Dxp.Application.Visuals
 	[PersistenceVersion(3)]
 	[DoNotUseOutsideAssembly]
 	[Elteno.Dxp.Internal.ApiVersion("2.1.0")]
-	public sealed class BoxPlotComparisonCircles : DocumentNode, IPlot2dPanelArea
+	public sealed class BoxPlotComparisonCircles : DocumentNode, IPlot2dPanelArea, IPlot2dResizeableArea
 	{
 		[ApiVersion("2.1.0")]
 		public abstract new class PropertyNames : DocumentNode.PropertyNames
@@ -320,7 +320,7 @@ namespace Elteno.Dxp.Application.Visuals
 			selectedColor.AddClasses(new[] { "box-plot", "comparison-circle" });
 			selectedColor.AddPseudoClass("selected");
 
-			FontOverrideBox infoTextStyle = new FontOverrideBox(ContainmentModel.TableCell[ContainmentModel.VisualContent], panel.ViewContext.ContainerBox, default(FontInfo?));
+			FontOverrideBox infoTextStyle = new FontOverrideBox(ContainmentModel.TableCell[ContainmentModel.VisualContent], panel.ViewContext.ContainerBox, fontInfo: default(FontInfo?));
 			infoTextStyle.AddClass("value-cell");
 
 			using (ctx.UseClip(outerBounds))
@@ -373,7 +373,7 @@ namespace Elteno.Dxp.Application.Visuals
 				infoTextBounds.Inflate(-10, -3);
 				tukeyKramerCircles.InfoTextAreaBounds = infoTextBounds;
 				// The SfNoWrap flag stays set on the shared string format after this block.
-				ctx.StringFormat.FormatFlags |= SfStringFormatFlags.SfNoWrap;
+				ctx.StringFormat.FormatFlags |= SfStringFormatFlags.NoWrap;
 
 				ctx.RenderMultilineStringAsLines(tukeyKramerCircles.InfoText, infoTextBounds, 
 					infoTextStyle.Color, Plot.Table.FontInternal.Height, ctx.DrawString);

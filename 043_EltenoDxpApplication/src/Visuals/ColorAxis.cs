@@ -113,7 +113,7 @@ namespace Elteno.Dxp.Application.Visuals
                     // The leaf index is made zero-based by subtracting FirstLeaf; for example with
                     // FirstLeaf 3, category 0 mapping to leaf 3 is stored at key 0.
                     int index = rowMapper.MapCategoryToLeaf(categoryIndex) - firstLeaf;
-                    immutableDictionaryBuilder[index] = new ImmutablePair<bool, ColorInfo>(enabled: true, value: ColorInfo.FromColor(categoricalColorRule[categoryKey]));
+                    immutableDictionaryBuilder[index] = new ImmutablePair<bool, ColorInfo>(true, ColorInfo.FromColor(categoricalColorRule[categoryKey]));
                     categoryIndex++;
                 }
                 return immutableDictionaryBuilder.Build();
@@ -813,12 +813,12 @@ namespace Elteno.Dxp.Application.Visuals
                     }
                     else
                     {
-                        this.InitRulesFromScheme(this.Coloring, this.continuousAxis.ColorScheme);
+                        InitRulesFromScheme(this.Coloring, this.continuousAxis.ColorScheme);
                     }
                 }
                 else if (this.AxisMode == AxisMode.Categorical && this.categoricalAxis != null)
                 {
-                    this.InitRulesFromScheme(this.Coloring, this.categoricalAxis.ColorScheme);
+                    InitRulesFromScheme(this.Coloring, this.categoricalAxis.ColorScheme);
                 }
             }
 
@@ -830,12 +830,12 @@ namespace Elteno.Dxp.Application.Visuals
                 if (this.Context.GetAncestor<CrossTablePlot>() == null)
                 {
                     // The economy view shares set of color axes between all the rule sets, don't try to set them in that case.
-                    this.InitRulesFromScheme(this.DefaultContinuousColoring, this.continuousAxis.DefaultScheme);
+                    InitRulesFromScheme(this.DefaultContinuousColoring, this.continuousAxis.DefaultScheme);
                 }
             }
             if (this.categoricalAxis != null)
             {
-                this.InitRulesFromScheme(this.DefaultCategoricalColoring, this.categoricalAxis.DefaultScheme);
+                InitRulesFromScheme(this.DefaultCategoricalColoring, this.categoricalAxis.DefaultScheme);
             }
 
             // Clear old color info that is no longer used

@@ -129,7 +129,7 @@ namespace Elteno.Dxp.Application.Visuals
 
 		internal CombinationChart()
 		{
-			AxisConfiguration xAxisConfig = AxisConfiguration.NumericAndTimeSpanMultipleAxis(supportsRow: false, supportsSplit: true, supportsBinning: false, supportsComplex: true);
+			AxisConfiguration xAxisConfig = AxisConfiguration.NumericAndTimeSpanMultipleAxis(supportsTransformations: false, supportsAggregation: false, supportsSplit: true, supportsMultipleScalings: false);
 			AxisConfiguration yAxisConfig = AxisConfiguration.SplittingAxis(AxisMode.Categorical, supportsComplex: true);
 			AxisConfiguration colorAxisConfig = xAxisConfig;
 
@@ -1301,7 +1301,7 @@ namespace Elteno.Dxp.Application.Visuals
 			if (this.PlotDataModel.HasEmptyView)
 			{
 				var emptyRows = new IndexSet();
-				return new SeriesTypeData(new CategoricalRowMapper(null, null, null, PlotExpressionNestingMode.Split, InternalCategoryMode.NestedChildren, emptyRows), emptyRows, emptyRows);
+				return new SeriesTypeData(new CategoricalRowMapper(null, null, null, PlotExpressionNestingMode.Cross, InternalCategoryMode.ShowAll, emptyRows), emptyRows, emptyRows);
 			}
 
 			var colorRowMapper = this.colorAxis.RowMapper as CategoricalRowMapper;
@@ -1310,13 +1310,13 @@ namespace Elteno.Dxp.Application.Visuals
 				// With no usable series grouping, the root series type decides for all rows at
 				// once. When it is Bar every row is a bar row; otherwise every row is a line row.
 				var unityRows = new IndexSet(((DataView2)this.PlotDataModel.View).GetRowCount(), SeriesType == CombinationChartSeriesType.Bar);
-				return new SeriesTypeData(new CategoricalRowMapper(null, null, null, PlotExpressionNestingMode.Split, InternalCategoryMode.NestedChildren, unityRows), unityRows, IndexSet.Not(unityRows));
+				return new SeriesTypeData(new CategoricalRowMapper(null, null, null, PlotExpressionNestingMode.Cross, InternalCategoryMode.ShowAll, unityRows), unityRows, IndexSet.Not(unityRows));
 			}
 
 			using (Timing.BeginBlock("CombinationChart.SeriesSubsetsCompute"))
 			{
 				IndexSet barSeriesRows = GetSeriesTypeRows(CombinationChartSeriesType.Bar);
-				var barSeriesRowMapper = new CategoricalRowMapper(colorRowMapper.Hierarchy, colorRowMapper.CategoryIndices, colorRowMapper.LeafIndices, PlotExpressionNestingMode.Split, InternalCategoryMode.NestedChildren, barSeriesRows);
+				var barSeriesRowMapper = new CategoricalRowMapper(colorRowMapper.Hierarchy, colorRowMapper.CategoryIndices, colorRowMapper.LeafIndices, PlotExpressionNestingMode.Cross, InternalCategoryMode.ShowAll, barSeriesRows);
 				// Line rows are computed as the complement, so a row with an unexpected type value
 				// is drawn as a line.
 				IndexSet lineSeriesRows = IndexSet.Not(barSeriesRows);

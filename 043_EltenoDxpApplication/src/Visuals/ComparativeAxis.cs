@@ -15,9 +15,9 @@ namespace Elteno.Dxp.Application.Visuals
     [DoNotUseOutsideAssembly]
     [PersistenceVersion(27)]
     [PersistenceCompatibilityTypeAdded(25)]
-    [PersistenceCompatibilityFieldRemoved(27, "Formatting", typeof(Formatting))]
-    [PersistenceCompatibilityFieldRemoved(27, "DefaultFormatting", typeof(Formatting))]
-    [PersistenceCompatibilityFieldRemoved(27, "ContinuousAxis", typeof(Axis.ContinuousAxis))]
+    [PersistenceCompatibilityFieldRemoved(27, 0, "Formatting", typeof(Formatting))]
+    [PersistenceCompatibilityFieldRemoved(27, 0, "DefaultFormatting", typeof(Formatting))]
+    [PersistenceCompatibilityFieldRemoved(27, 0, "ContinuousAxis", typeof(Axis.ContinuousAxis))]
     [Obsolete("Use Elteno.Dxp.Application.Visuals.Maps.MapChart.TmsLayer instead.")]
     public sealed class ComparativeAxis : Axis, IFormattingAxis, IFormattingHost
     {

@@ -3814,8 +3814,8 @@ namespace Elteno.Dxp.Application.Visuals
                 
                 // If only subtotals on rows, the hierarchy mode of the partition must be none, and the categorymode none
                 // since there are no categories on rows. Correct that here.
-                if (correctNestingMode == PlotExpressionNestingMode.Partition && plot.RowDataAxis.Categorical.RowMapper.CategoryMode == InternalCategoryMode.Visible)
-                    correctInternalCategoryMode = InternalCategoryMode.None;
+                if (correctNestingMode == PlotExpressionNestingMode.Cross && plot.RowDataAxis.Categorical.RowMapper.CategoryMode == InternalCategoryMode.ShowFilteredRange)
+                    correctInternalCategoryMode = InternalCategoryMode.ShowAll;
                 var filterSet = GetSubTotalRowsFilteredRows(totalView, totalHierarchy, plot.RowDataAxis.Categorical.RowMapper.Hierarchy);
                 return new CategoricalRowMapper(totalHierarchy, totalCategory, totalLeafIndex, correctNestingMode, correctInternalCategoryMode, filterSet);
             }

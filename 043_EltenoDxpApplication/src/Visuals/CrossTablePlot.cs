@@ -1869,7 +1869,7 @@ namespace Elteno.Dxp.Application.Visuals
 				{
 					// Returns an empty string when there is no measure expression.
 					var table = Data.DataTableReference;
-					returnString = MeasureAxis.PlotExpression.GetTruncatedDisplayString(table);
+					returnString = MeasureAxis.PlotExpression.GetTruncatedDisplayString(table, 0, false);
 				}
 				return returnString;
 			}
@@ -2593,7 +2593,7 @@ namespace Elteno.Dxp.Application.Visuals
 				{
 					var levelColumn = hierarchy.GetHierarchyLevelColumn(resolvedLevel);
 					var builder = new DataRowCursorBuilder(levelColumn.CursorContext) { Distinct = true };
-					var formattedCursor = builder.CreateFormatted(levelColumn);
+					var formattedCursor = builder.CreateFormatted(new CachedDataColumn(levelColumn));
 					var len = 0;
 					using (var dataRowCursor = builder.Build())
 					{
@@ -3002,7 +3002,7 @@ namespace Elteno.Dxp.Application.Visuals
 				if (MeasureAxis.PlotExpression.IsSingle)
 				{
 					var types = new DataType[1];
-					MeasureAxis.AxisExpressionDisplayNameToDataType.Values.CopyTo(types, 0);
+					MeasureAxis.AxisExpressionDisplayNameToDataType.Values.ToArray().CopyTo(types, 0);
 					return types[0];
 				}
 				DataType type;

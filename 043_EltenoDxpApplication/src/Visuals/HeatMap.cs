@@ -2765,11 +2765,11 @@ namespace Elteno.Dxp.Application.Visuals
 
 			if (SortOrder == SortOrder.Ascending)
 			{
-				RowMapperSorter.SortRowMapper(rowMapper, sortingRowMapper, null, false, PlotDataModel.View);
+				RowMapperSorter.SortRowMapper(rowMapper, sortingRowMapper, (IndexSet)null, false, PlotDataModel.View);
 			}
 			else
 			{
-				RowMapperSorter.SortRowMapper(rowMapper, sortingRowMapper, null, true, PlotDataModel.View);
+				RowMapperSorter.SortRowMapper(rowMapper, sortingRowMapper, (IndexSet)null, true, PlotDataModel.View);
 			}
 		}
 

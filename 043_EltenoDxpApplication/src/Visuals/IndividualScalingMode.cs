@@ -28,7 +28,12 @@ namespace Elteno.Dxp.Application.Visuals
 		/// Dual scaling.
 		/// </summary>
 		[ApiVersion("10.9.0")]
-		Dual
+		Dual,
+
+		/// <summary>
+		/// No individual scaling: all values share one scale.
+		/// </summary>
+		None
     }
 
 }

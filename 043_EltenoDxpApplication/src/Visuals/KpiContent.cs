@@ -209,7 +209,7 @@ namespace Elteno.Dxp.Application.Visuals
             }
             //Handle IDataPropertyRegistry specifically here to statically wrap the real request with a more specific data properties registry.
             //Otherwise each node need to specifically intersept the request by overriding with their own GetService implementations.
-            if (serviceType == typeof(IDataPropertyRegistry) && InternalNodeState != InternalNodeState.SubTree)
+            if (serviceType == typeof(IDataPropertyRegistry) && InternalNodeState != InternalNodeState.New)
             {
                 IDataPropertyRegistry registry = (IDataPropertyRegistry)base.GetService(serviceType);
                 // Without a visualization, the base registry is passed through unchanged.

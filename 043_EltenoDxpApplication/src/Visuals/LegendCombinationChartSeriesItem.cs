@@ -165,7 +165,7 @@ namespace Elteno.Dxp.Application.Visuals {
 				// tallest text. They will have the same height as letters in, say, upper case. This gives
 				// a nice and balanced look. It also puts their height consistent between the title, the
 				// label texts and the constant texts.
-				int height = GetFontHeight();
+				int height = this.GetFontHeight();
 				return new Size(height, height);
 			}
 
@@ -318,7 +318,7 @@ namespace Elteno.Dxp.Application.Visuals {
 				if (colorAxis == null)
 					return new List<Pair<Coloring, Data.Rules.RuleResultKey>>();
 
-				return colorAxis.GetColoringsAndKeys();
+				return ((IColoringHost)colorAxis).GetColoringsAndKeys();
 			}
 
 			return new List<Pair<Coloring, Data.Rules.RuleResultKey>>();

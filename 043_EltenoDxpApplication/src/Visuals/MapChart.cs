@@ -1443,7 +1443,7 @@ namespace Elteno.Dxp.Application.Visuals
 					var fl = this.FindFeatureLayer();
 					if (fl != null && fl.FeatureTableReference != null)
 					{
-						MapBackground.RenderHighlight(viewContext, ctx, panel, highlightedPanelRows);
+						((ILayer)MapBackground).RenderHighlight(viewContext, ctx, panel, highlightedPanelRows);
 					}
 				}
 				else
@@ -1568,9 +1568,9 @@ namespace Elteno.Dxp.Application.Visuals
 				if (this.BackgroundType == BackgroundType.Map ||
 					this.BackgroundType == BackgroundType.InteractiveMap)
 				{
-					return this.MapBackground.IsActive;
+					return ((ILayer)this.MapBackground).IsActive;
 				}
-				return this.ImageBackground.IsActive;
+				return ((ILayer)this.ImageBackground).IsActive;
 			}
 		}
 

@@ -900,7 +900,7 @@ namespace Elteno.Dxp.Application.Visuals
             if (dataManager != null)
             {
                 DataProperty dataProp;
-                if (dataManager.Properties.TryGetProperty(DataPropertyClass.System, "MaxMissingTimeParts", out dataProp) &&
+                if (dataManager.Properties.TryGetProperty(DataPropertyClass.Document, "MaxMissingTimeParts", out dataProp) &&
                     dataProp.HasDefaultValue)
                 {
                     gapFillingLimitFromProperty = dataProp.Value;
@@ -1031,7 +1031,7 @@ namespace Elteno.Dxp.Application.Visuals
                             // as the time column.
                             if (axisExpressionParsed.TryGetSimpleFunctionCall(out functionNameOut, out columnName))
                             {
-                                TimeHierarchyLevel thl = null;
+                                TimeHierarchyLevel thl;
                                 if (TimeHierarchyLevelParser.TryParse(functionNameOut, out thl))
                                 {
                                     if (timeHierarchyScheme.HasValue && timeHierarchyScheme.Value != 0)
@@ -2353,7 +2353,7 @@ namespace Elteno.Dxp.Application.Visuals
                             {
                                 versatileSupportedDataTypes = axis.Configuration;
                             }
-                            if (!ValidateInitialExpression(versatileSupportedDataTypes, context, singleExpression.AsAxisExpression(), GetValidExpressionType(axis), overriddenMarking, aggregateInvalidAxis, supportsSplit, axis.AxisMode == AxisMode.Continuous, hierarchyExpression.HierarchyType == NestingMode.Split, axis.Name, axis.Name, errors, false, annotatingAggregationMethod,
+                            if (!ValidateInitialExpression(versatileSupportedDataTypes, context, singleExpression.AsAxisExpression(), GetValidExpressionType(axis), overriddenMarking, aggregateInvalidAxis, supportsSplit, axis.AxisMode == AxisMode.Continuous, hierarchyExpression.HierarchyType == NestingMode.Cross, axis.Name, axis.Name, errors, false, annotatingAggregationMethod,
                                 out containsAggregationMethod, out internalResultType, out dataColumnProperties, out columnOrigin, out argumentType))
                             {
                                 return false;
@@ -2375,7 +2375,7 @@ namespace Elteno.Dxp.Application.Visuals
                             // For a continuous split hierarchy, levels such as Year.Month must
                             // form a continuous time scale for the argument's type. Text that
                             // isn't a valid level expression is not checked here.
-                            if (axis.AxisMode == AxisMode.Continuous && hierarchyExpression.HierarchyType == NestingMode.Split)
+                            if (axis.AxisMode == AxisMode.Continuous && hierarchyExpression.HierarchyType == NestingMode.Cross)
                             {
                                 // Attempt to parse a continuous 'Split' expression
                                 var pruneExpression = TimeHierarchyLevelsExpression.Create(string.Join(".", levels));
@@ -2774,7 +2774,7 @@ namespace Elteno.Dxp.Application.Visuals
             {
                 return Axis.CreateTypeCheckContext(DataTable.Context.GetService<DataManager>(), DataTable,
                                                 propertyRegistry, axes, errors,
-                                                true, this.IgnoreColumnNames, true);
+                                                true, this.IgnoreColumnNames, true, null);
             }
 
             return null;

@@ -236,7 +236,7 @@ namespace Elteno.Dxp.Application.Visuals
 					IList<string> distinctNames = new List<string>();
 					foreach (QualifiedName column in conf.DistinctColumns)
 					{
-						distinctExpressions.Add(new BaseMapConfiguration.BaseExpression(ExpressionUtilities.EscapeQualifiedName(column), false, PlotDataAxisEvaluationMode.Intersection));
+						distinctExpressions.Add(new BaseMapConfiguration.BaseExpression(ExpressionUtilities.EscapeQualifiedName(column), false, PlotDataAxisEvaluationMode.AfterFiltering));
 						distinctNames.Add(ExpressionUtilities.EscapeIdentifier(column.Name));
 					}
 					return BaseMapConfiguration.CreateAggregated(distinctExpressions, distinctNames, unpivotCategoryExpressions, whereQueries, selectionNames, conf.ContainsMultipleNonAggregatingExpressions);

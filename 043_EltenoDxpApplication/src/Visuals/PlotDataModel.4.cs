@@ -136,7 +136,7 @@ namespace Elteno.Dxp.Application.Visuals
                     }
                     else
                     {
-                        bool isMultiple = conf2.Expressions.IsMultiple;
+                        bool isMultiple = conf2.Expressions.Count > 1;
                         // Tracks display names already claimed so that two equal expressions on
                         // one axis map to two different categories instead of both resolving to
                         // the first match.

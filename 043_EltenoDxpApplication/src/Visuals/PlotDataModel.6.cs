@@ -29,10 +29,10 @@ namespace Elteno.Dxp.Application.Visuals
 			var isInner = outerView != null;
 			var aggregated = isInner ? conf.AggregateInner : conf.AggregateOuter;
 
-			// Per-axis hierarchy tables are only built when some axis expression or an original
-			// where query uses continuous binning. Otherwise the lookup dictionary passed on stays
-			// empty.
-			var isContinuousAxes = conf.GetAllExpressions(isInner).Any(expr => expr.IsContinuousBinningExpression) || conf.GetAllOriginalWhereQueriesParsed().Any(expr => expr.IsContinuousBinningExpression);
+			// Per-axis hierarchy tables for OVER expressions are only built when some axis
+			// expression or an original where query uses an OVER method. Otherwise the lookup
+			// dictionary passed on stays empty.
+			var hasOverMethod = conf.GetAllExpressions(isInner).Any(expr => expr.HasOverMethod) || conf.GetAllOriginalWhereQueriesParsed().Any(expr => expr.HasOverMethod);
 
 			var additionalSelections = new List<DataSelection>();
 
@@ -77,7 +77,7 @@ namespace Elteno.Dxp.Application.Visuals
             var filteredTable = new Lazy<Elteno.Dxp.Data.Visuals.QuerySource>(() => new QuerySourceFromSubQuery(conf, PlotDataQueryGenerator.CreateFilteredTable(conf, inputTable, freeColumnMarkerFiltered, inputTable.DataTable, 0, true).Build()));
             var aggregatedViewsAccordingToInnerAxisHierarchy = new Dictionary<AxisInformation, DataView2>();
             //Only add new aggregated tables on categorical and continuous categorical axes
-            if (isContinuousAxes)
+            if (hasOverMethod)
             {
                 foreach (var axisConf in conf.GetCategoricalNonEmptyAxisConfigurationsIncludingContinuousBinning(isInner))
                 {
@@ -105,16 +105,18 @@ namespace Elteno.Dxp.Application.Visuals
                     }
 
                     var viewName = PlotDataModelNames.GetUnfilteredHierarchyTableUsedInOverExpressionsName(viewNamePrefix, axisConf.Name);
-                    // The callback builds a second hierarchy table under the non-unfiltered name
-                    // from the averaged query. The outer table is created with true, the inner one
-                    // with false.
+                    // The table is built as used in OVER expressions. Intermediate queries of
+                    // external sources get their own view under a fresh GUID name; other sources
+                    // are inlined as subqueries.
                     var hierarchyTable = HierarchyQueryGenerator.CreateHierarchyTable(conf, axisConf, source, freeColumnMarker, viewName, axisConf.Name,
-                        axisConf.HierarchyExpression, axisConf.KeyExpressions, true, null, avgedQuery =>
+                        axisConf.HierarchyExpression, axisConf.KeyExpressions, true, null, intermediateQuery =>
                         {
-                            var hierarchyTable2 = PlotDataQueryGenerator.CreateHierarchyTable(conf, axisConf, source, freeColumnMarker, PlotDataModelNames.GetHierarchyTableUsedInOverExpressions(viewNamePrefix, axisConf.Name),
-                                axisConf.Name, axisConf.HierarchyExpression, axisConf.KeyExpressions, false, avgedQuery, null, null);
+                            if (intermediateQuery.SourceTable.IsExternal)
+                            {
+                                return CreateViewFromQuery(conf, Guid.NewGuid().ToString(), intermediateQuery, freeColumnMarkerToTable, DataViewType.ExternalHierarchy);
+                            }
 
-                            return hierarchyTable2;
+                            return new QuerySourceFromSubQuery(conf, intermediateQuery);
                         }, null, isInner);
                     // Hierarchy views get empty axis lookups, since they are the lookups
                     // themselves.
@@ -137,7 +139,7 @@ namespace Elteno.Dxp.Application.Visuals
             var aggregatedQuerySources = new Dictionary<AxisInformation, QuerySourceFromView>();
             // BuildViewQuery fills aggregatedQuerySources and the out values used below. The
             // totals views reuse tableNameToExpressionsToAdd and aggregatedView.
-            var view = BuildViewQuery(viewNamePrefix, conf, aggregatedQuerySources, isInner, isContinuousAxes, aggregatedViewsAccordingToInnerAxisHierarchy, inputTable, filteredTable, freeColumnMarkerToTableFiltered,
+            var view = BuildViewQuery(viewNamePrefix, conf, aggregatedQuerySources, isInner, hasOverMethod, aggregatedViewsAccordingToInnerAxisHierarchy, inputTable, filteredTable, freeColumnMarkerToTableFiltered,
                 freeColumnMarkerFiltered, additionalSelections, out var builderToOverFreeVar, out var tableNameToExpressionsToAdd, out var aggregatedView);
 
             var aggregatedViewsAccordingToInnerAxisHierarchy2 = new Dictionary<AxisInformation, DataView2>();

@@ -380,9 +380,9 @@ namespace Elteno.Dxp.Application.Visuals
 		{
 			// All three properties share one trigger, so they are recomputed together when rule
 			// inputs change.
-			CreateRuntimeProperty(PropertyNames.RuleResult, out ruleResult, dependencyTrigger: RuleResultTrigger, computer: RuleResultComputer);
-			CreateRuntimeProperty(PropertyNames.IsRuleUsed, out isRuleUsed, dependencyTrigger: RuleResultTrigger, computer: IsRuleUsedComputer);
-			CreateRuntimeProperty(PropertyNames.RuleIndexes, out ruleIndexes, dependencyTrigger: RuleResultTrigger, computer: RuleIndexesComputer);
+			CreateRuntimeProperty(PropertyNames.RuleResult, out ruleResult, RuleResultTrigger, RuleResultComputer);
+			CreateRuntimeProperty(PropertyNames.IsRuleUsed, out isRuleUsed, RuleResultTrigger, IsRuleUsedComputer);
+			CreateRuntimeProperty(PropertyNames.RuleIndexes, out ruleIndexes, RuleResultTrigger, RuleIndexesComputer);
 			CreateEventRelay(PropertyNames.BuildViewsEventRelay, CreateBuildViewsEventRelayTrigger, EventRelayMode.PropagateEventsInAffectedViews);
 		}
 

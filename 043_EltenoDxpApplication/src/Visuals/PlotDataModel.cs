@@ -1010,7 +1010,7 @@ namespace Elteno.Dxp.Application.Visuals
 			}
 
 			IPlotDataConfigurationProvider confProvider = Context.GetService<IPlotDataConfigurationProvider>();
-			var externalEventManagerCustomizer = Context.GetAncestorInterface<IPlotDataModelUndoHackTriggerProvider>();
+			var externalEventManagerCustomizer = this.GetAncestorInterface<IPlotDataModelUndoHackTriggerProvider>();
 
 			// Without an ancestor customizer the never trigger is used, so only data configuration
 			// changes fire the handler.

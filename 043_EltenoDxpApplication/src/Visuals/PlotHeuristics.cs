@@ -488,17 +488,14 @@ namespace Elteno.Dxp.Application.Visuals
 
 					switch (columnCategory)
 					{
-						case ColumnCategory.DateTime:
-							// A DateTime column is categorical unless the expression yields a
+						case ColumnCategory.Time:
+							// A date or time column is categorical unless the expression yields a
 							// non-integer numeric type.
 							if (!type.IsNumeric || type.IsInteger)
 							{
 								return true;
 							}
 							break;
-						case ColumnCategory.Date:
-						case ColumnCategory.Time:
-							return true;
 					}
 				}
 			}
@@ -980,7 +977,7 @@ namespace Elteno.Dxp.Application.Visuals
 					{
 						if (cxxDataColumn.Properties.DataType.IsNumeric &&
 							(ColumnCategories.CategoryImpliesNumericData(columnCategory) ||
-							columnCategory == ColumnCategory.ValueRangeDisplay))
+							columnCategory == ColumnCategory.Automatic))
 						{
 							// Auto-binning starts only once the distinct count exceeds the data
 							// type's AutoIndexUniqueValueCount.
@@ -1000,7 +997,7 @@ namespace Elteno.Dxp.Application.Visuals
 									categoryModeToUse = CategoryMode.ShowAll;
 								}
 
-								return PlotExpressionParsed.BinnedColumnLevelContinuous(name, defaultNumberOfBins: 5, useDefaultNumberOfBins: true).AxisExpressions[0];
+								return PlotExpressionParsed.BinnedColumnLevelContinuous(name, 5).AxisExpressions[0];
 							}
 						}
 
@@ -1071,7 +1068,7 @@ namespace Elteno.Dxp.Application.Visuals
 							ColumnCategory columnCategory = ColumnCategories.GetCategory(col);
 							CxxDataColumn cxxDataColumn = col.AsCxxDataColumn();
 							if (allowAutoBin && cxxDataColumn.Properties.DataType.IsNumeric &&
-								(ColumnCategories.CategoryImpliesNumericData(columnCategory) || columnCategory == ColumnCategory.ValueRangeDisplay))
+								(ColumnCategories.CategoryImpliesNumericData(columnCategory) || columnCategory == ColumnCategory.Automatic))
 							{
 								if (cxxDataColumn.DistinctValues.HasCountLargerThan(cxxDataColumn.Properties.DataType.AutoIndexUniqueValueCount))
 								{
@@ -1083,7 +1080,7 @@ namespace Elteno.Dxp.Application.Visuals
 										return PlotExpressionParsed.ColumnContinuous(name).AxisExpressions[0];
 									}
 
-									return PlotExpressionParsed.BinnedColumnLevelContinuous(name, defaultNumberOfBins: 5, useDefaultNumberOfBins: true).AxisExpressions[0];
+									return PlotExpressionParsed.BinnedColumnLevelContinuous(name, 5).AxisExpressions[0];
 								}
 							}
 						}

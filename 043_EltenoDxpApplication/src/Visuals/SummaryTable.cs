@@ -779,7 +779,7 @@ namespace Elteno.Dxp.Application.Visuals {
 								// Walks the category buffer in step with the value block, so the
 								// n-th value lands in the group row named by the n-th category
 								// index.
-								foreach (DataValue value in reader.EnumerateBlock((ulong) freeColumn, reader.Available)) {
+								foreach (DataValue value in CxxReaderUtilities.EnumerateBlock(reader, (ulong) freeColumn, reader.Available)) {
 									buffers.MoveNext();
 									int bufferIndex = (int) buffers.Current;
 
@@ -834,7 +834,7 @@ namespace Elteno.Dxp.Application.Visuals {
 				// when markings combine with And or all markings are empty, and the configuration
 				// allows ignoring markings.
 				if (dataSelection is DataMarkingSelection && DataConfiguration.SelectionConfigurations.Any(configuration => configuration.DetailMarkings.Contains(dataSelection)) && (combinationMethodIsAnd || emptyMarking) && DataConfiguration.AllowIgnoreMarkingSelections && sel.IsEmpty()) {
-					queryExpression = queryExpression.ReplaceSelection(dataSelection.Name, table.Name, new ColumnExpressionParsed(ParsedSelectItem.True), true, false);
+					queryExpression = queryExpression.ReplaceSelection<QueryExpressionParsed>(dataSelection.Name, table.Name, new ColumnExpressionParsed(ParsedSelectItem.True), true, false);
 				} else {
 					var expression = sel.GetParsedWhereQuery(table, objectsToDispose, null);
 					foreach (QualifiedName name in expression.ColumnNamesQualified) {
@@ -845,7 +845,7 @@ namespace Elteno.Dxp.Application.Visuals {
 							neededColumns.Add(name);
 						}
 					}
-					queryExpression = queryExpression.ReplaceSelection(dataSelection.Name, table.Name, expression);
+					queryExpression = queryExpression.ReplaceSelection<QueryExpressionParsed>(dataSelection.Name, table.Name, expression);
 				}
 			}
 

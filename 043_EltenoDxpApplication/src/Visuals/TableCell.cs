@@ -310,7 +310,7 @@ namespace Elteno.Dxp.Application.Visuals {
 		/// </summary>
 		public TextAlign HorizontalTextAlignment {
 			[ApiVersion("12.5.0")]
-			get { return HorizontalAlignmentInternal.ToTextAlign(); }
+			get { return Elteno.Dxp.Framework.Styles.DrawingStyleExtensions.ToTextAlign(HorizontalAlignmentInternal); }
 		}
 
 		internal SfStringAlignment HorizontalAlignmentInternal {

@@ -662,7 +662,7 @@ namespace Elteno.Dxp.Application.Visuals
 				// String and Undefined rule types get a categorical default scheme; every type
 				// except None and Multiple gets a gradient. If no default scheme applies, the
 				// coloring is cleared and given the host default and empty colors.
-				if (rules.RuleType == ColorRuleType.String || rules.RuleType == ColorRuleType.Undefined)
+				if (rules.RuleType == ColorRuleType.String || rules.RuleType == ColorRuleType.None)
 				{
 					// Categorical
 					defaultColoring = Coloring.SetDefaultScheme(rules, RuleMode.Categorical, colorSchemePreferences);

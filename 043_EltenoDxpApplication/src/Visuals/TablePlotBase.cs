@@ -1494,6 +1494,14 @@ namespace Elteno.Dxp.Application.Visuals
         internal TablePlotCellMap CellMap => cellMap.Value;
 
         /// <summary>
+        /// Gets the value cells of <paramref name="range"/> (cell rows counted from 0), row by row.
+        /// </summary>
+        internal IEnumerable<TablePlotCell> GetCells(CellRange range, AdditionalCellInformation additionalCellInformation)
+        {
+            return TablePlotCellMap.GetCells(this, range, additionalCellInformation);
+        }
+
+        /// <summary>
         /// Draws cell contents to a char TAB text stream.
         /// </summary>
         /// <param name="writer">TextWriter</param>
@@ -1675,7 +1683,7 @@ namespace Elteno.Dxp.Application.Visuals
             //All virtual columns that are before the one where the click took place.
             // First cross reference
             List<VirtualColumnProducer> sortedProducers = null;
-            // Only producers that the given producer does not depend on, directly or through
+            // Only producers that do not depend on the given producer, directly or through
             // others, are offered as inputs. A cycle throws instead of returning a partial list.
             if (!TopologicalSort.GetNonDependents(producer, producers, vp => vp.GetDependencies(),
                     ref sortedProducers))

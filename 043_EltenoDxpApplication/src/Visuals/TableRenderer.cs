@@ -900,7 +900,7 @@ namespace Elteno.Dxp.Application.Visuals
 
 				// Every cell draws only its bottom line, and header cells also draw their sides.
 				// Because of this, neighbouring cells never draw the same line twice.
-				if (cell.BorderStyle == BorderStyle.Default)
+				if (cell.BorderStyle == TableCellBorderStyle.Solid)
 				{
 					using (SfPen borderPen = new SfPen(cell.BorderColor))
 					{

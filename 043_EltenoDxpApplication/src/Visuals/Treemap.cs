@@ -573,7 +573,7 @@ namespace Elteno.Dxp.Application.Visuals {
 			// If a hierarchy has been returned above, use that as the axis expression
 			if (hierarchy != null && hierarchy.IsHierarchyColumn) {
 				// A hierarchy column is used pruned to its first level.
-				this.hierarchyAxis.PlotExpression = PlotExpressionParsed.PrunedHierarchyLevelCategorical(hierarchy.Name, 1);
+				this.hierarchyAxis.PlotExpression = PlotExpressionParsed.PrunedHierarchyLevelCategorical(hierarchy.Name, 1, null);
 			} else {
 				// Otherwise the axis uses the column found above or the first categorical column,
 				// first from unused columns and then from any column; if none exists, the axis is

@@ -258,7 +258,7 @@ namespace Elteno.Dxp.Application.Visuals
 
 				var featureMapColumnName = new QualifiedName("Feature_TRELLIS_FEATURE_MAP", configurationBuilder.DataConfiguration.ViewName);
 				configurationBuilder.TypeCheckContext.AddAdditionalFakeColumn(featureMapColumnName, DataType.Integer.DefaultProperties,
-					ColumnOrigin.Indirect(OriginCalculationType.Combine, origins.Build()));
+					ColumnOrigin.Indirect(OriginCalculationType.TrellisColumn, origins.Build()));
 			}
 			// The base configuration runs after the fake column is added, so base rule definitions
 			// can already see it.

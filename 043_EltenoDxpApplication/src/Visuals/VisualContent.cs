@@ -74,7 +74,7 @@ namespace Elteno.Dxp.Application.Visuals
 			// Drawing is forced through the emulated backend and wrapped in a compatibility
 			// graphics object limited to the given bounds. The caller's System.Drawing surface is
 			// only reached through that wrapper.
-			using (GraphicsFactory.UseImplementation(GraphicsBackend.Emulated))
+			using (GraphicsFactory.UseImplementation(GraphicsBackend.Skia))
 			using (var wrapper = graphics.CreateCompatibilityGraphics(bounds))
 			{
 				RenderObsoleteDoNotUse(wrapper.Graphics, bounds);
@@ -536,7 +536,7 @@ namespace Elteno.Dxp.Application.Visuals
 					return Trigger.NeverTrigger;
 				}
 
-				return visual.GetTitleTrigger();
+				return ((IVisual)visual).GetTitleTrigger();
 			});
 		}
 

@@ -452,7 +452,7 @@ namespace Elteno.Dxp.Application.Visuals
 				selection = dataView.CreateSymbolicSelectionForRowsInNonAggregatedView(rows, dataConfiguration);
 			}
 
-			if ((selection == null) || (selection.Validity == SelectionValidity.Warning) || (selection.SelectionComplexity >= table.Capabilites.MarkingWhereClauseLimit))
+			if ((selection == null) || (selection.Validity == SelectionValidity.TooComplex) || (selection.SelectionComplexity >= table.Capabilites.MarkingWhereClauseLimit))
 			{
 				// The complexity limit check is redundant since HandleMultipleSelections checks for the limit. Keeping it here just for safety.
 				errorMessage = DataResources.MarkingPlotIssueTooManyItems;
@@ -463,7 +463,7 @@ namespace Elteno.Dxp.Application.Visuals
 			// values cannot be marked symbolically.
 			if (table.IsExternal)
 			{
-				var dataTypes = GetAxes().Where(a => a.AxisMode == AxisMode.Normal && a.PlotExpressionTypeChecked != null)
+				var dataTypes = GetAxes().Where(a => a.AxisMode == AxisMode.Continuous && a.PlotExpressionTypeChecked != null)
 										 .Select(a => a.PlotExpressionTypeChecked.Expression)
 										 .Where(expr => expr != null);
 				if (dataTypes.Any(expr => expr.AxisExpressions.Any(e => e.DataType.IsNumeric && !e.DataType.IsInteger)))

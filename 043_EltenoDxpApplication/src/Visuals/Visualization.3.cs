@@ -1,4 +1,5 @@
 using System;
+using Elteno.Dxp.Application.Visuals.Styles;
 using System.Collections.Generic;
 using System.Linq;
 using Elteno.Dxp.Application.Tools;
@@ -156,7 +157,7 @@ namespace Elteno.Dxp.Application.Visuals
 			// still get the general plot preferences below.
 			if(!(this is DetailsOnDemandTablePlot))
 			{
-				Data.SetNullableProperty(VisualizationData.PropertyNames.LimitingMarkingsEmptyMessageFont, visualizationPreferences.LimitingMarkingsEmptyMessageFontInfo);
+				Data.SetNullableProperty((FontPropertyName)VisualizationData.PropertyNames.LimitingMarkingsEmptyMessageFont, visualizationPreferences.LimitingMarkingsEmptyMessageFontInfo);
 				Data.LimitingMarkingsEmptyBehavior = visualizationPreferences.LimitingMarkingsEmptyBehavior;
 				Data.LimitingMarkingsEmptyMessage = visualizationPreferences.LimitingMarkingsEmptyMessage;
 			}
@@ -872,7 +873,7 @@ namespace Elteno.Dxp.Application.Visuals
 				// A registry is built only after the node has left the Created state. Until then
 				// the base service is used instead. The registry of the visual collection, when
 				// there is one, is preferred to the base one.
-				if(InternalNodeState != InternalNodeState.Created)
+				if(InternalNodeState != InternalNodeState.New)
 				{
 					var visualCollection = Context.GetAncestor<VisualCollection>();
 					IDataPropertyRegistry registry;

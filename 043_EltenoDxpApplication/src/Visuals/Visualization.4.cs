@@ -34,8 +34,6 @@ using Elteno.Dxp.Internal;
 using Elteno.Dxp.Application.Tools;
 using Elteno.Dxp.Data.Expressions;
 using Elteno.Dxp.Application.Visuals.Configuration.ActionControl;
-using TemporaryDataTable = Elteno.Dxp.Data.TemporaryData.TemporaryDataTable;
-using Column = Elteno.Dxp.Data.TemporaryData.Column;
 using Elteno.Dxp.Data.Columns;
 using Elteno.Dxp.Drawing;
 
@@ -182,7 +180,7 @@ namespace Elteno.Dxp.Application.Visuals
             }
 
             // Version 11
-            DeserializeProperty(info, context, PropertyNames.DescriptionFont);
+            DeserializeProperty<FontInfo>(info, context, (FontPropertyName)PropertyNames.DescriptionFont);
 
             // Version 12
             if (containerPersistedVersion.MajorVersion < 12)
@@ -247,7 +245,7 @@ namespace Elteno.Dxp.Application.Visuals
             SerializeProperty(info, context, fillTimeSeriesGaps);
             SerializeProperty(info, context, showMultipleTablesMismatchWarnings);
             SerializeProperty(info, context, showDescription);
-            SerializeProperty(info, context, PropertyNames.DescriptionFont);
+            SerializeProperty<FontInfo>(info, context, (FontPropertyName)PropertyNames.DescriptionFont);
             SerializeProperty(info, context, transparency);
             SerializeProperty(info, context, useSeparateColorForMarkedItems);
             SerializeProperty(info, context, multipleTableMatches);
@@ -413,7 +411,7 @@ namespace Elteno.Dxp.Application.Visuals
                 // other data types get no axis formatter.
                 var formatter = (NumberFormatter)dataType.CreateLocalizedFormatter();
                 formatter.Category = NumberFormatCategory.Number;
-                formatter.DecimalDigitsMode = DecimalDigitsMode.Automatic;
+                formatter.DecimalDigitsMode = DecimalDigitsMode.Auto;
                 return formatter;
             }
             return null;
@@ -488,7 +486,7 @@ namespace Elteno.Dxp.Application.Visuals
                 return;
             }
 
-            AxisEvaluationMode evaluationMode = dataTable.IsExternal ? AxisEvaluationMode.InDatabase : AxisEvaluationMode.InMemory;
+            AxisEvaluationMode evaluationMode = dataTable.IsExternal ? AxisEvaluationMode.FilteredData : AxisEvaluationMode.AllData;
             ForEachNodeInSubTree(node =>
             {
                 Axis axis = node as Axis;

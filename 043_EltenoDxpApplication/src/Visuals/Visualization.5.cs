@@ -203,7 +203,7 @@ namespace Elteno.Dxp.Application.Visuals
 		[DoNotUseOutsideAssembly]
 		internal bool HasShowAllAndEmptyMarking()
 		{
-			if (Data.LimitingMarkingsEmptyBehavior != LimitingMarkingsEmptyBehavior.EmptyHasNoEffect)
+			if (Data.LimitingMarkingsEmptyBehavior != LimitingMarkingsEmptyBehavior.ShowAll)
 			{
 				// Not "show all", don't prevent caching
 				return false;

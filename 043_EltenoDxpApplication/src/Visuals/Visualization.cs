@@ -1,4 +1,5 @@
 using System;
+using Elteno.Dxp.Application.Visuals.Styles;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
@@ -159,14 +160,14 @@ namespace Elteno.Dxp.Application.Visuals
 			{
 				// Null is rejected; use DescriptionFontInfo to clear the font to null.
 				Robustness.ValidateArgumentNotNull("value", value);
-				PropertyNames.DescriptionFont.SetFontValue(this, value);
+				((FontPropertyName)PropertyNames.DescriptionFont).SetFontValue(this, value);
 			}
 		}
 
 		internal FontInfo? DescriptionFontInfo
 		{
-			get { return GetNullableProperty(PropertyNames.DescriptionFont); }
-			set { SetNullableProperty(PropertyNames.DescriptionFont, value); }
+			get { return GetNullableProperty((FontPropertyName)PropertyNames.DescriptionFont); }
+			set { SetNullableProperty((FontPropertyName)PropertyNames.DescriptionFont, value); }
 		}
 
 		/// <summary>
@@ -808,7 +809,7 @@ IBaseTableSelectionProvider baseTableSelectionProvider = null)
 
 			if (markable != null && markable.IsMarker)
 			{
-				dataTable = markable.Marker.MarkableTable;
+				dataTable = markable.Marker.DataTable;
 			}
 			else
 			{

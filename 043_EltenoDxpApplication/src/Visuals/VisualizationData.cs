@@ -1282,7 +1282,7 @@ namespace Elteno.Dxp.Application.Visuals
 			var managedExpression = whereClauseExpression.Value;
 			if (managedExpression != null && managedExpression.TableReference == null)
 			{
-				compatibilityCallbacks.AddCompatibilityConfigureCallback(this, MendWhereClauseExpression, isOptional: true);
+				compatibilityCallbacks.AddCompatibilityConfigureCallback(this, MendWhereClauseExpression);
 			}
 		}
 

@@ -27,7 +27,7 @@ namespace Elteno.Dxp.Application.Visuals
 		{
 			// Headless clients take the low limits from preferences; every other client type takes
 			// the high ones.
-			this.useLowAggregationLimits = currentClientType is ClientType.Headless;
+			this.useLowAggregationLimits = currentClientType is ClientType.AutomationServices;
 		}
 
 		#endregion

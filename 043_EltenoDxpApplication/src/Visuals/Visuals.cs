@@ -1,3 +1,4 @@
+using Elteno.Dxp.Framework.Persistence;
 namespace Elteno.Dxp.Application.Visuals
 {
 	/// <summary>

@@ -962,7 +962,7 @@ namespace Elteno.Dxp.Application.Visuals
 
 			// Multiple scales on the color axis and dual scales are reported as errors and are not
 			// drawn.
-			if (YAxis.IndividualScaling && YAxis.IndividualScalingMode == IndividualScalingMode.Column)
+			if (YAxis.IndividualScaling && YAxis.IndividualScalingMode == IndividualScalingMode.Color)
 			{
 				messages.Add(PlotMessage.Error(Resources.PlotErrorWaterfallChartCannotHandleMultipleScalesOnColor));
 			}
@@ -1123,9 +1123,9 @@ namespace Elteno.Dxp.Application.Visuals
 				if (expression.IsSimplePrunedHierarchyLevel)
 				{
 					var hierarchyName = expression.DataTableAndAxisHierarchyNames.First().Name;
-					if (table.Contains(hierarchyName))
+					if (table.Columns.Contains(hierarchyName))
 					{
-						var hierarchy = DataColumn.GetMetadataHierarchy(table[hierarchyName]);
+						var hierarchy = DataColumn.GetMetadataHierarchy(table.Columns[hierarchyName]);
 						if (hierarchy != null)
 						{
 							for (var i = 0; i < hierarchy.LevelCount; i++)

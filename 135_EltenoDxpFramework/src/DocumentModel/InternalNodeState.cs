@@ -90,5 +90,11 @@ namespace Elteno.Dxp.Framework.DocumentModel
         /// Uninitialized is 0, so HasFlag(Uninitialized) is always true.
         /// </summary>
         SharedFrozen = 0b_0000_0000_0001_0000_0000_0000_0000_0000,
+        /// <summary>
+        /// A table plot marked as the default table of a data table, whose preferences come from
+        /// the data manager (see the application's table preferences). No transition of the node
+        /// state machine leads to this state.
+        /// </summary>
+        IsTableDefault = 0b_0000_0000_0010_0000_0000_0000_0000_0000,
     }
 }

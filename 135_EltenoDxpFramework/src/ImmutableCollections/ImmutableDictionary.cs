@@ -1,3 +1,4 @@
+using System;
 using System.Collections;
 using System.Collections.Generic;
 
@@ -9,6 +10,7 @@ namespace Elteno.Dxp.Framework.ImmutableCollections
 	/// </summary>
 	/// <typeparam name="TKey">The key type.</typeparam>
 	/// <typeparam name="TValue">The value type.</typeparam>
+	[Serializable]
 	public sealed class ImmutableDictionary<TKey, TValue> : IReadOnlyDictionary<TKey, TValue>, IDictionary<TKey, TValue>
 	{
 		private readonly Dictionary<TKey, TValue> dictionary;

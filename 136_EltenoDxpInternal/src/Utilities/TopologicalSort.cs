@@ -42,6 +42,73 @@ namespace Elteno.Dxp.Internal.Utilities
 		}
 
 		/// <summary>
+		/// Gives the items that do not depend on <paramref name="item"/>, directly or through other
+		/// items, in dependency order; these can feed <paramref name="item"/> without making a
+		/// cycle.
+		/// </summary>
+		/// <returns>False when the dependencies are circular; <paramref name="nonDependents"/> is then null.</returns>
+		public static bool GetNonDependents<T>(T item, IEnumerable<T> items, DependencyGetter<T> getDependencies, ref List<T> nonDependents)
+		{
+			List<T> sorted;
+			if (!SortTopologically(items, getDependencies, out sorted))
+			{
+				nonDependents = null;
+				return false;
+			}
+
+			nonDependents = new List<T>();
+			foreach (T candidate in sorted)
+			{
+				if (!DependsOn(candidate, item, getDependencies))
+				{
+					nonDependents.Add(candidate);
+				}
+			}
+
+			return true;
+		}
+
+		/// <summary>
+		/// True when <paramref name="start"/> reaches <paramref name="target"/> by following its
+		/// dependencies.
+		/// </summary>
+		private static bool DependsOn<T>(T start, T target, DependencyGetter<T> getDependencies)
+		{
+			var comparer = EqualityComparer<T>.Default;
+			var seen = new HashSet<T>();
+			var pending = new Stack<T>();
+			pending.Push(start);
+			while (pending.Count > 0)
+			{
+				IEnumerable<T> dependencies = getDependencies(pending.Pop());
+				if (dependencies == null)
+				{
+					continue;
+				}
+
+				foreach (T dependency in dependencies)
+				{
+					if (dependency == null)
+					{
+						continue;
+					}
+
+					if (comparer.Equals(dependency, target))
+					{
+						return true;
+					}
+
+					if (seen.Add(dependency))
+					{
+						pending.Push(dependency);
+					}
+				}
+			}
+
+			return false;
+		}
+
+		/// <summary>
 		/// True when an item, following its dependencies, leads back to itself.
 		/// </summary>
 		public static bool CircularReferenceExists<T>(IEnumerable<T> items, DependencyGetter<T> getDependencies)

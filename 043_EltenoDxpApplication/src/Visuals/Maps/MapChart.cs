@@ -1,6 +1,7 @@
 namespace Elteno.Dxp.Application.Visuals.Maps
 {
     using System;
+    using Range = Elteno.Dxp.Data.Range;
     using System.Collections.Generic;
     using System.Diagnostics.CodeAnalysis;
     using System.Drawing;
