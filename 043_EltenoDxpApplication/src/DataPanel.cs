@@ -485,7 +485,7 @@ namespace Elteno.Dxp.Application
 			eventManager.AddInvariantKeeper(new Executor(() => ForEachDocumentView(UpdateTableSelection)),
 											DataPanel.PropertyNames.SelectedTable, tableStructureChange);
 
-			eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteWithoutView, UnselectColumns, GetColumnCollectionChangesTrigger(this));
+			eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteWithoutView, (node, name) => ForEachDocumentView(() => UnselectColumns(node, name)), GetColumnCollectionChangesTrigger(this));
 
 			//Sync the selected table with the selected table in the canvas.
 			eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteWithoutView, (node, name) =>

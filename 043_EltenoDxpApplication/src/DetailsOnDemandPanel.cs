@@ -94,19 +94,19 @@ namespace Elteno.Dxp.Application
             // UpdateActiveTable needs it to do anything.
             if (dataTableMon != null && activePlotCollection != null)
             {
-                eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteWithoutView, (sender, pName) => UpdateActiveTable(), dataTableMon.PropertyTrigger);
+                eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteInAffectedViews, (sender, pName) => UpdateActiveTable(), dataTableMon.PropertyTrigger);
             }
 
             IPropertyMonitor<DataMarkingSelection> markingMon = GetAmbientProperty<DataMarkingSelection>(VisualsAmbientPropertyNames.AmbientMarking);
             if (markingMon != null)
             {
-                eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteWithoutView, (sender, pName) => UpdateActiveTable(), markingMon.PropertyTrigger);
+                eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteInAffectedViews, (sender, pName) => UpdateActiveTable(), markingMon.PropertyTrigger);
             }
 
             IPropertyMonitor<Page> pageMon = GetAmbientProperty<Page>(VisualsAmbientPropertyNames.AmbientPage);
             if (pageMon != null)
             {
-                eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteWithoutView, (sender, pName) => UpdateActiveTable(), pageMon.PropertyTrigger);
+                eventManager.AddEventHandler(InternalEventExecutionMode.ExecuteInAffectedViews, (sender, pName) => UpdateActiveTable(), pageMon.PropertyTrigger);
             }
         }
 

@@ -485,7 +485,7 @@ namespace Elteno.Dxp.Application
 				Trigger.CreatePropertyTrigger(FilterPanel, FilterPanel.PropertyNames.FilteringSchemeReference));
 
 			eventManager.AddEventHandler(
-				InternalEventExecutionMode.ExecuteWithoutView,
+				InternalEventExecutionMode.ExecuteInAffectedViews,
 				UpdateActiveVisualReferences,
 				Trigger.CreatePropertyTrigger(Context.GetService<DataManager>().Tables, DataTableCollection.PropertyNames.Items),
 				Trigger.CreatePropertyTrigger(Visuals, VisualCollection.PropertyNames.CurrentVisual),

@@ -115,10 +115,12 @@ namespace Elteno.Dxp.Application
             base.UseGlobalServices(serviceProvider);
 
             // ModContentService is registered only for the EltenoNetPacked and EltenoDesktop
-            // client types, so for any other client type the web server gets whatever GetService
-            // returns for a service that was never registered. Keep this call in step with the
-            // condition in RegisterGlobalServices.
-            serviceProvider.GetService<WebView.WebServer>().Initialize(serviceProvider.GetService<Mods.ModContentService>());
+            // client types; on the others the web server serves no mod content. Keep this
+            // condition in step with the one in RegisterGlobalServices.
+            if (currentClientType == Internal.Utilities.ClientType.EltenoNetPacked || currentClientType == Internal.Utilities.ClientType.EltenoDesktop)
+            {
+                serviceProvider.GetService<WebView.WebServer>().Initialize(serviceProvider.GetService<Mods.ModContentService>());
+            }
 
             var panelRegistry = serviceProvider.GetService<Extension.PanelRegistry>();
             panelRegistry.Register(new Filters.FilterPanelFactory());

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Elteno.Dxp.Application.Extension.CustomLicense;
+using static Elteno.Dxp.Application.Extension.CustomLicense;
 using Elteno.Dxp.Data.Access.AddData;
 using Elteno.Dxp.Framework.Library;
 using Elteno.Dxp.Framework.Licenses;
@@ -30,7 +30,7 @@ namespace Elteno.Dxp.Web {
 
             // Data tables need the destination to accept SBDF documents as well as the
             // open-from-library feature; either one missing excludes them.
-            if (!destinationCapabilities.HasFlag(Framework.Persistence.DocumentTypes.SBDF)
+            if (!destinationCapabilities.HasFlag(Framework.Persistence.DocumentTypes.Data)
                 || !LicensedFeatures.OpenFromLibrary.IsEnabled(licenseManager)) {
                 unsupportedTypes.Add(InternalLibraryItemType.KnownType.DataTable);
             }

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text;
 using Elteno.Dxp.Application.WebView;
 using Elteno.Dxp.Data;
+using Elteno.Dxp.Data.Access;
 using Elteno.Dxp.Data.Access.AddData;
 using Elteno.Dxp.Data.AsyncImport;
 using Elteno.Dxp.Data.Collections;
@@ -182,7 +183,7 @@ namespace Elteno.Dxp.Web
 					if (bundle.TryGet("targetConfIndex", out outputConfigurationIndex))
 					{
 						int newStartConfigurationIndex = 0;
-						if (this.summary.TryChangeActionToAddRowsToOtherOutput(startConfigurationIndex, startItemIndex, outputConfigurationIndex, ref newStartConfigurationIndex))
+						if (this.summary.TryChangeActionToAddRowsToOtherOutput(startConfigurationIndex, startItemIndex, outputConfigurationIndex, out newStartConfigurationIndex))
 						{
 							usedButton = true;
 							// Only after a successful move to another output is the changed item
@@ -212,7 +213,7 @@ namespace Elteno.Dxp.Web
 					if (bundle.TryGet("targetConfIndex", out inputIndex))
 					{
 						int newStartConfigurationIndex2 = 0;
-						if (this.summary.TryChangeActionToAddColumnsToOtherOutput(startConfigurationIndex, startItemIndex, inputIndex, ref newStartConfigurationIndex2))
+						if (this.summary.TryChangeActionToAddColumnsToOtherOutput(startConfigurationIndex, startItemIndex, inputIndex, out newStartConfigurationIndex2))
 						{
 							usedButton = true;
 							this.Update(newStartConfigurationIndex2, this.summary.OutputConfigurations[newStartConfigurationIndex2].ConfigurationItems.Count - 1, true, true);
@@ -237,7 +238,7 @@ namespace Elteno.Dxp.Web
 					if (bundle.TryGet("targetConfIndex", out outputConfigurationIndex))
 					{
 						int newConfigurationIndex = 0;
-						if (this.summary.TryChangeActionToReplaceTableOfOtherOutput(startConfigurationIndex, startItemIndex, outputConfigurationIndex, ref newConfigurationIndex))
+						if (this.summary.TryChangeActionToReplaceTableOfOtherOutput(startConfigurationIndex, startItemIndex, outputConfigurationIndex, out newConfigurationIndex))
 						{
 							usedButton = true;
 							// After a replace-table move, item 0 of the resulting configuration is
@@ -263,7 +264,7 @@ namespace Elteno.Dxp.Web
 					{
 						GetAddDataIndices(bundle, out startConfigurationIndex, out startItemIndex);
 						int newConfigurationIndex2 = 0;
-						if (this.summary.TryChangeActionToNewTable(startConfigurationIndex, startItemIndex, ref newConfigurationIndex2))
+						if (this.summary.TryChangeActionToNewTable(startConfigurationIndex, startItemIndex, out newConfigurationIndex2))
 						{
 							this.Update(newConfigurationIndex2, 0, true, true);
 							return;
@@ -286,9 +287,9 @@ namespace Elteno.Dxp.Web
 							// When the current action already adds columns, the fade flag is
 							// false, so the row is not faded after the switch. Any other action
 							// leads to a faded row.
-							bool clearFirstRow = this.summary.OutputConfigurations[startConfigurationIndex].ConfigurationItems[startItemIndex].OutputAction.AddDataOutputType == AddDataOutputType.AddNewColumns;
+							bool clearFirstRow = this.summary.OutputConfigurations[startConfigurationIndex].ConfigurationItems[startItemIndex].OutputAction.AddDataOutputType == AddDataOutputType.Columns;
 							int newConfigurationIndex3 = 0;
-							if (this.summary.TryChangeActionToCalculatedColumns(startConfigurationIndex, startItemIndex, table, inputToAdaptSelectionsFrom, ref newConfigurationIndex3))
+							if (this.summary.TryChangeActionToCalculatedColumns(startConfigurationIndex, startItemIndex, table, inputToAdaptSelectionsFrom, out newConfigurationIndex3))
 							{
 								this.Update(newConfigurationIndex3, 0, !clearFirstRow, true);
 								return;
@@ -303,9 +304,9 @@ namespace Elteno.Dxp.Web
 							suggestedPropertyName = this.GetSuggestedPropertyName(startConfigurationIndex, startItemIndex, DataPropertyClass.Document, suggestedPropertyName);
 							// The row is faded only when the action is not already a document
 							// property, so re-choosing the same kind does not fade it.
-							bool clearSelectionsOfPropertyFirstRow = this.summary.OutputConfigurations[startConfigurationIndex].ConfigurationItems[startItemIndex].OutputAction.AddDataOutputType != AddDataOutputType.NewDocumentProperty;
+							bool clearSelectionsOfPropertyFirstRow = this.summary.OutputConfigurations[startConfigurationIndex].ConfigurationItems[startItemIndex].OutputAction.AddDataOutputType != AddDataOutputType.DocumentProperty;
 							int newConfigurationIndex4 = 0;
-							if (this.summary.TryChangeActionToDocumentProperty(startConfigurationIndex, startItemIndex, suggestedPropertyName, ref newConfigurationIndex4))
+							if (this.summary.TryChangeActionToDocumentProperty(startConfigurationIndex, startItemIndex, suggestedPropertyName, out newConfigurationIndex4))
 							{
 								this.Update(newConfigurationIndex4, 0, clearSelectionsOfPropertyFirstRow, true);
 								return;
@@ -319,10 +320,10 @@ namespace Elteno.Dxp.Web
 							string tableName = bundle.GetString("dataTableName", null);
 							DataTable dataTable = this.summary.DataManager.Tables[tableName];
 							string suggestedPropertyName2 = bundle.GetString("propertyName", null);
-							suggestedPropertyName2 = this.GetSuggestedPropertyName(startConfigurationIndex, startItemIndex, DataPropertyClass.DataTable, suggestedPropertyName2);
-							bool clearSelectionsOfPropertyFirstRow2 = this.summary.OutputConfigurations[startConfigurationIndex].ConfigurationItems[startItemIndex].OutputAction.AddDataOutputType != AddDataOutputType.NewDataTableProperty;
+							suggestedPropertyName2 = this.GetSuggestedPropertyName(startConfigurationIndex, startItemIndex, DataPropertyClass.Table, suggestedPropertyName2);
+							bool clearSelectionsOfPropertyFirstRow2 = this.summary.OutputConfigurations[startConfigurationIndex].ConfigurationItems[startItemIndex].OutputAction.AddDataOutputType != AddDataOutputType.DataTableProperty;
 							int newConfigurationIndex5 = 0;
-							if (this.summary.TryChangeActionToDataTableProperty(startConfigurationIndex, startItemIndex, suggestedPropertyName2, dataTable, ref newConfigurationIndex5))
+							if (this.summary.TryChangeActionToDataTableProperty(startConfigurationIndex, startItemIndex, suggestedPropertyName2, dataTable, out newConfigurationIndex5))
 							{
 								this.Update(newConfigurationIndex5, 0, clearSelectionsOfPropertyFirstRow2, true);
 								return;
@@ -338,10 +339,10 @@ namespace Elteno.Dxp.Web
 							int columnIndex = bundle.GetInt("dataColumnIndex", 0);
 							DataColumn dataColumn = dataTable2.Columns[columnIndex];
 							string suggestedPropertyName3 = bundle.GetString("propertyName", null);
-							suggestedPropertyName3 = this.GetSuggestedPropertyName(startConfigurationIndex, startItemIndex, DataPropertyClass.DataColumn, suggestedPropertyName3);
-							bool clearSelectionsOfPropertyFirstRow3 = this.summary.OutputConfigurations[startConfigurationIndex].ConfigurationItems[startItemIndex].OutputAction.AddDataOutputType != AddDataOutputType.NewDataColumnProperty;
+							suggestedPropertyName3 = this.GetSuggestedPropertyName(startConfigurationIndex, startItemIndex, DataPropertyClass.Column, suggestedPropertyName3);
+							bool clearSelectionsOfPropertyFirstRow3 = this.summary.OutputConfigurations[startConfigurationIndex].ConfigurationItems[startItemIndex].OutputAction.AddDataOutputType != AddDataOutputType.DataColumnProperty;
 							int newConfigurationIndex6 = 0;
-							if (this.summary.TryChangeActionToDataColumnProperty(startConfigurationIndex, startItemIndex, suggestedPropertyName3, dataColumn, ref newConfigurationIndex6))
+							if (this.summary.TryChangeActionToDataColumnProperty(startConfigurationIndex, startItemIndex, suggestedPropertyName3, dataColumn, out newConfigurationIndex6))
 							{
 								this.Update(newConfigurationIndex6, 0, clearSelectionsOfPropertyFirstRow3, true);
 								return;
@@ -393,7 +394,7 @@ namespace Elteno.Dxp.Web
 										// now holds the item is refreshed with item 0 as the
 										// changed item, so the index sent by the client may no
 										// longer be valid.
-										if (this.summary.TryExcludeOrInclude(outputConfigurationIndex2, inputIndex2, true, ref newConfigurationIndex7))
+										if (this.summary.TryExcludeOrInclude(outputConfigurationIndex2, inputIndex2, true, out newConfigurationIndex7))
 										{
 											this.Update(newConfigurationIndex7, 0, true, false);
 											return;
@@ -405,7 +406,7 @@ namespace Elteno.Dxp.Web
 									{
 										GetAddDataIndices(bundle, out outputConfigurationIndex2, out inputIndex2);
 										int newConfigurationIndex8 = 0;
-										if (this.summary.TryExcludeOrInclude(outputConfigurationIndex2, inputIndex2, false, ref newConfigurationIndex8))
+										if (this.summary.TryExcludeOrInclude(outputConfigurationIndex2, inputIndex2, false, out newConfigurationIndex8))
 										{
 											this.Update(newConfigurationIndex8, 0, true, true);
 											return;
@@ -496,7 +497,7 @@ namespace Elteno.Dxp.Web
 											{
 												// Any prompt that is not accepted stops the whole
 												// request, leaving the summary unchanged.
-												if (connection.GetPromptModels().Any((object promptModel) => promptService.Prompt(promptModel) != PromptResult.OK))
+												if (connection.GetPromptModels().Any((object promptModel) => promptService.Prompt(promptModel) != PromptResult.Ok))
 												{
 													return;
 												}
@@ -578,7 +579,7 @@ namespace Elteno.Dxp.Web
 				{
 					foreach (AddDataOutputConfiguration.ConfigurationItem item in configuration.ConfigurationItems)
 					{
-						if (item.OutputAction.TryGetPropertyName(propertyClass, ref existingName))
+						if (item.OutputAction.TryGetPropertyName(propertyClass, out existingName))
 						{
 							existingProperties.Add(existingName);
 						}
@@ -708,7 +709,7 @@ namespace Elteno.Dxp.Web
 				{
 					Json.JsonBundle bundle3 = Json.JsonBundle.Deserialize(args);
 					string propertyName = bundle3.GetString("propertyName", null);
-					AddDataOutputType propertyType = bundle3.GetEnumValue("propertyType", AddDataOutputType.NewTable);
+					AddDataOutputType propertyType = bundle3.GetEnumValue("propertyType", AddDataOutputType.Table);
 					string message = string.Empty;
 					try
 					{
@@ -723,14 +724,14 @@ namespace Elteno.Dxp.Web
 						DataPropertyClass propertyClass;
 						switch (propertyType)
 						{
-						case AddDataOutputType.NewDocumentProperty:
+						case AddDataOutputType.DocumentProperty:
 							propertyClass = DataPropertyClass.Document;
 							break;
-						case AddDataOutputType.NewDataTableProperty:
-							propertyClass = DataPropertyClass.DataTable;
+						case AddDataOutputType.DataTableProperty:
+							propertyClass = DataPropertyClass.Table;
 							break;
-						case AddDataOutputType.NewDataColumnProperty:
-							propertyClass = DataPropertyClass.DataColumn;
+						case AddDataOutputType.DataColumnProperty:
+							propertyClass = DataPropertyClass.Column;
 							break;
 						default:
 							// Only the three property output types can be validated. Any other
@@ -814,13 +815,13 @@ namespace Elteno.Dxp.Web
 			// Items can always be excluded for a floating table. For a new table, exclusion is
 			// offered only when more than one item exists across all configurations, so the last
 			// remaining item cannot be excluded.
-			jsonBundle["canExcludeItems"] = (this.summary.DataDestination == DataDestination.FloatingTable || (this.summary.DataDestination == DataDestination.NewTable && this.summary.OutputConfigurations.Sum((AddDataOutputConfiguration c) => c.ConfigurationItems.Count) > 1));
+			jsonBundle["canExcludeItems"] = (this.summary.DataDestination == DataDestination.FloatingTable || (this.summary.DataDestination == DataDestination.AddData && this.summary.OutputConfigurations.Sum((AddDataOutputConfiguration c) => c.ConfigurationItems.Count) > 1));
 			jsonBundle["allowAllExcluded"] = (this.summary.DataDestination == DataDestination.FloatingTable);
-			jsonBundle["isReplace"] = (this.summary.DataDestination == DataDestination.ReplaceExisting || this.summary.DataDestination == DataDestination.ReplaceSelectedTable);
+			jsonBundle["isReplace"] = (this.summary.DataDestination == DataDestination.ReplaceTable || this.summary.DataDestination == DataDestination.ReplaceSelectedTable);
 			// The action type is fixed only when the whole summary is a single new-table
 			// configuration holding a single item. In that case every item's canChangeAction below
 			// is false.
-			bool canChangeActionType = this.summary.DataDestination == DataDestination.NewTable && this.summary.OutputConfigurations.Count == 1 && this.summary.OutputConfigurations[0].CreatesNewTable && this.summary.OutputConfigurations[0].ConfigurationItems.Count == 1;
+			bool canChangeActionType = this.summary.DataDestination == DataDestination.AddData && this.summary.OutputConfigurations.Count == 1 && this.summary.OutputConfigurations[0].CreatesNewTable && this.summary.OutputConfigurations[0].ConfigurationItems.Count == 1;
 			// Flags the state when the document has no tables and no non-excluded configuration
 			// would create one, because nothing would hold the added data.
 			if (dataManager.Tables.Count == 0 && !(from o in this.summary.OutputConfigurations.Where((AddDataOutputConfiguration o) => !o.IsExcluded)
@@ -848,8 +849,8 @@ namespace Elteno.Dxp.Web
 				});
 			}
 			jsonBundle["existingDocumentProperties"] = AddDataSummaryWebView.GetExistingProperties(dataManager, DataPropertyClass.Document);
-			jsonBundle["existingDataTableProperties"] = AddDataSummaryWebView.GetExistingProperties(dataManager, DataPropertyClass.DataTable);
-			jsonBundle["existingDataColumnProperties"] = AddDataSummaryWebView.GetExistingProperties(dataManager, DataPropertyClass.DataColumn);
+			jsonBundle["existingDataTableProperties"] = AddDataSummaryWebView.GetExistingProperties(dataManager, DataPropertyClass.Table);
+			jsonBundle["existingDataColumnProperties"] = AddDataSummaryWebView.GetExistingProperties(dataManager, DataPropertyClass.Column);
 			string onDemandWarning = null;
 			string infoMessage = null;
 			for (int confIndex = 0; confIndex < this.summary.OutputConfigurations.Count; confIndex++)
@@ -895,18 +896,18 @@ namespace Elteno.Dxp.Web
 						input["shouldExpand"] = (expand && isChangedRecommendation);
 						// Action changes are allowed only for new-table or floating destinations
 						// and only for inputs that can be combined.
-						input["canChangeAction"] = ((this.summary.DataDestination == DataDestination.NewTable || this.summary.DataDestination == DataDestination.FloatingTable) && item.Input.CanBeCombined && !canChangeActionType);
+						input["canChangeAction"] = ((this.summary.DataDestination == DataDestination.AddData || this.summary.DataDestination == DataDestination.FloatingTable) && item.Input.CanBeCombined && !canChangeActionType);
 						input["availableActionTypes"] = item.Input.GetSortedAvailableOutputTypes();
 						input["replaceTargetIndexes"] = this.summary.GetReplaceTargetIndexes(configuration, itemIndex, dataManager);
 						input["addRowsColumnsTargetIndexes"] = this.summary.GetAddRowsColumnsTargetIndexes(configuration, itemIndex, dataManager);
 						inputInfo["id"] = item.Input.Id;
 						inputInfo["title"] = item.Input.DisplayName;
 						inputInfo["importMode"] = item.Input.CurrentImportMode;
-						if (item.Input.TryGetOnDemandWarning(ref onDemandWarning))
+						if (item.Input.TryGetOnDemandWarning(out onDemandWarning))
 						{
 							inputInfo["warningMessage"] = onDemandWarning;
 						}
-						if (item.Input.TryGetInfoMessage(ref infoMessage))
+						if (item.Input.TryGetInfoMessage(out infoMessage))
 						{
 							inputInfo["infoMessage"] = infoMessage;
 						}
@@ -935,7 +936,7 @@ namespace Elteno.Dxp.Web
 							};
 							// Database mode stays listed but is disabled when the output combines
 							// added rows or columns.
-							if (importMode == AddDataInput.ImportMode.Database && outputHasAddedRowsOrColumns)
+							if (importMode == AddDataInput.ImportMode.InDb && outputHasAddedRowsOrColumns)
 							{
 								availableImportMode["disabledReason"] = WebControlResources.SummaryView_ImportModeInDbDisabledDueToCombinedData;
 							}
@@ -980,7 +981,7 @@ namespace Elteno.Dxp.Web
 						output["isEditable"] = item.OutputAction.IsEditable;
 						output["type"] = item.OutputAction.AddDataOutputType;
 						output["configuration"] = item.OutputAction.GetActionConfiguration();
-						if (item.OutputAction.AddDataOutputType == AddDataOutputType.ReplaceTable)
+						if (item.OutputAction.AddDataOutputType == AddDataOutputType.Replace)
 						{
 							replaces = true;
 						}

@@ -21,7 +21,7 @@ using System.Reflection;
 
 namespace Elteno.Dxp.Web
 {
-	internal class AddHierarchyWebView : DialogWebView<Data.DataManager>
+	internal class AddHierarchyWebView : DialogWebView<Dxp.Data.DataManager>
 	{
 		internal class AvailableColumn
 		{
@@ -66,7 +66,7 @@ namespace Elteno.Dxp.Web
 		private readonly string selectedColumnName;
 		private string currentTableId;
 
-		public AddHierarchyWebView(Data.DataManager dataManager, DocumentView currentView, bool newMode, string hierarchyExpression, string tableId, string selectedColumnName, string[] selectedHierarchyParts) : base(dataManager)
+		public AddHierarchyWebView(Dxp.Data.DataManager dataManager, DocumentView currentView, bool newMode, string hierarchyExpression, string tableId, string selectedColumnName, string[] selectedHierarchyParts) : base(dataManager)
 		{
 			this.newMode = newMode;
 			var document = dataManager.Context.GetService<Document>();
@@ -122,7 +122,7 @@ namespace Elteno.Dxp.Web
 			}
 		}
 
-		protected override void GetInitializationScriptCore(StringBuilder scriptBuilder, Data.DataManager snapshotNode)
+		protected override void GetInitializationScriptCore(StringBuilder scriptBuilder, Dxp.Data.DataManager snapshotNode)
 		{
 			scriptBuilder.AppendFormat("Elteno.Application.AddHierarchyControl.initialize('{0}', {1});", Id, newMode.ToString().ToLower());
 		}
@@ -211,7 +211,7 @@ namespace Elteno.Dxp.Web
 			// TimeHierarchyLevel, compared case-insensitively, falls back to Day.
 			if (columnExpression.MethodNames.Count == 1)
 			{
-				TimeHierarchyLevel timeLevel = TimeHierarchyLevel.Day;
+				TimeHierarchyLevel timeLevel = TimeHierarchyLevel.DayOfMonth;
 				foreach (string value in Enum.GetNames(typeof(TimeHierarchyLevel)))
 				{
 					if (value.Equals(new List<string>(columnExpression.MethodNames)[0], StringComparison.OrdinalIgnoreCase))
@@ -241,13 +241,13 @@ namespace Elteno.Dxp.Web
 					// Date and DateTime columns expand to Year, Month and Day levels, and Time
 					// columns expand to Hour, Minute and Second. Columns from other tables are
 					// skipped.
-					if (item.Properties.DataType == Data.DataType.Date || item.Properties.DataType == Data.DataType.DateTime)
+					if (item.Properties.DataType == Dxp.Data.DataType.Date || item.Properties.DataType == Dxp.Data.DataType.DateTime)
 					{
 						hierarchyDatas.Add(new HierarchyData(item.Name, TimeHierarchyLevel.Year));
 						hierarchyDatas.Add(new HierarchyData(item.Name, TimeHierarchyLevel.Month));
-						hierarchyDatas.Add(new HierarchyData(item.Name, TimeHierarchyLevel.Day));
+						hierarchyDatas.Add(new HierarchyData(item.Name, TimeHierarchyLevel.DayOfMonth));
 					}
-					else if (item.Properties.DataType == Data.DataType.Time)
+					else if (item.Properties.DataType == Dxp.Data.DataType.Time)
 					{
 						hierarchyDatas.Add(new HierarchyData(item.Name, TimeHierarchyLevel.Hour));
 						hierarchyDatas.Add(new HierarchyData(item.Name, TimeHierarchyLevel.Minute));
@@ -375,7 +375,7 @@ namespace Elteno.Dxp.Web
 			}
 		}
 
-		protected override IReadResult InvokeReadImpl(string method, string args, Data.DataManager snapshotNode, ReadContext readContext)
+		protected override IReadResult InvokeReadImpl(string method, string args, Dxp.Data.DataManager snapshotNode, ReadContext readContext)
 		{
 			var document = snapshotNode.Context.GetService<Document>();
 			var arguments = JsonSerializer.Deserialize<Arguments>(args);

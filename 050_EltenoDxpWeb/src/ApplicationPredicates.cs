@@ -150,7 +150,7 @@ namespace Elteno.Dxp.Web {
 		public bool IsInsightsForMarkingEnabled(Visualization visualization) {
 			// Returns false for a null visualization, when the insight service is disabled, or
 			// when marked-data insights are switched off in preferences.
-			if (visualization == null || this.applicationPreferences.InsightServiceExecutionMode == InsightServiceExecutionMode.Disabled || this.applicationPreferences.InsightsForMarkedDataEnabled == false) {
+			if (visualization == null || this.applicationPreferences.InsightServiceExecutionMode == InsightServiceExecutionMode.Off || this.applicationPreferences.InsightsForMarkedDataEnabled == false) {
 				return false;
 			}
 			var dataTable = visualization.Data.DataTableReference;

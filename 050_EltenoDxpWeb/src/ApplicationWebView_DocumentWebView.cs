@@ -200,7 +200,7 @@ namespace Elteno.Dxp.Web
 			public void AddExternalAction(JsonBundle bundle)
 			{
 				MeshActionEndPoint endPoint = MeshActionEndPoint.TryCreate(bundle, out var errorMessage);
-				ExternalActionInput[] inputs = endPoint?.TryCreateActionInputs(ref errorMessage);
+				ExternalActionInput[] inputs = endPoint?.TryCreateActionInputs(out errorMessage);
 				if (endPoint != null && inputs != null)
 				{
 					var externalAction = new ExternalAction(bundle.GetString("title"), endPoint);

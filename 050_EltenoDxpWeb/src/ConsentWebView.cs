@@ -53,14 +53,21 @@ namespace Elteno.Dxp.Web
 
         /// <summary>
         /// Fails unless args is JSON holding a "consentDecision" object that converts to a
-        /// decision; consentDecision starts as null because it is passed by ref.
+        /// decision; consentDecision is null unless the conversion succeeds.
         /// </summary>
         private static bool TryParseConsentDecision(string args, out ConsentDecision consentDecision)
         {
             consentDecision = null;
             return JsonBundle.TryDeserialize(args, out JsonBundle argsBundle)
                 && argsBundle.TryGet("consentDecision", out JsonBundle consentDecisionBundle)
-                && ConsentDecision.TryFromBundle(consentDecisionBundle, ref consentDecision);
+                && ConsentDecision.TryFromBundle(consentDecisionBundle, out consentDecision);
+        }
+
+        /// <summary>
+        /// Consent is given through a read on the background thread; no modify call is handled.
+        /// </summary>
+        protected override void InvokeModifyCore(string method, string args)
+        {
         }
 
         protected override IReadResult InvokeReadOnBackgroundThreadCore(string method, string args)
@@ -146,8 +153,7 @@ namespace Elteno.Dxp.Web
                 case DocumentLocationType.Server:
                     if (this.connectivityService.Server != null)
                     {
-                        newConsentManager = new ConsentManager(this.connectivityService.Server,
-                            this.documentManager.DocumentSaveLocation.Id);
+                        newConsentManager = new ConsentManager(this.documentManager.DocumentSaveLocation.Id);
                     }
 
                     break;

@@ -48,8 +48,8 @@ namespace Elteno.Dxp.Web {
 
 			// Stays null when the view is not created on an application thread; StartTask uses it
 			// without a check.
-			if (ApplicationThread.ApplicationThreadOfCurrentThread != null) {
-				threadSettings = ApplicationThread.ApplicationThreadOfCurrentThread.ApplicationThreadSettings;
+			if (Framework.ApplicationModel.ApplicationThread.ApplicationThreadOfCurrentThread != null) {
+				threadSettings = Framework.ApplicationModel.ApplicationThread.ApplicationThreadOfCurrentThread.ApplicationThreadSettings;
 			}
 
 			this.progressService = analysisApplication.RequireService<ProgressService>();

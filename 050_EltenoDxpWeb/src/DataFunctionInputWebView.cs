@@ -1,3 +1,4 @@
+using Elteno.Dxp.Framework.Services;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -5,7 +6,6 @@ using System.Linq;
 using System.Text;
 using System.Drawing;
 using Elteno.Dxp.Application;
-using Elteno.Dxp.Application.Axis.Visual;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.Preferences;
 using Elteno.Dxp.Data;
@@ -17,7 +17,6 @@ using Elteno.Dxp.Data.NameMappers;
 using Elteno.Dxp.Json;
 using Elteno.Dxp.Web.Forms.Data;
 using Elteno.Dxp.Internal;
-using Elteno.Dxp.Internal.Services;
 using Elteno.Dxp.Application.WebView;
 using Elteno.Dxp.Data.DataProperties;
 using Elteno.Dxp.Data.Exceptions;
@@ -169,8 +168,8 @@ namespace Elteno.Dxp.Web
             // renamed or retyped.
             var affectedParameters = new HashSet<DataFunctionInputType>
             {
-                DataFunctionInputType.SingleColumn,
-                DataFunctionInputType.MultipleColumns
+                DataFunctionInputType.Column,
+                DataFunctionInputType.Columns
             };
             RedrawEvenIfSameParameters(i => affectedParameters.Contains(i.InputType));
         }
@@ -179,7 +178,7 @@ namespace Elteno.Dxp.Web
         {
             var affectedParameters = new HashSet<DataFunctionInputType>
             {
-                DataFunctionInputType.MultipleTables
+                DataFunctionInputType.Table
             };
             RedrawEvenIfSameParameters(i => affectedParameters.Contains(i.InputType));
         }
@@ -191,8 +190,8 @@ namespace Elteno.Dxp.Web
             var affectedParameters = new HashSet<DataFunctionInputType>
             {
                 DataFunctionInputType.ColumnProperty,
-                DataFunctionInputType.ColumnSearchExpression,
-                DataFunctionInputType.TableProperty,
+                DataFunctionInputType.ColumnSearch,
+                DataFunctionInputType.DataTableProperty,
                 DataFunctionInputType.DocumentProperty,
                 DataFunctionInputType.Expression
             };
@@ -203,7 +202,7 @@ namespace Elteno.Dxp.Web
         {
             var affectedParameters = new HashSet<DataFunctionInputType>
             {
-                DataFunctionInputType.ColumnSearchExpression,
+                DataFunctionInputType.ColumnSearch,
                 DataFunctionInputType.Expression
             };
             RedrawEvenIfSameParameters(i => affectedParameters.Contains(i.InputType));
@@ -214,7 +213,7 @@ namespace Elteno.Dxp.Web
             var affectedParameters = new HashSet<DataFunctionInputType>
             {
                 DataFunctionInputType.ColumnProperty,
-                DataFunctionInputType.TableProperty,
+                DataFunctionInputType.DataTableProperty,
                 DataFunctionInputType.DocumentProperty
             };
             RedrawEvenIfSameParameters(i => affectedParameters.Contains(i.InputType));
@@ -247,7 +246,7 @@ namespace Elteno.Dxp.Web
 
         private void UpdateBehaviorChanged()
         {
-            Update(GetFullMethodName("updateBehaviorChanged('{0}',{1})"), Id, JsonSerializer.Serialize(Model.UpdateBehavior == DataFunctionUpdateBehavior.Auto));
+            Update(GetFullMethodName("updateBehaviorChanged('{0}',{1})"), Id, JsonSerializer.Serialize(Model.UpdateBehavior == DataFunctionUpdateBehavior.Automatic));
         }
 
         private void InstanceNameChanged()
@@ -347,7 +346,7 @@ namespace Elteno.Dxp.Web
                 // the editor it is only kept on the prompt model.
                 if (TuningPopoutMode)
                 {
-                    Model.UpdateBehavior = refreshAutomatically ? DataFunctionUpdateBehavior.Auto : DataFunctionUpdateBehavior.Manual;
+                    Model.UpdateBehavior = refreshAutomatically ? DataFunctionUpdateBehavior.Automatic : DataFunctionUpdateBehavior.Manual;
                 }
             }
             else if (method.EqualsOrdinal("SetGroupOptional"))
@@ -448,7 +447,7 @@ namespace Elteno.Dxp.Web
         /// </summary>
         private DataFunctionInputType FixInputTypeForEdit(DataFunctionInputType inputType)
         {
-            if (inputType == DataFunctionInputType.TableProperty || inputType == DataFunctionInputType.ColumnProperty)
+            if (inputType == DataFunctionInputType.DataTableProperty || inputType == DataFunctionInputType.ColumnProperty)
             {
                 return DataFunctionInputType.Expression;
             }
@@ -493,7 +492,7 @@ namespace Elteno.Dxp.Web
                     string preview = string.Empty;
                     switch (currentHandler)
                     {
-                        case DataFunctionInputType.ColumnSearchExpression:
+                        case DataFunctionInputType.ColumnSearch:
                         {
                             if (input.TryGetColumnSearchExpression(out _, out string col))
                             {
@@ -501,7 +500,7 @@ namespace Elteno.Dxp.Web
                             }
                             break;
                         }
-                        case DataFunctionInputType.MultipleTables:
+                        case DataFunctionInputType.Table:
                         {
                             if (input.TryGetColumnSearchExpression(out string table, out _))
                             {
@@ -509,8 +508,8 @@ namespace Elteno.Dxp.Web
                             }
                             break;
                         }
-                        case DataFunctionInputType.SingleColumn:
-                        case DataFunctionInputType.MultipleColumns:
+                        case DataFunctionInputType.Column:
+                        case DataFunctionInputType.Columns:
                         {
                             if (input.TryGetSimpleColumnNames(out IList<QualifiedName> columns))
                             {
@@ -549,7 +548,7 @@ namespace Elteno.Dxp.Web
                             preview = Localization.Format(WebControlResources.DataFunctionInputControl_ExpressionPreview, input.Expression);
                             break;
                         }
-                        case DataFunctionInputType.NoInput:
+                        case DataFunctionInputType.None:
                         {
                             preview = string.Empty;
                             break;
@@ -644,18 +643,18 @@ namespace Elteno.Dxp.Web
 
                 switch (inputType)
                 {
-                    case DataFunctionInputType.NoInput:
+                    case DataFunctionInputType.None:
                     case DataFunctionInputType.Expression:
                         break;
-                    case DataFunctionInputType.ColumnSearchExpression:
-                    case DataFunctionInputType.MultipleTables:
+                    case DataFunctionInputType.ColumnSearch:
+                    case DataFunctionInputType.Table:
                         if (input.TryGetColumnSearchExpression(out string table, out string searchExpression))
                         {
                             bundleResult.SetColumnSearch(dataManager, table, searchExpression);
                         }
                         break;
-                    case DataFunctionInputType.SingleColumn:
-                    case DataFunctionInputType.MultipleColumns:
+                    case DataFunctionInputType.Column:
+                    case DataFunctionInputType.Columns:
                         if (input.TryGetSimpleColumnNames(out IList<QualifiedName> columns))
                         {
                             bundleResult.SetColumnNames(columns);
@@ -698,7 +697,7 @@ namespace Elteno.Dxp.Web
                             }
                         }
                         break;
-                    case DataFunctionInputType.TableProperty:
+                    case DataFunctionInputType.DataTableProperty:
                         {
                             if (input.TryGetSimpleTablePropertyName(out string tableName, out string propertyName))
                             {
@@ -938,7 +937,7 @@ namespace Elteno.Dxp.Web
             errorMessage = string.Empty;
             // Works on a clone so that turning on exact parsing does not change the shared
             // formatter of the data type.
-            var formatter = (DataFormatterBase)dataType.Formatter.Clone();
+            var formatter = (DataFormatterBase)((ICloneable)dataType.Formatter).Clone();
             // Exact parsing rejects input that only partly matches the format.
             formatter.ExactParse = true;
             if (formatter.TryParse(valueAsString, out object parsedVal))
@@ -1290,7 +1289,7 @@ namespace Elteno.Dxp.Web
                         var bundle = new JsonBundle { { "name", qn.Name } };
                         // An entry is an error when the column no longer exists or its data type
                         // is no longer allowed for the parameter.
-                        if (!(dataTable.Columns.TryGetValue(qn.Name, out var column) && inputParam.IsAllowedDataColumn(column)))
+                        if (!(dataTable.Columns.TryGetValue(qn.Name, out var column) && inputParam.IsAllowedDataType(column.DataType)))
                         {
                             bundle["error"] = true;
                             yield return bundle;
@@ -1324,7 +1323,7 @@ namespace Elteno.Dxp.Web
         private void SetInputType(JsonBundle args)
         {
             var inputName = args.GetString("inputName");
-            var inputType = args.GetEnumValue<DataFunctionInputType>("inputType", DataFunctionInputType.NoInput);
+            var inputType = args.GetEnumValue<DataFunctionInputType>("inputType", DataFunctionInputType.None);
             // Cached before any check, so even an unknown name or a missing input remembers the
             // user's choice for the next GetInputState.
             currentInputHandlerType[inputName] = inputType;
@@ -1360,7 +1359,7 @@ namespace Elteno.Dxp.Web
                             RemoveInput();
                         }
                         break;
-                    case DataFunctionInputType.SingleColumn:
+                    case DataFunctionInputType.Column:
                         if (input.TryGetSimpleColumnName(out _))
                         {
                             ChangeInputType();
@@ -1370,7 +1369,7 @@ namespace Elteno.Dxp.Web
                             RemoveInput();
                         }
                         break;
-                    case DataFunctionInputType.MultipleColumns:
+                    case DataFunctionInputType.Columns:
                         if (input.TryGetSimpleColumnNames(out _))
                         {
                             ChangeInputType();
@@ -1380,10 +1379,10 @@ namespace Elteno.Dxp.Web
                             RemoveInput();
                         }
                         break;
-                    case DataFunctionInputType.NoInput:
+                    case DataFunctionInputType.None:
                         Model.Inputs.Remove(inputParam);
                         break;
-                    case DataFunctionInputType.ColumnSearchExpression:
+                    case DataFunctionInputType.ColumnSearch:
                         if (input.TryGetColumnSearchExpression(out _, out _))
                         {
                             ChangeInputType();
@@ -1397,7 +1396,7 @@ namespace Elteno.Dxp.Web
                                 inputParam,
                                 DataFunctionInput.CreateColumnSearchExpression(input.DataTableReference.Name, "*"),
                                 input.IncludeActiveFiltering,
-                                DataFunctionInputType.ColumnSearchExpression,
+                                DataFunctionInputType.ColumnSearch,
                                 promptModel.LogContext,
                                 input.Selections.ToArray());
                         }
@@ -1406,7 +1405,7 @@ namespace Elteno.Dxp.Web
                             RemoveInput();
                         }
                         break;
-                    case DataFunctionInputType.MultipleTables:
+                    case DataFunctionInputType.Table:
                         // A table input is always rebuilt as an all-columns search of the current
                         // table. With no table, the input is removed.
                         if (input.DataTableReference != null)
@@ -1416,7 +1415,7 @@ namespace Elteno.Dxp.Web
                                 inputParam,
                                 columnSearch,
                                 input.IncludeActiveFiltering,
-                                DataFunctionInputType.MultipleTables,
+                                DataFunctionInputType.Table,
                                 promptModel.LogContext,
                                 input.Selections.ToArray());
                         }

@@ -70,10 +70,10 @@ internal class ExportDataWebView : WebView<Document>
 		ExportDataToFileControl.Arguments arguments = ExportDataToFileControl.Arguments.FromJson(args);
 		switch ((ExportDataToFileControl.ModifyMethods)Enum.Parse(typeof(ExportDataToFileControl.ModifyMethods), method))
 		{
-		case ExportDataToFileControl.ModifyMethods.close:
+		case ExportDataToFileControl.ModifyMethods.CloseDialog:
 			removeFromParent(this);
 			break;
-		case ExportDataToFileControl.ModifyMethods.exportData:
+		case ExportDataToFileControl.ModifyMethods.SaveData:
 		{
 			ExportResult exportResult = new ExportResult
 			{
@@ -99,7 +99,7 @@ internal class ExportDataWebView : WebView<Document>
 				// it points at can be resolved by Id.
 				IExportResults service = document.GetService<IWebAnalysis>().GetService<IExportResults>();
 				service.AddResult(exportResult.Id, exportResult);
-				string script = ScriptBuilder.BuildExportResultOpenScript(exportResult, isRealDownload: true);
+				string script = ScriptBuilder.BuildExportResultOpenScript(exportResult, download: true);
 				Update(script);
 			}
 			break;
@@ -114,7 +114,7 @@ internal class ExportDataWebView : WebView<Document>
 	{
 		switch ((ExportDataToFileControl.ReadMethods)Enum.Parse(typeof(ExportDataToFileControl.ReadMethods), method))
 		{
-		case ExportDataToFileControl.ReadMethods.read:
+		case ExportDataToFileControl.ReadMethods.GetDialogData:
 		{
 			List<ExportDataToFileControl.Visualization> list = GenerateVisualizationsList();
 			List<ExportDataToFileControl.GenericElement> list2 = GenerateDataTableList();
@@ -122,7 +122,7 @@ internal class ExportDataWebView : WebView<Document>
 			ExportDataToFileControl.DataTable valueToSend2 = GenerateCurrentDataTable(snapshotNode, out dataMarkingInitialIndex);
 			// The factory list is loaded only during a read; GetCurrentFactory and
 			// GenerateAllFileFormats depend on a read having happened first.
-			dataWriterFactories = dataWriterRegistry.GetOrderDataWriters(isIncludingNotUiVisibles: false);
+			dataWriterFactories = dataWriterRegistry.GetOrderDataWriters(false);
 			List<ExportDataToFileControl.DropdownItem> listOfFileFormats2 = GenerateAllFileFormats();
 			// The second format list holds just the spreadsheet format, so the client can offer it
 			// alone for visuals that do not allow every format.
@@ -133,7 +133,7 @@ internal class ExportDataWebView : WebView<Document>
 			};
 			return new ExportDataToFileControl.DialogData(list.ToArray(), dataVisualizations.SelectedIndex, list2.ToArray(), dataTableItems.SelectedIndex, dataMarkingInitialIndex, valueToSend2, listOfFileFormats2.ToArray(), listOfFileFormats.ToArray(), isDataCanvasVisible).AsReadResult();
 		}
-		case ExportDataToFileControl.ReadMethods.setTable:
+		case ExportDataToFileControl.ReadMethods.ChangeActiveTable:
 		{
 			string selectedTableName = ExportDataToFileControl.Arguments.FromJson(args).SelectedTableName;
 			// The client sends the table name; the lookup goes by name, while the rest of this
@@ -143,7 +143,7 @@ internal class ExportDataWebView : WebView<Document>
 			int num = 0;
 			foreach (DataMarkingSelection marking in snapshotNode.Data.Markings)
 			{
-				int markingRows = marking.GetSelection(dataTable).CalculateNumberOfIncludedRows(dataTable);
+				int markingRows = marking.GetSelection2(dataTable).CalculateNumberOfIncludedRows(dataTable);
 				// The second color is the marking color darkened to three quarters per channel
 				// with integer division, for example R 200, G 100, B 1 becomes 150, 75, 0; alpha
 				// is left at 255 by Color.FromArgb.
@@ -203,7 +203,7 @@ internal class ExportDataWebView : WebView<Document>
 			int num2 = 0;
 			foreach (DataMarkingSelection marking in snapshotNode.Data.Markings)
 			{
-				int markingRows = marking.GetSelection(dataTable).CalculateNumberOfIncludedRows(dataTable);
+				int markingRows = marking.GetSelection2(dataTable).CalculateNumberOfIncludedRows(dataTable);
 				ExportDataToFileControl.Marking item = new ExportDataToFileControl.Marking(marking.Name, num2, ColorTranslator.ConvertToJavaScriptColor(marking.Color), ColorTranslator.ConvertToJavaScriptColor(Color.FromArgb(marking.Color.R * 3 / 4, marking.Color.G * 3 / 4, marking.Color.B * 3 / 4)), (double)markingRows);
 				list.Add(item);
 				num2++;
@@ -393,7 +393,7 @@ internal class ExportDataWebView : WebView<Document>
 				{
 					// FilteredRowsCount stays 0 for every table when the page has no active
 					// filtering selection.
-					Selection selection = dataSelection.GetSelection(table);
+					Selection selection = dataSelection.GetSelection2(table);
 					dataTableItem.FilteredRowsCount = selection.CalculateNumberOfIncludedRows(table);
 				}
 				mockComboBox.Elements.Add(dataTableItem);
@@ -581,13 +581,13 @@ internal class ExportDataWebView : WebView<Document>
 				}
 				else
 				{
-					exportableVisualization.ExportDataByTypeIdentifier(dataWriterIdentifier, exportStream, withParameterDialog: false, onlyMarkedRows: false);
+					exportableVisualization.ExportDataByTypeIdentifier(dataWriterIdentifier, exportStream, false, onlyMarked: false);
 				}
 			}
 			else
 			{
 				// Only table plots honor the marked-items flag through the chosen writer.
-				exportableVisualization.ExportDataByTypeIdentifier(dataWriterIdentifier, exportStream, withParameterDialog: false, valueOrDefault);
+				exportableVisualization.ExportDataByTypeIdentifier(dataWriterIdentifier, exportStream, false, valueOrDefault);
 			}
 		}
 
@@ -614,9 +614,9 @@ internal class ExportDataWebView : WebView<Document>
 			if (dataWriter.CanWriteFromReader)
 			{
 				// Updates to the table are ignored while the rows are being read.
-				DataTableDataSource dataTableDataSource = new DataTableDataSource(dataTable, selection, asReadOnly: true, DataTableDataSourceUpdateBehavior.Ignore);
+				DataTableDataSource dataTableDataSource = new DataTableDataSource(dataTable, selection);
 				using DataSourceConnection dataSourceConnection = dataTableDataSource.Connect(dataTable, DataSourcePromptMode.None);
-				using DataRowReader dataRowReader = dataSourceConnection.ExecuteQuery();
+				using DataRowReader dataRowReader = dataSourceConnection.ExecuteQuery2();
 				Set<string> selectedNames = new Set<string>(list);
 				List<DataRowReaderColumn> list2 = new List<DataRowReaderColumn>();
 				foreach (DataRowReaderColumn column2 in dataRowReader.Columns)
@@ -631,7 +631,7 @@ internal class ExportDataWebView : WebView<Document>
 			}
 			else
 			{
-				dataWriter.Write(exportStream, dataTable, selection.GetSelection(dataTable), list);
+				dataWriter.Write(exportStream, dataTable, selection.GetSelection2(dataTable), list);
 			}
 		}
 	}

@@ -634,10 +634,10 @@ namespace Elteno.Dxp.Web
 			string url;
 			switch (icon.KnownIcon.Value)
 			{
-				case AdapterLibraryIcon.Known.MainLibraryIcon:
+				case AdapterLibraryIcon.Known.Default:
 					url = @"Images/Application/LibraryMain16x16.svg";
 					break;
-				case AdapterLibraryIcon.Known.Streaming:
+				case AdapterLibraryIcon.Known.DataStreams:
 					url = @"Images/Data/Streaming16x16.svg";
 					break;
 				// A new known icon value must be mapped here, otherwise listing libraries throws.
@@ -664,17 +664,17 @@ namespace Elteno.Dxp.Web
 				case AdapterLibraryItemIcon.Known.DataConnection:
 					url = @"Images/Application/DataConnection32x32.svg";
 					break;
-				case AdapterLibraryItemIcon.Known.DataFiles:
+				case AdapterLibraryItemIcon.Known.DataTable:
 					url = @"Images/Application/DataFilesIcon32x32.svg";
 					break;
-				case AdapterLibraryItemIcon.Known.DataFilesDisabled:
+				case AdapterLibraryItemIcon.Known.DisabledDataTable:
 					addBackground = false;
 					url = @"Images/Application/DataFilesIconDisabled32x32.svg";
 					break;
-				case AdapterLibraryItemIcon.Known.Streaming:
+				case AdapterLibraryItemIcon.Known.EnabledStreamingTable:
 					url = @"Images/Data/Streaming32x32.svg";
 					break;
-				case AdapterLibraryItemIcon.Known.StreamingDisabled:
+				case AdapterLibraryItemIcon.Known.DisabledStreamingTable:
 					url = @"Images/Data/StreamingDisabled32x32.svg";
 					break;
 				case AdapterLibraryItemIcon.Known.Folder:

@@ -1,3 +1,5 @@
+using Elteno.Dxp.Internal;
+using Elteno.Dxp.Drawing;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -63,7 +65,7 @@ namespace Elteno.Dxp.Web
 
         protected override void InvokeModifyCore(string method, string args)
         {
-            if (FavoriteContentCommandId.OpenLibraryEntry.ToString().Equals(method, StringComparison.Ordinal))
+            if (FavoriteContentCommandId.OpenFromLibrary.ToString().Equals(method, StringComparison.Ordinal))
             {
                 OpenLibraryEntry(args);
             }
@@ -75,7 +77,7 @@ namespace Elteno.Dxp.Web
         /// </summary>
         protected override IReadResult? InvokeReadOnBackgroundThreadCore(string method, string args)
         {
-            if (FavoriteContentCommandId.GetList.ToString().Equals(method, StringComparison.Ordinal))
+            if (FavoriteContentCommandId.GetFavorites.ToString().Equals(method, StringComparison.Ordinal))
             {
                 List<JsonBundle> items = new List<JsonBundle>();
                 try
@@ -116,13 +118,13 @@ namespace Elteno.Dxp.Web
                 catch (Exception e)
                 {
                     Logger.Error(e);
-                    this.RequireService<NotificationService>().AddErrorNotification(WebControlResources.NotificationPopout_GetFavoritesError_Title, new LibraryException(LibraryExceptionFaultCode.FailedQuery, WebControlResources.NotificationPopout_GetFavoritesError_Summary.Format()));
+                    this.RequireService<NotificationService>().AddErrorNotification(WebControlResources.NotificationPopout_GetFavoritesError_Title, new LibraryException(LibraryExceptionFaultCode.UnexpectedResult, WebControlResources.NotificationPopout_GetFavoritesError_Summary.Format()));
                     return null;
                 }
 
                 return items.AsReadResult();
             }
-            else if (FavoriteContentCommandId.SetItemIsFavorite.ToString().Equals(method, StringComparison.Ordinal))
+            else if (FavoriteContentCommandId.UpdateFavorites.ToString().Equals(method, StringComparison.Ordinal))
             {
                 // Changing a favourite needs the library online. When offline the request is
                 // ignored without any notification.
@@ -156,7 +158,7 @@ namespace Elteno.Dxp.Web
             {
                 var notificationService = this.RequireService<NotificationService>();
                 Logger.Error(e);
-                notificationService.AddErrorNotification(WebControlResources.NotificationPopout_UpdateFavoriteError_Title, new LibraryException(LibraryExceptionFaultCode.FailedQuery, WebControlResources.NotificationPopout_UpdateFavoriteError_Summary.Format()));
+                notificationService.AddErrorNotification(WebControlResources.NotificationPopout_UpdateFavoriteError_Title, new LibraryException(LibraryExceptionFaultCode.UnexpectedResult, WebControlResources.NotificationPopout_UpdateFavoriteError_Summary.Format()));
                 return null;
             }
 
@@ -240,7 +242,7 @@ namespace Elteno.Dxp.Web
         /// </summary>
         private bool TryGetViewDetailsDisabledReason(LibraryEntry libraryEntry, out string? disabledReason)
         {
-            if ((libraryEntry.Permissions & LibraryPermissionTypes.View) == 0)
+            if ((libraryEntry.Permissions & Framework.Library.Permissions.Read) == 0)
             {
                 disabledReason = WebControlResources.LibraryItemViewDetailsInsufficientPermissions.Format(libraryEntry.Title);
                 return true;
@@ -258,7 +260,7 @@ namespace Elteno.Dxp.Web
         {
             // Mods cannot be opened while a file is open, and need an analysis with tables to
             // place the visualization in.
-            if (libraryEntry.ItemType.Type == CoreLibraryItemType.TypeMod)
+            if (libraryEntry.ItemType.Type == InternalLibraryItemType.KnownType.Mod)
             {
                 if (addDataEngine.FileOpen)
                 {
@@ -286,7 +288,7 @@ namespace Elteno.Dxp.Web
                 }
             }
 
-            if ((libraryEntry.Permissions & LibraryPermissionTypes.View) == 0)
+            if ((libraryEntry.Permissions & Framework.Library.Permissions.Read) == 0)
             {
                 disabledReason = WebControlResources.LibraryInsufficientPermissions.Format(libraryEntry.Title);
                 return true;
@@ -354,7 +356,7 @@ namespace Elteno.Dxp.Web
         public void OpenLibraryEntry(LibraryEntry libraryEntry)
         {
             // Mods are added as visualizations. Every other type goes through the add-data engine.
-            if (libraryEntry.ItemType.Type.Equals(CoreLibraryItemType.TypeMod))
+            if (libraryEntry.ItemType.Type.Equals(InternalLibraryItemType.KnownType.Mod))
             {
                 OpenModFromLibraryEntry(libraryEntry);
             }

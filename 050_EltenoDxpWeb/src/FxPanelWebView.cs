@@ -182,7 +182,7 @@ internal class FxPanelWebView : NonDocumentWebView
         {
             if (cache.TryGet(entry.Id, out PinnedFunctionDefinition existing) && existing.ModifiedDate == entry.ModifiedDate)
                 fd = existing.FunctionDefinition;
-            else if (!libraryFunctionDefinitions.TryLoadFunctionDefinition(entry, ref fd, out Exception _))
+            else if (!libraryFunctionDefinitions.TryLoadFunctionDefinition(entry, out fd, out Exception _))
             {
                 // A failed load is audited with empty name and service type and a null path,
                 // because no definition is available to describe it.
@@ -298,7 +298,7 @@ internal class FxPanelWebView : NonDocumentWebView
         // had to load the entry.
         if (df == null)
         {
-            if (!library.TryLoadFunctionDefinition(entry, ref df, out var _))
+            if (!library.TryLoadFunctionDefinition(entry, out df, out var _))
                 return null;
         }
 

@@ -1,4 +1,5 @@
 namespace Elteno.Dxp.Web {
+    using Elteno.Dxp.Shared;
     using System;
     using Elteno.Dxp.Application;
     using Elteno.Dxp.Application.Calculations;
@@ -116,7 +117,7 @@ namespace Elteno.Dxp.Web {
                     dataTableExists = true;
                     externalTableExists = document.Data.Tables.Any(t => !t.IsExternal);
                 }
-                enabled = pfd.FunctionDefinition.IsUsableForLoad(externalTableExists, false, dataTableExists, ref msg);
+                enabled = pfd.FunctionDefinition.IsUsableForLoad(externalTableExists, false, dataTableExists, out msg);
             }
             JsonBundle bundle = new JsonBundle {
                 ["displayName"] = pfd.DisplayName,

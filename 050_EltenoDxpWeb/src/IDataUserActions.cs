@@ -30,13 +30,13 @@ namespace Elteno.Dxp.Web
         /// A null initialSortChoice lets the dialog choose its own starting choice; onClose is
         /// optional.
         /// </summary>
-        void SetSortOrder(DataColumn column, SortOrderDialog.SortChoice? initialSortChoice, System.Action onClose = null);
+        void SetSortOrder(DataColumn column, Dxp.Data.SortOrderDialog.SortChoice? initialSortChoice, System.Action onClose = null);
         void EditDisplayValuesSettings(DataColumn column);
         /// <summary>
         /// Unlike SetSortOrder, onClose has no default here, so callers must pass it explicitly,
         /// even if it is null.
         /// </summary>
-        void EditColumnFormattingSettings(DataColumn column, FormattingControl.FormatterKey? initialFormatterType, System.Action onClose);
+        void EditColumnFormattingSettings(DataColumn column, Dxp.Data.FormattingControl.FormatterKey? initialFormatterType, System.Action onClose);
         void ShowFxTuningPopout(DataFunction dataFunction, Rectangle anchor);
         void EditDataFunctionInputs(DataFunction dataFunction);
         void EditDataFunctionOutput(DataFunction dataFunction, OutputParameter outputParameter);

@@ -11,14 +11,13 @@ using Elteno.Dxp.Services;
 using Elteno.Dxp.Web.Forms;
 using System.Net.WebSockets;
 using Elteno.Dxp.Json;
-using Elteno.Dxp.Framework.Internal;
 namespace Elteno.Dxp.Web
 {
     /// <summary>
     /// A single analysis session in the web client; it inherits WebSocket sending from
     /// IWebSocketSend.
     /// </summary>
-    internal interface IWebAnalysis : IWebSocketSend
+    internal interface IWebAnalysis : IWebSocketSend, IServiceProvider
     {
         event EventHandler AuthorModeChanged;
 

@@ -1,3 +1,4 @@
+using Elteno.Dxp.Drawing;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -199,7 +200,7 @@ namespace Elteno.Dxp.Web
 			}
 			catch (LibraryException e)
 			{
-				if (e.FaultCode == LibraryExceptionFaultCode.InvalidArgument)
+				if (e.FaultCode == LibraryExceptionFaultCode.EntryTitleInvalid)
 				{
 					this.RequireService<NotificationService>().AddErrorNotification(WebControlResources.VisualizationFlyout_FailToCreateFolder, WebControlResources.VisualizationFlyout_RenameUsingInvalidCharacters);
 					return new JsonBundle() { { "status", false }, { "failReason", WebControlResources.VisualizationFlyout_RenameUsingInvalidCharacters } };
@@ -378,7 +379,7 @@ namespace Elteno.Dxp.Web
 							joins.Add(element.Name);
 							break;
 
-						case ElementType.PostProcedure:
+						case ElementType.Procedure:
 							procedures.Add(element.Name);
 							break;
 
@@ -440,7 +441,7 @@ namespace Elteno.Dxp.Web
 			{
 				return SearchResult(searchResults);
 			}
-			var expression = new LibraryDataSearchExpression(this.RequireService<Data.Access.DataAccessClient>().LicensedAdapters);
+			var expression = new LibraryDataSearchExpression(this.RequireService<Dxp.Data.Access.DataAccessClient>().LicensedAdapters);
 			var searchParameters = new SearchParameters
 			{
 				SearchPattern = expression.TranslateExpression(searchExpression),
@@ -476,7 +477,7 @@ namespace Elteno.Dxp.Web
 			{
 				// A timeout returns an empty list with searchTimedOut set to true. Any other
 				// LibraryException keeps the results gathered so far.
-				if (e.FaultCode == LibraryExceptionFaultCode.SearchTimedOut)
+				if (e.FaultCode == LibraryExceptionFaultCode.QueryTimeout)
 				{
 					return SearchResult(new List<JsonBundle>(), searchTimedOut: true);
 				}
@@ -636,7 +637,7 @@ namespace Elteno.Dxp.Web
 				MelbeNoLink.TryCreateLink(libEntry, out var link);
 				if (link != null)
 				{
-					var uri = link.GetUri();
+					var uri = link.GetUri(MelbeNoLink.PreferredOutput.DefaultMelbeNo);
 					var preferredOutputUri = uri != null ? uri.AbsoluteUri : string.Empty;
 					itemLinks.Add(new JsonBundle
 					{
@@ -644,7 +645,7 @@ namespace Elteno.Dxp.Web
 						{"link", preferredOutputUri},
 					});
 
-					uri = link.GetWebPlayerUrl();
+					uri = link.GetWebPlayerUrl(MelbeNoLink.PreferredOutput.DefaultHttp);
 					preferredOutputUri = uri != null ? uri.AbsoluteUri : string.Empty;
 					itemLinks.Add(new JsonBundle
 					{
@@ -652,7 +653,7 @@ namespace Elteno.Dxp.Web
 						{"link", preferredOutputUri},
 					});
 
-					uri = link.GetRedirectUrl();
+					uri = link.GetRedirectUrl(MelbeNoLink.PreferredOutput.DefaultHttp);
 					preferredOutputUri = uri != null ? uri.AbsoluteUri : string.Empty;
 					itemLinks.Add(new JsonBundle
 					{
@@ -698,7 +699,7 @@ namespace Elteno.Dxp.Web
 		{
 			if (imageLookup.TryGetValue(key, out byte[] pngImageData))
 			{
-				return ImageData.Create(pngImageData, isSfImage: false);
+				return ImageData.Create(pngImageData);
 			}
 			return base.GetImageDataCore(key);
 		}
@@ -938,7 +939,7 @@ namespace Elteno.Dxp.Web
 				}
 				catch
 				{
-					this.RequireService<NotificationService>().AddErrorNotification(WebControlResources.NotificationPopout_UpdateFavoriteError_Title, new LibraryException(LibraryExceptionFaultCode.InternalServerError, Localization.Format(WebControlResources.NotificationPopout_UpdateFavoriteError_Summary)));
+					this.RequireService<NotificationService>().AddErrorNotification(WebControlResources.NotificationPopout_UpdateFavoriteError_Title, new LibraryException(LibraryExceptionFaultCode.LibraryServiceException, Localization.Format(WebControlResources.NotificationPopout_UpdateFavoriteError_Summary)));
 					return null;
 				}
 
@@ -1094,11 +1095,11 @@ namespace Elteno.Dxp.Web
 					{
 						var permission = entry.Permissions;
 
-						if ((permission & Framework.Library.Permissions.Full) != Framework.Library.Permissions.None)
+						if ((permission & Framework.Library.Permissions.Owner) != Framework.Library.Permissions.None)
 						{
 							fullAccess.Add(entry.Principal.displayName);
 						}
-						else if ((permission & Framework.Library.Permissions.Modify) != Framework.Library.Permissions.None)
+						else if ((permission & Framework.Library.Permissions.Write) != Framework.Library.Permissions.None)
 						{
 							modify.Add(entry.Principal.displayName);
 						}
@@ -1106,7 +1107,7 @@ namespace Elteno.Dxp.Web
 						{
 							browseAccess.Add(entry.Principal.displayName);
 						}
-						else if ((permission & Framework.Library.Permissions.Browse) != Framework.Library.Permissions.None)
+						else if ((permission & Framework.Library.Permissions.Execute) != Framework.Library.Permissions.None)
 						{
 							access.Add(entry.Principal.displayName);
 						}

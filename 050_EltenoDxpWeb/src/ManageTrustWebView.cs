@@ -209,7 +209,7 @@ namespace Elteno.Dxp.Web
                 this.signatureTrustService.SignatureTrustChanged += OnSignatureTrustChanged;
                 // Script-trust capability is read once, so a change to the client type is not
                 // reflected until the view is rebuilt.
-                this.canTrustScripts = Model.RequireService<ScriptTrustService>().ClientType != ScriptTrustClientType.None;
+                this.canTrustScripts = Model.RequireService<ScriptTrustService>().ClientType != Dxp.Internal.Utilities.ClientType.NotYetDetermined;
 
                 // Any of these triggers refreshes the whole list, covering signed entities, data
                 // and expression functions, managed scripts, and data table row counts.
@@ -220,25 +220,25 @@ namespace Elteno.Dxp.Web
                     Trigger.CreateCompositeTrigger(
                                                    Trigger.CreatePropertyTrigger(
                                                                                  document.Data.DataFunctions,
-                                                                                 Data.DataFunctions.DataFunctionCollection.PropertyNames.Items),
+                                                                                 Dxp.Data.DataFunctions.DataFunctionCollection.PropertyNames.Items),
                     // Events when one of the data functions have been changed(renamed, signed or edited) in the document
                                                    Trigger.CreateSubTreeTrigger(
                                                                                 document.Data.DataFunctions,
-                                                                                typeof(Data.DataFunctions.DataFunction),
-                                                                                Data.DataFunctions.DataFunction.PropertyNames.DataFunctionDefinition),
+                                                                                typeof(Dxp.Data.DataFunctions.DataFunction),
+                                                                                Dxp.Data.DataFunctions.DataFunction.PropertyNames.DataFunctionDefinition),
                                                    Trigger.CreateSubTreeTrigger(
                                                                                 document.Data.DataFunctions,
-                                                                                typeof(Data.DataFunctions.DataFunctionImpl),
-                                                                                Data.DataFunctions.DataFunctionImpl.PropertyNames.FunctionDefinition),
+                                                                                typeof(Dxp.Data.DataFunctions.DataFunctionImpl),
+                                                                                Dxp.Data.DataFunctions.DataFunctionImpl.PropertyNames.FunctionDefinition),
 
                                                    Trigger.CreatePropertyTrigger(
                                                                                  document.Data.ExpressionFunctions,
-                                                                                 Data.DataFunctions.DataFunctionExpressionFunctionCollection.PropertyNames.Items),
+                                                                                 Dxp.Data.DataFunctions.DataFunctionExpressionFunctionCollection.PropertyNames.Items),
                     // Events when one of the expression functions has been changed(renamed, signed or edited) in the document
                                                    Trigger.CreateSubTreeTrigger(
                                                                                 document.Data.DataFunctions,
-                                                                                typeof(Data.DataFunctions.DataFunctionExpressionFunctionNode),
-                                                                                Data.DataFunctions.DataFunctionExpressionFunctionNode.PropertyNames.Value),
+                                                                                typeof(Dxp.Data.DataFunctions.DataFunctionExpressionFunctionNode),
+                                                                                Dxp.Data.DataFunctions.DataFunctionExpressionFunctionNode.PropertyNames.Value),
 
                     // Managed scripts, i.e. auto-executable and remote procedure calls
 
@@ -501,7 +501,7 @@ namespace Elteno.Dxp.Web
 
                 var loadedSignatures = document.GetSignatureInfos();
 
-                var trustView = TrustView.Create(trustService, loadedSignatures);
+                var trustView = TrustView.Create(trustService, loadedSignatures, Enumerable.Empty<SignatureInfo>());
 
                 var authorRoles = new List<AuthorRoleSettings>();
 
@@ -1211,18 +1211,18 @@ namespace Elteno.Dxp.Web
             public static readonly AuthorRoleInfo[] All =
             {
                 new AuthorRoleInfo(AuthorRole.Developer,
-                     Properties.Resources.ManageTrustHeaderModDeveloper,
+                     Dxp.Application.Properties.Resources.ManageTrustHeaderModDeveloper,
                      CustomLicense.Functions.ModsUseTrust,
-                     Properties.Resources.ManageTrust_Mods_NoLicenseToTrust,
+                     Dxp.Application.Properties.Resources.ManageTrust_Mods_NoLicenseToTrust,
                      WebControlResources.ManageTrustListContainsBlockedMods,
                      WebControlResources.ManageTrustAuthorCouldNotBeTrusted_Mods
                 ),
 
                 new AuthorRoleInfo(AuthorRole.Configurator,
-                    Properties.Resources.ManageTrustHeaderExternalActionConfigurator,
+                    Dxp.Application.Properties.Resources.ManageTrustHeaderExternalActionConfigurator,
                     CustomLicense.Functions.ExternalActionUseTrust,
-                    Properties.Resources.ManageTrust_ExternalActions_NoLicenseToTrust,
-                    Properties.Resources.ManageTrustListContainsBlockedExternalActions,
+                    Dxp.Application.Properties.Resources.ManageTrust_ExternalActions_NoLicenseToTrust,
+                    Dxp.Application.Properties.Resources.ManageTrustListContainsBlockedExternalActions,
                     WebControlResources.ManageTrustAuthorCouldNotBeTrusted_ExternalActions
                 ),
             };

@@ -5,6 +5,7 @@ using System.Text;
 using Elteno.Dxp.Application;
 using Elteno.Dxp.Application.WebView;
 using Elteno.Dxp.Data;
+using Elteno.Dxp.Data.Access;
 using Elteno.Dxp.Data.Access.AddData;
 using Elteno.Dxp.Data.Import;
 using Elteno.Dxp.Framework;

@@ -138,7 +138,7 @@ namespace Elteno.Dxp.Web {
 
 		protected void NotifyShowError(string title, string shortMessage, string detailedMessage)
 		{
-			ErrorDialogPromptModel model = new ErrorDialogPromptModel(title, shortMessage, detailedMessage, shortMessage);
+			ErrorDialogPromptModel model = new ErrorDialogPromptModel(title, shortMessage, detailedMessage, shortMessage, null, ErrorDialogPromptModel.Severity.Error);
 
 			this.ShowError?.Invoke(this, new EventArgs<ErrorDialogPromptModel>(model));
 		}
@@ -252,7 +252,7 @@ namespace Elteno.Dxp.Web {
 			// application theme is.
 			this.prompt.StylesheetVariableValueGetter = (name, defaultValue) => {
 				var styleSheet = this.GetLightThemeStylesheet();
-				var styleExpressionEnvironment = new StyleExpressionEnvironment(styleSheet);
+				var styleExpressionEnvironment = new StyleExpressionEnvironment(styleSheet, null);
 				return StyleManager.GetStylesheetVariableValue(styleSheet, styleExpressionEnvironment, name, defaultValue);
 			};
 

@@ -1,3 +1,4 @@
+using Elteno.Dxp.Shared;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -133,7 +134,7 @@ namespace Elteno.Dxp.Web
 
 			var existingConnectionsToSearch =
 				addDataEngine.HasAddDataLicense
-					? existingDataConnections.GetExistingConnectionsJson()
+					? existingDataConnections.GetExistingConnectionsJson(false)
 					: Enumerable.Empty<JsonBundle>();
 
 			IList<MRUListItem> mruEntries = MruEntries();
@@ -219,7 +220,7 @@ namespace Elteno.Dxp.Web
 			{
 				case OpenFromFile:
 					addDataEngine.OpenLocalFiles(new[] { json.GetString("path") });
-					AnalysisApplication.LogAction(AnalysisAction.ActionMostRecentFileUsed, true, json.GetString("title"), "Other: " + json.GetString("path"), json.GetString("section"));
+					AnalysisApplication.LogAction(AnalysisAction.OpenedFromRecommended, true, json.GetString("title"), "Other: " + json.GetString("path"), json.GetString("section"));
 					break;
 				case OpenFromHiddenFile:
 					// The open runs inside the scope returned by Block on both branches, and that
@@ -241,7 +242,7 @@ namespace Elteno.Dxp.Web
 					break;
 				case OpenFromLibrary:
 					libraryContentWebView.OpenLibraryEntry(json.GetString("path"));
-					AnalysisApplication.LogAction(AnalysisAction.ActionMostRecentFileUsed, true, json.GetString("title"), "Library: " + json.GetString("path"), json.GetString("section"));
+					AnalysisApplication.LogAction(AnalysisAction.OpenedFromRecommended, true, json.GetString("title"), "Library: " + json.GetString("path"), json.GetString("section"));
 					break;
 				case SetState:
 					// The previous state is read before it is overwritten so that the change can
@@ -258,7 +259,7 @@ namespace Elteno.Dxp.Web
 						// A section is logged only when its nrShown value changes.
 						if (prevNrShown != nrShown)
 						{
-							AnalysisApplication.LogAction(AnalysisAction.ContentBrowserSetState, true, type, prevNrShown.ToString(), nrShown.ToString());
+							AnalysisApplication.LogAction(AnalysisAction.ChangeNrShown, true, type, prevNrShown.ToString(), nrShown.ToString());
 						}
 					}
 					break;
@@ -326,7 +327,7 @@ namespace Elteno.Dxp.Web
 					var notificationService = this.RequireService<NotificationService>();
 					Logger.Error(ex);
 					notificationService.AddErrorNotification(WebControlResources.NotificationPopout_UpdateFavoriteError_Title,
-						new LibraryException(LibraryExceptionFaultCode.HiddenItemFavoriteExceededRetriesFault, Localization.Format(
+						new LibraryException(LibraryExceptionFaultCode.Other, Localization.Format(
 							WebControlResources.NotificationPopout_UpdateFavoriteError_Summary)));
 					return null;
 				}
@@ -719,7 +720,7 @@ namespace Elteno.Dxp.Web
 
 			if (".dxp".Equals(extension, StringComparison.OrdinalIgnoreCase))
 			{
-				if (supportedFileTypes.HasFlag(DocumentTypes.DxpFiles) == false)
+				if (supportedFileTypes.HasFlag(DocumentTypes.Analysis) == false)
 				{
 					return null;
 				}
@@ -730,7 +731,7 @@ namespace Elteno.Dxp.Web
 			}
 			else
 			{
-				if (!supportedFileTypes.HasFlag(DocumentTypes.AllFiles))
+				if (!supportedFileTypes.HasFlag(DocumentTypes.All))
 				{
 					return null;
 				}
@@ -749,7 +750,7 @@ namespace Elteno.Dxp.Web
 				// The key combines the ordinal hash of the path with the last write ticks. For
 				// example, a hash of 123 and 638000000000000000 ticks gives
 				// "123_638000000000000000". Rewriting the file therefore yields a new image key.
-				var key = FormattableString.Invariant($"{StringExtensions.GetHashCodeOrdinal(mruFileEntry.FilePath)}_{File.GetLastWriteTime(mruFileEntry.FilePath).Ticks}");
+				var key = FormattableString.Invariant($"{Dxp.Internal.StringExtensions.GetHashCodeOrdinal(mruFileEntry.FilePath)}_{File.GetLastWriteTime(mruFileEntry.FilePath).Ticks}");
 
 				if (DxpDocumentFileReader.TryGetFilePreview(path, out var preview))
 				{
@@ -794,7 +795,7 @@ namespace Elteno.Dxp.Web
 			// recentItems() is called once here and again for the data section. Each call walks
 			// the MRU list again, and for the verified list that resets NotFoundIds and reloads
 			// previews.
-			List<JsonBundle> analysisJson = supportedFileTypes.HasFlag(DocumentTypes.DxpFiles)
+			List<JsonBundle> analysisJson = supportedFileTypes.HasFlag(DocumentTypes.Analysis)
 				? recentItems().Where(json => json.GetString("fileType", null)
 					.Equals(WebControlResources.LibraryItemTypeDisplayName_AnalysisDxp, StringComparison.OrdinalIgnoreCase))
 					.Take(MaxRecentAnalysis)

@@ -2,10 +2,7 @@ using System.Diagnostics.CodeAnalysis;
 using Elteno.Dxp.Application;
 using Elteno.Dxp.Application.Visuals;
 using Elteno.Dxp.Data;
-using Elteno.Dxp.Data.DataTableHandleExtensions;
 using Elteno.Dxp.Framework.ApplicationModel;
-using Elteno.Dxp.Framework.Visuals;
-using Elteno.Dxp.Framework.Windows;
 using Elteno.Dxp.Json;
 
 namespace Elteno.Dxp.Web

@@ -6,9 +6,7 @@ using System.Text;
 using Elteno.Dxp.Application;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.DocumentModel;
-using Elteno.Dxp.Framework.Visuals;
 using Elteno.Dxp.Internal.Utilities;
-using Elteno.Dxp.Internal.Utilities.Graphics;
 using Elteno.Dxp.Json;
 
 namespace Elteno.Dxp.Web

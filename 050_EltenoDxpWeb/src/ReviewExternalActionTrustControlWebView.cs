@@ -2,7 +2,7 @@ using System.Linq;
 using System.Text;
 using Elteno.Dxp.Application;
 using Elteno.Dxp.Application.Actions;
-using Elteno.Dxp.Application.Actions.ExternalAction;
+using static Elteno.Dxp.Application.Actions.ExternalAction;
 using Elteno.Dxp.Application.Mods;
 using Elteno.Dxp.Application.WebView;
 using Elteno.Dxp.Framework.Services;

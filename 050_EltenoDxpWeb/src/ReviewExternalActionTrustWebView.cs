@@ -1,7 +1,7 @@
 using System.Drawing;
 using Elteno.Dxp.Application;
 using Elteno.Dxp.Application.Actions;
-using Elteno.Dxp.Application.Extension.CustomLicense;
+using static Elteno.Dxp.Application.Extension.CustomLicense;
 using Elteno.Dxp.Application.Properties;
 using Elteno.Dxp.Framework.License;
 using Elteno.Dxp.Internal;

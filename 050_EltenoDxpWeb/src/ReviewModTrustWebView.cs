@@ -1,6 +1,6 @@
 using System.Drawing;
 using Elteno.Dxp.Application;
-using Elteno.Dxp.Application.Extension.CustomLicense;
+using static Elteno.Dxp.Application.Extension.CustomLicense;
 using Elteno.Dxp.Application.Mods;
 using Elteno.Dxp.Framework.License;
 using Elteno.Dxp.Internal;

@@ -4,14 +4,13 @@ using System.Text;
 using System.Web;
 using Elteno.Dxp.Application;
 using Elteno.Dxp.Application.Actions;
-using Elteno.Dxp.Application.Extension.CustomLicense;
+using static Elteno.Dxp.Application.Extension.CustomLicense;
 using Elteno.Dxp.Application.Mods;
 using Elteno.Dxp.Application.Properties;
 using Elteno.Dxp.Application.WebView;
 using Elteno.Dxp.Framework.License;
 using Elteno.Dxp.Framework.Services;
 using Elteno.Dxp.Framework.SignatureTrust;
-using Elteno.Dxp.Framework.WebView;
 using Elteno.Dxp.Json;
 using Elteno.Dxp.Web.Mods;
 
@@ -129,18 +128,18 @@ namespace Elteno.Dxp.Web
 
 
 			var setting = new ISettings(
-				shouldEnableTrustButton: shouldEnableTrustButton,
-				reviewEntityTitle: TitleText,
-				reviewEntityMessage: entityMessage,
-				trustAuthorCheckboxText: checkboxText,
-				trustEntityButtonTooltip: trustButtonTooltipText,
+				canToggleTrust: shouldEnableTrustButton,
+				titleText: TitleText,
+				headerText: entityMessage,
+				checkboxText: checkboxText,
+				trustButtonTooltip: trustButtonTooltipText,
 				authorCouldNotBeTrustedMessage: AuthorCouldNotBeTrustedMessage,
-				wrappingForm: wrapInForm,
+				wrapInForm: wrapInForm,
 				width: PreferredDialogSize.Width,
 				height: PreferredDialogSize.Height,
-				minWidth: MinimumDialogSize.Width,
-				minHeight: MinimumDialogSize.Height,
-				childWebViewId: childWebView.Id,
+				minimumWidth: MinimumDialogSize.Width,
+				minimumHeight: MinimumDialogSize.Height,
+				childId: childWebView.Id,
 				helpId: HelpId
 			);
 

@@ -1,3 +1,4 @@
+using Elteno.Dxp.Shared;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -189,9 +190,9 @@ namespace Elteno.Dxp.Web {
 		/// <returns> The aggregated caching behavior </returns>
 		private static string GetAggregatedCachingBehaviourDescription(DataCachingBehavior cachingBehavior) {
 			switch (cachingBehavior) {
-				case DataCachingBehavior.EnsureSourceDataAccessWhenNeeded:
+				case DataCachingBehavior.Linked:
 					return WebControlResources.DataAccessSettings_NeedsAccessTrue;
-				case DataCachingBehavior.NoSourceDataAccessWhenNeeded:
+				case DataCachingBehavior.Embedded:
 					return WebControlResources.DataAccessSettings_NeedsAccessFalse;
 				default:
 					return WebControlResources.DataAccessSettings_AllDataEmbedded;
@@ -412,7 +413,7 @@ namespace Elteno.Dxp.Web {
 			string descriptionDetails = null;
 			var args = new JsonBundle {
 				[@"Message"] = dialogMessage,
-				[@"Details"] = includeDetails ? ErrorDialogPromptModel.GetDescriptionText(exception.Message, exception, ref descriptionDetails) : exception.Message
+				[@"Details"] = includeDetails ? ErrorDialogPromptModel.GetDescriptionText(exception.Message, exception, out descriptionDetails) : exception.Message
 			};
 			this.Update(@"Elteno.Framework.ErrorDialog.show('{0}',{1});".FormatInvariant(dialogTitle, args.ToJson()));
 		}
@@ -485,7 +486,7 @@ namespace Elteno.Dxp.Web {
 			LibraryEntry folder = libraryManager.GetEntry(folderId, LibraryEntry.Fields.Path);
 			string folderPath = folder.Path;
 
-			var documentSaveSettings = new DocumentSaveSettings(action == SaveAction.Save ? SaveMode.Overwrite : SaveMode.NoOverwrite, DocumentLocationType.Library, preferenceManager);
+			var documentSaveSettings = new DocumentSaveSettings(action == SaveAction.Save ? SaveMode.Save : SaveMode.SaveAs, DocumentLocationType.Library, preferenceManager);
 
 			document.Transactions.ExecuteStickyTransaction(this.stickyTransactionGuid, () => {
 				DataProperty keywordsProperty = document.Data.Properties.GetProperty(DataPropertyClass.Document, "Keywords");
@@ -532,7 +533,7 @@ namespace Elteno.Dxp.Web {
 					searchParameters.AddEntryId(libraryEntry.Id);
 					searchParameters.IncludeHiddenItems = true;
 					searchParameters.AddItemType(InternalLibraryItemType.Get(InternalLibraryItemType.KnownType.Bookmarks));
-					var bookmarkEntries = libraryManager.Search(searchParameters);
+					var bookmarkEntries = libraryManager.Search(searchParameters, LibraryEntry.Fields.Default);
 
 					// Returning false keeps the flow open while the user chooses; the prompt calls
 					// Save again with deleteBookmarks set.
@@ -659,7 +660,7 @@ namespace Elteno.Dxp.Web {
 					} catch (Exception e) {
 						// Cancellations nested inside the export are not shown as errors; every
 						// other exception is reported after progress ends.
-						if (!ExceptionHelper.IsOfType<CanceledException>(e)) {
+						if (!ExceptionHelper.IsOfType(typeof(CanceledException), e)) {
 							exception = e;
 						}
 					}

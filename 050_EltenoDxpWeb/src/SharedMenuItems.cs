@@ -225,7 +225,7 @@ namespace Elteno.Dxp.Web
 			if (document != null)
 			{
 				// New pages are only offered when pages are navigated by title.
-				return document.PageManager.NavigationMode == PageNavigationMode.Titled;
+				return document.PageManager.NavigationMode == PageNavigationMode.Tabs;
 			}
 			return false;
 		}
@@ -248,7 +248,7 @@ namespace Elteno.Dxp.Web
 			// this tile mode; the data canvas check comes last.
 			if (HasActiveWorksheetAndAnyVisualizations(2, out var page))
 			{
-				if (page.LayoutPossible(TileMode.AllInOne))
+				if (page.LayoutPossible(TileMode.Evenly))
 				{
 					return !predicates.IsDataCanvasVisible();
 				}
@@ -260,7 +260,7 @@ namespace Elteno.Dxp.Web
 		{
 			if (HasActiveWorksheetAndAnyVisualizations(2, out var page))
 			{
-				if (page.LayoutPossible(TileMode.Horizontal))
+				if (page.LayoutPossible(TileMode.Horizontally))
 				{
 					return !predicates.IsDataCanvasVisible();
 				}
@@ -272,7 +272,7 @@ namespace Elteno.Dxp.Web
 		{
 			if (HasActiveWorksheetAndAnyVisualizations(2, out var page))
 			{
-				if (page.LayoutPossible(TileMode.Vertical))
+				if (page.LayoutPossible(TileMode.Vertically))
 				{
 					return !predicates.IsDataCanvasVisible();
 				}
@@ -287,18 +287,18 @@ namespace Elteno.Dxp.Web
 			string item = string.Empty;
 			switch (tileMode)
 			{
-			case TileMode.Vertical:
+			case TileMode.Vertically:
 				item = "Stacked";
 				break;
-			case TileMode.Horizontal:
+			case TileMode.Horizontally:
 				item = "Side-by-side";
 				break;
-			case TileMode.AllInOne:
+			case TileMode.Evenly:
 				item = tileMode.ToString();
 				break;
 			}
 			// The active page title may be null; the log takes it as given.
-			AnalysisApplication.LogAction(AnalysisAction.ArrangeVisualizations, actionSucceeded: true, Document.ActivePageReference?.Title, item, origin);
+			AnalysisApplication.LogAction(AnalysisAction.ArrangeVisualizations, success: true, Document.ActivePageReference?.Title, item, origin);
 		}
 		private void MarkedRowsInvert()
 		{
@@ -349,40 +349,40 @@ namespace Elteno.Dxp.Web
 		{
 			registry.Add(MenuItemIdentifiers.ViewArrangeVisualizationsEvenly, MenuItemHandler.CreateAuthorHandler((Action)TilePlotsEvenly, IsTilePlotsEvenlyEnabled).WithUserActionLogging(delegate(string origin)
 			{
-				LogArrangeVisualization(TileMode.AllInOne, origin);
+				LogArrangeVisualization(TileMode.Evenly, origin);
 			}));
 			registry.Add(MenuItemIdentifiers.ViewArrangeVisualizationsSideBySide, MenuItemHandler.CreateAuthorHandler((Action)TilePlotsSideBySide, IsTilePlotsSideBySideEnabled).WithUserActionLogging(delegate(string origin)
 			{
-				LogArrangeVisualization(TileMode.Horizontal, origin);
+				LogArrangeVisualization(TileMode.Horizontally, origin);
 			}));
 			registry.Add(MenuItemIdentifiers.ViewArrangeVisualizationsStacked, MenuItemHandler.CreateAuthorHandler((Action)TilePlotsStacked, IsTilePlotsStackedEnabled).WithUserActionLogging(delegate(string origin)
 			{
-				LogArrangeVisualization(TileMode.Vertical, origin);
+				LogArrangeVisualization(TileMode.Vertically, origin);
 			}));
 			registry.Add(MenuItemIdentifiers.ViewArrangeVisualizationsMaximizeActive, MenuItemHandler.CreateAuthorHandler((Action)MaximizeActiveVisualization, IsMaximizeActiveVisualizationEnabled));
 			registry.Add(MenuItemIdentifiers.InsertNewPage, MenuItemHandler.CreateAuthorHandler((Action)NewPage, IsNewPageEnabled).WithUserActionLogging(delegate(string origin)
 			{
-				AnalysisApplication.LogAction(AnalysisAction.InsertNewPage, actionSucceeded: true, null, null, origin);
+				AnalysisApplication.LogAction(AnalysisAction.CreatePage, success: true, null, null, origin);
 			}));
 			registry.Add(MenuItemIdentifiers.EditDeletePage, MenuItemHandler.CreateAuthorHandler((Action)DeletePage, IsDeletePageEnabled).WithUserActionLogging(delegate(string origin)
 			{
 				// Logging reads the active page title when the log delegate runs. If that happens
 				// after the delete, the title logged is that of the page that became active.
-				AnalysisApplication.LogAction(AnalysisAction.DeletePage, actionSucceeded: true, Document.PageManager.ActivePage?.Title, null, origin);
+				AnalysisApplication.LogAction(AnalysisAction.DeletePage, success: true, Document.PageManager.ActivePage?.Title, null, origin);
 			}));
 			registry.Add(MenuItemIdentifiers.InsertDuplicatePage, MenuItemHandler.CreateAuthorHandler((Action)DuplicatePage, IsDuplicatePageEnabled).WithUserActionLogging(delegate(string origin)
 			{
 				// As with delete, the title is read when logging runs, which may be after the
 				// duplicate is made.
-				AnalysisApplication.LogAction(AnalysisAction.DuplicatePage, actionSucceeded: true, Document.PageManager.ActivePage?.Title, null, origin);
+				AnalysisApplication.LogAction(AnalysisAction.DuplicatePage, success: true, Document.PageManager.ActivePage?.Title, null, origin);
 			}));
 			registry.Add(MenuItemIdentifiers.EditResetVisibleFilters, MenuItemHandler.CreateConsumerHandler((Action)EditResetVisibleFilters, DocumentLoadedNoDataCanvas).WithUserActionLogging(delegate(string origin)
 			{
-				AnalysisApplication.LogAction(AnalysisAction.ResetFilters, actionSucceeded: true, null, null, origin);
+				AnalysisApplication.LogAction(AnalysisAction.ResetAllVisibleFilters, success: true, null, null, origin);
 			}));
 			registry.Add(MenuItemIdentifiers.EditResetAllFilters, MenuItemHandler.CreateAuthorHandler((Action)EditResetAllFilters, DocumentLoadedNoDataCanvas).WithUserActionLogging(delegate(string origin)
 			{
-				AnalysisApplication.LogAction(AnalysisAction.ResetAllFilters, actionSucceeded: true, null, null, origin);
+				AnalysisApplication.LogAction(AnalysisAction.ResetAllFilters, success: true, null, null, origin);
 			}));
 			registry.Add(MenuItemIdentifiers.EditResetAllMarkings, MenuItemHandler.CreateConsumerHandler((Action)EditResetAllMarkings, DocumentLoadedNoDataCanvas));
 			registry.Add(MenuItemIdentifiers.EditMarkFilteredRows, MenuItemHandler.CreateConsumerHandler((Action)MarkFilteredRows, predicates.IsMarkFilteredRowsEnabled));
@@ -392,31 +392,31 @@ namespace Elteno.Dxp.Web
 			registry.Add(MenuItemIdentifiers.EditMarkedRowsFilterOut, MenuItemHandler.CreateAuthorHandler((Action)FilterToUnmarkedRows, IsFilterToMarkedRowsEnabled));
 			registry.Add(MenuItemIdentifiers.ViewThemeLightLegacy, MenuItemHandler.CreateAuthorHandler((Action)delegate
 			{
-				SetTheme(KnownTheme.LightLegacy);
-			}, DocumentLoadedNoDataCanvas, null, delegate
-			{
-				return IsThemeActive(KnownTheme.LightLegacy);
-			}));
-			registry.Add(MenuItemIdentifiers.ViewThemeLight, MenuItemHandler.CreateAuthorHandler((Action)delegate
-			{
 				SetTheme(KnownTheme.Light);
 			}, DocumentLoadedNoDataCanvas, null, delegate
 			{
 				return IsThemeActive(KnownTheme.Light);
 			}));
-			registry.Add(MenuItemIdentifiers.ViewThemeDarkLegacy, MenuItemHandler.CreateAuthorHandler((Action)delegate
+			registry.Add(MenuItemIdentifiers.ViewThemeLight, MenuItemHandler.CreateAuthorHandler((Action)delegate
 			{
-				SetTheme(KnownTheme.DarkLegacy);
+				SetTheme(KnownTheme.LightSfx);
 			}, DocumentLoadedNoDataCanvas, null, delegate
 			{
-				return IsThemeActive(KnownTheme.DarkLegacy);
+				return IsThemeActive(KnownTheme.LightSfx);
 			}));
-			registry.Add(MenuItemIdentifiers.ViewThemeDark, MenuItemHandler.CreateAuthorHandler((Action)delegate
+			registry.Add(MenuItemIdentifiers.ViewThemeDarkLegacy, MenuItemHandler.CreateAuthorHandler((Action)delegate
 			{
 				SetTheme(KnownTheme.Dark);
 			}, DocumentLoadedNoDataCanvas, null, delegate
 			{
 				return IsThemeActive(KnownTheme.Dark);
+			}));
+			registry.Add(MenuItemIdentifiers.ViewThemeDark, MenuItemHandler.CreateAuthorHandler((Action)delegate
+			{
+				SetTheme(KnownTheme.DarkSfx);
+			}, DocumentLoadedNoDataCanvas, null, delegate
+			{
+				return IsThemeActive(KnownTheme.DarkSfx);
 			}));
 			// Custom theme is checked only while the document uses custom styles, and stays
 			// unchecked with no document.
@@ -553,15 +553,15 @@ namespace Elteno.Dxp.Web
 		}
 		private void TilePlotsEvenly()
 		{
-			Document.ActivePageReference?.ApplyLayout(TileMode.AllInOne);
+			Document.ActivePageReference?.ApplyLayout(TileMode.Evenly);
 		}
 		private void TilePlotsSideBySide()
 		{
-			Document.ActivePageReference?.ApplyLayout(TileMode.Horizontal);
+			Document.ActivePageReference?.ApplyLayout(TileMode.Horizontally);
 		}
 		private void TilePlotsStacked()
 		{
-			Document.ActivePageReference?.ApplyLayout(TileMode.Vertical);
+			Document.ActivePageReference?.ApplyLayout(TileMode.Vertically);
 		}
 		private void ToggleCommentMode()
 		{

@@ -19,6 +19,7 @@ using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Internal.Utilities.Collections;
 using Elteno.Dxp.Json;
 using Elteno.Dxp.Web.Forms.Visuals;
+using ValidationResult = Elteno.Dxp.Application.Visuals.Configuration.ValidationResult;
 
 namespace Elteno.Dxp.Web
 {
@@ -280,18 +281,18 @@ namespace Elteno.Dxp.Web
 			var parsedExpression = ColumnExpressionParsed.Create(args, activeDataTableReference);
 			if (!parsedExpression.IsValid)
 			{
-				return new ValidationResult(isValid: false, Elteno.Dxp.Application.Properties.Resources.VisualizationPropertiesPanel_Data_Streaming_Limitation_Parsing_Error);
+				return new ValidationResult(valid: false, Elteno.Dxp.Application.Properties.Resources.VisualizationPropertiesPanel_Data_Streaming_Limitation_Parsing_Error);
 			}
 			if (parsedExpression.Alias != null)
 			{
-				return new ValidationResult(isValid: false, Elteno.Dxp.Application.Properties.Resources.VisualizationPropertiesPanel_Data_Streaming_Limitation_Aliases_Error);
+				return new ValidationResult(valid: false, Elteno.Dxp.Application.Properties.Resources.VisualizationPropertiesPanel_Data_Streaming_Limitation_Aliases_Error);
 			}
 			parsedExpression.ValidateNoPlotExpressionParts();
 			// Column references are not allowed, since the expression must be relative to now and
 			// not bound to data.
 			if (parsedExpression.ColumnNamesQualified.Any())
 			{
-				return new ValidationResult(isValid: false, Elteno.Dxp.Application.Properties.Resources.VisualizationPropertiesPanel_Data_Streaming_Limitation_Columns_Error);
+				return new ValidationResult(valid: false, Elteno.Dxp.Application.Properties.Resources.VisualizationPropertiesPanel_Data_Streaming_Limitation_Columns_Error);
 			}
 			ColumnExpressionTypeChecked typeCheckedExpression;
 			try
@@ -300,13 +301,13 @@ namespace Elteno.Dxp.Web
 			}
 			catch (Exception ex)
 			{
-				return new ValidationResult(isValid: false, ex.Message);
+				return new ValidationResult(valid: false, ex.Message);
 			}
 			if (typeCheckedExpression.ReturnType.DataType != DataType.DateTime)
 			{
-				return new ValidationResult(isValid: false, Localization.Format(Elteno.Dxp.Application.Properties.Resources.VisualizationPropertiesPanel_Data_Streaming_Limitation_Data_Type_Error, typeCheckedExpression.ReturnType.DataType));
+				return new ValidationResult(valid: false, Localization.Format(Elteno.Dxp.Application.Properties.Resources.VisualizationPropertiesPanel_Data_Streaming_Limitation_Data_Type_Error, typeCheckedExpression.ReturnType.DataType));
 			}
-			return new ValidationResult(isValid: true, string.Empty);
+			return new ValidationResult(valid: true, string.Empty);
 		}
 
         private string GetCombinedExpression(List<Visualization> selectedVisualizations, Side side)
@@ -346,7 +347,7 @@ namespace Elteno.Dxp.Web
             var timeUnitsString = GenerateTimeUnitsOptions(timeRangeList);
             var timeUnitsIndexes = GetIndeterminateIndexes(timeRangeList, timeUnitsString);
 
-			return new TimeData(time.Type == RelativeTimeType.Custom ? WebControlResources.StreamingDataLimitation_Custom : time.Type.GetShortDisplayName(), timeUnitsIndexes, timeUnitsString, hasSameAmountBeforeNow, amountBeforeNow);
+			return new TimeData(time.Type == RelativeTimeType.Custom ? WebControlResources.StreamingDataLimitation_Custom : time.Type.GetShortDisplayName(false), timeUnitsIndexes, timeUnitsString, hasSameAmountBeforeNow, amountBeforeNow);
 		}
 
 		private ColumnsData GetColumnsData(DataTable activeDataTableReference, Page activePage)
@@ -389,7 +390,7 @@ namespace Elteno.Dxp.Web
 				{
 					string type = relativeTime.Type == RelativeTimeType.Custom
 						? WebControlResources.StreamingDataLimitation_Custom
-						: relativeTime.Type.GetShortDisplayName();
+						: relativeTime.Type.GetShortDisplayName(false);
 					// Types whose display name is not among the options add no index.
 					int index = stringOptions.IndexOf(type);
                     if (index >= 0)
@@ -507,7 +508,7 @@ namespace Elteno.Dxp.Web
 					continue;
 				}
 
-				list.Add( shortDisplayNames ? type.GetShortDisplayName() : type.LongDisplayName );
+				list.Add( shortDisplayNames ? type.GetShortDisplayName(false) : type.LongDisplayName );
 			}
 
 			return list;
@@ -614,7 +615,7 @@ namespace Elteno.Dxp.Web
 		{
 			// The type is matched against short, alternate short, then long names. Unknown text
 			// falls back to Now.
-			return RelativeTimeType.AllSelectableTypes.FirstOrDefault(x => x.GetShortDisplayName() == typeDescription) 
+			return RelativeTimeType.AllSelectableTypes.FirstOrDefault(x => x.GetShortDisplayName(false) == typeDescription) 
 			       ?? RelativeTimeType.AllSelectableTypes.FirstOrDefault(x => x.GetShortDisplayName(true) == typeDescription) 
 			       ?? RelativeTimeType.AllSelectableTypes.FirstOrDefault(x => x.LongDisplayName == typeDescription) 
 			       ?? RelativeTimeType.Now;

@@ -1,3 +1,4 @@
+using Elteno.Dxp.Shared;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -12,7 +13,7 @@ using Elteno.Dxp.Application.Visuals;
 using Elteno.Dxp.Application.WebView;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.DocumentModel;
-using Elteno.Dxp.Framework.DocumentModel.SessionOverrides;
+using static Elteno.Dxp.Framework.DocumentModel.SessionOverrides;
 using Elteno.Dxp.Framework.License;
 using Elteno.Dxp.Framework.Services;
 using Elteno.Dxp.Framework.SignatureTrust;
@@ -181,7 +182,7 @@ namespace Elteno.Dxp.Web
 								// The type name is URL-encoded before being placed into the image
 								// URL. GetImageDataCore compares the key ordinally with
 								// TypeId.Name.
-								string url = ImageUrlGeneratorFactory(Id)(HttpUtility.UrlEncode(typeId));
+								string url = ImageUrlGeneratorFactory(Id)(HttpUtility.UrlEncode(typeId)).ToString();
 								bundle["ImageUrl"] = url;
 							}
 
@@ -395,7 +396,7 @@ namespace Elteno.Dxp.Web
 			bundle["IsStandIn"] = true;
 			bundle["Location"] = ModLocation.Installed.ToString();
 			var dummyVersion = new Version();
-			bundle["Metadata"] = new ModMetadata(standIn.Id, standIn.Name, dummyVersion, dummyVersion, standIn.Hash).ToBundle();
+			bundle["Metadata"] = new ModMetadata(standIn.Id, standIn.Name, dummyVersion, dummyVersion, standIn.Hash, null).ToBundle();
 			bundle["DisplayName"] = standIn.Name;
 			bundle["TooltipHeader"] = StringExtensions.Printf(Resources.VisualizationsWebView_GetModsInVisualizationFlyout___StandIn_Tooltip, standIn.Name);
 			bundle["TypeId"] = standIn.Id;
@@ -430,7 +431,7 @@ namespace Elteno.Dxp.Web
 				{
 					// Document mods are already part of the document, so only a trust check is
 					// needed before adding the visual.
-					case ModLocation.Documents
+					case ModLocation.Document
 						 when webAnalysis.AnalysisApplication.Document is {} document
 						 && document.ModManager.TryGet(modId, out ManagedModDefinition managedMod):
 						modManagementWebView.AddExistingModWithTrustCheck(managedMod,

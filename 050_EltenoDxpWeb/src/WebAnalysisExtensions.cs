@@ -11,7 +11,7 @@ namespace Elteno.Dxp.Web
         public static bool CanEnterAuthorMode(this IWebAnalysis webAnalysis)
         {
             return webAnalysis.RequireService<Framework.License.LicenseManager>().IsEnabled(
-                Framework.License.AnyAuthorLicensedFeature.Instance);
+                Framework.Licenses.AnyAuthorLicensedFeature.Instance);
         }
 
         public static string GetToolResultUrl(this IWebAnalysis webAnalysis, Elteno.Dxp.Application.Tools.ExportResult result)

@@ -1,3 +1,4 @@
+using Elteno.Dxp.Framework.Services;
 namespace Elteno.Dxp.Web {
     [Elteno.Dxp.Internal.DoNotUseOutsideAssemblyAttribute]
     internal sealed class DataAccessContentWebView : Elteno.Dxp.Application.WebView.NonDocumentWebView {

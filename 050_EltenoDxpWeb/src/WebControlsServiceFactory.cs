@@ -124,7 +124,7 @@ namespace Elteno.Dxp.Web
 			viewRegistry.RegisterViewType(typeof(DropTargetAreaController), typeof(Application.Mods.ModVisualization), typeof(ModVisualizationDropTargetAreaController));
 
 			viewRegistry.RegisterViewType(typeof(PromptControl2), typeof(ConnectionPromptModel), typeof(ConnectionPromptControl));
-			viewRegistry.RegisterViewType(typeof(PromptControl2), typeof(Data.Access.Modeling.DataConnectionSyncOptionsBuilder), typeof(DataConnectionSyncOptionsControl));
+			viewRegistry.RegisterViewType(typeof(PromptControl2), typeof(Dxp.Data.Access.Modeling.DataConnectionSyncOptionsBuilder), typeof(DataConnectionSyncOptionsControl));
 			viewRegistry.RegisterViewType(typeof(PromptControl2), typeof(AddRowsPromptModel), typeof(AddRowsPromptControl));
 			viewRegistry.RegisterViewType(typeof(PromptControl2), typeof(AddColumnsPromptModel), typeof(AddColumnsPromptControl));
 			viewRegistry.RegisterViewType(typeof(PromptControl2), typeof(TransformationPromptModel<ReplaceValuesTransformation>), typeof(ReplaceValuesPromptControl));

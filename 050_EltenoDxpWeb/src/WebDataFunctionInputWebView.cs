@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using Elteno.Dxp.Application.UserPreferences;
 using Elteno.Dxp.Application.Visuals;
@@ -5,20 +6,13 @@ using Elteno.Dxp.Application.WebView;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Data.DataFunctions;
 using Elteno.Dxp.Data.Import;
-using Elteno.Dxp.Data.Internal.Parser;
-using Elteno.Dxp.Data.Internal.Settings;
-using Elteno.Dxp.Data.Internal.Types;
-using Elteno.Dxp.Data.Types;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.Services;
 using Elteno.Dxp.Framework.Styles;
 using Elteno.Dxp.Internal;
-using Elteno.Dxp.Internal.Permissioning;
 using Elteno.Dxp.Json;
-using Elteno.Dxp.Web.Forms.Controls;
 using Elteno.Dxp.Web.Forms.Data;
 using Elteno.Dxp.Web.Utilities;
-using Elteno.Dxp.Web.Visuals;
 
 namespace Elteno.Dxp.Web
 {
@@ -42,6 +36,22 @@ namespace Elteno.Dxp.Web
 
         protected override void SelectDocumentPropertyCore(InputParameter input, string propertyName)
         {
+        }
+
+        /// <summary>
+        /// The client shows the column picker: it gets the table, the columns whose data type the
+        /// input allows, and the columns to preselect.
+        /// </summary>
+        protected override void SelectColumnsCore(InputParameter input, DataTable sourceTable, IList<string> currentColumns, JsonBundle limiting)
+        {
+            JsonBundle selectColumnsBundle = new JsonBundle()
+            {
+                { "tableName", sourceTable.Name },
+                { "columns", sourceTable.Columns.Where(column => input.IsAllowedDataType(column.DataType)).Select(column => column.Name) },
+                { "selectedColumns", currentColumns }
+            };
+
+            this.Update("Elteno.Application.DataFunctionInputControl.showSelectColumnsDialog('{0}', '{1}', {2}, {3});", this.Id, input.Name, JsonSerializer.Serialize(selectColumnsBundle), JsonSerializer.Serialize(limiting));
         }
 
         protected override void EditCustomExpressionCore(InputParameter input, DataTable sourceTable, string expression, JsonBundle limiting)

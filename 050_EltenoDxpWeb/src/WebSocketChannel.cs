@@ -2,11 +2,8 @@ using System;
 using System.Net.WebSockets;
 using System.Threading.Tasks;
 using Elteno.Dxp.Application.WebView;
-using Elteno.Dxp.Internal.Thread;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Json;
-using Elteno.Dxp.Web.Internal.Logging;
-using Elteno.Dxp.Web.Internal.Utilities;
 
 namespace Elteno.Dxp.Web
 {

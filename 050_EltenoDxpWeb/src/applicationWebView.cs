@@ -28,7 +28,7 @@ using Elteno.Dxp.Framework.Preferences;
 
 using Elteno.Dxp.Framework.License;
 using Elteno.Dxp.Framework.Licenses;
-using Elteno.Dxp.Framework.Licenses.Administrator;
+using static Elteno.Dxp.Framework.Licenses.Administrator;
 using Elteno.Dxp.Framework.Services;
 
 using Elteno.Dxp.Json;
@@ -629,7 +629,7 @@ namespace Elteno.Dxp.Web
 				webAnalysis.IsInMaximizeCanvasMode = bundle.GetBool("isMaximized", false);
 				if (webAnalysis.IsInMaximizeCanvasMode)
 				{
-					ApplicationThread.Invoke(() => AnalysisApplication.LogAction(AnalysisAction.ClientMaximize));
+					ApplicationThread.Invoke(() => AnalysisApplication.LogAction(AnalysisAction.MaximizeCanvas, true));
 				}
 				return new NullJsonReadResult();
 			}
@@ -1080,7 +1080,7 @@ namespace Elteno.Dxp.Web
 		private bool TryGetInitialVisualization(PreferenceIds.InternalId internalId, out TypeIdentifier visualTypeIdentifier)
 		{
 			var supportedStandardVisuals = SupportedVisuals.GetLicensedStandardVisualFactories(visualRegistry, licenseManager, webAnalysis.IsProfessionalClient)
-				.Where(vf => vf.VisualCategory == VisualCategory.Standard);
+				.Where(vf => vf.VisualCategory == VisualCategory.Visualization);
 			// Matches by type name against the internal id, among licensed Standard visuals only.
 			visualTypeIdentifier = supportedStandardVisuals.FirstOrDefault(vf => vf.TypeId.Name == internalId.Id)?.TypeId;
 

@@ -23,7 +23,7 @@ namespace Elteno.Dxp.Web
 				var loginInfo = connectivityService.LoginInfo;
 				// Throws if no server is set while the service reports online.
 				var server = Robustness.ValidateNotNull(connectivityService.Server);
-				var userName = webAnalysis.Configuration.ShowUserName ? EltenoPrincipal.CurrentEltenoIdentityDisplayName : "-";
+				var userName = webAnalysis.Configuration.ShowUserName ? EltenoPrincipal.CurrentDisplayName : "-";
 
 				if (connectivityService.IsConnectedAsWorker)
 				{

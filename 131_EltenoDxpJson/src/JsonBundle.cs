@@ -205,6 +205,43 @@ namespace Elteno.Dxp.Json
 		}
 
 		/// <summary>
+		/// The double value of the given name; throws where it is missing.
+		/// </summary>
+		public double GetDouble(string name)
+		{
+			return Convert.ToDouble(GetRequired(name), CultureInfo.InvariantCulture);
+		}
+
+		/// <summary>
+		/// The differences between two bundles: for each name whose value differs (or is held by
+		/// only one of them) a bundle with the "old" and "new" values; names whose values are both
+		/// bundles are compared in turn and give their own differences.
+		/// </summary>
+		public static JsonBundle Compare(JsonBundle oldBundle, JsonBundle newBundle)
+		{
+			var result = new JsonBundle();
+			foreach (var name in oldBundle.data.Keys.Union(newBundle.data.Keys))
+			{
+				var oldValue = oldBundle.GetObject(name);
+				var newValue = newBundle.GetObject(name);
+				if (oldValue is JsonBundle oldChild && newValue is JsonBundle newChild)
+				{
+					var childDiff = Compare(oldChild, newChild);
+					if (!childDiff.IsEmpty)
+					{
+						result[name] = childDiff;
+					}
+				}
+				else if (JsonSerializer.Serialize(oldValue) != JsonSerializer.Serialize(newValue))
+				{
+					result[name] = new JsonBundle { ["old"] = oldValue, ["new"] = newValue };
+				}
+			}
+
+			return result;
+		}
+
+		/// <summary>
 		/// The boolean value of the given name; throws where it is missing.
 		/// </summary>
 		public bool GetBool(string name)

@@ -384,6 +384,13 @@ namespace Elteno.Dxp.Internal
         /// </summary>
         public static bool InteractiveDataFunctionTuning => interactiveDataFunctionTuning.Value;
 
+        /// <summary>
+        /// Whether the optional input parameters of a data function are grouped apart from the
+        /// required ones. Read-only from code; the value changes only through the menu node in the
+        /// Data functions category.
+        /// </summary>
+        public static bool GroupOptionalInputParameters => groupOptionalInputParameters.Value;
+
         public static bool EnableParallellReload
         {
             get { return enableParallellReload.Value; }
@@ -427,6 +434,9 @@ namespace Elteno.Dxp.Internal
 
         private static readonly Toggle interactiveDataFunctionTuning = new Toggle(
                 "Tune data functions from the data tray of a visualization", initialValue: false);
+
+        private static readonly Toggle groupOptionalInputParameters = new Toggle(
+                "Group optional data function input parameters", initialValue: false);
 
         private static readonly Toggle fasterSBDFImport = new Toggle(
                 "Use WIP faster SBDF import", initialValue: false);
@@ -503,6 +513,7 @@ namespace Elteno.Dxp.Internal
                         pythonHotSpares,
                         tablePlotDataFunctionTool,
                         interactiveDataFunctionTuning,
+                        groupOptionalInputParameters,
                         allowDragAndDropDfd),
                 asyncDataLoadDebugging,
                 enableParallellReload,
@@ -1328,8 +1339,34 @@ namespace Elteno.Dxp.Internal
             return new Category(
                 "Web View",
                 enableWebViewDecoupling,
-                exchangeWebViewSnapshotsOnTransactionCompleted);
+                exchangeWebViewSnapshotsOnTransactionCompleted,
+                new Category(
+                        "Panels",
+                        visualizationPropertiesPanel,
+                        markingsPanel,
+                        filteringSchemesPanel));
         }
+
+        /// <summary>
+        /// Whether the visualization properties panel is offered; the menu item is hidden while off.
+        /// </summary>
+        public static bool VisualizationPropertiesPanel => visualizationPropertiesPanel.Value;
+
+        /// <summary>
+        /// Whether the markings panel is offered; the menu item is hidden while off.
+        /// </summary>
+        public static bool MarkingsPanel => markingsPanel.Value;
+
+        /// <summary>
+        /// Whether the filtering schemes panel is offered; the menu item is hidden while off.
+        /// </summary>
+        public static bool FilteringSchemesPanel => filteringSchemesPanel.Value;
+
+        private static readonly Toggle visualizationPropertiesPanel = new Toggle("Visualization properties panel", initialValue: false);
+
+        private static readonly Toggle markingsPanel = new Toggle("Markings panel", initialValue: false);
+
+        private static readonly Toggle filteringSchemesPanel = new Toggle("Filtering schemes panel", initialValue: false);
 
         #endregion Web View
     }

@@ -1,12 +1,14 @@
 using System;
 using System.IO;
+using Elteno.Dxp.Internal.Utilities;
 
 namespace Elteno.Dxp.Internal
 {
 	/// <summary>
-	/// A file the web client has uploaded: its name and content. Disposing releases the content.
+	/// A file the web client has uploaded: its name and content, opened like any other file
+	/// handle. Disposing releases the content.
 	/// </summary>
-	internal interface IUploadedFile : IDisposable
+	internal interface IUploadedFile : IFileHandle
 	{
 		/// <summary>
 		/// The name the client gave the file.

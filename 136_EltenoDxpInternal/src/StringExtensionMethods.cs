@@ -49,11 +49,29 @@ namespace Elteno.Dxp.Internal
 		}
 
 		/// <summary>
+		/// Puts a backslash before each single quote, so the text can stand inside a single-quoted
+		/// script string.
+		/// </summary>
+		internal static string AddEscapeCharacterToSingleQuote(this string value)
+		{
+			return value.Replace("'", "\\'");
+		}
+
+		/// <summary>
 		/// Formats <paramref name="format"/> with <paramref name="args"/> in the invariant culture.
 		/// </summary>
 		internal static string FormatInvariant(this string format, params object[] args)
 		{
 			return string.Format(CultureInfo.InvariantCulture, format, args);
+		}
+
+		/// <summary>
+		/// Splits <paramref name="text"/> into its lines, at "\r\n", "\n" or "\r"; the reverse of
+		/// <see cref="UnLines"/>.
+		/// </summary>
+		internal static string[] Lines(this string text)
+		{
+			return text.Split(new[] { "\r\n", "\n", "\r" }, StringSplitOptions.None);
 		}
 
 		/// <summary>

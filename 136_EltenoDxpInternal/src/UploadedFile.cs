@@ -19,6 +19,13 @@ namespace Elteno.Dxp.Internal
 
 		public string FileName { get; }
 
+		/// <summary>
+		/// An uploaded file has no path of its own.
+		/// </summary>
+		public string FilePath => null;
+
+		public bool IsUploadedFile => true;
+
 		public long Length => Content.LongLength;
 
 		private byte[] Content => content ?? throw new ObjectDisposedException(nameof(UploadedFile));

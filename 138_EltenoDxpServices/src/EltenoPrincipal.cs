@@ -88,6 +88,11 @@ namespace Elteno.Dxp.Services
 		public IIdentity Identity => EltenoIdentity;
 
 		/// <summary>
+		/// Whether the principal is anonymous: its identity has not been authenticated.
+		/// </summary>
+		public bool IsAnonymous => !EltenoIdentity.IsAuthenticated;
+
+		/// <summary>
 		/// The culture the user formats values in.
 		/// </summary>
 		public CultureInfo Culture { get; }

@@ -171,6 +171,12 @@ namespace Elteno.Dxp.Services
 		public bool SupportsCorrectMd5Hashes => TechnicalVersion >= CorrectMd5HashesMinimumVersion;
 
 		/// <summary>
+		/// The inner (container) manifest of this server, read with <see cref="Services.InnerManifest.Read"/>
+		/// for a signed-in user; null until it has been read or when it could not be downloaded.
+		/// </summary>
+		public InnerManifest InnerManifest { get; internal set; }
+
+		/// <summary>
 		/// The authenticator that signs users in to this server; null until <see cref="InitializeAuthenticator"/>.
 		/// </summary>
 		public Authenticator Authenticator => this.authenticator;

@@ -20,7 +20,7 @@ namespace Elteno.Dxp.Application.Tests
 				settings.MruListAddItem(id);
 			}
 
-			Assert.Equal(ids.Reverse().Take(10), settings.MruList);
+			Assert.Equal(Enumerable.Reverse(ids).Take(10), settings.MruList);
 		}
 
 		[Fact]

@@ -14,9 +14,10 @@ namespace Elteno.Dxp.Application.Extension
         {
             switch (renderPurpose)
             {
-                // Preview is rendered the same way as Display.
+                // Preview and a legend on its own are rendered the same way as Display.
                 case RenderPurpose.Display:
                 case RenderPurpose.Preview:
+                case RenderPurpose.Legend:
                     return RenderHint.Display;
                 case RenderPurpose.Export:
                     return RenderHint.Export;

@@ -7,6 +7,16 @@ namespace Elteno.Dxp.Application.Mods
     {
         Document,
         Installed,
-        Library
+        Library,
+
+        /// <summary>
+        /// A mod served live by its development server while it is being written.
+        /// </summary>
+        Live,
+
+        /// <summary>
+        /// A mod in the folder of an installed package.
+        /// </summary>
+        PackageFolder
     }
 }

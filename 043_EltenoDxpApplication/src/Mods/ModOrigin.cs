@@ -294,7 +294,12 @@ namespace Elteno.Dxp.Application.Mods
 			File,
 			ManifestFile,
 			Library,
-			Upload
+			Upload,
+
+			/// <summary>
+			/// The mod came embedded in the document it was opened with.
+			/// </summary>
+			Embedded
 		}
 	}
 }

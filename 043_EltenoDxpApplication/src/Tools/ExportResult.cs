@@ -69,6 +69,30 @@ namespace Elteno.Dxp.Application.Tools
 		}
 
 		/// <summary>
+		/// Adds a part made beforehand. Returns false when its path is empty or already taken.
+		/// </summary>
+		public bool AddPart(ExportResultPart part)
+		{
+			Robustness.ValidateArgumentNotNull(nameof(part), part);
+			if (string.IsNullOrEmpty(part.RelativePath) || parts.Any(p => p.RelativePath.Equals(part.RelativePath, StringComparison.OrdinalIgnoreCase)))
+			{
+				return false;
+			}
+
+			parts.Add(part);
+			return true;
+		}
+
+		/// <summary>
+		/// The relative URI of a part at the relative path (folders separated by '/'), each
+		/// folder and file name escaped.
+		/// </summary>
+		public static Uri CreateUriFromPath(string relativePath)
+		{
+			return new Uri(string.Join("/", Array.ConvertAll(relativePath.Split('/'), Uri.EscapeDataString)), UriKind.Relative);
+		}
+
+		/// <summary>
 		/// Adds a part of binary content at the relative path; see <see cref="AddPart(string, ContentType)"/>.
 		/// </summary>
 		public ExportResultPart AddPart(string relativePath)

@@ -10,7 +10,7 @@ namespace Elteno.Dxp.Application.Tools
 	/// between folders), its content type and its bytes.
 	/// </summary>
 	[ApiVersion("2.0")]
-	public sealed class ExportResultPart
+	public sealed class ExportResultPart : IDisposable
 	{
 		private byte[] content = new byte[0];
 
@@ -18,6 +18,17 @@ namespace Elteno.Dxp.Application.Tools
 		{
 			RelativePath = relativePath;
 			ContentType = contentType;
+		}
+
+		/// <summary>
+		/// A part made before it is added to a result (see <see cref="ExportResult.AddPart(ExportResultPart)"/>),
+		/// at the relative URI from <see cref="ExportResult.CreateUriFromPath"/>; the file name
+		/// goes into the content type's name.
+		/// </summary>
+		internal ExportResultPart(Uri uri, ContentType contentType, string fileName)
+			: this(Uri.UnescapeDataString(uri.OriginalString), contentType)
+		{
+			ContentType.Name = fileName;
 		}
 
 		/// <summary>
@@ -69,6 +80,14 @@ namespace Elteno.Dxp.Application.Tools
 		internal void Release()
 		{
 			content = new byte[0];
+		}
+
+		/// <summary>
+		/// Releases the content of a part that is not kept.
+		/// </summary>
+		public void Dispose()
+		{
+			Release();
 		}
 
 		/// <summary>

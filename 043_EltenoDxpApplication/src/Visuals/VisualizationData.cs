@@ -58,7 +58,7 @@ namespace Elteno.Dxp.Application.Visuals
 		#region IDataLimitingModel Members
 
 		/// <see cref="IDataLimitingModel.IsLimitedBy(DataSelection)"/>
-		bool IDataLimitingModel.IsLimitedBy(DataSelection selection)
+		public bool IsLimitedBy(DataSelection selection)
 		{
 			return Filterings.Contains(selection);
 		}
@@ -144,7 +144,7 @@ namespace Elteno.Dxp.Application.Visuals
 			get { return DataTableReference != null && !DataTableReference.Capabilites.PerformsImplicitAggregation; }
 		}
 
-		bool IDataLimitingModel.SupportsWhenClause
+		public bool SupportsWhenClause
 		{
 			get { return DataTableReference != null && DataTableReference.Capabilites.RelativeTimeCapabilities != null; }
 		}
@@ -264,7 +264,7 @@ namespace Elteno.Dxp.Application.Visuals
 			/// See <see cref="AllowIgnoreMarkingSelections"/>.
 			/// </summary>
 			[DoNotUseOutsideAssembly]
-			public static readonly PropertyName AllowIgnoreMarkingSelections = CreatePropertyName("AllowIgnoreMarkingSelections");
+			public static readonly PropertyName AllowIgnoreMarkingSelections = CreatePropertyName("AllowIgnoreMarkingFilterings");
 
 			public static readonly PropertyName Filterings = CreatePropertyName("Filterings");
 			public static readonly PropertyName FilteringsLegendItem = CreatePropertyName("FilteringsLegendItem");

@@ -51,7 +51,7 @@ namespace Elteno.Dxp.Web.Actions
 			// Only triggers shown as floating buttons whose external action is licensed get a
 			// button; with none, "buttons" is an empty array.
 			foreach (var trigger in visual.ActionTriggers.GetTriggersWithLicensedExternalAction(
-				ActionTriggerAccessPointDisplay.Floating_button))
+				ActionTriggerAccessPointDisplay.FloatingButton))
 			{
 				var triggerTarget = trigger.Target;
 				var externalAction = trigger.ExternalActionTriggerTarget.ExternalActionReference;

@@ -71,8 +71,8 @@ namespace Elteno.Dxp.Web.Actions
             // authentication yields a context.
             TibcoMeshAuthTokenController.Authenticate(
                 Model,
-                tenantUrl: null,
-                forceNewTokenIfPossible: true,
+                null,
+                true,
                 addDataEngine.Context.AddDataController,
                 context =>
                 {

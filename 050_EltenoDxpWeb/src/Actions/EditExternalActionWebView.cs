@@ -21,7 +21,7 @@ using Elteno.Dxp.Framework.Styles;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Json;
-using Elteno.Dxp.Web.DataLeakWebView;
+using static Elteno.Dxp.Web.DataLeakWebView;
 using Elteno.Dxp.Web.Forms.Application.Actions.Dto;
 using Elteno.Dxp.Web.Forms.Visuals;
 
@@ -80,7 +80,7 @@ namespace Elteno.Dxp.Web.Actions
 			var triggerB = Trigger.CreateCompositeTrigger(
 				Trigger.CreatePropertyTrigger(model, ExternalAction.PropertyNames.Name),
 				Trigger.CreatePropertyTrigger(model.Icon, ExternalAction.ActionIcon.PropertyNames.IconType));
-			AddEventHandler(ScheduleUpdate, triggerB);
+			AddEventHandler((ExternalEventHandler)ScheduleUpdate, triggerB);
 
 			// Description changes get an empty handler, so they trigger no client update; the
 			// client already holds the text it sent.
@@ -306,7 +306,7 @@ namespace Elteno.Dxp.Web.Actions
 				{
 					var type = valueInput.GetDataType();
 					if (DataFunctionInputWebView.TryGetValue(expressionText, type, out var value, out var error) &&
-					    valueInput.ValidateValue(value, ref error))
+					    valueInput.ValidateValue(value, out error))
 					{
 						var expressionValue = ExpressionUtilities.FormatObjectValue(value);
 						return new JsonBundle {{"expression", expressionValue}}.AsReadResult();
@@ -330,7 +330,7 @@ namespace Elteno.Dxp.Web.Actions
 				var result = DataFunctionInputWebView.ValidateCustomExpression(
 					bundle,
 					snapshotNode.Context.GetService<DataManager>(),
-					ParameterType.Concrete, t => allowedDataTypes.Contains(t),
+					ParameterType.Value, t => allowedDataTypes.Contains(t),
 					allowedDataTypes);
 				return result.AsReadResult();
 			}
@@ -402,7 +402,7 @@ namespace Elteno.Dxp.Web.Actions
 			var endpoint = MeshActionEndPoint.TryCreate(bundle, out var error);
 			// Inputs are only created when the endpoint parsed; either step may set error, which
 			// is logged and shown to the user below.
-			var inputs = endpoint?.TryCreateActionInputs(ref error);
+			var inputs = endpoint?.TryCreateActionInputs(out error);
 			if (endpoint != null && inputs != null)
 			{
 				// Existing input configuration is copied onto the new inputs by matching, so
@@ -507,8 +507,8 @@ namespace Elteno.Dxp.Web.Actions
 		private void SetInputType(JsonBundle args)
 		{
 			var inputName = args.GetString("inputName");
-			// A missing or unknown input type falls back to Folder.
-			var inputType = args.GetEnumValue("inputType", DataFunctionInputType.Folder);
+			// A missing or unknown input type falls back to None.
+			var inputType = args.GetEnumValue("inputType", DataFunctionInputType.None);
 			Model.Inputs[inputName]?.SetInputType(inputType);
 			ScheduleUpdate();
 		}

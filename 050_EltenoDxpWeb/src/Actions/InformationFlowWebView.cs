@@ -569,26 +569,26 @@ namespace Elteno.Dxp.Web.Actions
                 return GetOrCreateCollection(other, "API DataRowReaderColumn");
             }
 
-            public override HashSet<string> Visit(Data.Import.FileDataOrigin.PathOrigin origin)
+            public override HashSet<string> Visit(Dxp.Data.Import.FileDataOrigin.PathOrigin origin)
             {
                 // The cast reaches IsCustomExtension from the FileDataOrigin base; the flag is
                 // part of the key, so the same path with a different flag gives two entries.
-                return GetOrCreateCollection(files, origin.FilePath + " (IsCustom: " + ((Data.Import.FileDataOrigin)origin).IsCustomExtension.ToString() + ")");
+                return GetOrCreateCollection(files, origin.FilePath + " (IsCustom: " + ((Dxp.Data.Import.FileDataOrigin)origin).IsCustomExtension.ToString() + ")");
             }
 
-            public override HashSet<string> Visit(Data.Import.FileDataOrigin.ClipboardOrigin origin)
+            public override HashSet<string> Visit(Dxp.Data.Import.FileDataOrigin.ClipboardOrigin origin)
             {
-                return GetOrCreateCollection(files, "Clipboard file: " + ((Data.Import.FileDataOrigin)origin).FullTypeName + " (IsCustom: " + ((Data.Import.FileDataOrigin)origin).IsCustomExtension.ToString() + ")");
+                return GetOrCreateCollection(files, "Clipboard file: " + ((Dxp.Data.Import.FileDataOrigin)origin).FullTypeName + " (IsCustom: " + ((Dxp.Data.Import.FileDataOrigin)origin).IsCustomExtension.ToString() + ")");
             }
 
-            public override HashSet<string> Visit(Data.Import.FileDataOrigin.StreamOrigin origin)
+            public override HashSet<string> Visit(Dxp.Data.Import.FileDataOrigin.StreamOrigin origin)
             {
-                return GetOrCreateCollection(files, "Stream file: " + ((Data.Import.FileDataOrigin)origin).FullTypeName + " (IsCustom: " + ((Data.Import.FileDataOrigin)origin).IsCustomExtension.ToString() + ")");
+                return GetOrCreateCollection(files, "Stream file: " + ((Dxp.Data.Import.FileDataOrigin)origin).FullTypeName + " (IsCustom: " + ((Dxp.Data.Import.FileDataOrigin)origin).IsCustomExtension.ToString() + ")");
             }
 
-            public override HashSet<string> Visit(Data.Import.FileDataOrigin.UploadedOrigin origin)
+            public override HashSet<string> Visit(Dxp.Data.Import.FileDataOrigin.UploadedOrigin origin)
             {
-                return GetOrCreateCollection(files, "Uploaded file: " + ((Data.Import.FileDataOrigin)origin).FullTypeName + " (IsCustom: " + ((Data.Import.FileDataOrigin)origin).IsCustomExtension.ToString() + ")");
+                return GetOrCreateCollection(files, "Uploaded file: " + ((Dxp.Data.Import.FileDataOrigin)origin).FullTypeName + " (IsCustom: " + ((Dxp.Data.Import.FileDataOrigin)origin).IsCustomExtension.ToString() + ")");
             }
             #endregion
         }

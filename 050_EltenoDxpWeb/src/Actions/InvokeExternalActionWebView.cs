@@ -13,7 +13,6 @@ using Elteno.Dxp.Application.Actions.Dto;
 using Elteno.Dxp.Application.Mods;
 using Elteno.Dxp.Application.Visuals;
 using Elteno.Dxp.Application.WebView;
-using Elteno.Dxp.Application.WebView.Modal;
 using Elteno.Dxp.Application.WebView.Plots;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Data.Persistence;
@@ -232,7 +231,7 @@ namespace Elteno.Dxp.Web.Actions
 				using (DataRowReader cxxViewReader = CxxViewReader.CreateNonOwningReader(argument.CxxViewResult, null))
 				using (FirstNRowsReader firstNRowsImpl = new FirstNRowsReader(cxxViewReader, RowsToShow, false))
 				{
-					ReaderPreviewTableCellMap values = new ReaderPreviewTableCellMap(firstNRowsImpl, PreviewType.Fast, null, true);
+					ReaderPreviewTableCellMap values = new ReaderPreviewTableCellMap(firstNRowsImpl, PreviewType.Values, null, true);
 					gridView.UpdateData(values);
 
 					int displayRowCount = gridView.RowCount - 1;
@@ -372,7 +371,7 @@ namespace Elteno.Dxp.Web.Actions
 			var invocationOrigin = viztype + " " + this.invocationType;
 			ApplicationThread.InvokeAsynchronously(new ApplicationInvocation(() =>
 			{
-				AnalysisApplication.LogAction(AnalysisAction.InvokeExternalAction, success, externalActionServiceName, servicePath, invocationOrigin);
+				AnalysisApplication.LogAction(AnalysisAction.RunExternalAction, success, externalActionServiceName, servicePath, invocationOrigin);
 			}));
 		}
 

@@ -1,3 +1,4 @@
+using Elteno.Dxp.Shared;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -10,6 +11,7 @@ using Elteno.Dxp.Application.WebView;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Json;
+using Elteno.Dxp.Web.Forms.Visuals;
 using Elteno.Dxp.Web.Forms.Visuals.Plots;
 
 namespace Elteno.Dxp.Web.CoordinateSystemPreferences
@@ -315,6 +317,13 @@ namespace Elteno.Dxp.Web.CoordinateSystemPreferences
 		/// </summary>
 		/// <param name="scriptBuilder">The script builder.</param>
 		/// <param name="snapshotNode">The snapshot node.</param>
+		/// <summary>
+		/// The view registers no triggers, so no update is ever scheduled for it.
+		/// </summary>
+		protected override void OnUpdateRequired(bool isStreaming)
+		{
+		}
+
 		protected override void GetInitializationScriptCore(StringBuilder scriptBuilder, DocumentNode snapshotNode)
 		{
 			base.GetInitializationScriptCore(scriptBuilder, snapshotNode);
@@ -482,7 +491,7 @@ namespace Elteno.Dxp.Web.CoordinateSystemPreferences
 				// Text holds three columns: the name, the id formatted for display, and the raw
 				// id.
 				var cspTreeViewItem = new CoordinateSystemPreferencesTreeViewItem { Text = new List<string>() };
-				cspTreeViewItem.Text.Add(Utilities.Localization.Format("{0}", srsName));
+				cspTreeViewItem.Text.Add(Dxp.Internal.Utilities.Localization.Format("{0}", srsName));
 				cspTreeViewItem.Text.Add(ProjectionItem.ConvertToIdentifierForDisplay(identifier));
 				cspTreeViewItem.Text.Add(identifier);
 				cspTreeViewItem.Checked = true;

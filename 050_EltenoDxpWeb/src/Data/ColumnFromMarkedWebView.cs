@@ -1,5 +1,7 @@
+using Elteno.Dxp.Framework.Services;
 using System;
 using System.Linq;
+using Elteno.Dxp.Application;
 using Elteno.Dxp.Application.Visuals;
 using Elteno.Dxp.Application.WebView;
 using Elteno.Dxp.Data;
@@ -118,7 +120,7 @@ namespace Elteno.Dxp.Web.Data {
 				OnDialogClosed();
 			} else if (ColumnFromMarkedCommandId.Save.ToString().EqualsOrdinal(method)) {
 				SaveDialog();
-			} else if (ColumnFromMarkedCommandId.SettingsChanged.ToString().EqualsOrdinal(method)) {
+			} else if (ColumnFromMarkedCommandId.UpdateSelectedSettings.ToString().EqualsOrdinal(method)) {
 				var dataManager = Model.Context.GetService<DataManager>();
 
 				selectedSettings = ColumnFromMarkedSelectedSettings.FromJson(args);
@@ -170,7 +172,7 @@ namespace Elteno.Dxp.Web.Data {
 				var expressionBuilder = new StringBuilder();
 				// Boolean columns are sampled with Max and others with MostCommon, e.g. MostCommon
 				// over the Region column of table Sales.
-				expressionBuilder.Append( column.DataType == DataType.Boolean ? "Max" : "MostCommon");
+				expressionBuilder.Append( column.DataType == Dxp.Data.DataType.Boolean ? "Max" : "MostCommon");
 				return expressionBuilder
 					.Append("(")
 					.AppendIdentifier(column.Name, table.Name)

@@ -25,7 +25,7 @@ namespace Elteno.Dxp.Web.Export
             // The boolean ShowAnnotations is turned into the three-state setting, so annotations
             // are either shown normally or hidden and never left in a third state for a full
             // export.
-            settings = settings.WithShowAnnotationsThreeState(settings.ShowAnnotations ? Visibility.Normal : Visibility.Hidden);
+            settings = settings.WithShowAnnotationsThreeState(settings.ShowAnnotations ? Visibility.Inherit : Visibility.Hidden);
             var cssJson = snapshotDocument.StyleSheetHtmlCssJSon;
             // A single content box is built for the whole report and shared by every sheet's
             // elements, so all sheets use the same stylesheet and raster DPI.
@@ -55,7 +55,7 @@ namespace Elteno.Dxp.Web.Export
             var settings = new ExportSettings()
                 .WithWhatToExport(ExportSettings.WhatToExport.ActiveVisualization)
                 .WithVisualizationAreaSizeUI(resultSettings.Size)
-                .WithProportions(Proportions.AdaptToPaper)
+                .WithProportions(Proportions.FitToSheet)
                 .WithMargin(SheetMargin.None)
                 .WithShowTitle(false)
                 .WithShowAnnotationsThreeState(visualSettings.ShowAnnotations)
@@ -65,7 +65,7 @@ namespace Elteno.Dxp.Web.Export
             // supplies them.
             var stylesheet = resultSettings.OverrideStyleSheet ?? document.StyleManager.StyleSheet;
             var cssJson = resultSettings.OverrideStyleSheetHtmlCssJson ?? document.StyleSheetHtmlCssJSon;
-            var renderMode = visualSettings.RenderPreview ? RenderPurpose.Preview : RenderPurpose.ProductionMode;
+            var renderMode = visualSettings.RenderPreview ? RenderPurpose.Preview : RenderPurpose.Export;
 
             //Create a content box to hold the report content and settings
             var estimatedContentArea = CreateExportSheetContentBox(stylesheet, settings.RasterDpi, renderMode);
@@ -89,18 +89,18 @@ namespace Elteno.Dxp.Web.Export
                 .WithShowLegend(visualSettings.ShowLegend)
                 .WithShowAxisSelectors(visualSettings.ShowAxisLabels)
                 .WithUnfold(true)
-                .WithUnfoldSettings(new UnfoldSettings(OrderOfRowsAndColumns.RowsAndColumns, ScaleToFitOption.FitInBoth, false, false, false));
+                .WithUnfoldSettings(new UnfoldSettings(OrderOfRowsAndColumns.RowsFirstThenColumns, ScaleToFitOption.FitPage, false, false, false));
             var settings = new ExportSettings()
                 .WithWhatToExport(ExportSettings.WhatToExport.ActiveVisualization)
                 .WithVisualizationAreaSizeUI(resultSettings.Size)
-                .WithProportions(Proportions.AdaptToPaper)
+                .WithProportions(Proportions.FitToSheet)
                 .WithMargin(SheetMargin.None)
                 .WithShowTitle(false)
                 .WithShowAnnotationsThreeState(visualSettings.ShowAnnotations)
                 .WithVisualizationSettings(visualizationSettings);
             var document = snapshotVisual.Context.GetAncestor<Document>();
             var cssJson = document.StyleSheetHtmlCssJSon;
-            var renderMode = visualSettings.RenderPreview ? RenderPurpose.Preview : RenderPurpose.ProductionMode;
+            var renderMode = visualSettings.RenderPreview ? RenderPurpose.Preview : RenderPurpose.Export;
 
             //Create a content box to hold the report content and settings
             var estimatedContentArea = CreateExportSheetContentBox(document.StyleManager.StyleSheet, settings.RasterDpi, renderMode);
@@ -128,7 +128,7 @@ namespace Elteno.Dxp.Web.Export
             var settings = new ExportSettings()
                 .WithWhatToExport(ExportSettings.WhatToExport.ActivePage)
                 .WithVisualizationAreaSizeUI(resultSettings.Size)
-                .WithProportions(Proportions.AdaptToPaper)
+                .WithProportions(Proportions.FitToSheet)
                 .WithMargin(SheetMargin.None)
                 .WithShowTitle(pageSettings.ShowTitle)
                 .WithShowAnnotationsThreeState(visualSettings.ShowAnnotations)
@@ -138,7 +138,7 @@ namespace Elteno.Dxp.Web.Export
             var cssJson = resultSettings.OverrideStyleSheetHtmlCssJson ?? document.StyleSheetHtmlCssJSon;
 
             //Create a content box to hold the report content and settings
-            var estimatedContentArea = CreateExportSheetContentBox(stylesheet, settings.RasterDpi, RenderPurpose.ProductionMode);
+            var estimatedContentArea = CreateExportSheetContentBox(stylesheet, settings.RasterDpi, RenderPurpose.Export);
             var sheetSettings = new ExportSheetSettings(resultSettings.Size);
             // The title flag passed here is false, so no space is taken from the content for the
             // title. When shown, it is drawn in TitleBounds of this layout.
@@ -163,7 +163,7 @@ namespace Elteno.Dxp.Web.Export
         /// stylesheet and view settings set on the root path box apply to every box hung beneath
         /// it. Text is antialiased at the given raster DPI.
         /// </summary>
-        private static Box CreateExportSheetContentBox(StyleSheet stylesheet, int rasterDpi, RenderPurpose renderPurpose = RenderPurpose.ProductionMode)
+        private static Box CreateExportSheetContentBox(StyleSheet stylesheet, int rasterDpi, RenderPurpose renderPurpose = RenderPurpose.Export)
         {
             var pathBox = Box.CreatePath(ContainmentModel.Document, stylesheet);
             pathBox.ViewSettings = new ViewSettings(
@@ -188,14 +188,14 @@ namespace Elteno.Dxp.Web.Export
         private static ExportSettings CreateMinimumSizeFitOnScreenSettings(ExportSettings settings, Page page)
         {
             var size = settings.VisualizationAreaSizeUI;
-            // Only when the page collection fits to window and proportions are KeepFixed is the
+            // Only when the page collection fits to window and proportions are AsOnScreen is the
             // size changed. In every other case the settings are returned as they came in.
             if (!page.Context.GetAncestor<PageCollection>().VisualizationAreaSize.FitToWindow)
             {
                 return settings;
             }
 
-            if (settings.Proportions != Proportions.KeepFixed)
+            if (settings.Proportions != Proportions.AsOnScreen)
             {
                 return settings;
             }
@@ -278,11 +278,11 @@ namespace Elteno.Dxp.Web.Export
 
                                 //if the export setting relies on the visualization area size (aka keepfixed,) set it to the size of the specific panel
                                 var newsettings = settings;
-                                // With KeepFixed, the export size follows the panel and not the
+                                // With AsOnScreen, the export size follows the panel and not the
                                 // whole visualization area. The page is laid out at the area size
                                 // to find the panel's absolute size, and that size is used for the
                                 // element box.
-                                if (settings.Proportions == Proportions.KeepFixed)
+                                if (settings.Proportions == Proportions.AsOnScreen)
                                 {
                                     var tmpLayout = new VisualizationAreaLayout(settings.VisualizationAreaSizeUI, false, false, 0, 0);
                                     tmpLayout.PerformLayout(activePage, false);
@@ -325,7 +325,7 @@ namespace Elteno.Dxp.Web.Export
                         {
                             // As for a single panel: the area size is first raised to the page
                             // minimum, then replaced by the panel's laid-out size.
-                            if (settings.Proportions == Proportions.KeepFixed)
+                            if (settings.Proportions == Proportions.AsOnScreen)
                             {
                                 settings = CreateMinimumSizeFitOnScreenSettings(settings, page);
                                 var tempVisualizationAreaLayout = new VisualizationAreaLayout(settings.VisualizationAreaSizeUI, false, false, 0, 0);

@@ -13,8 +13,7 @@ namespace Elteno.Dxp.Web.Export
         }
 
         /// <summary>
-        /// Both axis selectors on leaves the choice to the exporter, exactly one on forces them
-        /// shown, neither on hides them.
+        /// Both axis selectors on gives All, exactly one gives Some, neither gives None.
         /// </summary>
         protected override AxisSelectorsVisible? ShowAxisSelectors
         {
@@ -22,13 +21,13 @@ namespace Elteno.Dxp.Web.Export
             {
                 if (Model.XAxis.ShowAxisSelector && Model.YAxis.ShowAxisSelector)
                 {
-                    return AxisSelectorsVisible.AutoChoose;
+                    return AxisSelectorsVisible.All;
                 }
 
                 // Reached only when at most one axis has its selector turned on.
                 return Model.XAxis.ShowAxisSelector || Model.YAxis.ShowAxisSelector
-                           ? AxisSelectorsVisible.Yes
-                           : AxisSelectorsVisible.No;
+                           ? AxisSelectorsVisible.Some
+                           : AxisSelectorsVisible.None;
             }
         }
     }

@@ -13,7 +13,7 @@ namespace Elteno.Dxp.Web.Export
         }
 
         /// <summary>
-        /// Both axis selectors on gives AutoChoose, exactly one gives Yes, none gives No.
+        /// Both axis selectors on gives All, exactly one gives Some, none gives None.
         /// </summary>
         protected override AxisSelectorsVisible? ShowAxisSelectors
         {
@@ -21,13 +21,13 @@ namespace Elteno.Dxp.Web.Export
             {
                 if (Model.XAxis.ShowAxisSelector && Model.YAxis.ShowAxisSelector)
                 {
-                    return AxisSelectorsVisible.AutoChoose;
+                    return AxisSelectorsVisible.All;
                 }
 
                 // Reached only when at most one of the two axes shows a selector.
                 return Model.XAxis.ShowAxisSelector || Model.YAxis.ShowAxisSelector
-                           ? AxisSelectorsVisible.Yes
-                           : AxisSelectorsVisible.No;
+                           ? AxisSelectorsVisible.Some
+                           : AxisSelectorsVisible.None;
             }
         }
     }

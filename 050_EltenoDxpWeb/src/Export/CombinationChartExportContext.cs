@@ -18,12 +18,12 @@ namespace Elteno.Dxp.Web.Export
             {
                 if (Model.XAxis.ShowAxisSelector && Model.YAxis.ShowAxisSelector)
                 {
-                    return AxisSelectorsVisible.AutoChoose;
+                    return AxisSelectorsVisible.All;
                 }
 
                 return Model.XAxis.ShowAxisSelector || Model.YAxis.ShowAxisSelector
-                           ? AxisSelectorsVisible.Yes
-                           : AxisSelectorsVisible.No;
+                           ? AxisSelectorsVisible.Some
+                           : AxisSelectorsVisible.None;
             }
         }
     }

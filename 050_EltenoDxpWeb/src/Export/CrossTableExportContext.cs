@@ -19,8 +19,8 @@ namespace Elteno.Dxp.Web.Export
         {
             get
             {
-                // A single model flag covers both axes, so AutoChoose is never returned here.
-                return Model.ShowAxisSelectors ? AxisSelectorsVisible.Yes : AxisSelectorsVisible.No;
+                // A single model flag covers both axes, so Some is never returned here.
+                return Model.ShowAxisSelectors ? AxisSelectorsVisible.All : AxisSelectorsVisible.None;
             }
         }
 
@@ -28,7 +28,7 @@ namespace Elteno.Dxp.Web.Export
         {
             get
             {
-                return new UnfoldSettings(OrderOfRowsAndColumns.RowSet, ScaleToFitOption.None, true, true, true);
+                return new UnfoldSettings(OrderOfRowsAndColumns.RowsFirstThenColumns, ScaleToFitOption.NoScaling, true, true, true);
             }
         }
     }

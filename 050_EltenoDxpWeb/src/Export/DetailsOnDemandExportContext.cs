@@ -36,7 +36,7 @@ namespace Elteno.Dxp.Web.Export
                 }
 
                 // The third option stays null here, unlike cross tables, which force it on.
-                return new UnfoldSettings(OrderOfRowsAndColumns.RowSet, ScaleToFitOption.None, null, true, showFrozenDelimiter);
+                return new UnfoldSettings(OrderOfRowsAndColumns.RowsFirstThenColumns, ScaleToFitOption.NoScaling, null, true, showFrozenDelimiter);
             }
         }
 

@@ -14,9 +14,10 @@ using Elteno.Dxp.Drawing.Enums;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Internal.Utilities;
+using Elteno.Dxp.Internal;
 using Elteno.Dxp.Json;
 using Elteno.Dxp.Web.Export.Tools;
-using WebControlResources = Elteno.Dxp.Web.Export.Model.WebControlResources;
+using WebControlResources = Elteno.Dxp.Web.WebControlResources;
 
 namespace Elteno.Dxp.Web.Export
 {
@@ -245,9 +246,9 @@ namespace Elteno.Dxp.Web.Export
 
                 if (reportSettings.Exported == ExportSettings.WhatToExport.PreparedExportReport)
                 {
-                    // High quality renders at the VeryHigh raster DPI, otherwise at the Battery
+                    // High quality renders at the Excellent raster DPI, otherwise at the Low
                     // DPI.
-                    int rasterDpi = ExportSettings.GetRasterDpi(hasHighQuality ? RasterQuality.VeryHigh : RasterQuality.Battery);
+                    int rasterDpi = ExportSettings.GetRasterDpi(hasHighQuality ? RasterQuality.Excellent : RasterQuality.Low);
                     PreparedExportReport preparedExportReport = snapshotNode.PreparedExportReports.FirstOrDefault(r => r.DocumentNodeId == reportSettings.ActivePreparedExportReportId);
 
                     if (preparedExportReport == null)
@@ -283,7 +284,7 @@ namespace Elteno.Dxp.Web.Export
                 }
                 else
                 {
-                    var exportSettings = reportSettings.WithRasterQuality(hasHighQuality ? RasterQuality.VeryHigh : RasterQuality.Battery);
+                    var exportSettings = reportSettings.WithRasterQuality(hasHighQuality ? RasterQuality.Excellent : RasterQuality.Low);
                     report = Elteno.Dxp.Internal.Utilities.DisposeHandle.Create(AdHocExportReportBuilder.Build(snapshotNode, exportSettings));
                 }
 

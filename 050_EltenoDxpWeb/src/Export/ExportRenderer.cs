@@ -296,7 +296,7 @@ namespace Elteno.Dxp.Web.Export {
 							throw;
 						}
 
-						if (renderResult == HtmlRenderResult.Ok) {
+						if (renderResult == HtmlRenderResult.Success) {
 							result = true;
 							return new RenderSheetResult(imgStream.ToArray(), OutputFormat.Png, warning);
 						}
@@ -412,9 +412,9 @@ namespace Elteno.Dxp.Web.Export {
 		[StringFormatMethod("format")]
 		public static void DebugLog(ExportRendererView view, string format, params object[] args) {
 			// we skip the string.format if we do not log with trace.
-			if (Logger.IsTraceEnabled() || FeatureToggles.DebugExportRenderer) {
+			if (TraceLogger.IsTraceEnabled(Logger) || FeatureToggles.DebugExportRenderer) {
 				string message = view.Id.ToString() + ": " + StringExtensions.Printf(format, args);
-				Logger.Trace(message);
+				TraceLogger.Trace(Logger, message);
 			}
 		}
 	}

@@ -5,13 +5,13 @@ using System.Linq;
 using System.Threading;
 using Elteno.Dxp.Application;
 using Elteno.Dxp.Application.Export;
+using PreparedExportReport = Elteno.Dxp.Application.Export.PreparedExportReport;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.Services;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Diagnostics;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Json;
-using Elteno.Dxp.Web.Controls.Properties;
 
 namespace Elteno.Dxp.Web.Export
 {

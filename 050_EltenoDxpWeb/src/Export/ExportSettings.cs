@@ -79,7 +79,7 @@ namespace Elteno.Dxp.Web.Export
 			// The value is read with no fallback argument, so the result for a missing key depends
 			// on GetIntegerArray.
 			this.pageIndexes = bundle.GetIntegerArray("pageIndexes");
-			this.proportions = bundle.GetEnumValue("proportions", Proportions.FillPage);
+			this.proportions = bundle.GetEnumValue("proportions", Proportions.AsOnScreen);
 
 			this.visualizationAreaAspectRatio = (float)bundle.GetDouble("visualizationAreaAspectRatio", 0.0);
 			this.visualizationAreaScale = (float)bundle.GetDouble("visualizationAreaScale", 0.0);
@@ -148,6 +148,9 @@ namespace Elteno.Dxp.Web.Export
 		};
 
 		private static PaperSize defaultPaper = PaperSize.A4;
+
+		/// <summary>The paper sizes an export can use, in the order they are offered.</summary>
+		public static IEnumerable<PaperSize> AvailablePaperSizes { get { return PaperSizes.Keys; } }
 
 		public Guid ActivePreparedExportReportId { get { return this.activePreparedExportReportId; } }
 		public VisualizationExportSettings ActiveVisualizationSettings { get { return this.visualizationSettings; } }
@@ -440,7 +443,7 @@ namespace Elteno.Dxp.Web.Export
 			var sheetAspectRatio = (float)sheetContentSize.Width / sheetContentSize.Height;
 			switch (this.proportions)
 			{
-				case Proportions.FillPage:
+				case Proportions.AsOnScreen:
 					// Width divided by height of the on-screen area; a UI height of 0 gives an
 					// infinite or NaN ratio.
 					var aspectRatio = (float)visualizationAreaSizeUI.Width / visualizationAreaSizeUI.Height;
@@ -460,12 +463,12 @@ namespace Elteno.Dxp.Web.Export
 					return Size.Round(new SizeF(sheetContentSize.Height * aspectRatio, sheetContentSize.Height));
 				// Uses the stored scale as it is and the whole content area, whatever the aspect
 				// ratio.
-				case Proportions.KeepSize:
+				case Proportions.FitToSheet:
 					scale = this.visualizationAreaScale;
 					return sheetContentSize;
 				// Uses the stored ratio instead of the UI size. A stored ratio of 0, the value
 				// read from a bundle without this key, gives zero width.
-				case Proportions.KeepProportions:
+				case Proportions.Custom:
 					scale = this.visualizationAreaScale;
 					if (visualizationAreaAspectRatio > sheetAspectRatio)
 					{

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Elteno.Dxp.Application.Export;
+using PreparedExportReport = Elteno.Dxp.Application.Export.PreparedExportReport;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 

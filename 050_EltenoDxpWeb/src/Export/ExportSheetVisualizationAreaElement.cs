@@ -1,6 +1,7 @@
 using Elteno.Dxp.Application;
 using Elteno.Dxp.Application.Visuals.Styles;
 using Elteno.Dxp.Application.WebView;
+using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Internal;
 
 

@@ -30,10 +30,10 @@ namespace Elteno.Dxp.Web.Export
 			Size areaSizeInPixels = GetVisualizationAreaSize(visualizationAreaBox);
 			Size visualAreaSize = areaSizeInPixels.SafeSubtract(visualizationAreaBox.GetPaddingBorderMargin());
 			Page splitterLayout = page;
-			// The layout is computed at the reduced size without applying view changes, so the
+			// The layout is computed at the reduced size, never in the one-column form, and the
 			// live document is not altered.
 			var layout = new VisualizationAreaLayout(visualAreaSize, false, false, 0, 0);
-			layout.PerformLayout(splitterLayout, performViewChanges: false);
+			layout.PerformLayout(splitterLayout, respectOneColumnLayout: false);
 			var topLeft = new Point(visualizationAreaBox.PaddingLeft, visualizationAreaBox.PaddingTop);
 			var visualAreas = new System.Collections.Generic.List<ExportSheetVisualizationElementView<Page>.VisualArea>();
 			// Views made so far are disposed if an exception occurs before ownership passes to the

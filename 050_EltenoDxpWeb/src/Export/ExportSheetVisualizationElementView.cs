@@ -64,13 +64,13 @@ namespace Elteno.Dxp.Web.Export
 			var layoutBundle = GetLayout();
 
 			var annotationBundles = new List<JsonBundle>();
-			// Never skips all annotations. Always includes every visual's annotations, and
+			// Hidden skips all annotations. Visible includes every visual's annotations, and
 			// otherwise a visual's own ShowAnnotations flag decides.
-			if (exportSettings.ShowAnnotationsThreeState != Visibility.Never)
+			if (exportSettings.ShowAnnotationsThreeState != Visibility.Hidden)
 			{
 				foreach (VisualArea visualArea in visualAreas)
 				{
-					if (exportSettings.ShowAnnotationsThreeState == Visibility.Always ||
+					if (exportSettings.ShowAnnotationsThreeState == Visibility.Visible ||
 						visualArea.View.Model.ShowAnnotations)
 					{
 						Rectangle elementBounds = visualArea.Bounds;

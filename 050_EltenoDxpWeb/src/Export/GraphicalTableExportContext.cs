@@ -22,7 +22,7 @@ namespace Elteno.Dxp.Web.Export
 		/// </summary>
 		protected override UnfoldSettings UnfoldSettings
 		{
-			get { return new UnfoldSettings(OrderOfRowsAndColumns.RowsFollowColumns); }
+			get { return new UnfoldSettings(OrderOfRowsAndColumns.ColumnsFirstThenRows, null, null, null, null); }
 		}
 
 
@@ -30,7 +30,7 @@ namespace Elteno.Dxp.Web.Export
 		{
 			// Only the row axis selector flag is read, and it switches selectors for both columns
 			// and rows.
-			get { return Model.ShowRowAxisSelector ? AxisSelectorsVisible.ColumnsAndRows : AxisSelectorsVisible.None; }
+			get { return Model.ShowRowAxisSelector ? AxisSelectorsVisible.All : AxisSelectorsVisible.None; }
 		}
 	}
 }

@@ -21,14 +21,14 @@ namespace Elteno.Dxp.Web.Export
 			get
 			{
 				// All is shown only when all three axes show selectors. Any single one yields
-				// ColumnsAndRows, and none yields None.
+				// Some, and none yields None.
 				if (Model.XAxis.ShowAxisSelector && Model.YAxis.ShowAxisSelector && Model.MeasureAxis.ShowAxisSelector)
 				{
 					return AxisSelectorsVisible.All;
 				}
 
 				return (Model.XAxis.ShowAxisSelector || Model.YAxis.ShowAxisSelector || Model.MeasureAxis.ShowAxisSelector)
-					? AxisSelectorsVisible.ColumnsAndRows
+					? AxisSelectorsVisible.Some
 					: AxisSelectorsVisible.None;
 			}
 		}

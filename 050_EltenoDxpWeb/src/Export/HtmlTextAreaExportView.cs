@@ -4,7 +4,6 @@ using Elteno.Dxp.Application.Visuals;
 using Elteno.Dxp.Application.Visuals.Styles;
 using Elteno.Dxp.Application.WebView;
 using Elteno.Dxp.Application.WebView.Export;
-using Elteno.Dxp.Application.WebView.Visuals.Common;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Json;

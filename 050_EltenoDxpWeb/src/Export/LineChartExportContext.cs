@@ -20,11 +20,11 @@ namespace Elteno.Dxp.Web.Export
                 // Counts how many of the two axes show a selector: both, exactly one, or none.
                 if (this.Model.XAxis.ShowAxisSelector && this.Model.YAxis.ShowAxisSelector)
                 {
-                    return AxisSelectorsVisible.Both;
+                    return AxisSelectorsVisible.All;
                 }
                 else if (this.Model.XAxis.ShowAxisSelector || this.Model.YAxis.ShowAxisSelector)
                 {
-                    return AxisSelectorsVisible.One;
+                    return AxisSelectorsVisible.Some;
                 }
 
                 return AxisSelectorsVisible.None;

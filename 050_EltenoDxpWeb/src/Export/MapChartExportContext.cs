@@ -1,6 +1,5 @@
 using Elteno.Dxp.Application.Export;
 using Elteno.Dxp.Internal;
-using Elteno.Dxp.Application.Visuals;
 using Elteno.Dxp.Application.Visuals.Maps;
 
 namespace Elteno.Dxp.Web.Export

@@ -29,9 +29,9 @@ namespace Elteno.Dxp.Web.Export
             // components.
             JsonBundle applySettings = new JsonBundle()
                 {
-                    { "MarkedRecords", (repeater.BookmarkComponents & BookmarkComponentFlags.Markings) == BookmarkComponentFlags.Markings },
+                    { "MarkedRecords", (repeater.BookmarkComponents & BookmarkComponentFlags.MarkedRecords) == BookmarkComponentFlags.MarkedRecords },
                     { "Properties", (repeater.BookmarkComponents & BookmarkComponentFlags.Properties) == BookmarkComponentFlags.Properties },
-                    { "FilterSettings", (repeater.BookmarkComponents & BookmarkComponentFlags.Filters) == BookmarkComponentFlags.Filters },
+                    { "FilterSettings", (repeater.BookmarkComponents & BookmarkComponentFlags.FilterSettings) == BookmarkComponentFlags.FilterSettings },
                 };
 
             // Sent as a string id so the client can compare it to the option values; null means no
@@ -260,7 +260,7 @@ namespace Elteno.Dxp.Web.Export
 
         private static List<JsonBundle> GetBookmarkFilters(PreparedExportReportSectionBookmarkRepeater snapshotPreparedExportReportSection)
         {
-            Bookmark bookmark;
+            Elteno.Dxp.Application.AnalyticItems.Bookmark bookmark;
 
             var bookmarkManager = snapshotPreparedExportReportSection.Context.GetService<BookmarkManager>();
             var bundle = new List<JsonBundle>();

@@ -9,7 +9,6 @@ using Elteno.Dxp.Application.Visuals.Components;
 using Elteno.Dxp.Application.Visuals.Styles;
 using Elteno.Dxp.Drawing.Enums;
 using Elteno.Dxp.Framework.ApplicationModel;
-using Elteno.Dxp.Framework.Ctp.DocPropExtensions;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.Styles;
 using Elteno.Dxp.Internal.Utilities;
@@ -88,7 +87,7 @@ namespace Elteno.Dxp.Web.Export
 
 			// For original size the visualization area is taken from the document: the available
 			// layout area when fit-to-window is on, otherwise the fixed configured size.
-			if (preparedExportReport.Proportion == Proportions.OriginalSize)
+			if (preparedExportReport.Proportion == Proportions.AsOnScreen)
 			{
 				if (doc.PageManager.Pages.VisualizationAreaSize.FitToWindow)
 				{
@@ -103,7 +102,7 @@ namespace Elteno.Dxp.Web.Export
 
 			string cssJson = doc.StyleSheetHtmlCssJSon;
 
-			var viewSettings = new ViewSettings(rasterDpi, SfTextRenderingHint.AntiAlias, false, RenderPurpose.ExportedFile);
+			var viewSettings = new ViewSettings(rasterDpi, SfTextRenderingHint.AntiAlias, false, RenderPurpose.Export);
 			var boxDocument = Box.CreatePath(ContainmentModel.Document, doc);
 			boxDocument.ViewSettings = viewSettings;
 			var boxPage = new Box(ContainmentModel.Page, boxDocument,null);
@@ -345,7 +344,7 @@ namespace Elteno.Dxp.Web.Export
 				if (pageMarginTextDecorations.IsTitleVisible())
 				{
 					// Title field
-					InnerMarginTextDecoration innerMarginTextDecoration = pageMarginTextDecorations.Title;
+					DecorationSection<MarginTextDecorationArea> innerMarginTextDecoration = pageMarginTextDecorations.Title;
 					MarginTextDecorationArea title = innerMarginTextDecoration.Content;
 					Box box = title.CreateBox(MarginTextDecorationPosition.Title, sheetContentBox);
 					int textLinesCount = getTextHeightInLines(title);

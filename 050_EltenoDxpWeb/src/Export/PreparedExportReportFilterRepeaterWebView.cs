@@ -79,7 +79,7 @@ namespace Elteno.Dxp.Web.Export {
 				if (updateFilter) {
 					var valueFilterSb=new StringBuilder();
 					valueFilterSb.Append("$('#{0}').show();".Printf(ValuesFilterId));
-					repeater.ValuesFilter.FilterBase.Initialize(valueFilterSb,ValuesFilterId,RenderPurpose.Default,0);
+					repeater.ValuesFilter.FilterBase.Initialize(valueFilterSb,ValuesFilterId,RenderPurpose.Display,0);
 					info["valuesFilterInitScript"]=valueFilterSb.ToString();
 				}
 				info["hasFilterValues"] = !repeater.ValuesFilter.FilterBase.FilterSelection.IsEmpty();

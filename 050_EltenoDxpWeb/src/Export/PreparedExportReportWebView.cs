@@ -9,6 +9,7 @@ using Elteno.Dxp.Application.Layout;
 using Elteno.Dxp.Application.Visuals;
 using Elteno.Dxp.Application.WebView;
 using Elteno.Dxp.Framework.DocumentModel;
+using Elteno.Dxp.Framework.Services;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Json;
@@ -58,20 +59,20 @@ namespace Elteno.Dxp.Web.Export
 			// overview, so any change to them rebuilds it.
 			var pageCollectionTrigger = Trigger.CreateCompositeTrigger(
 				Trigger.CreatePropertyTrigger(pageCollection, DocumentNodeListBase<Page>.PropertyNames.Items),
-				Trigger.CreateSubTreeTrigger(pageCollection, typeof(Page), properties: new[] { Page.PropertyNames.Title }),
-				Trigger.CreateSubTreeTrigger(pageCollection, typeof(VisualCollection), properties: new[] { VisualCollection.PropertyNames.Items }),
-				Trigger.CreateSubTreeTrigger(pageCollection, typeof(Visual), properties: new[] { Visual.PropertyNames.Title }));
+				Trigger.CreateSubTreeTrigger(pageCollection, typeof(Page), propertyNames: new[] { Page.PropertyNames.Title }),
+				Trigger.CreateSubTreeTrigger(pageCollection, typeof(VisualCollection), propertyNames: new[] { VisualCollection.PropertyNames.Items }),
+				Trigger.CreateSubTreeTrigger(pageCollection, typeof(Visual), propertyNames: new[] { Visual.PropertyNames.Title }));
 
 			this.EventManager.AddEventHandler(UpdatePageCollectionOverview, pageCollectionTrigger);
 
 			// RepeaterUpdated is watched as well because a section's description can change
 			// without its node list changing.
 			var reportContentTrigger = Trigger.CreateCompositeTrigger(
-				Trigger.CreateSubTreeTrigger(preparedExportReport, typeof(PreparedExportReportNodeCollection), properties: new[] { DocumentNodeListBase<PreparedExportReportBaseNode>.PropertyNames.Items }),
-				Trigger.CreateSubTreeTrigger(preparedExportReport, typeof(PreparedExportReportSectionRepeaterBase), properties: new[] { PreparedExportReportSectionRepeaterBase.PropertyNames.RepeaterUpdated }));
+				Trigger.CreateSubTreeTrigger(preparedExportReport, typeof(PreparedExportReportNodeCollection), propertyNames: new[] { DocumentNodeListBase<PreparedExportReportBaseNode>.PropertyNames.Items }),
+				Trigger.CreateSubTreeTrigger(preparedExportReport, typeof(PreparedExportReportSectionRepeaterBase), propertyNames: new[] { PreparedExportReportSectionRepeaterBase.PropertyNames.RepeaterUpdated }));
 			this.EventManager.AddEventHandler(UpdateReportContent, reportContentTrigger);
 
-			var pageMarginDecorationsTrigger = Trigger.CreateSubTreeTrigger(preparedExportReport, typeof(MarginTextDecorationArea), properties: new[] { MarginTextDecorationArea.PropertyNames.Text, MarginTextDecorationArea.PropertyNames.OverriddenStyleProperties });
+			var pageMarginDecorationsTrigger = Trigger.CreateSubTreeTrigger(preparedExportReport, typeof(MarginTextDecorationArea), propertyNames: new[] { MarginTextDecorationArea.PropertyNames.Text, MarginTextDecorationArea.PropertyNames.OverriddenStyleProperties });
 			this.EventManager.AddEventHandler(this.UpdatePageMarginTextDecorations, pageMarginDecorationsTrigger);
 
 			// Issues may change off the UI thread, so this handler is added as thread-safe.
@@ -342,7 +343,7 @@ namespace Elteno.Dxp.Web.Export
 				list.Add(WebControlResources.PreparedExportReport_VisualDataLimitingCurrentFilteringScheme.FormatInvariant(currentFilteringScheme));
 			}
 
-			foreach (var filter in document.Data.Filterings.Where(f => dataLimitingModel.IsLimitedBy(f)))
+			foreach (var filter in document.Data.Filterings.Where(f => ((IDataLimitingModel)dataLimitingModel).IsLimitedBy(f)))
 			{
 				list.Add(filter.Name);
 			}
@@ -531,13 +532,13 @@ namespace Elteno.Dxp.Web.Export
 
 		private static PreparedExportReport.DropPosition GetDropPosition(string? value)
 		{
-			// Parsing ignores case; a missing or unknown value falls back to On.
+			// Parsing ignores case; a missing or unknown value falls back to NotSet.
 			if (Enum.TryParse<PreparedExportReport.DropPosition>(value, true, out var dropPosition))
 			{
 				return dropPosition;
 			}
 
-			return PreparedExportReport.DropPosition.On;
+			return PreparedExportReport.DropPosition.NotSet;
 		}
 
 		private void UpdatePageCollectionOverview()
@@ -720,7 +721,7 @@ namespace Elteno.Dxp.Web.Export
 				this.Model.VisualizationAreaScale = exportSettings.VisualizationAreaScale;
 				this.Model.RasterQuality = ExportSettings.GetRasterQuality(exportSettings.RasterDpi);
 				this.Model.SheetMargin = exportSettings.Margin;
-				this.Model.ShowAnnotations = exportSettings.ShowAnnotations ? Visibility.Shown : Visibility.Hidden;
+				this.Model.ShowAnnotations = exportSettings.ShowAnnotations ? Visibility.Inherit : Visibility.Hidden;
 				this.Model.ResetMarking = exportSettings.ResetMarking;
 				this.Model.ResetFiltering = exportSettings.ResetFiltering;
 			});
@@ -846,7 +847,7 @@ namespace Elteno.Dxp.Web.Export
 					this.Model.MoveNodes([newGuid], destId, PreparedExportReport.DropPosition.Before);
 
 					// and then move all the items into the new container
-					this.MoveNodesIntoNode(items, newGuid, PreparedExportReport.DropPosition.Start);
+					this.MoveNodesIntoNode(items, newGuid, PreparedExportReport.DropPosition.First);
 				}
 
 				sectionNode.AutoConfigure();
@@ -1047,7 +1048,7 @@ namespace Elteno.Dxp.Web.Export
 				// section instead of jumping over it.
 				if (dest is PreparedExportReportSectionNode)
 				{
-					this.Model.Transactions.ExecuteTransaction(() => this.Model.MoveNodes(itemGuids, dest.DocumentNodeId, PreparedExportReport.DropPosition.End));
+					this.Model.Transactions.ExecuteTransaction(() => this.Model.MoveNodes(itemGuids, dest.DocumentNodeId, PreparedExportReport.DropPosition.Last));
 				}
 				else
 				{
@@ -1099,7 +1100,7 @@ namespace Elteno.Dxp.Web.Export
 				// A section just below takes the items at its Start, which mirrors MoveNodesUp.
 				if (dest is PreparedExportReportSectionNode)
 				{
-					this.Model.Transactions.ExecuteTransaction(() => this.Model.MoveNodes(itemGuids, dest.DocumentNodeId, PreparedExportReport.DropPosition.Start));
+					this.Model.Transactions.ExecuteTransaction(() => this.Model.MoveNodes(itemGuids, dest.DocumentNodeId, PreparedExportReport.DropPosition.First));
 				}
 				else
 				{

@@ -235,7 +235,7 @@ namespace Elteno.Dxp.Web.Export {
 			try {
 				task.Wait(token);
 			} catch (OperationCanceledException) {
-				ProgressService progressService = ProgressService.CurrentProgress;
+				Progress progressService = ProgressService.CurrentProgress;
 				progressService.CheckCancel();
 			}
 			return task.Result;

@@ -10,7 +10,7 @@ namespace Elteno.Dxp.Web.Export {
 		}
 
 		/// <summary>
-		/// All when all three axes show a selector, AtLeastOne when one or two do, None when none
+		/// All when all three axes show a selector, Some when one or two do, None when none
 		/// do.
 		/// </summary>
 		protected override AxisSelectorsVisible? ShowAxisSelectors {
@@ -18,7 +18,7 @@ namespace Elteno.Dxp.Web.Export {
 				if (Model.XAxis.ShowAxisSelector && Model.YAxis.ShowAxisSelector && Model.ZAxis.ShowAxisSelector) {
 					return AxisSelectorsVisible.All;
 				} else {
-					return Model.XAxis.ShowAxisSelector || Model.YAxis.ShowAxisSelector || Model.ZAxis.ShowAxisSelector ? AxisSelectorsVisible.AtLeastOne : AxisSelectorsVisible.None;
+					return Model.XAxis.ShowAxisSelector || Model.YAxis.ShowAxisSelector || Model.ZAxis.ShowAxisSelector ? AxisSelectorsVisible.Some : AxisSelectorsVisible.None;
 				}
 			}
 		}

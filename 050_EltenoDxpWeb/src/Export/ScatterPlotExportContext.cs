@@ -10,7 +10,7 @@ namespace Elteno.Dxp.Web.Export {
 		}
 
 		/// <summary>
-		/// Both axes with a selector give All, exactly one gives AtLeastOne, and neither gives
+		/// Both axes with a selector give All, exactly one gives Some, and neither gives
 		/// None.
 		/// </summary>
 		protected override AxisSelectorsVisible? ShowAxisSelectors {
@@ -18,7 +18,7 @@ namespace Elteno.Dxp.Web.Export {
 				if (Model.XAxis.ShowAxisSelector && Model.YAxis.ShowAxisSelector) {
 					return AxisSelectorsVisible.All;
 				} else {
-					return Model.XAxis.ShowAxisSelector || Model.YAxis.ShowAxisSelector ? AxisSelectorsVisible.AtLeastOne : AxisSelectorsVisible.None;
+					return Model.XAxis.ShowAxisSelector || Model.YAxis.ShowAxisSelector ? AxisSelectorsVisible.Some : AxisSelectorsVisible.None;
 				}
 			}
 		}

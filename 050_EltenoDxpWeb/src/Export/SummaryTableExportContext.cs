@@ -21,10 +21,10 @@ namespace Elteno.Dxp.Web.Export {
 		/// </summary>
 		protected override UnfoldSettings UnfoldSettings {
 			get {
-				return new UnfoldSettings(OrderOfRowsAndColumns.AbsoluteOrder, ScaleToFitOption.HorizontalAndVertical,
-					unfoldRowHeaderOnEveryPage: true,
-					unfoldColumnHeaderOnEveryPage: true,
-					unfoldVisualWidthOnEveryPage: true);
+				return new UnfoldSettings(OrderOfRowsAndColumns.RowsFirstThenColumns, ScaleToFitOption.FitPage,
+					pageBreakHierarchies: true,
+					repeatColumnHeaders: true,
+					repeatRowHeaders: true);
 			}
 		}
 	}

@@ -21,9 +21,9 @@ namespace Elteno.Dxp.Web.Export
 
         /// <inheritdoc/>
         protected override UnfoldSettings UnfoldSettings => new(
-            orderOfRowsAndColumns: OrderOfRowsAndColumns.RepeatingRowPattern,
-            scaleToFitOption: ScaleToFitOption.DoNotScale,
-            printOnPaper: default,
+            orderOfRowsAndColumns: OrderOfRowsAndColumns.RowsFirstThenColumns,
+            scaleToFit: ScaleToFitOption.NoScaling,
+            pageBreakHierarchies: default,
             repeatColumnHeaders: true,
             repeatRowHeaders: Model.FrozenCount > 0 ? true : (bool?)null);
     }

@@ -56,7 +56,7 @@ namespace Elteno.Dxp.Web.Export
             // The export settings go on the view before CreateLayout, so the repeated headers are
             // part of the layout that the exporter measures.
             tabularWebView.ExportSettings = new(
-                elementSize: tabularWebView.Size,
+                viewportSize: tabularWebView.Size,
                 scrollPosition: default,
                 repeatColumnHeaders: visualizationExportSettings.UnfoldSettings.RepeatColumnHeaders,
                 repeatRowHeaders: visualizationExportSettings.UnfoldSettings.RepeatRowHeaders);
@@ -80,9 +80,9 @@ namespace Elteno.Dxp.Web.Export
 
                 yield return new ExportSheetTabularUnfoldElement
                     (
-                      nodeSnapshot: Snapshot<Visual>.CreateFromSnapshotNode(visual),
+                      snapshot: Snapshot<Visual>.CreateFromSnapshotNode(visual),
                       visualizationNodeId: ((DocumentNode)visual.InternalContent).DocumentNodeId,
-                      visualizationAreaBox: visualizationAreaBox,
+                      box: visualizationAreaBox,
                       viewportSize: viewportSize,
                       scrollPosition: scrollPosition,
                       exportSettings
@@ -106,7 +106,7 @@ namespace Elteno.Dxp.Web.Export
             // The scroll position is reset to the origin before measuring, so the layout starts
             // from the top-left corner and not from a leftover scroll offset.
             tabularWebView.ExportSettings = new(
-                elementSize: tabularWebView.Size,
+                viewportSize: tabularWebView.Size,
                 scrollPosition: new(),
                 repeatColumnHeaders: visualizationExportSettings.UnfoldSettings.RepeatColumnHeaders,
                 repeatRowHeaders: visualizationExportSettings.UnfoldSettings.RepeatRowHeaders);

@@ -39,20 +39,20 @@ namespace Elteno.Dxp.Web.Export
                 for (int pageIndex = 0; pageIndex < Model.Trellis.PageCount; pageIndex++)
                 {
                     yield return new ExportSheetSingleVisualElement(
-                      nodeSnapshot: Snapshot<Visual>.CreateFromSnapshotNode(Model.Visual),
-                      visualizationAreaBox: visualizationAreaBox,
-                      exportSettings: exportSettings,
-                      pageIndex: pageIndex);
+                      snapshot: Snapshot<Visual>.CreateFromSnapshotNode(Model.Visual),
+                      box: visualizationAreaBox,
+                      settings: exportSettings,
+                      trellisPageIndex: pageIndex);
                 }
             }
             else
             {
                 // A page index of -1 marks a sheet that is not tied to one trellis page.
                 yield return new ExportSheetSingleVisualElement(
-                    nodeSnapshot: Snapshot<Visual>.CreateFromSnapshotNode(Model.Visual),
-                    visualizationAreaBox: visualizationAreaBox,
-                    exportSettings: exportSettings,
-                    pageIndex: -1);
+                    snapshot: Snapshot<Visual>.CreateFromSnapshotNode(Model.Visual),
+                    box: visualizationAreaBox,
+                    settings: exportSettings,
+                    trellisPageIndex: -1);
             }
         }
     }

@@ -232,8 +232,8 @@ namespace Elteno.Dxp.Web.Export
 
         /// <summary>
         /// This decides whether an axis selector is shown in the export, where model is the
-        /// visualization's own setting. Exporting the active visualization obeys its Always or
-        /// AsInVisualization choice and hides the selector for any other value. Details-on-demand
+        /// visualization's own setting. Exporting the active visualization obeys its All or
+        /// Some (as in the visualization) choice and hides the selector for any other value. Details-on-demand
         /// exports always hide it, and every other export follows the model.
         /// </summary>
         private static bool ShowAxisSelector(ExportSettings exportSettings, bool model)
@@ -242,9 +242,9 @@ namespace Elteno.Dxp.Web.Export
             {
                 switch (exportSettings.ActiveVisualizationSettings.ShowAxisSelectors)
                 {
-                    case AxisSelectorsVisible.Always:
+                    case AxisSelectorsVisible.All:
                         return true;
-                    case AxisSelectorsVisible.AsInVisualization:
+                    case AxisSelectorsVisible.Some:
                         return model;
                     default:
                         return false;

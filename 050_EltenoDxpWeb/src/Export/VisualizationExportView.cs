@@ -11,6 +11,7 @@ using Elteno.Dxp.Application.Visuals.Styles;
 using Elteno.Dxp.Application.Visuals.Components;
 using Elteno.Dxp.Application.WebView.Export;
 using Elteno.Dxp.Framework.DocumentModel;
+using Elteno.Dxp.Framework.Services;
 using Elteno.Dxp.Framework.Styles;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Web.Forms;
@@ -423,7 +424,7 @@ namespace Elteno.Dxp.Web.Export
                 axisTrayAreas.Add(axisTrayArea);
             };
 
-            addAxis(dockStyle, ScaleDock.Outer);
+            addAxis(dockStyle, ScaleDock.Near);
 
             // The inner tray docks on the opposite side: top becomes bottom and left becomes
             // right.
@@ -445,7 +446,7 @@ namespace Elteno.Dxp.Web.Export
                         break;
                 }
 
-                addAxis(dockStyle, ScaleDock.Inner);
+                addAxis(dockStyle, ScaleDock.Far);
             }
         }
 

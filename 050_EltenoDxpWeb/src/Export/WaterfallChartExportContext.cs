@@ -1,7 +1,6 @@
 using Elteno.Dxp.Application.ExpressionAdapter;
 using Elteno.Dxp.Application.Export;
 using Elteno.Dxp.Application.Visuals;
-using Elteno.Dxp.Application.Visuals.Expressions;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Json;
 
@@ -27,16 +26,16 @@ namespace Elteno.Dxp.Web.Export
         {
             get
             {
-                // Both selectors must be shown for Both.
+                // Both selectors must be shown for All.
                 if (Model.XAxis.ShowAxisSelector && Model.YAxis.ShowAxisSelector)
                 {
-                    return AxisSelectorsVisible.Both;
+                    return AxisSelectorsVisible.All;
                 }
 
-                // One means exactly one of the X and Y selectors is shown, and None means neither
+                // Some means exactly one of the X and Y selectors is shown, and None means neither
                 // is shown.
                 return !Model.XAxis.ShowAxisSelector && !Model.YAxis.ShowAxisSelector ?
-                    AxisSelectorsVisible.None : AxisSelectorsVisible.One;
+                    AxisSelectorsVisible.None : AxisSelectorsVisible.Some;
             }
         }
     }

@@ -1,3 +1,4 @@
+using Elteno.Dxp.Shared;
 using Elteno.Dxp.Application;
 using Elteno.Dxp.Application.Visuals.Styles;
 using Elteno.Dxp.Framework;

@@ -75,12 +75,12 @@ namespace Elteno.Dxp.Web.Forms
 
 		private static IEnumerable<PopupPanel> GetRegisteredPopupPanels()
 		{
-			yield return new PopupPanel(PanelTypeIdentifiers.FilterPanel, () => 
-				Properties.Resources.FilterPanelTitle, "Elteno.FilterPanel.initialize");
-			yield return new PopupPanel(PanelTypeIdentifiers.BookmarkPanel2, () => 
-				Properties.Resources.BookmarkPanelTitle, "Elteno.BookmarkPanel.initialize");
+			yield return new PopupPanel(PanelTypeIdentifiers.FilterPanel, () =>
+				Dxp.Application.Properties.Resources.FilterPanelTitle, "Elteno.FilterPanel.initialize");
+			yield return new PopupPanel(PanelTypeIdentifiers.BookmarkPanel2, () =>
+				Dxp.Application.Properties.Resources.BookmarkPanelTitle, "Elteno.BookmarkPanel.initialize");
 			yield return new PopupPanel(PanelTypeIdentifiers.CollaborationPanel,
-				() => Properties.Resources.WebPagePanelDisplayName, "Elteno.WebPagePanel.initialize");
+				() => Dxp.Application.Properties.Resources.WebPagePanelDisplayName, "Elteno.WebPagePanel.initialize");
 		}
 
 		protected override bool IsScriptNode => true;

@@ -7,6 +7,7 @@ using Elteno.Dxp.Framework.Services;
 using Elteno.Dxp.Framework.Styles;
 using Elteno.Dxp.Web.Forms.Visuals.Configuration;
 using Elteno.Dxp.Web.Forms.Visuals.Plots;
+using Elteno.Dxp.Web.Forms.Visuals;
 
 namespace Elteno.Dxp.Web.Forms
 {

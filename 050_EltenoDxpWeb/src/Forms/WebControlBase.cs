@@ -7,12 +7,9 @@ using System.Web;
 using Elteno.Dxp.Application.Visuals.Styles;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.DocumentModel;
-using Elteno.Dxp.Framework.Pages;
 using Elteno.Dxp.Framework.Services;
 using Elteno.Dxp.Framework.Styles;
-using Elteno.Dxp.Framework.Styles.ContainmentModel;
 using Elteno.Dxp.Internal;
-using Elteno.Dxp.Internal.Tracing;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Web.HtmlControls;
 using Elteno.Dxp.Web.Utilities;
@@ -1386,9 +1383,8 @@ namespace Elteno.Dxp.Web.Forms
 			/// <param name="parentBox">The parent box.</param>
 			/// <param name="classes">A collection of style classes to add.</param>
 			/// <param name="overrideStyleSheet">The override style sheet.</param>
-			/// <param name="overrideFont">The override font.</param>
-			public WebControlBox(INode styleNode, WebControlBase owner, Box parentBox, IEnumerable<string> classes = null, StyleSheet overrideStyleSheet = null, FontInfo? overrideFont = default(FontInfo?))
-				: base(styleNode, parentBox: parentBox, overrideStyleSheet: overrideStyleSheet, overrideFont: overrideFont)
+			public WebControlBox(ContainmentModel.INode styleNode, WebControlBase owner, Box parentBox, IEnumerable<string> classes = null, StyleSheet overrideStyleSheet = null)
+				: base(styleNode, parentBox, overrideStyleSheet)
 			{
 				this.owner = owner;
 				if (classes != null)
@@ -1396,7 +1392,7 @@ namespace Elteno.Dxp.Web.Forms
 					this.AddClasses(classes);
 				}
 			}
-			public WebControlBox(INode styleNode, StyleSheet styleSheet) : base(styleNode, styleSheet)
+			public WebControlBox(ContainmentModel.INode styleNode, StyleSheet styleSheet) : base(styleNode, styleSheet)
 			{
 				this.owner = null;
 			}

@@ -14,6 +14,7 @@ using Elteno.Dxp.Framework.Services;
 using Elteno.Dxp.Framework.Utilities;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Web.Export.Tools;
+using Keys = System.Windows.Forms.Keys;
 
 namespace Elteno.Dxp.Web.Menus
 {
@@ -464,7 +465,7 @@ namespace Elteno.Dxp.Web.Menus
 
 		private static IEnumerable<MenuItem> BuildHelpMenu(AnalysisApplication analysisApplication)
 		{
-			yield return MenuItem.Create(MenuItemIdentifiers.HelpIntroduction, WebControlResources.MainFormHelpTopics, keys: Keys.F1);
+			yield return MenuItem.Create(MenuItemIdentifiers.HelpIntroduction, WebControlResources.MainFormHelpTopics, shortcutKeys: Keys.F1);
 
 			// The additional help submenu is added only when help items exist.
 			foreach (MenuItem item in BuildAdditionalHelpMenu(analysisApplication))

@@ -1,11 +1,12 @@
 using System.Collections.Generic;
 using System.Linq;
 using Elteno.Dxp.Application;
-using Elteno.Dxp.Application.Extension.HelpRegistry;
+using static Elteno.Dxp.Application.Extension.HelpRegistry;
 using Elteno.Dxp.Framework.License;
 using Elteno.Dxp.Json;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
+using Keys = System.Windows.Forms.Keys;
 
 namespace Elteno.Dxp.Web.Menus
 {

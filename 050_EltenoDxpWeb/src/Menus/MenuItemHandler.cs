@@ -274,14 +274,15 @@ namespace Elteno.Dxp.Web.Menus
 		/// </summary>
 		/// <param name="enabled">The enabled.</param>
 		/// <param name="isLicensedPredicate">The is licensed predicate.</param>
-		/// <param name="requiresAuthor">if set to <c>true</c> [requires author].</param>
+		/// <param name="hideIfDisabled">if set to <c>true</c> the item is hidden while it is disabled (when no <paramref name="isVisible"/> is given).</param>
 		/// <param name="isVisible">The is visible.</param>
+		/// <param name="requiresAuthor">if set to <c>true</c> [requires author].</param>
 		/// <returns></returns>
-		public static MenuItemHandler CreateClientHandled(Func<bool> enabled = null, Predicate<LicenseManager> isLicensedPredicate = null, bool requiresAuthor = true, Func<bool> isVisible = null)
+		public static MenuItemHandler CreateClientHandled(Func<bool> enabled = null, Predicate<LicenseManager> isLicensedPredicate = null, bool hideIfDisabled = false, Func<bool> isVisible = null, bool requiresAuthor = true)
 		{
 			// The action throws because it must never run on the server; ProcessKeyDown sends
 			// client-handled items to the browser instead of calling Execute.
-			return new MenuItemHandler(() => { throw ExceptionHelper.InvalidOperation("Should be handled by the client"); }, enabled, isVisible, requiresAuthor)
+			return new MenuItemHandler(() => { throw ExceptionHelper.InvalidOperation("Should be handled by the client"); }, enabled, isVisible ?? (hideIfDisabled ? enabled : null), requiresAuthor)
 			{
 				IsClientHandled = true,
 				isLicensedPredicate = isLicensedPredicate,

@@ -10,6 +10,7 @@ using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.License;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
+using Keys = System.Windows.Forms.Keys;
 using Elteno.Dxp.Json;
 
 namespace Elteno.Dxp.Web.Menus

@@ -99,7 +99,7 @@ namespace Elteno.Dxp.Web.Mods
                     }
                     
                     // 'Set' operation uses marked indexes, ToggleOrAdd uses ranges, Remove uses an empty range
-                    var dataSelectionOperation = DataSelectionOperation.Set;
+                    var dataSelectionOperation = DataSelectionOperation.Replace;
                     // ToggleOrAdd is not a DataSelectionOperation value, so it skips parsing and
                     // starts as Set until the view decides between Add and Subtract; parsing is
                     // case-sensitive.

@@ -14,10 +14,7 @@ using Elteno.Dxp.Data.Cursors;
 using Elteno.Dxp.Drawing;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.DocumentModel;
-using Elteno.Dxp.Framework.ExceptionHandling;
 using Elteno.Dxp.Framework.Library;
-using Elteno.Dxp.Framework.Messaging;
-using Elteno.Dxp.Framework.Settings;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Json;
 

@@ -33,7 +33,7 @@ namespace Elteno.Dxp.Web.Mods
 		public static JsonBundle CreateMetadataBundle(Axis axis)
 		{
 			// Only normal axes carry a category hierarchy; other modes yield no metadata.
-			if (axis.AxisMode != AxisMode.Normal)
+			if (axis.AxisMode != AxisMode.Categorical)
 			{
 				return null;
 			}
@@ -92,7 +92,7 @@ namespace Elteno.Dxp.Web.Mods
 			var builder = hierarchyImpl.CreateHierarchyCursorBuilder();
 			// In InAndOut mode every node is shown, so the counts come from the whole hierarchy
 			// rather than the filtered sets.
-			if (mapper.CategoryMode != InternalCategoryMode.InAndOut)
+			if (mapper.CategoryMode != InternalCategoryMode.ShowAll)
 			{
 				int firstLeaf = mapper.FirstLeaf;
 				var filteredLeafNodes = mapper.FilteredLeafNodes;
@@ -131,7 +131,7 @@ namespace Elteno.Dxp.Web.Mods
 		/// </summary>
 		private static bool HasValidHierarchy(Axis axis)
 		{
-			if (axis.AxisMode != AxisMode.Normal)
+			if (axis.AxisMode != AxisMode.Categorical)
 			{
 				return false;
 			}
@@ -158,7 +158,7 @@ namespace Elteno.Dxp.Web.Mods
 		/// </summary>
 		public static void BuildNodeTree(Axis axis, ModChunkAccumulator accumulator)
 		{
-			if (axis.AxisMode != AxisMode.Normal)
+			if (axis.AxisMode != AxisMode.Categorical)
 			{
 				return;
 			}
@@ -180,7 +180,7 @@ namespace Elteno.Dxp.Web.Mods
 			}
 
 			var builder = hierarchyImpl.CreateHierarchyCursorBuilder();
-			if (mapper.CategoryMode != InternalCategoryMode.InAndOut)
+			if (mapper.CategoryMode != InternalCategoryMode.ShowAll)
 			{
 				int firstLeaf = mapper.FirstLeaf;
 				var filteredLeafNodes = mapper.FilteredLeafNodes;

@@ -7,6 +7,7 @@ using Elteno.Dxp.Application.Mods;
 using Elteno.Dxp.Application.Properties;
 using Elteno.Dxp.Application.Visuals;
 using Elteno.Dxp.Application.WebView;
+using Elteno.Dxp.Data;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.Services;
 using Elteno.Dxp.Framework.SignatureTrust;
@@ -106,7 +107,7 @@ namespace Elteno.Dxp.Web.Mods
 				{
 					return;
 				}
-				AnalysisApplication.LogAction(AnalysisAction.ChangeVisual, true, target.TypeId.Name, VisualTypeIdentifiers.Mod.Name, managedMod.ModDefinition.Description);
+				AnalysisApplication.LogAction(AnalysisAction.SwitchVisualization, true, target.TypeId.Name, VisualTypeIdentifiers.Mod.Name, managedMod.ModDefinition.Description);
 				target.TypeId = VisualTypeIdentifiers.Mod;
 				target.As<ModVisualization>().ModReference = managedMod;
 			});

@@ -9,9 +9,7 @@ using System.Text;
 using log4net;
 using Newtonsoft.Json;
 using Elteno.Dxp.Application;
-using Elteno.Dxp.Application.Extensions;
 using Elteno.Dxp.Application.Filters;
-using Elteno.Dxp.Application.Markings;
 using Elteno.Dxp.Application.Mods;
 using Elteno.Dxp.Application.Properties;
 using Elteno.Dxp.Application.Visuals;
@@ -190,7 +188,7 @@ namespace Elteno.Dxp.Web.Mods
                     // A development server connection stays only for a client-uploaded mod whose
                     // id matches the connected mod id. Any other mod disconnects it.
                     if (!string.Equals(devSettings.DevelopmentServerModId, modReference.Id, StringComparison.Ordinal)
-                        || modReference.ModOrigin.Origin != ModOrigin.OriginValue.ClientUpload)
+                        || modReference.ModOrigin.Origin != ModOrigin.OriginValue.Upload)
                     {
                         devSettings.Disconnect();
                     }
@@ -465,7 +463,7 @@ namespace Elteno.Dxp.Web.Mods
                     var filePath = fileInfo.GetString("filePath");
 
                     IFileUpload fileUpload = null;
-                    if (uploadFileManager.TryGetUpload(uploadId, ref fileUpload))
+                    if (uploadFileManager.TryGetUpload(uploadId, out fileUpload))
                     {
                         // Uploads whose id is not found are skipped. The definition is then built
                         // from the files that were found.

@@ -5,14 +5,10 @@ using System.Linq;
 using System.Text;
 using Elteno.Dxp.Application.Mods;
 using Elteno.Dxp.Application.Visuals;
-using Elteno.Dxp.Application.Visuals.TableVisual;
-using Elteno.Dxp.Application.ViewArea;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Data.DataProperties;
-using Elteno.Dxp.Framework.Annotation;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Internal;
-using Elteno.Dxp.Internal.Json;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Json;
 #nullable enable

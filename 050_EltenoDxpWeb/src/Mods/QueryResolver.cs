@@ -1,6 +1,7 @@
 #pragma warning disable
 namespace Elteno.Dxp.Web.Mods
 {
+    using Elteno.Dxp.Internal;
     using System;
     using System.Linq;
     using Elteno.Dxp.Application;

@@ -1,6 +1,7 @@
 namespace Elteno.Dxp.Web.Search {
-	using Data;
-	using Data.Exceptions;
+	using Elteno.Dxp.Shared;
+	using Dxp.Data;
+	using Dxp.Data.Exceptions;
 	using Framework.ApplicationModel;
 	using Internal;
 	using Internal.Search;

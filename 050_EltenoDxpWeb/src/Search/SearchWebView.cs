@@ -85,8 +85,8 @@ namespace Elteno.Dxp.Web.Search {
                 UpdateRecommendationResult,
                 ReturnRecommendations, ExportRenderer.GetInstanceCount());
 			recommendationManager.SetPreviewSize(previewSize);
-			if (ApplicationThread.ApplicationThreadOfCurrentThread != null) {
-				threadSettings = ApplicationThread.ApplicationThreadOfCurrentThread.ApplicationThreadSettings;
+			if (Framework.ApplicationModel.ApplicationThread.ApplicationThreadOfCurrentThread != null) {
+				threadSettings = Framework.ApplicationModel.ApplicationThread.ApplicationThreadOfCurrentThread.ApplicationThreadSettings;
 			}
 
 			categories = new HashSet<string>(StringComparer.Ordinal) {
@@ -236,7 +236,7 @@ namespace Elteno.Dxp.Web.Search {
 					if ((generation != currentGeneration) && (expression != null)) {
 						ApplicationThread.InvokeAsynchronously(() =>
 						{
-							AnalysisApplication.LogAction(AnalysisAction.SearchString, true, expression);
+							AnalysisApplication.LogAction(AnalysisAction.Search, true, expression);
 						});
 						// Older tasks are cancelled through their progress, and currentGeneration
 						// moves on. Any result they still produce is then dropped by the

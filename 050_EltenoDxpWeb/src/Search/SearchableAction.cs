@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Elteno.Dxp.Application;
 using Elteno.Dxp.Data.Search;
 using Elteno.Dxp.Json;
-using Elteno.Dxp.Web.Services;
 
 namespace Elteno.Dxp.Web.Search
 {

@@ -1,7 +1,7 @@
 using Elteno.Dxp.Application;
 using Elteno.Dxp.Application.Extension;
 using Elteno.Dxp.Application.Mods;
-using Elteno.Dxp.Application.PreferenceIds;
+using static Elteno.Dxp.Application.PreferenceIds;
 using Elteno.Dxp.Application.Visuals;
 using Elteno.Dxp.Application.WebView;
 using Elteno.Dxp.Drawing;
@@ -34,7 +34,7 @@ namespace Elteno.Dxp.Web.ToolBar
             VisualRegistry visualRegistry, IEnumerable<TypeIdentifier> supportedVisuals, LicenseManager licenseManager,
             ToolbarShortcutsService toolbarShortcutsService, bool isAuthor)
         {
-            this.licenseManager = Utilities.Robustness.ValidateNotNull(licenseManager);
+            this.licenseManager = Dxp.Internal.Utilities.Robustness.ValidateNotNull(licenseManager);
 
             staticTools = CreateTools(toolRegistry, panelRegistry, menuItemRegistry, visualRegistry, supportedVisuals, licenseManager,
                 toolbarShortcutsService, isAuthor);

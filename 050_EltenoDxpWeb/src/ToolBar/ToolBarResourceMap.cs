@@ -4,7 +4,7 @@ namespace Elteno.Dxp.Web.ToolBar
 	using System.Collections.Generic;
 
 	using Elteno.Dxp.Application;
-	using Elteno.Dxp.Application.PreferenceIds;
+	using static Elteno.Dxp.Application.PreferenceIds;
 
 	/// <summary>
 	/// Static table that maps a tool's internal id string to its label, category and icon. It is

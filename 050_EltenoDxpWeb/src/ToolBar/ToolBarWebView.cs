@@ -8,7 +8,7 @@ namespace Elteno.Dxp.Web.ToolBar
 	using Elteno.Dxp.Application;
 	using Elteno.Dxp.Application.Extension;
 	using Elteno.Dxp.Application.Mods;
-	using Elteno.Dxp.Application.PreferenceIds;
+	using static Elteno.Dxp.Application.PreferenceIds;
 	using Elteno.Dxp.Application.WebView;
 	using Elteno.Dxp.Framework.ApplicationModel;
 	using Elteno.Dxp.Framework.DocumentModel;
@@ -100,7 +100,7 @@ namespace Elteno.Dxp.Web.ToolBar
 				{
 					var id = PublicId.FromPublicString(toolId);
 					this.toolbarShortcutsService.AddTool(id, ix);
-					AnalysisApplication.LogAction(AnalysisAction.AddVisibleTool, true, id.Id, ix.ToString(), null);
+					AnalysisApplication.LogAction(AnalysisAction.AddToolToToolbar, true, id.Id, ix.ToString(), null);
 				}
 			}
 			else if ("RemoveVisibleTool".Equals(method, StringComparison.Ordinal))
@@ -109,7 +109,7 @@ namespace Elteno.Dxp.Web.ToolBar
 				{
 					var id = PublicId.FromPublicString(toolId);
 					this.toolbarShortcutsService.RemoveTool(id, ix);
-					AnalysisApplication.LogAction(AnalysisAction.RemoveVisibleTool, true, id.Id, ix.ToString(), null);
+					AnalysisApplication.LogAction(AnalysisAction.RemoveToolFromToolbar, true, id.Id, ix.ToString(), null);
 				}
 			}
 			else if ("MoveVisibleTool".Equals(method, StringComparison.Ordinal))
@@ -118,13 +118,13 @@ namespace Elteno.Dxp.Web.ToolBar
 				{
 					var id = PublicId.FromPublicString(toolId);
 					this.toolbarShortcutsService.MoveTool(id, ix, oldIx);
-					AnalysisApplication.LogAction(AnalysisAction.MoveVisibleTool, true, id.Id, ix.ToString(), oldIx.ToString());
+					AnalysisApplication.LogAction(AnalysisAction.MoveToolInToolbar, true, id.Id, ix.ToString(), oldIx.ToString());
 				}
 			}
 			else if ("ResetVisibleTools".Equals(method, StringComparison.Ordinal))
 			{
 				this.toolbarShortcutsService.ResetTools();
-				AnalysisApplication.LogAction(AnalysisAction.ResetVisibleTools, true, null, null, null);
+				AnalysisApplication.LogAction(AnalysisAction.ResetToolbar, true, null, null, null);
 			}
 			// This is a separate if rather than part of the else-if chain. Because method names
 			// are compared exactly, at most one branch still matches.
@@ -167,7 +167,7 @@ namespace Elteno.Dxp.Web.ToolBar
 				}
 
 				// Logged even when args fail to parse, with the result recorded as false.
-				AnalysisApplication.LogAction(AnalysisAction.ExportToolbar, hasClipboardText, null, null, null);
+				AnalysisApplication.LogAction(AnalysisAction.ExportToolbarToClipboard, hasClipboardText, null, null, null);
 			}
 		}
 

@@ -182,7 +182,7 @@ namespace Elteno.Dxp.Web.TypeScript {
                 baseClass = (TypeScriptTypeReference) Stack.Pop();
             }
 
-            Stack.Push(new TypeScriptClass(identifier, typeParameters, baseClass, interfaces, members, statements, node.Export, node.Documentation, abstractClass: node.Abstract));
+            Stack.Push(new TypeScriptClass(identifier, typeParameters, baseClass, interfaces, members, statements, node.Export, node.Documentation, @abstract: node.Abstract));
         }
 
         public virtual void Visit(TypeScriptTypeReference node) {

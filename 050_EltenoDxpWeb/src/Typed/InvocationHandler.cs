@@ -80,6 +80,26 @@ namespace Elteno.Dxp.Web.Typed
 			return true;
 		}
 
+		/// <summary>
+		/// Calls the method on the target with the arguments read by name from the JSON object; a
+		/// CancellationToken parameter gets the given token. An exception thrown by the method
+		/// comes out as itself, not wrapped.
+		/// </summary>
+		public object Invoke(object target, string jsonArguments, System.Threading.CancellationToken cancellationToken)
+		{
+			var jsonArgs = string.IsNullOrEmpty(jsonArguments) ? new Newtonsoft.Json.Linq.JObject() : Newtonsoft.Json.Linq.JToken.Parse(jsonArguments);
+			var values = Parameters.Select(p => p.IsCancellation ? cancellationToken : p.GetArgumentValue(jsonArgs)).ToArray();
+			try
+			{
+				return methodInfo.Invoke(target, values);
+			}
+			catch (TargetInvocationException e) when (e.InnerException != null)
+			{
+				System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw();
+				throw;
+			}
+		}
+
 		public string Name { get; }
 		public IReadOnlyList<InvocationParameter> Parameters { get; }
 		public Type ReturnType { get; }

@@ -92,7 +92,7 @@ namespace Elteno.Dxp.Web.Typed
 
 		private sealed class TypedWebViewEmitter : CustomTypeEmitter
 		{
-			public TypedWebViewEmitter() : base(useCamelCase: false, hasGeneratedNestedTypes: true)
+			public TypedWebViewEmitter() : base(emitProperties: false, emitMethods: true)
 			{
 			}
 

@@ -435,7 +435,8 @@ namespace Elteno.Dxp.Data.Collections
 
 				oldObjectsRemovalThread = new Thread(RemoveOldObjects) { Priority = ThreadPriority.BelowNormal };
 				oldObjectsRemovalCancellationSource = new CancellationTokenSource();
-				BackgroundThread.SetupBackgroundThread("DataCacheStorage.OldObjectsRemovalThread", oldObjectsRemovalThread, ApartmentState.Unknown, true);
+				BackgroundThread.SetupBackgroundThread("DataCacheStorage.OldObjectsRemovalThread", oldObjectsRemovalThread, ApartmentState.Unknown, false);
+				oldObjectsRemovalThread.Start(oldObjectsRemovalCancellationSource.Token);
 			}
 		}
 

@@ -158,6 +158,29 @@ namespace Elteno.Dxp.Data.DataFunctions
             return true;
         }
 
+        /// <summary>
+        /// Tells whether the data function stored in a library entry can not be opened in the
+        /// present context: true, with the reason, when its definition can not be loaded or when
+        /// <see cref="IsUsableForLoad"/> refuses it.
+        /// </summary>
+        /// <param name="libraryFunctionDefinitions">Loads the definition of the entry.</param>
+        /// <param name="libraryEntry">The library entry of the data function.</param>
+        /// <param name="dataTablesExist">Whether the document holds a data table that is not external.</param>
+        /// <param name="needsExactlyOneOutput">Whether only one output can be taken (no multiple selection).</param>
+        /// <param name="documentExists">Whether a document with data is open.</param>
+        /// <param name="disabledReason">Why the function can not be opened, or null when it can.</param>
+        /// <returns><c>true</c> if the function can not be opened; otherwise <c>false</c>.</returns>
+        internal static bool TryGetOpenDisabledReason(ILibraryFunctionDefinitions libraryFunctionDefinitions, LibraryEntry libraryEntry, bool dataTablesExist, bool needsExactlyOneOutput, bool documentExists, out string disabledReason)
+        {
+            if (!libraryFunctionDefinitions.TryLoadFunctionDefinition(libraryEntry, out var functionDefinition, out var exception))
+            {
+                disabledReason = exception?.Message;
+                return true;
+            }
+
+            return !functionDefinition.IsUsableForLoad(dataTablesExist, needsExactlyOneOutput, documentExists, out disabledReason);
+        }
+
         /// <summary>Gets the function name.</summary>
         public string FunctionName { [ApiVersion("3.1.0")] get { return this.functionName; } }
 

@@ -1265,7 +1265,10 @@ namespace Elteno.Dxp.Framework.DocumentModel
                                                                                                     documentNode.ValidatePropertyIsNotDuplicate(propertyNames, undoableNode.PropertyName);
                                                                                                 }
                                                                                             }, true);
-                                                                  documentNode.ForEachNotPersistedProperty(notPersistedProperty => documentNode.ValidatePropertyIsNotDuplicate(propertyNames, notPersistedProperty.PropertyName));
+                                                                  // An event relay or runtime property may take the name of a persisted
+                                                                  // property (a public name for a private one): they are checked apart.
+                                                                  var notPersistedPropertyNames = new Set<PropertyName>();
+                                                                  documentNode.ForEachNotPersistedProperty(notPersistedProperty => documentNode.ValidatePropertyIsNotDuplicate(notPersistedPropertyNames, notPersistedProperty.PropertyName));
                                                               });
         }
 

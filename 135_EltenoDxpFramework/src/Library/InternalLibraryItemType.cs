@@ -505,7 +505,61 @@ namespace Elteno.Dxp.Framework.Library
 			/// <summary>SBDF data in the library (elteno.sbdf): another name of <see cref="EltenoBinaryDataFormat"/>.</summary>
 			SbdfData = EltenoBinaryDataFormat,
 			/// <summary>An IronPython analysis script (elteno.dxpscript): another name of <see cref="AnalysisScript"/>.</summary>
-			IronPythonScript = AnalysisScript
+			IronPythonScript = AnalysisScript,
+			/// <summary>An analysis file (elteno.dxp): another name of <see cref="AnalysisDxp"/>.</summary>
+			Analysis = AnalysisDxp,
+			/// <summary>Another name of <see cref="AnalysisDxp"/>.</summary>
+			Dxp = AnalysisDxp,
+			/// <summary>Another name of <see cref="AnalysisDxp"/>.</summary>
+			DxpAnalysis = AnalysisDxp,
+			/// <summary>A data function (elteno.datafunction): another name of <see cref="DataFunction"/>.</summary>
+			Function = DataFunction,
+			/// <summary>Another name of <see cref="DataFunction"/>.</summary>
+			DataFunctions = DataFunction,
+			/// <summary>An SBDF file (elteno.sbdf): another name of <see cref="EltenoBinaryDataFormat"/>.</summary>
+			Sbdf = EltenoBinaryDataFormat,
+			/// <summary>Another name of <see cref="EltenoBinaryDataFormat"/>.</summary>
+			SbdfFile = EltenoBinaryDataFormat,
+			/// <summary>Another name of <see cref="EltenoBinaryDataFormat"/>.</summary>
+			SbdfDataFile = EltenoBinaryDataFormat,
+			/// <summary>A visualization mod (elteno.visualizationmod): another name of <see cref="VisualizationMod"/>.</summary>
+			ModVisualization = VisualizationMod,
+			/// <summary>A mod as saved from and opened into an analysis: another name of <see cref="VisualizationMod"/>.</summary>
+			Mod = VisualizationMod,
+			/// <summary>An Automation Services job (elteno.asjob): another name of <see cref="AutomationServicesJob"/>.</summary>
+			JobSpec = AutomationServicesJob,
+			/// <summary>Another name of <see cref="Bookmark"/>.</summary>
+			Bookmarks = Bookmark,
+			/// <summary>An analysis extension; no server label maps to it, so <see cref="Get(KnownType)"/> returns null.</summary>
+			AnalysisExtension = 28,
+			/// <summary>An attachment; no server label maps to it.</summary>
+			Attachment = 29,
+			/// <summary>A table from a data connection (a source of added data, not a library item); no server label maps to it.</summary>
+			DataConnectionTable = 30,
+			/// <summary>A table from a data function (a source of added data, not a library item); no server label maps to it.</summary>
+			DataFunctionTable = 31,
+			/// <summary>A data table of the analysis (a source of added data, not a library item); no server label maps to it.</summary>
+			DataTable = 32,
+			/// <summary>A text item; no server label maps to it.</summary>
+			EltenoText = 33,
+			/// <summary>A local file, not stored in the library; no server label maps to it.</summary>
+			File = 34,
+			/// <summary>The information model (information links and their elements); no server label maps to it.</summary>
+			InformationModel = 35,
+			/// <summary>A map chart; no server label maps to it.</summary>
+			MapChart = 36,
+			/// <summary>The document a mod was made from (a source of added data); no server label maps to it.</summary>
+			ModSourceDocument = 37,
+			/// <summary>A parameter; no server label maps to it.</summary>
+			Parameter = 38,
+			/// <summary>A template; no server label maps to it.</summary>
+			Template = 39,
+			/// <summary>A visualization; no server label maps to it.</summary>
+			Visualization = 40,
+			/// <summary>A data source of the data services; no server label maps to it.</summary>
+			DataServicesDataSource = 41,
+			/// <summary>The input parameters of a data services data source; no server label maps to it.</summary>
+			DataServicesInputParameters = 42
 		}
 	}
 }

@@ -84,6 +84,49 @@ namespace Elteno.Dxp.Framework.Library
             DomainParts = 512,
 
             /// <summary>
+            /// A preview image of the item; no conversion requests it, so it only matters in masks.
+            /// </summary>
+            Preview = 1024,
+
+            /// <summary>
+            /// No fields: another name of <see cref="Default"/>.
+            /// </summary>
+            None = Default,
+
+            /// <summary>
+            /// The id, title, description, type and parent are always read: another name of <see cref="Default"/>.
+            /// </summary>
+            Id = Default,
+
+            /// <summary>Another name of <see cref="Default"/> (always read).</summary>
+            IdType = Default,
+
+            /// <summary>Another name of <see cref="Default"/> (always read).</summary>
+            Title = Default,
+
+            /// <summary>Another name of <see cref="Default"/> (always read).</summary>
+            Description = Default,
+
+            /// <summary>Another name of <see cref="Default"/> (always read).</summary>
+            Type = Default,
+
+            /// <summary>Another name of <see cref="Default"/> (always read).</summary>
+            ItemType = Default,
+
+            /// <summary>Another name of <see cref="Default"/> (always read).</summary>
+            ParentId = Default,
+
+            /// <summary>
+            /// The item's metadata: another name of <see cref="Properties"/>.
+            /// </summary>
+            Metadata = Properties,
+
+            /// <summary>
+            /// The item's location: another name of <see cref="Path"/>.
+            /// </summary>
+            Location = Path,
+
+            /// <summary>
             /// All fields except the favorite field
             /// </summary>
             All = Properties | Permissions | Dependencies | Path

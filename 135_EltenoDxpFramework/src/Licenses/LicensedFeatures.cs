@@ -120,6 +120,8 @@ namespace Elteno.Dxp.Framework.Licenses
 
 		// Visualization properties
 		internal static readonly ILicensedFeature AdvancedVisualizationProperties = Elteno.Dxp.Framework.Licenses.WebAuthor.Functions.AdvancedVisualizationProperties;
+		internal static readonly ILicensedFeature SimpleVisualizationProperties = Elteno.Dxp.Framework.Licenses.WebAuthor.Functions.SimpleVisualizationProperties;
+		internal static readonly ILicensedFeature ChangeColumnSelector = Elteno.Dxp.Framework.Licenses.WebAuthor.Functions.ChangeColumnSelector;
 		/// <summary>
 		/// Either advanced or simple visualization properties is enough, so the advanced license
 		/// implies the simple capability.

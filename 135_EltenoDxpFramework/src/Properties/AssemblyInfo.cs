@@ -14,3 +14,4 @@ using System.Runtime.CompilerServices;
 [assembly: InternalsVisibleTo("Elteno.Dxp.SubProcess")]
 [assembly: InternalsVisibleTo("Elteno.Dxp.Framework.Tests")]
 [assembly: InternalsVisibleTo("Elteno.Dxp.Data.Tests")]
+[assembly: InternalsVisibleTo("Elteno.Dxp.Application.Tests")]

@@ -1,3 +1,5 @@
+using Elteno.Dxp.Json;
+
 namespace Elteno.Dxp.Framework.SignatureTrust
 {
 	/// <summary>
@@ -17,6 +19,40 @@ namespace Elteno.Dxp.Framework.SignatureTrust
 		public SignerIdentity Signer => this.signer;
 
 		public AuthorRole AuthorRole => this.authorRole;
+
+		/// <summary>
+		/// The signer and role as a bundle for the web view: the signer's own bundle under "Signer"
+		/// and the role identifier under "RoleIdentifier"; <see cref="CreateFromBundle"/> reads it back.
+		/// </summary>
+		public JsonBundle ToBundle()
+		{
+			return new JsonBundle()
+			{
+				["Signer"] = this.signer?.ToBundle(),
+				["RoleIdentifier"] = this.authorRole?.RoleIdentifier
+			};
+		}
+
+		/// <summary>
+		/// Reads a signer and role written by <see cref="ToBundle"/>: a certificate signer from its
+		/// encoded certificate, a user signer from its user id and cluster id.
+		/// </summary>
+		public static SignerWithRole CreateFromBundle(JsonBundle bundle)
+		{
+			var signerBundle = bundle.GetBundle("Signer");
+			SignerIdentity signer;
+			if (signerBundle.GetBool("IsCertificateIdentity", false))
+			{
+				signer = new CertificateSignerIdentity(signerBundle.GetString("EncodedCertificate", null));
+			}
+			else
+			{
+				signerBundle.TryGetGuid("ClusterId", out var clusterId);
+				signer = new UserSignerIdentity(signerBundle.GetString("UserId", null), clusterId);
+			}
+
+			return new SignerWithRole(signer, new AuthorRole(bundle.GetString("RoleIdentifier")));
+		}
 
 		public override bool Equals(object obj)
 		{

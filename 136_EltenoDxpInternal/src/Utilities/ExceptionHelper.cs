@@ -137,7 +137,7 @@ namespace Elteno.Dxp.Internal.Utilities
         /// The user message associated with the given <paramref name="exception"/>; or <see langword="null"/> if no user 
         /// message is associated with the given <paramref name="exception"/> or any of its inner exceptions.
         /// </returns>
-        internal static string GetUserMessage(Exception exception)
+        internal static string GetUserMessage(this Exception exception)
         {
             Exception _;
             return GetUserMessage(exception, out _);

@@ -1205,6 +1205,17 @@ namespace Elteno.Dxp.Internal.Utilities
 			}
 		}
 
+		/// <summary>
+		/// Gets the file name with the given suffix (extension, without the dot) at its end: the
+		/// name as it is when it already ends with it (in any case), else the name with "." and
+		/// the suffix appended. "report" and "pdf" give "report.pdf".
+		/// </summary>
+		internal static string EnsureFileSuffix(string fileName, string suffix)
+		{
+			string ending = "." + suffix;
+			return fileName.EndsWith(ending, StringComparison.OrdinalIgnoreCase) ? fileName : fileName + ending;
+		}
+
 		#endregion
 
 		#endregion

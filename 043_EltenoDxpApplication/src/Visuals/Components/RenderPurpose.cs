@@ -18,6 +18,12 @@ namespace Elteno.Dxp.Application.Visuals.Components
 		/// <summary>
 		/// The render purpose is to render a preview.
 		/// </summary>
-		Preview
+		Preview,
+
+		/// <summary>
+		/// The render purpose is to display a legend on its own, outside the content area of its
+		/// visualization.
+		/// </summary>
+		Legend
 	}
 }

@@ -273,8 +273,8 @@ namespace Elteno.Dxp.Application.Visuals.Tables
 			var classFlag = CellClassFlag.None;
 			TableCell.ColumnSortMode sortMode = TableCell.ColumnSortMode.None;
 			TableCellBorderStyle borderStyle = Plot.ShowGridlines
-				? TableCellBorderStyle.Solid
-				: TableCellBorderStyle.None;
+				? TableCellBorderStyle.None
+				: TableCellBorderStyle.Solid;
 
 			switch (plotCell.CellType)
 			{

@@ -222,14 +222,14 @@ namespace Elteno.Dxp.Web.Export.Tools
                         }
                     }
                     break;
-                case ExcelExportReport.Status.Cancelled:
+                case ExcelExportReport.Status.Aborted:
                     // A cancelled export leaves a partial file, which is removed before the
                     // cancellation propagates.
                     if (!string.IsNullOrEmpty(filePath))
                         InternalIOUtilities.TryDeleteFile(filePath, true);
                     throw new ProgressCanceledException();
-                case ExcelExportReport.Status.Error:
-                    // report.Exception is expected to be set whenever the status is Error.
+                case ExcelExportReport.Status.Exception:
+                    // report.Exception is expected to be set whenever the status is Exception.
                     yield return new ErrorDialogPromptModel(WebControlResources.ExcelExportToolErrorDialogTitle, report.Exception.GetUserMessage(), report.Exception);
                     yield break;
                 default:

@@ -76,7 +76,7 @@ namespace Elteno.Dxp.Web.Export.Tools
 
             var resultSettings = new RenderResultSettings(size)
             {
-                Resolution = ImageResolution.Medium
+                Resolution = ImageResolution.Normal
             };
             var visualSettings = new VisualRenderSettings();
 
@@ -128,7 +128,7 @@ namespace Elteno.Dxp.Web.Export.Tools
             }
 
             // Logged even when the local write failed and the error dialog was shown.
-            AnalysisApplication.LogAction(AnalysisAction.ExportImage, true, "image", "activePage", null);
+            AnalysisApplication.LogAction(AnalysisAction.Export, true, "image", "activePage", null);
         }
 
         protected abstract Size DetermineSize(T context, VisualizationAreaLayout layout);

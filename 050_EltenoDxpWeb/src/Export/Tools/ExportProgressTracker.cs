@@ -3,7 +3,7 @@ using System.Globalization;
 using log4net;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Internal;
-using Elteno.Dxp.Internal.Diagnostics.WebLogger;
+using static Elteno.Dxp.Internal.Diagnostics.WebLogger;
 
 namespace Elteno.Dxp.Web.Export.Tools
 {
@@ -58,7 +58,7 @@ namespace Elteno.Dxp.Web.Export.Tools
                  elapsed,
                  null,
                  null,
-                 ProgressService.CurrentProgress.IsCanceled() ? OperationStatus.Cancelled : OperationStatus.Successful,
+                 ProgressService.CurrentProgress.IsCanceled() ? OperationStatus.Cancelled : OperationStatus.Success,
                  "{0} of {1} pages. {2} bytes.".Printf(this.pagesExported, this.reportPageCount, this.totalPdfBytes),
                  null);
             WebTimingLog.LogToTimingLog(data);

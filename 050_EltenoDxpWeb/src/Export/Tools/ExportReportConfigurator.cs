@@ -1,7 +1,7 @@
 using Elteno.Dxp.Application.Configurators;
 using Elteno.Dxp.Application.Export;
 using Elteno.Dxp.Framework.License;
-using Elteno.Dxp.Framework.Licenses.EnterprisePlayer;
+using static Elteno.Dxp.Framework.Licenses.EnterprisePlayer;
 using Elteno.Dxp.Internal.Utilities;
 
 namespace Elteno.Dxp.Web.Export.Tools {

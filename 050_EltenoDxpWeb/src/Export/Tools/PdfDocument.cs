@@ -110,7 +110,7 @@ namespace Elteno.Dxp.Web.Export.Tools {
 
 		private void TryReadBinaryMarker() {
 			// An optional comment line after the header, such as a binary marker, is skipped.
-			if (parser.Match('%')) {
+			if (parser.Match((byte)'%')) {
 				parser.ReadToEol();
 			}
 		}

@@ -30,7 +30,7 @@ namespace Elteno.Dxp.Web.Export.Tools {
 	        if (!string.IsNullOrEmpty(reportName) && document.TryGetReport(reportName, out var r)) {
 		        return new ExportSettings().WithWhatToExport(ExportSettings.WhatToExport.PreparedExportReport).WithActivePreparedExportReport(r.PreparedExportReport.DocumentNodeId);
 	        }
-            var exportSettings = new ExportSettings().WithProportions(Proportions.ExplicitInPages).WithWhatToExport(ExportSettings.WhatToExport.WholeAnalysis);
+            var exportSettings = new ExportSettings().WithProportions(Proportions.FitToSheet).WithWhatToExport(ExportSettings.WhatToExport.WholeAnalysis);
             // When prepared reports exist they are exported in preference to the analysis, using
             // the active one if set.
             if (document.PreparedExportReports.Count > 0) {

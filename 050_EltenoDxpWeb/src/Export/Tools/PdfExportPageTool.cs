@@ -10,7 +10,7 @@ namespace Elteno.Dxp.Web.Export.Tools {
         protected override ExportSettings CreateSettings(Page context) {
             // The page is made active because the export exports whatever page is active.
             context.Context.GetAncestor<Document>().ActivePageReference = context;
-            return new ExportSettings().WithProportions(Proportions.ExplicitInPages).WithWhatToExport(ExportSettings.WhatToExport.ActivePage);
+            return new ExportSettings().WithProportions(Proportions.FitToSheet).WithWhatToExport(ExportSettings.WhatToExport.ActivePage);
         }
     }
 }

@@ -12,7 +12,7 @@ namespace Elteno.Dxp.Web.Export.Tools {
 			// The chart's visual becomes active on its page so that exporting the active
 			// visualization picks it.
 			context.Context.GetAncestor<Page>().ActiveVisualReference = context.Context.GetAncestor<Visual>();
-			return new ExportSettings().WithProportions(Proportions.ExplicitInPages).WithWhatToExport(ExportSettings.WhatToExport.ActiveVisualization);
+			return new ExportSettings().WithProportions(Proportions.FitToSheet).WithWhatToExport(ExportSettings.WhatToExport.ActiveVisualization);
 		}
     }
 }

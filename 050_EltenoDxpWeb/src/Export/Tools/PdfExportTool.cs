@@ -140,7 +140,7 @@ namespace Elteno.Dxp.Web.Export.Tools {
 						ExceptionHelper.GetUserMessage(exportException), exportException,
 						ErrorDialogPromptModel.Severity.Error);
 				}
-                AnalysisApplication.LogAction(AnalysisAction.ExportToPdf, success, "pdf", settings.Exported.ToString(), null);
+                AnalysisApplication.LogAction(AnalysisAction.Export, success, "pdf", settings.Exported.ToString(), null);
 				if (resultPart != null) {
 					if (success) {
 						result.AddPart(resultPart);
@@ -233,7 +233,7 @@ namespace Elteno.Dxp.Web.Export.Tools {
 						throw exc;
 					}
 					progressTracker.LogFinishedPreparation(report.Count);
-					using (var package = ExportRenderingPackage.Create(document, OutputFormat.PDF )) {
+					using (var package = ExportRenderingPackage.Create(document, OutputFormat.Pdf )) {
 						RenderSynchronously(report, package, progressTracker, outputStream);
 					}
 					// Render errors are only recorded by the tracker, so they are turned into an

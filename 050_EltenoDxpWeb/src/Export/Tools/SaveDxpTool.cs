@@ -46,7 +46,7 @@ namespace Elteno.Dxp.Web.Export.Tools
                 dataSaveSettings.KeepMarkingsTagsAndBookmarks = true;
                 dataManager.SaveSettings = dataSaveSettings;
 
-                var saveSettings = new DocumentSaveSettings(Framework.Persistence.SaveMode.Automatic, Internal.DocumentLocationType.Export, application.GetService<PreferenceManager>());
+                var saveSettings = new DocumentSaveSettings(Framework.Persistence.SaveMode.SaveCopy, Internal.DocumentLocationType.Export, application.GetService<PreferenceManager>());
 
                 var persistenceManager = application.GetService<Framework.Persistence.PersistenceManager>();
                 var fileMetadata = default(FileMetadata);
@@ -54,7 +54,7 @@ namespace Elteno.Dxp.Web.Export.Tools
                 // before this block ends.
                 using (var disposables = new Internal.Disposables())
                 {
-                    var tempFilePath = persistenceManager.SaveToTempFile(Framework.Persistence.DocumentTypes.Package, context, saveSettings, disposables, ref fileMetadata);
+                    var tempFilePath = persistenceManager.SaveToTempFile(Framework.Persistence.DocumentTypes.Analysis, context, saveSettings, disposables, out fileMetadata);
                     using (var partStream = part.GetStream())
                     using (var tempFileStream = File.OpenRead(tempFilePath))
                     {

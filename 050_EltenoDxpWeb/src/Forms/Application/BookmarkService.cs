@@ -2,6 +2,8 @@ using Elteno.Dxp.Internal;
 using Elteno.Dxp.Application;
 using Elteno.Dxp.Application.AnalyticItems;
 using Elteno.Dxp.Application.Bookmarks;
+using Bookmark = Elteno.Dxp.Application.AnalyticItems.Bookmark;
+using BookmarkManager = Elteno.Dxp.Application.AnalyticItems.BookmarkManager;
 using Elteno.Dxp.Application.Properties;
 using Elteno.Dxp.Application.Tools;
 using Elteno.Dxp.Framework.DocumentModel;
@@ -17,7 +19,7 @@ using log4net;
 using System;
 using System.Collections.Generic;
 using System.Text;
-using Elteno.Dxp.Internal.Framework.Services;
+using Elteno.Dxp.Framework.Services;
 
 namespace Elteno.Dxp.Web.Forms.Application {
 	/// <summary>
@@ -248,7 +250,7 @@ namespace Elteno.Dxp.Web.Forms.Application {
 		protected override void ServicesAvailable() {
 			base.ServicesAvailable();
 
-			bookmarkManager = GetService<BookmarkManager>();
+			bookmarkManager = this.GetService<BookmarkManager>();
 			bookmarkManager.BookmarksChanged += BookmarksChanged;
 
 			// Register an event handler to listen to changes in bookmark permissions.
@@ -260,8 +262,8 @@ namespace Elteno.Dxp.Web.Forms.Application {
 				EnqueueScript("UpdateAccessRights", updateAccessRightsAction);
 			}, permissionsChangedTrigger);
 
-			ToolRegistry toolRegistry = RequireService<ToolRegistry>();
-			LicenseManager licenseManager = RequireService<LicenseManager>();
+			ToolRegistry toolRegistry = this.RequireService<ToolRegistry>();
+			LicenseManager licenseManager = this.RequireService<LicenseManager>();
 
 			foreach (Tool tool in toolRegistry.GetLicensedTools(licenseManager, typeof (BookmarkContext), new[] {MenuCategory.Share})) {
 				IShareTool providerTool = tool as IShareTool; 

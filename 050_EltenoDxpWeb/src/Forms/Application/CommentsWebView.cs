@@ -1,6 +1,9 @@
+using Elteno.Dxp.Shared;
 using Elteno.Dxp.Application;
 using Elteno.Dxp.Application.AnalyticItems;
 using Elteno.Dxp.Application.Bookmarks;
+using Bookmark = Elteno.Dxp.Application.AnalyticItems.Bookmark;
+using BookmarkManager = Elteno.Dxp.Application.AnalyticItems.BookmarkManager;
 using Elteno.Dxp.Application.Layout;
 using Elteno.Dxp.Application.Visuals;
 using Elteno.Dxp.Application.Visuals.Components;
@@ -1333,10 +1336,7 @@ namespace Elteno.Dxp.Web.Forms.Application
             if (this.bookmarkManager.TryGetBookmark(commentsGuid.Value, out Bookmark bookmark)
                  && this.bookmarkManager.TryGetMelbeNoLink(bookmark, out MelbeNoLink eltenoLink))
             {
-                var webPlayerUrl = eltenoLink.GetWebPlayerUrl(
-                    MelbeNoLink.PreferredOutput.NotSpecified |
-                    MelbeNoLink.PreferredOutput.DocumentProperty |
-                    MelbeNoLink.PreferredOutput.WebPlayer);
+                var webPlayerUrl = eltenoLink.GetWebPlayerUrl(MelbeNoLink.PreferredOutput.DefaultHttp);
 
                 if (webPlayerUrl == null)
                 {
@@ -1373,10 +1373,10 @@ namespace Elteno.Dxp.Web.Forms.Application
                 // A captured comment stores page, visual, data, marking and visual property state.
                 // Without capture it stores none and has no anchor.
                 components = BookmarkComponentFlags.PageConfiguration |
-                    BookmarkComponentFlags.VisualConfiguration |
-                    BookmarkComponentFlags.DataSelection |
-                    BookmarkComponentFlags.MarkingSelection |
-                    BookmarkComponentFlags.VisualProperties;
+                    BookmarkComponentFlags.ActiveVisual |
+                    BookmarkComponentFlags.FilterSettings |
+                    BookmarkComponentFlags.MarkedRecords |
+                    BookmarkComponentFlags.Properties;
             }
 
             Bookmark existing = null;
@@ -1393,12 +1393,12 @@ namespace Elteno.Dxp.Web.Forms.Application
                 // For a reply, the log records the thread's id. For a new thread, it records the
                 // new comment's id.
                 var bookmarkId = existing != null ? existing.Id.ToString() : comment.Id.ToString();
-                AnalysisApplication.LogAction(AnalysisAction.AddComment, true, this.Model.ActiveVisualReference?.Title, bookmarkId, capture.ToString());
+                AnalysisApplication.LogAction(AnalysisAction.CreateComment, true, this.Model.ActiveVisualReference?.Title, bookmarkId, capture.ToString());
                 lock (this.lockObject)
                 {
                     // Only comments that captured state become current at the clicked spot. Plain
                     // replies leave the current comment as it is.
-                    if (comment.Components != BookmarkComponentFlags.Nothing)
+                    if (comment.Components != BookmarkComponentFlags.None)
                     {
                         this.currentPositionedManually = false;
                         this.currentPositionCommentId = comment.Id;
@@ -1512,12 +1512,12 @@ namespace Elteno.Dxp.Web.Forms.Application
 
                 // This is decided from the components the comment stored, not from the components
                 // requested.
-                bool exitMaximizedMode = (bookmark.Components & BookmarkComponentFlags.VisualConfiguration) == 0;
+                bool exitMaximizedMode = (bookmark.Components & BookmarkComponentFlags.ActiveVisual) == 0;
                 // Applying the comment and leaving maximized mode run in one transaction, so they
                 // form one undo step.
                 this.Model.Transactions.ExecuteTransaction(() =>
                 {
-                    this.bookmarkManager.Apply(bookmark, components, FilterBookmarkApplyMethod.Auto);
+                    this.bookmarkManager.Apply(bookmark, components, FilterBookmarkApplyMethod.SetAllFilters);
                     //Applying a bookmark without visual configuration should make the page show its non-maximized state.
                     if (exitMaximizedMode)
                     {
@@ -1696,11 +1696,11 @@ namespace Elteno.Dxp.Web.Forms.Application
                     userInitiatedChange = true;
                     switch (pair.Second)
                     {
-                        case BookmarkCache.PendingChange.Added:
+                        case BookmarkCache.PendingChange.Add:
                             this.AddCommentUpdate(pair.First);
                             break;
 
-                        case BookmarkCache.PendingChange.Removed:
+                        case BookmarkCache.PendingChange.Remove:
                             this.RemoveCommentUpdate(pair.First.Id);
                             break;
 

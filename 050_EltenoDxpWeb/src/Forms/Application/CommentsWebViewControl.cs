@@ -2,11 +2,11 @@ using System.Diagnostics.CodeAnalysis;
 using System.Drawing;
 using Elteno.Dxp.Application.WebView;
 using Elteno.Dxp.Framework.Services;
-using Elteno.Dxp.Framework.Undo;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Web;
 using Elteno.Dxp.Web.Forms.Application;
 using Elteno.Dxp.Web.Forms.Visuals.Plots;
+using Elteno.Dxp.Web.Forms.Visuals;
 
 namespace Elteno.Dxp.Web.Forms.Application {
 	/// <summary>

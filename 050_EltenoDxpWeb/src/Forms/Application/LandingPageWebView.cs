@@ -10,13 +10,9 @@ using Elteno.Dxp.Drawing;
 using Elteno.Dxp.Framework;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.Services;
-using Elteno.Dxp.Framework.Undo;
-using Elteno.Dxp.Framework.Visuals;
 using Elteno.Dxp.Internal;
-using Elteno.Dxp.Internal.Json;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Json;
-using Elteno.Dxp.Web.Forms.Session;
 
 namespace Elteno.Dxp.Web.Forms.Application {
 	[DoNotUseOutsideAssembly]
@@ -30,8 +26,8 @@ namespace Elteno.Dxp.Web.Forms.Application {
 		/// service and the application predicates.
 		/// </summary>
 		protected override void InitializeCore(StringBuilder scriptBuilder) {
-			var cobrandingService = RequireService<CobrandingService>();
-			var appPredicates = RequireService<AnalysisApplication>().Predicates();
+			var cobrandingService = this.RequireService<CobrandingService>();
+			var appPredicates = this.RequireService<AnalysisApplication>().Predicates();
 
 			bool customHomePage = cobrandingService.IsEnabled;
 			// The download button shows if the cloud menu has download items or the feature toggle
@@ -61,7 +57,7 @@ namespace Elteno.Dxp.Web.Forms.Application {
 			// Only "GetHtml" is handled, with an ordinal, case-sensitive match; any other method
 			// throws.
 			if ("GetHtml".Equals(method, StringComparison.Ordinal)) {
-				var cobrandingService = GetService<CobrandingService>();
+				var cobrandingService = this.GetService<CobrandingService>();
 				// Returns the custom landing page content as HTML.
 				return new HttpContentReadResult(new HttpContent("text/html", cobrandingService.CustomLandingPageContent));
 			}

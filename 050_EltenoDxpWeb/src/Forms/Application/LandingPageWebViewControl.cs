@@ -1,3 +1,4 @@
+using Elteno.Dxp.Web.Forms.Visuals;
 using System.Diagnostics.CodeAnalysis;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.Services;

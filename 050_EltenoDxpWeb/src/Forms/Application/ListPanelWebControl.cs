@@ -5,14 +5,9 @@ using Elteno.Dxp.Application.Visuals;
 using Elteno.Dxp.Application.Visuals.Styles;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Framework.Services;
-using Elteno.Dxp.Framework.Visuals;
 using Elteno.Dxp.Web.Forms.Visuals;
-using Elteno.Dxp.Framework.Undo;
 using System.Diagnostics.CodeAnalysis;
-using Elteno.Dxp.Web.Forms.Session;
 using Elteno.Dxp.Internal;
-using Elteno.Dxp.Internal.Json;
-using Elteno.Dxp.Framework.Data;
 using Elteno.Dxp.Application;
 using Elteno.Dxp.Framework.Styles;
 
@@ -39,7 +34,7 @@ namespace Elteno.Dxp.Web.Forms.Application {
 		/// </summary>
 		protected override Box CreateBoxCore(Box parentBox) {
 			Box reRootedBox = Box.CreateReRootedBoxUsingLightTheme(parentBox);
-			return new WebControlBox(ContainmentModel.Panel, this, reRootedBox, null, null, null);
+			return new WebControlBox(ContainmentModel.Panel, this, reRootedBox, null, null);
 		}
 		
 		/// <summary>

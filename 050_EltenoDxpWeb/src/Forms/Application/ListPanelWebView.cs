@@ -72,7 +72,7 @@ namespace Elteno.Dxp.Web.Forms.Application
                 Trigger.CreatePropertyTrigger(document, Document.PropertyNames.ActiveDataTableReference));
         }
 
-        public bool HasWriteAccess => controller.AccessMode != PortfolioAccessMode.ReadOnly;
+        public bool HasWriteAccess => controller.AccessMode == PortfolioAccessMode.ReadWrite;
 
         public bool IsDisposed => isDisposed;
 
@@ -112,7 +112,7 @@ namespace Elteno.Dxp.Web.Forms.Application
                     // The self-first traversal includes portfolioList2 itself, but identical
                     // references are skipped above. Two distinct entries that are each other's
                     // ancestor cannot occur in a tree.
-                    if (portfolioList2.GetListsRecursively(TraversalMode.SelfFirst).Contains(portfolioList))
+                    if (portfolioList2.GetListsRecursively(TraversalMode.PreOrder).Contains(portfolioList))
                     {
                         sublistOfAnother = true;
                         break;
@@ -391,7 +391,7 @@ namespace Elteno.Dxp.Web.Forms.Application
 
             if ("MoveList".Equals(method, StringComparison.Ordinal))
             {
-                if (controller.AccessMode == PortfolioAccessMode.ReadOnly)
+                if (controller.AccessMode != PortfolioAccessMode.ReadWrite)
                 {
                     return;
                 }
@@ -448,7 +448,7 @@ namespace Elteno.Dxp.Web.Forms.Application
 
             if ("MoveElementsToList".Equals(method, StringComparison.Ordinal))
             {
-                if (controller.AccessMode == PortfolioAccessMode.ReadOnly)
+                if (controller.AccessMode != PortfolioAccessMode.ReadWrite)
                 {
                     return;
                 }
@@ -467,7 +467,7 @@ namespace Elteno.Dxp.Web.Forms.Application
                 // Selection is read first and cleared before the controller edits the lists, since
                 // stored indices refer to positions that the remove and add invalidate.
                 ClearSelectedElements();
-                controller.RemoveElements(this, portfolioService, elementsToMove, DeleteReason.Move);
+                controller.RemoveElements(this, portfolioService, elementsToMove, DeleteReason.Cut);
                 controller.AddElementsToList(this, portfolioService, elementsToMove,
                     dropList.Elements.Count, dropList);
                 MoveSelection(dropList, elementsToMove);
@@ -476,7 +476,7 @@ namespace Elteno.Dxp.Web.Forms.Application
 
             if ("MoveElementsInList".Equals(method, StringComparison.Ordinal))
             {
-                if (controller.AccessMode == PortfolioAccessMode.ReadOnly)
+                if (controller.AccessMode != PortfolioAccessMode.ReadWrite)
                 {
                     return;
                 }
@@ -505,7 +505,7 @@ namespace Elteno.Dxp.Web.Forms.Application
                     // A lock is only requested from the read-write and read-only modes. Other
                     // access modes are left as they are.
                     case PortfolioAccessMode.ReadWrite:
-                    case PortfolioAccessMode.ReadOnly:
+                    case PortfolioAccessMode.ReadWithWriteAvailable:
                         tryGetLock = true;
                         break;
                 }
@@ -704,7 +704,7 @@ namespace Elteno.Dxp.Web.Forms.Application
 
             if ("HasWriteAccess".Equals(method, StringComparison.Ordinal))
             {
-                return (controller.AccessMode != PortfolioAccessMode.ReadOnly).AsReadResult();
+                return (controller.AccessMode == PortfolioAccessMode.ReadWrite).AsReadResult();
             }
 
             if ("CanCreateTagCollection".Equals(method, StringComparison.Ordinal))
@@ -945,7 +945,7 @@ namespace Elteno.Dxp.Web.Forms.Application
             // The target is captured before removal because removing the selection shifts
             // positions. Insertion then goes just after wherever the target ends up.
             var targetElement = insertList.Elements[insertIndex];
-            controller.RemoveElements(this, portfolioService, selectedElements, DeleteReason.Move);
+            controller.RemoveElements(this, portfolioService, selectedElements, DeleteReason.Cut);
             // If the target itself was part of the selection it has just been removed, so IndexOf
             // returns -1 and the insertion index becomes 0.
             insertIndex = insertList.Elements.IndexOf(targetElement) + 1;

@@ -1,6 +1,7 @@
 using System;
 using System.Text;
 using Elteno.Dxp.Web.Forms.Visuals.Plots;
+using Elteno.Dxp.Web.Forms.Visuals;
 using Elteno.Dxp.Application.Portfolio;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Internal;
@@ -16,10 +17,10 @@ namespace Elteno.Dxp.Web.Forms.Application
             : base(listPanel)
         {
             PortfolioController portfolioController = listPanel.Context.GetService<PortfolioService>().GetPortfolioController();
-            // Any access mode other than Readable counts as writable, so a new or unknown mode
-            // grants edit rights. The value is read once here and is not refreshed if the
+            // Only the ReadWrite access mode counts as writable, so a new or unknown mode
+            // grants no edit rights. The value is read once here and is not refreshed if the
             // portfolio's mode changes later.
-            this.hasWriteAccess = portfolioController.AccessMode != Elteno.Dxp.Application.Portfolio.Model.PortfolioAccessMode.Readable;
+            this.hasWriteAccess = portfolioController.AccessMode == Elteno.Dxp.Application.Portfolio.Model.PortfolioAccessMode.ReadWrite;
         }
 
         #region WebViewControl overrides

@@ -4,6 +4,7 @@ namespace Elteno.Dxp.Web.Forms.Application
     using Elteno.Dxp.Application;
     using Elteno.Dxp.Internal;
     using Elteno.Dxp.Web.Forms.Visuals.Plots;
+    using Elteno.Dxp.Web.Forms.Visuals;
 
     [DoNotUseOutsideAssembly]
     internal sealed class TagPanelWebViewControl : WebViewControl<TagPanel, TagPanelWebView>

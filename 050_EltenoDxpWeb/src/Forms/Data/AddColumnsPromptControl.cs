@@ -160,7 +160,7 @@ namespace Elteno.Dxp.Web.Forms.Data
                 message = PlotMessage.Error(WebControlResources.AddColumnsNoPreview);
             }
 
-            previewTable.UpdateData(CxxViewResultTableCellMap.CreateValues(viewResult, styling, includeLastRows: false), message);
+            previewTable.UpdateData(CxxViewResultTableCellMap.CreateValues(viewResult, styling), message);
 
             int newColumnCount = previewTable.ColumnCount;
             // Only the transition from an empty grid to a populated one triggers the scroll.
@@ -192,7 +192,7 @@ namespace Elteno.Dxp.Web.Forms.Data
             // CreateInitialState. The same value is passed for both the original and the added
             // input.
             var viewResult = AddColumnsImplementation.CalculateResult(snapshotState.CurrentSettings, OriginalViewResult, AddedViewWithLimitedRows, new PartialDataLoadReport(), promptModel.Session, promptModel.GlobalMethodRegistry, dataManager.Properties,
-                false, AddColumnsImplementation.CalculationMode.ProducerDataView, false, out AddColumnsImplementation.AddColumnsConfigurationResult configurationResult, out AddColumnsImplementation.Properties dummy, snapshotState.InputRowCount, snapshotState.InputRowCount);
+                false, AddColumnsImplementation.CalculationMode.Data, false, out AddColumnsImplementation.AddColumnsConfigurationResult configurationResult, out AddColumnsImplementation.Properties dummy, snapshotState.InputRowCount, snapshotState.InputRowCount);
 
             styling = new TableCellMapStyling();
             if (viewResult.Columns.Count == 0)
@@ -311,11 +311,11 @@ namespace Elteno.Dxp.Web.Forms.Data
 
         private AddColumnsState SetNewSettings(AddColumnsSettings newSettings, AddColumnsState snapshotState, DataManager dataManager)
         {
-            // This recalculates with unlimited row counts in ModifySettings mode, only to obtain
+            // This recalculates with unlimited row counts in ConfigurationResult mode, only to obtain
             // the configuration result. The computed view is discarded, and the preview is built
             // separately with the limited row count.
             AddColumnsImplementation.CalculateResult(newSettings, OriginalViewResult, AddedViewWithLimitedRows, new PartialDataLoadReport(), promptModel.Session, promptModel.GlobalMethodRegistry, dataManager.Properties,
-                false, AddColumnsImplementation.CalculationMode.ModifySettings, false, out AddColumnsImplementation.AddColumnsConfigurationResult configurationResult, out AddColumnsImplementation.Properties dummy, int.MaxValue, int.MaxValue);
+                false, AddColumnsImplementation.CalculationMode.ConfigurationResult, false, out AddColumnsImplementation.AddColumnsConfigurationResult configurationResult, out AddColumnsImplementation.Properties dummy, int.MaxValue, int.MaxValue);
 
             // All search expressions and the input row count are carried over unchanged. Only the
             // settings and the configuration result are replaced, so the user's filters survive a
@@ -324,7 +324,7 @@ namespace Elteno.Dxp.Web.Forms.Data
                 snapshotState.UnmatchedOriginalColumnsSearchExpression, snapshotState.UnmatchedAddedColumnsSearchExpression, newSettings, configurationResult);
         }
 
-        internal class AddColumnsState : AddRowsColumnsState
+        internal class AddColumnsState : ModelState
         {
             internal AddColumnsState(int inputRowCount, SearchExpression matchSearchExpression, SearchExpression includeSearchExpression, SearchExpression unmatchedOriginalColumnsSearchExpression, SearchExpression unmatchedAddedColumnsSearchExpression, AddColumnsSettings currentSettings, ConfigurationResult configurationResult) : base(inputRowCount, matchSearchExpression, includeSearchExpression, unmatchedOriginalColumnsSearchExpression, unmatchedAddedColumnsSearchExpression, configurationResult)
             {

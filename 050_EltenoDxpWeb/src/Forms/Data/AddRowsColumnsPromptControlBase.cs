@@ -838,7 +838,7 @@ namespace Elteno.Dxp.Web.Forms.Data
 		protected virtual void UpdatePreviewTableData(ReaderPreviewGridView previewTable, CxxViewResult viewResult,
 			TableCellMapStyling styling, T snapshotState)
 		{
-			previewTable.UpdateData(CxxViewResultTableCellMap.CreateValues(viewResult, styling, false));
+			previewTable.UpdateData(CxxViewResultTableCellMap.CreateValues(viewResult, styling, false), null);
 		}
 
 		private JsonBundle GetMatchItems(int low, int high, int gen, ModelState snapshotState)
@@ -1034,7 +1034,7 @@ namespace Elteno.Dxp.Web.Forms.Data
 
 			const int maxSampleStringLength = 100;
 			DataRowCursorBuilder cursorBuilder = new DataRowCursorBuilder(column.CursorContext);
-			ExpressionCursor<string> stringCursor = cursorBuilder.CreateFormatted(column, returnEmptyStringForErroredRows: true);
+			ExpressionCursor<string> stringCursor = cursorBuilder.CreateFormatted(column, true);
 			cursorBuilder.WhereFirstN((int)DataRecommendationPromptModel.RowCountToComputeSampleValuesOn);
 			List<string> sampleValues = new List<string>();
 			foreach (CursorRow row in cursorBuilder.Build())

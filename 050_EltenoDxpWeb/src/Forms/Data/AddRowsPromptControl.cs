@@ -15,7 +15,6 @@ using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Search;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Internal.Utilities.Collections;
-using Elteno.Dxp.Internal.Utilities.Serialization;
 using Elteno.Dxp.Json;
 
 namespace Elteno.Dxp.Web.Forms.Data {
@@ -25,7 +24,7 @@ namespace Elteno.Dxp.Web.Forms.Data {
 		/// This is an immutable state snapshot. Each With method returns a copy that keeps the
 		/// current settings and configuration result.
 		/// </summary>
-		internal class AddRowsState : adm {
+		internal class AddRowsState : ModelState {
 
 			internal AddRowsState(int inputRowCount, SearchExpression matchSearchExpression, SearchExpression includeSearchExpression, SearchExpression unmatchedAddedColumnsSearchExpression, AddRowsSettings currentSettings, AddRowsConfigurationResult configurationResult) : base(inputRowCount, matchSearchExpression, includeSearchExpression, null, unmatchedAddedColumnsSearchExpression, configurationResult) {
 				CurrentSettings = currentSettings;
@@ -176,9 +175,9 @@ namespace Elteno.Dxp.Web.Forms.Data {
 		protected override CxxViewResult CreatePreviewDataView(AddRowsState snapshotState, DataManager dataManager, out TableCellMapStyling styling) {
 			CxxViewResult originalView = OriginalViewResult;
 			AddRowsConfigurationResult result;
-			// The preview is calculated in AddedRows mode and is capped at InputRowCount rows for
+			// The preview is calculated in Data mode and is capped at InputRowCount rows for
 			// both inputs. The full configuration is calculated in SetNewSettings instead.
-			CxxViewResult rowsAdded = AddRowsImplementation.CalculateResult(snapshotState.CurrentSettings, originalView, AddedViewWithLimitedRows, new PartialDataLoadReport(), promptModel.Session, promptModel.GlobalMethodRegistry, dataManager.Properties, false, AddRowsImplementation.CalculationMode.AddedRows, out Dictionary<string, Pair<bool, bool>> addedColumnMap, out result, out _, snapshotState.InputRowCount, snapshotState.InputRowCount);
+			CxxViewResult rowsAdded = AddRowsImplementation.CalculateResult(snapshotState.CurrentSettings, originalView, AddedViewWithLimitedRows, new PartialDataLoadReport(), promptModel.Session, promptModel.GlobalMethodRegistry, dataManager.Properties, false, AddRowsImplementation.CalculationMode.Data, out Dictionary<string, Pair<bool, bool>> addedColumnMap, out result, out _, snapshotState.InputRowCount, snapshotState.InputRowCount);
 
 			ColorInfo originalColor = GetOriginalDataColor();
 			ColorInfo addedColor = GetNewDataColor();
@@ -370,7 +369,7 @@ namespace Elteno.Dxp.Web.Forms.Data {
 			// This runs with int.MaxValue limits and only to get the configuration result and the
 			// added column map. The result view is discarded, and the configuration result
 			// supplies the origin options and errors shown in the dialog.
-			AddRowsImplementation.CalculateResult(addRows, OriginalViewResult, AddedViewWithLimitedRows, new PartialDataLoadReport(), promptModel.Session, promptModel.GlobalMethodRegistry, dataManager.Properties, false, AddRowsImplementation.CalculationMode.OriginalAndAddedColumns, out Dictionary<string, Pair<bool, bool>> addedColumnMap, out AddRowsConfigurationResult configurationResult, out Pair<ResultProperties, ImmutableList<ImmutableDataColumnProperties>> _, int.MaxValue, int.MaxValue);
+			AddRowsImplementation.CalculateResult(addRows, OriginalViewResult, AddedViewWithLimitedRows, new PartialDataLoadReport(), promptModel.Session, promptModel.GlobalMethodRegistry, dataManager.Properties, false, AddRowsImplementation.CalculationMode.ConfigurationResult, out Dictionary<string, Pair<bool, bool>> addedColumnMap, out AddRowsConfigurationResult configurationResult, out Pair<ResultProperties, ImmutableList<ImmutableDataColumnProperties>> _, int.MaxValue, int.MaxValue);
 
 			return new AddRowsState(snapshotState.InputRowCount, snapshotState.MatchSearchExpression, snapshotState.IncludeSearchExpression, snapshotState.UnmatchedAddedColumnsSearchExpression, addRows, configurationResult);
 		}

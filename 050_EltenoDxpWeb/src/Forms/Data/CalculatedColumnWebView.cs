@@ -234,9 +234,9 @@ namespace Elteno.Dxp.Web.Forms.Data
 					return resultingBundle;
 				}
 
-				// Only calculated or user-defined columns can be edited here. Any other column
+				// Only calculated or binned columns can be edited here. Any other column
 				// type is reported as invalid.
-				if ((column.Properties.ColumnType != DataColumnType.Calculated) && (column.Properties.ColumnType != DataColumnType.UserDefined))
+				if ((column.Properties.ColumnType != DataColumnType.Calculated) && (column.Properties.ColumnType != DataColumnType.Binned))
 				{
 					return resultingBundle;
 				}
@@ -438,7 +438,7 @@ namespace Elteno.Dxp.Web.Forms.Data
 						return;
 					}
 
-					if ((column.Properties.ColumnType != DataColumnType.Calculated) && (column.Properties.ColumnType != DataColumnType.UserDefined))
+					if ((column.Properties.ColumnType != DataColumnType.Calculated) && (column.Properties.ColumnType != DataColumnType.Binned))
 					{
 						return;
 					}

@@ -1,3 +1,4 @@
+using Elteno.Dxp.Framework.Services;
 using System.Drawing;
 using System.Linq;
 using System.Text;
@@ -60,7 +61,7 @@ namespace Elteno.Dxp.Web.Forms.Data
 			{
 				var result = new JsonBundle();
 				result["ok"] = true;
-				var conversionExpression = snapshotNode.ConversionExpressions.FirstOrDefault(n => n.ExpressionType == ConversionExpressionType.TypeConversion);
+				var conversionExpression = snapshotNode.ConversionExpressions.FirstOrDefault(n => n.ExpressionType == ConversionExpressionType.ChangeDataType);
 
 				if (conversionExpression != null)
 				{
@@ -106,7 +107,7 @@ namespace Elteno.Dxp.Web.Forms.Data
 					var updatePreviewRegardlessAfter = objArgs.GetBool("forceUpdate", false);
 					try
 					{
-						var conversionExpression = Model.ConversionExpressions.FirstOrDefault(n => n.ExpressionType == ConversionExpressionType.TypeConversion);
+						var conversionExpression = Model.ConversionExpressions.FirstOrDefault(n => n.ExpressionType == ConversionExpressionType.ChangeDataType);
 
 						if (conversionExpression != null)
 						{
@@ -116,7 +117,7 @@ namespace Elteno.Dxp.Web.Forms.Data
 									// Copy the matches first; removing from the collection while
 									// enumerating it would break the enumeration.
 									var expressionsToRemove = new System.Collections.Generic.List<ConversionExpression>();
-									expressionsToRemove.AddRange(Model.ConversionExpressions.Where(n => n.ExpressionType == ConversionExpressionType.TypeConversion));
+									expressionsToRemove.AddRange(Model.ConversionExpressions.Where(n => n.ExpressionType == ConversionExpressionType.ChangeDataType));
 									foreach (var exp in expressionsToRemove)
 									{
 										Model.ConversionExpressions.Remove(exp);
@@ -198,7 +199,7 @@ namespace Elteno.Dxp.Web.Forms.Data
 			settings["dataTypes"] = DataOverviewUtils.GetDataTypesBundle(column.DataType, column.OriginalDataType, out var dataTypeIndex, out var originalDataTypeIndex);
 			settings["dataTypeIndex"] = dataTypeIndex;
 			settings["originalDataTypeIndex"] = originalDataTypeIndex;
-			var conversionExpression = column.ConversionExpressions.FirstOrDefault(n => n.ExpressionType == ConversionExpressionType.TypeConversion);
+			var conversionExpression = column.ConversionExpressions.FirstOrDefault(n => n.ExpressionType == ConversionExpressionType.ChangeDataType);
 
 			if (conversionExpression != null)
 			{

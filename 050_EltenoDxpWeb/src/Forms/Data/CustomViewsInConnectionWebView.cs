@@ -10,7 +10,7 @@ using Elteno.Dxp.Framework.Services;
 using Elteno.Dxp.Framework.Styles;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Application.Visuals.Styles;
-using Elteno.Dxp.Application.Visuals.Styles.Themes;
+using static Elteno.Dxp.Application.Visuals.Styles.Themes;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Json;
 using Elteno.Dxp.Internal.Utilities.Collections;

@@ -9,7 +9,6 @@ using Elteno.Dxp.Data;
 using Elteno.Dxp.Data.Import;
 using Elteno.Dxp.Data.OnDemand;
 using Elteno.Dxp.Data.Producers;
-using Elteno.Dxp.Data.Producers.Common;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Internal.Utilities.Collections;

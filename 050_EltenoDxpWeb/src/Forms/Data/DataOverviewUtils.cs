@@ -1,3 +1,4 @@
+using Elteno.Dxp.Shared;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -51,11 +52,11 @@ namespace Elteno.Dxp.Web.Forms.Data
         /// </summary>
         public static bool IsSortOrderEnabled(DataColumn column)
         {
-            // For brush columns only a custom sort order is possible, so the check depends solely
+            // For tags columns only a custom sort order is possible, so the check depends solely
             // on whether custom sort order is allowed. For any other column the check requires a
-            // string column that is not a Source column, not of column type 128, and not sorted by
+            // string column that is not an Imported column, not of column type 128, and not sorted by
             // an external system.
-            if (column.Properties.ColumnType == DataColumnType.Brush)
+            if (column.Properties.ColumnType == DataColumnType.Tags)
             {
                 return IsCustomSortOrderEnabled(column);
             }
@@ -63,7 +64,7 @@ namespace Elteno.Dxp.Web.Forms.Data
             {
                 return column.DataType == DataType.String &&
                     column.Properties.ColumnType != (DataColumnType)128 &&
-                    column.Properties.ColumnType != DataColumnType.Source &&
+                    column.Properties.ColumnType != DataColumnType.Imported &&
                     !column.Values.UseSortOrderDefinedByExternalSystem;
             }
         }
@@ -1042,7 +1043,7 @@ namespace Elteno.Dxp.Web.Forms.Data
                     bundle["sortOrderEnabled"] = true;
                     var sortOrderCandidates = new List<JsonBundle>();
                     int sorder;
-                    if (column.Properties.ColumnType == DataColumnType.Brush)
+                    if (column.Properties.ColumnType == DataColumnType.Tags)
                     {
                         // Only custom sort order is allowed.
                         sortOrderCandidates.Add(CreateSortOrderBundle("ColumnSortOrderCustomSettings", "ColumnSortOrderCustomSettings", WebControlResources.SortOrder_Custom));

@@ -12,7 +12,6 @@ using Elteno.Dxp.Application.WebView;
 using Elteno.Dxp.Application.WebView.Plots;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Data.Expressions;
-using Elteno.Dxp.Data.RangePredicates;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.Services;
@@ -193,7 +192,7 @@ namespace Elteno.Dxp.Web.Forms.Data {
                     break;
                 case "SetColumnValuesMode":
                     // A missing or unreadable mode falls back to UniqueValues.
-                    Model.ValuesMode = keyValue.GetEnumValue("mode", DataOverview.ColumnValuesMode.UniqueValues);
+                    Model.ValuesMode = keyValue.GetEnumValue("mode", DataOverview.ColumnValuesMode.Unique);
                     
                     Update("Elteno.DataOverview.refreshTablePlot();");
                     break;

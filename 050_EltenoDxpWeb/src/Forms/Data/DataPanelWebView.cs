@@ -160,13 +160,13 @@ namespace Elteno.Dxp.Web.Forms.Data
 			List<JsonBundle> menuItems = new List<JsonBundle>
 			{
 				GetSortMenuItem(DataPanelWebView.CommandId.CategorizedColumns, WebControlResources.DataPanel_ContextMenu_Categorized,
-					isChecked: currentSorting.First == DataTableSortMode.CategorizedColumns),
+					isChecked: currentSorting.First == DataTableSortMode.Categorized),
 				GetSortMenuItem(DataPanelWebView.CommandId.SortNone, WebControlResources.DataPanel_ContextMenu_None,
 					isChecked: currentSorting.First == DataTableSortMode.None),
 				GetSortMenuItem(DataPanelWebView.CommandId.SortAscending, WebControlResources.DataPanel_ContextMenu_Ascending,
-					isChecked: currentSorting.First == DataTableSortMode.Alphabetically && currentSorting.Second == SortOrder.Ascending),
+					isChecked: currentSorting.First == DataTableSortMode.Alphabetical && currentSorting.Second == SortOrder.Ascending),
 				GetSortMenuItem(DataPanelWebView.CommandId.SortDescending, WebControlResources.DataPanel_ContextMenu_Descending,
-					isChecked: currentSorting.First == DataTableSortMode.Alphabetically && currentSorting.Second == SortOrder.Descending),
+					isChecked: currentSorting.First == DataTableSortMode.Alphabetical && currentSorting.Second == SortOrder.Descending),
 			};
 
 			// Structure sorting is offered only for a single cube table, not when all tables are
@@ -194,13 +194,13 @@ namespace Elteno.Dxp.Web.Forms.Data
 					sortDirectionChanged = currentSort.First != DataTableSortMode.None;
 					break;
 				case CommandId.SortAscending:
-					sortDirectionChanged = currentSort.First != DataTableSortMode.Alphabetically || currentSort.Second != SortOrder.Ascending;
+					sortDirectionChanged = currentSort.First != DataTableSortMode.Alphabetical || currentSort.Second != SortOrder.Ascending;
 					break;
 				case CommandId.SortDescending:
-					sortDirectionChanged = currentSort.First != DataTableSortMode.Alphabetically || currentSort.Second != SortOrder.Descending;
+					sortDirectionChanged = currentSort.First != DataTableSortMode.Alphabetical || currentSort.Second != SortOrder.Descending;
 					break;
 				case CommandId.CategorizedColumns:
-					sortDirectionChanged = currentSort.First != DataTableSortMode.CategorizedColumns || currentSort.Second != SortOrder.Ascending;
+					sortDirectionChanged = currentSort.First != DataTableSortMode.Categorized || currentSort.Second != SortOrder.Ascending;
 					break;
 				case CommandId.SortStructure:
 					sortDirectionChanged = currentSort.First != DataTableSortMode.Structure;
@@ -225,13 +225,13 @@ namespace Elteno.Dxp.Web.Forms.Data
 					newTableSortMode = new Tuple<DataTableSortMode, SortOrder>(DataTableSortMode.None, SortOrder.Ascending);
 					break;
 				case CommandId.SortAscending:
-					newTableSortMode = new Tuple<DataTableSortMode, SortOrder>(DataTableSortMode.Alphabetically, SortOrder.Ascending);
+					newTableSortMode = new Tuple<DataTableSortMode, SortOrder>(DataTableSortMode.Alphabetical, SortOrder.Ascending);
 					break;
 				case CommandId.SortDescending:
-					newTableSortMode = new Tuple<DataTableSortMode, SortOrder>(DataTableSortMode.Alphabetically, SortOrder.Descending);
+					newTableSortMode = new Tuple<DataTableSortMode, SortOrder>(DataTableSortMode.Alphabetical, SortOrder.Descending);
 					break;
 				case CommandId.CategorizedColumns:
-					newTableSortMode = new Tuple<DataTableSortMode, SortOrder>(DataTableSortMode.CategorizedColumns, SortOrder.Ascending);
+					newTableSortMode = new Tuple<DataTableSortMode, SortOrder>(DataTableSortMode.Categorized, SortOrder.Ascending);
 					break;
 				case CommandId.SortStructure:
 					newTableSortMode = new Tuple<DataTableSortMode, SortOrder>(DataTableSortMode.Structure, SortOrder.Ascending);
@@ -531,7 +531,7 @@ namespace Elteno.Dxp.Web.Forms.Data
 				}
 				case "GetState":
 				{
-					TraceLogger.Trace(Logger, "InvokeRead GetState");
+					Elteno.Dxp.Internal.Diagnostics.TraceLogger.Trace(Logger, "InvokeRead GetState");
 					using (Timing.BeginBlock("DataPanel.GetState"))
 					{
 						JsonBundle bundle = JsonBundle.Deserialize(args);
@@ -1073,7 +1073,7 @@ namespace Elteno.Dxp.Web.Forms.Data
 					column.Properties.PreferredAggregationMethod = preferredAggregationMethod;
 					string suggestedMethod = ColumnCategories.GetSuggestedAggregationMethod(column, string.Empty, null, true);
 
-					AnalysisApplication.LogAction(AnalysisAction.PreferredAggregationSettingsDialog, true, column.Name, preferredAggregationMethod, suggestedMethod);
+					AnalysisApplication.LogAction(AnalysisAction.SetPreferredAggregationMethod, true, column.Name, preferredAggregationMethod, suggestedMethod);
 					break;
 				}
 				case "SetLabelExpression":
@@ -1099,7 +1099,7 @@ namespace Elteno.Dxp.Web.Forms.Data
 						return;
 					}
 
-					dataUserActions.EditColumnFormattingSettings(column, null);
+					dataUserActions.EditColumnFormattingSettings(column, null, null);
 					break;
 				}
 				case "SetLongitude":
@@ -1384,7 +1384,7 @@ namespace Elteno.Dxp.Web.Forms.Data
 			HierarchyNode topNode = TopNode(item);
 
 			bool hasMeasures = topNode.Groups.Count > 0;
-			if (item.IconId == CubeViewHierarchyLoader.Icon.Measure && hasMeasures)
+			if (item.IconId == CubeViewHierarchyLoader.Icon.Fact && hasMeasures)
 			{
 				return tooltipBuilder.Append(WebControlResources.DataPanelHierarchyToolTipName).Append(' ').Append(item.Text)
 									.AppendLine().ToString();
@@ -1404,7 +1404,7 @@ namespace Elteno.Dxp.Web.Forms.Data
 		{
 			if (item.Parent.IconId == CubeViewHierarchyLoader.Icon.Folder)
 			{
-				if (item.IconId == CubeViewHierarchyLoader.Icon.Measure)
+				if (item.IconId == CubeViewHierarchyLoader.Icon.Fact)
 				{
 					tooltipBuilder.Append(WebControlResources.DataPanelHierarchyToolTipParent).Append(' ')
 						.Append(item.Parent.Text).AppendLine();
@@ -1625,7 +1625,7 @@ namespace Elteno.Dxp.Web.Forms.Data
 				item.Add("value", fullItemId);
 				measureGroups.Add(item);
 
-				if (dataPanel.HierarchyStructure.TryGetSelectedMeasureGroup(Guid.Parse(tableId), ref selectedMeasureGroup) && measureGroup.Equals(selectedMeasureGroup, StringComparison.OrdinalIgnoreCase))
+				if (dataPanel.HierarchyStructure.TryGetSelectedMeasureGroup(Guid.Parse(tableId), out selectedMeasureGroup) && measureGroup.Equals(selectedMeasureGroup, StringComparison.OrdinalIgnoreCase))
 				{
 					cubeHierarchyListBoxState.Add("SelectedMeasureGroup", fullItemId);
 				}
@@ -1882,23 +1882,23 @@ namespace Elteno.Dxp.Web.Forms.Data
 			switch (node.IconId)
 			{
 				case CubeViewHierarchyLoader.Icon.Cube: category = "cube"; break;
-				case CubeViewHierarchyLoader.Icon.Measure: category = "measure"; break;
+				case CubeViewHierarchyLoader.Icon.Fact: category = "measure"; break;
 				case CubeViewHierarchyLoader.Icon.Calculated: category = "measure"; break;
 				case CubeViewHierarchyLoader.Icon.Dimension: category = "dimension"; break;
 				case CubeViewHierarchyLoader.Icon.Hierarchy: category = "hierarchy"; break;
-				case CubeViewHierarchyLoader.Icon.Level1: category = "hierarchy_level_1"; break;
-				case CubeViewHierarchyLoader.Icon.Level2: category = "hierarchy_level_2"; break;
-				case CubeViewHierarchyLoader.Icon.Level3: category = "hierarchy_level_3"; break;
-				case CubeViewHierarchyLoader.Icon.Level4: category = "hierarchy_level_4"; break;
-				case CubeViewHierarchyLoader.Icon.Level5: category = "hierarchy_level_5"; break;
-				case CubeViewHierarchyLoader.Icon.Level6: category = "hierarchy_level_6"; break;
-				case CubeViewHierarchyLoader.Icon.Set: category = "set"; break;
+				case CubeViewHierarchyLoader.Icon.HierarchyMember1: category = "hierarchy_level_1"; break;
+				case CubeViewHierarchyLoader.Icon.HierarchyMember2: category = "hierarchy_level_2"; break;
+				case CubeViewHierarchyLoader.Icon.HierarchyMember3: category = "hierarchy_level_3"; break;
+				case CubeViewHierarchyLoader.Icon.HierarchyMember4: category = "hierarchy_level_4"; break;
+				case CubeViewHierarchyLoader.Icon.HierarchyMember5: category = "hierarchy_level_5"; break;
+				case CubeViewHierarchyLoader.Icon.HierarchyMember6: category = "hierarchy_level_6"; break;
+				case CubeViewHierarchyLoader.Icon.NamedSet: category = "set"; break;
 				case CubeViewHierarchyLoader.Icon.Folder: category = state.ExpandedNodes.Contains(node.Value) ? "folder_opened" : "folder_closed"; break;
 				case CubeViewHierarchyLoader.Icon.SearchResultFolder: category = state.ExpandedNodes.Contains(node.Value) ? "folder_opened" : "folder_closed"; break;
 				case CubeViewHierarchyLoader.Icon.Kpi:
-				case CubeViewHierarchyLoader.Icon.Member:
+				case CubeViewHierarchyLoader.Icon.HierarchyMember:
 				case CubeViewHierarchyLoader.Icon.Attribute:
-				case CubeViewHierarchyLoader.Icon.Empty:
+				case CubeViewHierarchyLoader.Icon.NoIcon:
 					break;
 				default: throw new EnumNotImplementedException<CubeViewHierarchyLoader.Icon>(node.IconId);
 			}
@@ -2759,7 +2759,7 @@ namespace Elteno.Dxp.Web.Forms.Data
 			List<ColumnListItem> dimensions = new List<ColumnListItem>();
 			Dictionary<ColumnCategory, List<ColumnListItem>> catDict = new Dictionary<ColumnCategory, List<ColumnListItem>>();
 
-			bool showInSeparateGroup = dataPanel.GetSorting(dataPanel.SelectedTableId).First == DataTableSortMode.CategorizedColumns;
+			bool showInSeparateGroup = dataPanel.GetSorting(dataPanel.SelectedTableId).First == DataTableSortMode.Categorized;
 
 			foreach (DataPanelColumn searchResult in dataPanel.ColumnSearchResult)
 			{
@@ -3027,7 +3027,7 @@ namespace Elteno.Dxp.Web.Forms.Data
 				if (column.IsHierarchy)
 				{
 					bool tempIsExpanded = false;
-					if (state.ColumnListState.TryGetExpandedState(column.Id, ref tempIsExpanded))
+					if (state.ColumnListState.TryGetExpandedState(column.Id, out tempIsExpanded))
 					{
 						isExpanded = tempIsExpanded;
 					}
@@ -3045,7 +3045,7 @@ namespace Elteno.Dxp.Web.Forms.Data
 							if (headerExpandedGuid.TryGetValue(column.Category.ToString(), out headerId))
 							{
 								bool tempIsExpanded = false;
-								if (state.ColumnListState.TryGetExpandedState(headerId, ref tempIsExpanded))
+								if (state.ColumnListState.TryGetExpandedState(headerId, out tempIsExpanded))
 								{
 									isExpanded = tempIsExpanded;
 								}
@@ -3420,7 +3420,7 @@ namespace Elteno.Dxp.Web.Forms.Data
 					}
 				case "ColumnSortOrderCustomSettings":
 					{
-						dataUserActions.SetSortOrder(column, SortOrderDialog.SortChoice.CustomOrderRules, () => UpdateExtendedDataPanel(false));
+						dataUserActions.SetSortOrder(column, Dxp.Data.SortOrderDialog.SortChoice.Custom, () => UpdateExtendedDataPanel(false));
 						break;
 					}
 				default:
@@ -3439,7 +3439,7 @@ namespace Elteno.Dxp.Web.Forms.Data
 			// Custom formatter methods open the dialog instead of applying a preset.
 			if (method.EndsWith("Custom"))
 			{
-				dataUserActions.EditColumnFormattingSettings(column, FormatterKey.Auto, () => UpdateExtendedDataPanel(false));
+				dataUserActions.EditColumnFormattingSettings(column, null, () => UpdateExtendedDataPanel(false));
 				return;
 			}
 

@@ -210,7 +210,7 @@ namespace Elteno.Dxp.Web.Forms.Data
                     // A missing or unreadable dataType field falls back to Integer.
                     DataTypeChanged(JsonBundle.Deserialize(args).GetEnumValue("dataType", DataType.Integer));
                     break;
-                case CommandId.Ok:
+                case CommandId.OK:
                     // From here on the name error is shown, even if OK goes on to fail.
                     currentState.ShowPropertyNameError = true;
                     // Once a property has been created or edited, further OK clicks are ignored,
@@ -231,7 +231,7 @@ namespace Elteno.Dxp.Web.Forms.Data
                         }
                     }
                     break;
-                case CommandId.Cancel:
+                case CommandId.Close:
                     // Cancel returns before Update and before the base call, so no state is pushed
                     // back to the client.
                     OnDialogClosed();
@@ -253,7 +253,7 @@ namespace Elteno.Dxp.Web.Forms.Data
             }
             switch (commandId)
             {
-                case CommandId.Update:
+                case CommandId.Initialize:
                     return currentState.AsReadResult();
                 default:
                     throw new EnumNotImplementedException<CommandId>(commandId);

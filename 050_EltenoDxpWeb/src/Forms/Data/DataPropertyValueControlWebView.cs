@@ -125,7 +125,7 @@ namespace Elteno.Dxp.Web.Forms.Data
                 case CommandId.CheckBoxChanged:
                     CheckBoxChanged(bool.Parse(args));
                     break;
-                case CommandId.Update:
+                case CommandId.Initialize:
                     break;
                 default:
                     throw new EnumNotImplementedException<CommandId>(commandId);

@@ -4,7 +4,6 @@ using Elteno.Dxp.Data;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Json;
-using Elteno.Dxp.Web.Forms.Data.JsonConverters;
 
 namespace Elteno.Dxp.Web.Forms.Data
 {
@@ -92,19 +91,19 @@ namespace Elteno.Dxp.Web.Forms.Data
 
             switch (command)
             {
-                case DataTableSettingsPopout.Command.SetLinkedBehavior:
+                case DataTableSettingsPopout.Command.LinkedBehavior:
                     SetLinkedBehavior(DataTableSettingsPopout.LinkedBehaviorArg.FromJson(args));
                     break;
-                case DataTableSettingsPopout.Command.SetFilterBehavior:
+                case DataTableSettingsPopout.Command.FilterBehavior:
                     SetFilterBehavior(DataTableSettingsPopout.FilterBehaviorArg.FromJson(args));
                     break;
-                case DataTableSettingsPopout.Command.SetShowInUserInterface:
+                case DataTableSettingsPopout.Command.ShowInUserInterface:
                     SetShowInUserInterface(DataTableSettingsPopout.CheckboxArg.FromJson(args));
                     break;
-                case DataTableSettingsPopout.Command.SetCacheCalculatedColumns:
+                case DataTableSettingsPopout.Command.CacheCalculatedColumns:
                     SetCacheCalculatedColumns(DataTableSettingsPopout.CheckboxArg.FromJson(args));
                     break;
-                case DataTableSettingsPopout.Command.SetShowPrompt:
+                case DataTableSettingsPopout.Command.ShowPromptForColumnMismatches:
                     SetShowPromptForColumnMismatches(DataTableSettingsPopout.CheckboxArg.FromJson(args));
                     break;
                 default:

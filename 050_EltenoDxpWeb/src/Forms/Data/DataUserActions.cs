@@ -11,7 +11,6 @@ using Elteno.Dxp.Data.FormattingControl;
 using Elteno.Dxp.Data.SortOrderDialog;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Internal;
-using Elteno.Dxp.Web.Application;
 
 namespace Elteno.Dxp.Web.Forms.Data
 {

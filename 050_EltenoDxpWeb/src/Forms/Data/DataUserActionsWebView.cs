@@ -61,10 +61,10 @@ namespace Elteno.Dxp.Web.Forms.Data
 			var commandId = (DataUserActionsCommandId)Enum.Parse(typeof(DataUserActionsCommandId), method);
 			switch (commandId)
 			{
-				case DataUserActionsCommandId.HandleEditCalculatedColumn:
+				case DataUserActionsCommandId.EditCalculatedColumn:
 					HandleEditCalculatedColumn(JsonBundle.Deserialize(args));
 					break;
-				case DataUserActionsCommandId.HandleAddCalculatedColumn:
+				case DataUserActionsCommandId.AddCalculatedColumn:
 					HandleAddCalculatedColumn(null);
 					break;
 				case DataUserActionsCommandId.HandleDeleteColumns:
@@ -111,19 +111,19 @@ namespace Elteno.Dxp.Web.Forms.Data
 				case (DataUserActionsCommandId.EditDataTableProperty):
 					HandleEditDataTableProperty(DataUserActionsEditDataTablePropertyArgs.FromJson(args));
 					break;
-				case DataUserActionsCommandId.HandleEditDataFunctionInputs:
+				case DataUserActionsCommandId.EditDataFunctionInputs:
 					HandleEditDataFunctionInputs(JsonBundle.Deserialize(args));
 					break;
-				case DataUserActionsCommandId.HandleSelectPrimaryKey:
+				case DataUserActionsCommandId.SelectPrimaryKey:
 					HandleSelectPrimaryKey(JsonBundle.Deserialize(args));
 					break;
-				case DataUserActionsCommandId.HandleShowColumnFromMarked:
+				case DataUserActionsCommandId.ShowColumnFromMarked:
 					HandleShowColumnFromMarked(JsonBundle.Deserialize(args));
 					break;
-				case DataUserActionsCommandId.HandleReloadAllData:
+				case DataUserActionsCommandId.ReloadAllData:
 					HandleReloadAllData(DataUserActionsReloadDataArg.FromJson(args));
 					break;
-                case DataUserActionsCommandId.HandleReloadLinkedData:
+                case DataUserActionsCommandId.ReloadLinkedData:
                     HandleReloadLinkedData(DataUserActionsReloadDataArg.FromJson(args));
 					break;
 				default:
@@ -205,7 +205,7 @@ namespace Elteno.Dxp.Web.Forms.Data
 			{
 				case DataUserActionsDataPropertyType.Document:
 					return DataPropertyClass.Document;
-				case DataUserActionsDataPropertyType.Table:
+				case DataUserActionsDataPropertyType.DataTable:
 					return DataPropertyClass.Table;
 				default:
 					throw new EnumNotImplementedException<DataUserActionsDataPropertyType>(propertyType);
@@ -226,7 +226,7 @@ namespace Elteno.Dxp.Web.Forms.Data
 		{
 			var table = column.Context.GetAncestor<DataTable>();
 			var expression = column.As<HierarchyColumn>().HierarchyDefinition.GetHierarchyExpression(column.Name);
-			this.ShowDialog(new AddHierarchyWebView(this.Model, DocumentView.Current, false, expression, table.Id.ToString(), column.Name));
+			this.ShowDialog(new AddHierarchyWebView(this.Model, DocumentView.Current, false, expression, table.Id.ToString(), column.Name, null));
 		}
 
 		/// <summary>
@@ -488,7 +488,7 @@ namespace Elteno.Dxp.Web.Forms.Data
 			EditDisplayValuesSettingsCore(column);
 		}
 
-		public void EditColumnFormattingSettings(DataColumn column, FormattingControl.FormatterKey? initialFormatterType, Action onClose)
+		public void EditColumnFormattingSettings(DataColumn column, Dxp.Data.FormattingControl.FormatterKey? initialFormatterType, Action onClose)
 		{
 			ShowDialog(FormattingWebView<DataColumn>.CreateForDataColumn(column, initialFormatterType, onClose));
 		}
@@ -652,7 +652,7 @@ namespace Elteno.Dxp.Web.Forms.Data
 		internal void EditDataFunctionOutput(DataFunction dataFunction, OutputParameter outputParameter)
 		{
 			// The add data session is started before the flow that edits the output.
-			addDataEngine.BeginAddData(new AddDataInfo(DataDestination.CallDataFunction, Guid.Empty, Guid.Empty, outputParameter.DisplayName));
+			addDataEngine.BeginAddData(new AddDataInfo(DataDestination.EditDataFunctionOutput, Guid.Empty, Guid.Empty, outputParameter.DisplayName));
 			var applicationThread = dataFunction.Context.GetService<ApplicationThread>();
 			var actionLogContext = new DataFunctionActionLogContext(dataFunction.Context.GetService<ServerLoggerManager>(), "DataCanvas DataFunctionView - Edit Output", applicationThread.SessionId, applicationThread.AnalysisInstanceId);
 			addDataEngine.StartFlow(new EditDataFunctionOutputFlow(dataFunction, outputParameter, actionLogContext), null);

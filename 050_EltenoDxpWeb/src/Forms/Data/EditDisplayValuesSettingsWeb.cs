@@ -1,3 +1,4 @@
+using Elteno.Dxp.Framework.Services;
 using System;
 using System.Text;
 

@@ -1,3 +1,4 @@
+using Elteno.Dxp.Shared;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -43,8 +44,8 @@ internal abstract class FormattingSortOrderBaseWebView<T> : DialogWebView<T> whe
         {
             switch (result)
             {
-                case Command.Update:
-                    // Update runs OnOk under a progress indicator. A cancel from the progress
+                case Command.Ok:
+                    // Ok runs OnOk under a progress indicator. A cancel from the progress
                     // dialog is swallowed, so the dialog still closes on that path.
                     ProgressService service = base.Model!.Context.GetService<ProgressService>();
                     try
@@ -55,7 +56,7 @@ internal abstract class FormattingSortOrderBaseWebView<T> : DialogWebView<T> whe
                     {
                     }
 
-                    // The caller's onClose runs before the base close notification on both Update
+                    // The caller's onClose runs before the base close notification on both Ok
                     // and Cancel. Callers must not rely on the base close having already happened.
                     onClose?.Invoke();
                     base.OnDialogClosed();
@@ -65,18 +66,18 @@ internal abstract class FormattingSortOrderBaseWebView<T> : DialogWebView<T> whe
                     onClose?.Invoke();
                     base.OnDialogClosed();
                     break;
-                case Command.Copy:
+                case Command.ApplyCopy:
                     {
                         DataColumn column = dataColumnSpecifics.GetColumnToCopyFrom(AsDataColumn(base.Model!));
                         ApplyCopy(column);
                         UpdateUI(base.Model!);
                         break;
                     }
-                case Command.SetTable:
+                case Command.SetTableToCopyFrom:
                     dataColumnSpecifics.SetTableToCopyFrom(SetToCopyFromArg.FromJson(args)!.Name, AsDataColumn(base.Model!));
                     UpdateUI(base.Model!);
                     break;
-                case Command.SetColumn:
+                case Command.SetColumnToCopyFrom:
                     dataColumnSpecifics.SetColumnToCopyFrom(SetToCopyFromArg.FromJson(args)!.Name);
                     UpdateUI(base.Model!);
                     break;
@@ -98,22 +99,22 @@ internal abstract class FormattingSortOrderBaseWebView<T> : DialogWebView<T> whe
         {
             switch (result)
             {
-                case Command.GetTables:
+                case Command.GetVisibleCopyableTables:
                     {
                         RangeAndSearchExpressionArg tablesArg = RangeAndSearchExpressionArg.FromJson(args);
                         return dataColumnSpecifics.GetVisibleCopyableTables(AsDataColumn(snapshotNode), tablesArg!.Low, tablesArg.High, tablesArg.SearchExpression).AsReadResult();
                     }
-                case Command.GetTablesCount:
+                case Command.GetCopyableTableCount:
                     return dataColumnSpecifics.GetCopyableTableCount(AsDataColumn(snapshotNode), SearchExpressionArg.FromJson(args)!.SearchExpression).AsReadResult();
-                case Command.GetColumns:
+                case Command.GetVisibleCopyableColumns:
                     {
                         RangeAndSearchExpressionArg columnsArg = RangeAndSearchExpressionArg.FromJson(args);
                         return dataColumnSpecifics.GetVisibleCopyableColumns(AsDataColumn(snapshotNode), columnsArg!.Low, columnsArg.High, columnsArg.SearchExpression).AsReadResult();
                     }
-                case Command.GetColumnsCount:
+                case Command.GetCopyableColumnCount:
                     return dataColumnSpecifics.GetCopyableColumnCount(AsDataColumn(snapshotNode), SearchExpressionArg.FromJson(args)!.SearchExpression).AsReadResult();
             }
-            // Read commands not listed above, such as Update or Copy, throw here instead of
+            // Read commands not listed above, such as Ok or ApplyCopy, throw here instead of
             // reaching InvokeReadCore.
             throw new EnumNotImplementedException<Command>(result);
         }

@@ -13,8 +13,6 @@ using Elteno.Dxp.Internal;
 using Elteno.Dxp.Web.Forms.FormattingControl;
 using Elteno.Dxp.Application.FormatterSettings;
 using Elteno.Dxp.Json;
-using Elteno.Dxp.Web.Forms.Data.FormattingCopyControl;
-using Elteno.Dxp.Web.WebHandlers;
 
 namespace Elteno.Dxp.Web.Forms.Data
 {
@@ -202,7 +200,7 @@ namespace Elteno.Dxp.Web.Forms.Data
 				if (numberSettings != null)
 				{
 					FormattingSettingsBuilder.BuildNumberSettings(formatters, numberSettings, formatStringError, dataType, this.shortFormattingSymbolSchemePreferences,
-						out currency, out number, out percentage, out scientific, out custom, out selected);
+						ref currency, ref number, ref percentage, ref scientific, ref custom, out selected);
 				}
 				else
 				{
@@ -216,7 +214,7 @@ namespace Elteno.Dxp.Web.Forms.Data
 						var dateSettings = currentSettings as DateSettings;
 						if (dateSettings != null)
 						{
-							FormattingSettingsBuilder.BuildDateUIConfig(formatters, dateSettings, formatStringError, out datetime, out custom,
+							FormattingSettingsBuilder.BuildDateUIConfig(formatters, dateSettings, formatStringError, ref datetime, ref custom,
 								out selected);
 						}
 						else
@@ -224,7 +222,7 @@ namespace Elteno.Dxp.Web.Forms.Data
 							var timeSpanSettings = currentSettings as TimeSpanSettings;
 							if (timeSpanSettings != null)
 							{
-								FormattingSettingsBuilder.BuildTimeSpanUIConfig(formatters, timeSpanSettings, formatStringError, out datetime, out custom,
+								FormattingSettingsBuilder.BuildTimeSpanUIConfig(formatters, timeSpanSettings, formatStringError, ref datetime, ref custom,
 									out selected);
 							}
 							else
@@ -249,7 +247,7 @@ namespace Elteno.Dxp.Web.Forms.Data
 			// Without a column name the plain dialog title is used; otherwise the title includes
 			// the column name.
 			return new FormattingSettings(includeFormatterTypes, formatters.ToArray(), selected, sample,
-				string.IsNullOrEmpty(this.GetColumnName(node)) ? WebControlResources.FormattingControl_DialogTitle : Utilities.Localization.Format(WebControlResources.FormattingControl_DialogTitleWithColumn, this.GetColumnName(node)),
+				string.IsNullOrEmpty(this.GetColumnName(node)) ? WebControlResources.FormattingControl_DialogTitle : Dxp.Internal.Utilities.Localization.Format(WebControlResources.FormattingControl_DialogTitleWithColumn, this.GetColumnName(node)),
 				percentage, currency, scientific, number, datepart, datetime, custom, booleanConfig, null, this.GetCopySettings(node));
 		}
 
@@ -278,7 +276,7 @@ namespace Elteno.Dxp.Web.Forms.Data
 			{
 				// Quarter is a date-part format, so choosing it from a number formatter switches
 				// to date-part settings instead of another number category.
-				if (formatterKey == FormatterKey.Quarter)
+				if (formatterKey == FormatterKey.DatePart)
 				{
 					currentSettings = new DatePartSettings();
 					currentSettings.SetFormatter(new QuarterFormatter());
@@ -294,7 +292,7 @@ namespace Elteno.Dxp.Web.Forms.Data
 			{
 				// Leaving Quarter for any other key goes back to number settings with a fresh
 				// integer formatter, because the date-part formatter cannot carry over.
-				if (formatterKey != FormatterKey.Quarter)
+				if (formatterKey != FormatterKey.DatePart)
 				{
 					NumberFormatCategory category = FormattingSettingsBuilder.GetNumberFormatCategory(formatterKey);
 					currentSettings = new NumberSettings(category);
@@ -331,13 +329,13 @@ namespace Elteno.Dxp.Web.Forms.Data
 						FormatterKey key = SetFormatterTypeArg.FromJson(args).Key;
 						this.SetFormatterType(key);
 						break;
-					case Command.SetDecimalDigits:
+					case Command.SetDecimal:
 						// Index 0 from the client selects significant digits, so fixed digit
 						// counts arrive shifted by one: index 3 means 2 fixed decimal digits.
 						int index = SetDecimalArg.FromJson(args).Index;
 						if (index == 0)
 						{
-							numberSettings.DecimalDigitsMode = DecimalDigitsMode.SignificantDigits;
+							numberSettings.DecimalDigitsMode = DecimalDigitsMode.Auto;
 						}
 						else
 						{
@@ -345,14 +343,14 @@ namespace Elteno.Dxp.Web.Forms.Data
 							// before storing the digit count.
 							index--;
 							numberSettings.DecimalDigits = index;
-							numberSettings.DecimalDigitsMode = DecimalDigitsMode.FixedDigits;
+							numberSettings.DecimalDigitsMode = DecimalDigitsMode.Specific;
 						}
 						break;
-					case Command.SetThousandSeparator:
+					case Command.ThousandsSeparator:
 						bool thousandsCheck = ThousandsSeparatorArg.FromJson(args).Check;
 						numberSettings.UseThousandSeparator = thousandsCheck;
 						break;
-					case Command.SetUseSNF:
+					case Command.UseSnf:
 						bool useSNF = UseSnfArg.FromJson(args).Check;
 						numberSettings.ShortFormattingEnabled = useSNF;
 						// Turning short formatting off also clears the chosen scheme, so turning
@@ -362,7 +360,7 @@ namespace Elteno.Dxp.Web.Forms.Data
 							numberSettings.ShortFormattingSymbolScheme = null;
 						}
 						break;
-					case Command.SetSNF:
+					case Command.SetSnf:
 						string snfName = SetSNFArg.FromJson(args).Text;
 						ShortFormattingSymbolScheme newScheme = null;
 						// The standard scheme is always offered ahead of the user's preferred
@@ -381,7 +379,7 @@ namespace Elteno.Dxp.Web.Forms.Data
 							numberSettings.ShortFormattingSymbolScheme = newScheme;
 						}
 						break;
-					case Command.SetDateFormat:
+					case Command.SetDate:
 						int dateFormatIndex = SetDecimalArg.FromJson(args).Index;
 						DateSettings dateSettings = currentSettings as DateSettings;
 						// The same index is applied to whichever of date or time span settings is

@@ -313,7 +313,7 @@ namespace Elteno.Dxp.Web.Forms.Data
                 ["IsExpanded"] = node.IsExpanded,
                 ["Level"] = node.Level,
                 ["FilteredByOthers"] = true,
-                ["IsTriState"] = (node.CheckState == VirtualTreeViewNodeCheckState.Indeterminate) || isParentToPreviouslySelected,
+                ["IsTriState"] = (node.CheckState == VirtualTreeViewNodeCheckState.Mixed) || isParentToPreviouslySelected,
                 ["IsChecked"] = (node.CheckState == VirtualTreeViewNodeCheckState.Checked) || isPreviouslySelected
             };
         }

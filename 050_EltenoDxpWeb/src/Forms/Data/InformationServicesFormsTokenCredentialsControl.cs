@@ -12,7 +12,6 @@ using Elteno.Dxp.Framework.Utilities;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Json;
-using Elteno.Dxp.Web.WebControls.Serialization;
 
 #pragma warning disable ELTENO_INTERNAL
 namespace Elteno.Dxp.Web.Forms.Data
@@ -353,8 +352,8 @@ namespace Elteno.Dxp.Web.Forms.Data
 					if (Equals(cancellationToken, CancellationToken.None))
 					{
 						Logger.DebugFormat("Waiting for user input or prompt timeout ({0} s)",
-										   Framework.Properties.Settings.Default.OAuth2_PromptTimeoutSeconds);
-						getContextTask.Wait(Framework.Properties.Settings.Default.OAuth2_PromptTimeoutSeconds * 1000, CancellationToken.None);
+										   Dxp.Framework.Properties.Settings.Default.OAuth2_PromptTimeoutSeconds);
+						getContextTask.Wait(Dxp.Framework.Properties.Settings.Default.OAuth2_PromptTimeoutSeconds * 1000, CancellationToken.None);
 					}
 					else
 					{

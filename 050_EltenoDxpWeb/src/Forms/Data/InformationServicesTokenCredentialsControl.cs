@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using Elteno.Dxp.Data.Access.Adapters;
 using Elteno.Dxp.Json;
-using Elteno.Dxp.Web.WebControls.Serialization;
 
 #pragma warning disable ELTENO_INTERNAL
 namespace Elteno.Dxp.Web.Forms.Data

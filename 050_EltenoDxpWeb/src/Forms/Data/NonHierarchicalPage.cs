@@ -10,7 +10,6 @@ using Elteno.Dxp.Data.Access.Modeling.Olap;
 using Elteno.Dxp.Data.Access.Modeling.Prompting;
 using Elteno.Dxp.Data.Formatters;
 using Elteno.Dxp.Framework.ApplicationModel;
-using Elteno.Dxp.Framework.Extension;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Json;

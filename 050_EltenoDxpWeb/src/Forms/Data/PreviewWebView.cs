@@ -11,7 +11,6 @@ using Elteno.Dxp.Data.Access.Adapters;
 using Elteno.Dxp.Data.Access.Adapters.Hierarchy;
 using Elteno.Dxp.Data.Persistence;
 using Elteno.Dxp.Framework.ApplicationModel;
-using Elteno.Dxp.Framework.Extension;
 using Elteno.Dxp.Framework.Services;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Internal.Utilities.Collections;

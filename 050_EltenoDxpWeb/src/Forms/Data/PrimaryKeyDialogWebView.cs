@@ -37,12 +37,12 @@ namespace Elteno.Dxp.Web.Forms.Data {
 			// 20.04, which is above 2, so the dialog starts on AppropriateDataType. The
 			// recommended list is then computed only when the user asks for it.
 			bool hasManyColumns = appropriateDataTypeColumns.Count * (0.001 + 0.5 * sourceTable.RowCount / 10000000.0) > 2;
-			this.columnLimitation = hasManyColumns ? ColumnLimitation.AppropriateDataType : ColumnLimitation.Recommended;
+			this.columnLimitation = hasManyColumns ? ColumnLimitation.AppropriateDataTypes : ColumnLimitation.Recommended;
 
 			// The fallback passed here is AppropriateDataType because the check at the top of
 			// UpdateAvailableColumns rejects a Recommended fallback while the current limitation
 			// is Recommended.
-			UpdateAvailableColumns(ColumnLimitation.AppropriateDataType, true);
+			UpdateAvailableColumns(ColumnLimitation.AppropriateDataTypes, true);
 		}
 
 		/// <summary>
@@ -94,10 +94,10 @@ namespace Elteno.Dxp.Web.Forms.Data {
 			// Enum.Parse throws on an unrecognized method name, before the switch default is
 			// reached.
 			switch ((Command)Enum.Parse(typeof(Command), method)) {
-				case Command.OkButtonClicked: OkButtonClicked(); break;
-				case Command.CancelButtonClicked: OnDialogClosed(); break;
-				case Command.ExcludeColumns: ExcludeColumnsCheckboxChanged(ExcludeCheckboxArg.FromJson(args).IsChecked); break;
-				case Command.ColumnLimitation: ColumnLimitationChanged(LimitationDropdownArg.FromJson(args).Selected); break;
+				case Command.Ok: OkButtonClicked(); break;
+				case Command.Cancel: OnDialogClosed(); break;
+				case Command.ExcludeColumnsCheckboxChanged: ExcludeColumnsCheckboxChanged(ExcludeCheckboxArg.FromJson(args).IsChecked); break;
+				case Command.LimitationDropdownChanged: ColumnLimitationChanged(LimitationDropdownArg.FromJson(args).Selected); break;
 				default: throw new InvalidOperationException();
 			}
 		}
@@ -138,7 +138,7 @@ namespace Elteno.Dxp.Web.Forms.Data {
 			// Changing the exclusion changes the candidate set, so the cached recommendation is
 			// replaced. The view then resets to the appropriate-type list.
 			ReinitializeRecommendedColumns();
-			UpdateAvailableColumns(ColumnLimitation.AppropriateDataType, false);
+			UpdateAvailableColumns(ColumnLimitation.AppropriateDataTypes, false);
 		}
 
 		private void ColumnLimitationChanged(ColumnLimitation newLimitation) {
@@ -162,13 +162,13 @@ namespace Elteno.Dxp.Web.Forms.Data {
 					this.columnLimitation = limitationIfRecommendedIsCanceled;
 					shouldInvalidateDialog = true;
 				} else if (initializing && availableColumns.Count == 0) {
-					this.columnLimitation = ColumnLimitation.AppropriateDataType;
+					this.columnLimitation = ColumnLimitation.AppropriateDataTypes;
 					this.hideRecommended = true;
 				}
 			}
 			// This is not an else branch, because the Recommended fallback above may have just
 			// switched the limitation to one of these values.
-			if (this.columnLimitation == ColumnLimitation.AppropriateDataType) {
+			if (this.columnLimitation == ColumnLimitation.AppropriateDataTypes) {
 				availableColumns = PrimaryKeyColumns.FindAppropriateDataTypeColumns(Model, this.excludeColumnsWithColumnConversions).ToList();
 			} else if (this.columnLimitation == ColumnLimitation.All) {
 				availableColumns = PrimaryKeyColumns.FindAllPossibleColumns(Model, this.excludeColumnsWithColumnConversions).ToList();

@@ -319,7 +319,7 @@ namespace Elteno.Dxp.Web.Forms.Data
 				{
 					// The action is logged whether it succeeded, was canceled or failed. Columns
 					// whose handles have no node are logged as "detached column".
-					AnalysisApplication.LogAction(AnalysisAction.RecommendationApplied, success, dataActionInsight.GetType().Name, string.Join(", ", dataActionInsight.GetColumns().Select((DocumentNodeHandle<DataColumn> h) => h.Node?.Name ?? "detached column")), "Data flyout - click");
+					AnalysisApplication.LogAction(AnalysisAction.ApplyDataActionInsight, success, dataActionInsight.GetType().Name, string.Join(", ", dataActionInsight.GetColumns().Select((DocumentNodeHandle<DataColumn> h) => h.Node?.Name ?? "detached column")), "Data flyout - click");
 				}
 			});
 		}
@@ -348,19 +348,19 @@ namespace Elteno.Dxp.Web.Forms.Data
 					recommendationsStatus.Add("message", Elteno.Dxp.Web.WebControlResources.RecommendationsStatus_Binary);
 					recommendationsStatus.Add("path", "Images/EmptyState/Empty_recommendations.svg");
 					break;
-				case RecommendationErrorStatus.DataCube:
+				case RecommendationErrorStatus.CubeData:
 					recommendationsStatus.Add("message", Elteno.Dxp.Web.WebControlResources.DataOverviewWebView_DisabledForCubes);
 					recommendationsStatus.Add("path", "Images/EmptyState/Empty_cube.svg");
 					break;
-				case RecommendationErrorStatus.Data:
+				case RecommendationErrorStatus.NoError:
 					recommendationsStatus.Add("message", string.Empty);
 					recommendationsStatus.Add("path", string.Empty);
 					break;
-				case RecommendationErrorStatus.InvalidInput:
+				case RecommendationErrorStatus.NoValidInput:
 					recommendationsStatus.Add("message", Elteno.Dxp.Web.WebControlResources.Recommendations_InvalidInput);
 					recommendationsStatus.Add("path", "Images/EmptyState/Empty_recommendations.svg");
 					break;
-				case RecommendationErrorStatus.MixedData:
+				case RecommendationErrorStatus.ExternalData:
 					recommendationsStatus.Add("message", Elteno.Dxp.Web.WebControlResources.Recommendations_ExternalData);
 					recommendationsStatus.Add("path", "Images/EmptyState/Empty_recommendations.svg");
 					break;
@@ -405,7 +405,7 @@ namespace Elteno.Dxp.Web.Forms.Data
 						recommendationsCache.Add(recommendationResult.Id, base.Id, recommendationResult.Recommendation);
 						if (showVisualRecommendations && !dataActionInsightDrilldown)
 						{
-							cards.Add(recommendationResult.CreateJsonBundle(fullSerialization: true));
+							cards.Add(recommendationResult.CreateJsonBundle());
 						}
 						recommendationResult.Dispose();
 					}
@@ -474,7 +474,7 @@ namespace Elteno.Dxp.Web.Forms.Data
 		{
 			base.ApplicationThread.Invoke(delegate
 			{
-				Update("Elteno.Controls.Recommendation.updateResult({0});", updatedResult.CreateJsonBundle(fullSerialization: true).ToJson());
+				Update("Elteno.Controls.Recommendation.updateResult({0});", updatedResult.CreateJsonBundle().ToJson());
 				updatedResult.Dispose();
 			});
 		}

@@ -13,7 +13,6 @@ using Elteno.Dxp.Data.Cxx;
 using Elteno.Dxp.Data.DataProperties;
 using Elteno.Dxp.Data.Expressions;
 using Elteno.Dxp.Data.Hub;
-using Elteno.Dxp.Data.Internal;
 using Elteno.Dxp.Data.SortOrderDialog;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.DocumentModel;
@@ -181,10 +180,10 @@ namespace Elteno.Dxp.Web.Forms.Data
 			{
 				switch (commandEnum)
 				{
-					case Command.GetValues:
+					case Command.GetSampleValues:
 						GetValuesArg getValuesArgs = GetValuesArg.FromJson(args);
 						return GetValues(GetSampleValues(getValuesArgs.Comparer, snapshotNode), getValuesArgs.Low, getValuesArgs.High, getValuesArgs.Generation).AsReadResult();
-					case Command.GetValuesCount:
+					case Command.GetSampleValuesCount:
 						GetValuesCountArg getValuesCountArgs = GetValuesCountArg.FromJson(args);
 						return
 							new GetValuesCountResult(GetSampleValues(getValuesCountArgs.Comparer, snapshotNode).Count).AsReadResult();
@@ -402,7 +401,7 @@ namespace Elteno.Dxp.Web.Forms.Data
 						// ResetUnavailableSortOrderChoices and the settings builder.
 						UpdateUI();
 						break;
-					case Command.StartLoadingValues:
+					case Command.LoadValues:
 						StartLoadingValues(this.Model);
 						UpdateUI();
 						break;

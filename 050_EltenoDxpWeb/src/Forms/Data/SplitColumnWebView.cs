@@ -221,8 +221,8 @@ namespace Elteno.Dxp.Web.Forms.Data
 			StringBuilder sb = new StringBuilder();
 			// DISTINCT TOP(100) keeps the preview small and drops repeated source values.
 			sb.Append("CREATE VIEW Preview AS SELECT DISTINCT TOP(100) ");
-			Utilities.AppendIdentifier(sb, snapshotNode.QualifiedName);
-			Utilities.AppendAlias(sb, snapshotNode.Name);
+			Dxp.Data.Computations.Internals.Utilities.AppendIdentifier(sb, snapshotNode.QualifiedName);
+			Dxp.Data.Computations.Internals.Utilities.AppendAlias(sb, snapshotNode.Name);
 			// Preview aliases must not collide with existing column names or with each other, so
 			// every generated name is registered with one generator.
 			var generator = new UniqueNameGenerator(table.Columns.Names);
@@ -241,10 +241,10 @@ namespace Elteno.Dxp.Web.Forms.Data
 					.QualifyNames(table.Name);
 
 				sb.Append(splitExpression.Expression);
-				Utilities.AppendAlias(sb, generator.CreateUniqueName(name));
+				Dxp.Data.Computations.Internals.Utilities.AppendAlias(sb, generator.CreateUniqueName(name));
 			}
 			sb.Append(" FROM ");
-			Utilities.AppendIdentifier(sb, table.Name);
+			Dxp.Data.Computations.Internals.Utilities.AppendIdentifier(sb, table.Name);
 
 			CreateViewExpressionTypeChecked createView = CreateViewExpressionParsed.Create(sb.ToString()).CreateTypecheckedExpression(typeChecker, table.Name);
 			// If the external query fails, the error is only logged and the preview falls back to

@@ -141,7 +141,7 @@ namespace Elteno.Dxp.Web.Forms.Data
             });
         }
 
-        protected override Application.WebView.IReadResult InvokeReadOnBackgroundThreadCore(string method, string args)
+        protected override Dxp.Application.WebView.IReadResult InvokeReadOnBackgroundThreadCore(string method, string args)
         {
             switch (method)
             {

@@ -9,7 +9,6 @@ using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Internal.Utilities;
 using System.Text;
 using Elteno.Dxp.Json;
-using Elteno.Dxp.Web.Forms.Analysis;
 using Elteno.Dxp.Application.WebView;
 using Elteno.Dxp.Application;
 using System.Linq;

@@ -75,7 +75,7 @@ namespace Elteno.Dxp.Web.Forms.DragDrop
 			try
 			{
 				var applicationThread = plot.Context.GetService<ApplicationThread>();
-				logContext = new DataFunctionActionLogContext(plot.Context.GetService<Framework.Utilities.ServerLoggerManager>(), "Drag and drop to visualization", applicationThread.SessionId, applicationThread.AnalysisInstanceId);
+				logContext = new DataFunctionActionLogContext(plot.Context.GetService<Dxp.Framework.Utilities.ServerLoggerManager>(), "Drag and drop to visualization", applicationThread.SessionId, applicationThread.AnalysisInstanceId);
 
 				progressService.ExecuteWithProgress(Localization.Format(Properties::Resources.DataFunction_ExecutingDataFunctionProgress, dfd.DisplayName), string.Empty, () =>
 				{

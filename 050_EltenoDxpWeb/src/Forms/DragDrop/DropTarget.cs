@@ -7,7 +7,6 @@ using Elteno.Dxp.Framework.Services;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Json;
 using Elteno.Dxp.Application.ExpressionAdapter;
-using Elteno.Dxp.Application.Location;
 using Elteno.Dxp.Application.Visuals;
 using Elteno.Dxp.Application.WebView;
 using Elteno.Dxp.Services;
@@ -55,7 +54,7 @@ namespace Elteno.Dxp.Web.Forms.DragDrop
 		/// </summary>
 		public static PlotExpressionParsed GetDragExpressions(JsonBundle dragData, DataTable targetDataTable)
 		{
-			var manager = targetDataTable?.Context.GetService<Data.DataManager>();
+			var manager = targetDataTable?.Context.GetService<Dxp.Data.DataManager>();
 			if (manager == null)
 			{
 				return PlotExpressionParsed.EmptyContinuous;

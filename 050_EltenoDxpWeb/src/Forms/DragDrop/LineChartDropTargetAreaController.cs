@@ -3,7 +3,6 @@ using Elteno.Dxp.Data.Expressions;
 using Elteno.Dxp.Application.Visuals;
 using Elteno.Dxp.Application.Visuals.Components;
 using Elteno.Dxp.Framework.DocumentModel;
-using Elteno.Dxp.Framework.ImportExport;
 using Elteno.Dxp.Json;
 using System;
 

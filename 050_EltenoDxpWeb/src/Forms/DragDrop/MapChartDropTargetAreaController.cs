@@ -3,6 +3,7 @@ using Elteno.Dxp.Data.Expressions;
 using Elteno.Dxp.Application.Visuals;
 using Elteno.Dxp.Application.Visuals.Components;
 using Elteno.Dxp.Application.Visuals.Maps;
+using MapChart = Elteno.Dxp.Application.Visuals.Maps.MapChart;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Json;

@@ -42,7 +42,7 @@ namespace Elteno.Dxp.Web.Forms.DragDrop {
 
                 // Built once, when the targets are created, so Append only adds columns that were
                 // missing at drag time.
-                var existingColumnNames = new Set<Data.Expressions.QualifiedName>(
+                var existingColumnNames = new Set<Dxp.Data.Expressions.QualifiedName>(
                     from c in plot.Columns select c.DataColumn.QualifiedName);
                 var namesOfNewColumns =
                     (from c in columns where !existingColumnNames.Contains(c.QualifiedName) select c).ToList();

@@ -50,7 +50,7 @@ namespace Elteno.Dxp.Web.Forms.DragDrop {
                     });
                 }
 
-                var existingColumnNames = new Set<Data.Expressions.QualifiedName>(
+                var existingColumnNames = new Set<Dxp.Data.Expressions.QualifiedName>(
                     (from c in plot.TableColumns select c.DataColumn).Select(dc => dc.QualifiedName));
                 var namesOfNewColumns = (from c in columns
                     where dataTable.ContainsColumn(c.Name) && !existingColumnNames.Contains(c.QualifiedName)

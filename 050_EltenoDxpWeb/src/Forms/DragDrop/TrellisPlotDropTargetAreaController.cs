@@ -50,10 +50,10 @@ namespace Elteno.Dxp.Web.Forms.DragDrop
                 {
                     // Dropping on the panel axis switches to panel mode; dropping on the row or
                     // column axis switches to normal trellis mode.
-                    var trellisMode = axis == trellis.PanelAxis ? TrellisMode.TrellisWithPanels : TrellisMode.NormalTrellis;
+                    var trellisMode = axis == trellis.PanelAxis ? TrellisMode.Panels : TrellisMode.RowsColumns;
                     // Leaving panel mode clears row, column and page axes first, so expressions
                     // from the panel layout do not carry over into the normal trellis grid.
-                    if (trellis.TrellisMode == TrellisMode.TrellisWithPanels && trellisMode == TrellisMode.NormalTrellis)
+                    if (trellis.TrellisMode == TrellisMode.Panels && trellisMode == TrellisMode.RowsColumns)
                     {
                         trellis.RowAxis.PlotExpression = PlotExpressionParsed.EmptyCategorical;
                         trellis.ColumnAxis.PlotExpression = PlotExpressionParsed.EmptyCategorical;

@@ -7,7 +7,6 @@ using Elteno.Dxp.Framework.Styles;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Json;
 using Elteno.Dxp.Web.HtmlControls;
-using Elteno.Dxp.Web.Forms.Visuals.Styles;
 
 namespace Elteno.Dxp.Web.Forms.Framework
 {

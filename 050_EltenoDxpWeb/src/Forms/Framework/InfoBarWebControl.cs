@@ -6,6 +6,7 @@ using Elteno.Dxp.Application.Visuals.Styles;
 using Elteno.Dxp.Framework.Styles;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Web.Forms.Visuals.Plots;
+using Elteno.Dxp.Web.Forms.Visuals;
 
 namespace Elteno.Dxp.Web.Forms.Framework
 {

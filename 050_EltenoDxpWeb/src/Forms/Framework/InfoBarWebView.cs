@@ -135,7 +135,7 @@ namespace Elteno.Dxp.Web.Forms.Framework
                     {
                         // Logged before the assignment so the old title is recorded next to the
                         // new one.
-                        AnalysisApplication.LogAction(AnalysisAction.RenamedPage, true, pageManager.Pages[index].Title, renamedTab, "PageTabs");
+                        AnalysisApplication.LogAction(AnalysisAction.RenamePage, true, pageManager.Pages[index].Title, renamedTab, "PageTabs");
                         pageManager.Pages[index].TitleExpression = renamedTab;
                     }
                     Invalidate();
@@ -158,7 +158,7 @@ namespace Elteno.Dxp.Web.Forms.Framework
                     RemovePage(args);
                     break;
                 case "NewPage":
-                    AnalysisApplication.LogAction(AnalysisAction.NewPage, true, null, null, "PageTabs");
+                    AnalysisApplication.LogAction(AnalysisAction.CreatePage, true, null, null, "PageTabs");
                     pageManager.Pages.AddNewAutoConfigured();
                     break;
                 case "SpawnView":
@@ -189,17 +189,17 @@ namespace Elteno.Dxp.Web.Forms.Framework
                         // titledTabs and Tabless as stepByStep.
                         switch (pageManager.NavigationMode)
                         {
-                            case PageNavigationMode.PageTabs:
-                                AnalysisApplication.LogAction(AnalysisAction.ChangedPageNavigationMode, true, "titledTabs", null, "contextMenu");
+                            case PageNavigationMode.Tabs:
+                                AnalysisApplication.LogAction(AnalysisAction.PageNavigationMode, true, "titledTabs", null, "contextMenu");
                                 break;
-                            case PageNavigationMode.Tabless:
-                                AnalysisApplication.LogAction(AnalysisAction.ChangedPageNavigationMode, true, "stepByStep", null, "contextMenu");
+                            case PageNavigationMode.Links:
+                                AnalysisApplication.LogAction(AnalysisAction.PageNavigationMode, true, "stepByStep", null, "contextMenu");
                                 break;
-                            case PageNavigationMode.HistoryArrows:
-                                AnalysisApplication.LogAction(AnalysisAction.ChangedPageNavigationMode, true, "historyArrows", null, "contextMenu");
+                            case PageNavigationMode.History:
+                                AnalysisApplication.LogAction(AnalysisAction.PageNavigationMode, true, "historyArrows", null, "contextMenu");
                                 break;
                             case PageNavigationMode.Off:
-                                AnalysisApplication.LogAction(AnalysisAction.ChangedPageNavigationMode, true, "off", null, "contextMenu");
+                                AnalysisApplication.LogAction(AnalysisAction.PageNavigationMode, true, "off", null, "contextMenu");
                                 break;
                         }                        
                     }
@@ -217,7 +217,7 @@ namespace Elteno.Dxp.Web.Forms.Framework
                         AnalysisApplication.Log.Warn(@"Preference state and UI state of tab placement do not match.");
                     }
                     pageManager.StatusBarOnTop = !pageManager.StatusBarOnTop;
-                    AnalysisApplication.LogAction(AnalysisAction.ChangedStatusBarPosition, true,
+                    AnalysisApplication.LogAction(AnalysisAction.StatusBar, true,
                         (pageManager.StatusBarOnTop ? "top" : "bottom"), null, "contextMenu");
                     break;
                 case "TogglePlacementNav":
@@ -230,7 +230,7 @@ namespace Elteno.Dxp.Web.Forms.Framework
                         AnalysisApplication.Log.Warn(@"Preference state and UI state of tab placement do not match.");
                     }
                     pageManager.NavBarOnTop = !pageManager.NavBarOnTop;
-                    AnalysisApplication.LogAction(AnalysisAction.ChangedPageNavigationPosition, true, (pageManager.NavBarOnTop ? "top" : "bottom"), null, "contextMenu");
+                    AnalysisApplication.LogAction(AnalysisAction.PageNavigation, true, (pageManager.NavBarOnTop ? "top" : "bottom"), null, "contextMenu");
                     break;
                 default:
                     // Any unrecognized method is handed to the attachment drag-and-drop handler;
@@ -372,7 +372,7 @@ namespace Elteno.Dxp.Web.Forms.Framework
             // Origin is optional; when absent it is passed to the log as whatever TryGet leaves in
             // it.
             first.TryGet("origin", out origin);
-            AnalysisApplication.LogAction(AnalysisAction.PageChanged, true, newPage.Title, null, origin);
+            AnalysisApplication.LogAction(AnalysisAction.SetPage, true, newPage.Title, null, origin);
         }
 
         InfoBarSettings GetInfoBarSettings(Document snapshotNode)
@@ -424,7 +424,7 @@ namespace Elteno.Dxp.Web.Forms.Framework
                 if (index >= 0 && index < pageManager.Pages.Count)
                 {
                     // Logged before removal, since the title cannot be read once the page is gone.
-                    AnalysisApplication.LogAction(AnalysisAction.RemovedPage, true, pageManager.Pages[index]?.Title, null, "PageTabs");
+                    AnalysisApplication.LogAction(AnalysisAction.DeletePage, true, pageManager.Pages[index]?.Title, null, "PageTabs");
                     pageManager.Pages.RemoveAt(index);
                 }
             }

@@ -163,7 +163,7 @@ namespace Elteno.Dxp.Web.Forms.Framework
 			var json = new JsonBundle();
 			var styleEditor = new JsonBundle();
 			// Every theme other than the dark one is shown as the light base theme.
-			styleEditor["baseTheme"] = Document.CurrentKnownTheme == KnownTheme.EltenoDarkSfx ? Themes.DarkSfx.Name : Themes.LightSfx.Name;
+			styleEditor["baseTheme"] = Document.CurrentKnownTheme == KnownTheme.DarkSfx ? Themes.DarkSfx.Name : Themes.LightSfx.Name;
 
 			var hue = GetVariableValueOrDefault(styleSheet, env, "h", 0f);
 			var sat = GetVariableValueOrDefault(styleSheet, env, "s", 0f);

@@ -1,3 +1,4 @@
+using Elteno.Dxp.Shared;
 using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;

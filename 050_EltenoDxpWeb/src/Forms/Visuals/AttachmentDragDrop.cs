@@ -6,7 +6,6 @@ using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Json;
-using Elteno.Dxp.Json.Web;
 using Elteno.Dxp.Services.Http;
 using ApplicationDocument = Elteno.Dxp.Application.Document;
 using Page = Elteno.Dxp.Application.Page;

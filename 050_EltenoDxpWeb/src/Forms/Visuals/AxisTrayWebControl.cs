@@ -101,7 +101,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals
 
 			Guid visualId = viewControl.View.Id;
 			var settings = viewControl.View.CreateSettings();
-			var fontInfo = this.GetService<PreferenceManager>().GetPreference<Application.UserPreferences.ExpressionPreferences>().FontInfo;
+			var fontInfo = this.GetService<PreferenceManager>().GetPreference<Dxp.Application.UserPreferences.ExpressionPreferences>().FontInfo;
 
 			string initializeScript = Localization.FormatInvariant("Elteno.Visuals.AxisTrayControl.initialize('#{0}','{1}',{2}, false, true, {3});",
 				Id,

@@ -98,12 +98,12 @@ namespace Elteno.Dxp.Web.Forms.Visuals {
             /// </summary>
             public string GetAlignmentPseudoClass() {
                 if (this.Horizontal) {
-                    if (this.ScaleAxisDock != null && this.ScaleAxisDock != ScaleDock.Left)
+                    if (this.ScaleAxisDock != null && this.ScaleAxisDock != ScaleDock.Near)
                         return "top";
                     else
                         return "bottom";
                 } else {
-                    if (this.ScaleAxisDock != null && this.ScaleAxisDock != ScaleDock.Left)
+                    if (this.ScaleAxisDock != null && this.ScaleAxisDock != ScaleDock.Near)
                         return "right";
                     else
                         return "left";
@@ -378,8 +378,8 @@ namespace Elteno.Dxp.Web.Forms.Visuals {
                                     // Display name for bin by datetime
                                     itemData["levels"] = parameters.Levels.Levels
                                       .Select(l => parameters.IsFiscalBinByDateTime
-                                        ? Data.Hierarchies.TimeHierarchy.GetFiscalDisplayName(l)
-                                        : Data.Hierarchies.TimeHierarchy.GetDisplayName(l)).ToArray();
+                                        ? Dxp.Data.Hierarchies.TimeHierarchy.GetFiscalDisplayName(l)
+                                        : Dxp.Data.Hierarchies.TimeHierarchy.GetDisplayName(l)).ToArray();
                                     showBinningBoundsEditor = true;
                                 }
                             }
@@ -428,7 +428,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals {
             if (activeLayerVisualization != null && targetAxis == activeLayerVisualization.GeocodingAxis) {
                 var target = activeLayerVisualization as MarkerLayerVisualization;
                 if (activeLayerVisualization is FeatureLayerVisualization ||
-                  (target != null && target.PositioningMethod == PositioningMethod.Geocoding)) {
+                  (target != null && target.PositioningMethod == PositioningMethod.Identifier)) {
                     needsAttention = activeLayerVisualization.GeocodingAxis.PlotExpression.IsEmpty;
                 }
             }
@@ -640,7 +640,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals {
 
                 var alreadySelectedExpression = GetExpression(adapter, axisIndex);
 
-                controller.Invalidate(dataTable, alreadySelectedExpression, isLazy: true);
+                controller.Invalidate(dataTable, alreadySelectedExpression, displayColumns: true);
                 controller.SearchPattern = searchExpression;
                 controller.RefreshColumnList();
 
@@ -668,7 +668,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals {
 
                 var alreadySelectedExpression = GetExpression(adapter, axisIndex);
 
-                controller.Invalidate(dataTable, alreadySelectedExpression, isLazy: true);
+                controller.Invalidate(dataTable, alreadySelectedExpression, displayColumns: true);
                 controller.SearchPattern = searchExpression;
                 controller.RefreshColumnList();
                 var items = new List<JsonBundle>();
@@ -738,7 +738,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals {
                 var alreadySelectedExpression = GetExpression(this.LiveAdapter, axisIndex);
 
                 controller.Invalidate(dataTable, alreadySelectedExpression,
-                  isLazy: false);
+                  displayColumns: false);
                 var newExpression = controller.GetCalculations(alreadySelectedExpression).ToList()[calculationIndex].Expression;
                 if (newExpression == null) {
                     return;
@@ -748,7 +748,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals {
                 ExpressionAdapterExtensions.SetExpression(calculatedExpression, this.LiveAdapter, ref axisIndex, false);
 
                 var newExpressionAfter = this.LiveAdapter.Expression;
-                AnalysisApplication.LogAction(AnalysisAction.WebForms, true, oldExpression, newExpressionAfter, "Aggregation");
+                AnalysisApplication.LogAction(AnalysisAction.ChangeColumnOrAggregation, true, oldExpression, newExpressionAfter, "Aggregation");
             } else if ("HandleDrop".Equals(method, StringComparison.Ordinal)) {
                 var argsBundle = JsonBundle.Deserialize(args);
                 var axisIndex = argsBundle.GetInt("axisIndex", 0);
@@ -763,7 +763,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals {
 
                 var dataTable = this.LiveAdapter.DataTable;
 
-                var droppedExpression = DropTarget.GetDragExpressions(droppedDataBundle, dataTable);
+                var droppedExpression = DragDrop.DropTarget.GetDragExpressions(droppedDataBundle, dataTable);
 
                 if (!droppedExpression.IsValid) {
                     return;
@@ -816,7 +816,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals {
                     }
                 }
 
-                DropTarget.ExecuteDropExpressionTransaction(this.LiveAdapter, droppedDataBundle, newExpression, axisIndex, axisIndex + droppedExpression.AxisExpressions.Count - 1);
+                DragDrop.DropTarget.ExecuteDropExpressionTransaction(this.LiveAdapter, droppedDataBundle, newExpression, axisIndex, axisIndex + droppedExpression.AxisExpressions.Count - 1);
             } else if ("SelectColumn".Equals(method, StringComparison.Ordinal)) {
                 AggregatedTransactionHandle handle = null;
 
@@ -847,7 +847,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals {
 
                 try {
                     Model.Transactions.ExecuteTransaction(() => {
-                        controller.Invalidate(dataTable, current, isLazy: true);
+                        controller.Invalidate(dataTable, current, displayColumns: true);
                         controller.SearchPattern = searchExpression;
                         controller.RefreshColumnList();
 
@@ -877,7 +877,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals {
 
                     if (target != null) {
                         var markerLayerVisualization = target as MarkerLayerVisualization;
-                        if (markerLayerVisualization == null || markerLayerVisualization.PositioningMethod == PositioningMethod.Geocoding) {
+                        if (markerLayerVisualization == null || markerLayerVisualization.PositioningMethod == PositioningMethod.Identifier) {
                             if (Model.Equals(target.GeocodingAxis)) {
                                 target.AutoConfigureGeocodingWithProgress(true, false, true);
                             }
@@ -887,7 +887,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals {
                     // Commit transaction
                     if (handle != null && success) {
                         handle.Commit();
-                        AnalysisApplication.LogAction(AnalysisAction.WebForms, true, oldExpression, newExpression, "Column");
+                        AnalysisApplication.LogAction(AnalysisAction.ChangeColumnOrAggregation, true, oldExpression, newExpression, "Column");
                     }
                 } catch (Exception)
   {
@@ -919,12 +919,12 @@ namespace Elteno.Dxp.Web.Forms.Visuals {
                 LiveAdapter.SetExpressionsWithoutHeuristics(expression);
             } else if ("CustomExpression".Equals(method, StringComparison.Ordinal)) {
                 try {
-                    AnalysisApplication.LogAction(AnalysisAction.Modify, true, this.LiveAdapter.Expression, args, "CustomExpressionDialogWeb");
+                    AnalysisApplication.LogAction(AnalysisAction.SetCustomExpression, true, this.LiveAdapter.Expression, args, "CustomExpressionDialogWeb");
                     var customExpr = this.LiveAdapter.CreatePlotExpression(args);
                     if (customExpr.IsPreprocessorEntitiesUsed) {
                         this.LiveAdapter.Expression = customExpr.InputString;
                     } else {
-                        this.LiveAdapter.Expression = customExpr.PrettyPrint(Data.Expressions.SyntaxTree.PrettyPrintContext.DefaultWithComments);
+                        this.LiveAdapter.Expression = customExpr.PrettyPrint(Dxp.Data.Expressions.SyntaxTree.PrettyPrintContext.DefaultWithComments);
                     }
                 } catch (ExpressionException) {
                     // ignore (there is already an error message beneath the DEBox - we leave the DEBox open

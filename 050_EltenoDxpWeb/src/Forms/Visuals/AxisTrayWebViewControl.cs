@@ -5,7 +5,6 @@ using Elteno.Dxp.Application.Visuals.Components;
 using Elteno.Dxp.Application.Visuals.Styles;
 using Elteno.Dxp.Application.WebView;
 using Elteno.Dxp.Framework.DocumentModel;
-using Elteno.Dxp.Framework.Navigation;
 using Elteno.Dxp.Framework.Styles;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Json;
@@ -73,7 +72,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals
 		{
 			// Authoring is offered only when the control is in author mode and the box is rendered
 			// for normal display; any other render purpose shows a read-only tray.
-			View.IsInAuthorMode = this.IsInAuthorMode && parentBox.ViewSettings.RenderPurpose == RenderPurpose.Normal;
+			View.IsInAuthorMode = this.IsInAuthorMode && parentBox.ViewSettings.RenderPurpose == RenderPurpose.Display;
 			return base.CreateBoxCore(parentBox);
 		}
 	}

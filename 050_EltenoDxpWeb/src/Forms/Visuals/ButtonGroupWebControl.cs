@@ -2,7 +2,6 @@ using Elteno.Dxp.Application;
 using Elteno.Dxp.Application.Visuals.Styles;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.Styles;
-using Elteno.Dxp.Framework.Styles.ContainmentModel;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Web.Forms.Framework;
 using System;

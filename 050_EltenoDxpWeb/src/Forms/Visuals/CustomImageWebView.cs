@@ -1,6 +1,5 @@
 using Elteno.Dxp.Application;
 using Elteno.Dxp.Application.Extension;
-using Elteno.Dxp.Application.StandardActions;
 using Elteno.Dxp.Application.Visuals;
 using Elteno.Dxp.Drawing;
 using Elteno.Dxp.Drawing.Enums;
@@ -12,7 +11,6 @@ using Elteno.Dxp.Web.Forms.Framework;
 using Elteno.Dxp.Web.Forms.Framework.Buttons;
 using Elteno.Dxp.Web.Forms.Visuals.Plots;
 using Elteno.Dxp.Web.HtmlControls;
-using Elteno.Dxp.Web.HtmlControls.Extensions;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Globalization;
@@ -100,7 +98,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals
 				snapshot.Read(customVisual =>
 				{
 					var actualSize = new Rectangle(Point.Empty, this.currentSize);
-					var output = new SfBitmap(actualSize.Width, actualSize.Height, SfPixelFormat.Format24bppRgb);
+					var output = new SfBitmap(actualSize.Width, actualSize.Height, SfPixelFormat.Format32bppArgb);
 					using (var g = SfGraphics.FromImage((SfImage)output))
 					{
 						// The bitmap has no alpha channel, so it is cleared to white before the

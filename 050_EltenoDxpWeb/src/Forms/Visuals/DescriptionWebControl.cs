@@ -4,13 +4,13 @@ using Elteno.Dxp.Drawing;
 using Elteno.Dxp.Drawing.Enums;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.Styles;
-using Elteno.Dxp.Framework.Styles.ContainmentModel;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Web.HtmlControls;
 using System;
 using System.Drawing;
 using System.Web;
+using Elteno.Dxp.Shared;
 
 namespace Elteno.Dxp.Web.Forms.Visuals
 {

@@ -119,8 +119,8 @@ namespace Elteno.Dxp.Web.Forms.Visuals {
                 // us to differentiate between internal panels, which do not expose a concrete class to their view type, and CustomPanel
                 // implementations registered by the API user. It also allows us to differentiate between custom panels in the same assembly
                 // (like analytic views). This avoids clashing the IUiEnvironment ids.
-                if (panel is Application.Extension.CustomPanel customPanel) {
-                    var customPanelView = viewRegistry.CreateView<Application.Extension.CustomPanelView>(customPanel);
+                if (panel is Dxp.Application.Extension.CustomPanel customPanel) {
+                    var customPanelView = viewRegistry.CreateView<Dxp.Application.Extension.CustomPanelView>(customPanel);
                     if (!(customPanelView is null)) {
                         return new CustomPanelWebControl(customPanelView, customPanel);
                     }

@@ -5,7 +5,6 @@ using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.Services;
 using Elteno.Dxp.Framework.Styles;
 using Elteno.Dxp.Web.HtmlControls;
-using IDimension = Elteno.Dxp.Application.Visuals.IDimension;
 using Elteno.Dxp.Application.Layout;
 
 namespace Elteno.Dxp.Web.Forms.Visuals {

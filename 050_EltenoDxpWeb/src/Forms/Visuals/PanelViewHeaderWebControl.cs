@@ -199,7 +199,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals
 			}
 
 			// To budget screenreader users, very important actions are exposed in the header.
-			foreach (var localTrigger in panelModel.Visual.ActionTriggers.GetTriggersWithLicensedExternalAction(ActionTriggerAccessPointDisplay.Header).Reverse())
+			foreach (var localTrigger in panelModel.Visual.ActionTriggers.GetTriggersWithLicensedExternalAction(ActionTriggerAccessPointDisplay.TitleBarButton).Reverse())
 			{
 				buttonGroup.AddControl(new ActionHeaderButtonWebControl(localTrigger), DockStyle.Right);
 			}

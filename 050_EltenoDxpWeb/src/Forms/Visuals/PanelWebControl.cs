@@ -24,16 +24,13 @@ namespace Elteno.Dxp.Web.Forms.Visuals {
 		}
 
 		protected string GetDockedPanelOverlayAnchor() {
-			// Any region other than right or top falls back to "left".
+			// Any region other than right falls back to "left".
 			string anchor = "left";
 			switch ( panel.DockingPlacement.Region ) {
-				case PanelRegion.VisualizationAreaRight:
+				case PanelRegion.Right:
 					anchor = "right";
 					break;
-				case PanelRegion.VisualizationAreaTop:
-					anchor = "top";
-					break;
-				case PanelRegion.VisualizationAreaLeft:
+				case PanelRegion.Left:
 					anchor = "left";
 					break;
 			}

@@ -7,7 +7,6 @@ namespace Elteno.Dxp.Web.Forms.Visuals
 	using Elteno.Dxp.Application.WebView;
 	using Elteno.Dxp.Data;
 	using Elteno.Dxp.Framework.DocumentModel;
-	using Elteno.Dxp.Framework.Visuals;
 	using Elteno.Dxp.Internal;
 	using Elteno.Dxp.Internal.Utilities;
 	using Elteno.Dxp.Json;
@@ -130,7 +129,8 @@ namespace Elteno.Dxp.Web.Forms.Visuals
 					var availableMethods = new JsonBundle();
 					var aggregationMethods = new List<JsonBundle>();
 					var adapter = this.GetAdapter(snapshotNode);
-					foreach (var aggregationMethod in adapter.GetAdditionalSettings(GetAvailableIndeces(adapter, selected), out var selectedName, out _, out var autoBinning))
+					var additionalSettings = adapter.GetAdditionalSettings(GetAvailableIndeces(adapter, selected), out var selectedName, out _, out var autoBinning);
+					foreach (var aggregationMethod in additionalSettings)
 					{
 						var current = new JsonBundle();
 						current["id"] = aggregationMethod.Name;

@@ -1,7 +1,6 @@
 namespace Elteno.Dxp.Web.Forms.Visuals
 {
 	using Elteno.Dxp.Framework.DocumentModel;
-	using Elteno.Dxp.Framework.Visuals;
 	using Elteno.Dxp.Internal;
 	using Elteno.Dxp.Json;
 	using Elteno.Dxp.Internal.Utilities;

@@ -8,7 +8,6 @@ using Elteno.Dxp.Drawing;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Json;
-using Elteno.Dxp.Web.Forms.Markup;
 using Rectangle = System.Drawing.Rectangle;
 using SplitterModel = Elteno.Dxp.Application.Layout.SplitterModel;
 using Elteno.Dxp.Application.WebView;

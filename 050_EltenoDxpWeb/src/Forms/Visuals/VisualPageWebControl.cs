@@ -160,8 +160,8 @@ namespace Elteno.Dxp.Web.Forms.Visuals
                 // way.
                 if (this.visualizationAreaLayoutMode != value)
                 {
-                    AnalysisApplication.LogAction(AnalysisAction.ChangeVisualizationAreaLayoutMode,
-                        true, value == VisualizationAreaLayoutMode.StandardSize ? "Standard" : "Mobile");
+                    AnalysisApplication.LogAction(AnalysisAction.VisualizationAreaLayoutMode,
+                        true, value == VisualizationAreaLayoutMode.Standard ? "Standard" : "Mobile");
                 }
 
                 this.visualizationAreaLayoutMode = value;
@@ -266,7 +266,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals
             {
                 var bundle = JsonBundle.Deserialize(arguments);
                 var modId = bundle.GetString("id");
-                ModLocation modLocation = bundle.GetEnumValue("location", ModLocation.Repository);
+                ModLocation modLocation = bundle.GetEnumValue("location", ModLocation.Library);
                 string actionLogOrigin = bundle.GetString("origin");
 
                 var targetVisualPanelIdentifier = bundle.GetString("targetId");
@@ -295,7 +295,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals
 
                         break;
 
-                    case ModLocation.Repository:
+                    case ModLocation.Library:
                         var repository = this.page.RequireService<InstalledMods>();
                         InstalledMod repositoryMod;
                         if (repository.TryGet(modId, out repositoryMod))
@@ -382,7 +382,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals
                                         visualization.Data.MarkingReference = document.Data.Markings.DefaultMarkingReference;
                                     }
 
-                                    AnalysisApplication.LogAction(AnalysisAction.NewVisual, true,
+                                    AnalysisApplication.LogAction(AnalysisAction.CreateVisualization, true,
                                         visual.TypeId.Name,
                                         recommendation.Input.GetNameForLogging(),
                                         actionLogOrigin + " - dragDrop");
@@ -425,7 +425,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals
                     if (string.IsNullOrEmpty(target))
                     {
                         // Move the panel to the page directly without a target panel
-                        page.MovePanel(sourcePanel, null, VisualPanel.PanelSide.Page);
+                        page.MovePanel(sourcePanel, null, VisualPanel.PanelSide.None);
                     }
                     else
                     {
@@ -611,7 +611,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals
                                         // The new copy opens in edit mode on the next annotations
                                         // update.
                                         this.annotationInEditMode = dupAnnotation.DocumentNodeId;
-                                        AnalysisApplication.LogAction(AnalysisAction.AddAnnotation, true,
+                                        AnalysisApplication.LogAction(AnalysisAction.CreateAnnotation, true,
                                             page.ActiveVisualReference.Title, page.ActiveVisualReference.TypeId.DisplayName, null);
                                     }
                                 });
@@ -627,7 +627,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals
             {
                 // This logs through ActiveVisualReference before the annotation is added, so it
                 // assumes an active visual exists.
-                AnalysisApplication.LogAction(AnalysisAction.AddAnnotation, true,
+                AnalysisApplication.LogAction(AnalysisAction.CreateAnnotation, true,
                     page.ActiveVisualReference.Title,
                     page.ActiveVisualReference.TypeId.DisplayName,
                     page.Title);
@@ -839,7 +839,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals
             switch (side)
             {
                 case "top":
-                    return VisualPanel.PanelSide.Up;
+                    return VisualPanel.PanelSide.Top;
 
                 case "left":
                     return VisualPanel.PanelSide.Left;
@@ -848,12 +848,12 @@ namespace Elteno.Dxp.Web.Forms.Visuals
                     return VisualPanel.PanelSide.Right;
 
                 case "bottom":
-                    return VisualPanel.PanelSide.Down;
+                    return VisualPanel.PanelSide.Bottom;
 
-                // Any unrecognized or null side maps to Page, which places the panel on the page
+                // Any unrecognized or null side maps to None, which places the panel on the page
                 // rather than next to the target.
                 default: // handle case where side isn't one of the four above...
-                    return VisualPanel.PanelSide.Page;
+                    return VisualPanel.PanelSide.None;
             }
         }
 

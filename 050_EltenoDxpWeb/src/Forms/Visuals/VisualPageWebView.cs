@@ -297,7 +297,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals
                         {
                             if (visualContent is ModVisualization modVisualization)
                             {
-                                return Trigger.CreateMutablePropertyTrigger(modVisualization,
+                                return Trigger.CreateMutablePropertyTrigger<ManagedModDefinition>(modVisualization,
                                     ModVisualization.PropertyNames.ModReference,
                                     ManagedModDefinition.PropertyNames.ModDefinition);
                             }
@@ -417,7 +417,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals
                 JsonBundle stylesListBundle = visualStyleSheet.GenerateHtmlCssForOverride(ContainmentModel.Visual, Id);
 
                 string styleUpdateScript =
-                    Utilities.Localization.FormatInvariant("Elteno.StyleManager.updateOverride({0}, {1});",
+                    Internal.Utilities.Localization.FormatInvariant("Elteno.StyleManager.updateOverride({0}, {1});",
                         quotedElementId, stylesListBundle.ToJson());
                 scriptBuilder.Append(styleUpdateScript);
                 hasStyleSheetOverride = true;
@@ -425,7 +425,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals
             else if (hasStyleSheetOverride)
             {
                 string styleRemovalScript =
-                    Utilities.Localization.FormatInvariant("Elteno.StyleManager.removeOverride({0});",
+                    Internal.Utilities.Localization.FormatInvariant("Elteno.StyleManager.removeOverride({0});",
                         quotedElementId);
                 scriptBuilder.Append(styleRemovalScript);
                 hasStyleSheetOverride = false;

@@ -12,6 +12,7 @@ using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Json;
 using Elteno.Dxp.Visuals.WhereClauseExpression;
+using ValidationResult = Elteno.Dxp.Visuals.WhereClauseExpression.ValidationResult;
 
 namespace Elteno.Dxp.Web.Forms.Visuals
 {

@@ -9,7 +9,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals
     /// available.
     /// </summary>
     [DoNotUseOutsideAssembly]
-    internal class ZoomSliderWebViewControl : Elteno.Dxp.Web.Forms.Visuals.Plots.WebViewControl<DocumentNode, ZoomSliderWebView>
+    internal class ZoomSliderWebViewControl : Elteno.Dxp.Web.Forms.Visuals.WebViewControl<DocumentNode, ZoomSliderWebView>
     {
         public ZoomSliderWebViewControl(IZoomable model)
             : base((DocumentNode)model)

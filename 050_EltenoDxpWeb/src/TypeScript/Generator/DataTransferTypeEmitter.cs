@@ -36,7 +36,7 @@ namespace Elteno.Dxp.Web.TypeScript.Generator
 
             // The attribute is read from the reflected class and inherited attributes count; it
             // names a single property whose type becomes a string literal.
-            var typescriptConstantAttribute = property.ReflectedType!.GetTypeInfo().GetCustomAttribute<TypescriptConstantString>(true);
+            var typescriptConstantAttribute = property.ReflectedType!.GetTypeInfo().GetCustomAttribute<TypescriptConstantStringAttribute>(true);
 
             TypeScriptType type;
             if (typescriptConstantAttribute != null && typescriptConstantAttribute.PropertyName.Equals(property.Name))

@@ -13,7 +13,7 @@ namespace Elteno.Dxp.Web.TypeScript.Generator
     {
         public TypeScriptType? GetTypeDeclaration(TypeScriptGenerator generator, Type type)
         {
-            var typeInfo = type.GetTypeInfo().GetCustomAttribute<TypeScriptDto>();
+            var typeInfo = type.GetTypeInfo().GetCustomAttribute<TypeScriptDtoAttribute>();
             if (typeInfo == null)
             {
                 return null;
@@ -24,9 +24,9 @@ namespace Elteno.Dxp.Web.TypeScript.Generator
 
         public void EmitTypeDefinition(TypeScriptGenerator generator, Type type, TypeScriptTypeReference reference)
         {
-            var typeInfo = type.GetTypeInfo().GetCustomAttribute<TypeScriptDto>();
+            var typeInfo = type.GetTypeInfo().GetCustomAttribute<TypeScriptDtoAttribute>();
             // The import goes into the header section so it comes before the content that uses it.
-            generator.AddTypeImport(typeInfo.Name, typeInfo.ImportPath, TypeScriptGenerator.Section.Header, TypeScriptGenerator.Placement.Last);
+            generator.AddTypeImport(typeInfo.Name, typeInfo.Module, TypeScriptGenerator.Section.Header, TypeScriptGenerator.Placement.Last);
         }
     }
 }

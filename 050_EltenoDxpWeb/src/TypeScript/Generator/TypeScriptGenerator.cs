@@ -126,7 +126,7 @@ namespace Elteno.Dxp.Web.TypeScript.Generator {
 			Placement placement = Placement.Last) {
 
 			// Sections are replaced by a new document rather than changed in place.
-			var statements = this.sections[section].Statements;
+			IEnumerable<TypeScriptStatement> statements = this.sections[section].Statements;
 			statements = (placement == Placement.First)
 				? new[] { statement } .Concat(statements)
 				: statements.Concat(new[] { statement });

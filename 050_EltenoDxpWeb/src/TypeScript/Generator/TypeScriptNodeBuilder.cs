@@ -44,21 +44,20 @@ namespace Elteno.Dxp.Web.TypeScript.Generator {
 		/// </summary>
 		public static TypeScriptClass Class(TypeScriptIdentifier name, bool export = true, string documentation = null) {
 			return new TypeScriptClass(
-				identifier: name,
+				name: name,
 				typeParameters: Enumerable.Empty<TypeScriptTypeParameter>(),
 				baseClass: null,
 				interfaces: Enumerable.Empty<TypeScriptTypeReference>(),
 				members: Enumerable.Empty<TypeScriptMemberDeclaration>(),
 				statements: Enumerable.Empty<TypeScriptFunctionDefinition>(),
 				export: export,
-				documentation: documentation,
-				hasSemicolon: false
+				documentation: documentation
 			);
 		}
 
 		public static TypeScriptInterface Interface(TypeScriptIdentifier name, bool export = true, string documentation = null) {
 			return new TypeScriptInterface(
-				identifier: name,
+				name: name,
 				typeParameters: Enumerable.Empty<TypeScriptTypeParameter>(),
 				interfaces: Enumerable.Empty<TypeScriptTypeReference>(),
 				members: Enumerable.Empty<TypeScriptMemberDeclaration>(),
@@ -69,7 +68,7 @@ namespace Elteno.Dxp.Web.TypeScript.Generator {
 
 		public static TypeScriptTypeDeclaration TypeDeclaration(TypeScriptIdentifier name, bool export = true) {
 			return new TypeScriptTypeDeclaration(
-				identifier: name,
+				name: name,
 				typeParameters: Enumerable.Empty<TypeScriptTypeParameter>(),
 				types: Enumerable.Empty<TypeScriptTypeReference>(),
 				export: export
@@ -96,27 +95,25 @@ namespace Elteno.Dxp.Web.TypeScript.Generator {
 		/// </summary>
 		public static TypeScriptClass Constructor(this TypeScriptClass classDefinition, IEnumerable<TypeScriptExpression> baseCallArguments, params TypeScriptFunctionParameter[] parameters) {
 			var constructor = new TypeScriptFunctionDefinition(
-				declaration: new TypeScriptFunctionDeclaration(
+				signature: new TypeScriptFunctionDeclaration(
 					name: "constructor",
-					parameters: parameters
+					parameters: parameters,
+					returnType: null
 				),
-				body: new[] {
+				statements: new[] {
 					new TypeScriptFunctionCall("super", baseCallArguments.ToArray())
 				}
 			);
 
-			// Every class helper rebuilds the class and always sets hasSemicolon to false,
-			// whatever the given class had.
 			return new TypeScriptClass(
-				identifier: classDefinition.Identifier,
+				name: classDefinition.Identifier,
 				typeParameters: classDefinition.TypeParameters,
 				baseClass: classDefinition.BaseClass,
 				interfaces: classDefinition.Interfaces,
 				members: classDefinition.Members,
 				statements: new TypeScriptStatement[] { constructor }.Concat(classDefinition.Statements),
 				export: classDefinition.Export,
-				documentation: classDefinition.Documentation,
-				hasSemicolon: false
+				documentation: classDefinition.Documentation
 			);
 		}
 
@@ -125,15 +122,14 @@ namespace Elteno.Dxp.Web.TypeScript.Generator {
 		/// </summary>
 		public static TypeScriptClass Extends(this TypeScriptClass classDefinition, TypeScriptTypeReference baseClass) {
 			return new TypeScriptClass(
-				identifier: classDefinition.Identifier,
+				name: classDefinition.Identifier,
 				typeParameters: classDefinition.TypeParameters,
 				baseClass: baseClass,
 				interfaces: classDefinition.Interfaces,
 				members: classDefinition.Members,
 				statements: classDefinition.Statements,
 				export: classDefinition.Export,
-				documentation: classDefinition.Documentation,
-				hasSemicolon: false
+				documentation: classDefinition.Documentation
 			);
 		}
 
@@ -142,7 +138,7 @@ namespace Elteno.Dxp.Web.TypeScript.Generator {
 		/// </summary>
 		public static TypeScriptInterface Extends(this TypeScriptInterface interfaceDefinition, TypeScriptTypeReference interfaceName) {
 			return new TypeScriptInterface(
-				identifier: interfaceDefinition.Identifier,
+				name: interfaceDefinition.Identifier,
 				typeParameters: interfaceDefinition.TypeParameters,
 				interfaces: interfaceDefinition.Interfaces.Concat(new[] { interfaceName }),
 				members: interfaceDefinition.Members,
@@ -153,7 +149,7 @@ namespace Elteno.Dxp.Web.TypeScript.Generator {
 
 		public static TypeScriptInterface Extends(this TypeScriptInterface interfaceDefinition, IEnumerable<TypeScriptTypeReference> interfaceNames) {
 			return new TypeScriptInterface(
-				identifier: interfaceDefinition.Identifier,
+				name: interfaceDefinition.Identifier,
 				typeParameters: interfaceDefinition.TypeParameters,
 				interfaces: interfaceDefinition.Interfaces.Concat(interfaceNames),
 				members: interfaceDefinition.Members,
@@ -164,35 +160,33 @@ namespace Elteno.Dxp.Web.TypeScript.Generator {
 
 		public static TypeScriptClass Implements(this TypeScriptClass classDefinition, TypeScriptTypeReference interfaceName) {
 			return new TypeScriptClass(
-				identifier: classDefinition.Identifier,
+				name: classDefinition.Identifier,
 				typeParameters: classDefinition.TypeParameters,
 				baseClass: classDefinition.BaseClass,
 				interfaces: classDefinition.Interfaces.Concat(new[] { interfaceName }),
 				members: classDefinition.Members,
 				statements: classDefinition.Statements,
 				export: classDefinition.Export,
-				documentation: classDefinition.Documentation,
-				hasSemicolon: false
+				documentation: classDefinition.Documentation
 			);
 		}
 
 		public static TypeScriptClass Implements(this TypeScriptClass classDefinition, IEnumerable<TypeScriptTypeReference> interfaceNames) {
 			return new TypeScriptClass(
-				identifier: classDefinition.Identifier,
+				name: classDefinition.Identifier,
 				typeParameters: classDefinition.TypeParameters,
 				baseClass: classDefinition.BaseClass,
 				interfaces: classDefinition.Interfaces.Concat(interfaceNames),
 				members: classDefinition.Members,
 				statements: classDefinition.Statements,
 				export: classDefinition.Export,
-				documentation: classDefinition.Documentation,
-				hasSemicolon: false
+				documentation: classDefinition.Documentation
 			);
 		}
 
 		public static TypeScriptInterface AddMembers(this TypeScriptInterface interfaceDefinition, IEnumerable<TypeScriptMemberDeclaration> members) {
 			return new TypeScriptInterface(
-				identifier: interfaceDefinition.Identifier,
+				name: interfaceDefinition.Identifier,
 				typeParameters: interfaceDefinition.TypeParameters,
 				interfaces: interfaceDefinition.Interfaces,
 				members: interfaceDefinition.Members.Concat(members),
@@ -203,7 +197,7 @@ namespace Elteno.Dxp.Web.TypeScript.Generator {
 
 		public static TypeScriptInterface AddTypeParameters(this TypeScriptInterface interfaceDefinition, IEnumerable<TypeScriptTypeParameter> typeParameters) {
 			return new TypeScriptInterface(
-				identifier: interfaceDefinition.Identifier,
+				name: interfaceDefinition.Identifier,
 				typeParameters: interfaceDefinition.TypeParameters.Concat(typeParameters),
 				interfaces: interfaceDefinition.Interfaces,
 				members: interfaceDefinition.Members,
@@ -214,15 +208,14 @@ namespace Elteno.Dxp.Web.TypeScript.Generator {
 
 		public static TypeScriptClass AddMembers(this TypeScriptClass classDefinition, IEnumerable<TypeScriptMemberDeclaration> members) {
 			return new TypeScriptClass(
-				identifier: classDefinition.Identifier,
+				name: classDefinition.Identifier,
 				typeParameters: classDefinition.TypeParameters,
 				baseClass: classDefinition.BaseClass,
 				interfaces: classDefinition.Interfaces,
 				members: classDefinition.Members.Concat(members),
 				statements: classDefinition.Statements,
 				export: classDefinition.Export,
-				documentation: classDefinition.Documentation,
-				hasSemicolon: false
+				documentation: classDefinition.Documentation
 			);
 		}
 
@@ -231,15 +224,14 @@ namespace Elteno.Dxp.Web.TypeScript.Generator {
 		/// </summary>
 		public static TypeScriptClass AddMethods(this TypeScriptClass classDefinition, IEnumerable<TypeScriptMemberDefinition> methods) {
 			return new TypeScriptClass(
-				identifier: classDefinition.Identifier,
+				name: classDefinition.Identifier,
 				typeParameters: classDefinition.TypeParameters,
 				baseClass: classDefinition.BaseClass,
 				interfaces: classDefinition.Interfaces,
 				members: classDefinition.Members,
 				statements: classDefinition.Statements.Concat(methods),
 				export: classDefinition.Export,
-				documentation: classDefinition.Documentation,
-				hasSemicolon: false
+				documentation: classDefinition.Documentation
 			);
 		}
 
@@ -248,7 +240,7 @@ namespace Elteno.Dxp.Web.TypeScript.Generator {
 		/// </summary>
 		public static TypeScriptTypeDeclaration AddTypes(this TypeScriptTypeDeclaration type, IEnumerable<TypeScriptTypeReference> types) {
 			return new TypeScriptTypeDeclaration(
-				identifier: type.Identifier,
+				name: type.Identifier,
 				typeParameters: type.TypeParameters,
 				types: types,
 				export: type.Export

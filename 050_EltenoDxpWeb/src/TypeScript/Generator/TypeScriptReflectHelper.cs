@@ -9,7 +9,7 @@ namespace Elteno.Dxp.Web.TypeScript.Generator {
 		/// Returns the type itself when it is a matching generic interface, else the first
 		/// implemented interface whose generic definition is among the candidates, or null.
 		/// </summary>
-		public static Type FindGenericInterface(Type type, IEnumerable<Type> candidates) {
+		public static Type FindGenericInterface(this Type type, params Type[] candidates) {
 			var candidateSet = candidates.ToHashSet();
 
 			// Checked separately because GetInterfaces does not include the type itself.
@@ -22,7 +22,7 @@ namespace Elteno.Dxp.Web.TypeScript.Generator {
 			);
 		}
 
-		public static string EnglishifyGenerics(Type t) {
+		public static string EnglishifyGenerics(this Type t) {
 			if (t.IsGenericType) {
 				// Strips the arity suffix, and arguments are named recursively; for example
 				// Dictionary<string, List<int>> becomes DictionaryOfStringAndListOfInt32.

@@ -22,7 +22,7 @@ namespace Elteno.Dxp.Web.TypeScript.Generator
 		{
 			// Only the attribute declared on the type itself counts; an inherited union attribute
 			// is ignored here.
-			if (type.GetTypeInfo().GetCustomAttribute<TypeScriptUnion>(false) is { } unionAttribute)
+			if (type.GetTypeInfo().GetCustomAttribute<TypeScriptUnionAttribute>(false) is { } unionAttribute)
 			{
 				foreach (var unionType in unionAttribute.Types)
 				{
@@ -48,7 +48,7 @@ namespace Elteno.Dxp.Web.TypeScript.Generator
 
 		protected override void EmitDefinition(TypeScriptGenerator generator, Type type, TypeScriptTypeReference reference, IEnumerable<TypeScriptMemberDeclaration> memberDeclarations, IEnumerable<TypeScriptMemberDefinition> memberImplementations)
 		{
-			var unionAttribute = type.GetTypeInfo().GetCustomAttribute<TypeScriptUnion>();
+			var unionAttribute = type.GetTypeInfo().GetCustomAttribute<TypeScriptUnionAttribute>();
 			var types = new List<TypeScriptTypeReference>();
 			if (unionAttribute != null)
 			{

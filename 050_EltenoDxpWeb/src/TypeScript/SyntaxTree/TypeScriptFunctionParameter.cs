@@ -26,7 +26,7 @@ namespace Elteno.Dxp.Web.TypeScript.SyntaxTree
 		/// <param name="optional">True if the parameter is optional; false otherwise.</param>
 		/// <param name="isRest">True if the parameter is a rest parameter; false otherwise.</param>
 		/// <param name="documentation">The documentation for the parameter.</param>
-		internal TypeScriptFunctionParameter(string name, TypeScriptType type, bool optional, bool isRest, string documentation = null)
+		internal TypeScriptFunctionParameter(string name, TypeScriptType type, bool optional = false, bool isRest = false, string documentation = null)
 		{
 			// Optional and IsRest are stored separately and are not checked against each other
 			// here.

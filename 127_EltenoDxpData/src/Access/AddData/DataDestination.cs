@@ -22,6 +22,31 @@ namespace Elteno.Dxp.Data.Access.AddData
 		/// <summary>
 		/// No destination has been chosen yet.
 		/// </summary>
-		Unspecified
+		Unspecified,
+
+		/// <summary>
+		/// The data becomes a new table that is not yet placed in the analysis.
+		/// </summary>
+		FloatingTable,
+
+		/// <summary>
+		/// The data replaces the table selected by the user.
+		/// </summary>
+		ReplaceSelectedTable,
+
+		/// <summary>
+		/// The data is only examined for information; nothing is added.
+		/// </summary>
+		Information,
+
+		/// <summary>
+		/// The data starts a new analysis.
+		/// </summary>
+		NewAnalysis,
+
+		/// <summary>
+		/// The data is shown as a mod visualization.
+		/// </summary>
+		AsModVisualization
 	}
 }

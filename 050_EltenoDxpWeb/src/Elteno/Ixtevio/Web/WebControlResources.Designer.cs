@@ -1,4 +1,4 @@
-namespace Elteno.Ixtevio.Web {
+namespace Elteno.Dxp.Web {
     using System;
     
     

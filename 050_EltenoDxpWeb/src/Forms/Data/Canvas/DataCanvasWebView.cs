@@ -13,12 +13,12 @@ namespace Elteno.Dxp.Web.Forms.Data.Canvas
     /// Hosts the data canvas and swaps a child view for the table, function or overview pane
     /// whenever the model's active view changes.
     /// </summary>
-    internal sealed class DataCanvasWebView : Application.WebView.NestingWebView<Dxp.Data.Canvas.DataCanvas>
+    internal sealed class DataCanvasWebView : Dxp.Application.WebView.NestingWebView<Dxp.Data.Canvas.DataCanvas>
     {
         private static readonly ILog Logger = LogManager.GetLogger(typeof(DataCanvasWebView));
 
         private readonly Web.DataCanvasWebViewImpl impl;
-        private Application.WebView.IWebView currentView;
+        private Dxp.Application.WebView.IWebView currentView;
         private readonly SideNavigationWebView sideNavigation;
         private bool visible = false;
 

@@ -1,5 +1,4 @@
 using log4net;
-using Elteno.Dxp.Application.ResultModel.BackingData;
 using Elteno.Dxp.Application.Visuals;
 using Elteno.Dxp.Application.WebView;
 using Elteno.Dxp.Application.WebView.Plots;

@@ -476,10 +476,10 @@ namespace Elteno.Dxp.Web.Forms.Data.Canvas
 					string displayString;
 					switch (cx.ExpressionType)
 					{
-						case ConversionExpressionType.ConversionDataType:
+						case ConversionExpressionType.ChangeDataType:
 							displayString = WebControlResources.DataOverview_DataTableDetails_ChangeDataType;
 							break;
-						case ConversionExpressionType.ConversionNoValue:
+						case ConversionExpressionType.ReplaceNullValues:
 							displayString = WebControlResources.DataOverview_DataTableDetails_ReplaceNullValues;
 							break;
 						default:
@@ -513,13 +513,13 @@ namespace Elteno.Dxp.Web.Forms.Data.Canvas
 				switch (column.Properties.ColumnType)
 				{
 					case DataColumnType.None:
-						// None and DerivedFrozen are never expected among the added columns; they
+						// None and Frozen are never expected among the added columns; they
 						// throw here instead of producing a list entry.
 						throw ExceptionHelper.InvalidOperation("None is an unexpected columntype");
-					case DataColumnType.Loaded:
+					case DataColumnType.Imported:
 						displayString = WebControlResources.DataOverview_DataTableDetails_AddedColumn;
 						break;
-					case DataColumnType.DefaultCalculated:
+					case DataColumnType.Calculated:
 						displayString = WebControlResources.DataOverview_DataTableDetails_AddedCalculatedColumn;
 						jsonColumn["isEditableCalculatedColumn"] = calculatedColumnAllowed;
 						break;
@@ -528,12 +528,12 @@ namespace Elteno.Dxp.Web.Forms.Data.Canvas
 						jsonColumn["isEditableCalculatedColumn"] = calculatedColumnAllowed;
 						jsonColumn["isBinned"] = true;
 						break;
-					case DataColumnType.DerivedFrozen:
+					case DataColumnType.Frozen:
 						throw ExceptionHelper.InvalidOperation("There are no derived frozen columns");
-					case DataColumnType.Live:
+					case DataColumnType.Result:
 						displayString = WebControlResources.DataOverview_DataTableDetails_AddedColumn;
 
-						// A live column made by an external producer gets a navigation target
+						// A result column made by an external producer gets a navigation target
 						// pointing at the output of its data function.
 						if (column.Source.Producer is ExternalColumnProducer external)
 						{
@@ -541,10 +541,10 @@ namespace Elteno.Dxp.Web.Forms.Data.Canvas
 						}
 
 						break;
-					case DataColumnType.Generated:
+					case DataColumnType.Tags:
 						displayString = WebControlResources.DataOverview_DataTableDetails_AddedTagsColumn;
 						break;
-					case DataColumnType.Masked:
+					case DataColumnType.Mask:
 						displayString = WebControlResources.DataOverview_DataTableDetails_AddedMaskedColumn;
 						break;
 					case DataColumnType.Hierarchy:

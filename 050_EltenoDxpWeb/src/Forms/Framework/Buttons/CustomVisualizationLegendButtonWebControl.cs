@@ -2,7 +2,7 @@ using System;
 using Elteno.Dxp.Application.Extension;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
-using Elteno.Dxp.Web.Styles;
+using static Elteno.Dxp.Web.Styles;
 
 namespace Elteno.Dxp.Web.Forms.Framework.Buttons
 {

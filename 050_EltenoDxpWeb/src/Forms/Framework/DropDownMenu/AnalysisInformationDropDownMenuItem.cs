@@ -46,8 +46,8 @@ namespace Elteno.Dxp.Web.Forms.Framework.DropDownMenu
 			// The return value of TryCreateLink is not checked, so link is used even when creation
 			// reports failure.
 			MelbeNoLink.TryCreateLink(fileInfo.LibraryEntry, out var link);
-			var uri = link.GetUri(MelbeNoLink.PreferredOutput.Auto);
-			var uriWebClient = link.GetWebPlayerUrl(MelbeNoLink.PreferredOutput.Auto);
+			var uri = link.GetUri(MelbeNoLink.PreferredOutput.DefaultMelbeNo);
+			var uriWebClient = link.GetWebPlayerUrl(MelbeNoLink.PreferredOutput.DefaultHttp);
 
 			content.Append("<p>");
 			content.AppendFormat(Localization.CurrentCulture, "<p><b>{0}</b> {1}</p>",

@@ -31,7 +31,7 @@ namespace Elteno.Dxp.Web.Forms.Framework.DropDownMenu
         /// Both tag and text must be non-empty, so items built here are never separators. Only
         /// CreateSeparator yields the empty tag that ToBundle treats as a separator.
         /// </summary>
-        public DropDownMenuItem(string tag, string text, IEnumerable<DropDownMenuItem> children) : this()
+        public DropDownMenuItem(string tag, string text, IEnumerable<DropDownMenuItem> children = null) : this()
         {
             Robustness.ValidateArgumentNotNullOrEmptyString("tag", tag);
             Robustness.ValidateArgumentNotNullOrEmptyString("text", text);

@@ -1,3 +1,4 @@
+using Elteno.Dxp.Framework.Services;
 using Elteno.Dxp.Application;
 using Elteno.Dxp.Internal;
 
@@ -19,7 +20,7 @@ namespace Elteno.Dxp.Web.Forms.Framework.DropDownMenu
         {
             // The action is logged before the duplicate is added, so it is recorded even if
             // AddDuplicate throws.
-            AnalysisApplication.LogAction(AnalysisAction.Duplicate, true, null, plot.TypeId.Name, plot.Title);
+            AnalysisApplication.LogAction(AnalysisAction.DuplicateVisualization, true, null, plot.TypeId.Name, plot.Title);
             
             // This assumes the visual has a Page ancestor; otherwise GetAncestor's result is
             // dereferenced here.

@@ -82,7 +82,7 @@ namespace Elteno.Dxp.Web.Forms.Framework.DropDownMenu
                 yield break;
             }
 
-            AnalysisApplication.LogAction(AnalysisAction.Save, true, "data", "visualization", null);
+            AnalysisApplication.LogAction(AnalysisAction.Export, true, "data", "visualization", null);
 
             var exportResult = new ExportResult();
             

@@ -1,3 +1,4 @@
+using Elteno.Dxp.Shared;
 using System;
 using System.Reflection;
 using System.Web;
@@ -67,12 +68,12 @@ namespace Elteno.Dxp.Web.Forms.Framework.DropDownMenu
             information["patentFormat"] = HttpUtility.JavaScriptStringEncode(ProductConstants.AboutPatentFormat);
             information["law"] = HttpUtility.JavaScriptStringEncode(ProductConstants.AboutLaw);
             information["buildVersionLabel"] = Localization.Format(
-                    HttpUtility.JavaScriptStringEncode(Application.Properties.Resources.AboutFileVersionFormat),
+                    HttpUtility.JavaScriptStringEncode(Dxp.Application.Properties.Resources.AboutFileVersionFormat),
                     HttpUtility.JavaScriptStringEncode(ProductConstants.ProductBuildVersionString));
             information["buildDateLabel"] = Localization.Format(
-                    HttpUtility.JavaScriptStringEncode(Application.Properties.Resources.AboutBuildDateFormat),
+                    HttpUtility.JavaScriptStringEncode(Dxp.Application.Properties.Resources.AboutBuildDateFormat),
                     GetBuildDate());
-            information["supportLabel"] = HttpUtility.JavaScriptStringEncode(Application.Properties.Resources.AboutSupportFormat);
+            information["supportLabel"] = HttpUtility.JavaScriptStringEncode(Dxp.Application.Properties.Resources.AboutSupportFormat);
 
             // The link is attribute-encoded for use in markup, while the label keeps the raw URL,
             // encoded only as script text.

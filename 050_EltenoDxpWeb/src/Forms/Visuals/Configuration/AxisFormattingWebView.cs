@@ -20,7 +20,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Configuration
         {
         }
 
-        public WebViewKey Key => WebViewKey.Axes;
+        public WebViewKey Key => WebViewKey.AxisFormatting;
 
         FormattingWebView<DocumentNode> formattingWebView;
         /// <summary>
@@ -32,7 +32,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Configuration
             formattingWebView = FormattingWebView<DocumentNode>.CreateForOther(documentNode, action, formatter, formattingType, dataType, true, supportedFormatterTypes);
             // On close the child is disposed, detached and the field cleared, so GetFormatter and
             // SetFormatter return null or do nothing afterwards.
-            formattingWebView.AssignOnClosedHandler(() =>
+            ((IDialogWebView)formattingWebView).AssignOnClosedHandler(() =>
             {
                 formattingWebView.Dispose();
                 RemoveChild(formattingWebView);

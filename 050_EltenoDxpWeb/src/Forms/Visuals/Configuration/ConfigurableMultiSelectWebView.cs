@@ -44,6 +44,23 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Configuration {
         private readonly Func<bool> allowMultiSelect;
 
         /// <summary>
+        /// The set starts with the document's active chart. It follows the active chart, the
+        /// maximized toggle of the active page and the charts on the active page, and the client
+        /// is updated when the styles or panels change. <paramref name="allowMultiSelect"/> tells
+        /// whether more than the active chart may be selected.
+        /// </summary>
+        public ConfigurableMultiSelectWebView(Document document, Func<bool> allowMultiSelect) : base(document) {
+            this.allowMultiSelect = allowMultiSelect;
+            multiSelectSet = new MultiSelectSet(OnMultiSelectSetChanged, document.ActiveVisualReference?.Id ?? Guid.Empty);
+            AddEventHandler(ActiveVisualChanged, Trigger.CreatePropertyTrigger(document, Document.PropertyNames.ActiveVisualReference));
+            AddEventHandler(OnShowActiveVisualMaximizedChanged, Trigger.CreateMutablePropertyTrigger(document, Document.PropertyNames.ActivePageReference,
+                (Page page) => Trigger.CreatePropertyTrigger(page, Page.PropertyNames.ShowActiveVisualMaximized)));
+            AddEventHandler(OnVisualCollectionChanged, Trigger.CreateMutablePropertyTrigger(document, Document.PropertyNames.ActivePageReference,
+                (Page page) => CreateVisualCollectionTrigger(page)));
+            AddEventHandler(Update, CreateDocumentTrigger(document));
+        }
+
+        /// <summary>
         /// A set of MultiSelect items.
         /// </summary>
         public MultiSelectSet SelectSet => multiSelectSet;

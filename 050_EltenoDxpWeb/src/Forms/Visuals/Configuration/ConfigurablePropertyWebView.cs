@@ -75,7 +75,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Configuration
                 // properties' current axes.
                 var webvView = new AxisTrayWebView(adapter.Node, adapter, (_, _) => CreateAdapter(visualProperties, key));
                 webvView.OnUpdate += () => OnUpdate?.Invoke();
-                webvView.LiveContainerBox = new Box(ContainmentModel.Dialog);
+                webvView.LiveContainerBox = new Box(ContainmentModel.Dialog, null);
                 webvView.LockContainerBox();
                 webvView.ImageUrlGeneratorFactory = urlGeneratorFactory;
                 webvView.AttachEventHandlers();
@@ -127,7 +127,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Configuration
                         break;
                     }
                     var id = webView.Id;
-                    Box containerBox = new Box(ContainmentModel.Dialog);
+                    Box containerBox = new Box(ContainmentModel.Dialog, null);
                     var settings = new AxisTrayWebView.AxisTraySettings
                     {
                         SuppressSlider = adapter.IsIndeterminate
@@ -205,13 +205,13 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Configuration
         {
             switch (propertyInvariantName)
             {
-                case PropertyInvariantName.AxisRange:
+                case PropertyInvariantName.Axis:
                     return ScaleAxisConfigurationCompanions.Create;
                 case PropertyInvariantName.Data:
                     return DataCardWebView.Create;
-                case PropertyInvariantName.CommonYAxis:
+                case PropertyInvariantName.KpiYAxis:
                     return KpiYAxisConfigurationCompanions.Create;
-                case PropertyInvariantName.ComparativeYAxisPrimary:
+                case PropertyInvariantName.KpiComparativeAxis:
                     return KpiComparativeAxisConfigurationCompanion.Create;
                 default:
                     return null;
@@ -262,7 +262,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Configuration
                         var quote = @"\u0027";
                         var diffToLog = diff.ToJson().Replace(quote, "\'");
                         var typeId = iconIdentifier.TypeId;
-                        AnalysisApplication.LogAction(AnalysisAction.VisualizationConfigurationChanged, true, $"{typeId} - {property.InvariantName}", diffToLog, settings.UserAction.ToString());
+                        AnalysisApplication.LogAction(AnalysisAction.ConfigureVisualizationPropertyInPanel, true, $"{typeId} - {property.InvariantName}", diffToLog, settings.UserAction.ToString());
                     }
                 }
             }

@@ -14,13 +14,13 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Configuration {
 		}
 
 		/// <summary>
-		/// Only the first configuration's scale type decides the count; scale types other than Dual
-		/// and MultiColor, or missing results, give 0.
+		/// Only the first configuration's scale type decides the count; scale types other than DualScale
+		/// and MultipleColor, or missing results, give 0.
 		/// </summary>
 		public override int GetCount(string searchPattern = "") {
 			return ScaleAxisConfigurations[0].GetCurrentScaleType() switch {
-				ScaleType.Dual => GetNamedCategoryKeysDual(searchPattern)?.Length ?? 0,
-				ScaleType.MultiColor => GetNamedCategoryKeysMultiColor(searchPattern)?.Length ?? 0,
+				ScaleType.DualScale => GetNamedCategoryKeysDual(searchPattern)?.Length ?? 0,
+				ScaleType.MultipleColor => GetNamedCategoryKeysMultiColor(searchPattern)?.Length ?? 0,
 				_ => 0
 			};
 		}
@@ -30,8 +30,8 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Configuration {
 		/// </summary>
 		public override ScaleIdentifier[] GetSlice(int startIndex, int count, string searchPattern) {
 			return ScaleAxisConfigurations[0].GetCurrentScaleType() switch {
-				ScaleType.Dual => GetScalePositionsDual(startIndex, count, searchPattern),
-				ScaleType.MultiColor => GetScalePositionsMultiColor(startIndex, count, searchPattern),
+				ScaleType.DualScale => GetScalePositionsDual(startIndex, count, searchPattern),
+				ScaleType.MultipleColor => GetScalePositionsMultiColor(startIndex, count, searchPattern),
 				_ => null
 			};
 		}

@@ -193,7 +193,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Configuration
             // The new name is made unique against every existing scheme name.
             var name = NameString.CreateUniqueName(WebControlResources.FilteringTitleBasic, GetTakenNames());
             Model.Data.Filterings.Add(name);
-            AnalysisApplication.LogAction(AnalysisAction.CreateFiltering, true, name, null, null);
+            AnalysisApplication.LogAction(AnalysisAction.CreateFilteringScheme, true, name, null, null);
         }
 
         [Modify]
@@ -201,7 +201,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Configuration
         {
             Model.FilteringSchemes.FilteringSchemeMenuVisible = !Model.FilteringSchemes.FilteringSchemeMenuVisible;
             AnalysisApplication.LogAction(
-                AnalysisAction.FilteringSchemeMenuVisibilityChanged,
+                AnalysisAction.FilteringSchemeMenu,
                 true,
                 Model.FilteringSchemes.FilteringSchemeMenuVisible ? "showFilteringSchemeMenu" : "hideFilteringSchemeMenu",
                 null,
@@ -224,7 +224,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Configuration
             }
 
             // Logged before assignment so the old name is still available for the log entry.
-            AnalysisApplication.LogAction(AnalysisAction.RenameFiltering, true, filterToRename.Name, newName, origin);
+            AnalysisApplication.LogAction(AnalysisAction.RenameFilteringScheme, true, filterToRename.Name, newName, origin);
             filterToRename.Name = newName;
         }
 
@@ -243,7 +243,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Configuration
                 return;
             }
 
-            AnalysisApplication.LogAction(AnalysisAction.RemoveFiltering, true, filterToRename.Name, null, null);
+            AnalysisApplication.LogAction(AnalysisAction.DeleteFilteringScheme, true, filterToRename.Name, null, null);
             Model.Data.Filterings.Remove(filterToRename);
         }
 

@@ -4,7 +4,6 @@ using Elteno.Dxp.Application.WebView;
 using Elteno.Dxp.Internal;
 using System;
 using System.Text;
-using WebView = Elteno.Dxp.Web.WebView;
 
 namespace Elteno.Dxp.Web.Forms.Visuals.Configuration
 {
@@ -29,7 +28,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Configuration
                 var identifier = logArgs.Identifier;
                 // Node type ids are joined with duplicates removed, giving e.g. "a, b - name -
                 // tip".
-                AnalysisApplication.LogAction(AnalysisAction.HelpPageToggled, true, 
+                AnalysisApplication.LogAction(AnalysisAction.HelpPopout, true, 
                     $"{Internal.StringExtensions.JoinWithoutDuplicates(identifier.NodeTypeIds, ", ")} - {identifier.InvariantName} - {identifier.TooltipId}",
                     identifier.TooltipId, 
                     logArgs.EventType.ToString());

@@ -29,7 +29,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Configuration
         public WebViewKey Key => webViewKey;
 
         [Typed.Read]
-        [Synchronized(SynchronizationFlags.UpdateDocument, ErrorAction.Ignore)]
+        [Synchronized]
         public bool IsUrlValid(string urlTemplate)
         {
             // A fixed 50x50 sample integer value 7 is used to expand the template before checking

@@ -12,9 +12,6 @@ using Elteno.Dxp.Framework.Drawing;
 using Elteno.Dxp.Framework.Services;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities.Collections;
-using Elteno.Dxp.Web.Constants;
-using Elteno.Dxp.Web.Extensions;
-using Elteno.Dxp.Web.Util;
 
 namespace Elteno.Dxp.Web.Forms.Visuals.Configuration
 {
@@ -51,7 +48,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Configuration
             // ColorTranslator.FromHtml accepts forms such as "#FF0000" or a known colour name and
             // throws on text it cannot parse.
             MarkingFromId(marking.Id).Color = ColorTranslator.FromHtml(color);
-            AnalysisApplication.LogAction(AnalysisAction.ColorChange, true, marking.Name);
+            AnalysisApplication.LogAction(AnalysisAction.ChangeMarkingColor, true, marking.Name);
         }
 
         [Typed.Modify]
@@ -64,7 +61,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Configuration
                 DataMarkingSelection markingFromId = MarkingFromId(marking.Id);
                 if (markingFromId != null)
                 {
-                    AnalysisApplication.LogAction(AnalysisAction.RenamedMarking, true, markingFromId.Name, newName, origin);
+                    AnalysisApplication.LogAction(AnalysisAction.RenameMarking, true, markingFromId.Name, newName, origin);
                     // The rename is logged before it is applied, so the log gets both the old name
                     // and the new one.
                     markingFromId.Name = newName;
@@ -116,7 +113,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Configuration
                 return;
             }
 
-            AnalysisApplication.LogAction(AnalysisAction.RemoveMarking, true, marking.Name);
+            AnalysisApplication.LogAction(AnalysisAction.DeleteMarking, true, marking.Name);
             // If the id no longer matches a marking, MarkingFromId returns null and that null is
             // passed to Remove.
             Model.Data.Markings.Remove(MarkingFromId(marking.Id));

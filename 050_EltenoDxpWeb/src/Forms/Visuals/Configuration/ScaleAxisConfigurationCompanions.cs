@@ -33,11 +33,11 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Configuration
 			// This can be shorter than the axis array, because only ScaleAxisConfiguration entries
 			// feed the identifier lists.
 			ScaleAxisConfiguration[] scaleAxisConfigurations = properties.Select(prop => prop.Property).OfType<ScaleAxisConfiguration>().ToArray();
-			yield return new ScaleIdentifierCollectionWebView(document, new DockedScaleIdentifierCollection(ScaleDock.Top, scaleAxisConfigurations), WebViewKey.ScaleIdentifierCollectionTop);
-			yield return new ScaleIdentifierCollectionWebView(document, new DockedScaleIdentifierCollection(ScaleDock.Left, scaleAxisConfigurations), WebViewKey.ScaleIdentifierCollectionLeft);
-			yield return new ScaleIdentifierCollectionWebView(document, new UnConfiguredScaleIdentifierCollection(scaleAxisConfigurations), WebViewKey.ScaleIdentifierCollectionUnconfigured);
+			yield return new ScaleIdentifierCollectionWebView(document, new DockedScaleIdentifierCollection(ScaleDock.Far, scaleAxisConfigurations), WebViewKey.ScalePositionControlRight);
+			yield return new ScaleIdentifierCollectionWebView(document, new DockedScaleIdentifierCollection(ScaleDock.Near, scaleAxisConfigurations), WebViewKey.ScalePositionControlLeft);
+			yield return new ScaleIdentifierCollectionWebView(document, new UnConfiguredScaleIdentifierCollection(scaleAxisConfigurations), WebViewKey.AddIndividualScaleControl);
 
-			yield return new LabelRenderingWebView(document, WebViewKey.LabelFormatting);
+			yield return new LabelRenderingWebView(document, WebViewKey.LabelRendering);
 		}
 	}
 

@@ -21,7 +21,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Configuration
 
             // These scale types have no per-category list to offer, so the count is zero even when
             // categories exist.
-            if (type is null or ScaleType.Default or ScaleType.Categorical)
+            if (type is null or ScaleType.SingleScale or ScaleType.DualScale)
             {
                 return 0;
             }
@@ -35,8 +35,8 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Configuration
 
             return type switch
             {
-                ScaleType.Color => GetUnConfiguredColorScales(startIndex, count, searchPattern),
-                ScaleType.Trellis => GetUnConfiguredTrellisScales(startIndex, count, searchPattern),
+                ScaleType.MultipleColor => GetUnConfiguredColorScales(startIndex, count, searchPattern),
+                ScaleType.MultipleTrellis => GetUnConfiguredTrellisScales(startIndex, count, searchPattern),
                 _ => null
             };
         }
@@ -56,7 +56,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Configuration
                 return true;
             }
 
-            var isConfigured = scaleAxisConfiguration.GetFormattingNode(AxisFormattingKey.Number)?
+            var isConfigured = scaleAxisConfiguration.GetFormattingNode(AxisFormattingKey.YAxisFormatting)?
                 .CreateBaseSettings(scaleAxis, key)
                 .IsDefault;
 
@@ -93,7 +93,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Configuration
                 new List<NamedCategoryKey>();
 
             return SearchableCollection.FindAll(searchString, categories)
-                .Select(namedCategoryKey => (namedCategoryKey, MergeIsConfigured(namedCategoryKey.CategoryKey)))
+                .Select(namedCategoryKey => (namedCategoryKey, isConfigured: MergeIsConfigured(namedCategoryKey.CategoryKey)))
                 .Where(t => t.isConfigured != true);
         }
 

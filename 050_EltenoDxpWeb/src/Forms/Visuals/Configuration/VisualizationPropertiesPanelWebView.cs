@@ -7,8 +7,6 @@ using Elteno.Dxp.Application.Visuals.Configuration.ConfigurableNode;
 using Elteno.Dxp.Application.WebView;
 using Elteno.Dxp.Data.Collections;
 using Elteno.Dxp.Framework.DocumentModel;
-using Elteno.Dxp.Framework.ImportExport;
-using Elteno.Dxp.Web.Forms.Visuals.Configuration.ModificationApplier;
 using Elteno.Dxp.Web.Typed;
 
 namespace Elteno.Dxp.Web.Forms.Visuals.Configuration

@@ -113,11 +113,13 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Filters
 
 						switch (FilterConversionHelper.ColumnsCanBeConvertedTo(columns, registeredFilter))
 						{
-							case FilterConversionHelper.ConvertibleToMode.False:
+							case FilterConversionHelper.ConvertibleToMode.Nothing:
 								subItem["enabled"] = false;
 								columnFilterChildren.Add(subItem);
 								break;
-							case FilterConversionHelper.ConvertibleToMode.True:
+							case FilterConversionHelper.ConvertibleToMode.NonHierarchy:
+							case FilterConversionHelper.ConvertibleToMode.SingleHierarchy:
+							case FilterConversionHelper.ConvertibleToMode.MultipleHierarchy:
 								subItem["enabled"] = true;
 								columnFilterChildren.Add(subItem);
 								break;
@@ -399,7 +401,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Filters
 			this.contextMenuActions.Add("ResetFilter", (panel, handle, id, filterArgs) =>
 			{
 				panel.TryGetFilter(id, out var filter);
-				AnalysisApplication.LogAction(AnalysisAction.FilterReset, true, filter?.NameForLogging, filter?.TypeId.Name, "FilterPanelContextMenu");
+				AnalysisApplication.LogAction(AnalysisAction.ResetFilter, true, filter?.NameForLogging, filter?.TypeId.Name, "FilterPanelContextMenu");
 				handle.FilterReference.Reset();
 			});
 

@@ -10,6 +10,7 @@ using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Json;
+using Elteno.Dxp.Internal.Diagnostics;
 
 namespace Elteno.Dxp.Web.Forms.Visuals.Filters
 {
@@ -443,7 +444,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Filters
 					if (includeHiddenFilters)
 					{
 						// If hidden filters should be shown we need to modify all filters. 
-						AnalysisApplication.LogAction(AnalysisAction.PropertyCardFilterReset, true, null, null, "FilterOverview");
+						AnalysisApplication.LogAction(AnalysisAction.ResetAllFilters, true, null, null, "FilterOverview");
 						if (dataTable != null)
 						{
 							filterScheme[dataTable].ResetAllFilters();
@@ -466,7 +467,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Filters
 					{
 						// If hidden filters should not be shown we need to only modify the filters in the group.
 						filterPanel.TableGroups.TryGet(dataTable, out var group);
-						AnalysisApplication.LogAction(AnalysisAction.PanelFilterReset, true, null, null, "FilterOverview");
+						AnalysisApplication.LogAction(AnalysisAction.ResetAllVisibleFilters, true, null, null, "FilterOverview");
 						filterPanel.ResetAllVisibleFiltersWithNotifyNonResettable(group);
 					}
 				}
@@ -476,7 +477,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Filters
 					var filter = FindFilter(filterScheme, id);
 					if (filter != null)
 					{
-						AnalysisApplication.LogAction(AnalysisAction.PropertyCardFilterItemReset, true, filter.Name, filter.TypeId.Name, "FilterOverview");
+						AnalysisApplication.LogAction(AnalysisAction.ResetFilter, true, filter.Name, filter.TypeId.Name, "FilterOverview");
 						filter.Reset();
 					}
 				}

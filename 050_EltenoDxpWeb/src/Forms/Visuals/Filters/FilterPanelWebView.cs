@@ -11,7 +11,6 @@ using Elteno.Dxp.Json;
 using Elteno.Dxp.Framework.Licenses;
 using Elteno.Dxp.Framework.License;
 using Elteno.Dxp.Web.Forms.DragDrop;
-using Elteno.Dxp.Framework.Application;
 using Elteno.Dxp.Framework.Threading;
 using Elteno.Dxp.Framework.Services;
 using Elteno.Dxp.Internal;
@@ -401,7 +400,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Filters
 			FilterTransferMedium transferMedium = new FilterTransferMedium(FilterTransferMediumType.Filters);
 			if (groupDragged)
 			{
-				transferMedium = new FilterTransferMedium(FilterTransferMediumType.Group);
+				transferMedium = new FilterTransferMedium(FilterTransferMediumType.FilterGroups);
 				transferMedium.AddGroup(filterPanel.GetGroup(groupName));
 			}
 			else
@@ -434,7 +433,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Filters
 						dragDropHelper.MoveFiltersToGroupFromMedium(targetGroup, transferMedium);
 					}
 				}
-				else if (transferMedium.MediumType == FilterTransferMediumType.Group)
+				else if (transferMedium.MediumType == FilterTransferMediumType.FilterGroups)
 				{
 					if (destination == "above")
 					{
@@ -460,7 +459,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Filters
 						dragDropHelper.MoveFiltersAfterFilterInGroupFromMedium(targetHandle, transferMedium);
 					}
 				}
-				else if (transferMedium.MediumType == FilterTransferMediumType.Group)
+				else if (transferMedium.MediumType == FilterTransferMediumType.FilterGroups)
 				{
 					if (destination == "above")
 					{
@@ -742,7 +741,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Filters
 			}
 			Dictionary<string, bool> pendingFilters = new Dictionary<string, bool>();
 
-			ColumnValuesMaterializationService materializationService = GetService<ColumnValuesMaterializationService>();
+			ColumnValuesMaterializationService materializationService = this.GetService<ColumnValuesMaterializationService>();
 			HtmlRenderContext htmlRenderContext = CreateContext();
 			Dictionary<string, VisibleFilter> visibleFilters; // By filter id
 			lock (this.visibleFilters)
@@ -811,7 +810,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Filters
 				else
 				{
 					StringBuilder builder = new StringBuilder();
-					visibleFilters[id].InitializeFilter(filterBase, builder, RenderPurpose.Embedding);
+					visibleFilters[id].InitializeFilter(filterBase, builder, RenderPurpose.Display);
 
 					filterBundle["Height"] = filterBase.ClientHeight;
 					filterBundle["InitScript"] = builder.ToString();

@@ -6,6 +6,7 @@ using Elteno.Dxp.Application.Visuals;
 using Elteno.Dxp.Application.Visuals.Styles;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Internal;
+using Elteno.Dxp.Framework.Services;
 
 namespace Elteno.Dxp.Web.Forms.Visuals.LegendView
 {
@@ -61,7 +62,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.LegendView
 
 					visualization.HorizontalLegend.Dock = newDock;
 
-					AnalysisApplication.LogAction(AnalysisAction.ChangeLegendRegionPosition, true, visualization.HorizontalLegend.Dock == HorizontalLegendDock.Bottom ? "bottom" : "top");
+					AnalysisApplication.LogAction(AnalysisAction.HorizontalLegendDock, true, visualization.HorizontalLegend.Dock == HorizontalLegendDock.Bottom ? "bottom" : "top");
 				}
 
 				return;
@@ -77,15 +78,15 @@ namespace Elteno.Dxp.Web.Forms.Visuals.LegendView
 					{
 						case "Right":
 							alignment = HorizontalAlignment.Right;
-							AnalysisApplication.LogAction(AnalysisAction.ChangeLegendAlignment, true, "right");
+							AnalysisApplication.LogAction(AnalysisAction.HorizontalLegendAlignment, true, "right");
 							break;
 						case "Center":
 							alignment = HorizontalAlignment.Center;
-							AnalysisApplication.LogAction(AnalysisAction.ChangeLegendAlignment, true, "center");
+							AnalysisApplication.LogAction(AnalysisAction.HorizontalLegendAlignment, true, "center");
 							break;
 						case "Left":
 							alignment = HorizontalAlignment.Left;
-							AnalysisApplication.LogAction(AnalysisAction.ChangeLegendAlignment, true, "left");
+							AnalysisApplication.LogAction(AnalysisAction.HorizontalLegendAlignment, true, "left");
 							break;
 						default:
 							// Any value other than the three alignments throws, and nothing is

@@ -4,6 +4,8 @@ using Elteno.Dxp.Application.Visuals;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.Styles;
 using Elteno.Dxp.Internal;
+using Elteno.Dxp.Application.Visuals.Styles;
+using Elteno.Dxp.Framework.Services;
 
 namespace Elteno.Dxp.Web.Forms.Visuals.LegendView
 {
@@ -11,7 +13,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.LegendView
 	/// The horizontal legend web view control. For internal use only.
 	/// </summary>
 	[DoNotUseOutsideAssembly]
-	internal sealed class HorizontalLegendWebViewControl : Forms.Visuals.Plots.WebViewControl<Legend, HorizontalLegendWebView>
+	internal sealed class HorizontalLegendWebViewControl : Forms.Visuals.WebViewControl<Legend, HorizontalLegendWebView>
 	{
 		private readonly Legend legend;
 
@@ -81,7 +83,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.LegendView
 			// purposes such as export.
 			View.IsInAuthorMode = IsInAuthorMode
                                   && parentBox.ViewSettings.RenderPurpose ==
-                                  Application.Visuals.Components.RenderPurpose.Rendering;
+                                  Dxp.Application.Visuals.Components.RenderPurpose.Display;
 
 			return childBox;
 		}

@@ -7,7 +7,8 @@ namespace Elteno.Dxp.Web.Forms.Visuals.LegendView
 	using Elteno.Dxp.Application.Visuals.Styles;
 	using Elteno.Dxp.Internal;
 	using Elteno.Dxp.Json;
-	using Elteno.Dxp.Web.Implementation;
+	using Elteno.Dxp.Application.Visuals.Components;
+	using Elteno.Dxp.Framework.DocumentModel;
 
 	/// <summary>
 	/// Client rendered axis item.
@@ -47,7 +48,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.LegendView
 			// never get an "AxisTrays" entry from this part.
 			if (this.Item.HasAxisSelector && this.Item.ShowAxisSelector && this.LegendOrientation != Orientation.Horizontal)
 			{
-				var axisTraySettings = this.CreateAxisTraySettings(this.Item.Axis);
+				var axisTraySettings = this.CreateAxisTraySettings((DocumentNode)this.Item.Axis);
 				bundle["AxisTrays"] = new[] { axisTraySettings };
 			}
 		}

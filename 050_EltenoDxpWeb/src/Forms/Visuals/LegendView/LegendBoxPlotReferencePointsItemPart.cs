@@ -7,6 +7,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.LegendView
 	using Elteno.Dxp.Application.Visuals.Styles;
 	using Elteno.Dxp.Internal;
 	using Elteno.Dxp.Json;
+	using Elteno.Dxp.Application.Visuals.Components;
 
 	/// <summary>
 	/// Legend part for box plot reference points, rendered on the client from its sub item groups.

@@ -10,7 +10,6 @@ namespace Elteno.Dxp.Web.Forms.Visuals.LegendView
 	using Elteno.Dxp.Framework.Styles;
 	using Elteno.Dxp.Internal;
 	using Elteno.Dxp.Json;
-	using Elteno.Dxp.Web.Implementation;
 
 	[DoNotUseOutsideAssembly]
 	class LegendDataTableItemPart : LegendItemPart<LegendDataTableItem>

@@ -8,13 +8,10 @@ namespace Elteno.Dxp.Web.Forms.Visuals.LegendView
 	using Elteno.Dxp.Application.Layout;
 	using Elteno.Dxp.Application.Mods;
 	using Elteno.Dxp.Application.Visuals;
-	using Elteno.Dxp.Application.Visuals.Axis;
-	using Elteno.Dxp.Application.Visuals.ColorAndShapes;
+	using static Elteno.Dxp.Application.Visuals.Axis;
 	using Elteno.Dxp.Application.Visuals.Components;
 	using Elteno.Dxp.Application.Visuals.Maps;
-	using Elteno.Dxp.Application.Visuals.Sizes;
 	using Elteno.Dxp.Application.Visuals.Styles;
-	using Elteno.Dxp.Application.Visuals.TreemapChart;
 	using Elteno.Dxp.Application.WebView;
 	using Elteno.Dxp.Framework.DocumentModel;
 	using Elteno.Dxp.Framework.Preferences;
@@ -22,7 +19,6 @@ namespace Elteno.Dxp.Web.Forms.Visuals.LegendView
 	using Elteno.Dxp.Internal;
 	using Elteno.Dxp.Internal.Utilities;
 	using Elteno.Dxp.Json;
-	using Elteno.Dxp.Web.Implementation;
 	using Elteno.Dxp.Web.Mods;
 
 	[DoNotUseOutsideAssembly]

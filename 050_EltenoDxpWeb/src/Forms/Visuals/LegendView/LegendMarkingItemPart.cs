@@ -11,6 +11,7 @@ using Elteno.Dxp.Framework.Styles;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Json;
 using Elteno.Dxp.Web.Utilities;
+using Elteno.Dxp.Web.Typed;
 
 namespace Elteno.Dxp.Web.Forms.Visuals.LegendView
 {

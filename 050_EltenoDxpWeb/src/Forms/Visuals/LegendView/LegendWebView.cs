@@ -175,11 +175,11 @@ namespace Elteno.Dxp.Web.Forms.Visuals.LegendView {
 				visualization.GetRenderTrigger(),
 				Trigger.CreatePropertyTrigger(Model, Legend.PropertyNames.MaxValuesPerLegendItem),
 				Trigger.CreateSubTreeTrigger(visualization, typeof (LegendItem), LegendItem.PropertyNames.ShowTitle, LegendItem.PropertyNames.HasContent, LegendItem.PropertyNames.Visible),
-				Trigger.CreatePropertyTrigger(manager, Framework.Styles.StyleManager.PropertyNames.StyleSheet),
+				Trigger.CreatePropertyTrigger(manager, Dxp.Framework.Styles.StyleManager.PropertyNames.StyleSheet),
 				Elteno.Dxp.Application.DataTableChangeHandler.GetRenderTrigger(visualization),
 				Trigger.CreatePropertyTrigger(dataManager.Markings, DataMarkingSelectionCollection.PropertyNames.Items),
 				Trigger.CreateSubTreeTrigger(dataManager.Markings, typeof (DataMarkingSelection), DataSelection.PropertyNames.Name),
-				Trigger.CreatePropertyTrigger(dataManager.DataFunctions, Data.DataFunctions.DataFunctionCollection.PropertyNames.Items)
+				Trigger.CreatePropertyTrigger(dataManager.DataFunctions, Dxp.Data.DataFunctions.DataFunctionCollection.PropertyNames.Items)
 			);
 		}
 
@@ -273,7 +273,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.LegendView {
 						// The inner view is preferred when present, so marker indices match the
 						// view the plot is built on.
 						var view = snapshotViz.PlotDataModel.InnerView ?? snapshotViz.PlotDataModel.View;
-						var marker = new Marker(view, indexSet, RectangleF.Empty);
+						var marker = new Marker(view, indexSet, RectangleF.Empty, null);
 						if (isHighlight) {
 							snapshot = Snapshot<Visualization>.CreateFromSnapshotNode(snapshotViz);
 							pickResult = new PickResult(marker);
@@ -282,7 +282,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.LegendView {
 							// Toggle removes when any of the indices is already marked, otherwise
 							// adds; without toggle the selection is replaced.
 							if (jsonargs.GetBool("toggle")) {
-								operation = view.IsAnyMarked(indexSet) ? DataSelectionOperation.SynchronizedRemove : DataSelectionOperation.SynchronizedAdd;
+								operation = view.IsAnyMarked(indexSet) ? DataSelectionOperation.Subtract : DataSelectionOperation.Add;
 							}
 							pickResult = new PickResult(marker);
 						}
@@ -604,7 +604,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.LegendView {
 			// bitmap is disposed at once.
 			using (legend.GetService<RenderManager>().RenderBitmap(1, 1, legendBox, ctx => {
 				// Width 0 in the constraint leaves the height free for the item to choose.
-				itemImageSize = renderer.GetPreferredSize(viewContext, ctx.Graphics, itemBox, new Size(innerWidth, 0), RenderPurpose.Plot);
+				itemImageSize = renderer.GetPreferredSize(viewContext, ctx.Graphics, itemBox, new Size(innerWidth, 0), RenderPurpose.Display);
 			})) {
 
 			}
@@ -622,7 +622,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.LegendView {
 			var itemBox = new Box(ContainmentModel.LegendItem, legendBox);
 			return legend.GetService<RenderManager>().RenderBitmap(size.Width, size.Height, itemBox, ctx => {
 				itemBox.DrawBackground(ctx.Graphics, new RectangleF(0, 0, size.Width, size.Height));
-				renderer.Render(viewContext, ctx.Graphics, new Rectangle(Point.Empty, size), itemBox, RenderPurpose.Plot);
+				renderer.Render(viewContext, ctx.Graphics, new Rectangle(Point.Empty, size), itemBox, RenderPurpose.Display);
 			});
 		}
 		private LegendViewContext CreateLegendViewContext(IRenderLegendItem renderer) {

@@ -7,7 +7,6 @@ using Elteno.Dxp.Framework.Styles;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Web.Controls;
 using Elteno.Dxp.Application.Visuals.Components;
-using Elteno.Dxp.Configuration;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Web.Forms.Visuals.Plots;
 
@@ -67,7 +66,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.LegendView
             // settings.
             var box = new WebControlBox(ContainmentModel.Legend, this, parentBox, null, null, legend.FontInfo);
             box.AddClass("vertical");
-            View.IsInAuthorMode = this.IsInAuthorMode && parentBox.ViewSettings.RenderPurpose == RenderPurpose.Author;
+            View.IsInAuthorMode = this.IsInAuthorMode && parentBox.ViewSettings.RenderPurpose == RenderPurpose.Display;
             return box;
         }
 

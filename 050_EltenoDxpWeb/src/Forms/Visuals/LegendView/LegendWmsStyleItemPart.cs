@@ -9,8 +9,6 @@ using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.Styles;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Json;
-using Elteno.Dxp.Json.JsonWriters;
-using Elteno.Dxp.Web.Controls.Json;
 
 namespace Elteno.Dxp.Web.Forms.Visuals.LegendView
 {

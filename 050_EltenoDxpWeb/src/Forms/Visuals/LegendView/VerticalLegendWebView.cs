@@ -6,8 +6,6 @@ using Elteno.Dxp.Application.Visuals.Styles;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Application;
 using Elteno.Dxp.Application.Layout;
-using Elteno.Dxp.Framework.Events;
-using Elteno.Dxp.Framework.Rendering;
 using System;
 using Elteno.Dxp.Application.Filters;
 using Elteno.Dxp.Data;
@@ -70,7 +68,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.LegendView
 						var visualization = Model.Context.GetAncestor<Elteno.Dxp.Application.Visuals.Visualization>();
 						// The log records the new state, so "Horizontally" means sub-items are now
 						// shown in the horizontal legend.
-						AnalysisApplication.LogAction(AnalysisAction.ToggleLegendOrientationInVerticalView, true, visualization.TypeId.Name, item.ShowSubItemsInHorizontalLegend ? "Horizontally" : "Vertically", "LegendButton");
+						AnalysisApplication.LogAction(AnalysisAction.LegendOrientation, true, visualization.TypeId.Name, item.ShowSubItemsInHorizontalLegend ? "Horizontally" : "Vertically", "LegendButton");
 					}
 				}
 			}

@@ -49,7 +49,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots
 				builder.AppendFormat("Elteno.Application.InsightFromMarking.showDialog('{0}', {1}, {2});", visualization.DocumentNodeId, args.Value.X, args.Value.Y);
 			});
 
-			AnalysisApplication.LogAction(AnalysisAction.RecommendationButtonClick, true, this.visualization.GetType().Name, null, "recommendationButton");
+			AnalysisApplication.LogAction(AnalysisAction.CreateVisualizationRecommendations, true, this.visualization.GetType().Name, null, "recommendationButton");
 		}
 
 		private void ToggleInsightButton()

@@ -415,7 +415,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots
 			{
 				if (!this.IsStatic)
 				{
-					ApplicationThread.ValidateCurrentThreadIsApplicationThread();
+					Dxp.Framework.ApplicationModel.ApplicationThread.ValidateCurrentThreadIsApplicationThread();
 					if (!isStreamingUpdate)
 					{
 						this.ClearViewHighlight();
@@ -752,7 +752,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots
 				result = new SfBitmap(plotSize.Width, plotSize.Height, SfPixelFormat.Format32bppPArgb);
 
 				using (RenderContext context = snapshotPlot.Context.GetService<RenderManager>().CreateContext(result,
-				                                                                                               RenderPurpose.VectorGraphics))
+				                                                                                               RenderPurpose.Display))
 				{
 					snapshotPlot.RenderHighlight(selections, renderResult.ViewContext, context);
 					return new HighlightResult(result, renderResult.Token);
@@ -2011,7 +2011,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots
 
 			private void HandleSpaceKey()
 			{
-				PickResult result = this.PickNext(PickDirection.Current);
+				PickResult result = this.PickNext(PickDirection.None);
 				if (result == null)
 				{
 					return;

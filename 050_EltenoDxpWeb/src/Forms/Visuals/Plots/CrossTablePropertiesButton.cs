@@ -114,7 +114,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots
                     var expressionName = axisExpression.GetDisplayName(null);
                     // The mode is stored by display name, the same key CreateSettingsCore reads
                     // back.
-                    Content.Totals.IndexedTotalsCalculationMode[expressionName] = useValues ? CrossTableTotals.CalculationMode.SelectUsingPlotValue : CrossTableTotals.CalculationMode.SelectUsingFilteredRowData;
+                    Content.Totals.IndexedTotalsCalculationMode[expressionName] = useValues ? CrossTableTotals.CalculationMode.SumOfCellValues : CrossTableTotals.CalculationMode.UnderlyingRowValues;
                     return true;
                 }
 
@@ -186,7 +186,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots
                     var axisBundle = new JsonBundle();
                     var expressionName = axisExpression.GetDisplayName(null);
                     var dataBundle = new JsonBundle();
-                    dataBundle["CalculationType"] = (Content.Totals.IndexedTotalsCalculationMode[expressionName] == CrossTableTotals.CalculationMode.SelectUsingPlotValue ? "UsePlotValues" : "UseRowValues");
+                    dataBundle["CalculationType"] = (Content.Totals.IndexedTotalsCalculationMode[expressionName] == CrossTableTotals.CalculationMode.SumOfCellValues ? "UsePlotValues" : "UseRowValues");
 
                     axisBundle["Data"] = dataBundle;
                     axisBundle["Text"] = expressionName;

@@ -67,7 +67,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots
         {
             // Exports always use the spreadsheet writer; the third argument is true only for the
             // invariant export.
-            var visualization = detailsOnDemandPanel.ActiveTablePlot;
+            IExportableTabularVisualization visualization = detailsOnDemandPanel.ActiveTablePlot;
 
             if (visualization == null)
             {
@@ -178,13 +178,13 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots
 
             // Export items need both the export license and an active plot with data export
             // enabled, and never appear on mobile touch.
-            if (GetService<LicenseManager>().IsEnabled(LicensedFeatures.ExportData))
+            if (this.GetService<LicenseManager>().IsEnabled(LicensedFeatures.ExportData))
             {
-                var exportable = detailsOnDemandPanel.ActiveTablePlot;
+                IExportableTabularVisualization exportable = detailsOnDemandPanel.ActiveTablePlot;
 
                 if (exportable != null && exportable.EnableDataExport && !IsMobileTouch)
                 {
-                    var webAnalysis = GetService<IWebAnalysis>();
+                    var webAnalysis = this.GetService<IWebAnalysis>();
 
                     // The identifiers "ExportFormatted" and "ExportInvariant" match the arguments
                     // that Export accepts.
@@ -224,7 +224,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots
 
             var cellAtPoint = GetCellAtPoint(point);
 
-            if (cellAtPoint == null || cellAtPoint.CellType == TableCellType.ColumnHeader)
+            if (cellAtPoint == null || cellAtPoint.CellType == TableCellType.Header)
             {
                 return false;
             }

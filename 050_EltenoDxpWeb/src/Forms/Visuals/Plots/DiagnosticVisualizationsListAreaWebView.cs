@@ -1,5 +1,4 @@
 using Elteno.Dxp.Application.Predictives;
-using Elteno.Dxp.Application.WebView.Predictives;
 
 namespace Elteno.Dxp.Web.Forms.Visuals.Plots
 {

@@ -41,7 +41,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots {
 				var dataTable = visualization.Data.DataTableReference;
 				// Shown only for a non-null transformed data table that has editable settings; the
 				// click action checks only for null.
-				return dataTable != null && dataTable.TableType == DataTableType.TransformedDataTable && dataTable.HasEditableSettings;
+				return dataTable != null && dataTable.TableType == DataTableType.Calculated && dataTable.HasEditableSettings;
 			}
 		}
 

@@ -99,7 +99,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots {
 			var tableLayout = view.CreateLayout(model);
 			// Returning null hides the item entirely: when the layout forbids replacing, for image
 			// cells, or outside author mode.
-			if (!tableLayout.Options.AllowReplaceValues || cell.CellType == TableCellType.TableImage || !IsInAuthorMode) {
+			if (!tableLayout.Options.AllowReplaceValues || cell.CellType == TableCellType.Header || !IsInAuthorMode) {
 				return null;
 			}
 

@@ -491,7 +491,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots
 				case FormattingTypes.TimeSpan:
 					labelKey = Resources.FormattingWebAdapter_TimeSpan;
 					break;
-				case FormattingTypes.TextCategory:
+				case FormattingTypes.Text:
 					return Elteno.Dxp.Application.Properties.Resources.FormatterSettings_TextCategory;
 				case FormattingTypes.Number:
 					NumberFormatter numberFormatter = NumberFormatter;

@@ -2,6 +2,7 @@ using System;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Data.Formatters;
 using Elteno.Dxp.Framework.DocumentModel;
+using Elteno.Dxp.Application.WebView;
 
 namespace Elteno.Dxp.Web.Forms.Visuals.Plots
 {
@@ -46,7 +47,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots
 			this.formattingWebViewControl = new FormattingWebViewControl(formattingWebView);
 			// When the dialog closes, the view and its control are disposed and the field cleared,
 			// so a later Initialize call passes validation again.
-			formattingWebView.AssignOnClosedHandler(() =>
+			((IDialogWebView)formattingWebView).AssignOnClosedHandler(() =>
 			{
 				formattingWebView.Dispose();
 				this.RemoveControl(this.formattingWebViewControl);
@@ -66,7 +67,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots
 
 			var formattingWebView = Forms.Data.FormattingWebView<DocumentNode>.CreateForOtherWithoutInitialFormatter(node);
 			this.formattingWebViewControl = new FormattingWebViewControl(formattingWebView);
-			formattingWebView.AssignOnClosedHandler(() =>
+			((IDialogWebView)formattingWebView).AssignOnClosedHandler(() =>
 			{
 				formattingWebView.Dispose();
 				this.RemoveControl(this.formattingWebViewControl);

@@ -32,12 +32,12 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots
 			// The row tray is refreshed when the selector visibility or the row axis expression
 			// changes; either change invalidates the layout.
 			var properties = Trigger.CreateCompositeTrigger(
-				Trigger.CreatePropertyTrigger(_visualization, Application.Visuals.Miniatures.GraphicalTable.PropertyNames.ShowRowAxisSelector),
-				Trigger.CreatePropertyTrigger(_visualization.RowAxis, Application.Visuals.Axis.PropertyNames.Expression));
+				Trigger.CreatePropertyTrigger(_visualization, Dxp.Application.Visuals.Miniatures.GraphicalTable.PropertyNames.ShowRowAxisSelector),
+				Trigger.CreatePropertyTrigger(_visualization.RowAxis, Dxp.Application.Visuals.Axis.PropertyNames.Expression));
 			// The row selector docks on the left and is shown only while ShowRowAxisSelector is
 			// true.
 			_rowControl = new AxisTrayWebControl(_visualization.RowAxis, false, () => _visualization.ShowRowAxisSelector, properties,
-				InvalidateLayout, Application.Visuals.ScaleDock.Left);
+				InvalidateLayout, Dxp.Application.Visuals.ScaleDock.Near);
 		}
 
 		/// <inheritdoc/>
@@ -58,7 +58,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots
 		}
 
 		/// <inheritdoc/>
-		protected override Application.WebView.Plots.TabularWebView<GraphicalTable> GetWebView()
+		protected override Dxp.Application.WebView.Plots.TabularWebView<GraphicalTable> GetWebView()
 		{
 			return _webViewControl.View;
 		}
@@ -92,7 +92,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots
 		}
 
 		/// <inheritdoc />
-		protected override Application.Visuals.Styles.Box CreateBoxCore(Application.Visuals.Styles.Box parentBox)
+		protected override Dxp.Application.Visuals.Styles.Box CreateBoxCore(Dxp.Application.Visuals.Styles.Box parentBox)
 		{
 			// The box uses tabular content containment, so it is laid out as table content inside
 			// the parent box.

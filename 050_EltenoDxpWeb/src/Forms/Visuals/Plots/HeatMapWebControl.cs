@@ -33,7 +33,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots
 		/// </summary>
 		/// <param name="heatMap">Visualization.</param>
 		public HeatMapWebControl(HeatMap heatMap)
-			: base(heatMap, heatMap.XAxis, heatMap.YAxis, Application.Visuals.ScaleDock.Bottom)
+			: base(heatMap, heatMap.XAxis, heatMap.YAxis, Dxp.Application.Visuals.ScaleDock.Near)
 		{
 			this.heatMap = heatMap;
 			// The measure tray is shown only while ShowAxisSelector is true and refreshes when
@@ -172,7 +172,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots
 				case SeverityRank.Warning:
 					image.ImageUrl = Styles.Visualization.VisualizationWarning;
 					break;
-				case SeverityRank.Information:
+				case SeverityRank.Notification:
 					image.ImageUrl = Styles.Visualization.VisualizationNotification;
 					break;
 				default:
@@ -197,7 +197,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots
 			const int errorTableCharacterWidth = 50;
 			// A horizontal dendrogram is the column clustering; any other orientation gets the row
 			// title.
-			string type = dendrogram.Orientation == Application.Layout.Orientation.Horizontal
+			string type = dendrogram.Orientation == Dxp.Application.Layout.Orientation.Horizontal
 				? WebControlResources.HeatMapColumnUpdateWebErrorTitle
 				: WebControlResources.HeatMapRowUpdateWebErrorTitle;
 			var header = WebControlResources.HeatMapClusteringCircularDependencyMessage;

@@ -55,7 +55,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots
 
 			if (pickInfo.HasPruneLine)
 			{
-				HeatMapComponents.PruneLine pruneLine = pickInfo.PruneLine;
+				Dxp.Application.Visuals.HeatMapComponents.PruneLine pruneLine = pickInfo.PruneLine;
 				// The highlight callback is null when images are not pushed, so dragging then only
 				// moves the line without rendering a preview.
 				CurrentDragOperation = new PruneLineDragOperation(Model, pruneLine, Point.Round(pickInfo.Position), Size, PushImages ? (image) => OnNewHighlightResult(new HighlightResult(image, renderResult.Token)) : (System.Action<SfBitmap>)null);
@@ -81,9 +81,9 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots
 			private readonly Dendrogram dendrogram;
 			private readonly System.Action<SfBitmap> highightImageCallback;
 			private readonly Size plotSize;
-			private readonly HeatMapComponents.PruneLine pruneLine;
+			private readonly Dxp.Application.Visuals.HeatMapComponents.PruneLine pruneLine;
 
-			public PruneLineDragOperation(HeatMap heatMap, HeatMapComponents.PruneLine pruneLine, Point point, Size plotSize, System.Action<SfBitmap> highightImageCallback)
+			public PruneLineDragOperation(HeatMap heatMap, Dxp.Application.Visuals.HeatMapComponents.PruneLine pruneLine, Point point, Size plotSize, System.Action<SfBitmap> highightImageCallback)
 				: base(point)
 			{
 				// A horizontal line cuts the column dendrogram and a vertical one cuts the row

@@ -1,12 +1,11 @@
 using Elteno.Dxp.Application;
-using Elteno.Dxp.Application.Document;
+using static Elteno.Dxp.Application.Document;
 using Elteno.Dxp.Application.Filters;
 using Elteno.Dxp.Application.HtmlTextAreaControls;
 using Elteno.Dxp.Application.Scripting;
 using Elteno.Dxp.Application.UserPreferences;
 using Elteno.Dxp.Application.Visuals.Components;
 using Elteno.Dxp.Application.WebView;
-using Elteno.Dxp.Application.Visuals.Popups;
 using Elteno.Dxp.Application.Visuals;
 using Elteno.Dxp.Application.Visuals.Styles;
 using Elteno.Dxp.Application.WebView;
@@ -30,6 +29,7 @@ using Elteno.Dxp.Application.WebView;
 using Elteno.Dxp.Application.Visuals;
 using System.Collections.Generic;
 using System.Text;
+using Elteno.Dxp.Shared;
 
 namespace Elteno.Dxp.Web.Forms.Visuals.Plots {
     internal abstract class HtmlTextAreaBaseWebView<TModel> : VisualContentWebView<TModel>, IOffscreenRenderableWebView where TModel : HtmlTextArea {

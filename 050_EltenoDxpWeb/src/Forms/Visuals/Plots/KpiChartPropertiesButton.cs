@@ -6,13 +6,10 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots
     using Elteno.Dxp.Application;
     using Elteno.Dxp.Application.Visuals;
     using Elteno.Dxp.Application.Visuals.Miniatures;
-    using Elteno.Dxp.Application.Visuals.VisualTypeIdentifiers;
     using Elteno.Dxp.Framework.DocumentModel;
-    using Elteno.Dxp.Framework.DocumentModel.Columns;
     using Elteno.Dxp.Internal;
     using Elteno.Dxp.Json;
     using Elteno.Dxp.Web.Controls;
-    using Elteno.Dxp.Web.VisualProperties;
 
     /// <summary>
     /// Web page Kpi Chart Properties done js style

@@ -1,14 +1,11 @@
 using System.Collections.Generic;
 using System.Linq;
 using Elteno.Dxp.Application.Visuals;
-using Elteno.Dxp.Application.Visuals.Dials;
 using Elteno.Dxp.Application.WebView.Plots;
 using Elteno.Dxp.Framework;
 using Elteno.Dxp.Framework.Commands;
 using Elteno.Dxp.Framework.DocumentModel;
-using Elteno.Dxp.Framework.Messaging;
 using Elteno.Dxp.Framework.Services;
-using Elteno.Dxp.Framework.Startup;
 using Elteno.Dxp.Web.Forms.Framework.DropDownMenu;
 using Elteno.Dxp.Internal;
 
@@ -78,7 +75,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots
         /// <returns>IEnumerable&lt;DropDownMenuItem&gt;.</returns>
         protected override IEnumerable<DropDownMenuItem> GenerateContextMenuItems(System.Drawing.Point point)
 		{			
-			var webAnalysis = GetService<IWebAnalysis>();
+			var webAnalysis = this.GetService<IWebAnalysis>();
 			var items = new List<DropDownMenuItem>
 			{
 				new KpiSortModeDropDownMenuItem(visualisation, KpiSortMode.None, WebControlResources.KpiChartDropDownMenuItem_NoSorting),
@@ -93,10 +90,10 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots
 			// possible.
 			if (webAnalysis.IsInAuthorMode || numericSortI)
 			{
-				var menuS = new KpiSortModeDropDownMenuItem(visualisation, KpiSortMode.BestFirst, WebControlResources.KpiChartDropDownMenuItem_BestFirst) {Enabled = numericSortI, Tooltip = numericSortI? WebControlResources.KpiChartDropDownMenuItem_BestFirst : WebControlResources.KpiChartDropDownMenuItem_BestWorstExplanationTooltip};
+				var menuS = new KpiSortModeDropDownMenuItem(visualisation, KpiSortMode.HighestFirst, WebControlResources.KpiChartDropDownMenuItem_BestFirst) {Enabled = numericSortI, Tooltip = numericSortI? WebControlResources.KpiChartDropDownMenuItem_BestFirst : WebControlResources.KpiChartDropDownMenuItem_BestWorstExplanationTooltip};
 				items.Add(menuS);
 
-				var menuW = new KpiSortModeDropDownMenuItem(visualisation, KpiSortMode.WorstFirst, WebControlResources.KpiChartDropDownMenuItem_WorstFirst) {Enabled = numericSortI, Tooltip = numericSortI? WebControlResources.KpiChartDropDownMenuItem_WorstFirst : WebControlResources.KpiChartDropDownMenuItem_BestWorstExplanationTooltip};
+				var menuW = new KpiSortModeDropDownMenuItem(visualisation, KpiSortMode.LowestFirst, WebControlResources.KpiChartDropDownMenuItem_WorstFirst) {Enabled = numericSortI, Tooltip = numericSortI? WebControlResources.KpiChartDropDownMenuItem_WorstFirst : WebControlResources.KpiChartDropDownMenuItem_BestWorstExplanationTooltip};
 				items.Add(menuW);
 			}
 			// The sort items are yielded as one submenu ahead of the author items and the base

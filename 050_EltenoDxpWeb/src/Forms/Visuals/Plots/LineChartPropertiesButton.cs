@@ -148,7 +148,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots
 				}
 				if("LabelVisibility".Equals(callbackIdentifier, StringComparison.Ordinal))
 				{
-					Application.Visuals.LabelVisibility value;
+					Dxp.Application.Visuals.LabelVisibility value;
 					if (Enum.TryParse(arguments, out value))
 					{
 						Content.LabelVisibility = value;

@@ -6,7 +6,6 @@ using Elteno.Dxp.Web.Forms.Visuals.Plots.PlotInteraction;
 using Elteno.Dxp.Application.WebView.Plots;
 using Elteno.Dxp.Framework.Services;
 using Elteno.Dxp.Web.Forms.Framework;
-using Elteno.Dxp.Application.WebView.DocumentServices.Interactions;
 
 namespace Elteno.Dxp.Web.Forms.Visuals.Plots
 {
@@ -24,7 +23,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots
 
 		protected override PlotInteractionBase<LineChart> CreatePlotInteractionAdapter(Plot2dPickInfo pickInfo)
 		{
-			return new LineChartPlotInteraction(Model, pickInfo, GetService<FormattingWebControl>());
+			return new LineChartPlotInteraction(Model, pickInfo, this.GetService<FormattingWebControl>());
 		}
 
 		private void ConfigureScaleLabelImageFactory()

@@ -262,8 +262,8 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots
           ["typeName"] = MapChartLayerTypeIdentifiers.GetLayerType(l).Name,
           ["iconTooltip"] = MapChartLayerTypeIdentifiers.GetLayerType(l).GetTooltipFromLayer()
         })
-        .ToArray()
-        .Reverse();
+        .Reverse()
+        .ToArray();
 
       bundle["items"] = items;
       bundle["layersCount"] = orderedLayers.Length;

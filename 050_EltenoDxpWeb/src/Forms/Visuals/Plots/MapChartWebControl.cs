@@ -65,12 +65,12 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots
 			// testing can exclude it even if coordinates come back.
 			bool coordinatesOutOfBounds = false;
 			var mapCoordinates = plotControl.View.GetMapCoordinatesFromPoint(
-				new Application.Visuals.Components.PointD(point.X, point.Y),
+				new Dxp.Application.Visuals.Components.PointD(point.X, point.Y),
 				() => coordinatesOutOfBounds = true
 			);
 			// An empty point means the click did not resolve to map coordinates; location copy and
 			// tools are then skipped.
-			if (mapCoordinates != Application.Visuals.Components.PointD.Empty)
+			if (mapCoordinates != Dxp.Application.Visuals.Components.PointD.Empty)
 			{
 				yield return new MapChartCopyLocationDropDownMenuItem(mapCoordinates);
 				
@@ -97,8 +97,8 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots
 				var imageLayers = VisualContent.Layers.Where(l => l is ImageLayer).ToList();
 				// FindLast picks the last matching layer in list order; the result is null when
 				// the click hits no enabled, valid image layer, and the item is still added.
-				var imageLayer = imageLayers.FindLast(layer => mapCoordinates != Application.Visuals.Components.PointD.Empty &&
-															   layer.Extent.Contains(mapCoordinates, Application.Visuals.Maps.Projection.Wgs84) &&
+				var imageLayer = imageLayers.FindLast(layer => mapCoordinates != Dxp.Application.Visuals.Components.PointD.Empty &&
+															   layer.Extent.Contains(mapCoordinates, Dxp.Application.Visuals.Maps.Projection.Wgs84) &&
 															   !coordinatesOutOfBounds &&
 															   layer.Enabled &&
 															   layer.IsValid) as ImageLayer;
@@ -197,12 +197,12 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots
 			EnqueueScript(Id, sb => sb.AppendFormat("Elteno.Controls.DropDownMenu.initialize('{0}', {1}, {2});", Id, contextMenuItemsJson, point));
 		}
 
-		private void ViewOnOnReadyForPickAndMark(object sender, Elteno.Dxp.Internal.Utilities.EventArgs<Application.Visuals.Components.VisualizationIssueCollection> eventArgs)
+		private void ViewOnOnReadyForPickAndMark(object sender, Elteno.Dxp.Internal.Utilities.EventArgs<Dxp.Application.Visuals.Components.VisualizationIssueCollection> eventArgs)
 		{
 			UpdateIssues(eventArgs.Value);
 		}
 
-		private void ViewOnMarkerSizeUpdated(object sender, Application.Visuals.Components.MarkerSizeState state)
+		private void ViewOnMarkerSizeUpdated(object sender, Dxp.Application.Visuals.MarkerSizeState state)
 		{
 			LegendControl.View.MarkerSizeState = state;
 		}

@@ -128,7 +128,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots
 
 			axisTrayControls.Clear();
 
-			var modAxes = Model.GetAxes().OfType<ModAxis>().ToArray();
+			var modAxes = VisualContent.GetAxes().OfType<ModAxis>().ToArray();
 			// One composite trigger is shared by all trays, so a change to any axis expression or
 			// selector flag fires every tray.
 			var triggerAfterAxisChanged = Trigger.CreateCompositeTrigger(modAxes
@@ -139,7 +139,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots
 				// Defaults fit Bottom: vertical flow with the scale on the right. Left and Right
 				// flow horizontally, while Right and Top put the scale on the left.
 				bool verticalFlow = true;
-				ScaleDock scaleDock = ScaleDock.Right;
+				ScaleDock scaleDock = ScaleDock.Far;
 
 				switch(axis.Placement)
 				{
@@ -150,10 +150,10 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots
 						break;
 					case ModDefinition.AxisPlacement.Right:
 						verticalFlow = false;
-						scaleDock = ScaleDock.Left;
+						scaleDock = ScaleDock.Near;
 						break;
 					case ModDefinition.AxisPlacement.Top:
-						scaleDock = ScaleDock.Left;
+						scaleDock = ScaleDock.Near;
 						break;
 				}
 

@@ -23,7 +23,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots
 			// written.
 			if (scaleAxis.IndividualScaling)
 			{
-				if (scaleAxis.IndividualScalingMode == IndividualScalingMode.RowBased)
+				if (scaleAxis.IndividualScalingMode == IndividualScalingMode.Trellis)
 				{
 					CreateEmptySettings(bundle, key);
 					return;

@@ -7,6 +7,7 @@ using Elteno.Dxp.Web.Export;
 using Elteno.Dxp.Web.Forms.Framework;
 using Elteno.Dxp.Web.Forms.Framework.DropDownMenu;
 using Elteno.Dxp.Web.HtmlControls;
+using Elteno.Dxp.Application.WebView;
 
 namespace Elteno.Dxp.Web.Forms.Visuals.Plots
 {
@@ -162,7 +163,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots
 			{
 				Action<ScaleAxis3D> resetAxisZoom = axis =>
 				{
-					var zoomable = (Application.Visuals.Components.IZoomable) axis;
+					var zoomable = (Dxp.Application.Visuals.Components.IZoomable) axis;
 					if (zoomable.CanZoom)
 					{
 						zoomable.Reset();

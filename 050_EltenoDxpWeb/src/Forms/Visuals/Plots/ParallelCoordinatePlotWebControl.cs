@@ -3,11 +3,8 @@ using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.Services;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Json;
-using Elteno.Dxp.Web.Forms.Framework.AxesMenu;
 using Elteno.Dxp.Web.Forms.Framework.DropDownMenu;
 using Elteno.Dxp.Web.Forms.Visuals;
-using Elteno.Dxp.Web.Forms.Visuals.Commands;
-using Elteno.Dxp.Web.Forms.Visuals.DragDrop;
 using Elteno.Dxp.Web.Forms.Visuals.Plots;
 using Elteno.Dxp.Web.Forms.Visuals.Plots.PlotInteraction;
 

@@ -3,9 +3,6 @@ using Elteno.Dxp.Application.Visuals.Components;
 using Elteno.Dxp.Framework.Services;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Json;
-using Elteno.Dxp.Web.Forms.Framework.EmbeddedResources;
-using Elteno.Dxp.Web.Forms.Visuals.Commands;
-using Elteno.Dxp.Web.Forms.Visuals.Context;
 using Elteno.Dxp.Web.Forms.Visuals.Plots.PlotInteraction;
 
 namespace Elteno.Dxp.Web.Forms.Visuals.Plots

@@ -1,7 +1,6 @@
 using Elteno.Dxp.Application.Visuals;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Web.Forms.Visuals;
-using Elteno.Dxp.Web.Forms.Visuals.Commands;
 using Elteno.Dxp.Web.Forms.Visuals.Plots;
 
 namespace Elteno.Dxp.Web.Forms.Visuals.Plots

@@ -1,6 +1,5 @@
 using Elteno.Dxp.Application.Visuals;
 using Elteno.Dxp.Internal;
-using Elteno.Dxp.Web.Forms.Visuals.Commands;
 
 namespace Elteno.Dxp.Web.Forms.Visuals.Plots
 {

@@ -4,9 +4,6 @@ using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.Services;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Json;
-using Elteno.Dxp.Web.Forms.Framework.EmbeddedResources;
-using Elteno.Dxp.Web.Forms.Visuals.Commands;
-using Elteno.Dxp.Web.Forms.Visuals.DragDrop;
 using Elteno.Dxp.Web.Forms.Visuals.Plots;
 using Elteno.Dxp.Web.Forms.Visuals.Plots.PlotInteraction;
 

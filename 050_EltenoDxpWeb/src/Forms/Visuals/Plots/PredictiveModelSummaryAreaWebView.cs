@@ -1,7 +1,5 @@
 using Elteno.Dxp.Application.Predictives;
 using Elteno.Dxp.Internal;
-using Elteno.Dxp.Web.Forms.Framework.EmbeddedResources;
-using Elteno.Dxp.Web.Forms.Visuals.Context;
 
 namespace Elteno.Dxp.Web.Forms.Visuals.Plots
 {
@@ -10,7 +8,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots
 	/// </summary>
 	internal sealed class PredictiveModelSummaryAreaWebView : HtmlTextAreaBaseWebView<PredictiveModelSummaryArea>
 	{
-		public PredictiveModelSummaryAreaWebView(Application.Predictives.PredictiveModelSummaryArea model)
+		public PredictiveModelSummaryAreaWebView(Dxp.Application.Predictives.PredictiveModelSummaryArea model)
 			: base(model)
 		{
 		}

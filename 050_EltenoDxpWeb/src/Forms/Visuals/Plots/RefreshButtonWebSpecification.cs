@@ -4,8 +4,6 @@ using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.Threading;
 using Elteno.Dxp.Internal;
-using Elteno.Dxp.Web.Forms.Framework.EmbeddedResources;
-using Elteno.Dxp.Web.Forms.Visuals.Context.Buttons;
 
 namespace Elteno.Dxp.Web.Forms.Visuals.Plots
 {

@@ -1,6 +1,5 @@
 using System;
 using Elteno.Dxp.Internal;
-using Elteno.Dxp.Web.Forms.Framework.EmbeddedResources;
 using Elteno.Dxp.Web.Forms.Framework.DropDownMenu;
 
 namespace Elteno.Dxp.Web.Forms.Visuals.Plots

@@ -34,7 +34,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots
             // The label count upper limit depends on the feature toggle: 3000 when it is on, 200
             // otherwise.
             bundle["MaxNumberOfLabelsUpperLimit"] = FeatureToggles.ScatterLayerNoLimitOnNumberOfLabels ? 3000 : 200;
-            bundle["CenterLabels"] = scatterLayer.MarkerLabelLayout == MarkerLabelLayout.Centered;
+            bundle["CenterLabels"] = scatterLayer.MarkerLabelLayout == MarkerLabelLayout.Center;
             bundle["ShowEmptyLabels"] = scatterLayer.ShowEmptyLabels;
             // Sent as one of two strings, not a bool. ApplyAction treats any value other than
             // "UseMarkerColor" as a custom color.
@@ -50,7 +50,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots
             bundle["ReverseDrawingOrder"] = drawingOrderAxis.Reversed;
             // Reversing the drawing order is offered only when the axis has a valid, non-empty
             // expression.
-            bundle["ReverseDrawingOrderEnabled"] = drawingOrderAxis.PlotExpression.ParsedExpression.IsValid && !drawingOrderAxis.PlotExpression.IsEmpty;
+            bundle["ReverseDrawingOrderEnabled"] = drawingOrderAxis.PlotExpression.IsValid && !drawingOrderAxis.PlotExpression.IsEmpty;
         }
 
         /// <summary>
@@ -107,7 +107,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots
                 bool centered;
                 if (bool.TryParse(arguments, out centered))
                 {
-                    scatterLayer.MarkerLabelLayout = centered ? MarkerLabelLayout.Centered : MarkerLabelLayout.Normal;
+                    scatterLayer.MarkerLabelLayout = centered ? MarkerLabelLayout.Center : MarkerLabelLayout.Auto;
                 }
                 return true;
             }
@@ -193,10 +193,10 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots
                     "{0}|{1}|{2}",
                     ColorPalette.NeutralMarkerColor.ToCssColor(),
                     (int)currentType,
-                    Application.Visuals.Components.LegendShapeUtilities.GetMarkerUrl(currentType))
+                    Dxp.Application.Visuals.Components.LegendShapeUtilities.GetMarkerUrl(currentType))
             };
             List<JsonBundle> shapes = new List<JsonBundle>();
-            MarkerShapePalette.Default.Shapes.ToList().ForEach(marker => shapes.Add(Application.Visuals.Components.LegendShapeUtilities.GetMarkerBundle(marker)));
+            MarkerShapePalette.Default.Shapes.ToList().ForEach(marker => shapes.Add(Dxp.Application.Visuals.Components.LegendShapeUtilities.GetMarkerBundle(marker)));
             bundle["palette"] = shapes;
             return bundle;
         }

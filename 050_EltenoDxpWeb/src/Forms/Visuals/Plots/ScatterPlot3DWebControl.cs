@@ -6,6 +6,7 @@ using Elteno.Dxp.Json;
 using Elteno.Dxp.Web.Export;
 using System;
 using System.Drawing;
+using Elteno.Dxp.Web.Controls;
 
 namespace Elteno.Dxp.Web.Forms.Visuals.Plots
 {

@@ -36,14 +36,14 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots
 				// The flag starts true only when markers are scatter markers and a shape
 				// expression is already set; otherwise the panel opens in the fixed-shape or
 				// tile/chart mode.
-				shapeByColumn = (Content.MarkerClass == MarkerClass.Scatter) && !Content.ShapeAxis.PlotExpression.IsEmpty;
+				shapeByColumn = (Content.MarkerClass == MarkerClass.Simple) && !Content.ShapeAxis.PlotExpression.IsEmpty;
 
 				Trigger sizeByColumnChanged = Trigger.CreatePropertyTrigger(Content, ScatterPlot.PropertyNames.MarkerSize);
 				Trigger jitterChanged = Trigger.CreatePropertyTrigger(Content, ScatterPlot.PropertyNames.XJitter, ScatterPlot.PropertyNames.YJitter);
 				Trigger shapeChanged = Trigger.CreateSubTreeTrigger(Content, typeof(ShapeAxis), ShapeAxis.PropertyNames.DefaultShape);
 				Trigger labelColumnChanged = Trigger.CreateCompositeTrigger(
-					Trigger.CreatePropertyTrigger(Content, ScatterPlot.PropertyNames.LabelVisibility, ScatterPlot.PropertyNames.MaxNumberOfLabels, ScatterPlot.PropertyNames.MarkerLabelLayout, ScatterPlot.PropertyNames.ShowEmptyLabels),
-					Trigger.CreatePropertyTrigger(Content.LabelColumn, ExpressionColumn.PropertyNames.Expression));
+					Trigger.CreatePropertyTrigger(Content.ScatterLayer, ScatterLayer.PropertyNames.LabelVisibility, ScatterLayer.PropertyNames.MaxNumberOfLabels, ScatterLayer.PropertyNames.MarkerLabelLayout, ScatterLayer.PropertyNames.ShowEmptyLabels),
+					Trigger.CreatePropertyTrigger(Content.ScatterLayer.LabelColumn, ExpressionColumn.PropertyNames.Expression));
 				Trigger lineConnectionChanged = Trigger.CreateCompositeTrigger(
 					Trigger.CreatePropertyTrigger(Content.LineConnection.ConnectionAxis, Axis.PropertyNames.Expression),
 					Trigger.CreatePropertyTrigger(Content.LineConnection.OrderAxis, Axis.PropertyNames.Expression));
@@ -71,10 +71,10 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots
 				AddAdditionalControl("OrderAxis", new AxisTrayWebViewControl(scatterPlot.LineConnection.OrderAxis));
 				AddAdditionalControl("ColorAxis", new AxisTrayWebViewControl(scatterPlot.ColorAxis));
 				AddAdditionalControl("SizeAxis", new AxisTrayWebViewControl(scatterPlot.SizeAxis));
-				AddAdditionalControl("RotationAxis", new AxisTrayWebViewControl(scatterPlot.RotationAxis));
+				AddAdditionalControl("RotationAxis", new AxisTrayWebViewControl(scatterPlot.ScatterLayer.MarkerRotationAxis));
 				AddAdditionalControl("MarkerByAxis", new AxisTrayWebViewControl(scatterPlot.MarkerByAxis));
 				AddAdditionalControl("ShapeByExpression", new AxisTrayWebViewControl(scatterPlot.ShapeAxis));
-				AddAdditionalControl("LabelColumn", new AxisTrayWebViewControl(scatterPlot.LabelColumn));
+				AddAdditionalControl("LabelColumn", new AxisTrayWebViewControl(scatterPlot.ScatterLayer.LabelColumn));
 				AddAdditionalControl("XAxis", new AxisTrayWebViewControl(scatterPlot.XAxis));
 				AddAdditionalControl("YAxis", new AxisTrayWebViewControl(scatterPlot.YAxis));
 				AddFormattingSettings("XAxisFormatting", scatterPlot.XAxis);
@@ -111,12 +111,12 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots
 						// changes land together.
 						Content.Transactions.ExecuteTransaction(() =>
 							{
-								Content.MarkerClass = MarkerClass.Scatter;
+								Content.MarkerClass = MarkerClass.Simple;
 								Content.ShapeAxis.PlotExpression = PlotExpressionParsed.EmptyCategorical;
 							});
 						
 						// The refresh runs only if the marker class really became scatter.
-						if(Content.MarkerClass == MarkerClass.Scatter)
+						if(Content.MarkerClass == MarkerClass.Simple)
 						{
 							HandleUpdates();
 						}
@@ -127,8 +127,8 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots
 						// still empty, the flag alone keeps the mode shown as "ShapeByColumn".
 						shapeByColumn = true;
 
-						Content.MarkerClass = MarkerClass.Scatter;
-						if (Content.MarkerClass == MarkerClass.Scatter)
+						Content.MarkerClass = MarkerClass.Simple;
+						if (Content.MarkerClass == MarkerClass.Simple)
 						{
 							HandleUpdates();
 						}
@@ -139,7 +139,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots
 					}
 					else if (arguments.Equals("Chart", StringComparison.Ordinal))
 					{
-						Content.MarkerClass = MarkerClass.PieChart;
+						Content.MarkerClass = MarkerClass.Chart;
 					}
 
 					// An unknown mode is still reported as handled and changes nothing beyond the
@@ -181,7 +181,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots
 					bool rotateClockwise;
 					if (Boolean.TryParse(arguments, out rotateClockwise))
 					{
-						Content.RotationAxis.RotateClockwise = rotateClockwise;
+						Content.ScatterLayer.MarkerRotationAxis.RotateClockwise = rotateClockwise;
 					}
 					return true;
 				}
@@ -193,7 +193,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots
 			{
 				ScatterLayerPropertiesButton.CreateSettings(bundle, Content.ScatterLayer);
 
-				if (Content.MarkerClass == MarkerClass.Scatter)
+				if (Content.MarkerClass == MarkerClass.Simple)
 				{
 					// Fixed shape is reported only when no shape expression is set and the user
 					// has not chosen shape-by-column mode.
@@ -214,9 +214,9 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots
 				bundle["ScaleMode"] = ScaleModeHelper.GetScaleMode(Content.YAxis).ToString();
 				// Written as the lowercase strings "true"/"false" instead of a JSON boolean,
 				// unlike the zoom flags above.
-				bundle["RotateClockwise"] = Content.RotationAxis.RotateClockwise ? "true" : "false";
+				bundle["RotateClockwise"] = Content.ScatterLayer.MarkerRotationAxis.RotateClockwise ? "true" : "false";
 				// The rotation controls stay disabled until a rotation expression is set.
-				bundle["RotateControlsEnabled"] = !Content.RotationAxis.PlotExpression.IsEmpty;
+				bundle["RotateControlsEnabled"] = !Content.ScatterLayer.MarkerRotationAxis.PlotExpression.IsEmpty;
 			}
 		}
 	}

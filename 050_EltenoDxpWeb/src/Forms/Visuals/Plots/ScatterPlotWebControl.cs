@@ -1,10 +1,7 @@
 using System.Collections.Generic;
 using System.Drawing;
-using Elteno.Dxp.Data.Aggregation;
 using Elteno.Dxp.Application.Visuals;
 using Elteno.Dxp.Application.Visuals.Components;
-using Elteno.Dxp.Application.Visuals.TVT;
-using Elteno.Dxp.Application.Visuals.Tooltips;
 using Elteno.Dxp.Application.Visuals.ValueRenderers;
 using Elteno.Dxp.Application.WebView;
 using Elteno.Dxp.Application.WebView.Plots;

@@ -1,7 +1,6 @@
 using System;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Application.Visuals;
-using Elteno.Dxp.Application.Visuals.TVT;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Json;
 

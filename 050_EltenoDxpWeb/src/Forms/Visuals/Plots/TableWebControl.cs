@@ -9,6 +9,7 @@ using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.License;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Web.Forms.Framework.DropDownMenu;
+using LicenseManager = Elteno.Dxp.Framework.License.LicenseManager;
 
 namespace Elteno.Dxp.Web.Forms.Visuals.Plots
 {

@@ -1,13 +1,11 @@
 using Elteno.Dxp.Application;
 using Elteno.Dxp.Application.Visuals;
-using Elteno.Dxp.Application.Visuals.Trellis;
+using static Elteno.Dxp.Application.Visuals.Trellis;
 using Elteno.Dxp.Data;
-using Elteno.Dxp.Data.Conditions;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Json;
-using Elteno.Dxp.Web.Forms.Visuals.Controls;
 
 namespace Elteno.Dxp.Web.Forms.Visuals.Plots
 {
@@ -35,12 +33,12 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots
         private ScaleDock lastZoomSliderDock;
 
         protected TrellisedScalePlotWebControl(T plot, ScaleAxisBase xAxis, ScaleAxisBase yAxis)
-            : this(plot, xAxis, yAxis, ScaleDock.Left, false)
+            : this(plot, xAxis, yAxis, ScaleDock.Near, false)
         {
         }
 
         protected TrellisedScalePlotWebControl(T plot, ScaleAxisBase xAxis, ScaleAxisBase yAxis, bool transpose)
-            : this(plot, xAxis, yAxis, ScaleDock.Left, transpose)
+            : this(plot, xAxis, yAxis, ScaleDock.Near, transpose)
         {
         }
 
@@ -65,7 +63,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots
             this.xZoomSlider = new ZoomSliderWebControl(xAxis, !transpose);
             this.yZoomSlider = new ZoomSliderWebControl(yAxis, transpose);
             // Matches the Left fallback of GetZoomSliderDock until AddItems records the real dock.
-            lastZoomSliderDock = ScaleDock.Left;
+            lastZoomSliderDock = ScaleDock.Near;
 
             // A manual zoom change on either axis only needs a new layout, not new controls.
             EventManager.AddEventHandler(InvalidateLayout,
@@ -111,17 +109,17 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots
             // orientation.
             xAxisControl = new AxisTrayWebControl(xAxis, !transposed,
                                                   () => xAxis.ShowAxisSelector,
-                                                  xAxisTrigger, InvalidateLayout, ScaleDock.Left);
+                                                  xAxisTrigger, InvalidateLayout, ScaleDock.Near);
 
             // Each Y tray shows its selector only for its own side, so the left and right trays
             // can be visible independently.
             yAxisControl = new AxisTrayWebControl(yAxis, transposed,
-                                                  () => yAxis.IsAxisSelectorVisible(ScaleDock.Left),
-                                                  yAxisTrigger, InvalidateLayout, ScaleDock.Left);
+                                                  () => yAxis.IsAxisSelectorVisible(ScaleDock.Near),
+                                                  yAxisTrigger, InvalidateLayout, ScaleDock.Near);
 
             yAxisControl2 = new AxisTrayWebControl(yAxis, transposed,
-                                                   () => yAxis.IsAxisSelectorVisible(ScaleDock.Right),
-                                                   yAxisTrigger, InvalidateLayout, ScaleDock.Right);
+                                                   () => yAxis.IsAxisSelectorVisible(ScaleDock.Far),
+                                                   yAxisTrigger, InvalidateLayout, ScaleDock.Far);
         }
 
         /// <summary>
@@ -187,13 +185,13 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots
             xZoomPaddedControl = xZoomSlider;
             AddPlotControl(xZoomPaddedControl, ToDockStyle(xAxisDockStyle, !transposed));
 
-            // Y-axis is default ScaleDock.Left
+            // Y-axis is default ScaleDock.Near
             yAxisPaddedControl = yAxisControl;
             // The two Y trays always sit on opposite sides: left and right, or bottom and top when
             // transposed.
-            AddPlotControl(yAxisPaddedControl, ToDockStyle(ScaleDock.Left, transposed));
+            AddPlotControl(yAxisPaddedControl, ToDockStyle(ScaleDock.Near, transposed));
             yAxis2PaddedControl = yAxisControl2;
-            AddPlotControl(yAxis2PaddedControl, ToDockStyle(ScaleDock.Right, transposed));
+            AddPlotControl(yAxis2PaddedControl, ToDockStyle(ScaleDock.Far, transposed));
             yZoomPaddedControl = yZoomSlider;
 
             var dock = GetZoomSliderDock();
@@ -211,9 +209,9 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots
         private static DockStyle ToDockStyle(ScaleDock scaleDock, bool horizontal)
         {
             if (horizontal)
-                return scaleDock == ScaleDock.Left ? DockStyle.Bottom : DockStyle.Top;
+                return scaleDock == ScaleDock.Near ? DockStyle.Bottom : DockStyle.Top;
             else
-                return scaleDock == ScaleDock.Left ? DockStyle.Left : DockStyle.Right;
+                return scaleDock == ScaleDock.Near ? DockStyle.Left : DockStyle.Right;
         }
 
         /// <summary>
@@ -230,10 +228,10 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots
             var zAxis = yAxis as ScaleAxis;
 
             if (zAxis == null)
-                return ScaleDock.Left;
+                return ScaleDock.Near;
             else if (zAxis.IndividualScaling &&
-                     zAxis.IndividualScalingMode != IndividualScalingMode.GlobalScale)
-                return ScaleDock.Left;
+                     zAxis.IndividualScalingMode != IndividualScalingMode.None)
+                return ScaleDock.Near;
             else
                 return zAxis.Scale.Dock;
         }

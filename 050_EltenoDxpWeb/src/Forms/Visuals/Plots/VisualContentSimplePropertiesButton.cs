@@ -1,7 +1,5 @@
 using Elteno.Dxp.Application.Filters;
 using Elteno.Dxp.Application.Visuals;
-using Elteno.Dxp.Internal.Application.Visuals.Control;
-using Elteno.Dxp.Internal.Json;
 using Elteno.Dxp.Json;
 
 namespace Elteno.Dxp.Web.Forms.Visuals.Plots

@@ -22,6 +22,9 @@ using Elteno.Dxp.Web.Forms.Visuals.LegendView;
 using Elteno.Dxp.Web.Forms.Visuals.Plots.PropertiesPopout;
 using Elteno.Dxp.Web.Utilities;
 using ColorTranslator = Elteno.Dxp.Web.Utilities.ColorTranslator;
+using MapChart = Elteno.Dxp.Application.Visuals.Maps.MapChart;
+using MapChartLayer = Elteno.Dxp.Application.Visuals.Maps.MapChartLayer;
+using Elteno.Dxp.Framework.Services;
 namespace Elteno.Dxp.Web.Forms.Visuals.Plots
 {
 	/// <summary>
@@ -947,7 +950,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots
 			if (item != null)
 			{
 				item.ShowSubItemsInHorizontalLegend = isChecked;
-				AnalysisApplication.LogAction(AnalysisAction.LegendItemOrientationChange, true, visualization.TypeId.Name, item.ShowSubItemsInHorizontalLegend ? "Horizontally" : "Vertically", "PropertiesDialog");
+				AnalysisApplication.LogAction(AnalysisAction.LegendOrientation, true, visualization.TypeId.Name, item.ShowSubItemsInHorizontalLegend ? "Horizontally" : "Vertically", "PropertiesDialog");
 			}
 		}
 
@@ -986,7 +989,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots
 			if (int.TryParse(arguments, out var legendMaxValuesPerLegendItem))
 			{
 				// The old and new values are logged before the assignment, so the log keeps both.
-				AnalysisApplication.LogAction(AnalysisAction.LegendPropertiesChange, true, legend.MaxValuesPerLegendItem.ToString(), legendMaxValuesPerLegendItem.ToString(), ((DocumentNode)legend).GetAncestor<Elteno.Dxp.Application.Visual>().TypeId.Name);
+				AnalysisApplication.LogAction(AnalysisAction.ChangeMaxValuesPerLegendItem, true, legend.MaxValuesPerLegendItem.ToString(), legendMaxValuesPerLegendItem.ToString(), ((DocumentNode)legend).GetAncestor<Elteno.Dxp.Application.Visual>().TypeId.Name);
 				legend.MaxValuesPerLegendItem = legendMaxValuesPerLegendItem;
 			}
 		}
@@ -1085,7 +1088,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots
 				var itemCounter = 0;
 				var truncated = false;
 				var allLegendItems = new List<JsonBundle>();
-				foreach (var colorLegendEntry in coloringAndKeys.First.GetAllLegendColors(coloringAndKeys.Second))
+				foreach (var colorLegendEntry in coloringAndKeys.First.GetLegendColors(coloringAndKeys.Second))
 				{
 					// Per coloring, stop after 250 entries; once more than 250 entries have been
 					// emitted across all colorings, later colorings stop after 20. Example: a

@@ -1,4 +1,3 @@
-using Elteno.Dxp.Internal.Json;
 using Elteno.Dxp.Json;
 using System;
 

@@ -1,6 +1,5 @@
 using Elteno.Dxp.Application.Visuals;
 using Elteno.Dxp.Framework.DocumentModel;
-using Elteno.Dxp.Internal.Application.Visuals;
 using System;
 using Elteno.Dxp.Json;
 using Elteno.Dxp.Data.Formatters;

@@ -10,13 +10,11 @@ using Elteno.Dxp.Application.Actions;
 using Elteno.Dxp.Application.AnalyticItems;
 using Elteno.Dxp.Application.Extension;
 using Elteno.Dxp.Application.Mods;
-using Elteno.Dxp.Application.Scripting.Events;
 using Elteno.Dxp.Application.Tools;
 using Elteno.Dxp.Application.Visuals;
 using Elteno.Dxp.Application.Visuals.Components;
 using Elteno.Dxp.Application.Visuals.Styles;
 using Elteno.Dxp.Application.WebView;
-using Elteno.Dxp.Application.WebView.Interfaces;
 using Elteno.Dxp.Application.WebView.Json;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Framework.ApplicationModel;
@@ -29,13 +27,10 @@ using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Json;
 using Elteno.Dxp.Web.Actions;
-using Elteno.Dxp.Web.Forms.Elements;
 using Elteno.Dxp.Web.Forms.Framework;
 using Elteno.Dxp.Web.Forms.Framework.DropDownMenu;
-using Elteno.Dxp.Web.Forms.Objects;
 using Elteno.Dxp.Web.Forms.Visuals.LegendView;
 using Elteno.Dxp.Web.Properties;
-using Elteno.Dxp.Web.Util;
 
 namespace Elteno.Dxp.Web.Forms.Visuals.Plots
 {
@@ -144,7 +139,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots
 
             if (VisualContent.Visual != null)
             {
-                using (IEnumerator<ActionTrigger> contextMenuEnumerator = VisualContent.Visual.ActionTriggers.GetTriggersWithLicensedExternalAction(ActionTriggerAccessPointDisplay.ContextMenu).GetEnumerator())
+                using (IEnumerator<ActionTrigger> contextMenuEnumerator = VisualContent.Visual.ActionTriggers.GetTriggersWithLicensedExternalAction(ActionTriggerAccessPointDisplay.ContextMenuItem).GetEnumerator())
                 {
                     while (contextMenuEnumerator.MoveNext())
                     {

@@ -120,11 +120,11 @@ internal sealed class WaterfallChartPropertiesButton : VisualPropertiesWebContro
                     {
                         // WaterfallOver is a flag set: each trellis option sets or clears only its
                         // own bit and leaves the non-trellis bits as they are.
-                        Content.WaterfallOver |= WaterfallOver.Panel;
+                        Content.WaterfallOver |= WaterfallOver.Panels;
                     }
                     else
                     {
-                        Content.WaterfallOver &= ~WaterfallOver.Panel;
+                        Content.WaterfallOver &= ~WaterfallOver.Panels;
                     }
                 }
 
@@ -137,11 +137,11 @@ internal sealed class WaterfallChartPropertiesButton : VisualPropertiesWebContro
                 {
                     if (flag)
                     {
-                        Content.WaterfallOver |= WaterfallOver.Page;
+                        Content.WaterfallOver |= WaterfallOver.Pages;
                     }
                     else
                     {
-                        Content.WaterfallOver &= ~WaterfallOver.Page;
+                        Content.WaterfallOver &= ~WaterfallOver.Pages;
                     }
                 }
 
@@ -298,13 +298,13 @@ internal sealed class WaterfallChartPropertiesButton : VisualPropertiesWebContro
                     {
                         // The combined switch sets or clears all four trellis bits together, for
                         // example Panel and Rows on with this off leaves none of them set.
-                        Content.WaterfallOver |= WaterfallOver.Columns | WaterfallOver.Rows | WaterfallOver.Page |
-                                                 WaterfallOver.Panel;
+                        Content.WaterfallOver |= WaterfallOver.Columns | WaterfallOver.Rows | WaterfallOver.Pages |
+                                                 WaterfallOver.Panels;
                     }
                     else
                     {
-                        Content.WaterfallOver &= ~(WaterfallOver.Columns | WaterfallOver.Rows | WaterfallOver.Page |
-                                                   WaterfallOver.Panel);
+                        Content.WaterfallOver &= ~(WaterfallOver.Columns | WaterfallOver.Rows | WaterfallOver.Pages |
+                                                   WaterfallOver.Panels);
                     }
                 }
 
@@ -317,19 +317,19 @@ internal sealed class WaterfallChartPropertiesButton : VisualPropertiesWebContro
                 // only adds bits and never clears one.
                 if (arguments!.Equals("ColorAndX", StringComparison.Ordinal))
                 {
-                    Content.WaterfallOver |= WaterfallOver.NonTrellisColor | WaterfallOver.NonTrellisX;
+                    Content.WaterfallOver |= WaterfallOver.Color | WaterfallOver.X;
                 }
 
                 if (arguments.Equals("X", StringComparison.Ordinal))
                 {
-                    Content.WaterfallOver &= ~WaterfallOver.NonTrellisColor;
-                    Content.WaterfallOver |= WaterfallOver.NonTrellisX;
+                    Content.WaterfallOver &= ~WaterfallOver.Color;
+                    Content.WaterfallOver |= WaterfallOver.X;
                 }
 
                 if (arguments.Equals("Color", StringComparison.Ordinal))
                 {
-                    Content.WaterfallOver &= ~WaterfallOver.NonTrellisX;
-                    Content.WaterfallOver |= WaterfallOver.NonTrellisColor;
+                    Content.WaterfallOver &= ~WaterfallOver.X;
+                    Content.WaterfallOver |= WaterfallOver.Color;
                 }
 
                 return true;
@@ -452,8 +452,8 @@ internal sealed class WaterfallChartPropertiesButton : VisualPropertiesWebContro
             // boolean per bit.
             bundle["WaterfallOver"] = ConvertNonTrellisPartToString(Content.WaterfallOver);
             bundle["WaterfallOverTrellis"] = ConvertTrellisPartToBool(Content.WaterfallOver);
-            bundle["WaterfallOverTrellisPanels"] = Content.WaterfallOver.HasFlag(WaterfallOver.Panel);
-            bundle["WaterfallOverTrellisPages"] = Content.WaterfallOver.HasFlag(WaterfallOver.Page);
+            bundle["WaterfallOverTrellisPanels"] = Content.WaterfallOver.HasFlag(WaterfallOver.Panels);
+            bundle["WaterfallOverTrellisPages"] = Content.WaterfallOver.HasFlag(WaterfallOver.Pages);
             bundle["WaterfallOverTrellisRows"] = Content.WaterfallOver.HasFlag(WaterfallOver.Rows);
             bundle["WaterfallOverTrellisColumns"] = Content.WaterfallOver.HasFlag(WaterfallOver.Columns);
             bundle["TotalBarLevel"] = Content.TotalBarLevel;
@@ -477,8 +477,8 @@ internal sealed class WaterfallChartPropertiesButton : VisualPropertiesWebContro
         private static bool ConvertTrellisPartToBool(WaterfallOver waterfallOver)
         {
             // true when any of the four trellis bits is set.
-            return (waterfallOver & (WaterfallOver.Columns | WaterfallOver.Rows | WaterfallOver.Page |
-                                     WaterfallOver.Panel)) != 0;
+            return (waterfallOver & (WaterfallOver.Columns | WaterfallOver.Rows | WaterfallOver.Pages |
+                                     WaterfallOver.Panels)) != 0;
         }
 
         /// <summary>
@@ -487,18 +487,18 @@ internal sealed class WaterfallChartPropertiesButton : VisualPropertiesWebContro
         /// </summary>
         private static string ConvertNonTrellisPartToString(WaterfallOver waterfallOver)
         {
-            if (waterfallOver.HasFlag(WaterfallOver.NonTrellisX) &&
-                waterfallOver.HasFlag(WaterfallOver.NonTrellisColor))
+            if (waterfallOver.HasFlag(WaterfallOver.X) &&
+                waterfallOver.HasFlag(WaterfallOver.Color))
             {
                 return "ColorAndX";
             }
 
-            if (waterfallOver.HasFlag(WaterfallOver.NonTrellisColor))
+            if (waterfallOver.HasFlag(WaterfallOver.Color))
             {
                 return "Color";
             }
 
-            if (waterfallOver.HasFlag(WaterfallOver.NonTrellisX))
+            if (waterfallOver.HasFlag(WaterfallOver.X))
             {
                 return "X";
             }

@@ -3,7 +3,6 @@ using Elteno.Dxp.Application.Visuals.Components;
 using Elteno.Dxp.Application.WebView;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.Services;
-using Elteno.Dxp.Web.Forms.Visuals.Marks.Rendering;
 using Elteno.Dxp.Web.Forms.Visuals.Plots.PlotInteraction;
 
 namespace Elteno.Dxp.Web.Forms.Visuals.Plots
@@ -34,7 +33,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots
     {
       // The formatting control is fetched as a service at the moment an interaction is created,
       // not cached at construction.
-      return new WaterfallChartPlotInteraction(Model, pickInfo, GetService<FormattingWebControl>());
+      return new WaterfallChartPlotInteraction(Model, pickInfo, this.GetService<FormattingWebControl>());
     }
 
     private void ConfigureScaleLabelImageFactory()

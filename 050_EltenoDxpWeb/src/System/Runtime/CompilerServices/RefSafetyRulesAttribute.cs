@@ -8,6 +8,8 @@ namespace System.Runtime.CompilerServices
 		/// <summary>
 		/// Stores the version number passed in the constructor.
 		/// </summary>
+		public readonly int Version;
+
 		public RefSafetyRulesAttribute(Int32 version) => this.Version = version;
 	}
 }

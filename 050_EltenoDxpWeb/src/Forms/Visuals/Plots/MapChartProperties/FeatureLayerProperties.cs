@@ -75,7 +75,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots.MapChartProperties
 
             // The current projection is matched to saved entries by display name, so two saved
             // projections with the same name would both be checked.
-            string currentProjection = visualization.Projection == Projection.None ? Application.Properties.Resources.NoneCrsString : ProjectionService.GetDisplayName(visualization.Projection, null)?.DisplayName;
+            string currentProjection = visualization.Projection == Projection.None ? Dxp.Application.Properties.Resources.NoneCrsString : ProjectionService.GetDisplayName(visualization.Projection, null)?.DisplayName;
             bundle["LayerVisualizationType"] = MapChartLayerTypeIdentifiers.FeatureLayer.Name;
             bundle["LabelBy"] = visualization.LabelColumn.Expression;
             bundle["LabelVisibility"] = visualization.LabelVisibility.ToString();

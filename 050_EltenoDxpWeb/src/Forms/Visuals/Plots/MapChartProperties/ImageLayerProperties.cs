@@ -5,14 +5,14 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using Elteno.Dxp.Application.Visuals;
 using Elteno.Dxp.Application.Visuals.Maps;
-using Elteno.Dxp.Application.Visuals.Serialization;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.DocumentModel;
-using Elteno.Dxp.Framework.DocumentModel.Transactions;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Json;
-using Elteno.Dxp.Web.Internal;
+using MapChart = Elteno.Dxp.Application.Visuals.Maps.MapChart;
+using MapChartLayer = Elteno.Dxp.Application.Visuals.Maps.MapChartLayer;
+using ImageLayer = Elteno.Dxp.Application.Visuals.Maps.ImageLayer;
 
 namespace Elteno.Dxp.Web.Forms.Visuals.Plots.MapChartProperties
 {
@@ -219,7 +219,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots.MapChartProperties
 					{
 						return true;
 					}
-					fileName = file.UploadedFileName;
+					fileName = file.FileName;
 
 					// The dialog flag is raised before loading; ApplyImageFile clears it again if
 					// the load fails, so the user is asked only about an image that actually
@@ -269,7 +269,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots.MapChartProperties
 							{
 								// The extent is built in the layer's current projection, so a
 								// projection change after this call reinterprets these numbers.
-								imageLayer.SetExtent(GeographicExtent.Create(imageLayer.Projection, new Data.Range(xLow, xHigh), new Data.Range(yLow, yHigh)));
+								imageLayer.SetExtent(GeographicExtent.Create(imageLayer.Projection, new Dxp.Data.Range(xLow, xHigh), new Dxp.Data.Range(yLow, yHigh)));
 								HandleUpdates();
 							});
 					});
@@ -304,7 +304,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots.MapChartProperties
 									}
 								}
 							}
-							imageLayer.SetImageName(file.UploadedFileName);
+							imageLayer.SetImageName(file.FileName);
 							// A fresh stream is opened because the probe consumed the first one.
 							using (Stream stream = file.OpenRead())
 							{

@@ -5,6 +5,7 @@ using Elteno.Dxp.Application.Visuals.Maps;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Json;
+using MapChartLayer = Elteno.Dxp.Application.Visuals.Maps.MapChartLayer;
 
 namespace Elteno.Dxp.Web.Forms.Visuals.Plots.MapChartProperties
 {

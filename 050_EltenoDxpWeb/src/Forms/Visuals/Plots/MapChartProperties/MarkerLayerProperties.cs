@@ -32,7 +32,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots.MapChartProperties
 
             // Starts true only for point markers that already have a shape expression, matching
             // what CreateSettingsCore would report.
-            shapeByColumn = viz.MarkerClass == MarkerClass.Point && !viz.ShapeAxis.PlotExpression.IsEmpty;
+            shapeByColumn = viz.MarkerClass == MarkerClass.Simple && !viz.ShapeAxis.PlotExpression.IsEmpty;
 
             //visual triggers
             var triggerMarkerSize = Trigger.CreatePropertyTrigger(viz, MarkerLayerVisualization.PropertyNames.MarkerSize);
@@ -131,7 +131,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots.MapChartProperties
             }
 
             //point type
-            if (mapChartLayerVisualization.MarkerClass == MarkerClass.Point)
+            if (mapChartLayerVisualization.MarkerClass == MarkerClass.Simple)
             {
                 // Reports "ShapeByColumn" either when a shape expression exists or when the user
                 // chose the mode before picking a column.
@@ -214,12 +214,12 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots.MapChartProperties
                     // update.
                     mlv.Transactions.ExecuteTransaction(() =>
                     {
-                        mlv.MarkerClass = MarkerClass.Point;
+                        mlv.MarkerClass = MarkerClass.Simple;
                         mlv.ShapeAxis.PlotExpression = PlotExpressionParsed.EmptyCategorical;
                     });
                     // The check guards against the assignment having been rejected; settings are
                     // rebuilt only when the point class actually took effect.
-                    if (mlv.MarkerClass == MarkerClass.Point)
+                    if (mlv.MarkerClass == MarkerClass.Simple)
                     {
                         //Recreate settings since the axis settings control does not support
                         //toggling its visibility.
@@ -231,8 +231,8 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots.MapChartProperties
                     // Set before the marker class so the rebuild triggered by the change already
                     // sees the column mode.
                     shapeByColumn = true;
-                    mlv.MarkerClass = MarkerClass.Point;
-                    if (mlv.MarkerClass == MarkerClass.Point)
+                    mlv.MarkerClass = MarkerClass.Simple;
+                    if (mlv.MarkerClass == MarkerClass.Simple)
                     {
                         HandleUpdates();
                     }

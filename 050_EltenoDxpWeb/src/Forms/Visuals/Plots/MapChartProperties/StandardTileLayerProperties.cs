@@ -135,7 +135,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots.MapChartProperties
                 {
                     // Only reached when layer is not null, because the null check returns before
                     // the try block.
-                    converted["error"] = Utilities.Localization.Format(Resources.MapChartJsonErrorDownloadingServiceList, layer.ServiceBaseUri.OriginalString);
+                    converted["error"] = Localization.Format(Resources.MapChartJsonErrorDownloadingServiceList, layer.ServiceBaseUri.OriginalString);
                 }
             }
 

@@ -11,6 +11,7 @@ using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.Preferences;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Json;
+using Elteno.Dxp.Shared;
 
 namespace Elteno.Dxp.Web.Forms.Visuals.Plots.MapChartProperties
 {

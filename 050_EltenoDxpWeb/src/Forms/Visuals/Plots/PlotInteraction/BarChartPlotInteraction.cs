@@ -44,7 +44,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots.PlotInteraction
 				// sorting to the X axis panel, so each shows only for its axis.
 				if (scaleAxis == this.LivePlot.YAxis)
 				{
-					bundle.Add("labelVisibilityShowAll", this.LivePlot.LabelVisibility == LabelVisibility.ShowAll);
+					bundle.Add("labelVisibilityShowAll", this.LivePlot.LabelVisibility == LabelVisibility.All);
 				}
 
 				if (Equals(scaleAxis, this.LivePlot.XAxis))
@@ -53,7 +53,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots.PlotInteraction
 					bundle.Add("stackMode", this.LivePlot.StackMode.ToString());
 
 					// Bar sorting is offered only when the X axis is in linear mode.
-					if (this.LivePlot.XAxis.AxisMode == AxisMode.Linear)
+					if (this.LivePlot.XAxis.AxisMode == AxisMode.Continuous)
 					{
 						bundle.Add("sortedBars", this.LivePlot.SortedBars);
 					}
@@ -101,8 +101,8 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots.PlotInteraction
 
 			if ("labelVisibilityShowAll".Equals(property, StringComparison.Ordinal))
 			{
-				// Unchecking shows labels only on mouse-over rather than hiding them.
-				LivePlot.LabelVisibility = args.GetBool("value", false) ? LabelVisibility.ShowAll : LabelVisibility.ShowAllOnMouseOver;
+				// Unchecking shows labels only for marked items rather than hiding them.
+				LivePlot.LabelVisibility = args.GetBool("value", false) ? LabelVisibility.All : LabelVisibility.Marked;
 				return true;
 			}
 

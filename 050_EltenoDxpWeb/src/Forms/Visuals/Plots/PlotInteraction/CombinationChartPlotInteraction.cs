@@ -46,7 +46,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots.PlotInteraction
 
 				if (this.LivePlot.YAxis == scaleAxis)
 				{
-					bundle.Add("labelVisibilityShowAll", this.LivePlot.LabelVisibility == LabelVisibility.ShowAll);
+					bundle.Add("labelVisibilityShowAll", this.LivePlot.LabelVisibility == LabelVisibility.All);
 				}
 			}
 		}
@@ -61,7 +61,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots.PlotInteraction
 		{
 			if ("labelVisibilityShowAll".Equals(property, StringComparison.Ordinal))
 			{
-				LivePlot.LabelVisibility = args.GetBool("value", false) ? LabelVisibility.ShowAll : LabelVisibility.ShowAllOnMouseOver;
+				LivePlot.LabelVisibility = args.GetBool("value", false) ? LabelVisibility.All : LabelVisibility.Marked;
 				return true;
 			}
 

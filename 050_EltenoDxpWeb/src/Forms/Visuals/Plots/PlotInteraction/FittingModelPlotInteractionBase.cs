@@ -41,7 +41,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots.PlotInteraction
 		protected void AddFormattingSettings(ScaleAxis axis, JsonBundle bundle)
 		{
 			// Formatting is only offered for linear, non-time axes.
-			if (axis.AxisMode != AxisMode.Linear || axis.DataType.IsTime)
+			if (axis.AxisMode != AxisMode.Continuous || axis.DataType.IsTime)
 			{
 				return;
 			}
@@ -70,7 +70,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots.PlotInteraction
 
 		protected void AddReferenceLineSettings(ScaleAxis scaleAxis, JsonBundle bundle)
 		{
-			if (scaleAxis == null || scaleAxis.AxisMode != AxisMode.Linear || scaleAxis.DataType == DataType.String)
+			if (scaleAxis == null || scaleAxis.AxisMode != AxisMode.Continuous || scaleAxis.DataType == DataType.String)
 			{
 				return;
 			}
@@ -199,7 +199,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots.PlotInteraction
 					{
 						// Non-time axes get a round value inside the visible Low..High range near
 						// the pick.
-						value = df.Format(ScaleBase.FindRoundValueInRange(coordinateDetails.PickedCoordinate, new Data.Range(coordinateDetails.Low, coordinateDetails.High)));
+						value = df.Format(ScaleBase.FindRoundValueInRange(coordinateDetails.PickedCoordinate, new Dxp.Data.Range(coordinateDetails.Low, coordinateDetails.High)));
 					}
 				}
 				else if (referenceLine != null && literalValue != null)
@@ -279,14 +279,14 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots.PlotInteraction
 				column = allTimeColumns[0];
 				bundle.Add("timeRangeLimit", false);
 
-				if (axis.AxisMode == AxisMode.Linear)
+				if (axis.AxisMode == AxisMode.Continuous)
 				{
 					var coordinateDetails = axis.Equals(FittingModelHost.YAxis)
 						? PickInfo.YCoordinateDetails
 						: PickInfo.XCoordinateDetails;
 					// A failed recommendation leaves unit null, so the client gets no preselected
 					// unit.
-					if (!RelativeTime.TryRecommendRelativeTime(new DateTime(Convert.ToInt64(coordinateDetails.PickedCoordinate)), ref unit, ref amount))
+					if (!RelativeTime.TryRecommendRelativeTime(new DateTime(Convert.ToInt64(coordinateDetails.PickedCoordinate)), out unit, out amount))
 					{
 						unit = null;
 					}
@@ -389,7 +389,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots.PlotInteraction
 				ReferenceLineFittingModel model;
 				object value;
 
-				if (scaleAxis != null && scaleAxis.AxisMode == AxisMode.Linear)
+				if (scaleAxis != null && scaleAxis.AxisMode == AxisMode.Continuous)
 				{
 					if (scaleAxis.Equals(FittingModelHost.YAxis) || (LivePlot is ScatterPlot && scaleAxis.Equals(FittingModelHost.XAxis)))
 					{
@@ -409,7 +409,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots.PlotInteraction
 								{
 									if (model != null)
 									{
-										model.Expression = Data.Expressions.ExpressionUtilities.FormatObjectValue(value);
+										model.Expression = Dxp.Data.Expressions.ExpressionUtilities.FormatObjectValue(value);
 										model.AffectAxisRanges = !scaleAxis.IndividualScaling;
 
 										ToggleEnableAndVisible(model, true);
@@ -418,11 +418,11 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots.PlotInteraction
 									{
 										if (scaleAxis.Equals(FittingModelHost.YAxis))
 										{
-											FittingModelHost.FittingModels.AddHorizontalLine(Data.Expressions.ExpressionUtilities.FormatObjectValue(value)).AffectAxisRanges = !scaleAxis.IndividualScaling;
+											FittingModelHost.FittingModels.AddHorizontalLine(Dxp.Data.Expressions.ExpressionUtilities.FormatObjectValue(value)).AffectAxisRanges = !scaleAxis.IndividualScaling;
 										}
 										else
 										{
-											FittingModelHost.FittingModels.AddVerticalLine(Data.Expressions.ExpressionUtilities.FormatObjectValue(value)).AffectAxisRanges = !scaleAxis.IndividualScaling;
+											FittingModelHost.FittingModels.AddVerticalLine(Dxp.Data.Expressions.ExpressionUtilities.FormatObjectValue(value)).AffectAxisRanges = !scaleAxis.IndividualScaling;
 										}
 									}
 								}));

@@ -29,9 +29,9 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots.PlotInteraction
 				LivePlot.Transactions.ExecuteTransaction(new Executor(() =>
 				{
 					LivePlot.ShowMarkerLabels = args.GetBool("value", false);
-					// Turning marker labels on or off also sets labels to show on pick. Both
+					// Turning marker labels on or off also sets labels to show for marked items. Both
 					// changes happen in one transaction.
-					LivePlot.LabelVisibility = LabelVisibility.OnPick;
+					LivePlot.LabelVisibility = LabelVisibility.Marked;
 				}));
 
 				return true;

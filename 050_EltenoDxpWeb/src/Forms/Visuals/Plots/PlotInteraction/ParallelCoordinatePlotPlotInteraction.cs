@@ -15,7 +15,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots.PlotInteraction
     {
         readonly SelectColumnsWebView selectColumnsView;
 
-        internal ParallelCoordinatePlotPlotInteraction(ParallelCoordinatePlot visualization, Application.Visuals.Components.Plot2dPickInfo pickInfo, FormattingWebControl formattingWebControl, SelectColumnsWebView selectColumnsView)
+        internal ParallelCoordinatePlotPlotInteraction(ParallelCoordinatePlot visualization, Dxp.Application.Visuals.Components.Plot2dPickInfo pickInfo, FormattingWebControl formattingWebControl, SelectColumnsWebView selectColumnsView)
             : base(visualization, pickInfo, formattingWebControl)
         {
             this.selectColumnsView = selectColumnsView;
@@ -48,7 +48,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots.PlotInteraction
                     return true;
                 }
 
-                Data.DataType dataType = adapter.DataType;
+                Dxp.Data.DataType dataType = adapter.DataType;
 
                 List<FormattingWebAdapter> adapters = new List<FormattingWebAdapter> { adapter };
 
@@ -66,13 +66,13 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots.PlotInteraction
                 if (adapter != null && adapter.Formatter != null)
                 {
                     List<string> columnNames = new List<string> { adapter.Name };
-                    Data.Formatters.DataFormatterBase formatter = adapter.Formatter as Data.Formatters.DataFormatterBase;
+                    Dxp.Data.Formatters.DataFormatterBase formatter = adapter.Formatter as Dxp.Data.Formatters.DataFormatterBase;
 
                     var formattingType = adapter.DataType.GetFormattingType();
                     // Number formatting is only offered when the current formatter is a
                     // NumberFormatter; other formatting types only need a known type.
                     if (formattingType.HasValue &&
-                        (formattingType != Data.Formatters.FormattingTypes.Number || formatter is Data.Formatters.NumberFormatter))
+                        (formattingType != Dxp.Data.Formatters.FormattingTypes.Number || formatter is Dxp.Data.Formatters.NumberFormatter))
                     {
                         // The callback runs after the dialog closes and copies the dialog's
                         // formatter to the single adapter column.

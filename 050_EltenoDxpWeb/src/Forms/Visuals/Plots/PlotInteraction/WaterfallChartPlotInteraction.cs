@@ -11,7 +11,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots.PlotInteraction
     [DoNotUseOutsideAssembly]
     internal class WaterfallChartPlotInteraction : FilterRulesPlotInteraction<WaterfallChart>
     {
-        internal WaterfallChartPlotInteraction(WaterfallChart visualization, Application.Visuals.Components.Plot2dPickInfo pickInfo, FormattingWebControl formattingWebControl)
+        internal WaterfallChartPlotInteraction(WaterfallChart visualization, Dxp.Application.Visuals.Components.Plot2dPickInfo pickInfo, FormattingWebControl formattingWebControl)
             : base(visualization, pickInfo, formattingWebControl)
         {
         }

@@ -6,7 +6,6 @@ using System.Text;
 using Elteno.Dxp.Application.Visuals;
 using Elteno.Dxp.Application.Visuals.ConditionalColoring;
 using Elteno.Dxp.Application.WebView;
-using Elteno.Dxp.Framework.Application;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Json;
 
@@ -120,7 +119,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots.PropertiesPopout
         RangeRuleCondition rangeCondition = condition as RangeRuleCondition;
         if (rangeCondition != null)
         {
-          selectedIndex = model.GetIndexFor(RuleBuilderModel.RuleType.InRange);
+          selectedIndex = model.GetIndexFor(RuleBuilderModel.RuleType.Between);
           this.UpdatePickers(true);
           startValuePicker.SetContent(rangeCondition.StartValueKeeper, CategoryKey.Empty);
           endValuePicker.SetContent(rangeCondition.EndValueKeeper, CategoryKey.Empty);
@@ -142,7 +141,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots.PropertiesPopout
         TopBottomRuleCondition topBottomCondition = condition as TopBottomRuleCondition;
         if (topBottomCondition != null)
         {
-          selectedIndex = model.GetIndexFor(topBottomCondition.IsBottom ? RuleBuilderModel.RuleType.BottomValues : RuleBuilderModel.RuleType.TopValues);
+          selectedIndex = model.GetIndexFor(topBottomCondition.IsBottom ? RuleBuilderModel.RuleType.Bottom : RuleBuilderModel.RuleType.Top);
           this.UpdatePickers(true);
           startValuePicker.SetContent(topBottomCondition.ValueKeeper, CategoryKey.Empty);
         }
@@ -319,7 +318,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots.PropertiesPopout
       this.startValuePicker.ExternalEval = valid;
 
       // Only range rules need an end value; for the rest it stays empty and counts as valid.
-      if (model.GetRuleInfo(selectedIndex).RuleType == RuleBuilderModel.RuleType.InRange)
+      if (model.GetRuleInfo(selectedIndex).RuleType == RuleBuilderModel.RuleType.Between)
       {
         endEval = this.endValuePicker.GetValue(isDateTime, formatter, out endValue, out endExceptionMessage);
         this.endValuePicker.ExternalEval = endEval;

@@ -21,9 +21,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots.PropertiesPopout
 	using Elteno.Dxp.Framework.ImmutableCollections;
 	using Elteno.Dxp.Framework.Utilities;
 	using Elteno.Dxp.Internal;
-	using Elteno.Dxp.Internal.Expressions;
 	using Elteno.Dxp.Internal.Utilities;
-	using Elteno.Dxp.Internal.Web;
 	using Elteno.Dxp.Json;
 	using Elteno.Dxp.Services;
 	using Elteno.Dxp.Web.Controls;
@@ -169,7 +167,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots.PropertiesPopout
 					this.valuePickerModel.SelectQuickMenuitem(menuItem);
 					// Only the expression entry asks the client to open the expressions dialog
 					// right away.
-					bool popExpressionsDialog = menuItem == QuickPickItem.EnterExpression;
+					bool popExpressionsDialog = menuItem == QuickPickItem.CustomExpression;
 					this.UpdatePicker(popExpressionsDialog);
 				}
 
@@ -212,7 +210,8 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots.PropertiesPopout
 					this.rules,
 					null,
 					placeholderColumn,
-					this.ExpressionMode);
+					this.ExpressionMode,
+					null);
 
 				if (!controller.GetFilteredDataTable(plotDataModel, false, placeholderColumn, out var dataTable))
 				{
@@ -274,9 +273,9 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots.PropertiesPopout
 			// The value is editable only when the configured picker mode equals the model's
 			// value-picker mode; otherwise the read-only label is shown.
 			bool editable = this.valuePickerModel.PickerMode == this.valuePickerModel.ValuePickerMode;
-			bool showEditButton = this.valuePickerModel.PickerMode == PickerMode.ValueWithEdit;
-			bool showPercentButton = this.valuePickerModel.PickerMode == PickerMode.PercentWithSlider;
-			bool showPercentileButton = this.valuePickerModel.PickerMode == PickerMode.PercentileWithSlider;
+			bool showEditButton = this.valuePickerModel.PickerMode == PickerMode.Numeric;
+			bool showPercentButton = this.valuePickerModel.PickerMode == PickerMode.Percent;
+			bool showPercentileButton = this.valuePickerModel.PickerMode == PickerMode.Percentile;
 
 			JsonBundle retVal = new JsonBundle();
 			retVal.Add("controlId", this.Id);
@@ -409,7 +408,8 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots.PropertiesPopout
 				this.rules,
 				null,
 				placeholderColumn,
-				this.ExpressionMode);
+				this.ExpressionMode,
+				null);
 
 			if (!controller.GetFilteredDataTable(plotDataModel, false, placeholderColumn, out var dataTable))
 			{

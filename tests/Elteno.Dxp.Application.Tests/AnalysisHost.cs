@@ -1,0 +1,140 @@
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using Elteno.Dxp.Application.Insights;
+using Elteno.Dxp.Data;
+using Elteno.Dxp.Data.Import;
+using Elteno.Dxp.Framework;
+using Elteno.Dxp.Framework.AddIn;
+using Elteno.Dxp.Framework.DocumentModel;
+using Elteno.Dxp.Framework.ApplicationModel;
+using Elteno.Dxp.Framework.License;
+using Elteno.Dxp.Framework.License.Cache;
+using Elteno.Dxp.Framework.ModuleHandling;
+using Elteno.Dxp.Framework.Services;
+using Elteno.Dxp.Internal.Utilities;
+
+namespace Elteno.Dxp.Application.Tests
+{
+	/// <summary>
+	/// The application as the program starts it (Elteno.Dxp.Main's Program and the profiler's test
+	/// runner): the framework's, data layer's and visuals' service factories chained as
+	/// <see cref="CoreServiceFactory"/> chains them, the global, user and analysis services, a
+	/// <see cref="RichAnalysisApplication"/> and an analysis view, on a headless application thread.
+	/// No server runs here: the licence answer is the one of a server that granted nothing.
+	/// </summary>
+	internal static class AnalysisHost
+	{
+		/// <summary>The tests that start the application run one at a time (shared engine session).</summary>
+		public const string Collection = "Analysis application";
+
+		/// <summary>A small sales table, tab separated, with a byte order mark.</summary>
+		public static DataSource TextSource(string text)
+		{
+			byte[] bytes = Encoding.UTF8.GetPreamble().Concat(Encoding.UTF8.GetBytes(text)).ToArray();
+			return new TextFileDataSource(new MemoryStream(bytes));
+		}
+
+		/// <summary>
+		/// An application thread takes the signed-in user from the calling thread. Elteno.Dxp.Services
+		/// keeps its principal internal, so an offline user is signed in through reflection.
+		/// </summary>
+		private static void SignInOfflineUser()
+		{
+			var services = Assembly.Load("Elteno.Dxp.Services");
+			Type identityType = services.GetType("Elteno.Dxp.Services.EltenoIdentity", true);
+			Type schemeType = services.GetType("Elteno.Dxp.Services.AuthenticationScheme", true);
+			Type principalType = services.GetType("Elteno.Dxp.Services.EltenoPrincipal", true);
+			object identity = Activator.CreateInstance(identityType, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null,
+				new object[] { "tester", "Tester", Enum.ToObject(schemeType, 0) }, null);
+			Thread.CurrentPrincipal = (System.Security.Principal.IPrincipal)Activator.CreateInstance(principalType,
+				BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null,
+				new object[] { identity, CultureInfo.InvariantCulture, CultureInfo.InvariantCulture, null }, null);
+		}
+
+		/// <summary>
+		/// The framework's service factory with the licence answer of a server that granted nothing:
+		/// every licensed function stays disabled.
+		/// </summary>
+		private sealed class OfflineFrameworkServiceFactory : FrameworkServiceFactory
+		{
+			public OfflineFrameworkServiceFactory() : base(ClientType.Client) { }
+
+			protected override void RegisterLicenseManager(ServiceRegistry serviceRegistry)
+			{
+				serviceRegistry.Register(new LicenseManager(new LicenseCache(), ClientType.Client));
+			}
+		}
+
+		/// <summary>
+		/// <see cref="CoreServiceFactory"/>'s chain and registrations around the offline framework
+		/// factory (CoreServiceFactory builds its own framework factory, which asks the server).
+		/// </summary>
+		private sealed class TestServiceFactory : ServiceFactory
+		{
+			private readonly ModulesService modules;
+
+			public TestServiceFactory(ModulesService modules)
+				: base(new VisualsServiceFactory(new DataServiceFactory(new OfflineFrameworkServiceFactory(), ClientType.Client), ClientType.Client))
+			{
+				this.modules = modules;
+			}
+
+			public override void RegisterGlobalServices(GlobalServiceRegistry serviceRegistry)
+			{
+				base.RegisterGlobalServices(serviceRegistry);
+				serviceRegistry.Register(new LocalizationService(new ClientModuleCollection()));
+				serviceRegistry.Register((InsightEngineManager)new InsightEngineManagerImpl(this.modules));
+				serviceRegistry.Register(new InsightModuleRegistry(ClientType.Client));
+			}
+		}
+
+		/// <summary>
+		/// Runs <paramref name="test"/> on a headless application thread with a started application.
+		/// </summary>
+		public static void Run(Action<AnalysisApplication> test)
+		{
+			SignInOfflineUser();
+			// The web server serves the web views from the WebView folder the installer puts beside
+			// the application's assembly; the views' web pages are not part of this build.
+			Directory.CreateDirectory(Path.Combine(Path.GetDirectoryName(typeof(AnalysisApplication).Assembly.Location), "WebView"));
+			var thread = new HeadlessApplicationThread();
+			thread.AssociateAndImpersonate(() =>
+			{
+				var modules = new ModulesService(new ClientModule[0]);
+				var factory = new TestServiceFactory(modules);
+				var addIns = new AddInManager(new IAddIn[0], modules);
+				var global = new GlobalServiceRegistry(ConnectivityService.CreateServerlessService(), factory, addIns, modules);
+				global.GlobalServicesCreated(factory, addIns);
+				var user = new UserServiceRegistry(global, factory, addIns);
+				var application = new RichAnalysisApplication(user, factory, addIns, false, false);
+				AnalysisServiceRegistry host = application.GetService<AnalysisServiceRegistry>();
+				host.RegisterService(typeof(ProgressService), new HeadlessProgressService(false));
+				host.AnalysisServicesCreated(factory, addIns);
+				AnalysisView view = application.AddUnattachedAnalysisView();
+				using (DocumentView.BeginUse(view.DocumentView))
+				{
+					view.CreateServiceRegistry(host, factory, addIns);
+				}
+				try
+				{
+					using (AnalysisView.BeginUse(view))
+					{
+						test(application);
+					}
+				}
+				finally
+				{
+					application.Close();
+					((IDisposable)application).Dispose();
+					user.Dispose();
+					global.Dispose();
+				}
+			});
+		}
+	}
+}
