@@ -27,6 +27,10 @@ namespace Elteno.Dxp.Data.Access {
 		///<summary>
 		/// The prompt asks the user to navigate a hierarchy and to choose values from within it.
 		/// </summary>
-		Hierarchical
+		Hierarchical,
+		///<summary>
+		/// The prompt takes its values from a document property; no list of values is loaded for it.
+		/// </summary>
+		Document
 	}
 }

@@ -337,6 +337,9 @@ namespace Elteno.Dxp.Internal
         public static bool EnableMostCommonCasingInsight => enableMostCommonCasingInsight.Value;
         public static bool EnablePrototypeInsights => enablePrototypeInsights.Value;
         public static bool EnableViewsInConnectionFlyoutForms => enableViewsInConnectionFlyoutForms.Value;
+        public static bool EnableViewsInConnectionFlyout => enableViewsInConnectionFlyout.Value;
+        public static bool EnableDataTableOverview => enableDataTableOverview.Value;
+        public static bool EnableGeocodingInDataPanel => enableGeocodingInDataPanel.Value;
         public static bool FasterSBDFImport
         {
             get { return fasterSBDFImport.Value; }
@@ -471,6 +474,15 @@ namespace Elteno.Dxp.Internal
         /// </summary>
         private static readonly Toggle enableViewsInConnectionFlyoutForms = new Toggle(
                 "Enable views in connection flyout forms", initialValue: true);
+
+        private static readonly Toggle enableViewsInConnectionFlyout = new Toggle(
+                "Enable views in connection flyout", initialValue: true);
+
+        private static readonly Toggle enableDataTableOverview = new Toggle(
+                "Enable data table overview", initialValue: true);
+
+        private static readonly Toggle enableGeocodingInDataPanel = new Toggle(
+                "Enable geocoding in data panel", initialValue: true);
 
         private static readonly Toggle enableMouseDwellCalltips = new Toggle(
                 "Enable mouse dwell calltips in the Forms custom expression dialog", initialValue: false);

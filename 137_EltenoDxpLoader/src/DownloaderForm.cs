@@ -245,7 +245,7 @@ namespace Elteno.Dxp.Loader
 			{
 				Uri loadBalancerAddress;
 				int statusCode;
-				if (!ServerInformation.LoadBalancing.TryGetRequestUri(ex, out loadBalancerAddress, out statusCode))
+				if (!ServerLoadBalancing.TryGetRequestUri(ex, out loadBalancerAddress, out statusCode))
 				{
 					// not a load balancer situation
 					throw;

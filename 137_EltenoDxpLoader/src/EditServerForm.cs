@@ -11,6 +11,7 @@ using Elteno.Dxp.Forms.SharedComponents;
 using Elteno.Dxp.Framework.Login;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
+using Elteno.Dxp.Internal.WinForms;
 using Elteno.Dxp.Services;
 using Elteno.Dxp.Loader.Properties;
 
@@ -161,11 +162,11 @@ namespace Elteno.Dxp.Loader
 
                 if (LoginInfo == null)
                 {
-                    LoginInfo = new LoginInfo(reader.ServerInformation);
+                    LoginInfo = LoginInfo.CreateAndDownloadManifest(reader.ServerInformation.Uri);
                 }
                 else
                 {
-                    LoginInfo.Server = reader.ServerInformation;
+                    LoginInfo.UpdateWithNewServerAndDownloadManifest(reader.ServerInformation.Uri);
                 }
 
                 // When remembering the area is not allowed, any stored area is cleared.

@@ -10,6 +10,8 @@ namespace Elteno.Dxp.Loader
 	using Elteno.Dxp.Internal;
 	using Elteno.Dxp.Internal.Utilities;
 	using Elteno.Dxp.Internal.Utilities.CommandLine;
+	using Elteno.Dxp.Internal.Diagnostics;
+	using Elteno.Dxp.Internal.WinForms;
 	using Elteno.Dxp.Loader.Properties;
 	using Elteno.Dxp.Services;
 	

@@ -25,6 +25,9 @@ namespace Elteno.Dxp.Services
 		EltenoTscOAuth2,
 
 		/// <summary>Trust between back-end services ("sf-backend-trust").</summary>
-		EltenoBackendTrust
+		EltenoBackendTrust,
+
+		/// <summary>A cluster of servers ("cluster"): users log in through one of its public endpoints.</summary>
+		Cluster
 	}
 }

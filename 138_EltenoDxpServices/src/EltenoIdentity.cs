@@ -61,6 +61,15 @@ namespace Elteno.Dxp.Services
 		}
 
 		/// <summary>
+		/// The credentials to send with plain web requests (downloads) for this identity: the
+		/// process's own Windows credentials, since this identity holds no password.
+		/// </summary>
+		public virtual System.Net.ICredentials GenerateCredentials()
+		{
+			return System.Net.CredentialCache.DefaultCredentials;
+		}
+
+		/// <summary>
 		/// The user name, as the server knows it once authenticated.
 		/// </summary>
 		public string Name => this.name;

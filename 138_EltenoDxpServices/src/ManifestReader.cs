@@ -114,6 +114,14 @@ namespace Elteno.Dxp.Services
         }
 
         /// <summary>
+        /// Gets a manifest reader for the specified URI, re-using a response when one is given.
+        /// </summary>
+        public static ManifestReader GetReader(Uri uri, ResponseCreator responseCreator)
+        {
+            return GetReader(uri, responseCreator, null, true);
+        }
+
+        /// <summary>
         /// Gets a manifest reader for the specified URI.
         /// </summary>
         /// <param name="uri">The URI to the Elteno server.</param>
@@ -441,6 +449,8 @@ namespace Elteno.Dxp.Services
                                 return AuthenticationScheme.ClientCertificate;
                             case "sf-backend-trust":
                                 return AuthenticationScheme.EltenoBackendTrust;
+                            case "cluster":
+                                return AuthenticationScheme.Cluster;
                             default:
                                 Log.Debug("Unknown authentication type from server " + authenticationModesIterator.Current.Name);
                                 break;

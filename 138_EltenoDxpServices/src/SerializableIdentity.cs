@@ -58,6 +58,14 @@ namespace Elteno.Dxp.Services
         }
         #endregion
 
+        /// <summary>
+        /// The user name and password of this identity, for plain web requests.
+        /// </summary>
+        public override System.Net.ICredentials GenerateCredentials()
+        {
+            return new System.Net.NetworkCredential(Name, Password);
+        }
+
         #region Constructors
 
         /// <summary>

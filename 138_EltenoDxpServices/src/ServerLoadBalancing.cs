@@ -57,5 +57,23 @@ namespace Elteno.Dxp.Services
 
 			Servers.UpdateLoadBalancingInformation(exception, exception.Response?.ResponseUri);
 		}
+	
+		/// <summary>
+		/// Tells whether a failed request was turned away by a load balancer that names another
+		/// address for it (a redirect or "service unavailable" with a Location header); gives that
+		/// address and the HTTP status.
+		/// </summary>
+		public static bool TryGetRequestUri(WebException exception, out Uri requestUri, out int statusCode)
+		{
+			requestUri = null;
+			statusCode = 0;
+			if (!(exception?.Response is HttpWebResponse response))
+				return false;
+
+			statusCode = (int)response.StatusCode;
+			string location = response.Headers[HttpResponseHeader.Location];
+			bool rejected = (statusCode >= 300 && statusCode < 400) || response.StatusCode == HttpStatusCode.ServiceUnavailable;
+			return rejected && Uri.TryCreate(response.ResponseUri, location ?? string.Empty, out requestUri) && !string.IsNullOrEmpty(location);
+		}
 	}
 }

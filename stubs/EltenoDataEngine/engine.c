@@ -1513,7 +1513,7 @@ static int is_aggregate(const char *name)
 {
 	static const char *const names[] = { "Count", "Sum", "Min", "Max", "Avg", "UniqueCount", "First", "AllIn",
 		"Median", "Q1", "Q3", "P10", "P90", "IQR", "Range", "Var", "StdDev", "StdErr", "Product", "CountBig", "Last",
-		"MostCommon", "Concatenate", "UniqueConcatenate", NULL };
+		"MostCommon", "Concatenate", "UniqueConcatenate", "_InternalDistinctValueCount", NULL };
 	for (int i = 0; names[i]; i++) if (strcmp(names[i], name) == 0) return 1;
 	return 0;
 }
@@ -1829,8 +1829,10 @@ static void free_values(uint32_t type, Value *vals, uint64_t n)
 	free(vals);
 }
 
-/* First (the first value), UniqueCount (how many distinct values) and AllIn (whether every value
- * of the first argument is among the values of the second, a column of any table). */
+/* First (the first value), UniqueCount (how many distinct values; _InternalDistinctValueCount, the
+ * column's distinct value count up to a limit, gives the exact count, which answers it) and AllIn
+ * (whether every value of the first argument is among the values of the second, a column of any
+ * table). */
 static int eval_set_aggregate(const Query *q, const Expr *e, Value *out, int *failed)
 {
 	uint64_t n = 0;
@@ -1844,7 +1846,7 @@ static int eval_set_aggregate(const Query *q, const Expr *e, Value *out, int *fa
 	}
 	Value *vals = collect(q, arg, 0, &n, 1, failed);
 	if (*failed) { free_values(arg->type, vals, n); return 0; }
-	if (!strcmp(e->name, "UniqueCount")) {
+	if (!strcmp(e->name, "UniqueCount") || !strcmp(e->name, "_InternalDistinctValueCount")) {
 		uint64_t distinct = 0;
 		for (uint64_t i = 0; i < n; i++) if (i == 0 || compare_values(arg->type, &vals[i - 1], &vals[i]) != 0) distinct++;
 		out->valid = 1; out->i = (int64_t)distinct;
@@ -1975,7 +1977,7 @@ static int eval_aggregate(const Query *q, const Expr *e, Value *out, int *failed
 		free(args); free(consts);
 		return ok;
 	}
-	if (!strcmp(e->name, "First") || !strcmp(e->name, "UniqueCount") || !strcmp(e->name, "AllIn"))
+	if (!strcmp(e->name, "First") || !strcmp(e->name, "UniqueCount") || !strcmp(e->name, "AllIn") || !strcmp(e->name, "_InternalDistinctValueCount"))
 		return e->nargs ? eval_set_aggregate(q, e, out, failed) : 0;
 	if (strcmp(e->name, "Count") && strcmp(e->name, "CountBig") && strcmp(e->name, "Sum") && strcmp(e->name, "Min") && strcmp(e->name, "Max") && strcmp(e->name, "Avg")) {
 		if (e->nargs) return eval_stat_aggregate(q, e, out, failed);

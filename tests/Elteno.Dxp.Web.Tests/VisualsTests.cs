@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Elteno.Dxp.Application.Visuals;
+using Elteno.Dxp.Json;
 using Elteno.Dxp.Web.Forms.Visuals.LegendView;
 using Xunit;
 
@@ -8,7 +9,7 @@ namespace Elteno.Dxp.Web.Tests
 {
 	/// <summary>
 	/// The web views of the visuals (Forms/Visuals): the ids the legend gives its category keys
-	/// between renders.
+	/// between renders, and the difference of two settings that the properties panel logs.
 	/// </summary>
 	public class VisualsTests
 	{
@@ -44,6 +45,22 @@ namespace Elteno.Dxp.Web.Tests
 			Dictionary<long, CategoryKey> built = builder.Build();
 			Assert.Equal(2, built.Count);
 			Assert.Null(built[firstNull]);
+		}
+	
+		[Fact]
+		public void PropertyPanelLogsOnlyTheChangedSettingsWithOldAndNewValues()
+		{
+			var before = JsonBundle.Deserialize("{\"width\":10,\"title\":\"Sales\",\"font\":{\"size\":9,\"bold\":false}}");
+			var after = JsonBundle.Deserialize("{\"width\":12,\"title\":\"Sales\",\"font\":{\"size\":9,\"bold\":true},\"color\":\"red\"}");
+
+			JsonBundle diff = JsonBundle.Compare(before, after);
+
+			Assert.Equal(new[] { "color", "font", "width" }, diff.GetKeys().OrderBy(k => k));
+			Assert.Equal(10, ((JsonBundle)diff["width"]).GetInt("old"));
+			Assert.Equal(12, ((JsonBundle)diff["width"]).GetInt("new"));
+			Assert.Equal(new[] { "bold" }, ((JsonBundle)diff["font"]).GetKeys());
+			Assert.Null(((JsonBundle)diff["color"])["old"]);
+			Assert.True(JsonBundle.Compare(after, after).IsEmpty);
 		}
 	}
 }

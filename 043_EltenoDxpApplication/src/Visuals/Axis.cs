@@ -1327,9 +1327,10 @@ namespace Elteno.Dxp.Application.Visuals {
 						parsed = rewritten;
 					}
 
-					// Continuous axes, and categorical axes that do not nest into a single column, use
-					// a Nested hierarchy; categorical axes with nested expressions use a Derived one.
-					var nestingMode = axis.AxisMode == AxisMode.Continuous || axis.Categorical.NestingMode != PlotExpressionNestingMode.Nest ? Elteno.Dxp.Data.NestingMode.Nested : Elteno.Dxp.Data.NestingMode.Derived;
+					// Continuous axes, and categorical axes with nested expressions, use a Nested
+					// hierarchy; categorical axes with crossed expressions use a Cross one (the plot
+					// data reads the hierarchy back as a plot expression, which takes only these two).
+					var nestingMode = axis.AxisMode == AxisMode.Continuous || axis.Categorical.NestingMode == PlotExpressionNestingMode.Nest ? Elteno.Dxp.Data.NestingMode.Nested : Elteno.Dxp.Data.NestingMode.Cross;
 					// A single bin-by-date-time expression that asks for a dot hierarchy overrides
 					// the choice above with a Dot hierarchy.
 					if (parsed.AxisExpressions.Count == 1 && parsed.AxisExpressions[0].IsBinByDateTime && parsed.AxisExpressions[0].BinByDateTimeParameters.ShouldCreateDotHierarchy) {

@@ -1,3 +1,4 @@
+using Elteno.Dxp.Web.Export;
 using Elteno.Dxp.Application.Visuals;
 
 namespace Elteno.Dxp.Web.Controls {

@@ -1383,8 +1383,9 @@ namespace Elteno.Dxp.Web.Forms
 			/// <param name="parentBox">The parent box.</param>
 			/// <param name="classes">A collection of style classes to add.</param>
 			/// <param name="overrideStyleSheet">The override style sheet.</param>
-			public WebControlBox(ContainmentModel.INode styleNode, WebControlBase owner, Box parentBox, IEnumerable<string> classes = null, StyleSheet overrideStyleSheet = null)
-				: base(styleNode, parentBox, overrideStyleSheet)
+			/// <param name="overrideFont">The override font.</param>
+			public WebControlBox(ContainmentModel.INode styleNode, WebControlBase owner, Box parentBox, IEnumerable<string> classes = null, StyleSheet overrideStyleSheet = null, FontInfo? overrideFont = default(FontInfo?))
+				: base(styleNode, parentBox, overrideStyleSheet, overrideFont)
 			{
 				this.owner = owner;
 				if (classes != null)

@@ -11,6 +11,7 @@ using System.Windows.Forms.VisualStyles;
 using Elteno.Dxp.Forms.Framework.Menu;
 using System.ComponentModel;
 using System.Windows.Forms;
+using LicenseManager = Elteno.Dxp.Framework.License.LicenseManager;
 
 namespace Elteno.Dxp.Forms.Data
 {

@@ -5,6 +5,7 @@ using Elteno.Dxp.Data;
 using Elteno.Dxp.Forms.Data.Ncfe;
 using Elteno.Dxp.Internal;
 using System;
+using Elteno.Dxp.Forms.Menu;
 
 namespace Elteno.Dxp.Forms.Data
 {

@@ -39,6 +39,7 @@ using Elteno.Dxp.Forms.Framework;
 using Elteno.Dxp.Forms.WebView;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Web;
+using Elteno.Dxp.Framework.Security;
 
 namespace Elteno.Dxp.Forms.Data
 {    

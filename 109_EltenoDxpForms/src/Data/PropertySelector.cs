@@ -13,6 +13,7 @@ using Elteno.Dxp.Application;
 using Elteno.Dxp.Forms.Properties;
 using Elteno.Dxp.Forms.Data.DataProperties;
 using System.Text;
+using SortOrder = System.Windows.Forms.SortOrder;
 
 namespace Elteno.Dxp.Forms.Data
 {

@@ -25,6 +25,7 @@ using Elteno.Dxp.Forms.Framework.Utilities;
 using Elteno.Dxp.Forms.Properties;
 using Elteno.Dxp.Forms.Scintilla;
 using Elteno.Dxp.Forms.Visuals.ExpressionSnippets;
+using Panel = System.Windows.Forms.Panel;
 
 namespace Elteno.Dxp.Forms.Visuals
 {

@@ -1,3 +1,4 @@
+using Elteno.Dxp.Application.Extension;
 #nullable disable
 namespace Elteno.Dxp.Forms.Visuals
 {

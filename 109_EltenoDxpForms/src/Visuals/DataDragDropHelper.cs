@@ -1,3 +1,4 @@
+using DataTable = Elteno.Dxp.Data.DataTable;
 namespace Elteno.Dxp.Forms.Visuals
 {
 	using System;

@@ -1,3 +1,4 @@
+using Elteno.Dxp.Internal;
 namespace Elteno.Dxp.Forms.Visuals
 {
     using System;

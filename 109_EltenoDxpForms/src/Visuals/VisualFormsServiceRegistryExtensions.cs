@@ -73,6 +73,8 @@ using Elteno.Dxp.Web.Forms.Visuals.LegendView;
 using Elteno.Dxp.Web.Forms.Visuals.Plots;
 using Elteno.Dxp.Web.Mods;
 using Elteno.Dxp.Web.Notifications;
+using ImageLayer = Elteno.Dxp.Application.Visuals.Maps.ImageLayer;
+using MapChart = Elteno.Dxp.Application.Visuals.Maps.MapChart;
 
 namespace Elteno.Dxp.Forms.Visuals
 {

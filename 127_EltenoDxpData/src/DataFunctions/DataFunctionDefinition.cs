@@ -159,6 +159,31 @@ namespace Elteno.Dxp.Data.DataFunctions
         }
 
         /// <summary>
+        /// Matches the given columns, by position, to the required input parameters; each of them
+        /// must take a single column of a data type it allows. Returns the matched parameters, or
+        /// an empty list when the number of required parameters differs from the number of columns
+        /// or a pair does not match.
+        /// </summary>
+        internal IList<InputParameter> CanBeAppliedToNInputColumnsWithOneColumn(IList<DataColumn> inputColumns)
+        {
+            var required = this.inputParameters.Where(p => !p.IsOptional).ToList();
+            if (required.Count != inputColumns.Count)
+            {
+                return new List<InputParameter>();
+            }
+
+            for (int i = 0; i < required.Count; i++)
+            {
+                if (required[i].ParameterType != ParameterType.Column || !required[i].IsAllowedDataType(inputColumns[i].DataType))
+                {
+                    return new List<InputParameter>();
+                }
+            }
+
+            return required;
+        }
+
+        /// <summary>
         /// Tells whether the data function stored in a library entry can not be opened in the
         /// present context: true, with the reason, when its definition can not be loaded or when
         /// <see cref="IsUsableForLoad"/> refuses it.

@@ -165,7 +165,7 @@ namespace Elteno.Dxp.Data.Visuals
 			this.aggregateInner = aggregateInner;
 			this.indexedProperties = new List<PlotDataIndexedPropertyConfiguration>(indexedProperties);
 			this.dataTableHandle = new DocumentNodeHandle<DataTable>(dataTableHandle);
-			if (mapRelation != null) this.mapRelationHandle = new DocumentNodeHandle<DataRelation>(mapRelation);
+			this.mapRelationHandle = new DocumentNodeHandle<DataRelation>(mapRelation);
 			this.viewName = viewName;
 				
 			this.ruleDefinitionConfiguration = ruleDefinitionConfiguration;
@@ -1082,7 +1082,7 @@ namespace Elteno.Dxp.Data.Visuals
 					def.Name,
 					null,
 					this.dataTableHandle.Node,
-					this.mapRelationHandle?.Node,
+					this.mapRelationHandle.Node,
 					this.indexedProperties,
 					this.generateRowIdColumnForNonMasterTables,
 					this.aggregateOuter,
@@ -1178,7 +1178,7 @@ namespace Elteno.Dxp.Data.Visuals
 					definition.ViewIdentifier,
 					null,
 					this.dataTableHandle.Node,
-					this.mapRelationHandle?.Node,
+					this.mapRelationHandle.Node,
 					this.indexedProperties,
 					this.generateRowIdColumnForNonMasterTables,
 					definition.Aggregate,

@@ -106,10 +106,12 @@ namespace Elteno.Dxp.Data.Visuals
         
         public void PropagateAllSourceColumnsExcept(string columnToExclude)
         {
-            // Without a return, a null exclusion adds every column here and then again through the
-            // set overload below, which adds them all once more because nothing matches null.
+            // A null exclusion excludes nothing: every column is added once.
             if (columnToExclude == null)
+            {
                 PropagateAllSourceColumns();
+                return;
+            }
             PropagateAllSourceColumnsExcept(new HashSet<string> { columnToExclude });
         }
 
@@ -126,10 +128,12 @@ namespace Elteno.Dxp.Data.Visuals
 
         public void PropagateAllSourceColumnsExcept(QualifiedName columnToExclude)
         {
-            // As with the string overload, a null exclusion falls through and the columns are
-            // added twice.
+            // As with the string overload, a null exclusion excludes nothing.
             if (columnToExclude == null)
+            {
                 PropagateAllSourceColumns();
+                return;
+            }
             PropagateAllSourceColumnsExcept(new HashSet<QualifiedName> { columnToExclude });
         }
 

@@ -20,17 +20,13 @@ namespace Elteno.Dxp.Framework.DocumentModel
         /// <summary>
         /// Creates a handle to the given node.
         /// </summary>
-        /// <param name="documentNode">The node, live or a snapshot.</param>
+        /// <param name="documentNode">The node, live or a snapshot; null gives a handle to no node
+        /// (a plot configuration without a data table or map relation keeps such handles).</param>
         [ApiVersion("2.0")]
         public DocumentNodeHandle(DocumentNode documentNode)
         {
-            if (documentNode == null)
-            {
-                throw new ArgumentNullException(nameof(documentNode));
-            }
-
             this.documentNode = documentNode;
-            this.snapshotMultiplexor = documentNode.NodeInternals.SnapshotMultiplexor;
+            this.snapshotMultiplexor = documentNode?.NodeInternals.SnapshotMultiplexor;
         }
 
         /// <summary>
@@ -91,7 +87,7 @@ namespace Elteno.Dxp.Framework.DocumentModel
         /// </summary>
         public override int GetHashCode()
         {
-            return this.snapshotMultiplexor != null ? this.snapshotMultiplexor.LiveNodeHashCode : this.documentNode.GetHashCode();
+            return this.snapshotMultiplexor != null ? this.snapshotMultiplexor.LiveNodeHashCode : this.documentNode?.GetHashCode() ?? 0;
         }
     }
 }

@@ -92,7 +92,7 @@ namespace Elteno.Dxp.Framework.DocumentModel
 					// A view-specific trigger cannot be served by a handler that runs without a
 					// view.
 					if( documentViewKey != null )
-						throw new InvalidOperationException( "A view property triggers an event handler which execute without view." + internalEventHandler.Method.DeclaringType + "." + internalEventHandler.Method.Name + " " + propertyName.Internals.Name + " on " + eventSource.GetType().Name);
+						throw new InvalidOperationException( "A view property triggers an event handler which execute without view." );
 
 					DocumentView.Use( activeDocumentView, DocumentViewExecutionState.ExecutingInternalEventHandlerWithoutView, () =>
 						{

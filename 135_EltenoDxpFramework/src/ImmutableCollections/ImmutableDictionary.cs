@@ -11,6 +11,7 @@ namespace Elteno.Dxp.Framework.ImmutableCollections
 	/// <typeparam name="TKey">The key type.</typeparam>
 	/// <typeparam name="TValue">The value type.</typeparam>
 	[Serializable]
+	[Elteno.Dxp.Framework.Persistence.PersistenceVersion(1, 0)]
 	public sealed class ImmutableDictionary<TKey, TValue> : IReadOnlyDictionary<TKey, TValue>, IDictionary<TKey, TValue>
 	{
 		private readonly Dictionary<TKey, TValue> dictionary;

@@ -10,6 +10,7 @@ namespace Elteno.Dxp.Framework.ImmutableCollections
 	/// </summary>
 	/// <typeparam name="T">The item type.</typeparam>
 	[Serializable]
+	[Elteno.Dxp.Framework.Persistence.PersistenceVersion(1, 0)]
 	public sealed class ImmutableList<T> : IReadOnlyList<T>, IList<T>, IList
 	{
 		private readonly T[] items;

@@ -9,6 +9,7 @@ namespace Elteno.Dxp.Framework.ImmutableCollections
 	/// <typeparam name="T1">The type of the first value.</typeparam>
 	/// <typeparam name="T2">The type of the second value.</typeparam>
 	[Serializable]
+	[Elteno.Dxp.Framework.Persistence.PersistenceVersion(1, 0)]
 	public sealed class ImmutablePair<T1, T2> : IEquatable<ImmutablePair<T1, T2>>
 	{
 		/// <summary>

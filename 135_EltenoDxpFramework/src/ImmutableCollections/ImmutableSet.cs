@@ -11,6 +11,7 @@ namespace Elteno.Dxp.Framework.ImmutableCollections
 	/// </summary>
 	/// <typeparam name="T">The item type.</typeparam>
 	[Serializable]
+	[Elteno.Dxp.Framework.Persistence.PersistenceVersion(1, 0)]
 	public sealed class ImmutableSet<T> : IImmutableSet<T>
 	{
 		private readonly HashSet<T> items;

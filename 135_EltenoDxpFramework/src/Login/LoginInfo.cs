@@ -183,6 +183,12 @@ namespace Elteno.Dxp.Framework.Login
         public string Area { get; set; }
 
         /// <summary>
+        /// Gets the absolute address of this login's deployment area folder on the server, ending
+        /// in a slash, so a package's relative path can be appended.
+        /// </summary>
+        public Uri UpdateLocation => new Uri(Server.Uri, "/elteno/deployment/" + Uri.EscapeDataString(string.IsNullOrEmpty(Area) ? "Production" : Area) + "/");
+
+        /// <summary>
         /// Gets the relative updates url for this login info.
         /// </summary>
         /// <param name="fileName">FileName.</param>

@@ -11,6 +11,7 @@ using System.Runtime.CompilerServices;
 [assembly: InternalsVisibleTo("Elteno.Dxp.Forms.Data.Access")]
 [assembly: InternalsVisibleTo("Elteno.Dxp.Main")]
 [assembly: InternalsVisibleTo("Elteno.Dxp.Loader")]
+[assembly: InternalsVisibleTo("Elteno.Dxp.Loader.Tests")]
 [assembly: InternalsVisibleTo("Elteno.Dxp.SubProcess")]
 [assembly: InternalsVisibleTo("Elteno.Dxp.Framework.Tests")]
 [assembly: InternalsVisibleTo("Elteno.Dxp.Data.Tests")]

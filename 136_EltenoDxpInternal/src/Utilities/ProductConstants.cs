@@ -167,10 +167,8 @@ namespace Elteno.Dxp.Internal.Utilities
 
         private static void CreatePrivateDirectory(string privateDirectory)
         {
-            if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
-            {
-                Directory.CreateDirectory(privateDirectory);
-            }
+            // The directory is created on every platform: the temporary files go into it.
+            Directory.CreateDirectory(privateDirectory);
         }
 
         internal static string SoftwareStatement => "<software-statement>";

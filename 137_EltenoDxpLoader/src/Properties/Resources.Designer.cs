@@ -810,6 +810,13 @@ namespace Elteno.Dxp.Loader.Properties {
             }
         }
         
+        internal static System.Drawing.Bitmap Update {
+            get {
+                object obj = ResourceManager.GetObject("Update", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
         internal static string UpdateExplanation_Available {
             get {
                 return ResourceManager.GetString("UpdateExplanation_Available", resourceCulture);

@@ -8,4 +8,6 @@ using System.Runtime.CompilerServices;
 [assembly: InternalsVisibleTo("Elteno.Dxp.Forms")]
 [assembly: InternalsVisibleTo("Elteno.Dxp.Web")]
 [assembly: InternalsVisibleTo("Elteno.Dxp.Forms.SharedComponents")]
+[assembly: InternalsVisibleTo("Elteno.Dxp.Loader")]
+[assembly: InternalsVisibleTo("Elteno.Dxp.Loader.Tests")]
 [assembly: InternalsVisibleTo("Elteno.Dxp.Services.Tests")]

@@ -770,7 +770,7 @@ namespace Elteno.Dxp.Web.Forms.Application
                 float distance = 0;
                 foreach (KeyValuePair<Segment, VisualPanel> kvp in segments)
                 {
-                    if (kvp.Key.Distance(point, ref distance) && FloatingPoint.Less(distance, bestDistance))
+                    if (kvp.Key.Distance(point, out distance) && FloatingPoint.Less(distance, bestDistance))
                     {
                         bestDistance = distance;
                         panel = kvp.Value;

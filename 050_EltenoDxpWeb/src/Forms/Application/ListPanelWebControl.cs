@@ -34,7 +34,7 @@ namespace Elteno.Dxp.Web.Forms.Application {
 		/// </summary>
 		protected override Box CreateBoxCore(Box parentBox) {
 			Box reRootedBox = Box.CreateReRootedBoxUsingLightTheme(parentBox);
-			return new WebControlBox(ContainmentModel.Panel, this, reRootedBox, null, null);
+			return new WebControlBox(ContainmentModel.Panel, this, reRootedBox, null, null, null);
 		}
 		
 		/// <summary>

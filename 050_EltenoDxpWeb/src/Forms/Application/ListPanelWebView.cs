@@ -545,14 +545,14 @@ namespace Elteno.Dxp.Web.Forms.Application
 
             if ("GetColumns".Equals(method, StringComparison.Ordinal))
             {
-                var table = snapshotNode.GetAncestor<Document>().GetActiveTable();
+                var table = snapshotNode.GetAncestor<Document>().ActiveDataTableReference;
                 var columns = new List<string>();
 
                 if (table != null)
                 {
                     foreach (var column in table.Columns)
                     {
-                        if (column.IsAcceptableDataType() && !column.IsHierarchyColumn)
+                        if (Dxp.Application.Portfolio.DocumentModel.PortfolioDocumentSettings.IsAcceptableDataType(column) && !column.IsHierarchyColumn)
                         {
                             columns.Add(column.Name);
                         }
@@ -867,14 +867,14 @@ namespace Elteno.Dxp.Web.Forms.Application
 
         private List<JsonBundle> GetListSearchInfo()
         {
-            var portfolioLists = controller.Portfolio.GetListsRecursively();
+            var portfolioLists = controller.Portfolio.GetListsRecursively(TraversalMode.PreOrder);
             var listsSearchInfo = new List<JsonBundle>();
             var dummy = default(int);
             foreach (var portfolioList in portfolioLists)
             {
                 // The hit count comes back through the ref argument, so dummy carries each list's
                 // count into the bundle below.
-                searchResult.GetNumberOfHitsForList(portfolioList, ref dummy);
+                searchResult.GetNumberOfHitsForList(portfolioList, out dummy);
                 var isResult = searchResult.Lists.Contains(portfolioList);
                 var listBundle = new JsonBundle
                 {

@@ -87,7 +87,7 @@ namespace Elteno.Dxp.Web.Forms.Application
 					yield break;
 
 				var licenseManager = this.RequireService<LicenseManager>();
-				if (!AnyAuthorLicensedFeature.Instance.IsEnabled(licenseManager))
+				if (!Dxp.Framework.Licenses.AnyAuthorLicensedFeature.Instance.IsEnabled(licenseManager))
 					yield break;
 
 				const string createKpiIconPath = "Images/Buttons/EditTextArea.svg";

@@ -125,8 +125,8 @@ namespace Elteno.Dxp.Web.Forms.Data
                 table,
                 new QualifiedTypeCheckContext(table, null),
                 registry,
-                isLinkInserting: true,
-                methodFilter: null);
+                allowPreprocessorSyntax: true,
+                additionalFilterPredicate: null);
 
             styler.SetNcfeContext(intelliSense);
 

@@ -44,8 +44,8 @@ namespace Elteno.Dxp.Web.Forms.Data
 			promptDefinition = promptModel.PromptDefinitions[promptIndex];
 		}
 
-		protected bool IsSelect => promptDefinition.SelectedPromptType == PromptType.ListOfValues
-		                           || promptDefinition.SelectedPromptType == PromptType.LookupTable
+		protected bool IsSelect => promptDefinition.SelectedPromptType == PromptType.Single
+		                           || promptDefinition.SelectedPromptType == PromptType.Multiple
 		                           || promptDefinition.SelectedPromptType == PromptType.Hierarchical;
 
 		protected bool IsRange => promptDefinition.SelectedPromptType == PromptType.Range;
@@ -143,7 +143,7 @@ namespace Elteno.Dxp.Web.Forms.Data
 		public JsonBundle CreateErrorPage()
 		{
 			var settings = CreateSettings();
-			settings["type"] = PromptType.Error.ToString();
+			settings["type"] = "Error";
 			// The error page always carries the current values, even when data was shown.
 			AddValuesToSettings(settings);
 			return settings;

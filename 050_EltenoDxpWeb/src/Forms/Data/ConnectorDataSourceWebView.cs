@@ -200,7 +200,7 @@ namespace Elteno.Dxp.Web.Forms.Data
 					connectorDataAdapter,
 					typeIdentifier,
 					credentialsSettings,
-					aliasName: null);
+					adapterAliasName: null);
 
 				// Credentials are replaced only when a password was sent. Otherwise earlier
 				// transient credentials are kept. Windows authentication yields null credentials.
@@ -210,10 +210,10 @@ namespace Elteno.Dxp.Web.Forms.Data
 				{
 					transientCredentials = authMethod
 						.Handle<AdapterCredentials>(
-							onWindowsAuthentication: null,
-							onBasicAuthentication: () => new BasicAdapterCredentials(parameters["Username"], password),
-							onAnonymousAuthentication: () => new BasicAdapterCredentials(parameters["Username"], password),
-							onTokenAuthentication: () => AdapterToken.FromJson(password));
+							windows: null,
+							basic: () => new BasicAdapterCredentials(parameters["Username"], password),
+							none: () => new BasicAdapterCredentials(parameters["Username"], password),
+							token: () => AdapterToken.FromJson(password));
 				}
 
 				OnClose(WebViewResult.Ok);

@@ -465,7 +465,7 @@ namespace Elteno.Dxp.Web.Forms.Data
                 // it must be called only after TryGetTableAndColumn succeeds.
                 if (!table.IsExternal)
                 {
-                    bundle["histogram"] = DataOverview.GetHistogram(column);
+                    bundle["histogram"] = DataOverview.GetHistogram(column, 20);
                     bundle["canAddHistogram"] = dataOverview.Context.GetAncestor<DataPanel>().CanAddHistogram;
                 }
             }
@@ -613,7 +613,7 @@ namespace Elteno.Dxp.Web.Forms.Data
                     case "identifiers":
                         // When the identifier category is not valid for this column, an info
                         // message is shown instead of counts.
-                        if (!column.IsValidCategoryForColumn(ColumnCategory.Identifier))
+                        if (!column.IsValidCategoryForColumn(ColumnCategory.Identifiers))
                         {
                             bundle["type"] = "info";
                             bundle["message"] = WebControlResources.DataOverview_NoStatisticsAvailable;
@@ -687,7 +687,7 @@ namespace Elteno.Dxp.Web.Forms.Data
                 var bundle = new JsonBundle();
                 bundle["NodeId"] = item.NodeId.CreateJsonBundle();
                 bundle["Text"] = item.FormattedValue;
-                bundle["IsLeaf"] = item.HierarchyFilterViewNodeType == HierarchyFilterViewNodeType.Value;
+                bundle["IsLeaf"] = item.HierarchyFilterViewNodeType == HierarchyFilterViewNodeType.Leaf;
                 bundle["IsInProgress"] = false;
                 bundle["IsExpanded"] = item.IsExpanded;
                 bundle["Level"] = item.Level;
@@ -999,13 +999,13 @@ namespace Elteno.Dxp.Web.Forms.Data
             }
             else
             {
-                // Measure and Quantile columns get numeric or timespan statistics. Time columns
-                // get timespan or time statistics. Columns in the Column category get none. Any
-                // other category is decided by the data type alone.
+                // Numbers and Currency columns get numeric or timespan statistics. Time columns
+                // get timespan or time statistics. Binary columns get none. Any other category
+                // is decided by the data type alone.
                 switch (columnType)
                 {
-                    case ColumnCategory.Measure:
-                    case ColumnCategory.Quantile:
+                    case ColumnCategory.Numbers:
+                    case ColumnCategory.Currency:
                         bundle["statsType"] = GetNumericStatsFromDataType(column.DataType);
                         break;
 
@@ -1013,15 +1013,15 @@ namespace Elteno.Dxp.Web.Forms.Data
                         bundle["statsType"] = GetTimeStatsFromDataType(column.DataType);
                         break;
 
-                    case ColumnCategory.Category:
+                    case ColumnCategory.Categories:
                         bundle["statsType"] = "categories";
                         break;
 
-                    case ColumnCategory.Identifier:
+                    case ColumnCategory.Identifiers:
                         bundle["statsType"] = "identifiers";
                         break;
 
-                    case ColumnCategory.Column:
+                    case ColumnCategory.Binary:
                         bundle["statsType"] = null;
                         break;
 
@@ -1143,7 +1143,7 @@ namespace Elteno.Dxp.Web.Forms.Data
                     var currentMethod = string.IsNullOrEmpty(column.Properties.PreferredAggregationMethod) ? String.Empty : column.Properties.PreferredAggregationMethod;
                     var allSuitable = ColumnCategories.GetSuitableAggregationMethods(column).ToList();
                     var container2 = allSuitable.Select(m => new JsonBundle().Add("id", m).Add("text", m)).ToList();
-                    var defaultMethod = Localization.Format(WebControlResources.DataOverview_PreferredAggregationMethod_DefaultHeuristicsMethod, ColumnCategories.GetSuggestedAggregationMethod(column));
+                    var defaultMethod = Localization.Format(WebControlResources.DataOverview_PreferredAggregationMethod_DefaultHeuristicsMethod, ColumnCategories.GetSuggestedAggregationMethod(column, string.Empty));
                     container2.Insert(0, new JsonBundle().Add("id", string.Empty).Add("text", defaultMethod));
                     container["suitableMethods"] = container2;
                     // IndexOf returns -1 when the preferred method is empty or not among the

@@ -66,7 +66,7 @@ namespace Elteno.Dxp.Web.Forms.Data {
                 barChart.AutoConfigure();
                 // The X axis splits the column values into 20 bins.
                 barChart.XAxis.PlotExpression = PlotExpressionParsed.BinnedColumnLevelCategoricalUnqualified(column.Name, 20);
-                barChart.XAxis.CategoryMode = CategoryMode.Binned;
+                barChart.XAxis.CategoryMode = CategoryMode.ShowFilteredRange;
                 barChart.YAxis.PlotExpression = PlotExpressionParsed.RowCountContinuous;
                 barChart.Legend.Visible = false;
                 // The table name goes into the title only when the document has more than one
@@ -245,8 +245,8 @@ namespace Elteno.Dxp.Web.Forms.Data {
             var pointX = objArgs.GetInt("tableX", 0);
             var pointY = objArgs.GetInt("tableY", 0);
             var containingCell = tablePlotWebView.GetCellAtPoint(layout, new Point(pointX, pointY));
-            // Clicks outside any cell or on a column values cell show no menu.
-            if (containingCell == null || containingCell.CellType == TableCellType.ColumnValuesCell) return;
+            // Clicks outside any cell or on a value cell show no menu.
+            if (containingCell == null || containingCell.CellType == TableCellType.Value) return;
             var rowIndex = containingCell.RowIndex;
             var columnIndex = containingCell.ColumnIndex;
 

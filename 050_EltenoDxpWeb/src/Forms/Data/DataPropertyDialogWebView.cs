@@ -126,7 +126,7 @@ namespace Elteno.Dxp.Web.Forms.Data
         private static DataPropertyDialogWebView EditContextualPropertyDialogHelperFunction(DataManager dataManager, string propertyName, DataTable dataTable, DataColumn dataColumn)
         {
             bool isColumnProperty = dataColumn != null;
-            var dataPropertyClass = isColumnProperty ? DataPropertyClass.Column : DataPropertyClass.DataTable;
+            var dataPropertyClass = isColumnProperty ? DataPropertyClass.Column : DataPropertyClass.Table;
             var property = dataManager.Properties.GetProperty(dataPropertyClass, propertyName);
             object propertyValue;
             // An assigned value on the column's source or on the table takes priority, and its
@@ -275,7 +275,7 @@ namespace Elteno.Dxp.Web.Forms.Data
                         var dataType = ToDataType(currentState.DataType);
                         var explicitValue = explicitValueWebView.UseExplicitValue ? explicitValueWebView.ValidValue : null;
                         Model.Properties.AddProperty(propertyClass, DataProperty.CreateCustomPrototype(currentState.PropertyName, currentState.Description, explicitValue,
-                            dataType, DataProperty.DefaultAttributes | DataPropertyAttributes.UpdateForNewColumns));
+                            dataType, DataProperty.DefaultAttributes | DataPropertyAttributes.IsPropagated));
                     });
             }
             catch (CanceledException)

@@ -203,8 +203,8 @@ namespace Elteno.Dxp.Web.Forms.Data
 		{
 			switch (propertyType)
 			{
-				case DataUserActionsDataPropertyType.Document:
-					return DataPropertyClass.Document;
+				case DataUserActionsDataPropertyType.DataColumn:
+					return DataPropertyClass.Column;
 				case DataUserActionsDataPropertyType.DataTable:
 					return DataPropertyClass.Table;
 				default:

@@ -378,7 +378,7 @@ namespace Elteno.Dxp.Web.Forms.Data
         /// <param name="argsBundle">the collection with selections.</param>
         private void UpdateSelection(MutableValuesNode values, JsonBundle argsBundle)
         {
-            if (this.PromptDefinition.SelectedPromptType == PromptType.ItemDeprecated)
+            if (this.PromptDefinition.SelectedPromptType == PromptType.Single)
             {
                 // This prompt type sends a single index under pendingSelects instead of a list of
                 // operations.

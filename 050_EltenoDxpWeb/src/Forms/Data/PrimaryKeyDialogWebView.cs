@@ -29,7 +29,7 @@ namespace Elteno.Dxp.Web.Forms.Data {
 			this.excludeColumnsWithColumnConversions = openedFromReplaceValueContext;
 			ReinitializeRecommendedColumns();
 
-			this.selectColumnsControl = AddChild(new SimpleSelectColumnsControlWebView(sourceTable, new DataColumn[0], sourceTable.ConfiguredPrimaryKeyColumns, readOnly: true, showExcludeKeysColumn: true));
+			this.selectColumnsControl = AddChild(new SimpleSelectColumnsControlWebView(sourceTable, new DataColumn[0], sourceTable.ConfiguredPrimaryKeyColumns, hideMoveButtons: true, hideAddAllButton: true));
 			this.selectColumnsControl.Changed += SelectColumnsControlChanged;
 
 			HashSet<DataColumn> appropriateDataTypeColumns = new HashSet<DataColumn>(PrimaryKeyColumns.FindAppropriateDataTypeColumns(sourceTable, excludeColumnsWithColumnConversions));

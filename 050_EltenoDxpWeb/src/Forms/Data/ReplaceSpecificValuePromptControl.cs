@@ -256,9 +256,9 @@ internal class ReplaceSpecificValuePromptControl : ReplaceValuesBasePromptContro
 		// On an application thread the load goes through the prompt service. Otherwise it runs
 		// from a background thread. Both read at least the first 100 rows with all columns.
 		if (ApplicationThread.ApplicationThreadOfCurrentThread != null) {
-			view = AsyncExecutor.Execute(this.model.ImportContext.PromptService, tree => input.GetAtLeastFirstNRowsView(tree, 100, LoadingViewRequestOptions.AllColumns));
+			view = AsyncExecutor.Execute(this.model.ImportContext.PromptService, tree => input.GetAtLeastFirstNRowsView(tree, 100, LoadingViewRequestOptions.None));
 		} else {
-			view = AsyncExecutor.ExecuteFromBackgroundThread(tree => input.GetAtLeastFirstNRowsView(tree, 100, LoadingViewRequestOptions.AllColumns));
+			view = AsyncExecutor.ExecuteFromBackgroundThread(tree => input.GetAtLeastFirstNRowsView(tree, 100, LoadingViewRequestOptions.None));
 		}
 
 		foreach (var viewColumn in view.Columns) {

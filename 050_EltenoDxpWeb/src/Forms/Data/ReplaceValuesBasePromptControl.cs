@@ -283,8 +283,8 @@ namespace Elteno.Dxp.Web.Forms.Data
                 IDataFormatter generalFormatter = ReplaceValuesBaseTransformation.GetGeneralFormatter(selectedColumnSignaturCopy.DataType);
                 // Input is parsed with the general formatter and shown with the column's display
                 // formatter. A result of false means the text does not parse.
-                newValueValid = ReplaceValuesBaseTransformation.ValidateAndFormatInput(newValueInputString, generalFormatter, formatter, ref formattedNewValue);
-                previousValueValid = ReplaceValuesBaseTransformation.ValidateAndFormatInput(previousValueInputString, generalFormatter, formatter, ref formattedPreviousValue);
+                newValueValid = ReplaceValuesBaseTransformation.ValidateAndFormatInput(newValueInputString, generalFormatter, formatter, out formattedNewValue);
+                previousValueValid = ReplaceValuesBaseTransformation.ValidateAndFormatInput(previousValueInputString, generalFormatter, formatter, out formattedPreviousValue);
             }
             else
             {

@@ -50,9 +50,9 @@ namespace Elteno.Dxp.Web.Forms.Data
 
 		public SortOrderWebView(DataColumn model, SortChoice? initialSortChoice, Action onClose) : base(model, onClose)
 		{
-			// Only string columns that are not multi-valued get this dialog; any other column
+			// Only columns that are not of the unsortable column type get this dialog; any other column
 			// makes construction throw before any state is set up.
-			if (model.Properties.ColumnType == DataColumnType.MultiValued || (int)model.Properties.ColumnType == UnsortableColumnTypeValue)
+			if ((int)model.Properties.ColumnType == UnsortableColumnTypeValue)
 			{
 				throw new InvalidOperationException("DataColumn is of invalid type: " + model.Properties.ColumnType);
 			}
@@ -364,7 +364,7 @@ namespace Elteno.Dxp.Web.Forms.Data
 			// A column is a copy source only if it can be sorted the same way. For a tags column
 			// only custom-ordered sources qualify. A custom-ordered source is accepted only when
 			// this column may hold a custom order at all.
-			return tableToCopyFrom.Columns.Where(c => (c != activeColumn) && (c.DataType == activeColumn.DataType) && c.Properties.ColumnType != DataColumnType.MultiValued &&
+			return tableToCopyFrom.Columns.Where(c => (c != activeColumn) && (c.DataType == activeColumn.DataType) &&
 			                                          (int)c.Properties.ColumnType != UnsortableColumnTypeValue &&
 			                                          !c.Values.UseSortOrderDefinedByExternalSystem &&
 			                                          (activeColumn.Properties.ColumnType != DataColumnType.Tags || c.IsCustomSortOrder) &&
@@ -489,7 +489,7 @@ namespace Elteno.Dxp.Web.Forms.Data
 					case CustomSortOrderCommand.Reverse:
 						customSortOrderKeys.Reverse();
 						break;
-					case CustomSortOrderCommand.Sort:
+					case CustomSortOrderCommand.Reset:
 						var sorted = new string[customSortOrderKeys.Count];
 						customSortOrderKeys.CopyTo(sorted, 0);
 						Array.Sort(sorted, DataType.String.DefaultComparer);

@@ -254,7 +254,7 @@ namespace Elteno.Dxp.Web.Forms.Data
 				var handle = Elteno.Dxp.Data.Access.QueryExecution.ExternalQueryExecutionUtilities.ExecuteQuery(dataManager, createView, new Dictionary<string, string>(), default(System.Threading.CancellationToken?));
 				if (handle.Error == null)
 				{
-					return handle.CreateReader();
+					return handle.CreateReader(null);
 				}
 				log.DebugFormat("Failed to execute external query: {0}", handle.Error.GetDetailedError());
 			}

@@ -240,7 +240,7 @@ namespace Elteno.Dxp.Web.Forms.Data
             var canEditDataSource = this.Model.DataSource.DataSourceLink.SupportsWebUIs(adapterService);
             // The edit button appears only for a new page, a data source that is not a library
             // item, and an adapter with web UIs.
-            var showEditDataSourceButton = this.Model.Destination == DataDestination.NewPage && this.Model.DataSource.LibraryItem == null && canEditDataSource;
+            var showEditDataSourceButton = this.Model.Destination == DataDestination.AddNewPage && this.Model.DataSource.LibraryItem == null && canEditDataSource;
 
             var unlockEditInfo = string.Empty;
             if (this.Model.SelectedView.HasValue)

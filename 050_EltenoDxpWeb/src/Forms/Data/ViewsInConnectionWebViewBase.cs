@@ -35,7 +35,7 @@ namespace Elteno.Dxp.Web.Forms.Data
 			this.model = model;
 			var registry = model.ExecutionContext.GetService<GlobalDataAdapterRegistry>();
 			var name = model.DataSource.DataSourceLink.GetDisplayName(registry);
-			if (model.Destination == DataDestination.LoadData)
+			if (model.Destination == DataDestination.AddData)
 				this.title = Localization.Format(Web.WebControlResources.EditDataTitle, name);
 			else
 				this.title = Localization.Format(Web.WebControlResources.LoadDataTitle, name);

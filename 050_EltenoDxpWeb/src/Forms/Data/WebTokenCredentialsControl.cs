@@ -41,7 +41,7 @@ namespace Elteno.Dxp.Web.Forms.Data
 		public override void Initialize(Guid viewId, StringBuilder scriptBuilder)
 		{
 			string function;
-			var resources = TokenCredentialsControl.ToBundle(this.model, legalNotice: HelpTopicId, helpTopicId: HelpTopicId);
+			var resources = TokenCredentialsControl.ToBundle(this.model, formsHelpId: HelpTopicId, webHelpId: HelpTopicId);
 			try
 			{
 				var integration = this.model.AuthenticationService;

@@ -47,7 +47,7 @@ namespace Elteno.Dxp.Web.Forms.DragDrop
 				// An icon name that does not parse falls back to the color-by icon.
 				string path = Enum.TryParse<DropTargetIcon.Predefined>(colorAxis.DropTarget.Icon, out DropTargetIcon.Predefined icon) ?
 					DropTargetIcon.GetPath(icon)
-					: DropTargetIcon.GetPath(DropTargetIcon.Predefined.ColorBy);
+					: DropTargetIcon.GetPath(DropTargetIcon.Predefined.Color);
 
 				addAxisTargetMethod.Invoke(mod.ColorAxis, path, colorAxis.DropTarget.Description);
 			}

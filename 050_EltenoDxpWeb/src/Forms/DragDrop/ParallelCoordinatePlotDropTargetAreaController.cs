@@ -64,7 +64,7 @@ namespace Elteno.Dxp.Web.Forms.DragDrop {
                 // step.
                 onDrop = (args) => plot.Transactions.ExecuteTransaction(() => columnDropAction(args));
             }
-            area.AddColumn().AddRow().AddTarget("Images/DropTargets/1.XAxis-And--2.Columns-Parallel-Coordinates.svg", Localization.Format(WebControlResources.DropTargetDescriptionPcpMeasureColumn, expressions.GetDisplayString(null)), onDrop, () => enabled);
+            area.AddColumn().AddRow().AddTarget("Images/DropTargets/1.XAxis-And--2.Columns-Parallel-Coordinates.svg", Localization.Format(WebControlResources.DropTargetDescriptionPcpMeasureColumn, expressions.GetDisplayString((System.Collections.Generic.IDictionary<string, string>)null)), onDrop, () => enabled);
             var method = area.CreateAddAxisTargetMethod(plot, displayText, plot.Data.DataTableReference, dragEventArgs);
             method(plot.ColorAxis, "Images/DropTargets/ColorBy.svg", WebControlResources.DropTargetDescriptionColorAxis);
         }

@@ -245,7 +245,7 @@ namespace Elteno.Dxp.Web.Forms.DragDrop
                             // The set runs in a transaction so it is one undoable step.
                             visualization.Transactions.ExecuteTransaction(() => configurableProperty.Value.Item1.Set(settings));
                         },
-                        new SettingsWithUserAction(UserActionOperation.Clear, 0, settings));
+                        new SettingsWithUserAction(UserActionOperation.DragDrop, 0, settings));
                 });
         }
 

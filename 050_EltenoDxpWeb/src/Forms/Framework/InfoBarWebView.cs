@@ -236,8 +236,8 @@ namespace Elteno.Dxp.Web.Forms.Framework
                     // Any unrecognized method is handed to the attachment drag-and-drop handler;
                     // dropped bookmark bytes are pasted as pages.
                     var document = this.Model;
-                    document.HandleAttachmentDragDropModify(
-                             method, args, (bytes, objArgs) =>
+                    Visuals.AttachmentDragDrop.HandleAttachmentDragDropModify(
+                             document, method, args, (bytes, objArgs) =>
                              {
                                  pageManager.Pages.PastePageBookmarkBytes(bytes);
                              });

@@ -112,7 +112,7 @@ namespace Elteno.Dxp.Web.Forms.Framework {
 					textProgressInformation.NextSubtaskIndex++;
 				}
 			}
-			if (!prependProgressTitle && progress.GetStatus() == MonitorableProgress.Status.Finished) {
+			if (!prependProgressTitle && progress.GetStatus() == MonitorableProgress.Status.Completed) {
 				string message = DateTime.Now.ToLongTimeString() + " : " + WebControlResources.ProgressDone;
 				if (textProgressInformation.StringEntries.Add(message)) {
 					entries.Add(message);
@@ -326,7 +326,7 @@ namespace Elteno.Dxp.Web.Forms.Framework {
 						writer.WriteLine();
 					}
 				}
-				if (actualProgress.GetStatus() == MonitorableProgress.Status.Finished) {
+				if (actualProgress.GetStatus() == MonitorableProgress.Status.Completed) {
 					writer.WriteValue(actualProgress.FinishTime);
 					writer.WriteValue(progressTitle);
 					writer.WriteValue(WebControlResources.ProgressDone);

@@ -45,7 +45,9 @@ namespace Elteno.Dxp.Web.Forms.Framework
 			// any real snapshot.
 			if (progress == null)
 				return null;
-			var isProgressOwner = progress.IsInitiatedSelf;
+			// MonitorableProgress records no initiator: every progress is started by this
+			// client's own application thread, so the web snapshot is owned as the forms one is.
+			var isProgressOwner = true;
 			return new WebProgress(progress, null, new LengthOfSubTaskWeb(), progress.IsCanceled(), isProgressOwner);
 		}
 

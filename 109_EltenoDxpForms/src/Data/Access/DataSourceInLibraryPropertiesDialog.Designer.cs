@@ -19,7 +19,7 @@ namespace Elteno.Dxp.Forms.Data.Access
 			System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(Elteno.Dxp.Forms.Data.Access.DataSourceInLibraryPropertiesDialog));
 			this.addContextMenuStrip = new System.Windows.Forms.ContextMenuStrip(this.components);
 			this.helpButton = new System.Windows.Forms.Button();
-			this.helpProvider = new Elteno.Dxp.Forms.Data.Access.DxpHelpProvider();
+			this.helpProvider = new Elteno.Dxp.Forms.DxpHelpProvider();
 			this.cancelButton = new System.Windows.Forms.Button();
 			this.modeToolStrip = new System.Windows.Forms.ToolStrip();
 			this.saveAsButton = new System.Windows.Forms.Button();
@@ -132,7 +132,7 @@ namespace Elteno.Dxp.Forms.Data.Access
 
 		private System.Windows.Forms.ContextMenuStrip addContextMenuStrip;
 		private System.Windows.Forms.Button helpButton;
-		private Elteno.Dxp.Forms.Data.Access.DxpHelpProvider helpProvider;
+		private Elteno.Dxp.Forms.DxpHelpProvider helpProvider;
 		private System.Windows.Forms.Button cancelButton;
 		private System.Windows.Forms.ToolStrip modeToolStrip;
 		private System.Windows.Forms.Button saveAsButton;

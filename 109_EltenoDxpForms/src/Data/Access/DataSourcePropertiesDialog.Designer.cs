@@ -19,7 +19,7 @@ namespace Elteno.Dxp.Forms.Data.Access
 			System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(Elteno.Dxp.Forms.Data.Access.DataSourcePropertiesDialog));
 			this.okButton = new System.Windows.Forms.Button();
 			this.helpButton = new System.Windows.Forms.Button();
-			this.helpProvider = new Elteno.Dxp.Forms.Data.Access.DxpHelpProvider();
+			this.helpProvider = new Elteno.Dxp.Forms.DxpHelpProvider();
 			this.cancelButton = new System.Windows.Forms.Button();
 			this.modeLabel = new System.Windows.Forms.Label();
 			this.modeTextBox = new Elteno.Dxp.Forms.Data.Access.TextBoxNoCaret();
@@ -152,7 +152,7 @@ namespace Elteno.Dxp.Forms.Data.Access
 
 		private System.Windows.Forms.Button okButton;
 		private System.Windows.Forms.Button helpButton;
-		private Elteno.Dxp.Forms.Data.Access.DxpHelpProvider helpProvider;
+		private Elteno.Dxp.Forms.DxpHelpProvider helpProvider;
 		private System.Windows.Forms.Button cancelButton;
 		private System.Windows.Forms.Label modeLabel;
 		private Elteno.Dxp.Forms.Data.Access.TextBoxNoCaret modeTextBox;

@@ -98,7 +98,7 @@ namespace Elteno.Dxp.Forms.Data.Access
 			this.editAllViewsToolTip = new System.Windows.Forms.ToolTip(this.components);
 			this.leftFooterPanel = new System.Windows.Forms.FlowLayoutPanel();
 			this.dataTypeContextMenu = new System.Windows.Forms.ContextMenuStrip(this.components);
-			this.helpProvider = new Elteno.Dxp.Forms.Data.Access.DxpHelpProvider();
+			this.helpProvider = new Elteno.Dxp.Forms.DxpHelpProvider();
 			this.sourceTablesBusyIndicator = new Elteno.Dxp.Forms.Components.BusyIndicator(this.components);
 			this.viewsBusyIndicator = new Elteno.Dxp.Forms.Components.BusyIndicator(this.components);
 			this.columnsToolTip = new Elteno.Dxp.Forms.Components.ToolTipWithProvider(this.components);

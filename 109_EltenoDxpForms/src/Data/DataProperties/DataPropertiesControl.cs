@@ -16,6 +16,7 @@ using Elteno.Dxp.Forms.Framework.Utilities;
 using Elteno.Dxp.Forms.Properties;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
+using Panel = System.Windows.Forms.Panel;
 
 namespace Elteno.Dxp.Forms.Data.DataProperties
 {

@@ -36,6 +36,9 @@ using Elteno.Dxp.Internal.Exceptions;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Internal.Utilities.Collections;
 using Elteno.Dxp.Json;
+using LicenseManager = Elteno.Dxp.Framework.License.LicenseManager;
+using SortOrder = System.Windows.Forms.SortOrder;
+using Elteno.Dxp.Forms.Menu;
 
 namespace Elteno.Dxp.Forms.Data.DataProperties
 {

@@ -32,6 +32,8 @@ using Elteno.Dxp.Forms.Visuals;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Internal.Utilities.Collections;
 using Elteno.Dxp.Services;
+using LicenseManager = Elteno.Dxp.Framework.License.LicenseManager;
+using Panel = System.Windows.Forms.Panel;
 
 namespace Elteno.Dxp.Forms.Data.DataTableProperties
 {
@@ -1630,7 +1632,7 @@ namespace Elteno.Dxp.Forms.Data.DataTableProperties
             this.keyColumnsLabel = new System.Windows.Forms.Label();
             this.editRelatedTablesButton = new System.Windows.Forms.Button();
             this.relationsColorLabel = new System.Windows.Forms.Label();
-            this.relationsListView = new Elteno.Dxp.Forms.Data.DataTableProperties.ListViewWithCustomHeader();
+            this.relationsListView = new Elteno.Dxp.Forms.Data.ListViewWithCustomHeader();
             this.leftTableColumn = new System.Windows.Forms.ColumnHeader();
             this.rightTableColumn = new System.Windows.Forms.ColumnHeader();
             this.refreshDataButton = new System.Windows.Forms.Button();
@@ -1679,7 +1681,7 @@ namespace Elteno.Dxp.Forms.Data.DataTableProperties
             this.label1 = new System.Windows.Forms.Label();
             this.defaultTableButton = new System.Windows.Forms.Button();
             this.tablesListBox = new Elteno.Dxp.Forms.Visuals.ColorAndTextListBox();
-            this.helpProvider = new Elteno.Dxp.Forms.Framework.DxpHelpProvider();
+            this.helpProvider = new Elteno.Dxp.Forms.DxpHelpProvider();
             this.refreshContextMenuStrip = new System.Windows.Forms.ContextMenuStrip(this.components);
             this.reloadLinkedDataToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.reloadAllDataToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();

@@ -12,6 +12,7 @@ using Elteno.Dxp.Forms.Internal;
 using Elteno.Dxp.Forms.Properties;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Internal.Utilities;
+using Panel = System.Windows.Forms.Panel;
 
 namespace Elteno.Dxp.Forms.Data.ExternalFunctions
 {

@@ -52,7 +52,7 @@ namespace Elteno.Dxp.Forms.Data.ExternalFunctions
 			this.dataGridViewTextBoxColumn2 = new System.Windows.Forms.DataGridViewTextBoxColumn();
 			this.dataGridViewTextBoxColumn3 = new System.Windows.Forms.DataGridViewTextBoxColumn();
 			this.dataGridViewTextBoxColumn4 = new System.Windows.Forms.DataGridViewTextBoxColumn();
-			this.helpProvider = new Elteno.Dxp.Forms.Data.ExternalFunctions.DxpHelpProvider();
+			this.helpProvider = new Elteno.Dxp.Forms.DxpHelpProvider();
 			((System.ComponentModel.ISupportInitialize)(this.AvailableFunctionsDataGridView)).BeginInit();
 			((System.ComponentModel.ISupportInitialize)(this.errorProvider1)).BeginInit();
 			this.tabControl1.SuspendLayout();

@@ -24,6 +24,7 @@ using Elteno.Dxp.Forms.Properties;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Internal.Utilities.Collections;
+using SortOrder = System.Windows.Forms.SortOrder;
 
 namespace Elteno.Dxp.Forms.Data.ExternalFunctions
 {

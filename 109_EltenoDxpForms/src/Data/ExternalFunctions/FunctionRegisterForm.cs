@@ -14,7 +14,7 @@ using Elteno.Dxp.Data.DataFunctions;
 using Elteno.Dxp.Data.InformationModel;
 using Elteno.Dxp.Data.Properties;
 using Elteno.Dxp.Data.Scripting;
-using Elteno.Dxp.Data.Services;
+using Elteno.Dxp.Web.Actions.Services;
 using Elteno.Dxp.Forms.Application.Library.LibraryOpenSave;
 using Elteno.Dxp.Forms.Framework.Utilities;
 using Elteno.Dxp.Framework.ApplicationModel;
@@ -29,6 +29,8 @@ using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Services.Data;
 using Elteno.Dxp.Services.Scripting;
+using LicenseManager = Elteno.Dxp.Framework.License.LicenseManager;
+using Panel = System.Windows.Forms.Panel;
 
 namespace Elteno.Dxp.Forms.Data.ExternalFunctions
 {

@@ -802,7 +802,7 @@ namespace Elteno.Dxp.Forms.Data.Formatter
 			this.tableComboBox = new System.Windows.Forms.ComboBox();
 			this.columnFormattingPanel = new System.Windows.Forms.Panel();
 			this.dividerLabel = new Elteno.Dxp.Forms.Visuals.LabelWithDivider();
-			this.columnsComboBox = new Elteno.Dxp.Forms.Data.Formatter.ColumnSelectorComboBox();
+			this.columnsComboBox = new Elteno.Dxp.Forms.Data.ColumnSelectorComboBox();
 			this.formattingPanel = new System.Windows.Forms.Panel();
 			this.tableLayoutPanel1 = new System.Windows.Forms.TableLayoutPanel();
 			this.columnFormattingPanel.SuspendLayout();

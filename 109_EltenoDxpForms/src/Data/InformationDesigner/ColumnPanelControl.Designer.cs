@@ -1,3 +1,4 @@
+using Elteno.Dxp.Forms.Data.DataProperties;
 namespace Elteno.Dxp.Forms.Data.InformationDesigner
 {
     partial class ColumnPanelControl
@@ -36,14 +37,14 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
             this.contentPanel = new global::System.Windows.Forms.Panel();
             this.expandPanel = new global::System.Windows.Forms.TableLayoutPanel();
             this.filterControl = new global::Elteno.Dxp.Forms.Data.InformationDesigner.SourceColumnExpressionControl();
-            this.dataPropertiesExpander = new global::Elteno.Dxp.Forms.Data.InformationDesigner.ExpandableHeadingControl();
+            this.dataPropertiesExpander = new global::Elteno.Dxp.Forms.Data.ExpandableHeadingControl();
             this.panel2 = new global::System.Windows.Forms.Panel();
-            this.dataPropertiesControl = new global::Elteno.Dxp.Forms.Data.InformationDesigner.DataPropertiesControl();
+            this.dataPropertiesControl = new global::Elteno.Dxp.Forms.Data.DataProperties.DataPropertiesControl();
             this.panel3 = new global::System.Windows.Forms.Panel();
             this.columnAggregationControl1 = new global::Elteno.Dxp.Forms.Data.InformationDesigner.ColumnAggregationControl();
-            this.aggrExpander = new global::Elteno.Dxp.Forms.Data.InformationDesigner.ExpandableHeadingControl();
-            this.filterExpander = new global::Elteno.Dxp.Forms.Data.InformationDesigner.ExpandableHeadingControl();
-            this.descriptionExpander = new global::Elteno.Dxp.Forms.Data.InformationDesigner.ExpandableHeadingControl();
+            this.aggrExpander = new global::Elteno.Dxp.Forms.Data.ExpandableHeadingControl();
+            this.filterExpander = new global::Elteno.Dxp.Forms.Data.ExpandableHeadingControl();
+            this.descriptionExpander = new global::Elteno.Dxp.Forms.Data.ExpandableHeadingControl();
             this.descriptionTextBox = new global::Elteno.Dxp.Forms.Application.MultilineTextbox();
             this.vipPanel = new global::System.Windows.Forms.Panel();
             this.dataTypeCombo = new global::System.Windows.Forms.ComboBox();
@@ -118,7 +119,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
             // 
             resources.ApplyResources(this.dataPropertiesExpander, "dataPropertiesExpander");
             this.dataPropertiesExpander.ControlToExpand = this.panel2;
-            this.dataPropertiesExpander.DesignExperience = global::Elteno.Dxp.Forms.Data.InformationDesigner.ExpandableHeadingControlDesignExperience.ShowCollapsedControls;
+            this.dataPropertiesExpander.DesignExperience = global::Elteno.Dxp.Forms.Data.ExpandableHeadingControlDesignExperience.ShowCollapsedControls;
             this.dataPropertiesExpander.HeadingFont = new global::System.Drawing.Font("Microsoft Sans Serif", 8.25F, global::System.Drawing.FontStyle.Bold);
             this.dataPropertiesExpander.Name = "dataPropertiesExpander";
             this.dataPropertiesExpander.ToolTip = global::Elteno.Dxp.Forms.Properties.Resources.EmptyCellText;
@@ -156,7 +157,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
             // 
             resources.ApplyResources(this.aggrExpander, "aggrExpander");
             this.aggrExpander.ControlToExpand = this.panel3;
-            this.aggrExpander.DesignExperience = global::Elteno.Dxp.Forms.Data.InformationDesigner.ExpandableHeadingControlDesignExperience.ShowCollapsedControls;
+            this.aggrExpander.DesignExperience = global::Elteno.Dxp.Forms.Data.ExpandableHeadingControlDesignExperience.ShowCollapsedControls;
             this.aggrExpander.HeadingFont = new global::System.Drawing.Font("Microsoft Sans Serif", 8.25F, global::System.Drawing.FontStyle.Bold);
             this.aggrExpander.Name = "aggrExpander";
             this.aggrExpander.ToolTip = global::Elteno.Dxp.Forms.Properties.Resources.EmptyCellText;
@@ -165,7 +166,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
             // 
             resources.ApplyResources(this.filterExpander, "filterExpander");
             this.filterExpander.ControlToExpand = this.filterControl;
-            this.filterExpander.DesignExperience = global::Elteno.Dxp.Forms.Data.InformationDesigner.ExpandableHeadingControlDesignExperience.ShowCollapsedControls;
+            this.filterExpander.DesignExperience = global::Elteno.Dxp.Forms.Data.ExpandableHeadingControlDesignExperience.ShowCollapsedControls;
             this.filterExpander.HeadingFont = new global::System.Drawing.Font("Microsoft Sans Serif", 8.25F, global::System.Drawing.FontStyle.Bold);
             this.filterExpander.Name = "filterExpander";
             this.filterExpander.ToolTip = global::Elteno.Dxp.Forms.Properties.Resources.EmptyCellText;
@@ -174,7 +175,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
             // 
             resources.ApplyResources(this.descriptionExpander, "descriptionExpander");
             this.descriptionExpander.ControlToExpand = this.descriptionTextBox;
-            this.descriptionExpander.DesignExperience = global::Elteno.Dxp.Forms.Data.InformationDesigner.ExpandableHeadingControlDesignExperience.ShowCollapsedControls;
+            this.descriptionExpander.DesignExperience = global::Elteno.Dxp.Forms.Data.ExpandableHeadingControlDesignExperience.ShowCollapsedControls;
             this.descriptionExpander.HeadingFont = new global::System.Drawing.Font("Microsoft Sans Serif", 8.25F, global::System.Drawing.FontStyle.Bold, global::System.Drawing.GraphicsUnit.Point, ((byte)(0)));
             this.descriptionExpander.Name = "descriptionExpander";
             this.descriptionExpander.Tag = "Description";

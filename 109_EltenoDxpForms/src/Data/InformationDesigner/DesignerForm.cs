@@ -26,6 +26,7 @@ using Elteno.Dxp.Forms.Dialogs;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities.Collections;
+using LicenseManager = Elteno.Dxp.Framework.License.LicenseManager;
 
 namespace Elteno.Dxp.Forms.Data.InformationDesigner
 {
@@ -2668,7 +2669,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
             this.toolStripSeparator1 = new System.Windows.Forms.ToolStripSeparator();
             this.locateMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.navigateToolStripSeparator = new System.Windows.Forms.ToolStripSeparator();
-            this.helpProvider = new Elteno.Dxp.Forms.Framework.DxpHelpProvider();
+            this.helpProvider = new Elteno.Dxp.Forms.DxpHelpProvider();
             this.contentContainer.ContentPanel.SuspendLayout();
             this.contentContainer.SuspendLayout();
             ((System.ComponentModel.ISupportInitialize)(this.formSplit)).BeginInit();

@@ -17,7 +17,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
             this.contentPanel = new System.Windows.Forms.Panel();
             this.expandPanel = new System.Windows.Forms.TableLayoutPanel();
             this.descriptionTextBox = new Elteno.Dxp.Forms.Application.MultilineTextbox();
-            this.descriptionExpander = new Elteno.Dxp.Forms.Data.InformationDesigner.ExpandableHeadingControl();
+            this.descriptionExpander = new Elteno.Dxp.Forms.Data.ExpandableHeadingControl();
             ((System.ComponentModel.ISupportInitialize)(this.generalErrorProvider)).BeginInit();
             this.actionsPanel.SuspendLayout();
             this.contentPanel.SuspendLayout();

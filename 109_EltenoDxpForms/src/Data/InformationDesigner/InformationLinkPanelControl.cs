@@ -17,6 +17,7 @@ using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Internal.Utilities.Collections;
 using Elteno.Dxp.Shared.Forms.Utilities;
 using log4net;
+using Elteno.Dxp.Forms.Data.DataProperties;
 
 namespace Elteno.Dxp.Forms.Data.InformationDesigner
 {
@@ -1626,10 +1627,10 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
 			this.saveAsButton = new System.Windows.Forms.Button();
 			this.editSqlButton = new System.Windows.Forms.Button();
 			this.expandPanel = new System.Windows.Forms.TableLayoutPanel();
-			this.joinExpander = new Elteno.Dxp.Forms.Data.InformationDesigner.ExpandableHeadingControl();
-			this.descriptionExpander = new Elteno.Dxp.Forms.Data.InformationDesigner.ExpandableHeadingControl();
+			this.joinExpander = new Elteno.Dxp.Forms.Data.ExpandableHeadingControl();
+			this.descriptionExpander = new Elteno.Dxp.Forms.Data.ExpandableHeadingControl();
 			this.descriptionTextBox = new Elteno.Dxp.Forms.Application.MultilineTextbox();
-			this.expandableFiltersPanel = new Elteno.Dxp.Forms.Data.InformationDesigner.ExpandableHeadingControl();
+			this.expandableFiltersPanel = new Elteno.Dxp.Forms.Data.ExpandableHeadingControl();
 			this.wrappingFilterPanel = new System.Windows.Forms.Panel();
 			this.filtersPanel = new System.Windows.Forms.TableLayoutPanel();
 			this.filterAddColumn = new System.Windows.Forms.Button();
@@ -1640,7 +1641,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
 			this.filtersGridColumnValues = new System.Windows.Forms.DataGridViewTextBoxColumn();
 			this.filtersGridColumnMinValue = new System.Windows.Forms.DataGridViewTextBoxColumn();
 			this.filtersGridColumnMaxValue = new System.Windows.Forms.DataGridViewTextBoxColumn();
-			this.expandablePromptSettings = new Elteno.Dxp.Forms.Data.InformationDesigner.ExpandableHeadingControl();
+			this.expandablePromptSettings = new Elteno.Dxp.Forms.Data.ExpandableHeadingControl();
 			this.wrappingPromptsPanel = new System.Windows.Forms.Panel();
 			this.promptsPanel = new System.Windows.Forms.TableLayoutPanel();
 			this.promptGroupsButton = new System.Windows.Forms.Button();
@@ -1651,19 +1652,19 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
 			this.promptRemoveButton = new System.Windows.Forms.Button();
 			this.promptMoveUpButton = new System.Windows.Forms.Button();
 			this.promptMoveDownButton = new System.Windows.Forms.Button();
-			this.conditionExpander = new Elteno.Dxp.Forms.Data.InformationDesigner.ExpandableHeadingControl();
+			this.conditionExpander = new Elteno.Dxp.Forms.Data.ExpandableHeadingControl();
 			this.conditioningPanel = new System.Windows.Forms.Panel();
 			this.editPivotButton = new System.Windows.Forms.Button();
 			this.pivotRadio = new System.Windows.Forms.RadioButton();
 			this.distinctRadio = new System.Windows.Forms.RadioButton();
 			this.noneRadio = new System.Windows.Forms.RadioButton();
-			this.parametersExpander = new Elteno.Dxp.Forms.Data.InformationDesigner.ExpandableHeadingControl();
+			this.parametersExpander = new Elteno.Dxp.Forms.Data.ExpandableHeadingControl();
 			this.parametersExpanderPanel = new System.Windows.Forms.Panel();
 			this.parameterDefinitionsPanel = new Elteno.Dxp.Forms.Data.InformationDesigner.ParameterDefinitionsPanel();
-			this.dataPropertiesExpander = new Elteno.Dxp.Forms.Data.InformationDesigner.ExpandableHeadingControl();
+			this.dataPropertiesExpander = new Elteno.Dxp.Forms.Data.ExpandableHeadingControl();
 			this.dataPropertiesExpanderPanel = new System.Windows.Forms.Panel();
-			this.dataPropertiesControl = new Elteno.Dxp.Forms.Data.InformationDesigner.DataPropertiesControl();
-			this.cachingExpander = new Elteno.Dxp.Forms.Data.InformationDesigner.ExpandableHeadingControl();
+			this.dataPropertiesControl = new Elteno.Dxp.Forms.Data.DataProperties.DataPropertiesControl();
+			this.cachingExpander = new Elteno.Dxp.Forms.Data.ExpandableHeadingControl();
 			this.cachingExpanderPanel = new System.Windows.Forms.Panel();
 			this.cachingControl = new Elteno.Dxp.Forms.Data.InformationDesigner.CachingControl();
 			this.colsPanel = new System.Windows.Forms.TableLayoutPanel();
@@ -1677,7 +1678,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
 			this.moveUpButton = new System.Windows.Forms.Button();
 			this.moveDownButton = new System.Windows.Forms.Button();
 			this.editButton = new System.Windows.Forms.Button();
-			this.informationBar = new Elteno.Dxp.Forms.Data.InformationDesigner.TipLinkControl();
+			this.informationBar = new Elteno.Dxp.Forms.Data.TipLinkControl();
 			this.contentPanel = new System.Windows.Forms.Panel();
 			colsLabel = new System.Windows.Forms.Label();
 			joinPanel = new System.Windows.Forms.Panel();
@@ -1781,7 +1782,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
 			// 
 			resources.ApplyResources(this.joinExpander, "joinExpander");
 			this.joinExpander.ControlToExpand = joinPanel;
-			this.joinExpander.DesignExperience = Elteno.Dxp.Forms.Data.InformationDesigner.ExpandableHeadingControlDesignExperience.ShowCollapsedControls;
+			this.joinExpander.DesignExperience = Elteno.Dxp.Forms.Data.ExpandableHeadingControlDesignExperience.ShowCollapsedControls;
 			this.joinExpander.HeadingFont = new System.Drawing.Font("Microsoft Sans Serif", 8.25F, System.Drawing.FontStyle.Bold);
 			this.joinExpander.Name = "joinExpander";
 			this.joinExpander.ToolTip = "";
@@ -1791,7 +1792,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
 			// 
 			resources.ApplyResources(this.descriptionExpander, "descriptionExpander");
 			this.descriptionExpander.ControlToExpand = this.descriptionTextBox;
-			this.descriptionExpander.DesignExperience = Elteno.Dxp.Forms.Data.InformationDesigner.ExpandableHeadingControlDesignExperience.ShowCollapsedControls;
+			this.descriptionExpander.DesignExperience = Elteno.Dxp.Forms.Data.ExpandableHeadingControlDesignExperience.ShowCollapsedControls;
 			this.descriptionExpander.HeadingFont = new System.Drawing.Font("Microsoft Sans Serif", 8.25F, System.Drawing.FontStyle.Bold);
 			this.descriptionExpander.Name = "descriptionExpander";
 			this.descriptionExpander.Tag = "Description";
@@ -1806,7 +1807,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
 			// 
 			resources.ApplyResources(this.expandableFiltersPanel, "expandableFiltersPanel");
 			this.expandableFiltersPanel.ControlToExpand = this.wrappingFilterPanel;
-			this.expandableFiltersPanel.DesignExperience = Elteno.Dxp.Forms.Data.InformationDesigner.ExpandableHeadingControlDesignExperience.ShowCollapsedControls;
+			this.expandableFiltersPanel.DesignExperience = Elteno.Dxp.Forms.Data.ExpandableHeadingControlDesignExperience.ShowCollapsedControls;
 			this.expandableFiltersPanel.HeadingFont = new System.Drawing.Font("Microsoft Sans Serif", 8.25F, System.Drawing.FontStyle.Bold);
 			this.expandableFiltersPanel.Name = "expandableFiltersPanel";
 			this.expandableFiltersPanel.ToolTip = "";
@@ -1908,7 +1909,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
 			// 
 			resources.ApplyResources(this.expandablePromptSettings, "expandablePromptSettings");
 			this.expandablePromptSettings.ControlToExpand = this.wrappingPromptsPanel;
-			this.expandablePromptSettings.DesignExperience = Elteno.Dxp.Forms.Data.InformationDesigner.ExpandableHeadingControlDesignExperience.ShowCollapsedControls;
+			this.expandablePromptSettings.DesignExperience = Elteno.Dxp.Forms.Data.ExpandableHeadingControlDesignExperience.ShowCollapsedControls;
 			this.expandablePromptSettings.HeadingFont = new System.Drawing.Font("Microsoft Sans Serif", 8.25F, System.Drawing.FontStyle.Bold);
 			this.expandablePromptSettings.Name = "expandablePromptSettings";
 			this.expandablePromptSettings.ToolTip = "";
@@ -2031,7 +2032,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
 			// 
 			resources.ApplyResources(this.conditionExpander, "conditionExpander");
 			this.conditionExpander.ControlToExpand = this.conditioningPanel;
-			this.conditionExpander.DesignExperience = Elteno.Dxp.Forms.Data.InformationDesigner.ExpandableHeadingControlDesignExperience.ShowCollapsedControls;
+			this.conditionExpander.DesignExperience = Elteno.Dxp.Forms.Data.ExpandableHeadingControlDesignExperience.ShowCollapsedControls;
 			this.conditionExpander.HeadingFont = new System.Drawing.Font("Microsoft Sans Serif", 8.25F, System.Drawing.FontStyle.Bold);
 			this.conditionExpander.Name = "conditionExpander";
 			this.conditionExpander.Tag = "Description";
@@ -2078,7 +2079,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
 			// 
 			resources.ApplyResources(this.parametersExpander, "parametersExpander");
 			this.parametersExpander.ControlToExpand = this.parametersExpanderPanel;
-			this.parametersExpander.DesignExperience = Elteno.Dxp.Forms.Data.InformationDesigner.ExpandableHeadingControlDesignExperience.ShowCollapsedControls;
+			this.parametersExpander.DesignExperience = Elteno.Dxp.Forms.Data.ExpandableHeadingControlDesignExperience.ShowCollapsedControls;
 			this.parametersExpander.HeadingFont = new System.Drawing.Font("Microsoft Sans Serif", 8.25F, System.Drawing.FontStyle.Bold);
 			this.parametersExpander.Name = "parametersExpander";
 			this.parametersExpander.ToolTip = "";
@@ -2099,7 +2100,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
 			// 
 			resources.ApplyResources(this.dataPropertiesExpander, "dataPropertiesExpander");
 			this.dataPropertiesExpander.ControlToExpand = this.dataPropertiesExpanderPanel;
-			this.dataPropertiesExpander.DesignExperience = Elteno.Dxp.Forms.Data.InformationDesigner.ExpandableHeadingControlDesignExperience.ShowCollapsedControls;
+			this.dataPropertiesExpander.DesignExperience = Elteno.Dxp.Forms.Data.ExpandableHeadingControlDesignExperience.ShowCollapsedControls;
 			this.dataPropertiesExpander.HeadingFont = new System.Drawing.Font("Microsoft Sans Serif", 8.25F, System.Drawing.FontStyle.Bold);
 			this.dataPropertiesExpander.Name = "dataPropertiesExpander";
 			this.dataPropertiesExpander.ToolTip = "";
@@ -2122,7 +2123,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
 			// 
 			resources.ApplyResources(this.cachingExpander, "cachingExpander");
 			this.cachingExpander.ControlToExpand = this.cachingExpanderPanel;
-			this.cachingExpander.DesignExperience = Elteno.Dxp.Forms.Data.InformationDesigner.ExpandableHeadingControlDesignExperience.ShowCollapsedControls;
+			this.cachingExpander.DesignExperience = Elteno.Dxp.Forms.Data.ExpandableHeadingControlDesignExperience.ShowCollapsedControls;
 			this.cachingExpander.HeadingFont = new System.Drawing.Font("Microsoft Sans Serif", 8.25F, System.Drawing.FontStyle.Bold);
 			this.cachingExpander.Name = "cachingExpander";
 			this.cachingExpander.ToolTip = "";

@@ -444,7 +444,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner {
 		/// </summary>
 		private void InitializeComponent() {
 			ComponentResourceManager resources = new ComponentResourceManager(typeof(JoinPanelControl));
-			this.descriptionExpander = new Elteno.Dxp.Forms.Data.InformationDesigner.ExpandableHeadingControl();
+			this.descriptionExpander = new Elteno.Dxp.Forms.Data.ExpandableHeadingControl();
 			this.descriptionTextBox = new Elteno.Dxp.Forms.Application.MultilineTextbox();
 			this.joinTypeComboBox = new System.Windows.Forms.ComboBox();
 			this.targetTableComboBox1 = new System.Windows.Forms.ComboBox();

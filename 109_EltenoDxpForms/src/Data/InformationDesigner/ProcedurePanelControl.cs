@@ -916,7 +916,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner {
 			this.paramDefaultValueColumn = new System.Windows.Forms.DataGridViewTextBoxColumn();
 			this.paramNullableColumn = new System.Windows.Forms.DataGridViewCheckBoxColumn();
 			this.paramPromptColumn = new System.Windows.Forms.DataGridViewComboBoxColumn();
-			this.paramsExpander = new Elteno.Dxp.Forms.Data.InformationDesigner.ExpandableHeadingControl();
+			this.paramsExpander = new Elteno.Dxp.Forms.Data.ExpandableHeadingControl();
 			this.joinsPanel = new System.Windows.Forms.Panel();
 			this.removeJoinColumnButton = new System.Windows.Forms.Button();
 			this.joinExpressionControl = new Elteno.Dxp.Forms.Data.InformationDesigner.JoinExpressionControl();
@@ -926,10 +926,10 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner {
 			this.joinTypeColumn = new System.Windows.Forms.DataGridViewTextBoxColumn();
 			this.joinPathColumn = new System.Windows.Forms.DataGridViewTextBoxColumn();
 			this.joinColumnsLabel = new System.Windows.Forms.Label();
-			this.joinsExpander = new Elteno.Dxp.Forms.Data.InformationDesigner.ExpandableHeadingControl();
-			this.descriptionExpander = new Elteno.Dxp.Forms.Data.InformationDesigner.ExpandableHeadingControl();
+			this.joinsExpander = new Elteno.Dxp.Forms.Data.ExpandableHeadingControl();
+			this.descriptionExpander = new Elteno.Dxp.Forms.Data.ExpandableHeadingControl();
 			this.descriptionTextBox = new Elteno.Dxp.Forms.Application.MultilineTextbox();
-			this.resultColsExpander = new Elteno.Dxp.Forms.Data.InformationDesigner.ExpandableHeadingControl();
+			this.resultColsExpander = new Elteno.Dxp.Forms.Data.ExpandableHeadingControl();
 			this.resultColumnsPanel = new System.Windows.Forms.Panel();
 			this.deleteResultButton = new System.Windows.Forms.Button();
 			this.addResultButton = new System.Windows.Forms.Button();

@@ -13,6 +13,7 @@ using Elteno.Dxp.Data;
 using Elteno.Dxp.Data.DataFunctions;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
+using Panel = System.Windows.Forms.Panel;
 
 namespace Elteno.Dxp.Forms.Data.Predictives
 {

@@ -17,6 +17,7 @@ using Elteno.Dxp.Forms.Properties;
 using Elteno.Dxp.Forms.Visuals;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Internal;
+using Panel = System.Windows.Forms.Panel;
 
 namespace Elteno.Dxp.Forms.Data.Tools
 {

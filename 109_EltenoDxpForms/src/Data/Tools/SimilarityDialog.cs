@@ -15,6 +15,7 @@ using Elteno.Dxp.Forms.Framework.Utilities;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Internal.Utilities.Collections;
+using Range = Elteno.Dxp.Data.Range;
 
 namespace Elteno.Dxp.Forms.Data.Tools
 {

@@ -19,7 +19,7 @@ namespace Elteno.Dxp.Forms.Data.Transformations
             this.cancelButton = new System.Windows.Forms.Button();
             this.okButton = new System.Windows.Forms.Button();
             this.helpButton = new System.Windows.Forms.Button();
-            this.expressionControl = new Elteno.Dxp.Forms.Data.Transformations.ExpressionControl();
+            this.expressionControl = new Elteno.Dxp.Forms.Data.ExpressionControl();
             this.helpProvider = new Elteno.Dxp.Forms.DxpHelpProvider();
             this.SuspendLayout();
             // 
@@ -53,7 +53,7 @@ namespace Elteno.Dxp.Forms.Data.Transformations
             this.expressionControl.Name = "expressionControl";
             this.expressionControl.ResultColumnName = "New Calculated Column";
             this.expressionControl.ExpressionCreated += new System.EventHandler(this.expressionControl_ExpressionCreated);
-            this.expressionControl.ExpressionIsValid += new System.EventHandler<Elteno.Dxp.Forms.Data.Transformations.ExpressionValidEventArgs>(this.expressionControl_ExpressionIsValid);
+            this.expressionControl.ExpressionIsValid += new System.EventHandler<Elteno.Dxp.Forms.Data.ExpressionValidEventArgs>(this.expressionControl_ExpressionIsValid);
             // 
             // helpProvider
             // 

@@ -9,6 +9,7 @@ using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Forms.Data.Ncfe;
 using Elteno.Dxp.Internal.Utilities;
 using Settings = Elteno.Dxp.Data.Expressions.Visitors.Parsed.TypeCheck.Settings;
+using Elteno.Dxp.Internal;
 
 namespace Elteno.Dxp.Forms.Data.Transformations
 {

@@ -12,6 +12,7 @@ using Elteno.Dxp.Data.Computations;
 using Elteno.Dxp.Data.Exceptions;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Data.Persistence;
+using Elteno.Dxp.Internal;
 
 namespace Elteno.Dxp.Forms.Data.Transformations
 {

@@ -11,8 +11,11 @@ using Elteno.Dxp.Data.Transformations;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Forms.Framework;
 using Elteno.Dxp.Forms.Properties;
-using Elteno.Dxp.Forms.UserActions;
+using Elteno.Dxp.Application.UserActions;
 using Elteno.Dxp.Internal.Utilities;
+using Elteno.Dxp.Forms.Menu;
+using Elteno.Dxp.Framework.DocumentModel;
+using Elteno.Dxp.Internal;
 
 namespace Elteno.Dxp.Forms.Data.Transformations
 {

@@ -43,8 +43,8 @@ namespace Elteno.Dxp.Forms.Visuals.Actions {
 			this.actionLabel = new System.Windows.Forms.Label();
 			this.triggerTypeComboBox = new System.Windows.Forms.ComboBox();
 			this.selectTriggerLabel = new System.Windows.Forms.Label();
-			this.triggersInVisualizationLabel = new Elteno.Dxp.Forms.Visuals.Actions.LabelWithDivider();
-			this.availableActionsLabel = new Elteno.Dxp.Forms.Visuals.Actions.LabelWithDivider();
+			this.triggersInVisualizationLabel = new Elteno.Dxp.Forms.Visuals.LabelWithDivider();
+			this.availableActionsLabel = new Elteno.Dxp.Forms.Visuals.LabelWithDivider();
 			this.availableActionsControl = new Elteno.Dxp.Forms.Visuals.Actions.AvailableActionsControl();
 			this.settingsGroupBox.SuspendLayout();
 			this.SuspendLayout();

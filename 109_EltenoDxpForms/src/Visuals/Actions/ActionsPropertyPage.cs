@@ -17,6 +17,7 @@ using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Internal.Utilities.Collections;
 using Elteno.Dxp.Internal.Utilities.Robustness;
 using Elteno.Dxp.Web;
+using LicenseManager = Elteno.Dxp.Framework.License.LicenseManager;
 
 namespace Elteno.Dxp.Forms.Visuals.Actions {
 	[DoNotUseOutsideAssembly]

@@ -15,6 +15,7 @@ using Elteno.Dxp.Framework.Licenses;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities.Collections;
 using Elteno.Dxp.Json;
+using LicenseManager = Elteno.Dxp.Framework.License.LicenseManager;
 
 namespace Elteno.Dxp.Forms.Visuals.Actions
 {

@@ -20,6 +20,7 @@ using System.Drawing;
 using System.IO;
 using System.Runtime.Serialization;
 using System.Windows.Forms;
+using Panel = System.Windows.Forms.Panel;
 
 
 namespace Elteno.Dxp.Forms.Visuals.Coloring

@@ -17,7 +17,7 @@ namespace Elteno.Dxp.Forms.Visuals.Coloring
 		{
 			System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(ColumnControl));
 			this.columnLabel = new System.Windows.Forms.Label();
-			this.axisTrayControl = new Elteno.Dxp.Forms.Visuals.Coloring.AxisTrayControl();
+			this.axisTrayControl = new Elteno.Dxp.Forms.Visuals.AxisTrayControl();
 			this.settingsButton = new System.Windows.Forms.Button();
 			this.SuspendLayout();
 			// 

@@ -32,7 +32,7 @@ namespace Elteno.Dxp.Forms.Visuals.Coloring
 			this.columnContextMenuStrip = new System.Windows.Forms.ContextMenuStrip(this.components);
 			this.removeToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
 			this.tableLayoutPanel = new System.Windows.Forms.TableLayoutPanel();
-			this.colorByExpressionsDividerLabel = new Elteno.Dxp.Forms.Visuals.Coloring.LabelWithDivider();
+			this.colorByExpressionsDividerLabel = new Elteno.Dxp.Forms.Visuals.LabelWithDivider();
 			this.groupContextMenuStrip.SuspendLayout();
 			this.addContextMenuStrip.SuspendLayout();
 			this.columnContextMenuStrip.SuspendLayout();

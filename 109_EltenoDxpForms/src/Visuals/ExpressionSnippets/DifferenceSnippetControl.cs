@@ -6,6 +6,7 @@ using Elteno.Dxp.Data.Expressions.Snippets;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Forms.Properties;
 using Elteno.Dxp.Internal;
+using Elteno.Dxp.Application.ExpressionAdapter;
 
 namespace Elteno.Dxp.Forms.Visuals.ExpressionSnippets
 {

@@ -4,6 +4,7 @@ using Elteno.Dxp.Application.Visuals;
 using Elteno.Dxp.Data.Expressions;
 using Elteno.Dxp.Data.Expressions.Snippets;
 using Elteno.Dxp.Internal;
+using Elteno.Dxp.Application.ExpressionAdapter;
 
 namespace Elteno.Dxp.Forms.Visuals.ExpressionSnippets
 {

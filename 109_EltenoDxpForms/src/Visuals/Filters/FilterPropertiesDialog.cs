@@ -11,6 +11,7 @@ using Elteno.Dxp.Forms.Data;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Internal.Utilities.Collections;
 using Elteno.Dxp.Web.Forms.Data;
+using Panel = System.Windows.Forms.Panel;
 
 namespace Elteno.Dxp.Forms.Visuals.Filters
 {

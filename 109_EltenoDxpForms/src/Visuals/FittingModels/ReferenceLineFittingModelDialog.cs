@@ -22,6 +22,7 @@ using Elteno.Dxp.Framework.License;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Forms;
+using LicenseManager = Elteno.Dxp.Framework.License.LicenseManager;
 
 namespace Elteno.Dxp.Forms.Visuals.FittingModels
 {

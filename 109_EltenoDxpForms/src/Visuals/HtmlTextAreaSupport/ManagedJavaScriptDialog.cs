@@ -8,6 +8,7 @@ using Elteno.Dxp.Application.Scripting;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Forms.Framework.Scripting;
 using Elteno.Dxp.Internal;
+using Panel = System.Windows.Forms.Panel;
 
 namespace Elteno.Dxp.Forms.Visuals.HtmlTextAreaSupport
 {

@@ -14,6 +14,7 @@ using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Forms.Data.PropertySelector;
 using Elteno.Dxp.Forms.Properties;
+using LicenseManager = Elteno.Dxp.Framework.License.LicenseManager;
 
 namespace Elteno.Dxp.Forms.Visuals.HtmlTextAreaSupport {
 	/// <summary>

@@ -11,6 +11,7 @@ using Elteno.Dxp.Forms.Framework.Utilities;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
+using Panel = System.Windows.Forms.Panel;
 
 namespace Elteno.Dxp.Forms.Visuals.Plots
 {
@@ -291,8 +292,8 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 			this.errorProvider = new System.Windows.Forms.ErrorProvider(this.components);
 			this.includeValueNameCheckBox = new System.Windows.Forms.CheckBox();
 			this.valueRendererSettingsControl = new Elteno.Dxp.Forms.Visuals.Plots.ValueRendererSettingsControl();
-            this.axisTrayControl = new Elteno.Dxp.Forms.Visuals.Plots.AxisTrayControl();
-			this.helpProvider = new Elteno.Dxp.Forms.Visuals.Plots.DxpHelpProvider();
+            this.axisTrayControl = new Elteno.Dxp.Forms.Visuals.AxisTrayControl();
+			this.helpProvider = new Elteno.Dxp.Forms.DxpHelpProvider();
 			this.tableLayoutPanel1 = new System.Windows.Forms.TableLayoutPanel();
 			this.panel1 = new System.Windows.Forms.Panel();
 			this.toolTip1 = new System.Windows.Forms.ToolTip(this.components);

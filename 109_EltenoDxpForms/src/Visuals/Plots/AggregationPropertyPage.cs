@@ -244,7 +244,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
         private void InitializeComponent()
         {
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(AggregationPropertyPage));
-            this.axisTrayControl = new Elteno.Dxp.Forms.Visuals.Plots.AxisTrayControl();
+            this.axisTrayControl = new Elteno.Dxp.Forms.Visuals.AxisTrayControl();
             this.groupByLabel = new System.Windows.Forms.Label();
             this.textBoxLabel = new System.Windows.Forms.Label();
             this.groupByTextBox = new Elteno.Dxp.Forms.Application.MultilineTextbox();

@@ -30,6 +30,7 @@ using Elteno.Dxp.Forms.Application.Dialogs;
 using Elteno.Dxp.Forms.Properties;
 using Elteno.Dxp.Forms.SelectSingleProperty;
 using Elteno.Dxp.Forms.Components;
+using LicenseManager = Elteno.Dxp.Framework.License.LicenseManager;
 
 namespace Elteno.Dxp.Forms.Visuals.Plots
 {

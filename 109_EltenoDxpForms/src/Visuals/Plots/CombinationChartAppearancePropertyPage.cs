@@ -360,8 +360,8 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 			this._lineWidthLabel = new System.Windows.Forms.Label();
 			this._barWidthTrackBar = new System.Windows.Forms.TrackBar();
 			this._barWidthLabel = new System.Windows.Forms.Label();
-			this.linesSectionTitleLabel = new Elteno.Dxp.Forms.Visuals.Plots.LabelWithDivider();
-			this.barsSectionTitleLabel = new Elteno.Dxp.Forms.Visuals.Plots.LabelWithDivider();
+			this.linesSectionTitleLabel = new Elteno.Dxp.Forms.Visuals.LabelWithDivider();
+			this.barsSectionTitleLabel = new Elteno.Dxp.Forms.Visuals.LabelWithDivider();
 			((System.ComponentModel.ISupportInitialize)(this._transparencyTrackBar)).BeginInit();
 			((System.ComponentModel.ISupportInitialize)(this._lineMarkerSizeTrackBar)).BeginInit();
 			((System.ComponentModel.ISupportInitialize)(this._lineWidthControl)).BeginInit();

@@ -9,6 +9,7 @@ using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.License;
 using Elteno.Dxp.Framework.Licenses;
 using Elteno.Dxp.Internal;
+using LicenseManager = Elteno.Dxp.Framework.License.LicenseManager;
 
 #endregion
 

@@ -30,7 +30,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots {
 			this.beforeRadioButton = new System.Windows.Forms.RadioButton();
 			this.afterRadioButton = new System.Windows.Forms.RadioButton();
 			this.showSubtotalsLabel = new System.Windows.Forms.Label();
-			this.calculationsLabel = new Elteno.Dxp.Forms.Visuals.Plots.LabelWithDivider();
+			this.calculationsLabel = new Elteno.Dxp.Forms.Visuals.LabelWithDivider();
 			this.underlyingRowValues = new System.Windows.Forms.RadioButton();
 			this.sumOfCellValues = new System.Windows.Forms.RadioButton();
 			this.calculateTotalsGroupBox = new System.Windows.Forms.GroupBox();

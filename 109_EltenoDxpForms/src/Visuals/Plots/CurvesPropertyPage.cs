@@ -1,3 +1,4 @@
+using LicenseManager = Elteno.Dxp.Framework.License.LicenseManager;
 namespace Elteno.Dxp.Forms.Visuals.Plots
 {
     using System;

@@ -11,7 +11,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots {
 		/// </summary>
 		private void InitializeComponent() {
 			System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(DataAxisPropertyPage));
-			this.axisTrayControl = new Elteno.Dxp.Forms.Visuals.Plots.AxisTrayControl();
+			this.axisTrayControl = new Elteno.Dxp.Forms.Visuals.AxisTrayControl();
 			this.axisTitleLabel = new System.Windows.Forms.Label();
 			this.SuspendLayout();
 			// 

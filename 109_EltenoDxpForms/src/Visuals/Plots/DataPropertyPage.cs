@@ -151,13 +151,13 @@ namespace Elteno.Dxp.Forms.Visuals.Plots {
 		private void InitializeComponent() {
 			ComponentResourceManager resources = new ComponentResourceManager(typeof(DataPropertyPage));
 			this.dataTableLabel = new System.Windows.Forms.Label();
-			this.dataTableTrayControl = new Elteno.Dxp.Forms.Visuals.Plots.DataTableTrayControl();
-			this.markingComboBox = new Elteno.Dxp.Forms.Visuals.Plots.ColorAndTextComboBox();
+			this.dataTableTrayControl = new Elteno.Dxp.Forms.Visuals.DataTableTrayControl();
+			this.markingComboBox = new Elteno.Dxp.Forms.Visuals.ColorAndTextComboBox();
 			this.markingLabel = new System.Windows.Forms.Label();
 			this.dataLimitingControl = new Elteno.Dxp.Forms.Visuals.Plots.DataLimitingControl();
 			this.multipleTablesPropertyControl1 = new Elteno.Dxp.Forms.Visuals.Plots.MultipleTablesPropertyControl();
-			this.matchingLabel = new Elteno.Dxp.Forms.Components.LabelWithDivider();
-			this.dataLimitingLabel = new Elteno.Dxp.Forms.Components.LabelWithDivider();
+			this.matchingLabel = new Elteno.Dxp.Forms.Visuals.LabelWithDivider();
+			this.dataLimitingLabel = new Elteno.Dxp.Forms.Visuals.LabelWithDivider();
 			this.multipleTablesPanel = new System.Windows.Forms.Panel();
 			this.multipleTablesPanel.SuspendLayout();
 			this.SuspendLayout();

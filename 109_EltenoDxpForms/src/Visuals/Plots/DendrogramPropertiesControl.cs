@@ -402,9 +402,9 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
             this.logScaleCheckBox = new System.Windows.Forms.CheckBox();
             this.groupBox3 = new System.Windows.Forms.GroupBox();
             this.showPruneLineCheckBox = new System.Windows.Forms.CheckBox();
-            this.pruneColorBComboBox = new Elteno.Dxp.Forms.Visuals.Plots.ColorComboBox();
-            this.pruneColorAComboBox = new Elteno.Dxp.Forms.Visuals.Plots.ColorComboBox();
-            this.pruneLineColorComboBox = new Elteno.Dxp.Forms.Visuals.Plots.ColorComboBox();
+            this.pruneColorBComboBox = new Elteno.Dxp.Forms.Visuals.ColorComboBox();
+            this.pruneColorAComboBox = new Elteno.Dxp.Forms.Visuals.ColorComboBox();
+            this.pruneLineColorComboBox = new Elteno.Dxp.Forms.Visuals.ColorComboBox();
             this.groupBox1 = new System.Windows.Forms.GroupBox();
             this.dendrogramDataTableTrayControl = new Elteno.Dxp.Forms.Visuals.Plots.DendrogramDataTableTrayControl();
             this.exportButton = new System.Windows.Forms.Button();

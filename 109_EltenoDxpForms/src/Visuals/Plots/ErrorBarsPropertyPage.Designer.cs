@@ -15,13 +15,13 @@ namespace Elteno.Dxp.Forms.Visuals.Plots {
 			System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(ErrorBarsPropertyPage));
 			this.includeInRangeCheckBox = new System.Windows.Forms.CheckBox();
 			this.showEndCapsCheckBox = new System.Windows.Forms.CheckBox();
-			this.colorComboBox = new Elteno.Dxp.Forms.Visuals.Plots.ColorComboBox();
+			this.colorComboBox = new Elteno.Dxp.Forms.Visuals.ColorComboBox();
 			this.colorCustom = new System.Windows.Forms.RadioButton();
 			this.colorSameAsMarker = new System.Windows.Forms.RadioButton();
 			this.colorLabel = new System.Windows.Forms.Label();
-			this.lowerAxisTrayControl = new Elteno.Dxp.Forms.Visuals.Plots.AxisTrayControl();
+			this.lowerAxisTrayControl = new Elteno.Dxp.Forms.Visuals.AxisTrayControl();
 			this.lowerLabel = new System.Windows.Forms.Label();
-			this.upperAxisTrayControl = new Elteno.Dxp.Forms.Visuals.Plots.AxisTrayControl();
+			this.upperAxisTrayControl = new Elteno.Dxp.Forms.Visuals.AxisTrayControl();
 			this.upperLabel = new System.Windows.Forms.Label();
 			this.visibleErrorBarsLabel = new System.Windows.Forms.Label();
 			this.settingsGroupBox = new System.Windows.Forms.GroupBox();
@@ -169,13 +169,13 @@ namespace Elteno.Dxp.Forms.Visuals.Plots {
 
 		private System.Windows.Forms.CheckBox includeInRangeCheckBox;
 		private System.Windows.Forms.CheckBox showEndCapsCheckBox;
-		private Elteno.Dxp.Forms.Visuals.Plots.ColorComboBox colorComboBox;
+		private Elteno.Dxp.Forms.Visuals.ColorComboBox colorComboBox;
 		private System.Windows.Forms.RadioButton colorCustom;
 		private System.Windows.Forms.RadioButton colorSameAsMarker;
 		private System.Windows.Forms.Label colorLabel;
-		private Elteno.Dxp.Forms.Visuals.Plots.AxisTrayControl lowerAxisTrayControl;
+		private Elteno.Dxp.Forms.Visuals.AxisTrayControl lowerAxisTrayControl;
 		private System.Windows.Forms.Label lowerLabel;
-		private Elteno.Dxp.Forms.Visuals.Plots.AxisTrayControl upperAxisTrayControl;
+		private Elteno.Dxp.Forms.Visuals.AxisTrayControl upperAxisTrayControl;
 		private System.Windows.Forms.Label upperLabel;
 		private System.Windows.Forms.Label visibleErrorBarsLabel;
 		private System.Windows.Forms.GroupBox settingsGroupBox;

@@ -4,6 +4,7 @@ using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.Styles;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
+using Elteno.Dxp.Application.Visuals.Styles;
 
 namespace Elteno.Dxp.Forms.Visuals.Plots
 {

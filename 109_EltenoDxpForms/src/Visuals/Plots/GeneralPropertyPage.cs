@@ -1,3 +1,4 @@
+using Panel = System.Windows.Forms.Panel;
 namespace Elteno.Dxp.Forms.Visuals.Plots
 {
     using System;

@@ -5,7 +5,7 @@ using Elteno.Dxp.Application.ExpressionAdapter;
 using Elteno.Dxp.Application.Visuals;
 using Elteno.Dxp.Application.Visuals.Components;
 using Elteno.Dxp.Application.Visuals.Miniatures;
-using Elteno.Dxp.Forms.Services.Images;
+using Elteno.Dxp.Web.Actions.Services.Images;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Internal;
 
@@ -125,17 +125,17 @@ namespace Elteno.Dxp.Forms.Visuals.Plots {
 		private void InitializeComponent() {
 			System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(KpiVisualizationAxesPropertyPage));
 			this.comparativeValueLabel = new System.Windows.Forms.Label();
-			this.performanceAxisTrayControl = new Elteno.Dxp.Forms.Visuals.Plots.AxisTrayControl();
-			this.tileAxisTrayControl = new Elteno.Dxp.Forms.Visuals.Plots.AxisTrayControl();
+			this.performanceAxisTrayControl = new Elteno.Dxp.Forms.Visuals.AxisTrayControl();
+			this.tileAxisTrayControl = new Elteno.Dxp.Forms.Visuals.AxisTrayControl();
 			this.buttonTileSettings = new System.Windows.Forms.Button();
 			this.label1 = new System.Windows.Forms.Label();
-			this.yAxisTrayControl = new Elteno.Dxp.Forms.Visuals.Plots.AxisTrayControl();
+			this.yAxisTrayControl = new Elteno.Dxp.Forms.Visuals.AxisTrayControl();
 			this.yAxisLabel = new System.Windows.Forms.Label();
-			this.xAxisTrayControl = new Elteno.Dxp.Forms.Visuals.Plots.AxisTrayControl();
+			this.xAxisTrayControl = new Elteno.Dxp.Forms.Visuals.AxisTrayControl();
 			this.xAxisSettingsButton = new System.Windows.Forms.Button();
 			this.xAxisLabel = new System.Windows.Forms.Label();
 			this.showTimeLabelInTileCheckBox = new System.Windows.Forms.CheckBox();
-			this.dividerLabel = new Elteno.Dxp.Forms.Visuals.Plots.LabelWithDivider();
+			this.dividerLabel = new Elteno.Dxp.Forms.Visuals.LabelWithDivider();
 			this.SuspendLayout();
 			// 
 			// comparativeValueLabel

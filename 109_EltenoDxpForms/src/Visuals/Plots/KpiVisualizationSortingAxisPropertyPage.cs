@@ -4,7 +4,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using Elteno.Dxp.Application.ExpressionAdapter;
 using Elteno.Dxp.Application.Visuals;
-using Elteno.Dxp.Forms.Services.Images;
+using Elteno.Dxp.Web.Actions.Services.Images;
 using Elteno.Dxp.Internal;
 
 namespace Elteno.Dxp.Forms.Visuals.Plots {
@@ -69,7 +69,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots {
 		/// </summary>
 		private void InitializeComponent() {
 			System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(KpiVisualizationSortingAxisPropertyPage));
-			this.sortAxisTrayControl = new Elteno.Dxp.Forms.Visuals.Plots.AxisTrayControl();
+			this.sortAxisTrayControl = new Elteno.Dxp.Forms.Visuals.AxisTrayControl();
 			this.yAxisLabel = new System.Windows.Forms.Label();
 			this.sortInfoLabel = new System.Windows.Forms.Label();
 			this.SuspendLayout();

@@ -1,3 +1,5 @@
+using MapChart = Elteno.Dxp.Application.Visuals.Maps.MapChart;
+using MapChartLayerCollection = Elteno.Dxp.Application.Visuals.Maps.MapChartLayerCollection;
 namespace Elteno.Dxp.Forms.Visuals.Plots {
 	using System;
 	using System.ComponentModel;

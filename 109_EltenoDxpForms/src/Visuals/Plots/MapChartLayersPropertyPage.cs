@@ -21,6 +21,9 @@ using Elteno.Dxp.Framework.Library;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Internal.Utilities.Collections;
 using Elteno.Dxp.Web;
+using MapChart = Elteno.Dxp.Application.Visuals.Maps.MapChart;
+using MapChartLayer = Elteno.Dxp.Application.Visuals.Maps.MapChartLayer;
+using MapChartLayerCollection = Elteno.Dxp.Application.Visuals.Maps.MapChartLayerCollection;
 
 namespace Elteno.Dxp.Forms.Visuals.Plots
 {
@@ -920,7 +923,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
             this.addButton = new System.Windows.Forms.Button();
             this.propertiesButton = new System.Windows.Forms.Button();
             this.addButtonContextMenuStrip = new System.Windows.Forms.ContextMenuStrip(this.components);
-            this.layersListView = new global::Elteno.Dxp.Forms.Visuals.Plots.NoCheckOnDoubleClickListView();
+            this.layersListView = new global::Elteno.Dxp.Forms.Visuals.NoCheckOnDoubleClickListView();
             this.visibleColumnHeader = new System.Windows.Forms.ColumnHeader();
             this.titleColumnHeader = new System.Windows.Forms.ColumnHeader();
             this.typeColumnHeader = new System.Windows.Forms.ColumnHeader();

@@ -125,7 +125,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 		private void InitializeComponent()
 		{
 			System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(MarkerRotationPropertyPage));
-			this.axisTrayControl = new Elteno.Dxp.Forms.Visuals.Plots.AxisTrayControl();
+			this.axisTrayControl = new Elteno.Dxp.Forms.Visuals.AxisTrayControl();
 			this.columnsLabel = new System.Windows.Forms.Label();
 			this.clockwiseRadioButton = new System.Windows.Forms.RadioButton();
 			this.counterclockwiseRadioButton = new System.Windows.Forms.RadioButton();
@@ -191,7 +191,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 			/// <summary>
 			/// The axis tray holding the axis that are marker rotation related.
 			/// </summary>
-		private Elteno.Dxp.Forms.Visuals.Plots.AxisTrayControl axisTrayControl;
+		private Elteno.Dxp.Forms.Visuals.AxisTrayControl axisTrayControl;
 
 			/// <summary>
 			/// The columns label required for the tray.

@@ -327,8 +327,8 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 				this.addMarkingButton = new System.Windows.Forms.Button();
 				this.markingLabel = new System.Windows.Forms.Label();
 				this.limitingLabel = new System.Windows.Forms.Label();
-				this.markingComboBox = new Elteno.Dxp.Forms.Visuals.Plots.ColorAndTextComboBox();
-				this.limitingListView = new Elteno.Dxp.Forms.Visuals.Plots.ColorAndTextListView();
+				this.markingComboBox = new Elteno.Dxp.Forms.Visuals.ColorAndTextComboBox();
+				this.limitingListView = new Elteno.Dxp.Forms.Visuals.ColorAndTextListView();
 				this.SuspendLayout();
 				// 
 				// addMarkingButton

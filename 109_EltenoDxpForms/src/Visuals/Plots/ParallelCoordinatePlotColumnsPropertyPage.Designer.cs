@@ -243,7 +243,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
         void InitializeComponent()
         {
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(ParallelCoordinatePlotColumnsPropertyPage));
-            selectColumns = new Elteno.Dxp.Forms.Visuals.Plots.SelectColumnsControl();
+            selectColumns = new Elteno.Dxp.Forms.Visuals.SelectColumnsControl();
             this.SuspendLayout();
             // 
             // selectColumns

@@ -9,6 +9,7 @@ using Elteno.Dxp.Data;
 using Elteno.Dxp.Forms.Framework.Utilities;
 using Elteno.Dxp.Forms.Properties;
 using Elteno.Dxp.Internal;
+using Range = Elteno.Dxp.Data.Range;
 
 namespace Elteno.Dxp.Forms.Visuals.Plots
 {

@@ -1,3 +1,5 @@
+using Elteno.Dxp.Application.Visuals;
+using Elteno.Dxp.Application.Visuals.Components;
 namespace Elteno.Dxp.Forms.Visuals.Plots {
     using System;
     using System.ComponentModel;

@@ -8,6 +8,7 @@ using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 
 using ExpressionAdapter = Elteno.Dxp.Application.ExpressionAdapter;
+using MapChart = Elteno.Dxp.Application.Visuals.Maps.MapChart;
 
 namespace Elteno.Dxp.Forms.Visuals.Plots
 {

@@ -191,10 +191,10 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 			System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(ScatterPlotLineConnectionPropertyPage));
 			this.orderByLabel = new System.Windows.Forms.Label();
 			this.drawArrowsCheckBox = new System.Windows.Forms.CheckBox();
-			this.orderByTrayControl = new Elteno.Dxp.Forms.Visuals.Plots.AxisTrayControl();
+			this.orderByTrayControl = new Elteno.Dxp.Forms.Visuals.AxisTrayControl();
 			this.connectMarkersByLabel = new System.Windows.Forms.Label();
-			this.connectByTrayControl = new Elteno.Dxp.Forms.Visuals.Plots.AxisTrayControl();
-			this.colorComboBox = new Elteno.Dxp.Forms.Visuals.Plots.ColorComboBox();
+			this.connectByTrayControl = new Elteno.Dxp.Forms.Visuals.AxisTrayControl();
+			this.colorComboBox = new Elteno.Dxp.Forms.Visuals.ColorComboBox();
 			this.widthNumericUpDown = new System.Windows.Forms.NumericUpDown();
 			this.label1 = new System.Windows.Forms.Label();
 			this.label2 = new System.Windows.Forms.Label();

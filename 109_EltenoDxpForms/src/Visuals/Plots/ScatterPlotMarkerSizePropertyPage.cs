@@ -828,7 +828,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
             this.maximumLabel = new System.Windows.Forms.Label();
             this.ratioScaleRadioButton = new System.Windows.Forms.RadioButton();
             this.intervalScaleRadioButton = new System.Windows.Forms.RadioButton();
-            this.axisTrayControl1 = new Elteno.Dxp.Forms.Visuals.Plots.AxisTrayControl();
+            this.axisTrayControl1 = new Elteno.Dxp.Forms.Visuals.AxisTrayControl();
             this.label1 = new System.Windows.Forms.Label();
             this.limitLabel = new System.Windows.Forms.Label();
             this.limitValueComboBox = new System.Windows.Forms.ComboBox();

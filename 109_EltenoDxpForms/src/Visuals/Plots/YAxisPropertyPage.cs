@@ -1060,7 +1060,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
             this.components = new System.ComponentModel.Container();
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(YAxisPropertyPage));
             this.rangeControl = new Elteno.Dxp.Forms.Visuals.Plots.AxisRangeControl();
-            this.axisTrayControl = new Elteno.Dxp.Forms.Visuals.Plots.AxisTrayControl();
+            this.axisTrayControl = new Elteno.Dxp.Forms.Visuals.AxisTrayControl();
             this.displayGridlines = new System.Windows.Forms.CheckBox();
             this.logScaleCheckBox = new System.Windows.Forms.CheckBox();
             this.reverseCheckBox = new System.Windows.Forms.CheckBox();

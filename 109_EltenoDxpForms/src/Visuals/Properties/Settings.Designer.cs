@@ -2,7 +2,7 @@ using System.Configuration;
 using Elteno.Dxp.Internal;
 
 // ReSharper disable once CheckNamespace
-namespace Elteno.Dxp.Forms.Visuals.Properties
+namespace Elteno.Dxp.Forms.Properties
 {
 	/// <summary>
 	/// Settings class.

@@ -6,6 +6,7 @@ namespace Elteno.Dxp.Internal.Utilities.Collections
     /// Two values kept together. Pairs with equal components are equal, so a pair can be a
     /// dictionary key.
     /// </summary>
+    [System.Serializable]
     internal class Pair<TFirst, TSecond>
     {
         public Pair()

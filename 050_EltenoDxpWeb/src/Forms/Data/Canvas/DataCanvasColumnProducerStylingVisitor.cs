@@ -7,6 +7,7 @@ using Elteno.Dxp.Data.Producers;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.Styles;
 using Elteno.Dxp.Internal.Utilities.Collections;
+using Elteno.Dxp.Internal.Utilities;
 
 namespace Elteno.Dxp.Web.Forms.Data.Canvas
 {

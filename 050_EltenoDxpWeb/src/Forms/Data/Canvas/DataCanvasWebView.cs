@@ -62,7 +62,7 @@ namespace Elteno.Dxp.Web.Forms.Data.Canvas
                 case Dxp.Data.Canvas.DataCanvasItemType.DataFunction:
                     this.currentView = AddChild(new DataFunctionsCanvasWebView(this.impl));
                     break;
-                case Dxp.Data.Canvas.DataCanvasItemType.Overview:
+                case Dxp.Data.Canvas.DataCanvasItemType.DataTableOverview:
                     this.currentView = AddChild(new DataTableOverviewCanvasWebView(this.impl));
                     break;
                 default:

@@ -105,7 +105,7 @@ namespace Elteno.Dxp.Web.Forms.Data.Canvas
                     break;
                 case Commands.SetTabMode:
                     // A missing or unparseable tabMode resets the view to Preview.
-                    Model.CurrentTab = objArgs.GetEnumValue("tabMode", TabMode.Preview);
+                    Model.CurrentTab = objArgs.GetEnumValue("tabMode", TabMode.Data);
                     break;
                 case Commands.GetPreviewTable:
                     // The preview child is cleared on dispose, so commands that arrive late are
@@ -206,7 +206,7 @@ namespace Elteno.Dxp.Web.Forms.Data.Canvas
             if (dataFunction.DocumentNodeId.ToString() == nodeId)
             {
                 builder = builder.AddDetailGroup(Resources.DataTableHistory_DataFunctionInstance);
-                dataFunction.DataFunctionDefinition.GenerateDataHistory(builder);
+                dataFunction.DataFunctionDefinition.GenerateDataHistory(builder, false);
                 builder.AddDetail(Resources.DataTableHistory_UpdateBehavior, dataFunction.UpdateBehavior == DataFunctionUpdateBehavior.Automatic ? Resources.DataTableHistory_Automatic : Resources.DataTableHistory_Manual);
             }
             else if (model.TryGetSelectedDataFunctionInputSource(dataFunction, out DataFunctionInput? input, out InputParameter? _))
@@ -277,13 +277,13 @@ namespace Elteno.Dxp.Web.Forms.Data.Canvas
 
             List<TabMode> modes = new List<TabMode>();
 
-            modes.Add(TabMode.History);
+            modes.Add(TabMode.Info);
 
             // History is always offered. Preview is offered only when the selected node is not the
             // function itself, because only inputs and outputs have table data.
             if (nodeType != Elteno.Dxp.Data.Canvas.DataFunctionsCanvas.DataFunctionNodeType.DataFunction)
             {
-                modes.Add(TabMode.Preview);
+                modes.Add(TabMode.Data);
             }
             return modes;
         }
@@ -329,7 +329,7 @@ namespace Elteno.Dxp.Web.Forms.Data.Canvas
             // The null-conditional guards only the icon fields; the loops below dereference
             // DataFunctionDefinition directly.
             result["iconPath"] = dataFunction.DataFunctionDefinition?.Category.IconPathRelative;
-            result["iconData"] = dataFunction.DataFunctionDefinition?.CustomIconBase64;
+            result["iconData"] = dataFunction.DataFunctionDefinition?.CustomIcon is byte[] customIcon ? Convert.ToBase64String(customIcon) : null;
 
             List<JsonBundle> inputs = new List<JsonBundle>();
             foreach (InputParameter input in dataFunction.DataFunctionDefinition.InputParameters)
@@ -345,19 +345,19 @@ namespace Elteno.Dxp.Web.Forms.Data.Canvas
                         .Add("detailsStepName", Strings.Truncate(detailsStepLabel, MaxLength))
                         .Add("additionalInfo", Strings.Truncate(additionalInfo, MaxLength))
                         .Add("selected", (dataFunctionInput.DocumentNodeId.ToString() == nodeId))
-                        .Add("nodeType", DataFunctionsCanvas.DataFunctionNodeType.ParameterInputSource);
+                        .Add("nodeType", DataFunctionsCanvas.DataFunctionNodeType.InputSource);
                 }
 
                 // This id does not come from a document node: it joins the parameter name with the
-                // enum name, so a parameter "x" gives "x_Input". SetSelectedDataFunctionNode
+                // enum name, so a parameter "x" gives "x_InputParameter". SetSelectedDataFunctionNode
                 // receives it back as a plain string, and the "selected" flag compares against it.
-                string id = input.Name + "_" + DataFunctionsCanvas.DataFunctionNodeType.Input;
+                string id = input.Name + "_" + DataFunctionsCanvas.DataFunctionNodeType.InputParameter;
                 inputs.Add(new JsonBundle()
                     .Add("id", id)
                     .Add("displayName", Strings.Truncate(input.DisplayName, MaxLength))
                     .Add("detailsStepName", Strings.Truncate(Localization.Format(GetParameterTypeLabel(input.ParameterType), input.DisplayName), MaxLength))
                     .Add("selected", (id == nodeId))
-                    .Add("nodeType", DataFunctionsCanvas.DataFunctionNodeType.Input)
+                    .Add("nodeType", DataFunctionsCanvas.DataFunctionNodeType.InputParameter)
                     .Add("parameterType", input.ParameterType)
                     .Add("source", source));
             }
@@ -525,22 +525,22 @@ namespace Elteno.Dxp.Web.Forms.Data.Canvas
             switch (nodeType)
             {
                 case Elteno.Dxp.Data.Canvas.DataFunctionsCanvas.DataFunctionNodeType.DataFunction:
-                case Elteno.Dxp.Data.Canvas.DataFunctionsCanvas.DataFunctionNodeType.ParameterInputSource:
-                case Elteno.Dxp.Data.Canvas.DataFunctionsCanvas.DataFunctionNodeType.ResultOutputTarget:
+                case Elteno.Dxp.Data.Canvas.DataFunctionsCanvas.DataFunctionNodeType.InputSource:
+                case Elteno.Dxp.Data.Canvas.DataFunctionsCanvas.DataFunctionNodeType.OutputParameter:
                     // For these node types the id is a document node Guid; if "id" is missing or
                     // not a Guid, the default Guid's string is passed and no real node will match
                     // it.
                     args.TryGetGuid("id", out Guid guid);
                     model.SetSelectedDataFunctionNode(dataFunction!, nodeType, guid.ToString());
                     break;
-                case Elteno.Dxp.Data.Canvas.DataFunctionsCanvas.DataFunctionNodeType.Input:
+                case Elteno.Dxp.Data.Canvas.DataFunctionsCanvas.DataFunctionNodeType.InputParameter:
                 case Elteno.Dxp.Data.Canvas.DataFunctionsCanvas.DataFunctionNodeType.OutputTarget:
                     string id = args.GetString("id", null!);
                     model.SetSelectedDataFunctionNode(dataFunction!, nodeType, id);
                     break;
-                // DataTable is a known node type that this view never selects, so it is ignored
+                // Edit is a known node type that this view never selects, so it is ignored
                 // rather than rejected.
-                case DataFunctionsCanvas.DataFunctionNodeType.DataTable:
+                case DataFunctionsCanvas.DataFunctionNodeType.Edit:
                     break;
                 default:
                     throw new ArgumentOutOfRangeException(nameof(nodeType), "Invalid value");
@@ -551,7 +551,7 @@ namespace Elteno.Dxp.Web.Forms.Data.Canvas
         {
             // While the History tab is active, or when no preview can be shown for the selection,
             // the grid is emptied instead of computed.
-            if (Model.CurrentTab == TabMode.History || !Model.CanShowPreviewForSelected(out _, out _, out _))
+            if (Model.CurrentTab == TabMode.Info || !Model.CanShowPreviewForSelected(out _, out _, out _))
             {
                 dataPreviewWebView?.UpdateWithEmptyData();
                 return;
@@ -618,19 +618,19 @@ namespace Elteno.Dxp.Web.Forms.Data.Canvas
             string detailsStepLabelKey;
             switch (type)
             {
-                case DataFunctionInputType.ColumnSearchExpressionInput:
+                case DataFunctionInputType.ColumnSearch:
                     detailsStepLabelKey = WebControlResources.DataFunctionCanvasDetails_SearchExpressionInput;
                     // For a search expression, the table-side text goes to additionalInfo and the
                     // expression goes to value. That is the reverse of the argument order used for
-                    // DataTableInput.
+                    // Table.
                     input.TryGetColumnSearchExpression(out additionalInfo, out value);
                     break;
-                case DataFunctionInputType.DataTableInput:
+                case DataFunctionInputType.Table:
                     detailsStepLabelKey = WebControlResources.DataFunctionCanvasDetails_Table;
                     input.TryGetColumnSearchExpression(out value, out string _);
                     additionalInfo = string.Empty;
                     break;
-                case DataFunctionInputType.DataTableReferenceColumn:
+                case DataFunctionInputType.Column:
                     detailsStepLabelKey = WebControlResources.DataFunctionCanvasDetails_Column;
                     // For a single column, only the first name is shown. If the list is empty,
                     // value and additionalInfo become null instead of empty.
@@ -641,7 +641,7 @@ namespace Elteno.Dxp.Web.Forms.Data.Canvas
                         additionalInfo = name?.TableName;
                     }
                     break;
-                case DataFunctionInputType.DataTableReferenceColumns:
+                case DataFunctionInputType.Columns:
                     detailsStepLabelKey = WebControlResources.DataFunctionCanvasDetails_Columns;
                     if (input.TryGetSimpleColumnNames(out IList<QualifiedName>? names))
                     {
@@ -652,7 +652,7 @@ namespace Elteno.Dxp.Web.Forms.Data.Canvas
                         additionalInfo = name?.TableName;
                     }
                     break;
-                case DataFunctionInputType.ManualValueInput:
+                case DataFunctionInputType.Value:
                     detailsStepLabelKey = WebControlResources.DataFunctionCanvasDetails_ManualValueInput;
                     if (input.TryGetValue(out DataValue inputValue))
                     {
@@ -666,17 +666,17 @@ namespace Elteno.Dxp.Web.Forms.Data.Canvas
                     }
                     additionalInfo = string.Empty;
                     break;
-                case DataFunctionInputType.PropertySource:
+                case DataFunctionInputType.DocumentProperty:
                     detailsStepLabelKey = WebControlResources.DataFunctionCanvasDetails_DocumentProperty;
                     input.TryGetSimpleDocumentPropertyName(out value);
 
                     additionalInfo = string.Empty;
                     break;
-                case DataFunctionInputType.TablePropertySource:
+                case DataFunctionInputType.DataTableProperty:
                     detailsStepLabelKey = WebControlResources.DataFunctionCanvasDetails_DataTableProperty;
-                    input.TryGetSingleTablePropertyNameWithoutValidCheck(ref additionalInfo, ref value);
+                    input.TryGetSingleTablePropertyNameWithoutValidCheck(out additionalInfo, out value);
                     break;
-                case DataFunctionInputType.ColumnPropertySource:
+                case DataFunctionInputType.ColumnProperty:
                     detailsStepLabelKey = WebControlResources.DataFunctionCanvasDetails_ColumnProperty;
                     if (input.TryGetSimpleColumnPropertyName(out QualifiedName tableProperty, out value))
                     {
@@ -685,12 +685,12 @@ namespace Elteno.Dxp.Web.Forms.Data.Canvas
                         additionalInfo = tableProperty.Name + (tableProperty.HasTableName ? ", " + tableProperty.TableName : string.Empty);
                     }
                     break;
-                case DataFunctionInputType.CustomExpressionInput:
+                case DataFunctionInputType.Expression:
                     detailsStepLabelKey = WebControlResources.DataFunctionCanvasDetails_CustomExpressionInput;
                     value = input.Expression;
                     additionalInfo = input.DataTableReference?.Name ?? string.Empty;
                     break;
-                case DataFunctionInputType.ColumnKeyword:
+                case DataFunctionInputType.None:
                     detailsStepLabelKey = string.Empty;
                     value = string.Empty;
                     additionalInfo = string.Empty;
@@ -698,7 +698,7 @@ namespace Elteno.Dxp.Web.Forms.Data.Canvas
                 default:
                     throw new EnumNotImplementedException<DataFunctionInputType>(type);
             }
-            // ColumnKeyword has no label key, so its label is empty instead of a format of an
+            // None has no label key, so its label is empty instead of a format of an
             // empty string.
             if (!string.IsNullOrEmpty(detailsStepLabelKey))
             {
@@ -789,7 +789,7 @@ namespace Elteno.Dxp.Web.Forms.Data.Canvas
                 {
                     displayName = output.PropertyName;
 
-                    if (output.ResultingProperty is not null && output.OutputType == DataFunctionOutputType.TableProperty)
+                    if (output.ResultingProperty is not null && output.OutputType == DataFunctionOutputType.DataTableProperty)
                     {
                         dataBundle["additionalInfo"] = output.DataTable is null ? null : Strings.Truncate(output.DataTable.Name, MaxLength);
                     }
@@ -816,7 +816,7 @@ namespace Elteno.Dxp.Web.Forms.Data.Canvas
                     case DataFunctionOutputType.ColumnProperty:
                         detailsStepDataFunctionDisplayName = Localization.Format(Resources.PropertyOutput_ColumnProperty, displayName);
                         break;
-                    case DataFunctionOutputType.TableProperty:
+                    case DataFunctionOutputType.DataTableProperty:
                         detailsStepDataFunctionDisplayName = Localization.Format(Resources.PropertyOutput_TableProperty, displayName);
                         break;
                     // Property outputs can only target document, column or table properties; any
@@ -887,7 +887,7 @@ namespace Elteno.Dxp.Web.Forms.Data.Canvas
                     ["id"] = output.DocumentNodeId,
                     ["selected"] = (output.DocumentNodeId.ToString() == selectedNodeId),
                     ["outputType"] = output.OutputType,
-                    ["nodeType"] = DataFunctionsCanvas.DataFunctionNodeType.ResultOutputTarget
+                    ["nodeType"] = DataFunctionsCanvas.DataFunctionNodeType.OutputParameter
                 };
                 return dataBundle;
             }

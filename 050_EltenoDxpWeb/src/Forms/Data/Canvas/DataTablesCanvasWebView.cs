@@ -55,7 +55,7 @@ namespace Elteno.Dxp.Web.Forms.Data.Canvas
 
 			// A change of active table, the table list or the canvas settings schedules a redraw.
 			// The mutable trigger also follows changes inside whichever table is currently active.
-			var activeTableTrigger   = Trigger.CreateMutablePropertyTrigger(Model, DataTablesCanvas.PropertyNames.ActiveTable, ActiveTableReferenceTrigger_);
+			var activeTableTrigger   = Trigger.CreateMutablePropertyTrigger<DataTable>(Model, DataTablesCanvas.PropertyNames.ActiveTable, ActiveTableReferenceTrigger_);
 			var dataCanvasViewTrigger = Trigger.CreatePropertyTrigger(Model, DataCanvasView.PropertyNames.Settings);
 			AddEventHandler(() =>
 			{
@@ -63,7 +63,7 @@ namespace Elteno.Dxp.Web.Forms.Data.Canvas
 			}, activeTableTrigger, base.Model.TablesTrigger, dataCanvasViewTrigger);
 			AddEventHandler(UpdateSubscription, Trigger.CreatePropertyTrigger(Model, DataTablesCanvas.PropertyNames.ActiveTable));
 
-			AddEventHandler(UpdateAwaitingData, Trigger.CreateMutablePropertyTrigger(Model, DataTablesCanvas.PropertyNames.ActiveTable, dt => dt.GetStreamingDataTrigger()));
+			AddEventHandler(UpdateAwaitingData, Trigger.CreateMutablePropertyTrigger<DataTable>(Model, DataTablesCanvas.PropertyNames.ActiveTable, dt => dt.GetStreamingDataTrigger()));
 
 			editTableModeProducerTableWebView = AddChild(ReaderPreviewGridView.CreateInitiallyEmpty((IServiceProvider) Model, 100, false, false));
 			dataTableSettingsPopout = AddChild(new DataTableSettingsPopoutWebView(impl.DataManager));
@@ -181,7 +181,7 @@ namespace Elteno.Dxp.Web.Forms.Data.Canvas
 					Model.UpperPaneHeightPercentage = jsonArguments.GetDouble("upperPaneHeightPercentage", 0d);
 					break;
 				case Commands.SetTabMode:
-					Model.CurrentTab = jsonArguments.GetEnumValue<TabMode>("tabMode", TabMode.Values);
+					Model.CurrentTab = jsonArguments.GetEnumValue<TabMode>("tabMode", TabMode.Data);
 					break;
 				case Commands.GetPreviewTable:
 					if (editTableModeProducerTableWebView != null)
@@ -411,7 +411,7 @@ namespace Elteno.Dxp.Web.Forms.Data.Canvas
 			{
 				{ "id", table.Id },
 				{ "type", "table" },
-				{ "itemType", DataCanvasItemType.Table.ToString() },
+				{ "itemType", DataCanvasItemType.DataTable.ToString() },
 				{ "selected", itemId == table.Id },
 				{ "displayName", table.Name },
 				{ "iconPath", "Images/Data/EditTable/DataTable.svg" },
@@ -686,7 +686,7 @@ namespace Elteno.Dxp.Web.Forms.Data.Canvas
 			{
 				{ "itemId", table.Id },
 				{ "name", table.Name },
-				{ "type", DataCanvasItemType.Table.ToString() },
+				{ "type", DataCanvasItemType.DataTable.ToString() },
 				{ "isExternal", table.IsExternal },
 				{ "numPrimaryKeyColumns", primaryKeyColumnsCount },
 				{ "canReloadLinkedData", table.CanReloadLinkedData() },
@@ -743,7 +743,7 @@ namespace Elteno.Dxp.Web.Forms.Data.Canvas
 
 			var jsonInfoSettings = new JsonBundle();
 			jsonInfoSettings["tabMode"] = model.CurrentTab;
-			jsonInfoSettings["availableTabModes"] = new List<TabMode> { TabMode.Transformations, TabMode.Values, TabMode.ColumnProperties, TabMode.TableProperties };
+			jsonInfoSettings["availableTabModes"] = new List<TabMode> { TabMode.Info, TabMode.Data, TabMode.ColumnProperties, TabMode.TableProperties };
 
 			jsonInfoSettings["canShowPreview"] = model.CanShowPreviewForSelected(out var noPreviewReason, out var rowCount, out var columnCount);
 			jsonInfoSettings["noPreviewReason"] = noPreviewReason;
@@ -885,7 +885,7 @@ namespace Elteno.Dxp.Web.Forms.Data.Canvas
 		{
 			// The Transformations tab and selections that cannot be previewed both get an empty
 			// grid, so no preview data is computed for them.
-			if (Model.CurrentTab == TabMode.Transformations || !Model.CanShowPreviewForSelected(out _, out _, out _))
+			if (Model.CurrentTab == TabMode.Info || !Model.CanShowPreviewForSelected(out _, out _, out _))
 			{
 				editTableModeProducerTableWebView.UpdateWithEmptyData();
 			}
@@ -927,7 +927,7 @@ namespace Elteno.Dxp.Web.Forms.Data.Canvas
 				{
 					switch (model.CurrentTab)
 					{
-						case TabMode.Values:
+						case TabMode.Data:
 							cxxViewResult = producer.GetViewResult();
 							break;
 						// Both properties tabs build an empty table that carries only column
@@ -946,7 +946,7 @@ namespace Elteno.Dxp.Web.Forms.Data.Canvas
 
 				switch (model.CurrentTab)
 				{
-					case TabMode.Values:
+					case TabMode.Data:
 						var tableCellMapStyling = new TableCellMapStyling();
 						var stylingVisitor = new DataCanvasColumnProducerStylingVisitor(tableCellMapStyling, rowColors);
 						producer.Accept(stylingVisitor);
@@ -1133,7 +1133,7 @@ namespace Elteno.Dxp.Web.Forms.Data.Canvas
 				{
 					// A property unknown to the registry is still listed. A known property is
 					// listed only when it is visible to the user and has a data type.
-					if (!propertyRegistry.TryGetProperty(DataPropertyClass.ResultProperty, propName, ref dataProperty) ||
+					if (!propertyRegistry.TryGetProperty(DataPropertyClass.Table, propName, out dataProperty) ||
 					    (dataProperty.IsUserVisible && dataProperty.DataType != null))
 					{
 						resultProperties.SetProperty(propName, dataPropertyContainer.GetProperty(propName));

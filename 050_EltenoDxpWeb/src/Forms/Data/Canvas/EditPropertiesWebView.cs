@@ -33,13 +33,13 @@ namespace Elteno.Dxp.Web.Forms.Data.Canvas
 
 			// The mutable trigger is rebuilt for each new active table, so changes to that table's
 			// columns, column visibility or table properties also cause an update.
-			var activeTableTrigger = Trigger.CreateMutablePropertyTrigger(Model, DataTablesCanvas.PropertyNames.ActiveTable, ActiveTableReferenceTrigger_);
+			var activeTableTrigger = Trigger.CreateMutablePropertyTrigger<DataTable>(Model, DataTablesCanvas.PropertyNames.ActiveTable, ActiveTableReferenceTrigger_);
 			var settingsTrigger = Trigger.CreatePropertyTrigger(Model, DataCanvasView.PropertyNames.Settings);
 
 			// Every watched change only schedules an update, and each scheduled update ends in one
 			// "update" event through OnUpdateRequired.
 			AddEventHandler(
-				delegate
+				() =>
 				{
 					ScheduleUpdate();
 				},
@@ -48,7 +48,7 @@ namespace Elteno.Dxp.Web.Forms.Data.Canvas
 
 		Dictionary<DataPropertyClass, HashSet<string>> SelectedItems { get; }
 
-		SortOrderSettings SortOrderSettings { get; set; }
+		EditProperties.SortOrderSettings SortOrderSettings { get; set; }
 
 		protected override void OnUpdateRequired(bool isStreaming)
 		{
@@ -78,7 +78,7 @@ namespace Elteno.Dxp.Web.Forms.Data.Canvas
 			switch (method)
 			{
 				case "GetInitialState":
-					return new InitialState(
+					return new EditProperties.InitialState(
 						BuildSettings(snapshotNode),
 						SelectedItems[DataPropertyClass.Column].ToArray(),
 						SelectedItems[DataPropertyClass.Table].ToArray(),
@@ -131,27 +131,27 @@ namespace Elteno.Dxp.Web.Forms.Data.Canvas
 					!p.IsListValued;
 			}
 
-			bool columnMode = snapshotNode.CurrentTab == TabMode.Column;
+			bool columnMode = snapshotNode.CurrentTab == TabMode.ColumnProperties;
 			// Each tab has its own search string. A null search string here would throw.
 			string propertySearchString = (columnMode ? snapshotNode.ColumnPropertySearchString : snapshotNode.TablePropertySearchString).Trim().ToLower();
 
 			bool isFinalDataTableNode = snapshotNode.SelectedNodeIsFinalDataTableNode();
-			List<ITableColumn> columnProperties = new List<ITableColumn>();
-			List<ITableRow> properties = new List<ITableRow>(); // columnMode ? Column properties : Table properties
-			List<ITableAction> actions = new List<ITableAction>();
+			List<EditProperties.ITableColumn> columnProperties = new List<EditProperties.ITableColumn>();
+			List<EditProperties.ITableRow> properties = new List<EditProperties.ITableRow>(); // columnMode ? Column properties : Table properties
+			List<EditProperties.ITableAction> actions = new List<EditProperties.ITableAction>();
 
 			// Outside edit mode, or when the selected node is not a final table node, the header,
 			// rows and actions are all empty arrays.
 			if (isFinalDataTableNode && snapshotNode.IsInEditPropertiesMode)
 			{
-				columnProperties.Add(new ITableColumn(Dxp.Web.WebControlResources.DataCanvas_ItemPropertyName));
-				columnProperties.Add(new ITableColumn(Dxp.Web.WebControlResources.DataCanvas_ItemDescription));
-				columnProperties.Add(new ITableColumn(Dxp.Web.WebControlResources.DataCanvas_PropertyDataType, null, 100, 0));
-				columnProperties.Add(new ITableColumn(Dxp.Web.WebControlResources.DataCanvas_PropertyValue));
+				columnProperties.Add(new EditProperties.ITableColumn(Dxp.Web.WebControlResources.DataCanvas_ItemPropertyName));
+				columnProperties.Add(new EditProperties.ITableColumn(Dxp.Web.WebControlResources.DataCanvas_ItemDescription));
+				columnProperties.Add(new EditProperties.ITableColumn(Dxp.Web.WebControlResources.DataCanvas_PropertyDataType, null, 100, 0));
+				columnProperties.Add(new EditProperties.ITableColumn(Dxp.Web.WebControlResources.DataCanvas_PropertyValue));
 				if (snapshotNode.ActiveTable != null)
 				{
 					var propertyRegistry = ((DocumentNode)snapshotNode.ActiveTable).Context.GetService<IDataPropertyRegistry>();
-					var dataPropertyClass = snapshotNode.CurrentTab == TabMode.Column ? DataPropertyClass.Column : DataPropertyClass.Table;
+					var dataPropertyClass = snapshotNode.CurrentTab == TabMode.ColumnProperties ? DataPropertyClass.Column : DataPropertyClass.Table;
 					int selectedProperties = 0;
 
 					if (columnMode)
@@ -167,7 +167,7 @@ namespace Elteno.Dxp.Web.Forms.Data.Canvas
 							{
 								var h = column.Properties.HasPropertyValue(p.Name) ? column.Properties[p.Name] : null;
 								var formattedVals = Values(propertyRegistry, column.DataPropertyContainer, DataPropertyClass.Column, p, h);
-								properties.Add(new ITableRow(p.Name, formattedVals));
+								properties.Add(new EditProperties.ITableRow(p.Name, formattedVals));
 								// Selected names that are filtered out by the search are not
 								// counted, so the count covers only rows that are on screen.
 								if (SelectedItems[dataPropertyClass].Contains(p.Name))
@@ -184,7 +184,7 @@ namespace Elteno.Dxp.Web.Forms.Data.Canvas
 						{
 							var h = snapshotNode.ActiveTable.Properties.HasPropertyValue(p.Name) ? snapshotNode.ActiveTable.Properties[p.Name] : null;
 							var formattedVals = Values(propertyRegistry, snapshotNode.ActiveTable.DataPropertyContainer, DataPropertyClass.Table, p, h);
-							properties.Add(new ITableRow(p.Name, formattedVals));
+							properties.Add(new EditProperties.ITableRow(p.Name, formattedVals));
 							if (SelectedItems[dataPropertyClass].Contains(p.Name))
 							{
 								selectedProperties++;
@@ -195,7 +195,7 @@ namespace Elteno.Dxp.Web.Forms.Data.Canvas
 					// Zero or several selected rows give no action.
 					if (selectedProperties == 1)
 					{
-						actions.Add(new ITableAction(Dxp.Web.WebControlResources.DataTableOverview_EditDataProperty, Dxp.Web.WebControlResources.DataTableOverview_EditDataPropertyTooltip, true));
+						actions.Add(new EditProperties.ITableAction(Dxp.Web.WebControlResources.DataTableOverview_EditDataProperty, Dxp.Web.WebControlResources.DataTableOverview_EditDataPropertyTooltip, true));
 					}
 				}
 			}
@@ -205,7 +205,7 @@ namespace Elteno.Dxp.Web.Forms.Data.Canvas
 			// 3 or the indexer throws.
 			if (SortOrderSettings != null)
 			{
-				bool ascending = SortOrderSettings.Order == SortOrder.Ascending;
+				bool ascending = SortOrderSettings.Order == EditProperties.SortOrder.Ascending;
 				int columnIndex = SortOrderSettings.SortByField;
 				var comparer = new NaturalStringComparer(System.Threading.Thread.CurrentThread.CurrentCulture);
 				properties.Sort((a, b) =>
@@ -271,13 +271,13 @@ namespace Elteno.Dxp.Web.Forms.Data.Canvas
 			Command commandType = (Command)Enum.Parse(typeof(Command), method);
 			switch (commandType)
 			{
-				case Command.SetEditModeEnabledState:
+				case Command.SetEditModeEnabled:
 					{
 						var bundle = JsonBundle.Deserialize(args);
 						Model.IsInEditPropertiesMode = bundle.GetBool("enabled", false);
 						break;
 					}
-				case Command.SetColumnsSearchString:
+				case Command.SetColumnSearchString:
 					{
 						var bundle = JsonBundle.Deserialize(args);
 						Model.ColumnsSearchString = bundle.GetString("searchString", string.Empty);
@@ -295,7 +295,7 @@ namespace Elteno.Dxp.Web.Forms.Data.Canvas
 						Model.TablePropertySearchString = bundle.GetString("searchString", string.Empty);
 						break;
 					}
-				case Command.ClearColumnSelection:
+				case Command.NavigateToFinalTable:
 					if (Model.ActiveTable != null)
 					{
 						// An empty column id keeps the active table as the selected node while
@@ -305,16 +305,16 @@ namespace Elteno.Dxp.Web.Forms.Data.Canvas
 					break;
 				// The new selection replaces the old one for the current tab only. The other tab's
 				// selection is left as it was.
-				case Command.SetSelectedDataTablePropertyNames:
+				case Command.SetSelection:
 					{
 						var rowSelection = RowSelection.FromJson(args);
-						var dataPropertyClass = Model.CurrentTab == TabMode.Column ? DataPropertyClass.Column : DataPropertyClass.Table;
+						var dataPropertyClass = Model.CurrentTab == TabMode.ColumnProperties ? DataPropertyClass.Column : DataPropertyClass.Table;
 						SelectedItems[dataPropertyClass].Clear();
 						SelectedItems[dataPropertyClass].AddRange(rowSelection.SelectedRows);
 						UpdateUI();
 						return;
 					}
-				case Command.SelectColumn:
+				case Command.SetEditColumnTarget:
 					if (Model.ActiveTable != null)
 					{
 						var bundle = JsonBundle.Deserialize(args);
@@ -325,14 +325,14 @@ namespace Elteno.Dxp.Web.Forms.Data.Canvas
 						UpdateUI();
 					}
 					break;
-				case Command.SortOrderChanged:
+				case Command.SetSortOrder:
 					// Sort changes live only on this view and touch no model property, so the UI
 					// is refreshed here directly and the base handler is skipped.
-					SortOrderSettings = SortOrderSettings.FromJson(args);
+					SortOrderSettings = EditProperties.SortOrderSettings.FromJson(args);
 					UpdateUI();
 					return;
 
-				case Command.RemoveSortOrder:
+				case Command.ClearSortOrder:
 					SortOrderSettings = null;
 					UpdateUI();
 					return;

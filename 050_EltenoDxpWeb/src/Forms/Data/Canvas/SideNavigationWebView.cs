@@ -57,19 +57,19 @@ namespace Elteno.Dxp.Web.Forms.Data.Canvas
 			SideNavigation.Command commandType = (SideNavigation.Command)Enum.Parse(typeof(SideNavigation.Command), method);
 			switch (commandType)
 			{
-				case SideNavigation.Command.SelectDataTableItem:
+				case SideNavigation.Command.SelectDataTable:
 					HandleSelectDataTable(SideNavigation.SelectArgs.FromJson(args).Id);
 					break;
-				case SideNavigation.Command.SelectDataFunctionItem:
+				case SideNavigation.Command.SelectDataFunction:
 					HandleSelectDataFunction(SideNavigation.SelectArgs.FromJson(args).Id);
 					break;
 				case SideNavigation.Command.HeaderSelected:
 					HandleHeaderSelected(SideNavigation.ExpandedChangedArgs.FromJson(args).Type);
 					break;
-				case SideNavigation.Command.ExpandedTrue:
+				case SideNavigation.Command.HeaderExpanded:
 					expandedHeaders[SideNavigation.ExpandedChangedArgs.FromJson(args).Type] = true;
 					break;
-				case SideNavigation.Command.ExpandedFalse:
+				case SideNavigation.Command.HeaderCollapsed:
 					expandedHeaders[SideNavigation.ExpandedChangedArgs.FromJson(args).Type] = false;
 					break;
 				case SideNavigation.Command.Search:
@@ -153,7 +153,7 @@ namespace Elteno.Dxp.Web.Forms.Data.Canvas
 			if (tableItemsArray.Length > 0)
 			{
 				headers.Add(new SideNavigation.Header(Dxp.Web.WebControlResources.DataCanvas_SideNav_DataTables, SideNavigation.HeaderType.DataTables,
-					expandedHeaders[SideNavigation.HeaderType.DataTables], tableItemsArray, Model.ActiveType == DataCanvasItemType.DataTablesEditView,
+					expandedHeaders[SideNavigation.HeaderType.DataTables], tableItemsArray, Model.ActiveType == DataCanvasItemType.DataTable,
 					(bool?)FeatureToggles.EnableDataTableOverview));
 			}
 

@@ -13,6 +13,7 @@ using Elteno.Dxp.Data.Access.QueryExecution;
 using Elteno.Dxp.Framework.ImmutableCollections;
 using Elteno.Dxp.Internal.Utilities;
 using log4net;
+using Elteno.Dxp.Internal;
 
 namespace Elteno.Dxp.Forms.Data.Access.Olap
 {

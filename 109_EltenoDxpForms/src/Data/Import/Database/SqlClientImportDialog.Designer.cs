@@ -63,7 +63,7 @@ namespace Elteno.Dxp.Forms.Data.Import.Database
             this.cancelButton = new System.Windows.Forms.Button();
             this.okButton = new System.Windows.Forms.Button();
             this.helpButton = new System.Windows.Forms.Button();
-            this.helpProvider = new Elteno.Dxp.Forms.Framework.DxpHelpProvider();
+            this.helpProvider = new Elteno.Dxp.Forms.DxpHelpProvider();
             this.toolTipWithProvider = new Elteno.Dxp.Forms.Components.ToolTipWithProvider(this.components);
             this.logOnGroupBox.SuspendLayout();
             this.saveCredentialsTableLayoutPanel.SuspendLayout();

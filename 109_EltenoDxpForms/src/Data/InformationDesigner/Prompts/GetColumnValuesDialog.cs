@@ -10,6 +10,7 @@ using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Forms.Data.Transformations.Common;
 using Elteno.Dxp.Forms.Properties;
 using Elteno.Dxp.Forms.Visuals;
+using Panel = System.Windows.Forms.Panel;
 
 namespace Elteno.Dxp.Forms.Data.InformationDesigner.Prompts {
     /// <summary>

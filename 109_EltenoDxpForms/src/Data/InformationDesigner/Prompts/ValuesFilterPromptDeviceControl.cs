@@ -5,7 +5,7 @@ using System.Windows.Forms;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Data.InformationModel;
 using Elteno.Dxp.Data.InformationModel.Prompts;
-using Elteno.Dxp.Data.Services;
+using Elteno.Dxp.Web.Actions.Services;
 using Elteno.Dxp.Framework.Services;
 using Elteno.Dxp.Forms.Properties;
 using Elteno.Dxp.Internal.Utilities;

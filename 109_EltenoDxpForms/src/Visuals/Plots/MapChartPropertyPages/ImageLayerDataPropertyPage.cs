@@ -15,6 +15,7 @@ using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Forms.Properties;
+using Range = Elteno.Dxp.Data.Range;
 
 namespace Elteno.Dxp.Forms.Visuals.Plots.MapChartPropertyPages
 {
@@ -731,7 +732,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots.MapChartPropertyPages
             this.yLowLabel = new System.Windows.Forms.Label();
             this.xLowLabel = new System.Windows.Forms.Label();
             this.xHighLabel = new System.Windows.Forms.Label();
-            this.extentSettingsLabel = new Elteno.Dxp.Forms.Visuals.Plots.MapChartPropertyPages.LabelWithDivider();
+            this.extentSettingsLabel = new Elteno.Dxp.Forms.Visuals.LabelWithDivider();
             this.extentPicture = new System.Windows.Forms.PictureBox();
             this.pictureBox2 = new System.Windows.Forms.PictureBox();
             this.informationMultibox = new Elteno.Dxp.Forms.Application.MultilineTextbox();

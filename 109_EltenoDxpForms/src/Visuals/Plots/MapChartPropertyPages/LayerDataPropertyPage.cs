@@ -10,6 +10,8 @@ using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
+using MapChart = Elteno.Dxp.Application.Visuals.Maps.MapChart;
+using MapChartLayer = Elteno.Dxp.Application.Visuals.Maps.MapChartLayer;
 
 namespace Elteno.Dxp.Forms.Visuals.Plots.MapChartPropertyPages
 {

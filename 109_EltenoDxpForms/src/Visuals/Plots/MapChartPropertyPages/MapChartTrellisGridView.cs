@@ -1,3 +1,6 @@
+using MapChart = Elteno.Dxp.Application.Visuals.Maps.MapChart;
+using MapChartLayer = Elteno.Dxp.Application.Visuals.Maps.MapChartLayer;
+using MapChartLayerCollection = Elteno.Dxp.Application.Visuals.Maps.MapChartLayerCollection;
 namespace Elteno.Dxp.Forms.Visuals.Plots.MapChartPropertyPages
 {
 	using System;

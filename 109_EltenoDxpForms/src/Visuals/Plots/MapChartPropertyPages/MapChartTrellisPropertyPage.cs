@@ -11,6 +11,8 @@ using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.ExpressionSearcher;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
+using MapChart = Elteno.Dxp.Application.Visuals.Maps.MapChart;
+using MapChartLayerCollection = Elteno.Dxp.Application.Visuals.Maps.MapChartLayerCollection;
 
 namespace Elteno.Dxp.Forms.Visuals.Plots.MapChartPropertyPages
 {
@@ -428,8 +430,8 @@ namespace Elteno.Dxp.Forms.Visuals.Plots.MapChartPropertyPages
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(MapChartTrellisPropertyPage));
             this.trellisLayerLabel = new System.Windows.Forms.Label();
             this.labelRows = new System.Windows.Forms.Label();
-            this.axisTrayControlRows = new Elteno.Dxp.Forms.Visuals.Plots.MapChartPropertyPages.AxisTrayControl();
-            this.axisTrayControlColumns = new Elteno.Dxp.Forms.Visuals.Plots.MapChartPropertyPages.AxisTrayControl();
+            this.axisTrayControlRows = new Elteno.Dxp.Forms.Visuals.AxisTrayControl();
+            this.axisTrayControlColumns = new Elteno.Dxp.Forms.Visuals.AxisTrayControl();
             this.labelColumns = new System.Windows.Forms.Label();
             this.radioButtonRowsColumns = new System.Windows.Forms.RadioButton();
             this.numericUpDownMaxRows = new System.Windows.Forms.NumericUpDown();
@@ -437,9 +439,9 @@ namespace Elteno.Dxp.Forms.Visuals.Plots.MapChartPropertyPages
             this.labelMaxColumns = new System.Windows.Forms.Label();
             this.numericUpDownMaxColumns = new System.Windows.Forms.NumericUpDown();
             this.radioButtonPanels = new System.Windows.Forms.RadioButton();
-            this.axisTrayControlPanels = new Elteno.Dxp.Forms.Visuals.Plots.MapChartPropertyPages.AxisTrayControl();
+            this.axisTrayControlPanels = new Elteno.Dxp.Forms.Visuals.AxisTrayControl();
             this.labelPages = new System.Windows.Forms.Label();
-            this.axisTrayControlPages = new Elteno.Dxp.Forms.Visuals.Plots.MapChartPropertyPages.AxisTrayControl();
+            this.axisTrayControlPages = new Elteno.Dxp.Forms.Visuals.AxisTrayControl();
             this.splitByLabel = new System.Windows.Forms.Label();
             this.rowsSettingsButton = new System.Windows.Forms.Button();
             this.columnsSettingsButton = new System.Windows.Forms.Button();

@@ -6,6 +6,7 @@ using Elteno.Dxp.Forms.Visuals.Scatter;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
+using MapChartLayer = Elteno.Dxp.Application.Visuals.Maps.MapChartLayer;
 
 namespace Elteno.Dxp.Forms.Visuals.Plots.MapChartPropertyPages
 {

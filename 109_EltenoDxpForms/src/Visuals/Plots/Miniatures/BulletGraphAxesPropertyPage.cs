@@ -184,25 +184,25 @@ namespace Elteno.Dxp.Forms.Visuals.Plots.Miniatures
 		private void InitializeComponent()
 		{
 			System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(BulletGraphAxesPropertyPage));
-			this.comparativeValueAxisTrayControl = new Elteno.Dxp.Forms.Visuals.Plots.Miniatures.AxisTrayControl();
+			this.comparativeValueAxisTrayControl = new Elteno.Dxp.Forms.Visuals.AxisTrayControl();
 			this.targetAxisLabel = new System.Windows.Forms.Label();
-			this.valueAxisTrayControl = new Elteno.Dxp.Forms.Visuals.Plots.Miniatures.AxisTrayControl();
+			this.valueAxisTrayControl = new Elteno.Dxp.Forms.Visuals.AxisTrayControl();
 			this.measureAxisLabel = new System.Windows.Forms.Label();
 			this.measureColorLabel = new System.Windows.Forms.Label();
-			this.valueColorComboBox = new Elteno.Dxp.Forms.Visuals.Plots.Miniatures.ColorComboBox();
+			this.valueColorComboBox = new Elteno.Dxp.Forms.Visuals.ColorComboBox();
 			this.targetColorLabel = new System.Windows.Forms.Label();
-			this.comparativeValueColorComboBox = new Elteno.Dxp.Forms.Visuals.Plots.Miniatures.ColorComboBox();
+			this.comparativeValueColorComboBox = new Elteno.Dxp.Forms.Visuals.ColorComboBox();
 			this.scalingPanel = new System.Windows.Forms.Panel();
 			this.scalingLabel = new System.Windows.Forms.Label();
 			this.multipleScalesRadioButton = new System.Windows.Forms.RadioButton();
 			this.oneScaleRadioButton = new System.Windows.Forms.RadioButton();
 			this.scalePanel = new System.Windows.Forms.Panel();
 			this.scaleLabelsGroupBox = new System.Windows.Forms.GroupBox();
-			this.axisScaleLabelsControl = new Elteno.Dxp.Forms.Visuals.Plots.Miniatures.AxisScaleLabelsControl();
+			this.axisScaleLabelsControl = new Elteno.Dxp.Forms.Visuals.Plots.AxisScaleLabelsControl();
 			this.scaleGroupBox = new System.Windows.Forms.GroupBox();
 			this.reverseScaleCheckBox = new System.Windows.Forms.CheckBox();
 			this.rangeGroupBox = new System.Windows.Forms.GroupBox();
-			this.rangeControl = new Elteno.Dxp.Forms.Visuals.Plots.Miniatures.AxisRangeControl();
+			this.rangeControl = new Elteno.Dxp.Forms.Visuals.Plots.AxisRangeControl();
 			this.scalingPanel.SuspendLayout();
 			this.scalePanel.SuspendLayout();
 			this.scaleLabelsGroupBox.SuspendLayout();

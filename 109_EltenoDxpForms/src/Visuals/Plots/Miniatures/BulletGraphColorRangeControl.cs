@@ -146,9 +146,9 @@ namespace Elteno.Dxp.Forms.Visuals.Plots.Miniatures
 		{
 			System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(BulletGraphColorRangeControl));
 			this.removeButton = new System.Windows.Forms.Button();
-			this.expressionTrayControl = new Elteno.Dxp.Forms.Visuals.Plots.Miniatures.AxisTrayControl();
+			this.expressionTrayControl = new Elteno.Dxp.Forms.Visuals.AxisTrayControl();
 			this.nameTextBox = new Elteno.Dxp.Forms.Components.TextBoxWithUserInstruction();
-			this.colorComboBox = new Elteno.Dxp.Forms.Visuals.Plots.Miniatures.ColorComboBox();
+			this.colorComboBox = new Elteno.Dxp.Forms.Visuals.ColorComboBox();
 			this.SuspendLayout();
 			// 
 			// removeButton

@@ -357,7 +357,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots.Miniatures
         	this.columnsListView = new System.Windows.Forms.ListView();
         	this.titleColumnHeader = new System.Windows.Forms.ColumnHeader();
         	this.typeColumnHeader = new System.Windows.Forms.ColumnHeader();
-        	this.rowAxisTrayControl = new Elteno.Dxp.Forms.Visuals.Plots.Miniatures.AxisTrayControl();
+        	this.rowAxisTrayControl = new Elteno.Dxp.Forms.Visuals.AxisTrayControl();
         	this.rowAxisSettingsButton = new System.Windows.Forms.Button();
         	this.rowAxisLabel = new System.Windows.Forms.Label();
         	this.SuspendLayout();

@@ -52,7 +52,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots.Miniatures
 		/// </summary>
 		private Guid stickyGuid;
 		private System.ComponentModel.IContainer components = null;
-		private Elteno.Dxp.Forms.Visuals.Plots.Miniatures.AxisTrayControl styleAxisTrayControl;
+		private Elteno.Dxp.Forms.Visuals.AxisTrayControl styleAxisTrayControl;
 		private System.Windows.Forms.Label styleAxisLabel;
         private System.Windows.Forms.TrackBar markerSizeTrackBar;
         private System.Windows.Forms.Label iconSizeLabel;
@@ -188,7 +188,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots.Miniatures
             this.styleRulesControl = new StyleRulesControl();
             this.markerSizeTrackBar = new System.Windows.Forms.TrackBar();
             this.iconSizeLabel = new System.Windows.Forms.Label();
-            this.styleAxisTrayControl = new Elteno.Dxp.Forms.Visuals.Plots.Miniatures.AxisTrayControl();
+            this.styleAxisTrayControl = new Elteno.Dxp.Forms.Visuals.AxisTrayControl();
             this.styleAxisLabel = new System.Windows.Forms.Label();
             ((System.ComponentModel.ISupportInitialize)(this.markerSizeTrackBar)).BeginInit();
             this.SuspendLayout();

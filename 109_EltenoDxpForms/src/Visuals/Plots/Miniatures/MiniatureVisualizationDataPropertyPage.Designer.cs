@@ -13,13 +13,13 @@ namespace Elteno.Dxp.Forms.Visuals.Plots.Miniatures {
         /// </summary>
         private void InitializeComponent() {
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(MiniatureVisualizationDataPropertyPage));
-            this.dataLimitingControl = new Elteno.Dxp.Forms.DataLimitingControl();
+            this.dataLimitingControl = new Elteno.Dxp.Forms.Visuals.Plots.DataLimitingControl();
             this.useDefaultDataLimitingRadioButton = new System.Windows.Forms.RadioButton();
             this.useExplicitDataLimitingRadioButton = new System.Windows.Forms.RadioButton();
             this.dataLimitingLabel = new System.Windows.Forms.Label();
             this.multipleTablesPanel = new System.Windows.Forms.Panel();
-            this.matchingLabel = new Elteno.Dxp.Forms.LabelWithDivider();
-            this.multipleTablesPropertyControl1 = new Elteno.Dxp.Forms.MultipleTablesPropertyControl();
+            this.matchingLabel = new Elteno.Dxp.Forms.Visuals.LabelWithDivider();
+            this.multipleTablesPropertyControl1 = new Elteno.Dxp.Forms.Visuals.Plots.MultipleTablesPropertyControl();
             this.multipleTablesPanel.SuspendLayout();
             this.SuspendLayout();
             // 

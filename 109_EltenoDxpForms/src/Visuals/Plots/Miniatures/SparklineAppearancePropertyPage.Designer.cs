@@ -36,7 +36,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots.Miniatures
 			this.widthLabel = new System.Windows.Forms.Label();
 			this.lineWidthLabel = new System.Windows.Forms.Label();
 			this.lineWidthNumericUpDown = new System.Windows.Forms.NumericUpDown();
-			this.lineColorComboBox = new Elteno.Dxp.Forms.ColorComboBox();
+			this.lineColorComboBox = new Elteno.Dxp.Forms.Visuals.ColorComboBox();
 			this.lineColorLabel = new System.Windows.Forms.Label();
 			((System.ComponentModel.ISupportInitialize)(this.widthNumericUpDown)).BeginInit();
 			((System.ComponentModel.ISupportInitialize)(this.lineWidthNumericUpDown)).BeginInit();

@@ -118,9 +118,9 @@ namespace Elteno.Dxp.Forms.Visuals.Plots.Miniatures
         {
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(SparklinesAxesPropertyPage));
             this.xAxisLabel = new System.Windows.Forms.Label();
-            this.xAxisTrayControl = new Elteno.Dxp.Forms.Visuals.Plots.Miniatures.AxisTrayControl();
+            this.xAxisTrayControl = new Elteno.Dxp.Forms.Visuals.AxisTrayControl();
             this.xAxisSettingsButton = new System.Windows.Forms.Button();
-            this.yAxisTrayControl = new Elteno.Dxp.Forms.Visuals.Plots.Miniatures.AxisTrayControl();
+            this.yAxisTrayControl = new Elteno.Dxp.Forms.Visuals.AxisTrayControl();
             this.yAxisLabel = new System.Windows.Forms.Label();
             this.oneScaleRadioButton = new System.Windows.Forms.RadioButton();
             this.multipleScalesRadioButton = new System.Windows.Forms.RadioButton();

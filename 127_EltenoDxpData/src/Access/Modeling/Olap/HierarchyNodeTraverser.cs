@@ -19,7 +19,7 @@ namespace Elteno.Dxp.Data.Access.Modeling.Olap
 		/// <typeparam name="T"></typeparam>
 		/// <param name="node">The node to start from. It is included in the enumeration. Can be <c>null</c>.</param>
 		/// <returns></returns>
-		public static IEnumerable<IHierarchyTreeNode<T>> Enumerate<T>(IHierarchyTreeNode<T> node) where T : class, IHierarchyTreeNode<T>
+		public static IEnumerable<IHierarchyTreeNode<T>> Enumerate<T>(this IHierarchyTreeNode<T> node) where T : class, IHierarchyTreeNode<T>
 		{
 			if (node == null)
 			{
@@ -63,7 +63,7 @@ namespace Elteno.Dxp.Data.Access.Modeling.Olap
 		/// <typeparam name="T"></typeparam>
 		/// <param name="node"></param>
 		/// <param name="action"></param>
-		public static void TraverseParents<T>(IHierarchyTreeNode<T> node, Action<T> action) where T : class, IHierarchyTreeNode<T>
+		public static void TraverseParents<T>(this IHierarchyTreeNode<T> node, Action<T> action) where T : class, IHierarchyTreeNode<T>
 		{
 			foreach (var parent in EnumerateAncestors(node))
 			{
@@ -132,7 +132,7 @@ namespace Elteno.Dxp.Data.Access.Modeling.Olap
 		/// <typeparam name="T"></typeparam>
 		/// <param name="node"></param>
 		/// <param name="action"></param>
-		public static void Traverse<T>(IHierarchyTreeNode<T> node, Action<T> action)
+		public static void Traverse<T>(this IHierarchyTreeNode<T> node, Action<T> action)
 			where T : class, IHierarchyTreeNode<T>
 		{
 			foreach (var n in Enumerate(node))
@@ -148,7 +148,7 @@ namespace Elteno.Dxp.Data.Access.Modeling.Olap
 		/// <param name="node"></param>
 		/// <param name="action"></param>
 		/// <param name="followChildren">Do not include the children of a node if this predicate returns <c>false</c>.</param>
-		public static void Traverse<T>(IHierarchyTreeNode<T> node, Action<T> action, Predicate<T> followChildren) where T : class, IHierarchyTreeNode<T>
+		public static void Traverse<T>(this IHierarchyTreeNode<T> node, Action<T> action, Predicate<T> followChildren) where T : class, IHierarchyTreeNode<T>
 		{
 			Robustness.ValidateArgumentNotNull("action", action);
 			Traverse(node, null, action, followChildren);
@@ -161,7 +161,7 @@ namespace Elteno.Dxp.Data.Access.Modeling.Olap
 		/// <param name="node"></param>
 		/// <param name="action"></param>
 		/// <param name="followChildren">Do not include the children of a node if this predicate returns <c>false</c>.</param>
-		public static void Traverse<T>(IHierarchyTreeNode<T> node, Action<IHierarchyTreeNode<T>, int[]> action, Predicate<T> followChildren)
+		public static void Traverse<T>(this IHierarchyTreeNode<T> node, Action<IHierarchyTreeNode<T>, int[]> action, Predicate<T> followChildren)
 			where T : class, IHierarchyTreeNode<T>
 		{
 			Robustness.ValidateArgumentNotNull("action", action);
@@ -190,7 +190,7 @@ namespace Elteno.Dxp.Data.Access.Modeling.Olap
 		/// <param name="createBranchFrom"></param>
 		/// <param name="cloner"></param>
 		/// <returns></returns>
-		public static TV ConvertBranch<T, TV>(IHierarchyTreeNode<T> createBranchFrom, Func<T, TV> cloner)
+		public static TV ConvertBranch<T, TV>(this IHierarchyTreeNode<T> createBranchFrom, Func<T, TV> cloner)
 			where T : class, IHierarchyTreeNode<T>
 			where TV : MutableNode<TV>
 		{
@@ -207,7 +207,7 @@ namespace Elteno.Dxp.Data.Access.Modeling.Olap
 		/// <param name="cloner"></param>
 		/// <param name="branchRoot"></param>
 		/// <returns></returns>
-		public static TV ConvertBranch<T, TV>(IHierarchyTreeNode<T> createBranchFrom, Func<T, TV> cloner, out TV branchRoot)
+		public static TV ConvertBranch<T, TV>(this IHierarchyTreeNode<T> createBranchFrom, Func<T, TV> cloner, out TV branchRoot)
 			where T : class, IHierarchyTreeNode<T>
 			where TV : MutableNode<TV>
 		{
@@ -338,7 +338,7 @@ namespace Elteno.Dxp.Data.Access.Modeling.Olap
 		/// <summary>
 		/// Gets the index path for a node
 		/// </summary>
-		public static int[] GetPathArray<T>(IHierarchyTreeNode<T> node) where T : class, IHierarchyTreeNode<T>
+		public static int[] GetPathArray<T>(this IHierarchyTreeNode<T> node) where T : class, IHierarchyTreeNode<T>
 		{
 			IList<int> indexPath;
 			EnumerateAncestors(node, out indexPath);

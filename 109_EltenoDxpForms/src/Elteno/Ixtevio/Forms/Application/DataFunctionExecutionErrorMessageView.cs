@@ -1,23 +1,23 @@
-namespace Elteno.Ixtevio.Forms.Application
+namespace Elteno.Dxp.Forms.Application
 {
     using System.Collections.Generic;
     using System.Linq;
     using System.Text;
     using System.Windows.Forms;
 
-    using Elteno.Ixtevio.Application;
-    using Elteno.Ixtevio.Application.Visuals;
-    using Elteno.Ixtevio.Forms.Data.DataProperties;
-    using Elteno.Ixtevio.Forms.Visuals;
-    using Elteno.Ixtevio.Framework.DocumentModel;
-    using Elteno.Ixtevio.Framework.ScriptTrust;
-    using Elteno.Ixtevio.Internal;
-    using Elteno.Ixtevio.Web;
-    using Elteno.Ixtevio.Web.Notifications;
-    using Elteno.Ixtevio.Data;
-    using Elteno.Ixtevio.Data.DataFunctions;
-    using Elteno.Ixtevio.Data.DataFunctions.Executors;
-    using Elteno.Ixtevio.Data.Expressions;
+    using Elteno.Dxp.Application;
+    using Elteno.Dxp.Application.Visuals;
+    using Elteno.Dxp.Forms.Data.DataProperties;
+    using Elteno.Dxp.Forms.Visuals;
+    using Elteno.Dxp.Framework.DocumentModel;
+    using Elteno.Dxp.Framework.ScriptTrust;
+    using Elteno.Dxp.Internal;
+    using Elteno.Dxp.Web;
+    using Elteno.Dxp.Web.Notifications;
+    using Elteno.Dxp.Data;
+    using Elteno.Dxp.Data.DataFunctions;
+    using Elteno.Dxp.Data.DataFunctions.Executors;
+    using Elteno.Dxp.Data.Expressions;
 
     [DoNotUseOutsideAssembly]
     internal sealed class DataFunctionExecutionErrorMessageView : INotificationMessageView
@@ -203,7 +203,7 @@ namespace Elteno.Ixtevio.Forms.Application
                 return filterRuleCollection;
             }
 
-            if (node is Elteno.Ixtevio.Application.Visuals.FittingModels.FittingModelCollection fittingModelCollection)
+            if (node is Elteno.Dxp.Application.Visuals.FittingModels.FittingModelCollection fittingModelCollection)
             {
                 return fittingModelCollection;
             }

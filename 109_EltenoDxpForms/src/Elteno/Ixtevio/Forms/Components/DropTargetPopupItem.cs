@@ -1,9 +1,9 @@
-using Elteno.Ixtevio.Internal;
-using Elteno.Ixtevio.Internal.Utilities;
+using Elteno.Dxp.Internal;
+using Elteno.Dxp.Internal.Utilities;
 using System;
 using System.Drawing;
 
-namespace Elteno.Ixtevio.Forms.Components
+namespace Elteno.Dxp.Forms.Components
 {
     /// <summary>
     /// A pop-up item for the <see cref="DropTargetPopup"/> control.

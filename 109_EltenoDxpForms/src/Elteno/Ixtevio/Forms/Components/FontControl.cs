@@ -4,11 +4,11 @@ using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 
-using Elteno.Ixtevio.Forms.Properties;
-using Elteno.Ixtevio.Framework.Styles;
-using Elteno.Ixtevio.Internal;
+using Elteno.Dxp.Forms.Properties;
+using Elteno.Dxp.Framework.Styles;
+using Elteno.Dxp.Internal;
 
-namespace Elteno.Ixtevio.Forms.Components
+namespace Elteno.Dxp.Forms.Components
 {
     [DoNotUseOutsideAssembly]
     internal class FontControl : UserControl

@@ -1,8 +1,8 @@
 using System.ComponentModel;
 using System.Windows.Forms;
-using Elteno.Ixtevio.Forms.Framework;
+using Elteno.Dxp.Forms.Framework;
 
-namespace Elteno.Ixtevio.Forms.Data {
+namespace Elteno.Dxp.Forms.Data {
     partial class ExpressionDialog {
         private IContainer components = null;
 
@@ -25,12 +25,12 @@ namespace Elteno.Ixtevio.Forms.Data {
         private void InitializeComponent() {
             var resources = new System.ComponentModel.ComponentResourceManager(typeof(ExpressionDialog));
             this.mainPanel = new System.Windows.Forms.Panel();
-            this.expressionControl = new Elteno.Ixtevio.Forms.Data.ExpressionControl();
+            this.expressionControl = new Elteno.Dxp.Forms.Data.ExpressionControl();
             this.helpButton = new System.Windows.Forms.Button();
             this.cancelButton = new System.Windows.Forms.Button();
             this.createButton = new System.Windows.Forms.Button();
-            this.tableSelector = new Elteno.Ixtevio.Forms.Data.TableSelector();
-            this.helpProvider = new IxtevioHelpProvider();
+            this.tableSelector = new Elteno.Dxp.Forms.Data.TableSelector();
+            this.helpProvider = new DxpHelpProvider();
             this.mainPanel.SuspendLayout();
             this.SuspendLayout();
             // 
@@ -54,7 +54,7 @@ namespace Elteno.Ixtevio.Forms.Data {
             this.helpProvider.SetShowHelp(this.expressionControl, ((bool)(resources.GetObject("expressionControl.ShowHelp"))));
             this.expressionControl.UpdateDisplayName = false;
             this.expressionControl.ExpressionCreated += new System.EventHandler(this.ExpressionControlExpressionCreated);
-            this.expressionControl.ExpressionIsValid += new System.EventHandler<Elteno.Ixtevio.Forms.Data.ExpressionValidEventArgs>(this.ExpressionControlExpressionIsValid);
+            this.expressionControl.ExpressionIsValid += new System.EventHandler<Elteno.Dxp.Forms.Data.ExpressionValidEventArgs>(this.ExpressionControlExpressionIsValid);
             // 
             // helpButton
             // 
@@ -118,7 +118,7 @@ namespace Elteno.Ixtevio.Forms.Data {
         #endregion
 
         private TableSelector tableSelector;
-        private IxtevioHelpProvider helpProvider;
+        private DxpHelpProvider helpProvider;
         private Panel mainPanel;
         private Button helpButton;
         private Button cancelButton;

@@ -2,17 +2,17 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
-using Elteno.Ixtevio.Data;
-using Elteno.Ixtevio.Forms.Data.Ncfe;
-using Elteno.Ixtevio.Forms.Framework.Utilities;
-using Elteno.Ixtevio.Framework.DocumentModel;
+using Elteno.Dxp.Data;
+using Elteno.Dxp.Forms.Data.Ncfe;
+using Elteno.Dxp.Forms.Framework.Utilities;
+using Elteno.Dxp.Framework.DocumentModel;
 
-namespace Elteno.Ixtevio.Forms.Data {
+namespace Elteno.Dxp.Forms.Data {
 	/// <summary>
 	/// A dialog used for constructing columns from a expression.
 	/// </summary>
 	/// <seealso cref="Form"/>
-	[Elteno.Ixtevio.Internal.DoNotUseOutsideAssembly]
+	[Elteno.Dxp.Internal.DoNotUseOutsideAssembly]
 	internal partial class ExpressionDialog : Form {
 		private readonly string dialogTitle;
 
@@ -48,7 +48,7 @@ namespace Elteno.Ixtevio.Forms.Data {
 			this.dialogTitle = dialogTitle;
 
 			expressionControl.Init(expression,
-				contextNode.Context.GetService<Elteno.Ixtevio.Framework.Preferences.PreferenceManager>(), contextNode,
+				contextNode.Context.GetService<Elteno.Dxp.Framework.Preferences.PreferenceManager>(), contextNode,
 				enableCategoricalKeywordsAutoComplete);
 			// The table list is materialized once so the count and the selector work on the same
 			// set; the default tables come from a lazy query.
@@ -89,7 +89,7 @@ namespace Elteno.Ixtevio.Forms.Data {
 		/// <summary>
 		/// Gets the formatter that should be used by the column.
 		/// </summary>
-		public Elteno.Ixtevio.Data.Formatters.IDataFormatter Formatter {
+		public Elteno.Dxp.Data.Formatters.IDataFormatter Formatter {
 			get { return expressionControl.Formatter; }
 		}
 

@@ -1,14 +1,14 @@
 using System;
-using Elteno.Ixtevio.Data;
-using Elteno.Ixtevio.Data.Formatters;
-using Elteno.Ixtevio.Forms.Properties;
-using Elteno.Ixtevio.Internal.Utilities;
+using Elteno.Dxp.Data;
+using Elteno.Dxp.Data.Formatters;
+using Elteno.Dxp.Forms.Properties;
+using Elteno.Dxp.Internal.Utilities;
 
-namespace Elteno.Ixtevio.Forms.Data {
+namespace Elteno.Dxp.Forms.Data {
 	/// <summary>
 	/// A abstract sample value of a calculated column
 	/// </summary>
-	[Elteno.Ixtevio.Internal.DoNotUseOutsideAssembly]
+	[Elteno.Dxp.Internal.DoNotUseOutsideAssembly]
 	internal sealed class ExpressionSample {
 		private readonly IDataFormatter formatter;
 		private readonly string invalidCause;

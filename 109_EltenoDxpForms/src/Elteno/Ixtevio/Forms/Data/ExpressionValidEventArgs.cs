@@ -1,10 +1,10 @@
 using System;
 
-namespace Elteno.Ixtevio.Forms.Data {
+namespace Elteno.Dxp.Forms.Data {
 	/// <summary>
 	/// Provides information on the event whether the current expression is valid or not.
 	/// </summary>
-	[Elteno.Ixtevio.Internal.DoNotUseOutsideAssembly]
+	[Elteno.Dxp.Internal.DoNotUseOutsideAssembly]
 	internal sealed class ExpressionValidEventArgs : EventArgs {
 		/// <summary>
 		/// Initializes a new instance of the <see cref="ExpressionValidEventArgs"/> class.

@@ -1,12 +1,12 @@
 using System;
 using System.Collections.Generic;
 using log4net;
-using Elteno.Ixtevio.Data.Access.Adapters;
-using Elteno.Ixtevio.Data.Access.Cloud;
-using Elteno.Ixtevio.Framework.Login;
-using Elteno.Ixtevio.Services;
+using Elteno.Dxp.Data.Access.Adapters;
+using Elteno.Dxp.Data.Access.Cloud;
+using Elteno.Dxp.Framework.Login;
+using Elteno.Dxp.Services;
 
-namespace Elteno.Ixtevio.Forms.Data
+namespace Elteno.Dxp.Forms.Data
 {
     /// <summary>
     /// Yields at most one token, built from the signed-in user's OAuth2 identity.

@@ -1,16 +1,16 @@
 using System;
 using System.Linq;
-using Elteno.Ixtevio.Application;
-using Elteno.Ixtevio.Data;
-using Elteno.Ixtevio.Forms.Framework.Menu;
-using Elteno.Ixtevio.Framework.Services;
+using Elteno.Dxp.Application;
+using Elteno.Dxp.Data;
+using Elteno.Dxp.Forms.Framework.Menu;
+using Elteno.Dxp.Framework.Services;
 
-namespace Elteno.Ixtevio.Forms.Menu {
+namespace Elteno.Dxp.Forms.Menu {
 	/// <summary>
 	/// An action is enabled only when a document is open and has at least one non-external table.
 	/// Subclasses can add conditions through IsEnabledCore.
 	/// </summary>
-	[Elteno.Ixtevio.Internal.DoNotUseOutsideAssembly]
+	[Elteno.Dxp.Internal.DoNotUseOutsideAssembly]
 	internal abstract class ExternalTablesDisabledUserHandler : UserActionHandlerBase {
 		readonly AnalysisApplication mainApp;
 

@@ -2,18 +2,18 @@ using System;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
-using Elteno.Ixtevio.Application.Properties;
-using Elteno.Ixtevio.Application.Visuals.MapComponents;
-using Elteno.Ixtevio.Application.Visuals.MapComponents.Geocoding;
-using Elteno.Ixtevio.Application.Visuals.MapComponents.NewMapChart;
-using Elteno.Ixtevio.Data;
-using Elteno.Ixtevio.Data.Internal;
-using Elteno.Ixtevio.Forms.Framework.Utilities;
-using Elteno.Ixtevio.Internal.Utilities;
-using FormsResources = Elteno.Ixtevio.Forms.Properties.Resources;
+using Elteno.Dxp.Application.Properties;
+using Elteno.Dxp.Application.Visuals.MapComponents;
+using Elteno.Dxp.Application.Visuals.MapComponents.Geocoding;
+using Elteno.Dxp.Application.Visuals.MapComponents.NewMapChart;
+using Elteno.Dxp.Data;
+using Elteno.Dxp.Data.Internal;
+using Elteno.Dxp.Forms.Framework.Utilities;
+using Elteno.Dxp.Internal.Utilities;
+using FormsResources = Elteno.Dxp.Forms.Properties.Resources;
 
-namespace Elteno.Ixtevio.Forms.Menu {
-	[Elteno.Ixtevio.Internal.DoNotUseOutsideAssembly]
+namespace Elteno.Dxp.Forms.Menu {
+	[Elteno.Dxp.Internal.DoNotUseOutsideAssembly]
 	internal static class GeocodingHierarchyMenu {
 		internal static void AddGeocodingHierarchyMenuItems(ToolStripItemCollection geocodingMenuRoot, ColumnGeocodingSettings columnGeocoding,
 			Control parentControl, GeocodingLibraryEntryCacheService libraryEntryCacheService, Action itemSelectedCallback = null) {

@@ -1,4 +1,4 @@
-namespace Elteno.Ixtevio.Forms.Menu {
+namespace Elteno.Dxp.Forms.Menu {
     partial class HideDataColumnDialog {
         private System.ComponentModel.IContainer components = null;
 

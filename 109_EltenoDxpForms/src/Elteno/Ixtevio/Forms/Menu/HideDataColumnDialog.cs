@@ -1,8 +1,8 @@
 using System.Windows.Forms;
-using Elteno.Ixtevio.Forms.Framework;
-using Elteno.Ixtevio.Web;
+using Elteno.Dxp.Forms.Framework;
+using Elteno.Dxp.Web;
 
-namespace Elteno.Ixtevio.Forms.Menu {
+namespace Elteno.Dxp.Forms.Menu {
 	internal partial class HideDataColumnDialog : Form { 
 		/// <summary>
 		/// Delete and Hide follow Cancel, so Delete equals DialogResult.Cancel + 1.

@@ -1,4 +1,4 @@
-namespace Elteno.Ixtevio.Forms.Properties {
+namespace Elteno.Dxp.Forms.Properties {
     /// <summary>
     ///   A strongly-typed resource class, for looking up localized strings, etc.
     /// </summary>

@@ -1,7 +1,7 @@
-using Elteno.Ixtevio.Forms.Visuals;
+using Elteno.Dxp.Forms.Visuals;
 
 
-namespace Elteno.Ixtevio.Forms.Application.UserPreferences
+namespace Elteno.Dxp.Forms.Application.UserPreferences
 {
 	partial class VisualizationPreferenceDialog
 	{
@@ -37,10 +37,10 @@ namespace Elteno.Ixtevio.Forms.Application.UserPreferences
 			this.continuousColorSchemeLabel = new System.Windows.Forms.Label();
 			this.panel2 = new System.Windows.Forms.Panel();
 			this.toolTipVisualizationProperties = new System.Windows.Forms.RadioButton();
-			this.tooltipDivider = new Elteno.Ixtevio.Forms.Visuals.LabelWithDivider();
+			this.tooltipDivider = new Elteno.Dxp.Forms.Visuals.LabelWithDivider();
 			this.toolTipValueNames = new System.Windows.Forms.RadioButton();
 			this.panel1 = new System.Windows.Forms.Panel();
-			this.zoomForAxesDivider = new Elteno.Ixtevio.Forms.Visuals.LabelWithDivider();
+			this.zoomForAxesDivider = new Elteno.Dxp.Forms.Visuals.LabelWithDivider();
 			this.manualZoom = new System.Windows.Forms.RadioButton();
 			this.automaticZoom = new System.Windows.Forms.RadioButton();
 			this.showTitleCheckBox = new System.Windows.Forms.CheckBox();
@@ -59,13 +59,13 @@ namespace Elteno.Ixtevio.Forms.Application.UserPreferences
 			this.maxValuesPerLegendItemRadioButton = new System.Windows.Forms.RadioButton();
 			this.panel3 = new System.Windows.Forms.Panel();
 			this.maxValuesPerLegendItemLabel = new System.Windows.Forms.Label();
-			this.labelWithDivider4 = new Elteno.Ixtevio.Forms.Visuals.LabelWithDivider();
-			this.labelWithDivider3 = new Elteno.Ixtevio.Forms.Visuals.LabelWithDivider();
-			this.labelWithDivider2 = new Elteno.Ixtevio.Forms.Visuals.LabelWithDivider();
-			this.continuousColorSchemePicker = new Elteno.Ixtevio.Forms.Visuals.Coloring.ColorSchemePicker();
-			this.categoricalColorSchemePicker = new Elteno.Ixtevio.Forms.Visuals.Coloring.ColorSchemePicker();
-			this.labelWithDivider1 = new Elteno.Ixtevio.Forms.Visuals.LabelWithDivider();
-			this.fixedColorComboBox = new Elteno.Ixtevio.Forms.Visuals.ColorComboBox();
+			this.labelWithDivider4 = new Elteno.Dxp.Forms.Visuals.LabelWithDivider();
+			this.labelWithDivider3 = new Elteno.Dxp.Forms.Visuals.LabelWithDivider();
+			this.labelWithDivider2 = new Elteno.Dxp.Forms.Visuals.LabelWithDivider();
+			this.continuousColorSchemePicker = new Elteno.Dxp.Forms.Visuals.Coloring.ColorSchemePicker();
+			this.categoricalColorSchemePicker = new Elteno.Dxp.Forms.Visuals.Coloring.ColorSchemePicker();
+			this.labelWithDivider1 = new Elteno.Dxp.Forms.Visuals.LabelWithDivider();
+			this.fixedColorComboBox = new Elteno.Dxp.Forms.Visuals.ColorComboBox();
 			this.panel2.SuspendLayout();
 			this.panel1.SuspendLayout();
 			((System.ComponentModel.ISupportInitialize)(this.maxValuesPerLegendItemUpDown)).BeginInit();
@@ -291,7 +291,7 @@ namespace Elteno.Ixtevio.Forms.Application.UserPreferences
 			// fixedColorComboBox
 			// 
 			this.fixedColorComboBox.Color = System.Drawing.Color.FromArgb(((int)(((byte)(0)))), ((int)(((byte)(0)))), ((int)(((byte)(0)))), ((int)(((byte)(0)))));
-			this.fixedColorComboBox.ColorInfo = ((System.Nullable<Elteno.Ixtevio.Framework.Styles.ColorInfo>)(resources.GetObject("fixedColorComboBox.ColorInfo")));
+			this.fixedColorComboBox.ColorInfo = ((System.Nullable<Elteno.Dxp.Framework.Styles.ColorInfo>)(resources.GetObject("fixedColorComboBox.ColorInfo")));
 			this.fixedColorComboBox.DrawMode = System.Windows.Forms.DrawMode.OwnerDrawFixed;
 			this.fixedColorComboBox.DropDownHeight = 1;
 			this.fixedColorComboBox.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
@@ -374,8 +374,8 @@ namespace Elteno.Ixtevio.Forms.Application.UserPreferences
 		private System.Windows.Forms.RadioButton automaticZoom;
 		private LabelWithDivider labelWithDivider1;
 		private System.Windows.Forms.CheckBox showTitleCheckBox;
-		private Elteno.Ixtevio.Forms.Visuals.Coloring.ColorSchemePicker categoricalColorSchemePicker;
-		private Elteno.Ixtevio.Forms.Visuals.Coloring.ColorSchemePicker continuousColorSchemePicker;
+		private Elteno.Dxp.Forms.Visuals.Coloring.ColorSchemePicker categoricalColorSchemePicker;
+		private Elteno.Dxp.Forms.Visuals.Coloring.ColorSchemePicker continuousColorSchemePicker;
 		private System.Windows.Forms.TextBox categoricalDefaultColorSchemeLabel;
 		private System.Windows.Forms.TextBox continuousDefaultColorSchemeLabel;
 		private System.Windows.Forms.CheckBox showGridlinesCheckBox;

@@ -4,21 +4,21 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
-using Elteno.Ixtevio.Application;
-using Elteno.Ixtevio.Application.UserPreferences;
-using Elteno.Ixtevio.Application.Visuals;
-using Elteno.Ixtevio.Application.Visuals.ConditionalColoring;
-using Elteno.Ixtevio.Data;
-using Elteno.Ixtevio.Data.Computations;
-using Elteno.Ixtevio.Forms.Visuals;
-using Elteno.Ixtevio.Forms.Visuals.Coloring;
-using Elteno.Ixtevio.Framework.Drawing;
-using Elteno.Ixtevio.Internal;
-using Elteno.Ixtevio.Internal.Utilities;
-using Elteno.Ixtevio.Web;
-using Elteno.Ixtevio.Framework.Services;
+using Elteno.Dxp.Application;
+using Elteno.Dxp.Application.UserPreferences;
+using Elteno.Dxp.Application.Visuals;
+using Elteno.Dxp.Application.Visuals.ConditionalColoring;
+using Elteno.Dxp.Data;
+using Elteno.Dxp.Data.Computations;
+using Elteno.Dxp.Forms.Visuals;
+using Elteno.Dxp.Forms.Visuals.Coloring;
+using Elteno.Dxp.Framework.Drawing;
+using Elteno.Dxp.Internal;
+using Elteno.Dxp.Internal.Utilities;
+using Elteno.Dxp.Web;
+using Elteno.Dxp.Framework.Services;
 
-namespace Elteno.Ixtevio.Forms.Application.UserPreferences
+namespace Elteno.Dxp.Forms.Application.UserPreferences
 {
 
     /// <summary>
@@ -44,7 +44,7 @@ namespace Elteno.Ixtevio.Forms.Application.UserPreferences
         }
 
         /// <summary>
-        /// Creates a new <see cref="Elteno.Ixtevio.Forms.Application.UserPreferences.VisualizationPreferenceDialog"/> instance.
+        /// Creates a new <see cref="Elteno.Dxp.Forms.Application.UserPreferences.VisualizationPreferenceDialog"/> instance.
         /// </summary>
         /// <exception cref="ArgumentNullException">if the argument is null</exception>
         public VisualizationPreferenceDialog(VisualizationPreferences preferences, ColorSchemePreferences colorSchemePreferences, IServiceProvider serviceProvider)
@@ -183,7 +183,7 @@ namespace Elteno.Ixtevio.Forms.Application.UserPreferences
             preferredAggregationMethodForNumericColumnsComboBox.SelectedIndexChanged += PreferredAggregationMethodForNumericColumnsSelectedIndexChanged;
         }
 
-        /// <see cref="Elteno.Ixtevio.Forms.Application.UserPreferences.IPreferenceDialog.Save"/>
+        /// <see cref="Elteno.Dxp.Forms.Application.UserPreferences.IPreferenceDialog.Save"/>
         public void Save()
         {
             preferences.VisualizationTitlesVisible = showTitleCheckBox.Checked;
@@ -266,7 +266,7 @@ namespace Elteno.Ixtevio.Forms.Application.UserPreferences
             }
         }
 
-        /// <see cref="Elteno.Ixtevio.Forms.Application.UserPreferences.IPreferenceDialog.Reset"/>
+        /// <see cref="Elteno.Dxp.Forms.Application.UserPreferences.IPreferenceDialog.Reset"/>
         public void Reset()
         {
             preferences.Reset("AxesZoom");
@@ -290,7 +290,7 @@ namespace Elteno.Ixtevio.Forms.Application.UserPreferences
             UpdateUi();
         }
 
-        /// <see cref="Elteno.Ixtevio.Forms.Application.UserPreferences.IPreferenceDialog.HelpTopicId"/>
+        /// <see cref="Elteno.Dxp.Forms.Application.UserPreferences.IPreferenceDialog.HelpTopicId"/>
         public string HelpTopicId
         {
             get { return helpTopicId; }

@@ -4,19 +4,19 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
-using Elteno.Ixtevio.Data.Access;
-using Elteno.Ixtevio.Data.Access.Adapters;
-using Elteno.Ixtevio.Data.Access.AddData;
-using Elteno.Ixtevio.Data.Access.Authentication;
-using Elteno.Ixtevio.Data.Access.Modeling;
-using Elteno.Ixtevio.Data.Import;
-using Elteno.Ixtevio.Forms.Framework.Utilities;
-using Elteno.Ixtevio.Forms.Properties;
-using Elteno.Ixtevio.Forms.SharedComponents.Utilities;
-using Elteno.Ixtevio.Framework.ApplicationModel;
-using Elteno.Ixtevio.Framework.Library;
+using Elteno.Dxp.Data.Access;
+using Elteno.Dxp.Data.Access.Adapters;
+using Elteno.Dxp.Data.Access.AddData;
+using Elteno.Dxp.Data.Access.Authentication;
+using Elteno.Dxp.Data.Access.Modeling;
+using Elteno.Dxp.Data.Import;
+using Elteno.Dxp.Forms.Framework.Utilities;
+using Elteno.Dxp.Forms.Properties;
+using Elteno.Dxp.Forms.SharedComponents.Utilities;
+using Elteno.Dxp.Framework.ApplicationModel;
+using Elteno.Dxp.Framework.Library;
 
-namespace Elteno.Ixtevio.Forms.Data.Access
+namespace Elteno.Dxp.Forms.Data.Access
 {
     /// <summary>
     /// Settings panel for one data connection. It writes each edit straight into the shared
@@ -33,7 +33,7 @@ namespace Elteno.Ixtevio.Forms.Data.Access
         private TransientCredentialsBuilder transientCredentialsBuilder;
         private DataAdapterExecutionContext executionContext;
         private bool readOnly;
-        private IxtevioHelpProvider helpProvider;
+        private DxpHelpProvider helpProvider;
         /// <summary>
         /// Set while the control is filling its own widgets from the builders. Change handlers
         /// return early when it is true, so that loading values does not write them back or rebuild
@@ -102,7 +102,7 @@ namespace Elteno.Ixtevio.Forms.Data.Access
             get { return this.dataConnectionSettingsBuilder.DataConnectionLinkBuilder.DataSource.DataSourceLink.DataAdapter.Capabilities.PerformsImplicitAggregation; }
         }
 
-        public void Init(DataAdapterExecutionContext executionContext, DataConnectionSettingsBuilder dataConnectionSettingsBuilder, TransientCredentialsBuilder transientCredentialsBuilder, IxtevioHelpProvider helpProvider, bool inLibraryTool)
+        public void Init(DataAdapterExecutionContext executionContext, DataConnectionSettingsBuilder dataConnectionSettingsBuilder, TransientCredentialsBuilder transientCredentialsBuilder, DxpHelpProvider helpProvider, bool inLibraryTool)
         {
             // Raised for the whole of Init so that setting up the throttling combo and value box
             // does not fire StreamingDataSettingsChanged before the builders are in place.
@@ -711,14 +711,14 @@ namespace Elteno.Ixtevio.Forms.Data.Access
             this.refreshSchemaButton = new System.Windows.Forms.Button();
             this.viewsLabel = new System.Windows.Forms.Label();
             this.editDataTablesButton = new System.Windows.Forms.Button();
-            this.viewsListBox = new Elteno.Ixtevio.Forms.Data.Transformations.Common.ToolTipListBox();
-            this.connectionDescriptionTextBox = new Elteno.Ixtevio.Forms.Application.MultilineTextbox();
+            this.viewsListBox = new Elteno.Dxp.Forms.Data.Transformations.Common.ToolTipListBox();
+            this.connectionDescriptionTextBox = new Elteno.Dxp.Forms.Application.MultilineTextbox();
             this.connectionDescriptionLabel = new System.Windows.Forms.Label();
             this.dataSourceTabPage = new System.Windows.Forms.TabPage();
             this.dataSourceSettingsButton = new System.Windows.Forms.Button();
-            this.dataSourceDetailsTextBox = new Elteno.Ixtevio.Forms.Application.MultilineTextbox();
+            this.dataSourceDetailsTextBox = new Elteno.Dxp.Forms.Application.MultilineTextbox();
             this.dataSourceDetailsLabel = new System.Windows.Forms.Label();
-            this.dataSourceDescriptionTextBox = new Elteno.Ixtevio.Forms.Application.MultilineTextbox();
+            this.dataSourceDescriptionTextBox = new Elteno.Dxp.Forms.Application.MultilineTextbox();
             this.dataSourceDescriptionLabel = new System.Windows.Forms.Label();
             this.performanceSettingsTabPage = new System.Windows.Forms.TabPage();
             this.manualAddColumnsCheckBox = new System.Windows.Forms.CheckBox();
@@ -943,7 +943,7 @@ namespace Elteno.Ixtevio.Forms.Data.Access
             this.regularIntervalRadioButton.Checked = true;
             this.regularIntervalRadioButton.Name = "regularIntervalRadioButton";
             this.regularIntervalRadioButton.TabStop = true;
-            this.regularIntervalRadioButton.Text = global::Elteno.Ixtevio.Forms.Properties.Resources.DataAdapterPropertiesDialog_CacheSettings_RegularUpdates;
+            this.regularIntervalRadioButton.Text = global::Elteno.Dxp.Forms.Properties.Resources.DataAdapterPropertiesDialog_CacheSettings_RegularUpdates;
             this.regularIntervalRadioButton.UseVisualStyleBackColor = true;
             this.regularIntervalRadioButton.CheckedChanged += new System.EventHandler(this.CachingScheduleChanged);
             // 
@@ -951,7 +951,7 @@ namespace Elteno.Ixtevio.Forms.Data.Access
             // 
             componentResourceManager.ApplyResources(this.disableCachingRadioButton, "disableCachingRadioButton");
             this.disableCachingRadioButton.Name = "disableCachingRadioButton";
-            this.disableCachingRadioButton.Text = global::Elteno.Ixtevio.Forms.Properties.Resources.DataAdapterPropertiesDialog_CacheSettings_DisableCaching;
+            this.disableCachingRadioButton.Text = global::Elteno.Dxp.Forms.Properties.Resources.DataAdapterPropertiesDialog_CacheSettings_DisableCaching;
             this.disableCachingRadioButton.UseVisualStyleBackColor = true;
             this.disableCachingRadioButton.CheckedChanged += new System.EventHandler(this.CachingScheduleChanged);
             // 
@@ -1057,7 +1057,7 @@ namespace Elteno.Ixtevio.Forms.Data.Access
 
         private System.Windows.Forms.TabControl propertiesTabControl;
         private System.Windows.Forms.TabPage generalTabPage;
-        private Elteno.Ixtevio.Forms.Application.MultilineTextbox connectionDescriptionTextBox;
+        private Elteno.Dxp.Forms.Application.MultilineTextbox connectionDescriptionTextBox;
         private System.Windows.Forms.Label connectionDescriptionLabel;
         private System.Windows.Forms.TabPage dataSourceTabPage;
         private System.Windows.Forms.Button dataSourceSettingsButton;

@@ -1,10 +1,10 @@
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
-using Elteno.Ixtevio.Forms.Components;
+using Elteno.Dxp.Forms.Components;
 
 
-namespace Elteno.Ixtevio.Forms.Data.Access
+namespace Elteno.Dxp.Forms.Data.Access
 {
 	internal partial class DefinePromptingDialog
 	{
@@ -33,7 +33,7 @@ namespace Elteno.Ixtevio.Forms.Data.Access
 			this.newButton = new Button();
 			this.editButton = new Button();
 			this.busyIndicator = new BusyIndicator(this.components);
-			this.helpProvider = new IxtevioHelpProvider();
+			this.helpProvider = new DxpHelpProvider();
 			((ISupportInitialize)this.promptsDataGridView).BeginInit();
 			this.SuspendLayout();
 			// 
@@ -210,7 +210,7 @@ namespace Elteno.Ixtevio.Forms.Data.Access
 		private BusyIndicator busyIndicator;
 		private Button newButton;
 		private Button editButton;
-		private IxtevioHelpProvider helpProvider;
+		private DxpHelpProvider helpProvider;
 		private DataGridViewTextBoxColumn ParameterColumn;
 		private DataGridViewTextBoxColumn DescriptionColumn;
 		private DataGridViewTextBoxColumn SelectionColumn;

@@ -6,17 +6,17 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
-using Elteno.Ixtevio.Data.Access;
-using Elteno.Ixtevio.Data.Access.Adapters;
-using Elteno.Ixtevio.Data.Access.Modeling;
-using Elteno.Ixtevio.Data.Access.QueryExecution;
-using Elteno.Ixtevio.Framework.ApplicationModel;
-using Elteno.Ixtevio.Internal;
-using Elteno.Ixtevio.Internal.JetBrainsAnnotations;
-using Elteno.Ixtevio.Internal.Utilities;
+using Elteno.Dxp.Data.Access;
+using Elteno.Dxp.Data.Access.Adapters;
+using Elteno.Dxp.Data.Access.Modeling;
+using Elteno.Dxp.Data.Access.QueryExecution;
+using Elteno.Dxp.Framework.ApplicationModel;
+using Elteno.Dxp.Internal;
+using Elteno.Dxp.Internal.JetBrainsAnnotations;
+using Elteno.Dxp.Internal.Utilities;
 
 
-namespace Elteno.Ixtevio.Forms.Data.Access
+namespace Elteno.Dxp.Forms.Data.Access
 {
 	[DoNotUseOutsideAssembly]
 	internal partial class DefinePromptingDialog : Form

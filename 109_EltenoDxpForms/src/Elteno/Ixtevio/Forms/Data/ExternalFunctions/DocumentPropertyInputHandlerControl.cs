@@ -1,12 +1,12 @@
 #nullable enable
 
-using Elteno.Ixtevio.Data;
-using Elteno.Ixtevio.Data.DataFunctions;
-using Elteno.Ixtevio.Data.Expressions;
-using Elteno.Ixtevio.Framework.DocumentModel;
-using Elteno.Ixtevio.Internal;
+using Elteno.Dxp.Data;
+using Elteno.Dxp.Data.DataFunctions;
+using Elteno.Dxp.Data.Expressions;
+using Elteno.Dxp.Framework.DocumentModel;
+using Elteno.Dxp.Internal;
 
-namespace Elteno.Ixtevio.Forms.Data.ExternalFunctions
+namespace Elteno.Dxp.Forms.Data.ExternalFunctions
 {
 	/// <summary>
 	/// Editor for a document property.
@@ -18,7 +18,7 @@ namespace Elteno.Ixtevio.Forms.Data.ExternalFunctions
 		/// Required designer variable.
 		/// </summary>
 		private System.ComponentModel.IContainer? components = null;
-		private Elteno.Ixtevio.Forms.Visuals.HtmlTextAreaSupport.PropertySelectorControl DocumentPropertySelectorControl = null!;
+		private Elteno.Dxp.Forms.Visuals.HtmlTextAreaSupport.PropertySelectorControl DocumentPropertySelectorControl = null!;
 		private System.Windows.Forms.Label label1 = null!;
 
 		#region Constructors
@@ -136,7 +136,7 @@ namespace Elteno.Ixtevio.Forms.Data.ExternalFunctions
 		private void InitializeComponent()
 		{
 			System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(DocumentPropertyInputHandlerControl));
-			this.DocumentPropertySelectorControl = new Elteno.Ixtevio.Forms.Visuals.HtmlTextAreaSupport.PropertySelectorControl();
+			this.DocumentPropertySelectorControl = new Elteno.Dxp.Forms.Visuals.HtmlTextAreaSupport.PropertySelectorControl();
 			this.label1 = new System.Windows.Forms.Label();
 			this.SuspendLayout();
 			// 

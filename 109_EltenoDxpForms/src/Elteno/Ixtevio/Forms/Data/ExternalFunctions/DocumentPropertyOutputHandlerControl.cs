@@ -1,13 +1,13 @@
 #nullable enable
 
-using Elteno.Ixtevio.Application;
-using Elteno.Ixtevio.Data;
-using Elteno.Ixtevio.Data.DataFunctions;
-using Elteno.Ixtevio.Internal;
+using Elteno.Dxp.Application;
+using Elteno.Dxp.Data;
+using Elteno.Dxp.Data.DataFunctions;
+using Elteno.Dxp.Internal;
 using System;
 using System.Collections.Generic;
 
-namespace Elteno.Ixtevio.Forms.Data.ExternalFunctions
+namespace Elteno.Dxp.Forms.Data.ExternalFunctions
 {
 	/// <summary>
 	/// Editor for a document property output column.

@@ -1,10 +1,10 @@
 using System.Globalization;
 
-namespace Elteno.Ixtevio.Forms.Data.Import
+namespace Elteno.Dxp.Forms.Data.Import
 {
 	using System;
 	using System.Windows.Forms;
-	using SDTDR = Elteno.Ixtevio.Data.Import.TextDataReaderSettings;
+	using SDTDR = Elteno.Dxp.Data.Import.TextDataReaderSettings;
 
 	/// <summary>
 	/// Dialog box that serves the Advanced function on the TextFile import Preview
@@ -49,9 +49,9 @@ namespace Elteno.Ixtevio.Forms.Data.Import
 		private System.Windows.Forms.TextBox StartReadingRow;
 		private System.Windows.Forms.Label StartReadingRowLabel;
 		private System.Windows.Forms.CheckBox AllowNewlinesInQuotedFields;
-		private IxtevioHelpProvider helpProvider;
+		private DxpHelpProvider helpProvider;
 
-		private Elteno.Ixtevio.Data.Import.TextDataReaderSettings settings = new SDTDR();
+		private Elteno.Dxp.Data.Import.TextDataReaderSettings settings = new SDTDR();
 
 		/// <summary>
 		/// Default constructor.
@@ -68,7 +68,7 @@ namespace Elteno.Ixtevio.Forms.Data.Import
 		public ImportTextAdvanced(SDTDR providedSettings)
 			: this()
 		{
-			Elteno.Ixtevio.Internal.Utilities.Robustness.ValidateArgumentNotNull("providedSettings", providedSettings);
+			Elteno.Dxp.Internal.Utilities.Robustness.ValidateArgumentNotNull("providedSettings", providedSettings);
 			// The dialog edits a clone, so the caller's object stays unchanged if the dialog is
 			// cancelled; the edited copy is returned through Tag.
 			settings = providedSettings.Clone();
@@ -81,7 +81,7 @@ namespace Elteno.Ixtevio.Forms.Data.Import
 
 			// Runs after the base load so every control exists before access keys are checked; an
 			// empty array means no control is exempt.
-			Elteno.Ixtevio.Forms.Framework.Utilities.AccessKeyHelper.HandleDuplicateAndMissingAccessKeysExceptSpecified(this, new System.Windows.Forms.Control[0]);
+			Elteno.Dxp.Forms.Framework.Utilities.AccessKeyHelper.HandleDuplicateAndMissingAccessKeysExceptSpecified(this, new System.Windows.Forms.Control[0]);
 		}
 
 		/// <summary>
@@ -172,7 +172,7 @@ namespace Elteno.Ixtevio.Forms.Data.Import
 			}
 			else
 			{
-				ShowMessage(Elteno.Ixtevio.Internal.Utilities.Localization.Format(Elteno.Ixtevio.Forms.Properties.Resources.InvalidMinimumColumnNumberValue));
+				ShowMessage(Elteno.Dxp.Internal.Utilities.Localization.Format(Elteno.Dxp.Forms.Properties.Resources.InvalidMinimumColumnNumberValue));
 				MinimumColumnCount.Focus();
 				return false;
 			}
@@ -188,7 +188,7 @@ namespace Elteno.Ixtevio.Forms.Data.Import
 				}
 				else
 				{
-					ShowMessage(Elteno.Ixtevio.Internal.Utilities.Localization.Format(Elteno.Ixtevio.Forms.Properties.Resources.InvalidSetColumnNumberValue));
+					ShowMessage(Elteno.Dxp.Internal.Utilities.Localization.Format(Elteno.Dxp.Forms.Properties.Resources.InvalidSetColumnNumberValue));
 					SetNumberOfColumns.Focus();
 					return false;
 				}
@@ -208,7 +208,7 @@ namespace Elteno.Ixtevio.Forms.Data.Import
 				}
 				else
 				{
-					ShowMessage(Elteno.Ixtevio.Internal.Utilities.Localization.Format(Elteno.Ixtevio.Forms.Properties.Resources.InvalidStartReadingRow));
+					ShowMessage(Elteno.Dxp.Internal.Utilities.Localization.Format(Elteno.Dxp.Forms.Properties.Resources.InvalidStartReadingRow));
 					StartReadingRow.Focus();
 					return false;
 				}
@@ -225,20 +225,20 @@ namespace Elteno.Ixtevio.Forms.Data.Import
 			// rejected.
 			if (settings.ConstantFieldCount > -1 && settings.MinimumFieldCount > settings.ConstantFieldCount)
 			{
-				ShowMessage(Elteno.Ixtevio.Internal.Utilities.Localization.Format(Elteno.Ixtevio.Forms.Properties.Resources.SetNumberOfColumnsLowerThanMinimum));
+				ShowMessage(Elteno.Dxp.Internal.Utilities.Localization.Format(Elteno.Dxp.Forms.Properties.Resources.SetNumberOfColumnsLowerThanMinimum));
 				SetNumberOfColumns.Focus();
 				return false;
 			}
 
 			if (String.IsNullOrEmpty(DefaultColumnNaming.Text))
 			{
-				ShowMessage(Elteno.Ixtevio.Internal.Utilities.Localization.Format(Elteno.Ixtevio.Forms.Properties.Resources.EmptyDefaultColumnName));
+				ShowMessage(Elteno.Dxp.Internal.Utilities.Localization.Format(Elteno.Dxp.Forms.Properties.Resources.EmptyDefaultColumnName));
 				DefaultColumnNaming.Focus();
 				return false;
 			}
 			if (!SDTDR.VerifyDefaultColumnName(DefaultColumnNaming.Text))
 			{
-				ShowMessage(Elteno.Ixtevio.Internal.Utilities.Localization.Format(Elteno.Ixtevio.Forms.Properties.Resources.InvalidDefaultColumnName));
+				ShowMessage(Elteno.Dxp.Internal.Utilities.Localization.Format(Elteno.Dxp.Forms.Properties.Resources.InvalidDefaultColumnName));
 				DefaultColumnNaming.Focus();
 				return false;
 			}
@@ -259,9 +259,9 @@ namespace Elteno.Ixtevio.Forms.Data.Import
 					if( nrOfColumnNameRows == 3){ // Make sure that 2 works if we have 3 lines
 						validCodes+="2";
 					}
-					if (!Elteno.Ixtevio.Data.Import.TextDataReaderSettings.VerifyDefaultColumnName(ColumnNameConcatenation.Text, validCodes))
+					if (!Elteno.Dxp.Data.Import.TextDataReaderSettings.VerifyDefaultColumnName(ColumnNameConcatenation.Text, validCodes))
 					{
-						ShowMessage(Elteno.Ixtevio.Internal.Utilities.Localization.Format(Elteno.Ixtevio.Forms.Properties.Resources.InvalidColumnNameConcatenation));
+						ShowMessage(Elteno.Dxp.Internal.Utilities.Localization.Format(Elteno.Dxp.Forms.Properties.Resources.InvalidColumnNameConcatenation));
 						ColumnNameConcatenation.Focus();
 						return false;
 					}	
@@ -289,7 +289,7 @@ namespace Elteno.Ixtevio.Forms.Data.Import
 
 		private void ShowMessage(string message)
 		{
-			MessageBox.Show(message, Text, MessageBoxButtons.OK, MessageBoxIcon.Asterisk, MessageBoxDefaultButton.Button1, Elteno.Ixtevio.Forms.Framework.Utilities.MessageBoxUtilities.GetMessageBoxOptions(this));
+			MessageBox.Show(message, Text, MessageBoxButtons.OK, MessageBoxIcon.Asterisk, MessageBoxDefaultButton.Button1, Elteno.Dxp.Forms.Framework.Utilities.MessageBoxUtilities.GetMessageBoxOptions(this));
 		}
 
 		private void revertButton_Click(object sender, System.EventArgs e)
@@ -426,7 +426,7 @@ namespace Elteno.Ixtevio.Forms.Data.Import
 			this.FormatGroup = new System.Windows.Forms.GroupBox();
 			this.StartReadingRow = new System.Windows.Forms.TextBox();
 			this.StartReadingRowLabel = new System.Windows.Forms.Label();
-			this.helpProvider = new IxtevioHelpProvider();
+			this.helpProvider = new DxpHelpProvider();
 			this.QuoteSettings.SuspendLayout();
 			this.NullValueReplacement.SuspendLayout();
 			this.FormatGroup.SuspendLayout();

@@ -1,14 +1,14 @@
-namespace Elteno.Ixtevio.Forms.Data.Import
+namespace Elteno.Dxp.Forms.Data.Import
 {
 	using System;
-	using Elteno.Ixtevio.Data.Exceptions;
-	using Elteno.Ixtevio.Data.Import;
-	using Elteno.Ixtevio.Forms.Framework;
-	using Elteno.Ixtevio.Forms.Framework.ApplicationModel;
-	using Elteno.Ixtevio.Forms.Framework.Utilities;
-	using Elteno.Ixtevio.Forms.Properties;
-	using Elteno.Ixtevio.Framework.ApplicationModel;
-	using Elteno.Ixtevio.Internal;
+	using Elteno.Dxp.Data.Exceptions;
+	using Elteno.Dxp.Data.Import;
+	using Elteno.Dxp.Forms.Framework;
+	using Elteno.Dxp.Forms.Framework.ApplicationModel;
+	using Elteno.Dxp.Forms.Framework.Utilities;
+	using Elteno.Dxp.Forms.Properties;
+	using Elteno.Dxp.Framework.ApplicationModel;
+	using Elteno.Dxp.Internal;
 
 	/// <summary>
 	/// A dialog for prompting the user for credentials to an information model.

@@ -2,12 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows.Forms;
-using Elteno.Ixtevio.Forms.Application;
-using Elteno.Ixtevio.Forms.Data.InformationDesigner.Cache;
-using Elteno.Ixtevio.Forms.Properties;
-using Elteno.Ixtevio.Internal;
+using Elteno.Dxp.Forms.Application;
+using Elteno.Dxp.Forms.Data.InformationDesigner.Cache;
+using Elteno.Dxp.Forms.Properties;
+using Elteno.Dxp.Internal;
 
-namespace Elteno.Ixtevio.Forms.Data.InformationDesigner
+namespace Elteno.Dxp.Forms.Data.InformationDesigner
 {
     /// <summary>
     /// Lets the user override the generated query and its pre and post commands for each data
@@ -35,7 +35,7 @@ namespace Elteno.Ixtevio.Forms.Data.InformationDesigner
         RadioButton sqlRadioButton;
         RadioButton preRadioButton;
         RadioButton postRadioButton;
-        IxtevioHelpProvider helpProvider;
+        DxpHelpProvider helpProvider;
 
         public EditSqlDialog()
         {
@@ -287,7 +287,7 @@ namespace Elteno.Ixtevio.Forms.Data.InformationDesigner
             postRadioButton = new RadioButton();
             sqlRadioButton = new RadioButton();
             preRadioButton = new RadioButton();
-            helpProvider = new IxtevioHelpProvider();
+            helpProvider = new DxpHelpProvider();
             ((ISupportInitialize)errorProvider).BeginInit();
             panel1.SuspendLayout();
             SuspendLayout();

@@ -2,15 +2,15 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows.Forms;
-using Elteno.Ixtevio.Data;
-using Elteno.Ixtevio.Data.InformationModel;
-using Elteno.Ixtevio.Forms.Framework.Utilities;
-using Elteno.Ixtevio.Forms.Properties;
-using Elteno.Ixtevio.Internal.Exceptions;
-using Elteno.Ixtevio.Internal.Utilities;
-using Elteno.Ixtevio.Internal.Utilities.Collections;
+using Elteno.Dxp.Data;
+using Elteno.Dxp.Data.InformationModel;
+using Elteno.Dxp.Forms.Framework.Utilities;
+using Elteno.Dxp.Forms.Properties;
+using Elteno.Dxp.Internal.Exceptions;
+using Elteno.Dxp.Internal.Utilities;
+using Elteno.Dxp.Internal.Utilities.Collections;
 
-namespace Elteno.Ixtevio.Forms.Data.InformationDesigner
+namespace Elteno.Dxp.Forms.Data.InformationDesigner
 {
     class ElementPropertyDialog : Form
     {
@@ -31,7 +31,7 @@ namespace Elteno.Ixtevio.Forms.Data.InformationDesigner
         Label label2;
         TextBox propertyNameTextBox;
         Label label1;
-        IxtevioHelpProvider helpProvider;
+        DxpHelpProvider helpProvider;
 
         /// <summary>
         /// Only the public constructors call this, to build the controls first.
@@ -199,7 +199,7 @@ namespace Elteno.Ixtevio.Forms.Data.InformationDesigner
             cancelButton = new Button();
             okButton = new Button();
             helpButton = new Button();
-            helpProvider = new IxtevioHelpProvider();
+            helpProvider = new DxpHelpProvider();
             propertyValueTextBox = new TextBox();
             label2 = new Label();
             propertyNameTextBox = new TextBox();

@@ -3,23 +3,23 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
-using Elteno.Ixtevio.Data.Exceptions;
-using Elteno.Ixtevio.Data.InformationModel;
-using Elteno.Ixtevio.Forms.Data.InformationDesigner.Cache;
-using Elteno.Ixtevio.Forms.Framework.Utilities;
-using Elteno.Ixtevio.Internal;
-using Elteno.Ixtevio.Internal.Utilities;
-using Elteno.Ixtevio.Internal.Utilities.Collections;
-using Elteno.Ixtevio.Forms.Application.Administration;
-using Elteno.Ixtevio.Forms.Application.Library;
-using Elteno.Ixtevio.Forms.Application.Library.LibraryOpenSave;
-using Elteno.Ixtevio.Framework.Library;
-using Elteno.Ixtevio.Services;
+using Elteno.Dxp.Data.Exceptions;
+using Elteno.Dxp.Data.InformationModel;
+using Elteno.Dxp.Forms.Data.InformationDesigner.Cache;
+using Elteno.Dxp.Forms.Framework.Utilities;
+using Elteno.Dxp.Internal;
+using Elteno.Dxp.Internal.Utilities;
+using Elteno.Dxp.Internal.Utilities.Collections;
+using Elteno.Dxp.Forms.Application.Administration;
+using Elteno.Dxp.Forms.Application.Library;
+using Elteno.Dxp.Forms.Application.Library.LibraryOpenSave;
+using Elteno.Dxp.Framework.Library;
+using Elteno.Dxp.Services;
 using System.Text;
-using Elteno.Ixtevio.Forms.Properties;
-using IPrincipal = Elteno.Ixtevio.Forms.Application.Administration.IPrincipal;
+using Elteno.Dxp.Forms.Properties;
+using IPrincipal = Elteno.Dxp.Forms.Application.Administration.IPrincipal;
 
-namespace Elteno.Ixtevio.Forms.Data.InformationDesigner
+namespace Elteno.Dxp.Forms.Data.InformationDesigner
 {
 	[DoNotUseOutsideAssembly]
 	internal class InfoTreeControl : UserControl
@@ -77,7 +77,7 @@ namespace Elteno.Ixtevio.Forms.Data.InformationDesigner
 
 		public void Initiate(DesignerForm controller, SearchView searchView, bool singleSelect)
 		{
-			Elteno.Ixtevio.Internal.Utilities.Robustness.ValidateArgumentNotNull("controller", controller);
+			Elteno.Dxp.Internal.Utilities.Robustness.ValidateArgumentNotNull("controller", controller);
 			this.controller = controller;
 			showInfoTreeBorder = false;
 
@@ -133,7 +133,7 @@ namespace Elteno.Ixtevio.Forms.Data.InformationDesigner
 				foreach (ColumnElementDataType dataType in Enum.GetValues(typeof(ColumnElementDataType)))
 				{
 					ToolStripItem item =
-						changeDataTypeMenuItem.DropDownItems.Add(Elteno.Ixtevio.Data.InformationModel.DataTypes.GetDisplayName(dataType),
+						changeDataTypeMenuItem.DropDownItems.Add(Elteno.Dxp.Data.InformationModel.DataTypes.GetDisplayName(dataType),
 						                                         ResourceMapperService.GetDataTypeIcon(dataType));
 					item.Click += this.changeDataTypeMenuItem_Click;
 					item.Tag = dataType;
@@ -142,7 +142,7 @@ namespace Elteno.Ixtevio.Forms.Data.InformationDesigner
 			
 			// Starts from an all-visible menu so a state hidden by an earlier opening does not
 			// carry over. The branches below then hide what does not apply.
-			Elteno.Ixtevio.Forms.Framework.Utilities.ContextMenuUtilities.MakeEverythingVisible(contextMenu);
+			Elteno.Dxp.Forms.Framework.Utilities.ContextMenuUtilities.MakeEverythingVisible(contextMenu);
 
 			// Enabled is reset here because the single-element branch can disable these items, and
 			// the other branches never set Enabled again.
@@ -428,7 +428,7 @@ namespace Elteno.Ixtevio.Forms.Data.InformationDesigner
 				}
 			}
 
-			Elteno.Ixtevio.Forms.Framework.Utilities.ContextMenuUtilities.CleanupSeparators(contextMenu);
+			Elteno.Dxp.Forms.Framework.Utilities.ContextMenuUtilities.CleanupSeparators(contextMenu);
 			contextMenu.ResumeLayout();
 		}
 

@@ -2,12 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 
-using Elteno.Ixtevio.Forms.Data.InformationDesigner.Cache;
-using Elteno.Ixtevio.Internal;
-using Elteno.Ixtevio.Internal.Utilities;
-using Elteno.Ixtevio.Forms.Properties;
+using Elteno.Dxp.Forms.Data.InformationDesigner.Cache;
+using Elteno.Dxp.Internal;
+using Elteno.Dxp.Internal.Utilities;
+using Elteno.Dxp.Forms.Properties;
 
-namespace Elteno.Ixtevio.Forms.Data.InformationDesigner
+namespace Elteno.Dxp.Forms.Data.InformationDesigner
 {
 	/// <summary>
 	/// A contol displaying the search results.
@@ -160,7 +160,7 @@ namespace Elteno.Ixtevio.Forms.Data.InformationDesigner
 			{
             bool isNode = true;
 						ListViewGroup groupToUse = listView.Groups["elements"];
-						if (cachedItem is CachedIxtevioFile)
+						if (cachedItem is CachedDxpFile)
 						{
 							groupToUse = listView.Groups["files"];
 							isNode = false;
@@ -201,8 +201,8 @@ namespace Elteno.Ixtevio.Forms.Data.InformationDesigner
 				}
 				else
 				{
-                    var selectedIxtevioFile = (CachedIxtevioFile)items[selectedIndex];
-					Controller.OpenFileFromLibrary(selectedIxtevioFile.LibraryEntry);
+                    var selectedDxpFile = (CachedDxpFile)items[selectedIndex];
+					Controller.OpenFileFromLibrary(selectedDxpFile.LibraryEntry);
 				}
 			}
 		}

@@ -1,11 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
-using Elteno.Ixtevio.Forms.Data.InformationDesigner.Cache;
-using Elteno.Ixtevio.Internal;
-using Elteno.Ixtevio.Data.InformationModel;
+using Elteno.Dxp.Forms.Data.InformationDesigner.Cache;
+using Elteno.Dxp.Internal;
+using Elteno.Dxp.Data.InformationModel;
 
-namespace Elteno.Ixtevio.Forms.Data.InformationDesigner
+namespace Elteno.Dxp.Forms.Data.InformationDesigner
 {
 	/// <summary>
 	/// A dialog with a dropdown to select which column to use and another dropdown to select an aggregation type for that column.
@@ -26,7 +26,7 @@ namespace Elteno.Ixtevio.Forms.Data.InformationDesigner
 		private Label ColumnLabel;
 		private ComboBox aggregationComboBox;
 		private Panel aggregationPanel;
-		private IxtevioHelpProvider helpProvider;
+		private DxpHelpProvider helpProvider;
 		private ToolTip columnComboBoxToolTip;
 
 		/// <summary>
@@ -209,7 +209,7 @@ namespace Elteno.Ixtevio.Forms.Data.InformationDesigner
 			this.ColumnLabel = new System.Windows.Forms.Label();
 			this.aggregationLabel = new System.Windows.Forms.Label();
 			this.aggregationPanel = new System.Windows.Forms.Panel();
-			this.helpProvider = new IxtevioHelpProvider();
+			this.helpProvider = new DxpHelpProvider();
 			this.columnComboBoxToolTip = new System.Windows.Forms.ToolTip(this.components);
 			((System.ComponentModel.ISupportInitialize)(this.errorProvider)).BeginInit();
 			this.aggregationPanel.SuspendLayout();

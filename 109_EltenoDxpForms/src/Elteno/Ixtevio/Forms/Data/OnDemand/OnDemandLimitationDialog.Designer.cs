@@ -1,4 +1,4 @@
-namespace Elteno.Ixtevio.Forms.Data.OnDemand
+namespace Elteno.Dxp.Forms.Data.OnDemand
 {
     partial class OnDemandLimitationDialog
     {
@@ -30,8 +30,8 @@ namespace Elteno.Ixtevio.Forms.Data.OnDemand
         private void InitializeComponent()
         {
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(OnDemandLimitationDialog));
-            this.rowsSelector = new Elteno.Ixtevio.Forms.Data.ExternalFunctions.RowsSelectorControl();
-            this.helpProvider = new IxtevioHelpProvider();
+            this.rowsSelector = new Elteno.Dxp.Forms.Data.ExternalFunctions.RowsSelectorControl();
+            this.helpProvider = new DxpHelpProvider();
             this.helpButton = new System.Windows.Forms.Button();
             this.okButton = new System.Windows.Forms.Button();
             this.cancelButton = new System.Windows.Forms.Button();
@@ -105,10 +105,10 @@ namespace Elteno.Ixtevio.Forms.Data.OnDemand
 
         #endregion
 
-        private readonly Elteno.Ixtevio.Data.DataManager dataManager;
+        private readonly Elteno.Dxp.Data.DataManager dataManager;
 
-        private Elteno.Ixtevio.Forms.Data.ExternalFunctions.RowsSelectorControl rowsSelector;
-        private IxtevioHelpProvider helpProvider;
+        private Elteno.Dxp.Forms.Data.ExternalFunctions.RowsSelectorControl rowsSelector;
+        private DxpHelpProvider helpProvider;
         private System.Windows.Forms.Panel panel1;
         private System.Windows.Forms.Button cancelButton;
         private System.Windows.Forms.Button okButton;

@@ -1,14 +1,14 @@
-namespace Elteno.Ixtevio.Forms.Data.OnDemand
+namespace Elteno.Dxp.Forms.Data.OnDemand
 {
     using System;
     using System.Collections.Generic;
     using System.Windows.Forms;
 
-    using Elteno.Ixtevio.Data;
-    using Elteno.Ixtevio.Forms.Data.ExternalFunctions;
+    using Elteno.Dxp.Data;
+    using Elteno.Dxp.Forms.Data.ExternalFunctions;
 
     [System.Diagnostics.CodeAnalysis.SuppressMessage("Microsoft.Maintainability", "CA1506:AvoidExcessiveClassCoupling")]
-    [Elteno.Ixtevio.Internal.DoNotUseOutsideAssembly]
+    [Elteno.Dxp.Internal.DoNotUseOutsideAssembly]
     internal partial class OnDemandLimitationDialog : Form
     {
         /// <summary>
@@ -19,7 +19,7 @@ namespace Elteno.Ixtevio.Forms.Data.OnDemand
         {
             this.dataManager = dataManager;
             this.InitializeComponent();
-            this.rowsSelector.Initialize(dataManager.Context.GetService<Elteno.Ixtevio.Application.AnalysisApplication>(), null, useActiveFilteringScheme);
+            this.rowsSelector.Initialize(dataManager.Context.GetService<Elteno.Dxp.Application.AnalysisApplication>(), null, useActiveFilteringScheme);
             // This must come after the selector is created and initialized, because the setter
             // resolves names through dataManager.
             this.SelectionNames = selectionNames;

@@ -1,4 +1,4 @@
-namespace Elteno.Ixtevio.Forms.Data.OnDemand
+namespace Elteno.Dxp.Forms.Data.OnDemand
 {
     partial class OnDemandRangeInputControl
     {
@@ -36,11 +36,11 @@ namespace Elteno.Ixtevio.Forms.Data.OnDemand
             this.minLimitationTextBox = new System.Windows.Forms.TextBox();
             this.minBaseOnLabel = new System.Windows.Forms.Label();
             this.minLabel = new System.Windows.Forms.Label();
-            this.minValuesControl = new Elteno.Ixtevio.Forms.Data.OnDemand.OnDemandValuesControl();
+            this.minValuesControl = new Elteno.Dxp.Forms.Data.OnDemand.OnDemandValuesControl();
             this.maxGroupBox = new System.Windows.Forms.GroupBox();
             this.tableLayoutPanel3 = new System.Windows.Forms.TableLayoutPanel();
             this.maxLabel = new System.Windows.Forms.Label();
-            this.maxValuesControl = new Elteno.Ixtevio.Forms.Data.OnDemand.OnDemandValuesControl();
+            this.maxValuesControl = new Elteno.Dxp.Forms.Data.OnDemand.OnDemandValuesControl();
             this.maxBaseOnLabel = new System.Windows.Forms.Label();
             this.maxLimitationTextBox = new System.Windows.Forms.TextBox();
             this.maxSettingsButton = new System.Windows.Forms.Button();

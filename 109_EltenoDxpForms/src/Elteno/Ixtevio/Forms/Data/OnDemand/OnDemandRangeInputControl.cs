@@ -1,16 +1,16 @@
-namespace Elteno.Ixtevio.Forms.Data.OnDemand
+namespace Elteno.Dxp.Forms.Data.OnDemand
 {
     using System;
     using System.Collections.Generic;
     using System.Windows.Forms;
 
-    using Elteno.Ixtevio.Data;
-    using Elteno.Ixtevio.Data.Expressions;
-    using Elteno.Ixtevio.Data.OnDemand;
-    using Elteno.Ixtevio.Forms.Properties;
+    using Elteno.Dxp.Data;
+    using Elteno.Dxp.Data.Expressions;
+    using Elteno.Dxp.Data.OnDemand;
+    using Elteno.Dxp.Forms.Properties;
 
     [System.Diagnostics.CodeAnalysis.SuppressMessage("Microsoft.Maintainability", "CA1506:AvoidExcessiveClassCoupling")]
-    [Elteno.Ixtevio.Internal.DoNotUseOutsideAssembly]
+    [Elteno.Dxp.Internal.DoNotUseOutsideAssembly]
     internal partial class OnDemandRangeInputControl : UserControl, IOnDemandInputControl
     {
         private DataOnDemandParameter parameter;

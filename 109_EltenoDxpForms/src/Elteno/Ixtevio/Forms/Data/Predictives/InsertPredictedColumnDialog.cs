@@ -4,18 +4,18 @@ using System.ComponentModel;
 using System.Diagnostics.CodeAnalysis;
 using System.Windows.Forms;
 using log4net;
-using Elteno.Ixtevio.Application;
-using Elteno.Ixtevio.Application.Predictives;
-using Elteno.Ixtevio.Data;
-using Elteno.Ixtevio.Data.DataFunctions;
-using Elteno.Ixtevio.Framework.ApplicationModel;
-using Elteno.Ixtevio.Framework.DocumentModel;
-using Elteno.Ixtevio.Forms.Framework;
-using Elteno.Ixtevio.Forms.Framework.Utilities;
-using Elteno.Ixtevio.Forms.Properties;
-using Elteno.Ixtevio.Internal;
+using Elteno.Dxp.Application;
+using Elteno.Dxp.Application.Predictives;
+using Elteno.Dxp.Data;
+using Elteno.Dxp.Data.DataFunctions;
+using Elteno.Dxp.Framework.ApplicationModel;
+using Elteno.Dxp.Framework.DocumentModel;
+using Elteno.Dxp.Forms.Framework;
+using Elteno.Dxp.Forms.Framework.Utilities;
+using Elteno.Dxp.Forms.Properties;
+using Elteno.Dxp.Internal;
 
-namespace Elteno.Ixtevio.Forms.Data.Predictives
+namespace Elteno.Dxp.Forms.Data.Predictives
 {
 	/// <summary>
 	/// Prompt for inserting a predicted column, computed by applying a fitted model

@@ -1,9 +1,9 @@
 using System;
-using Elteno.Ixtevio.Application;
-using Elteno.Ixtevio.Application.Predictives;
-using Elteno.Ixtevio.Internal;
+using Elteno.Dxp.Application;
+using Elteno.Dxp.Application.Predictives;
+using Elteno.Dxp.Internal;
 
-namespace Elteno.Ixtevio.Forms.Data.Predictives
+namespace Elteno.Dxp.Forms.Data.Predictives
 {
 	[DoNotUseOutsideAssembly]
 	internal sealed class InsertPredictedColumnsUserActionHandler : ExternalTablesDisabledUserHandler
@@ -30,7 +30,7 @@ namespace Elteno.Ixtevio.Forms.Data.Predictives
 		/// when there is no active page or no match, and that null is passed to
 		/// InternalExecuteCore.
 		/// </summary>
-		private static Elteno.Ixtevio.Data.DataFunctions.DataFunction FindCorrespondingDataFunction(AnalysisApplication analysisApplication)
+		private static Elteno.Dxp.Data.DataFunctions.DataFunction FindCorrespondingDataFunction(AnalysisApplication analysisApplication)
 		{
 			var activePage = analysisApplication.Document.ActivePageReference;
 			if (activePage == null)

@@ -1,10 +1,10 @@
 using System;
 using System.ComponentModel;
 using System.Windows.Forms;
-using Elteno.Ixtevio.Forms.Application;
-using Elteno.Ixtevio.Forms.Properties;
+using Elteno.Dxp.Forms.Application;
+using Elteno.Dxp.Forms.Properties;
 
-namespace Elteno.Ixtevio.Forms.Data.Predictives
+namespace Elteno.Dxp.Forms.Data.Predictives
 {
 	internal class ModelCommentForm : Form
 	{

@@ -1,11 +1,11 @@
-using Elteno.Ixtevio.Internal.Utilities;
+using Elteno.Dxp.Internal.Utilities;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 
 
-namespace Elteno.Ixtevio.Forms.Framework.Utilities
+namespace Elteno.Dxp.Forms.Framework.Utilities
 {
 	/// <summary>
 	/// Assigns unique access keys to menu items and dialog controls. Each public entry point
@@ -14,17 +14,17 @@ namespace Elteno.Ixtevio.Forms.Framework.Utilities
 	/// </summary>
 	internal static class AccessKeyHelper
 	{
-		public static Elteno.Ixtevio.Internal.Utilities.Collections.Set<Char> HandleDuplicateAndMissingAccessKeys(ToolStrip toolStrip)
+		public static Elteno.Dxp.Internal.Utilities.Collections.Set<Char> HandleDuplicateAndMissingAccessKeys(ToolStrip toolStrip)
 		{
 			return HandleDuplicateAndMissingAccessKeys(Wrap(toolStrip.Items));
 		}
 
-		public static Elteno.Ixtevio.Internal.Utilities.Collections.Set<Char> HandleDuplicateAndMissingAccessKeys(ToolStripItemCollection items)
+		public static Elteno.Dxp.Internal.Utilities.Collections.Set<Char> HandleDuplicateAndMissingAccessKeys(ToolStripItemCollection items)
 		{
 			return HandleDuplicateAndMissingAccessKeys(Wrap(items));
 		}
 
-		public static Elteno.Ixtevio.Internal.Utilities.Collections.Set<Char> HandleDuplicateAndMissingAccessKeys(Form form, params Control[] controlHierarchy)
+		public static Elteno.Dxp.Internal.Utilities.Collections.Set<Char> HandleDuplicateAndMissingAccessKeys(Form form, params Control[] controlHierarchy)
 		{
 			List<Wrapper> wrappers = new List<Wrapper>();
 			for (int i=0; i<controlHierarchy.Length; i++)
@@ -35,7 +35,7 @@ namespace Elteno.Ixtevio.Forms.Framework.Utilities
 			return HandleDuplicateAndMissingAccessKeys(wrappers, null);
 		}
 
-		public static Elteno.Ixtevio.Internal.Utilities.Collections.Set<Char> HandleDuplicateAndMissingAccessKeysExceptSpecified(Form form, params Control[] controlsToIgnore)
+		public static Elteno.Dxp.Internal.Utilities.Collections.Set<Char> HandleDuplicateAndMissingAccessKeysExceptSpecified(Form form, params Control[] controlsToIgnore)
 		{
 			List<Control> controlsToIgnoreAsList = new List<Control>(controlsToIgnore);
 			List<Wrapper> wrappers = new List<Wrapper>();
@@ -50,7 +50,7 @@ namespace Elteno.Ixtevio.Forms.Framework.Utilities
 			return HandleDuplicateAndMissingAccessKeys(wrappers, null);
 		}
 
-		public static Elteno.Ixtevio.Internal.Utilities.Collections.Set<Char> HandleDuplicateAndMissingAccessKeysForTabControl(Form form, Elteno.Ixtevio.Internal.Utilities.Collections.Set<Char> usedAccessKeys, TabControl tabControl)
+		public static Elteno.Dxp.Internal.Utilities.Collections.Set<Char> HandleDuplicateAndMissingAccessKeysForTabControl(Form form, Elteno.Dxp.Internal.Utilities.Collections.Set<Char> usedAccessKeys, TabControl tabControl)
 		{
 			List<Wrapper> wrappers = new List<Wrapper>();
 			for (int i=0; i<tabControl.Controls.Count; i++)
@@ -130,7 +130,7 @@ namespace Elteno.Ixtevio.Forms.Framework.Utilities
 			// Tab controls and column selector combo boxes are skipped along with all of their
 			// children. Tab pages are handled separately through
 			// HandleDuplicateAndMissingAccessKeysForTabControl.
-			if (control == null || control.GetType() == typeof(TabControl) || control is Elteno.Ixtevio.Forms.Data.ColumnSelectorComboBox)
+			if (control == null || control.GetType() == typeof(TabControl) || control is Elteno.Dxp.Forms.Data.ColumnSelectorComboBox)
 			{
 				return;
 			}
@@ -187,7 +187,7 @@ namespace Elteno.Ixtevio.Forms.Framework.Utilities
 		/// <summary>
 		/// Makes sure all menu items have access keys.
 		/// </summary>
-		private static Elteno.Ixtevio.Internal.Utilities.Collections.Set<Char> HandleDuplicateAndMissingAccessKeys(List<Wrapper> items, Elteno.Ixtevio.Internal.Utilities.Collections.Set<Char> alreadyUsedAccessKeys = null)
+		private static Elteno.Dxp.Internal.Utilities.Collections.Set<Char> HandleDuplicateAndMissingAccessKeys(List<Wrapper> items, Elteno.Dxp.Internal.Utilities.Collections.Set<Char> alreadyUsedAccessKeys = null)
 		{
 			// Items with the fewest distinct legal letters sort first, then the shortest texts.
 			// The most constrained items then pick a key before the flexible ones use up their
@@ -202,7 +202,7 @@ namespace Elteno.Ixtevio.Forms.Framework.Utilities
 																				   )
 							                ).ToList();
 			// Get list of access keys already used, probably os the form and parent items.
-			Elteno.Ixtevio.Internal.Utilities.Collections.Set<Char> accessKeysUsed = alreadyUsedAccessKeys == null ? new Elteno.Ixtevio.Internal.Utilities.Collections.Set<Char>() : new Elteno.Ixtevio.Internal.Utilities.Collections.Set<Char>(alreadyUsedAccessKeys);
+			Elteno.Dxp.Internal.Utilities.Collections.Set<Char> accessKeysUsed = alreadyUsedAccessKeys == null ? new Elteno.Dxp.Internal.Utilities.Collections.Set<Char>() : new Elteno.Dxp.Internal.Utilities.Collections.Set<Char>(alreadyUsedAccessKeys);
 
 			List<Wrapper> wrappersWithoutAccessKeys = new List<Wrapper>();
 			Int32 indexOfFirstWrapperWithoutAccessKey = 0;

@@ -1,11 +1,11 @@
-using Elteno.Ixtevio.Internal.Utilities;
+using Elteno.Dxp.Internal.Utilities;
 using log4net;
 using System;
 using System.Windows.Forms;
 using System.Drawing;
 
 
-namespace Elteno.Ixtevio.Forms.Framework.Utilities
+namespace Elteno.Dxp.Forms.Framework.Utilities
 {
 	/// <summary>
 	/// Wraps clipboard calls so that ExternalException, for example when another process holds the

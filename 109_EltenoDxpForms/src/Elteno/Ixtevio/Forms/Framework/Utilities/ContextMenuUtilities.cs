@@ -1,8 +1,8 @@
-using Elteno.Ixtevio.Internal;
+using Elteno.Dxp.Internal;
 using System;
 using System.Windows.Forms;
 
-namespace Elteno.Ixtevio.Forms.Framework.Utilities
+namespace Elteno.Dxp.Forms.Framework.Utilities
 {
 	/// <summary>
 	/// Internal helpers for context menus.

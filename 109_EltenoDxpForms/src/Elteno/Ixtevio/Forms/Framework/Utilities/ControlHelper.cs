@@ -1,7 +1,7 @@
 using System.Windows.Forms;
 
 
-namespace Elteno.Ixtevio.Forms.Framework.Utilities
+namespace Elteno.Dxp.Forms.Framework.Utilities
 {
 	internal static class ControlHelper
 	{

@@ -1,10 +1,10 @@
-using Elteno.Ixtevio.Internal;
+using Elteno.Dxp.Internal;
 using System;
 using System.ComponentModel;
 using System.Globalization;
 using System.Windows.Forms;
 
-namespace Elteno.Ixtevio.Forms.Framework.Utilities
+namespace Elteno.Dxp.Forms.Framework.Utilities
 {
 	/// <summary>
 	/// Error-handling and -feedback methods.

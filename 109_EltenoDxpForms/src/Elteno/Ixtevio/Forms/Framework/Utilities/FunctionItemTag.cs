@@ -1,7 +1,7 @@
-using Elteno.Ixtevio.Internal;
+using Elteno.Dxp.Internal;
 using System;
 
-namespace Elteno.Ixtevio.Forms.Framework.Utilities
+namespace Elteno.Dxp.Forms.Framework.Utilities
 {
 	/// <summary>
 	/// Tag for a tree view item representing a function.

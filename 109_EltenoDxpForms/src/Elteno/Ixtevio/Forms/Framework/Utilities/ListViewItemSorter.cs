@@ -1,11 +1,11 @@
-using Elteno.Ixtevio.Internal;
-using Elteno.Ixtevio.Internal.Utilities;
+using Elteno.Dxp.Internal;
+using Elteno.Dxp.Internal.Utilities;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Windows.Forms;
 
-namespace Elteno.Ixtevio.Forms.Framework.Utilities
+namespace Elteno.Dxp.Forms.Framework.Utilities
 {
 	/// <summary>
 	/// Sorts ListViewItems in a BaseListView based on the columns in the listView.

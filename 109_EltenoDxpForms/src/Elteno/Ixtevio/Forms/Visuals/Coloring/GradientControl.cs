@@ -6,22 +6,22 @@ using System.Drawing.Drawing2D;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
-using Elteno.Ixtevio.Application.Visuals;
-using Elteno.Ixtevio.Application.Visuals.ConditionalColoring;
-using Elteno.Ixtevio.Data;
-using Elteno.Ixtevio.Data.Rules;
-using Elteno.Ixtevio.Forms.Components;
-using Elteno.Ixtevio.Forms.Framework.Utilities;
-using Elteno.Ixtevio.Forms.Properties;
-using Elteno.Ixtevio.Framework;
-using Elteno.Ixtevio.Framework.DocumentModel;
-using Elteno.Ixtevio.Framework.Drawing;
-using Elteno.Ixtevio.Framework.Threading;
-using Elteno.Ixtevio.Internal;
-using Elteno.Ixtevio.Internal.Utilities;
-using Elteno.Ixtevio.Internal.Utilities.Collections;
+using Elteno.Dxp.Application.Visuals;
+using Elteno.Dxp.Application.Visuals.ConditionalColoring;
+using Elteno.Dxp.Data;
+using Elteno.Dxp.Data.Rules;
+using Elteno.Dxp.Forms.Components;
+using Elteno.Dxp.Forms.Framework.Utilities;
+using Elteno.Dxp.Forms.Properties;
+using Elteno.Dxp.Framework;
+using Elteno.Dxp.Framework.DocumentModel;
+using Elteno.Dxp.Framework.Drawing;
+using Elteno.Dxp.Framework.Threading;
+using Elteno.Dxp.Internal;
+using Elteno.Dxp.Internal.Utilities;
+using Elteno.Dxp.Internal.Utilities.Collections;
 
-namespace Elteno.Ixtevio.Forms.Visuals.Coloring
+namespace Elteno.Dxp.Forms.Visuals.Coloring
 {
 	[DoNotUseOutsideAssembly]
 	internal sealed class GradientControl : UserControl, IMessageFilter, ColoringPropertyControl.IStreamingSnapshotComputer

@@ -7,24 +7,24 @@ using System.IO;
 using System.Linq;
 using System.Runtime.Serialization;
 using System.Windows.Forms;
-using Elteno.Ixtevio.Application;
-using Elteno.Ixtevio.Application.Library;
-using Elteno.Ixtevio.Application.Visuals;
-using Elteno.Ixtevio.Application.Visuals.ConditionalColoring;
-using Elteno.Ixtevio.Drawing;
-using Elteno.Ixtevio.Drawing.Compatibility;
-using Elteno.Ixtevio.Forms.Application.Library.LibraryOpenSave;
-using Elteno.Ixtevio.Forms.Framework;
-using Elteno.Ixtevio.Forms.Framework.Utilities;
-using Elteno.Ixtevio.Framework.ApplicationModel;
-using Elteno.Ixtevio.Framework.DocumentModel;
-using Elteno.Ixtevio.Framework.Library;
-using Elteno.Ixtevio.Internal;
-using Elteno.Ixtevio.Internal.Utilities;
+using Elteno.Dxp.Application;
+using Elteno.Dxp.Application.Library;
+using Elteno.Dxp.Application.Visuals;
+using Elteno.Dxp.Application.Visuals.ConditionalColoring;
+using Elteno.Dxp.Drawing;
+using Elteno.Dxp.Drawing.Compatibility;
+using Elteno.Dxp.Forms.Application.Library.LibraryOpenSave;
+using Elteno.Dxp.Forms.Framework;
+using Elteno.Dxp.Forms.Framework.Utilities;
+using Elteno.Dxp.Framework.ApplicationModel;
+using Elteno.Dxp.Framework.DocumentModel;
+using Elteno.Dxp.Framework.Library;
+using Elteno.Dxp.Internal;
+using Elteno.Dxp.Internal.Utilities;
 
-namespace Elteno.Ixtevio.Forms.Visuals.Coloring
+namespace Elteno.Dxp.Forms.Visuals.Coloring
 {
-    using Coloring = Elteno.Ixtevio.Application.Visuals.ConditionalColoring.Coloring;
+    using Coloring = Elteno.Dxp.Application.Visuals.ConditionalColoring.Coloring;
 
     /// <summary>
     /// Color scheme picker that displays a button with color preview that will suggest color schemes when clicked.
@@ -665,7 +665,7 @@ namespace Elteno.Ixtevio.Forms.Visuals.Coloring
             // colorPickerButton
             // 
             this.colorPickerButton.FlatAppearance.BorderSize = 0;
-            this.colorPickerButton.Image = global::Elteno.Ixtevio.Forms.Properties.Resources.ColorTemplates;
+            this.colorPickerButton.Image = global::Elteno.Dxp.Forms.Properties.Resources.ColorTemplates;
             resources.ApplyResources(this.colorPickerButton, "colorPickerButton");
             this.colorPickerButton.Name = "colorPickerButton";
             this.buttonToolTip.SetToolTip(this.colorPickerButton, resources.GetString("colorPickerButton.ToolTip"));

@@ -1,7 +1,7 @@
-using Elteno.Ixtevio.Data.Expressions.SyntaxTree;
-using Elteno.Ixtevio.Forms.Visuals.Plots;
+using Elteno.Dxp.Data.Expressions.SyntaxTree;
+using Elteno.Dxp.Forms.Visuals.Plots;
 
-namespace Elteno.Ixtevio.Forms.Visuals.FittingModels
+namespace Elteno.Dxp.Forms.Visuals.FittingModels
 {
     partial class EditLineFromTableControl
     {
@@ -37,7 +37,7 @@ namespace Elteno.Ixtevio.Forms.Visuals.FittingModels
             this.dataTableComboBox = new System.Windows.Forms.ComboBox();
             this.columnLabel = new System.Windows.Forms.Label();
             this.columnComboBox = new System.Windows.Forms.ComboBox();
-            this.helpProvider = new Elteno.Ixtevio.Forms.IxtevioHelpProvider();
+            this.helpProvider = new Elteno.Dxp.Forms.DxpHelpProvider();
             this.detailItemsExpressionButton = new System.Windows.Forms.Button();
             this.detailItemsExpressionTextBox = new System.Windows.Forms.TextBox();
             this.detailItemsExpressionLabel = new System.Windows.Forms.Label();
@@ -131,7 +131,7 @@ namespace Elteno.Ixtevio.Forms.Visuals.FittingModels
         private System.Windows.Forms.ComboBox dataTableComboBox;
         private System.Windows.Forms.Label columnLabel;
         private System.Windows.Forms.ComboBox columnComboBox;
-        private IxtevioHelpProvider helpProvider;
+        private DxpHelpProvider helpProvider;
         private System.Windows.Forms.Button detailItemsExpressionButton;
         private System.Windows.Forms.TextBox detailItemsExpressionTextBox;
         private System.Windows.Forms.Label detailItemsExpressionLabel;

@@ -3,21 +3,21 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Windows.Forms;
-using Elteno.Ixtevio.Application.Visuals.FittingModels;
-using Elteno.Ixtevio.Data;
-using Elteno.Ixtevio.Data.Expressions;
-using Elteno.Ixtevio.Data.Expressions.SyntaxTree;
-using Elteno.Ixtevio.Forms.Data.Transformations;
-using Elteno.Ixtevio.Forms.Visuals.Plots;
-using Elteno.Ixtevio.Internal;
+using Elteno.Dxp.Application.Visuals.FittingModels;
+using Elteno.Dxp.Data;
+using Elteno.Dxp.Data.Expressions;
+using Elteno.Dxp.Data.Expressions.SyntaxTree;
+using Elteno.Dxp.Forms.Data.Transformations;
+using Elteno.Dxp.Forms.Visuals.Plots;
+using Elteno.Dxp.Internal;
 
-namespace Elteno.Ixtevio.Forms.Visuals.FittingModels
+namespace Elteno.Dxp.Forms.Visuals.FittingModels
 {
     /// <summary>
     /// Implements a UI that allows the user to edit settings for the ReferenceLineFittingModel
     /// </summary>
     [DoNotUseOutsideAssembly]
-    internal partial class EditLineFromTableControl : UserControl, ISettingsControl, IIxtevioHelpProvider
+    internal partial class EditLineFromTableControl : UserControl, ISettingsControl, IDxpHelpProvider
     {
         public event EventHandler SettingsValidChanged;
 

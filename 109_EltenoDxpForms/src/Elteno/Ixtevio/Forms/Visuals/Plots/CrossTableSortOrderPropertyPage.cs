@@ -2,15 +2,15 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows.Forms;
-using Elteno.Ixtevio.Application.Visuals;
-using Elteno.Ixtevio.Data;
-using Elteno.Ixtevio.Framework.ApplicationModel;
-using Elteno.Ixtevio.Framework.DocumentModel;
-using Elteno.Ixtevio.Internal;
-using Elteno.Ixtevio.Internal.Utilities;
-using SortOrder = Elteno.Ixtevio.Data.SortOrder;
+using Elteno.Dxp.Application.Visuals;
+using Elteno.Dxp.Data;
+using Elteno.Dxp.Framework.ApplicationModel;
+using Elteno.Dxp.Framework.DocumentModel;
+using Elteno.Dxp.Internal;
+using Elteno.Dxp.Internal.Utilities;
+using SortOrder = Elteno.Dxp.Data.SortOrder;
 
-namespace Elteno.Ixtevio.Forms.Visuals.Plots {
+namespace Elteno.Dxp.Forms.Visuals.Plots {
 
 	#region CrossTableSortOrderPropertyPage
 

@@ -2,14 +2,14 @@ using System;
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
-using Elteno.Ixtevio.Application.Visuals;
-using Elteno.Ixtevio.Framework.ApplicationModel;
-using Elteno.Ixtevio.Framework.CommandBars;
-using Elteno.Ixtevio.Framework.DocumentModel;
-using Elteno.Ixtevio.Internal;
-using Elteno.Ixtevio.Application.Filters;
+using Elteno.Dxp.Application.Visuals;
+using Elteno.Dxp.Framework.ApplicationModel;
+using Elteno.Dxp.Framework.CommandBars;
+using Elteno.Dxp.Framework.DocumentModel;
+using Elteno.Dxp.Internal;
+using Elteno.Dxp.Application.Filters;
 
-namespace Elteno.Ixtevio.Forms.Visuals.Plots {
+namespace Elteno.Dxp.Forms.Visuals.Plots {
 	/// <summary>
 	/// Property page that binds the treemap's hierarchy axis to a drop tray and opens the advanced
 	/// settings dialog for that axis.
@@ -17,7 +17,7 @@ namespace Elteno.Ixtevio.Forms.Visuals.Plots {
 	[DesignTimeVisible(false)]
 	[DoNotUseOutsideAssembly]
 	internal class TreemapHierarchyPropertyPage : PropertyPage {
-		private Elteno.Ixtevio.Application.Visuals.TreemapHierarchyAxis axis;
+		private Elteno.Dxp.Application.Visuals.TreemapHierarchyAxis axis;
 		private System.ComponentModel.IContainer components;
 		private AxisTrayControl axisTrayControl;
 		private Label hierarchyByLabel;

@@ -3,14 +3,14 @@ using System.ComponentModel;
 using System.Diagnostics.CodeAnalysis;
 using System.Drawing;
 using System.Windows.Forms;
-using Elteno.Ixtevio.Application.Transaction;
-using Elteno.Ixtevio.Application.Visuals;
-using Elteno.Ixtevio.Framework.ApplicationModel;
-using Elteno.Ixtevio.Framework.CommandBars;
-using Elteno.Ixtevio.Framework.DocumentModel;
-using Elteno.Ixtevio.Internal;
+using Elteno.Dxp.Application.Transaction;
+using Elteno.Dxp.Application.Visuals;
+using Elteno.Dxp.Framework.ApplicationModel;
+using Elteno.Dxp.Framework.CommandBars;
+using Elteno.Dxp.Framework.DocumentModel;
+using Elteno.Dxp.Internal;
 
-namespace Elteno.Ixtevio.Forms.Visuals.Plots {
+namespace Elteno.Dxp.Forms.Visuals.Plots {
 	/// <summary>
 	/// Property page with two check boxes that mirror the treemap's ShowLabels and
 	/// ShowHierarchyHeaders flags.
@@ -18,7 +18,7 @@ namespace Elteno.Ixtevio.Forms.Visuals.Plots {
 	[DesignTimeVisible(false)]
 	[DoNotUseOutsideAssembly]
 	internal class TreemapLabelsPropertyPage : PropertyPage {
-		private Elteno.Ixtevio.Application.Visuals.Treemap plot;
+		private Elteno.Dxp.Application.Visuals.Treemap plot;
 		private System.ComponentModel.IContainer components;
 		private CheckBox showHierarchyHeadersCheckBox;
 		private CheckBox showLeafNodeLabelsCheckBox;
@@ -28,7 +28,7 @@ namespace Elteno.Ixtevio.Forms.Visuals.Plots {
 			InitializeComponent();
 		}
 
-		public TreemapLabelsPropertyPage(Elteno.Ixtevio.Application.Visuals.Treemap plot, string topicId)
+		public TreemapLabelsPropertyPage(Elteno.Dxp.Application.Visuals.Treemap plot, string topicId)
 			: base(topicId) {
 			this.plot = plot;
 			InitializeComponent();

@@ -2,21 +2,21 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 
-using Elteno.Ixtevio.Application.Transaction;
-using Elteno.Ixtevio.Application.Visuals;
-using Elteno.Ixtevio.Framework.ApplicationModel;
-using Elteno.Ixtevio.Framework.CommandBars;
-using Elteno.Ixtevio.Framework.DocumentModel;
-using Elteno.Ixtevio.Internal;
+using Elteno.Dxp.Application.Transaction;
+using Elteno.Dxp.Application.Visuals;
+using Elteno.Dxp.Framework.ApplicationModel;
+using Elteno.Dxp.Framework.CommandBars;
+using Elteno.Dxp.Framework.DocumentModel;
+using Elteno.Dxp.Internal;
 
-namespace Elteno.Ixtevio.Forms.Visuals.Plots {
+namespace Elteno.Dxp.Forms.Visuals.Plots {
 	/// <summary>
 	/// Property page that binds the treemap's size axis to a drop tray.
 	/// </summary>
 	[DesignTimeVisible(false)]
 	[DoNotUseOutsideAssembly]
 	internal class TreemapSizePropertyPage : PropertyPage {
-		private Elteno.Ixtevio.Application.Visuals.TreemapSizeAxis axis;
+		private Elteno.Dxp.Application.Visuals.TreemapSizeAxis axis;
 		private System.ComponentModel.IContainer components;
 		private AxisTrayControl axisTrayControl;
 		private Label sizeByLabel;

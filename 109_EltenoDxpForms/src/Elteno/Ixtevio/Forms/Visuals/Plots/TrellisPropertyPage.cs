@@ -3,20 +3,20 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 
-using Elteno.Ixtevio.Application.Visuals;
-using Elteno.Ixtevio.Framework.ApplicationModel;
-using Elteno.Ixtevio.Framework.CommandBars;
-using Elteno.Ixtevio.Framework.DocumentModel;
-using Elteno.Ixtevio.Internal;
+using Elteno.Dxp.Application.Visuals;
+using Elteno.Dxp.Framework.ApplicationModel;
+using Elteno.Dxp.Framework.CommandBars;
+using Elteno.Dxp.Framework.DocumentModel;
+using Elteno.Dxp.Internal;
 
-namespace Elteno.Ixtevio.Forms.Visuals.Plots {
+namespace Elteno.Dxp.Forms.Visuals.Plots {
 	/// <summary>
 	/// Defines the property page for the Trellis plot.
 	/// </summary>
 	[DesignTimeVisible(false)]
 	[DoNotUseOutsideAssembly]
 	internal class TrellisPropertyPage : PropertyPage {
-		private Elteno.Ixtevio.Application.Visuals.Trellis trellis;
+		private Elteno.Dxp.Application.Visuals.Trellis trellis;
 		private System.ComponentModel.IContainer components;
 		private Label labelRows;
 		private AxisTrayControl axisTrayControlRows;
@@ -41,10 +41,10 @@ namespace Elteno.Ixtevio.Forms.Visuals.Plots {
 		private TrellisPropertyPage() {
 			InitializeComponent();
 		}
-		public TrellisPropertyPage(Elteno.Ixtevio.Application.Visuals.Trellis trellis, string topicId)
+		public TrellisPropertyPage(Elteno.Dxp.Application.Visuals.Trellis trellis, string topicId)
 			: base(topicId) {
 			// Fails early on null, because every handler and the axis trays dereference trellis.
-			Elteno.Ixtevio.Internal.Utilities.Robustness.ValidateArgumentNotNull("trellis", trellis);
+			Elteno.Dxp.Internal.Utilities.Robustness.ValidateArgumentNotNull("trellis", trellis);
 
 			this.trellis = trellis;
 
@@ -64,8 +64,8 @@ namespace Elteno.Ixtevio.Forms.Visuals.Plots {
 			// Refreshes on mode, manual layout and grid count changes, and also when the
 			// visualization's data table reference changes, so the controls are re-read against
 			// the new data.
-			EventManager.AddEventHandler(UpdateControls, Trigger.CreatePropertyTrigger(trellis, Elteno.Ixtevio.Application.Visuals.Trellis.PropertyNames.TrellisMode, Elteno.Ixtevio.Application.Visuals.Trellis.PropertyNames.ManualLayout, Elteno.Ixtevio.Application.Visuals.Trellis.PropertyNames.ManualRowCount, Elteno.Ixtevio.Application.Visuals.Trellis.PropertyNames.ManualColumnCount),
-				Trigger.CreatePropertyTrigger(trellis.Context.GetService<VisualizationData>(), Elteno.Ixtevio.Application.Visuals.VisualizationData.PropertyNames.DataTableReference));
+			EventManager.AddEventHandler(UpdateControls, Trigger.CreatePropertyTrigger(trellis, Elteno.Dxp.Application.Visuals.Trellis.PropertyNames.TrellisMode, Elteno.Dxp.Application.Visuals.Trellis.PropertyNames.ManualLayout, Elteno.Dxp.Application.Visuals.Trellis.PropertyNames.ManualRowCount, Elteno.Dxp.Application.Visuals.Trellis.PropertyNames.ManualColumnCount),
+				Trigger.CreatePropertyTrigger(trellis.Context.GetService<VisualizationData>(), Elteno.Dxp.Application.Visuals.VisualizationData.PropertyNames.DataTableReference));
 
 			UpdateControls();
 		}

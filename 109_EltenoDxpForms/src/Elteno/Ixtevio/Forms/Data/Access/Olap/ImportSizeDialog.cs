@@ -5,24 +5,24 @@ using System.Data.SqlTypes;
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
-using Elteno.Ixtevio.Application.RightsManagement;
-using Elteno.Ixtevio.Data;
-using Elteno.Ixtevio.Data.Access;
-using Elteno.Ixtevio.Data.Access.Adapters;
-using Elteno.Ixtevio.Data.Access.Adapters.Hierarchy;
-using Elteno.Ixtevio.Data.Access.Modeling;
-using Elteno.Ixtevio.Data.Access.Modeling.Olap;
-using Elteno.Ixtevio.Data.Access.Query;
-using Elteno.Ixtevio.Forms.Application;
-using Elteno.Ixtevio.Forms.Components;
-using Elteno.Ixtevio.Forms.Framework;
-using Elteno.Ixtevio.Forms.Properties;
-using Elteno.Ixtevio.Framework.ApplicationModel;
-using Elteno.Ixtevio.Framework.ImmutableCollections;
-using Elteno.Ixtevio.Framework.RightsManagment.WellKnownActions;
-using Elteno.Ixtevio.Internal;
+using Elteno.Dxp.Application.RightsManagement;
+using Elteno.Dxp.Data;
+using Elteno.Dxp.Data.Access;
+using Elteno.Dxp.Data.Access.Adapters;
+using Elteno.Dxp.Data.Access.Adapters.Hierarchy;
+using Elteno.Dxp.Data.Access.Modeling;
+using Elteno.Dxp.Data.Access.Modeling.Olap;
+using Elteno.Dxp.Data.Access.Query;
+using Elteno.Dxp.Forms.Application;
+using Elteno.Dxp.Forms.Components;
+using Elteno.Dxp.Forms.Framework;
+using Elteno.Dxp.Forms.Properties;
+using Elteno.Dxp.Framework.ApplicationModel;
+using Elteno.Dxp.Framework.ImmutableCollections;
+using Elteno.Dxp.Framework.RightsManagment.WellKnownActions;
+using Elteno.Dxp.Internal;
 
-namespace Elteno.Ixtevio.Forms.Data.Access.Olap
+namespace Elteno.Dxp.Forms.Data.Access.Olap
 {
 	[DoNotUseOutsideAssembly]
 	internal class ImportSizeDialog : SnapshotableForm
@@ -376,7 +376,7 @@ namespace Elteno.Ixtevio.Forms.Data.Access.Olap
 			this.messageLabel = new System.Windows.Forms.Label();
 			this.dataGridView = new System.Windows.Forms.DataGridView();
 			this.detailLabel = new System.Windows.Forms.Label();
-			this.busyIndicator = new Elteno.Ixtevio.Forms.Components.BusyIndicator(this.components);
+			this.busyIndicator = new Elteno.Dxp.Forms.Components.BusyIndicator(this.components);
 			this.outerPanel = new System.Windows.Forms.TableLayoutPanel();
 			this.panel.SuspendLayout();
 			((System.ComponentModel.ISupportInitialize)(this.dataGridView)).BeginInit();

@@ -1,14 +1,14 @@
 using System;
 using System.ComponentModel;
 using System.Windows.Forms;
-using Elteno.Ixtevio.Data.Access.Adapters.Hierarchy;
-using Elteno.Ixtevio.Data.Access.Modeling;
-using Elteno.Ixtevio.Data.Access.Modeling.Olap;
-using Elteno.Ixtevio.Data.Access.Query;
-using Elteno.Ixtevio.Forms.Properties;
-using Elteno.Ixtevio.Internal;
+using Elteno.Dxp.Data.Access.Adapters.Hierarchy;
+using Elteno.Dxp.Data.Access.Modeling;
+using Elteno.Dxp.Data.Access.Modeling.Olap;
+using Elteno.Dxp.Data.Access.Query;
+using Elteno.Dxp.Forms.Properties;
+using Elteno.Dxp.Internal;
 
-namespace Elteno.Ixtevio.Forms.Data.Access.Olap
+namespace Elteno.Dxp.Forms.Data.Access.Olap
 {
 	[DoNotUseOutsideAssembly]
 	internal sealed class LimitDataSettingsControl : UserControl

@@ -1,11 +1,11 @@
 using System.Windows.Forms;
-using Elteno.Ixtevio.Application.Visuals;
-using Elteno.Ixtevio.Application.WebView.Plots;
-using Elteno.Ixtevio.Forms.WebView;
-using Elteno.Ixtevio.Internal;
-using Elteno.Ixtevio.Json;
+using Elteno.Dxp.Application.Visuals;
+using Elteno.Dxp.Application.WebView.Plots;
+using Elteno.Dxp.Forms.WebView;
+using Elteno.Dxp.Internal;
+using Elteno.Dxp.Json;
 
-namespace Elteno.Ixtevio.Forms.Data.Transformations.Common {
+namespace Elteno.Dxp.Forms.Data.Transformations.Common {
 	/// <summary>
 	/// Lightweight control to render the "preview" of query results. The control is rendered
 	/// by our HTML / JS.

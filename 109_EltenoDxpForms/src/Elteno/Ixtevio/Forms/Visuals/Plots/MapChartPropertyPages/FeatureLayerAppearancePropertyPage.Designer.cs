@@ -1,4 +1,4 @@
-namespace Elteno.Ixtevio.Forms.Visuals.Plots.MapChartPropertyPages
+namespace Elteno.Dxp.Forms.Visuals.Plots.MapChartPropertyPages
 {
     partial class FeatureLayerAppearancePropertyPage
     {
@@ -25,7 +25,7 @@ namespace Elteno.Ixtevio.Forms.Visuals.Plots.MapChartPropertyPages
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(FeatureLayerAppearancePropertyPage));
             this.polygonBorderColorLabel = new System.Windows.Forms.Label();
             this.polygonBorderWeightLabel = new System.Windows.Forms.Label();
-            this.polygonBorderColorComboBox = new Elteno.Ixtevio.Forms.Visuals.Plots.MapChartPropertyPages.ColorComboBox();
+            this.polygonBorderColorComboBox = new Elteno.Dxp.Forms.Visuals.Plots.MapChartPropertyPages.ColorComboBox();
             this.polygonBorderWeightUpDown = new System.Windows.Forms.NumericUpDown();
             this.transparencyLabel = new System.Windows.Forms.Label();
             this.transparencyTrackBar = new System.Windows.Forms.TrackBar();
@@ -57,7 +57,7 @@ namespace Elteno.Ixtevio.Forms.Visuals.Plots.MapChartPropertyPages
             // polygonBorderColorComboBox
             // 
             this.polygonBorderColorComboBox.Color = System.Drawing.Color.FromArgb(((int)(((byte)(0)))), ((int)(((byte)(0)))), ((int)(((byte)(0)))), ((int)(((byte)(0)))));
-            this.polygonBorderColorComboBox.ColorInfo = ((Elteno.Ixtevio.Framework.Styles.ColorInfo?)(resources.GetObject("polygonBorderColorComboBox.ColorInfo")));
+            this.polygonBorderColorComboBox.ColorInfo = ((Elteno.Dxp.Framework.Styles.ColorInfo?)(resources.GetObject("polygonBorderColorComboBox.ColorInfo")));
             this.polygonBorderColorComboBox.DrawMode = System.Windows.Forms.DrawMode.OwnerDrawFixed;
             this.polygonBorderColorComboBox.DropDownHeight = 1;
             this.polygonBorderColorComboBox.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;

@@ -1,12 +1,12 @@
 using System;
 using System.Windows.Forms;
-using Elteno.Ixtevio.Application.Visuals.Maps;
-using Elteno.Ixtevio.Framework.DocumentModel;
-using Elteno.Ixtevio.Framework.Styles;
-using Elteno.Ixtevio.Internal;
-using Elteno.Ixtevio.Internal.Utilities;
+using Elteno.Dxp.Application.Visuals.Maps;
+using Elteno.Dxp.Framework.DocumentModel;
+using Elteno.Dxp.Framework.Styles;
+using Elteno.Dxp.Internal;
+using Elteno.Dxp.Internal.Utilities;
 
-namespace Elteno.Ixtevio.Forms.Visuals.Plots.MapChartPropertyPages
+namespace Elteno.Dxp.Forms.Visuals.Plots.MapChartPropertyPages
 {
     [DoNotUseOutsideAssembly]
     internal partial class FeatureLayerAppearancePropertyPage : PropertyPage

@@ -1,4 +1,4 @@
-namespace Elteno.Ixtevio.Forms.Visuals.Plots.MapChartPropertyPages
+namespace Elteno.Dxp.Forms.Visuals.Plots.MapChartPropertyPages
 {
     partial class FeatureLayerGeocodingPropertyPage
     {
@@ -18,13 +18,13 @@ namespace Elteno.Ixtevio.Forms.Visuals.Plots.MapChartPropertyPages
         {
             this.components = new System.ComponentModel.Container();
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(FeatureLayerGeocodingPropertyPage));
-            this.axisTrayControlGeocoding = new Elteno.Ixtevio.Forms.Visuals.Plots.MapChartPropertyPages.AxisTrayControl();
+            this.axisTrayControlGeocoding = new Elteno.Dxp.Forms.Visuals.Plots.MapChartPropertyPages.AxisTrayControl();
             this.label4 = new System.Windows.Forms.Label();
-            this.geocodingTablesListBox = new Elteno.Ixtevio.Forms.Visuals.Plots.MapChartPropertyPages.ColorAndTextListBox();
+            this.geocodingTablesListBox = new Elteno.Dxp.Forms.Visuals.Plots.MapChartPropertyPages.ColorAndTextListBox();
             this.addGeocodingTableButton = new System.Windows.Forms.Button();
             this.removeGeocodingTableButton = new System.Windows.Forms.Button();
             this.geocodeByLabel = new System.Windows.Forms.Label();
-            this.multipleTablesPropertyControl = new Elteno.Ixtevio.Forms.Visuals.Plots.MapChartPropertyPages.MultipleTablesPropertyControl();
+            this.multipleTablesPropertyControl = new Elteno.Dxp.Forms.Visuals.Plots.MapChartPropertyPages.MultipleTablesPropertyControl();
             this.errorProvider = new System.Windows.Forms.ErrorProvider(this.components);
             this.geocodeButton = new System.Windows.Forms.Button();
             this.loadButton = new System.Windows.Forms.Button();
@@ -63,7 +63,7 @@ namespace Elteno.Ixtevio.Forms.Visuals.Plots.MapChartPropertyPages
             // addGeocodingTableButton
             // 
             resources.ApplyResources(this.addGeocodingTableButton, "addGeocodingTableButton");
-            this.addGeocodingTableButton.Image = global::Elteno.Ixtevio.Forms.Properties.Resources.ArrowDown;
+            this.addGeocodingTableButton.Image = global::Elteno.Dxp.Forms.Properties.Resources.ArrowDown;
             this.addGeocodingTableButton.Name = "addGeocodingTableButton";
             this.addGeocodingTableButton.UseVisualStyleBackColor = true;
             this.addGeocodingTableButton.Click += new System.EventHandler(this.OnAddGeocodingTableButtonClicked);

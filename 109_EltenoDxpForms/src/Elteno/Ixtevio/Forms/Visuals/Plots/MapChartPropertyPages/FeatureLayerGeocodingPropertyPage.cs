@@ -3,13 +3,13 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Text;
 using System.Windows.Forms;
-using Elteno.Ixtevio.Application;
-using Elteno.Ixtevio.Application.Visuals.Maps;
-using Elteno.Ixtevio.Framework.DocumentModel;
-using Elteno.Ixtevio.Internal.Utilities;
-using Elteno.Ixtevio.Data;
+using Elteno.Dxp.Application;
+using Elteno.Dxp.Application.Visuals.Maps;
+using Elteno.Dxp.Framework.DocumentModel;
+using Elteno.Dxp.Internal.Utilities;
+using Elteno.Dxp.Data;
 
-namespace Elteno.Ixtevio.Forms.Visuals.Plots.MapChartPropertyPages
+namespace Elteno.Dxp.Forms.Visuals.Plots.MapChartPropertyPages
 {
     [DesignTimeVisible(false)]
     [Internal.DoNotUseOutsideAssembly]

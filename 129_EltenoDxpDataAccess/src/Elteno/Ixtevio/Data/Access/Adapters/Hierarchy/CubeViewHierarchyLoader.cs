@@ -111,6 +111,31 @@ namespace Elteno.Dxp.Data.Access.Adapters.Hierarchy
 			/// Required parameter, needs to be specified when using the report.
 			/// </summary>
 			RequiredParameter,
+
+			/// <summary>
+			/// Calculated measure icon.
+			/// </summary>
+			Calculated,
+
+			/// <summary>
+			/// Display folder icon.
+			/// </summary>
+			Folder,
+
+			/// <summary>
+			/// Folder icon for the results of a search.
+			/// </summary>
+			SearchResultFolder,
+
+			/// <summary>
+			/// Key performance indicator icon.
+			/// </summary>
+			Kpi,
+
+			/// <summary>
+			/// Attribute icon.
+			/// </summary>
+			Attribute,
 		}
 
 		#region MetaData Items

@@ -1,0 +1,104 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using Elteno.Dxp.Framework.Login;
+using Elteno.Dxp.Services;
+using Elteno.Dxp.Services.Http;
+using EltenoServer;
+using Xunit;
+
+namespace Elteno.Dxp.Loader.Tests
+{
+	/// <summary>
+	/// Sets up the process-wide HTTP client once, as the loader does before logging in.
+	/// </summary>
+	public sealed class HttpClientFixture : IDisposable
+	{
+		private readonly IDisposable client = ConnectorsHttpClientIntegration.InitializeHttpClientForTests();
+
+		public void Dispose() => this.client.Dispose();
+	}
+
+	public class LoaderTests : IClassFixture<HttpClientFixture>
+	{
+		private static int FreePort()
+		{
+			var probe = new TcpListener(IPAddress.Loopback, 0);
+			probe.Start();
+			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+			probe.Stop();
+			return port;
+		}
+
+		private static LoginInfo LoginTo(StandInServer server, string user, string password)
+		{
+			LoginInfo login = LoginInfo.CreateAndDownloadManifest(server.Address);
+			login.Identity = new SerializableIdentity(user, null, password, AuthenticationScheme.Basic);
+			return login;
+		}
+
+		[Fact]
+		public void Login_WithTheRightCredentials_SignsInAndIsGrantedNoLicence()
+		{
+			using (var server = new StandInServer(FreePort(), "analyst", "s3cret"))
+			{
+				LoginInfo login = LoginTo(server, "analyst", "s3cret");
+
+				LoginResult result = ProgramLoader.Login(login, out EltenoPrincipal principal, out LoginError error);
+
+				Assert.Equal(LoginResult.Login, result);
+				Assert.Null(error);
+				Assert.True(login.Identity.IsAuthenticated);
+				Assert.Equal("analyst@EltenoServer", principal.EltenoIdentity.Name);
+				// The stand-in's licence answer grants nothing.
+				Assert.Empty(principal.GetAndClearTemporaryLicenseCacheData());
+				Assert.Null(login.UserLicenseName);
+			}
+		}
+
+		[Fact]
+		public void Login_WithAWrongPasswordOrAnUnreachableServer_FailsWithTheLoadersError()
+		{
+			using (var server = new StandInServer(FreePort(), "analyst", "s3cret"))
+			{
+				LoginInfo login = LoginTo(server, "analyst", "wrong");
+
+				LoginResult result = ProgramLoader.Login(login, out EltenoPrincipal principal, out LoginError error);
+
+				Assert.Equal(LoginResult.Cancel, result);
+				Assert.Null(principal);
+				Assert.Equal(Properties.Resources.ErrorMessage_BadCredentials, error.Caption);
+				Assert.True(server.RefusedLogins > 0);
+				Assert.False(login.Identity.IsAuthenticated);
+			}
+
+			Assert.False(LoginInfo.TryCreateAndDownloadManifest(out LoginInfo none, new Uri($"http://127.0.0.1:{FreePort()}/")));
+		}
+
+		[Fact]
+		public void Program_RefusesAStarterBelow27()
+		{
+			// 2.6, and the overload without a version (taken as 2.2): the error dialog, then exit -1.
+			foreach (string version in new[] { "2.6", null })
+			{
+				string exe = typeof(StarterChild).Assembly.Location;
+				var start = new ProcessStartInfo("mono", "\"" + exe + "\"" + (version == null ? "" : " " + version))
+				{
+					UseShellExecute = false,
+					RedirectStandardOutput = true,
+					WorkingDirectory = Path.GetDirectoryName(exe)
+				};
+				using (Process child = Process.Start(start))
+				{
+					string output = child.StandardOutput.ReadToEnd();
+					Assert.True(child.WaitForExit(60000));
+					Assert.Equal(255, child.ExitCode);
+					Assert.Contains("dialog: " + Properties.Resources.ErrorCaption_StarterVersionMismatch, output);
+					Assert.DoesNotContain("accepted", output);
+				}
+			}
+		}
+	}
+}
