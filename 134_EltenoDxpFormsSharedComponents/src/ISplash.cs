@@ -23,8 +23,6 @@ namespace Elteno.Dxp.Forms.SharedComponents
 		/// </summary>
 		void CloseSplash(Semaphore waitingForSplashToClose);
 
-		void ShowModalDialog(Form dialog);
-
 		Form GetForm();
 	}
 }

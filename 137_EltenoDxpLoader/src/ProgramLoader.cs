@@ -127,7 +127,8 @@ namespace Elteno.Dxp.Loader
 		}
 
 		/// <summary>
-		/// Logs in to the login's server with its identity. <see cref="LoginResult.Login"/> with
+		/// Registers the login's server as the one the client talks to and logs in to it with the
+		/// login's identity. <see cref="LoginResult.Login"/> with
 		/// the principal on success; <see cref="LoginResult.Cancel"/> with the error (null when
 		/// the user cancelled) otherwise.
 		/// </summary>
@@ -135,6 +136,8 @@ namespace Elteno.Dxp.Loader
 		{
 			try
 			{
+				// Requests go to the registered servers, so the login's server is the one registered.
+				Servers.AddServer(loginInfo.Server, true);
 				principal = loginInfo.Login();
 				error = null;
 				return LoginResult.Login;

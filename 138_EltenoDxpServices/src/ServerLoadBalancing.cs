@@ -73,7 +73,7 @@ namespace Elteno.Dxp.Services
 			statusCode = (int)response.StatusCode;
 			string location = response.Headers[HttpResponseHeader.Location];
 			bool rejected = (statusCode >= 300 && statusCode < 400) || response.StatusCode == HttpStatusCode.ServiceUnavailable;
-			return rejected && Uri.TryCreate(response.ResponseUri, location ?? string.Empty, out requestUri) && !string.IsNullOrEmpty(location);
+			return rejected && !string.IsNullOrEmpty(location) && Uri.TryCreate(response.ResponseUri, location, out requestUri);
 		}
 	}
 }

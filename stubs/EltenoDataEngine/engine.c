@@ -895,6 +895,9 @@ static Expr *call_new(const char *name, uint32_t type)
 	char *dollar = strchr(e->name + (e->name[0] == '$' ? 1 : 0), '$');
 	if (dollar) *dollar = 0;
 	if (!strcmp(e->name, "<>")) strcpy(e->name, "!=");
+	/* The filters' row methods name the null tests with a space. */
+	if (!strcmp(e->name, "Is Null")) strcpy(e->name, "IsNull");
+	if (!strcmp(e->name, "Is Not Null")) strcpy(e->name, "IsNotNull");
 	e->type = type;
 	return e;
 }

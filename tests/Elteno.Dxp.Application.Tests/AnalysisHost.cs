@@ -102,6 +102,9 @@ namespace Elteno.Dxp.Application.Tests
 			// The web server serves the web views from the WebView folder the installer puts beside
 			// the application's assembly; the views' web pages are not part of this build.
 			Directory.CreateDirectory(Path.Combine(Path.GetDirectoryName(typeof(AnalysisApplication).Assembly.Location), "WebView"));
+			// The embedded browser runtime starts once a process and cannot restart after a shutdown;
+			// these tests show no web views and start the application once a test.
+			Cef.CefRuntimeOptions.DisableRuntime = true;
 			var thread = new HeadlessApplicationThread();
 			thread.AssociateAndImpersonate(() =>
 			{

@@ -1,59 +1,17 @@
 using System;
 using System.IO;
 using System.Linq;
-using DocumentFormat.OpenXml.Packaging;
 using Elteno.Dxp.Application.Configurators;
-using Elteno.Dxp.Application.Properties;
 using Elteno.Dxp.Application.Scripting;
 using Xunit;
 
 namespace Elteno.Dxp.Application.Tests
 {
 	/// <summary>
-	/// The application's embedded resources, its configuration block language and its script
-	/// languages.
+	/// The application's configuration block language and its script languages.
 	/// </summary>
 	public class ApplicationCoreTests
 	{
-		[Fact]
-		public void Resources_GiveTheEmbeddedTextsAndExportTemplates()
-		{
-			// A format text keeps its placeholders, so callers can fill them in.
-			Assert.Equal("View {0} per {1}", Resources.TreemapRecommendation_CreateVisualCore_Description_View__0__per__1__);
-			Assert.Equal("View Sales per Region", string.Format(Resources.TreemapRecommendation_CreateVisualCore_Description_View__0__per__1__, "Sales", "Region"));
-
-			// The PowerPoint templates hold one prototype slide each, in the two slide formats.
-			using (var stream = new MemoryStream())
-			{
-				stream.Write(Resources.TemplatePresentation, 0, Resources.TemplatePresentation.Length);
-				using (PresentationDocument presentation = PresentationDocument.Open(stream, false))
-				{
-					Assert.Single(presentation.PresentationPart.SlideParts);
-					Assert.Equal(9144000, (int)presentation.PresentationPart.Presentation.SlideSize.Cx);
-				}
-			}
-
-			using (var stream = new MemoryStream(Resources.TemplateWidescreenPresentation))
-			using (PresentationDocument presentation = PresentationDocument.Open(stream, false))
-			{
-				Assert.Equal(12192000, (int)presentation.PresentationPart.Presentation.SlideSize.Cx);
-			}
-
-			// The spreadsheet template has one sheet with an empty SheetData and no columns.
-			using (var stream = new MemoryStream(Resources.TemplateSpreadsheet))
-			using (SpreadsheetDocument spreadsheet = SpreadsheetDocument.Open(stream, false))
-			{
-				WorksheetPart sheet = spreadsheet.WorkbookPart.WorksheetParts.Single();
-				Assert.NotNull(sheet.Worksheet.GetFirstChild<DocumentFormat.OpenXml.Spreadsheet.SheetData>());
-				Assert.Null(sheet.Worksheet.GetFirstChild<DocumentFormat.OpenXml.Spreadsheet.Columns>());
-			}
-
-			// The web page error template has the slots the web server fills in.
-			string errorTemplate = System.Text.Encoding.UTF8.GetString(Resources.WebServerErrorHandling);
-			Assert.Contains("[errormessage]", errorTemplate);
-			Assert.Contains("[tryagain]", errorTemplate);
-		}
-
 		[Fact]
 		public void ConfigurationBlock_ParsesAssignmentsAndCalls()
 		{

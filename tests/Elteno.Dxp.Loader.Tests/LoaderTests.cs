@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Windows.Forms;
 using Elteno.Dxp.Framework.Login;
 using Elteno.Dxp.Services;
 using Elteno.Dxp.Services.Http;
@@ -12,13 +13,14 @@ using Xunit;
 namespace Elteno.Dxp.Loader.Tests
 {
 	/// <summary>
-	/// Sets up the process-wide HTTP client once, as the loader does before logging in.
+	/// Sets up the process-wide HTTP client of the desktop client once, as the loader does before
+	/// logging in.
 	/// </summary>
 	public sealed class HttpClientFixture : IDisposable
 	{
-		private readonly IDisposable client = ConnectorsHttpClientIntegration.InitializeHttpClientForTests();
+		public HttpClientFixture() => EltenoHttpClient.Create(new HttpSettings(EltenoHttpClient.ClientType.Professional));
 
-		public void Dispose() => this.client.Dispose();
+		public void Dispose() => EltenoHttpClient.DisposeGlobalResources();
 	}
 
 	public class LoaderTests : IClassFixture<HttpClientFixture>
@@ -48,7 +50,7 @@ namespace Elteno.Dxp.Loader.Tests
 
 				LoginResult result = ProgramLoader.Login(login, out EltenoPrincipal principal, out LoginError error);
 
-				Assert.Equal(LoginResult.Login, result);
+				Assert.True(result == LoginResult.Login, error?.Exception?.ToString());
 				Assert.Null(error);
 				Assert.True(login.Identity.IsAuthenticated);
 				Assert.Equal("analyst@EltenoServer", principal.EltenoIdentity.Name);
@@ -75,6 +77,22 @@ namespace Elteno.Dxp.Loader.Tests
 			}
 
 			Assert.False(LoginInfo.TryCreateAndDownloadManifest(out LoginInfo none, new Uri($"http://127.0.0.1:{FreePort()}/")));
+		}
+
+		[Fact]
+		public void EditServerForm_AddsTheServerWhoseAddressIsTyped()
+		{
+			using (var server = new StandInServer(FreePort(), "analyst", "s3cret"))
+			using (var form = new EditServerForm(null, false))
+			{
+				form.Show();
+				form.Controls.Find("addressTextBox", true)[0].Text = server.Address.ToString();
+				((Button)form.Controls.Find("okButton", true)[0]).PerformClick();
+
+				Assert.Equal(DialogResult.OK, form.DialogResult);
+				Assert.Equal("EltenoServer stand-in", form.LoginInfo.Server.DisplayName);
+				Assert.Equal(AuthenticationScheme.Basic, form.LoginInfo.Server.Authentication);
+			}
 		}
 
 		[Fact]

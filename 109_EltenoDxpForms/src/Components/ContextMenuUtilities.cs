@@ -34,7 +34,7 @@ namespace Elteno.Dxp.Forms.Components
     /// Overloaded utility methods to build context menus.
     /// </summary>
     [DoNotUseOutsideAssembly]
-    internal static class ContextMenuUtilities
+    internal static partial class ContextMenuUtilities
     {
         /// <summary>
         /// Removes and disposes every item in the strip so the items' event handlers and images are

@@ -4,7 +4,7 @@ using System.Windows.Forms;
 using Elteno.Dxp.Application.Calculations;
 using Elteno.Dxp.Application.Calculations.DataRelationships;
 using Elteno.Dxp.Application.Predictives;
-using Elteno.Dxp.Application.Tools.PythonTools;
+using static Elteno.Dxp.Application.Tools.PythonTools;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Data.Access;
 using Elteno.Dxp.Data.Access.AddData;

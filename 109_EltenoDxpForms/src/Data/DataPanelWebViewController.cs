@@ -27,7 +27,7 @@ using Elteno.Dxp.Forms.Framework.Utilities;
 using Elteno.Dxp.Forms.Properties;
 using Elteno.Dxp.Forms.Visuals;
 using Elteno.Dxp.Forms.WebView;
-using Elteno.Dxp.Cef.Client;
+using static Elteno.Dxp.Cef.Client;
 using Elteno.Dxp.Framework.DataLake;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.Extensions;
@@ -39,7 +39,7 @@ using Elteno.Dxp.Framework.ProgressReporting;
 using Elteno.Dxp.Framework.Services;
 using Elteno.Dxp.Framework.Utilities;
 using Elteno.Dxp.Internal;
-using Elteno.Dxp.Web.Actions.Services;
+using static Elteno.Dxp.Web.Actions.Services;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Json;
 using Elteno.Dxp.Services;
@@ -418,7 +418,7 @@ namespace Elteno.Dxp.Forms.Data
 						void SetInsightPredictor(bool? property, string logMsg)
 						{
 							selectedColumns.ForEach(column => column.Properties.SetProperty(validInsightPredictor, property));
-							AnalysisApplication.LogAction(AnalysisAction.UpdateRecommendations, true, string.Join(", ", selectedColumns.Select(c => c.Name).ToList()), logMsg, null);
+							AnalysisApplication.LogAction(AnalysisAction.CreateVisualizationRecommendations, true, string.Join(", ", selectedColumns.Select(c => c.Name).ToList()), logMsg, null);
 						}
 
 						// A mode is checked only when all selected columns agree. Either none has
@@ -583,7 +583,7 @@ namespace Elteno.Dxp.Forms.Data
 		/// resolved, nothing happens. The change is committed only when the dialog closes with OK;
 		/// otherwise the transaction is disposed without a commit.
 		/// </summary>
-		private void HandleChangeDataTypeSettings(Application.DataOverview dataOverview, JsonBundle args)
+		private void HandleChangeDataTypeSettings(Elteno.Dxp.Application.DataOverview dataOverview, JsonBundle args)
 		{
 			var columnId = Web.Forms.Data.DataOverviewUtils.TryGetColumn(
 				dataOverview.Context.GetService<DataManager>(),

@@ -223,7 +223,7 @@ namespace Elteno.Dxp.Forms.Data
                 {
                     throw ExceptionHelper.SetUserMessage(
                         new ExpressionException("Continuous expression not allowed."),
-                        Application.Properties.Resources.CustomExpression_ContinuouslNotSupported,
+                        Elteno.Dxp.Application.Properties.Resources.CustomExpression_ContinuouslNotSupported,
                         true);
                 }
 
@@ -241,7 +241,7 @@ namespace Elteno.Dxp.Forms.Data
             {
                 throw ExceptionHelper.SetUserMessage(
                     new ExpressionException("Categorical expression not allowed."),
-                    Application.Properties.Resources.CustomExpression_CategoricalNotSupported,
+                    Elteno.Dxp.Application.Properties.Resources.CustomExpression_CategoricalNotSupported,
                     true);
             }
 

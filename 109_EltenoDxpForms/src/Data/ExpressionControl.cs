@@ -5,7 +5,7 @@ using System.Drawing;
 using System.Text;
 using System.Windows.Forms;
 
-using Elteno.Dxp.Application.Visuals.ConditionalColoring.RuleExpressionController;
+using static Elteno.Dxp.Application.Visuals.ConditionalColoring.RuleExpressionController;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Data.Cxx;
 using Elteno.Dxp.Data.Access;
@@ -808,7 +808,7 @@ namespace Elteno.Dxp.Forms.Data
 						var column = table[i];
 
 						// Hierarchy columns are not expected here
-						if (column.Properties.ColumnType == ColumnType.Hierarchy)
+						if (column.Properties.ColumnType == DataColumnType.Hierarchy)
 						{
 							throw new InvalidOperationException("Found unexpected hierarchy");
 						}
@@ -1064,7 +1064,7 @@ namespace Elteno.Dxp.Forms.Data
 							propertyContainer = column.Properties;
 						}
 					}
-					else if (item.DataPropertyClass == DataPropertyClass.DataTable)
+					else if (item.DataPropertyClass == DataPropertyClass.Table)
 					{
 						propertyContainer = this.propertySelector.DataTablePropertyContainer;
 					}

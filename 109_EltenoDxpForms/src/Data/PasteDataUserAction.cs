@@ -178,7 +178,7 @@ namespace Elteno.Dxp.Forms.Data
                     }
                     else if (eltenoRessource.HasPath)
                     {
-                        id = app.GetService<InternalLibraryManager>().PathToId(eltenoRessource.Path, InternalLibraryItemType.Get(InternalLibraryItemType.KnownType.AnalysisFile));
+                        id = app.GetService<InternalLibraryManager>().PathToId(eltenoRessource.Path, InternalLibraryItemType.Get(InternalLibraryItemType.KnownType.AnalysisDxp));
                     }
 
                     app.OpenFromLibraryCore(id, settings);

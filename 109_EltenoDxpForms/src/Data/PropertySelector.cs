@@ -128,7 +128,7 @@ namespace Elteno.Dxp.Forms.Data
 				else if (DataTable.PropertyRegistry != null)
 				{
 					UnboundPropertyContainer unboundContainer = new UnboundPropertyContainer();
-					foreach (IDataProperty property in DataTable.PropertyRegistry.GetProperties(DataPropertyClass.DataTable))
+					foreach (IDataProperty property in DataTable.PropertyRegistry.GetProperties(DataPropertyClass.Table))
 					{
 						if (property.HasDefaultValue)
 							unboundContainer.SetProperty(property.Name, property.Value);
@@ -300,11 +300,11 @@ namespace Elteno.Dxp.Forms.Data
 			IDataPropertyContainer container = null;
 			switch (propertyClass)
 			{
-				case DataPropertyClass.DataColumn:
+				case DataPropertyClass.Column:
 					if (DataColumn != null)
 						container = DataColumn.Properties;
 					break;
-				case DataPropertyClass.DataTable:
+				case DataPropertyClass.Table:
 					container = DataTablePropertyContainer;
 					break;
 				case DataPropertyClass.Document:
@@ -349,11 +349,11 @@ namespace Elteno.Dxp.Forms.Data
 			IDataPropertyContainer container = null;
 			switch (item.DataPropertyClass)
 			{
-				case DataPropertyClass.DataColumn:
+				case DataPropertyClass.Column:
 					if (DataColumn != null)
 						container = DataColumn.Properties;
 					break;
-				case DataPropertyClass.DataTable:
+				case DataPropertyClass.Table:
 					container = DataTablePropertyContainer;
 					break;
 				case DataPropertyClass.Document:
@@ -393,7 +393,7 @@ namespace Elteno.Dxp.Forms.Data
 
 				if (EditOfColumnAndTablePropertiesAllowed == false)
 				{
-					if (item.DataPropertyClass == DataPropertyClass.DataColumn || item.DataPropertyClass == DataPropertyClass.DataTable)
+					if (item.DataPropertyClass == DataPropertyClass.Column || item.DataPropertyClass == DataPropertyClass.Table)
 					{
 						allowed = false;
 						break;
@@ -426,7 +426,7 @@ namespace Elteno.Dxp.Forms.Data
 
 			if (EditOfColumnAndTablePropertiesAllowed == false)
 			{
-				if (item.DataPropertyClass == DataPropertyClass.DataColumn || item.DataPropertyClass == DataPropertyClass.DataTable)
+				if (item.DataPropertyClass == DataPropertyClass.Column || item.DataPropertyClass == DataPropertyClass.Table)
 					return false;
 			}
 
@@ -490,10 +490,10 @@ namespace Elteno.Dxp.Forms.Data
 				BuildPropertyDisplayList(null, DataPropertyClass.Document);
 
 			if (Options.ShowTableProperties && DataTable != null && DataTable.PropertyRegistry != null)
-				BuildPropertyDisplayList(DataTablePropertyContainer, DataPropertyClass.DataTable);
+				BuildPropertyDisplayList(DataTablePropertyContainer, DataPropertyClass.Table);
 
 			if (Options.ShowColumnProperties && DataColumn != null)
-				BuildPropertyDisplayList(DataColumn.Properties, DataPropertyClass.DataColumn);
+				BuildPropertyDisplayList(DataColumn.Properties, DataPropertyClass.Column);
 
 			// Whitespace around the typed text is trimmed before it is turned into a search
 			// expression. A blank result means no filtering.
@@ -556,7 +556,7 @@ namespace Elteno.Dxp.Forms.Data
 		}
 
 		private void ColumnPropertyToolStripMenuItemClick(object sender, EventArgs e) {
-			AddNewProperty(DataPropertyClass.DataColumn);
+			AddNewProperty(DataPropertyClass.Column);
 		}
 
 		/// <summary>
@@ -581,7 +581,7 @@ namespace Elteno.Dxp.Forms.Data
 		}
 
 		private void DataTablePropertyToolStripMenuItemClick(object sender, EventArgs e) {
-				AddNewProperty(DataPropertyClass.DataTable);
+				AddNewProperty(DataPropertyClass.Table);
 		}
 
 		private void DeleteToolStripMenuItemClick(object sender, EventArgs e) {
@@ -682,10 +682,10 @@ namespace Elteno.Dxp.Forms.Data
 				case DataPropertyClass.Document:
 					propertyClass = Resources.PropertyTypeDocument;
 					break;
-				case DataPropertyClass.DataColumn:
+				case DataPropertyClass.Column:
 					propertyClass = Resources.PropertyTypeColumn;
 					break;
-				case DataPropertyClass.DataTable:
+				case DataPropertyClass.Table:
 					propertyClass = Resources.PropertyTypeDataTable;
 					break;
 			}
@@ -1324,10 +1324,10 @@ namespace Elteno.Dxp.Forms.Data
 					case DataPropertyClass.Document:
 						value = 0;
 						break;
-					case DataPropertyClass.DataColumn:
+					case DataPropertyClass.Column:
 						value = 2;
 						break;
-					case DataPropertyClass.DataTable:
+					case DataPropertyClass.Table:
 						value = 1;
 						break;
 				}

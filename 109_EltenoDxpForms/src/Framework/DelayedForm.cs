@@ -2,7 +2,7 @@ using System;
 using System.Windows.Forms;
 
 using Elteno.Dxp.Framework.ApplicationModel;
-using TaskBarList;
+using static Elteno.Dxp.Forms.Framework.TaskBarList;
 using Elteno.Dxp.Internal;
 
 using Elteno.Dxp.Framework.Services;

@@ -6,7 +6,7 @@ using Elteno.Dxp.Forms.SharedComponents;
 using Elteno.Dxp.Forms.Framework.Utilities;
 using Elteno.Dxp.Forms.Properties;
 using Elteno.Dxp.Framework.ApplicationModel;
-using TaskBarList;
+using static Elteno.Dxp.Forms.Framework.TaskBarList;
 using Elteno.Dxp.Internal.Utilities;
 
 namespace Elteno.Dxp.Forms.Framework

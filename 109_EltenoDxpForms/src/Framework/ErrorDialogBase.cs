@@ -5,7 +5,7 @@ using System.Windows.Forms;
 
 using Elteno.Dxp.Forms.SharedComponents;
 using Elteno.Dxp.Framework.ApplicationModel;
-using TaskBarList;
+using static Elteno.Dxp.Forms.Framework.TaskBarList;
 using Elteno.Dxp.Forms.Framework.Utilities;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Forms.Properties;

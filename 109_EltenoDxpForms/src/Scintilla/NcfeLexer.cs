@@ -4,6 +4,8 @@ using Elteno.Dxp.Data.Computations;
 using Elteno.Dxp.Data.Expressions;
 using Elteno.Dxp.Internal;
 using ScintillaNET;
+using Elteno.Dxp.Shared;
+using Range = ScintillaNET.Range;
 using System;
 using System.Collections.Generic;
 using System.Drawing;

@@ -1,4 +1,5 @@
 using ScintillaNET;
+using Elteno.Dxp.Shared;
 using Elteno.Dxp.Application.SyntaxHighlight;
 using Elteno.Dxp.Internal;
 using System;

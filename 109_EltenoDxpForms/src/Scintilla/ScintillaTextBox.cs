@@ -10,7 +10,6 @@ using Elteno.Dxp.Application.SyntaxHighlight;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Data.Computations;
 using Elteno.Dxp.Data.Expressions;
-using Elteno.Dxp.Forms.SharedComponents.Scintilla;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 

@@ -1,7 +1,9 @@
 using ScintillaNET;
+using Elteno.Dxp.Shared;
+using Range = ScintillaNET.Range;
 using Elteno.Dxp.Application.SyntaxHighlight;
 using Elteno.Dxp.Framework.Styles;
-using Elteno.Dxp.Framework.Styles.ContainmentModel;
+using static Elteno.Dxp.Framework.Styles.ContainmentModel;
 using Elteno.Dxp.Internal;
 using System;
 using System.Collections.Generic;
@@ -41,28 +43,28 @@ namespace Elteno.Dxp.Forms.Scintilla
             scintilla.Lexing.Lexer = Lexer.Container;
 
             StyleCollection styles = scintilla.Styles;
-            styles[(int) StyleNames.IdentifierNotDefined].ForeColor = Color.Red;
-            styles[(int) StyleNames.IdentifierNotDefined].Underline = true;
-            styles[(int) StyleNames.State].ForeColor = Color.Black;
-            styles[(int) StyleNames.String].ForeColor = Color.SeaGreen;
-            styles[(int) StyleNames.Value].ForeColor = Color.PaleVioletRed;
-            styles[(int) StyleNames.Value].Bold = false;
-            styles[(int) StyleNames.Type].ForeColor = Color.SlateBlue;
-            styles[(int) StyleNames.Type].Bold = false;
-            styles[(int) StyleNames.Identifier].ForeColor = Color.SlateBlue;
-            styles[(int) StyleNames.Identifier].Bold = false;
-            styles[(int) StyleNames.Subtype].ForeColor = Color.SlateBlue;
-            styles[(int) StyleNames.Subtype].Bold = false;
-            styles[(int) StyleNames.Symbol].ForeColor = Color.SlateBlue;
-            styles[(int) StyleNames.Symbol].Bold = true;
-            styles[(int) StyleNames.Part].ForeColor = Color.Blue;
-            styles[(int) StyleNames.Part].Bold = false;
-            styles[(int) StyleNames.Other].ForeColor = Color.Black;
-            styles[(int) StyleNames.Other].Bold = false;
-            styles[(int) StyleNames.Error].ForeColor = styles[(int) StyleNames.IdentifierNotDefined].ForeColor;
-            styles[(int) StyleNames.Error].Bold = true;
-            styles[(int) StyleNames.Comment].ForeColor = Color.ForestGreen;
-            styles[(int) StyleNames.Comment].BackColor = Color.Gainsboro;
+            styles[(int) StyleSheetStyles.Invalid].ForeColor = Color.Red;
+            styles[(int) StyleSheetStyles.Invalid].Underline = true;
+            styles[(int) StyleSheetStyles.Function].ForeColor = Color.Black;
+            styles[(int) StyleSheetStyles.String].ForeColor = Color.SeaGreen;
+            styles[(int) StyleSheetStyles.Color].ForeColor = Color.PaleVioletRed;
+            styles[(int) StyleSheetStyles.Color].Bold = false;
+            styles[(int) StyleSheetStyles.Element].ForeColor = Color.SlateBlue;
+            styles[(int) StyleSheetStyles.Element].Bold = false;
+            styles[(int) StyleSheetStyles.ClassSelector].ForeColor = Color.SlateBlue;
+            styles[(int) StyleSheetStyles.ClassSelector].Bold = false;
+            styles[(int) StyleSheetStyles.PseudoClassSelector].ForeColor = Color.SlateBlue;
+            styles[(int) StyleSheetStyles.PseudoClassSelector].Bold = false;
+            styles[(int) StyleSheetStyles.Variable].ForeColor = Color.SlateBlue;
+            styles[(int) StyleSheetStyles.Variable].Bold = true;
+            styles[(int) StyleSheetStyles.Property].ForeColor = Color.Blue;
+            styles[(int) StyleSheetStyles.Property].Bold = false;
+            styles[(int) StyleSheetStyles.Default].ForeColor = Color.Black;
+            styles[(int) StyleSheetStyles.Default].Bold = false;
+            styles[(int) StyleSheetStyles.Invalid].ForeColor = styles[(int) StyleSheetStyles.Invalid].ForeColor;
+            styles[(int) StyleSheetStyles.Invalid].Bold = true;
+            styles[(int) StyleSheetStyles.Comment].ForeColor = Color.ForestGreen;
+            styles[(int) StyleSheetStyles.Comment].BackColor = Color.Gainsboro;
 
             scintilla.StyleNeeded += StyleNeeded;
             scintilla.KeyDown += ScintillaOnKeyDown;
@@ -97,19 +99,19 @@ namespace Elteno.Dxp.Forms.Scintilla
         public void SetFont(Font font)
         {
             int[] styleIndices = {
-                (int) StyleNames.Identifier,
-                (int) StyleNames.Other,
-                (int) StyleNames.String,
+                (int) StyleSheetStyles.ClassSelector,
+                (int) StyleSheetStyles.Default,
+                (int) StyleSheetStyles.String,
                 Style.Default,
-                (int) StyleNames.Type,
-                (int) StyleNames.State,
-                (int) StyleNames.IdentifierNotDefined,
-                (int) StyleNames.Part,
-                (int) StyleNames.Subtype,
-                (int) StyleNames.Value,
-                (int) StyleNames.Symbol,
-                (int) StyleNames.Error,
-                (int) StyleNames.Comment
+                (int) StyleSheetStyles.Element,
+                (int) StyleSheetStyles.Function,
+                (int) StyleSheetStyles.Invalid,
+                (int) StyleSheetStyles.Property,
+                (int) StyleSheetStyles.PseudoClassSelector,
+                (int) StyleSheetStyles.Color,
+                (int) StyleSheetStyles.Variable,
+                (int) StyleSheetStyles.Invalid,
+                (int) StyleSheetStyles.Comment
             };
             StyleCollection styles = scintilla.Styles;
             foreach (int i in styleIndices)

@@ -242,7 +242,7 @@ namespace Elteno.Dxp.Forms.Visuals
 					var oldExpression = expressionAdapter.Expression;
 					SetExpression(expression.AsPlotExpressionWithoutPreprocessor(), false);
 					var newExpression = expressionAdapter.Expression;
-					AnalysisApplication.LogAction(AnalysisAction.ChangeAggregation, true, oldExpression, newExpression, "Aggregation");
+					AnalysisApplication.LogAction(AnalysisAction.ChangeColumnOrAggregation, true, oldExpression, newExpression, "Aggregation");
 				});
 			popout.ShowAt(new Rectangle(pt, size));
 		}
@@ -336,7 +336,7 @@ namespace Elteno.Dxp.Forms.Visuals
 				// settings paths, which pass false.
 				SetExpression(expression.AsPlotExpressionWithoutPreprocessor(), true);
 				var newExpression = expressionAdapter.Expression;
-				AnalysisApplication.LogAction(AnalysisAction.ChangeAggregation, true, oldExpression, newExpression, "Column");
+				AnalysisApplication.LogAction(AnalysisAction.ChangeColumnOrAggregation, true, oldExpression, newExpression, "Column");
 			})
 			{
 				Dock = DockStyle.Fill,
@@ -683,7 +683,7 @@ namespace Elteno.Dxp.Forms.Visuals
 
 		private void SetExpressionFromTextBox()
 		{
-			AnalysisApplication.LogAction(AnalysisAction.ChangeExpression, true, expressionAdapter.Expression,
+			AnalysisApplication.LogAction(AnalysisAction.SetCustomExpression, true, expressionAdapter.Expression,
 				expressionTextBox.Text, "AxisExpressionPopout");
 			var newExpressionString = expressionTextBox.Text ?? string.Empty;
 			// Text equal to the current expression is not reapplied and not added to recent

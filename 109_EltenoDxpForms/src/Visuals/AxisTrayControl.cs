@@ -558,7 +558,7 @@ namespace Elteno.Dxp.Forms.Visuals
 						Text = Localization.Format(Resources.AxisSelectorButtonMultipleColumns, ExpressionAdapter.InternalExpressions.AxisExpressions.Count),
 						Tag = -2,
 						Draggable = true,
-						DropDirection = Vertical ? DropDownButton.DropDownDirection.Horizontal : DropDownButton.DropDownDirection.Vertical,
+						DropDirection = Vertical ? DropDownButton.DropDownDirection.Right : DropDownButton.DropDownDirection.Down,
 						ArrowVisible = IsLicensedToChangeColumnSelector() && !IsAxisLocked()
 					};
 
@@ -611,7 +611,7 @@ namespace Elteno.Dxp.Forms.Visuals
 							// handler reads it back, and negative tags are ignored.
 							b.Tag = i;
 							b.Draggable = true;
-							b.DropDirection = Vertical ? DropDownButton.DropDownDirection.Horizontal : DropDownButton.DropDownDirection.Vertical;
+							b.DropDirection = Vertical ? DropDownButton.DropDownDirection.Right : DropDownButton.DropDownDirection.Down;
 							b.ArrowVisible = this.IsLicensedToChangeColumnSelector() && !this.IsAxisLocked();
 
 							this.SetButtonColor(b, isValid);
@@ -705,7 +705,7 @@ namespace Elteno.Dxp.Forms.Visuals
 						Text = Resources.AxisSelectorMenuNone,
 						Tag = -1,
 						Draggable = false,
-						DropDirection = Vertical ? DropDownButton.DropDownDirection.Horizontal : DropDownButton.DropDownDirection.Vertical,
+						DropDirection = Vertical ? DropDownButton.DropDownDirection.Right : DropDownButton.DropDownDirection.Down,
 						ArrowVisible = this.IsLicensedToChangeColumnSelector() && !this.IsAxisLocked()
 					};
 
@@ -719,7 +719,7 @@ namespace Elteno.Dxp.Forms.Visuals
 						Text = "+",
 						Tag = -1,
 						Draggable = false,
-						DropDirection = Vertical ? DropDownButton.DropDownDirection.Horizontal : DropDownButton.DropDownDirection.Vertical,
+						DropDirection = Vertical ? DropDownButton.DropDownDirection.Right : DropDownButton.DropDownDirection.Down,
 						ArrowVisible = this.IsLicensedToChangeColumnSelector() && !this.IsAxisBound()
 					};
 

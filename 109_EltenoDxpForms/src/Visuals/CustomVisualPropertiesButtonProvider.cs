@@ -10,7 +10,7 @@ namespace Elteno.Dxp.Forms.Visuals
 	using System.Collections.Generic;
 	using System.Windows.Forms;
 	using Web.Forms.Visuals.Plots;
-	using Application.Extension;
+	using Elteno.Dxp.Application.Extension;
 	using Web;
 
 	/// <summary>

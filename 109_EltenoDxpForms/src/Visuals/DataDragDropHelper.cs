@@ -1,4 +1,3 @@
-using DataTable = Elteno.Dxp.Data.DataTable;
 namespace Elteno.Dxp.Forms.Visuals
 {
 	using System;
@@ -16,6 +15,7 @@ namespace Elteno.Dxp.Forms.Visuals
 	using Elteno.Dxp.Internal.Utilities;
 	using Elteno.Dxp.Internal.Utilities.Annotations;
 	using Elteno.Dxp.Forms.Components;
+	using DataTable = Elteno.Dxp.Data.DataTable;
 
 	/// <summary>
 	/// Helper methods for drag drop scenarios involving an axis or similar expression adapter. Contains

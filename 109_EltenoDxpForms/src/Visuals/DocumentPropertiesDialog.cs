@@ -300,20 +300,20 @@ namespace Elteno.Dxp.Forms.Visuals
 				switch (selectedIndex)
 				{
 					case 0:
-						privateLevel = BookmarkPermissions.Level.Write;
-						publicLevel = BookmarkPermissions.Level.None;
+						privateLevel = BookmarkPermissions.Level.RequiresReadAndWriteAccess;
+						publicLevel = BookmarkPermissions.Level.Disabled;
 						break;
 					case 1:
-						privateLevel = BookmarkPermissions.Level.Write;
-						publicLevel = BookmarkPermissions.Level.Read;
+						privateLevel = BookmarkPermissions.Level.RequiresReadAndWriteAccess;
+						publicLevel = BookmarkPermissions.Level.RequiresReadAccess;
 						break;
 					case 2:
-						privateLevel = BookmarkPermissions.Level.Read;
-						publicLevel = BookmarkPermissions.Level.Read;
+						privateLevel = BookmarkPermissions.Level.RequiresReadAccess;
+						publicLevel = BookmarkPermissions.Level.RequiresReadAccess;
 						break;
 					case 3:
-						privateLevel = BookmarkPermissions.Level.Write;
-						publicLevel = BookmarkPermissions.Level.Write;
+						privateLevel = BookmarkPermissions.Level.RequiresReadAndWriteAccess;
+						publicLevel = BookmarkPermissions.Level.RequiresReadAndWriteAccess;
 						break;
 				}
 			}
@@ -322,10 +322,10 @@ namespace Elteno.Dxp.Forms.Visuals
 
 		private void ApplyCommentsPermissions()
 		{
-			var level = BookmarkPermissions.Level.None;
+			var level = BookmarkPermissions.Level.Disabled;
 			if (allowCommentsCheckBox.Checked)
 			{
-				level = BookmarkPermissions.Level.Write;
+				level = BookmarkPermissions.Level.RequiresReadAndWriteAccess;
 			}
 			else
 			{
@@ -341,25 +341,25 @@ namespace Elteno.Dxp.Forms.Visuals
 		{
 			// The radio buttons are mutually exclusive, so at most one branch runs. The mode is
 			// written and logged only when it differs from the current mode.
-			if (fullTitleRadioButton.Checked && document.PageManager.NavigationMode != PageNavigationMode.Title)
+			if (fullTitleRadioButton.Checked && document.PageManager.NavigationMode != PageNavigationMode.Tabs)
 			{
-				document.PageManager.NavigationMode = PageNavigationMode.Title;
-				AnalysisApplication.LogAction(AnalysisAction.SwitchPageNumbering, true, "titledTabs", null, "documentPropertiesDialog");
+				document.PageManager.NavigationMode = PageNavigationMode.Tabs;
+				AnalysisApplication.LogAction(AnalysisAction.PageNavigationMode, true, "titledTabs", null, "documentPropertiesDialog");
 			}
-			else if (numberedRadioButton.Checked && document.PageManager.NavigationMode != PageNavigationMode.Numbers)
+			else if (numberedRadioButton.Checked && document.PageManager.NavigationMode != PageNavigationMode.Links)
 			{
-				document.PageManager.NavigationMode = PageNavigationMode.Numbers;
-				AnalysisApplication.LogAction(AnalysisAction.SwitchPageNumbering, true, "stepByStep", null, "documentPropertiesDialog");
+				document.PageManager.NavigationMode = PageNavigationMode.Links;
+				AnalysisApplication.LogAction(AnalysisAction.PageNavigationMode, true, "stepByStep", null, "documentPropertiesDialog");
 			}
 			else if (noPageNavigationRadioButton.Checked && document.PageManager.NavigationMode != PageNavigationMode.None)
 			{
 				document.PageManager.NavigationMode = PageNavigationMode.None;
-				AnalysisApplication.LogAction(AnalysisAction.SwitchPageNumbering, true, "historyArrows", null, "documentPropertiesDialog");
+				AnalysisApplication.LogAction(AnalysisAction.PageNavigationMode, true, "historyArrows", null, "documentPropertiesDialog");
 			}
-			else if (offPageNavigationRadioButton.Checked && document.PageManager.NavigationMode != PageNavigationMode.Disabled)
+			else if (offPageNavigationRadioButton.Checked && document.PageManager.NavigationMode != PageNavigationMode.Off)
 			{
-				document.PageManager.NavigationMode = PageNavigationMode.Disabled;
-				AnalysisApplication.LogAction(AnalysisAction.SwitchPageNumbering, true, "off", null, "documentPropertiesDialog");
+				document.PageManager.NavigationMode = PageNavigationMode.Off;
+				AnalysisApplication.LogAction(AnalysisAction.PageNavigationMode, true, "off", null, "documentPropertiesDialog");
 			}
 
 			document.FilteringSchemes.FilteringSchemeMenuVisible = filteringSchemeMenuCheckbox.Checked;
@@ -529,14 +529,14 @@ namespace Elteno.Dxp.Forms.Visuals
 			if (document.PageManager.NavBarOnTop != barPlacementNavigationCheckBox.Checked)
 			{
 				document.PageManager.NavBarOnTop = barPlacementNavigationCheckBox.Checked;
-				AnalysisApplication.LogAction(AnalysisAction.SwitchNavigationBarPlacement, true, document.PageManager.NavBarOnTop ? "top" : "bottom",
+				AnalysisApplication.LogAction(AnalysisAction.PageNavigation, true, document.PageManager.NavBarOnTop ? "top" : "bottom",
 					null, "documentPropertiesDialog");
 			}
 
 			if (document.PageManager.StatusBarOnTop != barPlacementStatusCheckBox.Checked)
 			{
 				document.PageManager.StatusBarOnTop = barPlacementStatusCheckBox.Checked;
-				AnalysisApplication.LogAction(AnalysisAction.SwitchStatusBarPlacement, true, document.PageManager.StatusBarOnTop ? "top" : "bottom",
+				AnalysisApplication.LogAction(AnalysisAction.StatusBar, true, document.PageManager.StatusBarOnTop ? "top" : "bottom",
 					null, "documentPropertiesDialog");
 			}
 		}
@@ -734,17 +734,17 @@ namespace Elteno.Dxp.Forms.Visuals
 		{
 			BookmarkPermissions.Level privateLevel = BookmarkPermissions.GetPrivatePermissions(document);
 			BookmarkPermissions.Level publicLevel = BookmarkPermissions.GetPublicPermissions(document);
-			allowBookmarksCheckBox.Checked = (privateLevel != BookmarkPermissions.Level.None) || (publicLevel != BookmarkPermissions.Level.None);
+			allowBookmarksCheckBox.Checked = (privateLevel != BookmarkPermissions.Level.Disabled) || (publicLevel != BookmarkPermissions.Level.Disabled);
 			int index = 0;
-			if ((privateLevel == BookmarkPermissions.Level.Write) && (publicLevel == BookmarkPermissions.Level.Read))
+			if ((privateLevel == BookmarkPermissions.Level.RequiresReadAndWriteAccess) && (publicLevel == BookmarkPermissions.Level.RequiresReadAccess))
 			{
 				index = 1;
 			}
-			else if (publicLevel == BookmarkPermissions.Level.Read)
+			else if (publicLevel == BookmarkPermissions.Level.RequiresReadAccess)
 			{
 				index = 2;
 			}
-			else if (publicLevel == BookmarkPermissions.Level.Write)
+			else if (publicLevel == BookmarkPermissions.Level.RequiresReadAndWriteAccess)
 			{
 				index = 3;
 			}
@@ -754,7 +754,7 @@ namespace Elteno.Dxp.Forms.Visuals
 		private void InitCommentsPermissions()
 		{
 			BookmarkPermissions.Level commentsLevel = BookmarkPermissions.GetCommentsPermissions(document);
-			allowCommentsCheckBox.Checked = commentsLevel != BookmarkPermissions.Level.None;
+			allowCommentsCheckBox.Checked = commentsLevel != BookmarkPermissions.Level.Disabled;
 		}
 
 		private void InitFilteringsListBox()
@@ -817,7 +817,7 @@ namespace Elteno.Dxp.Forms.Visuals
 				// Versioning can be toggled only when the library item type allows optional
 				// versioning. When the type is unknown, full, or has deleted history, the box is
 				// disabled and cleared.
-				InternalLibraryItemType.VersioningType? documentVersioning = InternalLibraryItemType.Get(InternalLibraryItemType.KnownType.AnalysisFile)?.Versioning;
+				InternalLibraryItemType.VersioningType? documentVersioning = InternalLibraryItemType.Get(InternalLibraryItemType.KnownType.AnalysisDxp)?.Versioning;
 				if (documentVersioning == null || 
 					documentVersioning.Value == InternalLibraryItemType.VersioningType.Full || 
 					documentVersioning.Value == InternalLibraryItemType.VersioningType.DeletedVersionHistory)
@@ -867,11 +867,11 @@ namespace Elteno.Dxp.Forms.Visuals
 
 		private void InitPageNavigation()
 		{
-			if (document.PageManager.NavigationMode == PageNavigationMode.Title)
+			if (document.PageManager.NavigationMode == PageNavigationMode.Tabs)
 			{
 				fullTitleRadioButton.Checked = true;
 			}
-			else if (document.PageManager.NavigationMode == PageNavigationMode.Numbers)
+			else if (document.PageManager.NavigationMode == PageNavigationMode.Links)
 			{
 				numberedRadioButton.Checked = true;
 			}
@@ -1232,7 +1232,7 @@ namespace Elteno.Dxp.Forms.Visuals
 			}
 
 			if (!cancel)
-				AnalysisApplication.LogAction(AnalysisAction.SelectVisualizationSize, true, wrapper.Name, wrapper.Size.ToString(), null);
+				AnalysisApplication.LogAction(AnalysisAction.CanvasSize, true, wrapper.Name, wrapper.Size.ToString(), null);
 			var previous = document.Pages.VisualizationAreaSize.Size;
 
 			// A canceled custom choice leaves the document size unchanged. The list is still

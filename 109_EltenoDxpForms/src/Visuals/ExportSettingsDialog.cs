@@ -185,19 +185,19 @@ namespace Elteno.Dxp.Forms.Visuals
             // when its feature flag is set for the scope, and disabling does not clear its check.
             this.okButton.Enabled = ExportSettings.IsExportPossible(scopeDropDownItem.Scope);
             var enabledFeatures = ExportSettings.GetEnabledFeatures(scopeDropDownItem.Scope);
-            this.visualizationTitleCheckBox.Enabled = (enabledFeatures & ExportFeatures.VisualizationTitles) ==
-                                                      ExportFeatures.VisualizationTitles;
-            this.annotationsCheckbox.Enabled = (enabledFeatures & ExportFeatures.Annotations) ==
-                                                      ExportFeatures.Annotations;
-            this.descriptionCheckBox.Enabled = (enabledFeatures & ExportFeatures.Description) ==
-                                               ExportFeatures.Description;
-            this.nonVisibleContentCheckBox.Enabled = (enabledFeatures & ExportFeatures.NonVisibleContent) ==
-                                                     ExportFeatures.NonVisibleContent;
+            this.visualizationTitleCheckBox.Enabled = (enabledFeatures & ExportFeatures.IncludeVisualizationTitles) ==
+                                                      ExportFeatures.IncludeVisualizationTitles;
+            this.annotationsCheckbox.Enabled = (enabledFeatures & ExportFeatures.IncludeAnnotations) ==
+                                                      ExportFeatures.IncludeAnnotations;
+            this.descriptionCheckBox.Enabled = (enabledFeatures & ExportFeatures.IncludeVisualizationDescriptions) ==
+                                               ExportFeatures.IncludeVisualizationDescriptions;
+            this.nonVisibleContentCheckBox.Enabled = (enabledFeatures & ExportFeatures.IncludeNonVisibleContent) ==
+                                                     ExportFeatures.IncludeNonVisibleContent;
             this.useEntirePageCheckBox.Enabled = (enabledFeatures & ExportFeatures.UseEntirePage) ==
                                                  ExportFeatures.UseEntirePage;
-            this.pageTitleCheckBox.Enabled = (enabledFeatures & ExportFeatures.PageTitles) == ExportFeatures.PageTitles;
-            this.filterSettingsCheckBox.Enabled = (enabledFeatures & ExportFeatures.FilterSettings) ==
-                                                  ExportFeatures.FilterSettings;
+            this.pageTitleCheckBox.Enabled = (enabledFeatures & ExportFeatures.IncludePageTitles) == ExportFeatures.IncludePageTitles;
+            this.filterSettingsCheckBox.Enabled = (enabledFeatures & ExportFeatures.IncludeFilterSettings) ==
+                                                  ExportFeatures.IncludeFilterSettings;
         }
 
         private void PageFooterCheckboxCheckedChanged(object sender, EventArgs e)

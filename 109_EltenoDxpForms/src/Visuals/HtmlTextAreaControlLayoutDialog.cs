@@ -98,8 +98,8 @@ namespace Elteno.Dxp.Forms.Visuals
         {
             base.OnLoad(e);
 
-            // Flag test that is true only when the CanSetColor bit is set in Capabilites.
-            bool colorEnabled = (this.control.Capabilites & HtmlTextAreaControlCapabilities.CanSetColor) == HtmlTextAreaControlCapabilities.CanSetColor;
+            // Flag test that is true only when the MutableColor bit is set in Capabilites.
+            bool colorEnabled = (this.control.Capabilites & Elteno.Dxp.Application.HtmlTextAreaControls.HtmlTextAreaControl.CapabilitesFlags.MutableColor) == Elteno.Dxp.Application.HtmlTextAreaControls.HtmlTextAreaControl.CapabilitesFlags.MutableColor;
 
             this.colorPanel.Enabled = colorEnabled;
             this.colorLabel.Enabled = colorEnabled;
@@ -216,8 +216,8 @@ namespace Elteno.Dxp.Forms.Visuals
         {
             // The size radio buttons stay enabled when either dimension can resize. Each up-down
             // also needs Specific size checked and its own capability.
-            bool widthEnabled = (this.control.Capabilites & HtmlTextAreaControlCapabilities.CanResizeWidth) == HtmlTextAreaControlCapabilities.CanResizeWidth;
-            bool heigthEnabled = (this.control.Capabilites & HtmlTextAreaControlCapabilities.CanResizeHeight) == HtmlTextAreaControlCapabilities.CanResizeHeight;
+            bool widthEnabled = (this.control.Capabilites & Elteno.Dxp.Application.HtmlTextAreaControls.HtmlTextAreaControl.CapabilitesFlags.MutableWidth) == Elteno.Dxp.Application.HtmlTextAreaControls.HtmlTextAreaControl.CapabilitesFlags.MutableWidth;
+            bool heigthEnabled = (this.control.Capabilites & Elteno.Dxp.Application.HtmlTextAreaControls.HtmlTextAreaControl.CapabilitesFlags.MutableHeight) == Elteno.Dxp.Application.HtmlTextAreaControls.HtmlTextAreaControl.CapabilitesFlags.MutableHeight;
             bool sizeEnabled = widthEnabled || heigthEnabled;
 
             this.controlSizeLabel.Enabled = sizeEnabled;
@@ -254,7 +254,7 @@ namespace Elteno.Dxp.Forms.Visuals
         /// </summary>
         private void UpdateFontControls()
         {
-            bool fontEnabled = (this.control.Capabilites & HtmlTextAreaControlCapabilities.CanSetFont) == HtmlTextAreaControlCapabilities.CanSetFont;
+            bool fontEnabled = (this.control.Capabilites & Elteno.Dxp.Application.HtmlTextAreaControls.HtmlTextAreaControl.CapabilitesFlags.MutableFont) == Elteno.Dxp.Application.HtmlTextAreaControls.HtmlTextAreaControl.CapabilitesFlags.MutableFont;
             this.fontControl.Enabled = fontEnabled;
         }
 

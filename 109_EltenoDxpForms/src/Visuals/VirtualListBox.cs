@@ -3,7 +3,7 @@ using System.ComponentModel;
 using System.Drawing;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Forms.Components;
-using Elteno.Dxp.Forms.Visuals.Filters.FilterControlContextMenu;
+using static Elteno.Dxp.Forms.Visuals.Filters.FilterControlContextMenu;
 
 
 namespace Elteno.Dxp.Forms.Visuals

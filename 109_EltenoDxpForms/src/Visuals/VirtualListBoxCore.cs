@@ -13,50 +13,6 @@ using DrawingRectangle = System.Drawing.Rectangle;
 
 namespace Elteno.Dxp.Forms.Visuals
 {
-    #region Delegates
-    /// <summary>
-    /// Handler for <see cref="VirtualListBoxCore.VirtualListSizeChanged"/> event.
-    /// </summary>
-    public delegate void VirtualListBoxListSizeChangedEventHandler(object sender, EventArgs e);
-
-    /// <summary>
-    /// Handler for <see cref="VirtualListBoxCore.TopIndexChanged"/> event.
-    /// </summary>
-    public delegate void VirtualListBoxTopIndexChanged(object sender, System.EventArgs e);
-
-    /// <summary>
-    /// Handler for <see cref="VirtualListBoxCore.ProvideVirtualItem"/> event.
-    /// </summary>
-    public delegate void VirtualListBoxProviderVirtualItem(object sender, VirtualListBoxProviderVirtualItemEventArgs e);
-
-    /// <summary>
-    /// Handler for <see cref="VirtualListBoxCore.SelectedIndicesChanged"/> event.
-    /// </summary>
-    public delegate void VirtualListBoxSelectedIndicesChanged(object sender, VirtualListBoxSelectedIndicesChangedEventArgs e);
-
-    /// <summary>
-    /// Handler for <see cref="VirtualListBoxCore.MultiSelectModeChanged"/> event.
-    /// </summary>
-    public delegate void VirtualListBoxMultiSelectModeChanged(object sender, EventArgs e);
-
-    /// <summary>
-    /// Handler for <see cref="VirtualListBoxCore.MouseButtonPressed"/> event.
-    /// </summary>
-    public delegate void VirtualListBoxMouseButtonPressed(object sender, System.Windows.Forms.MouseEventArgs e);
-
-    /// <summary>
-    /// Handler for <see cref="VirtualListBoxCore.LeftImageClicked"/> event.
-    /// </summary>
-    public delegate void VirtualListBoxImageClicked(object sender, VirtualListBoxItemEventArgs e);
-
-    /// <summary>
-    /// Handler for <see cref="VirtualListBoxCore.CheckBoxClicked"/> event.
-    /// </summary>
-    public delegate void VirtualListBoxCheckBoxClicked(object sender, VirtualListBoxItemEventArgs e);
-
-    public delegate void VirtualListBoxKeyDown(object sender, KeyEventArgs e);
-    #endregion
-
 
     [DoNotUseOutsideAssembly]
     internal sealed class VirtualListBoxCore : Control

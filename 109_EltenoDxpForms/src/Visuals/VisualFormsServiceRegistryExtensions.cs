@@ -104,22 +104,22 @@ namespace Elteno.Dxp.Forms.Visuals
             ViewRegistry viewRegistry = serviceProvider.GetService<ViewRegistry>();
             ToolRegistry toolRegistry = serviceProvider.GetService<ToolRegistry>();
             viewRegistry.RegisterViewType(
-                typeof(Control), viewType: typeof(AnalyticModelsPanel), typeof(AnalyticModelsPanelUI));
+                typeof(Control), typeof(AnalyticModelsPanel), typeof(AnalyticModelsPanelUI));
 
             viewRegistry.RegisterViewType(
-                viewOfInterfaceType: typeof(IPropertyDialogPopulator), typeof(MapChartDataLayer),
+                typeof(IPropertyDialogPopulator), typeof(MapChartDataLayer),
                 typeof(DataLayerPropertyDialogPopulator));
             viewRegistry.RegisterViewType(
-                viewOfInterfaceType: typeof(IPropertyDialogPopulator), typeof(ImageLayer),
+                typeof(IPropertyDialogPopulator), typeof(ImageLayer),
                 typeof(ImageLayerPropertyDialogPopulator));
             viewRegistry.RegisterViewType(
-                viewOfInterfaceType: typeof(IPropertyDialogPopulator), typeof(StandardTileLayer),
+                typeof(IPropertyDialogPopulator), typeof(StandardTileLayer),
                 typeof(StandardTileLayerPropertyDialogPopulator));
             viewRegistry.RegisterViewType(
-                viewOfInterfaceType: typeof(IPropertyDialogPopulator), typeof(TmsLayer),
+                typeof(IPropertyDialogPopulator), typeof(TmsLayer),
                 typeof(TmsLayerPropertyDialogPopulator));
             viewRegistry.RegisterViewType(
-                viewOfInterfaceType: typeof(IPropertyDialogPopulator), typeof(WmsLayer),
+                typeof(IPropertyDialogPopulator), typeof(WmsLayer),
                 typeof(WmsLayerPropertyDialogPopulator));
 
             // Component shown in visualization title bar for predictive model summary (only used in DesignStudio)
@@ -134,7 +134,7 @@ namespace Elteno.Dxp.Forms.Visuals
 
             // Prompt UI for the ApplyFilterBookmarkArgument used by MacroTesting baseline tests
             viewRegistry.RegisterViewType(
-                typeof(PromptControl), viewType: typeof(ApplyFilterBookmarkArgument),
+                typeof(PromptControl), typeof(ApplyFilterBookmarkArgument),
                 typeof(FilterSettingsBookmarkComponentPromptControl));
 
             // Registering the document operation views here since the document operation dialog is created from this class
@@ -155,13 +155,13 @@ namespace Elteno.Dxp.Forms.Visuals
 
             // Register prompt UI for fitting model controls
             viewRegistry.RegisterViewType(
-                typeof(Control), viewType: typeof(LogisticRegressionFittingModel), typeof(LogisticRegressionMinMaxControl));
+                typeof(Control), typeof(LogisticRegressionFittingModel), typeof(LogisticRegressionMinMaxControl));
             viewRegistry.RegisterViewType(
-                typeof(Control), viewType: typeof(PolynomialFittingModel), typeof(DegreeControl));
+                typeof(Control), typeof(PolynomialFittingModel), typeof(DegreeControl));
             viewRegistry.RegisterViewType(
-                typeof(Control), viewType: typeof(GaussianFittingModel), typeof(GaussianCurveFitControl));
+                typeof(Control), typeof(GaussianFittingModel), typeof(GaussianCurveFitControl));
             viewRegistry.RegisterViewType(
-                typeof(Control), viewType: typeof(ForecastHoltWintersFittingModel), typeof(HoltWintersFittingModelControl));
+                typeof(Control), typeof(ForecastHoltWintersFittingModel), typeof(HoltWintersFittingModelControl));
 
             // Type editors must be registered here to reference Application.dll
             viewRegistry.RegisterViewType(
@@ -175,23 +175,23 @@ namespace Elteno.Dxp.Forms.Visuals
 
             // Link value settings (currently only used for the value editor dialog).
             viewRegistry.RegisterViewType(
-                typeof(Form), viewType: typeof(LinkValueRendererSettings), typeof(LinkValueRendererArgsDialog));
+                typeof(Form), typeof(LinkValueRendererSettings), typeof(LinkValueRendererArgsDialog));
 
             // Geometry renderer settings.
             viewRegistry.RegisterViewType(
-                typeof(Form), viewType: typeof(GeometryRendererSettings),
+                typeof(Form), typeof(GeometryRendererSettings),
                 typeof(GeometryRendererSettingsDialog));
 
             // ClusterFromTable dialog (Data > Heat Map > Cluster Analysis)
             viewRegistry.RegisterViewType(
-                typeof(Form), viewType: typeof(ClusterFromTableToolContext), typeof(ClusterFromTableForm));
+                typeof(Form), typeof(ClusterFromTableToolContext), typeof(ClusterFromTableForm));
 
             // Register the print tool and settings.
             PrintTool printTool = new PrintTool(
                 Resources.PrintMenuText, Resources.PrintMenuToolTip,
                 Resources.Print.ConvertToSfImage().DisposeOnShutdown());
             viewRegistry.RegisterViewType(
-                typeof(Form), viewType: typeof(PrintSettings), typeof(PrintSettingsDialog));
+                typeof(Form), typeof(PrintSettings), typeof(PrintSettingsDialog));
             toolRegistry.Register(printTool);
 
             // Name and tooltip are passed as delegates rather than strings, so they are read from
@@ -200,7 +200,7 @@ namespace Elteno.Dxp.Forms.Visuals
                 () => Resources.ToMicrosoftPowerPoint, () => Resources.ExportToMicrosoftPowerPoint,
                 Resources.ExportToPowerPoint.ConvertToSfImage().DisposeOnShutdown());
             viewRegistry.RegisterViewType(
-                typeof(Form), viewType: typeof(PptExportSettings), typeof(PptExportSettingsDialog));
+                typeof(Form), typeof(PptExportSettings), typeof(PptExportSettingsDialog));
             toolRegistry.Register(pptExportTool);
             // The compatibility variant is registered as a separate tool next to the main
             // PowerPoint export. It reuses the same tooltip resource but has its own name and no
@@ -214,7 +214,7 @@ namespace Elteno.Dxp.Forms.Visuals
             PdfSyncfusionExportTool pdfExportTool = new PdfSyncfusionExportTool(
                 () => Resources.ToPDFCompatibility, () => Resources.ExportToPDF);
             viewRegistry.RegisterViewType(
-                typeof(Form), viewType: typeof(PdfExportSettings2), typeof(PdfExportSettingsForm));
+                typeof(Form), typeof(PdfExportSettings2), typeof(PdfExportSettingsForm));
             toolRegistry.Register(pdfExportTool);
 
             // Register the HTML export tool and settings.
@@ -223,7 +223,7 @@ namespace Elteno.Dxp.Forms.Visuals
             toolRegistry.Register(htmlExportTool);
 
             viewRegistry.RegisterViewType(
-                typeof(Form), viewType: typeof(HtmlExportSettings), typeof(HtmlExportSettingsDialog));
+                typeof(Form), typeof(HtmlExportSettings), typeof(HtmlExportSettingsDialog));
 
             // The tool is created inline with its image bound to shutdown disposal, the same as
             // the print tool.
@@ -232,9 +232,9 @@ namespace Elteno.Dxp.Forms.Visuals
 
             // HtmlTextArea tool support controllers.
             viewRegistry.RegisterViewType(
-                typeof(Form), viewType: typeof(PropertyControl), typeof(PropertyControlDialog));
-            viewRegistry.RegisterViewType(typeof(Form), viewType: typeof(ActionControl), typeof(ActionControlDialog));
-            viewRegistry.RegisterViewType(typeof(Form), viewType: typeof(FilterControl), typeof(FilterControlDialog));
+                typeof(Form), typeof(PropertyControl), typeof(PropertyControlDialog));
+            viewRegistry.RegisterViewType(typeof(Form), typeof(ActionControl), typeof(ActionControlDialog));
+            viewRegistry.RegisterViewType(typeof(Form), typeof(FilterControl), typeof(FilterControlDialog));
             // This is registered as a factory rather than a type, so creating a property dialog
             // for a miniature visualization control goes through
             // HtmlTextAreaControlPropertyDialogFactory.Create.
@@ -257,7 +257,7 @@ namespace Elteno.Dxp.Forms.Visuals
 
             // Register image from url value renderer settings.
             viewRegistry.RegisterViewType(
-                typeof(Form), viewType: typeof(ImageFromUrlRendererSettings), typeof(ImageFromUrlRendererArgsDialog));
+                typeof(Form), typeof(ImageFromUrlRendererSettings), typeof(ImageFromUrlRendererArgsDialog));
 
             // Create the scintilla text box in the background to avoid GUI freeze.
             serviceProvider.GetService<InitializationService>().RegisterBackgroundInitializationCallback(() =>
@@ -409,8 +409,8 @@ namespace Elteno.Dxp.Forms.Visuals
                     }
                 };
 
-            viewRegistry.RegisterViewType(typeof(Form), viewType: typeof(ExportPreviewPrompt), typeof(ExportPreviewDialog));
-            viewRegistry.RegisterViewType(typeof(Form), viewType: typeof(ExportResult), typeof(ExportResultDialog));
+            viewRegistry.RegisterViewType(typeof(Form), typeof(ExportPreviewPrompt), typeof(ExportPreviewDialog));
+            viewRegistry.RegisterViewType(typeof(Form), typeof(ExportResult), typeof(ExportResultDialog));
 
             // Coordinate system dialogs
             viewRegistry.RegisterViewType(typeof(ICrsProvider), typeof(MapChart), typeof(CoordinateSystemPreferencesWebDialog));

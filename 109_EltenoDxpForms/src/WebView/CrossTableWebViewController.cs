@@ -56,7 +56,7 @@ namespace Elteno.Dxp.Forms.WebView
         {
             propertyDialog.AddPage(Properties.Resources.GeneralPropertyDialogTitle, (object context) => new GeneralPropertyPage(Model, "102002"));
             propertyDialog.AddPage(Properties.Resources.DataPropertyDialogTitle, (object context) => new DataPropertyPage(Model, "102024"));
-            propertyDialog.AddPage(Application.Properties.Resources.AppearancePropertyDialogTitle, (t) => new CrossTableAppearancePropertyPageRenamed(Model, "102003"));
+            propertyDialog.AddPage(Elteno.Dxp.Application.Properties.Resources.AppearancePropertyDialogTitle, (t) => new CrossTableAppearancePropertyPageRenamed(Model, "102003"));
             propertyDialog.AddPage(Properties.Resources.FormattingPropertyPageTitle, (t) => new FormattingPropertyPage(new CrossTablePlotFormattingContext(Model), "102027"));
             propertyDialog.AddPage(Properties.Resources.FontsDialogTitle, (t) => new FontPropertyPage(new[]{new FontSettings(Properties.Resources.CrossTableTextsFontSettingsName, Model, CrossTablePlot.PropertyNames.TableFont),
                                                                                                             new FontSettings(Properties.Resources.CrossTableHeadersFontSettingsName, Model, CrossTablePlot.PropertyNames.TableHeaderFont),

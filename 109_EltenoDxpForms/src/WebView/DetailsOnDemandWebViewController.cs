@@ -164,7 +164,7 @@ namespace Elteno.Dxp.Forms.WebView
 
         protected override void InitPropertyDialog(PropertyDialog propertyDialog)
         {
-            propertyDialog.AddPage(Application.Properties.Resources.AppearancePropertyDialogTitle, delegate { return new TableAppearancePropertyPage(Model, "312001"); });
+            propertyDialog.AddPage(Elteno.Dxp.Application.Properties.Resources.AppearancePropertyDialogTitle, delegate { return new TableAppearancePropertyPage(Model, "312001"); });
             propertyDialog.AddPage(Resources.FontsDialogTitle, delegate { return new FontPropertyPage(new[]
             {
                 new FontSettings(Resources.TableLabelsFontSettingsName, Model, TablePlotBase.PropertyNames.TableFont), 
@@ -405,7 +405,7 @@ namespace Elteno.Dxp.Forms.WebView
             {
                 // Custom heights are entered on the appearance page, which opens with the row
                 // height property in focus.
-                ShowProperties(Application.Properties.Resources.AppearancePropertyDialogTitle, new PropertyContext(null, TablePlotBase.PropertyNames.RowHeight));
+                ShowProperties(Elteno.Dxp.Application.Properties.Resources.AppearancePropertyDialogTitle, new PropertyContext(null, TablePlotBase.PropertyNames.RowHeight));
             };
             item.DropDown.Items.Add(itemCustom);
 

@@ -102,7 +102,7 @@ namespace Elteno.Dxp.Forms.WebView
 
 			propertyDialog.AddPage(Properties.Resources.DataPropertyDialogTitle, model => new DataPropertyPage(Model, "114024"));
 
-			propertyDialog.AddPage(Application.Properties.Resources.AppearancePropertyDialogTitle,
+			propertyDialog.AddPage(Elteno.Dxp.Application.Properties.Resources.AppearancePropertyDialogTitle,
 								   model => new HeatmapAppearancePropertyPage(Model, "114003"));
 			// Each font setting pairs a display name with the node and property that store that
 			// font.

@@ -107,7 +107,7 @@ namespace Elteno.Dxp.Forms.WebView
 		{
 			propertyDialog.AddPage(Resources.GeneralPropertyDialogTitle, delegate(object model) { return new GeneralPropertyPage(Model, HelpTopicId); });
 			propertyDialog.AddPage(Resources.DataPropertyDialogTitle, delegate(object model) { return new MapDataPropertyPage(Model, HelpTopicId); });
-			propertyDialog.AddPage(Application.Properties.Resources.AppearancePropertyDialogTitle, delegate(object model) { return new MapPlotAppearancePropertyPage(Model, HelpTopicId); });
+			propertyDialog.AddPage(Elteno.Dxp.Application.Properties.Resources.AppearancePropertyDialogTitle, delegate(object model) { return new MapPlotAppearancePropertyPage(Model, HelpTopicId); });
 
 			propertyDialog.AddPage(
 				Resources.FontsDialogTitle,

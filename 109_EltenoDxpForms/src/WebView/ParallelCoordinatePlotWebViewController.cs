@@ -58,7 +58,7 @@ namespace Elteno.Dxp.Forms.WebView
 		{
 			propertyDialog.AddPage(Resources.GeneralPropertyDialogTitle, model => new GeneralPropertyPage(Model, "105002"));
 			propertyDialog.AddPage(Resources.DataPropertyDialogTitle, model => new DataPropertyPage(Model, "105024"));
-			propertyDialog.AddPage(Application.Properties.Resources.AppearancePropertyDialogTitle, model => new ParallelCoordinatePlotAppearancePropertyPage(Model, "105003"));
+			propertyDialog.AddPage(Elteno.Dxp.Application.Properties.Resources.AppearancePropertyDialogTitle, model => new ParallelCoordinatePlotAppearancePropertyPage(Model, "105003"));
 			propertyDialog.AddPage(Resources.FormattingPropertyPageTitle, model => new FormattingPropertyPage(new ParallelCoordinatePlotFormattingContext(Model), "105027"));
 			propertyDialog.AddPage(Resources.FontsDialogTitle, model => new FontPropertyPage(new FontSettings[]
 			{

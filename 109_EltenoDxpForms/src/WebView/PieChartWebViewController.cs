@@ -51,7 +51,7 @@ namespace Elteno.Dxp.Forms.WebView
 		{
 			propertyDialog.AddPage(Resources.GeneralPropertyDialogTitle, model => new GeneralPropertyPage(Model, "106002"));
 			propertyDialog.AddPage(Resources.DataPropertyDialogTitle, model => new DataPropertyPage(Model, "106024"));
-			propertyDialog.AddPage(Application.Properties.Resources.AppearancePropertyDialogTitle, model => new PieChartAppearancePropertyPage(Model, "106003"));
+			propertyDialog.AddPage(Elteno.Dxp.Application.Properties.Resources.AppearancePropertyDialogTitle, model => new PieChartAppearancePropertyPage(Model, "106003"));
 			propertyDialog.AddPage(Resources.FontsDialogTitle, _ =>
 			{
 				// The labels font is read from VisualAttributes and redrawn on changes to that

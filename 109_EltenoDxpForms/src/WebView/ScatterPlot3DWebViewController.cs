@@ -113,7 +113,7 @@ namespace Elteno.Dxp.Forms.WebView
             // passed to each page is its help topic id.
             propertyDialog.AddPage(Forms.Properties.Resources.GeneralPropertyDialogTitle, model => new GeneralPropertyPage(Model, "111002", Forms.Properties.Resources.ScatterPlot3DPropertyInformation));
             propertyDialog.AddPage(Forms.Properties.Resources.DataPropertyDialogTitle, model => new DataPropertyPage(Model, "111024"));
-            propertyDialog.AddPage(Application.Properties.Resources.AppearancePropertyDialogTitle, model => new ScatterPlot3DAppearancePropertyPage(Model, "111003"));
+            propertyDialog.AddPage(Elteno.Dxp.Application.Properties.Resources.AppearancePropertyDialogTitle, model => new ScatterPlot3DAppearancePropertyPage(Model, "111003"));
             // Only the X, Y and Z axes take part in formatting; the color, size and shape axes are
             // left out.
             propertyDialog.AddPage(Forms.Properties.Resources.FormattingPropertyPageTitle, model => new FormattingPropertyPage(new AxisFormattingContext<ScatterPlot3D>(Model, new IFormattingAxis[] { Model.XAxis, Model.YAxis, Model.ZAxis }), "111027"));

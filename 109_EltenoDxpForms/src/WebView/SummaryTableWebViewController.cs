@@ -61,7 +61,7 @@ namespace Elteno.Dxp.Forms.WebView
 			propertyDialog.AddPage(Resources.GeneralPropertyDialogTitle, a => new GeneralPropertyPage(Model, "110002"));
 			propertyDialog.AddPage(Resources.DataPropertyDialogTitle, a => new DataPropertyPage(Model, "110024")); //Use the DataPropertyPage to set the data for the visual.
 
-			propertyDialog.AddPage(Application.Properties.Resources.AppearancePropertyDialogTitle, a => new SummaryTableAppearancePropertyPage(Model, "110003"));
+			propertyDialog.AddPage(Elteno.Dxp.Application.Properties.Resources.AppearancePropertyDialogTitle, a => new SummaryTableAppearancePropertyPage(Model, "110003"));
 
 			propertyDialog.AddPage(Resources.FontsDialogTitle,
 			                       a => new FontPropertyPage(

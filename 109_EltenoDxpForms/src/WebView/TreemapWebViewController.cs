@@ -119,7 +119,7 @@ namespace Elteno.Dxp.Forms.WebView
 				model => new GeneralPropertyPage(Model, "112002"));
 			propertyDialog.AddPage(Properties.Resources.DataPropertyDialogTitle,
 				model => new DataPropertyPage(this.Model, "112024"));
-			propertyDialog.AddPage(Application.Properties.Resources.AppearancePropertyDialogTitle,
+			propertyDialog.AddPage(Elteno.Dxp.Application.Properties.Resources.AppearancePropertyDialogTitle,
 				model => new TreemapAppearancePropertyPage(Model, "112003"));
 			propertyDialog.AddPage(Properties.Resources.FontsDialogTitle,
 				model => new FontPropertyPage(new[]

@@ -9,3 +9,4 @@ using System.Runtime.CompilerServices;
 [assembly: InternalsVisibleTo("Elteno.Dxp.Main")]
 [assembly: InternalsVisibleTo("Elteno.Dxp.Data.Tests")]
 [assembly: InternalsVisibleTo("Elteno.Dxp.Application.Tests")]
+[assembly: InternalsVisibleTo("Elteno.Dxp.Web.Tests")]

@@ -16,3 +16,4 @@ using System.Runtime.CompilerServices;
 [assembly: InternalsVisibleTo("Elteno.Dxp.Framework.Tests")]
 [assembly: InternalsVisibleTo("Elteno.Dxp.Data.Tests")]
 [assembly: InternalsVisibleTo("Elteno.Dxp.Application.Tests")]
+[assembly: InternalsVisibleTo("Elteno.Dxp.Web.Tests")]

@@ -3,6 +3,7 @@ namespace Elteno.Dxp.Forms.Application.Administration;
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
+using Elteno.Dxp.Forms.Framework.Utilities;
 
 /// <summary>
 /// Dialog to display information

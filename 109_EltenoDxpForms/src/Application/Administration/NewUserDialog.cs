@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Windows.Forms;
+using Elteno.Dxp.Forms.Framework.Utilities;
 using Elteno.Dxp.Forms.Framework;
 using Elteno.Dxp.Forms.Properties;
 using Elteno.Dxp.Internal;

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Services.ZalviniaSoapServices;
 
@@ -76,5 +78,10 @@ namespace Elteno.Dxp.Forms.Application.Administration
 		/// Whether this principal has the given id.
 		/// </summary>
 		public bool EqualsById(string id) => id != null && string.Equals(Id, id, StringComparison.Ordinal);
+
+		/// <summary>
+		/// A principal by itself has no members: the enumeration is empty.
+		/// </summary>
+		public IEnumerator<IPrincipal> GetEnumerator() => Enumerable.Empty<IPrincipal>().GetEnumerator();
 	}
 }

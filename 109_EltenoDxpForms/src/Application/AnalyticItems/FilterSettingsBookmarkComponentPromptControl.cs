@@ -58,13 +58,13 @@ namespace Elteno.Dxp.Forms.Application.AnalyticItems
             // three cases leaves that button checked while method keeps the seeded value.
             switch (this.method)
             {
-                case Elteno.Dxp.Application.Bookmarks.FilterBookmarkApplyMethod.Replace:
+                case Elteno.Dxp.Application.Bookmarks.FilterBookmarkApplyMethod.SetAllFilters:
                     this.setAllFiltersRadioButton.Checked = true;
                     break;
-                case Elteno.Dxp.Application.Bookmarks.FilterBookmarkApplyMethod.KeepAdjusted:
+                case Elteno.Dxp.Application.Bookmarks.FilterBookmarkApplyMethod.SetOnlyAdjustedFilters:
                     this.setOnlyAdjustedFiltersRadioButton.Checked = true;
                     break;
-                case Elteno.Dxp.Application.Bookmarks.FilterBookmarkApplyMethod.KeepAdjustedAndMarkMismatch:
+                case Elteno.Dxp.Application.Bookmarks.FilterBookmarkApplyMethod.MarkRowsFromFiltering:
                     this.markRowsFromFilteringRadioButton.Checked = true;
                     break;
             }
@@ -88,17 +88,17 @@ namespace Elteno.Dxp.Forms.Application.AnalyticItems
         {
             // Each handler maps one button to one enum value. A new option needs its own button,
             // handler and OnLoad case.
-            this.method = Elteno.Dxp.Application.Bookmarks.FilterBookmarkApplyMethod.Replace;
+            this.method = Elteno.Dxp.Application.Bookmarks.FilterBookmarkApplyMethod.SetAllFilters;
         }
 
         private void setOnlyAdjustedFiltersRadioButton_CheckedChanged(object sender, System.EventArgs e)
         {
-            this.method = Elteno.Dxp.Application.Bookmarks.FilterBookmarkApplyMethod.KeepAdjusted;
+            this.method = Elteno.Dxp.Application.Bookmarks.FilterBookmarkApplyMethod.SetOnlyAdjustedFilters;
         }
 
         private void markRowsFromFilteringRadioButton_CheckedChanged(object sender, System.EventArgs e)
         {
-            this.method = Elteno.Dxp.Application.Bookmarks.FilterBookmarkApplyMethod.KeepAdjustedAndMarkMismatch;
+            this.method = Elteno.Dxp.Application.Bookmarks.FilterBookmarkApplyMethod.MarkRowsFromFiltering;
         }
 
         #region Component Designer generated code

@@ -58,11 +58,11 @@ namespace Elteno.Dxp.Forms.Data.Access
 					ConnectivityService connectivityService = managedDataConnection.Context.GetService<ConnectivityService>();
 					if (connectivityService is { IsOnline: true })
 					{
-						if (dataConnectionLibraryItem is { SynchronizationStatus: not SynchronizationStatus.Synced })
+						if (dataConnectionLibraryItem is { SynchronizationStatus: not SynchronizationStatus.Ok })
 						{
 							return true;
 						}
-						if (dataSourceLibraryItem is { SynchronizationStatus: not SynchronizationStatus.Synced })
+						if (dataSourceLibraryItem is { SynchronizationStatus: not SynchronizationStatus.Ok })
 						{
 							return true;
 						}
@@ -77,7 +77,7 @@ namespace Elteno.Dxp.Forms.Data.Access
 
 			public override string ToString()
 			{
-				return Utilities.Localization.FormatInvariant("{0} ({1})", managedDataConnection.Name, ComputeState());
+				return Elteno.Dxp.Internal.Utilities.Localization.FormatInvariant("{0} ({1})", managedDataConnection.Name, ComputeState());
 			}
 
 			private string ComputeState()
@@ -273,7 +273,7 @@ namespace Elteno.Dxp.Forms.Data.Access
 			bool hasError = dataTable.DependsOnAnyVirtualJoinViewId(virtualJoinViewIds);
 			// The embedded suffix is added only to the drawn text. The extent computed in
 			// UpdateSelectedAdapter measures the bare name, so long embedded names can be clipped.
-			string name = dataTable.EmbedAllSourceData() ? Utilities.Localization.Format("{0} ({1})", dataTable.Name, L10N.DataAdapterPropertiesDialog_DataTableEmbeddedText) : dataTable.Name;
+			string name = dataTable.EmbedAllSourceData() ? Elteno.Dxp.Internal.Utilities.Localization.Format("{0} ({1})", dataTable.Name, L10N.DataAdapterPropertiesDialog_DataTableEmbeddedText) : dataTable.Name;
 			e.Graphics.FillRectangle(SystemBrushes.Window, e.Bounds);
 			TextRenderer.DrawText(e.Graphics, name, this.dataTablesListBox.Font, e.Bounds, hasError ? Color.Red : SystemColors.WindowText, TextFormatFlags.Default);
 

@@ -676,7 +676,7 @@ namespace Elteno.Dxp.Forms.Data.Access
 		        DataAccessDataSourceLink dataSourceLink = DataAccessDataSourceLink.Create(dataAdapterFactory.TypeId,
 		                                                                                  null,
 		                                                                                  dataAdapterViewModel,
-		                                                                                  CredentialsPersistenceOption.Transient,
+		                                                                                  CredentialsPersistenceOption.DontSave,
 		                                                                                  AdapterCredentialsProfileName.
 		                                                                                      Empty, prompter);
 		        transientCredentials = prompter.Credentials;
@@ -902,8 +902,8 @@ namespace Elteno.Dxp.Forms.Data.Access
 		{
 			switch (synchronizationStatus)
 			{
-				case SynchronizationStatus.AccessError: return Resources.DataSourceAccessError;
-				case SynchronizationStatus.TypeChanged:return Resources.DataSourceTypeMismatch;
+				case SynchronizationStatus.NoAccess: return Resources.DataSourceAccessError;
+				case SynchronizationStatus.ConnectorTypeMismatch:return Resources.DataSourceTypeMismatch;
 					// Only AccessError and TypeChanged have a message for data sources. Any other
 					// status throws.
 					default:
@@ -915,7 +915,7 @@ namespace Elteno.Dxp.Forms.Data.Access
 		{
 			switch (synchronizationStatus)
 			{
-				case SynchronizationStatus.AccessError:
+				case SynchronizationStatus.NoAccess:
 					return Resources.DataConnectionAccessError;
 				// Data connections only report AccessError; TypeChanged and any other status throw
 				// here.
@@ -1009,7 +1009,7 @@ namespace Elteno.Dxp.Forms.Data.Access
 					return null;
 				}
 
-				DataAccessLibraryItem syncedLibraryItem = new DataAccessLibraryItem(libraryItem, SynchronizationStatus.AccessError);
+				DataAccessLibraryItem syncedLibraryItem = new DataAccessLibraryItem(libraryItem, SynchronizationStatus.NoAccess);
 				return new DataAccessDataSource(dataSource.Description, syncedLibraryItem, dataSource.DataSourceLink);
 			}
 		
@@ -1036,7 +1036,7 @@ namespace Elteno.Dxp.Forms.Data.Access
 						return null;
 					}
 					
-					var synchedLibraryItem = new DataAccessLibraryItem(libraryItem, SynchronizationStatus.TypeChanged);
+					var synchedLibraryItem = new DataAccessLibraryItem(libraryItem, SynchronizationStatus.ConnectorTypeMismatch);
 					return new DataAccessDataSource(dataSource.Description, synchedLibraryItem, dataSource.DataSourceLink);
 				}
 			}

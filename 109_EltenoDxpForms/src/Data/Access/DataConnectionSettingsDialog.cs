@@ -147,7 +147,7 @@ namespace Elteno.Dxp.Forms.Data.Access {
 					string text = Resources.DataConnectionOfflineOutOfDate;
 					errorProvider.Icon = Icon.FromHandle(Elteno.Dxp.Forms.SharedComponents.Properties.Resources.Warning_16x16.GetHicon());
 					errorProvider.SetError(modeTextBox, text);
-				}	else	if (libraryItem.SynchronizationStatus != SynchronizationStatus.Synchronized) {
+				}	else	if (libraryItem.SynchronizationStatus != SynchronizationStatus.Ok) {
 					string statusText = DataAdapterUtilities.GetDataConnectionSynchronizationErrorMessage(libraryItem.SynchronizationStatus);
 					errorProvider.SetError(modeTextBox, statusText);
 				}

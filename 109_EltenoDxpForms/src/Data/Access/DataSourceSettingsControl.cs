@@ -115,12 +115,12 @@ namespace Elteno.Dxp.Forms.Data.Access {
 
 			// In read-only mode login stays possible unless credentials are embedded, since
 			// logging in then would rewrite the saved analysis.
-			loginButton.Enabled = isLoginAvailable && (!ReadOnly || dataSourceLink.CredentialSettings.PersistenceOption != CredentialsPersistenceOption.Embedded);
+			loginButton.Enabled = isLoginAvailable && (!ReadOnly || dataSourceLink.CredentialSettings.PersistenceOption != CredentialsPersistenceOption.SaveInAnalysis);
 
 			var credentialsSettings = dataSourceSettingsBuilder.DataSourceLink.CredentialSettings;
-			dontSaveCredentialsRadioButton.Checked = credentialsSettings.PersistenceOption == CredentialsPersistenceOption.NotStored;
-			saveCredentialsRadioButton.Checked = credentialsSettings.PersistenceOption == CredentialsPersistenceOption.Embedded;
-			useCredentialsProfileRadioButton.Checked = credentialsSettings.PersistenceOption == CredentialsPersistenceOption.ProfileName;
+			dontSaveCredentialsRadioButton.Checked = credentialsSettings.PersistenceOption == CredentialsPersistenceOption.DontSave;
+			saveCredentialsRadioButton.Checked = credentialsSettings.PersistenceOption == CredentialsPersistenceOption.SaveInAnalysis;
+			useCredentialsProfileRadioButton.Checked = credentialsSettings.PersistenceOption == CredentialsPersistenceOption.UseProfile;
 			credentialsProfileTextBox.Text = credentialsSettings.Profile.ToString();
 
 			// Persistence options apply only to available sources whose authentication supports
@@ -132,7 +132,7 @@ namespace Elteno.Dxp.Forms.Data.Access {
 				// preference allows it, and credentials are already embedded or a login has
 				// produced transient ones.
 				if (isCredentialsSupported && dataImportSettingsPreferences.EnableAllowSavingDatabaseCredentials) {
-					allowSavingCreadentials = dataSourceSettingsBuilder.DataSourceLink.CredentialSettings.PersistenceOption == CredentialsPersistenceOption.Embedded ||
+					allowSavingCreadentials = dataSourceSettingsBuilder.DataSourceLink.CredentialSettings.PersistenceOption == CredentialsPersistenceOption.SaveInAnalysis ||
 					transientCredentialsBuilder.Credentials != null;
 				} else {
 					allowSavingCreadentials = false;
@@ -174,7 +174,7 @@ namespace Elteno.Dxp.Forms.Data.Access {
 			// When credentials are embedded, the user may cancel the edit; Handle returns true
 			// only on that cancel, which keeps the existing link unchanged.
 			var allowChanges = true;
-			bool embeddedCredentialsExist = dataSourceSettingsBuilder.DataSourceLink.CredentialSettings.PersistenceOption == CredentialsPersistenceOption.Embedded;
+			bool embeddedCredentialsExist = dataSourceSettingsBuilder.DataSourceLink.CredentialSettings.PersistenceOption == CredentialsPersistenceOption.SaveInAnalysis;
 			if (embeddedCredentialsExist) {
 				var hasCredentials = dataSourceSettingsBuilder.DataSourceLink.AuthenticationMethod.Handle(static () => false, 
 					() => MessageBoxUtilities.ShowLocalizedQuestionOkCancel(ParentForm, Resources.UpdateCredentialsInTheAnalysis) == DialogResult.Cancel,
@@ -222,7 +222,7 @@ namespace Elteno.Dxp.Forms.Data.Access {
 				// transient builder so the session stays logged in after they are dropped from the
 				// saved settings.
 				var oldCredentialsSettings = dataSourceLink.CredentialSettings;
-				if (oldCredentialsSettings.PersistenceOption == CredentialsPersistenceOption.Embedded) {
+				if (oldCredentialsSettings.PersistenceOption == CredentialsPersistenceOption.SaveInAnalysis) {
 					dataSourceLink.AuthenticationMethod.Handle(null, () => { transientCredentialsBuilder.Credentials = oldCredentialsSettings.EmbeddedCredentials; }, null, null);
 				}
 				DataAdapterCredentialsSettings adapterCredentialsSettings;
@@ -278,7 +278,7 @@ namespace Elteno.Dxp.Forms.Data.Access {
 				if (adapterCredentials != null) {
 					// With embedded credentials a successful login rewrites the saved analysis
 					// after confirmation; otherwise the credentials are kept only for the session.
-					if (dataSourceLink.CredentialSettings.PersistenceOption == CredentialsPersistenceOption.Embedded) {
+					if (dataSourceLink.CredentialSettings.PersistenceOption == CredentialsPersistenceOption.SaveInAnalysis) {
 						if (MessageBoxUtilities.ShowLocalizedQuestionOkCancel(ParentForm, Resources.UpdateCredentialsInTheAnalysis) == DialogResult.Cancel)
 							return;
 						var adapterCredentialsSettings = DataAdapterCredentialsSettings.CreateWithEmbedded(dataSourceLink.AuthenticationMethod, adapterCredentials);

@@ -11,6 +11,7 @@ using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Internal.Utilities.Collections;
 using Resources = Elteno.Dxp.Forms.Properties.Resources;
+using Elteno.Dxp.Shared;
 
 namespace Elteno.Dxp.Forms.Data.DataProperties
 {

@@ -9,6 +9,7 @@ using Elteno.Dxp.Internal.Utilities;
 
 using InnerResources = Elteno.Dxp.Forms.SharedComponents.Properties.Resources;
 using Resources = Elteno.Dxp.Forms.Properties.Resources;
+using Elteno.Dxp.Shared;
 
 namespace Elteno.Dxp.Forms.Data.DataProperties
 {

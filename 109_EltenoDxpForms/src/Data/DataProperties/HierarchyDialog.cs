@@ -81,7 +81,7 @@ namespace Elteno.Dxp.Forms.Data.DataProperties
 			bool doAllowTableChange = newMode && dataManager.Tables.Count > 1;
 			tableSelector.Visible = doAllowTableChange;
 			tableSelector.Initialize(dataManager.Tables);
-			var def = dataManager.Context.GetService<Application.Document>().PageManager.ActiveTable ?? dataManager.Tables.DefaultTableReference;
+			var def = dataManager.Context.GetService<Elteno.Dxp.Application.Document>().PageManager.ActiveTable ?? dataManager.Tables.DefaultTableReference;
 			tableSelector.SelectedItem = selectedTable ?? def;
 
 			// The available list shows only columns of simple data type. Cube measures and named

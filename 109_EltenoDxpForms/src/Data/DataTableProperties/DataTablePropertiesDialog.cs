@@ -7,7 +7,7 @@ using System.Text;
 using System.Windows.Forms;
 
 using Elteno.Dxp.Application;
-using Elteno.Dxp.Application.Document;
+using static Elteno.Dxp.Application.Document;
 using Elteno.Dxp.Application.UserPreferences;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Data.Access.Adapters;
@@ -206,7 +206,7 @@ namespace Elteno.Dxp.Forms.Data.DataTableProperties
                 tabControl1.TabPages.Remove(sharingRoutinesTabPage);
             }
 
-            dataPropertiesControl1.DataPropertyClass = DataPropertyClass.DataTable;
+            dataPropertiesControl1.DataPropertyClass = DataPropertyClass.Table;
             tablesListBox.DisplayMember = "Text";
 
             relationsColorComboBox.Palette = ColorPalette.TablePaletteColors;

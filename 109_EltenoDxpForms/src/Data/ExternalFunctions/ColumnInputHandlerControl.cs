@@ -59,7 +59,7 @@ namespace Elteno.Dxp.Forms.Data.ExternalFunctions
             }
             // The existing selection and filtering flag are applied before DataSelectionChanged is
             // subscribed, so applying them cannot reach RowsSelector_DataSelectionChanged.
-            RowsSelector.Initialize(dataFunction.Context.GetService<Application.AnalysisApplication>(), selection, includeActiveFiltering);
+            RowsSelector.Initialize(dataFunction.Context.GetService<Elteno.Dxp.Application.AnalysisApplication>(), selection, includeActiveFiltering);
 
 	        RowsSelector.DataSelectionChanged += RowsSelector_DataSelectionChanged;
             QualifiedName name;

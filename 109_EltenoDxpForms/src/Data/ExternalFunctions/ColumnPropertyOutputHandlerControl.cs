@@ -14,7 +14,7 @@ namespace Elteno.Dxp.Forms.Data.ExternalFunctions
     [DoNotUseOutsideAssembly]
     internal class ColumnPropertyOutputHandlerControl : BaseOutputHandlerControl
     {
-        private readonly Application.AnalysisApplication context;
+        private readonly Elteno.Dxp.Application.AnalysisApplication context;
         private string propertyName;
         private string dataTableName;
         private string dataColumnName;
@@ -30,7 +30,7 @@ namespace Elteno.Dxp.Forms.Data.ExternalFunctions
         /// The base receives DataFunctionOutputType.Undefined. The actual output is built as a
         /// column property output in TryCreateOrReplaceDataFunctionOutputMapping.
         /// </summary>
-        internal ColumnPropertyOutputHandlerControl(Application.AnalysisApplication context, OutputParameter outputResult, DataFunctionOutput dataFunctionOutput, DataFunctionActionLogContext logContext)
+        internal ColumnPropertyOutputHandlerControl(Elteno.Dxp.Application.AnalysisApplication context, OutputParameter outputResult, DataFunctionOutput dataFunctionOutput, DataFunctionActionLogContext logContext)
             : base(DataFunctionOutputType.Undefined, outputResult, logContext)
         {
             InitializeComponent();

@@ -39,7 +39,7 @@ namespace Elteno.Dxp.Forms.Data.ExternalFunctions
       // Save is treated as DataTable, so a handler keyed to DataTable also accepts a save request
       // and no handler keyed to Save is needed.
       if (type == DataFunctionOutputType.Save)
-        type = DataFunctionOutputType.DataTable;
+        type = DataFunctionOutputType.Table;
       return type == this.key;
     }
   }

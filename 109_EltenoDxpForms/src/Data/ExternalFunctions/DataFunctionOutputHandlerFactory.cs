@@ -19,7 +19,7 @@ namespace Elteno.Dxp.Forms.Data.ExternalFunctions
     {
       get
       {
-        yield return DataFunctionOutputType.DataTable;
+        yield return DataFunctionOutputType.Table;
         yield return DataFunctionOutputType.Columns;
         yield return DataFunctionOutputType.Rows;
         yield return DataFunctionOutputType.None;
@@ -30,7 +30,7 @@ namespace Elteno.Dxp.Forms.Data.ExternalFunctions
     {
       get
       {
-        yield return DataFunctionOutputType.DataTable;
+        yield return DataFunctionOutputType.Table;
         yield return DataFunctionOutputType.Columns;
         yield return DataFunctionOutputType.Rows;
         yield return DataFunctionOutputType.None;
@@ -45,7 +45,7 @@ namespace Elteno.Dxp.Forms.Data.ExternalFunctions
     {
       get
       {
-        yield return DataFunctionOutputType.DataTable;
+        yield return DataFunctionOutputType.Table;
         yield return DataFunctionOutputType.Columns;
         yield return DataFunctionOutputType.Rows;
         yield return DataFunctionOutputType.DocumentProperty;
@@ -63,7 +63,7 @@ namespace Elteno.Dxp.Forms.Data.ExternalFunctions
     {
       get
       {
-        yield return DataFunctionOutputType.DataTable;
+        yield return DataFunctionOutputType.Table;
         yield return DataFunctionOutputType.None;
       }
     }
@@ -72,7 +72,7 @@ namespace Elteno.Dxp.Forms.Data.ExternalFunctions
     {
       get
       {
-        yield return DataFunctionOutputType.DataTable;
+        yield return DataFunctionOutputType.Table;
         yield return DataFunctionOutputType.None;
       }
     }
@@ -81,7 +81,7 @@ namespace Elteno.Dxp.Forms.Data.ExternalFunctions
     {
       get
       {
-        yield return DataFunctionOutputType.DataTable;
+        yield return DataFunctionOutputType.Table;
         yield return DataFunctionOutputType.None;
       }
     }
@@ -155,7 +155,7 @@ namespace Elteno.Dxp.Forms.Data.ExternalFunctions
           return Forms.Resources.ExecuteFunctionParametersDialog_HandlerDataTableProperty;
         case DataFunctionOutputType.DocumentProperty:
           return Forms.Resources.ExecuteFunctionParametersDialog_HandlerDocumentProperty;
-        case DataFunctionOutputType.DataTable:
+        case DataFunctionOutputType.Table:
           return Forms.Resources.ExecuteFunctionParametersDialog_OutputHandlerDataTable;
         case DataFunctionOutputType.Columns:
           return Forms.Resources.ExecuteFunctionParametersDialog_HandlerColumns;

@@ -25,6 +25,7 @@ using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Internal.Utilities.Collections;
 using SortOrder = System.Windows.Forms.SortOrder;
+using Elteno.Dxp.Shared;
 
 namespace Elteno.Dxp.Forms.Data.ExternalFunctions
 {
@@ -290,7 +291,7 @@ namespace Elteno.Dxp.Forms.Data.ExternalFunctions
 		/// </summary>
 		private void InsertButton_Click(object sender, EventArgs e) => this.mainApplication.Open((document1, isNewDocument) =>
                                                                                                 {
-                                                                                                  var libraryEntryTypes = new List<InternalLibraryItemType>() { InternalLibraryItemType.Get(InternalLibraryItemType.KnownType.DataFunctionsdfd) };
+                                                                                                  var libraryEntryTypes = new List<InternalLibraryItemType>() { InternalLibraryItemType.Get(InternalLibraryItemType.KnownType.DataFunction) };
                                                                                                   using (var dialog = new LibraryOpenByKeywordDialog(new LibraryOpenByKeyWordPromptModel(this.mainApplication, libraryEntryTypes, this.OnDataFunctionSelected,
                                                                                                                                                                                          Resources.DataFunctionsLibraryDialogTitle, "314004", Elteno.Dxp.Data.Properties.Resources.AvailableDataFunctions,
                                                                                                                                                                                          isNewDocument ? DataFunctionDefinition.CanBeUsedWithoutDocumentLibrarySearch : string.Empty)))
@@ -859,7 +860,7 @@ namespace Elteno.Dxp.Forms.Data.ExternalFunctions
 				}
 			}
 
-			using (var dialog = new SaveLibraryEntryDialog(this.document.Context.GetService<AnalysisApplication>(), InternalLibraryItemType.Get(InternalLibraryItemType.KnownType.DataFunctionsdfd), string.Empty))
+			using (var dialog = new SaveLibraryEntryDialog(this.document.Context.GetService<AnalysisApplication>(), InternalLibraryItemType.Get(InternalLibraryItemType.KnownType.DataFunction), string.Empty))
 			{
 				dialog.LibraryEntryTitle = dataFunction.Name;
 				if (fdm != null)

@@ -401,7 +401,7 @@ namespace Elteno.Dxp.Forms.Data.ExternalFunctions
                     // If no output handler is set by default or explicitly for scalar values, set to document property output.
                     foreach (DataFunctionOutputHandler handler in outputHandlers)
                     {
-                        if (handler.Key == DataFunctionOutputType.DocumentPropertyValue)
+                        if (handler.Key == DataFunctionOutputType.DocumentProperty)
                         {
                             this.SelectOutputHandler.SelectedItem = handler;
                             break;
@@ -441,13 +441,13 @@ namespace Elteno.Dxp.Forms.Data.ExternalFunctions
                         // parameterized versions with a very high complexity,
                         // but this is clearer and should
                         // be on-par with the complexity of producers.
-                        case DataFunctionOutputType.ColumnPropertyValue:
+                        case DataFunctionOutputType.ColumnProperty:
                             ctrl = new ColumnPropertyOutputHandlerControl(this.context, outputResult, output, logContext);
                             break;
-                        case DataFunctionOutputType.DataTablePropertyValue:
+                        case DataFunctionOutputType.DataTableProperty:
                             ctrl = new DataTablePropertyOutputHandlerControl(this.context, outputResult, output, logContext);
                             break;
-                        case DataFunctionOutputType.DocumentPropertyValue:
+                        case DataFunctionOutputType.DocumentProperty:
                             ctrl = new DocumentPropertyOutputHandlerControl(this.context, outputResult, output, logContext);
                             break;
                         case DataFunctionOutputType.Table:

@@ -14,7 +14,7 @@ using Elteno.Dxp.Data.DataFunctions;
 using Elteno.Dxp.Data.InformationModel;
 using Elteno.Dxp.Data.Properties;
 using Elteno.Dxp.Data.Scripting;
-using Elteno.Dxp.Web.Actions.Services;
+using static Elteno.Dxp.Web.Actions.Services;
 using Elteno.Dxp.Forms.Application.Library.LibraryOpenSave;
 using Elteno.Dxp.Forms.Framework.Utilities;
 using Elteno.Dxp.Framework.ApplicationModel;

@@ -18,7 +18,7 @@ namespace Elteno.Dxp.Forms.Data.ExternalFunctions
         /// Always uses the NoTarget output type; only the parameter and log context vary.
         /// </summary>
         public NoOutputHandlerControl(OutputParameter outputParameter, DataFunctionActionLogContext logContext)
-            : base(DataFunctionOutputType.NoTarget, outputParameter, logContext)
+            : base(DataFunctionOutputType.None, outputParameter, logContext)
         {
             this.InitializeComponent();
         }

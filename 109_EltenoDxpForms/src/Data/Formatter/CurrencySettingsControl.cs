@@ -165,7 +165,7 @@ namespace Elteno.Dxp.Forms.Data.Formatter
 				// Standard always comes first; index 0 is the fallback when the settings hold no
 				// scheme.
 				shortNumberComboBox.Items.Add(ShortFormattingSymbolScheme.Standard);
-				foreach (ShortFormattingSymbolScheme scheme in Application.FormatterSettings.FormattingPreferenceHelper.GetPreferenceSchemes())
+				foreach (ShortFormattingSymbolScheme scheme in Elteno.Dxp.Application.FormatterSettings.FormattingPreferenceHelper.GetPreferenceSchemes())
 				{
 					shortNumberComboBox.Items.Add(scheme);
 				}

@@ -260,7 +260,7 @@ namespace Elteno.Dxp.Forms.Data.Import
                 dataRow.ContextMenuStrip = menuStrip;
 
                 object[] cellValues = new object[columns + 1];
-                if (rowType == RowType.Ignore)
+                if (rowType == RowType.IgnoredRow)
                 {
                     cellValues[0] = Resources.IgnoredRowCaption;
                     for (int j = 0; j < columns; j++)
@@ -270,7 +270,7 @@ namespace Elteno.Dxp.Forms.Data.Import
                 }
                 // This is a plain if, not else-if, so an Ignore row also goes through the chain
                 // below, falls through every branch and keeps the values set above.
-                if (rowType == RowType.Comment)
+                if (rowType == RowType.CommentRow)
                 {
                     cellValues[0] = Resources.CommentRowCaption;
                     for (int j = 0; j < columns; j++)
@@ -278,12 +278,12 @@ namespace Elteno.Dxp.Forms.Data.Import
 
                     dataRow.DefaultCellStyle.BackColor = ignoredRowColor;
                 }
-                else if (rowType == RowType.Type || rowType == RowType.Name)
+                else if (rowType == RowType.TypesRow || rowType == RowType.NameRow)
                 {
                     for (int j = 0; j < columns; j++)
                         cellValues[j + 1] = previewDataTable.GetStringRepresentation(i, j);
 
-                    if (rowType == RowType.Type)
+                    if (rowType == RowType.TypesRow)
                     {
                         dataRow.DefaultCellStyle.BackColor = typeRowColor;
                         cellValues[0] = Resources.TypeRowCaption;
@@ -294,7 +294,7 @@ namespace Elteno.Dxp.Forms.Data.Import
                         cellValues[0] = Resources.NameRowCaption;
                     }
                 }
-                else if (rowType == RowType.Data)
+                else if (rowType == RowType.DataRow)
                 {
                     object[] cells = new object[columns];
                     cellValues[0] = Resources.DataRowCaption;
@@ -358,7 +358,7 @@ namespace Elteno.Dxp.Forms.Data.Import
                 comboBoxCellValue.Items.Clear();
                 // A comment row can only be shown as a comment; its drop-down offers no other
                 // caption, so the user cannot turn it into data.
-                if (rowType == RowType.Comment)
+                if (rowType == RowType.CommentRow)
                 {
                     comboBoxCellValue.Items.AddRange(
                         new object[] { Resources.CommentRowCaption });

@@ -477,14 +477,14 @@ namespace Elteno.Dxp.Forms.Data.Import
                     this.guessCulture = this.settings.CultureName == this.reader.Settings.CultureName;
                 }
 
-                Reiterate(allRowsAndCols, ResetLevel.ResetEncoding);
+                Reiterate(allRowsAndCols, ResetLevel.Encoding);
             }
             else if (!this.reader.Settings.Separator.Equals(settings.Separator))
             {
                 // A new separator changes every field, so culture guessing starts again even after
                 // the user chose a culture.
                 this.guessCulture = true;
-                Reiterate(allRowsAndCols, ResetLevel.ResetSeparator);
+                Reiterate(allRowsAndCols, ResetLevel.Separator);
             }
             else if (!this.reader.Settings.StartReadingRow.Equals(settings.StartReadingRow))
             {
@@ -493,7 +493,7 @@ namespace Elteno.Dxp.Forms.Data.Import
                     this.guessCulture = this.settings.CultureName == this.reader.Settings.CultureName;
                 }
 
-                Reiterate(allRowsAndCols, ResetLevel.ResetStartReadingRow);
+                Reiterate(allRowsAndCols, ResetLevel.StartRow);
             }
             else
             {
@@ -515,7 +515,7 @@ namespace Elteno.Dxp.Forms.Data.Import
                 // a types row, the types come from the file and columnTypes is not refreshed here.
                 if (this.settings.TypesRow < 0)
                 {
-                    this.reader.ReiterateHeuristics(this.fs, ResetLevel.ResetTypes, this.guessCulture, allRowsAndCols);
+                    this.reader.ReiterateHeuristics(this.fs, ResetLevel.Type, this.guessCulture, allRowsAndCols);
                     this.SetCalculatedColumnTypes();
                 }
                 else
@@ -780,26 +780,26 @@ namespace Elteno.Dxp.Forms.Data.Import
                 Object[] values = new object[columns + 1];
 
                 // First Datagridview cell in comment row shows which type the row has.
-                if (rowType == RowType.Ignored)
+                if (rowType == RowType.IgnoredRow)
                 {
                     values[0] = Resources.IgnoredRowCaption;
                     values[1] = reader.RawLine;
                     row.DefaultCellStyle.BackColor = Color.Silver;
                 }
-                if (rowType == RowType.Comment)
+                if (rowType == RowType.CommentRow)
                 {
                     values[0] = Resources.CommentRowCaption;
                     values[1] = reader.RawLine;
                     row.DefaultCellStyle.BackColor = Color.Silver;
                 }
-                else if (rowType == RowType.Names || rowType == RowType.Types)
+                else if (rowType == RowType.NameRow || rowType == RowType.TypesRow)
                 {
                     for (int i = 0; i < columns; i++)
                     {
                         values[i + 1] = reader.GetString(i);
                     }
 
-                    if (rowType == RowType.Types)
+                    if (rowType == RowType.TypesRow)
                     {
                         row.DefaultCellStyle.BackColor = Color.Bisque;
                         values[0] = Resources.TypeRowCaption;
@@ -810,7 +810,7 @@ namespace Elteno.Dxp.Forms.Data.Import
                         values[0] = Resources.NameRowCaption;
                     }
                 }
-                else if (rowType == RowType.Data)
+                else if (rowType == RowType.DataRow)
                 {
                     // A parse failure leaves the value null and shows the reader's error text in
                     // italics. Values that parse but fail validation are shown the same way with
@@ -885,7 +885,7 @@ namespace Elteno.Dxp.Forms.Data.Import
                 DataGridViewComboBoxCell combo = (DataGridViewComboBoxCell)row.Cells[0];
 
                 combo.Items.Clear();
-                if (rowType == RowType.Comment)
+                if (rowType == RowType.CommentRow)
                 {
                     combo.Items.AddRange(new object[] { Resources.CommentRowCaption });
                 }

@@ -108,7 +108,7 @@ namespace Elteno.Dxp.Forms.Data.Import
                     readerSettings.Separator = System.Globalization.CultureInfo.CurrentUICulture.TextInfo.ListSeparator;
                     reader.SetSettings(readerSettings);
 
-                    reader.ReiterateHeuristics(stream, ResetLevel.FullReiteration, true, false);
+                    reader.ReiterateHeuristics(stream, ResetLevel.ClearAll, true, false);
                 }
                 TextFileDataSource importSource = new TextFileDataSource(stream, reader);
                 importSource.IsDataFromClipboard = true;

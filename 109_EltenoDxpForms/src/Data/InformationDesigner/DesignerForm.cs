@@ -27,6 +27,7 @@ using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities.Collections;
 using LicenseManager = Elteno.Dxp.Framework.License.LicenseManager;
+using ValidationResult = Elteno.Dxp.Data.InformationModel.ValidationResult;
 
 namespace Elteno.Dxp.Forms.Data.InformationDesigner
 {
@@ -219,7 +220,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
                         }
                         catch (InformationModelException ex)
                         {
-                            if (ex.FaultCode == InformationModelExceptionFaultCode.NoConnectionError)
+                            if (ex.FaultCode == InformationModelExceptionFaultCode.ClientOffline)
                             {
                                 ShowConnectionLostMessage(ex);
                             }
@@ -249,7 +250,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
                         }
                         catch (InformationModelException ex)
                         {
-                            if (ex.FaultCode == InformationModelExceptionFaultCode.NoConnectionError)
+                            if (ex.FaultCode == InformationModelExceptionFaultCode.ClientOffline)
                             {
                                 ShowConnectionLostMessage(ex);
                             }
@@ -308,7 +309,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
                         }
                         catch (InformationModelException ex)
                         {
-                            if (ex.FaultCode == InformationModelExceptionFaultCode.NoConnectionError)
+                            if (ex.FaultCode == InformationModelExceptionFaultCode.ClientOffline)
                             {
                                 ShowConnectionLostMessage(ex);
                             }
@@ -338,7 +339,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
                         }
                         catch (InformationModelException ex)
                         {
-                            if (ex.FaultCode == InformationModelExceptionFaultCode.NoConnectionError)
+                            if (ex.FaultCode == InformationModelExceptionFaultCode.ClientOffline)
                             {
                                 ShowConnectionLostMessage(ex);
                             }
@@ -563,7 +564,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
                     }
                     catch (InformationModelException ex)
                     {
-                        if (ex.FaultCode == InformationModelExceptionFaultCode.NoConnectionError)
+                        if (ex.FaultCode == InformationModelExceptionFaultCode.ClientOffline)
                         {
                             ShowConnectionLostMessage(ex);
                         }
@@ -730,7 +731,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
             }
             catch (InformationModelException ex)
             {
-                if (ex.FaultCode == InformationModelExceptionFaultCode.NoConnectionError)
+                if (ex.FaultCode == InformationModelExceptionFaultCode.ClientOffline)
                 {
                     ShowConnectionLostMessage(ex);
                 }
@@ -815,11 +816,11 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
                 }
                 catch (InformationModelException ex)
                 {
-                    if (ex.FaultCode == InformationModelExceptionFaultCode.NotAuthorized)
+                    if (ex.FaultCode == InformationModelExceptionFaultCode.Unauthorized)
                     {
                         MessageBoxUtilities.ShowLocalizedError(this, Resources.IsExUnauthorizedError);
                     }
-                    else if (ex.FaultCode == InformationModelExceptionFaultCode.NoConnectionError)
+                    else if (ex.FaultCode == InformationModelExceptionFaultCode.ClientOffline)
                     {
                         ShowConnectionLostMessage(ex);
                     }
@@ -910,11 +911,11 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
                 }
                 catch (InformationModelException ex)
                 {
-                    if (ex.FaultCode == InformationModelExceptionFaultCode.NotAuthorized)
+                    if (ex.FaultCode == InformationModelExceptionFaultCode.Unauthorized)
                     {
                         MessageBoxUtilities.ShowLocalizedError(this, Resources.IsExUnauthorizedError);
                     }
-                    else if (ex.FaultCode == InformationModelExceptionFaultCode.NoConnectionError)
+                    else if (ex.FaultCode == InformationModelExceptionFaultCode.ClientOffline)
                     {
                         ShowConnectionLostMessage(ex);
                     }
@@ -1110,11 +1111,11 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
                     }
                     catch (InformationModelException ex)
                     {
-                        if (ex.FaultCode == InformationModelExceptionFaultCode.NotAuthorized)
+                        if (ex.FaultCode == InformationModelExceptionFaultCode.Unauthorized)
                         {
                             MessageBoxUtilities.ShowLocalizedError(this, Resources.IsExUnauthorizedError);
                         }
-                        else if (ex.FaultCode == InformationModelExceptionFaultCode.NoConnectionError)
+                        else if (ex.FaultCode == InformationModelExceptionFaultCode.ClientOffline)
                         {
                             ShowConnectionLostMessage(ex);
                         }
@@ -1141,11 +1142,11 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
                 }
                 catch (InformationModelException ex)
                 {
-                    if (ex.FaultCode == InformationModelExceptionFaultCode.NotAuthorized)
+                    if (ex.FaultCode == InformationModelExceptionFaultCode.Unauthorized)
                     {
                         MessageBoxUtilities.ShowLocalizedError(this, Resources.IsExUnauthorizedError);
                     }
-                    else if (ex.FaultCode == InformationModelExceptionFaultCode.NoConnectionError)
+                    else if (ex.FaultCode == InformationModelExceptionFaultCode.ClientOffline)
                     {
                         ShowConnectionLostMessage(ex);
                     }
@@ -1233,7 +1234,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
                 }
                 catch (InformationModelException ex)
                 {
-                    if (ex.FaultCode == InformationModelExceptionFaultCode.NoConnectionError)
+                    if (ex.FaultCode == InformationModelExceptionFaultCode.ClientOffline)
                     {
                         ShowConnectionLostMessage(ex);
                     }
@@ -1493,7 +1494,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
 
                 InformationModelExceptionFaultCode faultCode = exception.FaultCode;
 
-                if (faultCode == InformationModelExceptionFaultCode.ValidationFailed)
+                if (faultCode == InformationModelExceptionFaultCode.ValidationError)
                 {
                     string message = Localization.Format(Resources.IsSaveFailure, rejectedName);
                     ShowValidationErrorMessage(message, exception);
@@ -1509,7 +1510,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
                     msg.AppendLine(Localization.Format(Resources.IsExConflictingNameError, rejectedName));
                     MessageBoxUtilities.ShowLocalizedError(parentControl, msg.ToString());
                 }
-                else if (faultCode == InformationModelExceptionFaultCode.NoConnectionError)
+                else if (faultCode == InformationModelExceptionFaultCode.ClientOffline)
                 {
                     ShowConnectionLostMessage(exception);
                 }
@@ -1622,11 +1623,11 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
                     throw;
                 }
 
-                if (ime.FaultCode == InformationModelExceptionFaultCode.NotAuthorized)
+                if (ime.FaultCode == InformationModelExceptionFaultCode.Unauthorized)
                 {
                     MessageBoxUtilities.ShowLocalizedError(this, Resources.IsExUnauthorizedError);
                 }
-                else if (ime.FaultCode == InformationModelExceptionFaultCode.NoConnectionError)
+                else if (ime.FaultCode == InformationModelExceptionFaultCode.ClientOffline)
                 {
                     // A lost connection returns without the refresh below, since reading the
                     // folder would fail as well. On other faults the folder is still refreshed.
@@ -1744,11 +1745,11 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
                 }
                 catch (InformationModelException ex)
                 {
-                    if (ex.FaultCode == InformationModelExceptionFaultCode.NotAuthorized)
+                    if (ex.FaultCode == InformationModelExceptionFaultCode.Unauthorized)
                     {
                         MessageBoxUtilities.ShowLocalizedError(this, Resources.IsExUnauthorizedError);
                     }
-                    else if (ex.FaultCode == InformationModelExceptionFaultCode.NoConnectionError)
+                    else if (ex.FaultCode == InformationModelExceptionFaultCode.ClientOffline)
                     {
                         ShowConnectionLostMessage(ex);
                     }
@@ -1765,11 +1766,11 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
                 }
                 catch (InformationModelException ex)
                 {
-                    if (ex.FaultCode == InformationModelExceptionFaultCode.NotAuthorized)
+                    if (ex.FaultCode == InformationModelExceptionFaultCode.Unauthorized)
                     {
                         MessageBoxUtilities.ShowLocalizedError(this, Resources.IsExUnauthorizedError);
                     }
-                    else if (ex.FaultCode == InformationModelExceptionFaultCode.NoConnectionError)
+                    else if (ex.FaultCode == InformationModelExceptionFaultCode.ClientOffline)
                     {
                         ShowConnectionLostMessage(ex);
                     }
@@ -1879,11 +1880,11 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
                     }
                     catch (InformationModelException ex)
                     {
-                        if (ex.FaultCode == InformationModelExceptionFaultCode.NotAuthorized)
+                        if (ex.FaultCode == InformationModelExceptionFaultCode.Unauthorized)
                         {
                             MessageBoxUtilities.ShowLocalizedError(this, Resources.IsExUnauthorizedError);
                         }
-                        else if (ex.FaultCode == InformationModelExceptionFaultCode.NoConnectionError)
+                        else if (ex.FaultCode == InformationModelExceptionFaultCode.ClientOffline)
                         {
                             ShowConnectionLostMessage(ex);
                         }
@@ -1912,11 +1913,11 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
                     }
                     catch (InformationModelException ex)
                     {
-                        if (ex.FaultCode == InformationModelExceptionFaultCode.NotAuthorized)
+                        if (ex.FaultCode == InformationModelExceptionFaultCode.Unauthorized)
                         {
                             MessageBoxUtilities.ShowLocalizedError(this, Resources.IsExUnauthorizedError);
                         }
-                        else if (ex.FaultCode == InformationModelExceptionFaultCode.NoConnectionError)
+                        else if (ex.FaultCode == InformationModelExceptionFaultCode.ClientOffline)
                         {
                             ShowConnectionLostMessage(ex);
                         }
@@ -1956,7 +1957,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
                         {
                             ShowRecoverableExceptionMessage(ex, item, false, Resources.LibraryMissingItemMessage, item.Name);
                         }
-                        else if (ex.FaultCode == InformationModelExceptionFaultCode.NoConnectionError)
+                        else if (ex.FaultCode == InformationModelExceptionFaultCode.ClientOffline)
                         {
                             ShowConnectionLostMessage(ex);
                         }
@@ -1974,9 +1975,9 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
                         SearchParameters searchParameters = new SearchParameters();
                         searchParameters.AddItemType(InternalLibraryItemType.Get(InternalLibraryItemType.KnownType.InformationLink));
                         searchParameters.AddItemType(InternalLibraryItemType.Get(InternalLibraryItemType.KnownType.Procedure));
-                        searchParameters.AddItemType(InternalLibraryItemType.Get(InternalLibraryItemType.KnownType.JoinElement));
-                        searchParameters.AddItemType(InternalLibraryItemType.Get(InternalLibraryItemType.KnownType.FilterElement));
-                        searchParameters.AddItemType(InternalLibraryItemType.Get(InternalLibraryItemType.KnownType.ColumnElement));
+                        searchParameters.AddItemType(InternalLibraryItemType.Get(InternalLibraryItemType.KnownType.Join));
+                        searchParameters.AddItemType(InternalLibraryItemType.Get(InternalLibraryItemType.KnownType.Filter));
+                        searchParameters.AddItemType(InternalLibraryItemType.Get(InternalLibraryItemType.KnownType.Column));
                         searchParameters.AddItemType(InternalLibraryItemType.Get(InternalLibraryItemType.KnownType.DataSource));
                         searchParameters.AddItemType(InternalLibraryItemType.Get(InternalLibraryItemType.KnownType.DataSourceTableAlias));
                         searchParameters.AddItemType(InternalLibraryItemType.Get(InternalLibraryItemType.KnownType.Package));
@@ -1990,7 +1991,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
                         }
                         catch (InformationModelException ex)
                         {
-                            if (ex.FaultCode == InformationModelExceptionFaultCode.NoConnectionError)
+                            if (ex.FaultCode == InformationModelExceptionFaultCode.ClientOffline)
                             {
                                 ShowConnectionLostMessage(ex);
                             }
@@ -2156,11 +2157,11 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
                     }
                     catch (InformationModelException ex)
                     {
-                        if (ex.FaultCode == InformationModelExceptionFaultCode.NoConnectionError)
+                        if (ex.FaultCode == InformationModelExceptionFaultCode.ClientOffline)
                         {
                             ShowConnectionLostMessage(ex);
                         }
-                        else if (ex.FaultCode == InformationModelExceptionFaultCode.AlreadyExists)
+                        else if (ex.FaultCode == InformationModelExceptionFaultCode.ConflictingName)
                         {
                             MessageBoxUtilities.ShowLocalizedError(this, Resources.IsExInvalidDataSourceItemError, table.Path);
                         }

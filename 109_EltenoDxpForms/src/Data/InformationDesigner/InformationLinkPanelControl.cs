@@ -535,7 +535,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
 						// than one message, but nested calls each have their own flag.
 						if (!failedToGetChildren)
 						{
-							if (exception.FaultCode == InformationModelExceptionFaultCode.ConnectionLost)
+							if (exception.FaultCode == InformationModelExceptionFaultCode.ClientOffline)
 							{
 								DesignerForm.ShowConnectionLostMessage(exception);
 							}
@@ -707,7 +707,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
                 informationBar.TipText = Localization.Format(
                     Resources.IsInfoBarTipMissingJoins,
                     ResourceMapperService.GetDisplayName(ElementType.Column),
-                    ResourceMapperService.GetDisplayName(DataSourceItemType.Table, true));
+                    ResourceMapperService.GetDisplayName(DataSourceItemType.DataSourceTable, true));
                 informationBar.ClickHintText = Localization.Format(Resources.IsInfoBarActionClickToCreate, ResourceMapperService.GetDisplayName(ElementType.Join));
                 informationBar.AutoResetClick = (sender, args) =>
                 {
@@ -875,7 +875,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
                     {
                         if (!failedToGetChildren)
                         {
-                            if (exception.FaultCode == InformationModelExceptionFaultCode.ConnectionLost)
+                            if (exception.FaultCode == InformationModelExceptionFaultCode.ClientOffline)
                             {
                                 DesignerForm.ShowConnectionLostMessage(exception);
                             }
@@ -1002,11 +1002,11 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
                 {
                     MessageBoxUtilities.ShowLocalizedError(this, Resources.IsHasInvalidDataSource);
                 }
-                else if (exception.FaultCode == InformationModelExceptionFaultCode.ValidationFailed)
+                else if (exception.FaultCode == InformationModelExceptionFaultCode.ValidationError)
                 {
                     DesignerForm.ShowValidationErrorMessage(Resources.IsFailedToValidate, exception);
                 }
-                else if (exception.FaultCode == InformationModelExceptionFaultCode.ConnectionLost)
+                else if (exception.FaultCode == InformationModelExceptionFaultCode.ClientOffline)
                 {
                     DesignerForm.ShowConnectionLostMessage(exception);
                 }

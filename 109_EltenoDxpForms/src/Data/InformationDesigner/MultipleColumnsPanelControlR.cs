@@ -465,7 +465,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
 							{
 								sourceColumnsGrid[elemNameColumn.Index, rowIndex].ErrorText = ex.BuildValidationMessage(Localization.Format(Properties.Resources.IsSaveFailure, elem.Name));
 							}
-							else if (ex.FaultCode == InformationModelExceptionFaultCode.InformationModelItemAlreadyExist)
+							else if (ex.FaultCode == InformationModelExceptionFaultCode.ConflictingName)
 							{
 								StringBuilder msg = new StringBuilder(Localization.Format(Properties.Resources.IsSaveFailure, elem.Name));
 								msg.AppendLine();
@@ -473,7 +473,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
 								msg.AppendLine(Localization.Format(Properties.Resources.IsExConflictingNameError, elem.Name));
 								sourceColumnsGrid[elemNameColumn.Index, rowIndex].ErrorText = msg.ToString();
 							}
-							else if (ex.FaultCode == InformationModelExceptionFaultCode.ConnectionToServerLost)
+							else if (ex.FaultCode == InformationModelExceptionFaultCode.ClientOffline)
 							{
 								// Special case, connection lost, show this message.
 								DesignerForm.ShowConnectionLostMessage(ex);

@@ -158,7 +158,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
             {
                 ColumnElementDataType.Boolean,
                 ColumnElementDataType.Integer,
-                ColumnElementDataType.Long,
+                ColumnElementDataType.LongInteger,
                 ColumnElementDataType.SingleReal,
                 ColumnElementDataType.Real
             };
@@ -166,7 +166,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
             {
                 ColumnElementDataType.Boolean,
                 ColumnElementDataType.Integer,
-                ColumnElementDataType.Long,
+                ColumnElementDataType.LongInteger,
                 ColumnElementDataType.SingleReal,
                 ColumnElementDataType.Real,
                 ColumnElementDataType.String,

@@ -94,19 +94,19 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
         {
             switch (itemType)
             {
-                case DataSourceItemType.Schema:
+                case DataSourceItemType.DataSourceSchema:
                     return Resources.DataSourceSchemaDisplayName;
-                case DataSourceItemType.Catalog:
+                case DataSourceItemType.DataSourceCatalog:
                     return Resources.DataSourceCatalogDisplayName;
-                case DataSourceItemType.Table:
+                case DataSourceItemType.DataSourceTable:
                     return Resources.DataSourceTableDisplayName;
-                case DataSourceItemType.TableAlias:
+                case DataSourceItemType.DataSourceTableAlias:
                     return Resources.DataSourceTableAliasDisplayName;
-                case DataSourceItemType.Procedure:
+                case DataSourceItemType.DataSourceProcedure:
                     return Resources.DataSourceProcedureDisplayName;
-                case DataSourceItemType.Column:
+                case DataSourceItemType.DataSourceColumn:
                     return Resources.DataSourceColumnDisplayName;
-                case DataSourceItemType.ProcedureColumn:
+                case DataSourceItemType.DataSourceProcedureColumn:
                     return Resources.DataSourceProcedureColumnDisplayName;
                 default:
                     // Unlike the other GetDisplayName overloads, an unmapped value throws here
@@ -136,8 +136,8 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
                 case ColumnElementDataType.LongInteger:
                     return Resources.ColumnInteger;
                 case ColumnElementDataType.SmartDecimal:
-                case ColumnElementDataType.Float:
-                case ColumnElementDataType.Double:
+                case ColumnElementDataType.SingleReal:
+                case ColumnElementDataType.Real:
                     return Resources.ColumnReal;
                 case ColumnElementDataType.Date:
                     return Resources.ColumnDate;
@@ -219,7 +219,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
         {
             switch (dataType)
             {
-                case ExternalDataType.VarChar:
+                case ExternalDataType.String:
                     return Localization.Format(Resources.IsJdbcDataTypeString);
                 case ExternalDataType.Integer:
                     return Localization.Format(Resources.IsJdbcDataTypeInteger);
@@ -235,7 +235,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
                     return Localization.Format(Resources.IsJdbcDataTypeClob);
                 case ExternalDataType.Blob:
                     return Localization.Format(Resources.IsJdbcDataTypeBlob);
-                case ExternalDataType.Unknown:
+                case ExternalDataType.Undefined:
                     return Localization.Format(Resources.IsJdbcDataTypeUnknown);
                 default:
                     // As with the other display name lookups, an unmapped value falls back to its
@@ -342,7 +342,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
             string errorDetail = string.Empty;
             if (imex != null)
             {
-                if (imex.FaultCode == InformationModelExceptionFaultCode.NotAuthorized)
+                if (imex.FaultCode == InformationModelExceptionFaultCode.Unauthorized)
                 {
                     errorDetail = Resources.IsExUnauthorizedError;
                 }
@@ -403,7 +403,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
                 {
                     errorDetail = Localization.Format(Resources.IsExDataSourceError);
                 }
-                else if (imex.FaultCode == InformationModelExceptionFaultCode.DuplicatedElementName)
+                else if (imex.FaultCode == InformationModelExceptionFaultCode.ConflictingName)
                 {
                     errorDetail = Localization.Format(Resources.IsExConflictingNameError, nodeName);
                 }
@@ -415,7 +415,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
                 {
                     errorDetail = Localization.Format(Resources.IsExNoSuchPrincipalError);
                 }
-                else if (imex.FaultCode == InformationModelExceptionFaultCode.NoWritableDataSourceFound)
+                else if (imex.FaultCode == InformationModelExceptionFaultCode.NoWritableDataSource)
                 {
                     errorDetail = Localization.Format(Resources.IsExNoWritableDataSourceError, nodeName);
                 }
@@ -431,7 +431,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
                 {
                     errorDetail = Localization.Format(Resources.IsExInvalidJobIdError);
                 }
-                else if (imex.FaultCode == InformationModelExceptionFaultCode.BrokenJoinPath)
+                else if (imex.FaultCode == InformationModelExceptionFaultCode.IncompleteJoinPath)
                 {
                     errorDetail = Localization.Format(Resources.IsExIncompleteJoinPath, nodeName);
                 }

@@ -134,7 +134,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
 				char illegal;
 				if (!CachedModelElement.ValidateName(nameTextBox.Text, out illegal))
 				{
-					SetError(nameTextBox, Utilities.Localization.Format(Elteno.Dxp.Forms.Properties.Resources.ToolTipIllegalCharacterInName, illegal));
+					SetError(nameTextBox, Elteno.Dxp.Internal.Utilities.Localization.Format(Elteno.Dxp.Forms.Properties.Resources.ToolTipIllegalCharacterInName, illegal));
 				}
 				else
 				{
@@ -331,21 +331,21 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
         {
             if (ex.FaultCode == InformationModelExceptionFaultCode.DuplicateItemInParentFolder)
             {
-                StringBuilder message = new StringBuilder(Utilities.Localization.Format(Dxp.Forms.Properties.Resources.IsSaveFailure, ElementToSave.Name));
+                StringBuilder message = new StringBuilder(Elteno.Dxp.Internal.Utilities.Localization.Format(Dxp.Forms.Properties.Resources.IsSaveFailure, ElementToSave.Name));
                 message.AppendLine();
                 message.AppendLine();
-                message.AppendLine(Utilities.Localization.Format(Dxp.Forms.Properties.Resources.IsExConflictingNameError, ElementToSave.Name));
+                message.AppendLine(Elteno.Dxp.Internal.Utilities.Localization.Format(Dxp.Forms.Properties.Resources.IsExConflictingNameError, ElementToSave.Name));
                 MessageBoxUtilities.ShowLocalizedError(this, message.ToString());
                 // Overrides the button's OK result so the form stays open.
                 this.DialogResult = DialogResult.None;
                 return;
             }
-            if (ex.FaultCode == InformationModelExceptionFaultCode.UnauthorizedToModifyFolder)
+            if (ex.FaultCode == InformationModelExceptionFaultCode.Unauthorized)
             {
-                StringBuilder message = new StringBuilder(Utilities.Localization.Format(Dxp.Forms.Properties.Resources.IsSaveFailure, ElementToSave.Name));
+                StringBuilder message = new StringBuilder(Elteno.Dxp.Internal.Utilities.Localization.Format(Dxp.Forms.Properties.Resources.IsSaveFailure, ElementToSave.Name));
                 message.AppendLine();
                 message.AppendLine();
-                message.AppendLine(Utilities.Localization.Format(Dxp.Forms.Properties.Resources.IsExUnauthorizedErrorNode, targetFolder.Name, ResourceMapperService.GetDisplayName(ElementType.Folder, true)));
+                message.AppendLine(Elteno.Dxp.Internal.Utilities.Localization.Format(Dxp.Forms.Properties.Resources.IsExUnauthorizedErrorNode, targetFolder.Name, ResourceMapperService.GetDisplayName(ElementType.Folder, true)));
                 MessageBoxUtilities.ShowLocalizedError(this, message.ToString());
                 this.DialogResult = DialogResult.None;
                 return;

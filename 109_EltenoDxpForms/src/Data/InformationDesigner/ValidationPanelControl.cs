@@ -92,7 +92,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
             }
             catch (InformationModelException ex)
             {
-                if (ex.FaultCode == InformationModelExceptionFaultCode.ConnectionLost)
+                if (ex.FaultCode == InformationModelExceptionFaultCode.ClientOffline)
                 {
                     DesignerForm.ShowConnectionLostMessage(ex);
                 }

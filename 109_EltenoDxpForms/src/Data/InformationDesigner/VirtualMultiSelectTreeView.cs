@@ -1398,11 +1398,11 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
 				}
 				catch (InformationModelException e)
 				{
-					if (e.FaultCode == InformationModelExceptionFaultCode.NotAuthorized)
+					if (e.FaultCode == InformationModelExceptionFaultCode.Unauthorized)
 					{
 						ErrorDialog.ShowDialog(Resources.IsInformationDesignerName, Resources.IsExUnauthorizedError, e, ErrorDialogPromptModel.Severity.Error);
 					}
-					else if (e.FaultCode == InformationModelExceptionFaultCode.InternalServerError)
+					else if (e.FaultCode == InformationModelExceptionFaultCode.InternalError)
 					{
 						DesignerForm.ShowConnectionLostMessage(e);
 					}

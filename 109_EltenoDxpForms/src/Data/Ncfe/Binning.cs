@@ -9,6 +9,7 @@ using Elteno.Dxp.Data.Formatters;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
+using Elteno.Dxp.Shared;
 
 namespace Elteno.Dxp.Forms.Data.Ncfe
 {

@@ -7,7 +7,7 @@ using Elteno.Dxp.Data.DataFunctions.Executors;
 using Elteno.Dxp.Data.Expressions;
 using Elteno.Dxp.Data.Expressions.Preprocessing;
 using Elteno.Dxp.Data.Expressions.SyntaxTree;
-using Elteno.Dxp.Data.Expressions.Visitors.Parsed.TypeCheck;
+using static Elteno.Dxp.Data.Expressions.Visitors.Parsed.TypeCheck;
 using Elteno.Dxp.Data.Expressions.Visitors.Parsed.FixCaseSensitivity;
 using Elteno.Dxp.Data.Exceptions;
 using Elteno.Dxp.Data.Formatters;
@@ -21,6 +21,7 @@ using Elteno.Dxp.Data.Expressions.SyntaxTree.Typechecked;
 using Elteno.Dxp.Data.Transformations;
 using Elteno.Dxp.Data.Expressions.Visitors.Parsed.Qualify;
 using Elteno.Dxp.Internal;
+using Settings = Elteno.Dxp.Data.Expressions.Visitors.Parsed.TypeCheck.Settings;
 
 namespace Elteno.Dxp.Forms.Data.Ncfe
 {

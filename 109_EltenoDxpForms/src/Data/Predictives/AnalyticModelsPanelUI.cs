@@ -31,7 +31,7 @@ namespace Elteno.Dxp.Forms.Data.Predictives {
         private const int MinimumCommentColumnWidth = 200;
 
         private readonly AnalyticModelsPanel panel;
-        private readonly Application.Document document;
+        private readonly Elteno.Dxp.Application.Document document;
         private readonly bool isLicensedPredictiveModeling;
         private readonly bool isLicensedInsertPredictedColumn;
 
@@ -77,7 +77,7 @@ namespace Elteno.Dxp.Forms.Data.Predictives {
             eventManager = new ExternalEventManager();
 
             // the parent's context has a slightly bigger scope in the panel UI
-            document = ((DocumentNode)this.panel).Context.GetService<Application.Document>();
+            document = ((DocumentNode)this.panel).Context.GetService<Elteno.Dxp.Application.Document>();
 
             LicenseManager licenseManager = ((DocumentNode) document).Context.GetService<LicenseManager>();
             isLicensedInsertPredictedColumn = licenseManager.IsEnabled(LicensedFeatures.InsertPredictedColumn);

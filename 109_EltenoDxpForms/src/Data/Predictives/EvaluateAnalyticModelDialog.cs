@@ -452,7 +452,7 @@ namespace Elteno.Dxp.Forms.Data.Predictives
                 ModelingMethod modelingMethod = (ModelingMethod)PredictiveModelingUtilities.GetInputValueByName(this.promptModel.Model, PredictiveModelingInputParameterNames.ModelingMethod);
                 // Only Logistic and DecisionTree count as classification, and that flag shapes
                 // which columns the response list offers.
-                isClassification = modelingMethod == ModelingMethod.Logistic || modelingMethod == ModelingMethod.DecisionTree;
+                isClassification = modelingMethod == ModelingMethod.LogisticRegression || modelingMethod == ModelingMethod.DecisionTree;
             }
 
             PredictivesUISupport.PopulateColumnDropList(this.responseColumnComboBox, table, isClassification, true, true, false);

@@ -118,9 +118,9 @@ namespace Elteno.Dxp.Forms.Data.Predictives
 				}
 
 				// Classification methods
-				else if (selectedMethod.Equals(ModelingMethod.Logistic.GetLocalizedDescription(), StringComparison.OrdinalIgnoreCase))
+				else if (selectedMethod.Equals(ModelingMethod.LogisticRegression.GetLocalizedDescription(), StringComparison.OrdinalIgnoreCase))
 				{
-					promptMethod = ModelingMethod.Logistic;
+					promptMethod = ModelingMethod.LogisticRegression;
 				}
 				else if (selectedMethod.Equals(ModelingMethod.BoostedTreeClassification.GetLocalizedDescription(), StringComparison.OrdinalIgnoreCase))
 				{
@@ -196,7 +196,7 @@ namespace Elteno.Dxp.Forms.Data.Predictives
 			// Name text box.
 			PredictiveModelingUtilities.ModelNameValidity nameValidity = PredictiveModelingUtilities.IsValidModelName(modelName);
 
-			if (nameValidity != PredictiveModelingUtilities.ModelNameValidity.Ok)
+			if (nameValidity != PredictiveModelingUtilities.ModelNameValidity.Valid)
 			{
 				if (showErrors)
 				{
@@ -204,7 +204,7 @@ namespace Elteno.Dxp.Forms.Data.Predictives
 					{
 						SetErrorForControl(nameTextBox, Resources.PredictiveModelingDialog_ModelName_TextBox_ValidationError_Empty);
 					}
-					else if (nameValidity == PredictiveModelingUtilities.ModelNameValidity.InvalidCharacters)
+					else if (nameValidity == PredictiveModelingUtilities.ModelNameValidity.InvalidChars)
 					{
 						SetErrorForControl(nameTextBox, Resources.PredictiveModelingDialog_ModelName_TextBox_ValidationError_InvalidChars);
 					}
@@ -221,7 +221,7 @@ namespace Elteno.Dxp.Forms.Data.Predictives
 
 			// The &= keeps any failure recorded earlier in the same pass. ValidateControls sets
 			// IsValid to true before calling this.
-			IsValid &= (nameValidity == PredictiveModelingUtilities.ModelNameValidity.Ok);
+			IsValid &= (nameValidity == PredictiveModelingUtilities.ModelNameValidity.Valid);
 
 			// If the name is valid, see if there are any existing models with that name. Need to open a modal dialog if so.
 			if (checkForExistingModelsWithSameName && IsValid)
@@ -290,7 +290,7 @@ namespace Elteno.Dxp.Forms.Data.Predictives
 				case ModelingType.Classification:
 					// Populate the drop down list with classification methods.
 					modelMethodComboBox.Items.Clear();
-					modelMethodComboBox.Items.Add(ModelingMethod.Logistic.GetLocalizedDescription());
+					modelMethodComboBox.Items.Add(ModelingMethod.LogisticRegression.GetLocalizedDescription());
 					modelMethodComboBox.Items.Add(ModelingMethod.BoostedTreeClassification.GetLocalizedDescription());
 					break;
 			}
@@ -366,7 +366,7 @@ namespace Elteno.Dxp.Forms.Data.Predictives
 					break;
 
 				// Classification methods
-				case ModelingMethod.Logistic:
+				case ModelingMethod.LogisticRegression:
 					modelMethodComboBox.SelectedIndex = 0;
 					break;
 				case ModelingMethod.BoostedTreeClassification:

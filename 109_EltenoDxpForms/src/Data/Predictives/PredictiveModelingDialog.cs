@@ -14,6 +14,7 @@ using Elteno.Dxp.Data.DataFunctions;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 using Panel = System.Windows.Forms.Panel;
+using Elteno.Dxp.Shared;
 
 namespace Elteno.Dxp.Forms.Data.Predictives
 {
@@ -127,9 +128,9 @@ namespace Elteno.Dxp.Forms.Data.Predictives
                 {
                     modelingMethod = ModelingMethod.Rpart;
                 }
-                else if (selectedMethod.Equals(ModelingMethod.Logistic.GetLocalizedDescription(), StringComparison.OrdinalIgnoreCase))
+                else if (selectedMethod.Equals(ModelingMethod.LogisticRegression.GetLocalizedDescription(), StringComparison.OrdinalIgnoreCase))
                 {
-                    modelingMethod = ModelingMethod.Logistic;
+                    modelingMethod = ModelingMethod.LogisticRegression;
                 }
             }
 
@@ -263,13 +264,13 @@ namespace Elteno.Dxp.Forms.Data.Predictives
             {
                 if (showErrors)
                 {
-                    if (validity == PredictiveModelingUtilities.ModelNameValidity.EmptyName)
+                    if (validity == PredictiveModelingUtilities.ModelNameValidity.Empty)
                     {
                         // string comes from localization
                         SetErrorForControl(this.nameTextBox,
                             Properties.Resources.PredictiveModelingDialog_ModelName_TextBox_ValidationError_Empty);
                     }
-                    else if (validity == PredictiveModelingUtilities.ModelNameValidity.UsingInvalidChars)
+                    else if (validity == PredictiveModelingUtilities.ModelNameValidity.InvalidChars)
                     {
                         // string comes from localization
                         SetErrorForControl(this.nameTextBox,
@@ -381,7 +382,7 @@ namespace Elteno.Dxp.Forms.Data.Predictives
 
             if (!string.IsNullOrEmpty(selectedMethod))
             {
-                if (selectedMethod.Equals(ModelingMethod.Logistic.GetLocalizedDescription(),
+                if (selectedMethod.Equals(ModelingMethod.LogisticRegression.GetLocalizedDescription(),
                     StringComparison.OrdinalIgnoreCase))
                 {
                     isLogisticRegressionMethod = true;
@@ -594,7 +595,7 @@ namespace Elteno.Dxp.Forms.Data.Predictives
                     useTemporaryResponse = true;
                 }
                 // if Logistic or Rpart were selected, we are done to display all non-datetime columns
-                else if (methodItem.Equals(ModelingMethod.Logistic.GetLocalizedDescription(),
+                else if (methodItem.Equals(ModelingMethod.LogisticRegression.GetLocalizedDescription(),
                     StringComparison.OrdinalIgnoreCase) ||
                     methodItem.Equals(ModelingMethod.Rpart.GetLocalizedDescription(),
                     StringComparison.OrdinalIgnoreCase))
@@ -746,7 +747,7 @@ namespace Elteno.Dxp.Forms.Data.Predictives
             bool populateLevels = false;
             string selectedMethod = GetSelectedModelingMethod();
             if (!string.IsNullOrEmpty(selectedMethod) &&
-                selectedMethod.Equals(ModelingMethod.Logistic.GetLocalizedDescription(), StringComparison.OrdinalIgnoreCase))
+                selectedMethod.Equals(ModelingMethod.LogisticRegression.GetLocalizedDescription(), StringComparison.OrdinalIgnoreCase))
             {
                 populateLevels = true;
             }
@@ -794,7 +795,7 @@ namespace Elteno.Dxp.Forms.Data.Predictives
                     break;
                 case ModelingType.Decision:
                     this.modelMethodComboBox.Items.Clear();
-                    this.modelMethodComboBox.Items.Add(ModelingMethod.Logistic.GetLocalizedDescription());
+                    this.modelMethodComboBox.Items.Add(ModelingMethod.LogisticRegression.GetLocalizedDescription());
                     this.modelMethodComboBox.Items.Add(ModelingMethod.Rpart.GetLocalizedDescription());
                     break;
             }
@@ -872,7 +873,7 @@ namespace Elteno.Dxp.Forms.Data.Predictives
                     // and reset the response column combobox
                     ResponseColumnComboBoxSelectedIndexChanged(null, null);
                 }
-                else if (methodItem.Equals(ModelingMethod.Logistic.GetLocalizedDescription(),
+                else if (methodItem.Equals(ModelingMethod.LogisticRegression.GetLocalizedDescription(),
                     StringComparison.OrdinalIgnoreCase))
                 {
                     // logit regression uses weights
@@ -1236,7 +1237,7 @@ namespace Elteno.Dxp.Forms.Data.Predictives
             switch (this.promptModel.ModelingMethod)
             {
                 case ModelingMethod.LinearRegression:
-                case ModelingMethod.Logistic:
+                case ModelingMethod.LogisticRegression:
                     this.modelMethodComboBox.SelectedIndex = 0;
                     break;
                 case ModelingMethod.LocalRegression:

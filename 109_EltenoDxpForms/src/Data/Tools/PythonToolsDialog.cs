@@ -1,5 +1,5 @@
 using log4net;
-using Elteno.Dxp.Application.Tools.PythonTools;
+using static Elteno.Dxp.Application.Tools.PythonTools;
 using Elteno.Dxp.Forms.Components;
 using Elteno.Dxp.Forms.Data.Transformations.Common;
 using Elteno.Dxp.Forms.Ide;

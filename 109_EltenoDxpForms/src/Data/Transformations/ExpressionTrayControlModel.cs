@@ -1,4 +1,4 @@
-using Elteno.Dxp.Data.Expressions.Visitors.Parsed.TypeCheck;
+using static Elteno.Dxp.Data.Expressions.Visitors.Parsed.TypeCheck;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -3,7 +3,7 @@ using System.Windows.Forms;
 using Elteno.Dxp.Application;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Data.Expressions;
-using Elteno.Dxp.Data.Expressions.Visitors.Parsed.TypeCheck;
+using static Elteno.Dxp.Data.Expressions.Visitors.Parsed.TypeCheck;
 using Elteno.Dxp.Data.Transformations;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Forms.Data.Ncfe;

@@ -3,7 +3,7 @@ using Elteno.Dxp.Data.AsyncImport;
 using Elteno.Dxp.Data.Cxx;
 using Elteno.Dxp.Data.DataProperties;
 using Elteno.Dxp.Data.Expressions;
-using Elteno.Dxp.Data.Expressions.Visitors.Parsed.TypeCheck;
+using static Elteno.Dxp.Data.Expressions.Visitors.Parsed.TypeCheck;
 using Elteno.Dxp.Data.Transformations;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Forms.Data.Ncfe;

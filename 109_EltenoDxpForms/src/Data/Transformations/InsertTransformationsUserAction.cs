@@ -11,7 +11,7 @@ using Elteno.Dxp.Data.Transformations;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Forms.Framework;
 using Elteno.Dxp.Forms.Properties;
-using Elteno.Dxp.Application.UserActions;
+using static Elteno.Dxp.Application.UserActions;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Forms.Menu;
 using Elteno.Dxp.Framework.DocumentModel;

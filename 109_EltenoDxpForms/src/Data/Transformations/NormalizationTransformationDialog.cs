@@ -13,6 +13,7 @@ using Elteno.Dxp.Internal;
 using Elteno.Dxp.Forms.Framework.Utilities;
 using Elteno.Dxp.Forms.Properties;
 using System.Collections.Generic;
+using Elteno.Dxp.Shared;
 
 namespace Elteno.Dxp.Forms.Data.Transformations {
     /// <summary>

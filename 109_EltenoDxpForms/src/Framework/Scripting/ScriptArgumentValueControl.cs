@@ -11,6 +11,7 @@ using Elteno.Dxp.Internal;
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
+using Panel = System.Windows.Forms.Panel;
 
 namespace Elteno.Dxp.Forms.Framework.Scripting
 {

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Windows.Forms;
 using System.IO;
 using System.Drawing;
+using Panel = System.Windows.Forms.Panel;
 using System.Text;
 
 using Elteno.Dxp.Framework.DocumentModel;

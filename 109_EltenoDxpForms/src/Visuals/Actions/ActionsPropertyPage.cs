@@ -15,7 +15,7 @@ using Elteno.Dxp.Forms.Application;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Internal.Utilities.Collections;
-using Elteno.Dxp.Internal.Utilities.Robustness;
+using static Elteno.Dxp.Internal.Utilities.Robustness;
 using Elteno.Dxp.Web;
 using LicenseManager = Elteno.Dxp.Framework.License.LicenseManager;
 

@@ -70,11 +70,11 @@ namespace Elteno.Dxp.Forms.Visuals.Coloring
             // QuickPickItem. The Tag is read back both when checking items and when selecting min,
             // max, average or median.
             this.toolStripmenueItems = new Dictionary<QuickPickItem, ToolStripMenuItem>();
-            this.valueToolStripMenuItem.Tag = ConditionValueType.Constant;
+            this.valueToolStripMenuItem.Tag = ConditionValueType.Literal;
             this.toolStripmenueItems.Add(QuickPickItem.Value, this.valueToolStripMenuItem);
-            this.minToolStripMenuItem.Tag = ConditionValueType.Min;
+            this.minToolStripMenuItem.Tag = ConditionValueType.MinValue;
             this.toolStripmenueItems.Add(QuickPickItem.Min, this.minToolStripMenuItem);
-            this.maxToolStripMenuItem.Tag = ConditionValueType.Max;
+            this.maxToolStripMenuItem.Tag = ConditionValueType.MaxValue;
             this.toolStripmenueItems.Add(QuickPickItem.Max, this.maxToolStripMenuItem);
             this.percentToolStripMenuItem.Tag = ConditionValueType.Percent;
             this.toolStripmenueItems.Add(QuickPickItem.Percent, this.percentToolStripMenuItem);
@@ -82,9 +82,9 @@ namespace Elteno.Dxp.Forms.Visuals.Coloring
             this.toolStripmenueItems.Add(QuickPickItem.Percentile, this.percentileToolStripMenuItem);
             this.customExpressionToolStripMenuItem.Tag = ConditionValueType.Expression;
             this.toolStripmenueItems.Add(QuickPickItem.CustomExpression, this.customExpressionToolStripMenuItem);
-            this.averageToolStripMenuItem.Tag = ConditionValueType.Average;
+            this.averageToolStripMenuItem.Tag = ConditionValueType.AverageValue;
             this.toolStripmenueItems.Add(QuickPickItem.Average, this.averageToolStripMenuItem);
-            this.medianToolStripMenuItem.Tag = ConditionValueType.Median;
+            this.medianToolStripMenuItem.Tag = ConditionValueType.MedianValue;
             this.toolStripmenueItems.Add(QuickPickItem.Median, this.medianToolStripMenuItem);
         }
 
@@ -219,13 +219,13 @@ namespace Elteno.Dxp.Forms.Visuals.Coloring
             var type = keeper.ConditionValue.Type;
             var pickerMode = this.PickerMode;
             if ((pickerMode == PickerMode.CurrentMin &&
-                 type == ConditionValueType.Min) ||
+                 type == ConditionValueType.MinValue) ||
                 (pickerMode == PickerMode.CurrentMax &&
-                 type == ConditionValueType.Max) ||
+                 type == ConditionValueType.MaxValue) ||
                 (pickerMode == PickerMode.CurrentAverage &&
-                 type == ConditionValueType.Average) ||
+                 type == ConditionValueType.AverageValue) ||
                 (pickerMode == PickerMode.CurrentMedian &&
-                 type == ConditionValueType.Median))
+                 type == ConditionValueType.MedianValue))
             {
                 this.model.Label = keeper.GetDisplayAndValueString(category);
                 this.valueLabel.Text = this.model.Label;

@@ -28,7 +28,7 @@ namespace Elteno.Dxp.Forms.Visuals.ExpressionSnippets
 		private ExpressionPatternMatch match;
 		private Axis navigatedAxis;
 		private ScaleAxis scaleAxis;
-		private Data.Visuals.PlotDataAxisConfiguration navigatedAxisConfiguration;
+		private Elteno.Dxp.Data.Visuals.PlotDataAxisConfiguration navigatedAxisConfiguration;
 		private Visualization visualization;
 
 		private IContainer components;
@@ -138,8 +138,8 @@ namespace Elteno.Dxp.Forms.Visuals.ExpressionSnippets
 
 		private static bool HasNonEmptyMarking(Visualization visualization)
 		{
-			Data.DataMarkingSelection selection = visualization.Data.MarkingReference;
-			Data.DataTable table = visualization.Data.DataTableReference;
+			Elteno.Dxp.Data.DataMarkingSelection selection = visualization.Data.MarkingReference;
+			Elteno.Dxp.Data.DataTable table = visualization.Data.DataTableReference;
 			return selection != null && table != null && !selection.GetSelection(table).IsEmpty;
 		}
 

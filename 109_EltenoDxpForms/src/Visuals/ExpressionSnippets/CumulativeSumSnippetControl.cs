@@ -9,7 +9,7 @@ using Elteno.Dxp.Application.ExpressionAdapter;
 
 namespace Elteno.Dxp.Forms.Visuals.ExpressionSnippets
 {
-	using Application.ExpressionAdapter;
+	using Elteno.Dxp.Application.ExpressionAdapter;
 
 	/// <summary>
 	/// Panel for a running-total snippet; it only lets the user pick which axis the total runs

@@ -10,7 +10,7 @@ using Elteno.Dxp.Application.ExpressionAdapter;
 
 namespace Elteno.Dxp.Forms.Visuals.ExpressionSnippets
 {
-	using Application.ExpressionAdapter;
+	using Elteno.Dxp.Application.ExpressionAdapter;
 
 	[DoNotUseOutsideAssembly]
 	internal class DifferencePercentSnippetControl : UserControl, IExpressionSnippetControl

@@ -10,7 +10,7 @@ using Elteno.Dxp.Application.ExpressionAdapter;
 
 namespace Elteno.Dxp.Forms.Visuals.ExpressionSnippets
 {
-	using Application.ExpressionAdapter;
+	using Elteno.Dxp.Application.ExpressionAdapter;
 
 	/// <summary>
 	/// Panel for a step-difference snippet: axis, hierarchy level, step distance, and shortcuts for

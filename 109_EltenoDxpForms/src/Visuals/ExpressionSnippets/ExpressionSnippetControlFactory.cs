@@ -33,5 +33,13 @@ namespace Elteno.Dxp.Forms.Visuals.ExpressionSnippets
 				}
 			.FirstOrDefault(c => c != null);
 		}
+
+		// Builds the control when the snippet is of type T; null otherwise.
+		private static IExpressionSnippetControl CreateIf<T>(ExpressionSnippet snippet, Func<T, IExpressionSnippetControl> create)
+			where T : ExpressionSnippet
+		{
+			T typedSnippet = snippet as T;
+			return typedSnippet == null ? null : create(typedSnippet);
+		}
 	}
 }

@@ -11,17 +11,8 @@ namespace Elteno.Dxp.Forms.Visuals.ExpressionSnippets
 	/// <summary>
 	/// A control that edits a snippet of an expression.
 	/// </summary>
-	[DoNotUseOutsideAssembly]
-	internal interface IExpressionSnippetControl
+	internal partial interface IExpressionSnippetControl
 	{
-		Control Instance { get; }
-
-		string TypeId { get; }
-
-		/// <summary>
-		/// Refreshes the control from the visualization and expression; callback receives the
-		/// edited expression.
-		/// </summary>
-		void Invalidate(Visualization visualization, IExpressionAdapter adapter, AxisExpressionParsed expression, Action<AxisExpressionParsed> callback);
+		// Instance, TypeId and Invalidate are declared in IExpressionSnippetControl.cs.
 	}
 }

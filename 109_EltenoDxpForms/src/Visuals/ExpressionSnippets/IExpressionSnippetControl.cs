@@ -8,13 +8,13 @@ using Elteno.Dxp.Application.ExpressionAdapter;
 
 namespace Elteno.Dxp.Forms.Visuals.ExpressionSnippets
 {
-	using Application.ExpressionAdapter;
+	using Elteno.Dxp.Application.ExpressionAdapter;
 
 	/// <summary>
 	/// A snippet editor panel that can be hosted without knowing its concrete type.
 	/// </summary>
 	[DoNotUseOutsideAssembly]
-	internal interface IExpressionSnippetControl
+	internal partial interface IExpressionSnippetControl
 	{
 		Control Instance { get; }
 		/// <summary>

@@ -255,7 +255,7 @@ namespace Elteno.Dxp.Forms.Visuals.HtmlTextAreaSupport
 			for (int i = 0; i < dataTable.ColumnCount - 1; i++)
 			{
 				var column = dataTable[i];
-				if (ReferenceEquals(column.Properties.DataType, dataType) && column.Properties.ColumnType != ColumnType.RowId)
+				if (ReferenceEquals(column.Properties.DataType, dataType) && column.Properties.ColumnType != DataColumnType.RowIdentifiers)
 				{
 					columnValuesControl.DataColumn = column as DataColumn;
 					break;
@@ -310,7 +310,7 @@ namespace Elteno.Dxp.Forms.Visuals.HtmlTextAreaSupport
 			// listed. With no data property, nothing is listed.
 			this.columnSelectorComboBox.ColumnIncludePredicate =
 				column =>
-			(columnValuesControl.DataProperty != null && column.Properties.ColumnType != ColumnType.RowId && ReferenceEquals(column.Properties.DataType, columnValuesControl.DataProperty.Metadata.DataType));
+			(columnValuesControl.DataProperty != null && column.Properties.ColumnType != DataColumnType.RowIdentifiers && ReferenceEquals(column.Properties.DataType, columnValuesControl.DataProperty.Metadata.DataType));
 			DataColumn dataColumn = columnValuesControl.DataColumn;
 			// The stored column is selected only if the selector would list it.
 			if (dataColumn != null && columnSelectorComboBox.ColumnIncludePredicate(dataColumn))

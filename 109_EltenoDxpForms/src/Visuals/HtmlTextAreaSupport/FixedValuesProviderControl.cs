@@ -13,6 +13,7 @@ using Elteno.Dxp.Forms.Framework.Utilities;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
+using Elteno.Dxp.Shared;
 
 namespace Elteno.Dxp.Forms.Visuals.HtmlTextAreaSupport
 {

@@ -148,7 +148,7 @@ namespace Elteno.Dxp.Forms.Visuals.HtmlTextAreaSupport
             {
                 // Converts the formatter's result with the current culture. For example, a parsed
                 // integer 5 becomes 5m.
-                result = (decimal)Convert.ChangeType(parsedValue, typeof(decimal), Utilities.Localization.CurrentCulture);
+                result = (decimal)Convert.ChangeType(parsedValue, typeof(decimal), Elteno.Dxp.Internal.Utilities.Localization.CurrentCulture);
                 return true;
             }
 
@@ -221,7 +221,7 @@ namespace Elteno.Dxp.Forms.Visuals.HtmlTextAreaSupport
                 }
                 else
                 {
-                    errorMessage = Utilities.Localization.FormatInvariant(Resources.NumericalRangeSettingsControlManyValuesError, 1000);
+                    errorMessage = Elteno.Dxp.Internal.Utilities.Localization.FormatInvariant(Resources.NumericalRangeSettingsControlManyValuesError, 1000);
                 }
 
                 // Range errors are shown on the box being edited rather than on a fixed one.

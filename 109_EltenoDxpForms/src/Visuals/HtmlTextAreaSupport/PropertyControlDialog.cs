@@ -12,7 +12,7 @@ using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.License;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
-using Elteno.Dxp.Forms.Data.PropertySelector;
+using static Elteno.Dxp.Forms.Data.PropertySelector;
 using Elteno.Dxp.Forms.Properties;
 using LicenseManager = Elteno.Dxp.Framework.License.LicenseManager;
 

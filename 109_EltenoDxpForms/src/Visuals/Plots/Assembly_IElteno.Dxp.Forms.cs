@@ -17,7 +17,7 @@ using Elteno.Dxp.Framework.Internal;
 using Elteno.Dxp.Framework.PluginSupport;
 using Elteno.Dxp.Framework.Utilities;
 using Elteno.Dxp.Framework.WebDocuments;
-using Elteno.Dxp.Web.Forms.Application.Changes;
+using static Elteno.Dxp.Web.Forms.Application.Changes;
 using Elteno.Dxp.Framework.DocumentModel.Triggers;
 using Elteno.Dxp.Framework.DocumentModel.Updaters;
 using Elteno.Dxp.Internal;

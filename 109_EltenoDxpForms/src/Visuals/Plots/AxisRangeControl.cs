@@ -300,7 +300,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 				    {
 					    this.errorProvider.SetError(this.maxTextBox, Resources.AxisRangeParseError);
 				    }
-				    else if (this.model.TransformType == AxisTransformType.Logarithmic &&
+				    else if (this.model.TransformType == AxisTransformType.Log10 &&
 				             Convert.ToDouble(value, Localization.CurrentCulture) < 0.0)
 				    {
 					    this.errorProvider.SetError(this.maxTextBox, Resources.AxisRangeNegativeValueForLog);
@@ -338,7 +338,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 					{
 						this.errorProvider.SetError(this.minTextBox, Resources.AxisRangeParseError);
 					}
-					else if (this.model.TransformType == AxisTransformType.Logarithmic &&
+					else if (this.model.TransformType == AxisTransformType.Log10 &&
 					         Convert.ToDouble(obj, Localization.CurrentCulture) < 0.0)
 					{
 						this.errorProvider.SetError(this.minTextBox, Resources.AxisRangeNegativeValueForLog);

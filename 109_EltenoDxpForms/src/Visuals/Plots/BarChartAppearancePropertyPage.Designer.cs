@@ -38,7 +38,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 			this.useSeparateColorForMarkedItems = new System.Windows.Forms.CheckBox();
 			this.sortSegmentsCheckBox = new System.Windows.Forms.CheckBox();
 			this.reverseSegmentOrderCheckBox = new System.Windows.Forms.CheckBox();
-			this.sortingLabel = new Elteno.Dxp.Forms.Controls.LabelWithDivider();
+			this.sortingLabel = new Elteno.Dxp.Forms.Visuals.LabelWithDivider();
 			((System.ComponentModel.ISupportInitialize)(this.widthTrackBar)).BeginInit();
 			this.panel1.SuspendLayout();
 			((System.ComponentModel.ISupportInitialize)(this.transparencyTrackBar)).BeginInit();

@@ -62,8 +62,8 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 			this.verticalBarsRadioButton.Checked = !this.plot.IsTransposed;
 			this.horizontalBarsRadioButton.Checked = this.plot.IsTransposed;
 			this.sideBySideRadioButton.Checked = this.plot.StackMode == StackMode.None;
-			this.stackedRadioButton.Checked = this.plot.StackMode == StackMode.Stacked;
-			this.stacked100RadioButton.Checked = this.plot.StackMode == StackMode.Stacked100Percent;
+			this.stackedRadioButton.Checked = this.plot.StackMode == StackMode.Stack;
+			this.stacked100RadioButton.Checked = this.plot.StackMode == StackMode.Stack100Percent;
 
 			// The label follows the slider's enabled state so the two never disagree.
 			this.widthTrackBar.Enabled = this.plot.SupportsBarWidthWithCurrentSettings;
@@ -181,12 +181,12 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 
 		private void stackedRadioButton_CheckedChanged(object sender, EventArgs e)
 		{
-			SetStackMode(StackMode.Stacked);
+			SetStackMode(StackMode.Stack);
 		}
 
 		private void stacked100RadioButton_CheckedChanged(object sender, EventArgs e)
 		{
-			SetStackMode(StackMode.Stacked100Percent);
+			SetStackMode(StackMode.Stack100Percent);
 		}
 
 		/// <summary>

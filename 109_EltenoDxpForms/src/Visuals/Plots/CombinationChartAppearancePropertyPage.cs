@@ -160,7 +160,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 
 			// Overlapped mode is shown as the side-by-side choice.
 			_sideBySideRadioButton.Checked = _plot.Bars.StackMode == StackMode.Overlapped;
-			bool isStacked = _plot.Bars.StackMode == StackMode.Stacked;
+			bool isStacked = _plot.Bars.StackMode == StackMode.Stack;
 			_stackedRadioButton.Checked = isStacked;
 
 			// Segment order only matters for stacked bars, so the box stays checked but is
@@ -292,7 +292,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 			{
 				return;
 			}
-			_plot.Bars.StackMode = StackMode.Stacked;
+			_plot.Bars.StackMode = StackMode.Stack;
 		}
 
 		void ReverseSegmentOrderCheckBoxCheckedChanged(object sender, EventArgs e)

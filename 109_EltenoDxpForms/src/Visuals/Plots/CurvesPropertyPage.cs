@@ -1,4 +1,3 @@
-using LicenseManager = Elteno.Dxp.Framework.License.LicenseManager;
 namespace Elteno.Dxp.Forms.Visuals.Plots
 {
     using System;
@@ -29,6 +28,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
     using Elteno.Dxp.Forms.Visuals.FittingModels;
     using System.Diagnostics.CodeAnalysis;
     using Elteno.Dxp.Framework.ApplicationModel.Dialogs;
+    using LicenseManager = Elteno.Dxp.Framework.License.LicenseManager;
 
     [SuppressMessage("Microsoft.Maintainability", "CA1506:AvoidExcessiveClassCoupling")]
     [Elteno.Dxp.Internal.DoNotUseOutsideAssembly]
@@ -1818,10 +1818,10 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
                     average.Line.Width = 3;
                     ReferenceLineFittingModel lowAverage = this.AddReferenceLine(theAxis, "Avg([X]) - 1.0*StdDev([X])");
                     lowAverage.Line.Width = 2;
-                    lowAverage.Line.LineStyle = LineStyle.Dashed;
+                    lowAverage.Line.LineStyle = LineStyle.Dash;
                     ReferenceLineFittingModel highAverage = this.AddReferenceLine(theAxis, "Avg([X]) + 1.0*StdDev([X])");
                     highAverage.Line.Width = 2;
-                    highAverage.Line.LineStyle = LineStyle.Dashed;
+                    highAverage.Line.LineStyle = LineStyle.Dash;
                     selectedLine = average;
                 });
             this.SelectModelInTreeView(selectedLine);
@@ -1837,10 +1837,10 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
                     average.Line.Width = 3;
                     ReferenceLineFittingModel lowAverage = this.AddReferenceLine(theAxis, "Avg([Y]) - 1.0*StdDev([Y])");
                     lowAverage.Line.Width = 2;
-                    lowAverage.Line.LineStyle = LineStyle.Dashed;
+                    lowAverage.Line.LineStyle = LineStyle.Dash;
                     ReferenceLineFittingModel highAverage = this.AddReferenceLine(theAxis, "Avg([Y]) + 1.0*StdDev([Y])");
                     highAverage.Line.Width = 2;
-                    highAverage.Line.LineStyle = LineStyle.Dashed;
+                    highAverage.Line.LineStyle = LineStyle.Dash;
                     selectedLine = average;
                 });
             this.SelectInTreeView(selectedLine);

@@ -67,7 +67,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots {
                     case LimitingMarkingsEmptyBehavior.ShowAll:
                         this.limitingMarkingsEmptyBehaviorComboBox.Items.Add(Properties.Resources.ShowAll);
                         break;
-                    case LimitingMarkingsEmptyBehavior.Message:
+                    case LimitingMarkingsEmptyBehavior.ShowMessage:
                         this.limitingMarkingsEmptyBehaviorComboBox.Items.Add(Properties.Resources.ShowMessage);
                         break;
                     case LimitingMarkingsEmptyBehavior.ShowEmpty:
@@ -425,7 +425,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots {
 
         private void UpdateMessageControl() {
             // The message text is only editable when the behavior is Message.
-            this.limitingMarkingsEmptyMessageTextBox.ReadOnly = !(model.LimitingMarkingsEmptyBehavior == LimitingMarkingsEmptyBehavior.Message);
+            this.limitingMarkingsEmptyMessageTextBox.ReadOnly = !(model.LimitingMarkingsEmptyBehavior == LimitingMarkingsEmptyBehavior.ShowMessage);
             this.limitingMarkingsEmptyMessageTextBox.Enabled = !limitingMarkingsEmptyMessageTextBox.ReadOnly;
         }
         #endregion

@@ -109,7 +109,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
             bool dendrogramVisible = this.dendrogram.Visible;
             bool manualUpdate = this.dendrogram.ManualUpdate;
             bool useImported = this.dendrogram.UseDataTable;
-            bool posFirst = this.dendrogram.Dock == ScaleDock.First;
+            bool posFirst = this.dendrogram.Dock == ScaleDock.Near;
 
             // While the plot is trellised every option is disabled whatever the tree's visibility.
             // The checked states are still refreshed below so the panel shows the current values.
@@ -285,7 +285,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
                 return;
 
             if (this.posLeftRadioButton.Checked)
-                this.dendrogram.Dock = horizontal ? ScaleDock.Last : ScaleDock.First;
+                this.dendrogram.Dock = horizontal ? ScaleDock.Far : ScaleDock.Near;
         }
 
         /// <summary>
@@ -297,7 +297,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
                 return;
 
             if (this.posRightRadioButton.Checked)
-                this.dendrogram.Dock = horizontal ? ScaleDock.First : ScaleDock.Last;
+                this.dendrogram.Dock = horizontal ? ScaleDock.Near : ScaleDock.Far;
         }
 
         /// <summary>

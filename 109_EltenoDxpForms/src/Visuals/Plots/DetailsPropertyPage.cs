@@ -303,7 +303,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 		/// <summary>
 		/// Adds columns from the input expression to the input set.
 		/// </summary>
-		private static void AddColumns(Data.Expressions.AxisExpressionParsed expression, System.Collections.Generic.ISet<Data.Expressions.QualifiedName> columns)
+		private static void AddColumns(Elteno.Dxp.Data.Expressions.AxisExpressionParsed expression, System.Collections.Generic.ISet<Elteno.Dxp.Data.Expressions.QualifiedName> columns)
 		{
 			foreach (var column in expression.ColumnNamesQualified)
 			{
@@ -325,10 +325,10 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 			{
 				// Collects every column already used by an item, through a data axis or an
 				// expression column, so the new item can default to an unused one.
-				var columns = new System.Collections.Generic.HashSet<Data.Expressions.QualifiedName>();
+				var columns = new System.Collections.Generic.HashSet<Elteno.Dxp.Data.Expressions.QualifiedName>();
 				foreach (var item in this.details.Items)
 				{
-					var dataAxis = item.Context.GetService<Application.Visuals.Components.IDataAxis>();
+					var dataAxis = item.Context.GetService<Elteno.Dxp.Application.Visuals.Components.IDataAxis>();
 					if (dataAxis != null)
 					{
 						foreach (var expression in dataAxis.PlotExpressionParsed.AxisExpressions)
@@ -344,7 +344,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 				}
 
 				var dataTable = this.details.Context.GetService<VisualizationData>().DataTableReference;
-				Data.Expressions.QualifiedName column = null;
+				Elteno.Dxp.Data.Expressions.QualifiedName column = null;
 				// Takes the first unused column in data table order. If every column is in use,
 				// column stays null.
 				foreach (var c in dataTable.Columns)
@@ -357,14 +357,14 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 				}
 				// The new item starts as the row count expression and keeps it when no unused
 				// named column was found.
-				var detailItem = this.details.Items.AddExpression(Data.Expressions.PlotExpressionParsed.RowCountContinuous.PrettyPrint());
+				var detailItem = this.details.Items.AddExpression(Elteno.Dxp.Data.Expressions.PlotExpressionParsed.RowCountContinuous.PrettyPrint());
 				if (column != null && !String.IsNullOrEmpty(column.Name))
 				{
 					var expressionColumn = detailItem.Context.GetService<ExpressionColumn>();
-					PlotHeuristics.ChangeColumnExpression(expressionColumn, Data.Expressions.AxisExpressionParsed.ColumnContinuous(column));
+					PlotHeuristics.ChangeColumnExpression(expressionColumn, Elteno.Dxp.Data.Expressions.AxisExpressionParsed.ColumnContinuous(column));
 					// The value renderer follows the chosen column's data type and content type.
 					var columnProperties = dataTable.Columns[column.Name].Properties;
-					detailItem.ValueRenderer = Application.Visuals.Components.ValueRendererSettingsAdapter.GetPreferredValueRendererSettings(columnProperties.DataType, columnProperties.ContentType);
+					detailItem.ValueRenderer = Elteno.Dxp.Application.Visuals.Components.ValueRendererSettingsAdapter.GetPreferredValueRendererSettings(columnProperties.DataType, columnProperties.ContentType);
 				}
 
 				DialogResult result;

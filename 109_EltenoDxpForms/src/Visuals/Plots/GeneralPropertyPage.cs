@@ -1,4 +1,3 @@
-using Panel = System.Windows.Forms.Panel;
 namespace Elteno.Dxp.Forms.Visuals.Plots
 {
     using System;
@@ -13,6 +12,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
     using Elteno.Dxp.Framework.DocumentModel.Events;
     using Elteno.Dxp.Internal;
     using Elteno.Dxp.Internal.Utilities;
+    using Panel = System.Windows.Forms.Panel;
 
     /// <summary>
     /// Settings page for a chart's title, and when built from a Visualization, its description.

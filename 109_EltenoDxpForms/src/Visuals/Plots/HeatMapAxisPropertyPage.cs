@@ -293,7 +293,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
                 return;
             }
             bool isLeftOrTop = scale.Alignment == Alignment.Left || scale.Alignment == Alignment.Top;
-            SetLabelDocking(isLeftOrTop ? ScaleDock.First : ScaleDock.Last);
+            SetLabelDocking(isLeftOrTop ? ScaleDock.Near : ScaleDock.Far);
         }
 
         private void RightOrBottonRadioButton_CheckedChanged(object sender, EventArgs e)
@@ -303,7 +303,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
                 return;
             }
             bool isLeftOrTop = scale.Alignment == Alignment.Left || scale.Alignment == Alignment.Top;
-            SetLabelDocking(isLeftOrTop ? ScaleDock.Last : ScaleDock.First);
+            SetLabelDocking(isLeftOrTop ? ScaleDock.Far : ScaleDock.Near);
         }
 
         private void MaximumNumberOfTicks_ValueChanged(object sender, EventArgs e)

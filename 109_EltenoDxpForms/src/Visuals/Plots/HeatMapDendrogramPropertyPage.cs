@@ -19,7 +19,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 	[DoNotUseOutsideAssembly]
 	internal class HeatMapDendrogramPropertyPage : PropertyPage
 	{
-		private Application.Visuals.HeatMap plot;
+		private Elteno.Dxp.Application.Visuals.HeatMap plot;
 		private ComboBox orientationComboBox;
 		private Label orientationLabel;
 		private DendrogramPropertiesControl rowDendrogramPropertiesControl;
@@ -40,7 +40,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 		/// </summary>
 		/// <param name="plot">The heat map to show dendrogram properties for.</param>
 		/// <param name="topicId">The help topic ID.</param>
-		public HeatMapDendrogramPropertyPage(Application.Visuals.HeatMap plot, string topicId)
+		public HeatMapDendrogramPropertyPage(Elteno.Dxp.Application.Visuals.HeatMap plot, string topicId)
 			: base(topicId)
 		{
 			Robustness.ValidateArgumentNotNull("plot", plot);
@@ -71,11 +71,11 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
             // Trellis mode and every trellis axis expression are watched because trellising alone
             // disables the update button.
             Trigger trellisTrigger = Trigger.CreateCompositeTrigger(
-                Trigger.CreatePropertyTrigger(plot.Trellis, Application.Visuals.Trellis.PropertyNames.TrellisMode),
-                Trigger.CreatePropertyTrigger(plot.Trellis.RowAxis, Application.Visuals.Axis.PropertyNames.PlotExpression),
-                Trigger.CreatePropertyTrigger(plot.Trellis.ColumnAxis, Application.Visuals.Axis.PropertyNames.PlotExpression),
-                Trigger.CreatePropertyTrigger(plot.Trellis.PageAxis, Application.Visuals.Axis.PropertyNames.PlotExpression),
-                Trigger.CreatePropertyTrigger(plot.Trellis.PanelAxis, Application.Visuals.Axis.PropertyNames.PlotExpression));
+                Trigger.CreatePropertyTrigger(plot.Trellis, Elteno.Dxp.Application.Visuals.Trellis.PropertyNames.TrellisMode),
+                Trigger.CreatePropertyTrigger(plot.Trellis.RowAxis, Elteno.Dxp.Application.Visuals.Axis.PropertyNames.PlotExpression),
+                Trigger.CreatePropertyTrigger(plot.Trellis.ColumnAxis, Elteno.Dxp.Application.Visuals.Axis.PropertyNames.PlotExpression),
+                Trigger.CreatePropertyTrigger(plot.Trellis.PageAxis, Elteno.Dxp.Application.Visuals.Axis.PropertyNames.PlotExpression),
+                Trigger.CreatePropertyTrigger(plot.Trellis.PanelAxis, Elteno.Dxp.Application.Visuals.Axis.PropertyNames.PlotExpression));
 
             // IsCyclic on either tree feeds the update button state, so both trees are watched.
             Trigger cyclicTrigger = Trigger.CreateCompositeTrigger(
@@ -178,7 +178,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
             var dendrogram = context.Target as DendrogramArea;
             // A tree area aligned left or right selects index 1 (the column settings). Any other
             // alignment selects index 0.
-            if (dendrogram.Alignment == Application.Visuals.Components.Alignment.Left || dendrogram.Alignment == Application.Visuals.Components.Alignment.Right)
+            if (dendrogram.Alignment == Elteno.Dxp.Application.Visuals.Components.Alignment.Left || dendrogram.Alignment == Elteno.Dxp.Application.Visuals.Components.Alignment.Right)
             {
                 this.orientationComboBox.SelectedIndex = 1;
                 return;

@@ -52,17 +52,17 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
             string defaultTableName;
             // A horizontal tree gets the column table name. Every other orientation gets the row
             // table name.
-            if (this.dendrogram.Orientation == Application.Layout.Orientation.Horizontal)
+            if (this.dendrogram.Orientation == Elteno.Dxp.Application.Layout.Orientation.Horizontal)
             {
                 defaultTableName =
-                    owner != null ? HeatMap.TruncateTitle(Application.Properties.Resources.HeatMapClusteringExportColumnTableName, owner.Title)
-                    : HeatMap.TruncateTitle(Application.Properties.Resources.HeatMapClusteringExportColumnTableName, Application.Properties.Resources.HeatMapDefaultTitle);
+                    owner != null ? HeatMap.TruncateTitle(Elteno.Dxp.Application.Properties.Resources.HeatMapClusteringExportColumnTableName, owner.Title)
+                    : HeatMap.TruncateTitle(Elteno.Dxp.Application.Properties.Resources.HeatMapClusteringExportColumnTableName, Elteno.Dxp.Application.Properties.Resources.HeatMapDefaultTitle);
             }
             else
             {
                 defaultTableName = owner != null
-                    ? HeatMap.TruncateTitle(Application.Properties.Resources.HeatMapClusteringExportRowTableName, owner.Title)
-                    : HeatMap.TruncateTitle(Application.Properties.Resources.HeatMapClusteringExportRowTableName, Application.Properties.Resources.HeatMapDefaultTitle);
+                    ? HeatMap.TruncateTitle(Elteno.Dxp.Application.Properties.Resources.HeatMapClusteringExportRowTableName, owner.Title)
+                    : HeatMap.TruncateTitle(Elteno.Dxp.Application.Properties.Resources.HeatMapClusteringExportRowTableName, Elteno.Dxp.Application.Properties.Resources.HeatMapDefaultTitle);
             }
 
             // Assigning a non-empty default raises TextChanged, which validates it and sets the OK

@@ -90,9 +90,9 @@ namespace Elteno.Dxp.Forms.Visuals.Plots {
 				radioButtonNone.Enabled = false;
 				showLabelsForPanel.Enabled = false;
 			} else {
-				radioButtonAll.Checked = adapter.LabelVisibility == LabelVisibility.AllLabels;
-				radioButtonMarked.Checked = adapter.LabelVisibility == LabelVisibility.MarkedLabels;
-				radioButtonNone.Checked = adapter.LabelVisibility == LabelVisibility.NoLabels;
+				radioButtonAll.Checked = adapter.LabelVisibility == LabelVisibility.All;
+				radioButtonMarked.Checked = adapter.LabelVisibility == LabelVisibility.Marked;
+				radioButtonNone.Checked = adapter.LabelVisibility == LabelVisibility.None;
 				bool otherLabelsVisible = adapter.AreOtherVisibleLabels();
 				bool labelWellDefined = adapter.LabelColumn.IsValid;
 				// Choosing which labels to show needs a valid label column or other visible
@@ -127,17 +127,17 @@ namespace Elteno.Dxp.Forms.Visuals.Plots {
 
 		private void RadioButtonAll_CheckedChanged(object sender, EventArgs e) {
 			if(IsUpdating) return;
-			SetLabelVisibility(LabelVisibility.AllLabels);
+			SetLabelVisibility(LabelVisibility.All);
 		}
 
 		private void RadioButtonMarked_CheckedChanged(object sender, EventArgs e) {
 			if(IsUpdating) return;
-			SetLabelVisibility(LabelVisibility.MarkedLabels);
+			SetLabelVisibility(LabelVisibility.Marked);
 		}
 
 		private void RadioButtonNone_CheckedChanged(object sender, EventArgs e) {
 			if(IsUpdating) return;
-			SetLabelVisibility(LabelVisibility.NoLabels);
+			SetLabelVisibility(LabelVisibility.None);
 		}
 
 		private void NumericUpDownMaxLabels_ValueChanged(object sender, EventArgs e) {

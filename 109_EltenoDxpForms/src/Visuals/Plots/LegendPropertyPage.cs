@@ -151,7 +151,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 			if (this.maxValuesPerLegendItemChanged)
 			{
 				AnalysisApplication.LogAction(
-					AnalysisAction.SetMaximumNumberOfValuesPerLegendItem,
+					AnalysisAction.ChangeMaxValuesPerLegendItem,
 					true,
 					this.oldMaxValuesPerLegendItem.ToString(),
 					this.legend.MaxValuesPerLegendItem.ToString(),

@@ -1,5 +1,3 @@
-using MapChart = Elteno.Dxp.Application.Visuals.Maps.MapChart;
-using MapChartLayerCollection = Elteno.Dxp.Application.Visuals.Maps.MapChartLayerCollection;
 namespace Elteno.Dxp.Forms.Visuals.Plots {
 	using System;
 	using System.ComponentModel;
@@ -13,6 +11,8 @@ namespace Elteno.Dxp.Forms.Visuals.Plots {
 	using Elteno.Dxp.Forms.Properties;
 	using Elteno.Dxp.Internal;
 	using Elteno.Dxp.Internal.Utilities;
+	using MapChart = Elteno.Dxp.Application.Visuals.Maps.MapChart;
+	using MapChartLayerCollection = Elteno.Dxp.Application.Visuals.Maps.MapChartLayerCollection;
 
 	/// <summary>
 	/// A property page for <see cref="MapChart"/> to adjust appearance.

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Windows.Forms;
 using Elteno.Dxp.Application;
 using Elteno.Dxp.Application.Visuals;
-using Elteno.Dxp.Application.Visuals.Legend;
+using static Elteno.Dxp.Application.Visuals.Legend;
 using Elteno.Dxp.Application.Visuals.Maps;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Forms.Properties;
@@ -44,7 +44,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 		public MapChartLegendPropertyPage(MapChart mapChart, string topicId)
 			: base(topicId)
 		{
-			Utilities.Robustness.ValidateArgumentNotNull("mapChart", mapChart);
+			Elteno.Dxp.Internal.Utilities.Robustness.ValidateArgumentNotNull("mapChart", mapChart);
 
 			this.mapChart = mapChart;
 
@@ -71,7 +71,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 			{
 				// Runs before the disposing check, so it also runs on a finalizer pass; it reads
 				// the live legend value as the new value.
-				AnalysisApplication.LogAction(AnalysisAction.MapChartLegendMaxValuesPerLegendItemChanged, true, oldMaxValuesPerLegendItem.ToString(), this.mapChart.Legend.MaxValuesPerLegendItem.ToString(), this.mapChart.Legend.GetAncestor<Visual>().TypeId.Name);
+				AnalysisApplication.LogAction(AnalysisAction.ChangeMaxValuesPerLegendItem, true, oldMaxValuesPerLegendItem.ToString(), this.mapChart.Legend.MaxValuesPerLegendItem.ToString(), this.mapChart.Legend.GetAncestor<Visual>().TypeId.Name);
 			}
 			if (disposing && (this.components != null))
 			{
@@ -126,7 +126,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 			MapChartDataLayer dataLayer = node.Tag as MapChartDataLayer;
 			if (dataLayer != null)
 			{
-				node.Text = Utilities.Localization.Format(Resources.MapChartLegendPropertyPage_LayerNodeTextFormat, dataLayer.Title, MapChartLayerTypeIdentifiers.GetLayerType(dataLayer).DisplayName);
+				node.Text = Elteno.Dxp.Internal.Utilities.Localization.Format(Resources.MapChartLegendPropertyPage_LayerNodeTextFormat, dataLayer.Title, MapChartLayerTypeIdentifiers.GetLayerType(dataLayer).DisplayName);
 				node.Checked = dataLayer.Visualization.Legend.Visible;
 				return;
 			}
@@ -134,7 +134,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 			WmsLayer webServiceLayer = node.Tag as WmsLayer;
 			if (webServiceLayer != null)
 			{
-				node.Text = Utilities.Localization.Format(Resources.MapChartLegendPropertyPage_LayerNodeTextFormat, webServiceLayer.Title, MapChartLayerTypeIdentifiers.GetLayerType(webServiceLayer).DisplayName);
+				node.Text = Elteno.Dxp.Internal.Utilities.Localization.Format(Resources.MapChartLegendPropertyPage_LayerNodeTextFormat, webServiceLayer.Title, MapChartLayerTypeIdentifiers.GetLayerType(webServiceLayer).DisplayName);
 				node.Checked = webServiceLayer.Legend.Visible;
 			}
 		}

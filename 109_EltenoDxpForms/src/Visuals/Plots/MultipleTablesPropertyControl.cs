@@ -2,7 +2,7 @@ using Elteno.Dxp.Application.Visuals;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Data.Exceptions;
 using Elteno.Dxp.Data.Expressions;
-using Elteno.Dxp.Data.Expressions.Visitors.Parsed.TypeCheck;
+using static Elteno.Dxp.Data.Expressions.Visitors.Parsed.TypeCheck;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.PropertyControls;
 using Elteno.Dxp.Internal;

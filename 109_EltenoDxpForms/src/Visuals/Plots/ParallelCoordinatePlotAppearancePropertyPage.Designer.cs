@@ -16,7 +16,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
     [Elteno.Dxp.Internal.DoNotUseOutsideAssemblyAttribute]
     class ParallelCoordinatePlotAppearancePropertyPage : PropertyPage
     {
-        readonly Application.Visuals.ParallelCoordinatePlot plot;
+        readonly Elteno.Dxp.Application.Visuals.ParallelCoordinatePlot plot;
         IDisposable transparencyHandler;
 
         /// <summary>
@@ -32,7 +32,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
         /// </summary>
         /// <param name="plot">The plot to edit.</param>
         /// <param name="topicId">The topicId to get help on.</param>
-        public ParallelCoordinatePlotAppearancePropertyPage(Application.Visuals.ParallelCoordinatePlot plot, string topicId)
+        public ParallelCoordinatePlotAppearancePropertyPage(Elteno.Dxp.Application.Visuals.ParallelCoordinatePlot plot, string topicId)
             : base(topicId)
         {
             Robustness.ValidateArgumentNotNull("plot", plot);
@@ -46,12 +46,12 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
             EventManager.AddEventHandler(UpdateControls,
                 Framework.DocumentModel.Trigger.CreateCompositeTrigger(new Trigger[] {
                         Framework.DocumentModel.Trigger.CreatePropertyTrigger(plot, new PropertyName[] {
-                                Application.Visuals.ParallelCoordinatePlot.PropertyNames.LineWidth,
-                                Application.Visuals.ParallelCoordinatePlot.PropertyNames.BreakOnEmpty,
-                                Application.Visuals.Visualization.PropertyNames.UseSeparateColorForMarkedItems,
+                                Elteno.Dxp.Application.Visuals.ParallelCoordinatePlot.PropertyNames.LineWidth,
+                                Elteno.Dxp.Application.Visuals.ParallelCoordinatePlot.PropertyNames.BreakOnEmpty,
+                                Elteno.Dxp.Application.Visuals.Visualization.PropertyNames.UseSeparateColorForMarkedItems,
                             }),
                             Framework.DocumentModel.Trigger.CreatePropertyTrigger(plot.Columns, new PropertyName[] {
-                                    Application.Visuals.ParallelCoordinatePlotColumnCollection.PropertyNames.ManualZoom,
+                                    Elteno.Dxp.Application.Visuals.ParallelCoordinatePlotColumnCollection.PropertyNames.ManualZoom,
                                 })
                     }
                 ));

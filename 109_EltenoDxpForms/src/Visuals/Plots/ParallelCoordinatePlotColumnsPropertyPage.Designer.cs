@@ -14,7 +14,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
     [Elteno.Dxp.Internal.DoNotUseOutsideAssemblyAttribute]
     class ParallelCoordinatePlotColumnsPropertyPage : PropertyPage
     {
-        Application.Visuals.ParallelCoordinatePlot plot;
+        Elteno.Dxp.Application.Visuals.ParallelCoordinatePlot plot;
         bool suppressUpdateFlag;
 
         /// <summary>
@@ -30,14 +30,14 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
         /// </summary>
         /// <param name="parallelCoordinatePlot">The plot to edit.</param>
         /// <param name="topicId">The topicId to get help on.</param>
-        public ParallelCoordinatePlotColumnsPropertyPage(Application.Visuals.ParallelCoordinatePlot parallelCoordinatePlot, string topicId)
+        public ParallelCoordinatePlotColumnsPropertyPage(Elteno.Dxp.Application.Visuals.ParallelCoordinatePlot parallelCoordinatePlot, string topicId)
             : base(topicId)
         {
             InitializeComponent();
             if (parallelCoordinatePlot == null)
                 return;
 
-            selectColumns.ColumnIncludePredicate = delegate(Data.IDataColumn dataColumn) { return dataColumn.Properties.DataType.IsSimple; };
+            selectColumns.ColumnIncludePredicate = delegate(Elteno.Dxp.Data.IDataColumn dataColumn) { return dataColumn.Properties.DataType.IsSimple; };
 
             plot = parallelCoordinatePlot;
 
@@ -45,10 +45,10 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
             EventManager.AddEventHandler(UpdateControls,
                 Trigger.CreateCompositeTrigger(new Trigger[] {
                         Framework.DocumentModel.Trigger.CreatePropertyTrigger(plot.Columns, new PropertyName[] {
-                                Application.Visuals.ParallelCoordinatePlotColumnCollection.PropertyNames.Items,
+                                Elteno.Dxp.Application.Visuals.ParallelCoordinatePlotColumnCollection.PropertyNames.Items,
                             }),
-                        Framework.DocumentModel.Trigger.CreateMutablePropertyTrigger<Data.DataTable>(plot.Data, Application.Visuals.VisualizationData.PropertyNames.DataTableReference,
-                            delegate(Data.DataTable dataTable) {
+                        Framework.DocumentModel.Trigger.CreateMutablePropertyTrigger<Elteno.Dxp.Data.DataTable>(plot.Data, Elteno.Dxp.Application.Visuals.VisualizationData.PropertyNames.DataTableReference,
+                            delegate(Elteno.Dxp.Data.DataTable dataTable) {
                                 return Framework.DocumentModel.Trigger.CreateCompositeTrigger(
                                     Framework.DocumentModel.Trigger.CreateSubTreeTrigger(dataTable.Columns, typeof(Data.DataColumn), new PropertyName[] {
                                             Data.DataColumn.PropertyNames.Name,
@@ -93,23 +93,23 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
         {
             if (plot != null)
             {
-                Data.DataTable dataTable = plot.Data.DataTableReference;
+                Elteno.Dxp.Data.DataTable dataTable = plot.Data.DataTableReference;
 
                 if (suppressUpdateFlag == false && dataTable != null)
                 {
                     selectColumns.Init(dataTable, PlotExpressions, false, true, plot.IsAggregationEnabled(), false,
-                        true, true, Application.Visuals.SelectColumns.SelectColumnsAdapter.AggregationTypeSupport.None);
+                        true, true, Elteno.Dxp.Application.Visuals.SelectColumns.SelectColumnsAdapter.AggregationTypeSupport.None);
                 }
             }
         }
 
-        private Data.Expressions.PlotExpressionParsed PlotExpressions
+        private Elteno.Dxp.Data.Expressions.PlotExpressionParsed PlotExpressions
         {
             get
             {
-                Data.Expressions.PlotExpressionParsed plotExpressionsParsed = Data.Expressions.PlotExpressionParsed.EmptyContinuous;
+                Elteno.Dxp.Data.Expressions.PlotExpressionParsed plotExpressionsParsed = Elteno.Dxp.Data.Expressions.PlotExpressionParsed.EmptyContinuous;
 
-                foreach (Application.Visuals.ParallelCoordinatePlotColumn column in plot.Columns)
+                foreach (Elteno.Dxp.Application.Visuals.ParallelCoordinatePlotColumn column in plot.Columns)
                 {
                     plotExpressionsParsed = plotExpressionsParsed.Add(column.PlotExpressionParsed);
                 }
@@ -124,7 +124,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 
             plot.Columns.Transactions.ExecuteTransaction(delegate()
                 {
-                    Application.Visuals.ParallelCoordinatePlotColumn activeColumn = plot.Columns.ActivePlotColumnReference;
+                    Elteno.Dxp.Application.Visuals.ParallelCoordinatePlotColumn activeColumn = plot.Columns.ActivePlotColumnReference;
                     string activeColumnName = string.Empty;
                     if (activeColumn != null)
                     {
@@ -132,11 +132,11 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
                     }
 
                     plot.Columns.Clear();
-                    foreach (Data.Expressions.AxisExpressionParsed axisExpressionParsed in selectColumns.Expressions.AxisExpressions)
+                    foreach (Elteno.Dxp.Data.Expressions.AxisExpressionParsed axisExpressionParsed in selectColumns.Expressions.AxisExpressions)
                     {
-                        Application.Visuals.ParallelCoordinatePlotColumn column = new Application.Visuals.ParallelCoordinatePlotColumn(axisExpressionParsed);
+                        Elteno.Dxp.Application.Visuals.ParallelCoordinatePlotColumn column = new Elteno.Dxp.Application.Visuals.ParallelCoordinatePlotColumn(axisExpressionParsed);
                         plot.Columns.Add(column);
-                        Application.Visuals.PlotHeuristics.ChangeColumnExpression(column, axisExpressionParsed);
+                        Elteno.Dxp.Application.Visuals.PlotHeuristics.ChangeColumnExpression(column, axisExpressionParsed);
                         if (axisExpressionParsed.FirstColumnNameQualified.Name == activeColumnName)
                         {
                             plot.Columns.ActivePlotColumnReference = column;
@@ -156,11 +156,11 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
             {
                 plot.Columns.Transactions.ExecuteTransaction(delegate()
                     {
-                        foreach (Data.Expressions.AxisExpressionParsed axisExpressionParsed in e.Expressions.AxisExpressions)
+                        foreach (Elteno.Dxp.Data.Expressions.AxisExpressionParsed axisExpressionParsed in e.Expressions.AxisExpressions)
                         {
-                            Application.Visuals.ParallelCoordinatePlotColumn column = new Application.Visuals.ParallelCoordinatePlotColumn(axisExpressionParsed);
+                            Elteno.Dxp.Application.Visuals.ParallelCoordinatePlotColumn column = new Elteno.Dxp.Application.Visuals.ParallelCoordinatePlotColumn(axisExpressionParsed);
                             plot.Columns.Add(column);
-                            Application.Visuals.PlotHeuristics.ChangeColumnExpression(column, axisExpressionParsed);
+                            Elteno.Dxp.Application.Visuals.PlotHeuristics.ChangeColumnExpression(column, axisExpressionParsed);
                         }
                     });
             }

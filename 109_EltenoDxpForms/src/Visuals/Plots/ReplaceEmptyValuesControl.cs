@@ -119,7 +119,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
                 return HeatMapEmptyValueReplacementType.RowInterpolation;
             }
 
-            throw Utilities.ExceptionHelper.InvalidOperation("Unrecognized empty value replacement type: '{0}'.", evr);
+            throw Elteno.Dxp.Internal.Utilities.ExceptionHelper.InvalidOperation("Unrecognized empty value replacement type: '{0}'.", evr);
         }
 
         /// <summary>
@@ -188,7 +188,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
                     SetTextBox(evrEnum, null);
                     break;
                 default:
-                    throw Utilities.ExceptionHelper.InvalidOperation("Enum value '{0}' is not implemented.", evrEnum);
+                    throw Elteno.Dxp.Internal.Utilities.ExceptionHelper.InvalidOperation("Enum value '{0}' is not implemented.", evrEnum);
             }
 
             NotifySettingsChange();
@@ -284,7 +284,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
                             return HeatMapEmptyValueReplacementRowInterpolation.DisplayName;
                     }
 
-                    throw Utilities.ExceptionHelper.InvalidOperation("Enum value '{0}' is not implemented.", this.value);
+                    throw Elteno.Dxp.Internal.Utilities.ExceptionHelper.InvalidOperation("Enum value '{0}' is not implemented.", this.value);
                 }
             }
 

@@ -1,3 +1,4 @@
+using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Application.Visuals;
 using Elteno.Dxp.Application.Visuals.Components;
 namespace Elteno.Dxp.Forms.Visuals.Plots {
@@ -12,8 +13,8 @@ namespace Elteno.Dxp.Forms.Visuals.Plots {
     using Internals;
     using Internals.Visuals.Plots;
     using log4net;
-    using Application.Visuals;
-    using Application.Visuals.Components;
+    using Elteno.Dxp.Application.Visuals;
+    using Elteno.Dxp.Application.Visuals.Components;
     using Data;
     using Framework.DocumentModel;
     using Properties;
@@ -21,7 +22,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots {
     using Forms.BaseClasses.Visuals;
     using Utilities.Discovery;
     using Utilities.Renderer;
-    using Data.Expressions;
+    using Elteno.Dxp.Data.Expressions;
 
     /// <summary>
     /// Property page for configuring a scale axis
@@ -229,7 +230,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots {
             this.reverseCheckBox.Checked = this.axisBase.Reversed;
 
             if (this.logScaleCheckBox.Visible) {
-                this.logScaleCheckBox.Checked = this.axisBase.TransformType == AxisTransformType.Logarithmic;
+                this.logScaleCheckBox.Checked = this.axisBase.TransformType == AxisTransformType.Log10;
                 this.logScaleCheckBox.Enabled = this.axisBase.IsNumericAxis || this.logScaleCheckBox.Checked;
             }
             this.settingsButton.Enabled = AxisAdvancedSettingsDialog.CanEdit(this.axisBase) && (((IDataAxis)this.axisBase).Configuration.SupportsAxisModes 
@@ -512,7 +513,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots {
                 return;
             }
 
-            this.axisBase.TransformType = logScaleCheckBox.Checked ? AxisTransformType.Logarithmic : AxisTransformType.Linear;
+            this.axisBase.TransformType = logScaleCheckBox.Checked ? AxisTransformType.Log10 : AxisTransformType.None;
         }
 
         /// <summary>

@@ -84,8 +84,8 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
             this.axis.Scale.Transactions.ExecuteTransaction(()=>
                                                     {
                 this.axis.IndexedTransformType[this.scaleDock] = this.logScaleCheckBox.Checked
-                                                                     ? AxisTransformType.Logarithmic
-                                                                     : AxisTransformType.Linear;
+                                                                     ? AxisTransformType.Log10
+                                                                     : AxisTransformType.None;
             return;
             });
         }
@@ -130,7 +130,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 
                 this.reverseCheckBox.Checked = this.axis.IndexedReversed[this.scaleDock];
 
-                this.logScaleCheckBox.Checked = this.axis.IndexedTransformType[this.scaleDock] == AxisTransformType.Logarithmic;
+                this.logScaleCheckBox.Checked = this.axis.IndexedTransformType[this.scaleDock] == AxisTransformType.Log10;
             }
             finally
             {

@@ -297,7 +297,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 		{
 			get
 			{
-				return axis.IndexedTransformType[selectedScaleCategoryKey ?? CategoryKey.Empty] == AxisTransformType.Logarithmic;
+				return axis.IndexedTransformType[selectedScaleCategoryKey ?? CategoryKey.Empty] == AxisTransformType.Log10;
 			}
 		}
 

@@ -241,7 +241,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 			// True only for pie markers on a scatter layer with at least one of category, value or
 			// percentage labels turned on.
 			return IsScatterLayer()
-				   && scatterLayer.MarkerClass == MarkerClass.Pie
+				   && scatterLayer.MarkerClass == MarkerClass.Chart
 				   &&
 				   (scatterLayer.PieMarker.VisualAttributes.LabelCategory ||
 					scatterLayer.PieMarker.VisualAttributes.LabelValue ||
@@ -308,7 +308,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 			// The marker class is read once when the trigger is built; a later switch to or from
 			// pie is not seen until triggers are rebuilt.
 			var pieChartMarkerTrigger = Trigger.NeverTrigger;
-			if (scatterLayer.MarkerClass == MarkerClass.Pie)
+			if (scatterLayer.MarkerClass == MarkerClass.Chart)
 				pieChartMarkerTrigger = Trigger.CreatePropertyTrigger(scatterLayer.PieMarker.VisualAttributes,
 																	   PieChartVisualAttributes.PropertyNames.LabelCategory,
 																	   PieChartVisualAttributes.PropertyNames.LabelValue,

@@ -211,7 +211,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 			// Pie mode cannot be chosen when the marker-by expression contains the row number. It
 			// stays enabled while the layer is already a pie, so the current mode remains
 			// selectable.
-			if (layer.MarkerClass != MarkerClass.Pie)
+			if (layer.MarkerClass != MarkerClass.Chart)
 			{
 				if (layer.MarkerByAxis.PlotExpression.ContainsRowNumber())
 					modePieRadioButton.Enabled = false;
@@ -224,13 +224,13 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 			// Fixed mode requires an empty shape expression and no pending "by column" choice.
 			// Picking "by column" sets no expression by itself, so showShapeBy keeps that mode
 			// selected until a column is dropped on the axis.
-			modeFixedRadioButton.Checked = layer.MarkerClass == MarkerClass.BasicMarker &&
+			modeFixedRadioButton.Checked = layer.MarkerClass == MarkerClass.Simple &&
 				layer.ShapeAxis.PlotExpression.IsEmpty &&
 				showShapeBy == false;
-			var showShapeByNow = (layer.MarkerClass == MarkerClass.BasicMarker &&
+			var showShapeByNow = (layer.MarkerClass == MarkerClass.Simple &&
 				(!layer.ShapeAxis.PlotExpression.IsEmpty || showShapeBy));
 			modeByColumnRadioButton.Checked = showShapeByNow;
-			modePieRadioButton.Checked = layer.MarkerClass == MarkerClass.Pie;
+			modePieRadioButton.Checked = layer.MarkerClass == MarkerClass.Chart;
 			modeTilesRadioButton.Checked = layer.MarkerClass == MarkerClass.Tile;
 
 			fixedGroupBox.Visible = modeFixedRadioButton.Checked;
@@ -324,7 +324,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 				// together, so observers never see basic markers with the old expression.
 				layer.Transactions.ExecuteTransaction(() =>
 				{
-					layer.MarkerClass = MarkerClass.BasicMarker;
+					layer.MarkerClass = MarkerClass.Simple;
 					layer.ShapeAxis.PlotExpression = Elteno.Dxp.Data.Expressions.PlotExpressionParsed.EmptyCategorical;
 				});
 				// showShapeBy is page state, not a document property, so no trigger fires for it
@@ -334,14 +334,14 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 			else if (modeByColumnRadioButton.Checked)
 			{
 				showShapeBy = true;
-				layer.MarkerClass = MarkerClass.BasicMarker;
+				layer.MarkerClass = MarkerClass.Simple;
 				// The marker class may already be BasicMarker, in which case setting it raises no
 				// trigger. The explicit refresh shows the column group anyway.
 				OnUpdateControls();
 			}
 			else if (modePieRadioButton.Checked)
 			{
-				layer.MarkerClass = MarkerClass.Pie;
+				layer.MarkerClass = MarkerClass.Chart;
 			}
 			else if (modeTilesRadioButton.Checked)
 			{

@@ -19,7 +19,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
     /// </summary>
     [System.ComponentModel.DesignTimeVisible(false)]
     [DoNotUseOutsideAssembly]
-    internal class ScatterPlotMarkerSizePropertyPage : Forms.PropertyPage, IMessageFilter
+    internal class ScatterPlotMarkerSizePropertyPage : Visuals.PropertyPage, IMessageFilter
     {
         private const float maxSize = 100f;
 
@@ -508,7 +508,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
                 // Hierarchy columns parse through the hierarchy's continuous-range formatter,
                 // other columns through the row mapper's formatter; the axis formatter is used
                 // only when there is no column.
-                if (column.Properties.ColumnType == ColumnType.DataColumnWithHierarchy && DataColumn.GetImplementationHierarchy(column) is CxxDataHierarchyImpl) {
+                if (column.Properties.ColumnType == DataColumnType.Hierarchy && DataColumn.GetImplementationHierarchy(column) is CxxDataHierarchyImpl) {
                     usedFormatter = ((CxxDataHierarchyImpl) DataColumn.GetImplementationHierarchy(column)).GetContinuousRangeFormatter();
                 }
                 else

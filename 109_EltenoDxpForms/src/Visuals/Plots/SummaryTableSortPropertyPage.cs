@@ -31,7 +31,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots {
 
 		public SummaryTableSortPropertyPage(SummaryTable plot, string topicId) : base(topicId) {
 			InitializeComponent();
-			Utilities.Robustness.ValidateArgumentNotNull("plot", plot);
+			Elteno.Dxp.Internal.Utilities.Robustness.ValidateArgumentNotNull("plot", plot);
 			this.plot = plot;
 			EventManager.AddEventHandler(UpdateControls,
 				Trigger.CreatePropertyTrigger(this.plot.SortColumns, SummaryTableSortColumnCollection.PropertyNames.Items)
@@ -74,8 +74,8 @@ namespace Elteno.Dxp.Forms.Visuals.Plots {
 
 			Ascending.Enabled = true;
 			Descending.Enabled = true;
-			Ascending.Checked = plot.SortColumns[0].SortOrder == SortOrder.Asc;
-			Descending.Checked = plot.SortColumns[0].SortOrder == SortOrder.Desc;
+			Ascending.Checked = plot.SortColumns[0].SortOrder == SortOrder.Ascending;
+			Descending.Checked = plot.SortColumns[0].SortOrder == SortOrder.Descending;
 			// FindString does a prefix match, so a method name that starts another name's text may
 			// select the earlier item.
 			int idx = SortByColumn.FindString(selectedSortByColumn, 0);
@@ -111,7 +111,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots {
 		}
 
 		private SortOrder GetSortOrder() {
-			return Ascending.Checked ? SortOrder.Asc : SortOrder.Desc;
+			return Ascending.Checked ? SortOrder.Ascending : SortOrder.Descending;
 		}
 
 		/// <summary>

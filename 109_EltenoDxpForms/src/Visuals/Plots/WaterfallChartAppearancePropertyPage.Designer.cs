@@ -31,7 +31,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 		    this.useSeparateColorForMarkedItems = new System.Windows.Forms.CheckBox();
 		    this.sortBlocksCheckBox = new System.Windows.Forms.CheckBox();
 		    this.reverseBlockOrderCheckBox = new System.Windows.Forms.CheckBox();
-		    this.sortingLabel = new Elteno.Dxp.Forms.Controls.LabelWithDivider();
+		    this.sortingLabel = new Elteno.Dxp.Forms.Visuals.LabelWithDivider();
 		    this.connectingLinesColorLabel = new System.Windows.Forms.Label();
 		    this.showConnectingLinesCheckBox = new System.Windows.Forms.CheckBox();
 		    this.connectingLinesColorComboBox = new Elteno.Dxp.Forms.Controls.ColorComboBox();

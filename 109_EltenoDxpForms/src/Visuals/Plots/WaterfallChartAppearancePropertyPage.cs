@@ -136,9 +136,9 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 
 			// Any one of the four trellis flags checks the master box, so a partial selection
 			// still shows it checked; unchecking it clears all four at once.
-			waterfallOverTrellisCheckBox.Checked = (plot.WaterfallOver & (WaterfallOver.Rows | WaterfallOver.Columns | WaterfallOver.Page | WaterfallOver.Panel)) != 0;
-			waterfallOverTrellisPanelsCheckBox.Checked = plot.WaterfallOver.HasFlag(WaterfallOver.Panel);
-			waterfallOverTrellisPagesCheckBox.Checked = plot.WaterfallOver.HasFlag(WaterfallOver.Page);
+			waterfallOverTrellisCheckBox.Checked = (plot.WaterfallOver & (WaterfallOver.Rows | WaterfallOver.Columns | WaterfallOver.Pages | WaterfallOver.Panels)) != 0;
+			waterfallOverTrellisPanelsCheckBox.Checked = plot.WaterfallOver.HasFlag(WaterfallOver.Panels);
+			waterfallOverTrellisPagesCheckBox.Checked = plot.WaterfallOver.HasFlag(WaterfallOver.Pages);
 			waterfalloverTrellisColumnsCheckBox.Checked = plot.WaterfallOver.HasFlag(WaterfallOver.Columns);
 			waterfallOverTrellisRowsCheckBox.Checked = plot.WaterfallOver.HasFlag(WaterfallOver.Rows);
 			useSeparateColorForMarkedItems.Checked = plot.UseSeparateColorForMarkedItems;
@@ -308,12 +308,12 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 
 			if (waterfallOverTrellisPanelsCheckBox.Checked)
 			{
-				waterfallOver |= WaterfallOver.Panel;
+				waterfallOver |= WaterfallOver.Panels;
 			}
 
 			if (waterfallOverTrellisPagesCheckBox.Checked)
 			{
-				waterfallOver |= WaterfallOver.Page;
+				waterfallOver |= WaterfallOver.Pages;
 			}
 
 			if (waterfallOverTrellisRowsCheckBox.Checked)
@@ -340,11 +340,11 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 	        {
                 // Changes only the trellis flags and keeps the Category and Color flags as they
                 // are.
-                plot.WaterfallOver |= WaterfallOver.Rows | WaterfallOver.Columns | WaterfallOver.Page | WaterfallOver.Panel;
+                plot.WaterfallOver |= WaterfallOver.Rows | WaterfallOver.Columns | WaterfallOver.Pages | WaterfallOver.Panels;
             }
 	        else
 	        {
-                plot.WaterfallOver &= ~(WaterfallOver.Rows | WaterfallOver.Columns | WaterfallOver.Page | WaterfallOver.Panel);
+                plot.WaterfallOver &= ~(WaterfallOver.Rows | WaterfallOver.Columns | WaterfallOver.Pages | WaterfallOver.Panels);
 	        }
 	    }
 

@@ -39,7 +39,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 		public WaterfallChartLabelsPropertyPage(WaterfallChart plot, string topicId)
 			: base(topicId)
 		{
-			Utilities.Robustness.ValidateArgumentNotNull("plot", plot);
+			Elteno.Dxp.Internal.Utilities.Robustness.ValidateArgumentNotNull("plot", plot);
 
 			// Assigned before the controls are built, so a handler raised during
 			// InitializeComponent reads a non-null plot.
@@ -93,7 +93,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 			base.OnUpdateControls();
 
 			radioButtonNone.Checked = this.plot.LabelVisibility == LabelVisibility.None;
-			radioButtonMarked.Checked = this.plot.LabelVisibility == LabelVisibility.OnlyMarked;
+			radioButtonMarked.Checked = this.plot.LabelVisibility == LabelVisibility.Marked;
 			radioButtonAll.Checked = this.plot.LabelVisibility == LabelVisibility.All;
 
 			radioButtonHorizontal.Checked = this.plot.LabelOrientation == LabelOrientation.Horizontal;
@@ -167,9 +167,9 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 		private void RadioButtonMarkedCheckedChanged(object sender, EventArgs e)
 		{
 			if (IsUpdating) return;
-			if (plot.LabelVisibility != LabelVisibility.OnlyMarked)
+			if (plot.LabelVisibility != LabelVisibility.Marked)
 			{
-				plot.LabelVisibility = LabelVisibility.OnlyMarked;
+				plot.LabelVisibility = LabelVisibility.Marked;
 			}
 		}
 

@@ -45,7 +45,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 		public WaterfallTotalBarPropertyPage(WaterfallChart plot, string topicId)
 			: base(topicId)
 		{
-			Utilities.Robustness.ValidateArgumentNotNull("plot", plot);
+			Elteno.Dxp.Internal.Utilities.Robustness.ValidateArgumentNotNull("plot", plot);
 
 			this.plot = plot;
 			this.InitializeComponent();

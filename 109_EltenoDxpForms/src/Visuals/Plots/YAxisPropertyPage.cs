@@ -388,7 +388,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 
             // Display Options
             reverseCheckBox.Checked = axis.Reversed;
-            logScaleCheckBox.Checked = axis.TransformType == AxisTransformType.Logarithmic;
+            logScaleCheckBox.Checked = axis.TransformType == AxisTransformType.Log10;
             // The log box stays enabled on a non-numeric axis while log is already on, so the user
             // can still turn it off.
             logScaleCheckBox.Enabled = axis.IsNumericAxis || logScaleCheckBox.Checked;
@@ -596,7 +596,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
             if (key != null)
             {
                 AxisTransformType transformType = axis.IndexedTransformType[key];
-                individualLogScaleCheckBox.Checked = transformType == AxisTransformType.Logarithmic;
+                individualLogScaleCheckBox.Checked = transformType == AxisTransformType.Log10;
                 // Checked and CheckState are both set so that an indeterminate state left by the
                 // no-selection case is cleared.
                 individualLogScaleCheckBox.CheckState = individualLogScaleCheckBox.Checked ? CheckState.Checked : CheckState.Unchecked;
@@ -610,7 +610,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
                 // The shared value is shown only when every indexed entry agrees.
                 if (axis.IndexedTransformType.ContainsSameValue())
                 {
-                    logCheckState = axis.TransformType == AxisTransformType.Logarithmic ? CheckState.Checked : CheckState.Unchecked;
+                    logCheckState = axis.TransformType == AxisTransformType.Log10 ? CheckState.Checked : CheckState.Unchecked;
                 }
                 individualLogScaleCheckBox.CheckState = logCheckState;
 
@@ -795,7 +795,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
                     var selectedKey = scaleSettingsComboBox.SelectedEntry;
                     if (selectedKey == null)
                     {
-                        var transform = useLogScale ? AxisTransformType.Logarithmic : AxisTransformType.None;
+                        var transform = useLogScale ? AxisTransformType.Log10 : AxisTransformType.None;
                         axis.Transactions.ExecuteTransaction(() =>
                             {
                                 axis.IndexedTransformType.Clear();
@@ -804,7 +804,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
                     }
                     else
                     {
-                        AxisTransformType transformType = useLogScale ? AxisTransformType.Logarithmic : AxisTransformType.None;
+                        AxisTransformType transformType = useLogScale ? AxisTransformType.Log10 : AxisTransformType.None;
                         axis.IndexedTransformType[selectedKey] = transformType;
                     }
                 });
@@ -881,7 +881,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 		{
             if (IsUpdating) return;
 
-            axis.TransformType = logScaleCheckBox.Checked ? AxisTransformType.Logarithmic : AxisTransformType.None;
+            axis.TransformType = logScaleCheckBox.Checked ? AxisTransformType.Log10 : AxisTransformType.None;
 		}
 
 		private void reverseCheckBox_CheckedChanged(object sender, EventArgs e)

@@ -6,6 +6,7 @@ namespace Elteno.Dxp.Forms.WebView.Plots
 	using System.IO;
 	using System.Linq;
 	using System.Windows.Forms;
+	using Panel = System.Windows.Forms.Panel;
 	using Elteno.Dxp.Application.Extension.CustomLicense;
 	using Elteno.Dxp.Application.Extension;
 	using Elteno.Dxp.Application.Filters;

@@ -7,6 +7,7 @@ using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Windows.Forms;
+using Panel = System.Windows.Forms.Panel;
 using Elteno.Dxp.Application;
 using Elteno.Dxp.Application.Layouts;
 using Elteno.Dxp.Data.Access;

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data;
 using System.Windows.Forms;
+using Panel = System.Windows.Forms.Panel;
 using log4net;
 using Elteno.Dxp.Application;
 using Elteno.Dxp.Application.Mods;

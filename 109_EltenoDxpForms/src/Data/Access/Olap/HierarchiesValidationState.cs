@@ -5,6 +5,7 @@ using System.Windows.Forms;
 using Elteno.Dxp.Data.Access.Adapters.Hierarchy;
 using Elteno.Dxp.Forms.Properties;
 using Elteno.Dxp.Internal;
+using Elteno.Dxp.Shared;
 
 namespace Elteno.Dxp.Forms.Data.Access.Olap
 {
@@ -50,7 +51,7 @@ namespace Elteno.Dxp.Forms.Data.Access.Olap
                 {
                     if (!string.IsNullOrEmpty(invalidNode.ErrorMessage))
                     {
-                        var validationMessage = Utilities.Localization.Format(
+                        var validationMessage = Elteno.Dxp.Internal.Utilities.Localization.Format(
                             Resources.CubeVirtualJoinViewsValidationMessagePattern,
                             invalidNode.Caption, invalidNode.ErrorMessage);
                         validationMessages.Add(validationMessage.ReplaceOrdinal(Environment.NewLine,

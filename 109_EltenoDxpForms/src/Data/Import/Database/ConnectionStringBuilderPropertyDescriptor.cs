@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Data.Common;
 
 using Elteno.Dxp.Internal;
+using Elteno.Dxp.Shared;
 
 namespace Elteno.Dxp.Forms.Data.Import.Database {
 	/// <summary>

@@ -261,7 +261,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner.Cache
 			foreach (CachedDataSourceColumn column in expression.Columns)
 			{
 				//Datatype is unknown
-				if (column.DataType == ExternalDataType.UnknownDataType)
+				if (column.DataType == ExternalDataType.Undefined)
 				{
 					dataType = ColumnElementDataType.Undefined;
 					return false;

@@ -66,12 +66,12 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner.Cache
                         return global::Elteno.Dxp.Forms.Properties.Resources.ColumnString;
                     case ExternalDataType.Integer:
                         return global::Elteno.Dxp.Forms.Properties.Resources.ColumnInteger;
-                    case ExternalDataType.Long:
+                    case ExternalDataType.LongInteger:
                         return global::Elteno.Dxp.Forms.Properties.Resources.ColumnInteger;
-                    case ExternalDataType.Decimal:
-                    case ExternalDataType.Double:
+                    case ExternalDataType.Currency:
+                    case ExternalDataType.Real:
                         return global::Elteno.Dxp.Forms.Properties.Resources.ColumnReal;
-                    case ExternalDataType.Float:
+                    case ExternalDataType.SingleReal:
                         return global::Elteno.Dxp.Forms.Properties.Resources.ColumnReal;
                     case ExternalDataType.Date:
                         return global::Elteno.Dxp.Forms.Properties.Resources.ColumnDate;
@@ -83,7 +83,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner.Cache
                         return global::Elteno.Dxp.Forms.Properties.Resources.ColumnClob;
                     case ExternalDataType.Blob:
                         return global::Elteno.Dxp.Forms.Properties.Resources.ColumnBlob;
-                    case ExternalDataType.Unknown:
+                    case ExternalDataType.Undefined:
                         return global::Elteno.Dxp.Forms.Properties.Resources.ColumnUnknown;
                     default:
                         // A new ExternalDataType value with no case here makes Icon throw; add a

@@ -154,25 +154,25 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner.Cache
             // Items built here have no parent reference and find it lazily through Parent.
             switch (item.ElementType)
             {
-                case DataSourceItemType.Schema:
+                case DataSourceItemType.DataSourceSchema:
                     return new CachedDataSourceSchema(cache, (DataSourceSchema)item);
 
-                case DataSourceItemType.Catalog:
+                case DataSourceItemType.DataSourceCatalog:
                     return new CachedDataSourceCatalog(cache, (DataSourceCatalog)item);
 
-                case DataSourceItemType.Table:
+                case DataSourceItemType.DataSourceTable:
                     return new CachedDataSourceTable(cache, (DataSourceTable)item);
 
-                case DataSourceItemType.TableAlias:
+                case DataSourceItemType.DataSourceTableAlias:
                     return new CachedDataSourceTableAlias(cache, (DataSourceTableAlias)item);
 
-                case DataSourceItemType.Procedure:
+                case DataSourceItemType.DataSourceProcedure:
                     return new CachedDataSourceProcedure(cache, (DataSourceProcedure)item);
 
-                case DataSourceItemType.Column:
+                case DataSourceItemType.DataSourceColumn:
                     return new CachedDataSourceColumn(cache, (DataSourceColumn)item);
 
-                case DataSourceItemType.ProcedureColumn:
+                case DataSourceItemType.DataSourceProcedureColumn:
                     return new CachedDataSourceProcedureColumn(cache, (DataSourceProcedureColumn)item);
 
                 default:

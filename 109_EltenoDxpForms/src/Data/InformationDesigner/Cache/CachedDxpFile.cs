@@ -24,7 +24,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner.Cache
         {
             // Only DXP file entries are accepted, which keeps Id, Name and Path consistent with
             // library file semantics.
-            if (libraryEntry.ItemType.Type != InternalLibraryItemType.KnownType.DxpFile)
+            if (libraryEntry.ItemType.Type != InternalLibraryItemType.KnownType.AnalysisDxp)
             {
                 throw ExceptionHelper.InvalidOperation("The entry is not a dxp file");
             }

@@ -662,7 +662,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner.Cache
             // filtering on a BLOB/CLOB is never a good idea
             foreach (CachedColumnElement column in GetColumns())
             {
-                if (column.DataType == ColumnElementDataType.BinaryLargeObject || column.DataType == ColumnElementDataType.CharacterLargeObject || column.DataType == ColumnElementDataType.XML)
+                if (column.DataType == ColumnElementDataType.Blob || column.DataType == ColumnElementDataType.Clob || column.DataType == ColumnElementDataType.XML)
                 {
                     columns.Remove(column);
                 }
@@ -702,7 +702,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner.Cache
             // filtering on a BLOB/CLOB is never a good idea
             foreach (CachedColumnElement column in GetColumns())
             {
-                if (column.DataType == ColumnElementDataType.BinaryLargeObject || column.DataType == ColumnElementDataType.CharacterLargeObject || column.DataType == ColumnElementDataType.XML)
+                if (column.DataType == ColumnElementDataType.Blob || column.DataType == ColumnElementDataType.Clob || column.DataType == ColumnElementDataType.XML)
                 {
                     columns.Remove(column);
                 }

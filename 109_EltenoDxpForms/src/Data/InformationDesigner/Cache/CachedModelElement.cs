@@ -286,7 +286,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner.Cache
                     return ElementType.Procedure;
                 case InternalLibraryItemType.KnownType.Folder:
                     return ElementType.Folder;
-                case InternalLibraryItemType.KnownType.Datasource:
+                case InternalLibraryItemType.KnownType.DataSource:
                     return ElementType.DataSource;
                 default:
                     // Any library type not listed here, including one added later, throws
@@ -418,7 +418,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner.Cache
                     return new CachedProcedureElement(cache, libraryItem);
                 case InternalLibraryItemType.KnownType.InformationLink:
                     return new CachedInformationLinkElement(cache, libraryItem);
-                case InternalLibraryItemType.KnownType.Datasource:
+                case InternalLibraryItemType.KnownType.DataSource:
                     return new CachedDataSource(cache, libraryItem);
 
                 case InternalLibraryItemType.KnownType.Column:

@@ -5,6 +5,7 @@ using System.Text.RegularExpressions;
 using Elteno.Dxp.Forms.Properties;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
+using Elteno.Dxp.Shared;
 
 namespace Elteno.Dxp.Forms.Data.InformationDesigner.Cache
 {

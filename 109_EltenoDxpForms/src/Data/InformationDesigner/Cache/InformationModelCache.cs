@@ -272,7 +272,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner.Cache
 			// Thrown after the dictionary was cleared, so the kept placeholders are lost when the
 			// server has no types.
 			if (dataSourceTypes.Count == 0)
-				throw new InformationModelException(InformationModelExceptionFaultCode.ServerError,
+				throw new InformationModelException(InformationModelExceptionFaultCode.InternalError,
 					"There are no data source types on the server.");
 
 			foreach (var t in toKeep)

@@ -231,7 +231,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner.Cache
 				{
 					// A validation failure, such as a pattern the server rejects, shows no message
 					// and leaves the result empty.
-					if (ex.FaultCode != InformationModelExceptionFaultCode.ValidationFailed)
+					if (ex.FaultCode != InformationModelExceptionFaultCode.ValidationError)
 					{
 						if (ex.FaultCode == InformationModelExceptionFaultCode.CommunicationError)
 							DesignerForm.ShowConnectionLostMessage(ex);

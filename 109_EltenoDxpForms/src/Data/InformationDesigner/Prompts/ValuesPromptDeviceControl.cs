@@ -5,13 +5,14 @@ using System.Windows.Forms;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Data.InformationModel;
 using Elteno.Dxp.Data.InformationModel.Prompts;
-using Elteno.Dxp.Web.Actions.Services;
+using static Elteno.Dxp.Web.Actions.Services;
 using Elteno.Dxp.Framework.Services;
 using Elteno.Dxp.Forms.Properties;
-using Elteno.Dxp.Web.Actions.Services;
+using static Elteno.Dxp.Web.Actions.Services;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Application;
+using DataValue = Elteno.Dxp.Data.InformationModel.Prompts.DataValue;
 
 namespace Elteno.Dxp.Forms.Data.InformationDesigner.Prompts {
 	[DesignTimeVisible(false)]

@@ -1,7 +1,7 @@
 using System.Windows.Forms;
 using System.Drawing.Printing;
 
-using Elteno.Dxp.Framework.Persistence.FileFormat.Content;
+using static Elteno.Dxp.Framework.Persistence.FileFormat.Content;
 using Elteno.Dxp.Forms.Visuals.Export.Pdf.Settings;
 using Elteno.Dxp.Application.Export.Pdf;
 using Elteno.Dxp.Application.Visuals;

@@ -171,7 +171,7 @@ namespace Elteno.Dxp.Forms.Visuals.Export.Pdf
         {
             switch (section.SectionType)
             {
-                case HeaderFooterSectionType.CustomText:
+                case HeaderFooterSectionType.Text:
                     sectionCombo.SelectedIndex = 0;
                     // Only custom text restores the box text; for the other types the box keeps
                     // its previous contents.
@@ -208,7 +208,7 @@ namespace Elteno.Dxp.Forms.Visuals.Export.Pdf
             var sectionType = (sectionTypeCombo.SelectedItem as HeaderFooterSectionTypePresentation).SectionType;
             switch (sectionType)
             {
-                case HeaderFooterSectionType.CustomText:
+                case HeaderFooterSectionType.Text:
                     return new HeaderFooterSection(customTextTextBox.Text);
                 case HeaderFooterSectionType.Title:
                     return new HeaderFooterSection(HeaderFooterSectionType.Title);
@@ -268,15 +268,15 @@ namespace Elteno.Dxp.Forms.Visuals.Export.Pdf
             {
                 // The text box is editable only while CustomText is selected; Settings treats a
                 // disabled box as a section that has content.
-                textBoxLeft.Enabled = (value.SectionType == HeaderFooterSectionType.CustomText);
+                textBoxLeft.Enabled = (value.SectionType == HeaderFooterSectionType.Text);
             }
             else if (sender == comboBoxCenter)
             {
-                textBoxCenter.Enabled = (value.SectionType == HeaderFooterSectionType.CustomText);
+                textBoxCenter.Enabled = (value.SectionType == HeaderFooterSectionType.Text);
             }
             else if (sender == comboBoxRight)
             {
-                textBoxRight.Enabled = (value.SectionType == HeaderFooterSectionType.CustomText);
+                textBoxRight.Enabled = (value.SectionType == HeaderFooterSectionType.Text);
             }
 
             if (SettingsChanged != null)

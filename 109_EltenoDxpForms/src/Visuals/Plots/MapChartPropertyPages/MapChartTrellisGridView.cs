@@ -1,6 +1,3 @@
-using MapChart = Elteno.Dxp.Application.Visuals.Maps.MapChart;
-using MapChartLayer = Elteno.Dxp.Application.Visuals.Maps.MapChartLayer;
-using MapChartLayerCollection = Elteno.Dxp.Application.Visuals.Maps.MapChartLayerCollection;
 namespace Elteno.Dxp.Forms.Visuals.Plots.MapChartPropertyPages
 {
 	using System;
@@ -12,6 +9,9 @@ namespace Elteno.Dxp.Forms.Visuals.Plots.MapChartPropertyPages
 	using Elteno.Dxp.Application.Visuals.Maps;
 	using Elteno.Dxp.Forms.SharedComponents.Properties;
 	using Elteno.Dxp.Framework.DocumentModel;
+	using MapChart = Elteno.Dxp.Application.Visuals.Maps.MapChart;
+	using MapChartLayer = Elteno.Dxp.Application.Visuals.Maps.MapChartLayer;
+	using MapChartLayerCollection = Elteno.Dxp.Application.Visuals.Maps.MapChartLayerCollection;
 
 	/// <summary>
 	/// Contains a datagridview that shows map chart layers in a trellised visualization.

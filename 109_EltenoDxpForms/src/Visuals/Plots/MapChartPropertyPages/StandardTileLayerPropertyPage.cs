@@ -7,6 +7,7 @@ using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Forms.Properties;
 using System.Collections.Generic;
 using System.Linq;
+using Elteno.Dxp.Shared;
 
 namespace Elteno.Dxp.Forms.Visuals.Plots.MapChartPropertyPages
 {
@@ -159,7 +160,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots.MapChartPropertyPages
 				if (newTreeNodes.Count == 0)
 				{
 					TreeNode node = new TreeNode(Localization.Format(
-						Application.Properties.Resources.MapChartJsonErrorDownloadingServiceList, serviceBaseUri)) { Tag = null };
+						Elteno.Dxp.Application.Properties.Resources.MapChartJsonErrorDownloadingServiceList, serviceBaseUri)) { Tag = null };
 					newTreeNodes.Add(node);
 				}
 				servicesTreeView.Nodes.AddRange(newTreeNodes.ToArray());

@@ -6,6 +6,7 @@ using System.Windows.Forms;
 
 using Elteno.Dxp.Forms.Properties;
 using Elteno.Dxp.Framework.Styles;
+using FontStyle = System.Drawing.FontStyle;
 using Elteno.Dxp.Internal;
 
 namespace Elteno.Dxp.Forms.Components

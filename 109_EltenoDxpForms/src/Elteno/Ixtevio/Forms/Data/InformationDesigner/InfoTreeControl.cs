@@ -142,7 +142,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
 			
 			// Starts from an all-visible menu so a state hidden by an earlier opening does not
 			// carry over. The branches below then hide what does not apply.
-			Elteno.Dxp.Forms.Framework.Utilities.ContextMenuUtilities.MakeEverythingVisible(contextMenu);
+			Elteno.Dxp.Forms.Components.ContextMenuUtilities.MakeEverythingVisible(contextMenu);
 
 			// Enabled is reset here because the single-element branch can disable these items, and
 			// the other branches never set Enabled again.
@@ -428,7 +428,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
 				}
 			}
 
-			Elteno.Dxp.Forms.Framework.Utilities.ContextMenuUtilities.CleanupSeparators(contextMenu);
+			Elteno.Dxp.Forms.Components.ContextMenuUtilities.CleanupSeparators(contextMenu);
 			contextMenu.ResumeLayout();
 		}
 

@@ -2,13 +2,13 @@ using Elteno.Dxp.Internal;
 using System;
 using System.Windows.Forms;
 
-namespace Elteno.Dxp.Forms.Framework.Utilities
+namespace Elteno.Dxp.Forms.Components
 {
 	/// <summary>
 	/// Internal helpers for context menus.
 	/// </summary>
 	[DoNotUseOutsideAssembly]
-	internal static class ContextMenuUtilities
+	internal static partial class ContextMenuUtilities
 	{
 		/// <summary>
 		/// Hides repeated and leading/trailing separators.

@@ -1,0 +1,99 @@
+using System.Linq;
+using Elteno.Dxp.Application.Filters;
+using Elteno.Dxp.Application.Visuals;
+using Elteno.Dxp.Data;
+using Xunit;
+
+namespace Elteno.Dxp.Application.Tests
+{
+	/// <summary>
+	/// The analysis document as the application opens it from data: its table, a bar chart on a
+	/// page over the table, and a filter of the document's filtering scheme. The application runs
+	/// behind the licence check of a server that granted nothing (see <see cref="AnalysisHost"/>).
+	/// </summary>
+	[Collection(AnalysisHost.Collection)]
+	public class AnalysisDocumentTests
+	{
+		private const string Sales = "Category\tValue\r\nA\t1\r\nB\t2\r\nA\t3\r\nC\t4\r\nB\t5\r\n";
+
+		private static object[] Values(DataTable table, string column)
+		{
+			DataValueCollection values = table.Columns[column].RowValues;
+			return Enumerable.Range(0, values.Count).Select(i => values.GetValue(i).HasValidValue ? values.GetValue(i).ValidValue : null).ToArray();
+		}
+
+		[Fact]
+		public void OpeningTextData_GivesADocumentWithItsTable()
+		{
+			AnalysisHost.Run(application =>
+			{
+				Assert.True(application.Open(AnalysisHost.TextSource(Sales)));
+
+				DataTable table = application.Document.Data.Tables.Single();
+				Assert.Equal(5, table.RowCount);
+				Assert.Equal(new object[] { "A", "B", "A", "C", "B" }, Values(table, "Category"));
+				Assert.Equal(new object[] { 1, 2, 3, 4, 5 }, Values(table, "Value"));
+			});
+		}
+
+		/// <summary>
+		/// A bar chart added to a page over the table, with a category axis and a sum, gets a valid
+		/// data configuration and its plot data model builds its views without errors; without a
+		/// data table the configuration says so.
+		/// </summary>
+		[Fact]
+		public void BarChart_OnAPage_BuildsItsPlotDataOverTheTable()
+		{
+			AnalysisHost.Run(application =>
+			{
+				Assert.True(application.Open(AnalysisHost.TextSource(Sales)));
+				Document document = application.Document;
+				DataTable table = document.Data.Tables.Single();
+				BarChart bar = null, empty = null;
+				document.Transactions.ExecuteTransaction(() =>
+				{
+					Page page = document.Pages.AddNew("Bars");
+					bar = page.Visuals.AddNew<BarChart>();
+					bar.Data.DataTableReference = table;
+					bar.XAxis.Expression = "<[Category]>";
+					bar.YAxis.Expression = "Sum([Value])";
+					empty = page.Visuals.AddNew<BarChart>();
+					empty.Data.DataTableReference = null;
+				});
+
+				Assert.Equal(2, document.Pages.Single().Visuals.Count);
+				Assert.True(bar.DataConfiguration.IsValid);
+				Assert.Empty(bar.DataConfiguration.Errors);
+				Assert.Empty(bar.PlotDataModel.BuildResult.Errors);
+
+				Assert.False(empty.DataConfiguration.IsValid);
+				Assert.Equal(Properties.Resources.ConfigurationError_NoDataTable, empty.DataConfiguration.Errors["View"]);
+			});
+		}
+
+		/// <summary>
+		/// A range filter of the document's filtering scheme keeps the rows whose values lie in its
+		/// range; resetting the filters keeps every row again.
+		/// </summary>
+		[Fact]
+		public void RangeFilter_KeepsTheRowsInItsRange_AndResetKeepsAll()
+		{
+			AnalysisHost.Run(application =>
+			{
+				Assert.True(application.Open(AnalysisHost.TextSource(Sales)));
+				Document document = application.Document;
+				DataTable table = document.Data.Tables.Single();
+				FilteringScheme scheme = document.FilteringSchemes.DefaultFilteringSchemeReference;
+				RangeFilter range = null;
+				document.Transactions.ExecuteTransaction(() =>
+					range = scheme[table].AddNewFilter(FilterTypeIdentifiers.RangeFilter, table.Columns["Value"]).As<RangeFilter>());
+
+				document.Transactions.ExecuteTransaction(() => range.ValueRange = new ValueRange(2, 4));
+				Assert.Equal(new[] { 1, 2, 3 }, scheme.FilteringSelectionReference.GetSelection(table).AsIndexSet().ToArray());
+
+				document.Transactions.ExecuteTransaction(() => scheme[table].ResetAllFilters());
+				Assert.Equal(5, scheme.FilteringSelectionReference.GetSelection(table).AsIndexSet().Count);
+			});
+		}
+	}
+}
