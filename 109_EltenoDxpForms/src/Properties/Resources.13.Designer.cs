@@ -529,63 +529,73 @@ namespace Elteno.Dxp.Forms.Properties {
             }
         }
 
-        internal static string ColumnBoolean {
+        internal static System.Drawing.Bitmap ColumnBoolean {
             get {
-                return ResourceManager.GetString("ColumnBoolean", resourceCulture);
+                object obj = ResourceManager.GetObject("ColumnBoolean", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
             }
         }
 
-        internal static string ColumnString {
+        internal static System.Drawing.Bitmap ColumnString {
             get {
-                return ResourceManager.GetString("ColumnString", resourceCulture);
+                object obj = ResourceManager.GetObject("ColumnString", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
             }
         }
 
-        internal static string ColumnInteger {
+        internal static System.Drawing.Bitmap ColumnInteger {
             get {
-                return ResourceManager.GetString("ColumnInteger", resourceCulture);
+                object obj = ResourceManager.GetObject("ColumnInteger", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
             }
         }
 
-        internal static string ColumnReal {
+        internal static System.Drawing.Bitmap ColumnReal {
             get {
-                return ResourceManager.GetString("ColumnReal", resourceCulture);
+                object obj = ResourceManager.GetObject("ColumnReal", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
             }
         }
 
-        internal static string ColumnDate {
+        internal static System.Drawing.Bitmap ColumnDate {
             get {
-                return ResourceManager.GetString("ColumnDate", resourceCulture);
+                object obj = ResourceManager.GetObject("ColumnDate", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
             }
         }
 
-        internal static string ColumnTime {
+        internal static System.Drawing.Bitmap ColumnTime {
             get {
-                return ResourceManager.GetString("ColumnTime", resourceCulture);
+                object obj = ResourceManager.GetObject("ColumnTime", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
             }
         }
 
-        internal static string ColumnDateTime {
+        internal static System.Drawing.Bitmap ColumnDateTime {
             get {
-                return ResourceManager.GetString("ColumnDateTime", resourceCulture);
+                object obj = ResourceManager.GetObject("ColumnDateTime", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
             }
         }
 
-        internal static string ColumnClob {
+        internal static System.Drawing.Bitmap ColumnClob {
             get {
-                return ResourceManager.GetString("ColumnClob", resourceCulture);
+                object obj = ResourceManager.GetObject("ColumnClob", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
             }
         }
 
-        internal static string ColumnBlob {
+        internal static System.Drawing.Bitmap ColumnBlob {
             get {
-                return ResourceManager.GetString("ColumnBlob", resourceCulture);
+                object obj = ResourceManager.GetObject("ColumnBlob", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
             }
         }
 
-        internal static string ColumnUnknown {
+        internal static System.Drawing.Bitmap ColumnUnknown {
             get {
-                return ResourceManager.GetString("ColumnUnknown", resourceCulture);
+                object obj = ResourceManager.GetObject("ColumnUnknown", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
             }
         }
 
@@ -1422,51 +1432,59 @@ namespace Elteno.Dxp.Forms.Properties {
             }
         }
 
-        internal static string CombinationChart {
+        internal static System.Drawing.Bitmap CombinationChart {
             get {
-                return ResourceManager.GetString("CombinationChart", resourceCulture);
+                object obj = ResourceManager.GetObject("CombinationChart", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
             }
         }
 
-        internal static string CrossTable {
+        internal static System.Drawing.Bitmap CrossTable {
             get {
-                return ResourceManager.GetString("CrossTable", resourceCulture);
+                object obj = ResourceManager.GetObject("CrossTable", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
             }
         }
 
-        internal static string ParallelCoordinatePlot {
+        internal static System.Drawing.Bitmap ParallelCoordinatePlot {
             get {
-                return ResourceManager.GetString("ParallelCoordinatePlot", resourceCulture);
+                object obj = ResourceManager.GetObject("ParallelCoordinatePlot", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
             }
         }
 
-        internal static string PieChart {
+        internal static System.Drawing.Bitmap PieChart {
             get {
-                return ResourceManager.GetString("PieChart", resourceCulture);
+                object obj = ResourceManager.GetObject("PieChart", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
             }
         }
 
-        internal static string CollaborationPanel {
+        internal static System.Drawing.Bitmap CollaborationPanel {
             get {
-                return ResourceManager.GetString("CollaborationPanel", resourceCulture);
+                object obj = ResourceManager.GetObject("CollaborationPanel", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
             }
         }
 
-        internal static string PortfolioPanel {
+        internal static System.Drawing.Bitmap PortfolioPanel {
             get {
-                return ResourceManager.GetString("PortfolioPanel", resourceCulture);
+                object obj = ResourceManager.GetObject("PortfolioPanel", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
             }
         }
 
-        internal static string CombinationChartBar {
+        internal static System.Drawing.Bitmap CombinationChartBar {
             get {
-                return ResourceManager.GetString("CombinationChartBar", resourceCulture);
+                object obj = ResourceManager.GetObject("CombinationChartBar", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
             }
         }
 
-        internal static string CombinationChartLine {
+        internal static System.Drawing.Bitmap CombinationChartLine {
             get {
-                return ResourceManager.GetString("CombinationChartLine", resourceCulture);
+                object obj = ResourceManager.GetObject("CombinationChartLine", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
             }
         }
 

@@ -75,6 +75,7 @@ using Elteno.Dxp.Web.Mods;
 using Elteno.Dxp.Web.Notifications;
 using ImageLayer = Elteno.Dxp.Application.Visuals.Maps.ImageLayer;
 using MapChart = Elteno.Dxp.Application.Visuals.Maps.MapChart;
+using ApplyBookmarkDocumentOperation = Elteno.Dxp.Application.AnalyticItems.ApplyBookmarkDocumentOperation;
 
 namespace Elteno.Dxp.Forms.Visuals
 {

@@ -236,11 +236,11 @@ namespace Elteno.Dxp.Internal.Utilities
 		}
 
 		/// <summary>
-		/// The data is not held in one array, so there is no buffer to hand out.
+		/// The data is not held in one array: the buffer handed out is a copy of all the data.
 		/// </summary>
 		public override byte[] GetBuffer()
 		{
-			throw new UnauthorizedAccessException("A ChunkedMemoryStream has no single buffer.");
+			return ToArray();
 		}
 
 		public override bool TryGetBuffer(out ArraySegment<byte> buffer)

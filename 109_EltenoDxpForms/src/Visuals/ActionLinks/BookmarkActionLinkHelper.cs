@@ -11,6 +11,8 @@ using Elteno.Dxp.Forms.Application;
 using Elteno.Dxp.Forms.Properties;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Framework.DocumentModel;
+using ApplyBookmarkDocumentOperation = Elteno.Dxp.Application.AnalyticItems.ApplyBookmarkDocumentOperation;
+using Bookmark = Elteno.Dxp.Application.AnalyticItems.Bookmark;
 
 namespace Elteno.Dxp.Forms.Visuals.ActionLinks
 {

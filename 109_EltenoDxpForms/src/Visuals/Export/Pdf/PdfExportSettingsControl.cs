@@ -20,6 +20,7 @@ using Elteno.Dxp.Data;
 using Elteno.Dxp.Forms.Properties;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Internal.Utilities;
+using Bookmark = Elteno.Dxp.Application.AnalyticItems.Bookmark;
 
 namespace Elteno.Dxp.Forms.Visuals.Export.Pdf
 {
