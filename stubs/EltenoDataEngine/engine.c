@@ -894,6 +894,8 @@ static Expr *call_new(const char *name, uint32_t type)
 	e->full = strdup(name);
 	char *dollar = strchr(e->name + (e->name[0] == '$' ? 1 : 0), '$');
 	if (dollar) *dollar = 0;
+	/* Min$row and Max$row take the least and greatest of their arguments on a row: no aggregation */
+	if (!strcmp(name, "Min$row") || !strcmp(name, "Max$row")) { e->name[0] = 'R'; strcpy(e->name + 1, name[1] == 'i' ? "owMin" : "owMax"); }
 	if (!strcmp(e->name, "<>")) strcpy(e->name, "!=");
 	/* The filters' row methods name the null tests with a space. */
 	if (!strcmp(e->name, "Is Null")) strcpy(e->name, "IsNull");
@@ -1578,6 +1580,102 @@ static int eval_call(const Expr *e, const Table *t, uint64_t row, Value *out, in
 		out->valid = 1; out->i = (int64_t)row;
 		return 1;
 	}
+	if (!strcmp(n, "NodeId") && e->nargs >= 1) {
+		/* the hierarchy node of the row's level values in the sorted hierarchy table it reads: the
+		 * number of changes of those values over the rows before it (rows of one node are adjacent) */
+		out->valid = 1; out->i = 0;
+		for (uint64_t r = 1; r <= row; r++) {
+			int same = 1;
+			for (int k = 0; k < e->nargs && same; k++) {
+				Value p, c;
+				uint32_t tk = e->args[k]->type;
+				if (!eval(e->args[k], t, r - 1, &p, failed)) return 0;
+				if (!eval(e->args[k], t, r, &c, failed)) { value_free(tk, &p); return 0; }
+				same = (!p.valid || !c.valid) ? p.valid == c.valid : compare_values(tk, &p, &c) == 0;
+				value_free(tk, &p); value_free(tk, &c);
+			}
+			if (!same) out->i++;
+		}
+		return 1;
+	}
+	if (!strcmp(n, "RowMin") || !strcmp(n, "RowMax")) {
+		/* the least (RowMin) or greatest (RowMax) of the arguments that have a value */
+		for (int i = 0; i < e->nargs; i++) {
+			Value v;
+			if (!eval(e->args[i], t, row, &v, failed)) return 0;
+			if (!v.valid) continue;
+			double x = as_real(e->args[i]->type, &v);
+			if (!out->valid || (n[4] == 'i' ? x < out->d : x > out->d)) { out->valid = 1; out->d = x; }
+		}
+		return 1;
+	}
+	if (!strcmp(n, "NumericValue") && e->nargs == 1) {
+		/* a number's value as a real */
+		if (!eval(e->args[0], t, row, &a, failed)) return 0;
+		if (a.valid && e->args[0]->type != T_STRING && e->args[0]->type != T_BINARY) { out->valid = 1; out->d = as_real(e->args[0]->type, &a); }
+		value_free(e->args[0]->type, &a);
+		return 1;
+	}
+	if ((!strcmp(n, "MinStack") || !strcmp(n, "MaxStack")) && e->nargs >= 1) {
+		/* MinStack/MaxStack(y, g...): the bottom and top of the row's bar segment when the values
+		 * of the earlier rows of its group (equal g...) are stacked, positive values upwards from 0
+		 * and negative ones downwards; no value where y has none */
+		Value y;
+		uint32_t ty = e->args[0]->type;
+		if (!eval(e->args[0], t, row, &y, failed)) return 0;
+		if (!y.valid) return 1;
+		double v = as_real(ty, &y), pos = 0, neg = 0;
+		for (uint64_t r = 0; r < row; r++) {
+			int same = 1;
+			for (int k = 1; k < e->nargs && same; k++) {
+				Value p, c;
+				uint32_t tk = e->args[k]->type;
+				if (!eval(e->args[k], t, r, &p, failed)) return 0;
+				if (!eval(e->args[k], t, row, &c, failed)) { value_free(tk, &p); return 0; }
+				same = (!p.valid || !c.valid) ? p.valid == c.valid : compare_values(tk, &p, &c) == 0;
+				value_free(tk, &p); value_free(tk, &c);
+			}
+			Value w;
+			if (!same) continue;
+			if (!eval(e->args[0], t, r, &w, failed)) return 0;
+			if (w.valid) { double x = as_real(ty, &w); if (x >= 0) pos += x; else neg += x; }
+		}
+		double lo = v >= 0 ? pos : neg + v, hi = v >= 0 ? pos + v : neg;
+		out->valid = 1; out->d = n[1] == 'i' ? lo : hi;
+		return 1;
+	}
+	if ((!strcmp(n, "DenseRank") || !strcmp(n, "_InternalCategoryIndex")) && e->nargs >= 1) {
+		/* DenseRank(x[, "asc"|"desc"]): 1 + the number of distinct values of x over the rows that
+		 * come before the row's value in that order; no rank where the row has no value.
+		 * _InternalCategoryIndex(x): the same rank from 0, renumbering the categories present */
+		Value x;
+		uint32_t tx = e->args[0]->type;
+		int desc = 0;
+		if (e->nargs >= 2 && e->args[1]->kind == E_CONST && e->args[1]->type == T_STRING && e->args[1]->value.valid) {
+			char *order = u16_to_utf8(e->args[1]->value.s.p, e->args[1]->value.s.n);
+			desc = !strcmp(order, "desc") || !strcmp(order, "DESC");
+			free(order);
+		}
+		if (!eval(e->args[0], t, row, &x, failed)) return 0;
+		if (!x.valid) return 1;
+		uint64_t rows = table_rows(t), ncap = 0, nseen = 0;
+		Value *seen = NULL;
+		for (uint64_t r = 0; r < rows; r++) {
+			Value v;
+			if (!eval(e->args[0], t, r, &v, failed)) { for (uint64_t k = 0; k < nseen; k++) value_free(tx, &seen[k]); free(seen); value_free(tx, &x); return 0; }
+			int c = v.valid ? compare_values(tx, &v, &x) : 0;
+			int before = v.valid && (desc ? c > 0 : c < 0), known = 0;
+			for (uint64_t k = 0; before && k < nseen && !known; k++) known = compare_values(tx, &seen[k], &v) == 0;
+			if (before && !known) {
+				if (nseen == ncap) { ncap = ncap ? ncap * 2 : 16; seen = realloc(seen, ncap * sizeof *seen); }
+				seen[nseen++] = v;
+			} else value_free(tx, &v);
+		}
+		out->valid = 1; out->i = (int64_t)nseen + (n[0] == 'D' ? 1 : 0);
+		for (uint64_t k = 0; k < nseen; k++) value_free(tx, &seen[k]);
+		free(seen); value_free(tx, &x);
+		return 1;
+	}
 	if (!strcmp(n, "In") && e->nargs >= 1 && e->args[0]->kind == E_CALL && !strcmp(e->args[0]->name, "Tuple")) {
 		/* {x, y, ...} IN ({a, b, ...}, ...): whether a tuple of the list equals the first,
 		 * value by value (two empty values equal) */
@@ -2044,7 +2142,7 @@ static int engine_call(const Expr *e)
 {
 	static const char *const names[] = { "IsNull", "IsNotNull", "And", "Or", "Not", "<", "<=", ">", ">=", "=", "!=",
 		"+", "-", "*", "/", "<=>", "Cast", "Real", "Integer", "LongInteger", "SingleReal", "Abs", "Sqrt", "Power", "If", "SN",
-		"~=", "~=CI", "_InternalRowIndex", "In", "Tuple", NULL };
+		"~=", "~=CI", "_InternalRowIndex", "NodeId", "DenseRank", "_InternalCategoryIndex", "MinStack", "MaxStack", "RowMin", "RowMax", "NumericValue", "In", "Tuple", NULL };
 	for (int i = 0; names[i]; i++) if (!strcmp(names[i], e->name)) return 1;
 	return is_aggregate(e->name);
 }

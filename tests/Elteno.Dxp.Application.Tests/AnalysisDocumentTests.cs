@@ -18,7 +18,12 @@ namespace Elteno.Dxp.Application.Tests
 
 		private static object[] Values(DataTable table, string column)
 		{
-			DataValueCollection values = table.Columns[column].RowValues;
+			return Values(table.Columns[column]);
+		}
+
+		private static object[] Values(IDataColumn column)
+		{
+			DataValueCollection values = column.RowValues;
 			return Enumerable.Range(0, values.Count).Select(i => values.GetValue(i).HasValidValue ? values.GetValue(i).ValidValue : null).ToArray();
 		}
 
@@ -38,8 +43,8 @@ namespace Elteno.Dxp.Application.Tests
 
 		/// <summary>
 		/// A bar chart added to a page over the table, with a category axis and a sum, gets a valid
-		/// data configuration and its plot data model builds its views without errors; without a
-		/// data table the configuration says so.
+		/// data configuration and its plot data model builds its views without errors, its view
+		/// holding each category's sum; without a data table the configuration says so.
 		/// </summary>
 		[Fact]
 		public void BarChart_OnAPage_BuildsItsPlotDataOverTheTable()
@@ -65,6 +70,14 @@ namespace Elteno.Dxp.Application.Tests
 				Assert.True(bar.DataConfiguration.IsValid);
 				Assert.Empty(bar.DataConfiguration.Errors);
 				Assert.Empty(bar.PlotDataModel.BuildResult.Errors);
+				// The plot's view, as the renderer reads it: one row a category with its sum.
+				bar.PlotDataModel.EvaluateViews();
+				var viewErrors = new System.Collections.Generic.List<Elteno.Dxp.Data.Hub.ViewHandleError>();
+				bar.PlotDataModel.GetViewEvaluationErrors(viewErrors);
+				Assert.Empty(viewErrors);
+				DataView2 view = bar.PlotDataModel.View;
+				Assert.Equal(new object[] { "A", "B", "C" }, Values(view.GetColumn("X_Level0")));
+				Assert.Equal(new object[] { 4.0, 7.0, 4.0 }, Values(view.GetColumn("Y")));
 
 				Assert.False(empty.DataConfiguration.IsValid);
 				Assert.Equal(Properties.Resources.ConfigurationError_NoDataTable, empty.DataConfiguration.Errors["View"]);

@@ -74,7 +74,7 @@ namespace Elteno.Dxp.Application.Visuals
             // Lazy, so the filtered table is only created when an axis is evaluated as Filtered, a
             // gap filler applies, or a later step reads Value. It is created at most once per
             // call.
-            var filteredTable = new Lazy<Elteno.Dxp.Data.Visuals.QuerySource>(() => new QuerySourceFromSubQuery(conf, PlotDataQueryGenerator.CreateFilteredTable(conf, inputTable, freeColumnMarkerFiltered, inputTable.DataTable, 0, true).Build()));
+            var filteredTable = new Lazy<Elteno.Dxp.Data.Visuals.QuerySource>(() => new QuerySourceFromSubQuery(conf, PlotDataQueryGenerator.CreateFilteredTable(conf, inputTable, freeColumnMarkerFiltered, inputTable.DataTable, 0, false).Build()));
             var aggregatedViewsAccordingToInnerAxisHierarchy = new Dictionary<AxisInformation, DataView2>();
             //Only add new aggregated tables on categorical and continuous categorical axes
             if (hasOverMethod)
