@@ -1,4 +1,5 @@
 using System;
+using Elteno.Dxp.Framework.Persistence;
 
 namespace Elteno.Dxp.Application
 {
@@ -6,6 +7,8 @@ namespace Elteno.Dxp.Application
 	/// The parts of the analysis state a bookmark captures and applies. The names are stored with
 	/// the bookmarks, so a member is never renamed.
 	/// </summary>
+	[PersistenceVersion(8, 0)]
+	[Serializable]
 	[Flags]
 	public enum BookmarkComponentFlags
 	{

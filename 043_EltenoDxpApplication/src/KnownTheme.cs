@@ -1,8 +1,13 @@
+using System;
+using Elteno.Dxp.Framework.Persistence;
+
 namespace Elteno.Dxp.Application
 {
 	/// <summary>
 	/// The built-in themes a document's style sheet can be recognized as.
 	/// </summary>
+	[PersistenceVersion(58, 0)]
+	[Serializable]
 	public enum KnownTheme
 	{
 		/// <summary>

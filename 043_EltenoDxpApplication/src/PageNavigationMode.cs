@@ -1,8 +1,13 @@
+using System;
+using Elteno.Dxp.Framework.Persistence;
+
 namespace Elteno.Dxp.Application
 {
 	/// <summary>
 	/// How the pages of a document are shown and navigated in the user interface.
 	/// </summary>
+	[PersistenceVersion(43, 0)]
+	[Serializable]
 	public enum PageNavigationMode
 	{
 		/// <summary>

@@ -1,8 +1,13 @@
+using System;
+using Elteno.Dxp.Framework.Persistence;
+
 namespace Elteno.Dxp.Application
 {
 	/// <summary>
 	/// The slide format of a PowerPoint export.
 	/// </summary>
+	[PersistenceVersion(18, 0)]
+	[Serializable]
 	public enum PptLayoutFormat
 	{
 		/// <summary>

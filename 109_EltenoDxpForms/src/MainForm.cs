@@ -42,6 +42,7 @@ using Settings = Elteno.Dxp.Forms.Application.MainFormSettings;
 
 namespace Elteno.Dxp.Forms
 {
+	using ColorMap = System.Drawing.Imaging.ColorMap;
 	internal class MainForm : SnapshotableForm, IHierarchicalDropTarget, IMessageFilter, ISafeWindowHandle, IAuthorModeProvider
 	{
 		private readonly AnalysisApplication analysisApplication;

@@ -6,7 +6,8 @@
  * tables takes: the session, the column manager (tables and columns by id, cloned in place by
  * reference), table builders and writers, queries in the engine's low-level text form (row
  * functions, comparisons, arithmetic, casts and the common aggregations) with their readers, and
- * the SBDF import from a file or pipe. Every other entry point gets its plain answer from
+ * the SBDF import from a file or pipe, and tables saved into and read back from a document's zip
+ * archive. Every other entry point gets its plain answer from
  * defaults.c. Built by build.sh into bin/libEltenoDataEngine64.so, the name Mono looks for beside
  * Elteno.Dxp.Data.dll when it loads EltenoDataEngine64.dll.
  */
@@ -2968,4 +2969,335 @@ EXPORT void *ImportSbdf(void *session, void *fileHandle, void *callbackPtr)
 EXPORT void *ImportSbdfImproved(void *session, void *fileHandle, void *callbackPtr)
 {
 	return ImportSbdf(session, fileHandle, callbackPtr);
+}
+
+/* ---------------------------------------------------------------------------------------------
+ * Tables saved into and read from a document's zip archive. The managed side finishes the archive
+ * first, then has the engine add one entry a table ("DataTables/<table id>") to the file, and on
+ * loading reads that entry back. The stand-in adds the entry stored (not compressed), so the
+ * archive stays a valid zip for the managed reader, and writes the table in its own plain form:
+ * "EDXT", the table id (36 characters), the column count, then per column its id, type and row
+ * count and per row a validity byte and, for a valid value, its 16 bytes (a string or a binary
+ * value: its length and its UTF-16 units or bytes). Ids are kept, so the document's columns find
+ * their data again.
+ * ------------------------------------------------------------------------------------------- */
+
+EXPORT void *FileOpenWrite(const char16 *filename)
+{
+	File *f = calloc(1, sizeof(File));
+	char *name = u16_dup(filename);
+	f->fd = name ? open(name, O_RDWR | O_CREAT, 0644) : -1;
+	f->owns_fd = 1;
+	if (f->fd < 0) f->error = errno ? errno : ENOENT;
+	free(name);
+	return f;
+}
+
+/* What a table's write takes: the table, whether its free columns go too, the columns to write. */
+typedef struct WriteSettings {
+	char table_id[40];
+	uint8_t include_free;
+	int ncols, capcols;
+	char (*cols)[40];
+} WriteSettings;
+
+static void ascii_id(char *out, const char16 *id)
+{
+	size_t i = 0;
+	for (; id && id[i] && i < 36; i++) out[i] = (char)id[i];
+	out[i] = 0;
+}
+
+EXPORT void *WriteTableSettingsCreate(const char16 *tableId, uint8_t includeFreeColumns)
+{
+	WriteSettings *w = calloc(1, sizeof(WriteSettings));
+	ascii_id(w->table_id, tableId);
+	w->include_free = includeFreeColumns;
+	return w;
+}
+
+EXPORT void WriteTableSettingsDestroy(void *handle)
+{
+	WriteSettings *w = handle;
+	if (!w) return;
+	free(w->cols);
+	free(w);
+}
+
+EXPORT void WriteTableSettingsIncludeColumn(void *handle, const char16 *columnId)
+{
+	WriteSettings *w = handle;
+	GROW(w->cols, w->ncols, w->capcols);
+	ascii_id(w->cols[w->ncols++], columnId);
+}
+
+typedef struct Buf { uint8_t *p; size_t n, cap; } Buf;
+
+static void buf_put(Buf *b, const void *data, size_t n)
+{
+	if (b->n + n > b->cap) {
+		size_t cap = b->cap ? b->cap : 4096;
+		while (cap < b->n + n) cap *= 2;
+		b->p = realloc(b->p, cap);
+		b->cap = cap;
+	}
+	memcpy(b->p + b->n, data, n);
+	b->n += n;
+}
+
+static void buf_u16(Buf *b, uint16_t v) { uint8_t x[2] = { (uint8_t)v, (uint8_t)(v >> 8) }; buf_put(b, x, 2); }
+static void buf_u32(Buf *b, uint32_t v) { buf_u16(b, (uint16_t)v); buf_u16(b, (uint16_t)(v >> 16)); }
+static void buf_u64(Buf *b, uint64_t v) { buf_u32(b, (uint32_t)v); buf_u32(b, (uint32_t)(v >> 32)); }
+
+static uint32_t crc32_of(const uint8_t *p, size_t n)
+{
+	static uint32_t table[256];
+	if (!table[1])
+		for (uint32_t i = 0; i < 256; i++) {
+			uint32_t c = i;
+			for (int k = 0; k < 8; k++) c = c & 1 ? 0xEDB88320u ^ (c >> 1) : c >> 1;
+			table[i] = c;
+		}
+	uint32_t c = 0xFFFFFFFFu;
+	for (size_t i = 0; i < n; i++) c = table[(c ^ p[i]) & 0xFF] ^ (c >> 8);
+	return c ^ 0xFFFFFFFFu;
+}
+
+static int column_included(const WriteSettings *w, const Column *c)
+{
+	if (w->include_free) return 1;
+	for (int i = 0; i < w->ncols; i++) if (strcmp(w->cols[i], c->id) == 0) return 1;
+	return 0;
+}
+
+static void serialize_table(const Table *t, const WriteSettings *w, Buf *b)
+{
+	uint64_t n = 0;
+	for (uint64_t i = 0; i < t->ncols; i++) n += column_included(w, t->cols[i]);
+	buf_put(b, "EDXT", 4);
+	buf_put(b, t->id, 36);
+	buf_u64(b, n);
+	for (uint64_t i = 0; i < t->ncols; i++) {
+		const Column *c = t->cols[i];
+		if (!column_included(w, c)) continue;
+		buf_put(b, c->id, 36);
+		buf_u32(b, c->type);
+		buf_u64(b, c->rows);
+		for (uint64_t r = 0; r < c->rows; r++) {
+			const Value *v = &c->v[r];
+			uint8_t valid = v->valid;
+			buf_put(b, &valid, 1);
+			if (!valid) continue;
+			if (c->type == T_STRING || c->type == T_BINARY) {
+				buf_u32(b, v->s.n);
+				buf_put(b, v->s.p, c->type == T_STRING ? v->s.n * sizeof(char16) : v->s.n);
+			} else {
+				buf_put(b, &v->m, 16);
+			}
+		}
+	}
+}
+
+static int read_all_at(File *f, void *out, size_t n, off_t at)
+{
+	uint8_t *o = out;
+	while (n) {
+		ssize_t got = pread(f->fd, o, n, at);
+		if (got < 0 && errno == EINTR) continue;
+		if (got < 0) { f->error = errno; return 0; }
+		if (got == 0) { f->error = EILSEQ; return 0; }
+		o += got; n -= (size_t)got; at += got; f->pos += got;
+	}
+	return 1;
+}
+
+static uint16_t le16(const uint8_t *p) { return (uint16_t)(p[0] | p[1] << 8); }
+static uint32_t le32(const uint8_t *p) { return (uint32_t)le16(p) | (uint32_t)le16(p + 2) << 16; }
+
+/* The archive's central directory: where it starts, its bytes and its entry count. An empty file
+ * is an empty archive. */
+static int zip_directory(File *f, off_t *cd_offset, uint8_t **cd, uint32_t *cd_size, uint16_t *entries)
+{
+	off_t size = lseek(f->fd, 0, SEEK_END);
+	*cd_offset = 0; *cd = NULL; *cd_size = 0; *entries = 0;
+	if (size <= 0) return size == 0;
+	size_t tail = size < 65557 ? (size_t)size : 65557;
+	uint8_t *t = malloc(tail);
+	if (!read_all_at(f, t, tail, size - (off_t)tail)) { free(t); return 0; }
+	int found = 0;
+	for (size_t i = tail >= 22 ? tail - 22 + 1 : 0; i-- > 0; )
+		if (le32(t + i) == 0x06054b50) {
+			*entries = le16(t + i + 10);
+			*cd_size = le32(t + i + 12);
+			*cd_offset = le32(t + i + 16);
+			found = 1;
+			break;
+		}
+	free(t);
+	if (!found) { f->error = EILSEQ; return 0; }
+	*cd = malloc(*cd_size ? *cd_size : 1);
+	return read_all_at(f, *cd, *cd_size, *cd_offset);
+}
+
+static int write_all_at(File *f, const uint8_t *p, size_t n, off_t at)
+{
+	while (n) {
+		if (f->cancelled) { f->error = ECANCELED; return 0; }
+		size_t k = n < 65536 ? n : 65536;
+		ssize_t put = pwrite(f->fd, p, k, at);
+		if (put < 0 && errno == EINTR) continue;
+		if (put < 0) { f->error = errno; return 0; }
+		p += put; n -= (size_t)put; at += put; f->pos = at;
+	}
+	return 1;
+}
+
+EXPORT void WriteTableSettingsWriteToZip(void *sessionHandle, void *writeTableSettingsHandle, void *file, const char16 *entry)
+{
+	Session *s = sessionHandle;
+	WriteSettings *w = writeTableSettingsHandle;
+	File *f = file;
+	Table *t = NULL;
+	pthread_mutex_lock(&lock);
+	for (uint64_t i = 0; i < s->ntables && !t; i++)
+		if (strcmp(s->tables[i]->id, w->table_id) == 0) t = s->tables[i];
+	if (!t) { pthread_mutex_unlock(&lock); f->error = ENOENT; return; }
+	Buf data = { 0 };
+	serialize_table(t, w, &data);
+	pthread_mutex_unlock(&lock);
+
+	off_t cd_offset; uint8_t *cd; uint32_t cd_size; uint16_t entries;
+	if (!zip_directory(f, &cd_offset, &cd, &cd_size, &entries)) { free(data.p); return; }
+	char *name = u16_dup(entry);
+	uint16_t nlen = (uint16_t)strlen(name);
+	uint32_t crc = crc32_of(data.p, data.n);
+	Buf out = { 0 };
+	/* The local header and the stored data go where the directory was... */
+	buf_u32(&out, 0x04034b50); buf_u16(&out, 20); buf_u16(&out, 0x0800); buf_u16(&out, 0);
+	buf_u16(&out, 0); buf_u16(&out, 0x21); buf_u32(&out, crc); buf_u32(&out, (uint32_t)data.n);
+	buf_u32(&out, (uint32_t)data.n); buf_u16(&out, nlen); buf_u16(&out, 0); buf_put(&out, name, nlen);
+	buf_put(&out, data.p, data.n);
+	/* ...then the directory, with the new entry, and its end record. */
+	uint32_t new_cd_offset = (uint32_t)cd_offset + (uint32_t)out.n;
+	buf_put(&out, cd, cd_size);
+	buf_u32(&out, 0x02014b50); buf_u16(&out, 20); buf_u16(&out, 20); buf_u16(&out, 0x0800); buf_u16(&out, 0);
+	buf_u16(&out, 0); buf_u16(&out, 0x21); buf_u32(&out, crc); buf_u32(&out, (uint32_t)data.n);
+	buf_u32(&out, (uint32_t)data.n); buf_u16(&out, nlen); buf_u16(&out, 0); buf_u16(&out, 0);
+	buf_u16(&out, 0); buf_u16(&out, 0); buf_u32(&out, 0); buf_u32(&out, (uint32_t)cd_offset);
+	buf_put(&out, name, nlen);
+	uint32_t new_cd_size = (uint32_t)(out.n - (new_cd_offset - (uint32_t)cd_offset));
+	buf_u32(&out, 0x06054b50); buf_u16(&out, 0); buf_u16(&out, 0); buf_u16(&out, (uint16_t)(entries + 1));
+	buf_u16(&out, (uint16_t)(entries + 1)); buf_u32(&out, new_cd_size); buf_u32(&out, new_cd_offset); buf_u16(&out, 0);
+	f->pos = cd_offset;
+	if (write_all_at(f, out.p, out.n, cd_offset) && ftruncate(f->fd, cd_offset + (off_t)out.n) != 0)
+		f->error = errno;
+	if (getenv("ELTENO_ENGINE_TRACE")) fprintf(stderr, "EltenoDataEngine stand-in: wrote table %s to %s (%lu bytes)\n", t->id, name, (unsigned long)data.n);
+	free(name); free(cd); free(data.p); free(out.p);
+}
+
+typedef struct Cursor { const uint8_t *p; size_t n, at; int ok; } Cursor;
+
+static const uint8_t *take(Cursor *c, size_t n)
+{
+	if (!c->ok || c->n - c->at < n) { c->ok = 0; return NULL; }
+	c->at += n;
+	return c->p + c->at - n;
+}
+
+static uint64_t take_u64(Cursor *c)
+{
+	const uint8_t *p = take(c, 8);
+	return p ? (uint64_t)le32(p) | (uint64_t)le32(p + 4) << 32 : 0;
+}
+
+static uint32_t take_u32(Cursor *c) { const uint8_t *p = take(c, 4); return p ? le32(p) : 0; }
+
+static int ignored(const char *id, const char16 **ignore, uint64_t n)
+{
+	for (uint64_t i = 0; i < n; i++) if (id_equals(id, ignore[i])) return 1;
+	return 0;
+}
+
+static Table *deserialize_table(const uint8_t *p, size_t n, const char16 **ignore, uint64_t nignore)
+{
+	Cursor c = { p, n, 0, 1 };
+	const uint8_t *magic = take(&c, 4);
+	if (!magic || memcmp(magic, "EDXT", 4) != 0) return NULL;
+	Table *t = calloc(1, sizeof(Table));
+	t->refs = 1;
+	const uint8_t *id = take(&c, 36);
+	if (id) memcpy(t->id, id, 36);
+	uint64_t ncols = take_u64(&c);
+	for (uint64_t i = 0; i < ncols && c.ok; i++) {
+		Column *col = calloc(1, sizeof(Column));
+		col->refs = 1;
+		const uint8_t *cid = take(&c, 36);
+		if (cid) memcpy(col->id, cid, 36);
+		col->type = take_u32(&c);
+		uint64_t rows = take_u64(&c);
+		for (uint64_t r = 0; r < rows && c.ok; r++) {
+			Value *v = column_slot(col, r);
+			const uint8_t *valid = take(&c, 1);
+			if (!valid || !*valid) continue;
+			if (col->type == T_STRING || col->type == T_BINARY) {
+				uint32_t len = take_u32(&c);
+				size_t bytes = col->type == T_STRING ? (size_t)len * sizeof(char16) : len;
+				const uint8_t *data = take(&c, bytes);
+				if (!data) break;
+				v->s.p = calloc(1, bytes + sizeof(char16));
+				memcpy(v->s.p, data, bytes);
+				v->s.n = len;
+			} else {
+				const uint8_t *data = take(&c, 16);
+				if (!data) break;
+				memcpy(&v->m, data, 16);
+			}
+			v->valid = 1;
+		}
+		if (ignored(col->id, ignore, nignore)) column_free(col);
+		else table_add(t, col);
+	}
+	if (!c.ok) { table_free_all(t); return NULL; }
+	return t;
+}
+
+EXPORT void *ColumnManagerReadTableFromZip(void *session, void *file, uint32_t settings, const char16 *entry, const char16 **columnsToIgnore, uint64_t columnsToIgnoreLength)
+{
+	(void)settings;
+	Session *s = session;
+	File *f = file;
+	off_t cd_offset; uint8_t *cd; uint32_t cd_size; uint16_t entries;
+	if (!zip_directory(f, &cd_offset, &cd, &cd_size, &entries)) return NULL;
+	char *name = u16_dup(entry);
+	size_t nlen = strlen(name);
+	Table *t = NULL;
+	int found = 0;
+	for (uint32_t at = 0, k = 0; k < entries && at + 46 <= cd_size; k++) {
+		const uint8_t *e = cd + at;
+		uint16_t elen = le16(e + 28), xlen = le16(e + 30), clen = le16(e + 32);
+		if (le32(e) != 0x02014b50) break;
+		if (elen == nlen && at + 46 + elen <= cd_size && memcmp(e + 46, name, nlen) == 0) {
+			found = 1;
+			uint16_t method = le16(e + 10);
+			uint32_t size = le32(e + 20), offset = le32(e + 42);
+			uint8_t local[30];
+			if (method != 0) { f->error = EILSEQ; break; }
+			if (!read_all_at(f, local, 30, offset)) break;
+			uint8_t *data = malloc(size ? size : 1);
+			if (read_all_at(f, data, size, (off_t)offset + 30 + le16(local + 26) + le16(local + 28)))
+				t = deserialize_table(data, size, columnsToIgnore, columnsToIgnoreLength);
+			free(data);
+			if (!t && !f->error) f->error = EILSEQ;
+			break;
+		}
+		at += 46 + elen + xlen + clen;
+	}
+	if (!found && !f->error) f->error = ENOENT;
+	if (t) {
+		for (uint64_t c = 0; c < t->ncols; c++) session_add_column(s, t->cols[c]);
+		session_add_table(s, t);
+	}
+	if (getenv("ELTENO_ENGINE_TRACE")) fprintf(stderr, "EltenoDataEngine stand-in: read table %s: %s\n", name, t ? "done" : "failed");
+	free(name); free(cd);
+	return t;
 }

@@ -1,9 +1,14 @@
+using System;
+using Elteno.Dxp.Framework.Persistence;
+
 namespace Elteno.Dxp.Application.Actions
 {
 	/// <summary>
 	/// The icon shown for an external action. Each member maps to a 16x16 SVG in
 	/// <see cref="ExternalAction.ActionIcon.IconTypeToSvg"/>; the UI lists them in this order.
 	/// </summary>
+	[PersistenceVersion(58, 0)]
+	[Serializable]
 	internal enum IconType
 	{
 		/// <summary>The generic action icon.</summary>

@@ -1,8 +1,13 @@
+using System;
+using Elteno.Dxp.Framework.Persistence;
+
 namespace Elteno.Dxp.Application.Bookmarks
 {
 	/// <summary>
 	/// How the filters of a filter bookmark are applied to the document.
 	/// </summary>
+	[PersistenceVersion(2, 0)]
+	[Serializable]
 	public enum FilterBookmarkApplyMethod
 	{
 		/// <summary>

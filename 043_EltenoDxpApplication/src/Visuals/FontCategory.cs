@@ -59,5 +59,7 @@ namespace Elteno.Dxp.Application.Visuals
 		ExportReportHeaderFooter,
 
 		KpiBase,
+
+		ExpressionTextBox,
         }
 }

@@ -48,6 +48,7 @@ using Elteno.Dxp.Forms.Properties;
 
 namespace Elteno.Dxp.Forms.Application
 {
+	using SortOrder = System.Windows.Forms.SortOrder;
 	internal class DiagnosticsDialog : Form
 	{
 		static readonly ILog Logger = LogManager.GetLogger(typeof(DiagnosticsDialog));

@@ -199,7 +199,7 @@ namespace Elteno.Dxp.Forms.Application
 						return false;
 					}
 				}
-				if (saveMode == SaveMode.CreateCopy)
+				if (saveMode == SaveMode.SaveCopy)
 				{
 					result = SaveFileHelper.SaveFileAs(Forms.Properties.Resources.FileSaveCopyTitle, FileExtensionFilter, "dxp", null, GetInitialFileName(), true,
 													   SaveFileCopyCallback);
@@ -437,7 +437,7 @@ namespace Elteno.Dxp.Forms.Application
 				{
 					// The dialog must return OK with an entry chosen. An InvalidOperationException
 					// from the prompt is treated as a silent cancel.
-					if (!(promptService.Prompt(prompt) == PromptResult.OK && prompt.NotLoadedDocumentEntry != null))
+					if (!(promptService.Prompt(prompt) == PromptResult.Ok && prompt.NotLoadedDocumentEntry != null))
 					{
 						return;
 					}
@@ -483,7 +483,7 @@ namespace Elteno.Dxp.Forms.Application
 			{
 				string operationError = Localization.Format(Forms.Properties.Resources.AdminFailedActionStartForm, Forms.Properties.Resources.LibraryTitle);
 				string errorMessage = ex.Message;
-				if (ex.FaultCode == LibraryExceptionFaultCode.Offline)
+				if (ex.FaultCode == LibraryExceptionFaultCode.ClientIsOffline)
 				{
 					errorMessage = Forms.Properties.Resources.LibraryClientOfflineMessage;
 				}
@@ -516,7 +516,7 @@ namespace Elteno.Dxp.Forms.Application
 				// The copy is written inside an aggregated transaction that is always rolled back.
 				// Any change to the document made while saving the copy, such as save location or
 				// settings, is undone, so the open analysis keeps pointing at its original file.
-				SaveFileAs(SaveMode.CreateCopy);
+				SaveFileAs(SaveMode.SaveCopy);
 				transaction.Rollback();
 			}
 		}
@@ -610,7 +610,7 @@ namespace Elteno.Dxp.Forms.Application
 
 			// A missing parent folder gets a dedicated message. All other failures use the generic
 			// "could not publish" text.
-			if (libraryException != null && libraryException.FaultCode == LibraryExceptionFaultCode.ParentFolderNotFound)
+			if (libraryException != null && libraryException.FaultCode == LibraryExceptionFaultCode.InvalidParent)
 			{
 				errorMessage = Localization.Format(Forms.Properties.Resources.PublishLibraryRemovedParentFolder, entryTitle);
 			}
@@ -738,11 +738,11 @@ namespace Elteno.Dxp.Forms.Application
 					if (innerException is LibraryException)
 					{
 						var libraryException = (LibraryException) innerException;
-						if (libraryException.FaultCode == LibraryExceptionFaultCode.ParentFolderNotFound)
+						if (libraryException.FaultCode == LibraryExceptionFaultCode.InvalidParent)
 						{
 							ErrorDialog.ShowDialog(Forms.Properties.Resources.LibraryTitle, string.Format(CultureInfo.InvariantCulture, Forms.Properties.Resources.LibraryMissingItemMessage, entry.Title), libraryException.InnerException, helpNamespace, helpKeyword);
 						}
-						else if (libraryException.FaultCode == LibraryExceptionFaultCode.Offline)
+						else if (libraryException.FaultCode == LibraryExceptionFaultCode.ClientIsOffline)
 						{
 							ErrorDialog.ShowDialog(Forms.Properties.Resources.LibraryTitle, string.Format(CultureInfo.InvariantCulture, Forms.Properties.Resources.LibraryClientOfflineMessage), libraryException.InnerException, helpNamespace, helpKeyword);
 						}
@@ -818,13 +818,13 @@ namespace Elteno.Dxp.Forms.Application
 				parameters.Success = false;
 				return;
 			}
-			PerformSave(parameters.Filename, SaveMode.Normal);
+			PerformSave(parameters.Filename, SaveMode.Save);
 		}
 
 		[SuppressMessage("Microsoft.Design", "CA1062:Validate arguments of public methods")]
 		private void SaveFileCopyCallback(SaveFileHelper.SaveCallbackParameters parameters)
 		{
-			PerformSave(parameters.Filename, SaveMode.CreateCopy);
+			PerformSave(parameters.Filename, SaveMode.SaveCopy);
 		}
 
 		[SuppressMessage("Microsoft.Design", "CA1031:DoNotCatchGeneralExceptionTypes"), SuppressMessage("Microsoft.Design", "CA1062:Validate arguments of public methods")]
@@ -891,7 +891,7 @@ namespace Elteno.Dxp.Forms.Application
 
 					// Without write permission, the user is sent to the save-as flow rather than
 					// overwriting.
-					if (entryToSave == null || (entryToSave.Permissions & LibraryItemPermissions.Write) == 0)
+					if (entryToSave == null || (entryToSave.Permissions & Permissions.Write) == 0)
 					{
 						MainWindow.InvokeScript("Elteno.Application.ContentBrowser.beginSaveFlow();");
 						return true;
@@ -902,7 +902,7 @@ namespace Elteno.Dxp.Forms.Application
 						return true;
 					}
 
-					saveSettings = new DocumentSaveSettings(SaveMode.Normal, DocumentLocationType.Library, preferenceManager);
+					saveSettings = new DocumentSaveSettings(SaveMode.Save, DocumentLocationType.Library, preferenceManager);
 
 					var libraryPreferences = preferenceManager.GetPreference<LibraryPreferences>();
 					// Replaces the data manager's settings with a copy, so forcing embedded data

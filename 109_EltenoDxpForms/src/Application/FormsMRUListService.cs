@@ -53,7 +53,7 @@ namespace Elteno.Dxp.Forms.Application
 		[PersistenceVersion(6, 0)]
 		private class MRUList : MRUListBase
 		{
-			public MRUList() : base("RecentlyUsedItems", PreferencePersistenceScope.User)
+			public MRUList() : base("RecentlyUsedItems", PreferencePersistenceScope.Server)
 			{
 			}
 		}

@@ -81,10 +81,10 @@ namespace Elteno.Dxp.Forms.Application
 
 		public MainFormSettings()
 		{
-			this.screenArea = base.AddPreference<Rectangle>(new PreferenceProperty<Rectangle>("ScreenArea", "1.0", PreferencePersistenceScope.ApplicationData, PreferenceUsage.Internal, Rectangle.Empty));
-			this.mainFormSize = base.AddPreference<Size>(new PreferenceProperty<Size>("MainFormSize", "1.0", PreferencePersistenceScope.ApplicationData, PreferenceUsage.Internal, Size.Empty));
-			this.mainFormMaximized = base.AddPreference<bool>(new PreferenceProperty<bool>("MainFormMaximized", "1.0", PreferencePersistenceScope.ApplicationData, PreferenceUsage.Internal, false));
-			this.mainFormLocation = base.AddPreference<Point>(new PreferenceProperty<Point>("MainFormLocation", "1.0", PreferencePersistenceScope.ApplicationData, PreferenceUsage.Internal, Point.Empty));
+			this.screenArea = base.AddPreference<Rectangle>(new PreferenceProperty<Rectangle>("ScreenArea", "1.0", PreferencePersistenceScope.Local, PreferenceUsage.UserLocal, Rectangle.Empty));
+			this.mainFormSize = base.AddPreference<Size>(new PreferenceProperty<Size>("MainFormSize", "1.0", PreferencePersistenceScope.Local, PreferenceUsage.UserLocal, Size.Empty));
+			this.mainFormMaximized = base.AddPreference<bool>(new PreferenceProperty<bool>("MainFormMaximized", "1.0", PreferencePersistenceScope.Local, PreferenceUsage.UserLocal, false));
+			this.mainFormLocation = base.AddPreference<Point>(new PreferenceProperty<Point>("MainFormLocation", "1.0", PreferencePersistenceScope.Local, PreferenceUsage.UserLocal, Point.Empty));
 		}
 
 		public void ApplyTo(Form form)

@@ -169,7 +169,7 @@ namespace Elteno.Dxp.Forms.Components
                             visualization.Context.GetService<ProgressService>().ExecuteWithProgress(
                                 GroupMarkedModel.MenuText,
                                 Elteno.Dxp.Forms.Properties.Resources.GroupFromMarked_RetrievingProgressDescription,
-                                (progressTracker) => { model = new GroupMarkedModel(visualization); });
+                                () => { model = new GroupMarkedModel(visualization); });
 
                             // Runs only after progress has finished without cancelling, so the
                             // model assigned inside the progress callback is set by this point.
@@ -191,7 +191,7 @@ namespace Elteno.Dxp.Forms.Components
                         visualization.Context.GetService<ProgressService>().ExecuteWithProgress(
                             UngroupMarkedModel.MenuText,
                             Elteno.Dxp.Forms.Properties.Resources.GroupFromMarked_UngroupingProgressDescription,
-                            (progressTracker) => { UngroupMarkedModel.Ungroup(visualization); });
+                            () => { UngroupMarkedModel.Ungroup(visualization); });
                     }
                     catch (ProgressCanceledException)
                     {
@@ -589,7 +589,7 @@ namespace Elteno.Dxp.Forms.Components
         /// the menu was a separator.
         /// </summary>
         /// <param name="collection">the collection to add to</param>
-        internal static void AddSeparatorIfNeeded(ToolStripItemCollection collection)
+        internal static void AddSeparatorIfNeeded(this ToolStripItemCollection collection)
         {
             if (collection.Count == 0)
                 return;

@@ -127,7 +127,7 @@ namespace Elteno.Dxp.Forms.Components
                         stringFormatter = (StringFormatter)((StringFormatter)dataColumn.Properties.Formatter).Clone();
                     }
 
-                    Data.VirtualColumns.VirtualColumn virtualColumn = currentCell.TableColumn.VirtualColumn;
+                    global::Elteno.Dxp.Data.VirtualColumns.VirtualColumn virtualColumn = currentCell.TableColumn.VirtualColumn;
                     if (virtualColumn?.DataType == DataType.String && virtualColumn.Properties.Formatter is StringFormatter)
                     {
                         stringFormatter = (StringFormatter)((StringFormatter)virtualColumn.Properties.Formatter).Clone();

@@ -4,7 +4,6 @@ using System.IO;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
-using Elteno.Dxp.Data.Services;
 
 namespace Elteno.Dxp.Forms.Components
 {

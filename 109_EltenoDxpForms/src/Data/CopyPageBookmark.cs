@@ -8,7 +8,6 @@ using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Web;
 using System;
 using System.Windows.Forms.VisualStyles;
-using Elteno.Dxp.Forms.Framework.Menu;
 using System.ComponentModel;
 using System.Windows.Forms;
 using LicenseManager = Elteno.Dxp.Framework.License.LicenseManager;

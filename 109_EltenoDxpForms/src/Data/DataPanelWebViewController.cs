@@ -21,21 +21,17 @@ using Elteno.Dxp.Data.DataProperties;
 using Elteno.Dxp.Data.Formats;
 using Elteno.Dxp.Data.Visuals;
 using Elteno.Dxp.Forms.Data.DataProperties;
+using Elteno.Dxp.Forms.Menu;
 using Elteno.Dxp.Forms.Data.DataTableProperties;
-using Elteno.Dxp.Forms.Data.Overview;
 using Elteno.Dxp.Forms.Framework.Utilities;
 using Elteno.Dxp.Forms.Properties;
 using Elteno.Dxp.Forms.Visuals;
 using Elteno.Dxp.Forms.WebView;
 using static Elteno.Dxp.Cef.Client;
-using Elteno.Dxp.Framework.DataLake;
 using Elteno.Dxp.Framework.DocumentModel;
-using Elteno.Dxp.Framework.Extensions;
-using Elteno.Dxp.Framework.FileHandling.ServiceModel;
 using Elteno.Dxp.Framework.License;
 using Elteno.Dxp.Framework.Licenses;
 using Elteno.Dxp.Framework.Library;
-using Elteno.Dxp.Framework.ProgressReporting;
 using Elteno.Dxp.Framework.Services;
 using Elteno.Dxp.Framework.Utilities;
 using Elteno.Dxp.Internal;
@@ -43,19 +39,13 @@ using static Elteno.Dxp.Web.Actions.Services;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Json;
 using Elteno.Dxp.Services;
-using Elteno.Dxp.Services.Authorization;
 using Elteno.Dxp.Web.Forms.Data;
 using Elteno.Dxp.Web.Properties;
-using Elteno.Dxp.Web.WebServices.WebDavClient;
 
-using ApplyResults = Elteno.Dxp.Data.Import.ApplyResults;
 using WebControlResources = Elteno.Dxp.Web.WebControlResources;
 
 namespace Elteno.Dxp.Forms.Data
 {
-	using Elteno.Dxp.Framework.DocumentModel.Columns;
-	using Elteno.Dxp.Framework.Reporting;
-	using Elteno.Dxp.Framework.Shell;
 	using Elteno.Dxp.Web.Controls;
 
 	/// <summary>

@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using Elteno.Dxp.Application;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Forms.Data.DataProperties;
-using Elteno.Dxp.Forms.Framework.Menu;
 using Elteno.Dxp.Framework.Services;
 using Elteno.Dxp.Internal;
 

@@ -135,7 +135,7 @@ namespace Elteno.Dxp.Forms.Data
                 {
                     // Without preprocessor entities, the expression text is normalized by
                     // pretty-printing, with comments kept.
-                    Expression = parsedPlotExpression.PrettyPrint(SyntaxTree.PrettyPrintContext.DefaultWithComments);
+                    Expression = parsedPlotExpression.PrettyPrint(Elteno.Dxp.Data.Expressions.SyntaxTree.PrettyPrintContext.DefaultWithComments);
                 }
             }
         }

@@ -1,15 +1,12 @@
 using System.Windows.Forms;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Data.Formatters;
-using Elteno.Dxp.Data.Infrastructure.DataModel.Datatypes;
 using Elteno.Dxp.Data.OnDemand;
 using Elteno.Dxp.Forms.Data.Formatter;
 using Elteno.Dxp.Forms.Data.Import;
-using Elteno.Dxp.Forms.Data.Infoscreens;
 using Elteno.Dxp.Forms.Data.InformationDesigner;
 using Elteno.Dxp.Forms.Framework;
 using Elteno.Dxp.Internal;
-using Elteno.Dxp.Forms.Framework.Loader;
 
 namespace Elteno.Dxp.Forms.Data
 {

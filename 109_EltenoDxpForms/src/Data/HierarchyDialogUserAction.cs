@@ -4,7 +4,6 @@ using Elteno.Dxp.Data;
 using Elteno.Dxp.Data.Exceptions;
 using Elteno.Dxp.Forms.Data.DataProperties;
 using Elteno.Dxp.Forms.Framework;
-using Elteno.Dxp.Forms.Framework.Menu;
 using Elteno.Dxp.Forms.Framework.Utilities;
 using Elteno.Dxp.Forms.Properties;
 using Elteno.Dxp.Framework.ApplicationModel;

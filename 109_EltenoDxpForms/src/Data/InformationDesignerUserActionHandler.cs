@@ -4,7 +4,6 @@ using Elteno.Dxp.Data.Exceptions;
 using Elteno.Dxp.Data.InformationModel;
 using Elteno.Dxp.Forms.Data.InformationDesigner;
 using Elteno.Dxp.Forms.Data.InformationDesigner.Cache;
-using Elteno.Dxp.Forms.Framework.Menu;
 using Elteno.Dxp.Forms.Properties;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.DocumentModel;

@@ -8,7 +8,6 @@ using Elteno.Dxp.Data.Exceptions;
 using Elteno.Dxp.Forms.Application;
 using Elteno.Dxp.Forms.Data.Import;
 using Elteno.Dxp.Forms.Framework;
-using Elteno.Dxp.Forms.Framework.Menu;
 using Elteno.Dxp.Forms.Framework.Utilities;
 using Elteno.Dxp.Forms.Properties;
 using Elteno.Dxp.Framework.ApplicationModel;

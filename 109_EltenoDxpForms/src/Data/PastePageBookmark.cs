@@ -1,5 +1,4 @@
 using System;
-using Elteno.Dxp.Forms.Framework.Menu;
 using Elteno.Dxp.Forms.Framework.Utilities;
 using Elteno.Dxp.Forms.Properties;
 using Elteno.Dxp.Forms.Visuals;

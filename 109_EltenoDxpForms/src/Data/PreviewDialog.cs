@@ -75,7 +75,7 @@ namespace Elteno.Dxp.Forms.Data
 
 			// Captured on the constructing thread so the background task runs under the same
 			// application thread settings.
-			var threadSettings = Framework.ApplicationModel.ApplicationThread.ApplicationThreadOfCurrentThread.ApplicationThreadSettings;
+			var threadSettings = Elteno.Dxp.Framework.ApplicationModel.ApplicationThread.ApplicationThreadOfCurrentThread.ApplicationThreadSettings;
 			// The task is created unstarted and started only after the whole lambda exists, so the
 			// constructor returns before any rows are read.
 			var task = new System.Threading.Tasks.Task(() =>

@@ -465,7 +465,7 @@ namespace Elteno.Dxp.Forms.Data
 		{
 			AddEditDataPropertyDialog dialog = new AddEditDataPropertyDialog(PropertyRegistry, dataPropertyClass, propertyContainer, isListValued, Options.DataTypeFilter);
 			if (dialog.ShowDialog(this) == DialogResult.OK) {
-				DataPropertyAttributes attributes = DataProperty.DefaultAttributes | DataPropertyAttributes.IsUserEditable;
+				DataPropertyAttributes attributes = DataProperty.DefaultAttributes | DataPropertyAttributes.IsEditable;
 				if (isListValued)
 					attributes |= DataPropertyAttributes.IsListValued;
 				DataProperty property = DataProperty.CreateCustomPrototype(dialog.DataPropertyName, dialog.Description, dialog.DataPropertyValue, dialog.DataPropertyType, attributes);
@@ -1020,7 +1020,7 @@ namespace Elteno.Dxp.Forms.Data
 			{
 				textSearchBoxContainsUserData = false;
 				searchTextBox.Text = Resources.TypeToSearch;
-				searchTextBox.ForeColor = Framework.Utilities.GlobalColors.Frame.ToColor();
+				searchTextBox.ForeColor = Elteno.Dxp.Framework.Utilities.GlobalColors.Frame.ToColor();
 				return;
 			}
 			textSearchBoxContainsUserData = true;

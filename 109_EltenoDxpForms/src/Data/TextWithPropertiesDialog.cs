@@ -13,7 +13,7 @@ namespace Elteno.Dxp.Forms.Data
 {
     internal sealed partial class TextWithPropertiesDialog : Form
     {
-        private readonly Framework.Preferences.PreferenceBase preference;
+        private readonly Elteno.Dxp.Framework.Preferences.PreferenceBase preference;
         private readonly IHasDefaultTitlePreference defaultTitlePreference;
 
         /// <summary>

@@ -226,11 +226,11 @@ namespace Elteno.Dxp.Forms.Portfolio
 					{
 						return false;
 					}
-					DeleteSelectedLists(DeleteReason.UserInput, deletedLists);
+					DeleteSelectedLists(DeleteReason.Delete, deletedLists);
 					return true;
 
 				case "elteno.application.lists.delete_elements":
-					DeleteSelectedElements(view.GetActiveSelection(), DeleteReason.UserInput);
+					DeleteSelectedElements(view.GetActiveSelection(), DeleteReason.Delete);
 					return true;
 
 				case "elteno.application.lists.add_marked_to_list":
@@ -705,7 +705,7 @@ namespace Elteno.Dxp.Forms.Portfolio
 			}, ErrorReporter, cut ? Resources.CutFailedTitle : Resources.CopyFailedTitle, cut ? Resources.CutFailedMessage : Resources.CopyFailedMessage);
 			if (cut)
 			{
-				DeleteSelectedElements(selectedElements, DeleteReason.MoveOrCopy);
+				DeleteSelectedElements(selectedElements, DeleteReason.Cut);
 			}
 		}
 
@@ -722,7 +722,7 @@ namespace Elteno.Dxp.Forms.Portfolio
 			}, ErrorReporter, Resources.CopyFailedTitle, Resources.CopyFailedMessage);
 			if (cut)
 			{
-				DeleteSelectedLists(DeleteReason.MoveOrCopy, filteredLists);
+				DeleteSelectedLists(DeleteReason.Cut, filteredLists);
 			}
 		}
 
@@ -732,7 +732,7 @@ namespace Elteno.Dxp.Forms.Portfolio
 		/// </summary>
 		private void DeleteElements(IEnumerable<PortfolioElement> elements, DeleteReason deleteReason)
 		{
-			if (deleteReason == DeleteReason.UserInput && portfolioService.PromptUserConfirmationForDeleteElements(PortfolioNodeType.Element) == PromptResult.Cancel)
+			if (deleteReason == DeleteReason.Delete && portfolioService.PromptUserConfirmationForDeleteElements(PortfolioNodeType.Element) == PromptResult.Cancel)
 			{
 				return;
 			}
@@ -769,13 +769,13 @@ namespace Elteno.Dxp.Forms.Portfolio
 				return;
 			}
 
-			if(deleteReason == DeleteReason.UserInput && portfolioService.PromptUserConfirmationForDeleteElements(PortfolioNodeType.List) == PromptResult.Cancel)
+			if(deleteReason == DeleteReason.Delete && portfolioService.PromptUserConfirmationForDeleteElements(PortfolioNodeType.List) == PromptResult.Cancel)
 			{
 				return;
 			}
 			ErrorHandlingHelper.PerformWithErrorHandling(delegate
 				{
-					controller.DeleteLists(this, portfolioService, selectedLists, deleteReason == DeleteReason.UserInput);
+					controller.DeleteLists(this, portfolioService, selectedLists, deleteReason == DeleteReason.Delete);
 				}, ErrorReporter, Resources.DeleteFailedTitle, Resources.DeleteFailedMessage);
 		}
 
@@ -1187,7 +1187,7 @@ namespace Elteno.Dxp.Forms.Portfolio
 		    {
 		        hasMarkedColumn = portfolioService.GetMarkedElementProvider(columnAndMarking).MayHaveElements;
 		    }
-		    bool isEditable = controller.AccessMode != PortfolioAccessMode.ReadOnly;
+		    bool isEditable = controller.AccessMode != PortfolioAccessMode.ReadWithWriteUnavailable;
 
 			// The strip is shared by all three menus, so it is cleared before items are added
 			// again.
@@ -1251,7 +1251,7 @@ namespace Elteno.Dxp.Forms.Portfolio
 			}, isEditable && GetPortfolioDataType(GetClipboardDataObject()) == PortfolioDataType.Elements);
 			AddToolStripItem(Resources.deleteElementsListContextToolStripMenuItem_Text, delegate
 			{
-				DeleteSelectedElements(view.GetActiveSelection(), DeleteReason.UserInput);
+				DeleteSelectedElements(view.GetActiveSelection(), DeleteReason.Delete);
 			}, isEditable);
 
 			MenuHelper.AddSeparator(contextMenu.Items); // Seperator
@@ -1276,7 +1276,7 @@ namespace Elteno.Dxp.Forms.Portfolio
 			contextMenu.Items.Clear();
 
 			bool selectionContainsRoot = selectedLists.Exists(l => l.IsRoot);
-			bool isEditable = controller.AccessMode != PortfolioAccessMode.ReadOnly;
+			bool isEditable = controller.AccessMode != PortfolioAccessMode.ReadWithWriteUnavailable;
 
 			List<PortfolioElement> elementList = ListPanelWebView.ConvertListsToElements(selectedLists);
 
@@ -1326,7 +1326,7 @@ namespace Elteno.Dxp.Forms.Portfolio
 			}, item != PortfolioDataType.None && isEditable);
 			AddToolStripItem(Resources.deleteListViewContextToolStripMenuItem_Text, delegate
 			{
-				DeleteSelectedLists(DeleteReason.UserInput, selectedLists);
+				DeleteSelectedLists(DeleteReason.Delete, selectedLists);
 			}, !selectionContainsRoot && isEditable);
 
 			MenuHelper.AddSeparator(contextMenu.Items); // Seperator
@@ -1351,7 +1351,7 @@ namespace Elteno.Dxp.Forms.Portfolio
 			{
 				contextMenu = new ContextMenuStrip();
 			}
-			bool isEditable = controller.AccessMode != PortfolioAccessMode.ReadOnly;
+			bool isEditable = controller.AccessMode != PortfolioAccessMode.ReadWithWriteUnavailable;
 
 			contextMenu.Items.Clear();
 			contextMenu.ShowCheckMargin = true;

@@ -13,9 +13,7 @@ using Elteno.Dxp.Data.Expressions;
 using Elteno.Dxp.Data.Expressions.SyntaxTree.Parsed;
 using Elteno.Dxp.Data.Hierarchies;
 using Elteno.Dxp.Data.Producers;
-using Elteno.Dxp.Data.Expressions.Parsing;
 using Elteno.Dxp.Forms.Components;
-using Elteno.Dxp.Forms.Controls;
 using Elteno.Dxp.Forms.Visuals.Plots;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.DocumentModel;
@@ -25,7 +23,7 @@ using Elteno.Dxp.Forms.Properties;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Internal.Utilities.Collections;
-using Elteno.Dxp.Internal.Visuals;
+using Elteno.Dxp.Framework.Services;
 using LicenseManager = Elteno.Dxp.Framework.License.LicenseManager;
 using BinByTimeSpanParameters = Elteno.Dxp.Data.Methods.BinningMethods.BinByTimeSpanParameters;
 using BinByTimeSpanMethod = Elteno.Dxp.Data.Methods.BinningMethods.BinByTimeSpanMethod;
@@ -621,7 +619,7 @@ namespace Elteno.Dxp.Forms.Visuals
 							// The hierarchy slider needs a simple pruned hierarchy level whose
 							// first hierarchy name resolves to a hierarchy column in the main
 							// table.
-							if (isValid && expression.IsSimplePrunedHierarchyLevel && theDataTable != null && theDataTable.Columns.TryGetValue(ArrayUtilities.First(expression.DataTableHierarchyNames).Name, out column) && column.IsHierarchyColumn)
+							if (isValid && expression.IsSimplePrunedHierarchyLevel && theDataTable != null && theDataTable.Columns.TryGetValue(expression.DataTableHierarchyNames.First().Name, out column) && column.IsHierarchyColumn)
 							{
 								var hierarchy = column.GetMetadataHierarchy();
 								b.DisplayHierarchySlider(hierarchy, expression.PruneLevel);
@@ -758,7 +756,7 @@ namespace Elteno.Dxp.Forms.Visuals
 			}
 			else if (currentExpression.IsSimplePrunedHierarchyLevel)
 			{
-				columnName = ArrayUtilities.First(currentExpression.DataTableHierarchyNames).Name;
+				columnName = currentExpression.DataTableHierarchyNames.First().Name;
 			}
 			else if (currentExpression.IsColumnNamesLevel)
 			{

@@ -9,7 +9,6 @@ namespace Elteno.Dxp.Forms.Visuals
 	using Elteno.Dxp.Framework.DocumentModel;
 	using Elteno.Dxp.Internal;
 	using Elteno.Dxp.Internal.Utilities;
-	using Elteno.Dxp.Internal.Utilities.Annotations;
 	using Elteno.Dxp.Forms.Components;
 	using Elteno.Dxp.Forms.Properties;
 

@@ -10,7 +10,6 @@ namespace Elteno.Dxp.Forms.Visuals
 	using Elteno.Dxp.Forms.Properties;
 	using Elteno.Dxp.Framework.DocumentModel;
     using Elteno.Dxp.Internal.Utilities;
-    using Elteno.Dxp.Internal.Utilities.Annotations;
 
     /// <summary>
     /// Logic for DataTableTrayControl

@@ -497,7 +497,7 @@ namespace Elteno.Dxp.Forms.Visuals
 		/// </summary>
 		private void ApplyPreviewProperties()
 		{
-			var mode = LibraryPreviews.Mode.ByServer;
+			var mode = LibraryPreviews.Mode.Automatic;
 			Image image = null;
 
 			var selectedIndex = -1;
@@ -506,13 +506,13 @@ namespace Elteno.Dxp.Forms.Visuals
 			switch (selectedIndex)
 			{
 				case 0:
-					mode = LibraryPreviews.Mode.None;
+					mode = LibraryPreviews.Mode.NotAllowed;
 					break;
 				case 1:
-					mode = LibraryPreviews.Mode.ByServer;
+					mode = LibraryPreviews.Mode.Automatic;
 					break;
 				case 2:
-					mode = LibraryPreviews.Mode.Custom;
+					mode = LibraryPreviews.Mode.Manual;
 					image = previewPictureBox.Image;
 					break;
 			}
@@ -891,13 +891,13 @@ namespace Elteno.Dxp.Forms.Visuals
 			LibraryPreviews.Mode mode = LibraryPreviews.GetDocumentPropertyPreviewMode(document);
 			switch (mode)
 			{
-				case LibraryPreviews.Mode.None:
+				case LibraryPreviews.Mode.NotAllowed:
 					previewModeComboBox.SelectedIndex = 0;
 					break;
-				case LibraryPreviews.Mode.ByServer:
+				case LibraryPreviews.Mode.Automatic:
 					previewModeComboBox.SelectedIndex = 1;
 					break;
-				case LibraryPreviews.Mode.Custom:
+				case LibraryPreviews.Mode.Manual:
 					previewModeComboBox.SelectedIndex = 2;
 					break;
 				default:
@@ -1213,7 +1213,7 @@ namespace Elteno.Dxp.Forms.Visuals
 						{
 							var result = MessageBox.Show(Properties.Resources.DocumentPropertiesDialog_LargeAreaSelectedMessage,
 								Properties.Resources.DocumentPropertiesDialog_LargeAreaSelectedTitle,
-								MessageBoxButtons.YesNo, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button1, this.GetMessageBoxOptions());
+								MessageBoxButtons.YesNo, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button1, MessageBoxUtilities.GetMessageBoxOptions(this));
 							if (result.Equals(DialogResult.No))
 							{
 								cancel = true;

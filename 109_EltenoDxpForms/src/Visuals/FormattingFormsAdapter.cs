@@ -41,7 +41,7 @@ namespace Elteno.Dxp.Forms.Visuals
 					if (colorAxis != null && colorAxis.PlotExpression.IsSingleColumnNamesLevel)
 					{
 						key = new CategoryKey(match.CreateExpression().GetDisplayName(null));
-						if (scaleAxis.IndividualScalingMode == IndividualScalingMode.ByColor)
+						if (scaleAxis.IndividualScalingMode == IndividualScalingMode.Color)
 						{
 							// With scaling by color, the key is swapped for the scale dock found
 							// under the column display name.

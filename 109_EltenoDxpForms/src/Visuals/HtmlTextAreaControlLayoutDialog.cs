@@ -4,7 +4,6 @@ using System.Windows.Forms;
 
 using Elteno.Dxp.Application.HtmlTextAreaControls;
 using Elteno.Dxp.Application.Visuals;
-using Elteno.Dxp.Drawing.Tabular;
 using Elteno.Dxp.Framework.Drawing;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.Styles;

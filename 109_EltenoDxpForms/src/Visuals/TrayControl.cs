@@ -156,7 +156,9 @@ namespace Elteno.Dxp.Forms.Visuals
 			Before,
 			OnBefore,
 			OnAfter,
-			After
+			After,
+			/// <summary>The centre of a button, checked by trays whose hit test has a centre zone.</summary>
+			OnCenter
 		}
 
 		protected DragHitTestResult DragHitTest(Point point)

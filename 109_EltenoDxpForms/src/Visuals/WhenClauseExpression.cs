@@ -3,11 +3,9 @@ using Elteno.Dxp.Data;
 using Elteno.Dxp.Data.Exceptions;
 using Elteno.Dxp.Data.Expressions;
 using Elteno.Dxp.Data.Expressions.SyntaxTree;
-using Elteno.Dxp.Data.Preprocessors;
 using Elteno.Dxp.Forms.Data.Ncfe;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
-using Elteno.Dxp.Internal.Utilities.Controls;
 
 // ReSharper disable once CheckNamespace
 namespace Elteno.Dxp.Forms.Visuals

@@ -50,8 +50,8 @@ namespace Elteno.Dxp.Forms.WebView
 				menuItems.Add(horizontalBars);
 
 				var sideBySideBars = new ToolStripMenuItem(Resources.SideBySideBarsText, Resources.SideBySideBars);
-				sideBySideBars.Tag = StackMode.Side;
-				sideBySideBars.Checked = Model.StackMode == StackMode.Side;
+				sideBySideBars.Tag = StackMode.None;
+				sideBySideBars.Checked = Model.StackMode == StackMode.None;
 				sideBySideBars.Click += StackBarsMenuItemClick;
 				menuItems.Add(sideBySideBars);
 
@@ -62,8 +62,8 @@ namespace Elteno.Dxp.Forms.WebView
 				menuItems.Add(stackedBars);
 				
 				var stackedBars100 = new ToolStripMenuItem(Resources.HundredPercentStackedBarsText, Resources.HundredPercentStackedBars);
-				stackedBars100.Tag = StackMode.Stack100;
-				stackedBars100.Checked = Model.StackMode == StackMode.Stack100;
+				stackedBars100.Tag = StackMode.Stack100Percent;
+				stackedBars100.Checked = Model.StackMode == StackMode.Stack100Percent;
 				stackedBars100.Click += StackBarsMenuItemClick;
 				menuItems.Add(stackedBars100);
 
@@ -82,7 +82,7 @@ namespace Elteno.Dxp.Forms.WebView
 					new ToolStripMenuItem(Resources.ReverseBarSegmentOrder)
 					{
 						Checked = Model.ReverseSegmentOrder,
-						Enabled = Model.StackMode != StackMode.Side
+						Enabled = Model.StackMode != StackMode.None
 					};
 				reverseBarOrderButton.Click += (sender, args) => Model.ReverseSegmentOrder = !Model.ReverseSegmentOrder;
 				menuItems.Add(reverseBarOrderButton);

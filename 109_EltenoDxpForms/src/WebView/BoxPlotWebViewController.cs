@@ -7,7 +7,6 @@ using Elteno.Dxp.Forms.Visuals;
 using Elteno.Dxp.Forms.Visuals.Actions;
 using Elteno.Dxp.Forms.Visuals.Coloring;
 using Elteno.Dxp.Forms.Visuals.Plots;
-using Elteno.Dxp.Forms.Visuals.Details;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Application.Visuals;

@@ -99,28 +99,28 @@ namespace Elteno.Dxp.Forms.WebView
 
 						var categoryMenu = new ToolStripMenuItem(Resources.ScaleContextMenuCategories_ShowFilteredValues)
 						                   	{
-						                   		Checked = scaleAxis.CategoryMode == CategoryMode.FilteredValues
+						                   		Checked = scaleAxis.CategoryMode == CategoryMode.ShowFiltered
 						                   	};
-						categoryMenu.Click += delegate { scaleAxis.CategoryMode = CategoryMode.FilteredValues; };
+						categoryMenu.Click += delegate { scaleAxis.CategoryMode = CategoryMode.ShowFiltered; };
 						optionsMenuItem.DropDownItems.Add(categoryMenu);
 
 						// The filtered range choice appears only when the axis supports it; the
 						// filtered and all values choices are always offered.
-						if (scaleAxis.SupportsCategoryMode(CategoryMode.FilteredRange))
+						if (scaleAxis.SupportsCategoryMode(CategoryMode.ShowFilteredRange))
 						{
 							categoryMenu = new ToolStripMenuItem(Resources.ScaleContextMenuCategories_ShowFilteredRange)
 							               	{
-							               		Checked = scaleAxis.CategoryMode == CategoryMode.FilteredRange
+							               		Checked = scaleAxis.CategoryMode == CategoryMode.ShowFilteredRange
 							               	};
-							categoryMenu.Click += delegate { scaleAxis.CategoryMode = CategoryMode.FilteredRange; };
+							categoryMenu.Click += delegate { scaleAxis.CategoryMode = CategoryMode.ShowFilteredRange; };
 							optionsMenuItem.DropDownItems.Add(categoryMenu);
 						}
 
 						categoryMenu = new ToolStripMenuItem(Resources.ScaleContextMenuCategories_ShowAllValues)
 						               	{
-						               		Checked = scaleAxis.CategoryMode == CategoryMode.All
+						               		Checked = scaleAxis.CategoryMode == CategoryMode.ShowAll
 						               	};
-						categoryMenu.Click += delegate { scaleAxis.CategoryMode = CategoryMode.All; };
+						categoryMenu.Click += delegate { scaleAxis.CategoryMode = CategoryMode.ShowAll; };
 						optionsMenuItem.DropDownItems.Add(categoryMenu);
 
 						modeMenuItem = new ToolStripMenuItem(Resources.ScaleContextMenuEvaluationMode);

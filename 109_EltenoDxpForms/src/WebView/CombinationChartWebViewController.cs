@@ -39,8 +39,8 @@ namespace Elteno.Dxp.Forms.WebView
 				menuItems.Add(sideBySideBars);
 
 				var stackedBars = new ToolStripMenuItem(Resources.StackedBarsText, Resources.StackedBars);
-				stackedBars.Tag = StackMode.Absolute;
-				stackedBars.Checked = Model.Bars.StackMode == StackMode.Absolute;
+				stackedBars.Tag = StackMode.Stack;
+				stackedBars.Checked = Model.Bars.StackMode == StackMode.Stack;
 				stackedBars.Click += StackBarsMenuItemClick;
 				menuItems.Add(stackedBars);
 

@@ -5,6 +5,7 @@ using Resources = Elteno.Dxp.Forms.Properties.Resources;
 
 namespace Elteno.Dxp.Forms.WebView
 {
+	using Bookmark = global::Elteno.Dxp.Application.AnalyticItems.Bookmark;
 	using System.Drawing;
 	using Elteno.Dxp.Application;
 	using Elteno.Dxp.Application.AnalyticItems;

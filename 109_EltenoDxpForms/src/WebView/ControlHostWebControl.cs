@@ -4,7 +4,6 @@ using System.Windows.Forms;
 
 using Elteno.Dxp.Application.Visuals;
 using Elteno.Dxp.Application.WebView;
-using Elteno.Dxp.Application.WebView.Visuals;
 using Elteno.Dxp.Drawing;
 using Elteno.Dxp.Forms.Components;
 using Elteno.Dxp.Framework.ApplicationModel;

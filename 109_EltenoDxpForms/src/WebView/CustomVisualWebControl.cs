@@ -21,6 +21,7 @@ using System.Linq;
 using System.Windows.Forms;
 
 namespace Elteno.Dxp.Forms.WebView {
+    using TitleBarExtension = global::Elteno.Dxp.Forms.Components.TitleBarExtension;
     [Elteno.Dxp.Internal.DoNotUseOutsideAssemblyAttribute()]
     internal sealed class CustomVisualWebControl : WebControlBase, IControlHostWebControl, IExtendedPanelViewHeaderButtonProvider {
         private readonly ControlHostWebControl control;

@@ -195,7 +195,7 @@ namespace Elteno.Dxp.Forms.WebView
             menu.Items.Clear();
             var mode = GetTiltMode();
             // Column header menu items
-            if (cell != null && cell.CellType == TableCellType.ColumnHeader && mode != TiltMode.VerticalHeaders)
+            if (cell != null && cell.CellType == TableCellType.Header && mode != TiltMode.VerticalHeaders)
             {
                 var itemsCollection = new ToolStripItemCollection(menu, new ToolStripItem[0]);
                 int row = cell.RowIndex; 
@@ -249,7 +249,7 @@ namespace Elteno.Dxp.Forms.WebView
         {
             // This controller always opens menus through HandleRightClick, so the message-based
             // overload is rejected.
-            throw Utilities.ExceptionHelper.InvalidOperation("Unexpected call to ShowContextMenu");
+            throw global::Elteno.Dxp.Internal.Utilities.ExceptionHelper.InvalidOperation("Unexpected call to ShowContextMenu");
         }
 
         protected override ToolStripMenuItem CreateReplaceValuesMenuItem()
@@ -260,7 +260,7 @@ namespace Elteno.Dxp.Forms.WebView
             // Replacing values is offered only for an editable data cell of a table that has a
             // data table reference; header cells are excluded.
             if(TryGetCell(row, column, out cell) &&
-               cell.CellType != TableCellType.ColumnHeader && Model.Data.DataTableReference != null &&
+               cell.CellType != TableCellType.Header && Model.Data.DataTableReference != null &&
                View.CreateLayout(Model).IsCellEditable(row, column)) {
                 return ContextMenuUtilities.CreateReplaceValue(ReplaceValuesHandler);
             }
@@ -434,7 +434,7 @@ namespace Elteno.Dxp.Forms.WebView
                 default:
                     // Any orientation not handled above is treated as an error rather than
                     // defaulting to a layout.
-                    throw Utilities.ExceptionHelper.InvalidOperation("Invalid Display Orientation");
+                    throw global::Elteno.Dxp.Internal.Utilities.ExceptionHelper.InvalidOperation("Invalid Display Orientation");
             }
         }
 

@@ -1,12 +1,9 @@
 using Elteno.Dxp.Data.DataFunctions;
 using Elteno.Dxp.Data.Expressions;
-using Elteno.Dxp.Data.Expressions.Schema;
 using Elteno.Dxp.Data.Expressions.SyntaxTree;
 using Elteno.Dxp.Forms.Data.Ncfe;
-using Elteno.Dxp.Forms.Framework.ErrorDialogs;
 using Elteno.Dxp.Forms.Properties;
 using Elteno.Dxp.Web;
-using Elteno.Dxp.Framework.Context;
 using Elteno.Dxp.Framework.Services;
 using Elteno.Dxp.Json;
 using System;

@@ -52,6 +52,11 @@ using System.Windows.Forms;
 
 namespace Elteno.Dxp.Forms.WebView
 {
+	using AccessControlEntry = global::Elteno.Dxp.Framework.Library.AccessControlEntry;
+	using Bookmark = global::Elteno.Dxp.Application.AnalyticItems.Bookmark;
+	using FeatureToggles = global::Elteno.Dxp.Internal.FeatureToggles;
+	using LicensedFeatures = global::Elteno.Dxp.Framework.Licenses.LicensedFeatures;
+	using PropertyName = global::Elteno.Dxp.Framework.DocumentModel.PropertyName;
 	internal sealed class FormsImplWebView : NonDocumentWebView, IAnalysisWebView
 	{
 		private readonly List<Form> modalHiddenForms = new List<Form>();
@@ -489,7 +494,7 @@ namespace Elteno.Dxp.Forms.WebView
 
 		private void HandleDropTag(string json)
 		{
-			WebViewRegistry webViewRegistry = GetService<WebViewRegistry>();
+			WebViewRegistry webViewRegistry = this.GetService<WebViewRegistry>();
 			JsonBundle bundle = JsonBundle.Deserialize(json);
 			if (webViewRegistry.TryGetView(new Guid(bundle.GetString("webViewId", null)), out DropTargetAreaControllerWebView controller) && controller.Model is Visualization plot)
 			{
@@ -1321,11 +1326,11 @@ namespace Elteno.Dxp.Forms.WebView
 				ToolStripMenuItem pageNavStep = new ToolStripMenuItem(Properties.Resources.UserAction_PageNavigation_StepByStep)
 				{
 					Enabled = true,
-					Checked = navigationMode == PageNavigationMode.StepByStep
+					Checked = navigationMode == PageNavigationMode.Links
 				};
 				pageNavStep.Click += (sender, args) =>
 				{
-					document.PageManager.NavigationMode = PageNavigationMode.StepByStep;
+					document.PageManager.NavigationMode = PageNavigationMode.Links;
 					AnalysisApplication.LogAction(AnalysisAction.ChangePageNavigationMode, true, location: "stepByStep", contextInfo: "contextMenu");
 				};
 				pageNavigationItems.Add(pageNavStep);
@@ -1587,7 +1592,7 @@ namespace Elteno.Dxp.Forms.WebView
 				}
 			}
 
-			WebViewRegistry viewRegistry = GetService<WebViewRegistry>();
+			WebViewRegistry viewRegistry = this.GetService<WebViewRegistry>();
 			if (!viewRegistry.TryGetView(viewId, out IWebView view))
 			{
 				return false;
@@ -1653,7 +1658,7 @@ namespace Elteno.Dxp.Forms.WebView
 			bundle.TryGetGuid("id", out Guid folderId);
 			bundle.TryGetGuid("parentId", out Guid parentFolderId);
 
-			InternalLibraryManager internalLibraryManager = GetService<LibraryManager>().InternalLibraryManager;
+			InternalLibraryManager internalLibraryManager = this.GetService<LibraryManager>().InternalLibraryManager;
 
 			try
 			{
@@ -1692,7 +1697,7 @@ namespace Elteno.Dxp.Forms.WebView
 			JsonBundle bundle = JsonBundle.Deserialize(json);
 			bundle.TryGetGuid("id", out folderId);
 
-			LibraryManager libraryManager = GetService<LibraryManager>();
+			LibraryManager libraryManager = this.GetService<LibraryManager>();
 			InternalLibraryManager internalLibrayManager = libraryManager.InternalLibraryManager;
 			LibraryEntry currentFolder = internalLibrayManager.GetEntry(folderId, LibraryEntry.Fields.Title | LibraryEntry.Fields.Description | LibraryEntry.Fields.Permissions | LibraryEntry.Fields.IsFolder);
 

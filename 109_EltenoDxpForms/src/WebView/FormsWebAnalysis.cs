@@ -13,7 +13,6 @@ using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.Library;
 using Elteno.Dxp.Framework.Services;
 using Elteno.Dxp.Data;
-using Elteno.Dxp.Framework.Settings;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Json;

@@ -1,5 +1,6 @@
 namespace Elteno.Dxp.Forms.WebView
 {
+	using ActionsPropertyPage = global::Elteno.Dxp.Forms.Visuals.Actions.ActionsPropertyPage;
 	using System;
 	using System.Collections.Generic;
 	using System.ComponentModel;

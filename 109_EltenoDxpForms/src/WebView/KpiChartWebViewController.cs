@@ -21,6 +21,7 @@ using Elteno.Dxp.Forms.Properties;
 
 namespace Elteno.Dxp.Forms.WebView
 {
+  using LicenseManager = global::Elteno.Dxp.Framework.License.LicenseManager;
   /// <summary>
   /// The KPI Chart controller for the webview plot
   /// </summary>
@@ -205,7 +206,7 @@ namespace Elteno.Dxp.Forms.WebView
                         {
                           new ToolStripMenuItem(Resources.KpiChartDropDownMenuItems_NoSorting, null, delegate(object sender, EventArgs argument) { this.Model.SortMode = KpiSortMode.None; }) { Checked = Model.SortMode == KpiSortMode.None },
                           new ToolStripMenuItem(Resources.KpiChartDropDownMenuItems_Alphabetical, null, delegate(object sender, EventArgs argument) { this.Model.SortMode = KpiSortMode.Alphabetical; }) { Checked = this.Model.SortMode == KpiSortMode.Alphabetical },
-                          new ToolStripMenuItem(Resources.KpiChartDropDownMenuItems_ReversedAlphabetical, null, delegate(object sender, EventArgs argument) { this.Model.SortMode = KpiSortMode.ReversedAlphabetical; }) { Checked = this.Model.SortMode == KpiSortMode.ReversedAlphabetical },
+                          new ToolStripMenuItem(Resources.KpiChartDropDownMenuItems_ReversedAlphabetical, null, delegate(object sender, EventArgs argument) { this.Model.SortMode = KpiSortMode.ReverseAlphabetical; }) { Checked = this.Model.SortMode == KpiSortMode.ReverseAlphabetical },
                           new ToolStripMenuItem(Resources.KpiChartDropDownMenuItems_BestFirst, null, delegate(object sender, EventArgs argument) { this.Model.SortMode = KpiSortMode.ColumnDescending; })
                             {Checked = this.Model.SortMode == KpiSortMode.ColumnDescending,Enabled = hasAtLeastOneSortExpression, ToolTipText = hasAtLeastOneSortExpression ? String.Empty : Resources.KpiChartDropDownMenuItems_DisabledExplanation},
                           new ToolStripMenuItem(Resources.KpiChartDropDownMenuItems_WorstFirst, null, delegate(object sender, EventArgs argument) { this.Model.SortMode = KpiSortMode.ColumnAscending; })

@@ -15,6 +15,9 @@ using Elteno.Dxp.Web.Forms.Visuals.LegendView;
 
 namespace Elteno.Dxp.Forms.WebView
 {
+  using LicenseManager = global::Elteno.Dxp.Framework.License.LicenseManager;
+  using MapChart = global::Elteno.Dxp.Application.Visuals.Maps.MapChart;
+  using MapChartLayer = global::Elteno.Dxp.Application.Visuals.Maps.MapChartLayer;
   /// <summary>
   /// Provides a connection between a web <see cref="Legend"/> and the hosting controls.
   /// </summary>

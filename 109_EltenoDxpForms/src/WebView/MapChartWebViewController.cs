@@ -36,6 +36,10 @@ using Elteno.Dxp.Internal.Utilities;
 
 namespace Elteno.Dxp.Forms.WebView
 {
+	using ImageLayer = global::Elteno.Dxp.Application.Visuals.Maps.ImageLayer;
+	using MapChart = global::Elteno.Dxp.Application.Visuals.Maps.MapChart;
+	using MapChartLayer = global::Elteno.Dxp.Application.Visuals.Maps.MapChartLayer;
+	using MapChartLayerCollection = global::Elteno.Dxp.Application.Visuals.Maps.MapChartLayerCollection;
 	[DoNotUseOutsideAssembly]
 	internal sealed class MapChartWebViewController
 		: TrellisVisualizationWebViewController<MapChartWebView, MapChart>

@@ -18,6 +18,7 @@ using Elteno.Dxp.Web.Forms.Visuals.Plots;
 
 namespace Elteno.Dxp.Forms.WebView
 {
+	using Range = global::Elteno.Dxp.Data.Range;
 
 	/// <summary>
 	/// Controller for the web view of a <see cref="MapChart"/>. 

@@ -22,7 +22,6 @@ using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Json;
 using Elteno.Dxp.Web;
-using Elteno.Dxp.Web.Extensions;
 using Elteno.Dxp.Web.Forms;
 using Elteno.Dxp.Web.Menus;
 
@@ -211,7 +210,7 @@ namespace Elteno.Dxp.Forms.WebView
 
         protected void AddActionsContextMenu(ContextMenuStrip contextMenu)
         {
-            var editor = Model.Context.GetAncestor<Application.Visual>();
+            var editor = Model.Context.GetAncestor<global::Elteno.Dxp.Application.Visual>();
             if (editor == null)
             {
                 return;
@@ -554,7 +553,7 @@ namespace Elteno.Dxp.Forms.WebView
             // well as the advanced-properties license.
             return Model != null
                    && Model.IsAttached
-                   && Model.Context.GetAncestor<Application.Document>().ActiveVisualReference == Model.Visual
+                   && Model.Context.GetAncestor<global::Elteno.Dxp.Application.Document>().ActiveVisualReference == Model.Visual
                    && this.IsAdvancedVisualizationPropertiesAvailable();
         }
 
@@ -584,7 +583,7 @@ namespace Elteno.Dxp.Forms.WebView
             var showingPoint = Host.PointToScreen(point);
 
             // bring this web view's visual to the foreground before we open the context menu.
-            var currentPage = this.Model.Context.GetAncestor<Application.Page>();
+            var currentPage = this.Model.Context.GetAncestor<global::Elteno.Dxp.Application.Page>();
             // Making this visual active before the menu opens lets the menu commands apply to this
             // chart.
             currentPage.ActiveVisualReference = this.Model.Visual;

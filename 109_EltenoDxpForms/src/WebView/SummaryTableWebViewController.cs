@@ -98,7 +98,7 @@ namespace Elteno.Dxp.Forms.WebView
 		{
 			// The menu is offered only to users who may edit visualizations and only on header
 			// cells; any other click yields null and no menu.
-			if (CanEditVisualizations && cell != null && cell.CellType == TableCellType.HeaderCell)
+			if (CanEditVisualizations && cell != null && cell.CellType == TableCellType.Header)
 			{
 				var contextMenu = new ContextMenuStrip();
 				contextMenu.Items.Clear();

@@ -54,7 +54,7 @@ namespace Elteno.Dxp.Forms.WebView
         {
             // Offered only for data cells, never headers, and only when the visualization has a
             // data table to write back to.
-            if (View.TryGetClickedCell(out var cell) && cell.CellType != TableCellType.HeaderCell && Model.Data.DataTableReference != null)
+            if (View.TryGetClickedCell(out var cell) && cell.CellType != TableCellType.Header && Model.Data.DataTableReference != null)
             {
                 return ContextMenuUtilities.CreateReplaceValue(ReplaceValuesHandler);
             }
@@ -266,7 +266,7 @@ namespace Elteno.Dxp.Forms.WebView
 
         protected override ContextMenuStrip ResolveContextMenu(TableCell cell)
         {
-            if (cell != null && cell.CellType == TableCellType.HeaderCell)
+            if (cell != null && cell.CellType == TableCellType.Header)
             {
                 // One header menu is reused across right-clicks; its previous contents are
                 // disposed before refilling.

@@ -7,8 +7,6 @@ using Elteno.Dxp.Application.Visuals;
 using Elteno.Dxp.Application.Visuals.TreemapComponents;
 using Elteno.Dxp.Application.WebView;
 using Elteno.Dxp.Forms.Components;
-using Elteno.Dxp.Forms.Framework.Menus;
-using Elteno.Dxp.Forms.Framework.ViewSystem;
 using Elteno.Dxp.Forms.Visuals;
 using Elteno.Dxp.Forms.Visuals.Actions;
 using Elteno.Dxp.Forms.Visuals.Coloring;

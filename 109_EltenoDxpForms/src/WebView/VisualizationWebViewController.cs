@@ -15,8 +15,6 @@ using Elteno.Dxp.Application.Visuals.Components;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Forms.Components;
-using Elteno.Dxp.Forms.Framework.Menus;
-using Elteno.Dxp.Forms.Framework.ViewSystem;
 using Elteno.Dxp.Forms.Visuals;
 using Elteno.Dxp.Framework.DocumentModel;
 

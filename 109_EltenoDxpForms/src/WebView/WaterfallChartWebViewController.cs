@@ -129,7 +129,7 @@ namespace Elteno.Dxp.Forms.WebView
         /// </summary>
         protected override string GetPropertyPage(PropertyContext context)
         {
-            Framework.DocumentModel.DocumentNode target = context.Target;
+            global::Elteno.Dxp.Framework.DocumentModel.DocumentNode target = context.Target;
             if ( target == Model.XAxis || target == Model.XAxis.Scale )
             {
                 return Properties.Resources.BarChartXAxisPropertyDialogTitle;
@@ -192,7 +192,7 @@ namespace Elteno.Dxp.Forms.WebView
             {
                 // The Y-axis page is given a trigger on Orientation together with the IsTransposed
                 // check, so it can follow changes between vertical and horizontal layout.
-                Framework.DocumentModel.Trigger orientationTrigger = Framework.DocumentModel.Trigger.CreatePropertyTrigger(Model, WaterfallChart.PropertyNames.Orientation);
+                global::Elteno.Dxp.Framework.DocumentModel.Trigger orientationTrigger = global::Elteno.Dxp.Framework.DocumentModel.Trigger.CreatePropertyTrigger(Model, WaterfallChart.PropertyNames.Orientation);
                 return new YAxisPropertyPage(Model.YAxis, Model.ColorAxis, orientationTrigger, "121006", () => Model.IsTransposed, true);
             });
             propertyDialog.AddPage(Properties.Resources.ColorsPropertyDialogTitle, ctx => new ColoringPropertyPage(Model.ColorAxis, "121007"));
@@ -203,7 +203,7 @@ namespace Elteno.Dxp.Forms.WebView
             propertyDialog.AddPage(Properties.Resources.TrellisPropertyDialogTitle, ctx => new TrellisPropertyPage(Model.Trellis, "121012"));
             propertyDialog.AddPage(Properties.Resources.CurvesPropertyDialogTitle, ctx =>
             {
-                Framework.DocumentModel.Trigger orientationTrigger = Framework.DocumentModel.Trigger.CreatePropertyTrigger(Model, WaterfallChart.PropertyNames.Orientation);
+                global::Elteno.Dxp.Framework.DocumentModel.Trigger orientationTrigger = global::Elteno.Dxp.Framework.DocumentModel.Trigger.CreatePropertyTrigger(Model, WaterfallChart.PropertyNames.Orientation);
                 return new CurvesPropertyPage(Model.FittingModels, orientationTrigger, "121011");
             });
             propertyDialog.AddPage(Properties.Resources.SelectionsPropertyDialogTitle, ctx => new SelectionsPropertyPage(Model, "121013"));

@@ -116,6 +116,33 @@ namespace Elteno.Dxp.Framework.Library
             /// <summary>Another name of <see cref="Default"/> (always read).</summary>
             ParentId = Default,
 
+            /// <summary>Another name of <see cref="Default"/> (always read).</summary>
+            DisplayName = Default,
+
+            /// <summary>Another name of <see cref="Default"/> (always read).</summary>
+            Name = Default,
+
+            /// <summary>Another name of <see cref="Default"/> (always read).</summary>
+            Parent = Default,
+
+            /// <summary>Another name of <see cref="Default"/> (always read).</summary>
+            IsRoot = Default,
+
+            /// <summary>Another name of <see cref="Default"/> (always read).</summary>
+            ModifiedDate = Default,
+
+            /// <summary>Another name of <see cref="Default"/> (always read).</summary>
+            ModifiedByName = Default,
+
+            /// <summary>Another name of <see cref="Default"/> (always read).</summary>
+            ExtendedType = Default,
+
+            /// <summary>Another name of <see cref="Default"/> (always read).</summary>
+            BaseFields = Default,
+
+            /// <summary>Another name of <see cref="Default"/> (always read).</summary>
+            ExportVersion = Default,
+
             /// <summary>
             /// The item's metadata: another name of <see cref="Properties"/>.
             /// </summary>

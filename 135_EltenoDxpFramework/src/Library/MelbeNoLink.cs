@@ -41,7 +41,19 @@ namespace Elteno.Dxp.Framework.Library
 			UrlEncode = 8,
 			LinkEncode = 16,
 			DefaultHttp = Path | UrlEncode,
-			DefaultMelbeNo = Path | LinkEncode
+			DefaultMelbeNo = Path | LinkEncode,
+
+			/// <summary>Outputs the forms ask for by purpose.</summary>
+			ClientLink = DefaultMelbeNo,
+			LibraryLink = DefaultMelbeNo,
+			WebPlayer = DefaultHttp,
+			WebLink = DefaultHttp,
+			WebPlayerAnalysisLink = DefaultHttp,
+			WebPlayerUrlUsingPath = Path | UrlEncode,
+			WebPlayerUrlUsingId = LibraryIdentifier | UrlEncode,
+			BuiltInDirectFileUrlUsingPath = Path | UrlEncode,
+			BuiltInDirectFileUrlUsingId = LibraryIdentifier | UrlEncode,
+			ImageExport = None
 		}
 		private const char Quote = '"';
 		private const char SingleQuote = '\'';

@@ -14,6 +14,14 @@ namespace Elteno.Dxp.Framework.Library
 		Write = 0x2,
 		Owner = 0x4,
 		Execute = 0x8,
+
+		/// <summary>Levels the library dialogs grant; each level holds the one below it.</summary>
+		View = Read,
+		AccessRead = Read,
+		Browse = Read | Execute,
+		Modify = Browse | Write,
+		Full = Modify | Owner,
+		Administer = Owner,
 	}
 
 	/// <summary>

@@ -31,5 +31,13 @@ namespace Elteno.Dxp.Framework.Utilities
 					return null;
 			}
 		}
+
+		/// <summary>
+		/// Returns the message shown when the library item <paramref name="title"/> could not be loaded.
+		/// </summary>
+		internal static string LibraryFailedLoad(string title)
+		{
+			return string.Format(System.Globalization.CultureInfo.CurrentCulture, "The library item '{0}' could not be loaded.", title);
+		}
 	}
 }

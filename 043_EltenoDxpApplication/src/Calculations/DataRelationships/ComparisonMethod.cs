@@ -1,4 +1,5 @@
 using System;
+using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Internal;
 
 namespace Elteno.Dxp.Application.Calculations.DataRelationships
@@ -7,6 +8,7 @@ namespace Elteno.Dxp.Application.Calculations.DataRelationships
 	/// The statistical test a <see cref="DataRelationshipsCalculation"/> uses to compare the Y
 	/// columns with the X columns. The kind of the columns decides which tests fit.
 	/// </summary>
+	[PersistenceVersion(3, 0)]
 	[Serializable]
 	[ApiVersion("2.1.0")]
 	public enum ComparisonMethod

@@ -874,7 +874,7 @@ namespace Elteno.Dxp.Forms.Application.Administration
                                     UserDirectoryService.ExportUsersFlags Flags = 0;
                                     if (exportUsersIncludePasswordHashesCheckBox.Checked)
                                     {
-                                        Flags |= UserDirectoryService.ExportUsersFlags.IncludePasswordHashed;
+                                        Flags |= UserDirectoryService.ExportUsersFlags.IncludePasswordHashes;
                                     }
 
                                     using (HttpOperationContext.Create())
@@ -1020,16 +1020,16 @@ namespace Elteno.Dxp.Forms.Application.Administration
                     Resources.Admin_ImportUsers_ProgressDescription,
                     () =>
                     {
-                        // CreateMissingUsers is always set. ImportPasswords and PasswordsNotHashed
+                        // CreateMissingUsers is always set. IncludePasswords and IncludeUnhashedPasswords
                         // are added only when passwords are included, and unhashed is the option
                         // the user has to pick.
                         UserDirectoryService.ImportUsersFlags Flags = UserDirectoryService.ImportUsersFlags.CreateMissingUsers;
                         if (importUsersIncludePasswordsCheckBox.Checked)
                         {
-                            Flags |= UserDirectoryService.ImportUsersFlags.ImportPasswords;
+                            Flags |= UserDirectoryService.ImportUsersFlags.IncludePasswords;
                             if (importUsersUnhashedRadioButton.Checked)
                             {
-                                Flags |= UserDirectoryService.ImportUsersFlags.PasswordsNotHashed;
+                                Flags |= UserDirectoryService.ImportUsersFlags.IncludeUnhashedPasswords;
                             }
                         }
 

@@ -86,11 +86,11 @@ namespace Elteno.Dxp.Forms.Application.Administration
         {
             List<PropertyDescriptor> properties = new List<PropertyDescriptor>();
 
-            // A property is listed only when its usage is Visible and its Visible flag is set;
+            // A property is listed only when its usage is SingleUser and its Visible flag is set;
             // attribute filters passed in are ignored.
             foreach (PreferencePropertyBase property in this.Preference.AllProperties)
             {
-                if (property.Usage != PreferenceUsage.Visible || !property.Visible)
+                if (property.Usage != PreferenceUsage.SingleUser || !property.Visible)
                 {
                     continue;
                 }

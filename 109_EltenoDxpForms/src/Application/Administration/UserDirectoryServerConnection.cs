@@ -14,6 +14,7 @@ using EltenoPrincipal = Elteno.Dxp.Services.ZalviniaSoapServices.EltenoPrincipal
 
 namespace Elteno.Dxp.Forms.Application.Administration
 {
+    using UserDirectoryService = Elteno.Dxp.Services.UserDirectory.UserDirectoryService;
     /// <summary>
     /// Wraps the user directory web service. It converts between the client's User and Group
     /// objects and the service's principal types, and turns '*' and '?' wildcard patterns into

@@ -20,6 +20,8 @@ using Properties=Elteno.Dxp.Forms.Properties;
 
 namespace Elteno.Dxp.Forms.Application.AnalyticItems
 {
+	using Bookmark = Elteno.Dxp.Application.AnalyticItems.Bookmark;
+	using BookmarkManager = Elteno.Dxp.Application.AnalyticItems.BookmarkManager;
 	/// <summary>
 	/// Displays the drop-down menu associated with bookmarks and handles their events.
 	/// </summary>

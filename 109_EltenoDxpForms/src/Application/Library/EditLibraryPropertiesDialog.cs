@@ -58,7 +58,7 @@ namespace Elteno.Dxp.Forms.Application.Library
                     propertiesListView.Items.Add(new ListViewItem(new string[] { "Date Last Accessed", Localization.Format("{0}", entry.AccessedDate) }));
                 }
                 // Size is omitted for CScript items.
-                if (entry.ItemType.Type != InternalLibraryItemType.KnownType.CScript)
+                if (entry.ItemType.Type != InternalLibraryItemType.KnownType.AnalysisScript)
                 {
                     propertiesListView.Items.Add(new ListViewItem(new string[] { "Size", ByteMeasureConverter.Convert(entry.Size) }));
                 }
@@ -190,7 +190,7 @@ namespace Elteno.Dxp.Forms.Application.Library
             InitPreview();
 
             // Make read-only unless the user has admin or write permissions for the analysis.
-            if ((entry.Permissions & LibraryPermissions.WriteDocument) != LibraryPermissions.WriteDocument)
+            if ((entry.Permissions & Permissions.Write) != Permissions.Write)
             {
 				this.bookmarkPermissionsComboBox.Enabled = false;
 				this.allowBookmarksCheckBox.Enabled = false;
@@ -206,7 +206,7 @@ namespace Elteno.Dxp.Forms.Application.Library
             BookmarkPermissions.Level privatePermissions = BookmarkPermissions.GetPrivatePermissions(entry);
             BookmarkPermissions.Level publicPermissions = BookmarkPermissions.GetPublicPermissions(entry);
             // Bookmarks count as allowed when either the private or the public level is not None.
-            this.allowBookmarksCheckBox.Checked = privatePermissions != BookmarkPermissions.Level.None || publicPermissions != BookmarkPermissions.Level.None;
+            this.allowBookmarksCheckBox.Checked = privatePermissions != BookmarkPermissions.Level.Disabled || publicPermissions != BookmarkPermissions.Level.Disabled;
 
             // Calculate combobox selected index.
             // (0) Private: read, Public: none
@@ -217,15 +217,15 @@ namespace Elteno.Dxp.Forms.Application.Library
             // Order matters. Private Read with Public Write must be tested before the broader
             // Public Write case, so that every other Public Write combination falls to index 2.
             // Any pair not matched below, such as Private Write with Public None, shows index 0.
-            if (privatePermissions == BookmarkPermissions.Level.Read && publicPermissions == BookmarkPermissions.Level.Write)
+            if (privatePermissions == BookmarkPermissions.Level.RequiresReadAccess && publicPermissions == BookmarkPermissions.Level.RequiresReadAndWriteAccess)
             {
                 selectedIndex = 1;
             }
-            else if (publicPermissions == BookmarkPermissions.Level.Write)
+            else if (publicPermissions == BookmarkPermissions.Level.RequiresReadAndWriteAccess)
             {
                 selectedIndex = 2;
             }
-            else if (publicPermissions == BookmarkPermissions.Level.Read)
+            else if (publicPermissions == BookmarkPermissions.Level.RequiresReadAccess)
             {
                 selectedIndex = 3;
             }
@@ -235,7 +235,7 @@ namespace Elteno.Dxp.Forms.Application.Library
         private void InitCommentsPermissions()
         {
             BookmarkPermissions.Level commentsPermissions = BookmarkPermissions.GetCommentsPermissions(entry);
-            allowCommentsCheckBox.Checked = commentsPermissions != BookmarkPermissions.Level.None;
+            allowCommentsCheckBox.Checked = commentsPermissions != BookmarkPermissions.Level.Disabled;
         }
 
         private void InitGeocodingProperties()
@@ -282,13 +282,13 @@ namespace Elteno.Dxp.Forms.Application.Library
             previewPictureBox.Image = preview;
             switch (LibraryPreviews.GetLibraryPropertyPreviewMode(entry))
             {
-                case LibraryPreviews.Mode.None:
+                case LibraryPreviews.Mode.NotAllowed:
                     previewModeComboBox.SelectedIndex = 0;
                     break;
                 case LibraryPreviews.Mode.Automatic:
                     previewModeComboBox.SelectedIndex = 1;
                     break;
-                case LibraryPreviews.Mode.Custom:
+                case LibraryPreviews.Mode.Manual:
                     previewModeComboBox.SelectedIndex = 2;
                     break;
                 // Unknown stored modes are shown as Automatic, which matches the Automatic
@@ -301,7 +301,7 @@ namespace Elteno.Dxp.Forms.Application.Library
 
         private void OkButton_Click(object sender, EventArgs e)
         {
-            if ((entry.Permissions & LibraryPermissions.WriteDocument) != LibraryPermissions.WriteDocument)
+            if ((entry.Permissions & Permissions.Write) != Permissions.Write)
             {
                 DialogResult = DialogResult.Cancel;
             }
@@ -319,13 +319,13 @@ namespace Elteno.Dxp.Forms.Application.Library
                 switch (previewModeComboBox.SelectedIndex)
                 {
                     case 0:
-                        previewMode = LibraryPreviews.Mode.None;
+                        previewMode = LibraryPreviews.Mode.NotAllowed;
                         break;
                     case 1:
                         previewMode = LibraryPreviews.Mode.Automatic;
                         break;
                     case 2:
-                        previewMode = LibraryPreviews.Mode.Custom;
+                        previewMode = LibraryPreviews.Mode.Manual;
                         // The picture box image is only saved for Custom mode. For None and
                         // Automatic, previewImage stays null.
                         previewImage = previewPictureBox.Image;
@@ -333,7 +333,7 @@ namespace Elteno.Dxp.Forms.Application.Library
                 }
                 // Custom mode needs an image. SetOKButtonState normally disables OK in this state,
                 // so this branch guards a direct click path.
-                if (previewMode == LibraryPreviews.Mode.Custom && previewImage == null)
+                if (previewMode == LibraryPreviews.Mode.Manual && previewImage == null)
                 {
                     DialogResult = DialogResult.Cancel;
                     return;
@@ -344,8 +344,8 @@ namespace Elteno.Dxp.Forms.Application.Library
 				    LibraryPreviews.SetLibraryProperties(entry, previewMode, img);
 				    AnalysisLibraryProperties.SetLibraryPropertyWebPlayerResume(entry, allowResumeCheckBox.Checked);
 
-				    BookmarkPermissions.Level privatePermissions = BookmarkPermissions.Level.None;
-				    BookmarkPermissions.Level publicPermissions = BookmarkPermissions.Level.None;
+				    BookmarkPermissions.Level privatePermissions = BookmarkPermissions.Level.Disabled;
+				    BookmarkPermissions.Level publicPermissions = BookmarkPermissions.Level.Disabled;
 				    if (allowBookmarksCheckBox.Checked)
 				    {
 					    // The indexes mirror the mapping table in InitBookmarkPermissions. Index 2
@@ -354,20 +354,20 @@ namespace Elteno.Dxp.Forms.Application.Library
 					    switch (bookmarkPermissionsComboBox.SelectedIndex)
 					    {
 						    case 0:
-							    privatePermissions = BookmarkPermissions.Level.Read;
-							    publicPermissions = BookmarkPermissions.Level.None;
+							    privatePermissions = BookmarkPermissions.Level.RequiresReadAccess;
+							    publicPermissions = BookmarkPermissions.Level.Disabled;
 							    break;
 						    case 1:
-							    privatePermissions = BookmarkPermissions.Level.Read;
-							    publicPermissions = BookmarkPermissions.Level.Write;
+							    privatePermissions = BookmarkPermissions.Level.RequiresReadAccess;
+							    publicPermissions = BookmarkPermissions.Level.RequiresReadAndWriteAccess;
 							    break;
 						    case 2:
-							    privatePermissions = BookmarkPermissions.Level.Write;
-							    publicPermissions = BookmarkPermissions.Level.Write;
+							    privatePermissions = BookmarkPermissions.Level.RequiresReadAndWriteAccess;
+							    publicPermissions = BookmarkPermissions.Level.RequiresReadAndWriteAccess;
 							    break;
 						    case 3:
-							    privatePermissions = BookmarkPermissions.Level.Read;
-							    publicPermissions = BookmarkPermissions.Level.Read;
+							    privatePermissions = BookmarkPermissions.Level.RequiresReadAccess;
+							    publicPermissions = BookmarkPermissions.Level.RequiresReadAccess;
 							    break;
 					    }
 				    }
@@ -375,7 +375,7 @@ namespace Elteno.Dxp.Forms.Application.Library
 
                     // Allowing comments maps to the Read level. Disallowing maps to None, and no
                     // other level is produced here.
-                    BookmarkPermissions.Level commentsPermissions = allowCommentsCheckBox.Checked ? BookmarkPermissions.Level.Read : BookmarkPermissions.Level.None;
+                    BookmarkPermissions.Level commentsPermissions = allowCommentsCheckBox.Checked ? BookmarkPermissions.Level.RequiresReadAccess : BookmarkPermissions.Level.Disabled;
 				    BookmarkPermissions.SetRequiredCommentsPermissions(entry.Properties, commentsPermissions);
                 }
             }

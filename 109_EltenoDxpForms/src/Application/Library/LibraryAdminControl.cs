@@ -18,6 +18,7 @@ using AnalysisApplication = Elteno.Dxp.Application.AnalysisApplication;
 
 namespace Elteno.Dxp.Forms.Application.Library
 {
+	using SearchParameters = Elteno.Dxp.Framework.Library.SearchParameters;
     [DoNotUseOutsideAssemblyAttribute]
     internal class LibraryAdminControl : UserControl
     {
@@ -117,7 +118,7 @@ namespace Elteno.Dxp.Forms.Application.Library
                 // one entry.
                 libraryExplorer.MultiSelectMode = false;
                 libraryExplorer.DataAccessMode = true;
-                libraryExplorer.VisibleFileTypes = new InternalLibraryItemType[]{InternalLibraryItemType.Get(InternalLibraryItemType.KnownType.Connection), InternalLibraryItemType.Get(InternalLibraryItemType.KnownType.DataSource)};
+                libraryExplorer.VisibleFileTypes = new InternalLibraryItemType[]{InternalLibraryItemType.Get(InternalLibraryItemType.KnownType.DataConnection), InternalLibraryItemType.Get(InternalLibraryItemType.KnownType.DataSource)};
                 libraryExplorer.VisibleFileTypesOnlyInSearch = this.libraryManager.GetTypesForOperation("client.administrator.show.all");
             }
             else
@@ -166,7 +167,7 @@ namespace Elteno.Dxp.Forms.Application.Library
             // from many folders, so the loop below checks each one.
             if (libraryExplorer.Mode != LibraryOpenSave.Mode.Search && libraryExplorer.CurrentFolder != null)
             {
-                canModify = libraryExplorer.CurrentFolder.Permissions.HasFlag(LibraryPermissions.Modify);
+                canModify = libraryExplorer.CurrentFolder.Permissions.HasFlag(Permissions.Modify);
             }
 
             foreach (LibraryEntry entry in libraryExplorer.SelectedEntries)
@@ -188,7 +189,7 @@ namespace Elteno.Dxp.Forms.Application.Library
                     {
                         // A non-folder entry found by search needs its own Write permission; one
                         // entry without it disables modification for the whole selection.
-                        if (!entry.Permissions.HasFlag(LibraryPermissions.Write))
+                        if (!entry.Permissions.HasFlag(Permissions.Write))
                         {
                             canModify = false;
                         }
@@ -201,7 +202,7 @@ namespace Elteno.Dxp.Forms.Application.Library
                         // disabled rather than enabled on an unknown state.
                         if (!LibraryUtilities.ExecuteLibraryOperationSilent(() =>
                             {
-                                if (!libraryManager.GetEntry(entry.ParentId, LibraryEntry.Fields.Permissions).Permissions.HasFlag(LibraryPermissions.Modify))
+                                if (!libraryManager.GetEntry(entry.ParentId, LibraryEntry.Fields.Permissions).Permissions.HasFlag(Permissions.Modify))
                                 {
                                     canModify = false;
                                 }
@@ -280,14 +281,14 @@ namespace Elteno.Dxp.Forms.Application.Library
 
             // New folders go into the current folder, so this needs Modify on that folder and is
             // never allowed in search mode, where no single folder is being viewed.
-            newFolderButton.Enabled = libraryExplorer.CurrentFolder != null && libraryExplorer.CurrentFolder.Permissions.HasFlag(LibraryPermissions.Modify)
+            newFolderButton.Enabled = libraryExplorer.CurrentFolder != null && libraryExplorer.CurrentFolder.Permissions.HasFlag(Permissions.Modify)
                                    && libraryExplorer.Mode != LibraryOpenSave.Mode.Search;
         }
 
         private void libraryExplorer_CurrentViewedFolderChanged(object sender, SelectedEntryEventArgs e)
         {
             bool isFolderSelected = libraryExplorer.CurrentFolder != null;
-            bool isFolderEditable = libraryExplorer.CurrentFolder.Permissions.HasFlag(LibraryPermissions.Modify);
+            bool isFolderEditable = libraryExplorer.CurrentFolder.Permissions.HasFlag(Permissions.Modify);
             bool isMultipleSelection = libraryExplorer.SelectedEntries.Count > 1;
             bool isSearchMode = libraryExplorer.Mode == LibraryOpenSave.Mode.Search;
 
@@ -407,14 +408,14 @@ namespace Elteno.Dxp.Forms.Application.Library
                     UpdateFileBrowser();
                 }, out exception) && exception != null)
             {
-                if (exception.FaultCode == LibraryExceptionFaultCode.ItemMissing)
+                if (exception.FaultCode == LibraryExceptionFaultCode.EntryDoesNotExist)
                 {
                     LibraryUtilities.ShowLibraryExceptionErrorMessage(exception, Forms.Properties.Resources.LibraryMoveMissingItem);
                     // After ItemMissing or PermissionDeniedWrite the shown folder may be gone or
                     // unreadable, so the explorer jumps to the nearest parent that still exists.
                     libraryExplorer.SetClosestExistingParentFolder(origSelectedEntry);
                 }
-                else if (exception.FaultCode == LibraryExceptionFaultCode.PermissionDeniedWrite)
+                else if (exception.FaultCode == LibraryExceptionFaultCode.InsufficientPermissions)
                 {
                     LibraryUtilities.ShowLibraryExceptionErrorMessage(exception, Forms.Properties.Resources.LibraryMoveInsufficientPermissions);
                     libraryExplorer.SetClosestExistingParentFolder(origSelectedEntry);
@@ -496,13 +497,13 @@ namespace Elteno.Dxp.Forms.Application.Library
                     UpdateFileBrowser();
                 }, out exception) && exception != null)
             {
-                if (exception.FaultCode == LibraryExceptionFaultCode.ItemMissing)
+                if (exception.FaultCode == LibraryExceptionFaultCode.EntryDoesNotExist)
                 {
                     // Copy failures use the same messages as move failures.
                     LibraryUtilities.ShowLibraryExceptionErrorMessage(exception, Forms.Properties.Resources.LibraryMoveMissingItem);
                     libraryExplorer.SetClosestExistingParentFolder(origSelectedEntry);
                 }
-                else if (exception.FaultCode == LibraryExceptionFaultCode.PermissionDeniedWrite)
+                else if (exception.FaultCode == LibraryExceptionFaultCode.InsufficientPermissions)
                 {
                     LibraryUtilities.ShowLibraryExceptionErrorMessage(exception, Forms.Properties.Resources.LibraryMoveInsufficientPermissions);
                     libraryExplorer.SetClosestExistingParentFolder(origSelectedEntry);
@@ -535,8 +536,8 @@ namespace Elteno.Dxp.Forms.Application.Library
             {
                 if (exception != null)
                 {
-                    if (exception.FaultCode == LibraryExceptionFaultCode.ItemMissing ||
-                        exception.FaultCode == LibraryExceptionFaultCode.PermissionDeniedWrite)
+                    if (exception.FaultCode == LibraryExceptionFaultCode.EntryDoesNotExist ||
+                        exception.FaultCode == LibraryExceptionFaultCode.InsufficientPermissions)
                     {
                         libraryExplorer.SetClosestExistingParentFolder(selectedFolder);
                     }
@@ -686,7 +687,7 @@ namespace Elteno.Dxp.Forms.Application.Library
         private void DoEditDataAccess()
         {
             // Only connections and data sources can be edited; other types do nothing.
-            if (libraryExplorer.SelectedEntry.ItemType.Equals(InternalLibraryItemType.Get(InternalLibraryItemType.KnownType.Connection)))
+            if (libraryExplorer.SelectedEntry.ItemType.Equals(InternalLibraryItemType.Get(InternalLibraryItemType.KnownType.DataConnection)))
             {
                 libraryExplorer.EditSelectedDataConnection();
             }
@@ -845,7 +846,7 @@ namespace Elteno.Dxp.Forms.Application.Library
             {
                 // A general database error is not shown as a message; the result is still marked
                 // invalid so the explorer can show that the search failed.
-                if (ex.FaultCode != LibraryExceptionFaultCode.GeneralDatabaseError)
+                if (ex.FaultCode != LibraryExceptionFaultCode.LibraryServiceException)
                 {
                     LibraryUtilities.ShowLibraryExceptionErrorMessage(ex);
                 }
@@ -961,7 +962,7 @@ namespace Elteno.Dxp.Forms.Application.Library
             InternalLibraryItemType.KnownType type = e.SelectedEntry.ItemType.Type;
             // A double-click edits only when the Edit button would, so it follows the same
             // permission and data source rules.
-            if ((type == InternalLibraryItemType.KnownType.DataSource || type == InternalLibraryItemType.KnownType.Connection) && editButton.Enabled)
+            if ((type == InternalLibraryItemType.KnownType.DataSource || type == InternalLibraryItemType.KnownType.DataConnection) && editButton.Enabled)
             {
                 DoEditDataAccess();
             }

@@ -80,7 +80,7 @@ namespace Elteno.Dxp.Forms.Application.Library
             // address.
             webPlayerTextBox.Text = string.Empty;
             // Editing is offered only when the entry's permission flags include Save.
-            itemEditButton.Enabled = ((libraryEntry.Permissions & LibraryItemPermissions.Save) != 0);
+            itemEditButton.Enabled = ((libraryEntry.Permissions & Permissions.Write) != 0);
             string desc = libraryEntry.Description;
             descriptionTextBox.Text = desc;
             keywordsTextBox.Text = LibraryPropertyCollection.MakeKeywordString(libraryEntry.Properties.Keywords);
@@ -143,7 +143,7 @@ namespace Elteno.Dxp.Forms.Application.Library
             {
                 // A refused save clears the viewed folder and turns editing off. Any other library
                 // error is dropped here; the helper has already shown any message.
-                if (ex.FaultCode == LibraryExceptionFaultCode.OperationNotPermitted)
+                if (ex.FaultCode == LibraryExceptionFaultCode.InsufficientPermissions)
                 {
                     currentFolderEntry = null;
                     permissionsInfoControl.SetCurrentViewedFolder(null);

@@ -10,6 +10,7 @@ using Elteno.Dxp.Internal;
 
 namespace Elteno.Dxp.Forms.Application.Library
 {
+    using Panel = System.Windows.Forms.Panel;
     [DoNotUseOutsideAssembly]
     internal partial class LibraryStoredDataAccess : Form
     {

@@ -168,7 +168,7 @@ namespace Elteno.Dxp.Forms.Application.Library
 
         internal static void ShowErrorMessageIncludingOffline(LibraryException lex)
         {
-            if (lex.FaultCode == LibraryExceptionFaultCode.LibraryClientOffline)
+            if (lex.FaultCode == LibraryExceptionFaultCode.ClientIsOffline)
             {
                 ShowErrorMessage(Properties.Resources.LibraryClientOfflineMessage);
             }
@@ -230,7 +230,7 @@ namespace Elteno.Dxp.Forms.Application.Library
             }
             catch (LibraryException libEx)
             {
-                if (libEx.FaultCode == LibraryExceptionFaultCode.LibraryClientOffline)
+                if (libEx.FaultCode == LibraryExceptionFaultCode.ClientIsOffline)
                 {
                     ShowErrorMessage(Properties.Resources.LibraryClientOfflineMessage);
                     return false;
@@ -375,14 +375,14 @@ namespace Elteno.Dxp.Forms.Application.Library
                 {
                     // A refused operation is reported to the user as a missing item named by
                     // itemName.
-                    case LibraryExceptionFaultCode.OperationNotPermitted:
+                    case LibraryExceptionFaultCode.InsufficientPermissions:
                         ShowEntryDoesNotExistMessage(itemName, sender);
                         break;
                     // A locked analysis returns false with no message shown.
                     case LibraryExceptionFaultCode.AnalysisLocked:
                         break;
                     default:
-                        if (libEx.FaultCode == LibraryExceptionFaultCode.LibraryClientOffline)
+                        if (libEx.FaultCode == LibraryExceptionFaultCode.ClientIsOffline)
                             ShowErrorMessage(Properties.Resources.LibraryClientOfflineMessage);
                         else
                             ShowLibraryExceptionErrorMessage(libEx, libEx.Message);

@@ -46,7 +46,7 @@ namespace Elteno.Dxp.Forms.Application.Library
 		private System.Windows.Forms.Button cancelButton;
 		private System.Windows.Forms.Button OK;
 		private System.Windows.Forms.Button helpButton;
-		private Elteno.Dxp.Forms.Application.DxpHelpProvider dxpHelpProvider;
+		private Elteno.Dxp.Forms.DxpHelpProvider dxpHelpProvider;
 		private System.Windows.Forms.TableLayoutPanel tableLayoutPanel1;
 		private System.Windows.Forms.TableLayoutPanel tableLayoutPanel2;
 		private System.Windows.Forms.TableLayoutPanel tableLayoutPanel3;
@@ -534,7 +534,7 @@ namespace Elteno.Dxp.Forms.Application.Library
 			this.browseListView = new Administration.PrincipalListView();
 			this.accessListView = new Administration.PrincipalListView();
 			this.searchPrincipalControl = new Administration.SearchPrincipalControl();
-			this.dxpHelpProvider = new Elteno.Dxp.Forms.Application.DxpHelpProvider();
+			this.dxpHelpProvider = new Elteno.Dxp.Forms.DxpHelpProvider();
 			this.tableLayoutPanel1.SuspendLayout();
 			this.tableLayoutPanel3.SuspendLayout();
 			this.panel2.SuspendLayout();

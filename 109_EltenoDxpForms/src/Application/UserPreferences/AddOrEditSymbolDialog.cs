@@ -24,7 +24,7 @@ namespace Elteno.Dxp.Forms.Application.UserPreferences
         private System.Windows.Forms.Button helpButton;
         private System.Windows.Forms.Button okButton;
         private System.Windows.Forms.Button cancelButton;
-        private Elteno.Dxp.Forms.Application.UserPreferences.DxpHelpProvider helpProvider;
+        private Elteno.Dxp.Forms.DxpHelpProvider helpProvider;
         private System.Windows.Forms.NumericUpDown factorNumericUpDown;
 
         public AddOrEditSymbolDialog()
@@ -139,7 +139,7 @@ namespace Elteno.Dxp.Forms.Application.UserPreferences
 			this.helpButton = new System.Windows.Forms.Button();
 			this.okButton = new System.Windows.Forms.Button();
 			this.cancelButton = new System.Windows.Forms.Button();
-			this.helpProvider = new Elteno.Dxp.Forms.Application.UserPreferences.DxpHelpProvider();
+			this.helpProvider = new Elteno.Dxp.Forms.DxpHelpProvider();
 			this.factorNumericUpDown = new System.Windows.Forms.NumericUpDown();
 			((System.ComponentModel.ISupportInitialize)(this.factorNumericUpDown)).BeginInit();
 			this.SuspendLayout();

@@ -79,9 +79,9 @@ namespace Elteno.Dxp.Forms.Application.UserPreferences
 			var fontCategory = fontSetting.Category;
 			// Label fonts on nodes inside a 3D scatter plot are stored under Axis3DLabels, so the
 			// category is remapped before matching font properties.
-			if (fontCategory == FontCategory.Labels && node.Context.GetAncestor<ScatterPlot3D>() != null)
+			if (fontCategory == FontCategory.ScaleLabels && node.Context.GetAncestor<ScatterPlot3D>() != null)
 			{
-				fontCategory = FontCategory.Axis3DLabels;
+				fontCategory = FontCategory.AxisTitle3D;
 			}
 			var propertyNames = DocumentNode.GetPropertyNamesForType(node.GetType())
 				.Where(pn => pn is FontPropertyName)
@@ -102,7 +102,7 @@ namespace Elteno.Dxp.Forms.Application.UserPreferences
 		{
 			// Settings with an Unknown category are dropped once here, before the page walk, so
 			// they never reach SetFont.
-			var fontSettingsToApply = settings.Where(s => s.Category != FontCategory.Unknown).ToList();
+			var fontSettingsToApply = settings.Where(s => s.Category != FontCategory.None).ToList();
 			// All pages are changed inside one transaction, so the whole apply is a single
 			// undoable step.
 			pages.Transactions.ExecuteTransaction(() =>

@@ -12,6 +12,7 @@ namespace Elteno.Dxp.Forms.Application.UserPreferences
 	using Elteno.Dxp.Forms.Properties;
 	using Elteno.Dxp.Internal;
 	using Elteno.Dxp.Internal.Utilities;
+	using Elteno.Dxp.Shared;
 
 	/// <summary>
 	/// Coordinate System Preference dialog class.

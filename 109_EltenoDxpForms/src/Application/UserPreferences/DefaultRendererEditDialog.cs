@@ -250,7 +250,7 @@ namespace Elteno.Dxp.Forms.Application.UserPreferences
             ValueRendererSettings clonedModel = factoryAndModel.Model.Duplicate();
             // The prompt edits a duplicate, so a cancelled prompt leaves the current settings
             // untouched.
-            if (promptService.Prompt(clonedModel, clonedModel.GetType()) == PromptResult.OK)
+            if (promptService.Prompt(clonedModel, clonedModel.GetType()) == PromptResult.Ok)
             {
                 factoryAndModel.Model = clonedModel;
             }

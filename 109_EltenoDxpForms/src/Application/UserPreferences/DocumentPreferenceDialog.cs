@@ -156,11 +156,11 @@ namespace Elteno.Dxp.Forms.Application.UserPreferences
 
             // Any mode other than Full, Numbered or None checks the Off button, and Save maps that
             // button back to Off.
-            if (preferences.PageNavigationMode == PreferencesPageNavigationMode.Full)
+            if (preferences.PageNavigationMode == PreferencesPageNavigationMode.TitledTabs)
             {
                 fullTitlePageTabs.Checked = true;
             }
-            else if (preferences.PageNavigationMode == PreferencesPageNavigationMode.Numbered)
+            else if (preferences.PageNavigationMode == PreferencesPageNavigationMode.StepByStep)
             {
                 numberedPageTabs.Checked = true;
             }
@@ -269,11 +269,11 @@ namespace Elteno.Dxp.Forms.Application.UserPreferences
 
             if (fullTitlePageTabs.Checked)
             {
-                preferences.PageNavigationMode = PreferencesPageNavigationMode.Full;
+                preferences.PageNavigationMode = PreferencesPageNavigationMode.TitledTabs;
             }
             else if (numberedPageTabs.Checked)
             {
-                preferences.PageNavigationMode = PreferencesPageNavigationMode.Numbered;
+                preferences.PageNavigationMode = PreferencesPageNavigationMode.StepByStep;
             }
             else if (noPageNavigationRadioButton.Checked)
             {

@@ -13,6 +13,7 @@ using Elteno.Dxp.Internal.Utilities;
 
 namespace Elteno.Dxp.Forms.Application.UserPreferences
 {
+	using LayerType = Elteno.Dxp.Application.UserPreferences.LayerType;
 	[SuppressMessage("Microsoft.Design", "CA1001:TypesThatOwnDisposableFieldsShouldBeDisposable", Justification = "Correct disposal requires design changes")]
 	[DesignTimeVisible(false)]
 	[DoNotUseOutsideAssembly]
@@ -58,7 +59,7 @@ namespace Elteno.Dxp.Forms.Application.UserPreferences
 			autoZoomCheckBox.Checked = preferences.AutoZoom;
 			showInteractionOverlayCheckBox.Checked = preferences.ShowInteractionOverlay;
 			// Any layer type other than Feature is shown unchecked and is saved back as Tile.
-			useFeatureLayerAsDefaultLayerCheckBox.Checked = preferences.DefaultLayerType == LayerType.Feature;
+			useFeatureLayerAsDefaultLayerCheckBox.Checked = preferences.DefaultLayerType == LayerType.FeatureLayer;
 			legendVisibleCheckBox.Checked = preferences.LegendVisible;
 			showSearchAroundCheckBox.Checked = preferences.ShowSearchAround;
 			showNavigationCheckBox.Checked = preferences.ShowNavigation;
@@ -116,7 +117,7 @@ namespace Elteno.Dxp.Forms.Application.UserPreferences
 			preferences.AutoZoom = autoZoomCheckBox.Checked;
 			preferences.ShowInteractionOverlay = showInteractionOverlayCheckBox.Checked;
 
-			preferences.DefaultLayerType = useFeatureLayerAsDefaultLayerCheckBox.Checked ? LayerType.Feature : LayerType.Tile;
+			preferences.DefaultLayerType = useFeatureLayerAsDefaultLayerCheckBox.Checked ? LayerType.FeatureLayer : LayerType.MarkerLayer;
 			preferences.LegendVisible = legendVisibleCheckBox.Checked;
 			preferences.ShowSearchAround = showSearchAroundCheckBox.Checked;
 			preferences.ShowNavigation = showNavigationCheckBox.Checked;

@@ -19,20 +19,6 @@ using Elteno.Dxp.Application.Visuals.Gauges;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Framework.Library;
-using Elteno.Dxp.Application.Visuals.Plots;
-using Elteno.Dxp.Application.Visuals.Plots.Barchart;
-using Elteno.Dxp.Application.Visuals.Plots.Bubbleplot3D;
-using Elteno.Dxp.Application.Visuals.Plots.Boxplot;
-using Elteno.Dxp.Application.Visuals.Plots.Combinationchart;
-using Elteno.Dxp.Application.Visuals.Plots.Heatmap;
-using Elteno.Dxp.Application.Visuals.Plots.Kpi;
-using Elteno.Dxp.Application.Visuals.Plots.Linechart;
-using Elteno.Dxp.Application.Visuals.Plots.ParallelCoordinate;
-using Elteno.Dxp.Application.Visuals.Plots.Piechart;
-using Elteno.Dxp.Application.Visuals.Plots.Scatterplot;
-using Elteno.Dxp.Application.Visuals.Plots.Scatterplot3D;
-using Elteno.Dxp.Application.Visuals.Plots.Summarytable;
-using Elteno.Dxp.Application.Visuals.Plots.Treemap;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Data.Import;
@@ -41,9 +27,6 @@ using Elteno.Dxp.Framework.Styles;
 using Elteno.Dxp.Data.Rules;
 using Elteno.Dxp.Application.Visuals.ColorTablePage;
 using Elteno.Dxp.Application.Visuals.OspfEditors;
-using Elteno.Dxp.Application.Visuals.Plots.Waterfallchart;
-using Elteno.Dxp.Application.Visuals.Plots.MapChart;
-using Elteno.Dxp.Application.Visuals.Plots.MapChart.MarkerLayers;
 
 namespace Elteno.Dxp.Forms.Application.UserPreferences
 {
@@ -160,13 +143,13 @@ namespace Elteno.Dxp.Forms.Application.UserPreferences
                             // the loaded preference, so Cancel relies on UndoChanges to revert
                             // them.
                             fontSettingsList.Add(new FontSettings(Resources.VisualizationDescriptionFontSettingsName,
-                                FontCategory.VisualizationDescription,
+                                FontCategory.DescriptionText,
                                 delegate { return visualizationPreferences.DescriptionFontInfo; },
                                 delegate(FontInfo f) { visualizationPreferences.DescriptionFontInfo = f; },
                                 null, true));
 
                             fontSettingsList.Add(new FontSettings(Resources.LegendLabelsFontSettingsName,
-                                FontCategory.Legend,
+                                FontCategory.LegendLabel,
                                 delegate { return visualizationPreferences.LegendFontInfo; },
                                 delegate(FontInfo f) { visualizationPreferences.LegendFontInfo = f; },
                                 null, true));
@@ -190,7 +173,7 @@ namespace Elteno.Dxp.Forms.Application.UserPreferences
                                 null, true));
 
                             fontSettingsList.Add(new FontSettings(Resources.AxisTitleScatterPlot3DFontSettingsName,
-                                FontCategory.AxisTitleScatterPlot3D,
+                                FontCategory.AxisTitle3D,
                                 delegate { return visualizationPreferences.AxisTitleScatterPlot3DFontInfo; },
                                 delegate(FontInfo f) { visualizationPreferences.AxisTitleScatterPlot3DFontInfo = f; },
                                 null, true));
@@ -214,11 +197,11 @@ namespace Elteno.Dxp.Forms.Application.UserPreferences
                                 tablePreferences = preferenceManager.GetPreference<TablePreferences>();
                                 preferenceObjectList.Add(tablePreferences);
                             }
-                            fontSettingsList.Add(new FontSettings(Resources.TableLabelsFontSettingsName, FontCategory.TableLabels,
+                            fontSettingsList.Add(new FontSettings(Resources.TableLabelsFontSettingsName, FontCategory.TableText,
                                 delegate { return tablePreferences.FontInfo; },
                                 delegate(FontInfo f) { tablePreferences.FontInfo = f; },
                                 null, true));
-                            fontSettingsList.Add(new FontSettings(Resources.TableHeadersFontSettingsName, FontCategory.TableHeaders,
+                            fontSettingsList.Add(new FontSettings(Resources.TableHeadersFontSettingsName, FontCategory.TableHeader,
                                 delegate { return tablePreferences.HeaderFontInfo; },
                                 delegate(FontInfo f) { tablePreferences.HeaderFontInfo = f; },
                                 null, true));
@@ -229,11 +212,11 @@ namespace Elteno.Dxp.Forms.Application.UserPreferences
                                 crossTablePreferences = preferenceManager.GetPreference<CrossTablePreferences>();
                                 preferenceObjectList.Add(crossTablePreferences);
                             }
-                            fontSettingsList.Add(new FontSettings(Resources.CrossTableTextsFontSettingsName, FontCategory.CrossTableTexts,
+                            fontSettingsList.Add(new FontSettings(Resources.CrossTableTextsFontSettingsName, FontCategory.CrossTableText,
                                 delegate { return crossTablePreferences.FontInfo; },
                                 delegate(FontInfo f) { crossTablePreferences.FontInfo = f; },
                                 null, true));
-                            fontSettingsList.Add(new FontSettings(Resources.CrossTableHeadersFontSettingsName, FontCategory.CrossTableHeaders,
+                            fontSettingsList.Add(new FontSettings(Resources.CrossTableHeadersFontSettingsName, FontCategory.CrossTableHeader,
                                 delegate { return crossTablePreferences.HeaderFontInfo; },
                                 delegate(FontInfo f) { crossTablePreferences.HeaderFontInfo = f; },
                                 null, true));
@@ -273,7 +256,7 @@ namespace Elteno.Dxp.Forms.Application.UserPreferences
                                 boxPlotPreferences = preferenceManager.GetPreference<BoxPlotPreferences>();
                                 preferenceObjectList.Add(boxPlotPreferences);
                             }
-                            fontSettingsList.Add(new FontSettings(Resources.BoxPlotTableFontSettingsName, FontCategory.BoxPlotTable,
+                            fontSettingsList.Add(new FontSettings(Resources.BoxPlotTableFontSettingsName, FontCategory.BoxPlotTableText,
                                 delegate { return boxPlotPreferences.FontInfo; },
                                 delegate(FontInfo f) { boxPlotPreferences.FontInfo = f; },
                                 null, true));
@@ -284,11 +267,11 @@ namespace Elteno.Dxp.Forms.Application.UserPreferences
                                 summaryTablePreferences = preferenceManager.GetPreference<SummaryTablePreferences>();
                                 preferenceObjectList.Add(summaryTablePreferences);
                             }
-                            fontSettingsList.Add(new FontSettings(Resources.SummaryTableTextsFontSettingsName, FontCategory.SummaryTableTexts,
+                            fontSettingsList.Add(new FontSettings(Resources.SummaryTableTextsFontSettingsName, FontCategory.SummaryTableText,
                                 delegate { return summaryTablePreferences.FontInfo; },
                                 delegate(FontInfo f) { summaryTablePreferences.FontInfo = f; },
                                 null, true));
-                            fontSettingsList.Add(new FontSettings(Resources.SummaryTableHeadersFontSettingsName, FontCategory.SummaryTableHeaders,
+                            fontSettingsList.Add(new FontSettings(Resources.SummaryTableHeadersFontSettingsName, FontCategory.SummaryTableHeader,
                                 delegate { return summaryTablePreferences.HeaderFontInfo; },
                                 delegate(FontInfo f) { summaryTablePreferences.HeaderFontInfo = f; },
                                 null, true));                            
@@ -296,7 +279,7 @@ namespace Elteno.Dxp.Forms.Application.UserPreferences
                             // This entry uses VisualizationPreferences, which was loaded at the
                             // top of this callback.
                             fontSettingsList.Add(new FontSettings(Resources.CurvesLabelsFontSettingsName,
-                                FontCategory.CurvesLabels,
+                                FontCategory.CurveLabels,
                                 delegate { return visualizationPreferences.LinesAndCurvesFontInfo; },
                                 delegate(FontInfo f) { visualizationPreferences.LinesAndCurvesFontInfo = f; },
                                 null, true));
@@ -307,7 +290,7 @@ namespace Elteno.Dxp.Forms.Application.UserPreferences
                                 textAreaPreferences = preferenceManager.GetPreference<TextAreaPreferences>();
                                 preferenceObjectList.Add(textAreaPreferences);
                             }
-                            fontSettingsList.Add(new FontSettings(Resources.TextAreaFontSettingsName, FontCategory.TextArea,
+                            fontSettingsList.Add(new FontSettings(Resources.TextAreaFontSettingsName, FontCategory.TextAreaText,
                                 delegate { return textAreaPreferences.FontInfo; },
                                 delegate(FontInfo f) { textAreaPreferences.FontInfo = f; },
                                 null, true));
@@ -334,17 +317,17 @@ namespace Elteno.Dxp.Forms.Application.UserPreferences
                                 preferenceObjectList.Add(graphicalTablePreferences);
                             }
                             fontSettingsList.Add(new FontSettings(Resources.GraphicalTableTextsFontSettingsName,
-                                FontCategory.GraphicalTableTexts,
+                                FontCategory.GraphicalTableText,
                                 delegate { return graphicalTablePreferences.FontInfo; },
                                 delegate(FontInfo f) { graphicalTablePreferences.FontInfo = f; },
                                 null, true));
                             fontSettingsList.Add(new FontSettings(Resources.GraphicalTableHeadersFontSettingsName,
-                                FontCategory.GraphicalTableHeaders,
+                                FontCategory.GraphicalTableHeader,
                                 delegate { return graphicalTablePreferences.HeaderFontInfo; },
                                 delegate(FontInfo f) { graphicalTablePreferences.HeaderFontInfo = f; },
                                 null, true));
                             fontSettingsList.Add(new FontSettings(Resources.GraphicalTableSectionHeadersFontSettingsName,
-                                FontCategory.GraphicalTableSectionHeaders,
+                                FontCategory.GraphicalTableSectionHeader,
                                 delegate { return graphicalTablePreferences.SectionHeaderFontInfo; },
                                 delegate(FontInfo f) { graphicalTablePreferences.SectionHeaderFontInfo = f; },
                                 null, true));
@@ -556,7 +539,7 @@ namespace Elteno.Dxp.Forms.Application.UserPreferences
 				                    return new CrossTablePreferenceDialog(crossTablePreferences);
 				                }));
                 
-                d.AddPage(PlotFactory.PlotDefaultTitle(PlotType.GraphicalTablePlot),
+                d.AddPage(PlotFactory.PlotDefaultTitle(PlotType.GraphicalTable),
                       new CreatePropertyPageCallback(delegate(object argument)
                                 {
                                     if (graphicalTablePreferences == null)
@@ -567,7 +550,7 @@ namespace Elteno.Dxp.Forms.Application.UserPreferences
                                     return new GraphicalTablePreferenceDialog(graphicalTablePreferences);
                                 }));
 
-				d.AddPage(PlotFactory.PlotDefaultTitle(PlotType.BarChartPlot),
+				d.AddPage(PlotFactory.PlotDefaultTitle(PlotType.BarChart),
                               new CreatePropertyPageCallback(delegate(object argument)
                                         {
                                             if (barChartPreferences == null)
@@ -578,7 +561,7 @@ namespace Elteno.Dxp.Forms.Application.UserPreferences
                                             return new BarChartPreferenceDialog(barChartPreferences);
                                         }));
 
-                d.AddPage(PlotFactory.PlotDefaultTitle(PlotType.WaterfallChartPlot),
+                d.AddPage(PlotFactory.PlotDefaultTitle(PlotType.WaterfallChart),
                               new CreatePropertyPageCallback(delegate(object argument)
                               {
                                   if (waterfallChartPreferences == null)
@@ -589,7 +572,7 @@ namespace Elteno.Dxp.Forms.Application.UserPreferences
                                   return new WaterfallChartPreferenceDialog(waterfallChartPreferences);
                               }));
 
-                d.AddPage(PlotFactory.PlotDefaultTitle(PlotType.LineChartPlot),
+                d.AddPage(PlotFactory.PlotDefaultTitle(PlotType.LineChart),
                               new CreatePropertyPageCallback(delegate(object argument)
                                         {
                                             if (lineChartPreferences == null)
@@ -600,7 +583,7 @@ namespace Elteno.Dxp.Forms.Application.UserPreferences
                                             return new LineChartPreferenceDialog(lineChartPreferences);
                                         }));
 
-                d.AddPage(PlotFactory.PlotDefaultTitle(PlotType.CombinationChartPlot),
+                d.AddPage(PlotFactory.PlotDefaultTitle(PlotType.CombinationChart),
                               new CreatePropertyPageCallback(delegate(object argument)
                                         {
                                             if (combinationChartPreferences == null)
@@ -611,7 +594,7 @@ namespace Elteno.Dxp.Forms.Application.UserPreferences
                                             return new CombinationChartPreferenceDialog(combinationChartPreferences);
                                         }));
 
-				d.AddPage(PlotFactory.PlotDefaultTitle(PlotType.PieChartPlot),
+				d.AddPage(PlotFactory.PlotDefaultTitle(PlotType.PieChart),
                               new CreatePropertyPageCallback(delegate(object argument)
                                         {
                                             if (pieChartPreferences == null)
@@ -658,7 +641,7 @@ namespace Elteno.Dxp.Forms.Application.UserPreferences
                                       Services.Extensions.GetService<ConnectivityService>(serviceProvider));
                               }));
                 
-                d.AddPage(PlotFactory.PlotDefaultTitle(PlotType.TreemapPlot),
+                d.AddPage(PlotFactory.PlotDefaultTitle(PlotType.Treemap),
                               new CreatePropertyPageCallback(delegate(object argument)
                                         {
                                             if (treemapPreferences == null)
@@ -669,7 +652,7 @@ namespace Elteno.Dxp.Forms.Application.UserPreferences
                                             return new TreemapPreferenceDialog(treemapPreferences);
                                         }));
                 
-                d.AddPage(PlotFactory.PlotDefaultTitle(PlotType.HeatMapPlot),
+                d.AddPage(PlotFactory.PlotDefaultTitle(PlotType.HeatMap),
                               new CreatePropertyPageCallback(delegate(object argument)
                                         {
                                             if (heatmapPreferences == null)
@@ -680,7 +663,7 @@ namespace Elteno.Dxp.Forms.Application.UserPreferences
                                             return new HeatMapPreferenceDialog(heatmapPreferences);
                                         }));
 
-                d.AddPage(PlotFactory.PlotDefaultTitle(PlotType.KpiChartPlot),
+                d.AddPage(PlotFactory.PlotDefaultTitle(PlotType.KpiChart),
                       new CreatePropertyPageCallback(delegate(object argument)
                                 {
                                     if (kpiChartPreferences == null)
@@ -702,7 +685,7 @@ namespace Elteno.Dxp.Forms.Application.UserPreferences
                                             return new ParallelCoordinatePlotPreferenceDialog(parallelCoordinatePlotPreferences);
                                         }));
 					
-				d.AddPage(PlotFactory.PlotDefaultTitle(PlotType.SummaryTablePlot),
+				d.AddPage(PlotFactory.PlotDefaultTitle(PlotType.SummaryTable),
 						  new CreatePropertyPageCallback(delegate(object argument)
 											{
 												if (summaryTablePreferences == null)
@@ -713,7 +696,7 @@ namespace Elteno.Dxp.Forms.Application.UserPreferences
 												return new SummaryTablePreferenceDialog(summaryTablePreferences);
 											}));
 
-                d.AddPage(PlotFactory.PlotDefaultTitle(PlotType.BoxPlotPlot),
+                d.AddPage(PlotFactory.PlotDefaultTitle(PlotType.BoxPlot),
                               new CreatePropertyPageCallback(delegate(object argument)
                                         {
                                             if (boxPlotPreferences == null)

@@ -29,7 +29,7 @@ namespace Elteno.Dxp.Forms.Application.UserPreferences
 		private void InitializeComponent()
 		{
 			System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(TmsLayerPreferenceDialog));
-			this.helpProvider = new global::Elteno.Dxp.Forms.Application.UserPreferences.DxpHelpProvider();
+			this.helpProvider = new global::Elteno.Dxp.Forms.DxpHelpProvider();
 			this.nameLabel = new System.Windows.Forms.Label();
 			this.titleTextBox = new System.Windows.Forms.TextBox();
 			this.copyrightTextLabel = new System.Windows.Forms.Label();

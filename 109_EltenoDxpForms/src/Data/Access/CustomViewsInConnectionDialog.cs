@@ -26,7 +26,7 @@ namespace Elteno.Dxp.Forms.Data.Access
 			{
 				// Any close value other than OK or Cancel maps to None, which leaves the dialog
 				// open.
-				var result = e.Value == WebViewResult.OK ? DialogResult.OK : e.Value == WebViewResult.Cancel ? DialogResult.Cancel : DialogResult.None;
+				var result = e.Value == WebViewResult.Ok ? DialogResult.OK : e.Value == WebViewResult.Cancel ? DialogResult.Cancel : DialogResult.None;
 				// The close event may come from another thread, so the result is set on the UI
 				// thread.
 				this.InvokeIfRequired(() => this.DialogResult = result);

@@ -229,7 +229,7 @@ namespace Elteno.Dxp.Forms.Data.Access
                 // Any prompt result other than OK counts as a cancel. It returns false and clears
                 // the credentials.
                 if (executionContext.GetService<PromptService>().Prompt(model) !=
-                    PromptResult.OK)
+                    PromptResult.Ok)
                 {
                     transientCredentials = null;
                     return false;
@@ -863,7 +863,7 @@ namespace Elteno.Dxp.Forms.Data.Access
             // Split on driver availability. Available adapters are listed first, sorted by name,
             // and can be clicked; unavailable ones follow after one separator, stay disabled and
             // have no click handler.
-            ILookup<bool, DataAdapterFactory> sortedDataAdapterFactories = registry.DataAdapterFactories.ToLookup(f => f.DriverAvailability == DriverAvailability.Available);
+            ILookup<bool, DataAdapterFactory> sortedDataAdapterFactories = registry.DataAdapterFactories.ToLookup(f => f.DriverAvailability == DriverAvailability.Installed);
 
             // first add all available drivers...
             foreach (DataAdapterFactory availableFactory in sortedDataAdapterFactories[true].OrderBy(f => f.DisplayName))
@@ -949,7 +949,7 @@ namespace Elteno.Dxp.Forms.Data.Access
             builder.RefreshData = true;
             builder.AutoCreateFilters = autoCreateFilters;
             builder.ReuseSettingsWithoutPrompting = true;
-            if (dataManager.Context.GetService<PromptService>().Prompt(builder) == PromptResult.OK)
+            if (dataManager.Context.GetService<PromptService>().Prompt(builder) == PromptResult.Ok)
             {
                 return builder.Build();
             }

@@ -824,12 +824,12 @@ namespace Elteno.Dxp.Forms.Data.Access
 
         private void InDatabaseToolStripMenuItemClick(object sender, EventArgs e)
         {
-            SetAllowedImportModes(AllowedImportModes.InDb);
+            SetAllowedImportModes(AllowedImportModes.InDatabase);
         }
 
         private void ImportToolStripMenuItemClick(object sender, EventArgs e)
         {
-            SetAllowedImportModes(AllowedImportModes.Inline);
+            SetAllowedImportModes(AllowedImportModes.Import);
         }
 
         private void SetAllowedImportModes(AllowedImportModes modes)
@@ -1136,8 +1136,8 @@ namespace Elteno.Dxp.Forms.Data.Access
                     ModeToolStripMenuItem.Visible = true;
                     var tag = (VirtualTableTag)virtualTableNode.Tag;
                     AllToolStripMenuItem.Checked = tag.VirtualJoinViewBuilder.AllowedImportModes == AllowedImportModes.All;
-                    InDatabaseToolStripMenuItem.Checked = tag.VirtualJoinViewBuilder.AllowedImportModes == AllowedImportModes.InDb;
-                    ImportToolStripMenuItem.Checked = tag.VirtualJoinViewBuilder.AllowedImportModes == AllowedImportModes.Inline;
+                    InDatabaseToolStripMenuItem.Checked = tag.VirtualJoinViewBuilder.AllowedImportModes == AllowedImportModes.InDatabase;
+                    ImportToolStripMenuItem.Checked = tag.VirtualJoinViewBuilder.AllowedImportModes == AllowedImportModes.Import;
                 }
 
                 removeTablesButton.Enabled = TableCanBeRemoved(virtualTableNode);

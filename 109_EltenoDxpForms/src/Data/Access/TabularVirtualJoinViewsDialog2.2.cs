@@ -10,11 +10,9 @@ using Elteno.Dxp.Data.Access.Adapters;
 using Elteno.Dxp.Data.Access.Modeling;
 using Elteno.Dxp.Data.Access.QueryExecution;
 using Elteno.Dxp.Data.Expressions;
-using Elteno.Dxp.Forms.Controls;
 using Elteno.Dxp.Forms.Dialogs;
 using Elteno.Dxp.Forms.Framework;
 using Elteno.Dxp.Forms.Properties;
-using Elteno.Dxp.Framework.Application;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 
@@ -283,13 +281,13 @@ namespace Elteno.Dxp.Forms.Data.Access
 
 					// Exactly one import mode is checked, by equality with the builder's current
 					// mode.
-					AllToolStripMenuItem.Checked = importMode == AllowedImportModes.Both;
-					InDatabaseToolStripMenuItem.Checked = importMode == AllowedImportModes.InDB;
+					AllToolStripMenuItem.Checked = importMode == AllowedImportModes.All;
+					InDatabaseToolStripMenuItem.Checked = importMode == AllowedImportModes.InDatabase;
 					ImportToolStripMenuItem.Checked = importMode == AllowedImportModes.Import;
 
 					// An option is enabled only when the schema allows that mode.
-					AllToolStripMenuItem.Enabled = schema.AllowedImportModes.HasFlag(AllowedImportModes.Both);
-					InDatabaseToolStripMenuItem.Enabled = schema.AllowedImportModes.HasFlag(AllowedImportModes.InDB);
+					AllToolStripMenuItem.Enabled = schema.AllowedImportModes.HasFlag(AllowedImportModes.All);
+					InDatabaseToolStripMenuItem.Enabled = schema.AllowedImportModes.HasFlag(AllowedImportModes.InDatabase);
 					ImportToolStripMenuItem.Enabled = schema.AllowedImportModes.HasFlag(AllowedImportModes.Import);
 				}
 			}

@@ -169,7 +169,7 @@ namespace Elteno.Dxp.Forms.Data.Access
 			// A primary key can only be set when the table can import into the database, supports
 			// keys, has columns, and has no unique constraint.
 			return tag.BaseTableSchema != null
-				&& tag.BaseTableSchema.AllowedImportModes.HasFlag(AllowedImportModes.InDb)
+				&& tag.BaseTableSchema.AllowedImportModes.HasFlag(AllowedImportModes.InDatabase)
 				&& tag.BaseTableSchema.SupportsPrimaryKey
 				&& tag.BaseTableSchema.Columns.Any()
 				&& tag.BaseTableSchema.Constraints.All(c => c.ConstraintType != DataTableConstraintType.Unique);

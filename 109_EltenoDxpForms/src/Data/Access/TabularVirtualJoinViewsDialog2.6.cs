@@ -10,7 +10,6 @@ using Elteno.Dxp.Data.Access.Adapters;
 using Elteno.Dxp.Data.Access.AddData;
 using Elteno.Dxp.Data.Access.Modeling;
 using Elteno.Dxp.Data.Access.QueryExecution;
-using Elteno.Dxp.Forms.DataProviders.Utilities;
 using Elteno.Dxp.Forms.Framework.Utilities;
 using Elteno.Dxp.Forms.Properties;
 using Elteno.Dxp.Framework.ApplicationModel;

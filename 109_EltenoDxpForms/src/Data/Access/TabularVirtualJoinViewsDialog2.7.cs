@@ -6,14 +6,9 @@ using System.Windows.Forms;
 using Elteno.Dxp.Data.Access;
 using Elteno.Dxp.Data.Access.Adapters;
 using Elteno.Dxp.Data.Access.Modeling;
-using Elteno.Dxp.Data.Access.Modeling.SchemaUpdates;
 using Elteno.Dxp.Data.Access.QueryExecution;
-using Elteno.Dxp.Data.Access.SqlQueryDesigner;
-using Elteno.Dxp.Data.Access.SqlQueryDesigner.Commands;
-using Elteno.Dxp.Data.Access.SqlQueryDesigner.Events;
 using Elteno.Dxp.Forms.Components;
 using Elteno.Dxp.Forms.Framework;
-using Elteno.Dxp.Forms.Framework.Image;
 using Elteno.Dxp.Forms.Framework.Utilities;
 using Elteno.Dxp.Forms.Properties;
 using Elteno.Dxp.Framework.ApplicationModel;
@@ -65,12 +60,12 @@ namespace Elteno.Dxp.Forms.Data.Access
 
         private void AllToolStripMenuItemClick(object sender, EventArgs e)
         {
-            SetAllowedImportModes(AllowedImportModes.Import | AllowedImportModes.DirectQuery);
+            SetAllowedImportModes(AllowedImportModes.Import | AllowedImportModes.InDatabase);
         }
 
         private void InDatabaseToolStripMenuItemClick(object sender, EventArgs e)
         {
-            SetAllowedImportModes(AllowedImportModes.DirectQuery);
+            SetAllowedImportModes(AllowedImportModes.InDatabase);
         }
 
         private void ImportToolStripMenuItemClick(object sender, EventArgs e)

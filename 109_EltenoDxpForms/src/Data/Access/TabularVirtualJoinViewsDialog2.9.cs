@@ -12,7 +12,6 @@ using Elteno.Dxp.Data.Access;
 using Elteno.Dxp.Data.Access.Adapters;
 using Elteno.Dxp.Data.Access.Modeling;
 using Elteno.Dxp.Data.Access.QueryExecution;
-using Elteno.Dxp.Data.Access.Utility;
 using Elteno.Dxp.Data.Cxx;
 using Elteno.Dxp.Data.Expressions;
 using Elteno.Dxp.Forms.SharedComponents;

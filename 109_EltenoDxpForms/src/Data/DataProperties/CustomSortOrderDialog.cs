@@ -96,7 +96,7 @@ namespace Elteno.Dxp.Forms.Data.DataProperties
 
 			// Application.Idle is a static event and holds a reference to this form until the
 			// handler is removed in FormClosed.
-			Application.Idle += Application_Idle;
+			System.Windows.Forms.Application.Idle += Application_Idle;
 		}
 
 		#endregion [Construction]
@@ -327,7 +327,7 @@ namespace Elteno.Dxp.Forms.Data.DataProperties
 
 		private void CustomSortOrderDialog_FormClosed(object sender, FormClosedEventArgs e)
 		{
-			Application.Idle -= Application_Idle;
+			System.Windows.Forms.Application.Idle -= Application_Idle;
 		}
 
 		#endregion [Event Handlers]

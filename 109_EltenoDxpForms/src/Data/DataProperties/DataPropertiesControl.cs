@@ -214,7 +214,7 @@ namespace Elteno.Dxp.Forms.Data.DataProperties
 			                                         			if (!document.Data.Properties.ContainsProperty(DataPropertyClass, propName))
 			                                         			{
 			                                         				// Create document property
-			                                         				DataProperty newProperty = DataProperty.CreateCustomPrototype(propName, valueCellItem.Description, value, dataType, DataProperty.DefaultAttributes | DataPropertyAttributes.Editable);
+			                                         				DataProperty newProperty = DataProperty.CreateCustomPrototype(propName, valueCellItem.Description, value, dataType, DataProperty.DefaultAttributes | DataPropertyAttributes.IsEditable);
 			                                         				dataManager.Properties.AddProperty(DataPropertyClass, newProperty);
 			                                         			}
 			                                         			else

@@ -5,7 +5,6 @@ using Elteno.Dxp.Internal;
 using Elteno.Dxp.Forms.Framework.Layout;
 using Elteno.Dxp.Application.Visuals;
 using Elteno.Dxp.Forms.Framework;
-using Elteno.Dxp.Forms.Data.Common;
 
 namespace Elteno.Dxp.Forms.Data.DataProperties
 {

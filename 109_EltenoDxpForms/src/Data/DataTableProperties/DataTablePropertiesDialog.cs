@@ -12,7 +12,6 @@ using Elteno.Dxp.Application.UserPreferences;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Data.Access.Adapters;
 using Elteno.Dxp.Data.Collections;
-using Elteno.Dxp.Data.DxlExport;
 using Elteno.Dxp.Data.Exceptions;
 using Elteno.Dxp.Data.Expressions;
 using Elteno.Dxp.Framework.ApplicationModel;

@@ -98,6 +98,16 @@ namespace Elteno.Dxp.Forms.Data.ExternalFunctions
 			// control.
 			NotifyChange();
 		}
+
+		/// <summary>
+		/// Creates the mapping of this output in <paramref name="outputCollection"/>, replacing an earlier one.
+		/// </summary>
+		/// <param name="outputCollection">The outputs of the data function.</param>
+		/// <returns>True if the mapping was made; this base handles no output type and makes none.</returns>
+		internal virtual bool TryCreateOrReplaceDataFunctionOutputMapping(DataFunctionOutputCollection outputCollection)
+		{
+			return false;
+		}
 		#endregion
 
 		#region Protected implementation

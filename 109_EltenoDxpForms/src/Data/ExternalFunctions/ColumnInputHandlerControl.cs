@@ -7,7 +7,6 @@ using Elteno.Dxp.Data;
 using Elteno.Dxp.Data.DataFunctions;
 using Elteno.Dxp.Data.Expressions;
 using Elteno.Dxp.Framework.DocumentModel;
-using Elteno.Dxp.Framework.UndoRedo;
 using Elteno.Dxp.Internal;
 using log4net;
 

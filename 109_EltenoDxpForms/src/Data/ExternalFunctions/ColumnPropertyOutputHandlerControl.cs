@@ -31,7 +31,7 @@ namespace Elteno.Dxp.Forms.Data.ExternalFunctions
         /// column property output in TryCreateOrReplaceDataFunctionOutputMapping.
         /// </summary>
         internal ColumnPropertyOutputHandlerControl(Elteno.Dxp.Application.AnalysisApplication context, OutputParameter outputResult, DataFunctionOutput dataFunctionOutput, DataFunctionActionLogContext logContext)
-            : base(DataFunctionOutputType.Undefined, outputResult, logContext)
+            : base(DataFunctionOutputType.None, outputResult, logContext)
         {
             InitializeComponent();
             this.context = context;

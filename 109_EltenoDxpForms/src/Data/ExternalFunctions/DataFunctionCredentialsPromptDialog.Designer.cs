@@ -1,11 +1,8 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
-using Elteno.Dxp.Forms.Framework.Controls;
 using Elteno.Dxp.Forms.Framework.Utilities;
-using Label = Elteno.Dxp.Forms.Framework.Controls.Label;
 
-using Button = Elteno.Dxp.Forms.Framework.Controls.Button;
 
 namespace Elteno.Dxp.Forms.Data.ExternalFunctions
 {

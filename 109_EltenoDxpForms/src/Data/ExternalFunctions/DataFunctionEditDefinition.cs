@@ -8,7 +8,6 @@ using Elteno.Dxp.Data.DataFunctions;
 using Elteno.Dxp.Data.Import;
 using Elteno.Dxp.Forms.Framework;
 using Elteno.Dxp.Forms.Framework.Utilities;
-using Elteno.Dxp.Forms.Internal;
 using Elteno.Dxp.Forms.Properties;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Internal.Utilities;

@@ -150,19 +150,19 @@ namespace Elteno.Dxp.Forms.Data.ExternalFunctions
       switch (outputHandlerType)
       {
         case DataFunctionOutputType.ColumnProperty:
-          return Forms.Resources.ExecuteFunctionParametersDialog_HandlerColumnProperty;
+          return Forms.Properties.Resources.ExecuteFunctionParametersDialog_HandlerColumnProperty;
         case DataFunctionOutputType.DataTableProperty:
-          return Forms.Resources.ExecuteFunctionParametersDialog_HandlerDataTableProperty;
+          return Forms.Properties.Resources.ExecuteFunctionParametersDialog_HandlerDataTableProperty;
         case DataFunctionOutputType.DocumentProperty:
-          return Forms.Resources.ExecuteFunctionParametersDialog_HandlerDocumentProperty;
+          return Forms.Properties.Resources.ExecuteFunctionParametersDialog_HandlerDocumentProperty;
         case DataFunctionOutputType.Table:
-          return Forms.Resources.ExecuteFunctionParametersDialog_OutputHandlerDataTable;
+          return Forms.Properties.Resources.ExecuteFunctionParametersDialog_OutputHandlerDataTable;
         case DataFunctionOutputType.Columns:
-          return Forms.Resources.ExecuteFunctionParametersDialog_HandlerColumns;
+          return Forms.Properties.Resources.ExecuteFunctionParametersDialog_HandlerColumns;
         case DataFunctionOutputType.Rows:
-          return Forms.Resources.ExecuteFunctionParametersDialog_OutputHandlerRows;
+          return Forms.Properties.Resources.ExecuteFunctionParametersDialog_OutputHandlerRows;
         case DataFunctionOutputType.None:
-          return Forms.Resources.ExecuteFunctionParametersDialog_NoneOutputHandler;
+          return Forms.Properties.Resources.ExecuteFunctionParametersDialog_NoneOutputHandler;
         default:
           return string.Empty;
       }

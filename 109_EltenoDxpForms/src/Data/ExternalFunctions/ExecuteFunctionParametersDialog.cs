@@ -19,7 +19,6 @@ using Elteno.Dxp.Forms.Framework.Utilities;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.ImmutableCollections;
-using Elteno.Dxp.Framework.Settings;
 using Elteno.Dxp.Framework.Utilities;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
@@ -183,7 +182,7 @@ namespace Elteno.Dxp.Forms.Data.ExternalFunctions
 
             // Read the update behavior before it is overwritten on the next line, otherwise the
             // checkbox would always start unchecked.
-            this.RefreshFunctionCheckBox.Checked = this.dataFunction.UpdateBehavior == DataFunctionUpdateBehavior.Auto;
+            this.RefreshFunctionCheckBox.Checked = this.dataFunction.UpdateBehavior == DataFunctionUpdateBehavior.Automatic;
             // The function is switched to explicit execution while the dialog is open so editing
             // inputs and outputs does not trigger automatic runs; the user's choice from the
             // checkbox is applied only on execute, through SetUpdateBehaviorWithoutExecution.
@@ -653,7 +652,7 @@ namespace Elteno.Dxp.Forms.Data.ExternalFunctions
                 }
             }
 
-            dataFunction.SetUpdateBehaviorWithoutExecution(this.RefreshFunctionCheckBox.Checked ? DataFunctionUpdateBehavior.Auto : DataFunctionUpdateBehavior.OnExplicitExecutionAsync);
+            dataFunction.SetUpdateBehaviorWithoutExecution(this.RefreshFunctionCheckBox.Checked ? DataFunctionUpdateBehavior.Automatic : DataFunctionUpdateBehavior.OnExplicitExecutionAsync);
 
             // Execute the function synchronously if this is a new document.
             if (isNewDocument)

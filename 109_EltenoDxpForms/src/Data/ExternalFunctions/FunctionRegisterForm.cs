@@ -8,19 +8,16 @@ using System.Linq;
 using System.Security;
 using System.Windows.Forms;
 using Elteno.Dxp.Application;
-using Elteno.Dxp.Application.Data.DataFunctions;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Data.DataFunctions;
 using Elteno.Dxp.Data.InformationModel;
 using Elteno.Dxp.Data.Properties;
-using Elteno.Dxp.Data.Scripting;
 using static Elteno.Dxp.Web.Actions.Services;
 using Elteno.Dxp.Forms.Application.Library.LibraryOpenSave;
 using Elteno.Dxp.Forms.Framework.Utilities;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.Library;
-using Elteno.Dxp.Framework.Library.Security;
 using Elteno.Dxp.Framework.License;
 using Elteno.Dxp.Framework.Licenses;
 using Elteno.Dxp.Framework.Preferences;
@@ -28,7 +25,6 @@ using Elteno.Dxp.Framework.Utilities;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Services.Data;
-using Elteno.Dxp.Services.Scripting;
 using LicenseManager = Elteno.Dxp.Framework.License.LicenseManager;
 using Panel = System.Windows.Forms.Panel;
 
@@ -239,7 +235,7 @@ namespace Elteno.Dxp.Forms.Data.ExternalFunctions
 					this.recentFunctionDefinitionsSettings.RemoveFunctionDefinitionGuid(entry.Id);
 					this.recentFunctionDefinitionsSettings.Save();
 
-					if (libraryException.FaultCode == LibraryExceptionFaultCode.ClientOffline)
+					if (libraryException.FaultCode == LibraryExceptionFaultCode.ClientIsOffline)
 					{
 						Application.Library.LibraryUtilities.ShowErrorMessage(Properties.Resources.LibraryClientOfflineMessage);
 					}
@@ -499,7 +495,7 @@ namespace Elteno.Dxp.Forms.Data.ExternalFunctions
 			}
 			catch (LibraryException libraryException)
 			{
-				if (libraryException.FaultCode == LibraryExceptionFaultCode.ClientOffline)
+				if (libraryException.FaultCode == LibraryExceptionFaultCode.ClientIsOffline)
 				{
 					Application.Library.LibraryUtilities.ShowErrorMessage(Properties.Resources.LibraryClientOfflineMessage);
 				}

@@ -51,9 +51,9 @@ namespace Elteno.Dxp.Forms.Data.ExternalFunctions
             Robustness.ValidateArgumentNotNull("model", model);
             // The order of these items matters: a new argument selects index 0, so it defaults to
             // a single data value.
-            this.EltenoTypeComboBox.Items.Add(new ParameterTypeWrapper(ParameterType.DataValue));
+            this.EltenoTypeComboBox.Items.Add(new ParameterTypeWrapper(ParameterType.Value));
             this.EltenoTypeComboBox.Items.Add(new ParameterTypeWrapper(ParameterType.ColumnList));
-            this.EltenoTypeComboBox.Items.Add(new ParameterTypeWrapper(ParameterType.DataTable));
+            this.EltenoTypeComboBox.Items.Add(new ParameterTypeWrapper(ParameterType.Table));
 
             this.model = model;
             // A non-null InputArgument marks edit mode, and OKButton_Click skips the

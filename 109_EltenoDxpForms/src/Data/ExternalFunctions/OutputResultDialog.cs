@@ -8,7 +8,6 @@ namespace Elteno.Dxp.Forms.Data.ExternalFunctions
 	using Elteno.Dxp.Data.DataFunctions;
 	using Elteno.Dxp.Data;
 	using Elteno.Dxp.Data.Import;
-	using Elteno.Dxp.Data.Import.TextFile;
 	using Elteno.Dxp.Forms.Framework.Utilities;
 	using Elteno.Dxp.Internal;
 	using Elteno.Dxp.Internal.Utilities;

@@ -331,7 +331,7 @@ namespace Elteno.Dxp.Forms.Data.ExternalFunctions
 
 		void ApplyPreferences()
 		{
-			ExpressionPreferences expressionPreferences = ApplicationModel.AnalysisServices.GetService<PreferenceManager>().GetPreference<ExpressionPreferences>();
+			ExpressionPreferences expressionPreferences = Elteno.Dxp.Framework.ApplicationModel.AnalysisServices.GetService<PreferenceManager>().GetPreference<ExpressionPreferences>();
 
 			ScintillaScriptTextBox.Font = expressionPreferences.FontInfo.ToCachedFont().ConvertToSystemDrawing();
 		}

@@ -354,7 +354,7 @@ namespace Elteno.Dxp.Forms.Data.ExternalFunctions
 		/// </summary>
 		private void ApplyPreferences()
 		{
-			ExpressionPreferences prefs = ApplicationModel.AnalysisServices.GetService<PreferenceManager>().GetPreference<ExpressionPreferences>();
+			ExpressionPreferences prefs = Elteno.Dxp.Framework.ApplicationModel.AnalysisServices.GetService<PreferenceManager>().GetPreference<ExpressionPreferences>();
 			this.ScintillaScriptTextBox.Font = prefs.FontInfo.ToCachedFont().ConvertToSystemDrawing();
 		}
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using Elteno.Dxp.Data.Formatters;
-using Elteno.Dxp.Internal.Formatters;
 using Elteno.Dxp.Internal.Utilities;
 
 using Elteno.Dxp.Web;
@@ -217,7 +216,7 @@ namespace Elteno.Dxp.Forms.Data.Formatter
 				return;
 			}
 
-			DecimalDigitsMode newMode = numericDecimalPlacesComboBox.SelectedIndex == 0 ? DecimalDigitsMode.Auto : DecimalDigitsMode.Fixed;
+			DecimalDigitsMode newMode = numericDecimalPlacesComboBox.SelectedIndex == 0 ? DecimalDigitsMode.Auto : DecimalDigitsMode.Specific;
 			// This is -1 when "Auto" is picked. It is only applied in Fixed mode.
 			int newDigits = numericDecimalPlacesComboBox.SelectedIndex - DecimalDigitsOffset;
 
@@ -226,7 +225,7 @@ namespace Elteno.Dxp.Forms.Data.Formatter
 				NumberSettings.DecimalDigitsMode = newMode;
 			}
 
-			if (newMode == DecimalDigitsMode.Fixed && NumberSettings.DecimalDigits != newDigits)
+			if (newMode == DecimalDigitsMode.Specific && NumberSettings.DecimalDigits != newDigits)
 			{
 				NumberSettings.DecimalDigits = newDigits;
 			}

@@ -1,7 +1,6 @@
 using System.Globalization;
 using System.Windows.Forms;
 using Elteno.Dxp.Data.Formatters;
-using Elteno.Dxp.Internal.Formatters;
 using Elteno.Dxp.Internal.Utilities;
 
 namespace Elteno.Dxp.Forms.Data.Formatter

@@ -56,13 +56,13 @@ namespace Elteno.Dxp.Forms.Data.Formatter
 					new ScientificSettingsControl(),
 					new NumberSettingsControl(),
 					new DatePartSettingsControl(),
-					new CustomSettingsControl(new NumberSettings(NumberFormatCategory.UserDefined)),
-					new DateSettingsControl(FormattingTypes.DateOnly),
-					new CustomSettingsControl(new DateSettings(FormattingTypes.DateOnly, true, System.Globalization.CultureInfo.CurrentCulture)),
-					new DateSettingsControl(FormattingTypes.TimeOnly),
-					new CustomSettingsControl(new DateSettings(FormattingTypes.TimeOnly, true, System.Globalization.CultureInfo.CurrentCulture)),
-					new DateSettingsControl(FormattingTypes.DateAndTime),
-					new CustomSettingsControl(new DateSettings(FormattingTypes.DateAndTime, true, System.Globalization.CultureInfo.CurrentCulture)),
+					new CustomSettingsControl(new NumberSettings(NumberFormatCategory.Custom)),
+					new DateSettingsControl(FormattingTypes.Date),
+					new CustomSettingsControl(new DateSettings(FormattingTypes.Date, true, System.Globalization.CultureInfo.CurrentCulture)),
+					new DateSettingsControl(FormattingTypes.Time),
+					new CustomSettingsControl(new DateSettings(FormattingTypes.Time, true, System.Globalization.CultureInfo.CurrentCulture)),
+					new DateSettingsControl(FormattingTypes.DateTime),
+					new CustomSettingsControl(new DateSettings(FormattingTypes.DateTime, true, System.Globalization.CultureInfo.CurrentCulture)),
 					new TextSettingsControl(),
 					new TimeSpanSettingsControl(),
 					new CustomSettingsControl(new TimeSpanSettings(true)),
@@ -426,15 +426,15 @@ namespace Elteno.Dxp.Forms.Data.Formatter
 				// There is not IsDate, IsTime or IsDateTime properties on DataType.
 				if (resultType == DataType.Date)
 				{
-					hasRetrievedFormatters = RetrieveFormatterControlsFromType(resultType, FormattingTypes.DateOnly);
+					hasRetrievedFormatters = RetrieveFormatterControlsFromType(resultType, FormattingTypes.Date);
 				}
 				else if (resultType == DataType.Time)
 				{
-					hasRetrievedFormatters = RetrieveFormatterControlsFromType(resultType, FormattingTypes.TimeOnly);
+					hasRetrievedFormatters = RetrieveFormatterControlsFromType(resultType, FormattingTypes.Time);
 				}
 				else if (resultType == DataType.DateTime)
 				{
-					hasRetrievedFormatters = RetrieveFormatterControlsFromType(resultType, FormattingTypes.DateAndTime);
+					hasRetrievedFormatters = RetrieveFormatterControlsFromType(resultType, FormattingTypes.DateTime);
 				}
 				else if (resultType == DataType.String)
 				{

@@ -220,7 +220,7 @@ namespace Elteno.Dxp.Forms.Data.Formatter
                 return;
             }
 
-            DecimalDigitsMode mode = numericDecimalPlacesComboBox.SelectedIndex == 0 ? DecimalDigitsMode.Auto : DecimalDigitsMode.Fixed;
+            DecimalDigitsMode mode = numericDecimalPlacesComboBox.SelectedIndex == 0 ? DecimalDigitsMode.Auto : DecimalDigitsMode.Specific;
             // In Auto this gives -1, which is never stored because digits are written only in
             // Fixed mode.
             int digits = numericDecimalPlacesComboBox.SelectedIndex - DecimalDigitsOffset;
@@ -230,7 +230,7 @@ namespace Elteno.Dxp.Forms.Data.Formatter
                 NumberSettings.DecimalDigitsMode = mode;
             }
 
-            if (mode == DecimalDigitsMode.Fixed && NumberSettings.DecimalDigits != digits)
+            if (mode == DecimalDigitsMode.Specific && NumberSettings.DecimalDigits != digits)
             {
                 NumberSettings.DecimalDigits = digits;
             }

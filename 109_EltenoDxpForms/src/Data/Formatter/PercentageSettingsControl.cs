@@ -141,7 +141,7 @@ namespace Elteno.Dxp.Forms.Data.Formatter
                 return;
             }
 
-            DecimalDigitsMode mode = numericDecimalPlacesComboBox.SelectedIndex == 0 ? DecimalDigitsMode.Auto : DecimalDigitsMode.Fixed;
+            DecimalDigitsMode mode = numericDecimalPlacesComboBox.SelectedIndex == 0 ? DecimalDigitsMode.Auto : DecimalDigitsMode.Specific;
             // Evaluates to -1 for Auto but is stored only in Fixed mode.
             int digits = numericDecimalPlacesComboBox.SelectedIndex - DecimalDigitsOffset;
 
@@ -150,7 +150,7 @@ namespace Elteno.Dxp.Forms.Data.Formatter
                 NumberSettings.DecimalDigitsMode = mode;
             }
 
-            if (mode == DecimalDigitsMode.Fixed && NumberSettings.DecimalDigits != digits)
+            if (mode == DecimalDigitsMode.Specific && NumberSettings.DecimalDigits != digits)
             {
                 NumberSettings.DecimalDigits = digits;
             }

@@ -7,7 +7,6 @@ using System.Linq;
 using System.Windows.Forms;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Data.Collections;
-using Elteno.Dxp.Data.Imports;
 using Elteno.Dxp.Forms.Components;
 using Elteno.Dxp.Forms.Framework;
 using Elteno.Dxp.Forms.Visuals;

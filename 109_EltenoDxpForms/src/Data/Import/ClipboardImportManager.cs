@@ -3,7 +3,6 @@ using System.IO;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using log4net;
-using Elteno.Dxp.Data.Imports;
 using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Framework.Services;
 using Elteno.Dxp.Forms.Framework.Utilities;

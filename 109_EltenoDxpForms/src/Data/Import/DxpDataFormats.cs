@@ -1,7 +1,5 @@
 using System.Windows.Forms;
 
-using Elteno.Dxp.Data.IO;
-using Elteno.Dxp.Data.IO.Stdf;
 using Elteno.Dxp.Forms;
 using Elteno.Dxp.Internal;
 

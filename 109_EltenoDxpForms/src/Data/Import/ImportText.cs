@@ -1162,7 +1162,7 @@ namespace Elteno.Dxp.Forms.Data.Import
             this.EncodingSelect = new System.Windows.Forms.ComboBox();
             this.EncodingLabel = new Label();
             this.FormatGroup = new GroupBox();
-            this.helpProvider = new Elteno.Dxp.Forms.Framework.Controls.DxpHelpProvider();
+            this.helpProvider = new Elteno.Dxp.Forms.DxpHelpProvider();
             this.statusLabel = new Label();
             
             SeparatorGroup.SuspendLayout();

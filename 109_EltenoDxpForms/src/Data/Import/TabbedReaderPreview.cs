@@ -5,7 +5,6 @@ using Elteno.Dxp.Application.Visuals;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Data.DataProperties;
 using Elteno.Dxp.Data.Persistence;
-using Elteno.Dxp.Forms.Framework.Visuals;
 using Elteno.Dxp.Framework.Services;
 using Elteno.Dxp.Application.WebView.Plots;
 using Elteno.Dxp.Forms.Data.Transformations.Common;

@@ -3,7 +3,6 @@ using Elteno.Dxp.Data.InformationModel;
 using Elteno.Dxp.Forms.Framework;
 using Elteno.Dxp.Forms.Framework.Layout;
 using Elteno.Dxp.Internal;
-using Elteno.Dxp.Forms.Data.Common;
 using Elteno.Dxp.Forms.Components;
 
 namespace Elteno.Dxp.Forms.Data.InformationDesigner

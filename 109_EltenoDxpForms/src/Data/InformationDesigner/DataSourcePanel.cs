@@ -82,7 +82,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
 
 			// A type that always authenticates shows the box ticked, whatever the stored flag
 			// says.
-			userAuthCheckBox.Checked = DataSource.DataSourceAuthentication || DataSource.DataSourceType.UserAuthenticationBehavior == DataSourceType.UserAuthenticationBehaviorType.AlwaysTrue;
+			userAuthCheckBox.Checked = DataSource.DataSourceAuthentication || DataSource.DataSourceType.UserAuthenticationBehavior == DataSourceType.UserAuthenticationBehaviorType.Required;
 			DataSource.DataSourceAuthenticationChanged += DataSource_DataSourceAuthenticationChanged;
 
 			writeTempTablesCheckBox.Checked = DataSource.WriteAllowed;
@@ -265,7 +265,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
 				// forces it (AlwaysTrue), the field stays disabled even though the checkbox is
 				// shown ticked.
 				var shouldBeEnabled = DataSource.DataSourceAuthentication &&
-					DataSource.DataSourceType.UserAuthenticationBehavior != DataSourceType.UserAuthenticationBehaviorType.AlwaysTrue;
+					DataSource.DataSourceType.UserAuthenticationBehavior != DataSourceType.UserAuthenticationBehaviorType.Required;
 
 				this.credentialsTimeoutUpDown.Enabled = shouldBeEnabled;
 				this.credentialsTimeoutLabel.Enabled = shouldBeEnabled;
@@ -356,7 +356,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
 		{
 			// This refreshes the checkbox the same way as on load, then re-enables or disables the
 			// timeout to match.
-			userAuthCheckBox.Checked = DataSource.DataSourceAuthentication || DataSource.DataSourceType.UserAuthenticationBehavior == DataSourceType.UserAuthenticationBehaviorType.AlwaysTrue;
+			userAuthCheckBox.Checked = DataSource.DataSourceAuthentication || DataSource.DataSourceType.UserAuthenticationBehavior == DataSourceType.UserAuthenticationBehaviorType.Required;
 			UpdateCredentialsTimeout();
 		}
 
@@ -603,7 +603,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
 
 			DataSourceType dataSourceType = DataSource.DataSourceType;
 			authenticationMethodTextBox.Text = dataSourceType.AuthenticationMethod.DisplayName;
-			if (dataSourceType.UsernamePasswordBehavior == DataSourceType.UsernamePasswordBehaviorType.Ignored)
+			if (dataSourceType.UsernamePasswordBehavior == DataSourceType.UsernamePasswordBehaviorType.Unsupported)
 			{
 				userNameTextBox.Enabled = passwordTextBox.Enabled = false;
 			}
@@ -613,10 +613,10 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
 			}
 			switch (dataSourceType.UserAuthenticationBehavior)
 			{
-				case DataSourceType.UserAuthenticationBehaviorType.AlwaysTrue:
+				case DataSourceType.UserAuthenticationBehaviorType.Required:
 					DataSource.DataSourceAuthentication = true;
 					break;
-				case DataSourceType.UserAuthenticationBehaviorType.Ignored:
+				case DataSourceType.UserAuthenticationBehaviorType.Unsupported:
 					DataSource.DataSourceAuthentication = false;
 					break;
 				default:
@@ -628,15 +628,15 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
 			userAuthCheckBox.Checked = DataSource.DataSourceAuthentication;
 
 			bool membersEnabledByUserAuthCheckBox = DataSource.DataSourceAuthentication &&
-				DataSource.DataSourceType.UserAuthenticationBehavior != DataSourceType.UserAuthenticationBehaviorType.AlwaysTrue;
+				DataSource.DataSourceType.UserAuthenticationBehavior != DataSourceType.UserAuthenticationBehaviorType.Required;
 
 			this.credentialsTimeoutUpDown.Enabled = membersEnabledByUserAuthCheckBox;
 			this.credentialsTimeoutLabel.Enabled = membersEnabledByUserAuthCheckBox;
 
 			switch (dataSourceType.UserAuthenticationBehavior)
 			{
-				case DataSourceType.UserAuthenticationBehaviorType.AlwaysTrue:
-				case DataSourceType.UserAuthenticationBehaviorType.Ignored:
+				case DataSourceType.UserAuthenticationBehaviorType.Required:
+				case DataSourceType.UserAuthenticationBehaviorType.Unsupported:
 					userAuthCheckBox.Enabled = false;
 					break;
 				default:

@@ -21,6 +21,7 @@ using Elteno.Dxp.Framework.Services;
 using Elteno.Dxp.Framework.License;
 using Elteno.Dxp.Framework.Licenses;
 using Elteno.Dxp.Forms.Framework.Utilities;
+using Elteno.Dxp.Forms.Components;
 using Elteno.Dxp.Forms.Properties;
 using Elteno.Dxp.Forms.Dialogs;
 using Elteno.Dxp.Internal.Utilities;
@@ -1298,7 +1299,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
                    
                     // A missing library item gets its own message naming the entry. Other library
                     // faults show the exception's message.
-                    if (exception.FaultCode == LibraryExceptionFaultCode.ItemNotFound)
+                    if (exception.FaultCode == LibraryExceptionFaultCode.EntryDoesNotExist)
                     {
                         Framework.ErrorDialog.ShowDialog(Resources.LibraryTitle, string.Format(CultureInfo.InvariantCulture, Resources.LibraryMissingItemMessage, entry.Title), exception.InnerException, 
                             helpProvider.HelpNamespace, helpProvider.GetHelpKeyword(this));
@@ -2143,7 +2144,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
             {
                 dialog.Text = Resources.CreateTableAliasTitle;
                 // The dialog is owned by the application's main form, not by this window.
-                if (dialog.ShowDialog(Framework.Application.MainForm.Current) == DialogResult.OK)
+                if (dialog.ShowDialog(Elteno.Dxp.Forms.MainForm.Current) == DialogResult.OK)
                 {
                     try
                     {

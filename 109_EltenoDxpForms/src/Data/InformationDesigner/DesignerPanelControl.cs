@@ -27,6 +27,14 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
         protected ErrorProvider generalErrorProvider;
 
         /// <summary>
+        /// Creates a panel without a designer form; used only by the Windows Forms designer.
+        /// </summary>
+        protected DesignerPanelControl()
+            : this(null)
+        {
+        }
+
+        /// <summary>
         /// Creates a panel owned by the given designer form.
         /// </summary>
         protected DesignerPanelControl(DesignerForm controller)
@@ -49,7 +57,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
         /// <summary>
         /// The designer form that owns the panel.
         /// </summary>
-        protected DesignerForm Controller
+        protected internal DesignerForm Controller
         {
             get { return this.controller; }
         }

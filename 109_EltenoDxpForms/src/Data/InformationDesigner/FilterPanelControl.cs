@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 using System.Windows.Forms;
-using Elteno.Dxp.Data.Filters;
 using Elteno.Dxp.Forms.Data.InformationDesigner.Cache;
 using Elteno.Dxp.Forms.Properties;
 using Elteno.Dxp.Internal;

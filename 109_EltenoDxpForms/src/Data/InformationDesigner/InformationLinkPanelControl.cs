@@ -15,7 +15,6 @@ using Elteno.Dxp.Forms.Properties;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Internal.Utilities.Collections;
-using Elteno.Dxp.Shared.Forms.Utilities;
 using log4net;
 using Elteno.Dxp.Forms.Data.DataProperties;
 

@@ -3,7 +3,6 @@ using Elteno.Dxp.Forms.Application;
 using Elteno.Dxp.Forms.Data.InformationDesigner.Cache;
 using Elteno.Dxp.Forms.Properties;
 using Elteno.Dxp.Internal;
-using Elteno.Dxp.Internal.Forms.Userinterface;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Internal.Utilities.Collections;
 using System;
@@ -76,7 +75,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner {
 		}
 
 		private bool ValidateJoinType() {
-			if (Join.JoinType == JoinConditionType.Freehand) {
+			if (Join.JoinType == JoinConditionType.FreehandJoin) {
 				SetError(joinTypeComboBox, string.Empty);
 				ValidateFreehand();
 			} else if (Join.PossibleTargetTables1.Count > 2 || Join.PossibleTargetTables2.Count > 2) {
@@ -91,7 +90,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner {
 		private bool ValidateFreehand() {
 			// Validation runs for the Freehand type, or once the box holds two or more characters.
 			// Otherwise any earlier error is cleared.
-			if (freehandTextBox.Text.Length > 1 || Join.JoinType == JoinConditionType.Freehand) {
+			if (freehandTextBox.Text.Length > 1 || Join.JoinType == JoinConditionType.FreehandJoin) {
 				string message = string.Empty;
 				if (!ExpressionUtilities.ValidateExpression(Join.FreehandExpression, Join.JoinColumns.Count, true, out message)) {
 					SetError(freehandTextBox, Localization.Format(message));
@@ -289,7 +288,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner {
 		private void UpdateEnableFreehandTextBox() {
             // The freehand box is usable with the Freehand type, or with two or more columns,
             // since an expression needs at least two aliases to combine.
-            bool enabled = Join.JoinType == JoinConditionType.Freehand || Join.JoinColumns.Count >= 2;
+            bool enabled = Join.JoinType == JoinConditionType.FreehandJoin || Join.JoinColumns.Count >= 2;
             freehandTextBox.Enabled = enabled;
             freehandLabel.Enabled = enabled;
             // Only a null expression is seeded from the box, so an expression the join already

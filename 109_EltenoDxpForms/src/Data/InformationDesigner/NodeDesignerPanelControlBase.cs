@@ -8,7 +8,6 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
     using Elteno.Dxp.Data.InformationModel;
     using Elteno.Dxp.Forms.Data.InformationDesigner.Cache;
     using Elteno.Dxp.Forms.Framework.Utilities;
-    using Elteno.Dxp.Forms.Framework.Images;
     using Elteno.Dxp.Forms.Properties;
     using Elteno.Dxp.Framework.DocumentModel;
     using Elteno.Dxp.Internal;

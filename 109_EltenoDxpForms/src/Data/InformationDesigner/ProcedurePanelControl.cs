@@ -5,6 +5,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using Elteno.Dxp.Forms.Application;
 using Elteno.Dxp.Forms.Framework.Utilities;
+using Elteno.Dxp.Forms.Components;
 using Elteno.Dxp.Forms.Data.InformationDesigner.Cache;
 using Elteno.Dxp.Forms.Properties;
 using Elteno.Dxp.Data.InformationModel;

@@ -7,7 +7,6 @@ using Elteno.Dxp.Application;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Data.Import;
 using Elteno.Dxp.Data.InformationModel;
-using Elteno.Dxp.Data.Router;
 using Elteno.Dxp.Forms.Data.InformationDesigner.Cache;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Internal;

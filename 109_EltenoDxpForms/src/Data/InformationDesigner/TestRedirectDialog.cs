@@ -4,14 +4,10 @@ using System.Windows.Forms;
 using Elteno.Dxp.Application;
 using Elteno.Dxp.Data.Import;
 using Elteno.Dxp.Data.InformationModel;
-using Elteno.Dxp.Data.Router;
 using Elteno.Dxp.Forms.Application;
 using Elteno.Dxp.Forms.Data.InformationDesigner;
 using Elteno.Dxp.Forms.Data.InformationDesigner.Cache;
-using Elteno.Dxp.Forms.Data.InformationDesigner.Tree;
 using Elteno.Dxp.Internal;
-using Elteno.Dxp.Internal.DataBindings;
-using Elteno.Dxp.Internal.Logging;
 using Elteno.Dxp.Internal.Utilities;
 
 namespace Elteno.Dxp.Forms.Data.InformationDesigner

@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows.Forms;
 
-using Elteno.Dxp.Application.Controls;
 using Elteno.Dxp.Forms.Data.InformationDesigner.Cache;
 using Elteno.Dxp.Data.Exceptions;
 using Elteno.Dxp.Data.InformationModel;

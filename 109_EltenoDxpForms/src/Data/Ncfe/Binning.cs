@@ -494,7 +494,7 @@ namespace Elteno.Dxp.Forms.Data.Ncfe
                 this.SourceTable.Transactions.ExecuteTransaction(() =>
                 {
                     this.SourceTable.Columns.AddCalculatedColumn(this.DestinationColumnName, expression);
-                    this.SourceTable.Columns[this.DestinationColumnName].Properties.ColumnType = DataColumnType.Category;
+                    this.SourceTable.Columns[this.DestinationColumnName].Properties.ColumnType = DataColumnType.Binned;
                 });
             }
         }
@@ -725,7 +725,7 @@ namespace Elteno.Dxp.Forms.Data.Ncfe
                 this.SourceTable.Transactions.ExecuteTransaction(() =>
                 {
                     this.SourceTable.Columns.AddCalculatedColumn(this.DestinationColumnName, expression);
-                    this.SourceTable.Columns[this.DestinationColumnName].Properties.ColumnType = DataColumnType.Category;
+                    this.SourceTable.Columns[this.DestinationColumnName].Properties.ColumnType = DataColumnType.Binned;
                 });
             }
         }
@@ -1016,7 +1016,7 @@ namespace Elteno.Dxp.Forms.Data.Ncfe
                 this.SourceTable.Transactions.ExecuteTransaction(() =>
                 {
                     this.SourceTable.Columns.AddCalculatedColumn(this.DestinationColumnName, expression.ToString());
-                    this.SourceTable.Columns[this.DestinationColumnName].Properties.ColumnType = DataColumnType.Category;
+                    this.SourceTable.Columns[this.DestinationColumnName].Properties.ColumnType = DataColumnType.Binned;
                 });
             }
         }
@@ -1070,7 +1070,7 @@ namespace Elteno.Dxp.Forms.Data.Ncfe
                 this.SourceTable.Transactions.ExecuteTransaction(() =>
                 {
                     var col = this.SourceTable.Columns.AddCalculatedColumn(this.DestinationColumnName, expressionString);
-                    col.Properties.ColumnType = DataColumnType.Category;
+                    col.Properties.ColumnType = DataColumnType.Binned;
                     // The new column copies the source column's comparer, so the categories sort
                     // the same way as the source values.
                     col.Properties.Comparer = this.SourceTable.Columns[this.SourceColumnName].Properties.Comparer;

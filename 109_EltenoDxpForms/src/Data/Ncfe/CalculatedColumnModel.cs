@@ -74,7 +74,7 @@ namespace Elteno.Dxp.Forms.Data.Ncfe
             }
 
             DataColumn dataColumn = sourceTable.Columns[calculatedColumnName];
-            if(dataColumn.Properties.ColumnType != DataColumnType.CalculatedColumn && dataColumn.Properties.ColumnType != DataColumnType.CalculatedTableReference)
+            if(dataColumn.Properties.ColumnType != DataColumnType.Calculated && dataColumn.Properties.ColumnType != DataColumnType.CalculatedTableReference)
             {
                 throw new ArgumentException(Localization.FormatInvariant("The column '{0}' is not a column from expression.", calculatedColumnName), "calculatedColumnName");
             }

@@ -8,7 +8,6 @@ using Elteno.Dxp.Data.Expressions;
 using Elteno.Dxp.Data.Expressions.Preprocessing;
 using Elteno.Dxp.Data.Expressions.SyntaxTree;
 using static Elteno.Dxp.Data.Expressions.Visitors.Parsed.TypeCheck;
-using Elteno.Dxp.Data.Expressions.Visitors.Parsed.FixCaseSensitivity;
 using Elteno.Dxp.Data.Exceptions;
 using Elteno.Dxp.Data.Formatters;
 using Elteno.Dxp.Framework.ApplicationModel;
@@ -19,7 +18,6 @@ using TypecheckContext = Elteno.Dxp.Data.Expressions.QualifiedTypeCheckContext;
 using Elteno.Dxp.Data.Cursors;
 using Elteno.Dxp.Data.Expressions.SyntaxTree.Typechecked;
 using Elteno.Dxp.Data.Transformations;
-using Elteno.Dxp.Data.Expressions.Visitors.Parsed.Qualify;
 using Elteno.Dxp.Internal;
 using Settings = Elteno.Dxp.Data.Expressions.Visitors.Parsed.TypeCheck.Settings;
 

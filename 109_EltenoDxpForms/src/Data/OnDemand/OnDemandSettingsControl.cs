@@ -586,7 +586,7 @@ namespace Elteno.Dxp.Forms.Data.OnDemand
 			if (table == null)
 			{
 				// go to the active table
-				var document = DataManager.As<DocumentNode>().Context.GetAncestor<Document>();
+				var document = ((DocumentNode)DataManager).Context.GetAncestor<Document>();
 				if (document.ActiveDataTableReference != null && document.ActiveDataTableReference != dataTableReference)
 				{
 					table = document.ActiveDataTableReference;

@@ -525,7 +525,7 @@ namespace Elteno.Dxp.Forms.Data.Predictives {
         /// which creates a new model from a file.
         /// </summary>
         private void ExecuteModelOperation(DataFunction model, ToolOperationMode operationMode, object additionalInfo = null, Action callback = null) {
-            if ((model == null) && (operationMode != ToolOperationMode.Import)) {
+            if ((model == null) && (operationMode != ToolOperationMode.ImportModel)) {
                 return;
             }
             PredictiveModelingTool.InternalExecuteCore(document, model, ModelingType.RegularTool, operationMode, additionalInfo, callback);
@@ -543,19 +543,19 @@ namespace Elteno.Dxp.Forms.Data.Predictives {
             // appear.
             void UpdateListView() => PopulateListView();
 
-            ExecuteModelOperation(model, ToolOperationMode.Edit, null, UpdateListView);
+            ExecuteModelOperation(model, ToolOperationMode.EditModel, null, UpdateListView);
         }
 
         private void EvalModel(DataFunction model) {
             if (isLicensedPredictiveModeling == false)
                 return;
-            ExecuteModelOperation(model, ToolOperationMode.Evaluate);
+            ExecuteModelOperation(model, ToolOperationMode.EvalModel);
         }
 
         private void PredictFromModel(DataFunction model) {
             if (isLicensedInsertPredictedColumn == false)
                 return;
-            ExecuteModelOperation(model, ToolOperationMode.InsertPredictedColumn);
+            ExecuteModelOperation(model, ToolOperationMode.PredictModel);
         }
 
         private void ExportModel(DataFunction model) {
@@ -566,7 +566,7 @@ namespace Elteno.Dxp.Forms.Data.Predictives {
             // with the chosen file name as additional info, and the model name is offered as the
             // default file name.
             Forms.Framework.Utilities.SaveFileHelper.SaveFileAs(null, Properties.Resources.AnalyticModel_BrowseRDSFileFilter, "rds", null, model.Name + ".rds", true, (parameters) => {
-                ExecuteModelOperation(model, ToolOperationMode.Export, parameters.Filename);
+                ExecuteModelOperation(model, ToolOperationMode.ExportModel, parameters.Filename);
             });
         }
 
@@ -583,7 +583,7 @@ namespace Elteno.Dxp.Forms.Data.Predictives {
                         if (!parameters.Success)
                             return;
 
-                        ExecuteModelOperation(null, ToolOperationMode.Import, parameters.Filename);
+                        ExecuteModelOperation(null, ToolOperationMode.ImportModel, parameters.Filename);
                     }, this.ParentForm);
             } catch (Exception ex) {
                 // The inner exception is preferred when present, so the log and the notification
@@ -608,7 +608,7 @@ namespace Elteno.Dxp.Forms.Data.Predictives {
                 MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2,
                 options);
             if (answer == DialogResult.Yes) {
-                ExecuteModelOperation(model, ToolOperationMode.Delete);
+                ExecuteModelOperation(model, ToolOperationMode.DeleteModel);
             }
         }
 

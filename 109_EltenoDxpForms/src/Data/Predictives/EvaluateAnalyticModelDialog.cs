@@ -9,14 +9,10 @@ using Elteno.Dxp.Application.Predictives;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.Commands;
-using Elteno.Dxp.Framework.ExceptionHandling;
 using Elteno.Dxp.Framework.Preferences;
-using Elteno.Dxp.Framework.Storage;
-using Elteno.Dxp.Framework.Storage.ImportExport;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Forms.Framework;
 using Elteno.Dxp.Services;
-using Elteno.Dxp.Services.HelpSystem;
 using StringResources = Elteno.Dxp.Forms.Properties.Resources;
 
 namespace Elteno.Dxp.Forms.Data.Predictives
@@ -450,9 +446,9 @@ namespace Elteno.Dxp.Forms.Data.Predictives
             {
                 // A modeling method stored under another type would make this cast throw.
                 ModelingMethod modelingMethod = (ModelingMethod)PredictiveModelingUtilities.GetInputValueByName(this.promptModel.Model, PredictiveModelingInputParameterNames.ModelingMethod);
-                // Only Logistic and DecisionTree count as classification, and that flag shapes
+                // Only Logistic and ClassificationTree count as classification, and that flag shapes
                 // which columns the response list offers.
-                isClassification = modelingMethod == ModelingMethod.LogisticRegression || modelingMethod == ModelingMethod.DecisionTree;
+                isClassification = modelingMethod == ModelingMethod.LogisticRegression || modelingMethod == ModelingMethod.ClassificationTree;
             }
 
             PredictivesUISupport.PopulateColumnDropList(this.responseColumnComboBox, table, isClassification, true, true, false);

@@ -112,9 +112,9 @@ namespace Elteno.Dxp.Forms.Data.Predictives
 				{
 					promptMethod = ModelingMethod.LinearRegression;
 				}
-				else if (selectedMethod.Equals(ModelingMethod.BoostedTree.GetLocalizedDescription(), StringComparison.OrdinalIgnoreCase))
+				else if (selectedMethod.Equals(ModelingMethod.RegressionTree.GetLocalizedDescription(), StringComparison.OrdinalIgnoreCase))
 				{
-					promptMethod = ModelingMethod.BoostedTree;
+					promptMethod = ModelingMethod.RegressionTree;
 				}
 
 				// Classification methods
@@ -122,9 +122,9 @@ namespace Elteno.Dxp.Forms.Data.Predictives
 				{
 					promptMethod = ModelingMethod.LogisticRegression;
 				}
-				else if (selectedMethod.Equals(ModelingMethod.BoostedTreeClassification.GetLocalizedDescription(), StringComparison.OrdinalIgnoreCase))
+				else if (selectedMethod.Equals(ModelingMethod.ClassificationTree.GetLocalizedDescription(), StringComparison.OrdinalIgnoreCase))
 				{
-					promptMethod = ModelingMethod.BoostedTreeClassification;
+					promptMethod = ModelingMethod.ClassificationTree;
 				}
 			}
 
@@ -133,8 +133,8 @@ namespace Elteno.Dxp.Forms.Data.Predictives
 			myPromptModel.DialogAction =
 				(string.Equals(modelName, myPromptModel.ModelingName, StringComparison.Ordinal) &&
 				 promptMethod == myPromptModel.ModelingMethod) ?
-				PredictiveModelingDialogAction.EditModel :
-				PredictiveModelingDialogAction.ImportModel;
+				PredictiveModelingDialogAction.UpdateExistingModel :
+				PredictiveModelingDialogAction.CreateNewModel;
 			myPromptModel.ModelingMethod = promptMethod;
 		}
 
@@ -280,18 +280,18 @@ namespace Elteno.Dxp.Forms.Data.Predictives
 			// then fails.
 			switch (promptModel.ModelingType)
 			{
-				case ModelingType.Regression:
+				case ModelingType.RegressionModeling:
 					// Populate the drop down list with regression methods.
 					modelMethodComboBox.Items.Clear();
 					modelMethodComboBox.Items.Add(ModelingMethod.LinearRegression.GetLocalizedDescription());
-					modelMethodComboBox.Items.Add(ModelingMethod.BoostedTree.GetLocalizedDescription());
+					modelMethodComboBox.Items.Add(ModelingMethod.RegressionTree.GetLocalizedDescription());
 
 					break;
-				case ModelingType.Classification:
+				case ModelingType.ClassificationModeling:
 					// Populate the drop down list with classification methods.
 					modelMethodComboBox.Items.Clear();
 					modelMethodComboBox.Items.Add(ModelingMethod.LogisticRegression.GetLocalizedDescription());
-					modelMethodComboBox.Items.Add(ModelingMethod.BoostedTreeClassification.GetLocalizedDescription());
+					modelMethodComboBox.Items.Add(ModelingMethod.ClassificationTree.GetLocalizedDescription());
 					break;
 			}
 		}
@@ -309,10 +309,10 @@ namespace Elteno.Dxp.Forms.Data.Predictives
 			switch (modelMethodComboBox.SelectedIndex)
 			{
 				case 0: // Linear regression / Logistic regression
-					helpTopic = promptModel.ModelingType == ModelingType.Regression ? "315015" : "315017";
+					helpTopic = promptModel.ModelingType == ModelingType.RegressionModeling ? "315015" : "315017";
 					break;
 				case 1: // Boosted tree
-					helpTopic = promptModel.ModelingType == ModelingType.Regression ? "315016" : "315018";
+					helpTopic = promptModel.ModelingType == ModelingType.RegressionModeling ? "315016" : "315018";
 					break;
 			}
 
@@ -361,7 +361,7 @@ namespace Elteno.Dxp.Forms.Data.Predictives
 				case ModelingMethod.LinearRegression:
 					modelMethodComboBox.SelectedIndex = 0;
 					break;
-				case ModelingMethod.BoostedTree:
+				case ModelingMethod.RegressionTree:
 					modelMethodComboBox.SelectedIndex = 1;
 					break;
 
@@ -369,7 +369,7 @@ namespace Elteno.Dxp.Forms.Data.Predictives
 				case ModelingMethod.LogisticRegression:
 					modelMethodComboBox.SelectedIndex = 0;
 					break;
-				case ModelingMethod.BoostedTreeClassification:
+				case ModelingMethod.ClassificationTree:
 					modelMethodComboBox.SelectedIndex = 1;
 					break;
 			}

@@ -7,7 +7,6 @@ using System.Linq;
 using System.Windows.Forms;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Data.Expressions;
-using Elteno.Dxp.Data.Internal;
 using Elteno.Dxp.Forms.Data.InformationDesigner.Cache;
 using Elteno.Dxp.Forms.Framework.Utilities;
 using Elteno.Dxp.Forms.Properties;

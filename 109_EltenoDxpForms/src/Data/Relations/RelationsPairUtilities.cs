@@ -57,6 +57,26 @@ namespace Elteno.Dxp.Forms.Data.Relations
             return AddOrChangeRelations(dataManager, leftToRightToRelation);
         }
 
+        private static void RemoveDeletedRelations(DataManager dataManager, Dictionary<DataTable, Dictionary<DataTable, string>> leftToRightToRelation)
+        {
+            // A relation is kept when its tables still have an entry, in either direction;
+            // the collection is copied first because it changes while removing.
+            foreach (DataRelation relation in new List<DataRelation>(dataManager.Relations))
+            {
+                if (!HasEntry(leftToRightToRelation, relation.LeftTable, relation.RightTable) &&
+                    !HasEntry(leftToRightToRelation, relation.RightTable, relation.LeftTable))
+                {
+                    dataManager.Relations.Remove(relation);
+                }
+            }
+        }
+
+        private static bool HasEntry(Dictionary<DataTable, Dictionary<DataTable, string>> leftToRightToRelation, DataTable leftTable, DataTable rightTable)
+        {
+            Dictionary<DataTable, string> rightTables;
+            return leftToRightToRelation.TryGetValue(leftTable, out rightTables) && rightTables.ContainsKey(rightTable);
+        }
+
         private static Set<DataTable> AddOrChangeRelations(DataManager dataManager, Dictionary<DataTable, Dictionary<DataTable, string>> leftToRightToRelation)
         {
             var changedTables = new Set<DataTable>();

@@ -212,13 +212,13 @@ namespace Elteno.Dxp.Forms.Data.Tools
 				// Correlation and regression methods need numeric or TimeSpan columns on both
 				// sides; ANOVA and Kruskal-Wallis take a numeric Y against any simple X;
 				// chi-square takes simple columns on both sides.
-				case ComparisonMethod.Linear:
+				case ComparisonMethod.LinearRegression:
 				case ComparisonMethod.Spearman:
-				case ComparisonMethod.LinearWithInterceptAndSlope:
+				case ComparisonMethod.LinearRegressionWithInterceptAndSlope:
 					this.YdataViewColumnSelector.ColumnIncludePredicate = this.numericalDataTypesPredicate;
 					this.XdataViewColumnSelector.ColumnIncludePredicate = this.numericalDataTypesPredicate;
 					break;
-				case ComparisonMethod.ANOVA:
+				case ComparisonMethod.Anova:
 				case ComparisonMethod.KruskalWallis:
 					this.YdataViewColumnSelector.ColumnIncludePredicate = this.numericalDataTypesPredicate;
 					this.XdataViewColumnSelector.ColumnIncludePredicate = this.onlySimpleDataTypesPredicate;
@@ -268,10 +268,10 @@ namespace Elteno.Dxp.Forms.Data.Tools
 
 		private void InitComparisonMethodComboBox()
 		{
-			this.comparisonMethodComboBox.Items.Add(new DataComparisonMethodElement(Resources.ComparisonMethod_Linear, ComparisonMethod.Linear));
-			this.comparisonMethodComboBox.Items.Add(new DataComparisonMethodElement(Resources.ComparisonMethod_LinearWithInterceptAndSlope, ComparisonMethod.LinearWithInterceptAndSlope));
+			this.comparisonMethodComboBox.Items.Add(new DataComparisonMethodElement(Resources.ComparisonMethod_Linear, ComparisonMethod.LinearRegression));
+			this.comparisonMethodComboBox.Items.Add(new DataComparisonMethodElement(Resources.ComparisonMethod_LinearWithInterceptAndSlope, ComparisonMethod.LinearRegressionWithInterceptAndSlope));
 			this.comparisonMethodComboBox.Items.Add(new DataComparisonMethodElement(Resources.ComparisonMethod_Spearman, ComparisonMethod.Spearman));
-			this.comparisonMethodComboBox.Items.Add(new DataComparisonMethodElement(Resources.ComparisonMethod_Avova, ComparisonMethod.ANOVA));
+			this.comparisonMethodComboBox.Items.Add(new DataComparisonMethodElement(Resources.ComparisonMethod_Avova, ComparisonMethod.Anova));
 			this.comparisonMethodComboBox.Items.Add(new DataComparisonMethodElement(Resources.ComparisonMethod_KruskalWallis, ComparisonMethod.KruskalWallis));
 			this.comparisonMethodComboBox.Items.Add(new DataComparisonMethodElement(Resources.ComparisonMethod_ChiSquare, ComparisonMethod.ChiSquare));
 			this.comparisonMethodComboBox.Enabled = this.settings.IsNew;

@@ -2,7 +2,6 @@ using log4net;
 using static Elteno.Dxp.Application.Tools.PythonTools;
 using Elteno.Dxp.Forms.Components;
 using Elteno.Dxp.Forms.Data.Transformations.Common;
-using Elteno.Dxp.Forms.Ide;
 using Elteno.Dxp.Forms.Properties;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Json;

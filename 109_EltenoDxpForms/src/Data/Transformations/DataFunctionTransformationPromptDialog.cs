@@ -15,7 +15,6 @@ using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities.Collections;
 using Elteno.Dxp.Data.Cxx;
 using Elteno.Dxp.Forms.Properties;
-using Elteno.Dxp.Forms.UI;
 
 namespace Elteno.Dxp.Forms.Data.Transformations
 {

@@ -3,7 +3,6 @@ using System;
 
 
 using Elteno.Dxp.Data;
-using Elteno.Dxp.Framework.Licensing;
 using Elteno.Dxp.Internal;
 
 namespace Elteno.Dxp.Forms.Data.Transformations

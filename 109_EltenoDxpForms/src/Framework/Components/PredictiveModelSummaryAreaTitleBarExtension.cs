@@ -197,7 +197,7 @@ namespace Elteno.Dxp.Forms.Framework.Components
         {
             using (var duplicateDialog = new DuplicateModelDialog())
             {
-                var document = this.model.Context.GetAncestor<Application.Document>();
+                var document = this.model.Context.GetAncestor<global::Elteno.Dxp.Application.Document>();
                 duplicateDialog.Document = document;
 
                 if (this.model.ModelDataFunctionReference != null)
@@ -215,7 +215,7 @@ namespace Elteno.Dxp.Forms.Framework.Components
                 // extra argument.
                 if (duplicateDialog.DisplayModal())
                 {
-                    ExecutePredictiveToolInMode(Application.Predictives.ToolOperationMode.Duplicate, duplicateDialog.NewModelName);
+                    ExecutePredictiveToolInMode(global::Elteno.Dxp.Application.Predictives.ToolOperationMode.Duplicate, duplicateDialog.NewModelName);
                 }
             }
         }
@@ -236,7 +236,7 @@ namespace Elteno.Dxp.Forms.Framework.Components
             // in RefreshTitleExtensionBar for the whole run.
             this.executing = true;
             PredictiveModelingTool.InternalExecuteCore(
-                this.model.Context.GetAncestor<Application.Document>(), 
+                this.model.Context.GetAncestor<global::Elteno.Dxp.Application.Document>(), 
                 this.model.ModelDataFunctionReference,
                 ModelingType.SummaryArea, 
                 operationMode, 

@@ -7,9 +7,7 @@ using Elteno.Dxp.Application;
 using Elteno.Dxp.Application.Visuals;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Data.Expressions;
-using Elteno.Dxp.Data.Expressions.Properties;
 using Elteno.Dxp.Framework.DocumentModel;
-using Elteno.Dxp.Forms.Data.Properties;
 using Elteno.Dxp.Forms.Properties;
 using Elteno.Dxp.Internal;
 

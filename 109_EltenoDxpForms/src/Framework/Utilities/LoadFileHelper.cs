@@ -198,7 +198,7 @@ namespace Elteno.Dxp.Forms.Framework.Utilities
                 InformationModelException imeException = e.InnerException as InformationModelException;
                 // A validation failure on the inner exception gives the detailed validation text
                 // instead of a generic message.
-                if (null != imeException && imeException.FaultCode == InformationModelExceptionFaultCode.ValidationFailed)
+                if (null != imeException && imeException.FaultCode == InformationModelExceptionFaultCode.ValidationError)
                 {
                     return imeException.BuildValidationMessage(Resources.ValidateIMDisplayName);
                 }

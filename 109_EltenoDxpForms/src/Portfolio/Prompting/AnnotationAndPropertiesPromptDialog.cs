@@ -104,7 +104,7 @@ namespace Elteno.Dxp.Forms.Portfolio.Prompting
 			// selection, and a disabled button ignores the PerformClick from a double-click.
 			PortfolioAnnotation annotation = GetSelectedAnnotations()[0];
 
-			if (DoEditAnnotation(annotation, Resources.EditAnnotationDialogTitle) == PromptResult.OK)
+			if (DoEditAnnotation(annotation, Resources.EditAnnotationDialogTitle) == PromptResult.Ok)
 			{
 				//need to force refresh, since display message might have changed
 				int selectedIndex = annotationsListBox.Items.IndexOf(annotation);
@@ -132,7 +132,7 @@ namespace Elteno.Dxp.Forms.Portfolio.Prompting
 		{
 			var newAnnotation = new PortfolioAnnotation();
 
-			if (DoEditAnnotation(newAnnotation, Resources.NewAnnotationDialogTitle) == PromptResult.OK)
+			if (DoEditAnnotation(newAnnotation, Resources.NewAnnotationDialogTitle) == PromptResult.Ok)
 			{
 				int indexOfNewItem = annotationsListBox.Items.Add(newAnnotation);
 				SelectAnnotations(indexOfNewItem);
@@ -169,7 +169,7 @@ namespace Elteno.Dxp.Forms.Portfolio.Prompting
 
 		private static PromptResult ToPromptResult(DialogResult result)
 		{
-			return result == DialogResult.OK ? PromptResult.OK : PromptResult.Cancel;
+			return result == DialogResult.OK ? PromptResult.Ok : PromptResult.Cancel;
 		}
 
 		private void AnnotationAndPropertiesPromptDialog_HelpRequested(object sender, HelpEventArgs hlpevent)

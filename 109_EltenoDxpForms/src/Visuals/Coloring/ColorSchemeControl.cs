@@ -273,7 +273,7 @@ namespace Elteno.Dxp.Forms.Visuals.Coloring
 					case RuleMode.Gradient:
 						labelForRuleMode = Properties.Resources.ColorGradientMode;
 						break;
-					case RuleMode.Solid:
+					case RuleMode.Fixed:
 						labelForRuleMode = Properties.Resources.ColorSolidMode;
 						break;
 					case RuleMode.Fixed:
@@ -414,15 +414,15 @@ namespace Elteno.Dxp.Forms.Visuals.Coloring
 									}
 									else if (selected == Resources.ColorSolidMode)
 									{
-										ruleMode = RuleMode.Solid;
+										ruleMode = RuleMode.Fixed;
 									}
 
 									// We want to handle these cases with IntervalMode instead
-									if (this.currentColoring.RuleMode == RuleMode.Gradient && ruleMode == RuleMode.Solid)
+									if (this.currentColoring.RuleMode == RuleMode.Gradient && ruleMode == RuleMode.Fixed)
 									{
 										this.currentColoring.GetContinuousColorRule().IntervalMode = IntervalMode.Exact;
 									}
-									else if (this.currentColoring.RuleMode == RuleMode.Solid && ruleMode == RuleMode.Gradient)
+									else if (this.currentColoring.RuleMode == RuleMode.Fixed && ruleMode == RuleMode.Gradient)
 									{
 										this.currentColoring.GetContinuousColorRule().IntervalMode = IntervalMode.Range;
 									}

@@ -9,6 +9,7 @@ using Elteno.Dxp.Forms.Framework.Utilities;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Application.Visuals.ConditionalColoring;
+using Elteno.Dxp.Framework.Services;
 
 namespace Elteno.Dxp.Forms.Visuals.Coloring
 {

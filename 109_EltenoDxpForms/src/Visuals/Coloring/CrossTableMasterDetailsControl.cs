@@ -18,6 +18,7 @@ using Elteno.Dxp.Internal;
 using Elteno.Dxp.Forms.Framework.Utilities;
 using Elteno.Dxp.Forms.Properties;
 using Elteno.Dxp.Forms.SharedComponents;
+using Elteno.Dxp.Framework.Services;
 namespace Elteno.Dxp.Forms.Visuals.Coloring
 {
 	using Coloring = Elteno.Dxp.Application.Visuals.ConditionalColoring.Coloring;

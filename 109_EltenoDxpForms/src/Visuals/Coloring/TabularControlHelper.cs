@@ -6,10 +6,7 @@ using Elteno.Dxp.Internal;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Application.Visuals.ColorBy;
-using Elteno.Dxp.Application.Visuals.ValuePicker;
-using Elteno.Dxp.Forms.Visuals.ValuePicker;
 using Elteno.Dxp.Application.Visuals.ConditionalColoring;
-using Elteno.Dxp.Framework.PropertySystem;
 using System.Windows.Forms;
 
 namespace Elteno.Dxp.Forms.Visuals.Coloring {

@@ -132,7 +132,7 @@ namespace Elteno.Dxp.Forms.Visuals.Coloring
         {
             get
             {
-                if (this.PickerMode == PickerMode.ExpressionMode)
+                if (this.PickerMode == PickerMode.Expression)
                     return this.expressionTextBox.Focused;
 
                 return this.valueTextBox.Focused;
@@ -218,13 +218,13 @@ namespace Elteno.Dxp.Forms.Visuals.Coloring
         {
             var type = keeper.ConditionValue.Type;
             var pickerMode = this.PickerMode;
-            if ((pickerMode == PickerMode.CurrentMin &&
+            if ((pickerMode == PickerMode.Min &&
                  type == ConditionValueType.MinValue) ||
-                (pickerMode == PickerMode.CurrentMax &&
+                (pickerMode == PickerMode.Max &&
                  type == ConditionValueType.MaxValue) ||
-                (pickerMode == PickerMode.CurrentAverage &&
+                (pickerMode == PickerMode.Average &&
                  type == ConditionValueType.AverageValue) ||
-                (pickerMode == PickerMode.CurrentMedian &&
+                (pickerMode == PickerMode.Median &&
                  type == ConditionValueType.MedianValue))
             {
                 this.model.Label = keeper.GetDisplayAndValueString(category);
@@ -322,8 +322,8 @@ namespace Elteno.Dxp.Forms.Visuals.Coloring
             this.Controls.Add(this.tableLayout);
 
             // Modes that take free text use the text box plus the quick-pick button.
-            if ((this.PickerMode == PickerMode.NumericalMode) ||
-                (this.PickerMode == PickerMode.StringMode) ||
+            if ((this.PickerMode == PickerMode.Numeric) ||
+                (this.PickerMode == PickerMode.String) ||
                 (this.PickerMode == PickerMode.PromotedExpression) ||
                 (this.PickerMode == PickerMode.CurrentValue))
             {
@@ -331,7 +331,7 @@ namespace Elteno.Dxp.Forms.Visuals.Coloring
                 this.tableLayout.Controls.Add(this.valueTextBox);
                 this.tableLayout.Controls.Add(this.quickPickerButton);
             }
-            else if ((this.PickerMode == PickerMode.DateMode) || (this.PickerMode == PickerMode.Undefined))
+            else if ((this.PickerMode == PickerMode.Date) || (this.PickerMode == PickerMode.Undefined))
             {
                 this.tableLayout.ColumnCount = 3;
                 this.tableLayout.Controls.Add(this.valueTextBox);
@@ -343,10 +343,10 @@ namespace Elteno.Dxp.Forms.Visuals.Coloring
                 this.tableLayout.Controls.Add(this.valuePickerButton);
                 this.tableLayout.Controls.Add(this.quickPickerButton);
             }
-            else if ((this.PickerMode == PickerMode.CurrentAverage) ||
-                     (this.PickerMode == PickerMode.CurrentMax) ||
-                     (this.PickerMode == PickerMode.CurrentMedian) ||
-                     (this.PickerMode == PickerMode.CurrentMin))
+            else if ((this.PickerMode == PickerMode.Average) ||
+                     (this.PickerMode == PickerMode.Max) ||
+                     (this.PickerMode == PickerMode.Median) ||
+                     (this.PickerMode == PickerMode.Min))
             {
                 this.tableLayout.ColumnCount = 2;
                 this.tableLayout.Controls.Add(this.valueLabel);
@@ -372,7 +372,7 @@ namespace Elteno.Dxp.Forms.Visuals.Coloring
                 this.tableLayout.Controls.Add(this.valuePickerButton);
                 this.tableLayout.Controls.Add(this.quickPickerButton);
             }
-            else if (this.ExpressionMode == RuleExpressionMode.AggregatedColoring)
+            else if (this.ExpressionMode == RuleExpressionMode.Aggregation)
             {
                 this.tableLayout.ColumnCount = 2;
                 this.tableLayout.Controls.Add(this.expressionTextBox);
@@ -474,7 +474,7 @@ namespace Elteno.Dxp.Forms.Visuals.Coloring
         {
             // In expression mode the text box is not part of the layout, so Return must not copy
             // its text into the model.
-            if (PickerMode == PickerMode.ExpressionMode)
+            if (PickerMode == PickerMode.Expression)
             {
                 return;
             }
@@ -726,7 +726,7 @@ namespace Elteno.Dxp.Forms.Visuals.Coloring
             resources.ApplyResources(this.expressionTextBox, "expressionTextBox");
             this.expressionTextBox.DisplayName = "";
             this.expressionTextBox.Expression = Properties.Resources.EmptyCellText;
-            this.expressionTextBox.ExpressionMode = RuleExpressionMode.AggregatedColoring;
+            this.expressionTextBox.ExpressionMode = RuleExpressionMode.Aggregation;
             this.expressionTextBox.Name = "expressionTextBox";
 
             resources.ApplyResources(this, "$this");

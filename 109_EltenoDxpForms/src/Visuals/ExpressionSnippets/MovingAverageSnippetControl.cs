@@ -10,7 +10,6 @@ using Elteno.Dxp.Data.Expressions.Snippets;
 using Elteno.Dxp.Forms.Application;
 using Elteno.Dxp.Application.Filters;
 using Elteno.Dxp.Internal;
-using Elteno.Dxp.Forms.DocumentModel;
 using Elteno.Dxp.Framework.DocumentModel;
 
 namespace Elteno.Dxp.Forms.Visuals.ExpressionSnippets {

@@ -9,7 +9,6 @@ using Elteno.Dxp.Data.Expressions;
 using Elteno.Dxp.Data.Expressions.Snippets;
 using Elteno.Dxp.Data.Expressions.SyntaxTree.Parsed;
 using Elteno.Dxp.Forms.Application;
-using Elteno.Dxp.Forms.DocumentModel;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Framework.DocumentModel;
 namespace Elteno.Dxp.Forms.Visuals.ExpressionSnippets {

@@ -11,7 +11,6 @@ using Elteno.Dxp.Data.Expressions;
 using Elteno.Dxp.Data.Expressions.Snippets;
 using Elteno.Dxp.Forms.Application;
 using Elteno.Dxp.Internal;
-using Elteno.Dxp.Forms.DocumentModel;
 
 namespace Elteno.Dxp.Forms.Visuals.ExpressionSnippets {
   /// <summary>

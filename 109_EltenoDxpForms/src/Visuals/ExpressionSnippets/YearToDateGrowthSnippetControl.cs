@@ -11,7 +11,6 @@ using Elteno.Dxp.Data.Expressions.SyntaxTree;
 using Elteno.Dxp.Application.Filters;
 using Elteno.Dxp.Forms.Application;
 using Elteno.Dxp.Internal;
-using Elteno.Dxp.Forms.DocumentModel;
 
 namespace Elteno.Dxp.Forms.Visuals.ExpressionSnippets {
   /// <summary>

@@ -20,6 +20,7 @@ using Elteno.Dxp.Framework.Licenses;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Web;
 using Elteno.Dxp.Web.Forms.Data;
+using Elteno.Dxp.Framework.Services;
 
 namespace Elteno.Dxp.Forms.Visuals.Filters
 {
@@ -909,7 +910,7 @@ namespace Elteno.Dxp.Forms.Visuals.Filters
 						item.Checked = (addin.ModelType == FilterHandle.FilterReference.FilterBase.GetType());
 						switch (FilterConversionHelper.ColumnsCanBeConvertedTo(selectedColumns, addin))
 						{
-							case FilterConversionHelper.ConvertibleToMode.NotPossible:
+							case FilterConversionHelper.ConvertibleToMode.Nothing:
 								{
 									item.Enabled = false;
 									// The counter inserts the entries at the start of the dropdown
@@ -1691,7 +1692,7 @@ namespace Elteno.Dxp.Forms.Visuals.Filters
             if (!IsAlive)
                 return null;
 
-            FilterTransferMedium filterTransferMedium = new FilterTransferMedium(FilterTransferMediumType.FilterCollection);
+            FilterTransferMedium filterTransferMedium = new FilterTransferMedium(FilterTransferMediumType.Filters);
             List<DataColumn> columnsForClipboard = new List<DataColumn>();
 
             foreach (FilterGroup group in ListGroups())

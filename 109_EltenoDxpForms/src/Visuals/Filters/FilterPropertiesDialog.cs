@@ -534,7 +534,7 @@ namespace Elteno.Dxp.Forms.Visuals.Filters
 						{
 							FilterPropertiesDialog.BoxItem item = null;
 							// Scales other than logarithmic and linear add a null item to the box.
-							if (v == VisualScale.Logarithmic)
+							if (v == VisualScale.Log10)
                                 item = new FilterPropertiesDialog.BoxItem(v, Properties.Resources.FilterScaleLog10);
 							else if (v == VisualScale.Linear)
                                 item = new FilterPropertiesDialog.BoxItem(v, Properties.Resources.FilterScaleUnchanged);

@@ -9,12 +9,8 @@ using Elteno.Dxp.Framework.Services;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Forms.Components;
 using Elteno.Dxp.Forms.Framework;
-using Elteno.Dxp.Forms.Framework.Serialization;
-using Elteno.Dxp.Forms.Visuals.Controls;
 using Elteno.Dxp.Forms.Framework.Layout;
-using Elteno.Dxp.Forms.Visuals.Filters.Handlers;
 using Elteno.Dxp.Forms.Application;
-using Elteno.Dxp.Forms.Visuals.Filters.Renderers;
 namespace Elteno.Dxp.Forms.Visuals.Filters
 {
 	/// <summary>

@@ -3,7 +3,6 @@ using System.Windows.Forms;
 
 using Elteno.Dxp.Application.HtmlTextAreaControls;
 using Elteno.Dxp.Data;
-using Elteno.Dxp.Forms.Data.PropertyControls;
 using Elteno.Dxp.Forms.Data.Transformations.Common;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Internal;

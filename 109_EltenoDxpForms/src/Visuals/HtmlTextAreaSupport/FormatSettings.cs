@@ -2,7 +2,6 @@ using System;
 using System.Windows.Forms;
 
 using Elteno.Dxp.Application.HtmlTextAreaControls;
-using Elteno.Dxp.Application.Visuals.Controls;
 using Elteno.Dxp.Data.Formatters;
 using Elteno.Dxp.Forms.Data.Formatter;
 using Elteno.Dxp.Forms.Properties;

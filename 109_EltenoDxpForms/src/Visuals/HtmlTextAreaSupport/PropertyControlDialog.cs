@@ -518,7 +518,7 @@ namespace Elteno.Dxp.Forms.Visuals.HtmlTextAreaSupport {
 
 			// Only these list-style render types get a default value on OK. Save runs first so the
 			// provider's values are current.
-			if (propertyControl.RenderType == RenderType.DropDown || propertyControl.RenderType == RenderType.ListBox || propertyControl.RenderType == RenderType.CheckedListBox)
+			if (propertyControl.RenderType == RenderType.DropDown || propertyControl.RenderType == RenderType.ListBox || propertyControl.RenderType == RenderType.MultiSelectListBox)
 				SetDefaultValueForListControls();
 		}
 
@@ -592,7 +592,7 @@ namespace Elteno.Dxp.Forms.Visuals.HtmlTextAreaSupport {
 					dataType = DataType.String;
 					break;
 
-				case RenderType.CheckedListBox:
+				case RenderType.MultiSelectListBox:
 					dataType = DataType.String;
 					break;
 
@@ -604,7 +604,7 @@ namespace Elteno.Dxp.Forms.Visuals.HtmlTextAreaSupport {
 					dataType = DataType.String;
 					break;
 
-				case RenderType.Checkbox:
+				case RenderType.CheckBox:
 					dataType = DataType.Real;
 					break;
 			}

@@ -13,19 +13,13 @@ using Elteno.Dxp.Application.Visuals;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Data.Rules;
 using Elteno.Dxp.Framework.DocumentModel;
-using Elteno.Dxp.Framework.Internal;
-using Elteno.Dxp.Framework.PluginSupport;
 using Elteno.Dxp.Framework.Utilities;
-using Elteno.Dxp.Framework.WebDocuments;
 using static Elteno.Dxp.Web.Forms.Application.Changes;
 using Elteno.Dxp.Framework.DocumentModel.Triggers;
-using Elteno.Dxp.Framework.DocumentModel.Updaters;
 using Elteno.Dxp.Internal;
-using Elteno.Dxp.Internal.Extensibility;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Services;
 using Elteno.Dxp.Web.Controls;
-using Elteno.Dxp.Framework.ApplicationModel.Menus;
 using Component = Elteno.Dxp.Framework.DocumentModel.Component;
 namespace Elteno.Dxp.Forms.Visuals.Plots
 {

@@ -157,7 +157,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 		private void IncludeOriginCheckBoxCheckedChanged(object sender, EventArgs e)
 		{
 			// Writes only for linear axes, even though the box may be enabled otherwise.
-			if (!this.isUpdating && ((Axis)this.model).AxisMode == AxisMode.Linear)
+			if (!this.isUpdating && ((Axis)this.model).AxisMode == AxisMode.Continuous)
 			{
 				this.model.IncludeZeroInAutoZoom = this.includeOriginCheckBox.Checked;
 			}
@@ -234,7 +234,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 			// With individual scaling the range boxes are left untouched.
 			if (!this.model.IndividualScaling)
 			{
-				bool enabled = ((Axis)this.model).AxisMode == AxisMode.Linear && ((Axis)this.model).HasColumn;
+				bool enabled = ((Axis)this.model).AxisMode == AxisMode.Continuous && ((Axis)this.model).HasColumn;
 				this.minLabel.Enabled = enabled;
 				this.minTextBox.Enabled = enabled;
 				this.maxLabel.Enabled = enabled;

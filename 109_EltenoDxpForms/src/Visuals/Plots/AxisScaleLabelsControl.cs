@@ -6,7 +6,6 @@ using Elteno.Dxp.Application.Visuals;
 
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Framework.DocumentModel;
-using Elteno.Dxp.Forms.SharedComponents.Resources;
 
 namespace Elteno.Dxp.Forms.Visuals.Plots
 {
@@ -148,8 +147,8 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 			// means FixedCount.
 			model.SetScaleLabelLayout(this.indexedPropertyKey,
 									this.maximumNumberOfTicksCheckBox.Checked
-										? ScaleLabelLayout.Adjustable
-										: ScaleLabelLayout.FixedCount);
+										? ScaleLabelLayout.MaximumNumberOfTicks
+										: ScaleLabelLayout.Automatic);
 		}
 
 		private void MaximumNumberOfTicksUpDownValueChanged(object sender, EventArgs e)
@@ -193,7 +192,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 			this.horizontallyRadioButton.Enabled = enableLabelOrientationButtons;
 			this.verticallyRadioButton.Enabled = enableLabelOrientationButtons;
 
-			this.maximumNumberOfTicksCheckBox.Checked = this.model.IndexedScaleLabelLayout[this.indexedPropertyKey] == ScaleLabelLayout.Adjustable;
+			this.maximumNumberOfTicksCheckBox.Checked = this.model.IndexedScaleLabelLayout[this.indexedPropertyKey] == ScaleLabelLayout.MaximumNumberOfTicks;
 			this.maximumNumberOfTicksCheckBox.Enabled = showLabels;
 			// NumericUpDown.Value throws ArgumentOutOfRangeException if the model value is outside
 			// the designer range of 2 to 1000.

@@ -328,7 +328,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 
 			if (this.IsCollapsed && index == 0)   //grouped button
 			{
-				alternativeContextMenu.DisposeMenuContents();
+				ContextMenuUtilities.DisposeMenuContents(alternativeContextMenu);
 				this.BuildGroupedButtonShowDropMenu(alternativeContextMenu);
 				alternativeContextMenu.Show(point);
 			}
@@ -588,7 +588,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 			e.Cancel = false;
 
 			// Remove items
-			this.contextMenu.DisposeMenuContents();
+			ContextMenuUtilities.DisposeMenuContents(this.contextMenu);
 
 			if (this.IsCollapsed && this.trayItemIndexForContextMenu == 0)   //grouped button
 			{
@@ -722,7 +722,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 					this.GetMainDataTable(),
 					expressionAdapter.InternalExpressions,
 					expressionAdapter.IsAggregationEnabled,
-					SelectColumnsAdapter.AggregationTypeSupport.Default,
+					SelectColumnsAdapter.AggregationTypeSupport.Specific,
 					expressionAdapter.ShowAddButton,
 					expressionAdapter.SupportsRemove,
 					expressionAdapter.SecondaryDataTables.ToList()

@@ -1,5 +1,4 @@
 using System.Windows.Forms;
-using Elteno.Dxp.Forms.Controls;
 
 
 namespace Elteno.Dxp.Forms.Visuals.Plots

@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Application.Visuals;
 using Elteno.Dxp.Internal;
-using Elteno.Dxp.Forms.Internal.Visuals;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Forms.Properties;
 

@@ -221,7 +221,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
             SelectColumnsDialog dialog = new SelectColumnsDialog();
             dialog.ExpressionsChanged += SelectColumnsDialog_ExpressionsChanged;
             dialog.Init(clusterFromTableToolContext.DataTableReference, PlotExpressionParsed.Continuous(clusterFromTableToolContext.Measures),
-                false, SelectColumnsAdapter.AggregationTypeSupport.None, true, true, new List<DataTable>());
+                false, SelectColumnsAdapter.AggregationTypeSupport.Specific, true, true, new List<DataTable>());
 
             SetupExcludedColumns(dialog);
 

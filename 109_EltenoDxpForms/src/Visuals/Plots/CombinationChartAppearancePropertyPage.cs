@@ -4,7 +4,6 @@ using System.ComponentModel;
 using Elteno.Dxp.Application.Visuals;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Data.Visuals;
-using Elteno.Dxp.Forms.Controls;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Internal;
@@ -173,7 +172,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 			_barWidthTrackBar.Value = (int)_plot.Bars.Width;
 			// Bar width is editable only on a linear X axis. The label follows so the pair reads
 			// as disabled together.
-			_barWidthTrackBar.Enabled = _plot.XAxis.AxisMode == AxisMode.Linear;
+			_barWidthTrackBar.Enabled = _plot.XAxis.AxisMode == AxisMode.Continuous;
 			_barWidthLabel.Enabled = _barWidthTrackBar.Enabled;
 
 			// Line width must lie in 1..10 for the NumericUpDown.

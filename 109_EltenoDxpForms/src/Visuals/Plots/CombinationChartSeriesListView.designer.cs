@@ -68,7 +68,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 
         void PickerSeriesItem_Click(object sender, EventArgs e)
         {
-            var seriesType = sender == barsItem ? Elteno.Dxp.Application.Visuals.CombinationChartSeriesType.Bars : Elteno.Dxp.Application.Visuals.CombinationChartSeriesType.Lines;
+            var seriesType = sender == barsItem ? Elteno.Dxp.Application.Visuals.CombinationChartSeriesType.Bar : Elteno.Dxp.Application.Visuals.CombinationChartSeriesType.Line;
             SetSeriesTypeForSelectedCategories(seriesType);
         }
 

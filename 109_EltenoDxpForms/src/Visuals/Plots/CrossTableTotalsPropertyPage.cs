@@ -141,7 +141,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 				ListViewItem item = new ListViewItem(expressionName);
 				// The mode is looked up by display name, so two measures with the same name share
 				// one setting.
-				string calculationModeName = this.crossTablePlot.Totals.IndexedTotalsCalculationMode[expressionName] == CrossTableTotals.CalculationMode.Sum ? sumOfCellValuesText : underlyingRowValuesText;
+				string calculationModeName = this.crossTablePlot.Totals.IndexedTotalsCalculationMode[expressionName] == CrossTableTotals.CalculationMode.SumOfCellValues ? sumOfCellValuesText : underlyingRowValuesText;
 				item.SubItems.Add(new ListViewItem.ListViewSubItem(item, calculationModeName));
 				this.calculationsListView.Items.Add(item);
 			}
@@ -174,8 +174,8 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 				string expressionName = this.crossTablePlot.MeasureAxis.PlotExpression.AxisExpressions[selectedIndex].GetDisplayName(null);
 				this.calculateTotalsGroupBox.Enabled = true;
 				var mode = this.crossTablePlot.Totals.IndexedTotalsCalculationMode[expressionName];
-				this.sumOfCellValues.Checked = mode == CrossTableTotals.CalculationMode.Sum;
-				this.underlyingRowValues.Checked = mode == CrossTableTotals.CalculationMode.Underlying;
+				this.sumOfCellValues.Checked = mode == CrossTableTotals.CalculationMode.SumOfCellValues;
+				this.underlyingRowValues.Checked = mode == CrossTableTotals.CalculationMode.UnderlyingRowValues;
 			}
 			else
 			{
@@ -280,7 +280,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 			// event does not write a second mode.
 			if (this.underlyingRowValues.Checked)
 			{
-				this.SetCalculationModeForSelection(CrossTableTotals.CalculationMode.Underlying);
+				this.SetCalculationModeForSelection(CrossTableTotals.CalculationMode.UnderlyingRowValues);
 			}
 		}
 
@@ -317,7 +317,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 			}
 			if (this.sumOfCellValues.Checked)
 			{
-				this.SetCalculationModeForSelection(CrossTableTotals.CalculationMode.Sum);
+				this.SetCalculationModeForSelection(CrossTableTotals.CalculationMode.SumOfCellValues);
 			}
 		}
 

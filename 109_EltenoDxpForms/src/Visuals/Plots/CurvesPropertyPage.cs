@@ -186,12 +186,12 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
             else if (viz is LineChart)
             {
                 modelExtraFeature.Text = Resources.CurvesPropertyFittingModeLine;
-                extraFittingMode = IndividualFittingModes.LineItems;
+                extraFittingMode = IndividualFittingModes.Line;
             }
             else if (viz is ScatterPlot)
             {
                 modelExtraFeature.Text = Resources.CurvesPropertyFittingModeShape;
-                extraFittingMode = IndividualFittingModes.ShapeMarkers;
+                extraFittingMode = IndividualFittingModes.Shape;
             }
         }
 
@@ -825,9 +825,9 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
                 {
                     this.modelTrellisFeature.Enabled = true;
                 }
-                if (this.modelTrellisFeature.Checked != ((fittingModel.IndividualFittingModes & IndividualFittingModes.Panels) != 0))
+                if (this.modelTrellisFeature.Checked != ((fittingModel.IndividualFittingModes & IndividualFittingModes.Trellis) != 0))
                 {
-                    this.modelTrellisFeature.Checked = ((fittingModel.IndividualFittingModes & IndividualFittingModes.Panels) != 0);
+                    this.modelTrellisFeature.Checked = ((fittingModel.IndividualFittingModes & IndividualFittingModes.Trellis) != 0);
                 }
             }
 
@@ -1741,7 +1741,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
                         {
                             // On combination charts, only the color, panel and marker-shape split
                             // modes are kept. Every other mode bit is cleared.
-                            holtWintersModel.IndividualFittingModes &= IndividualFittingModes.Color | IndividualFittingModes.Panels | IndividualFittingModes.ShapeMarkers;
+                            holtWintersModel.IndividualFittingModes &= IndividualFittingModes.Color | IndividualFittingModes.Trellis | IndividualFittingModes.Shape;
                         }
                     }));
                 }
@@ -2010,7 +2010,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
             }
             if (this.modelTrellisFeature.Checked)
             {
-                modelForThis |= IndividualFittingModes.Panels;
+                modelForThis |= IndividualFittingModes.Trellis;
             }
             if (this.modelExtraFeature.Checked)
             {

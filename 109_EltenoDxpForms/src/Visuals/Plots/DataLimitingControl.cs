@@ -183,9 +183,9 @@ namespace Elteno.Dxp.Forms.Visuals.Plots {
         private void MarkingRadioButtonCheckedChanged(object sender, System.EventArgs e) {
             if (updatingControls) return;
             if (this.markingAndRadioButton.Checked)
-                model.MarkingCombinationMethod = DataSelectionCombinationMethod.AndAlso;
+                model.MarkingCombinationMethod = DataSelectionCombinationMethod.Intersection;
             else
-                model.MarkingCombinationMethod = DataSelectionCombinationMethod.OrElse;
+                model.MarkingCombinationMethod = DataSelectionCombinationMethod.Union;
         }
 
         private void MarkningsListBoxItemCheck(object sender, System.Windows.Forms.ItemCheckEventArgs e) {
@@ -405,7 +405,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots {
             // controls are disabled below that count.
             int limitingMarkingsCount = dataManager.Markings.Count(selection => model.IsLimitedBy(selection));
 
-            markingAndRadioButton.Checked = model.MarkingCombinationMethod == DataSelectionCombinationMethod.AndAlso;
+            markingAndRadioButton.Checked = model.MarkingCombinationMethod == DataSelectionCombinationMethod.Intersection;
             // Both buttons are set explicitly so exactly one is checked, whatever the model held
             // before.
             markingOrRadioButton.Checked = !markingAndRadioButton.Checked;

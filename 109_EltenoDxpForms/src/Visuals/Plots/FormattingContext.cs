@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Elteno.Dxp.Application.Filters;
 using Elteno.Dxp.Application.Visuals;
-using Elteno.Dxp.Application.Visuals.Properties;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Data;

@@ -7,14 +7,10 @@ using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Forms.Data.Formatter;
 using Elteno.Dxp.Application.Visuals;
 using Elteno.Dxp.Data.Expressions;
-using Elteno.Dxp.Application.Expressions;
 using Elteno.Dxp.Framework.Library;
-using Elteno.Dxp.Services.Spreadsheet;
-using Elteno.Dxp.Data.Copying;
 using Elteno.Dxp.Application.Filters;
 using Elteno.Dxp.Data.Collections;
 using Elteno.Dxp.Internal;
-using Elteno.Dxp.Services.Formatters;
 
 namespace Elteno.Dxp.Forms.Visuals.Plots {
 

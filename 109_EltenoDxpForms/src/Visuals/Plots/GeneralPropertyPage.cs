@@ -9,7 +9,6 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
     using Elteno.Dxp.Forms.Data;
     using Elteno.Dxp.Framework.ApplicationModel;
     using Elteno.Dxp.Framework.DocumentModel;
-    using Elteno.Dxp.Framework.DocumentModel.Events;
     using Elteno.Dxp.Internal;
     using Elteno.Dxp.Internal.Utilities;
     using Panel = System.Windows.Forms.Panel;

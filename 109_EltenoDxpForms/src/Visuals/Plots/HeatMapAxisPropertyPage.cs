@@ -172,7 +172,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
             var isHeatMapVisual = scale != null;
             verticallyRadioButton.Enabled = displayLabels.Checked && isHeatMapVisual;
             displayGridlines.Checked = scale.ShowGridlines;
-            var autoLayout = scale.LabelLayout == ScaleLabelLayout.Auto;
+            var autoLayout = scale.LabelLayout == ScaleLabelLayout.MaximumNumberOfTicks;
             maximumNumberOfTicksCheckBox.Checked = autoLayout;
             maximumNumberOfTicksCheckBox.Enabled = displayLabels.Checked;
             maximumNumberOfTicksUpDown.Value = scale.MaximumNumberOfTicks;
@@ -503,7 +503,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
         private void MaximumNumberOfTicksCheckBox_CheckedChanged(object sender, EventArgs e)
         {
             if (IsUpdating) return;
-            scale.LabelLayout = maximumNumberOfTicksCheckBox.Checked ? ScaleLabelLayout.Auto : ScaleLabelLayout.Manual;
+            scale.LabelLayout = maximumNumberOfTicksCheckBox.Checked ? ScaleLabelLayout.MaximumNumberOfTicks : ScaleLabelLayout.Automatic;
         }
 
         private void LabelRendererSettingsButtonClick(object sender, EventArgs e)

@@ -5,7 +5,6 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
     using System.Windows.Forms;
     using Elteno.Dxp.Application.Visuals;
     using Elteno.Dxp.Framework.DocumentModel;
-    using Elteno.Dxp.Framework.DocumentModel.Events;
     using Elteno.Dxp.Internal;
     using Elteno.Dxp.Internal.Utilities;
 

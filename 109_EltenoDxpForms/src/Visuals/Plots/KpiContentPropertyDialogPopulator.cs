@@ -1,7 +1,5 @@
 using System;
 using Elteno.Dxp.Application.Visuals;
-using Elteno.Dxp.Framework.Docking;
-using Elteno.Dxp.Framework.Docking.Base;
 using Elteno.Dxp.Internal;
 
 namespace Elteno.Dxp.Forms.Visuals.Plots

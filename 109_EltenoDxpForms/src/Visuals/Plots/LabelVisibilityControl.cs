@@ -109,7 +109,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots {
 				// must fit the current range; 500 fails while the maximum is 200.
 				numericUpDownMaxLabels.Value = adapter.MaxNumberOfLabels;
 				numericUpDownMaxLabels.Enabled = !overlappingScatterplotGrid;
-				layoutCenteredCheckbox.Checked = adapter.MarkerLabelLayout == MarkerLabelLayout.CenterAligned;
+				layoutCenteredCheckbox.Checked = adapter.MarkerLabelLayout == MarkerLabelLayout.Center;
 				layoutCenteredCheckbox.Enabled = !overlappingScatterplotGrid;
 				showEmptyLabelsCheckBox.Checked = adapter.ShowEmptyLabels;
 				showEmptyLabelsCheckBox.Enabled = !overlappingScatterplotGrid;
@@ -153,7 +153,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots {
 				return;
 
 			// Unchecking always selects Adaptive, whatever layout was set before checking.
-			adapter.MarkerLabelLayout = layoutCenteredCheckbox.Checked ? MarkerLabelLayout.CenterAligned : MarkerLabelLayout.Adaptive;
+			adapter.MarkerLabelLayout = layoutCenteredCheckbox.Checked ? MarkerLabelLayout.Center : MarkerLabelLayout.Auto;
 		}
 
 		private void ShowEmptyLabelsCheckBox_CheckedChanged(object sender, EventArgs e) {

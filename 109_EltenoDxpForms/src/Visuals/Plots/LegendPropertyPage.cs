@@ -9,6 +9,7 @@ using Elteno.Dxp.Data;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
+using Elteno.Dxp.Framework.Services;
 
 namespace Elteno.Dxp.Forms.Visuals.Plots
 {

@@ -9,6 +9,7 @@ using Elteno.Dxp.Application.Visuals.Maps;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Forms.Properties;
 using Elteno.Dxp.Internal;
+using Elteno.Dxp.Framework.Services;
 using MapChart = Elteno.Dxp.Application.Visuals.Maps.MapChart;
 using MapChartLayer = Elteno.Dxp.Application.Visuals.Maps.MapChartLayer;
 using MapChartLayerCollection = Elteno.Dxp.Application.Visuals.Maps.MapChartLayerCollection;

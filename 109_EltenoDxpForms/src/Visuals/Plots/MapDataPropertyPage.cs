@@ -106,7 +106,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots {
 			base.OnUpdateControls();
 
 			switch (plot.BackgroundType) {
-				case BackgroundType.InteractiveShapes:
+				case BackgroundType.InteractiveMap:
 					// These three indices must stay in step with the cast in
 					// mapTypeComboBox_SelectedIndexChanged; the page writes the index from the
 					// plot here and reads it back as an enum there.
@@ -129,7 +129,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots {
 
 					UpdateMapWithMarkersOrPiesControls();
 					break;
-				case BackgroundType.BackgroundImage:
+				case BackgroundType.Image:
 					mapTypeComboBox.SelectedIndex = 2;
 					groupBoxShapes.Visible = false;
 					groupBoxMap.Visible = false;
@@ -275,12 +275,12 @@ namespace Elteno.Dxp.Forms.Visuals.Plots {
 							new QualifiedName(backGround.YAxis.PlotExpression.AxisExpressions[0].FirstColumnNameQualified.Name, tableName);
 				}
 
-				lolaRadioButton.Checked = (backGround.PositioningMethod == PositioningMethod.LatitudeLongitude);
+				lolaRadioButton.Checked = (backGround.PositioningMethod == PositioningMethod.LongitudeLatitude);
 				identifierRadioButton.Checked = !lolaRadioButton.Checked;
 
 				// Longitude and latitude columns apply only to latitude/longitude positioning, and
 				// an empty column list keeps them disabled.
-				if (backGround.PositioningMethod == PositioningMethod.LatitudeLongitude) {
+				if (backGround.PositioningMethod == PositioningMethod.LongitudeLatitude) {
 					longComboBox.Enabled = longComboBox.Items.Count > 0;
 					latComboBox.Enabled = latComboBox.Items.Count > 0;
 				}
@@ -439,7 +439,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots {
 				plot.Transactions.ExecuteTransaction(delegate() {
 									// For a background image no layers are rebuilt; the added
 									// table is left as a data source only.
-									if (newBackgroundType == BackgroundType.InteractiveShapes) {
+									if (newBackgroundType == BackgroundType.InteractiveMap) {
 										plot.ClearLayers();
 										plot.AddFeatureLayer(newTable);
 									}
@@ -476,7 +476,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots {
 			SymbolLayer symbolLayer = plot.FindSymbolLayer();
 
 			if (symbolLayer != null) {
-				symbolLayer.PositioningMethod = lolaRadioButton.Checked ? PositioningMethod.LatitudeLongitude : PositioningMethod.Identifier;
+				symbolLayer.PositioningMethod = lolaRadioButton.Checked ? PositioningMethod.LongitudeLatitude : PositioningMethod.Identifier;
 			}
 		}
 
@@ -510,7 +510,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots {
 
 					// Positioning is written again after the column change so it follows the radio
 					// button state even if the layer held another method.
-					symbolLayer.PositioningMethod = lolaRadioButton.Checked ? PositioningMethod.LatitudeLongitude : PositioningMethod.Identifier;
+					symbolLayer.PositioningMethod = lolaRadioButton.Checked ? PositioningMethod.LongitudeLatitude : PositioningMethod.Identifier;
 				});
 			}
 		}
@@ -532,7 +532,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots {
 						symbolLayer.YAxis.PlotExpression = PlotExpressionParsed.SingleColumnMethodContinuous(
 							 methodName,	selectedColumn);
 
-					symbolLayer.PositioningMethod = lolaRadioButton.Checked ? PositioningMethod.LatitudeLongitude : PositioningMethod.Identifier;
+					symbolLayer.PositioningMethod = lolaRadioButton.Checked ? PositioningMethod.LongitudeLatitude : PositioningMethod.Identifier;
 				});
 			}
 		}

@@ -141,7 +141,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots {
                     borderColorComboBox.Enabled = true;
                 }
             }
-            else if (plot.BackgroundType == BackgroundType.MapShapes)
+            else if (plot.BackgroundType == BackgroundType.Map)
             {
                 mapGroupBox.Enabled = true;
                 markersGroupBox.Enabled = true;

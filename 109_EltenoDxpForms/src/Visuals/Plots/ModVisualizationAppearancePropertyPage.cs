@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using Elteno.Dxp.Application.Mods;
 using Elteno.Dxp.Application.Visuals;
-using Elteno.Dxp.Forms.Plots;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;

@@ -4,7 +4,6 @@ using Elteno.Dxp.Data.Exceptions;
 using Elteno.Dxp.Data.Expressions;
 using static Elteno.Dxp.Data.Expressions.Visitors.Parsed.TypeCheck;
 using Elteno.Dxp.Framework.DocumentModel;
-using Elteno.Dxp.Framework.PropertyControls;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities.Collections;
 using System;

@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using Elteno.Dxp.Application.Visuals;
 using Elteno.Dxp.Framework.DocumentModel;
-using Elteno.Dxp.Framework.PropertyControls;
 using Elteno.Dxp.Internal;
 
 namespace Elteno.Dxp.Forms.Visuals.Plots

@@ -98,7 +98,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
                 if (suppressUpdateFlag == false && dataTable != null)
                 {
                     selectColumns.Init(dataTable, PlotExpressions, false, true, plot.IsAggregationEnabled(), false,
-                        true, true, Elteno.Dxp.Application.Visuals.SelectColumns.SelectColumnsAdapter.AggregationTypeSupport.None);
+                        true, true, Elteno.Dxp.Application.Visuals.SelectColumns.SelectColumnsAdapter.AggregationTypeSupport.Specific, true);
                 }
             }
         }

@@ -1,6 +1,7 @@
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Application.Visuals;
 using Elteno.Dxp.Application.Visuals.Components;
+using Elteno.Dxp.Data;
 namespace Elteno.Dxp.Forms.Visuals.Plots {
     using System;
     using System.ComponentModel;
@@ -10,18 +11,11 @@ namespace Elteno.Dxp.Forms.Visuals.Plots {
 
     using Internal;
     using Internal.Utilities;
-    using Internals;
-    using Internals.Visuals.Plots;
     using log4net;
     using Elteno.Dxp.Application.Visuals;
     using Elteno.Dxp.Application.Visuals.Components;
     using Data;
-    using Framework.DocumentModel;
     using Properties;
-    using Utilities;
-    using Forms.BaseClasses.Visuals;
-    using Utilities.Discovery;
-    using Utilities.Renderer;
     using Elteno.Dxp.Data.Expressions;
 
     /// <summary>
@@ -219,7 +213,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots {
             if (this.scale != null) {
                 this.maximumNumberOfTicksUpDown.Value = this.scaleBase.MaximumNumberOfTicks;
 
-                bool forceFewTicks = this.scale.LabelLayout == ScaleLabelLayout.ForceFewTicks;
+                bool forceFewTicks = this.scale.LabelLayout == ScaleLabelLayout.MaximumNumberOfTicks;
                 this.maximumNumberOfTicksCheckBox.Checked = forceFewTicks;
 
                 this.maximumNumberOfTicksCheckBox.Enabled = this.displayLabels.Checked;
@@ -234,7 +228,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots {
                 this.logScaleCheckBox.Enabled = this.axisBase.IsNumericAxis || this.logScaleCheckBox.Checked;
             }
             this.settingsButton.Enabled = AxisAdvancedSettingsDialog.CanEdit(this.axisBase) && (((IDataAxis)this.axisBase).Configuration.SupportsAxisModes 
-                                                                                                || this.axisBase.AxisMode == AxisMode.Discrete);
+                                                                                                || this.axisBase.AxisMode == AxisMode.Categorical);
 
             this.showZoomSlider.Checked = this.axisBase.ManualZoom;
 
@@ -260,7 +254,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots {
             bool hasAxisExpression = this.axisBase.PlotExpression.AxisExpressions.Count > 0;
             
             //Fourth: Discrete axis where not all axis expressions are simple hierarchy levels or date time bins
-            bool isDiscreteAxis = this.axisBase.AxisMode == AxisMode.Discrete;
+            bool isDiscreteAxis = this.axisBase.AxisMode == AxisMode.Categorical;
             bool isSimpleExpression = this.axisBase.PlotExpression.AxisExpressions.All(axisExpression => axisExpression.IsSimplePrunedHierarchyLevel || axisExpression.IsBinByDateTime);
 
             //Fifth: No error message set for the axis expression.
@@ -585,7 +579,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots {
                 return;
             }
 
-            this.scale.LabelLayout = maximumNumberOfTicksCheckBox.Checked ? ScaleLabelLayout.ForceFewTicks : ScaleLabelLayout.ForceAllLabels;
+            this.scale.LabelLayout = maximumNumberOfTicksCheckBox.Checked ? ScaleLabelLayout.MaximumNumberOfTicks : ScaleLabelLayout.Automatic;
         }
 
         /// <summary>

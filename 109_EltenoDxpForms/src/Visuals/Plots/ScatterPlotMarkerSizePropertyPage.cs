@@ -210,8 +210,8 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
             markerSizeTrackBar.Value = SizeUtilities.RelativeSizeToTrackBarValue(adapter.MarkerSize,
                                                                                  markerSizeTrackBar.Minimum,
                                                                                  markerSizeTrackBar.Maximum);
-            ratioScaleRadioButton.Checked = adapter.SizeAxis.ScaleType == ContinuousScaleType.Ratio;
-            intervalScaleRadioButton.Checked = adapter.SizeAxis.ScaleType == ContinuousScaleType.Interval;
+            ratioScaleRadioButton.Checked = adapter.SizeAxis.ScaleType == ContinuousScaleType.RatioScale;
+            intervalScaleRadioButton.Checked = adapter.SizeAxis.ScaleType == ContinuousScaleType.IntervalScale;
             adjustMarkerSizeCheckBox.Checked = adapter.AdjustMarkerSizeToZoomLevel;
             adjustMarkerSizeCheckBox.Enabled = adapter.EnableAdjustMarkerSizeToZoomLevel;
 
@@ -379,7 +379,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
                 return;
             if (intervalScaleRadioButton.Checked) {
                 adapter.Transactions.ExecuteTransaction(() => {
-                    adapter.SizeAxis.ScaleType = ContinuousScaleType.Interval;
+                    adapter.SizeAxis.ScaleType = ContinuousScaleType.IntervalScale;
                     // Limits entered for one scale have no meaning in the other, so the range goes
                     // back to automatic and stale error marks are removed in the same transaction.
                     ResetRange();
@@ -393,7 +393,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
                 return;
             if (ratioScaleRadioButton.Checked) {
                 adapter.Transactions.ExecuteTransaction(() => {
-                    adapter.SizeAxis.ScaleType = ContinuousScaleType.Ratio;
+                    adapter.SizeAxis.ScaleType = ContinuousScaleType.RatioScale;
                     ResetRange();
                 });
             }

@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using Elteno.Dxp.Application;
 using Elteno.Dxp.Application.Visuals;
 using Elteno.Dxp.Framework.DocumentModel;
-using Elteno.Dxp.Application.Visuals.Reflection;
 using System.ComponentModel;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Drawing;

@@ -7,7 +7,6 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 	using Elteno.Dxp.Application;
 	using Elteno.Dxp.Application.Visuals;
 	using Elteno.Dxp.Data;
-	using Elteno.Dxp.Data.Layouts;
 	using Elteno.Dxp.Drawing;
 	using Elteno.Dxp.Framework.DocumentModel;
 	

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 
-using Elteno.Dxp.Forms.Visuals.Components;
 using Elteno.Dxp.Application.Visuals;
 using Elteno.Dxp.Data.Expressions;
 using Elteno.Dxp.Framework.DocumentModel;

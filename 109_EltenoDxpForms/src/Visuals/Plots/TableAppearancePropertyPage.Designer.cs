@@ -98,7 +98,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
             base.OnUpdateControls();
             this.frozenCountUpDown.Maximum = plot.TableColumns.Count;
             this.frozenCountUpDown.Value = Math.Min(plot.FrozenCount, plot.TableColumns.Count);
-            this.ShowGridlines.Checked = (this.plot.CellBorderStyle == TablePlotBase.BorderStyle.SolidLines);
+            this.ShowGridlines.Checked = (this.plot.CellBorderStyle == TablePlotBase.BorderStyle.Solid);
             this.RowHeightUpDown.Value = this.plot.RowHeight;
             this.HeaderHeightUpDown.Value = this.plot.HeaderHeight;
 
@@ -119,12 +119,12 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
                         this.OrientationVertical.Checked = false;
                         this.OrientationHorizontal.Checked = false;
                         break;
-                    case DetailsOnDemandTablePlot.DisplayOrientation.Vertical:
+                    case DetailsOnDemandTablePlot.DisplayOrientation.VerticalHeaders:
                         this.OrientationAutomatic.Checked = false;
                         this.OrientationVertical.Checked = true;
                         this.OrientationHorizontal.Checked = false;
                         break;
-                    case DetailsOnDemandTablePlot.DisplayOrientation.Horizontal:
+                    case DetailsOnDemandTablePlot.DisplayOrientation.HorizontalHeaders:
                         this.OrientationAutomatic.Checked = false;
                         this.OrientationVertical.Checked = false;
                         this.OrientationHorizontal.Checked = true;
@@ -183,7 +183,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 				return;
 			}
 
-            this.plot.CellBorderStyle = ShowGridlines.Checked ? TablePlotBase.BorderStyle.SolidLines : TablePlotBase.BorderStyle.None;
+            this.plot.CellBorderStyle = ShowGridlines.Checked ? TablePlotBase.BorderStyle.Solid : TablePlotBase.BorderStyle.None;
 		}
 
         private void HeaderHeightUpDown_ValueChanged(object sender, EventArgs e)
@@ -245,9 +245,9 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
             if (OrientationAutomatic.Checked)
                 currentState = DetailsOnDemandTablePlot.DisplayOrientation.Automatic;
             else if (OrientationVertical.Checked)
-                currentState = DetailsOnDemandTablePlot.DisplayOrientation.Vertical;
+                currentState = DetailsOnDemandTablePlot.DisplayOrientation.VerticalHeaders;
             else if (OrientationHorizontal.Checked)
-                currentState = DetailsOnDemandTablePlot.DisplayOrientation.Horizontal;
+                currentState = DetailsOnDemandTablePlot.DisplayOrientation.HorizontalHeaders;
 
             if (currentState != plot.DisplayOrientationMode)
                 plot.DisplayOrientationMode = currentState;

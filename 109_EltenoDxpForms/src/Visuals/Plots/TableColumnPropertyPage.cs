@@ -20,6 +20,7 @@ using Elteno.Dxp.Internal;
 using Elteno.Dxp.Forms.Visuals.Plots;
 
 using LicenseManager = Elteno.Dxp.Framework.License.LicenseManager;
+using SelectColumns = Elteno.Dxp.Application.Visuals.SelectColumns;
 
 namespace Elteno.Dxp.Forms.Visuals.Plots
 {

@@ -10,7 +10,6 @@ using Elteno.Dxp.Application.Visuals;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
-using Elteno.Dxp.Internal.Visualization;
 using Elteno.Dxp.Data.Expressions;
 
 namespace Elteno.Dxp.Forms.Visuals.Plots

@@ -299,7 +299,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 				// Any result other than Accept leaves the transaction uncommitted, so disposing it
 				// discards what the dialog changed.
 				PromptResult result = rendererSettings.Context.GetService<PromptService>().Prompt(rendererSettings);
-				if (result == PromptResult.Accept)
+				if (result == PromptResult.Ok)
 				{
 					transaction.Commit();
 				}

@@ -1,4 +1,3 @@
-using Elteno.Dxp.Forms.Controls;
 
 namespace Elteno.Dxp.Forms.Visuals.Plots
 {

@@ -748,7 +748,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
                 // parent.
                 if (onlyMultipleScalesOnTrellis)
                 {
-                    axis.IndividualScalingMode = IndividualScalingMode.PerPanel;
+                    axis.IndividualScalingMode = IndividualScalingMode.Trellis;
                 }
                 else
                 {

@@ -208,7 +208,7 @@ namespace Elteno.Dxp.Forms.Visuals.Print
 			graphics.ScaleTransform(pageLayout.Scale, pageLayout.Scale);
 
 			AnnotationsExport.RenderAnnotations(page, graphics, ExportPageLayout.GetScaledBounds(pageLayout.Scale, pageLayout.VisualizationAreaBounds), visualBounds,
-				RenderPurpose.Printing);
+				RenderPurpose.Export);
 
 			graphics.Restore(state);
 		}
@@ -220,7 +220,7 @@ namespace Elteno.Dxp.Forms.Visuals.Print
 			graphics.ScaleTransform(scale, scale);
 
 			AnnotationsExport.RenderAnnotations(visual, graphics, pageLayout.GetVisualBoundsIncludingTitle(visual, true),
-				RenderPurpose.Printing);
+				RenderPurpose.Export);
 
 			graphics.Restore(state);
 		}

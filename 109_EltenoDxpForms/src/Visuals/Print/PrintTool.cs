@@ -140,7 +140,7 @@ namespace Elteno.Dxp.Forms.Visuals.Print
 				// The Windows Forms graphics backend and the light theme apply only inside these
 				// scopes. Both are undone on exit, including the early return after a cancelled
 				// prompt.
-				using (GraphicsFactory.UseImplementation(GraphicsBackend.WindowsForms))
+				using (GraphicsFactory.UseImplementation(GraphicsBackend.SystemDrawing))
 				using (document.BeginTransientTransactionUsingLightTheme())
 				{
 					PromptService ps = document.Context.GetService<PromptService>();
@@ -155,7 +155,7 @@ namespace Elteno.Dxp.Forms.Visuals.Print
 					}
 
 					//Show the print preview dialog and wait for user action
-					if (ps.IsPromptingAllowed == false || ps.Prompt(settings) != PromptResult.OK)
+					if (ps.IsPromptingAllowed == false || ps.Prompt(settings) != PromptResult.Ok)
 					{
 						return;
 					}

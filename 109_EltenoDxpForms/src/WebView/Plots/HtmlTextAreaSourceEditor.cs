@@ -306,7 +306,7 @@ namespace Elteno.Dxp.Forms.WebView.Plots
 
 		private static ListViewItem CreateListViewItemFor(MiniatureVisualizationControl miniVisControl)
 		{
-			Func<Data.Expressions.PlotExpressionParsed, string> getDisplayname = parsed =>
+			Func<global::Elteno.Dxp.Data.Expressions.PlotExpressionParsed, string> getDisplayname = parsed =>
 			{
 				foreach (var expr in parsed.AxisExpressions)
 				{

@@ -188,10 +188,10 @@ namespace Elteno.Dxp.Forms.Application.Library.LibraryOpenSave
 			// sort column from a search.
 			nameHeader.Tag = SearchParameters.OrderByColumn.Title;
 			descriptionHeader.Tag = SearchParameters.OrderByColumn.Description;
-			ModifiedDateHeader.Tag = SearchParameters.OrderByColumn.ModifiedDate;
-			CreatedDateHeader.Tag = SearchParameters.OrderByColumn.CreatedDate;
-			LastAccessedHeader.Tag = SearchParameters.OrderByColumn.LastAccessedDate;
-			SizeHeader.Tag = SearchParameters.OrderByColumn.Size;
+			ModifiedDateHeader.Tag = SearchParameters.OrderByColumn.Modified;
+			CreatedDateHeader.Tag = SearchParameters.OrderByColumn.Created;
+			LastAccessedHeader.Tag = SearchParameters.OrderByColumn.Accessed;
+			SizeHeader.Tag = SearchParameters.OrderByColumn.Contentsize;
 			
 			// Sets initially shown mode to Browsing.
 			Mode = Mode.Open;
@@ -478,8 +478,8 @@ namespace Elteno.Dxp.Forms.Application.Library.LibraryOpenSave
 			UpdateSelectedEntries();
 
 			var isRealSelectedItem = contentListView.SelectedItems.Count > 0 && contentListView.SelectedItems[0].Text != BackFolderText;
-			var isModifiable = SelectedEntry != null && ((SelectedEntry.Permissions & LibraryEntry.ModificationPermissions.Write) != 0);
-			var isOpenable = SelectedEntry != null && ((SelectedEntry.Permissions & LibraryEntry.ModificationPermissions.Read) != 0);
+			var isModifiable = SelectedEntry != null && ((SelectedEntry.Permissions & Permissions.Write) != 0);
+			var isOpenable = SelectedEntry != null && ((SelectedEntry.Permissions & Permissions.Read) != 0);
 			var onlyOneSelected = selectedEntries != null && selectedEntries.Count == 1;
 			// Entries with a "ServerSide" property never show the connection edit items.
 			var isServerSide = onlyOneSelected && selectedEntries[0].Properties.ContainsProperty("ServerSide");
@@ -788,12 +788,12 @@ namespace Elteno.Dxp.Forms.Application.Library.LibraryOpenSave
 			// The raw DateTime goes into Tag, presumably so the sorter compares dates instead of
 			// formatted text. Size and the other dates do the same.
 			modifiedDateColumn.Tag = entry.ModifiedDate;
-			modifiedDateColumn.Name = SearchParameters.OrderByColumn.ModifiedDate.ToString();
+			modifiedDateColumn.Name = SearchParameters.OrderByColumn.Modified.ToString();
 			var modifiedByColumn = new ListViewItem.ListViewSubItem(null, entry.ModifiedByDisplayName, contentListView.ForeColor, contentListView.BackColor, contentListView.Font);
 			modifiedByColumn.Name = "ModifiedBy";
 			var createdDateColumn = new ListViewItem.ListViewSubItem(null, Elteno.Dxp.Data.DataType.DateTime.Formatter.Format(entry.CreatedDate), contentListView.ForeColor, contentListView.BackColor, contentListView.Font);
 			createdDateColumn.Tag = entry.CreatedDate;
-			createdDateColumn.Name = SearchParameters.OrderByColumn.CreatedDate.ToString();
+			createdDateColumn.Name = SearchParameters.OrderByColumn.Created.ToString();
 			var createdByColumn = new ListViewItem.ListViewSubItem(null, entry.CreatedByDisplayName, contentListView.ForeColor, contentListView.BackColor, contentListView.Font);
 			createdByColumn.Name = "CreatedBy";
 			// An unset access date, DateTime.MinValue, is shown as an empty cell, while the Tag
@@ -801,13 +801,13 @@ namespace Elteno.Dxp.Forms.Application.Library.LibraryOpenSave
 			var accessedDateColumn = new ListViewItem.ListViewSubItem(
 				null, entry.AccessedDate == DateTime.MinValue ? string.Empty : Elteno.Dxp.Data.DataType.DateTime.Formatter.Format(entry.AccessedDate), contentListView.ForeColor, contentListView.BackColor, contentListView.Font);
 			accessedDateColumn.Tag = entry.AccessedDate;
-			accessedDateColumn.Name = SearchParameters.OrderByColumn.LastAccessedDate.ToString();
+			accessedDateColumn.Name = SearchParameters.OrderByColumn.Accessed.ToString();
 
 			var sizeColumn = new ListViewItem.ListViewSubItem(
 				null, entry.ItemType.Type != InternalLibraryItemType.KnownType.Folder ? Internal.Utilities.ByteMeasureConverter.Convert(entry.Size) : string.Empty, contentListView.ForeColor, contentListView.BackColor, contentListView.Font);
 			// Folders show an empty size and sort as 0.
 			sizeColumn.Tag = entry.ItemType.Type != InternalLibraryItemType.KnownType.Folder ? entry.Size : 0;
-			sizeColumn.Name = SearchParameters.OrderByColumn.Size.ToString();
+			sizeColumn.Name = SearchParameters.OrderByColumn.Contentsize.ToString();
 
 			if (!includeInformation)
 			{
@@ -895,9 +895,9 @@ namespace Elteno.Dxp.Forms.Application.Library.LibraryOpenSave
 					return ImageKeyDataFunction;
 				case InternalLibraryItemType.KnownType.ConnectionDataSource:
 					return ImageKeyConnectionDataSource;
-				case InternalLibraryItemType.KnownType.EltenoBinaryData:
+				case InternalLibraryItemType.KnownType.EltenoBinaryDataFormat:
 					return ImageKeyEltenoBinaryDataFormat;
-				case InternalLibraryItemType.KnownType.AutomationJob:
+				case InternalLibraryItemType.KnownType.AutomationServicesJob:
 					return ImageKeyAutomationJob;
 				case InternalLibraryItemType.KnownType.DataConnection:
 					return ImageKeyDataConnection;
@@ -943,7 +943,7 @@ namespace Elteno.Dxp.Forms.Application.Library.LibraryOpenSave
 						// When the folder is no longer readable or no longer exists, the explorer
 						// moves to the nearest existing ancestor and shows that folder's contents
 						// instead.
-						if (exception.FaultCode == LibraryExceptionFaultCode.NoWritePermission || exception.FaultCode == LibraryExceptionFaultCode.NoDate)
+						if (exception.FaultCode == LibraryExceptionFaultCode.InsufficientPermissions || exception.FaultCode == LibraryExceptionFaultCode.EntryDoesNotExist)
 						{
 							return GetEntries(SetClosestExistingParentFolder(folderEntry));
 						}
@@ -978,7 +978,7 @@ namespace Elteno.Dxp.Forms.Application.Library.LibraryOpenSave
 			System.Windows.Forms.Cursor.Current = Cursors.WaitCursor;
 			// Entries without read permission are never opened. The full path is shown when it can
 			// be resolved, otherwise only the title.
-			if ((entry.Permissions & LibraryEntry.ModificationPermissions.Read) == 0)
+			if ((entry.Permissions & Permissions.Read) == 0)
 			{
 				var entryPath = entry.Title;
 				try
@@ -1093,7 +1093,7 @@ namespace Elteno.Dxp.Forms.Application.Library.LibraryOpenSave
 			{
 				if (libraryException != null)
 				{
-					if (libraryException.FaultCode == LibraryExceptionFaultCode.NoWritePermission)
+					if (libraryException.FaultCode == LibraryExceptionFaultCode.InsufficientPermissions)
 					{
 						SetClosestExistingParentFolder(CurrentFolder);
 					}
@@ -1116,7 +1116,7 @@ namespace Elteno.Dxp.Forms.Application.Library.LibraryOpenSave
 				searchParameters.AddItemType(InternalLibraryItemType.Get(InternalLibraryItemType.KnownType.Join));
 				searchParameters.AddItemType(InternalLibraryItemType.Get(InternalLibraryItemType.KnownType.Procedure));
 				searchParameters.AddItemType(InternalLibraryItemType.Get(InternalLibraryItemType.KnownType.InformationLink));
-				searchParameters.AddItemType(InternalLibraryItemType.Get(InternalLibraryItemType.KnownType.EltenoBinaryData));
+				searchParameters.AddItemType(InternalLibraryItemType.Get(InternalLibraryItemType.KnownType.EltenoBinaryDataFormat));
 				searchParameters.AddItemType(InternalLibraryItemType.Get(InternalLibraryItemType.KnownType.DataFunction));
 				searchParameters.AddItemType(InternalLibraryItemType.Get(InternalLibraryItemType.KnownType.ConnectionDataSource));
 				searchParameters.AddItemType(InternalLibraryItemType.Get(InternalLibraryItemType.KnownType.DataConnection));
@@ -1268,7 +1268,7 @@ namespace Elteno.Dxp.Forms.Application.Library.LibraryOpenSave
 					messageConstant = Properties.Resources.LibraryDeleteProcedure;
 					titleConstant = Properties.Resources.LibraryDeleteProcedureDialogTitle;
 					break;
-				case InternalLibraryItemType.KnownType.EltenoBinaryData:
+				case InternalLibraryItemType.KnownType.EltenoBinaryDataFormat:
 					messageConstant = Properties.Resources.LibraryDeleteDataFile;
 					titleConstant = Properties.Resources.LibraryDeleteDataFileTitle;
 					break;
@@ -1527,7 +1527,7 @@ namespace Elteno.Dxp.Forms.Application.Library.LibraryOpenSave
 
 			SetMode(Mode.Search);
 
-			if (searchParameters.OrderBy != SearchParameters.OrderByColumn.None)
+			if (searchParameters.OrderBy != SearchParameters.OrderByColumn.NotSet)
 			{
 				for (int idx = 0; idx < contentListView.Columns.Count; idx++)
 				{
@@ -1747,7 +1747,7 @@ namespace Elteno.Dxp.Forms.Application.Library.LibraryOpenSave
 			}
 			catch (LibraryException libraryException)
 			{
-				if (libraryException.FaultCode == LibraryExceptionFaultCode.NoWritePermission || libraryException.FaultCode == LibraryExceptionFaultCode.NoDate)
+				if (libraryException.FaultCode == LibraryExceptionFaultCode.InsufficientPermissions || libraryException.FaultCode == LibraryExceptionFaultCode.EntryDoesNotExist)
 				{
 					SetClosestExistingParentFolder(currentViewedFolder);
 				}
@@ -1778,7 +1778,7 @@ namespace Elteno.Dxp.Forms.Application.Library.LibraryOpenSave
 							ActivateEntry(parentFolder);
 						}, out exception))
 				{
-					if (exception != null && exception.FaultCode == LibraryExceptionFaultCode.NoWritePermission)
+					if (exception != null && exception.FaultCode == LibraryExceptionFaultCode.InsufficientPermissions)
 					{
 						MessageBox.Show(
 							Localization.FormatInvariant(Properties.Resources.LibraryMissingOrInsufficientPermissions, SelectedEntry.DisplayName),
@@ -1827,7 +1827,7 @@ namespace Elteno.Dxp.Forms.Application.Library.LibraryOpenSave
 			}
 			catch (LibraryException libraryException)
 			{
-				if (libraryException.FaultCode == LibraryExceptionFaultCode.NoWritePermission || libraryException.FaultCode == LibraryExceptionFaultCode.NoDate)
+				if (libraryException.FaultCode == LibraryExceptionFaultCode.InsufficientPermissions || libraryException.FaultCode == LibraryExceptionFaultCode.EntryDoesNotExist)
 				{
 					SetClosestExistingParentFolder(SelectedEntry);
 				}
@@ -2033,7 +2033,7 @@ namespace Elteno.Dxp.Forms.Application.Library.LibraryOpenSave
 				// While browsing, modification also needs write permission on the viewed folder.
 				if (!searchMode && CurrentFolder != null)
 				{
-					canModify = (CurrentFolder.Permissions & LibraryEntry.ModificationPermissions.Write) != 0;
+					canModify = (CurrentFolder.Permissions & Permissions.Write) != 0;
 				}
 
 				// A root entry resets the result to true, but a root without write permission is
@@ -2045,7 +2045,7 @@ namespace Elteno.Dxp.Forms.Application.Library.LibraryOpenSave
 						canModify = true;
 					}
 
-					if ((entry.Permissions & LibraryEntry.ModificationPermissions.Write) == 0)
+					if ((entry.Permissions & Permissions.Write) == 0)
 					{
 						canModify = false;
 					}
@@ -2057,7 +2057,7 @@ namespace Elteno.Dxp.Forms.Application.Library.LibraryOpenSave
 					{
 						if (!entry.IsFolder)
 						{
-							if ((entry.Permissions & LibraryEntry.ModificationPermissions.Read) == 0)
+							if ((entry.Permissions & Permissions.Read) == 0)
 							{
 								canModify = false;
 							}
@@ -2067,7 +2067,7 @@ namespace Elteno.Dxp.Forms.Application.Library.LibraryOpenSave
 							if (!LibraryUtilities.ExecuteLibraryOperationSilent(
 								() =>
 									{
-										if ((InternalLibraryManager.GetEntry(entry.ParentId, LibraryEntry.Fields.Permissions).Permissions & LibraryEntry.ModificationPermissions.Write) == 0)
+										if ((InternalLibraryManager.GetEntry(entry.ParentId, LibraryEntry.Fields.Permissions).Permissions & Permissions.Write) == 0)
 										{
 											canModify = false;
 										}

@@ -293,7 +293,7 @@ namespace Elteno.Dxp.Forms.Application.Library.LibraryOpenSave
 			{
 				// Offline gets a dedicated message; every other library fault shows the
 				// exception's own message.
-				if (libException.FaultCode == LibraryExceptionFaultCode.Offline)
+				if (libException.FaultCode == LibraryExceptionFaultCode.ClientIsOffline)
 				{
 					LibraryUtilities.ShowErrorMessage(Properties.Resources.LibraryClientOfflineMessage);
 					DialogResult = DialogResult.None;

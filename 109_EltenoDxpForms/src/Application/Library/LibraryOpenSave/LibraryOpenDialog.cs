@@ -421,7 +421,7 @@ namespace Elteno.Dxp.Forms.Application.Library.LibraryOpenSave
 				}
 
 				bool isSbdfDataFile = entry.ItemType.Type == Elteno.Dxp.Framework.Library.InternalLibraryItemType.KnownType.SbdfDataFile;
-				bool isDataFile = (entry.ItemType.Type == Elteno.Dxp.Framework.Library.InternalLibraryItemType.KnownType.DataFile) || isSbdfDataFile;
+				bool isDataFile = (entry.ItemType.Type == Elteno.Dxp.Framework.Library.InternalLibraryItemType.KnownType.File) || isSbdfDataFile;
 
 				System.Text.StringBuilder detailsBuilder = new System.Text.StringBuilder();
 
@@ -676,7 +676,7 @@ namespace Elteno.Dxp.Forms.Application.Library.LibraryOpenSave
 				//Folders or PrimaryDataShare require View only.
 				if (entry.ItemType.Type == Elteno.Dxp.Framework.Library.InternalLibraryItemType.KnownType.Folder || entry.ItemType.Type == Elteno.Dxp.Framework.Library.InternalLibraryItemType.KnownType.PrimaryDataShare)
 				{
-					if ((entry.Permissions & Elteno.Dxp.Framework.Library.InternalPermission.View) != 0)
+					if ((entry.Permissions & Elteno.Dxp.Framework.Library.Permissions.View) != 0)
 					{
 						continue;
 					}
@@ -688,7 +688,7 @@ namespace Elteno.Dxp.Forms.Application.Library.LibraryOpenSave
 				}
 
 				//Other entries require Load permission.
-				if ((entry.Permissions & Elteno.Dxp.Framework.Library.InternalPermission.Load) == 0)
+				if ((entry.Permissions & Elteno.Dxp.Framework.Library.Permissions.Read) == 0)
 				{
 					okAllowed = false;
 					break;
@@ -698,7 +698,7 @@ namespace Elteno.Dxp.Forms.Application.Library.LibraryOpenSave
 			this.openButton.Enabled = okAllowed;
 
 			//Populate details box
-			if (this.SelectedEntries.Count == 1 && ((this.SelectedEntries[0].Permissions & Elteno.Dxp.Framework.Library.InternalPermission.View) != 0))
+			if (this.SelectedEntries.Count == 1 && ((this.SelectedEntries[0].Permissions & Elteno.Dxp.Framework.Library.Permissions.View) != 0))
 			{
 				this.PopulateDetailsBox(this.SelectedEntries[0]);
 			}

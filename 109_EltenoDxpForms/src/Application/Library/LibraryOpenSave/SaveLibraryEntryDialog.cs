@@ -21,6 +21,8 @@ using IPrincipal = Elteno.Dxp.Forms.Application.Administration.IPrincipal;
 
 namespace Elteno.Dxp.Forms.Application.Library.LibraryOpenSave
 {
+    using AccessControlEntry = Elteno.Dxp.Framework.Library.AccessControlEntry;
+    using SearchParameters = Elteno.Dxp.Framework.Library.SearchParameters;
     internal class SaveLibraryEntryDialog : Form
     {
         private readonly AnalysisApplication context;
@@ -599,8 +601,8 @@ namespace Elteno.Dxp.Forms.Application.Library.LibraryOpenSave
             }
             else if (e2 != null)
             {
-                if (e2.FaultCode == LibraryExceptionFaultCode.EntryNotFound ||
-                    e2.FaultCode == LibraryExceptionFaultCode.ParentFolderNotFound)
+                if (e2.FaultCode == LibraryExceptionFaultCode.EntryDoesNotExist ||
+                    e2.FaultCode == LibraryExceptionFaultCode.InvalidParent)
                 {
                     // When the folder or its parent was removed on the server meanwhile, the
                     // explorer moves to the nearest folder that still exists.

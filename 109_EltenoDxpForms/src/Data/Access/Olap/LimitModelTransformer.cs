@@ -44,7 +44,7 @@ namespace Elteno.Dxp.Forms.Data.Access.Olap
 	///      ~ excluded: [3], [A2]
 	/// </code>
 	/// </devdoc>
-	[DoNotUseOutsideAssembly(EltenoAssemblyConstants.Forms)]
+	[DoNotUseOutsideAssembly]
 	internal class LimitModelTransformer
 	{
 		private readonly int maxExcludeValues;

@@ -11,7 +11,7 @@ namespace Elteno.Dxp.Forms.Data.Access.Olap
 	/// <summary>
 	/// This control displays all the prompt settings related to filtering in information designer. (See Prompt/Prompts in Information Designer.)
 	/// </summary>
-	[DoNotUseOutsideAssembly(EltenoAssemblyConstants.Forms)]
+	[DoNotUseOutsideAssembly]
 	internal sealed partial class PromptSettingsControl : UserControl
 	{
 		private readonly VirtualJoinViewBuilder vjv;

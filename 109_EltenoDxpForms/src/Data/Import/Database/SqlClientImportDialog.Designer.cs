@@ -305,7 +305,7 @@ namespace Elteno.Dxp.Forms.Data.Import.Database
         private RadioButton attachRadioButton;
         private ComboBox databaseComboBox;
         private Button helpButton;
-        private Framework.DxpHelpProvider helpProvider;
+        private Elteno.Dxp.Forms.DxpHelpProvider helpProvider;
         private CheckBox allowSavingCredentialsCheckBox;
         private PictureBox saveCredentialsNotificationIcon;
         private TableLayoutPanel saveCredentialsTableLayoutPanel;

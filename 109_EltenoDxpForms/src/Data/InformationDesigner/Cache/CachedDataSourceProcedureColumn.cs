@@ -3,9 +3,6 @@ using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Data.Import;
-using Elteno.Dxp.Data.Import.Types;
-using Elteno.Dxp.Data.Import.Types.DataStandardization;
-using Elteno.Dxp.Data.Querying;
 using Parameter = Elteno.Dxp.Data.InformationModel.Parameter;
 
 namespace Elteno.Dxp.Forms.Data.InformationDesigner.Cache

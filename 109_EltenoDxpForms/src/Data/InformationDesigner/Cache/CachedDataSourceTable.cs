@@ -1,12 +1,7 @@
 using System.Drawing;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Data.Exceptions;
-using Elteno.Dxp.Data.Import.Types;
-using Elteno.Dxp.Data.Import.Types.DataStandardization;
 using Elteno.Dxp.Data.InformationModel;
-using Elteno.Dxp.Data.Querying;
-using Elteno.Dxp.Data.Querying.Sql;
-using Elteno.Dxp.Data.Querying.SqlFramework;
 using Elteno.Dxp.Forms.Properties;
 using Elteno.Dxp.Framework.Library;
 using Elteno.Dxp.Internal;

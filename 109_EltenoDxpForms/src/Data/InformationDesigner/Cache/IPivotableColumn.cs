@@ -1,6 +1,5 @@
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Data.InformationModel;
-using Elteno.Dxp.Framework.Infrastructure;
 using Elteno.Dxp.Internal;
 using System;
 using System.Drawing;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Elteno.Dxp.Data.Exceptions;
 using Elteno.Dxp.Data.InformationModel;
 using Elteno.Dxp.Data.InformationModel.Prompts;
-using Elteno.Dxp.Forms.Data.InformationDesigner.Model;
 using Elteno.Dxp.Framework.Library;
 using Elteno.Dxp.Framework.Services;
 using Elteno.Dxp.Internal;

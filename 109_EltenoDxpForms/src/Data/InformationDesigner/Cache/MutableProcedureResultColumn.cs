@@ -1,6 +1,5 @@
 using System;
 using Elteno.Dxp.Data.InformationModel;
-using Elteno.Dxp.Forms.Helper;
 using Elteno.Dxp.Internal;
 
 namespace Elteno.Dxp.Forms.Data.InformationDesigner.Cache

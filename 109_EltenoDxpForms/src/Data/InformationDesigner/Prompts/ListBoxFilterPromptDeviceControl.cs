@@ -5,9 +5,7 @@ using System.Windows.Forms;
 using Elteno.Dxp.Data.InformationModel.Prompts;
 using Elteno.Dxp.Forms.Data.Transformations.Common;
 using Elteno.Dxp.Forms.Properties;
-using Elteno.Dxp.Internal.Forms;
 using Elteno.Dxp.Internal.Utilities;
-using Elteno.Dxp.Internal.Extensibility.UI;
 using System.ComponentModel.Design;
 
 namespace Elteno.Dxp.Forms.Data.InformationDesigner.Prompts {

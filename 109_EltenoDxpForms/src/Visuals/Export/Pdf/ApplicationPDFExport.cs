@@ -7,16 +7,10 @@ using Elteno.Dxp.Application.Export.Pdf;
 using Elteno.Dxp.Application.Export.Pdf.Settings;
 using Elteno.Dxp.Application.Visuals;
 using Elteno.Dxp.Framework.DocumentModel;
-using Elteno.Dxp.Framework.Licensing;
 using Elteno.Dxp.Framework.Services;
 using Elteno.Dxp.Internal;
-using Elteno.Dxp.Application.Documents;
-using Elteno.Dxp.Forms.Framework.Serialization;
-using Elteno.Dxp.Forms.Options;
-using Elteno.Dxp.Forms.Application.Core;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Forms.Framework;
-using Elteno.Dxp.Forms.Visuals.Scatterplot;
 
 
 

@@ -2,21 +2,16 @@ using System.Windows.Forms;
 using System.Drawing.Printing;
 
 using static Elteno.Dxp.Framework.Persistence.FileFormat.Content;
-using Elteno.Dxp.Forms.Visuals.Export.Pdf.Settings;
 using Elteno.Dxp.Application.Export.Pdf;
 using Elteno.Dxp.Application.Visuals;
 using Elteno.Dxp.Application.Export.Pdf.Settings;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.Services;
-using Elteno.Dxp.Framework.Licensing;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Forms.Framework;
-using Elteno.Dxp.Forms.Application.Core;
 using Elteno.Dxp.Forms.Framework.Layout;
-using Elteno.Dxp.Forms.Application.VisualTypes.SelectTypeWindow.Providers;
 using Elteno.Dxp.Application;
 using Elteno.Dxp.Forms.Application;
-using Elteno.Dxp.Utility;
             
 
 namespace Elteno.Dxp.Forms.Visuals.Export.Pdf

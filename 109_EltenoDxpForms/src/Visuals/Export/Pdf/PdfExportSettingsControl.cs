@@ -171,11 +171,11 @@ namespace Elteno.Dxp.Forms.Visuals.Export.Pdf
 
 			EExportOptions options = PdfExportSettings2.GetEnabledFeatures(exportScopePresentation.ExportScope);
 
-			this.checkBoxIncludeVisualizationTitle.Enabled = ((options & EExportOptions.VisualTitle) != 0);
-			this.checkBoxIncludeDescription.Enabled = ((options & EExportOptions.Description) != 0);
-			this.checkBoxIncludeFilterSettings.Enabled = ((options & EExportOptions.Filters) != 0);
-			this.checkBoxIncludePageTitle.Enabled = ((options & EExportOptions.PageTitle) != 0);
-			this.checkBoxIncludeTrellisPanelsAndTableRowsNotVisible.Enabled = ((options & EExportOptions.NonVisibleContent) != 0);
+			this.checkBoxIncludeVisualizationTitle.Enabled = ((options & EExportOptions.IncludeVisualizationTitles) != 0);
+			this.checkBoxIncludeDescription.Enabled = ((options & EExportOptions.IncludeDescriptions) != 0);
+			this.checkBoxIncludeFilterSettings.Enabled = ((options & EExportOptions.IncludeFilterSettings) != 0);
+			this.checkBoxIncludePageTitle.Enabled = ((options & EExportOptions.IncludePageTitles) != 0);
+			this.checkBoxIncludeTrellisPanelsAndTableRowsNotVisible.Enabled = ((options & EExportOptions.IncludeNonVisibleContent) != 0);
 
 			Elteno.Dxp.Application.Document doc = AnalysisServices.GetService<AnalysisApplication>().Document;
 			// Null settings are passed on purpose: every item falls back to Vector and all
@@ -604,7 +604,7 @@ namespace Elteno.Dxp.Forms.Visuals.Export.Pdf
 
 			switch (exportScope)
 			{
-				case ExportScope.ActiveVisual:
+				case ExportScope.ActiveVisualization:
 					if (document.ActiveVisualReference != null)
 					{
 						gsps.Add(new GraphicalSettingsPresentation(document.ActiveVisualReference.Id, document.ActiveVisualReference.Title, GetGraphicsMode(settings, document.ActiveVisualReference.Id)));
@@ -615,7 +615,7 @@ namespace Elteno.Dxp.Forms.Visuals.Export.Pdf
 					// table plot; PopulateComboBoxes only offers that scope when one exists.
 					gsps.Add(new GraphicalSettingsPresentation(document.ActivePageReference.Id, document.ActivePageReference.Title, GetGraphicsMode(settings, document.ActivePageReference.Id)));
 					break;
-				case ExportScope.ActivePageAllVisuals:
+				case ExportScope.ActivePage:
 					foreach (Visual v in document.ActivePageReference.Visuals)
 					{
 						gsps.Add(new GraphicalSettingsPresentation(v.Id, v.Title, GetGraphicsMode(settings, v.Id)));
@@ -627,7 +627,7 @@ namespace Elteno.Dxp.Forms.Visuals.Export.Pdf
 						gsps.Add(new GraphicalSettingsPresentation(p.Id, p.Title, GetGraphicsMode(settings, p.Id)));
 					}
 					break;
-				case ExportScope.AllPagesAllVisuals:
+				case ExportScope.AllPages:
 					foreach (Page p in document.Pages)
 					{
 						foreach (Visual v in p.Visuals)
@@ -638,7 +638,7 @@ namespace Elteno.Dxp.Forms.Visuals.Export.Pdf
 						}
 					}
 					break;
-				case ExportScope.DetailsVisual:
+				case ExportScope.DetailsOnDemand:
 					Visual detailsVisual = (Visual)document.ActivePageReference.DetailsOnDemandPanel.ActiveTablePlot.Visual;
 					gsps.Add(new GraphicalSettingsPresentation(detailsVisual.Id, document.ActivePageReference.DetailsOnDemandPanel.Title, GetGraphicsMode(settings, detailsVisual.Id)));
 					break;
@@ -1519,17 +1519,17 @@ namespace Elteno.Dxp.Forms.Visuals.Export.Pdf
 			// for them. Both checks assume the document has an active page.
 			if (document != null && document.ActivePageReference.ActiveVisualReference != null)
 			{
-				this.comboBoxExportWhat.Items.Add(new ExportScopePresentation(ExportScope.ActiveVisual));
+				this.comboBoxExportWhat.Items.Add(new ExportScopePresentation(ExportScope.ActiveVisualization));
 			}
 
 			this.comboBoxExportWhat.Items.Add(new ExportScopePresentation(ExportScope.ActivePage));
-			this.comboBoxExportWhat.Items.Add(new ExportScopePresentation(ExportScope.ActivePageAllVisuals));
+			this.comboBoxExportWhat.Items.Add(new ExportScopePresentation(ExportScope.ActivePage));
 			this.comboBoxExportWhat.Items.Add(new ExportScopePresentation(ExportScope.AllPages));
-			this.comboBoxExportWhat.Items.Add(new ExportScopePresentation(ExportScope.AllPagesAllVisuals));
+			this.comboBoxExportWhat.Items.Add(new ExportScopePresentation(ExportScope.AllPages));
 
 			if (document != null && document.ActivePageReference.DetailsOnDemandPanel.ActiveTablePlot != null)
 			{
-				this.comboBoxExportWhat.Items.Add(new ExportScopePresentation(ExportScope.DetailsVisual));
+				this.comboBoxExportWhat.Items.Add(new ExportScopePresentation(ExportScope.DetailsOnDemand));
 			}
 
 			this.comboBoxExportWhat.SelectedIndex = 0;

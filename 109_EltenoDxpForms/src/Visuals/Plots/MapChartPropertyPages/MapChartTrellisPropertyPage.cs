@@ -8,7 +8,6 @@ using Elteno.Dxp.Application.ExpressionAdapter;
 using Elteno.Dxp.Application.Visuals;
 using Elteno.Dxp.Application.Visuals.Maps;
 using Elteno.Dxp.Framework.DocumentModel;
-using Elteno.Dxp.Framework.ExpressionSearcher;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 using MapChart = Elteno.Dxp.Application.Visuals.Maps.MapChart;
@@ -211,7 +210,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots.MapChartPropertyPages
 			// SelectedIndexChanged, which is ignored while IsUpdating.
 			UpdateTrellisLayerComboBox();
 
-			this.radioButtonRowsColumns.Checked = trellis != null && trellis.TrellisMode == TrellisMode.RowsAndColumns;
+			this.radioButtonRowsColumns.Checked = trellis != null && trellis.TrellisMode == TrellisMode.RowsColumns;
 			this.radioButtonPanels.Checked = trellis != null && trellis.TrellisMode == TrellisMode.Panels;
 			this.checkboxManualLayout.Checked = trellis != null && trellis.ManualLayout;
 
@@ -279,9 +278,9 @@ namespace Elteno.Dxp.Forms.Visuals.Plots.MapChartPropertyPages
 			// Only unchecking sets nothing: each radio button writes only when it becomes the
 			// selected mode, and the mode comparison avoids a redundant write and the refresh it
 			// would trigger.
-			if(trellis != null && trellis.TrellisMode != TrellisMode.RowsAndColumns)
+			if(trellis != null && trellis.TrellisMode != TrellisMode.RowsColumns)
 			{
-				trellis.TrellisMode = TrellisMode.RowsAndColumns;
+				trellis.TrellisMode = TrellisMode.RowsColumns;
 			}
 		}
 

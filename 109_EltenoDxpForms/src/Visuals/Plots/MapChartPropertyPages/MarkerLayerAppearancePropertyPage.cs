@@ -2,7 +2,6 @@ using System;
 using System.Windows.Forms;
 using Elteno.Dxp.Application.Visuals;
 using Elteno.Dxp.Application.Visuals.Maps;
-using Elteno.Dxp.Forms.Visuals.Scatter;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;

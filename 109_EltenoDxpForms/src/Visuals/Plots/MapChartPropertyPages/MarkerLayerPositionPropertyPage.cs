@@ -237,7 +237,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots.MapChartPropertyPages
 
             // Both radio buttons are set from the model. OnRadioButtonGeocodingCheckedChanged
             // ignores these changes while IsUpdating is true.
-            radioButtonGeocoding.Checked = layerVisualization.PositioningMethod == PositioningMethod.LookupBasedOnMarkerBy;
+            radioButtonGeocoding.Checked = layerVisualization.PositioningMethod == PositioningMethod.Identifier;
             radioButtonNoGeocoding.Checked = layerVisualization.PositioningMethod == PositioningMethod.XYExpression;
 
             // An empty issue text removes the error icon from the marker-by tray.
@@ -450,7 +450,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots.MapChartPropertyPages
 
             // Both radio buttons share this handler. Whichever fires, the method is derived from
             // radioButtonGeocoding alone.
-            this.layerVisualization.PositioningMethod = radioButtonGeocoding.Checked ? PositioningMethod.LookupBasedOnMarkerBy : PositioningMethod.XYExpression;
+            this.layerVisualization.PositioningMethod = radioButtonGeocoding.Checked ? PositioningMethod.Identifier : PositioningMethod.XYExpression;
         }
 
         private GeocodingTableReference GetSelectedTable()

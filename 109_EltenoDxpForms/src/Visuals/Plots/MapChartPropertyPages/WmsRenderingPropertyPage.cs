@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Application.Visuals.Maps;
-using Elteno.Dxp.Forms.Utility;
 using Elteno.Dxp.Framework.DocumentModel;
 
 namespace Elteno.Dxp.Forms.Visuals.Plots.MapChartPropertyPages

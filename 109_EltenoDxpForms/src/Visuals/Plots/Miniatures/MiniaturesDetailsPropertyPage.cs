@@ -64,7 +64,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots.Miniatures {
 		protected override void OnUpdateControls() {
 			// Both radios are set explicitly. Any mode other than ColumnPropertyNames shows
 			// property names.
-			if (details.DisplayMode == DetailsDisplayMode.ColumnPropertyNames) {
+			if (details.DisplayMode == DetailsDisplayMode.PropertyNames) {
 				radioShowColumnNames.Checked = true;
 				radioShowPropertyNames.Checked = false;
 			} else {
@@ -197,7 +197,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots.Miniatures {
 				return;
 			}
 
-			details.DisplayMode = DetailsDisplayMode.ColumnPropertyNames;
+			details.DisplayMode = DetailsDisplayMode.PropertyNames;
 		}
 
 		private void RadioShowPropertyNames_CheckedChanged(object sender, EventArgs e) {

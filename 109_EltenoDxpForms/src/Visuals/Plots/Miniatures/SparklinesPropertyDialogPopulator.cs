@@ -1,6 +1,5 @@
 using Elteno.Dxp.Application.Visuals;
 using Elteno.Dxp.Application.Visuals.Miniatures;
-using Elteno.Dxp.Framework.Application;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Internal;
 

@@ -1,3 +1,4 @@
+using Elteno.Dxp.Shared;
 namespace Elteno.Dxp.Forms.Application
 {
     using System.Collections.Generic;

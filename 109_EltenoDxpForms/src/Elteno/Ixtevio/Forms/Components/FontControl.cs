@@ -39,16 +39,16 @@ namespace Elteno.Dxp.Forms.Components
             /// flag is set. Example: two fonts with equal size but different bold give
             /// Family|Size|Italic|Underline|Strikeout, without Bold.
             /// </summary>
-            public FontSettings(IEnumerable<Framework.Styles.FontInfo> fontInfos)
+            public FontSettings(IEnumerable<global::Elteno.Dxp.Framework.Styles.FontInfo> fontInfos)
             {
                 PropertyFlags = PropertyFlags.None;
 
-                List<Framework.Styles.FontInfo> fonts = fontInfos.ToList();
+                List<global::Elteno.Dxp.Framework.Styles.FontInfo> fonts = fontInfos.ToList();
 
                 // An empty sequence leaves every flag clear, so every box shows blank.
                 if (fonts.Count == 0)
                 {
-                    FontInfo = new Framework.Styles.FontInfo();
+                    FontInfo = new global::Elteno.Dxp.Framework.Styles.FontInfo();
                     return;
                 }
 
@@ -67,12 +67,12 @@ namespace Elteno.Dxp.Forms.Components
             /// One default-valued element agrees with itself, so every flag is set and every box
             /// shows the default value instead of blank.
             /// </summary>
-            public FontSettings() : this(new Framework.Styles.FontInfo[1])
+            public FontSettings() : this(new global::Elteno.Dxp.Framework.Styles.FontInfo[1])
             {
             }
 
 
-            public Framework.Styles.FontInfo FontInfo { get; set; }
+            public global::Elteno.Dxp.Framework.Styles.FontInfo FontInfo { get; set; }
             public PropertyFlags PropertyFlags { get; set; }
 
             /// <summary>
@@ -101,9 +101,9 @@ namespace Elteno.Dxp.Forms.Components
             /// copied from the given font. This is how a mixed edit changes only what the user
             /// picked for each item.
             /// </summary>
-            public Framework.Styles.FontInfo ApplySettings(Framework.Styles.FontInfo font)
+            public global::Elteno.Dxp.Framework.Styles.FontInfo ApplySettings(global::Elteno.Dxp.Framework.Styles.FontInfo font)
             {
-                return new Framework.Styles.FontInfo(
+                return new global::Elteno.Dxp.Framework.Styles.FontInfo(
                         HasProperty(PropertyFlags.Family) ? FontInfo.Family : font.Family,
                         HasProperty(PropertyFlags.Size) ? FontInfo.Size : font.Size,
                         HasProperty(PropertyFlags.Bold) ? FontInfo.Bold : font.Bold,

@@ -12,7 +12,6 @@ using Elteno.Dxp.Data.Access.Modeling;
 using Elteno.Dxp.Data.Import;
 using Elteno.Dxp.Forms.Framework.Utilities;
 using Elteno.Dxp.Forms.Properties;
-using Elteno.Dxp.Forms.SharedComponents.Utilities;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.Library;
 

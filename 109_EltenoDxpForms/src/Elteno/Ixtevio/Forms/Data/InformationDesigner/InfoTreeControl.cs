@@ -271,7 +271,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
 						// call the server here to get out info - use separate method to allow re-use.
 						// default model does not work for procedures that does not return data - so we care
 						bool canCreateDefaultModel = true;
-						if(item.ItemType == DataSourceItemType.Procedure)
+						if(item.ItemType == DataSourceItemType.DataSourceProcedure)
 						{
 							if (!TryGetIsValidForDefaultModel((CachedDataSourceProcedure)item, out canCreateDefaultModel))
 							{
@@ -283,7 +283,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
 							}
 						}
 
-						createColumnElementsMenuItem.Visible = (item.ItemType == DataSourceItemType.Table || item.ItemType == DataSourceItemType.Column) && this.Controller.HasInformationModelerLicense;
+						createColumnElementsMenuItem.Visible = (item.ItemType == DataSourceItemType.DataSourceTable || item.ItemType == DataSourceItemType.DataSourceColumn) && this.Controller.HasInformationModelerLicense;
 						createDefaultModelMenuItem.Visible = canCreateDefaultModel;
 						createFolderMenuItem.Visible = false;
 
@@ -297,9 +297,9 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
 						joinMenuItem.Visible = creatableTypes.Contains(ElementType.Join);
 						procedureMenuItem.Visible = creatableTypes.Contains(ElementType.Procedure);
 						
-						createTableAliasMenuItem.Visible = (item.ItemType == DataSourceItemType.Table && this.Controller.HasInformationModelerLicense);
+						createTableAliasMenuItem.Visible = (item.ItemType == DataSourceItemType.DataSourceTable && this.Controller.HasInformationModelerLicense);
 						// Among data source items, only columns can be deleted from the tree.
-						deleteMenuItem.Visible = item.ItemType == DataSourceItemType.Column;
+						deleteMenuItem.Visible = item.ItemType == DataSourceItemType.DataSourceColumn;
 						refreshMenuItem.Visible = true;
 						refreshAllMenuItem.Visible = true;
 						findAllReferencesMenuItem.Visible = true;
@@ -345,7 +345,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
 						else
 						{
 							CachedDataSourceItem item = (CachedDataSourceItem) o;
-							if(item.ItemType == DataSourceItemType.Procedure)
+							if(item.ItemType == DataSourceItemType.DataSourceProcedure)
 							{
 								// call the server here to get out info - use separate method to allow re-use.
 								// default model does not work for procedures that does not return data - so we care
@@ -371,13 +371,13 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
 								selectionSupportsCreateDMM = true;
 							}
 
-							if (item.ItemType == DataSourceItemType.Column)
+							if (item.ItemType == DataSourceItemType.DataSourceColumn)
 							{
 								selectionHasColumns = true;
 								selectionHasDataSourceItems = true;
 							}
-							else if (item.ItemType == DataSourceItemType.Table 
-							         || item.ItemType == DataSourceItemType.TableAlias)
+							else if (item.ItemType == DataSourceItemType.DataSourceTable 
+							         || item.ItemType == DataSourceItemType.DataSourceTableAlias)
 							{
 								selectionHasDataSourceItems = true;
 							}
@@ -503,7 +503,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
 				CachedDataSourceItem item = o as CachedDataSourceItem;
 				if (null != item)
 				{
-					if (item.ItemType == DataSourceItemType.TableAlias)
+					if (item.ItemType == DataSourceItemType.DataSourceTableAlias)
 					{
 						if (Controller.HasInformationModelerLicense)
 						{
@@ -512,7 +512,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
 							creatableTypes.Add(ElementType.Join);
 						}
 					}
-					else if (item.ItemType == DataSourceItemType.Table || item.ItemType == DataSourceItemType.Column)
+					else if (item.ItemType == DataSourceItemType.DataSourceTable || item.ItemType == DataSourceItemType.DataSourceColumn)
 					{
 						if (Controller.HasInformationModelerLicense)
 						{
@@ -521,7 +521,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
 							creatableTypes.Add(ElementType.Join);
 						}
 					}
-					else if (item.ItemType == DataSourceItemType.Procedure && Controller.HasInformationModelerLicense)
+					else if (item.ItemType == DataSourceItemType.DataSourceProcedure && Controller.HasInformationModelerLicense)
 					{
 						creatableTypes.Add(ElementType.Procedure);
 					}
@@ -993,13 +993,13 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
 
 						IPrincipal principal;
 
-						if (ace.Principal is ZalviniaSoapServices.GroupPrincipal)
+						if (ace.Principal is global::Elteno.Dxp.Services.ZalviniaSoapServices.GroupPrincipal)
 						{
-							principal = new Group((ZalviniaSoapServices.GroupPrincipal)ace.Principal);
+							principal = new Group((global::Elteno.Dxp.Services.ZalviniaSoapServices.GroupPrincipal)ace.Principal);
 						}
 						else
 						{
-							principal = new User((ZalviniaSoapServices.UserPrincipal)ace.Principal);
+							principal = new User((global::Elteno.Dxp.Services.ZalviniaSoapServices.UserPrincipal)ace.Principal);
 						}
 
 						Permissions acePermission = ace.Permissions;
@@ -1098,7 +1098,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
 			{
 				if (!alreadyAddedPrincipals.Contains(principal.Id))
 				{
-					ZalviniaSoapServices.EltenoPrincipal sp = ConvertPrincipal(principal);
+					global::Elteno.Dxp.Services.ZalviniaSoapServices.EltenoPrincipal sp = ConvertPrincipal(principal);
 					AccessControlEntry ace = new AccessControlEntry(folder.Id, folder.Id, p, sp);
 
 					acls.Add(ace);
@@ -1108,9 +1108,9 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
 			return acls;
 		}
 
-		private static ZalviniaSoapServices.EltenoPrincipal ConvertPrincipal(IPrincipal principal)
+		private static global::Elteno.Dxp.Services.ZalviniaSoapServices.EltenoPrincipal ConvertPrincipal(IPrincipal principal)
 		{
-			return new ZalviniaSoapServices.EltenoPrincipal { guid = principal.Id, name = principal.Name };
+			return new global::Elteno.Dxp.Services.ZalviniaSoapServices.EltenoPrincipal { guid = principal.Id, name = principal.Name };
 		}
 
 		private void runMenuItem_Click(object sender, EventArgs e)

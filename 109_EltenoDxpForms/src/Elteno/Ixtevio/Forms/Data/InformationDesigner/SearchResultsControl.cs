@@ -142,7 +142,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
 		private void UpdateNameHeader()
 		{
 			// Requires searchItem.Value to be non-null.
-			searchItemLabel.Text = Utilities.Localization.Format(Resources.IsSearchResultsControlHeading, searchItem.Value.Name, items.Count);
+			searchItemLabel.Text = global::Elteno.Dxp.Internal.Utilities.Localization.Format(Resources.IsSearchResultsControlHeading, searchItem.Value.Name, items.Count);
 		}
 
 		/// <summary>
@@ -165,7 +165,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
 							groupToUse = listView.Groups["files"];
 							isNode = false;
 						}
-						listView.Items.Add(new ListViewItem(new string[] { isNode ? nodeCounter.ToString(Utilities.Localization.InvariantCulture) : fileCounter.ToString(Utilities.Localization.InvariantCulture), cachedItem.Path }, Controller.ResourceMapper.GetImageKey(cachedItem), groupToUse));
+						listView.Items.Add(new ListViewItem(new string[] { isNode ? nodeCounter.ToString(global::Elteno.Dxp.Internal.Utilities.Localization.InvariantCulture) : fileCounter.ToString(global::Elteno.Dxp.Internal.Utilities.Localization.InvariantCulture), cachedItem.Path }, Controller.ResourceMapper.GetImageKey(cachedItem), groupToUse));
 
 				if (isNode)
 				{

@@ -638,7 +638,7 @@ namespace Elteno.Dxp.Forms.Data.Transformations
                     button.Text = Localization.Format(Resources.AxisSelectorButtonMultipleColumns, new object[] { model.Expressions.Count });
                     button.Tag = -2;
                     button.Draggable = true;
-                    button.DropDirection = this.Vertical ? DropDownButton.DropDownDirection.Horizontal : DropDownButton.DropDownDirection.Vertical;
+                    button.DropDirection = this.Vertical ? DropDownButton.DropDownDirection.Right : DropDownButton.DropDownDirection.Down;
                     button.ArrowVisible = !this.IsLocked();
 
                     this.SetButtonColor(button, anyInvalid);
@@ -691,7 +691,7 @@ namespace Elteno.Dxp.Forms.Data.Transformations
                         }
                         button.Tag = buttonIndex;
                         button.Draggable = true;
-                        button.DropDirection = this.Vertical ? DropDownButton.DropDownDirection.Horizontal : DropDownButton.DropDownDirection.Vertical;
+                        button.DropDirection = this.Vertical ? DropDownButton.DropDownDirection.Right : DropDownButton.DropDownDirection.Down;
                         button.ArrowVisible = !this.IsLocked();
 
                         this.SetButtonColor(button, valid);
@@ -716,7 +716,7 @@ namespace Elteno.Dxp.Forms.Data.Transformations
                     button.Text = Resources.AxisSelectorMenuNone;
                     button.Tag = -1;
                     button.Draggable = false;
-                    button.DropDirection = this.Vertical ? DropDownButton.DropDownDirection.Horizontal : DropDownButton.DropDownDirection.Vertical;
+                    button.DropDirection = this.Vertical ? DropDownButton.DropDownDirection.Right : DropDownButton.DropDownDirection.Down;
                     button.ArrowVisible = true;
 
                     this.SetButtonColor(button, true);
@@ -730,7 +730,7 @@ namespace Elteno.Dxp.Forms.Data.Transformations
                     button.Text = "+";
                     button.Tag = -1;
                     button.Draggable = false;
-                    button.DropDirection = this.Vertical ? DropDownButton.DropDownDirection.Horizontal : DropDownButton.DropDownDirection.Vertical;
+                    button.DropDirection = this.Vertical ? DropDownButton.DropDownDirection.Right : DropDownButton.DropDownDirection.Down;
                     button.ArrowVisible = true;
 
                     this.SetButtonColor(button, true);

@@ -115,11 +115,19 @@ namespace Elteno.Dxp.Forms.Framework.Utilities
 			return image != null;
 		}
 
-		public static Boolean TrySetDataObject(object data, Boolean copy)
+		public static Boolean TrySetDataObject(object data, Boolean copy = true, Boolean retryOnError = false)
 		{
 			try
 			{
-				Clipboard.SetDataObject(data, copy);
+				// A clipboard held by another program is asked again a few times when retryOnError is set.
+				if (retryOnError)
+				{
+					Clipboard.SetDataObject(data, copy, 10, 100);
+				}
+				else
+				{
+					Clipboard.SetDataObject(data, copy);
+				}
 				return true;
 			}
 			catch (System.Runtime.InteropServices.ExternalException ex)
@@ -132,7 +140,7 @@ namespace Elteno.Dxp.Forms.Framework.Utilities
 			return false;
 		}
 
-		public static Boolean TrySetText(string data, Boolean copy = true)
+		public static Boolean TrySetText(string data, Boolean copy = true, Boolean retryOnError = false)
 		{
 			// Empty or null text clears the clipboard and counts as success even if the clear
 			// fails.
@@ -143,7 +151,7 @@ namespace Elteno.Dxp.Forms.Framework.Utilities
 			}
 			DataObject dataObj = new DataObject();
 			dataObj.SetText(data);
-			return TrySetDataObject(dataObj, copy);
+			return TrySetDataObject(dataObj, copy, retryOnError);
 		}
 	}
 }

@@ -7,7 +7,6 @@ namespace Elteno.Dxp.Forms.Components
 	/// <summary>
 	/// Internal helpers for context menus.
 	/// </summary>
-	[DoNotUseOutsideAssembly]
 	internal static partial class ContextMenuUtilities
 	{
 		/// <summary>

@@ -23,6 +23,8 @@ using Elteno.Dxp.Internal.Utilities.Collections;
 
 namespace Elteno.Dxp.Forms.Visuals.Coloring
 {
+	using Coloring = global::Elteno.Dxp.Application.Visuals.ConditionalColoring.Coloring;
+	using Range = global::Elteno.Dxp.Data.Range;
 	[DoNotUseOutsideAssembly]
 	internal sealed class GradientControl : UserControl, IMessageFilter, ColoringPropertyControl.IStreamingSnapshotComputer
 	{
@@ -69,7 +71,7 @@ namespace Elteno.Dxp.Forms.Visuals.Coloring
 
 			this.DoubleBuffered = true;
 			this.SetStyle(ControlStyles.ResizeRedraw, true);
-			Application.AddMessageFilter(this);
+			System.Windows.Forms.Application.AddMessageFilter(this);
 		}
 
 		public event EventHandler MarkingChanged;
@@ -252,7 +254,7 @@ namespace Elteno.Dxp.Forms.Visuals.Coloring
 					item.Dispose();
 				}
 
-				Application.RemoveMessageFilter(this);
+				System.Windows.Forms.Application.RemoveMessageFilter(this);
 				this.Uninitialize();
 			}
 			base.Dispose(disposing);
@@ -1101,11 +1103,11 @@ namespace Elteno.Dxp.Forms.Visuals.Coloring
 			bool hasMinRule = false, hasMaxRule = false;
 			foreach (ColorBreakpoint colorBreakpoint in rule.Breakpoints)
 			{
-				if (colorBreakpoint.Value.Type == ConditionValueType.Max)
+				if (colorBreakpoint.Value.Type == ConditionValueType.MaxValue)
 				{
 					hasMaxRule = true;
 				}
-				if (colorBreakpoint.Value.Type == ConditionValueType.Min)
+				if (colorBreakpoint.Value.Type == ConditionValueType.MinValue)
 				{
 					hasMinRule = true;
 				}
@@ -1542,11 +1544,11 @@ namespace Elteno.Dxp.Forms.Visuals.Coloring
 
 				// Only one Min and one Max breakpoint may exist per rule, so those choices are
 				// offered only to the breakpoint that already holds them.
-				if (hasMinRule && this.ColorBreakpoint.Value.Type != ConditionValueType.Min)
+				if (hasMinRule && this.ColorBreakpoint.Value.Type != ConditionValueType.MinValue)
 				{
 					items.Remove(QuickPickItem.ColorPickerMinExpression);
 				}
-				if (hasMaxRule && this.ColorBreakpoint.Value.Type != ConditionValueType.Max)
+				if (hasMaxRule && this.ColorBreakpoint.Value.Type != ConditionValueType.MaxValue)
 				{
 					items.Remove(QuickPickItem.ColorPickerMaxExpression);
 				}
@@ -1599,16 +1601,16 @@ namespace Elteno.Dxp.Forms.Visuals.Coloring
 				const bool valueIsMandatory = false;
 				if (this.valuePicker.GetValue(valueIsMandatory, colorBreakpoint.Context.GetService<IRuleFormatter>()?.Formatter, out conditionValue, out alternativeDisplayName))
 				{
-					if (conditionValue.Type == ConditionValueType.Max)
+					if (conditionValue.Type == ConditionValueType.MaxValue)
 					{
-						if (colorBreakpoint.Value.Type != ConditionValueType.Max)
+						if (colorBreakpoint.Value.Type != ConditionValueType.MaxValue)
 						{
 							this.controller.RuleLive?.Breakpoints.Move(this.controller.RuleLive.Breakpoints.IndexOf(colorBreakpoint), this.controller.RuleLive.Breakpoints.Count - 1);
 						}
 					}
-					if (conditionValue.Type == ConditionValueType.Min)
+					if (conditionValue.Type == ConditionValueType.MinValue)
 					{
-						if (colorBreakpoint.Value.Type != ConditionValueType.Min)
+						if (colorBreakpoint.Value.Type != ConditionValueType.MinValue)
 						{
 							this.controller.RuleLive?.Breakpoints.Move(this.controller.RuleLive.Breakpoints.IndexOf(colorBreakpoint), 0);
 						}

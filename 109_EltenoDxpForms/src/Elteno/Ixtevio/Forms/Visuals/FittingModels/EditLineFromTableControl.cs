@@ -13,6 +13,8 @@ using Elteno.Dxp.Internal;
 
 namespace Elteno.Dxp.Forms.Visuals.FittingModels
 {
+    using DataColumn = global::Elteno.Dxp.Data.DataColumn;
+    using DataTable = global::Elteno.Dxp.Data.DataTable;
     /// <summary>
     /// Implements a UI that allows the user to edit settings for the ReferenceLineFittingModel
     /// </summary>

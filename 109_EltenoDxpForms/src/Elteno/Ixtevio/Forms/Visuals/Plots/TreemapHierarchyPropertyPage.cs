@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using Elteno.Dxp.Application.Visuals;
 using Elteno.Dxp.Framework.ApplicationModel;
-using Elteno.Dxp.Framework.CommandBars;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Application.Filters;

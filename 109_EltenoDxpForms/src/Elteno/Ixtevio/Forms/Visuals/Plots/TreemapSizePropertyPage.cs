@@ -2,10 +2,8 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 
-using Elteno.Dxp.Application.Transaction;
 using Elteno.Dxp.Application.Visuals;
 using Elteno.Dxp.Framework.ApplicationModel;
-using Elteno.Dxp.Framework.CommandBars;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Internal;
 

@@ -5,7 +5,6 @@ using System.Windows.Forms;
 
 using Elteno.Dxp.Application.Visuals;
 using Elteno.Dxp.Framework.ApplicationModel;
-using Elteno.Dxp.Framework.CommandBars;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Internal;
 
@@ -112,7 +111,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots {
 
 			// Both radio buttons are set explicitly so a mode that is neither value leaves both
 			// unchecked.
-			this.radioButtonRowsColumns.Checked = (this.trellis.TrellisMode == TrellisMode.RowsAndColumns);
+			this.radioButtonRowsColumns.Checked = (this.trellis.TrellisMode == TrellisMode.RowsColumns);
 			this.radioButtonPanels.Checked = (this.trellis.TrellisMode == TrellisMode.Panels);
 			this.checkboxManualLayout.Checked = this.trellis.ManualLayout;
 			// The numeric controls accept 1 to 1000; a stored count of, say, 0 or 1500 throws here
@@ -139,8 +138,8 @@ namespace Elteno.Dxp.Forms.Visuals.Plots {
 
 			// Writing only on a real change avoids a redundant property change, which would fire
 			// the trigger and refresh the page again.
-			if (trellis.TrellisMode != TrellisMode.RowsAndColumns) {
-				trellis.TrellisMode = TrellisMode.RowsAndColumns;
+			if (trellis.TrellisMode != TrellisMode.RowsColumns) {
+				trellis.TrellisMode = TrellisMode.RowsColumns;
 			}
 		}
 

@@ -5,7 +5,6 @@ using System.Data.SqlTypes;
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
-using Elteno.Dxp.Application.RightsManagement;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Data.Access;
 using Elteno.Dxp.Data.Access.Adapters;
@@ -19,7 +18,6 @@ using Elteno.Dxp.Forms.Framework;
 using Elteno.Dxp.Forms.Properties;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.ImmutableCollections;
-using Elteno.Dxp.Framework.RightsManagment.WellKnownActions;
 using Elteno.Dxp.Internal;
 
 namespace Elteno.Dxp.Forms.Data.Access.Olap

@@ -21,7 +21,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots.MapChartPropertyPages
             this.layerVisualization = layerVisualization;
 
             InitializeComponent();
-            polygonBorderColorComboBox.Palette = Framework.Drawing.ColorPalette.PaletteColors;
+            polygonBorderColorComboBox.Palette = global::Elteno.Dxp.Framework.Drawing.ColorPalette.PaletteColors;
             // Re-reads the controls whenever one of these properties changes elsewhere.
             // Transparency is left out because its own synchronizer keeps the track bar in step.
             EventManager.AddEventHandler(UpdateControls,
@@ -30,7 +30,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots.MapChartPropertyPages
                                          Trigger.CreatePropertyTrigger(layerVisualization.LineFeatureVisualAttributes, LineFeatureVisualAttributes.PropertyNames.LineWidth),
                                          Trigger.CreatePropertyTrigger(layerVisualization.PointFeatureVisualAttributes, PointFeatureVisualAttributes.PropertyNames.PointSize),
                                          Trigger.CreatePropertyTrigger(layerVisualization.PolygonFeatureVisualAttributes, PolygonFeatureVisualAttributes.PropertyNames.BorderColor, PolygonFeatureVisualAttributes.PropertyNames.BorderWidth),
-                                         Trigger.CreatePropertyTrigger(layerVisualization, Application.Visuals.Visualization.PropertyNames.UseSeparateColorForMarkedItems)
+                                         Trigger.CreatePropertyTrigger(layerVisualization, global::Elteno.Dxp.Application.Visuals.Visualization.PropertyNames.UseSeparateColorForMarkedItems)
                 );
 
             // Kept so it can be disposed with the page. That is what detaches the track bar from

@@ -73,7 +73,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots.MapChartPropertyPages
             UpdateLoadButtonEnabled();
         }
 
-        private static string ConvertGeocodingIssues(Application.Visuals.MapComponents.GeocodingConfiguration geocodingConfiguration)
+        private static string ConvertGeocodingIssues(global::Elteno.Dxp.Application.Visuals.MapComponents.GeocodingConfiguration geocodingConfiguration)
         {
             StringBuilder sb = new StringBuilder();
             foreach (var issue in geocodingConfiguration.Issues)
@@ -105,7 +105,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots.MapChartPropertyPages
             // places the menu just below the button's lower-left corner.
             Point point = PointToScreen(new Point(addGeocodingTableButton.Bounds.Left, addGeocodingTableButton.Bounds.Bottom));
             Document document = ((DocumentNode)layerVisualization).Context.GetAncestor<Document>();
-            MarkerLayerPositionPropertyPage.ShowAddGeocodingTableContextMenu(this.FindForm(), point, document, layerVisualization.GeocodingTableReferences, Application.Visuals.MapComponents.Geocoder.IsValidFeatureLayerGeocodingTable);
+            MarkerLayerPositionPropertyPage.ShowAddGeocodingTableContextMenu(this.FindForm(), point, document, layerVisualization.GeocodingTableReferences, global::Elteno.Dxp.Application.Visuals.MapComponents.Geocoder.IsValidFeatureLayerGeocodingTable);
         }
 
         private void OnGeocodeButtonClick(object sender, EventArgs e)
