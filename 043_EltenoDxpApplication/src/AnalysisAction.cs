@@ -178,6 +178,9 @@ namespace Elteno.Dxp.Application
 		DeleteFilteringScheme,
 
 		/// <summary>Logged as "filtering_scheme_menu".</summary>
-		FilteringSchemeMenu
+		FilteringSchemeMenu,
+
+		/// <summary>Logged as "show_insights_for_marking".</summary>
+		ShowInsightsForMarking
 	}
 }

@@ -1960,6 +1960,7 @@ namespace Elteno.Dxp.Application
 				case AnalysisAction.CreateFilteringScheme: return "create_filtering_scheme";
 				case AnalysisAction.DeleteFilteringScheme: return "delete_filtering_scheme";
 				case AnalysisAction.FilteringSchemeMenu: return "filtering_scheme_menu";
+				case AnalysisAction.ShowInsightsForMarking: return "show_insights_for_marking";
 				default: throw new ArgumentOutOfRangeException(nameof(action), action, null);
 			}
 		}

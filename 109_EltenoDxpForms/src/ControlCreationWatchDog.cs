@@ -44,7 +44,7 @@ namespace Elteno.Dxp.Forms
 			rethookProc = WindowsCallWindowReturnHookCallBack;
 			// The hook is installed only for the thread that constructs this object, so only
 			// window creation on that thread is observed.
-			rethook = WindowsHook.NativeMethods.SetWindowsHookEx(WindowsHook.HookType.WH_CALLWNDPROCRET, rethookProc,
+			rethook = WindowsHook.NativeMethods.SetWindowsHookEx(WindowsHook.WH_CALLWNDPROCRET, rethookProc,
 				IntPtr.Zero, WindowsHook.NativeMethods.GetCurrentThreadId());
 		}
 

@@ -164,7 +164,7 @@ namespace Elteno.Dxp.Forms
 		/// <summary>
 		/// Sets the "check for illegal cross thread calls" flag until the returned disposable is disposed.
 		/// </summary>
-		public static IDisposable SetCheckForIllegalCrossThreadCalls(bool value)
+		public static IDisposable SetCheckForIllegalCrossThreadCalls(this bool value)
 		{
 			return new CheckForIllegalCrossThreadRestorer(value);
 		}

@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using log4net;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.DocumentModel;
-using Application = System.Windows.Forms.Application;
 using Message = System.Windows.Forms.Message;
 
 namespace Elteno.Dxp.Forms
@@ -39,16 +38,16 @@ namespace Elteno.Dxp.Forms
 			rethookProc = WindowsCallWindowReturnHookCallBack;
 			// The delegate field keeps the hook callback alive; the hook only sees messages on the
 			// constructing thread.
-			rethook = WindowsHook.NativeMethods.SetWindowsHookEx(WindowsHook.HookType.WH_CALLWNDPROCRET, rethookProc, 
+			rethook = WindowsHook.NativeMethods.SetWindowsHookEx(WindowsHook.WH_CALLWNDPROCRET, rethookProc, 
 				IntPtr.Zero, NativeMethods.GetCurrentThreadId());
 
 			// The filter is added only after the dictionaries and the hook exist, since messages
 			// may reach PreFilterMessage right away.
-			Application.AddMessageFilter(this);
+			System.Windows.Forms.Application.AddMessageFilter(this);
 
-			Application.EnterThreadModal += OnEnterThreadModal;
-			Application.LeaveThreadModal += OnLeaveThreadModal;
-			Application.Idle += OnApplicationIdle;
+			System.Windows.Forms.Application.EnterThreadModal += OnEnterThreadModal;
+			System.Windows.Forms.Application.LeaveThreadModal += OnLeaveThreadModal;
+			System.Windows.Forms.Application.Idle += OnApplicationIdle;
 		}
 
 		/// <summary>
@@ -56,13 +55,13 @@ namespace Elteno.Dxp.Forms
 		/// </summary>
 		public void Dispose()
 		{
-			Application.LeaveThreadModal -= OnLeaveThreadModal;
-			Application.EnterThreadModal -= OnEnterThreadModal;
+			System.Windows.Forms.Application.LeaveThreadModal -= OnLeaveThreadModal;
+			System.Windows.Forms.Application.EnterThreadModal -= OnEnterThreadModal;
 
-			Application.Idle -= OnApplicationIdle;
+			System.Windows.Forms.Application.Idle -= OnApplicationIdle;
 
 			// The filter and events are removed before the hook is released.
-			Application.RemoveMessageFilter(this);
+			System.Windows.Forms.Application.RemoveMessageFilter(this);
 
 			uint ret = WindowsHook.NativeMethods.UnhookWindowsHookEx(rethook);
 			if (ret == 0)

@@ -23,7 +23,6 @@ using Elteno.Dxp.Framework.Services;
 using Elteno.Dxp.Framework.Utilities;
 using Elteno.Dxp.Web;
 using Elteno.Dxp.Web.Forms.Data;
-using Elteno.Dxp.Web.Forms.WebView;
 using Elteno.Dxp.Forms.Framework.Utilities;
 using Elteno.Dxp.Forms.Framework;
 using Elteno.Dxp.Internal.Utilities;

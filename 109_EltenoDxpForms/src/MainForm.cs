@@ -12,9 +12,8 @@ using System.Windows.Forms;
 using log4net;
 using Elteno.Dxp.Application;
 using Elteno.Dxp.Application.AnalyticItems;
-using Elteno.Dxp.Application.Extension.CustomLicense;
+using static Elteno.Dxp.Application.Extension.CustomLicense;
 using Elteno.Dxp.Application.Filters;
-using Elteno.Dxp.Application.Menus;
 using Elteno.Dxp.Application.Visuals;
 using Elteno.Dxp.Application.WebView;
 using Elteno.Dxp.Data.Access.AddData;
@@ -25,14 +24,12 @@ using Elteno.Dxp.Forms.Framework;
 using Elteno.Dxp.Forms.Visuals;
 using Elteno.Dxp.Forms.WebView;
 using Elteno.Dxp.Framework.ApplicationModel;
-using Elteno.Dxp.Framework.Colors;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.License;
 using Elteno.Dxp.Framework.Login;
 using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Framework.Preferences;
 using Elteno.Dxp.Framework.Services;
-using Elteno.Dxp.Framework.Shortcuts;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Diagnostics;
 using Elteno.Dxp.Internal.Utilities;
@@ -1127,7 +1124,7 @@ namespace Elteno.Dxp.Forms
 					else if (!webAnalysis.IsInAuthorMode)
 					{
 						if (filePaths.Count == 1
-						    && userLevelPersistenceManager.CanOpen(filePaths.Single(), fileTypes & DocumentTypes.DataDocument))
+						    && userLevelPersistenceManager.CanOpen(filePaths.Single(), fileTypes & DocumentTypes.Data))
 						{
 							return filePaths;
 						}

@@ -10,6 +10,11 @@ namespace Elteno.Dxp.Forms
 		/// </summary>
 		public const int WH_CALLWNDPROCRET = 12;
 
+		/// <summary>
+		/// Win32 message sent to a window that is being destroyed.
+		/// </summary>
+		public const uint WM_DESTROY = 0x0002;
+
 		public delegate IntPtr HookProc(int nCode, IntPtr wParam, IntPtr lParam);
 
 		/// <summary>

@@ -1519,7 +1519,8 @@ static int is_aggregate(const char *name)
 {
 	static const char *const names[] = { "Count", "Sum", "Min", "Max", "Avg", "UniqueCount", "First", "AllIn",
 		"Median", "Q1", "Q3", "P10", "P90", "IQR", "Range", "Var", "StdDev", "StdErr", "Product", "CountBig", "Last",
-		"MostCommon", "Concatenate", "UniqueConcatenate", "_InternalDistinctValueCount", NULL };
+		"MostCommon", "Concatenate", "UniqueConcatenate", "_InternalDistinctValueCount", "_InternalDistinctValueCountLowerBound",
+		"_InternalDistinctValueCountUpperBound", NULL };
 	for (int i = 0; names[i]; i++) if (strcmp(names[i], name) == 0) return 1;
 	return 0;
 }
@@ -1948,7 +1949,7 @@ static int eval_set_aggregate(const Query *q, const Expr *e, Value *out, int *fa
 	}
 	Value *vals = collect(q, arg, 0, &n, 1, failed);
 	if (*failed) { free_values(arg->type, vals, n); return 0; }
-	if (!strcmp(e->name, "UniqueCount") || !strcmp(e->name, "_InternalDistinctValueCount")) {
+	if (!strcmp(e->name, "UniqueCount") || !strncmp(e->name, "_InternalDistinctValueCount", 27)) {
 		uint64_t distinct = 0;
 		for (uint64_t i = 0; i < n; i++) if (i == 0 || compare_values(arg->type, &vals[i - 1], &vals[i]) != 0) distinct++;
 		out->valid = 1; out->i = (int64_t)distinct;
@@ -2079,7 +2080,7 @@ static int eval_aggregate(const Query *q, const Expr *e, Value *out, int *failed
 		free(args); free(consts);
 		return ok;
 	}
-	if (!strcmp(e->name, "First") || !strcmp(e->name, "UniqueCount") || !strcmp(e->name, "AllIn") || !strcmp(e->name, "_InternalDistinctValueCount"))
+	if (!strcmp(e->name, "First") || !strcmp(e->name, "UniqueCount") || !strcmp(e->name, "AllIn") || !strncmp(e->name, "_InternalDistinctValueCount", 27))
 		return e->nargs ? eval_set_aggregate(q, e, out, failed) : 0;
 	if (strcmp(e->name, "Count") && strcmp(e->name, "CountBig") && strcmp(e->name, "Sum") && strcmp(e->name, "Min") && strcmp(e->name, "Max") && strcmp(e->name, "Avg")) {
 		if (e->nargs) return eval_stat_aggregate(q, e, out, failed);

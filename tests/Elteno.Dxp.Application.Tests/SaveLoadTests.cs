@@ -9,6 +9,7 @@ using Elteno.Dxp.Data.Cxx.Internal;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.Persistence;
+using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 using Xunit;
 
@@ -32,9 +33,11 @@ namespace Elteno.Dxp.Application.Tests
 
 		/// <summary>
 		/// Opens the sales table, adds the page "Bars" with a bar chart of it, saves the document to
-		/// <paramref name="file"/> and closes it; returns the table's engine columns.
+		/// <paramref name="file"/> and closes it; returns the table's engine columns. With
+		/// <paramref name="embedded"/> the table is saved as embedded data (the save dialog's choice),
+		/// else by its default settings (linked, each source keeping its own caching).
 		/// </summary>
-		private static CxxDataColumn[] SaveSales(AnalysisApplication application, string file)
+		private static CxxDataColumn[] SaveSales(AnalysisApplication application, string file, bool embedded = false)
 		{
 			Assert.True(application.Open(AnalysisHost.TextSource(Sales)));
 			Document document = application.Document;
@@ -50,6 +53,12 @@ namespace Elteno.Dxp.Application.Tests
 				LibraryPreviews.SetPreviewDocumentProperties(document, LibraryPreviews.Mode.NotAllowed, null);
 			});
 			CxxDataColumn[] columns = table.Columns.Select(DataColumn.GetImplementationColumn).ToArray();
+			if (embedded)
+			{
+				document.Data.SaveSettings = new DataSaveSettings(document.Data, document.Data.SaveSettings);
+				foreach (DataTableSaveSettings settings in document.Data.SaveSettings.DataTableSettings)
+					settings.UseLinkedData = false;
+			}
 
 			application.SaveAs(file, new DocumentSaveSettings());
 			Assert.True(application.Close());
@@ -68,7 +77,9 @@ namespace Elteno.Dxp.Application.Tests
 			{
 				AnalysisHost.Run(application =>
 				{
-					SaveSales(application, file);
+					// Saved embedded: a table saved linked asks for the licence to open linked data
+					// (DataTable.ValidateOpenLinkedDataLicense), which stays refused here.
+					SaveSales(application, file, embedded: true);
 
 					// Starts behind the licence check of opening a file: PersistenceManager offers the
 					// .dxp reader only when DxpDocumentFileReader.IsLicensed grants
@@ -83,7 +94,7 @@ namespace Elteno.Dxp.Application.Tests
 
 					Document document = application.Document;
 					Page page = document.Pages.Single(p => p.Title == "Bars");
-					BarChart bar = page.Visuals.OfType<BarChart>().Single();
+					BarChart bar = page.Visuals.Single().As<BarChart>();
 					Assert.Equal("Sales by category", bar.Title);
 					Assert.Equal("<[Category]>", bar.XAxis.Expression);
 					Assert.Equal("Sum([Value])", bar.YAxis.Expression);

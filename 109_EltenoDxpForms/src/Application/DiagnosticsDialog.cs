@@ -93,9 +93,9 @@ namespace Elteno.Dxp.Forms.Application
 
 		static readonly Dictionary<string, string> DataLoadInfoMap = new Dictionary<string, string>
 		{
-			{ DataLoadInfo.InfoType.AnalysisOpenTime.ToString(), Resources.DiagnosticsTotalTableLoadTime },
-			{ DataLoadInfo.InfoType.EmbeddedDataProcessTime.ToString(), Resources.DiagnosticsEmbeddedDataLoadTime },
-			{ DataLoadInfo.InfoType.FileDeserializationTime.ToString(), Resources.DiagnosticsDocumentLoadTime }
+			{ DataLoadInfo.InfoType.TotalTableLoadTime.ToString(), Resources.DiagnosticsTotalTableLoadTime },
+			{ DataLoadInfo.InfoType.EmbeddedDataLoadTime.ToString(), Resources.DiagnosticsEmbeddedDataLoadTime },
+			{ DataLoadInfo.InfoType.DocumentLoadTime.ToString(), Resources.DiagnosticsDocumentLoadTime }
 		};
 
 		private System.ComponentModel.IContainer components;

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Windows.Forms;
 using log4net;
 using Elteno.Dxp.Internal;
+using Elteno.Dxp.Internal.Diagnostics;
 using Elteno.Dxp.Internal.Utilities;
 
 namespace Elteno.Dxp.Forms.Application

@@ -7,7 +7,6 @@ using System.Reflection;
 using System.Windows.Forms;
 
 using Elteno.Dxp.Application;
-using Elteno.Dxp.Application.Visual;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Data.Exceptions;
 using Elteno.Dxp.Data.InformationModel;
@@ -21,7 +20,6 @@ using Elteno.Dxp.Framework.Persistence;
 using Elteno.Dxp.Framework.Persistence.FileFormat;
 using Elteno.Dxp.Framework.Preferences;
 using Elteno.Dxp.Framework.Services;
-using Elteno.Dxp.Framework.Tool;
 using Elteno.Dxp.Framework.Utilities;
 using Elteno.Dxp.Forms.Application.Administration;
 using Elteno.Dxp.Forms.Application.Library;
@@ -490,7 +488,7 @@ namespace Elteno.Dxp.Forms.Application
 				AdministrationHandler.Log.Error(errorMessage, ex);
 				try
 				{
-					var errorDialog = new ErrorDialogPromptModel(operationError, errorMessage, ex, ErrorDialogPromptModel.Severity.Normal, null, null);
+					var errorDialog = new ErrorDialogPromptModel(operationError, errorMessage, ex, ErrorDialogPromptModel.Severity.Error, null, null);
 					promptService.Prompt(errorDialog);
 				}
 				catch (InvalidOperationException)
@@ -580,13 +578,13 @@ namespace Elteno.Dxp.Forms.Application
 
 			if (dataException != null)
 			{
-				if (dataException.FaultCode == InformationModelExceptionFaultCode.DataSourceValidationFailed)
+				if (dataException.FaultCode == InformationModelExceptionFaultCode.ValidationError)
 				{
 					ErrorDialog.ShowErrorDialog(Forms.Properties.Resources.LibraryTitle,
 												Forms.Properties.Resources.OpenFailureDataSourceFromInformationLink,
 												dataException.BuildValidationMessage(Forms.Properties.Resources.ValidateIMDisplayName));
 				}
-				else if (dataException.FaultCode == InformationModelExceptionFaultCode.UnauthorizedUser)
+				else if (dataException.FaultCode == InformationModelExceptionFaultCode.Unauthorized)
 				{
 					ErrorDialog.ShowDialog(Forms.Properties.Resources.LibraryTitle, Forms.Properties.Resources.IsExUnauthorizedError, dataException);
 				}

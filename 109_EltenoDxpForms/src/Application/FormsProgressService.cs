@@ -8,6 +8,7 @@ using Elteno.Dxp.Forms.Framework.Utilities;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.Preferences;
+using Elteno.Dxp.Framework.Services;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.JetBrainsAnnotations;
 using Elteno.Dxp.Web.Forms.Framework;
@@ -84,10 +85,10 @@ namespace Elteno.Dxp.Forms.Application
 					DialogResult dialogResult;
 					// Error message boxes show a full red taskbar state; every other prompt uses
 					// the ordinary prompt status.
-					using (messageBox.Icon != MessageBoxIcon.Error ? mainForm.TaskBarList.CreatePromptStatus() : new TaskBarList.TaskBarStatus(mainForm.TaskBarList, TaskBarList.TaskBarStatusEnum.FullRedError))
+					using (messageBox.Icon != MessageBoxPromptModel.MessageBoxIcon.Error ? mainForm.TaskBarList.CreatePromptStatus() : new TaskBarList.TaskBarStatus(mainForm.TaskBarList, TaskBarList.TaskBarStatusEnum.FullRedError))
 					{
-						dialogResult = MessageBox.Show(this.GetFormThatContainsFocus(), messageBox.Text, messageBox.Caption, messageBox.Buttons, messageBox.Icon, messageBox.DefaultButton, MessageBoxUtilities.GetMessageBoxOptions(mainForm));
-						messageBox.Result = dialogResult;
+						dialogResult = MessageBox.Show(this.GetFormThatContainsFocus(), messageBox.Text, messageBox.Caption, (MessageBoxButtons)messageBox.Buttons, (MessageBoxIcon)messageBox.Icon, (MessageBoxDefaultButton)messageBox.DefaultButton, MessageBoxUtilities.GetMessageBoxOptions(mainForm));
+						messageBox.Result = (MessageBoxPromptModel.DialogResult)dialogResult;
 					}
 					if (this.progressDialog != null)
 					{

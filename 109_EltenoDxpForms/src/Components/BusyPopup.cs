@@ -1,3 +1,4 @@
+using Elteno.Dxp.Internal.Diagnostics;
 using System;
 using System.Drawing;
 using System.Drawing.Drawing2D;

@@ -40,7 +40,7 @@ namespace Elteno.Dxp.Forms.Components
         /// Removes and disposes every item in the strip so the items' event handlers and images are
         /// released before the menu is filled again.
         /// </summary>
-        internal static void DisposeMenuContents(ContextMenuStrip contextMenuStrip)
+        internal static void DisposeMenuContents(this ContextMenuStrip contextMenuStrip)
         {
             // Walks from the last index down, because each removal shifts later items to lower
             // indexes and a forward loop would skip every other item.
@@ -121,7 +121,7 @@ namespace Elteno.Dxp.Forms.Components
         /// Adds the edit-marked-rows entry, then the group/ungroup entries when a visualization is
         /// given, and ends with a separator so later groups are split off.
         /// </summary>
-        internal static void AddMarkedRowsMenuItems(ContextMenuStrip contextMenu, MenuItemRegistry menuItemRegistry, LicenseManager licenseManager, Visualization visualization)
+        internal static void AddMarkedRowsMenuItems(this ContextMenuStrip contextMenu, MenuItemRegistry menuItemRegistry, LicenseManager licenseManager, Visualization visualization)
         {
             
             var ctmEditMarkedRows = BuildToolStripMenuItem(menuItemRegistry, MenuItemIdentifiers.EditMarkedRows);
@@ -202,7 +202,7 @@ namespace Elteno.Dxp.Forms.Components
         }
 
 
-        internal static void AddToolContextMenuItems(ContextMenuStrip contextMenu, VisualContent visualContent)
+        internal static void AddToolContextMenuItems(this ContextMenuStrip contextMenu, VisualContent visualContent)
         {
             // The single-argument overload resolves the service provider from the visual content's
             // context and passes the content itself as the tool context.
@@ -221,7 +221,7 @@ namespace Elteno.Dxp.Forms.Components
         /// menu, then internal tools. A submenu is added only when its category produced at least
         /// one item.
         /// </summary>
-        internal static void AddToolContextMenuItems(ContextMenuStrip contextMenu, object context, IServiceProvider serviceProvider)
+        internal static void AddToolContextMenuItems(this ContextMenuStrip contextMenu, object context, IServiceProvider serviceProvider)
         {
             // add export menu items
             var exportMenuItemCollection = new ToolStripItemCollection(contextMenu, new ToolStripItem[] { });
@@ -267,7 +267,7 @@ namespace Elteno.Dxp.Forms.Components
             }
         }
 
-        internal static void AddCopyMenuItem(ContextMenuStrip contextMenu, MenuItemRegistry menuItemRegistry, LicenseManager licenseManager)
+        internal static void AddCopyMenuItem(this ContextMenuStrip contextMenu, MenuItemRegistry menuItemRegistry, LicenseManager licenseManager)
         {
             // Without the copy license the method returns before looking anything up, so no copy
             // entry appears at all.
@@ -282,7 +282,7 @@ namespace Elteno.Dxp.Forms.Components
             contextMenu.Items.Add(ctmCopy);
         }
 
-        internal static void AddCopyVisualizationMenuItem(ContextMenuStrip contextMenu, MenuItemRegistry menuItemRegistry, LicenseManager licenseManager, VisualContent visualContent)
+        internal static void AddCopyVisualizationMenuItem(this ContextMenuStrip contextMenu, MenuItemRegistry menuItemRegistry, LicenseManager licenseManager, VisualContent visualContent)
         {
             // The two copy entries are gated by the close-panel availability check, the same check
             // used for duplicate, switch and details.
@@ -298,7 +298,7 @@ namespace Elteno.Dxp.Forms.Components
             contextMenu.Items.Add(ctmCopyImage);
         }
 
-        internal static void AddMaximizeActiveVisualMenuItem(ContextMenuStrip contextMenu, MenuItemRegistry menuItemRegistry, VisualContent visualContent)
+        internal static void AddMaximizeActiveVisualMenuItem(this ContextMenuStrip contextMenu, MenuItemRegistry menuItemRegistry, VisualContent visualContent)
         {
             var item = BuildToolStripMenuItem(menuItemRegistry, MenuItemIdentifiers.ViewArrangeVisualizationsMaximizeActive);
             // Shows the restore wording and a check mark when the page already displays the active
@@ -309,7 +309,7 @@ namespace Elteno.Dxp.Forms.Components
             contextMenu.Items.Add(item);
         }
 
-        internal static void AddDuplicateMenuItem(ContextMenuStrip contextMenu, MenuItemRegistry menuItemRegistry, LicenseManager licenseManager, VisualContent visualContent)
+        internal static void AddDuplicateMenuItem(this ContextMenuStrip contextMenu, MenuItemRegistry menuItemRegistry, LicenseManager licenseManager, VisualContent visualContent)
         {
             if (!LicenseUtilities.IsClosePanelAvailable(visualContent, licenseManager))
                 return;
@@ -318,7 +318,7 @@ namespace Elteno.Dxp.Forms.Components
             contextMenu.Items.Add(ctmDuplicate);
         }
 
-        internal static void AddPropertiesMenuItem(ContextMenuStrip contextMenu, MenuItemRegistry menuItemRegistry, LicenseManager licenseManager, bool includeSeparator)
+        internal static void AddPropertiesMenuItem(this ContextMenuStrip contextMenu, MenuItemRegistry menuItemRegistry, LicenseManager licenseManager, bool includeSeparator)
         {
             if (!LicenseUtilities.IsAdvancedVisualizationPropertiesAvailable(licenseManager))
                 return;
@@ -338,7 +338,7 @@ namespace Elteno.Dxp.Forms.Components
 
 
 
-        internal static void AddSwitchPlotMenuItems(ContextMenuStrip contextMenu, VisualRegistry registry, LicenseManager licenseManager, VisualContent visualContent)
+        internal static void AddSwitchPlotMenuItems(this ContextMenuStrip contextMenu, VisualRegistry registry, LicenseManager licenseManager, VisualContent visualContent)
         {
             if (!LicenseUtilities.IsClosePanelAvailable(visualContent, licenseManager))
                 return;
@@ -427,7 +427,7 @@ namespace Elteno.Dxp.Forms.Components
         /// <param name="contextMenu">the context menu to add the item to.</param>
         /// <param name="visualContent">The visual content to add a Show Details button to.</param>
         [DoNotUseOutsideAssembly]
-        internal static void AddShowAnnotationsMenuItem(ContextMenuStrip contextMenu, VisualContent visualContent)
+        internal static void AddShowAnnotationsMenuItem(this ContextMenuStrip contextMenu, VisualContent visualContent)
         {
             ToolStripMenuItem showAnnotations = new ToolStripMenuItem(Resources.AddShowAnnotationsMenuItem, null, ShowAnnotations_click);
             showAnnotations.Tag = visualContent;
@@ -450,7 +450,7 @@ namespace Elteno.Dxp.Forms.Components
         /// <param name="contextMenu">the context menu to add the item to.</param>
         /// <param name="menuItemRegistry">the current main form DataPanel.MenuItemRegistry</param>
         /// <param name="contextMenuOpeningPoint">The point in the plot, from the mouse position which the context menu opened at, that defines the position of the added comment.</param>
-        internal static void AddAddNewCommentMenuItem(ContextMenuStrip contextMenu, MenuItemRegistry menuItemRegistry, Point contextMenuOpeningPoint)
+        internal static void AddAddNewCommentMenuItem(this ContextMenuStrip contextMenu, MenuItemRegistry menuItemRegistry, Point contextMenuOpeningPoint)
         {
             MenuItemHandler handler;
             // The entry is left out completely, rather than shown disabled, when no handler is
@@ -478,7 +478,7 @@ namespace Elteno.Dxp.Forms.Components
         /// <param name="menuItemRegistry">the current main form DataPanel.MenuItemRegistry</param>
         /// <param name="contextMenuOpeningPoint">The point in the plot, from the mouse position which the context menu opened at, that determines what to filter on.</param>
         [DoNotUseOutsideAssembly]
-        internal static void AddShowInsightsForMarking(ContextMenuStrip contextMenu, MenuItemRegistry menuItemRegistry, Point contextMenuOpeningPoint)
+        internal static void AddShowInsightsForMarking(this ContextMenuStrip contextMenu, MenuItemRegistry menuItemRegistry, Point contextMenuOpeningPoint)
         {
             MenuItemHandler handler;
             // Like the comment entry, it is left out when no handler is registered, and enabled
@@ -507,7 +507,7 @@ namespace Elteno.Dxp.Forms.Components
         /// <param name="visualContent">the visual content to create detail visualizations from.</param>
         /// <param name="owner">the owner control to use for dialogs.</param>
         [DoNotUseOutsideAssembly]
-        internal static void AddCreateDetailsMenuItems(ContextMenuStrip contextMenu, VisualRegistry registry, LicenseManager licenseManager, VisualContent visualContent, Control owner)
+        internal static void AddCreateDetailsMenuItems(this ContextMenuStrip contextMenu, VisualRegistry registry, LicenseManager licenseManager, VisualContent visualContent, Control owner)
         {
             if (!LicenseUtilities.IsClosePanelAvailable(visualContent, licenseManager))
                 return;
@@ -558,7 +558,7 @@ namespace Elteno.Dxp.Forms.Components
             visualContent.CreateDetailsVisualization(dataTable, typeId);
         }
 
-        internal static void AddCloseMenuItem(ContextMenuStrip contextMenu, VisualContent visualContent)
+        internal static void AddCloseMenuItem(this ContextMenuStrip contextMenu, VisualContent visualContent)
         {
             var closeMenu = new ToolStripMenuItem(Resources.PlotContextMenuClose);
             closeMenu.Click += closeToolStripMenuItem_Click;
@@ -574,7 +574,7 @@ namespace Elteno.Dxp.Forms.Components
             visual.Close();
         }
 
-        internal static void AddVisualizationFeaturesMenuItem(ContextMenuStrip contextMenu, ToolStripMenuItem[] items)
+        internal static void AddVisualizationFeaturesMenuItem(this ContextMenuStrip contextMenu, ToolStripMenuItem[] items)
         {
             // A separator is added before the features submenu unless the menu is empty or already
             // ends with one.

@@ -17,8 +17,6 @@ using Elteno.Dxp.Forms.Data.Formatter;
 using Elteno.Dxp.Forms.Data.Import;
 using Elteno.Dxp.Forms.Data.InformationDesigner;
 using Elteno.Dxp.Forms.Data.InformationDesigner.Cache;
-using Elteno.Dxp.Data.Expressions.Preprocessing.Preprocessor.Dialog;
-using Elteno.Dxp.Data.Expressions.Preprocessing.Preprocessor.Sidebar;
 using Elteno.Dxp.Forms.Data.Transformations;
 using Elteno.Dxp.Forms.Data.Transformations.Common;
 using Elteno.Dxp.Forms.Framework.Layout;

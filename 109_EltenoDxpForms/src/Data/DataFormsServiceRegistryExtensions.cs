@@ -126,7 +126,7 @@ namespace Elteno.Dxp.Forms.Data
             // ViewRegistry is also dereferenced without a null check and must be registered before
             // this call.
             var viewRegistry = serviceProvider.GetService<ViewRegistry>();
-            viewRegistry.RegisterViewType(typeof(System.Windows.Forms.Form), typeof(TransformationPromptModel<PivotTransformation>), typeof(PivotDialog));
+            viewRegistry.RegisterViewType(typeof(System.Windows.Forms.Form), typeof(TransformationPromptModel<PivotTransformation>), typeof(Transformations.PivotDialog));
             viewRegistry.RegisterViewType(typeof(System.Windows.Forms.Form), typeof(TransformationPromptModel<ExcludeColumnsTransformation>), typeof(ExcludeColumnsDialog));
             viewRegistry.RegisterViewType(typeof(System.Windows.Forms.Form), typeof(TransformationPromptModel<AddCalculatedColumnTransformation>), typeof(AddCalculatedColumnDialog));
             viewRegistry.RegisterViewType(typeof(System.Windows.Forms.Form), typeof(TransformationPromptModel<FilterRowsTransformation>), typeof(FilterRowsTransformationDialog));

@@ -556,7 +556,7 @@ namespace Elteno.Dxp.Forms.Data
 				{
 					this.expression.SampleValue = newSampleValue.Value != null
 								? this.formatter.Format(newSampleValue.Value)
-								: this.formatter.FormatInvalid();
+								: this.formatter.FormatInvalid(null);
 				}
 			}
 
@@ -854,7 +854,7 @@ namespace Elteno.Dxp.Forms.Data
 				{
 					this.expression.SampleValue = this.sampleValue.Value != null
 						? this.formatter.Format(this.sampleValue.Value)
-						: this.formatter.FormatInvalid();
+						: this.formatter.FormatInvalid(null);
 				}
 				else
 				{

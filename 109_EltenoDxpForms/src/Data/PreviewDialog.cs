@@ -94,7 +94,7 @@ namespace Elteno.Dxp.Forms.Data
 						}
 					}
 					catch (OperationCanceledException) { }
-					catch (Framework.ApplicationModel.CanceledException) { }
+					catch (Elteno.Dxp.Framework.ApplicationModel.CanceledException) { }
 
 					// A handle that was never created or a form already disposed means no one can
 					// receive the result, so the rows are released here; Invoke would fail without

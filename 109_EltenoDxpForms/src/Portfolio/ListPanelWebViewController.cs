@@ -315,7 +315,7 @@ namespace Elteno.Dxp.Forms.Portfolio
 
 		private static ListLogic CreateListLogicModel(IEnumerable<PortfolioList> selectedLists)
 		{
-			return new ListLogic(ListLogicOperation.Union)
+			return new ListLogic(ListLogicOperation.Or)
 			{
 				SelectedLists = selectedLists,
 				ListName = Resources.DefaultNewListLogicListName
@@ -882,7 +882,7 @@ namespace Elteno.Dxp.Forms.Portfolio
 				}
 			}
 
-			var returnValue = controller.Portfolio;
+			PortfolioList returnValue = controller.Portfolio;
 			// Only indexes below the shortest path length are compared, so path[i] is valid for
 			// every path.
 			for (var i = 0; i < shortest; i++)
@@ -1008,7 +1008,7 @@ namespace Elteno.Dxp.Forms.Portfolio
 		private bool GetValueListFromMarked(out ListFromMarked listFromMarked)
 		{
 			listFromMarked = null;
-			if (portfolioService.PromptForListFromMarked(ref listFromMarked) != PromptResult.Ok)
+			if (portfolioService.PromptForListFromMarked(out listFromMarked) != PromptResult.Ok)
 			{
 				return false;
 			}
@@ -1070,7 +1070,7 @@ namespace Elteno.Dxp.Forms.Portfolio
 			{
 				return;
 			}
-			var list = controller.Portfolio;
+			PortfolioList list = controller.Portfolio;
 			if (selectedLists.Count != 0)
 			{
 				list = FindCommonAncestor(selectedLists);

@@ -1362,7 +1362,7 @@ namespace Elteno.Dxp.Forms.Visuals
 					if (this.IsHierarchy && qualifiedName != null)
 					{
 						// A hierarchy entry starts at prune level 0.
-						return PlotExpressionParsed.PrunedHierarchyLevelCategorical(qualifiedName.Name, 0);
+						return PlotExpressionParsed.PrunedHierarchyLevelCategorical(qualifiedName.Name, 0, null);
 					}
 					if (this.IsColumnNames)
 					{

@@ -6,7 +6,7 @@ namespace Elteno.Dxp.Forms.Visuals
 	using System.Drawing;
 	using System.Windows.Forms;
 	using Internal;
-	using Framework.Drawing;
+	using Elteno.Dxp.Framework.Drawing;
 	using Elteno.Dxp.Forms.Visuals.Coloring;
 	using Elteno.Dxp.Forms.Properties;
 

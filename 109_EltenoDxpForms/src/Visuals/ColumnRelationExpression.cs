@@ -103,14 +103,14 @@ namespace Elteno.Dxp.Forms.Visuals
 
 			private static readonly HashSet<string> InvalidSections = new HashSet<string>(System.StringComparer.OrdinalIgnoreCase)
 			{
-				Sections.Operators,
-				Sections.BinningFunctions,
-				Sections.StatisticalFunctions,
-				Sections.MathFunctions,
-				Sections.LogicalFunctions,
-				Sections.RankingFunctions,
-				Sections.PropertyFunctions,
-				Sections.SpatialFunctions,
+				Elteno.Dxp.Data.Computations.Sections.Operators,
+				Elteno.Dxp.Data.Computations.Sections.BinningFunctions,
+				Elteno.Dxp.Data.Computations.Sections.StatisticalFunctions,
+				Elteno.Dxp.Data.Computations.Sections.MathFunctions,
+				Elteno.Dxp.Data.Computations.Sections.LogicalFunctions,
+				Elteno.Dxp.Data.Computations.Sections.RankingFunctions,
+				Elteno.Dxp.Data.Computations.Sections.PropertyFunctions,
+				Elteno.Dxp.Data.Computations.Sections.SpatialFunctions,
 			};
 
 			/// <summary>

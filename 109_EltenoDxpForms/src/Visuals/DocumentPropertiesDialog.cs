@@ -778,10 +778,10 @@ namespace Elteno.Dxp.Forms.Visuals
 			{
 				libraryUrlTextBox.Enabled = false;
 				libraryUrlTextBox.Text = Properties.Resources.DocumentPropertiesDialog_NotSavedAsLibraryItem;
-				libraryUrlTextBox.Font = new Font(libraryUrlTextBox.Font.FontFamily, libraryUrlTextBox.Font.Size, FontStyle.Italic);
+				libraryUrlTextBox.Font = new Font(libraryUrlTextBox.Font.FontFamily, libraryUrlTextBox.Font.Size, System.Drawing.FontStyle.Italic);
 				webPlayerUrlTextBox.Enabled = false;
 				webPlayerUrlTextBox.Text = Properties.Resources.DocumentPropertiesDialog_NotSavedAsLibraryItem;
-				webPlayerUrlTextBox.Font = new Font(webPlayerUrlTextBox.Font.FontFamily, webPlayerUrlTextBox.Font.Size, FontStyle.Italic);
+				webPlayerUrlTextBox.Font = new Font(webPlayerUrlTextBox.Font.FontFamily, webPlayerUrlTextBox.Font.Size, System.Drawing.FontStyle.Italic);
 				return;
 			}
 			if (connectivity == null || ! connectivity.IsOnline)

@@ -40,7 +40,7 @@ namespace Elteno.Dxp.Forms.Visuals
 					ColorAxis colorAxis = scaleAxis.Context.GetService<ColorAxis>();
 					if (colorAxis != null && colorAxis.PlotExpression.IsSingleColumnNamesLevel)
 					{
-						key = new CategoryKey(match.CreateExpression().GetDisplayName(null));
+						key = new CategoryKey(match.CreateExpression().GetDisplayName(null, false));
 						if (scaleAxis.IndividualScalingMode == IndividualScalingMode.Color)
 						{
 							// With scaling by color, the key is swapped for the scale dock found
@@ -59,11 +59,11 @@ namespace Elteno.Dxp.Forms.Visuals
 						TrellisMode mode = guts.TrellisMode;
 						if (mode == TrellisMode.Simple && guts.PanelAxis.PlotExpression.IsSingleColumnNamesLevel)
 						{
-							key = new CategoryKey(match.CreateExpression().GetDisplayName(null));
+							key = new CategoryKey(match.CreateExpression().GetDisplayName(null, false));
 						}
 						else if (mode == TrellisMode.Advanced)
 						{
-							string columnName = match.CreateExpression().GetDisplayName(null);
+							string columnName = match.CreateExpression().GetDisplayName(null, false);
 							List<Axis> axes = new List<Axis>();
 							axes.Add(guts.RowAxis);
 							axes.Add(guts.ColumnAxis);

@@ -219,7 +219,7 @@ namespace Elteno.Dxp.Forms.Visuals
 			externalEventManager = new ExternalEventManager();
 			// A dock change only reshuffles the keys already held, so it remaps the current result
 			// instead of recomputing it.
-			externalEventManager.AddEventHandler(this.UpdateListViews, Trigger.CreatePropertyTrigger(this.scaleAxis.Scale, Scale.PropertyNames.Dock));
+			externalEventManager.AddEventHandler(this.UpdateListViews, Trigger.CreatePropertyTrigger(this.scaleAxis.Scale, Elteno.Dxp.Application.Visuals.Scale.PropertyNames.Dock));
 			// A user color change leaves the categories alone and only needs the color cells
 			// repainted.
 			externalEventManager.AddEventHandler(this.InvalidateListViews, Trigger.CreateSubTreeTrigger(colorAxis, typeof(CategoricalColorRule), CategoricalColorRule.PropertyNames.UserSetColors));

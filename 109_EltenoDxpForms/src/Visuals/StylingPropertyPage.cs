@@ -46,7 +46,7 @@ namespace Elteno.Dxp.Forms.Visuals
 			var document = ((DocumentNode)this.visual).Context.GetAncestor<Document>();
 
 			this.styleTextBox.SyntaxHighlightLanguage = ScintillaTextBox.Language.StyleSheet;
-			StyleSheetLexer lexer = this.styleTextBox.StyleSheetLexer;
+			Elteno.Dxp.Forms.Scintilla.StyleSheetLexer lexer = this.styleTextBox.StyleSheetLexer;
 			if (lexer != null)
 			{
 				lexer.SetContext(visual.StyleOverrides.StyleSheet, ContainmentModel.Visual);
@@ -58,7 +58,7 @@ namespace Elteno.Dxp.Forms.Visuals
 			this.styleTextBox.ScrollBars = ScrollBars.Both;
 			this.styleTextBox.SelectionBackColor = Color.LightSteelBlue;
 			this.styleTextBox.SelectionForeColor = Color.Black;
-			this.styleTextBox.BorderStyle = BorderStyle.FixedSingle;
+			this.styleTextBox.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
 			this.styleTextBox.ShowLineNumbers = true;
 			this.styleTextBox.KeyDown += this.StyleTextBox_KeyDown;
 			// Attached before UpdateControls so that its text assignment also sets the status
@@ -107,7 +107,7 @@ namespace Elteno.Dxp.Forms.Visuals
 					this.visual.StyleOverrides.StyleSheetText = this.styleTextBox.Text;
 				});
 
-			StyleSheetLexer lexer = this.styleTextBox.StyleSheetLexer;
+			Elteno.Dxp.Forms.Scintilla.StyleSheetLexer lexer = this.styleTextBox.StyleSheetLexer;
 			if (lexer != null)
 			{
 				// Points highlighting at the style sheet that the transaction just committed.

@@ -277,7 +277,7 @@ namespace Elteno.Dxp.Forms.Visuals
 
             // The 3D scatter plot web control and export view are registered through dedicated
             // registry methods instead of RegisterViewType.
-            viewRegistry.RegisterScatterPlot3DWebControl(typeof(ScatterPlot3DWebControl));
+            viewRegistry.RegisterScatterPlot3DWebControl(typeof(Elteno.Dxp.Forms.WebView.ScatterPlot3DWebControl));
             viewRegistry.RegisterScatterPlot3DExportControl(
                 typeof(TrellisVisualizationExportView));
 

@@ -137,7 +137,7 @@ namespace Elteno.Dxp.Forms.WebView
 				new FontSettings(Resources.VisualizationLabelsFontSettingsName, Model, CombinationChart.PropertyNames.LabelFont),
 				new FontSettings(Resources.TrellisHeadersFontSettingsName, Model.Trellis, Trellis.PropertyNames.HeaderFont),
 				new FontSettings(Resources.LegendLabelsFontSettingsName, Model.Legend, Legend.PropertyNames.Font),
-				new FontSettings(Resources.CurvesLabelsFontSettingsName, Model.FittingModels, FittingModels.FittingModelCollection.PropertyNames.LabelFont),
+				new FontSettings(Resources.CurvesLabelsFontSettingsName, Model.FittingModels, global::Elteno.Dxp.Application.Visuals.FittingModels.FittingModelCollection.PropertyNames.LabelFont),
 				new FontSettings(Resources.DescriptionFontSettingsName, Model, Visualization.PropertyNames.DescriptionFont),
 				new FontSettings(Resources.LimitingMarkingsEmptyMessageFontSettingsName, Model.Data, VisualizationData.PropertyNames.LimitingMarkingsEmptyMessageFont)
 			}, "113026", Model));

@@ -173,7 +173,7 @@ namespace Elteno.Dxp.Forms.WebView
                 // rendered.
                 if (View.TryGetClickedCell(out var cell))
                 {
-                    var cellType = CrossTableCell.Type.Blank;
+                    var cellType = CrossTableCell.Type.None;
                     // The lambda writes to cellType; the check below assumes the callback has
                     // already run by the time it returns.
                     View.ExecuteOnLatestRenderResult(plot => { cellType = GetCrossTableCellType(plot, cell.RowIndex, cell.ColumnIndex); });
@@ -193,7 +193,7 @@ namespace Elteno.Dxp.Forms.WebView
 
         private static CrossTableCell.Type GetCrossTableCellType(CrossTablePlot plot, int rowIndex, int columnIndex)
         {
-            var cellType = CrossTableCell.Type.Blank;
+            var cellType = CrossTableCell.Type.None;
             if (plot.CellMap.IsHeader(rowIndex, columnIndex))
             {
                 // Header cells get their type from the cell map; non-header cells count as
@@ -266,7 +266,7 @@ namespace Elteno.Dxp.Forms.WebView
             var measureValueColumns = Model.GetMeasureColumns();
             CategoryKey categoryKey;
             // For an Empty cell no adapter is built and only the properties item can appear.
-            if (cellType != CrossTableCell.Type.Empty)
+            if (cellType != CrossTableCell.Type.None)
             {
                 // With a single measure, a header cell is keyed by its own text and a value cell
                 // by the measure's display name.

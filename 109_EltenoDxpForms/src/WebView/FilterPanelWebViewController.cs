@@ -440,7 +440,7 @@ namespace Elteno.Dxp.Forms.WebView
 				resetAllFiltersInGroupToolStripMenuItem.Text = Elteno.Dxp.Forms.Properties.Resources.FilterPanelGroupHeaderContextMenu_ResetAllFilters;
 				resetAllFiltersInGroupToolStripMenuItem.Click += delegate
 				{
-					AnalysisApplication.LogAction(AnalysisAction.FilterReset, true, null, null, "FilterPanel");
+					AnalysisApplication.LogAction(AnalysisAction.ResetFilter, true, null, null, "FilterPanel");
 					// Resets every filter in the current scheme, not just the ones in this group.
 					FilterSubGroup.Container.FilteringSchemeReference.ResetAllFilters();
 				};
@@ -697,7 +697,7 @@ namespace Elteno.Dxp.Forms.WebView
 						includeNonMatchingRelatedRows.Click += RelatedRowsMenuItemClick;
 
 						ToolStripMenuItem onlyMatchingRelatedRows = new ToolStripMenuItem(Elteno.Dxp.Forms.Properties.Resources.RelatedRowsPropagation_OnlyMatching);
-						onlyMatchingRelatedRows.Tag = new RelatedRows(tableName, RelatedRowsPropagation.StrictlyInclusive);
+						onlyMatchingRelatedRows.Tag = new RelatedRows(tableName, RelatedRowsPropagation.OnlyMatching);
 						onlyMatchingRelatedRows.Click += RelatedRowsMenuItemClick;
 
 						// Exactly one of the three options is checked to match the current
@@ -710,7 +710,7 @@ namespace Elteno.Dxp.Forms.WebView
 						{
 							includeNonMatchingRelatedRows.Checked = true;
 						}
-						else if (propagation == RelatedRowsPropagation.StrictlyInclusive)
+						else if (propagation == RelatedRowsPropagation.OnlyMatching)
 						{
 							onlyMatchingRelatedRows.Checked = true;
 						}
@@ -843,7 +843,7 @@ namespace Elteno.Dxp.Forms.WebView
 				resetFilterForDataTableToolStripMenuItem.Text = Elteno.Dxp.Forms.Properties.Resources.FilterPanelTableGroupMenu_ResetFiltersForDataTable;
 				resetFilterForDataTableToolStripMenuItem.Click += delegate
 				{
-					AnalysisApplication.LogAction(AnalysisAction.FilterReset, true, null, null, "FilterPanel");
+					AnalysisApplication.LogAction(AnalysisAction.ResetFilter, true, null, null, "FilterPanel");
 					TableGroup.FilterCollectionReference.ResetAllFilters();
 				};
 				// Enabled only when this table's filters actually exclude rows.
@@ -853,7 +853,7 @@ namespace Elteno.Dxp.Forms.WebView
 				resetAllFilterForDataTableToolStripMenuItem.Text = Elteno.Dxp.Forms.Properties.Resources.FilterPanelTableGroupMenu_ResetAllFilters;
 				resetAllFilterForDataTableToolStripMenuItem.Click += delegate
 				{
-					AnalysisApplication.LogAction(AnalysisAction.FilterReset, true, null, null, "FilterPanel");
+					AnalysisApplication.LogAction(AnalysisAction.ResetFilter, true, null, null, "FilterPanel");
 					TableGroup.Panel.FilteringSchemeReference.ResetAllFilters();
 				};
 				// Enabled when any table in the current scheme has rows filtered out.

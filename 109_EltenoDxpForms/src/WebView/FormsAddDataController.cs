@@ -259,7 +259,7 @@ namespace Elteno.Dxp.Forms.WebView
             try
             {
                 // Any clipboard read failure is reported to the user and ends the paste.
-                dataSourceObject = ClipboardImportManager.GetClipboardObject(false, DocumentTypes.Any, addDataEngine.ServiceProvider);
+                dataSourceObject = ClipboardImportManager.GetClipboardObject(false, DocumentTypes.All, addDataEngine.ServiceProvider);
             }
             catch (Exception ex)
             {

@@ -1,3 +1,4 @@
+using Elteno.Dxp.Forms.Menu;
 using System.Collections.Generic;
 using System.Linq;
 using Elteno.Dxp.Data.Access.AddData;

@@ -332,7 +332,7 @@ namespace Elteno.Dxp.Forms.WebView
 				form.FormBorderStyle = FormBorderStyle.None;
 				form.WindowState = FormWindowState.Maximized;
 				isFullScreenMode = true;
-				AnalysisApplication.LogAction(AnalysisAction.SetFullScreenMode, true);
+				AnalysisApplication.LogAction(AnalysisAction.FullScreen, true);
 			}
 			else
 			{
@@ -352,9 +352,9 @@ namespace Elteno.Dxp.Forms.WebView
 
 		public void PerformActionAfterSave(LibraryEntry entry, SaveAction action, bool savedWithNewName)
 		{
-			if (action == SaveAction.SaveAs || action == SaveAction.SaveCopyAs)
+			if (action == SaveAction.SaveAs || action == SaveAction.SaveCopy)
 			{
-				using (var dialog = new Application.Library.PublishingResultsDistributionDialog(action == SaveAction.SaveCopyAs ? Properties.Resources.LibrarySaveCopyTitle : Properties.Resources.LibrarySaveAsTitle, this.RequireService<InternalLibraryManager>(), entry))
+				using (var dialog = new Application.Library.PublishingResultsDistributionDialog(action == SaveAction.SaveCopy ? Properties.Resources.LibrarySaveCopyTitle : Properties.Resources.LibrarySaveAsTitle, this.RequireService<InternalLibraryManager>(), entry))
 				{
 					dialog.ShowDialog();
 				}
@@ -879,7 +879,7 @@ namespace Elteno.Dxp.Forms.WebView
 				return;
 			}
 
-			if (!JsonBundle.Deserialize(json).TryGet("trellisAxisType", out var value))
+			if (!JsonBundle.Deserialize(json).TryGet("trellisAxisType", out string value))
 			{
 				return;
 			}
@@ -893,10 +893,10 @@ namespace Elteno.Dxp.Forms.WebView
 			// call without showing a dialog.
 			TrellisAxis axis = trellisAxisType switch
 			{
-				AxisTrayKey.TrellisXPanel => visualization.Trellis.PanelAxis,
-				AxisTrayKey.TrellisY => visualization.Trellis.RowAxis,
-				AxisTrayKey.TrellisX => visualization.Trellis.ColumnAxis,
-				AxisTrayKey.TrellisY2 => visualization.Trellis.PageAxis,
+				AxisTrayKey.TrellisPanel => visualization.Trellis.PanelAxis,
+				AxisTrayKey.TrellisRow => visualization.Trellis.RowAxis,
+				AxisTrayKey.TrellisColumn => visualization.Trellis.ColumnAxis,
+				AxisTrayKey.TrellisPage => visualization.Trellis.PageAxis,
 				_ => null,
 			};
 
@@ -924,7 +924,7 @@ namespace Elteno.Dxp.Forms.WebView
 				return;
 			}
 
-			if (!JsonBundle.Deserialize(json).TryGet("kpiAxisType", out var value))
+			if (!JsonBundle.Deserialize(json).TryGet("kpiAxisType", out string value))
 			{
 				return;
 			}
@@ -936,7 +936,7 @@ namespace Elteno.Dxp.Forms.WebView
 
 			Axis axis = kpiAxisType switch
 			{
-				KpiAxisType.X => kpi.XAxis,
+				KpiAxisType.Time => kpi.XAxis,
 				KpiAxisType.Tile => kpi.TileAxis,
 				_ => null,
 			};
@@ -964,7 +964,7 @@ namespace Elteno.Dxp.Forms.WebView
 				return;
 			}
 
-			if (!JsonBundle.Deserialize(json).TryGet("scaleAxisType", out var value))
+			if (!JsonBundle.Deserialize(json).TryGet("scaleAxisType", out string value))
 			{
 				return;
 			}
@@ -978,11 +978,11 @@ namespace Elteno.Dxp.Forms.WebView
 			// XY chart gives null, and no dialog is shown.
 			ScaleAxisBase axis = scaleAxisType switch
 			{
-				ScaleAxisType.X => isXyChart ? ((IXyAxes) visualization).XAxis : null,
-				ScaleAxisType.Y => isXyChart ? ((IXyAxes) visualization).YAxis : null,
-				ScaleAxisType.X_3D => is3dChart ? ((ScatterPlot3D) visualization).XAxis : null,
-				ScaleAxisType.Y_3D => is3dChart ? ((ScatterPlot3D) visualization).YAxis : null,
-				ScaleAxisType.Z_3D => is3dChart ? ((ScatterPlot3D) visualization).ZAxis : null,
+				ScaleAxisType.ScaleAxisX => isXyChart ? ((IXyAxes) visualization).XAxis : null,
+				ScaleAxisType.ScaleAxisY => isXyChart ? ((IXyAxes) visualization).YAxis : null,
+				ScaleAxisType.ScaleAxis3DX => is3dChart ? ((ScatterPlot3D) visualization).XAxis : null,
+				ScaleAxisType.ScaleAxis3DY => is3dChart ? ((ScatterPlot3D) visualization).YAxis : null,
+				ScaleAxisType.ScaleAxis3DZ => is3dChart ? ((ScatterPlot3D) visualization).ZAxis : null,
 				_ => null,
 			};
 
@@ -1165,7 +1165,7 @@ namespace Elteno.Dxp.Forms.WebView
 				ToolStripMenuItem newPage = new ToolStripMenuItem(Properties.Resources.MainFormNewPage) { Enabled = true };
 				newPage.Click += (sender, args) =>
 				{
-					AnalysisApplication.LogAction(AnalysisAction.AddPage, true, contextInfo: "ContextMenu");
+					AnalysisApplication.LogAction(AnalysisAction.CreatePage, true, arg6: "ContextMenu");
 					UserActions.AddNewPage(document, page, true);
 				};
 				menuItemsCollection.Add(newPage);
@@ -1205,7 +1205,7 @@ namespace Elteno.Dxp.Forms.WebView
 						pageCollection.Move(pageCollection.Count - 1, originalIndex + 1);
 					});
 
-					AnalysisApplication.LogAction(AnalysisAction.DuplicatePage, true, contextInfo: "ContextMenu", location: page.Title);
+					AnalysisApplication.LogAction(AnalysisAction.DuplicatePage, true, arg6: "ContextMenu", arg1: page.Title);
 				};
 				menuItemsCollection.Add(duplicatePageMenuItem);
 
@@ -1220,10 +1220,10 @@ namespace Elteno.Dxp.Forms.WebView
 				hideShowPageItem.Click += (sender, args) =>
 				{
 					AnalysisApplication.LogAction(
-						page.Visible ? AnalysisAction.TangentPageTabContextMenuHide : AnalysisAction.TangentPageTabContextMenuUnhide,
+						page.Visible ? AnalysisAction.HidePage : AnalysisAction.ShowPage,
 						true,
-						contextInfo: "contextMenu",
-						location: page.Title);
+						arg6: "contextMenu",
+						arg1: page.Title);
 					page.Visible = !page.Visible;
 				};
 				menuItemsCollection.Add(hideShowPageItem);
@@ -1260,7 +1260,7 @@ namespace Elteno.Dxp.Forms.WebView
 				ToolStripMenuItem delete = new ToolStripMenuItem(Properties.Resources.PageTabContextMenuDeletePage) { Enabled = true };
 				delete.Click += (sender, args) =>
 				{
-					AnalysisApplication.LogAction(AnalysisAction.DeletePage, true, contextInfo: "ContextMenu", location: page.Title);
+					AnalysisApplication.LogAction(AnalysisAction.DeletePage, true, arg6: "ContextMenu", arg1: page.Title);
 					analysisApplication.Document.Pages.Remove(page);
 				};
 				menuItemsCollection.Add(delete);
@@ -1319,7 +1319,7 @@ namespace Elteno.Dxp.Forms.WebView
 				pageNavTabs.Click += (sender, args) =>
 				{
 					document.PageManager.NavigationMode = PageNavigationMode.Tabs;
-					AnalysisApplication.LogAction(AnalysisAction.ChangePageNavigationMode, true, location: "titledTabs", contextInfo: "contextMenu");
+					AnalysisApplication.LogAction(AnalysisAction.PageNavigationMode, true, arg1: "titledTabs", arg6: "contextMenu");
 				};
 				pageNavigationItems.Add(pageNavTabs);
 
@@ -1331,7 +1331,7 @@ namespace Elteno.Dxp.Forms.WebView
 				pageNavStep.Click += (sender, args) =>
 				{
 					document.PageManager.NavigationMode = PageNavigationMode.Links;
-					AnalysisApplication.LogAction(AnalysisAction.ChangePageNavigationMode, true, location: "stepByStep", contextInfo: "contextMenu");
+					AnalysisApplication.LogAction(AnalysisAction.PageNavigationMode, true, arg1: "stepByStep", arg6: "contextMenu");
 				};
 				pageNavigationItems.Add(pageNavStep);
 
@@ -1343,7 +1343,7 @@ namespace Elteno.Dxp.Forms.WebView
 				pageNavArrows.Click += (sender, args) =>
 				{
 					document.PageManager.NavigationMode = PageNavigationMode.History;
-					AnalysisApplication.LogAction(AnalysisAction.ChangePageNavigationMode, true, location: "historyArrows", contextInfo: "contextMenu");
+					AnalysisApplication.LogAction(AnalysisAction.PageNavigationMode, true, arg1: "historyArrows", arg6: "contextMenu");
 				};
 				pageNavigationItems.Add(pageNavArrows);
 
@@ -1355,7 +1355,7 @@ namespace Elteno.Dxp.Forms.WebView
 				pageNavOff.Click += (sender, args) =>
 				{
 					document.PageManager.NavigationMode = PageNavigationMode.Off;
-					AnalysisApplication.LogAction(AnalysisAction.ChangePageNavigationMode, true, location: "off", contextInfo: "contextMenu");
+					AnalysisApplication.LogAction(AnalysisAction.PageNavigationMode, true, arg1: "off", arg6: "contextMenu");
 				};
 				pageNavigationItems.Add(pageNavOff);
 
@@ -1371,10 +1371,10 @@ namespace Elteno.Dxp.Forms.WebView
 				{
 					document.PageManager.NavBarOnTop = !document.PageManager.NavBarOnTop;
 					AnalysisApplication.LogAction(
-						AnalysisAction.SetNavigationBarPosition,
+						AnalysisAction.PageNavigation,
 						true,
-						location: document.PageManager.NavBarOnTop ? "top" : "bottom",
-						contextInfo: "contextMenu");
+						arg1: document.PageManager.NavBarOnTop ? "top" : "bottom",
+						arg6: "contextMenu");
 				};
 				pageNavigationItems.Add(moveNavBarOnTop);
 
@@ -1387,10 +1387,10 @@ namespace Elteno.Dxp.Forms.WebView
 				{
 					document.PageManager.StatusBarOnTop = !document.PageManager.StatusBarOnTop;
 					AnalysisApplication.LogAction(
-						AnalysisAction.SetStatusBarPosition,
+						AnalysisAction.StatusBar,
 						true,
-						location: document.PageManager.StatusBarOnTop ? "top" : "bottom",
-						contextInfo: "contextMenu");
+						arg1: document.PageManager.StatusBarOnTop ? "top" : "bottom",
+						arg6: "contextMenu");
 				};
 				pageNavigationItems.Add(moveStatusBarOnTop);
 			}
@@ -1662,8 +1662,8 @@ namespace Elteno.Dxp.Forms.WebView
 
 			try
 			{
-				LibraryEntry folder = internalLibraryManager.GetEntry(folderId, LibraryEntry.Fields.Title | LibraryEntry.Fields.Description | LibraryEntry.Fields.Permissions | LibraryEntry.Fields.IsFolder);
-				LibraryEntry parentFolder = internalLibraryManager.GetEntry(parentFolderId, LibraryEntry.Fields.Title | LibraryEntry.Fields.Description | LibraryEntry.Fields.Permissions | LibraryEntry.Fields.IsFolder);
+				LibraryEntry folder = internalLibraryManager.GetEntry(folderId, LibraryEntry.Fields.Title | LibraryEntry.Fields.Description | LibraryEntry.Fields.Permissions | LibraryEntry.Fields.Type);
+				LibraryEntry parentFolder = internalLibraryManager.GetEntry(parentFolderId, LibraryEntry.Fields.Title | LibraryEntry.Fields.Description | LibraryEntry.Fields.Permissions | LibraryEntry.Fields.Type);
 
 				using (var dialog = new Forms.Application.Library.EditLibraryPropertiesDialog(internalLibraryManager, parentFolder, folder))
 				{
@@ -1699,7 +1699,7 @@ namespace Elteno.Dxp.Forms.WebView
 
 			LibraryManager libraryManager = this.GetService<LibraryManager>();
 			InternalLibraryManager internalLibrayManager = libraryManager.InternalLibraryManager;
-			LibraryEntry currentFolder = internalLibrayManager.GetEntry(folderId, LibraryEntry.Fields.Title | LibraryEntry.Fields.Description | LibraryEntry.Fields.Permissions | LibraryEntry.Fields.IsFolder);
+			LibraryEntry currentFolder = internalLibrayManager.GetEntry(folderId, LibraryEntry.Fields.Title | LibraryEntry.Fields.Description | LibraryEntry.Fields.Permissions | LibraryEntry.Fields.Type);
 
 			bool hasModifyRights = false;
 			bool canceled = false;
@@ -1723,7 +1723,7 @@ namespace Elteno.Dxp.Forms.WebView
 				// When the folder entry carries a content type id, its own permissions are used.
 				// Otherwise they are fetched again with that field requested, and they stay None
 				// if the lookup returns nothing.
-				if (currentFolder.HasField(LibraryEntry.Fields.ContentTypeId))
+				if (currentFolder.HasField(LibraryEntry.Fields.ItemType))
 				{
 					userEntry = currentFolder.Permissions;
 				}
@@ -1733,7 +1733,7 @@ namespace Elteno.Dxp.Forms.WebView
 
 					Forms.Application.Library.LibraryUtilities.ExecuteLibraryOperation(() =>
 					{
-						parent = internalLibrayManager.TryGetEntry(currentFolder.Id, LibraryEntry.Fields.ContentTypeId);
+						parent = internalLibrayManager.TryGetEntry(currentFolder.Id, LibraryEntry.Fields.ItemType);
 					});
 					if (parent != null)
 					{
@@ -2059,7 +2059,7 @@ namespace Elteno.Dxp.Forms.WebView
 
 			// Prompt for confirmation
 			MessageBoxPromptModel promptModel = new MessageBoxPromptModel(errorMessage, Forms.Properties.Resources.ProgressTitle_ExportData, MessageBoxPromptModel.MessageBoxButtons.YesNo);
-			if (webAnalysis.AnalysisApplication.GetService<PromptService>().Prompt(promptModel) != PromptResult.Yes)
+			if (webAnalysis.AnalysisApplication.GetService<PromptService>().Prompt(promptModel) != PromptResult.Ok)
 			{
 				// Declining the prompt throws a cancel exception so the export stops. When neither
 				// limit is exceeded, the method returns without asking.

@@ -1,3 +1,5 @@
+using Elteno.Dxp.Framework.Services;
+using Elteno.Dxp.Application.Visuals.Styles;
 namespace Elteno.Dxp.Forms.WebView
 {
     using System;
@@ -405,7 +407,7 @@ namespace Elteno.Dxp.Forms.WebView
 
                 // When the client is offline the raw library message is replaced by a localized
                 // offline text, while the original exception is still logged.
-                if (ex.FaultCode == LibraryExceptionFaultCode.ClientOffline)
+                if (ex.FaultCode == LibraryExceptionFaultCode.ClientIsOffline)
                 {
                     message = Resources.LibraryClientOfflineMessage;
                 }
@@ -473,7 +475,7 @@ namespace Elteno.Dxp.Forms.WebView
             Visual visual = document?.ActiveVisualReference;
             if (visual != null && !(visual.InternalContent is VisualStandIn))
             {
-                AnalysisApplication.LogAction(applicationAction: AnalysisAction.VisualizationDuplicate, usedMenuItem: true, contentType: visual.TypeId.Name, contentTitle: visual.Title);
+                AnalysisApplication.LogAction(action: AnalysisAction.DuplicateVisualization, success: true, arg1: visual.TypeId.Name, arg2: visual.Title);
                 document.ActivePageReference?.Visuals.AddDuplicate(visual);
             }
         }
@@ -727,7 +729,7 @@ namespace Elteno.Dxp.Forms.WebView
             }
 
             // The filter lists document file types known to the user-level persistence manager.
-            string filter = LoadFileHelper.GetFileExtensionFilter(DocumentTypes.Document, true, document.Context.GetService<UserLevelPersistenceManager>());
+            string filter = LoadFileHelper.GetFileExtensionFilter(DocumentTypes.Analysis, true, document.Context.GetService<UserLevelPersistenceManager>());
 
             LoadFileHelper.LoadFile(Resources.ImportThemeFromEltenoAnalysisFile, filter, null, null, null, (paramteres) =>
               {
@@ -749,7 +751,7 @@ namespace Elteno.Dxp.Forms.WebView
                 // The open dialog is restricted to analysis items, because themes are read only
                 // from analysis files.
                 List<InternalLibraryItemType> itemTypeFilter = new List<InternalLibraryItemType>();
-                itemTypeFilter.Add(InternalLibraryItemType.Get(InternalLibraryItemType.KnownType.EltenoAnalysis));
+                itemTypeFilter.Add(InternalLibraryItemType.Get(InternalLibraryItemType.KnownType.AnalysisDxp));
 
                 InternalLibraryManager libraryManager = document.Context.GetService<InternalLibraryManager>();
                 InternalInformationModelManager informationModelManager = document.Context.GetService<InternalInformationModelManager>();
@@ -774,7 +776,7 @@ namespace Elteno.Dxp.Forms.WebView
                     LibraryEntry entry = dialog.SelectedEntries[0];
                     // The type is checked again after selection, so an entry of another type is
                     // ignored even if the dialog allowed it.
-                    if (entry.ItemType.Type != InternalLibraryItemType.KnownType.EltenoAnalysis)
+                    if (entry.ItemType.Type != InternalLibraryItemType.KnownType.AnalysisDxp)
                     {
                         return;
                     }
@@ -802,7 +804,7 @@ namespace Elteno.Dxp.Forms.WebView
                 string label = Localization.Format(Resources.AdminFailedActionStartForm, Resources.LibraryTitle);
                 string message = ex.Message;
 
-                if (ex.FaultCode == LibraryExceptionFaultCode.ClientOffline)
+                if (ex.FaultCode == LibraryExceptionFaultCode.ClientIsOffline)
                 {
                     message = Resources.LibraryClientOfflineMessage;
                 }

@@ -279,8 +279,8 @@ namespace Elteno.Dxp.Forms.WebView
                         // Pending requests are reported as Busy. QueueEmptied later sends
                         // Initialized once they are processed.
                         WebAnalysisStatus status = this.requestQueue.Count > 0
-                            ? WebAnalysisStatus.Busy
-                            : WebAnalysisStatus.Initialized;
+                            ? WebAnalysisStatus.Executing
+                            : WebAnalysisStatus.Idle;
                         JsonBundle data = CreateResponse(status, changes);
                         this.WebSocketSend(
                             "wc",
@@ -516,11 +516,11 @@ namespace Elteno.Dxp.Forms.WebView
         {
             // This is only needed when the last status sent was Busy. A pending tree update will
             // report the status itself.
-            if (this.lastSentStatus == WebAnalysisStatus.Busy && !this.hasPendingUpdate)
+            if (this.lastSentStatus == WebAnalysisStatus.Executing && !this.hasPendingUpdate)
             {
-                var data = CreateResponse(WebAnalysisStatus.Initialized);
+                var data = CreateResponse(WebAnalysisStatus.Idle);
                 this.WebSocketSend("wc", data, null);
-                this.lastSentStatus = WebAnalysisStatus.Initialized;
+                this.lastSentStatus = WebAnalysisStatus.Idle;
             }
         }
 

@@ -399,7 +399,7 @@ namespace Elteno.Dxp.Forms.WebView
                         var result = renderer.WriteImageDataTo(tempStream);
                         // A failed render gives a null image instead of an exception, so callers
                         // must check the result.
-                        if (result == HtmlRenderResult.Failure)
+                        if (result == HtmlRenderResult.Failed)
                         {
                             return null;
                         }

@@ -267,24 +267,24 @@ namespace Elteno.Dxp.Forms.WebView
 			if ((object)context.PropertyName != null)
 			{
 				var propertyName = context.PropertyName;
-				if (propertyName.Name.EqualsOrdinal(Elteno.Dxp.Application.Properties.Resources.WebMapChartPlotIssuesLinkTextChangeCrs))
+				if (propertyName.Internals.Name.EqualsOrdinal(Elteno.Dxp.Application.Properties.Resources.WebMapChartPlotIssuesLinkTextChangeCrs))
 					if (layerVisualization != null)
 					{
 						context.TargetOwner = layerVisualization;
 						return Resources.DataPropertyDialogTitle;
 					}
-				if (propertyName.Name.EqualsOrdinal(Elteno.Dxp.Application.Properties.Resources.WebMapChartPlotIssuesLinkTextChangeProjectionReferenceSystem))
+				if (propertyName.Internals.Name.EqualsOrdinal(Elteno.Dxp.Application.Properties.Resources.WebMapChartPlotIssuesLinkTextChangeProjectionReferenceSystem))
 					if (targetNode is MapChart)
 					{
 						return Resources.AppearancePropertyDialogTitle;
 					}
-				if (propertyName.Name.EqualsOrdinal(Elteno.Dxp.Application.Properties.Resources.WebMarkerLayerConfigureMarkerPosition))
+				if (propertyName.Internals.Name.EqualsOrdinal(Elteno.Dxp.Application.Properties.Resources.WebMarkerLayerConfigureMarkerPosition))
 					if (layerVisualization != null)
 					{
 						context.TargetOwner = layerVisualization;
 						return Resources.PositionPropertyPageTitle;
 					}
-				if (propertyName.Name.EqualsOrdinal(Elteno.Dxp.Application.Properties.Resources.WebFeatureLayerConfigureGeocoding))
+				if (propertyName.Internals.Name.EqualsOrdinal(Elteno.Dxp.Application.Properties.Resources.WebFeatureLayerConfigureGeocoding))
 					if (layerVisualization != null)
 					{
 						context.TargetOwner = layerVisualization;

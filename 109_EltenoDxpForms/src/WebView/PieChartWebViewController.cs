@@ -1,3 +1,4 @@
+using Elteno.Dxp.Application.Visuals.Styles;
 using System.Collections.Generic;
 
 using Elteno.Dxp.Application.Visuals;

@@ -48,7 +48,7 @@ namespace Elteno.Dxp.Forms.WebView
 		/// <param name="e">event</param>
 		protected override void HandleRightClick(object sender, SummaryTableWebView.TableMouseClickEventArgs e)
 		{
-			ShowContextMenu(MousePosition, e.Cell);
+			ShowContextMenu(System.Windows.Forms.Control.MousePosition, e.Cell);
 		}
 
 		/// <summary>

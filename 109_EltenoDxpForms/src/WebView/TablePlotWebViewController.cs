@@ -36,7 +36,7 @@ namespace Elteno.Dxp.Forms.WebView
             // The stored point is reused when the menu closes, to clear the right-click highlight,
             // and when Replace values opens its popout.
             rightClick = e.Point;
-            ShowContextMenu(MousePosition, e.Cell);
+            ShowContextMenu(System.Windows.Forms.Control.MousePosition, e.Cell);
         }
         #endregion
 
@@ -92,7 +92,7 @@ namespace Elteno.Dxp.Forms.WebView
             {
                 // Tools are only offered for data cells; other cell types fall through to the base
                 // items alone.
-                if (cell.CellType == TableCellType.Cell)
+                if (cell.CellType == TableCellType.Value)
                 {
                     var toolContext = new TablePlotCellContext(Model, Model.TableColumns[cell.ColumnIndex], cell.DataValue);
 

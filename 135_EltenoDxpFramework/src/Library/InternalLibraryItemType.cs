@@ -559,7 +559,15 @@ namespace Elteno.Dxp.Framework.Library
 			/// <summary>A data source of the data services; no server label maps to it.</summary>
 			DataServicesDataSource = 41,
 			/// <summary>The input parameters of a data services data source; no server label maps to it.</summary>
-			DataServicesInputParameters = 42
+			DataServicesInputParameters = 42,
+			/// <summary>A data file of another format than the binary data format; no server label maps to it.</summary>
+			DataFile = 43,
+			/// <summary>A folder of library data; no server label maps to it, so <see cref="Get(KnownType)"/> returns null.</summary>
+			DataFolder = 44,
+			/// <summary>A mindset folder; no server label maps to it, so <see cref="Get(KnownType)"/> returns null.</summary>
+			MindsetFolder = 45,
+			/// <summary>A primary data share; no server label maps to it.</summary>
+			PrimaryDataShare = 46
 		}
 	}
 }

@@ -154,6 +154,21 @@ namespace Elteno.Dxp.Framework.Library
             Location = Path,
 
             /// <summary>
+            /// The item's preview: another name of <see cref="Preview"/>.
+            /// </summary>
+            ContentPreview = Preview,
+
+            /// <summary>
+            /// The items the item is associated with: another name of <see cref="Dependencies"/>.
+            /// </summary>
+            Associations = Dependencies,
+
+            /// <summary>
+            /// The ids of the items related to the item: another name of <see cref="Dependencies"/>.
+            /// </summary>
+            RelatedItemIds = Dependencies,
+
+            /// <summary>
             /// All fields except the favorite field
             /// </summary>
             All = Properties | Permissions | Dependencies | Path

@@ -56,6 +56,15 @@ namespace Elteno.Dxp.Framework.Properties {
         }
 
         /// <summary>
+        ///   Looks up a localized string similar to Library.
+        /// </summary>
+        internal static string LibraryRootTitle {
+            get {
+                return ResourceManager.GetString("LibraryRootTitle", resourceCulture);
+            }
+        }
+
+        /// <summary>
         ///   Looks up a localized string similar to About caption: {0}.
         /// </summary>
         internal static string AboutCaptionFormat {

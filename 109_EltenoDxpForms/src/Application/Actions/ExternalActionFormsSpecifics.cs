@@ -46,7 +46,7 @@ namespace Elteno.Dxp.Forms.Application.Actions
 
 			// A scalar parameter named after the input, restricted to the input's allowed data
 			// types.
-			var parameter = new InputParameter(input.Name, input.Name, ParameterType.Scalar, string.Empty, false, null, input.GetAllowedDataTypes());
+			var parameter = new InputParameter(input.Name, input.Name, ParameterType.Value, string.Empty, false, null, input.GetAllowedDataTypes());
 			// AllowChangeDataTable lets the user pick another table. The result is later qualified
 			// against exprBase.SourceTable, not sourceTable.
 			var exprBase = new ExecuteParametersExpression(sourceTable, parameter)

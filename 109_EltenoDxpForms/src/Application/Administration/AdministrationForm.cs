@@ -2,7 +2,6 @@ using System;
 using System.Windows.Forms;
 using System.IO;
 using System.Collections.Generic;
-using Elteno.Dxp.Application.Permissions;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.Library;

@@ -7,7 +7,6 @@ using Elteno.Dxp.Framework.Services;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Services;
-using Elteno.Dxp.Services.ClientServer;
 using Elteno.Dxp.Services.Http;
 using Elteno.Dxp.Services.Library;
 using Elteno.Dxp.Services.UserDirectory;

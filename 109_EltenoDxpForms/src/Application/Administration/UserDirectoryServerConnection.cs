@@ -1,13 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
-using Elteno.Dxp.Forms.Local;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Services;
-using Elteno.Dxp.Services.ClientServer;
 using Elteno.Dxp.Services.Http;
-using Elteno.Dxp.Services.Interop;
 using Elteno.Dxp.Services.ZalviniaSoapServices;
 using Elteno.Dxp.Services.UserDirectory;
 using EltenoPrincipal = Elteno.Dxp.Services.ZalviniaSoapServices.EltenoPrincipal;

@@ -154,7 +154,7 @@ namespace Elteno.Dxp.Forms.Application.AnalyticItems
 			applySpecialToolStripMenuItem.DropDownItems.Clear();
 			BookmarkManager.ForEachBookmarkComponentInOfficialOrder(value =>
 			{
-				var menuItem = new ToolStripMenuItem { Text = BookmarkManager.GetDisplayName(value) };
+				var menuItem = new ToolStripMenuItem { Text = BookmarkManager.GetDisplayName(value, false) };
 				var image = value.GetIcon();
 				if (image != null)
 				{
@@ -164,15 +164,15 @@ namespace Elteno.Dxp.Forms.Application.AnalyticItems
 				if (bookmark != null)
 				{
 					menuItem.Enabled = (bookmark.Components & captureValue) > 0;
-					if (captureValue == BookmarkComponentFlags.Filters)
+					if (captureValue == BookmarkComponentFlags.FilterSettings)
 					{
-						menuItem.DropDownItems.Add(Properties.Resources.BookmarkApplySetAllFilters).Click += (sender, args) => bookmarkManager.Apply(bookmark, captureValue, FilterBookmarkApplyMethod.SetFiltersInDom);
+						menuItem.DropDownItems.Add(Properties.Resources.BookmarkApplySetAllFilters).Click += (sender, args) => bookmarkManager.Apply(bookmark, captureValue, FilterBookmarkApplyMethod.SetAllFilters);
 						menuItem.DropDownItems.Add(Properties.Resources.BookmarkApplySetOnlyAdjustedFilters).Click += (sender, args) => bookmarkManager.Apply(bookmark, captureValue, FilterBookmarkApplyMethod.SetOnlyAdjustedFilters);
-						menuItem.DropDownItems.Add(Properties.Resources.BookmarkApplyMarkFilteredRows).Click += (sender, args) => bookmarkManager.Apply(bookmark, captureValue, FilterBookmarkApplyMethod.UseFiltersToCreateMarking);
+						menuItem.DropDownItems.Add(Properties.Resources.BookmarkApplyMarkFilteredRows).Click += (sender, args) => bookmarkManager.Apply(bookmark, captureValue, FilterBookmarkApplyMethod.MarkRowsFromFiltering);
 					}
 					else
 					{
-						menuItem.Click += (sender, args) => bookmarkManager.Apply(bookmark, captureValue, FilterBookmarkApplyMethod.SetFiltersInDom);
+						menuItem.Click += (sender, args) => bookmarkManager.Apply(bookmark, captureValue, FilterBookmarkApplyMethod.SetAllFilters);
 					}
 				}
 				else
@@ -241,7 +241,7 @@ namespace Elteno.Dxp.Forms.Application.AnalyticItems
 				return;
 			}
 			var bookmark = selection[0];
-			bookmarkManager.Apply(bookmark, BookmarkComponentFlags.All, FilterBookmarkApplyMethod.SetFiltersInDom);
+			bookmarkManager.Apply(bookmark, BookmarkComponentFlags.All, FilterBookmarkApplyMethod.SetAllFilters);
 		}
 
 		private void ExecuteDeleteCommandIfPossible()

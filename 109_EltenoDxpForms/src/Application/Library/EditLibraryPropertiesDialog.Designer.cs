@@ -35,7 +35,7 @@ namespace Elteno.Dxp.Forms.Application.Library
             this.cancelButton = new System.Windows.Forms.Button();
             this.okButton = new System.Windows.Forms.Button();
             this.helpButton = new System.Windows.Forms.Button();
-            this.helpProvider = new Elteno.Dxp.Forms.SharedComponents.DxpHelpProvider();
+            this.helpProvider = new Elteno.Dxp.Forms.DxpHelpProvider();
             this.previewBrowseButton = new System.Windows.Forms.Button();
             this.previewPictureBox = new System.Windows.Forms.PictureBox();
             this.previewLabel = new System.Windows.Forms.Label();
@@ -57,7 +57,7 @@ namespace Elteno.Dxp.Forms.Application.Library
             this.generalTabPage = new System.Windows.Forms.TabPage();
             this.documentTabPage = new System.Windows.Forms.TabPage();
             this.geocodingTabPage = new System.Windows.Forms.TabPage();
-            this.geocodingTableColumnsTextBox = new Elteno.Dxp.Forms.Application.Library.MultilineTextbox();
+            this.geocodingTableColumnsTextBox = new Elteno.Dxp.Forms.Application.MultilineTextbox();
             this.geocodingHierarchyNameTextBox = new System.Windows.Forms.TextBox();
             this.geocodingHierarchyPriorityLabel = new System.Windows.Forms.Label();
             this.geocodingHierarchyPriorityNumericUpDown = new System.Windows.Forms.NumericUpDown();

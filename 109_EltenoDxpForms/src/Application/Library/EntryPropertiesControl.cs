@@ -170,7 +170,7 @@ namespace Elteno.Dxp.Forms.Application.Library
 					LibraryUtilities.ExecuteLibraryOperationSilent(
 						delegate()
 						{
-							this.parentEntry = manager.GetEntry(this.currentEntry.ParentId);
+							this.parentEntry = manager.GetEntry(this.currentEntry.ParentId, LibraryEntry.Fields.Default);
 						});
 				}
 			}

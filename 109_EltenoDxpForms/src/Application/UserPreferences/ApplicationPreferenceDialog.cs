@@ -258,7 +258,7 @@ namespace Elteno.Dxp.Forms.Application.UserPreferences
         {
             // Unchecked means GDIPlus. A change is written to both the factory and the preferences
             // only if it differs from CurrentBackend.
-            GraphicsBackend selectedBackend = this.skiaCheckBox.Checked ? GraphicsBackend.Skia : GraphicsBackend.GDIPlus;
+            GraphicsBackend selectedBackend = this.skiaCheckBox.Checked ? GraphicsBackend.Skia : GraphicsBackend.SystemDrawing;
             if (selectedBackend != GraphicsFactory.CurrentBackend)
             {
                 GraphicsFactory.DefaultOverride = selectedBackend;

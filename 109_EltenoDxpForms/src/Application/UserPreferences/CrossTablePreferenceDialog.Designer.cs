@@ -69,7 +69,7 @@ namespace Elteno.Dxp.Forms.Application.UserPreferences
 			var licenseManager = Elteno.Dxp.Framework.ApplicationModel.AnalysisServices.GetService<Elteno.Dxp.Framework.License.LicenseManager>();
 			AllowTableDataExport.Enabled = licenseManager.IsEnabled(Elteno.Dxp.Framework.Licenses.LicensedFeatures.Exportability);
 			AllowTableDataExport.Checked = preferences.ExportCrossTableData;
-			if (preferences.SubtotalsLayout == Elteno.Dxp.Application.Visuals.CrossTableSubtotalsLayout.Inside)
+			if (preferences.SubtotalsLayout == Elteno.Dxp.Application.Visuals.CrossTableSubtotalsLayout.Before)
             {
 				ColumnSubtotalsBefore.Checked = true;
 			}
@@ -95,7 +95,7 @@ namespace Elteno.Dxp.Forms.Application.UserPreferences
 			preferences.ShowColumnGrandTotals = ShowColumnGrandTotal.Checked;
 			preferences.ShowRowGrandTotals = ShowRowGrandTotal.Checked;
 			preferences.ExportCrossTableData = AllowTableDataExport.Checked;
-			preferences.SubtotalsLayout = ColumnSubtotalsBefore.Checked ? Elteno.Dxp.Application.Visuals.CrossTableSubtotalsLayout.Inside : Elteno.Dxp.Application.Visuals.CrossTableSubtotalsLayout.Outside;
+			preferences.SubtotalsLayout = ColumnSubtotalsBefore.Checked ? Elteno.Dxp.Application.Visuals.CrossTableSubtotalsLayout.Before : Elteno.Dxp.Application.Visuals.CrossTableSubtotalsLayout.After;
 			preferences.UseSeparateColorForMarkedItems = useSeparateColorForMarkedItems.Checked;
 			preferences.DefaultTitle = defaultTitleTextBox.Text;
 			preferences.BlankEmptyCellText = blankTextOption.Checked;

@@ -214,7 +214,7 @@ namespace Elteno.Dxp.Forms.Application.UserPreferences
             // too, so saving unchanged writes Automatic.
             switch (applicationPreferences.InsightServiceExecutionMode)
             {
-                case InsightServiceExecutionMode.Automatic:
+                case InsightServiceExecutionMode.OnDemandForWideData:
                     insightsOnDemand.Checked = true;
                     insightsOn.Checked = true;
                     break;
@@ -222,7 +222,7 @@ namespace Elteno.Dxp.Forms.Application.UserPreferences
                     insightsOn.Checked = true;
                     insightsOnDemand.Checked = false;
                     break;
-                case InsightServiceExecutionMode.AlwaysOff:
+                case InsightServiceExecutionMode.Off:
                     insightsOff.Checked = true;
                     insightsOnDemand.Checked = false;
                     break;
@@ -306,9 +306,9 @@ namespace Elteno.Dxp.Forms.Application.UserPreferences
             
             // Inverse of the mapping in UpdateUI: off gives AlwaysOff; on with on-demand gives
             // Automatic; on alone gives AlwaysOn.
-            InsightServiceExecutionMode newExecutionMode = InsightServiceExecutionMode.AlwaysOff;
+            InsightServiceExecutionMode newExecutionMode = InsightServiceExecutionMode.Off;
             if (insightsOn.Checked)
-                newExecutionMode = insightsOnDemand.Checked ? InsightServiceExecutionMode.Automatic : InsightServiceExecutionMode.AlwaysOn;
+                newExecutionMode = insightsOnDemand.Checked ? InsightServiceExecutionMode.OnDemandForWideData : InsightServiceExecutionMode.AlwaysOn;
 
             applicationPreferences.InsightServiceExecutionMode = newExecutionMode;
             applicationPreferences.InsightsForMarkedDataEnabled = insightsForMarkedDataEnabled.Checked;

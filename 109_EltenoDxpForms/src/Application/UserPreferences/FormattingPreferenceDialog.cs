@@ -388,13 +388,13 @@ namespace Elteno.Dxp.Forms.Application.UserPreferences
                 numPref.Currency = null;
             }
 
-            if (numForm.DecimalDigitsMode == DecimalDigitsMode.SetNumberOfDecimalDigits)
+            if (numForm.DecimalDigitsMode == DecimalDigitsMode.Specific)
             {
                 // A digit count is stored when the default uses automatic digits, or when the
                 // category or mode differs from the default. If the mode and category match a
                 // default that already sets its own digit count, DecimalDigits keeps whatever
                 // value it had before.
-                if (defaultNumberFormatter.DecimalDigitsMode == DecimalDigitsMode.AutomaticNumberOfDecimalDigits || numForm.Category != defaultNumberFormatter.Category || numForm.DecimalDigitsMode != defaultNumberFormatter.DecimalDigitsMode)
+                if (defaultNumberFormatter.DecimalDigitsMode == DecimalDigitsMode.Auto || numForm.Category != defaultNumberFormatter.Category || numForm.DecimalDigitsMode != defaultNumberFormatter.DecimalDigitsMode)
                 {
                     numPref.DecimalDigits = numForm.DecimalDigits;
                 }

@@ -3,7 +3,6 @@ using System.ComponentModel;
 
 using Elteno.Dxp.Application.UserPreferences;
 using Elteno.Dxp.Framework.ApplicationModel;
-using Elteno.Dxp.Framework.Help;
 using Elteno.Dxp.Framework.Preferences;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;

@@ -4,7 +4,6 @@ using System.Windows.Forms;
 
 using Elteno.Dxp.Application.UserPreferences;
 using Elteno.Dxp.Framework.ApplicationModel;
-using Elteno.Dxp.Framework.Help;
 using Elteno.Dxp.Framework.Preferences;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;

@@ -7,7 +7,6 @@ using Elteno.Dxp.Application.UserPreferences;
 using Elteno.Dxp.Application.Visuals;
 using Elteno.Dxp.Forms.Visuals;
 using Elteno.Dxp.Framework.ApplicationModel;
-using Elteno.Dxp.Framework.Utility;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 

@@ -10,12 +10,9 @@ using Elteno.Dxp.Application.Visuals;
 using Elteno.Dxp.Application.Visuals.Components;
 using Elteno.Dxp.Forms.Properties;
 using Elteno.Dxp.Application.Filters;
-using Elteno.Dxp.Application.PageLayout;
 using Elteno.Dxp.Application;
 using Elteno.Dxp.Application.Visuals.Tables;
 using Elteno.Dxp.Application.UserPreferences;
-using Elteno.Dxp.Application.Visuals.AnalysisPages;
-using Elteno.Dxp.Application.Visuals.Gauges;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Framework.Library;
@@ -25,8 +22,6 @@ using Elteno.Dxp.Data.Import;
 using Elteno.Dxp.Data.DataFunctions;
 using Elteno.Dxp.Framework.Styles;
 using Elteno.Dxp.Data.Rules;
-using Elteno.Dxp.Application.Visuals.ColorTablePage;
-using Elteno.Dxp.Application.Visuals.OspfEditors;
 
 namespace Elteno.Dxp.Forms.Application.UserPreferences
 {
@@ -53,7 +48,7 @@ namespace Elteno.Dxp.Forms.Application.UserPreferences
             using (PreferenceDialog d = new PreferenceDialog())            
             {
                 PreferenceManager preferenceManager =
-                    Services.Extensions.GetService<PreferenceManager>(serviceProvider);
+                    Elteno.Dxp.Framework.Services.Extensions.GetService<PreferenceManager>(serviceProvider);
 
                 // These locals are captured by the page callbacks below, so every page that
                 // touches a preference type works on the same instance. A null value means no page
@@ -638,7 +633,7 @@ namespace Elteno.Dxp.Forms.Application.UserPreferences
                                       preferenceObjectList.Add(mapChartPreferences);
                                   }
                                   return new MapChartPreferenceDialog(mapChartPreferences,
-                                      Services.Extensions.GetService<ConnectivityService>(serviceProvider));
+                                      Elteno.Dxp.Framework.Services.Extensions.GetService<ConnectivityService>(serviceProvider));
                               }));
                 
                 d.AddPage(PlotFactory.PlotDefaultTitle(PlotType.Treemap),
@@ -757,7 +752,7 @@ namespace Elteno.Dxp.Forms.Application.UserPreferences
                     // Rendering picks up the new values only after every preference has been
                     // saved. The render manager is optional, and if it is absent the saved values
                     // are not applied now.
-                    RenderManager renderManager = Services.Extensions.GetService<RenderManager>(serviceProvider);
+                    RenderManager renderManager = Elteno.Dxp.Framework.Services.Extensions.GetService<RenderManager>(serviceProvider);
                     if (renderManager != null)
                     {
                         RenderManager.ApplyPreferences(renderManager, preferenceManager);

@@ -149,7 +149,7 @@ namespace Elteno.Dxp.Forms.Data.Access
 						// A PromptType value without a case fails loudly rather than leaving the
 						// counters in an undefined state.
 						throw new EnumNotImplementedException<PromptType>(promptType.Value); 
-					case PromptType.Scalar:
+					case PromptType.Single:
 					case PromptType.Range:
 					case PromptType.InSearchColumn:
 						minSelectionsUpDown.Value = 1;
@@ -158,7 +158,7 @@ namespace Elteno.Dxp.Forms.Data.Access
 						maxSelectionsUpDown.Enabled = false;
 						okButton.Enabled = (promptComboBox.SelectedItem != null);
 						break;
-					case PromptType.MultipleScalar:
+					case PromptType.Multiple:
 						// 1 is the default minimum number of selections
 						minSelectionsUpDown.Value = 1;
 						minSelectionsUpDown.Enabled = false;

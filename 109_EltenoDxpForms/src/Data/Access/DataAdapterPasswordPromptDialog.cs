@@ -127,7 +127,7 @@ namespace Elteno.Dxp.Forms.Data.Access
 					Resources.DataAdapterLoginErrorCaption,
 					MessageBoxButtons.OK, MessageBoxIcon.Error,
 					MessageBoxDefaultButton.Button1,
-					this.GetMessageBoxOptions());
+					MessageBoxUtilities.GetMessageBoxOptions(this));
 			}
 		}
 

@@ -265,7 +265,7 @@ namespace Elteno.Dxp.Forms.Data.Access
 			{
 				ManagedDataConnectionLink link = mfdc.ManagedDataConnectionLink;
 				DataSchema schema = link.ExtendedDataSchema;
-				foreach (VirtualJoinView view in link.VirtualJoinViews.Where(v => v.GetStatus(schema) != AvailabilityStatus.Available))
+				foreach (VirtualJoinView view in link.VirtualJoinViews.Where(v => v.GetStatus(schema) == VirtualJoinViewStatus.Broken))
 				{
 					virtualJoinViewIds.Add(view.Id);
 				}

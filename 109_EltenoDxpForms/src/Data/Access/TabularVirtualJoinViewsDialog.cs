@@ -2446,7 +2446,7 @@ namespace Elteno.Dxp.Forms.Data.Access
                     hash = hash * 37 + Position.GetHashCode();
                     if (Name != null)
                     {
-                        hash = hash * 37 + Name.GetHashCodeOrdinal();
+                        hash = hash * 37 + StringComparer.Ordinal.GetHashCode(Name);
                     }
                     return hash;
                 }

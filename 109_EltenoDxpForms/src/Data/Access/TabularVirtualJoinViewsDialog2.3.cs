@@ -74,7 +74,7 @@ namespace Elteno.Dxp.Forms.Data.Access
 
 			if (error != null)
 			{
-				using (var errorDialog = new DataAdapterErrorDialog(error, showContinueButton: false))
+				using (var errorDialog = new DataAdapterErrorDialog(error))
 				{
 					errorDialog.ShowDialog(this);
 				}
@@ -268,14 +268,14 @@ namespace Elteno.Dxp.Forms.Data.Access
 					throw;
 				}
 
-				using (var errorDialog = new DataAdapterErrorDialog(dataAdapterException.Error, showContinueButton: false))
+				using (var errorDialog = new DataAdapterErrorDialog(dataAdapterException.Error))
 				{
 					errorDialog.ShowDialog(this);
 				}
 			}
 			catch (DataAdapterException ex)
 			{
-				using (var errorDialog = new DataAdapterErrorDialog(ex.Error, showContinueButton: false))
+				using (var errorDialog = new DataAdapterErrorDialog(ex.Error))
 				{
 					errorDialog.ShowDialog(this);
 				}

@@ -348,13 +348,13 @@ namespace Elteno.Dxp.Forms.Data.Access
 					var pkLocation = new Point(e.Bounds.Right - 16 - (e.Bounds.Width % 16), e.Bounds.Top);
 					switch (columnTag.PrimaryKeyStatus)
 					{
-						case PrimaryKeyStatus.Set:
-						case PrimaryKeyStatus.Removed:
+						case PrimaryKeyStatus.AdapterPrimaryKey:
+						case PrimaryKeyStatus.CustomPrimaryKey:
+						case PrimaryKeyStatus.ColumnHidden:
 							e.Graphics.DrawImage(primaryKeyBitmapEnabled, pkLocation);
 							pkLocation.X -= 16;
 							break;
-						case PrimaryKeyStatus.Broken:
-						case PrimaryKeyStatus.NotUnique:
+						case PrimaryKeyStatus.ColumnMissing:
 							e.Graphics.DrawImage(primaryKeyBitmapBroken, pkLocation);
 							pkLocation.X -= 16;
 							break;

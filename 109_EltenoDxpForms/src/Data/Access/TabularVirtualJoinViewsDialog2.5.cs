@@ -201,7 +201,7 @@ namespace Elteno.Dxp.Forms.Data.Access
 							// The icon column needs one slot each for a primary key mark and a
 							// prompt mark; depth is the widest row, from 0 to 2.
 							var columnDepth = 0;
-							if (tag.PrimaryKeyStatus != PrimaryKeyStatus.Unset)
+							if (tag.PrimaryKeyStatus != PrimaryKeyStatus.None)
 							{
 								columnDepth += 1;
 							}

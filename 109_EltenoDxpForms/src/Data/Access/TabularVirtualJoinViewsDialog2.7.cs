@@ -220,7 +220,7 @@ namespace Elteno.Dxp.Forms.Data.Access
 
                 // Changing the visibility of a key column can switch its status to or from
                 // ColumnHidden, so the key icons are recomputed.
-                if (tag.PrimaryKeyStatus != PrimaryKeyStatus.NoPrimaryKey)
+                if (tag.PrimaryKeyStatus != PrimaryKeyStatus.None)
                 {
                     UpdatePrimaryKeyIcons();
                 }
@@ -357,7 +357,7 @@ namespace Elteno.Dxp.Forms.Data.Access
                         // The prompt icon and the key icon share one cell, with the key icon drawn
                         // at the right edge of the list. The prompt tooltip wins unless a key icon
                         // is shown and the mouse is within its width of the right edge.
-                        bool noPrimaryKeyIconShown = tag.PrimaryKeyStatus == PrimaryKeyStatus.NoPrimaryKey
+                        bool noPrimaryKeyIconShown = tag.PrimaryKeyStatus == PrimaryKeyStatus.None
                             || e.MousePosition.X < columnsListView.ClientSize.Width - this.primaryKeyBitmapEnabled.Width;
                         if (noPrimaryKeyIconShown)
                         {

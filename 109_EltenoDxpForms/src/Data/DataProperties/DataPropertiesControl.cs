@@ -142,7 +142,7 @@ namespace Elteno.Dxp.Forms.Data.DataProperties
 			{
 				// Index 1 is the type column, same as ColumnType.
 				DataType dataType = (DataType) AnalysisPropertyDataGridView[1, e.RowIndex].Value;
-				Formatter formatter = PropertiesFormatterFactory.CreateFormatter(dataType);
+				IDataFormatter formatter = PropertiesFormatterFactory.CreateFormatter(dataType);
 				value = formatter.Parse(value.ToString());
 			}
 			// Process the value to ensure that the name is unique (if the property applies to columns)

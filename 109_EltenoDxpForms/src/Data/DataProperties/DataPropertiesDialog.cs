@@ -160,7 +160,7 @@ namespace Elteno.Dxp.Forms.Data.DataProperties
 		{
 			InitializeComponent();
 			sampleValueBusyIndicator = new BusyIndicator();
-			sampleValueBusyIndicator.InternalInitialize(sampleListBox);
+			sampleValueBusyIndicator.InternalInitialize(sampleListBox, null, null);
 			// The busy indicator appears only when loading takes longer than one second.
 			sampleValueBusyIndicator.DelayMilliseconds = 1000;
 			components.Add(sampleValueBusyIndicator);
@@ -564,7 +564,7 @@ namespace Elteno.Dxp.Forms.Data.DataProperties
 
 			if (applyButton.Enabled)
 			{
-				DialogResult result = MessageBox.Show(Localization.Format(Resources.DataPropertiesDialog_ChangeTableWarning), this.Text, MessageBoxButtons.YesNoCancel, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button1, this.GetMessageBoxOptions());
+				DialogResult result = MessageBox.Show(Localization.Format(Resources.DataPropertiesDialog_ChangeTableWarning), this.Text, MessageBoxButtons.YesNoCancel, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button1, MessageBoxUtilities.GetMessageBoxOptions(this));
 
 				// Cancel keeps the current table and all its pending edits.
 				if (result == DialogResult.Cancel)
@@ -668,7 +668,7 @@ namespace Elteno.Dxp.Forms.Data.DataProperties
 					}
 				}
 			}
-			else if (MessageBox.Show(Localization.Format(Resources.DataPropertiesDialog_DeleteColumnsWarning), Resources.DataProperties_DeleteCaption, MessageBoxButtons.OKCancel, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button1, this.GetMessageBoxOptions()) != DialogResult.OK)
+			else if (MessageBox.Show(Localization.Format(Resources.DataPropertiesDialog_DeleteColumnsWarning), Resources.DataProperties_DeleteCaption, MessageBoxButtons.OKCancel, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button1, MessageBoxUtilities.GetMessageBoxOptions(this)) != DialogResult.OK)
 			{
 				return;
 			}

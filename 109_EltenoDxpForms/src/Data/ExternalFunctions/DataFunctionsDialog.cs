@@ -580,7 +580,7 @@ namespace Elteno.Dxp.Forms.Data.ExternalFunctions
 						// On NotConnected, isOnline is switched off for the rest of this loop.
 						// Later rows then show the offline label without querying again. Any other
 						// library fault propagates.
-						if (litleEx.FaultCode == LibraryExceptionFaultCode.NotConnected)
+						if (litleEx.FaultCode == LibraryExceptionFaultCode.ClientIsOffline)
 						{
 							isOnline = false;
 							dataFunctionPath = Resources.OfflineStatusLabel;

@@ -134,7 +134,7 @@ namespace Elteno.Dxp.Forms.Data.ExternalFunctions
 		/// Builds a reference-equality set; a null sequence gives an empty set and duplicates
 		/// collapse to one entry.
 		/// </summary>
-		private static Set<T> CreateSet<T>(IEnumerable<T> elements)
+		private static Set<T> CreateSet<T>(IEnumerable<T> elements) where T : class
 		{
 			var set = new Set<T>(ReferenceEqualityComparer<T>.Default);
 			if (elements != null)

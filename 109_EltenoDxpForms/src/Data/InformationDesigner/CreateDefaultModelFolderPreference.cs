@@ -24,7 +24,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
             // The preference is stored per user and application and hidden from the preferences
             // UI; "1.0" is the property's own version, separate from the class's
             // PersistenceVersion.
-            this.folderId = AddPreference(new PreferenceProperty<System.Guid>("folderId", "1.0", PreferencePersistenceScope.UserAndApplication, PreferenceUsage.Hidden, System.Guid.Empty));
+            this.folderId = AddPreference(new PreferenceProperty<System.Guid>("folderId", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.NotEditable, System.Guid.Empty));
         }
 
         /// <summary>

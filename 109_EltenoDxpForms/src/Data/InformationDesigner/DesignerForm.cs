@@ -1954,7 +1954,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
                     }
                     catch (InformationModelException ex)
                     {
-                        if (ex.FaultCode == InformationModelExceptionFaultCode.UnrecognizedItem)
+                        if (ex.FaultCode == InformationModelExceptionFaultCode.InvalidElementType)
                         {
                             ShowRecoverableExceptionMessage(ex, item, false, Resources.LibraryMissingItemMessage, item.Name);
                         }
@@ -2047,7 +2047,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
             }
             catch (LibraryException ex)
             {
-                if (ex.FaultCode == LibraryExceptionFaultCode.NoConnection)
+                if (ex.FaultCode == LibraryExceptionFaultCode.ClientIsOffline)
                 {
                     ShowConnectionLostMessage(ex);
                 }

@@ -10,7 +10,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
 	{
 		public delegate T DataGridViewItemGetter<T>(DataGridViewRow row);
 
-		public static void MoveDown<T>(DataGridView gridView, DataGridViewItemGetter<T> itemGetter, ReplaceableCollection<T> collection)
+		public static void MoveDown<T>(DataGridView gridView, DataGridViewItemGetter<T> itemGetter, ReplaceableCollection<T> collection) where T : class
 		{
             // Reference equality keeps distinct items that compare equal as separate entries.
             Set<T> items = new Set<T>(ReferenceEqualityComparer<T>.Default); 
@@ -28,7 +28,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
 			collection.MoveDown(items);
 		}
 
-		public static void MoveUp<T>(DataGridView gridView, DataGridViewItemGetter<T> itemGetter, ReplaceableCollection<T> collection)
+		public static void MoveUp<T>(DataGridView gridView, DataGridViewItemGetter<T> itemGetter, ReplaceableCollection<T> collection) where T : class
 		{
             Set<T> items = new Set<T>(ReferenceEqualityComparer<T>.Default); 
 			foreach (DataGridViewRow row in gridView.SelectedRows)

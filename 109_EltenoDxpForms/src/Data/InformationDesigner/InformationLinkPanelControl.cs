@@ -997,7 +997,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
             }
             catch (InformationModelException exception)
             {
-                if (exception.FaultCode == InformationModelExceptionFaultCode.InvalidDataSource)
+                if (exception.FaultCode == InformationModelExceptionFaultCode.InvalidDataSourceId)
                 {
                     MessageBoxUtilities.ShowLocalizedError(this, Resources.IsHasInvalidDataSource);
                 }

@@ -95,7 +95,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
 		private void multiCombo_SelectedIndexChanged(object sender, EventArgs e)
 		{
 			// The text box is enabled only for FreehandExpression. Its text stays when disabled.
-			freehandTextBox.Enabled = (this.JoinConditionType == JoinConditionType.FreehandExpression);
+			freehandTextBox.Enabled = (this.JoinConditionType == JoinConditionType.FreehandJoin);
 
 			if (JoinConditionTypeChanged != null)
 				JoinConditionTypeChanged(this, EventArgs.Empty);

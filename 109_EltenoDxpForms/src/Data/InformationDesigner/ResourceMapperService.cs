@@ -44,7 +44,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
         /// this runs, imageList is null and both Images and GetImageKey can no longer be used on
         /// this instance.
         /// </summary>
-        void IDisposable.Dispose()
+        public void Dispose()
         {
             imageList.Dispose();
             imageList = null;
@@ -346,7 +346,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
                 {
                     errorDetail = Resources.IsExUnauthorizedError;
                 }
-                else if (imex.FaultCode == InformationModelExceptionFaultCode.InvalidElement)
+                else if (imex.FaultCode == InformationModelExceptionFaultCode.InvalidElementId)
                 {
                     // The type name is lower-cased so it can be placed mid-sentence in the
                     // message; when there is no node, the unknown-node text is used instead,
@@ -379,7 +379,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
                 {
                     errorDetail = Localization.Format(Resources.IsExInvalidDataSourceNameError);
                 }
-                else if (imex.FaultCode == InformationModelExceptionFaultCode.InvalidTable)
+                else if (imex.FaultCode == InformationModelExceptionFaultCode.InvalidDataSourceItem)
                 {
                     // This case uses the node's path rather than its name, so the message points
                     // to where the item sits in the data source.
@@ -399,7 +399,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
                     // the node, so this message does not depend on node being present.
                     errorDetail = Localization.Format(Resources.IsExFolderNotEmptyError, GetDisplayName(ElementType.Folder, true));
                 }
-                else if (imex.FaultCode == InformationModelExceptionFaultCode.DataSource)
+                else if (imex.FaultCode == InformationModelExceptionFaultCode.DataSourceError)
                 {
                     errorDetail = Localization.Format(Resources.IsExDataSourceError);
                 }

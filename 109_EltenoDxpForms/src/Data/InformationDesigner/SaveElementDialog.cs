@@ -329,7 +329,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
         /// </summary>
         private void SaveExceptionHandling(InformationModelException ex, CachedFolderElement targetFolder)
         {
-            if (ex.FaultCode == InformationModelExceptionFaultCode.DuplicateItemInParentFolder)
+            if (ex.FaultCode == InformationModelExceptionFaultCode.ConflictingName)
             {
                 StringBuilder message = new StringBuilder(Elteno.Dxp.Internal.Utilities.Localization.Format(Dxp.Forms.Properties.Resources.IsSaveFailure, ElementToSave.Name));
                 message.AppendLine();

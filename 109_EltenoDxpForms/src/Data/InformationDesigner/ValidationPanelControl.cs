@@ -111,7 +111,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
             // The designer text of the label is kept as the format for the issue count. It must be
             // read before the first update overwrites the label.
             issuesGridLabelFormat = issuesGridLabel.Text;
-            elements = new CachedItemCollection<CachedModelElement>(this.RegisterTriggersItem, this.DeRegisterTriggersItem);
+            elements = new CachedItemCollection<CachedModelElement>(RegisterTriggersItem, DeRegisterTriggersItem);
             elements.ItemsChanged += new EventHandler(elements_ItemsChanged);
             validationResults = new Dictionary<Guid, List<ValidationResult>>();            
         }

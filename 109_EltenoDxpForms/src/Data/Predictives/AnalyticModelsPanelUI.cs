@@ -663,7 +663,7 @@ namespace Elteno.Dxp.Forms.Data.Predictives {
             analyticModelsListView.ShowItemToolTips = true;
             analyticModelsListView.SmallImageList = imageList1;
             analyticModelsListView.UseCompatibleStateImageBehavior = false;
-            analyticModelsListView.View = View.Details;
+            analyticModelsListView.View = System.Windows.Forms.View.Details;
             analyticModelsListView.ColumnClick += ListView1_ColumnClick;
             analyticModelsListView.DrawColumnHeader += ListView1_DrawColumnHeader;
             analyticModelsListView.DrawSubItem += ListView1_DrawSubItem;

@@ -653,8 +653,8 @@ namespace Elteno.Dxp.Forms.Data.Relations
 					// Find the correct expression string
 
 					var expressionString = methodComboBox.SelectedItem != MethodComboBoxItem.None
-						? Localization.FormatInvariant("{0}({1})", ((PublicMethodItem) methodComboBox.SelectedItem).Method.Name, ExpressionUtilities.EscapeIdentifier(selectedColumn.Properties.Name))
-						: ExpressionUtilities.EscapeIdentifier(selectedColumn.Properties.Name);
+						? Localization.FormatInvariant("{0}({1})", ((PublicMethodItem) methodComboBox.SelectedItem).Method.Name, Elteno.Dxp.Data.Expressions.ExpressionUtilities.EscapeIdentifier(selectedColumn.Properties.Name))
+						: Elteno.Dxp.Data.Expressions.ExpressionUtilities.EscapeIdentifier(selectedColumn.Properties.Name);
 
 					// Compute the sample value
 

@@ -188,7 +188,7 @@ namespace Elteno.Dxp.Forms.Data.Tools
 			}
 
 			//We sort the list so that the execution closest to now is at the top
-			Sorter.Sort<DateTime, KMeansCalculation>(timeList, existingCalcs, 0, existingCalcs.Count, Comparer<DateTime>.Default);
+			Sorter.Sort<DateTime, KMeansCalculation>(timeList, existingCalcs, 0, existingCalcs.Count, Comparer<DateTime>.Default, SorterPolicy.Stable);
 			// The sorter orders both lists by ascending start time, so reversing them puts the
 			// most recently started run first. The list entries are selected by index 0 further
 			// down.

@@ -152,7 +152,7 @@ namespace Elteno.Dxp.Forms.Data.Transformations
                 AsyncExecutor.Execute(promptService,
                     t =>
                         this.promptModel.TransformationView.GetAtLeastFirstNRowsView(t, 100,
-                            LoadingViewRequestOptions.Default)), new TableCellMapStyling(), false), importContext, 100, false, false);
+                            LoadingViewRequestOptions.None)), new TableCellMapStyling(), false), importContext, 100, false, false);
 
             previewControl = new ReaderPreviewGridControl(previewGridView)
             {
@@ -243,7 +243,7 @@ namespace Elteno.Dxp.Forms.Data.Transformations
             // or format change fetches at least 100 rows, enough to refill the preview grid, which
             // was also built with 100 rows.
             CxxViewResult outputMeta = AsyncExecutor.Execute(this.promptModel.ImportContext.PromptService,
-                t => this.promptModel.TransformationView.GetAtLeastFirstNRowsView(t, updatePreview ? 100UL : 1UL, LoadingViewRequestOptions.Default).Result);
+                t => this.promptModel.TransformationView.GetAtLeastFirstNRowsView(t, updatePreview ? 100UL : 1UL, LoadingViewRequestOptions.None).Result);
 
             using (Timing.BeginBlock("UpdateSample"))
             {

@@ -23,7 +23,7 @@ namespace Elteno.Dxp.Forms.Data.Transformations
 		{
 			// Stored per user under key "previousTransformation" with its own version string
 			// "1.0", separate from the class persistence version.
-			previousTransformation = AddPreference(new PreferenceProperty<TypeIdentifier>("previousTransformation", "1.0", PreferencePersistenceScope.UserLevel));
+			previousTransformation = AddPreference(new PreferenceProperty<TypeIdentifier>("previousTransformation", "1.0", PreferencePersistenceScope.Server));
 		}
 
 		/// <summary> Gets the category. </summary>

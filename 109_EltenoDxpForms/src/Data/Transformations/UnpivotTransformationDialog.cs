@@ -130,7 +130,7 @@ namespace Elteno.Dxp.Forms.Data.Transformations
 			this.EnterDialogInfoIntoPromptModel();
 			var inputResult = AsyncExecutor.Execute(
 				this.promptModel.ImportContext.PromptService,
-				asyncTree => this.promptModel.TransformationView.GetAtLeastFirstNRowsView(asyncTree, 100));
+				asyncTree => this.promptModel.TransformationView.GetAtLeastFirstNRowsView(asyncTree, 100, Elteno.Dxp.Data.AsyncImport.LoadingViewRequestOptions.None));
 
 			var tableCellMap = CxxViewResultTableCellMap.CreateValues(inputResult, new TableCellMapStyling(), false);
 			this.previewControl.UpdateCellMap(tableCellMap);

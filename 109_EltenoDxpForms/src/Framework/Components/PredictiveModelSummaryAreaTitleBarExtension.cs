@@ -79,7 +79,7 @@ namespace Elteno.Dxp.Forms.Framework.Components
                                 // Watches just the partial selections that affect filtering of the
                                 // current input table, so marking changes on unrelated tables do
                                 // not flag the model for refit.
-                                ReadOnlyCollection<PartialExternalSelection> partialSelections = filteringSelection.GetPartialSelectionsThatAffectFilteringForTable(sourceTable);
+                                IList<PartialExternalSelection> partialSelections = filteringSelection.GetPartialSelectionsThatAffectFilteringForTable(sourceTable);
                                 foreach (PartialExternalSelection partialSelection in partialSelections)
                                 {
                                     partialSelectionTriggers.Add(Trigger.CreatePropertyTrigger(partialSelection, PartialSelection.PropertyNames.Selection));
@@ -215,19 +215,19 @@ namespace Elteno.Dxp.Forms.Framework.Components
                 // extra argument.
                 if (duplicateDialog.DisplayModal())
                 {
-                    ExecutePredictiveToolInMode(global::Elteno.Dxp.Application.Predictives.ToolOperationMode.Duplicate, duplicateDialog.NewModelName);
+                    ExecutePredictiveToolInMode(global::Elteno.Dxp.Application.Predictives.ToolOperationMode.DuplicateModel, duplicateDialog.NewModelName);
                 }
             }
         }
 
         private void EditTB_Click(object sender, EventArgs e)
         {
-            ExecutePredictiveToolInMode(ToolOperationMode.Parameterization);
+            ExecutePredictiveToolInMode(ToolOperationMode.EditModel);
         }
 
         private void EvalTB_Click(object sender, EventArgs e)
         {
-            ExecutePredictiveToolInMode(ToolOperationMode.Evaluation);
+            ExecutePredictiveToolInMode(ToolOperationMode.EvalModel);
         }
 
         private void ExecutePredictiveToolInMode(ToolOperationMode operationMode, object additionalInfo = null)
@@ -261,7 +261,7 @@ namespace Elteno.Dxp.Forms.Framework.Components
 
         private void PredictTB_Click(object sender, EventArgs e)
         {
-            ExecutePredictiveToolInMode(ToolOperationMode.Predict);
+            ExecutePredictiveToolInMode(ToolOperationMode.PredictModel);
         }
 
         private void RefitTB_Click(object sender, EventArgs e)
@@ -271,7 +271,7 @@ namespace Elteno.Dxp.Forms.Framework.Components
             this.isDirty = false;
 
             Invalidate();
-            ExecutePredictiveToolInMode(ToolOperationMode.Fitting);
+            ExecutePredictiveToolInMode(ToolOperationMode.RefitModel);
         }
 
         private void RefreshTitleExtensionBar()

@@ -30,7 +30,6 @@ using Elteno.Dxp.Forms.Application.Administration;
 using Elteno.Dxp.Framework.ApplicationModel;
 
 namespace Elteno.Dxp.Forms.Framework.Scripting {
-	using AdministrationHandler = AdministrationHandler<ErrorDialog>;
 
     /// <summary>
     /// Control for editing script managed. Also allows launching the script edit dialog to edit a selected script.
@@ -274,7 +273,7 @@ namespace Elteno.Dxp.Forms.Framework.Scripting {
         private void ImportFromFileToolStripMenuItemClick(object sender, EventArgs e) {
             LoadFileHelper.LoadFile(Properties.Resources.ImportScriptsFromEltenoAnalysisFile,
                                     LoadFileHelper.GetFileExtensionFilter(
-                                        DocumentTypes.ApplicationAnalysis, true, scriptManager.GetService<UserLevelPersistenceManager>()),
+                                        DocumentTypes.Analysis, true, scriptManager.GetService<UserLevelPersistenceManager>()),
                                     null,
                                     null,
                                     null,
@@ -286,7 +285,7 @@ namespace Elteno.Dxp.Forms.Framework.Scripting {
         private void ImportFromLibraryToolStripMenuItemClick(object sender, EventArgs e) {
             try {
                 IList<InternalLibraryItemType> libraryItemTypes = new List<InternalLibraryItemType>();
-                libraryItemTypes.Add(InternalLibraryItemType.Get(InternalLibraryItemType.KnownType.ApplicationAnalysis));
+                libraryItemTypes.Add(InternalLibraryItemType.Get(InternalLibraryItemType.KnownType.AnalysisDxp));
                 var libraryManager = scriptManager.Context.GetService<InternalLibraryManager>();
                 var internalInformationModelManager = scriptManager.Context.GetService<InternalInformationModelManager>();
                 var preferenceManager = scriptManager.Context.GetService<PreferenceManager>();
@@ -300,7 +299,7 @@ namespace Elteno.Dxp.Forms.Framework.Scripting {
                     }
                     // Only the first selected entry is used, and it must be an analysis. Any other
                     // item type returns silently.
-                    if (openDialog.SelectedEntries[0].ItemType.Type != InternalLibraryItemType.KnownType.ApplicationAnalysis) {
+                    if (openDialog.SelectedEntries[0].ItemType.Type != InternalLibraryItemType.KnownType.AnalysisDxp) {
                         return;
                     }
                     LibraryEntry entry = openDialog.SelectedEntries[0];
@@ -336,7 +335,7 @@ namespace Elteno.Dxp.Forms.Framework.Scripting {
                 // If the file has no embedded script resource, only an information message is
                 // shown and nothing is imported.
                 if (!DxpDocumentFileReader.TryReadEmbeddedResourceByName("EmbeddedScripts.xml", stream, ReadAndAddScripts)) {
-                    this.ShowLocalizedInformation(Properties.Resources.TheSelectedFileDoesNotContainAnyScripts);
+                    MessageBoxUtilities.ShowLocalizedInformation(this, Properties.Resources.TheSelectedFileDoesNotContainAnyScripts);
                 }
             }
         }
@@ -431,7 +430,7 @@ namespace Elteno.Dxp.Forms.Framework.Scripting {
 			
             // This message is shown on every import, even when nothing was added. Both counts may
             // then be zero, or only the duplicate count may be non-zero.
-            this.ShowLocalizedInformation(Properties.Resources.ScriptImportSuccessful, importedScriptsCount, duplicates.Count);
+            MessageBoxUtilities.ShowLocalizedInformation(this, Properties.Resources.ScriptImportSuccessful, importedScriptsCount, duplicates.Count);
         }
 
         private void ScriptArgumentValueControlConfigurationChanged(object sender, EventArgs e) {

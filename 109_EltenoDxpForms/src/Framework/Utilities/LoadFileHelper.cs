@@ -202,7 +202,7 @@ namespace Elteno.Dxp.Forms.Framework.Utilities
                 {
                     return imeException.BuildValidationMessage(Resources.ValidateIMDisplayName);
                 }
-                else if (null != imeException && imeException.FaultCode == InformationModelExceptionFaultCode.AuthentificationFailed)
+                else if (null != imeException && imeException.FaultCode == InformationModelExceptionFaultCode.Unauthorized)
                 {
                     return Resources.IsExUnauthorizedError;
                 }

@@ -3,7 +3,6 @@ using System;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Forms;
-using Elteno.Dxp.Framework.ApplicationModel.Services;
 
 namespace Elteno.Dxp.Forms.Portfolio.Controls
 {

@@ -22,7 +22,7 @@ using LicenseManager = Elteno.Dxp.Framework.License.LicenseManager;
 namespace Elteno.Dxp.Forms.Visuals.Actions {
 	[DoNotUseOutsideAssembly]
 	[DesignTimeVisible(false)]
-	internal class ActionsPropertyPage : PropertyPage {
+	internal partial class ActionsPropertyPage : PropertyPage {
 
 		private readonly ActionTriggerCollection actionTriggers;
 		private readonly VisualContent visualContent;

@@ -12,6 +12,8 @@ using Elteno.Dxp.Internal;
 
 namespace Elteno.Dxp.Forms.Visuals.Coloring
 {
+	using Coloring = Elteno.Dxp.Application.Visuals.ConditionalColoring.Coloring;
+
     /// <summary>
     /// The GroupingsDialog
     /// </summary>

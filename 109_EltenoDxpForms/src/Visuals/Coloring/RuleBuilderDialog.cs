@@ -401,8 +401,8 @@ namespace Elteno.Dxp.Forms.Visuals.Coloring
                 typeCheckContext.Add(table);
                 var patQualifiedName = new QualifiedName(System.Guid.NewGuid().ToString(), table.Name);
 
-                PlotExpressionTypeChecked typeChecked = new PlotExpressionTypeChecked();
-                bool hasTypeCheckedExpression = this.model.ExpressionAdapter.TypeChecked.TryGetExpression(ref typeChecked);
+                PlotExpressionTypeChecked typeChecked;
+                bool hasTypeCheckedExpression = this.model.ExpressionAdapter.TypeChecked.TryGetExpression(out typeChecked);
                 if (!hasTypeCheckedExpression)
                 {
                     validStartValue = false; // Should never get here since initialize code should not setup ConditionValue builder if not valid

@@ -15,6 +15,8 @@ using Elteno.Dxp.Internal;
 
 namespace Elteno.Dxp.Forms.Visuals.Coloring
 {
+	using Coloring = Elteno.Dxp.Application.Visuals.ConditionalColoring.Coloring;
+
     [DoNotUseOutsideAssembly]
     internal sealed partial class ShareColoringDialog : Form
     {

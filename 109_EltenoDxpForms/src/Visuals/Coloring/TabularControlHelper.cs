@@ -10,6 +10,8 @@ using Elteno.Dxp.Application.Visuals.ConditionalColoring;
 using System.Windows.Forms;
 
 namespace Elteno.Dxp.Forms.Visuals.Coloring {
+	using Coloring = Elteno.Dxp.Application.Visuals.ConditionalColoring.Coloring;
+
     /// <summary>
     /// This class is not indended for use outside this assembly, this API can change without notice.
     /// </summary>

@@ -73,7 +73,7 @@ namespace Elteno.Dxp.Forms.Visuals.ExpressionSnippets
 			this.visualization = visualization;
 			// If the expression no longer fits this snippet, the panel keeps its previous state
 			// and match is left as it was.
-			if (!model.TryMatch(expression, ref match))
+			if (!model.TryMatch(expression, out match))
 			{
 				return;
 			}

@@ -55,7 +55,7 @@ namespace Elteno.Dxp.Forms.Visuals.ExpressionSnippets
 		public void Invalidate(Visualization visualization, IExpressionAdapter adapter, AxisExpressionParsed expression, Action<AxisExpressionParsed> callback)
 		{
 			// On a mismatch the panel keeps the state from the previous expression.
-			if (!model.TryMatch(expression, ref match))
+			if (!model.TryMatch(expression, out match))
 			{
 				return;
 			}

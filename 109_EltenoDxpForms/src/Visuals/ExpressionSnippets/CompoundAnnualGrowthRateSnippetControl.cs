@@ -69,7 +69,7 @@ namespace Elteno.Dxp.Forms.Visuals.ExpressionSnippets
 			// Stored before matching, so the distance handler calls the latest callback even after
 			// a mismatch.
 			setExpressionCallback = callback;
-			if (!model.TryMatch(expression, ref match))
+			if (!model.TryMatch(expression, out match))
 			{
 				return;
 			}

@@ -19,7 +19,7 @@ namespace Elteno.Dxp.Forms.Visuals.ExpressionSnippets {
   [DoNotUseOutsideAssembly]
   internal partial class YearToDateGrowthSnippetControl : UserControl, IExpressionSnippetControl {
     private readonly YearToDateGrowth model;
-    private readonly Action<string, Framework.DocumentModel.DocumentNode> showPropertyPageCallback;
+    private readonly Action<string, Elteno.Dxp.Framework.DocumentModel.DocumentNode> showPropertyPageCallback;
     private ExpressionPatternMatch match;
     private FilterRuleCollection filterRules;
     private ScaleAxis scaleAxis;
@@ -29,7 +29,7 @@ namespace Elteno.Dxp.Forms.Visuals.ExpressionSnippets {
     /// </summary>
     /// <param name="model">The model.</param>
     /// <param name="showPropertyPageCallback">Callback for showing a property page.</param>
-    public YearToDateGrowthSnippetControl(YearToDateGrowth model, Action<string, Framework.DocumentModel.DocumentNode> showPropertyPageCallback) : this() {
+    public YearToDateGrowthSnippetControl(YearToDateGrowth model, Action<string, Elteno.Dxp.Framework.DocumentModel.DocumentNode> showPropertyPageCallback) : this() {
       this.model = model;
       this.showPropertyPageCallback = showPropertyPageCallback;
     }

@@ -42,7 +42,7 @@ namespace Elteno.Dxp.Forms.Visuals.Filters
 
 			// The hierarchy editor needs the advanced data properties license; selection changes
 			// re-evaluate this together with the cube check.
-			editHierarchyButton.Enabled = filterSet.Context.GetService<Framework.License.LicenseManager>()
+			editHierarchyButton.Enabled = filterSet.Context.GetService<Elteno.Dxp.Framework.License.LicenseManager>()
 				.IsEnabled(Elteno.Dxp.Framework.Licenses.LicensedFeatures.AdvancedDataProperties);
 
 			var document = filterSet.Context.GetAncestor<Document>();
@@ -386,7 +386,7 @@ namespace Elteno.Dxp.Forms.Visuals.Filters
 				UpdateFilterSettingsPanel(filter, filter);
 				// Cube hierarchies cannot be edited here, whatever the license.
 				var isCube = selectedFilters[0].DataColumnReference.Values.IsCubeHierarchy;
-				editHierarchyButton.Enabled = !isCube && filter.Context.GetService<Framework.License.LicenseManager>()
+				editHierarchyButton.Enabled = !isCube && filter.Context.GetService<Elteno.Dxp.Framework.License.LicenseManager>()
 					.IsEnabled(Elteno.Dxp.Framework.Licenses.LicensedFeatures.AdvancedDataProperties);
 			}
 			else

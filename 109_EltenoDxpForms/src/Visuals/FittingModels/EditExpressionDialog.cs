@@ -689,7 +689,7 @@ namespace Elteno.Dxp.Forms.Visuals.FittingModels
             if (hasFocus)
             {
                 this.searchTextBox.Text = Properties.Resources.TypeToSearch;
-                this.searchTextBox.ForeColor = Framework.Utilities.GlobalColors.Frame.ToColor();
+                this.searchTextBox.ForeColor = Elteno.Dxp.Framework.Utilities.GlobalColors.Frame.ToColor();
             }
             else
             {

@@ -64,7 +64,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 						DataType dataType = null;
 						// An axis whose data type cannot be determined contributes nothing, not
 						// even its main entry.
-						if (formattingAxis.TryGetFormattingDataType(ref dataType))
+						if (formattingAxis.TryGetFormattingDataType(out dataType))
 						{
 							// The main entry uses the empty category key; per-scale entries below
 							// use a non-empty key and are flagged true.
@@ -137,7 +137,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 			{
 				IFormattingAxis formattingAxis = documentNodeHandle.Node as IFormattingAxis;
 				DataType dataType = null;
-				if (formattingAxis != null && formattingAxis.TryGetFormattingDataType(ref dataType))
+				if (formattingAxis != null && formattingAxis.TryGetFormattingDataType(out dataType))
 				{
 					IFormattingHost formattingHost = formattingAxis.GetFormattingHost();
 					if ((object)formattingHost == (object)target)

@@ -68,7 +68,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 					Trigger.CreatePropertyTrigger(scale, ScaleBase.PropertyNames.ShowLabels),
 					Trigger.CreatePropertyTrigger(scale, ScaleBase.PropertyNames.MaximumNumberOfTicks),
 					Trigger.CreatePropertyTrigger(scale, ScaleBase.PropertyNames.LabelOrientation),
-					Trigger.CreatePropertyTrigger(scale, Scale.PropertyNames.LabelLayout)
+					Trigger.CreatePropertyTrigger(scale, Elteno.Dxp.Application.Visuals.Scale.PropertyNames.LabelLayout)
 				});
 			eventManager.AddEventHandler(UpdateControls, trigger);
 			UpdateControls();
@@ -147,8 +147,8 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 			// means FixedCount.
 			model.SetScaleLabelLayout(this.indexedPropertyKey,
 									this.maximumNumberOfTicksCheckBox.Checked
-										? ScaleLabelLayout.MaximumNumberOfTicks
-										: ScaleLabelLayout.Automatic);
+										? ScaleLabelLayout.Automatic
+										: ScaleLabelLayout.MaximumNumberOfTicks);
 		}
 
 		private void MaximumNumberOfTicksUpDownValueChanged(object sender, EventArgs e)
@@ -192,7 +192,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 			this.horizontallyRadioButton.Enabled = enableLabelOrientationButtons;
 			this.verticallyRadioButton.Enabled = enableLabelOrientationButtons;
 
-			this.maximumNumberOfTicksCheckBox.Checked = this.model.IndexedScaleLabelLayout[this.indexedPropertyKey] == ScaleLabelLayout.MaximumNumberOfTicks;
+			this.maximumNumberOfTicksCheckBox.Checked = this.model.IndexedScaleLabelLayout[this.indexedPropertyKey] == ScaleLabelLayout.Automatic;
 			this.maximumNumberOfTicksCheckBox.Enabled = showLabels;
 			// NumericUpDown.Value throws ArgumentOutOfRangeException if the model value is outside
 			// the designer range of 2 to 1000.

@@ -89,8 +89,8 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
                                                       ScaleBase.PropertyNames.ShowLabels,
                                                       ScaleBase.PropertyNames.MaximumNumberOfTicks,
                                                       ScaleBase.PropertyNames.ShowGridlines,
-                                                      Scale.PropertyNames.Dock,
-                                                      Scale.PropertyNames.LabelLayout);
+                                                      Elteno.Dxp.Application.Visuals.Scale.PropertyNames.Dock,
+                                                      Elteno.Dxp.Application.Visuals.Scale.PropertyNames.LabelLayout);
 
             var dataFeedTrigger =
                 Trigger.CreatePropertyTrigger(axis.Context.GetService<VisualizationData>(),
@@ -172,7 +172,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
             var isHeatMapVisual = scale != null;
             verticallyRadioButton.Enabled = displayLabels.Checked && isHeatMapVisual;
             displayGridlines.Checked = scale.ShowGridlines;
-            var autoLayout = scale.LabelLayout == ScaleLabelLayout.MaximumNumberOfTicks;
+            var autoLayout = scale.LabelLayout == ScaleLabelLayout.Automatic;
             maximumNumberOfTicksCheckBox.Checked = autoLayout;
             maximumNumberOfTicksCheckBox.Enabled = displayLabels.Checked;
             maximumNumberOfTicksUpDown.Value = scale.MaximumNumberOfTicks;
@@ -503,7 +503,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
         private void MaximumNumberOfTicksCheckBox_CheckedChanged(object sender, EventArgs e)
         {
             if (IsUpdating) return;
-            scale.LabelLayout = maximumNumberOfTicksCheckBox.Checked ? ScaleLabelLayout.MaximumNumberOfTicks : ScaleLabelLayout.Automatic;
+            scale.LabelLayout = maximumNumberOfTicksCheckBox.Checked ? ScaleLabelLayout.Automatic : ScaleLabelLayout.MaximumNumberOfTicks;
         }
 
         private void LabelRendererSettingsButtonClick(object sender, EventArgs e)

@@ -102,7 +102,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 					Dendrogram.PropertyNames.PruningLineColor,
                     Dendrogram.PropertyNames.ManualHierarchicalClusteringOutput),
                 Trigger.CreatePropertyTrigger(plot.YAxis.Scale,
-                Scale.PropertyNames.Dock)
+                Elteno.Dxp.Application.Visuals.Scale.PropertyNames.Dock)
 				);
 
 			Trigger columnDendrogramTrigger = Trigger.CreateCompositeTrigger(
@@ -120,7 +120,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 					Dendrogram.PropertyNames.PruningLineColor,
                     Dendrogram.PropertyNames.ManualHierarchicalClusteringOutput),
 				Trigger.CreatePropertyTrigger(plot.XAxis.Scale,
-				Scale.PropertyNames.Dock)
+				Elteno.Dxp.Application.Visuals.Scale.PropertyNames.Dock)
 				);
 			// Each trigger ends in UpdateControls, which refreshes the button and both property
 			// controls.

@@ -24,6 +24,7 @@ using Elteno.Dxp.Web;
 using MapChart = Elteno.Dxp.Application.Visuals.Maps.MapChart;
 using MapChartLayer = Elteno.Dxp.Application.Visuals.Maps.MapChartLayer;
 using MapChartLayerCollection = Elteno.Dxp.Application.Visuals.Maps.MapChartLayerCollection;
+using Elteno.Dxp.Forms.Menu;
 
 namespace Elteno.Dxp.Forms.Visuals.Plots
 {

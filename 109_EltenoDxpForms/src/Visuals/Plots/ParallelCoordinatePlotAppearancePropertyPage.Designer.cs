@@ -44,13 +44,13 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 
             // Add trigger to listen for changes affecting dialog controls.
             EventManager.AddEventHandler(UpdateControls,
-                Framework.DocumentModel.Trigger.CreateCompositeTrigger(new Trigger[] {
-                        Framework.DocumentModel.Trigger.CreatePropertyTrigger(plot, new PropertyName[] {
+                Elteno.Dxp.Framework.DocumentModel.Trigger.CreateCompositeTrigger(new Trigger[] {
+                        Elteno.Dxp.Framework.DocumentModel.Trigger.CreatePropertyTrigger(plot, new PropertyName[] {
                                 Elteno.Dxp.Application.Visuals.ParallelCoordinatePlot.PropertyNames.LineWidth,
                                 Elteno.Dxp.Application.Visuals.ParallelCoordinatePlot.PropertyNames.BreakOnEmpty,
                                 Elteno.Dxp.Application.Visuals.Visualization.PropertyNames.UseSeparateColorForMarkedItems,
                             }),
-                            Framework.DocumentModel.Trigger.CreatePropertyTrigger(plot.Columns, new PropertyName[] {
+                            Elteno.Dxp.Framework.DocumentModel.Trigger.CreatePropertyTrigger(plot.Columns, new PropertyName[] {
                                     Elteno.Dxp.Application.Visuals.ParallelCoordinatePlotColumnCollection.PropertyNames.ManualZoom,
                                 })
                     }

@@ -44,17 +44,17 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
             // Add trigger to listen for changes affecting dialog controls.
             EventManager.AddEventHandler(UpdateControls,
                 Trigger.CreateCompositeTrigger(new Trigger[] {
-                        Framework.DocumentModel.Trigger.CreatePropertyTrigger(plot.Columns, new PropertyName[] {
+                        Elteno.Dxp.Framework.DocumentModel.Trigger.CreatePropertyTrigger(plot.Columns, new PropertyName[] {
                                 Elteno.Dxp.Application.Visuals.ParallelCoordinatePlotColumnCollection.PropertyNames.Items,
                             }),
-                        Framework.DocumentModel.Trigger.CreateMutablePropertyTrigger<Elteno.Dxp.Data.DataTable>(plot.Data, Elteno.Dxp.Application.Visuals.VisualizationData.PropertyNames.DataTableReference,
+                        Elteno.Dxp.Framework.DocumentModel.Trigger.CreateMutablePropertyTrigger<Elteno.Dxp.Data.DataTable>(plot.Data, Elteno.Dxp.Application.Visuals.VisualizationData.PropertyNames.DataTableReference,
                             delegate(Elteno.Dxp.Data.DataTable dataTable) {
-                                return Framework.DocumentModel.Trigger.CreateCompositeTrigger(
-                                    Framework.DocumentModel.Trigger.CreateSubTreeTrigger(dataTable.Columns, typeof(Data.DataColumn), new PropertyName[] {
-                                            Data.DataColumn.PropertyNames.Name,
+                                return Elteno.Dxp.Framework.DocumentModel.Trigger.CreateCompositeTrigger(
+                                    Elteno.Dxp.Framework.DocumentModel.Trigger.CreateSubTreeTrigger(dataTable.Columns, typeof(Elteno.Dxp.Data.DataColumn), new PropertyName[] {
+                                            Elteno.Dxp.Data.DataColumn.PropertyNames.Name,
                                         }),
-                                    Framework.DocumentModel.Trigger.CreatePropertyTrigger(dataTable.Columns, new PropertyName[] {
-                                            Data.DataColumnCollection.PropertyNames.Items,
+                                    Elteno.Dxp.Framework.DocumentModel.Trigger.CreatePropertyTrigger(dataTable.Columns, new PropertyName[] {
+                                            Elteno.Dxp.Data.DataColumnCollection.PropertyNames.Items,
                                         }));
                             })
                     }

@@ -44,7 +44,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots {
 			EventManager.AddEventHandler(UpdateControls, Trigger.CreatePropertyTrigger(this.left,
 				ScaleBase.PropertyNames.LabelOrientation, ScaleBase.PropertyNames.ShowLabels, ScaleBase.PropertyNames.MaximumNumberOfTicks, ScaleBase.PropertyNames.ShowGridlines));
 			EventManager.AddEventHandler(UpdateControls, Trigger.CreatePropertyTrigger(this.right,
-				ScaleBase.PropertyNames.LabelOrientation, ScaleBase.PropertyNames.ShowLabels, ScaleBase.PropertyNames.MaximumNumberOfTicks, ScaleBase.PropertyNames.ShowGridlines, Scale.PropertyNames.LabelLayout));
+				ScaleBase.PropertyNames.LabelOrientation, ScaleBase.PropertyNames.ShowLabels, ScaleBase.PropertyNames.MaximumNumberOfTicks, ScaleBase.PropertyNames.ShowGridlines, Elteno.Dxp.Application.Visuals.Scale.PropertyNames.LabelLayout));
 			EventManager.AddEventHandler(UpdateControls, Trigger.CreatePropertyTrigger(this.bottom,
 				ParallelCoordinatePlotColumnScale.PropertyNames.LabelOrientation, ParallelCoordinatePlotColumnScale.PropertyNames.ShowLabels, ParallelCoordinatePlotColumnScale.PropertyNames.MaximumNumberOfTicks, ParallelCoordinatePlotColumnScale.PropertyNames.ShowGridlines));
 			// Fills the controls from the scales once, before any property change arrives.
@@ -255,7 +255,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots {
 			if (this.maximumNumberOfTicksCheckBoxRight.Checked) {
 				this.right.LabelLayout = ScaleLabelLayout.Automatic;
 			} else {
-				this.right.LabelLayout = ScaleLabelLayout.Horizontal;
+				this.right.LabelLayout = ScaleLabelLayout.MaximumNumberOfTicks;
 			}
 		}
 

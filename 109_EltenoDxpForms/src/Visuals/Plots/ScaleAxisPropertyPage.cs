@@ -213,7 +213,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots {
             if (this.scale != null) {
                 this.maximumNumberOfTicksUpDown.Value = this.scaleBase.MaximumNumberOfTicks;
 
-                bool forceFewTicks = this.scale.LabelLayout == ScaleLabelLayout.MaximumNumberOfTicks;
+                bool forceFewTicks = this.scale.LabelLayout == ScaleLabelLayout.Automatic;
                 this.maximumNumberOfTicksCheckBox.Checked = forceFewTicks;
 
                 this.maximumNumberOfTicksCheckBox.Enabled = this.displayLabels.Checked;
@@ -579,7 +579,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots {
                 return;
             }
 
-            this.scale.LabelLayout = maximumNumberOfTicksCheckBox.Checked ? ScaleLabelLayout.MaximumNumberOfTicks : ScaleLabelLayout.Automatic;
+            this.scale.LabelLayout = maximumNumberOfTicksCheckBox.Checked ? ScaleLabelLayout.Automatic : ScaleLabelLayout.MaximumNumberOfTicks;
         }
 
         /// <summary>

@@ -56,7 +56,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 			}
 
 			var registry = plot.Context.GetService<VirtualColumnRegistry>();
-			var licenseManager = plot.Context.GetService<Framework.License.LicenseManager>();
+			var licenseManager = plot.Context.GetService<Elteno.Dxp.Framework.License.LicenseManager>();
 			foreach (var factory in registry)
 			{
 				// Only factories enabled by the current license are offered in the add menu.
@@ -88,7 +88,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 
 		private bool IsFactoryTypeIdLicensed(TypeIdentifier typeId)
 		{
-			var licenseManager = plot.Context.GetService<Framework.License.LicenseManager>();
+			var licenseManager = plot.Context.GetService<Elteno.Dxp.Framework.License.LicenseManager>();
 			var registry = plot.Context.GetService<VirtualColumnRegistry>();
 			VirtualColumnProducerFactory factory = null;
 			return registry.TryGetFactory(typeId, out factory) && licenseManager.IsEnabled(factory.RequiredLicense);
@@ -118,8 +118,8 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 													 try
 													 {
 														 VirtualColumnProducer vcp = plot.VirtualColumnProducers.AddNew(factory.TypeIdentifier);
-														 vcp.PromptCredentials();
-														 vcp.Prompt();
+														 vcp.PromptCredentials(PromptMode.Allowed);
+														 vcp.Prompt(PromptMode.Allowed);
 														 handle.Commit();
 													 }
 													 catch (CanceledException)

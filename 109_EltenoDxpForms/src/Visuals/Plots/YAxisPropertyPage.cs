@@ -166,8 +166,8 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
                     ScaleBase.PropertyNames.ShowLabels,
                     ScaleBase.PropertyNames.MaximumNumberOfTicks,
                     ScaleBase.PropertyNames.ShowGridlines,
-                    Scale.PropertyNames.LabelLayout,
-                    Scale.PropertyNames.Dock
+                    Elteno.Dxp.Application.Visuals.Scale.PropertyNames.LabelLayout,
+                    Elteno.Dxp.Application.Visuals.Scale.PropertyNames.Dock
                 ),
                 Trigger.CreatePropertyTrigger(axis.Context.GetService<VisualizationData>(),
                     VisualizationData.PropertyNames.DataTableReference
@@ -184,7 +184,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
             // buttons, which depend on the dock values read from the streaming snapshot.
             EventManager.AddEventHandler(OnScaleDockSettingsChanged,
                 Trigger.CreatePropertyTrigger(axis.Scale,
-                    Scale.PropertyNames.Dock
+                    Elteno.Dxp.Application.Visuals.Scale.PropertyNames.Dock
                 )
             );
 	        // The individual scaling box takes the zoom box's place so either one can sit at the
@@ -320,7 +320,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
                         axis,
                         Trigger.CreateCompositeTrigger(
                             axis.Context.GetService<PlotDataModel>().ValuesTrigger,
-                            Trigger.CreateMutablePropertyTrigger<AutomaticScaleDockAssignment>(axis.Scale, Scale.PropertyNames.AutomaticScaleDockAssignment, StatefulRuntimeProperty<ScaleDockAssignment>.PropertyNames.Value)
+                            Trigger.CreateMutablePropertyTrigger<AutomaticScaleDockAssignment>(axis.Scale, Elteno.Dxp.Application.Visuals.Scale.PropertyNames.AutomaticScaleDockAssignment, StatefulRuntimeProperty<ScaleDockAssignment>.PropertyNames.Value)
                         ),
                         (ScaleAxis node) =>
                         {

@@ -9,7 +9,6 @@ using System.Text;
 using System.Windows.Forms;
 using Panel = System.Windows.Forms.Panel;
 using Elteno.Dxp.Application;
-using Elteno.Dxp.Application.Layouts;
 using Elteno.Dxp.Data.Access;
 using Elteno.Dxp.Data.Access.Adapters;
 using Elteno.Dxp.Data.Access.Modeling;

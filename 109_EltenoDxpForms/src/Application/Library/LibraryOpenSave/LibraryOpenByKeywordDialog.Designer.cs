@@ -46,7 +46,7 @@ namespace Elteno.Dxp.Forms.Application.Library.LibraryOpenSave
 			this.pathColumnHeader = new System.Windows.Forms.ColumnHeader();
 			this.SearchLibraryTextBox = new System.Windows.Forms.TextBox();
 			this.SearchTimer = new System.Windows.Forms.Timer(this.components);
-			this.MessageTextBox = new Elteno.Dxp.Forms.MultilineTextbox();
+			this.MessageTextBox = new Elteno.Dxp.Forms.Application.MultilineTextbox();
 			this.helpProvider = new Elteno.Dxp.Forms.DxpHelpProvider();
 			this.KeywordsListBox = new Elteno.Dxp.Forms.Data.Transformations.Common.ToolTipListBox();
 			this.keywordsLabel = new System.Windows.Forms.Label();

@@ -8,7 +8,6 @@ using Elteno.Dxp.Framework.Library;
 using Elteno.Dxp.Framework.Services;
 using Elteno.Dxp.Forms.Data.Transformations.Common;
 using Elteno.Dxp.Framework.Utilities;
-using Elteno.Dxp.Framework.ServerDataSources;
 using Elteno.Dxp.Internal.Utilities.Collections;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Forms.Properties;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Elteno.Dxp.Framework.Library;
 using Elteno.Dxp.Data.Import;
 using Elteno.Dxp.Data.InformationModel;
-using Elteno.Dxp.Framework.Application;
 using Elteno.Dxp.Framework.Preferences;
 using Elteno.Dxp.Application.UserSettings;
 using Elteno.Dxp.Data;
@@ -421,7 +420,7 @@ namespace Elteno.Dxp.Forms.Application.Library.LibraryOpenSave
 				}
 
 				bool isSbdfDataFile = entry.ItemType.Type == Elteno.Dxp.Framework.Library.InternalLibraryItemType.KnownType.SbdfDataFile;
-				bool isDataFile = (entry.ItemType.Type == Elteno.Dxp.Framework.Library.InternalLibraryItemType.KnownType.File) || isSbdfDataFile;
+				bool isDataFile = (entry.ItemType.Type == Elteno.Dxp.Framework.Library.InternalLibraryItemType.KnownType.DataFile) || isSbdfDataFile;
 
 				System.Text.StringBuilder detailsBuilder = new System.Text.StringBuilder();
 

@@ -637,7 +637,7 @@ namespace Elteno.Dxp.Forms.Application.Library.LibraryOpenSave
         private void NameTextBox_TextChanged(object sender, EventArgs e)
         {
             LibraryUtilities.ErrorType error = LibraryUtilities.CheckValidTitle(NameTextBox.Text);
-            if (error != LibraryUtilities.ErrorType.None)
+            if (error != LibraryUtilities.ErrorType.NoError)
             {
                 // The negative padding draws the error icon over the right edge of the text box
                 // instead of beside it.

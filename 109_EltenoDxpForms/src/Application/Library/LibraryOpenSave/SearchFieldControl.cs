@@ -7,7 +7,6 @@ using System.Windows.Forms;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Forms.Properties;
 using Elteno.Dxp.Framework.Library;
-using Elteno.Dxp.Framework.DataApplication;
 
 namespace Elteno.Dxp.Forms.Application.Library.LibraryOpenSave
 {

@@ -1379,7 +1379,7 @@ namespace Elteno.Dxp.Forms.Data.Access.Olap
                 // not count here.
                 if (!ValidateNamedParameters(false))
                 {
-                    this.ShowLocalizedInformation(Properties.Resources.CubeLimitDataMissingParameterValues);
+                    MessageBoxUtilities.ShowLocalizedInformation(this, Properties.Resources.CubeLimitDataMissingParameterValues);
                     args.Cancel = true;
                 }
             };
@@ -1854,7 +1854,7 @@ namespace Elteno.Dxp.Forms.Data.Access.Olap
             // Estimating needs explicit values for all required parameters; prompts do not count.
             if (!ValidateNamedParameters(false))
             {
-                this.ShowLocalizedInformation(Properties.Resources.CubeEstimateSizeMissingParameterValues);
+                MessageBoxUtilities.ShowLocalizedInformation(this, Properties.Resources.CubeEstimateSizeMissingParameterValues);
                 return;
             }
 

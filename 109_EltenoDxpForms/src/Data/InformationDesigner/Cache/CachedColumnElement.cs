@@ -91,7 +91,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner.Cache
 		/// </summary>
 		internal CachedColumnElement(InformationModelCache cache, string name,
 			IEnumerable<CachedDataSourceColumn> initialColumns, CachedFolderElement parent)
-			: base(cache, name, parent, ElementType.ColumnElement, Elteno.Dxp.Forms.Properties.Resources.ColumnElementDisplayName, initialColumns.GetEnumerator().MoveNext())
+			: base(cache, name, parent, ElementType.Column, Elteno.Dxp.Forms.Properties.Resources.ColumnElementDisplayName, initialColumns.GetEnumerator().MoveNext())
 		{
 			Initialize(out columnsExpression,
 				out aggregationElements, out filterElement, new ColumnExpression(initialColumns),
@@ -106,7 +106,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner.Cache
 		/// "%1" and the type comes from that column.
 		/// </summary>
 		internal CachedColumnElement(InformationModelCache cache, CachedDataSourceColumn dsColumn)
-			: base(cache, dsColumn.Name, null, ElementType.ColumnElement, Elteno.Dxp.Forms.Properties.Resources.ColumnElementDisplayName, true)
+			: base(cache, dsColumn.Name, null, ElementType.Column, Elteno.Dxp.Forms.Properties.Resources.ColumnElementDisplayName, true)
 		{
 			Initialize(out columnsExpression,
 				out aggregationElements, out filterElement,

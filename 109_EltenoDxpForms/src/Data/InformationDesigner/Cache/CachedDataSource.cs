@@ -58,7 +58,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner.Cache
 		}
 
 		internal CachedDataSource(InformationModelCache cache, string name, CachedFolderElement parent)
-			: base(cache, name, parent, ElementType.DataSourceElement, Elteno.Dxp.Forms.Properties.Resources.DataSourceElementDisplayName)
+			: base(cache, name, parent, ElementType.DataSource, Elteno.Dxp.Forms.Properties.Resources.DataSourceElementDisplayName)
 		{
 			// A new data source takes the first available type and its defaults, so at least one
 			// data source type must exist.

@@ -93,7 +93,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner.Cache
             {
                 // A deleted file is dropped from the cache before the error is rethrown, so the
                 // tree stops showing it.
-                if (e.FaultCode == InformationModelExceptionFaultCode.DoesNotExist)
+                if (e.FaultCode == InformationModelExceptionFaultCode.FileNotFound)
                 {
                     Cache.Remove(this);
                 }

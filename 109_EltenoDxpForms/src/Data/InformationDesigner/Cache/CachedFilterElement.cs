@@ -30,13 +30,13 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner.Cache
         }
 
         internal CachedFilterElement(InformationModelCache cache, string name, CachedFolderElement parent) :
-            base(cache, name, parent, ElementType.FilterElement, Resources.FilterElementDisplayName)
+            base(cache, name, parent, ElementType.Filter, Resources.FilterElementDisplayName)
         {
             Initiate(out filter, new ColumnExpression());
         }
 
         internal CachedFilterElement(InformationModelCache cache, string name, IEnumerable<CachedDataSourceColumn> initialColumns, CachedFolderElement parent) :
-            base(cache, name, parent, ElementType.FilterElement, Resources.FilterElementDisplayName, initialColumns.GetEnumerator().MoveNext())
+            base(cache, name, parent, ElementType.Filter, Resources.FilterElementDisplayName, initialColumns.GetEnumerator().MoveNext())
         {
             Initiate(out filter, new ColumnExpression(initialColumns));
         }

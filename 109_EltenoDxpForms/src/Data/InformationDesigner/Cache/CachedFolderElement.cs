@@ -21,7 +21,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner.Cache
         }
 
         internal CachedFolderElement(InformationModelCache cache, string name, CachedFolderElement parent) :
-            base(cache, name, parent, ElementType.FolderElement, Resources.FolderElementDisplayName)
+            base(cache, name, parent, ElementType.Folder, Resources.FolderElementDisplayName)
         {
         }
 

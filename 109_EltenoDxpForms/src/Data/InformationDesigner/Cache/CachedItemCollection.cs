@@ -252,7 +252,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner.Cache
 			}
 		}
 
-		void IDisposable.Dispose()
+		public void Dispose()
 		{
 			var collectionCopy = new List<CachedItemReference<T>>(_collection);
 			// Events are suppressed before Clear so disposing the collection raises no

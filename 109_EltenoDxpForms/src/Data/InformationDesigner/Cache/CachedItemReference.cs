@@ -11,7 +11,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner.Cache
 
 		#region IDisposable Members
 
-		void IDisposable.Dispose()
+		public void Dispose()
 		{
 			DisposeCore();
 		}

@@ -905,7 +905,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner.Cache
                 {
                     // Only these two request-information faults evict the element from the cache,
                     // since the server could not provide it. Every fault is rethrown.
-                    if (e.FaultCode == InformationModelExceptionFaultCode.DataSourceInformationManagerRequestInformationError ||
+                    if (e.FaultCode == InformationModelExceptionFaultCode.DataSourceError ||
                         e.FaultCode == InformationModelExceptionFaultCode.InformationModelManagerRequestInformationError)
                     {
                         Cache.Remove(this);
@@ -928,7 +928,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner.Cache
             }
             catch (Elteno.Dxp.Data.Exceptions.InformationModelException e)
             {
-                if (e.FaultCode == InformationModelExceptionFaultCode.DataSourceInformationManagerRequestInformationError ||
+                if (e.FaultCode == InformationModelExceptionFaultCode.DataSourceError ||
                     e.FaultCode == InformationModelExceptionFaultCode.InformationModelManagerRequestInformationError)
                 {
                     Cache.Remove(this);

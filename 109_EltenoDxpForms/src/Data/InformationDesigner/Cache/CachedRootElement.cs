@@ -20,7 +20,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner.Cache
 			base.Initiate(informationModelElement);
 			// The root always shows the library root title, whatever name is stored, so the name
 			// is set after the base has loaded.
-			SetName(Framework.Properties.Resources.LibraryRootTitle);
+			SetName(Elteno.Dxp.Framework.Properties.Resources.LibraryRootTitle);
 		}
 
 		public override bool IsRoot

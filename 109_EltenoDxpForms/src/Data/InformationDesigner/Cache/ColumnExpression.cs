@@ -76,7 +76,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner.Cache
 			return new SourceColumnExpression(expression, CachedDataSourceItem<DataSourceColumn>.GetItems(columns));
 		}
 
-		void IDisposable.Dispose()
+		public void Dispose()
 		{
 			columns.ItemsChanged -= ColumnsItemsChanged;
 			((IDisposable)columns).Dispose();

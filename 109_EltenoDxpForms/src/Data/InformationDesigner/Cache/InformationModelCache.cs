@@ -423,7 +423,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner.Cache
 		public IList<PromptDeviceFactoryBase> ApplicableFilters { get { return applicableFilters; } }
 		public IList<ProcedurePromptType> ProcedurePromptTypes { get { return procedurePromptTypes; } }
 
-		void IDisposable.Dispose()
+		public void Dispose()
 		{
 			// Data sources are also in elements, so each is disposed twice here and again below.
 			foreach (CachedModelElement cachedModelElement in elements.Values)

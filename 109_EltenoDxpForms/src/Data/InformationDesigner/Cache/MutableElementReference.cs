@@ -99,7 +99,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner.Cache
 			}
 		}
 
-		void IDisposable.Dispose()
+		public void Dispose()
 		{
 			element.Dispose();
 		}

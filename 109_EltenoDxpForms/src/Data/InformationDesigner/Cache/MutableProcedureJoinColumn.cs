@@ -33,7 +33,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner.Cache
 		public abstract bool Contains(CachedDataSourceColumn column);
 		public abstract bool TryGetResultColumn(out MutableProcedureResultColumn resultColumn);
 
-		void IDisposable.Dispose()
+		public void Dispose()
 		{
 			DisposeCore();
 		}

@@ -102,7 +102,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner.Cache
 			get { return column.Value; }
 		}
 
-		void IDisposable.Dispose()
+		public void Dispose()
 		{
 			CachedDataSourceProcedureColumn.Refreshed -= CachedDataSourceProcedureColumn_Refreshed;
 			CachedDataSourceProcedureColumn.PathChanged -= Column_PathChanged;

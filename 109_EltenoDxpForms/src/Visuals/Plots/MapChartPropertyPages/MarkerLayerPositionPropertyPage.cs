@@ -23,6 +23,7 @@ using Elteno.Dxp.Data.Access.AddData;
 using Elteno.Dxp.Forms.Data;
 using Elteno.Dxp.Forms.Data.Import;
 using Elteno.Dxp.Internal.Utilities;
+using Elteno.Dxp.Forms.Menu;
 
 namespace Elteno.Dxp.Forms.Visuals.Plots.MapChartPropertyPages
 {

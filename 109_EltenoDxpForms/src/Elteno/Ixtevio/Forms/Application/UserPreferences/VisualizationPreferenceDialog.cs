@@ -79,8 +79,8 @@ namespace Elteno.Dxp.Forms.Application.UserPreferences
 
             automaticZoom.Checked = preferences.AxesZoom == AxesZoom.Automatic;
             manualZoom.Checked = preferences.AxesZoom == AxesZoom.Manual;
-            toolTipValueNames.Checked = preferences.TooltipFormat == TooltipFormat.ValueWithName;
-            toolTipVisualizationProperties.Checked = preferences.TooltipFormat == TooltipFormat.PopupVisualizationProperties;
+            toolTipValueNames.Checked = preferences.TooltipFormat == TooltipFormat.ValueNames;
+            toolTipVisualizationProperties.Checked = preferences.TooltipFormat == TooltipFormat.VisualizationProperties;
 
             fixedColorComboBox.Palette = ColorPalette.PaletteColors;
             fixedColorComboBox.Color = preferences.FixedColor;
@@ -196,8 +196,8 @@ namespace Elteno.Dxp.Forms.Application.UserPreferences
             else { preferences.AxesZoom = AxesZoom.Manual; }
 
             // Likewise, any state other than value-with-name is saved as the popup format.
-            if (toolTipValueNames.Checked) { preferences.TooltipFormat = TooltipFormat.ValueWithName; }
-            else { preferences.TooltipFormat = TooltipFormat.PopupVisualizationProperties; }
+            if (toolTipValueNames.Checked) { preferences.TooltipFormat = TooltipFormat.ValueNames; }
+            else { preferences.TooltipFormat = TooltipFormat.VisualizationProperties; }
 
             preferences.FixedColor = fixedColorComboBox.Color;
 

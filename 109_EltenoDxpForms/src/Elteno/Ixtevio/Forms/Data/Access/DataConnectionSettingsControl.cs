@@ -439,7 +439,7 @@ namespace Elteno.Dxp.Forms.Data.Access
                 modelling.AdapterDataSchema.DataSchema,
                 modelling.UserDefinedRelations,
                 modelling.CustomQueries);
-            Color color = virtualJoinView.GetStatus(extendedSchema) == VirtualJoinViewStatus.Ok ? SystemColors.WindowText : Color.Red;
+            Color color = virtualJoinView.GetStatus(extendedSchema) == VirtualJoinViewStatus.Valid ? SystemColors.WindowText : Color.Red;
 
             e.Graphics.FillRectangle(SystemBrushes.Window, e.Bounds);
             TextRenderer.DrawText(e.Graphics, virtualJoinView.Name, this.viewsListBox.Font, e.Bounds, color, TextFormatFlags.Default);
@@ -647,7 +647,7 @@ namespace Elteno.Dxp.Forms.Data.Access
                 modelling.UserDefinedRelations,
                 modelling.CustomQueries);
 
-            return modelling.VirtualJoinViews.All(vjv => vjv.GetStatus(extendedSchema) == VirtualJoinViewStatus.Ok);
+            return modelling.VirtualJoinViews.All(vjv => vjv.GetStatus(extendedSchema) == VirtualJoinViewStatus.Valid);
         }
 
         private void StreamingDataSettingsChanged(object sender, EventArgs e)

@@ -675,16 +675,16 @@ namespace Elteno.Dxp.Forms.Data.Access
 			{
 				switch (promptDefinition.SelectedPromptType)
 				{
-					case PromptType.TextField:
-					case PromptType.SingleSelection:
+					case PromptType.FreeText:
+					case PromptType.Single:
 					case PromptType.Directive:
 					case PromptType.Expression:
 						return PromptDefinition.GetDisplayName(promptDefinition.SelectedPromptType);
-					case PromptType.MultipleSelection:
+					case PromptType.Multiple:
 						// Shows the type name with the range, e.g. "{type} (1 - 5)". A null
 						// maximum shows the unlimited text in place of a number.
 						return Localization.Format("{0} ({1} - {2})",
-							PromptDefinition.GetDisplayName(PromptType.MultipleSelection),
+							PromptDefinition.GetDisplayName(PromptType.Multiple),
 							promptDefinition.MinSelectionCount,
 							promptDefinition.MaxSelectionCount == null ? (object)Properties.Resources.PromptType_MultipleUnlimited : promptDefinition.MaxSelectionCount.GetValueOrDefault());
 					default:

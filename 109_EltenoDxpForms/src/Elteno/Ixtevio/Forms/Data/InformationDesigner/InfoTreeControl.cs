@@ -446,7 +446,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
 			}
 			catch (InformationModelException ex)
 			{
-				if (ex.FaultCode == InformationModelExceptionFaultCode.ConnectionFailure)
+				if (ex.FaultCode == InformationModelExceptionFaultCode.ClientOffline)
 				{
 					DesignerForm.ShowConnectionLostMessage(ex);
 				}
@@ -687,7 +687,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
 				}
 				catch (InformationModelException ex)
 				{
-					if (ex.FaultCode == InformationModelExceptionFaultCode.ConnectionFailure)
+					if (ex.FaultCode == InformationModelExceptionFaultCode.ClientOffline)
 					{
 						DesignerForm.ShowConnectionLostMessage(ex);
 						return;
@@ -695,7 +695,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
 
 					// An item that is missing or unreadable is not an error here. It only leaves
 					// permissions at zero, so the rename proceeds as read-only.
-					if (ex.FaultCode != InformationModelExceptionFaultCode.ItemNotFound && ex.FaultCode != InformationModelExceptionFaultCode.NoReadPermission)
+					if (ex.FaultCode != InformationModelExceptionFaultCode.InvalidElementId && ex.FaultCode != InformationModelExceptionFaultCode.Unauthorized)
 					{
 						DesignerForm.ShowRecoverableExceptionMessage(ex, null, true, ex.Message);
 						return;
@@ -957,13 +957,13 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
 					}
 					catch (InformationModelException ex)
 					{
-						if (ex.FaultCode == InformationModelExceptionFaultCode.ConnectionFailure)
+						if (ex.FaultCode == InformationModelExceptionFaultCode.ClientOffline)
 						{
 							DesignerForm.ShowConnectionLostMessage(ex);
 							return;
 						}
 
-						if (ex.FaultCode != InformationModelExceptionFaultCode.ItemNotFound && ex.FaultCode != InformationModelExceptionFaultCode.NoReadPermission)
+						if (ex.FaultCode != InformationModelExceptionFaultCode.InvalidElementId && ex.FaultCode != InformationModelExceptionFaultCode.Unauthorized)
 						{
 							DesignerForm.ShowRecoverableExceptionMessage(ex, null, true, ex.Message);
 							return;
@@ -1066,7 +1066,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
 				}
 				catch (InformationModelException ex)
 				{
-					if (ex.FaultCode == InformationModelExceptionFaultCode.ConnectionFailure)
+					if (ex.FaultCode == InformationModelExceptionFaultCode.ClientOffline)
 					{
 						DesignerForm.ShowConnectionLostMessage(ex);
 						return;
@@ -1074,7 +1074,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
 
 					// A folder that is gone or unreadable on the server is removed from the local
 					// cache before the error is shown.
-					if (ex.FaultCode == InformationModelExceptionFaultCode.ItemNotFound || ex.FaultCode == InformationModelExceptionFaultCode.NoReadPermission)
+					if (ex.FaultCode == InformationModelExceptionFaultCode.InvalidElementId || ex.FaultCode == InformationModelExceptionFaultCode.Unauthorized)
 					{
 						this.Controller.Cache.Remove(selectedFolder);
 					}

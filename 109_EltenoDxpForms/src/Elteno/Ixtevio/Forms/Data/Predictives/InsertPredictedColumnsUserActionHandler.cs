@@ -1,3 +1,4 @@
+using Elteno.Dxp.Forms.Menu;
 using System;
 using Elteno.Dxp.Application;
 using Elteno.Dxp.Application.Predictives;

@@ -478,7 +478,7 @@ namespace Elteno.Dxp.Forms.Visuals.Coloring
             if (this.analysisApplication != null)
             {
                 var types = new List<InternalLibraryItemType>();
-                types.Add(InternalLibraryItemType.Get(InternalLibraryItemType.KnownType.ColoringDoc));
+                types.Add(InternalLibraryItemType.Get(InternalLibraryItemType.KnownType.ColorScheme));
 
                 Coloring newColoring = null;
 

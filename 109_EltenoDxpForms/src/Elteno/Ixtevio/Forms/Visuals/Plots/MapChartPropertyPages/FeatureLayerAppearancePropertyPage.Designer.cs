@@ -25,7 +25,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots.MapChartPropertyPages
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(FeatureLayerAppearancePropertyPage));
             this.polygonBorderColorLabel = new System.Windows.Forms.Label();
             this.polygonBorderWeightLabel = new System.Windows.Forms.Label();
-            this.polygonBorderColorComboBox = new Elteno.Dxp.Forms.Visuals.Plots.MapChartPropertyPages.ColorComboBox();
+            this.polygonBorderColorComboBox = new Elteno.Dxp.Forms.Visuals.ColorComboBox();
             this.polygonBorderWeightUpDown = new System.Windows.Forms.NumericUpDown();
             this.transparencyLabel = new System.Windows.Forms.Label();
             this.transparencyTrackBar = new System.Windows.Forms.TrackBar();

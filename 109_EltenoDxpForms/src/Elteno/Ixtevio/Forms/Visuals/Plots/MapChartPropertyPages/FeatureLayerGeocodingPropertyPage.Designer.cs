@@ -18,13 +18,13 @@ namespace Elteno.Dxp.Forms.Visuals.Plots.MapChartPropertyPages
         {
             this.components = new System.ComponentModel.Container();
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(FeatureLayerGeocodingPropertyPage));
-            this.axisTrayControlGeocoding = new Elteno.Dxp.Forms.Visuals.Plots.MapChartPropertyPages.AxisTrayControl();
+            this.axisTrayControlGeocoding = new Elteno.Dxp.Forms.Visuals.AxisTrayControl();
             this.label4 = new System.Windows.Forms.Label();
-            this.geocodingTablesListBox = new Elteno.Dxp.Forms.Visuals.Plots.MapChartPropertyPages.ColorAndTextListBox();
+            this.geocodingTablesListBox = new Elteno.Dxp.Forms.Visuals.ColorAndTextListBox();
             this.addGeocodingTableButton = new System.Windows.Forms.Button();
             this.removeGeocodingTableButton = new System.Windows.Forms.Button();
             this.geocodeByLabel = new System.Windows.Forms.Label();
-            this.multipleTablesPropertyControl = new Elteno.Dxp.Forms.Visuals.Plots.MapChartPropertyPages.MultipleTablesPropertyControl();
+            this.multipleTablesPropertyControl = new Elteno.Dxp.Forms.Visuals.Plots.MultipleTablesPropertyControl();
             this.errorProvider = new System.Windows.Forms.ErrorProvider(this.components);
             this.geocodeButton = new System.Windows.Forms.Button();
             this.loadButton = new System.Windows.Forms.Button();
