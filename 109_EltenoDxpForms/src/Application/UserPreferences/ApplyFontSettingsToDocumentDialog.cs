@@ -4,6 +4,7 @@ using System.Linq;
 using System.Windows.Forms;
 using Elteno.Dxp.Application;
 using Elteno.Dxp.Application.Visuals;
+using Elteno.Dxp.Application.Visuals.Styles;
 using Elteno.Dxp.Forms.Data.Transformations.Common;
 using Elteno.Dxp.Forms.Visuals.Plots;
 using Elteno.Dxp.Framework.DocumentModel;
