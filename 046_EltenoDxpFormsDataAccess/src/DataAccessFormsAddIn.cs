@@ -10,7 +10,7 @@ using Elteno.Dxp.Internal;
 namespace Elteno.Dxp.Forms.Data.Access
 {
 	[DoNotUseOutsideAssembly]
-	[JetBrainsAnnotations.UsedImplicitly]
+	[Elteno.Dxp.Internal.JetBrainsAnnotations.UsedImplicitly]
 	internal sealed class DataAccessFormsAddIn : AddIn
 	{
 		/// <summary>

@@ -13,13 +13,10 @@ using Elteno.Dxp.Data.Collections;
 using Elteno.Dxp.Framework.Services;
 using Elteno.Dxp.Application;
 using Elteno.Dxp.Application.AnalyticItems;
-using Elteno.Dxp.Application.DataFunctions;
 using Elteno.Dxp.Application.Interop;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Data.Import;
-using Elteno.Dxp.Data.Preparation;
 using Elteno.Dxp.Framework.AddIn;
-using Elteno.Dxp.Framework.AddIn.Discovery;
 using Elteno.Dxp.Framework.AddIn.Registry;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.DocumentModel;
@@ -32,7 +29,6 @@ using Elteno.Dxp.Forms;
 using Elteno.Dxp.Forms.Application;
 using Elteno.Dxp.Forms.Data.Import;
 using Elteno.Dxp.Forms.Framework;
-using Elteno.Dxp.Forms.Framework.ExclusiveOwnerServices;
 using Elteno.Dxp.Forms.Framework.Utilities;
 using Elteno.Dxp.Forms.SharedComponents;
 using Elteno.Dxp.Web;
@@ -88,7 +84,7 @@ namespace Elteno.Dxp.Main
 			// current thread as the forms application thread.
 			createdApplicationThread.AssociateToCurrentThread(delegate
 			{
-				Application.EnableVisualStyles();
+				System.Windows.Forms.Application.EnableVisualStyles();
 
 				splash.SetProgressMessage(Properties.Resources.Progress_LoadingExtensions);
 
@@ -236,7 +232,7 @@ namespace Elteno.Dxp.Main
 
 					// The application is disposed and set to null here, so the finally block sees
 					// a non-null application only when an exception escaped after it was created.
-					application.Dispose();
+					((IDisposable)application).Dispose();
 					application = null;
 
 					// Log that Elteno has closed successfully.
@@ -259,7 +255,7 @@ namespace Elteno.Dxp.Main
 						// Something went wrong at startup, make sure to clean up the started application
 						try
 						{
-							application.Dispose();
+							((IDisposable)application).Dispose();
 						}
 						catch (InvalidOperationException) {}
 
@@ -332,7 +328,7 @@ namespace Elteno.Dxp.Main
 			{
 				try
 				{
-					if (protocolLink.Type == MelbeNoLink.LinkType.OpenInformationLink)
+					if (protocolLink.Type == MelbeNoLink.LinkType.InformationLink)
 					{
 						mainApp.GetService<ProgressService>().ExecuteWithProgress(Forms.Properties.Resources.ProgressTitle_OpenInformationLink, Forms.Properties.Resources.ProgressDescription_OpeningInformationLink, delegate
 						{
@@ -361,11 +357,11 @@ namespace Elteno.Dxp.Main
 
 								// This is reached only when there is a path but no id could be
 								// resolved. A link with neither an id nor a path does nothing.
-								ErrorDialog.ShowDialog(ProductConstants.ProductCaption, Data.Properties.Resources.MissingInformationLinkDialog_Message + protocolLink.Path);
+								ErrorDialog.ShowDialog(ProductConstants.ProductCaption, Data.Properties.Resources.MissingInformationLinkDialog_Message + protocolLink.Path, null);
 							}
 						});
 					}
-					else if (protocolLink.Type == MelbeNoLink.LinkType.OpenLibraryObject)
+					else if (protocolLink.Type == MelbeNoLink.LinkType.Analysis)
 					{
 						mainApp.GetService<ProgressService>().ExecuteWithProgress(Forms.Properties.Resources.ProgressTitle_OpenLibrary, Forms.Properties.Resources.ProgressDescription_OpeningDocumentFromLibrary, delegate
 						{
@@ -387,12 +383,12 @@ namespace Elteno.Dxp.Main
 								}
 								else
 								{
-									ErrorDialog.ShowDialog(ProductConstants.ProductCaption, FrameworkExceptionHelper.LibraryFailedLoad(protocolLink.Path));
+									ErrorDialog.ShowDialog(ProductConstants.ProductCaption, FrameworkExceptionHelper.LibraryFailedLoad(protocolLink.Path), null);
 								}
 							}
 						});
 					}
-					else if (protocolLink.Type == MelbeNoLink.LinkType.LibrarySearch)
+					else if (protocolLink.Type == MelbeNoLink.LinkType.Search)
 					{
 						var userActions = new FileUserActions(mainApp);
 						if (userActions.IsOpenFromLibraryAvailable())
@@ -402,7 +398,7 @@ namespace Elteno.Dxp.Main
 						}
 						else
 						{
-							ErrorDialog.ShowDialog(ProductConstants.ProductCaption, Forms.Properties.Resources.Library_Search_NotLicensed);
+							ErrorDialog.ShowDialog(ProductConstants.ProductCaption, Forms.Properties.Resources.Library_Search_NotLicensed, null);
 						}
 					}
 				}
@@ -484,7 +480,7 @@ namespace Elteno.Dxp.Main
 				if (analysis.Document == null)
 				{
 					Logger?.Error(Properties.Resources.FailedToLoadQualificationAnalysis);
-					ErrorDialog.ShowDialog(Properties.Resources.QualificationToolError, Properties.Resources.FailedToLoadQualificationAnalysis);
+					ErrorDialog.ShowDialog(Properties.Resources.QualificationToolError, Properties.Resources.FailedToLoadQualificationAnalysis, null);
 				}
 				else
 				{

@@ -16,6 +16,7 @@ using Elteno.Dxp.Forms.Data;
 using Elteno.Dxp.Forms.Data.Transformations;
 using Elteno.Dxp.Forms.Framework;
 using Elteno.Dxp.Forms.Visuals;
+using Elteno.Dxp.Forms.WebView;
 using Elteno.Dxp.Framework;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.Login;

@@ -1,8 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows.Forms;
 using Elteno.Dxp.Application;
+using Elteno.Dxp.Framework.AddIn;
 using Elteno.Dxp.Framework.ApplicationModel;
+using Elteno.Dxp.Framework.Services;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 
@@ -17,6 +20,8 @@ namespace Elteno.Dxp.Forms
 	{
 		private readonly List<MainForm> mainForms = new List<MainForm>();
 		private MainForm currentMainForm;
+		private RichAnalysisApplication application;
+		private ApplicationContext messageLoopContext;
 
 		private MainFormManager()
 		{
@@ -26,6 +31,60 @@ namespace Elteno.Dxp.Forms
 		/// The one manager of the process.
 		/// </summary>
 		public static MainFormManager Singleton { get; } = new MainFormManager();
+
+		/// <summary>
+		/// Raised on the UI thread when the last main window has closed and the message loop of
+		/// <see cref="Run"/> is ending.
+		/// </summary>
+		public event EventHandler ThreadExiting;
+
+		/// <summary>
+		/// Binds the process's manager to the application and returns it; <see cref="Singleton"/>
+		/// returns the same manager.
+		/// </summary>
+		public static MainFormManager CreateSingleton(RichAnalysisApplication application)
+		{
+			Robustness.ValidateArgumentNotNull("application", application);
+			Singleton.application = application;
+			return Singleton;
+		}
+
+		/// <summary>
+		/// Creates the first main window of the application on its current analysis view, builds
+		/// its application web view and shows it.
+		/// </summary>
+		public static MainForm CreateInitialMainForm(RichAnalysisApplication application, AnalysisServiceRegistry analysisServices, ServiceFactory serviceFactory, AddInManager addInManager)
+		{
+			Robustness.ValidateArgumentNotNull("application", application);
+			AnalysisView analysisView = AnalysisView.Current ?? application.AnalysisViews.FirstOrDefault();
+			MainForm mainForm = new MainForm(null, application, analysisView);
+			mainForm.BuildApplicationWebView();
+			mainForm.Show();
+			return mainForm;
+		}
+
+		/// <summary>
+		/// Runs the message loop of the UI thread until the last main window has closed.
+		/// </summary>
+		public void Run()
+		{
+			if (mainForms.Count == 0)
+			{
+				return;
+			}
+
+			messageLoopContext = new ApplicationContext();
+			System.Windows.Forms.Application.Run(messageLoopContext);
+			messageLoopContext = null;
+		}
+
+		/// <summary>
+		/// Closes all main windows, which ends the message loop of <see cref="Run"/>.
+		/// </summary>
+		public void Exit()
+		{
+			ForEach(mainForm => mainForm.Close());
+		}
 
 		/// <summary>
 		/// Whether a main window is open.
@@ -65,6 +124,11 @@ namespace Elteno.Dxp.Forms
 			if (ReferenceEquals(currentMainForm, mainForm))
 			{
 				currentMainForm = null;
+			}
+			if (mainForms.Count == 0 && messageLoopContext != null)
+			{
+				ThreadExiting?.Invoke(this, EventArgs.Empty);
+				messageLoopContext.ExitThread();
 			}
 		}
 

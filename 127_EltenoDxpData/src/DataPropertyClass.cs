@@ -38,6 +38,10 @@ namespace Elteno.Dxp.Data
 		/// References a single table.
 		/// </summary>
 		[ApiVersion("2.0")]
-		Table = 2
+		Table = 2,
+		/// <summary>
+		/// References a single row.
+		/// </summary>
+		Row = 3
 	}
 }

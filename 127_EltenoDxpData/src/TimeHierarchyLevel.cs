@@ -27,6 +27,10 @@ namespace Elteno.Dxp.Data
 		Millisecond,
 		YearAndWeek,
 		IsoYear,
-		IsoWeek
+		IsoWeek,
+		/// <summary>
+		/// A level whose method is none of the levels above.
+		/// </summary>
+		Other
 	}
 }

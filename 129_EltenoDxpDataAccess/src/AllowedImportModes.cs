@@ -27,6 +27,8 @@ namespace Elteno.Dxp.Data.Access {
 		/// <summary>
 		/// Can use as either Import or In-database.
 		/// </summary>
-		All = 3
+		All = 3,
+		/// <summary>The data is loaded on demand.</summary>
+		DataOnDemand = 4
 	}
 }

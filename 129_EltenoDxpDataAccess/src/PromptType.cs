@@ -31,6 +31,12 @@ namespace Elteno.Dxp.Data.Access {
 		///<summary>
 		/// The prompt takes its values from a document property; no list of values is loaded for it.
 		/// </summary>
-		Document
+		Document,
+		/// <summary>Values picked from a list, with a minimum and maximum count set by the user.</summary>
+		InValues,
+		/// <summary>A single value searched for in a column.</summary>
+		InSearchColumn,
+		/// <summary>Several values may be picked, but none is required.</summary>
+		MultipleValuesAllowedButNotRequired
 	}
 }

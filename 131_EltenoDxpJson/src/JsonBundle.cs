@@ -124,6 +124,14 @@ namespace Elteno.Dxp.Json
 		}
 
 		/// <summary>
+		/// Whether a value is held for every one of the given names.
+		/// </summary>
+		public bool ContainsKeys(IEnumerable<string> names)
+		{
+			return names.All(data.ContainsKey);
+		}
+
+		/// <summary>
 		/// Removes the value of the given name.
 		/// </summary>
 		public bool Remove(string name)

@@ -33,6 +33,15 @@ namespace Elteno.Dxp.Internal
 		}
 
 		/// <summary>
+		/// Returns the first <paramref name="maxLength"/> characters of the text, or the whole text
+		/// when it is no longer than that.
+		/// </summary>
+		internal static string Truncate(this string value, int maxLength)
+		{
+			return value.Length <= maxLength ? value : value.Substring(0, maxLength);
+		}
+
+		/// <summary>
 		/// Formats <paramref name="format"/> with <paramref name="args"/> in the invariant culture.
 		/// </summary>
 		internal static string Printf(this string format, params object[] args)

@@ -354,6 +354,22 @@ namespace Elteno.Dxp.Services
 		public bool SupportsDistributedCredentialsCache => false;
 
 		/// <summary>
+		/// The first server version that lets administrators change a user's display name and
+		/// match principal searches against display names as well as user names.
+		/// </summary>
+		private static readonly Version PrincipalDisplayNameMinimumVersion = new Version(40, 0);
+
+		/// <summary>
+		/// Whether the server lets administrators change the display name of a user.
+		/// </summary>
+		public bool SupportChangeDisplayNameOfUser => TechnicalVersion >= PrincipalDisplayNameMinimumVersion;
+
+		/// <summary>
+		/// Whether principal searches on the server can match display names as well as user names.
+		/// </summary>
+		public bool SupportsSearchPrincipalMatchUserOrDisplayName => TechnicalVersion >= PrincipalDisplayNameMinimumVersion;
+
+		/// <summary>
 		/// The registered server that <paramref name="uri"/> belongs to, or null.
 		/// </summary>
 		public static ServerInformation GetServerInformation(Uri uri)

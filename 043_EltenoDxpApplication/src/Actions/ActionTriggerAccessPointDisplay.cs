@@ -10,6 +10,9 @@ namespace Elteno.Dxp.Application.Actions
 		/// <summary>A button floating over the visualization.</summary>
 		FloatingButton,
 		/// <summary>A button in the visualization's title bar.</summary>
-		TitleBarButton
+		TitleBarButton,
+		Marking,
+		/// <summary>A button in the main toolbar of the application.</summary>
+		MainToolbar
 	}
 }

@@ -54,6 +54,11 @@ namespace Elteno.Dxp.Application.AnalyticItems
 			{
 				log.Error(@"Unable to get the registry key HKCU\\Software\\Classes\\" + protocol, ex);
 			}
+			catch (NullReferenceException ex)
+			{
+				// HKCU\Software\Classes itself is missing (as in a fresh Mono registry).
+				log.Error(@"Unable to get the registry key HKCU\\Software\\Classes\\" + protocol, ex);
+			}
 			catch (SecurityException ex)
 			{
 				log.Error(@"Unable to get the registry key HKCU\\Software\\Classes\\" + protocol, ex);

@@ -69,5 +69,7 @@ namespace Elteno.Dxp.Application.Export
 		[ApiVersion("7.10.0")]
 		[EnumMember]
 		Legal,
+		[EnumMember]
+		Executive
 	}
 }

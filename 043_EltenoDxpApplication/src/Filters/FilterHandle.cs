@@ -57,6 +57,14 @@ namespace Elteno.Dxp.Application.Filters
             }
         }
 
+        /// <summary>
+        /// Gets a value indicating whether the handle refers to a filter.
+        /// </summary>
+        internal bool IsValid
+        {
+            get { return FilterReference != null; }
+        }
+
         internal bool MatchesSearchCriteria
         {
             get 

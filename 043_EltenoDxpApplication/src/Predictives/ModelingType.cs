@@ -15,5 +15,14 @@ namespace Elteno.Dxp.Application.Predictives
 
         [LocalizableDescription("PredictiveModelingType_ClassificationModeling")]
         ClassificationModeling,
+
+        /// <summary>The modeling type is not given: the operation works on an existing model.</summary>
+        Undefined,
+
+        /// <summary>The operation was started from the tool, not from a model's summary area.</summary>
+        RegularTool,
+
+        /// <summary>The operation was started from a model's summary area.</summary>
+        SummaryArea,
     }
 }

@@ -13,6 +13,8 @@ namespace Elteno.Dxp.Application.Predictives
         /// </summary>
         [Description("Create New Model")]CreateNewModel,
         [Description("Replace Existing Model")]ReplaceExistingModel,
-        [Description("Update Existing Model")]UpdateExistingModel
+        [Description("Update Existing Model")]UpdateExistingModel,
+        [Description("Edit Without Renaming")]EditDoNotRename,
+        [Description("Name Or Method Changed")]NameSelectionChanged
     }
 }

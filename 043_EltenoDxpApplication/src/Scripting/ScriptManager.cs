@@ -108,6 +108,23 @@ namespace Elteno.Dxp.Application.Scripting
         }
 
         /// <summary>
+        /// Sets the script run when the document property changes, replacing the one it had;
+        /// a null script definition leaves the property without one.
+        /// </summary>
+        internal void SetScriptEventHandler(ManagedDataProperty dataProperty, ManagedScriptDefinition scriptDefinition)
+        {
+            foreach (PropertyChangedScriptEventHandler handler in scriptEventHandlers.Where(h => h.DataProperty == dataProperty).ToList())
+            {
+                scriptEventHandlers.Remove(handler);
+            }
+
+            if (scriptDefinition != null)
+            {
+                scriptEventHandlers.Add(new PropertyChangedScriptEventHandler(dataProperty, scriptDefinition));
+            }
+        }
+
+        /// <summary>
         /// Runs the script with the variables in its scope, in a transaction of its own when the
         /// script asks for one. An untrusted script is not run; a notification tells the user.
         /// </summary>

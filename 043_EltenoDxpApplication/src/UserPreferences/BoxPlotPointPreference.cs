@@ -12,18 +12,18 @@ namespace Elteno.Dxp.Application.UserPreferences
 	/// <summary>
 	/// The preferred look of one reference point of new box plots: the statistical method it marks,
 	/// whether it is shown, its colour (null for the theme colour), line style and marker shape, and
-	/// whether it is drawn as a line. Immutable.
+	/// whether it is drawn as a line.
 	/// </summary>
 	[Serializable]
 	[PersistenceVersion(1, 0)]
 	internal sealed class BoxPlotPointPreference
 	{
 		private readonly string methodName;
-		private readonly bool visible;
-		private readonly ColorInfo? colorInfo;
-		private readonly LineStyle lineStyle;
-		private readonly PreferenceMarkerType markerShape;
-		private readonly bool showAsLine;
+		private bool visible;
+		private ColorInfo? colorInfo;
+		private LineStyle lineStyle;
+		private PreferenceMarkerType markerShape;
+		private bool showAsLine;
 
 		/// <summary>
 		/// Creates a reference point preference.
@@ -49,20 +49,20 @@ namespace Elteno.Dxp.Application.UserPreferences
 		/// <summary>Gets the name of the statistical method the point marks.</summary>
 		public string MethodName => methodName;
 
-		/// <summary>Gets whether the point is shown.</summary>
-		public bool Visible => visible;
+		/// <summary>Gets or sets whether the point is shown.</summary>
+		public bool Visible { get => visible; set => visible = value; }
 
-		/// <summary>Gets the colour of the point, or null for the theme colour.</summary>
-		public ColorInfo? ColorInfo => colorInfo;
+		/// <summary>Gets or sets the colour of the point, or null for the theme colour.</summary>
+		public ColorInfo? ColorInfo { get => colorInfo; set => colorInfo = value; }
 
-		/// <summary>Gets the line style of the point.</summary>
-		public LineStyle LineStyle => lineStyle;
+		/// <summary>Gets or sets the line style of the point.</summary>
+		public LineStyle LineStyle { get => lineStyle; set => lineStyle = value; }
 
-		/// <summary>Gets the marker shape of the point.</summary>
-		public PreferenceMarkerType MarkerShape => markerShape;
+		/// <summary>Gets or sets the marker shape of the point.</summary>
+		public PreferenceMarkerType MarkerShape { get => markerShape; set => markerShape = value; }
 
-		/// <summary>Gets whether the point is drawn as a line across the box.</summary>
-		public bool ShowAsLine => showAsLine;
+		/// <summary>Gets or sets whether the point is drawn as a line across the box.</summary>
+		public bool ShowAsLine { get => showAsLine; set => showAsLine = value; }
 
 		/// <summary>
 		/// Gets the preferred reference point for the method: the one in the box plot preferences

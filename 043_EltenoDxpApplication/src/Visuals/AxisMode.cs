@@ -24,6 +24,11 @@ namespace Elteno.Dxp.Application.Visuals
 		/// marks will not in general be centered on the grid lines.
 		/// </summary>
         [ApiVersion("2.0")]
-        Continuous = 1
+        Continuous = 1,
+
+		/// <summary>
+		/// The axis has no expression, so it is neither categorical nor continuous.
+		/// </summary>
+		Empty = 2
 	}
 }

@@ -237,6 +237,16 @@ namespace Elteno.Dxp.Application.Visuals
 		/// <summary>
 		/// A marker that is no built-in shape; no <see cref="MarkerShape"/> is made of it.
 		/// </summary>
-		Custom = 45
+		Custom = 45,
+
+		/// <summary>
+		/// A point drawn as a line across its category, not as a shape.
+		/// </summary>
+		Line = 46,
+
+		/// <summary>
+		/// A point drawn as a bar, not as a shape.
+		/// </summary>
+		Bar = 47
 	}
 }

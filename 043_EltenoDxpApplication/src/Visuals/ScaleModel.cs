@@ -16,6 +16,11 @@ namespace Elteno.Dxp.Application.Visuals
 		Float,
 		DateTime,
 		TimeSpan,
-		Percent
+		Percent,
+		/// <summary>A density scale: it shows how many rows fall at each value.</summary>
+		Density,
+		Binning,
+		/// <summary>A color bar scale: it shows the colors of a continuous color axis.</summary>
+		Colorbar
 	}
 }

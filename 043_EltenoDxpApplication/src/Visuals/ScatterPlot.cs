@@ -200,6 +200,14 @@ namespace Elteno.Dxp.Application.Visuals
 		}
 
 		/// <summary>
+		/// Gets the axis that rotates the markers.
+		/// </summary>
+		internal MarkerRotationAxis RotationAxis
+		{
+			get { return this.scatterLayer.MarkerRotationAxis; }
+		}
+
+		/// <summary>
 		/// Gets the axis that orders the drawing of the markers.
 		/// </summary>
 		[ApiVersion("2.0")]

@@ -15,6 +15,11 @@ namespace Elteno.Dxp.Application.Visuals
     public enum WaterfallOver
     {
         /// <summary>
+        /// No grouping: one total for the whole chart.
+        /// </summary>
+        None = 0,
+
+        /// <summary>
         /// The total value is specified by each split over Color.
         /// </summary>
         [ApiVersion("7.6.0")]

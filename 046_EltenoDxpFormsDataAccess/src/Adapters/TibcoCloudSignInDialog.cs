@@ -8,6 +8,7 @@ using Elteno.Dxp.Data.Access;
 using Elteno.Dxp.Data.Access.Adapters;
 using Elteno.Dxp.Forms.Data.Access.Properties;
 using Elteno.Dxp.Forms.Framework.Utilities;
+using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 
 

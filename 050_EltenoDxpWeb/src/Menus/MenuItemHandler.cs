@@ -270,6 +270,28 @@ namespace Elteno.Dxp.Web.Menus
 		}
 
 		/// <summary>
+		/// Creates the handler of a tool's menu item: the tool runs with the context the callback
+		/// gives and is enabled when the tool is for that context. A failure other than a cancel
+		/// is shown as an error notification titled with the tool's menu text.
+		/// </summary>
+		public static MenuItemHandler Create(Tool tool, GetToolContextCallback callback, IToolHandler toolHandler, NotificationService notificationService)
+		{
+			return CreateConsumerHandler(
+				() =>
+				{
+					try
+					{
+						toolHandler.TryExecute(tool, callback());
+					}
+					catch (Exception exception) when (!(ExceptionHelper.Unwrap(exception) is CanceledException))
+					{
+						notificationService.AddErrorNotification(tool.MenuText, exception);
+					}
+				},
+				() => tool.InternalIsEnabled(callback()));
+		}
+
+		/// <summary>
 		/// Creates the client handled.
 		/// </summary>
 		/// <param name="enabled">The enabled.</param>

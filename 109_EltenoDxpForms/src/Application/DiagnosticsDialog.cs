@@ -44,6 +44,7 @@ using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Internal.Xml;
 using Elteno.Dxp.Services;
 using Elteno.Dxp.Forms.Application.CrashDump;
+using Elteno.Dxp.Forms.WebView;
 using Elteno.Dxp.Forms.Properties;
 
 namespace Elteno.Dxp.Forms.Application
@@ -147,7 +148,7 @@ namespace Elteno.Dxp.Forms.Application
 		public DiagnosticsDialog()
 		{
 			InitializeComponent();
-			infoPictureBox.Image = Elteno.Dxp.Forms.SharedComponents.Properties.Resources.Information_24x24;
+			infoPictureBox.Image = Elteno.Dxp.Forms.SharedComponents.Properties.Resources.Information_16x16;
 			InitLoggingTab();
 		}
 
@@ -748,7 +749,7 @@ namespace Elteno.Dxp.Forms.Application
 
 		void GarbageCollectionButtonClick(object sender, EventArgs e)
 		{
-			MemoryInternals.RunGc("GarbageCollectionButton was clicked.", true);
+			MemoryInternals.RunTwoGcAndCompact("GarbageCollectionButton was clicked.", true);
 			MessageBoxUtilities.ShowLocalized(this, MessageBoxIcon.Asterisk, Elteno.Dxp.Application.Properties.Resources.DiagnosticsDialog_FinishedRunningGarbageCollection);
 		}
 
@@ -1419,7 +1420,7 @@ namespace Elteno.Dxp.Forms.Application
 				{
 					CxxColumnManager cxxColumnManager = cxxSession.ColumnManager;
 					long tableSize = 0;
-					foreach (Data.DataTable table in doc.Data.Tables)
+					foreach (global::Elteno.Dxp.Data.DataTable table in doc.Data.Tables)
 					{
 						long tSize = table.ApproximateMemoryUsage();
 						tableSize += tSize;
@@ -1452,7 +1453,7 @@ namespace Elteno.Dxp.Forms.Application
 					info.Add(new NameValueGroup(Resources.DiagnosticsNodeCount, nodeCount.ToString(CultureInfo.InvariantCulture), ApplicationGroup));
 				}
 				info.Add(new NameValueGroup(Resources.DiagnosticsQueryCacheSize, ByteMeasureConverter.Convert(cxxSession.GetApproximateQueryCacheMemoryUsage()), ApplicationGroup));
-				var ageSeconds = InternalCxx.Properties.Settings.Default.QueryCacheEntryMaxAge.TotalMinutes;
+				var ageSeconds = global::Elteno.Dxp.Data.Properties.Settings.Default.QueryCacheEntryMaxAge.TotalMinutes;
 				if (ageSeconds <= 0)
 				{
 					info.Add(new NameValueGroup(Resources.DiagnosticsQueryCacheMaxAge, Resources.DiagnosticsDefaultQueryCacheMaxAge, ApplicationGroup));
@@ -1471,8 +1472,8 @@ namespace Elteno.Dxp.Forms.Application
 
 				AddDataLoadInfo();
 
-				info.Add(new NameValueGroup(Resources.DiagnosticsOSName, SystemInformation.GetOSName(), SystemGroup));
-				info.Add(new NameValueGroup(Resources.DiagnosticsOSVersion, SystemInformation.GetOSBuildNumber(), SystemGroup));
+				info.Add(new NameValueGroup(Resources.DiagnosticsOSName, SystemInformation.GetOsProductName(), SystemGroup));
+				info.Add(new NameValueGroup(Resources.DiagnosticsOSVersion, SystemInformation.GetOsVersionBuildNumber().ToString(CultureInfo.InvariantCulture), SystemGroup));
 				info.Add(new NameValueGroup(Resources.DiagnosticsSystemType, SystemInformation.GetProcessorArchitecture(), SystemGroup));
 				info.Add(new NameValueGroup(Resources.DiagnosticsNETVersion, SystemInformation.GetNetVersion(), SystemGroup));
 

@@ -700,7 +700,7 @@ namespace Elteno.Dxp.Forms.Application
 				if (entry.ItemType.Type == InternalLibraryItemType.KnownType.Analysis
 					&& !InternalLibraryManager.ValidateEntry(entry))
 				{
-					throw new DxpFileFormatException(DxpFileFormatException.FailureType.TooNew, entry.FormatVersion);
+					throw new DxpFileFormatException(DxpFileFormatException.FailureType.IncompatibleVersion, entry.FormatVersion);
 				}
 
 				if (startTopLevelProgress)

@@ -150,6 +150,27 @@ namespace Elteno.Dxp.Forms.Application
 			return true;
 		}
 
+		/// <summary>
+		/// Runs a custom prompt script on the UI thread, like a prompt, so the script may show
+		/// dialogs while the operation waits.
+		/// </summary>
+		public void ExecuteCustomScript(Action action)
+		{
+			this.PerformPrompt(delegate
+			{
+				action();
+				return DialogResult.OK;
+			});
+		}
+
+		/// <summary>
+		/// With a user interface the user can cancel an action mod, so its run time has no limit.
+		/// </summary>
+		internal override TimeSpan ActionModMaxExecutionTime
+		{
+			get { return Timeout.InfiniteTimeSpan; }
+		}
+
 		internal override void CheckInvokeNextAttemptOnUiThread()
 		{
 			this.applicationThread.CheckInvokeNextAttemptOnUiThread();

@@ -413,7 +413,7 @@ namespace Elteno.Dxp.Forms.Components
                 var item = new ToolStripMenuItem(factory.DisplayName, factory.GetIcon());
                 // The factory is the foreach variable. C# 5 and later give each iteration its own
                 // variable, so each item switches to its own type.
-                item.Click += (_, __) => visual.SwitchVisualization(factory.TypeId);
+                item.Click += (_, __) => visual.SwitchVisualization(factory.TypeId, null);
                 menu.DropDownItems.Add(item);
             }
             // Returns true when the submenu holds at least one conversion target, which tells the
@@ -555,7 +555,7 @@ namespace Elteno.Dxp.Forms.Components
                     return;
             }
 
-            visualContent.CreateDetailsVisualization(dataTable, typeId);
+            visualContent.CreateDetailsVisualization(dataTable, typeId, null);
         }
 
         internal static void AddCloseMenuItem(this ContextMenuStrip contextMenu, VisualContent visualContent)

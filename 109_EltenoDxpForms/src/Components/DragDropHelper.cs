@@ -135,6 +135,15 @@ namespace Elteno.Dxp.Forms.Components
 		}
 
 		/// <summary>
+		/// Puts the expression texts into the drag data as the JSON array of strings that
+		/// <see cref="GetExpressions"/> reads, under <see cref="ClipboardFormats.Expressions"/>.
+		/// </summary>
+		public static void SetExpressions(this DataObject data, IEnumerable<string> expressions)
+		{
+			data.SetData(ClipboardFormats.Expressions, JsonConvert.SerializeObject(expressions.ToArray()));
+		}
+
+		/// <summary>
 		/// Offers the drag to the control and then to its parents; the first
 		/// <see cref="IHierarchicalDropTarget"/> that accepts it sets the effect. With none, the effect
 		/// is none.

@@ -193,8 +193,8 @@ namespace Elteno.Dxp.Forms.Components
                     try
                     {
                         // Adding, wiring and running the function all happen in one document
-                        // transaction under a progress dialog. throwOriginalException lets a
-                        // cancel reach the CanceledException catch below, which ignores it.
+                        // transaction under a progress dialog. The transaction rethrows the original
+                        // exception, so a cancel reaches the CanceledException catch below, which ignores it.
                         progressService.ExecuteWithProgress(
                             Localization.Format(Elteno.Dxp.Data.Properties.Resources.DataFunction_ExecutingDataFunctionProgress, dfd.DisplayName),
                             string.Empty,
@@ -248,7 +248,7 @@ namespace Elteno.Dxp.Forms.Components
                                         clickedContext.TablePlot.TableColumns.Insert(columnIndex + 1 + i, c);
                                     }
                                 }
-                            }, throwOriginalException: true)
+                            }, false)
                        );
                     }
                     catch (CanceledException)

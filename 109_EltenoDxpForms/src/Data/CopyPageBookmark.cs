@@ -1,3 +1,4 @@
+using Elteno.Dxp.Forms.Framework.Menu;
 using Elteno.Dxp.Application;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Forms.Components;

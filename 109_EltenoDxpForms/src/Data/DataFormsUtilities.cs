@@ -129,7 +129,7 @@ namespace Elteno.Dxp.Forms.Data
 				// primary key, and only when the document or its analytic items hold bookmarks or
 				// the table carries a bookmark-state column.
 				if (!table.IsExternal &&
-					(hasBookmarks || table.Columns.Any(c => c.Properties.ColumnType == DataColumnType.BookmarkState)) &&
+					(hasBookmarks || table.Columns.Any(c => c.Properties.ColumnType == DataColumnType.Mask)) &&
 					table.Producer.IsRefreshable(refreshStoredSources(table)) &&
 					! table.HasValidPrimaryKey)
 				{

@@ -176,7 +176,7 @@ namespace Elteno.Dxp.Forms.Data
 			var anyUserDefinedValues = dataColumns.Any(dc => dc.IsUserSetCategory());
 			// Reset is enabled only when at least one column has a user-set category, and it never
 			// shows a check mark.
-			var resetItem = DataPanelWebView.GetSortMenuItem(ColumnCategory.None.ToString(), Forms.Properties.Resources.DataPanelWebViewController_AddCategoryMenuItemsReset, anyUserDefinedValues, false, null);
+			var resetItem = DataPanelWebView.GetSortMenuItem(ColumnCategory.Automatic.ToString(), Forms.Properties.Resources.DataPanelWebViewController_AddCategoryMenuItemsReset, anyUserDefinedValues, false, null);
 			var menuReset = new ToolStripMenuItem(resetItem.GetString("text", null))
 			{
 				Checked = resetItem.GetBool("checked", false),
@@ -359,7 +359,7 @@ namespace Elteno.Dxp.Forms.Data
 
 				if (firstColumn != null)
 				{
-					if (FeatureToggles.InformationFlowDebugging)
+					if (Elteno.Dxp.Internal.FeatureToggles.InformationFlowDebugging)
 					{
 						var showInformationFlow = new ToolStripMenuItem("Show information flow");
 						showInformationFlow.Enabled = true;
@@ -486,7 +486,7 @@ namespace Elteno.Dxp.Forms.Data
 					}
 
 					// Unpivot is offered only when the merge-data license feature is on.
-					if (Model.Context.GetService<LicenseManager>().IsEnabled(LicensedFeatures.MergeData))
+					if (Model.Context.GetService<LicenseManager>().IsEnabled(Dxp.Framework.Licenses.LicensedFeatures.MergeData))
 					{
 						var unpivotMenu = new ToolStripMenuItem(WebControlResources.Unpivot_MenuItem);
 						unpivotMenu.Enabled = DataPanelWebView.IsUnpivotEnabled(dataColumns);

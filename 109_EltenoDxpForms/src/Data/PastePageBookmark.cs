@@ -1,3 +1,4 @@
+using Elteno.Dxp.Forms.Framework.Menu;
 using System;
 using Elteno.Dxp.Forms.Framework.Utilities;
 using Elteno.Dxp.Forms.Properties;

@@ -634,7 +634,7 @@ namespace Elteno.Dxp.Forms.Data
 
 			object defaultValue = propertyContainer != null ? propertyContainer.GetProperty(property.Name) : property.Value;
 			object value = property.Value;
-			using (var editDialog = new AddEditDataPropertyDialog(AddEditDataPropertyDialog.DialogMode.Edit, name, property.Description, property.DataType, defaultValue, value, property.IsStandard, propertyRegistry, dataPropertyClass, propertyContainer))
+			using (var editDialog = new AddEditDataPropertyDialog(AddEditDataPropertyDialog.DialogMode.Edit, name, property.Description, property.DataType, defaultValue, value, property.IsStandard, propertyRegistry, dataPropertyClass, propertyContainer, property.IsListValued))
 			{
 				editDialog.ValidatePropertyValue += ContentTypeValidator.ValidateContentType;
 

@@ -37,6 +37,15 @@ namespace Elteno.Dxp.Forms.Framework
 		}
 
 		/// <summary>
+		/// Show error dialog with information about this exception; the title names the
+		/// application, the message and details come from the exception and its inner exceptions.
+		/// </summary>
+		/// <param name="exception">The exception to show.</param>
+		public ErrorDialog(Exception exception) : this(new ErrorDialogPromptModel(System.Windows.Forms.Application.ProductName, exception.Message, exception))
+		{
+		}
+
+		/// <summary>
 		/// Creates a new instance of ErrorDialog using the designer.
 		/// </summary>
 		ErrorDialog() : base()

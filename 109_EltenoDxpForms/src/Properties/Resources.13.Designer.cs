@@ -239,13 +239,6 @@ namespace Elteno.Dxp.Forms.Properties {
             }
         }
 
-        internal static System.Drawing.Bitmap NotLoggedInDataSourcePropertiesError {
-            get {
-                object obj = ResourceManager.GetObject("NotLoggedInDataSourcePropertiesError", resourceCulture);
-                return ((System.Drawing.Bitmap)(obj));
-            }
-        }
-
         internal static string CubeVirtualJoinViewsDialog_AllowedImportModesAll {
             get {
                 return ResourceManager.GetString("CubeVirtualJoinViewsDialog_AllowedImportModesAll", resourceCulture);
@@ -847,13 +840,6 @@ namespace Elteno.Dxp.Forms.Properties {
         internal static string PredictiveModelingDialog_AddPredictorToFormula_Dialog_TransformOnStringColumn_Title {
             get {
                 return ResourceManager.GetString("PredictiveModelingDialog_AddPredictorToFormula_Dialog_TransformOnStringColumn_Title", resourceCulture);
-            }
-        }
-
-        internal static System.Drawing.Bitmap ColumnRelationDialogTitleEdit {
-            get {
-                object obj = ResourceManager.GetObject("ColumnRelationDialogTitleEdit", resourceCulture);
-                return ((System.Drawing.Bitmap)(obj));
             }
         }
 
@@ -1991,6 +1977,24 @@ namespace Elteno.Dxp.Forms.Properties {
         internal static string ClipboardVisualizationIdConfirmation {
             get {
                 return ResourceManager.GetString("ClipboardVisualizationIdConfirmation", resourceCulture);
+            }
+        }
+
+        internal static string NotLoggedInDataSourcePropertiesError {
+            get {
+                return ResourceManager.GetString("NotLoggedInDataSourcePropertiesError", resourceCulture);
+            }
+        }
+
+        internal static string ColumnWidthOutOfBounds {
+            get {
+                return ResourceManager.GetString("ColumnWidthOutOfBounds", resourceCulture);
+            }
+        }
+
+        internal static string ColumnRelationDialogTitleEdit {
+            get {
+                return ResourceManager.GetString("ColumnRelationDialogTitleEdit", resourceCulture);
             }
         }
     }

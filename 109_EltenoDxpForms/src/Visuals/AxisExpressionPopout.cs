@@ -648,6 +648,25 @@ namespace Elteno.Dxp.Forms.Visuals
 				MakeMovable();
 		}
 
+		/// <summary>
+		/// Lets the user move the popout by dragging its tool strip: until the mouse button is
+		/// released, the popout follows the mouse.
+		/// </summary>
+		private void MakeMovable()
+		{
+			Point start = Cursor.Position;
+			Point origin = Location;
+			MouseEventHandler move = (sender, e) => Location = new Point(origin.X + Cursor.Position.X - start.X, origin.Y + Cursor.Position.Y - start.Y);
+			MouseEventHandler up = null;
+			up = (sender, e) =>
+			{
+				popoutToolStrip.MouseMove -= move;
+				popoutToolStrip.MouseUp -= up;
+			};
+			popoutToolStrip.MouseMove += move;
+			popoutToolStrip.MouseUp += up;
+		}
+
 		private void RemoveButtonClick(object sender, EventArgs e)
 		{
 			if (index == -1)

@@ -20,7 +20,7 @@ namespace Elteno.Dxp.Forms.Visuals
             // Registered in the constructor so the preference exists before any read or write;
             // user scope keeps the choice per user, and the final argument makes advanced controls
             // shown until the user turns them off.
-            showAdvanced = AddPreference(new PreferenceProperty<bool>("Show Advanced", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.Broad, true));
+            showAdvanced = AddPreference(new PreferenceProperty<bool>("Show Advanced", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, true));
         }
 
         /// <summary>

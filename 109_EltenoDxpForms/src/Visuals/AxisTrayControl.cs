@@ -868,7 +868,7 @@ namespace Elteno.Dxp.Forms.Visuals
 
 				if (listOfColumns.Count > 0)
 				{
-					dataObject.SetDataColumns(listOfColumns);
+					DragDropHelper.SetDataColumns(dataObject, listOfColumns);
 				}
 
 			}

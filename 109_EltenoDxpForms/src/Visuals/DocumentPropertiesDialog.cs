@@ -797,9 +797,9 @@ namespace Elteno.Dxp.Forms.Visuals
 				libraryUrlTextBox.Enabled = false;
 				return;
 			}
-			documentUri = melbeNoLink.GetUri(MelbeNoLink.PreferredOutput.LibraryUriOrWebPlayerUri);
+			documentUri = melbeNoLink.GetUri(MelbeNoLink.PreferredOutput.LibraryLink);
 			libraryUrlTextBox.Text = documentUri != null ? documentUri.AbsoluteUri : string.Empty;
-			documentUri = melbeNoLink.GetWebPlayerUrl(MelbeNoLink.PreferredOutput.LibraryUriOrWebPlayerUri);
+			documentUri = melbeNoLink.GetWebPlayerUrl(MelbeNoLink.PreferredOutput.WebPlayer);
 			string uriString = documentUri != null ? documentUri.AbsoluteUri : null;
 			if (uriString == null)
 			{
@@ -841,7 +841,7 @@ namespace Elteno.Dxp.Forms.Visuals
 				// init based on item type versioning
 				oldVersionHistoryCheckBox.Enabled = true;
 				oldVersionHistoryCheckBox.Checked =
-					(documentVersioning.Value == InternalLibraryItemType.VersioningType.OptionalEnabled);
+					(documentVersioning.Value == InternalLibraryItemType.VersioningType.OptOut);
 			}
 			else
 			{

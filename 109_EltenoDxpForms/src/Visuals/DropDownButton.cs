@@ -31,7 +31,8 @@ namespace Elteno.Dxp.Forms.Visuals
 		internal enum DropDownDirection
 		{
 			Down,
-			Right
+			Right,
+			Left
 		}
 
 		private static class Constants

@@ -31,7 +31,7 @@ namespace Elteno.Dxp.Forms.Visuals
             var preferences = panel.Context.GetService<IImmutablePreferences>();
             if (preferences.UseWhitelistForSecuritySensitiveUris)
             {
-                allowedBaseUrlTextbox.Lines = preferences.WhitelistForSecuritySensitiveUris.ToArray();
+                allowedBaseUrlTextbox.Lines = preferences.WhitelistForSecuritySensitiveUris.SelectMany(pattern => pattern.Patterns).ToArray();
             }
             else
             {

@@ -42,13 +42,13 @@ namespace Elteno.Dxp.Forms.Visuals
                         // All stops at the first axis that reports failure, so later axes are not
                         // tried. Nodes that are not axes are passed as null.
                         success = adapter.Nodes.All(node => PlotHeuristics.ApplyPreprocessorExpression(node as Axis,
-                            dataProperty, null, DataPropertyClass.Measure, null));
+                            dataProperty, null, DataPropertyClass.Document, null));
                     }
                     else
                     {
                         success = PlotHeuristics.ApplyPreprocessorExpression(
                             this.expressionAdapter.Node as Axis, dataProperty,
-                            null, DataPropertyClass.Measure, null);
+                            null, DataPropertyClass.Document, null);
                     }
                 });
             }

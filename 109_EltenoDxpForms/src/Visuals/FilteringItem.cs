@@ -14,6 +14,13 @@ namespace Elteno.Dxp.Forms.Visuals
         readonly DataSelection dataSelection;
         readonly string name = String.Empty;
 
+        /// <summary>
+        /// A new filtering that has no data selection yet.
+        /// </summary>
+        public FilteringItem(string name) : this(name, null)
+        {
+        }
+
         public FilteringItem(string name, DataSelection dataSelection)
         {
             this.name = name;

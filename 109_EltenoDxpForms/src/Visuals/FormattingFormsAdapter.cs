@@ -50,18 +50,18 @@ namespace Elteno.Dxp.Forms.Visuals
 						}
 					}
 				}
-				else if (scaleAxis.IndividualScalingMode == IndividualScalingMode.ByCell)
+				else if (scaleAxis.IndividualScalingMode == IndividualScalingMode.Trellis)
 				{
 					TrellisVisualization trellis = scaleAxis.Context.GetAncestor<TrellisVisualization>();
 					if (trellis != null)
 					{
 						Trellis guts = trellis.Trellis;
 						TrellisMode mode = guts.TrellisMode;
-						if (mode == TrellisMode.Simple && guts.PanelAxis.PlotExpression.IsSingleColumnNamesLevel)
+						if (mode == TrellisMode.Panels && guts.PanelAxis.PlotExpression.IsSingleColumnNamesLevel)
 						{
 							key = new CategoryKey(match.CreateExpression().GetDisplayName(null, false));
 						}
-						else if (mode == TrellisMode.Advanced)
+						else if (mode == TrellisMode.RowsColumns)
 						{
 							string columnName = match.CreateExpression().GetDisplayName(null, false);
 							List<Axis> axes = new List<Axis>();
@@ -203,7 +203,7 @@ namespace Elteno.Dxp.Forms.Visuals
 				{
 					NumberFormatter numberFormatter = adapter.Formatter as NumberFormatter;
 					if (numberFormatter == null ||
-					    (numberFormatter.Category != NumberFormatCategory.Currency && numberFormatter.Category != NumberFormatCategory.Integer))
+					    (numberFormatter.Category != NumberFormatCategory.Currency && numberFormatter.Category != NumberFormatCategory.Number))
 					{
 						available = false;
 						break;

@@ -110,5 +110,37 @@ namespace Elteno.Dxp.Forms.Visuals
             typeIdToImage.TryGetValue(factory.TypeId, out Image image);
             return image;
         }
+
+        /// <summary>
+        /// The icon of one component of a bookmark, or null when the component has none.
+        /// </summary>
+        public static Image GetIcon(this BookmarkComponentFlags component)
+        {
+            switch (component)
+            {
+                case BookmarkComponentFlags.ActivePage:
+                    return Resources.ActionLinkSpecificPageImage;
+                case BookmarkComponentFlags.ActiveVisual:
+                    return Resources.UnknownVisual;
+                case BookmarkComponentFlags.PageConfiguration:
+                    return Resources.ActionLinkPages;
+                case BookmarkComponentFlags.FilterSettings:
+                    return Resources.FilterFilterImage;
+                case BookmarkComponentFlags.FilterOrganization:
+                    return Resources.FilterFolderImage;
+                case BookmarkComponentFlags.Properties:
+                    return Resources.PropertyControlIcon16x16;
+                default:
+                    return null;
+            }
+        }
+
+        /// <summary>
+        /// The icon of a bookmark: one for public bookmarks and one for private ones.
+        /// </summary>
+        public static Image GetIcon(this Elteno.Dxp.Application.AnalyticItems.Bookmark bookmark)
+        {
+            return bookmark.IsPublic ? Resources.PublicBookmark : Resources.PrivateBookmark;
+        }
     }
 }

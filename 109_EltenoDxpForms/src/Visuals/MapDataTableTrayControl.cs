@@ -303,11 +303,11 @@ namespace Elteno.Dxp.Forms.Visuals
 				{
 					mapChart.ClearLayers();
 
-					if (mapChart.BackgroundType == BackgroundType.DataFeaturesOnly)
+					if (mapChart.BackgroundType == BackgroundType.CoordinateSystem)
 					{
 						mapChart.AddFeatureLayer(dataTable);
 					}
-					else if (mapChart.BackgroundType == BackgroundType.DataFeaturesAndGoogleMaps)
+					else if (mapChart.BackgroundType == BackgroundType.InteractiveMap)
 					{
 						mapChart.AddFeatureLayer(dataTable);
 						mapChart.AddMarkerLayer();

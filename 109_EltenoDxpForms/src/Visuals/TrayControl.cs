@@ -830,7 +830,7 @@ namespace Elteno.Dxp.Forms.Visuals
 					DrawDropHighlight(g, buttonIndex, DragDropHighlightStatus.OnAfter);
 					return;
 				}
-                if (dropAction == DropAction.InsertOnTheLeftSide)
+                if (dropAction == DropAction.Insert)
 					{
 						DrawDropHighlight(g, buttonIndex, DragDropHighlightStatus.Before);
 						return;

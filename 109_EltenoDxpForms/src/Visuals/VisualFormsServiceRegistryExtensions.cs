@@ -29,7 +29,6 @@ using Elteno.Dxp.Data.DataFunctions.Executors;
 using Elteno.Dxp.Drawing;
 using Elteno.Dxp.Forms.Application;
 using Elteno.Dxp.Forms.Application.AnalyticItems;
-using Elteno.Dxp.Forms.Application.ReviewTrustControl;
 using Elteno.Dxp.Forms.Application.UserPreferences;
 using Elteno.Dxp.Forms.Data;
 using Elteno.Dxp.Forms.Data.Predictives;
@@ -55,17 +54,12 @@ using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.Preferences;
 using Elteno.Dxp.Framework.Services;
 using Elteno.Dxp.Internal;
-using Elteno.Dxp.Json.Export;
 using Elteno.Dxp.Web;
 using Elteno.Dxp.Web.Export;
 using Elteno.Dxp.Web.Export.Tools;
-using Elteno.Dxp.Web.Export.Tools.Triggering;
-using Elteno.Dxp.Web.Export.Visualizations;
 using Elteno.Dxp.Web.Forms;
 using Elteno.Dxp.Web.Forms.Application;
 using Elteno.Dxp.Web.Forms.Data;
-using Elteno.Dxp.Web.Forms.Export.Tools;
-using Elteno.Dxp.Web.Forms.Export.Visualizations;
 using Elteno.Dxp.Web.Forms.Framework;
 using Elteno.Dxp.Web.Forms.Visuals;
 using Elteno.Dxp.Web.Forms.Visuals.Filters;
@@ -151,7 +145,7 @@ namespace Elteno.Dxp.Forms.Visuals
                 typeof(DocumentOperationView), typeof(GotoVisualDocumentOperation),
                 typeof(GotoVisualDocumentOperationView));
             viewRegistry.RegisterViewType(
-                typeof(DocumentOperationView), typeof(UserActionDocumentOperation),
+                typeof(DocumentOperationView), typeof(RunUserActionDocumentOperation),
                 typeof(UserActionDocumentOperationView));
 
             // Register prompt UI for fitting model controls

@@ -37,7 +37,7 @@ namespace Elteno.Dxp.Forms.Visuals
 		internal override bool IsPreprocessorEntitiesUsed()
 		{
 			// The expression is parsed untrimmed here, as in Validate.
-			var whenExpr = ColumnExpressionParsed.Create(Expression, SourceTable);
+			var whenExpr = ColumnExpressionParsed.Create(Expression, Elteno.Dxp.Data.Expressions.Preprocessing.PreprocessorContext.FromTable(SourceTable));
 			return whenExpr.IsPreprocessorEntitiesUsed;
 		}
 
@@ -56,7 +56,7 @@ namespace Elteno.Dxp.Forms.Visuals
 		/// </summary>
 		protected override void Validate()
 		{
-			var whenExpr = ColumnExpressionParsed.Create(Expression, SourceTable);
+			var whenExpr = ColumnExpressionParsed.Create(Expression, Elteno.Dxp.Data.Expressions.Preprocessing.PreprocessorContext.FromTable(SourceTable));
 			if (!whenExpr.IsValid)
 			{
 				throw whenExpr.ParseException;

@@ -49,7 +49,7 @@ namespace Elteno.Dxp.Forms.Visuals
 				return;
 			}
 
-			var whereExpr = ColumnExpressionParsed.Create(expressionTrimmed, SourceTable);
+			var whereExpr = ColumnExpressionParsed.Create(expressionTrimmed, Elteno.Dxp.Data.Expressions.Preprocessing.PreprocessorContext.FromTable(SourceTable));
 			if (!whereExpr.IsValid)
 			{
 				throw whereExpr.ParseException;
@@ -92,13 +92,13 @@ namespace Elteno.Dxp.Forms.Visuals
 		internal override bool IsPreprocessorEntitiesUsed()
 		{
 			// Trimmed as in Validate, so surrounding whitespace does not change the result.
-			var whereClause = ColumnExpressionParsed.Create(Expression.Trim(), SourceTable);
+			var whereClause = ColumnExpressionParsed.Create(Expression.Trim(), Elteno.Dxp.Data.Expressions.Preprocessing.PreprocessorContext.FromTable(SourceTable));
 			return whereClause.IsPreprocessorEntitiesUsed;
 		}
 
 		internal override string GetSuggestedNewColumnName()
 		{
-			ColumnExpressionParsed whereClause = ColumnExpressionParsed.Create(Expression, SourceTable);
+			ColumnExpressionParsed whereClause = ColumnExpressionParsed.Create(Expression, Elteno.Dxp.Data.Expressions.Preprocessing.PreprocessorContext.FromTable(SourceTable));
 			// Only a valid clause without preprocessor entities becomes a name; otherwise the base
 			// suggestion is used. Parsing here uses the untrimmed text, but the printed name is
 			// trimmed.

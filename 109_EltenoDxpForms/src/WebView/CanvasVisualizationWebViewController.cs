@@ -272,7 +272,7 @@ namespace Elteno.Dxp.Forms.WebView
 				contextMenu.Items.Add(@"-");
 
 				var isIndividualScalingOnHorizontal = scaleAxis != null && scaleAxis.IndividualScaling &&
-				                                      scaleAxis.IndividualScalingMode == IndividualScalingMode.Horizontal;
+				                                      scaleAxis.IndividualScalingMode == IndividualScalingMode.Trellis;
 				var item3 = new ToolStripMenuItem(Resources.ScaleContextMenuHorizontalLabels);
 				item3.Image = Resources.ScaleLabelsHorizontal;
                 var labelOrientation = scale.IndexedLabelOrientation[scaleAreaCategoryKey];
@@ -321,7 +321,7 @@ namespace Elteno.Dxp.Forms.WebView
 					               					                                          	});
 					               				};
 					contextMenu.Items.Add(multiScalingMenuItem);
-					if (scaleAxis.SupportScaleMode(IndividualScalingMode.XY))
+					if (scaleAxis.SupportScaleMode(IndividualScalingMode.Dual))
 					{
 						multiScalingMenuItem = new ToolStripMenuItem(Resources.ScaleContextMenuDualScales);
 						multiScalingMenuItem.Image = Resources.DualScales;

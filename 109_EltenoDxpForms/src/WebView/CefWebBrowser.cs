@@ -1,17 +1,20 @@
 using System;
+using System.Drawing;
 using System.Windows.Forms;
 using Elteno.Dxp.Application.WebView;
 using Elteno.Dxp.Cef;
+using Elteno.Dxp.Drawing;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 
 namespace Elteno.Dxp.Forms.WebView
 {
 	/// <summary>
-	/// The Chromium browser control as the <see cref="IWebBrowser"/> the web views are shown in.
+	/// The Chromium browser control as the <see cref="IWebBrowser"/> the web views are shown in,
+	/// and as the <see cref="IForwardingWebBrowser"/> whose page is handed on as a bitmap.
 	/// </summary>
 	[DoNotUseOutsideAssembly]
-	internal sealed class CefWebBrowser : CefBrowserControl, IWebBrowser
+	internal sealed class CefWebBrowser : CefBrowserControl, IWebBrowser, IForwardingWebBrowser
 	{
 		/// <summary>
 		/// How long a script or a PDF print may take before it counts as failed.
@@ -76,6 +79,22 @@ namespace Elteno.Dxp.Forms.WebView
 			}
 			result = evalResult.Result;
 			return true;
+		}
+
+		/// <summary>
+		/// The last frame the browser painted, or null before the first frame.
+		/// </summary>
+		SfBitmap IForwardingWebBrowser.GetBitmap()
+		{
+			Bitmap frame = GetBitmap();
+			if (frame == null)
+			{
+				return null;
+			}
+			using (SfImage image = frame.ConvertToSfImage(true))
+			{
+				return new SfBitmap(image);
+			}
 		}
 
 		protected override void OnMouseDown(MouseEventArgs e)

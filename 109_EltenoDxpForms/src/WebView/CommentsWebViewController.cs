@@ -120,8 +120,8 @@ namespace Elteno.Dxp.Forms.WebView
 			if (bookmarkFlagged && manager.TryGetMelbeNoLink(bookmark, out eltenoLink))
 			{
 				isDirectUrlAvailable = true;
-				isEmbeddableUrlAvailable = eltenoLink.GetWebPlayerUrl(MelbeNoLink.PreferredOutput.WebEmbedded) != null;
-				isOpenUrlAvailable = eltenoLink.GetRedirectUrl(MelbeNoLink.PreferredOutput.WebEmbedded) != null;
+				isEmbeddableUrlAvailable = eltenoLink.GetWebPlayerUrl(MelbeNoLink.PreferredOutput.WebPlayer) != null;
+				isOpenUrlAvailable = eltenoLink.GetRedirectUrl(MelbeNoLink.PreferredOutput.WebPlayer) != null;
 			}
 
 			var menu = contextMenu ?? (contextMenu = new ContextMenuStrip());
@@ -138,7 +138,7 @@ namespace Elteno.Dxp.Forms.WebView
 					return;
 				}
 
-				ClipboardHelper.TrySetText(eltenoLink.GetUri(MelbeNoLink.PreferredOutput.WebRedirect).AbsoluteUri, true);
+				ClipboardHelper.TrySetText(eltenoLink.GetUri(MelbeNoLink.PreferredOutput.WebLink).AbsoluteUri, true);
 			};
 			directUrl.Enabled = isDirectUrlAvailable;
 			directUrl.ToolTipText = Resources.CommentsWebViewController_ShowContextMenu_OpenInInstalledClientTooltip;
@@ -150,7 +150,7 @@ namespace Elteno.Dxp.Forms.WebView
 					return;
 				}
 
-				var url = eltenoLink.GetWebPlayerUrl(MelbeNoLink.PreferredOutput.WebEmbedded);
+				var url = eltenoLink.GetWebPlayerUrl(MelbeNoLink.PreferredOutput.WebPlayer);
 				if(url == null)
 				{
 					return;
@@ -168,7 +168,7 @@ namespace Elteno.Dxp.Forms.WebView
 					return;
 				}
 
-				var url = eltenoLink.GetRedirectUrl(MelbeNoLink.PreferredOutput.WebEmbedded);
+				var url = eltenoLink.GetRedirectUrl(MelbeNoLink.PreferredOutput.WebPlayer);
 				if(url == null)
 				{
 					return;

@@ -222,7 +222,7 @@ namespace Elteno.Dxp.Forms.WebView {
                 Image image = buttonImpl.Image;
                 if ((image != null)) {
                     using (SfImage sfImage = image.ConvertToSfImage()) {
-                        this.ImageUrl = sfImage.ToEmbeddedImageUrl();
+                        this.ImageUrl = sfImage.ToEmbeddedImageUrl(false);
                     }
                 }
             }

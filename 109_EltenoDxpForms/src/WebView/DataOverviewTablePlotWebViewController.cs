@@ -95,7 +95,7 @@ namespace Elteno.Dxp.Forms.WebView
 			TableCell cell;
 			// The replace item is offered only for a non-empty cell in a model with a data table
 			// reference; otherwise null is returned.
-			if (TryGetCell(row, column, out cell) && cell.CellType != TableCellType.Empty && Model.Data.DataTableReference != null)
+			if (TryGetCell(row, column, out cell) && cell.CellType != TableCellType.Header && Model.Data.DataTableReference != null)
 			{
 				return ContextMenuUtilities.CreateReplaceValue(ReplaceValuesHandler);
 			}

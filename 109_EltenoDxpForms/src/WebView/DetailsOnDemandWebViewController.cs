@@ -157,7 +157,7 @@ namespace Elteno.Dxp.Forms.WebView
             AddCopyContextMenu(contextMenu, licenseManager, menuItemRegistry); 
             if (IsAdvancedVisualizationPropertiesAvailable())
             {
-                contextMenu.Items.Add(new ToolStripMenuItem(Resources.PlotContextMenuProperties, null, delegate { ShowProperties(Resources.ColumnsPropertyDialogTitle); }));
+                contextMenu.Items.Add(new ToolStripMenuItem(Resources.PlotContextMenuProperties, null, delegate { ShowProperties(Resources.ColumnsPropertyDialogTitle, null); }));
             }
             ContextMenuUtilities.CleanupSeparators(contextMenu);
         }
@@ -238,7 +238,7 @@ namespace Elteno.Dxp.Forms.WebView
                 }
                 if (IsAdvancedVisualizationPropertiesAvailable())
                 {
-                    menu.Items.Add(new ToolStripMenuItem(Resources.PlotContextMenuProperties, null, delegate { ShowProperties(Resources.ColumnsPropertyDialogTitle); }));
+                    menu.Items.Add(new ToolStripMenuItem(Resources.PlotContextMenuProperties, null, delegate { ShowProperties(Resources.ColumnsPropertyDialogTitle, null); }));
                 }
 
             }
@@ -425,11 +425,11 @@ namespace Elteno.Dxp.Forms.WebView
         /// </summary>
         private TiltMode GetTiltMode() {
             switch(Model.DisplayOrientationMode) {
-                case DetailsOnDemandTablePlot.DisplayOrientation.DataPoint:
+                case DetailsOnDemandTablePlot.DisplayOrientation.Automatic:
                     return Model.CellMap.RowCount == 1 ? TiltMode.VerticalHeaders : TiltMode.HorizontalHeaders;
-                case DetailsOnDemandTablePlot.DisplayOrientation.ChartInColumns:
+                case DetailsOnDemandTablePlot.DisplayOrientation.HorizontalHeaders:
                     return TiltMode.HorizontalHeaders;
-                case DetailsOnDemandTablePlot.DisplayOrientation.ChartInRows:
+                case DetailsOnDemandTablePlot.DisplayOrientation.VerticalHeaders:
                     return TiltMode.VerticalHeaders;
                 default:
                     // Any orientation not handled above is treated as an error rather than

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Elteno.Dxp.Data.Access;
 using Elteno.Dxp.Data.Access.AddData;
 using System;
 using System.Windows.Forms;
@@ -60,12 +61,12 @@ namespace Elteno.Dxp.Forms.WebView
         private static ImmutableSet<ImportMode> GetSupportedImportModes(IServiceProvider serviceProvider)
         {
             var supportedImportModes = new ImmutableSetBuilder<ImportMode>();
-            supportedImportModes.Add(ImportMode.MemoryOptimized);
-            supportedImportModes.Add(ImportMode.PerformanceOptimized);
+            supportedImportModes.Add(ImportMode.Import);
+            supportedImportModes.Add(ImportMode.InDb);
 
             if (serviceProvider.RequireService<LicenseManager>().IsEnabled(LicensedFeatures.LoadDataOnDemand))
             {
-                supportedImportModes.Add(ImportMode.DataOnDemand);
+                supportedImportModes.Add(ImportMode.OnDemand);
             }
 
             return supportedImportModes.Build();
@@ -124,7 +125,7 @@ namespace Elteno.Dxp.Forms.WebView
 
         public override DataSourcePromptMode GetDataSourcePromptMode(DataSource dataSource)
         {
-            return DataSourcePromptMode.DesktopDirect;
+            return DataSourcePromptMode.All;
         }
 
         /// <summary>

@@ -59,7 +59,7 @@ namespace Elteno.Dxp.Forms.WebView
                         {
                             expression = expressions.QualifyNames(expressionModel.SourceTable.Name).PrettyPrint(PrettyPrintContext.DefaultWithComments);
                         }
-                        SetExpression(input, expression, limiting);
+                        SetExpression(input, expression, limiting, true);
                     }
                     else
                     {

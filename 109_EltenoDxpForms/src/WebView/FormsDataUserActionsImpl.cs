@@ -6,7 +6,6 @@ using Elteno.Dxp.Data.DataFunctions;
 using Elteno.Dxp.Data.Expressions;
 using Elteno.Dxp.Forms.Data;
 using Elteno.Dxp.Forms.Data.Ncfe;
-using Elteno.Dxp.Forms.Data.Overview;
 using Elteno.Dxp.Forms.Properties;
 using Elteno.Dxp.Web;
 using Elteno.Dxp.Web.Forms.Data;
@@ -47,7 +46,7 @@ namespace Elteno.Dxp.Forms.WebView
         {
             performAsynchronousUiOperation.Invoke(() =>
                 {
-                    if (column.Properties.ColumnType == DataColumnType.CalculatedColumn)
+                    if (column.Properties.ColumnType == DataColumnType.Calculated)
                     {
                         var expressions = ColumnExpressionParsed.Create(column.Properties.Expression, table);
                         ColumnExpressionParsed columnExpressionParsed;

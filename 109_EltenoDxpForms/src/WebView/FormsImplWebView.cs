@@ -3,9 +3,7 @@ using Elteno.Dxp.Application.AnalyticItems;
 using Elteno.Dxp.Application.Export;
 using Elteno.Dxp.Application.Extension;
 using Elteno.Dxp.Application.Scripting;
-using Elteno.Dxp.Application.Styling;
 using Elteno.Dxp.Application.Tools;
-using Elteno.Dxp.Application.UserInterface;
 using Elteno.Dxp.Application.Visuals;
 using Elteno.Dxp.Application.Visuals.Configuration;
 using Elteno.Dxp.Application.Visuals.Maps;
@@ -15,7 +13,6 @@ using Elteno.Dxp.Data.Access.AddData;
 using Elteno.Dxp.Data.DataFunctions.Executors;
 using Elteno.Dxp.Data.Export;
 using Elteno.Dxp.Data.Expressions;
-using Elteno.Dxp.Data.Forms.Filters;
 using Elteno.Dxp.Data.Transformations;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.DocumentModel;
@@ -26,10 +23,9 @@ using Elteno.Dxp.Framework.Preferences;
 using Elteno.Dxp.Framework.ScriptTrust;
 using Elteno.Dxp.Framework.Services;
 using Elteno.Dxp.Framework.Tasks;
-using Elteno.Dxp.Framework.UserInterface;
-using Elteno.Dxp.Framework.Utility;
 using Elteno.Dxp.Internal;
-using Elteno.Dxp.Internal.NcfeDrawing;
+using Elteno.Dxp.Framework.Utilities;
+using ExportDataToFileControl = Elteno.Dxp.Web.ExportDataToFileControl;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Internal.Utilities.Collections;
 using Elteno.Dxp.Json;
@@ -352,7 +348,7 @@ namespace Elteno.Dxp.Forms.WebView
 
 		public void PerformActionAfterSave(LibraryEntry entry, SaveAction action, bool savedWithNewName)
 		{
-			if (action == SaveAction.SaveAs || action == SaveAction.SaveCopy)
+			if ((action == SaveAction.Save && savedWithNewName) || action == SaveAction.SaveCopy)
 			{
 				using (var dialog = new Application.Library.PublishingResultsDistributionDialog(action == SaveAction.SaveCopy ? Properties.Resources.LibrarySaveCopyTitle : Properties.Resources.LibrarySaveAsTitle, this.RequireService<InternalLibraryManager>(), entry))
 				{
@@ -459,7 +455,7 @@ namespace Elteno.Dxp.Forms.WebView
 			return null;
 		}
 
-		private static DocumentNode GetChildNode(Node parent, Guid childId)
+		private static DocumentNode GetChildNode(DocumentNode parent, Guid childId)
 		{
 			DocumentNode foundNode = null;
 

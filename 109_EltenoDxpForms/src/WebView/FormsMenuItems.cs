@@ -267,7 +267,7 @@ namespace Elteno.Dxp.Forms.WebView
                 {
                     RenderResultSettings renderSettings = new RenderResultSettings(visualSize)
                     {
-                        Resolution = ImageResolution.Standard
+                        Resolution = ImageResolution.Normal
                     };
                     VisualRenderSettings renderer = new VisualRenderSettings();
                     RenderResult result = activeVisual.RenderSync(renderSettings, renderer);
@@ -380,7 +380,7 @@ namespace Elteno.Dxp.Forms.WebView
             catch (Elteno.Dxp.Services.UserDirectory.UserDirectoryServiceException ex)
             {
                 string label = Localization.Format(Resources.AdminFailedActionStartForm, Resources.AdminTitle);
-                string message = ex.GetMessage(label);
+                string message = UserDirectoryServiceExceptionHelper.GetMessage(ex, label);
                 MessageBoxUtilities.ShowLocalizedError(MainForm.Current, message);
                 AdministrationHandler.Log.Error(message, ex);
             }

@@ -355,7 +355,7 @@ namespace Elteno.Dxp.Forms.WebView
             var task = Task.FromResult(0);
             try
             {
-                var payload = WebSocketProxy.CreatePayloadString(type, bundle, data);
+                var payload = WebSocketProxy.CreatePayloadString(type, bundle, data, 0);
 
                 // Copied to a local so that a concurrent Dispose nulling the field cannot cause a
                 // null dereference between the check and Send.

@@ -11,7 +11,6 @@ namespace Elteno.Dxp.Forms.WebView
 	using Elteno.Dxp.Application.Visuals;
 	using Elteno.Dxp.Application.Visuals.Miniatures;
 	using Elteno.Dxp.Application.WebView.Plots;
-	using Elteno.Dxp.Application.WebView.Plots.Tabular;
 	using Elteno.Dxp.Data;
 	using Elteno.Dxp.Drawing;
 	using Elteno.Dxp.Forms.Components;
@@ -287,7 +286,7 @@ namespace Elteno.Dxp.Forms.WebView
 				int x = cell.GraphicalTableColumnIndex;
 				// Only header cells (row 0) of graphical table columns get this menu. A negative
 				// column index marks cells that don't belong to a column.
-				if (cell.CellType == TableCellType.Column && y == 0 && x >= 0)
+				if (cell.CellType == TableCellType.Header && y == 0 && x >= 0)
 				{
 					var contextMenuStrip = new ContextMenuStrip();
 					contextMenuStrip.Items.Clear();

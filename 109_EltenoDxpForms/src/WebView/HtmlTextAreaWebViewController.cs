@@ -3,7 +3,6 @@ using Elteno.Dxp.Application.AnalyticItems;
 using Elteno.Dxp.Forms.WebView.Plots;
 using Elteno.Dxp.Application.Visuals;
 using Elteno.Dxp.Application.WebView;
-using Elteno.Dxp.Bindings;
 using Elteno.Dxp.Forms.Components;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.DocumentModel;
@@ -11,9 +10,7 @@ using Elteno.Dxp.Framework.Html;
 using Elteno.Dxp.Framework.License;
 using Elteno.Dxp.Framework.Preferences;
 using Elteno.Dxp.Framework.Services;
-using Elteno.Dxp.Framework.UserSettings;
 using Elteno.Dxp.Internal;
-using Elteno.Dxp.Internal.Ddm.Data.Properties;
 using Elteno.Dxp.Internal.Diagnostics;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Json;
@@ -194,7 +191,7 @@ namespace Elteno.Dxp.Forms.WebView
             if (Elteno.Dxp.Internal.FeatureToggles.ShowStylingPropertyPages)
             {
                 propertyDialog.AddPage(Properties.Resources.StylingPropertyDialogTitle, (owner) =>
-                    new Elteno.Dxp.Forms.Visuals.Plots.StylingPropertyPage(Model.Visual, "9999999"));
+                    new Elteno.Dxp.Forms.Visuals.StylingPropertyPage(Model.Visual, "9999999"));
             }
         }
 

@@ -207,10 +207,10 @@ namespace Elteno.Dxp.Forms.WebView
                           new ToolStripMenuItem(Resources.KpiChartDropDownMenuItems_NoSorting, null, delegate(object sender, EventArgs argument) { this.Model.SortMode = KpiSortMode.None; }) { Checked = Model.SortMode == KpiSortMode.None },
                           new ToolStripMenuItem(Resources.KpiChartDropDownMenuItems_Alphabetical, null, delegate(object sender, EventArgs argument) { this.Model.SortMode = KpiSortMode.Alphabetical; }) { Checked = this.Model.SortMode == KpiSortMode.Alphabetical },
                           new ToolStripMenuItem(Resources.KpiChartDropDownMenuItems_ReversedAlphabetical, null, delegate(object sender, EventArgs argument) { this.Model.SortMode = KpiSortMode.ReverseAlphabetical; }) { Checked = this.Model.SortMode == KpiSortMode.ReverseAlphabetical },
-                          new ToolStripMenuItem(Resources.KpiChartDropDownMenuItems_BestFirst, null, delegate(object sender, EventArgs argument) { this.Model.SortMode = KpiSortMode.ColumnDescending; })
-                            {Checked = this.Model.SortMode == KpiSortMode.ColumnDescending,Enabled = hasAtLeastOneSortExpression, ToolTipText = hasAtLeastOneSortExpression ? String.Empty : Resources.KpiChartDropDownMenuItems_DisabledExplanation},
-                          new ToolStripMenuItem(Resources.KpiChartDropDownMenuItems_WorstFirst, null, delegate(object sender, EventArgs argument) { this.Model.SortMode = KpiSortMode.ColumnAscending; })
-                            {Checked = this.Model.SortMode == KpiSortMode.ColumnAscending, Enabled = hasAtLeastOneSortExpression, ToolTipText = hasAtLeastOneSortExpression ? String.Empty : Resources.KpiChartDropDownMenuItems_DisabledExplanation}
+                          new ToolStripMenuItem(Resources.KpiChartDropDownMenuItems_BestFirst, null, delegate(object sender, EventArgs argument) { this.Model.SortMode = KpiSortMode.HighestFirst; })
+                            {Checked = this.Model.SortMode == KpiSortMode.HighestFirst,Enabled = hasAtLeastOneSortExpression, ToolTipText = hasAtLeastOneSortExpression ? String.Empty : Resources.KpiChartDropDownMenuItems_DisabledExplanation},
+                          new ToolStripMenuItem(Resources.KpiChartDropDownMenuItems_WorstFirst, null, delegate(object sender, EventArgs argument) { this.Model.SortMode = KpiSortMode.LowestFirst; })
+                            {Checked = this.Model.SortMode == KpiSortMode.LowestFirst, Enabled = hasAtLeastOneSortExpression, ToolTipText = hasAtLeastOneSortExpression ? String.Empty : Resources.KpiChartDropDownMenuItems_DisabledExplanation}
                         };
       items.Add(new ToolStripMenuItem(Resources.KpiChartDropDownMenuItems_SortOrder, null, sortMenus));
     }

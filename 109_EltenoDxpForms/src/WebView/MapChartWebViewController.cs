@@ -7,24 +7,18 @@ using System.Globalization;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Windows.Forms;
-using Elteno.Dxp.Application.ExpressionEngine;
-using Elteno.Dxp.Application.Info;
 using Elteno.Dxp.Application.Visuals;
 using Elteno.Dxp.Application.Visuals.Components;
 using Elteno.Dxp.Application.Visuals.Maps;
 using Elteno.Dxp.Application.WebView;
 using Elteno.Dxp.Application.WebView.Plots;
 using Elteno.Dxp.Framework.ApplicationModel;
-using Elteno.Dxp.Framework.ApplicationModel.Licensing;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Application.Tools;
 using Elteno.Dxp.Forms.Application;
 using Elteno.Dxp.Forms.Components;
-using Elteno.Dxp.Forms.Framework.DataActions;
 using Elteno.Dxp.Forms.Framework.Menu;
-using Elteno.Dxp.Forms.Framework.Rendering;
 using Elteno.Dxp.Forms.Framework.Utilities;
-using Elteno.Dxp.Forms.Framework.Visualizations;
 using Elteno.Dxp.Forms.Properties;
 using Elteno.Dxp.Forms.Visuals;
 using Elteno.Dxp.Forms.Visuals.Actions;
@@ -82,7 +76,7 @@ namespace Elteno.Dxp.Forms.WebView
 				var layer = Model.InteractiveLayerVisualization as FeatureLayerVisualization;
 				if (layer != null)
 				{
-					bool isValidLabelColumn = layer.LabelColumn.IsValid && layer.LabelVisibility != LayerLabelVisibility.Never;
+					bool isValidLabelColumn = layer.LabelColumn.IsValid && layer.LabelVisibility != LabelVisibility.None;
 					bool hasMovedLabels = layer.MovedMapLabelsDictionary.Count > 0;
 					editLabelModeItem.Checked = layer.EditLabelPositionsMode;
 					editLabelModeItem.Enabled = isValidLabelColumn;

@@ -236,7 +236,7 @@ namespace Elteno.Dxp.Forms.WebView
             foreach (var modAxis in Model.EnumerateModAxes())
             {
                 // Hidden axes get no selector toggle.
-                if (modAxis.Placement == ModDefinition.AxisPlacement.Hidden)
+                if (modAxis.Placement == ModDefinition.AxisPlacement.None)
                 { 
                     continue; 
                 }

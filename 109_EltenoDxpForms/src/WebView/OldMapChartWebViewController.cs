@@ -65,7 +65,7 @@ namespace Elteno.Dxp.Forms.WebView
 				{
 					// Label editing only makes sense when the layer has a valid label column and
 					// its labels are not turned off; otherwise both items are disabled.
-					if (firstFeatureLayer.LabelColumn.IsValid && firstFeatureLayer.LabelVisibility != LabelVisibility.Off)
+					if (firstFeatureLayer.LabelColumn.IsValid && firstFeatureLayer.LabelVisibility != LabelVisibility.None)
 					{
 						editLabelPositionsModeItem.Enabled = true;
 						// Reset is offered only when at least one map label has been moved, so an
@@ -122,8 +122,8 @@ namespace Elteno.Dxp.Forms.WebView
 							// Only the layer that draws labels for the current background gets a
 							// label font entry; a map background without a feature layer gets
 							// none.
-							if (Model.BackgroundType == BackgroundType.Scatterplot ||
-								Model.BackgroundType == BackgroundType.Scatterplot2)
+							if (Model.BackgroundType == BackgroundType.CoordinateSystem ||
+								Model.BackgroundType == BackgroundType.Image)
 							{
 								fontSettingsList.Add(new FontSettings(Resources.VisualizationLabelsFontSettingsName, Model.ScatterLayer, ScatterLayer.PropertyNames.LabelFont));
 							}

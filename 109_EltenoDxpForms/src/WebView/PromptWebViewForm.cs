@@ -118,7 +118,7 @@ namespace Elteno.Dxp.Forms.WebView
 				footerLabel.Text = text;
 			};
 
-			if (prompt.PromptDialogTheme == PromptDialogTheme.Google3V1)
+			if (prompt.PromptDialogTheme == PromptDialogTheme.Modern)
 			{
 				BackColor = System.Drawing.Color.White;
 				tableLayoutPanel.BackColor = System.Drawing.Color.White;

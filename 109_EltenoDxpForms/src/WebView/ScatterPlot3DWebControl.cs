@@ -20,7 +20,7 @@ namespace Elteno.Dxp.Forms.WebView
 		public ScatterPlot3DWebControl(ScatterPlot3D plot) : base(plot, plot.XAxis, plot.YAxis)
 		{
 			zAxis = plot.ZAxis;
-			zAxisControl = new AxisTrayWebControl(zAxis, true, () => zAxis.ShowAxisSelector, Trigger.CreatePropertyTrigger(zAxis, ScaleAxisBase.PropertyNames.ShowAxisSelector), InvalidateLayout, ScaleDock.Inner);
+			zAxisControl = new AxisTrayWebControl(zAxis, true, () => zAxis.ShowAxisSelector, Trigger.CreatePropertyTrigger(zAxis, ScaleAxisBase.PropertyNames.ShowAxisSelector), InvalidateLayout, ScaleDock.Near);
 			zZoomSlider = new ZoomSliderWebControl(zAxis, true);
 			navigationControl = new NavigationBar3DWebControl(plot);
 			// Zooming the Z axis changes the plot content, not just the layout.
@@ -30,8 +30,8 @@ namespace Elteno.Dxp.Forms.WebView
 		internal override void AttachChildren()
 		{
 			base.AttachChildren();
-			AddPlotControl(zAxisControl, DockStyle.Near);
-			AddPlotControl(zZoomSlider, DockStyle.Near);
+			AddPlotControl(zAxisControl, DockStyle.Bottom);
+			AddPlotControl(zZoomSlider, DockStyle.Bottom);
 			AddControl(navigationControl, DockStyle.None);
 		}
 

@@ -113,7 +113,7 @@ namespace Elteno.Dxp.Forms.WebView
 
 				switch (summaryTableCell.CellType)
 				{
-					case SummaryTableCell.Type.ColumnHeaderCell:
+					case SummaryTableCell.Type.HeaderCol:
 						// Only the header in view column 0 gets column items; other column header
 						// cells produce an empty collection and so no menu.
 						if (col == 0)
@@ -122,7 +122,7 @@ namespace Elteno.Dxp.Forms.WebView
 						}
 						break;
 
-					case SummaryTableCell.Type.RowHeaderCell:
+					case SummaryTableCell.Type.HeaderRow:
 						// A negative Index marks a row header not backed by an entry in
 						// Model.Aggregations, so no row items are offered for it.
 						if (summaryTableCell.Index >= 0)

@@ -109,6 +109,162 @@ namespace Elteno.Dxp.Data.DataFunctions
         }
 
         /// <summary>
+        /// The library entry property set on data functions that can be used without a document.
+        /// </summary>
+        internal const string CanBeUsedWithoutDocumentPropertyKey = "DataFunction.CanBeUsedWithoutDocument";
+
+        /// <summary>
+        /// The library search expression that finds the data functions that can be used without
+        /// a document, those saved with <see cref="CanBeUsedWithoutDocumentPropertyKey"/> set.
+        /// </summary>
+        internal const string CanBeUsedWithoutDocumentLibrarySearch = CanBeUsedWithoutDocumentPropertyKey + "::true";
+
+        /// <summary>
+        /// Gets a value indicating if the data function can be used on an empty document: it has
+        /// no mandatory column or table input, and at least one output.
+        /// </summary>
+        internal bool CanBeUsedWithoutDocument => this.InputParameters.All(p => p.ParameterType == ParameterType.Value || p.IsOptional) && this.OutputParameters.Count > 0;
+
+        /// <summary>
+        /// Gets a value indicating if the function holds a script that can be exported.
+        /// </summary>
+        internal bool CanExportScript => this.TryGetScript(out _);
+
+        /// <summary>
+        /// Tells whether the function can be saved as a script function definition file (.sfd):
+        /// it holds a script in a language that such files name.
+        /// </summary>
+        internal bool IsSavingAsFileSupported()
+        {
+            return this.CanExportScript && TryGetScriptLanguage(this.serviceType, out _);
+        }
+
+        /// <summary>
+        /// Writes the function as a script function definition file (.sfd), which
+        /// <see cref="LoadScriptFile"/> reads. No trust approval is written, so a loaded file
+        /// must be approved again.
+        /// </summary>
+        /// <param name="stream">The stream to write the file to.</param>
+        internal void SaveScriptFile(Stream stream)
+        {
+            Robustness.ValidateArgumentNotNull("stream", stream);
+            if (!TryGetScriptLanguage(this.serviceType, out ScriptFunctionDefinitionLanguage language))
+            {
+                throw ExceptionHelper.InvalidOperation("The script type {0} cannot be saved as a file.", this.serviceType.Name);
+            }
+
+            this.TryGetScript(out string script);
+            var file = new ScriptFunctionDefinition
+            {
+                Name = this.functionName,
+                Script = script ?? string.Empty,
+                Language = language,
+                Description = this.description,
+                AllowCaching = this.allowCaching,
+                Category = this.category?.Name,
+                CustomIconName = this.customIconName,
+                CustomIconData = this.customIcon == null ? null : Convert.ToBase64String(this.customIcon),
+                Input = this.inputParameters.Select(p => new ScriptFunctionDefinitionInput
+                {
+                    Name = p.Name,
+                    DisplayName = p.DisplayName,
+                    Description = p.Description,
+                    IsOptional = p.IsOptional,
+                    Type = (ScriptFunctionDefinitionInputType)Enum.Parse(typeof(ScriptFunctionDefinitionInputType), p.ParameterType.ToString()),
+                    AllowedDataType = p.AllowedDataTypes.Select(ToAllowedDataType).ToArray(),
+                }).ToArray(),
+                Output = this.outputParameters.Select(p => new ScriptFunctionDefinitionOutput
+                {
+                    Name = p.Name,
+                    DisplayName = p.DisplayName,
+                    Description = p.Description,
+                    Type = (ScriptFunctionDefinitionOutputType)Enum.Parse(typeof(ScriptFunctionDefinitionOutputType), p.ParameterType.ToString()),
+                }).ToArray(),
+            };
+            new XmlSerializer(typeof(ScriptFunctionDefinition)).Serialize(stream, file);
+        }
+
+        /// <summary>
+        /// Saves the function over its own library item.
+        /// </summary>
+        /// <param name="libraryManager">The library manager to save with.</param>
+        internal void Save(LibraryManager libraryManager)
+        {
+            Robustness.ValidateArgumentNotNull("libraryManager", libraryManager);
+            if (!this.HasLibraryIdentifier)
+            {
+                throw ExceptionHelper.InvalidOperation("The data function {0} has no library item to save to.", this.displayName);
+            }
+
+            InternalLibraryManager internalManager = libraryManager.InternalLibraryManager;
+            LibraryEntry entry = internalManager.GetEntry(this.libraryIdentifier, LibraryEntry.Fields.Default | LibraryEntry.Fields.Properties);
+            this.SaveToEntry(internalManager, entry, null, true);
+        }
+
+        /// <summary>
+        /// Saves the function as the library item, a new one or one to replace, with the keywords,
+        /// and gives back the saved definition, which carries the item's identifier.
+        /// </summary>
+        /// <param name="libraryItem">The library item to save as.</param>
+        /// <param name="keywords">The keywords of the item.</param>
+        /// <param name="libraryManager">The library manager to save with.</param>
+        /// <param name="savedAs">The definition as saved.</param>
+        internal void SaveAs(LibraryItem libraryItem, IList<string> keywords, LibraryManager libraryManager, out DataFunctionDefinition savedAs)
+        {
+            Robustness.ValidateArgumentNotNull("libraryItem", libraryItem);
+            Robustness.ValidateArgumentNotNull("libraryManager", libraryManager);
+            InternalLibraryManager internalManager = libraryManager.InternalLibraryManager;
+            bool asUpdate = libraryItem.Id != Guid.Empty;
+            LibraryEntry entry = asUpdate
+                ? internalManager.GetEntry(libraryItem.Id, LibraryEntry.Fields.Default | LibraryEntry.Fields.Properties)
+                : LibraryEntry.CreateUnsavedEntry(InternalLibraryItemType.Get(InternalLibraryItemType.KnownType.DataFunction), libraryItem.ParentId, libraryItem.Title, this.description);
+            LibraryEntry saved = this.SaveToEntry(internalManager, entry, keywords, asUpdate);
+            var builder = new DataFunctionDefinitionBuilder(this);
+            builder.LibraryIdentifier = saved.Id;
+            savedAs = builder.Build();
+        }
+
+        private LibraryEntry SaveToEntry(InternalLibraryManager libraryManager, LibraryEntry entry, IList<string> keywords, bool asUpdate)
+        {
+            entry.Description = this.description;
+            if (keywords != null)
+            {
+                entry.Properties.SetProperty(LibraryPropertyCollection.KeywordsKey, new List<string>(keywords));
+            }
+
+            entry.Properties.SetProperty(CanBeUsedWithoutDocumentPropertyKey, new List<string> { this.CanBeUsedWithoutDocument ? "true" : "false" });
+            return libraryManager.Save(entry, stream => this.Save(stream), LibraryEntry.Fields.Default, asUpdate);
+        }
+
+        private static bool TryGetScriptLanguage(TypeIdentifier serviceType, out ScriptFunctionDefinitionLanguage language)
+        {
+            foreach (ScriptFunctionDefinitionLanguage candidate in Enum.GetValues(typeof(ScriptFunctionDefinitionLanguage)))
+            {
+                if (ToServiceType(candidate) == serviceType)
+                {
+                    language = candidate;
+                    return true;
+                }
+            }
+
+            language = default(ScriptFunctionDefinitionLanguage);
+            return false;
+        }
+
+        private static ScriptFunctionDefinitionInputAllowedDataType ToAllowedDataType(DataType type)
+        {
+            foreach (ScriptFunctionDefinitionInputAllowedDataType candidate in Enum.GetValues(typeof(ScriptFunctionDefinitionInputAllowedDataType)))
+            {
+                if (ToDataType(candidate) == type)
+                {
+                    return candidate;
+                }
+            }
+
+            throw ExceptionHelper.InvalidOperation("Invalid data type {0}.", type);
+        }
+
+        /// <summary>
         /// Tells whether the function can be run when loading data in the present context: each
         /// mandatory table or column input needs an open document with an in-memory (not
         /// external) data table to bind to, the function must have an output, and where only one
@@ -181,6 +337,20 @@ namespace Elteno.Dxp.Data.DataFunctions
             }
 
             return required;
+        }
+
+        /// <summary>
+        /// Tells whether the function can run with one column of the given data type bound to all
+        /// its required inputs and all its outputs added as columns: there is at least one required
+        /// input, each takes a column of that data type, and every output is a column or a table.
+        /// </summary>
+        internal bool CanBeAppliedToSingleColumnWithColumnsOutputted(DataType dataType)
+        {
+            var required = this.inputParameters.Where(p => !p.IsOptional).ToList();
+            return required.Count > 0
+                && required.All(p => p.ParameterType == ParameterType.Column && p.IsAllowedDataType(dataType))
+                && this.outputParameters.Count > 0
+                && this.outputParameters.All(p => p.ParameterType != ParameterType.Value);
         }
 
         /// <summary>

@@ -13,6 +13,10 @@ namespace Elteno.Dxp.Data.Import {
 		BeforeStartRow,
 		NameRow,
 		TypesRow,
-		DataRow
+		DataRow,
+		/// <summary>
+		/// A row with no content.
+		/// </summary>
+		EmptyRow
 	}
 }

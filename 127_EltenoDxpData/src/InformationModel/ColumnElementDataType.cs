@@ -19,6 +19,8 @@ namespace Elteno.Dxp.Data.InformationModel {
 		LongInteger,
 		SingleReal,
 		Boolean,
-		Blob
+		Blob,
+		/// <summary>The data type is not known (not given, or not parsable).</summary>
+		Undefined
 	}
 }

@@ -102,6 +102,42 @@ namespace Elteno.Dxp.Data.InformationModel {
 		/// <summary>
 		/// The data source is busy.
 		/// </summary>
-		DataSourceBusy
+		DataSourceBusy,
+		/// <summary>
+		/// A column library item lacks an expected property.
+		/// </summary>
+		ColumnElementMissingLibraryProperty,
+		/// <summary>
+		/// A data model element could not be updated.
+		/// </summary>
+		CouldNotUpdateElement,
+		/// <summary>
+		/// The information model manager reported an error.
+		/// </summary>
+		InformationModelManagerError,
+		/// <summary>
+		/// The information model manager could not answer a request for information.
+		/// </summary>
+		InformationModelManagerRequestInformationError,
+		/// <summary>
+		/// The item is not registered.
+		/// </summary>
+		Unregistered,
+		/// <summary>
+		/// The communication with the server failed.
+		/// </summary>
+		CommunicationError,
+		/// <summary>
+		/// The description of a data model item is invalid.
+		/// </summary>
+		InformationModelItemInvalidDescription,
+		/// <summary>
+		/// The connection to the information model service failed.
+		/// </summary>
+		WcfConnectionFailure,
+		/// <summary>
+		/// No connection of the data source pool was free.
+		/// </summary>
+		ConnectionPoolExhausted
 	};
 }

@@ -13,6 +13,8 @@ namespace Elteno.Dxp.Data.InformationModel
 		InnerJoin,
 		LeftOuterJoin,
 		RightOuterJoin,
-		FreehandJoin
+		FreehandJoin,
+		/// <summary>A join without a condition: every row of one table with every row of the other.</summary>
+		CrossJoin
 	}
 }

@@ -136,6 +136,21 @@ public sealed class TableIdentifier
     /// </remarks>
     public IReadOnlyDictionary<string, string> Attributes => this.attributes;
 
+    /// <summary>
+    /// Gets a property for a search expression: "Name" is matched against the display name.
+    /// </summary>
+    internal bool TryGetProperty(string propertyName, out object? value)
+    {
+        if (propertyName == nameof(this.Name))
+        {
+            value = this.DisplayName;
+            return true;
+        }
+
+        value = null;
+        return false;
+    }
+
     /// <inheritdoc/>
     public override bool Equals(object? obj) => obj is TableIdentifier other && this.Name.EqualsOrdinal(other.Name);
 

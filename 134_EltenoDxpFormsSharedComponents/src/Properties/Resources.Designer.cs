@@ -88,6 +88,16 @@ namespace Elteno.Dxp.Forms.SharedComponents.Properties {
         /// <summary>
         ///   Looks up a localized resource of type System.Drawing.Bitmap.
         /// </summary>
+        internal static System.Drawing.Bitmap Error_32x32 {
+            get {
+                object obj = ResourceManager.GetObject("Error_32x32", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized resource of type System.Drawing.Bitmap.
+        /// </summary>
         internal static System.Drawing.Bitmap Information_12x12 {
             get {
                 object obj = ResourceManager.GetObject("Information_12x12", resourceCulture);
@@ -101,6 +111,26 @@ namespace Elteno.Dxp.Forms.SharedComponents.Properties {
         internal static System.Drawing.Bitmap Information_16x16 {
             get {
                 object obj = ResourceManager.GetObject("Information_16x16", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized resource of type System.Drawing.Bitmap.
+        /// </summary>
+        internal static System.Drawing.Bitmap Information_24x24 {
+            get {
+                object obj = ResourceManager.GetObject("Information_24x24", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized resource of type System.Drawing.Bitmap.
+        /// </summary>
+        internal static System.Drawing.Bitmap Warning_24x24 {
+            get {
+                object obj = ResourceManager.GetObject("Warning_24x24", resourceCulture);
                 return ((System.Drawing.Bitmap)(obj));
             }
         }

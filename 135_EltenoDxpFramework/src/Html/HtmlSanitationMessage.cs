@@ -31,6 +31,26 @@ namespace Elteno.Dxp.Framework.Html
 		public int LinePosition { get; }
 
 		/// <summary>
+		/// Gets the description of the issue (the same as <see cref="Text"/>).
+		/// </summary>
+		public string Message => Text;
+
+		/// <summary>
+		/// Gets the source line of the issue counted from 0; the first line when it is unknown.
+		/// </summary>
+		public int LineIndex => Line > 0 ? Line - 1 : 0;
+
+		/// <summary>
+		/// Gets the position of the issue in its line, or -1 when its place is unknown.
+		/// </summary>
+		public int IndexInLine => Line > 0 ? LinePosition : -1;
+
+		/// <summary>
+		/// Gets the number of characters marked at <see cref="IndexInLine"/>: the one at the place of the issue.
+		/// </summary>
+		public int Length => 1;
+
+		/// <summary>
 		/// The HTML kept changing through every sanitation pass and was refused as a whole.
 		/// </summary>
 		public static HtmlSanitationMessage MalformedHtml()

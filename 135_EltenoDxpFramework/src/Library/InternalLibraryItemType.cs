@@ -458,7 +458,9 @@ namespace Elteno.Dxp.Framework.Library
 			OptOut,
 
 			/// <summary> Versioning is opt in, an item needs to be versioned after creation  </summary>
-			OptIn
+			OptIn,
+			Full,
+			DeletedVersionHistory
 		}
 
 		/// <summary>
@@ -567,7 +569,27 @@ namespace Elteno.Dxp.Framework.Library
 			/// <summary>A mindset folder; no server label maps to it, so <see cref="Get(KnownType)"/> returns null.</summary>
 			MindsetFolder = 45,
 			/// <summary>A primary data share; no server label maps to it.</summary>
-			PrimaryDataShare = 46
+			PrimaryDataShare = 46,
+			/// <summary>A column of a data source table in the information model; no server label maps to it.</summary>
+			DataSourceColumn = 47,
+			/// <summary>A custom (query defined) table in the information model; no server label maps to it.</summary>
+			CustomTable = 48,
+			/// <summary>A named parameter in the information model; no server label maps to it.</summary>
+			NamedParameter = 49,
+			/// <summary>A reference to a named parameter; no server label maps to it.</summary>
+			NamedParameterReference = 50,
+			/// <summary>A relation between tables in the information model; no server label maps to it.</summary>
+			Relation = 51,
+			/// <summary>A data source table in the information model; no server label maps to it.</summary>
+			DataSourceTable = 52,
+			/// <summary>A reference to a data source table; no server label maps to it.</summary>
+			DataSourceTableReference = 53,
+			/// <summary>An alias of a data source table; no server label maps to it.</summary>
+			DataSourceTableAlias = 54,
+			/// <summary>A package of library items; no server label maps to it.</summary>
+			Package = 55,
+			/// <summary>A value item that other library items can depend on; no server label maps to it.</summary>
+			Value = 56
 		}
 	}
 }

@@ -80,6 +80,16 @@ namespace Elteno.Dxp.Framework.Library
 		}
 
 		/// <summary>
+		/// Gets whether this client can read the format of the entry: true when the entry names no
+		/// format version, or when one of its format versions is supported.
+		/// </summary>
+		public static bool ValidateEntry(LibraryEntry entry)
+		{
+			return string.IsNullOrEmpty(entry.FormatVersion)
+				|| Persistence.FileFormat.FileMetadata.TryFindSupportedVersion(entry.FormatVersion, out _);
+		}
+
+		/// <summary>
 		/// Fixes a description read from the server for display: null becomes empty and lone line
 		/// feeds become the platform's line ends.
 		/// </summary>
@@ -389,6 +399,63 @@ namespace Elteno.Dxp.Framework.Library
 				throw new LibraryException(LibraryExceptionFaultCode.UnexpectedResult, Localization.FormatInvariant("The library entry {0} was not saved.", entry.Title));
 			}
 			return new LibraryEntry(saved);
+		}
+
+		/// <summary>
+		/// Starts importing the export file <paramref name="path"/> on the server into the folder
+		/// <paramref name="folderId"/>, for the items of the given types.
+		/// </summary>
+		/// <returns>The id of the import job, for <see cref="GetImportExportLogs"/>.</returns>
+		public Guid ImportItem(string path, Guid folderId, IEnumerable<InternalLibraryItemType> types, bool includeAccessRights, LibraryImportExportManager.ConflictResolution conflictResolution, bool pruneEmptyDirectories)
+		{
+			ValidateOnline();
+			string jobId = new LibraryImportExportManager().ImportItem(path, GuidConverter.Convert(folderId), conflictResolution, includeAccessRights, pruneEmptyDirectories, ToServerTypes(types));
+			return GuidConverter.Convert(jobId);
+		}
+
+		/// <summary>
+		/// Starts exporting the item <paramref name="itemId"/> with the items of the given types below
+		/// it to the export file <paramref name="path"/> on the server.
+		/// </summary>
+		/// <returns>The id of the export job, for <see cref="GetImportExportLogs"/>.</returns>
+		public Guid ExportItem(string path, Guid itemId, IEnumerable<InternalLibraryItemType> types, bool includeAccessRights)
+		{
+			ValidateOnline();
+			string jobId = new LibraryImportExportManager().ExportItem(path, GuidConverter.Convert(itemId), ToServerTypes(types), includeAccessRights);
+			return GuidConverter.Convert(jobId);
+		}
+
+		/// <summary>
+		/// Gets the log lines written so far by the import or export job <paramref name="jobId"/>.
+		/// </summary>
+		public string[] GetImportExportLogs(Guid jobId)
+		{
+			ValidateOnline();
+			return new LibraryImportExportManager().GetLogs(GuidConverter.Convert(jobId));
+		}
+
+		/// <summary>
+		/// Lists the folders and files in the directory <paramref name="path"/> of the server's
+		/// library import and export area.
+		/// </summary>
+		public Elteno.Dxp.Services.ZalviniaSoapServices.ListDirectoryResponse ListServerDirectory(string path)
+		{
+			ValidateOnline();
+			return new LibraryImportExportManager().ListServerDirectory(path);
+		}
+
+		/// <summary>
+		/// Gets the web address of the library item <paramref name="id"/> on the connected server.
+		/// </summary>
+		public string GetLibraryWebLink(Guid id)
+		{
+			Uri serverUri = ConnectivityService.Server.PublicEndpointUri;
+			return new Uri(serverUri, "/elteno/library?guid=" + GuidConverter.Convert(id)).ToString();
+		}
+
+		private static List<ServerItemType> ToServerTypes(IEnumerable<InternalLibraryItemType> types)
+		{
+			return types == null ? null : types.Where(type => type != null).Select(ToServerType).ToList();
 		}
 
 		/// <summary>

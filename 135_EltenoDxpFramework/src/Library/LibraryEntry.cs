@@ -169,6 +169,11 @@ namespace Elteno.Dxp.Framework.Library
             RelatedItemIds = Dependencies,
 
             /// <summary>
+            /// The item's versions; no field of their own is fetched, so it is another name of <see cref="Default"/>.
+            /// </summary>
+            Versions = Default,
+
+            /// <summary>
             /// All fields except the favorite field
             /// </summary>
             All = Properties | Permissions | Dependencies | Path

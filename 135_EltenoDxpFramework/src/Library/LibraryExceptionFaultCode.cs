@@ -115,6 +115,11 @@ namespace Elteno.Dxp.Framework.Library
 		/// other fault code. This is not a specific error.
 		/// </summary>
 		[ApiVersion("2.0")]
-		Other = 30
+		Other = 30,
+
+		/// <summary>
+		/// The analysis is locked by another operation.
+		/// </summary>
+		AnalysisLocked = 31
 	}
 }

@@ -29,7 +29,9 @@ namespace Elteno.Dxp.Framework.Library
 			Analysis = 1,				// Must have Path or LibraryId
 			InformationLink = 2,		// Must have Path or LibraryId
 			Search = 3,					// Must have SearchPattern
-			Server = 4
+			Server = 4,
+			FileLink = 5,			// A link to a file
+			WebFileLink = 6		// A link to a file on the web
 		}
 
 		[Flags]

@@ -87,7 +87,11 @@ namespace Elteno.Dxp.Framework.Utilities
 			/// <summary>Another name of <see cref="DataConnectorModifyDataSource"/>.</summary>
 			WebAuthorModifyDataSource = DataConnectorModifyDataSource,
 			/// <summary>Data was fetched from a data source: another name of <see cref="DataConnectorGetData"/>.</summary>
-			DataSourceQueried = DataConnectorGetData
+			DataSourceQueried = DataConnectorGetData,
+			/// <summary>The client has started for the logged in user: another name of <see cref="Login"/>.</summary>
+			Started = Login,
+			/// <summary>The client has closed for the logged in user: another name of <see cref="Logout"/>.</summary>
+			Closed = Logout
 		}
 
 		public enum AuditCategory

@@ -9,5 +9,6 @@ using System.Runtime.CompilerServices;
 [assembly: InternalsVisibleTo("Elteno.Dxp.Web")]
 [assembly: InternalsVisibleTo("Elteno.Dxp.Forms.SharedComponents")]
 [assembly: InternalsVisibleTo("Elteno.Dxp.Loader")]
+[assembly: InternalsVisibleTo("Elteno.Dxp.Main")]
 [assembly: InternalsVisibleTo("Elteno.Dxp.Loader.Tests")]
 [assembly: InternalsVisibleTo("Elteno.Dxp.Services.Tests")]

@@ -269,7 +269,8 @@ namespace Elteno.Dxp.Services.UserDirectory
             None = 0,
             UseStdf = 1,
             IncludeMemberGroups = 2,
-            IncludeMemberUsers = 4
+            IncludeMemberUsers = 4,
+            CreateMissingGroups = 8
         }
 
         public string ExportGroups(ExportGroupsFlags flags)
@@ -283,7 +284,8 @@ namespace Elteno.Dxp.Services.UserDirectory
             None = 0,
             UseStdf = 1,
             IncludePasswords = 2,
-            IncludeUnhashedPasswords = 4
+            IncludeUnhashedPasswords = 4,
+            CreateMissingUsers = 8
         }
 
         /// <summary>
@@ -301,7 +303,8 @@ namespace Elteno.Dxp.Services.UserDirectory
             None = 0,
             UseStdf = 1,
             IncludeMemberGroups = 2,
-            IncludeMemberUsers = 4
+            IncludeMemberUsers = 4,
+            CreateMissingGroups = 8
         }
 
         public string ImportGroups(ImportGroupsFlags flags, string attachmentId)

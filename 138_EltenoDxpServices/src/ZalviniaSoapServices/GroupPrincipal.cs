@@ -11,6 +11,22 @@ namespace Elteno.Dxp.Services.ZalviniaSoapServices
 
         private bool immutableSpecifiedField;
 
+        private bool fixedField;
+
+        /// <summary>Whether the principal is built in on the server and cannot be removed.</summary>
+        [System.Xml.Serialization.XmlElementAttribute(Form=System.Xml.Schema.XmlSchemaForm.Unqualified, Order=1)]
+        public bool @fixed
+        {
+            get
+            {
+                return this.fixedField;
+            }
+            set
+            {
+                this.fixedField = value;
+            }
+        }
+
         [System.Xml.Serialization.XmlElementAttribute(Form=System.Xml.Schema.XmlSchemaForm.Unqualified, Order=0)]
         public bool immutable
         {

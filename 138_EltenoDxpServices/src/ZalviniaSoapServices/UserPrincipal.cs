@@ -13,6 +13,22 @@ namespace Elteno.Dxp.Services.ZalviniaSoapServices
 
         private bool lockedField;
 
+        private bool fixedField;
+
+        /// <summary>Whether the principal is built in on the server and cannot be removed.</summary>
+        [System.Xml.Serialization.XmlElementAttribute(Form=System.Xml.Schema.XmlSchemaForm.Unqualified, Order=1)]
+        public bool @fixed
+        {
+            get
+            {
+                return this.fixedField;
+            }
+            set
+            {
+                this.fixedField = value;
+            }
+        }
+
         private bool lockedSpecifiedField;
 
         [System.Xml.Serialization.XmlElementAttribute(Form=System.Xml.Schema.XmlSchemaForm.Unqualified, Order=0)]

@@ -16,6 +16,17 @@ namespace Elteno.Dxp.Application.Visuals.ConditionalColoring
 		Numeric = 5,
 		String = 6,
 		Time = 7,
-		TimeSpan = 8
+		TimeSpan = 8,
+		Advanced = 9,
+		Categorical = 10,
+		Category = 11,
+		ConditionalColoring = 12,
+		Custom = 13,
+		Main = 14,
+		Map = 15,
+		NotDefined = 16,
+		SingleColor = 17,
+		TrafficLights = 18,
+		Unknown = 19
 	}
 }

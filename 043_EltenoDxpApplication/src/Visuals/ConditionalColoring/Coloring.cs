@@ -420,6 +420,33 @@ namespace Elteno.Dxp.Application.Visuals.ConditionalColoring
 		}
 
 		/// <summary>
+		/// Creates the copy of this coloring that is saved as a color scheme named <paramref name="title"/>.
+		/// </summary>
+		internal Coloring GetExportableColoring(string title)
+		{
+			Coloring copy = Copy();
+			copy.DisplayName = title;
+			return copy;
+		}
+
+		/// <summary>
+		/// True when a scheme of <paramref name="ruleMode"/> can color values of <paramref name="ruleType"/>:
+		/// gradients and segments need values that can be ordered on a scale.
+		/// </summary>
+		internal static bool SupportsRuleMode(RuleMode ruleMode, ColorRuleType ruleType)
+		{
+			switch (ruleMode)
+			{
+				case RuleMode.Gradient:
+				case RuleMode.Segment:
+					return ruleType == ColorRuleType.Numeric || ruleType == ColorRuleType.Date || ruleType == ColorRuleType.DateTime
+						|| ruleType == ColorRuleType.Time || ruleType == ColorRuleType.TimeSpan;
+				default:
+					return true;
+			}
+		}
+
+		/// <summary>
 		/// Lets this coloring color by another column than the colored one.
 		/// </summary>
 		internal void SupportColorByOther()

@@ -23,5 +23,9 @@ namespace Elteno.Dxp.Application.Visuals.ConditionalColoring
 		String = 10,
 		Average = 11,
 		Median = 12,
+		Unknown = 13,
+		PromotedExpression = 14,
+		CurrentValue = 15,
+		Undefined = 16
 	}
 }

@@ -11,6 +11,7 @@ namespace Elteno.Dxp.Application.Visuals.ConditionalColoring
 		/// Bool needs a boolean result; Aggregation needs an aggregated value.
 		/// </summary>
 		Bool = 0,
-		Aggregation = 1
+		Aggregation = 1,
+		Custom = 2
 	}
 }

@@ -66,8 +66,8 @@ namespace Elteno.Dxp.Forms.Application.Actions
 				{
 					return;
 				}
-				// A null or whitespace-only result is treated as empty and sets the
-				// EmptyExpression input type.
+				// A null or whitespace-only result is treated as empty and sets an
+				// Expression input type with no expression.
 				expression = exprBase.Expression?.Trim();
 				if (!string.IsNullOrEmpty(expression))
 				{
@@ -86,8 +86,51 @@ namespace Elteno.Dxp.Forms.Application.Actions
 				}
 				else
 				{
-					input.SetInputType(DataFunctionInputType.EmptyExpression);
+					input.SetInputType(DataFunctionInputType.Expression);
 				}
+			}
+		}
+
+		/// <summary>
+		/// Lets the user select the document property that supplies the value of an input.
+		/// </summary>
+		/// <param name="input">The action input to change.</param>
+		/// <param name="selectedProperty">The name of the currently selected property.</param>
+		public void SelectDocumentProperty(ValueInput input, string selectedProperty)
+		{
+			using (var dialog = new SelectPropertyDialog(input.Context.GetService<DataManager>()))
+			{
+				// The current property is preselected once the dialog shows, matched by name
+				// ignoring case.
+				dialog.Shown += (sender, args) =>
+				{
+					if (!string.IsNullOrEmpty(selectedProperty))
+					{
+						foreach (var dataProperty in dialog.Properties)
+						{
+							if (dataProperty.Name.Equals(selectedProperty, StringComparison.OrdinalIgnoreCase))
+							{
+								dialog.SelectedProperty = dataProperty;
+								break;
+							}
+						}
+					}
+				};
+
+				dialog.DataTypeFilter = input.GetAllowedDataTypes();
+				if (dialog.ShowDialog(MainForm.Current) != DialogResult.OK || dialog.SelectedProperty == null)
+				{
+					return;
+				}
+
+				var source = input.Source as ExpressionValueSource;
+				if (source == null)
+				{
+					source = ExpressionValueSource.Create(DataFunctionInputType.DocumentProperty);
+					input.Source = source;
+				}
+
+				source.SetDocumentProperty(dialog.SelectedProperty.Name);
 			}
 		}
 

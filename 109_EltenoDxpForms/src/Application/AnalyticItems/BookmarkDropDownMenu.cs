@@ -12,6 +12,7 @@ using Elteno.Dxp.Application.Bookmarks;
 using Elteno.Dxp.Data.Cxx;
 using Elteno.Dxp.Forms.Framework.Menu;
 using Elteno.Dxp.Forms.Framework.Utilities;
+using Elteno.Dxp.Forms.Visuals;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.Library;
 using Elteno.Dxp.Internal;

@@ -86,7 +86,7 @@ namespace Elteno.Dxp.Forms.Application.Library
 					MessageBoxUtilities.ShowLocalizedError(this,
 						Resources.IsExUnauthorizedError);
 				}
-				else if (ex.FaultCode == InformationModelExceptionFaultCode.ConnectionFailed)
+				else if (ex.FaultCode == InformationModelExceptionFaultCode.ClientOffline)
 				{
 					DesignerForm.ShowConnectionLostMessage(ex);
 				}

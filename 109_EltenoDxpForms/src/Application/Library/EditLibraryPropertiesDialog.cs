@@ -471,7 +471,7 @@ namespace Elteno.Dxp.Forms.Application.Library
                 ListViewItem item = this.propertiesListView.SelectedItems[0];
                 if (item.SubItems.Count == 2)
                 {
-                    ClipboardHelper.TrySetText(item.SubItems[1].Text, showErrorMessage: true);
+                    ClipboardHelper.TrySetText(item.SubItems[1].Text, true);
                 }
             }
         }

@@ -188,7 +188,7 @@ namespace Elteno.Dxp.Forms.Application.Library
 							? this.currentEntry.ItemType
 							: InternalLibraryItemType.Get(InternalLibraryItemType.KnownType.Folder));
 
-						foreach (LibraryEntry entry in manager.ListSubItems(this.parentEntry, allowedTypes))
+						foreach (LibraryEntry entry in manager.ListSubItems(this.parentEntry, allowedTypes, LibraryEntry.Fields.None))
 						{
 							// The edited entry is left out by Id, so saving it without renaming
 							// does not report a clash with itself.
@@ -220,9 +220,9 @@ namespace Elteno.Dxp.Forms.Application.Library
 				// Collect the "presentNames".
 				foreach (CachedItem child in parentElement.Children)
 				{
-					// With no current element the new item is treated as a Category, and only
-					// Category siblings are collected.
-					ElementType typeToMatch = currentElement == null ? ElementType.Category : currentElement.ElementType;
+					// With no current element the new item is treated as a Folder, and only
+					// Folder siblings are collected.
+					ElementType typeToMatch = currentElement == null ? ElementType.Folder : currentElement.ElementType;
 					if (child is CachedModelElement && ((CachedModelElement)child).ElementType == typeToMatch)
 					{
 						CachedModelElement childElement = (CachedModelElement)child;

@@ -232,14 +232,14 @@ namespace Elteno.Dxp.Forms.Application.Library
                 // An existing export is detected by its first part file. The server listing is
                 // compared with this name ignoring case.
                 string fileName = this.fileNameWithoutPath + ".part0.zip";
-                ZalviniaSoapServices.ListDirectoryResponse existingFiles = this.libraryManager.ListServerDirectory(this.serverPath);
+                Elteno.Dxp.Services.ZalviniaSoapServices.ListDirectoryResponse existingFiles = this.libraryManager.ListServerDirectory(this.serverPath);
 
                 bool fileExists = false;
                 if (existingFiles != null && existingFiles.files != null)
                 {
-                    foreach (ZalviniaSoapServices.StringBooleanKeyValuePair file in existingFiles.files)
+                    foreach (string file in existingFiles.files)
                     {
-                        if (fileName.Equals(file.key, StringComparison.CurrentCultureIgnoreCase))
+                        if (fileName.Equals(file, StringComparison.CurrentCultureIgnoreCase))
                         {
                             fileExists = true;
                             break;

@@ -366,9 +366,9 @@ namespace Elteno.Dxp.Forms.Application.Library
                 return;
             }
 
-            // Ask is kept only when no name clashes were found; otherwise the user's choice from
+            // Abort is kept only when no name clashes were found; otherwise the user's choice from
             // the conflict dialog replaces it.
-            ConflictResolution conflictResolvingMethod = ConflictResolution.Ask;
+            ConflictResolution conflictResolvingMethod = ConflictResolution.Abort;
 
             if (hasSameNameInFolder.Count > 0)
             {
@@ -464,7 +464,7 @@ namespace Elteno.Dxp.Forms.Application.Library
                 return;
             }
 
-            ConflictResolution conflictResolvingMethod = ConflictResolution.Ask;
+            ConflictResolution conflictResolvingMethod = ConflictResolution.Abort;
 
             if (hasSameNameInFolder.Count > 0)
             {

@@ -188,7 +188,7 @@ namespace Elteno.Dxp.Forms.Application.UserPreferences
                 foreach (ReferencePointAdapter item in referencePointSettings) {
                     // The collection is rebuilt from the adapters, so edits reach preferences only
                     // on OK.
-                    BoxPlotPointPreference preferenceItem = new BoxPlotPointPreference(item.MethodName, item.Visible, item.Color, item.LineStyle, item.MarkerType, item.ShowAsLine);
+                    BoxPlotPointPreference preferenceItem = new BoxPlotPointPreference(item.MethodName, item.Visible, item.Color, item.LineStyle, MarkerTypeConvert.ToPreferenceMarkerType(item.MarkerType), item.ShowAsLine);
                     resultPrefCollection.Add(preferenceItem);
                 }
                 // Save it

@@ -129,7 +129,7 @@ namespace Elteno.Dxp.Forms.Application.UserPreferences
                 foreach (VisualFactory visual in SupportedVisuals.GetLicensedStandardVisualFactories(registry, licenseManager, true))
                 {
                     // Visuals only, AKA non-mod visuals
-                    if (visual.VisualCategory == VisualCategory.Visual)
+                    if (visual.VisualCategory == VisualCategory.Visualization)
                     {
                         VisualizationItem item = new VisualizationItem(PreferenceIds.InternalId.FromInternalString(visual.TypeId.Name), visual.DisplayName);
                         allVisualizations.Add(item);

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Elteno.Dxp.Forms.Visuals;
 using Elteno.Dxp.Forms.Visuals.Plots;
 using System.Windows.Forms;
 using System.ComponentModel;

@@ -945,7 +945,7 @@ namespace Elteno.Dxp.Forms.Data.Access
             // infinite recursion when relations form a cycle.
             foreach (var relation in outwardRelations.Where(r => !addedRelationNames.Contains(r.Name)))
             {
-                var displayNameWithAlias = VirtualJoinViewsModel.GetUnambiguousTableName(relation, useAlias: true, extendedSchema);
+                var displayNameWithAlias = VirtualJoinViewsModel.GetUnambiguousTableName(relation, useLocalDisplayName: true, extendedSchema);
 
                 // Push and pop around the recursive call keep the stack equal to the path from the
                 // top-level table down to the child being built.
@@ -1287,7 +1287,7 @@ namespace Elteno.Dxp.Forms.Data.Access
             else if (extendedSchema.Relations.TryGet(relationPath.RelationNames.Last(), out relation) && relation.RightTable.Name == expectedParentTableName)
             {
                 tableInSchema = relation.LeftTable;
-                node.Text = VirtualJoinViewsModel.GetUnambiguousTableName(relation, useAlias: false, extendedSchema);
+                node.Text = VirtualJoinViewsModel.GetUnambiguousTableName(relation, useLocalDisplayName: false, extendedSchema);
                 node.Tag = new VirtualTableTag(builder, new List<MutableVirtualJoinViewRelationPath>() { relationPath.AsMutable() });
 
                 node.NodeFont = regularFont;
@@ -1384,8 +1384,8 @@ namespace Elteno.Dxp.Forms.Data.Access
                         new List<PromptDefinition>(),
                         new Dictionary<string, ReadOnlyAttributes>(),
                         new Dictionary<string, ReadOnlyAttributes>(),
-                        simpleStringColumns: true,
-                        includeCustomRelationInfo: false);
+                        doPromptDefCleanUp: true,
+                        emptyOnCorrupt: false);
                     var currentAndDescendants = relationPath.RelationNames.ToArray();
                     // Only columns whose relation path begins with the selected node's path are
                     // listed, so a nested node shows its own columns and its descendants' columns.

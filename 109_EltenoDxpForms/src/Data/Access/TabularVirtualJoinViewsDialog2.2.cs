@@ -376,10 +376,10 @@ namespace Elteno.Dxp.Forms.Data.Access
 		private IEnumerable<SourceTablesTreeViewNode> FilterSourceTables(string searchFilter)
 		{
 			CancellationToken token = searchCancellationTokenSource.Token;
-			var matchedViews = tableIdentifiers;
+			IEnumerable<TableIdentifier> matchedViews = tableIdentifiers;
 			if (!string.IsNullOrWhiteSpace(searchFilter))
 			{
-				var expression = new SearchExpression<TableIdentifier>(searchFilter, identifier => identifier.TryGetProperty);
+				var expression = new SearchExpression<TableIdentifier>(searchFilter, (TableIdentifier identifier, string propertyName, out object value) => identifier.TryGetProperty(propertyName, out value));
 				if (!expression.IsValid)
 				{
 					// A cancelled search must end as cancelled, not as an empty result, so the

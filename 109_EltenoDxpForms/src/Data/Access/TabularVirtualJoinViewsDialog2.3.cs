@@ -85,7 +85,7 @@ namespace Elteno.Dxp.Forms.Data.Access
 			// rebuilt, so that they appear in it.
 			if (includeRelatedTables)
 			{
-				AddRelatedTables(addCustomQueryRelatedTables: true);
+				AddRelatedTables(recursive: true);
 			}
 
 			BuildVirtualTreeView();
@@ -99,9 +99,9 @@ namespace Elteno.Dxp.Forms.Data.Access
 			if (selected.BaseTableSchema != null)
 			{
 				var extendedSchema = model.BuildExtendedSchema();
-				var mutableSchema = selected.VirtualJoinViewBuilder.Build().CreateSchema(extendedSchema, useDefaultPrompts: true, excludeHiddenObjects: false);
+				var mutableSchema = selected.VirtualJoinViewBuilder.Build().CreateSchema(extendedSchema, doPromptDefCleanUp: true, emptyResultOnCorrupt: false);
 
-				using (var dialog = new PreviewDialog(model.GetPreviewCalculator(mutableSchema, includePromptDefinitions: false), model.ExecutionContext.ServiceProvider))
+				using (var dialog = new PreviewDialog(model.GetPreviewCalculator(mutableSchema, addTableToDataSchema: false), model.ExecutionContext.ServiceProvider))
 				{
 					dialog.ShowDialog(this);
 				}
@@ -422,7 +422,7 @@ namespace Elteno.Dxp.Forms.Data.Access
 		private void AddView(DataTableSchema table)
 		{
 			var viewBuilder = AddVirtualJoinViewBuilder(table);
-			var node = BuildVirtualTreeNode(viewBuilder, VirtualJoinViewRelationPath.Empty, isEnabled: true);
+			var node = BuildVirtualTreeNode(viewBuilder, VirtualJoinViewRelationPath.Empty, enabled: true);
 			AddVirtualTreeNodes(new[] {node});
 		}
 
@@ -442,7 +442,7 @@ namespace Elteno.Dxp.Forms.Data.Access
 
 			virtualTablesTreeView.SelectedNode.EnsureVisible();
 			virtualTablesTreeView.ScrollToLeftEdge();
-			UpdateColumnsList(forceRefresh: false);
+			UpdateColumnsList(retainSelection: false);
 		}
 
 		/// <summary>
@@ -454,7 +454,7 @@ namespace Elteno.Dxp.Forms.Data.Access
 			var nodeIndex = NodeIndexOfVjvBuilder(vjvBuilder);
 			if (nodeIndex != -1)
 			{
-				var newNode = BuildVirtualTreeNode(vjvBuilder, VirtualJoinViewRelationPath.Empty, isEnabled: true);
+				var newNode = BuildVirtualTreeNode(vjvBuilder, VirtualJoinViewRelationPath.Empty, enabled: true);
 
 				virtualTablesTreeView.BeginUpdate();
 				virtualTablesTreeView.Nodes.RemoveAt(nodeIndex);
@@ -466,7 +466,7 @@ namespace Elteno.Dxp.Forms.Data.Access
 
 				newNode.EnsureVisible();
 				virtualTablesTreeView.ScrollToLeftEdge();
-				UpdateColumnsList(forceRefresh: false);
+				UpdateColumnsList(retainSelection: false);
 			}
 		}
 

@@ -44,7 +44,7 @@ namespace Elteno.Dxp.Forms.Data.Access
 						// would be added exceed MaxRelatedColumnsToAdd, or CountColumns clears
 						// keepAdding. When the limit is hit, relationsToAdd keeps the last level
 						// that stayed within it, and the user is told how many were added.
-						var numPotentialRelatedColumns = VirtualJoinViewsModel.CountColumns(rightMostTableSchema, extendedSchema, relationsToAdd + 1, ref keepAdding);
+						var numPotentialRelatedColumns = VirtualJoinViewsModel.CountColumns(rightMostTableSchema, extendedSchema, relationsToAdd + 1, out keepAdding);
 						var numActualRelatedColumns = rightMostTableSchema.Columns.Count;
 
 						if (numPotentialRelatedColumns - numActualRelatedColumns > MaxRelatedColumnsToAdd)
@@ -103,9 +103,9 @@ namespace Elteno.Dxp.Forms.Data.Access
 
 			if (!supportedJoinTypes.Contains(relationBuilder.JoinType))
 			{
-				// This falls back to the first join type the source supports. Equal is used only
+				// This falls back to the first join type the source supports. Inner is used only
 				// when the source reports none.
-				relationBuilder.JoinType = supportedJoinTypes.Any() ? supportedJoinTypes.First() : DataRelationJoinType.Equal;
+				relationBuilder.JoinType = supportedJoinTypes.Any() ? supportedJoinTypes.First() : DataRelationJoinType.Inner;
 			}
 
 			using (var dialog = new TabularVirtualJoinViewsRelationDialog2(model, capabilities, relationBuilder, tableIdentifiers))

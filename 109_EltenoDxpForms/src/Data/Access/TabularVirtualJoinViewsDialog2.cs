@@ -315,7 +315,7 @@ namespace Elteno.Dxp.Forms.Data.Access
         /// Single-view mode applies only when replacing a selected view and edit mode has not been
         /// unlocked. Unlocking widens editing to all views.
         /// </summary>
-        private bool IsEditSingleViewMode => model.Destination == DataDestination.ReplaceSelectedVirtualJoinView && model.SelectedView != null &&
+        private bool IsEditSingleViewMode => model.Destination == DataDestination.ReplaceSelectedTable && model.SelectedView != null &&
                                              !isUnlockedEditMode;
 
         /// <summary>

@@ -30,6 +30,34 @@ namespace Elteno.Dxp.Forms.Data.Access
 		}
 
 		/// <summary>
+		/// Creates the dialog for a new relation (a builder without a name) or an existing one; only
+		/// the join types the source supports are offered, in enum order.
+		/// </summary>
+		public TabularVirtualJoinViewsRelationDialog2(VirtualJoinViewsModel model, ConsolidatedAdapterCapabilities capabilities, DataAccessRelationBuilder builder, KeyedCollection<string, TableIdentifier> tableIdentifiers) : this()
+		{
+			this.model = model;
+			this.builder = builder;
+			this.tableIdentifiers = tableIdentifiers;
+
+			IReadOnlyList<DataRelationJoinType> supportedJoinTypes = capabilities.SupportedJoinTypes;
+			joinTypeComboBox.DisplayMember = "Value";
+			joinTypeComboBox.ValueMember = "Key";
+			Dictionary<DataRelationJoinType, string> joinTypes = new Dictionary<DataRelationJoinType, string>();
+			foreach (DataRelationJoinType joinType in Enum.GetValues(typeof(DataRelationJoinType)).Cast<DataRelationJoinType>())
+			{
+				if (supportedJoinTypes.Contains(joinType))
+				{
+					joinTypes.Add(joinType, GetDisplayName(joinType));
+				}
+			}
+			joinTypeComboBox.DataSource = new BindingSource(joinTypes, null);
+			joinTypeComboBox.SelectedValue = builder.JoinType;
+			// With one option or none the choice is locked; with none the label is dimmed too.
+			joinTypeComboBox.Enabled = supportedJoinTypes.Count > 1;
+			joinTypeLabel.Enabled = supportedJoinTypes.Count > 0;
+		}
+
+		/// <summary>
 		/// Yields the first pair always and the second and third only while their check boxes are
 		/// ticked. Unselected combo boxes yield null items, which validation rejects.
 		/// </summary>

@@ -148,7 +148,7 @@ namespace Elteno.Dxp.Forms.Data.DataProperties
 			{
 				if (dialog.ShowDialog(MainForm.Current) == DialogResult.OK)
 				{
-					DataProperty dataProperty = DataProperty.CreateCustomPrototype(dialog.DataPropertyName, dialog.Description, dialog.DataPropertyValue, dialog.DataPropertyType, DataProperty.DefaultAttributes | DataPropertyAttributes.ReadOnly);
+					DataProperty dataProperty = DataProperty.CreateCustomPrototype(dialog.DataPropertyName, dialog.Description, dialog.DataPropertyValue, dialog.DataPropertyType, DataProperty.DefaultAttributes & ~DataPropertyAttributes.IsEditable);
 					// The new property is registered before the combo box is repopulated, and the
 					// combo box is repopulated before selecting. SetSelectedDataProperty only
 					// finds names already in the items.

@@ -93,7 +93,7 @@ namespace Elteno.Dxp.Forms.Data.DataProperties
 				var parameters = new ConfigurationParameterCollection();
 				configurationBlock.AssignParameterValues(parameters);
 				object newValue;
-				if (parameters.TryGetParameterValue(promptModel.ParameterName, promptModel.Type, out newValue) && parameters.TryGetParameterValue(promptModel.ParameterName, ref newValue))
+				if (parameters.TryGetParameterValue(promptModel.ParameterName, out newValue) && parameters.TryGetParameterValue(promptModel.ParameterName, promptModel.Type, out newValue))
 				{
 					promptModel.ParameterValue = newValue;
 					parseOk = true;

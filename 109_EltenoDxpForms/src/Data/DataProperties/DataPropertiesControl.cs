@@ -119,6 +119,37 @@ namespace Elteno.Dxp.Forms.Data.DataProperties
 			}
 		}
 
+		/// <summary>
+		/// Gets or sets the information model element whose properties the control lists, read
+		/// only, instead of the data properties of the document; null clears the list.
+		/// </summary>
+		[Browsable(false)]
+		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
+		internal Elteno.Dxp.Forms.Data.InformationDesigner.Cache.CachedModelElement Element
+		{
+			get
+			{
+				return element;
+			}
+
+			set
+			{
+				element = value;
+				AnalysisPropertyDataGridView.Rows.Clear();
+				if (value != null)
+				{
+					foreach (KeyValuePair<string, string> property in value.Properties)
+					{
+						int newRow = AddRow(property.Key, DataType.String, new ValueCellItem(property.Value, property.Value, string.Empty), string.Empty);
+						AnalysisPropertyDataGridView.Rows[newRow].ReadOnly = true;
+					}
+				}
+
+				UpdateToolTips(CreateEnumerator(AnalysisPropertyDataGridView.Rows));
+				AnalysisPropertyDataGridView.ClearSelection();
+			}
+		}
+
 		private int AddRow(string name, DataType dataType, ValueCellItem value, string scriptName)
 		{
 			// Cell order must match ColumnProperty, ColumnType and ColumnValue.
@@ -438,7 +469,8 @@ namespace Elteno.Dxp.Forms.Data.DataProperties
 		private bool GetIsDeletable(int rowIndex)
 		{
 			DataProperty deleteableProperty;
-			return document.Data.Properties.TryGetProperty(DataPropertyClass, AnalysisPropertyDataGridView[ColumnProperty, rowIndex].Value.ToString(), out deleteableProperty) && deleteableProperty.IsDeletable;
+			// The properties of an information model element are not deleted here.
+			return element == null && document.Data.Properties.TryGetProperty(DataPropertyClass, AnalysisPropertyDataGridView[ColumnProperty, rowIndex].Value.ToString(), out deleteableProperty) && deleteableProperty.IsDeletable;
 		}
 		private bool GetIsStandard(int rowIndex)
 		{
@@ -696,6 +728,7 @@ namespace Elteno.Dxp.Forms.Data.DataProperties
 		private readonly Dictionary<int, object> indexesToDefaultEdits;
 		private DataManager dataManager;
 		private Document document;
+		private Elteno.Dxp.Forms.Data.InformationDesigner.Cache.CachedModelElement element;
 		private IDataPropertyContainer propertyContainer;
 		private IContainer components;
 		private DataGridView AnalysisPropertyDataGridView;

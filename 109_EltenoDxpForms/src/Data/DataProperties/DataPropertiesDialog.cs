@@ -769,7 +769,7 @@ namespace Elteno.Dxp.Forms.Data.DataProperties
 			{
 				DataColumnProperties properties = this.SelectedTable.Columns[this.SelectedColumnName].Properties;
 
-				if (properties.ColumnType == DataColumnType.CherryPicking)
+				if (properties.ColumnType == DataColumnType.Binned)
 				{
 					ColumnExpressionParsed currentExpression = ColumnExpressionParsed.Create(properties.Expression, this.SelectedTable);
 					ColumnExpressionParsed fixedBinExpression;
@@ -1550,7 +1550,7 @@ namespace Elteno.Dxp.Forms.Data.DataProperties
 
 				DataColumnProperties columnProperties = dataColumn.Properties;
 				bool enableStandardSort = ((columnProperties.ColumnType != DataColumnType.Tags) &&
-					(columnProperties.ColumnType != DataColumnType.Marking) &&
+					(columnProperties.ColumnType != DataColumnType.Mask) &&
 					(columnProperties.ColumnType != DataColumnType.Hierarchy) &&
 					columnProperties.DataType.IsSimple);
 
@@ -1572,8 +1572,8 @@ namespace Elteno.Dxp.Forms.Data.DataProperties
 
 				// Custom and natural sort are shown as active only for columns that are neither
 				// marking nor hierarchy columns. In every other case, standard sort is checked.
-				this.customSortRadioButton.Checked = (activeComparer is ListComparer<string>) && (columnProperties.ColumnType != DataColumnType.Marking) && (columnProperties.ColumnType != DataColumnType.Hierarchy);
-				this.naturalSortRadioButton.Checked = (activeComparer is NaturalStringComparer) && (columnProperties.ColumnType != DataColumnType.Marking) && (columnProperties.ColumnType != DataColumnType.Hierarchy);
+				this.customSortRadioButton.Checked = (activeComparer is ListComparer<string>) && (columnProperties.ColumnType != DataColumnType.Mask) && (columnProperties.ColumnType != DataColumnType.Hierarchy);
+				this.naturalSortRadioButton.Checked = (activeComparer is NaturalStringComparer) && (columnProperties.ColumnType != DataColumnType.Mask) && (columnProperties.ColumnType != DataColumnType.Hierarchy);
 				this.standardSortRadioButton.Checked = !this.customSortRadioButton.Checked && !this.naturalSortRadioButton.Checked;
 
 				if (this.customSortRadioButton.Checked)
@@ -1730,7 +1730,7 @@ namespace Elteno.Dxp.Forms.Data.DataProperties
 					this.editButton.Enabled = this.IsInsertNewColumnAvailable();
 					this.freezeColumnButton.Enabled = true;
 				}
-				else if (column.Properties.ColumnType == DataColumnType.CherryPicking)
+				else if (column.Properties.ColumnType == DataColumnType.Binned)
 				{
 					this.infoLabel.Text = Resources.DataPropertiesDialog_BinningCreated;
 					this.editButton.Enabled = this.IsInsertNewColumnAvailable();
@@ -1742,13 +1742,13 @@ namespace Elteno.Dxp.Forms.Data.DataProperties
 					this.editButton.Enabled = false;
 					this.freezeColumnButton.Enabled = true;
 				}
-				else if (column.Properties.ColumnType == DataColumnType.Marking)
+				else if (column.Properties.ColumnType == DataColumnType.Mask)
 				{
 					this.infoLabel.Text = Resources.DataPropertiesDialog_MarkedCreated;
 					this.editButton.Enabled = false;
 					this.freezeColumnButton.Enabled = true;
 				}
-				else if (column.Properties.ColumnType == DataColumnType.FreezableCalculated)
+				else if (column.Properties.ColumnType == DataColumnType.Result)
 				{
 					this.infoLabel.Text = Resources.DataPropertiesDialog_ResultColumn;
 					this.editButton.Enabled = false;
@@ -1877,7 +1877,7 @@ namespace Elteno.Dxp.Forms.Data.DataProperties
 
 			// Hierarchies and marking columns don't get their sort-order from a dialog
 			if (dataColumn.Properties.ColumnType == DataColumnType.Hierarchy
-				|| dataColumn.Properties.ColumnType == DataColumnType.Marking)
+				|| dataColumn.Properties.ColumnType == DataColumnType.Mask)
 				return false;
 
 			return true;

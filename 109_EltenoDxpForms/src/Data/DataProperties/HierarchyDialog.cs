@@ -164,7 +164,7 @@ namespace Elteno.Dxp.Forms.Data.DataProperties
 				foreach (HierarchyData item in hierarchyData)
 				{
 					// Levels whose column is not in the selected table are dropped without notice.
-					if (tableSelector.SelectedItem.Contains(item.ColumnName))
+					if (tableSelector.SelectedItem.Columns.Contains(item.ColumnName))
 					{
 						if (item.HasLevel)
 						{

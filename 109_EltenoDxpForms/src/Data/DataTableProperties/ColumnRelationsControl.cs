@@ -291,7 +291,7 @@ namespace Elteno.Dxp.Forms.Data.DataTableProperties
                     if (currentRightTable != rightTable)
                     {
                         currentRightTable = rightTable;
-                        columnRelationsListView.AddHeaderListViewItem(leftTable, currentRightTable);
+                        columnRelationsListView.AddHeaderListViewItem(new[] { leftTable, currentRightTable });
                     }
 
                     ColumnExpressionParsed parsedLeft = columnRelation.GetLeftExpression();

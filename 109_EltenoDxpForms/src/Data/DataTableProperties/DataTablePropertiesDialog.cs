@@ -446,7 +446,7 @@ namespace Elteno.Dxp.Forms.Data.DataTableProperties
                     // The type text names the adapter of the table's connection when its factory
                     // is registered. Otherwise a generic external or streaming label is used.
                     DataAdapterTypeIdentifier dataAdapterTypeIdentifier = table.GetDataConnection().ManagedDataConnectionLink.ManagedDataSource.DataSourceLink.TypeId;
-                    DataAdapterRegistry dataAdapterRegistry = table.Context.GetService<GlobalDataAdapterRegistry>();
+                    GlobalDataAdapterRegistry dataAdapterRegistry = table.Context.GetService<GlobalDataAdapterRegistry>();
                     DataAdapterFactory dataAdapterFactory = dataAdapterRegistry.GetDataAdapterFactory(dataAdapterTypeIdentifier);
                     if (dataAdapterFactory != null)
                     {
@@ -624,11 +624,11 @@ namespace Elteno.Dxp.Forms.Data.DataTableProperties
             {
                 neverRadioButton.Checked = true;
             }
-            else if (schedule.Strategy == DataSharingStrategy.Permanent)
+            else if (schedule.Strategy == DataSharingStrategy.AlwaysShareData)
             {
                 alwaysRadioButton.Checked = true;
             }
-            else if (schedule.Strategy == DataSharingStrategy.Volatile)
+            else if (schedule.Strategy == DataSharingStrategy.NeverShareData)
             {
                 neverRadioButton.Checked = true;
             }

@@ -113,7 +113,7 @@ namespace Elteno.Dxp.Forms.Data.ExternalFunctions
                 return;
             }
 
-            DataFunction.Inputs.SetInput(InputParameter, columnExpression, includeFilters, DataFunctionInputType.SimpleColumnName, LogContext, new List<DataSelection>(rowsDataSelection).ToArray());
+            DataFunction.Inputs.SetInput(InputParameter, columnExpression, includeFilters, DataFunctionInputType.Column, LogContext, new List<DataSelection>(rowsDataSelection).ToArray());
 	    }
 
         private void RowsSelector_DataSelectionChanged(object sender, EventArgs e)

@@ -102,7 +102,7 @@ namespace Elteno.Dxp.Forms.Data.ExternalFunctions
             }
             // Column property inputs are always stored without active filtering and without row
             // selections.
-            DataFunction.Inputs.SetInput(InputParameter, text, false, DataFunctionInputType.SimpleColumnPropertyName, LogContext);
+            DataFunction.Inputs.SetInput(InputParameter, text, false, DataFunctionInputType.ColumnProperty, LogContext);
         }
 
         private void UpdateProperties()

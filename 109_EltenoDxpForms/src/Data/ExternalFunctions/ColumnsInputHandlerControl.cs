@@ -119,7 +119,7 @@ namespace Elteno.Dxp.Forms.Data.ExternalFunctions
 				}
 				else
 				{
-					DataFunction.Inputs.SetInput(InputParameter, storedExpression, alsoFilterBasedOnActiveFiltering, DataFunctionInputType.VisualDataColumns, LogContext, new List<DataSelection>(dataSelection).ToArray());
+					DataFunction.Inputs.SetInput(InputParameter, storedExpression, alsoFilterBasedOnActiveFiltering, DataFunctionInputType.Columns, LogContext, new List<DataSelection>(dataSelection).ToArray());
 				}
 			}
 			else
@@ -133,7 +133,7 @@ namespace Elteno.Dxp.Forms.Data.ExternalFunctions
 					// The search expression is rebuilt from the current table and text instead of
 					// reusing the stored string, so it always matches the selected table.
 					storedExpression = DataFunctionInput.CreateColumnSearchExpression(dataTableName, SearchExpressionTextBox.Text);
-					DataFunction.Inputs.SetInput(InputParameter, storedExpression, alsoFilterBasedOnActiveFiltering, DataFunctionInputType.VisualDataColumnsSearch, LogContext, new List<DataSelection>(dataSelection).ToArray());
+					DataFunction.Inputs.SetInput(InputParameter, storedExpression, alsoFilterBasedOnActiveFiltering, DataFunctionInputType.ColumnSearch, LogContext, new List<DataSelection>(dataSelection).ToArray());
 				}
 			}
 		}

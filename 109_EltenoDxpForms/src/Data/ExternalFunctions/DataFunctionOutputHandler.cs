@@ -36,10 +36,6 @@ namespace Elteno.Dxp.Forms.Data.ExternalFunctions
     /// </summary>
     internal bool CanHandleType(DataFunctionOutputType type)
     {
-      // Save is treated as DataTable, so a handler keyed to DataTable also accepts a save request
-      // and no handler keyed to Save is needed.
-      if (type == DataFunctionOutputType.Save)
-        type = DataFunctionOutputType.Table;
       return type == this.key;
     }
   }

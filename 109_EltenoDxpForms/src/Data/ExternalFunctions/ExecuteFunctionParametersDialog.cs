@@ -186,7 +186,7 @@ namespace Elteno.Dxp.Forms.Data.ExternalFunctions
             // The function is switched to explicit execution while the dialog is open so editing
             // inputs and outputs does not trigger automatic runs; the user's choice from the
             // checkbox is applied only on execute, through SetUpdateBehaviorWithoutExecution.
-            this.dataFunction.UpdateBehavior = DataFunctionUpdateBehavior.OnExplicitExecutionAsync;
+            this.dataFunction.UpdateBehavior = DataFunctionUpdateBehavior.Manual;
 
             this.inputControl.Init(this.dataFunction, isNewDocument, !GetValidInputTables(context).Any(), logContext);
             this.components.Add(this.inputControl);
@@ -450,7 +450,6 @@ namespace Elteno.Dxp.Forms.Data.ExternalFunctions
                             ctrl = new DocumentPropertyOutputHandlerControl(this.context, outputResult, output, logContext);
                             break;
                         case DataFunctionOutputType.Table:
-                        case DataFunctionOutputType.UniqueTable:
                             ctrl = new DataTableOutputHandlerControl(this.context, outputResult, isNewDocument, output, logContext);
                             break;
                         case DataFunctionOutputType.Columns:
@@ -652,7 +651,7 @@ namespace Elteno.Dxp.Forms.Data.ExternalFunctions
                 }
             }
 
-            dataFunction.SetUpdateBehaviorWithoutExecution(this.RefreshFunctionCheckBox.Checked ? DataFunctionUpdateBehavior.Automatic : DataFunctionUpdateBehavior.OnExplicitExecutionAsync);
+            dataFunction.SetUpdateBehaviorWithoutExecution(this.RefreshFunctionCheckBox.Checked ? DataFunctionUpdateBehavior.Automatic : DataFunctionUpdateBehavior.Manual);
 
             // Execute the function synchronously if this is a new document.
             if (isNewDocument)

@@ -104,7 +104,7 @@ namespace Elteno.Dxp.Forms.Data.ExternalFunctions {
             // Without an input parameter, any number of columns is allowed.
             if (inputParameter != null) {
                 switch (inputParameter.ParameterType) {
-                    case ParameterType.List:
+                    case ParameterType.Table:
                         break;
 
                     case ParameterType.Value:

@@ -52,7 +52,7 @@ namespace Elteno.Dxp.Forms.Data.ExternalFunctions
             // The order of these items matters: a new argument selects index 0, so it defaults to
             // a single data value.
             this.EltenoTypeComboBox.Items.Add(new ParameterTypeWrapper(ParameterType.Value));
-            this.EltenoTypeComboBox.Items.Add(new ParameterTypeWrapper(ParameterType.ColumnList));
+            this.EltenoTypeComboBox.Items.Add(new ParameterTypeWrapper(ParameterType.Column));
             this.EltenoTypeComboBox.Items.Add(new ParameterTypeWrapper(ParameterType.Table));
 
             this.model = model;

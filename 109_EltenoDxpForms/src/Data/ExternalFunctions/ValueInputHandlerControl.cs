@@ -84,7 +84,7 @@ namespace Elteno.Dxp.Forms.Data.ExternalFunctions
                 return;
             }
 
-            DataFunction.Inputs.SetInput(InputParameter, this.storedExpression, false, DataFunctionInputType.Binding, LogContext);
+            DataFunction.Inputs.SetInput(InputParameter, this.storedExpression, false, DataFunctionInputType.Value, LogContext);
         }
 
         private void ValueTextBoxTextChanged(object sender, EventArgs e)

@@ -37,7 +37,7 @@ namespace Elteno.Dxp.Forms.Data.Formatter
 		{
 			get
 			{
-				return FormattingTypes.NumericScientific;
+				return FormattingTypes.Number;
 			}
 		}
 

@@ -28,7 +28,7 @@ namespace Elteno.Dxp.Forms.Data.Formatter {
 		}
 
 		public NumberFormatCategory Category {
-			get { return NumberFormatCategory.Text; }
+			get { return NumberFormatCategory.General; }
 		}
 
 		public IFormatterSettings Settings {

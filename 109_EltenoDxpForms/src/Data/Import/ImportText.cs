@@ -520,7 +520,7 @@ namespace Elteno.Dxp.Forms.Data.Import
                 }
                 else
                 {
-                    this.reader.ReiterateHeuristics(this.fs, ResetLevel.SetTypesWithoutReset, this.guessCulture, allRowsAndCols);
+                    this.reader.ReiterateHeuristics(this.fs, ResetLevel.None, this.guessCulture, allRowsAndCols);
                 }
 
                 // Works from a clone of the reader's result, so later edits in the dialog do not

@@ -1190,7 +1190,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
             {
                 try
                 {
-                    if (procedure.ProcedureType == ProcedureType.NonQuery)
+                    if (procedure.ProcedureType == ProcedureType.Pre)
                     {
                         // Run the procedure as an information link with the default settings.
                         CachedInformationLinkElement link = new CachedInformationLinkElement(this.Cache, procedure.Name, (CachedFolderElement)null);

@@ -1591,7 +1591,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
 			SelectColumn selectColumn = new SelectColumn(columnCandidates);
 			// returning null if the dialog is cancelled.
 			if (selectColumn.ShowDialog(owner) == DialogResult.OK)
-				return selectColumn.ResultingColumn;
+				return (CachedColumnElement)selectColumn.ResultingColumn;
 			return null;
 		}
 

@@ -170,7 +170,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
                 ColumnElementDataType.SingleReal,
                 ColumnElementDataType.Real,
                 ColumnElementDataType.String,
-                ColumnElementDataType.TimeSpan,
+                ColumnElementDataType.Time,
                 ColumnElementDataType.DateTime
             };
 

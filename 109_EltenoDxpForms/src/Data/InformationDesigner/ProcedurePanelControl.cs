@@ -535,7 +535,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner {
 			// Join and result-column sections are usable only with a source procedure chosen and
 			// the type set to JoinableSelect. Otherwise they are collapsed, disabled, and given a
 			// tooltip naming the required type.
-			if (Procedure.CachedDataSourceProcedure.Value != null && Procedure.ProcedureType == ProcedureType.JoinableSelect) {
+			if (Procedure.CachedDataSourceProcedure.Value != null && Procedure.ProcedureType == ProcedureType.Query) {
 				joinsExpander.Disabled = false;
 				resultColsExpander.Disabled = false;
 				joinsExpander.ControlToExpand.Enabled = true;
@@ -550,7 +550,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner {
 				resultColsExpander.ControlToExpand.Enabled = false;
 				joinsExpander.Expanded = false;
 				resultColsExpander.Expanded = false;
-				string procedureTypeJoinableSelect = ResourceMapperService.GetDisplayName(ProcedureType.JoinableSelect);
+				string procedureTypeJoinableSelect = ResourceMapperService.GetDisplayName(ProcedureType.Query);
 				joinsExpander.ToolTip = Localization.Format(Resources.IsToolTipProctypeAndJoinRule, procedureTypeJoinableSelect, procedureTypeLabel.Text, joinsExpander.Text);
 				resultColsExpander.ToolTip = Localization.Format(Resources.IsToolTipProctypeAndJoinRule, procedureTypeJoinableSelect, procedureTypeLabel.Text, resultColsExpander.Text);
 			}
@@ -1113,7 +1113,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner {
 			// 
 			resources.ApplyResources(this.joinExpressionControl, "joinExpressionControl");
 			this.joinExpressionControl.FreehandExpression = Elteno.Dxp.Forms.Properties.Resources.EmptyCellText;
-			this.joinExpressionControl.JoinConditionType = Elteno.Dxp.Data.InformationModel.JoinConditionType.And;
+			this.joinExpressionControl.JoinConditionType = Elteno.Dxp.Data.InformationModel.JoinConditionType.InnerJoin;
 			this.joinExpressionControl.Name = "joinExpressionControl";
 			// 
 			// addJoinColumnButton

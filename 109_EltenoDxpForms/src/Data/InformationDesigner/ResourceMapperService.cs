@@ -135,7 +135,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
                 case ColumnElementDataType.Integer:
                 case ColumnElementDataType.LongInteger:
                     return Resources.ColumnInteger;
-                case ColumnElementDataType.SmartDecimal:
+                case ColumnElementDataType.Currency:
                 case ColumnElementDataType.SingleReal:
                 case ColumnElementDataType.Real:
                     return Resources.ColumnReal;

@@ -187,7 +187,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
 					// A folder is accepted only if it can hold this element's type.
 					if (selectedNode.ElementType == ElementType.Folder)
 					{
-						if (!selectedNode.IsApplicableParent(ElementToSave))
+						if (!selectedNode.IsApplicableParent(new CachedItem[] { ElementToSave }))
 						{
 							SetError(infoTree, "This is not a good parent folder");
 						}

@@ -39,7 +39,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
 		public SaveMultipleElementsDialog(DesignerForm controller) : this()
 		{
             // The tree shows folders and table columns, but only a folder selection enables Save.
-            var view = new SearchView(controller.Cache, new[] { ElementType.Folder, ElementType.TableColumn });
+            var view = new SearchView(controller.Cache, new[] { ElementType.Folder, ElementType.Column });
 			infoTree.Initiate(controller, view, true);
 			infoTree.ShowInfoTreeBorder = true;
 			CachedFolderElement selectFolder = null;
@@ -146,7 +146,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
 		{
 			// With no folder selected, Save is disabled and an error icon is shown beside the
 			// tree.
-			if (SelectedNode == null || SelectedNode.ElementType == ElementType.TableColumn)
+			if (SelectedNode == null || SelectedNode.ElementType == ElementType.Column)
 			{
 				generalErrorProvider.SetIconAlignment(infoTree, ErrorIconAlignment.TopRight);
 				generalErrorProvider.SetError(this.infoTree, Elteno.Dxp.Forms.Properties.Resources.IsMultipleColumnsSelectedWrongType);

@@ -59,8 +59,8 @@ namespace Elteno.Dxp.Forms.Data.Ncfe
             string calculatedColumnName)
             : base(
                 sourceTable,
-                allowTableChange:false,
-                columnNameLabelText:Resources.ColumnNameLabel,
+                allowChangeDataTable:false,
+                resultNameLabel:Resources.ColumnNameLabel,
                 ((DocumentNode)sourceTable).Context.GetService<LicenseManager>(),
                 false)
         {
@@ -74,7 +74,7 @@ namespace Elteno.Dxp.Forms.Data.Ncfe
             }
 
             DataColumn dataColumn = sourceTable.Columns[calculatedColumnName];
-            if(dataColumn.Properties.ColumnType != DataColumnType.Calculated && dataColumn.Properties.ColumnType != DataColumnType.CalculatedTableReference)
+            if(dataColumn.Properties.ColumnType != DataColumnType.Calculated)
             {
                 throw new ArgumentException(Localization.FormatInvariant("The column '{0}' is not a column from expression.", calculatedColumnName), "calculatedColumnName");
             }

@@ -232,7 +232,7 @@ namespace Elteno.Dxp.Forms.Data.Ncfe
 					if (!allowsPreProcessorSyntax && parsedExpression.IsPreprocessorEntitiesUsed)
 					{
 						sample = new ExpressionSample(Resources.ColumnExpressionSampleValueInvalid, DataType.Undefined,
-							Elteno.Dxp.Data.Properties.Resources.PreprocessorSyntaxIsNotSupported);
+							Elteno.Dxp.Data.Properties.Resources.PreprocessorSyntaxIsNotSupported, null);
 					}
 					else if (!parsedExpression.IsValid)
 					{
@@ -243,7 +243,7 @@ namespace Elteno.Dxp.Forms.Data.Ncfe
 						.ContainsAggregationMethod(new TypecheckContext(dt, null), dt.Name))
 					{
 						sample = new ExpressionSample(Resources.ColumnExpressionSampleValueInvalid, DataType.Undefined,
-							Resources.CalculatedColumn_NoAggregationMethods);
+							Resources.CalculatedColumn_NoAggregationMethods, null);
 					}
 					else
 					{
@@ -311,7 +311,7 @@ namespace Elteno.Dxp.Forms.Data.Ncfe
 					{
 						errorMessageToDisplay = errorMessageToDisplay + Environment.NewLine + Environment.NewLine + notification.Details;
 					}
-					sample = new ExpressionSample(Resources.ColumnExpressionSampleValueInvalid, DataType.Undefined, errorMessageToDisplay);
+					sample = new ExpressionSample(Resources.ColumnExpressionSampleValueInvalid, DataType.Undefined, errorMessageToDisplay, null);
 				}
 
 				// Invoke marshals to the control's UI thread and blocks until the control has

@@ -120,13 +120,13 @@ namespace Elteno.Dxp.Forms.Data.Predictives
                 {
                     modelingMethod = ModelingMethod.LinearRegression;
                 }
-                else if (selectedMethod.Equals(ModelingMethod.LocalRegression.GetLocalizedDescription(), StringComparison.OrdinalIgnoreCase))
+                else if (selectedMethod.Equals(ModelingMethod.RegressionTree.GetLocalizedDescription(), StringComparison.OrdinalIgnoreCase))
                 {
-                    modelingMethod = ModelingMethod.LocalRegression;
+                    modelingMethod = ModelingMethod.RegressionTree;
                 }
-                else if (selectedMethod.Equals(ModelingMethod.Rpart.GetLocalizedDescription(), StringComparison.OrdinalIgnoreCase))
+                else if (selectedMethod.Equals(ModelingMethod.ClassificationTree.GetLocalizedDescription(), StringComparison.OrdinalIgnoreCase))
                 {
-                    modelingMethod = ModelingMethod.Rpart;
+                    modelingMethod = ModelingMethod.ClassificationTree;
                 }
                 else if (selectedMethod.Equals(ModelingMethod.LogisticRegression.GetLocalizedDescription(), StringComparison.OrdinalIgnoreCase))
                 {
@@ -388,7 +388,7 @@ namespace Elteno.Dxp.Forms.Data.Predictives
                     isLogisticRegressionMethod = true;
                 }
 
-                if (selectedMethod.Equals(ModelingMethod.Rpart.GetLocalizedDescription(),
+                if (selectedMethod.Equals(ModelingMethod.ClassificationTree.GetLocalizedDescription(),
                     StringComparison.OrdinalIgnoreCase))
                 {
                     isRpartMethod = true;
@@ -529,11 +529,11 @@ namespace Elteno.Dxp.Forms.Data.Predictives
             {
                 // The topic also depends on the selected tab, which is why it is recomputed
                 // whenever the tab changes.
-                case ModelingType.Linear:
+                case ModelingType.RegressionModeling:
                     // dialog has two tabs
                     helpTopic = (dialogTabControl.SelectedIndex == 0) ? "315001" : "315002";
                     break;
-                case ModelingType.Decision:
+                case ModelingType.ClassificationModeling:
                     // dialog has two tabs
                     helpTopic = (dialogTabControl.SelectedIndex == 0) ? "315003" : "315004";
                     break;
@@ -589,7 +589,7 @@ namespace Elteno.Dxp.Forms.Data.Predictives
             {
                 if (methodItem.Equals(ModelingMethod.LinearRegression.GetLocalizedDescription(),
                     StringComparison.OrdinalIgnoreCase) ||
-                    methodItem.Equals(ModelingMethod.LocalRegression.GetLocalizedDescription(),
+                    methodItem.Equals(ModelingMethod.RegressionTree.GetLocalizedDescription(),
                     StringComparison.OrdinalIgnoreCase))
                 {
                     useTemporaryResponse = true;
@@ -597,7 +597,7 @@ namespace Elteno.Dxp.Forms.Data.Predictives
                 // if Logistic or Rpart were selected, we are done to display all non-datetime columns
                 else if (methodItem.Equals(ModelingMethod.LogisticRegression.GetLocalizedDescription(),
                     StringComparison.OrdinalIgnoreCase) ||
-                    methodItem.Equals(ModelingMethod.Rpart.GetLocalizedDescription(),
+                    methodItem.Equals(ModelingMethod.ClassificationTree.GetLocalizedDescription(),
                     StringComparison.OrdinalIgnoreCase))
                 {
                     includeDateParts = false;
@@ -699,8 +699,8 @@ namespace Elteno.Dxp.Forms.Data.Predictives
                 // Logistic regression and Rpart allow all non-datetime both for response and predictors
                 // Local regression allows only one string column and no datetime columns for both response and predictors
                 // Linear regression allows only numeric or date/time columns for both response and predictors
-                if (selectedMethod.Equals(ModelingMethod.LocalRegression.GetLocalizedDescription(), StringComparison.OrdinalIgnoreCase) ||
-                    selectedMethod.Equals(ModelingMethod.Rpart.GetLocalizedDescription(), StringComparison.OrdinalIgnoreCase))
+                if (selectedMethod.Equals(ModelingMethod.RegressionTree.GetLocalizedDescription(), StringComparison.OrdinalIgnoreCase) ||
+                    selectedMethod.Equals(ModelingMethod.ClassificationTree.GetLocalizedDescription(), StringComparison.OrdinalIgnoreCase))
                 {
                     bool excludeDateParts = false;
                     string[] responseColumnList =
@@ -788,15 +788,15 @@ namespace Elteno.Dxp.Forms.Data.Predictives
         {
             switch (this.promptModel.ModelingType)
             {
-                case ModelingType.Linear:
+                case ModelingType.RegressionModeling:
                     this.modelMethodComboBox.Items.Clear();
                     this.modelMethodComboBox.Items.Add(ModelingMethod.LinearRegression.GetLocalizedDescription());
-                    this.modelMethodComboBox.Items.Add(ModelingMethod.LocalRegression.GetLocalizedDescription());
+                    this.modelMethodComboBox.Items.Add(ModelingMethod.RegressionTree.GetLocalizedDescription());
                     break;
-                case ModelingType.Decision:
+                case ModelingType.ClassificationModeling:
                     this.modelMethodComboBox.Items.Clear();
                     this.modelMethodComboBox.Items.Add(ModelingMethod.LogisticRegression.GetLocalizedDescription());
-                    this.modelMethodComboBox.Items.Add(ModelingMethod.Rpart.GetLocalizedDescription());
+                    this.modelMethodComboBox.Items.Add(ModelingMethod.ClassificationTree.GetLocalizedDescription());
                     break;
             }
         }
@@ -851,7 +851,7 @@ namespace Elteno.Dxp.Forms.Data.Predictives
                     this.optionsPanel2.Visible = false;
                     ResponseColumnComboBoxSelectedIndexChanged(null, null);
                 }
-                else if (methodItem.Equals(ModelingMethod.LocalRegression.GetLocalizedDescription(),
+                else if (methodItem.Equals(ModelingMethod.RegressionTree.GetLocalizedDescription(),
                     StringComparison.OrdinalIgnoreCase))
                 {
                     // local regression doesn't support weights
@@ -887,7 +887,7 @@ namespace Elteno.Dxp.Forms.Data.Predictives
                     // this is done within the ResponseColumnComboBoxSelectedIndexChanged method below
                     this.ResponseColumnComboBoxSelectedIndexChanged(null, null);
                 }
-                else if (methodItem.Equals(ModelingMethod.Rpart.GetLocalizedDescription(),
+                else if (methodItem.Equals(ModelingMethod.ClassificationTree.GetLocalizedDescription(),
                     StringComparison.OrdinalIgnoreCase))
                 {
                     // Rpart does not come with support for weights
@@ -920,10 +920,10 @@ namespace Elteno.Dxp.Forms.Data.Predictives
             switch (modelMethodComboBox.SelectedIndex)
             {
                 case 0: // first modeling method selected
-                    helpTopic = (promptModel.ModelingType == ModelingType.Linear) ? "315015" : "315017";
+                    helpTopic = (promptModel.ModelingType == ModelingType.RegressionModeling) ? "315015" : "315017";
                     break;
                 case 1: // second modeling method selected
-                    helpTopic = (promptModel.ModelingType == ModelingType.Linear) ? "315016" : "315018";
+                    helpTopic = (promptModel.ModelingType == ModelingType.RegressionModeling) ? "315016" : "315018";
                     break;
             }
 
@@ -1210,7 +1210,7 @@ namespace Elteno.Dxp.Forms.Data.Predictives
             generalPanel1.Visible = false;
             optionsPanel1.Visible = false;
             optionsPanel2.Visible = false;
-            if (this.promptModel.ModelingType == ModelingType.Decision)
+            if (this.promptModel.ModelingType == ModelingType.ClassificationModeling)
             {
                 generalPanel1.Visible = true;
             }
@@ -1240,8 +1240,8 @@ namespace Elteno.Dxp.Forms.Data.Predictives
                 case ModelingMethod.LogisticRegression:
                     this.modelMethodComboBox.SelectedIndex = 0;
                     break;
-                case ModelingMethod.LocalRegression:
-                case ModelingMethod.Rpart:
+                case ModelingMethod.RegressionTree:
+                case ModelingMethod.ClassificationTree:
                     this.modelMethodComboBox.SelectedIndex = 1;
                     break;
             }

@@ -204,7 +204,7 @@ namespace Elteno.Dxp.Forms.Data.Relations
                     leftTransform,
                     rightQualifiedExpression,
                     rightTransform,
-                    RelationType.Equal);
+                    RelationType.Manual);
             }
         }
 
@@ -837,7 +837,7 @@ namespace Elteno.Dxp.Forms.Data.Relations
 
             // The candidate is built without transforms, so it is matched against existing
             // relations by their expressions.
-            var newRelationship = new ColumnRelation(leftQualifiedExpression.Expression, null, rightQualifiedExpression.Expression, null, RelationType.Equal);
+            var newRelationship = new ColumnRelation(leftQualifiedExpression.Expression, null, rightQualifiedExpression.Expression, null, RelationType.Manual);
             if (existingRelations.Contains(newRelationship))
             {
                 errorProvider.SetError(leftExpressionTrayControl, Resources.MatchingAlreadyExist);

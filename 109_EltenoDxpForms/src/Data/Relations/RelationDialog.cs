@@ -450,7 +450,7 @@ namespace Elteno.Dxp.Forms.Data.Relations
 				if (isAdequate && isNotDuplicate)
 				{
 					var dataAdapter = method as DataAdapterMethodWrapper;
-					var functionAdapter = method as Computations.Internals.INcfeMethod;
+					var functionAdapter = method as Elteno.Dxp.Data.Computations.Internals.INcfeMethod;
 
 					// An adapter method qualifies only when it takes exactly one argument whose
 					// type the column casts to losslessly.

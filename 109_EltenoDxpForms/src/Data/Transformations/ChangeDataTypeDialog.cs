@@ -366,7 +366,7 @@ namespace Elteno.Dxp.Forms.Data.Transformations
             Pair<DataType, IDataFormatter> details = GetDataTypeAndFormatter(columnSelection[0]);
 
             // We must create a data table because the FormattingDialog works with the data table that is currently in the data function pane.
-            using (PromptService promptService = promptModel.ImportContext.PromptService)
+            PromptService promptService = promptModel.ImportContext.PromptService;
             using (FormattingDialog dialog = new FormattingDialog(
                 new LoadingViewTable(promptModel.TransformationView,
                     AsyncExecutor.Execute(promptService, promptModel.TransformationView.GetMetadata), globalMethodRegistry, propertyRegistry, licensedMethodRegistry, session, promptService),

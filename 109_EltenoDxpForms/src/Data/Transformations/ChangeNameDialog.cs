@@ -169,7 +169,7 @@ namespace Elteno.Dxp.Forms.Data.Transformations
 
 			// Blocks through the prompt service until at least 100 rows are available, the same
 			// count the preview view was created with.
-			var loadRes = AsyncExecutor.Execute<CxxViewResult>(((ImportContext)model.ImportContext).PromptService, t => ((LoadingView)model.TransformationView).GetAtLeastFirstNRowsView(t, 100, LoadingViewRequestOptions.ViewTableProperties | LoadingViewRequestOptions.ShouldSkipStaticLimit));
+			var loadRes = AsyncExecutor.Execute<CxxViewResult>(((ImportContext)model.ImportContext).PromptService, t => ((LoadingView)model.TransformationView).GetAtLeastFirstNRowsView(t, 100, LoadingViewRequestOptions.None));
 
 			var newColNames = new ImmutableListBuilder<string>();
 			var newColIds = new ImmutableListBuilder<CxxColumnId>();

@@ -192,7 +192,7 @@ namespace Elteno.Dxp.Forms.Data.Transformations {
 			availableTransformationsComboBox.DisplayMember = "DisplayName";
 
 			var preferences = this.preferenceManager.GetPreference<TransformationsPreference>();
-			Guid preferredTransformationGuid = preferences.PreviousTransformation;
+			Elteno.Dxp.Framework.DocumentModel.TypeIdentifier preferredTransformationGuid = preferences.PreviousTransformation;
 
 			int preferredIndex = 0;
 			for (var i = 0; i < available.Count; i++) {

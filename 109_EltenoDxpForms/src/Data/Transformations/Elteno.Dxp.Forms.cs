@@ -291,9 +291,7 @@ namespace Elteno.Dxp.Forms.Data.Transformations
                     tree => model.TransformationView.GetAtLeastFirstNRowsView(
                         tree,
                         100ul,
-                        Elteno.Dxp.Data.AsyncImport.LoadingViewRequestOptions.IncludeMetadata
-                        | Elteno.Dxp.Data.AsyncImport.LoadingViewRequestOptions.IncludeValues
-                        | Elteno.Dxp.Data.AsyncImport.LoadingViewRequestOptions.AllowPartial));
+                        Elteno.Dxp.Data.AsyncImport.LoadingViewRequestOptions.None));
                 pivotControl.UpdateCellMap(Elteno.Dxp.Application.Visuals.CxxViewResultTableCellMap.CreateValues(previewResult, new Elteno.Dxp.Application.Visuals.TableCellMapStyling(), false));
                 return;
             }

@@ -29,7 +29,7 @@ namespace Elteno.Dxp.Forms.Data.Transformations
     protected override void Invoke(AnalysisApplication mainApp)
     {
       // All loading views made through this model are disposed in the finally block below.
-      EditTransformationsModel model = EditTransformationsModel.CreateForInsertOnTopOfTable((IImportContext) new SnapshotSafeImportContext((DocumentNode) mainApp.Document));
+      EditTransformationsModel model = EditTransformationsModel.CreateForInsertOnTopOfTable(new SnapshotSafeImportContext((DocumentNode) mainApp.Document));
       try
       {
         PromptService promptService = mainApp.GetService<PromptService>();

@@ -60,7 +60,7 @@ namespace Elteno.Dxp.Forms.Data.Transformations {
             this.replaceColumnsButton.Checked = !model.Transformation.IsAddingColumns;
 
             this.inputMeta = model.InputMeta;
-            IEnumerable<ColumnExpressionParsed> selectedcolumns = from col in this.model.Transformation.ColumnSelection.GetColumns<CxxDataColumn>(this.inputMeta)
+            IEnumerable<ColumnExpressionParsed> selectedcolumns = from col in this.model.Transformation.ColumnSelection.GetColumns<CxxDataColumn>(this.inputMeta, null, null, false)
                                                                   select ColumnExpressionParsed.Column(new QualifiedName(col.Name, null));
 
             var loadingView = new Elteno.Dxp.Data.AsyncImport.LoadingViewTable(model.TransformationView.Input, this.inputMeta, this.globalMethodRegistry,
@@ -170,7 +170,7 @@ namespace Elteno.Dxp.Forms.Data.Transformations {
                 string expression = Resources.Normalization_Word + ExpressionTransformation.ColumnNameSymbol;
                 this.model.Transformation.AddColumnsNameExpression = ((string) this.addColumnsNamesComboBox.SelectedItem == this.prependNormalized) ? expression : string.Empty;
 
-                foreach(var column in this.model.Transformation.ColumnSelection.GetColumns<CxxDataColumn>(this.inputMeta)) {
+                foreach(var column in this.model.Transformation.ColumnSelection.GetColumns<CxxDataColumn>(this.inputMeta, null, null, false)) {
                     string newExpression = NormalizationMethodsInfo.NormalizationExpression(this.model.Transformation.NormalizationMethod, column.Name.EscapeIdentifier(), this.model.Transformation.BaseLineColumn.EscapeIdentifier(), this.model.Transformation.Percentage);
 
                     // With an empty name expression the addition is added without an explicit
@@ -207,7 +207,7 @@ namespace Elteno.Dxp.Forms.Data.Transformations {
 
                     // The "use expression" choice adds one replacement per column, each restricted
                     // to a selection holding only that column.
-                    foreach(var column in this.model.Transformation.ColumnSelection.GetColumns<CxxDataColumn>(this.inputMeta)) {
+                    foreach(var column in this.model.Transformation.ColumnSelection.GetColumns<CxxDataColumn>(this.inputMeta, null, null, false)) {
                         string newExpression = "Concatenate(\"" + NormalizationMethodsInfo.NormalizationExpression(this.model.Transformation.NormalizationMethod, column.Name.EscapeIdentifier(), this.model.Transformation.BaseLineColumn.EscapeIdentifier(), this.model.Transformation.Percentage) + "\", \"\")";
                         var columnSignature = new DataColumnSignature(this.inputMeta[column.Name]);
                         this.model.Transformation.ExpressionTransformation.ColumnReplacements.Add(newExpression, expression, new ColumnSelection(new[] { columnSignature }));

@@ -27,23 +27,23 @@ namespace Elteno.Dxp.Forms.Data.Transformations
 		/// </summary>
 		public RecentlyUsedPivotNamingExpressionsSettings()
 		{
-			// The three aggregation defaults are stored per user and are NonTransferable, unlike
+			// The three aggregation defaults are stored per user only, unlike
 			// the recent-expression lists below.
 			defaultAggregationForNumeric = AddPreference(
-				new PreferenceProperty<string>("DefaultAggregationForNumericType", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.NonTransferable, "Sum"));
+				new PreferenceProperty<string>("DefaultAggregationForNumericType", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, "Sum"));
 
 			defaultAggregationForStrings = AddPreference(
-				new PreferenceProperty<string>("DefaultAggregationForStringType", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.NonTransferable, "Concatenate"));
+				new PreferenceProperty<string>("DefaultAggregationForStringType", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, "Concatenate"));
 
 			defaultAggregationsForOtherTypes = AddPreference(
-				new PreferenceProperty<string>("DefaultAggregationForOtherTypes", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.NonTransferable, "Count"));
+				new PreferenceProperty<string>("DefaultAggregationForOtherTypes", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, "Count"));
 
 			// This must be created before valueNamingExpressions, because that preference reuses
 			// this one's default as its own.
-			valueNamingExpressionsCommon = AddPreference(new PreferenceProperty<string[]>("DefaultNamingExpressions", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.NonTransferable, new[] { Resources.PivotResultNamingExpression }));
-			valueNamingExpressions = AddPreference(new PreferenceProperty<string[]>("NamingExpressions", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.Transferable, valueNamingExpressionsCommon.DefaultValue));
-			transferNamingExpressions = AddPreference(new PreferenceProperty<string[]>("TransferNamingExpressions", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.Transferable, new[] { "%A(%T)" }));
-			numberOfNamingExpressionsToRemember = AddPreference(new PreferenceProperty<int>("NumberOfNamingExpressionsToRemember", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.Transferable, 10));
+			valueNamingExpressionsCommon = AddPreference(new PreferenceProperty<string[]>("DefaultNamingExpressions", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, new[] { Resources.PivotResultNamingExpression }));
+			valueNamingExpressions = AddPreference(new PreferenceProperty<string[]>("NamingExpressions", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.UserGroup, (string[])valueNamingExpressionsCommon.DefaultValue));
+			transferNamingExpressions = AddPreference(new PreferenceProperty<string[]>("TransferNamingExpressions", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.UserGroup, new[] { "%A(%T)" }));
+			numberOfNamingExpressionsToRemember = AddPreference(new PreferenceProperty<int>("NumberOfNamingExpressionsToRemember", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.UserGroup, 10));
 		}
 
 		/// <summary>

@@ -67,7 +67,7 @@ namespace Elteno.Dxp.Forms.Data.Transformations
 				propertyRegistry,
 				session);
 			exp.Expression = model.Transformation.Expression;
-			expressionControl.Init(exp, model.ImportContext.GetServiceInternal<PreferenceManager>(), model.ImportContext, useDatePartFormatting: false);
+			expressionControl.Init(exp, model.ImportContext.GetServiceInternal<PreferenceManager>(), model.ImportContext);
 			exp.Init(expressionControl);
 			document = model.ImportContext.GetServiceInternal<Document>();
 

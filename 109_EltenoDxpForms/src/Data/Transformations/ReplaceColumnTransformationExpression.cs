@@ -41,8 +41,8 @@ namespace Elteno.Dxp.Forms.Data.Transformations
 			GlobalMethodRegistry globalMethodRegistry,
 			IDataPropertyRegistry propertyRegistry,
 			CxxSession session) : base(inputTable,
-				useAggregations: false,
-				columnNameLabel: Resources.ColumnNameLabel,
+				allowChangeDataTable: false,
+				resultNameLabel: Resources.ColumnNameLabel,
 				licenseManager: model.ImportContext.GetServiceInternal<LicenseManager>(),
 				true)
 		{

@@ -420,7 +420,7 @@ namespace Elteno.Dxp.Forms.Data.Transformations
 				int colIndex;
 				if (DataRowReaderColumnCollection.TryGetColumn(
 					signum,
-					DataColumnSignature.MatchBehavior.MatchNameCaseInsensitive,
+					DataColumnSignature.MatchBehavior.Default,
 					ref this.signatureToIndex,
 					this.SigsGenerator,
 					out colIndex)) {

@@ -179,7 +179,7 @@ namespace Elteno.Dxp.Forms.Framework.Scripting
             {
                 try
                 {
-                    IPropertiesFormatter formatter = PropertiesFormatterFactory.CreateFormatter(scriptParameterType.DataType);
+                    IDataFormatter formatter = PropertiesFormatterFactory.CreateFormatter(scriptParameterType.DataType);
                     s = formatter.Format(value);
                 }
                 catch (FormatException)

@@ -322,7 +322,7 @@ namespace Elteno.Dxp.Forms.Framework.Scripting {
                 var text = exception.Message;
                 // A library that is not connected gets the offline message in place of the
                 // exception text. The error is both shown and logged.
-                if(exception.FaultCode == LibraryExceptionFaultCode.ClusterNodeNotConnected) {
+                if(exception.FaultCode == LibraryExceptionFaultCode.ClientIsOffline) {
                     text = Properties.Resources.LibraryClientOfflineMessage;
                 }
                 ErrorDialog.ShowDialog(summary, text, exception);

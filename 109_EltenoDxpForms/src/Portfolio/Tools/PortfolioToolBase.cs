@@ -23,7 +23,7 @@ namespace Elteno.Dxp.Forms.Portfolio.Tools
         {
         }
 
-        private PortfolioToolBase(string menuText, Framework.License.ILicensedFeature requiredLicense, MenuCategory menuCategory)
+        private PortfolioToolBase(string menuText, Dxp.Framework.License.ILicensedFeature requiredLicense, MenuCategory menuCategory)
             : base(requiredLicense, menuCategory)
         {
             this.menuText = menuText;

@@ -226,7 +226,7 @@ namespace Elteno.Dxp.Forms.Visuals.ActionLinks
 			// ContentChanged still raised.
 			if (function != null && function.Action)
 			{
-                actionLink.Actions.Add(new UserActionDocumentOperation(function.Name));
+                actionLink.Actions.Add(new RunUserActionDocumentOperation(function.Name));
 			}
 			else if(panelFactory != null)
 			{

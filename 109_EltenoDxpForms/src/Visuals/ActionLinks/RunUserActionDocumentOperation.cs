@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.Serialization;
+using Elteno.Dxp.Application;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.Persistence;
@@ -25,6 +26,16 @@ namespace Elteno.Dxp.Forms.Visuals.ActionLinks
 			/// Gets a property name that contains the name of the user defined UserAction that should be executed.
 			/// </summary>
 			public static readonly PropertyName ActionName = CreatePropertyName(@"ActionName");
+		}
+
+		/// <summary>
+		/// Initializes a new instance of the <see cref="RunUserActionDocumentOperation"/> class that runs
+		/// the user action of that name.
+		/// </summary>
+		/// <param name="actionName">The name of the user action.</param>
+		public RunUserActionDocumentOperation(string actionName)
+		{
+			CreateProperty(PropertyNames.ActionName, out this.actionName, actionName);
 		}
 
 		/// <summary>
@@ -59,6 +70,14 @@ namespace Elteno.Dxp.Forms.Visuals.ActionLinks
 			get { return actionName.Value; }
 		}
 
+		/// <summary>
+		/// Gets the user action to execute, or null when no action of that name is available.
+		/// </summary>
+		public UserAction UserAction
+		{
+			get { return UserAction.Get(ActionName); }
+		}
+
 		#endregion
 
 		#region private fields
@@ -75,6 +94,15 @@ namespace Elteno.Dxp.Forms.Visuals.ActionLinks
 		/// <param name="executionContext"></param>
 		internal override void Execute(ExecutionContext executionContext)
 		{
+			UserAction userAction = UserAction;
+			Document document = Context.GetAncestor<Document>();
+			if (userAction == null || document == null)
+			{
+				executionContext.LogErrorMessage(string.Format(System.Globalization.CultureInfo.CurrentCulture, "The function '{0}' is not available.", ActionName));
+				return;
+			}
+
+			Transactions.ExecuteTransaction(() => userAction.Execute(document));
 		}
 
 		/// <summary>

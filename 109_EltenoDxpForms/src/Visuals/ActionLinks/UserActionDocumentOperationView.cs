@@ -11,13 +11,13 @@ namespace Elteno.Dxp.Forms.Visuals.ActionLinks
 	[DoNotUseOutsideAssembly]
 	internal sealed class UserActionDocumentOperationView : DocumentOperationView
 	{
-		private readonly UserActionDocumentOperation model;
+		private readonly RunUserActionDocumentOperation model;
 
 		/// <summary>
 		/// Initializes a new instance of the <see cref="UserActionDocumentOperationView"/> class.
 		/// </summary>
 		/// <param name="model">The model.</param>
-		public UserActionDocumentOperationView(UserActionDocumentOperation model)
+		public UserActionDocumentOperationView(RunUserActionDocumentOperation model)
 		{
 			this.model = model;
 		}

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Windows.Forms;
 using Elteno.Dxp.Application;
 using Elteno.Dxp.Application.Actions;
-using Elteno.Dxp.Application.Context;
 using Elteno.Dxp.Application.Visuals;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.License;

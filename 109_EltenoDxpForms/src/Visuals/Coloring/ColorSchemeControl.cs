@@ -276,7 +276,7 @@ namespace Elteno.Dxp.Forms.Visuals.Coloring
 					case RuleMode.Fixed:
 						labelForRuleMode = Properties.Resources.ColorSolidMode;
 						break;
-					case RuleMode.Fixed:
+					case RuleMode.Segment:
 						labelForRuleMode = Properties.Resources.ColorFixedMode;
 						break;
 					default:
@@ -420,11 +420,11 @@ namespace Elteno.Dxp.Forms.Visuals.Coloring
 									// We want to handle these cases with IntervalMode instead
 									if (this.currentColoring.RuleMode == RuleMode.Gradient && ruleMode == RuleMode.Fixed)
 									{
-										this.currentColoring.GetContinuousColorRule().IntervalMode = IntervalMode.Exact;
+										this.currentColoring.GetContinuousColorRule().IntervalMode = IntervalMode.Segments;
 									}
 									else if (this.currentColoring.RuleMode == RuleMode.Fixed && ruleMode == RuleMode.Gradient)
 									{
-										this.currentColoring.GetContinuousColorRule().IntervalMode = IntervalMode.Range;
+										this.currentColoring.GetContinuousColorRule().IntervalMode = IntervalMode.Gradient;
 									}
 									else if (this.currentColoring.RuleMode != ruleMode)
 									{
@@ -499,7 +499,7 @@ namespace Elteno.Dxp.Forms.Visuals.Coloring
 				return;
 			}
 
-			using (SaveLibraryEntryDialog dialog = new SaveLibraryEntryDialog(this.currentColoring.Context.GetService<AnalysisApplication>(), InternalLibraryItemType.Coloring, String.Empty))
+			using (SaveLibraryEntryDialog dialog = new SaveLibraryEntryDialog(this.currentColoring.Context.GetService<AnalysisApplication>(), InternalLibraryItemType.Get(InternalLibraryItemType.KnownType.ColorScheme), String.Empty))
 			{
 				if (dialog.ShowDialog(this) == DialogResult.OK)
 				{

@@ -273,7 +273,7 @@ namespace Elteno.Dxp.Forms.Visuals.Coloring
 		internal void Initialize(ColoringCollection coloringCollection)
 		{
 			colorings = coloringCollection;
-			propertyPage = this.GetAncestor<ColoringPropertyPage>();
+			propertyPage = Elteno.Dxp.Forms.Framework.Utilities.ControlHelper.GetAncestor<ColoringPropertyPage>(this);
 			visualization = coloringCollection.Context.GetAncestor<Visualization>();
 			UpdateControl();
 			if (mappingsTreeView.Nodes.Count > 0)

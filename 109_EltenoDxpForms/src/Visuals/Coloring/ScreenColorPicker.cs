@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
+using Elteno.Dxp.Application.WebView;
 
 namespace Elteno.Dxp.Forms.Visuals.Coloring
 {
@@ -10,6 +11,19 @@ namespace Elteno.Dxp.Forms.Visuals.Coloring
 	/// </summary>
 	internal static class ScreenColorPicker
 	{
+		/// <summary>
+		/// Shows the picker for a web page: the color clicked is handed to the page as a
+		/// "screencolorpicked" event whose detail is the color as #rrggbb.
+		/// </summary>
+		public static void Show(IWin32Window owner, IWebBrowser browser)
+		{
+			Show(owner, color => browser.TryEval(
+				string.Format(System.Globalization.CultureInfo.InvariantCulture,
+					"window.dispatchEvent(new CustomEvent('screencolorpicked', {{ detail: '#{0:x2}{1:x2}{2:x2}' }}))",
+					color.R, color.G, color.B),
+				out object _));
+		}
+
 		/// <summary>
 		/// Shows the picker; <paramref name="colorPicked"/> is called with the color clicked.
 		/// </summary>

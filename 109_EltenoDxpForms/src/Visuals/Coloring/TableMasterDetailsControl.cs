@@ -478,12 +478,12 @@ namespace Elteno.Dxp.Forms.Visuals.Coloring
 				// continuous rule if that fails.
 				if (newColoring.RuleType == ColorRuleType.Category || newColoring.RuleType == ColorRuleType.Unknown)
 				{
-					setDefaultSchemeSucceeded = Coloring.SetDefaultScheme(newColoring, RuleMode.Automatic, colorSchemePreferences);
+					setDefaultSchemeSucceeded = Coloring.SetDefaultScheme(newColoring, RuleMode.Categorical, colorSchemePreferences);
 				}
 				else if (newColoring.RuleType != ColorRuleType.Custom && newColoring.RuleType != ColorRuleType.Map)
 				{
 					existingDefaultSchemeUpdateSucceeded = true;
-					setDefaultSchemeSucceeded = Coloring.SetDefaultScheme(newColoring, RuleMode.ExplicitDefaultScheme, colorSchemePreferences);
+					setDefaultSchemeSucceeded = Coloring.SetDefaultScheme(newColoring, RuleMode.Gradient, colorSchemePreferences);
 				}
 
 				if (!setDefaultSchemeSucceeded)

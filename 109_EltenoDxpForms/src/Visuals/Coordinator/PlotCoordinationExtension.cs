@@ -6,7 +6,6 @@ using Elteno.Dxp.Application;
 using Elteno.Dxp.Application.Visuals;
 using Elteno.Dxp.Forms.Components;
 using Elteno.Dxp.Framework.Services;
-using Action = Elteno.Dxp.Framework.ApplicationModel.Action;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Forms.Visuals.Plots;
 

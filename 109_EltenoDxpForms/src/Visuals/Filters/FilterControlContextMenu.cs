@@ -919,14 +919,14 @@ namespace Elteno.Dxp.Forms.Visuals.Filters
 									filterTypeToolStripMenuItem.DropDownItems.Insert(addedItems++, item);
 								}
 								break;
-							case FilterConversionHelper.ConvertibleToMode.Possible:
+							case FilterConversionHelper.ConvertibleToMode.NonHierarchy:
 								{
 									item.Enabled = true;
 									item.Click += filterTypeToolStripMenuItem_Click;
 									filterTypeToolStripMenuItem.DropDownItems.Insert(addedItems++, item);
 								}
 								break;
-							case FilterConversionHelper.ConvertibleToMode.Current:
+							case FilterConversionHelper.ConvertibleToMode.SingleHierarchy:
 								break; // No need to add the current
 						}
 					}
@@ -1496,7 +1496,7 @@ namespace Elteno.Dxp.Forms.Visuals.Filters
 				CalculatedColumnModel model = new CalculatedColumnModel(dataColumn.Context.GetAncestor<DataTable>(), columnName);
 				model.ShowDialog(dataColumn.Context.GetService<Elteno.Dxp.Data.DataManager>(), parentControl);
 			}
-			else if (columnType == DataColumnType.FromFunction)
+			else if (columnType == DataColumnType.Result)
 			{
 				CalculatedColumnModel model = new CalculatedColumnModel(dataColumn.Context.GetAncestor<DataTable>(), columnName);
 				model.ShowDialog(dataColumn.Context.GetService<Elteno.Dxp.Data.DataManager>(), parentControl);

@@ -98,8 +98,8 @@ namespace Elteno.Dxp.Forms.Visuals.Filters {
                 // The dialog is kept in a static field, so it is still referenced after
                 // ShowAndDisposeDialog disposes it.
                 propDlg = new Elteno.Dxp.Forms.Visuals.Filters.FilterPropertiesDialog(scheme, filterPanelViewId);
-                // Hidden data tables are included so their selected columns are preselected too.
-                propDlg.SelectColumns(filterPanel.SelectedColumns(includeHiddenDataTables: true));
+                // Hierarchy filters are included so their columns are preselected too.
+                propDlg.SelectColumns(filterPanel.SelectedColumns(includeHierarchies: true));
     
                 AggregatedTransactionHandle aggregatedTransaction 
                     = scheme.BeginAggregatedTransaction(Elteno.Dxp.Forms.Properties.Resources.ShowPropertiesDisplayName);

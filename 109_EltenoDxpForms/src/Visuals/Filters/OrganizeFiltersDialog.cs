@@ -97,7 +97,7 @@ namespace Elteno.Dxp.Forms.Visuals.Filters
                                                  FilterGroup.PropertyNames.Expanded, FilterGroupItem.PropertyNames.Visible, FilterGroup.PropertyNames.Name),
                     Trigger.CreateSubTreeTrigger(panel.TableGroups, typeof(FilterHandle), FilterGroupItem.PropertyNames.Visible),
                     Trigger.CreateSubTreeTrigger(panel.FilteringSchemeReference, typeof(Filter), Filter.PropertyNames.Name),
-                    Trigger.CreatePropertyTrigger(panel.TableGroups, TableGroups.PropertyNames.Items),
+                    Trigger.CreatePropertyTrigger(panel.TableGroups, TableGroupCollection.PropertyNames.Items),
                     Trigger.CreateSubTreeTrigger(panel.TableGroups, typeof(FilterGroupItemCollection), FilterGroupItemCollection.PropertyNames.Items),
                     Trigger.CreateSubTreeTrigger(panel.TableGroups, typeof(FilterGroupItemCollection), FilterGroupItemCollection.PropertyNames.Items)));
         }

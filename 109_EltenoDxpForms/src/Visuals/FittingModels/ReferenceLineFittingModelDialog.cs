@@ -435,7 +435,7 @@ namespace Elteno.Dxp.Forms.Visuals.FittingModels
                 editExpressionButton.Enabled = lineAtCustomExpressionRadioButton.Checked && !binning;
                 customLabelTextBox.Enabled = customLabelRadioButton.Checked;
                 ScaleAxis scaleAxis = line.GetAxis();
-                bool transform = scaleAxis.TransformType != TransformType.None;
+                bool transform = scaleAxis.TransformType != AxisTransformType.None;
                 // With individual scaling the axis transform counts as active when the per-axis
                 // transform types differ, even though the shared type is None.
                 if (scaleAxis.IndividualScaling && transform == false && (!scaleAxis.IndexedTransformType.ContainsSameValue()))

@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using Elteno.Dxp.Application;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Data.DataProperties;
-using Elteno.Dxp.Forms.Controls;
 using Elteno.Dxp.Forms.Data;
 using Elteno.Dxp.Forms.Data.DataProperties;
 using Elteno.Dxp.Framework.DocumentModel;

@@ -1,7 +1,7 @@
 using System.Windows.Forms;
 
 using IDataColumn = Elteno.Dxp.Data.IDataColumn;
-using ColumnSelectorItem = Elteno.Dxp.Forms.Data.ColumnSelectorItem;
+using ColumnSelectorItem = Elteno.Dxp.Forms.Data.Transformations.Common.SimpleColumnSelector.ColumnSelectorItem;
 
 namespace Elteno.Dxp.Forms.Visuals.HtmlTextAreaSupport
 {

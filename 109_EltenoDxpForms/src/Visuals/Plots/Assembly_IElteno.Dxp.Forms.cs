@@ -20,7 +20,6 @@ using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Services;
 using Elteno.Dxp.Web.Controls;
-using Component = Elteno.Dxp.Framework.DocumentModel.Component;
 namespace Elteno.Dxp.Forms.Visuals.Plots
 {
 	[DesignTimeVisibleAttribute(false)]

@@ -78,7 +78,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 								// Explicit mode always yields exactly two scales, Near and Far,
 								// named top/bottom on horizontal axes and left/right on vertical
 								// ones.
-								if (scaleAxis.IndividualScalingMode == IndividualScalingMode.Explicit)
+								if (scaleAxis.IndividualScalingMode == IndividualScalingMode.Dual)
 								{
 									bool isHorizontal = scaleAxis.Scale.IsHorizontal;
 									string key = isHorizontal

@@ -15,20 +15,15 @@ using Elteno.Dxp.Data.DataProperties;
 using Elteno.Dxp.Data.Exceptions;
 using Elteno.Dxp.Data.Expressions;
 using Elteno.Dxp.Data.Expressions.SyntaxTree;
-using Elteno.Dxp.Failures;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.License;
 using Elteno.Dxp.Framework.Licenses;
-using Elteno.Dxp.Framework.Operation;
-using Elteno.Dxp.Framework.ToolBox;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Json;
 
 using Elteno.Dxp.Forms.Application;
-using Elteno.Dxp.Forms.Application.Dialogs;
 using Elteno.Dxp.Forms.Properties;
-using Elteno.Dxp.Forms.SelectSingleProperty;
 using Elteno.Dxp.Forms.Components;
 using LicenseManager = Elteno.Dxp.Framework.License.LicenseManager;
 
@@ -794,6 +789,22 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 			else
 			{
 				MainForm.Current.InvokeScript("Elteno.Data.UserActions.showColumnFromMarked('" + jsonData.ToJson() + "');");
+			}
+		}
+
+		private void MenuCustomExpressionClick(object sender, EventArgs e)
+		{
+			// The whole axis expression is edited as text; OK replaces it as one command.
+			var expression = new Elteno.Dxp.Forms.Data.DynamicExpression(GetMainDataTable(), this.expressionAdapter.Node, Resources.AxisSelectorMenuCustomExpression, true);
+			expression.AllowContinuous = this.expressionAdapter.AllowContinuous;
+			expression.AllowCategorical = this.expressionAdapter.AllowCategorical;
+			expression.Expression = this.expressionAdapter.Expression;
+			using (var dialog = new Elteno.Dxp.Forms.Data.ExpressionDialog(Resources.EditExpressionDialogTitle, expression, this.expressionAdapter.Node, string.Empty))
+			{
+				if (dialog.ShowDialog(MainForm.Current) == DialogResult.OK)
+				{
+					DoCommand(delegate { this.expressionAdapter.Expression = expression.Expression; });
+				}
 			}
 		}
 

@@ -145,7 +145,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 
 			// Segment labels exist only for stacked bars, so the checkbox is disabled when
 			// StackMode is None even if LabelSegments is still true on the plot.
-			this.checkBoxBarSegments.Enabled = this.plot.StackMode != Elteno.Dxp.Application.Visuals.BarChartStackMode.None;
+			this.checkBoxBarSegments.Enabled = this.plot.StackMode != Elteno.Dxp.Application.Visuals.StackMode.None;
 			// Percentage and Value only affect segment labels, so they are enabled only while
 			// segment labels are both checked and available; a stale checked state is not enough
 			// when stacking is off.

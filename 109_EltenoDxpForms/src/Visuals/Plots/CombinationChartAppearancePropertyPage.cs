@@ -158,7 +158,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 			UpdateSeriesComboBox();
 
 			// Overlapped mode is shown as the side-by-side choice.
-			_sideBySideRadioButton.Checked = _plot.Bars.StackMode == StackMode.Overlapped;
+			_sideBySideRadioButton.Checked = _plot.Bars.StackMode == StackMode.None;
 			bool isStacked = _plot.Bars.StackMode == StackMode.Stack;
 			_stackedRadioButton.Checked = isStacked;
 
@@ -282,7 +282,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 			}
 			// Radio handlers only act on the side being set. The button being unchecked also
 			// raises CheckedChanged and would write the same mode again.
-			_plot.Bars.StackMode = StackMode.Overlapped;
+			_plot.Bars.StackMode = StackMode.None;
 		}
 
 		void StackedRadioButton_CheckedChanged(object sender, EventArgs e)

@@ -23,11 +23,9 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
     using Elteno.Dxp.Framework.Utilities;
     using Elteno.Dxp.Internal.Utilities;
     using Elteno.Dxp.Forms.Framework.Utilities;
-    using Elteno.Dxp.Forms.Framework.Windows.Dialogs;
     using Elteno.Dxp.Forms.Properties;
     using Elteno.Dxp.Forms.Visuals.FittingModels;
     using System.Diagnostics.CodeAnalysis;
-    using Elteno.Dxp.Framework.ApplicationModel.Dialogs;
     using LicenseManager = Elteno.Dxp.Framework.License.LicenseManager;
 
     [SuppressMessage("Microsoft.Maintainability", "CA1506:AvoidExcessiveClassCoupling")]
@@ -1059,7 +1057,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
             // axis gets an empty expression.
             if (this.IsNumericAxis(axis))
             {
-                if (axis.Scale.Model == ScaleModel.Logarithmic)
+                if (axis.TransformType == AxisTransformType.Log10)
                 {
                     expression = "0.5";
                 }

@@ -14,7 +14,6 @@ using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.Drawing;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
-using Elteno.Dxp.Forms.Framework.Controls;
 
 namespace Elteno.Dxp.Forms.Visuals.Plots {
 	/// <summary>

@@ -150,7 +150,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots {
 			button.Text = (draggable ? table.Name : Resources.NoneString);
 			button.Tag = 0;
 			button.Draggable = draggable;
-			button.DropDirection = Vertical == true ? Forms.DropDownButton.DropDownDirection.Left : Forms.DropDownButton.DropDownDirection.Down;
+			button.DropDirection = Vertical == true ? DropDownButton.DropDownDirection.Left : DropDownButton.DropDownDirection.Down;
 			button.ArrowVisible = true;
 			
 			if (table != null) {

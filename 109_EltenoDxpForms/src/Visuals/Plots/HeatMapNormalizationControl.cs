@@ -158,7 +158,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 						return Resources.NoneString;
 					}
 
-					return NormalizationMethodsInfo.NormalizationMethodName(this.value);
+					return NormalizationMethodsInfo.NormalizationMethodName((NormalizationMethods)this.value);
 				}
 			}
 

@@ -55,7 +55,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 			{
 				// The formatting page edits the Y axis and the comparative axis together, in that
 				// order.
-				return new FormattingPropertyPage(new AxisFormattingContext<KpiVisualization>(model.Visualization, new[]
+				return new FormattingPropertyPage(new AxisFormattingContext<KpiVisualization>(model.Visualization, new IFormattingAxis[]
 					{
 						model.Visualization.YAxis, model.Visualization.ComparativeAxis
 					}), GetHelpTopic(Properties.Resources.FormattingPropertyPageTitle));

@@ -5,7 +5,6 @@ using Elteno.Dxp.Application.ExpressionAdapter;
 using Elteno.Dxp.Application.Visuals;
 using Elteno.Dxp.Application.Visuals.Components;
 using Elteno.Dxp.Application.Visuals.Miniatures;
-using Elteno.Dxp.Web.Actions.Services.Images;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Internal;
 

@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using Elteno.Dxp.Application.ExpressionAdapter;
 using Elteno.Dxp.Application.Visuals;
-using Elteno.Dxp.Web.Actions.Services.Images;
 using Elteno.Dxp.Internal;
 
 namespace Elteno.Dxp.Forms.Visuals.Plots {

@@ -2,7 +2,6 @@ using System;
 using System.Windows.Forms;
 using Elteno.Dxp.Application.ExpressionAdapter;
 using Elteno.Dxp.Application.Visuals;
-using Elteno.Dxp.Web.Actions.Services.Images;
 using Elteno.Dxp.Internal;
 
 

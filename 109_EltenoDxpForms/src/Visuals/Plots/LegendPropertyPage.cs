@@ -353,7 +353,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 
 				// The visualization is looked up only to name its type in the logged action.
 				Visualization visualization = this.legend.Context.GetAncestor<Visualization>();
-				AnalysisApplication.LogAction(AnalysisAction.ToggleShowSubItemsInHorizontalLegend, true, visualization.TypeId.Name, legendItem.ShowSubItemsInHorizontalLegend ? "Horizontally" : "Vertically", "PropertiesDialog");
+				AnalysisApplication.LogAction(AnalysisAction.LegendOrientation, true, visualization.TypeId.Name, legendItem.ShowSubItemsInHorizontalLegend ? "Horizontally" : "Vertically", "PropertiesDialog");
 			}
 		}
 

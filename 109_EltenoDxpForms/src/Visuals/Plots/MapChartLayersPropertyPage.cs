@@ -183,8 +183,8 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
         {
             return new ToolStripMenuItem(typeId.DisplayName + (debugOnly ? " (DEBUG)" : string.Empty), typeId.GetImageFromLayer(), (s, a) =>
             {
-                // Non-data layers start without data; includeData is false.
-                MapChartLayer newLayer = layers.AddLayerWithHeuristics(typeId, null, includeData: false);
+                // Non-data layers start without data, so no data layer auto-configuration runs.
+                MapChartLayer newLayer = layers.AddLayerWithHeuristics(typeId, null, performDataLayerAutoConfigWithProgress: false);
 
                 additionalOnClickHandler?.Invoke(newLayer);
             })
@@ -203,7 +203,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
         {
             // Only marker and feature layers take a data table here.
             ConsistencyChecker.Assert(layerType == MapChartLayerTypeIdentifiers.FeatureLayer || layerType == MapChartLayerTypeIdentifiers.MarkerLayer, "Unhandled data layer type.");
-            MapChartLayer newLayer = layers.AddLayerWithHeuristics(layerType, dataTable, includeData: true);
+            MapChartLayer newLayer = layers.AddLayerWithHeuristics(layerType, dataTable, performDataLayerAutoConfigWithProgress: true);
             return newLayer;
         }
 
@@ -228,7 +228,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
                     {
                         // We cannot add libraryEntry.DataReference, as that gives a read-only table that breaks the type detection.
                         // Use the geocoding methods for creation to get a read-write table.
-                        Tuple<DataTable, LibraryEntry>? libraryTable = Geocoder.GetGeocodingTableById(document.Data, document.Context.GetService<InternalLibraryManager>(), id);
+                        Tuple<DataTable, LibraryEntry>? libraryTable = Geocoder.GetGeocodingTableById(document.Data, document.Context.GetService<InternalLibraryManager>(), id, true);
                         // A missing library table leaves dataTable null. That still counts as
                         // success, so the transaction commits and callers must handle a null
                         // result.
@@ -335,7 +335,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 
             // Materialize the list.
             IList<Tuple<GeocodingHierarchy, LibraryEntry>> librayEntries = geocodingHierarchies as IList<Tuple<GeocodingHierarchy, LibraryEntry>> ?? geocodingHierarchies.ToList();
-            GeocodingHierarchiesCollection libraryGeocodingHierarchies = GeocodingHierarchiesCollection.FromHierarchies(librayEntries.Select(tuple => tuple.Item1), includeUnableToLoad: false);
+            GeocodingHierarchiesCollection libraryGeocodingHierarchies = GeocodingHierarchiesCollection.FromHierarchies(librayEntries.Select(tuple => tuple.Item1), includeInvalid: false);
             bool hasLibEntries = libraryGeocodingHierarchies.Any();
 
             // Construct the submenu with available data tables.

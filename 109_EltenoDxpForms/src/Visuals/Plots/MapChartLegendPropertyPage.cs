@@ -385,9 +385,9 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 				if (legendItem != null)
 				{
 					legendItem.ShowSubItemsInHorizontalLegend = this.dockItemsToLegendCheckBox.Checked;
-					// Records the chosen orientation under the filtering option action, tagged
+					// Records the chosen orientation under the legend orientation action, tagged
 					// with the chart type and the properties dialog as the source.
-					AnalysisApplication.LogAction(AnalysisAction.FilteringConfigOptionChanged, true, mapChart.TypeId.Name, legendItem.ShowSubItemsInHorizontalLegend ? "Horizontally" : "Vertically", "PropertiesDialog");
+					AnalysisApplication.LogAction(AnalysisAction.LegendOrientation, true, mapChart.TypeId.Name, legendItem.ShowSubItemsInHorizontalLegend ? "Horizontally" : "Vertically", "PropertiesDialog");
 				}
 			}
 		}

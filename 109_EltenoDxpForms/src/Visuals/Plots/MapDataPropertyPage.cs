@@ -455,7 +455,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots {
 			};
 			addDataEngine.Done += onDone;
 
-			addDataEngine.BeginAddData(new AddDataInfo(DataDestination.SecondaryMapDataSource));
+			addDataEngine.BeginAddData(new AddDataInfo(DataDestination.AddData));
 		}
 
 		void autoZoomCheckBox_CheckedChanged(object sender, EventArgs e) {

@@ -124,7 +124,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots {
 
             // Tile maps have no fillable shapes, so shape colour is always off. Line and point
             // layers have no border, so border colour is also off for them.
-            if (plot.BackgroundType == BackgroundType.TileMap)
+            if (plot.BackgroundType == BackgroundType.InteractiveMap)
             {
                 mapGroupBox.Enabled = true;
                 markersGroupBox.Enabled = false;

@@ -71,7 +71,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 
 			// The whole page is disabled unless markers are shapes, since only then does rotation
 			// apply.
-			this.Enabled = scatterLayer.MarkerClass == MarkerClass.Shape;
+			this.Enabled = scatterLayer.MarkerClass == MarkerClass.Simple;
 			bool isClockwise = scatterLayer.MarkerRotationAxis.RotateClockwise;
 			// With no rotation expression the direction has no effect, so both radio buttons are
 			// greyed out.

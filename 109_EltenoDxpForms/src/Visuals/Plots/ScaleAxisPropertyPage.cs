@@ -433,7 +433,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots {
             
             bool haveTopOrBottomAlignment = this.scaleBase.Alignment == Alignment.Top || this.scaleBase.Alignment == Alignment.Bottom;
 
-            this.SetLabelDocking(haveTopOrBottomAlignment ? ScaleDock.Inside : ScaleDock.Outside);
+            this.SetLabelDocking(haveTopOrBottomAlignment ? ScaleDock.Far : ScaleDock.Near);
         }
 
         /// <summary>
@@ -449,7 +449,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots {
             
             bool haveTopOrBottomAlignment = this.scaleBase.Alignment == Alignment.Top || this.scaleBase.Alignment == Alignment.Bottom;
 
-            this.SetLabelDocking(haveTopOrBottomAlignment ? ScaleDock.Outside : ScaleDock.Inside);
+            this.SetLabelDocking(haveTopOrBottomAlignment ? ScaleDock.Near : ScaleDock.Far);
         }
 
         /// <summary>

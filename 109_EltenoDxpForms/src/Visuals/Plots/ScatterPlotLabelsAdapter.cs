@@ -123,9 +123,9 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 			{
 				if (scatterLayer != null)
 					return scatterLayer.MarkerLabelLayout;
-				// Objects other than scatter layers have no layout setting; BelowMarker is
+				// Objects other than scatter layers have no layout setting; Auto is
 				// reported and writes are ignored.
-				return MarkerLabelLayout.BelowMarker;
+				return MarkerLabelLayout.Auto;
 			}
 			set
 			{

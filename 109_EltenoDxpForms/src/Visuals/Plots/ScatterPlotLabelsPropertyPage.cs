@@ -8,7 +8,7 @@ using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 
 using ExpressionAdapter = Elteno.Dxp.Application.ExpressionAdapter;
-using MapChart = Elteno.Dxp.Application.Visuals.Maps.MapChart;
+using MapChart = Elteno.Dxp.Application.Visuals.MapChart;
 
 namespace Elteno.Dxp.Forms.Visuals.Plots
 {
@@ -152,7 +152,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 
 		private void UpdateMapChartAdapter()
 		{
-			if (mapChart.BackgroundType != BackgroundType.None)
+			if (mapChart.BackgroundType != BackgroundType.CoordinateSystem)
 			{
 				this.adapter = new ScatterPlotLabelsAdapter(mapChart.ScatterLayer);
 			}

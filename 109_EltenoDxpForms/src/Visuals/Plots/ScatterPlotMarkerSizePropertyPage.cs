@@ -555,7 +555,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
                     // With an automatic high, the low value is checked against the column's
                     // largest numeric value, so a low above all the data is flagged.
                     if (Column != null) {
-                        ComparableValue cv = Column.FindMaxNumericValue(null);
+                        DataValue<double> cv = Column.FindMaxNumericValue(null);
                         if (IsNegativeRange(value, cv.ValidValue)) {
                             errorProvider.SetError(lowValueTextBox, Forms.Properties.Resources.AxisRangeNegative);
                             return;
@@ -603,7 +603,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
                     if (Column != null) {
                         // With an automatic low, the high value is checked against the column's
                         // smallest numeric value, so a high below all the data is flagged.
-                        ComparableValue cv = Column.FindMinNumericValue(null);
+                        DataValue<double> cv = Column.FindMinNumericValue(null);
                         if (IsNegativeRange(cv.ValidValue, value)) {
                             errorProvider.SetError(highValueTextBox, Forms.Properties.Resources.AxisRangeNegative);
                             return;

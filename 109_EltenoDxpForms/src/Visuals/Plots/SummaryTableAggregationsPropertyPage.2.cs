@@ -119,7 +119,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 			selectedItemsListBox.Items.Clear();
 			foreach (SummaryTableAggregationColumn aggregation in this.plot.Aggregations)
 			{
-				selectedItemsListBox.Items.Add(new AggregationItem(aggregation.MethodName, aggregation.MethodName.GetDisplayName(aggregation.DisplayName)));
+				selectedItemsListBox.Items.Add(new AggregationItem(aggregation.MethodName, aggregation.DisplayName ?? aggregation.MethodName));
 			}
 
 			selectedItemsListBox.EndUpdate();
@@ -151,7 +151,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 				// All picked methods are added in one transaction.
 				plot.Transactions.ExecuteTransaction(delegate
 				{
-					plot.Aggregations.AddRange(aggregations);
+					aggregations.ForEach(name => plot.Aggregations.AddNew(name));
 				});
 			}
 		}

@@ -171,7 +171,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 				{
 					VirtualColumn virtualColumn = (VirtualColumn)virtualColumnsListBox.SelectedItem;
 					VirtualColumnProducer vcp = virtualColumn.Producer;
-					vcp.Prompt(PromptMode.Edit);
+					vcp.Prompt(PromptMode.Always);
 					handle.Commit();
 				}
 				catch (CanceledException)

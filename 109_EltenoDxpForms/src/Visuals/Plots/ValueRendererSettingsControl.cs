@@ -271,7 +271,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 				{
 					try
 					{
-						virtualColumnProducer.Prompt(PromptMode.Settings);
+						virtualColumnProducer.Prompt(PromptMode.Always);
 						// Done inside the same aggregated transaction so the prompt's changes and
 						// the renderer reselection undo as one step; cancelling rolls both back.
 						settingsAdapter.SelectValueRendererAfterTransformChange(null);
@@ -328,7 +328,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 			{
 				try
 				{
-					virtualColumnProducer.PromptCredentials(PromptMode.Mandatory);
+					virtualColumnProducer.PromptCredentials(PromptMode.Allowed);
 					transaction.Commit();
 				}
 				catch (CanceledException)

@@ -33,7 +33,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 		    this.sortingLabel = new Elteno.Dxp.Forms.Visuals.LabelWithDivider();
 		    this.connectingLinesColorLabel = new System.Windows.Forms.Label();
 		    this.showConnectingLinesCheckBox = new System.Windows.Forms.CheckBox();
-		    this.connectingLinesColorComboBox = new Elteno.Dxp.Forms.Controls.ColorComboBox();
+		    this.connectingLinesColorComboBox = new ColorComboBox();
 		    this.trellisSettingSectionExpandImageLabel = new System.Windows.Forms.Label();
 		    this.waterfalloverTrellisColumnsCheckBox = new System.Windows.Forms.CheckBox();
 		    this.waterfallOverTrellisPanelsCheckBox = new System.Windows.Forms.CheckBox();

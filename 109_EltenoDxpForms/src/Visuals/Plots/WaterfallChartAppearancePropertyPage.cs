@@ -164,13 +164,13 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
             // Both flags set maps to the combined radio button. This test must come first: the
             // else branch would check both single radio buttons in turn, and only the last one
             // would stay checked.
-            if (plot.WaterfallOver.HasFlag(WaterfallOver.Category) && plot.WaterfallOver.HasFlag(WaterfallOver.Color))
+            if (plot.WaterfallOver.HasFlag(WaterfallOver.X) && plot.WaterfallOver.HasFlag(WaterfallOver.Color))
             {
                 waterfallOverCategoryAndColorRadioButton.Checked = true;
             }
             else
             {
-                waterfallOverCategoryRadioButton.Checked = plot.WaterfallOver.HasFlag(WaterfallOver.Category);
+                waterfallOverCategoryRadioButton.Checked = plot.WaterfallOver.HasFlag(WaterfallOver.X);
                 waterfallOverColorRadioButton.Checked = plot.WaterfallOver.HasFlag(WaterfallOver.Color);
             }
 		}
@@ -303,7 +303,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 
             if (waterfallOverCategoryRadioButton.Checked || waterfallOverCategoryAndColorRadioButton.Checked)
             {
-                waterfallOver |= WaterfallOver.Category;
+                waterfallOver |= WaterfallOver.X;
             }
 
 			if (waterfallOverTrellisPanelsCheckBox.Checked)

@@ -392,7 +392,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
             // The log box stays enabled on a non-numeric axis while log is already on, so the user
             // can still turn it off.
             logScaleCheckBox.Enabled = axis.IsNumericAxis || logScaleCheckBox.Checked;
-            settingsButton.Enabled = AxisAdvancedSettingsDialog.CanEdit(axis) && (axis.Configuration.SupportsAxisModes || axis.AxisMode == AxisMode.Group);
+            settingsButton.Enabled = AxisAdvancedSettingsDialog.CanEdit(axis) && (axis.Configuration.SupportsAxisModes || axis.AxisMode == AxisMode.Categorical);
 
             var dock = axis.Scale.IndexedDock.RootValue;
             singleScaleNearRadioButton.Checked = dock == ScaleDock.Near;
@@ -400,14 +400,14 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 
             // In column mode, on an axis that does not support axis modes, the label renderer
             // button is hidden.
-            var columnAxisMode = !axis.Configuration.SupportsAxisModes && axis.AxisMode == AxisMode.Column;
+            var columnAxisMode = !axis.Configuration.SupportsAxisModes && axis.AxisMode == AxisMode.Continuous;
             labelRendererSettingsButton.Visible = !columnAxisMode;
             // Label renderer settings apply only to group mode with at least one expression and no
             // axis error. They do not apply when every expression is a pruned hierarchy level or a
             // binning by date and time.
             bool isBinByDateTimeOrPrunedHierarchies = axis.PlotExpression.AxisExpressions.All(axisExpression => axisExpression.IsSimplePrunedHierarchyLevel || axisExpression.IsBinByDateTime);
             labelRendererSettingsButton.Enabled = axis.PlotExpression.AxisExpressions.Count > 0
-                && axis.AxisMode == AxisMode.Group
+                && axis.AxisMode == AxisMode.Categorical
                 && !isBinByDateTimeOrPrunedHierarchies
                 && axis.ErrorMessage == null;
 

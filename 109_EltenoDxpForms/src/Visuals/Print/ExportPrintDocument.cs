@@ -392,7 +392,7 @@ namespace Elteno.Dxp.Forms.Visuals.Print
 			List<Page> toPrint = new List<Page>();
 
 			// Any scope other than these two prints only the active page.
-			if ((settings.Scope == ExportScope.AllPages) || (settings.Scope == ExportScope.AllData))
+			if ((settings.Scope == ExportScope.AllPages) || (settings.Scope == ExportScope.AllPagesOnePagePerVisualization))
 			{
 				toPrint.AddRange(document.Pages);
 			}

@@ -52,7 +52,7 @@ namespace Elteno.Dxp.Forms.Visuals.ValueRenderers
 			var prefs = this.model.Context.GetService<IImmutablePreferences>();
 			if (prefs.UseWhitelistForSecuritySensitiveUris)
 			{
-				allowedBaseUrlTextbox.Lines = prefs.WhitelistForSecuritySensitiveUris.ToArray();
+				allowedBaseUrlTextbox.Lines = prefs.WhitelistForSecuritySensitiveUris.SelectMany(pattern => pattern.Patterns).ToArray();
 			}
 			else
 			{

@@ -43,7 +43,7 @@ namespace Elteno.Dxp.Forms.WebView.Plots
 			{
 				if (propertyDialog != null)
 				{
-					return propertyDialog.ShowPageModal(Resources.GeneralPropertyDialogTitle, null, owner);
+					return propertyDialog.ShowPageModal(Resources.GeneralPropertyDialogTitle, null, owner, System.Drawing.Point.Empty);
 				}
 			}
 

@@ -7,7 +7,6 @@ namespace Elteno.Dxp.Forms.WebView.Plots
 	using System.Linq;
 	using System.Windows.Forms;
 	using Panel = System.Windows.Forms.Panel;
-	using Elteno.Dxp.Application.Extension.CustomLicense;
 	using Elteno.Dxp.Application.Extension;
 	using Elteno.Dxp.Application.Filters;
 	using Elteno.Dxp.Application.HtmlTextAreaControls;

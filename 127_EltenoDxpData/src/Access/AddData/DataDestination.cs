@@ -47,6 +47,14 @@ namespace Elteno.Dxp.Data.Access.AddData
 		/// <summary>
 		/// The data is shown as a mod visualization.
 		/// </summary>
-		AsModVisualization
+		AsModVisualization,
+
+		/// <summary>
+		/// The data goes to a text area of the analysis.
+		/// </summary>
+		TextArea,
+
+		/// <summary>A destination chosen by the caller, not one of the above.</summary>
+		Custom
 	}
 }

@@ -71,5 +71,25 @@ namespace Elteno.Dxp.Internal.Utilities.Collections
 				return item;
 			}
 		}
+
+		/// <summary>
+		/// A new set holding the elements of both sets.
+		/// </summary>
+		public static Set<T> operator +(Set<T> left, Set<T> right)
+		{
+			Set<T> result = new Set<T>(left, left.Comparer);
+			result.UnionWith(right);
+			return result;
+		}
+
+		/// <summary>
+		/// A new set holding the elements of <paramref name="left"/> that are not in <paramref name="right"/>.
+		/// </summary>
+		public static Set<T> operator -(Set<T> left, Set<T> right)
+		{
+			Set<T> result = new Set<T>(left, left.Comparer);
+			result.ExceptWith(right);
+			return result;
+		}
 	}
 }

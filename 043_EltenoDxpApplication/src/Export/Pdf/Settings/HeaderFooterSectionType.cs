@@ -13,5 +13,7 @@ namespace Elteno.Dxp.Application.Export.Pdf.Settings
 		/// An image read from the file whose path is the section's text.
 		/// </summary>
 		ImageByPath,
+		Title,
+		TotalPages
 	}
 }

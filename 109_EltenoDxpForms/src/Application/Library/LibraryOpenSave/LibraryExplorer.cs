@@ -934,7 +934,7 @@ namespace Elteno.Dxp.Forms.Application.Library.LibraryOpenSave
 				LibraryException exception;
 
 				if (!LibraryUtilities.ExecuteLibraryOperationHandleNotExist(
-					() => { items = libraryManager.ListSubItems(folderEntry, libraryManager.GetTypesForOperation("client.administrator.show.all"), LibraryEntry.FieldsMin); },
+					() => { items = libraryManager.ListSubItems(folderEntry, libraryManager.GetTypesForOperation("client.administrator.show.all"), LibraryEntry.Fields.None); },
 					folderEntry.Title, this, out exception))
 				{
 					if (exception != null)

@@ -511,11 +511,11 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner.Cache
                     case ElementType.Procedure:
                         CachedProcedureElement procedure = element.Element as CachedProcedureElement;
 
-                        if (procedure.ProcedureType == ProcedureType.TableValued)
+                        if (procedure.ProcedureType == ProcedureType.Query)
                         {
                             sourceElements.Add(element.Build());
                         }
-                        else if (procedure.ProcedureType == ProcedureType.NonQuery)
+                        else if (procedure.ProcedureType == ProcedureType.Pre)
                         {
                             preProcedures.Add(element.Element.Id);
                         }
@@ -659,7 +659,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner.Cache
             // filtering on a BLOB/CLOB is never a good idea
             foreach (CachedColumnElement column in GetColumns())
             {
-                if (column.DataType == ColumnElementDataType.Blob || column.DataType == ColumnElementDataType.Clob || column.DataType == ColumnElementDataType.XML)
+                if (column.DataType == ColumnElementDataType.Blob || column.DataType == ColumnElementDataType.Clob)
                 {
                     columns.Remove(column);
                 }
@@ -699,7 +699,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner.Cache
             // filtering on a BLOB/CLOB is never a good idea
             foreach (CachedColumnElement column in GetColumns())
             {
-                if (column.DataType == ColumnElementDataType.Blob || column.DataType == ColumnElementDataType.Clob || column.DataType == ColumnElementDataType.XML)
+                if (column.DataType == ColumnElementDataType.Blob || column.DataType == ColumnElementDataType.Clob)
                 {
                     columns.Remove(column);
                 }

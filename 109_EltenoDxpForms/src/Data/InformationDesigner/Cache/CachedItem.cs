@@ -240,7 +240,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner.Cache
 			IComparer<CachedItem> comparer;
 			if (SupportsChildSorting(out comparer))
 			{
-				Sorter.Sort(items, 0, items.Count, comparer);
+				Sorter.Sort(items, 0, items.Count, comparer, SorterPolicy.Stable);
 				return true;
 			}
 			return false;

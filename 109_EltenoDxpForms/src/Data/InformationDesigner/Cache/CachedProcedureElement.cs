@@ -93,7 +93,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner.Cache
 			procedure = new CachedItemReference<CachedDataSourceProcedure>(initialProcedure);
 
 			freehandExpression = string.Empty;
-			joinConditionType = JoinConditionType.Equals;
+			joinConditionType = JoinConditionType.InnerJoin;
 
 			// This handler is attached last, so assigning the initial procedure above does not
 			// rebuild the parameters or mark the element dirty.
@@ -275,7 +275,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner.Cache
 			this.procedureType = procedureElement.ProcedureType;
 			this.includeAllResultColumns = procedureElement.IncludeAllResultColumns;
 			this.freehandExpression = procedureElement.JoinCondition != null ? procedureElement.JoinCondition.FreehandExpression : string.Empty;
-			this.joinConditionType = procedureElement.JoinCondition != null ? procedureElement.JoinCondition.JoinConditionType : JoinConditionType.Equals;
+			this.joinConditionType = procedureElement.JoinCondition != null ? procedureElement.JoinCondition.JoinConditionType : JoinConditionType.InnerJoin;
 			base.Initiate(informationModelElement);
 		}
 
@@ -494,7 +494,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner.Cache
 
 				// The setter raises its own event only when the value changes; SetDirty below runs
 				// in every case.
-				this.ProcedureType = this.procedure.Value.ReturnsData ? ProcedureType.Select : ProcedureType.Void;
+				this.ProcedureType = this.procedure.Value.ReturnsData ? ProcedureType.Query : ProcedureType.Pre;
 			}
 			else
 			{

@@ -73,7 +73,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner.Cache
 
 		public SourceColumnExpression Build()
 		{
-			return new SourceColumnExpression(expression, CachedDataSourceItem<DataSourceColumn>.GetItems(columns));
+			return new SourceColumnExpression(expression, CachedDataSourceItem<DataSourceColumn>.GetItems<CachedDataSourceColumn, DataSourceColumn>(columns));
 		}
 
 		public void Dispose()
@@ -85,7 +85,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner.Cache
 		internal void Reinitiate(InformationModelCache cache, SourceColumnExpression element)
 		{
 			columns.SuppressEvents();
-			columns.Replace(cache.GetCachedItems(element.SourceColumns));
+			columns.Replace(cache.GetCachedItems<CachedDataSourceColumn, DataSourceColumn>(element.SourceColumns));
 			columns.ResumeEvents();
 
 			// The expression field is set directly, so ExpressionChanged is not raised during

@@ -295,7 +295,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner.Cache
 		private void UpdateNamedParameterDefinition(string value)
 		{
 			string name = null;
-			if (Parameter.TryGetNameFromNamedClientParameterReference(value, ref name))
+			if (Parameter.TryGetNameFromNamedClientParameterReference(value, out name))
 			{
 				Parameter newParameter = Parameter.CreateDefaultNamedParameterDefinition(name);
 				newParameter.AllowsMultipleValues = device is ValuesFilterPromptDevice;

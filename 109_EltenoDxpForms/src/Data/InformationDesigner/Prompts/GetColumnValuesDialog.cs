@@ -343,7 +343,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner.Prompts {
                 return validTables;
             } else {
                 foreach (DataTable dataTable in application.Document.Data.Tables) {
-                    if (dataTable.TableType == DataTableType.Root && !dataTable.Refreshing) {
+                    if (dataTable.TableType == DataTableType.Imported && !dataTable.Refreshing) {
                         validTables.Add(dataTable);
                     }
                 }
@@ -367,7 +367,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner.Prompts {
                 // This must match the table rule in GetValidTables. Otherwise the dialog could
                 // open with an empty table list.
                 foreach (DataTable dataTable in application.Document.Data.Tables) {
-                    if (dataTable.TableType == DataTableType.Root && !dataTable.Refreshing) {
+                    if (dataTable.TableType == DataTableType.Imported && !dataTable.Refreshing) {
                         return true;
                     }
                 }

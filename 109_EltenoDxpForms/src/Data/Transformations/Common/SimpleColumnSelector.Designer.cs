@@ -298,7 +298,7 @@ namespace Elteno.Dxp.Forms.Data.Transformations.Common
 							continue;
 						}
 
-						if (!IncludeHierarchies && column.Properties.HasPropertyValue("ColumnType") && (ColumnType.GroupBy == column.Properties.ColumnType))
+						if (!IncludeHierarchies && column.Properties.HasPropertyValue("ColumnType") && (DataColumnType.Hierarchy == column.Properties.ColumnType))
 							continue;
 						else
 							AddColumnItem(column);

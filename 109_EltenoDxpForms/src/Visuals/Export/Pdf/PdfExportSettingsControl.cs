@@ -615,7 +615,7 @@ namespace Elteno.Dxp.Forms.Visuals.Export.Pdf
 					// table plot; PopulateComboBoxes only offers that scope when one exists.
 					gsps.Add(new GraphicalSettingsPresentation(document.ActivePageReference.Id, document.ActivePageReference.Title, GetGraphicsMode(settings, document.ActivePageReference.Id)));
 					break;
-				case ExportScope.ActivePage:
+				case ExportScope.ActivePageOnePagePerVisualization:
 					foreach (Visual v in document.ActivePageReference.Visuals)
 					{
 						gsps.Add(new GraphicalSettingsPresentation(v.Id, v.Title, GetGraphicsMode(settings, v.Id)));
@@ -627,7 +627,7 @@ namespace Elteno.Dxp.Forms.Visuals.Export.Pdf
 						gsps.Add(new GraphicalSettingsPresentation(p.Id, p.Title, GetGraphicsMode(settings, p.Id)));
 					}
 					break;
-				case ExportScope.AllPages:
+				case ExportScope.AllPagesOnePagePerVisualization:
 					foreach (Page p in document.Pages)
 					{
 						foreach (Visual v in p.Visuals)

@@ -168,7 +168,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots.MapChartPropertyPages
                     // one add-data run adds tables only once. Repeated clicks do not pile up
                     // handlers.
                     addDataEngine.Done += CreateTableAddData;
-                    addDataEngine.BeginAddData(new AddDataInfo(DataDestination.Ram));
+                    addDataEngine.BeginAddData(new AddDataInfo(DataDestination.AddData));
                 }, () => { return true; }));
 
             popout = new AddDataListBoxPopout(netAdwItems, null, parentForm);
@@ -239,7 +239,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots.MapChartPropertyPages
             // Both radio buttons are set from the model. OnRadioButtonGeocodingCheckedChanged
             // ignores these changes while IsUpdating is true.
             radioButtonGeocoding.Checked = layerVisualization.PositioningMethod == PositioningMethod.Identifier;
-            radioButtonNoGeocoding.Checked = layerVisualization.PositioningMethod == PositioningMethod.XYExpression;
+            radioButtonNoGeocoding.Checked = layerVisualization.PositioningMethod == PositioningMethod.LongitudeLatitude;
 
             // An empty issue text removes the error icon from the marker-by tray.
             errorProvider.SetError(this.axisTrayControlGeocoding, ConvertGeocodingIssues(layerVisualization.GeocodingConfiguration));
@@ -451,7 +451,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots.MapChartPropertyPages
 
             // Both radio buttons share this handler. Whichever fires, the method is derived from
             // radioButtonGeocoding alone.
-            this.layerVisualization.PositioningMethod = radioButtonGeocoding.Checked ? PositioningMethod.Identifier : PositioningMethod.XYExpression;
+            this.layerVisualization.PositioningMethod = radioButtonGeocoding.Checked ? PositioningMethod.Identifier : PositioningMethod.LongitudeLatitude;
         }
 
         private GeocodingTableReference GetSelectedTable()
@@ -468,9 +468,8 @@ namespace Elteno.Dxp.Forms.Visuals.Plots.MapChartPropertyPages
 
         private void OnGeocodeButtonClick(object sender, EventArgs e)
         {
-            // Runs automatic setup with progress, and adds the reference tables it uses to the
-            // layer.
-            this.layerVisualization.AutoConfigureGeocodingWithProgress(true, false, addGeocodingTableReferences: true);
+            // Runs automatic setup with progress, with column classification applied.
+            this.layerVisualization.AutoConfigureGeocodingWithProgress(true, false, true);
         }
 
         private void OnLoadButtonClick(object sender, EventArgs e)

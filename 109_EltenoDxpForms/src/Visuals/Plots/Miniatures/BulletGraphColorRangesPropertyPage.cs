@@ -140,7 +140,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots.Miniatures {
 				// plus nothing beyond it is ever used here.
 				for (var i = 0; i < ColorPalette.PaletteColors.Length - 9; ++i) {
 					var color = ColorPalette.PaletteColors[i];
-					var distance = ColorPalette.ColorDistance(newColor, color);
+					var distance = Elteno.Dxp.Framework.Drawing.ColorPalette.ColorDistance(newColor, color);
 					if (distance < closestDistance) {
 						closestDistance = distance;
 						closestIndex = i;

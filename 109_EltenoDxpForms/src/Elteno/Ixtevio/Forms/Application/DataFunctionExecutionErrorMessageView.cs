@@ -16,6 +16,7 @@ namespace Elteno.Dxp.Forms.Application
     using Elteno.Dxp.Web;
     using Elteno.Dxp.Web.Notifications;
     using Elteno.Dxp.Data;
+    using Elteno.Dxp.Data.Columns;
     using Elteno.Dxp.Data.DataFunctions;
     using Elteno.Dxp.Data.DataFunctions.Executors;
     using Elteno.Dxp.Data.Expressions;

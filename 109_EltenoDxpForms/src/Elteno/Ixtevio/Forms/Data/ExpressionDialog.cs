@@ -57,7 +57,7 @@ namespace Elteno.Dxp.Forms.Data {
 			// more than one table to choose from.
 			tableSelector.Visible = expression.AllowChangeDataTable && tablesToShow.Count > 1;
 			tableSelector.Initialize(tablesToShow);
-			tableSelector.SelectedItem = expression.SourceTable;
+			tableSelector.SelectedItem = expression.SourceTable as DataTable;
 
 			// An empty keyword leaves the help keyword from the designer resources in place.
 			if (!string.IsNullOrEmpty(helpKeyWord)) {

@@ -16,7 +16,7 @@ namespace Elteno.Dxp.Forms.Menu {
 		internal static void AddGeocodingHierarchyMenuItems(ToolStripItemCollection geocodingMenuRoot, ColumnGeocodingSettings columnGeocoding,
 			Control parentControl, GeocodingLibraryEntryCacheService libraryEntryCacheService, Action itemSelectedCallback = null) {
 			var hierarchyToTypeAndRepresentations
-				= Geocoder.GetGeocodingHierachyTypeAndRepresentations(includeNonBuiltInHierarchies: true, libraryEntryCacheService);
+				= Geocoder.GetGeocodingHierachyTypeAndRepresentations(includeInvalid: true, libraryEntryCacheService);
 
 			var geocodeItem = new ToolStripMenuItem(Resources.GecodingContextMenu_Geocode);
 			// Geocode is enabled only while the column lacks any of hierarchy name, type or
@@ -77,7 +77,7 @@ namespace Elteno.Dxp.Forms.Menu {
 							if (clearValue) {
 								columnGeocoding.Clear();
 							} else {
-								columnGeocoding.Set(hierarchyName, representationCopy, type, overwrite: false);
+								columnGeocoding.Set(hierarchyName, representationCopy, type, clearTypeId: false);
 							}
 
 							itemSelectedCallback?.Invoke();

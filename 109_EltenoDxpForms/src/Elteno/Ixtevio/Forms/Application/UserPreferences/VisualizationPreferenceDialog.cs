@@ -230,13 +230,13 @@ namespace Elteno.Dxp.Forms.Application.UserPreferences
             // selection callback is wired.
             if (analysisApplication != null)
             {
-                // The continuous picker hides categorical, unique-value and fixed schemes. The
-                // categorical picker below hides continuous and fixed ones.
-                List<RuleMode> continuousColorSchemesToExclude = new List<RuleMode> { RuleMode.Categorical, RuleMode.UniqueValues, RuleMode.Fixed };
-                continuousColorSchemePicker.Initialize(analysisApplication, null, continuousColorSchemesToExclude);
+                // Initialize takes the modes a picker shows: the continuous picker shows gradient
+                // and segment schemes, the categorical picker below only categorical ones.
+                List<RuleMode> continuousColorModes = new List<RuleMode> { RuleMode.Gradient, RuleMode.Segment };
+                continuousColorSchemePicker.Initialize(analysisApplication, null, continuousColorModes);
 
-                List<RuleMode> categoricalColorSchemesToExclude = new List<RuleMode>(new RuleMode[] { RuleMode.Continuous, RuleMode.Fixed });
-                categoricalColorSchemePicker.Initialize(analysisApplication, null, categoricalColorSchemesToExclude);
+                List<RuleMode> categoricalColorModes = new List<RuleMode>(new RuleMode[] { RuleMode.Categorical });
+                categoricalColorSchemePicker.Initialize(analysisApplication, null, categoricalColorModes);
 
                 continuousColorSchemePicker.SetSelectedSchemeDelegateImplementation = ColorPicker_SchemeSelected;
                 categoricalColorSchemePicker.SetSelectedSchemeDelegateImplementation = ColorPicker_SchemeSelected;

@@ -259,7 +259,7 @@ namespace Elteno.Dxp.Forms.Data.Access
             DataAccessLibraryItem libraryItem = dataSource.LibraryItem;
             bool isOnline = this.executionContext.GetService<ConnectivityService>() is ConnectivityService connectivityService && connectivityService.IsOnline;
 
-            if (isOnline && libraryItem is { SynchronizationStatus: not SynchronizationStatus.None })
+            if (isOnline && libraryItem is { SynchronizationStatus: not SynchronizationStatus.Ok })
             {
                 return DataAdapterUtilities.GetDataSourceSynchronizationErrorMessage(libraryItem.SynchronizationStatus);
             }
@@ -311,7 +311,7 @@ namespace Elteno.Dxp.Forms.Data.Access
                 this.transientCredentialsBuilder.Credentials,
                 null,
                 null,
-                this.inLibraryTool ? DataDestination.Undefined : DataDestination.TextArea);
+                this.inLibraryTool ? DataDestination.Unspecified : DataDestination.TextArea);
 
             // The user cancelled the login prompt, so nothing is opened.
             if (!DataAdapterUtilities.PromptForCredentialsIfNeeded(model))

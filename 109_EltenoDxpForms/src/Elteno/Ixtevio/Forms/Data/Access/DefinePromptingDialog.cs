@@ -677,8 +677,8 @@ namespace Elteno.Dxp.Forms.Data.Access
 				{
 					case PromptType.FreeText:
 					case PromptType.Single:
-					case PromptType.Directive:
-					case PromptType.Expression:
+					case PromptType.Range:
+					case PromptType.Hierarchical:
 						return PromptDefinition.GetDisplayName(promptDefinition.SelectedPromptType);
 					case PromptType.Multiple:
 						// Shows the type name with the range, e.g. "{type} (1 - 5)". A null

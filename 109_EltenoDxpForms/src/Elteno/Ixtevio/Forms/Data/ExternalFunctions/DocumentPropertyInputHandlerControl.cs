@@ -93,7 +93,7 @@ namespace Elteno.Dxp.Forms.Data.ExternalFunctions
 				return;
 			}
 
-			DataFunction.Inputs.SetInput(InputParameter, expression, false, DataFunctionInputType.DocumentPropertyName, LogContext);
+			DataFunction.Inputs.SetInput(InputParameter, expression, false, DataFunctionInputType.DocumentProperty, LogContext);
 		}
 
 		#endregion

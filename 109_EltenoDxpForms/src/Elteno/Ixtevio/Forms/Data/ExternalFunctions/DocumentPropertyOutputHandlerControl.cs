@@ -24,7 +24,7 @@ namespace Elteno.Dxp.Forms.Data.ExternalFunctions
 		private string? propertyName;
 
 		internal DocumentPropertyOutputHandlerControl(AnalysisApplication context, OutputParameter outputResult, DataFunctionOutput? dataFunctionOutput, DataFunctionActionLogContext logContext) :
-			base(DataFunctionOutputType.Property, outputResult, logContext)
+			base(DataFunctionOutputType.DocumentProperty, outputResult, logContext)
 		{
 			InitializeComponent();
 

@@ -129,13 +129,13 @@ namespace Elteno.Dxp.Forms.Data.Import
 			// Any other enum value leaves the radio buttons as they were.
 			switch (providedSettings.ColumnNameNullValueReplacement)
 			{
-				case SDTDR.ColumnNameNullValueReplacementType.FromLeftColumn :
+				case SDTDR.ColumnNameNullValueReplacementType.FromLeft :
 					NullReplacementFromLeft.Checked = true;
 					break;
 				case SDTDR.ColumnNameNullValueReplacementType.None:
 					NullReplacementNone.Checked = true;
 					break;
-				case SDTDR.ColumnNameNullValueReplacementType.String:
+				case SDTDR.ColumnNameNullValueReplacementType.ReplacementString:
 					NullReplacementString.Checked = true;
 					break;
 			}
@@ -272,11 +272,11 @@ namespace Elteno.Dxp.Forms.Data.Import
 			settings.NullValueDescriptor = NullValueLabel.Text;
 			if (NullReplacementString.Checked)
 			{
-				settings.ColumnNameNullValueReplacement = SDTDR.ColumnNameNullValueReplacementType.String;
+				settings.ColumnNameNullValueReplacement = SDTDR.ColumnNameNullValueReplacementType.ReplacementString;
 			}
 			else if (NullReplacementFromLeft.Checked)
 			{
-				settings.ColumnNameNullValueReplacement = SDTDR.ColumnNameNullValueReplacementType.FromLeftColumn;
+				settings.ColumnNameNullValueReplacement = SDTDR.ColumnNameNullValueReplacementType.FromLeft;
 			}
 			else
 			{

@@ -8,6 +8,7 @@ namespace Elteno.Dxp.Forms.Data.Import
 	using Elteno.Dxp.Forms.Framework.Utilities;
 	using Elteno.Dxp.Forms.Properties;
 	using Elteno.Dxp.Framework.ApplicationModel;
+	using Elteno.Dxp.Framework.Security;
 	using Elteno.Dxp.Internal;
 
 	/// <summary>

@@ -559,7 +559,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
 				// The search view passed to Initiate is disposed together with this control.
 				if (rootNode != null)
 				{
-					rootNode.Dispose();
+					((IDisposable)rootNode).Dispose();
 					rootNode = null;
 				}
 

@@ -23,7 +23,7 @@ namespace Elteno.Dxp.Forms.Data.Predictives
 
 			var dataFunction = FindCorrespondingDataFunction(mainApp);
 			PredictiveModelingTool.InternalExecuteCore(mainApp.Document, dataFunction,
-				ModelingType.Undefined, ToolOperationMode.RightClickDataFunction, null, null);
+				ModelingType.Undefined, ToolOperationMode.PredictModel, null, null);
 		}
 
 		/// <summary>

@@ -163,7 +163,7 @@ namespace Elteno.Dxp.Forms.Data.Transformations
             // The order of the attempts sets which action the pointer position prefers. Pointing
             // on a button prefers an insert before it, then a merge, then an insert after it. The
             // other zones try merge first, or insert after first.
-            if (hitTest.status == DragDropHighlightStatus.On)
+            if (hitTest.status == DragDropHighlightStatus.OnCenter)
             {
                 if (QueryDrop(dragEvent, hitTest.index, DropAction.Insert))
                 {

@@ -324,9 +324,9 @@ namespace Elteno.Dxp.Forms.Visuals.Coloring
 					if (!this.dragging)
 					{
 						int max = this.gradientPointers.Count;
-						// In uniform mode Draw shows a color pointer only for the top of each
+						// In segments mode Draw shows a color pointer only for the top of each
 						// segment, so the last pointer has none to pick.
-						max -= this.RuleLive.IntervalMode == IntervalMode.Uniform ? 1 : 0;
+						max -= this.RuleLive.IntervalMode == IntervalMode.Segments ? 1 : 0;
 						for (int i = 0; i < max; i++)
 						{
 							this.gradientPointers[i].ColorPointer.Pick(e.Location);
@@ -670,9 +670,9 @@ namespace Elteno.Dxp.Forms.Visuals.Coloring
 					// Each segment is inset 2 px at both ends so adjacent segments do not touch.
 					Rectangle area = new Rectangle(GradientXPosition, bottom.VerticalPosition + 2, GradientWidth,
 												   top.VerticalPosition - bottom.VerticalPosition - 4);
-					// Uniform mode fills each segment with one color and draws that segment's
+					// Segments mode fills each segment with one color and draws that segment's
 					// color pointer at its midpoint.
-					if (mode == IntervalMode.Uniform)
+					if (mode == IntervalMode.Segments)
 					{
 						DrawGradientSegment(graphics, top.Color, top.Color, area);
 						top.ColorPointer.Draw(graphics, area.Height / 2 + area.Top, false);
@@ -821,7 +821,7 @@ namespace Elteno.Dxp.Forms.Visuals.Coloring
 
 		/// <summary>
 		/// Adds a breakpoint at a screen height inside one transaction. Without a usable range, or
-		/// for limit rules, a Min breakpoint is added instead and the list is re-sorted. If the
+		/// for a coloring with no rule type, a Min breakpoint is added instead and the list is re-sorted. If the
 		/// conversion to the rule's type fails, nothing is added.
 		/// </summary>
 		private void AddGradientBreakPoint(int screenLocation, ContinuousColorRule liveRule)
@@ -829,7 +829,7 @@ namespace Elteno.Dxp.Forms.Visuals.Coloring
 			liveRule.Transactions.ExecuteTransaction(() =>
 			{
 				Range colorRange = this.Range;
-				if (!colorRange.IsValidRange || colorRange.Width == 0 || this.ruleCollection.RuleType == ColorRuleType.ColoringContinuousLimit)
+				if (!colorRange.IsValidRange || colorRange.Width == 0 || this.ruleCollection.RuleType == ColorRuleType.None)
 				{
 					liveRule.Breakpoints.Add(ConditionValue.MinValue, this.GetNewColor());
 					liveRule.Breakpoints.SortBreakpointsByBreakpointType();
@@ -839,11 +839,11 @@ namespace Elteno.Dxp.Forms.Visuals.Coloring
 				double value;
 				if (this.ScreenPositionToValue(screenLocation, out value))
 				{
-					if (this.ruleCollection.RuleType == ColorRuleType.ColoringContinuous)
+					if (this.ruleCollection.RuleType == ColorRuleType.Numeric)
 					{
 						liveRule.Breakpoints.Add(ConditionValue.CreateLiteral(value), this.GetNewColor());
 					}
-					else if (this.ruleCollection.RuleType == ColorRuleType.ColoringContinuousTimeSpan)
+					else if (this.ruleCollection.RuleType == ColorRuleType.TimeSpan)
 					{
 						object valueAsSpecifiedType;
 						if (DataType.TryConvertFromNumeric(value, out valueAsSpecifiedType, DataType.TimeSpan))
@@ -851,7 +851,7 @@ namespace Elteno.Dxp.Forms.Visuals.Coloring
 							liveRule.Breakpoints.Add(ConditionValue.CreateLiteral(valueAsSpecifiedType, DataType.TimeSpan), this.GetNewColor());
 						}
 					}
-					else if (this.ruleCollection.RuleType == ColorRuleType.ColoringContinuousDate)
+					else if (this.ruleCollection.RuleType == ColorRuleType.Date)
 					{
 						object valueAsSpecifiedType;
 						if (DataType.TryConvertFromNumeric(value, out valueAsSpecifiedType, DataType.Date))
@@ -863,7 +863,7 @@ namespace Elteno.Dxp.Forms.Visuals.Coloring
 																				  DataType.Date), this.GetNewColor());
 						}
 					}
-					else if (this.ruleCollection.RuleType == ColorRuleType.ColoringContinuousTime)
+					else if (this.ruleCollection.RuleType == ColorRuleType.Time)
 					{
 						object valueAsSpecifiedType;
 						if (DataType.TryConvertFromNumeric(value, out valueAsSpecifiedType, DataType.Time))
@@ -871,7 +871,7 @@ namespace Elteno.Dxp.Forms.Visuals.Coloring
 							liveRule.Breakpoints.Add(ConditionValue.CreateLiteral(valueAsSpecifiedType, DataType.Time), this.GetNewColor());
 						}
 					}
-					else if (this.ruleCollection.RuleType == ColorRuleType.ColoringContinuousDateTime)
+					else if (this.ruleCollection.RuleType == ColorRuleType.DateTime)
 					{
 						object valueAsSpecifiedType;
 						if (DataType.TryConvertFromNumeric(value, out valueAsSpecifiedType, DataType.DateTime))
@@ -930,7 +930,7 @@ namespace Elteno.Dxp.Forms.Visuals.Coloring
 		/// <summary>
 		/// Moves the dragged pointer by the given distance and converts its new position to a value
 		/// of the rule's type. Returns null when no move is possible: while updating, without a
-		/// usable range, or when the picker holds a current or empty date or time rather than a
+		/// usable range, or when the picker holds an expression rather than a
 		/// literal.
 		/// </summary>
 		private ValuePickerControlValueHolder MovePointer(int distance)
@@ -944,13 +944,7 @@ namespace Elteno.Dxp.Forms.Visuals.Coloring
 				return null;
 			}
 			ValuePickerControl dragValuePicker = this.Dragged.ValuePicker;
-			if (dragValuePicker.PickerMode == PickerMode.CurrentDate ||
-				dragValuePicker.PickerMode == PickerMode.EmptyDate ||
-				dragValuePicker.PickerMode == PickerMode.TransparentDate ||
-				dragValuePicker.PickerMode == PickerMode.CurrentTime ||
-				dragValuePicker.PickerMode == PickerMode.EmptyTime ||
-				dragValuePicker.PickerMode == PickerMode.CurrentDateTime ||
-				dragValuePicker.PickerMode == PickerMode.EmptyDateTime)
+			if (dragValuePicker.PickerMode == PickerMode.Expression)
 			{
 				return null;
 			}
@@ -968,7 +962,7 @@ namespace Elteno.Dxp.Forms.Visuals.Coloring
 				if (this.ScreenPositionToValue(this.Dragged.VerticalPosition, this.Dragged, out value))
 				{
 					object valueInSpecifiedType;
-					if (this.ruleCollection.RuleType == ColorRuleType.ColoringContinuousDate)
+					if (this.ruleCollection.RuleType == ColorRuleType.Date)
 					{
 						dragValuePicker.PickerMode = PickerMode.Date;
 						if (DataType.TryConvertFromNumeric(value, out valueInSpecifiedType, DataType.Date))
@@ -976,7 +970,7 @@ namespace Elteno.Dxp.Forms.Visuals.Coloring
 							newValue = ConditionValue.CreateLiteral(valueInSpecifiedType, DataType.Date);
 						}
 					}
-					else if (this.ruleCollection.RuleType == ColorRuleType.ColoringContinuousTime)
+					else if (this.ruleCollection.RuleType == ColorRuleType.Time)
 					{
 						dragValuePicker.PickerMode = PickerMode.Time;
 						if (DataType.TryConvertFromNumeric(value, out valueInSpecifiedType, DataType.Time))
@@ -984,7 +978,7 @@ namespace Elteno.Dxp.Forms.Visuals.Coloring
 							newValue = ConditionValue.CreateLiteral(valueInSpecifiedType, DataType.Time);
 						}
 					}
-					else if (this.ruleCollection.RuleType == ColorRuleType.ColoringContinuousDateTime)
+					else if (this.ruleCollection.RuleType == ColorRuleType.DateTime)
 					{
 						dragValuePicker.PickerMode = PickerMode.DateTime;
 						if (DataType.TryConvertFromNumeric(value, out valueInSpecifiedType, DataType.DateTime))
@@ -992,7 +986,7 @@ namespace Elteno.Dxp.Forms.Visuals.Coloring
 							newValue = ConditionValue.CreateLiteral(valueInSpecifiedType, DataType.DateTime);
 						}
 					}
-					else if (this.ruleCollection.RuleType == ColorRuleType.ColoringContinuousTimeSpan)
+					else if (this.ruleCollection.RuleType == ColorRuleType.TimeSpan)
 					{
 						dragValuePicker.PickerMode = PickerMode.TimeSpan;
 						if (DataType.TryConvertFromNumeric(value, out valueInSpecifiedType, DataType.TimeSpan))
@@ -1002,7 +996,7 @@ namespace Elteno.Dxp.Forms.Visuals.Coloring
 					}
 					else
 					{
-						dragValuePicker.PickerMode = PickerMode.Continuous;
+						dragValuePicker.PickerMode = PickerMode.Numeric;
 						valueInSpecifiedType = value;
 						newValue = ConditionValue.CreateLiteral(valueInSpecifiedType);
 					}
@@ -1532,25 +1526,21 @@ namespace Elteno.Dxp.Forms.Visuals.Coloring
 				this.ValuePicker.SetContent(this.ColorBreakpoint.ValueKeeper, this.controller.GetCurrentPropertyPageKey());
 				List<QuickPickItem> items = new List<QuickPickItem>
 				{
-					QuickPickItem.ColorPickerExpression,
-					QuickPickItem.ColorPickerMinExpression,
-					QuickPickItem.ColorPickerMaxExpression,
-					QuickPickItem.ColorPickerColorColumn,
-					QuickPickItem.ColorPickerCurrentDate,
-					QuickPickItem.ColorPickerCurrentTime,
-					QuickPickItem.ColorPickerCurrentDateTime,
-					QuickPickItem.ColorPickerCurrentTimeSpan
+					QuickPickItem.CustomExpression,
+					QuickPickItem.Min,
+					QuickPickItem.Max,
+					QuickPickItem.Value
 				};
 
 				// Only one Min and one Max breakpoint may exist per rule, so those choices are
 				// offered only to the breakpoint that already holds them.
 				if (hasMinRule && this.ColorBreakpoint.Value.Type != ConditionValueType.MinValue)
 				{
-					items.Remove(QuickPickItem.ColorPickerMinExpression);
+					items.Remove(QuickPickItem.Min);
 				}
 				if (hasMaxRule && this.ColorBreakpoint.Value.Type != ConditionValueType.MaxValue)
 				{
-					items.Remove(QuickPickItem.ColorPickerMaxExpression);
+					items.Remove(QuickPickItem.Max);
 				}
 				this.ValuePicker.InitMenuItems(items);
 			}
@@ -1567,7 +1557,7 @@ namespace Elteno.Dxp.Forms.Visuals.Coloring
 			internal void Draw(Graphics graphics, bool marked, ContinuousColorRule snapshotRule)
 			{
 				graphics.SmoothingMode = SmoothingMode.AntiAlias;
-				if (this.colorPointer != null && snapshotRule.IntervalMode == IntervalMode.Free)
+				if (this.colorPointer != null && snapshotRule.IntervalMode == IntervalMode.Gradient)
 				{
 					this.ColorPointer.PointerShaped = !this.invalid;
 					this.colorPointer.Draw(graphics, this.VerticalPosition, marked);
@@ -1719,18 +1709,12 @@ namespace Elteno.Dxp.Forms.Visuals.Coloring
 			}
 
 			/// <summary>
-			/// A picked current or empty date or time is shown as its expression text rather than
+			/// A picked expression is shown as its expression text rather than
 			/// as a literal value.
 			/// </summary>
 			private void ValuePicker_ValueSelected(object sender, EventArgs e)
 			{
-				if (this.ValuePicker.PickerMode == PickerMode.CurrentDate ||
-					this.ValuePicker.PickerMode == PickerMode.EmptyDate ||
-					this.ValuePicker.PickerMode == PickerMode.TransparentDate ||
-					this.ValuePicker.PickerMode == PickerMode.CurrentDateTime ||
-					this.ValuePicker.PickerMode == PickerMode.EmptyDateTime ||
-					this.ValuePicker.PickerMode == PickerMode.CurrentTime ||
-					this.ValuePicker.PickerMode == PickerMode.EmptyTime)
+				if (this.ValuePicker.PickerMode == PickerMode.Expression)
 				{
 					this.valuePicker.SetContent(ConditionValueType.Expression, this.ColorBreakpoint.ValueKeeper.GetValueAsString(this.controller.GetCurrentPropertyPageKey()));
 				}

@@ -8,7 +8,6 @@ using System.Linq;
 using System.Runtime.Serialization;
 using System.Windows.Forms;
 using Elteno.Dxp.Application;
-using Elteno.Dxp.Application.Library;
 using Elteno.Dxp.Application.Visuals;
 using Elteno.Dxp.Application.Visuals.ConditionalColoring;
 using Elteno.Dxp.Drawing;
@@ -220,16 +219,16 @@ namespace Elteno.Dxp.Forms.Visuals.Coloring
                         continue;
                     }
 
-                    // Heat maps get no scatter plot defaults and other charts get no heat map
+                    // Heat maps get no continuous plot defaults and other charts get no heat map
                     // defaults. With no coloring, heat map presets are always hidden.
                     if ((isHeatmap != null)
-                        && (schemeDefinition.PlotDefault == PlotDefault.Scatterplot))
+                        && (schemeDefinition.PlotDefault == PlotDefault.Continuous))
                     {
                         continue;
                     }
 
                     if ((isHeatmap == null)
-                        && (schemeDefinition.PlotDefault == PlotDefault.Heatmap))
+                        && (schemeDefinition.PlotDefault == PlotDefault.HeatMap))
                     {
                         continue;
                     }

@@ -391,7 +391,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots {
 		private void RowsGlobalSortCheckedChanged(object sender, EventArgs e) {
 			if (IsUpdating)
 				return;
-			this.plot.SortRowsMode = (this.rowsGlobalSort.Checked ? CrossTablePlot.SortMode.Global : CrossTablePlot.SortMode.Local);
+			this.plot.SortRowsMode = (this.rowsGlobalSort.Checked ? CrossTablePlot.SortMode.Global : CrossTablePlot.SortMode.Leaf);
 		}
 
 		#region Component Designer generated code

@@ -70,7 +70,7 @@ namespace Elteno.Dxp.Forms.Data.Access.Olap
 
 			dataGridView.SelectionChanged += TableSelectionChanged;
 
-			busyIndicator.InternalInitialize(panel);
+			busyIndicator.InternalInitialize(panel, null, null);
 		}
 
 		protected override void OnShown(EventArgs e)

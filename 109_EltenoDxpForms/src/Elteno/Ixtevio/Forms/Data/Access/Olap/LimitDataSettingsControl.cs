@@ -80,7 +80,7 @@ namespace Elteno.Dxp.Forms.Data.Access.Olap
 			
 			// The dialog gets a copy of the tree, so changes made there do not touch the node this
 			// control holds.
-			var beforeLimit = HierarchyNodeTraverser.CloneTree(node, n => n.CreateShallowCopy()) ;
+			var beforeLimit = HierarchyNodeTraverser.ConvertBranch(node, n => n.CreateShallowCopy()) ;
 
 			// Existing limit data is cleared before the dialog opens, even when the user then
 			// cancels it.
