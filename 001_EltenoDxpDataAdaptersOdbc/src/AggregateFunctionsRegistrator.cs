@@ -23,7 +23,7 @@ namespace Elteno.Dxp.Data.Adapters.Odbc
         {
             AddAggregateFunctions(aggregateFunctions, registrar.Section(
                 DataAdapterMethodSections.StatisticalFunctions,
-                DataAdapterMethodCategory.Aggregate,
+                DataAdapterMethodCategory.Aggregation,
                 new Sql92SetFunctionsCallFormatter()));
         }
         

@@ -239,27 +239,27 @@ namespace Elteno.Dxp.Data.Adapters.Odbc
         {
             if (joins.HasFlag(Sql92RelationalJoinOperators.CrossJoin))
             {
-                Capabilities.DataRelationJoinTypes.Add(DataRelationJoinType.CrossJoin);
+                Capabilities.DataRelationJoinTypes.Add(DataRelationJoinType.Cross);
             }
 
             if (joins.HasFlag(Sql92RelationalJoinOperators.FullJoin))
             {
-                Capabilities.DataRelationJoinTypes.Add(DataRelationJoinType.OuterJoin);
+                Capabilities.DataRelationJoinTypes.Add(DataRelationJoinType.FullOuter);
             }
 
             if (joins.HasFlag(Sql92RelationalJoinOperators.InnerJoin))
             {
-                Capabilities.DataRelationJoinTypes.Add(DataRelationJoinType.InnerJoin);
+                Capabilities.DataRelationJoinTypes.Add(DataRelationJoinType.Inner);
             }
 
             if (joins.HasFlag(Sql92RelationalJoinOperators.RightOuterJoin))
             {
-                Capabilities.DataRelationJoinTypes.Add(DataRelationJoinType.RightOuterJoin);
+                Capabilities.DataRelationJoinTypes.Add(DataRelationJoinType.RightOuter);
             }
 
             if (joins.HasFlag(Sql92RelationalJoinOperators.LeftOuterJoin))
             {
-                Capabilities.DataRelationJoinTypes.Add(DataRelationJoinType.LeftOuterJoin);
+                Capabilities.DataRelationJoinTypes.Add(DataRelationJoinType.LeftOuter);
             }
         }
 

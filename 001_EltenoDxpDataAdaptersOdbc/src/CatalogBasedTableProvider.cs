@@ -44,7 +44,7 @@ namespace Elteno.Dxp.Data.Adapters.Odbc
 
                 // Null qualifier, owner, name and types ask the driver for every table; filtering
                 // happens here instead.
-                tableMetadata = conn.TablesX(qualifier: null, owner: null, name: null, types: null).Tables.Where(table => tableFilter.ShouldPassFilter(table.Catalog, table.Schema, table.Name, table.Type)).ToArray();
+                tableMetadata = conn.TablesX(catalogName: null, schemaName: null, tableName: null, tableType: null).Tables.Where(table => tableFilter.ShouldPassFilter(table.Catalog, table.Schema, table.Name, table.Type)).ToArray();
             }
 
             var result = new List<TableIdentifier>();

@@ -281,7 +281,7 @@ namespace Elteno.Dxp.Data.Adapters.Odbc
                         // empty one.
                         if (pkColumns.Any())
                         {
-                            schema.AddConstraint(compositeConstraintName, DataTableConstraintType.Primary, pkColumns.ToArray());
+                            schema.AddConstraint(compositeConstraintName, DataTableConstraintType.PrimaryKey, pkColumns.ToArray());
                         }
                     }
 

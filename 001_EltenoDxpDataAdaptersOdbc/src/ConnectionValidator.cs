@@ -4,9 +4,8 @@ using Elteno.Dxp.Data.Access.Adapters;
 using Elteno.Dxp.Data.Access.Odbc;
 using Elteno.Dxp.Data.Access.Odbc.Info;
 using Elteno.Dxp.Data.Adapters.Internals;
-using Elteno.Dxp.Data.Adapters.Internals.ConnectionMonitor;
-using Elteno.Dxp.Data.Adapters.Internals.Dbms;
 using Elteno.Dxp.Data.Adapters.Odbc.Properties;
+using ExceptionHelper = Elteno.Dxp.Data.Adapters.Internals.ExceptionHelper;
 
 namespace Elteno.Dxp.Data.Adapters.Odbc
 {

@@ -45,7 +45,7 @@ namespace Elteno.Dxp.Data.Adapters.Odbc
             bool value;
             return BoolValues.TryGetValue(
                 infoType,
-                out value) ? new Optional<bool>(value) : Optional<bool>.Undefined;
+                out value) ? (Optional<bool>)value : Optional<bool>.Undefined;
         }
 
         /// <inheritdoc/>
@@ -54,7 +54,7 @@ namespace Elteno.Dxp.Data.Adapters.Odbc
             int value;
             return IntValues.TryGetValue(
                 infoType,
-                out value) ? new Optional<int>(value) : Optional<int>.Undefined;
+                out value) ? (Optional<int>)value : Optional<int>.Undefined;
         }
 
         /// <inheritdoc/>
@@ -63,7 +63,7 @@ namespace Elteno.Dxp.Data.Adapters.Odbc
             string value;
             return StringValues.TryGetValue(
                 infoType,
-                out value) ? new Optional<string>(value) : Optional<string>.Undefined;
+                out value) ? (Optional<string>)value : Optional<string>.Undefined;
         }
     }
 }

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Collections.Generic;
 
 using Elteno.Dxp.Data.Access.Odbc;
+using Info = Elteno.Dxp.Data.Access.Odbc.Info;
 using Elteno.Dxp.Data.Adapters.Odbc.ConnectionContext;
 
 namespace Elteno.Dxp.Data.Adapters.Odbc

@@ -46,12 +46,12 @@ namespace Elteno.Dxp.Data.Adapters.Odbc
 
                 try
                 {
-                    var queryFormatter = new SqlQueryFormatterVisitor(formatter: SqlQueryFormatter.IdentifierEscapeCharacterType.SquareBrackets,
-                        stringEscapeCharacter: SqlQueryFormatter.StringLiteralEscapeCharacterType.SingleQuote,
-                        formatting: SqlQueryFormatter.Formatting.Normal,
+                    var queryFormatter = new SqlQueryFormatterVisitor(identifierEscapeCharacter: SqlQueryFormatter.IdentifierEscapeCharacterType.SquareBracket,
+                        stringLiteralEscapeCharacter: SqlQueryFormatter.StringLiteralEscapeCharacterType.SingleQuote,
+                        formatting: SqlQueryFormatter.Formatting.None,
                         preparedStatementMode: SqlQueryFormatter.PreparedStatementMode.None,
-                        dataSchema: new MutableDataSchema().AsImmutable(),
-                        parameters: parameters);
+                        schema: new MutableDataSchema().AsImmutable(),
+                        namedParameterCollection: parameters);
 
                     IList<string> parameterNames;
                     IList<string> parameterDefaultValues;
@@ -78,7 +78,7 @@ namespace Elteno.Dxp.Data.Adapters.Odbc
                     var mutableSchema = new MutableDataTableSchema(name, name);
                     // Columns with no server data type are skipped, so the schema may have fewer
                     // columns than the query.
-                    foreach (var col in schemaInfo.Where(col => col.OdbcType != OdbcType.None)) // Checking if we have a server data type
+                    foreach (var col in schemaInfo.Where(col => col.OdbcType != OdbcTypeCode.Unknown)) // Checking if we have a server data type
                     {
                         // Resolve the type
                         var odbcTypeCode = (short)col.OdbcType;

@@ -10,6 +10,7 @@ using Elteno.Dxp.Data.Access.Adapters;
 using Elteno.Dxp.Data.Access.Odbc;
 using Elteno.Dxp.Data.Access.Odbc.Info;
 using Elteno.Dxp.Data.Adapters.Internals;
+using ExceptionHelper = Elteno.Dxp.Data.Adapters.Internals.ExceptionHelper;
 using Elteno.Dxp.Data.Adapters.Odbc.ConnectionContext;
 using Elteno.Dxp.Data.Adapters.Odbc.Formatting;
 using Elteno.Dxp.Data.Adapters.Odbc.Properties;
@@ -275,8 +276,8 @@ namespace Elteno.Dxp.Data.Adapters.Odbc
 				case OdbcAdapterModel.ColumnMetadataStrategy.Query:
 					// LIMIT-style databases reduce the metadata query by rows, others by columns.
 					var reductionMethod = this.adapterModel.TopLimitStyle == TopLimitStyle.Limit
-						? QueryBasedTableSchemaProvider.ReductionMethod.Row
-						: QueryBasedTableSchemaProvider.ReductionMethod.Column;
+						? QueryBasedTableSchemaProvider.ReductionMethod.Limit0
+						: QueryBasedTableSchemaProvider.ReductionMethod.Where10;
 					tableSchemaProvider = new QueryBasedTableSchemaProvider(
 						this.connectionProvider,
 						this.tableReferenceFormatter,

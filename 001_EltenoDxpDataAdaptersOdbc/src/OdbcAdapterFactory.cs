@@ -65,7 +65,7 @@ namespace Elteno.Dxp.Data.Adapters.Odbc
 							this.logger.DebugFormat("Found no matching drivers for {0}", this.DisplayName);
 						}
 					}
-					return supportedDrivers.Any() ? DriverAvailability.FullSupport : DriverAvailability.NotSupported;
+					return supportedDrivers.Any() ? DriverAvailability.Installed : DriverAvailability.Unavailable;
 				}
 			}
 		}

@@ -4,6 +4,7 @@ using Elteno.Dxp.Data.Access;
 using Elteno.Dxp.Data.Access.Adapters;
 using Elteno.Dxp.Data.Access.Odbc;
 using Elteno.Dxp.Data.Adapters.Internals;
+using ExceptionHelper = Elteno.Dxp.Data.Adapters.Internals.ExceptionHelper;
 using Elteno.Dxp.Data.Adapters.Internals.Common;
 using Elteno.Dxp.Data.Adapters.Odbc.Properties;
 
@@ -178,7 +179,7 @@ namespace Elteno.Dxp.Data.Adapters.Odbc
             this.AddRuntimeParameters(builder, executionContext);
             var connectionString = new SanitizedConnectionString(builder.ConnectionString);
 
-            return new ConnectionProvider(context.OdbcEnvironment, connectionString, this.ConnectionStringCredentials,
+            return new ConnectionProvider(context.Context.OdbcEnvironment, connectionString, this.ConnectionStringCredentials,
                                           credentials);
         }
     }

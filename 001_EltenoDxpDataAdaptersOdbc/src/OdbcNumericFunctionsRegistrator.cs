@@ -28,7 +28,7 @@ namespace Elteno.Dxp.Data.Adapters.Odbc
         /// <inheritdoc />
         public void RegisterMethods(OdbcDataAdapterMethodRegistrar registrar)
         {
-            RegisterMethods(this.functions, registrar.Section(DataAdapterMethodSections.MathFunctions, DataAdapterMethodCategory.Value, FunctionCallFormatter.Odbc));
+            RegisterMethods(this.functions, registrar.Section(DataAdapterMethodSections.MathFunctions, DataAdapterMethodCategory.Column, FunctionCallFormatter.Odbc));
         }
 
         internal static string FormatInvariant(string format, params object[] args)

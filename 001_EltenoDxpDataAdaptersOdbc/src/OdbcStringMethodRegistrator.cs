@@ -23,7 +23,7 @@ namespace Elteno.Dxp.Data.Adapters.Odbc
 		public void RegisterMethods(OdbcDataAdapterMethodRegistrar registrar)
 		{
 			RegisterStringFunctions(stringFunctions,
-				registrar.Section(DataAdapterMethodSections.TextFunctions, DataAdapterMethodCategory.SqlScalarFunction, new FunctionCallFormatter.OdbcFunctionCallFormatter()));
+				registrar.Section(DataAdapterMethodSections.TextFunctions, DataAdapterMethodCategory.Column, new FunctionCallFormatter.OdbcFunctionCallFormatter()));
 		}
 
 		/// <summary>

@@ -9,6 +9,7 @@ using Elteno.Dxp.Data.Access.Adapters;
 using Elteno.Dxp.Data.Access.Odbc;
 using Elteno.Dxp.Data.Access.Query;
 using Elteno.Dxp.Data.Formats.Sbdf;
+using Elteno.Dxp.Data.Formats.Stdf;
 
 namespace Elteno.Dxp.Data.Adapters.Odbc
 {
@@ -50,12 +51,12 @@ namespace Elteno.Dxp.Data.Adapters.Odbc
 
 			// This delegate runs inside the native query tracker, which receives the cancellation
 			// token. The query is transformed and formatted here, within the tracked execution.
-			QueryExecutor executor = executionDiagnostics =>
+			Access.QueryExecutor executor = executionDiagnostics =>
 			{
 				List<Type> valueTypes = new List<Type>();
 				// The metadata is taken from the query before it is transformed, so the table
 				// columns follow the query as the application built it.
-				SbdfTableMetadata metadata = TypeInformation.GetSbdfTableMetadata(query, valueTypes);
+				StdfTableMetadata metadata = TypeInformation.GetSbdfTableMetadata(query, valueTypes);
 
 				query = queryTransformer.Transform(query);
 				string queryString = queryFormatter.FormatQuery(query, schema);

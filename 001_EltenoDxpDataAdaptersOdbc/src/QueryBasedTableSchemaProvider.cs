@@ -9,7 +9,7 @@ using Elteno.Dxp.Data.Access;
 using Elteno.Dxp.Data.Access.Adapters;
 using Elteno.Dxp.Data.Access.Odbc;
 using Elteno.Dxp.Data.Access.Odbc.Info;
-using Elteno.Dxp.Data.Access.Odbc.Statement;
+using static Elteno.Dxp.Data.Access.Odbc.Statement;
 
 #nullable enable
 
@@ -98,15 +98,15 @@ namespace Elteno.Dxp.Data.Adapters.Odbc {
 								// Any other concise type under type 9 leaves internalType null,
 								// and the column is dropped below.
 								switch ((int)column.NumericAttributes[SqlDesc.ConciseType]) {
-									case (int)ConciseType.SQL_TYPE_DATE:
+									case (int)ConciseType.Date:
 										internalType = DataValueType.Date;
 										break;
 
-									case (int)ConciseType.SQL_TYPE_TIME:
+									case (int)ConciseType.Time:
 										internalType = DataValueType.Time;
 										break;
 
-									case (int)ConciseType.SQL_TYPE_TIMESTAMP:
+									case (int)ConciseType.TimeStamp:
 										internalType = DataValueType.DateTime;
 										break;
 								}

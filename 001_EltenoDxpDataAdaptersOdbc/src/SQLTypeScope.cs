@@ -11,6 +11,9 @@ using Elteno.Dxp.Data.Adapters.Internals.Properties;
 
 namespace Elteno.Dxp.Data.Adapters.Odbc
 {
+    using DataRow = System.Data.DataRow;
+    using DataTable = System.Data.DataTable;
+
     /// <summary>
     /// Encapsulates type choices available from the driver for a statement/command.
     /// This scope can be used by the client application to refine the decision of
@@ -337,6 +340,21 @@ namespace Elteno.Dxp.Data.Adapters.Odbc
             // wins.
             return Types.FirstOrDefault(t => expected.TypeName == DataValueTypeFromOdbcTypeCode((OdbcTypeCode)t.DataType)?.TypeName);
         }
+
+        /// <summary>
+        /// Looks up the smallest numeric type the driver reports, from TINYINT up to DOUBLE.
+        /// </summary>
+        /// <returns>the first reported type in that order, or null when the driver reports none</returns>
+        internal SqlTypeInfo MinimalNumeric()
+        {
+            return MinimalNumericOrder.Select(FromTypeCode).FirstOrDefault(type => type != null);
+        }
+
+        private static readonly OdbcTypeCode[] MinimalNumericOrder =
+        {
+            OdbcTypeCode.TinyInt, OdbcTypeCode.SmallInt, OdbcTypeCode.Integer, OdbcTypeCode.BigInt,
+            OdbcTypeCode.Decimal, OdbcTypeCode.Numeric, OdbcTypeCode.Real, OdbcTypeCode.Float, OdbcTypeCode.Double
+        };
 
         /// <summary>
         /// Converts a standard type to an external type, much like the SqlTypeInfo.DataType is an external type.

@@ -700,7 +700,7 @@ namespace Elteno.Dxp.Data.Adapters.Odbc
             /// </summary>
             private static string FormatCustomQuery(string query, SqlParameterCollection parameters)
             {
-                var formatter = new SqlQueryFormatterVisitor(SqlQueryFormatter.IdentifierEscapeCharacterType.DoubleQuote, SqlQueryFormatter.StringLiteralEscapeCharacterType.Apostrophe, SqlQueryFormatter.Formatting.Unformatted, SqlQueryFormatter.PreparedStatementMode.NoPreparedStatements, (new MutableDataSchema()).AsImmutable(), parameters);
+                var formatter = new SqlQueryFormatterVisitor(SqlQueryFormatter.IdentifierEscapeCharacterType.DoubleQuote, SqlQueryFormatter.StringLiteralEscapeCharacterType.SingleQuote, SqlQueryFormatter.Formatting.None, SqlQueryFormatter.PreparedStatementMode.None, (new MutableDataSchema()).AsImmutable(), parameters);
                 // The query is rejected if parsing fails or if any names are reported back. The
                 // caller then sees OdbcException rather than partial SQL.
                 if (!formatter.TryFormatCustomQuery(query, out IList<string> names, out IList<string> _) || names.Any())

@@ -16,7 +16,7 @@ namespace Elteno.Dxp.Data.Adapters.Odbc
         {
 			// Only numeric types get arithmetic operators here; text and other types are not
 			// registered for them.
-			registrar.Section(DataAdapterMethodSections.Operators, DataAdapterMethodCategory.Standard)
+			registrar.Section(DataAdapterMethodSections.Operators, DataAdapterMethodCategory.Column)
 				.ArithmeticOperators(DataValueType.NumericTypes);
 		}
     }

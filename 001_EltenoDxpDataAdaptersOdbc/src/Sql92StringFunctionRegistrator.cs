@@ -32,7 +32,7 @@ namespace Elteno.Dxp.Data.Adapters.Odbc
 			// call syntax.
 			RegisterMethods(functions, registrar.Section(
                 DataAdapterMethodSections.TextFunctions, 
-                DataAdapterMethodCategory.Standard,
+                DataAdapterMethodCategory.Column,
                 FunctionCallFormatter.Sql92));	
 		}
 

@@ -31,7 +31,7 @@ namespace Elteno.Dxp.Data.Adapters.Odbc
 			// syntax.
 			RegisterMethods(valueExpressions, registrar.Section(
                 DataAdapterMethodSections.ConversionFunctions, 
-                DataAdapterMethodCategory.Standard,
+                DataAdapterMethodCategory.Column,
                 FunctionCallFormatter.Sql92));
 		}
 

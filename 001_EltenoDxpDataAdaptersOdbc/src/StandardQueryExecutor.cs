@@ -15,6 +15,8 @@ using Elteno.Dxp.Data.Access.Query;
 using Elteno.Dxp.Data.Adapters.Internals.Common;
 using Elteno.Dxp.Data.Adapters.Odbc.Properties;
 using Elteno.Dxp.Data.Formats.Sbdf;
+using Elteno.Dxp.Data.Formats.Stdf;
+using OdbcException = System.Data.Odbc.OdbcException;
 
 namespace Elteno.Dxp.Data.Adapters.Odbc
 {
@@ -256,7 +258,7 @@ namespace Elteno.Dxp.Data.Adapters.Odbc
                     var odbcTypes = new List<Type>();
                     // GetSbdfTableMetadata fills odbcTypes, which is then indexed by reader column
                     // position. The result set must have the same column count and order.
-                    SbdfTableMetadata tableMetadata = TypeInformation.GetSbdfTableMetadata(originalQuery, odbcTypes);
+                    StdfTableMetadata tableMetadata = TypeInformation.GetSbdfTableMetadata(originalQuery, odbcTypes);
                     using (var cn = new OdbcConnection(connectionProvider.GetConnectionString()))
                     {
                         cn.Open();
@@ -317,7 +319,7 @@ namespace Elteno.Dxp.Data.Adapters.Odbc
                                             // instead of calling the column's writer.
                                             if (odbcValue is DBNull)
                                             {
-                                                writer.AddValue(SbdfValueType.Int.InvalidValue);
+                                                writer.AddValue(StdfValueType.Int.InvalidValue);
                                             }
                                             else
                                             {

@@ -23,10 +23,10 @@ namespace Elteno.Dxp.Data.Adapters.Odbc
 
             int occupiedLength = 0;
             var extractionCode = driverManager.GetStringData(statementHandle,
-                index, (short)CTypes.Char, buffer, buffer.Capacity, ref occupiedLength);
+                index, (short)SqlCType.Char, buffer, buffer.Capacity, ref occupiedLength);
 
             // An error code throws here, before the buffer contents are used.
-            ExceptionHelper.ThrowIfError(extractionCode, driverManager, HandleType.Stm, statementHandle);
+            ExceptionHelper.ThrowIfError(extractionCode, driverManager, HandleType.Statement, statementHandle);
 
             // The whole buffer is read back, so the result is whatever the driver wrote during
             // this call.

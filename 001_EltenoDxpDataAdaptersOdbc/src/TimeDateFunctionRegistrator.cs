@@ -36,7 +36,7 @@ namespace Elteno.Dxp.Data.Adapters.Odbc
                 this.timeDateFunctions,
                 registrar.Section(
                     DataAdapterMethodSections.DateAndTimeFunctions,
-                    DataAdapterMethodCategory.DateAndTimeFunctions,
+                    DataAdapterMethodCategory.Column,
                     this.formatter));
         }
 

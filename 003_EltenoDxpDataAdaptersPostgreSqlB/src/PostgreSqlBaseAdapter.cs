@@ -335,6 +335,7 @@ namespace Elteno.Dxp.Data.Adapters.PostgreSqlBase
                     return "prefer";
 
                 case SslMode.Require:
+                case SslMode.RequireOrThrow:
                     return "require";
 
                 case SslMode.VerifyCA:

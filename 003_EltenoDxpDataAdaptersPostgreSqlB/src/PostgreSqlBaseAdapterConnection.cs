@@ -18,6 +18,7 @@ namespace Elteno.Dxp.Data.Adapters.PostgreSqlBase
     using Elteno.Dxp.Data.Adapters.Internals;
     using Elteno.Dxp.Data.Adapters.Internals.Common;
     using Elteno.Dxp.Data.Formats.Sbdf;
+    using Elteno.Dxp.Data.Formats.Stdf;
 
     /// <summary>
     /// Represents a connection to a PostgreSQL based database.
@@ -138,7 +139,7 @@ namespace Elteno.Dxp.Data.Adapters.PostgreSqlBase
             // column i, and QueryExecution relies on that index alignment with the reader's
             // columns.
             var columnRuntimeTypes = new List<Type>();
-            SbdfTableMetadata tableMetadata = TypeInformation.GetSbdfTableMetadata(query, columnRuntimeTypes);
+            StdfTableMetadata tableMetadata = TypeInformation.GetSbdfTableMetadata(query, columnRuntimeTypes);
 
             SqlQuery transformedQuery = this.Transform(query);
 
@@ -306,7 +307,7 @@ namespace Elteno.Dxp.Data.Adapters.PostgreSqlBase
         /// Get called in the method.
         /// </summary>
         protected virtual DataAdapterMethodError QueryExecution(string queryString, Dictionary<string, SqlConstantValue> parameters,
-                                                                List<Type> columnRuntimeTypes, SbdfTableMetadata tableMetadata,
+                                                                List<Type> columnRuntimeTypes, StdfTableMetadata tableMetadata,
                                                                 QueryResultWriter resultWriter, NativeQueryExecutionDiagnostics executionDiagnostics,
                                                                 CancellationToken cancellationToken)
         {
@@ -359,7 +360,7 @@ namespace Elteno.Dxp.Data.Adapters.PostgreSqlBase
                                     // receive DBNull.
                                     if (value is DBNull)
                                     {
-                                        writer.AddValue(SbdfValueType.Int.InvalidValue);
+                                        writer.AddValue(StdfValueType.Int.InvalidValue);
                                     }
                                     else
                                     {
@@ -513,7 +514,7 @@ namespace Elteno.Dxp.Data.Adapters.PostgreSqlBase
                         // We should always add parameters to custom definition columns.
                         tableSchema.Attributes["SupportsRelations"] = bool.FalseString;
                         tableSchema.Attributes["SupportsCustomDefinition"] = bool.TrueString;
-                        tableSchema.AllowedImportModes = AllowedImportModes.ImportOnly;
+                        tableSchema.AllowedImportModes = AllowedImportModes.Import;
 
                         // Each procedure reads its parameters over its own connection. The first
                         // unsupported parameter type ends the whole schema request with that
@@ -1220,7 +1221,7 @@ namespace Elteno.Dxp.Data.Adapters.PostgreSqlBase
         {
             // Standard string-literal escaping is used, and only to inline custom-query parameter
             // values as literals.
-            return new PostgreSqlBaseQueryFormatter(null, null, SqlQueryFormatter.StringLiteralEscapeCharacterType.Standard);
+            return new PostgreSqlBaseQueryFormatter(null, null, SqlQueryFormatter.StringLiteralEscapeCharacterType.SingleQuote);
         }
 
         /// <summary>
@@ -1403,8 +1404,8 @@ namespace Elteno.Dxp.Data.Adapters.PostgreSqlBase
 
         private SqlQuery Transform(SqlQuery query)
         {
-            // Rewrite source SQL
-            AdapterSpecificTransformations.Types appliedTransformationType = AdapterSpecificTransformations.TryTransform(query, AdapterSpecificTransformations.Types.LimitTransformation, out SqlQuery transformedQuery);
+            // Rewrite source SQL (the LIMIT itself is written by PostgreSqlBaseQueryFormatter)
+            AdapterSpecificTransformations.Types appliedTransformationType = AdapterSpecificTransformations.TryTransform(query, AdapterSpecificTransformations.Types.None, out SqlQuery transformedQuery);
             // A non-zero result names the transformation that could not be applied, and no further
             // transformation runs.
             if (appliedTransformationType != 0)

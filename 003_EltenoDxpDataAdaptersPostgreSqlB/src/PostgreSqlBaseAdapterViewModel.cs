@@ -2,9 +2,7 @@ using System.Resources;
 using Elteno.Dxp.Data.Access;
 using Elteno.Dxp.Data.Access.Adapters;
 using Elteno.Dxp.Data.Access.Query;
-using Elteno.Dxp.Data.Access.ViewModel;
 using Elteno.Dxp.Data.Adapters.Internals.Common;
-using Elteno.Dxp.Data.Adapters.Internals.Common.Builder;
 
 namespace Elteno.Dxp.Data.Adapters.PostgreSqlBase
 {

@@ -50,22 +50,22 @@ namespace Elteno.Dxp.Data.Adapters.PostgreSqlBase
 			var section = methodRegistrar.Section(DataAdapterMethodSections.StatisticalFunctions, DataAdapterMethodCategory.Aggregation);
 			this.RegisterStatisticalFunctions(section);
 
-			section = methodRegistrar.Section(DataAdapterMethodSections.MathFunctions, DataAdapterMethodCategory.ScalarComputation);
+			section = methodRegistrar.Section(DataAdapterMethodSections.MathFunctions, DataAdapterMethodCategory.Column);
 			this.RegisterMathFunctions(section);
 
-			section = methodRegistrar.Section(DataAdapterMethodSections.ConversionFunctions, DataAdapterMethodCategory.ScalarComputation);
+			section = methodRegistrar.Section(DataAdapterMethodSections.ConversionFunctions, DataAdapterMethodCategory.Column);
 			this.RegisterConversionFunctions(section);
 
-			section = methodRegistrar.Section(DataAdapterMethodSections.BinningFunctions, DataAdapterMethodCategory.ScalarComputation);
+			section = methodRegistrar.Section(DataAdapterMethodSections.BinningFunctions, DataAdapterMethodCategory.Column);
 			this.RegisterBinningFunctions(section);
 
-			section = methodRegistrar.Section(DataAdapterMethodSections.TextFunctions, DataAdapterMethodCategory.ScalarComputation);
+			section = methodRegistrar.Section(DataAdapterMethodSections.TextFunctions, DataAdapterMethodCategory.Column);
 			this.RegisterTextFunctions(section);
 
-			section = methodRegistrar.Section(DataAdapterMethodSections.DateAndTimeFunctions, DataAdapterMethodCategory.ScalarComputation);
+			section = methodRegistrar.Section(DataAdapterMethodSections.DateAndTimeFunctions, DataAdapterMethodCategory.Column);
 			this.RegisterDateAndTimeFunctions(section);
 
-			section = methodRegistrar.Section(DataAdapterMethodSections.Operators, DataAdapterMethodCategory.ScalarComputation);
+			section = methodRegistrar.Section(DataAdapterMethodSections.Operators, DataAdapterMethodCategory.Column);
 			this.RegisterOperators(section);
 		}
 
@@ -75,7 +75,7 @@ namespace Elteno.Dxp.Data.Adapters.PostgreSqlBase
 		{
 			// Result types widen with the input: an Int sum gives Long, a Long sum gives Decimal,
 			// and Float or Double sums give Double. Decimal stays Decimal.
-			section.Method("Sum", resourceDescription: Strings.FormatInvariant(this.Adapter.ResourceFunctionDescription, "Sum"), isAggregatingMethod: true)
+			section.Method("Sum", null, Strings.FormatInvariant(this.Adapter.ResourceFunctionDescription, "Sum"))
 					.UnaryOverload(DataValueType.Long, DataValueType.Int)
 					.UnaryOverload(DataValueType.Decimal, DataValueType.Long)
 					.UnaryOverloads(DataValueType.Double, DataValueType.Double, DataValueType.Float)
@@ -83,30 +83,30 @@ namespace Elteno.Dxp.Data.Adapters.PostgreSqlBase
 
 			// Integer averages return Decimal, so averaging the Int values 1 and 2 yields 1.5
 			// rather than a truncated 1.
-			section.Method("Avg", resourceDescription: Strings.FormatInvariant(this.Adapter.ResourceFunctionDescription, "Avg"), isAggregatingMethod: true)
+			section.Method("Avg", null, Strings.FormatInvariant(this.Adapter.ResourceFunctionDescription, "Avg"))
 					.UnaryOverloads(DataValueType.Decimal, DataValueType.Long, DataValueType.Int)
 					.UnaryOverloads(DataValueType.Double, DataValueType.Double, DataValueType.Float)
 					.UnaryFunction(DataValueType.Decimal);
 
-			section.Method("Min", resourceDescription: Strings.FormatInvariant(this.Adapter.ResourceFunctionDescription, "Min"), isAggregatingMethod: true)
+			section.Method("Min", null, Strings.FormatInvariant(this.Adapter.ResourceFunctionDescription, "Min"))
 					.UnaryFunctions(AllTypesExceptBinary);
 
-			section.Method("Max", resourceDescription: Strings.FormatInvariant(this.Adapter.ResourceFunctionDescription, "Max"), isAggregatingMethod: true)
+			section.Method("Max", null, Strings.FormatInvariant(this.Adapter.ResourceFunctionDescription, "Max"))
 					.UnaryFunctions(AllTypesExceptBinary);
 
-			section.Method("First", resourceDescription: Strings.FormatInvariant(this.Adapter.ResourceFunctionDescription, "First"), isAggregatingMethod: true)
+			section.Method("First", null, Strings.FormatInvariant(this.Adapter.ResourceFunctionDescription, "First"))
 					.UnaryFunctions(AllTypesExceptBinary);
 
-			section.Method("Last", resourceDescription: Strings.FormatInvariant(this.Adapter.ResourceFunctionDescription, "Last"), isAggregatingMethod: true)
+			section.Method("Last", null, Strings.FormatInvariant(this.Adapter.ResourceFunctionDescription, "Last"))
 					.UnaryFunctions(AllTypesExceptBinary);
 
 			// Count takes a value of any type, including Binary, and also has an argument-free
 			// overload; both return Long.
-			section.Method("Count", resourceDescription: Strings.FormatInvariant(this.Adapter.ResourceFunctionDescription, "Count"), isAggregatingMethod: true)
+			section.Method("Count", null, Strings.FormatInvariant(this.Adapter.ResourceFunctionDescription, "Count"))
 					.UnaryOverloads(DataValueType.Long, DataValueType.AllTypes)
 					.Overload(DataValueType.Long);
 
-			section.Method("UniqueCount", resourceDescription: Strings.FormatInvariant(this.Adapter.ResourceFunctionDescription, "UniqueCount"), isAggregatingMethod: true)
+			section.Method("UniqueCount", null, Strings.FormatInvariant(this.Adapter.ResourceFunctionDescription, "UniqueCount"))
 					.UnaryOverloads(DataValueType.Long, DataValueType.AllTypes);
 		}
 
@@ -115,45 +115,45 @@ namespace Elteno.Dxp.Data.Adapters.PostgreSqlBase
 		protected virtual void RegisterMathFunctions(DataAdapterMethodRegistrar.SectionRegistrar section)
 		{
 			// Trigonometric and angle functions accept any numeric input and always return Double.
-			section.Method("Degrees", resourceDescription: Strings.FormatInvariant(this.Adapter.ResourceFunctionDescription, "Degrees"))
+			section.Method("Degrees", null, Strings.FormatInvariant(this.Adapter.ResourceFunctionDescription, "Degrees"))
 				.UnaryOverloads(DataValueType.Double, DataValueType.NumericTypes);
 
-			section.Method("Abs", resourceDescription: Strings.FormatInvariant(this.Adapter.ResourceFunctionDescription, "Abs"))
+			section.Method("Abs", null, Strings.FormatInvariant(this.Adapter.ResourceFunctionDescription, "Abs"))
 				.UnaryFunctions(DataValueType.NumericTypes);
 
 			// Mod has overloads only where both operands and the result share the same Int, Long
 			// or Decimal type, so mixed or floating-point operands get no match.
-			section.Method("Mod", resourceDescription: Strings.FormatInvariant(this.Adapter.ResourceFunctionDescription, "Mod"))
+			section.Method("Mod", null, Strings.FormatInvariant(this.Adapter.ResourceFunctionDescription, "Mod"))
 				.BinaryOverload(DataValueType.Int, DataValueType.Int, DataValueType.Int)
 				.BinaryOverload(DataValueType.Long, DataValueType.Long, DataValueType.Long)
 				.BinaryOverload(DataValueType.Decimal, DataValueType.Decimal, DataValueType.Decimal);
 
 			// Pi and Random take no arguments.
-			section.Method("Pi", resourceDescription: Strings.FormatInvariant(this.Adapter.ResourceFunctionDescription, "Pi"))
+			section.Method("Pi", null, Strings.FormatInvariant(this.Adapter.ResourceFunctionDescription, "Pi"))
 				.Overload(DataValueType.Double);
 
-			section.Method("Radians", resourceDescription: Strings.FormatInvariant(this.Adapter.ResourceFunctionDescription, "Radians"))
+			section.Method("Radians", null, Strings.FormatInvariant(this.Adapter.ResourceFunctionDescription, "Radians"))
 				.UnaryOverloads(DataValueType.Double, DataValueType.NumericTypes);
 
-			section.Method("Random", resourceDescription: Strings.FormatInvariant(this.Adapter.ResourceFunctionDescription, "Random"))
+			section.Method("Random", null, Strings.FormatInvariant(this.Adapter.ResourceFunctionDescription, "Random"))
 				.Overload(DataValueType.Double);
 
-			section.Method("ACos", resourceDescription: Strings.FormatInvariant(this.Adapter.ResourceFunctionDescription, "ACos"))
+			section.Method("ACos", null, Strings.FormatInvariant(this.Adapter.ResourceFunctionDescription, "ACos"))
 				.UnaryOverloads(DataValueType.Double, DataValueType.NumericTypes);
 
-			section.Method("ASin", resourceDescription: Strings.FormatInvariant(this.Adapter.ResourceFunctionDescription, "ASin"))
+			section.Method("ASin", null, Strings.FormatInvariant(this.Adapter.ResourceFunctionDescription, "ASin"))
 				.UnaryOverloads(DataValueType.Double, DataValueType.NumericTypes);
 
-			section.Method("Cos", resourceDescription: Strings.FormatInvariant(this.Adapter.ResourceFunctionDescription, "Cos"))
+			section.Method("Cos", null, Strings.FormatInvariant(this.Adapter.ResourceFunctionDescription, "Cos"))
 				.UnaryOverloads(DataValueType.Double, DataValueType.NumericTypes);
 
-			section.Method("Cot", resourceDescription: Strings.FormatInvariant(this.Adapter.ResourceFunctionDescription, "Cot"))
+			section.Method("Cot", null, Strings.FormatInvariant(this.Adapter.ResourceFunctionDescription, "Cot"))
 				.UnaryOverloads(DataValueType.Double, DataValueType.NumericTypes);
 
-			section.Method("Sin", resourceDescription: Strings.FormatInvariant(this.Adapter.ResourceFunctionDescription, "Sin"))
+			section.Method("Sin", null, Strings.FormatInvariant(this.Adapter.ResourceFunctionDescription, "Sin"))
 				.UnaryOverloads(DataValueType.Double, DataValueType.NumericTypes);
 
-			section.Method("Tan", resourceDescription: Strings.FormatInvariant(this.Adapter.ResourceFunctionDescription, "Tan"))
+			section.Method("Tan", null, Strings.FormatInvariant(this.Adapter.ResourceFunctionDescription, "Tan"))
 				.UnaryOverloads(DataValueType.Double, DataValueType.NumericTypes);
 		}
 
@@ -162,7 +162,7 @@ namespace Elteno.Dxp.Data.Adapters.PostgreSqlBase
 		protected virtual void RegisterConversionFunctions(DataAdapterMethodRegistrar.SectionRegistrar section)
 		{
 			// SN uses its own description resource and a two-argument form for every value type.
-			section.Method("SN", resourceDescription: Strings.FormatInvariant(this.Adapter.ResourceSNFunctionDescription, "SN"))
+			section.Method("SN", null, Strings.FormatInvariant(this.Adapter.ResourceSNFunctionDescription, "SN"))
 				.BinaryFunctions(DataValueType.AllTypes);
 		}
 
@@ -181,51 +181,51 @@ namespace Elteno.Dxp.Data.Adapters.PostgreSqlBase
 			// RegisterOperators.
 			PostgreSqlMethods.Concat.RegisterMethod(section, this.Adapter.ResourceFunctionDescription);
 
-			section.Method("Initcap", resourceDescription: Strings.FormatInvariant(this.Adapter.ResourceFunctionDescription, "Initcap"))
+			section.Method("Initcap", null, Strings.FormatInvariant(this.Adapter.ResourceFunctionDescription, "Initcap"))
 				.UnaryFunction(DataValueType.String);
 
-			section.Method("Length", resourceDescription: Strings.FormatInvariant(this.Adapter.ResourceFunctionDescription, "Length"))
+			section.Method("Length", null, Strings.FormatInvariant(this.Adapter.ResourceFunctionDescription, "Length"))
 				.UnaryOverload(DataValueType.Int, DataValueType.String);
 
-			section.Method("Lower", resourceDescription: Strings.FormatInvariant(this.Adapter.ResourceFunctionDescription, "Lower"))
+			section.Method("Lower", null, Strings.FormatInvariant(this.Adapter.ResourceFunctionDescription, "Lower"))
 				.UnaryFunction(DataValueType.String);
 
 			// The pad functions take a text and a length, with an optional fill text as the third
 			// argument.
-			section.Method("Lpad", resourceDescription: Strings.FormatInvariant(this.Adapter.ResourceFunctionDescription, "Lpad"))
+			section.Method("Lpad", null, Strings.FormatInvariant(this.Adapter.ResourceFunctionDescription, "Lpad"))
 				.BinaryOverload(DataValueType.String, DataValueType.String, DataValueType.Int)
 				.Overload(DataValueType.String, DataValueType.String, DataValueType.Int, DataValueType.String);
 
 			// The trim functions accept an optional second text argument.
-			section.Method("LTrim", resourceDescription: Strings.FormatInvariant(this.Adapter.ResourceFunctionDescription, "LTrim"))
+			section.Method("LTrim", null, Strings.FormatInvariant(this.Adapter.ResourceFunctionDescription, "LTrim"))
 				.UnaryFunction(DataValueType.String)
 				.BinaryFunction(DataValueType.String);
 
-			section.Method("Md5", resourceDescription: Strings.FormatInvariant(this.Adapter.ResourceFunctionDescription, "Md5"))
+			section.Method("Md5", null, Strings.FormatInvariant(this.Adapter.ResourceFunctionDescription, "Md5"))
 				.UnaryFunction(DataValueType.String);
 
-			section.Method("Rtrim", resourceDescription: Strings.FormatInvariant(this.Adapter.ResourceFunctionDescription, "Rtrim"))
+			section.Method("Rtrim", null, Strings.FormatInvariant(this.Adapter.ResourceFunctionDescription, "Rtrim"))
 				.UnaryFunction(DataValueType.String)
 				.BinaryFunction(DataValueType.String);
 
-			section.Method("Rpad", resourceDescription: Strings.FormatInvariant(this.Adapter.ResourceFunctionDescription, "Rpad"))
+			section.Method("Rpad", null, Strings.FormatInvariant(this.Adapter.ResourceFunctionDescription, "Rpad"))
 				.BinaryOverload(DataValueType.String, DataValueType.String, DataValueType.Int)
 				.Overload(DataValueType.String, DataValueType.String, DataValueType.Int, DataValueType.String);
 
-			section.Method("Repeat", resourceDescription: Strings.FormatInvariant(this.Adapter.ResourceFunctionDescription, "Repeat"))
+			section.Method("Repeat", null, Strings.FormatInvariant(this.Adapter.ResourceFunctionDescription, "Repeat"))
 				.Overload(DataValueType.String, DataValueType.String, DataValueType.Int);
 
-			section.Method("Replace", resourceDescription: Strings.FormatInvariant(this.Adapter.ResourceFunctionDescription, "Replace"))
+			section.Method("Replace", null, Strings.FormatInvariant(this.Adapter.ResourceFunctionDescription, "Replace"))
 				.Overload(DataValueType.String, DataValueType.String, DataValueType.String, DataValueType.String);
 
-			section.Method("Strpos", resourceDescription: Strings.FormatInvariant(this.Adapter.ResourceFunctionDescription, "Strpos"))
+			section.Method("Strpos", null, Strings.FormatInvariant(this.Adapter.ResourceFunctionDescription, "Strpos"))
 				.BinaryOverload(DataValueType.Int, DataValueType.String, DataValueType.String);
 
-			section.Method("Trim", resourceDescription: Strings.FormatInvariant(this.Adapter.ResourceFunctionDescription, "Trim"))
+			section.Method("Trim", null, Strings.FormatInvariant(this.Adapter.ResourceFunctionDescription, "Trim"))
 				.UnaryFunction(DataValueType.String)
 				.BinaryFunction(DataValueType.String);
 
-			section.Method("Upper", resourceDescription: Strings.FormatInvariant(this.Adapter.ResourceFunctionDescription, "Upper"))
+			section.Method("Upper", null, Strings.FormatInvariant(this.Adapter.ResourceFunctionDescription, "Upper"))
 				.UnaryFunction(DataValueType.String);
 		}
 
@@ -234,40 +234,40 @@ namespace Elteno.Dxp.Data.Adapters.PostgreSqlBase
 		protected virtual void RegisterDateAndTimeFunctions(DataAdapterMethodRegistrar.SectionRegistrar section)
 		{
 			// Date and time parts all take any time type and return Int.
-			section.Method("Year", resourceDescription: Strings.FormatInvariant(this.Adapter.ResourceTimeFunctionDescription, "Year"))
+			section.Method("Year", null, Strings.FormatInvariant(this.Adapter.ResourceTimeFunctionDescription, "Year"))
 				.UnaryOverloads(DataValueType.Int, DataValueType.TimeTypes);
 
-			section.Method("Quarter", resourceDescription: Strings.FormatInvariant(this.Adapter.ResourceTimeFunctionDescription, "Quarter"))
+			section.Method("Quarter", null, Strings.FormatInvariant(this.Adapter.ResourceTimeFunctionDescription, "Quarter"))
 				.UnaryOverloads(DataValueType.Int, DataValueType.TimeTypes);
 
-			section.Method("Month", resourceDescription: Strings.FormatInvariant(this.Adapter.ResourceTimeFunctionDescription, "Month"))
+			section.Method("Month", null, Strings.FormatInvariant(this.Adapter.ResourceTimeFunctionDescription, "Month"))
 				.UnaryOverloads(DataValueType.Int, DataValueType.TimeTypes);
 
-			section.Method("Week", resourceDescription: Strings.FormatInvariant(this.Adapter.ResourceTimeFunctionDescription, "Week"))
+			section.Method("Week", null, Strings.FormatInvariant(this.Adapter.ResourceTimeFunctionDescription, "Week"))
 				.UnaryOverloads(DataValueType.Int, DataValueType.TimeTypes);
 
-			section.Method("Day", resourceDescription: Strings.FormatInvariant(this.Adapter.ResourceTimeFunctionDescription, "Day"))
+			section.Method("Day", null, Strings.FormatInvariant(this.Adapter.ResourceTimeFunctionDescription, "Day"))
 				.UnaryOverloads(DataValueType.Int, DataValueType.TimeTypes);
 
-			section.Method("DayOfMonth", resourceDescription: Strings.FormatInvariant(this.Adapter.ResourceTimeFunctionDescription, "DayOfMonth"))
+			section.Method("DayOfMonth", null, Strings.FormatInvariant(this.Adapter.ResourceTimeFunctionDescription, "DayOfMonth"))
 				.UnaryOverloads(DataValueType.Int, DataValueType.TimeTypes);
 
-			section.Method("DayOfYear", resourceDescription: Strings.FormatInvariant(this.Adapter.ResourceTimeFunctionDescription, "DayOfYear"))
+			section.Method("DayOfYear", null, Strings.FormatInvariant(this.Adapter.ResourceTimeFunctionDescription, "DayOfYear"))
 				.UnaryOverloads(DataValueType.Int, DataValueType.TimeTypes);
 
-			section.Method("DayOfWeek", resourceDescription: Strings.FormatInvariant(this.Adapter.ResourceTimeFunctionDescription, "DayOfWeek"))
+			section.Method("DayOfWeek", null, Strings.FormatInvariant(this.Adapter.ResourceTimeFunctionDescription, "DayOfWeek"))
 				.UnaryOverloads(DataValueType.Int, DataValueType.TimeTypes);
 
-			section.Method("Hour", resourceDescription: Strings.FormatInvariant(this.Adapter.ResourceTimeFunctionDescription, "Hour"))
+			section.Method("Hour", null, Strings.FormatInvariant(this.Adapter.ResourceTimeFunctionDescription, "Hour"))
 				.UnaryOverloads(DataValueType.Int, DataValueType.TimeTypes);
 
-			section.Method("Minute", resourceDescription: Strings.FormatInvariant(this.Adapter.ResourceTimeFunctionDescription, "Minute"))
+			section.Method("Minute", null, Strings.FormatInvariant(this.Adapter.ResourceTimeFunctionDescription, "Minute"))
 				.UnaryOverloads(DataValueType.Int, DataValueType.TimeTypes);
 
-			section.Method("Second", resourceDescription: Strings.FormatInvariant(this.Adapter.ResourceTimeFunctionDescription, "Second"))
+			section.Method("Second", null, Strings.FormatInvariant(this.Adapter.ResourceTimeFunctionDescription, "Second"))
 				.UnaryOverloads(DataValueType.Int, DataValueType.TimeTypes);
 
-			section.Method("Millisecond", resourceDescription: Strings.FormatInvariant(this.Adapter.ResourceTimeFunctionDescription, "Millisecond"))
+			section.Method("Millisecond", null, Strings.FormatInvariant(this.Adapter.ResourceTimeFunctionDescription, "Millisecond"))
 				.UnaryOverloads(DataValueType.Int, DataValueType.TimeTypes);
 		}
 
@@ -279,7 +279,7 @@ namespace Elteno.Dxp.Data.Adapters.PostgreSqlBase
 			// to Int, Long and Decimal.
 			section.ArithmeticOperators(DataValueType.NumericTypes, Strings.FormatInvariant(this.Adapter.ResourceOperatorDescription));
 
-			section.Method("%", resourceDescription: this.Adapter.ResourceOperatorDescription)
+			section.Method("%", null, this.Adapter.ResourceOperatorDescription)
 				.BinaryFunctions(DataValueType.Int, DataValueType.Long, DataValueType.Decimal);
 
 			PostgreSqlMethods.Concat.RegisterOperator(section);

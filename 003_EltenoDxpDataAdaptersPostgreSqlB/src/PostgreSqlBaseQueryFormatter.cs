@@ -19,7 +19,7 @@ namespace Elteno.Dxp.Data.Adapters.PostgreSqlBase
         /// </summary>
         private bool isJustProcedure;
         public PostgreSqlBaseQueryFormatter(DataSchema schema, SqlParameterCollection parameters, SqlQueryFormatter.StringLiteralEscapeCharacterType stringLiteralEscapeCharacter = default(SqlQueryFormatter.StringLiteralEscapeCharacterType))
-                        : base(SqlQueryFormatter.IdentifierEscapeCharacterType.DoubleQuotedString, stringLiteralEscapeCharacter, SqlQueryFormatter.Formatting.OneLine, SqlQueryFormatter.PreparedStatementMode.ValuesAsParameters, schema, parameters)
+                        : base(SqlQueryFormatter.IdentifierEscapeCharacterType.DoubleQuote, stringLiteralEscapeCharacter, SqlQueryFormatter.Formatting.None, SqlQueryFormatter.PreparedStatementMode.PositionalWithQuestionMark, schema, parameters)
         {
         }
 
@@ -36,7 +36,7 @@ namespace Elteno.Dxp.Data.Adapters.PostgreSqlBase
             {
                 // The switch happens before any text is produced, so every value in this query is
                 // written inline.
-                SetPreparedStatementMode(SqlQueryFormatter.PreparedStatementMode.ValuesInLine);
+                SetPreparedStatementMode(SqlQueryFormatter.PreparedStatementMode.None);
             }
 
             // if the where part is a procedure with parameters, dont use parameters but inline them
@@ -109,7 +109,7 @@ namespace Elteno.Dxp.Data.Adapters.PostgreSqlBase
                     // A custom query is embedded as a subquery with its values inline, and the
                     // previous mode is restored afterwards so the rest of the statement keeps its
                     // own mode.
-                    SqlQueryFormatter.PreparedStatementMode psm = SetPreparedStatementMode(SqlQueryFormatter.PreparedStatementMode.ValuesInLine);
+                    SqlQueryFormatter.PreparedStatementMode psm = SetPreparedStatementMode(SqlQueryFormatter.PreparedStatementMode.None);
                     Append("(");
                     FormatCustomQuery(tableSchema.CustomQuery);
                     Append(")");
@@ -329,7 +329,7 @@ namespace Elteno.Dxp.Data.Adapters.PostgreSqlBase
         public string FormatValue(SqlConstantValue value)
         {
             // Always gives the inline literal text, then puts the caller's mode back.
-            SqlQueryFormatter.PreparedStatementMode psm = SetPreparedStatementMode(SqlQueryFormatter.PreparedStatementMode.ValuesInLine);
+            SqlQueryFormatter.PreparedStatementMode psm = SetPreparedStatementMode(SqlQueryFormatter.PreparedStatementMode.None);
             string result = Format(value);
             SetPreparedStatementMode(psm);
             return result;

@@ -1,5 +1,6 @@
 using System.Linq;
 using System.Xml;
+using Elteno.Dxp.Data.Access;
 using Elteno.Dxp.Data.Access.Adapters;
 using Elteno.Dxp.Data.Adapters.Internals.Common;
 using Elteno.Dxp.Xml;

@@ -21,6 +21,7 @@ using Elteno.Dxp.Data.Adapters.Internals.TreeData.Schema;
 using Elteno.Dxp.Data.Adapters.Internals.TreeData.Utils;
 using Elteno.Dxp.Data.Adapters.LiveApps.DataClasses.LiveAppsAPI;
 using Elteno.Dxp.Data.Formats.Sbdf;
+using Elteno.Dxp.Data.Formats.Stdf;
 using LiveAppsResources = Elteno.Dxp.Data.Adapters.LiveApps.Properties.Resources;
 using LiveAppsSettings = Elteno.Dxp.Data.Adapters.LiveApps.Properties.Settings;
 
@@ -161,7 +162,7 @@ namespace Elteno.Dxp.Data.Adapters.LiveApps
         {
             Logger.DebugFormat("Checking if users has access to TIBCO Cloud account '{0}'.", accountName);
 
-            var credentials = new LiveAppsCredentialsWrapper(password).ToJson();
+            var credentials = new LiveAppsCredentialsWrapper(password, null).ToJson();
             (LiveAppsAccountsInfo? authToken, DataAdapterMethodError? Error) acc = GetAccounts(
                 new AdapterCredentialsValue(username, credentials), region);
             LiveAppsAccountsInfo? accounts = acc.authToken;
@@ -410,12 +411,12 @@ namespace Elteno.Dxp.Data.Adapters.LiveApps
             }
         }
 
-        private static SbdfTableMetadata GetSbdfTableMetadata(SqlQuery query, QueryInfo queryInfo,
+        private static StdfTableMetadata GetSbdfTableMetadata(SqlQuery query, QueryInfo queryInfo,
             IList<(string name, Type colType)> types,
             Dictionary<string, (string fullyQualifiedTableName, string fullyQualifiedTableNameOnDisplayGroup)> fullyQualifiedTableNames)
         {
             Logger.Debug("Building SBDF table metadata.");
-            SbdfTableMetadataBuilder tableMetadataBuilder = new();
+            StdfTableMetadataBuilder tableMetadataBuilder = new();
             foreach (SqlColumnReference column in query.SelectClause.Columns)
             {
                 DataValueType valueType = column.Expression.ExpectedType;
@@ -425,7 +426,7 @@ namespace Elteno.Dxp.Data.Adapters.LiveApps
                     valueType = DataValueType.Bool;
                 }
 
-                SbdfColumnMetadata colMeta = new(columnName, DataValueTypeConverter.ToSbdfValueType(valueType));
+                StdfColumnMetadata colMeta = new(columnName, DataValueTypeConverter.ToSbdfValueType(valueType));
                 tableMetadataBuilder.AddColumn(colMeta);
 
                 string queryTableName = ((SqlColumnName)column.Expression).TableName;
@@ -556,7 +557,7 @@ namespace Elteno.Dxp.Data.Adapters.LiveApps
                     queryInfo.JoinTableNames.ToArray());
 
                 List<(string name, Type colType)> types = new();
-                SbdfTableMetadata tableMetadata = GetSbdfTableMetadata(query, queryInfo, types, fullyQualifiedTableNames);
+                StdfTableMetadata tableMetadata = GetSbdfTableMetadata(query, queryInfo, types, fullyQualifiedTableNames);
 
                 var writer = resultWriter.AcquireSbdfTableWriter(tableMetadata);
 
@@ -585,7 +586,7 @@ namespace Elteno.Dxp.Data.Adapters.LiveApps
                         }
                         else
                         {
-                            writer.AddValue(SbdfValueType.Int.InvalidValue);
+                            writer.AddValue(StdfValueType.Int.InvalidValue);
                         }
                     }
 

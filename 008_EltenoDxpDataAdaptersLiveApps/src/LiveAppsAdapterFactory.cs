@@ -52,7 +52,7 @@ namespace Elteno.Dxp.Data.Adapters.LiveApps
         /// Availability of the drivers. As Json and Rest calls are native Elteno functions, no external
         /// drivers are required for the Live Apps Adapter.
         /// </summary>
-        protected override DriverAvailability DriverAvailabilityCore => DriverAvailability.Builtin;
+        protected override DriverAvailability DriverAvailabilityCore => DriverAvailability.Installed;
 
         /// <summary>
         /// Create an adapter with the settings specified in the xml element. These settings are those persisted by Elteno

@@ -28,7 +28,7 @@ namespace Elteno.Dxp.Data.Adapters.LiveApps
         /// results. Only inner and outer joins are offered.
         /// </summary>
         protected override DataRelationJoinType[] GetSupportedJoinTypesCore() =>
-            new[] { DataRelationJoinType.InnerJoin, DataRelationJoinType.OuterJoin };
+            new[] { DataRelationJoinType.Inner, DataRelationJoinType.LeftOuter };
 
         protected override bool? GetSupportsInDbCore() => false;
 

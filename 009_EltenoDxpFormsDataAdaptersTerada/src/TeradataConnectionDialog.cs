@@ -41,7 +41,7 @@ namespace Elteno.Dxp.Forms.Data.Adapters.Teradata
 		public TeradataConnectionDialog(TeradataAdapterViewModel model) : this()
 		{
 			this.model = model;
-			var preferenceManager = model.ExecutionContext.GetService<Framework.Preferences.PreferenceManager>();
+			var preferenceManager = model.ExecutionContext.GetService<Elteno.Dxp.Framework.Preferences.PreferenceManager>();
 			mruPreference = preferenceManager.GetPreference<MostRecentTeradataServer>();
 			// User name, domain and product version sent as query-band values in every connection
 			// string built here.
@@ -256,7 +256,7 @@ namespace Elteno.Dxp.Forms.Data.Adapters.Teradata
 			// FailureAction handles it instead of SuccessAction.
 			void ConnectingTask()
 			{
-				DataAdapterMethodError testResult = TeradataAdapterConnection.TestConnectionAndListDatabases(connectionString, ref databases);
+				DataAdapterMethodError testResult = TeradataAdapterConnection.TestConnectionAndListDatabases(connectionString, out databases);
 				if (testResult is not null)
 				{
 					throw new DataAdapterMethodException(testResult);

@@ -5,6 +5,7 @@ using System.Data.Odbc;
 using System.Net;
 using System.Xml;
 using log4net;
+using Elteno.Dxp.Data.Access;
 using Elteno.Dxp.Data.Access.Adapters;
 using Elteno.Dxp.Data.Adapters.Salesforce.Properties;
 using Elteno.Dxp.Xml;

@@ -49,7 +49,7 @@ namespace Elteno.Dxp.Data.Adapters.Salesforce
 			{
 				// Any installed driver from the configured list counts; which one is not checked
 				// here.
-				if (InstalledDriver != null) return DriverAvailability.Available;
+				if (InstalledDriver != null) return DriverAvailability.Installed;
 				Logger.Debug("Salesforce ODBC driver cannot be found.");
 				return DriverAvailability.Unavailable;
 			}

@@ -6,7 +6,6 @@ using System.Windows.Forms;
 
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Data.Access.Adapters;
-using Elteno.Dxp.Data.Access.Internal;
 using Elteno.Dxp.Data.Adapters.Ssas;
 using Elteno.Dxp.Framework.Preferences;
 using Elteno.Dxp.Forms.Data.Access;
@@ -221,9 +220,9 @@ namespace Elteno.Dxp.Forms.Data.Adapters.Ssas
 			string[] cubes = null;
 
 			if (!asynchronousTaskManager.Start(
-				delegate
+				delegate()
 				{
-					var error = SsasAdapterConnection.GetDatabases(connectionSettings, credentials, ref databases);
+					var error = SsasAdapterConnection.GetDatabases(connectionSettings, credentials, out databases);
 					if (error != null)
 					{
 						throw new DataAdapterMethodException(error);
@@ -264,7 +263,7 @@ namespace Elteno.Dxp.Forms.Data.Adapters.Ssas
 					{
 						// Same settings as the connect, with only the chosen default database
 						// filled in, so cubes are listed for that database.
-						error = SsasAdapterConnection.GetCubesForCurrentDatabase(new SsasConnectionSettings(connectionSettings.ServerName, connectionSettings.IntegratedSecurity, defaultDatabase, connectionSettings.CubeName, connectionSettings.LocaleIdentifier, connectionSettings.CommandTimeout, connectionSettings.MdxAllowSetsInWhere), credentials, ref cubes);
+						error = SsasAdapterConnection.GetCubesForCurrentDatabase(new SsasConnectionSettings(connectionSettings.ServerName, connectionSettings.IntegratedSecurity, defaultDatabase, connectionSettings.CubeName, connectionSettings.LocaleIdentifier, connectionSettings.CommandTimeout, connectionSettings.MdxAllowSetsInWhere), credentials, out cubes);
 						if (error != null)
 						{
 							throw new DataAdapterMethodException(error);
@@ -349,10 +348,10 @@ namespace Elteno.Dxp.Forms.Data.Adapters.Ssas
 			string[] cubes = null;
 
 			if (!asynchronousTaskManager.Start(
-				delegate
+				delegate()
 				{
 					AdapterCredentialsValue credentials = windowsAuth ? null : new AdapterCredentialsValue(userName, pass);
-					var error = SsasAdapterConnection.GetCubesForCurrentDatabase(new SsasConnectionSettings(serverName, windowsAuth, databaseName, null, null, null, true), credentials, ref cubes);
+					var error = SsasAdapterConnection.GetCubesForCurrentDatabase(new SsasConnectionSettings(serverName, windowsAuth, databaseName, null, null, null, true), credentials, out cubes);
 					if (error != null)
 					{
 						throw new DataAdapterMethodException(error);

@@ -111,7 +111,7 @@ internal sealed class SharepointAdapter : DataAdapter
         get
         {
             return DataAdapterAuthenticationMethods.Token("MicrosoftAuthentication",
-                () => Resources.MicrosoftAuthentication, useWebBrowser: true);
+                () => Resources.MicrosoftAuthentication);
         }
     }
 

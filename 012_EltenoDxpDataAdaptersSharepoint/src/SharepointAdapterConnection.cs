@@ -23,6 +23,7 @@ using Elteno.Dxp.Data.Adapters.Internals.TreeData.Schema;
 using Elteno.Dxp.Data.Adapters.Internals.TreeData.Utils;
 using Elteno.Dxp.Data.Adapters.Sharepoint.Properties;
 using Elteno.Dxp.Data.Formats.Sbdf;
+using Elteno.Dxp.Data.Formats.Stdf;
 
 namespace Elteno.Dxp.Data.Adapters.Sharepoint
 {
@@ -574,10 +575,10 @@ namespace Elteno.Dxp.Data.Adapters.Sharepoint
         /// tables get the key "&lt;context-relative table name&gt;¤&lt;column&gt;", which must
         /// match the keys the tree reader produces for row dictionaries.
         /// </summary>
-        private static SbdfTableMetadata GetSbdfTableMetadata(SqlQuery query, QueryInfo queryInfo, IList<(string, Type, DataValueType)> types, Dictionary<string, (string, string)> fullyQualifiedTableNames)
+        private static StdfTableMetadata GetSbdfTableMetadata(SqlQuery query, QueryInfo queryInfo, IList<(string, Type, DataValueType)> types, Dictionary<string, (string, string)> fullyQualifiedTableNames)
         {
             Logger.Debug("Building SBDF table metadata.");
-            var metaDataBuilder = new SbdfTableMetadataBuilder();
+            var metaDataBuilder = new StdfTableMetadataBuilder();
             foreach (var columnRef in query.SelectClause.Columns)
             {
                 var type = columnRef.Expression.ExpectedType;
@@ -590,7 +591,7 @@ namespace Elteno.Dxp.Data.Adapters.Sharepoint
                     type = DataValueType.Bool;
                 }
 
-                var col = new SbdfColumnMetadata(columnName, type.ToSbdfValueType());
+                var col = new StdfColumnMetadata(columnName, DataValueTypeConverter.ToSbdfValueType(type));
                 metaDataBuilder.AddColumn(col);
 
                 var tableName = ((SqlColumnName)columnRef.Expression).TableName;
@@ -600,7 +601,7 @@ namespace Elteno.Dxp.Data.Adapters.Sharepoint
                     columnName = fullyQualifiedTableNames[tableName].Item2 + "¤" + columnName;
                 }
 
-                types.Add((columnName, type.ToRuntimeType(), type));
+                types.Add((columnName, DataValueTypeConverter.ToRuntimeType(type), type));
             }
 
             var md = metaDataBuilder.Build();
@@ -707,7 +708,7 @@ namespace Elteno.Dxp.Data.Adapters.Sharepoint
                         // the cell as empty.
                         if (!row.TryGetValue(name, out var stringValue) || stringValue == null)
                         {
-                            sbdfTableWriter.AddValue(SbdfValueType.Int.InvalidValue);
+                            sbdfTableWriter.AddValue(StdfValueType.Int.InvalidValue);
                             continue;
                         }
 
@@ -729,7 +730,7 @@ namespace Elteno.Dxp.Data.Adapters.Sharepoint
                                 }
                                 else
                                 {
-                                    sbdfTableWriter.AddValue(SbdfValueType.Int.InvalidValue);
+                                    sbdfTableWriter.AddValue(StdfValueType.Int.InvalidValue);
                                 }
                             }
                             else if (expectedType == typeof(DateTime))
@@ -752,7 +753,7 @@ namespace Elteno.Dxp.Data.Adapters.Sharepoint
                         }
                         catch (Exception e) when (e is FormatException or InvalidCastException or OverflowException)
                         {
-                            sbdfTableWriter.AddValue(SbdfValueType.Int.InvalidValue);
+                            sbdfTableWriter.AddValue(StdfValueType.Int.InvalidValue);
                             if (Logger.IsDebugEnabled)
                             {
                                 Logger.Debug(Localization.FormatInvariant("The value '{0}' for column '{1}' on row {2} failed conversion to data type '{3}'.",
@@ -854,7 +855,7 @@ namespace Elteno.Dxp.Data.Adapters.Sharepoint
                     ExecutionContext,
                     response =>
                     {
-                        var body = new JsonNode(response.Body);
+                        IDataTreeNode body = new JsonNode(response.Body);
                         var nextLink = body[NextLinkKey]?.CastToString();
 
                         // A page without a "value" array adds nothing, and paging still follows
@@ -1017,7 +1018,7 @@ namespace Elteno.Dxp.Data.Adapters.Sharepoint
             var joinListNodes = joinTableNames.Select(n => treeSchema.Tables.First(t => t.FullyQualifiedName == n)).ToArray();
             var error = ExecuteGraphRequest(url, this.token, ExecutionContext, response =>
                 {
-                    var jsonRow = new JsonNode(response.Body);
+                    IDataTreeNode jsonRow = new JsonNode(response.Body);
                     var nextLink = jsonRow[NextLinkKey]?.CastToString();
                    
                     var resultObject = TreeDataReader.Read(primaryListNode, joinListNodes, jsonRow);

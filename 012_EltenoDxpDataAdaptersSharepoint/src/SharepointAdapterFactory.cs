@@ -1,4 +1,5 @@
 using System.Xml;
+using Elteno.Dxp.Data.Access;
 using Elteno.Dxp.Data.Access.Adapters;
 using Elteno.Dxp.Data.Adapters.Sharepoint.Properties;
 
@@ -29,7 +30,7 @@ namespace Elteno.Dxp.Data.Adapters.Sharepoint
 
 		protected override DriverAvailability DriverAvailabilityCore
 		{
-			get { return DriverAvailability.IsAvailable; }
+			get { return DriverAvailability.Installed; }
 		}
 
 		public override AdapterSchemaInfo DeserializeCustomAdapterInfo(XmlElement adapterElement)

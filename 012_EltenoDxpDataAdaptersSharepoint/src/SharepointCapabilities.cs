@@ -43,7 +43,7 @@ namespace Elteno.Dxp.Data.Adapters.Sharepoint
 		{
 			return new[]
 			{
-				DataRelationJoinType.Union, DataRelationJoinType.CrossJoin
+				DataRelationJoinType.Union, DataRelationJoinType.Cross
 			};
 		}
 

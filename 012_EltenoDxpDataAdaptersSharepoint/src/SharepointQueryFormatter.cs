@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using Elteno.Dxp.Data.Access.Query;
+using static Elteno.Dxp.Data.Access.Query.SqlQueryFormatter;
 using Elteno.Dxp.Data.Adapters.Internals;
 
 namespace Elteno.Dxp.Data.Adapters.Sharepoint
@@ -16,8 +17,8 @@ namespace Elteno.Dxp.Data.Adapters.Sharepoint
 
         public SharepointQueryFormatter(string baseUrl)
             : base(
-                identifierEscapeCharacter: IdentifierEscapeCharacterType.DoubleQuotes,
-                stringLiteralEscapeCharacter: StringLiteralEscapeCharacterType.DoubleQuotes,
+                identifierEscapeCharacter: IdentifierEscapeCharacterType.DoubleQuote,
+                stringLiteralEscapeCharacter: StringLiteralEscapeCharacterType.DoubleQuote,
                 formatting: Formatting.None)
         {
             this.baseUrl = baseUrl;

@@ -1,5 +1,4 @@
 using Elteno.Dxp.Data.Access.Adapters;
-using Elteno.Dxp.Data.Access.ChangeModels;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -16,7 +15,6 @@ using Elteno.Dxp.Data.Adapters.Redshift.Authentication.Profiles;
 using System.Xml;
 using Elteno.Dxp.Data.Access;
 using Elteno.Dxp.Xml;
-using AdapterUtility = Elteno.Dxp.Data.Adapters.Internals.Common.AdapterUtility;
 
 namespace Elteno.Dxp.Data.Adapters.Redshift
 {

@@ -69,7 +69,7 @@ namespace Elteno.Dxp.Data.Adapters.Redshift {
                 useUnicode: this.UseUnicode,
                 connectionTimeout: this.ConnectionTimeout,
                 commandTimeout: this.CommandTimeout,
-                redshiftAuthenticationMethod: this.RedshiftAuthenticationMethod,
+                authMethod: this.RedshiftAuthenticationMethod,
                 connectionSettings: this.ConnectionSettings,
                 settingsProfile: this.SettingsProfile);
         }

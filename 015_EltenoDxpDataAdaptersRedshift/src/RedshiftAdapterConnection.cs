@@ -18,6 +18,9 @@ using Elteno.Dxp.Data.Adapters.Redshift.Transformers;
 using Elteno.Dxp.Data.Adapters.Redshift.Types;
 
 namespace Elteno.Dxp.Data.Adapters.Redshift {
+    using DataRow = System.Data.DataRow;
+    using DataTable = System.Data.DataTable;
+
     /// <summary>
     /// ODBC connection to Redshift. It resolves ordinary, external (Spectrum) and data-share tables
     /// and tags every generated query with the product version.
@@ -238,10 +241,10 @@ namespace Elteno.Dxp.Data.Adapters.Redshift {
                     yield return new PostgreSqlBaseColumn(
                         owner: CreateTableIdentifierWithCatalog(catalogName, schemaName, tableName),
                         columnName: baseDataType.Path.FullyQualifiedString,
-                        typeName: baseDataType.ExternalType,
-                        precision: baseDataType.Precision ?? 0,
-                        scale: baseDataType.Scale ?? 0,
-                        characterMaxLength: null,
+                        columnType: baseDataType.ExternalType,
+                        numericPrecision: baseDataType.Precision ?? 0,
+                        numericScale: baseDataType.Scale ?? 0,
+                        dateTimePrecision: null,
                         ordinalPosition: columnNum,
                         attributes: new Dictionary<string, string> {
                             // Path info needed later on to translate to query
@@ -260,10 +263,10 @@ namespace Elteno.Dxp.Data.Adapters.Redshift {
             yield return new PostgreSqlBaseColumn(
                 owner: CreateTableIdentifierWithCatalog(catalogName, schemaName, tableName),
                 columnName: columnName,
-                typeName: typeName,
-                precision: precision,
-                scale: scale,
-                characterMaxLength: null,
+                columnType: typeName,
+                numericPrecision: precision,
+                numericScale: scale,
+                dateTimePrecision: null,
                 ordinalPosition: columnNum
             );
         }

@@ -60,7 +60,7 @@ namespace Elteno.Dxp.Data.Adapters.Redshift
                 // succeeding.
                 if (InstalledDriver != null)
                 {
-                    return DriverAvailability.Available;
+                    return DriverAvailability.Installed;
                 }
 
                 // Logged at debug level only, since a missing driver is an expected state reported

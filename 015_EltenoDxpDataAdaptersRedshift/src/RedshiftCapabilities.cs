@@ -52,7 +52,7 @@ namespace Elteno.Dxp.Data.Adapters.Redshift
         /// custom functions are registered under the same names as built-ins, but their
         /// descriptions come from the CustomFunction resource strings.
         /// </summary>
-        private class RedshiftMethodRegistrar : PostgreSqlBaseMethodRegistrar
+        private class RedshiftMethodRegistrar : PostgreSqlBase.PostgreSqlBaseMethodRegistrar
 		{
             /// <summary>
             /// Takes the base adapter type, so any PostgreSQL-derived adapter can be passed.
@@ -69,11 +69,10 @@ namespace Elteno.Dxp.Data.Adapters.Redshift
                 base.RegisterMethodsCore(methodRegistrar);
 
                 // Register additional functions
-                RegisterAggregationFunctions(methodRegistrar.Section(RedshiftStrings.Section_AggregationFunctions));
-                // The spatial section is the only one here that gets an explicit category,
-                // DataAdapterMethodCategory.Spatial. The aggregation section uses the default
-                // category.
-                RegisterSpatialFunctions(methodRegistrar.Section(RedshiftStrings.Section_SpatialFunctions, DataAdapterMethodCategory.Spatial));
+                RegisterAggregationFunctions(methodRegistrar.Section(RedshiftStrings.Section_AggregationFunctions, DataAdapterMethodCategory.Aggregation));
+                // The aggregation section gets the Aggregation category and the spatial
+                // section, whose functions work on single column values, the Column category.
+                RegisterSpatialFunctions(methodRegistrar.Section(RedshiftStrings.Section_SpatialFunctions, DataAdapterMethodCategory.Column));
             }
 
             /// <inheritdoc />

@@ -16,7 +16,7 @@ namespace Elteno.Dxp.Data.Adapters.Redshift
         private readonly IReadOnlyDictionary<string, RedshiftPath> nestedTablesDictionary;
 
         public RedshiftQueryFormatter(DataSchema schema, SqlParameterCollection parameters, IReadOnlyDictionary<string, RedshiftPath> nestedTablesDictionary, string queryTag) :
-            base(schema, parameters, StringLiteralEscapeCharacterType.BothSlashAndBackslash)
+            base(schema, parameters, SqlQueryFormatter.StringLiteralEscapeCharacterType.SingleQuoteBackslash)
         {
             this.queryTag = queryTag;
             this.nestedTablesDictionary = nestedTablesDictionary;
@@ -129,7 +129,7 @@ namespace Elteno.Dxp.Data.Adapters.Redshift
         {
             // Date-time literals are written inline instead of as parameters. The previous mode is
             // restored at the end so the change does not leak to later values.
-            var previousMode = SetPreparedStatementMode(PreparedStatementMode.Inline);
+            var previousMode = SetPreparedStatementMode(SqlQueryFormatter.PreparedStatementMode.None);
             var externalTypename = value.ExpectedExternalTypeInfo?.TypeName.ToUpperInvariant();
 
             if (externalTypename == "TIMESTAMPTZ" || externalTypename == "TIMESTAMP WITH TIME ZONE")

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data.Odbc;
-using Elteno.Dxp.Application.Extension.AddIn;
+using Elteno.Dxp.Application.Extension;
 using Elteno.Dxp.Data.Access;
 using Elteno.Dxp.Data.Adapters.Drill.Properties;
 using Elteno.Dxp.Data.Adapters.Odbc;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using Elteno.Dxp.Data.Access;
 using Elteno.Dxp.Data.Access.Adapters;
-using Elteno.Dxp.Data.Access.Common;
 using Elteno.Dxp.Data.Access.Query;
 using Elteno.Dxp.Data.Adapters.Odbc;
 using Elteno.Dxp.Data.Adapters.Odbc.Properties;
@@ -42,13 +41,13 @@ namespace Elteno.Dxp.Data.Adapters.Drill
 
 			// support for all the math functions in Drill
 			registrar
-				.Section(DataAdapterMethodSections.MathFunctions, DataAdapterMethodCategory.Advanced, methodFormatter)
+				.Section(DataAdapterMethodSections.MathFunctions, DataAdapterMethodCategory.Column, methodFormatter)
 					.Method("CBRT", "CBRT", string.Format(CultureInfo.InvariantCulture, Resources.OdbcSqlFunctionDescription, "CBRT"))
 						.Overload(DataValueType.Float,
 							DataValueType.Float);
 
 			var statisticalFunctionsSection =
-				registrar.Section(DataAdapterMethodSections.StatisticalFunctions, DataAdapterMethodCategory.Basic, methodFormatter);
+				registrar.Section(DataAdapterMethodSections.StatisticalFunctions, DataAdapterMethodCategory.Aggregation, methodFormatter);
 
 			// Each function gets five overloads: a float argument returns double, and int, long,
 			// double or decimal arguments return decimal.
@@ -71,7 +70,7 @@ namespace Elteno.Dxp.Data.Adapters.Drill
 			}
 
 			var dateTimeFunctionsSection =
-				registrar.Section(DataAdapterMethodSections.DateAndTimeFunctions, DataAdapterMethodCategory.Advanced, methodFormatter);
+				registrar.Section(DataAdapterMethodSections.DateAndTimeFunctions, DataAdapterMethodCategory.Column, methodFormatter);
 			
 			string[] extractDateParts = {"YEAR", "MONTH", "DAY", "HOUR", "MINUTE", "SECOND"};
 
@@ -113,24 +112,24 @@ namespace Elteno.Dxp.Data.Adapters.Drill
 		private static void RegisterDrillDateTimeFunctions(OdbcDataAdapterMethodRegistrar.FunctionSectionRegistrar dateTimeFunctionsSection)
 		{
 			dateTimeFunctionsSection
-				.Method("QUARTER", "QUARTER", string.Format(CultureInfo.InvariantCulture, Resources.QuarterFunctionDescription, "QUARTER"))
+				.Method("QUARTER", "QUARTER", string.Format(CultureInfo.InvariantCulture, Properties.Resources.QuarterFunctionDescription, "QUARTER"))
 				.Overload(DataValueType.Int, DataValueType.DateTime)
 				.Overload(DataValueType.Int, DataValueType.Date);
 
 			dateTimeFunctionsSection
-				.Method("DAYOFYEAR", "DAYOFYEAR", string.Format(CultureInfo.InvariantCulture, Resources.DayOfYearFunctionDescription, "DAYOFYEAR"))
+				.Method("DAYOFYEAR", "DAYOFYEAR", string.Format(CultureInfo.InvariantCulture, Properties.Resources.DayOfYearFunctionDescription, "DAYOFYEAR"))
 				.Overload(DataValueType.Int, DataValueType.Date)
 				.Overload(DataValueType.Int, DataValueType.DateTime);
 
-			dateTimeFunctionsSection.Method("DAYOFMONTH", "DAYOFMONTH", string.Format(CultureInfo.InvariantCulture, Resources.DayOfMonthFunctionDescription, "DAYOFMONTH"))
+			dateTimeFunctionsSection.Method("DAYOFMONTH", "DAYOFMONTH", string.Format(CultureInfo.InvariantCulture, Properties.Resources.DayOfMonthFunctionDescription, "DAYOFMONTH"))
 				.Overload(DataValueType.Int, DataValueType.Date)
 				.Overload(DataValueType.Int, DataValueType.DateTime);
 
-			dateTimeFunctionsSection.Method("DAYOFWEEK", "DAYOFWEEK", string.Format(CultureInfo.InvariantCulture, Resources.DayOfWeekFunctionDescription, "DAYOFWEEK"))
+			dateTimeFunctionsSection.Method("DAYOFWEEK", "DAYOFWEEK", string.Format(CultureInfo.InvariantCulture, Properties.Resources.DayOfWeekFunctionDescription, "DAYOFWEEK"))
 				.Overload(DataValueType.Int, DataValueType.Date)
 				.Overload(DataValueType.Int, DataValueType.DateTime);
 
-			dateTimeFunctionsSection.Method("WEEK", "WEEK", string.Format(CultureInfo.InvariantCulture, Resources.WeekFunctionDescription, "WEEK"))
+			dateTimeFunctionsSection.Method("WEEK", "WEEK", string.Format(CultureInfo.InvariantCulture, Properties.Resources.WeekFunctionDescription, "WEEK"))
 				.Overload(DataValueType.Int, DataValueType.Date)
 				.Overload(DataValueType.Int, DataValueType.DateTime);
 		}

@@ -23,7 +23,7 @@ namespace Elteno.Dxp.Data.Adapters.Drill
 			{
 				// Picks the icon by type identifier; any identifier other than the Dremio one gets
 				// the Drill icon.
-				string resource = typeof(DrillAdapterFactory).ReadResource(TypeId.Name == "Elteno.DremioAdapter" ? "dremio32x32.svg" : "drill32x32.svg");
+				string resource = EmbeddedResourceReader.ReadResource(typeof(DrillAdapterFactory), TypeId.Name == "Elteno.DremioAdapter" ? "dremio32x32.svg" : "drill32x32.svg");
 				return new DataAdapterFactoryResourcesBuilder()
 					.SvgIcon32x32(resource)
 					.Build();

@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Elteno.Dxp.Data.Access;
 using Elteno.Dxp.Data.Access.Adapters;
 using Elteno.Dxp.Data.Adapters.Odbc;
+using ConnectionContext = Elteno.Dxp.Data.Adapters.Odbc.ConnectionContext;
 
 namespace Elteno.Dxp.Data.Adapters.Drill
 {
@@ -26,15 +28,15 @@ namespace Elteno.Dxp.Data.Adapters.Drill
 				ValidityCondition = ConnectionContext.StringValue.Driver == "MapR Drill ODBC Driver" & ConnectionContext.VersionValue.Driver >= ConnectionContext.VersionValue.Const(1, 3, 16,1049),
 
 				// The meta data device is not able to expose the information it has
-				ColumnStrategy = OdbcAdapterModel.ColumnMetadataStrategy.SelectOnly,
+				ColumnStrategy = OdbcAdapterModel.ColumnMetadataStrategy.Query,
 				
 				// The product does not support the limit clause, even though the metadata source report K_LIMIT is support in it's capabilities.
-				TopLimitStyle = TopLimitStyle.Sql92,
+				TopLimitStyle = TopLimitStyle.None,
 
 				// Queries must return bools as tinyint 0|1
-				BooleanStrategy = OdbcAdapterModel.BooleanValueStrategy.WherePredicateToConstant,
+				BooleanStrategy = OdbcAdapterModel.BooleanValueStrategy.Transform,
 
-				CastFormattingStrategy = OdbcAdapterModel.CastExpressionFormattingStrategy.Portrait,
+				CastFormattingStrategy = OdbcAdapterModel.CastExpressionFormattingStrategy.Sql92,
 				FunctionCallFormatters = new FunctionCallFormatters
 				{
 					TimeDateFunctionCallFormatter = new FunctionCallFormatter.Sql92FunctionCallFormatter(),
@@ -51,15 +53,15 @@ namespace Elteno.Dxp.Data.Adapters.Drill
 			var builder = new OdbcAdapterModel.Builder
 			{
 				ValidityCondition = ConnectionContext.StringValue.Driver == "Dremio Connector" & ConnectionContext.VersionValue.Driver >= ConnectionContext.VersionValue.Const(1, 3),
-				TopLimitStyle = TopLimitStyle.Sql92,
-				CastFormattingStrategy = OdbcAdapterModel.CastExpressionFormattingStrategy.Portrait,
+				TopLimitStyle = TopLimitStyle.None,
+				CastFormattingStrategy = OdbcAdapterModel.CastExpressionFormattingStrategy.Sql92,
 				FunctionCallFormatters = new FunctionCallFormatters
 				{
 					TimeDateFunctionCallFormatter = new FunctionCallFormatter.Sql92FunctionCallFormatter(),
 				},
 				SupportsBoolInAggregateFunctions = false,
 				SupportsExplicitCastFromBoolToInt = false,
-				EscapeCharHandling = OdbcAdapterModel.EscapeCharStrategy.UseEscapeClause,
+				EscapeCharHandling = OdbcAdapterModel.EscapeCharStrategy.Custom,
 				EscapeCharSequences = new[]{new EscapeSequence("\\", "\\\\")}
 			};
        

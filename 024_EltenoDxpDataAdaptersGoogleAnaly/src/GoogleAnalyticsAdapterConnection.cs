@@ -17,6 +17,7 @@ using Elteno.Dxp.Data.Adapters.GoogleAnalytics.Properties;
 using Elteno.Dxp.Data.Adapters.GoogleCommon;
 using Elteno.Dxp.Data.Adapters.Internals.Common;
 using Elteno.Dxp.Data.Formats.Sbdf;
+using Elteno.Dxp.Data.Formats.Stdf;
 
 namespace Elteno.Dxp.Data.Adapters.GoogleAnalytics
 {
@@ -359,10 +360,10 @@ namespace Elteno.Dxp.Data.Adapters.GoogleAnalytics
 			schema.Attributes.Add(DateRangeStartAttributeName, dateRangeStart.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
 			schema.Attributes.Add(DateRangeEndAttributeName, dateRangeEnd.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
 
-			// Only custom ranges require the date range parameter at query time.
-			if (dateRangeKind == DateRangeKind.Custom)
+			// Only prompted ranges require the date range parameter at query time.
+			if (dateRangeKind == DateRangeKind.Prompt)
 			{
-				schema.AddNamedParameter(DateRangeParameterName, DataValueType.Date).IsRequired = true;
+				schema.AddNamedParameter(DateRangeParameterName, DataValueType.Date, null).IsRequired = true;
 			}
 
 			// Zip pairs names with renames by position and stops at the shorter sequence; a null
@@ -548,7 +549,7 @@ namespace Elteno.Dxp.Data.Adapters.GoogleAnalytics
 								// markers.
 								if (value == null || value == "(not set)")
 								{
-									writer.AddValue(SbdfValueType.Int.InvalidValue);
+									writer.AddValue(StdfValueType.Int.InvalidValue);
 								}
 								else
 								{
@@ -792,7 +793,7 @@ namespace Elteno.Dxp.Data.Adapters.GoogleAnalytics
 			cancellationToken.ThrowIfCancellationRequested();
 
 			// Get results.
-			Columns commonColumns = await service.Metadata.Columns.List("ga").SetQuotaUser().ExecuteAsync(cancellationToken).ConfigureAwait(false);
+			Google.Apis.Analytics.v3.Data.Columns commonColumns = await service.Metadata.Columns.List("ga").SetQuotaUser().ExecuteAsync(cancellationToken).ConfigureAwait(false);
 			CustomDimensions customDimensions = await service.Management.CustomDimensions.List(accountId, webPropertyId).SetQuotaUser().ExecuteAsync(cancellationToken).ConfigureAwait(false);
 			CustomMetrics customMetrics = await service.Management.CustomMetrics.List(accountId, webPropertyId).SetQuotaUser().ExecuteAsync(cancellationToken).ConfigureAwait(false);
 			Goals goals = await service.Management.Goals.List(accountId, webPropertyId, viewId).SetQuotaUser().ExecuteAsync(cancellationToken).ConfigureAwait(false);
@@ -1100,23 +1101,23 @@ namespace Elteno.Dxp.Data.Adapters.GoogleAnalytics
 			{
 				case "Date":
 					// Dates arrive as yyyyMMdd, for example "20240131".
-					return value => writer.AddValue(value == "(other)" ? SbdfValueType.Int.InvalidValue : (object)DateTime.ParseExact(value, "yyyyMMdd", CultureInfo.InvariantCulture));
+					return value => writer.AddValue(value == "(other)" ? StdfValueType.Int.InvalidValue : (object)DateTime.ParseExact(value, "yyyyMMdd", CultureInfo.InvariantCulture));
 
 				case "Decimal":
-					return value => writer.AddValue(value == "(other)" ? SbdfValueType.Int.InvalidValue : (object)decimal.Parse(value, CultureInfo.InvariantCulture));
+					return value => writer.AddValue(value == "(other)" ? StdfValueType.Int.InvalidValue : (object)decimal.Parse(value, CultureInfo.InvariantCulture));
 
 				case "Double":
-					return value => writer.AddValue(value == "(other)" ? SbdfValueType.Int.InvalidValue : (object)double.Parse(value, CultureInfo.InvariantCulture));
+					return value => writer.AddValue(value == "(other)" ? StdfValueType.Int.InvalidValue : (object)double.Parse(value, CultureInfo.InvariantCulture));
 
 				case "Integer":
-					return value => writer.AddValue(value == "(other)" ? SbdfValueType.Int.InvalidValue : (object)int.Parse(value, CultureInfo.InvariantCulture));
+					return value => writer.AddValue(value == "(other)" ? StdfValueType.Int.InvalidValue : (object)int.Parse(value, CultureInfo.InvariantCulture));
 
 				case "Long":
-					return value => writer.AddValue(value == "(other)" ? SbdfValueType.Int.InvalidValue : (object)long.Parse(value, CultureInfo.InvariantCulture));
+					return value => writer.AddValue(value == "(other)" ? StdfValueType.Int.InvalidValue : (object)long.Parse(value, CultureInfo.InvariantCulture));
 
 				case "TimeSpan":
 					// Durations arrive as seconds, so "90.5" becomes 1 minute 30.5 seconds.
-					return value => writer.AddValue(value == "(other)" ? SbdfValueType.Int.InvalidValue : (object)TimeSpan.FromSeconds(double.Parse(value, CultureInfo.InvariantCulture)));
+					return value => writer.AddValue(value == "(other)" ? StdfValueType.Int.InvalidValue : (object)TimeSpan.FromSeconds(double.Parse(value, CultureInfo.InvariantCulture)));
 
 				default:
 					// String value type and all other types are passed on as string to the SbdfTableWriter.

@@ -7,6 +7,7 @@ using System.Xml;
 using log4net;
 using Elteno.Dxp.Data.Access;
 using Elteno.Dxp.Data.Access.Adapters;
+using Elteno.Dxp.Data.Adapters.GoogleCommon;
 
 namespace Elteno.Dxp.Data.Adapters.GoogleAnalytics
 {
@@ -35,7 +36,7 @@ namespace Elteno.Dxp.Data.Adapters.GoogleAnalytics
         {
             get
             {
-                return DataAdapterFactoryKind.DataSourceToolContainer;
+                return DataAdapterFactoryKind.Web;
             }
         }
 
@@ -43,7 +44,7 @@ namespace Elteno.Dxp.Data.Adapters.GoogleAnalytics
         {
             get
             {
-                return DriverAvailability.AllPlatforms;
+                return DriverAvailability.Installed;
             }
         }
 
@@ -69,7 +70,7 @@ namespace Elteno.Dxp.Data.Adapters.GoogleAnalytics
         public override WebUIHandler<DataAdapter> CreateWebUIHandler(IDataAdapterExecutionContext executionContext)
         {
             // The web UI handler takes the OAuth settings resolved from the execution context.
-            GoogleAnalyticsSettings oauthSettings = GoogleAnalyticsAdapter.GetOAuthSettings(executionContext);
+            GoogleOAuthSettings oauthSettings = GoogleAnalyticsAdapter.GetOAuthSettings(executionContext);
 
             return new GoogleAnalyticsWebUIHandler(oauthSettings);
         }

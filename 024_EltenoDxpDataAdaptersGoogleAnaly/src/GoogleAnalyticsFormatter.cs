@@ -8,6 +8,7 @@ namespace Elteno.Dxp.Data.Adapters.GoogleAnalytics
     using Elteno.Dxp.Data.Access;
     using Elteno.Dxp.Data.Access.Query;
     using Elteno.Dxp.Data.Formats.Sbdf;
+using Elteno.Dxp.Data.Formats.Stdf;
 
     internal static class GoogleAnalyticsFormatter
     {
@@ -105,10 +106,10 @@ namespace Elteno.Dxp.Data.Adapters.GoogleAnalytics
             // Only the "M" column type marks a metric; any other value is treated as a dimension.
             int numDimensions = outputSettings.Count(c => !c.Item4);
             int dimensionCount = 0, metricCount = 0;
-            SbdfTableMetadataBuilder outputMetadataBuilder = new SbdfTableMetadataBuilder();
+            StdfTableMetadataBuilder outputMetadataBuilder = new StdfTableMetadataBuilder();
             List<int> mapOutputColumns = new List<int>();
             foreach (Tuple<string, string, DataValueType, bool> c in outputSettings) {
-                outputMetadataBuilder.AddColumn(new SbdfColumnMetadata(c.Item2, DataValueTypeConverter.ToSbdfValueType(c.Item3)));
+                outputMetadataBuilder.AddColumn(new StdfColumnMetadata(c.Item2, DataValueTypeConverter.ToSbdfValueType(c.Item3)));
                 if (c.Item4) { // isMetric
                     // Output columns keep query order, while data arrives with all dimensions
                     // first and then metrics. Each entry gives the source index: for columns (M1,

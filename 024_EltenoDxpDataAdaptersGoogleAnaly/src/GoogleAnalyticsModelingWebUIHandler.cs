@@ -211,9 +211,9 @@ namespace Elteno.Dxp.Data.Adapters.GoogleAnalytics
                     DisplayName = tableConfig.DisplayName
                 };
 
-                // Only a dynamic range gets a prompt; fixed ranges keep the dates stored in the
+                // Only a prompted range gets a prompt; the other ranges keep the dates stored in the
                 // table configuration.
-                if (tableConfig.DateRangeKind == DateRangeKind.Dynamic)
+                if (tableConfig.DateRangeKind == DateRangeKind.Prompt)
                 {
                     var dynPrompt = new MutablePromptDefinition
                     {
@@ -224,7 +224,7 @@ namespace Elteno.Dxp.Data.Adapters.GoogleAnalytics
                         ParameterType = "GoogleAnalytics.Parameter",
                         OrderPriority = 0
                     };
-                    dynPrompt.PromptTypes.Add(PromptType.Simple);
+                    dynPrompt.PromptTypes.Add(PromptType.Range);
 
                     adapterModeling.PromptDefinitions.Add(dynPrompt);
                 }

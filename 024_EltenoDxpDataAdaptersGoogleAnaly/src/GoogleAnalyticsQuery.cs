@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Elteno.Dxp.Data.Access;
 using Elteno.Dxp.Data.Formats.Sbdf;
+using Elteno.Dxp.Data.Formats.Stdf;
 
 namespace Elteno.Dxp.Data.Adapters.GoogleAnalytics
 {
@@ -20,11 +21,11 @@ namespace Elteno.Dxp.Data.Adapters.GoogleAnalytics
         private readonly DateTime endDate;
         private readonly string segment;
         private readonly int? topClause;
-        private readonly SbdfTableMetadata sbdfTableMetadata;
+        private readonly StdfTableMetadata sbdfTableMetadata;
         private readonly IReadOnlyList<DataValueType> dataValueTypes;
         private readonly IReadOnlyList<int> columnPositions; 
 
-        public GoogleAnalyticsQuery(string viewId, IReadOnlyList<string> dimensions, IReadOnlyList<string> metrics, DateTime startDate, DateTime endDate, string segment, int? topClause, SbdfTableMetadata sbdfTableMetadata, IReadOnlyList<DataValueType> dataValueTypes, IReadOnlyList<int> columnPositions)
+        public GoogleAnalyticsQuery(string viewId, IReadOnlyList<string> dimensions, IReadOnlyList<string> metrics, DateTime startDate, DateTime endDate, string segment, int? topClause, StdfTableMetadata sbdfTableMetadata, IReadOnlyList<DataValueType> dataValueTypes, IReadOnlyList<int> columnPositions)
         {
             this.viewId = viewId;
             this.dimensions = dimensions;
@@ -45,7 +46,7 @@ namespace Elteno.Dxp.Data.Adapters.GoogleAnalytics
         public DateTime EndDate => this.endDate;
         public string Segment => this.segment;
         public int? TopClause => this.topClause;
-        public SbdfTableMetadata SbdfTableMetadata => this.sbdfTableMetadata;
+        public StdfTableMetadata SbdfTableMetadata => this.sbdfTableMetadata;
         public IReadOnlyList<DataValueType> DataValueTypes => this.dataValueTypes;
         public IReadOnlyList<int> ColumnPositions => this.columnPositions;
     }

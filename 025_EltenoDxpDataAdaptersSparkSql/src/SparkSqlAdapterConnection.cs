@@ -20,6 +20,7 @@ namespace Elteno.Dxp.Data.Adapters.SparkSql
 	using Elteno.Dxp.Data.Adapters.Internals;
 	using Elteno.Dxp.Data.Adapters.Internals.Common;
 	using Elteno.Dxp.Data.Formats.Sbdf;
+using Elteno.Dxp.Data.Formats.Stdf;
 
 	using DbCommandExtensions = Elteno.Dxp.Data.Adapters.Internals.Common.DbCommandExtensions;
 
@@ -304,7 +305,7 @@ namespace Elteno.Dxp.Data.Adapters.SparkSql
 		protected override DataAdapterMethodError ExecuteQueryCore(SqlQuery query, AdapterDataSchema schema, QueryResultWriter resultWriter, CancellationToken cancellationToken, IDictionary<string, string> logContext)
 		{
 			var columnRuntimeTypes = new List<Type>();
-			SbdfTableMetadata tableMetadata = TypeInformation.GetSbdfTableMetadata(query, columnRuntimeTypes);
+			StdfTableMetadata tableMetadata = TypeInformation.GetSbdfTableMetadata(query, columnRuntimeTypes);
 
 			SqlQuery transformedQuery = SparkSqlQueryTransformer.Transform(query);
 			if (transformedQuery == null)
@@ -1339,7 +1340,7 @@ namespace Elteno.Dxp.Data.Adapters.SparkSql
 			return null;
 		}
 
-		private DataAdapterMethodError QueryExecution(SqlQuery query, string queryString, List<Type> columnRuntimeTypes, SbdfTableMetadata tableMetadata, QueryResultWriter resultWriter, NativeQueryExecutionDiagnostics executionDiagnostics, CancellationToken cancellationToken)
+		private DataAdapterMethodError QueryExecution(SqlQuery query, string queryString, List<Type> columnRuntimeTypes, StdfTableMetadata tableMetadata, QueryResultWriter resultWriter, NativeQueryExecutionDiagnostics executionDiagnostics, CancellationToken cancellationToken)
 		{
 			var stopwatch = Stopwatch.StartNew();
 
@@ -1404,7 +1405,7 @@ namespace Elteno.Dxp.Data.Adapters.SparkSql
 									if (dataValue is DBNull)
 									{
 										// We assume that we can handle null values for all types
-										tableWriter.AddValue(SbdfValueType.Int.InvalidValue);
+										tableWriter.AddValue(StdfValueType.Int.InvalidValue);
 										continue;
 									}
 

@@ -80,12 +80,12 @@ namespace Elteno.Dxp.Data.Adapters.SparkSql
                 if (InstalledDriver != null)
                 {
                     Logger.DebugFormat(System.Globalization.CultureInfo.InvariantCulture, "{0} ODBC driver '{1}' is ultimately used.", DisplayName, InstalledDriver);
-                    return DriverAvailability.Available;
+                    return DriverAvailability.Installed;
                 }
                 // A missing driver is logged only at debug level, since the unavailable message is
                 // what the user sees.
                 Logger.DebugFormat(System.Globalization.CultureInfo.InvariantCulture, "{0} ODBC driver can not be found.", DisplayName);
-                return DriverAvailability.NotAvailable;
+                return DriverAvailability.Unavailable;
             }
         }
 

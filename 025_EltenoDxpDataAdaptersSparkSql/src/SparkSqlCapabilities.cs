@@ -181,330 +181,330 @@ namespace Elteno.Dxp.Data.Adapters.SparkSql
 			// Count and UniqueCount accept Bool but not Binary, and always return Long.
 			var anyTypeExceptBinary = DataValueType.AllTypes.Where(t => t != DataValueType.Binary).ToArray();
 
-			var aggregateSection = registry.Section(DataAdapterMethodSections.StatisticalFunctions);
+			var aggregateSection = registry.Section(DataAdapterMethodSections.StatisticalFunctions, DataAdapterMethodCategory.Aggregation);
 
 			// Built-In Aggregate Functions
-			aggregateSection.Method("Sum", description: FormatInvariant(Resources.SparkSqlFunctionDescription, "Sum"), explicitParameters: true)
+			aggregateSection.Method("Sum", null, FormatInvariant(Resources.SparkSqlFunctionDescription, "Sum"), true)
 				.UnaryOverloads(DataValueType.Double, DataValueType.NumericTypes)
 				;
-			aggregateSection.Method("Avg", description: FormatInvariant(Resources.SparkSqlFunctionDescription, "Avg"), explicitParameters: true)
+			aggregateSection.Method("Avg", null, FormatInvariant(Resources.SparkSqlFunctionDescription, "Avg"), true)
 				.UnaryOverloads(DataValueType.Double, DataValueType.NumericTypes)
 				;
 
-			aggregateSection.Method("Min", description: FormatInvariant(Resources.SparkSqlFunctionDescription, "Min"), explicitParameters: true)
+			aggregateSection.Method("Min", null, FormatInvariant(Resources.SparkSqlFunctionDescription, "Min"), true)
 				.UnaryFunctions(valueTypes);
 
-			aggregateSection.Method("Max", description: FormatInvariant(Resources.SparkSqlFunctionDescription, "Max"), explicitParameters: true)
+			aggregateSection.Method("Max", null, FormatInvariant(Resources.SparkSqlFunctionDescription, "Max"), true)
 				.UnaryFunctions(valueTypes);
 
-			aggregateSection.Method("Count", description: FormatInvariant(Resources.SparkSqlFunctionDescription, "Count"), explicitParameters: true)
+			aggregateSection.Method("Count", null, FormatInvariant(Resources.SparkSqlFunctionDescription, "Count"), true)
 				.UnaryOverloads(DataValueType.Long, anyTypeExceptBinary)
 				.Overload(DataValueType.Long);
 
 			// The displayed description names Count(DISTINCT), while the registered method name
 			// stays UniqueCount.
-			aggregateSection.Method("UniqueCount", description: FormatInvariant(Resources.SparkSqlFunctionDescription, "Count(DISTINCT)"))
+			aggregateSection.Method("UniqueCount", null, FormatInvariant(Resources.SparkSqlFunctionDescription, "Count(DISTINCT)"))
 				.UnaryOverloads(DataValueType.Long, anyTypeExceptBinary);
 
-			aggregateSection.Method("Variance", description: FormatInvariant(Resources.SparkSqlFunctionDescription, "Variance"))
+			aggregateSection.Method("Variance", null, FormatInvariant(Resources.SparkSqlFunctionDescription, "Variance"))
 				.UnaryOverloads(DataValueType.Double, DataValueType.NumericTypes)
 				;
-			aggregateSection.Method("Var_Pop", description: FormatInvariant(Resources.SparkSqlFunctionDescription, "Var_Pop"))
+			aggregateSection.Method("Var_Pop", null, FormatInvariant(Resources.SparkSqlFunctionDescription, "Var_Pop"))
 				.UnaryOverloads(DataValueType.Double, DataValueType.NumericTypes)
 				;
-			aggregateSection.Method("Var_Samp", description: FormatInvariant(Resources.SparkSqlFunctionDescription, "Var_Samp"))
+			aggregateSection.Method("Var_Samp", null, FormatInvariant(Resources.SparkSqlFunctionDescription, "Var_Samp"))
 				.UnaryOverloads(DataValueType.Double, DataValueType.NumericTypes)
 				;
-			aggregateSection.Method("StdDev_Pop", description: FormatInvariant(Resources.SparkSqlFunctionDescription, "StdDev_Pop"))
+			aggregateSection.Method("StdDev_Pop", null, FormatInvariant(Resources.SparkSqlFunctionDescription, "StdDev_Pop"))
 				.UnaryOverloads(DataValueType.Double, DataValueType.NumericTypes)
 				;
-			aggregateSection.Method("StdDev_Samp", description: FormatInvariant(Resources.SparkSqlFunctionDescription, "StdDev_Samp"))
+			aggregateSection.Method("StdDev_Samp", null, FormatInvariant(Resources.SparkSqlFunctionDescription, "StdDev_Samp"))
 				.UnaryOverloads(DataValueType.Double, DataValueType.NumericTypes)
 				;
-			aggregateSection.Method("Covar_pop", description: FormatInvariant(Resources.SparkSqlFunctionDescription, "Covar_pop"))
+			aggregateSection.Method("Covar_pop", null, FormatInvariant(Resources.SparkSqlFunctionDescription, "Covar_pop"))
 				.BinaryOverloads(DataValueType.Double, DataValueType.NumericTypes, DataValueType.NumericTypes)
 				;
-			aggregateSection.Method("Covar_samp", description: FormatInvariant(Resources.SparkSqlFunctionDescription, "Covar_samp"))
+			aggregateSection.Method("Covar_samp", null, FormatInvariant(Resources.SparkSqlFunctionDescription, "Covar_samp"))
 				.BinaryOverloads(DataValueType.Double, DataValueType.NumericTypes, DataValueType.NumericTypes)
 				;
-			aggregateSection.Method("Corr", description: FormatInvariant(Resources.SparkSqlFunctionDescription, "Corr"))
+			aggregateSection.Method("Corr", null, FormatInvariant(Resources.SparkSqlFunctionDescription, "Corr"))
 				.BinaryOverloads(DataValueType.Double, DataValueType.NumericTypes, DataValueType.NumericTypes)
 				;
 			// The first argument is an Int or Long column, the second a Double, and the result is
 			// always Double.
-			aggregateSection.Method("Percentile", description: FormatInvariant(Resources.SparkSqlFunctionDescription, "Percentile"))
+			aggregateSection.Method("Percentile", null, FormatInvariant(Resources.SparkSqlFunctionDescription, "Percentile"))
 				.BinaryOverload(DataValueType.Double, DataValueType.Int, DataValueType.Double)
 				.BinaryOverload(DataValueType.Double, DataValueType.Long, DataValueType.Double)
 				;
 			// Only Int and Long inputs are registered, and both declare an Int result.
-			aggregateSection.Method("Bit_And", description: FormatInvariant(Resources.SparkSqlFunctionDescription, "Bit_And"))
+			aggregateSection.Method("Bit_And", null, FormatInvariant(Resources.SparkSqlFunctionDescription, "Bit_And"))
 				.UnaryOverloads(DataValueType.Int, DataValueType.Int, DataValueType.Long);
-			aggregateSection.Method("Bit_Or", description: FormatInvariant(Resources.SparkSqlFunctionDescription, "Bit_Or"))
+			aggregateSection.Method("Bit_Or", null, FormatInvariant(Resources.SparkSqlFunctionDescription, "Bit_Or"))
 				.UnaryOverloads(DataValueType.Int, DataValueType.Int, DataValueType.Long);
-			aggregateSection.Method("Bool_And", description: Strings.FormatInvariant(Resources.SparkSqlFunctionDescription, "Bool_And"), explicitParameters: true)
+			aggregateSection.Method("Bool_And", null, Strings.FormatInvariant(Resources.SparkSqlFunctionDescription, "Bool_And"), true)
 				.UnaryFunction(DataValueType.Bool);
-			aggregateSection.Method("Bool_Or", description: Strings.FormatInvariant(Resources.SparkSqlFunctionDescription, "Bool_Or"), explicitParameters: true)
+			aggregateSection.Method("Bool_Or", null, Strings.FormatInvariant(Resources.SparkSqlFunctionDescription, "Bool_Or"), true)
 				.UnaryFunction(DataValueType.Bool);
 
 			// Built-In Functions
-			var mathSection = registry.Section(DataAdapterMethodSections.MathFunctions);
+			var mathSection = registry.Section(DataAdapterMethodSections.MathFunctions, DataAdapterMethodCategory.Column);
 
 			//Mathemetical Functions
-			mathSection.Method("Abs", description: FormatInvariant(Resources.SparkSqlFunctionDescription, "Abs"))
+			mathSection.Method("Abs", null, FormatInvariant(Resources.SparkSqlFunctionDescription, "Abs"))
 				.UnaryOverloads(DataValueType.Double, DataValueType.Double);
 
 			// The trigonometric and logarithmic functions below take and return Double only.
 			// Integer arguments rely on the registry's type handling, not on extra overloads here.
-			mathSection.Method("ACos", description: FormatInvariant(Resources.SparkSqlFunctionDescription, "ACos"))
+			mathSection.Method("ACos", null, FormatInvariant(Resources.SparkSqlFunctionDescription, "ACos"))
 				.UnaryOverloads(DataValueType.Double, DataValueType.Double);
-			mathSection.Method("ASin", description: FormatInvariant(Resources.SparkSqlFunctionDescription, "ASin"))
+			mathSection.Method("ASin", null, FormatInvariant(Resources.SparkSqlFunctionDescription, "ASin"))
 				.UnaryOverloads(DataValueType.Double, DataValueType.Double);
 
-			mathSection.Method("Bin", description: FormatInvariant(Resources.SparkSqlFunctionDescription, "Bin"))
+			mathSection.Method("Bin", null, FormatInvariant(Resources.SparkSqlFunctionDescription, "Bin"))
 				.UnaryOverload(DataValueType.String, DataValueType.Long);
-			mathSection.Method("Hex", description: FormatInvariant(Resources.SparkSqlFunctionDescription, "Hex"))
+			mathSection.Method("Hex", null, FormatInvariant(Resources.SparkSqlFunctionDescription, "Hex"))
 				.UnaryOverload(DataValueType.String, DataValueType.Long)
 				.UnaryOverload(DataValueType.String, DataValueType.String);
 
 			// The first argument may be a Long or a String, followed by Int from-base and to-base
 			// arguments. The result is always String.
-			mathSection.Method("Conv", description: FormatInvariant(Resources.SparkSqlFunctionDescription, "Conv"))
+			mathSection.Method("Conv", null, FormatInvariant(Resources.SparkSqlFunctionDescription, "Conv"))
 				.Overload(DataValueType.String, DataValueType.Long, DataValueType.Int, DataValueType.Int)
 				.Overload(DataValueType.String, DataValueType.String, DataValueType.Int, DataValueType.Int);
 
 			// Ceil and Ceiling are registered as separate names with identical Double to Long
 			// signatures. Floor below accepts every numeric type.
-			mathSection.Method("Ceil", description: FormatInvariant(Resources.SparkSqlFunctionDescription, "Ceil"))
+			mathSection.Method("Ceil", null, FormatInvariant(Resources.SparkSqlFunctionDescription, "Ceil"))
 				.UnaryOverloads(DataValueType.Long, DataValueType.Double);
-			mathSection.Method("Ceiling", description: FormatInvariant(Resources.SparkSqlFunctionDescription, "Ceiling"))
+			mathSection.Method("Ceiling", null, FormatInvariant(Resources.SparkSqlFunctionDescription, "Ceiling"))
 				.UnaryOverloads(DataValueType.Long, DataValueType.Double);
 
-			mathSection.Method("Cos", description: FormatInvariant(Resources.SparkSqlFunctionDescription, "Cos"))
+			mathSection.Method("Cos", null, FormatInvariant(Resources.SparkSqlFunctionDescription, "Cos"))
 				.UnaryOverloads(DataValueType.Double, DataValueType.Double);
 
-			mathSection.Method("Degrees", description: FormatInvariant(Resources.SparkSqlFunctionDescription, "Degrees"))
+			mathSection.Method("Degrees", null, FormatInvariant(Resources.SparkSqlFunctionDescription, "Degrees"))
 				.UnaryOverloads(DataValueType.Double, DataValueType.Double);
 
-			mathSection.Method("E", description: FormatInvariant(Resources.SparkSqlFunctionDescription, "E"))
+			mathSection.Method("E", null, FormatInvariant(Resources.SparkSqlFunctionDescription, "E"))
 				.Overload(DataValueType.Double);
 
-			mathSection.Method("Exp", description: FormatInvariant(Resources.SparkSqlFunctionDescription, "Exp"))
+			mathSection.Method("Exp", null, FormatInvariant(Resources.SparkSqlFunctionDescription, "Exp"))
 				.UnaryOverloads(DataValueType.Double, DataValueType.Double);
 
-			mathSection.Method("Floor", description: FormatInvariant(Resources.SparkSqlFunctionDescription, "Floor"))
+			mathSection.Method("Floor", null, FormatInvariant(Resources.SparkSqlFunctionDescription, "Floor"))
 				.UnaryOverloads(DataValueType.Long, DataValueType.NumericTypes);
 
-			mathSection.Method("Ln", description: FormatInvariant(Resources.SparkSqlFunctionDescription, "Ln"))
+			mathSection.Method("Ln", null, FormatInvariant(Resources.SparkSqlFunctionDescription, "Ln"))
 				.UnaryOverloads(DataValueType.Double, DataValueType.Double);
-			mathSection.Method("Log", description: FormatInvariant(Resources.SparkSqlFunctionDescription, "Log"))
+			mathSection.Method("Log", null, FormatInvariant(Resources.SparkSqlFunctionDescription, "Log"))
 				.BinaryOverloads(DataValueType.Double, DataValueType.NumericTypes, DataValueType.NumericTypes);
-			mathSection.Method("Log10", description: FormatInvariant(Resources.SparkSqlFunctionDescription, "Log10"))
+			mathSection.Method("Log10", null, FormatInvariant(Resources.SparkSqlFunctionDescription, "Log10"))
 				.UnaryOverloads(DataValueType.Double, DataValueType.Double);
-			mathSection.Method("Log2", description: FormatInvariant(Resources.SparkSqlFunctionDescription, "Log2"))
+			mathSection.Method("Log2", null, FormatInvariant(Resources.SparkSqlFunctionDescription, "Log2"))
 				.UnaryOverloads(DataValueType.Double, DataValueType.Double);
 
 			// With UnaryFunctions, the result type equals the argument type, so Negative of an Int
 			// stays Int.
-			mathSection.Method("Negative", description: FormatInvariant(Resources.SparkSqlFunctionDescription, "Negative"))
+			mathSection.Method("Negative", null, FormatInvariant(Resources.SparkSqlFunctionDescription, "Negative"))
 				.UnaryFunctions(DataValueType.Double)
 				.UnaryFunctions(DataValueType.Int);
 
-			mathSection.Method("Pi", description: FormatInvariant(Resources.SparkSqlFunctionDescription, "Pi"))
+			mathSection.Method("Pi", null, FormatInvariant(Resources.SparkSqlFunctionDescription, "Pi"))
 				.Overload(DataValueType.Double);
 
-			mathSection.Method("Radians", description: FormatInvariant(Resources.SparkSqlFunctionDescription, "Radians"))
+			mathSection.Method("Radians", null, FormatInvariant(Resources.SparkSqlFunctionDescription, "Radians"))
 				.UnaryOverloads(DataValueType.Double, DataValueType.Double);
 
 			// Double input gives a Double result, and Decimal input gives an Int result.
-			mathSection.Method("Sign", description: FormatInvariant(Resources.SparkSqlFunctionDescription, "Sign"))
+			mathSection.Method("Sign", null, FormatInvariant(Resources.SparkSqlFunctionDescription, "Sign"))
 				.UnaryOverloads(DataValueType.Double, DataValueType.Double)
 				.UnaryOverloads(DataValueType.Int, DataValueType.Decimal);
-			mathSection.Method("Sin", description: FormatInvariant(Resources.SparkSqlFunctionDescription, "Sin"))
+			mathSection.Method("Sin", null, FormatInvariant(Resources.SparkSqlFunctionDescription, "Sin"))
 				.UnaryOverloads(DataValueType.Double, DataValueType.Double);
-			mathSection.Method("Sqrt", description: FormatInvariant(Resources.SparkSqlFunctionDescription, "Sqrt"))
+			mathSection.Method("Sqrt", null, FormatInvariant(Resources.SparkSqlFunctionDescription, "Sqrt"))
 				.UnaryOverloads(DataValueType.Double, DataValueType.Double);
-			mathSection.Method("Tan", description: FormatInvariant(Resources.SparkSqlFunctionDescription, "Tan"))
+			mathSection.Method("Tan", null, FormatInvariant(Resources.SparkSqlFunctionDescription, "Tan"))
 				.UnaryOverloads(DataValueType.Double, DataValueType.Double);
-			mathSection.Method("Atan", description: FormatInvariant(Resources.SparkSqlFunctionDescription, "Atan"))
+			mathSection.Method("Atan", null, FormatInvariant(Resources.SparkSqlFunctionDescription, "Atan"))
 				.UnaryOverloads(DataValueType.Double, DataValueType.Double);
 
-			mathSection.Method("Pow", description: FormatInvariant(Resources.SparkSqlFunctionDescription, "Pow"))
+			mathSection.Method("Pow", null, FormatInvariant(Resources.SparkSqlFunctionDescription, "Pow"))
 				.BinaryOverloads(DataValueType.Double, DataValueType.Double, DataValueType.Double);
-			mathSection.Method("Power", description: FormatInvariant(Resources.SparkSqlFunctionDescription, "Power"))
+			mathSection.Method("Power", null, FormatInvariant(Resources.SparkSqlFunctionDescription, "Power"))
 				.BinaryOverloads(DataValueType.Double, DataValueType.Double, DataValueType.Double);
 
-			mathSection.Method("Pmod", description: FormatInvariant(Resources.SparkSqlFunctionDescription, "Pmod"))
+			mathSection.Method("Pmod", null, FormatInvariant(Resources.SparkSqlFunctionDescription, "Pmod"))
 				.BinaryOverloads(DataValueType.Int, DataValueType.Int, DataValueType.Int)
 				.BinaryOverloads(DataValueType.Double, DataValueType.Double, DataValueType.Double);
 
-			mathSection.Method("Positive", description: FormatInvariant(Resources.SparkSqlFunctionDescription, "Positive"))
+			mathSection.Method("Positive", null, FormatInvariant(Resources.SparkSqlFunctionDescription, "Positive"))
 				.UnaryFunctions(DataValueType.Double)
 				.UnaryFunctions(DataValueType.Int);
 
 			// Rand can be called with no argument or with an Int argument. It returns Double
 			// either way.
-			mathSection.Method("Rand", description: FormatInvariant(Resources.SparkSqlFunctionDescription, "Rand"))
+			mathSection.Method("Rand", null, FormatInvariant(Resources.SparkSqlFunctionDescription, "Rand"))
 				.Overload(DataValueType.Double)
 				.UnaryOverloads(DataValueType.Double, DataValueType.Int);
 
 			// The two-argument form takes an Int digit count. The one-argument form rounds a
 			// Double with no digit count.
-			mathSection.Method("Round", description: FormatInvariant(Resources.SparkSqlFunctionDescription, "Round"))
+			mathSection.Method("Round", null, FormatInvariant(Resources.SparkSqlFunctionDescription, "Round"))
 				.BinaryOverload(DataValueType.Double, DataValueType.Double, DataValueType.Int)
 				.UnaryOverload(DataValueType.Double, DataValueType.Double);
 
-			var conversionSection = registry.Section(DataAdapterMethodSections.ConversionFunctions);
+			var conversionSection = registry.Section(DataAdapterMethodSections.ConversionFunctions, DataAdapterMethodCategory.Column);
 
 			//Conversion Functions
-			conversionSection.Method("SN", description: FormatInvariant(Resources.SparkSqlSNFunctionDescription, "SN"))
+			conversionSection.Method("SN", null, FormatInvariant(Resources.SparkSqlSNFunctionDescription, "SN"))
 				.BinaryFunctions(DataValueType.AllTypes);
 
-			var textSection = registry.Section(DataAdapterMethodSections.TextFunctions);
+			var textSection = registry.Section(DataAdapterMethodSections.TextFunctions, DataAdapterMethodCategory.Column);
 
 			//String Functions
-			textSection.Method("Ascii", description: FormatInvariant(Resources.SparkSqlFunctionDescription, "Ascii"))
+			textSection.Method("Ascii", null, FormatInvariant(Resources.SparkSqlFunctionDescription, "Ascii"))
 				.UnaryOverloads(DataValueType.Int, DataValueType.String);
 
-			textSection.Method("Concat", description: FormatInvariant(Resources.SparkSqlFunctionDescription, "Concat"))
+			textSection.Method("Concat", null, FormatInvariant(Resources.SparkSqlFunctionDescription, "Concat"))
 				.BinaryOverloads(DataValueType.String, DataValueType.String, DataValueType.String);
 
-			textSection.Method("Concat_ws", description: FormatInvariant(Resources.SparkSqlFunctionDescription, "Concat_ws"))
+			textSection.Method("Concat_ws", null, FormatInvariant(Resources.SparkSqlFunctionDescription, "Concat_ws"))
 				.Overload(DataValueType.String, DataValueType.String, DataValueType.String, DataValueType.String);
 
-			textSection.Method("Find_in_set", description: FormatInvariant(Resources.SparkSqlFunctionDescription, "Find_in_set"))
+			textSection.Method("Find_in_set", null, FormatInvariant(Resources.SparkSqlFunctionDescription, "Find_in_set"))
 				.BinaryOverloads(DataValueType.Int, DataValueType.String, DataValueType.String);
 
-			textSection.Method("Get_json_object", description: FormatInvariant(Resources.SparkSqlFunctionDescription, "Get_json_object"))
+			textSection.Method("Get_json_object", null, FormatInvariant(Resources.SparkSqlFunctionDescription, "Get_json_object"))
 				.BinaryOverloads(DataValueType.String, DataValueType.String, DataValueType.String);
 
-			textSection.Method("Instr", description: FormatInvariant(Resources.SparkSqlFunctionDescription, "Instr"))
+			textSection.Method("Instr", null, FormatInvariant(Resources.SparkSqlFunctionDescription, "Instr"))
 				.BinaryOverloads(DataValueType.Int, DataValueType.String, DataValueType.String);
 
-			textSection.Method("Length", description: FormatInvariant(Resources.SparkSqlFunctionDescription, "Length"))
+			textSection.Method("Length", null, FormatInvariant(Resources.SparkSqlFunctionDescription, "Length"))
 				.UnaryOverloads(DataValueType.Int, DataValueType.String);
 
 			// The three-argument form takes an Int start position and declares a Double result,
 			// unlike the two-argument form's Int result.
-			textSection.Method("Locate", description: FormatInvariant(Resources.SparkSqlFunctionDescription, "Locate"))
+			textSection.Method("Locate", null, FormatInvariant(Resources.SparkSqlFunctionDescription, "Locate"))
 				.BinaryOverloads(DataValueType.Int, DataValueType.String, DataValueType.String)
 				.Overload(DataValueType.Double, DataValueType.String, DataValueType.String, DataValueType.Int);
 
-			textSection.Method("Lower", description: FormatInvariant(Resources.SparkSqlFunctionDescription, "Lower"))
+			textSection.Method("Lower", null, FormatInvariant(Resources.SparkSqlFunctionDescription, "Lower"))
 				.UnaryFunctions(DataValueType.String);
 
-			textSection.Method("Lcase", description: FormatInvariant(Resources.SparkSqlFunctionDescription, "Lcase"))
+			textSection.Method("Lcase", null, FormatInvariant(Resources.SparkSqlFunctionDescription, "Lcase"))
 				.UnaryFunctions(DataValueType.String);
 
-			textSection.Method("LPad", description: FormatInvariant(Resources.SparkSqlFunctionDescription, "LPad"))
+			textSection.Method("LPad", null, FormatInvariant(Resources.SparkSqlFunctionDescription, "LPad"))
 				.Overload(DataValueType.String, DataValueType.String, DataValueType.Int, DataValueType.String);
 
 			// Parse_url has a two-argument form and a three-argument form, all String.
-			textSection.Method("Parse_url", description: FormatInvariant(Resources.SparkSqlFunctionDescription, "Parse_url"))
+			textSection.Method("Parse_url", null, FormatInvariant(Resources.SparkSqlFunctionDescription, "Parse_url"))
 				.BinaryOverloads(DataValueType.String, DataValueType.String, DataValueType.String)
 				.Overload(DataValueType.String, DataValueType.String, DataValueType.String, DataValueType.String);
 
-			textSection.Method("RPad", description: FormatInvariant(Resources.SparkSqlFunctionDescription, "RPad"))
+			textSection.Method("RPad", null, FormatInvariant(Resources.SparkSqlFunctionDescription, "RPad"))
 				.Overload(DataValueType.String, DataValueType.String, DataValueType.Int, DataValueType.String);
 
-			textSection.Method("RTrim", description: FormatInvariant(Resources.SparkSqlFunctionDescription, "RTrim"))
+			textSection.Method("RTrim", null, FormatInvariant(Resources.SparkSqlFunctionDescription, "RTrim"))
 				.UnaryFunctions(DataValueType.String);
 
-			textSection.Method("Trim", description: FormatInvariant(Resources.SparkSqlFunctionDescription, "Trim"))
+			textSection.Method("Trim", null, FormatInvariant(Resources.SparkSqlFunctionDescription, "Trim"))
 				.UnaryFunctions(DataValueType.String);
 
-			textSection.Method("LTrim", description: FormatInvariant(Resources.SparkSqlFunctionDescription, "LTrim"))
+			textSection.Method("LTrim", null, FormatInvariant(Resources.SparkSqlFunctionDescription, "LTrim"))
 				.UnaryFunctions(DataValueType.String);
 
-			textSection.Method("Regexp_extract", description: FormatInvariant(Resources.SparkSqlFunctionDescription, "Regexp_extract"))
+			textSection.Method("Regexp_extract", null, FormatInvariant(Resources.SparkSqlFunctionDescription, "Regexp_extract"))
 				.Overload(DataValueType.String, DataValueType.String, DataValueType.String, DataValueType.Int);
 
-			textSection.Method("Regexp_replace", description: FormatInvariant(Resources.SparkSqlFunctionDescription, "Regexp_replace"))
+			textSection.Method("Regexp_replace", null, FormatInvariant(Resources.SparkSqlFunctionDescription, "Regexp_replace"))
 				.Overload(DataValueType.String, DataValueType.String, DataValueType.String, DataValueType.String);
 
-			textSection.Method("Repeat", description: FormatInvariant(Resources.SparkSqlFunctionDescription, "Repeat"))
+			textSection.Method("Repeat", null, FormatInvariant(Resources.SparkSqlFunctionDescription, "Repeat"))
 				.Overload(DataValueType.String, DataValueType.String, DataValueType.Int);
 
-			textSection.Method("Space", description: FormatInvariant(Resources.SparkSqlFunctionDescription, "Space"))
+			textSection.Method("Space", null, FormatInvariant(Resources.SparkSqlFunctionDescription, "Space"))
 				.UnaryOverloads(DataValueType.String, DataValueType.Int);
 
-			textSection.Method("Reverse", description: FormatInvariant(Resources.SparkSqlFunctionDescription, "Reverse"))
+			textSection.Method("Reverse", null, FormatInvariant(Resources.SparkSqlFunctionDescription, "Reverse"))
 				.UnaryFunctions(DataValueType.String);
 
-			textSection.Method("Translate", description: FormatInvariant(Resources.SparkSqlFunctionDescription, "Translate"))
+			textSection.Method("Translate", null, FormatInvariant(Resources.SparkSqlFunctionDescription, "Translate"))
 				.Overload(DataValueType.String, DataValueType.String, DataValueType.String, DataValueType.String);
 
-			textSection.Method("Upper", description: FormatInvariant(Resources.SparkSqlFunctionDescription, "Upper"))
+			textSection.Method("Upper", null, FormatInvariant(Resources.SparkSqlFunctionDescription, "Upper"))
 				.UnaryFunctions(DataValueType.String);
 
-			textSection.Method("Ucase", description: FormatInvariant(Resources.SparkSqlFunctionDescription, "Ucase"))
+			textSection.Method("Ucase", null, FormatInvariant(Resources.SparkSqlFunctionDescription, "Ucase"))
 				.UnaryFunctions(DataValueType.String);
 
-			var dataAndTimeSection = registry.Section(DataAdapterMethodSections.DateAndTimeFunctions);
+			var dataAndTimeSection = registry.Section(DataAdapterMethodSections.DateAndTimeFunctions, DataAdapterMethodCategory.Column);
 
 			//Date and Time
-			dataAndTimeSection.Method("Year", description: Resources.SparkSqlTimeFunctionDescription)
+			dataAndTimeSection.Method("Year", null, Resources.SparkSqlTimeFunctionDescription)
 				.UnaryOverloads(DataValueType.Int, DataValueType.TimeTypes)
 				.UnaryOverload(DataValueType.Int, DataValueType.String);
 
-			dataAndTimeSection.Method("Quarter", description: Resources.SparkSqlTimeFunctionDescription)
+			dataAndTimeSection.Method("Quarter", null, Resources.SparkSqlTimeFunctionDescription)
 				.UnaryOverloads(DataValueType.Int, DataValueType.TimeTypes)
 				.UnaryOverload(DataValueType.Int, DataValueType.String);
 
-			dataAndTimeSection.Method("Month", description: Resources.SparkSqlTimeFunctionDescription)
+			dataAndTimeSection.Method("Month", null, Resources.SparkSqlTimeFunctionDescription)
 				.UnaryOverloads(DataValueType.Int, DataValueType.TimeTypes)
 				.UnaryOverload(DataValueType.Int, DataValueType.String);
 
-			dataAndTimeSection.Method("WeekOfYear", description: Resources.SparkSqlTimeFunctionDescription)
+			dataAndTimeSection.Method("WeekOfYear", null, Resources.SparkSqlTimeFunctionDescription)
 				.UnaryOverloads(DataValueType.Int, DataValueType.TimeTypes)
 				.UnaryOverload(DataValueType.Int, DataValueType.String);
 
-			dataAndTimeSection.Method("Week", description: Resources.SparkSqlTimeFunctionDescription)
+			dataAndTimeSection.Method("Week", null, Resources.SparkSqlTimeFunctionDescription)
 				.UnaryOverloads(DataValueType.Int, DataValueType.TimeTypes)
 				.UnaryOverload(DataValueType.Int, DataValueType.String);
 
-			dataAndTimeSection.Method("DayOfMonth", description: Resources.SparkSqlTimeFunctionDescription)
+			dataAndTimeSection.Method("DayOfMonth", null, Resources.SparkSqlTimeFunctionDescription)
 				.UnaryOverloads(DataValueType.Int, DataValueType.TimeTypes)
 				.UnaryOverload(DataValueType.Int, DataValueType.String);
 
-			dataAndTimeSection.Method("Day", description: Resources.SparkSqlTimeFunctionDescription)
+			dataAndTimeSection.Method("Day", null, Resources.SparkSqlTimeFunctionDescription)
 				.UnaryOverloads(DataValueType.Int, DataValueType.TimeTypes)
 				.UnaryOverload(DataValueType.Int, DataValueType.String);
 
-			dataAndTimeSection.Method("Hour", description: Resources.SparkSqlTimeFunctionDescription)
+			dataAndTimeSection.Method("Hour", null, Resources.SparkSqlTimeFunctionDescription)
 				.UnaryOverloads(DataValueType.Int, DataValueType.TimeTypes)
 				.UnaryOverload(DataValueType.Int, DataValueType.String);
 
-			dataAndTimeSection.Method("Minute", description: Resources.SparkSqlTimeFunctionDescription)
+			dataAndTimeSection.Method("Minute", null, Resources.SparkSqlTimeFunctionDescription)
 				.UnaryOverloads(DataValueType.Int, DataValueType.TimeTypes)
 				.UnaryOverload(DataValueType.Int, DataValueType.String);
 
-			dataAndTimeSection.Method("Second", description: Resources.SparkSqlTimeFunctionDescription)
+			dataAndTimeSection.Method("Second", null, Resources.SparkSqlTimeFunctionDescription)
 				.UnaryOverloads(DataValueType.Int, DataValueType.TimeTypes)
 				.UnaryOverload(DataValueType.Int, DataValueType.String);
 
 			// Date arithmetic here works on String dates only. Time-typed columns are not
 			// registered for these functions.
-			dataAndTimeSection.Method("DateDiff", description: Resources.SparkSqlTimeFunctionDescription)
+			dataAndTimeSection.Method("DateDiff", null, Resources.SparkSqlTimeFunctionDescription)
 				.BinaryOverload(DataValueType.Int, DataValueType.String, DataValueType.String);
 
-			dataAndTimeSection.Method("Date_Add", description: Resources.SparkSqlTimeFunctionDescription)
+			dataAndTimeSection.Method("Date_Add", null, Resources.SparkSqlTimeFunctionDescription)
 				.BinaryOverload(DataValueType.String, DataValueType.String, DataValueType.Int);
 
-			dataAndTimeSection.Method("Date_sub", description: Resources.SparkSqlTimeFunctionDescription)
+			dataAndTimeSection.Method("Date_sub", null, Resources.SparkSqlTimeFunctionDescription)
 				.BinaryOverload(DataValueType.String, DataValueType.String, DataValueType.Int);
 
-			dataAndTimeSection.Method("To_date", description: Resources.SparkSqlTimeFunctionDescription)
+			dataAndTimeSection.Method("To_date", null, Resources.SparkSqlTimeFunctionDescription)
 				.UnaryFunctions(DataValueType.String);
 
 			// The first argument may be any time type, and the second must be a String. The result
 			// is always DateTime.
-			dataAndTimeSection.Method("From_utc_timestamp", description: Resources.SparkSqlTimeFunctionDescription)
+			dataAndTimeSection.Method("From_utc_timestamp", null, Resources.SparkSqlTimeFunctionDescription)
 				.BinaryOverloads(DataValueType.DateTime, DataValueType.TimeTypes, new List<DataValueType>() { DataValueType.String });
 
-			dataAndTimeSection.Method("To_utc_timestamp", description: Resources.SparkSqlTimeFunctionDescription)
+			dataAndTimeSection.Method("To_utc_timestamp", null, Resources.SparkSqlTimeFunctionDescription)
 				.BinaryOverloads(DataValueType.DateTime, DataValueType.TimeTypes, new List<DataValueType>() { DataValueType.String });
 
-			var operatorSection = registry.Section(DataAdapterMethodSections.Operators);
+			var operatorSection = registry.Section(DataAdapterMethodSections.Operators, DataAdapterMethodCategory.Column);
 
 			// "%" returns the same numeric type as its operands.
 			operatorSection.Method("%").BinaryFunctions(DataValueType.NumericTypes);

@@ -33,10 +33,10 @@ namespace Elteno.Dxp.Data.Adapters.SparkSql
             /// <param name="parameters">The SqlQuery parameter collection.</param>
             public SparkSqlQueryFormatterVisitor(SparkSqlSystem system, DataSchema schema, SqlParameterCollection parameters)
                 : base(
-                    SqlQueryFormatter.IdentifierEscapeCharacterType.GraveAccent, 
-                    SqlQueryFormatter.StringLiteralEscapeCharacterType.None, 
+                    SqlQueryFormatter.IdentifierEscapeCharacterType.BackTick, 
+                    SqlQueryFormatter.StringLiteralEscapeCharacterType.SingleQuote, 
                     SqlQueryFormatter.Formatting.None, 
-                    SqlQueryFormatter.PreparedStatementMode.TryPrepare, 
+                    SqlQueryFormatter.PreparedStatementMode.PositionalWithQuestionMark, 
                     schema, 
                     parameters)
             {

@@ -27,7 +27,7 @@ namespace Elteno.Dxp.Data.Adapters.SparkSql
             // Any Hive rewrite reported as used means this system cannot run the query, so the
             // error is logged and null is returned instead of a query.
             var usedTransformations = AdapterSpecificTransformations.TryTransform(query,
-                AdapterSpecificTransformations.Types.RewriteForHive, out transformedQuery);
+                AdapterSpecificTransformations.Types.Union | AdapterSpecificTransformations.Types.DropFirstLast, out transformedQuery);
             if (usedTransformations != AdapterSpecificTransformations.Types.None)
             {
                 // A transformation is not supported by this system.

@@ -71,7 +71,7 @@ namespace Elteno.Dxp.Data.Adapters.GoogleCommon
 					return new GoogleAuthenticationResult(
 						GoogleAuthenticationStatus.Severe,
 						Resources.StartAuthError,
-						e.GetUserMessage());
+						ExceptionHelper.GetUserMessage(e));
 				}
 			}
 			// 32 random bytes, which encode to 43 base64url characters with no padding.
@@ -253,7 +253,7 @@ namespace Elteno.Dxp.Data.Adapters.GoogleCommon
 
 			var message = $"Failed to start HTTP listener using the defined local redirect addresses: '{concatenatedRedirectAddresses}'";
 			Logger.Error(message);
-			throw new InvalidOperationException(message).SetUserMessage(Localization.FormatInvariant(
+			throw ExceptionHelper.SetUserMessage(new InvalidOperationException(message), Localization.FormatInvariant(
 				Resources.StartAuthIncorrectPortsErrorDetailsFormat,
 				concatenatedRedirectAddresses));
 			#endregion

@@ -19,7 +19,7 @@ namespace Elteno.Dxp.Data.Adapters.GoogleCommon
 
 		private string token;
 
-		public GoogleTokenDataStore(string token)
+		public GoogleTokenDataStore(string token = null)
 		{
 			this.token = token;
 		}

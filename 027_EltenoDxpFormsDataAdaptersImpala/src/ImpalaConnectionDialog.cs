@@ -209,7 +209,7 @@ namespace Elteno.Dxp.Forms.Data.Adapters.Impala
 			var useSasl = this.useSASLCheckBox.Checked;
 			var useSsl = this.useSSLCheckBox.Checked;
 
-			if (authenticationMode == ImpalaAuthenticationType.UserName || authenticationMode == ImpalaAuthenticationType.UserNamePassword)
+			if (authenticationMode == ImpalaAuthenticationType.UserNameAuthentication || authenticationMode == ImpalaAuthenticationType.UserNamePasswordAuthentication)
 			{
 				credentials = new AdapterCredentialsValue(this.usernameTextBox.Text.Trim(), this.passwordTextBox.Text);
 			}
@@ -241,7 +241,7 @@ namespace Elteno.Dxp.Forms.Data.Adapters.Impala
 				{
 					this.mechanismComboBox.SelectedIndex = 0;
 				}
-				else if (this.model.Builder.AuthenticationMode == ImpalaAuthenticationType.Kerberos)
+				else if (this.model.Builder.AuthenticationMode == ImpalaAuthenticationType.KerberosAuthentication)
 				{
 					this.mechanismComboBox.SelectedIndex = 1;
 					this.usernameTextBox.Text = string.Empty;
@@ -250,12 +250,12 @@ namespace Elteno.Dxp.Forms.Data.Adapters.Impala
 					this.hostFQDNTextBox.Text = this.model.Builder.HostFqdn;
 					this.serviceNameTextBox.Text = this.model.Builder.ServiceName;
 				}
-				else if (this.model.Builder.AuthenticationMode == ImpalaAuthenticationType.UserName)
+				else if (this.model.Builder.AuthenticationMode == ImpalaAuthenticationType.UserNameAuthentication)
 				{
 					this.mechanismComboBox.SelectedIndex = 2;
 					this.usernameTextBox.Text = this.model.CredentialSettings.UserId ?? string.Empty;
 				}
-				else // model.Builder.AuthenticationMode == ImpalaAuthenticationType.UserNamePassword
+				else // model.Builder.AuthenticationMode == ImpalaAuthenticationType.UserNamePasswordAuthentication
 				{
 					this.mechanismComboBox.SelectedIndex = 3;
 					this.usernameTextBox.Text = this.model.CredentialSettings.UserId ?? string.Empty;
@@ -312,7 +312,7 @@ namespace Elteno.Dxp.Forms.Data.Adapters.Impala
 			}
 			else if (this.mechanismComboBox.SelectedIndex == 1)
 			{
-				this.model.Builder.AuthenticationMode = ImpalaAuthenticationType.Kerberos;
+				this.model.Builder.AuthenticationMode = ImpalaAuthenticationType.KerberosAuthentication;
 				this.model.Builder.Realm = this.realmTextBox.Text;
 				this.model.Builder.HostFqdn = this.hostFQDNTextBox.Text;
 				this.model.Builder.ServiceName = this.serviceNameTextBox.Text;
@@ -320,14 +320,14 @@ namespace Elteno.Dxp.Forms.Data.Adapters.Impala
 			else if (this.mechanismComboBox.SelectedIndex == 2)
 			{
 				this.model.CredentialSettings.UseDatabaseCredentials = true;
-				this.model.Builder.AuthenticationMode = ImpalaAuthenticationType.UserName;
+				this.model.Builder.AuthenticationMode = ImpalaAuthenticationType.UserNameAuthentication;
 				this.model.CredentialSettings.UseDatabaseCredentials = true;
 				this.model.CredentialSettings.UserId = this.usernameTextBox.Text;
 
 			}
 			else
 			{
-				this.model.Builder.AuthenticationMode = ImpalaAuthenticationType.UserNamePassword;
+				this.model.Builder.AuthenticationMode = ImpalaAuthenticationType.UserNamePasswordAuthentication;
 				this.model.CredentialSettings.UseDatabaseCredentials = true;
 				this.model.CredentialSettings.UserId = this.usernameTextBox.Text;
 				this.model.CredentialSettings.Password = this.passwordTextBox.Text;

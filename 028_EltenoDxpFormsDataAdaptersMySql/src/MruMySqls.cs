@@ -21,7 +21,7 @@ namespace Elteno.Dxp.Forms.Data.Adapters.MySql
 
 		public MruMySqls()
 		{
-			this.mostRecentlyUsed = AddPreference<IList<RecentServer>>(new PreferenceProperty<IList<RecentServer>>("MostRecentMySqls", "3.0", PreferencePersistenceScope.User, PreferenceUsage.Default, new List<RecentServer>()));
+			this.mostRecentlyUsed = AddPreference<IList<RecentServer>>(new PreferenceProperty<IList<RecentServer>>("MostRecentMySqls", "3.0", PreferencePersistenceScope.Local, PreferenceUsage.SingleUser, new List<RecentServer>()));
 		}
 
 		public override string Category

@@ -74,7 +74,7 @@ namespace Elteno.Dxp.Forms.Data.Adapters.MySql
             /// A new array of new items is created on every access, so selection by reference would
             /// never match. Selection works only through Equals.
             /// </summary>
-            public static object[] MariaDbItems => new object[] { new SslModeComboBoxItem(SslModeEnum.Enabled) };
+            public static object[] MariaDbItems => new object[] { new SslModeComboBoxItem(SslModeEnum.MariaDbOneWayTls) };
 
             public static object[] DefaultMySqlItems => new object[] { new SslModeComboBoxItem(SslModeEnum.Preferred), new SslModeComboBoxItem(SslModeEnum.Required), new SslModeComboBoxItem(SslModeEnum.VerifyCa), new SslModeComboBoxItem(SslModeEnum.VerifyIdentity) };
 
@@ -836,7 +836,7 @@ namespace Elteno.Dxp.Forms.Data.Adapters.MySql
                 this.importCertFileBrowseButton.Enabled = !busy;
                 this.viewCertButton.Enabled = this.removeCertButton.Enabled = !busy && this.sslCaCertificate != null;
                 // MariaDb offers only the single Enabled item, so there is nothing to choose.
-                this.sslModeComboBox.Enabled = !busy && this.SelectedSystem != MySqlSystem.MariaDb;
+                this.sslModeComboBox.Enabled = !busy && this.SelectedSystem != MySqlSystem.MariaDB;
                 switch (this.SelectedSslMode)
                 {
                     case SslModeEnum.Preferred:
@@ -882,10 +882,10 @@ namespace Elteno.Dxp.Forms.Data.Adapters.MySql
         private void SetSslModeComboBoxItems()
         {
             this.sslModeComboBox.Items.Clear();
-            if (this.SelectedSystem == MySqlSystem.MariaDb)
+            if (this.SelectedSystem == MySqlSystem.MariaDB)
             {
                 this.sslModeComboBox.Items.AddRange(SslModeComboBoxItem.MariaDbItems);
-                this.SelectedSslMode = SslModeEnum.Enabled;
+                this.SelectedSslMode = SslModeEnum.MariaDbOneWayTls;
             }
             else
             {

@@ -66,7 +66,7 @@ namespace Elteno.Dxp.Data.Adapters.Impala
             /// <param name="parameters">The parameters.</param>
             /// <param name="schemaName">The name of the schema.</param>
             public ImpalaQueryFormatterVisitor(DataSchema schema, SqlParameterCollection parameters, String schemaName)
-                : base(SqlQueryFormatter.IdentifierEscapeCharacterType.BackTicks, SqlQueryFormatter.StringLiteralEscapeCharacterType.SingleQuotes, SqlQueryFormatter.Formatting.Compact, SqlQueryFormatter.PreparedStatementMode.None, schema, parameters)
+                : base(SqlQueryFormatter.IdentifierEscapeCharacterType.BackTick, SqlQueryFormatter.StringLiteralEscapeCharacterType.SingleQuote, SqlQueryFormatter.Formatting.None, SqlQueryFormatter.PreparedStatementMode.None, schema, parameters)
             {
                 this.schemaName = schemaName;
             }

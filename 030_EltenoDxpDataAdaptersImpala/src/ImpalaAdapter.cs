@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data.Odbc;
 using System.Globalization;
+using Elteno.Dxp.Data.Access;
 using Elteno.Dxp.Data.Access.Adapters;
 using Elteno.Dxp.Data.Adapters.Impala.Properties;
 using Elteno.Dxp.Data.Adapters.Internals;

@@ -17,10 +17,15 @@ using Elteno.Dxp.Data.Access.Query.Visitors;
 using Elteno.Dxp.Data.Adapters.Internals.Common;
 using Elteno.Dxp.Data.Adapters.Impala.Properties;
 using Elteno.Dxp.Data.Formats.Sbdf;
+using Elteno.Dxp.Data.Formats.Stdf;
 using log4net;
 
 namespace Elteno.Dxp.Data.Adapters.Impala
 {
+    // System.Data's table and row, which Elteno.Dxp.Data's DataTable and DataRow would hide here.
+    using DataTable = System.Data.DataTable;
+    using DataRow = System.Data.DataRow;
+
     internal sealed class ImpalaAdapterConnection : DatabaseAdapterConnection
     {
         private static readonly ILog Logger = LogManager.GetLogger(typeof(ImpalaAdapterConnection));
@@ -279,7 +284,7 @@ namespace Elteno.Dxp.Data.Adapters.Impala
                 // A server error that mentions a quoted EXPR_ name is reported with the resource
                 // message about an undefined column alias. The raw driver message is not used in
                 // that case.
-                if (Common.Strings.ContainsOrdinal(ex.ToString(), "'EXPR_"))
+                if (Internals.Common.Strings.ContainsOrdinal(ex.ToString(), "'EXPR_"))
                 {
                     return DataAdapterMethodError.CreateUnknownExternalQueryError(
                         Resources.CustomQueryUndefinedColumnAliasName, query);
@@ -510,9 +515,9 @@ namespace Elteno.Dxp.Data.Adapters.Impala
         private static SqlQuery Transform(SqlQuery query)
         {
             SqlQuery transformedQuery;
-            // Any transformation of the UnsafeUse kind that would apply makes the whole query fail
+            // Any of the requested transformations that cannot be applied makes the whole query fail
             // with a transformation error. This happens before any of the rewrites below.
-            var unsafeTransformedTypes = AdapterSpecificTransformations.TryTransform(query, AdapterSpecificTransformations.Types.UnsafeUse,
+            var unsafeTransformedTypes = AdapterSpecificTransformations.TryTransform(query, AdapterSpecificTransformations.Types.Union | AdapterSpecificTransformations.Types.DropFirstLast,
                                                                                      out transformedQuery);
 
             if (unsafeTransformedTypes != AdapterSpecificTransformations.Types.None)
@@ -952,7 +957,7 @@ namespace Elteno.Dxp.Data.Adapters.Impala
         }
 
         private DataAdapterMethodError QueryExecution(SqlQuery query, string queryString, IReadOnlyList<Type> columnRuntimeTypes,
-                                                      SbdfTableMetadata tableMetadata, QueryResultWriter resultWriter,
+                                                      StdfTableMetadata tableMetadata, QueryResultWriter resultWriter,
                                                       NativeQueryExecutionDiagnostics executionDiagnostics, CancellationToken cancellationToken)
         {
             var stopwatch = Stopwatch.StartNew();
@@ -1006,7 +1011,7 @@ namespace Elteno.Dxp.Data.Adapters.Impala
                                         if (value is DBNull)
                                         {
                                             // Let's just add an NA to ensure the total number of values is accruate. Type is unimportant.
-                                            writer.AddValue(SbdfValueType.Int.InvalidValue);
+                                            writer.AddValue(StdfValueType.Int.InvalidValue);
                                             continue;
                                         }
 

@@ -58,7 +58,7 @@ namespace Elteno.Dxp.Data.Adapters.Impala
                 // up.
                 if (InstalledDriver != null)
                 {
-                    return DriverAvailability.Available;
+                    return DriverAvailability.Installed;
                 }
 
                 Logger.DebugFormat(CultureInfo.InvariantCulture, format: "{0} ODBC driver can not be found.", "Impala");

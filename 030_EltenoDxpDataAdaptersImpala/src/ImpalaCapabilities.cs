@@ -156,7 +156,7 @@ namespace Elteno.Dxp.Data.Adapters.Impala
             string MethodsSection = DataAdapterMethodSections.StatisticalFunctions;
 
             // Sum
-            registrar.Section(MethodsSection)
+            registrar.Section(MethodsSection, DataAdapterMethodCategory.Aggregation)
                 .Method("Sum", null, string.Format(CultureInfo.InvariantCulture, Resources.ImpalaFunctionDescription, "Sum"), true)
                 .Overload(DataValueType.Long, DataValueType.Long)
                 .Overload(DataValueType.Long, DataValueType.Int)
@@ -165,28 +165,28 @@ namespace Elteno.Dxp.Data.Adapters.Impala
                 .Overload(DataValueType.Double, DataValueType.Decimal);
 
             // Avg
-            registrar.Section(MethodsSection)
+            registrar.Section(MethodsSection, DataAdapterMethodCategory.Aggregation)
                 .Method("Avg", null, string.Format(CultureInfo.InvariantCulture, Resources.ImpalaFunctionDescription, "Avg"), true)
                 .UnaryOverloads(DataValueType.Double, DataValueType.NumericTypes);
 
             // Min
-            registrar.Section(MethodsSection)
+            registrar.Section(MethodsSection, DataAdapterMethodCategory.Aggregation)
                 .Method("Min", null, string.Format(CultureInfo.InvariantCulture, Resources.ImpalaFunctionDescription, "Min"), true)
                 .UnaryFunctions(numericExceptBinaryTypes);
 
             // Max
-            registrar.Section(MethodsSection)
+            registrar.Section(MethodsSection, DataAdapterMethodCategory.Aggregation)
                 .Method("Max", null, string.Format(CultureInfo.InvariantCulture, Resources.ImpalaFunctionDescription, "Max"), true)
                 .UnaryFunctions(numericExceptBinaryTypes);
 
             // Count
-            registrar.Section(MethodsSection)
+            registrar.Section(MethodsSection, DataAdapterMethodCategory.Aggregation)
                 .Method("Count", null, string.Format(CultureInfo.InvariantCulture, Resources.ImpalaFunctionDescription, "Count"), true)
                 .UnaryOverloads(DataValueType.Long, numericAndDateExceptBinaryTypes)
                 .Overload(DataValueType.Long);
 
             // UniqueCount
-            registrar.Section(MethodsSection)
+            registrar.Section(MethodsSection, DataAdapterMethodCategory.Aggregation)
                 .Method("UniqueCount", null, string.Format(CultureInfo.InvariantCulture, Resources.ImpalaFunctionDescription, "Count(DISTINCT)"))
                 .UnaryOverloads(DataValueType.Long, numericAndDateExceptBinaryTypes);
 
@@ -198,120 +198,120 @@ namespace Elteno.Dxp.Data.Adapters.Impala
                 // Every scalar function below is registered in its own Section call. Registering a
                 // function name a second time adds more overloads to it rather than replacing the
                 // ones it already has.
-                registrar.Section(section, DataAdapterMethodCategory.Scalar)
+                registrar.Section(section, DataAdapterMethodCategory.Column)
                     .Method("Abs", null, string.Format(CultureInfo.InvariantCulture, Resources.ImpalaFunctionDescription, "Abs"))
                     .UnaryFunctions(DataValueType.NumericTypes);
 
-                registrar.Section(section, DataAdapterMethodCategory.Scalar)
+                registrar.Section(section, DataAdapterMethodCategory.Column)
                     .Method("ACos", null, string.Format(CultureInfo.InvariantCulture, Resources.ImpalaFunctionDescription, "ACos"))
                     .UnaryFunctions(DataValueType.Double);
 
-                registrar.Section(section, DataAdapterMethodCategory.Scalar)
+                registrar.Section(section, DataAdapterMethodCategory.Column)
                     .Method("ASin", null, string.Format(CultureInfo.InvariantCulture, Resources.ImpalaFunctionDescription, "ASin"))
                     .UnaryFunctions(DataValueType.Double);
 
-                registrar.Section(section, DataAdapterMethodCategory.Scalar)
+                registrar.Section(section, DataAdapterMethodCategory.Column)
                     .Method("ATan", null, string.Format(CultureInfo.InvariantCulture, Resources.ImpalaFunctionDescription, "ATan"))
                     .UnaryFunctions(DataValueType.Double);
 
-                registrar.Section(section, DataAdapterMethodCategory.Scalar)
+                registrar.Section(section, DataAdapterMethodCategory.Column)
                     .Method("Bin", null, string.Format(CultureInfo.InvariantCulture, Resources.ImpalaFunctionDescription, "Bin"))
                     .UnaryOverload(DataValueType.String, DataValueType.Long);
 
                 // Ceil and Ceiling register the same two overloads: Double input returns Int and
                 // Decimal input keeps Decimal. If one of them is changed, the other should be
                 // changed to match.
-                registrar.Section(section, DataAdapterMethodCategory.Scalar)
+                registrar.Section(section, DataAdapterMethodCategory.Column)
                     .Method("Ceil", null, string.Format(CultureInfo.InvariantCulture, Resources.ImpalaFunctionDescription, "Ceil"))
                     .UnaryOverload(DataValueType.Int, DataValueType.Double)
                     .UnaryOverload(DataValueType.Decimal, DataValueType.Decimal);
 
-                registrar.Section(section, DataAdapterMethodCategory.Scalar)
+                registrar.Section(section, DataAdapterMethodCategory.Column)
                     .Method("Ceiling", null, string.Format(CultureInfo.InvariantCulture, Resources.ImpalaFunctionDescription, "Ceiling"))
                     .UnaryOverload(DataValueType.Int, DataValueType.Double)
                     .UnaryOverload(DataValueType.Decimal, DataValueType.Decimal);
 
-                registrar.Section(section, DataAdapterMethodCategory.Scalar)
+                registrar.Section(section, DataAdapterMethodCategory.Column)
                     .Method("Cos", null, string.Format(CultureInfo.InvariantCulture, Resources.ImpalaFunctionDescription, "Cos"))
                     .UnaryFunctions(DataValueType.Double);
 
-                registrar.Section(section, DataAdapterMethodCategory.Scalar)
+                registrar.Section(section, DataAdapterMethodCategory.Column)
                     .Method("Degrees", null, string.Format(CultureInfo.InvariantCulture, Resources.ImpalaFunctionDescription, "Degrees"))
                     .UnaryFunctions(DataValueType.Double);
 
-                registrar.Section(section, DataAdapterMethodCategory.Scalar)
+                registrar.Section(section, DataAdapterMethodCategory.Column)
                     .Method("E", null, string.Format(CultureInfo.InvariantCulture, Resources.ImpalaFunctionDescription, "E"))
                     .Overload(DataValueType.Double);
 
-                registrar.Section(section, DataAdapterMethodCategory.Scalar)
+                registrar.Section(section, DataAdapterMethodCategory.Column)
                     .Method("Exp", null, string.Format(CultureInfo.InvariantCulture, Resources.ImpalaFunctionDescription, "Exp"))
                     .UnaryFunctions(DataValueType.Double);
 
                 // Unlike Ceil, Floor has only the Double-to-Int overload, so Floor on a Decimal
                 // column is not pushed down to the database.
-                registrar.Section(section, DataAdapterMethodCategory.Scalar)
+                registrar.Section(section, DataAdapterMethodCategory.Column)
                     .Method("Floor", null, string.Format(CultureInfo.InvariantCulture, Resources.ImpalaFunctionDescription, "Floor"))
                     .UnaryOverload(DataValueType.Int, DataValueType.Double);
 
                 // Hex takes either a String or a Long argument and always returns String.
-                registrar.Section(section, DataAdapterMethodCategory.Scalar)
+                registrar.Section(section, DataAdapterMethodCategory.Column)
                     .Method("Hex", null, string.Format(CultureInfo.InvariantCulture, Resources.ImpalaFunctionDescription, "Hex"))
                     .UnaryOverloads(DataValueType.String, DataValueType.String, DataValueType.Long);
 
-                registrar.Section(section, DataAdapterMethodCategory.Scalar)
+                registrar.Section(section, DataAdapterMethodCategory.Column)
                     .Method("Ln", null, string.Format(CultureInfo.InvariantCulture, Resources.ImpalaFunctionDescription, "Ln"))
                     .UnaryFunctions(DataValueType.Double);
 
-                registrar.Section(section, DataAdapterMethodCategory.Scalar)
+                registrar.Section(section, DataAdapterMethodCategory.Column)
                     .Method("Log", null, string.Format(CultureInfo.InvariantCulture, Resources.ImpalaFunctionDescription, "Log"))
                     .BinaryFunction(DataValueType.Double);
 
-                registrar.Section(section, DataAdapterMethodCategory.Scalar)
+                registrar.Section(section, DataAdapterMethodCategory.Column)
                     .Method("Log10", null, string.Format(CultureInfo.InvariantCulture, Resources.ImpalaFunctionDescription, "Log10"))
                     .UnaryFunctions(DataValueType.Double);
 
-                registrar.Section(section, DataAdapterMethodCategory.Scalar)
+                registrar.Section(section, DataAdapterMethodCategory.Column)
                     .Method("Log2", null, string.Format(CultureInfo.InvariantCulture, Resources.ImpalaFunctionDescription, "Log2"))
                     .UnaryFunctions(DataValueType.Double);
 
-                registrar.Section(section, DataAdapterMethodCategory.Scalar)
+                registrar.Section(section, DataAdapterMethodCategory.Column)
                     .Method("Negative", null, string.Format(CultureInfo.InvariantCulture, Resources.ImpalaFunctionDescription, "Negative"))
                     .UnaryFunctions(DataValueType.NumericTypes);
 
-                registrar.Section(section, DataAdapterMethodCategory.Scalar)
+                registrar.Section(section, DataAdapterMethodCategory.Column)
                     .Method("Pi", null, string.Format(CultureInfo.InvariantCulture, Resources.ImpalaFunctionDescription, "Pi"))
                     .Overload(DataValueType.Double);
 
                 // Pmod has two overloads: both arguments Double returning Double, or both
                 // arguments Int returning Int.
-                registrar.Section(section, DataAdapterMethodCategory.Scalar)
+                registrar.Section(section, DataAdapterMethodCategory.Column)
                     .Method("Pmod", null, string.Format(CultureInfo.InvariantCulture, Resources.ImpalaFunctionDescription, "Pmod"))
                     .BinaryFunction(DataValueType.Double)
                     .BinaryFunction(DataValueType.Int);
 
-                registrar.Section(section, DataAdapterMethodCategory.Scalar)
+                registrar.Section(section, DataAdapterMethodCategory.Column)
                     .Method("Positive", null, string.Format(CultureInfo.InvariantCulture, Resources.ImpalaFunctionDescription, "Positive"))
                     .UnaryFunctions(DataValueType.NumericTypes);
 
-                registrar.Section(section, DataAdapterMethodCategory.Scalar)
+                registrar.Section(section, DataAdapterMethodCategory.Column)
                     .Method("Pow", null, string.Format(CultureInfo.InvariantCulture, Resources.ImpalaFunctionDescription, "Pow"))
                     .BinaryFunction(DataValueType.Double);
 
-                registrar.Section(section, DataAdapterMethodCategory.Scalar)
+                registrar.Section(section, DataAdapterMethodCategory.Column)
                     .Method("Power", null, string.Format(CultureInfo.InvariantCulture, Resources.ImpalaFunctionDescription, "Power"))
                     .BinaryFunction(DataValueType.Double);
 
-                registrar.Section(section, DataAdapterMethodCategory.Scalar)
+                registrar.Section(section, DataAdapterMethodCategory.Column)
                     .Method("Quotient", null, string.Format(CultureInfo.InvariantCulture, Resources.ImpalaFunctionDescription, "quotient"))
                     .BinaryFunction(DataValueType.Int);
 
-                registrar.Section(section, DataAdapterMethodCategory.Scalar)
+                registrar.Section(section, DataAdapterMethodCategory.Column)
                     .Method("Radians", null, string.Format(CultureInfo.InvariantCulture, Resources.ImpalaFunctionDescription, "Radians"))
                     .UnaryFunction(DataValueType.Double);
 
                 // Rand can be called with no argument, or with one Int argument; both forms return
                 // Double.
-                registrar.Section(section, DataAdapterMethodCategory.Scalar)
+                registrar.Section(section, DataAdapterMethodCategory.Column)
                     .Method("Rand", null, string.Format(CultureInfo.InvariantCulture, Resources.ImpalaFunctionDescription, "Rand"))
                     .Overload(DataValueType.Double)
                     .UnaryOverload(DataValueType.Double, DataValueType.Int);
@@ -319,30 +319,30 @@ namespace Elteno.Dxp.Data.Adapters.Impala
                 // Round with a second Int argument, the number of digits, returns Double. Round
                 // with a single argument returns Long, so for example Round(2.6) is typed as a
                 // whole number.
-                registrar.Section(section, DataAdapterMethodCategory.Scalar)
+                registrar.Section(section, DataAdapterMethodCategory.Column)
                     .Method("Round", null, string.Format(CultureInfo.InvariantCulture, Resources.ImpalaFunctionDescription, "Round"))
                     .BinaryOverload(DataValueType.Double, DataValueType.Double, DataValueType.Int)
                     .BinaryOverload(DataValueType.Double, DataValueType.Decimal, DataValueType.Int)
                     .UnaryOverload(DataValueType.Long, DataValueType.Double)
                     .UnaryOverload(DataValueType.Long, DataValueType.Decimal);
 
-                registrar.Section(section, DataAdapterMethodCategory.Scalar)
+                registrar.Section(section, DataAdapterMethodCategory.Column)
                     .Method("Sign", null, string.Format(CultureInfo.InvariantCulture, Resources.ImpalaFunctionDescription, "Sign"))
                     .UnaryOverload(DataValueType.Int, DataValueType.Double);
 
-                registrar.Section(section, DataAdapterMethodCategory.Scalar)
+                registrar.Section(section, DataAdapterMethodCategory.Column)
                     .Method("Sin", null, string.Format(CultureInfo.InvariantCulture, Resources.ImpalaFunctionDescription, "Sin"))
                     .UnaryOverload(DataValueType.Double, DataValueType.Double);
 
-                registrar.Section(section, DataAdapterMethodCategory.Scalar)
+                registrar.Section(section, DataAdapterMethodCategory.Column)
                     .Method("Sqrt", null, string.Format(CultureInfo.InvariantCulture, Resources.ImpalaFunctionDescription, "Sqrt"))
                     .UnaryFunction(DataValueType.Double);
 
-                registrar.Section(section, DataAdapterMethodCategory.Scalar)
+                registrar.Section(section, DataAdapterMethodCategory.Column)
                     .Method("Tan", null, string.Format(CultureInfo.InvariantCulture, Resources.ImpalaFunctionDescription, "Tan"))
                     .UnaryFunction(DataValueType.Double);
 
-                registrar.Section(section, DataAdapterMethodCategory.Scalar)
+                registrar.Section(section, DataAdapterMethodCategory.Column)
                          .Method("UnHex", null, string.Format(CultureInfo.InvariantCulture, Resources.ImpalaFunctionDescription, "Unhex"))
                          .UnaryFunction(DataValueType.String);
             }
@@ -353,7 +353,7 @@ namespace Elteno.Dxp.Data.Adapters.Impala
 
                 // SN uses its own description resource. It is registered for every non-binary
                 // type, with both arguments and the result of the same type.
-                registrar.Section(section, DataAdapterMethodCategory.Scalar)
+                registrar.Section(section, DataAdapterMethodCategory.Column)
                     .Method("SN", null, string.Format(CultureInfo.InvariantCulture, Resources.ImpalaSNFunctionDescription, "SN"))
                     .BinaryFunctions(DataValueType.AllTypes.Where(n => n != DataValueType.Binary).ToArray());
             }
@@ -362,102 +362,102 @@ namespace Elteno.Dxp.Data.Adapters.Impala
             {
                 string section = DataAdapterMethodSections.TextFunctions;
 
-                registrar.Section(section, DataAdapterMethodCategory.Scalar)
+                registrar.Section(section, DataAdapterMethodCategory.Column)
                     .Method("Ascii", null, string.Format(CultureInfo.InvariantCulture, Resources.ImpalaFunctionDescription, "Ascii"))
                     .UnaryOverload(DataValueType.Int, DataValueType.String);
 
-                registrar.Section(section, DataAdapterMethodCategory.Scalar)
+                registrar.Section(section, DataAdapterMethodCategory.Column)
                     .Method("Concat", null, string.Format(CultureInfo.InvariantCulture, Resources.ImpalaFunctionDescription, "Concat"))
                     .BinaryFunction(DataValueType.String);
 
                 // Concat_ws has two forms: two String arguments, or three String arguments also
                 // returning String.
-                registrar.Section(section, DataAdapterMethodCategory.Scalar)
+                registrar.Section(section, DataAdapterMethodCategory.Column)
                     .Method("Concat_ws", null, string.Format(CultureInfo.InvariantCulture, Resources.ImpalaFunctionDescription, "Concat_ws"))
                     .BinaryFunction(DataValueType.String)
                     .Overload(DataValueType.String, DataValueType.String, DataValueType.String, DataValueType.String);
 
-                registrar.Section(section, DataAdapterMethodCategory.Scalar)
+                registrar.Section(section, DataAdapterMethodCategory.Column)
                     .Method("Instr", null, string.Format(CultureInfo.InvariantCulture, Resources.ImpalaFunctionDescription, "Instr"))
                     .BinaryOverload(DataValueType.Int, DataValueType.String, DataValueType.String);
 
-                registrar.Section(section, DataAdapterMethodCategory.Scalar)
+                registrar.Section(section, DataAdapterMethodCategory.Column)
                     .Method("Length", null, string.Format(CultureInfo.InvariantCulture, Resources.ImpalaFunctionDescription, "Length"))
                     .UnaryOverload(DataValueType.Int, DataValueType.String);
 
                 // The second Locate overload adds a trailing Int argument after the two strings.
-                registrar.Section(section, DataAdapterMethodCategory.Scalar)
+                registrar.Section(section, DataAdapterMethodCategory.Column)
                     .Method("Locate", null, string.Format(CultureInfo.InvariantCulture, Resources.ImpalaFunctionDescription, "Locate"))
                     .BinaryOverload(DataValueType.Int, DataValueType.String, DataValueType.String)
                     .Overload(DataValueType.Int, DataValueType.String, DataValueType.String, DataValueType.Int);
 
-                registrar.Section(section, DataAdapterMethodCategory.Scalar)
+                registrar.Section(section, DataAdapterMethodCategory.Column)
                     .Method("Lower", null, string.Format(CultureInfo.InvariantCulture, Resources.ImpalaFunctionDescription, "Lower"))
                     .UnaryFunctions(DataValueType.String);
 
                 // LCase and UCase are alias names for Lower and Upper; each alias should keep the
                 // same overloads as the function it stands for.
-                registrar.Section(section, DataAdapterMethodCategory.Scalar)
+                registrar.Section(section, DataAdapterMethodCategory.Column)
                     .Method("LCase", null, string.Format(CultureInfo.InvariantCulture, Resources.ImpalaFunctionDescription, "lcase"))
                     .UnaryFunction(DataValueType.String);
 
-                registrar.Section(section, DataAdapterMethodCategory.Scalar)
+                registrar.Section(section, DataAdapterMethodCategory.Column)
                     .Method("LPad", null, string.Format(CultureInfo.InvariantCulture, Resources.ImpalaFunctionDescription, "LPad"))
                     .Overload(DataValueType.String, DataValueType.String, DataValueType.Int, DataValueType.String);
 
-                registrar.Section(section, DataAdapterMethodCategory.Scalar)
+                registrar.Section(section, DataAdapterMethodCategory.Column)
                     .Method("LTrim", null, string.Format(CultureInfo.InvariantCulture, Resources.ImpalaFunctionDescription, "LTrim"))
                     .UnaryFunctions(DataValueType.String);
 
-                registrar.Section(section, DataAdapterMethodCategory.Scalar)
+                registrar.Section(section, DataAdapterMethodCategory.Column)
                     .Method("Regexp_extract", null, string.Format(CultureInfo.InvariantCulture, Resources.ImpalaFunctionDescription, "Regexp_extract"))
                     .Overload(DataValueType.String, DataValueType.String, DataValueType.String, DataValueType.Int);
 
-                registrar.Section(section, DataAdapterMethodCategory.Scalar)
+                registrar.Section(section, DataAdapterMethodCategory.Column)
                     .Method("Regexp_replace", null, string.Format(CultureInfo.InvariantCulture, Resources.ImpalaFunctionDescription, "Regexp_replace"))
                     .Overload(DataValueType.String, DataValueType.String, DataValueType.String, DataValueType.String);
 
-                registrar.Section(section, DataAdapterMethodCategory.Scalar)
+                registrar.Section(section, DataAdapterMethodCategory.Column)
                     .Method("Repeat", null, string.Format(CultureInfo.InvariantCulture, Resources.ImpalaFunctionDescription, "Repeat"))
                     .BinaryOverload(DataValueType.String, DataValueType.String, DataValueType.Int);
 
-                registrar.Section(section, DataAdapterMethodCategory.Scalar)
+                registrar.Section(section, DataAdapterMethodCategory.Column)
                     .Method("Reverse", null, string.Format(CultureInfo.InvariantCulture, Resources.ImpalaFunctionDescription, "Reverse"))
                     .UnaryFunction(DataValueType.String);
 
-                registrar.Section(section, DataAdapterMethodCategory.Scalar)
+                registrar.Section(section, DataAdapterMethodCategory.Column)
                     .Method("RPad", null, string.Format(CultureInfo.InvariantCulture, Resources.ImpalaFunctionDescription, "RPad"))
                     .Overload(DataValueType.String, DataValueType.String, DataValueType.Int, DataValueType.String);
 
-                registrar.Section(section, DataAdapterMethodCategory.Scalar)
+                registrar.Section(section, DataAdapterMethodCategory.Column)
                     .Method("RTrim", null, string.Format(CultureInfo.InvariantCulture, Resources.ImpalaFunctionDescription, "RTrim"))
                     .UnaryFunctions(DataValueType.String);
 
-                registrar.Section(section, DataAdapterMethodCategory.Scalar)
+                registrar.Section(section, DataAdapterMethodCategory.Column)
                     .Method("Space", null, string.Format(CultureInfo.InvariantCulture, Resources.ImpalaFunctionDescription, "Space"))
                     .UnaryOverloads(DataValueType.String, DataValueType.Int);
 
-                registrar.Section(section, DataAdapterMethodCategory.Scalar)
+                registrar.Section(section, DataAdapterMethodCategory.Column)
                     .Method("Trim", null, string.Format(CultureInfo.InvariantCulture, Resources.ImpalaFunctionDescription, "Trim"))
                     .UnaryFunctions(DataValueType.String);
 
-                registrar.Section(section, DataAdapterMethodCategory.Scalar)
+                registrar.Section(section, DataAdapterMethodCategory.Column)
                     .Method("Upper", null, string.Format(CultureInfo.InvariantCulture, Resources.ImpalaFunctionDescription, "Upper"))
                     .UnaryFunctions(DataValueType.String);
 
-                registrar.Section(section, DataAdapterMethodCategory.Scalar)
+                registrar.Section(section, DataAdapterMethodCategory.Column)
                     .Method("UCase", null, string.Format(CultureInfo.InvariantCulture, Resources.ImpalaFunctionDescription, "Ucase"))
                     .UnaryFunctions(DataValueType.String);
 
                 // Substr and Substring register the same two overloads, with either a start
                 // position or a start position and a length. Keep the two in step when changing
                 // either one.
-                registrar.Section(section, DataAdapterMethodCategory.Scalar)
+                registrar.Section(section, DataAdapterMethodCategory.Column)
                     .Method("Substr", null, string.Format(CultureInfo.InvariantCulture, Resources.ImpalaFunctionDescription, "Substr"))
                     .BinaryOverload(DataValueType.String, DataValueType.String, DataValueType.Int)
                     .Overload(DataValueType.String, DataValueType.String, DataValueType.Int, DataValueType.Int);
 
-                registrar.Section(section, DataAdapterMethodCategory.Scalar)
+                registrar.Section(section, DataAdapterMethodCategory.Column)
                     .Method("Substring", null, string.Format(CultureInfo.InvariantCulture, Resources.ImpalaFunctionDescription, "Substring"))
                     .BinaryOverload(DataValueType.String, DataValueType.String, DataValueType.Int)
                     .Overload(DataValueType.String, DataValueType.String, DataValueType.Int, DataValueType.Int);
@@ -470,14 +470,14 @@ namespace Elteno.Dxp.Data.Adapters.Impala
                 // Date_add and Date_sub take either a DateTime or a String as the first argument,
                 // and either an Int or a TimeSpan as the second, giving four overloads each; all
                 // of them return DateTime.
-                registrar.Section(section, DataAdapterMethodCategory.Scalar)
+                registrar.Section(section, DataAdapterMethodCategory.Column)
                     .Method("Date_add", null, Resources.ImpalaTimeFunctionDescription)
                     .BinaryOverload(DataValueType.DateTime, DataValueType.DateTime, DataValueType.Int)
                     .BinaryOverload(DataValueType.DateTime, DataValueType.DateTime, DataValueType.TimeSpan)
                     .BinaryOverload(DataValueType.DateTime, DataValueType.String, DataValueType.Int)
                     .BinaryOverload(DataValueType.DateTime, DataValueType.String, DataValueType.TimeSpan);
 
-                registrar.Section(section, DataAdapterMethodCategory.Scalar)
+                registrar.Section(section, DataAdapterMethodCategory.Column)
                     .Method("Date_sub", null, Resources.ImpalaTimeFunctionDescription)
                     .BinaryOverload(DataValueType.DateTime, DataValueType.DateTime, DataValueType.Int)
                     .BinaryOverload(DataValueType.DateTime, DataValueType.DateTime, DataValueType.TimeSpan)
@@ -486,88 +486,88 @@ namespace Elteno.Dxp.Data.Adapters.Impala
 
                 // Datediff covers every pairing of a String and a time type in either position,
                 // and always returns Int.
-                registrar.Section(section, DataAdapterMethodCategory.Scalar)
+                registrar.Section(section, DataAdapterMethodCategory.Column)
                     .Method("Datediff", null, Resources.ImpalaTimeFunctionDescription)
                     .BinaryOverload(DataValueType.Int, DataValueType.String, DataValueType.String)
                     .BinaryOverloads(DataValueType.Int, DataValueType.TimeTypes, DataValueType.TimeTypes)
                     .BinaryOverloads(DataValueType.Int, new[] { DataValueType.String }, DataValueType.TimeTypes)
                     .BinaryOverloads(DataValueType.Int, DataValueType.TimeTypes, new[] { DataValueType.String });
 
-                registrar.Section(section, DataAdapterMethodCategory.Scalar)
+                registrar.Section(section, DataAdapterMethodCategory.Column)
                     .Method("Day", null, Resources.ImpalaTimeFunctionDescription)
                     .UnaryOverload(DataValueType.Int, DataValueType.String)
                     .UnaryOverloads(DataValueType.Int, DataValueType.TimeTypes);
 
-                registrar.Section(section, DataAdapterMethodCategory.Scalar)
+                registrar.Section(section, DataAdapterMethodCategory.Column)
                     .Method("Dayofmonth", null, Resources.ImpalaTimeFunctionDescription)
                     .UnaryOverload(DataValueType.Int, DataValueType.String)
                     .UnaryOverloads(DataValueType.Int, DataValueType.TimeTypes);
 
-                registrar.Section(section, DataAdapterMethodCategory.Scalar)
+                registrar.Section(section, DataAdapterMethodCategory.Column)
                     .Method("Dayofweek", null, Resources.ImpalaTimeFunctionDescription)
                     .UnaryOverload(DataValueType.Int, DataValueType.String)
                     .UnaryOverloads(DataValueType.Int, DataValueType.TimeTypes);
 
                 // The two Dayname overloads differ: String input returns Int, while DateTime input
                 // returns String.
-                registrar.Section(section, DataAdapterMethodCategory.Scalar)
+                registrar.Section(section, DataAdapterMethodCategory.Column)
                     .Method("Dayname", null, Resources.ImpalaTimeFunctionDescription)
                     .UnaryOverload(DataValueType.Int, DataValueType.String)
                     .UnaryOverload(DataValueType.String, DataValueType.DateTime);
 
-                registrar.Section(section, DataAdapterMethodCategory.Scalar)
+                registrar.Section(section, DataAdapterMethodCategory.Column)
                     .Method("Dayofyear", null, Resources.ImpalaTimeFunctionDescription)
                     .UnaryOverload(DataValueType.Int, DataValueType.String)
                     .UnaryOverloads(DataValueType.Int, DataValueType.TimeTypes);
 
-                registrar.Section(section, DataAdapterMethodCategory.Scalar)
+                registrar.Section(section, DataAdapterMethodCategory.Column)
                     .Method("From_utc_timestamp", null, Resources.ImpalaTimeFunctionDescription)
                     .BinaryOverload(DataValueType.DateTime, DataValueType.DateTime, DataValueType.String);
 
-                registrar.Section(section, DataAdapterMethodCategory.Scalar)
+                registrar.Section(section, DataAdapterMethodCategory.Column)
                     .Method("Hour", null, Resources.ImpalaTimeFunctionDescription)
                     .UnaryOverload(DataValueType.Int, DataValueType.String)
                     .UnaryOverloads(DataValueType.Int, DataValueType.TimeTypes);
 
-                registrar.Section(section, DataAdapterMethodCategory.Scalar)
+                registrar.Section(section, DataAdapterMethodCategory.Column)
                         .Method("Minute", null, Resources.ImpalaTimeFunctionDescription)
                         .UnaryOverload(DataValueType.Int, DataValueType.String)
                         .UnaryOverloads(DataValueType.Int, DataValueType.TimeTypes);
 
-                registrar.Section(section, DataAdapterMethodCategory.Scalar)
+                registrar.Section(section, DataAdapterMethodCategory.Column)
                          .Method("Month", null, Resources.ImpalaTimeFunctionDescription)
                          .UnaryOverload(DataValueType.Int, DataValueType.String)
                          .UnaryOverloads(DataValueType.Int, DataValueType.TimeTypes);
 
-                registrar.Section(section, DataAdapterMethodCategory.Scalar)
+                registrar.Section(section, DataAdapterMethodCategory.Column)
                          .Method("Now", null, Resources.ImpalaTimeFunctionDescription)
                          .Overload(DataValueType.DateTime);
 
-                registrar.Section(section, DataAdapterMethodCategory.Scalar)
+                registrar.Section(section, DataAdapterMethodCategory.Column)
                     .Method("Second", null, Resources.ImpalaTimeFunctionDescription)
                     .UnaryOverload(DataValueType.Int, DataValueType.String)
                     .UnaryOverloads(DataValueType.Int, DataValueType.TimeTypes);
 
                 // To_date accepts only DateTime input and returns String.
-                registrar.Section(section, DataAdapterMethodCategory.Scalar)
+                registrar.Section(section, DataAdapterMethodCategory.Column)
                     .Method("To_date", null, Resources.ImpalaTimeFunctionDescription)
                     .UnaryOverload(DataValueType.String, DataValueType.DateTime);
 
-                registrar.Section(section, DataAdapterMethodCategory.Scalar)
+                registrar.Section(section, DataAdapterMethodCategory.Column)
                     .Method("To_utc_timestamp", null, Resources.ImpalaTimeFunctionDescription)
                     .BinaryOverload(DataValueType.DateTime, DataValueType.DateTime, DataValueType.String);
 
-                registrar.Section(section, DataAdapterMethodCategory.Scalar)
+                registrar.Section(section, DataAdapterMethodCategory.Column)
                     .Method("WeekOfYear", null, Resources.ImpalaTimeFunctionDescription)
                     .UnaryOverload(DataValueType.Int, DataValueType.String)
                     .UnaryOverloads(DataValueType.Int, DataValueType.TimeTypes);
 
-                registrar.Section(section, DataAdapterMethodCategory.Scalar)
+                registrar.Section(section, DataAdapterMethodCategory.Column)
                     .Method("Year", null, Resources.ImpalaTimeFunctionDescription)
                     .UnaryOverload(DataValueType.Int, DataValueType.String)
                     .UnaryOverloads(DataValueType.Int, DataValueType.TimeTypes);
 
-                registrar.Section(section, DataAdapterMethodCategory.Scalar)
+                registrar.Section(section, DataAdapterMethodCategory.Column)
                     .Method("Quarter", null, Resources.ImpalaTimeFunctionDescription)
                     .UnaryOverload(DataValueType.Int, DataValueType.String)
                     .UnaryOverloads(DataValueType.Int, DataValueType.TimeTypes);
@@ -577,26 +577,26 @@ namespace Elteno.Dxp.Data.Adapters.Impala
             {
                 string section = DataAdapterMethodSections.Operators;
 
-                registrar.Section(section, DataAdapterMethodCategory.Scalar)
+                registrar.Section(section, DataAdapterMethodCategory.Column)
                     .Method("%")
                     .BinaryFunctions(DataValueType.NumericTypes);
 
-                registrar.Section(section, DataAdapterMethodCategory.Scalar)
+                registrar.Section(section, DataAdapterMethodCategory.Column)
                     .Method("+")
                     .BinaryFunctions(DataValueType.NumericTypes);
 
-                registrar.Section(section, DataAdapterMethodCategory.Scalar)
+                registrar.Section(section, DataAdapterMethodCategory.Column)
                     .Method("-")
                     .BinaryFunctions(DataValueType.NumericTypes);
 
-                registrar.Section(section, DataAdapterMethodCategory.Scalar)
+                registrar.Section(section, DataAdapterMethodCategory.Column)
                     .Method("*")
                     .BinaryFunctions(DataValueType.NumericTypes);
 
                 // Division always returns Double, even when both operands are integers. For
                 // example, 7 / 2 is typed as Double rather than truncated to Int. The %, +, - and
                 // * operators above keep the operand type instead.
-                registrar.Section(section, DataAdapterMethodCategory.Scalar)
+                registrar.Section(section, DataAdapterMethodCategory.Column)
                     .Method("/")
                 .BinaryOverloads(DataValueType.Double, DataValueType.NumericTypes);
             }

@@ -17,8 +17,8 @@ namespace Elteno.Dxp.Data.Adapters.SparkSql
       base.RegisterDataAdapters(registrar);
       // One factory class serves both systems, and the enum argument selects which one it builds.
       // Each factory is gated by its own licensed function.
-      registrar.Register(new SparkSqlAdapterFactory(SparkSqlSystem.Spark), SparkSqlLicensedFunction.Functions.SparkSqlConnector);
-      registrar.Register(new SparkSqlAdapterFactory(SparkSqlSystem.Snappy), SparkSqlLicensedFunction.Functions.SnappyDataConnector);
+      registrar.Register(new SparkSqlAdapterFactory(SparkSqlSystem.SparkSql), SparkSqlLicensedFunction.Functions.SparkSqlConnector);
+      registrar.Register(new SparkSqlAdapterFactory(SparkSqlSystem.SnappyData), SparkSqlLicensedFunction.Functions.SnappyDataConnector);
     }
   }
 }

@@ -7,6 +7,7 @@ using Elteno.Dxp.Application.Visuals;
 using Elteno.Dxp.Automation.Extension;
 using Elteno.Dxp.Framework.Library;
 using Elteno.Dxp.Internal;
+using Elteno.Dxp.Shared;
 using Elteno.Dxp.Internal.Utilities;
 
 namespace Elteno.Dxp.Automation.Tasks

@@ -14,11 +14,16 @@ using Elteno.Dxp.Data.Access.Adapters;
 using Elteno.Dxp.Data.Access.Query;
 using Elteno.Dxp.Data.Adapters.Internals.Common;
 using Elteno.Dxp.Data.Formats.Sbdf;
+using Elteno.Dxp.Data.Formats.Stdf;
 using log4net;
 using Visitors = Elteno.Dxp.Data.Access.Query.Visitors;
 
 namespace Elteno.Dxp.Data.Adapters.Hortonworks
 {
+	// System.Data's table and row, which Elteno.Dxp.Data's DataTable and DataRow would hide here.
+	using DataTable = System.Data.DataTable;
+	using DataRow = System.Data.DataRow;
+
 	internal sealed class HortonworksAdapterConnection : DatabaseAdapterConnection
 	{
 		private readonly HortonworksAdapter adapter;
@@ -441,7 +446,7 @@ namespace Elteno.Dxp.Data.Adapters.Hortonworks
 			QueryResultWriter resultWriter, CancellationToken cancellationToken, IDictionary<string, string> logContext)
 		{
 			var columnRuntimeTypes = new List<Type>();
-			SbdfTableMetadata tableMetadata = TypeInformation.GetSbdfTableMetadata(query, columnRuntimeTypes);
+			StdfTableMetadata tableMetadata = TypeInformation.GetSbdfTableMetadata(query, columnRuntimeTypes);
 
 			SqlQuery transformedQuery = Transform(query);
 			if (transformedQuery == null)
@@ -488,7 +493,7 @@ namespace Elteno.Dxp.Data.Adapters.Hortonworks
 			SqlQuery transformedQuery;
 			Visitors.AdapterSpecificTransformations.Types errors =
 				Visitors.AdapterSpecificTransformations.TryTransform(query,
-					Visitors.AdapterSpecificTransformations.Types.GenericToHortonworks, out transformedQuery);
+					Visitors.AdapterSpecificTransformations.Types.Union | Visitors.AdapterSpecificTransformations.Types.DropFirstLast, out transformedQuery);
 			if (errors != Visitors.AdapterSpecificTransformations.Types.None)
 			{
 				Logger.Error(string.Format(CultureInfo.InvariantCulture,
@@ -724,7 +729,7 @@ namespace Elteno.Dxp.Data.Adapters.Hortonworks
 							}
 							else
 							{
-								writer.AddValue(SbdfValueType.DateTime.InvalidValue);
+								writer.AddValue(StdfValueType.DateTime.InvalidValue);
 							}
 						};
 					}
@@ -1064,7 +1069,7 @@ namespace Elteno.Dxp.Data.Adapters.Hortonworks
 		}
 
 		private DataAdapterMethodError QueryExecution(SqlQuery query, SqlQuery transformedQuery, string queryString,
-			List<Type> columnRuntimeTypes, SbdfTableMetadata tableMetadata, QueryResultWriter resultWriter,
+			List<Type> columnRuntimeTypes, StdfTableMetadata tableMetadata, QueryResultWriter resultWriter,
 			NativeQueryExecutionDiagnostics executionDiagnostics, CancellationToken cancellationToken)
 		{
 			try
@@ -1120,7 +1125,7 @@ namespace Elteno.Dxp.Data.Adapters.Hortonworks
 										// Every null is written through the Int invalid value
 										// regardless of the column's type; the writer must accept
 										// this as a column-agnostic missing-value marker.
-										tableWriter.AddValue(SbdfValueType.Int.InvalidValue);
+										tableWriter.AddValue(StdfValueType.Int.InvalidValue);
 									}
 									else
 									{

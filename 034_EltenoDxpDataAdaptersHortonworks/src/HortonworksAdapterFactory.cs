@@ -83,12 +83,12 @@ namespace Elteno.Dxp.Data.Adapters.Hortonworks
                 // Re-queries the installed drivers on every read rather than caching the result.
                 if (InstalledDriver != null)
                 {
-                    return DriverAvailability.Available;
+                    return DriverAvailability.Installed;
                 }
                 else
                 {
                     Logger.DebugFormat(CultureInfo.InvariantCulture, "{0} ODBC driver can not be found.", new object[] { "Hortonworks" });
-                    return DriverAvailability.Missing;
+                    return DriverAvailability.Unavailable;
                 }
             }
         }

@@ -155,7 +155,7 @@ namespace Elteno.Dxp.Data.Adapters.Hortonworks
                  .UnaryOverloads(DataValueType.Long, allExceptBinary)
                  .Overload(DataValueType.Long);
             // UniqueCount has its own name here, but its description refers to Count(DISTINCT).
-            stats.Method("UniqueCount", keywordName: null, description: Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "Count(DISTINCT)"))
+            stats.Method("UniqueCount", null, Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "Count(DISTINCT)"))
                  .UnaryOverloads(DataValueType.Long, allExceptBinary);
 
             stats.Method("Variance", null, Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "Variance")).UnaryOverloads(DataValueType.Double, DataValueType.NumericTypes);
@@ -175,186 +175,186 @@ namespace Elteno.Dxp.Data.Adapters.Hortonworks
             stats.Method("Percentile", null, Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "Percentile")).BinaryOverload(DataValueType.Double, DataValueType.Int, DataValueType.Double).BinaryOverload(DataValueType.Double, DataValueType.Long, DataValueType.Double);
 
             // Math Functions  
-            var maths = registrar.Section(DataAdapterMethodSections.MathFunctions);
-            maths.Method("Abs", keywordName: null, description: Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "Abs"))
+            var maths = registrar.Section(DataAdapterMethodSections.MathFunctions, DataAdapterMethodCategory.Column);
+            maths.Method("Abs", null, Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "Abs"))
                  .UnaryFunctions(DataValueType.NumericTypes);
 
-            maths.Method("ASin", keywordName: null, description: Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "ASin"))
+            maths.Method("ASin", null, Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "ASin"))
                  .UnaryOverloads(DataValueType.Double, notDecimal);
-            maths.Method("ACos", keywordName: null, description: Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "ACos"))
+            maths.Method("ACos", null, Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "ACos"))
                  .UnaryOverloads(DataValueType.Double, notDecimal);
-            maths.Method("ATan", keywordName: null, description: Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "ATan"))
+            maths.Method("ATan", null, Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "ATan"))
                  .UnaryOverloads(DataValueType.Double, notDecimal);
 
             // Ceil and Ceiling are registered separately as two names for the same operation. Both
             // return Long and reject Decimal.
-            maths.Method("Ceil", keywordName: null, description: Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "Ceil"))
+            maths.Method("Ceil", null, Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "Ceil"))
                  .UnaryOverloads(DataValueType.Long, notDecimal);
-            maths.Method("Ceiling", keywordName: null, description: Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "Ceiling"))
+            maths.Method("Ceiling", null, Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "Ceiling"))
                  .UnaryOverloads(DataValueType.Long, notDecimal);
 
-            maths.Method("Cos", keywordName: null, description: Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "Cos"))
+            maths.Method("Cos", null, Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "Cos"))
                  .UnaryOverloads(DataValueType.Double, notDecimal);
-            maths.Method("Sin", keywordName: null, description: Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "Sin"))
+            maths.Method("Sin", null, Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "Sin"))
                  .UnaryOverloads(DataValueType.Double, notDecimal);
-            maths.Method("Tan", keywordName: null, description: Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "Tan"))
+            maths.Method("Tan", null, Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "Tan"))
                  .UnaryOverloads(DataValueType.Double, notDecimal);
 
-            maths.Method("Exp", keywordName: null, description: Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "Exp"))
+            maths.Method("Exp", null, Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "Exp"))
                  .UnaryOverloads(DataValueType.Double, notDecimal);
             // Unlike Ceil, Floor also accepts Decimal, because it uses the full numeric set.
-            maths.Method("Floor", keywordName: null, description: Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "Floor"))
+            maths.Method("Floor", null, Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "Floor"))
                  .UnaryOverloads(DataValueType.Long, DataValueType.NumericTypes);
 
-            maths.Method("Log", keywordName: null, description: Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "Log"))
+            maths.Method("Log", null, Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "Log"))
                  .BinaryOverloads(DataValueType.Double, notDecimal, notDecimal);
-            maths.Method("Log10", keywordName: null, description: Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "Log10"))
+            maths.Method("Log10", null, Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "Log10"))
                  .UnaryOverloads(DataValueType.Double, notDecimal);
-            maths.Method("Log2", keywordName: null, description: Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "Log2"))
+            maths.Method("Log2", null, Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "Log2"))
                  .UnaryOverloads(DataValueType.Double, notDecimal);
-            maths.Method("Ln", keywordName: null, description: Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "Ln"))
+            maths.Method("Ln", null, Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "Ln"))
                  .UnaryOverloads(DataValueType.Double, notDecimal);
 
-            maths.Method("Pow", keywordName: null, description: Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "Pow"))
+            maths.Method("Pow", null, Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "Pow"))
                  .BinaryOverloads(DataValueType.Double, notDecimal, notDecimal);
-            maths.Method("Power", keywordName: null, description: Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "Power"))
+            maths.Method("Power", null, Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "Power"))
                  .BinaryOverloads(DataValueType.Double, notDecimal, notDecimal);
 
-            maths.Method("Sqrt", keywordName: null, description: Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "Sqrt"))
+            maths.Method("Sqrt", null, Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "Sqrt"))
                  .UnaryOverloads(DataValueType.Double, notDecimal);   
 
-            maths.Method("Degrees", keywordName: null, description: Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "Degrees"))
+            maths.Method("Degrees", null, Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "Degrees"))
                  .UnaryOverloads(DataValueType.Double, notDecimal);   
-            maths.Method("Radians", keywordName: null, description: Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "Radians"))
+            maths.Method("Radians", null, Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "Radians"))
                  .UnaryOverloads(DataValueType.Double, notDecimal);      
 
-            maths.Method("Pi", keywordName: null, description: Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "Pi"))
+            maths.Method("Pi", null, Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "Pi"))
                  .Overload(DataValueType.Double);   
-            maths.Method("E", keywordName: null, description: Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "E"))
+            maths.Method("E", null, Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "E"))
                  .Overload(DataValueType.Double);   
 
             // Sign returns Float, not Double like the other math functions.
-            maths.Method("Sign", keywordName: null, description: Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "Sign"))
+            maths.Method("Sign", null, Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "Sign"))
                  .UnaryOverloads(DataValueType.Float, notDecimal);        
-            maths.Method("Positive", keywordName: null, description: Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "Positive"))
+            maths.Method("Positive", null, Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "Positive"))
                  .UnaryFunctions(DataValueType.NumericTypes);
-            maths.Method("Negative", keywordName: null, description: Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "Negative"))
+            maths.Method("Negative", null, Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "Negative"))
                  .UnaryFunctions(DataValueType.NumericTypes);
 
             // Pmod has Int and Double forms only. Long and Decimal arguments are not registered.
-            maths.Method("Pmod", keywordName: null, description: Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "Pmod"))
+            maths.Method("Pmod", null, Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "Pmod"))
                  .BinaryFunctions(DataValueType.Int, DataValueType.Double);
 
             // Rand can be called with no arguments or with a single Int argument. Both forms
             // return Double.
-            maths.Method("Rand", keywordName: null, description: Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "Rand"))
+            maths.Method("Rand", null, Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "Rand"))
                  .Overload(DataValueType.Double).UnaryOverloads(DataValueType.Double, DataValueType.Int);
 
             // Round with a digit count returns Double, for example Round(3.14159, 2). Round with
             // one argument returns Long.
-            maths.Method("Round", keywordName: null, description: Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "Round"))
+            maths.Method("Round", null, Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "Round"))
                  .BinaryOverload(DataValueType.Double, DataValueType.Double, DataValueType.Int)
                  .UnaryOverload(DataValueType.Long, DataValueType.Double);
 
-            maths.Method("Bin", keywordName: null, description: Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "Bin"))
+            maths.Method("Bin", null, Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "Bin"))
                  .UnaryOverload(DataValueType.String, DataValueType.Long);
 
             // Conversion Functions
-            var conv = registrar.Section(DataAdapterMethodSections.ConversionFunctions);
+            var conv = registrar.Section(DataAdapterMethodSections.ConversionFunctions, DataAdapterMethodCategory.Column);
             // SN uses its own description resource rather than the shared function description,
             // and it takes two arguments of the same type for every value type.
-            conv.Method("SN", keywordName: null, description: Strings.FormatInvariant(Resources.HortonworksSNFunctionDescription, "SN"))
+            conv.Method("SN", null, Strings.FormatInvariant(Resources.HortonworksSNFunctionDescription, "SN"))
                 .BinaryFunctions(DataValueType.AllTypes);
 
             // Text functions
-            var text = registrar.Section(DataAdapterMethodSections.TextFunctions);
+            var text = registrar.Section(DataAdapterMethodSections.TextFunctions, DataAdapterMethodCategory.Column);
             // Concat accepts any pair of value types and always returns String.
-            text.Method("Concat", keywordName: null, description: Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "Concat"))
+            text.Method("Concat", null, Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "Concat"))
                 .BinaryOverloads(DataValueType.String, DataValueType.AllTypes, DataValueType.AllTypes);
-            text.Method("Instr", keywordName: null, description: Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "Instr"))
+            text.Method("Instr", null, Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "Instr"))
                 .BinaryOverloads(DataValueType.Int, DataValueType.String);
-            text.Method("Length", keywordName: null, description: Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "Length"))
+            text.Method("Length", null, Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "Length"))
                 .UnaryOverloads(DataValueType.Int, allExceptBinaryTypes);
-            text.Method("Lower", keywordName: null, description: Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "Lower"))
+            text.Method("Lower", null, Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "Lower"))
                 .UnaryFunctions(DataValueType.String);
-            text.Method("LPad", keywordName: null, description: Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "LPad"))
+            text.Method("LPad", null, Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "LPad"))
                 .Overload(DataValueType.String, DataValueType.String, DataValueType.Int, DataValueType.String);
-            text.Method("RPad", keywordName: null, description: Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "RPad"))
+            text.Method("RPad", null, Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "RPad"))
                 .Overload(DataValueType.String, DataValueType.String, DataValueType.Int, DataValueType.String);
-            text.Method("RTrim", keywordName: null, description: Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "RTrim"))
+            text.Method("RTrim", null, Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "RTrim"))
                 .UnaryFunctions(DataValueType.String);
-            text.Method("Trim", keywordName: null, description: Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "Trim"))
+            text.Method("Trim", null, Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "Trim"))
                 .UnaryFunctions(DataValueType.String);
-            text.Method("LTrim", keywordName: null, description: Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "LTrim"))
+            text.Method("LTrim", null, Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "LTrim"))
                 .UnaryFunctions(DataValueType.String);
-            text.Method("Upper", keywordName: null, description: Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "Upper"))
+            text.Method("Upper", null, Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "Upper"))
                 .UnaryFunctions(DataValueType.String);      
-            text.Method("Locate", keywordName: null, description: Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "Locate"))
+            text.Method("Locate", null, Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "Locate"))
                 .Overload(DataValueType.Int, DataValueType.String, DataValueType.String)
                 .Overload(DataValueType.Int, DataValueType.String, DataValueType.String, DataValueType.Int);    
-            text.Method("Repeat", keywordName: null, description: Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "Repeat"))
+            text.Method("Repeat", null, Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "Repeat"))
                 .Overload(DataValueType.String, DataValueType.String, DataValueType.Int);
-            text.Method("Space", keywordName: null, description: Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "Space"))
+            text.Method("Space", null, Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "Space"))
                 .UnaryOverloads(DataValueType.String, DataValueType.Int);        
-            text.Method("Regexp_Replace", keywordName: null, description: Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "Regexp_Replace"))
+            text.Method("Regexp_Replace", null, Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "Regexp_Replace"))
                 .Overload(DataValueType.String, DataValueType.String, DataValueType.String, DataValueType.String);
             // SubStr and SubString are registered with the same signatures: with a length as the
             // third argument, or without one.
-            text.Method("SubStr", keywordName: null, description: Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "SubStr"))
+            text.Method("SubStr", null, Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "SubStr"))
                 .Overload(DataValueType.String, DataValueType.String, DataValueType.Int, DataValueType.Int)
                 .Overload(DataValueType.String, DataValueType.String, DataValueType.Int);
-            text.Method("SubString", keywordName: null, description: Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "SubString"))
+            text.Method("SubString", null, Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "SubString"))
                 .Overload(DataValueType.String, DataValueType.String, DataValueType.Int, DataValueType.Int)     
                 .Overload(DataValueType.String, DataValueType.String, DataValueType.Int); 
-            text.Method("Reverse", keywordName: null, description: Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "Reverse"))
+            text.Method("Reverse", null, Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "Reverse"))
                 .UnaryFunctions(DataValueType.String);
             // Format_Number takes a Double or Int value and an Int number of decimal places, and
             // returns String.
-            text.Method("Format_Number", keywordName: null, description: Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "Format_Number"))
+            text.Method("Format_Number", null, Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "Format_Number"))
                 .Overload(DataValueType.String, DataValueType.Double, DataValueType.Int)
                 .Overload(DataValueType.String, DataValueType.Int, DataValueType.Int);
 
             // Date and Time functions
-            var datetime = registrar.Section(DataAdapterMethodSections.DateAndTimeFunctions);
+            var datetime = registrar.Section(DataAdapterMethodSections.DateAndTimeFunctions, DataAdapterMethodCategory.Column);
             // Each date part function accepts the time types and also a String. This lets date
             // text stored in string columns be used directly.
-            datetime.Method("Year", keywordName: null, description: Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "Year"))
+            datetime.Method("Year", null, Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "Year"))
                     .UnaryOverloads(DataValueType.Int, DataValueType.TimeTypes)
                     .UnaryOverload(DataValueType.Int, DataValueType.String);       
-            datetime.Method("Quarter", keywordName: null, description: Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "Quarter"))
+            datetime.Method("Quarter", null, Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "Quarter"))
                     .UnaryOverloads(DataValueType.Int, DataValueType.TimeTypes)
                     .UnaryOverload(DataValueType.Int, DataValueType.String);
 
-            datetime.Method("Month", keywordName: null, description: Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "Month"))
+            datetime.Method("Month", null, Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "Month"))
                     .UnaryOverloads(DataValueType.Int, DataValueType.TimeTypes)
                     .UnaryOverload(DataValueType.Int, DataValueType.String);
-            datetime.Method("WeekOfYear", keywordName: null, description: Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "WeekOfYear"))
+            datetime.Method("WeekOfYear", null, Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "WeekOfYear"))
                     .UnaryOverloads(DataValueType.Int, DataValueType.TimeTypes)
                     .UnaryOverload(DataValueType.Int, DataValueType.String);
-            datetime.Method("Week", keywordName: null, description: Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "Week"))
-                    .UnaryOverloads(DataValueType.Int, DataValueType.TimeTypes)
-                    .UnaryOverload(DataValueType.Int, DataValueType.String);
-
-            datetime.Method("DayOfMonth", keywordName: null, description: Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "DayOfMonth"))
-                    .UnaryOverloads(DataValueType.Int, DataValueType.TimeTypes)
-                    .UnaryOverload(DataValueType.Int, DataValueType.String);
-            datetime.Method("Day", keywordName: null, description: Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "Day"))
+            datetime.Method("Week", null, Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "Week"))
                     .UnaryOverloads(DataValueType.Int, DataValueType.TimeTypes)
                     .UnaryOverload(DataValueType.Int, DataValueType.String);
 
-            datetime.Method("Hour", keywordName: null, description: Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "Hour"))
+            datetime.Method("DayOfMonth", null, Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "DayOfMonth"))
                     .UnaryOverloads(DataValueType.Int, DataValueType.TimeTypes)
                     .UnaryOverload(DataValueType.Int, DataValueType.String);
-            datetime.Method("Minute", keywordName: null, description: Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "Minute"))
+            datetime.Method("Day", null, Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "Day"))
                     .UnaryOverloads(DataValueType.Int, DataValueType.TimeTypes)
                     .UnaryOverload(DataValueType.Int, DataValueType.String);
-            datetime.Method("Second", keywordName: null, description: Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "Second"))
+
+            datetime.Method("Hour", null, Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "Hour"))
+                    .UnaryOverloads(DataValueType.Int, DataValueType.TimeTypes)
+                    .UnaryOverload(DataValueType.Int, DataValueType.String);
+            datetime.Method("Minute", null, Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "Minute"))
+                    .UnaryOverloads(DataValueType.Int, DataValueType.TimeTypes)
+                    .UnaryOverload(DataValueType.Int, DataValueType.String);
+            datetime.Method("Second", null, Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "Second"))
                     .UnaryOverloads(DataValueType.Int, DataValueType.TimeTypes)
                     .UnaryOverload(DataValueType.Int, DataValueType.String);
 
             // DateDiff also accepts a String on either side. Mixing DateTime and String in any
             // order is registered explicitly, in addition to the time-type pairs above.
-            datetime.Method("DateDiff", keywordName: null, description: Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "DateDiff"))
+            datetime.Method("DateDiff", null, Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "DateDiff"))
                     .BinaryOverloads(DataValueType.Int, DataValueType.TimeTypes)
                     .BinaryOverload(DataValueType.Int, DataValueType.DateTime, DataValueType.DateTime)
                     .BinaryOverload(DataValueType.Int, DataValueType.String, DataValueType.DateTime)
@@ -362,13 +362,13 @@ namespace Elteno.Dxp.Data.Adapters.Hortonworks
                     .BinaryOverload(DataValueType.Int, DataValueType.String, DataValueType.String);
             // Date_Add returns String, not a date type, whatever type it is given. Its result has
             // to be converted before it can be used as a date.
-            datetime.Method("Date_Add", keywordName: null, description: Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "Date_Add"))
+            datetime.Method("Date_Add", null, Strings.FormatInvariant(Resources.HortonworksFunctionDescription, "Date_Add"))
                     .BinaryOverload(DataValueType.String, DataValueType.DateTime, DataValueType.Int)
                     .BinaryOverload(DataValueType.String, DataValueType.Date, DataValueType.Int)
                     .BinaryOverload(DataValueType.String, DataValueType.String, DataValueType.Int);
 
             // Register operators
-            var operators = registrar.Section(DataAdapterMethodSections.Operators);
+            var operators = registrar.Section(DataAdapterMethodSections.Operators, DataAdapterMethodCategory.Column);
             // Modulo is registered for every numeric type, with a result of the same type as the
             // arguments.
             operators.Method("%").BinaryFunctions(DataValueType.NumericTypes);

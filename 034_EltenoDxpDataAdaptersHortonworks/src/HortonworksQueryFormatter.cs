@@ -31,7 +31,7 @@ namespace Elteno.Dxp.Data.Adapters.Hortonworks
 			readonly string schemaName;
 
 			public HortonworksQueryFormatterVisitor(DataSchema schema, string schemaName, SqlParameterCollection parameters, Version dataSourceVersion)
-				: base(SqlQueryFormatter.IdentifierEscapeCharacterType.BackTick, SqlQueryFormatter.StringLiteralEscapeCharacterType.Quote, schema: schema, parameters: parameters)
+				: base(SqlQueryFormatter.IdentifierEscapeCharacterType.BackTick, SqlQueryFormatter.StringLiteralEscapeCharacterType.SingleQuote, SqlQueryFormatter.Formatting.None, SqlQueryFormatter.PreparedStatementMode.None, schema, parameters)
 			{
 				this.dataSourceVersion = dataSourceVersion;
 				this.schemaName = schemaName;

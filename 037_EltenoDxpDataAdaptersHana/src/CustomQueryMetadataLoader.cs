@@ -14,6 +14,9 @@ using Elteno.Dxp.Data.Adapters.Internals.Common;
 
 namespace Elteno.Dxp.Data.Adapters.Hana
 {
+    using DataRow = System.Data.DataRow;
+    using DataTable = System.Data.DataTable;
+
     /// <summary>
     /// Encapsulates loading metadata from a custom query provided by the user.
     /// This differs from <see cref="MetadataLoader"/> in that it is a singleton,

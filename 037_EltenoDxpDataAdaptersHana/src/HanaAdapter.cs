@@ -10,6 +10,7 @@ using System.Text;
 using System.Xml;
 using Elteno.Dxp.Xml;
 using log4net;
+using Elteno.Dxp.Data.Access;
 using Elteno.Dxp.Data.Access.Adapters;
 using Elteno.Dxp.Data.Adapters.Hana.Properties;
 

@@ -22,6 +22,7 @@ using Elteno.Dxp.Data.Adapters.Hana.Properties;
 using Elteno.Dxp.Data.Adapters.Internals;
 using Elteno.Dxp.Data.Adapters.Internals.Common;
 using Elteno.Dxp.Data.Formats.Sbdf;
+using Elteno.Dxp.Data.Formats.Stdf;
 using static Elteno.Dxp.Data.Adapters.Hana.HanaVariableMetadata;
 
 namespace Elteno.Dxp.Data.Adapters.Hana
@@ -609,7 +610,7 @@ namespace Elteno.Dxp.Data.Adapters.Hana
                     switch (variableMetadata.TypeOfSelection)
                     {
                         case SelectionType.SingleValue:
-                            promptDefinition.PromptTypes.Add(PromptType.SingleValue);
+                            promptDefinition.PromptTypes.Add(PromptType.Single);
                             // A list of values is offered only when static values or a value
                             // column exist, and multiple selection only for variables that accept
                             // multiple entries.
@@ -618,10 +619,10 @@ namespace Elteno.Dxp.Data.Adapters.Hana
                                 promptDefinition.CanLoadData = true;
                                 promptDefinition.LoadDataAutomatically = true;
 
-                                promptDefinition.PromptTypes.Add(PromptType.ListOfValues);
+                                promptDefinition.PromptTypes.Add(PromptType.List);
                                 if (variableMetadata.IsVariable && variableMetadata.AcceptsMultipleEntries)
                                 {
-                                    promptDefinition.PromptTypes.Add(PromptType.MultipleValues);
+                                    promptDefinition.PromptTypes.Add(PromptType.Multiple);
                                 }
                             }
                             break;
@@ -651,7 +652,7 @@ namespace Elteno.Dxp.Data.Adapters.Hana
                         CanLoadData = false,
                         LoadDataAutomatically = false
                     };
-                    promptDefinition.PromptTypes.Add(PromptType.SingleValue);
+                    promptDefinition.PromptTypes.Add(PromptType.Single);
 
                     list.Add(promptDefinition.AsImmutable());
                 }
@@ -1385,7 +1386,7 @@ namespace Elteno.Dxp.Data.Adapters.Hana
             return error == null;
         }
 
-        private DataAdapterMethodError RunQuery(Guid queryId, CommandType commandType, string queryString, List<Type> columnRuntimeTypes, SbdfTableMetadata tableMetadata,
+        private DataAdapterMethodError RunQuery(Guid queryId, CommandType commandType, string queryString, List<Type> columnRuntimeTypes, StdfTableMetadata tableMetadata,
                                                 QueryResultWriter resultWriter, NativeQueryExecutionDiagnostics executionDiagnostics, CancellationToken cancellationToken)
         {
             try
@@ -1450,7 +1451,7 @@ namespace Elteno.Dxp.Data.Adapters.Hana
                                         // A null cell is written as the Int invalid marker
                                         // whatever the column's declared type; the table writer is
                                         // assumed to treat this as a missing value for any column.
-                                        tableWriter.AddValue(SbdfValueType.Int.InvalidValue);
+                                        tableWriter.AddValue(StdfValueType.Int.InvalidValue);
                                     }
                                     else
                                     {

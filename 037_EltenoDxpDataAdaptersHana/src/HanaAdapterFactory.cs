@@ -86,13 +86,13 @@ namespace Elteno.Dxp.Data.Adapters.Hana
                 // is found without restarting.
                 if (InstalledDriver != null)
                 {
-                    return DriverAvailability.Available;
+                    return DriverAvailability.Installed;
                 }
 
                 // Logged at debug level only, because a missing driver is an expected state and
                 // the user sees the unavailable message instead.
                 Logger.DebugFormat(CultureInfo.InvariantCulture, "{0} ODBC driver can not be found.", "Hana");
-                return DriverAvailability.CompletelyUnavailable;
+                return DriverAvailability.Unavailable;
             }
         }
         

@@ -27,7 +27,7 @@ namespace Elteno.Dxp.Data.Adapters.Hana
 			// not be shared between queries.
 			var transformation = new HanaBooleanExpressionTransformation();
 			sqlQuery.Accept(transformation);
-			return transformation.Result;
+			return (SqlQuery)transformation.Result;
 		}
 
 		public override void Visit(SqlColumnReference columnReference)

@@ -132,11 +132,11 @@ namespace Elteno.Dxp.Data.Adapters.Hana
         {
             var builder = new DataAdapterMethodRegistrar();
 
-            DataAdapterMethodRegistrar.SectionRegistrar section = builder.Section(DataAdapterMethodSections.StatisticalFunctions, DataAdapterMethodCategory.Functions);
+            DataAdapterMethodRegistrar.SectionRegistrar section = builder.Section(DataAdapterMethodSections.StatisticalFunctions, DataAdapterMethodCategory.Aggregation);
             // "Default" passes a value through unchanged, with one overload per type where the
             // result type equals the input type. It has no canAggregate flag, unlike the
             // aggregations below.
-            section.Method("Default", documentation: "The values in the group are already aggregated according to the cube definition.")
+            section.Method("Default", description: "The values in the group are already aggregated according to the cube definition.")
                 .Overload(DataValueType.Int, DataValueType.Int)
                 .Overload(DataValueType.Double, DataValueType.Double)
                 .Overload(DataValueType.Decimal, DataValueType.Decimal)
@@ -150,7 +150,7 @@ namespace Elteno.Dxp.Data.Adapters.Hana
                 .Overload(DataValueType.Binary, DataValueType.Binary);
             // Integer sums widen to Long and Float sums widen to Double. For example, Sum(Int)
             // yields Long.
-            section.Method("Sum", documentation: FormatInvariant(Resources.HanaFunctionDescription, "Sum"), canAggregate: true)
+            section.Method("Sum", description: FormatInvariant(Resources.HanaFunctionDescription, "Sum"))
                 .Overload(DataValueType.Long, DataValueType.Int)
                 .Overload(DataValueType.Long, DataValueType.Long)
                 .Overload(DataValueType.Decimal, DataValueType.Decimal)
@@ -158,7 +158,7 @@ namespace Elteno.Dxp.Data.Adapters.Hana
                 .Overload(DataValueType.Double, DataValueType.Float);
             // Integer averages are returned as Double. Float, Decimal and Double keep their own
             // type.
-            section.Method("Avg", documentation: FormatInvariant(Resources.HanaFunctionDescription, "Avg"), canAggregate: true)
+            section.Method("Avg", description: FormatInvariant(Resources.HanaFunctionDescription, "Avg"))
                 .Overload(DataValueType.Double, DataValueType.Int)
                 .Overload(DataValueType.Double, DataValueType.Long)
                 .Overload(DataValueType.Float, DataValueType.Float)
@@ -168,9 +168,9 @@ namespace Elteno.Dxp.Data.Adapters.Hana
             {
                 // Min and Max accept every type except Bool and Binary.
                 DataValueType[] inputTypes = DataValueType.AllTypes.Where(t => !t.Equals(DataValueType.Bool) && !t.Equals(DataValueType.Binary)).ToArray();
-                section.Method("Min", documentation: FormatInvariant(Resources.HanaFunctionDescription, "Min"), canAggregate: true)
+                section.Method("Min", description: FormatInvariant(Resources.HanaFunctionDescription, "Min"))
                     .UnaryFunctions(inputTypes);
-                section.Method("Max", documentation: FormatInvariant(Resources.HanaFunctionDescription, "Max"), canAggregate: true)
+                section.Method("Max", description: FormatInvariant(Resources.HanaFunctionDescription, "Max"))
                     .UnaryFunctions(inputTypes);
             }
 
@@ -178,22 +178,22 @@ namespace Elteno.Dxp.Data.Adapters.Hana
                 // Count and UniqueCount accept every type except Binary and always return Long.
                 // Count also has a zero-argument overload, for a plain row count.
                 DataValueType[] inputTypes = DataValueType.AllTypes.Where(t => !t.Equals(DataValueType.Binary)).ToArray();
-                section.Method("Count", documentation: FormatInvariant(Resources.HanaFunctionDescription, "Count"), canAggregate: true)
+                section.Method("Count", description: FormatInvariant(Resources.HanaFunctionDescription, "Count"))
                     .UnaryOverloads(DataValueType.Long, inputTypes)
                     .Overload(DataValueType.Long);
                 // UniqueCount is documented under the name "Count(Distinct)", not under its own
                 // method name.
-                section.Method("UniqueCount", documentation: FormatInvariant(Resources.HanaFunctionDescription, "Count(Distinct)"))
+                section.Method("UniqueCount", description: FormatInvariant(Resources.HanaFunctionDescription, "Count(Distinct)"))
                     .UnaryOverloads(DataValueType.Long, inputTypes);
             }
             
-            section = builder.Section(DataAdapterMethodSections.ConversionFunctions, DataAdapterMethodCategory.Operators);
+            section = builder.Section(DataAdapterMethodSections.ConversionFunctions, DataAdapterMethodCategory.Column);
             // SN has binary overloads across all value types. It uses its own description
             // resource, not the shared format.
             section.Method("SN", null, Resources.HanaSNFunctionDescription)
                 .BinaryFunctions(DataValueType.AllTypes);
 
-            section = builder.Section(DataAdapterMethodSections.DateAndTimeFunctions, DataAdapterMethodCategory.Operators);
+            section = builder.Section(DataAdapterMethodSections.DateAndTimeFunctions, DataAdapterMethodCategory.Column);
 
             section.Method("Year", null, Resources.HanaTimeFunctionDescription)
                    .UnaryOverloads(DataValueType.Int, DataValueType.Date)
@@ -243,7 +243,7 @@ namespace Elteno.Dxp.Data.Adapters.Hana
                    .Overload(DataValueType.Date, DataValueType.Date, DataValueType.Int)
                    .Overload(DataValueType.DateTime, DataValueType.DateTime, DataValueType.Int);
             section.Method("Add_Seconds", null, Resources.HanaTimeFunctionDescription)
-                   .BinaryOverloads(DataValueType.DateTime, DataValueType.TimeTypes, DataValueType.Int);
+                   .BinaryOverloads(DataValueType.DateTime, DataValueType.TimeTypes, new[] { DataValueType.Int });
             section.Method("Add_Years", null, Resources.HanaTimeFunctionDescription)
                    .Overload(DataValueType.Date, DataValueType.Date, DataValueType.Int)
                    .Overload(DataValueType.DateTime, DataValueType.DateTime, DataValueType.Int);
@@ -271,72 +271,72 @@ namespace Elteno.Dxp.Data.Adapters.Hana
                 .BinaryOverloads(DataValueType.Int, DataValueType.TimeTypes);
             // LocalToUTC and UTCToLocal take a time value and a String, and return DateTime.
             section.Method("LocalToUTC", null, Resources.HanaTimeFunctionDescription)
-                .BinaryOverloads(DataValueType.DateTime, DataValueType.TimeTypes, DataValueType.String);
+                .BinaryOverloads(DataValueType.DateTime, DataValueType.TimeTypes, new[] { DataValueType.String });
             section.Method("UTCToLocal", null, Resources.HanaTimeFunctionDescription)
-                .BinaryOverloads(DataValueType.DateTime, DataValueType.TimeTypes, DataValueType.String);
+                .BinaryOverloads(DataValueType.DateTime, DataValueType.TimeTypes, new[] { DataValueType.String });
 
-            section = builder.Section(DataAdapterMethodSections.TextFunctions, DataAdapterMethodCategory.Operators);
-            section.Method("ASCII", documentation: FormatInvariant(Resources.HanaFunctionDescription, "ASCII"))
+            section = builder.Section(DataAdapterMethodSections.TextFunctions, DataAdapterMethodCategory.Column);
+            section.Method("ASCII", description: FormatInvariant(Resources.HanaFunctionDescription, "ASCII"))
                    .Overload(DataValueType.Int, DataValueType.String);
-            section.Method("Char", documentation: FormatInvariant(Resources.HanaFunctionDescription, "Char"))
+            section.Method("Char", description: FormatInvariant(Resources.HanaFunctionDescription, "Char"))
                    .Overload(DataValueType.String, DataValueType.Int);
             // Concat accepts operands of any value type and always produces a String.
-            section.Method("Concat", documentation: FormatInvariant(Resources.HanaFunctionDescription, "Concat"))
+            section.Method("Concat", description: FormatInvariant(Resources.HanaFunctionDescription, "Concat"))
                    .BinaryOverloads(DataValueType.String, DataValueType.AllTypes);
-            section.Method("LCase", documentation: FormatInvariant(Resources.HanaFunctionDescription, "LCase"))
+            section.Method("LCase", description: FormatInvariant(Resources.HanaFunctionDescription, "LCase"))
                    .UnaryFunction(DataValueType.String);
-            section.Method("UCase", documentation: FormatInvariant(Resources.HanaFunctionDescription, "UCase"))
+            section.Method("UCase", description: FormatInvariant(Resources.HanaFunctionDescription, "UCase"))
                    .UnaryFunction(DataValueType.String);
-            section.Method("Lower", documentation: FormatInvariant(Resources.HanaFunctionDescription, "Lower"))
+            section.Method("Lower", description: FormatInvariant(Resources.HanaFunctionDescription, "Lower"))
                    .UnaryFunction(DataValueType.String);
-            section.Method("Upper", documentation: FormatInvariant(Resources.HanaFunctionDescription, "Upper"))
+            section.Method("Upper", description: FormatInvariant(Resources.HanaFunctionDescription, "Upper"))
                    .UnaryFunction(DataValueType.String);
-            section.Method("Left", documentation: FormatInvariant(Resources.HanaFunctionDescription, "Left"))
+            section.Method("Left", description: FormatInvariant(Resources.HanaFunctionDescription, "Left"))
                    .Overload(DataValueType.String, DataValueType.String, DataValueType.Int);
-            section.Method("Right", documentation: FormatInvariant(Resources.HanaFunctionDescription, "Right"))
+            section.Method("Right", description: FormatInvariant(Resources.HanaFunctionDescription, "Right"))
                    .Overload(DataValueType.String, DataValueType.String, DataValueType.Int);
-            section.Method("Length", documentation: FormatInvariant(Resources.HanaFunctionDescription, "Length"))
+            section.Method("Length", description: FormatInvariant(Resources.HanaFunctionDescription, "Length"))
                    .UnaryOverloads(DataValueType.Int, DataValueType.String);
-            section.Method("Locate", documentation: FormatInvariant(Resources.HanaFunctionDescription, "Locate"))
+            section.Method("Locate", description: FormatInvariant(Resources.HanaFunctionDescription, "Locate"))
                    .Overload(DataValueType.Int, DataValueType.String, DataValueType.String);
             // LPad and RPad take an optional fourth String argument. The three-argument overload
             // omits it.
-            section.Method("LPad", documentation: FormatInvariant(Resources.HanaFunctionDescription, "LPad"))
+            section.Method("LPad", description: FormatInvariant(Resources.HanaFunctionDescription, "LPad"))
                    .Overload(DataValueType.String, DataValueType.String, DataValueType.Int, DataValueType.String)
                    .Overload(DataValueType.String, DataValueType.String, DataValueType.Int);
-            section.Method("RPad", documentation: FormatInvariant(Resources.HanaFunctionDescription, "RPad"))
+            section.Method("RPad", description: FormatInvariant(Resources.HanaFunctionDescription, "RPad"))
                    .Overload(DataValueType.String, DataValueType.String, DataValueType.Int, DataValueType.String)
                    .Overload(DataValueType.String, DataValueType.String, DataValueType.Int);
-            section.Method("Trim", documentation: FormatInvariant(Resources.HanaFunctionDescription, "Trim"))
+            section.Method("Trim", description: FormatInvariant(Resources.HanaFunctionDescription, "Trim"))
                    .Overload(DataValueType.String, DataValueType.String);
-            section.Method("LTrim", documentation: FormatInvariant(Resources.HanaFunctionDescription, "LTrim"))
+            section.Method("LTrim", description: FormatInvariant(Resources.HanaFunctionDescription, "LTrim"))
                    .Overload(DataValueType.String, DataValueType.String)
                    .Overload(DataValueType.String, DataValueType.String, DataValueType.String);
-            section.Method("RTrim", documentation: FormatInvariant(Resources.HanaFunctionDescription, "RTrim"))
+            section.Method("RTrim", description: FormatInvariant(Resources.HanaFunctionDescription, "RTrim"))
                    .Overload(DataValueType.String, DataValueType.String)
                    .Overload(DataValueType.String, DataValueType.String, DataValueType.String);
-            section.Method("NChar", documentation: FormatInvariant(Resources.HanaFunctionDescription, "NChar"))
+            section.Method("NChar", description: FormatInvariant(Resources.HanaFunctionDescription, "NChar"))
                    .Overload(DataValueType.String, DataValueType.Int);
-            section.Method("Replace", documentation: FormatInvariant(Resources.HanaFunctionDescription, "Replace"))
+            section.Method("Replace", description: FormatInvariant(Resources.HanaFunctionDescription, "Replace"))
                    .Overload(DataValueType.String, DataValueType.String, DataValueType.String, DataValueType.String);
-            section.Method("Substr_After", documentation: FormatInvariant(Resources.HanaFunctionDescription, "Substr_After"))
+            section.Method("Substr_After", description: FormatInvariant(Resources.HanaFunctionDescription, "Substr_After"))
                    .Overload(DataValueType.String, DataValueType.String, DataValueType.String);
-            section.Method("Substr_Before", documentation: FormatInvariant(Resources.HanaFunctionDescription, "Substr_Before"))
+            section.Method("Substr_Before", description: FormatInvariant(Resources.HanaFunctionDescription, "Substr_Before"))
             .Overload(DataValueType.String, DataValueType.String, DataValueType.String);
-            section.Method("Substring", documentation: FormatInvariant(Resources.HanaFunctionDescription, "Substring"))
+            section.Method("Substring", description: FormatInvariant(Resources.HanaFunctionDescription, "Substring"))
             .Overload(DataValueType.String, DataValueType.String, DataValueType.Int, DataValueType.Int)
             .Overload(DataValueType.String, DataValueType.String, DataValueType.Int);
-            section.Method("Unicode", documentation: FormatInvariant(Resources.HanaFunctionDescription, "Unicode"))
+            section.Method("Unicode", description: FormatInvariant(Resources.HanaFunctionDescription, "Unicode"))
                    .Overload(DataValueType.Int, DataValueType.String);
 
-            section = builder.Section(DataAdapterMethodSections.Operators, DataAdapterMethodCategory.Operators);
+            section = builder.Section(DataAdapterMethodSections.Operators, DataAdapterMethodCategory.Column);
             // The arithmetic operators are registered for numeric types only.
             section.ArithmeticOperators(DataValueType.NumericTypes, FormatInvariant(Resources.HanaOperatorDescription));
             // Mod and % are registered with the same numeric binary overloads, so either spelling
             // is accepted.
-            section.Method("Mod", documentation: Resources.HanaFunctionDescription)
+            section.Method("Mod", description: Resources.HanaFunctionDescription)
                    .BinaryFunctions(DataValueType.NumericTypes);
-            section.Method("%", documentation: Resources.HanaFunctionDescription)
+            section.Method("%", description: Resources.HanaFunctionDescription)
                    .BinaryFunctions(DataValueType.NumericTypes);
 
             return builder.Build();

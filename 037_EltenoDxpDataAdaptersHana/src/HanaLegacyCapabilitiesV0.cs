@@ -102,13 +102,13 @@ namespace Elteno.Dxp.Data.Adapters.Hana
 		{
 			DataAdapterMethodRegistrar registrar = new DataAdapterMethodRegistrar();
 
-			var statistical = registrar.Section(DataAdapterMethodSections.StatisticalFunctions);
-			statistical.Method("Sum", description: FormatInvariant(Properties.Resources.HanaFunctionDescription, "Sum"), supportsSourceFunctionSyntax: true)
+			var statistical = registrar.Section(DataAdapterMethodSections.StatisticalFunctions, DataAdapterMethodCategory.Aggregation);
+			statistical.Method("Sum", description: FormatInvariant(Properties.Resources.HanaFunctionDescription, "Sum"))
 				.Overload(DataValueType.Long, DataValueType.Long)
 				.Overload(DataValueType.Decimal, DataValueType.Decimal)
 				.Overload(DataValueType.Double, DataValueType.Double)
 				.Overload(DataValueType.Double, DataValueType.Float);
-			statistical.Method("Avg", description: FormatInvariant(Properties.Resources.HanaFunctionDescription, "Avg"), supportsSourceFunctionSyntax: true)
+			statistical.Method("Avg", description: FormatInvariant(Properties.Resources.HanaFunctionDescription, "Avg"))
 				.Overload(DataValueType.Float, DataValueType.Float)
 				.Overload(DataValueType.Decimal, DataValueType.Decimal)
 				.Overload(DataValueType.Double, DataValueType.Double)
@@ -116,13 +116,13 @@ namespace Elteno.Dxp.Data.Adapters.Hana
 			// Min and Max are offered for every type except Bool and Binary, and each returns its
 			// input type.
 			var comparableStatisticalValueTypes = DataValueType.AllTypes.Where(t => t != DataValueType.Bool && t != DataValueType.Binary).ToArray();
-			statistical.Method("Min", description: FormatInvariant(Properties.Resources.HanaFunctionDescription, "Min"), supportsSourceFunctionSyntax: true)
+			statistical.Method("Min", description: FormatInvariant(Properties.Resources.HanaFunctionDescription, "Min"))
 				.UnaryFunctions(comparableStatisticalValueTypes);
-			statistical.Method("Max", description: FormatInvariant(Properties.Resources.HanaFunctionDescription, "Max"), supportsSourceFunctionSyntax: true)
+			statistical.Method("Max", description: FormatInvariant(Properties.Resources.HanaFunctionDescription, "Max"))
 				.UnaryFunctions(comparableStatisticalValueTypes);
 			// Count and UniqueCount accept any type except Binary and always return Int.
 			var valueTypesWithoutBinary = DataValueType.AllTypes.Where(t => t != DataValueType.Binary).ToArray();
-			statistical.Method("Count", description: FormatInvariant(Properties.Resources.HanaFunctionDescription, "Count"), supportsSourceFunctionSyntax: true)
+			statistical.Method("Count", description: FormatInvariant(Properties.Resources.HanaFunctionDescription, "Count"))
 				.UnaryOverloads(DataValueType.Int, valueTypesWithoutBinary)
 				.Overload(DataValueType.Int);
 			// The registered name differs from the text in the description, "Count(Distinct)".
@@ -136,7 +136,7 @@ namespace Elteno.Dxp.Data.Adapters.Hana
 
 			// Every section from here on is registered with the InternalSource category. The
 			// statistical section above is registered without one.
-			var math = registrar.Section(DataAdapterMethodSections.MathFunctions, DataAdapterMethodCategory.InternalSource);
+			var math = registrar.Section(DataAdapterMethodSections.MathFunctions, DataAdapterMethodCategory.Column);
 			math.Method("Abs", description: FormatInvariant(Properties.Resources.HanaFunctionDescription, "Abs"))
 				.UnaryFunctions(DataValueType.NumericTypes);
 			math.Method("ACos", description: FormatInvariant(Properties.Resources.HanaFunctionDescription, "ACos"))
@@ -189,12 +189,12 @@ namespace Elteno.Dxp.Data.Adapters.Hana
 			math.Method("Uminus", description: FormatInvariant(Properties.Resources.HanaFunctionDescription, "Uminus"))
 				.UnaryFunctions(DataValueType.NumericTypes);
 
-			var conversion = registrar.Section(DataAdapterMethodSections.ConversionFunctions, DataAdapterMethodCategory.InternalSource);
+			var conversion = registrar.Section(DataAdapterMethodSections.ConversionFunctions, DataAdapterMethodCategory.Column);
 			// SN takes two arguments of any type and returns that same type.
 			conversion.Method("SN", description: Properties.Resources.HanaSNFunctionDescription)
 				.BinaryFunctions(DataValueType.AllTypes);
 
-			var dateTime = registrar.Section(DataAdapterMethodSections.DateAndTimeFunctions, DataAdapterMethodCategory.InternalSource);
+			var dateTime = registrar.Section(DataAdapterMethodSections.DateAndTimeFunctions, DataAdapterMethodCategory.Column);
 			dateTime.Method("Year", description: Properties.Resources.HanaTimeFunctionDescription)
 				.UnaryOverloads(DataValueType.Int, DataValueType.TimeTypes);
 			// Quarter returns a String rather than an Int. The optional Int argument gives a
@@ -253,7 +253,7 @@ namespace Elteno.Dxp.Data.Adapters.Hana
 			dateTime.Method("UTCToLocal", description: Properties.Resources.HanaTimeFunctionDescription)
 				.BinaryOverloads(DataValueType.DateTime, DataValueType.TimeTypes, new[] { DataValueType.String });
 
-			var text = registrar.Section(DataAdapterMethodSections.TextFunctions, DataAdapterMethodCategory.InternalSource);
+			var text = registrar.Section(DataAdapterMethodSections.TextFunctions, DataAdapterMethodCategory.Column);
 			text.Method("ASCII", description: FormatInvariant(Properties.Resources.HanaFunctionDescription, "ASCII"))
 				.Overload(DataValueType.Int, DataValueType.String);
 			text.Method("Char", description: FormatInvariant(Properties.Resources.HanaFunctionDescription, "Char"))
@@ -310,7 +310,7 @@ namespace Elteno.Dxp.Data.Adapters.Hana
 			text.Method("Unicode", description: FormatInvariant(Properties.Resources.HanaFunctionDescription, "Unicode"))
 				.Overload(DataValueType.Int, DataValueType.String);
 
-			var operators = registrar.Section(DataAdapterMethodSections.Operators, DataAdapterMethodCategory.InternalSource);
+			var operators = registrar.Section(DataAdapterMethodSections.Operators, DataAdapterMethodCategory.Column);
 			// The standard arithmetic operators are registered over all numeric types. The
 			// description format is applied with no arguments.
 			operators.ArithmeticOperators(DataValueType.NumericTypes, FormatInvariant(Properties.Resources.HanaOperatorDescription));

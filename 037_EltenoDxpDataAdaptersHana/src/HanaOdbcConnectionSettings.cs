@@ -161,7 +161,7 @@ namespace Elteno.Dxp.Data.Adapters.Hana
             // ODBC connection needs Uid and Pwd set in connection string but only for certain auth methods
             switch (this.AuthenticationMode.TypeName)
             {
-                case nameof(UserNamePasswordAuthentication):
+                case nameof(HanaAuthenticationType.UserNamePasswordAuthentication):
                     string username = credentials?.Username;
                     // UID and PWD are written only when both are non-empty; if either is missing,
                     // neither is added.
@@ -171,7 +171,7 @@ namespace Elteno.Dxp.Data.Adapters.Hana
                         oledbConnectionStringBuilder.Add(PwdProperty, credentials.Password);
                     }
                     break;
-                case nameof(KerberosAuthentication):
+                case nameof(HanaAuthenticationType.KerberosAuthentication):
                     // Kerberos takes its identity from the login, so any supplied credentials are
                     // rejected.
                     Robustness.Validate(credentials is null, "Credentials should not be supplied when using Kerberos.");

@@ -20,8 +20,8 @@ namespace Elteno.Dxp.Data.Adapters.Hana
             this.metadataQueryHints = this.AddPreference(new PreferenceProperty<string[]>(
                 "MetadataQueryHints",
                 "1.0",
-                PreferencePersistenceScope.UserAndComputer,
-                PreferenceUsage.Advanced,
+                PreferencePersistenceScope.Local,
+                PreferenceUsage.UserLocal,
                 new string[0]));
         }
 

@@ -20,7 +20,7 @@ namespace Elteno.Dxp.Data.Adapters.Hana
             DataSchema schema,
             Dictionary<string, Tuple<string, string>> mapping)
         {
-            HanaQueryFormatterVisitor visitor = new(schema, mapping, query.Parameters, placeHolderSql, SqlQueryFormatter.PreparedStatementMode.Unprepared);
+            HanaQueryFormatterVisitor visitor = new(schema, mapping, query.Parameters, placeHolderSql, SqlQueryFormatter.PreparedStatementMode.None);
             return visitor.FormatQuery(query);
         }
 
@@ -28,7 +28,7 @@ namespace Elteno.Dxp.Data.Adapters.Hana
         {
             // No schema or mapping is passed, so a custom query is formatted without table-name
             // remapping.
-            HanaQueryFormatterVisitor formatterVisitor = new(null, null, parameters, null, SqlQueryFormatter.PreparedStatementMode.Unprepared);
+            HanaQueryFormatterVisitor formatterVisitor = new(null, null, parameters, null, SqlQueryFormatter.PreparedStatementMode.None);
             if (!formatterVisitor.TryFormatCustomQuery(query, out missingParameters))
             {
                 formattedQuery = null;
@@ -41,7 +41,7 @@ namespace Elteno.Dxp.Data.Adapters.Hana
 
         public static string FormatConstant(SqlConstantValue constantValue)
         {
-            HanaQueryFormatterVisitor formatter = new(null, null, null, null, SqlQueryFormatter.PreparedStatementMode.Unprepared);
+            HanaQueryFormatterVisitor formatter = new(null, null, null, null, SqlQueryFormatter.PreparedStatementMode.None);
             return formatter.Format(constantValue);
         }
 
@@ -50,7 +50,7 @@ namespace Elteno.Dxp.Data.Adapters.Hana
             DataSchema schema,
             Dictionary<string, Tuple<string, string>> mapping)
         {
-            HanaQueryFormatterVisitor formatter = new(schema, mapping, null, null, SqlQueryFormatter.PreparedStatementMode.Unprepared);
+            HanaQueryFormatterVisitor formatter = new(schema, mapping, null, null, SqlQueryFormatter.PreparedStatementMode.None);
             return formatter.Format(tableName);
         }
 
@@ -135,10 +135,10 @@ namespace Elteno.Dxp.Data.Adapters.Hana
                     // FIRST and LAST are approximated with MIN and MAX, so the results come from
                     // value order, not row order.
                     case "FIRST":
-                        replacement = SqlQueryFactory.CreateMinFunction(call.Parameter, averageZeroBin: false, expectedType: call.ExpectedType);
+                        replacement = SqlQueryFactory.CreateMinFunction(call.Parameter, distinct: false, expectedType: call.ExpectedType);
                         break;
                     case "LAST":
-                        replacement = SqlQueryFactory.CreateMaxFunction(call.Parameter, averageZeroBin: false, expectedType: call.ExpectedType);
+                        replacement = SqlQueryFactory.CreateMaxFunction(call.Parameter, distinct: false, expectedType: call.ExpectedType);
                         break;
                     default:
                         replacement = call;
@@ -156,7 +156,7 @@ namespace Elteno.Dxp.Data.Adapters.Hana
                 if (this.DataSchema.Tables.TryGet(tableName.Name, out DataTableSchema currentSchema) && currentSchema.IsCustomQuery)
                 {
                     this.Append("(");
-                    SqlQueryFormatter.PreparedStatementMode mode = this.SetPreparedStatementMode(SqlQueryFormatter.PreparedStatementMode.Unprepared);
+                    SqlQueryFormatter.PreparedStatementMode mode = this.SetPreparedStatementMode(SqlQueryFormatter.PreparedStatementMode.None);
                     this.FormatCustomQuery(currentSchema.CustomQuery);
                     this.SetPreparedStatementMode(mode);
                     this.Append(")");

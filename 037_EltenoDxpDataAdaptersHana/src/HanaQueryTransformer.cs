@@ -34,7 +34,7 @@ namespace Elteno.Dxp.Data.Adapters.Hana
         {
             // Any failed adapter-specific transformation ends the rewrite: the result and the
             // placeholders are both null.
-            AdapterSpecificTransformations.Types failedTransformations = AdapterSpecificTransformations.TryTransform(query, AdapterSpecificTransformations.Types.Hana, out SqlQuery transformed);
+            AdapterSpecificTransformations.Types failedTransformations = AdapterSpecificTransformations.TryTransform(query, AdapterSpecificTransformations.Types.None, out SqlQuery transformed);
             if (failedTransformations != AdapterSpecificTransformations.Types.None)
             {
                 Logger.Error(string.Format(CultureInfo.InvariantCulture, "Unable to apply the {0} transformation to the supplied query.", failedTransformations));

@@ -180,7 +180,7 @@ namespace Elteno.Dxp.Data.Adapters.Hana
 			// Math functions
 			//
 			// ==================================================
-			DataAdapterMethodRegistrar.SectionRegistrar mathFunctionSection = methodRegistrar.Section(DataAdapterMethodSections.MathFunctions, DataAdapterMethodCategory.Scalar);
+			DataAdapterMethodRegistrar.SectionRegistrar mathFunctionSection = methodRegistrar.Section(DataAdapterMethodSections.MathFunctions, DataAdapterMethodCategory.Column);
 			mathFunctionSection.Method("Abs", null, FormatInvariant(Resources.HanaFunctionDescription, "Abs"))
 			                   .UnaryFunctions(DataValueType.NumericTypes);
 			mathFunctionSection.Method("ACos", null, FormatInvariant(Resources.HanaFunctionDescription, "ACos"))
@@ -249,7 +249,7 @@ namespace Elteno.Dxp.Data.Adapters.Hana
 			// Conversion functions
 			//
 			// ==================================================
-			DataAdapterMethodRegistrar.SectionRegistrar conversionFunctionSection = methodRegistrar.Section(DataAdapterMethodSections.ConversionFunctions, DataAdapterMethodCategory.Scalar);
+			DataAdapterMethodRegistrar.SectionRegistrar conversionFunctionSection = methodRegistrar.Section(DataAdapterMethodSections.ConversionFunctions, DataAdapterMethodCategory.Column);
 			// SN takes two arguments of any value type, and its description is taken as is rather
 			// than formatted.
 			conversionFunctionSection.Method("SN", null, Resources.HanaSNFunctionDescription)
@@ -260,7 +260,7 @@ namespace Elteno.Dxp.Data.Adapters.Hana
 			// Date and time functions
 			//
 			// ==================================================
-			DataAdapterMethodRegistrar.SectionRegistrar dateTimeSection = methodRegistrar.Section(DataAdapterMethodSections.DateAndTimeFunctions, DataAdapterMethodCategory.Scalar);
+			DataAdapterMethodRegistrar.SectionRegistrar dateTimeSection = methodRegistrar.Section(DataAdapterMethodSections.DateAndTimeFunctions, DataAdapterMethodCategory.Column);
 			// Date and DateTime each get their own overload. Hour through Millisecond below
 			// instead accept the whole TimeTypes set.
 			dateTimeSection.Method("Year", null, Resources.HanaTimeFunctionDescription)
@@ -377,7 +377,7 @@ namespace Elteno.Dxp.Data.Adapters.Hana
 			// Text functions
 			//
 			// ==================================================
-			DataAdapterMethodRegistrar.SectionRegistrar textFunctionSection = methodRegistrar.Section(DataAdapterMethodSections.TextFunctions, DataAdapterMethodCategory.Scalar);
+			DataAdapterMethodRegistrar.SectionRegistrar textFunctionSection = methodRegistrar.Section(DataAdapterMethodSections.TextFunctions, DataAdapterMethodCategory.Column);
 
 			textFunctionSection.Method("ASCII", null, FormatInvariant(Resources.HanaFunctionDescription, "ASCII"))
 			                   .Overload(DataValueType.Int, DataValueType.String);
@@ -464,7 +464,7 @@ namespace Elteno.Dxp.Data.Adapters.Hana
 			// Operators
 			//
 			// ==================================================
-			DataAdapterMethodRegistrar.SectionRegistrar operatorSection = methodRegistrar.Section(DataAdapterMethodSections.Operators, DataAdapterMethodCategory.Scalar);
+			DataAdapterMethodRegistrar.SectionRegistrar operatorSection = methodRegistrar.Section(DataAdapterMethodSections.Operators, DataAdapterMethodCategory.Column);
 			// Arithmetic operators are registered for all numeric types.
 			operatorSection.ArithmeticOperators(DataValueType.NumericTypes, FormatInvariant(Resources.HanaOperatorDescription));
 			// In this section Mod and % both take two arguments of one numeric type and return
@@ -480,7 +480,7 @@ namespace Elteno.Dxp.Data.Adapters.Hana
 			// Binning functions
 			//
 			// ==================================================
-			methodRegistrar.Section(DataAdapterMethodSections.BinningFunctions, DataAdapterMethodCategory.Scalar).BinningFunctions(DataValueType.Double);
+			methodRegistrar.Section(DataAdapterMethodSections.BinningFunctions, DataAdapterMethodCategory.Column).BinningFunctions(DataValueType.Double);
 
 			// Nothing can be registered after Build, so every section must be filled in before
 			// this call.

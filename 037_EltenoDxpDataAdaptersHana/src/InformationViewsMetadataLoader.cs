@@ -11,6 +11,8 @@ using Elteno.Dxp.Data.Formats.Sbdf;
 
 namespace Elteno.Dxp.Data.Adapters.Hana
 {
+	using DataRow = System.Data.DataRow;
+
 	using Elteno.Dxp.Data.Adapters.Internals.Common;
 	using log4net;
 

@@ -1,5 +1,8 @@
 namespace Elteno.Dxp.Data.Adapters.Hana
 {
+    using DataRow = System.Data.DataRow;
+    using DataTable = System.Data.DataTable;
+
     using System;
     using System.Collections;
     using System.Collections.Generic;
@@ -73,7 +76,7 @@ namespace Elteno.Dxp.Data.Adapters.Hana
             return value?.Replace("'", "''");
         }
 
-        protected static T ValueOf<T>(object value, T nullValue)
+        protected static T ValueOf<T>(object value, T nullValue = default(T))
         {
             // This is an unboxing cast, so the stored type must match T exactly. A decimal or
             // Int16 column read as int throws InvalidCastException.
@@ -236,7 +239,7 @@ namespace Elteno.Dxp.Data.Adapters.Hana
                     if (String.IsNullOrWhiteSpace(hierarchyName))
                         hierarchyName = defaultMember;
                 }
-                MutableDataHierarchySchema hierarchySchema = tableSchema.AddHierarchy(qualifiedName, DataHierarchyType.DynamicGroup);
+                MutableDataHierarchySchema hierarchySchema = tableSchema.AddHierarchy(qualifiedName, DataHierarchyType.Balanced);
                 if (useDisplayNames && !string.IsNullOrWhiteSpace(hierarchyCaption))
                     hierarchySchema.DisplayName = hierarchyCaption;
                 hierarchySchema.Attributes.Add("CAPTION", hierarchyCaption);
@@ -416,7 +419,7 @@ namespace Elteno.Dxp.Data.Adapters.Hana
                 string caption = ToStringValue(row["HIERARCHY_CAPTION"]);
                 string hierarchyCaption = String.IsNullOrWhiteSpace(caption) ? null : caption;
 
-                MutableDataHierarchySchema hierarchySchema = tableSchema.AddHierarchy(hierarchyName, DataHierarchyType.DynamicGroup);
+                MutableDataHierarchySchema hierarchySchema = tableSchema.AddHierarchy(hierarchyName, DataHierarchyType.Balanced);
                 if (useDisplayNames && !string.IsNullOrWhiteSpace(hierarchyCaption))
                     hierarchySchema.DisplayName = hierarchyCaption;
                 hierarchySchema.Attributes.Add("CAPTION", hierarchyCaption);
@@ -747,7 +750,7 @@ namespace Elteno.Dxp.Data.Adapters.Hana
 
                     variable = new HanaVariableMetadata(variableName, description, order, selectionType, valueSelectionType, mandatory, multiLine, dataValueTypeName, dataValueType, placeHolderName, defaultValue, isExpression, valueAttributeName, valueEntity);
                     varaibleToMetadataMap[variableName] = variable;
-                    MutableDataTableParameterSchema parameterSchema = tableSchema.AddNamedParameter(variableName, dataValueType, externalDataType == null ? null : new Access.Query.ExternalTypeInfo(externalDataType, externalDataTypeLength, externalDataTypeScale));
+                    MutableDataTableNamedParameter parameterSchema = tableSchema.AddNamedParameter(variableName, dataValueType, externalDataType == null ? null : new Access.Query.ExternalTypeInfo(externalDataType, externalDataTypeLength, externalDataTypeScale));
                     // A mandatory variable with a default value is not required from the user,
                     // because the default can fill it.
                     parameterSchema.IsRequired = variable.IsMandatory && String.IsNullOrWhiteSpace(defaultValue);

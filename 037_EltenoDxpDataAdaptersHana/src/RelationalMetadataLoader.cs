@@ -16,6 +16,9 @@ using Elteno.Dxp.Data.Adapters.Internals.Common;
 
 namespace Elteno.Dxp.Data.Adapters.Hana
 {
+    using DataRow = System.Data.DataRow;
+    using DataTable = System.Data.DataTable;
+
     /// <summary>
     /// Provides means for retrieving and accessing metadata related objects in a SAP HANA database.
     /// </summary>
@@ -1034,7 +1037,7 @@ namespace Elteno.Dxp.Data.Adapters.Hana
                     var columnsInPrimaryKey = primaryKey.Columns.Select(c => tableSchema.Columns.FirstOrDefault(x => x.Name == c)).Where(r => r != null).ToArray();
                     if (columnsInPrimaryKey.All(c => c != null))
                     {
-                        tableSchema.AddConstraint(primaryKey.ConstraintName, DataTableConstraintType.Primary, columnsInPrimaryKey);
+                        tableSchema.AddConstraint(primaryKey.ConstraintName, DataTableConstraintType.PrimaryKey, columnsInPrimaryKey);
                     }
                 }
 
@@ -1576,7 +1579,7 @@ namespace Elteno.Dxp.Data.Adapters.Hana
             tableSchema.Attributes.Add("SupportsRelations", Boolean.FalseString);
             tableSchema.Attributes.Add("SupportsOnDemand", Boolean.FalseString);
             tableSchema.Attributes.Add("IsStoredProcedure", Boolean.TrueString);
-            tableSchema.AllowedImportModes = AllowedImportModes.Manual;
+            tableSchema.AllowedImportModes = AllowedImportModes.Import;
 
             foreach (var att in procedureInfo.AsDictionary())
             {

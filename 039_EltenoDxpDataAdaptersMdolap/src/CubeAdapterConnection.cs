@@ -12,6 +12,7 @@ namespace Elteno.Dxp.Data.Adapters.Mdolap
 	using Elteno.Dxp.Data.Access.Query.Visitors;
 	using Elteno.Dxp.Data.Adapters.Internals;
 	using Elteno.Dxp.Data.Formats.Sbdf;
+	using Elteno.Dxp.Data.Formats.Stdf;
 	using Elteno.Dxp.Data.Adapters.Internals.Common;
 	using Elteno.Dxp.Xml;
 	using System.Linq;
@@ -136,7 +137,7 @@ namespace Elteno.Dxp.Data.Adapters.Mdolap
 
 		protected static void CreateSbdf(MdxTranslationResult translationResult, DataTable resultData, QueryResultWriter resultWriter)
 		{
-			SbdfTableMetadata sbdfMetadata = null;
+			StdfTableMetadata sbdfMetadata = null;
 			SbdfTableWriter tableWriter = null;
 			try
 			{
@@ -171,7 +172,7 @@ namespace Elteno.Dxp.Data.Adapters.Mdolap
 						foreach (SelectedColumn selectedColumn in translationResult.SelectedColumns)
 						{
 							object value;
-							SbdfValueType columnType = sbdfMetadata.Columns[colIndex].DataType;
+							StdfValueType columnType = sbdfMetadata.Columns[colIndex].DataType;
 							// Under this toggle, a column with a known constant takes that
 							// constant on every row and ignores the cube result. Otherwise every
 							// value is read from the result row.
@@ -384,9 +385,9 @@ namespace Elteno.Dxp.Data.Adapters.Mdolap
 			return resultTable;
 		}
 
-		private static void CreateSbdfMetadata(ICollection<SelectedColumn> selectedColumns, DataTable resultTable, DataRow dataRow, out SbdfTableMetadata sbdfMetadata)
+		private static void CreateSbdfMetadata(ICollection<SelectedColumn> selectedColumns, DataTable resultTable, DataRow dataRow, out StdfTableMetadata sbdfMetadata)
 		{
-			var metadataBuilder = new SbdfTableMetadataBuilder();
+			var metadataBuilder = new StdfTableMetadataBuilder();
 			foreach (SelectedColumn selectedColumn in selectedColumns)
 			{
 				// PrepareMetadata must run before ColumnIndex is read, because it resolves the
@@ -395,7 +396,7 @@ namespace Elteno.Dxp.Data.Adapters.Mdolap
 				int columnIndex = selectedColumn.MdxResultsColumnFormat.ColumnIndex;
 
 				// If column not supplied, nothing stops us from completing the SELECT command as long as an actual type is specified.
-				SbdfValueType columnValueType = SbdfValueType.String;
+				StdfValueType columnValueType = StdfValueType.String;
 
 				// A declared type wins over the runtime type. With no declared type and no usable
 				// value (no row, DBNull or unsupplied), the column falls back to String.
@@ -412,33 +413,33 @@ namespace Elteno.Dxp.Data.Adapters.Mdolap
 					}
 				}
 
-				metadataBuilder.AddColumn(new SbdfColumnMetadata(selectedColumn.SqlQueryAlias, columnValueType));
+				metadataBuilder.AddColumn(new StdfColumnMetadata(selectedColumn.SqlQueryAlias, columnValueType));
 			}
 
 			sbdfMetadata = metadataBuilder.Build();
 		}
 
-		private static SbdfValueType FromRuntimeType(Type type)
+		private static StdfValueType FromRuntimeType(Type type)
 		{
 			// A short maps to the SBDF Int type instead of using the library's general type
 			// mapping.
-			return type == typeof(short) ? SbdfValueType.Int : SbdfValueType.FromRuntimeType(type);
+			return type == typeof(short) ? StdfValueType.Int : StdfValueType.FromRuntimeType(type);
 		}
 
 		// This Method is done mainly for the performance benefits, expected type already should be known so just skipping the overhead.
-		private static bool TryCustomConversion(SbdfValueType expectedType, object dataValue, out object value)
+		private static bool TryCustomConversion(StdfValueType expectedType, object dataValue, out object value)
 		{
 			// For a string column, DBNull becomes an empty string. For other types, DBNull is left
 			// to the general conversion.
 			if (dataValue is DBNull)
 			{
-				if (expectedType.Equals(SbdfValueType.String))
+				if (expectedType.Equals(StdfValueType.String))
 				{
 					value = string.Empty;
 					return true;
 				}
 			}
-			else if (expectedType.Equals(SbdfValueType.Bool))
+			else if (expectedType.Equals(StdfValueType.Bool))
 			{
 				// A boolean may arrive as "0" or "1", or as any number. A number counts as true
 				// when its magnitude is above 1e-9, so 0.5 gives true and 1e-12 gives false.

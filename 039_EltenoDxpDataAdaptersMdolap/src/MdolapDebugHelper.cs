@@ -11,6 +11,17 @@ namespace Elteno.Dxp.Data.Adapters.Mdolap
 {
 	internal static class MdolapDebugHelper
 	{
+		/// <summary>
+		/// The indents of the traced property collections, one a kind of cube entity: the cube at 1,
+		/// measures and named sets at 2, hierarchies at 3, levels at 4.
+		/// </summary>
+		internal static class TraceLevel
+		{
+			public const int Measure = 2;
+
+			public const int Hierarchy = 3;
+		}
+
 		public static void TracePropertyCollection(ILog logger, int indent, string title, IEnumerable properties)
 		{
 			string prefix = new string(' ', indent);

@@ -6,6 +6,7 @@ using Elteno.Dxp.Xml;
 
 namespace Elteno.Dxp.Data.Adapters.Mdolap
 {
+	using HierarchyDefinition = Elteno.Dxp.Data.Adapters.Mdolap.Mdx.Environment.HierarchyDefinition;
 	internal class MdolapDimensionMetadata : DimensionDefinition
 	{
 		private static readonly ILog Logger = LogManager.GetLogger(typeof(MdolapDimensionMetadata));

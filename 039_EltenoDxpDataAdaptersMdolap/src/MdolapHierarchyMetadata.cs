@@ -11,6 +11,7 @@ using log4net;
 #endregion
 
 namespace Elteno.Dxp.Data.Adapters.Mdolap {
+	using HierarchyDefinition = Elteno.Dxp.Data.Adapters.Mdolap.Mdx.Environment.HierarchyDefinition;
 	/// <summary>
 	/// Hierarchy metadata read from stored cube XML; the XML constructor registers its levels with
 	/// the shared metadata container as it reads them.

@@ -4,7 +4,6 @@ using System.Globalization;
 using System.Linq;
 using System.Xml;
 using Elteno.Dxp.Data.Access;
-using Elteno.Dxp.Data.Access.Native;
 using Elteno.Dxp.Data.Adapters.Internals.Common;
 using Elteno.Dxp.Xml;
 using log4net;

@@ -11,7 +11,7 @@ namespace Elteno.Dxp.Data.Adapters.Mdolap
         /// </summary>
         /// <param name="naturalName">The natural name to transform.</param>
         /// <returns>An MDX safe identifier equivalent of the argument.</returns>
-        public static string MakeMdxSafeName(string naturalName)
+        public static string MakeMdxSafeName(this string naturalName)
         {
             // Only the closing bracket is doubled, so "Sales]2" becomes "[Sales]]2]".
             return string.Format(CultureInfo.InvariantCulture, "[{0}]", Strings.ReplaceOrdinal(naturalName, "]", "]]"));

@@ -6,6 +6,7 @@ using Elteno.Dxp.Data.Adapters.Mdolap.Mdx.Environment;
 
 namespace Elteno.Dxp.Data.Adapters.Mdolap
 {
+    using HierarchyDefinition = Elteno.Dxp.Data.Adapters.Mdolap.Mdx.Environment.HierarchyDefinition;
     /// <summary>
     /// Dimensions are keyed separately, so a dimension may share an identifier with another entity.
     /// All other kinds share one ordinal, case-sensitive key space.

@@ -59,7 +59,7 @@ namespace Elteno.Dxp.Forms.Data.Adapters.SparkSql
             this.name = name;
             // Each subclass passes its own key, so the two server kinds keep separate lists,
             // starting empty.
-            mostRecentlyUsed = AddPreference(new PreferenceProperty<IList<RecentServer>>(name, "1.1", PreferencePersistenceScope.SameUserSameMachine, PreferenceUsage.ReadOnly, new List<RecentServer>()));
+            mostRecentlyUsed = AddPreference(new PreferenceProperty<IList<RecentServer>>(name, "1.1", PreferencePersistenceScope.Local, PreferenceUsage.ReadOnly, new List<RecentServer>()));
         }
 
         /// <summary>

@@ -36,11 +36,11 @@ namespace Elteno.Dxp.Forms.Data.Adapters.SparkSql
 				{
 					case SparkSqlAuthenticationType.NoAuthentication:
 						return AdapterResources.NoAuthentication;
-					case SparkSqlAuthenticationType.Username:
+					case SparkSqlAuthenticationType.UserNameAuthentication:
 						return AdapterResources.UserNameAuthentication;
-					case SparkSqlAuthenticationType.UsernamePassword:
+					case SparkSqlAuthenticationType.UserNamePasswordAuthentication2:
 						return AdapterResources.UserNamePasswordAuthentication;
-					case SparkSqlAuthenticationType.Kerberos:
+					case SparkSqlAuthenticationType.KerberosAuthentication:
 						return AdapterResources.KerberosAuthentication;
 					case SparkSqlAuthenticationType.WindowsAzureHDInsightService:
 						return AdapterResources.WindowsAzureHDInsightServiceAuthentication;
@@ -105,7 +105,7 @@ namespace Elteno.Dxp.Forms.Data.Adapters.SparkSql
 		{
 			this.model = model;
 
-			var preferenceManager = model.ExecutionContext.GetService<Framework.Preferences.PreferenceManager>();
+			var preferenceManager = model.ExecutionContext.GetService<Elteno.Dxp.Framework.Preferences.PreferenceManager>();
 			mruPreference = preferenceManager.GetPreference<MruSnappyData>();
 			ApplyModelToUI();
 			EnableOrDisableControls();
@@ -118,8 +118,8 @@ namespace Elteno.Dxp.Forms.Data.Adapters.SparkSql
 			asynchronousTaskStatusIndicator.BusyMessage = Resources.ConnectingEllipsis;
 
 			mechanismComboBox.Items.Add(new AuthMechComboboxItem(SparkSqlAuthenticationType.NoAuthentication));
-			mechanismComboBox.Items.Add(new AuthMechComboboxItem(SparkSqlAuthenticationType.Username));
-			mechanismComboBox.Items.Add(new AuthMechComboboxItem(SparkSqlAuthenticationType.UsernamePassword));
+			mechanismComboBox.Items.Add(new AuthMechComboboxItem(SparkSqlAuthenticationType.UserNameAuthentication));
+			mechanismComboBox.Items.Add(new AuthMechComboboxItem(SparkSqlAuthenticationType.UserNamePasswordAuthentication2));
 
 			// Gives the mechanism box a selection before anything reads it.
 			SetMechanismComboBox(SparkSqlAuthenticationType.NoAuthentication);
@@ -210,8 +210,8 @@ namespace Elteno.Dxp.Forms.Data.Adapters.SparkSql
 			var isRunning = asyncTaskManager.IsRunning;
 			var authentication = GetAuthenticationMode();
 			var isNoAuth = authentication == SparkSqlAuthenticationType.NoAuthentication;
-			var isUsername = authentication == SparkSqlAuthenticationType.Username;
-			var isUsernameAndPwd = authentication == SparkSqlAuthenticationType.UsernamePassword;
+			var isUsername = authentication == SparkSqlAuthenticationType.UserNameAuthentication;
+			var isUsernameAndPwd = authentication == SparkSqlAuthenticationType.UserNamePasswordAuthentication2;
 			var isSslEnabled = SslCheckBox.Checked;
 
 			serverNameComboBox.Enabled = !isRunning;
@@ -241,8 +241,8 @@ namespace Elteno.Dxp.Forms.Data.Adapters.SparkSql
 
 			switch (GetAuthenticationMode())
 			{
-				case SparkSqlAuthenticationType.Username:
-				case SparkSqlAuthenticationType.UsernamePassword:
+				case SparkSqlAuthenticationType.UserNameAuthentication:
+				case SparkSqlAuthenticationType.UserNamePasswordAuthentication2:
 				case SparkSqlAuthenticationType.WindowsAzureHDInsightService:
 					credential = new AdapterCredentialsValue(usernameTextBox.Text, passwordTextBox.Text);
 					break;
@@ -360,13 +360,13 @@ namespace Elteno.Dxp.Forms.Data.Adapters.SparkSql
 						transportType,
 						null, null, null, null, null, string.Empty, allowNameMismatch, useSsl, allowSelfsigned);
 					break;
-				case SparkSqlAuthenticationType.Username:
-					SaveUIToModel(dataSource, database, true, SparkSqlAuthenticationType.Username,
+				case SparkSqlAuthenticationType.UserNameAuthentication:
+					SaveUIToModel(dataSource, database, true, SparkSqlAuthenticationType.UserNameAuthentication,
 						transportType,
 						userName, string.Empty, null, null, null, string.Empty, allowNameMismatch, useSsl, allowSelfsigned);
 					break;
-				case SparkSqlAuthenticationType.UsernamePassword:
-					SaveUIToModel(dataSource, database, true, SparkSqlAuthenticationType.UsernamePassword,
+				case SparkSqlAuthenticationType.UserNamePasswordAuthentication2:
+					SaveUIToModel(dataSource, database, true, SparkSqlAuthenticationType.UserNamePasswordAuthentication2,
 						transportType,
 						userName, password, null, null, null, string.Empty, allowNameMismatch, useSsl, allowSelfsigned);
 					break;

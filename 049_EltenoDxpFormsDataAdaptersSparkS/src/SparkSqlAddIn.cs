@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Forms;
 using Elteno.Dxp.Application.Extension;
-using Elteno.Dxp.Application.Preferences;
 using Elteno.Dxp.Data.Adapters.SparkSql;
 using Elteno.Dxp.Forms.Data.Access;
 using Env = System.Environment;

@@ -9,7 +9,6 @@ using Elteno.Dxp.Data.Adapters.Internals;
 using Elteno.Dxp.Data.Adapters.SparkSql;
 using Elteno.Dxp.Forms.Data.Access;
 using Elteno.Dxp.Forms.Data.Adapters.SparkSql.Properties;
-using Elteno.Dxp.Framework.Customization;
 using Elteno.Dxp.Framework.Preferences;
 using DataResources = Elteno.Dxp.Data.Adapters.SparkSql.Properties.Resources;
 
@@ -60,7 +59,7 @@ namespace Elteno.Dxp.Forms.Data.Adapters.SparkSql
             this.model = model;
             var preferenceManager = model.ExecutionContext.GetService<PreferenceManager>();
             // Any system other than Spark uses the SnappyData list.
-            this.mruPreference = model.Builder.System == SparkSqlSystem.Spark
+            this.mruPreference = model.Builder.System == SparkSqlSystem.SparkSql
                 ? (MruSparkSqlBase) preferenceManager.GetPreference<MruSparkSql>()
                 : preferenceManager.GetPreference<MruSnappyData>();
             // The model must be applied before controls are enabled, because
@@ -76,11 +75,11 @@ namespace Elteno.Dxp.Forms.Data.Adapters.SparkSql
             InitializeComponent();
             asynchronousTaskStatusIndicator.BusyMessage = Resources.ConnectingEllipsis;
 
-            mechanismComboBox.Items.Add(new AuthMechComboboxItem(SparkSqlAuthenticationType.None));
-            mechanismComboBox.Items.Add(new AuthMechComboboxItem(SparkSqlAuthenticationType.Kerberos));
-            mechanismComboBox.Items.Add(new AuthMechComboboxItem(SparkSqlAuthenticationType.UserName));
-            mechanismComboBox.Items.Add(new AuthMechComboboxItem(SparkSqlAuthenticationType.UserNamePassword));
-            mechanismComboBox.Items.Add(new AuthMechComboboxItem(SparkSqlAuthenticationType.WindowsAzureHDInsightServiceAuthentication));
+            mechanismComboBox.Items.Add(new AuthMechComboboxItem(SparkSqlAuthenticationType.NoAuthentication));
+            mechanismComboBox.Items.Add(new AuthMechComboboxItem(SparkSqlAuthenticationType.KerberosAuthentication));
+            mechanismComboBox.Items.Add(new AuthMechComboboxItem(SparkSqlAuthenticationType.UserNameAuthentication));
+            mechanismComboBox.Items.Add(new AuthMechComboboxItem(SparkSqlAuthenticationType.UserNamePasswordAuthentication2));
+            mechanismComboBox.Items.Add(new AuthMechComboboxItem(SparkSqlAuthenticationType.WindowsAzureHDInsightService));
 
             transportComboBox.Items.Add(new TransportModeComboboxItem(SparkSqlThriftTransportType.Default));
             transportComboBox.Items.Add(new TransportModeComboboxItem(SparkSqlThriftTransportType.Binary));
@@ -89,7 +88,7 @@ namespace Elteno.Dxp.Forms.Data.Adapters.SparkSql
 
             // Gives both combos a selection before anything reads them. GetAuthenticationMode and
             // GetTransportMode cast SelectedItem and would fail on null.
-            SetMechanismComboBox(SparkSqlAuthenticationType.None);
+            SetMechanismComboBox(SparkSqlAuthenticationType.NoAuthentication);
             SetTransportComboBox(SparkSqlThriftTransportType.Default);
 
             SslCheckBox.Checked = DefaultUseSsl;
@@ -217,15 +216,15 @@ namespace Elteno.Dxp.Forms.Data.Adapters.SparkSql
             {
                 switch (Item)
                 {
-                    case SparkSqlAuthenticationType.None:
+                    case SparkSqlAuthenticationType.NoAuthentication:
                         return DataResources.NoAuthentication;
-                    case SparkSqlAuthenticationType.UserName:
+                    case SparkSqlAuthenticationType.UserNameAuthentication:
                         return DataResources.UserNameAuthentication;
-                    case SparkSqlAuthenticationType.UserNamePassword:
+                    case SparkSqlAuthenticationType.UserNamePasswordAuthentication2:
                         return DataResources.UserNamePasswordAuthentication;
-                    case SparkSqlAuthenticationType.Kerberos:
+                    case SparkSqlAuthenticationType.KerberosAuthentication:
                         return DataResources.KerberosAuthentication;
-                    case SparkSqlAuthenticationType.WindowsAzureHDInsightServiceAuthentication:
+                    case SparkSqlAuthenticationType.WindowsAzureHDInsightService:
                         return DataResources.WindowsAzureHDInsightServiceAuthentication;
                     default:
                         throw new EnumNotImplementedException<SparkSqlAuthenticationType>(this.Item);
@@ -275,7 +274,7 @@ namespace Elteno.Dxp.Forms.Data.Adapters.SparkSql
                 // 1800 for command.
                 this.connectionTimeoutTextBox.Text = 120.ToString(CultureInfo.CurrentCulture);
                 this.commandTimeoutTextBox.Text = 1800.ToString(CultureInfo.CurrentCulture);
-                SetMechanismComboBox(SparkSqlAuthenticationType.None);
+                SetMechanismComboBox(SparkSqlAuthenticationType.NoAuthentication);
             }
 
             // Credentials are applied last, after every branch, so a mechanism change above cannot
@@ -317,11 +316,11 @@ namespace Elteno.Dxp.Forms.Data.Adapters.SparkSql
 
             //Control states for the authentication mechanisms
             //---------------------------------------------------------
-            bool noAuthSelected = authenticationMode == SparkSqlAuthenticationType.None;
-            bool kerberosSelected = authenticationMode == SparkSqlAuthenticationType.Kerberos;
-            bool userNameSelected = authenticationMode == SparkSqlAuthenticationType.UserName;
-            bool userNamePasswordSelected = authenticationMode == SparkSqlAuthenticationType.UserNamePassword;
-            bool windowsAzureHDInsightServiceAuthenticationSelected = authenticationMode == SparkSqlAuthenticationType.WindowsAzureHDInsightServiceAuthentication;
+            bool noAuthSelected = authenticationMode == SparkSqlAuthenticationType.NoAuthentication;
+            bool kerberosSelected = authenticationMode == SparkSqlAuthenticationType.KerberosAuthentication;
+            bool userNameSelected = authenticationMode == SparkSqlAuthenticationType.UserNameAuthentication;
+            bool userNamePasswordSelected = authenticationMode == SparkSqlAuthenticationType.UserNamePasswordAuthentication2;
+            bool windowsAzureHDInsightServiceAuthenticationSelected = authenticationMode == SparkSqlAuthenticationType.WindowsAzureHDInsightService;
             bool useSsl = this.SslCheckBox.Checked;
             //---------------------------------------------------
 
@@ -376,13 +375,13 @@ namespace Elteno.Dxp.Forms.Data.Adapters.SparkSql
             // Gather credentials
             switch (authenticationMode)
             {
-                case SparkSqlAuthenticationType.UserName:
-                case SparkSqlAuthenticationType.UserNamePassword:
-                case SparkSqlAuthenticationType.WindowsAzureHDInsightServiceAuthentication:
+                case SparkSqlAuthenticationType.UserNameAuthentication:
+                case SparkSqlAuthenticationType.UserNamePasswordAuthentication2:
+                case SparkSqlAuthenticationType.WindowsAzureHDInsightService:
                     credentials = new AdapterCredentialsValue(usernameTextBox.Text, passwordTextBox.Text);
                     break;
-                case SparkSqlAuthenticationType.None:
-                case SparkSqlAuthenticationType.Kerberos:
+                case SparkSqlAuthenticationType.NoAuthentication:
+                case SparkSqlAuthenticationType.KerberosAuthentication:
                     break;
             }
 
@@ -509,11 +508,11 @@ namespace Elteno.Dxp.Forms.Data.Adapters.SparkSql
 
             switch (authenticationMode)
             {
-                case SparkSqlAuthenticationType.None:
+                case SparkSqlAuthenticationType.NoAuthentication:
                     SaveUIToModel(dataSource,
                                                            database,
                                                            false,
-                                                           SparkSqlAuthenticationType.None,
+                                                           SparkSqlAuthenticationType.NoAuthentication,
                                                            transportMode,
                                                            null,
                                                            null,
@@ -528,11 +527,11 @@ namespace Elteno.Dxp.Forms.Data.Adapters.SparkSql
                                                             allowSelfSigned,
                                                            catalog);
                     break;
-                case SparkSqlAuthenticationType.Kerberos:
+                case SparkSqlAuthenticationType.KerberosAuthentication:
                     SaveUIToModel(dataSource,
                                                            database,
                                                            false,
-                                                           SparkSqlAuthenticationType.Kerberos,
+                                                           SparkSqlAuthenticationType.KerberosAuthentication,
                                                            transportMode,
                                                            null,
                                                            null,
@@ -547,11 +546,11 @@ namespace Elteno.Dxp.Forms.Data.Adapters.SparkSql
                                                            allowSelfSigned,
                                                            catalog);
                     break;
-                case SparkSqlAuthenticationType.UserName:
+                case SparkSqlAuthenticationType.UserNameAuthentication:
                     SaveUIToModel(dataSource,
                                                            database,
                                                            true,
-                                                           SparkSqlAuthenticationType.UserName,
+                                                           SparkSqlAuthenticationType.UserNameAuthentication,
                                                            transportMode,
                                                            userName,
                                                            string.Empty,
@@ -566,11 +565,11 @@ namespace Elteno.Dxp.Forms.Data.Adapters.SparkSql
                                                            allowSelfSigned,
                                                            catalog);
                     break;
-                case SparkSqlAuthenticationType.UserNamePassword:
+                case SparkSqlAuthenticationType.UserNamePasswordAuthentication2:
                     SaveUIToModel(dataSource,
                                                            database,
                                                            true,
-                                                           SparkSqlAuthenticationType.UserNamePassword,
+                                                           SparkSqlAuthenticationType.UserNamePasswordAuthentication2,
                                                            transportMode,
                                                            userName,
                                                            password,
@@ -585,11 +584,11 @@ namespace Elteno.Dxp.Forms.Data.Adapters.SparkSql
                                                            allowSelfSigned,
                                                            catalog);
                     break;
-                case SparkSqlAuthenticationType.WindowsAzureHDInsightServiceAuthentication:
+                case SparkSqlAuthenticationType.WindowsAzureHDInsightService:
                     SaveUIToModel(dataSource,
                                                            database,
                                                            true,
-                                                           SparkSqlAuthenticationType.WindowsAzureHDInsightServiceAuthentication,
+                                                           SparkSqlAuthenticationType.WindowsAzureHDInsightService,
                                                            transportMode,
                                                            userName,
                                                            password,

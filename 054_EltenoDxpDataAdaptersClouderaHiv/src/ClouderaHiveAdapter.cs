@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.Data.Odbc;
 using System.Globalization;
 using System.Xml;
+using Elteno.Dxp.Data.Access;
 using Elteno.Dxp.Data.Access.Adapters;
 using Elteno.Dxp.Data.Adapters.ClouderaHive.Properties;
 using Elteno.Dxp.Data.Adapters.Internals;

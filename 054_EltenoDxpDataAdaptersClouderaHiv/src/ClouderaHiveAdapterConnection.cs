@@ -20,6 +20,7 @@ namespace Elteno.Dxp.Data.Adapters.ClouderaHive
     using Elteno.Dxp.Data.Access.Query;
     using Elteno.Dxp.Data.Access.Query.Visitors;
     using Elteno.Dxp.Data.Formats.Sbdf;
+using Elteno.Dxp.Data.Formats.Stdf;
 
     /// <summary>
     /// An implementation of a database adapter connection against a Cloudera Hive server instance.
@@ -529,7 +530,7 @@ namespace Elteno.Dxp.Data.Adapters.ClouderaHive
             List<Type> columnRuntimeTypes = new List<Type>();
             // columnRuntimeTypes is filled by this call and read later, once per column, in
             // QueryExecution.
-            SbdfTableMetadata tableMetadata = TypeInformation.GetSbdfTableMetadata(query, columnRuntimeTypes);
+            StdfTableMetadata tableMetadata = TypeInformation.GetSbdfTableMetadata(query, columnRuntimeTypes);
 
             // If the transformation fails, the method stops before any formatting or tracking,
             // with a transformation error.
@@ -773,7 +774,7 @@ namespace Elteno.Dxp.Data.Adapters.ClouderaHive
         private static SqlQuery Transform(SqlQuery query)
         {
             SqlQuery transformed;
-            AdapterSpecificTransformations.Types outcome = AdapterSpecificTransformations.TryTransform(query, AdapterSpecificTransformations.Types.RemoveCoalesce, out transformed);
+            AdapterSpecificTransformations.Types outcome = AdapterSpecificTransformations.TryTransform(query, AdapterSpecificTransformations.Types.Union | AdapterSpecificTransformations.Types.DropFirstLast, out transformed);
 
             // A RemoveCoalesce failure aborts the query, and null tells the caller to return a
             // transformation error.
@@ -1088,7 +1089,7 @@ namespace Elteno.Dxp.Data.Adapters.ClouderaHive
         {
             var dict = new Dictionary<int, string>();
             DataTable dataTypesTable;
-            var error = connection.GetMetadata(
+            var error = MetadataLoader.GetMetadata(connection, 
                                                 "DataTypes",
                                                 out dataTypesTable,
                                                 Logger);
@@ -1138,7 +1139,7 @@ namespace Elteno.Dxp.Data.Adapters.ClouderaHive
         private void AppendTable(OdbcConnection connection, string table, MutableDataSchema schema)
         {
             DataTable dataTable;
-            var getMetadataError = connection.GetMetadata(
+            var getMetadataError = MetadataLoader.GetMetadata(connection, 
                                                 "Columns",
                                                 new string[] { null, this.adapter.Database, table },
                                                 out dataTable,
@@ -1168,7 +1169,7 @@ namespace Elteno.Dxp.Data.Adapters.ClouderaHive
                     }
 
                     DataTable tables;
-                    retVal = connection.GetMetadata(
+                    retVal = MetadataLoader.GetMetadata(connection, 
                                                     "Tables",
                                                     new string[] { null, this.adapter.Database },
                                                     out tables,
@@ -1179,7 +1180,7 @@ namespace Elteno.Dxp.Data.Adapters.ClouderaHive
                     }
 
                     DataTable views;
-                    retVal = connection.GetMetadata(
+                    retVal = MetadataLoader.GetMetadata(connection, 
                                                     "Views",
                                                     new string[] { null, this.adapter.Database },
                                                     out views,
@@ -1246,7 +1247,7 @@ namespace Elteno.Dxp.Data.Adapters.ClouderaHive
                                         ICollection<string> selectedTableNames)
         {
             DataTable dataTable;
-            var getMetadataError = connection.GetMetadata(
+            var getMetadataError = MetadataLoader.GetMetadata(connection, 
                                                             "Columns",
                                                             new string[] { null, this.adapter.Database },
                                                             out dataTable,
@@ -1275,7 +1276,7 @@ namespace Elteno.Dxp.Data.Adapters.ClouderaHive
         private bool IsManyTables(IReadOnlyCollection<string> selectedTableNames, DbConnection connection)
         {
             DataTable tables;
-            var getMetadataError = connection.GetMetadata(
+            var getMetadataError = MetadataLoader.GetMetadata(connection, 
                                                             "Tables",
                                                             new string[] { null, this.adapter.Database },
                                                             out tables,
@@ -1286,7 +1287,7 @@ namespace Elteno.Dxp.Data.Adapters.ClouderaHive
             }
 
             DataTable views;
-            getMetadataError = connection.GetMetadata(
+            getMetadataError = MetadataLoader.GetMetadata(connection, 
                                                         "Views",
                                                         new string[] { null, this.adapter.Database },
                                                         out views,
@@ -1305,7 +1306,7 @@ namespace Elteno.Dxp.Data.Adapters.ClouderaHive
                                                         SqlQuery query,
                                                         string queryString,
                                                         List<Type> columnRuntimeTypes,
-                                                        SbdfTableMetadata tableMetadata,
+                                                        StdfTableMetadata tableMetadata,
                                                         QueryResultWriter resultWriter,
                                                         NativeQueryExecutionDiagnostics executionDiagnostics,
             CancellationToken cancellationToken)
@@ -1367,7 +1368,7 @@ namespace Elteno.Dxp.Data.Adapters.ClouderaHive
                                         // Every null is written with the Int invalid marker
                                         // whatever the column type, so the writer has to accept
                                         // that marker for each column type.
-                                        writer.AddValue(SbdfValueType.Int.InvalidValue);
+                                        writer.AddValue(StdfValueType.Int.InvalidValue);
                                     }
                                     else
                                     {

@@ -60,13 +60,13 @@ namespace Elteno.Dxp.Data.Adapters.ClouderaHive {
 				// A null name means none of the configured ODBC driver names was found; any
 				// non-null name counts as available.
 				if(InstalledDriver != null) {
-					return DriverAvailability.Available;
+					return DriverAvailability.Installed;
 				}
 
 				// Missing drivers are logged at debug level only, because availability is checked
 				// routinely and a missing driver is an expected state.
 				Logger.DebugFormat(CultureInfo.InvariantCulture, "{0} ODBC driver can not be found.", "ClouderaHive");
-				return DriverAvailability.MissingFunctionality;
+				return DriverAvailability.Unavailable;
 			}
 		}
 

@@ -16,6 +16,16 @@ namespace Elteno.Dxp.Data.Adapters.Internals
         protected abstract void LoadCore(TAdapter adapter);
 
         /// <summary>
+        /// Loads the contents of the <paramref name="adapter"/> parameter, which must be of type
+        /// <typeparamref name="TAdapter"/>, into this builder.
+        /// </summary>
+        /// <param name="adapter">The data adapter to load from.</param>
+        protected sealed override void LoadCore(DataAdapter adapter)
+        {
+            LoadCore((TAdapter)adapter);
+        }
+
+        /// <summary>
         /// Builds a new data adapter applying current settings.
         /// </summary>
         /// <returns>A built data adapter of the specific type <typeparamref name="TAdapter"/>.</returns>

@@ -5,6 +5,9 @@ using System.Text;
 
 namespace Elteno.Dxp.Data.Adapters.Internals
 {
+    using DataTable = System.Data.DataTable;
+    using DataRow = System.Data.DataRow;
+    using DataColumn = System.Data.DataColumn;
     [SuppressMessage("ReSharper", "InconsistentNaming")]
     [Obsolete("Not to be used in production code", error: true)]
     static class DataTableExtensions

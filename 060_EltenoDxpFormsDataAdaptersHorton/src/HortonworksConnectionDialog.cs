@@ -114,11 +114,11 @@ namespace Elteno.Dxp.Forms.Data.Adapters.Hortonworks
             this.asynchronousTaskStatusIndicator.BusyMessage = Resources.ConnectingEllipsis;
 
             // Loads the authentication method combo box with content
-            this.mechanismComboBox.Items.Add(new AuthenticationMethodComboBoxItem(HortonworksAuthenticationType.Anonymous));
+            this.mechanismComboBox.Items.Add(new AuthenticationMethodComboBoxItem(HortonworksAuthenticationType.NoAuthentication));
             this.mechanismComboBox.Items.Add(new AuthenticationMethodComboBoxItem(HortonworksAuthenticationType.Kerberos));
-            this.mechanismComboBox.Items.Add(new AuthenticationMethodComboBoxItem(HortonworksAuthenticationType.UsernameOnly));
-            this.mechanismComboBox.Items.Add(new AuthenticationMethodComboBoxItem(HortonworksAuthenticationType.UsernameAndPassword));
-            this.mechanismComboBox.Items.Add(new AuthenticationMethodComboBoxItem(HortonworksAuthenticationType.Token));
+            this.mechanismComboBox.Items.Add(new AuthenticationMethodComboBoxItem(HortonworksAuthenticationType.UserName));
+            this.mechanismComboBox.Items.Add(new AuthenticationMethodComboBoxItem(HortonworksAuthenticationType.UserNamePassword));
+            this.mechanismComboBox.Items.Add(new AuthenticationMethodComboBoxItem(HortonworksAuthenticationType.AzureHdInsight));
 
             // Selects the first item (Anonymous) so SelectedAuthenticationType never reads a null
             // SelectedItem; its getter casts SelectedItem without a null check.
@@ -186,7 +186,7 @@ namespace Elteno.Dxp.Forms.Data.Adapters.Hortonworks
                 this.usernameTextBox.Text = this.model.CredentialSettings.UserId;
                 // UsernameOnly never shows a stored password, even if the credential settings
                 // still hold one.
-                this.passwordTextBox.Text = this.model.Builder.AuthenticationMode == HortonworksAuthenticationType.UsernameOnly ? string.Empty : this.model.CredentialSettings.Password;
+                this.passwordTextBox.Text = this.model.Builder.AuthenticationMode == HortonworksAuthenticationType.UserName ? string.Empty : this.model.CredentialSettings.Password;
             }
 
             this.httpPathTextBox.Text = this.model.Builder.HttpPath ?? string.Empty;
@@ -292,11 +292,11 @@ namespace Elteno.Dxp.Forms.Data.Adapters.Hortonworks
             this.mechanismComboBox.Enabled = !isBusy;
 
             HortonworksAuthenticationType authenticationType = this.SelectedAuthenticationType;
-            bool isAnonymous = authenticationType == HortonworksAuthenticationType.Anonymous;
+            bool isAnonymous = authenticationType == HortonworksAuthenticationType.NoAuthentication;
             bool isKerberos = authenticationType == HortonworksAuthenticationType.Kerberos;
-            bool isUsernameOnly = authenticationType == HortonworksAuthenticationType.UsernameOnly;
-            bool isUsernameAndPassword = authenticationType == HortonworksAuthenticationType.UsernameAndPassword;
-            bool isToken = authenticationType == HortonworksAuthenticationType.Token;
+            bool isUsernameOnly = authenticationType == HortonworksAuthenticationType.UserName;
+            bool isUsernameAndPassword = authenticationType == HortonworksAuthenticationType.UserNamePassword;
+            bool isToken = authenticationType == HortonworksAuthenticationType.AzureHdInsight;
 
             this.realmTextBox.Enabled = !isBusy && isKerberos;
             this.hostFQDNTextBox.Enabled = !isBusy && isKerberos;
@@ -340,7 +340,7 @@ namespace Elteno.Dxp.Forms.Data.Adapters.Hortonworks
             // here raises OnValueChange when the value changes.
             switch (authenticationType)
             {
-                case HortonworksAuthenticationType.Anonymous:
+                case HortonworksAuthenticationType.NoAuthentication:
                     {
                         this.useSslCheckBox.Enabled = !isBusy && isServerNameFilled;
                         this.useSaslCheckBox.Enabled = false;
@@ -348,7 +348,7 @@ namespace Elteno.Dxp.Forms.Data.Adapters.Hortonworks
                         break;
                     }
 
-                case HortonworksAuthenticationType.UsernameOnly:
+                case HortonworksAuthenticationType.UserName:
                     {
                         this.useSslCheckBox.Enabled = false;
                         this.useSslCheckBox.Checked = false;
@@ -356,7 +356,7 @@ namespace Elteno.Dxp.Forms.Data.Adapters.Hortonworks
                         break;
                     }
 
-                case HortonworksAuthenticationType.UsernameAndPassword:
+                case HortonworksAuthenticationType.UserNamePassword:
                 case HortonworksAuthenticationType.Kerberos:
                     {
                         this.useSslCheckBox.Enabled = !isBusy && isServerNameFilled;
@@ -364,7 +364,7 @@ namespace Elteno.Dxp.Forms.Data.Adapters.Hortonworks
                         break;
                     }
 
-                case HortonworksAuthenticationType.Token:
+                case HortonworksAuthenticationType.AzureHdInsight:
                     {
                         this.useSslCheckBox.Enabled = false;
                         this.useSslCheckBox.Checked = true;
@@ -385,7 +385,7 @@ namespace Elteno.Dxp.Forms.Data.Adapters.Hortonworks
             HortonworksAuthenticationType authenticationMethod = this.SelectedAuthenticationType;
             // Only the username-based modes send credentials; Anonymous and Kerberos pass null
             // credentials.
-            if (authenticationMethod == HortonworksAuthenticationType.UsernameOnly || authenticationMethod == HortonworksAuthenticationType.UsernameAndPassword || authenticationMethod == HortonworksAuthenticationType.Token)
+            if (authenticationMethod == HortonworksAuthenticationType.UserName || authenticationMethod == HortonworksAuthenticationType.UserNamePassword || authenticationMethod == HortonworksAuthenticationType.AzureHdInsight)
             {
                 // The user name is trimmed and the password is sent exactly as typed, so leading
                 // or trailing spaces in the password are kept here. SaveUIToModel stores the
@@ -429,7 +429,7 @@ namespace Elteno.Dxp.Forms.Data.Adapters.Hortonworks
             {
                 // Runs on the task manager's worker thread; it touches only captured locals, not
                 // controls.
-                DataAdapterMethodError errors = HortonworksAdapterConnection.ConnectAndGetDatabaseNames(connectionString, ref databases);
+                DataAdapterMethodError errors = HortonworksAdapterConnection.ConnectAndGetDatabaseNames(connectionString, out databases);
                 if (errors != null)
                 {
                     throw new DataAdapterMethodException(errors);
@@ -499,7 +499,7 @@ namespace Elteno.Dxp.Forms.Data.Adapters.Hortonworks
             // as they were, and other modes leave Realm, HostFqdn and ServiceName untouched.
             switch (this.model.Builder.AuthenticationMode)
             {
-                case HortonworksAuthenticationType.Anonymous:
+                case HortonworksAuthenticationType.NoAuthentication:
                     {
                         this.model.CredentialSettings.UseDatabaseCredentials = false;
                         this.model.CredentialSettings.UserId = null;
@@ -515,7 +515,7 @@ namespace Elteno.Dxp.Forms.Data.Adapters.Hortonworks
                         break;
                     }
 
-                case HortonworksAuthenticationType.UsernameOnly:
+                case HortonworksAuthenticationType.UserName:
                     {
                         this.model.CredentialSettings.UseDatabaseCredentials = true;
                         this.model.CredentialSettings.UserId = this.usernameTextBox.Text.Trim();
@@ -523,7 +523,7 @@ namespace Elteno.Dxp.Forms.Data.Adapters.Hortonworks
                         break;
                     }
 
-                case HortonworksAuthenticationType.UsernameAndPassword:
+                case HortonworksAuthenticationType.UserNamePassword:
                     {
                         this.model.CredentialSettings.UseDatabaseCredentials = true;
                         this.model.CredentialSettings.UserId = this.usernameTextBox.Text.Trim();
@@ -531,7 +531,7 @@ namespace Elteno.Dxp.Forms.Data.Adapters.Hortonworks
                         break;
                     }
 
-                case HortonworksAuthenticationType.Token:
+                case HortonworksAuthenticationType.AzureHdInsight:
                     {
                         this.model.CredentialSettings.UseDatabaseCredentials = true;
                         this.model.CredentialSettings.UserId = this.usernameTextBox.Text.Trim();

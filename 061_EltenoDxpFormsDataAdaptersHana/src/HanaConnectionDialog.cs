@@ -8,11 +8,8 @@ using System.Windows.Forms;
 using Elteno.Dxp.Data.Adapters.Hana;
 using Elteno.Dxp.Data.Access;
 using Elteno.Dxp.Data.Access.Adapters;
-using Elteno.Dxp.Application.Services;
 using Elteno.Dxp.Forms.Data.Access;
-using Elteno.Dxp.Forms.Services;
 using Elteno.Dxp.Framework.Preferences;
-using Elteno.Dxp.Data.Adapters.Internal;
 
 namespace Elteno.Dxp.Forms.Data.Adapters.Hana
 {

@@ -191,7 +191,7 @@ namespace Elteno.Dxp.Automation.Tasks.Views
 				try
 				{
 					Guid folderGuid = libraryManager.PathToId(folder, InternalLibraryItemType.Get(InternalLibraryItemType.KnownType.Folder));
-					entry = libraryManager.GetEntry(folderGuid, LibraryEntry.Fields.Path | LibraryEntry.Fields.Keywords); //Fields needs to match SaveLibraryEntryDialog
+					entry = libraryManager.GetEntry(folderGuid, LibraryEntry.Fields.Path | LibraryEntry.Fields.Properties); //Fields needs to match SaveLibraryEntryDialog
 				}
 				catch (Exception ex)
 				{

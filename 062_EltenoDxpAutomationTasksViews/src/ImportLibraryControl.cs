@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using System.Windows.Forms;
 using Elteno.Dxp.Application;
-using Elteno.Dxp.Application.Information;
 using Elteno.Dxp.Automation.Framework;
 using Elteno.Dxp.Automation.Tasks.Tasks;
 using Elteno.Dxp.Automation.Tasks.Views.Properties;

@@ -7,7 +7,6 @@ using log4net;
 using Elteno.Dxp.Application;
 using Elteno.Dxp.Automation.Framework;
 using Elteno.Dxp.Automation.Tasks.Tasks;
-using Elteno.Dxp.Automation.Tasks.Tasks.BuildingBlocks;
 using Elteno.Dxp.Automation.Tasks.Views.Dialogs;
 using Elteno.Dxp.Automation.Tasks.Views.Properties;
 using Elteno.Dxp.Automation.Tasks.Views.SubControls;
@@ -83,8 +82,8 @@ namespace Elteno.Dxp.Automation.Tasks.Views
 			ConnectivityService connectivityService = this.EditingContext.Application.GetService<ConnectivityService>();
 			bool isOnline = connectivityService.IsOnline;
 
-			this.sbdfBrowseButton.Enabled = this.model.LibraryDataType == ReplaceDataTable.LibraryType.SBDF && isOnline;
-			this.sbdfPathTextBox.Enabled = this.model.LibraryDataType == ReplaceDataTable.LibraryType.SBDF;
+			this.sbdfBrowseButton.Enabled = this.model.LibraryDataType == ReplaceDataTable.LibraryType.Sbdf && isOnline;
+			this.sbdfPathTextBox.Enabled = this.model.LibraryDataType == ReplaceDataTable.LibraryType.Sbdf;
 
 			this.informationLinkTextBox.Enabled = this.model.LibraryDataType == ReplaceDataTable.LibraryType.InformationLink;
 			this.informationLinkBrowsButton.Enabled = this.model.LibraryDataType == ReplaceDataTable.LibraryType.InformationLink && isOnline;
@@ -95,7 +94,7 @@ namespace Elteno.Dxp.Automation.Tasks.Views
 			// re-enables it.
 			this.informationLinkEditParameterButton.Enabled = false;
 
-			this.sbdfRadioButton.Checked = this.model.LibraryDataType == ReplaceDataTable.LibraryType.SBDF;
+			this.sbdfRadioButton.Checked = this.model.LibraryDataType == ReplaceDataTable.LibraryType.Sbdf;
 			// The Information Link button is checked whenever the type is not SBDF, so a third
 			// library type would show as Information Link here before the throw below is reached.
 			this.informationLinkRadioButton.Checked = !this.sbdfRadioButton.Checked;
@@ -117,7 +116,7 @@ namespace Elteno.Dxp.Automation.Tasks.Views
 				return;
 			}
 
-			if (this.model.LibraryDataType == ReplaceDataTable.LibraryType.SBDF)
+			if (this.model.LibraryDataType == ReplaceDataTable.LibraryType.Sbdf)
 			{
 				// An empty id means nothing was chosen yet, which is reported differently from an
 				// id that no longer resolves to a library item.
@@ -270,7 +269,7 @@ namespace Elteno.Dxp.Automation.Tasks.Views
 				return;
 			}
 
-			ReplaceDataTable.LibraryType libraryDataType = (this.sbdfRadioButton.Checked ? ReplaceDataTable.LibraryType.SBDF : ReplaceDataTable.LibraryType.InformationLink);
+			ReplaceDataTable.LibraryType libraryDataType = (this.sbdfRadioButton.Checked ? ReplaceDataTable.LibraryType.Sbdf : ReplaceDataTable.LibraryType.InformationLink);
 			this.SaveChangesAndNotify<ReplaceDataTable>(this.model, m => { m.LibraryDataType = libraryDataType; });
 			this.UpdateControls();
 		}
@@ -312,7 +311,7 @@ namespace Elteno.Dxp.Automation.Tasks.Views
 
 			// The model is changed directly and then NotifyChange is called, so choosing a file
 			// also switches the library type to SBDF.
-			this.model.LibraryDataType = ReplaceDataTable.LibraryType.SBDF;
+			this.model.LibraryDataType = ReplaceDataTable.LibraryType.Sbdf;
 			this.model.SbdfLibraryId = item.Id;
 			this.EditingContext.NotifyChange();
 			this.UpdateControls();

@@ -11,7 +11,6 @@ using Elteno.Dxp.Internal.Utilities;
 
 namespace Elteno.Dxp.Automation.Tasks.Views
 {
-	[DoNotUseOutsideAssembly]
 	internal partial class SaveAnalysisToLibraryControl
 	{
 		#region Variables

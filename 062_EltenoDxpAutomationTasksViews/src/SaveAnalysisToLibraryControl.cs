@@ -163,7 +163,7 @@ namespace Elteno.Dxp.Automation.Tasks.Views
 			// Must be encapsulated in a try/catch just to make sure it's nothing wrong with the path entered by the user
 			try
 			{
-				InternalLibraryItemType analysisLibraryType = InternalLibraryItemType.Get(InternalLibraryItemType.KnownType.AnalysisDocument);
+				InternalLibraryItemType analysisLibraryType = InternalLibraryItemType.Get(InternalLibraryItemType.KnownType.AnalysisDxp);
 
 				Robustness.Validate(analysisLibraryType != null, "The library type for DXP file was not found in the library.");
 
@@ -181,7 +181,7 @@ namespace Elteno.Dxp.Automation.Tasks.Views
 
 					// In 5.5 the open/save dialog returns an LibraryFolder object which includes the path.
 					// We just look at the valid fields to find path or Id of the parent folder.
-					if ((dialog.CurrentFolder.ValidFields & LibraryFolder.Fields.Path) == LibraryFolder.Fields.Path)
+					if ((dialog.CurrentFolder.ValidFields & LibraryEntry.Fields.Path) == LibraryEntry.Fields.Path)
 					{
 						// The location selected was a normal folder
 						// and the path has been filled since it is fastest.

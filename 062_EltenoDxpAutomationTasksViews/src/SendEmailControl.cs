@@ -117,11 +117,11 @@ namespace Elteno.Dxp.Automation.Tasks.Views {
 			this.SubjectTextBox.Text = this.model.Subject;
 
 			foreach (var link in this.model.Links) {
-				if (link.LinkTarget == SendEmail.Link.Target.WebPlayer) {
+				if (link.LinkTarget == SendEmail.Link.Target.Library) {
 					this.LibraryLinkcheckBox.Checked = true;
 					this.LibraryLinktextBox.Text = link.LinkText;
 				}
-				if (link.LinkTarget == SendEmail.Link.Target.EltenoServer) {
+				if (link.LinkTarget == SendEmail.Link.Target.WebPlayer) {
 					this.WebplayerlinkcheckBox.Checked = true;
 					this.WebPlayerTextBox.Text = link.LinkText;
 				}
@@ -251,10 +251,10 @@ namespace Elteno.Dxp.Automation.Tasks.Views {
 				// save changes
 				List<SendEmail.Link> links = new List<SendEmail.Link>();
 				if (this.LibraryLinkcheckBox.Checked) {
-					links.Add(new SendEmail.Link(SendEmail.Link.Target.WebPlayer, this.LibraryLinktextBox.Text));
+					links.Add(new SendEmail.Link(SendEmail.Link.Target.Library, this.LibraryLinktextBox.Text));
 				}
 				if (this.WebplayerlinkcheckBox.Checked) {
-					links.Add(new SendEmail.Link(SendEmail.Link.Target.EltenoServer, this.WebPlayerTextBox.Text));
+					links.Add(new SendEmail.Link(SendEmail.Link.Target.WebPlayer, this.WebPlayerTextBox.Text));
 				}
 				this.SaveChangesAndNotify(this.model, m => m.Links = links);
 			}

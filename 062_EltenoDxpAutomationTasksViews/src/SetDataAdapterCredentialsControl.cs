@@ -90,7 +90,7 @@ namespace Elteno.Dxp.Automation.Tasks.Views
 				var adapterDataSourceProfiles =
 					(from x in document.Data.ManagedDataAccessPlan.DataConnections
 						where x != null && x.ManagedDataConnectionLink.ManagedDataSource.DataSourceLink.
-							      CredentialSettings.PersistenceOption == CredentialsPersistenceOption.UseCustomCredentialsProfile
+							      CredentialSettings.PersistenceOption == CredentialsPersistenceOption.UseProfile
 						select x.ManagedDataConnectionLink.ManagedDataSource.DataSourceLink.CredentialSettings.Profile).Distinct().
 						OrderBy(x => x.ToString(), StringComparer.OrdinalIgnoreCase).ToArray();
 				this.credentialsProfileComboBox.Items.AddRange(adapterDataSourceProfiles);

@@ -65,11 +65,11 @@ namespace Elteno.Dxp.Data.Adapters.Greenplum
 			{
 				if (InstalledDriver != null)
 				{
-					return DriverAvailability.OdbcDriverReady;
+					return DriverAvailability.Installed;
 				}
 
 				Logger.DebugFormat(CultureInfo.InvariantCulture, "{0} ODBC driver can not be found.", "Greenplum");
-				return DriverAvailability.DriverUnavailable;
+				return DriverAvailability.Unavailable;
 			}
 		}
 

@@ -27,7 +27,7 @@ namespace Elteno.Dxp.Data.Adapters.Greenplum
 			{
 			}
 
-			protected override void RegisterStatisticalFunctions(SectionRegistrar section)
+			protected override void RegisterStatisticalFunctions(DataAdapterMethodRegistrar.SectionRegistrar section)
 			{
 				// Dbms provided functions
 				base.RegisterStatisticalFunctions(section);
@@ -59,7 +59,7 @@ namespace Elteno.Dxp.Data.Adapters.Greenplum
 					.UnaryOverloads(DataValueType.Decimal, DataValueType.Long, DataValueType.Int, DataValueType.Decimal);
 			}
 
-			protected override void RegisterMathFunctions(SectionRegistrar section)
+			protected override void RegisterMathFunctions(DataAdapterMethodRegistrar.SectionRegistrar section)
 			{
 				base.RegisterMathFunctions(section);
 
@@ -83,7 +83,7 @@ namespace Elteno.Dxp.Data.Adapters.Greenplum
 				section.Method("ATan", null, Strings.FormatInvariant(Adapter.ResourceFunctionDescription, "ATan")).UnaryOverloads(DataValueType.Double, DataValueType.NumericTypes).BinaryOverloads(DataValueType.Double, DataValueType.NumericTypes,DataValueType.NumericTypes);
 			}
 
-			protected override void RegisterDateAndTimeFunctions(SectionRegistrar section)
+			protected override void RegisterDateAndTimeFunctions(DataAdapterMethodRegistrar.SectionRegistrar section)
 			{
 				base.RegisterDateAndTimeFunctions(section);
 
@@ -95,7 +95,7 @@ namespace Elteno.Dxp.Data.Adapters.Greenplum
 				section.Method("Microsecond", null, Adapter.ResourceTimeFunctionDescription).UnaryOverloads(DataValueType.Int, DataValueType.TimeTypes);
 			}
 
-			protected override void RegisterTextFunctions(SectionRegistrar section)
+			protected override void RegisterTextFunctions(DataAdapterMethodRegistrar.SectionRegistrar section)
 			{
 				base.RegisterTextFunctions(section);
 

@@ -13,7 +13,7 @@ namespace Elteno.Dxp.Data.Adapters.Greenplum
 	internal class GreenplumQueryFormatter : PostgreSqlBaseQueryFormatter
 	{
 		public GreenplumQueryFormatter(DataSchema schema, SqlParameterCollection parameters)
-			: base(schema, parameters, StringLiteralEscapeCharacterType.None)
+			: base(schema, parameters, SqlQueryFormatter.StringLiteralEscapeCharacterType.SingleQuote)
 		{
 		}
 

@@ -3,10 +3,7 @@ using System.Windows.Forms;
 using Elteno.Dxp.Application;
 using Elteno.Dxp.Application.Extension;
 using Elteno.Dxp.Application.Filters;
-using Elteno.Dxp.Application.Preferences;
 using Elteno.Dxp.Application.Layout;
-using Elteno.Dxp.Application.Security;
-using Elteno.Dxp.Application.ComponentModel;
 using Elteno.Dxp.Data.Adapters.PostgreSqlBase;
 using Elteno.Dxp.Data.Adapters.Greenplum;
 

@@ -15,8 +15,8 @@ namespace Elteno.Dxp.Forms.Data.Adapters.Greenplum {
 		private readonly PreferenceProperty<IList<RecentServer>> mostRecentlyUsed;
 
   		public MruGreenplum() {
-			mostRecentlyUsed = AddPreference(new PreferenceProperty<IList<RecentServer>>("MostRecentGreenplums", "1.0", PreferencePersistenceScope.Default, 
-				PreferenceUsage.Default, new List<RecentServer>()));
+			mostRecentlyUsed = AddPreference(new PreferenceProperty<IList<RecentServer>>("MostRecentGreenplums", "1.0", PreferencePersistenceScope.Server, 
+				PreferenceUsage.SingleUser, new List<RecentServer>()));
   		}
 
 

@@ -55,7 +55,7 @@ namespace Elteno.Dxp.Forms.Data.Adapters.Sharepoint
             : this()
         {
             this.model = model;
-            var preferenceManager = this.model.ExecutionContext.GetService<Framework.Preferences.PreferenceManager>();
+            var preferenceManager = this.model.ExecutionContext.GetService<Elteno.Dxp.Framework.Preferences.PreferenceManager>();
             this.mruPreference = preferenceManager.GetPreference<MruSharepoint>();
 
             var tokenFromModel = this.model.CredentialSettings.Token;

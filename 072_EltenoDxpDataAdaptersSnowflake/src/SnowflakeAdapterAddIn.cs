@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Elteno.Dxp.Application.Extension.AddIn;
+using Elteno.Dxp.Application.Extension;
 using Elteno.Dxp.Data.Adapters.Odbc;
 
 namespace Elteno.Dxp.Data.Adapters.Snowflake

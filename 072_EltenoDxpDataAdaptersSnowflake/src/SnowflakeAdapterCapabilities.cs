@@ -56,7 +56,7 @@ namespace Elteno.Dxp.Data.Adapters.Snowflake
             // Date and time functions are Convenience methods rendered as ordinary SQL-92 function
             // calls.
             var sectionRegistrar = registrar.Section(DataAdapterMethodSections.DateAndTimeFunctions,
-                DataAdapterMethodCategory.Convenience, FunctionCallFormatter.Sql92);
+                DataAdapterMethodCategory.Column, FunctionCallFormatter.Sql92);
 
             AddMethod(sectionRegistrar, "Date_From_Parts")
                 .Overload(DataValueType.Date, DataValueType.Int, DataValueType.Int, DataValueType.Int);
@@ -151,7 +151,7 @@ namespace Elteno.Dxp.Data.Adapters.Snowflake
         private static void RegisterMathFunctions(OdbcDataAdapterMethodRegistrar registrar)
         {
             var sectionRegistrar = registrar.Section(DataAdapterMethodSections.MathFunctions,
-                DataAdapterMethodCategory.Convenience, FunctionCallFormatter.Sql92);
+                DataAdapterMethodCategory.Column, FunctionCallFormatter.Sql92);
 
             // Each function in this list takes one numeric argument of any of the five numeric
             // types and always returns Double. This holds even for Int input, so Square(3) is
@@ -182,7 +182,7 @@ namespace Elteno.Dxp.Data.Adapters.Snowflake
         private static void RegisterStringFunctions(OdbcDataAdapterMethodRegistrar registrar)
         {
             var sectionRegistrar = registrar.Section(DataAdapterMethodSections.TextFunctions,
-                DataAdapterMethodCategory.Convenience, FunctionCallFormatter.Sql92);
+                DataAdapterMethodCategory.Column, FunctionCallFormatter.Sql92);
 
             // Text predicates return Bool, so they can be used directly as conditions.
             AddMethod(sectionRegistrar, "Contains")
@@ -276,7 +276,7 @@ namespace Elteno.Dxp.Data.Adapters.Snowflake
         private static void RegisterConversionFunctions(OdbcDataAdapterMethodRegistrar registrar)
         {
             var sectionRegistrar = registrar.Section(DataAdapterMethodSections.ConversionFunctions,
-                DataAdapterMethodCategory.Convenience, FunctionCallFormatter.Sql92);
+                DataAdapterMethodCategory.Column, FunctionCallFormatter.Sql92);
 
             // Every type can be converted to text, and the optional String is a format. Bool has
             // no format overload.
@@ -332,7 +332,7 @@ namespace Elteno.Dxp.Data.Adapters.Snowflake
             // Convenience with Sql92. Moving these into a Convenience section would change how the
             // calls are classified and rendered.
             var sectionRegistrar = registrar.Section(DataAdapterMethodSections.StatisticalFunctions,
-                DataAdapterMethodCategory.Aggregate, new Sql92SetFunctionsCallFormatter());
+                DataAdapterMethodCategory.Aggregation, new Sql92SetFunctionsCallFormatter());
 
             // Listagg is registered with one String argument only, so the optional delimiter form
             // is not offered.

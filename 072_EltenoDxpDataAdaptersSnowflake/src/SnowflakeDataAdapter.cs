@@ -1,8 +1,10 @@
 using System.Collections.Generic;
 using System.Data.Odbc;
 using System.Linq;
+using Elteno.Dxp.Data.Access;
 using Elteno.Dxp.Data.Access.Adapters;
 using Elteno.Dxp.Data.Adapters.Odbc;
+using ConnectionContext = Elteno.Dxp.Data.Adapters.Odbc.ConnectionContext;
 
 namespace Elteno.Dxp.Data.Adapters.Snowflake
 {
@@ -59,12 +61,12 @@ namespace Elteno.Dxp.Data.Adapters.Snowflake
 			yield return new OdbcAdapterModel.Builder
 			{
 				ValidityCondition = ConnectionContext.VersionValue.Driver >= ConnectionContext.VersionValue.Const(2, 16, 8),
-				ColumnStrategy = OdbcAdapterModel.ColumnMetadataStrategy.SingleCallUsingStarLimitZero,
+				ColumnStrategy = OdbcAdapterModel.ColumnMetadataStrategy.Query,
 				TopLimitStyle = TopLimitStyle.Limit,
-				BooleanStrategy = OdbcAdapterModel.BooleanValueStrategy.Number01,
+				BooleanStrategy = OdbcAdapterModel.BooleanValueStrategy.Transform,
 				SupportsBoolInAggregateFunctions = true,
 				SupportsExplicitCastFromBoolToInt = true,
-				EscapeCharHandling = OdbcAdapterModel.EscapeCharStrategy.WildCardMetadataCalls,
+				EscapeCharHandling = OdbcAdapterModel.EscapeCharStrategy.Custom,
 				EscapeCharSequences = new[] { new EscapeSequence(@"\", @"\\") }
 			}.Build();
 		}

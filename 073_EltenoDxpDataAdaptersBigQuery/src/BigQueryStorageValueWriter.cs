@@ -6,6 +6,7 @@ using Elteno.Dxp.Data.Access;
 using Elteno.Dxp.Data.Access.Adapters;
 using Elteno.Dxp.Data.Access.Query;
 using Elteno.Dxp.Data.Formats.Sbdf;
+using Elteno.Dxp.Data.Formats.Stdf;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -87,7 +88,7 @@ namespace Elteno.Dxp.Data.Adapters.BigQuery
                     }
                     else
                     {
-                        writer.AddValue(SbdfValueType.Int.InvalidValue);
+                        writer.AddValue(StdfValueType.Int.InvalidValue);
                     }
                 }
                 diagnostics.RecordsReturned++;

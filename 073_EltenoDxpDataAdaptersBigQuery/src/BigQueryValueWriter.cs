@@ -14,6 +14,7 @@ using Elteno.Dxp.Data.Adapters.Internals;
 using Elteno.Dxp.Data.Adapters.Internals.Common;
 using Elteno.Dxp.Data.Adapters.Internals.TypeMapping;
 using Elteno.Dxp.Data.Formats.Sbdf;
+using Elteno.Dxp.Data.Formats.Stdf;
 
 namespace Elteno.Dxp.Data.Adapters.BigQuery
 {
@@ -30,7 +31,7 @@ namespace Elteno.Dxp.Data.Adapters.BigQuery
 
 		public BigQueryValueWriter( QueryResultWriter resultWriter, SqlQuery query, List<string> columnNames = null )
 		{
-			SbdfTableMetadata metaData = TypeInformation.GetSbdfTableMetadata( query, new List<Type>() );
+			StdfTableMetadata metaData = TypeInformation.GetSbdfTableMetadata( query, new List<Type>() );
 			columnNames ??= metaData.Columns.Select(column => column.Name).ToList();
 			List<DataValueType> schemaTypes = metaData.Columns.Select(column => column.DataType.ToDataValueType()).ToList();
 
@@ -154,7 +155,7 @@ namespace Elteno.Dxp.Data.Adapters.BigQuery
 
 				if ( valueObject == null )
 				{
-					writer.AddValue( SbdfValueType.Int.InvalidValue );
+					writer.AddValue( StdfValueType.Int.InvalidValue );
 					return null;
 				}
 

@@ -1301,7 +1301,7 @@ namespace Elteno.Dxp.Forms.Data.Adapters.PostgreSql
 				new SslModeComboBoxItem(SslMode.Allow),
 				new SslModeComboBoxItem(SslMode.Prefer),
 				new SslModeComboBoxItem(SslMode.Require),
-				new SslModeComboBoxItem(SslMode.VerifyCa),
+				new SslModeComboBoxItem(SslMode.VerifyCA),
 				new SslModeComboBoxItem(SslMode.VerifyFull)
 			};
 

@@ -23,6 +23,11 @@ namespace Elteno.Dxp.Data.Adapters.SqlServer {
 	using log4net;
 	using Microsoft.Data.SqlClient;
 	using Microsoft.SqlServer.Types;
+	using DataRow = System.Data.DataRow;
+	using DataTable = System.Data.DataTable;
+	using QueryExecutor = Elteno.Dxp.Data.Access.QueryExecutor;
+	using SqlParameterCollection = Elteno.Dxp.Data.Access.Query.SqlParameterCollection;
+	using Elteno.Dxp.Data.Formats.Stdf;
 
 	internal sealed class SqlServerAdapterConnection : DatabaseAdapterConnection {
 		private const string IsStoredProcedureAttributeName = "IsStoredProcedure";
@@ -171,7 +176,7 @@ namespace Elteno.Dxp.Data.Adapters.SqlServer {
 		internal static SqlQuery Transform(SqlQuery query) {
 			AdapterSpecificTransformations.Types adapterTransformationsApplied = AdapterSpecificTransformations.TryTransform(
 					query,
-					AdapterSpecificTransformations.Types.Paging,
+					AdapterSpecificTransformations.Types.None,
 					out SqlQuery newQuery);
 			// Returns null when the paging transformation could not be applied; the caller reports
 			// this as a transformation error.
@@ -1503,7 +1508,7 @@ namespace Elteno.Dxp.Data.Adapters.SqlServer {
 						dxpTable.Attributes.Add("SupportsCustomDefinition", Boolean.TrueString);
 						dxpTable.Attributes.Add(IsStoredProcedureAttributeName, Boolean.TrueString);
 
-						dxpTable.AllowedImportModes = AllowedImportModes.AppendToExisting;
+						dxpTable.AllowedImportModes = AllowedImportModes.Import;
 
 						string[] restrictions = { adapter.Database, group, procedure, null };
 						DataTable paramsTable = connection.GetSchema(SqlClientMetaDataCollectionNames.ProcedureParameters, restrictions);
@@ -1983,7 +1988,7 @@ namespace Elteno.Dxp.Data.Adapters.SqlServer {
 											// invalid value regardless of the column's type, so
 											// one value is still added per column and the row
 											// stays aligned.
-											sbdfTableWriter.AddValue(SbdfValueType.Int.InvalidValue);
+											sbdfTableWriter.AddValue(StdfValueType.Int.InvalidValue);
 										}
 										else {
 											valueWriters[i](val);

@@ -16,7 +16,7 @@ namespace Elteno.Dxp.Data.Adapters.SqlServer
 		/// <summary>
 		/// The type identifier unique for all instances of this adapter type.
 		/// </summary>
-		public static readonly DataAdapterTypeIdentifier TypeIdSingleton = new DataAdapterTypeIdentifier(typeId: "Elteno.SqlServerAdapter");
+		public static readonly DataAdapterTypeIdentifier TypeIdSingleton = new DataAdapterTypeIdentifier(name: "Elteno.SqlServerAdapter");
 
 		/// <summary>
 		/// The logger is named after SqlServerAdapter, not this factory, so its entries share that
@@ -24,7 +24,7 @@ namespace Elteno.Dxp.Data.Adapters.SqlServer
 		/// </summary>
 		private static readonly ILog Logger = LogManager.GetLogger(typeof(SqlServerAdapter));
 
-		public SqlServerAdapterFactory() : base(typeId: SqlServerAdapterFactory.TypeIdSingleton, name: Resources.AdapterName)
+		public SqlServerAdapterFactory() : base(typeId: SqlServerAdapterFactory.TypeIdSingleton, displayName: Resources.AdapterName)
 		{
 			// The check skips building the version string, and its file access, unless debug
 			// logging is on.
@@ -53,8 +53,8 @@ namespace Elteno.Dxp.Data.Adapters.SqlServer
 		/// Reports Full or None only, depending on whether SqlServerAdapter finds its driver.
 		/// </summary>
 		protected override DriverAvailability DriverAvailabilityCore => SqlServerAdapter.IsAvailable
-																			? DriverAvailability.Full
-																			: DriverAvailability.None;
+																			? DriverAvailability.Installed
+																			: DriverAvailability.Unavailable;
 
 		/// <summary>
 		/// The builder passed in is cast, so it must be the SqlServerAdapterBuilder this factory

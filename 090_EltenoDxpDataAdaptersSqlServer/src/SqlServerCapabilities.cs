@@ -252,7 +252,7 @@ namespace Elteno.Dxp.Data.Adapters.SqlServer
 
             // Math
             DataAdapterMethodRegistrar.SectionRegistrar math = registrar.Section(
-                DataAdapterMethodSections.MathFunctions, DataAdapterMethodCategory.Scalar);
+                DataAdapterMethodSections.MathFunctions, DataAdapterMethodCategory.Column);
 
             // Abs, Ceiling and Floor keep the input's numeric type; the other math functions
             // always return Double.
@@ -309,7 +309,7 @@ namespace Elteno.Dxp.Data.Adapters.SqlServer
 
             // Conversion
             DataAdapterMethodRegistrar.SectionRegistrar conversion = registrar.Section(
-                DataAdapterMethodSections.ConversionFunctions, DataAdapterMethodCategory.Scalar);
+                DataAdapterMethodSections.ConversionFunctions, DataAdapterMethodCategory.Column);
 
             // Registered with its own description rather than the shared format, and takes two
             // arguments of any matching type.
@@ -318,7 +318,7 @@ namespace Elteno.Dxp.Data.Adapters.SqlServer
 
             // Date and time
             DataAdapterMethodRegistrar.SectionRegistrar dateAndTime = registrar.Section(
-                DataAdapterMethodSections.DateAndTimeFunctions, DataAdapterMethodCategory.Scalar);
+                DataAdapterMethodSections.DateAndTimeFunctions, DataAdapterMethodCategory.Column);
 
             // Every date part returns Int and accepts any of the time types.
             dateAndTime.Method("Year", null, Resources.SQLServerTimeFunctionDescription).
@@ -359,7 +359,7 @@ namespace Elteno.Dxp.Data.Adapters.SqlServer
 
             // Text
             DataAdapterMethodRegistrar.SectionRegistrar text = registrar.Section(
-                DataAdapterMethodSections.TextFunctions, DataAdapterMethodCategory.Scalar);
+                DataAdapterMethodSections.TextFunctions, DataAdapterMethodCategory.Column);
 
             // Length is returned as Long, not Int.
             text.Method("Len", null, FormatInvariant(Resources.SQLServerFunctionDescription, "Len")).
@@ -400,7 +400,7 @@ namespace Elteno.Dxp.Data.Adapters.SqlServer
 
             // Operators
             DataAdapterMethodRegistrar.SectionRegistrar operators = registrar.Section(
-                DataAdapterMethodSections.Operators, DataAdapterMethodCategory.Scalar);
+                DataAdapterMethodSections.Operators, DataAdapterMethodCategory.Column);
 
             // The standard arithmetic operators are registered for all numeric types at once.
             operators.ArithmeticOperators(DataValueType.NumericTypes, Resources.SQLServerOperatorDescription);

@@ -36,10 +36,10 @@ namespace Elteno.Dxp.Data.Adapters.SqlServer
         {
             // Defaults to 120 when no value is saved; the value is stored in a file and shown to
             // users.
-            this.connectionTimeout = this.AddPreference<int>(new PreferenceProperty<int>(ConnectionTimeoutProperty, "1.0", PreferencePersistenceScope.File, PreferenceUsage.Public, 120));
+            this.connectionTimeout = this.AddPreference<int>(new PreferenceProperty<int>(ConnectionTimeoutProperty, "1.0", PreferencePersistenceScope.Local, PreferenceUsage.SingleUser, 120));
             // Defaults to 1800 when no value is saved, fifteen times the connection timeout
             // default.
-            this.commandTimeout = this.AddPreference<int>(new PreferenceProperty<int>(CommandTimeoutProperty, "1.0", PreferencePersistenceScope.File, PreferenceUsage.Public, 1800));
+            this.commandTimeout = this.AddPreference<int>(new PreferenceProperty<int>(CommandTimeoutProperty, "1.0", PreferencePersistenceScope.Local, PreferenceUsage.SingleUser, 1800));
         }
 
         /// <inheritdoc />

@@ -14,7 +14,7 @@ namespace Elteno.Dxp.Data.Adapters.SqlServer {
 	/// </summary>
 	internal static class SqlServerQueryFormatter {
         public static string FormatQuery(SqlQuery query, DataSchema schema) {
-            return new SqlServerQueryFormatterVisitor(schema, query.Parameters, SqlQueryFormatter.PreparedStatementMode.Off).FormatQuery(query);
+            return new SqlServerQueryFormatterVisitor(schema, query.Parameters, SqlQueryFormatter.PreparedStatementMode.None).FormatQuery(query);
         }
 
         /// <summary>
@@ -22,7 +22,7 @@ namespace Elteno.Dxp.Data.Adapters.SqlServer {
         /// twice, the later value wins in the returned dictionary.
         /// </summary>
         public static string FormatQueryNamedParameters(SqlQuery query, DataSchema schema, out Dictionary<string, SqlConstantValue> parameters) {
-		    var visitor = new SqlServerQueryFormatterVisitor(schema, query.Parameters, SqlQueryFormatter.PreparedStatementMode.NamedParameter);
+		    var visitor = new SqlServerQueryFormatterVisitor(schema, query.Parameters, SqlQueryFormatter.PreparedStatementMode.NamedWithUniqueIdentifier);
 		    var formattedQuery = visitor.FormatQuery(query);
 			parameters = new Dictionary<string, SqlConstantValue>();
 		    foreach (var t in visitor.PreparedStatementValues) {
@@ -34,7 +34,7 @@ namespace Elteno.Dxp.Data.Adapters.SqlServer {
 
         private class SqlServerQueryFormatterVisitor : SqlQueryFormatterVisitor {
             public SqlServerQueryFormatterVisitor(DataSchema schema, SqlParameterCollection parameters, SqlQueryFormatter.PreparedStatementMode mode)
-                : base(SqlQueryFormatter.IdentifierEscapeCharacterType.DoubleQuotationMark, SqlQueryFormatter.StringLiteralEscapeCharacterType.SingleQuotationMark, SqlQueryFormatter.Formatting.SingleLine, mode, schema, parameters) {
+                : base(SqlQueryFormatter.IdentifierEscapeCharacterType.DoubleQuote, SqlQueryFormatter.StringLiteralEscapeCharacterType.SingleQuote, SqlQueryFormatter.Formatting.None, mode, schema, parameters) {
             }
 
 			/// <summary>

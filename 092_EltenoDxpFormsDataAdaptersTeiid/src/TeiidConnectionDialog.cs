@@ -101,7 +101,7 @@ namespace Elteno.Dxp.Forms.Data.Adapters.Teiid
             sslModeComboBox.Items.Add(PostgreSqlBaseAdapter.GetSslModeName(SslMode.Allow));
             sslModeComboBox.Items.Add(PostgreSqlBaseAdapter.GetSslModeName(SslMode.Prefer));
             sslModeComboBox.Items.Add(PostgreSqlBaseAdapter.GetSslModeName(SslMode.Require));
-            sslModeComboBox.Items.Add(PostgreSqlBaseAdapter.GetSslModeName(SslMode.VerifyCa));
+            sslModeComboBox.Items.Add(PostgreSqlBaseAdapter.GetSslModeName(SslMode.VerifyCA));
             sslModeComboBox.Items.Add(PostgreSqlBaseAdapter.GetSslModeName(SslMode.VerifyFull));
             sslModeComboBox.SelectedIndex = 0;
         }

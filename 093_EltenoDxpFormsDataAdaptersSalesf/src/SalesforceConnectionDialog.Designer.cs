@@ -42,7 +42,7 @@ namespace Elteno.Dxp.Forms.Data.Adapters.Salesforce
 			this.connectButton = new System.Windows.Forms.Button();
 			this.helpButton = new System.Windows.Forms.Button();
 			this.usernameTextBox = new System.Windows.Forms.TextBox();
-			this.helpProvider = new Elteno.Dxp.Forms.Data.Adapters.Salesforce.DxpHelpProvider();
+			this.helpProvider = new Elteno.Dxp.Forms.DxpHelpProvider();
 			this.asynchronousTaskStatusIndicator = new Elteno.Dxp.Forms.Data.Access.AsynchronousTaskStatusIndicator(this.components);
 			this.asyncTaskManager = new Elteno.Dxp.Forms.Data.Access.AsynchronousTaskManager(this.components);
 			this.sandboxUrlTextBox = new System.Windows.Forms.TextBox();

@@ -33,7 +33,7 @@ namespace Elteno.Dxp.Forms.Data.Adapters.PivotalHd
 			// ApplyMruToUi can select the first entry.
 			this.model = model;
 			this.certificateFileManager = this.model.ExecutionContext.GetService<ICertificateFileManager>();
-			var prefmanager = this.model.ExecutionContext.GetService<Framework.Preferences.PreferenceManager>();
+			var prefmanager = this.model.ExecutionContext.GetService<Elteno.Dxp.Framework.Preferences.PreferenceManager>();
 			this.mruPreference = prefmanager.GetPreference<MruPivotalHd>();
 
 			this.serverNameComboBox.Items.AddRange(this.mruPreference.MostRecentServers.ToArray());

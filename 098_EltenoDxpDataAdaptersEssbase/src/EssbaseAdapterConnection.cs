@@ -19,6 +19,9 @@ using Elteno.Dxp.Data.Adapters.Essbase.Internal.Transfer;
 
 namespace Elteno.Dxp.Data.Adapters.Essbase
 {
+	using DataTable = System.Data.DataTable;
+	using DataRow = System.Data.DataRow;
+	using DataColumn = System.Data.DataColumn;
 	/// <summary>
 	/// Implementation class for IDataAdapterConnection for Essbase.
 	/// </summary>

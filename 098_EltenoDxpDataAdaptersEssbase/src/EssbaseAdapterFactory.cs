@@ -30,7 +30,7 @@ namespace Elteno.Dxp.Data.Adapters.Essbase
 		{
 			// Unavailable when the EssbaseAdapter check fails; otherwise the driver is reported as
 			// available and tested.
-			get { return !EssbaseAdapter.IsAvailable ? DriverAvailability.Unavailable : DriverAvailability.AvailableAndTested; }
+			get { return !EssbaseAdapter.IsAvailable ? DriverAvailability.Unavailable : DriverAvailability.Installed; }
 		}
 
 		protected override string UnavailableMessageCore

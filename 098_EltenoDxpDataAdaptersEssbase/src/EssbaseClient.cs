@@ -221,7 +221,7 @@ namespace Elteno.Dxp.Data.Adapters.Essbase
 		{
 			try
 			{
-				commandWriter.Write((byte) RequestEnum.Exit);
+				commandWriter.Write((byte) RequestHeaders.Exit);
 				commandWriter.Flush();
 			}
 			catch (IOException ioe)
@@ -260,12 +260,12 @@ namespace Elteno.Dxp.Data.Adapters.Essbase
 				var header = responseReader.ReadByte();
 				switch (header)
 				{
-					case (byte) ResponseEnum.ConfigureNativeLoggingSucceeded:
+					case (byte) ResponseHeaders.True:
 						{
 							return true;
 						}
 
-					case (byte) ResponseEnum.Error:
+					case (byte) ResponseHeaders.Error:
 						{
 							var error = new ErrorResponse(responseReader);
 							var msg = string.Format(CultureInfo.CurrentCulture, Resources.EssbaseError,
@@ -307,7 +307,7 @@ namespace Elteno.Dxp.Data.Adapters.Essbase
 				var header = responseReader.ReadByte();
 				switch (header)
 				{
-					case (byte)ResponseEnum.DiscoverCubes:
+					case (byte)ResponseHeaders.DiscoverCubes:
 						{
 							var transferResponse = new DiscoverCubesResponse(responseReader);
 							result = transferResponse.Result;
@@ -315,7 +315,7 @@ namespace Elteno.Dxp.Data.Adapters.Essbase
 							return true;
 						}
 
-					case (byte)ResponseEnum.Error:
+					case (byte)ResponseHeaders.Error:
 						{
 							var ex = new ErrorResponse(responseReader);
 							result = new Dictionary<string, SortedSet<string>>();
@@ -368,7 +368,7 @@ namespace Elteno.Dxp.Data.Adapters.Essbase
 				var header = responseReader.ReadByte();
 				switch (header)
 				{
-					case (byte) ResponseEnum.ConnectionCreated:
+					case (byte) ResponseHeaders.OpenConnection:
 						{
 							var res = new OpenConnectionResponse(responseReader);
 							connection = res.ConnectionHandle;
@@ -376,7 +376,7 @@ namespace Elteno.Dxp.Data.Adapters.Essbase
 							return true;
 						}
 
-					case (byte) ResponseEnum.Error:
+					case (byte) ResponseHeaders.Error:
 						{
 							var ex = new ErrorResponse(responseReader);
 							connection = 0;
@@ -425,12 +425,12 @@ namespace Elteno.Dxp.Data.Adapters.Essbase
 				var header = responseReader.ReadByte();
 				switch (header)
 				{
-					case (byte) ResponseEnum.ConnectionDropped:
+					case (byte) ResponseHeaders.True:
 						{
 							break;
 						}
 
-					case (byte) ResponseEnum.Error:
+					case (byte) ResponseHeaders.Error:
 						{
 							var response = new ErrorResponse(responseReader);
 							if (Logger.IsDebugEnabled)
@@ -477,10 +477,10 @@ namespace Elteno.Dxp.Data.Adapters.Essbase
 				var header = responseReader.ReadByte();
 				switch (header)
 				{
-					case (byte) ResponseEnum.ConnectionValid:
+					case (byte) ResponseHeaders.True:
 						return true;
 
-					case (byte) ResponseEnum.Error:
+					case (byte) ResponseHeaders.Error:
 						{
 							var response = new ErrorResponse(responseReader);
 
@@ -532,7 +532,7 @@ namespace Elteno.Dxp.Data.Adapters.Essbase
 				var header = responseReader.ReadByte();
 				switch (header)
 				{
-					case (byte) ResponseEnum.MetadataLoaded:
+					case (byte) ResponseHeaders.LoadMetadata:
 						{
 							var response = new LoadMetadataResponse(responseReader);
 							metadata = response.Metadata;
@@ -540,7 +540,7 @@ namespace Elteno.Dxp.Data.Adapters.Essbase
 							return true;
 						}
 
-					case (byte) ResponseEnum.Error:
+					case (byte) ResponseHeaders.Error:
 						{
 							var ex = new ErrorResponse(responseReader);
 							metadata = null;
@@ -581,7 +581,7 @@ namespace Elteno.Dxp.Data.Adapters.Essbase
 				var header = responseReader.ReadByte();
 				switch (header)
 				{
-					case (byte) ResponseEnum.DesignatedAccountDimensionLoaded:
+					case (byte) ResponseHeaders.LoadDesignatedAccountDimension:
 						{
 							var response = new LoadDesignatedAccountDimensionResponse(responseReader);
 							metadata = response.Metadata;
@@ -589,7 +589,7 @@ namespace Elteno.Dxp.Data.Adapters.Essbase
 							return true;
 						}
 
-					case (byte) ResponseEnum.Error:
+					case (byte) ResponseHeaders.Error:
 						{
 							var ex = new ErrorResponse(responseReader);
 							metadata = null;
@@ -629,7 +629,7 @@ namespace Elteno.Dxp.Data.Adapters.Essbase
 				var header = responseReader.ReadByte();
 				switch (header)
 				{
-					case (byte) ResponseEnum.AliasTablesListed:
+					case (byte) ResponseHeaders.ListAliasTables:
 						{
 							var response = new ListAliasTablesResponse(responseReader);
 							databaseInformation = new DatabaseInformation(response.AliasTableNames,
@@ -638,7 +638,7 @@ namespace Elteno.Dxp.Data.Adapters.Essbase
 							return true;
 						}
 
-					case (byte) ResponseEnum.Error:
+					case (byte) ResponseHeaders.Error:
 						{
 							var ex = new ErrorResponse(responseReader);
 							databaseInformation = null;
@@ -677,7 +677,7 @@ namespace Elteno.Dxp.Data.Adapters.Essbase
 				var header = responseReader.ReadByte();
 				switch (header)
 				{
-					case (byte) ResponseEnum.OutlineChecked:
+					case (byte) ResponseHeaders.CheckOutline:
 						{
 							var response = new CheckOutlineResponse(responseReader);
 
@@ -699,7 +699,7 @@ namespace Elteno.Dxp.Data.Adapters.Essbase
 							return true;
 						}
 
-					case (byte) ResponseEnum.Error:
+					case (byte) ResponseHeaders.Error:
 						{
 							var ex = new ErrorResponse(responseReader);
 							// On failure this reports an account dimension as present, together
@@ -743,7 +743,7 @@ namespace Elteno.Dxp.Data.Adapters.Essbase
 				var header = responseReader.ReadByte();
 				switch (header)
 				{
-					case (byte) ResponseEnum.MdxQueryPrepared:
+					case (byte) ResponseHeaders.PrepareMdxQuery:
 						{
 							var response = new PrepareMdxQueryResponse(responseReader);
 							// The prepared query keeps a reference to this client and its
@@ -753,7 +753,7 @@ namespace Elteno.Dxp.Data.Adapters.Essbase
 							return true;
 						}
 
-					case (byte) ResponseEnum.Error:
+					case (byte) ResponseHeaders.Error:
 						{
 							var ex = new ErrorResponse(responseReader);
 							mdxQuery = null;
@@ -792,7 +792,7 @@ namespace Elteno.Dxp.Data.Adapters.Essbase
 				var header = responseReader.ReadByte();
 				switch (header)
 				{
-					case (byte) ResponseEnum.MdxQueryExecuted:
+					case (byte) ResponseHeaders.ExecuteMdxQuery:
 						{
 							var response = new ExecuteMdxQueryResponse(responseReader);
 							queryResult = response.QueryResult;
@@ -800,7 +800,7 @@ namespace Elteno.Dxp.Data.Adapters.Essbase
 							return true;
 						}
 
-					case (byte) ResponseEnum.Error:
+					case (byte) ResponseHeaders.Error:
 						{
 							var ex = new ErrorResponse(responseReader);
 							queryResult = null;
@@ -886,7 +886,7 @@ namespace Elteno.Dxp.Data.Adapters.Essbase
 		{
 			// Start at Off and retry until finding the 'defaultLevel'
 			var vals = (LogLevelEnum[]) Enum.GetValues(typeof(LogLevelEnum));
-			var defaultLevel = LogLevelEnum.OFF;
+			var defaultLevel = LogLevelEnum.Off;
 			for(var i = vals.Length-1; i >= 0; i--)
 			{
 				// The index is used as the enum value rather than vals[i], which relies on the
@@ -909,43 +909,43 @@ namespace Elteno.Dxp.Data.Adapters.Essbase
 		/// </summary>
 		private static void ConvertToLevel(LogLevelEnum cxxLevel, out Level level)
 		{
-			if (cxxLevel == LogLevelEnum.TRACE)
+			if (cxxLevel == LogLevelEnum.Trace)
 			{
 				level = Level.Trace;
 				return;
 			}
 
-			if (cxxLevel == LogLevelEnum.DEBUG)
+			if (cxxLevel == LogLevelEnum.Debug)
 			{
 				level = Level.Debug;
 				return;
 			}
 
-			if (cxxLevel == LogLevelEnum.INFO)
+			if (cxxLevel == LogLevelEnum.Info)
 			{
 				level = Level.Info;
 				return;
 			}
 
-			if (cxxLevel == LogLevelEnum.WARN)
+			if (cxxLevel == LogLevelEnum.Warning)
 			{
 				level = Level.Warn;
 				return;
 			}
 
-			if (cxxLevel == LogLevelEnum.ERROR)
+			if (cxxLevel == LogLevelEnum.Error)
 			{
 				level = Level.Error;
 				return;
 			}
 
-			if (cxxLevel == LogLevelEnum.FATAL)
+			if (cxxLevel == LogLevelEnum.Fatal)
 			{
 				level = Level.Fatal;
 				return;
 			}
 
-			if (cxxLevel == LogLevelEnum.OFF)
+			if (cxxLevel == LogLevelEnum.Off)
 			{
 				level = Level.Off;
 				return;
@@ -963,35 +963,35 @@ namespace Elteno.Dxp.Data.Adapters.Essbase
 		{
 			if (level == Level.Trace)
 			{
-				cxxLevel = LogLevelEnum.TRACE;
+				cxxLevel = LogLevelEnum.Trace;
 			}
 			else if (level == Level.Debug)
 			{
-				cxxLevel = LogLevelEnum.DEBUG;
+				cxxLevel = LogLevelEnum.Debug;
 			}
 			else if (level == Level.Info)
 			{
-				cxxLevel = LogLevelEnum.INFO;
+				cxxLevel = LogLevelEnum.Info;
 			}
 			else if (level == Level.Warn)
 			{
-				cxxLevel = LogLevelEnum.WARN;
+				cxxLevel = LogLevelEnum.Warning;
 			}
 			else if (level == Level.Error)
 			{
-				cxxLevel = LogLevelEnum.ERROR;
+				cxxLevel = LogLevelEnum.Error;
 			}
 			else if (level == Level.Fatal)
 			{
-				cxxLevel = LogLevelEnum.FATAL;
+				cxxLevel = LogLevelEnum.Fatal;
 			}
 			else if (level == Level.Off)
 			{
-				cxxLevel = LogLevelEnum.OFF;
+				cxxLevel = LogLevelEnum.Off;
 			}
 			else
 			{
-				cxxLevel = LogLevelEnum.OFF;
+				cxxLevel = LogLevelEnum.Off;
 				return false;
 			}
 			return true;
@@ -1104,7 +1104,7 @@ namespace Elteno.Dxp.Data.Adapters.Essbase
 					var header = logReader.ReadByte();
 					switch (header)
 					{
-						case (byte) ResponseEnum.LogMessage:
+						case (byte) ResponseHeaders.LogEntry:
 							{
 								var response = new LogEntry(logReader);
 								var message = "[" + response.LoggerName + "@EssbaseClient#" + response.ClientId + "] - " +
@@ -1191,13 +1191,13 @@ namespace Elteno.Dxp.Data.Adapters.Essbase
 				var header = responseReader.ReadByte();
 				switch (header)
 				{
-					case (byte) ResponseEnum.ApiInitializeSucceeded:
+					case (byte) ResponseHeaders.True:
 						{
 							// Done
 							return true;
 						}
 
-					case (byte) ResponseEnum.Error:
+					case (byte) ResponseHeaders.Error:
 						{
 							var response = new ErrorResponse(responseReader);
 							// This code is logged as an API version mismatch; every other code is

@@ -16,6 +16,7 @@ using Elteno.Dxp.Data.Adapters.Mdolap.Mdx.Environment;
 
 namespace Elteno.Dxp.Data.Adapters.Essbase
 {
+    using HierarchyDefinition = Elteno.Dxp.Data.Adapters.Mdolap.Mdx.Environment.HierarchyDefinition;
     using System.Globalization;
     using System.Linq.Expressions;
 
@@ -138,7 +139,7 @@ namespace Elteno.Dxp.Data.Adapters.Essbase
             {
                 Text = cubeName,
                 IsSelectable= true,
-                Value = cubeName, IconId = Icon.TERADATA, IsAlwaysExpanded = true,
+                Value = cubeName, IconId = Icon.Cube, IsAlwaysExpanded = true,
                 NodeType = NodeType.Cube.ToString()
             };
             
@@ -153,7 +154,7 @@ namespace Elteno.Dxp.Data.Adapters.Essbase
                 // name is used as both text and key.
                 MutableHierarchyNode node = HierarchyLoaderFunctions.FindOrCreateNode(rootNodeForCube, hierarchy.Attributes[DisplayFolder],
                                                                             hierarchy.Attributes[DisplayFolder],
-                                                                            Icon.HIERARCHY_MEMBERS, NodeType.Level.ToString());
+                                                                            Icon.Folder, NodeType.Level.ToString());
 
                
                 MutableHierarchyNode hierarchyParent = new MutableHierarchyNode
@@ -162,7 +163,7 @@ namespace Elteno.Dxp.Data.Adapters.Essbase
                     Text = hierarchy.DisplayName,
                     IsSelectable = true,
                     IsFilterable = true,
-                    IconId = Icon.HIERARCHY_CLOSED,
+                    IconId = Icon.Hierarchy,
                     NodeType = NodeType.Hierarchy.ToString(),
                     IsHierarchy = true
                 };
@@ -177,7 +178,7 @@ namespace Elteno.Dxp.Data.Adapters.Essbase
                         Value = col.Name,
                         Text = col.Caption,
                         IsSelectable = false,
-                        IconId = Icon.ELLIPSIS + Math.Min(hierarchyLevel, 6),
+                        IconId = Icon.HierarchyMember + Math.Min(hierarchyLevel, 6),
                         NodeType = NodeType.Hierarchy.ToString(),
                         HierarchyLevel = hierarchyLevel
                     };
@@ -201,23 +202,23 @@ namespace Elteno.Dxp.Data.Adapters.Essbase
                 {
                     // Create a path and investigate the full name attribute to group measures in a tree
                     parentNode = FindOrCreatePath(parentNode, col, NodeType.Fact);
-                    iconId = Icon.MEASURES;
+                    iconId = Icon.Fact;
                     nType = NodeType.Fact;
                 }
                 else if ("Level".Equals(entityType, StringComparison.Ordinal))
                 {
-                    iconId = Icon.HIERARCHY_MEMBER;
+                    iconId = Icon.Level;
                     nType = NodeType.Hierarchy;
                     isFilterable = true;
                 }
                 else if ("NamedSet".Equals(entityType, StringComparison.Ordinal))
                 {
-                    iconId = Icon.LEVEL_MEMBERS;
+                    iconId = Icon.NamedSet;
                     nType = NodeType.NamedSet;
                 }
                 else
                 {
-                    iconId = Icon.VARIABLES;
+                    iconId = Icon.Unknown;
                     nType = NodeType.Unknown;
                 }
 
@@ -248,7 +249,7 @@ namespace Elteno.Dxp.Data.Adapters.Essbase
         {
             foreach (MutableHierarchyNode child in startNode.Children)
             {
-                if (child.IconId.Equals(Icon.MEASURES) && child.Children.Count > 0)
+                if (child.IconId.Equals(Icon.Fact) && child.Children.Count > 0)
                 {
                     IList<MutableHierarchyNode> children = child.Children;
                     int index = 0;
@@ -258,11 +259,11 @@ namespace Elteno.Dxp.Data.Adapters.Essbase
                                                               Text = child.Text,
                                                               IsSelectable = child.IsSelectable,
                                                               IsFilterable = child.IsFilterable,
-                                                              IconId = Icon.ELLIPSIS,
+                                                              IconId = Icon.HierarchyMember,
                                                               NodeType = NodeType.FactParent.ToString()
                                                           };
                     children.Insert(index, mergedNode);
-                    child.IconId = Icon.HIERARCHY_MEMBERS;
+                    child.IconId = Icon.Folder;
                     child.Value = "LEVEL_" + child.Value;
                 }
                 // Recursion goes into every child, including folders that were just converted. It
@@ -373,7 +374,7 @@ namespace Elteno.Dxp.Data.Adapters.Essbase
             foreach (string key in keys)
             {
                 currNode = HierarchyLoaderFunctions.FindOrCreateNode(currNode, HierarchyLoaderFunctions.StripDisplayName(key), key,
-                                                                Icon.HIERARCHY_MEMBERS, nodeType.ToString());
+                                                                Icon.Folder, nodeType.ToString());
             }
             return currNode;
         }

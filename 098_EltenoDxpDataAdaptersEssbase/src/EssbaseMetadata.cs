@@ -351,7 +351,7 @@ namespace Elteno.Dxp.Data.Adapters.Essbase
 				: measure.Alias;
 
 				MeasureType measureType =
-						string.IsNullOrWhiteSpace(measure.Expression) ? MeasureType.NonDerived : MeasureType.Derived;
+						string.IsNullOrWhiteSpace(measure.Expression) ? MeasureType.Regular : MeasureType.CalculatedMeasure;
 
 				var metadata = new MdolapMeasureMetadata(measure.UniqueName,
 								measureDisplayName,
@@ -491,7 +491,7 @@ namespace Elteno.Dxp.Data.Adapters.Essbase
 			{
 				// There is no generation under this dimension. Add a fake level.
 				var levelMetadata = new MdolapLevelMetadata(dimension.UniqueName + ".GENERATIONS(2)", 1, dimension.Name,
-				MdolapLevelType.Generation);
+				2);
 				PropertyContainer props = levelMetadata.ExtendedProperties;
 				props.Add("EltenoCubeEntityType", "Level");
 				props.Add("DisplayFolder", string.Empty);

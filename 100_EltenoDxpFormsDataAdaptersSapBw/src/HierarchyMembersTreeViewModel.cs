@@ -458,12 +458,12 @@ namespace Elteno.Dxp.Forms.Data.Adapters.SapBw
 					if (isChecked)
 					{
 						hasNotCheckedDescendents = hasNotCheckedDescendents || node.Children.Any(c => c.TreeViewNode.CheckState != VirtualTreeViewNodeCheckState.Checked);
-						node.TreeViewNode.CheckState = hasNotCheckedDescendents ? VirtualTreeViewNodeCheckState.Indeterminate : VirtualTreeViewNodeCheckState.Checked;
+						node.TreeViewNode.CheckState = hasNotCheckedDescendents ? VirtualTreeViewNodeCheckState.Mixed : VirtualTreeViewNodeCheckState.Checked;
 					}
 					else
 					{
 						hasCheckedDescendents = hasCheckedDescendents || node.Children.Any(c => c.TreeViewNode.CheckState != VirtualTreeViewNodeCheckState.Unchecked);
-						node.TreeViewNode.CheckState = hasCheckedDescendents ? VirtualTreeViewNodeCheckState.Indeterminate : VirtualTreeViewNodeCheckState.Unchecked;
+						node.TreeViewNode.CheckState = hasCheckedDescendents ? VirtualTreeViewNodeCheckState.Mixed : VirtualTreeViewNodeCheckState.Unchecked;
 					}
 				}
 			}

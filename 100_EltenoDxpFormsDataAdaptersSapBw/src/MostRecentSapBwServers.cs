@@ -23,7 +23,7 @@ namespace Elteno.Dxp.Forms.Data.Adapters.SapBw
 		{
 			// Stored with server scope and starts as an empty list, so lookups on a fresh
 			// preference return null.
-			this.mostRecentlyUsed = AddPreference(new PreferenceProperty<IList<RecentServer>>("MostRecentSapBwServers", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.Normal, new List<RecentServer>()));
+			this.mostRecentlyUsed = AddPreference(new PreferenceProperty<IList<RecentServer>>("MostRecentSapBwServers", "1.0", PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, new List<RecentServer>()));
 		}
 
 		public IEnumerable<RecentServer> MostRecentServers => this.mostRecentlyUsed.Value;

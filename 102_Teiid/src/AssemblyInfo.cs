@@ -25,3 +25,7 @@ using System.Runtime.Versioning;
 [assembly: AssemblyConfiguration("RELEASE")]
 #endif
 #endregion
+
+// The connection dialog part and the tests use the adapter's internal view model, builder and types.
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Elteno.Dxp.Forms.Data.Adapters.Teiid")]
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Elteno.Dxp.Data.Adapters.Teiid.Tests")]

@@ -33,10 +33,10 @@ using Elteno.Dxp.Framework.Commands;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.License;
 using Elteno.Dxp.Framework.License.Cache;
-using Elteno.Dxp.Framework.Licenses.Administrator.Functions;
-using Elteno.Dxp.Framework.Licenses.EnterprisePlayer.Functions;
-using Elteno.Dxp.Framework.Licenses.Metrics.Functions;
-using Elteno.Dxp.Framework.Licenses.Professional.Functions;
+using static Elteno.Dxp.Framework.Licenses.Administrator.Functions;
+using static Elteno.Dxp.Framework.Licenses.EnterprisePlayer.Functions;
+using static Elteno.Dxp.Framework.Licenses.Metrics.Functions;
+using static Elteno.Dxp.Framework.Licenses.Professional.Functions;
 using Elteno.Dxp.Framework.Login;
 using Elteno.Dxp.Framework.ModuleHandling;
 using Elteno.Dxp.Framework.Persistence;
@@ -180,6 +180,14 @@ namespace Elteno.Dxp.ApplicationProfiler
 				}
 
 				return false;
+			}
+
+			/// <summary>
+			/// The test runs unattended, so a custom prompt script runs at once on the calling thread.
+			/// </summary>
+			public void ExecuteCustomScript(Action action)
+			{
+				action();
 			}
 
 			#endregion IPromptUserService implementation

@@ -30,14 +30,14 @@ namespace Elteno.Dxp.Data.Access.Odbc
         }
 
         /// <summary>
-        /// Both enumerators walk the same list, and the non-generic one is the public one.
+        /// Both enumerators walk the same list, and the generic one is the public one.
         /// </summary>
-        IEnumerator<SqlColumn> IEnumerable<SqlColumn>.GetEnumerator()
+        public IEnumerator<SqlColumn> GetEnumerator()
         {
             return this.rows.GetEnumerator();
         }
 
-        public IEnumerator GetEnumerator()
+        IEnumerator IEnumerable.GetEnumerator()
         {
             return this.rows.GetEnumerator();
         }

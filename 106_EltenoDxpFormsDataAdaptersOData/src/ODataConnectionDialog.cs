@@ -54,13 +54,13 @@ namespace Elteno.Dxp.Forms.Data.Adapters.OData {
                     break;
 
                 case ODataAuthenticationMethod.UsernameAndPassword:
-                case ODataAuthenticationMethod.Windows:
+                case ODataAuthenticationMethod.WindowsAuthentication:
                     this.model.CredentialSettings.UseDatabaseCredentials = true;
                     this.model.CredentialSettings.UserId = usernameTextBox.Text.Trim();
                     this.model.CredentialSettings.Password = passwordTextBox.Text;
                     break;
 
-                case ODataAuthenticationMethod.WindowsAzure:
+                case ODataAuthenticationMethod.MicrosoftAzure:
                     this.model.CredentialSettings.UseDatabaseCredentials = true;
                     this.model.CredentialSettings.UserId = accountKeyTextBox.Text.Trim();
                     this.model.CredentialSettings.Password = null;
@@ -136,7 +136,7 @@ namespace Elteno.Dxp.Forms.Data.Adapters.OData {
             authenticationComboBox.Enabled = !asyncTaskRunning;
             switch ((ODataAuthenticationMethod)authenticationComboBox.SelectedIndex) {
                 case ODataAuthenticationMethod.UsernameAndPassword:
-                case ODataAuthenticationMethod.Windows: {
+                case ODataAuthenticationMethod.WindowsAuthentication: {
                         usernameTextBox.Enabled = !asyncTaskRunning;
                         passwordTextBox.Enabled = !asyncTaskRunning;
                         accountKeyTextBox.Enabled = false;
@@ -146,7 +146,7 @@ namespace Elteno.Dxp.Forms.Data.Adapters.OData {
                         break;
                     }
 
-                case ODataAuthenticationMethod.WindowsAzure: {
+                case ODataAuthenticationMethod.MicrosoftAzure: {
                         usernameTextBox.Enabled = false;
                         passwordTextBox.Enabled = false;
                         accountKeyTextBox.Enabled = !asyncTaskRunning;
@@ -173,7 +173,7 @@ namespace Elteno.Dxp.Forms.Data.Adapters.OData {
         private void SaveUiToModel() {
             var authenticationMethod = (ODataAuthenticationMethod)authenticationComboBox.SelectedIndex;
             // For Windows Azure the account key is carried in UserName.
-            var userName = authenticationMethod == ODataAuthenticationMethod.WindowsAzure ? accountKeyTextBox.Text : usernameTextBox.Text;
+            var userName = authenticationMethod == ODataAuthenticationMethod.MicrosoftAzure ? accountKeyTextBox.Text : usernameTextBox.Text;
 
             model.Builder.ServiceSetting = new ODataSetting {
                 ServiceUrl = serviceURLComboBox.Text.Trim(),
@@ -187,9 +187,9 @@ namespace Elteno.Dxp.Forms.Data.Adapters.OData {
                 case ODataAuthenticationMethod.Anonymous:
                     this.model.CredentialSettings.UseDatabaseCredentials = false;
                     break;
-                case ODataAuthenticationMethod.Windows:
+                case ODataAuthenticationMethod.WindowsAuthentication:
                 case ODataAuthenticationMethod.UsernameAndPassword:
-                case ODataAuthenticationMethod.WindowsAzure:
+                case ODataAuthenticationMethod.MicrosoftAzure:
                     this.model.CredentialSettings.UseDatabaseCredentials = true;
                     // These are read back from the setting just built, so the user name is already
                     // trimmed.
@@ -214,7 +214,7 @@ namespace Elteno.Dxp.Forms.Data.Adapters.OData {
 
         private void OnOk(object sender, EventArgs e) {
             var authenticationMethod = (ODataAuthenticationMethod)authenticationComboBox.SelectedIndex;
-            var userName = authenticationMethod == ODataAuthenticationMethod.WindowsAzure ? accountKeyTextBox.Text : usernameTextBox.Text;
+            var userName = authenticationMethod == ODataAuthenticationMethod.MicrosoftAzure ? accountKeyTextBox.Text : usernameTextBox.Text;
 
             // This setting is used only for the test; the model is left unchanged until the test
             // succeeds.

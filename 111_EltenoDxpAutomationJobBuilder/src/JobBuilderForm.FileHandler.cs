@@ -107,7 +107,7 @@ namespace Elteno.Dxp.Automation.JobBuilder
 				{
 					var types = new List<InternalLibraryItemType>
 					{
-						InternalLibraryItemType.Get(InternalLibraryItemType.KnownType.AutomationJob)
+						InternalLibraryItemType.Get(InternalLibraryItemType.KnownType.AutomationServicesJob)
 					};
 					// The list is never null, so this check always passes even when Get returns
 					// null; the missing type shows up later in the dialog.
@@ -148,7 +148,7 @@ namespace Elteno.Dxp.Automation.JobBuilder
 						}
 
 						InternalLibraryManager mgr = this.parent.libraryManager;
-						var itemType = InternalLibraryItemType.Get(InternalLibraryItemType.KnownType.AutomationJob);
+						var itemType = InternalLibraryItemType.Get(InternalLibraryItemType.KnownType.AutomationServicesJob);
 						Robustness.Validate(itemType != null, "The library type for Automation Services Jobs was not found in the library. The Elteno server needs to be updated.");
 						Guid libraryId = mgr.PathToId(file.FullPath, itemType);
 						if (libraryId == Guid.Empty)
@@ -156,7 +156,7 @@ namespace Elteno.Dxp.Automation.JobBuilder
 							// A library path that no longer resolves is dropped from the MRU, and
 							// the change is stored right away before the error is raised.
 							this.RemoveFromMru(file, true);
-							throw new LibraryException(LibraryExceptionFaultCode.LibraryItemDoesNotExist, Resources.ErrorLibraryFileNotFound);
+							throw new LibraryException(LibraryExceptionFaultCode.EntryDoesNotExist, Resources.ErrorLibraryFileNotFound);
 						}
 
 						LibraryEntry libraryEntry = mgr.GetEntry(libraryId, LibraryEntry.Fields.ItemType | LibraryEntry.Fields.Properties | LibraryEntry.Fields.Path);
@@ -187,7 +187,7 @@ namespace Elteno.Dxp.Automation.JobBuilder
 				try
 				{
                     Robustness.ValidateArgumentNotNull(nameof(entry), entry);
-                    Robustness.Validate(entry.ItemType.Type == InternalLibraryItemType.KnownType.AutomationJob, "The selected library file is not a job file, but : " + entry.ItemType.Type);
+                    Robustness.Validate(entry.ItemType.Type == InternalLibraryItemType.KnownType.AutomationServicesJob, "The selected library file is not a job file, but : " + entry.ItemType.Type);
 
 					using (new WaitCursor(this.parent))
 					{
@@ -271,7 +271,7 @@ namespace Elteno.Dxp.Automation.JobBuilder
 					// The path is cut to 240 characters before taking its directory. Library and
 					// new files start the dialog with no directory, and one that no longer exists
 					// is dropped the same way.
-					var initialDir = CurrentFile.IsNewFile || CurrentFile.IsLibraryFile ? null : Path.GetDirectoryName(Strings.Left(this.CurrentFile.FullPath, 240));
+					var initialDir = CurrentFile.IsNewFile || CurrentFile.IsLibraryFile ? null : Path.GetDirectoryName(Strings.Truncate(this.CurrentFile.FullPath, 240));
 
 					if (!Directory.Exists(initialDir))
 					{
@@ -312,7 +312,7 @@ namespace Elteno.Dxp.Automation.JobBuilder
 				try
 				{
 					LibraryEntry? entry;
-					var itemType = InternalLibraryItemType.Get(InternalLibraryItemType.KnownType.AutomationJob);
+					var itemType = InternalLibraryItemType.Get(InternalLibraryItemType.KnownType.AutomationServicesJob);
 					Robustness.Validate(itemType != null, "The library type for Automation Services Jobs was not found in the library. The Elteno server needs to be updated.");
 					// show save library dialog with same type as entry to save
 					using (var dlg = new SaveLibraryEntryDialog(this.parent.application, itemType, pathToSaveFrom))
@@ -361,7 +361,7 @@ namespace Elteno.Dxp.Automation.JobBuilder
 				try
 				{
 					InternalLibraryManager mgr = this.parent.application.GetService<InternalLibraryManager>();
-					var itemType = InternalLibraryItemType.Get(InternalLibraryItemType.KnownType.AutomationJob);
+					var itemType = InternalLibraryItemType.Get(InternalLibraryItemType.KnownType.AutomationServicesJob);
 					Robustness.Validate(itemType != null, "The library type for Automation Services Jobs was not found in the library. The Elteno server needs to be updated.");
 
 					Robustness.Validate(this.CurrentFile.IsLibraryFile, "Current file is not a library file.");
@@ -372,7 +372,7 @@ namespace Elteno.Dxp.Automation.JobBuilder
 					Guid libraryId = mgr.PathToId(this.CurrentFile.FullPath, itemType);
 					if (libraryId == Guid.Empty)
 					{
-						throw new LibraryException(LibraryExceptionFaultCode.LibraryItemDoesNotExist, Resources.ErrorLibraryFileNotFound);
+						throw new LibraryException(LibraryExceptionFaultCode.EntryDoesNotExist, Resources.ErrorLibraryFileNotFound);
 					}
 
 					// save the job to library
@@ -494,20 +494,20 @@ namespace Elteno.Dxp.Automation.JobBuilder
 				string errorText;
 				switch (lex.FaultCode)
 				{
-					case LibraryExceptionFaultCode.InvalidTitle:
+					case LibraryExceptionFaultCode.EntryTitleInvalid:
 						errorText = Resources.ErrorLibraryReasonTitleInvalid;
 						break;
-					case LibraryExceptionFaultCode.LibraryItemAlreadyExists:
+					case LibraryExceptionFaultCode.EntryExist:
 						errorText = Resources.ErrorLibraryReasonAlreadyExist;
 						break;
-					case LibraryExceptionFaultCode.LibraryItemDoesNotExist:
+					case LibraryExceptionFaultCode.EntryDoesNotExist:
 						errorText = Resources.ErrorLibraryReasonNotExist;
 						break;
-					case LibraryExceptionFaultCode.ServiceUnavailable:
+					case LibraryExceptionFaultCode.ClientIsOffline:
 						errorText = Resources.ErrorLibraryReasonOffline;
 						break;
-					case LibraryExceptionFaultCode.Unauthorized:
-					case LibraryExceptionFaultCode.AccessDenied:
+					case LibraryExceptionFaultCode.UserUnauthorized:
+					case LibraryExceptionFaultCode.InsufficientPermissions:
 						errorText = Resources.ErrorLibraryReasonUnauthorized;
 						break;
 					default:

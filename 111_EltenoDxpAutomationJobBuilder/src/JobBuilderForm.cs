@@ -297,7 +297,7 @@ namespace Elteno.Dxp.Automation.JobBuilder
 		/// </summary>
 		private void FileMenuOpening(object sender, EventArgs e)
 		{
-			if (InternalLibraryItemType.Get(InternalLibraryItemType.KnownType.AutomationJob) == null)
+			if (InternalLibraryItemType.Get(InternalLibraryItemType.KnownType.AutomationServicesJob) == null)
 			{
 				tsmiOpenLibraryItem.Visible = false;
 				tsmiSaveAsLibraryItem.Visible = false;
@@ -419,7 +419,7 @@ namespace Elteno.Dxp.Automation.JobBuilder
 
 			tsmiToolsCopyPath.Enabled = !this.fileHandler.CurrentFile.IsNewFile;
 			tsmiToolsCopyLibraryId.Enabled = !this.fileHandler.CurrentFile.IsNewFile && this.fileHandler.CurrentFile.IsLibraryFile;
-			tsmiToolsCopyLibraryId.Visible = InternalLibraryItemType.Get(InternalLibraryItemType.KnownType.AutomationJob) != null;
+			tsmiToolsCopyLibraryId.Visible = InternalLibraryItemType.Get(InternalLibraryItemType.KnownType.AutomationServicesJob) != null;
 
 			// TSAS has availability to true even though not internet connected, thus making all internet/security tests here
 			tsmiRunLocal.Enabled = this.HasTasks;
@@ -445,9 +445,9 @@ namespace Elteno.Dxp.Automation.JobBuilder
 		private void ToolsCopyLibraryIdClick(object sender, EventArgs e)
 		{
 			if (!this.fileHandler.CurrentFile.IsNewFile && this.fileHandler.CurrentFile.IsLibraryFile &&
-				InternalLibraryItemType.Get(InternalLibraryItemType.KnownType.AutomationJob) != null)
+				InternalLibraryItemType.Get(InternalLibraryItemType.KnownType.AutomationServicesJob) != null)
 			{
-				ClipboardHelper.TrySetText(GuidConverter.Convert(this.fileHandler.CurrentFile.LibraryId), true);
+				ClipboardHelper.TrySetText(Elteno.Dxp.Services.GuidConverter.Convert(this.fileHandler.CurrentFile.LibraryId), true);
 			}
 		}
 
@@ -673,7 +673,7 @@ namespace Elteno.Dxp.Automation.JobBuilder
 				return false;
 			}
 
-			var relativeUri = Localization.FormatInvariant(relativeUriForLibraryItem, GuidConverter.Convert(this.fileHandler.CurrentFile.LibraryId));
+			var relativeUri = Localization.FormatInvariant(relativeUriForLibraryItem, Elteno.Dxp.Services.GuidConverter.Convert(this.fileHandler.CurrentFile.LibraryId));
 			var baseUri = MelbeNoLink.GetEltenoServerPublicUri(this.application.GetService<ConnectivityService>());
 			if (baseUri == null)
 			{

@@ -25,9 +25,9 @@ namespace Elteno.Dxp.Automation.JobBuilder
         {
             // Task preferences are stored per computer, keyed by preference name; the factory
             // supplies an empty dictionary when nothing is stored yet.
-            this.taskPreferences = AddPreference(new PreferenceProperty<Dictionary<string, string>>("taskPreferences", "1.1", PreferencePersistenceScope.Computer, PreferenceUsage.User, () => new Dictionary<string, string>()));
-            this.mru = AddPreference(new PreferenceProperty<List<string>>(nameof(mru), "1.2", PreferencePersistenceScope.Computer, PreferenceUsage.User, () => new List<string>()));
-            this.mru2 = AddPreference(new PreferenceProperty<List<Tuple<bool, string>>>(nameof(mru2),"7.9", PreferencePersistenceScope.Computer, PreferenceUsage.User, () => new List<Tuple<bool, string>>()));
+            this.taskPreferences = AddPreference(new PreferenceProperty<Dictionary<string, string>>("taskPreferences", "1.1", PreferencePersistenceScope.Local, PreferenceUsage.SingleUser, () => new Dictionary<string, string>()));
+            this.mru = AddPreference(new PreferenceProperty<List<string>>(nameof(mru), "1.2", PreferencePersistenceScope.Local, PreferenceUsage.SingleUser, () => new List<string>()));
+            this.mru2 = AddPreference(new PreferenceProperty<List<Tuple<bool, string>>>(nameof(mru2),"7.9", PreferencePersistenceScope.Local, PreferenceUsage.SingleUser, () => new List<Tuple<bool, string>>()));
         }
 
         public string GetTaskPreference(string preferenceName, string defaultValue)

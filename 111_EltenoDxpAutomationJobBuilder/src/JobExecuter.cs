@@ -1,6 +1,5 @@
 using Elteno.Dxp.Application;
 using Elteno.Dxp.Framework.Preferences;
-using Elteno.Dxp.Internal.Services;
 using Elteno.Dxp.Web.Worker.Automation;
 
 namespace Elteno.Dxp.Automation.JobBuilder

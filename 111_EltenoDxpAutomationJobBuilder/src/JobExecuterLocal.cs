@@ -93,7 +93,7 @@ namespace Elteno.Dxp.Automation.JobBuilder
                 }
 
                 PreferencePromptModel model = new PreferencePromptModel(preferenceName, value, stringToSelect);
-                if (Application.GetService<PromptService>().Prompt(model) != PromptResult.OK)
+                if (Application.GetService<PromptService>().Prompt(model) != PromptResult.Ok)
                     throw new ProgressCanceledException();
 
                 value = model.Value; // Use value from the prompt.

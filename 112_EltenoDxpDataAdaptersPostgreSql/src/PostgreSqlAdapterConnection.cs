@@ -14,6 +14,9 @@ using log4net;
 
 namespace Elteno.Dxp.Data.Adapters.PostgreSql
 {
+    using DataRow = System.Data.DataRow;
+    using DataTable = System.Data.DataTable;
+
     internal sealed class PostgreSqlAdapterConnection : PostgreSqlBaseAdapterConnection
     {
         private static readonly ILog Logger = LogManager.GetLogger(typeof(PostgreSqlAdapterConnection));

@@ -55,9 +55,9 @@ namespace Elteno.Dxp.Data.Adapters.PostgreSql
 			{
 				// Availability is decided solely by whether any configured ODBC driver name is
 				// installed; the driver lookup runs again on every read.
-				if (InstalledDriver != null) return DriverAvailability.HighQuality;
+				if (InstalledDriver != null) return DriverAvailability.Installed;
 				Logger.Debug("PostgreSql ODBC driver can not be found.");
-				return DriverAvailability.None;
+				return DriverAvailability.Unavailable;
 			}
 		}
 

@@ -32,11 +32,11 @@ namespace Elteno.Dxp.Data.Adapters.MicrosoftCommon
 
         public AzureActiveDirectoryPreferences()
         {
-            // All three values are installation-wide and default to an empty string, so readers
+            // All three values are kept on the server for user groups and default to an empty string, so readers
             // see "" rather than null until a value is written.
-            this.clientId = AddPreference(new PreferenceProperty<string>(ClientIdProperty, "1.0", PreferencePersistenceScope.Installation, PreferenceUsage.HeavyWrite, String.Empty));
-            this.clientSecret = AddPreference(new PreferenceProperty<string>(ClientSecretProperty, "1.0", PreferencePersistenceScope.Installation, PreferenceUsage.HeavyWrite, String.Empty));
-            this.tenantId = AddPreference(new PreferenceProperty<string>(TenantIdProperty, "1.0", PreferencePersistenceScope.Installation, PreferenceUsage.HeavyWrite, String.Empty));
+            this.clientId = AddPreference(new PreferenceProperty<string>(ClientIdProperty, "1.0", PreferencePersistenceScope.Server, PreferenceUsage.UserGroup, String.Empty));
+            this.clientSecret = AddPreference(new PreferenceProperty<string>(ClientSecretProperty, "1.0", PreferencePersistenceScope.Server, PreferenceUsage.UserGroup, String.Empty));
+            this.tenantId = AddPreference(new PreferenceProperty<string>(TenantIdProperty, "1.0", PreferencePersistenceScope.Server, PreferenceUsage.UserGroup, String.Empty));
         }
 
         #endregion

@@ -124,8 +124,8 @@ namespace Elteno.Dxp.Data.Adapters.MicrosoftCommon
                 Logger.Debug("Tenant ID was not found in either preferences or application settings. Note that a multi-tenant environment will be assumed.");
             }
 
-            yield return TokenSetting.AuthorizationEndpoint(AuthorizationEndpointFormat.FormatInvariant(tenantId), origin);
-            yield return TokenSetting.TokenEndpoint(TokenEndpointFormat.FormatInvariant(tenantId), origin);
+            yield return TokenSetting.AuthorizationEndpoint(Localization.FormatInvariant(AuthorizationEndpointFormat, tenantId), origin);
+            yield return TokenSetting.TokenEndpoint(Localization.FormatInvariant(TokenEndpointFormat, tenantId), origin);
         }
 
         /// <summary>

@@ -7,6 +7,7 @@ namespace Elteno.Dxp.Data.Adapters.DB2
 	using System.Reflection;
 	using System.Xml;
 	using log4net;
+	using Elteno.Dxp.Data.Access;
 	using Elteno.Dxp.Data.Access.Adapters;
 	using Elteno.Dxp.Xml;
 

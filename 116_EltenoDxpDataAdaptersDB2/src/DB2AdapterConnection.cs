@@ -22,9 +22,14 @@ using Elteno.Dxp.Data.Access.Query.Visitors;
 using Elteno.Dxp.Data.Adapters.DB2.Properties;
 using Elteno.Dxp.Data.Adapters.Internals.Common;
 using Elteno.Dxp.Data.Formats.Sbdf;
+using Elteno.Dxp.Data.Formats.Stdf;
 
 namespace Elteno.Dxp.Data.Adapters.DB2
 {
+	// System.Data's table and row, which Elteno.Dxp.Data's DataTable and DataRow would hide here.
+	using DataTable = System.Data.DataTable;
+	using DataRow = System.Data.DataRow;
+
 	/// <summary>
 	/// A DB2 Connection
 	/// </summary>
@@ -468,7 +473,7 @@ namespace Elteno.Dxp.Data.Adapters.DB2
 		private static SqlQuery Transform(SqlQuery query)
 		{
 			SqlQuery transformedQuery;
-			var status = AdapterSpecificTransformations.TryTransform(query, AdapterSpecificTransformations.Types.RemoveOrderByInSubqueries, out transformedQuery);
+			var status = AdapterSpecificTransformations.TryTransform(query, AdapterSpecificTransformations.Types.Union | AdapterSpecificTransformations.Types.DropFirstLast, out transformedQuery);
 			if (status != AdapterSpecificTransformations.Types.None)
 			{
 				Logger.Error(Strings.FormatInvariant("Unable to apply the {0} transformation to the supplied query.", status.ToString()));
@@ -509,7 +514,7 @@ namespace Elteno.Dxp.Data.Adapters.DB2
 			// lengths this can be worked around. Note that this transformation should not be used for
 			// custom SQL queries, since custom queries have explicit requirements on alias names
 			IDictionary<string, string> inverseSqlIdMap;
-			transformedQuery = LimitIdentifierNameLengths.Transform(transformedQuery, maxNameLength: 128, inverseIdMap: out inverseSqlIdMap);
+			transformedQuery = LimitIdentifierNameLengths.Transform(transformedQuery, 128, out inverseSqlIdMap);
 			if (Logger.IsDebugEnabled)
 			{
 				Logger.DebugFormat(CultureInfo.InvariantCulture,
@@ -1446,7 +1451,7 @@ namespace Elteno.Dxp.Data.Adapters.DB2
 			}
 		}
 
-		private DataAdapterMethodError QueryExecution(SqlQuery query, string queryString, Dictionary<string, SqlConstantValue> parameters, List<Type> columnRuntimeTypes, SbdfTableMetadata tableMetadata,  QueryResultWriter resultWriter, NativeQueryExecutionDiagnostics executionDiagnostics, CancellationToken cancellationToken)
+		private DataAdapterMethodError QueryExecution(SqlQuery query, string queryString, Dictionary<string, SqlConstantValue> parameters, List<Type> columnRuntimeTypes, StdfTableMetadata tableMetadata,  QueryResultWriter resultWriter, NativeQueryExecutionDiagnostics executionDiagnostics, CancellationToken cancellationToken)
 		{
 			// Execute the query and process the results returned
 			var queryExecutionStopwatch = Stopwatch.StartNew();
@@ -1500,7 +1505,7 @@ namespace Elteno.Dxp.Data.Adapters.DB2
 									{
 										// Int's invalid value is used as the shared missing-value
 										// marker for every column type, not only integer columns.
-										writer.AddValue(SbdfValueType.Int.InvalidValue);
+										writer.AddValue(StdfValueType.Int.InvalidValue);
 									}
 									else
 									{

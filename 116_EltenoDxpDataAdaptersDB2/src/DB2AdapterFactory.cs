@@ -84,9 +84,9 @@ namespace Elteno.Dxp.Data.Adapters.DB2
                 {
                     Logger.DebugFormat(CultureInfo.InvariantCulture,
                         "{0} ODBC driver can not be found.", "DB2");
-                    return DriverAvailability.MissingDriver;
+                    return DriverAvailability.Unavailable;
                 }
-                return DriverAvailability.Available;
+                return DriverAvailability.Installed;
             }
         }
 

@@ -7,7 +7,7 @@ using Elteno.Dxp.Data.Access.Adapters;
 using Elteno.Dxp.Data.Access.Query;
 using Elteno.Dxp.Data.Adapters.DB2.Properties;
 using Elteno.Dxp.Data.Adapters.Internals.Common;
-using Elteno.Dxp.Data.Formats.Sbdf.IO;
+using Elteno.Dxp.Data.Formats.Stdf;
 
 namespace Elteno.Dxp.Data.Adapters.DB2
 {
@@ -128,41 +128,41 @@ namespace Elteno.Dxp.Data.Adapters.DB2
             
             // Integer inputs widen to Long, Decimal stays Decimal, and Float widens to Double. For
             // example, Avg over an Int column is typed Long.
-            statistics.Method("Avg", null, Strings.FormatInvariant(Resources.DB2FunctionDescription, "Avg"), supportsAggregated: true)
+            statistics.Method("Avg", null, Strings.FormatInvariant(Resources.DB2FunctionDescription, "Avg"), true)
                       .UnaryOverloads(DataValueType.Long, DataValueType.Long, DataValueType.Int)
                       .UnaryOverload(DataValueType.Decimal, DataValueType.Decimal)
                       .UnaryOverloads(DataValueType.Double, DataValueType.Double, DataValueType.Float);
 
             // The overload with no argument stands for Count with no column, alongside the
             // one-argument form over any type.
-            statistics.Method("Count", null, Strings.FormatInvariant(Resources.DB2FunctionDescription, "Count"), supportsAggregated: true)
+            statistics.Method("Count", null, Strings.FormatInvariant(Resources.DB2FunctionDescription, "Count"), true)
                       .UnaryOverloads(DataValueType.Long, DataValueType.AllTypes)
                       .Overload(DataValueType.Long);
 
             // There is no aggregated flag here, unlike Count.
-            statistics.Method("UniqueCount", description: Strings.FormatInvariant(Resources.DB2FunctionDescription, "Count(DISTINCT)"))
+            statistics.Method("UniqueCount", null, Strings.FormatInvariant(Resources.DB2FunctionDescription, "Count(DISTINCT)"))
                       .UnaryOverloads(DataValueType.Long, DataValueType.AllTypes);
 
             // The result is typed Decimal for both the one-argument and the no-argument form.
-            statistics.Method("Count_Big", null, Strings.FormatInvariant(Resources.DB2FunctionDescription, "Count_Big"), supportsAggregated: true)
+            statistics.Method("Count_Big", null, Strings.FormatInvariant(Resources.DB2FunctionDescription, "Count_Big"), true)
                       .UnaryOverloads(DataValueType.Decimal, DataValueType.AllTypes)
                       .Overload(DataValueType.Decimal);
 
-            statistics.Method("Min", null, Strings.FormatInvariant(Resources.DB2FunctionDescription, "Min"), supportsAggregated: true).UnaryFunctions(types2);
+            statistics.Method("Min", null, Strings.FormatInvariant(Resources.DB2FunctionDescription, "Min"), true).UnaryFunctions(types2);
 
-            statistics.Method("Max", null, Strings.FormatInvariant(Resources.DB2FunctionDescription, "Max"), supportsAggregated: true).UnaryFunctions(types2);
+            statistics.Method("Max", null, Strings.FormatInvariant(Resources.DB2FunctionDescription, "Max"), true).UnaryFunctions(types2);
 
-            statistics.Method("Stddev", description: Strings.FormatInvariant(Resources.DB2FunctionDescription, "Stddev"))
+            statistics.Method("Stddev", null, Strings.FormatInvariant(Resources.DB2FunctionDescription, "Stddev"))
                       .UnaryOverloads(DataValueType.Double, DataValueType.NumericTypes);
     
             // Sum uses the same result widening as Avg: Int to Long, Decimal to Decimal, Float to
             // Double.
-            statistics.Method("Sum", null, Strings.FormatInvariant(Resources.DB2FunctionDescription, "Sum"), supportsAggregated: true)
+            statistics.Method("Sum", null, Strings.FormatInvariant(Resources.DB2FunctionDescription, "Sum"), true)
                       .UnaryOverloads(DataValueType.Long, DataValueType.Long, DataValueType.Int)
                       .UnaryOverload(DataValueType.Decimal, DataValueType.Decimal)
                       .UnaryOverloads(DataValueType.Double, DataValueType.Double, DataValueType.Float);
 
-            statistics.Method("Variance", null, Strings.FormatInvariant(Resources.DB2FunctionDescription, "Variance"), supportsAggregated: true)
+            statistics.Method("Variance", null, Strings.FormatInvariant(Resources.DB2FunctionDescription, "Variance"), true)
                       .UnaryOverloads(DataValueType.Double, DataValueType.NumericTypes);
 			#endregion
 
@@ -170,66 +170,66 @@ namespace Elteno.Dxp.Data.Adapters.DB2
 
 			var math = registrar.Section(DataAdapterMethodSections.MathFunctions, (DataAdapterMethodCategory)1);
 
-			math.Method("Abs", description: Strings.FormatInvariant(Resources.DB2FunctionDescription, "Abs"))
+			math.Method("Abs", null, Strings.FormatInvariant(Resources.DB2FunctionDescription, "Abs"))
 			    .UnaryFunctions(DataValueType.NumericTypes);
 
-            math.Method("Ceiling", description: Strings.FormatInvariant(Resources.DB2FunctionDescription, "Ceiling"))
+            math.Method("Ceiling", null, Strings.FormatInvariant(Resources.DB2FunctionDescription, "Ceiling"))
                 .UnaryFunctions(DataValueType.NumericTypes);
 
-			math.Method("Degrees", description: Strings.FormatInvariant(Resources.DB2FunctionDescription, "Degrees"))
+			math.Method("Degrees", null, Strings.FormatInvariant(Resources.DB2FunctionDescription, "Degrees"))
 			    .UnaryOverloads(DataValueType.Double, DataValueType.NumericTypes);
 
-			math.Method("Exp", description: Strings.FormatInvariant(Resources.DB2FunctionDescription, "Exp"))
+			math.Method("Exp", null, Strings.FormatInvariant(Resources.DB2FunctionDescription, "Exp"))
 			    .UnaryOverloads(DataValueType.Double, DataValueType.NumericTypes);
 
-			math.Method("Floor", description: Strings.FormatInvariant(Resources.DB2FunctionDescription, "Floor"))
+			math.Method("Floor", null, Strings.FormatInvariant(Resources.DB2FunctionDescription, "Floor"))
 			    .UnaryFunctions(DataValueType.NumericTypes);
 
-			math.Method("Ln", description: Strings.FormatInvariant(Resources.DB2FunctionDescription, "Ln"))
+			math.Method("Ln", null, Strings.FormatInvariant(Resources.DB2FunctionDescription, "Ln"))
 			    .UnaryOverloads(DataValueType.Double, DataValueType.NumericTypes);
 
-			math.Method("Log10", description: Strings.FormatInvariant(Resources.DB2FunctionDescription, "Log10"))
+			math.Method("Log10", null, Strings.FormatInvariant(Resources.DB2FunctionDescription, "Log10"))
 			    .UnaryOverloads(DataValueType.Double, DataValueType.NumericTypes);
 
-			math.Method("Max", description: Strings.FormatInvariant(Resources.DB2FunctionDescription, "Max"))
+			math.Method("Max", null, Strings.FormatInvariant(Resources.DB2FunctionDescription, "Max"))
 			    .BinaryFunctions(types2);
 
-			math.Method("Min", description: Strings.FormatInvariant(Resources.DB2FunctionDescription, "Min"))
+			math.Method("Min", null, Strings.FormatInvariant(Resources.DB2FunctionDescription, "Min"))
 			    .BinaryFunctions(types2);
 
 			// Int with Int stays Int. Long paired with Long or Int gives Long. Any pairing of the
 			// floating-point types gives Double.
-			math.Method("Mod", description: Strings.FormatInvariant(Resources.DB2FunctionDescription, "Mod"))
+			math.Method("Mod", null, Strings.FormatInvariant(Resources.DB2FunctionDescription, "Mod"))
 			    .BinaryOverload(DataValueType.Int, DataValueType.Int, DataValueType.Int)
 			    .BinaryOverloads(DataValueType.Long, DataValueType.Long, DataValueType.Long, DataValueType.Int)
 			    .BinaryOverloads(DataValueType.Double, floatingPoint, floatingPoint);
 
 			// Power uses the same result rules as Mod.
-			math.Method("Power", description: Strings.FormatInvariant(Resources.DB2FunctionDescription, "Power"))
+			math.Method("Power", null, Strings.FormatInvariant(Resources.DB2FunctionDescription, "Power"))
                 .BinaryOverload(DataValueType.Int, DataValueType.Int, DataValueType.Int)
 			    .BinaryOverloads(DataValueType.Long, DataValueType.Long, DataValueType.Long, DataValueType.Int)
 			    .BinaryOverloads(DataValueType.Double, floatingPoint, floatingPoint);
             
-			math.Method("Radians", description: Strings.FormatInvariant(Resources.DB2FunctionDescription, "Radians"))
+			math.Method("Radians", null, Strings.FormatInvariant(Resources.DB2FunctionDescription, "Radians"))
 			    .UnaryFunction(DataValueType.Decimal)
 			    .UnaryOverloads(DataValueType.Double, DataValueType.NumericTypes);
 
 			// Numeric or string input rounds to Decimal, optionally to an Int number of places.
 			// Time types round to DateTime using a String unit argument.
-			math.Method("Round", description: Strings.FormatInvariant(Resources.DB2FunctionDescription, "Round"))
+			math.Method("Round", null, Strings.FormatInvariant(Resources.DB2FunctionDescription, "Round"))
 			    .UnaryOverloads(DataValueType.Decimal, numericBase)
-			    .BinaryOverloads(DataValueType.Decimal, numericBase, DataValueType.Int)
-			    .BinaryOverloads(DataValueType.DateTime, DataValueType.TimeTypes, DataValueType.String);
+			    .BinaryOverloads(DataValueType.Decimal, numericBase, new[] { DataValueType.Int })
+			    .BinaryOverloads(DataValueType.DateTime, DataValueType.TimeTypes, new[] { DataValueType.String });
 
-			math.Method("Sign", description: Strings.FormatInvariant(Resources.DB2FunctionDescription, "Sign"))
+			math.Method("Sign", null, Strings.FormatInvariant(Resources.DB2FunctionDescription, "Sign"))
 			    .UnaryFunctions(DataValueType.NumericTypes);
 			
-			math.Method("Sqrt", description: Strings.FormatInvariant(Resources.DB2FunctionDescription, "Sqrt"))
+			math.Method("Sqrt", null, Strings.FormatInvariant(Resources.DB2FunctionDescription, "Sqrt"))
 			    .UnaryOverloads(DataValueType.Double, DataValueType.NumericTypes);
 
             // The numeric forms keep their input type. The date and time forms keep Time, Date or
             // DateTime and take a String unit.
-            math.Method("Trunc", description: Strings.FormatInvariant(Resources.DB2FunctionDescription, "Trunc"))
+            math.Method("Trunc", null, Strings.FormatInvariant(Resources.DB2FunctionDescription, "Trunc"))
                 .UnaryFunctions(DataValueType.NumericTypes)
                 .BinaryFunctions(DataValueType.NumericTypes)
                 .Overload(DataValueType.Time, DataValueType.Time, DataValueType.String)
@@ -242,43 +242,43 @@ namespace Elteno.Dxp.Data.Adapters.DB2
 
             // The trigonometric functions are registered through the math section, so they appear
             // alongside the other math functions.
-            math.Method("ACos", description: Strings.FormatInvariant(Resources.DB2FunctionDescription, "ACos"))
+            math.Method("ACos", null, Strings.FormatInvariant(Resources.DB2FunctionDescription, "ACos"))
                 .UnaryOverloads(DataValueType.Double, DataValueType.NumericTypes);
 
-            math.Method("ASin", description: Strings.FormatInvariant(Resources.DB2FunctionDescription, "ASin"))
+            math.Method("ASin", null, Strings.FormatInvariant(Resources.DB2FunctionDescription, "ASin"))
                 .UnaryOverloads(DataValueType.Double, DataValueType.NumericTypes);
             
-            math.Method("ATan", description: Strings.FormatInvariant(Resources.DB2FunctionDescription, "ATan"))
+            math.Method("ATan", null, Strings.FormatInvariant(Resources.DB2FunctionDescription, "ATan"))
                 .UnaryOverloads(DataValueType.Double, DataValueType.NumericTypes)
                 .BinaryOverloads(DataValueType.Double, DataValueType.NumericTypes, DataValueType.NumericTypes);
 
-            math.Method("ATan2", description: Strings.FormatInvariant(Resources.DB2FunctionDescription, "ATan2"))
+            math.Method("ATan2", null, Strings.FormatInvariant(Resources.DB2FunctionDescription, "ATan2"))
                 .UnaryOverloads(DataValueType.Double, DataValueType.NumericTypes)
                 .BinaryOverloads(DataValueType.Double, DataValueType.NumericTypes, DataValueType.NumericTypes);
 
-            math.Method("ATanH", description: Strings.FormatInvariant(Resources.DB2FunctionDescription, "ATanH"))
+            math.Method("ATanH", null, Strings.FormatInvariant(Resources.DB2FunctionDescription, "ATanH"))
                 .UnaryOverloads(DataValueType.Double, DataValueType.NumericTypes)
                 .BinaryOverloads(DataValueType.Double, DataValueType.NumericTypes, DataValueType.NumericTypes);
 
-            math.Method("Cos", description: Strings.FormatInvariant(Resources.DB2FunctionDescription, "Cos"))
+            math.Method("Cos", null, Strings.FormatInvariant(Resources.DB2FunctionDescription, "Cos"))
                 .UnaryOverloads(DataValueType.Double, DataValueType.NumericTypes);
 
-            math.Method("CosH", description: Strings.FormatInvariant(Resources.DB2FunctionDescription, "CosH"))
+            math.Method("CosH", null, Strings.FormatInvariant(Resources.DB2FunctionDescription, "CosH"))
                 .UnaryOverloads(DataValueType.Double, DataValueType.NumericTypes);
 
-            math.Method("Cot", description: Strings.FormatInvariant(Resources.DB2FunctionDescription, "Cot"))
+            math.Method("Cot", null, Strings.FormatInvariant(Resources.DB2FunctionDescription, "Cot"))
                 .UnaryOverloads(DataValueType.Double, DataValueType.NumericTypes);
 
-            math.Method("Sin", description: Strings.FormatInvariant(Resources.DB2FunctionDescription, "Sin"))
+            math.Method("Sin", null, Strings.FormatInvariant(Resources.DB2FunctionDescription, "Sin"))
                 .UnaryOverloads(DataValueType.Double, DataValueType.NumericTypes);
 
-            math.Method("SinH", description: Strings.FormatInvariant(Resources.DB2FunctionDescription, "SinH"))
+            math.Method("SinH", null, Strings.FormatInvariant(Resources.DB2FunctionDescription, "SinH"))
                 .UnaryOverloads(DataValueType.Double, DataValueType.NumericTypes);
 
-            math.Method("Tan", description: Strings.FormatInvariant(Resources.DB2FunctionDescription, "Tan"))
+            math.Method("Tan", null, Strings.FormatInvariant(Resources.DB2FunctionDescription, "Tan"))
                 .UnaryOverloads(DataValueType.Double, DataValueType.NumericTypes);
 
-            math.Method("TanH", description: Strings.FormatInvariant(Resources.DB2FunctionDescription, "TanH"))
+            math.Method("TanH", null, Strings.FormatInvariant(Resources.DB2FunctionDescription, "TanH"))
                 .UnaryOverloads(DataValueType.Double, DataValueType.NumericTypes);
             #endregion
 
@@ -296,66 +296,66 @@ namespace Elteno.Dxp.Data.Adapters.DB2
 			// The description passed to each method names the DB2 function it corresponds to.
 			var datetime = registrar.Section(DataAdapterMethodSections.DateAndTimeFunctions, (DataAdapterMethodCategory)1);
 
-			datetime.Method("Day", description: Strings.FormatInvariant(Resources.DB2FunctionDescription, "Day"))
+			datetime.Method("Day", null, Strings.FormatInvariant(Resources.DB2FunctionDescription, "Day"))
 			        .UnaryOverloads(DataValueType.Int, timeAndDateBase);
             
-			datetime.Method("DayName", description: Strings.FormatInvariant(Resources.DB2FunctionDescription, "DayName"))
+			datetime.Method("DayName", null, Strings.FormatInvariant(Resources.DB2FunctionDescription, "DayName"))
 			        .UnaryOverloads(DataValueType.String, timeAndDateBase);
             
 			// Unlike Day, DayOfWeek accepts only DateTime and String, not Date.
-			datetime.Method("DayOfWeek", description: Strings.FormatInvariant(Resources.DB2FunctionDescription, "DayOfWeek"))
+			datetime.Method("DayOfWeek", null, Strings.FormatInvariant(Resources.DB2FunctionDescription, "DayOfWeek"))
 			        .UnaryOverloads(DataValueType.Int, DataValueType.DateTime, DataValueType.String);
 
-			datetime.Method("DayOfYear", description: Strings.FormatInvariant(Resources.DB2FunctionDescription, "DayOfYear"))
+			datetime.Method("DayOfYear", null, Strings.FormatInvariant(Resources.DB2FunctionDescription, "DayOfYear"))
 			        .UnaryOverloads(DataValueType.Int, timeAndDateBase);
 
-			datetime.Method("Hour", description: Strings.FormatInvariant(Resources.DB2FunctionDescription, "Hour"))
+			datetime.Method("Hour", null, Strings.FormatInvariant(Resources.DB2FunctionDescription, "Hour"))
 			        .UnaryOverloads(DataValueType.Int, timeBase);
 
-			datetime.Method("Microsecond", description: Strings.FormatInvariant(Resources.DB2FunctionDescription, "Microsecond"))
+			datetime.Method("Microsecond", null, Strings.FormatInvariant(Resources.DB2FunctionDescription, "Microsecond"))
 			        .UnaryOverloads(DataValueType.Int, timeAndDateBase);
 
-			datetime.Method("Minute", description: Strings.FormatInvariant(Resources.DB2FunctionDescription, "Minute"))
+			datetime.Method("Minute", null, Strings.FormatInvariant(Resources.DB2FunctionDescription, "Minute"))
 			        .UnaryOverloads(DataValueType.Int, timeBase);
 
-			datetime.Method("Month", description: Strings.FormatInvariant(Resources.DB2FunctionDescription, "Month"))
+			datetime.Method("Month", null, Strings.FormatInvariant(Resources.DB2FunctionDescription, "Month"))
 			        .UnaryOverloads(DataValueType.Int, timeAndDateBase);
 
-			datetime.Method("MonthName", description: Strings.FormatInvariant(Resources.DB2FunctionDescription, "MonthName"))
+			datetime.Method("MonthName", null, Strings.FormatInvariant(Resources.DB2FunctionDescription, "MonthName"))
 			        .UnaryOverloads(DataValueType.String, timeAndDateBase);
 
-			datetime.Method("Months_Between", description: Strings.FormatInvariant(Resources.DB2FunctionDescription, "Month_Between"))
+			datetime.Method("Months_Between", null, Strings.FormatInvariant(Resources.DB2FunctionDescription, "Month_Between"))
 			        .BinaryOverloads(DataValueType.Decimal, dateTypes, dateTypes);
 
 			// The second argument is always String, and the result is DateTime even for a Date
 			// input.
-			datetime.Method("Next_Day", description: Strings.FormatInvariant(Resources.DB2FunctionDescription, "Next_Day"))
+			datetime.Method("Next_Day", null, Strings.FormatInvariant(Resources.DB2FunctionDescription, "Next_Day"))
 			        .BinaryOverloads(DataValueType.DateTime, dateTypes, baseTypes);
 
-			datetime.Method("Quarter", description: Strings.FormatInvariant(Resources.DB2FunctionDescription, "Quarter"))
+			datetime.Method("Quarter", null, Strings.FormatInvariant(Resources.DB2FunctionDescription, "Quarter"))
 			        .UnaryOverloads(DataValueType.Int, timeAndDateBase);
 
-			datetime.Method("Second", description: Strings.FormatInvariant(Resources.DB2FunctionDescription, "Second"))
+			datetime.Method("Second", null, Strings.FormatInvariant(Resources.DB2FunctionDescription, "Second"))
 			        .UnaryOverloads(DataValueType.Int, timeBase);
 
-			datetime.Method("Week", description: Strings.FormatInvariant(Resources.DB2FunctionDescription, "Week"))
+			datetime.Method("Week", null, Strings.FormatInvariant(Resources.DB2FunctionDescription, "Week"))
 			        .UnaryOverloads(DataValueType.Int, timeAndDateBase);
 
-			datetime.Method("Year", description: Strings.FormatInvariant(Resources.DB2FunctionDescription, "Year"))
+			datetime.Method("Year", null, Strings.FormatInvariant(Resources.DB2FunctionDescription, "Year"))
 			        .UnaryOverloads(DataValueType.Int, timeAndDateBase);
 
 			// abbreviations from EltenoQL:
            
-			datetime.Method("DayOfMonth", description: Strings.FormatInvariant(Resources.DB2FunctionDescription, "Day"))
+			datetime.Method("DayOfMonth", null, Strings.FormatInvariant(Resources.DB2FunctionDescription, "Day"))
 			        .UnaryOverloads(DataValueType.Int, timeAndDateBase);
 
 			// The description refers to the DB2 function Midnight_seconds.
-			datetime.Method("SecondOfDay", description: Strings.FormatInvariant(Resources.DB2FunctionDescription, "Midnight_seconds"))
+			datetime.Method("SecondOfDay", null, Strings.FormatInvariant(Resources.DB2FunctionDescription, "Midnight_seconds"))
 			        .UnaryOverloads(DataValueType.Int, timeBase);
 
-			datetime.Method("WeekOfMonth", description: string.Empty).UnaryOverloads(DataValueType.Int, dateTypes);
+			datetime.Method("WeekOfMonth", null, string.Empty).UnaryOverloads(DataValueType.Int, dateTypes);
 
-			datetime.Method("WeekOfYear", description: Strings.FormatInvariant(Resources.DB2FunctionDescription, "Week"))
+			datetime.Method("WeekOfYear", null, Strings.FormatInvariant(Resources.DB2FunctionDescription, "Week"))
 			        .UnaryOverloads(DataValueType.Int, timeAndDateBase);
 			#endregion
 
@@ -363,22 +363,22 @@ namespace Elteno.Dxp.Data.Adapters.DB2
 
 			var strings = registrar.Section(DataAdapterMethodSections.TextFunctions, (DataAdapterMethodCategory)1);
 
-			strings.Method("Ascii", description: Strings.FormatInvariant(Resources.DB2FunctionDescription, "Ascii"))
+			strings.Method("Ascii", null, Strings.FormatInvariant(Resources.DB2FunctionDescription, "Ascii"))
 			       .UnaryOverload(DataValueType.Int, DataValueType.String);
 
 			// Any non-binary type may appear on either side, and the result is always String.
-			strings.Method("Concat", description: Strings.FormatInvariant(Resources.DB2FunctionDescription, "Concat"))
+			strings.Method("Concat", null, Strings.FormatInvariant(Resources.DB2FunctionDescription, "Concat"))
 			       .BinaryOverloads(DataValueType.String, types1, types1);
 
-			strings.Method("Initcap", description: Strings.FormatInvariant(Resources.DB2FunctionDescription, "Initcap"))
+			strings.Method("Initcap", null, Strings.FormatInvariant(Resources.DB2FunctionDescription, "Initcap"))
 			       .UnaryFunctions(DataValueType.String);
 
-			strings.Method("Insert", description: Strings.FormatInvariant(Resources.DB2FunctionDescription, "Insert"))
+			strings.Method("Insert", null, Strings.FormatInvariant(Resources.DB2FunctionDescription, "Insert"))
 			       .Overload(DataValueType.String,
 			                  DataValueType.String, DataValueType.Int, DataValueType.Int, DataValueType.String);
 
 			// The two-, three- and four-argument forms all return Long.
-			strings.Method("Instr", description: Strings.FormatInvariant(Resources.DB2FunctionDescription, "Instr"))
+			strings.Method("Instr", null, Strings.FormatInvariant(Resources.DB2FunctionDescription, "Instr"))
 			       .Overload(DataValueType.Long,
 			                  DataValueType.String, DataValueType.String, DataValueType.Int, DataValueType.Int)
 			       .Overload(DataValueType.Long,
@@ -386,7 +386,7 @@ namespace Elteno.Dxp.Data.Adapters.DB2
 			       .Overload(DataValueType.Long,
 			                 DataValueType.String, DataValueType.String);
 
-            strings.Method("LCase", description: Strings.FormatInvariant(Resources.DB2FunctionDescription, "LCase"))
+            strings.Method("LCase", null, Strings.FormatInvariant(Resources.DB2FunctionDescription, "LCase"))
                    .UnaryFunction(DataValueType.String);
 
 			// This method is registered with "Left" as its second argument, where most methods
@@ -394,20 +394,20 @@ namespace Elteno.Dxp.Data.Adapters.DB2
 			strings.Method("LeftStr", "Left", Strings.FormatInvariant(Resources.DB2FunctionDescription, "Left"))
 			       .Overload(DataValueType.String, DataValueType.String, DataValueType.Int);
 
-			strings.Method("Length", description: Strings.FormatInvariant(Resources.DB2FunctionDescription, "Length"))
+			strings.Method("Length", null, Strings.FormatInvariant(Resources.DB2FunctionDescription, "Length"))
 			       .UnaryOverload(DataValueType.Int, DataValueType.String);
 
 			// Locate returns Long, while PosStr below returns Int.
-			strings.Method("Locate", description: Strings.FormatInvariant(Resources.DB2FunctionDescription, "Locate"))
+			strings.Method("Locate", null, Strings.FormatInvariant(Resources.DB2FunctionDescription, "Locate"))
 			       .Overload(DataValueType.Long,
 			                  DataValueType.String, DataValueType.String, DataValueType.Int)
 			       .Overload(DataValueType.Long,
 			                 DataValueType.String, DataValueType.String);
 
-			strings.Method("Lower", description: Strings.FormatInvariant(Resources.DB2FunctionDescription, "Lower"))
+			strings.Method("Lower", null, Strings.FormatInvariant(Resources.DB2FunctionDescription, "Lower"))
 			       .UnaryFunction(DataValueType.String);
 
-			strings.Method("LPad", description: Strings.FormatInvariant(Resources.DB2FunctionDescription, "LPad"))
+			strings.Method("LPad", null, Strings.FormatInvariant(Resources.DB2FunctionDescription, "LPad"))
 			       .Overload(DataValueType.String,
 			                  DataValueType.String, DataValueType.Int, DataValueType.String)
 			       .Overload(DataValueType.String,
@@ -415,17 +415,17 @@ namespace Elteno.Dxp.Data.Adapters.DB2
 
 			// The one-argument form trims only the string. The two-argument form takes a second
 			// String.
-			strings.Method("LTrim", description: Strings.FormatInvariant(Resources.DB2FunctionDescription, "LTrim"))
+			strings.Method("LTrim", null, Strings.FormatInvariant(Resources.DB2FunctionDescription, "LTrim"))
 			       .UnaryFunction(DataValueType.String)
 			       .BinaryFunction(DataValueType.String);
 
-			strings.Method("PosStr", description: Strings.FormatInvariant(Resources.DB2FunctionDescription, "PosStr"))
+			strings.Method("PosStr", null, Strings.FormatInvariant(Resources.DB2FunctionDescription, "PosStr"))
 			       .BinaryOverload(DataValueType.Int, DataValueType.String, DataValueType.String);
 
-			strings.Method("Repeat", description: Strings.FormatInvariant(Resources.DB2FunctionDescription, "Repeat"))
+			strings.Method("Repeat", null, Strings.FormatInvariant(Resources.DB2FunctionDescription, "Repeat"))
 			       .BinaryOverload(DataValueType.String, DataValueType.String, DataValueType.Int);
 
-            strings.Method("Replace", description: Strings.FormatInvariant(Resources.DB2FunctionDescription, "Replace"))
+            strings.Method("Replace", null, Strings.FormatInvariant(Resources.DB2FunctionDescription, "Replace"))
                    .Overload(DataValueType.String,
                              DataValueType.String, DataValueType.String, DataValueType.String);
 
@@ -433,36 +433,36 @@ namespace Elteno.Dxp.Data.Adapters.DB2
 			strings.Method("RightStr", "Right", Strings.FormatInvariant(Resources.DB2FunctionDescription, "Right"))
 			       .BinaryOverload(DataValueType.String, DataValueType.String, DataValueType.Int);
 
-			strings.Method("RPad", description: Strings.FormatInvariant(Resources.DB2FunctionDescription, "RPad"))
+			strings.Method("RPad", null, Strings.FormatInvariant(Resources.DB2FunctionDescription, "RPad"))
 			       .Overload(DataValueType.String,
 			                  DataValueType.String, DataValueType.Int, DataValueType.String)
                    .Overload(DataValueType.String,
 			                 DataValueType.String, DataValueType.Int);
 
-		    strings.Method("RTrim", description: Strings.FormatInvariant(Resources.DB2FunctionDescription, "RTrim"))
+		    strings.Method("RTrim", null, Strings.FormatInvariant(Resources.DB2FunctionDescription, "RTrim"))
 		           .UnaryFunction(DataValueType.String)
 		           .BinaryFunction(DataValueType.String);
             
-			strings.Method("Soundex", description: Strings.FormatInvariant(Resources.DB2FunctionDescription, "Soundex"))
+			strings.Method("Soundex", null, Strings.FormatInvariant(Resources.DB2FunctionDescription, "Soundex"))
 		           .UnaryFunction(DataValueType.String);
 
-			strings.Method("Space", description: Strings.FormatInvariant(Resources.DB2FunctionDescription, "Space"))
+			strings.Method("Space", null, Strings.FormatInvariant(Resources.DB2FunctionDescription, "Space"))
 			       .UnaryOverload(DataValueType.String, DataValueType.Int);
 
 			// The two-argument form takes a start position. The three-argument form adds a length.
-			strings.Method("Substr", description: Strings.FormatInvariant(Resources.DB2FunctionDescription, "Substr"))
+			strings.Method("Substr", null, Strings.FormatInvariant(Resources.DB2FunctionDescription, "Substr"))
 			       .Overload(DataValueType.String,
 			                  DataValueType.String, DataValueType.Int)
 			       .Overload(DataValueType.String,
 			                 DataValueType.String, DataValueType.Int, DataValueType.Int);
 
-			strings.Method("Trim", description: Strings.FormatInvariant(Resources.DB2FunctionDescription, "Trim"))
+			strings.Method("Trim", null, Strings.FormatInvariant(Resources.DB2FunctionDescription, "Trim"))
 			       .UnaryFunction(DataValueType.String);
 
-			strings.Method("UCase", description: Strings.FormatInvariant(Resources.DB2FunctionDescription, "UCase"))
+			strings.Method("UCase", null, Strings.FormatInvariant(Resources.DB2FunctionDescription, "UCase"))
 			       .UnaryFunction(DataValueType.String);
 
-			strings.Method("Upper", description: Strings.FormatInvariant(Resources.DB2FunctionDescription, "Upper"))
+			strings.Method("Upper", null, Strings.FormatInvariant(Resources.DB2FunctionDescription, "Upper"))
 			       .UnaryFunction(DataValueType.String);
 			#endregion
 

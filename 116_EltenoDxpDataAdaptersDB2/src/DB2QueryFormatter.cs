@@ -47,7 +47,7 @@ namespace Elteno.Dxp.Data.Adapters.DB2
 			private readonly Dictionary<string, Tuple<string, string>> mapping;
 
 			public DB2QueryFormatterVisitor(DataSchema schema, SqlParameterCollection parameters, Dictionary<string, Tuple<string, string>> mapping)
-				: base(SqlQueryFormatter.IdentifierEscapeCharacterType.DoubleQuote, SqlQueryFormatter.StringLiteralEscapeCharacterType.SingleQuote, SqlQueryFormatter.Formatting.Unformatted, SqlQueryFormatter.PreparedStatementMode.SqlParameters, schema, parameters)
+				: base(SqlQueryFormatter.IdentifierEscapeCharacterType.DoubleQuote, SqlQueryFormatter.StringLiteralEscapeCharacterType.SingleQuote, SqlQueryFormatter.Formatting.None, SqlQueryFormatter.PreparedStatementMode.PositionalWithQuestionMark, schema, parameters)
 			{
 				this.mapping = mapping;
 			}

@@ -195,7 +195,7 @@ namespace Elteno.Dxp.Forms.Data.Adapters.Essbase
                                                                                                 
                                                                                                     EssbaseClientManager.
                                                                                                         ConnectionDefinitionTimeout,
-                                                                                                ref discoveredCubes);
+                                                                                                out discoveredCubes);
                                             if (error != null)
                                             {
                                                 throw new DataAdapterMethodException(error);
@@ -653,7 +653,7 @@ namespace Elteno.Dxp.Forms.Data.Adapters.Essbase
                         DataAdapterMethodError error = EssbaseAdapterConnection.CheckOutline(server,
                                 model.CredentialSettings, applicationName, databaseName, useAliasTables,
                                                                                             useAliasTables ? aliasTable : string.Empty, operationTimeoutInMs,
-                                ref hasAccountDimension, ref allDimensions);
+                                out hasAccountDimension, out allDimensions);
                         if (error != null)
                         {
                             // The error is rethrown as IOException so that errorAction shows its

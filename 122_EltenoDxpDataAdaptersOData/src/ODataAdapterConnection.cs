@@ -22,6 +22,7 @@ using Elteno.Dxp.Data.Access.Adapters;
 using Elteno.Dxp.Data.Access.Query;
 using Elteno.Dxp.Data.Access.Query.Visitors;
 using Elteno.Dxp.Data.Formats.Sbdf;
+using Elteno.Dxp.Data.Formats.Stdf;
 using NetworkCredential = System.Net.NetworkCredential;
 
 namespace Elteno.Dxp.Data.Adapters.OData

@@ -58,7 +58,7 @@ namespace Elteno.Dxp.Data.Adapters.OData
         /// </summary>
         protected override DriverAvailability DriverAvailabilityCore
         {
-            get { return DriverAvailability.Delivered; }
+            get { return DriverAvailability.Installed; }
         }
 
         /// <summary>

@@ -41,7 +41,7 @@ namespace Elteno.Dxp.Data.Adapters.OData
         protected override DataRelationJoinType[] GetSupportedJoinTypesCore()
         {
             // Currently only support the left join
-            return new DataRelationJoinType[] { DataRelationJoinType.Left };
+            return new DataRelationJoinType[] { DataRelationJoinType.LeftOuter };
         }
 
         protected override bool? HasCustomQueryTrackerCore()

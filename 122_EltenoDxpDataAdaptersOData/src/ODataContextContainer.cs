@@ -6,6 +6,7 @@ using System.Xml;
 using Elteno.Dxp.Data.Access;
 using Elteno.Dxp.Data.Access.Adapters;
 using Elteno.Dxp.Data.Formats.Sbdf;
+using Elteno.Dxp.Data.Formats.Stdf;
 
 namespace Elteno.Dxp.Data.Adapters.OData
 {
@@ -119,7 +120,7 @@ namespace Elteno.Dxp.Data.Adapters.OData
         /// <returns>The <see cref="SbdfTableWriter"/>.</returns>
         public SbdfTableWriter CreateSbdfTableWriter(QueryResultWriter resultWriter)
         {
-            SbdfTableMetadataBuilder builder = new SbdfTableMetadataBuilder();
+            StdfTableMetadataBuilder builder = new StdfTableMetadataBuilder();
             // Metadata must be complete before the writer is acquired, since the column layout is
             // fixed by builder.Build().
             this.FirstContext.AddColumnToSbdfTableMetadata(builder);

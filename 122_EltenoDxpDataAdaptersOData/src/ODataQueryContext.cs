@@ -7,6 +7,7 @@ using Newtonsoft.Json.Linq;
 using Elteno.Dxp.Data.Access;
 using Elteno.Dxp.Data.Access.Query;
 using Elteno.Dxp.Data.Formats.Sbdf;
+using Elteno.Dxp.Data.Formats.Stdf;
 
 namespace Elteno.Dxp.Data.Adapters.OData
 {
@@ -95,7 +96,7 @@ namespace Elteno.Dxp.Data.Adapters.OData
         /// <summary>
         /// Gets or sets the table type, 0 resource, 1 navigation and 2 function.
         /// </summary>
-        public int TableType
+        public ODataTableType TableType
         {
             get; set;
         }
@@ -197,12 +198,12 @@ namespace Elteno.Dxp.Data.Adapters.OData
         }
 
         /// <summary>
-        /// Add this query's columns to SbdfTableMetadataBuilder. The SbdfTableMetadataBuilder later
+        /// Add this query's columns to StdfTableMetadataBuilder. The StdfTableMetadataBuilder later
         /// on will be used to generate the metadata of SBDF. Hence we also need to keep a mapping of
         /// SbdfTableWriter-like index to the order of the column as in ODataDataReader.
         /// </summary>
         /// <param name="metadataBuilder">The metadata builder.</param>
-        public void AddColumnToSbdfTableMetadata(SbdfTableMetadataBuilder metadataBuilder)
+        public void AddColumnToSbdfTableMetadata(StdfTableMetadataBuilder metadataBuilder)
         {
             foreach (var queryColumn in this.SelectColumns)
             {
@@ -212,7 +213,7 @@ namespace Elteno.Dxp.Data.Adapters.OData
                 DataValueType valueType = clnQuery.ExpectedType;
                 // The alias, if present, names the output column, but lookups in the reply still
                 // use the service column name.
-                SbdfColumnMetadata columnMata = new SbdfColumnMetadata(string.IsNullOrWhiteSpace(queryColumn.Alias) ? clnQuery.ColumnName : queryColumn.Alias, DataValueTypeConverter.ToSbdfValueType(valueType));
+                StdfColumnMetadata columnMata = new StdfColumnMetadata(string.IsNullOrWhiteSpace(queryColumn.Alias) ? clnQuery.ColumnName : queryColumn.Alias, DataValueTypeConverter.ToSbdfValueType(valueType));
                 metadataBuilder.AddColumn(columnMata);
                 // Each column's index is its position in ColumnRuntimeTypes, e.g. two select
                 // columns and one marking column give indexes 0, 1 and 2.
@@ -223,7 +224,7 @@ namespace Elteno.Dxp.Data.Adapters.OData
             foreach (var markColumn in this.MarkingColumns)
             {
                 // Marking columns are always Bool and named by their alias.
-                SbdfColumnMetadata columnMata = new SbdfColumnMetadata(markColumn.Alias, DataValueTypeConverter.ToSbdfValueType(DataValueType.Bool));
+                StdfColumnMetadata columnMata = new StdfColumnMetadata(markColumn.Alias, DataValueTypeConverter.ToSbdfValueType(DataValueType.Bool));
                 metadataBuilder.AddColumn(columnMata);
                 this.ColumnIndexMapping.Add(markColumn.Alias, this.ColumnRuntimeTypes.Count);
                 this.ColumnRuntimeTypes.Add(new Tuple<string, DataValueType>(markColumn.Alias, DataValueType.Bool));
@@ -251,7 +252,7 @@ namespace Elteno.Dxp.Data.Adapters.OData
                 // SBDF fuction file will only count the type to determine number of columns
                 for (int columnIndex = 0; columnIndex < this.ColumnRuntimeTypes.Count; columnIndex++)
                 {
-                    writer.AddValue(SbdfValueType.Int.InvalidValue);
+                    writer.AddValue(StdfValueType.Int.InvalidValue);
                 }
             };
 
@@ -408,7 +409,7 @@ namespace Elteno.Dxp.Data.Adapters.OData
                 else
                 {
                     // add invalid value, when there are no value in xml.
-                    checkResult += () => { writer.AddValue(SbdfValueType.Int.InvalidValue); };
+                    checkResult += () => { writer.AddValue(StdfValueType.Int.InvalidValue); };
                 }
 
                 columnIndex++;
@@ -538,7 +539,7 @@ namespace Elteno.Dxp.Data.Adapters.OData
                     }
                     else
                     {
-                        checkResult += () => { writer.AddValue(SbdfValueType.Int.InvalidValue); };
+                        checkResult += () => { writer.AddValue(StdfValueType.Int.InvalidValue); };
                     }
 
                     columnIndex++;
@@ -585,7 +586,7 @@ namespace Elteno.Dxp.Data.Adapters.OData
             {
                 for (int i = 0; i < columnCount; i++)
                 {
-                    writer.AddValue(SbdfValueType.Int.InvalidValue);
+                    writer.AddValue(StdfValueType.Int.InvalidValue);
                 }
             };
         }

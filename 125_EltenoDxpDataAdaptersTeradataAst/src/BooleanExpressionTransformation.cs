@@ -2,6 +2,7 @@ namespace Elteno.Dxp.Data.Adapters.TeradataAster
 {
 	using System.Collections.Generic;
 
+	using Elteno.Dxp.Data.Access;
 	using Elteno.Dxp.Data.Access.Query;
 	using Elteno.Dxp.Data.Access.Query.Visitors;
 

@@ -6,6 +6,7 @@ using Elteno.Dxp.Data.Access.Query.Visitors;
 using Elteno.Dxp.Data.Adapters.Internals.Common;
 using Elteno.Dxp.Data.Adapters.TeradataAster.Properties;
 using Elteno.Dxp.Data.Formats.Sbdf;
+using Elteno.Dxp.Data.Formats.Stdf;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -24,6 +25,10 @@ using System.Threading;
 
 namespace Elteno.Dxp.Data.Adapters.TeradataAster
 {
+	using DataRow = System.Data.DataRow;
+	using DataTable = System.Data.DataTable;
+	using DataColumn = System.Data.DataColumn;
+
 	internal sealed class TeradataAsterAdapterConnection : DatabaseAdapterConnection
 	{
 		/// <summary>
@@ -795,7 +800,7 @@ namespace Elteno.Dxp.Data.Adapters.TeradataAster
 			// Any transformation this step cannot apply makes the whole query fail as a
 			// transformation error. Later steps depend on the order they run in, for example type
 			// annotation comes before the boolean and external-type steps.
-			var result = AdapterSpecificTransformations.TryTransform(query, AdapterSpecificTransformations.Types.DropFirstLastAlias, out transformedQuery);
+			var result = AdapterSpecificTransformations.TryTransform(query, AdapterSpecificTransformations.Types.DropFirstLast, out transformedQuery);
 			if (result != AdapterSpecificTransformations.Types.None)
 			{
 				Logger.Error(string.Format(CultureInfo.InvariantCulture, "Unable to apply the {0} transformation to the supplied query.", result.ToString()));
@@ -1382,7 +1387,7 @@ namespace Elteno.Dxp.Data.Adapters.TeradataAster
 			return null;
 		}
 
-		private DataAdapterMethodError QueryExecution(SqlQuery query, string queryString, Dictionary<string, SqlConstantValue> parameters, List<Type> columnRuntimeTypes, SbdfTableMetadata tableMetadata, QueryResultWriter resultWriter, NativeQueryExecutionDiagnostics executionDiagnostics, CancellationToken cancellationToken)
+		private DataAdapterMethodError QueryExecution(SqlQuery query, string queryString, Dictionary<string, SqlConstantValue> parameters, List<Type> columnRuntimeTypes, StdfTableMetadata tableMetadata, QueryResultWriter resultWriter, NativeQueryExecutionDiagnostics executionDiagnostics, CancellationToken cancellationToken)
 		{
 			var stopWatch = Stopwatch.StartNew();
 			var currentCulture = Thread.CurrentThread.CurrentCulture;
@@ -1442,7 +1447,7 @@ namespace Elteno.Dxp.Data.Adapters.TeradataAster
 										// the Int invalid value. The writer is given one value per
 										// column in column order, so skipping a null would shift
 										// all later values of the row.
-										tableWriter.AddValue(SbdfValueType.Int.InvalidValue);
+										tableWriter.AddValue(StdfValueType.Int.InvalidValue);
 									}
 									else
 									{

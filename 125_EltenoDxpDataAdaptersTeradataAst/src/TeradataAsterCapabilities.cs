@@ -137,7 +137,7 @@ namespace Elteno.Dxp.Data.Adapters.TeradataAster
                 .UnaryOverloads(DataValueType.Double, DataValueType.Int, DataValueType.Long, DataValueType.Float, DataValueType.Double);
 
             //Math functions
-            var mathSection = registrar.Section(DataAdapterMethodSections.MathFunctions, DataAdapterMethodCategory.Generic);
+            var mathSection = registrar.Section(DataAdapterMethodSections.MathFunctions, DataAdapterMethodCategory.Column);
             mathSection.Method("Abs", null, FormatInvariant(Resources.AsterFunctionDescription, "Abs"))
                 .UnaryFunctions(DataValueType.NumericTypes);
             mathSection.Method("Cbrt", null, FormatInvariant(Resources.AsterFunctionDescription, "Cbrt"))
@@ -193,14 +193,14 @@ namespace Elteno.Dxp.Data.Adapters.TeradataAster
                 .UnaryOverloads(DataValueType.Double, DataValueType.NumericTypes);
 
             //Conversion functions
-            var transformSection = registrar.Section(DataAdapterMethodSections.ConversionFunctions, DataAdapterMethodCategory.Generic);
+            var transformSection = registrar.Section(DataAdapterMethodSections.ConversionFunctions, DataAdapterMethodCategory.Column);
             // SN is registered for every pair of types; its wording comes from its own resource
             // text, not the shared function template.
             transformSection.Method("SN", null, Resources.AsterSNFunctionDescription)
                 .BinaryFunctions(DataValueType.AllTypes);
 
             //Date and time functions
-            var dateSection = registrar.Section(DataAdapterMethodSections.DateAndTimeFunctions, DataAdapterMethodCategory.Generic);
+            var dateSection = registrar.Section(DataAdapterMethodSections.DateAndTimeFunctions, DataAdapterMethodCategory.Column);
             // Each date part returns Int and accepts any of the time types; all share one
             // description resource.
             dateSection.Method("Millennium", null, Resources.AsterTimeFunctionDescription)
@@ -241,7 +241,7 @@ namespace Elteno.Dxp.Data.Adapters.TeradataAster
                 .BinaryOverload(DataValueType.DateTime, DataValueType.String, DataValueType.DateTime);
 
             //Text functions
-            var stringSection = registrar.Section(DataAdapterMethodSections.TextFunctions, DataAdapterMethodCategory.Generic);
+            var stringSection = registrar.Section(DataAdapterMethodSections.TextFunctions, DataAdapterMethodCategory.Column);
             stringSection.Method("Bit_Length", null, FormatInvariant(Resources.AsterFunctionDescription, "Bit_Length"))
                 .UnaryOverload(DataValueType.Int, DataValueType.String);
             stringSection.Method("Char_Length", null, FormatInvariant(Resources.AsterFunctionDescription, "Char_Length"))
@@ -295,7 +295,7 @@ namespace Elteno.Dxp.Data.Adapters.TeradataAster
                 .Overload(DataValueType.String, DataValueType.String, DataValueType.String, DataValueType.String);
 
             //Operators
-            var operatorSection = registrar.Section(DataAdapterMethodSections.Operators, DataAdapterMethodCategory.Generic);
+            var operatorSection = registrar.Section(DataAdapterMethodSections.Operators, DataAdapterMethodCategory.Column);
             // The standard arithmetic operators are added for every numeric type before % is
             // registered separately below.
             operatorSection.ArithmeticOperators(DataValueType.NumericTypes, Resources.AsterOperatorDescription);

@@ -40,7 +40,7 @@ namespace Elteno.Dxp.Data.Adapters.TeradataAster
 		{
 			// QuestionMark mode makes the visitor emit "?" for values and record them in
 			// PreparedStatementValues, in the order they appear.
-			var visitor = new TeradataAsterQueryFormatterVisitor(schema, mapping, query.Parameters, TM.QuestionMark);
+			var visitor = new TeradataAsterQueryFormatterVisitor(schema, mapping, query.Parameters, TM.PositionalWithQuestionMark);
 
 			string sqlPreparedStatement = visitor.FormatQuery(query);
 
@@ -65,7 +65,7 @@ namespace Elteno.Dxp.Data.Adapters.TeradataAster
 		{
 			// No schema, mapping or parameters are given, so only value formatting is usable on
 			// this instance; visiting a table name would need a schema.
-			var visitor = new TeradataAsterQueryFormatterVisitor(null, null, null, TM.QuestionMark);
+			var visitor = new TeradataAsterQueryFormatterVisitor(null, null, null, TM.PositionalWithQuestionMark);
 			return visitor.FormatValue(value);
 		}
 
@@ -74,7 +74,7 @@ namespace Elteno.Dxp.Data.Adapters.TeradataAster
 			private readonly Dictionary<string, Tuple<string, string>> mapping;
 
 			public TeradataAsterQueryFormatterVisitor(DataSchema schema, Dictionary<string, Tuple<string, string>> mapping, SqlParameterCollection parameters, TM mode)
-				: base(SqlQueryFormatter.IdentifierEscapeCharacterType.QuotationMark, SqlQueryFormatter.StringLiteralEscapeCharacterType.Apostrophe, SqlQueryFormatter.Formatting.SingleLine, mode, schema, parameters)
+				: base(SqlQueryFormatter.IdentifierEscapeCharacterType.DoubleQuote, SqlQueryFormatter.StringLiteralEscapeCharacterType.SingleQuote, SqlQueryFormatter.Formatting.None, mode, schema, parameters)
 			{
 				this.mapping = mapping;
 			}

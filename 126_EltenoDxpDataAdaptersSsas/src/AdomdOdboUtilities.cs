@@ -1,5 +1,6 @@
 namespace Elteno.Dxp.Data.Adapters.Ssas
 {
+    using AdoDbDataTypeEnum = Microsoft.Interop.ADO.DataTypeEnum;
     using System;
     using System.Collections;
     using System.Collections.Generic;
@@ -68,7 +69,7 @@ namespace Elteno.Dxp.Data.Adapters.Ssas
             // An explicit origin wins; otherwise HIERARCHY_ORIGIN is read, and a missing value
             // counts as an attribute hierarchy.
             hierarchy.HierarchyType = hierarchyType ?? extendedProperties.GetEnumValue("HIERARCHY_ORIGIN", AdomdHierarchyOrigin.AttributeHierarchy);
-            if (hierarchy.HierarchyType == AdomdHierarchyOrigin.UserDefinedParentChildHierarchy)
+            if (hierarchy.HierarchyType == AdomdHierarchyOrigin.ParentChildHierarchy)
             {
                 if (logger.IsWarnEnabled)
                 {

@@ -8,6 +8,7 @@ using Microsoft.AnalysisServices.AdomdClient;
 using Elteno.Dxp.Data.Adapters.Internals;
 using Elteno.Dxp.Data.Adapters.Mdolap;
 using Elteno.Dxp.Data.Adapters.Ssas.Properties;
+using Elteno.Dxp.Data.Access;
 using Elteno.Dxp.Data.Access.Adapters;
 using Elteno.Dxp.Data.Access.Adapters.Hierarchy;
 using Elteno.Dxp.Xml;

@@ -24,6 +24,8 @@ using Elteno.Dxp.Data.Adapters.Ssas.Properties;
 
 namespace Elteno.Dxp.Data.Adapters.Ssas
 {
+    using DataTable = System.Data.DataTable;
+    using DataRow = System.Data.DataRow;
     using System.Collections.Generic;
 
     /// <summary>

@@ -48,13 +48,13 @@ namespace Elteno.Dxp.Data.Adapters.Ssas
             }
         }
 
-        protected override DataAdapterFactoryKind AdapterFactoryKindCore => DataAdapterFactoryKind.OLAPDataAdapter;
+        protected override DataAdapterFactoryKind AdapterFactoryKindCore => DataAdapterFactoryKind.Cube;
 
         protected override DriverAvailability DriverAvailabilityCore
         {
             get
             {
-                return SsasAdapter.IsAvailable ? DriverAvailability.Healthy : DriverAvailability.Unusable;
+                return SsasAdapter.IsAvailable ? DriverAvailability.Installed : DriverAvailability.Unavailable;
             }
         }
 

@@ -73,9 +73,9 @@ namespace Elteno.Dxp.Data.Adapters.Ssas
 
             // Default is registered with identity overloads for each type: an input of type T
             // yields an output of type T.
-            var aggregationSection = r.Section(Mdolap.Properties.Resources.Section_AggregationMethods, DataAdapterMethodCategory.Operator);
+            var aggregationSection = r.Section(Mdolap.Properties.Resources.Section_AggregationMethods, DataAdapterMethodCategory.Aggregation);
             aggregationSection
-                .Method("Default", description: Mdolap.Properties.Resources.SectionMethod_Default_Description)
+                .Method("Default", displayName: null, description: Mdolap.Properties.Resources.SectionMethod_Default_Description)
                 .Overload(DataValueType.Int, DataValueType.Int)
                 .Overload(DataValueType.Double, DataValueType.Double)
                 .Overload(DataValueType.Decimal, DataValueType.Decimal)
@@ -92,12 +92,12 @@ namespace Elteno.Dxp.Data.Adapters.Ssas
                 .Method("UniqueConcatenate")
                 .UnaryFunctions(DataValueType.String);
 
-            var operatorSection = r.Section(DataAdapterMethodSections.Operators, DataAdapterMethodCategory.Function);
+            var operatorSection = r.Section(DataAdapterMethodSections.Operators, DataAdapterMethodCategory.Column);
             operatorSection.ArithmeticOperators(DataValueType.NumericTypes);
             operatorSection.Method("+").BinaryFunctions(DataValueType.String);
 
             // Text Functions
-            var textFunctionsSection = r.Section(DataAdapterMethodSections.TextFunctions, DataAdapterMethodCategory.Function);
+            var textFunctionsSection = r.Section(DataAdapterMethodSections.TextFunctions, DataAdapterMethodCategory.Column);
             // KeyOf matches SupportsKeyOfMethod being true in the SQL query capabilities.
             textFunctionsSection.Method("KeyOf").UnaryFunction(DataValueType.String);
 

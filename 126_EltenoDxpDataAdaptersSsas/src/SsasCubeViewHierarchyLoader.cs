@@ -254,7 +254,7 @@ namespace Elteno.Dxp.Data.Adapters.Ssas
                     Value = hierarchySchema.Name,
                     Text = hierarchySchema.DisplayName,
                     IsSelectable = true,
-                    IconId = Icon.Hiearchy,
+                    IconId = Icon.Hierarchy,
                     NodeType = NodeType.Hierarchy.ToString(),
                     IsHierarchy = true,
                     IsFilterable = true
@@ -269,7 +269,7 @@ namespace Elteno.Dxp.Data.Adapters.Ssas
                             Value = col.Name,
                             Text = col.Caption,
                             IsSelectable = false,
-                            IconId = Icon.Hiearchy + 1 + Math.Min(level, 6),
+                            IconId = Icon.Hierarchy + 1 + Math.Min(level, 6),
                             NodeType = NodeType.Hierarchy.ToString(),
                             HierarchyLevel = level
                         };
@@ -325,7 +325,7 @@ namespace Elteno.Dxp.Data.Adapters.Ssas
                         Value = col.Name,
                         Text = col.DisplayName,
                         IsSelectable = true,
-                        IconId = Icon.FactColumn,
+                        IconId = Icon.Fact,
                         NodeType = NodeType.Fact.ToString()
                     };
                     node.Children.Add(newChild);
@@ -343,7 +343,7 @@ namespace Elteno.Dxp.Data.Adapters.Ssas
                         Value = col.Name,
                         Text = col.Caption,
                         IsSelectable = true,
-                        IconId = Icon.SetHiearchy,
+                        IconId = Icon.NamedSet,
                         NodeType = NodeType.NamedSet.ToString()
                     };
                     // A named set with no display folder goes into a "Sets" folder under its
@@ -365,7 +365,7 @@ namespace Elteno.Dxp.Data.Adapters.Ssas
                         Value = col.Name,
                         Text = col.Caption,
                         IsSelectable = true,
-                        IconId = Icon.FilterHiearchy,
+                        IconId = Icon.Level,
                         IsFilterable = true,
                         NodeType = NodeType.Level.ToString()
                     };
@@ -375,7 +375,7 @@ namespace Elteno.Dxp.Data.Adapters.Ssas
                 else
                 {
                     IList<MutableHierarchyNode> list = root.Children;
-                    list.Add(new MutableHierarchyNode { Value = col.Name, Text = col.Caption, IsSelectable = true, IconId = Icon.OtherFields, NodeType = NodeType.Unknown.ToString() });
+                    list.Add(new MutableHierarchyNode { Value = col.Name, Text = col.Caption, IsSelectable = true, IconId = Icon.Unknown, NodeType = NodeType.Unknown.ToString() });
                 }
             }
 

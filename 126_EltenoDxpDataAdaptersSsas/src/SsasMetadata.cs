@@ -18,6 +18,10 @@ using Elteno.Dxp.Data.Adapters.Ssas.Properties;
 
 namespace Elteno.Dxp.Data.Adapters.Ssas
 {
+	using Hierarchy = Microsoft.AnalysisServices.AdomdClient.Hierarchy;
+	using PropertyCollection = Microsoft.AnalysisServices.AdomdClient.PropertyCollection;
+	using DataTable = System.Data.DataTable;
+	using DataRow = System.Data.DataRow;
 	internal sealed class SsasMetadata : MdolapMetadata
 	{
 		// Cannot construct a valid MetadataLoader without certain information; do not construct the default constructor.
@@ -171,7 +175,7 @@ namespace Elteno.Dxp.Data.Adapters.Ssas
 				Property expressionProperty = measure.Properties.Find("EXPRESSION");
 				// A measure with a non-blank EXPRESSION is treated as calculated; a missing, null
 				// or whitespace expression makes it a stored measure.
-				var measureType = string.IsNullOrWhiteSpace(expressionProperty == null || expressionProperty.Value == null ? null : expressionProperty.Value.ToString()) ? MeasureType.StoredMeasure : MeasureType.CalculatedMeasure;
+				var measureType = string.IsNullOrWhiteSpace(expressionProperty == null || expressionProperty.Value == null ? null : expressionProperty.Value.ToString()) ? MeasureType.Regular : MeasureType.CalculatedMeasure;
 
 				Property measureIsVisibleProperty = measure.Properties.Find("MEASURE_IS_VISIBLE");
 				bool isVisible;
@@ -305,7 +309,7 @@ namespace Elteno.Dxp.Data.Adapters.Ssas
 			levelExtendedProperties.AddRange(clonedPropertyCollection);
 
 			// Exclude the ALL level.
-			if (levelMetadata.ExtendedProperties.GetEnumValue<MdolapLevelType>("LEVEL_TYPE", MdolapLevelType.Unknown) == MdolapLevelType.OtherMember)
+			if (levelMetadata.ExtendedProperties.GetEnumValue<MdolapLevelType>("LEVEL_TYPE", MdolapLevelType.Regular) == MdolapLevelType.All)
 			{
 				return null;
 			}

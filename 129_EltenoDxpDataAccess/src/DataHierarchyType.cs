@@ -22,6 +22,10 @@ namespace Elteno.Dxp.Data.Access {
 		/// <summary>
 		/// Hierarchy is a parent-child hierarchy (<see cref="DataHierarchyType.ParentChild"/>).
 		/// </summary>
-		ParentChild
+		ParentChild,
+		/// <summary>
+		/// Hierarchy whose members make the rows of a cube table (<see cref="DataHierarchyType.RowHierarchy"/>).
+		/// </summary>
+		RowHierarchy
 	}
 }

@@ -27,6 +27,14 @@ namespace Elteno.Dxp.Data.Access {
 		/// <summary>
 		/// Relation is a full outer join.
 		/// </summary>
-		FullOuter
+		FullOuter,
+		/// <summary>
+		/// Relation joins each row of the left table to many rows of the right table (a parent list to a list nested in its items).
+		/// </summary>
+		OneToMany,
+		/// <summary>
+		/// Relation appends the rows of the right table to the rows of the left table.
+		/// </summary>
+		Union
 	}
 }

@@ -37,6 +37,26 @@ namespace Elteno.Dxp.Data.Access {
 		/// <summary>A single value searched for in a column.</summary>
 		InSearchColumn,
 		/// <summary>Several values may be picked, but none is required.</summary>
-		MultipleValuesAllowedButNotRequired
+		MultipleValuesAllowedButNotRequired,
+		/// <summary>The prompt filters the column's values.</summary>
+		Filter,
+		/// <summary>The prompt looks values up in the column to choose from.</summary>
+		Lookup,
+		/// <summary>The prompt passes its value to the query as a parameter.</summary>
+		Parameter,
+		/// <summary>The prompt filters out the values chosen.</summary>
+		ExcludeFilter,
+		/// <summary>Values are picked from a list.</summary>
+		List,
+		/// <summary>A minimum and a maximum bound the values.</summary>
+		MinMax,
+		/// <summary>Several minimum and maximum pairs bound the values.</summary>
+		ListOfMinMax,
+		/// <summary>Values are picked from the values that the column holds.</summary>
+		ExistingValues,
+		/// <summary>The prompt takes the marked rows.</summary>
+		Mark,
+		/// <summary>The prompt takes the rows that are not marked.</summary>
+		Unmark
 	}
 }

@@ -3,6 +3,7 @@ namespace Elteno.Dxp.Data.Adapters.Odbc.Formatting
 	using System.Globalization;
 	using System.Text;
 	using Elteno.Dxp.Data.Access;
+	using Elteno.Dxp.Data.Access.Odbc;
 	using Elteno.Dxp.Data.Access.Query;
 	using Elteno.Dxp.Data.Adapters.Internals.Common;
 

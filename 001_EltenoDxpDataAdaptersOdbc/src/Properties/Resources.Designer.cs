@@ -94,6 +94,33 @@ namespace Elteno.Dxp.Data.Adapters.Odbc.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to The driver does not support column aliases..
+        /// </summary>
+        internal static string Function_ColumnAlias_is_not_supported {
+            get {
+                return ResourceManager.GetString("Function_ColumnAlias_is_not_supported", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The driver does not support the function SQLGetInfo..
+        /// </summary>
+        internal static string Function_SQLGetInfo_is_not_supported {
+            get {
+                return ResourceManager.GetString("Function_SQLGetInfo_is_not_supported", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The driver does not support the function SQLGetTypeInfo..
+        /// </summary>
+        internal static string Function_SQLTypeInfo_is_not_supported {
+            get {
+                return ResourceManager.GetString("Function_SQLTypeInfo_is_not_supported", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Connection string.
         /// </summary>
         internal static string OdbcDatabaseAdapter_AdapterDisplayInfoCore___Connection_string {

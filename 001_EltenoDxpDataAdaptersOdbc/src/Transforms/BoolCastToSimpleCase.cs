@@ -24,7 +24,7 @@ namespace Elteno.Dxp.Data.Adapters.Odbc.Transforms
         {
             var visitor = new Visitor(extBool, extInt);
             query.Accept(visitor);
-            return visitor.Result;
+            return (SqlQuery)visitor.Result;
         }
 
         private class Visitor : CopyVisitor

@@ -14,7 +14,7 @@ namespace Elteno.Dxp.Data.Adapters.Odbc.Transforms
         {
             CastBoolToIntInAggregateFunctionsTransformation transformer = new CastBoolToIntInAggregateFunctionsTransformation();
             sqlQuery.Accept(transformer);
-            return transformer.Result;
+            return (SqlQuery)transformer.Result;
         }
 
         public override void Visit(SqlSetFunctionCall sqlSetFunctionCall)

@@ -24,7 +24,7 @@ namespace Elteno.Dxp.Data.Adapters.Odbc.Transforms
         {
             var visitor = new Visitor(nameLookup);
             query.Accept(visitor);
-            return visitor.Result;
+            return (SqlQuery)visitor.Result;
         }
 
         internal class Visitor : CopyVisitor

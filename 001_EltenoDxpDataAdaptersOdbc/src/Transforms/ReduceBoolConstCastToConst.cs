@@ -14,7 +14,7 @@ namespace Elteno.Dxp.Data.Adapters.Odbc.Transforms
             var visitor = new Visitor();
 
             query.Accept(visitor);
-            return visitor.Result;
+            return (SqlQuery)visitor.Result;
         }
 
         private class Visitor : CopyVisitor

@@ -25,6 +25,7 @@ using Elteno.Dxp.Data.Access.Query.Visitors;
 using Elteno.Dxp.Data.Adapters.Internals;
 using Elteno.Dxp.Data.Adapters.Salesforce.Properties;
 using Elteno.Dxp.Data.Formats.Sbdf;
+using Elteno.Dxp.Data.Formats.Stdf;
 using Elteno.Dxp.Framework.ApplicationModel;
 
 namespace Elteno.Dxp.Data.Adapters.Salesforce.Salesforce2
@@ -898,7 +899,7 @@ namespace Elteno.Dxp.Data.Adapters.Salesforce.Salesforce2
                         }
                         else
                         {
-                            writer.AddValue(SbdfValueType.Double.InvalidValue);
+                            writer.AddValue(StdfValueType.Double.InvalidValue);
                         }
                     };
             }
@@ -913,7 +914,7 @@ namespace Elteno.Dxp.Data.Adapters.Salesforce.Salesforce2
                         }
                         else
                         {
-                            writer.AddValue(SbdfValueType.Int.InvalidValue);
+                            writer.AddValue(StdfValueType.Int.InvalidValue);
                         }
                     };
             }
@@ -956,7 +957,7 @@ namespace Elteno.Dxp.Data.Adapters.Salesforce.Salesforce2
                         }
                         else
                         {
-                            writer.AddValue(SbdfValueType.Decimal.InvalidValue);
+                            writer.AddValue(StdfValueType.Decimal.InvalidValue);
                         }
                     };
             }
@@ -973,7 +974,7 @@ namespace Elteno.Dxp.Data.Adapters.Salesforce.Salesforce2
                         }
                         else
                         {
-                            writer.AddValue(SbdfValueType.DateTime.InvalidValue);
+                            writer.AddValue(StdfValueType.DateTime.InvalidValue);
                         }
                     };
             }
@@ -1296,7 +1297,7 @@ namespace Elteno.Dxp.Data.Adapters.Salesforce.Salesforce2
                     {
                         // A null is always written as the Int invalid value, whatever the column's
                         // type. The same holds for the other null branches in this method.
-                        writer.AddValue(SbdfValueType.Int.InvalidValue);
+                        writer.AddValue(StdfValueType.Int.InvalidValue);
                     }
                     else
                     {
@@ -1327,7 +1328,7 @@ namespace Elteno.Dxp.Data.Adapters.Salesforce.Salesforce2
                         var value = query.ElementAt(i).Value;
                         if (value == null)
                         {
-                            writer.AddValue(SbdfValueType.Int.InvalidValue);
+                            writer.AddValue(StdfValueType.Int.InvalidValue);
                             start++;
                         }
                         else
@@ -1345,7 +1346,7 @@ namespace Elteno.Dxp.Data.Adapters.Salesforce.Salesforce2
                     // count.
                     for (var i = 0; i < subqueryColumns.Count; i++)
                     {
-                        writer.AddValue(SbdfValueType.Int.InvalidValue);
+                        writer.AddValue(StdfValueType.Int.InvalidValue);
                     }
                 }
             }
@@ -1359,7 +1360,7 @@ namespace Elteno.Dxp.Data.Adapters.Salesforce.Salesforce2
                     var value = record[queryColumns[i]];
                     if (value == null)
                     {
-                        writer.AddValue(SbdfValueType.Int.InvalidValue);
+                        writer.AddValue(StdfValueType.Int.InvalidValue);
                     }
                     else
                     {
@@ -1384,7 +1385,7 @@ namespace Elteno.Dxp.Data.Adapters.Salesforce.Salesforce2
                         var value = desiredReader.ElementAt(j);
                         if (value == null)
                         {
-                            writer.AddValue(SbdfValueType.Int.InvalidValue);
+                            writer.AddValue(StdfValueType.Int.InvalidValue);
                             i++;
                         }
                         else
@@ -1399,7 +1400,7 @@ namespace Elteno.Dxp.Data.Adapters.Salesforce.Salesforce2
                 {
                     for (var j = 0; j < subqueryColumns.Count; j++)
                     {
-                        writer.AddValue(SbdfValueType.Int.InvalidValue);
+                        writer.AddValue(StdfValueType.Int.InvalidValue);
                     }
                 }
             }
@@ -1412,7 +1413,7 @@ namespace Elteno.Dxp.Data.Adapters.Salesforce.Salesforce2
                     var value = record[queryColumns[i]];
                     if (value == null)
                     {
-                        writer.AddValue(SbdfValueType.Int.InvalidValue);
+                        writer.AddValue(StdfValueType.Int.InvalidValue);
                     }
                     else
                     {
@@ -1708,7 +1709,7 @@ namespace Elteno.Dxp.Data.Adapters.Salesforce.Salesforce2
         private DataAdapterMethodError GetResult(
             string url,
             SbdfTableWriter writer,
-            SbdfTableMetadata tableMetadata,
+            StdfTableMetadata tableMetadata,
             List<Type> columnSchemaTypes,
             List<Action<object>> valueWriters,
             int batchSize,
@@ -1824,7 +1825,7 @@ namespace Elteno.Dxp.Data.Adapters.Salesforce.Salesforce2
         private DataAdapterMethodError GetDistinctResult(
             string url,
             SbdfTableWriter writer,
-            SbdfTableMetadata tableMetadata,
+            StdfTableMetadata tableMetadata,
             List<Type> columnSchemaTypes,
             List<Action<object>> valueWriters,
             SqlQuery query,
@@ -1919,7 +1920,7 @@ namespace Elteno.Dxp.Data.Adapters.Salesforce.Salesforce2
 
         private DataAdapterMethodError GetByBulk(
             SbdfTableWriter writer,
-            SbdfTableMetadata tableMetadata,
+            StdfTableMetadata tableMetadata,
             SqlQuery transformedQuery,
             AdapterDataSchema schema,
             NativeQueryExecutionDiagnostics executionDiagnostics,
@@ -2009,7 +2010,7 @@ namespace Elteno.Dxp.Data.Adapters.Salesforce.Salesforce2
             return this.CloseJob(cancellationToken);
         }
 
-        private DataAdapterMethodError GetProcedureResult(string url, SbdfTableWriter writer, SbdfTableMetadata tableMetadata, NativeQueryExecutionDiagnostics executionDiagnostics, CancellationToken cancellationToken)
+        private DataAdapterMethodError GetProcedureResult(string url, SbdfTableWriter writer, StdfTableMetadata tableMetadata, NativeQueryExecutionDiagnostics executionDiagnostics, CancellationToken cancellationToken)
         {
             return this.ExecuteWebRequest(
                 url,
@@ -2494,7 +2495,7 @@ namespace Elteno.Dxp.Data.Adapters.Salesforce.Salesforce2
             return null;
         }
 
-        private DataAdapterMethodError RetrieveResult(string batchId, string resultId, SbdfTableWriter writer, SbdfTableMetadata tableMetadata, NativeQueryExecutionDiagnostics executionDiagnostics, CancellationToken cancellationToken)
+        private DataAdapterMethodError RetrieveResult(string batchId, string resultId, SbdfTableWriter writer, StdfTableMetadata tableMetadata, NativeQueryExecutionDiagnostics executionDiagnostics, CancellationToken cancellationToken)
         {
             // Each batch's CSV is appended to the same writer, so batches are written one after
             // another into one table.

@@ -1,3 +1,4 @@
+using Elteno.Dxp.Data.Access;
 using Elteno.Dxp.Data.Access.Adapters;
 using Elteno.Dxp.Data.Adapters.Salesforce.Properties;
 using System.Xml;

@@ -23,6 +23,11 @@ namespace Elteno.Dxp.Data.Adapters.Salesforce.Salesforce2
         /// <summary>
         /// Known relation, but is not supported.
         /// </summary>
-        NotSupported = 0x3
+        NotSupported = 0x3,
+
+        /// <summary>
+        /// A relation that the user defined between two objects.
+        /// </summary>
+        CustomRelation = 0x4
     }
 }

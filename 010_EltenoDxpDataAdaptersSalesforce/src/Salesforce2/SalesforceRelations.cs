@@ -118,7 +118,7 @@ namespace Elteno.Dxp.Data.Adapters.Salesforce.Salesforce2
 
             var customMarker = isRelationShipName ?
                 RelationQualifiedNameMarker : CustomRelationQualifiedNameMarker;
-            var arguments = childNames.Select(p => SqlQueryFactory.CreateValue(p, DataValueType.String)).ToList();
+            var arguments = childNames.Select(p => SqlQueryFactory.CreateValue(p, DataValueType.String)).ToList<SqlExpression>();
             var functionCall = SqlQueryFactory.CreateFunctionCall(customMarker, arguments, columnName.ExpectedType);
             // The marker call is visited so the copy visitor puts it in the result tree in place
             // of the column.

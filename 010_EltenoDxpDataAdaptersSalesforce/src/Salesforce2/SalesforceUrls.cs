@@ -56,7 +56,7 @@ namespace Elteno.Dxp.Data.Adapters.Salesforce.Salesforce2
         public string FullName => this.fullName;
 
         /// <summary>Gets the UserLocale If user did not specify a locale, return Salesforce's default userLocale.</summary>
-        public string UserLocale => string.IsNullOrEmpty(this.userLocale) ? "en-US" : Common.Strings.ReplaceOrdinal(this.userLocale, "_", "-");
+        public string UserLocale => string.IsNullOrEmpty(this.userLocale) ? "en-US" : Internals.Common.Strings.ReplaceOrdinal(this.userLocale, "_", "-");
 
         /// <summary>Gets or sets the job id.</summary>
         public string JobId { get; set; }

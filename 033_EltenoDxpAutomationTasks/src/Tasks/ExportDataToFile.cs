@@ -5,12 +5,14 @@ using Elteno.Dxp.Application.Visuals;
 using Elteno.Dxp.Automation.Extension;
 using Elteno.Dxp.Automation.Framework;
 using Elteno.Dxp.Automation.Tasks.Properties;
+using Elteno.Dxp.Data;
 using Elteno.Dxp.Data.Export;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 using System;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Xml.Serialization;
 
@@ -75,6 +77,87 @@ namespace Elteno.Dxp.Automation.Tasks.Tasks
 		/// The export file path.
 		/// </summary>
 		public string FilePath { get; set; }
+
+		/// <summary>
+		/// Exports the selected table visualization, or the selected data table, to the file path
+		/// with the selected export format.
+		/// </summary>
+		protected override TaskExecutionStatus ExecuteCore(TaskExecutionContext context)
+		{
+			var app = context.Application;
+			if (app.Document == null)
+			{
+				Log.ErrorFormat(CultureInfo.InvariantCulture, "Exporting {0} failed since no analysis loaded.", this.GetLogString());
+				return new TaskExecutionStatus(false, Resources.NoAnalysisLoaded);
+			}
+
+			if (string.IsNullOrWhiteSpace(this.FilePath))
+			{
+				return new TaskExecutionStatus(false, Resources.FilePathNotSelected);
+			}
+
+			// Tags are expanded only after validation, so the whitespace check runs on the raw
+			// path text. The folder must exist before anything is written.
+			var filePath = context.ExpandTags(this.FilePath);
+			if (!Common.TrySplitOutputPathIntoDirectoryAndFileWithCheck(filePath, out _, out _, out var errorMessage))
+			{
+				Log.ErrorFormat(CultureInfo.InvariantCulture, "Exporting {0} failed: {1}", this.GetLogString(), errorMessage);
+				return new TaskExecutionStatus(false, errorMessage);
+			}
+
+			var factory = GetSelectedFactory(app.GetService<LicensedDataWriterRegistry>(), this.ExportFormatName);
+			if (factory == null)
+			{
+				Log.ErrorFormat(CultureInfo.InvariantCulture, "Exporting {0} failed since the export format is not available.", this.GetLogString());
+				return new TaskExecutionStatus(false, Resources.ExportFormatNotSelected);
+			}
+
+			Log.InfoFormat(CultureInfo.InvariantCulture, "Exporting {0}", this.GetLogString());
+			try
+			{
+				if (this.ExportTableVisualization)
+				{
+					if (!Common.TryGetVisualFromDocument(app.Document, this.VisualizationId, out Visual visual))
+					{
+						return new TaskExecutionStatus(false, Localization.Format(Resources.VisualizationNotLoadedError, this.VisualizationId));
+					}
+
+					// Table plots are written with the chosen format; other visualizations can only
+					// give their details as a spreadsheet.
+					var visualization = visual.As<Visualization>();
+					if (visualization is TablePlotBase tablePlot)
+					{
+						var columns = tablePlot.TableColumns.Select(c => c.Name).ToList();
+						ExportHandler.ExportTablePlotToDisk(factory, tablePlot, columns, false, filePath, ExportDataLimitValidator);
+					}
+					else if (visualization != null && DataWriterTypeIdentifiers.SpreadsheetDataWriter.Equals(factory.TypeId))
+					{
+						ExportHandler.ExportVisualizationDetailsToDisk(visualization, filePath, false);
+					}
+					else
+					{
+						return new TaskExecutionStatus(false, Resources.ExportDataToFileVisualizationNotOfCorrectType);
+					}
+				}
+				else
+				{
+					if (!app.Document.Data.Tables.TryGetValue(this.DataTableId, out DataTable dataTable))
+					{
+						return new TaskExecutionStatus(false, Localization.Format(Resources.DataTableNotFoundError, this.DataTableId));
+					}
+
+					var columns = dataTable.Columns.Select(c => c.Name).ToList();
+					ExportHandler.ExportDataTableToDisk(factory, dataTable, columns, app.Document.Data.AllRows, filePath, ExportDataLimitValidator);
+				}
+			}
+			catch (Exception e) when (e is IOException || e is UnauthorizedAccessException || e is ArgumentException || e is NotSupportedException)
+			{
+				Log.ErrorFormat(CultureInfo.InvariantCulture, "Failed exporting {0} Reason: {1}", this.GetLogString(), e);
+				return new TaskExecutionStatus(false, e.Message);
+			}
+
+			return new TaskExecutionStatus(true);
+		}
 
 		/// <summary>
 		/// Gets the selected factory.

@@ -10,6 +10,7 @@ using Elteno.Dxp.Application;
 using Elteno.Dxp.Application.Visuals;
 using Elteno.Dxp.Automation.Tasks.Properties;
 using Elteno.Dxp.Drawing;
+using Elteno.Dxp.Internal.Diagnostics;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Automation.Extension;
@@ -97,7 +98,7 @@ namespace Elteno.Dxp.Automation.Tasks.Tasks
 			var destinationPath = context.ExpandTags(this.DestinationPath);
 			// The folder must exist and be writable here, so a bad path fails before any
 			// rendering.
-			if (!Common.TrySplitOutputPathIntoDirectoryAndFileWithCheck(destinationPath, out var folder, out var fileName, out var errorMessage, allowDefaultFileName: false, verifyDirectoryExists: true, verifyWritePermission: true))
+			if (!Common.TrySplitOutputPathIntoDirectoryAndFileWithCheck(destinationPath, out var folder, out var fileName, out var errorMessage, false, true, true))
 				return new TaskExecutionStatus(false, errorMessage);
 
 			// With no file name given, one is built from the open document's name, e.g.

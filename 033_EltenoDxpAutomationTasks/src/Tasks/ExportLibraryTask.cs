@@ -3,7 +3,6 @@ using System.Globalization;
 using System.IO;
 using System.Xml.Serialization;
 using log4net;
-using Elteno.Dxp.Application.Document;
 using Elteno.Dxp.Application.Extension;
 using Elteno.Dxp.Automation.Extension;
 using Elteno.Dxp.Automation.Framework;
@@ -33,7 +32,7 @@ namespace Elteno.Dxp.Automation.Tasks.Tasks
         /// Initializes a new instance of the <see cref="ExportLibraryTask"/> class.
         /// </summary>
         public ExportLibraryTask()
-            : base(Resources.ExportLibraryTitle, Resources.ExportLibraryDescription, isCustomizable: true)
+            : base(Resources.ExportLibraryTitle, Resources.ExportLibraryDescription)
         {
             // Permissions are left out of the export unless the task settings turn them on.
             this.IncludePermissions = false;

@@ -13,7 +13,6 @@ using Elteno.Dxp.Application.Extension;
 using Elteno.Dxp.Application.Visuals.Components;
 using Elteno.Dxp.Automation.Extension;
 using Elteno.Dxp.Automation.Framework;
-using Elteno.Dxp.Automation.Settings;
 using Elteno.Dxp.Automation.Tasks.Properties;
 using Elteno.Dxp.Drawing.Enums;
 using Elteno.Dxp.Internal;
@@ -98,7 +97,7 @@ namespace Elteno.Dxp.Automation.Tasks.Tasks
         /// Initializes a new instance of the <see cref="ExportPdf"/> class.
         /// </summary>
         public ExportPdf()
-            : base(Resources.ExportToPDF, Resources.ExportTheAnalysisToPDF, isCustomizable: true)
+            : base(Resources.ExportToPDF, Resources.ExportTheAnalysisToPDF)
         {
             // Defaults come from a fresh settings object, so a field whose element is missing from
             // the XML keeps the product default.

@@ -120,7 +120,7 @@ namespace Elteno.Dxp.Automation.Tasks.Tasks
                 // empty or partial file behind.
                 using (FileStream s = File.Open(fileName, FileMode.Create, FileAccess.Write))
                 {
-                    ok = report.ExportToPdf(s, ref message);
+                    ok = report.ExportToPdf(s, out message);
                 }
             }
             catch (IOException ex)

@@ -186,7 +186,7 @@ namespace Elteno.Dxp.Automation.Tasks.Tasks
                     log.Debug("Import item.");
                     // Existing items in the target folder are always overwritten on conflict.
                     var jobId = libraryManager.ImportItem(fullFileName, folderId, libraryManager.GetTypesForOperation(typesOfItemsString), IncludePermissions,
-                        LibraryImportExportManager.ConflictResolution.Overwrite, IgnoreEmptyFolders);
+                        LibraryImportExportManager.ConflictResolution.Replace, IgnoreEmptyFolders);
                     // Seconds become milliseconds: the default 300 waits 300000 ms. A very large
                     // preference value can overflow this product.
                     if (!Common.WaitForLibraryImportExportToComplete(context.Application, jobId, "Import done", "Problem importing", timeoutInSeconds * 1000, out ok))

@@ -12,6 +12,7 @@ using Elteno.Dxp.Automation.Tasks.Tasks.Implementation;
 using Elteno.Dxp.Data.InformationModel;
 using Elteno.Dxp.Framework.Library;
 using Elteno.Dxp.Internal;
+using Elteno.Dxp.Shared;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Services.Http;
 

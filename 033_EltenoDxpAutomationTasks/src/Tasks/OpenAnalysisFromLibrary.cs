@@ -132,9 +132,9 @@ namespace Elteno.Dxp.Automation.Tasks.Tasks
                 {
                     // An "opening" entry is audited before the open and an "opened" entry after,
                     // both marked success.
-                    AuditLog(context, ServerLoggerManager.AuditAction.OpeningObject, libraryItem, true);
+                    AuditLog(context, ServerLoggerManager.AuditAction.LibraryAnalysisStartOpen, libraryItem, true);
                     context.Application.Open(libraryItem, documentOpenSettings);
-                    AuditLog(context, ServerLoggerManager.AuditAction.OpenedObject, libraryItem, true);
+                    AuditLog(context, ServerLoggerManager.AuditAction.LibraryAnalysisOpen, libraryItem, true);
                 }
 
                 return new TaskExecutionStatus(true);
@@ -144,7 +144,7 @@ namespace Elteno.Dxp.Automation.Tasks.Tasks
                 Log.Error("Could not open document from library.", ex);
                 // On a library failure a failed "opened" entry is recorded; other exceptions
                 // propagate without auditing.
-                AuditLog(context, ServerLoggerManager.AuditAction.OpenedObject, libraryItem, false);
+                AuditLog(context, ServerLoggerManager.AuditAction.LibraryAnalysisOpen, libraryItem, false);
                 return new TaskExecutionStatus(ex);
             }
         }

@@ -4,6 +4,7 @@ using System.Globalization;
 using System.IO;
 using System.Xml.Serialization;
 using Elteno.Dxp.Internal;
+using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Automation.Extension;
 using Elteno.Dxp.Automation.Framework;
 using Elteno.Dxp.Automation.Tasks.Properties;
@@ -166,9 +167,9 @@ namespace Elteno.Dxp.Automation.Tasks.Tasks
                     ImportInformationLinkParameter newParameter;
                     Guid columnId = p.ColumnId;
                     string expression = p.Expression;
-                    // With an Unknown data type the overloads without a data type are used, so the
+                    // With an Undefined data type the overloads without a data type are used, so the
                     // type is left unspecified.
-                    if (p.DataType == ExternalDataType.Unknown)
+                    if (p.DataType == ExternalDataType.Undefined)
                     {
                         // Set the column id as a filter if we don't know the data type
                         newParameter = string.IsNullOrEmpty(p.ParameterId) ?
@@ -197,7 +198,7 @@ namespace Elteno.Dxp.Automation.Tasks.Tasks
                 {
                     // The message names the document by its origin path when it has one, else by
                     // its current file name.
-                    var message = Common.FormatInvariant(
+                    var message = Localization.FormatInvariant(
                         "The data table '{0}' ({1}) in '{2}' could not be replaced with information link '{3}' ({4}).",
                         table.Name,
                         TableId,
@@ -238,7 +239,7 @@ namespace Elteno.Dxp.Automation.Tasks.Tasks
                 }
                 catch (Exception e)
                 {
-                    var message = Common.FormatInvariant(
+                    var message = Localization.FormatInvariant(
                         "The data table '{0}' ({1}) in '{2}' could not be replaced with SBDF file '{3}' ({4}).",
                         table.Name,
                         TableId,
@@ -315,7 +316,7 @@ namespace Elteno.Dxp.Automation.Tasks.Tasks
 
             // XmlSerializer requires default constructors to work
             public InformationLinkParameter()
-                : this(Guid.Empty, null, ExternalDataType.Unknown, null, new List<object>())
+                : this(Guid.Empty, null, ExternalDataType.Undefined, null, new List<object>())
             {
             }
 

@@ -132,7 +132,7 @@ namespace Elteno.Dxp.Automation.Tasks.Tasks
                     libraryMetadataSettings.SetKeywords(keywords.ToArray());
                     
                     libraryMetadataSettings.Description = context.ExpandTags(this.AnalysisDescription);
-                    DocumentSaveSettings saveSettings = new DocumentSaveSettings(SaveMode.Default, DocumentLocationType.Library, context.Application.GetService<PreferenceManager>()) { DeleteExistingBookmarks = this.DeleteExistingBookmarks };
+                    DocumentSaveSettings saveSettings = new DocumentSaveSettings(SaveMode.Save, DocumentLocationType.Library, context.Application.GetService<PreferenceManager>()) { DeleteExistingBookmarks = this.DeleteExistingBookmarks };
 
                     // A null result from SaveAs means the save failed and is reported below with
                     // the expanded path.

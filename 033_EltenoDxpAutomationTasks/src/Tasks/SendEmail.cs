@@ -24,6 +24,7 @@ using Elteno.Dxp.Data;
 using Elteno.Dxp.Drawing;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Internal;
+using Elteno.Dxp.Shared;
 using Elteno.Dxp.Internal.Utilities;
 
 namespace Elteno.Dxp.Automation.Tasks.Tasks
@@ -324,7 +325,7 @@ namespace Elteno.Dxp.Automation.Tasks.Tasks
 						RenderResultSettings renderResultSettings = new RenderResultSettings(new System.Drawing.Size(bitmap.Width, bitmap.Height));
 						VisualRenderSettings visualRenderSettings = new VisualRenderSettings()
 						{
-							ShowTitle = mailImageAttachment.HideTitleFromImage ? Visibility.Hide : Visibility.Default
+							ShowTitle = mailImageAttachment.HideTitleFromImage ? Visibility.Hidden : Visibility.Inherit
 						};
 
 						using (SfImage image = visual.RenderSync(renderResultSettings, visualRenderSettings).AsInternalImage())

@@ -48,7 +48,7 @@ namespace Elteno.Dxp.Automation.Tasks.Tasks
 		/// Initializes a new instance of the <see cref="SetDataAdapterCredentials"/> class.
 		/// </summary>
 		public SetDataAdapterCredentials()
-			: base(Resources.SetDataAdapterCredentialsTitle, Resources.SetDataAdapterCredentialsDescription, hasDescriptiveName: false)
+			: base(Resources.SetDataAdapterCredentialsTitle, Resources.SetDataAdapterCredentialsDescription)
 		{
 		}
 

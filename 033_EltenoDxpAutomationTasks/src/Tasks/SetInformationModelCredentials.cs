@@ -55,7 +55,7 @@ namespace Elteno.Dxp.Automation.Tasks.Tasks
 		/// Parameterless constructor used for serialization.
 		/// </summary>
 		public SetInformationModelCredentials()
-			: base(Resources.SetInformationModelDatasourceCredentialsTitle, Resources.SetInformationModelDatasourceCredentialsDescription, hasDescriptiveName: false)
+			: base(Resources.SetInformationModelDatasourceCredentialsTitle, Resources.SetInformationModelDatasourceCredentialsDescription)
 		{
 		}
 

@@ -33,7 +33,7 @@ namespace Elteno.Dxp.Automation.Tasks.Tasks
         /// <summary>
         /// Parameterless constructor used for serialization.
         /// </summary>
-        public UpdateTextAreaContents() : base(Resources.UpdateTextAreaContentsTitle, Resources.UpdateTextAreaContentsDescription, hasDescriptiveName: false)
+        public UpdateTextAreaContents() : base(Resources.UpdateTextAreaContentsTitle, Resources.UpdateTextAreaContentsDescription)
         {
             // The defaults are an empty id and empty content, so a task that has just been
             // deserialized targets no visual until TextAreaId is set.

@@ -6,6 +6,7 @@ using Elteno.Dxp.Data.Adapters.Mdolap.Mdx.Query;
 
 namespace Elteno.Dxp.Data.Adapters.Mdolap.Mdx
 {
+	using HierarchyDefinition = Elteno.Dxp.Data.Adapters.Mdolap.Mdx.Environment.HierarchyDefinition;
 	internal class AggregateSetExpressionVisitor : AggregateSetExpressionVisitorBase
 	{
 		private readonly SortedSet<string> axisHierarchyNames;

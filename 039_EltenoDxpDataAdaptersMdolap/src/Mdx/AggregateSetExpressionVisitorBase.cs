@@ -7,6 +7,7 @@ using Elteno.Dxp.Data.Adapters.Mdolap.Mdx.Environment;
 using Elteno.Dxp.Data.Adapters.Mdolap.Mdx.Query;
 
 namespace Elteno.Dxp.Data.Adapters.Mdolap.Mdx {
+	using HierarchyDefinition = Elteno.Dxp.Data.Adapters.Mdolap.Mdx.Environment.HierarchyDefinition;
 	internal abstract class AggregateSetExpressionVisitorBase : SubCubeExpressionVisitor {
 		private readonly MdxTranslationEnvironment environment;
 		private readonly bool sharedMembersExists;

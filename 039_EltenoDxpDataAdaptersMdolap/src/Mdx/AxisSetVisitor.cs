@@ -8,6 +8,7 @@ using Elteno.Dxp.Data.Adapters.Mdolap.Mdx.Environment;
 using Elteno.Dxp.Data.Adapters.Mdolap.Mdx.Query;
 
 namespace Elteno.Dxp.Data.Adapters.Mdolap.Mdx {
+    using HierarchyDefinition = Elteno.Dxp.Data.Adapters.Mdolap.Mdx.Environment.HierarchyDefinition;
     internal class AxisSetVisitor : SubCubeExpressionVisitor {
         private readonly bool useAscendantsInsteadOfAncestorsFunction;
         private readonly Stack<Expression> stack = new Stack<Expression>();

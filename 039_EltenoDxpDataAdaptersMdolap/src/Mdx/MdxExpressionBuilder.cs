@@ -56,9 +56,9 @@ namespace Elteno.Dxp.Data.Adapters.Mdolap.Mdx
         /// <returns>The result of the translation.</returns>
         public virtual string Translate(
             Expression expression,
-            IList<string> measureNamesForNonEmptyList,
-            IList<string> groupByHierarchyNamesList,
-            IList<Expression> filterExpressions)
+            IList<string> measureNamesForNonEmptyList = null,
+            IList<string> groupByHierarchyNamesList = null,
+            IList<Expression> filterExpressions = null)
         {
             // The stack is reset so any leftovers from an earlier failed translation cannot leak
             // into this result.

@@ -3,6 +3,8 @@ using System.Data;
 using Elteno.Dxp.Data.Adapters.Internals;
 
 namespace Elteno.Dxp.Data.Adapters.Mdolap.Mdx {
+    using DataTable = System.Data.DataTable;
+    using DataRow = System.Data.DataRow;
     /// <summary>
     /// Class that describes the result format and is also used for converting the column values to the correct datatype.
     /// </summary>

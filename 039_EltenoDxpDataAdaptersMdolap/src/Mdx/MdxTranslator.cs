@@ -1,5 +1,6 @@
 namespace Elteno.Dxp.Data.Adapters.Mdolap.Mdx
 {
+    using HierarchyDefinition = Elteno.Dxp.Data.Adapters.Mdolap.Mdx.Environment.HierarchyDefinition;
     using System;
     using System.Collections.Generic;
     using System.Globalization;

@@ -8,6 +8,7 @@ using Elteno.Dxp.Data.Adapters.Mdolap.Mdx.Query;
 
 namespace Elteno.Dxp.Data.Adapters.Mdolap.Mdx
 {
+    using HierarchyDefinition = Elteno.Dxp.Data.Adapters.Mdolap.Mdx.Environment.HierarchyDefinition;
     /// <summary>
     /// Visitor that turns a SQL expression tree into an MDX expression tree. Every expression Visit
     /// pushes exactly one node onto the stack, and the caller pops it right after Accept. That
@@ -348,7 +349,7 @@ namespace Elteno.Dxp.Data.Adapters.Mdolap.Mdx
             {
                 sqlCastExpression.Expression.Accept(this);
                 Expression castedExpression = (Expression)stack.Pop();
-                stack.Push(new ConvertExpression(castedExpression, Elteno.Dxp.Data.Formats.Sbdf.SbdfValueType.Bool));
+                stack.Push(new ConvertExpression(castedExpression, Elteno.Dxp.Data.Formats.Stdf.StdfValueType.Bool));
             }
             else
             {

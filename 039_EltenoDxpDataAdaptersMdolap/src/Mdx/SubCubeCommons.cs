@@ -7,6 +7,7 @@ using Elteno.Dxp.Data.Adapters.Mdolap.Mdx.Environment;
 using Elteno.Dxp.Data.Adapters.Mdolap.Mdx.Query;
 
 namespace Elteno.Dxp.Data.Adapters.Mdolap.Mdx {
+	using HierarchyDefinition = Elteno.Dxp.Data.Adapters.Mdolap.Mdx.Environment.HierarchyDefinition;
 	/// <summary>
 	/// Helpers shared by the composite expression classes for widening operands and matching
 	/// operand sets.

@@ -2,9 +2,10 @@ using System.Collections.Generic;
 using System.Linq;
 using Elteno.Dxp.Data.Adapters.Mdolap.Mdx.Environment;
 using Elteno.Dxp.Data.Adapters.Mdolap.Mdx.Query;
-using Elteno.Dxp.Data.Adapters.Mdolap.Mdx.Query.Identifier;
+using static Elteno.Dxp.Data.Adapters.Mdolap.Mdx.Query.Identifier;
 
 namespace Elteno.Dxp.Data.Adapters.Mdolap.Mdx {
+    using HierarchyDefinition = Elteno.Dxp.Data.Adapters.Mdolap.Mdx.Environment.HierarchyDefinition;
     /// <summary>
     /// This class represents a conjunction of <see cref="InHierarchyLevelMembersExpression"/>s on one hierarchy.
     /// These <see cref="InHierarchyLevelMembersExpression"/> are unique by the left part, i.e. there is a 

@@ -5,6 +5,7 @@ using Elteno.Dxp.Data.Adapters.Mdolap.Mdx.Environment;
 
 namespace Elteno.Dxp.Data.Adapters.Mdolap.Mdx
 {
+	using HierarchyDefinition = Elteno.Dxp.Data.Adapters.Mdolap.Mdx.Environment.HierarchyDefinition;
 	/// <summary>This expression represents a "and" between n "single hierarchy" operands // where n > 1.</summary>
 	/// <remarks>It's called SimpleMultiHierarchy because each of the operands work // on different hierarchies and each hierarchy is used only once.</remarks>
 	internal class SubCubeSimpleMultiHierarchyAndExpression : SubCubeCompositeExpression<SubCubeExpression>

@@ -4,6 +4,7 @@ using Elteno.Dxp.Data.Adapters.Mdolap.Mdx.Environment;
 
 namespace Elteno.Dxp.Data.Adapters.Mdolap.Mdx
 {
+	using HierarchyDefinition = Elteno.Dxp.Data.Adapters.Mdolap.Mdx.Environment.HierarchyDefinition;
 	/// <summary>This expression represents a "and" between n ("n>1") "single hierarchy" operands.</summary>
 	internal class SubCubeSingleHierarchyAndExpression : SubCubeCompositeExpression<SubCubeExpression>
 	{

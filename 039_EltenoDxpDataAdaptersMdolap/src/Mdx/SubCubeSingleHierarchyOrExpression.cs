@@ -7,6 +7,7 @@ using Elteno.Dxp.Data.Adapters.Mdolap.Mdx.Query;
 
 namespace Elteno.Dxp.Data.Adapters.Mdolap.Mdx
 {
+	using HierarchyDefinition = Elteno.Dxp.Data.Adapters.Mdolap.Mdx.Environment.HierarchyDefinition;
 	[SuppressMessage("Microsoft.Naming", "CA1704:IdentifiersShouldBeSpelledCorrectly", Justification="The name in the method name is correct.")]
 	internal class SubCubeSingleHierarchyOrExpression : SubCubeCompositeExpression<SubCubeExpression>
 	{

@@ -4,6 +4,7 @@ using Elteno.Dxp.Data.Adapters.Mdolap.Mdx.Query;
 
 namespace Elteno.Dxp.Data.Adapters.Mdolap.Mdx
 {
+	using HierarchyDefinition = Elteno.Dxp.Data.Adapters.Mdolap.Mdx.Environment.HierarchyDefinition;
 	/// <summary>
 	/// Finds the most detailed referenced hierarchy levels in a subcube expression.
 	/// </summary>

@@ -12,7 +12,6 @@ using Elteno.Dxp.Automation.Extension;
 using Elteno.Dxp.Automation.Framework.Properties;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Internal.Utilities;
-using Elteno.Dxp.Framework.UI;
 
 
 namespace Elteno.Dxp.Automation.Framework

@@ -10,6 +10,9 @@ using System.Xml;
 using Elteno.Dxp.Xml;
 
 namespace Elteno.Dxp.Data.Adapters.Internals.Common {
+	using DataTable = System.Data.DataTable;
+	using DataRow = System.Data.DataRow;
+	using DataColumn = System.Data.DataColumn;
 	/// <summary>
 	/// Hold data source information that can be read from a database query.
 	/// </summary>

@@ -6,6 +6,9 @@ using System.Linq;
 
 // for debugging only
 namespace Elteno.Dxp.Data.Adapters.Internals.Common {
+	using DataTable = System.Data.DataTable;
+	using DataRow = System.Data.DataRow;
+	using DataColumn = System.Data.DataColumn;
 	/// <summary>
 	/// Formats rows of strings as a fixed-width text table with a row number column, used for debug
 	/// output.

@@ -3,6 +3,7 @@ using System.Data;
 using System.Globalization;
 
 namespace Elteno.Dxp.Data.Adapters.Internals.Common {
+    using DataRow = System.Data.DataRow;
     /// <summary>
     /// All fields are read-only and set once in a constructor, so an instance never changes after
     /// creation.

@@ -8,7 +8,9 @@ using Elteno.Dxp.Data.Access;
 using Elteno.Dxp.Data.Access.Adapters;
 using Elteno.Dxp.Data.Access.Query;
 using Elteno.Dxp.Data.Adapters.Internals.TypeMapping;
+using Elteno.Dxp.Data.Adapters.Internals.Common;
 using Elteno.Dxp.Data.Formats.Sbdf;
+using Elteno.Dxp.Data.Formats.Stdf;
 
 using log4net;
 
@@ -192,7 +194,7 @@ namespace Elteno.Dxp.Data.Adapters.Internals.Tabular
             var expectedTypes = new List<Type>();
             // Fills expectedTypes with one schema type per result column; the reader's columns are
             // matched to it by position, so the two counts must agree.
-            SbdfTableMetadata tableMetadata = TypeInformation.GetSbdfTableMetadata(query, expectedTypes);
+            StdfTableMetadata tableMetadata = TypeInformation.GetSbdfTableMetadata(query, expectedTypes);
             return impls.ConnectionHandler.ExecuteMethod<object>(new MethodContext(logger, preparedQuery.FormattedQuery, cancellationToken), connection =>
             {
                 using ITabularDataReader reader = impls.QueryExecutor.ExecuteQueryReader(connection, preparedQuery, cancellationToken);
@@ -269,7 +271,7 @@ namespace Elteno.Dxp.Data.Adapters.Internals.Tabular
                 if (o is DBNull || o is null)
                 {
                     // For an illegal value the schema type is irrelevant.
-                    writer.AddValue(SbdfValueType.Int.InvalidValue);
+                    writer.AddValue(StdfValueType.Int.InvalidValue);
                 }
                 else
                 {

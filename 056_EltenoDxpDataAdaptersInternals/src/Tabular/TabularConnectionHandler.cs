@@ -29,5 +29,51 @@ namespace Elteno.Dxp.Data.Adapters.Internals.Tabular
                 return CancellationHelper.Execute(context.CancellationToken, () => func(connection));
             }, out result);
         }
+
+        /// <summary>
+        /// Runs func and reports its failure as a method error: a native exception becomes the
+        /// query error when the context names a native query and the method error otherwise, and
+        /// a <see cref="DataAdapterMethodException"/> gives its own error. Returns null on success.
+        /// </summary>
+        public DataAdapterMethodError ExecuteMethod<T>(MethodContext context, Func<T> func, out T result)
+        {
+            context.Logger.DebugFormat("Enter {0}", context.MethodName);
+            try
+            {
+                result = func();
+                return null;
+            }
+            catch (DataAdapterMethodException ex)
+            {
+                context.Logger.Debug(context.MethodName + " failed.", ex);
+                result = default;
+                return ex.Error;
+            }
+            catch (TNativeException ex)
+            {
+                context.Logger.Debug(context.MethodName + " failed.", ex);
+                result = default;
+                return context.NativeQuery != null ? CreateQueryError(ex, context.NativeQuery) : CreateMethodError(ex);
+            }
+            finally
+            {
+                context.Logger.DebugFormat("Exit {0}", context.MethodName);
+            }
+        }
+
+        /// <summary>
+        /// Opens a connection; a native exception is thrown on as the connection error.
+        /// </summary>
+        public TNativeConnection OpenConnection()
+        {
+            try
+            {
+                return OpenConnectionCore();
+            }
+            catch (TNativeException ex)
+            {
+                throw new DataAdapterMethodException(CreateConnectionError(ex));
+            }
+        }
     }
 }

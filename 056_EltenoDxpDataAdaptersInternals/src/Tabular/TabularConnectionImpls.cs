@@ -2,7 +2,6 @@ using System;
 using Elteno.Dxp.Data.Access;
 using Elteno.Dxp.Data.Access.Adapters;
 using Elteno.Dxp.Data.Access.Properties;
-using Elteno.Dxp.Data.Vector;
 
 namespace Elteno.Dxp.Data.Adapters.Internals.Tabular {
 	/// <summary>

@@ -2,11 +2,8 @@ using Elteno.Dxp.Data.Access;
 using Elteno.Dxp.Data.Access.Adapters;
 using Elteno.Dxp.Data.Access.Properties;
 using Elteno.Dxp.Data.Access.Query;
-using Elteno.Dxp.Data.Access.Serialization;
 using Elteno.Dxp.Data.Adapters.Internals.Common;
 using Elteno.Dxp.Data.Adapters.Internals.Properties;
-using Elteno.Dxp.Data.Adapters.Internals.V2;
-using Elteno.Dxp.Data.Vector;
 using System;
 using System.Collections.Generic;
 

@@ -1,12 +1,9 @@
 using Elteno.Dxp.Data.Access;
 using Elteno.Dxp.Data.Access.Adapters;
-using Elteno.Dxp.Data.Access.Clauses;
 using Elteno.Dxp.Data.Access.Properties;
 using Elteno.Dxp.Data.Access.Query;
-using Elteno.Dxp.Data.Access.Serialization;
 using Elteno.Dxp.Data.Adapters.Internals.Properties;
 using Elteno.Dxp.Data.Adapters.Internals.TypeMapping;
-using Elteno.Dxp.Data.Vector;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;

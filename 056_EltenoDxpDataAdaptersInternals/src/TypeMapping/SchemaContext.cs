@@ -20,5 +20,13 @@ namespace Elteno.Dxp.Data.Adapters.Internals.TypeMapping
         NamedParameter = 16,
         AllTables = 7,
         All = 31,
+        /// <summary>
+        /// A column of a source table: SourceTable|Column = 9.
+        /// </summary>
+        TableColumn = 9,
+        /// <summary>
+        /// A column of a stored procedure's result set: StoredProcedure|Column = 12.
+        /// </summary>
+        StoredProcedureResultSetColumn = 12,
     }
 }

@@ -118,7 +118,7 @@ namespace Elteno.Dxp.Data.Adapters.Internals.Visitors
                     {
                         // The condition is formatted only when error logging is on, to avoid
                         // formatting text that would be discarded.
-                        var conditionString = new SqlQueryFormatterVisitor().Format(joinOperation.Condition);
+                        var conditionString = joinOperation.Condition.PrettyPrint();
                         Logger.ErrorFormat("Could not find any column pairs in JOIN condition '{0}'.", conditionString);
                     }
                     throw ExceptionHelper.InvalidOperation("Could not find any column pairs in JOIN condition.");

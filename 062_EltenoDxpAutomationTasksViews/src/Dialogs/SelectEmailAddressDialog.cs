@@ -12,6 +12,7 @@ using Elteno.Dxp.Automation.Tasks.Views.Properties;
 using Elteno.Dxp.Forms.Framework;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
+using Elteno.Dxp.Shared;
 
 namespace Elteno.Dxp.Automation.Tasks.Views.Dialogs
 {

@@ -1,6 +1,6 @@
 using System.Windows.Forms;
 
-using Elteno.Dxp.Automation.Tasks.Tasks.SendEmail;
+using static Elteno.Dxp.Automation.Tasks.Tasks.SendEmail;
 using Elteno.Dxp.Automation.Tasks.Views.Properties;
 using Elteno.Dxp.Application;
 using Elteno.Dxp.Internal.Utilities;

@@ -35,7 +35,7 @@ namespace Elteno.Dxp.Automation.Tasks.Views.SubControls {
 		private System.Windows.Forms.NumericUpDown WidthNumericUpDown;
 		private System.Windows.Forms.Label heightLabel;
 		private System.Windows.Forms.Label widthLabel;
-		private Elteno.Dxp.Automation.Tasks.Views.InformationErrorProvider errorProvider;
+		private Elteno.Dxp.Automation.Tasks.Views.SubControls.InformationErrorProvider errorProvider;
 		private System.Windows.Forms.Button DropButton;
 		private System.Windows.Forms.Panel panel1;
 		private System.Windows.Forms.Label VisualizationTextLabel;
@@ -434,7 +434,7 @@ namespace Elteno.Dxp.Automation.Tasks.Views.SubControls {
 			this.hidePreviewCheckBox = new System.Windows.Forms.CheckBox();
 			this.toolTip = new System.Windows.Forms.ToolTip(this.components);
 			this.maintainAspectRatioCheckBox = new System.Windows.Forms.CheckBox();
-			this.errorProvider = new Elteno.Dxp.Automation.Tasks.Views.InformationErrorProvider(this.components);
+			this.errorProvider = new Elteno.Dxp.Automation.Tasks.Views.SubControls.InformationErrorProvider(this.components);
 			this.toolStrip1.SuspendLayout();
 			((System.ComponentModel.ISupportInitialize) (this.HeightNumericUpDown)).BeginInit();
 			((System.ComponentModel.ISupportInitialize) (this.WidthNumericUpDown)).BeginInit();

@@ -68,9 +68,9 @@ namespace Elteno.Dxp.Forms.Data.Adapters.Salesforce.Salesforce2
             IConnectorCobrandingService cobrandingService = this.model.ExecutionContext.GetService<IConnectorCobrandingService>();
             string token = null;
 
-            // The token is a captured local, so the value written through ref here is what
+            // The token is a captured local, so the value written through out here is what
             // handleUiMessageAction reads on success.
-            Action authenticateAction = () => error = authUtil.AuthenticateOnClient(cobrandingService, ref token);
+            Action authenticateAction = () => error = authUtil.AuthenticateOnClient(cobrandingService, out token);
             Action handleUiMessageAction = delegate
             {
                 if (error == null)
@@ -149,12 +149,12 @@ namespace Elteno.Dxp.Forms.Data.Adapters.Salesforce.Salesforce2
             // Only the username is trimmed; spaces in the password are kept.
             AdapterCredentialsValue newCredentials = new AdapterCredentialsValue(this.usernameTextBox.Text.Trim(), stringBuilder.ToString());
             var useSandbox = this.sandboxCheckBox.Checked;
-            // TestCredentials may fill this through ref; it is stored only when the sandbox box is
+            // TestCredentials fills this through out; it is stored only when the sandbox box is
             // checked.
             string sandboxUrl = String.Empty;
 
             DataAdapterMethodError error = null;
-            Action testCredentialsAction = () => error = SalesforceAdapter.TestCredentials(newCredentials, useSandbox, ref sandboxUrl);
+            Action testCredentialsAction = () => error = SalesforceAdapter.TestCredentials(newCredentials, useSandbox, out sandboxUrl);
             Action handleUiMessageAction = delegate
             {
                 if (error == null)

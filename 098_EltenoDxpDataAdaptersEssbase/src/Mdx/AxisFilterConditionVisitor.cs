@@ -5,6 +5,7 @@ using Elteno.Dxp.Data.Adapters.Mdolap.Mdx.Environment;
 using Elteno.Dxp.Data.Adapters.Mdolap.Mdx.Query;
 
 namespace Elteno.Dxp.Data.Adapters.Essbase.Mdx;
+using HierarchyDefinition = Elteno.Dxp.Data.Adapters.Mdolap.Mdx.Environment.HierarchyDefinition;
 
 /// <summary>
 /// Walks a sub-cube condition tree, with each Visit pushing exactly one expression onto the stack.

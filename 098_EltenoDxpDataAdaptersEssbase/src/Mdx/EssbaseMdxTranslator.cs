@@ -14,6 +14,7 @@ using Elteno.Dxp.Data.Adapters.Essbase.Properties;
 
 namespace Elteno.Dxp.Data.Adapters.Essbase.Mdx
 {
+    using HierarchyDefinition = Elteno.Dxp.Data.Adapters.Mdolap.Mdx.Environment.HierarchyDefinition;
     /// <summary>
     /// Translates SQL queries to MDX queries for the Essbase data adapter.
     /// </summary>
@@ -671,14 +672,14 @@ namespace Elteno.Dxp.Data.Adapters.Essbase.Mdx
                             var andExpression = this.subCubeWhereClauseExpression as SubCubeSimpleMultiHierarchyAndExpression;
                             if (andExpression != null)
                             {
-                                this.subCubeWhereClauseExpression = this.ExtractSlicers(andExpression, selectedHierarchyNames, allFilterHierarchies, ref slicerExpressions);
+                                this.subCubeWhereClauseExpression = this.ExtractSlicers(andExpression, selectedHierarchyNames, allFilterHierarchies, out slicerExpressions);
                             }
                             else
                             {
                                 var orExpression = this.subCubeWhereClauseExpression as SubCubeMultiHierarchyOrExpression;
                                 if (orExpression != null)
                                 {
-                                    this.subCubeWhereClauseExpression = this.ExtractSlicers(orExpression, selectedHierarchyNames, allFilterHierarchies, ref slicerExpressions);
+                                    this.subCubeWhereClauseExpression = this.ExtractSlicers(orExpression, selectedHierarchyNames, allFilterHierarchies, out slicerExpressions);
                                 }
                                 else if (this.subCubeWhereClauseExpression.Type.IsSingleHierarchy)
                                 {

@@ -5,6 +5,7 @@ using log4net;
 
 namespace Elteno.Dxp.Data.Adapters.Ssas.Mdx
 {
+    using HierarchyDefinition = Elteno.Dxp.Data.Adapters.Mdolap.Mdx.Environment.HierarchyDefinition;
     using System;
     using System.Globalization;
 
@@ -776,7 +777,7 @@ namespace Elteno.Dxp.Data.Adapters.Ssas.Mdx
                 var aggregateSetExpressionVisitor = new AggregateSetExpressionVisitor(this.Environment, false, selectedHierarchyNames, this.SelectedHierarchiesWithLevels, usedLevels);
                 // filterLevelNumbers is filled here for each hierarchy with the level the filter
                 // reaches. The loop below relies on it being non-null after this call.
-                Expression filterForCVMR = aggregateSetExpressionVisitor.GenerateExpression(this.subCubeWhereClauseExpression, ref filterLevelNumbers);
+                Expression filterForCVMR = aggregateSetExpressionVisitor.GenerateExpression(this.subCubeWhereClauseExpression, out filterLevelNumbers);
 
                 // Depth is checked before choosing a strategy, so a filter that is too deep fails
                 // the whole query rather than producing MDX the server may reject.

@@ -7,6 +7,7 @@ using Elteno.Dxp.Data.Adapters.Mdolap.Mdx.Query;
 using NotExpression = Elteno.Dxp.Data.Adapters.Mdolap.Mdx.Query.NotExpression;
 
 namespace Elteno.Dxp.Data.Adapters.Ssas.Mdx {
+	using HierarchyDefinition = Elteno.Dxp.Data.Adapters.Mdolap.Mdx.Environment.HierarchyDefinition;
 	/// <summary>
 	/// This class is currently only used for the filtering over the union set
 	/// of all references and all selections. This is even more complicated when

@@ -11,6 +11,14 @@ namespace Elteno.Dxp.Data.Access.Adapters {
 		Relational,
 		Cube,
 		Streaming,
-		Web
+		Web,
+		/// <summary>A source with its own connector (not SQL over a driver).</summary>
+		Custom,
+		/// <summary>An enterprise application that holds business data.</summary>
+		EnterpriseData,
+		/// <summary>A source of tables.</summary>
+		Tabular,
+		/// <summary>An OData service.</summary>
+		OData
 	}
 }

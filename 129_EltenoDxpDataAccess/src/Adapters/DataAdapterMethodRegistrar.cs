@@ -428,6 +428,18 @@ namespace Elteno.Dxp.Data.Access.Adapters
 
             /// <summary>
             /// Creates a <see cref="MethodOverloadsRegistrar"/> for the specified
+            /// method, shown under its name.
+            /// </summary>
+            /// <param name="name">The name of the method/function.</param>
+            /// <param name="description">The description of the method/function.</param>
+            /// <returns></returns>
+            public MethodOverloadsRegistrar Method(string name, string description)
+            {
+                return Method(name, null, description, false);
+            }
+
+            /// <summary>
+            /// Creates a <see cref="MethodOverloadsRegistrar"/> for the specified
             /// method.
             /// </summary>
             /// <param name="name"></param>

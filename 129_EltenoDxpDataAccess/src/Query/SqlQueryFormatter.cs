@@ -75,6 +75,12 @@ namespace Elteno.Dxp.Data.Access.Query
 			/// Use a custom string literal escape character defined outside this class.
 			/// </summary>
 			Custom,
+
+			/// <summary>
+			/// Use the PostgreSQL escape string syntax, E'...', where backslashes and single quotes are
+			/// escaped with a backslash
+			/// </summary>
+			LetterE,
 		}
 
 		/// <summary>

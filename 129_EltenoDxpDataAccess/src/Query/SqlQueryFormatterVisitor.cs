@@ -233,6 +233,7 @@ namespace Elteno.Dxp.Data.Access.Query
 				{
 					case SqlQueryFormatter.StringLiteralEscapeCharacterType.SingleQuote:
 					case SqlQueryFormatter.StringLiteralEscapeCharacterType.SingleQuoteBackslash:
+					case SqlQueryFormatter.StringLiteralEscapeCharacterType.LetterE:
 						return "'";
 
 					case SqlQueryFormatter.StringLiteralEscapeCharacterType.DoubleQuote:
@@ -1526,6 +1527,11 @@ namespace Elteno.Dxp.Data.Access.Query
 			}
 			else
 			{
+				if (this.stringLiteralEscapeCharacter == SqlQueryFormatter.StringLiteralEscapeCharacterType.LetterE)
+				{
+					formatter.Append('E');
+				}
+
 				formatter.Append(StringLiteralEscapeCharacter);
 				formatter.Append(EscapeStringLiteral(value));
 				formatter.Append(StringLiteralEscapeCharacter);
@@ -1547,6 +1553,7 @@ namespace Elteno.Dxp.Data.Access.Query
 				case SqlQueryFormatter.StringLiteralEscapeCharacterType.SingleQuote:
 					return value.ReplaceOrdinal("'", "''");
 				case SqlQueryFormatter.StringLiteralEscapeCharacterType.SingleQuoteBackslash:
+				case SqlQueryFormatter.StringLiteralEscapeCharacterType.LetterE:
 					// Backslashes are escaped first. Reversing the order would double the
 					// backslash added before each quote, so it's becomes 'it\'s', not 'it\\'s'.
 					return value.ReplaceOrdinal("\\", "\\\\").ReplaceOrdinal("'", "\\'");

@@ -445,6 +445,29 @@ namespace Elteno.Dxp.Framework.Library
 		}
 
 		/// <summary>
+		/// Gets the web client address of the analysis at the library <paramref name="path"/>,
+		/// addressed by its path when <paramref name="usePath"/> is set and by its id otherwise;
+		/// null when no analysis is there or no web client is known.
+		/// </summary>
+		public string CreateWebClientLibraryFileLink(string path, bool usePath)
+		{
+			Guid id = PathToId(path, InternalLibraryItemType.Get(InternalLibraryItemType.KnownType.AnalysisDxp));
+			if (id == Guid.Empty)
+			{
+				return null;
+			}
+
+			LibraryEntry entry = GetEntry(id, LibraryEntry.Fields.ItemType | LibraryEntry.Fields.Path | LibraryEntry.Fields.Properties);
+			if (entry == null || !MelbeNoLink.TryCreateLink(entry, out MelbeNoLink link))
+			{
+				return null;
+			}
+
+			Uri uri = link.GetWebPlayerUrl(usePath ? MelbeNoLink.PreferredOutput.WebPlayerUrlUsingPath : MelbeNoLink.PreferredOutput.WebPlayerUrlUsingId);
+			return uri?.AbsoluteUri;
+		}
+
+		/// <summary>
 		/// Gets the web address of the library item <paramref name="id"/> on the connected server.
 		/// </summary>
 		public string GetLibraryWebLink(Guid id)

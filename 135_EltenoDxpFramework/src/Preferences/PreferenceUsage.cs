@@ -48,6 +48,10 @@ namespace Elteno.Dxp.Framework.Preferences
 		NotEditable = 5,
 		/// <summary>Shown but not editable: another name of <see cref="NotEditable"/>.</summary>
 		[DoNotUseOutsideAssembly]
-		ReadOnly = NotEditable
+		ReadOnly = NotEditable,
+		/// <summary>
+		/// The preference is read by the client tools, such as the automation job builder.
+		/// </summary>
+		ClientPreference = 6
 	}
 }

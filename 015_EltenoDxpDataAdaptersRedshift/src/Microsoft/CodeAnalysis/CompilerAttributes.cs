@@ -17,5 +17,8 @@ namespace System.Runtime.CompilerServices
         /// The value passed in is stored as the Version property.
         /// </summary>
         public RefSafetyRulesAttribute(int value) => Version = value;
+
+        /// <summary>The ref safety rules version the module was compiled with.</summary>
+        public int Version { get; }
     }
 }

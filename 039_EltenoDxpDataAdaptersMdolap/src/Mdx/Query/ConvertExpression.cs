@@ -1,5 +1,6 @@
 using System;
 using Elteno.Dxp.Data.Formats.Sbdf;
+using Elteno.Dxp.Data.Formats.Stdf;
 
 namespace Elteno.Dxp.Data.Adapters.Mdolap.Mdx.Query
 {
@@ -15,7 +16,7 @@ namespace Elteno.Dxp.Data.Adapters.Mdolap.Mdx.Query
 		/// <summary>
 		/// Initializes a new instance of the ConvertExpression class.
 		/// </summary>
-		public ConvertExpression(Expression operand, SbdfValueType targetSbdfValueType)
+		public ConvertExpression(Expression operand, StdfValueType targetSbdfValueType)
 		{
 			this.Operand = operand;
 			this.TargetSbdfValueType = targetSbdfValueType;
@@ -39,7 +40,7 @@ namespace Elteno.Dxp.Data.Adapters.Mdolap.Mdx.Query
 		/// <summary>
 		/// Gets the target value type.
 		/// </summary>
-		public SbdfValueType TargetSbdfValueType
+		public StdfValueType TargetSbdfValueType
 		{
 			get;
 			private set;

@@ -2,6 +2,7 @@ using Elteno.Dxp.Data.Adapters.Mdolap.Mdx.Environment;
 
 namespace Elteno.Dxp.Data.Adapters.Mdolap.Mdx.Query
 {
+  using HierarchyDefinition = Elteno.Dxp.Data.Adapters.Mdolap.Mdx.Environment.HierarchyDefinition;
   /// <summary>
   /// A resource representing a hierarchy reference in DXP.
   /// An hierarchy is uniquely identified using a key in the token. 

@@ -6,13 +6,13 @@ using System.Threading;
 using Elteno.Dxp.Data.Adapters.Internals.Common;
 using Elteno.Dxp.Data.Adapters.Internals.Properties;
 using Elteno.Dxp.Data.Adapters.Internals.TypeMapping;
-using Elteno.Dxp.Data.Adapters.Internals.V2;
-using Elteno.Dxp.Data.Formatters.Clauses;
-using Elteno.Dxp.Data.Vector;
 
 using LocalizedKeyValuePair = Elteno.Dxp.Data.Access.Adapters.LocalizedKeyValuePair;
 
 namespace Elteno.Dxp.Data.Adapters.Internals.Tabular.Db {
+	using DataTable = System.Data.DataTable;
+	using DataRow = System.Data.DataRow;
+	using DataColumn = System.Data.DataColumn;
 	/// <summary>
 	/// Loads foreign keys from a named ADO.NET metadata collection instead of a query.
 	/// </summary>

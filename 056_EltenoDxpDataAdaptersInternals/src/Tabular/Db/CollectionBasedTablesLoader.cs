@@ -7,6 +7,8 @@ using System.Data.Common;
 using System.Threading;
 
 namespace Elteno.Dxp.Data.Adapters.Internals.Tabular.Db {
+	using DataTable = System.Data.DataTable;
+	using DataRow = System.Data.DataRow;
 	/// <summary>
 	/// Lists tables from a named ADO.NET metadata collection, reading catalog, schema and name from
 	/// configurable columns.

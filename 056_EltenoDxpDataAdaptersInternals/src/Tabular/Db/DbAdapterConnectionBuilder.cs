@@ -3,7 +3,6 @@ using Elteno.Dxp.Data.Access.Adapters;
 using Elteno.Dxp.Data.Adapters.Internals.Common;
 using Elteno.Dxp.Data.Adapters.Internals.Properties;
 using Elteno.Dxp.Data.Adapters.Internals.TypeMapping;
-using Elteno.Dxp.Data.Adapters.Internals.V2;
 using System;
 using System.Data.Common;
 using System.Globalization;

@@ -3,20 +3,20 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
 using System.Globalization;
+using Elteno.Dxp.Data.Access;
+using Elteno.Dxp.Data.Access.Adapters;
 using Elteno.Dxp.Data.Access.Properties;
 using Elteno.Dxp.Data.Access.Query;
 using Elteno.Dxp.Data.Adapters.Internals.Common;
 using Elteno.Dxp.Data.Adapters.Internals.Properties;
 using Elteno.Dxp.Data.Adapters.Internals.TypeMapping;
 using System.Threading;
-using Elteno.Dxp.Data.Access.Clauses;
-using Elteno.Dxp.Data.Access.Serialization;
 using Elteno.Dxp.Data.Formatters;
-using Elteno.Dxp.Data.Vector;
 
-using V2Resources = Elteno.Dxp.Data.Adapters.Internals.V2.Properties.Resources;
 
 namespace Elteno.Dxp.Data.Adapters.Internals.Tabular.Db {
+	using DataTable = System.Data.DataTable;
+	using DataRow = System.Data.DataRow;
 	/// <summary>
 	/// Checks a custom query by executing it and deriving the table schema from the reader's schema
 	/// table. The schema-table column names are supplied per provider.

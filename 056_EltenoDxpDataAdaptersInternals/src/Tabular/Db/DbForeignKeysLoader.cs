@@ -1,6 +1,5 @@
 using Elteno.Dxp.Data.Access.Adapters;
 using Elteno.Dxp.Data.Adapters.Internals.Common;
-using Elteno.Dxp.Data.Adapters.Internals.V2;
 using System;
 using System.Collections.Generic;
 using System.Data.Common;

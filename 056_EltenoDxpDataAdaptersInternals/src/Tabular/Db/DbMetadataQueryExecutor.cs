@@ -9,6 +9,7 @@ using Elteno.Dxp.Data.Adapters.Internals.Common;
 
 namespace Elteno.Dxp.Data.Adapters.Internals.Tabular.Db
 {
+	using DataTable = System.Data.DataTable;
 	/// <summary>
 	/// Runs one metadata query and yields each result row as a name-to-value dictionary, keyed by
 	/// the column names the query returns.

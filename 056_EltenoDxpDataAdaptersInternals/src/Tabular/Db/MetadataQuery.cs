@@ -95,9 +95,9 @@ namespace Elteno.Dxp.Data.Adapters.Internals.Tabular.Db
 
 			string FormatValue(string value)
 			{
-				var formatterVisitor = formatterFactory.CreateFormatterVisitor(item: null, tableName: null);
+				var formatterVisitor = formatterFactory.CreateFormatterVisitor(null, null);
 
-				(value != null ? SqlQueryFactory.CreateValue(value, DataValueType.String, null) : SqlQueryFactory.CreateNull()).Accept(formatterVisitor);
+				(value != null ? (SqlExpression)SqlQueryFactory.CreateValue(value, DataValueType.String, null) : SqlQueryFactory.CreateNull()).Accept(formatterVisitor);
 
 				return formatterVisitor.Result;
 			}

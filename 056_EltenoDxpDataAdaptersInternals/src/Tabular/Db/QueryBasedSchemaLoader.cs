@@ -57,7 +57,7 @@ namespace Elteno.Dxp.Data.Adapters.Internals.Tabular.Db
 
 				var columns = LoadColumns(connection, columnQueryText, cancellationToken);
 
-				typeMappings.MapSchemaColumns(logger, tableSchema, columns, isSchemaStale: true);
+				typeMappings.MapSchemaColumns(logger, tableSchema, columns, ignoreUnsupportedColumns: true);
 
 				// The key query runs only when columns were mapped and a key query is configured.
 				if (tableSchema.Columns.Any() && primaryKeyQuery != null)

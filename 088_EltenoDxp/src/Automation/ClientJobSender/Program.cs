@@ -25,7 +25,7 @@ namespace Elteno.Dxp.Automation.ClientJobSender
                 applicationPath = Path.GetFullPath(applicationPath);
 
                 //General setup
-                Logger.ConsoleOnly(Path.GetFileName(Assembly.GetExecutingAssembly().Location) + " - " + SystemInformation.GetProductBuildVersion());
+                Logger.ConsoleOnly(Path.GetFileName(Assembly.GetExecutingAssembly().Location) + " - " + VersionInfo.ProductBuildVersion);
                 Logger.ConsoleOnly("Log: " + applicationPath + ".log");
                 // The log file sits next to the executable and is named after it with ".log"
                 // added.

@@ -439,7 +439,7 @@ namespace Elteno.Dxp.Automation.ClientJobSender
 
 			// Client API version string.
 			userAgent.Append("Elteno.Dxp.Framework.HttpClient/");
-			userAgent.Append(SystemInformation.GetAssemblyVersion());
+			userAgent.Append(Assembly.GetExecutingAssembly().GetName().Version);
 			userAgent.Append(' ');
 
 			// Version of .NET Framework that we are running on.
@@ -449,7 +449,7 @@ namespace Elteno.Dxp.Automation.ClientJobSender
 
 			// MelbeNo version.
 			userAgent.Append("Elteno.Dxp.VersionInfo/");
-			userAgent.Append(SystemInformation.GetProductVersion());
+			userAgent.Append(VersionInfo.ProductVersion);
 			userAgent.Append(' ');
 
 			// We are a client process implemented in .Net which can render HTML.

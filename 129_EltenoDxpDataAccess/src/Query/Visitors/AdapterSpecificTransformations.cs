@@ -22,6 +22,9 @@ namespace Elteno.Dxp.Data.Access.Query.Visitors
 
             Union = 1,
             DropFirstLast = 2,
+
+            /// <summary>The transformations that queries to an OData service need.</summary>
+            Odata = Union | DropFirstLast,
         }
 
         /// <summary>Transforms the specified SQL query.</summary>

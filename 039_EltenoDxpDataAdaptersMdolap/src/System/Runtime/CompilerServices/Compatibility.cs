@@ -10,6 +10,8 @@ namespace System.Runtime.CompilerServices
 			// Stores the version given to the attribute; this code does not read it.
 			Version = version;
 		}
+
+		public readonly int Version;
 	}
 }
 

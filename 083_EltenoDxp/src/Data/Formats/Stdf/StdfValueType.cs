@@ -698,6 +698,55 @@ namespace Elteno.Dxp.Data.Formats.Stdf
             return valueParser(s, out value);
         }
 
+        /// <summary>
+        /// Converts a value read from a data source to the runtime type of this value type. A
+        /// null or DBNull value, or one that cannot be converted, gives <see cref="InvalidValue"/>.
+        /// </summary>
+        /// <param name="value">The value to convert.</param>
+        /// <returns>Returns the converted value, or <see cref="InvalidValue"/>.</returns>
+        public object ConvertValue(object value)
+        {
+            if (value == null || value is DBNull)
+            {
+                return this.InvalidValue;
+            }
+
+            Type runtimeType = this.RuntimeType;
+            if (runtimeType.IsInstanceOfType(value))
+            {
+                return value;
+            }
+
+            // A string is parsed in the invariant form that FormatValue writes.
+            string text = value as string;
+            object parsed;
+            if (text != null && runtimeType != typeof(string))
+            {
+                return this.TryParseValue(text, out parsed) ? parsed : this.InvalidValue;
+            }
+
+            if (runtimeType == typeof(string))
+            {
+                return Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture);
+            }
+
+            try
+            {
+                return Convert.ChangeType(value, runtimeType, System.Globalization.CultureInfo.InvariantCulture);
+            }
+            catch (InvalidCastException)
+            {
+            }
+            catch (FormatException)
+            {
+            }
+            catch (OverflowException)
+            {
+            }
+
+            return this.InvalidValue;
+        }
+
         #endregion
 
         #region Public overrides

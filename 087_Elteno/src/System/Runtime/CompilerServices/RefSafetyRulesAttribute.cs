@@ -7,6 +7,11 @@ namespace System.Runtime.CompilerServices
 	internal sealed partial class RefSafetyRulesAttribute : Attribute
 	{
 		/// <summary>
+		/// The ref safety rule version.
+		/// </summary>
+		public readonly int Version;
+
+		/// <summary>
 		/// Initializes a new instance of the <see cref="RefSafetyRulesAttribute"/> class.
 		/// </summary>
 		/// <param name="a">The ref safety rule version.</param>

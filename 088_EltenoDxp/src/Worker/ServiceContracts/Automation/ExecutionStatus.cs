@@ -12,7 +12,7 @@ using System.Globalization;
 
 #endregion
 
-namespace Elteno.Dxp.Worker.ServiceContracts.Automation
+namespace Elteno.Dxp.Web.Worker.Automation
 {
     /// <summary>
     /// Represents the status of an automation service job.
@@ -72,11 +72,11 @@ namespace Elteno.Dxp.Worker.ServiceContracts.Automation
         }
 
         /// <summary>
-        /// Helper method to create an execution status from something from a web request.
+        /// Helper method to create an execution status from the response to a web request.
         /// </summary>
-        internal static ExecutionStatus Create(WebRequest request)
+        internal static ExecutionStatus Create(WebResponse response)
         {
-            using (var response = request.GetResponse())
+            using (response)
             {
                 using (var stream = response.GetResponseStream())
                 {

@@ -7,13 +7,14 @@ using System.Data;
 using System.IO;
 using Elteno.Dxp.Data.Access.Adapters;
 using Elteno.Dxp.Data.Adapters.SapBw.Internal.Olap;
-using Elteno.Dxp.Data.Adapters.SapBw.Internal.Olap.Cxx.NativeMethodExecution;
+using static Elteno.Dxp.Data.Adapters.SapBw.Internal.Olap.Cxx.NativeMethodExecution;
 using Elteno.Dxp.Data.Adapters.SapBw.Internal.Transfer;
 using DataProvider = Elteno.Dxp.Data.Adapters.SapBw.Internal.Olap.DataProvider;
 using Properties = Elteno.Dxp.Data.Adapters.SapBw.Properties;
 
 namespace Elteno.Dxp.Data.Adapters.SapBw
 {
+	using DataTable = System.Data.DataTable;
 	/// <summary>
 	/// Runs SAP BW operations within the current process. Each public operation runs on a worker
 	/// thread under a timeout, supports cancellation, and reports failures as structured errors
@@ -586,7 +587,7 @@ namespace Elteno.Dxp.Data.Adapters.SapBw
 		{
 			var connection = connectionMappings[connectionId];
 			// Any interface other than RsrMdx is mapped to Olap4j.
-			var queryInterfaceEnum = queryInterface == QueryInterface.RsrMdx ? QueryInterfaceEnum.RsrMdx : QueryInterfaceEnum.Olap4j;
+			var queryInterfaceEnum = queryInterface == QueryInterface.RsrMdx ? QueryInterfaceEnum.RsrMdx : QueryInterfaceEnum.OlapBapi;
 			var queryExecutionMode = SapBwClientManager.DefaultQueryExecutionMode;
 			var request = new ExecuteMdxQueryRequest(connection, queryInterfaceEnum, queryExecutionMode, mdxQuery, catalogName, cubeName, operationTimeout);
 			var response = Execute(() => DataProvider.ExecuteMdxQuery(request, cancellationToken), "ExecuteMdxQuery", cancellationToken);

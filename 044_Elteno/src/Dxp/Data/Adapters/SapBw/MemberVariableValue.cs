@@ -15,7 +15,7 @@ namespace Elteno.Dxp.Data.Adapters.SapBw
         private const string CaptionLocalName = "MemberVariableValueCaption";
         private const string PathLocalName = "MemberVariableValuePath";
 
-        public MemberVariableValue(string identifier, string caption, IEnumerable<string> path)
+        public MemberVariableValue(string identifier, string caption, IEnumerable<string> path = null)
         {
             this.identifier = identifier;
             // A null caption becomes empty and a null path becomes an empty list, so Caption and

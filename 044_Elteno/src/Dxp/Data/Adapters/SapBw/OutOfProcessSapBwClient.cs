@@ -5,9 +5,6 @@ using System.Diagnostics;
 using System.Globalization;
 using log4net;
 using Elteno.Dxp.Data.Adapters.Mdolap;
-using Elteno.Dxp.Data.Adapters.Mdolap.InteropServices;
-using Elteno.Dxp.Data.Adapters.Mdolap.InteropServices.PInvoke;
-using Elteno.Dxp.Data.Adapters.Mdolap.Windows;
 using Elteno.Dxp.Data.Adapters.SapBw.Internal.Transfer;
 using Elteno.Dxp.Data.Adapters.Internals;
 using EltenoCoreProperties = Elteno.Dxp.Data.Adapters.SapBw.Properties.Settings;
@@ -259,7 +256,7 @@ namespace Elteno.Dxp.Data.Adapters.SapBw
 			try
 			{
 				// Exit is a bare header byte with no payload, and no response is read for it.
-				commandWriter.Write((byte)CommandHeader.Exit);
+				commandWriter.Write((byte)RequestHeaders.Exit);
 				commandWriter.Flush();
 			}
 			catch (IOException exc)
@@ -285,11 +282,11 @@ namespace Elteno.Dxp.Data.Adapters.SapBw
 				// false.
 				switch (header)
 				{
-					case (byte)ResponseHeader.Success:
+					case (byte)ResponseHeaders.True:
 						{
 							return true;
 						}
-					case (byte)ResponseHeader.Error:
+					case (byte)ResponseHeaders.Error:
 						{
 							var errorResponse = new ErrorResponse(responseReader);
 							Logger.Error(errorResponse.ErrorMessage);
@@ -355,13 +352,13 @@ namespace Elteno.Dxp.Data.Adapters.SapBw
 				// null process. The other request methods assume the constructor succeeded.
 				switch (header)
 				{
-					case (byte)ResponseHeader.Success:
+					case (byte)ResponseHeaders.True:
 						if (Logger.IsDebugEnabled)
 						{
 							LogProcessEnvironment(operationTimeout);
 						}
 						return true;
-					case (byte)ResponseHeader.Error:
+					case (byte)ResponseHeaders.Error:
 						var errorResponse = new ErrorResponse(responseReader);
 						// The environment report is fetched only at debug level, because it costs
 						// another round trip on the same response pipe.
@@ -411,13 +408,13 @@ namespace Elteno.Dxp.Data.Adapters.SapBw
 				byte header = responseReader.ReadByte();
 				switch (header)
 				{
-					case (byte)ResponseHeader.VersionResponse:
+					case (byte)ResponseHeaders.GetApiVersion:
 						{
 							var response = new GetApiVersionResponse(responseReader);
 							Logger.Debug(response.VersionMessage);
 						}
 						break;
-					case (byte)ResponseHeader.Error:
+					case (byte)ResponseHeaders.Error:
 						{
 							var errorResponse = new ErrorResponse(responseReader);
 							Logger.Error(errorResponse.ErrorMessage);
@@ -751,7 +748,7 @@ namespace Elteno.Dxp.Data.Adapters.SapBw
 					// keeps reading, so one bad byte does not end logging; EOF or disposal does
 					// end it.
 					byte header = logReader.ReadByte();
-					if (header == (byte)LoggingHeader.LogEntry)
+					if (header == (byte)ResponseHeaders.LogEntry)
 					{
 						// Reading a LogEntry consumes its payload, keeping the log stream aligned
 						// for the next header.
@@ -824,13 +821,13 @@ namespace Elteno.Dxp.Data.Adapters.SapBw
 				byte header = responseReader.ReadByte();
 				switch (header)
 				{
-					case (byte)ResponseHeader.EnvironmentReportResponse:
+					case (byte)ResponseHeaders.GetEnvironmentReport:
 						{
 							var response = new GetEnvironmentReportResponse(responseReader);
 							Logger.Debug(response.EnvironmentReport);
 						}
 						break;
-					case (byte)ResponseHeader.Error:
+					case (byte)ResponseHeaders.Error:
 						{
 							var errorResponse = new ErrorResponse(responseReader);
 							Logger.Error(errorResponse.ErrorMessage);

@@ -13,6 +13,7 @@ using Elteno.Dxp.Data.Adapters.SapBw.Internal.Transfer;
 
 namespace Elteno.Dxp.Data.Adapters.SapBw
 {
+	using DataTable = System.Data.DataTable;
 	/// <summary>
 	/// Talks to the helper subprocess over two one-way named pipes: requests go out on one pipe and
 	/// responses come back on the other. Each response starts with one header byte that decides how
@@ -131,11 +132,11 @@ namespace Elteno.Dxp.Data.Adapters.SapBw
 
 			try
 			{
-				requestWriter.Write((byte) MessageHeader.Disconnect);
+				requestWriter.Write((byte) RequestHeaders.Exit);
 				requestWriter.Flush();
 
 				var responseHeader = responseReader.ReadByte();
-				if (responseHeader != (byte) MessageHeader.DisconnectAcknowledged)
+				if (responseHeader != (byte) ResponseHeaders.True)
 					throw new IOException(LogId + "Illegal header byte for the disconnect request:" + responseHeader);
 			}
 			catch (IOException e)
@@ -194,14 +195,14 @@ namespace Elteno.Dxp.Data.Adapters.SapBw
 				var responseHeader = responseReader.ReadByte();
 				switch (responseHeader)
 				{
-					case (byte) MessageHeader.OpenConnectionResponse:
+					case (byte) ResponseHeaders.OpenedConnection:
 						OpenedConnectionResponse response = new OpenedConnectionResponse(responseReader);
 						// This handle is what the other operations later find in
 						// connectionMappings through their connection id.
 						connection = response.ConnectionHandle;
 						error = null;
 						return true;
-					case (byte) MessageHeader.ErrorResponse:
+					case (byte) ResponseHeaders.Error:
 						ErrorResponse errorResponse = new ErrorResponse(responseReader);
 						connection = 0;
 						error = HandleError(errorResponse);
@@ -263,7 +264,7 @@ namespace Elteno.Dxp.Data.Adapters.SapBw
 				// This runs while another thread may be writing or reading on the same pipes, so
 				// the cancel byte goes out between whole messages only if the caller makes sure of
 				// that.
-				requestWriter.Write((byte) MessageHeader.CancelOperation);
+				requestWriter.Write((byte) RequestHeaders.CancelOperation);
 				requestWriter.Flush();
 			}
 			catch (IOException e)
@@ -598,14 +599,14 @@ namespace Elteno.Dxp.Data.Adapters.SapBw
 				var responseHeader = responseReader.ReadByte();
 				switch (responseHeader)
 				{
-					case (byte) MessageHeader.ListCatalogsResponse:
+					case (byte) ResponseHeaders.ListCatalogs:
 						ListCatalogsResponse response = new ListCatalogsResponse(responseReader);
 						result = response.Result;
 						isCancelled = false;
 						isConnectionLost = false;
 						error = null;
 						return true;
-					case (byte) MessageHeader.OperationCancelledResponse:
+					case (byte) ResponseHeaders.Cancel:
 						// A cancelled or failed call still returns an empty set rather than null.
 						// LoadMetadata and the member loaders return null instead.
 						result = new SortedSet<string>();
@@ -613,7 +614,7 @@ namespace Elteno.Dxp.Data.Adapters.SapBw
 						isConnectionLost = false;
 						error = null;
 						return true;
-					case (byte) MessageHeader.ErrorResponse:
+					case (byte) ResponseHeaders.Error:
 						ErrorResponse errorResponse = new ErrorResponse(responseReader);
 						result = new SortedSet<string>();
 						isCancelled = false;
@@ -667,20 +668,20 @@ namespace Elteno.Dxp.Data.Adapters.SapBw
 				var responseHeader = responseReader.ReadByte();
 				switch (responseHeader)
 				{
-					case (byte) MessageHeader.ListCubesResponse:
+					case (byte) ResponseHeaders.ListCubes:
 						ListCubesResponse response = new ListCubesResponse(responseReader);
 						result = response.Result;
 						isCancelled = false;
 						isConnectionLost = false;
 						error = null;
 						return true;
-					case (byte) MessageHeader.OperationCancelledResponse:
+					case (byte) ResponseHeaders.Cancel:
 						result = new List<QualifiedCubeName>();
 						isCancelled = true;
 						isConnectionLost = false;
 						error = null;
 						return true;
-					case (byte) MessageHeader.ErrorResponse:
+					case (byte) ResponseHeaders.Error:
 						ErrorResponse errorResponse = new ErrorResponse(responseReader);
 						result = new List<QualifiedCubeName>();
 						isCancelled = false;
@@ -740,7 +741,7 @@ namespace Elteno.Dxp.Data.Adapters.SapBw
 				var responseHeader = responseReader.ReadByte();
 				switch (responseHeader)
 				{
-					case (byte) MessageHeader.LoadMetadataResponse:
+					case (byte) ResponseHeaders.LoadMetadata:
 						LoadMetadataResponse response = new LoadMetadataResponse(responseReader);
 						result = response.Metadata;
 						isCancelled = false;
@@ -753,13 +754,13 @@ namespace Elteno.Dxp.Data.Adapters.SapBw
 								response.Metadata, client);
 						}
 						return true;
-					case (byte) MessageHeader.OperationCancelledResponse:
+					case (byte) ResponseHeaders.Cancel:
 						result = null;
 						isCancelled = true;
 						isConnectionLost = false;
 						error = null;
 						return true;
-					case (byte) MessageHeader.ErrorResponse:
+					case (byte) ResponseHeaders.Error:
 						ErrorResponse errorResponse = new ErrorResponse(responseReader);
 						result = null;
 						isCancelled = false;
@@ -808,7 +809,7 @@ namespace Elteno.Dxp.Data.Adapters.SapBw
 			// missing mapping is not retried.
 			long connection = connectionMappings[connectionId];
 			// Any interface other than RsrMdx is sent as ShieldMdx.
-			QueryInterfaceEnum repositoryQueryInterface = QueryInterfaceEnum.ShieldMdx;
+			QueryInterfaceEnum repositoryQueryInterface = QueryInterfaceEnum.OlapBapi;
 			if (queryInterface == QueryInterface.RsrMdx)
 				repositoryQueryInterface = QueryInterfaceEnum.RsrMdx;
 			// The execution mode is always the manager's default and never comes from the caller.
@@ -824,20 +825,20 @@ namespace Elteno.Dxp.Data.Adapters.SapBw
 				var responseHeader = responseReader.ReadByte();
 				switch (responseHeader)
 				{
-					case (byte) MessageHeader.ExecuteMdxQueryResponse:
+					case (byte) ResponseHeaders.ExecuteMdxQuery:
 						ExecuteMdxQueryResponse response = new ExecuteMdxQueryResponse(responseReader);
 						result = response.Result;
 						isCancelled = false;
 						isConnectionLost = false;
 						error = null;
 						return true;
-					case (byte) MessageHeader.OperationCancelledResponse:
+					case (byte) ResponseHeaders.Cancel:
 						result = null;
 						isCancelled = true;
 						isConnectionLost = false;
 						error = null;
 						return true;
-					case (byte) MessageHeader.ErrorResponse:
+					case (byte) ResponseHeaders.Error:
 						ErrorResponse errorResponse = new ErrorResponse(responseReader);
 						result = null;
 						isCancelled = false;
@@ -894,20 +895,20 @@ namespace Elteno.Dxp.Data.Adapters.SapBw
 				var responseHeader = responseReader.ReadByte();
 				switch (responseHeader)
 				{
-					case (byte) MessageHeader.LoadHierarchyMembersResponse:
+					case (byte) ResponseHeaders.LoadHierarchyMembers:
 						LoadHierarchyMembersResponse response = new LoadHierarchyMembersResponse(responseReader);
 						result = response.Result;
 						isCancelled = false;
 						isConnectionLost = false;
 						error = null;
 						return true;
-					case (byte) MessageHeader.OperationCancelledResponse:
+					case (byte) ResponseHeaders.Cancel:
 						result = null;
 						isCancelled = true;
 						isConnectionLost = false;
 						error = null;
 						return true;
-					case (byte) MessageHeader.ErrorResponse:
+					case (byte) ResponseHeaders.Error:
 						ErrorResponse errorResponse = new ErrorResponse(responseReader);
 						result = null;
 						isCancelled = false;
@@ -966,20 +967,20 @@ namespace Elteno.Dxp.Data.Adapters.SapBw
 				var responseHeader = responseReader.ReadByte();
 				switch (responseHeader)
 				{
-					case (byte) MessageHeader.LoadHierarchyMemberChildrenResponse:
+					case (byte) ResponseHeaders.LoadHierarchyMemberChildren:
 						LoadHierarchyMemberChildrenResponse response = new LoadHierarchyMemberChildrenResponse(responseReader);
 						result = response.Result;
 						isCancelled = false;
 						isConnectionLost = false;
 						error = null;
 						return true;
-					case (byte) MessageHeader.OperationCancelledResponse:
+					case (byte) ResponseHeaders.Cancel:
 						result = null;
 						isCancelled = true;
 						isConnectionLost = false;
 						error = null;
 						return true;
-					case (byte) MessageHeader.ErrorResponse:
+					case (byte) ResponseHeaders.Error:
 						ErrorResponse errorResponse = new ErrorResponse(responseReader);
 						result = null;
 						isCancelled = false;
@@ -1038,20 +1039,20 @@ namespace Elteno.Dxp.Data.Adapters.SapBw
 				var responseHeader = responseReader.ReadByte();
 				switch (responseHeader)
 				{
-					case (byte) MessageHeader.MemberValidationResponse:
+					case (byte) ResponseHeaders.MemberValidation:
 						MemberValidationResponse response = new MemberValidationResponse(responseReader);
 						result = response.Result;
 						isCancelled = false;
 						isConnectionLost = false;
 						error = null;
 						return true;
-					case (byte) MessageHeader.OperationCancelledResponse:
+					case (byte) ResponseHeaders.Cancel:
 						result = null;
 						isCancelled = true;
 						isConnectionLost = false;
 						error = null;
 						return true;
-					case (byte) MessageHeader.ErrorResponse:
+					case (byte) ResponseHeaders.Error:
 						ErrorResponse errorResponse = new ErrorResponse(responseReader);
 						result = null;
 						isCancelled = false;
@@ -1107,7 +1108,7 @@ namespace Elteno.Dxp.Data.Adapters.SapBw
 				var responseHeader = responseReader.ReadByte();
 				switch (responseHeader)
 				{
-					case (byte) MessageHeader.DetermineHierarchyAllMemberResponse:
+					case (byte) ResponseHeaders.DetermineHierarchyAllMember:
 						DetermineHierarchyAllMemberResponse response =
 							new DetermineHierarchyAllMemberResponse(responseReader);
 						// An empty result from the subprocess is turned into null, so callers only
@@ -1117,13 +1118,13 @@ namespace Elteno.Dxp.Data.Adapters.SapBw
 						isConnectionLost = false;
 						error = null;
 						return true;
-					case (byte) MessageHeader.OperationCancelledResponse:
+					case (byte) ResponseHeaders.Cancel:
 						allMember = null;
 						isCancelled = true;
 						isConnectionLost = false;
 						error = null;
 						return true;
-					case (byte) MessageHeader.ErrorResponse:
+					case (byte) ResponseHeaders.Error:
 						ErrorResponse errorResponse = new ErrorResponse(responseReader);
 						allMember = null;
 						isCancelled = false;
@@ -1179,21 +1180,21 @@ namespace Elteno.Dxp.Data.Adapters.SapBw
 				var responseHeader = responseReader.ReadByte();
 				switch (responseHeader)
 				{
-					case (byte) MessageHeader.ContainsCubeResponse:
+					case (byte) ResponseHeaders.ContainsCube:
 						ContainsCubeResponse response = new ContainsCubeResponse(responseReader);
 						result = response.Result;
 						isCancelled = false;
 						isConnectionLost = false;
 						error = null;
 						return true;
-					case (byte) MessageHeader.OperationCancelledResponse:
+					case (byte) ResponseHeaders.Cancel:
 						// A cancelled or failed call still returns an empty list rather than null.
 						result = new List<QualifiedCubeName>();
 						isCancelled = true;
 						isConnectionLost = false;
 						error = null;
 						return true;
-					case (byte) MessageHeader.ErrorResponse:
+					case (byte) ResponseHeaders.Error:
 						ErrorResponse errorResponse = new ErrorResponse(responseReader);
 						result = new List<QualifiedCubeName>();
 						isCancelled = false;

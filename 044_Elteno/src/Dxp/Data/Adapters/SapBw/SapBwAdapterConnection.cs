@@ -22,6 +22,7 @@ using Elteno.Dxp.Data.Access.Query;
 
 namespace Elteno.Dxp.Data.Adapters.SapBw
 {
+    using DataTable = System.Data.DataTable;
     /// <see cref="CubeAdapterConnection"/> implementation
     internal sealed class SapBwAdapterConnection : CubeAdapterConnection
     {
@@ -411,11 +412,11 @@ namespace Elteno.Dxp.Data.Adapters.SapBw
                     // applies. ODBO always stays as it is.
                     switch (SapBwClientManager.DefaultQueryInterface)
                     {
-                        case QueryInterface.Ansi92:
-                        case QueryInterface.Ansi92WithoutRsrMdxFunctions:
+                        case QueryInterface.RsrMdx:
+                        case QueryInterface.OlapBapi:
                             if (ConnectionSettings.RsrMdxFunctions.HasValue)
                             {
-                                queryInterface = ConnectionSettings.RsrMdxFunctions.Value ? QueryInterface.Ansi92 : QueryInterface.Ansi92WithoutRsrMdxFunctions;
+                                queryInterface = ConnectionSettings.RsrMdxFunctions.Value ? QueryInterface.RsrMdx : QueryInterface.OlapBapi;
                             }
                             break;
                         case QueryInterface.Odbo:
@@ -514,7 +515,7 @@ namespace Elteno.Dxp.Data.Adapters.SapBw
                             // Since SAP BW Multi-Value Variables can select NODES which are not displayed as members by SAP BW.. Always enable both node and member prompt type for Hierarchies
                             if (hierarchyMetadata != null && hierarchyMetadata.Levels.Count > 1)
                             {
-                                resultBuilder.PromptTypes.Add(PromptType.Hierarchy);
+                                resultBuilder.PromptTypes.Add(PromptType.Hierarchical);
                             }
                             else
                             {

@@ -41,7 +41,7 @@ namespace Elteno.Dxp.Data.Adapters.SapBw
         {
             get
             {
-                return DataAdapterFactoryKind.Xmla;
+                return DataAdapterFactoryKind.Cube;
             }
         }
 
@@ -52,8 +52,8 @@ namespace Elteno.Dxp.Data.Adapters.SapBw
             {
                 // When the client is missing, the adapter is reported as unavailable, and
                 // UnavailableMessageCore supplies the explanation.
-                if (!SapBwAdapter.IsAvailable) return DriverAvailability.Missing;
-                return DriverAvailability.Complete;
+                if (!SapBwAdapter.IsAvailable) return DriverAvailability.Unavailable;
+                return DriverAvailability.Installed;
             }
         }
 

@@ -90,13 +90,13 @@ namespace Elteno.Dxp.Data.Adapters.SapBw {
 				.Overload(DataValueType.Bool, DataValueType.Bool)
 				.Overload(DataValueType.Binary, DataValueType.Binary);
 
-			var operators = registrar.Section(Operators, DataAdapterMethodCategory.ScalarFunctions);
+			var operators = registrar.Section(Operators, DataAdapterMethodCategory.Column);
 			operators.ArithmeticOperators(DataValueType.NumericTypes);
 			// "+" is registered for strings as well, for concatenation.
 			operators.Method("+")
 				.BinaryFunctions(DataValueType.String);
 
-			registrar.Section(TextFunctions, DataAdapterMethodCategory.ScalarFunctions)
+			registrar.Section(TextFunctions, DataAdapterMethodCategory.Column)
 				.Method("KeyOf").UnaryFunction(DataValueType.String);
 
 			return registrar.Build();

@@ -291,7 +291,7 @@ namespace Elteno.Dxp.Data.Adapters.SapBw {
 		}
 
 		private static LogLevelEnum GetDefaultLogLevel() {
-			LogLevelEnum maxSeverity = LogLevelEnum.OFF;
+			LogLevelEnum maxSeverity = LogLevelEnum.Off;
 			uint[] levelValues = (uint[])Enum.GetValues(typeof(LogLevelEnum));
 			for (int i = levelValues.Length - 1; i >= 0; --i) {
 				// Casts the loop index rather than levelValues[i]; this assumes the enum values
@@ -308,21 +308,21 @@ namespace Elteno.Dxp.Data.Adapters.SapBw {
 
 		private static bool TryConvertToLogLevel(Level level, out LogLevelEnum cxxLevel) {
 			if (level == Level.Trace) {
-				cxxLevel = LogLevelEnum.TRACE;
+				cxxLevel = LogLevelEnum.Trace;
 			} else if (level == Level.Debug) {
-				cxxLevel = LogLevelEnum.DEBUG;
+				cxxLevel = LogLevelEnum.Debug;
 			} else if (level == Level.Info) {
-				cxxLevel = LogLevelEnum.INFO;
+				cxxLevel = LogLevelEnum.Info;
 			} else if (level == Level.Warn) {
-				cxxLevel = LogLevelEnum.WARN;
+				cxxLevel = LogLevelEnum.Warning;
 			} else if (level == Level.Error) {
-				cxxLevel = LogLevelEnum.ERROR;
+				cxxLevel = LogLevelEnum.Error;
 			} else if (level == Level.Fatal) {
-				cxxLevel = LogLevelEnum.FATAL;
+				cxxLevel = LogLevelEnum.Fatal;
 			} else if (level == Level.Off) {
-				cxxLevel = LogLevelEnum.OFF;
+				cxxLevel = LogLevelEnum.Off;
 			} else {
-				cxxLevel = LogLevelEnum.OFF;
+				cxxLevel = LogLevelEnum.Off;
 				return false;
 			}
 

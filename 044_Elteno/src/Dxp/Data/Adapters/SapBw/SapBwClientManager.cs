@@ -118,8 +118,8 @@ namespace Elteno.Dxp.Data.Adapters.SapBw
             // The match is ordinal and case-sensitive, so only the exact upper-case "FLATTENING"
             // selects flattening; every other value means default execution.
             this.queryExecutionMode = Properties.Settings.Default.QueryExecutionMode.Equals("FLATTENING", StringComparison.Ordinal)
-                ? QueryExecutionModeEnum.FlatteningDimensions
-                : QueryExecutionModeEnum.DefaultExecution;
+                ? QueryExecutionModeEnum.Flattening
+                : QueryExecutionModeEnum.OdboFlattening;
         }
 
         ///<summary>
@@ -673,7 +673,7 @@ namespace Elteno.Dxp.Data.Adapters.SapBw
                         var connectionRequest = new OpenLoadBalancedConnectionRequest(
                             hostAddress: settings.HostAddress,
                             group: settings.Group,
-                            server: null,
+                            messageServer: null,
                             client: settings.Client,
                             systemId: settings.SystemId,
                             language: settings.Language,
@@ -695,7 +695,7 @@ namespace Elteno.Dxp.Data.Adapters.SapBw
                     if (Logger.IsDebugEnabled) Logger.Debug("InitializeSapApiByOpenConnection: Create Connection done.");
                     break;
                 case ErrorResponse errorResponse:
-                    if (errorResponse.Category == ErrorCategory.Connect)
+                    if (errorResponse.Category == ErrorCategory.CommunicationFailure)
                         Logger.Warn($"InitializeSapApiByOpenConnection: Error Code: {errorResponse.ErrorCode}; Message: {errorResponse.ErrorMessage}");
                     else
                         Logger.Warn($"InitializeSapApiByOpenConnection: Error {errorResponse.ErrorMessage}");

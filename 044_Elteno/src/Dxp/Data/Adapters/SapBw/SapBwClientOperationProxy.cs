@@ -1,5 +1,6 @@
 namespace Elteno.Dxp.Data.Adapters.SapBw
 {
+	using DataTable = System.Data.DataTable;
 	using System;
 	using System.Collections.Generic;
 	using System.Data;
@@ -381,7 +382,7 @@ namespace Elteno.Dxp.Data.Adapters.SapBw
 			// connection error.
 			switch (sapBwError.Category)
 			{
-				case ErrorCategory.Application:
+				case ErrorCategory.AbapException:
 					// Application errors may arrive without text; the resource format string then
 					// builds a message from the error code so the log and the user never get a
 					// blank message.
@@ -396,7 +397,7 @@ namespace Elteno.Dxp.Data.Adapters.SapBw
 					methodError = DataAdapterMethodError.CreateConnectionUnknownError(errorMessage);
 					break;
 
-				case ErrorCategory.Logon:
+				case ErrorCategory.LoginError:
 					Logger.Debug(sapBwError.ErrorMessage);
 					methodError = DataAdapterMethodError.CreateConnectionLoginError(sapBwError.ErrorMessage);
 					break;

@@ -14,6 +14,7 @@ using Elteno.Dxp.Data.Adapters.SapBw.Properties;
 
 namespace Elteno.Dxp.Data.Adapters.SapBw
 {
+    using HierarchyDefinition = Elteno.Dxp.Data.Adapters.Mdolap.Mdx.Environment.HierarchyDefinition;
     internal class SapBwCubeViewHierarchyLoader : CubeViewHierarchyLoader
     {
         private const long CellLimit = 1000000;
@@ -220,12 +221,12 @@ namespace Elteno.Dxp.Data.Adapters.SapBw
 
             var columns = new List<DataColumnSchema>(table.Columns.ToList());
             var dimensionNode = HierarchyLoaderFunctions.FindOrCreateNode(rootNode, Resources.CubeViewHierarchyCharacteristics,
-                 "EltenoHN__Characteristics", Icon.CharacteristicFolder,
+                 "EltenoHN__Characteristics", Icon.Dimension,
                  HierarchyNodeType.Dimension.ToString());
             dimensionNode.IsAlwaysExpanded = true;
 
             var factNode = HierarchyLoaderFunctions.FindOrCreateNode(rootNode, Resources.CubeViewHierarchyKeyFigures,
-                "EltenoHN__KeyFigures", Icon.KeyFigureFolder,
+                "EltenoHN__KeyFigures", Icon.Fact,
                 HierarchyNodeType.Fact.ToString());
             factNode.IsAlwaysExpanded = true;
 
@@ -243,7 +244,7 @@ namespace Elteno.Dxp.Data.Adapters.SapBw
                     for (int i = 0; i < folderNames.Length; i++)
                     {
                         var folderName = folderNames[i];
-                        var icon = i < folderNames.Length - 1 ? Icon.InterestFolder :  Icon.CharacteristicFolder;
+                        var icon = i < folderNames.Length - 1 ? Icon.Folder :  Icon.Dimension;
                         parentNode = HierarchyLoaderFunctions.FindOrCreateNode(parentNode, folderName, folderName, icon, HierarchyNodeType.Dimension.ToString());
                     }
                 }
@@ -273,7 +274,7 @@ namespace Elteno.Dxp.Data.Adapters.SapBw
                         Value = col.Name,
                         Text = col.Caption,
                         IsSelectable = false,
-                        IconId = Icon.Level1 + Math.Min(zeroBasedIndex, 6),
+                        IconId = Icon.HierarchyMember + Math.Min(zeroBasedIndex, 6),
                         NodeType = HierarchyNodeType.Hierarchy.ToString(),
                         HierarchyLevel = zeroBasedIndex
                     };
@@ -298,7 +299,7 @@ namespace Elteno.Dxp.Data.Adapters.SapBw
                 if ("Measure".Equals(entityType, StringComparison.Ordinal))
                 {
                     parentNode = factNode;
-                    iconId = Icon.MeasureColumn;
+                    iconId = Icon.Fact;
                     nodeType = HierarchyNodeType.Fact;
                 }
                 else if ("Level".Equals(entityType, StringComparison.Ordinal))
@@ -313,22 +314,22 @@ namespace Elteno.Dxp.Data.Adapters.SapBw
                         for (int i = 0; i < folderNames.Length; i++)
                         {
                             var folderName = folderNames[i];
-                            var icon = i < folderNames.Length - 1 ? Icon.InterestFolder : Icon.CharacteristicFolder;
+                            var icon = i < folderNames.Length - 1 ? Icon.Folder : Icon.Dimension;
                             parentNode = HierarchyLoaderFunctions.FindOrCreateNode(parentNode, folderName, folderName, icon, HierarchyNodeType.Dimension.ToString());
                         }
                     }
-                    iconId = Icon.TableColumn;
+                    iconId = Icon.Level;
                     nodeType = HierarchyNodeType.Hierarchy;
                     isFilterable = true;
                 }
                 else if ("NamedSet".Equals(entityType, StringComparison.Ordinal))
                 {
-                    iconId = Icon.NamedSetColumn;
+                    iconId = Icon.NamedSet;
                     nodeType = HierarchyNodeType.NamedSet;
                 }
                 else
                 {
-                    iconId = Icon.ReferenceColumn;
+                    iconId = Icon.Unknown;
                     nodeType = HierarchyNodeType.Unknown;
                 }
 
@@ -359,7 +360,7 @@ namespace Elteno.Dxp.Data.Adapters.SapBw
             {
                 Text = Resources.VariablesHierarchyNode,
                 Value = "Variables",
-                IconId = Icon.VariableListFolder
+                IconId = Icon.Folder
             };
 
             var metadata = (SapBwMetadata)schema.AdapterSchemaInfo;
@@ -372,7 +373,7 @@ namespace Elteno.Dxp.Data.Adapters.SapBw
                 {
                     Value = cubeVariable.UniqueIdentifier,
                     Text = cubeVariable.Caption,
-                    IconId = hasMandatoryEntryType ? Icon.MandatoryVariable : Icon.OptionalVariable,
+                    IconId = hasMandatoryEntryType ? Icon.RequiredParameter : Icon.Parameter,
                     NodeType = HierarchyNodeType.BexVariable.ToString()
                 };
 

@@ -5,6 +5,8 @@ using System.Data;
 
 namespace Elteno.Dxp.Data.Adapters.SapBw
 {
+    using DataTable = System.Data.DataTable;
+    using DataRow = System.Data.DataRow;
     /// <summary>
     /// This class has the responsibility of generating column values for a MDX statement result from SAP BW.
     /// The value produced is a formatted value based on settings.

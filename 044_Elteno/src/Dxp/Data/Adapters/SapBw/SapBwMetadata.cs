@@ -689,7 +689,7 @@ namespace Elteno.Dxp.Data.Adapters.SapBw
 					keyFigure.UniqueName,
 					keyFigure.Caption,
 					keyFigure.Description,
-					MeasureType.Unknown,
+					MeasureType.Regular,
 					true /* calculationsAllowed */)
 				{
 					DataType = ConvertAdoToDataValueType(keyFigure.DataType)
@@ -821,7 +821,7 @@ namespace Elteno.Dxp.Data.Adapters.SapBw
 							// assume all hierarchies allow calculations (no information available in SapBw metadata)
 							true /* calculationsAllowed */)
 						{
-							HierarchyType = AdomdHierarchyOrigin.MultidimensionalAttributeHierarchy,
+							HierarchyType = AdomdHierarchyOrigin.AttributeHierarchy,
 							DefaultMember = loadedHierarchy.DefaultMember,
 							AllMember = allMember,
 						};
@@ -1026,7 +1026,7 @@ namespace Elteno.Dxp.Data.Adapters.SapBw
 					case 1:
 						continue;
 					default:
-						hierarchy.HierarchyType = AdomdHierarchyOrigin.MultidimensionalExplicitHierarchy;
+						hierarchy.HierarchyType = AdomdHierarchyOrigin.UserHierarchy;
 						break;
 				}
 			}

@@ -22,8 +22,8 @@ namespace Elteno.Dxp.Data.Adapters.SapBw
             // renaming it orphans saved settings.
             this.rsrMdx = this.AddPreference(new PreferenceProperty<bool>(
                 SapBwPreferences.RsrMdxProperty, "1.0",
-                PreferencePersistenceScope.User,
-                PreferenceUsage.Basic,
+                PreferencePersistenceScope.Server,
+                PreferenceUsage.SingleUser,
                 false));
         }
 

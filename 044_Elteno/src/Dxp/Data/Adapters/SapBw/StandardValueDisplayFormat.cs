@@ -8,6 +8,8 @@ using log4net;
 
 namespace Elteno.Dxp.Data.Adapters.SapBw
 {
+	using DataTable = System.Data.DataTable;
+	using DataRow = System.Data.DataRow;
 	internal sealed class StandardValueDisplayFormat : ValueDisplayFormat
 	{
 		private static readonly ILog Logger = log4net.LogManager.GetLogger(typeof(StandardValueDisplayFormat));

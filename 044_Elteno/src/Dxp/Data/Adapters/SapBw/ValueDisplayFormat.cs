@@ -7,6 +7,8 @@ using log4net;
 
 namespace Elteno.Dxp.Data.Adapters.SapBw
 {
+	using DataTable = System.Data.DataTable;
+	using DataRow = System.Data.DataRow;
 	internal abstract class ValueDisplayFormat
 	{
 		/// <summary>

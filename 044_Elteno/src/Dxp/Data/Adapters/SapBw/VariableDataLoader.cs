@@ -8,6 +8,7 @@ using System.Threading;
 
 namespace Elteno.Dxp.Data.Adapters.SapBw
 {
+	using HierarchyDefinition = Elteno.Dxp.Data.Adapters.Mdolap.Mdx.Environment.HierarchyDefinition;
 	/// <summary>
 	/// Builds the value tree for a variable prompt, either the full tree or only the children of
 	/// one node being expanded.
@@ -48,7 +49,7 @@ namespace Elteno.Dxp.Data.Adapters.SapBw
 				parameters,
 				variableDefinition.UniqueIdentifier);
 
-			MutableValuesNode mutableHierarchy = MemberInfo.BuildHierarchy(
+			MutableValuesNode mutableHierarchy = MemberInfo.BuildHierarchy<MutableValuesNode>(
 				variableMembers,
 				(hierarchyMember, parent) => CreateMutableValuesNode(formatter, hierarchyMember, parent),
 				(node1, node2) => node1.Children.Add(node2));

@@ -84,7 +84,7 @@ namespace Elteno.Dxp.Data.Adapters.SapBw
             {
                 // Only plain members are kept; any other member type in the load result is
                 // dropped.
-                if (member.MemberType == (int)SapBwMemberTypes.Member)
+                if (member.MemberType == (int)AdomdMemberType.Regular)
                 {
                     // A member captioned "#" is skipped only for mandatory variables, so optional
                     // variables can still select it.

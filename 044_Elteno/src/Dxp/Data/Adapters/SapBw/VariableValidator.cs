@@ -351,7 +351,7 @@ namespace Elteno.Dxp.Data.Adapters.SapBw
                 // Checked per member because a full hierarchy can be large.
                 cancellationToken.ThrowIfCancellationRequested();
 
-                if (member.MemberType == (int)SapBwMemberTypes.Member)
+                if (member.MemberType == (int)AdomdMemberType.Regular)
                 {
                     // Same rule as in VariableMembersContainer: "#" is dropped only for mandatory
                     // variables.

@@ -1,11 +1,13 @@
 using System;
 using System.Collections.Generic;
-using Elteno.Ixtevio.Data.Adapters.Internals;
-using Elteno.Ixtevio.Data.Adapters.Mdolap;
-using Elteno.Ixtevio.Data.Adapters.SapBw.Properties;
+using Elteno.Dxp.Data.Adapters.Internals;
+using Elteno.Dxp.Data.Adapters.Mdolap;
+using Elteno.Dxp.Data.Adapters.SapBw.Properties;
 
-namespace Elteno.Ixtevio.Data.Adapters.SapBw
+namespace Elteno.Dxp.Data.Adapters.SapBw
 {
+    using DataTable = System.Data.DataTable;
+    using DataRow = System.Data.DataRow;
     /// <summary>
     /// Handles customized formatting of NVIZ attribute values.
     /// </summary>

@@ -1,9 +1,9 @@
-using Elteno.Ixtevio.Data.Adapters.SapBw.Internal.Transfer;
+using Elteno.Dxp.Data.Adapters.SapBw.Internal.Transfer;
 using log4net;
 using log4net.Core;
 using System;
 
-namespace Elteno.Ixtevio.Data.Adapters.SapBw
+namespace Elteno.Dxp.Data.Adapters.SapBw
 {
     /// <summary>
     /// A collection of static non domain specific helper methods.
@@ -21,33 +21,33 @@ namespace Elteno.Ixtevio.Data.Adapters.SapBw
         /// Maps the native log level to the log4net level; an unknown value becomes Off and is
         /// itself logged as an error.
         /// </summary>
-        internal static void ConvertToLevel(global::Elteno.Ixtevio.Data.Adapters.SapBw.Internal.Transfer.LogLevelEnum cxxLevel, out Level level)
+        internal static void ConvertToLevel(global::Elteno.Dxp.Data.Adapters.SapBw.Internal.Transfer.LogLevelEnum cxxLevel, out Level level)
         {
-            if (cxxLevel == global::Elteno.Ixtevio.Data.Adapters.SapBw.Internal.Transfer.LogLevelEnum.LOG_LEVEL_TRACE)
+            if (cxxLevel == global::Elteno.Dxp.Data.Adapters.SapBw.Internal.Transfer.LogLevelEnum.Trace)
             {
                 level = Level.Trace;
             }
-            else if (cxxLevel == global::Elteno.Ixtevio.Data.Adapters.SapBw.Internal.Transfer.LogLevelEnum.LOG_LEVEL_DEBUG)
+            else if (cxxLevel == global::Elteno.Dxp.Data.Adapters.SapBw.Internal.Transfer.LogLevelEnum.Debug)
             {
                 level = Level.Debug;
             }
-            else if (cxxLevel == global::Elteno.Ixtevio.Data.Adapters.SapBw.Internal.Transfer.LogLevelEnum.LOG_LEVEL_INFO)
+            else if (cxxLevel == global::Elteno.Dxp.Data.Adapters.SapBw.Internal.Transfer.LogLevelEnum.Info)
             {
                 level = Level.Info;
             }
-            else if (cxxLevel == global::Elteno.Ixtevio.Data.Adapters.SapBw.Internal.Transfer.LogLevelEnum.LOG_LEVEL_WARN)
+            else if (cxxLevel == global::Elteno.Dxp.Data.Adapters.SapBw.Internal.Transfer.LogLevelEnum.Warning)
             {
                 level = Level.Warn;
             }
-            else if (cxxLevel == global::Elteno.Ixtevio.Data.Adapters.SapBw.Internal.Transfer.LogLevelEnum.LOG_LEVEL_ERROR)
+            else if (cxxLevel == global::Elteno.Dxp.Data.Adapters.SapBw.Internal.Transfer.LogLevelEnum.Error)
             {
                 level = Level.Error;
             }
-            else if (cxxLevel == global::Elteno.Ixtevio.Data.Adapters.SapBw.Internal.Transfer.LogLevelEnum.LOG_LEVEL_FATAL)
+            else if (cxxLevel == global::Elteno.Dxp.Data.Adapters.SapBw.Internal.Transfer.LogLevelEnum.Fatal)
             {
                 level = Level.Fatal;
             }
-            else if (cxxLevel == global::Elteno.Ixtevio.Data.Adapters.SapBw.Internal.Transfer.LogLevelEnum.LOG_LEVEL_OFF)
+            else if (cxxLevel == global::Elteno.Dxp.Data.Adapters.SapBw.Internal.Transfer.LogLevelEnum.Off)
             {
                 level = Level.Off;
             }

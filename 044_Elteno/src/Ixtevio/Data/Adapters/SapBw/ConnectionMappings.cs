@@ -1,6 +1,6 @@
 using System;
 
-namespace Elteno.Ixtevio.Data.Adapters.SapBw
+namespace Elteno.Dxp.Data.Adapters.SapBw
 {
     using System.Collections.Generic;
 

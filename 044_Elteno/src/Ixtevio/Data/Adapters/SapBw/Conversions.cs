@@ -1,7 +1,7 @@
 using System;
 using System.Globalization;
 
-namespace Elteno.Ixtevio.Data.Adapters.SapBw
+namespace Elteno.Dxp.Data.Adapters.SapBw
 {
     /// <summary>
     /// Converts SAP BW data.

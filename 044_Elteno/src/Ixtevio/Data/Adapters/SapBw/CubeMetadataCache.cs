@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
-using Elteno.Ixtevio.Data.Adapters.Mdolap;
-using Elteno.Ixtevio.Data.Adapters.SapBw.Internal.Transfer;
+using Elteno.Dxp.Data.Adapters.Mdolap;
+using Elteno.Dxp.Data.Adapters.SapBw.Internal.Transfer;
 
-namespace Elteno.Ixtevio.Data.Adapters.SapBw
+namespace Elteno.Dxp.Data.Adapters.SapBw
 {
     /// <summary>
     /// Metadata cache, kept per connection and cube.

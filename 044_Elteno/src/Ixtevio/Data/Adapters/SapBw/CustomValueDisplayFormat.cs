@@ -2,13 +2,15 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Text;
-using Elteno.Ixtevio.Data.Adapters.Internals;
-using Elteno.Ixtevio.Data.Adapters.Mdolap;
-using Elteno.Ixtevio.Data.Adapters.Mdolap.Mdx.Environment;
-using Elteno.Ixtevio.Data.Adapters.SapBw.Properties;
+using Elteno.Dxp.Data.Adapters.Internals;
+using Elteno.Dxp.Data.Adapters.Mdolap;
+using Elteno.Dxp.Data.Adapters.Mdolap.Mdx.Environment;
+using Elteno.Dxp.Data.Adapters.SapBw.Properties;
 
-namespace Elteno.Ixtevio.Data.Adapters.SapBw
+namespace Elteno.Dxp.Data.Adapters.SapBw
 {
+    using DataTable = System.Data.DataTable;
+    using DataRow = System.Data.DataRow;
     /// <summary>
     /// Handles customized formatting of NVIZ dimensions.
     /// </summary>

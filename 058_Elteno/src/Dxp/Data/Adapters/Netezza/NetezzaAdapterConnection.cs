@@ -17,12 +17,16 @@ using Elteno.Dxp.Data.Access;
 using Elteno.Dxp.Data.Access.Adapters;
 using Elteno.Dxp.Data.Access.Query;
 using Elteno.Dxp.Data.Access.Query.Visitors;
-using Elteno.Dxp.Data.Access.Query.Visitors.AdapterSpecificTransformations;
 using Elteno.Dxp.Data.Adapters.Internals.Common;
 using Elteno.Dxp.Data.Formats.Sbdf;
+using Elteno.Dxp.Data.Formats.Stdf;
 
 namespace Elteno.Dxp.Data.Adapters.Netezza
 {
+    // System.Data's table and row, which Elteno.Dxp.Data's DataTable and DataRow would hide here.
+    using DataTable = System.Data.DataTable;
+    using DataRow = System.Data.DataRow;
+
     internal sealed class NetezzaAdapterConnection : DatabaseAdapterConnection
     {
         #region Constants and function pointers for TraceSources, Debuggers etc.
@@ -207,7 +211,7 @@ namespace Elteno.Dxp.Data.Adapters.Netezza
         {
             AdapterSpecificTransformations.Types transformation;
             SqlQuery transformedQuery;
-            transformation = AdapterSpecificTransformations.TryTransform(query, AdapterSpecificTransformations.Types.InMemoryLimitations, out transformedQuery);
+            transformation = AdapterSpecificTransformations.TryTransform(query, AdapterSpecificTransformations.Types.Union | AdapterSpecificTransformations.Types.DropFirstLast, out transformedQuery);
             query = transformedQuery;
             if (transformation != AdapterSpecificTransformations.Types.None)
             {
@@ -381,7 +385,7 @@ namespace Elteno.Dxp.Data.Adapters.Netezza
 
             // The diagnostics callback gets the original query for error logging and the formatted
             // string for execution.
-            QueryExecutor queryExecutor = (NativeQueryExecutionDiagnostics executionDia) => QueryExecution(query, queryString, parameters, runTimeTypeCollector, importMetadata, resultWriter, executionDia, cancellationToken);
+            Access.QueryExecutor queryExecutor = (NativeQueryExecutionDiagnostics executionDia) => QueryExecution(query, queryString, parameters, runTimeTypeCollector, importMetadata, resultWriter, executionDia, cancellationToken);
             INativeQueryTrackerService service = ExecutionContext.GetService<INativeQueryTrackerService>();
             return service.ExecuteQuery(queryExecutionInfo, queryExecutor, cancellationToken);
         }
@@ -1525,9 +1529,9 @@ namespace Elteno.Dxp.Data.Adapters.Netezza
                     ? (
                             FormatEncodedIdentifier(schemaMatch.Groups[1].Value) is var tableSchemaName && // Unescape schema name
                             FormatEncodedIdentifier(schemaMatch.Groups[3].Value) is var tableName // Unescape table name
-                            ? "(TABLE_SCHEM = '{0}' AND TABLE_NAME = '{1}')\r\n".FormatInvariant(tableSchemaName, tableName)
+                            ? Strings.FormatInvariant("(TABLE_SCHEM = '{0}' AND TABLE_NAME = '{1}')\r\n", tableSchemaName, tableName)
                             : string.Empty)
-                    : "(TABLE_NAME = '{0}')\r\n".FormatInvariant(FormatEncodedIdentifier(t.InvariantUniqueName)));
+                    : Strings.FormatInvariant("(TABLE_NAME = '{0}')\r\n", FormatEncodedIdentifier(t.InvariantUniqueName)));
 
             if (Logger.IsDebugEnabled)
             {
@@ -1734,7 +1738,7 @@ namespace Elteno.Dxp.Data.Adapters.Netezza
             }
         }
 
-        private DataAdapterMethodError QueryExecution(SqlQuery query, string queryString, Dictionary<string, SqlConstantValue> parameters, List<Type> columnRuntimeTypes, SbdfTableMetadata tableMetadata, QueryResultWriter resultWriter, NativeQueryExecutionDiagnostics executionDiagnostics, CancellationToken cancellationToken)
+        private DataAdapterMethodError QueryExecution(SqlQuery query, string queryString, Dictionary<string, SqlConstantValue> parameters, List<Type> columnRuntimeTypes, StdfTableMetadata tableMetadata, QueryResultWriter resultWriter, NativeQueryExecutionDiagnostics executionDiagnostics, CancellationToken cancellationToken)
         {
             var queryTimer = Stopwatch.StartNew();
 
@@ -1794,7 +1798,7 @@ namespace Elteno.Dxp.Data.Adapters.Netezza
                                     {
                                         // NULL is written as the Int invalid value for every
                                         // column type.
-                                        writer.AddValue(SbdfValueType.Int.InvalidValue);
+                                        writer.AddValue(StdfValueType.Int.InvalidValue);
                                         continue;
                                     }
                                     columnValueWriters[columnIndex](columnValue);

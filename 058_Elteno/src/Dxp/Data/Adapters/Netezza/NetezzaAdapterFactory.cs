@@ -73,9 +73,9 @@ namespace Elteno.Dxp.Data.Adapters.Netezza
 				if (InstalledDriver == null)
 				{
 					Logger.DebugFormat(CultureInfo.InvariantCulture, "{0} ODBC driver can not be found.", "IBM Netezza");
-					return DriverAvailability.NotAvailable;
+					return DriverAvailability.Unavailable;
 				}
-				return DriverAvailability.Available;
+				return DriverAvailability.Installed;
 			}
 		}
 

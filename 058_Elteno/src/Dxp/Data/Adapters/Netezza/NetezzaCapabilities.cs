@@ -125,7 +125,7 @@ namespace Elteno.Dxp.Data.Adapters.Netezza
         private static DataAdapterMethodRegistry CreateMethodRegistry()
         {
             var registrar = new DataAdapterMethodRegistrar();
-            DataAdapterMethodRegistrar.SectionRegistrar sectionRegistrar = registrar.Section(DataAdapterMethodSections.StatisticalFunctions, DataAdapterMethodCategory.Recommended);
+            DataAdapterMethodRegistrar.SectionRegistrar sectionRegistrar = registrar.Section(DataAdapterMethodSections.StatisticalFunctions, DataAdapterMethodCategory.Aggregation);
             // UnaryFunctions gives result types equal to the argument type: Sum(Long) is Long and
             // Sum(Decimal) is Decimal. Float is not in that list, so it is added separately and
             // summed into Double.
@@ -178,7 +178,7 @@ namespace Elteno.Dxp.Data.Adapters.Netezza
                                UnaryOverloads(DataValueType.Double, DataValueType.NumericTypes);
 
 
-            sectionRegistrar = registrar.Section(DataAdapterMethodSections.MathFunctions, DataAdapterMethodCategory.Common);
+            sectionRegistrar = registrar.Section(DataAdapterMethodSections.MathFunctions, DataAdapterMethodCategory.Column);
 			sectionRegistrar.Method("Abs", null, FormatInvariant(Resources.NetezzaFunctionDescription, "Abs")).
 				UnaryFunctions(DataValueType.NumericTypes);
 
@@ -267,7 +267,7 @@ namespace Elteno.Dxp.Data.Adapters.Netezza
                 UnaryOverloads(DataValueType.Double, DataValueType.NumericTypes);
 
 
-            sectionRegistrar = registrar.Section(DataAdapterMethodSections.ConversionFunctions, DataAdapterMethodCategory.Common);
+            sectionRegistrar = registrar.Section(DataAdapterMethodSections.ConversionFunctions, DataAdapterMethodCategory.Column);
             // To_char takes a Date or DateTime value and a format string, and returns a String.
             sectionRegistrar.Method("To_char", null, FormatInvariant(Resources.NetezzaFunctionDescription, "To_char")).
                Overload(DataValueType.String, DataValueType.Date, DataValueType.String).
@@ -279,7 +279,7 @@ namespace Elteno.Dxp.Data.Adapters.Netezza
                 BinaryFunctions(DataValueType.AllTypes);
 
 
-            sectionRegistrar = registrar.Section(DataAdapterMethodSections.DateAndTimeFunctions, DataAdapterMethodCategory.Common);
+            sectionRegistrar = registrar.Section(DataAdapterMethodSections.DateAndTimeFunctions, DataAdapterMethodCategory.Column);
             // Every date part function accepts any time type and returns Int, and all of them
             // share one description text.
             sectionRegistrar.Method("Year", null, Resources.NetezzaTimeFunctionDescription).
@@ -314,7 +314,7 @@ namespace Elteno.Dxp.Data.Adapters.Netezza
                 Overload(DataValueType.Date, DataValueType.Date, DataValueType.Int);
 
 
-            sectionRegistrar = registrar.Section(DataAdapterMethodSections.TextFunctions, DataAdapterMethodCategory.Common);
+            sectionRegistrar = registrar.Section(DataAdapterMethodSections.TextFunctions, DataAdapterMethodCategory.Column);
             sectionRegistrar.Method("Ascii", null, FormatInvariant(Resources.NetezzaFunctionDescription, "Ascii")).
                UnaryOverloads(DataValueType.Int, DataValueType.String);
             sectionRegistrar.Method("Unicode", null, FormatInvariant(Resources.NetezzaFunctionDescription, "Unicode")).
@@ -373,14 +373,14 @@ namespace Elteno.Dxp.Data.Adapters.Netezza
 
             // ArithmeticOperators registers the standard operators over numeric types. The modulo
             // operator is added by hand just below.
-            sectionRegistrar = registrar.Section(DataAdapterMethodSections.Operators, DataAdapterMethodCategory.Common);
+            sectionRegistrar = registrar.Section(DataAdapterMethodSections.Operators, DataAdapterMethodCategory.Column);
 			sectionRegistrar.ArithmeticOperators(DataValueType.NumericTypes, Resources.NetezzaOperatorDescription);
 			sectionRegistrar.Method("%", null, Resources.NetezzaOperatorDescription).
 				BinaryFunctions(DataValueType.NumericTypes);
 
             // A second TextFunctions section is opened here, so these string distance functions
             // are registered after the operators.
-            sectionRegistrar = registrar.Section(DataAdapterMethodSections.TextFunctions, DataAdapterMethodCategory.Common);
+            sectionRegistrar = registrar.Section(DataAdapterMethodSections.TextFunctions, DataAdapterMethodCategory.Column);
             sectionRegistrar.Method("le_dst", null, FormatInvariant(Resources.NetezzaFunctionDescription, "le_dst")).
                 BinaryOverload(DataValueType.Int, DataValueType.String, DataValueType.String);
             
@@ -389,7 +389,7 @@ namespace Elteno.Dxp.Data.Adapters.Netezza
 
             // Binning functions are registered only for numeric types, which goes with
             // SupportsBinning being set in the query capabilities.
-            sectionRegistrar = registrar.Section(DataAdapterMethodSections.BinningFunctions, DataAdapterMethodCategory.Common);
+            sectionRegistrar = registrar.Section(DataAdapterMethodSections.BinningFunctions, DataAdapterMethodCategory.Column);
             sectionRegistrar.BinningFunctions(DataValueType.NumericTypes);
 
             // The registry is built once per constructor call; the instance only receives the

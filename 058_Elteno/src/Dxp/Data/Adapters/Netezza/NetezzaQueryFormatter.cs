@@ -38,7 +38,7 @@ namespace Elteno.Dxp.Data.Adapters.Netezza {
 			private readonly Dictionary<String, Tuple<String, String>> mapping;
 			
 			public NetezzaQueryFormatterVisitor(DataSchema schema, Dictionary<String, Tuple<String, String>> mapping, SqlParameterCollection parameters)
-				: base(SqlQueryFormatter.IdentifierEscapeCharacterType.DoubleQuotes, SqlQueryFormatter.StringLiteralEscapeCharacterType.SingleQuotes, SqlQueryFormatter.Formatting.None, SqlQueryFormatter.PreparedStatementMode.PrepareArgumentsForPreparedStatement, schema, parameters) {
+				: base(SqlQueryFormatter.IdentifierEscapeCharacterType.DoubleQuote, SqlQueryFormatter.StringLiteralEscapeCharacterType.SingleQuote, SqlQueryFormatter.Formatting.None, SqlQueryFormatter.PreparedStatementMode.PositionalWithQuestionMark, schema, parameters) {
 				this.mapping = mapping;
 			}
 
@@ -188,7 +188,7 @@ namespace Elteno.Dxp.Data.Adapters.Netezza {
 					Append("(");
 					// Its text is emitted without extracting arguments, and the prior mode is
 					// restored afterwards so the outer query keeps its placeholders.
-					var oldMode = SetPreparedStatementMode(SqlQueryFormatter.PreparedStatementMode.DoNotPrepareArguments);
+					var oldMode = SetPreparedStatementMode(SqlQueryFormatter.PreparedStatementMode.None);
 					FormatCustomQuery(tableSchema.CustomQuery);
 					SetPreparedStatementMode(oldMode);
 					Append(")");

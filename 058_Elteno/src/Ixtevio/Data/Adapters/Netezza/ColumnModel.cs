@@ -1,4 +1,4 @@
-namespace Elteno.Ixtevio.Data.Adapters.Netezza
+namespace Elteno.Dxp.Data.Adapters.Netezza
 {
     /// <summary>
     /// Holds one column's metadata; property names keep the upper-case column names of the ODBC

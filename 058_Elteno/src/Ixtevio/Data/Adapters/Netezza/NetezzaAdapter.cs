@@ -4,11 +4,11 @@ using System.ComponentModel;
 using System.Data.Odbc;
 using System.Linq;
 using System.Xml;
-using Elteno.Ixtevio.Data.Access.Adapters;
-using Elteno.Ixtevio.Data.Access.Caches;
-using Elteno.Ixtevio.Xml;
+using Elteno.Dxp.Data.Access.Adapters;
+using Elteno.Dxp.Data.Access;
+using Elteno.Dxp.Xml;
 
-namespace Elteno.Ixtevio.Data.Adapters.Netezza
+namespace Elteno.Dxp.Data.Adapters.Netezza
 {
     [ImmutableObject(true)]
     internal sealed class NetezzaAdapter : DatabaseAdapter

@@ -1,7 +1,7 @@
-using Elteno.Ixtevio.Data.Access.Adapters;
-using Elteno.Ixtevio.Data.Adapters.Internals;
+using Elteno.Dxp.Data.Access.Adapters;
+using Elteno.Dxp.Data.Adapters.Internals;
 
-namespace Elteno.Ixtevio.Data.Adapters.Netezza
+namespace Elteno.Dxp.Data.Adapters.Netezza
 {
     internal sealed class NetezzaAdapterBuilder : DataAdapterBuilder<NetezzaAdapter>
     {

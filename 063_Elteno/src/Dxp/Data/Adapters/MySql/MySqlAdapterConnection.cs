@@ -19,9 +19,13 @@ using Elteno.Dxp.Data.Adapters.Internals;
 using Elteno.Dxp.Data.Adapters.Internals.Common;
 using Elteno.Dxp.Data.Adapters.MySql.Properties;
 using Elteno.Dxp.Data.Formats.Sbdf;
+using Elteno.Dxp.Data.Formats.Stdf;
 
 namespace Elteno.Dxp.Data.Adapters.MySql
 {
+	using DataRow = System.Data.DataRow;
+	using DataTable = System.Data.DataTable;
+
 	internal sealed class MySqlAdapterConnection : DatabaseAdapterConnection
 	{
 		internal static readonly IDictionary<DataValueType, string[]> TypeMappings = new Dictionary<DataValueType, string[]>
@@ -369,7 +373,7 @@ namespace Elteno.Dxp.Data.Adapters.MySql
 
 		private static TableIdentifier CreateTableIdentifier(string schema, string tableName, IReadOnlyDictionary<string, string> attributes = null)
 		{
-			return new TableIdentifier(name: tableName, displayName: tableName, group: schema, customAttributes: attributes);
+			return new TableIdentifier(name: tableName, displayName: tableName, displayGroup: schema, attributes: attributes);
 		}
 
 		private static void MapColumnsFromMySqlToDxp(IEnumerable<DataRow> columnsRow, MutableDataTableSchema table)
@@ -1697,7 +1701,7 @@ namespace Elteno.Dxp.Data.Adapters.MySql
 						schemaTable.Attributes.Add(IsStoredProcedureAttributeName, bool.TrueString);
 						// Stored procedures can only be imported synchronously and take no
 						// relations.
-						schemaTable.AllowedImportModes = AllowedImportModes.ForceSynchronous;
+						schemaTable.AllowedImportModes = AllowedImportModes.Import;
 
 						// This error is checked only after the loop, so a bad parameter in an
 						// earlier procedure is overwritten by later iterations.
@@ -2277,7 +2281,7 @@ namespace Elteno.Dxp.Data.Adapters.MySql
 			CancellationToken cancellationToken)
 		{
 			var parameterInfo = parameters
-				.Select(parameter => new QueryParameterInfo(name: parameter.ParameterName, value: parameter.Value?.ToString()))
+				.Select(parameter => new QueryParameterInfo(identification: parameter.ParameterName, valueText: parameter.Value?.ToString()))
 				.ToList();
 
 			// Connections without stored credentials are logged under the current Windows
@@ -2365,7 +2369,7 @@ namespace Elteno.Dxp.Data.Adapters.MySql
 									// writer records an invalid marker instead.
 									if (value == null || value is DBNull)
 									{
-										sbdfWriter.AddValue(SbdfValueType.Int.InvalidValue);
+										sbdfWriter.AddValue(StdfValueType.Int.InvalidValue);
 										continue;
 									}
 

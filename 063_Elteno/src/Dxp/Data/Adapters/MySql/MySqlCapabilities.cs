@@ -116,7 +116,7 @@ namespace Elteno.Dxp.Data.Adapters.MySql
 
 			#region Statistical
 
-			var statistical = registrar.Section(DataAdapterMethodSections.StatisticalFunctions, DataAdapterMethodCategory.Aggregate);
+			var statistical = registrar.Section(DataAdapterMethodSections.StatisticalFunctions, DataAdapterMethodCategory.Aggregation);
 
 			// Integer and decimal inputs add up to Decimal, and floating-point inputs add up to
 			// Double, so integer sums are not limited by the Int or Long range.
@@ -161,7 +161,7 @@ namespace Elteno.Dxp.Data.Adapters.MySql
 
 			#region MathFunctions
 
-			var math = registrar.Section(DataAdapterMethodSections.MathFunctions, DataAdapterMethodCategory.Scalar);
+			var math = registrar.Section(DataAdapterMethodSections.MathFunctions, DataAdapterMethodCategory.Column);
 
 			math.Method("Abs", null, FormatInvariant(Resources.FunctionDescription, "Abs")).UnaryFunctions(Type.NumericTypes);
 
@@ -206,7 +206,7 @@ namespace Elteno.Dxp.Data.Adapters.MySql
 
 			#region ConversionFunctions
 
-			var conversion = registrar.Section(DataAdapterMethodSections.ConversionFunctions, DataAdapterMethodCategory.Scalar);
+			var conversion = registrar.Section(DataAdapterMethodSections.ConversionFunctions, DataAdapterMethodCategory.Column);
 
 			// SN takes two arguments of the same type, for any type, and returns that type.
 			conversion.Method("SN", null, Resources.SNFunctionDescription).BinaryFunctions(Type.AllTypes);
@@ -218,7 +218,7 @@ namespace Elteno.Dxp.Data.Adapters.MySql
 			// http://dev.mysql.com/doc/refman/5.1/en/date-and-time-functions.html
 			// Datatype documentation: http://dev.mysql.com/doc/refman/5.1/en/date-and-time-type-overview.html#idp142433099392
 
-			var time = registrar.Section(DataAdapterMethodSections.DateAndTimeFunctions, DataAdapterMethodCategory.Scalar);
+			var time = registrar.Section(DataAdapterMethodSections.DateAndTimeFunctions, DataAdapterMethodCategory.Column);
 
 			time.Method("Year", null, Resources.TimeFunctionDescription).UnaryOverloads(Type.Int, Type.TimeTypes);
 			time.Method("Quarter", null, Resources.TimeFunctionDescription).UnaryOverloads(Type.Int, Type.TimeTypes);
@@ -239,7 +239,7 @@ namespace Elteno.Dxp.Data.Adapters.MySql
 			#endregion DateAndTimeFunctions
 
 			#region TextFunctions
-			var text = registrar.Section(DataAdapterMethodSections.TextFunctions, DataAdapterMethodCategory.Scalar);
+			var text = registrar.Section(DataAdapterMethodSections.TextFunctions, DataAdapterMethodCategory.Column);
 
 			// Concat is listed with two arguments of any type and always returns String.
 			text.Method("Concat", null, FormatInvariant(Resources.FunctionDescription, "Concat")).BinaryOverloads(Type.String, Type.AllTypes);
@@ -278,7 +278,7 @@ namespace Elteno.Dxp.Data.Adapters.MySql
 
 			#region Operators
 
-			var operators = registrar.Section(DataAdapterMethodSections.Operators, DataAdapterMethodCategory.Scalar);
+			var operators = registrar.Section(DataAdapterMethodSections.Operators, DataAdapterMethodCategory.Column);
 			// Adds the standard arithmetic operators for numeric types; modulo is registered on
 			// its own just below.
 			operators.ArithmeticOperators(Type.NumericTypes, FormatInvariant(Resources.OperatorDescription));

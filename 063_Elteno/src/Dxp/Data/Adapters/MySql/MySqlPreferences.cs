@@ -25,7 +25,7 @@ namespace Elteno.Dxp.Data.Adapters.MySql
             // Kept per user and machine, default false, so embedding certificates with private
             // keys must be enabled explicitly.
             allowEmbeddingCertificatesWithPrivateKeys = AddPreference(
-                new PreferenceProperty<bool>(AllowEmbeddingCertificatesWithPrivateKeysProperty, "1.0", PreferencePersistenceScope.UserMachine, PreferenceUsage.UserGroup, false));
+                new PreferenceProperty<bool>(AllowEmbeddingCertificatesWithPrivateKeysProperty, "1.0", PreferencePersistenceScope.Local, PreferenceUsage.UserGroup, false));
         }
         public override string SubCategory
         {

@@ -41,7 +41,7 @@ namespace Elteno.Dxp.Data.Adapters.MySql
         {
             // Plain formatting: prepared statement mode is off, so every constant is written
             // inline as a literal.
-            MySqlQueryFormatterVisitor visitor = new MySqlQueryFormatterVisitor(schema, query.Parameters, SqlQueryFormatter.PreparedStatementMode.Off);
+            MySqlQueryFormatterVisitor visitor = new MySqlQueryFormatterVisitor(schema, query.Parameters, SqlQueryFormatter.PreparedStatementMode.None);
             return visitor.FormatQuery(query);
         }
 
@@ -54,7 +54,7 @@ namespace Elteno.Dxp.Data.Adapters.MySql
         {
             // With no schema and an empty parameter collection, this visitor is only fit for
             // standalone fragments; schema lookups such as custom query tables assume a schema.
-            var visitor = new MySqlQueryFormatterVisitor(null, SqlQueryFactory.CreateParameterCollection(), SqlQueryFormatter.PreparedStatementMode.Off);
+            var visitor = new MySqlQueryFormatterVisitor(null, SqlQueryFactory.CreateParameterCollection(), SqlQueryFormatter.PreparedStatementMode.None);
             node.Accept(visitor);
             return visitor.Result;
         }
@@ -72,7 +72,7 @@ namespace Elteno.Dxp.Data.Adapters.MySql
         {
             // Question mark mode collects constants into PreparedStatementValues while formatting,
             // so they can be read only after FormatQuery has run.
-            var queryFormatterVisitor = new MySqlQueryFormatterVisitor(schema, query.Parameters, SqlQueryFormatter.PreparedStatementMode.QuestionMark);
+            var queryFormatterVisitor = new MySqlQueryFormatterVisitor(schema, query.Parameters, SqlQueryFormatter.PreparedStatementMode.PositionalWithQuestionMark);
 
             string result = queryFormatterVisitor.FormatQuery(query);
             parameters = new Dictionary<string, SqlConstantValue>();
@@ -92,7 +92,7 @@ namespace Elteno.Dxp.Data.Adapters.MySql
             /// Initializes a new instance of the <c>QueryFormatterVisitor</c> class.
             /// </summary>
             public MySqlQueryFormatterVisitor(DataSchema schema, SqlParameterCollection parameters, SqlQueryFormatter.PreparedStatementMode mode)
-                : base(SqlQueryFormatter.IdentifierEscapeCharacterType.BackQuote, SqlQueryFormatter.StringLiteralEscapeCharacterType.SingleQuote,
+                : base(SqlQueryFormatter.IdentifierEscapeCharacterType.BackTick, SqlQueryFormatter.StringLiteralEscapeCharacterType.SingleQuote,
                     SqlQueryFormatter.Formatting.None, mode, schema, parameters)
             {
             }
@@ -143,7 +143,7 @@ namespace Elteno.Dxp.Data.Adapters.MySql
                     // Custom query text is inlined verbatim and cannot take placeholders, so
                     // prepared statement mode is turned off while it is written and restored
                     // afterwards.
-                    var savedMode = SetPreparedStatementMode(SqlQueryFormatter.PreparedStatementMode.Off);
+                    var savedMode = SetPreparedStatementMode(SqlQueryFormatter.PreparedStatementMode.None);
 
                     FormatCustomQuery(tableSchema.CustomQuery);
 

@@ -6,7 +6,6 @@ using log4net;
 using Elteno.Dxp.Data.Access;
 using Elteno.Dxp.Data.Access.Query;
 using Elteno.Dxp.Data.Access.Query.Visitors;
-using Elteno.Dxp.Data.Access.Query.Visitors.AdapterSpecificTransformations;
 
 namespace Elteno.Dxp.Data.Adapters.MySql
 {
@@ -31,7 +30,7 @@ namespace Elteno.Dxp.Data.Adapters.MySql
             SqlQuery rewritten;
             // Any transformation type other than None reported back means the rewrite could not be
             // applied, and the query is rejected.
-            AdapterSpecificTransformations.Types appliedTransformation = AdapterSpecificTransformations.TryTransform(query, AdapterSpecificTransformations.Types.StripNamesAndNumericCasts, out rewritten);
+            AdapterSpecificTransformations.Types appliedTransformation = AdapterSpecificTransformations.TryTransform(query, AdapterSpecificTransformations.Types.None, out rewritten);
             if (appliedTransformation != AdapterSpecificTransformations.Types.None)
             {
                 Logger.Error(string.Format(CultureInfo.InvariantCulture, "Unable to apply the {0} transformation to the supplied query.", appliedTransformation.ToString()));

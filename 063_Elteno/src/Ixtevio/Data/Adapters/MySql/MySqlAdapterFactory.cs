@@ -2,13 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using log4net;
-using Elteno.Ixtevio.Data.Access.Adapters;
-using Elteno.Ixtevio.Data.Adapters.Internals;
-using Elteno.Ixtevio.Data.Adapters.Internals.Common;
-using Elteno.Ixtevio.Data.Adapters.MySql.Properties;
-using static Elteno.Ixtevio.Data.Adapters.Internals.Common.Configurations;
+using Elteno.Dxp.Data.Access.Adapters;
+using Elteno.Dxp.Data.Adapters.Internals;
+using Elteno.Dxp.Data.Adapters.Internals.Common;
+using Elteno.Dxp.Data.Adapters.MySql.Properties;
+using static Elteno.Dxp.Data.Adapters.Internals.Common.Configurations;
 
-namespace Elteno.Ixtevio.Data.Adapters.MySql;
+namespace Elteno.Dxp.Data.Adapters.MySql;
 
 /// <summary>
 /// Registers the MySQL adapter and decides which installed ODBC driver serves each MySqlSystem,
@@ -99,7 +99,7 @@ internal sealed class MySqlAdapterFactory : DataAdapterFactory
     /// If at least one of the accepted drivers is installed, everything is available, otherwise not.
     /// </summary>
     protected override DriverAvailability DriverAvailabilityCore =>
-        GetInstalledDriverName(MySqlSystem.MySql) is not null ? DriverAvailability.Available : DriverAvailability.Unavailable;
+        GetInstalledDriverName(MySqlSystem.MySql) is not null ? DriverAvailability.Installed : DriverAvailability.Unavailable;
 
     /// <summary>
     /// Gets the message to show when the driver is not installed.

@@ -3,10 +3,10 @@ using System.Collections.Generic;
 using System.Data.Odbc;
 using System.Linq;
 using System.Xml;
-using Elteno.Ixtevio.Data.Access;
-using Elteno.Ixtevio.Xml;
+using Elteno.Dxp.Data.Access;
+using Elteno.Dxp.Xml;
 
-namespace Elteno.Ixtevio.Data.Adapters.MySql;
+namespace Elteno.Dxp.Data.Adapters.MySql;
 
 /// <summary>
 /// Keeps the output parameter types of stored procedures, keyed by unique procedure name, and

@@ -1,6 +1,6 @@
-using Elteno.Ixtevio.Data.Access.Adapters;
+using Elteno.Dxp.Data.Access.Adapters;
 
-namespace Elteno.Ixtevio.Data.Adapters.MySql;
+namespace Elteno.Dxp.Data.Adapters.MySql;
 
 /// <summary>
 /// Exposes the builder with its concrete MySqlAdapterBuilder type for MySQL-specific settings.

@@ -1,7 +1,7 @@
-using Elteno.Ixtevio.Data.Access.Adapters;
-using Elteno.Ixtevio.Data.Adapters.MySql.Properties;
+using Elteno.Dxp.Data.Access.Adapters;
+using Elteno.Dxp.Data.Adapters.MySql.Properties;
 
-namespace Elteno.Ixtevio.Data.Adapters.MySql;
+namespace Elteno.Dxp.Data.Adapters.MySql;
 
 /// <summary>
 /// The constructor order lists username and password first, then Windows integrated security, then

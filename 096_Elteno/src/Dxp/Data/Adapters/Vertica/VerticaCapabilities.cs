@@ -7,10 +7,12 @@ using Elteno.Dxp.Data.Access.Adapters;
 using Elteno.Dxp.Data.Adapters.Internals.Tabular;
 using Elteno.Dxp.Data.Adapters.Internals.Common;
 using Elteno.Dxp.Data.Adapters.Vertica.Properties;
-using Common = Elteno.Dxp.Data.Adapters.Internals.Common;
 
 namespace Elteno.Dxp.Data.Adapters.Vertica
 {
+	// Inside the namespace, as the global namespace Common (Common.Logging) would clash with it outside.
+	using Common = Elteno.Dxp.Data.Adapters.Internals.Common;
+
 	/// <summary>
 	/// An object containing <see cref="TabularAdapter"/> database reading capabilities.
 	/// </summary>
@@ -147,7 +149,7 @@ namespace Elteno.Dxp.Data.Adapters.Vertica
 
 			// Aggregate functions. The trailing true passed to some Method calls is set only on
 			// Sum, Avg, Min, Max, Count, Variance and StdDev.
-			var statFuncs = registrar.Section(DataAdapterMethodSections.StatisticalFunctions, DataAdapterMethodCategory.Aggregate);
+			var statFuncs = registrar.Section(DataAdapterMethodSections.StatisticalFunctions, DataAdapterMethodCategory.Aggregation);
 			// UnaryFunctions keeps the input type as the result, so a Long sum stays Long. The
 			// extra overload lets a Float argument sum to Double.
 			statFuncs.Method("Sum", null, Common.Strings.FormatInvariant(Resources.VerticaFunctionDescription, "Sum"), true)   .UnaryFunctions(DataValueType.Long, DataValueType.Decimal, DataValueType.Double).UnaryOverload(DataValueType.Double, DataValueType.Float);
@@ -188,7 +190,7 @@ namespace Elteno.Dxp.Data.Adapters.Vertica
 
 			// Scalar math functions. Most return Float for any numeric input. Ceiling, Floor, Mod
 			// and Sign return Int, and ATan2 and Cbrt return Double.
-			var MathesSec = registrar.Section(DataAdapterMethodSections.MathFunctions, DataAdapterMethodCategory.Scalar);
+			var MathesSec = registrar.Section(DataAdapterMethodSections.MathFunctions, DataAdapterMethodCategory.Column);
 			// Abs keeps the input type as its result.
 			MathesSec.Method("Abs", null, Common.Strings.FormatInvariant(Resources.VerticaFunctionDescription, "Abs"))			.UnaryFunctions(DataValueType.NumericTypes);
 			MathesSec.Method("ACos", null, Common.Strings.FormatInvariant(Resources.VerticaFunctionDescription, "ACos"))		.UnaryOverloads(DataValueType.Float, DataValueType.NumericTypes);
@@ -230,7 +232,7 @@ namespace Elteno.Dxp.Data.Adapters.Vertica
 
 			// Text functions. Lower, Upper, Trim and the one-argument LTrim and RTrim return
 			// String for a String argument.
-			var TexSec = registrar.Section(DataAdapterMethodSections.TextFunctions, DataAdapterMethodCategory.Scalar);
+			var TexSec = registrar.Section(DataAdapterMethodSections.TextFunctions, DataAdapterMethodCategory.Column);
 			// Concat accepts any two types and always returns String.
 			TexSec.Method("Concat", null, Common.Strings.FormatInvariant(Resources.VerticaFunctionDescription, "Concat"))		.BinaryOverloads( DataValueType.String, DataValueType.AllTypes, DataValueType.AllTypes);
 			// Instr takes two, three or four arguments. The third and fourth arguments are Int,
@@ -259,12 +261,12 @@ namespace Elteno.Dxp.Data.Adapters.Vertica
 
 			// SN is the only conversion function. BinaryFunctions over all types registers two
 			// arguments of one type, returning that same type.
-			var Convesec = registrar.Section(DataAdapterMethodSections.ConversionFunctions, DataAdapterMethodCategory.Scalar);
+			var Convesec = registrar.Section(DataAdapterMethodSections.ConversionFunctions, DataAdapterMethodCategory.Column);
 			Convesec.Method("SN", null, Resources.VerticaSNFunctionDescription)		.BinaryFunctions(DataValueType.AllTypes);
 
 			// Year through DayOfWeek accept Date or DateTime. Hour through Microsecond accept Time
 			// or DateTime instead, so a Date cannot be passed to them. All of these return Int.
-			var DatesSec = registrar.Section(DataAdapterMethodSections.DateAndTimeFunctions, DataAdapterMethodCategory.Scalar);
+			var DatesSec = registrar.Section(DataAdapterMethodSections.DateAndTimeFunctions, DataAdapterMethodCategory.Column);
 			DatesSec.Method("Year", null, Common.Strings.FormatInvariant(Resources.VerticaFunctionDescription, "Year"))			.UnaryOverloads(DataValueType.Int, DataValueType.Date, DataValueType.DateTime);
 			DatesSec.Method("Quarter", null, Common.Strings.FormatInvariant(Resources.VerticaFunctionDescription, "Quarter"))		.UnaryOverloads(DataValueType.Int, DataValueType.Date, DataValueType.DateTime);
 			DatesSec.Method("Month", null, Common.Strings.FormatInvariant(Resources.VerticaFunctionDescription, "Month"))		.UnaryOverloads(DataValueType.Int, DataValueType.Date, DataValueType.DateTime);
@@ -278,7 +280,7 @@ namespace Elteno.Dxp.Data.Adapters.Vertica
 			DatesSec.Method("Second", null, Common.Strings.FormatInvariant(Resources.VerticaFunctionDescription, "Second"))		.UnaryOverloads( DataValueType.Int, DataValueType.Time, DataValueType.DateTime);
 			DatesSec.Method("Microsecond", null, Common.Strings.FormatInvariant(Resources.VerticaFunctionDescription, "Microsecond"))	.UnaryOverloads( DataValueType.Int, DataValueType.Time, DataValueType.DateTime);
 
-			var OpsSec = registrar.Section(DataAdapterMethodSections.Operators, DataAdapterMethodCategory.Scalar);
+			var OpsSec = registrar.Section(DataAdapterMethodSections.Operators, DataAdapterMethodCategory.Column);
 			// The standard arithmetic operators are registered for numeric types. The overloads
 			// below add date and time-span forms on top of them.
 			OpsSec.ArithmeticOperators(DataValueType.NumericTypes);

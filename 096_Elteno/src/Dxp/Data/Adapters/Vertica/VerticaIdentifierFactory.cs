@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Elteno.Dxp.Data.Access;
 using Elteno.Dxp.Data.Access.Adapters;
 using Elteno.Dxp.Data.Adapters.Internals.Common;
@@ -22,7 +23,7 @@ namespace Elteno.Dxp.Data.Adapters.Vertica
 			// its schema field.
 			TableIdentifier tableIdentifier = base.CreateTableIdentifier(catalog, schema, tableName);
 
-			Dictionary<string, string> attr = tableIdentifier.Attributes.ToDictionary();
+			Dictionary<string, string> attr = tableIdentifier.Attributes.ToDictionary(a => a.Key, a => a.Value);
 			// An empty or null schema adds no attribute, but the schema value is still passed to
 			// the new identifier.
 			if (!string.IsNullOrEmpty(schema)) attr[SchemaAttribute] = schema;

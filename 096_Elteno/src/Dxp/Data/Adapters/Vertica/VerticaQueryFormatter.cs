@@ -61,7 +61,7 @@ namespace Elteno.Dxp.Data.Adapters.Vertica
 			/// <param name="parameters">Parameters to passed along with the SQL expressions to the query; may be null.</param>
 			/// <param name="mapping">The mappings from table names and column names in the <see cref="DataTableSchema"/> to the table names and column names in the underlying database.</param>
 			public VerticaQueryFormatterVisitor(DataSchema schema, SqlParameterCollection parameters, Dictionary<string, VerticaQualifiedTableName> mapping)
-				: base(SqlQueryFormatter.IdentifierEscapeCharacterType.QuotationMark, SqlQueryFormatter.StringLiteralEscapeCharacterType.None, SqlQueryFormatter.Formatting.None, SqlQueryFormatter.PreparedStatementMode.NoParameterization, schema, parameters)
+				: base(SqlQueryFormatter.IdentifierEscapeCharacterType.DoubleQuote, SqlQueryFormatter.StringLiteralEscapeCharacterType.SingleQuote, SqlQueryFormatter.Formatting.None, SqlQueryFormatter.PreparedStatementMode.None, schema, parameters)
 			{
 				NamedParameterCharacter = ":";
 				this.mapping = mapping;
@@ -123,7 +123,7 @@ namespace Elteno.Dxp.Data.Adapters.Vertica
 				if (DataSchema.Tables.TryGet(tableName.Name, out DataTableSchema table) && table.IsCustomQuery)
 				{
 					AppendLeftParenthesis();
-					SqlQueryFormatter.PreparedStatementMode oldMode = SetPreparedStatementMode(SqlQueryFormatter.PreparedStatementMode.NoParameterization);
+					SqlQueryFormatter.PreparedStatementMode oldMode = SetPreparedStatementMode(SqlQueryFormatter.PreparedStatementMode.None);
 					FormatCustomQuery(table.CustomQuery);
 					SetPreparedStatementMode(oldMode);
 					AppendRightParenthesis();
@@ -285,7 +285,7 @@ namespace Elteno.Dxp.Data.Adapters.Vertica
 				switch (functionCall.Name.ToUpperInvariant())
 				{
 					case "NOPARAMETERIZATION":
-						SqlQueryFormatter.PreparedStatementMode mode = SetPreparedStatementMode(SqlQueryFormatter.PreparedStatementMode.NoParameterization);
+						SqlQueryFormatter.PreparedStatementMode mode = SetPreparedStatementMode(SqlQueryFormatter.PreparedStatementMode.None);
 						functionCall.Parameters.Single().Accept(this);
 						SetPreparedStatementMode(mode);
 						return;
@@ -297,7 +297,7 @@ namespace Elteno.Dxp.Data.Adapters.Vertica
 									DataAdapterMethodError.CreateKnownRuntimeError(
 										Localization.Format(Properties.Resources.VerticaFunctionParameterAssignmentError, "replacement_string")));
 
-							AppendWithPadding(functionCall.Name, padBefore: false, padAfter: false);
+							AppendWithPadding(functionCall.Name, leftPadding: false, rightPadding: false);
 							AppendLeftParenthesis();
 							functionCall.Parameters[0].Accept(this);
 							Append(string.Format(CultureInfo.InvariantCulture, " USING PARAMETERS {0}=", "replacement_string"));

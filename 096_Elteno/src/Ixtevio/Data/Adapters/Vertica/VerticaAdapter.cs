@@ -6,13 +6,13 @@ using System.Diagnostics.CodeAnalysis;
 using System.Reflection;
 using System.Xml;
 using log4net;
-using Elteno.Ixtevio.Data.Access;
-using Elteno.Ixtevio.Data.Access.Adapters;
-using Elteno.Ixtevio.Xml;
-using Elteno.Ixtevio.Data.Adapters.Vertica.Properties;
+using Elteno.Dxp.Data.Access;
+using Elteno.Dxp.Data.Access.Adapters;
+using Elteno.Dxp.Xml;
+using Elteno.Dxp.Data.Adapters.Vertica.Properties;
 
 
-namespace Elteno.Ixtevio.Data.Adapters.Vertica
+namespace Elteno.Dxp.Data.Adapters.Vertica
 {
     /// <summary>
     /// VerticaAdapter class.
@@ -87,7 +87,7 @@ namespace Elteno.Ixtevio.Data.Adapters.Vertica
             try
             {
                 using (var sr = Assembly.GetExecutingAssembly()
-                                        .GetManifestResourceStream("Elteno.Ixtevio.Data.Adapters.Vertica." + fileName))
+                                        .GetManifestResourceStream("Elteno.Dxp.Data.Adapters.Vertica." + fileName))
                 {
                     // GetManifestResourceStream returns null instead of throwing when the name is
                     // unknown, so the check turns that into an exception.

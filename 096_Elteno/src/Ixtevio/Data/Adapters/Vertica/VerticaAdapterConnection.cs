@@ -2,19 +2,19 @@ using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Linq;
-using Elteno.Ixtevio.Data.Access;
-using Elteno.Ixtevio.Data.Access.Adapters;
-using Elteno.Ixtevio.Data.Access.Query;
-using Elteno.Ixtevio.Data.Adapters.Internals;
-using Elteno.Ixtevio.Data.Adapters.Internals.Tabular;
-using Elteno.Ixtevio.Data.Adapters.Internals.Tabular.Db;
-using Elteno.Ixtevio.Data.Adapters.Internals.TypeMapping;
+using Elteno.Dxp.Data.Access;
+using Elteno.Dxp.Data.Access.Adapters;
+using Elteno.Dxp.Data.Access.Query;
+using Elteno.Dxp.Data.Adapters.Internals;
+using Elteno.Dxp.Data.Adapters.Internals.Tabular;
+using Elteno.Dxp.Data.Adapters.Internals.Tabular.Db;
+using Elteno.Dxp.Data.Adapters.Internals.TypeMapping;
 using log4net;
 using Vertica.Data.VerticaClient;
 
 using ProviderType = Vertica.Data.VerticaClient.VerticaType;
 
-namespace Elteno.Ixtevio.Data.Adapters.Vertica
+namespace Elteno.Dxp.Data.Adapters.Vertica
 {
     /// <summary>
     /// Provides the Vertica implementation for <see cref="TabularAdapterConnection{TConnection, TException}"/>.
@@ -34,10 +34,10 @@ namespace Elteno.Ixtevio.Data.Adapters.Vertica
                         && !t.Item2.Equals("V_MONITOR", StringComparison.OrdinalIgnoreCase))
                     .TableSchemaQueries(
                             columnsQuery: "GetTableColumns.sql",
-                            primaryKeysQuery: "GetPrimaryKeys.sql")
+                            primaryKeyQuery: "GetPrimaryKeys.sql")
                     .ForeignKeysQuery(
-                            foreignKeysQuery: "GetForeignKeys.sql",
-                            getForeignKeyMetadataColumnNames: null)
+                            query: "GetForeignKeys.sql",
+                            metadataColumnNames: null)
                     .CustomQuerySchema("ColumnName", "ProviderType", "NumericPrecision", "NumericScale")
                     .ForceInvariantCultureQueryExecution()
                     .Build();
@@ -85,7 +85,7 @@ namespace Elteno.Ixtevio.Data.Adapters.Vertica
 
             private class VerticaFormatterFactory : IFormatterFactory
             {
-                public SqlQueryFormatterVisitor CreateFormatterVisitor(AdapterDataSchema schema, Elteno.Ixtevio.Data.Access.Query.SqlParameterCollection parameters)
+                public SqlQueryFormatterVisitor CreateFormatterVisitor(AdapterDataSchema schema, Elteno.Dxp.Data.Access.Query.SqlParameterCollection parameters)
                 {
                     return VerticaQueryFormatter.CreateFormatterVisitor(schema, parameters);
                 }

@@ -8,12 +8,16 @@ using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Xml;
 using log4net;
-using Elteno.Ixtevio.Data.Access;
-using Elteno.Ixtevio.Data.Access.Adapters;
-using Elteno.Ixtevio.Data.Adapters.Vertica.Properties;
+using Elteno.Dxp.Data.Access;
+using Elteno.Dxp.Data.Access.Adapters;
+using Elteno.Dxp.Data.Adapters.Vertica.Properties;
 
-namespace Elteno.Ixtevio.Data.Adapters.Vertica
+namespace Elteno.Dxp.Data.Adapters.Vertica
 {
+    // The adapters' DataAdapter and System.Data's DataRow, which System.Data.Common and Elteno.Dxp.Data would otherwise give too.
+    using DataAdapter = Elteno.Dxp.Data.Access.Adapters.DataAdapter;
+    using DataRow = System.Data.DataRow;
+
     /// <summary>
     /// Vertica driver adapter factory.
     /// </summary>
@@ -55,7 +59,7 @@ namespace Elteno.Ixtevio.Data.Adapters.Vertica
                 // installing a driver afterwards is not seen until the process restarts.
                 if (!string.IsNullOrEmpty(InstalledVerticaDriverAssemblyName))
                 {
-                    return DriverAvailability.Available;
+                    return DriverAvailability.Installed;
                 }
 
                 if (Logger.IsDebugEnabled)
@@ -63,7 +67,7 @@ namespace Elteno.Ixtevio.Data.Adapters.Vertica
                     Logger.Debug("Vertica ADO.net driver is not installed.");
                 }
 
-                return DriverAvailability.NotAvailable;
+                return DriverAvailability.Unavailable;
             }
         }
 

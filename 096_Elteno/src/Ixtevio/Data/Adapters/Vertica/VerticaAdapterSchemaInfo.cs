@@ -1,9 +1,9 @@
 using System.Collections.Generic;
 using System.Xml;
-using Elteno.Ixtevio.Data.Access;
-using Elteno.Ixtevio.Xml;
+using Elteno.Dxp.Data.Access;
+using Elteno.Dxp.Xml;
 
-namespace Elteno.Ixtevio.Data.Adapters.Vertica
+namespace Elteno.Dxp.Data.Adapters.Vertica
 {
     /// <summary>
     /// Provides schema information for the <see cref="VerticaAdapter"/>.

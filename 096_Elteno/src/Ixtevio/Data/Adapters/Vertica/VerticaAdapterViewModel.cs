@@ -1,8 +1,8 @@
-using Elteno.Ixtevio.Data.Access.Adapters;
-using Elteno.Ixtevio.Data.Adapters.Internals;
-using Elteno.Ixtevio.Data.Adapters.Vertica.Properties;
+using Elteno.Dxp.Data.Access.Adapters;
+using Elteno.Dxp.Data.Adapters.Internals;
+using Elteno.Dxp.Data.Adapters.Vertica.Properties;
 
-namespace Elteno.Ixtevio.Data.Adapters.Vertica
+namespace Elteno.Dxp.Data.Adapters.Vertica
 {
     /// <summary>
     /// VerticaAdapterViewModel class.

@@ -7,16 +7,20 @@ using System.Globalization;
 using System.Linq;
 using System.Threading;
 using log4net;
-using Elteno.Ixtevio.Data.Access;
-using Elteno.Ixtevio.Data.Access.Adapters;
-using Elteno.Ixtevio.Data.Access.Query;
-using Elteno.Ixtevio.Data.Access.Query.Visitors;
-using Elteno.Ixtevio.Data.Adapters.Internals.Common;
-using Elteno.Ixtevio.Data.Formats.Sbdf;
-using Elteno.Ixtevio.Data.Adapters.Salesforce.Properties;
+using Elteno.Dxp.Data.Access;
+using Elteno.Dxp.Data.Access.Adapters;
+using Elteno.Dxp.Data.Access.Query;
+using Elteno.Dxp.Data.Access.Query.Visitors;
+using Elteno.Dxp.Data.Adapters.Internals.Common;
+using Elteno.Dxp.Data.Formats.Sbdf;
+using Elteno.Dxp.Data.Formats.Stdf;
+using Elteno.Dxp.Data.Adapters.Salesforce.Properties;
 
-namespace Elteno.Ixtevio.Data.Adapters.Salesforce
+namespace Elteno.Dxp.Data.Adapters.Salesforce
 {
+    using DataTable = System.Data.DataTable;
+    using DataRow = System.Data.DataRow;
+
     internal sealed class SalesforceAdapterConnection : DataAdapterConnection
     {
         private static readonly ILog Logger = LogManager.GetLogger(typeof(SalesforceAdapterConnection));
@@ -223,9 +227,9 @@ namespace Elteno.Ixtevio.Data.Adapters.Salesforce
                             schema.Attributes.Add("SupportsOnDemand", bool.FalseString);
                         }
                         // Columns are looked up by display name, not by id, because the driver
-                        // knows objects by their bare names. The metadata table is passed by ref
-                        // and reused across all tables.
-                        error = MetadataLoader.GetMetadata(connection, isProcedure ? "ProcedureColumns" : "Columns", new[] { null, null, table.DisplayName }, ref metadata, Logger);
+                        // knows objects by their bare names. The metadata table is filled anew
+                        // for each table.
+                        error = MetadataLoader.GetMetadata(connection, isProcedure ? "ProcedureColumns" : "Columns", new[] { null, null, table.DisplayName }, out metadata, Logger);
                         if (error != null)
                         {
                             return error;
@@ -1071,7 +1075,7 @@ namespace Elteno.Ixtevio.Data.Adapters.Salesforce
         private static TableIdentifier CreateTableIdentifier(bool isProcedure, string name, IReadOnlyDictionary<string, string> attributes = null)
         {
             var id = (isProcedure ? "procedure#" : "table#") + name;
-            var group = isProcedure ? Elteno.Ixtevio.Data.Adapters.Salesforce.Properties.Resources.GroupProcedures : Elteno.Ixtevio.Data.Adapters.Salesforce.Properties.Resources.GroupTables;
+            var group = isProcedure ? Elteno.Dxp.Data.Adapters.Salesforce.Properties.Resources.GroupProcedures : Elteno.Dxp.Data.Adapters.Salesforce.Properties.Resources.GroupTables;
             return new TableIdentifier(id, name, group, attributes);
         }
 
@@ -1203,7 +1207,7 @@ namespace Elteno.Ixtevio.Data.Adapters.Salesforce
             return value => writer.AddValue(Convert.ChangeType(value, schemaColumnType, CultureInfo.InvariantCulture));
         }
 
-        private DataAdapterMethodError QueryExecution(SqlQuery query, string queryString, IReadOnlyList<int> columnOrdinals, List<Type> columnRuntimeTypes, SbdfTableMetadata tableMetadata, QueryResultWriter resultWriter, NativeQueryExecutionDiagnostics executionDiagnostics, CancellationToken cancellationToken)
+        private DataAdapterMethodError QueryExecution(SqlQuery query, string queryString, IReadOnlyList<int> columnOrdinals, List<Type> columnRuntimeTypes, StdfTableMetadata tableMetadata, QueryResultWriter resultWriter, NativeQueryExecutionDiagnostics executionDiagnostics, CancellationToken cancellationToken)
         {
             try
             {
@@ -1266,7 +1270,7 @@ namespace Elteno.Ixtevio.Data.Adapters.Salesforce
                                         // the Int invalid value; the writer receives exactly one
                                         // value per column per row either way, so the row layout
                                         // stays aligned.
-                                        writer.AddValue(SbdfValueType.Int.InvalidValue);
+                                        writer.AddValue(StdfValueType.Int.InvalidValue);
                                     }
                                     else
                                     {

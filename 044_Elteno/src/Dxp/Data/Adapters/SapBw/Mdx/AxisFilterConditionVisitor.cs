@@ -6,6 +6,7 @@ using Elteno.Dxp.Data.Adapters.Mdolap.Mdx.Query;
 
 namespace Elteno.Dxp.Data.Adapters.SapBw.Mdx
 {
+	using HierarchyDefinition = Elteno.Dxp.Data.Adapters.Mdolap.Mdx.Environment.HierarchyDefinition;
 	/// <summary>
 	///     Visitor that generates an MDX condition expression filtering the members of the selected hierarchies
 	///     according to a subcube expression.

@@ -1,6 +1,5 @@
 using Elteno.Dxp.Data.Adapters.Mdolap.Mdx;
 using Elteno.Dxp.Data.Adapters.Mdolap.Mdx.Query;
-using Elteno.Dxp.Data.Adapters.Mdolap.QueryBuilder;
 
 namespace Elteno.Dxp.Data.Adapters.SapBw.Mdx
 {

@@ -15,6 +15,7 @@ using Elteno.Dxp.Data.Adapters.SapBw.Properties;
 
 namespace Elteno.Dxp.Data.Adapters.SapBw.Mdx
 {
+    using HierarchyDefinition = Elteno.Dxp.Data.Adapters.Mdolap.Mdx.Environment.HierarchyDefinition;
     /// <summary>
     /// MDX translator for SAP BW
     /// </summary>
@@ -72,7 +73,7 @@ namespace Elteno.Dxp.Data.Adapters.SapBw.Mdx
                 {
                     string warningOutput;
                     var valueDisplayFormat = ValueDisplayFormat.Create(displayOptionString, metadata, Logger,
-                                                                       ignoreParseErrors: true, outputWarning: out warningOutput);
+                                                                       prefixErrorMessage: true, errorMessage: out warningOutput);
                     // if there is a warning, that means the applied display option needs a feature
                     // which is not available. We should throw an explanatory exception.
                     if (!string.IsNullOrEmpty(warningOutput))
@@ -802,7 +803,7 @@ namespace Elteno.Dxp.Data.Adapters.SapBw.Mdx
                         bool emptyExpression = false;
                         // SubCubeGenerator may set the subcube field by ref. A failure here aborts
                         // the translation with a subcube error.
-                        if (SubCubeGenerator.TryGenerate(whereExpression, ref this.subCubeWhereClauseExpression, ref emptyExpression))
+                        if (SubCubeGenerator.TryGenerate(whereExpression, out this.subCubeWhereClauseExpression, out emptyExpression))
                         {
                             if (Logger.IsDebugEnabled)
                             {
@@ -824,7 +825,7 @@ namespace Elteno.Dxp.Data.Adapters.SapBw.Mdx
                                     // Conditions on hierarchies that are not selected can become
                                     // WHERE slicer members. What stays in the subcube is returned.
                                     this.subCubeWhereClauseExpression =
-                                        this.ExtractSlicers(subCubeMultiHierarchyAndMdx, selectedHierarchyNames, referencedHierarchyNames, ref slicerExpressions);
+                                        this.ExtractSlicers(subCubeMultiHierarchyAndMdx, selectedHierarchyNames, referencedHierarchyNames, out slicerExpressions);
                                 }
                                 else
                                 {
@@ -833,7 +834,7 @@ namespace Elteno.Dxp.Data.Adapters.SapBw.Mdx
                                     if (null != subCubeMultiHierarchyOrMdx)
                                     {
                                         this.subCubeWhereClauseExpression =
-                                            this.ExtractSlicers(subCubeMultiHierarchyOrMdx, selectedHierarchyNames, referencedHierarchyNames, ref slicerExpressions);
+                                            this.ExtractSlicers(subCubeMultiHierarchyOrMdx, selectedHierarchyNames, referencedHierarchyNames, out slicerExpressions);
                                     }
                                     else if (this.subCubeWhereClauseExpression.Type.IsSingleHierarchy)
                                     {
@@ -1037,7 +1038,7 @@ namespace Elteno.Dxp.Data.Adapters.SapBw.Mdx
                 {
                     // A variable with no supplied parameter still calls ComposeMdx with null. A
                     // null fragment means the variable is left out.
-                    this.namedParameters.TryGetValue(variable.UniqueIdentifier, ref parameterValue);
+                    this.namedParameters.TryGetValue(variable.UniqueIdentifier, out parameterValue);
                 }
                 var composedMdx = variable.ComposeMdx(null == parameterValue ? null : parameterValue.Values);
                 if (null != composedMdx)

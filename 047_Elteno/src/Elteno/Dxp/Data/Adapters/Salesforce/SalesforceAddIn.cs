@@ -1,5 +1,4 @@
 using Elteno.Dxp.Application.Extension;
-using Elteno.Dxp.Application.Extension.AddIn;
 using Elteno.Dxp.Data.Access.Adapters;
 using Elteno.Dxp.Data.Adapters.Salesforce.Salesforce2;
 using Elteno.Dxp.Framework.License;
@@ -22,7 +21,7 @@ namespace Elteno.Dxp.Data.Adapters.Salesforce
 
             // The adapter factory is registered together with the licensed function, so the
             // adapter's availability follows that licence feature rather than being unconditional.
-            registrar.Register(new SalesforceAdapterFactory(),
+            registrar.Register(new Salesforce2.SalesforceAdapterFactory(),
                                SalesforceLicensedFunction.Functions.SalesforceConnector);
         }
 

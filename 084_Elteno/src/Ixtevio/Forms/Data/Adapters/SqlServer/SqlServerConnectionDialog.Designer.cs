@@ -1,9 +1,9 @@
-using Elteno.Ixtevio.Forms.Data.Adapters.SqlServer.Properties;
-using Elteno.Ixtevio.Forms.Data.Access;
+using Elteno.Dxp.Forms.Data.Adapters.SqlServer.Properties;
+using Elteno.Dxp.Forms.Data.Access;
 using System.ComponentModel;
 using System.Windows.Forms;
 
-namespace Elteno.Ixtevio.Forms.Data.Adapters.SqlServer
+namespace Elteno.Dxp.Forms.Data.Adapters.SqlServer
 {
 	partial class SqlServerConnectionDialog
 	{
@@ -18,15 +18,15 @@ namespace Elteno.Ixtevio.Forms.Data.Adapters.SqlServer
 			this.cancelButton = new System.Windows.Forms.Button();
 			this.okButton = new System.Windows.Forms.Button();
 			this.helpButton = new System.Windows.Forms.Button();
-			this.helpProvider = new IxtevioHelpProvider();
+			this.helpProvider = new DxpHelpProvider();
 			this.defaultDatabaseLabel = new System.Windows.Forms.Label();
 			this.masterDatabaseRadioButton = new System.Windows.Forms.RadioButton();
 			this.customDatabaseRadioButton = new System.Windows.Forms.RadioButton();
 			this.primaryDatabaseTextBox = new System.Windows.Forms.TextBox();
 			this.trustServerCheckBox = new System.Windows.Forms.CheckBox();
 			this.encryptCheckBox = new System.Windows.Forms.CheckBox();
-			this.asynchronousTaskStatusIndicator = new Elteno.Ixtevio.Forms.Data.Access.AsynchronousTaskStatusIndicator(this.components);
-			this.asyncTaskManager = new Elteno.Ixtevio.Forms.Data.Access.AsynchronousTaskManager(this.components);
+			this.asynchronousTaskStatusIndicator = new Elteno.Dxp.Forms.Data.Access.AsynchronousTaskStatusIndicator(this.components);
+			this.asyncTaskManager = new Elteno.Dxp.Forms.Data.Access.AsynchronousTaskManager(this.components);
 			this.usernameTextBox = new System.Windows.Forms.TextBox();
 			this.passwordLabel = new System.Windows.Forms.Label();
 			this.usernameLabel = new System.Windows.Forms.Label();

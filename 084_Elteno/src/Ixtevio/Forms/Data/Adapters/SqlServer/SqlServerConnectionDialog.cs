@@ -4,15 +4,15 @@ using System.ComponentModel;
 using System.Globalization;
 using System.Linq;
 using System.Windows.Forms;
-using Elteno.Ixtevio.Data.Access.Adapters;
-using Elteno.Ixtevio.Data.Adapters;
-using Elteno.Ixtevio.Data.Adapters.Internals;
-using Elteno.Ixtevio.Data.Adapters.SqlServer;
-using Elteno.Ixtevio.Forms.Data.Access;
-using Elteno.Ixtevio.Forms.Data.Adapters.SqlServer.Properties;
-using Elteno.Ixtevio.Framework.Preferences;
+using Elteno.Dxp.Data.Access.Adapters;
+using Elteno.Dxp.Data.Adapters;
+using Elteno.Dxp.Data.Adapters.Internals;
+using Elteno.Dxp.Data.Adapters.SqlServer;
+using Elteno.Dxp.Forms.Data.Access;
+using Elteno.Dxp.Forms.Data.Adapters.SqlServer.Properties;
+using Elteno.Dxp.Framework.Preferences;
 
-namespace Elteno.Ixtevio.Forms.Data.Adapters.SqlServer
+namespace Elteno.Dxp.Forms.Data.Adapters.SqlServer
 {
 	internal partial class SqlServerConnectionDialog : Form
 	{
@@ -42,7 +42,7 @@ namespace Elteno.Ixtevio.Forms.Data.Adapters.SqlServer
 		private System.Windows.Forms.Button cancelButton;
 		private System.Windows.Forms.Button okButton;
 		private System.Windows.Forms.Button helpButton;
-		private IxtevioHelpProvider helpProvider;
+		private DxpHelpProvider helpProvider;
 		private AsynchronousTaskManager asyncTaskManager;
 		private TabControl tabControl;
 		private TabPage generalTabPage;
@@ -531,7 +531,7 @@ namespace Elteno.Ixtevio.Forms.Data.Adapters.SqlServer
 				{
 					if (error == null)
 					{
-						error = SqlServerAdapterConnection.ConnectAndGetDatabaseNames(connectionString, ref databases);
+						error = SqlServerAdapterConnection.ConnectAndGetDatabaseNames(connectionString, out databases);
 					}
 
 					// A build error and a connect error both leave through this exception, so the
@@ -570,7 +570,7 @@ namespace Elteno.Ixtevio.Forms.Data.Adapters.SqlServer
 					}
 					else if (exception != null)
 					{
-						this.asynchronousTaskStatusIndicator.DisplayErrorMessage = string.Format(CultureInfo.CurrentCulture, Elteno.Ixtevio.Forms.Data.Access.Properties.Resources.AdapterLoginDialogFailedConnection, this.serverNameComboBox.Text);
+						this.asynchronousTaskStatusIndicator.DisplayErrorMessage = string.Format(CultureInfo.CurrentCulture, Elteno.Dxp.Forms.Data.Access.Properties.Resources.AdapterLoginDialogFailedConnection, this.serverNameComboBox.Text);
 						this.asynchronousTaskStatusIndicator.ErrorDetails = exception.ToString();
 					}
 					else

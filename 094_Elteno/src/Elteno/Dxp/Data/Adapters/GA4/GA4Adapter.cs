@@ -1,6 +1,7 @@
 using System.ComponentModel;
 using System.Xml;
 
+using Elteno.Dxp.Data.Access;
 using Elteno.Dxp.Data.Access.Adapters;
 using Elteno.Dxp.Data.Adapters.GoogleCommon;
 using Elteno.Dxp.Data.Adapters.Internals.Common;

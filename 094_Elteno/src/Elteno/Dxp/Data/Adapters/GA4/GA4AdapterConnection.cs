@@ -27,6 +27,7 @@ using Elteno.Dxp.Data.Adapters.GA4.Properties;
 using Elteno.Dxp.Data.Adapters.Internals;
 using Elteno.Dxp.Data.Adapters.Internals.Common;
 using Elteno.Dxp.Data.Formats.Sbdf;
+using Elteno.Dxp.Data.Formats.Stdf;
 
 namespace Elteno.Dxp.Data.Adapters.GA4
 {
@@ -305,10 +306,11 @@ namespace Elteno.Dxp.Data.Adapters.GA4
             tableSchema.Attributes.Add(DateRangeStartAttributeName, dateRangeStart.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
             tableSchema.Attributes.Add(DateRangeEndAttributeName, dateRangeEnd.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
 
-            if (dateRangeKind == DateRangeKind.Last)
+            if (dateRangeKind == DateRangeKind.Prompt)
             {
-                // A "Last" range is relative, so the table exposes a required date parameter for
-                // the query to supply. Fixed ranges rely on the start and end attributes alone.
+                // A prompted range is asked for at load time, so the table exposes a required date
+                // parameter for the query to supply. Other ranges rely on their kind and the start
+                // and end attributes alone.
                 var param = tableSchema.AddNamedParameter(DateRangeParameterName, DataValueType.Date, null);
                 param.IsRequired = true;
             }
@@ -719,12 +721,12 @@ namespace Elteno.Dxp.Data.Adapters.GA4
             // for it instead of parsing.
             return type.TypeName switch
             {
-                "Date" => value => writer.AddValue(value == "(other)" ? SbdfValueType.Int.InvalidValue : DateTime.ParseExact(value, "yyyyMMdd", CultureInfo.InvariantCulture)),
-                "Decimal" => value => writer.AddValue(value == "(other)" ? SbdfValueType.Int.InvalidValue : decimal.Parse(value, CultureInfo.InvariantCulture)),
-                "Double" => value => writer.AddValue(value == "(other)" ? SbdfValueType.Int.InvalidValue : double.Parse(value, CultureInfo.InvariantCulture)),
-                "Integer" => value => writer.AddValue(value == "(other)" ? SbdfValueType.Int.InvalidValue : int.Parse(value, CultureInfo.InvariantCulture)),
-                "Long" => value => writer.AddValue(value == "(other)" ? SbdfValueType.Int.InvalidValue : long.Parse(value, CultureInfo.InvariantCulture)),
-                "TimeSpan" => value => writer.AddValue(value == "(other)" ? SbdfValueType.Int.InvalidValue : TimeSpan.FromSeconds(double.Parse(value, CultureInfo.InvariantCulture))),
+                "Date" => value => writer.AddValue(value == "(other)" ? StdfValueType.Int.InvalidValue : DateTime.ParseExact(value, "yyyyMMdd", CultureInfo.InvariantCulture)),
+                "Decimal" => value => writer.AddValue(value == "(other)" ? StdfValueType.Int.InvalidValue : decimal.Parse(value, CultureInfo.InvariantCulture)),
+                "Double" => value => writer.AddValue(value == "(other)" ? StdfValueType.Int.InvalidValue : double.Parse(value, CultureInfo.InvariantCulture)),
+                "Integer" => value => writer.AddValue(value == "(other)" ? StdfValueType.Int.InvalidValue : int.Parse(value, CultureInfo.InvariantCulture)),
+                "Long" => value => writer.AddValue(value == "(other)" ? StdfValueType.Int.InvalidValue : long.Parse(value, CultureInfo.InvariantCulture)),
+                "TimeSpan" => value => writer.AddValue(value == "(other)" ? StdfValueType.Int.InvalidValue : TimeSpan.FromSeconds(double.Parse(value, CultureInfo.InvariantCulture))),
                 _ => value => writer.AddValue(value),
             };
         }
@@ -1053,7 +1055,7 @@ namespace Elteno.Dxp.Data.Adapters.GA4
                     // (empty) cell and never reaches the typed parser, which would throw on it.
                     if (val is null or "(not set)")
                     {
-                        writer.AddValue(SbdfValueType.Int.InvalidValue);
+                        writer.AddValue(StdfValueType.Int.InvalidValue);
                     }
                     else
                     {

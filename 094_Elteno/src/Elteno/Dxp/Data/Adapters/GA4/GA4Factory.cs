@@ -39,7 +39,7 @@ namespace Elteno.Dxp.Data.Adapters.GA4 {
 
 		protected override DataAdapterFactoryKind AdapterFactoryKindCore {
 			get {
-				return DataAdapterFactoryKind.Default;
+				return DataAdapterFactoryKind.Web;
 			}
 		}
 
@@ -48,7 +48,7 @@ namespace Elteno.Dxp.Data.Adapters.GA4 {
 		/// </summary>
 		protected override DriverAvailability DriverAvailabilityCore {
 			get {
-				return DriverAvailability.Server;
+				return DriverAvailability.Installed;
 			}
 		}
 

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Globalization;
 using Elteno.Dxp.Data.Access.Query;
 using Elteno.Dxp.Data.Formats.Sbdf;
+using Elteno.Dxp.Data.Formats.Stdf;
 using Elteno.Dxp.Data.Access;
 using Elteno.Dxp.Data.Adapters.Internals;
 
@@ -38,10 +39,10 @@ namespace Elteno.Dxp.Data.Adapters.GA4 {
 			int dimensionCount = resultColumns.Count(c => !c.IsMetric);
 			int currentDimension = 0;
 			int currentMetric = 0;
-			var tableMetadataBuilder = new SbdfTableMetadataBuilder();
+			var tableMetadataBuilder = new StdfTableMetadataBuilder();
 			var columnOrdinals = new List<int>();
 			foreach (var column in resultColumns) {
-				tableMetadataBuilder.AddColumn(new SbdfColumnMetadata(column.Alias, DataValueTypeConverter.ToSbdfValueType(column.Type)));
+				tableMetadataBuilder.AddColumn(new StdfColumnMetadata(column.Alias, DataValueTypeConverter.ToSbdfValueType(column.Type)));
 				if (column.IsMetric) {
 					// Metrics are placed after all dimensions, so each metric's ordinal is the
 					// dimension count plus its position among metrics; dimensions keep their own

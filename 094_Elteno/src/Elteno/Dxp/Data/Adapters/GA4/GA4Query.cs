@@ -1,5 +1,6 @@
 using Elteno.Dxp.Data.Access;
 using Elteno.Dxp.Data.Formats.Sbdf;
+using Elteno.Dxp.Data.Formats.Stdf;
 using System.Collections.Generic;
 
 namespace Elteno.Dxp.Data.Adapters.GA4
@@ -10,7 +11,7 @@ namespace Elteno.Dxp.Data.Adapters.GA4
     /// </summary>
     internal class GA4Query
     {
-        public GA4Query(string propertyId, IReadOnlyList<string> dimensions, IReadOnlyList<string> metrics, System.DateTime startDate, System.DateTime endDate, string segment, int? topClause, SbdfTableMetadata sbdfTableMetadata, IReadOnlyList<DataValueType> dataValueTypes, IReadOnlyList<int> columnPositions)
+        public GA4Query(string propertyId, IReadOnlyList<string> dimensions, IReadOnlyList<string> metrics, System.DateTime startDate, System.DateTime endDate, string segment, int? topClause, StdfTableMetadata sbdfTableMetadata, IReadOnlyList<DataValueType> dataValueTypes, IReadOnlyList<int> columnPositions)
         {
             PropertyId = propertyId;
             Dimensions = dimensions;
@@ -34,7 +35,7 @@ namespace Elteno.Dxp.Data.Adapters.GA4
         /// Null means no row limit.
         /// </summary>
         public int? TopClause { get; }
-        public SbdfTableMetadata SbdfTableMetadata { get; }
+        public StdfTableMetadata SbdfTableMetadata { get; }
         public IReadOnlyList<DataValueType> DataValueTypes { get; }
         /// <summary>
         /// Presumably one entry per output column; the lists are stored as given, with nothing

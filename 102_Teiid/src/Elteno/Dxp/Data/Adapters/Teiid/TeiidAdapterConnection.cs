@@ -10,6 +10,10 @@ using Elteno.Dxp.Data.Adapters.PostgreSqlBase;
 
 namespace Elteno.Dxp.Data.Adapters.Teiid
 {
+	// System.Data's table and row, which Elteno.Dxp.Data's DataTable and DataRow would hide here.
+	using DataTable = System.Data.DataTable;
+	using DataRow = System.Data.DataRow;
+
 	internal sealed class TeiidAdapterConnection : PostgreSqlBaseAdapterConnection
 	{
 		/// <summary>

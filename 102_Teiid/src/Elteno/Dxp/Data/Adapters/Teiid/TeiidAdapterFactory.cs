@@ -47,11 +47,11 @@ namespace Elteno.Dxp.Data.Adapters.Teiid
 			{
 				if (InstalledDriver != null)
 				{
-					return DriverAvailability.Available;
+					return DriverAvailability.Installed;
 				}
 
 				Logger.Debug(DriverNotInstalledMessage);
-				return DriverAvailability.NotAvailable;
+				return DriverAvailability.Unavailable;
 			}
 		}
 

@@ -76,7 +76,7 @@ namespace Elteno.Dxp.Data.Adapters.Teiid
 			/// <summary>
 			/// Does not call the base implementation, so only the functions and operators
 			/// registered here are offered for this server. Statistical functions go into a
-			/// GroupAggregate section and every other section is Scalar. Moving a method to another
+			/// Aggregation section and every other section is Column. Moving a method to another
 			/// section changes whether it is treated as an aggregate.
 			/// </summary>
 			protected override void RegisterMethodsCore(DataAdapterMethodRegistrar methodRegistrar)
@@ -84,22 +84,22 @@ namespace Elteno.Dxp.Data.Adapters.Teiid
 				DataAdapterMethodRegistrar.SectionRegistrar section;
 
 				section = methodRegistrar.Section(DataAdapterMethodSections.StatisticalFunctions,
-				    DataAdapterMethodCategory.GroupAggregate);
+				    DataAdapterMethodCategory.Aggregation);
 				RegisterStatisticalFunctions(section);
 
 				section = methodRegistrar.Section(DataAdapterMethodSections.MathFunctions,
-				    DataAdapterMethodCategory.Scalar);
+				    DataAdapterMethodCategory.Column);
 				RegisterMathFunctions(section);
 
 				section = methodRegistrar.Section(DataAdapterMethodSections.TextFunctions,
-				    DataAdapterMethodCategory.Scalar);
+				    DataAdapterMethodCategory.Column);
 				RegisterTextFunctions(section);
 
 				section = methodRegistrar.Section(DataAdapterMethodSections.DateAndTimeFunctions,
-				    DataAdapterMethodCategory.Scalar);
+				    DataAdapterMethodCategory.Column);
 				RegisterDateAndTimeFunctions(section);
 
-				section = methodRegistrar.Section(DataAdapterMethodSections.Operators, DataAdapterMethodCategory.Scalar);
+				section = methodRegistrar.Section(DataAdapterMethodSections.Operators, DataAdapterMethodCategory.Column);
 				RegisterOperators(section);
 			}
 

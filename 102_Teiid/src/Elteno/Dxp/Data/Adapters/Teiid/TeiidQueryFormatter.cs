@@ -11,7 +11,7 @@ namespace Elteno.Dxp.Data.Adapters.Teiid
 		/// String literals are written with no escape character.
 		/// </summary>
 		public TeiidQueryFormatter(DataSchema schema, SqlParameterCollection parameters) :
-			base(schema, parameters, StringLiteralEscapeCharacterType.NoEscapeCharacter)
+			base(schema, parameters, SqlQueryFormatter.StringLiteralEscapeCharacterType.SingleQuote)
 		{
 		}
 
@@ -23,7 +23,7 @@ namespace Elteno.Dxp.Data.Adapters.Teiid
 			// Parameters inside a case expression are written inline rather than as
 			// prepared-statement parameters. The previous mode is restored afterwards so the
 			// expressions that follow go back to the outer mode.
-			PreparedStatementMode previousMode = SetPreparedStatementMode(PreparedStatementMode.Never);
+			SqlQueryFormatter.PreparedStatementMode previousMode = SetPreparedStatementMode(SqlQueryFormatter.PreparedStatementMode.None);
 			base.Visit(sqlSearchedCaseExpression);
 			SetPreparedStatementMode(previousMode);
 		}
@@ -32,7 +32,7 @@ namespace Elteno.Dxp.Data.Adapters.Teiid
 		// case expression.
 		public override void Visit(SqlSimpleCaseExpression sqlSimpleCaseExpression)
 		{
-			PreparedStatementMode previousMode = SetPreparedStatementMode(PreparedStatementMode.Never);
+			SqlQueryFormatter.PreparedStatementMode previousMode = SetPreparedStatementMode(SqlQueryFormatter.PreparedStatementMode.None);
 			base.Visit(sqlSimpleCaseExpression);
 			SetPreparedStatementMode(previousMode);
 		}

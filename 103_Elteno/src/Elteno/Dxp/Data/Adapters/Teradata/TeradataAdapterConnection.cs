@@ -22,8 +22,9 @@ namespace Elteno.Dxp.Data.Adapters.Teradata
 	using Elteno.Dxp.Data.Adapters.Internals.Common;
 	using Elteno.Dxp.Data.Adapters.Internals.TypeMapping;
 	using Elteno.Dxp.Data.Formats.Sbdf;
+	using Elteno.Dxp.Data.Formats.Stdf;
 
-	using Teradata.Client.Provider;
+	using global::Teradata.Client.Provider;
 
 	using Resources = Elteno.Dxp.Data.Adapters.Teradata.Properties.Resources;
 
@@ -489,7 +490,7 @@ namespace Elteno.Dxp.Data.Adapters.Teradata
 
 				// If no provider type matches, the pair is recorded as an error and the loop
 				// continues, so all failures are reported together.
-				if (!TeradataCapabilities.TypeMappings.TryGetProviderType(valueType, externalType, ref providerType))
+				if (!TeradataCapabilities.TypeMappings.TryGetProviderType(valueType, externalType, out providerType))
 				{
 					errors.Add(pair);
 					Logger.DebugFormat("Unable to add prepared statement parameter '{0}' of type '{1}'", name, valueType);
@@ -567,20 +568,20 @@ namespace Elteno.Dxp.Data.Adapters.Teradata
 						convertedValue = new TdIntervalSecond((TimeSpan)value.BoxedValue);
 						return true;
 
-					case TdType.TimestampWithTimeZone:
+					case TdType.TimestampWithZone:
 						var timestampWithTimeZone = default(TdTimestampWithTimeZone);
 						// Time-zone types are parsed from the invariant text image rather than the
 						// boxed value, because the constant holds no zone-aware value.
-						if (TdTimestampWithTimeZone.TryParse(value.Image, CultureInfo.InvariantCulture, ref timestampWithTimeZone))
+						if (TdTimestampWithTimeZone.TryParse(value.Image, CultureInfo.InvariantCulture, out timestampWithTimeZone))
 						{
 							convertedValue = timestampWithTimeZone;
 							return true;
 						}
 						return false;
 
-					case TdType.TimeWithTimeZone:
+					case TdType.TimeWithZone:
 						var timeWithTimeZone = default(TdTimeWithTimeZone);
-						if (TdTimeWithTimeZone.TryParse(value.Image, CultureInfo.InvariantCulture, ref timeWithTimeZone))
+						if (TdTimeWithTimeZone.TryParse(value.Image, CultureInfo.InvariantCulture, out timeWithTimeZone))
 						{
 							convertedValue = timeWithTimeZone;
 							return true;
@@ -658,7 +659,7 @@ namespace Elteno.Dxp.Data.Adapters.Teradata
 				{
 					case TdType.PeriodDate:
 						var periodDate = default(TdPeriodDate);
-						if (TdPeriodDate.TryParse(givenPeriodValue, ref periodDate))
+						if (TdPeriodDate.TryParse(givenPeriodValue, out periodDate))
 						{
 							createdPeriodValue = periodDate;
 							return true;
@@ -667,7 +668,7 @@ namespace Elteno.Dxp.Data.Adapters.Teradata
 
 					case TdType.PeriodTime:
 						var periodTime = default(TdPeriodTime);
-						if (TdPeriodTime.TryParse(givenPeriodValue, ref periodTime))
+						if (TdPeriodTime.TryParse(givenPeriodValue, out periodTime))
 						{
 							createdPeriodValue = periodTime;
 							return true;
@@ -676,7 +677,7 @@ namespace Elteno.Dxp.Data.Adapters.Teradata
 
 					case TdType.PeriodTimeWithTimeZone:
 						var periodTimeWithTimeZone = default(TdPeriodTimeWithTimeZone);
-						if (TdPeriodTimeWithTimeZone.TryParse(givenPeriodValue, ref periodTimeWithTimeZone))
+						if (TdPeriodTimeWithTimeZone.TryParse(givenPeriodValue, out periodTimeWithTimeZone))
 						{
 							createdPeriodValue = periodTimeWithTimeZone;
 							return true;
@@ -685,7 +686,7 @@ namespace Elteno.Dxp.Data.Adapters.Teradata
 
 					case TdType.PeriodTimestamp:
 						var periodTimestamp = default(TdPeriodTimestamp);
-						if (TdPeriodTimestamp.TryParse(givenPeriodValue, ref periodTimestamp))
+						if (TdPeriodTimestamp.TryParse(givenPeriodValue, out periodTimestamp))
 						{
 							createdPeriodValue = periodTimestamp;
 							return true;
@@ -694,7 +695,7 @@ namespace Elteno.Dxp.Data.Adapters.Teradata
 
 					case TdType.PeriodTimestampWithTimeZone:
 						var periodTimestampWithTimeZone = default(TdPeriodTimestampWithTimeZone);
-						if (TdPeriodTimestampWithTimeZone.TryParse(givenPeriodValue, ref periodTimestampWithTimeZone))
+						if (TdPeriodTimestampWithTimeZone.TryParse(givenPeriodValue, out periodTimestampWithTimeZone))
 						{
 							createdPeriodValue = periodTimestampWithTimeZone;
 							return true;
@@ -773,7 +774,7 @@ namespace Elteno.Dxp.Data.Adapters.Teradata
 					return o =>
 					{
 						var tdTime = default(TdTimeWithTimeZone);
-						if (TdTimeWithTimeZone.TryParse((string)o, ref tdTime))
+						if (TdTimeWithTimeZone.TryParse((string)o, out tdTime))
 						{
 							// TIME WITH TIME ZONE shown as text loses its zone and is written as a
 							// UTC time string.
@@ -783,7 +784,7 @@ namespace Elteno.Dxp.Data.Adapters.Teradata
 						{
 							// An unparsable value is written as the DateTime invalid value even
 							// though the column is a string column.
-							writer.AddValue(SbdfValueType.DateTime.InvalidValue);
+							writer.AddValue(StdfValueType.DateTime.InvalidValue);
 						}
 					};
 				}
@@ -800,7 +801,7 @@ namespace Elteno.Dxp.Data.Adapters.Teradata
 						}
 						else
 						{
-							writer.AddValue(SbdfValueType.DateTime.InvalidValue);
+							writer.AddValue(StdfValueType.DateTime.InvalidValue);
 						}
 					};
 				}
@@ -810,7 +811,7 @@ namespace Elteno.Dxp.Data.Adapters.Teradata
 					return o =>
 					{
 						var tdPeriodTimeTZ = default(TdPeriodTimeWithTimeZone);
-						if (TdPeriodTimeWithTimeZone.TryParse((string)o, ref tdPeriodTimeTZ))
+						if (TdPeriodTimeWithTimeZone.TryParse((string)o, out tdPeriodTimeTZ))
 						{
 							if (isPeriodBegin)
 							{
@@ -823,7 +824,7 @@ namespace Elteno.Dxp.Data.Adapters.Teradata
 						}
 						else
 						{
-							writer.AddValue(SbdfValueType.DateTime.InvalidValue);
+							writer.AddValue(StdfValueType.DateTime.InvalidValue);
 						}
 					};
 				}
@@ -886,13 +887,13 @@ namespace Elteno.Dxp.Data.Adapters.Teradata
 						if (o is string)
 						{
 							var tdTime = default(TdTimeWithTimeZone);
-							if (TdTimeWithTimeZone.TryParse((string)o, ref tdTime))
+							if (TdTimeWithTimeZone.TryParse((string)o, out tdTime))
 							{
 								writer.AddValue(DateTime.MinValue.Add(tdTime.ToUtcTime()));
 							}
 							else
 							{
-								writer.AddValue(SbdfValueType.DateTime.InvalidValue);
+								writer.AddValue(StdfValueType.DateTime.InvalidValue);
 							}
 						}
 						else if (o is TdTimeWithTimeZone)
@@ -901,7 +902,7 @@ namespace Elteno.Dxp.Data.Adapters.Teradata
 						}
 						else
 						{
-							writer.AddValue(SbdfValueType.DateTime.InvalidValue);
+							writer.AddValue(StdfValueType.DateTime.InvalidValue);
 						}
 					};
 				}
@@ -911,7 +912,7 @@ namespace Elteno.Dxp.Data.Adapters.Teradata
 					return o =>
 					{
 						var tdPeriod = default(TdPeriodDate);
-						if (TdPeriodDate.TryParse((string)o, ref tdPeriod))
+						if (TdPeriodDate.TryParse((string)o, out tdPeriod))
 						{
 							// isPeriodBegin decides which half of the period this output column
 							// holds; the other half comes from a second column at the same
@@ -927,7 +928,7 @@ namespace Elteno.Dxp.Data.Adapters.Teradata
 						}
 						else
 						{
-							writer.AddValue(SbdfValueType.DateTime.InvalidValue);
+							writer.AddValue(StdfValueType.DateTime.InvalidValue);
 						}
 					};
 				}
@@ -937,7 +938,7 @@ namespace Elteno.Dxp.Data.Adapters.Teradata
 					return o =>
 					{
 						var tdPeriodTime = default(TdPeriodTime);
-						if (TdPeriodTime.TryParse((string)o, ref tdPeriodTime))
+						if (TdPeriodTime.TryParse((string)o, out tdPeriodTime))
 						{
 							if (isPeriodBegin)
 							{
@@ -950,7 +951,7 @@ namespace Elteno.Dxp.Data.Adapters.Teradata
 						}
 						else
 						{
-							writer.AddValue(SbdfValueType.DateTime.InvalidValue);
+							writer.AddValue(StdfValueType.DateTime.InvalidValue);
 						}
 					};
 				}
@@ -960,7 +961,7 @@ namespace Elteno.Dxp.Data.Adapters.Teradata
 					return o =>
 					{
 						var tdPeriodTimeTZ = default(TdPeriodTimeWithTimeZone);
-						if (TdPeriodTimeWithTimeZone.TryParse((string)o, ref tdPeriodTimeTZ))
+						if (TdPeriodTimeWithTimeZone.TryParse((string)o, out tdPeriodTimeTZ))
 						{
 							if (isPeriodBegin)
 							{
@@ -973,7 +974,7 @@ namespace Elteno.Dxp.Data.Adapters.Teradata
 						}
 						else
 						{
-							writer.AddValue(SbdfValueType.DateTime.InvalidValue);
+							writer.AddValue(StdfValueType.DateTime.InvalidValue);
 						}
 					};
 				}
@@ -983,7 +984,7 @@ namespace Elteno.Dxp.Data.Adapters.Teradata
 					return o =>
 					{
 						var tdPeriodTimestamp = default(TdPeriodTimestamp);
-						if (TdPeriodTimestamp.TryParse((string)o, ref tdPeriodTimestamp))
+						if (TdPeriodTimestamp.TryParse((string)o, out tdPeriodTimestamp))
 						{
 							if (isPeriodBegin)
 							{
@@ -996,7 +997,7 @@ namespace Elteno.Dxp.Data.Adapters.Teradata
 						}
 						else
 						{
-							writer.AddValue(SbdfValueType.DateTime.InvalidValue);
+							writer.AddValue(StdfValueType.DateTime.InvalidValue);
 						}
 					};
 				}
@@ -1006,7 +1007,7 @@ namespace Elteno.Dxp.Data.Adapters.Teradata
 					return o =>
 					{
 						var tdPeriodTimestampTZ = default(TdPeriodTimestampWithTimeZone);
-						if (TdPeriodTimestampWithTimeZone.TryParse((string)o, ref tdPeriodTimestampTZ))
+						if (TdPeriodTimestampWithTimeZone.TryParse((string)o, out tdPeriodTimestampTZ))
 						{
 							if (isPeriodBegin)
 							{
@@ -1019,7 +1020,7 @@ namespace Elteno.Dxp.Data.Adapters.Teradata
 						}
 						else
 						{
-							writer.AddValue(SbdfValueType.DateTime.InvalidValue);
+							writer.AddValue(StdfValueType.DateTime.InvalidValue);
 						}
 					};
 				}
@@ -1034,13 +1035,13 @@ namespace Elteno.Dxp.Data.Adapters.Teradata
 						var minutes = default(TdIntervalMinute);
 						// Month intervals are parsed as minute intervals to get a TimeSpan; a
 						// failure writes the TimeSpan invalid value.
-						if (TdIntervalMinute.TryParse((string)o, ref minutes))
+						if (TdIntervalMinute.TryParse((string)o, out minutes))
 						{
 							writer.AddValue(minutes.Value);
 						}
 						else
 						{
-							writer.AddValue(SbdfValueType.TimeSpan.InvalidValue);
+							writer.AddValue(StdfValueType.TimeSpan.InvalidValue);
 						}
 					};
 				}
@@ -1099,7 +1100,7 @@ namespace Elteno.Dxp.Data.Adapters.Teradata
 					// the same name, but that is just something we support, not something Teradata
 					// actually supports. In Teradata there is no relationship between parameters and
 					// the result set. The main use case is Boolean, which does not exist in Teradata.
-					TeradataCapabilities.TypeMappings.AddParameters(tableSchema, parameterName, new TypeInfo(dataType, numericPrecision, numericScale, null, SchemaContext.Preview));
+					TeradataCapabilities.TypeMappings.AddParameters(tableSchema, parameterName, new TypeInfo(dataType, numericPrecision, numericScale, null, SchemaContext.NamedParameter));
 				}
 			}
 		}
@@ -1108,9 +1109,9 @@ namespace Elteno.Dxp.Data.Adapters.Teradata
 		{
 			// The provider type is resolved from the type name alone; precision and scale are
 			// applied to the parameter afterwards.
-			var parameterMapping = TeradataCapabilities.TypeMappings.GetMapping(new TypeInfo(dataType, -1, -1, null, SchemaContext.DxpXml));
+			var parameterMapping = TeradataCapabilities.TypeMappings.GetMapping(new TypeInfo(dataType, -1, -1, null, SchemaContext.NamedParameter));
 			TdType type = default;
-			if (parameterMapping == null || !parameterMapping.TryGetProviderType(ref type))
+			if (parameterMapping == null || !parameterMapping.TryGetProviderType(out type))
 			{
 				parameter = null;
 				return DataAdapterMethodError.CreateKnownRuntimeError(Localization.Format(Resources.UnsupportedParameterType, dataType));
@@ -1287,7 +1288,7 @@ namespace Elteno.Dxp.Data.Adapters.Teradata
 		private static DataAdapterMethodError MapColumnsFromResultSet(MutableDataTableSchema table, DataTable schemaTable, bool isStoredProcedure)
 		{
 			var invalidColumns = new StringBuilder();
-			var mode = isStoredProcedure ? SchemaContext.Preview : SchemaContext.DxpText;
+			var mode = isStoredProcedure ? SchemaContext.StoredProcedureResultSetColumn : SchemaContext.CustomQuery;
 			foreach (DataRow row in schemaTable.Rows)
 			{
 				var columnName = (string)row["ColumnName"];
@@ -1299,7 +1300,7 @@ namespace Elteno.Dxp.Data.Adapters.Teradata
 				string tdType = null;
 				// A column whose provider type has no external name is skipped and listed in the
 				// error, so every unsupported column is reported at once.
-				if (TeradataCapabilities.TypeMappings.TryGetExternalName(providerType, ref tdType))
+				if (TeradataCapabilities.TypeMappings.TryGetExternalName(providerType, out tdType))
 				{
 					AddColumnToTable(table, columnName, columnOrdinal, new TypeInfo(tdType, precision, scale, null, mode));
 				}
@@ -1342,7 +1343,7 @@ namespace Elteno.Dxp.Data.Adapters.Teradata
 			{
 				// Use the date/time precision when it is available, otherwise the numeric precision.
 				var precision = column.DateTimePrecision > 0 ? column.DateTimePrecision : column.Precision;
-				var typeInfo = new TypeInfo(column.Type, precision, column.Scale, null, SchemaContext.Teradata);
+				var typeInfo = new TypeInfo(column.Type, precision, column.Scale, null, SchemaContext.TableColumn);
 				AddColumnToTable(table, column.Name, column.Ordinal, typeInfo);
 			}
 		}
@@ -1650,7 +1651,7 @@ namespace Elteno.Dxp.Data.Adapters.Teradata
 					// columnTypes is filled by GetSbdfTableMetadata in output-column order.
 					// CreateValueWriters relies on it lining up index by index with
 					// columnOrdinals.
-					SbdfTableMetadata metaData = TypeInformation.GetSbdfTableMetadata(query, columnTypes);
+					StdfTableMetadata metaData = TypeInformation.GetSbdfTableMetadata(query, columnTypes);
 
 					if (Logger.IsDebugEnabled)
 					{
@@ -1770,7 +1771,7 @@ namespace Elteno.Dxp.Data.Adapters.Teradata
 												// value whatever the column type. It bypasses the
 												// per-column value writer, so writers never receive
 												// null.
-												writer.AddValue(SbdfValueType.Int.InvalidValue);
+												writer.AddValue(StdfValueType.Int.InvalidValue);
 											}
 											else
 											{
@@ -2157,7 +2158,7 @@ namespace Elteno.Dxp.Data.Adapters.Teradata
 						{
 							tableSchema.Attributes.Add("SupportsRelations", bool.FalseString);
 							tableSchema.Attributes.Add("SupportsCustomDefinition", bool.TrueString);
-							tableSchema.AllowedImportModes = AllowedImportModes.Direct;
+							tableSchema.AllowedImportModes = AllowedImportModes.Import;
 
 							DataTable paramsTable;
 							// The cast assumes the attributes object also implements IDictionary.

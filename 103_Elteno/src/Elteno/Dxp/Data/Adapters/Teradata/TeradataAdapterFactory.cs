@@ -6,6 +6,7 @@ using System.Globalization;
 using System.IO; 
 using System.Reflection; 
 using log4net;
+using Elteno.Dxp.Data.Access;
 using Elteno.Dxp.Data.Access.Adapters;
 using Elteno.Dxp.Data.Adapters.Teradata.Properties;
 
@@ -48,7 +49,7 @@ namespace Elteno.Dxp.Data.Adapters.Teradata
                 // UnavailableMessageCore whenever that flag is false.
                 if (TeradataAdapter.IsAvailable)
                 {
-                    return DriverAvailability.Available;
+                    return DriverAvailability.Installed;
                 }
                 return DriverAvailability.Unavailable;
             }

@@ -69,9 +69,9 @@ namespace Elteno.Dxp.Data.Adapters.Teradata
 
             // Identifiers are delimited by double quotes, which is how reserved words and unusual
             // names are quoted.
-            nativeQueryLanguage.IdentifierTokens.Add(new TokenSpecification(startToken: '\"', endToken: '\"'));
+            nativeQueryLanguage.IdentifierTokens.Add(new TokenSpecification(startCharacter: '\"', endCharacter: '\"'));
             // String literals use single quotes on both sides.
-            nativeQueryLanguage.StringLiteralTokens.Add(new TokenSpecification(startToken: '\'', endToken: '\'')); // ISO SQL:92
+            nativeQueryLanguage.StringLiteralTokens.Add(new TokenSpecification(startCharacter: '\'', endCharacter: '\'')); // ISO SQL:92
 
 
             return nativeQueryLanguage.AsImmutable();
@@ -93,42 +93,42 @@ namespace Elteno.Dxp.Data.Adapters.Teradata
             var registrar = new DataAdapterMethodRegistrar();
 
             DataAdapterMethodRegistrar.SectionRegistrar statisticalFunctions = registrar.Section(
-                DataAdapterMethodSections.StatisticalFunctions);
+                DataAdapterMethodSections.StatisticalFunctions, DataAdapterMethodCategory.Aggregation);
 
             // Sum and Avg are offered only on Double and Decimal, each returning its argument
             // type; other numeric types are not registered here.
-            statisticalFunctions.Method("Sum", description: Localization.FormatInvariant(Properties.Resources.TeradataFunctionDescription, "Sum"), isAggregate: true)
+            statisticalFunctions.Method("Sum", description: Localization.FormatInvariant(Properties.Resources.TeradataFunctionDescription, "Sum"))
                 .UnaryFunctions(DataValueType.Double, DataValueType.Decimal);
-            statisticalFunctions.Method("Avg", description: Localization.FormatInvariant(Properties.Resources.TeradataFunctionDescription, "Avg"), isAggregate: true)
+            statisticalFunctions.Method("Avg", description: Localization.FormatInvariant(Properties.Resources.TeradataFunctionDescription, "Avg"))
                 .UnaryFunctions(DataValueType.Double, DataValueType.Decimal);
 
             // Min and Max accept every value type except Bool and Binary, so the result type
             // matches the argument type; adding either type here would register an overload with
             // no ordering in the database.
             DataValueType[] comparableTypes = DataValueType.AllTypes.Where(t => t != DataValueType.Bool && t != DataValueType.Binary).ToArray();
-            statisticalFunctions.Method("Min", description: Localization.FormatInvariant(Properties.Resources.TeradataFunctionDescription, "Min"), isAggregate: true)
+            statisticalFunctions.Method("Min", description: Localization.FormatInvariant(Properties.Resources.TeradataFunctionDescription, "Min"))
                 .UnaryFunctions(comparableTypes);
-            statisticalFunctions.Method("Max", description: Localization.FormatInvariant(Properties.Resources.TeradataFunctionDescription, "Max"), isAggregate: true)
+            statisticalFunctions.Method("Max", description: Localization.FormatInvariant(Properties.Resources.TeradataFunctionDescription, "Max"))
                 .UnaryFunctions(comparableTypes);
             // Count has one overload per value type returning Long, plus a parameterless Long
             // overload for counting rows with no column argument.
-            statisticalFunctions.Method("Count", description: Localization.FormatInvariant(Properties.Resources.TeradataFunctionDescription, "Count"), isAggregate: true)
+            statisticalFunctions.Method("Count", description: Localization.FormatInvariant(Properties.Resources.TeradataFunctionDescription, "Count"))
                 .UnaryOverloads(DataValueType.Long, DataValueType.AllTypes)
                 .Overload(DataValueType.Long);
 
             // The dispersion and shape aggregates accept any numeric type and always return
             // Double.
-            statisticalFunctions.Method("StdDev_Samp", description: Localization.FormatInvariant(Properties.Resources.TeradataFunctionDescription, "StdDev_Samp"), isAggregate: true)
+            statisticalFunctions.Method("StdDev_Samp", description: Localization.FormatInvariant(Properties.Resources.TeradataFunctionDescription, "StdDev_Samp"))
                 .UnaryOverloads(DataValueType.Double, DataValueType.NumericTypes);
-            statisticalFunctions.Method("StdDev_Pop", description: Localization.FormatInvariant(Properties.Resources.TeradataFunctionDescription, "StdDev_Pop"), isAggregate: true)
+            statisticalFunctions.Method("StdDev_Pop", description: Localization.FormatInvariant(Properties.Resources.TeradataFunctionDescription, "StdDev_Pop"))
                 .UnaryOverloads(DataValueType.Double, DataValueType.NumericTypes);
-            statisticalFunctions.Method("Var_Samp", description: Localization.FormatInvariant(Properties.Resources.TeradataFunctionDescription, "Var_Samp"), isAggregate: true)
+            statisticalFunctions.Method("Var_Samp", description: Localization.FormatInvariant(Properties.Resources.TeradataFunctionDescription, "Var_Samp"))
                 .UnaryOverloads(DataValueType.Double, DataValueType.NumericTypes);
-            statisticalFunctions.Method("Var_Pop", description: Localization.FormatInvariant(Properties.Resources.TeradataFunctionDescription, "Var_Pop"), isAggregate: true)
+            statisticalFunctions.Method("Var_Pop", description: Localization.FormatInvariant(Properties.Resources.TeradataFunctionDescription, "Var_Pop"))
                 .UnaryOverloads(DataValueType.Double, DataValueType.NumericTypes);
-            statisticalFunctions.Method("Skew", description: Localization.FormatInvariant(Properties.Resources.TeradataFunctionDescription, "Skew"), isAggregate: true)
+            statisticalFunctions.Method("Skew", description: Localization.FormatInvariant(Properties.Resources.TeradataFunctionDescription, "Skew"))
                 .UnaryOverloads(DataValueType.Double, DataValueType.NumericTypes);
-            statisticalFunctions.Method("Kurtosis", description: Localization.FormatInvariant(Properties.Resources.TeradataFunctionDescription, "Kurtosis"), isAggregate: true)
+            statisticalFunctions.Method("Kurtosis", description: Localization.FormatInvariant(Properties.Resources.TeradataFunctionDescription, "Kurtosis"))
                 .UnaryOverloads(DataValueType.Double, DataValueType.NumericTypes);
 
             // Distinct counting needs values the database can compare for equality, so only Binary
@@ -170,7 +170,7 @@ namespace Elteno.Dxp.Data.Adapters.Teradata
                 .BinaryOverloads(DataValueType.Double, DataValueType.NumericTypes, DataValueType.NumericTypes);
 
             DataAdapterMethodRegistrar.SectionRegistrar mathFunctions = registrar.Section(
-                DataAdapterMethodSections.MathFunctions, DataAdapterMethodCategory.ScalarFunction);
+                DataAdapterMethodSections.MathFunctions, DataAdapterMethodCategory.Column);
 
             mathFunctions.Method("Abs", description: Localization.FormatInvariant(Properties.Resources.TeradataFunctionDescription, "Abs"))
                 .UnaryFunctions(DataValueType.NumericTypes);
@@ -225,14 +225,14 @@ namespace Elteno.Dxp.Data.Adapters.Teradata
 
 
             DataAdapterMethodRegistrar.SectionRegistrar conversionFunctions = registrar.Section(
-                DataAdapterMethodSections.ConversionFunctions, DataAdapterMethodCategory.ScalarFunction);
+                DataAdapterMethodSections.ConversionFunctions, DataAdapterMethodCategory.Column);
             // SN takes two arguments of any value type and returns that same type, and uses its
             // own resource description instead of the shared formatted one.
             conversionFunctions.Method("SN", description: Properties.Resources.TeradataSNFunctionDescription)
                               .BinaryFunctions(DataValueType.AllTypes);
 
             DataAdapterMethodRegistrar.SectionRegistrar dateTimeFunctions = registrar.Section(
-                DataAdapterMethodSections.DateAndTimeFunctions, DataAdapterMethodCategory.ScalarFunction);
+                DataAdapterMethodSections.DateAndTimeFunctions, DataAdapterMethodCategory.Column);
 
             // Every date and time part, including Hour, Minute and Second, is registered for all
             // time types and returns Int, so the database decides how a part that a type lacks is
@@ -247,7 +247,7 @@ namespace Elteno.Dxp.Data.Adapters.Teradata
             dateTimeFunctions.Method("Quarter", description: Properties.Resources.TeradataTimeFunctionDescription).UnaryOverloads(DataValueType.Int, DataValueType.TimeTypes);
 
             DataAdapterMethodRegistrar.SectionRegistrar functions = registrar.Section(
-                DataAdapterMethodSections.TextFunctions, DataAdapterMethodCategory.ScalarFunction);
+                DataAdapterMethodSections.TextFunctions, DataAdapterMethodCategory.Column);
 
             // Character_Length is the only text function here that returns a non-string type, Int;
             // the others take and return String.
@@ -263,7 +263,7 @@ namespace Elteno.Dxp.Data.Adapters.Teradata
                 .UnaryFunctions(DataValueType.String);
 
             DataAdapterMethodRegistrar.SectionRegistrar operators = registrar.Section(
-                DataAdapterMethodSections.Operators, DataAdapterMethodCategory.ScalarFunction);
+                DataAdapterMethodSections.Operators, DataAdapterMethodCategory.Column);
 
             // This registers the standard arithmetic operators for numeric types only; date
             // operands are handled by the separate minus and plus registrations below, which add
@@ -293,7 +293,7 @@ namespace Elteno.Dxp.Data.Adapters.Teradata
                 .Overload(DataValueType.Double, DataValueType.Double, DataValueType.Date);
 
             DataAdapterMethodRegistrar.SectionRegistrar binning = registrar.Section(
-                DataAdapterMethodSections.BinningFunctions, DataAdapterMethodCategory.ScalarFunction);
+                DataAdapterMethodSections.BinningFunctions, DataAdapterMethodCategory.Column);
             // Binning is restricted to numeric types; this registration backs the SupportsBinning
             // flag reported in the query capabilities.
             binning.BinningFunctions(DataValueType.NumericTypes);

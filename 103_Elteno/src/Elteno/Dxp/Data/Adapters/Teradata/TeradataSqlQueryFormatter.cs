@@ -22,7 +22,7 @@ namespace Elteno.Dxp.Data.Adapters.Teradata
 		/// </summary>
 		public static string FormatQueryQuestionMark(SqlQuery query, DataSchema schema, out Dictionary<string, SqlConstantValue> parameters)
 		{
-			var visitor = new TdSqlQueryFormatterVisitor(schema, query.Parameters, SqlQueryFormatter.PreparedStatementMode.QuestionMark);
+			var visitor = new TdSqlQueryFormatterVisitor(schema, query.Parameters, SqlQueryFormatter.PreparedStatementMode.PositionalWithQuestionMark);
 			string sqlString = visitor.FormatQuery(query);
 			parameters = new Dictionary<string, SqlConstantValue>();
 			foreach (var parameter in visitor.PreparedStatementValues)

@@ -152,7 +152,7 @@ namespace Elteno.Dxp.Data.Adapters.Teradata {
             if (setFunctionCall.Name.Equals("COUNT", StringComparison.OrdinalIgnoreCase))
             {
                 // Every COUNT result is cast to long.
-                var castedToLong = SqlQueryFactory.CreateCast(Stack.Pop(), SqlQueryFactory.CreateLongType(), DataValueType.Long);
+                var castedToLong = SqlQueryFactory.CreateCast((SqlExpression)Stack.Pop(), SqlQueryFactory.CreateLongType(), DataValueType.Long);
                 Stack.Push(castedToLong);
             }
         }

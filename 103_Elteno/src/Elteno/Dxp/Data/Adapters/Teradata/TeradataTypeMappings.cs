@@ -71,7 +71,7 @@ namespace Elteno.Dxp.Data.Adapters.Teradata
                 using (When(SchemaContext.StoredProcedureResultSetColumn))
                 {
                     // Known driver issue for interval unbounded minute columns
-                    Map("INTERVAL MINUTE").DefaultValue<TdIntervalMinute>().ProviderType(TdType.CUSTOM);
+                    Map("INTERVAL MINUTE").DefaultValue<TdIntervalMinute>().ProviderType(TdType.AnyType);
                 }
                 Map("INTERVAL MINUTE").DefaultValue<TdIntervalMinute>();
                 Map("INTERVAL MINUTE TO SECOND").DefaultValue<TdIntervalMinuteToSecond>();

@@ -1,10 +1,10 @@
-using Elteno.Ixtevio.Data.Access.Odbc.Info;
+using Elteno.Dxp.Data.Access.Odbc.Info;
 using System;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text;
 
-namespace Elteno.Ixtevio.Data.Access.Odbc
+namespace Elteno.Dxp.Data.Access.Odbc
 {
 	/// <summary>
 	/// Forwards each IOdbcDriverManager call to odbc32.dll. Buffer lengths come from StringBuilder

@@ -108,7 +108,7 @@ namespace Elteno.Dxp.Forms.Data.Adapters.Netezza
 					// Replaced on the background thread. The UI thread reads it only in the
 					// completion callback, after the fetch ends.
 					databaseList = new System.Collections.Generic.List<string>();
-					error = NetezzaAdapterConnection.GetAllDatabaseInNetezza(connectionString, ref databaseList);
+					error = NetezzaAdapterConnection.GetAllDatabaseInNetezza(connectionString, out databaseList);
 				};
 
 			Action runWhenCompletedMethod =

@@ -732,7 +732,7 @@ namespace Elteno.Dxp.Forms.Data.Adapters.Redshift
             this.databaseLabel = new System.Windows.Forms.Label();
             this.helpButton = new System.Windows.Forms.Button();
             this.usernameTextBox = new System.Windows.Forms.TextBox();
-            this.helpProvider = new Elteno.Dxp.Forms.Data.Adapters.Redshift.DxpHelpProvider();
+            this.helpProvider = new Elteno.Dxp.Forms.DxpHelpProvider();
             this.useUnicodeCheckBox = new System.Windows.Forms.CheckBox();
             this.connectionTimeoutTextBox = new System.Windows.Forms.TextBox();
             this.commandTimeoutTextBox = new System.Windows.Forms.TextBox();

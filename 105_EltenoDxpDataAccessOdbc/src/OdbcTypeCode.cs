@@ -1,0 +1,65 @@
+namespace Elteno.Dxp.Data.Access.Odbc
+{
+	/// <summary>
+	/// SQL data types of ODBC (sql.h, sqlext.h). The Sql* and Type* names are the same codes
+	/// under their header spelling; dates, times and timestamps are the ODBC 3 concise codes.
+	/// </summary>
+	public enum OdbcTypeCode : short
+	{
+		Unknown = 0,
+		Char = 1,
+		Numeric = 2,
+		Decimal = 3,
+		Integer = 4,
+		Int = Integer,
+		SmallInt = 5,
+		Float = 6,
+		Real = 7,
+		Double = 8,
+		/// <summary>The verbose date/time type (SQL_DATETIME) of a descriptor.</summary>
+		DateTime = 9,
+		VarChar = 12,
+		Date = 91,
+		Time = 92,
+		Timestamp = 93,
+		LongVarChar = -1,
+		Binary = -2,
+		VarBinary = -3,
+		LongVarBinary = -4,
+		BigInt = -5,
+		TinyInt = -6,
+		Bit = -7,
+		WChar = -8,
+		WVarChar = -9,
+		WLongVarChar = -10,
+		Guid = -11,
+		/// <summary>The bookmark column (SQL_C_BOOKMARK).</summary>
+		Bookmark = -18,
+		TypeDate = Date,
+		TypeTime = Time,
+		TypeTimestamp = Timestamp,
+		SqlChar = Char,
+		SqlNumeric = Numeric,
+		SqlDecimal = Decimal,
+		SqlInteger = Integer,
+		SqlSmallInt = SmallInt,
+		SqlFloat = Float,
+		SqlReal = Real,
+		SqlDouble = Double,
+		SqlDatetime = DateTime,
+		SqlVarchar = VarChar,
+		SqlDate = Date,
+		SqlTime = Time,
+		SqlTimestamp = Timestamp,
+		SqlLongVarchar = LongVarChar,
+		SqlBinary = Binary,
+		SqlVarBinary = VarBinary,
+		SqlLongVarBinary = LongVarBinary,
+		SqlBigInt = BigInt,
+		SqlTinyInt = TinyInt,
+		SqlBit = Bit,
+		SqlWChar = WChar,
+		SqlWVarChar = WVarChar,
+		SqlWLongVarChar = WLongVarChar,
+	}
+}

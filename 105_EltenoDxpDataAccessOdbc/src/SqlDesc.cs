@@ -1,0 +1,52 @@
+namespace Elteno.Dxp.Data.Access.Odbc
+{
+	/// <summary>
+	/// Descriptor fields read through SQLColAttribute (SQL_DESC_* in sql.h, sqlext.h).
+	/// </summary>
+	internal enum SqlDesc : short
+	{
+		ConciseType = 2,
+		DisplaySize = 6,
+		Unsigned = 8,
+		FixedPrecScale = 9,
+		Updatable = 10,
+		AutoUniqueValue = 11,
+		CaseSensitive = 12,
+		Searchable = 13,
+		TypeName = 14,
+		TableName = 15,
+		SchemaName = 16,
+		CatalogName = 17,
+		Label = 18,
+		ArraySize = 20,
+		ArrayStatusPtr = 21,
+		BaseColumnName = 22,
+		BaseTableName = 23,
+		BindOffsetPtr = 24,
+		BindType = 25,
+		DatetimeIntervalPrecision = 26,
+		LiteralPrefix = 27,
+		LiteralSuffix = 28,
+		LocalTypeName = 29,
+		MaximumScale = 30,
+		MinimumScale = 31,
+		NumPrecRadix = 32,
+		ParameterType = 33,
+		RowsProcessedPtr = 34,
+		Rowver = 35,
+		Count = 1001,
+		Type = 1002,
+		Length = 1003,
+		OctetLengthPtr = 1004,
+		Precision = 1005,
+		Scale = 1006,
+		DatetimeIntervalCode = 1007,
+		Nullable = 1008,
+		IndicatorPtr = 1009,
+		DataPtr = 1010,
+		Name = 1011,
+		Unnamed = 1012,
+		OctetLength = 1013,
+		AllocType = 1099,
+	}
+}
