@@ -11,6 +11,7 @@ using Elteno.Dxp.Data.Adapters.Internals;
 using Elteno.Dxp.Forms.Data.Access;
 using Elteno.Dxp.Forms.Data.Adapters.Oracle.Properties;
 using Elteno.Dxp.Framework.Preferences;
+using Elteno.Dxp.Internal;
 
 namespace Elteno.Dxp.Forms.Data.Adapters.Oracle
 {

@@ -60,7 +60,7 @@ namespace Elteno.Dxp.Data.Adapters.Hana
             private readonly IDictionary<string, string> placeHolderSql;
 
             public HanaQueryFormatterVisitor(DataSchema schema, Dictionary<string, Tuple<string, string>> mapping, SqlParameterCollection parameters, IDictionary<string, string> placeHolderSql, SqlQueryFormatter.PreparedStatementMode mode)
-                : base(SqlQueryFormatter.IdentifierEscapeCharacterType.DoubleQuote, SqlQueryFormatter.StringLiteralEscapeCharacterType.DoubleQuote, SqlQueryFormatter.Formatting.None, mode, schema, parameters)
+                : base(SqlQueryFormatter.IdentifierEscapeCharacterType.DoubleQuote, SqlQueryFormatter.StringLiteralEscapeCharacterType.SingleQuote, SqlQueryFormatter.Formatting.None, mode, schema, parameters)
             {
                 this.mapping = mapping;
                 this.placeHolderSql = placeHolderSql ?? new Dictionary<string, string>();

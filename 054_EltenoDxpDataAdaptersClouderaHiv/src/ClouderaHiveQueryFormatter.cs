@@ -39,7 +39,7 @@ namespace Elteno.Dxp.Data.Adapters.ClouderaHive {
 		/// </summary>
 		private class ClouderaHiveQueryFormatterVisitor : SqlQueryFormatterVisitor {
 			public ClouderaHiveQueryFormatterVisitor(DataSchema schema, SqlParameterCollection parameters)
-				: base(SqlQueryFormatter.IdentifierEscapeCharacterType.DoubleQuote,
+				: base(SqlQueryFormatter.IdentifierEscapeCharacterType.BackTick,
 						SqlQueryFormatter.StringLiteralEscapeCharacterType.SingleQuote,
 						SqlQueryFormatter.Formatting.None,
 						SqlQueryFormatter.PreparedStatementMode.None, false, schema, parameters) {

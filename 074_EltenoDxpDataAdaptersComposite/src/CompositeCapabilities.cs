@@ -86,7 +86,7 @@ namespace Elteno.Dxp.Data.Adapters.Composite
 		{
 			var registry = new DataAdapterMethodRegistrar();
 
-			var aggregates = registry.Section(DataAdapterMethodSections.StatisticalFunctions);
+			var aggregates = registry.Section(DataAdapterMethodSections.StatisticalFunctions, DataAdapterMethodCategory.Aggregation);
 			// Sum of Int or Long yields Long, so adding many Int values widens rather than staying
 			// Int; Decimal, Float and Double sums keep their own type.
 			aggregates.Method("Sum", null, Strings.FormatInvariant(Resources.CompositeFunctionDescription, "Sum"), true)
@@ -141,7 +141,7 @@ namespace Elteno.Dxp.Data.Adapters.Composite
 			// Most math functions return Float for any numeric argument; Ln returns Double and
 			// Ceiling and Floor return Int, so callers relying on a result type must look at each
 			// entry.
-			var digit = registry.Section(DataAdapterMethodSections.MathFunctions, DataAdapterMethodCategory.Inferred);
+			var digit = registry.Section(DataAdapterMethodSections.MathFunctions, DataAdapterMethodCategory.Column);
 			digit.Method("Abs", null, Strings.FormatInvariant(Resources.CompositeFunctionDescription, "Abs"))
 				.UnaryFunctions(DataValueType.NumericTypes);
 			digit.Method("ACos", null, Strings.FormatInvariant(Resources.CompositeFunctionDescription, "ACos"))
@@ -190,7 +190,7 @@ namespace Elteno.Dxp.Data.Adapters.Composite
 			digit.Method("Tan", null, Strings.FormatInvariant(Resources.CompositeFunctionDescription, "Tan"))
 				.UnaryOverloads(DataValueType.Float, DataValueType.NumericTypes);
 
-			var textfunctions = registry.Section(DataAdapterMethodSections.TextFunctions, DataAdapterMethodCategory.Inferred);
+			var textfunctions = registry.Section(DataAdapterMethodSections.TextFunctions, DataAdapterMethodCategory.Column);
 			// Both arguments of Concat may be of any type and the result is always String.
 			textfunctions.Method("Concat", null, Strings.FormatInvariant(Resources.CompositeFunctionDescription, "Concat"))
 				.BinaryOverloads(DataValueType.String, DataValueType.AllTypes, DataValueType.AllTypes);
@@ -230,12 +230,12 @@ namespace Elteno.Dxp.Data.Adapters.Composite
 			textfunctions.Method("Substring", null, Strings.FormatInvariant(Resources.CompositeFunctionDescription, "Substring"))
 				.Overload(DataValueType.String, DataValueType.String, DataValueType.Int, DataValueType.Int);
 
-			var conversions = registry.Section(DataAdapterMethodSections.ConversionFunctions, DataAdapterMethodCategory.Inferred);
+			var conversions = registry.Section(DataAdapterMethodSections.ConversionFunctions, DataAdapterMethodCategory.Column);
 			// SN uses its own description resource and keeps the type of its two arguments.
 			conversions.Method("SN", null, Resources.CompositeSNFunctionDescription)
 				.BinaryFunctions(DataValueType.AllTypes);
 
-			var tfunctions = registry.Section(DataAdapterMethodSections.DateAndTimeFunctions, DataAdapterMethodCategory.Inferred);
+			var tfunctions = registry.Section(DataAdapterMethodSections.DateAndTimeFunctions, DataAdapterMethodCategory.Column);
 			// The date and time functions share one description resource. Year, Quarter and Month
 			// take Date or DateTime, while Day also takes TimeSpan.
 			tfunctions.Method("Year", null, Resources.CompositeTimeFunctionDescription)
@@ -266,7 +266,7 @@ namespace Elteno.Dxp.Data.Adapters.Composite
 			tfunctions.Method("Months_Between", null, Resources.CompositeTimeFunctionDescription)
 				.BinaryOverloads(DataValueType.Double, new[] { DataValueType.Date, DataValueType.DateTime }, new[] { DataValueType.Date, DataValueType.DateTime });
 
-			var operators = registry.Section(DataAdapterMethodSections.Operators, DataAdapterMethodCategory.Inferred);
+			var operators = registry.Section(DataAdapterMethodSections.Operators, DataAdapterMethodCategory.Column);
 			// The general arithmetic operators cover numeric operands only; % and the date forms
 			// of + are added separately below.
 			operators.ArithmeticOperators(DataValueType.NumericTypes, Resources.CompositeOperatorDescription);

@@ -17,6 +17,9 @@ using A = Elteno.Dxp.Data.Adapters.Composite.Properties.Resources;
 
 namespace Elteno.Dxp.Data.Adapters.Composite
 {
+    using DataRow = System.Data.DataRow;
+    using DataTable = System.Data.DataTable;
+
     /// <summary>
     /// This class manages a connection to the <see cref="CompositeDataAdapter"/>. 
     /// </summary>

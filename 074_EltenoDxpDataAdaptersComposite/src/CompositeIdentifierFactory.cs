@@ -17,7 +17,7 @@ namespace Elteno.Dxp.Data.Adapters.Composite
         public override TableIdentifier CreateTableIdentifier(string catalog, string schema, string tableName)
         {
             TableIdentifier tableIdentifier = base.CreateTableIdentifier(catalog, schema, tableName);
-            var attributes = tableIdentifier.Attributes.ToDictionary();
+            var attributes = tableIdentifier.Attributes.ToDictionary(a => a.Key, a => a.Value);
 
             // Empty or null parts are left out, so an identifier may carry a catalog, a schema,
             // both or neither.

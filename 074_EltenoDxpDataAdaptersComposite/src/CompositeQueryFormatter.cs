@@ -4,6 +4,7 @@ using System.Globalization;
 using System.Linq;
 using Elteno.Dxp.Data.Access;
 using Elteno.Dxp.Data.Access.Query;
+using static Elteno.Dxp.Data.Access.Query.SqlQueryFormatter;
 
 namespace Elteno.Dxp.Data.Adapters.Composite
 {
@@ -21,7 +22,7 @@ namespace Elteno.Dxp.Data.Adapters.Composite
             private readonly IReadOnlyDictionary<string, CompositeQualifiedTableName> mapping;
 
             public CompositeQueryFormatterVisitor(DataSchema schema, IReadOnlyDictionary<string, CompositeQualifiedTableName> mapping, SqlParameterCollection parameters)
-                : base(IdentifierEscapeCharacterType.DoubleQuote, StringLiteralEscapeCharacterType.SingleQuote, Formatting.None, PreparedStatementMode.PositionalParameters, schema, parameters)
+                : base(IdentifierEscapeCharacterType.DoubleQuote, StringLiteralEscapeCharacterType.SingleQuote, Formatting.None, PreparedStatementMode.PositionalWithQuestionMark, schema, parameters)
             {
                 this.mapping = mapping;
             }
@@ -146,7 +147,7 @@ namespace Elteno.Dxp.Data.Adapters.Composite
                 {
                     // Custom query are done with this query + mode = all constants.
                     // This is due to tables with no columns queries generating a "weird" query if just doing table.Name
-                    var oldFormat = this.SetPreparedStatementMode(PreparedStatementMode.NoParameters);
+                    var oldFormat = this.SetPreparedStatementMode(PreparedStatementMode.None);
                     this.Append("(");
                     this.FormatCustomQuery(table.CustomQuery);
                     this.Append(")");

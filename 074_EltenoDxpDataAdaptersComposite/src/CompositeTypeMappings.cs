@@ -37,9 +37,9 @@ namespace Elteno.Dxp.Data.Adapters.Composite
 			
 			// TINYINT maps to Bool only when the provider reports Boolean; a null provider type
 			// falls through to the Int rule below.
-			Map("TINYINT").To(DataValueType.Bool).When(t => t.ProviderType == (int)CompositeDbType.Boolean).ProviderType<CompositeDbType>(CompositeDbType.Boolean);
+			Map("TINYINT").To(DataValueType.Bool).When(t => t.ProviderType == (int)CompositeDbType.BOOLEAN).ProviderType<CompositeDbType>(CompositeDbType.BOOLEAN);
 			
-			Map("TINYINT").To(DataValueType.Int).When(t => t.ProviderType == null || t.ProviderType == (int)CompositeDbType.TinyInt).ProviderType<CompositeDbType>(CompositeDbType.TinyInt);
+			Map("TINYINT").To(DataValueType.Int).When(t => t.ProviderType == null || t.ProviderType == (int)CompositeDbType.TINYINT).ProviderType<CompositeDbType>(CompositeDbType.TINYINT);
 			
 			Map("BIGINT").To(DataValueType.Long);
 			

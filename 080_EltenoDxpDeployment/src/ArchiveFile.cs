@@ -6,6 +6,7 @@ using System.Globalization;
 using System.IO;
 using System.IO.Compression;
 using Elteno.Dxp.Internal;
+using Elteno.Dxp.Shared;
 using Elteno.Dxp.Internal.Utilities;
 
 namespace Elteno.Dxp.Deployment

@@ -1,6 +1,7 @@
 using System;
 using System.Xml;
 using Elteno.Dxp.Internal;
+using Elteno.Dxp.Shared;
 
 namespace Elteno.Dxp.Deployment
 {

@@ -41,8 +41,7 @@ namespace Elteno.Dxp.Deployment
 		{
 			// The directory of this assembly is passed as a search path so the subprocess can load
 			// this type from the same location.
-			subprocessServiceGlobal = new SubprocessServiceGlobal(new ModulesService(), new[] { Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) },
-																		assemblyResolveCacheFile,
+			subprocessServiceGlobal = new SubprocessServiceGlobal(new[] { Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) },
 																		targetFramework,
 																		targetFramework != null ? pathToSubprocessBinaries : null );
 			subprocessServiceGlobal.SubprocessTestTimeout = TimeSpan.FromSeconds(180);
@@ -92,14 +91,14 @@ namespace Elteno.Dxp.Deployment
 			if (result == null)
 				throw new InvalidOperationException("Subprocess started, but exited before communication begun.");
 
-			// BestGuess is used while bindings, referenced files and resolve paths are sent; the
-			// cache is then cleared so lookups made under it do not persist once Exact takes over.
-			SetAssemblyResolveMatchingStrategy(AssemblyResolver.MatchingStrategy.BestGuess); 
+			// AssemblyBindingOrClosestHigherVersion is used while bindings, referenced files and resolve paths are sent; the
+			// cache is then cleared so lookups made under it do not persist once ExactMatch takes over.
+			SetAssemblyResolveMatchingStrategy(AssemblyResolver.MatchingStrategy.AssemblyBindingOrClosestHigherVersion); 
 			SetDefinedAssemblyBindings(specifiedAssemblyBindings);
 			SetReferencedFiles(referencedFiles, referencedFilesInOtherPackage);
 			SetImplicitResolvePaths(binPathFolders);
 			ClearAssemblyResolveCache();
-			SetAssemblyResolveMatchingStrategy(AssemblyResolver.MatchingStrategy.Exact);
+			SetAssemblyResolveMatchingStrategy(AssemblyResolver.MatchingStrategy.ExactMatch);
 		}
 		//out of process part
 		public AssemblyReflectorOutOfProcess(string[] args)

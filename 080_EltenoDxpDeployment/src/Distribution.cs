@@ -18,7 +18,9 @@ namespace Elteno.Dxp.Deployment
 	using Elteno.Dxp.Internal.Utilities.Collections;
 	using Elteno.Dxp.Services.CommunicationUtilities;
 	using Elteno.Dxp.Services.Deployment;
+	using Elteno.Dxp.Services;
 	using Elteno.Dxp.Services.ZalviniaSoapServices;
+	using IntendedClient = Elteno.Dxp.Framework.ModuleHandling.IntendedClient;
 
 	/// <summary>
 	/// Represents a distribution, which can consist of several packages.
@@ -722,7 +724,7 @@ namespace Elteno.Dxp.Deployment
                                 // or when every one of its assemblies has a full name beginning
                                 // with the 12-character "Elteno.Dxp" prefix. Substring(0, 12)
                                 // throws for a full name shorter than 12 characters.
-                                bool ignorePackageReference = Module.IsEltenoModule(packageReference.Metadata.SeriesId);
+                                bool ignorePackageReference = Elteno.Dxp.Framework.ModuleHandling.Module.IsEltenoModule(packageReference.Metadata.SeriesId);
                                 if (!ignorePackageReference)
                                 {
                                     foreach (AssemblyMetadata assemblyMetadata in packageReference.Metadata.Assemblies)

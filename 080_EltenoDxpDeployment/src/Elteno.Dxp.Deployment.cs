@@ -12,6 +12,7 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using System.Xml;
 using Elteno.Dxp.Internal;
+using Elteno.Dxp.Shared;
 
 #pragma warning disable 1591
 

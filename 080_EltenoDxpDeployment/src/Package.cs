@@ -15,6 +15,7 @@ using Elteno.Dxp.Internal.Utilities.Collections;
 namespace Elteno.Dxp.Deployment
 {
 	using Elteno.Dxp.Internal;
+	using Elteno.Dxp.Shared;
 
 	/// <summary>
 	/// Represents a deployment package.

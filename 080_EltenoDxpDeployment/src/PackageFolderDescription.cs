@@ -4,6 +4,7 @@ using System.IO;
 using System.Xml;
 using Elteno.Dxp.Framework.ModuleHandling;
 using Elteno.Dxp.Internal;
+using Elteno.Dxp.Shared;
 
 namespace Elteno.Dxp.Deployment
 {

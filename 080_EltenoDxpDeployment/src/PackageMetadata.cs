@@ -7,6 +7,7 @@ namespace Elteno.Dxp.Deployment
 
 	using Elteno.Dxp.Framework.ModuleHandling;
 	using Elteno.Dxp.Internal;
+	using Elteno.Dxp.Shared;
 
     /// <summary>
     /// Meta data about an extension package.

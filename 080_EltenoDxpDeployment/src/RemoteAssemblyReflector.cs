@@ -36,9 +36,9 @@ namespace Elteno.Dxp.Deployment
 		/// </summary>
 		public RemoteAssemblyReflector()
 		{
-			// Loose matching lets references bind to assemblies whose versions differ from the
+			// HighestVersion matching lets references bind to assemblies whose versions differ from the
 			// requested one.
-			AssemblyResolver = new AssemblyResolver(AssemblyResolver.MatchingStrategy.Loose);
+			AssemblyResolver = new AssemblyResolver(AssemblyResolver.MatchingStrategy.HighestVersion);
 			AssemblyResolver.ConfigureForReflection();
 		}
 

@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.Xml;
 using log4net;
 using Oracle.DataAccess.Client;
+using Elteno.Dxp.Data.Access;
 using Elteno.Dxp.Data.Access.Adapters;
 using Elteno.Dxp.Data.Adapters.Oracle.Properties;
 using Elteno.Dxp.Xml;

@@ -20,6 +20,7 @@ using Elteno.Dxp.Data.Adapters.Internals;
 using Elteno.Dxp.Data.Adapters.Internals.Common;
 using Elteno.Dxp.Data.Adapters.Oracle.Properties;
 using Elteno.Dxp.Data.Formats.Sbdf;
+using Elteno.Dxp.Data.Formats.Stdf;
 using AllowedImportModes = Elteno.Dxp.Data.Access.AllowedImportModes;
 using Oracle.DataAccess.Client;
 using Oracle.DataAccess.Types;
@@ -36,6 +37,9 @@ using TimeSpan = System.TimeSpan;
 
 namespace Elteno.Dxp.Data.Adapters.Oracle
 {
+    using DataRow = System.Data.DataRow;
+    using DataTable = System.Data.DataTable;
+
     /// <summary>
     /// Oracle data adapter connection implementation.
     /// </summary>
@@ -143,7 +147,7 @@ namespace Elteno.Dxp.Data.Adapters.Oracle
 
             // TryTransform returns the transformations it could not apply; anything other than
             // None aborts.
-            AdapterSpecificTransformations.Types transformations = AdapterSpecificTransformations.TryTransform(query, AdapterSpecificTransformations.Types.InOperator, out transformedQuery);
+            AdapterSpecificTransformations.Types transformations = AdapterSpecificTransformations.TryTransform(query, AdapterSpecificTransformations.Types.None, out transformedQuery);
             if (transformations != AdapterSpecificTransformations.Types.None)
             {
                 Logger.ErrorFormat("Unable to apply the {0} transformation to the supplied query.", transformations);
@@ -1764,7 +1768,7 @@ namespace Elteno.Dxp.Data.Adapters.Oracle
 
             table.Attributes.Add("SupportsCustomDefinition", bool.TrueString);
             table.Attributes.Add(IsStoredProcedureAttributeName, bool.TrueString);
-            table.AllowedImportModes = AllowedImportModes.SqlSelectInto;
+            table.AllowedImportModes = AllowedImportModes.Import;
 
             string[] procedureRestrictions = new[] { tableIdentifier.DisplayGroup, null, tableIdentifier.DisplayName };
 
@@ -2157,7 +2161,7 @@ namespace Elteno.Dxp.Data.Adapters.Oracle
             try
             {
                 List<Type> schemaColumnTypes = new List<Type>();
-                SbdfTableMetadata tableMetadata = TypeInformation.GetSbdfTableMetadata(query, schemaColumnTypes);
+                StdfTableMetadata tableMetadata = TypeInformation.GetSbdfTableMetadata(query, schemaColumnTypes);
 
                 using (OracleCommand command = connection.CreateCommand())
                 using (cancellationToken.Register(command.Cancel))
@@ -2231,9 +2235,9 @@ namespace Elteno.Dxp.Data.Adapters.Oracle
                                 // implementing INullable. Nulls of any column type are written as
                                 // the integer invalid marker, and the column's value writer is not
                                 // called.
-                                if (((INullable)value).IsNull)
+                                if (((System.Data.SqlTypes.INullable)value).IsNull)
                                 {
-                                    writer.AddValue(SbdfValueType.Int.InvalidValue);
+                                    writer.AddValue(StdfValueType.Int.InvalidValue);
                                 }
                                 else
                                 {

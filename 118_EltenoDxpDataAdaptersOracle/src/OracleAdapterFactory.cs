@@ -69,7 +69,7 @@ namespace Elteno.Dxp.Data.Adapters.Oracle
                     return DriverAvailability.Unavailable;
                 }
 
-                return DriverAvailability.AvailableForServerAndClientEnvironments;
+                return DriverAvailability.Installed;
             }
         }
 

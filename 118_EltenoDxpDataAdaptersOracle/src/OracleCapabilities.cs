@@ -113,29 +113,29 @@ namespace Elteno.Dxp.Data.Adapters.Oracle
 		{
 			DataAdapterMethodRegistrar registrar = new DataAdapterMethodRegistrar();
 
-			DataAdapterMethodRegistrar.SectionRegistrar statisticalSection = registrar.Section(DataAdapterMethodSections.StatisticalFunctions, DataAdapterMethodCategory.Aggregate);
-			statisticalSection.Method("Sum", null, FormatInvariant(Resources.OracleFunctionDescription, "Sum"), isDefaultFunction: true)
+			DataAdapterMethodRegistrar.SectionRegistrar statisticalSection = registrar.Section(DataAdapterMethodSections.StatisticalFunctions, DataAdapterMethodCategory.Aggregation);
+			statisticalSection.Method("Sum", null, FormatInvariant(Resources.OracleFunctionDescription, "Sum"))
 				.UnaryFunctions(DataValueType.Long, DataValueType.Decimal, DataValueType.Double);
-			statisticalSection.Method("Avg", null, FormatInvariant(Resources.OracleFunctionDescription, "Avg"), isDefaultFunction: true)
+			statisticalSection.Method("Avg", null, FormatInvariant(Resources.OracleFunctionDescription, "Avg"))
 				.UnaryFunctions(DataValueType.Decimal, DataValueType.Double);
 			// Bool and Binary are excluded because they have no ordering for Min and Max; every
 			// other value type is allowed and returns its own type.
 			DataValueType[] minMaxTypes = DataValueType.AllTypes.Where(t => t != DataValueType.Bool && t != DataValueType.Binary).ToArray();
-			statisticalSection.Method("Min", null, FormatInvariant(Resources.OracleFunctionDescription, "Min"), isDefaultFunction: true)
+			statisticalSection.Method("Min", null, FormatInvariant(Resources.OracleFunctionDescription, "Min"))
 				.UnaryFunctions(minMaxTypes);
-			statisticalSection.Method("Max", null, FormatInvariant(Resources.OracleFunctionDescription, "Max"), isDefaultFunction: true)
+			statisticalSection.Method("Max", null, FormatInvariant(Resources.OracleFunctionDescription, "Max"))
 				.UnaryFunctions(minMaxTypes);
 			// Median is registered without isDefaultFunction, unlike Sum, Avg, Min and Max.
 			statisticalSection.Method("Median", null, FormatInvariant(Resources.OracleFunctionDescription, "Median")).UnaryFunctions(DataValueType.NumericTypes);
 			// The variance and deviation functions take any numeric type and always return Double,
 			// for example Variance over a Long column gives a Double.
-			statisticalSection.Method("Variance", null, FormatInvariant(Resources.OracleFunctionDescription, "Variance"), isDefaultFunction: true)
+			statisticalSection.Method("Variance", null, FormatInvariant(Resources.OracleFunctionDescription, "Variance"))
 				.UnaryOverloads(DataValueType.Double, DataValueType.NumericTypes);
 			statisticalSection.Method("Var_Pop", null, FormatInvariant(Resources.OracleFunctionDescription, "Var_Pop"))
 				.UnaryOverloads(DataValueType.Double, DataValueType.NumericTypes);
 			statisticalSection.Method("Var_Samp", null, FormatInvariant(Resources.OracleFunctionDescription, "Var_Samp"))
 				.UnaryOverloads(DataValueType.Double, DataValueType.NumericTypes);
-			statisticalSection.Method("StdDev", null, FormatInvariant(Resources.OracleFunctionDescription, "StdDev"), isDefaultFunction: true)
+			statisticalSection.Method("StdDev", null, FormatInvariant(Resources.OracleFunctionDescription, "StdDev"))
 				.UnaryOverloads(DataValueType.Double, DataValueType.NumericTypes);
 			statisticalSection.Method("StdDev_Pop", null, FormatInvariant(Resources.OracleFunctionDescription, "StdDev_Pop"))
 				.UnaryOverloads(DataValueType.Double, DataValueType.NumericTypes);
@@ -149,7 +149,7 @@ namespace Elteno.Dxp.Data.Adapters.Oracle
             // Binary columns cannot be counted; every other type can, and the result is always
             // Long.
             DataValueType[] coutableTypes = DataValueType.AllTypes.Where(t => t != DataValueType.Binary).ToArray();
-            statisticalSection.Method("Count", null, FormatInvariant(Resources.OracleFunctionDescription, "Count"), isDefaultFunction:true)
+            statisticalSection.Method("Count", null, FormatInvariant(Resources.OracleFunctionDescription, "Count"))
 				.UnaryOverloads(DataValueType.Long, coutableTypes)
 				.Overload(DataValueType.Long);
 			statisticalSection.Method("UniqueCount", null, FormatInvariant(Resources.OracleFunctionDescription, "Count(DISTINCT)"))
@@ -180,7 +180,7 @@ namespace Elteno.Dxp.Data.Adapters.Oracle
 			statisticalSection.Method("Regr_SYY", null, FormatInvariant(Resources.OracleFunctionDescription, "Regr_SYY"))
 				.BinaryOverloads(DataValueType.Double, DataValueType.NumericTypes, DataValueType.NumericTypes);
 
-			DataAdapterMethodRegistrar.SectionRegistrar mathSection = registrar.Section(DataAdapterMethodSections.MathFunctions, DataAdapterMethodCategory.Scalar);
+			DataAdapterMethodRegistrar.SectionRegistrar mathSection = registrar.Section(DataAdapterMethodSections.MathFunctions, DataAdapterMethodCategory.Column);
 			mathSection.Method("Abs", null, FormatInvariant(Resources.OracleFunctionDescription, "Abs"))
 				.UnaryFunctions(DataValueType.NumericTypes);
 			mathSection.Method("ACos", null, FormatInvariant(Resources.OracleFunctionDescription, "ACos"))
@@ -221,12 +221,12 @@ namespace Elteno.Dxp.Data.Adapters.Oracle
 			mathSection.Method("Tanh", null, FormatInvariant(Resources.OracleFunctionDescription, "Tanh"))
 				.UnaryOverloads(DataValueType.Double, DataValueType.NumericTypes);
 
-			DataAdapterMethodRegistrar.SectionRegistrar conversionSection = registrar.Section(DataAdapterMethodSections.ConversionFunctions, DataAdapterMethodCategory.Scalar);
+			DataAdapterMethodRegistrar.SectionRegistrar conversionSection = registrar.Section(DataAdapterMethodSections.ConversionFunctions, DataAdapterMethodCategory.Column);
 			// SN accepts two arguments of the same type for every value type and returns that
 			// type.
 			conversionSection.Method("SN", null, Resources.OracleSNFunctionDescription).BinaryFunctions(DataValueType.AllTypes);
 
-			DataAdapterMethodRegistrar.SectionRegistrar dateTimeSection = registrar.Section(DataAdapterMethodSections.DateAndTimeFunctions, DataAdapterMethodCategory.Scalar);
+			DataAdapterMethodRegistrar.SectionRegistrar dateTimeSection = registrar.Section(DataAdapterMethodSections.DateAndTimeFunctions, DataAdapterMethodCategory.Column);
 			dateTimeSection.Method("Year", null, Resources.OracleTimeFunctionDescription)
 				.UnaryOverloads(DataValueType.Int, DataValueType.TimeTypes);
 			dateTimeSection.Method("Quarter", null, Resources.OracleTimeFunctionDescription).UnaryOverloads(DataValueType.Int, DataValueType.TimeTypes);
@@ -241,7 +241,7 @@ namespace Elteno.Dxp.Data.Adapters.Oracle
 			dateTimeSection.Method("Minute", null, Resources.OracleTimeFunctionDescription).UnaryOverloads(DataValueType.Int, DataValueType.TimeTypes);
 			dateTimeSection.Method("Second", null, Resources.OracleTimeFunctionDescription).UnaryOverloads(DataValueType.Int, DataValueType.TimeTypes);
 
-			DataAdapterMethodRegistrar.SectionRegistrar textSection = registrar.Section(DataAdapterMethodSections.TextFunctions, DataAdapterMethodCategory.Scalar);
+			DataAdapterMethodRegistrar.SectionRegistrar textSection = registrar.Section(DataAdapterMethodSections.TextFunctions, DataAdapterMethodCategory.Column);
 			textSection.Method("Instr", null, FormatInvariant(Resources.OracleFunctionDescription, "Instr"))
 						.BinaryOverloads(DataValueType.Int, DataValueType.String);
 			textSection.Method("Length", null, FormatInvariant(Resources.OracleFunctionDescription, "Length"))
@@ -266,7 +266,7 @@ namespace Elteno.Dxp.Data.Adapters.Oracle
 			// General arithmetic operators are declared for numeric types first; the explicit
 			// overloads below add date, time and interval combinations that arithmetic does not
 			// cover.
-			DataAdapterMethodRegistrar.SectionRegistrar opSection = registrar.Section(DataAdapterMethodSections.Operators, DataAdapterMethodCategory.Scalar);
+			DataAdapterMethodRegistrar.SectionRegistrar opSection = registrar.Section(DataAdapterMethodSections.Operators, DataAdapterMethodCategory.Column);
 			opSection.ArithmeticOperators(DataValueType.NumericTypes, Resources.OracleOperatorDescription);
 			opSection.Method("MOD", null, Resources.OracleModOperatorDescription)
 				.BinaryFunctions(DataValueType.NumericTypes);
@@ -304,7 +304,7 @@ namespace Elteno.Dxp.Data.Adapters.Oracle
 			opSection.Method("/", null, Resources.OracleOperatorDescription)
 					.Overload(DataValueType.TimeSpan, DataValueType.TimeSpan, DataValueType.Double);
 
-			DataAdapterMethodRegistrar.SectionRegistrar binningSection = registrar.Section(DataAdapterMethodSections.BinningFunctions, DataAdapterMethodCategory.Scalar);
+			DataAdapterMethodRegistrar.SectionRegistrar binningSection = registrar.Section(DataAdapterMethodSections.BinningFunctions, DataAdapterMethodCategory.Column);
 			// Binning works on Double, matching SupportsBinning being set in the query
 			// capabilities.
 			binningSection.BinningFunctions(DataValueType.Double);

@@ -61,8 +61,8 @@ namespace Elteno.Dxp.Data.Adapters.Oracle
             /// Named parameters are written with a colon prefix. The default IN-list limit of 1000
             /// matches Oracle's cap on literal values in a single IN list.
             /// </summary>
-            public OracleSqlQueryFormatterVisitor(DataSchema schema, SqlParameterCollection parameters, int[] versionArray, int inValuesLimit = 1000, SqlQueryFormatter.PreparedStatementMode preparedStatementMode = SqlQueryFormatter.PreparedStatementMode.Replace)
-                : base(SqlQueryFormatter.IdentifierEscapeCharacterType.NotUsed, SqlQueryFormatter.StringLiteralEscapeCharacterType.Apostrophe, SqlQueryFormatter.Formatting.SingleLine, preparedStatementMode, schema, parameters)
+            public OracleSqlQueryFormatterVisitor(DataSchema schema, SqlParameterCollection parameters, int[] versionArray, int inValuesLimit = 1000, SqlQueryFormatter.PreparedStatementMode preparedStatementMode = SqlQueryFormatter.PreparedStatementMode.NamedWithUniqueIdentifier)
+                : base(SqlQueryFormatter.IdentifierEscapeCharacterType.None, SqlQueryFormatter.StringLiteralEscapeCharacterType.SingleQuote, SqlQueryFormatter.Formatting.None, preparedStatementMode, schema, parameters)
             {
                 this.NamedParameterCharacter = ":";
                 this.inValuesLimit = inValuesLimit;

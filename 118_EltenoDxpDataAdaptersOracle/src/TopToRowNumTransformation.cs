@@ -51,7 +51,7 @@ namespace Elteno.Dxp.Data.Adapters.Oracle
                 // Create subquery reference out of the processed query
                 SqlSubqueryTableReference subReference = SqlQueryFactory.CreateSubqueryTableReference(
                                                              SqlQueryFactory.CreateSelectTableReference(
-                                                                 (SqlQuery)outerSelect));
+                                                                 (SqlQuery)outerSelect), null);
 
                 // Create filtering expression based on row number
                 SqlExpression rowNumberExpression = SqlQueryFactory.CreateLessThanOrEqualExpression(

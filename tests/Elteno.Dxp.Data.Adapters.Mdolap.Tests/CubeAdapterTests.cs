@@ -5,6 +5,7 @@ using Elteno.Dxp.Data.Access.Adapters;
 using Elteno.Dxp.Data.Adapters.Essbase;
 using Elteno.Dxp.Data.Adapters.Mdolap;
 using Elteno.Dxp.Data.Adapters.Mdolap.Mdx;
+using Elteno.Dxp.Data.Adapters.Mdolap.Mdx.Query;
 using Elteno.Dxp.Data.Adapters.SapBw;
 using Elteno.Dxp.Data.Adapters.Ssas;
 using Xunit;
@@ -27,6 +28,25 @@ namespace Elteno.Dxp.Data.Adapters.Mdolap.Tests
 
             // An unterminated bracket is no identifier.
             Assert.False(MdxCommons.TrySplitQualifiedIdentifier("[Time].[Year", out _));
+        }
+
+        [Fact]
+        public void FiltersTranslateToMdxConditions()
+        {
+            var sales = new MeasureReference(new MdolapMeasureMetadata("[Measures].[Sales]", "Sales", null, MeasureType.Regular, true));
+            var cost = new MeasureReference(new MdolapMeasureMetadata("[Measures].[Cost]", "Cost", null, MeasureType.Regular, true));
+            var builder = new MdxExpressionBuilder();
+
+            Assert.Equal(
+                "(([Measures].[Sales]) > (100)) AND (([Measures].[Cost]) > (5))",
+                builder.Translate(new AndExpression(new GreaterThanExpression(sales, new IntegerValue(100)), new GreaterThanExpression(cost, new IntegerValue(5)))));
+
+            // Two equal sides collapse into one condition.
+            var same = new GreaterThanExpression(sales, new IntegerValue(100));
+            Assert.Equal("([Measures].[Sales]) > (100)", builder.Translate(new AndExpression(same, same)));
+
+            // Quotes inside a string literal are doubled.
+            Assert.Equal("\"a\"\"b\"", builder.Translate(new StringValue("a\"b")));
         }
 
         [Fact]

@@ -101,7 +101,7 @@ namespace Elteno.Dxp.Data.Adapters.Composite.Library
             return loader.Search(expression);
         }
 
-        protected override IEnumerable<Access.Adapters.LocalizedKeyValuePair?> GetDetailsCore(AdapterLibraryExecutionContext context, AdapterLibraryItemInfo item)
+        protected override IEnumerable<Access.Adapters.LocalizedKeyValuePair> GetDetailsCore(AdapterLibraryExecutionContext context, AdapterLibraryItemInfo item)
         {
             AdoNetAdapterLibraryLoader loader = new AdoNetAdapterLibraryLoader(connectionInfo.WithCredentials(context.Credentials), searchMode);            
             return loader.GetDetails(item);
@@ -154,8 +154,8 @@ namespace Elteno.Dxp.Data.Adapters.Composite.Library
             /// <summary>
             /// The adapter type name comes first, followed by the connection's own display entries.
             /// </summary>
-            protected override IEnumerable<Access.Adapters.LocalizedKeyValuePair?> DisplayInfoCore =>
-                 new Access.Adapters.LocalizedKeyValuePair?[] { new Access.Adapters.LocalizedKeyValuePair(Resources.DataAdapterType, Resources.AdapterName) }.Concat(connectionInfo.DisplayInfo);
+            protected override IEnumerable<Access.Adapters.LocalizedKeyValuePair> DisplayInfoCore =>
+                 new Access.Adapters.LocalizedKeyValuePair[] { new Access.Adapters.LocalizedKeyValuePair(Resources.DataAdapterType, Resources.AdapterName) }.Concat(connectionInfo.DisplayInfo);
 
             protected override Access.Adapters.TokenSettingsProvider GetTokenSettingsProviderCore(
                 Access.Adapters.IDataAdapterExecutionContext executionContext)

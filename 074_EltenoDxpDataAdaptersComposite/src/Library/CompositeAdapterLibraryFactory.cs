@@ -118,10 +118,9 @@ namespace Elteno.Dxp.Data.Adapters.Composite.Library
                 scope,
                 domain ?? "composite",
                 credentials,
-                store: "system",
-                commandTimeout: 120,
-                cacheTimeout: 600,
-                savePassword: true);
+                database: "system",
+                connectTimeout: 120,
+                requestTimeout: 600);
 
             library = new CompositeAdapterLibrary(connectionInformation, searchMode, displayName);
             return true;

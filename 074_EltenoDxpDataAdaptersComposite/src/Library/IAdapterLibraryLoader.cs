@@ -16,6 +16,6 @@ namespace Elteno.Dxp.Data.Adapters.Composite.Library
         IEnumerable<AdapterLibraryItem> GetChildrenOf(AdapterLibraryItemInfo item);
         IEnumerable<AdapterLibraryItem> Search(AdapterLibrarySearchExpression expression);
         IEnumerable<AdapterLibraryItem> GetAncestorsOf(AdapterLibraryItemInfo item);
-        IEnumerable<LocalizedKeyValuePair?> GetDetails(AdapterLibraryItemInfo item);
+        IEnumerable<LocalizedKeyValuePair> GetDetails(AdapterLibraryItemInfo item);
     }
 }

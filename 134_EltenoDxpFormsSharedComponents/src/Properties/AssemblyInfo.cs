@@ -5,3 +5,4 @@ using System.Runtime.CompilerServices;
 [assembly: InternalsVisibleTo("Elteno.Dxp.Forms")]
 [assembly: InternalsVisibleTo("Elteno.Dxp.Main")]
 [assembly: InternalsVisibleTo("Elteno.Dxp.Forms.SharedComponents.Tests")]
+[assembly: InternalsVisibleTo("Elteno.Dxp.SetupLauncher")]

@@ -23,3 +23,5 @@ using System.Runtime.CompilerServices;
 [assembly: InternalsVisibleTo("Elteno.Dxp.Automation.JobBuilder")]
 [assembly: InternalsVisibleTo("Elteno.Dxp.DALDATRO.Library")]
 [assembly: InternalsVisibleTo("Elteno.Dxp.Application.Profiler")]
+[assembly: InternalsVisibleTo("Elteno.Dxp.Deployment")]
+[assembly: InternalsVisibleTo("Elteno.Dxp.SetupLauncher")]

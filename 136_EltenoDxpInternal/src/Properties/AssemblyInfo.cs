@@ -37,3 +37,5 @@ using System.Runtime.CompilerServices;
 [assembly: InternalsVisibleTo("Elteno.Dxp.DALDATRO")]
 [assembly: InternalsVisibleTo("Elteno.Dxp.DALDATRO.Library")]
 [assembly: InternalsVisibleTo("Elteno.Dxp.DALDATRO.Tools")]
+[assembly: InternalsVisibleTo("Elteno.Dxp.Forms.Data.Adapters.Oracle")]
+[assembly: InternalsVisibleTo("Elteno.Dxp.SetupLauncher")]

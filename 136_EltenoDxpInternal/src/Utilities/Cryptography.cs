@@ -33,7 +33,10 @@ namespace Elteno.Dxp.Internal.Utilities
             Default = SingleUser,
 
             /// <summary>The client application's own scope, that of the current user: the same as <see cref="SingleUser"/>.</summary>
-            Client = SingleUser
+            Client = SingleUser,
+
+            /// <summary>The deployment tool runs for the current user.</summary>
+            DeploymentTool = SingleUser
         }
 
         /// <summary>

@@ -165,5 +165,26 @@ namespace Elteno.Dxp.Internal.Utilities
 			}
 			return Encoding.UTF8;
 		}
+	
+		/// <summary>
+		/// The value of the attribute <paramref name="name"/> of <paramref name="element"/>, or
+		/// <paramref name="defaultValue"/> when the element has no such attribute.
+		/// </summary>
+		internal static string GetOptionalAttribute(XmlElement element, string name, string defaultValue)
+		{
+			Robustness.ValidateArgumentNotNull("element", element);
+			return element.HasAttribute(name) ? element.GetAttribute(name) : defaultValue;
+		}
+
+		/// <summary>
+		/// The boolean value of the attribute <paramref name="name"/> of <paramref name="element"/>
+		/// ("true"/"false" or "1"/"0" as XML writes them), or <paramref name="defaultValue"/> when
+		/// the element has no such attribute.
+		/// </summary>
+		internal static bool GetOptionalAttribute(XmlElement element, string name, bool defaultValue)
+		{
+			Robustness.ValidateArgumentNotNull("element", element);
+			return element.HasAttribute(name) ? XmlConvert.ToBoolean(element.GetAttribute(name)) : defaultValue;
+		}
 	}
 }

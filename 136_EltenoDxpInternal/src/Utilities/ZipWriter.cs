@@ -17,6 +17,7 @@ namespace Elteno.Dxp.Internal.Utilities
 		private readonly object lockObject = new object();
 		private readonly List<KeyValuePair<string, IZipDeferredOperation>> deferredOperations = new List<KeyValuePair<string, IZipDeferredOperation>>();
 		private ZipArchive archive;
+		private readonly CompressionLevel compressionLevel = CompressionLevel.Optimal;
 
 		/// <summary>
 		/// Creates a zip file at the given path (replacing any file there); the file is closed with the writer.
@@ -47,6 +48,18 @@ namespace Elteno.Dxp.Internal.Utilities
 			this.stream = stream;
 			this.leaveOpen = leaveOpen;
 			archive = new ZipArchive(stream, ZipArchiveMode.Create, true);
+		}
+
+		/// <summary>
+		/// Writes a zip archive to the given stream, compressing every entry at the given level;
+		/// the stream is closed with the writer.
+		/// </summary>
+		/// <param name="stream">A writable stream.</param>
+		/// <param name="compressionLevel">The compression level of the entries.</param>
+		public ZipWriter(Stream stream, CompressionLevel compressionLevel)
+			: this(stream, false)
+		{
+			this.compressionLevel = compressionLevel;
 		}
 
 		/// <summary>
@@ -168,7 +181,7 @@ namespace Elteno.Dxp.Internal.Utilities
 					throw new ObjectDisposedException("ZipWriter", "The entry '" + entryName + "' was closed after the archive.");
 				}
 
-				ZipArchiveEntry entry = archive.CreateEntry(entryName, CompressionLevel.Optimal);
+				ZipArchiveEntry entry = archive.CreateEntry(entryName, compressionLevel);
 				using (Stream entryStream = entry.Open())
 				{
 					content.Position = 0;

@@ -293,7 +293,7 @@ namespace Elteno.Dxp.SetupLauncher
             }
             
             // Check if there's a newer starter.
-            var starterId = new Guid(Module.GetModuleId(Module.ModuleName.Starter));
+            var starterId = new Guid(Elteno.Dxp.Framework.ModuleHandling.Module.GetModuleId(Elteno.Dxp.Framework.ModuleHandling.Module.ModuleName.Starter));
             var starterModule = newModules[starterId];
             if (starterModule != null)
             {

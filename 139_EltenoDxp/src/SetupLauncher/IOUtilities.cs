@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Threading;
 using Elteno.Dxp.Internal;
@@ -61,6 +62,24 @@ namespace Elteno.Dxp.SetupLauncher
                     }
                 }
             }
+        }
+    
+        /// <summary>
+        /// On Windows, gives a path of 248 characters or more the "\\?\" prefix, so that file
+        /// functions accept it beyond MAX_PATH; other paths, and paths on other systems, stay as they are.
+        /// </summary>
+        public static string RewriteForLongPathSupport(this string path)
+        {
+            const string LongPathPrefix = @"\\?\";
+            if (string.IsNullOrEmpty(path) || Path.DirectorySeparatorChar != '\\' || path.Length < 248 || path.StartsWith(LongPathPrefix, StringComparison.Ordinal))
+            {
+                return path;
+            }
+
+            string fullPath = Path.GetFullPath(path);
+            return fullPath.StartsWith(@"\\", StringComparison.Ordinal)
+                ? LongPathPrefix + @"UNC\" + fullPath.Substring(2)
+                : LongPathPrefix + fullPath;
         }
     }
 }

@@ -996,7 +996,7 @@ namespace Elteno.Dxp.SetupLauncher
             return new CommandLineParser(new Switch[] { helpSwitch, helpSwitch2, usageSwitch,
                                          homeServerSwitch, sourceSwitch, targetSwitch,
                                          restartSwitch, pidSwitch, uiLevelSwitch, hideProgressSwitch,
-                                         cultureSwitch, modulesInUseSwitch, moduleFoldersSwitch, logSwitch, skipLockDetectionSwitch, removeSourceFolderAfterInstallationSwitch });
+                                         cultureSwitch, modulesInUseSwitch, moduleFoldersSwitch, logSwitch, skipLockDetectionSwitch, removeSourceFolderAfterInstallationSwitch }, new Arguments[0]);
         }
 
         #endregion Command line parser

@@ -6,6 +6,11 @@ namespace System.Runtime.CompilerServices
     internal sealed partial class RefSafetyRulesAttribute : Attribute
     {
         /// <summary>
+        /// The ref safety rule version.
+        /// </summary>
+        public readonly int Version;
+
+        /// <summary>
         /// Keeps the version number passed in by the compiler.
         /// </summary>
         public RefSafetyRulesAttribute(int e) => this.Version = e;

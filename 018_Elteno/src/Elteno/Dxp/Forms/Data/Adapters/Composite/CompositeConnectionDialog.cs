@@ -12,7 +12,6 @@ using Elteno.Dxp.Data.Adapters;
 using Elteno.Dxp.Data.Adapters.Composite;
 using Elteno.Dxp.Data.Adapters.Internals;
 using Elteno.Dxp.Data.Adapters.Internals.Common;
-using Elteno.Dxp.Framework.ExecutionContext;
 using Elteno.Dxp.Framework.Preferences;
 using Elteno.Dxp.Forms.Data.Access;
 using Elteno.Dxp.Forms.Data.Adapters.Composite.Properties;

@@ -24,9 +24,9 @@ namespace Elteno.Dxp.Forms.Data.Adapters.Composite
         public MruCompositeServers()
         {
             // The list starts empty, so lookups before any AddUsed call take their not-found
-            // branches. Roaming scope keeps the entries with the user's profile between sessions.
+            // branches. Server scope keeps the entries with the user between sessions.
             mostRecentlyUsed = this.AddPreference<IList<RecentServer>>(new PreferenceProperty<IList<RecentServer>>("MostRecentCompositeServers", "1.1"
-                , PreferencePersistenceScope.Roaming, PreferenceUsage.Internal, new List<RecentServer>()));
+                , PreferencePersistenceScope.Server, PreferenceUsage.SingleUser, new List<RecentServer>()));
         }
 
         public override string Category => "Adapters";

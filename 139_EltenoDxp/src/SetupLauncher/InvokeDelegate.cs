@@ -1,0 +1,7 @@
+namespace Elteno.Dxp.SetupLauncher
+{
+    /// <summary>
+    /// Work handed to the progress window's thread.
+    /// </summary>
+    internal delegate void InvokeDelegate();
+}
