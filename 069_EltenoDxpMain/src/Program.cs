@@ -137,7 +137,7 @@ namespace Elteno.Dxp.Main
 
 					// This can only be set after the application exists, because the application
 					// is the service provider used for re-authentication prompts.
-					HttpClient.Instance.Settings.ServiceProviderForPromptingReAuthentication = application;
+					EltenoHttpClient.Instance.Settings.ServiceProviderForPromptingReAuthentication = application;
 
 					AnalysisServiceRegistry analysisServices = application.GetService<AnalysisServiceRegistry>();
 
@@ -160,7 +160,7 @@ namespace Elteno.Dxp.Main
 
 						splash.SetProgressMessage(Properties.Resources.Progress_CreatingMainForm);
 						var analysisMainForm = MainFormManager.CreateInitialMainForm(application, analysisServices, serviceFactory, addInManager);
-						HttpClientPrompt.SetPrompts(HttpClient.Instance.Settings, analysisMainForm, ProductConstants.ProductCaption, analysisServices.GetService<ApplicationThread>(), analysisMainForm);
+						HttpClientPrompt.SetPrompts(EltenoHttpClient.Instance.Settings, analysisMainForm, ProductConstants.ProductCaption, analysisServices.GetService<ApplicationThread>(), analysisMainForm);
 
 						using (AnalysisView.BeginUse(analysisMainForm.AnalysisView))
 						{

@@ -94,9 +94,10 @@ namespace Elteno.Dxp.Application.Tests
 		}
 
 		/// <summary>
-		/// Runs <paramref name="test"/> on a headless application thread with a started application.
+		/// Runs <paramref name="test"/> on a headless application thread with a started application,
+		/// whose add-in manager holds <paramref name="addIns"/> (none by default).
 		/// </summary>
-		public static void Run(Action<AnalysisApplication> test)
+		public static void Run(Action<AnalysisApplication> test, IAddIn[] addIns = null)
 		{
 			SignInOfflineUser();
 			// The web server serves the web views from the WebView folder the installer puts beside
@@ -110,18 +111,18 @@ namespace Elteno.Dxp.Application.Tests
 			{
 				var modules = new ModulesService(new ClientModule[0]);
 				var factory = new TestServiceFactory(modules);
-				var addIns = new AddInManager(new IAddIn[0], modules);
-				var global = new GlobalServiceRegistry(ConnectivityService.CreateServerlessService(), factory, addIns, modules);
-				global.GlobalServicesCreated(factory, addIns);
-				var user = new UserServiceRegistry(global, factory, addIns);
-				var application = new RichAnalysisApplication(user, factory, addIns, false, false);
+				var addInManager = new AddInManager(addIns ?? new IAddIn[0], modules);
+				var global = new GlobalServiceRegistry(ConnectivityService.CreateServerlessService(), factory, addInManager, modules);
+				global.GlobalServicesCreated(factory, addInManager);
+				var user = new UserServiceRegistry(global, factory, addInManager);
+				var application = new RichAnalysisApplication(user, factory, addInManager, false, false);
 				AnalysisServiceRegistry host = application.GetService<AnalysisServiceRegistry>();
 				host.RegisterService(typeof(ProgressService), new HeadlessProgressService(false));
-				host.AnalysisServicesCreated(factory, addIns);
+				host.AnalysisServicesCreated(factory, addInManager);
 				AnalysisView view = application.AddUnattachedAnalysisView();
 				using (DocumentView.BeginUse(view.DocumentView))
 				{
-					view.CreateServiceRegistry(host, factory, addIns);
+					view.CreateServiceRegistry(host, factory, addInManager);
 				}
 				try
 				{

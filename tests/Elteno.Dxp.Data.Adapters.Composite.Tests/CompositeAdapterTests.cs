@@ -19,13 +19,13 @@ namespace Elteno.Dxp.Data.Adapters.Composite.Tests
             var info = CompositeConnectionInformation.Create("dv.example:9401", CompositeAuthenticationMethods.UsernameAndPassword, true, null, null, null, "composite",
                 new AdapterCredentialsValue("ana", "secret"), "sales");
 
-            var built = new CompositeConnectionStringBuilder { ConnectionString = info.ConnectionString };
+            var built = new System.Data.Common.DbConnectionStringBuilder { ConnectionString = info.ConnectionString };
 
-            Assert.Equal("dv.example", built.Host);
-            Assert.Equal(9401, built.Port);
-            Assert.Equal("sales", built.DataSource);
-            Assert.Equal("ana", built.User);
-            Assert.Equal("secret", built.Password);
+            Assert.Equal("dv.example", built["Host"]);
+            Assert.Equal("9401", built["Port"].ToString());
+            Assert.Equal("sales", built["DataSource"]);
+            Assert.Equal("ana", built["User"]);
+            Assert.Equal("secret", built["Password"]);
         }
 
         /// <summary>
@@ -37,25 +37,32 @@ namespace Elteno.Dxp.Data.Adapters.Composite.Tests
         {
             var info = CompositeConnectionInformation.Create("dv.example:abc", CompositeAuthenticationMethods.Kerberos, false, "HTTP/dv.example", null, null, null, null);
 
-            var built = new CompositeConnectionStringBuilder { ConnectionString = info.ConnectionString };
+            var built = new System.Data.Common.DbConnectionStringBuilder { ConnectionString = info.ConnectionString };
 
-            Assert.Equal("dv.example:abc", built.Host);
-            Assert.Equal("system", built.DataSource);
-            Assert.Equal("HTTP/dv.example", built.Spn);
-            Assert.True(string.IsNullOrEmpty(built.User));
+            Assert.Equal("dv.example:abc", built["Host"]);
+            Assert.Equal("system", built["DataSource"]);
+            Assert.Equal("HTTP/dv.example", built["Kerberos SPN"]);
+            Assert.False(built.ContainsKey("User") && !string.IsNullOrEmpty(built["User"] as string));
         }
 
         /// <summary>
-        /// Queries keep the server's dialect: double-quoted names, TRUE and FALSE for truth values.
+        /// Queries name each table by the catalog, schema and name that the schema information
+        /// keeps for it, each part double-quoted, and write truth values as TRUE and FALSE.
         /// </summary>
         [Fact]
-        public void FormatterQuotesNamesAndWritesTruthValues()
+        public void FormatterQualifiesTablesAndWritesTruthValues()
         {
+            var dataSchema = new MutableDataSchema();
+            MutableDataTableSchema table = dataSchema.AddTable("t", "orders");
+            table.AddColumn("a", DataValueType.Int);
+            table.AddColumn("b", DataValueType.Bool);
+            var schemaInfo = new CompositeAdapterSchemaInfo(new Dictionary<string, CompositeQualifiedTableName> { ["t"] = new CompositeQualifiedTableName(null, "shop", "orders") });
             SqlQuery query = SqlQueryParserProxy.ParseQuery("SELECT t.a FROM t WHERE t.b = TRUE");
-            SqlQueryFormatterVisitor formatter = CompositeQueryFormatter.CreateFormatterVisitor(null, query.Parameters);
+            SqlQueryFormatterVisitor formatter = CompositeQueryFormatter.CreateFormatterVisitor(new AdapterDataSchema(dataSchema.AsImmutable(), schemaInfo), query.Parameters);
 
             query.Accept(formatter);
 
+            Assert.Contains("\"shop\".\"orders\"", formatter.Result);
             Assert.Contains("\"a\"", formatter.Result);
             Assert.Contains("TRUE", formatter.Result);
         }

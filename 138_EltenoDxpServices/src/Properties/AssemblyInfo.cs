@@ -14,6 +14,5 @@ using System.Runtime.CompilerServices;
 [assembly: InternalsVisibleTo("Elteno.Dxp.Services.Tests")]
 [assembly: InternalsVisibleTo("Elteno.Dxp.Automation.Tasks")]
 [assembly: InternalsVisibleTo("Elteno.Dxp.Automation.JobBuilder")]
-[assembly: InternalsVisibleTo("Elteno.Dxp.Automation.ClientJobSender")]
 [assembly: InternalsVisibleTo("Elteno.Dxp.Deployment")]
 [assembly: InternalsVisibleTo("Elteno.Dxp.Application.Profiler")]
