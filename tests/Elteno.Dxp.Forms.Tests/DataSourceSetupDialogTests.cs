@@ -94,8 +94,6 @@ namespace Elteno.Dxp.Forms.Tests
 				DataAdapterFactory factory = application.GetService<GlobalDataAdapterRegistry>().GetDataAdapterFactory(DraraNorLdmAdapterFactory.TypeIdentifier);
 
 				var steps = new List<string>();
-				var ea = Elteno.Dxp.Data.Access.Adapters.Settings.Default.EnabledAdapters;
-				Assert.Equal("DEBUG", (ea == null ? "null" : "count " + ea.Count) + " ser[" + (Elteno.Dxp.Data.Access.Adapters.Settings.Default.PropertyValues["EnabledAdapters"].SerializedValue ?? "NULL") + "] / " + string.Join(",", application.GetService<GlobalDataAdapterRegistry>().DataAdapterFactories.Select(f => f.TypeId.Name)));
 				DataAccessDataSource dataSource = SetUp(context, factory, "lv://ldm.example:10080", "okButton", steps);
 				Assert.NotNull(dataSource);
 				Assert.Equal("lv://ldm.example:10080", ((DraraNorLdmAdapter)dataSource.DataSourceLink.DataAdapter).Server);

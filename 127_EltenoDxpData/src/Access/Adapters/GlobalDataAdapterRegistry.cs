@@ -91,6 +91,12 @@ namespace Elteno.Dxp.Data.Access.Adapters
         internal static bool IsDisabled(DataAdapterTypeIdentifier typeId)
         {
             var enabledAdapters = Settings.Default.EnabledAdapters;
+            // Mono makes an empty list of the setting's blank default; left at that default, no
+            // list is configured.
+            if (enabledAdapters != null && enabledAdapters.Count == 0 && Settings.Default.PropertyValues["EnabledAdapters"].UsingDefaultValue)
+            {
+                enabledAdapters = null;
+            }
             // When no enabled list is configured every adapter counts as enabled; once a list
             // exists, only names in it are enabled.
             return enabledAdapters != null && !enabledAdapters.Contains(typeId.Name);
