@@ -116,18 +116,18 @@ namespace Elteno.Dxp.Forms.Data.Adapters.BigQuery
 		{
 			switch (result.Status)
 			{
-				case GoogleAuthenticationStatus.Ok:
+				case GoogleAuthenticationStatus.Authenticated:
 					hasAuthenticationError = false;
 					OnAuthenticated(result.Result);
 					// After a successful sign-in, wait again for the next result so that a later
 					// sign-in, for example with another account, replaces the stored credentials.
-					// The loop ends only on Cancel or InvalidToken.
+					// The loop ends only on Canceled or Severe.
 					await Authenticate().ConfigureAwait(false);
 					break;
-				case GoogleAuthenticationStatus.Cancel:
+				case GoogleAuthenticationStatus.Canceled:
 					hasAuthenticationError = false;
 					break;
-				case GoogleAuthenticationStatus.InvalidToken:
+				case GoogleAuthenticationStatus.Severe:
 				{
 					hasAuthenticationError = true;
 					signInButton.Enabled = false;
@@ -138,7 +138,7 @@ namespace Elteno.Dxp.Forms.Data.Adapters.BigQuery
 					hasAuthenticationError = true;
 					OnError(result.Message, result.DetailedMessage);
 					// Other failures show the error and then wait for another sign-in attempt.
-					// InvalidToken instead stops the loop and disables the sign-in button.
+					// Severe instead stops the loop and disables the sign-in button.
 					await Authenticate().ConfigureAwait(true);
 					break;
 			}

@@ -7,6 +7,7 @@ using System.Threading;
 using System.Xml;
 using Google.Apis.Bigquery.v2;
 using Google.Apis.Services;
+using Elteno.Dxp.Data.Access;
 using Elteno.Dxp.Data.Access.Adapters;
 using Elteno.Dxp.Data.Adapters.GoogleCommon;
 using Elteno.Dxp.Data.Adapters.Internals.Common;

@@ -160,7 +160,7 @@ namespace Elteno.Dxp.Data.Adapters.BigQuery
 							OrderPriority = 0,
 							LoadDataAutomatically = false
 						};
-						promptingDefinition.PromptTypes.Add(PromptType.SingleValueSingleSelect);
+						promptingDefinition.PromptTypes.Add(PromptType.Single);
 
 						collection.Add(promptingDefinition.AsImmutable());
 					}
@@ -334,8 +334,8 @@ namespace Elteno.Dxp.Data.Adapters.BigQuery
 								? "TIMESTAMP"
 								: bigQueryTable.Schema.Fields.First(c => c.Name == bigQueryTable.Resource.TimePartitioning.Field).Type;
 
-						tableSchemaBuilder.AddNamedParameter(parameterFrom, dataType: DataValueType.DateTime, externalTypeInfo: new ExternalTypeInfo(timePartitioning)).IsRequired = isRequired;
-						tableSchemaBuilder.AddNamedParameter(parameterTo, dataType: DataValueType.DateTime, externalTypeInfo: new ExternalTypeInfo(timePartitioning)).IsRequired = isRequired;
+						tableSchemaBuilder.AddNamedParameter(parameterFrom, DataValueType.DateTime, new ExternalTypeInfo(timePartitioning)).IsRequired = isRequired;
+						tableSchemaBuilder.AddNamedParameter(parameterTo, DataValueType.DateTime, new ExternalTypeInfo(timePartitioning)).IsRequired = isRequired;
 						tableSchemaBuilder.Attributes.Add(PartitionParameterFrom, parameterFrom);
 						tableSchemaBuilder.Attributes.Add(PartitionParameterTo, parameterTo);
 						tableSchemaBuilder.Attributes.Add(PartitionColumn, partitionColumn);

@@ -54,7 +54,7 @@ namespace Elteno.Dxp.Data.Adapters.BigQuery
         {
             get
             {
-                return DataAdapterFactoryKind.Database;
+                return DataAdapterFactoryKind.Relational;
             }
         }
 
@@ -66,7 +66,7 @@ namespace Elteno.Dxp.Data.Adapters.BigQuery
             get
             {
                 // No separate driver is checked, so the adapter is always reported as available.
-                return DriverAvailability.Available;
+                return DriverAvailability.Installed;
             }
         }
 

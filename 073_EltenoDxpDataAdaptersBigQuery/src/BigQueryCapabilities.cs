@@ -170,7 +170,7 @@ namespace Elteno.Dxp.Data.Adapters.BigQuery
 		{
 			var registrar = new DataAdapterMethodRegistrar();
 
-			var methodList = new SectionMethodRegistrar(registrar.Section(DataAdapterMethodSections.StatisticalFunctions, DataAdapterMethodCategory.None));
+			var methodList = new SectionMethodRegistrar(registrar.Section(DataAdapterMethodSections.StatisticalFunctions, DataAdapterMethodCategory.Aggregation));
 
 			// Ref: https://developers.google.com/bigquery/docs/reference/standard-sql/aggregate_functions
 			var supportedTypesForAvgExceptDecimal = SupportedNumericTypes.Except(new DataValueType[] { DataValueType.Decimal });
@@ -241,7 +241,7 @@ namespace Elteno.Dxp.Data.Adapters.BigQuery
 					.UnaryFunction(DataValueType.Double);
 
 			// Ref: https://cloud.google.com/bigquery/docs/reference/standard-sql/mathematical_functions
-			var mathSection = registrar.Section(DataAdapterMethodSections.MathFunctions, DataAdapterMethodCategory.Advanced);
+			var mathSection = registrar.Section(DataAdapterMethodSections.MathFunctions, DataAdapterMethodCategory.Column);
 			// Arithmetic operators are registered only for numeric types, so they are never
 			// offered on strings, dates or binary values.
 			mathSection.ArithmeticOperators(SupportedNumericTypes);
@@ -293,10 +293,10 @@ namespace Elteno.Dxp.Data.Adapters.BigQuery
 			foreach (var leastSupportedType in AllSupportedTypes)
 			{
 				math.Method("Greatest")
-					.Overload(leastSupportedType, leastSupportedType.AsArgument(), ArgumentType.VariableCount(leastSupportedType));
+					.Overload(leastSupportedType, new[] { leastSupportedType.AsArgument(), ArgumentType.VariableCount(leastSupportedType) });
 
 				math.Method("Least")
-					.Overload(leastSupportedType, leastSupportedType.AsArgument(), ArgumentType.VariableCount(leastSupportedType));
+					.Overload(leastSupportedType, new[] { leastSupportedType.AsArgument(), ArgumentType.VariableCount(leastSupportedType) });
 			}
 
 			math.Method("IEEE_Divide")
@@ -381,7 +381,7 @@ namespace Elteno.Dxp.Data.Adapters.BigQuery
 					.BinaryFunction(DataValueType.Double);
 
 			// Ref: https://developers.google.com/bigquery/docs/reference/standard-sql/string_functions
-			var text = new SectionMethodRegistrar(registrar.Section(DataAdapterMethodSections.TextFunctions, DataAdapterMethodCategory.Advanced));
+			var text = new SectionMethodRegistrar(registrar.Section(DataAdapterMethodSections.TextFunctions, DataAdapterMethodCategory.Column));
 
 			text.Method("Byte_Length")
 					.UnaryOverload(DataValueType.Long, DataValueType.String)
@@ -407,7 +407,7 @@ namespace Elteno.Dxp.Data.Adapters.BigQuery
 
 			foreach (var type in new[] { DataValueType.String, DataValueType.Binary })
 			{
-				concat.Overload(type, type.AsArgument(), ArgumentType.VariableCount(type));
+				concat.Overload(type, new[] { type.AsArgument(), ArgumentType.VariableCount(type) });
 			}
 
 			// The padding argument, when given, must have the same type as the value being padded.
@@ -504,7 +504,7 @@ namespace Elteno.Dxp.Data.Adapters.BigQuery
 			text.Method("Split", string.Empty)
 					.Overload(DataValueType.String, DataValueType.String, DataValueType.String, DataValueType.Long);
 
-			var conversion = registrar.Section(DataAdapterMethodSections.ConversionFunctions, DataAdapterMethodCategory.Advanced);
+			var conversion = registrar.Section(DataAdapterMethodSections.ConversionFunctions, DataAdapterMethodCategory.Column);
 			// SN goes to the raw section registrar, so it uses a fixed resource description
 			// instead of the shared format built from the upper-case name. It is registered for
 			// every supported type.
@@ -547,7 +547,7 @@ namespace Elteno.Dxp.Data.Adapters.BigQuery
 					.BinaryOverload(DataValueType.DateTime, DataValueType.DateTime, DataValueType.String);
 
 			// Ref: https://cloud.google.com/bigquery/docs/reference/standard-sql/timestamp_functions
-			var timestamp = new SectionMethodRegistrar(registrar.Section(DataAdapterMethodSections.DateAndTimeFunctions, DataAdapterMethodCategory.Advanced));
+			var timestamp = new SectionMethodRegistrar(registrar.Section(DataAdapterMethodSections.DateAndTimeFunctions, DataAdapterMethodCategory.Column));
 
 			/* Time Functions */
 
@@ -733,16 +733,16 @@ namespace Elteno.Dxp.Data.Adapters.BigQuery
 				.Overload(DataValueType.String, DataValueType.DateTime, DataValueType.String, DataValueType.Int);
 
 			// ST_Union_Agg is kept in a separate registrar under the same section name. It shares
-			// the None category used by the statistical aggregates, while the other geography
-			// functions are Advanced.
-			var geographyFunctions = new SectionMethodRegistrar(registrar.Section(Resources.SectionGeographyFunctions, DataAdapterMethodCategory.None));
+			// the Aggregation category of the statistical aggregates, while the other geography
+			// functions are Column functions.
+			var geographyFunctions = new SectionMethodRegistrar(registrar.Section(Resources.SectionGeographyFunctions, DataAdapterMethodCategory.Aggregation));
 
 			geographyFunctions.Method("ST_Union_Agg")
 				.UnaryFunction(DataValueType.Binary);
 
 			// From here on, Binary in argument and return positions stands for geography values;
 			// the names returning one must also be in GeoFunctionsReturningGeography.
-			var geoSection = new SectionMethodRegistrar(registrar.Section(Resources.SectionGeographyFunctions, DataAdapterMethodCategory.Advanced));
+			var geoSection = new SectionMethodRegistrar(registrar.Section(Resources.SectionGeographyFunctions, DataAdapterMethodCategory.Column));
 			geoSection.Method("ST_AsGeoJSON")
 				.UnaryOverload(DataValueType.String, DataValueType.Binary);
 
@@ -866,7 +866,7 @@ namespace Elteno.Dxp.Data.Adapters.BigQuery
 			geoSection.Method("ST_Union")
 				.BinaryFunction(DataValueType.Binary);
 
-			var utilitySection = new SectionMethodRegistrar(registrar.Section(Resources.SectionUtilityFunctions, DataAdapterMethodCategory.Advanced));
+			var utilitySection = new SectionMethodRegistrar(registrar.Section(Resources.SectionUtilityFunctions, DataAdapterMethodCategory.Column));
 			utilitySection.Method("Bit_Count")
 				.UnaryOverload(DataValueType.Long, DataValueType.Binary);
 

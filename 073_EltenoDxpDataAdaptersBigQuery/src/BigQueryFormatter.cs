@@ -32,8 +32,8 @@ namespace Elteno.Dxp.Data.Adapters.BigQuery
             /// prefix.
             /// </summary>
             public BigQuerySqlFormatterVisitor(DataSchema? schema, SqlParameterCollection? parameters, bool qualifyColumnNames = true)
-                : base(SqlQueryFormatter.IdentifierEscapeCharacterType.Backtick, SqlQueryFormatter.StringLiteralEscapeCharacterType.SingleQuote,
-                    SqlQueryFormatter.Formatting.MultiLine, SqlQueryFormatter.PreparedStatementMode.Inline, schema, parameters)
+                : base(SqlQueryFormatter.IdentifierEscapeCharacterType.BackTick, SqlQueryFormatter.StringLiteralEscapeCharacterType.SingleQuote,
+                    SqlQueryFormatter.Formatting.Indented, SqlQueryFormatter.PreparedStatementMode.None, schema, parameters)
             {
                 QualifyColumnNames = qualifyColumnNames;
 
@@ -49,6 +49,11 @@ namespace Elteno.Dxp.Data.Adapters.BigQuery
             }
 
             private bool QualifyColumnNames { get; }
+
+            /// <summary>
+            /// Appends the text with a space before and after it, unless told otherwise.
+            /// </summary>
+            private void AppendWithPadding(string str, bool leftPadding = true, bool rightPadding = true) => base.AppendWithPadding(str, leftPadding, rightPadding);
             
             public static string FormatIdentifier(string? group, string name)
             {

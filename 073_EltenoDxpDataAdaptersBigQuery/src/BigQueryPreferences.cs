@@ -27,9 +27,9 @@ namespace Elteno.Dxp.Data.Adapters.BigQuery
         public BigQueryPreferences()
         {
             showPublicDataCheckBox = AddPreference(new PreferenceProperty<bool>(ShowPublicDataCheckBoxProperty, "1.0",
-                PreferencePersistenceScope.User, PreferenceUsage.Advanced, true));
+                PreferencePersistenceScope.Server, PreferenceUsage.UserGroup, true));
             listAllProjects = AddPreference(new PreferenceProperty<bool>(ListAllProjectsProperty, "1.0",
-                PreferencePersistenceScope.User, PreferenceUsage.Advanced, true));
+                PreferencePersistenceScope.Server, PreferenceUsage.UserGroup, true));
         }
 
         public bool ShowPublicDataCheckBox => showPublicDataCheckBox.Value;

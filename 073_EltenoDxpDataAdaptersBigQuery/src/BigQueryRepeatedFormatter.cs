@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Text;
-using Elteno.Dxp.Data.Adapters.BigQuery.BigQueryFormatter;
+using static Elteno.Dxp.Data.Adapters.BigQuery.BigQueryFormatter;
 using Elteno.Dxp.Data.Access.Query;
 using Elteno.Dxp.Data.Adapters.Internals.Common;
 

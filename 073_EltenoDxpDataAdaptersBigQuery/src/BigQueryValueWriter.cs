@@ -33,7 +33,7 @@ namespace Elteno.Dxp.Data.Adapters.BigQuery
 		{
 			StdfTableMetadata metaData = TypeInformation.GetSbdfTableMetadata( query, new List<Type>() );
 			columnNames ??= metaData.Columns.Select(column => column.Name).ToList();
-			List<DataValueType> schemaTypes = metaData.Columns.Select(column => column.DataType.ToDataValueType()).ToList();
+			List<DataValueType> schemaTypes = metaData.Columns.Select(column => DataValueTypeConverter.ToDataValueType(column.DataType)).ToList();
 
 			// Zip pairs names with schema types by position and stops at the shorter list, so a
 			// caller-supplied name list must match the metadata column order.
@@ -240,7 +240,7 @@ namespace Elteno.Dxp.Data.Adapters.BigQuery
 					TableFieldSchema bigQuerySchemaField = bigQueryfields[i];
 					string fieldName = bigQuerySchemaField.Name;
 
-					int index = columnSignatures.FindIndex(signature => signature.Name == fieldName);
+					int index = columnSignatures.ToList().FindIndex(signature => signature.Name == fieldName);
 					if (index != -1)
 					{
 						resultColumns.Add(fieldName, new ResultColumn(columnSignatures[index], bigQuerySchemaField.Type, i));

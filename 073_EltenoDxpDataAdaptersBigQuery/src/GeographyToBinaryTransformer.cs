@@ -1,6 +1,7 @@
 using Elteno.Dxp.Data.Access.Query;
 using Elteno.Dxp.Data.Access.Query.Visitors;
 using Elteno.Dxp.Data.Access;
+using Elteno.Dxp.Data.Adapters.BigQuery.Utility;
 using System.Collections.Generic;
 using System.Linq;
 

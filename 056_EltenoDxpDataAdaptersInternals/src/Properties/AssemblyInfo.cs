@@ -65,3 +65,4 @@ using System.Runtime.CompilerServices;
 [assembly: InternalsVisibleTo("Elteno.Dxp.Forms.Data.Adapters.Teiid")]
 [assembly: InternalsVisibleTo("Elteno.Dxp.Forms.Data.Adapters.Teradata")]
 [assembly: InternalsVisibleTo("Elteno.Dxp.Data.Adapters.Internals.Tests")]
+[assembly: InternalsVisibleTo("Elteno.Dxp.Data.Adapters.BigQuery.Tests")]

@@ -119,7 +119,7 @@ namespace Elteno.Dxp.Data.Adapters.Internals.TypeMapping
         {
         }
 
-        private void AddRowValueConverter(ValueConverterKey key, ValueConverter converter)
+        protected void AddRowValueConverter(ValueConverterKey key, ValueConverter converter)
         {
             rowValueConverters.Add((key, converter));
         }

@@ -20,9 +20,10 @@ namespace Elteno.Dxp.Internal.Threading
 
 		/// <summary>
 		/// Names <paramref name="thread"/>, makes it a background thread so it does not keep the
-		/// process alive, sets its apartment (unless Unknown) and optionally starts it.
+		/// process alive, sets its apartment (unless Unknown) and starts it unless told not to
+		/// (callers that pass a start parameter start it themselves).
 		/// </summary>
-		internal static void SetupBackgroundThread(string name, Thread thread, ApartmentState apartmentState = ApartmentState.Unknown, bool start = false)
+		internal static void SetupBackgroundThread(string name, Thread thread, ApartmentState apartmentState = ApartmentState.Unknown, bool start = true)
 		{
 			SetName(name, thread);
 			thread.IsBackground = true;

@@ -27,7 +27,7 @@ namespace Elteno.Dxp.Data.Adapters.BigQuery.QueryExecutors.Arrow
         /// slice can be taken without copying data. Decimal and union arrays are rejected here even
         /// though readers exist for decimals.
         /// </summary>
-        internal static IArrowArray UpdateArrowArrayMetadata(IArrowArray arrowArray,
+        internal static IArrowArray UpdateArrowArrayMetadata(this IArrowArray arrowArray,
             IArrowType arrowType, int offset, int nullCount, int length) => arrowArray switch
         {
             UInt8Array x => new UInt8Array(x.ValueBuffer, x.NullBitmapBuffer, length, nullCount, offset),
@@ -65,7 +65,7 @@ namespace Elteno.Dxp.Data.Adapters.BigQuery.QueryExecutors.Arrow
         /// the NotSupportedException, so nested fields must be flattened to leaves before a reader
         /// is requested.
         /// </summary>
-        internal static IArrowArrayReader GetArrowArrayReader(IArrowType fieldType, SqlColumnName sqlColumnName) =>
+        internal static IArrowArrayReader GetArrowArrayReader(this IArrowType fieldType, SqlColumnName sqlColumnName) =>
             fieldType switch
             {
                 StringType x => new StringArrowArrayReader(x, sqlColumnName),

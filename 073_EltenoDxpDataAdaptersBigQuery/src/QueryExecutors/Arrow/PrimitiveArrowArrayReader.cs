@@ -9,7 +9,7 @@ namespace Elteno.Dxp.Data.Adapters.BigQuery.QueryExecutors.Arrow {
     /// Reads any fixed-width Arrow array; T3 is the element struct type, and each slot yields its
     /// nullable value boxed, so null slots come out as null.
     /// </summary>
-    public class PrimitiveArrowArrayReader<T, T2, T3> : ArrowArrayReader<T, T2> where T : PrimitiveArray<T3> where T2 : ArrowType where T3 : struct {
+    public class PrimitiveArrowArrayReader<T, T2, T3> : ArrowArrayReader<T, T2> where T : PrimitiveArray<T3> where T2 : ArrowType where T3 : struct, System.IEquatable<T3> {
         public PrimitiveArrowArrayReader(T2 fieldType, SqlColumnName sqlColumnName) : base(fieldType, sqlColumnName) {
         }
         
