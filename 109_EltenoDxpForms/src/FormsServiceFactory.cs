@@ -106,6 +106,7 @@ namespace Elteno.Dxp.Forms
             Framework.FrameworkFormsServiceServiceRegistryExtensions.UseGlobalServices(serviceProvider);
             Data.DataFormsServiceRegistryExtensions.UseGlobalServices(serviceProvider);
             Visuals.VisualFormsServiceRegistryExtensions.UseGlobalServices(serviceProvider);
+            Application.FormsMRUListService.RegisterPreference(serviceProvider.GetService<PreferenceRegistrationService>());
 
             ViewRegistry viewRegistry = serviceProvider.GetService<ViewRegistry>();
             // Plain and forwarding browser views share one implementation; only windowed views get

@@ -56,11 +56,21 @@ namespace Elteno.Dxp.Forms
 		public static MainForm CreateInitialMainForm(RichAnalysisApplication application, AnalysisServiceRegistry analysisServices, ServiceFactory serviceFactory, AddInManager addInManager)
 		{
 			Robustness.ValidateArgumentNotNull("application", application);
-			AnalysisView analysisView = AnalysisView.Current ?? application.AnalysisViews.FirstOrDefault();
-			MainForm mainForm = new MainForm(null, application, analysisView);
-			mainForm.BuildApplicationWebView();
-			mainForm.Show();
-			return mainForm;
+			// At start no view exists yet: an unattached one is added (no document is open).
+			AnalysisView analysisView = AnalysisView.Current ?? application.AnalysisViews.FirstOrDefault() ?? application.AddAnalysisView(null);
+			// The window's services (menus, web views) are those of its analysis view, so the view
+			// is in use while its services are created and the window is built.
+			using (AnalysisView.BeginUse(analysisView))
+			{
+				if (analysisView.ServiceRegistry == null)
+				{
+					analysisView.CreateServiceRegistry(analysisServices, serviceFactory, addInManager);
+				}
+				MainForm mainForm = new MainForm(null, application, analysisView);
+				mainForm.BuildApplicationWebView();
+				mainForm.Show();
+				return mainForm;
+			}
 		}
 
 		/// <summary>

@@ -107,6 +107,8 @@ namespace Elteno.Dxp.Drawing
 		{
 			return impl switch
 			{
+				// Mono provides System.Drawing on every platform (through libgdiplus).
+				GraphicsBackend.SystemDrawing when Type.GetType("Mono.Runtime") != null => true,
 				GraphicsBackend.SystemDrawing => RuntimeInformation.IsOSPlatform(OSPlatform.Windows),
 				GraphicsBackend.Skia => true,
 				_ => false

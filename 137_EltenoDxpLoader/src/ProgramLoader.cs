@@ -123,6 +123,8 @@ namespace Elteno.Dxp.Loader
 			}
 
 			splash.SetProgressMessage(Resources.Progress_LoginSuccessful);
+			// The client's UI thread acts as the signed-in user from here on.
+			Thread.CurrentPrincipal = principal;
 			return ConnectivityService.CreateMonitoredService(loginInfo.Server, principal, loginInfo);
 		}
 
@@ -162,6 +164,11 @@ namespace Elteno.Dxp.Loader
 
 			Type controllerType = Type.GetType(ApplicationControllerTypeName, true);
 			object applicationController = controllerType.GetMethod("CreateOrGetCurrentController", BindingFlags.Public | BindingFlags.Static).Invoke(null, null);
+
+			// Working offline or serverless nobody signed in: the UI thread acts as the local user,
+			// not authenticated.
+			if (EltenoPrincipal.Current == null)
+				Thread.CurrentPrincipal = new EltenoPrincipal(new EltenoIdentity(Environment.UserName, null, AuthenticationScheme.Basic), null, null, null);
 
 			Type program = Assembly.Load(MainAssemblyName).GetType(MainProgramTypeName, true);
 			MethodInfo startMain = program.GetMethod("StartMain", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static);

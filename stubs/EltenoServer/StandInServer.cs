@@ -1,8 +1,9 @@
 // A stand-in for the analysis server (not rebuilt here), written from the calls of the client's
 // server classes (138 ManifestReader, LoginResponse, the SOAP clients). It listens on 127.0.0.1
 // only and answers: the server manifest (username-and-password sign-in), the ping, the sign-in
-// ("/elteno/rest/user/v1/me", checked against one user name and password), and every SOAP call
-// under /elteno/ws/ with an empty answer. Its licence answers grant nothing: the sign-in sends an
+// ("/elteno/rest/user/v1/me", checked against one user name and password, which opens a session
+// named by a cookie that lets the later calls through), and every SOAP call under /elteno/ws/ with
+// an empty answer. Its licence answers grant nothing: the sign-in sends an
 // empty licence table, and LicenseService calls answer empty lists.
 using System;
 using System.IO;
@@ -22,6 +23,10 @@ namespace EltenoServer
 		private readonly Thread thread;
 		private readonly string userName;
 		private readonly string password;
+		// The sessions of signed-in users, named by the cookie the sign-in set (as the server's
+		// session cookie lets the client's later calls through without the password).
+		private readonly System.Collections.Generic.HashSet<string> sessions = new System.Collections.Generic.HashSet<string>();
+		private const string SessionCookie = "JSESSIONID";
 
 		public StandInServer(int port, string userName, string password)
 		{
@@ -122,12 +127,28 @@ namespace EltenoServer
 		/// </summary>
 		private bool Authorized(HttpListenerContext context)
 		{
+			Cookie session = context.Request.Cookies[SessionCookie];
+			if (session != null)
+			{
+				lock (sessions)
+				{
+					if (sessions.Contains(session.Value))
+						return true;
+				}
+			}
+
 			string header = context.Request.Headers["Authorization"];
 			if (header != null && header.StartsWith("Basic ", StringComparison.OrdinalIgnoreCase))
 			{
 				string pair = Encoding.UTF8.GetString(Convert.FromBase64String(header.Substring(6).Trim()));
 				if (pair == userName + ":" + password)
+				{
+					string id = Guid.NewGuid().ToString("N");
+					lock (sessions)
+						sessions.Add(id);
+					context.Response.AppendCookie(new Cookie(SessionCookie, id, "/elteno"));
 					return true;
+				}
 				RefusedLogins++;
 			}
 
@@ -147,6 +168,17 @@ namespace EltenoServer
 			if (!ns.Success && operation.Success && operation.Groups[1].Success)
 				ns = Regex.Match(requestBody, "xmlns:" + operation.Groups[1].Value + "=\"([^\"]*)\"");
 			string nsAttribute = ns.Success ? " xmlns=\"" + ns.Groups[1].Value + "\"" : string.Empty;
+			if (name == "synchronizePreferenceObjects")
+			{
+				// The user's preferences as the server keeps them: no values, as a full
+				// synchronization at the server's current time stamp. The user and group lists
+				// each hold one entry without a value (a removal of a preference nobody has), as
+				// the client reads both lists.
+				const string noValue = "<preferenceObjectKey><className>EltenoServer.StandIn</className><name>none</name></preferenceObjectKey><default>false</default>";
+				return "<s:Envelope xmlns:s=\"http://schemas.xmlsoap.org/soap/envelope/\"><s:Body><p:" + name + "Response xmlns:p=\"" + (ns.Success ? ns.Groups[1].Value : string.Empty) + "\">" +
+					"<return><userPreferenceObjects>" + noValue + "</userPreferenceObjects><groupPreferenceObjects>" + noValue + "</groupPreferenceObjects>" +
+					"<fullSynchronization>true</fullSynchronization><timestamp>" + DateTime.UtcNow.Ticks + "</timestamp></return></p:" + name + "Response></s:Body></s:Envelope>";
+			}
 			return "<s:Envelope xmlns:s=\"http://schemas.xmlsoap.org/soap/envelope/\"><s:Body><" + name + "Response" + nsAttribute + "/></s:Body></s:Envelope>";
 		}
 

@@ -175,10 +175,20 @@ namespace Elteno.Dxp.Drawing.Tests
 		}
 
 		[Fact]
-		public void SystemDrawingBackendIsRefusedOffWindows()
+		public void SystemDrawingBackendIsUsedOnlyWhereSystemDrawingRuns()
 		{
-			Assert.False(GraphicsFactory.IsBackendSupported(GraphicsBackend.SystemDrawing));
-			Assert.Throws<InvalidOperationException>(() => GraphicsFactory.UseImplementation(GraphicsBackend.SystemDrawing));
+			// Windows, or Mono (libgdiplus) on any platform; elsewhere it is refused and Skia stays.
+			bool runs = System.Runtime.InteropServices.RuntimeInformation.IsOSPlatform(System.Runtime.InteropServices.OSPlatform.Windows) || Type.GetType("Mono.Runtime") != null;
+			Assert.Equal(runs, GraphicsFactory.IsBackendSupported(GraphicsBackend.SystemDrawing));
+			if (runs)
+			{
+				using (GraphicsFactory.UseImplementation(GraphicsBackend.SystemDrawing))
+					Assert.Equal(GraphicsBackend.SystemDrawing, GraphicsFactory.CurrentBackend);
+			}
+			else
+			{
+				Assert.Throws<InvalidOperationException>(() => GraphicsFactory.UseImplementation(GraphicsBackend.SystemDrawing));
+			}
 			Assert.Equal(GraphicsBackend.Skia, GraphicsFactory.CurrentBackend);
 		}
 	}

@@ -13,11 +13,17 @@ namespace Elteno.Dxp.Forms.Application
 	{
 		/// <summary>
 		/// Registers the list of most recently used files and library items, which the start page,
-		/// the file menu and the save paths read and add to.
+		/// the file menu and the save paths read and add to, and the web socket server.
 		/// </summary>
 		public void RegisterGlobalServices(ServiceRegistry serviceRegistry)
 		{
 			serviceRegistry.Register<MRUListService>(new FormsMRUListService());
+			// The main window's web analysis talks to its web views through the web socket server,
+			// which the core services register only for another client type.
+			if (serviceRegistry.GetService<Elteno.Dxp.Application.WebView.WebSocketServer>() == null)
+			{
+				serviceRegistry.Register(new Elteno.Dxp.Application.WebView.WebSocketServer());
+			}
 		}
 	}
 }

@@ -16,7 +16,11 @@ namespace Elteno.Dxp.Internal.Utilities
 		{
 			// The byte order comes from Guid.ToByteArray, so the first three fields are
 			// little-endian and not in the order of the textual GUID.
+			int start = sb.Length;
 			ByteArrayExtensionMethods.UrlFriendlyBase64Encode(value.ToByteArray(), sb);
+			// 21 characters, as the generated identifiers are: the 22nd would hold only the last
+			// 2 bits of the 128.
+			sb.Length = start + 21;
 		}
 
 		/// <summary>
