@@ -8,7 +8,13 @@ export MONO_IOMAP=all
 sh stubs/EltenoDataEngine/build.sh
 # So is the stand-in for advapi32's IsTextUnicode (stubs/advapi32), which the text reader calls.
 sh stubs/advapi32/build.sh
+# So are the stand-ins for the Windows API functions the forms call (stubs/win32): user32, kernel32, ole32,
+# oleaut32, dwmapi.
+sh stubs/win32/build.sh
 dotnet build Elteno.Dxp.sln -nologo -v:q -clp:ErrorsOnly -m
+# The client's web server serves the web client's files from WebView beside the program; those files
+# are not part of this repository, and an empty folder lets the web server start.
+mkdir -p bin/WebView
 runner=$(ls "${NUGET_PACKAGES:-$HOME/.nuget/packages}"/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)
 rm -f tests/bin/*.results.xml
 status=0

@@ -107,6 +107,8 @@ namespace Elteno.Dxp.Forms
             Data.DataFormsServiceRegistryExtensions.UseGlobalServices(serviceProvider);
             Visuals.VisualFormsServiceRegistryExtensions.UseGlobalServices(serviceProvider);
             Application.FormsMRUListService.RegisterPreference(serviceProvider.GetService<PreferenceRegistrationService>());
+            // The main window's size and place, which it reads when it is shown and saves when it closes.
+            serviceProvider.GetService<PreferenceRegistrationService>().RegisterPreference(PreferenceFactory.CreateSimpleFactory<Application.MainFormSettings>());
 
             ViewRegistry viewRegistry = serviceProvider.GetService<ViewRegistry>();
             // Plain and forwarding browser views share one implementation; only windowed views get

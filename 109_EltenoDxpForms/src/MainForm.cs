@@ -886,6 +886,12 @@ namespace Elteno.Dxp.Forms
 		/// </summary>
 		private void ApplicationIdle(object sender, EventArgs e)
 		{
+			// Mono raises Application.Idle for every thread's message loop (Windows only for the
+			// subscribing thread's, the application thread): another thread's idle is not ours.
+			if (!applicationThread.IsCurrentThreadApplicationThread)
+			{
+				return;
+			}
 			using (Timing.BeginBlock("MainForm.ApplicationIdle"))
 			{
 				// Nothing is polled while minimized or while a progress operation runs. This also

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Windows.Forms;
@@ -93,6 +94,56 @@ namespace Elteno.Dxp.Loader.Tests
 				Assert.Equal("EltenoServer stand-in", form.LoginInfo.Server.DisplayName);
 				Assert.Equal(AuthenticationScheme.Basic, form.LoginInfo.Server.Authentication);
 			}
+		}
+
+		[Fact]
+		public void Start_SignedInToTheServer_BringsUpTheMainWindow()
+		{
+			// The client's own start path (the loader's Program, as the starter calls it, then
+			// StartMain) in a child process, signed in to the stand-in server (which grants no
+			// licence); the child prints the main window once it is shown and closes it, which
+			// ends the start.
+			using (var server = new StandInServer(FreePort(), "analyst", "s3cret"))
+			{
+				string exe = typeof(StarterChild).Assembly.Location;
+				string folder = Path.GetDirectoryName(exe);
+				// The client's web server serves its pages from WebView beside the program.
+				Directory.CreateDirectory(Path.Combine(folder, "WebView"));
+				string arguments = "\"" + exe + "\" --main-window -server " + server.Address + " -username analyst -password s3cret";
+				var start = new ProcessStartInfo("mono", arguments)
+				{
+					UseShellExecute = false,
+					RedirectStandardOutput = true,
+					WorkingDirectory = folder
+				};
+				start.EnvironmentVariables["MONO_IOMAP"] = "all";
+				using (Process child = Process.Start(start))
+				{
+					var output = new System.Text.StringBuilder();
+					child.OutputDataReceived += (sender, e) => { lock (output) output.AppendLine(e.Data); };
+					child.BeginOutputReadLine();
+					bool exited = child.WaitForExit(240000);
+					if (!exited)
+						child.Kill();
+					child.WaitForExit();
+					string text;
+					lock (output) text = output.ToString();
+					Assert.True(exited, "the start did not end: " + Summary(text));
+					Assert.True(text.Contains("main window: "), "no main window: " + Summary(text));
+					Assert.Contains("closed", text);
+					Assert.Equal(0, child.ExitCode);
+				}
+			}
+		}
+
+		/// <summary>The child's own lines and the client's errors, without its debug log.</summary>
+		private static string Summary(string output)
+		{
+			string[] lines = output.Split('\n');
+			// A fatal error of the client is followed by the line that names its exception.
+			return string.Join(Environment.NewLine, lines.Where((line, i) =>
+				line.StartsWith("main window", StringComparison.Ordinal) || line.StartsWith("dialog", StringComparison.Ordinal) ||
+				line.StartsWith("closed", StringComparison.Ordinal) || line.Contains(" FATAL ") || (i > 0 && lines[i - 1].Contains(" FATAL "))).Take(20));
 		}
 
 		[Fact]

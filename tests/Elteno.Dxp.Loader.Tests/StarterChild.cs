@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 
@@ -12,13 +13,19 @@ namespace Elteno.Dxp.Loader.Tests
 	/// </summary>
 	internal static class StarterChild
 	{
+		/// <summary>The type of the client's main window.</summary>
+		internal const string MainFormTypeName = "Elteno.Dxp.Forms.MainForm";
+
 		[STAThread]
 		private static int Main(string[] args)
 		{
+			if (args.Length > 0 && args[0] == "--main-window")
+				return StartToMainWindow(args.Skip(1).ToArray());
+
 			Timer closer = new Timer { Interval = 500 };
 			closer.Tick += delegate
 			{
-				foreach (Form form in new List<Form>(Application.OpenForms.Cast()))
+				foreach (Form form in new List<Form>(System.Windows.Forms.Application.OpenForms.Cast()))
 				{
 					Console.WriteLine("dialog: " + form.Text);
 					form.Close();
@@ -33,6 +40,69 @@ namespace Elteno.Dxp.Loader.Tests
 			Activator.CreateInstance(program, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, arguments, null);
 			Console.WriteLine("accepted");
 			return 0;
+		}
+
+		/// <summary>
+		/// Starts the client as the starter does (the loader's Program with the command line) and,
+		/// once its main window is up, prints "main window: " with its title and the types of its
+		/// controls, then closes it, which ends the client's message loop and the start.
+		/// </summary>
+		private static int StartToMainWindow(string[] commandLine)
+		{
+			// The client's own log (errors and worse) goes to the console, so a failed start says why.
+			Type configurator = Type.GetType("log4net.Config.BasicConfigurator, log4net", true);
+			configurator.GetMethod("Configure", Type.EmptyTypes).Invoke(null, null);
+			bool seen = false;
+			var shown = new HashSet<Form>();
+			Timer watcher = new Timer { Interval = 500 };
+			watcher.Tick += delegate
+			{
+				foreach (Form form in new List<Form>(System.Windows.Forms.Application.OpenForms.Cast()))
+				{
+					// The user trusts the server the command line names (the stand-in on 127.0.0.1).
+					if (form.GetType().FullName == "Elteno.Dxp.Loader.ConfirmUnknownServerDialog" && form.Visible)
+					{
+						Console.WriteLine("dialog: " + form.Text + " -> Yes");
+						form.DialogResult = DialogResult.Yes;
+						continue;
+					}
+					if (form.GetType().FullName != MainFormTypeName && form.Visible && !form.GetType().Name.Contains("Splash") && shown.Add(form))
+					{
+						// Any other window (an error the start ran into) is reported with its texts
+						// and closed, so the start ends instead of waiting for a user.
+						Console.WriteLine("dialog: " + form.Text + ": " + string.Join(" | ", Texts(form)));
+						Console.Out.Flush();
+						form.BeginInvoke((Action)form.Close);
+					}
+					if (seen || form.GetType().FullName != MainFormTypeName || !form.Visible)
+						continue;
+					seen = true;
+					Console.WriteLine("main window: " + form.Text);
+					Console.WriteLine("controls: " + string.Join(", ", form.Controls.Cast<Control>().Select(c => c.GetType().Name)));
+					Console.Out.Flush();
+					form.Close();
+				}
+			};
+			watcher.Start();
+
+			Type program = typeof(LoginResult).Assembly.GetType("Elteno.Dxp.Loader.Program", true);
+			Activator.CreateInstance(program, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null,
+				new object[] { commandLine, null, new Version(2, 7, 0, 0), true, new List<string> { AppDomain.CurrentDomain.BaseDirectory }, null, null }, null);
+			watcher.Stop();
+			Console.WriteLine("closed");
+			Console.Out.Flush();
+			return seen ? 0 : 1;
+		}
+
+		private static IEnumerable<string> Texts(Control control)
+		{
+			foreach (Control child in control.Controls)
+			{
+				if (!string.IsNullOrEmpty(child.Text))
+					yield return child.Text;
+				foreach (string text in Texts(child))
+					yield return text;
+			}
 		}
 
 		private static IEnumerable<Form> Cast(this FormCollection forms)

@@ -273,7 +273,7 @@ namespace Elteno.Dxp.Web.Menus
 								return false;
 							}
 
-							var isSeparator = b.GetBool("IsSeparator");
+							var isSeparator = b.GetBool("IsSeparator", false);
 							var retVal = !isSeparator || !previousIsSeparator;
 							// The flag is updated only for bundles that reach here, so dropped
 							// nulls do not reset it.
@@ -283,14 +283,14 @@ namespace Elteno.Dxp.Web.Menus
 					.ToArray();
 				// At most one trailing separator can remain after the filter above, so a single
 				// trim is enough.
-				if (childBundles.Length != 0 && childBundles.Last().GetBool("IsSeparator"))
+				if (childBundles.Length != 0 && childBundles.Last().GetBool("IsSeparator", false))
 				{
 					childBundles = childBundles.Take(childBundles.Length - 1).ToArray();
 				}
 
 				// A sub-menu whose children all vanished is itself dropped, which lets empty
 				// nesting collapse upward.
-				if (childBundles.Length == 0 || childBundles.All(b => b.GetBool("IsSeparator")))
+				if (childBundles.Length == 0 || childBundles.All(b => b.GetBool("IsSeparator", false)))
 				{
 					return null;
 				}
