@@ -24,6 +24,7 @@ namespace Elteno.Dxp.Forms
 		private readonly WindowsHook.HookProc rethookProc;
 		private readonly Dictionary<IntPtr, AnalysisView> windowHandleCollection;
 		private IDisposable documentViewUseHandle;
+		private static readonly bool RunningOnMono = Type.GetType("Mono.Runtime") != null;
 
 		/// <summary>
 		/// Constructor
@@ -83,8 +84,10 @@ namespace Elteno.Dxp.Forms
 			}
 
 			// WM_PAINT always clears the override, so painting never runs under another window's
-			// view.
-			if (m.Msg == WM_PAINT)
+			// view. Mono raises no EnterThreadModal/LeaveThreadModal, so nothing would take that back
+			// when a modal loop ends and the code after ShowDialog would run with no view: there
+			// painting keeps the current view.
+			if (m.Msg == WM_PAINT && !RunningOnMono)
 			{
 				// Clear any override while painting.
 				applicationThread.AnalysisViewOverride = new AnalysisViewOverride((AnalysisView)null);

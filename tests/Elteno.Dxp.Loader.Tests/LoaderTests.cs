@@ -136,6 +136,61 @@ namespace Elteno.Dxp.Loader.Tests
 			}
 		}
 
+		/// <summary>
+		/// File &gt; Save As clicked in the running client's main window as its web page clicks it (a
+		/// POST to the client's own web server, queued to the main window): the analysis of an opened
+		/// data file is written to the file named in the save dialog, and opens again with its data.
+		/// </summary>
+		[Fact]
+		public void SaveAs_ClickedInTheMainWindowsPage_WritesTheAnalysis()
+		{
+			string folder = Path.Combine(Path.GetTempPath(), "SaveAs-" + Path.GetRandomFileName());
+			Directory.CreateDirectory(folder);
+			string data = Path.Combine(folder, "sales.txt");
+			File.WriteAllText(data, "Category\tValue\r\nA\t1\r\nB\t2\r\nA\t3\r\nC\t4\r\nB\t5\r\n");
+			string target = Path.Combine(folder, "sales.dxp");
+			try
+			{
+				using (var server = new StandInServer(FreePort(), "analyst", "s3cret"))
+				{
+					string text = RunChild("--save-as \"" + data + "\" \"" + target + "\" -server " + server.Address + " -username analyst -password s3cret");
+					Assert.True(text.Contains("saved: "), "not saved: " + Summary(text));
+					// The written file opens again with the table's rows.
+					Assert.Contains("reopened Category: A,B,A,C,B", text);
+					Assert.Contains("reopened Value: 1,2,3,4,5", text);
+				}
+			}
+			finally
+			{
+				Directory.Delete(folder, true);
+			}
+		}
+
+		/// <summary>Runs the test assembly's child with <paramref name="arguments"/> and gives its output.</summary>
+		private static string RunChild(string arguments)
+		{
+			string exe = typeof(StarterChild).Assembly.Location;
+			string folder = Path.GetDirectoryName(exe);
+			Directory.CreateDirectory(Path.Combine(folder, "WebView"));
+			var start = new ProcessStartInfo("mono", "\"" + exe + "\" " + arguments)
+			{
+				UseShellExecute = false,
+				RedirectStandardOutput = true,
+				WorkingDirectory = folder
+			};
+			start.EnvironmentVariables["MONO_IOMAP"] = "all";
+			using (Process child = Process.Start(start))
+			{
+				var output = new System.Text.StringBuilder();
+				child.OutputDataReceived += (sender, e) => { lock (output) output.AppendLine(e.Data); };
+				child.BeginOutputReadLine();
+				if (!child.WaitForExit(240000))
+					child.Kill();
+				child.WaitForExit();
+				lock (output) return output.ToString();
+			}
+		}
+
 		/// <summary>The child's own lines and the client's errors, without its debug log.</summary>
 		private static string Summary(string output)
 		{
@@ -143,6 +198,8 @@ namespace Elteno.Dxp.Loader.Tests
 			// A fatal error of the client is followed by the line that names its exception.
 			return string.Join(Environment.NewLine, lines.Where((line, i) =>
 				line.StartsWith("main window", StringComparison.Ordinal) || line.StartsWith("dialog", StringComparison.Ordinal) ||
+				line.StartsWith("opened", StringComparison.Ordinal) || line.StartsWith("saved", StringComparison.Ordinal) ||
+				line.StartsWith("reopened", StringComparison.Ordinal) || line.Contains(" ERROR ") ||
 				line.StartsWith("closed", StringComparison.Ordinal) || line.Contains(" FATAL ") || (i > 0 && lines[i - 1].Contains(" FATAL "))).Take(20));
 		}
 

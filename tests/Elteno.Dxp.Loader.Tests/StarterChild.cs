@@ -21,6 +21,8 @@ namespace Elteno.Dxp.Loader.Tests
 		{
 			if (args.Length > 0 && args[0] == "--main-window")
 				return StartToMainWindow(args.Skip(1).ToArray());
+			if (args.Length > 0 && args[0] == "--save-as")
+				return SaveAsChild.Run(args[1], args[2], args.Skip(3).ToArray());
 
 			Timer closer = new Timer { Interval = 500 };
 			closer.Tick += delegate

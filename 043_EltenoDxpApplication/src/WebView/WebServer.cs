@@ -221,7 +221,7 @@ namespace Elteno.Dxp.Application.WebView
                 throw;
             }
 
-            List<Tuple<int, HttpListenerException>> failedPorts = new List<Tuple<int, HttpListenerException>>();
+            List<Tuple<int, Exception>> failedPorts = new List<Tuple<int, Exception>>();
             for (int port = fromPort; port < toPort && prefix.Count < numberOfPorts; port++)
             {
                 string urlPrefix = StringExtensionMethods.Printf(BaseUrlFormat, port);
@@ -230,9 +230,19 @@ namespace Elteno.Dxp.Application.WebView
                     httpListener.Prefixes.Add(urlPrefix);
                     prefix.Add(new Uri(urlPrefix));
                 }
-                catch (HttpListenerException e)
+                catch (Exception e) when (e is HttpListenerException || e is System.Net.Sockets.SocketException)
                 {
-                    failedPorts.Add(new Tuple<int, HttpListenerException>(port, e));
+                    // Mono reports a port that is taken with a SocketException and keeps the prefix in
+                    // the listener's list, where closing the listener would bind the port again and
+                    // fail. Remove drops it from the list before it tries that once more.
+                    try
+                    {
+                        httpListener.Prefixes.Remove(urlPrefix);
+                    }
+                    catch (System.Net.Sockets.SocketException)
+                    {
+                    }
+                    failedPorts.Add(new Tuple<int, Exception>(port, e));
                 }
             }
 

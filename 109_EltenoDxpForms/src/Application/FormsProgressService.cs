@@ -237,6 +237,12 @@ namespace Elteno.Dxp.Forms.Application
 				// running. The handler removes itself so it runs only once.
 				idleHandler = delegate(object sender, EventArgs eventArgs)
 				{
+					// Mono raises Application.Idle for every thread's message loop: only this
+					// thread's (the dialog's) starts the job.
+					if (!this.applicationThread.IsCurrentThreadUIThread)
+					{
+						return;
+					}
 					System.Windows.Forms.Application.Idle -= idleHandler;
 					documentViewUseHandle = DocumentView.BeginUse(documentView);
 					// The UI thread gives up the application thread here; the worker takes it for

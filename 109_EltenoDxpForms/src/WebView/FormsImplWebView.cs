@@ -281,11 +281,17 @@ namespace Elteno.Dxp.Forms.WebView
 			// The operation is queued to the main form's thread and this call returns at once.
 			// Cancellation exceptions are swallowed there, so a user cancelling a progress prompt
 			// does not surface as an error. Other exceptions still propagate on the UI thread.
+			// The current document view (the web view's, in use while its request runs) is
+			// captured here and re-established for the operation, which runs after the request.
+			var documentView = DocumentView.UnsafeCurrent;
 			mainForm.BeginInvoke((Action) (() =>
 			{
 				try
 				{
-					operation();
+					using (DocumentView.BeginUse(documentView))
+					{
+						operation();
+					}
 				}
 				catch (ProgressCanceledException)
 				{
