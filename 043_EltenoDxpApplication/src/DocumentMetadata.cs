@@ -76,7 +76,7 @@ namespace Elteno.Dxp.Application
 				}
 
                 var documentOrigin = analysisApplication.DocumentManager.DocumentOrigin;
-                if (documentOrigin.OriginType == DocumentLocationType.LibraryEntry) {
+                if (documentOrigin.OriginType == DocumentLocationType.Library) {
 					return documentOrigin.Path;
 				}
 

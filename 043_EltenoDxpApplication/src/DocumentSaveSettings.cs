@@ -80,9 +80,9 @@ namespace Elteno.Dxp.Application
 
         private static void ValidateSaveTarget(DocumentLocationType saveTarget)
         {
-            // Only File and LibraryEntry are accepted; any other location type, such as
+            // Only File and Library are accepted; any other location type, such as
             // DocumentProperty, throws.
-            if (saveTarget != DocumentLocationType.File && saveTarget != DocumentLocationType.LibraryEntry)
+            if (saveTarget != DocumentLocationType.File && saveTarget != DocumentLocationType.Library)
             {
                 throw ExceptionHelper.Argument("The value {0} is not allowed for SaveTarget", saveTarget);
             }

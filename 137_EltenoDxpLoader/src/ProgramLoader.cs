@@ -65,7 +65,7 @@ namespace Elteno.Dxp.Loader
 			ClientModuleCollection.ReadClientModules(folders, null, out modules);
 			ModulesService modulesService = new ModulesService(modules, folders);
 
-			EltenoHttpClient.Create(new HttpSettings(EltenoHttpClient.ClientType.Professional));
+			CreateHttpClients();
 			ConnectivityService connectivity = Connect(commandLine, splash);
 			if (connectivity == null)
 			{
@@ -151,6 +151,17 @@ namespace Elteno.Dxp.Loader
 				error = LoginError.CreateFromException(ex);
 				return LoginResult.Cancel;
 			}
+		}
+
+		/// <summary>
+		/// Creates the process's HTTP clients: the one of the server calls and the one of the
+		/// library's uploads and downloads, on one settings object, so that the certificates, proxy
+		/// and prompts set on the first hold for both.
+		/// </summary>
+		internal static void CreateHttpClients()
+		{
+			EltenoHttpClient.Create(new HttpSettings(EltenoHttpClient.ClientType.Professional));
+			HttpClient.Create(EltenoHttpClient.Instance.Settings);
 		}
 
 		/// <summary>

@@ -2,8 +2,9 @@
 // server classes (138 ManifestReader, LoginResponse, the SOAP clients). It listens on 127.0.0.1
 // only and answers: the server manifest (username-and-password sign-in), the ping, the sign-in
 // ("/elteno/rest/user/v1/me", checked against one user name and password, which opens a session
-// named by a cookie that lets the later calls through), and every SOAP call under /elteno/ws/ with
-// an empty answer, but for the library, which holds its root folder only. Its licence answers
+// named by a cookie that lets the later calls through), the library, the attachment servlet and
+// the preferences (StandInServer.Library.cs), and every other SOAP call under /elteno/ws/ with
+// an empty answer. Its licence answers
 // grant nothing: the sign-in sends an empty licence table, and LicenseService calls answer empty
 // lists.
 using System;
@@ -18,7 +19,7 @@ namespace EltenoServer
 	/// <summary>
 	/// The stand-in server: start it with a port and the one user it knows, stop it with Dispose.
 	/// </summary>
-	public sealed class StandInServer : IDisposable
+	public sealed partial class StandInServer : IDisposable
 	{
 		private readonly HttpListener listener = new HttpListener();
 		private readonly Thread thread;
@@ -102,7 +103,12 @@ namespace EltenoServer
 				using (StreamReader reader = new StreamReader(context.Request.InputStream, Encoding.UTF8))
 					body = reader.ReadToEnd();
 				if (Authorized(context))
-					Send(context, 200, "text/xml; charset=utf-8", EmptySoapAnswer(body));
+					Send(context, 200, "text/xml; charset=utf-8", LibraryOrPreferenceAnswer(body) ?? EmptySoapAnswer(body));
+			}
+			else if (path == AttachmentServletPath)
+			{
+				if (Authorized(context))
+					AnswerAttachmentServlet(context);
 			}
 			else
 			{
@@ -169,42 +175,8 @@ namespace EltenoServer
 			if (!ns.Success && operation.Success && operation.Groups[1].Success)
 				ns = Regex.Match(requestBody, "xmlns:" + operation.Groups[1].Value + "=\"([^\"]*)\"");
 			string nsAttribute = ns.Success ? " xmlns=\"" + ns.Groups[1].Value + "\"" : string.Empty;
-			if (name == "synchronizePreferenceObjects")
-			{
-				// The user's preferences as the server keeps them: no values, as a full
-				// synchronization at the server's current time stamp. The user and group lists
-				// each hold one entry without a value (a removal of a preference nobody has), as
-				// the client reads both lists.
-				const string noValue = "<preferenceObjectKey><className>EltenoServer.StandIn</className><name>none</name></preferenceObjectKey><default>false</default>";
-				return "<s:Envelope xmlns:s=\"http://schemas.xmlsoap.org/soap/envelope/\"><s:Body><p:" + name + "Response xmlns:p=\"" + (ns.Success ? ns.Groups[1].Value : string.Empty) + "\">" +
-					"<return><userPreferenceObjects>" + noValue + "</userPreferenceObjects><groupPreferenceObjects>" + noValue + "</groupPreferenceObjects>" +
-					"<fullSynchronization>true</fullSynchronization><timestamp>" + DateTime.UtcNow.Ticks + "</timestamp></return></p:" + name + "Response></s:Body></s:Envelope>";
-			}
-			if (name == "pathToGuid" || name == "loadItems")
-			{
-				// The library holds its root folder ("/") and nothing else: its id for the path
-				// "/", the folder itself when its id is asked for.
-				string items = string.Empty;
-				if (name == "pathToGuid" && Regex.IsMatch(requestBody, "<path[^>]*>/</path>"))
-					items = "<return>" + LibraryRootId + "</return>";
-				foreach (Match id in Regex.Matches(requestBody, "<items[^>]*>([^<]*)</items>"))
-				{
-					if (Guid.TryParse(id.Groups[1].Value, out Guid asked) && asked == LibraryRootId)
-						items += "<return><id>" + LibraryRootId + "</id><title></title><type><id>" + LibraryFolderTypeId + "</id><label>folder</label>" +
-							"<labelPrefix>elteno</labelPrefix><displayName>Folder</displayName><container>true</container></type>" +
-							"<path>/</path><fieldsSet>Path</fieldsSet></return>";
-				}
-				return "<s:Envelope xmlns:s=\"http://schemas.xmlsoap.org/soap/envelope/\"><s:Body><p:" + name + "Response xmlns:p=\"" + (ns.Success ? ns.Groups[1].Value : string.Empty) + "\">" +
-					items + "</p:" + name + "Response></s:Body></s:Envelope>";
-			}
 			return "<s:Envelope xmlns:s=\"http://schemas.xmlsoap.org/soap/envelope/\"><s:Body><" + name + "Response" + nsAttribute + "/></s:Body></s:Envelope>";
 		}
-
-		/// <summary>The id of the library's root folder, the one item the stand-in's library holds.</summary>
-		private static readonly Guid LibraryRootId = new Guid("6b1f0d3e-2c4a-4e58-9a7d-3f0c8e1b5a21");
-
-		/// <summary>The id of the library's folder type.</summary>
-		private static readonly Guid LibraryFolderTypeId = new Guid("0c9e4a71-5d2b-4f36-8e1a-7b4d2c6f9e03");
 
 		private static void Send(HttpListenerContext context, int status, string contentType, string text)
 		{

@@ -25,7 +25,8 @@ namespace Elteno.Dxp.Application.Tests
 	/// runner): the framework's, data layer's and visuals' service factories chained as
 	/// <see cref="CoreServiceFactory"/> chains them, the global, user and analysis services, a
 	/// <see cref="RichAnalysisApplication"/> and an analysis view, on a headless application thread.
-	/// No server runs here: the licence answer is the one of a server that granted nothing.
+	/// The licence answer is the one of a server that granted nothing; without a connectivity of its
+	/// own the application runs serverless.
 	/// </summary>
 	internal static class AnalysisHost
 	{
@@ -95,11 +96,14 @@ namespace Elteno.Dxp.Application.Tests
 
 		/// <summary>
 		/// Runs <paramref name="test"/> on a headless application thread with a started application,
-		/// whose add-in manager holds <paramref name="addIns"/> (none by default).
+		/// whose add-in manager holds <paramref name="addIns"/> (none by default), connected as
+		/// <paramref name="connectivity"/> says (for the user signed in on the calling thread), or
+		/// serverless for an offline user.
 		/// </summary>
-		public static void Run(Action<AnalysisApplication> test, IAddIn[] addIns = null)
+		public static void Run(Action<AnalysisApplication> test, IAddIn[] addIns = null, ConnectivityService connectivity = null)
 		{
-			SignInOfflineUser();
+			if (connectivity == null)
+				SignInOfflineUser();
 			// The web server serves the web views from the WebView folder the installer puts beside
 			// the application's assembly; the views' web pages are not part of this build.
 			Directory.CreateDirectory(Path.Combine(Path.GetDirectoryName(typeof(AnalysisApplication).Assembly.Location), "WebView"));
@@ -112,7 +116,7 @@ namespace Elteno.Dxp.Application.Tests
 				var modules = new ModulesService(new ClientModule[0]);
 				var factory = new TestServiceFactory(modules);
 				var addInManager = new AddInManager(addIns ?? new IAddIn[0], modules);
-				var global = new GlobalServiceRegistry(ConnectivityService.CreateServerlessService(), factory, addInManager, modules);
+				var global = new GlobalServiceRegistry(connectivity ?? ConnectivityService.CreateServerlessService(), factory, addInManager, modules);
 				global.GlobalServicesCreated(factory, addInManager);
 				var user = new UserServiceRegistry(global, factory, addInManager);
 				var application = new RichAnalysisApplication(user, factory, addInManager, false, false);

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
@@ -32,12 +33,12 @@ namespace Elteno.Dxp.Application.Tests
 		}
 
 		/// <summary>
-		/// Opens the sales table, adds the page "Bars" with a bar chart of it, saves the document to
-		/// <paramref name="file"/> and closes it; returns the table's engine columns. With
+		/// Opens the sales table, adds the page "Bars" with a bar chart of it, saves the document
+		/// with <paramref name="save"/> and closes it; returns the table's engine columns. With
 		/// <paramref name="embedded"/> the table is saved as embedded data (the save dialog's choice),
 		/// else by its default settings (linked, each source keeping its own caching).
 		/// </summary>
-		private static CxxDataColumn[] SaveSales(AnalysisApplication application, string file, bool embedded = false)
+		internal static CxxDataColumn[] SaveSales(AnalysisApplication application, Action save, bool embedded = false)
 		{
 			Assert.True(application.Open(AnalysisHost.TextSource(Sales)));
 			Document document = application.Document;
@@ -60,7 +61,7 @@ namespace Elteno.Dxp.Application.Tests
 					settings.UseLinkedData = false;
 			}
 
-			application.SaveAs(file, new DocumentSaveSettings());
+			save();
 			Assert.True(application.Close());
 			return columns;
 		}
@@ -79,7 +80,7 @@ namespace Elteno.Dxp.Application.Tests
 				{
 					// Saved embedded: a table saved linked asks for the licence to open linked data
 					// (DataTable.ValidateOpenLinkedDataLicense), which stays refused here.
-					SaveSales(application, file, embedded: true);
+					SaveSales(application, () => application.SaveAs(file, new DocumentSaveSettings()), embedded: true);
 
 					// Starts behind the licence check of opening a file: PersistenceManager offers the
 					// .dxp reader only when DxpDocumentFileReader.IsLicensed grants
@@ -92,22 +93,30 @@ namespace Elteno.Dxp.Application.Tests
 							() => application.OpenDocumentFile(documentFile, new DocumentLocation(DocumentLocationType.FilePath, file), new DocumentOpenSettings()));
 					}
 
-					Document document = application.Document;
-					Page page = document.Pages.Single(p => p.Title == "Bars");
-					BarChart bar = page.Visuals.Single().As<BarChart>();
-					Assert.Equal("Sales by category", bar.Title);
-					Assert.Equal("<[Category]>", bar.XAxis.Expression);
-					Assert.Equal("Sum([Value])", bar.YAxis.Expression);
-					DataTable table = document.Data.Tables.Single();
-					Assert.Same(table, bar.Data.DataTableReference);
-					Assert.Equal(new object[] { "A", "B", "A", "C", "B" }, Values(table.Columns["Category"].RowValues));
-					Assert.Equal(new object[] { 1, 2, 3, 4, 5 }, Values(table.Columns["Value"].RowValues));
+					AssertSales(application.Document);
 				});
 			}
 			finally
 			{
 				File.Delete(file);
 			}
+		}
+
+		/// <summary>
+		/// The document that <see cref="SaveSales"/> saved, as it loads back: its page, the bar chart
+		/// with its axes and the table's rows.
+		/// </summary>
+		internal static void AssertSales(Document document)
+		{
+			Page page = document.Pages.Single(p => p.Title == "Bars");
+			BarChart bar = page.Visuals.Single().As<BarChart>();
+			Assert.Equal("Sales by category", bar.Title);
+			Assert.Equal("<[Category]>", bar.XAxis.Expression);
+			Assert.Equal("Sum([Value])", bar.YAxis.Expression);
+			DataTable table = document.Data.Tables.Single();
+			Assert.Same(table, bar.Data.DataTableReference);
+			Assert.Equal(new object[] { "A", "B", "A", "C", "B" }, Values(table.Columns["Category"].RowValues));
+			Assert.Equal(new object[] { 1, 2, 3, 4, 5 }, Values(table.Columns["Value"].RowValues));
 		}
 
 		/// <summary>
@@ -123,7 +132,7 @@ namespace Elteno.Dxp.Application.Tests
 			{
 				AnalysisHost.Run(application =>
 				{
-					CxxDataColumn[] columns = SaveSales(application, file);
+					CxxDataColumn[] columns = SaveSales(application, () => application.SaveAs(file, new DocumentSaveSettings()));
 
 					string tableEntry;
 					using (var archive = new ZipArchive(File.OpenRead(file)))

@@ -14,12 +14,12 @@ using Xunit;
 namespace Elteno.Dxp.Loader.Tests
 {
 	/// <summary>
-	/// Sets up the process-wide HTTP client of the desktop client once, as the loader does before
+	/// Sets up the process-wide HTTP clients of the desktop client once, as the loader does before
 	/// logging in.
 	/// </summary>
 	public sealed class HttpClientFixture : IDisposable
 	{
-		public HttpClientFixture() => EltenoHttpClient.Create(new HttpSettings(EltenoHttpClient.ClientType.Professional));
+		public HttpClientFixture() => ProgramLoader.CreateHttpClients();
 
 		public void Dispose() => EltenoHttpClient.DisposeGlobalResources();
 	}

@@ -325,9 +325,11 @@ namespace Elteno.Dxp.Framework.Library
 				foreach (var type in mgr.GetItemTypes(typesToGet.ToArray()))
 				{
 					// The indexer overwrites instead of adding, so a type returned twice keeps the
-					// last one; a returned label missing from the table throws
+					// last one; the table is keyed by the full label (prefix included) that the
+					// type builds, and a returned label missing from it throws
 					// KeyNotFoundException.
-					EnumToType[LabelToKnownType[type.label].KnownType] = new InternalLibraryItemType(type);
+					var itemType = new InternalLibraryItemType(type);
+					EnumToType[LabelToKnownType[itemType.Label].KnownType] = itemType;
 				}
 
 				// These requests run after the batch, and their results may replace batch entries
@@ -338,7 +340,8 @@ namespace Elteno.Dxp.Framework.Library
 					{
 						foreach (var type in mgr.GetItemTypes(new[] { labelToGet }))
 						{
-							EnumToType[LabelToKnownType[type.label].KnownType] = new InternalLibraryItemType(type);
+							var itemType = new InternalLibraryItemType(type);
+							EnumToType[LabelToKnownType[itemType.Label].KnownType] = itemType;
 						}
 					}
 					catch (LibraryException libraryException)

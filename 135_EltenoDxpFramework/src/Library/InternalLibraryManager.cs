@@ -32,7 +32,8 @@ namespace Elteno.Dxp.Framework.Library
 
 		/// <summary>
 		/// Creates the manager on top of <paramref name="libraryService"/>; the connectivity service is
-		/// looked up in <paramref name="serviceProvider"/> when it is needed.
+		/// looked up in <paramref name="serviceProvider"/> when it is needed. Online, the library's
+		/// item types are read from the server here (a failure is thrown as a <see cref="LibraryException"/>).
 		/// </summary>
 		internal InternalLibraryManager(ILibraryService libraryService, IServiceProvider serviceProvider)
 		{
@@ -40,6 +41,10 @@ namespace Elteno.Dxp.Framework.Library
 			Robustness.ValidateArgumentNotNull("serviceProvider", serviceProvider);
 			this.libraryService = libraryService;
 			this.serviceProvider = serviceProvider;
+			if (IsOnline())
+			{
+				InternalLibraryItemType.InitializeGlobalData(this);
+			}
 		}
 
 		/// <summary>

@@ -19,7 +19,7 @@ namespace Elteno.Dxp.Services.Library
 		/// <summary>
 		/// The path of the attachment servlet, relative to the server's address.
 		/// </summary>
-		internal const string AttachmentServletRelativeUrl = "AttachmentServlet";
+		internal const string AttachmentServletRelativeUrl = "/elteno/AttachmentServlet";
 
 		private readonly EltenoPrincipal principal;
 

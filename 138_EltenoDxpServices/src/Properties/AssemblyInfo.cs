@@ -12,6 +12,7 @@ using System.Runtime.CompilerServices;
 [assembly: InternalsVisibleTo("Elteno.Dxp.Main")]
 [assembly: InternalsVisibleTo("Elteno.Dxp.Loader.Tests")]
 [assembly: InternalsVisibleTo("Elteno.Dxp.Services.Tests")]
+[assembly: InternalsVisibleTo("Elteno.Dxp.Application.Tests")]
 [assembly: InternalsVisibleTo("Elteno.Dxp.Automation.Tasks")]
 [assembly: InternalsVisibleTo("Elteno.Dxp.Automation.JobBuilder")]
 [assembly: InternalsVisibleTo("Elteno.Dxp.Deployment")]
