@@ -222,10 +222,13 @@ namespace EltenoServer
 				item.Properties = sent.Elements().Where(e => e.Name.LocalName == "properties").Select(e => new XElement(e)).ToList();
 			if (sent.Elements().Any(e => e.Name.LocalName == "dependencies"))
 				item.Dependencies = sent.Elements().Where(e => e.Name.LocalName == "dependencies").Select(e => new XElement(e)).ToList();
-			if (!string.IsNullOrEmpty(attachmentId) && attachments.TryGetValue(attachmentId, out byte[] content))
+			lock (attachments)
 			{
-				item.AttachmentId = attachmentId;
-				item.Size = content.Length;
+				if (!string.IsNullOrEmpty(attachmentId) && attachments.TryGetValue(attachmentId, out byte[] content))
+				{
+					item.AttachmentId = attachmentId;
+					item.Size = content.Length;
+				}
 			}
 			return item;
 		}
