@@ -35,7 +35,7 @@ namespace Elteno.Dxp.Data.Access {
 
 			// in LRBS, we might execute a task on a new thread, but we want to propagate the calling user/thread user
 			//
-			Execute(token, () => result = function.Invoke());
+			Execute(token, () => { result = function.Invoke(); });
 
 			return result;
 		}

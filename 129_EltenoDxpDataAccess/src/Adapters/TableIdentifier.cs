@@ -83,7 +83,7 @@ public sealed class TableIdentifier
         this.displayGroup = displayGroup;
         // The attributes are copied, so later changes to the caller's dictionary do not reach this
         // instance.
-        this.attributes = new ReadOnlyDictionary<string, string>(attributes.ToDictionary(pair => pair.Key, pair => pair.Value));
+        this.attributes = new ReadOnlyDictionary<string, string>(attributes.ToDictionaryEx());
     }
 
     /// <summary>

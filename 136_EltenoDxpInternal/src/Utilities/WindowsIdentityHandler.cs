@@ -24,6 +24,12 @@ namespace Elteno.Dxp.Internal.Utilities
 		/// </summary>
 		internal static WindowsIdentity GetCurrent(bool ifImpersonating)
 		{
+			// Mono lacks this overload, and no thread impersonates there.
+			if (Type.GetType("Mono.Runtime") != null)
+			{
+				return ifImpersonating ? null : WindowsIdentity.GetCurrent();
+			}
+
 			return WindowsIdentity.GetCurrent(ifImpersonating);
 		}
 
