@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data.Odbc;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using System.Threading;
 using System.Xml;
@@ -38,7 +39,9 @@ namespace Elteno.Dxp.Data.Adapters.PostgreSql.Tests
 
 			var document = new XmlDocument();
 			document.LoadXml(xml.ToString());
-			return new PostgreSqlAdapterFactory().Create(document.DocumentElement);
+			// A saved connection is read with the context of the data source link: database credentials, no alias.
+			var context = (DataAdapterDeserializationContext)Activator.CreateInstance(typeof(DataAdapterDeserializationContext), BindingFlags.NonPublic | BindingFlags.Instance, null, new object[] { true, null }, null);
+			return new PostgreSqlAdapterFactory().Create(document.DocumentElement, context);
 		}
 
 		private static string CreateTable()
@@ -95,7 +98,7 @@ namespace Elteno.Dxp.Data.Adapters.PostgreSql.Tests
 				Assert.Equal(new[] { DataValueType.Int, DataValueType.String, DataValueType.Double, DataValueType.DateTime }, schema.Columns.Select(c => c.ValueType));
 
 				AdapterDataSchema adapterSchema = SchemaOf(adapter, schema);
-				SqlQuery query = SqlQueryParserProxy.ParseQuery("SELECT t.id, t.city, t.amount FROM [" + table.Name + "] AS t ORDER BY t.id", adapter.Capabilities, adapterSchema.DataSchema);
+				SqlQuery query = SqlQueryParserProxy.ParseQuery("SELECT t.id, t.city, t.amount FROM [" + table.Name + "] AS t ORDER BY id", adapter.Capabilities, adapterSchema.DataSchema);
 				var stream = new MemoryStream();
 				Ok(adapter.TryExecuteQuery(Context, Credentials, query, adapterSchema, QueryResultWriter.Create(new BinaryWriter(stream, Encoding.UTF8)), new Dictionary<string, string>(), CancellationToken.None));
 				Assert.Equal(new object[] { 1, "Oslo", 12.5, 2, "Lund", 7.25 }, ReadValues(stream));
@@ -152,14 +155,20 @@ namespace Elteno.Dxp.Data.Adapters.PostgreSql.Tests
 			return values;
 		}
 
-		/// <summary>The services the data access services register for an adapter: the program's query tracker.</summary>
+		/// <summary>The services the data access services register for an adapter: the program's query tracker and certificate file manager.</summary>
 		private sealed class ExecutionContext : IDataAdapterExecutionContext
 		{
-			private readonly object queryTracker = Activator.CreateInstance(typeof(DataValueType).Assembly.GetType("Elteno.Dxp.Data.Access.QueryExecution.QueryTrackerService", true), true);
+			private readonly Dictionary<Type, object> services = new Dictionary<Type, object>
+			{
+				[typeof(INativeQueryTrackerService)] = Create("Elteno.Dxp.Data.Access.QueryExecution.QueryTrackerService"),
+				[typeof(ICertificateFileManager)] = Create("Elteno.Dxp.Data.Access.CertificateFileManager"),
+			};
+
+			private static object Create(string typeName) => Activator.CreateInstance(typeof(DataValueType).Assembly.GetType(typeName, true), true);
 
 			public T GetService<T>() where T : class => (T)GetService(typeof(T));
 
-			public object GetService(Type serviceType) => serviceType == typeof(INativeQueryTrackerService) ? this.queryTracker : null;
+			public object GetService(Type serviceType) => this.services.TryGetValue(serviceType, out object service) ? service : null;
 		}
 	}
 }

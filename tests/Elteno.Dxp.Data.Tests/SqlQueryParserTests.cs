@@ -48,6 +48,15 @@ namespace Elteno.Dxp.Data.Tests
 		}
 
 		[Fact]
+		public void ParseQuery_TableAliasWithoutAs_KeepsTheAliasAndTheWhereClause()
+		{
+			var query = SqlQueryParserProxy.ParseQuery("SELECT o.a FROM orders o WHERE o.a = 1");
+
+			Assert.Equal("o", Assert.IsType<SqlTableNameReference>(query.FromClause.TableReference).Alias);
+			Assert.Equal("=", Assert.IsType<SqlBinaryExpression>(query.WhereClause.Expression).OperatorName);
+		}
+
+		[Fact]
 		public void ParseQuery_MalformedStatement_Throws()
 		{
 			Assert.ThrowsAny<RecognitionException>(() => SqlQueryParserProxy.ParseQuery("SELECT t.a FROM WHERE t.a > 1"));

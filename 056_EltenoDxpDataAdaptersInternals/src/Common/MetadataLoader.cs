@@ -1,8 +1,11 @@
 using System;
 using System.Data;
 using System.Data.Common;
+using System.Data.Odbc;
 using System.Diagnostics;
 using System.Globalization;
+using System.IO;
+using System.Reflection;
 using log4net;
 using Elteno.Dxp.Data.Access.Adapters;
 
@@ -28,7 +31,9 @@ namespace Elteno.Dxp.Data.Adapters.Internals.Common {
                 var stopwatch = Stopwatch.StartNew();
                 // A null restriction array calls the overload without restrictions rather than
                 // passing null through.
-                dataTable = restrictions != null ? connection.GetSchema(collectionName, restrictions) : connection.GetSchema(collectionName);
+                dataTable = connection is OdbcConnection odbcConnection && Type.GetType("Mono.Runtime") != null
+                    ? GetOdbcSchemaOnMono(odbcConnection, collectionName, restrictions)
+                    : restrictions != null ? connection.GetSchema(collectionName, restrictions) : connection.GetSchema(collectionName);
                 // The invariant locale keeps later sorting and filtering on the table independent
                 // of the current culture.
                 dataTable.Locale = CultureInfo.InvariantCulture;
@@ -64,6 +69,26 @@ namespace Elteno.Dxp.Data.Adapters.Internals.Common {
                         return methodError;
                 }
                 return DataAdapterMethodError.CreateUnknownExternalError(ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// Mono's System.Data holds the ODBC provider's metadata factory but not the metadata file
+        /// that OdbcConnection.GetSchema hands it, so GetSchema throws there: the factory is made
+        /// here with that file (Resources/OdbcMetaData.xml) and fills the collection from the
+        /// driver's catalog functions, as GetSchema does elsewhere.
+        /// </summary>
+        private static System.Data.DataTable GetOdbcSchemaOnMono(OdbcConnection connection, string collectionName, string[] restrictions) {
+            const BindingFlags Instance = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
+            Type factoryType = typeof(OdbcConnection).Assembly.GetType("System.Data.Odbc.OdbcMetaDataFactory", true);
+            using (Stream metaData = typeof(MetadataLoader).Assembly.GetManifestResourceStream("Elteno.Dxp.Data.Adapters.Internals.Common.OdbcMetaData.xml")) {
+                object factory = Activator.CreateInstance(factoryType, Instance, null, new object[] { metaData, connection.ServerVersion, connection.ServerVersion, connection }, CultureInfo.InvariantCulture);
+                try {
+                    return (System.Data.DataTable)factoryType.GetMethod("GetSchema", Instance, null, new[] { typeof(DbConnection), typeof(string), typeof(string[]) }, null)
+                        .Invoke(factory, new object[] { connection, collectionName, restrictions });
+                } catch (TargetInvocationException ex) {
+                    throw ex.InnerException;
+                }
             }
         }
 

@@ -726,6 +726,12 @@ internal partial class SqlQueryParser : Parser {
 				{
 				    alt16 = 1;
 				}
+				else if ((input2 == ID))
+				{
+				    // An alias written without AS; else it and the rest of the query, its WHERE
+				    // clause among them, would be left unread.
+				    alt16 = 3;
+				}
 				switch (alt16) 
 				{
 				case 1:
@@ -734,6 +740,13 @@ internal partial class SqlQueryParser : Parser {
 					asClause = as_clause();
 					PopFollow();
 					if (state.failed) return node;
+					}
+					break;
+				case 3:
+					{
+					IToken alias = (IToken)Match(input, ID, Follow._ID_in_as_clause1422);
+					if (state.failed) return node;
+					asClause = UnescapeIdentifier(alias.Text);
 					}
 					break;
 
