@@ -1,0 +1,4 @@
+SELECT k.INDEX_NAME AS name, k.COLUMN_NAME AS columnName
+FROM /services/databases/system/ALL_INDEXES k
+WHERE k.IS_PRIMARY_KEY = 'TRUE' AND (k.CATALOG_NAME = ?Catalog OR ?Catalog IS NULL) AND (k.SCHEMA_NAME = ?Schema OR ?Schema IS NULL) AND k.TABLE_NAME = ?TableName
+ORDER BY k.ORDINAL_POSITION

@@ -1,0 +1,4 @@
+SELECT COLUMN_NAME AS name, DATA_TYPE AS typeName, NULL AS providerType, COLUMN_PRECISION AS "precision", COLUMN_SCALE AS scale
+FROM /services/databases/system/ALL_COLUMNS
+WHERE (CATALOG_NAME = ?Catalog OR ?Catalog IS NULL) AND (SCHEMA_NAME = ?Schema OR ?Schema IS NULL) AND TABLE_NAME = ?TableName
+ORDER BY ORDINAL_POSITION

@@ -1,0 +1,8 @@
+SELECT SchemaName AS SCHEMANAME, Name AS NAME, CASE WHEN IsPhysical THEN 'TABLE' ELSE 'VIEW' END AS TYPE
+FROM SYS.Tables
+WHERE IsSystem = false
+UNION ALL
+SELECT SchemaName, Name, 'PROCEDURE'
+FROM SYS.Procedures
+WHERE ReturnsResults = true AND SchemaName NOT IN ('SYS', 'SYSADMIN', 'pg_catalog')
+ORDER BY SCHEMANAME, NAME
