@@ -1898,6 +1898,11 @@ namespace Elteno.Dxp.Web.Forms.Data
 				case CubeViewHierarchyLoader.Icon.Kpi:
 				case CubeViewHierarchyLoader.Icon.HierarchyMember:
 				case CubeViewHierarchyLoader.Icon.Attribute:
+				case CubeViewHierarchyLoader.Icon.Level:
+				case CubeViewHierarchyLoader.Icon.LevelOpen:
+				case CubeViewHierarchyLoader.Icon.Parameter:
+				case CubeViewHierarchyLoader.Icon.RequiredParameter:
+				case CubeViewHierarchyLoader.Icon.Unknown:
 				case CubeViewHierarchyLoader.Icon.NoIcon:
 					break;
 				default: throw new EnumNotImplementedException<CubeViewHierarchyLoader.Icon>(node.IconId);
