@@ -77,7 +77,7 @@ namespace Elteno.Dxp.Data.Adapters.MySql.Tests
 
 			Ok(adapter.TestDatabaseCredentials(Credentials, Context));
 			DataAdapterError error = adapter.TestDatabaseCredentials(new AdapterCredentialsValue("elteno", "wrong"), Context);
-			Assert.NotNull(error);
+			Assert.IsType<DataAdapterConnectionLoginError>(error);
 			Assert.Contains("Access denied", error.GetDetailedError());
 		}
 

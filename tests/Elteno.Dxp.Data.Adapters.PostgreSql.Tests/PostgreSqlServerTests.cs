@@ -77,7 +77,9 @@ namespace Elteno.Dxp.Data.Adapters.PostgreSql.Tests
 
 			Ok(adapter.TestDatabaseCredentials(Credentials, Context));
 			DataAdapterError error = adapter.TestDatabaseCredentials(new AdapterCredentialsValue("elteno", "wrong"), Context);
-			Assert.NotNull(error);
+			// psqlODBC reports a refused password as SQLSTATE 08001, not the server's 28P01, so the
+			// adapter's connection error carries the server's login message.
+			Assert.IsAssignableFrom<DataAdapterConnectionError>(error);
 			Assert.Contains("password authentication failed", error.GetDetailedError());
 		}
 
