@@ -477,9 +477,9 @@ namespace Elteno.Dxp.Data.Adapters.Essbase.Client
 			var versionBuffer = new StringBuilder(bufferSize);
 			using (var connectionHandle = NativeMethods.Instance.OpenEssbaseConnection(serverAddress, userName, password, out var essbaseError))
 			{
-				// Prints the error from the version call. If opening the connection failed, that
-				// error is the one the version call reports on the invalid handle.
-				Console.WriteLine(NativeMethods.Instance.GetEssbaseServerVersion(connectionHandle, versionBuffer, (uint)bufferSize, out essbaseError)
+				// Prints the error from the version call, or the one from opening the connection
+				// when that failed (no handle to ask).
+				Console.WriteLine(connectionHandle != null && NativeMethods.Instance.GetEssbaseServerVersion(connectionHandle, versionBuffer, (uint)bufferSize, out essbaseError)
 					? FormatInvariant(Resources.EssbaseServerVersionMessage, versionBuffer, serverAddress)
 					: FormatInvariant(Resources.EssbaseServerVersionError, serverAddress, essbaseError));
 			}

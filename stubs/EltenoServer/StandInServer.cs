@@ -18,7 +18,7 @@ namespace EltenoServer
 	/// <summary>
 	/// The stand-in server: start it with a port and the one user it knows, stop it with Dispose.
 	/// </summary>
-	public sealed class StandInServer : IDisposable
+	public sealed partial class StandInServer : IDisposable
 	{
 		private readonly HttpListener listener = new HttpListener();
 		private readonly Thread thread;
@@ -81,6 +81,8 @@ namespace EltenoServer
 		{
 			string path = context.Request.Url.AbsolutePath.TrimEnd('/');
 			Console.WriteLine("EltenoServer: " + context.Request.HttpMethod + " " + context.Request.Url.PathAndQuery);
+			if (AnswerJobs(context, path))
+				return;
 			if (path == "/elteno/manifest")
 			{
 				Send(context, 200, "text/xml; charset=utf-8", Manifest());

@@ -123,17 +123,59 @@ namespace Elteno.Dxp.Data.Adapters.Essbase.Client.Tests
 			Assert.Equal(1030001L, Assert.IsType<ErrorResponse>(new IsApiInitializedHandler(false, 1030001).Run()).ErrorCode);
 		}
 
-		[Fact]
-		public void ProcessWithoutArgumentsSaysItWillDoNothing()
+		private static Process Start(string arguments)
 		{
 			string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Elteno.Dxp.Data.Adapters.Essbase.Client.exe");
 			bool onMono = Type.GetType("Mono.Runtime") != null;
-			var startInfo = new ProcessStartInfo(onMono ? "mono" : exe, onMono ? "\"" + exe + "\"" : string.Empty)
+			var startInfo = new ProcessStartInfo(onMono ? "mono" : exe, onMono ? "\"" + exe + "\" " + arguments : arguments)
 			{
 				UseShellExecute = false,
+				RedirectStandardInput = true,
 				RedirectStandardOutput = true,
+				RedirectStandardError = true,
 			};
-			using (var process = Process.Start(startInfo))
+			Process process = Process.Start(startInfo);
+			// Its log entries, written in the adapter's binary form.
+			process.StandardError.BaseStream.CopyToAsync(Stream.Null);
+			return process;
+		}
+
+		[Fact]
+		public void ProcessAnswersRequestsAndReportsTheRefusedConnection()
+		{
+			// The native API (its stand-in) initialises; no Essbase server is reachable.
+			using (var process = Start("-s"))
+			{
+				var requests = new BinaryWriter(process.StandardInput.BaseStream);
+				var responses = new BinaryReader(process.StandardOutput.BaseStream);
+
+				new IsApiInitializedRequest(10000).Write(requests);
+				requests.Flush();
+				Assert.Equal(TrueResponse.HeaderByte, responses.ReadByte());
+
+				new OpenConnectionRequest("essbase.invalid", new AuthenticationSettings(true, "admin", "secret"), "Sample", "Basic", 10000).Write(requests);
+				requests.Flush();
+				Assert.Equal(ErrorResponse.HeaderByte, responses.ReadByte());
+				Assert.Equal(111L, new ErrorResponse(responses).ErrorCode);
+
+				requests.Write((byte)127);
+				requests.Flush();
+				Assert.True(process.WaitForExit(60000));
+				Assert.Equal(0, process.ExitCode);
+			}
+
+			using (var process = Start("-sv essbase.invalid admin secret"))
+			{
+				Assert.Equal("Failed to connect to Essbase server 'essbase.invalid' (error: 111)", process.StandardOutput.ReadLine());
+				Assert.True(process.WaitForExit(60000));
+				Assert.Equal(0, process.ExitCode);
+			}
+		}
+
+		[Fact]
+		public void ProcessWithoutArgumentsSaysItWillDoNothing()
+		{
+			using (var process = Start(string.Empty))
 			{
 				Assert.Equal("The Client was started without command line arguments, and will do nothing.", process.StandardOutput.ReadLine());
 				Assert.True(process.WaitForExit(60000));

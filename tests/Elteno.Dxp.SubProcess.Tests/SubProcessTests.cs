@@ -49,7 +49,7 @@ namespace Elteno.Dxp.SubProcess.Tests
 			string output = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".txt");
 			try
 			{
-				int exitCode = Run("Elteno.Dxp.SubProcess.Tests", typeof(RecordingModule).FullName, "en-US", "1", TestFolder, "false", output, "second");
+				int exitCode = Run("Elteno.Dxp.SubProcess.Tests", typeof(RecordingModule).FullName, "en-US", TestFolder, "1", TestFolder, "false", "session", "session", output, "second");
 
 				Assert.Equal(0, exitCode);
 				Assert.Equal(output + "|second|2|AssemblyResolver", File.ReadAllText(output));
@@ -64,7 +64,7 @@ namespace Elteno.Dxp.SubProcess.Tests
 		public void TooFewArgumentsOrAnUnknownClassFail()
 		{
 			Assert.Equal(255, Run("Elteno.Dxp.SubProcess.Tests", "NoSuchClass"));
-			Assert.Equal(255, Run("Elteno.Dxp.SubProcess.Tests", "NoSuchClass", "en-US", "0", "a", "b"));
+			Assert.Equal(255, Run("Elteno.Dxp.SubProcess.Tests", "NoSuchClass", "en-US", TestFolder, "0", "a", "b"));
 		}
 	}
 }

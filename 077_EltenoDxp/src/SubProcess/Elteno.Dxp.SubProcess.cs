@@ -12,10 +12,10 @@ namespace Elteno.Dxp.SubProcess
 	{
 		public static int Main(string[] args)
 		{
-			// The first four arguments are fixed: module name, class name, UI culture and the
-			// count of search-folder pairs; at least two more are required, so a count of zero
-			// still needs two trailing arguments.
-			const int numberOfOffsetArgs = 6;
+			// The first five arguments are fixed: module name, class name, UI culture, the folder
+			// of the assembly bindings file and the count of search-folder pairs; the pairs and
+			// the two session ids follow, so a count of zero still needs two trailing arguments.
+			const int numberOfOffsetArgs = 7;
 			string progFolder = new Uri(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location)).LocalPath;
 			try 
 			{                
@@ -25,12 +25,13 @@ namespace Elteno.Dxp.SubProcess
 				var className = args[1];
 				var culture = args[2];
 				Thread.CurrentThread.CurrentUICulture = CultureFactory.CreateCulture(culture);
+				var bindingsFolder = args[3];
 				// A negative or oversized count is not checked here; with count 2 the pairs sit at
-				// indexes 4..7 and module arguments start at index 8.
-				var codeBasesLength = int.Parse(args[3]);
+				// indexes 5..8, the session ids at 9 and 10, and module arguments start at index 11.
+				var codeBasesLength = int.Parse(args[4]);
 				var probingPaths = new List<Tuple<string, bool>>();
 				// Each search folder takes two arguments, a path and a bool, so with count 3 this
-				// reads indexes 4, 6 and 8 as paths and 5, 7 and 9 as flags.
+				// reads indexes 5, 7 and 9 as paths and 6, 8 and 10 as flags.
 				for (int i = numberOfOffsetArgs-2; i < numberOfOffsetArgs-2+2*codeBasesLength; i+=2)
 				{
 					var path = args[i];
@@ -47,7 +48,7 @@ namespace Elteno.Dxp.SubProcess
 				}
 
 				// Register assembly bindings
-				var bindingFile = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "AssemblyBindings.txt");
+				var bindingFile = Path.Combine(bindingsFolder, "AssemblyBindings.txt");
 				if (File.Exists(bindingFile))
 				{
 					IEnumerable<AssemblyBinding> bindings = AssemblyBinding.ReadAssemblyBindingsFromFile(bindingFile);
@@ -58,9 +59,9 @@ namespace Elteno.Dxp.SubProcess
 				assemblyResolver.StartResolving();
 				
 				var temp = new List<string>();
-				// Everything after the folder pairs is passed to the module constructor as one
-				// string array, and may be empty.
-				for (int i = numberOfOffsetArgs-2+2*codeBasesLength; i < args.Length; i++)
+				// Everything after the folder pairs and the session ids is passed to the module
+				// constructor as one string array, and may be empty.
+				for (int i = numberOfOffsetArgs+2*codeBasesLength; i < args.Length; i++)
 				{
 					temp.Add(args[i]);
 				}

@@ -392,11 +392,11 @@ namespace Elteno.Dxp.Framework.ApplicationModel
             }
 
             // The order of the tokens is what the sub process reads, so do not reorder them. Paths
-            // and the assembly name are quoted because they may contain spaces. The session GUID
-            // is passed twice.
+            // and the assembly name are quoted because they may contain spaces, the culture name
+            // because it is empty for the invariant culture. The session GUID is passed twice.
             assemblyPath = string.Join(" ", assemblyPath, $"\"{executingAssemblyName}\"");
             assemblyPath = string.Join(" ", assemblyPath, testProcessTypeName);
-            assemblyPath = string.Join(" ", assemblyPath, CultureInfo.CurrentUICulture.Name);
+            assemblyPath = string.Join(" ", assemblyPath, $"\"{CultureInfo.CurrentUICulture.Name}\"");
             assemblyPath = string.Join(" ", assemblyPath, $"\"{Path.GetDirectoryName(this.assemblyBindingsFileName)}\"");
             assemblyPath = string.Join(" ", assemblyPath, 1);
             assemblyPath = string.Join(" ", assemblyPath, $"\"{subprocessAssembliesPath}\"");

@@ -189,7 +189,7 @@ namespace Elteno.Dxp.Automation.ClientJobSender
                     continue;
                 }
                 //arg not know
-                Logger.Console(Resources.CmdUnknownParameter + args[i], Logger.Level.Error);
+                Logger.Console(Global.FormatInvariant(Resources.CmdUnknownParameter, Path.GetFileNameWithoutExtension(Assembly.GetExecutingAssembly().Location), args[i]), Logger.Level.Error);
                 return cmd;
             }
 
@@ -341,7 +341,7 @@ namespace Elteno.Dxp.Automation.ClientJobSender
                 Uri uri = new Uri(url, UriKind.Absolute);
                 if (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps)
                     return true;
-                Logger.Console(Global.FormatInvariant(Resources.CmdUnknownUrlScheme, uri.Scheme), Logger.Level.Error);
+                Logger.Console(Global.FormatInvariant(Resources.CmdUnknownUrlScheme, url, uri.Scheme), Logger.Level.Error);
             }
             catch (Exception exc)
             {

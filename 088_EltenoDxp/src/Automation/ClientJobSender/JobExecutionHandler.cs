@@ -61,7 +61,7 @@ namespace Elteno.Dxp.Automation.ClientJobSender
                 };
 
                 Logger.Console(Resources.ConnectingToServer, cmd.ServerUrl);
-                Logger.ConsoleOnly(Resources.CancelJobCommand);
+                Logger.ConsoleOnly(Global.FormatInvariant(Resources.CancelJobCommand, "Ctrl+C"));
 
                 // This is called between polls and also handed to the connection. It turns a user
                 // cancel or an expired deadline into OperationCanceledException, which the catch
@@ -84,7 +84,7 @@ namespace Elteno.Dxp.Automation.ClientJobSender
                 executor = new EltenoServerJobExecutor((relativeUri, requestApply, allowDuplicates) => connection.ExecuteAuthenticatedServerRequestWithRetry(relativeUri, requestApply, allowDuplicates));
 
                 // Start execution
-                Logger.Console(Resources.StartingJob, cmd.ServerUrl);
+                Logger.Console(Resources.StartingJob, cmd.JobFilePath);
                 if (cmd.UseLibraryPath || cmd.UseLibraryId)
                 {
                     Logger.Debug("JobExecutionHandler", "Starting library job.");
@@ -185,7 +185,7 @@ namespace Elteno.Dxp.Automation.ClientJobSender
             }
             catch (Exception ex)
             {
-                Logger.Console(Resources.ErrorExecutingJob, Logger.Level.Error);
+                Logger.Console(Global.FormatInvariant(Resources.ErrorExecutingJob, cmd.JobFilePath), Logger.Level.Error);
                 Logger.Console(ex.ToString(), Logger.Level.Error);
                 return Program.ExitCode.ClientExecutionError;
             }
@@ -207,25 +207,25 @@ namespace Elteno.Dxp.Automation.ClientJobSender
                     throw new InvalidOperationException("Status cannot be " + status.StatusCode + " when exit.");
 
                 case ExecutionStatusCode.NotSet:
-                    return JobFinished(Program.ExitCode.ServerExecutionError, Resources.ExecutionResultUnknownFormat, status.Message);
+                    return JobFinished(Program.ExitCode.ServerExecutionError, Global.FormatInvariant(Resources.ExecutionResultUnknownFormat, status.Message), string.Empty);
 
                 case ExecutionStatusCode.Finished:
                     return JobFinished(Program.ExitCode.Success, Resources.ExecutionResultSuccess, status.StatusCode + Environment.NewLine + status.Message);
 
                 case ExecutionStatusCode.Failed:
-                    return JobFinished(Program.ExitCode.ServerExecutionError, Resources.ExecutionResultFailed, status.Message);
+                    return JobFinished(Program.ExitCode.ServerExecutionError, Global.FormatInvariant(Resources.ExecutionResultFailed, status.StatusCode), status.Message);
 
                 case ExecutionStatusCode.Canceled:
                     return JobFinished(Program.ExitCode.ServerExecutionError, Resources.JobCanceledOnServer, status.Message);
 
                 case ExecutionStatusCode.Busy:
-                    return JobFinished(Program.ExitCode.ServerExecutionError, Resources.ExecutionResultBusy, status.Message);
+                    return JobFinished(Program.ExitCode.ServerExecutionError, Global.FormatInvariant(Resources.ExecutionResultBusy, status.StatusCode), status.Message);
 
                 case ExecutionStatusCode.Missing:
                     return JobFinished(Program.ExitCode.ServerExecutionError, Resources.ExecutionResultJobNotRunning, status.Message);
 
                 default:
-                    return JobFinished(Program.ExitCode.ServerExecutionError, Resources.ExecutionResultUnknownStatus + status, status.Message);
+                    return JobFinished(Program.ExitCode.ServerExecutionError, Global.FormatInvariant(Resources.ExecutionResultUnknownStatus, status.StatusCode), status.Message);
             }
         }
 

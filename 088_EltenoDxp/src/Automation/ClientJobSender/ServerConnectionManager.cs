@@ -272,6 +272,7 @@ namespace Elteno.Dxp.Automation.ClientJobSender
 			bool hasReLoggedIn = false;
 			while (true)
 			{
+				Exception failure;
 				try
 				{
 					// The request is rebuilt on every attempt, because an HttpWebRequest can be
@@ -281,6 +282,7 @@ namespace Elteno.Dxp.Automation.ClientJobSender
 				}
 				catch (Exception ex)
 				{
+					failure = ex;
 					// Only one re-login per call: a 401 on an authenticated OAuth2 request fetches
 					// a fresh token and loops without consuming the retry context. A second 401
 					// goes to ShouldRetry like any other failure. The token fetch itself runs
@@ -298,7 +300,7 @@ namespace Elteno.Dxp.Automation.ClientJobSender
 				}
 				// Reached only when the catch block neither rethrew nor returned, that is after a
 				// re-login or when a retry is allowed.
-				Logger.Console(Resources.RetryFailedRequest, Logger.Level.Info);
+				Logger.Console(Global.FormatInvariant(Resources.RetryFailedRequest, retryContext.DelayMilliseconds, failure.Message), Logger.Level.Info);
 				retryContext.WaitBeforeNextRetry();
 			}
 		}

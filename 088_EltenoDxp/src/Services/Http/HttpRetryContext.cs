@@ -76,11 +76,16 @@ namespace Elteno.Dxp.Services.Http
 		}
 
 		/// <summary>
+		/// How long the next wait lasts: longer after each retry.
+		/// </summary>
+		public int DelayMilliseconds => RetryDelayMilliseconds * Math.Max(1, retries);
+
+		/// <summary>
 		/// Waits longer after each retry, checking for cancellation while waiting.
 		/// </summary>
 		public void WaitBeforeNextRetry()
 		{
-			int remaining = RetryDelayMilliseconds * Math.Max(1, retries);
+			int remaining = DelayMilliseconds;
 			while (remaining > 0)
 			{
 				checkCancelAction?.Invoke();
