@@ -82,6 +82,8 @@ namespace EltenoServer
 		{
 			string path = context.Request.Url.AbsolutePath.TrimEnd('/');
 			Console.WriteLine("EltenoServer: " + context.Request.HttpMethod + " " + context.Request.Url.PathAndQuery);
+			if (AnswerJobs(context, path))
+				return;
 			if (path == "/elteno/manifest")
 			{
 				Send(context, 200, "text/xml; charset=utf-8", Manifest());
