@@ -114,6 +114,7 @@ namespace Elteno.Dxp.Deployment
 			archive = createZipArchive ? (ArchiveFile)new ZipFile(Name) : new CabinetFile(Name);
 			//Ensure the metadata has the same name as the cab.
 			metadata.ArchiveName = archive.Name;
+			metadata.ArchiveIsZip = createZipArchive;
 			validationResult = new ValidationResult();
 		}
 

@@ -27,7 +27,7 @@ namespace Elteno.Dxp.Loader
 	/// window. The main assembly sits above the loader, so it is reached by name.
 	/// </summary>
 	[DoNotUseOutsideAssembly]
-	internal static class ProgramLoader
+	internal static partial class ProgramLoader
 	{
 		private static readonly log4net.ILog Log = log4net.LogManager.GetLogger(typeof(ProgramLoader));
 
@@ -68,6 +68,12 @@ namespace Elteno.Dxp.Loader
 			EltenoHttpClient.Create(new HttpSettings(EltenoHttpClient.ClientType.Professional));
 			ConnectivityService connectivity = Connect(commandLine, splash);
 			if (connectivity == null)
+			{
+				splash.CloseSplash(new Semaphore(0, 1));
+				return;
+			}
+
+			if (UpdateFromServer(connectivity.LoginInfo, modulesService, folders, upgradePath, args, splash))
 			{
 				splash.CloseSplash(new Semaphore(0, 1));
 				return;

@@ -1,5 +1,6 @@
 // The command line of the stand-in server (see StandInServer.cs): a stand-in, not the real server.
 using System;
+using System.IO;
 
 namespace EltenoServer
 {
@@ -14,6 +15,7 @@ namespace EltenoServer
 			int port = 8099;
 			string user = "analyst";
 			string password = "analyst";
+			string deployment = null;
 			for (int i = 0; i + 1 < args.Length; i += 2)
 			{
 				switch (args[i])
@@ -21,6 +23,8 @@ namespace EltenoServer
 					case "--port": port = int.Parse(args[i + 1]); break;
 					case "--user": user = args[i + 1]; break;
 					case "--password": password = args[i + 1]; break;
+					// [--deployment FOLDER]: the client deployment's packages (StandInServer.Deployment.cs).
+					case "--deployment": deployment = Path.GetFullPath(args[i + 1]); break;
 					default:
 						Console.Error.WriteLine("Usage: EltenoServer.exe [--port N] [--user NAME] [--password PASSWORD]");
 						return 1;
@@ -29,6 +33,7 @@ namespace EltenoServer
 
 			using (StandInServer server = new StandInServer(port, user, password))
 			{
+				server.DeploymentFolder = deployment;
 				Console.WriteLine("EltenoServer stand-in on " + server.Address + " (user " + user + ")");
 				Console.ReadLine();
 			}

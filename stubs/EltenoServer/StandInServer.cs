@@ -18,7 +18,7 @@ namespace EltenoServer
 	/// <summary>
 	/// The stand-in server: start it with a port and the one user it knows, stop it with Dispose.
 	/// </summary>
-	public sealed class StandInServer : IDisposable
+	public sealed partial class StandInServer : IDisposable
 	{
 		private readonly HttpListener listener = new HttpListener();
 		private readonly Thread thread;
@@ -81,6 +81,8 @@ namespace EltenoServer
 		{
 			string path = context.Request.Url.AbsolutePath.TrimEnd('/');
 			Console.WriteLine("EltenoServer: " + context.Request.HttpMethod + " " + context.Request.Url.PathAndQuery);
+			if (AnswerDeployment(context))
+				return;
 			if (path == "/elteno/manifest")
 			{
 				Send(context, 200, "text/xml; charset=utf-8", Manifest());
@@ -142,7 +144,9 @@ namespace EltenoServer
 			if (header != null && header.StartsWith("Basic ", StringComparison.OrdinalIgnoreCase))
 			{
 				string pair = Encoding.UTF8.GetString(Convert.FromBase64String(header.Substring(6).Trim()));
-				if (pair == userName + ":" + password)
+				// The user signs in by name, or by the qualified name the sign-in hands back (as the
+				// client's downloads send it).
+				if (pair == userName + ":" + password || pair == userName + "@EltenoServer:" + password)
 				{
 					string id = Guid.NewGuid().ToString("N");
 					lock (sessions)

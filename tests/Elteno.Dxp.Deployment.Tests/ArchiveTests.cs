@@ -85,6 +85,39 @@ namespace Elteno.Dxp.Deployment.Tests
 		}
 
 		[Fact]
+		public void ZipPackageSavedAndLoadedBackKeepsItsModuleAndFiles()
+		{
+			string moduleXml = WriteFile("module.xml", "<module><id>6f1f7d1a-3b1e-4c2a-9d55-0a7e4f8b2c11</id><name>ZipModule</name><version>2.1.0.0</version><intendedClient>Forms</intendedClient></module>");
+			string data = WriteFile("data.txt", "module data");
+			string saved = Path.Combine(folder, "ZipModule.package");
+			using (var package = new Package("ZipModule", "2.1", true, CabCompressionLevel.Normal, CompressionLevel.Fastest))
+			{
+				package.AddFile(moduleXml, "module.xml");
+				package.AddFile(data, @"docs\data.txt");
+				package.Save(saved);
+			}
+
+			using (Package loaded = Package.Load(saved))
+			{
+				Assert.True(loaded.Metadata.ArchiveIsZip);
+				Assert.Equal("ZipModule.zip", loaded.Metadata.ArchiveName);
+				Assert.NotNull(loaded.Metadata.ClientModule);
+				Assert.Equal(File.ReadAllText(moduleXml), Contents(loaded, "module.xml"));
+				Assert.Equal("module data", Contents(loaded, "docs/data.txt"));
+			}
+		}
+
+		private static string Contents(Package package, string path)
+		{
+			PackagedFile file = package.GetFiles().Single(f => f.Metadata.TargetRelativePath.Replace('\\', '/') == path);
+			using (var copy = new MemoryStream())
+			{
+				file.CopyContentsTo(copy);
+				return Encoding.UTF8.GetString(copy.ToArray());
+			}
+		}
+
+		[Fact]
 		public void AssemblyMetadataReadsOptionalAttributesWithTheirDefaults()
 		{
 			var doc = new XmlDocument();

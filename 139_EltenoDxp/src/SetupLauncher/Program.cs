@@ -545,7 +545,7 @@ namespace Elteno.Dxp.SetupLauncher
 
             // The file goes in the parent of the target folder and is overwritten on every run.
             // The value is the raw switch text, which UriListParser has already validated.
-            using (Stream stream = new FileStream(Path.Combine(targetFolder.FullName + @"\..\", HomeServerFileName), System.IO.FileMode.Create, System.IO.FileAccess.Write, System.IO.FileShare.None))
+            using (Stream stream = new FileStream(Path.Combine(targetFolder.FullName, "..", HomeServerFileName), System.IO.FileMode.Create, System.IO.FileAccess.Write, System.IO.FileShare.None))
             {
                 byte[] data = Encoding.UTF8.GetBytes(homeServers.ToString());
                 stream.Write(data, 0, data.Length);
