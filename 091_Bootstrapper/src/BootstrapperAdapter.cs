@@ -62,6 +62,8 @@ namespace Bootstrapper
             if (model.IsVisible())
             {
                 ui = new Bootstrapper.View.BootstrapperMainUi(controller);
+                // The msi packages that Apply runs are owned by this window, once it exists.
+                ui.SourceInitialized += (sender, args) => model.SetWindowHandle(ui);
                 Logger.Log("Running normal mode", LogLevel.Standard);
             }
             else

@@ -38,14 +38,22 @@ namespace Elteno.Dxp.Loader
 				return false;
 
 			// The launcher waits for this process to end, installs into the first module folder and
-			// starts the client again with its command line.
-			string restartFile = Path.Combine(upgradePath, "restart.txt");
-			File.WriteAllLines(restartFile, new[] { Assembly.GetEntryAssembly()?.Location, string.Join(" ", args.Select(arg => "\"" + arg + "\"")) });
-			string arguments = string.Format(System.Globalization.CultureInfo.InvariantCulture, "/source:\"{0}\" /target:\"{1}\" /pid:{2} /restart:\"{3}\" /removesourcefolder",
-				upgradePath, moduleFolders[0], Process.GetCurrentProcess().Id, restartFile);
+			// starts the client again with its command line. It runs in the upgrade folder and is
+			// given paths relative to it, since a value that starts with '/' reads as a switch.
+			const string restartFile = "restart.txt";
+			File.WriteAllLines(Path.Combine(upgradePath, restartFile), new[] { Assembly.GetEntryAssembly()?.Location, string.Join(" ", args.Select(arg => "\"" + arg + "\"")) });
+			string arguments = string.Format(System.Globalization.CultureInfo.InvariantCulture, "/source:. /target:\"{0}\" /pid:{1} /restart:{2} /removesourcefolder",
+				RelativePath(upgradePath, moduleFolders[0]), Process.GetCurrentProcess().Id, restartFile);
 			Log.InfoFormat("Starting the setup launcher: {0}", arguments);
-			Process.Start(new ProcessStartInfo(Path.Combine(upgradePath, SetupLauncherFileName), arguments) { UseShellExecute = false });
+			Process.Start(new ProcessStartInfo(Path.Combine(upgradePath, SetupLauncherFileName), arguments) { UseShellExecute = false, WorkingDirectory = upgradePath });
 			return true;
+		}
+
+		/// <summary>The path of <paramref name="path"/> seen from <paramref name="folder"/>; the full path when it has none (another drive).</summary>
+		private static string RelativePath(string folder, string path)
+		{
+			Uri relative = new Uri(Path.GetFullPath(folder) + Path.DirectorySeparatorChar).MakeRelativeUri(new Uri(Path.GetFullPath(path)));
+			return relative.IsAbsoluteUri ? Path.GetFullPath(path) : Uri.UnescapeDataString(relative.OriginalString).Replace('/', Path.DirectorySeparatorChar);
 		}
 
 		/// <summary>

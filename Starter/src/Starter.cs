@@ -30,7 +30,7 @@ namespace Starter
 
 			// (args, splash, starterVersion, loadLocalAssemblies, moduleFolderList, upgradePath, settingsPath)
 			Activator.CreateInstance(program, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null,
-				new object[] { args, new WindowsSplash(), StarterVersion, true, moduleFolders, null, null }, null);
+				new object[] { args, new WindowsSplash(), StarterVersion, true, moduleFolders, Path.Combine(Path.GetTempPath(), "Elteno.Dxp.Upgrade"), null }, null);
 		}
 
 		/// <summary>

@@ -85,6 +85,15 @@ public class BootstrapperFlowTests
 	private BootstrapperState State => controller.GetBootstrapperState();
 
 	[Fact]
+	public void TheWixHostFindsTheAdapterAsTheApplication()
+	{
+		// Burn's managed host loads the assembly its configuration names and creates the type
+		// that the assembly's BootstrapperApplication attribute names.
+		MethodInfo lookup = typeof(BootstrapperApplicationFactory).GetMethod("GetBootstrapperApplicationTypeFromAssembly", BindingFlags.Static | BindingFlags.NonPublic);
+		Assert.Equal(typeof(BootstrapperAdapter), lookup.Invoke(null, new object[] { "Bootstrapper" }));
+	}
+
+	[Fact]
 	public void FreshInstallPlansAppliesAndReportsAFailedPackage()
 	{
 		Raise("OnDetectBegin", new DetectBeginEventArgs(false, 1));

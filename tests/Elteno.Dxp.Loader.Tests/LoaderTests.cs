@@ -24,7 +24,7 @@ namespace Elteno.Dxp.Loader.Tests
 		public void Dispose() => EltenoHttpClient.DisposeGlobalResources();
 	}
 
-	public class LoaderTests : IClassFixture<HttpClientFixture>
+	public partial class LoaderTests : IClassFixture<HttpClientFixture>
 	{
 		private static int FreePort()
 		{
