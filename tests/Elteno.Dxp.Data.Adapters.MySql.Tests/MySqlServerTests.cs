@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Data.Odbc;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
@@ -9,9 +8,7 @@ using System.Threading;
 using System.Xml;
 using Elteno.Dxp.Data.Access;
 using Elteno.Dxp.Data.Access.Adapters;
-using Elteno.Dxp.Data.Access.Query;
-using Elteno.Dxp.Data.Formats.Sbdf;
-using Elteno.Dxp.Data.Formats.Stdf;
+using Elteno.Dxp.Data.Adapters.Tests;
 using Xunit;
 
 namespace Elteno.Dxp.Data.Adapters.MySql.Tests
@@ -97,11 +94,10 @@ namespace Elteno.Dxp.Data.Adapters.MySql.Tests
 				Assert.Equal(new[] { "id", "city", "amount", "placed" }, schema.Columns.Select(c => c.Name));
 				Assert.Equal(new[] { DataValueType.Int, DataValueType.String, DataValueType.Double, DataValueType.DateTime }, schema.Columns.Select(c => c.ValueType));
 
-				AdapterDataSchema adapterSchema = SchemaOf(adapter, schema);
-				SqlQuery query = SqlQueryParserProxy.ParseQuery("SELECT t.id, t.city, t.amount FROM [" + table.Name + "] AS t ORDER BY id", adapter.Capabilities, adapterSchema.DataSchema);
-				var stream = new MemoryStream();
-				Ok(adapter.TryExecuteQuery(Context, Credentials, query, adapterSchema, QueryResultWriter.Create(new BinaryWriter(stream, Encoding.UTF8)), new Dictionary<string, string>(), CancellationToken.None));
-				Assert.Equal(new object[] { 1, "Oslo", 12.5, 2, "Lund", 7.25 }, ReadValues(stream));
+				object[][] columns = ProgramDataTable.Load(adapter, Credentials, table.Name);
+				Assert.Equal(new object[] { 1, 2 }, columns[0]);
+				Assert.Equal(new object[] { "Oslo", "Lund" }, columns[1]);
+				Assert.Equal(new object[] { 12.5, 7.25 }, columns[2]);
 			}
 			finally
 			{
@@ -109,50 +105,9 @@ namespace Elteno.Dxp.Data.Adapters.MySql.Tests
 			}
 		}
 
-		/// <summary>The data schema of the table with the adapter's schema information, as the program puts them together.</summary>
-		private static AdapterDataSchema SchemaOf(DataAdapter adapter, DataTableSchema table)
-		{
-			var mutable = new MutableDataSchema();
-			MutableDataTableSchema mutableTable = mutable.AddTable(table.Name, table.DisplayName);
-			foreach (KeyValuePair<string, string> attribute in table.Attributes)
-			{
-				mutableTable.Attributes[attribute.Key] = attribute.Value;
-			}
-
-			foreach (DataColumnSchema column in table.Columns)
-			{
-				MutableDataColumnSchema mutableColumn = mutableTable.AddColumn(column.Name, column.ValueType);
-				foreach (KeyValuePair<string, string> attribute in column.Attributes)
-				{
-					mutableColumn.Attributes[attribute.Key] = attribute.Value;
-				}
-			}
-
-			DataSchema dataSchema = mutable.AsImmutable();
-			Ok(adapter.GetAdapterSchemaInfo(Context, Credentials, CancellationToken.None, dataSchema, out AdapterSchemaInfo info));
-			return new AdapterDataSchema(dataSchema, info);
-		}
-
 		private static void Ok(DataAdapterError error)
 		{
 			Assert.True(error == null, error?.GetDetailedError());
-		}
-
-		/// <summary>The values of the table the adapter wrote, row by row, as the program loads them.</summary>
-		private static List<object> ReadValues(MemoryStream stream)
-		{
-			stream.Position = 0;
-			var reader = new BinaryReader(stream, Encoding.UTF8);
-			SbdfFileHeader.Read(reader);
-			var tableReader = new SbdfTableReader(reader, StdfTableMetadata.Read(reader));
-			var values = new List<object>();
-			object value;
-			while ((value = tableReader.ReadValue()) != null)
-			{
-				values.Add(value);
-			}
-
-			return values;
 		}
 
 		/// <summary>The services the data access services register for an adapter: the program's query tracker and certificate file manager.</summary>

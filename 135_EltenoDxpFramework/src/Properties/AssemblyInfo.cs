@@ -18,6 +18,8 @@ using System.Runtime.CompilerServices;
 [assembly: InternalsVisibleTo("Elteno.Dxp.Application.Tests")]
 [assembly: InternalsVisibleTo("Elteno.Dxp.Web.Tests")]
 [assembly: InternalsVisibleTo("Elteno.Dxp.Forms.Tests")]
+[assembly: InternalsVisibleTo("Elteno.Dxp.Data.Adapters.PostgreSql.Tests")]
+[assembly: InternalsVisibleTo("Elteno.Dxp.Data.Adapters.MySql.Tests")]
 [assembly: InternalsVisibleTo("Elteno.Dxp.Automation.Tasks")]
 [assembly: InternalsVisibleTo("Elteno.Dxp.Automation.Tasks.Views")]
 [assembly: InternalsVisibleTo("Elteno.Dxp.Automation.JobBuilder")]
