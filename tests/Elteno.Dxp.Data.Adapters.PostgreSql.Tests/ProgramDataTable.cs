@@ -38,8 +38,8 @@ namespace Elteno.Dxp.Data.Adapters.Tests
 			object[][] columns = null;
 			AnalysisHost.Run(application =>
 			{
-				// An analysis is open, to which the table is added (a new analysis's own first page
-				// fails to configure for a connector's table; see the report of issue 18).
+				// An analysis is open, to which the table is added (in a new analysis, configuring
+				// its first page throws: the marking holds no translated selection for the table).
 				Assert.True(application.Open(AnalysisHost.TextSource("A\r\n1\r\n")));
 				var page = new Page();
 				var engine = new AddDataEngine(new NoPrompts(application), null, application.BeginOpenData, new Controller(), page, () => false, table => false);
