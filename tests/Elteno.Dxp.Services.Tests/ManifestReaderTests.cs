@@ -99,7 +99,8 @@ namespace Elteno.Dxp.Services.Tests
 
 			var unreachable = Assert.Throws<ManifestReader.ManifestWebException>(() => ManifestReader.GetReader(new Uri($"http://127.0.0.1:{FreePort()}/")));
 			Assert.IsType<EltenoHttpClientException>(unreachable.InnerException);
-			Assert.Contains(Properties.Resources.ManifestCouldNotConnect, unreachable.Data.Values.Cast<object>());
+			// The user message is the resource with the server address filled in.
+			Assert.Contains(unreachable.Data.Values.Cast<object>(), v => v is string s && s.StartsWith(Properties.Resources.ManifestCouldNotConnect.Split('{')[0], StringComparison.Ordinal));
 		}
 	}
 }
