@@ -34,6 +34,7 @@ namespace Elteno.Dxp.Internal.Tests
 		/// <summary>
 		/// StringResourceFormats.txt lists, a line each, "Assembly Key N" for the resources that
 		/// the code hands to a format call with N arguments; each must hold exactly {0}..{N-1}.
+		/// "Assembly Key filter" marks a resource that the code sets as a file dialog's filter.
 		/// </summary>
 		[Fact]
 		public void FormatStringsHoldThePlaceholdersTheirCallersPass()
@@ -51,12 +52,18 @@ namespace Elteno.Dxp.Internal.Tests
 					{
 						continue;
 					}
-					var expected = Enumerable.Range(0, int.Parse(parts[2])).ToList();
 					var found = tables[parts[0] + " " + parts[1]].ToList();
 					if (found.Count == 0)
 					{
 						wrong.Add(line + ": no such resource");
 					}
+					if (parts[2] == "filter")
+					{
+						// A file dialog filter: "Description (*.ext)|*.ext", pairs joined by '|'.
+						wrong.AddRange(found.Where(e => !Regex.IsMatch(e.Value, @"^[^|]+\([^|()]+\)\|[^|]+(\|[^|]+\([^|()]+\)\|[^|]+)*$")).Select(e => line + ": " + e.Value));
+						continue;
+					}
+					var expected = Enumerable.Range(0, int.Parse(parts[2])).ToList();
 					foreach (var entry in found)
 					{
 						checkedCount++;
