@@ -159,7 +159,7 @@ namespace Elteno.Dxp.Application.Tests
 					Assert.Equal(new object[] { 1, 2, 3, 4, 5 }, values[1]);
 
 					var refused = Assert.Throws<FileLoadException>(() => application.Open(file));
-					Assert.Contains("licensed", refused.Message);
+					Assert.Contains("license does not allow opening", refused.Message);
 				});
 			}
 			finally

@@ -92,7 +92,7 @@ namespace Elteno.Dxp.Data.Adapters.SapBw.Client.Tests
 				var refused = new ErrorResponse(operationAnswers);
 				Assert.Equal(ErrorCategory.CommunicationFailure, refused.Category);
 				Assert.Equal(111, refused.ErrorCode);
-				Assert.Contains("SAP Server", refused.ErrorMessage);
+				Assert.Contains("SAP server", refused.ErrorMessage);
 
 				requests.Write((byte)RequestHeaders.Exit);
 				requests.Flush();
