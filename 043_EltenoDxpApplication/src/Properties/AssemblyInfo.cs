@@ -7,6 +7,7 @@ using System.Runtime.CompilerServices;
 [assembly: InternalsVisibleTo("Elteno.Dxp.Forms.Data.Access")]
 [assembly: InternalsVisibleTo("Elteno.Dxp.Main")]
 [assembly: InternalsVisibleTo("Elteno.Dxp.Application.Tests")]
+[assembly: InternalsVisibleTo("Elteno.Dxp.Main.Tests")]
 [assembly: InternalsVisibleTo("Elteno.Dxp.Web.Tests")]
 [assembly: InternalsVisibleTo("Elteno.Dxp.Forms.Tests")]
 [assembly: InternalsVisibleTo("Elteno.Dxp.Automation.Tasks")]

@@ -9,6 +9,7 @@ using System.Runtime.CompilerServices;
 [assembly: InternalsVisibleTo("Elteno.Dxp.Main")]
 [assembly: InternalsVisibleTo("Elteno.Dxp.Data.Tests")]
 [assembly: InternalsVisibleTo("Elteno.Dxp.Application.Tests")]
+[assembly: InternalsVisibleTo("Elteno.Dxp.Main.Tests")]
 [assembly: InternalsVisibleTo("Elteno.Dxp.Web.Tests")]
 [assembly: InternalsVisibleTo("Elteno.Dxp.Forms.Tests")]
 [assembly: InternalsVisibleTo("Elteno.Dxp.Automation.Tasks")]

@@ -49,16 +49,22 @@ namespace Elteno.Dxp.Drawing.SystemDrawing
                 this.familyCache = CreateFamilyCache();
 
                 // Bundled Roboto fonts are loaded after the system families so that, on a name
-                // clash, the bundled family overwrites the system entry.
+                // clash, the bundled family overwrites the system entry (not under Mono, below).
                 this.AddFont(Resources.Roboto_Light);
                 this.AddFont(Resources.Roboto_Medium);
                 this.AddFont(Resources.Roboto_Regular);
 
                 var expectedFontFamilies = new[] { "Roboto Light", "Roboto Medium", "Roboto" };
 
+                // Mono's GDI+ (libgdiplus) makes no font of a family loaded from memory, so there an
+                // installed family of the same name is kept.
+                bool memoryFontsDraw = Type.GetType("Mono.Runtime") == null;
                 foreach (var fontFamily in this.privateFontCollection.Families)
                 {
-                    this.familyCache[fontFamily.Name] = new SfFontFamily(new SystemDrawingFontFamily(fontFamily));
+                    if (memoryFontsDraw || !this.familyCache.ContainsKey(fontFamily.Name))
+                    {
+                        this.familyCache[fontFamily.Name] = new SfFontFamily(new SystemDrawingFontFamily(fontFamily));
+                    }
                 }
 
                 // Missing bundled families are only logged; construction still succeeds and

@@ -2038,11 +2038,14 @@ namespace Elteno.Dxp.Framework.Commands
 			else
 			{
 				// On the application thread, snapshots are allowed only in states where the live
-				// document is not being changed and no regular events are being raised.
+				// document is not being changed: while events are raised the transaction's
+				// changes are complete and its snapshot lock released, and the web views' handlers
+				// exchange their snapshots then.
 				switch (this.State)
 				{
 					case CommandHistoryState.Idle:
 					case CommandHistoryState.SettingUpInternalEventHandlers:
+					case CommandHistoryState.RaisingEvents:
 					case CommandHistoryState.RaisingHighlightEvents:
 					case CommandHistoryState.RollbackingAggregated:
 						// Acceptable states
