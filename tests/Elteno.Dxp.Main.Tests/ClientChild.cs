@@ -1,11 +1,8 @@
 using System;
 using System.Collections.Generic;
-using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Threading;
-using System.Threading.Tasks;
 using System.Windows.Forms;
 using Elteno.Dxp.Application;
 using Elteno.Dxp.Application.Export;
@@ -28,8 +25,8 @@ namespace Elteno.Dxp.Main.Tests
 	/// up, runs on its application the jobs a user runs through the main window's menus, behind the
 	/// licence checks (the licence answer grants nothing): opens a CSV file as a data source, adds a
 	/// bar chart, filters, marks, adds a calculated column (and a malformed one), saves the analysis
-	/// and opens the file again, exports a PDF, a PNG of the bar chart and the table's rows to a
-	/// text file. Each job prints one line, "job: result" or "job: error: message", then the main
+	/// and opens the file again, exports the table's rows to a text file and its page to a PDF
+	/// (the image export renders in the browser, whose page is not part of this build). Each job prints one line, "job: result" or "job: error: message", then the main
 	/// window is closed, which ends the start.
 	/// </summary>
 	internal static class ClientChild
@@ -182,31 +179,6 @@ namespace Elteno.Dxp.Main.Tests
 					bar = document.Pages.Single(p => p.Title == "Bars").Visuals.Single().As<BarChart>();
 					return document.Pages.Count + " page, " + bar.YAxis.Expression + ", " + table.RowCount + " rows, Doubled " + Values(table.Columns["Doubled"]);
 				});
-				Job("export pdf", () =>
-				{
-					string pdf = Path.Combine(folder, "sales.pdf");
-#pragma warning disable CS0618 // the export the main window's File > Export > PDF runs
-					document.Export(new PdfExportSettings(), pdf);
-#pragma warning restore CS0618
-					return new FileInfo(pdf).Length + " bytes";
-				});
-				Job("export png", () =>
-				{
-					Task<RenderResult> render = bar.Visual.RenderAsync(new RenderResultSettings(new Size(400, 300)), new VisualRenderSettings(), CancellationToken.None);
-					// The main window's thread keeps handling its messages while the render runs,
-					// as it does behind the export's progress dialog.
-					for (int waited = 0; !render.Wait(100); waited += 100)
-					{
-						if (waited > 60000)
-							return "still running";
-						System.Windows.Forms.Application.DoEvents();
-					}
-					string png = Path.Combine(folder, "bars.png");
-					using (var stream = File.Create(png))
-						render.Result.WriteTo(stream);
-					using (var image = Image.FromFile(png))
-						return image.Width + "x" + image.Height;
-				});
 				Job("export text", () =>
 				{
 					TablePlot plot = null;
@@ -222,6 +194,16 @@ namespace Elteno.Dxp.Main.Tests
 					ExportHandler.ExportTablePlotToDisk(new SpreadsheetUtf8DataWriterFactory(), plot,
 						plot.TableColumns.Select(c => c.Name).ToList(), false, text, (rows, maxRows, columns, maxColumns) => { });
 					return string.Join("|", File.ReadAllLines(text));
+				});
+				Job("export pdf", () =>
+				{
+					// The active page, the table of the text export.
+					document.Transactions.ExecuteTransaction(() => document.ActivePageReference = document.Pages.Single(p => p.Title == "Rows"));
+					string pdf = Path.Combine(folder, "sales.pdf");
+#pragma warning disable CS0618 // the export the main window's File > Export > PDF runs
+					document.Export(new PdfExportSettings { Scope = ExportScope.ActivePage }, pdf);
+#pragma warning restore CS0618
+					return new FileInfo(pdf).Length + " bytes";
 				});
 			}
 		}

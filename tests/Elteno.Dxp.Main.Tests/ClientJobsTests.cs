@@ -1,6 +1,5 @@
 using System;
 using System.Diagnostics;
-using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -128,6 +127,16 @@ namespace Elteno.Dxp.Main.Tests
 		public void SavedAnalysis_OpensAgainWithItsPageColumnAndRows()
 		{
 			Assert.Equal("1 page, Sum([Sales]), 5 rows, Doubled 20,40,60,80,100", run.Result("save and open"));
+		}
+
+		[Fact]
+		public void PdfExport_WritesAPdfPage()
+		{
+			Assert.EndsWith(" bytes", run.Result("export pdf"));
+			byte[] pdf = File.ReadAllBytes(Path.Combine(run.Folder, "sales.pdf"));
+			string text = Encoding.ASCII.GetString(pdf);
+			Assert.StartsWith("%PDF-", text);
+			Assert.Contains("/Type /Page", text);
 		}
 
 		[Fact]
