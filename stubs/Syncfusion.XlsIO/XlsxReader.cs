@@ -35,13 +35,26 @@ namespace Syncfusion.XlsIO
 					{
 						continue;
 					}
+					// A row or a cell without its reference (r), which the format allows, follows
+					// the one before it.
+					int row = 0, column = 0;
+					Row lastRow = null;
 					foreach (Cell cell in part.Worksheet.Descendants<Cell>())
 					{
-						if (cell.CellReference == null)
+						if (cell.Parent is Row parent && parent != lastRow)
 						{
-							continue;
+							lastRow = parent;
+							row = parent.RowIndex != null ? (int)parent.RowIndex.Value : row + 1;
+							column = 0;
 						}
-						ParseReference(cell.CellReference.Value, out int row, out int column);
+						if (cell.CellReference != null)
+						{
+							ParseReference(cell.CellReference.Value, out row, out column);
+						}
+						else
+						{
+							column++;
+						}
 						var data = new CellData();
 						data.Formula = cell.CellFormula?.Text;
 						uint style = cell.StyleIndex?.Value ?? 0;

@@ -26,7 +26,8 @@ namespace Elteno.Dxp.Main.Tests
 	/// licence checks (the licence answer grants nothing): opens a CSV file as a data source, adds a
 	/// bar chart, filters, marks, adds a calculated column (and a malformed one), saves the analysis
 	/// and opens the file again, exports the table's rows to a text file and its page to a PDF
-	/// (the image export renders in the browser, whose page is not part of this build). Each job prints one line, "job: result" or "job: error: message", then the main
+	/// (the image export renders in the browser, whose page is not part of this build), then opens
+	/// the same rows from an .xlsx workbook. Each job prints one line, "job: result" or "job: error: message", then the main
 	/// window is closed, which ends the start.
 	/// </summary>
 	internal static class ClientChild
@@ -204,6 +205,13 @@ namespace Elteno.Dxp.Main.Tests
 					document.Export(new PdfExportSettings { Scope = ExportScope.ActivePage }, pdf);
 #pragma warning restore CS0618
 					return new FileInfo(pdf).Length + " bytes";
+				});
+				Job("open xlsx", () =>
+				{
+					if (!application.Open(new Excel2FileDataSource(Path.ChangeExtension(csv, ".xlsx"))))
+						return "not opened";
+					DataTable workbook = application.Document.Data.Tables.Single();
+					return workbook.RowCount + " rows, columns " + string.Join(",", workbook.Columns.Select(c => c.Name)) + ", Sales " + Values(workbook.Columns["Sales"]);
 				});
 			}
 		}

@@ -39,6 +39,7 @@ namespace Elteno.Dxp.Main.Tests
 				Directory.CreateDirectory(Folder);
 				string csv = Path.Combine(Folder, "sales.csv");
 				File.WriteAllText(csv, Sales);
+				WriteWorkbook(Path.Combine(Folder, "sales.xlsx"));
 				var probe = new TcpListener(IPAddress.Loopback, 0);
 				probe.Start();
 				int port = ((IPEndPoint)probe.LocalEndpoint).Port;
@@ -78,6 +79,36 @@ namespace Elteno.Dxp.Main.Tests
 				}
 			}
 
+			/// <summary>
+			/// The sales rows as an .xlsx workbook whose rows and cells leave out their references
+			/// (r), which the format allows: each follows the one before it.
+			/// </summary>
+			private static void WriteWorkbook(string file)
+			{
+				const string Main = "http://schemas.openxmlformats.org/spreadsheetml/2006/main";
+				const string Relationships = "http://schemas.openxmlformats.org/package/2006/relationships";
+				const string Related = "http://schemas.openxmlformats.org/officeDocument/2006/relationships";
+				string rows = string.Concat(Sales.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries).Select((line, i) => "<row>" + string.Concat(line.Split(',').Select(value =>
+					i > 0 && char.IsDigit(value[0]) ? "<c><v>" + value + "</v></c>" : "<c t=\"inlineStr\"><is><t>" + value + "</t></is></c>")) + "</row>"));
+				var parts = new[]
+				{
+					Tuple.Create("[Content_Types].xml", "<Types xmlns=\"http://schemas.openxmlformats.org/package/2006/content-types\"><Default Extension=\"rels\" ContentType=\"application/vnd.openxmlformats-package.relationships+xml\"/><Default Extension=\"xml\" ContentType=\"application/xml\"/>" +
+						"<Override PartName=\"/xl/workbook.xml\" ContentType=\"application/vnd.openxmlformats-officedocument.spreadsheetml.sheet.main+xml\"/><Override PartName=\"/xl/worksheets/sheet1.xml\" ContentType=\"application/vnd.openxmlformats-officedocument.spreadsheetml.worksheet+xml\"/></Types>"),
+					Tuple.Create("_rels/.rels", "<Relationships xmlns=\"" + Relationships + "\"><Relationship Id=\"r1\" Type=\"" + Related + "/officeDocument\" Target=\"xl/workbook.xml\"/></Relationships>"),
+					Tuple.Create("xl/workbook.xml", "<workbook xmlns=\"" + Main + "\" xmlns:r=\"" + Related + "\"><sheets><sheet name=\"Sales\" sheetId=\"1\" r:id=\"r1\"/></sheets></workbook>"),
+					Tuple.Create("xl/_rels/workbook.xml.rels", "<Relationships xmlns=\"" + Relationships + "\"><Relationship Id=\"r1\" Type=\"" + Related + "/worksheet\" Target=\"worksheets/sheet1.xml\"/></Relationships>"),
+					Tuple.Create("xl/worksheets/sheet1.xml", "<worksheet xmlns=\"" + Main + "\"><sheetData>" + rows + "</sheetData></worksheet>"),
+				};
+				using (var archive = new System.IO.Compression.ZipArchive(File.Create(file), System.IO.Compression.ZipArchiveMode.Create))
+				{
+					foreach (var part in parts)
+					{
+						using (var writer = new StreamWriter(archive.CreateEntry(part.Item1).Open()))
+							writer.Write(part.Item2);
+					}
+				}
+			}
+
 			/// <summary>The result the child printed for <paramref name="job"/>.</summary>
 			public string Result(string job)
 			{
@@ -96,6 +127,12 @@ namespace Elteno.Dxp.Main.Tests
 		public void OpeningACsvFile_GivesItsTable()
 		{
 			Assert.Equal("5 rows, columns Category,Region,Sales", run.Result("open"));
+		}
+
+		[Fact]
+		public void OpeningAnXlsxFileWhoseCellsLeaveOutTheirReferences_GivesItsTable()
+		{
+			Assert.Equal("5 rows, columns Category,Region,Sales, Sales 10,20,30,40,50", run.Result("open xlsx"));
 		}
 
 		[Fact]
