@@ -27,7 +27,7 @@ namespace Elteno.Dxp.Loader
 	/// window. The main assembly sits above the loader, so it is reached by name.
 	/// </summary>
 	[DoNotUseOutsideAssembly]
-	internal static class ProgramLoader
+	internal static partial class ProgramLoader
 	{
 		private static readonly log4net.ILog Log = log4net.LogManager.GetLogger(typeof(ProgramLoader));
 
@@ -65,9 +65,15 @@ namespace Elteno.Dxp.Loader
 			ClientModuleCollection.ReadClientModules(folders, null, out modules);
 			ModulesService modulesService = new ModulesService(modules, folders);
 
-			EltenoHttpClient.Create(new HttpSettings(EltenoHttpClient.ClientType.Professional));
+			CreateHttpClients();
 			ConnectivityService connectivity = Connect(commandLine, splash);
 			if (connectivity == null)
+			{
+				splash.CloseSplash(new Semaphore(0, 1));
+				return;
+			}
+
+			if (UpdateFromServer(connectivity.LoginInfo, modulesService, folders, upgradePath, args, splash))
 			{
 				splash.CloseSplash(new Semaphore(0, 1));
 				return;
@@ -151,6 +157,17 @@ namespace Elteno.Dxp.Loader
 				error = LoginError.CreateFromException(ex);
 				return LoginResult.Cancel;
 			}
+		}
+
+		/// <summary>
+		/// Creates the process's HTTP clients: the one of the server calls and the one of the
+		/// library's uploads and downloads, on one settings object, so that the certificates, proxy
+		/// and prompts set on the first hold for both.
+		/// </summary>
+		internal static void CreateHttpClients()
+		{
+			EltenoHttpClient.Create(new HttpSettings(EltenoHttpClient.ClientType.Professional));
+			HttpClient.Create(EltenoHttpClient.Instance.Settings);
 		}
 
 		/// <summary>
