@@ -473,7 +473,7 @@ namespace Elteno.Dxp.Data.Adapters.DB2
 		private static SqlQuery Transform(SqlQuery query)
 		{
 			SqlQuery transformedQuery;
-			var status = AdapterSpecificTransformations.TryTransform(query, AdapterSpecificTransformations.Types.Union | AdapterSpecificTransformations.Types.DropFirstLast, out transformedQuery);
+			var status = AdapterSpecificTransformations.TryTransform(query, AdapterSpecificTransformations.Types.RemoveOrderByInSubqueries, out transformedQuery);
 			if (status != AdapterSpecificTransformations.Types.None)
 			{
 				Logger.Error(Strings.FormatInvariant("Unable to apply the {0} transformation to the supplied query.", status.ToString()));

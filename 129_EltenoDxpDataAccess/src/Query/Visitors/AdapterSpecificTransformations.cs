@@ -22,6 +22,7 @@ namespace Elteno.Dxp.Data.Access.Query.Visitors
 
             Union = 1,
             DropFirstLast = 2,
+            RemoveOrderByInSubqueries = 4,
 
             /// <summary>The transformations that queries to an OData service need.</summary>
             Odata = Union | DropFirstLast,
@@ -54,6 +55,7 @@ namespace Elteno.Dxp.Data.Access.Query.Visitors
 
         private readonly Types applyTransformations;
         private Types failedTransformations;
+        private int queryDepth;
 
         private AdapterSpecificTransformations(Types applyTransformations)
         {
@@ -64,13 +66,25 @@ namespace Elteno.Dxp.Data.Access.Query.Visitors
         {
             // The copy is built first, then popped from the stack so the first and last removal
             // runs on the copied query.
+            this.queryDepth++;
             base.Visit(query);
+            this.queryDepth--;
 
             if ((this.applyTransformations & Types.DropFirstLast) == Types.DropFirstLast)
             {
                 var originalID = (SqlQuery)Stack.Pop();
 
                 Stack.Push(DropFirstAndLastFunctions.TryTransform(originalID));
+            }
+
+            // A subquery is read by the outer query as a set, so its ORDER BY changes no result
+            // unless a TOP picks rows by it; only then is it kept.
+            if (this.queryDepth > 0 && (this.applyTransformations & Types.RemoveOrderByInSubqueries) == Types.RemoveOrderByInSubqueries)
+            {
+                var subquery = (SqlQuery)Stack.Pop();
+                Stack.Push(subquery.OrderByClause == null || subquery.SelectClause.TopClause != null
+                    ? subquery
+                    : SqlQueryFactory.CreateQuery(subquery.SelectClause, subquery.FromClause, subquery.WhereClause, subquery.GroupByClause, subquery.HavingClause, null, subquery.Parameters));
             }
         }
 
