@@ -800,7 +800,7 @@ namespace Elteno.Dxp.Data.Adapters.TeradataAster
 			// Any transformation this step cannot apply makes the whole query fail as a
 			// transformation error. Later steps depend on the order they run in, for example type
 			// annotation comes before the boolean and external-type steps.
-			var result = AdapterSpecificTransformations.TryTransform(query, AdapterSpecificTransformations.Types.DropFirstLast, out transformedQuery);
+			var result = AdapterSpecificTransformations.TryTransform(query, AdapterSpecificTransformations.Types.DropFirstLastAlias, out transformedQuery);
 			if (result != AdapterSpecificTransformations.Types.None)
 			{
 				Logger.Error(string.Format(CultureInfo.InvariantCulture, "Unable to apply the {0} transformation to the supplied query.", result.ToString()));

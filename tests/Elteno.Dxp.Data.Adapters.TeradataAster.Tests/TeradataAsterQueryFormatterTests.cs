@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Elteno.Dxp.Data.Access;
 using Elteno.Dxp.Data.Access.Query;
+using Elteno.Dxp.Data.Access.Query.Visitors;
 using Xunit;
 
 namespace Elteno.Dxp.Data.Adapters.TeradataAster.Tests
@@ -34,6 +35,18 @@ namespace Elteno.Dxp.Data.Adapters.TeradataAster.Tests
 
 			Assert.Contains("\"u1\"", sql);
 			Assert.Contains("'it''s'", sql);
+		}
+	
+		[Fact]
+		public void FirstOfAGroupedColumnIsDroppedAndFirstOfAnotherStays()
+		{
+			SqlQuery query = SqlQueryParserProxy.ParseQuery("SELECT FIRST(o.city) AS c, LAST(o.amount) AS a FROM orders AS o GROUP BY o.city");
+
+			var failed = AdapterSpecificTransformations.TryTransform(query, AdapterSpecificTransformations.Types.DropFirstLastAlias, out SqlQuery transformed);
+			string sql = TeradataAsterQueryFormatter.FormatQuery(transformed, new MutableDataSchema().AsImmutable(), null);
+
+			Assert.Equal(AdapterSpecificTransformations.Types.None, failed);
+			Assert.StartsWith("SELECT \"o\".\"city\" \"c\", MAX(\"o\".\"amount\") \"a\"", sql.Trim());
 		}
 	}
 }

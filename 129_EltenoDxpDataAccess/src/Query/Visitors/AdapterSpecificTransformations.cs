@@ -24,6 +24,9 @@ namespace Elteno.Dxp.Data.Access.Query.Visitors
             DropFirstLast = 2,
             RemoveOrderByInSubqueries = 4,
 
+            /// <summary>The name Teradata Aster asks by for dropping FIRST and LAST.</summary>
+            DropFirstLastAlias = DropFirstLast,
+
             /// <summary>The transformations that queries to an OData service need.</summary>
             Odata = Union | DropFirstLast,
         }
