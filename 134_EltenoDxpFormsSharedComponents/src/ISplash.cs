@@ -24,5 +24,10 @@ namespace Elteno.Dxp.Forms.SharedComponents
 		void CloseSplash(Semaphore waitingForSplashToClose);
 
 		Form GetForm();
+
+		/// <summary>
+		/// Shows the dialog modally, owned by the splash, on the splash's own thread.
+		/// </summary>
+		void ShowModalDialog(Form dialog);
 	}
 }

@@ -100,16 +100,8 @@ namespace Elteno.Dxp.Loader
 			if (!commandLine.TryCreateLoginInfoFromSpecifiedArguments(splash.GetForm(), logins, out loginInfo))
 				loginInfo = logins.ChosenLogin == null ? null : LoginInfo.CloneWithoutDownloadingManifest(logins.ChosenLogin);
 
-			if (loginInfo == null)
-			{
-				// No server known yet: the user adds one.
-				using (EditServerForm addServer = new EditServerForm(null, false))
-				{
-					if (addServer.ShowDialog(splash.GetForm()) != DialogResult.OK)
-						return null;
-					loginInfo = addServer.LoginInfo;
-				}
-			}
+			if (IsLoginDialogShown(commandLine, loginInfo))
+				return ConnectThroughLoginDialog(logins, loginInfo, splash);
 
 			splash.SetServerMessage(loginInfo.DisplayName);
 			splash.SetProgressMessage(Resources.Progress_StartingLogin);
@@ -126,6 +118,57 @@ namespace Elteno.Dxp.Loader
 			// The client's UI thread acts as the signed-in user from here on.
 			Thread.CurrentPrincipal = principal;
 			return ConnectivityService.CreateMonitoredService(loginInfo.Server, principal, loginInfo);
+		}
+
+		/// <summary>
+		/// Whether the user logs in through the login dialog: when asked to on the command line, when
+		/// no server is known yet, and otherwise as the server's manifest says (by default, unless the
+		/// command line gives the user or the login remembers the user's credentials).
+		/// </summary>
+		internal static bool IsLoginDialogShown(CommandLineManager commandLine, LoginInfo loginInfo)
+		{
+			if (commandLine.IsForceShowLoginDialogSpecified || loginInfo == null)
+				return true;
+			switch (loginInfo.Server.LoginFormShowStyle)
+			{
+				case LoginFormShowStyle.Always:
+					return true;
+				case LoginFormShowStyle.Never:
+					return false;
+				default:
+					return !commandLine.IsUsernameProvided && !loginInfo.HasCredentials;
+			}
+		}
+
+		/// <summary>
+		/// Shows the login dialog on the splash's thread, which runs the only message loop while it
+		/// shows (under Mono, a second thread pumping the display's events takes the events that a
+		/// scrolling text box waits for), and goes on as the user chose: signed in (the logins are
+		/// saved with the chosen one), offline, serverless, or null when the user quit.
+		/// </summary>
+		private static ConnectivityService ConnectThroughLoginDialog(LoginInfoCollection logins, LoginInfo loginInfo, ISplash splash)
+		{
+			using (LoginForm form = new LoginForm(logins, loginInfo))
+			{
+				splash.ShowModalDialog(form);
+				switch (form.Result)
+				{
+					case LoginResult.Login:
+						logins.Persist(ProductConstants.GetLocalApplicationSettingsDirectory());
+						splash.SetServerMessage(form.LoginInfo.DisplayName);
+						splash.SetProgressMessage(Resources.Progress_LoginSuccessful);
+						Thread.CurrentPrincipal = form.Principal;
+						return ConnectivityService.CreateMonitoredService(form.LoginInfo.Server, form.Principal, form.LoginInfo);
+					case LoginResult.WorkOffline:
+						splash.SetProgressMessage(Resources.Progress_OfflineMode);
+						return ConnectivityService.CreateOfflineService(logins.ChosenLogin?.Server.Uri.Host);
+					case LoginResult.Serverless:
+						splash.SetServerless();
+						return ConnectivityService.CreateOfflineService();
+					default:
+						return null;
+				}
+			}
 		}
 
 		/// <summary>

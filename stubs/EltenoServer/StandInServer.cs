@@ -43,6 +43,9 @@ namespace EltenoServer
 		/// <summary>The address to give the client (its -server argument or saved server).</summary>
 		public Uri Address { get; }
 
+		/// <summary>When the client shows its login dialog, as the manifest says: standard, always or never (the default).</summary>
+		public string ShowLoginDialog { get; set; } = "never";
+
 		/// <summary>How many sign-ins were refused for wrong credentials.</summary>
 		public int RefusedLogins { get; private set; }
 
@@ -114,12 +117,12 @@ namespace EltenoServer
 		/// The manifest of a server of technical version 40.1 that signs in with user name and
 		/// password and lets the client remember them; no offline use.
 		/// </summary>
-		private static string Manifest()
+		private string Manifest()
 		{
 			return "<manifest><server-info><version>40.1</version><product-version>14.0.0</product-version><display-name>EltenoServer stand-in</display-name>" +
 				"<authentication-modes><username-and-password/></authentication-modes></server-info>" +
 				"<client-login><allow-save-information>True</allow-save-information><offline-days-permitted>0</offline-days-permitted>" +
-				"<show-login-dialog>never</show-login-dialog></client-login></manifest>";
+				"<show-login-dialog>" + ShowLoginDialog + "</show-login-dialog></client-login></manifest>";
 		}
 
 		/// <summary>

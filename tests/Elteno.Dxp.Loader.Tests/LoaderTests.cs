@@ -96,6 +96,94 @@ namespace Elteno.Dxp.Loader.Tests
 			}
 		}
 
+		/// <summary>
+		/// The login dialog with the stand-in as its saved server, the typed credentials, Log in
+		/// clicked; the captions of the message boxes it shows meanwhile.
+		/// </summary>
+		private static LoginForm LogInThroughTheDialog(StandInServer server, LoginInfoCollection logins, string password, System.Collections.Generic.List<string> errors)
+		{
+			logins.Add(LoginInfo.CreateAndDownloadManifest(server.Address));
+			var form = new LoginForm(logins, null);
+			form.Show();
+			var closer = new Timer { Interval = 200 };
+			closer.Tick += delegate
+			{
+				foreach (Form open in System.Windows.Forms.Application.OpenForms.Cast<Form>().ToList())
+				{
+					if (open != form && open.Visible)
+					{
+						errors.Add(open.Text);
+						open.Close();
+					}
+				}
+			};
+			closer.Start();
+			form.Controls.Find("userNameTextBox", true)[0].Text = "analyst";
+			form.Controls.Find("passwordTextBox", true)[0].Text = password;
+			((Button)form.Controls.Find("loginButton", true)[0]).PerformClick();
+			closer.Stop();
+			return form;
+		}
+
+		[Fact]
+		public void LoginDialog_LogsInToTheChosenServerWithTheTypedCredentials()
+		{
+			using (var server = new StandInServer(FreePort(), "analyst", "s3cret"))
+			{
+				var logins = new LoginInfoCollection();
+				var errors = new System.Collections.Generic.List<string>();
+				using (LoginForm form = LogInThroughTheDialog(server, logins, "s3cret", errors))
+				{
+					Assert.Empty(errors);
+					Assert.Equal(LoginResult.Login, form.Result);
+					Assert.Equal("analyst@EltenoServer", form.Principal.EltenoIdentity.Name);
+					Assert.Equal(server.Address, form.LoginInfo.Server.Uri);
+					// The login signed in to is the chosen one that the loader saves.
+					Assert.Same(form.LoginInfo, logins.ChosenLogin);
+					Assert.True(logins.UserHasPreviouslyLoggedIn);
+				}
+			}
+		}
+
+		[Fact]
+		public void LoginDialog_WithAWrongPassword_ShowsTheLoadersErrorAndStaysOpen()
+		{
+			using (var server = new StandInServer(FreePort(), "analyst", "s3cret"))
+			{
+				var errors = new System.Collections.Generic.List<string>();
+				using (LoginForm form = LogInThroughTheDialog(server, new LoginInfoCollection(), "wrong", errors))
+				{
+					Assert.Equal(new[] { Properties.Resources.ErrorMessage_BadCredentials }, errors);
+					Assert.True(server.RefusedLogins > 0);
+					Assert.Equal(LoginResult.Cancel, form.Result);
+					Assert.Null(form.Principal);
+					Assert.True(form.Visible);
+				}
+			}
+		}
+
+		[Fact]
+		public void LoginDialog_IsShownWhenForcedOrNoServerIsKnownElseAsTheManifestSays()
+		{
+			var noArguments = new CommandLineManager(new string[0], null, true);
+			Assert.True(ProgramLoader.IsLoginDialogShown(noArguments, null));
+			foreach (var (style, shownWithoutUser, shownWithUser) in new[] { ("never", false, false), ("standard", true, false), ("always", true, true) })
+			{
+				using (var server = new StandInServer(FreePort(), "analyst", "s3cret") { ShowLoginDialog = style })
+				{
+					LoginInfo saved = LoginInfo.CreateAndDownloadManifest(server.Address);
+					var withUser = new CommandLineManager(new[] { "-server", server.Address.ToString(), "-username", "analyst", "-password", "s3cret" }, null, true);
+					Assert.Equal(shownWithoutUser, ProgramLoader.IsLoginDialogShown(noArguments, saved));
+					Assert.Equal(shownWithUser, ProgramLoader.IsLoginDialogShown(withUser, saved));
+					Assert.True(ProgramLoader.IsLoginDialogShown(new CommandLineManager(new[] { "-forceShowLoginDialog" }, null, true), saved));
+					// Remembered credentials sign in without the dialog, unless the server always wants it.
+					saved.Identity = new SerializableIdentity("analyst", null, "s3cret", AuthenticationScheme.Basic);
+					saved.UserAllowsRememberMe = true;
+					Assert.Equal(style == "always", ProgramLoader.IsLoginDialogShown(noArguments, saved));
+				}
+			}
+		}
+
 		[Fact]
 		public void Start_SignedInToTheServer_BringsUpTheMainWindow()
 		{
