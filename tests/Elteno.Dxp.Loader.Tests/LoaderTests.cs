@@ -191,13 +191,42 @@ namespace Elteno.Dxp.Loader.Tests
 			// StartMain) in a child process, signed in to the stand-in server (which grants no
 			// licence); the child prints the main window once it is shown and closes it, which
 			// ends the start.
-			using (var server = new StandInServer(FreePort(), "analyst", "s3cret"))
+			StartToTheMainWindow("never", "-username analyst -password s3cret", null);
+		}
+
+		[Fact]
+		public void Start_WithoutAUserOnTheCommandLine_LogsInThroughTheLoginDialog()
+		{
+			// The server's manifest leaves the dialog to the client (standard): with no user on the
+			// command line the loader shows it, the user types the credentials and the start goes on
+			// to the main window; the login is saved in the user's settings (a home of its own here).
+			string home = Path.Combine(Path.GetTempPath(), "loader-login-" + Guid.NewGuid().ToString("N"));
+			try
+			{
+				string output = StartToTheMainWindow("standard", "", home);
+				Assert.Contains("dialog: " + Properties.Resources.LoginText + " -> analyst", output);
+				Assert.Single(Directory.GetFiles(home, LoginInfoCollection.PreferredFilename, SearchOption.AllDirectories));
+			}
+			finally
+			{
+				Directory.Delete(home, true);
+			}
+		}
+
+		/// <summary>
+		/// Runs the start in a child process against a stand-in whose manifest shows the login
+		/// dialog as <paramref name="showLoginDialog"/> says, and checks that the main window came
+		/// up; gives the child's output.
+		/// </summary>
+		private static string StartToTheMainWindow(string showLoginDialog, string loginArguments, string home)
+		{
+			using (var server = new StandInServer(FreePort(), "analyst", "s3cret") { ShowLoginDialog = showLoginDialog })
 			{
 				string exe = typeof(StarterChild).Assembly.Location;
 				string folder = Path.GetDirectoryName(exe);
 				// The client's web server serves its pages from WebView beside the program.
 				Directory.CreateDirectory(Path.Combine(folder, "WebView"));
-				string arguments = "\"" + exe + "\" --main-window -server " + server.Address + " -username analyst -password s3cret";
+				string arguments = "\"" + exe + "\" --main-window -server " + server.Address + " " + loginArguments;
 				var start = new ProcessStartInfo("mono", arguments)
 				{
 					UseShellExecute = false,
@@ -205,6 +234,8 @@ namespace Elteno.Dxp.Loader.Tests
 					WorkingDirectory = folder
 				};
 				start.EnvironmentVariables["MONO_IOMAP"] = "all";
+				if (home != null)
+					start.EnvironmentVariables["HOME"] = home;
 				using (Process child = Process.Start(start))
 				{
 					var output = new System.Text.StringBuilder();
@@ -220,6 +251,7 @@ namespace Elteno.Dxp.Loader.Tests
 					Assert.True(text.Contains("main window: "), "no main window: " + Summary(text));
 					Assert.Contains("closed", text);
 					Assert.Equal(0, child.ExitCode);
+					return text;
 				}
 			}
 		}

@@ -84,6 +84,7 @@ namespace Elteno.Dxp.Loader.Tests
 				}
 			};
 			watcher.Start();
+			TypeIntoTheLoginDialog();
 
 			Type program = typeof(LoginResult).Assembly.GetType("Elteno.Dxp.Loader.Program", true);
 			Activator.CreateInstance(program, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null,
@@ -92,6 +93,33 @@ namespace Elteno.Dxp.Loader.Tests
 			Console.WriteLine("closed");
 			Console.Out.Flush();
 			return seen ? 0 : 1;
+		}
+
+		/// <summary>
+		/// The login dialog shows on the splash's thread while the loader's thread waits for it: a
+		/// thread of its own watches for it and, on the dialog's thread, types the stand-in's user
+		/// and password and clicks Log in, once.
+		/// </summary>
+		private static void TypeIntoTheLoginDialog()
+		{
+			new System.Threading.Thread(() =>
+			{
+				while (true)
+				{
+					System.Threading.Thread.Sleep(300);
+					Form login = new List<Form>(System.Windows.Forms.Application.OpenForms.Cast()).FirstOrDefault(f => f.GetType().Name == "LoginForm" && f.Visible);
+					if (login == null)
+						continue;
+					login.Invoke((Action)(() =>
+					{
+						Console.WriteLine("dialog: " + login.Text + " -> analyst");
+						login.Controls.Find("userNameTextBox", true)[0].Text = "analyst";
+						login.Controls.Find("passwordTextBox", true)[0].Text = "s3cret";
+						((Button)login.Controls.Find("loginButton", true)[0]).PerformClick();
+					}));
+					return;
+				}
+			}) { IsBackground = true }.Start();
 		}
 
 		private static IEnumerable<string> Texts(Control control)
