@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
-using System.Text;
 using System.Windows.Forms;
 
 using Elteno.Dxp.Forms.SharedComponents;
@@ -26,6 +25,7 @@ namespace Elteno.Dxp.Loader
 	{
 		private readonly LoginInfoCollection logins;
 		private readonly ComboBoxWithLeftPaddingAndIcon serverComboBox;
+		private readonly DataGridViewWithoutFocusCues detailsGrid;
 		private readonly TextBox userNameTextBox;
 		private readonly TextBox passwordTextBox;
 		private readonly CheckBox rememberMeCheckBox;
@@ -50,25 +50,38 @@ namespace Elteno.Dxp.Loader
 			MaximizeBox = false;
 			ShowInTaskbar = false;
 			BackColor = Color.White;
-			ClientSize = new Size(380, 230);
+			ClientSize = new Size(380, 316);
 
 			serverComboBox = new ComboBoxWithLeftPaddingAndIcon { Name = "serverComboBox", Left = 100, Top = 12, Width = 268, LeftPadding = 4, ToolTip = toolTip, TabIndex = 1 };
 			StandardButton addServerButton = CreateButton("addServerButton", "&Add...", 100, 42, 130, 2);
 			editServerButton = CreateButton("editServerButton", "&Edit...", 238, 42, 130, 3);
-			userNameLabel = new Label { Text = "&User name:", Left = 12, Top = 83, Width = 84, Height = 20, TabIndex = 4 };
-			userNameTextBox = new TextBox { Name = "userNameTextBox", Left = 100, Top = 80, Width = 268, TabIndex = 5 };
-			passwordLabel = new Label { Text = "&Password:", Left = 12, Top = 113, Width = 84, Height = 20, TabIndex = 6 };
-			passwordTextBox = new TextBox { Name = "passwordTextBox", Left = 100, Top = 110, Width = 268, UseSystemPasswordChar = true, TabIndex = 7 };
-			rememberMeCheckBox = new CheckBox { Name = "rememberMeCheckBox", Text = "&Remember me", Left = 100, Top = 140, Width = 268, Height = 22, TabIndex = 8 };
-			// Takes the place of the credentials, which are hidden while it shows.
-			serverlessLabel = new Label { Text = Resources.ServerlessLoginMessage, Left = 12, Top = 80, Width = 356, Height = 82, Visible = false };
-			StandardButton workOfflineButton = CreateButton("workOfflineButton", Resources.WorkofflineButtonText, 12, 190, 110, 11);
-			loginButton = CreateButton("loginButton", Resources.LoginButtonText, 150, 190, 105, 9);
-			StandardButton shutdownButton = CreateButton("shutdownButton", Resources.ShutdownButtonText, 263, 190, 105, 10);
+			// The chosen server's details, a row each.
+			detailsGrid = new DataGridViewWithoutFocusCues
+			{
+				Name = "detailsGrid", Left = 100, Top = 76, Width = 268, Height = 90, ReadOnly = true, AllowUserToAddRows = false, AllowUserToDeleteRows = false,
+				AllowUserToResizeRows = false, RowHeadersVisible = false, ColumnHeadersVisible = false, BackgroundColor = Color.White, BorderStyle = BorderStyle.None,
+				CellBorderStyle = DataGridViewCellBorderStyle.None, AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.Fill, TabStop = false
+			};
+			detailsGrid.Columns.Add("name", string.Empty);
+			detailsGrid.Columns.Add("value", string.Empty);
+			detailsGrid.Columns[0].FillWeight = 60;
+			// Details to read, not cells to pick: no selection colour.
+			detailsGrid.DefaultCellStyle.SelectionBackColor = Color.White;
+			detailsGrid.DefaultCellStyle.SelectionForeColor = Color.Black;
+			userNameLabel = new Label { Text = "&User name:", Left = 12, Top = 179, Width = 84, Height = 20, TabIndex = 4 };
+			userNameTextBox = new TextBox { Name = "userNameTextBox", Left = 100, Top = 176, Width = 268, TabIndex = 5 };
+			passwordLabel = new Label { Text = "&Password:", Left = 12, Top = 209, Width = 84, Height = 20, TabIndex = 6 };
+			passwordTextBox = new TextBox { Name = "passwordTextBox", Left = 100, Top = 206, Width = 268, UseSystemPasswordChar = true, TabIndex = 7 };
+			rememberMeCheckBox = new CheckBox { Name = "rememberMeCheckBox", Text = "&Remember me", Left = 100, Top = 236, Width = 268, Height = 22, TabIndex = 8 };
+			// Takes the place of the details and the credentials, which are hidden while it shows.
+			serverlessLabel = new Label { Text = Resources.ServerlessLoginMessage, Left = 12, Top = 76, Width = 356, Height = 182, Visible = false };
+			StandardButton workOfflineButton = CreateButton("workOfflineButton", Resources.WorkofflineButtonText, 12, 276, 110, 11);
+			loginButton = CreateButton("loginButton", Resources.LoginButtonText, 150, 276, 105, 9);
+			StandardButton shutdownButton = CreateButton("shutdownButton", Resources.ShutdownButtonText, 263, 276, 105, 10);
 			workOfflineButton.Visible = logins.IsWorkOfflineAllowed;
 
 			Controls.Add(new Label { Text = "&Server:", Left = 12, Top = 15, Width = 84, Height = 20, TabIndex = 0 });
-			Controls.AddRange(new Control[] { serverComboBox, addServerButton, editServerButton, userNameLabel, userNameTextBox, passwordLabel, passwordTextBox, rememberMeCheckBox, serverlessLabel, workOfflineButton, loginButton, shutdownButton });
+			Controls.AddRange(new Control[] { serverComboBox, addServerButton, editServerButton, detailsGrid, userNameLabel, userNameTextBox, passwordLabel, passwordTextBox, rememberMeCheckBox, serverlessLabel, workOfflineButton, loginButton, shutdownButton });
 			AcceptButton = loginButton;
 			CancelButton = shutdownButton;
 
@@ -132,15 +145,22 @@ namespace Elteno.Dxp.Loader
 			if (login.Equals(LoginInfo.ServerlessLoginInfo))
 				return new ServerComboBoxItem(Resources.Transparent_12x12, login, Resources.ServerlessServerTooltip, Resources.ServerlessServerTooltip);
 
-			StringBuilder details = new StringBuilder();
-			details.AppendLine(Resources.ServerDetails_Address + ": " + login.Server.Uri);
-			if (!string.IsNullOrEmpty(login.Area))
-				details.AppendLine(Resources.ServerDetails_Area + ": " + login.Area);
-			details.AppendLine(Resources.ServerDetails_Authentication + ": " + GetAuthenticationName(login.Server.Authentication));
-			details.Append(Resources.ServerDetails_Version + ": " + (login.Server.ProductVersion ?? login.Server.TechnicalVersion.ToString()));
+			string details = string.Join(Environment.NewLine, GetDetails(login).Select(row => row[0] + ": " + row[1]));
 			if (login.IsInaccessible)
-				return new ServerComboBoxItem(Resources.Info16x16, login, Resources.ServerDetails_Inaccessible + Environment.NewLine + login.ManifestDownloadError, details.ToString());
-			return new ServerComboBoxItem(Resources.Transparent_12x12, login, details.ToString(), details.ToString());
+				return new ServerComboBoxItem(Resources.Info16x16, login, Resources.ServerDetails_Inaccessible + Environment.NewLine + login.ManifestDownloadError, details);
+			return new ServerComboBoxItem(Resources.Transparent_12x12, login, details, details);
+		}
+
+		/// <summary>
+		/// The server's details as name and value: its address, the area, how users sign in, its version.
+		/// </summary>
+		private static IEnumerable<string[]> GetDetails(LoginInfo login)
+		{
+			yield return new[] { Resources.ServerDetails_Address, login.Server.Uri.ToString() };
+			if (!string.IsNullOrEmpty(login.Area))
+				yield return new[] { Resources.ServerDetails_Area, login.Area };
+			yield return new[] { Resources.ServerDetails_Authentication, GetAuthenticationName(login.Server.Authentication) };
+			yield return new[] { Resources.ServerDetails_Version, login.Server.ProductVersion ?? login.Server.TechnicalVersion.ToString() };
 		}
 
 		private static string GetAuthenticationName(AuthenticationScheme scheme)
@@ -199,6 +219,13 @@ namespace Elteno.Dxp.Loader
 				control.Visible = credentials;
 			rememberMeCheckBox.Visible = credentials && login.Server.IsRememberMeAllowed;
 			serverlessLabel.Visible = serverless;
+			detailsGrid.Visible = !serverless;
+			detailsGrid.Rows.Clear();
+			if (!serverless)
+			{
+				foreach (string[] row in GetDetails(login))
+					detailsGrid.Rows.Add(row[0], row[1]);
+			}
 			editServerButton.Enabled = !serverless;
 
 			userNameTextBox.Text = login.Identity?.Name ?? string.Empty;

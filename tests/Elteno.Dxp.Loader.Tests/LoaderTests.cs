@@ -138,6 +138,8 @@ namespace Elteno.Dxp.Loader.Tests
 					Assert.Equal(LoginResult.Login, form.Result);
 					Assert.Equal("analyst@EltenoServer", form.Principal.EltenoIdentity.Name);
 					Assert.Equal(server.Address, form.LoginInfo.Server.Uri);
+					// The server's details: its address first.
+					Assert.Equal(server.Address.ToString(), ((DataGridView)form.Controls.Find("detailsGrid", true)[0]).Rows[0].Cells[1].Value);
 					// The login signed in to is the chosen one that the loader saves.
 					Assert.Same(form.LoginInfo, logins.ChosenLogin);
 					Assert.True(logins.UserHasPreviouslyLoggedIn);
