@@ -96,6 +96,96 @@ namespace Elteno.Dxp.Loader.Tests
 			}
 		}
 
+		/// <summary>
+		/// The login dialog with the stand-in as its saved server, the typed credentials, Log in
+		/// clicked; the captions of the message boxes it shows meanwhile.
+		/// </summary>
+		private static LoginForm LogInThroughTheDialog(StandInServer server, LoginInfoCollection logins, string password, System.Collections.Generic.List<string> errors)
+		{
+			logins.Add(LoginInfo.CreateAndDownloadManifest(server.Address));
+			var form = new LoginForm(logins, null);
+			form.Show();
+			var closer = new Timer { Interval = 200 };
+			closer.Tick += delegate
+			{
+				foreach (Form open in System.Windows.Forms.Application.OpenForms.Cast<Form>().ToList())
+				{
+					if (open != form && open.Visible)
+					{
+						errors.Add(open.Text);
+						open.Close();
+					}
+				}
+			};
+			closer.Start();
+			form.Controls.Find("userNameTextBox", true)[0].Text = "analyst";
+			form.Controls.Find("passwordTextBox", true)[0].Text = password;
+			((Button)form.Controls.Find("loginButton", true)[0]).PerformClick();
+			closer.Stop();
+			return form;
+		}
+
+		[Fact]
+		public void LoginDialog_LogsInToTheChosenServerWithTheTypedCredentials()
+		{
+			using (var server = new StandInServer(FreePort(), "analyst", "s3cret"))
+			{
+				var logins = new LoginInfoCollection();
+				var errors = new System.Collections.Generic.List<string>();
+				using (LoginForm form = LogInThroughTheDialog(server, logins, "s3cret", errors))
+				{
+					Assert.Empty(errors);
+					Assert.Equal(LoginResult.Login, form.Result);
+					Assert.Equal("analyst@EltenoServer", form.Principal.EltenoIdentity.Name);
+					Assert.Equal(server.Address, form.LoginInfo.Server.Uri);
+					// The server's details: its address first.
+					Assert.Equal(server.Address.ToString(), ((DataGridView)form.Controls.Find("detailsGrid", true)[0]).Rows[0].Cells[1].Value);
+					// The login signed in to is the chosen one that the loader saves.
+					Assert.Same(form.LoginInfo, logins.ChosenLogin);
+					Assert.True(logins.UserHasPreviouslyLoggedIn);
+				}
+			}
+		}
+
+		[Fact]
+		public void LoginDialog_WithAWrongPassword_ShowsTheLoadersErrorAndStaysOpen()
+		{
+			using (var server = new StandInServer(FreePort(), "analyst", "s3cret"))
+			{
+				var errors = new System.Collections.Generic.List<string>();
+				using (LoginForm form = LogInThroughTheDialog(server, new LoginInfoCollection(), "wrong", errors))
+				{
+					Assert.Equal(new[] { Properties.Resources.ErrorMessage_BadCredentials }, errors);
+					Assert.True(server.RefusedLogins > 0);
+					Assert.Equal(LoginResult.Cancel, form.Result);
+					Assert.Null(form.Principal);
+					Assert.True(form.Visible);
+				}
+			}
+		}
+
+		[Fact]
+		public void LoginDialog_IsShownWhenForcedOrNoServerIsKnownElseAsTheManifestSays()
+		{
+			var noArguments = new CommandLineManager(new string[0], null, true);
+			Assert.True(ProgramLoader.IsLoginDialogShown(noArguments, null));
+			foreach (var (style, shownWithoutUser, shownWithUser) in new[] { ("never", false, false), ("standard", true, false), ("always", true, true) })
+			{
+				using (var server = new StandInServer(FreePort(), "analyst", "s3cret") { ShowLoginDialog = style })
+				{
+					LoginInfo saved = LoginInfo.CreateAndDownloadManifest(server.Address);
+					var withUser = new CommandLineManager(new[] { "-server", server.Address.ToString(), "-username", "analyst", "-password", "s3cret" }, null, true);
+					Assert.Equal(shownWithoutUser, ProgramLoader.IsLoginDialogShown(noArguments, saved));
+					Assert.Equal(shownWithUser, ProgramLoader.IsLoginDialogShown(withUser, saved));
+					Assert.True(ProgramLoader.IsLoginDialogShown(new CommandLineManager(new[] { "-forceShowLoginDialog" }, null, true), saved));
+					// Remembered credentials sign in without the dialog, unless the server always wants it.
+					saved.Identity = new SerializableIdentity("analyst", null, "s3cret", AuthenticationScheme.Basic);
+					saved.UserAllowsRememberMe = true;
+					Assert.Equal(style == "always", ProgramLoader.IsLoginDialogShown(noArguments, saved));
+				}
+			}
+		}
+
 		[Fact]
 		public void Start_SignedInToTheServer_BringsUpTheMainWindow()
 		{
@@ -103,13 +193,42 @@ namespace Elteno.Dxp.Loader.Tests
 			// StartMain) in a child process, signed in to the stand-in server (which grants no
 			// licence); the child prints the main window once it is shown and closes it, which
 			// ends the start.
-			using (var server = new StandInServer(FreePort(), "analyst", "s3cret"))
+			StartToTheMainWindow("never", "-username analyst -password s3cret", null);
+		}
+
+		[Fact]
+		public void Start_WithoutAUserOnTheCommandLine_LogsInThroughTheLoginDialog()
+		{
+			// The server's manifest leaves the dialog to the client (standard): with no user on the
+			// command line the loader shows it, the user types the credentials and the start goes on
+			// to the main window; the login is saved in the user's settings (a home of its own here).
+			string home = Path.Combine(Path.GetTempPath(), "loader-login-" + Guid.NewGuid().ToString("N"));
+			try
+			{
+				string output = StartToTheMainWindow("standard", "", home);
+				Assert.Contains("dialog: " + Properties.Resources.LoginText + " -> analyst", output);
+				Assert.Single(Directory.GetFiles(home, LoginInfoCollection.PreferredFilename, SearchOption.AllDirectories));
+			}
+			finally
+			{
+				Directory.Delete(home, true);
+			}
+		}
+
+		/// <summary>
+		/// Runs the start in a child process against a stand-in whose manifest shows the login
+		/// dialog as <paramref name="showLoginDialog"/> says, and checks that the main window came
+		/// up; gives the child's output.
+		/// </summary>
+		private static string StartToTheMainWindow(string showLoginDialog, string loginArguments, string home)
+		{
+			using (var server = new StandInServer(FreePort(), "analyst", "s3cret") { ShowLoginDialog = showLoginDialog })
 			{
 				string exe = typeof(StarterChild).Assembly.Location;
 				string folder = Path.GetDirectoryName(exe);
 				// The client's web server serves its pages from WebView beside the program.
 				Directory.CreateDirectory(Path.Combine(folder, "WebView"));
-				string arguments = "\"" + exe + "\" --main-window -server " + server.Address + " -username analyst -password s3cret";
+				string arguments = "\"" + exe + "\" --main-window -server " + server.Address + " " + loginArguments;
 				var start = new ProcessStartInfo("mono", arguments)
 				{
 					UseShellExecute = false,
@@ -117,6 +236,8 @@ namespace Elteno.Dxp.Loader.Tests
 					WorkingDirectory = folder
 				};
 				start.EnvironmentVariables["MONO_IOMAP"] = "all";
+				if (home != null)
+					start.EnvironmentVariables["HOME"] = home;
 				using (Process child = Process.Start(start))
 				{
 					var output = new System.Text.StringBuilder();
@@ -132,6 +253,7 @@ namespace Elteno.Dxp.Loader.Tests
 					Assert.True(text.Contains("main window: "), "no main window: " + Summary(text));
 					Assert.Contains("closed", text);
 					Assert.Equal(0, child.ExitCode);
+					return text;
 				}
 			}
 		}
