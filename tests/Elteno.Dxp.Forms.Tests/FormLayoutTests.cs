@@ -42,8 +42,6 @@ namespace Elteno.Dxp.Forms.Tests
 		/// </summary>
 		private static readonly string[] Skipped = { "SqlClientImportDialog" };
 
-		private static readonly bool Trace = Environment.GetEnvironmentVariable("LAYOUT_TRACE") != null;
-
 		/// <summary>Controls whose children are their own parts, not laid out by a designer.</summary>
 		private static bool IsComposite(Control control)
 		{
@@ -141,11 +139,9 @@ namespace Elteno.Dxp.Forms.Tests
 				constructor.Invoke(control, arguments);
 				return control;
 			}
-			catch (TargetInvocationException e)
+			catch (TargetInvocationException)
 			{
 				GC.SuppressFinalize(control);
-				if (Trace)
-					Console.Error.WriteLine("ctor: " + e.InnerException);
 				return null;
 			}
 		}
@@ -175,8 +171,6 @@ namespace Elteno.Dxp.Forms.Tests
 				foreach (Type type in types.Where(t => typeof(Control).IsAssignableFrom(t) && !t.IsAbstract && !t.ContainsGenericParameters
 					&& resources.Contains(t.FullName + ".resources") && !Skipped.Contains(t.Name)).OrderBy(t => t.FullName))
 				{
-					if (Trace)
-						Console.Error.WriteLine("layout: " + type.FullName);
 					Control control = Create(type);
 					if (control == null)
 						continue;
@@ -200,8 +194,6 @@ namespace Elteno.Dxp.Forms.Tests
 					}
 				}
 			}
-			if (Trace)
-				Console.Error.WriteLine("opened " + opened.Count + " forms and controls");
 			Assert.Contains("Elteno.Dxp.Loader.EditServerForm", opened);
 			Assert.True(faults.Count == 0, string.Join(Environment.NewLine, faults));
 		}
