@@ -718,8 +718,10 @@ EXPORT void FreeTableBuilder(void *tableBuilder)
 	free(b);
 }
 
-/* The stand-in keeps everything in memory: there is no pager to fill and nothing to trim. */
-EXPORT uint8_t SessionDataStorageTrim(int32_t ticksToWait) { (void)ticksToWait; return 0; }
+/* The stand-in keeps everything in memory: there is no pager to fill and nothing to trim. The
+   caller's memory status loop takes its pace from the trim, which waits the milliseconds it is
+   given, so the wait is kept (without it that loop spins). */
+EXPORT uint8_t SessionDataStorageTrim(int32_t ticksToWait) { if (ticksToWait > 0) usleep((useconds_t)ticksToWait * 1000); return 0; }
 EXPORT uint8_t SessionIsPagerDiskFull(void) { return 0; }
 EXPORT void SessionTryCompactPageFile(void *session) { (void)session; }
 
