@@ -96,13 +96,14 @@ namespace Elteno.Dxp.Loader.Tests
 			}
 		}
 
-		[Fact]
-		public void Start_SignedInToTheServer_BringsUpTheMainWindow()
+		/// <summary>
+		/// The client's own start path (the loader's Program, as the starter calls it, then
+		/// StartMain) in a child process, signed in to the stand-in server (which grants no
+		/// licence), run once for the start tests: the child prints the main window once it is
+		/// shown and what the running client registered, then closes it, which ends the start.
+		/// </summary>
+		private static readonly Lazy<(bool Exited, int ExitCode, string Output)> Started = new Lazy<(bool, int, string)>(() =>
 		{
-			// The client's own start path (the loader's Program, as the starter calls it, then
-			// StartMain) in a child process, signed in to the stand-in server (which grants no
-			// licence); the child prints the main window once it is shown and closes it, which
-			// ends the start.
 			using (var server = new StandInServer(FreePort(), "analyst", "s3cret"))
 			{
 				string exe = typeof(StarterChild).Assembly.Location;
@@ -126,14 +127,52 @@ namespace Elteno.Dxp.Loader.Tests
 					if (!exited)
 						child.Kill();
 					child.WaitForExit();
-					string text;
-					lock (output) text = output.ToString();
-					Assert.True(exited, "the start did not end: " + Summary(text));
-					Assert.True(text.Contains("main window: "), "no main window: " + Summary(text));
-					Assert.Contains("closed", text);
-					Assert.Equal(0, child.ExitCode);
+					lock (output) return (exited, child.ExitCode, output.ToString());
 				}
 			}
+		});
+
+		[Fact]
+		public void Start_SignedInToTheServer_BringsUpTheMainWindow()
+		{
+			(bool exited, int exitCode, string text) = Started.Value;
+			Assert.True(exited, "the start did not end: " + Summary(text));
+			Assert.True(text.Contains("main window: "), "no main window: " + Summary(text));
+			Assert.Contains("closed", text);
+			Assert.Equal(0, exitCode);
+		}
+
+		[Fact]
+		public void Start_RegistersTheAddInsOfTheModules_WhichTheLicenceStillGates()
+		{
+			// The modules beside the program (their module.xml) name the add-ins the running client
+			// registers: data adapters with their dialogs, the automation framework with its tasks
+			// and the Job Builder tool. The stand-in server's licence grants none of the adapters.
+			string text = Started.Value.Output;
+			Assert.True(text.Contains("adapters: "), "nothing registered: " + Summary(text));
+			string adapters = Line(text, "adapters: ");
+			Assert.Contains("PostgreSqlAdapterFactory", adapters);
+			Assert.Contains("SqlServerAdapterFactory", adapters);
+			Assert.Contains("SapBwAdapterFactory", adapters);
+			Assert.Equal("0", Line(text, "licensed adapters: "));
+			Assert.Contains("JobBuilderTool", Line(text, "tools: "));
+			Assert.Contains("ExportImage", Line(text, "tasks: "));
+		}
+
+		[Fact]
+		public void Start_RunsAPythonScriptThroughTheClientsScriptService()
+		{
+			// The script engines (036, 055) come from the ScriptSupport module; under Mono both bind
+			// to the IronPython 3.4.2 that the build references, so scripts run as Python 3.
+			string text = Started.Value.Output;
+			Assert.Equal("42", Line(text, "script 2.0.2: "));
+			Assert.Equal("42", Line(text, "script 2.7: "));
+		}
+
+		private static string Line(string output, string prefix)
+		{
+			string line = output.Split('\n').FirstOrDefault(l => l.StartsWith(prefix, StringComparison.Ordinal));
+			return line?.Substring(prefix.Length).TrimEnd('\r');
 		}
 
 		/// <summary>The child's own lines and the client's errors, without its debug log.</summary>

@@ -79,6 +79,7 @@ namespace Elteno.Dxp.Loader.Tests
 					seen = true;
 					Console.WriteLine("main window: " + form.Text);
 					Console.WriteLine("controls: " + string.Join(", ", form.Controls.Cast<Control>().Select(c => c.GetType().Name)));
+					PrintRegistered(form);
 					Console.Out.Flush();
 					form.Close();
 				}
@@ -92,6 +93,42 @@ namespace Elteno.Dxp.Loader.Tests
 			Console.WriteLine("closed");
 			Console.Out.Flush();
 			return seen ? 0 : 1;
+		}
+
+		/// <summary>
+		/// Prints what the running client (the main window's application) registered from its
+		/// modules: the data adapters, how many of them the licence grants, the tools and the
+		/// automation tasks; then what a script prints, run through the client's script service in
+		/// each IronPython version.
+		/// </summary>
+		private static void PrintRegistered(Form mainForm)
+		{
+			const BindingFlags Members = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+			object application = mainForm.GetType().GetField("analysisApplication", Members).GetValue(mainForm);
+			Func<string, object> service = name => application.GetType().GetMethod("GetService", new[] { typeof(Type) }).Invoke(application, new object[] { Type.GetType(name, true) });
+			Func<object, string, object> get = (target, name) => target.GetType().GetProperty(name, Members).GetValue(target);
+			Func<object, string> types = items => string.Join(", ", ((System.Collections.IEnumerable)items).Cast<object>().Select(item => item.GetType().Name));
+
+			object adapters = service("Elteno.Dxp.Data.Access.Adapters.GlobalDataAdapterRegistry, Elteno.Dxp.Data");
+			Console.WriteLine("adapters: " + types(get(adapters, "DataAdapterFactories")));
+			object licensed = adapters.GetType().GetMethod("GetLicensedDataAdapterFactories", Members)
+				.Invoke(adapters, new[] { service("Elteno.Dxp.Framework.License.LicenseManager, Elteno.Dxp.Framework") });
+			Console.WriteLine("licensed adapters: " + ((System.Collections.ICollection)licensed).Count);
+			Console.WriteLine("tools: " + types(get(service("Elteno.Dxp.Application.ToolRegistry, Elteno.Dxp.Application"), "AllTools")));
+			Console.WriteLine("tasks: " + types(get(service("Elteno.Dxp.Automation.Framework.TaskRegistry, Elteno.Dxp.Automation"), "Tasks")));
+
+			object scripts = service("Elteno.Dxp.Application.Scripting.ScriptService, Elteno.Dxp.Application");
+			Type languageType = Type.GetType("Elteno.Dxp.Application.Scripting.ScriptLanguage, Elteno.Dxp.Application", true);
+			foreach (object language in (System.Collections.IEnumerable)languageType.GetProperty("AllIronPythonVersions").GetValue(null))
+			{
+				using (var output = new System.IO.MemoryStream())
+				{
+					// Python 3: sys.version_info[0] is 3.
+					scripts.GetType().GetMethod("ExecuteForDebugging", Members).Invoke(scripts,
+						new object[] { "import sys\nprint(sys.version_info[0] * 14)", language, new Dictionary<string, object>(), output });
+					Console.WriteLine("script " + get(language, "DisplayVersion") + ": " + System.Text.Encoding.UTF8.GetString(output.ToArray()).Trim());
+				}
+			}
 		}
 
 		private static IEnumerable<string> Texts(Control control)
