@@ -81,7 +81,15 @@ namespace Elteno.Dxp.Loader.Tests
 					seen = true;
 					Console.WriteLine("main window: " + form.Text);
 					Console.WriteLine("controls: " + string.Join(", ", form.Controls.Cast<Control>().Select(c => c.GetType().Name)));
-					PrintRegistered(form);
+					try
+					{
+						PrintRegistered(form);
+					}
+					catch (Exception e)
+					{
+						// What is missing is reported; the main window still closes.
+						Console.WriteLine("not registered: " + e.GetBaseException().Message);
+					}
 					Console.Out.Flush();
 					form.Close();
 				}
