@@ -391,8 +391,9 @@ namespace Elteno.Dxp.Data.Collections
 				DataBlockStorage.Instance.PerformGc(false);
 			}
 			// A size change also restarts the removal thread if it ended after repeated
-			// exceptions.
-			if (oldObjectsRemovalThread == null || !oldObjectsRemovalThread.IsAlive)
+			// exceptions, but not once the process exits: Mono then aborts the background threads,
+			// and a thread started while it does crashes the runtime.
+			if ((oldObjectsRemovalThread == null || !oldObjectsRemovalThread.IsAlive) && !Environment.HasShutdownStarted)
 			{
 				StartOldObjectsRemovalThread();
 			}
