@@ -98,8 +98,9 @@ namespace Elteno.Dxp.Data.Adapters.PostgreSql.Tests
 				Assert.Equal(new[] { DataValueType.Int, DataValueType.String, DataValueType.Double, DataValueType.DateTime }, schema.Columns.Select(c => c.ValueType));
 
 				// The add-in the program loads from the adapter's module registers its preferences.
+				// The table is added as a new analysis: no analysis is open.
 				var addIn = (IAddIn)Activator.CreateInstance(typeof(PostgreSqlAdapter).Assembly.GetType("Elteno.Dxp.Data.Adapters.PostgreSql.PostgreSqlAdapterAddIn", true), true);
-				object[][] columns = ProgramDataTable.Load(adapter, Credentials, table.Name, addIn);
+				object[][] columns = ProgramDataTable.Load(false, adapter, Credentials, table.Name, addIn);
 				Assert.Equal(new object[] { 1, 2 }, columns[0]);
 				Assert.Equal(new object[] { "Oslo", "Lund" }, columns[1]);
 				Assert.Equal(new object[] { 12.5, 7.25 }, columns[2]);

@@ -32,15 +32,17 @@ namespace Elteno.Dxp.Data.Adapters.Tests
 	{
 		private const BindingFlags NonPublic = BindingFlags.Instance | BindingFlags.NonPublic;
 
-		/// <summary>The rows of the table the application added, column by column, with the adapter's add-ins loaded.</summary>
-		public static object[][] Load(DataAdapter adapter, AdapterCredentialsValue credentials, string view, params IAddIn[] addIns)
+		/// <summary>The rows of the table the application added to an open analysis, column by column, with the adapter's add-ins loaded.</summary>
+		public static object[][] Load(DataAdapter adapter, AdapterCredentialsValue credentials, string view, params IAddIn[] addIns) => Load(true, adapter, credentials, view, addIns);
+
+		/// <summary>The rows of the table the application added, to an open analysis or as a new one with no analysis open.</summary>
+		public static object[][] Load(bool toOpenAnalysis, DataAdapter adapter, AdapterCredentialsValue credentials, string view, params IAddIn[] addIns)
 		{
 			object[][] columns = null;
 			AnalysisHost.Run(application =>
 			{
-				// An analysis is open, to which the table is added (in a new analysis, configuring
-				// its first page throws: the marking holds no translated selection for the table).
-				Assert.True(application.Open(AnalysisHost.TextSource("A\r\n1\r\n")));
+				if (toOpenAnalysis)
+					Assert.True(application.Open(AnalysisHost.TextSource("A\r\n1\r\n")));
 				var page = new Page();
 				var engine = new AddDataEngine(new NoPrompts(application), null, application.BeginOpenData, new Controller(), page, () => false, table => false);
 				// The flow AdapterLibraryAddDataContext.AddNewConnection starts for the adapter.

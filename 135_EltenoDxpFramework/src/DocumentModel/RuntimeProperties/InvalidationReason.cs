@@ -21,9 +21,9 @@ namespace Elteno.Dxp.Framework.DocumentModel.RuntimeProperties
 		ModificationOfConfiguringForDetach = 3,
 
 		/// <summary>
-		/// A property changed outside a transaction on the document (out of band).
+		/// A document property that an invariant keeper depends on changed: a plain edit in live.
 		/// </summary>
-		OutOfBandPropertyChanged = 4,
+		OutOfBandPropertyChanged = ModificationOfLive,
 
 		/// <summary>
 		/// The first event after a runtime property value is set up.
