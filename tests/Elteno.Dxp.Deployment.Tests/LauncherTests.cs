@@ -30,12 +30,16 @@ namespace Elteno.Dxp.Deployment.Tests
 			Directory.Delete(folder, true);
 		}
 
-		/// <summary>Runs the launcher in <see cref="folder"/> (paths relative to it); its exit code and the dialogs it showed.</summary>
-		private (int, string) RunLauncher(string switches)
+		/// <summary>
+		/// Runs the launcher in <see cref="folder"/> (paths relative to it); its exit code and the
+		/// dialogs it showed. A <paramref name="copy"/> of the launcher runs as its own program, as
+		/// the client starts it: the child would load it beside the assemblies of the tests.
+		/// </summary>
+		private (int, string) RunLauncher(string switches, string copy = null)
 		{
 			string child = typeof(LauncherTests).Assembly.Location;
 			string launcher = Path.Combine(Path.GetDirectoryName(child), "Elteno.Dxp.SetupLauncher.exe");
-			var start = new ProcessStartInfo("mono", "\"" + child + "\" \"" + launcher + "\" " + switches)
+			var start = new ProcessStartInfo("mono", (copy == null ? "\"" + child + "\" \"" + launcher + "\" " : "\"" + copy + "\" ") + switches)
 			{
 				UseShellExecute = false,
 				RedirectStandardOutput = true,
@@ -77,7 +81,14 @@ namespace Elteno.Dxp.Deployment.Tests
 			using (ZipArchive saved = System.IO.Compression.ZipFile.OpenRead(packageFile))
 				saved.Entries.Single(e => e.FullName.Replace('\\', '/') == "Contents/ZipModule.zip").ExtractToFile(Path.Combine(folder, "download", "ZipModule.zip"));
 
-			(int exitCode, string output) = RunLauncher("/source:download /target:client/Modules /server:http://127.0.0.1:8099/");
+			// The client downloads the launcher and its config alone, without the assemblies it
+			// references: it runs from a folder that holds nothing else.
+			string launcherFolder = Directory.CreateDirectory(Path.Combine(folder, "launcher")).FullName;
+			string built = Path.Combine(Path.GetDirectoryName(typeof(LauncherTests).Assembly.Location), "Elteno.Dxp.SetupLauncher.exe");
+			File.Copy(built, Path.Combine(launcherFolder, "Elteno.Dxp.SetupLauncher.exe"));
+			File.Copy(built + ".config", Path.Combine(launcherFolder, "Elteno.Dxp.SetupLauncher.exe.config"));
+
+			(int exitCode, string output) = RunLauncher("/source:download /target:client/Modules /server:http://127.0.0.1:8099/", Path.Combine(launcherFolder, "Elteno.Dxp.SetupLauncher.exe"));
 
 			Assert.True(exitCode == 0, output);
 			Assert.DoesNotContain("dialog:", output);

@@ -644,7 +644,16 @@ namespace Elteno.Dxp.SetupLauncher
             // libraries are loaded from embedded resources, because the launcher may run from a
             // folder without them.
             AppDomain.CurrentDomain.AssemblyResolve += EmbeddedResourcesAssemblyResolver;
+            return Run(args);
+        }
 
+        /// <summary>
+        /// The rest of Main, in a method of its own: compiling a method loads the assemblies of
+        /// the types it uses, and these are found only once the resolver above is registered.
+        /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private static int Run(string[] args)
+        {
             #region Parse command line
 
             CommandLineParser parser = CreateCommandLineParser();
