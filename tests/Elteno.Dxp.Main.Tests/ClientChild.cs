@@ -30,7 +30,7 @@ namespace Elteno.Dxp.Main.Tests
 	/// the same rows from an .xlsx workbook. Each job prints one line, "job: result" or "job: error: message", then the main
 	/// window is closed, which ends the start.
 	/// </summary>
-	internal static class ClientChild
+	internal static partial class ClientChild
 	{
 		[STAThread]
 		private static int Main(string[] args)

@@ -16,7 +16,7 @@ namespace Elteno.Dxp.Main.Tests
 	/// line of its job, which the child ran on the running client's application behind the licence
 	/// checks, and the files the job wrote.
 	/// </summary>
-	public class ClientJobsTests : IClassFixture<ClientJobsTests.ClientRun>
+	public partial class ClientJobsTests : IClassFixture<ClientJobsTests.ClientRun>
 	{
 		/// <summary>The five sales rows the jobs run on, as a comma separated file.</summary>
 		private const string Sales = "Category,Region,Sales\r\nA,East,10\r\nB,West,20\r\nA,West,30\r\nC,East,40\r\nB,East,50\r\n";
