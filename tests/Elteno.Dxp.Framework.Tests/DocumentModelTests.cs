@@ -228,5 +228,36 @@ namespace Elteno.Dxp.Framework.Tests
 				File.Delete(file);
 			}
 		}
-	}
+
+		/// <summary>
+		/// Workers queued through ExecuteOnWorkerThread run on pool threads, which the pool reuses:
+		/// more workers than the pool has threads all run (a pool thread named by an earlier worker
+		/// takes the next one).
+		/// </summary>
+		[Fact]
+		public void MoreWorkersThanThePoolHasThreads_AllRun()
+		{
+			SignInOfflineUser();
+			var thread = new HeadlessApplicationThread();
+			ThreadPool.GetMinThreads(out int minimum, out int minimumPorts);
+			ThreadPool.GetMaxThreads(out int maximum, out int maximumPorts);
+			Assert.True(ThreadPool.SetMaxThreads(minimum, maximumPorts));
+			try
+			{
+				int count = minimum * 4;
+				using (var finished = new CountdownEvent(count))
+				{
+					for (int i = 0; i < count; i++)
+					{
+						thread.ExecuteOnWorkerThread("Worker " + i, () => finished.Signal());
+					}
+					Assert.True(finished.Wait(60000), finished.CurrentCount + " of " + count + " workers did not run");
+				}
+			}
+			finally
+			{
+				ThreadPool.SetMaxThreads(maximum, maximumPorts);
+			}
+		}
+}
 }

@@ -213,10 +213,13 @@ namespace Elteno.Dxp.Framework.ApplicationModel
 			DocumentView unsafeCurrent = DocumentView.UnsafeCurrent;
 			if (!ThreadPool.QueueUserWorkItem(delegate {
 				// Pool threads are reused, so the original priority is restored in the finally
-				// block.
+				// block, and only a thread without a name takes one (a name can be set once).
 				ThreadPriority priority = Thread.CurrentThread.Priority;
 				Thread.CurrentThread.Priority = threadPriority;
-				Thread.CurrentThread.Name = threadName;
+				if (Thread.CurrentThread.Name == null)
+				{
+					Thread.CurrentThread.Name = threadName;
+				}
 				try
 				{
 					applicationThreadSettings.Impersonate(delegate {
