@@ -44,8 +44,8 @@ namespace EltenoServer
 		/// <summary>The address to give the client (its -server argument or saved server).</summary>
 		public Uri Address { get; }
 
-		/// <summary>When the client shows its login dialog, as the manifest says: standard, always or never (the default).</summary>
-		public string ShowLoginDialog { get; set; } = "never";
+		/// <summary>When the client shows its login dialog, as the manifest says: standard (the default, as a server that signs in with user name and password), always or never.</summary>
+		public string ShowLoginDialog { get; set; } = "standard";
 
 		/// <summary>How many sign-ins were refused for wrong credentials.</summary>
 		public int RefusedLogins { get; private set; }

@@ -236,13 +236,13 @@ namespace Elteno.Dxp.Loader.Tests
 		[Fact]
 		public void Start_WithoutAUserOnTheCommandLine_LogsInThroughTheLoginDialog()
 		{
-			// The server's manifest leaves the dialog to the client (standard): with no user on the
-			// command line the loader shows it, the user types the credentials and the start goes on
-			// to the main window; the login is saved in the user's settings (a home of its own here).
+			// The stand-in's default manifest leaves the dialog to the client (standard): with -server
+			// alone the loader shows it, the user types the credentials and the start goes on to the
+			// main window; the login is saved in the user's settings (a home of its own here).
 			string home = Path.Combine(Path.GetTempPath(), "loader-login-" + Guid.NewGuid().ToString("N"));
 			try
 			{
-				string output = StartToTheMainWindow("standard", "", home);
+				string output = StartToTheMainWindow(null, "", home);
 				Assert.Contains("dialog: " + Properties.Resources.LoginText + " -> analyst", output);
 				Assert.Single(Directory.GetFiles(home, LoginInfoCollection.PreferredFilename, SearchOption.AllDirectories));
 			}
@@ -254,13 +254,15 @@ namespace Elteno.Dxp.Loader.Tests
 
 		/// <summary>
 		/// Runs the start in a child process against a stand-in whose manifest shows the login
-		/// dialog as <paramref name="showLoginDialog"/> says, and checks that the main window came
-		/// up; gives the child's output.
+		/// dialog as <paramref name="showLoginDialog"/> says (null: the stand-in's default), and
+		/// checks that the main window came up; gives the child's output.
 		/// </summary>
 		private static string StartToTheMainWindow(string showLoginDialog, string loginArguments, string home)
 		{
-			using (var server = new StandInServer(FreePort(), "analyst", "s3cret") { ShowLoginDialog = showLoginDialog })
+			using (var server = new StandInServer(FreePort(), "analyst", "s3cret"))
 			{
+				if (showLoginDialog != null)
+					server.ShowLoginDialog = showLoginDialog;
 				string exe = typeof(StarterChild).Assembly.Location;
 				string folder = Path.GetDirectoryName(exe);
 				// The client's web server serves its pages from WebView beside the program.
