@@ -2,7 +2,8 @@
 // callers (Elteno.Dxp.Application's SyncfusionPdfPage and SyncfusionHelper). Images are decoded with
 // System.Drawing and written into the PDF as compressed RGB pixels (with an alpha mask where
 // needed). A metafile is not turned into PDF vector drawing: it is played onto a bitmap at twice its
-// pixel size and placed as an image.
+// pixel size and placed as an image. Under Mono that image is blank, as libgdiplus records nothing
+// into a metafile (README tells how this was checked).
 using System;
 using System.Drawing;
 using System.Drawing.Imaging;
