@@ -207,6 +207,7 @@ namespace Elteno.Dxp.Main.Tests
 					return new FileInfo(pdf).Length + " bytes";
 				});
 				ExportHtml(application, folder);
+				RunPdfPageJobs(document, folder);
 				Job("open xlsx", () =>
 				{
 					if (!application.Open(new Excel2FileDataSource(Path.ChangeExtension(csv, ".xlsx"))))
