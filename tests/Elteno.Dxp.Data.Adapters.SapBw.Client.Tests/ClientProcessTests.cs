@@ -105,7 +105,7 @@ namespace Elteno.Dxp.Data.Adapters.SapBw.Client.Tests
 		{
 			using (var process = Start("-odbo -p"))
 			{
-				Assert.Equal("Illegal command line arguments.", process.StandardOutput.ReadLine());
+				Assert.Equal("The command line arguments are not valid.", process.StandardOutput.ReadLine());
 				Assert.Equal(1, Finish(process));
 			}
 

@@ -21,14 +21,29 @@ namespace Elteno.Dxp.Internal.Tests
 	{
 		private static readonly string Root = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(StringResourceTests).Assembly.Location), "..", ".."));
 
+		/// <summary>
+		/// A string holds the text a user reads, not its name, nor its name's words read word for word
+		/// ("Main form exit" for MainFormExit; case and punctuation aside). A one-word name such as
+		/// "Yes" may be its own text.
+		/// </summary>
 		[Fact]
 		public void NoStringResourceIsItsOwnName()
 		{
 			var offending = ReadStringTables()
-				.Where(e => e.Value == e.Key && !Regex.IsMatch(e.Key, "^([A-Z][a-z]+|[A-Z]+)$"))
+				.Where(e => (e.Value == e.Key && !Regex.IsMatch(e.Key, "^([A-Z][a-z]+|[A-Z]+)$")) || ReadsAsItsName(e))
 				.Select(e => e.Assembly + " " + e.Resource + " " + e.Key)
 				.ToList();
-			Assert.True(offending.Count == 0, offending.Count + " string resources hold their own name:\n" + string.Join("\n", offending.Take(50)));
+			Assert.True(offending.Count == 0, offending.Count + " string resources hold their own name or its words:\n" + string.Join("\n", offending.Take(50)));
+		}
+
+		private static bool ReadsAsItsName(Entry entry)
+		{
+			var name = Regex.Replace(entry.Key.Replace('_', ' '), "([a-z0-9])([A-Z])", "$1 $2");
+			name = Regex.Replace(Regex.Replace(name, "([A-Z]+)([A-Z][a-z])", "$1 $2"), "([A-Za-z])([0-9])", "$1 $2");
+			var nameWords = name.ToLowerInvariant().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+			var valueWords = Regex.Matches(entry.Value, "[A-Za-z0-9]+").Cast<Match>().Select(m => m.Value.ToLowerInvariant()).ToList();
+			return nameWords.Length >= 2 && valueWords.Count >= 2
+				&& (nameWords.SequenceEqual(valueWords) || string.Concat(nameWords) == string.Concat(valueWords));
 		}
 
 		/// <summary>
