@@ -14,6 +14,8 @@ sh stubs/win32/build.sh
 # So are the stand-ins for the native Essbase API and SAP BW libraries that the client processes (108, 086) load.
 sh stubs/EssbaseNative/build.sh
 sh stubs/SapBwNative/build.sh
+# So is the stand-in for the DALDATRO engine (stubs/DALDATROEngine), a program in bin/engine/bin/.
+sh stubs/DALDATROEngine/build.sh
 dotnet build Elteno.Dxp.sln -nologo -v:q -clp:ErrorsOnly -m
 # The client's web server serves the web client's files from WebView beside the program; those files
 # are not part of this repository, and an empty folder lets the web server start.

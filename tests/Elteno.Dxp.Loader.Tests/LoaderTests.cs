@@ -205,7 +205,8 @@ namespace Elteno.Dxp.Loader.Tests
 		{
 			// The modules beside the program (their module.xml) name the add-ins the running client
 			// registers: data adapters with their dialogs, the automation framework with its tasks
-			// and the Job Builder tool. The stand-in server's licence grants none of the adapters.
+			// and the Job Builder tool, the DALDATRO service on the engine stand-in beside the program
+			// with its Tools item. The stand-in server's licence grants none of the adapters.
 			string text = Started.Value;
 			Assert.True(text.Contains("adapters: "), "nothing registered: " + Summary(text));
 			string adapters = Line(text, "adapters: ");
@@ -215,6 +216,8 @@ namespace Elteno.Dxp.Loader.Tests
 			Assert.Equal("0", Line(text, "licensed adapters: "));
 			Assert.Contains("JobBuilderTool", Line(text, "tools: "));
 			Assert.Contains("ExportImage", Line(text, "tasks: "));
+			Assert.Equal("DALDATROManagerImpl", Line(text, "daldatro: "));
+			Assert.Contains("DALDATROTools", Line(text, "tools: "));
 		}
 
 		[Fact]

@@ -135,9 +135,9 @@ namespace Elteno.Dxp.Loader.Tests
 
 		/// <summary>
 		/// Prints what the running client (the main window's application) registered from its
-		/// modules: the data adapters, how many of them the licence grants, the tools and the
-		/// automation tasks; then what a script prints, run through the client's script service in
-		/// each IronPython version.
+		/// modules: the data adapters, how many of them the licence grants, the tools, the
+		/// automation tasks and the DALDATRO service; then what a script prints, run through the
+		/// client's script service in each IronPython version.
 		/// </summary>
 		private static void PrintRegistered(Form mainForm)
 		{
@@ -154,6 +154,7 @@ namespace Elteno.Dxp.Loader.Tests
 			Console.WriteLine("licensed adapters: " + ((System.Collections.ICollection)licensed).Count);
 			Console.WriteLine("tools: " + types(get(service("Elteno.Dxp.Application.ToolRegistry, Elteno.Dxp.Application"), "AllTools")));
 			Console.WriteLine("tasks: " + types(get(service("Elteno.Dxp.Automation.Framework.TaskRegistry, Elteno.Dxp.Automation"), "Tasks")));
+			Console.WriteLine("daldatro: " + service("TIBCO.DALDATRO.DALDATROManager, TIBCO.DALDATRO")?.GetType().Name);
 
 			object scripts = service("Elteno.Dxp.Application.Scripting.ScriptService, Elteno.Dxp.Application");
 			Type languageType = Type.GetType("Elteno.Dxp.Application.Scripting.ScriptLanguage, Elteno.Dxp.Application", true);

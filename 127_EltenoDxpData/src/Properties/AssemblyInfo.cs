@@ -14,6 +14,7 @@ using System.Runtime.CompilerServices;
 [assembly: InternalsVisibleTo("Elteno.Dxp.Forms.Tests")]
 [assembly: InternalsVisibleTo("Elteno.Dxp.Data.Adapters.PostgreSql.Tests")]
 [assembly: InternalsVisibleTo("Elteno.Dxp.Data.Adapters.MySql.Tests")]
+[assembly: InternalsVisibleTo("TIBCO.DALDATRO.Tests")]
 [assembly: InternalsVisibleTo("Elteno.Dxp.Automation.Tasks")]
 [assembly: InternalsVisibleTo("Elteno.Dxp.Automation.JobBuilder")]
 [assembly: InternalsVisibleTo("Elteno.Dxp.Automation.Tasks.Views")]
