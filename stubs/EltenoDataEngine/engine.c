@@ -5,10 +5,11 @@
  * typed columns of rows, each value with its validity, and holds what building and reading data
  * tables takes: the session, the column manager (tables and columns by id, cloned in place by
  * reference), table builders and writers, queries in the engine's low-level text form (row
- * functions, comparisons, arithmetic, casts and the common aggregations) with their readers, and
- * the SBDF import from a file or pipe, and tables saved into and read back from a document's zip
- * archive. Every other entry point gets its plain answer from
- * defaults.c. Built by build.sh into bin/libEltenoDataEngine64.so, the name Mono looks for beside
+ * functions, comparisons, arithmetic, casts and the common aggregations) with their readers, a
+ * column's value at a row (random access), formatters and the metadata callbacks that name them
+ * (Format calls the managed side's formatters back), the SBDF import from a file or pipe, and
+ * tables saved into and read back from a document's zip archive. Every other entry point gets its
+ * plain answer from defaults.c. Built by build.sh into bin/libEltenoDataEngine64.so, the name Mono looks for beside
  * Elteno.Dxp.Data.dll when it loads EltenoDataEngine64.dll.
  */
 #define _GNU_SOURCE
@@ -87,6 +88,8 @@ typedef struct Session {
 	/* The managed side's row methods, which the engine calls back (RegisterExternalRowOp). */
 	int nrowops;
 	struct RowOp { char *name; uint32_t type; void *worker; } *rowops;
+	/* The formatter of each data type where a value's metadata names none (SessionSetDefaultMetaData). */
+	struct Formatter *formatters[12];
 } Session;
 
 EXPORT uint8_t LogManagerSetLogger(void *implPtr, void *implWidePtr)
@@ -768,6 +771,8 @@ typedef struct Expr {
 	Column *column;      /* column reference (name: its id) */
 	int sub_item;        /* a column of the query's sub-query or join: its index there; else -1 */
 	int side;            /* in a join's condition: 1 for a column of the right source */
+	char *meta;          /* the metadata id written after a column or call, which names its formatter */
+	struct Formatter *formatter;  /* Format: the formatter of its argument's values, once bound */
 } Expr;
 
 typedef struct Query {
@@ -868,6 +873,8 @@ static char *take_group(Parser *ps, char open, char close)
 	return out;
 }
 
+static void formatter_release(struct Formatter *f);
+
 static Expr *expr_new(int kind)
 {
 	Expr *e = calloc(1, sizeof(Expr));
@@ -882,6 +889,8 @@ static void expr_free(Expr *e)
 	free(e->args);
 	free(e->name);
 	free(e->full);
+	free(e->meta);
+	formatter_release(e->formatter);
 	if (e->kind == E_CONST) value_free(e->type, &e->value);
 	free(e);
 }
@@ -932,16 +941,17 @@ static int parse_args(Parser *ps, Expr *call)
 static Expr *parse_call_rest(Parser *ps, const char *name)
 {
 	uint32_t type = T_INT;
-	char *t = take_group(ps, '{', '}');
+	char *t = take_group(ps, '{', '}'), *meta = NULL;
 	if (t) {
 		if (!type_from_name(t, strlen(t), &type)) { free(t); ps->error = 1; return NULL; }
 		free(t);
 		char *options = take_group(ps, '{', '}');
 		free(options);
 		skip_ws(ps);
-		if (*ps->p == '[') free(take_group(ps, '[', ']'));
+		if (*ps->p == '[') meta = take_group(ps, '[', ']');
 	}
 	Expr *e = call_new(name, type);
+	e->meta = meta;
 	if (!parse_args(ps, e)) { expr_free(e); return NULL; }
 	return e;
 }
@@ -1070,7 +1080,7 @@ static Expr *parse_primary(Parser *ps)
 		if (e->column) e->type = e->column->type;
 		if (t) { uint32_t declared; if (type_from_name(t, strlen(t), &declared)) e->type = declared; else if (!e->column) ps->error = 1; free(t); }
 		skip_ws(ps);
-		if (*ps->p == '[') free(take_group(ps, '[', ']'));
+		if (*ps->p == '[') e->meta = take_group(ps, '[', ']');
 		return e;
 	}
 	if (take_word(ps, "null")) {
@@ -1563,6 +1573,8 @@ static void convert(uint32_t from, const Value *v, uint32_t to, Value *out)
 	else if (to == T_INT || to == T_LONG) out->i = (from == T_REAL || from == T_SINGLE || from == T_CURRENCY) ? (int64_t)as_real(from, v) : v->i;
 }
 
+static void format_value(const struct Formatter *f, uint32_t type, const Value *v, Value *out);
+
 static int eval_call(const Expr *e, const Table *t, uint64_t row, Value *out, int *failed)
 {
 	Value a = { 0 }, b = { 0 };
@@ -1716,6 +1728,27 @@ static int eval_call(const Expr *e, const Table *t, uint64_t row, Value *out, in
 			value_free(tv, &v);
 		}
 		value_free(e->args[0]->type, &x);
+		return 1;
+	}
+	if (!strcmp(n, "$BigAnd") || !strcmp(n, "$BigOr")) {
+		/* the AND ($BigAnd) or OR ($BigOr) of all the arguments, in SQL's three-valued logic */
+		int and = n[4] == 'A', unknown = 0;
+		out->valid = 1; out->i = and;
+		for (int i = 0; i < e->nargs; i++) {
+			Value v;
+			if (!eval(e->args[i], t, row, &v, failed)) return 0;
+			if (!v.valid) unknown = 1;
+			else if ((v.i != 0) != and) { out->i = !and; return 1; }
+		}
+		out->valid = !unknown;
+		return 1;
+	}
+	if (!strcmp(n, "Format") && e->nargs == 1 && e->type == T_STRING) {
+		/* the argument's value as text, by the formatter that its metadata names */
+		if (!e->formatter) { *failed = 1; return 0; }
+		if (!eval(e->args[0], t, row, &a, failed)) return 0;
+		format_value(e->formatter, e->args[0]->type, &a, out);
+		value_free(e->args[0]->type, &a);
 		return 1;
 	}
 	if (!strcmp(n, "SN") && e->nargs == 2) {
@@ -2146,7 +2179,7 @@ static int engine_call(const Expr *e)
 {
 	static const char *const names[] = { "IsNull", "IsNotNull", "And", "Or", "Not", "<", "<=", ">", ">=", "=", "!=",
 		"+", "-", "*", "/", "<=>", "Cast", "Real", "Integer", "LongInteger", "SingleReal", "Abs", "Sqrt", "Power", "If", "SN",
-		"~=", "~=CI", "_InternalRowIndex", "NodeId", "DenseRank", "_InternalCategoryIndex", "MinStack", "MaxStack", "RowMin", "RowMax", "NumericValue", "In", "Tuple", NULL };
+		"~=", "~=CI", "_InternalRowIndex", "NodeId", "DenseRank", "_InternalCategoryIndex", "MinStack", "MaxStack", "RowMin", "RowMax", "NumericValue", "In", "Tuple", "$BigAnd", "$BigOr", "Format", NULL };
 	for (int i = 0; names[i]; i++) if (!strcmp(names[i], e->name)) return 1;
 	return is_aggregate(e->name);
 }
@@ -2413,7 +2446,11 @@ typedef struct Executor {
 	Reader reader;
 } Executor;
 
-static Executor *executor_new(Session *s, const char16 *expression)
+struct MetaData;
+static void bind_formatters(Query *q, const struct MetaData *md, const Session *s);
+
+/* An executor of a query; its Format calls take their formatters from the metadata callbacks. */
+static Executor *executor_new(Session *s, const char16 *expression, const struct MetaData *metaData)
 {
 	Executor *x = calloc(1, sizeof(Executor));
 	x->session = s;
@@ -2422,19 +2459,40 @@ static Executor *executor_new(Session *s, const char16 *expression)
 	x->query = text ? parse_query(s, text) : NULL;
 	free(text);
 	if (!x->query) x->error_codes = 1; /* ParseError */
+	else bind_formatters(x->query, metaData, s);
 	return x;
 }
 
 EXPORT void *QueryExecutorCreate(void *session, const char16 *expression, uint8_t createDot, uint8_t reserved, void *metaData, uint8_t doConstantPropagation)
 {
-	(void)createDot; (void)reserved; (void)metaData; (void)doConstantPropagation;
-	return executor_new(session, expression);
+	(void)createDot; (void)reserved; (void)doConstantPropagation;
+	return executor_new(session, expression, metaData);
 }
 
 EXPORT void *QueryExecutorCreateForImport(void *session, const char16 *expression, uint8_t createDot, uint8_t reserved, void *metaData, uint8_t doConstantPropagation)
 {
-	(void)createDot; (void)reserved; (void)metaData; (void)doConstantPropagation;
-	return executor_new(session, expression);
+	(void)createDot; (void)reserved; (void)doConstantPropagation;
+	return executor_new(session, expression, metaData);
+}
+
+/* An executor whose result is the value of a column at a row: one row of one column (empty where
+ * the column has no such row). */
+EXPORT void *QueryExecutorCreateForRandomAccess(void *session, const char16 *columnId, int32_t rowIndex)
+{
+	Executor *x = calloc(1, sizeof(Executor));
+	Column *c = session_column(session, columnId);
+	x->session = session;
+	x->executed = 1;
+	if (!c) { x->error_codes = 4; /* CouldNotFindColumn */ return x; }
+	x->result = table_new();
+	table_add(x->result, column_new(c->type));
+	Value *v = column_slot(x->result->cols[0], 0);
+	pthread_mutex_lock(&lock);
+	if (rowIndex >= 0 && (uint64_t)rowIndex < c->rows) *v = value_copy(c->type, &c->v[rowIndex]);
+	pthread_mutex_unlock(&lock);
+	x->reader.table = x->result;
+	x->reader.rows = 1;
+	return x;
 }
 
 EXPORT uint64_t QueryExecutorGetErrorCodes(void *x) { return ((Executor *)x)->error_codes; }
@@ -2706,6 +2764,370 @@ EXPORT void ColumnManagerSortColumnValues(void *session, const char16 *columnId,
 EXPORT void ColumnManagerReindexColumn(void *session, const char16 *columnId, uint8_t background)
 {
 	(void)session; (void)columnId; (void)background;
+}
+
+/* ---------------------------------------------------------------------------------------------
+ * Formatters and the metadata of a query's values. A formatter turns values of a data type into
+ * text: the managed side's own (SessionCreateFormatter), which the engine hands a block of values
+ * through an array reader and which writes their texts through an array writer, or one the engine
+ * formats itself, texts as they are (CreateStringFormatter) or numbers with digit groups and
+ * decimals (CreateNumericFormatter). Metadata callbacks (MetaDataCallbacksBuilder*) name the
+ * formatter of each metadata id that a query writes after a column or call; where a value's id
+ * names none, the session's formatter of its data type (SessionSetDefaultMetaData) formats it.
+ * ------------------------------------------------------------------------------------------- */
+
+typedef void (*BlockFormatterWorker)(void *reader, void *writer);
+
+enum { F_CALLBACK, F_STRING, F_NUMERIC };
+
+typedef struct Formatter {
+	int refs;            /* the managed handle, and each metadata, session or query that holds it */
+	int kind;
+	uint32_t type;       /* F_CALLBACK, F_NUMERIC: the data type of the values it formats */
+	BlockFormatterWorker worker;
+	char16 *invalid;     /* the text of an empty value */
+	uint8_t truncate;    /* F_STRING: cut texts to 65535 characters */
+	char16 *negative_sign, *group_separator, *decimal_separator;
+	int negative_pattern, decimal_digits, ngroups;
+	int *group_sizes;
+} Formatter;
+
+static char16 *u16_copy(const char16 *s)
+{
+	size_t n = u16len(s);
+	char16 *p = malloc((n + 1) * sizeof(char16));
+	if (n) memcpy(p, s, n * sizeof(char16));
+	p[n] = 0;
+	return p;
+}
+
+static Formatter *formatter_new(int kind, const char16 *invalid)
+{
+	Formatter *f = calloc(1, sizeof(Formatter));
+	f->refs = 1;
+	f->kind = kind;
+	f->invalid = u16_copy(invalid);
+	return f;
+}
+
+static Formatter *formatter_hold(Formatter *f)
+{
+	pthread_mutex_lock(&lock);
+	if (f) f->refs++;
+	pthread_mutex_unlock(&lock);
+	return f;
+}
+
+static void formatter_release(Formatter *f)
+{
+	if (!f) return;
+	pthread_mutex_lock(&lock);
+	int last = --f->refs == 0;
+	pthread_mutex_unlock(&lock);
+	if (!last) return;
+	free(f->invalid); free(f->negative_sign); free(f->group_separator); free(f->decimal_separator); free(f->group_sizes);
+	free(f);
+}
+
+EXPORT void *SessionCreateFormatter(void *ptr, uint32_t dataType, const char16 *invalidValue)
+{
+	Formatter *f = formatter_new(F_CALLBACK, invalidValue);
+	f->worker = (BlockFormatterWorker)ptr;
+	f->type = dataType;
+	return f;
+}
+
+EXPORT void *CreateStringFormatter(uint8_t truncate, const char16 *invalidValue)
+{
+	Formatter *f = formatter_new(F_STRING, invalidValue);
+	f->type = T_STRING;
+	f->truncate = truncate;
+	return f;
+}
+
+EXPORT void *CreateNumericFormatter(uint32_t dataType, const char16 *negativeSign, int32_t negativePattern, int32_t *groupSizes, int32_t groupSizesLength,
+	const char16 *groupSeparator, const char16 *decimalSeparator, int32_t decimalDigits, const char16 *invalidValue)
+{
+	Formatter *f = formatter_new(F_NUMERIC, invalidValue);
+	f->type = dataType;
+	f->negative_sign = u16_copy(negativeSign);
+	f->negative_pattern = negativePattern;
+	f->ngroups = groupSizesLength > 0 ? groupSizesLength : 0;
+	f->group_sizes = malloc((size_t)(f->ngroups ? f->ngroups : 1) * sizeof(int));
+	if (f->ngroups) memcpy(f->group_sizes, groupSizes, (size_t)f->ngroups * sizeof(int));
+	f->group_separator = u16_copy(groupSeparator);
+	f->decimal_separator = u16_copy(decimalSeparator);
+	f->decimal_digits = decimalDigits < 0 ? 0 : decimalDigits;
+	return f;
+}
+
+EXPORT void ReleaseFormatterRef(void *formatter) { formatter_release(formatter); }
+
+EXPORT void SessionSetDefaultMetaData(void *session, uint32_t dataType, void *defaultFormatter, void *defaultComparer, void *defaultProperties)
+{
+	Session *s = session;
+	(void)defaultComparer; (void)defaultProperties;
+	if (dataType >= 12) return;
+	Formatter *old = s->formatters[dataType];
+	s->formatters[dataType] = formatter_hold(defaultFormatter);
+	formatter_release(old);
+}
+
+/* The values a managed formatter reads (all valid) and the texts it writes, one block. */
+typedef struct ArrayReader { uint32_t type; uint64_t n; const Value *values; } ArrayReader;
+typedef struct ArrayWriter { uint64_t n; Value *values; } ArrayWriter;
+
+EXPORT uint64_t ArrayReaderAvailable(void *handle) { return ((ArrayReader *)handle)->n; }
+
+#define ARRAY_READ(NAME, CTYPE, FIELD) \
+EXPORT void NAME(void *handle, CTYPE *data) \
+{ \
+	ArrayReader *r = handle; \
+	for (uint64_t k = 0; k < r->n; k++) data[k] = (CTYPE)r->values[k].FIELD; \
+}
+
+ARRAY_READ(ArrayReaderReadInt, int32_t, i)
+ARRAY_READ(ArrayReaderReadBool, int32_t, i)
+ARRAY_READ(ArrayReaderReadLong, int64_t, i)
+ARRAY_READ(ArrayReaderReadDate, int64_t, i)
+ARRAY_READ(ArrayReaderReadDateTime, int64_t, i)
+ARRAY_READ(ArrayReaderReadTime, int64_t, i)
+ARRAY_READ(ArrayReaderReadTimeSpan, int64_t, i)
+ARRAY_READ(ArrayReaderReadDouble, double, d)
+ARRAY_READ(ArrayReaderReadFloat, float, d)
+ARRAY_READ(ArrayReaderReadDecimal, DecimalStruct, m)
+
+EXPORT void ArrayReaderGetStringLength(void *handle, uint32_t *lengths)
+{
+	ArrayReader *r = handle;
+	for (uint64_t k = 0; k < r->n; k++) lengths[k] = r->values[k].s.n;
+}
+
+/* Fills the strings the caller allocated at the lengths ArrayReaderGetStringLength gave. */
+EXPORT void ArrayReaderReadString(void *handle, char16 **data)
+{
+	ArrayReader *r = handle;
+	for (uint64_t k = 0; k < r->n; k++) if (data[k]) memcpy(data[k], r->values[k].s.p, r->values[k].s.n * sizeof(char16));
+}
+
+EXPORT uint32_t ArrayReaderGetBinaryDataLength(void *handle, uint32_t row)
+{
+	ArrayReader *r = handle;
+	return row < r->n ? r->values[row].s.n : 0;
+}
+
+EXPORT void ArrayReaderReadBinaryData(void *handle, uint8_t *data, uint32_t row)
+{
+	ArrayReader *r = handle;
+	if (row < r->n && data) memcpy(data, r->values[row].s.p, r->values[row].s.n);
+}
+
+EXPORT void ArrayWriterWriteString(void *handle, const char16 **data, uint32_t *lengths, uint64_t count)
+{
+	ArrayWriter *w = handle;
+	for (uint64_t k = 0; k < count && k < w->n; k++) {
+		value_free(T_STRING, &w->values[k]);
+		memset(&w->values[k], 0, sizeof(Value));
+		if (data[k]) set_string(&w->values[k], data[k], lengths ? lengths[k] : u16len(data[k]));
+	}
+}
+
+/* Appends n UTF-16 units to a growing text. */
+static void text_put(char16 **text, size_t *len, const char16 *s, size_t n)
+{
+	*text = realloc(*text, (*len + n + 1) * sizeof(char16));
+	if (n) memcpy(*text + *len, s, n * sizeof(char16));
+	*len += n;
+	(*text)[*len] = 0;
+}
+
+static void text_ascii(char16 **text, size_t *len, const char *s, size_t n)
+{
+	for (size_t i = 0; i < n; i++) { char16 c = (char16)(unsigned char)s[i]; text_put(text, len, &c, 1); }
+}
+
+/* A number as the numeric formatter writes it: its digits rounded to the formatter's decimals,
+ * the integer digits grouped by the group sizes (from the decimal separator leftwards, the last
+ * size repeating; a size of 0 ends the grouping), and the sign as the negative pattern places it:
+ * 0 (n), 1 -n, 2 - n, 3 n-, 4 n -. */
+static void format_number(const Formatter *f, uint32_t type, const Value *v, Value *out)
+{
+	char digits[400];
+	int n;
+	if (type == T_REAL || type == T_SINGLE || type == T_CURRENCY) {
+		double x = as_real(type, v);
+		if (isnan(x) || isinf(x)) { set_string(out, f->invalid, u16len(f->invalid)); return; }
+		n = snprintf(digits, sizeof digits, "%.*f", f->decimal_digits > 99 ? 99 : f->decimal_digits, x);
+	} else {
+		n = snprintf(digits, sizeof digits, "%lld", (long long)v->i);
+		if (f->decimal_digits > 0) {
+			digits[n++] = '.';
+			for (int k = 0; k < f->decimal_digits && n < (int)sizeof digits - 1; k++) digits[n++] = '0';
+			digits[n] = 0;
+		}
+	}
+	const char *p = digits;
+	int negative = *p == '-';
+	if (negative) p++;
+	/* a value that rounds to zero has no sign */
+	if (!strpbrk(p, "123456789")) negative = 0;
+	const char *point = strchr(p, '.');
+	size_t whole = point ? (size_t)(point - p) : strlen(p);
+	/* where the group separators go: after the i-th integer digit from the left */
+	uint8_t *separator_after = calloc(whole + 1, 1);
+	size_t at = whole;
+	for (int g = 0; f->ngroups && at > 0; g = g + 1 < f->ngroups ? g + 1 : g) {
+		int size = f->group_sizes[g];
+		if (size <= 0 || (size_t)size >= at) break;
+		at -= (size_t)size;
+		separator_after[at] = 1;
+	}
+	char16 *text = NULL;
+	size_t len = 0;
+	const char16 *sign = f->negative_sign ? f->negative_sign : (const char16 *)u"-";
+	if (negative && f->negative_pattern == 0) text_ascii(&text, &len, "(", 1);
+	if (negative && (f->negative_pattern == 1 || f->negative_pattern == 2)) {
+		text_put(&text, &len, sign, u16len(sign));
+		if (f->negative_pattern == 2) text_ascii(&text, &len, " ", 1);
+	}
+	for (size_t i = 0; i < whole; i++) {
+		if (i && separator_after[i]) text_put(&text, &len, f->group_separator, u16len(f->group_separator));
+		text_ascii(&text, &len, p + i, 1);
+	}
+	if (point) {
+		text_put(&text, &len, f->decimal_separator, u16len(f->decimal_separator));
+		text_ascii(&text, &len, point + 1, strlen(point + 1));
+	}
+	if (negative && (f->negative_pattern == 3 || f->negative_pattern == 4)) {
+		if (f->negative_pattern == 4) text_ascii(&text, &len, " ", 1);
+		text_put(&text, &len, sign, u16len(sign));
+	}
+	if (negative && f->negative_pattern == 0) text_ascii(&text, &len, ")", 1);
+	if (!text) text_ascii(&text, &len, "", 0);
+	set_string(out, text, len);
+	free(text);
+	free(separator_after);
+}
+
+/* A value of the data type `type` as text: an empty value as the formatter's empty text. */
+static void format_value(const Formatter *f, uint32_t type, const Value *v, Value *out)
+{
+	memset(out, 0, sizeof *out);
+	if (!v->valid) { set_string(out, f->invalid, u16len(f->invalid)); return; }
+	if (f->kind == F_STRING && type == T_STRING) {
+		set_string(out, v->s.p, f->truncate && v->s.n > 65535 ? 65535 : v->s.n);
+		return;
+	}
+	if (f->kind == F_NUMERIC && type != T_STRING && type != T_BINARY) {
+		format_number(f, type, v, out);
+		return;
+	}
+	if (f->kind == F_CALLBACK) {
+		/* the managed formatter reads the value as a value of its own data type */
+		Value x;
+		convert(type, v, f->type, &x);
+		ArrayReader r = { f->type, 1, &x };
+		ArrayWriter w = { 1, out };
+		f->worker(&r, &w);
+	}
+}
+
+/* Metadata callbacks: the formatter of each metadata id. A builder's cursor builders set them;
+ * building copies them into the callbacks that a query executor is given. */
+typedef struct CursorMetaData {
+	char16 *id;
+	Formatter *formatter;
+} CursorMetaData;
+
+typedef struct MetaData {
+	int n, cap;
+	CursorMetaData **cursors;
+} MetaData;
+
+EXPORT void *MetaDataCallbacksBuilderCreate(void) { return calloc(1, sizeof(MetaData)); }
+
+EXPORT void *MetaDataCallbacksBuilderCreateCursorBuilder(void *builder, const char16 *id)
+{
+	MetaData *md = builder;
+	CursorMetaData *c = calloc(1, sizeof(CursorMetaData));
+	c->id = u16_copy(id);
+	GROW(md->cursors, md->n, md->cap);
+	md->cursors[md->n++] = c;
+	return c;
+}
+
+EXPORT void CursorMetaDataBuilderSetFormatter(void *builder, void *formatter)
+{
+	CursorMetaData *c = builder;
+	Formatter *old = c->formatter;
+	c->formatter = formatter_hold(formatter);
+	formatter_release(old);
+}
+
+/* The stand-in sorts by its own value order and asks no column properties of the managed side. */
+EXPORT void CursorMetaDataBuilderSetComparer(void *builder, void *comparer) { (void)builder; (void)comparer; }
+EXPORT void CursorMetaDataBuilderSetPropertiesCallback(void *builder, void *ptr) { (void)builder; (void)ptr; }
+
+EXPORT void *MetaDataCallbacksBuilderBuild(void *builder, void *session)
+{
+	MetaData *md = builder, *built = calloc(1, sizeof(MetaData));
+	(void)session;
+	for (int i = 0; i < md->n; i++) {
+		CursorMetaData *c = calloc(1, sizeof(CursorMetaData));
+		c->id = u16_copy(md->cursors[i]->id);
+		c->formatter = formatter_hold(md->cursors[i]->formatter);
+		GROW(built->cursors, built->n, built->cap);
+		built->cursors[built->n++] = c;
+	}
+	return built;
+}
+
+EXPORT void MetaDataCallbacksFree(void *callbacks)
+{
+	MetaData *md = callbacks;
+	if (!md) return;
+	for (int i = 0; i < md->n; i++) { free(md->cursors[i]->id); formatter_release(md->cursors[i]->formatter); free(md->cursors[i]); }
+	free(md->cursors);
+	free(md);
+}
+
+EXPORT void MetaDataCallbacksBuilderFree(void *builder) { MetaDataCallbacksFree(builder); }
+
+/* The formatter of a metadata id: the one the callbacks name, else the session's for the type. */
+static Formatter *find_formatter(const MetaData *md, const Session *s, const char *meta, uint32_t type)
+{
+	for (int i = 0; md && meta && i < md->n; i++)
+		if (md->cursors[i]->formatter && id_equals(meta, md->cursors[i]->id)) return md->cursors[i]->formatter;
+	return type < 12 ? s->formatters[type] : NULL;
+}
+
+/* Gives each Format call of an expression the formatter of its argument's values. */
+static void bind_formatters_expr(Expr *e, const MetaData *md, const Session *s)
+{
+	if (!e) return;
+	for (int i = 0; i < e->nargs; i++) bind_formatters_expr(e->args[i], md, s);
+	if (e->kind == E_CALL && !strcmp(e->name, "Format") && e->nargs == 1 && !e->formatter)
+		e->formatter = formatter_hold(find_formatter(md, s, e->args[0]->meta ? e->args[0]->meta : e->meta, e->args[0]->type));
+}
+
+static void bind_formatters_source(Source *src, const MetaData *md, const Session *s);
+
+static void bind_formatters(Query *q, const MetaData *md, const Session *s)
+{
+	Expr **all;
+	int n = query_exprs(q, &all);
+	for (int i = 0; i < n; i++) bind_formatters_expr(all[i], md, s);
+	free(all);
+	bind_formatters_source(q->src, md, s);
+}
+
+static void bind_formatters_source(Source *src, const MetaData *md, const Session *s)
+{
+	if (!src) return;
+	if (src->sub) bind_formatters(src->sub, md, s);
+	bind_formatters_source(src->left, md, s);
+	bind_formatters_source(src->right, md, s);
+	bind_formatters_expr(src->on, md, s);
 }
 
 /* ---------------------------------------------------------------------------------------------

@@ -1,0 +1,37 @@
+using System.IO;
+using Elteno.Dxp.Application;
+using Elteno.Dxp.Application.Export;
+using Elteno.Dxp.Application.Visuals;
+using Elteno.Dxp.Data;
+
+namespace Elteno.Dxp.Main.Tests
+{
+	internal static partial class ClientChild
+	{
+		/// <summary>
+		/// Exports a page with a chart to a PDF: a page made as the page menu makes it, holding a bar
+		/// chart of Sum([Sales]) by Category, exported as the active page.
+		/// </summary>
+		private static void ExportChartPage(Document document, DataTable table, string folder)
+		{
+			Job("export chart pdf", () =>
+			{
+				document.Transactions.ExecuteTransaction(() =>
+				{
+					Page page = document.Pages.AddNewAutoConfigured();
+					page.Title = "Chart";
+					BarChart bar = page.Visuals.AddNew<BarChart>();
+					bar.Data.DataTableReference = table;
+					bar.XAxis.Expression = "<[Category]>";
+					bar.YAxis.Expression = "Sum([Sales])";
+					document.ActivePageReference = page;
+				});
+				string pdf = Path.Combine(folder, "chart.pdf");
+#pragma warning disable CS0618 // the export the main window's File > Export > PDF runs
+				document.Export(new PdfExportSettings { Scope = ExportScope.ActivePage }, pdf);
+#pragma warning restore CS0618
+				return new FileInfo(pdf).Length + " bytes";
+			});
+		}
+	}
+}
