@@ -1743,11 +1743,12 @@ static int eval_call(const Expr *e, const Table *t, uint64_t row, Value *out, in
 		out->valid = !unknown;
 		return 1;
 	}
-	if (!strcmp(n, "Format") && e->nargs == 1 && e->type == T_STRING) {
-		/* the argument's value as text, by the formatter that its metadata names */
+	if ((!strcmp(n, "Format") || !strcmp(n, "FormatValidOnly")) && e->nargs == 1 && e->type == T_STRING) {
+		/* the argument's value as text, by the formatter that its metadata names; FormatValidOnly
+		 * gives an empty value no text */
 		if (!e->formatter) { *failed = 1; return 0; }
 		if (!eval(e->args[0], t, row, &a, failed)) return 0;
-		format_value(e->formatter, e->args[0]->type, &a, out);
+		if (a.valid || strcmp(n, "FormatValidOnly")) format_value(e->formatter, e->args[0]->type, &a, out);
 		value_free(e->args[0]->type, &a);
 		return 1;
 	}
@@ -2179,7 +2180,7 @@ static int engine_call(const Expr *e)
 {
 	static const char *const names[] = { "IsNull", "IsNotNull", "And", "Or", "Not", "<", "<=", ">", ">=", "=", "!=",
 		"+", "-", "*", "/", "<=>", "Cast", "Real", "Integer", "LongInteger", "SingleReal", "Abs", "Sqrt", "Power", "If", "SN",
-		"~=", "~=CI", "_InternalRowIndex", "NodeId", "DenseRank", "_InternalCategoryIndex", "MinStack", "MaxStack", "RowMin", "RowMax", "NumericValue", "In", "Tuple", "$BigAnd", "$BigOr", "Format", NULL };
+		"~=", "~=CI", "_InternalRowIndex", "NodeId", "DenseRank", "_InternalCategoryIndex", "MinStack", "MaxStack", "RowMin", "RowMax", "NumericValue", "In", "Tuple", "$BigAnd", "$BigOr", "Format", "FormatValidOnly", NULL };
 	for (int i = 0; names[i]; i++) if (!strcmp(names[i], e->name)) return 1;
 	return is_aggregate(e->name);
 }
@@ -3101,12 +3102,12 @@ static Formatter *find_formatter(const MetaData *md, const Session *s, const cha
 	return type < 12 ? s->formatters[type] : NULL;
 }
 
-/* Gives each Format call of an expression the formatter of its argument's values. */
+/* Gives each Format (and FormatValidOnly) call of an expression the formatter of its argument's values. */
 static void bind_formatters_expr(Expr *e, const MetaData *md, const Session *s)
 {
 	if (!e) return;
 	for (int i = 0; i < e->nargs; i++) bind_formatters_expr(e->args[i], md, s);
-	if (e->kind == E_CALL && !strcmp(e->name, "Format") && e->nargs == 1 && !e->formatter)
+	if (e->kind == E_CALL && (!strcmp(e->name, "Format") || !strcmp(e->name, "FormatValidOnly")) && e->nargs == 1 && !e->formatter)
 		e->formatter = formatter_hold(find_formatter(md, s, e->args[0]->meta ? e->args[0]->meta : e->meta, e->args[0]->type));
 }
 

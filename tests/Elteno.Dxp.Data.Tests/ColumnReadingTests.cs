@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Elteno.Dxp.Data.Cursors;
 using Elteno.Dxp.Data.Cxx;
 using Elteno.Dxp.Data.Formatters;
 using Xunit;
@@ -29,13 +30,19 @@ namespace Elteno.Dxp.Data.Tests
 			});
 		}
 
-		private static List<string> Formatted(DataTable table, string column)
+		/// <summary>The column's values formatted, as an axis reads its nodes' texts (none for an empty value).</summary>
+		private static List<string> Formatted(DataTable table, string column, bool formatEmptyValues = true)
 		{
+			CxxDataColumn values = DataColumn.GetImplementationColumn(table.Columns[column]);
+			var builder = new DataRowCursorBuilder(values.CursorContext);
+			ExpressionCursor<string> cursor = builder.CreateFormatted(values, formatEmptyValues);
 			var texts = new List<string>();
-			DataValueCursor<string> cursor = DataValueCursor.CreateFormatted(table.Columns[column]);
-			foreach (DataRow row in table.GetRows(cursor))
+			using (DataRowCursor2 rows = builder.Build())
 			{
-				texts.Add(cursor.CurrentValue);
+				while (rows.MoveNext())
+				{
+					texts.Add(cursor.IsCurrentValueValid ? cursor.CurrentValue : null);
+				}
 			}
 			return texts;
 		}
@@ -43,7 +50,8 @@ namespace Elteno.Dxp.Data.Tests
 		/// <summary>
 		/// The values as text, as the column's formatter formats them: numbers by the engine's numeric
 		/// formatter that the column's number formatter sets up, dates by the column's own formatter,
-		/// which the engine calls back; an empty value as the formatter's text for it.
+		/// which the engine calls back; an empty value as the formatter's text for it, or with no text
+		/// where empty values are not formatted.
 		/// </summary>
 		[Fact]
 		public void AColumnGivesItsValuesFormattedByItsFormatter()
@@ -58,6 +66,7 @@ namespace Elteno.Dxp.Data.Tests
 				IDataFormatter day = table.Columns["Day"].Properties.Formatter;
 				object[] days = DataTableTests.Values(table, "Day");
 				Assert.Equal(new[] { day.Format(days[0]), day.FormatInvalid(null), day.Format(days[2]) }, Formatted(table, "Day"));
+				Assert.Equal(new[] { day.Format(days[0]), null, day.Format(days[2]) }, Formatted(table, "Day", false));
 			});
 		}
 	}
