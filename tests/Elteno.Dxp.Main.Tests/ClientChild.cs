@@ -208,6 +208,7 @@ namespace Elteno.Dxp.Main.Tests
 				});
 				ExportHtml(application, folder);
 				RunPdfPageJobs(document, folder);
+				ExportChartPage(document, table, folder);
 				Job("open xlsx", () =>
 				{
 					if (!application.Open(new Excel2FileDataSource(Path.ChangeExtension(csv, ".xlsx"))))
