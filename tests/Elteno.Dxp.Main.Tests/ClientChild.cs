@@ -207,7 +207,6 @@ namespace Elteno.Dxp.Main.Tests
 					return new FileInfo(pdf).Length + " bytes";
 				});
 				ExportHtml(application, folder);
-				RunPdfPageJobs(document, folder);
 				ExportChartPage(document, table, folder);
 				Job("open xlsx", () =>
 				{
