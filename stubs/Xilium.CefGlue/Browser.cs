@@ -1,8 +1,11 @@
 // A stand-in for Xilium.CefGlue's CefBrowser, CefBrowserHost and CefFrame, written from their
 // callers in the Elteno.Dxp.Cef parts (CefOffScreenBrowser, CefBrowserControl, MessageBus,
-// LoadHandler). A browser has one main frame. Loading a URL fetches nothing: on the UI thread it
-// asks the request handler, fires the load handler, creates a new script context in the renderer
-// and paints a blank white page of the view size that the render handler gives.
+// LoadHandler). A browser has one main frame. Loading a URL, on the UI thread, asks the request
+// handler, fires the load handler, creates a new script context in the renderer and paints a blank
+// white page of the view size that the render handler gives. An off-screen browser (windowless,
+// with no parent window) also fetches its http page and runs it in the renderer (CefPage), whose
+// boxes the paint draws; the main window's page calls are made from outside, as the project's
+// conventions describe.
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
@@ -15,6 +18,7 @@ namespace Xilium.CefGlue
         private static int nextIdentifier;
         private readonly List<string> history = new List<string>();
         private readonly object sync = new object();
+        private List<CefPageBox> boxes = new List<CefPageBox>();
         private int historyIndex = -1;
         private CefV8Context context;
         private string url;
@@ -120,9 +124,12 @@ namespace Xilium.CefGlue
                 }
             }
 
+            SetBoxes(new List<CefPageBox>());
             var renderProcessHandler = CefRuntime.App?.InvokeGetRenderProcessHandler();
             if (renderProcessHandler != null)
                 CefRuntime.PostToRenderer(() => renderProcessHandler.InvokeOnContextCreated(this, new CefFrame(this), newContext));
+            if (WindowInfo.WindowlessRenderingEnabled && WindowInfo.ParentHandle == IntPtr.Zero && targetUrl.StartsWith("http", StringComparison.OrdinalIgnoreCase))
+                CefRuntime.PostToRenderer(() => CefPage.Load(this, newContext, targetUrl));
 
             HasDocument = true;
             Paint();
@@ -131,9 +138,15 @@ namespace Xilium.CefGlue
             loadHandler?.InvokeOnLoadingStateChange(this, false, CanGoBack, CanGoForward);
         }
 
+        internal void SetBoxes(List<CefPageBox> pageBoxes)
+        {
+            lock (sync)
+                boxes = pageBoxes;
+        }
+
         /// <summary>
-        /// Runs on the UI thread: paints the whole view as a blank white page, at the view size times
-        /// the device scale factor the render handler reports.
+        /// Runs on the UI thread: paints the whole view as a blank white page with the page's boxes,
+        /// at the view size times the device scale factor the render handler reports.
         /// </summary>
         internal void Paint()
         {
@@ -153,6 +166,25 @@ namespace Xilium.CefGlue
             var pixels = new byte[size];
             for (int i = 0; i < size; i++)
                 pixels[i] = 0xFF;
+            List<CefPageBox> pageBoxes;
+            lock (sync)
+                pageBoxes = boxes;
+            foreach (var box in pageBoxes)
+            {
+                // Pixels are B, G, R, A.
+                int left = Math.Max(0, (int)(box.Left * scale)), top = Math.Max(0, (int)(box.Top * scale));
+                int right = Math.Min(width, (int)((box.Left + box.Width) * scale)), bottom = Math.Min(height, (int)((box.Top + box.Height) * scale));
+                for (int y = top; y < bottom; y++)
+                {
+                    for (int x = left; x < right; x++)
+                    {
+                        int i = (y * width + x) * 4;
+                        pixels[i] = (byte)box.Rgb;
+                        pixels[i + 1] = (byte)(box.Rgb >> 8);
+                        pixels[i + 2] = (byte)(box.Rgb >> 16);
+                    }
+                }
+            }
             IntPtr buffer = Marshal.AllocHGlobal(size);
             try
             {

@@ -1,7 +1,8 @@
 // A stand-in for the V8 classes of Xilium.CefGlue (context, values, handlers, exceptions), written
 // from their callers in Elteno.Dxp.Cef (MessageBus). A context evaluates scripts with the Jint
-// JavaScript interpreter: there is no DOM, but the values a render-process handler puts on the
-// global object (objects, strings, native functions) are there for the script.
+// JavaScript interpreter and keeps their state between evaluations, as a page does: there is no
+// DOM (CefPage gives an off-screen page the little it needs), but the values a render-process
+// handler puts on the global object (objects, strings, native functions) are there for the script.
 using System;
 using System.Collections.Generic;
 using Jint;
@@ -123,16 +124,29 @@ namespace Xilium.CefGlue
     public sealed class CefV8Context : IDisposable
     {
         private readonly CefV8Value global = CefV8Value.CreateObject(null, null);
+        private readonly HashSet<string> globalsSet = new HashSet<string>();
+        private Engine engine;
 
         public CefV8Value GetGlobal() => global;
 
         public bool TryEval(string code, string scriptUrl, int line, out CefV8Value returnValue, out CefV8Exception exception)
         {
+            lock (globalsSet)
+                return TryEvalCore(code, out returnValue, out exception);
+        }
+
+        private bool TryEvalCore(string code, out CefV8Value returnValue, out CefV8Exception exception)
+        {
             try
             {
-                var engine = new Engine(options => options.TimeoutInterval(TimeSpan.FromSeconds(10)));
+                if (engine == null)
+                    engine = new Engine(options => options.TimeoutInterval(TimeSpan.FromSeconds(10)));
+                // Values put on the global object since the last evaluation join the script's globals.
                 foreach (var property in global.Properties)
-                    engine.SetValue(property.Key, property.Value.ToJs(engine));
+                {
+                    if (globalsSet.Add(property.Key))
+                        engine.SetValue(property.Key, property.Value.ToJs(engine));
+                }
                 var result = engine.Evaluate(code ?? string.Empty);
                 returnValue = CefV8Value.FromJs(result);
                 exception = null;

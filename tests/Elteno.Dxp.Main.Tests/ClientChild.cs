@@ -206,6 +206,7 @@ namespace Elteno.Dxp.Main.Tests
 #pragma warning restore CS0618
 					return new FileInfo(pdf).Length + " bytes";
 				});
+				ExportImage(bar, folder);
 				Job("open xlsx", () =>
 				{
 					if (!application.Open(new Excel2FileDataSource(Path.ChangeExtension(csv, ".xlsx"))))

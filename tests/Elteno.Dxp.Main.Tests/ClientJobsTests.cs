@@ -33,6 +33,8 @@ namespace Elteno.Dxp.Main.Tests
 		{
 			public readonly string Folder = Path.Combine(Path.GetTempPath(), "ClientJobs-" + Path.GetRandomFileName());
 			public readonly string Output;
+			/// <summary>Whether the child had to be ended here, not ending by itself after "closed".</summary>
+			public readonly bool Killed;
 
 			public ClientRun()
 			{
@@ -72,7 +74,10 @@ namespace Elteno.Dxp.Main.Tests
 						// does not end by itself is ended here.
 						closed.WaitOne(240000);
 						if (!child.WaitForExit(10000))
+						{
+							Killed = true;
 							child.Kill();
+						}
 						child.WaitForExit();
 						lock (output) Output = output.ToString();
 					}

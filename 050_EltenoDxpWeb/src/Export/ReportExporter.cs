@@ -165,8 +165,8 @@ namespace Elteno.Dxp.Web.Export {
 				}
 			}), null, token);
 			// The continuation is given CancellationToken.None so that it runs even when the
-			// render task is cancelled.
-			task.ContinueWith(_ => threadSettings.ImpersonateWithNoCheck(() => { }), CancellationToken.None);
+			// render task is cancelled; it disposes the snapshot, package and sheet.
+			task.ContinueWith(_ => threadSettings.ImpersonateWithNoCheck(() => trash.Dispose()), CancellationToken.None);
 			SafeStart(task, token);
 			return task;
 		}
