@@ -208,6 +208,7 @@ namespace Elteno.Dxp.Main.Tests
 				});
 				ExportHtml(application, folder);
 				ExportChartPage(document, table, folder);
+				ExportImage(bar, folder);
 				Job("open xlsx", () =>
 				{
 					if (!application.Open(new Excel2FileDataSource(Path.ChangeExtension(csv, ".xlsx"))))
