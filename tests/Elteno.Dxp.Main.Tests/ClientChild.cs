@@ -25,9 +25,9 @@ namespace Elteno.Dxp.Main.Tests
 	/// up, runs on its application the jobs a user runs through the main window's menus, behind the
 	/// licence checks (the licence answer grants nothing): opens a CSV file as a data source, adds a
 	/// bar chart, filters, marks, adds a calculated column (and a malformed one), saves the analysis
-	/// and opens the file again, exports the table's rows to a text file and its page to a PDF
-	/// (the image export renders in the browser, whose page is not part of this build), then opens
-	/// the same rows from an .xlsx workbook. Each job prints one line, "job: result" or "job: error: message", then the main
+	/// and opens the file again, exports the table's rows to a text file and its page to a PDF and
+	/// to HTML, a bar chart page to a PDF and the bar chart to a PNG, then opens the same rows from
+	/// an .xlsx workbook. Each job prints one line, "job: result" or "job: error: message", then the main
 	/// window is closed, which ends the start.
 	/// </summary>
 	internal static partial class ClientChild
