@@ -49,5 +49,20 @@ namespace Elteno.Dxp.Loader
 			AcceptButton = yesButton;
 			CancelButton = noButton;
 		}
+
+		/// <summary>
+		/// Shows the dialog modally. Under Mono it shows on the thread of its owner (the loader's
+		/// splash, which runs its own message loop), as the login dialog does: Mono's ShowDialog
+		/// disables and re-enables every open form from the calling thread, so the splash's labels
+		/// were invalidated from the loader's thread while the splash's thread painted them; such a
+		/// paint can fail, and Mono answers a failed message with closing every form, the splash too.
+		/// </summary>
+		public new DialogResult ShowDialog(IWin32Window owner)
+		{
+			Control control = owner as Control;
+			if (control != null && control.InvokeRequired && Type.GetType("Mono.Runtime") != null)
+				return (DialogResult)control.Invoke((Func<DialogResult>)(() => base.ShowDialog(owner)));
+			return base.ShowDialog(owner);
+		}
 	}
 }

@@ -49,11 +49,7 @@ namespace Elteno.Dxp.Loader.Tests
 				foreach (Form form in System.Windows.Forms.Application.OpenForms.Cast<Form>().ToList())
 				{
 					string type = form.GetType().FullName;
-					if (type == "Elteno.Dxp.Loader.ConfirmUnknownServerDialog" && form.Visible)
-					{
-						form.DialogResult = DialogResult.Yes;
-					}
-					else if (type == StarterChild.MainFormTypeName && form.Visible && mainForm == null)
+					if (type == StarterChild.MainFormTypeName && form.Visible && mainForm == null)
 					{
 						mainForm = form;
 						OpenAndClickSaveAs(form, dataFile);
@@ -83,6 +79,7 @@ namespace Elteno.Dxp.Loader.Tests
 				}
 			};
 			watcher.Start();
+			StarterChild.TrustTheServerWhenAsked();
 
 			Type program = typeof(LoginResult).Assembly.GetType("Elteno.Dxp.Loader.Program", true);
 			Activator.CreateInstance(program, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null,

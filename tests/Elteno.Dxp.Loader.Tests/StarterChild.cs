@@ -61,13 +61,9 @@ namespace Elteno.Dxp.Loader.Tests
 			{
 				foreach (Form form in new List<Form>(System.Windows.Forms.Application.OpenForms.Cast()))
 				{
-					// The user trusts the server the command line names (the stand-in on 127.0.0.1).
-					if (form.GetType().FullName == "Elteno.Dxp.Loader.ConfirmUnknownServerDialog" && form.Visible)
-					{
-						Console.WriteLine("dialog: " + form.Text + " -> Yes");
-						form.DialogResult = DialogResult.Yes;
+					// The connect prompt is answered where it shows (TrustTheServerWhenAsked).
+					if (form.GetType().FullName == "Elteno.Dxp.Loader.ConfirmUnknownServerDialog")
 						continue;
-					}
 					if (form.GetType().FullName != MainFormTypeName && form.Visible && !form.GetType().Name.Contains("Splash") && shown.Add(form))
 					{
 						// Any other window (an error the start ran into) is reported with its texts
@@ -95,6 +91,7 @@ namespace Elteno.Dxp.Loader.Tests
 				}
 			};
 			watcher.Start();
+			TrustTheServerWhenAsked();
 			TypeIntoTheLoginDialog();
 
 			Type program = typeof(LoginResult).Assembly.GetType("Elteno.Dxp.Loader.Program", true);
@@ -104,6 +101,47 @@ namespace Elteno.Dxp.Loader.Tests
 			Console.WriteLine("closed");
 			Console.Out.Flush();
 			return seen ? 0 : 1;
+		}
+
+		/// <summary>
+		/// The connect prompt shows on the splash's thread while the loader's thread waits for it: a
+		/// thread of its own watches for it and, on the dialog's thread, trusts the server the command
+		/// line names (the stand-in on 127.0.0.1), once.
+		/// </summary>
+		internal static void TrustTheServerWhenAsked()
+		{
+			new System.Threading.Thread(() =>
+			{
+				while (true)
+				{
+					System.Threading.Thread.Sleep(300);
+					Form confirm = VisibleForm("ConfirmUnknownServerDialog");
+					if (confirm == null)
+						continue;
+					confirm.Invoke((Action)(() =>
+					{
+						Console.WriteLine("dialog: " + confirm.Text + " -> Yes");
+						confirm.DialogResult = DialogResult.Yes;
+					}));
+					return;
+				}
+			}) { IsBackground = true }.Start();
+		}
+
+		/// <summary>
+		/// The visible form of the type named, or null; read from a thread other than the forms'.
+		/// </summary>
+		private static Form VisibleForm(string typeName)
+		{
+			try
+			{
+				return new List<Form>(System.Windows.Forms.Application.OpenForms.Cast()).FirstOrDefault(f => f.GetType().Name == typeName && f.Visible);
+			}
+			catch (InvalidOperationException)
+			{
+				// A form opened or closed while the forms were read: the next look finds it.
+				return null;
+			}
 		}
 
 		/// <summary>
@@ -118,7 +156,7 @@ namespace Elteno.Dxp.Loader.Tests
 				while (true)
 				{
 					System.Threading.Thread.Sleep(300);
-					Form login = new List<Form>(System.Windows.Forms.Application.OpenForms.Cast()).FirstOrDefault(f => f.GetType().Name == "LoginForm" && f.Visible);
+					Form login = VisibleForm("LoginForm");
 					if (login == null)
 						continue;
 					login.Invoke((Action)(() =>

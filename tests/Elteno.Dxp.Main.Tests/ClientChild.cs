@@ -50,9 +50,7 @@ namespace Elteno.Dxp.Main.Tests
 				foreach (Form form in System.Windows.Forms.Application.OpenForms.Cast<Form>().ToList())
 				{
 					string type = form.GetType().FullName;
-					if (type == "Elteno.Dxp.Loader.ConfirmUnknownServerDialog" && form.Visible)
-						form.DialogResult = DialogResult.Yes;
-					else if (type == "Elteno.Dxp.Forms.MainForm" && form.Visible && mainForm == null)
+					if (type == "Elteno.Dxp.Forms.MainForm" && form.Visible && mainForm == null)
 					{
 						mainForm = form;
 						watcher.Stop();
@@ -66,6 +64,29 @@ namespace Elteno.Dxp.Main.Tests
 				}
 			};
 			watcher.Start();
+			// The connect prompt shows on the splash's thread while this one waits in the loader: a
+			// thread of its own answers it there (the user trusts the stand-in on 127.0.0.1).
+			new System.Threading.Thread(() =>
+			{
+				while (true)
+				{
+					System.Threading.Thread.Sleep(300);
+					Form confirm;
+					try
+					{
+						confirm = System.Windows.Forms.Application.OpenForms.Cast<Form>().ToList().FirstOrDefault(f => f.GetType().FullName == "Elteno.Dxp.Loader.ConfirmUnknownServerDialog" && f.Visible);
+					}
+					catch (InvalidOperationException)
+					{
+						// A form opened or closed while the forms were read: the next look finds it.
+						continue;
+					}
+					if (confirm == null)
+						continue;
+					confirm.Invoke((Action)(() => confirm.DialogResult = DialogResult.Yes));
+					return;
+				}
+			}) { IsBackground = true }.Start();
 
 			Type program = Assembly.Load("Elteno.Dxp.Loader").GetType("Elteno.Dxp.Loader.Program", true);
 			Activator.CreateInstance(program, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null,
