@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Net;
+using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Threading;
 using Elteno.Dxp.Framework.ApplicationModel;
@@ -24,10 +25,24 @@ namespace Elteno.Dxp.Application.Tests
 	[Collection(AnalysisHost.Collection)]
 	public class LibraryTests : IClassFixture<LibraryTests.HttpClients>
 	{
-		/// <summary>The process's HTTP clients, created once as the loader creates them.</summary>
+		/// <summary>
+		/// The process's HTTP clients, created once as the loader creates them. The server availability
+		/// monitor of a monitored connectivity listens to network changes for as long as the program
+		/// runs; here each test's application disposes it while the process goes on. Mono's network
+		/// change listener then closes its netlink socket's descriptor natively but leaves the socket's
+		/// handle to the finalizer, which closes the number again once a file or socket has reused it
+		/// (LinuxNetworkChange.MaybeCloseSocket). A listener held for the whole process keeps that
+		/// socket open, as in the program, so the monitor's unsubscribing never closes it.
+		/// </summary>
 		public sealed class HttpClients : IDisposable
 		{
-			public HttpClients() => ProgramLoader.CreateHttpClients();
+			public HttpClients()
+			{
+				ProgramLoader.CreateHttpClients();
+				NetworkChange.NetworkAvailabilityChanged += KeepNetworkChangeListening;
+			}
+
+			private static void KeepNetworkChangeListening(object sender, NetworkAvailabilityEventArgs e) { }
 
 			public void Dispose() => EltenoHttpClient.DisposeGlobalResources();
 		}
