@@ -1,5 +1,9 @@
 using System;
+using System.Diagnostics;
+using System.IO;
+using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Json;
+using Elteno.Dxp.Web.Forms.Framework.DropDownMenu;
 using Elteno.Dxp.Web.Menus;
 using Xunit;
 
@@ -42,6 +46,21 @@ namespace Elteno.Dxp.Web.Tests
 			Assert.True(hiding.IsClientHandled);
 			Assert.True(hiding.RequiresAuthor);
 			Assert.Throws<InvalidOperationException>(() => hiding.Execute());
+		}
+
+		[Fact]
+		public void AboutItemShowsTheVersionAndTheBuildYearOfTheFileVersion()
+		{
+			string script = null;
+			// The Help menu's About item as FormsMenuItems registers it, with the client's branding (none here).
+			new OpenAboutDropDownMenuItem(new CobrandingService(Path.Combine(Path.GetTempPath(), "none", "cobranding.config")), s => script = s).ToMenuItemHandler().Execute();
+
+			// The build number counts months since January 2008 times 100 (AssemblyInformation's scheme).
+			var fileVersion = new Version(FileVersionInfo.GetVersionInfo(typeof(OpenAboutDropDownMenuItem).Assembly.Location).FileVersion);
+			Assert.Equal(new Version(14, 6), new Version(fileVersion.Major, fileVersion.Minor));
+			Assert.StartsWith("Elteno.AboutPopup.show(", script);
+			Assert.Contains("14.6.1", script);
+			Assert.Contains("Copyright © " + (2008 + fileVersion.Build / 1200), script);
 		}
 	}
 }
