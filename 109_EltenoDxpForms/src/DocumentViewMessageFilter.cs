@@ -127,14 +127,16 @@ namespace Elteno.Dxp.Forms
 			}
 
 			// Drop-downs have no parent, so the view is found through the owning item's tool strip
-			// or the context menu's source control.
+			// or the context menu's source control. The item's owner is that strip even while the
+			// item is not on show (Mono sends messages to the drop-down of such an item, which has
+			// no current parent).
 			var toolStrip = control as ToolStripDropDown;
 			if (toolStrip != null)
 			{
 				ToolStripItem ownerItem = toolStrip.OwnerItem;
 				if (ownerItem != null)
 				{
-					ToolStrip parentToolStrip = ownerItem.GetCurrentParent();
+					ToolStrip parentToolStrip = ownerItem.Owner;
 					return GetAnalysisViewOverrideForControl(parentToolStrip);
 				}
 

@@ -59,6 +59,8 @@ namespace EltenoServer
 			public long Size;
 			public List<XElement> Properties = new List<XElement>();
 			public List<XElement> Dependencies = new List<XElement>();
+			/// <summary>The element of the information model that the item is, as the client sent it; null for other items.</summary>
+			public XElement Element;
 		}
 
 		/// <summary>
@@ -83,6 +85,11 @@ namespace EltenoServer
 				lock (preferences)
 					answer = PreferenceAnswer(call);
 			}
+			else if (call.Name.NamespaceName.EndsWith(InformationModelNamespace, StringComparison.Ordinal))
+			{
+				lock (libraryLock)
+					answer = InformationModelAnswer(call);
+			}
 			else
 				return null;
 			if (answer == null)
@@ -90,8 +97,12 @@ namespace EltenoServer
 
 			XNamespace soap = "http://schemas.xmlsoap.org/soap/envelope/";
 			XNamespace ns = call.Name.Namespace;
-			return new XElement(soap + "Envelope", new XAttribute(XNamespace.Xmlns + "s", soap),
-				new XElement(soap + "Body", new XElement(ns + (call.Name.LocalName + "Response"), new XAttribute(XNamespace.Xmlns + "p", ns), answer))).ToString(SaveOptions.DisableFormatting);
+			var response = new XElement(ns + (call.Name.LocalName + "Response"), new XAttribute(XNamespace.Xmlns + "p", ns), answer);
+			// The client reads an empty array of the information model from an end tag; from a
+			// self-closing response it reads none.
+			if (answer.Count == 0 && call.Name.NamespaceName.EndsWith(InformationModelNamespace, StringComparison.Ordinal))
+				response.Add(string.Empty);
+			return new XElement(soap + "Envelope", new XAttribute(XNamespace.Xmlns + "s", soap), new XElement(soap + "Body", response)).ToString(SaveOptions.DisableFormatting);
 		}
 
 		private static IEnumerable<string> Values(XElement call, string name)
@@ -109,14 +120,19 @@ namespace EltenoServer
 			return parent?.Elements().FirstOrDefault(e => e.Name.LocalName == name);
 		}
 
-		private List<XElement> LibraryAnswer(XElement call)
+		/// <summary>Creates the library with its root folder on the first call that needs it.</summary>
+		private void EnsureLibrary()
 		{
 			if (library == null)
 			{
 				library = new Dictionary<Guid, LibraryItem>();
 				library[LibraryRootId] = new LibraryItem { Id = LibraryRootId, Title = string.Empty, Label = FolderLabel, Created = DateTime.UtcNow, Modified = DateTime.UtcNow };
 			}
+		}
 
+		private List<XElement> LibraryAnswer(XElement call)
+		{
+			EnsureLibrary();
 			string[] fields = Values(call, "fields").ToArray();
 			switch (call.Name.LocalName)
 			{

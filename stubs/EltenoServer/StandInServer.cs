@@ -3,8 +3,9 @@
 // only and answers: the server manifest (username-and-password sign-in), the ping, the sign-in
 // ("/elteno/rest/user/v1/me", checked against one user name and password, which opens a session
 // named by a cookie that lets the later calls through), the library, the attachment servlet and
-// the preferences (StandInServer.Library.cs), and every other SOAP call under /elteno/ws/ with
-// an empty answer. Its licence answers
+// the preferences (StandInServer.Library.cs), the information model
+// (StandInServer.InformationModel.cs), and every other SOAP call under /elteno/ws/ with an empty
+// answer. Its licence answers
 // grant nothing: the sign-in sends an empty licence table, and LicenseService calls answer empty
 // lists.
 using System;
@@ -108,7 +109,19 @@ namespace EltenoServer
 				using (StreamReader reader = new StreamReader(context.Request.InputStream, Encoding.UTF8))
 					body = reader.ReadToEnd();
 				if (Authorized(context))
-					Send(context, 200, "text/xml; charset=utf-8", LibraryOrPreferenceAnswer(body) ?? EmptySoapAnswer(body));
+				{
+					string answer;
+					try
+					{
+						answer = LibraryOrPreferenceAnswer(body) ?? EmptySoapAnswer(body);
+					}
+					catch (InformationModelFault fault)
+					{
+						Send(context, 500, "text/xml; charset=utf-8", Fault(fault));
+						return;
+					}
+					Send(context, 200, "text/xml; charset=utf-8", answer);
+				}
 			}
 			else if (path == AttachmentServletPath)
 			{

@@ -26,7 +26,8 @@ namespace Elteno.Dxp.Main.Tests
 	/// licence checks (the licence answer grants nothing): opens a CSV file as a data source, adds a
 	/// bar chart, filters, marks, adds a calculated column (and a malformed one), saves the analysis
 	/// and opens the file again, exports the table's rows to a text file and its page to a PDF and
-	/// to HTML, a bar chart page to a PDF and the bar chart to a PNG, then opens the same rows from
+	/// to HTML, a bar chart page to a PDF and the bar chart to a PNG, works in the Information
+	/// Designer and opens the information link it saved as data, then opens the same rows from
 	/// an .xlsx workbook. Each job prints one line, "job: result" or "job: error: message", then the main
 	/// window is closed, which ends the start.
 	/// </summary>
@@ -230,6 +231,7 @@ namespace Elteno.Dxp.Main.Tests
 				ExportHtml(application, folder);
 				ExportChartPage(document, table, folder);
 				ExportImage(bar, folder);
+				InformationDesigner(form, application);
 				Job("open xlsx", () =>
 				{
 					if (!application.Open(new Excel2FileDataSource(Path.ChangeExtension(csv, ".xlsx"))))

@@ -5,6 +5,7 @@ using System.Runtime.CompilerServices;
 [assembly: InternalsVisibleTo("Elteno.Dxp.Forms.Data.Access")]
 // The tests drive the dialogs as their callers in this assembly do.
 [assembly: InternalsVisibleTo("Elteno.Dxp.Forms.Tests")]
+[assembly: InternalsVisibleTo("Elteno.Dxp.Main.Tests")]
 [assembly: InternalsVisibleTo("Elteno.Dxp.Automation.Tasks.Views")]
 [assembly: InternalsVisibleTo("Elteno.Dxp.Automation.JobBuilder")]
 [assembly: InternalsVisibleTo("Elteno.Dxp.Application.Profiler")]

@@ -609,10 +609,10 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
                         newElement = new CachedDataSource(this.Cache, newName, parent);
                         break;
                     case ElementType.Folder:
-                        // Folders get no edit panel. The dialog creates the folder itself, and its
-                        // result is returned directly, which can be null if the dialog made
-                        // nothing.
-                        Elteno.Dxp.Forms.Application.Library.NewFolderDialog folderDialog = new Elteno.Dxp.Forms.Application.Library.NewFolderDialog(this.Cache, parent);
+                        // Folders get no edit panel. The dialog creates the folder itself, in the
+                        // model's root when no folder is given, and its result is returned
+                        // directly, which can be null if the dialog made nothing.
+                        Elteno.Dxp.Forms.Application.Library.NewFolderDialog folderDialog = new Elteno.Dxp.Forms.Application.Library.NewFolderDialog(this.Cache, parent ?? this.Cache.Root);
                         folderDialog.ShowDialog(this);
                         navPanel.SelectElementsTab();
                         return folderDialog.ResultingFolderElement;

@@ -17,6 +17,12 @@ namespace Elteno.Dxp.Services.Data.InformationModel
         {
         }
 
+        /// <summary>Turns the service's faults into <see cref="InformationModelServiceException"/>s.</summary>
+        protected override Exception CreateCustomException(Exception exception)
+        {
+            return InformationModelServiceException.CreateCustomException(exception);
+        }
+
         private ElementManagerService Channel => this.Service;
 
         /// <inheritdoc />

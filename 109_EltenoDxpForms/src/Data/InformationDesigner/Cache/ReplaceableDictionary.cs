@@ -9,8 +9,8 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner.Cache
     /// <summary>
     /// A dictionary whose whole content can be replaced at once and that raises
     /// <see cref="ItemsChanged"/> when its content changes. Between <see cref="SuppressEvents"/>
-    /// and <see cref="ResumeEvents"/> no event is raised; resuming raises one event if anything
-    /// changed meanwhile.
+    /// and <see cref="ResumeEvents"/> no event is raised, and resuming raises none (as
+    /// <see cref="ReplaceableList{T}"/> resumes): loaded content is no edit.
     /// </summary>
     [DoNotUseOutsideAssembly]
     internal class ReplaceableDictionary<TKey, TValue> : IDictionary<TKey, TValue>
@@ -18,8 +18,6 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner.Cache
         private readonly Dictionary<TKey, TValue> items;
 
         private int suppressCount;
-
-        private bool changedWhileSuppressed;
 
         /// <summary>
         /// Creates an empty dictionary comparing keys with the given comparer.
@@ -103,20 +101,14 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner.Cache
         }
 
         /// <summary>
-        /// Ends a <see cref="SuppressEvents"/>; raises <see cref="ItemsChanged"/> once if the
-        /// content changed while events were suppressed.
+        /// Ends a <see cref="SuppressEvents"/> without raising <see cref="ItemsChanged"/> for what
+        /// changed meanwhile.
         /// </summary>
         public void ResumeEvents()
         {
             if (this.suppressCount > 0)
             {
                 this.suppressCount--;
-            }
-
-            if (this.suppressCount == 0 && this.changedWhileSuppressed)
-            {
-                this.changedWhileSuppressed = false;
-                this.OnItemsChanged();
             }
         }
 
@@ -206,7 +198,6 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner.Cache
         {
             if (this.suppressCount > 0)
             {
-                this.changedWhileSuppressed = true;
                 return;
             }
 

@@ -49,7 +49,8 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner.Cache
 
 			this.typeLimitations = new List<InternalLibraryItemType>();
 			foreach (ElementType elementType in typeLimitations)
-				this.typeLimitations.Add(InternalLibraryItemType.Get(Convert(elementType)));
+				foreach (InternalLibraryItemType.KnownType knownType in Convert(elementType))
+					this.typeLimitations.Add(InternalLibraryItemType.Get(knownType));
 
 			elementTypeLimitations = new List<ElementType>(typeLimitations);
 
@@ -59,28 +60,38 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner.Cache
 				paras = new SearchParameters() { ItemTypes = this.typeLimitations };
 		}
 
-		private static InternalLibraryItemType.KnownType Convert(ElementType elementType)
+		/// <summary>
+		/// The library item types that hold elements of the given type: any element is a column,
+		/// filter, join, procedure or information link; tables are found through their data
+		/// sources. Element types that no library item type holds in this version add none.
+		/// </summary>
+		private static InternalLibraryItemType.KnownType[] Convert(ElementType elementType)
 		{
 			switch (elementType)
 			{
-				case ElementType.Column:
-					return InternalLibraryItemType.KnownType.DataSourceColumn;
-				case ElementType.CustomTable:
-					return InternalLibraryItemType.KnownType.CustomTable;
-				case ElementType.NamedParameter:
-					return InternalLibraryItemType.KnownType.NamedParameter;
-				case ElementType.NamedParameterReference:
-					return InternalLibraryItemType.KnownType.NamedParameterReference;
-				case ElementType.Relation:
-					return InternalLibraryItemType.KnownType.Relation;
+				case ElementType.DataSource:
 				case ElementType.Table:
-					return InternalLibraryItemType.KnownType.DataSourceTable;
-				case ElementType.TableReference:
-					return InternalLibraryItemType.KnownType.DataSourceTableReference;
+					return new[] { InternalLibraryItemType.KnownType.DataSource };
+				case ElementType.Folder:
+					return new[] { InternalLibraryItemType.KnownType.Folder };
+				case ElementType.Column:
+					return new[] { InternalLibraryItemType.KnownType.Column };
+				case ElementType.Filter:
+					return new[] { InternalLibraryItemType.KnownType.Filter };
+				case ElementType.Join:
+					return new[] { InternalLibraryItemType.KnownType.Join };
+				case ElementType.Procedure:
+					return new[] { InternalLibraryItemType.KnownType.Procedure };
+				case ElementType.InformationLink:
+					return new[] { InternalLibraryItemType.KnownType.InformationLink };
+				case ElementType.Element:
+					return new[]
+					{
+						InternalLibraryItemType.KnownType.Column, InternalLibraryItemType.KnownType.Filter, InternalLibraryItemType.KnownType.Join,
+						InternalLibraryItemType.KnownType.Procedure, InternalLibraryItemType.KnownType.InformationLink
+					};
 				default:
-					// Element types that have no library item type cannot be used as limitations,
-					// so the constructor fails on them.
-					throw ExceptionHelper.NotSupported("{0} is not a known elementtype", elementType);
+					return new InternalLibraryItemType.KnownType[0];
 			}
 		}
 
