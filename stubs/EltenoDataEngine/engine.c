@@ -730,21 +730,25 @@ EXPORT void SessionTryCompactPageFile(void *session) { (void)session; }
 
 /* ---------------------------------------------------------------------------------------------
  * Queries in the engine's low-level text form, as the managed side writes them:
- *   [CREATE VIEW] SELECT [CACHED] [NOTAGGREGATED] [TOP (n)] item [AS alias], ... FROM source
- *   [WHERE condition] [GROUP BY expression, ...] [ORDER BY alias or expression [ASC|DESC], ...]
+ *   [CREATE VIEW] SELECT [CACHED] [NOTAGGREGATED] [DISTINCT] [TOP (n)] item [AS alias], ... FROM
+ *   source [WHERE condition] [GROUP BY expression, ...] [ORDER BY alias or expression [ASC|DESC], ...]
  * where the source is a table, [table id], a sub-query, (SELECT ...), whose columns the query
- * names by their aliases, or a join of two sources, (source kind JOIN source [ON condition]);
+ * names by their aliases, a join of two sources, (source kind JOIN source [ON condition]), the
+ * rows of two sources one after the other, (source UNIONALL|UNION source ON (left, right) AS
+ * [column], ...), or an inline table, INLINETABLE({value, ...} AS [column], ...);
  * with column references [column id]{Type}[metadata id], calls
- * [Name]{Type}{options}[metadata id](args) (or Name{Type}{options}(args), Name(args)), constants
- * %{Type}literal and null{Type}, and the operators AND, OR, NOT, IS [NOT] NULL,
- * [NOT] IN (value, ...), comparisons and arithmetic. The stand-in computes row by row the
- * functions in eval_call and the aggregations in eval_aggregate, and has the managed side compute
- * its own row methods (RegisterExternalRowOp) through their workers. GROUP BY gives a row a group
- * (the aggregations over the group's rows; NOTAGGREGATED gives every row its group's
- * aggregations), ORDER BY sorts the result rows (empty values last) and TOP keeps the first n. A
- * tuple comparison, {x, ...} [NOT] IN ({value, ...}, ...), matches value by value. A query with
- * anything else (unions, UNPIVOT, OVER, IN with a sub-query) is refused with a parse error, and
- * one that calls a method nobody computes fails with CouldNotFindMethod.
+ * [Name]{Type}{options}[metadata id](args) [OVER (node, ...)] (or Name{Type}{options}(args),
+ * Name(args)), constants %{Type}literal and null{Type}, and the operators AND, OR, NOT,
+ * IS [NOT] NULL, [NOT] IN (value, ...), comparisons and arithmetic. The stand-in computes row by
+ * row the functions in eval_call and the aggregations in eval_aggregate, and has the managed side
+ * compute its own row methods (RegisterExternalRowOp) through their workers. GROUP BY gives a row
+ * a group (the aggregations over the group's rows; NOTAGGREGATED gives every row its own values
+ * and its group's aggregations, also inside a row expression), an aggregation with OVER runs over
+ * the rows of the node its expressions name (eval_partition), ORDER BY sorts the result rows
+ * (empty values last), DISTINCT keeps equal rows once and TOP keeps the first n. A tuple
+ * comparison, {x, ...} [NOT] IN ({value, ...}, ...), matches value by value. A query with
+ * anything else (UNPIVOT, IN with a sub-query) is refused with a parse error, and one that calls a
+ * method nobody computes fails with CouldNotFindMethod.
  * ------------------------------------------------------------------------------------------- */
 
 /* A reader: a cursor over the rows of a table (a query's result, or the arguments of a managed
@@ -773,6 +777,10 @@ typedef struct Expr {
 	int side;            /* in a join's condition: 1 for a column of the right source */
 	char *meta;          /* the metadata id written after a column or call, which names its formatter */
 	struct Formatter *formatter;  /* Format: the formatter of its argument's values, once bound */
+	int nover;
+	struct Expr **over;  /* an aggregation's OVER (...): the nodes whose rows it runs over */
+	uint64_t cache_gen;  /* an aggregation's value over the rows of the query's generation cache_gen */
+	Value cache;
 } Expr;
 
 typedef struct Query {
@@ -787,16 +795,21 @@ typedef struct Query {
 	struct Order { int item; Expr *expr; int desc; } *orders;  /* ORDER BY: a result column (item) or an expression */
 	int64_t top;         /* TOP (n); -1: all rows */
 	int smeared;         /* NOTAGGREGATED: a row a source row, aggregations over its group */
+	int distinct;        /* DISTINCT: equal result rows once */
 	const uint64_t *subset;  /* while a group is evaluated: its rows, on which aggregations run */
 	uint64_t nsubset;
+	uint64_t gen;        /* a number of the rows in subset, which aggregations keep their values by; 0: none */
+	const uint64_t *sel; /* while the query runs: the rows its WHERE keeps, in order, where OVER looks */
+	uint64_t nsel;
 	Table *computed;     /* the values of the managed side's row methods, one column a call */
 	char **aliases;      /* the items' aliases (NULL where none), which ORDER BY and an outer query name */
 	struct Source *src;  /* FROM a sub-query or a join: the source whose result this one reads */
 } Query;
 
-/* What a query reads, other than a table of the session: a sub-query or a join of two sources,
- * computed into a result table whose columns the query names by names[]. */
-enum { SRC_TABLE, SRC_SUB, SRC_JOIN };
+/* What a query reads, other than a table of the session: a sub-query, a join of two sources, a
+ * union of the rows of two sources or an inline table, computed into a result table whose columns
+ * the query names by names[]. */
+enum { SRC_TABLE, SRC_SUB, SRC_JOIN, SRC_UNION, SRC_INLINE };
 enum { J_INNER, J_LEFT, J_RIGHT, J_FULL, J_CROSS, J_LEFT_SINGLE, J_RIGHT_SINGLE };
 
 typedef struct Source {
@@ -806,6 +819,9 @@ typedef struct Source {
 	struct Source *left, *right;  /* SRC_JOIN */
 	int join;
 	Expr *on;
+	int distinct;            /* SRC_UNION: UNION (equal rows once) rather than UNIONALL */
+	Expr **lexprs, **rexprs; /* SRC_UNION: a result column's values from a left and a right row;
+	                          * SRC_INLINE: lexprs[i] a Tuple of column i's values */
 	int nnames;
 	char **names;            /* the result's columns: a table's column ids, a sub-query's aliases */
 	Table *result;           /* SRC_SUB, SRC_JOIN: computed when the query runs */
@@ -887,6 +903,9 @@ static void expr_free(Expr *e)
 	if (!e) return;
 	for (int i = 0; i < e->nargs; i++) expr_free(e->args[i]);
 	free(e->args);
+	for (int i = 0; i < e->nover; i++) expr_free(e->over[i]);
+	free(e->over);
+	if (e->cache_gen) value_free(e->type, &e->cache);
 	free(e->name);
 	free(e->full);
 	free(e->meta);
@@ -932,8 +951,16 @@ static int parse_args(Parser *ps, Expr *call)
 		add_arg(call, a);
 	} while (take_char(ps, ','));
 	if (!take_char(ps, ')')) { ps->error = 1; return 0; }
-	skip_ws(ps);
-	if (take_word(ps, "over")) { ps->error = 1; return 0; }
+	/* an aggregation's OVER (node, ...) */
+	if (!take_word(ps, "over")) return 1;
+	if (!take_char(ps, '(')) { ps->error = 1; return 0; }
+	do {
+		Expr *a = parse_expr(ps);
+		if (!a) return 0;
+		call->over = realloc(call->over, (size_t)(call->nover + 1) * sizeof(Expr *));
+		call->over[call->nover++] = a;
+	} while (take_char(ps, ','));
+	if (!take_char(ps, ')')) { ps->error = 1; return 0; }
 	return 1;
 }
 
@@ -1262,16 +1289,22 @@ static void query_free(Query *q)
 	free(q);
 }
 
-/* Binds the column references of e to the columns of the query's sub-query or join, by the
- * names the source gives them (a sub-query's aliases, a table's column ids); 0 where one names
+/* Binds the column references of e to the columns of a source (a sub-query, join or union), by
+ * the names the source gives them (a sub-query's aliases, a table's column ids); 0 where one names
  * neither such a column nor a column of the session. */
+static int bind_source_columns(const struct Source *src, Expr *e)
+{
+	for (int i = 0; i < e->nargs; i++) if (!bind_source_columns(src, e->args[i])) return 0;
+	for (int i = 0; i < e->nover; i++) if (!bind_source_columns(src, e->over[i])) return 0;
+	if (e->kind != E_COLUMN || !e->name) return 1;
+	for (int i = 0; src && i < src->nnames; i++)
+		if (src->names[i] && strcmp(src->names[i], e->name) == 0) { e->sub_item = i; return 1; }
+	return e->column != NULL;
+}
+
 static int bind_sub_columns(const Query *q, Expr *e)
 {
-	for (int i = 0; i < e->nargs; i++) if (!bind_sub_columns(q, e->args[i])) return 0;
-	if (e->kind != E_COLUMN || !e->name) return 1;
-	for (int i = 0; q->src && i < q->src->nnames; i++)
-		if (q->src->names[i] && strcmp(q->src->names[i], e->name) == 0) { e->sub_item = i; return 1; }
-	return e->column != NULL;
+	return bind_source_columns(q->src, e);
 }
 
 static Query *parse_select(Parser *ps, Session *s);
@@ -1283,11 +1316,18 @@ static void bind_join_results(const Source *src, Expr *e, Table *l, Table *r)
 	if (e->kind == E_COLUMN && e->sub_item >= 0) e->column = (e->side ? r : l)->cols[e->sub_item];
 }
 
-/* Points the references to the columns of the query's sub-query or join at its result's. */
+/* Points the references to the columns of a source (bound by bind_source_columns) at the columns
+ * of the table it was computed into. */
+static void bind_source_results(Table *t, Expr *e)
+{
+	for (int i = 0; i < e->nargs; i++) bind_source_results(t, e->args[i]);
+	for (int i = 0; i < e->nover; i++) bind_source_results(t, e->over[i]);
+	if (e->kind == E_COLUMN && e->sub_item >= 0) e->column = t->cols[e->sub_item];
+}
+
 static void bind_sub_results(const Query *q, Expr *e)
 {
-	for (int i = 0; i < e->nargs; i++) bind_sub_results(q, e->args[i]);
-	if (e->kind == E_COLUMN && e->sub_item >= 0) e->column = q->src->result->cols[e->sub_item];
+	bind_source_results(q->src->result, e);
 }
 
 /* The query's expressions, as a list for the walks over them all. */
@@ -1310,6 +1350,11 @@ static void source_free(Source *src)
 	source_free(src->left);
 	source_free(src->right);
 	expr_free(src->on);
+	for (int i = 0; i < src->nnames; i++) {
+		if (src->lexprs) expr_free(src->lexprs[i]);
+		if (src->rexprs) expr_free(src->rexprs[i]);
+	}
+	free(src->lexprs); free(src->rexprs);
 	for (int i = 0; i < src->nnames; i++) free(src->names[i]);
 	free(src->names);
 	table_free_all(src->result);
@@ -1338,11 +1383,44 @@ static int bind_join_columns(const Source *src, Expr *e)
 	return 0;
 }
 
-/* A FROM source: [table id] [AS alias], (SELECT ...) [AS alias] or (source kind JOIN source [ON condition]). */
+/* An alias, [name] or a word; NULL when none comes next. */
+static char *take_name(Parser *ps)
+{
+	skip_ws(ps);
+	if (*ps->p == '[') return take_group(ps, '[', ']');
+	const char *a = ps->p;
+	while ((*ps->p >= 'A' && *ps->p <= 'Z') || (*ps->p >= 'a' && *ps->p <= 'z') || (*ps->p >= '0' && *ps->p <= '9') || *ps->p == '_') ps->p++;
+	return ps->p == a ? NULL : strndup(a, (size_t)(ps->p - a));
+}
+
+/* A FROM source: [table id] [AS alias], (SELECT ...) [AS alias], (source kind JOIN source
+ * [ON condition]), (source UNIONALL|UNION source ON (left, right) AS [column], ...) or
+ * INLINETABLE({value, ...} AS [column], ...). */
 static Source *parse_source(Parser *ps, Session *s)
 {
 	Source *src = calloc(1, sizeof(Source));
 	skip_ws(ps);
+	if (take_word(ps, "inlinetable")) {
+		/* columns of constants, each {value, ...} AS [column] */
+		src->kind = SRC_INLINE;
+		if (!take_char(ps, '(')) goto fail;
+		do {
+			skip_ws(ps);
+			if (*ps->p != '{') goto fail;
+			Expr *column = parse_primary(ps);
+			if (!column) goto fail;
+			src->lexprs = realloc(src->lexprs, (size_t)(src->nnames + 1) * sizeof(Expr *));
+			src->names = realloc(src->names, (size_t)(src->nnames + 2) * sizeof(char *));
+			src->lexprs[src->nnames] = column;
+			src->names[src->nnames] = NULL;
+			src->names[src->nnames + 1] = NULL;
+			src->nnames++;
+			if (!take_word(ps, "as") || !(src->names[src->nnames - 1] = take_name(ps))) goto fail;
+		} while (take_char(ps, ','));
+		if (!take_char(ps, ')')) goto fail;
+		skip_alias(ps);
+		return src;
+	}
 	if (take_char(ps, '(')) {
 		const char *at = ps->p;
 		if (take_word(ps, "select")) {
@@ -1355,8 +1433,32 @@ static Source *parse_source(Parser *ps, Session *s)
 			for (int i = 0; i < src->nnames; i++) src->names[i] = src->sub->aliases[i] ? strdup(src->sub->aliases[i]) : NULL;
 			return src;
 		}
-		src->kind = SRC_JOIN;
 		if (!(src->left = parse_source(ps, s))) goto fail;
+		if (take_word(ps, "unionall") || (take_word(ps, "union") && (src->distinct = 1))) {
+			/* the rows of both sources, each result column from an expression of each side's columns */
+			src->kind = SRC_UNION;
+			if (!(src->right = parse_source(ps, s)) || !take_word(ps, "on")) goto fail;
+			do {
+				Expr *l, *r;
+				if (!take_char(ps, '(')) goto fail;
+				if (!(l = parse_expr(ps))) goto fail;
+				if (!take_char(ps, ',') || !(r = parse_expr(ps))) { expr_free(l); goto fail; }
+				src->lexprs = realloc(src->lexprs, (size_t)(src->nnames + 1) * sizeof(Expr *));
+				src->rexprs = realloc(src->rexprs, (size_t)(src->nnames + 1) * sizeof(Expr *));
+				src->names = realloc(src->names, (size_t)(src->nnames + 2) * sizeof(char *));
+				src->lexprs[src->nnames] = l;
+				src->rexprs[src->nnames] = r;
+				src->names[src->nnames] = NULL;
+				src->names[src->nnames + 1] = NULL;
+				src->nnames++;
+				if (!bind_source_columns(src->left, l) || !bind_source_columns(src->right, r)) goto fail;
+				if (!take_char(ps, ')') || !take_word(ps, "as") || !(src->names[src->nnames - 1] = take_name(ps))) goto fail;
+			} while (take_char(ps, ','));
+			if (!take_char(ps, ')')) goto fail;
+			skip_alias(ps);
+			return src;
+		}
+		src->kind = SRC_JOIN;
 		static const struct { const char *words[3]; int join; } kinds[] = {
 			{ { "inner", NULL }, J_INNER }, { { "left", "outer" }, J_LEFT }, { { "right", "outer" }, J_RIGHT },
 			{ { "full", "outer" }, J_FULL }, { { "cross", NULL }, J_CROSS }, { { "left", "single", "match" }, J_LEFT_SINGLE },
@@ -1410,6 +1512,7 @@ static Query *parse_select(Parser *ps_, Session *s)
 	take_word(&ps, "cached");
 	if (take_word(&ps, "notaggregated")) q->smeared = 1;
 	else take_word(&ps, "aggregated");
+	if (take_word(&ps, "distinct")) q->distinct = 1;
 	q->top = -1;
 	if (take_word(&ps, "top")) {
 		char *end;
@@ -1594,6 +1697,12 @@ static int eval_call(const Expr *e, const Table *t, uint64_t row, Value *out, in
 	if (!strcmp(n, "_InternalRowIndex") && e->nargs == 0) {
 		/* the row's index in the table the query reads */
 		out->valid = 1; out->i = (int64_t)row;
+		return 1;
+	}
+	if ((!strcmp(n, "RowId") || !strcmp(n, "BaseRowId")) && e->nargs == 0) {
+		/* the row's number in the table the query reads, from 1 (as its callers count rows up to
+		 * a number with RowId() <= n) */
+		out->valid = 1; out->i = (int64_t)row + 1;
 		return 1;
 	}
 	if (!strcmp(n, "NodeId") && e->nargs >= 1) {
@@ -2094,28 +2203,162 @@ static int eval_stat_aggregate(const Query *q, const Expr *e, Value *out, int *f
 	return 1;
 }
 
-/* An aggregation over the selected rows, or a row expression of aggregations. */
-static int eval_aggregate(const Query *q, const Expr *e, Value *out, int *failed)
+static int eval_aggregate(Query *q, const Expr *e, uint64_t row, Value *out, int *failed);
+static int eval_aggregation(const Query *q, const Expr *e, Value *out, int *failed);
+static int engine_call(const Expr *e);
+static Value value_copy(uint32_t type, const Value *v);
+
+/* A number for each set of rows that aggregations run over, which they keep their values by. */
+static uint64_t next_gen(void)
+{
+	static uint64_t gen;
+	return __sync_add_and_fetch(&gen, 1);
+}
+
+/* The rows of a node, as an OVER expression names it relative to the row `at` (a row of the
+ * current group or the current row): a column or row expression x, the rows with x's value at
+ * `at` (two empty values equal); All(x), every row; Intersect(a, ...), the rows every part names;
+ * AllPrevious(x) and AllNext(x), the rows whose x is at most (at least) the value at `at`;
+ * Previous(x) and Next(x), the rows of the value of x just before (after) it. A condition on the
+ * row r, checked by over_match; the values a navigation compares with are found first. */
+typedef struct OverTest {
+	const Expr *x;
+	int op;        /* 0 equal, -1 at most, 1 at least, 2 any row, 3 no row */
+	Value ref;
+} OverTest;
+
+static int over_tests(Query *q, const Expr *nav, uint64_t at, OverTest **tests, int *n, int *failed)
+{
+	if (nav->kind == E_CALL && !strcmp(nav->name, "Intersect")) {
+		for (int i = 0; i < nav->nargs; i++) if (!over_tests(q, nav->args[i], at, tests, n, failed)) return 0;
+		return 1;
+	}
+	OverTest t = { nav, 0, { { 0 } } };
+	int navigation = nav->kind == E_CALL && (!strcmp(nav->name, "All") || !strcmp(nav->name, "AllPrevious") || !strcmp(nav->name, "AllNext")
+		|| !strcmp(nav->name, "Previous") || !strcmp(nav->name, "Next"));
+	if (nav->kind == E_CALL && !navigation && !engine_call(nav)) {
+		if (getenv("ELTENO_ENGINE_TRACE")) fprintf(stderr, "EltenoDataEngine stand-in: the navigation %s is not held\n", nav->name);
+		*failed = 1;
+		return 0;
+	}
+	if (navigation) {
+		if (nav->nargs < 1) { *failed = 1; return 0; }
+		t.x = nav->args[0];
+		if (nav->name[0] == 'A' && nav->name[3] == 0) t.op = 2;
+		else if (!strcmp(nav->name, "AllPrevious")) t.op = -1;
+		else if (!strcmp(nav->name, "AllNext")) t.op = 1;
+	}
+	if (t.op != 2 && !eval(t.x, q->from, at, &t.ref, failed)) return 0;
+	if (navigation && (nav->name[0] == 'P' || nav->name[0] == 'N')) {
+		/* the value of x just before (Previous) or after (Next) the one at `at`, among the rows */
+		int after = nav->name[0] == 'N';
+		Value best = { { 0 } };
+		for (uint64_t k = 0; k < q->nsel && t.ref.valid; k++) {
+			Value v;
+			if (!eval(t.x, q->from, q->sel[k], &v, failed)) { value_free(t.x->type, &t.ref); value_free(t.x->type, &best); return 0; }
+			int c = v.valid ? compare_values(t.x->type, &v, &t.ref) : 0;
+			if (v.valid && (after ? c > 0 : c < 0) && (!best.valid || (after ? compare_values(t.x->type, &v, &best) < 0 : compare_values(t.x->type, &v, &best) > 0))) {
+				value_free(t.x->type, &best);
+				best = v;
+			} else value_free(t.x->type, &v);
+		}
+		value_free(t.x->type, &t.ref);
+		t.ref = best;
+		if (!best.valid) t.op = 3;
+	}
+	*tests = realloc(*tests, (size_t)(*n + 1) * sizeof(OverTest));
+	(*tests)[(*n)++] = t;
+	return 1;
+}
+
+static int over_match(Query *q, const OverTest *tests, int n, uint64_t r, int *failed)
+{
+	int match = 1;
+	for (int i = 0; i < n && match; i++) {
+		const OverTest *t = &tests[i];
+		if (t->op == 2) continue;
+		if (t->op == 3) return 0;
+		Value v;
+		if (!eval(t->x, q->from, r, &v, failed)) return 0;
+		if (!v.valid || !t->ref.valid) match = t->op == 0 && v.valid == t->ref.valid;
+		else {
+			int c = compare_values(t->x->type, &v, &t->ref);
+			match = t->op == 0 ? c == 0 : t->op < 0 ? c <= 0 : c >= 0;
+		}
+		value_free(t->x->type, &v);
+	}
+	return match;
+}
+
+/* An aggregation with OVER: over the selected rows of the node its expressions name for `at`. */
+static int eval_partition(Query *q, const Expr *e, uint64_t at, Value *out, int *failed)
+{
+	OverTest *tests = NULL;
+	int ntests = 0, ok = 1;
+	for (int i = 0; i < e->nover && ok; i++) ok = over_tests(q, e->over[i], at, &tests, &ntests, failed);
+	uint64_t *rows = malloc((q->nsel ? q->nsel : 1) * sizeof(uint64_t)), n = 0;
+	for (uint64_t k = 0; k < q->nsel && ok; k++) {
+		int m = over_match(q, tests, ntests, q->sel[k], failed);
+		if (*failed) ok = 0;
+		else if (m) rows[n++] = q->sel[k];
+	}
+	for (int i = 0; i < ntests; i++) value_free(tests[i].x->type, &tests[i].ref);
+	free(tests);
+	if (ok) {
+		const uint64_t *subset = q->subset;
+		uint64_t nsubset = q->nsubset, gen = q->gen;
+		Expr plain = *e;
+		plain.nover = 0;
+		plain.cache_gen = 0;
+		q->subset = rows; q->nsubset = n; q->gen = 0;
+		ok = eval_aggregate(q, &plain, at, out, failed);
+		q->subset = subset; q->nsubset = nsubset; q->gen = gen;
+	}
+	free(rows);
+	return ok;
+}
+
+/* An aggregation over the selected rows (the current group's, while one is evaluated), or a row
+ * expression holding aggregations, whose other parts take their values from the row `row`. While
+ * the rows stay those of one generation (q->gen), an aggregation keeps its value. */
+static int eval_aggregate(Query *q, const Expr *e, uint64_t row, Value *out, int *failed)
 {
 	memset(out, 0, sizeof *out);
-	if (!has_aggregate(e)) return eval(e, q->from, scope_first(q), out, failed);
+	if (!has_aggregate(e)) return eval(e, q->from, row, out, failed);
 	if (!is_aggregate(e->name)) {
-		/* e.g. Max(x) - Min(x): the arguments are aggregations */
+		/* e.g. Max(x) - Min(x) or x - Avg(x): the arguments' aggregations over the rows, their
+		 * other values at the row */
 		Expr copy = *e;
 		Expr **args = calloc((size_t)e->nargs, sizeof(Expr *));
 		Expr *consts = calloc((size_t)e->nargs, sizeof(Expr));
 		for (int i = 0; i < e->nargs; i++) {
 			consts[i].kind = E_CONST;
 			consts[i].type = e->args[i]->type;
-			if (!eval_aggregate(q, e->args[i], &consts[i].value, failed)) { free(args); free(consts); return 0; }
+			if (!eval_aggregate(q, e->args[i], row, &consts[i].value, failed)) { free(args); free(consts); return 0; }
 			args[i] = &consts[i];
 		}
 		copy.args = args;
-		int ok = eval_call(&copy, q->from, scope_first(q), out, failed);
+		int ok = eval_call(&copy, q->from, row, out, failed);
 		for (int i = 0; i < e->nargs; i++) value_free(consts[i].type, &consts[i].value);
 		free(args); free(consts);
 		return ok;
 	}
+	if (e->nover) return eval_partition(q, e, row, out, failed);
+	if (q->gen && e->cache_gen == q->gen) { *out = value_copy(e->type, &e->cache); return 1; }
+	if (!eval_aggregation(q, e, out, failed)) return 0;
+	if (q->gen) {
+		Expr *cached = (Expr *)e;
+		if (cached->cache_gen) value_free(e->type, &cached->cache);
+		cached->cache = value_copy(e->type, out);
+		cached->cache_gen = q->gen;
+	}
+	return 1;
+}
+
+/* One aggregation over the selected rows. */
+static int eval_aggregation(const Query *q, const Expr *e, Value *out, int *failed)
+{
+	memset(out, 0, sizeof *out);
 	if (!strcmp(e->name, "First") || !strcmp(e->name, "UniqueCount") || !strcmp(e->name, "AllIn") || !strncmp(e->name, "_InternalDistinctValueCount", 27))
 		return e->nargs ? eval_set_aggregate(q, e, out, failed) : 0;
 	if (strcmp(e->name, "Count") && strcmp(e->name, "CountBig") && strcmp(e->name, "Sum") && strcmp(e->name, "Min") && strcmp(e->name, "Max") && strcmp(e->name, "Avg")) {
@@ -2180,7 +2423,7 @@ static int engine_call(const Expr *e)
 {
 	static const char *const names[] = { "IsNull", "IsNotNull", "And", "Or", "Not", "<", "<=", ">", ">=", "=", "!=",
 		"+", "-", "*", "/", "<=>", "Cast", "Real", "Integer", "LongInteger", "SingleReal", "Abs", "Sqrt", "Power", "If", "SN",
-		"~=", "~=CI", "_InternalRowIndex", "NodeId", "DenseRank", "_InternalCategoryIndex", "MinStack", "MaxStack", "RowMin", "RowMax", "NumericValue", "In", "Tuple", "$BigAnd", "$BigOr", "Format", "FormatValidOnly", NULL };
+		"~=", "~=CI", "_InternalRowIndex", "RowId", "BaseRowId", "_InternalGroupByArbInt", "NodeId", "DenseRank", "_InternalCategoryIndex", "MinStack", "MaxStack", "RowMin", "RowMax", "NumericValue", "In", "Tuple", "$BigAnd", "$BigOr", "Format", "FormatValidOnly", NULL };
 	for (int i = 0; names[i]; i++) if (!strcmp(names[i], e->name)) return 1;
 	return is_aggregate(e->name);
 }
@@ -2291,9 +2534,9 @@ static void free_keys(const uint32_t *types, int nkeys, Value *keys, uint64_t n)
  * other values from the first of them. */
 static int eval_over(Query *q, const Expr *e, const uint64_t *rows, uint64_t n, Value *out, int *failed)
 {
-	q->subset = rows; q->nsubset = n;
-	int ok = eval_aggregate(q, e, out, failed);
-	q->subset = NULL; q->nsubset = 0;
+	q->subset = rows; q->nsubset = n; q->gen = next_gen();
+	int ok = eval_aggregate(q, e, scope_first(q), out, failed);
+	q->subset = NULL; q->nsubset = 0; q->gen = 0;
 	return ok;
 }
 
@@ -2303,6 +2546,66 @@ static Value value_copy(uint32_t type, const Value *v)
 	if (v->valid && type == T_STRING) set_string(&c, v->s.p, v->s.n);
 	else if (v->valid && type == T_BINARY) { c.s.p = malloc(v->s.n ? v->s.n : 1); memcpy(c.s.p, v->s.p, v->s.n); }
 	return c;
+}
+
+/* _InternalGroupByArbInt(x, ...): a whole number for each combination of its arguments' values
+ * over the rows the query keeps, 0, 1, ... in the order of the combinations (compared value by
+ * value, an empty value after the others), so that grouping and ordering by it gives one row a
+ * combination, the n-th at n; a row the query leaves out gets none. The call becomes a reference
+ * to the column of its numbers. */
+static int group_numbers(Query *q, Expr *e)
+{
+	for (int i = 0; i < e->nargs; i++) if (!group_numbers(q, e->args[i])) return 0;
+	for (int i = 0; i < e->nover; i++) if (!group_numbers(q, e->over[i])) return 0;
+	if (e->kind != E_CALL || strcmp(e->name, "_InternalGroupByArbInt")) return 1;
+	int nk = e->nargs, failed = 0;
+	uint64_t n = q->nsel;
+	Value *keys = calloc((n ? n : 1) * (uint64_t)(nk ? nk : 1), sizeof(Value));
+	uint32_t *types = malloc((size_t)(nk ? nk : 1) * sizeof(uint32_t));
+	uint64_t *pos = malloc((n ? n : 1) * sizeof(uint64_t));
+	for (int a = 0; a < nk; a++) types[a] = e->args[a]->type;
+	for (uint64_t k = 0; k < n && !failed; k++) {
+		pos[k] = k;
+		for (int a = 0; a < nk && !failed; a++) eval(e->args[a], q->from, q->sel[k], &keys[k * (uint64_t)nk + a], &failed);
+	}
+	Column *c = column_new(T_INT);
+	if (!failed) {
+		if (nk) sort_by_keys(pos, n, keys, types, NULL, nk);
+		int64_t number = -1;
+		for (uint64_t j = 0; j < n; j++) {
+			int same = j > 0;
+			for (int a = 0; a < nk && same; a++) {
+				const Value *x = &keys[pos[j - 1] * (uint64_t)nk + a], *y = &keys[pos[j] * (uint64_t)nk + a];
+				same = (!x->valid || !y->valid) ? x->valid == y->valid : compare_values(types[a], x, y) == 0;
+			}
+			if (!same) number++;
+			Value *v = column_slot(c, q->sel[pos[j]]);
+			v->valid = 1; v->i = number;
+		}
+		uint64_t rows = table_rows(q->from);
+		if (rows && c->rows < rows) column_slot(c, rows - 1);
+	}
+	free_keys(types, nk, keys, n);
+	free(types); free(pos);
+	if (failed) { column_free(c); return 0; }
+	if (!q->computed) q->computed = table_new();
+	table_add(q->computed, c);
+	for (int i = 0; i < e->nargs; i++) expr_free(e->args[i]);
+	free(e->args); e->args = NULL; e->nargs = 0;
+	e->kind = E_COLUMN;
+	e->column = c;
+	return 1;
+}
+
+/* Computes the methods of the query's items, groups and orders that take the rows it keeps as a
+ * whole (_InternalGroupByArbInt); 0 where one failed. */
+static int compute_table_methods(Query *q)
+{
+	Expr **all;
+	int n = query_exprs(q, &all), ok = 1;
+	for (int i = 0; i < n && ok; i++) if (all[i] != q->where) ok = group_numbers(q, all[i]);
+	free(all);
+	return ok;
 }
 
 /* Runs a query into a new table of result columns (not yet known to the column manager). */
@@ -2319,6 +2622,8 @@ static Table *run_query(Query *q, int *failed)
 		if (row_selected(q, r, failed)) sel[nsel++] = r;
 		else if (*failed) { free(sel); return result; }
 	}
+	q->sel = sel; q->nsel = nsel;
+	if (!compute_table_methods(q)) { *failed = 1; q->sel = NULL; q->nsel = 0; free(sel); return result; }
 	/* a result row: its first source row and how many (a group's rows from sel + first) */
 	uint64_t *first = malloc((nsel ? nsel : 1) * sizeof(uint64_t)), *count = malloc((nsel ? nsel : 1) * sizeof(uint64_t));
 	uint64_t *grouped = NULL;   /* the selected rows in the order of their groups */
@@ -2352,20 +2657,22 @@ static Table *run_query(Query *q, int *failed)
 		/* without GROUP BY the selected rows are one group, even when there are none */
 		if (!ng && !ngroups) { first[0] = 0; count[0] = 0; ngroups = 1; }
 		for (uint64_t g = 0; g < ngroups && !*failed; g++) {
-			for (int i = 0; i < q->nitems && !*failed; i++) {
-				Value v;
-				if (!eval_over(q, q->items[i], grouped + first[g], count[g], &v, failed)) break;
-				if (!q->smeared) { *column_slot(result->cols[i], g) = v; continue; }
-				/* NOTAGGREGATED: every row of the group, in the table's order, gets the group's
-				 * aggregations and its own other values */
-				for (uint64_t j = first[g]; j < first[g] + count[g] && !*failed; j++) {
-					Value w = v;
-					if (has_aggregate(q->items[i])) w = value_copy(q->items[i]->type, &v);
-					else if (!eval(q->items[i], q->from, grouped[j], &w, failed)) break;
-					*column_slot(result->cols[i], pos[j]) = w;
+			if (!q->smeared) {
+				for (int i = 0; i < q->nitems && !*failed; i++) {
+					Value v;
+					if (eval_over(q, q->items[i], grouped + first[g], count[g], &v, failed)) *column_slot(result->cols[i], g) = v;
 				}
-				value_free(q->items[i]->type, &v);
+				continue;
 			}
+			/* NOTAGGREGATED: every row of the group, in the table's order, gets its own values,
+			 * and the group's aggregations where its items hold them */
+			q->subset = grouped + first[g]; q->nsubset = count[g]; q->gen = next_gen();
+			for (int i = 0; i < q->nitems && !*failed; i++)
+				for (uint64_t j = first[g]; j < first[g] + count[g] && !*failed; j++) {
+					Value w;
+					if (eval_aggregate(q, q->items[i], grouped[j], &w, failed)) *column_slot(result->cols[i], pos[j]) = w;
+				}
+			q->subset = NULL; q->nsubset = 0; q->gen = 0;
 		}
 		out = q->smeared ? nsel : ngroups;
 		if (q->smeared) for (uint64_t k = 0; k < nsel; k++) { first[k] = k; count[k] = 1; }
@@ -2374,6 +2681,36 @@ static Table *run_query(Query *q, int *failed)
 		free(types); free(pos);
 	}
 	const uint64_t *src = grouped ? grouped : sel;
+	if (q->distinct && !*failed) {
+		/* DISTINCT: a result row equal to an earlier one (two empty values equal) goes */
+		uint64_t kept = 0;
+		for (uint64_t r = 0; r < out; r++) {
+			int dup = 0;
+			for (uint64_t k = 0; k < kept && !dup; k++) {
+				int same = 1;
+				for (uint64_t c = 0; c < result->ncols && same; c++) {
+					Column *col = result->cols[c];
+					static const Value none;
+					const Value *a = r < col->rows ? &col->v[r] : &none, *b = k < col->rows ? &col->v[k] : &none;
+					same = (!a->valid || !b->valid) ? a->valid == b->valid : compare_values(col->type, a, b) == 0;
+				}
+				dup = same;
+			}
+			for (uint64_t c = 0; c < result->ncols; c++) {
+				Column *col = result->cols[c];
+				if (r >= col->rows) continue;
+				Value *v = &col->v[r];
+				if (dup) value_free(col->type, v);
+				else col->v[kept] = *v;
+				if (dup || kept != r) memset(v, 0, sizeof *v);
+			}
+			if (dup) continue;
+			first[kept] = first[r]; count[kept] = count[r];
+			kept++;
+		}
+		for (uint64_t c = 0; c < result->ncols; c++) if (result->cols[c]->rows > kept) result->cols[c]->rows = kept;
+		out = kept;
+	}
 	if (q->norders && out > 1 && !*failed) {
 		/* ORDER BY: the result rows sorted by result columns or by expressions over their rows */
 		int no = q->norders;
@@ -2420,6 +2757,7 @@ static Table *run_query(Query *q, int *failed)
 			for (uint64_t r = (uint64_t)q->top; r < c->rows; r++) { value_free(c->type, &c->v[r]); memset(&c->v[r], 0, sizeof(Value)); }
 			if (c->rows > (uint64_t)q->top) c->rows = (uint64_t)q->top;
 		}
+	q->sel = NULL; q->nsel = 0;
 	free(sel); free(first); free(count); free(grouped);
 	return result;
 }
@@ -2527,11 +2865,73 @@ static uint64_t compute_source(Source *src)
 		src->result = run_query(src->sub, &failed);
 		return failed ? 16 : 0;
 	}
+	if (src->kind == SRC_INLINE) {
+		/* each column's constants, its type the first one's */
+		Table *t = table_new();
+		for (int c = 0; c < src->nnames; c++) {
+			const Expr *values = src->lexprs[c];
+			Column *col = column_new(values->nargs ? values->args[0]->type : T_INT);
+			for (int k = 0; k < values->nargs && !failed; k++) {
+				Value v;
+				if (eval(values->args[k], NULL, 0, &v, &failed)) convert(values->args[k]->type, &v, col->type, column_slot(col, (uint64_t)k));
+			}
+			table_add(t, col);
+		}
+		src->result = t;
+		return failed ? 16 : 0;
+	}
 	uint64_t code = compute_source(src->left);
 	if (!code) code = compute_source(src->right);
 	if (code) return code;
 	Table *l = src->left->kind == SRC_TABLE ? src->left->table : src->left->result;
 	Table *r = src->right->kind == SRC_TABLE ? src->right->table : src->right->result;
+	if (src->kind == SRC_UNION) {
+		/* the left source's rows, then the right's, each result column of the left expression's
+		 * type; UNION keeps a row equal to an earlier one once */
+		Table *t = table_new();
+		uint64_t nl = table_rows(l), nr = table_rows(r);
+		for (int c = 0; c < src->nnames && !failed; c++) {
+			Expr *le = src->lexprs[c], *re = src->rexprs[c];
+			bind_source_results(l, le);
+			bind_source_results(r, re);
+			Column *col = column_new(le->type);
+			for (uint64_t k = 0; k < nl + nr && !failed; k++) {
+				Value v;
+				const Expr *e = k < nl ? le : re;
+				if (eval(e, k < nl ? l : r, k < nl ? k : k - nl, &v, &failed)) {
+					Value *slot = column_slot(col, k);
+					convert(e->type, &v, col->type, slot);
+					if (slot->valid && e->type != col->type && (col->type == T_STRING || col->type == T_BINARY || e->type == T_STRING || e->type == T_BINARY)) {
+						value_free(e->type, &v);
+						memset(slot, 0, sizeof *slot);
+					}
+				}
+			}
+			table_add(t, col);
+		}
+		uint64_t n = nl + nr, kept = 0;
+		for (uint64_t k = 0; k < n && src->distinct && !failed; k++) {
+			int dup = 0;
+			for (uint64_t j = 0; j < kept && !dup; j++) {
+				int same = 1;
+				for (uint64_t c = 0; c < t->ncols && same; c++) {
+					const Value *a = &t->cols[c]->v[k], *b = &t->cols[c]->v[j];
+					same = (!a->valid || !b->valid) ? a->valid == b->valid : compare_values(t->cols[c]->type, a, b) == 0;
+				}
+				dup = same;
+			}
+			for (uint64_t c = 0; c < t->ncols; c++) {
+				Value *v = &t->cols[c]->v[k];
+				if (dup) value_free(t->cols[c]->type, v);
+				else t->cols[c]->v[kept] = *v;
+				if (dup || kept != k) memset(v, 0, sizeof *v);
+			}
+			if (!dup) kept++;
+		}
+		if (src->distinct) for (uint64_t c = 0; c < t->ncols; c++) t->cols[c]->rows = kept;
+		src->result = t;
+		return failed ? 16 : 0;
+	}
 	uint64_t nl = table_rows(l), nr = table_rows(r), out = 0;
 	if (src->on) bind_join_results(src, src->on, l, r);
 	/* the pairs of rows the condition matches, each left (right) row with its matches in order;
