@@ -1501,6 +1501,19 @@ fail:
 	return NULL;
 }
 
+static int is_aggregate(const char *name);
+static int has_aggregate(const Expr *e);
+
+/* Whether e takes a value of its row outside any aggregation: a column, or the row's index. */
+static int row_level(const Expr *e)
+{
+	if (e->kind == E_COLUMN) return 1;
+	if (e->kind != E_CALL || is_aggregate(e->name)) return 0;
+	if (!strcmp(e->name, "_InternalRowIndex") || !strcmp(e->name, "RowId") || !strcmp(e->name, "BaseRowId")) return 1;
+	for (int i = 0; i < e->nargs; i++) if (row_level(e->args[i])) return 1;
+	return 0;
+}
+
 /* SELECT ... up to the end of the query or of a sub-query. */
 static Query *parse_select(Parser *ps_, Session *s)
 {
@@ -1588,6 +1601,10 @@ static Query *parse_select(Parser *ps_, Session *s)
 		} while (take_char(&ps, ','));
 	}
 	if (ps.error) goto fail;
+	/* without GROUP BY, an item that compares a row's value with an aggregation (e.g. a rule's
+	 * NthLargest(x, n) <= x) is computed for each row, the aggregation over all rows, as
+	 * NOTAGGREGATED does */
+	for (int i = 0; i < q->nitems && !q->ngroups; i++) if (has_aggregate(q->items[i]) && row_level(q->items[i])) q->smeared = 1;
 	Expr **all;
 	int nall = query_exprs(q, &all), bound = 1;
 	for (int i = 0; i < nall && bound; i++) bound = bind_sub_columns(q, all[i]);
@@ -1634,7 +1651,8 @@ static int is_aggregate(const char *name)
 {
 	static const char *const names[] = { "Count", "Sum", "Min", "Max", "Avg", "UniqueCount", "First", "AllIn",
 		"Median", "Q1", "Q3", "P10", "P90", "IQR", "Range", "Var", "StdDev", "StdErr", "Product", "CountBig", "Last",
-		"MostCommon", "Concatenate", "UniqueConcatenate", "_InternalDistinctValueCount", "_InternalDistinctValueCountLowerBound",
+		"MostCommon", "Concatenate", "UniqueConcatenate", "Percentile", "TrimmedMean", "NthLargest", "NthSmallest", "LAV", "UAV", "LIF",
+		"UIF", "LOF", "UOF", "Outliers", "PctOutliers", "HasInvalidRows", "_InternalDistinctValueCount", "_InternalDistinctValueCountLowerBound",
 		"_InternalDistinctValueCountUpperBound", NULL };
 	for (int i = 0; names[i]; i++) if (strcmp(names[i], name) == 0) return 1;
 	return 0;
@@ -1741,10 +1759,13 @@ static int eval_call(const Expr *e, const Table *t, uint64_t row, Value *out, in
 		value_free(e->args[0]->type, &a);
 		return 1;
 	}
-	if ((!strcmp(n, "MinStack") || !strcmp(n, "MaxStack")) && e->nargs >= 1) {
+	if ((!strcmp(n, "MinStack") || !strcmp(n, "MaxStack") || !strcmp(n, "MinWaterfallStack") || !strcmp(n, "MaxWaterfallStack")) && e->nargs >= 1) {
 		/* MinStack/MaxStack(y, g...): the bottom and top of the row's bar segment when the values
 		 * of the earlier rows of its group (equal g...) are stacked, positive values upwards from 0
-		 * and negative ones downwards; no value where y has none */
+		 * and negative ones downwards; MinWaterfallStack/MaxWaterfallStack: the bottom and top of
+		 * the step from the running total of the earlier rows' values to that total with the
+		 * row's; no value where y has none */
+		int waterfall = n[3] == 'W';
 		Value y;
 		uint32_t ty = e->args[0]->type;
 		if (!eval(e->args[0], t, row, &y, failed)) return 0;
@@ -1763,9 +1784,10 @@ static int eval_call(const Expr *e, const Table *t, uint64_t row, Value *out, in
 			Value w;
 			if (!same) continue;
 			if (!eval(e->args[0], t, r, &w, failed)) return 0;
-			if (w.valid) { double x = as_real(ty, &w); if (x >= 0) pos += x; else neg += x; }
+			if (w.valid) { double x = as_real(ty, &w); if (x >= 0 || waterfall) pos += x; else neg += x; }
 		}
 		double lo = v >= 0 ? pos : neg + v, hi = v >= 0 ? pos + v : neg;
+		if (waterfall) { lo = v >= 0 ? pos : pos + v; hi = v >= 0 ? pos + v : pos; }
 		out->valid = 1; out->d = n[1] == 'i' ? lo : hi;
 		return 1;
 	}
@@ -2149,7 +2171,8 @@ static void join_strings(const Value *vals, uint64_t n, int unique, Value *out)
 }
 
 /* The statistics of the valid values over the selected rows: Median, the quartiles Q1 and Q3
- * and their distance IQR, the percentiles P10 and P90, Range (largest less smallest), Var and
+ * and their distance IQR, the percentiles P10 and P90, Percentile and TrimmedMean (of a
+ * percentage), Range (largest less smallest), Var and
  * StdDev (of a sample) and StdErr, Product, Last, MostCommon (the most frequent value,
  * the smallest of equally frequent ones), and Concatenate and UniqueConcatenate (the texts, in
  * row order, or the distinct ones in order, joined with ", "). No value over no values. */
@@ -2178,7 +2201,7 @@ static int eval_stat_aggregate(const Query *q, const Expr *e, Value *out, int *f
 		}
 		*out = vals[best]; vals[best].valid = 0;
 	}
-	else if (ta == T_STRING || ta == T_BINARY || ta == T_BOOL) { free_values(ta, vals, count); *failed = 1; return 0; }
+	else if ((ta == T_STRING || ta == T_BINARY || ta == T_BOOL) && strncmp(n, "Nth", 3)) { free_values(ta, vals, count); *failed = 1; return 0; }
 	else if (!strcmp(n, "Median")) set_number(e->type, percentile(ta, vals, count, 0.5), out);
 	else if (!strcmp(n, "Q1")) set_number(e->type, percentile(ta, vals, count, 0.25), out);
 	else if (!strcmp(n, "Q3")) set_number(e->type, percentile(ta, vals, count, 0.75), out);
@@ -2186,6 +2209,65 @@ static int eval_stat_aggregate(const Query *q, const Expr *e, Value *out, int *f
 	else if (!strcmp(n, "P90")) set_number(e->type, percentile(ta, vals, count, 0.9), out);
 	else if (!strcmp(n, "IQR")) set_number(e->type, percentile(ta, vals, count, 0.75) - percentile(ta, vals, count, 0.25), out);
 	else if (!strcmp(n, "Range")) set_number(e->type, as_real(ta, &vals[count - 1]) - as_real(ta, &vals[0]), out);
+	else if (!strcmp(n, "LAV") || !strcmp(n, "UAV") || !strcmp(n, "LIF") || !strcmp(n, "UIF") || !strcmp(n, "LOF") || !strcmp(n, "UOF")
+		|| !strcmp(n, "Outliers") || !strcmp(n, "PctOutliers")) {
+		/* a box plot's statistics, as BoxPlot's areas name them: the inner fences LIF and UIF at
+		 * Q1 - 1.5 IQR and Q3 + 1.5 IQR, the outer fences LOF and UOF at 3 IQR; LAV and UAV the
+		 * smallest and largest values inside the inner fences; Outliers how many values lie
+		 * outside them and PctOutliers which part of the values */
+		double q1 = percentile(ta, vals, count, 0.25), q3 = percentile(ta, vals, count, 0.75), iqr = q3 - q1;
+		double lif = q1 - 1.5 * iqr, uif = q3 + 1.5 * iqr;
+		if (!strcmp(n, "LIF")) set_number(e->type, lif, out);
+		else if (!strcmp(n, "UIF")) set_number(e->type, uif, out);
+		else if (!strcmp(n, "LOF")) set_number(e->type, q1 - 3 * iqr, out);
+		else if (!strcmp(n, "UOF")) set_number(e->type, q3 + 3 * iqr, out);
+		else {
+			uint64_t outside = 0;
+			double lav = NAN, uav = NAN;
+			for (uint64_t i = 0; i < count; i++) {
+				double x = as_real(ta, &vals[i]);
+				if (x < lif || x > uif) { outside++; continue; }
+				if (isnan(lav)) lav = x;
+				uav = x;
+			}
+			if (!strcmp(n, "LAV")) set_number(e->type, lav, out);
+			else if (!strcmp(n, "UAV")) set_number(e->type, uav, out);
+			else if (!strcmp(n, "Outliers")) set_number(e->type, (double)outside, out);
+			else set_number(e->type, (double)outside / (double)count, out);
+		}
+	}
+	else if (!strcmp(n, "NthLargest") || !strcmp(n, "NthSmallest")) {
+		/* the n-th largest (smallest) value, n the group's first value of the second argument;
+		 * an n past the values takes the last of them, an n below 1 gives none */
+		uint64_t m = 0;
+		Value *nv = e->nargs == 2 ? collect(q, e->args[1], 0, &m, 0, failed) : NULL;
+		int64_t k = m ? (int64_t)as_real(e->args[1]->type, &nv[0]) : 0;
+		if (nv) free_values(e->args[1]->type, nv, m);
+		if (*failed) { free_values(ta, vals, count); return 0; }
+		if (k >= 1) {
+			uint64_t at = (uint64_t)k > count ? count - 1 : (uint64_t)k - 1;
+			if (n[3] == 'L') at = count - 1 - at;
+			convert(ta, &vals[at], e->type, out);
+			vals[at].valid = 0;
+		}
+	}
+	else if (!strcmp(n, "Percentile") || !strcmp(n, "TrimmedMean")) {
+		/* the second argument, the group's first value of it, a percentage: Percentile(x, p), the
+		 * value at p between the two nearest ranks (the smallest at 0, the largest at 100);
+		 * TrimmedMean(x, t), the mean after cutting t/2 percent of the values from each end */
+		uint64_t m = 0;
+		Value *pv = e->nargs == 2 ? collect(q, e->args[1], 0, &m, 0, failed) : NULL;
+		double p = m ? as_real(e->args[1]->type, &pv[0]) / 100.0 : NAN;
+		if (pv) free_values(e->args[1]->type, pv, m);
+		if (*failed) { free_values(ta, vals, count); return 0; }
+		if (n[0] == 'P' && p >= 0 && p <= 1) set_number(e->type, percentile(ta, vals, count, p), out);
+		else if (n[0] == 'T' && p >= 0 && p < 1) {
+			uint64_t start = count == 1 ? 0 : (uint64_t)((double)count * p / 2.0), end = count - start;
+			double sum = 0;
+			for (uint64_t i = start; i < end; i++) sum += as_real(ta, &vals[i]);
+			if (end > start) set_number(e->type, sum / (double)(end - start), out);
+		}
+	}
 	else if (!strcmp(n, "Product")) {
 		double p = 1;
 		for (uint64_t i = 0; i < count; i++) p *= as_real(ta, &vals[i]);
@@ -2359,6 +2441,19 @@ static int eval_aggregate(Query *q, const Expr *e, uint64_t row, Value *out, int
 static int eval_aggregation(const Query *q, const Expr *e, Value *out, int *failed)
 {
 	memset(out, 0, sizeof *out);
+	if (!strcmp(e->name, "HasInvalidRows") && e->nargs == 1) {
+		/* whether a row has no value */
+		out->valid = 1;
+		for (uint64_t k = 0, rows = scope_count(q); k < rows && !out->i; k++) {
+			uint64_t r;
+			Value v;
+			if (!scope_row(q, k, &r, failed)) { if (*failed) return 0; continue; }
+			if (!eval(e->args[0], q->from, r, &v, failed)) return 0;
+			out->i = !v.valid;
+			value_free(e->args[0]->type, &v);
+		}
+		return 1;
+	}
 	if (!strcmp(e->name, "First") || !strcmp(e->name, "UniqueCount") || !strcmp(e->name, "AllIn") || !strncmp(e->name, "_InternalDistinctValueCount", 27))
 		return e->nargs ? eval_set_aggregate(q, e, out, failed) : 0;
 	if (strcmp(e->name, "Count") && strcmp(e->name, "CountBig") && strcmp(e->name, "Sum") && strcmp(e->name, "Min") && strcmp(e->name, "Max") && strcmp(e->name, "Avg")) {
@@ -2418,21 +2513,36 @@ EXPORT void RegisterExternalRowOp(void *session, const char16 *operatorType, uin
 	pthread_mutex_unlock(&lock);
 }
 
+/* The casts eval_call computes itself: between the numeric types (booleans, dates and times as
+ * numbers) and from text to a number; the managed side's casts compute the others. */
+static int engine_cast(const Expr *e)
+{
+	if (e->nargs != 1) return 0;
+	uint32_t from = e->args[0]->type, to = e->type;
+	if (from == T_STRING) return to == T_INT || to == T_LONG || to == T_REAL || to == T_SINGLE;
+	return from != T_BINARY && from != T_CURRENCY && to != T_STRING && to != T_BINARY && to != T_CURRENCY;
+}
+
 /* The calls eval_call and eval_aggregate compute themselves. */
 static int engine_call(const Expr *e)
 {
+	if (!strcmp(e->name, "Cast") || !strcmp(e->name, "Real") || !strcmp(e->name, "Integer") || !strcmp(e->name, "LongInteger") || !strcmp(e->name, "SingleReal"))
+		return engine_cast(e);
 	static const char *const names[] = { "IsNull", "IsNotNull", "And", "Or", "Not", "<", "<=", ">", ">=", "=", "!=",
-		"+", "-", "*", "/", "<=>", "Cast", "Real", "Integer", "LongInteger", "SingleReal", "Abs", "Sqrt", "Power", "If", "SN",
-		"~=", "~=CI", "_InternalRowIndex", "RowId", "BaseRowId", "_InternalGroupByArbInt", "NodeId", "DenseRank", "_InternalCategoryIndex", "MinStack", "MaxStack", "RowMin", "RowMax", "NumericValue", "In", "Tuple", "$BigAnd", "$BigOr", "Format", "FormatValidOnly", NULL };
+		"+", "-", "*", "/", "<=>", "Abs", "Sqrt", "Power", "If", "SN",
+		"~=", "~=CI", "_InternalRowIndex", "RowId", "BaseRowId", "_InternalGroupByArbInt", "NodeId", "DenseRank", "_InternalCategoryIndex", "MinStack", "MaxStack", "MinWaterfallStack", "MaxWaterfallStack", "RowMin", "RowMax", "NumericValue", "In", "Tuple", "$BigAnd", "$BigOr", "Format", "FormatValidOnly", NULL };
 	for (int i = 0; names[i]; i++) if (!strcmp(names[i], e->name)) return 1;
 	return is_aggregate(e->name);
 }
 
-static RowOpWorker find_row_op(Session *s, const char *name)
+/* The managed worker of a row method by its operator name and result type (the casts from one type
+ * share a name, one worker for each type they give). */
+static RowOpWorker find_row_op(Session *s, const char *name, uint32_t type)
 {
 	RowOpWorker found = NULL;
 	pthread_mutex_lock(&lock);
-	for (int i = 0; i < s->nrowops && !found; i++) if (!strcmp(s->rowops[i].name, name)) found = (RowOpWorker)s->rowops[i].worker;
+	for (int i = 0; i < s->nrowops && !found; i++)
+		if (!strcmp(s->rowops[i].name, name) && s->rowops[i].type == type) found = (RowOpWorker)s->rowops[i].worker;
 	pthread_mutex_unlock(&lock);
 	return found;
 }
@@ -2444,7 +2554,7 @@ static int compute_row_ops(Query *q, Expr *e)
 {
 	for (int i = 0; i < e->nargs; i++) if (!compute_row_ops(q, e->args[i])) return 0;
 	if (e->kind != E_CALL || engine_call(e)) return 1;
-	RowOpWorker worker = find_row_op(q->session, e->full);
+	RowOpWorker worker = find_row_op(q->session, e->full, e->type);
 	if (!worker) return 1;
 	uint64_t rows = table_rows(q->from);
 	int n = e->nargs, failed = 0;
@@ -2797,7 +2907,10 @@ static Executor *executor_new(Session *s, const char16 *expression, const struct
 	if (getenv("ELTENO_ENGINE_TRACE") && text) fprintf(stderr, "EltenoDataEngine stand-in: query %s\n", text);
 	x->query = text ? parse_query(s, text) : NULL;
 	free(text);
-	if (!x->query) x->error_codes = 1; /* ParseError */
+	if (!x->query) {
+		x->error_codes = 1; /* ParseError */
+		if (getenv("ELTENO_ENGINE_TRACE")) fprintf(stderr, "EltenoDataEngine stand-in: the query does not parse\n");
+	}
 	else bind_formatters(x->query, metaData, s);
 	return x;
 }
@@ -3025,7 +3138,7 @@ static int executor_run(Executor *x)
 	x->reader.table = x->result;
 	x->reader.rows = table_rows(x->result);
 	/* an aggregation gives one row even over no rows */
-	if (x->result->ncols && x->result->cols[0]->rows == 0 && x->query->ngroups == 0) {
+	if (x->result->ncols && x->result->cols[0]->rows == 0 && x->query->ngroups == 0 && !x->query->smeared) {
 		int aggregated = 0;
 		for (int i = 0; i < x->query->nitems; i++) if (has_aggregate(x->query->items[i])) aggregated = 1;
 		if (aggregated) { for (uint64_t i = 0; i < x->result->ncols; i++) column_slot(x->result->cols[i], 0); x->reader.rows = 1; }
