@@ -16,6 +16,8 @@ sh stubs/EssbaseNative/build.sh
 sh stubs/SapBwNative/build.sh
 # So is the stand-in for the DALDATRO engine (stubs/DALDATROEngine), a program in bin/engine/bin/.
 sh stubs/DALDATROEngine/build.sh
+# So is the stand-in for the native hierarchical clustering library (stubs/HierarchicalClustering).
+sh stubs/HierarchicalClustering/build.sh
 dotnet build Elteno.Dxp.sln -nologo -v:q -clp:ErrorsOnly -m
 # The client's web server serves the web client's files from WebView beside the program; those files
 # are not part of this repository, and an empty folder lets the web server start.

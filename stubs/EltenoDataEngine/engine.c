@@ -927,6 +927,11 @@ static Expr *call_new(const char *name, uint32_t type)
 	if (dollar) *dollar = 0;
 	/* Min$row and Max$row take the least and greatest of their arguments on a row: no aggregation */
 	if (!strcmp(name, "Min$row") || !strcmp(name, "Max$row")) { e->name[0] = 'R'; strcpy(e->name + 1, name[1] == 'i' ? "owMin" : "owMax"); }
+	/* so do Concatenate$String$row and &$String$row with the texts of theirs: no aggregation */
+	if ((!strncmp(name, "Concatenate$", 12) || !strncmp(name, "&$", 2)) && strlen(name) > 4 && !strcmp(name + strlen(name) - 4, "$row")) {
+		free(e->name);
+		e->name = strdup(name[0] == '&' ? "Row&" : "RowConcatenate");
+	}
 	if (!strcmp(e->name, "<>")) strcpy(e->name, "!=");
 	/* The filters' row methods name the null tests with a space. */
 	if (!strcmp(e->name, "Is Null")) strcpy(e->name, "IsNull");
@@ -1752,6 +1757,26 @@ static int eval_call(const Expr *e, const Table *t, uint64_t row, Value *out, in
 		}
 		return 1;
 	}
+	if ((!strcmp(n, "RowConcatenate") || !strcmp(n, "Row&")) && e->type == T_STRING) {
+		/* the arguments' texts one after the other: Concatenate takes an empty value as no text,
+		 * & gives none where an argument has none */
+		size_t len = 0, cap = 16;
+		char16 *w = malloc(cap * sizeof(char16));
+		int empty = 0;
+		for (int i = 0; i < e->nargs && !empty; i++) {
+			Value v;
+			if (e->args[i]->type != T_STRING) { free(w); *failed = 1; return 0; }
+			if (!eval(e->args[i], t, row, &v, failed)) { free(w); return 0; }
+			if (!v.valid) { empty = n[3] == '&'; continue; }
+			if (len + v.s.n > cap) { cap = (len + v.s.n) * 2; w = realloc(w, cap * sizeof(char16)); }
+			memcpy(w + len, v.s.p, v.s.n * sizeof(char16));
+			len += v.s.n;
+			value_free(T_STRING, &v);
+		}
+		if (!empty) set_string(out, w, len);
+		free(w);
+		return 1;
+	}
 	if (!strcmp(n, "NumericValue") && e->nargs == 1) {
 		/* a number's value as a real */
 		if (!eval(e->args[0], t, row, &a, failed)) return 0;
@@ -2530,7 +2555,7 @@ static int engine_call(const Expr *e)
 		return engine_cast(e);
 	static const char *const names[] = { "IsNull", "IsNotNull", "And", "Or", "Not", "<", "<=", ">", ">=", "=", "!=",
 		"+", "-", "*", "/", "<=>", "Abs", "Sqrt", "Power", "If", "SN",
-		"~=", "~=CI", "_InternalRowIndex", "RowId", "BaseRowId", "_InternalGroupByArbInt", "NodeId", "DenseRank", "_InternalCategoryIndex", "MinStack", "MaxStack", "MinWaterfallStack", "MaxWaterfallStack", "RowMin", "RowMax", "NumericValue", "In", "Tuple", "$BigAnd", "$BigOr", "Format", "FormatValidOnly", NULL };
+		"~=", "~=CI", "_InternalRowIndex", "RowId", "BaseRowId", "_InternalGroupByArbInt", "NodeId", "DenseRank", "_InternalCategoryIndex", "MinStack", "MaxStack", "MinWaterfallStack", "MaxWaterfallStack", "RowMin", "RowMax", "RowConcatenate", "Row&", "NumericValue", "In", "Tuple", "$BigAnd", "$BigOr", "Format", "FormatValidOnly", NULL };
 	for (int i = 0; names[i]; i++) if (!strcmp(names[i], e->name)) return 1;
 	return is_aggregate(e->name);
 }

@@ -41,6 +41,23 @@ namespace Elteno.Dxp.Application.Tests
 		}
 
 		/// <summary>
+		/// Answers the application's prompts as a user answers their dialogs: <see cref="Answer"/>
+		/// sets the prompt model as the dialog's OK does and gives its result.
+		/// </summary>
+		public sealed class Prompts : IPromptUserService
+		{
+			public Func<object, PromptResult> Answer = model => PromptResult.Cancel;
+
+			public PromptResult Prompt(object promptModel, Type modelType) => Answer(promptModel);
+
+			public bool IsPromptSupported() => true;
+
+			public bool CanPrompt(Type modelType) => true;
+
+			public void ExecuteCustomScript(Action action) => action();
+		}
+
+		/// <summary>
 		/// An application thread takes the signed-in user from the calling thread. Elteno.Dxp.Services
 		/// keeps its principal internal, so an offline user is signed in through reflection.
 		/// </summary>
@@ -98,9 +115,11 @@ namespace Elteno.Dxp.Application.Tests
 		/// Runs <paramref name="test"/> on a headless application thread with a started application,
 		/// whose add-in manager holds <paramref name="addIns"/> (none by default), connected as
 		/// <paramref name="connectivity"/> says (for the user signed in on the calling thread), or
-		/// serverless for an offline user.
+		/// serverless for an offline user. <paramref name="prompts"/>, where given, answers the
+		/// application's prompts as the user interface's prompt service does (registered as the
+		/// program registers that one); without it nothing prompts.
 		/// </summary>
-		public static void Run(Action<AnalysisApplication> test, IAddIn[] addIns = null, ConnectivityService connectivity = null)
+		public static void Run(Action<AnalysisApplication> test, IAddIn[] addIns = null, ConnectivityService connectivity = null, IPromptUserService prompts = null)
 		{
 			if (connectivity == null)
 				SignInOfflineUser();
@@ -118,10 +137,15 @@ namespace Elteno.Dxp.Application.Tests
 				var addInManager = new AddInManager(addIns ?? new IAddIn[0], modules);
 				var global = new GlobalServiceRegistry(connectivity ?? ConnectivityService.CreateServerlessService(), factory, addInManager, modules);
 				global.GlobalServicesCreated(factory, addInManager);
+				// As StartMain does once the global services are set up (the clustering of a
+				// dendrogram reads them from here).
+				GlobalServicesAccess.GlobalServiceProvider = global;
 				var user = new UserServiceRegistry(global, factory, addInManager);
 				var application = new RichAnalysisApplication(user, factory, addInManager, false, false);
 				AnalysisServiceRegistry host = application.GetService<AnalysisServiceRegistry>();
 				host.RegisterService(typeof(ProgressService), new HeadlessProgressService(false));
+				if (prompts != null)
+					host.RegisterService(typeof(IPromptUserService), prompts);
 				host.AnalysisServicesCreated(factory, addInManager);
 				AnalysisView view = application.AddUnattachedAnalysisView();
 				using (DocumentView.BeginUse(view.DocumentView))
@@ -140,6 +164,7 @@ namespace Elteno.Dxp.Application.Tests
 					application.Close();
 					((IDisposable)application).Dispose();
 					user.Dispose();
+					GlobalServicesAccess.GlobalServiceProvider = null;
 					global.Dispose();
 				}
 			});

@@ -69,7 +69,9 @@ namespace Elteno.Dxp.Data.Computations.Clustering{
             // The subprocess is used only when it is requested and the service exists and reports
             // itself available. Otherwise the computation silently falls back to running
             // in-process.
-            if (clusteringOptions.UseSubProcess) {
+            // Under Mono a started process closes the descriptors it inherits, so the subprocess
+            // could not open the pipes; there the computation runs in-process.
+            if (clusteringOptions.UseSubProcess && Type.GetType("Mono.Runtime") == null) {
                 SubprocessService subproc = AnalysisServices.GetServiceSafe<SubprocessService>();
                 useSubprocess = subproc != null && subproc.Available;
             }

@@ -1,0 +1,169 @@
+using System.Collections.Generic;
+using System.Linq;
+using Elteno.Dxp.Application.Calculations;
+using Elteno.Dxp.Application.Predictives;
+using Elteno.Dxp.Application.Visuals;
+using Elteno.Dxp.Application.Visuals.HeatMapComponents;
+using Elteno.Dxp.Data;
+using Elteno.Dxp.Data.Expressions;
+using Elteno.Dxp.Framework.AddIn;
+using Elteno.Dxp.Framework.ApplicationModel;
+using Elteno.Dxp.Framework.ImmutableCollections;
+using Elteno.Dxp.DALDATRO;
+using Xunit;
+
+namespace Elteno.Dxp.Application.Tests
+{
+	/// <summary>
+	/// Jobs of the menus and tools on the sales table, each run as its menu item runs it (the tool's
+	/// Execute, behind the licence check the menu makes), its dialog answered as a user answers it.
+	/// </summary>
+	[Collection(AnalysisHost.Collection)]
+	public class AnalysisToolsTests
+	{
+		private const string Sales = "Category\tRegion\tSales\tUnits\r\nA\tEast\t10\t1\r\nB\tWest\t20\t2\r\nA\tWest\t30\t3\r\nC\tEast\t40\t4\r\nB\tEast\t50\t5\r\n";
+
+		private static object[] Values(IDataColumn column)
+		{
+			DataValueCollection values = column.RowValues;
+			return Enumerable.Range(0, values.Count).Select(i => values.GetValue(i).HasValidValue ? values.GetValue(i).ValidValue : null).ToArray();
+		}
+
+		/// <summary>
+		/// Rows added from another source, its columns matched by name as the add-rows prompt matches
+		/// them: the table holds its own rows, then the added ones.
+		/// </summary>
+		[Fact]
+		public void AddRows_AppendsTheAddedRows()
+		{
+			AnalysisHost.Run(application =>
+			{
+				Assert.True(application.Open(AnalysisHost.TextSource(Sales)));
+				DataTable table = application.Document.Data.Tables.Single();
+
+				application.Document.Transactions.ExecuteTransaction(() => table.AddRows(AnalysisHost.TextSource("Category\tRegion\tSales\tUnits\r\nD\tNorth\t60\t6\r\nE\tSouth\t70\t7\r\n"),
+					new AddRowsSettings(new Dictionary<DataColumnSignature, DataColumnSignature>(), new List<DataColumnSignature>(), true)));
+
+				Assert.Equal(7, table.RowCount);
+				Assert.Equal(new object[] { "A", "B", "A", "C", "B", "D", "E" }, Values(table.Columns["Category"]));
+				Assert.Equal(new object[] { 10, 20, 30, 40, 50, 60, 70 }, Values(table.Columns["Sales"]));
+			});
+		}
+
+		/// <summary>
+		/// A line chart of Sum(Sales) by Region, a line for each Category: its view gives each line's
+		/// points; K-means clusters its lines (the one-point line C stays out) into a column of the
+		/// table and splits the chart into a panel for each cluster.
+		/// </summary>
+		[Fact]
+		public void KMeans_ClustersTheLinesOfALineChartSplitByCategory()
+		{
+			var prompts = new AnalysisHost.Prompts();
+			AnalysisHost.Run(application =>
+			{
+				Assert.True(application.Open(AnalysisHost.TextSource(Sales)));
+				Document document = application.Document;
+				DataTable table = document.Data.Tables.Single();
+				LineChart line = null;
+				document.Transactions.ExecuteTransaction(() =>
+				{
+					line = document.Pages.AddNew("Lines").Visuals.AddNew<LineChart>();
+					line.Data.DataTableReference = table;
+					line.XAxis.Expression = "<[Region]>";
+					line.YAxis.Expression = "Sum([Sales])";
+					line.LineByAxis.Expression = "<[Category]>";
+				});
+				line.PlotDataModel.EvaluateViews();
+				DataView2 view = line.PlotDataModel.View;
+				Assert.Equal(new object[] { "A", "A", "B", "B", "C" }, Values(view.GetColumn("Line_Level0")));
+				Assert.Equal(new object[] { "East", "West", "East", "West", "East" }, Values(view.GetColumn("X_Level0")));
+				Assert.Equal(new object[] { 10.0, 30.0, 50.0, 20.0, 40.0 }, Values(view.GetColumn("Y")));
+
+				// The K-means dialog's OK: the chart and its table; then the calculation's own settings.
+				prompts.Answer = model =>
+				{
+					if (model is KMeansPromptModel kmeans)
+					{
+						kmeans.Current.CalculationSettings.SetInputLineChart(kmeans.LineCharts.Single());
+						kmeans.Current.CalculationSettings.TargetTableReference = table;
+						kmeans.Current.CalculationSettings.StartTime = System.DateTime.Now;
+					}
+					return model is KMeansPromptModel || model is KMeansCalculationSettings ? PromptResult.Ok : PromptResult.Cancel;
+				};
+				new KMeansLineChartTool().Execute(line);
+
+				Assert.Equal(new object[] { 2, 1, 2, null, 1 }, Values(table.Columns["K-means Clustering"]));
+				Assert.Equal("<[K-means Clustering]>", line.Trellis.PanelAxis.Expression);
+			}, prompts: prompts);
+		}
+
+		/// <summary>
+		/// Clustering from Table on Sales and Units: a heat map with a row for each table row (its
+		/// base row id) and the row dendrogram over the rows' values (each column divided by its
+		/// mean), its leaves and merge heights.
+		/// </summary>
+		[Fact]
+		public void ClusteringFromTable_GivesTheHeatMapsRowDendrogram()
+		{
+			var prompts = new AnalysisHost.Prompts();
+			AnalysisHost.Run(application =>
+			{
+				Assert.True(application.Open(AnalysisHost.TextSource(Sales)));
+				Document document = application.Document;
+				prompts.Answer = model =>
+				{
+					var context = (ClusterFromTableToolContext)model;
+					context.Measures = new ImmutableList<ColumnExpressionParsed>(new[] { ColumnExpressionParsed.Create("[Sales]", context), ColumnExpressionParsed.Create("[Units]", context) });
+					context.ShowRowDendrogram = true;
+					return PromptResult.Ok;
+				};
+
+				new ClusterFromTableTool().Execute(document);
+
+				HeatMap heatMap = document.Pages.SelectMany(p => p.Visuals).Select(v => v.InternalContent).OfType<HeatMap>().Single();
+				Assert.Equal("<baserowid()>", heatMap.YAxis.Expression);
+				Assert.True(heatMap.RowDendrogram.DendrogramData.IsValid, heatMap.RowDendrogram.DendrogramData.InvalidCause);
+				Assert.Equal(new[] { "1", "2", "3", "4", "5" }, heatMap.RowDendrogram.LeafIdentifiers.Select(k => k.ToString()).ToArray());
+				var hierarchy = heatMap.RowDendrogram.DendrogramData.ValidHierarchy;
+				Assert.Equal(new[] { 0.471, 0.471, 0.707, 1.179 }, Enumerable.Range(5, 4).Select(i => System.Math.Round(hierarchy.GetNodeHeight(i), 3)).ToArray());
+			}, prompts: prompts);
+		}
+
+		/// <summary>
+		/// Regression Modeling: the modeling dialog's OK makes the model's data function over the
+		/// table, which runs on the DALDATRO engine (the stand-in, which has no interpreter); the
+		/// function's failure is reported as an error notification with the engine's error.
+		/// </summary>
+		[Fact]
+		public void RegressionModeling_RunsItsDataFunctionToTheEnginesError()
+		{
+			var prompts = new AnalysisHost.Prompts();
+			AnalysisHost.Run(application =>
+			{
+				Assert.True(application.Open(AnalysisHost.TextSource(Sales)));
+				Document document = application.Document;
+				prompts.Answer = model =>
+				{
+					var modeling = (PredictiveModelingToolPromptModel)model;
+					modeling.ModelingName = "Sales model";
+					modeling.ModelingComment = string.Empty;
+					modeling.ModelingMethod = ModelingMethod.LinearRegression;
+					modeling.SourceTableName = document.Data.Tables.Single().Name;
+					modeling.ResponseColumnName = "Sales";
+					modeling.ResponseLevel = string.Empty;
+					modeling.WeightsColumnName = string.Empty;
+					modeling.ModelingFormula = "`Sales` ~ `Units`";
+					return PromptResult.Ok;
+				};
+
+				new PredictiveRegressionModelingTool().Execute(document);
+				// The function runs in the background and reports back on the application thread.
+				((HeadlessApplicationThreadBase)ApplicationThread.ApplicationThreadOfCurrentThread).FlushInvocationsQueue(5000);
+
+				Notification error = application.GetService<NotificationService>().Notifications.Single(n => n.NotificationType == NotificationType.Error);
+				Assert.Contains("Sales model", error.Title);
+				Assert.Contains(Elteno.Dxp.Data.Properties.Resources.DALDATROEngineError, error.Details);
+			}, new IAddIn[] { new DALDATROAddIn() }, prompts: prompts);
+		}
+	}
+}
