@@ -825,6 +825,8 @@ typedef struct Source {
 	int nnames;
 	char **names;            /* the result's columns: a table's column ids, a sub-query's aliases */
 	Table *result;           /* SRC_SUB, SRC_JOIN: computed when the query runs */
+	Session *session;
+	Table *computed;         /* SRC_UNION: the values of the managed side's row methods its expressions call */
 } Source;
 
 static void table_free_all(Table *t);
@@ -1360,6 +1362,7 @@ static void source_free(Source *src)
 		if (src->rexprs) expr_free(src->rexprs[i]);
 	}
 	free(src->lexprs); free(src->rexprs);
+	table_free_all(src->computed);
 	for (int i = 0; i < src->nnames; i++) free(src->names[i]);
 	free(src->names);
 	table_free_all(src->result);
@@ -1404,6 +1407,7 @@ static char *take_name(Parser *ps)
 static Source *parse_source(Parser *ps, Session *s)
 {
 	Source *src = calloc(1, sizeof(Source));
+	src->session = s;
 	skip_ws(ps);
 	if (take_word(ps, "inlinetable")) {
 		/* columns of constants, each {value, ...} AS [column] */
@@ -3032,6 +3036,15 @@ static uint64_t compute_source(Source *src)
 			Expr *le = src->lexprs[c], *re = src->rexprs[c];
 			bind_source_results(l, le);
 			bind_source_results(r, re);
+			/* the managed side's row methods of each side's expression, over that side's rows */
+			for (int side = 0; side < 2 && !failed; side++) {
+				Query q = { 0 };
+				q.session = src->session;
+				q.from = side ? r : l;
+				q.computed = src->computed;
+				failed = !compute_row_ops(&q, side ? re : le);
+				src->computed = q.computed;
+			}
 			Column *col = column_new(le->type);
 			for (uint64_t k = 0; k < nl + nr && !failed; k++) {
 				Value v;
