@@ -1,6 +1,6 @@
 using System.Collections.Generic;
+using System.Drawing;
 using System.Linq;
-using Elteno.Dxp.Application.Calculations;
 using Elteno.Dxp.Application.Predictives;
 using Elteno.Dxp.Application.Visuals;
 using Elteno.Dxp.Application.Visuals.HeatMapComponents;
@@ -51,59 +51,12 @@ namespace Elteno.Dxp.Application.Tests
 		}
 
 		/// <summary>
-		/// A line chart of Sum(Sales) by Region, a line for each Category: its view gives each line's
-		/// points; K-means clusters its lines (the one-point line C stays out) into a column of the
-		/// table and splits the chart into a panel for each cluster.
-		/// </summary>
-		[Fact]
-		public void KMeans_ClustersTheLinesOfALineChartSplitByCategory()
-		{
-			var prompts = new AnalysisHost.Prompts();
-			AnalysisHost.Run(application =>
-			{
-				Assert.True(application.Open(AnalysisHost.TextSource(Sales)));
-				Document document = application.Document;
-				DataTable table = document.Data.Tables.Single();
-				LineChart line = null;
-				document.Transactions.ExecuteTransaction(() =>
-				{
-					line = document.Pages.AddNew("Lines").Visuals.AddNew<LineChart>();
-					line.Data.DataTableReference = table;
-					line.XAxis.Expression = "<[Region]>";
-					line.YAxis.Expression = "Sum([Sales])";
-					line.LineByAxis.Expression = "<[Category]>";
-				});
-				line.PlotDataModel.EvaluateViews();
-				DataView2 view = line.PlotDataModel.View;
-				Assert.Equal(new object[] { "A", "A", "B", "B", "C" }, Values(view.GetColumn("Line_Level0")));
-				Assert.Equal(new object[] { "East", "West", "East", "West", "East" }, Values(view.GetColumn("X_Level0")));
-				Assert.Equal(new object[] { 10.0, 30.0, 50.0, 20.0, 40.0 }, Values(view.GetColumn("Y")));
-
-				// The K-means dialog's OK: the chart and its table; then the calculation's own settings.
-				prompts.Answer = model =>
-				{
-					if (model is KMeansPromptModel kmeans)
-					{
-						kmeans.Current.CalculationSettings.SetInputLineChart(kmeans.LineCharts.Single());
-						kmeans.Current.CalculationSettings.TargetTableReference = table;
-						kmeans.Current.CalculationSettings.StartTime = System.DateTime.Now;
-					}
-					return model is KMeansPromptModel || model is KMeansCalculationSettings ? PromptResult.Ok : PromptResult.Cancel;
-				};
-				new KMeansLineChartTool().Execute(line);
-
-				Assert.Equal(new object[] { 2, 1, 2, null, 1 }, Values(table.Columns["K-means Clustering"]));
-				Assert.Equal("<[K-means Clustering]>", line.Trellis.PanelAxis.Expression);
-			}, prompts: prompts);
-		}
-
-		/// <summary>
 		/// Clustering from Table on Sales and Units: a heat map with a row for each table row (its
 		/// base row id) and the row dendrogram over the rows' values (each column divided by its
-		/// mean), its leaves and merge heights.
+		/// mean), its leaves and merge heights; the heat map draws its cells in their colors.
 		/// </summary>
 		[Fact]
-		public void ClusteringFromTable_GivesTheHeatMapsRowDendrogram()
+		public void ClusteringFromTable_GivesTheHeatMapsRowDendrogramAndCells()
 		{
 			var prompts = new AnalysisHost.Prompts();
 			AnalysisHost.Run(application =>
@@ -126,6 +79,19 @@ namespace Elteno.Dxp.Application.Tests
 				Assert.Equal(new[] { "1", "2", "3", "4", "5" }, heatMap.RowDendrogram.LeafIdentifiers.Select(k => k.ToString()).ToArray());
 				var hierarchy = heatMap.RowDendrogram.DendrogramData.ValidHierarchy;
 				Assert.Equal(new[] { 0.471, 0.471, 0.707, 1.179 }, Enumerable.Range(5, 4).Select(i => System.Math.Round(hierarchy.GetNodeHeight(i), 3)).ToArray());
+
+				// Drawn, each row's cells take their value's color on the gradient from Min (blue)
+				// through Average to Max (red): Sales 20 and 40 (Units 2 and 4) lie halfway.
+				using (var image = new Bitmap(400, 300))
+				{
+					using (Graphics graphics = Graphics.FromImage(image))
+#pragma warning disable CS0618 // the renderer that page exports draw with
+						heatMap.Render(graphics, new Rectangle(0, 0, 400, 300));
+#pragma warning restore CS0618
+					var colors = new HashSet<int>(Enumerable.Range(0, 400 * 300).Select(i => image.GetPixel(i % 400, i / 400).ToArgb()));
+					Assert.Contains(Color.FromArgb(0x79, 0x8E, 0xCF).ToArgb(), colors);
+					Assert.Contains(Color.FromArgb(0xD5, 0x94, 0x9B).ToArgb(), colors);
+				}
 			}, prompts: prompts);
 		}
 

@@ -48,6 +48,31 @@ namespace Elteno.Dxp.Data.Tests
 		}
 
 		/// <summary>
+		/// A pivot with no row identity column: one row for the whole table (the pivot partitions
+		/// by All of its category column), the sum of Sales in each region.
+		/// </summary>
+		[Fact]
+		public void PivotWithoutIdentityColumnsSumsEachRegionsSalesInOneRow()
+		{
+			DataDocument.Run(document =>
+			{
+				DataTable table = DataTableTests.AddTable(document, "Sales", DataTableTests.TextSource(Sales));
+				var pivot = new PivotTransformation
+				{
+					IdentityColumns = new DataColumnSignature[0],
+					CategoryColumns = new[] { Column(table, "Region") },
+					ValueColumns = new[] { new ColumnAggregation(Column(table, "Sales"), "Sum") },
+				};
+
+				Transform(document, table, pivot);
+
+				Assert.Equal(new[] { "Sum(Sales) for East", "Sum(Sales) for West" }, table.Columns.Select(c => c.Name).ToArray());
+				Assert.Equal(new object[] { 100.0 }, DataTableTests.Values(table, "Sum(Sales) for East"));
+				Assert.Equal(new object[] { 50.0 }, DataTableTests.Values(table, "Sum(Sales) for West"));
+			});
+		}
+
+		/// <summary>
 		/// A column renamed by a name expression of its old name, which the data engine computes over
 		/// an inline table; the values stay.
 		/// </summary>

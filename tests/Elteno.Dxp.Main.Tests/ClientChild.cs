@@ -26,8 +26,8 @@ namespace Elteno.Dxp.Main.Tests
 	/// licence checks (the licence answer grants nothing): opens a CSV file as a data source, adds a
 	/// bar chart, filters, marks, adds a calculated column (and a malformed one), saves the analysis
 	/// and opens the file again, exports the table's rows to a text file and its page to a PDF and
-	/// to HTML, a bar chart page to a PDF and to a PowerPoint .pptx and the bar chart to a PNG, works
-	/// in the Information Designer and opens the information link it saved as data, then opens the
+	/// to HTML, a bar chart page to a PDF and to a PowerPoint .pptx and the bar chart to a PNG, runs
+	/// K-means on a line chart, works in the Information Designer and opens the information link it saved as data, then opens the
 	/// same rows from an .xlsx workbook. Each job prints one line, "job: result" or "job: error: message", then the main
 	/// window is closed, which ends the start.
 	/// </summary>
@@ -232,6 +232,7 @@ namespace Elteno.Dxp.Main.Tests
 				ExportChartPage(document, table, folder);
 				ExportPowerPoint(application, folder);
 				ExportImage(bar, folder);
+				KMeans(application);
 				InformationDesigner(form, application);
 				Job("open xlsx", () =>
 				{

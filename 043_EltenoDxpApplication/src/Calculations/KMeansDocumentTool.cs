@@ -99,7 +99,7 @@ namespace Elteno.Dxp.Application.Calculations
 						{
 							lc = matrixProvider.LineChartReference;
 						}
-						if (model.Current.Execute(CalculationExecutionPromptMode.Always))
+						if (model.Current.Execute(CalculationExecutionPromptMode.Never))
 						{
 							// The trellis is rearranged only when an input chart was actually
 							// chosen.

@@ -88,7 +88,7 @@ namespace Elteno.Dxp.Application.Calculations
 							throw new ProgressCanceledException();
 						}
 
-						if (model.Current.Execute(CalculationExecutionPromptMode.Always))
+						if (model.Current.Execute(CalculationExecutionPromptMode.Never))
 						{
 							// On success, this chart gets one panel per cluster value.
 							KMeansLineSimilarityToolHelper.SetupResultTrellisByPanels(lineChart, model.Current.CalculationResults.ClusterColumn.Name);

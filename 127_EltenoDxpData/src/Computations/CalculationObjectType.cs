@@ -44,9 +44,10 @@ namespace Elteno.Dxp.Data.Computations
 		UnpivotMarker,
 
 		/// <summary>
-		/// An object type not known yet; no calculation type is created with it.
+		/// Another name of <see cref="Column"/>, read where a navigation method (All, Previous,
+		/// Intersect, ...) takes a column as its node argument.
 		/// </summary>
-		Unknown,
+		Unknown = Column,
 
 		/// <summary>
 		/// The plain value (column) arguments: another name of <see cref="Column"/>, read where a

@@ -848,10 +848,10 @@ namespace Elteno.Dxp.Application.Visuals.ConditionalColoring
 		}
 
 		/// <summary>
-		/// Creates the cursor that colors the values of the table column of
-		/// <paramref name="measureName"/>: each row gets the color of the rule whose index the
-		/// plot view holds for it, the default color where no rule applies. Null when the plot view
-		/// has no such column or rule index.
+		/// Creates the cursor that colors the values of the measure <paramref name="measureName"/>,
+		/// the plot view's column of <paramref name="measureIndex"/>: each row gets the color of the
+		/// rule whose index the plot view holds for it, the default color where no rule applies.
+		/// Null when the plot view has no such column or rule index.
 		/// </summary>
 		internal IDataRowCompatibleCursor<ColorInfo> CreateTabularColorCursor(string measureName, int measureIndex, bool isTrellising, int trellisFeatureIndex, DataRowCursorBuilder cursorBuilder)
 		{
@@ -862,7 +862,7 @@ namespace Elteno.Dxp.Application.Visuals.ConditionalColoring
 
 			PlotDataModel plotDataModel = Context.GetService<PlotDataModel>();
 			DataView2 view = plotDataModel?.View as DataView2;
-			string valueColumnName = this.HasColorByOtherExpression ? ColorByOtherExpression.GetPlotViewColumnName(this, measureIndex) : measureName;
+			string valueColumnName = this.HasColorByOtherExpression ? ColorByOtherExpression.GetPlotViewColumnName(this, measureIndex) : PlotDataModelNames.GetMeasureColumnNameByIndex(measureIndex);
 			if (view == null
 				|| !view.TryGetColumn(valueColumnName, out IDataColumn valueColumn)
 				|| !view.TryGetColumn(PlotDataModelNames.GetRuleIndexColumnName(valueColumnName), out IDataColumn ruleIndexColumn))

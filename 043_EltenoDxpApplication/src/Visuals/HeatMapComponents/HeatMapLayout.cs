@@ -564,7 +564,7 @@ namespace Elteno.Dxp.Application.Visuals.HeatMapComponents
 
         private static IList<T> CreateList<T>(int capacity) where T : struct
         {
-            return new Collection<T>();
+            return new Elteno.Dxp.Data.Collections.CacheableChunkedList<T>(capacity);
         }
 
         private static bool GetHighlightedHeatMapLayoutObjects(
