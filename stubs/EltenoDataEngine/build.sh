@@ -5,4 +5,4 @@ set -e
 here="$(cd "$(dirname "$0")" && pwd)"
 out="${1:-$here/../../bin}"
 mkdir -p "$out"
-gcc -shared -fPIC -O2 -Wall -fvisibility=hidden -o "$out/libEltenoDataEngine64.so" "$here/engine.c" "$here/defaults.c" -lm
+gcc -shared -fPIC -O2 -Wall -fvisibility=hidden -o "$out/libEltenoDataEngine64.so" "$here/engine.c" "$here/projection.c" "$here/defaults.c" -lm

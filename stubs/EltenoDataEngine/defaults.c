@@ -1,8 +1,8 @@
 /*
  * A stand-in for the native data engine: the plain answers (a null handle, 0, false, nothing
- * written) of every declared entry point that engine.c does not hold. Generated once from the
- * DllImport declarations in 023_EltenoDxpDataCxx/src/Internal/NativeMethods*.cs; each is weak, so a
- * definition in engine.c takes its place.
+ * written) of every declared entry point that engine.c and projection.c do not hold. Generated once
+ * from the DllImport declarations in 023_EltenoDxpDataCxx/src/Internal/NativeMethods*.cs; each is
+ * weak, so a definition in engine.c or projection.c takes its place.
  */
 #include "engine.h"
 WEAK uint8_t LogManagerSetLogLevel(const char16* key, uint32_t logLevel) { NOT_HELD("LogManagerSetLogLevel"); return 0; }

@@ -1004,6 +1004,13 @@ static Expr *parse_constant(Parser *ps)
 		int64_t bits = strtoll(ps->p, &end, 10);
 		memcpy(&e->value.d, &bits, sizeof bits);
 		e->type = T_REAL;
+	} else if (strcmp(t, "SingleAsInt") == 0) {
+		/* a single real sent as its 32-bit pattern */
+		int32_t bits = (int32_t)strtol(ps->p, &end, 10);
+		float f;
+		memcpy(&f, &bits, sizeof bits);
+		e->value.d = f;
+		e->type = T_SINGLE;
 	} else if (strcmp(t, "String") == 0) {
 		const char *q = ps->p;
 		if (*q != '"') { free(t); expr_free(e); ps->error = 1; return NULL; }
@@ -2007,6 +2014,19 @@ static int eval_call(const Expr *e, const Table *t, uint64_t row, Value *out, in
 		if (is_real_type(e->type)) out->d = fabs(as_real(ta, &a)); else out->i = a.i < 0 ? -a.i : a.i;
 		return 1;
 	}
+	if (e->nargs == 2 && !strcmp(n, "Round")) {
+		/* Round(x, digits): half away from zero, to the left of the point for negative digits;
+		 * digits beyond 15 either way give no value */
+		if (!a.valid || !b.valid) return 1;
+		double digits = as_real(tb, &b);
+		if (digits < -15 || digits > 15) return 1;
+		double scale = pow(10.0, fabs(trunc(digits))), x = as_real(ta, &a);
+		double r = digits < 0 ? round(x / scale) * scale : round(x * scale) / scale;
+		if (isnan(r) || isinf(r)) return 1;
+		Value v = { .d = r, .valid = 1 };
+		convert(T_REAL, &v, e->type, out);
+		return 1;
+	}
 	if (e->nargs == 1 && !strcmp(n, "Sqrt")) {
 		if (!a.valid) return 1;
 		double x = as_real(ta, &a);
@@ -2561,6 +2581,8 @@ static int engine_call(const Expr *e)
 		"+", "-", "*", "/", "<=>", "Abs", "Sqrt", "Power", "If", "SN",
 		"~=", "~=CI", "_InternalRowIndex", "RowId", "BaseRowId", "_InternalGroupByArbInt", "NodeId", "DenseRank", "_InternalCategoryIndex", "MinStack", "MaxStack", "MinWaterfallStack", "MaxWaterfallStack", "RowMin", "RowMax", "RowConcatenate", "Row&", "NumericValue", "In", "Tuple", "$BigAnd", "$BigOr", "Format", "FormatValidOnly", NULL };
 	for (int i = 0; names[i]; i++) if (!strcmp(names[i], e->name)) return 1;
+	/* a currency's Round the managed side computes */
+	if (!strcmp(e->name, "Round")) return e->type != T_CURRENCY;
 	return is_aggregate(e->name);
 }
 

@@ -12,7 +12,7 @@
 #include <stddef.h>
 
 #define EXPORT __attribute__((visibility("default")))
-/* Entry points that the stand-in does not hold: defaults.c answers them weakly, engine.c overrides. */
+/* Entry points that the stand-in does not hold: defaults.c answers them weakly, engine.c and projection.c override. */
 #define WEAK EXPORT __attribute__((weak))
 
 /* Strings cross as UTF-16 (CharSet.Unicode). */

@@ -1,6 +1,8 @@
+using System.Drawing;
 using System.Linq;
 using Elteno.Dxp.Application.Filters;
 using Elteno.Dxp.Application.Visuals;
+using Elteno.Dxp.Application.Visuals.Maps;
 using Elteno.Dxp.Data;
 using Xunit;
 
@@ -81,6 +83,47 @@ namespace Elteno.Dxp.Application.Tests
 
 				Assert.False(empty.DataConfiguration.IsValid);
 				Assert.Equal(Properties.Resources.ConfigurationError_NoDataTable, empty.DataConfiguration.Errors["View"]);
+			});
+		}
+
+		/// <summary>
+		/// A map chart added to a page over a table with Lat and Long columns and auto-configured:
+		/// in the display default, Web Mercator, a marker layer on Long and Lat in WGS 84 (both from
+		/// the projection list, the module resource elteno.projectionlist), which draws; the data's
+		/// extent is its points projected to Web Mercator (lon 10, lat 50 to 1113194.9, 6446275.8).
+		/// </summary>
+		[Fact]
+		public void MapChart_OnLatitudeAndLongitude_ProjectsItsMarkersToWebMercator()
+		{
+			AnalysisHost.Run(application =>
+			{
+				Assert.True(application.Open(AnalysisHost.TextSource("City\tLat\tLong\r\nA\t50\t10\r\nB\t60\t20\r\n")));
+				Document document = application.Document;
+				Visual visual = null;
+				document.Transactions.ExecuteTransaction(() =>
+				{
+					visual = document.Pages.AddNew("Map").Visuals.AddNew(VisualTypeIdentifiers.MapChart2);
+					visual.AutoConfigure();
+				});
+
+				var map = (Visuals.Maps.MapChart)visual.InternalContent;
+				MapChartDataLayer layer = map.DataLayers.Single();
+				var markers = (MarkerLayerVisualization)layer.Visualization;
+				Assert.Equal(Projection.WebMercator, map.Projection);
+				Assert.Equal(Projection.Wgs84, layer.Projection);
+				Assert.Equal("[Long]", markers.XAxis.Expression);
+				Assert.Equal("[Lat]", markers.YAxis.Expression);
+				using (var image = new Bitmap(400, 300))
+				using (Graphics graphics = Graphics.FromImage(image))
+#pragma warning disable CS0618 // the renderer that page exports draw with
+					map.Render(graphics, new Rectangle(0, 0, 400, 300));
+#pragma warning restore CS0618
+
+				GeographicExtent extent = map.Extent;
+				Assert.Equal(1113194.9, extent.West, 1);
+				Assert.Equal(6446275.8, extent.South, 1);
+				Assert.Equal(2226389.8, extent.East, 1);
+				Assert.Equal(8399737.9, extent.North, 1);
 			});
 		}
 

@@ -125,14 +125,18 @@ namespace Elteno.Dxp.Application.Tests
 				SignInOfflineUser();
 			// The web server serves the web views from the WebView folder the installer puts beside
 			// the application's assembly; the views' web pages are not part of this build.
-			Directory.CreateDirectory(Path.Combine(Path.GetDirectoryName(typeof(AnalysisApplication).Assembly.Location), "WebView"));
+			string folder = Path.GetDirectoryName(typeof(AnalysisApplication).Assembly.Location);
+			Directory.CreateDirectory(Path.Combine(folder, "WebView"));
 			// The embedded browser runtime starts once a process and cannot restart after a shutdown;
 			// these tests show no web views and start the application once a test.
 			Cef.CefRuntimeOptions.DisableRuntime = true;
 			var thread = new HeadlessApplicationThread();
 			thread.AssociateAndImpersonate(() =>
 			{
-				var modules = new ModulesService(new ClientModule[0]);
+				// The modules beside the application, read as the loader reads them: their resources
+				// (the map chart's projection list) are found through the modules service.
+				ClientModuleCollection.ReadClientModules(new[] { folder }, null, out ClientModuleCollection clientModules);
+				var modules = new ModulesService(clientModules, new[] { folder });
 				var factory = new TestServiceFactory(modules);
 				var addInManager = new AddInManager(addIns ?? new IAddIn[0], modules);
 				var global = new GlobalServiceRegistry(connectivity ?? ConnectivityService.CreateServerlessService(), factory, addInManager, modules);
