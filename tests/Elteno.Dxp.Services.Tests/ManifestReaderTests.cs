@@ -48,6 +48,9 @@ namespace Elteno.Dxp.Services.Tests
 					byte[] bytes = Encoding.UTF8.GetBytes(xml);
 					context.Response.ContentType = "text/xml; charset=utf-8";
 					context.Response.ContentLength64 = bytes.Length;
+					// Mono's listener, closed below while the client may still read, writes a second
+					// empty response on a kept-alive connection, which Mono's client reads as body.
+					context.Response.KeepAlive = false;
 					context.Response.OutputStream.Write(bytes, 0, bytes.Length);
 					context.Response.Close();
 					return context.Request.Url.PathAndQuery;

@@ -272,14 +272,18 @@ namespace Elteno.Dxp.SetupLauncher
             }
         }
 
+        /// <summary>
+        /// Called from the installation thread: the bar is invalidated on the UI thread, where its
+        /// timers invalidate it too (Mono's double buffer is not safe across threads).
+        /// </summary>
         public void EndProgress()
         {
-            this.installationProgressBar.EndProgress();
+            this.Invoke((InvokeDelegate) (() => this.installationProgressBar.EndProgress()));
         }
 
         public void InitializeProgress(int taskCount)
         {
-            this.installationProgressBar.Reset();
+            this.Invoke((InvokeDelegate) (() => this.installationProgressBar.Reset()));
 
             this.totalTaskCount = taskCount;
         }
