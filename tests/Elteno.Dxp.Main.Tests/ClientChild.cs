@@ -27,7 +27,7 @@ namespace Elteno.Dxp.Main.Tests
 	/// bar chart, filters, marks, adds a calculated column (and a malformed one), saves the analysis
 	/// and opens the file again, exports the table's rows to a text file and its page to a PDF and
 	/// to HTML, a bar chart page to a PDF and to a PowerPoint .pptx and the bar chart to a PNG, runs
-	/// K-means on a line chart, works in the Information Designer and opens the information link it saved as data, then opens the
+	/// Line Similarity and K-means on a line chart, works in the Information Designer and opens the information link it saved as data, then opens the
 	/// same rows from an .xlsx workbook. Each job prints one line, "job: result" or "job: error: message", then the main
 	/// window is closed, which ends the start.
 	/// </summary>
