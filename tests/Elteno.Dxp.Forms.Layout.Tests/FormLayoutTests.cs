@@ -33,7 +33,11 @@ namespace Elteno.Dxp.Forms.Tests
 			"Elteno.Dxp.Forms.Data.Adapters.ClouderaHive", "Elteno.Dxp.Forms.Data.Adapters.Teiid",
 			"Elteno.Dxp.Forms.Data.Adapters.Salesforce", "Elteno.Dxp.Forms.Data.Adapters.PivotalHd",
 			"Elteno.Dxp.Forms.Data.Adapters.SapBw", "Elteno.Dxp.Forms.Data.Adapters.OData",
-			"Elteno.Dxp.Forms.Data.Adapters.Essbase"
+			"Elteno.Dxp.Forms.Data.Adapters.Essbase", "Elteno.Dxp.Forms.Data.Adapters.Hana",
+			"Elteno.Dxp.Forms.Data.Adapters.MySql", "Elteno.Dxp.Forms.Data.Adapters.Oracle",
+			"Elteno.Dxp.Forms.Data.Adapters.PostgreSql", "Elteno.Dxp.Forms.Data.Adapters.Redshift",
+			"Elteno.Dxp.Forms.Data.Adapters.SqlServer", "Elteno.Dxp.Forms.Data.Adapters.Teradata",
+			"Elteno.Dxp.Forms.Data.Adapters.GoogleCommon", "Elteno.Dxp.Forms.SharedComponents"
 		};
 
 		/// <summary>
@@ -123,8 +127,10 @@ namespace Elteno.Dxp.Forms.Tests
 		/// <summary>
 		/// Creates the control through its parameterless constructor, or else through the constructor with the
 		/// fewest parameters, given their defaults; null when the control needs what only the running client has.
+		/// A control whose designer code throws (its resources missing, or a fault raised in an
+		/// <c>InitializeComponent</c>) is a fault.
 		/// </summary>
-		private static Control Create(Type type)
+		private static Control Create(Type type, List<string> faults)
 		{
 			ConstructorInfo constructor = type.GetConstructors(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
 				.OrderBy(c => c.GetParameters().Length).FirstOrDefault();
@@ -139,16 +145,20 @@ namespace Elteno.Dxp.Forms.Tests
 				constructor.Invoke(control, arguments);
 				return control;
 			}
-			catch (TargetInvocationException)
+			catch (TargetInvocationException e)
 			{
 				GC.SuppressFinalize(control);
+				Exception fault = e.InnerException;
+				if (fault is MissingManifestResourceException || (fault.StackTrace ?? "").Contains(".InitializeComponent"))
+					faults.Add(type.FullName + " cannot open: " + fault);
 				return null;
 			}
 		}
 
 		/// <summary>
-		/// Each form and user control of the client whose designer reads its layout from its resources opens
-		/// with no visible control outside its parent or over a visible sibling.
+		/// Each designer form and user control of the client opens without a fault in its designer code, and one
+		/// whose designer reads its layout from its resources with no visible control outside its parent or over
+		/// a visible sibling.
 		/// </summary>
 		[Fact]
 		public void DesignerForms_HaveNoControlOutsideItsParentOrOverASibling()
@@ -169,16 +179,18 @@ namespace Elteno.Dxp.Forms.Tests
 					types = e.Types.Where(t => t != null).ToArray();
 				}
 				foreach (Type type in types.Where(t => typeof(Control).IsAssignableFrom(t) && !t.IsAbstract && !t.ContainsGenericParameters
-					&& resources.Contains(t.FullName + ".resources") && !Skipped.Contains(t.Name)).OrderBy(t => t.FullName))
+					&& t.GetMethod("InitializeComponent", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly) != null
+					&& !Skipped.Contains(t.Name)).OrderBy(t => t.FullName))
 				{
-					Control control = Create(type);
+					Control control = Create(type, faults);
 					if (control == null)
 						continue;
 					try
 					{
 						LayOut(control);
 						opened.Add(type.FullName);
-						Check(control, DesignerKeys(type), type.Name, faults);
+						if (resources.Contains(type.FullName + ".resources"))
+							Check(control, DesignerKeys(type), type.Name, faults);
 					}
 					finally
 					{
