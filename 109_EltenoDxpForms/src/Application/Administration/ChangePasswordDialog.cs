@@ -38,7 +38,7 @@ namespace Elteno.Dxp.Forms.Application.Administration
 			Controls.Add(currentPasswordTextBox);
 			Controls.Add(passwordTextBox);
 			Controls.Add(passwordConfirmationTextBox);
-			ClientSize = new Size(ClientSize.Width, ClientSize.Height + 28);
+			ClientSize = new Size(ClientSize.Width, ClientSize.Height + 56);
 			okButton.Click += OkButtonClick;
 		}
 
@@ -56,6 +56,7 @@ namespace Elteno.Dxp.Forms.Application.Administration
 			passwordConfirmationTextBox = CreatePasswordTextBox(44);
 			Controls.Add(passwordTextBox);
 			Controls.Add(passwordConfirmationTextBox);
+			ClientSize = new Size(ClientSize.Width, ClientSize.Height + 28);
 			okButton.Click += OkButtonClick;
 		}
 
