@@ -1289,7 +1289,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
             // 
             // testRedirect
             // 
-            resources.ApplyResources(this.testRedirect, "button1");
+            resources.ApplyResources(this.testRedirect, "testRedirect");
             this.testRedirect.Name = "button1";
             this.testRedirect.UseVisualStyleBackColor = true;
             this.testRedirect.Click += new System.EventHandler(this.testRedirect_Click);

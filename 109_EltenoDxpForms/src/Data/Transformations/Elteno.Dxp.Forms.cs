@@ -392,7 +392,7 @@ namespace Elteno.Dxp.Forms.Data.Transformations
         private void InitializeComponent()
         {
             components = new System.ComponentModel.Container();
-            System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(Elteno.Dxp.Forms.Data.Transformations.PivotDialog));
+            System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(PivotDialog));
             cancelButton = new System.Windows.Forms.Button();
             okButton = new System.Windows.Forms.Button();
             helpButton = new System.Windows.Forms.Button();

@@ -231,9 +231,11 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
             this.No,
             this.Path});
 			this.listView.FullRowSelect = true;
+			// The groups are made from their names and the headers in the resources: Mono deserializes
+			// a ListViewGroup without items with a null Items collection, on which AddRange throws.
 			this.listView.Groups.AddRange(new System.Windows.Forms.ListViewGroup[] {
-            ((System.Windows.Forms.ListViewGroup)(resources.GetObject("listView.Groups"))),
-            ((System.Windows.Forms.ListViewGroup)(resources.GetObject("listView.Groups1")))});
+            new System.Windows.Forms.ListViewGroup("elements", resources.GetString("listView.Groups.Header")),
+            new System.Windows.Forms.ListViewGroup("files", resources.GetString("listView.Groups1.Header"))});
 			this.listView.MultiSelect = false;
 			this.listView.Name = "listView";
 			this.listView.UseCompatibleStateImageBehavior = false;
