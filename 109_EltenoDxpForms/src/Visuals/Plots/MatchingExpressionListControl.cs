@@ -61,10 +61,6 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 				AutoSizeMode = DataGridViewAutoSizeColumnMode.AllCells
 			};
 
-			// Keeps the links one color after they are clicked.
-			configurableCellColumn.ActiveLinkColor = configurableCellColumn.LinkColor;
-			configurableCellColumn.VisitedLinkColor = configurableCellColumn.LinkColor;
-
 			// Without this, binding would add a column for every public property of
 			// PresentationItem.
 			dataGridView1.AutoGenerateColumns = false;
@@ -72,6 +68,10 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 			dataGridView1.BackgroundColor = SystemColors.Window;
 			dataGridView1.Columns.Add(expressionColumn);
 			dataGridView1.Columns.Add(configurableCellColumn);
+			// Keeps the links one color after they are clicked (set once the column is in its grid,
+			// which Mono's link column setters read).
+			configurableCellColumn.ActiveLinkColor = configurableCellColumn.LinkColor;
+			configurableCellColumn.VisitedLinkColor = configurableCellColumn.LinkColor;
 
 			dataGridView1.CellClick += this.DataGridView1OnCellClick;
 			// Tab leaves the grid instead of moving between cells.
