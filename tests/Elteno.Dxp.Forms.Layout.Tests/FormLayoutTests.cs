@@ -99,7 +99,8 @@ namespace Elteno.Dxp.Forms.Tests
 		/// </summary>
 		private static void Check(Control parent, HashSet<string> keys, string path, List<string> faults)
 		{
-			if (IsComposite(parent))
+			// A parent sized to nothing (a table row a control hides at zero height) shows none of its children.
+			if (IsComposite(parent) || parent.ClientSize.Width == 0 || parent.ClientSize.Height == 0)
 				return;
 			var placed = parent.Controls.Cast<Control>().Where(c => IsShown(c)
 				&& (keys.Contains(c.Name + ".Location") || keys.Contains(c.Name + ".Size"))).ToList();

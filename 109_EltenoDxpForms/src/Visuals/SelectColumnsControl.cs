@@ -213,10 +213,8 @@ namespace Elteno.Dxp.Forms.Visuals {
 			set {
 				secondaryDataTables = value;
 				// Row 0 holds the data table selector; a zero height hides it when there are no
-				// secondary tables, and so does the selector's own visibility, so that its combo box
-				// takes no focus there.
+				// secondary tables.
 				tableLayoutPanel.RowStyles[0].Height = secondaryDataTables.Count > 0 ? 44 : 0;
-				dataTableSelectorPanel.Visible = secondaryDataTables.Count > 0;
 			}
 		}
 

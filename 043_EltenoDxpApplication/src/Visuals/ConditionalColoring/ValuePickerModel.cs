@@ -131,7 +131,8 @@ namespace Elteno.Dxp.Application.Visuals.ConditionalColoring
 
         private void SetSelectedQuickMenuItem()
         {
-            this.selectedQuickMenuItem = this.FindQuickMenuItem(this.GetQuickPickItemForPickerMode());
+            // Unknown, the mode a picker starts in before its rule type is known, selects no item.
+            this.selectedQuickMenuItem = this.PickerMode == PickerMode.Unknown ? null : this.FindQuickMenuItem(this.GetQuickPickItemForPickerMode());
         }
 
         /// <summary>
