@@ -73,6 +73,7 @@ namespace Elteno.Dxp.Forms.Visuals
             this.GotFocus += this.VirtualListBoxCoreGotFocus;
             this.LostFocus += this.VirtualListBoxCoreLostFocus;
             this.Leave += this.VirtualListBoxCoreLeave;
+            this.CalculateItemHeight();
             this.SizeChanged += this.VirtualListBoxCoreSizeChanged;
 
             using (Graphics graphics = CreateGraphics())
@@ -83,8 +84,6 @@ namespace Elteno.Dxp.Forms.Visuals
                 this.checkBoxWidth = glyphSize.Width;
                 this.checkBoxHeight = glyphSize.Height;
             }
-
-            this.CalculateItemHeight();
         }
 
         #endregion
