@@ -300,10 +300,6 @@ namespace Elteno.Dxp.Automation.JobBuilder
             resources.ApplyResources(this.TasksList, "TasksList");
             this.TasksList.DisplayMember = "Title";
             this.TasksList.FormattingEnabled = true;
-            this.TasksList.Items.AddRange(new object[] {
-            resources.GetString("TasksList.Items"),
-            resources.GetString("TasksList.Items1"),
-            resources.GetString("TasksList.Items2")});
             this.TasksList.Name = "TasksList";
             this.TasksList.SelectedValueChanged += new System.EventHandler(this.TasksListSelectedValueChanged);
             this.TasksList.MouseMove += new System.Windows.Forms.MouseEventHandler(this.TasksListMouseMove);

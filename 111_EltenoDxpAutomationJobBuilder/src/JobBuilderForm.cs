@@ -149,8 +149,6 @@ namespace Elteno.Dxp.Automation.JobBuilder
 			this.InitializeComponent();
 			this.fileHandler = new FileHandler(this);
 			this.DisplayTaskInView(null);
-			// Removes the placeholder items that the designer loads from resources into TasksList.
-			this.TasksList.Items.Clear();
 			this.fileHandler.NewEmptyDocument();
 		}
 
