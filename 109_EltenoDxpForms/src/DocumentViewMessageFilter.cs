@@ -127,9 +127,8 @@ namespace Elteno.Dxp.Forms
 			}
 
 			// Drop-downs have no parent, so the view is found through the owning item's tool strip
-			// or the context menu's source control. The item's owner is that strip even while the
-			// item is not on show (Mono sends messages to the drop-down of such an item, which has
-			// no current parent).
+			// or the context menu's source control. An item that has left its strip has no owner
+			// (Mono still sends messages to the drop-down of such an item): no view is found.
 			var toolStrip = control as ToolStripDropDown;
 			if (toolStrip != null)
 			{
@@ -137,7 +136,7 @@ namespace Elteno.Dxp.Forms
 				if (ownerItem != null)
 				{
 					ToolStrip parentToolStrip = ownerItem.Owner;
-					return GetAnalysisViewOverrideForControl(parentToolStrip);
+					return parentToolStrip == null ? null : GetAnalysisViewOverrideForControl(parentToolStrip);
 				}
 
 				var contextStrip = toolStrip as ContextMenuStrip;
