@@ -254,7 +254,7 @@ namespace Elteno.Dxp.Forms.Visuals.Coloring
 			this.AutoScaleDimensions = new SizeF(6F, 13F);
 			this.AutoScaleMode = AutoScaleMode.Font;
 			this.Name = "ConditionalColoringPropertyPage";
-			this.Size = new Size(451, 354);
+			this.Size = new Size(570, 431);
 			this.ResumeLayout(false);
 		}
 
