@@ -127,6 +127,8 @@ namespace EltenoServer
 			{
 				library = new Dictionary<Guid, LibraryItem>();
 				library[LibraryRootId] = new LibraryItem { Id = LibraryRootId, Title = string.Empty, Label = FolderLabel, Created = DateTime.UtcNow, Modified = DateTime.UtcNow };
+				// The root has no title; the client shows it by its display name.
+				library[LibraryRootId].Properties.Add(new XElement("properties", new XElement("key", "elteno.DisplayName"), new XElement("value", "Library")));
 			}
 		}
 
@@ -264,9 +266,9 @@ namespace EltenoServer
 
 		/// <summary>
 		/// The terms of a search expression, all of which an item must meet (AND between them is
-		/// the same): <c>title:X</c> is the whole title, <c>key::X</c> a value of the item's
-		/// property, a plain word a part of the title; <c>*</c> stands for any text. Terms on other
-		/// fields are left out.
+		/// the same): <c>title:X</c> (or <c>title::X</c>) is the whole title, <c>PARENT_ID::X</c> the
+		/// id of the item's folder, <c>key::X</c> a value of the item's property, a plain word a part
+		/// of the title; <c>*</c> stands for any text. Terms on other fields are left out.
 		/// </summary>
 		private static Func<LibraryItem, bool>[] SearchTerms(string expression)
 		{
@@ -275,13 +277,15 @@ namespace EltenoServer
 			{
 				string field = term.Groups[1].Value;
 				string text = term.Groups[3].Success ? term.Groups[3].Value : term.Groups[4].Value;
-				if (field.Length == 0 && text == "AND")
+				if (field.Length == 0 && text.Equals("AND", StringComparison.OrdinalIgnoreCase))
 					continue;
 				var pattern = new Regex("^" + Regex.Escape(text).Replace("\\*", ".*") + "$", RegexOptions.IgnoreCase);
-				if (term.Groups[2].Value == "::")
-					terms.Add(item => item.Properties.Any(p => Value(p, "key") == field && p.Elements().Any(v => v.Name.LocalName == "value" && pattern.IsMatch(v.Value))));
-				else if (field.Equals("title", StringComparison.OrdinalIgnoreCase))
+				if (field.Equals("title", StringComparison.OrdinalIgnoreCase))
 					terms.Add(item => pattern.IsMatch(item.Title));
+				else if (field.Equals("PARENT_ID", StringComparison.OrdinalIgnoreCase))
+					terms.Add(item => pattern.IsMatch(item.ParentId.ToString()));
+				else if (term.Groups[2].Value == "::")
+					terms.Add(item => item.Properties.Any(p => Value(p, "key") == field && p.Elements().Any(v => v.Name.LocalName == "value" && pattern.IsMatch(v.Value))));
 				else if (field.Length == 0)
 					terms.Add(item => item.Title.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0);
 			}
@@ -344,7 +348,10 @@ namespace EltenoServer
 				element.Add(item.Properties.Select(p => new XElement(p)));
 			if (fields.Contains("Dependencies"))
 				element.Add(item.Dependencies.Select(d => new XElement(d)));
-			element.Add(fields.Where(f => f == "Properties" || f == "Dependencies").Concat(new[] { "Path" }).Select(f => new XElement("fieldsSet", f)));
+			// The stand-in keeps no access rules: the signed-in user may do everything with every item.
+			if (fields.Contains("Permissions"))
+				element.Add(new[] { "Read", "Write", "Owner", "Execute" }.Select(p => new XElement("permissions", p)));
+			element.Add(fields.Where(f => f == "Properties" || f == "Dependencies" || f == "Permissions").Concat(new[] { "Path" }).Select(f => new XElement("fieldsSet", f)));
 			return element;
 		}
 

@@ -143,7 +143,7 @@ namespace Elteno.Dxp.Framework.Library
 		public LibraryEntry TryGetEntry(Guid entryId, LibraryEntry.Fields fieldsToGet, bool byPassCache)
 		{
 			ValidateOnline();
-			var items = Invoke(() => libraryService.SafeLoadItems(new[] { GuidConverter.Convert(entryId) }, LibraryEntry.ToServerType(fieldsToGet)));
+			var items = Invoke(() => libraryService.SafeLoadItems(new[] { GuidConverter.Convert(entryId) }, ToServerFields(fieldsToGet)));
 			return Convert(items).FirstOrDefault();
 		}
 
@@ -154,7 +154,7 @@ namespace Elteno.Dxp.Framework.Library
 		{
 			Robustness.ValidateArgumentNotNull("ids", ids);
 			ValidateOnline();
-			return Convert(Invoke(() => libraryService.SafeLoadItems(GuidConverter.Convert(ids), LibraryEntry.ToServerType(fieldsToGet))));
+			return Convert(Invoke(() => libraryService.SafeLoadItems(GuidConverter.Convert(ids), ToServerFields(fieldsToGet))));
 		}
 
 		/// <summary>
@@ -241,7 +241,7 @@ namespace Elteno.Dxp.Framework.Library
 			Robustness.ValidateArgumentNotNull("ids", ids);
 			ValidateOnline();
 			ServerItemType[] serverTypes = types == null ? null : types.Where(type => type != null).Select(ToServerType).ToArray();
-			var pairs = Invoke(() => libraryService.ListDependentItems(GuidConverter.Convert(ids), serverTypes, LibraryEntry.ToServerType(fields)));
+			var pairs = Invoke(() => libraryService.ListDependentItems(GuidConverter.Convert(ids), serverTypes, ToServerFields(fields)));
 			var result = new Dictionary<Guid, List<LibraryEntry>>();
 			if (pairs != null)
 			{
@@ -260,7 +260,7 @@ namespace Elteno.Dxp.Framework.Library
 		{
 			ValidateOnline();
 			ServerItemType[] serverTypes = types == null ? null : types.Where(type => type != null).Select(ToServerType).ToArray();
-			return Convert(Invoke(() => libraryService.ListSubItems(GuidConverter.Convert(folderToList), serverTypes, LibraryEntry.ToServerType(fields))));
+			return Convert(Invoke(() => libraryService.ListSubItems(GuidConverter.Convert(folderToList), serverTypes, ToServerFields(fields))));
 		}
 
 		/// <summary>
@@ -278,7 +278,7 @@ namespace Elteno.Dxp.Framework.Library
 		public List<LibraryEntry> ListFavoritedItems(LibraryEntry.Fields fields)
 		{
 			ValidateOnline();
-			return Convert(Invoke(() => libraryService.ListFavoritedItems(LibraryEntry.ToServerType(fields))));
+			return Convert(Invoke(() => libraryService.ListFavoritedItems(ToServerFields(fields))));
 		}
 
 		/// <summary>
@@ -326,7 +326,7 @@ namespace Elteno.Dxp.Framework.Library
 			Robustness.ValidateArgumentNotNull("searchParameters", searchParameters);
 			ValidateOnline();
 			var serverParameters = new ServerSearchParameters { searchExpression = searchParameters.SearchPattern };
-			IEnumerable<LibraryEntry> entries = Convert(Invoke(() => libraryService.Search(serverParameters, LibraryEntry.ToServerType(fieldsToGet))));
+			IEnumerable<LibraryEntry> entries = Convert(Invoke(() => libraryService.Search(serverParameters, ToServerFields(fieldsToGet))));
 			if (searchParameters.ItemTypes != null && searchParameters.ItemTypes.Count > 0)
 			{
 				entries = entries.Where(entry => searchParameters.ItemTypes.Contains(entry.ItemType));
@@ -373,7 +373,7 @@ namespace Elteno.Dxp.Framework.Library
 		{
 			Robustness.ValidateArgumentNotNull("entry", entry);
 			ValidateOnline();
-			var saved = Invoke(() => libraryService.Save(ToServerItem(entry), null, LibraryEntry.ToServerType(fields)));
+			var saved = Invoke(() => libraryService.Save(ToServerItem(entry), null, ToServerFields(fields)));
 			if (saved == null)
 			{
 				throw new LibraryException(LibraryExceptionFaultCode.UnexpectedResult, Localization.FormatInvariant("The library entry {0} was not saved.", entry.Title));
@@ -398,7 +398,7 @@ namespace Elteno.Dxp.Framework.Library
 			{
 				throw new LibraryException(LibraryExceptionFaultCode.AttachmentFailure, Localization.FormatInvariant("The content of the library entry {0} could not be uploaded.", entry.Title));
 			}
-			var saved = Invoke(() => libraryService.Save(ToServerItem(entry), attachmentId, LibraryEntry.ToServerType(fields)));
+			var saved = Invoke(() => libraryService.Save(ToServerItem(entry), attachmentId, ToServerFields(fields)));
 			if (saved == null)
 			{
 				throw new LibraryException(LibraryExceptionFaultCode.UnexpectedResult, Localization.FormatInvariant("The library entry {0} was not saved.", entry.Title));
@@ -493,7 +493,7 @@ namespace Elteno.Dxp.Framework.Library
 		{
 			Robustness.ValidateArgumentNotNull("items", items);
 			ValidateOnline();
-			return Convert(Invoke(() => libraryService.Copy(GuidConverter.Convert(items), GuidConverter.Convert(destination), conflictResolution, LibraryEntry.ToServerType(fields))));
+			return Convert(Invoke(() => libraryService.Copy(GuidConverter.Convert(items), GuidConverter.Convert(destination), conflictResolution, ToServerFields(fields))));
 		}
 
 		/// <summary>
@@ -503,7 +503,7 @@ namespace Elteno.Dxp.Framework.Library
 		{
 			Robustness.ValidateArgumentNotNull("items", items);
 			ValidateOnline();
-			return Convert(Invoke(() => libraryService.Move(GuidConverter.Convert(items), GuidConverter.Convert(destination), conflictResolution, LibraryEntry.ToServerType(fields))));
+			return Convert(Invoke(() => libraryService.Move(GuidConverter.Convert(items), GuidConverter.Convert(destination), conflictResolution, ToServerFields(fields))));
 		}
 
 		/// <summary>
@@ -541,6 +541,16 @@ namespace Elteno.Dxp.Framework.Library
 			ValidateOnline();
 			var accessControlManager = serviceProvider.GetService(typeof(LibraryAccessControlManager)) as LibraryAccessControlManager ?? new LibraryAccessControlManager();
 			return accessControlManager.GetEffectivePermissions(entry.Id);
+		}
+
+		/// <summary>
+		/// The server's fields for <paramref name="fields"/>, with the permissions, the path and the
+		/// properties (keywords, preview) that the library's explorer and dialogs read of every
+		/// entry they are handed.
+		/// </summary>
+		private static Elteno.Dxp.Services.ZalviniaSoapServices.Fields[] ToServerFields(LibraryEntry.Fields fields)
+		{
+			return LibraryEntry.ToServerType(fields | LibraryEntry.Fields.Permissions | LibraryEntry.Fields.Path | LibraryEntry.Fields.Properties);
 		}
 
 		private static ServerItemType ToServerType(InternalLibraryItemType type)

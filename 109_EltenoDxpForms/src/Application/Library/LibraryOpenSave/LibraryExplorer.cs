@@ -603,20 +603,21 @@ namespace Elteno.Dxp.Forms.Application.Library.LibraryOpenSave
 			// While the last label does not fit, the leading labels are moved into the drop down
 			// two at a time, a folder label and its separator. Item 1 is taken each time because
 			// removing it shifts the next label into that slot. At least two items must remain for
-			// this to continue.
+			// this to continue. An item changes its owner to move: under Mono, an item added to
+			// another tool strip's items stays in the items it came from too.
 			while (item.IsOnOverflow && folderPathToolStrip.Items.Count > 2)
 			{
 				folderPathToolStrip.Items[0].Visible = true;
-				dropDown.Items.Add(folderPathToolStrip.Items[1]);
+				folderPathToolStrip.Items[1].Owner = dropDown;
 				folderPathToolStrip.Items[1].Visible = false;
-				dropDown.Items.Add(folderPathToolStrip.Items[1]);
+				folderPathToolStrip.Items[1].Owner = dropDown;
 			}
 
 			// With only the button and one label left, a label still on the overflow is moved as
 			// well.
 			if (item.IsOnOverflow)
 			{
-				dropDown.Items.Add(folderPathToolStrip.Items[1]);
+				folderPathToolStrip.Items[1].Owner = dropDown;
 			}
 
 			// The Folderpath control is shorter than the visible space.
@@ -642,10 +643,10 @@ namespace Elteno.Dxp.Forms.Application.Library.LibraryOpenSave
 
 				if (freeSpace > requiredSize)
 				{
-					folderPathToolStrip.Items.Insert(1, dropDown.Items[dropDown.Items.Count - 1]);
+					folderPathToolStrip.Items.Insert(1, TakeLastItem(dropDown));
 					if (folderPathToolStrip.Items.Count > 2)
 					{
-						folderPathToolStrip.Items.Insert(1, dropDown.Items[dropDown.Items.Count - 1]);
+						folderPathToolStrip.Items.Insert(1, TakeLastItem(dropDown));
 						folderPathToolStrip.Items[2].Visible = true;
 					}
 				}
@@ -656,6 +657,17 @@ namespace Elteno.Dxp.Forms.Application.Library.LibraryOpenSave
 					folderPathToolStrip.Items[0].Visible = false;
 				}
 			}
+		}
+
+		/// <summary>
+		/// Removes the last item of the drop down and gives it back, to be inserted in the path
+		/// (under Mono, an inserted item stays in the items it came from too).
+		/// </summary>
+		private static ToolStripItem TakeLastItem(ToolStripDropDown dropDown)
+		{
+			ToolStripItem item = dropDown.Items[dropDown.Items.Count - 1];
+			dropDown.Items.Remove(item);
+			return item;
 		}
 
 		[SuppressMessage("Microsoft.Maintainability", "CA1502:AvoidExcessiveComplexity", Justification = "Creates a list of items, and to divide this function would not make the flow any clearer.")]
