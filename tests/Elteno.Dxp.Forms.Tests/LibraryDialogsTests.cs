@@ -31,9 +31,6 @@ namespace Elteno.Dxp.Forms.Tests
 	{
 		private const string Sales = "Category\tValue\r\nA\t1\r\nB\t2\r\nA\t3\r\nC\t4\r\nB\t5\r\n";
 
-		/// <summary>A 1 by 1 PNG, base64.</summary>
-		private const string Png = "iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNkYPhfDwAChwGA60e6kgAAAABJRU5ErkJggg==";
-
 		private const BindingFlags AnyAccess = BindingFlags.Public | BindingFlags.NonPublic;
 
 		/// <summary>The server's client, whose classes the loader signs in with (internal to it).</summary>
@@ -75,7 +72,12 @@ namespace Elteno.Dxp.Forms.Tests
 		{
 			protected override void RegisterGlobalServices(ServiceRegistrar registrar) => registrar.Register<MRUListService>(new FormsMRUListService());
 
-			protected override void OnGlobalServicesRegistered(ServiceProvider serviceProvider) => FormsMRUListService.RegisterPreference(serviceProvider.GetService<PreferenceRegistrationService>());
+			protected override void OnGlobalServicesRegistered(ServiceProvider serviceProvider)
+			{
+				FormsMRUListService.RegisterPreference(serviceProvider.GetService<PreferenceRegistrationService>());
+				// The data dialogs' views, the library's open dialog among them, as the Forms part registers them.
+				Elteno.Dxp.Forms.Data.DataFormsServiceRegistryExtensions.UseGlobalServices(serviceProvider);
+			}
 		}
 
 		private static IEnumerable<Control> All(Control parent)
@@ -164,9 +166,7 @@ namespace Elteno.Dxp.Forms.Tests
 					{
 						Assert.True(application.Open(AnalysisHost.TextSource(Sales)));
 						Document document = application.Document;
-						// Saved with its data and a preview, which the main window renders of the page: here a
-						// manual one, a 1 by 1 PNG given to the entry.
-						document.Transactions.ExecuteTransaction(() => LibraryPreviews.SetPreviewDocumentProperties(document, LibraryPreviews.Mode.Manual, null));
+						// Saved with its data and no preview (the main window renders one of the page).
 						document.Data.SaveSettings = new DataSaveSettings(document.Data, document.Data.SaveSettings);
 						foreach (DataTableSaveSettings settings in document.Data.SaveSettings.DataTableSettings)
 							settings.UseLinkedData = false;
@@ -183,15 +183,14 @@ namespace Elteno.Dxp.Forms.Tests
 								() => dialog.BeginInvoke((Action)save.PerformClick)));
 							entry = dialog.SelectedLibraryEntry;
 						}
-						entry.Properties.SetProperty(LibraryPreviews.LibraryPreviewPropertyName, Png);
 						application.SaveAs(entry, new LibraryItemMetadataSettings(), new DocumentSaveSettings());
 						Assert.True(application.Close());
 
-						// The prompt's dialog, made from its model and shown modally as the Forms part's prompt service shows it.
+						// The prompt's dialog, made for its model by the view registry and shown modally, as the Forms part's prompt service shows it.
 						List<Func<Form, Action>> openSteps = null;
 						prompts.Answer = model =>
 						{
-							using (Form dialog = new LibraryOpenDialog((LibraryOpenDialogPromptModel)model))
+							using (Form dialog = application.GetService<ViewRegistry>().CreatePromptView(model, model.GetType()))
 							{
 								DialogResult result = Show(dialog, notes, openSteps.Select(step => step(dialog)).ToArray());
 								notes.Add("closed " + result + ", handed back " + ((LibraryOpenDialogPromptModel)model).NotLoadedDocumentEntry?.Title);

@@ -155,6 +155,7 @@ namespace Elteno.Dxp.Forms.Data
             viewRegistry.RegisterViewFactory<IFlyoutWebView, ConnectionDataSourceModelWrapper>(model => viewRegistry.CreateView<IFlyoutWebView>(model.AdapterModel));
             viewRegistry.RegisterViewFactory<System.Windows.Forms.Form, ConnectionDataSourceModelWrapper>(model => viewRegistry.CreateView<System.Windows.Forms.Form>(model.AdapterModel));
             viewRegistry.RegisterViewType(typeof(System.Windows.Forms.Form), typeof(InformationLinkPromptModel), typeof(LibraryOpenDialog));
+            viewRegistry.RegisterViewType(typeof(System.Windows.Forms.Form), typeof(Forms.Application.Library.LibraryOpenSave.LibraryOpenDialogPromptModel), typeof(LibraryOpenDialog));
             viewRegistry.RegisterViewType(typeof(PromptControl), typeof(DataRelationshipsCalculationSettings), typeof(DataRelationshipsDialog));
             viewRegistry.RegisterViewType(typeof(PromptControl), typeof(PredictiveModelingToolPromptModel), typeof(PredictiveModelingDialog));
             viewRegistry.RegisterViewType(typeof(PromptControl), typeof(ImportModelDialogModel), typeof(ImportModelDialog));

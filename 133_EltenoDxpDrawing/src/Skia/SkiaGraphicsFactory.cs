@@ -299,6 +299,8 @@ namespace Elteno.Dxp.Drawing.Skia
 		/// </summary>
 		public IImageImpl ImageFromStream(Stream stream)
 		{
+			if (stream == null)
+				throw new ArgumentNullException(nameof(stream));
 			using (var disposable = new Disposable())
 			{
 				// Both the codec probe and the fallback need to rewind, so non-seekable input is
