@@ -60,10 +60,6 @@ namespace Elteno.Dxp.Forms.Tests
 				Enum.Parse(Services.GetType("Elteno.Dxp.Services.AuthenticationScheme", true), "Basic")));
 			Call("Elteno.Dxp.Services.Servers", "AddServer", login.Server, true);
 			Thread.CurrentPrincipal = (System.Security.Principal.IPrincipal)typeof(LoginInfo).GetMethod("Login").Invoke(login, null);
-			// Under Mono each call of a SOAP service keeps its connection busy (Mono's service
-			// client does not close the answer, whose closing disposes the HTTP response), so the
-			// client allows this run more connections than its calls.
-			ServicePointManager.FindServicePoint(server).ConnectionLimit = 1000;
 			return ConnectivityService.CreateUnMonitoredService(login.Server);
 		}
 

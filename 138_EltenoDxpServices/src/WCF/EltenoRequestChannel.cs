@@ -117,7 +117,14 @@ namespace Elteno.Dxp.Services.WCF
                         });
 
                     // This is the inbound message we we can read from our query using various XML readers.
-                    return Message.CreateMessage(XmlDictionaryReader.CreateTextReader(response.GetBodyAsStreamNotNull(), Encoding.UTF8,
+                    // Its body is read into memory and the response disposed here, as a service client
+                    // need not close the reply it is handed (Mono's does not), and an open response keeps
+                    // its connection from the pool.
+                    var body = new System.IO.MemoryStream();
+                    response.GetBodyAsStreamNotNull().CopyTo(body);
+                    response.Dispose();
+                    body.Position = 0;
+                    return Message.CreateMessage(XmlDictionaryReader.CreateTextReader(body, Encoding.UTF8,
                             this.serviceData.XmlDictionaryReaderQuotas, _ => { response.Dispose(); }),
                         int.MaxValue, MessageVersion.Soap11);
                 }
