@@ -73,6 +73,10 @@ namespace Elteno.Dxp.Forms.Visuals
 			// The cast assumes the base drop-down uses a table layout. The spans set below depend
 			// on it.
 			TableLayoutSettings layoutSettings = (TableLayoutSettings)dropDown.LayoutSettings;
+			// Where the last row of swatches is part filled, Windows Forms moves a full-width button
+			// to column 0 of the next row and Mono's table layout throws, so the buttons are given
+			// those cells. Under full rows they flow there, and stay below custom items inserted later.
+			int nextRow = Items.Count % ColumnCount == 0 ? -1 : Items.Count / ColumnCount + 1;
 
 			if (FeatureToggles.ShowScreenColorPicker)
 			{
@@ -80,6 +84,10 @@ namespace Elteno.Dxp.Forms.Visuals
 				fromScreenButton.Text = Resources.ColorComboBoxPickFromScreen;
 				fromScreenButton.Click += this.PickColorFromScreenButtonClicked;
 				dropDown.Items.Add(fromScreenButton);
+				if (nextRow > 0)
+				{
+					layoutSettings.SetCellPosition(fromScreenButton, new TableLayoutPanelCellPosition(0, nextRow++));
+				}
 				// Spanning ColumnCount columns puts the button on its own full-width row under the
 				// swatches. ColumnCount is read now, so changing it later leaves this span as it
 				// was.
@@ -90,6 +98,10 @@ namespace Elteno.Dxp.Forms.Visuals
 			moreColorsButton.Text = Resources.ColorComboBoxMoreColors;
 			moreColorsButton.Click += this.MoreColorsButtonClicked;
 			dropDown.Items.Add(moreColorsButton);
+			if (nextRow > 0)
+			{
+				layoutSettings.SetCellPosition(moreColorsButton, new TableLayoutPanelCellPosition(0, nextRow++));
+			}
 			layoutSettings.SetColumnSpan(moreColorsButton, ColumnCount);
 
 			// ShowResetButton is read only here, so it has no effect unless it is set before
