@@ -1223,12 +1223,12 @@ namespace Elteno.Dxp.Forms.Application
 						try
 						{
 							string loc = asm.Location;
-							int index = loc.LastIndexOf(@"\", StringComparison.OrdinalIgnoreCase);
-							if (index != -1)
+							string fileName = Path.GetFileName(loc);
+							if (fileName.Length > 0)
 							{
 								string fileVersion = AssemblyInformation.GetFileVersion(asm);
 								string assemblyVersion = AssemblyInformation.GetVersion(asm);
-								asmCol.Add(new AssemblyInfo(loc.Substring(index + 1),
+								asmCol.Add(new AssemblyInfo(fileName,
 									fileVersion.Length > 0 ? fileVersion : Resources.DiagnosticsInfoNotFound,
 									assemblyVersion.Length > 0 ? assemblyVersion : Resources.DiagnosticsInfoNotFound));
 							}
