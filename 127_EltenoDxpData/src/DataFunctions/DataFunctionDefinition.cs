@@ -202,10 +202,11 @@ namespace Elteno.Dxp.Data.DataFunctions
         }
 
         /// <summary>
-        /// Saves the function as the library item, a new one or one to replace, with the keywords,
-        /// and gives back the saved definition, which carries the item's identifier.
+        /// Saves the function as the library item to replace, or as a new item under its display
+        /// name in the library folder given, with the keywords, and gives back the saved
+        /// definition, which carries the item's identifier.
         /// </summary>
-        /// <param name="libraryItem">The library item to save as.</param>
+        /// <param name="libraryItem">The library item to save as, or the folder to save in.</param>
         /// <param name="keywords">The keywords of the item.</param>
         /// <param name="libraryManager">The library manager to save with.</param>
         /// <param name="savedAs">The definition as saved.</param>
@@ -214,10 +215,11 @@ namespace Elteno.Dxp.Data.DataFunctions
             Robustness.ValidateArgumentNotNull("libraryItem", libraryItem);
             Robustness.ValidateArgumentNotNull("libraryManager", libraryManager);
             InternalLibraryManager internalManager = libraryManager.InternalLibraryManager;
-            bool asUpdate = libraryItem.Id != Guid.Empty;
+            bool inFolder = libraryItem.ItemType == LibraryItemType.Folder;
+            bool asUpdate = libraryItem.Id != Guid.Empty && !inFolder;
             LibraryEntry entry = asUpdate
                 ? internalManager.GetEntry(libraryItem.Id, LibraryEntry.Fields.Default | LibraryEntry.Fields.Properties)
-                : LibraryEntry.CreateUnsavedEntry(InternalLibraryItemType.Get(InternalLibraryItemType.KnownType.DataFunction), libraryItem.ParentId, libraryItem.Title, this.description);
+                : LibraryEntry.CreateUnsavedEntry(InternalLibraryItemType.Get(InternalLibraryItemType.KnownType.DataFunction), inFolder ? libraryItem.Id : libraryItem.ParentId, inFolder ? this.displayName : libraryItem.Title, this.description);
             LibraryEntry saved = this.SaveToEntry(internalManager, entry, keywords, asUpdate);
             var builder = new DataFunctionDefinitionBuilder(this);
             builder.LibraryIdentifier = saved.Id;
