@@ -476,7 +476,7 @@ namespace Elteno.Dxp.Internal
                 "Enable views in connection flyout forms", initialValue: true);
 
         private static readonly Toggle enableViewsInConnectionFlyout = new Toggle(
-                "Enable views in connection flyout", initialValue: true);
+                "Enable views in connection flyout", initialValue: false);
 
         private static readonly Toggle enableDataTableOverview = new Toggle(
                 "Enable data table overview", initialValue: true);
