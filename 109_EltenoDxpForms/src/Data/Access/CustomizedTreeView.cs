@@ -1,12 +1,13 @@
 using System;
+using System.Drawing;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 
 namespace Elteno.Dxp.Forms.Data.Access
 {
     /// <summary>
-    /// A tree view that can hide its icons, limit which nodes may be expanded, reports the node
-    /// that loses the selection and can scroll back to its left edge.
+    /// A tree view that draws its nodes, can hide its icons, limit which nodes may be expanded,
+    /// reports the node that loses the selection and can scroll back to its left edge.
     /// </summary>
     internal sealed class CustomizedTreeView : TreeView
     {
@@ -92,6 +93,50 @@ namespace Elteno.Dxp.Forms.Data.Access
             }
 
             base.OnBeforeExpand(e);
+        }
+
+        /// <summary>
+        /// Draws a node in full, as the owner-draw mode of the designer asks: the expander of a node
+        /// that may be expanded, its image while the icons are shown, and its text in the node's font
+        /// and colour, grey while the node is disabled, on the highlight while it is selected.
+        /// </summary>
+        protected override void OnDrawNode(DrawTreeNodeEventArgs e)
+        {
+            base.OnDrawNode(e);
+            TreeNode node = e.Node;
+            if (e.Bounds.IsEmpty || node.IsEditing)
+            {
+                return;
+            }
+
+            Font font = node.NodeFont ?? Font;
+            var text = new Rectangle(node.Bounds.X, e.Bounds.Y, TextRenderer.MeasureText(node.Text, font).Width + 2, e.Bounds.Height);
+            int imageLeft = text.X - (base.ImageList == null ? 0 : base.ImageList.ImageSize.Width + 3);
+            e.Graphics.FillRectangle(SystemBrushes.Window, 0, e.Bounds.Y, ClientSize.Width, e.Bounds.Height);
+            if (node.Nodes.Count > 0 && (ShouldNodeBeExpandable == null || ShouldNodeBeExpandable(node)))
+            {
+                var box = new Rectangle(imageLeft - Indent + 5, e.Bounds.Y + (e.Bounds.Height - 9) / 2, 8, 8);
+                e.Graphics.DrawRectangle(SystemPens.GrayText, box);
+                e.Graphics.DrawLine(SystemPens.ControlText, box.X + 2, box.Y + 4, box.Right - 2, box.Y + 4);
+                if (!node.IsExpanded)
+                {
+                    e.Graphics.DrawLine(SystemPens.ControlText, box.X + 4, box.Y + 2, box.X + 4, box.Bottom - 2);
+                }
+            }
+
+            if (base.ImageList != null && node.ImageIndex >= 0)
+            {
+                base.ImageList.Draw(e.Graphics, imageLeft, e.Bounds.Y + (e.Bounds.Height - base.ImageList.ImageSize.Height) / 2, node.ImageIndex);
+            }
+
+            bool selected = (e.State & TreeNodeStates.Selected) != 0;
+            Color color = selected ? SystemColors.HighlightText : !((node as CustomizedTreeNode)?.IsEnabled ?? true) ? SystemColors.GrayText : node.ForeColor.IsEmpty ? ForeColor : node.ForeColor;
+            if (selected)
+            {
+                e.Graphics.FillRectangle(SystemBrushes.Highlight, text);
+            }
+
+            TextRenderer.DrawText(e.Graphics, node.Text, font, text, color, TextFormatFlags.VerticalCenter | TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine);
         }
 
         /// <summary>
