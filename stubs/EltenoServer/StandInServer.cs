@@ -1,11 +1,11 @@
 // A stand-in for the analysis server (not rebuilt here), written from the calls of the client's
 // server classes (138 ManifestReader, LoginResponse, the SOAP clients). It listens on 127.0.0.1
 // only and answers: the server manifest (username-and-password sign-in), the ping, the sign-in
-// ("/elteno/rest/user/v1/me", checked against one user name and password, which opens a session
-// named by a cookie that lets the later calls through), the library, the attachment servlet and
-// the preferences (StandInServer.Library.cs), the information model
-// (StandInServer.InformationModel.cs), and every other SOAP call under /elteno/ws/ with an empty
-// answer. Its licence answers
+// ("/elteno/rest/user/v1/me", checked against the names and passwords of the users of its user
+// directory, which opens a session named by a cookie that lets the later calls through), the
+// library, the attachment servlet and the preferences (StandInServer.Library.cs), the information
+// model (StandInServer.InformationModel.cs), the user directory (StandInServer.UserDirectory.cs),
+// and every other SOAP call under /elteno/ws/ with an empty answer. Its licence answers
 // grant nothing: the sign-in sends an empty licence table, and LicenseService calls answer empty
 // lists.
 using System;
@@ -18,23 +18,21 @@ using System.Threading;
 namespace EltenoServer
 {
 	/// <summary>
-	/// The stand-in server: start it with a port and the one user it knows, stop it with Dispose.
+	/// The stand-in server: start it with a port and its first user, stop it with Dispose.
 	/// </summary>
 	public sealed partial class StandInServer : IDisposable
 	{
 		private readonly HttpListener listener = new HttpListener();
 		private readonly Thread thread;
-		private readonly string userName;
-		private readonly string password;
-		// The sessions of signed-in users, named by the cookie the sign-in set (as the server's
-		// session cookie lets the client's later calls through without the password).
-		private readonly System.Collections.Generic.HashSet<string> sessions = new System.Collections.Generic.HashSet<string>();
+		// The sessions of signed-in users (the id of each session's user), named by the cookie the
+		// sign-in set (as the server's session cookie lets the client's later calls through without
+		// the password).
+		private readonly System.Collections.Generic.Dictionary<string, Guid> sessions = new System.Collections.Generic.Dictionary<string, Guid>();
 		private const string SessionCookie = "JSESSIONID";
 
 		public StandInServer(int port, string userName, string password)
 		{
-			this.userName = userName;
-			this.password = password;
+			CreateDirectory(userName, password);
 			Address = new Uri("http://127.0.0.1:" + port + "/");
 			listener.Prefixes.Add("http://127.0.0.1:" + port + "/elteno/");
 			listener.Start();
@@ -98,24 +96,27 @@ namespace EltenoServer
 			}
 			else if (path == "/elteno/rest/user/v1/me")
 			{
-				if (Authorized(context))
-					Send(context, 200, "application/json; charset=utf-8",
-						"{\"user\":{\"name\":\"" + userName + "\",\"domain\":\"EltenoServer\",\"composite-name\":\"" + userName + "@EltenoServer\"," +
-						"\"display-name\":\"" + userName + "\",\"email\":\"\",\"id\":\"" + Guid.Empty + "\"},\"groups\":[],\"licenses\":{}}");
+				if (Authorized(context, out Guid user))
+					Send(context, 200, "application/json; charset=utf-8", MeAnswer(user));
 			}
 			else if (path.StartsWith("/elteno/ws/", StringComparison.Ordinal) && context.Request.HttpMethod == "POST")
 			{
 				string body;
 				using (StreamReader reader = new StreamReader(context.Request.InputStream, Encoding.UTF8))
 					body = reader.ReadToEnd();
-				if (Authorized(context))
+				if (Authorized(context, out Guid user))
 				{
 					string answer;
 					try
 					{
-						answer = LibraryOrPreferenceAnswer(body) ?? EmptySoapAnswer(body);
+						answer = LibraryOrPreferenceAnswer(body) ?? UserDirectoryAnswer(body, user) ?? EmptySoapAnswer(body);
 					}
 					catch (InformationModelFault fault)
+					{
+						Send(context, 500, "text/xml; charset=utf-8", Fault(fault));
+						return;
+					}
+					catch (UserDirectoryFault fault)
 					{
 						Send(context, 500, "text/xml; charset=utf-8", Fault(fault));
 						return;
@@ -146,18 +147,25 @@ namespace EltenoServer
 				"<show-login-dialog>" + ShowLoginDialog + "</show-login-dialog></client-login></manifest>";
 		}
 
-		/// <summary>
-		/// True when the request carries the known user's name and password (HTTP Basic);
-		/// otherwise answers 401 with a Basic challenge.
-		/// </summary>
+		/// <summary>True when the request is a signed-in user's, as the overload below tells.</summary>
 		private bool Authorized(HttpListenerContext context)
+		{
+			return Authorized(context, out Guid _);
+		}
+
+		/// <summary>
+		/// True when the request carries the session of a user of the directory, or a user's name
+		/// and password (HTTP Basic), <paramref name="user"/> then being the user's id; otherwise
+		/// answers 401 with a Basic challenge.
+		/// </summary>
+		private bool Authorized(HttpListenerContext context, out Guid user)
 		{
 			Cookie session = context.Request.Cookies[SessionCookie];
 			if (session != null)
 			{
 				lock (sessions)
 				{
-					if (sessions.Contains(session.Value))
+					if (sessions.TryGetValue(session.Value, out user) && IsUser(user))
 						return true;
 				}
 			}
@@ -168,17 +176,19 @@ namespace EltenoServer
 				string pair = Encoding.UTF8.GetString(Convert.FromBase64String(header.Substring(6).Trim()));
 				// The user signs in by name, or by the qualified name the sign-in hands back (as the
 				// client's downloads send it).
-				if (pair == userName + ":" + password || pair == userName + "@EltenoServer:" + password)
+				int colon = pair.IndexOf(':');
+				if (colon >= 0 && SignIn(pair.Substring(0, colon), pair.Substring(colon + 1), out user))
 				{
 					string id = Guid.NewGuid().ToString("N");
 					lock (sessions)
-						sessions.Add(id);
+						sessions.Add(id, user);
 					context.Response.AppendCookie(new Cookie(SessionCookie, id, "/elteno"));
 					return true;
 				}
 				RefusedLogins++;
 			}
 
+			user = Guid.Empty;
 			context.Response.AddHeader("WWW-Authenticate", "Basic realm=\"EltenoServer\"");
 			Send(context, 401, "text/plain", "Unauthorized");
 			return false;
