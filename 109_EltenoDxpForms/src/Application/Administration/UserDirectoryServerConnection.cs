@@ -684,8 +684,9 @@ namespace Elteno.Dxp.Forms.Application.Administration
             // scan. Every node scans the whole list.
             Group currentGroup = new Group(GetGroupFromList(allGroupsList, ((EltenoPrincipal)current.group).guid));
 
-            // Recurses once per nesting level, so very deep hierarchies deepen the call stack.
-            foreach (GroupHierarchy member in current.members)
+            // Recurses once per nesting level, so very deep hierarchies deepen the call stack. Under
+            // Mono a group with no member groups is read with no array rather than an empty one.
+            foreach (GroupHierarchy member in current.members ?? new GroupHierarchy[0])
             {
                 currentGroup.Add(ConvertTreeRecurse(member, allGroupsList));
             }
