@@ -185,6 +185,26 @@ namespace Elteno.Dxp.Forms.Tests
 			Assert.Equal(new[] { "administrator True", "users: analyst (analyst@EltenoServer)", "groups: Administrators@EltenoServer, Everyone@EltenoServer" }, notes);
 		}
 
+		/// <summary>
+		/// The Administration Manager's New User refuses an empty name: OK keeps the dialog open and
+		/// shows the client's own message beside the name box.
+		/// </summary>
+		[Fact]
+		public void NewUser_WithAnEmptyName_StaysOpenWithTheClientsMessage()
+		{
+			var notes = new List<string>();
+			OnStandIn(application =>
+			{
+				using (var dialog = new NewUserDialog(new AdministrationHandler(application)))
+				{
+					Show(dialog, notes,
+						() => Own<Button>(dialog, "okButton").PerformClick(),
+						() => notes.Add((dialog.Visible ? "open: " : "closed: ") + Own<ErrorProvider>(dialog, "errorProvider").GetError(Own<TextBox>(dialog, "nameTextBox"))));
+				}
+			});
+			Assert.Equal(new[] { "open: Type a name." }, notes);
+		}
+
 		/// <summary>A user created through the Administration Manager's connection is found by a search for its name.</summary>
 		[Fact]
 		public void UserCreatedThroughTheAdministrationManager_IsFoundByASearchForItsName()

@@ -43,6 +43,7 @@ namespace Elteno.Dxp.Forms.Application.Administration
 				nameTextBox.MaxLength = handler.MaxPrincipalNameLength;
 			}
 			Controls.Add(nameTextBox);
+			okButton.DialogResult = DialogResult.None;
 			okButton.Click += OkButtonClick;
 			nameTextBox.SelectAll();
 		}

@@ -143,6 +143,7 @@ namespace Elteno.Dxp.Forms.Application.Administration
 			SuspendLayout();
 			componentResourceManager.ApplyResources(cancelButton, "cancelButton");
 			componentResourceManager.ApplyResources(okButton, "okButton");
+			okButton.DialogResult = DialogResult.None;
 			okButton.Click += OkButtonClick;
 			componentResourceManager.ApplyResources(label1, "label1");
 			label1.Name = "label1";

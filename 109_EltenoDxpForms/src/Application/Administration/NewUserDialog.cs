@@ -144,6 +144,7 @@ namespace Elteno.Dxp.Forms.Application.Administration
 			SuspendLayout();
 			componentResourceManager.ApplyResources(cancelButton, "cancelButton");
 			componentResourceManager.ApplyResources(okButton, "okButton");
+			okButton.DialogResult = DialogResult.None;
 			okButton.Click += OkButtonClick;
 			componentResourceManager.ApplyResources(label3, "label3");
 			label3.Name = "label3";

@@ -58,6 +58,7 @@ namespace Elteno.Dxp.Forms.Application.Library
 				Text = Resources.NewFolderName
 			};
 			Controls.Add(nameTextBox);
+			okButton.DialogResult = DialogResult.None;
 			okButton.Click += OkButtonClick;
 			nameTextBox.SelectAll();
 		}

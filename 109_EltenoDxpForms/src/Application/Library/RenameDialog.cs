@@ -35,6 +35,7 @@ namespace Elteno.Dxp.Forms.Application.Library
 				Text = entry.Title
 			};
 			Controls.Add(titleTextBox);
+			okButton.DialogResult = DialogResult.None;
 			okButton.Click += OkButtonClick;
 			titleTextBox.SelectAll();
 		}
