@@ -19,7 +19,7 @@ namespace Elteno.Dxp.Forms.Application.Library
 		/// <param name="mainApplication">The application the window is opened from.</param>
 		public LibraryAdminDialog(UserDirectoryHandler userDirectoryHandler, InternalLibraryManager libraryManager, AnalysisApplication mainApplication)
 		{
-			Text = Properties.Resources.MainFormLibraryAdministration;
+			Text = Properties.Resources.MainFormLibraryAdministration.TrimEnd('.');
 			ClientSize = new Size(900, 600);
 			StartPosition = FormStartPosition.CenterParent;
 			ShowInTaskbar = false;
