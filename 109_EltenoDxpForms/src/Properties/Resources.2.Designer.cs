@@ -1017,6 +1017,18 @@ namespace Elteno.Dxp.Forms.Properties {
             }
         }
 
+        internal static string ChangePassword_ConfirmPasswordLabel {
+            get {
+                return ResourceManager.GetString("ChangePassword_ConfirmPasswordLabel", resourceCulture);
+            }
+        }
+
+        internal static string ChangePassword_CurrentPasswordLabel {
+            get {
+                return ResourceManager.GetString("ChangePassword_CurrentPasswordLabel", resourceCulture);
+            }
+        }
+
         internal static string ChangePassword_CurrentPasswordIncorrect {
             get {
                 return ResourceManager.GetString("ChangePassword_CurrentPasswordIncorrect", resourceCulture);
@@ -1044,6 +1056,12 @@ namespace Elteno.Dxp.Forms.Properties {
         internal static string ChangePassword_MenuTooltip {
             get {
                 return ResourceManager.GetString("ChangePassword_MenuTooltip", resourceCulture);
+            }
+        }
+
+        internal static string ChangePassword_NewPasswordLabel {
+            get {
+                return ResourceManager.GetString("ChangePassword_NewPasswordLabel", resourceCulture);
             }
         }
 

@@ -32,13 +32,13 @@ namespace Elteno.Dxp.Forms.Application.Administration
 		public ChangePasswordDialog()
 		{
 			Text = Resources.ChangePassword_MenuItemText;
-			currentPasswordTextBox = CreatePasswordTextBox(16);
-			passwordTextBox = CreatePasswordTextBox(44);
-			passwordConfirmationTextBox = CreatePasswordTextBox(72);
+			currentPasswordTextBox = CreatePasswordTextBox(16, Resources.ChangePassword_CurrentPasswordLabel);
+			passwordTextBox = CreatePasswordTextBox(44, Resources.ChangePassword_NewPasswordLabel);
+			passwordConfirmationTextBox = CreatePasswordTextBox(72, Resources.ChangePassword_ConfirmPasswordLabel);
 			Controls.Add(currentPasswordTextBox);
 			Controls.Add(passwordTextBox);
 			Controls.Add(passwordConfirmationTextBox);
-			ClientSize = new Size(ClientSize.Width, ClientSize.Height + 56);
+			ClientSize = new Size(ClientSize.Width + 120, ClientSize.Height + 56);
 			okButton.Click += OkButtonClick;
 		}
 
@@ -52,20 +52,21 @@ namespace Elteno.Dxp.Forms.Application.Administration
 			this.user = user;
 
 			Text = Localization.Format(Resources.AdminChangePasswordTitle, user.UserAndDisplayName);
-			passwordTextBox = CreatePasswordTextBox(16);
-			passwordConfirmationTextBox = CreatePasswordTextBox(44);
+			passwordTextBox = CreatePasswordTextBox(16, Resources.ChangePassword_NewPasswordLabel);
+			passwordConfirmationTextBox = CreatePasswordTextBox(44, Resources.ChangePassword_ConfirmPasswordLabel);
 			Controls.Add(passwordTextBox);
 			Controls.Add(passwordConfirmationTextBox);
-			ClientSize = new Size(ClientSize.Width, ClientSize.Height + 28);
+			ClientSize = new Size(ClientSize.Width + 120, ClientSize.Height + 28);
 			okButton.Click += OkButtonClick;
 		}
 
-		private TextBox CreatePasswordTextBox(int top)
+		private TextBox CreatePasswordTextBox(int top, string caption)
 		{
+			Controls.Add(new Label { Text = caption, Location = new Point(12, top + 3), Width = 140 });
 			return new TextBox
 			{
-				Location = new Point(12, top),
-				Width = ClientSize.Width - 24,
+				Location = new Point(158, top),
+				Width = ClientSize.Width - 170,
 				Anchor = AnchorStyles.Left | AnchorStyles.Top | AnchorStyles.Right,
 				UseSystemPasswordChar = true
 			};
