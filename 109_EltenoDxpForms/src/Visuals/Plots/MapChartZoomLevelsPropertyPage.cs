@@ -142,7 +142,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 			// tableLayoutPanel
 			// 
 			resources.ApplyResources(this.tableLayoutPanel, "tableLayoutPanel");
-			this.tableLayoutPanel.Controls.Add(this.worldLevelLabel, 0, 0);
+			this.tableLayoutPanel.Controls.Add(this.worldLevelLabel, 1, 0);
 			this.tableLayoutPanel.Controls.Add(this.layersLabel, 0, 0);
 			this.tableLayoutPanel.Controls.Add(this.streetLevelLabel, 2, 0);
 			this.tableLayoutPanel.Name = "tableLayoutPanel";
