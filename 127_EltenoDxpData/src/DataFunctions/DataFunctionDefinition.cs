@@ -156,7 +156,7 @@ namespace Elteno.Dxp.Data.DataFunctions
             this.TryGetScript(out string script);
             var file = new ScriptFunctionDefinition
             {
-                Name = this.functionName,
+                Name = this.displayName,
                 Script = script ?? string.Empty,
                 Language = language,
                 Description = this.description,
@@ -588,16 +588,20 @@ namespace Elteno.Dxp.Data.DataFunctions
         {
             Robustness.ValidateArgumentNotNull("libraryEntry", libraryEntry);
             Robustness.ValidateArgumentNotNull("libraryManager", libraryManager);
-            string content = libraryManager.LoadContent(libraryEntry);
             LibraryEntryRedirector redirector = LibraryEntryRedirector.CreateForLibraryEntry(libraryManager, libraryEntry.Id);
             XmlDocument document = new XmlDocument();
+            string path = libraryManager.LoadContent(libraryEntry);
             try
             {
-                document.LoadXml(content);
+                document.Load(path);
             }
             catch (XmlException ex)
             {
                 throw new LibraryException("The library item is not a valid data function definition.", ex);
+            }
+            finally
+            {
+                InternalIOUtilities.TryDeleteFile(path);
             }
 
             return FromXml(document, redirector, libraryEntry.Id);

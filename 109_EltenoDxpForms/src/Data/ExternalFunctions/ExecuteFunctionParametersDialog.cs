@@ -318,7 +318,6 @@ namespace Elteno.Dxp.Forms.Data.ExternalFunctions
                 {
                     // when defined value could not be found, default to 'defaultengine'
                     RunLocationComboBox.SelectedIndex = 0;
-                    this.RunLocationComboBox.SelectedItem = new RunLocation { DisplayName = Resources.DataFunctionRunLocationDefaultText, Key = "defaultengine" };
                 }
             }
             else
@@ -326,7 +325,6 @@ namespace Elteno.Dxp.Forms.Data.ExternalFunctions
                 // With no stored key the default is selected and also written into
                 // AdditionalSettings, so the function always carries a run location afterwards.
                 this.RunLocationComboBox.SelectedIndex = 0;
-                this.RunLocationComboBox.SelectedItem = new RunLocation { DisplayName = Resources.DataFunctionRunLocationDefaultText, Key = "defaultengine" };
 
                 var builder = new ImmutableDictionaryBuilder<string, string>(this.dataFunction.ImplementationFunction.AdditionalSettings);
                 builder["runlocation"] = ((RunLocation)this.RunLocationComboBox.SelectedItem).Key;
