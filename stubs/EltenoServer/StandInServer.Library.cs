@@ -287,7 +287,7 @@ namespace EltenoServer
 				else if (term.Groups[2].Value == "::")
 					terms.Add(item => item.Properties.Any(p => Value(p, "key") == field && p.Elements().Any(v => v.Name.LocalName == "value" && pattern.IsMatch(v.Value))));
 				else if (field.Length == 0)
-					terms.Add(item => item.Title.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0);
+					terms.Add(item => Regex.IsMatch(item.Title, Regex.Escape(text).Replace("\\*", ".*"), RegexOptions.IgnoreCase));
 			}
 			return terms.ToArray();
 		}

@@ -95,5 +95,21 @@ namespace Elteno.Dxp.Forms.Tests
 #pragma warning restore 612, 618
 			Assert.True(faults.Count == 0, string.Join("\n", faults));
 		}
+
+		/// <summary>
+		/// Issue 59: the details that the client's error dialog makes of a message and an exception (109 ErrorDialog,
+		/// 135 ErrorDialogPromptModel.GetDescriptionText) put their heading on a line of its own, the message below it.
+		/// </summary>
+		[Fact]
+		public void ErrorDialogDetails_HaveTheirHeadingOnItsOwnLine()
+		{
+			var faults = new List<string>();
+			string[] lines = null;
+			Show(() => ErrorDialog.ShowDialog((Form)null, "Open", Message, new InvalidOperationException("License feature Elteno.Dxp.Import.Csv: refused")), "messageLabel",
+				dialog => lines = Find<TextBox>(dialog, "exceptionText").Text.Split('\n').Select(line => line.TrimEnd('\r')).ToArray(), faults);
+			Assert.True(faults.Count == 0, string.Join("\n", faults));
+			Assert.NotEqual(string.Empty, lines[0]);
+			Assert.Equal(Message.Split('\n'), lines.Skip(1).Take(2));
+		}
 	}
 }

@@ -98,7 +98,8 @@ namespace Elteno.Dxp.Application.Visuals.ConditionalColoring
 			this.emptyColor.Value = node.DeserializeColor("EmptyColor");
 			this.evaluatePerColumn.Value = node.DeserializeBool("EvaluatePerColumn");
 			this.evaluatePerTrellis.Value = node.DeserializeBool("EvaluatePerTrellis");
-			this.rules.AddRange(node.DeserializeContainer<ColorRule>("Rules", ColorRule.Create));
+			// Read once into a list: AddRange goes through the rules twice, and the container makes new ones each time.
+			this.rules.AddRange(new List<ColorRule>(node.DeserializeContainer<ColorRule>("Rules", ColorRule.Create)));
 		}
 
 		private Coloring(SerializationInfo info, StreamingContext context)
@@ -389,10 +390,20 @@ namespace Elteno.Dxp.Application.Visuals.ConditionalColoring
 			Robustness.ValidateArgumentNotNull("libraryManager", libraryManager);
 
 			var coloring = new Coloring();
-			string content = libraryManager.LoadContent(entry);
-			using (var stream = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(content ?? string.Empty)))
+			// LoadContent copies the scheme to a temporary file, which is deleted whether reading
+			// succeeds or throws.
+			string temporaryFile = null;
+			try
 			{
-				coloring.LoadScheme(stream);
+				temporaryFile = libraryManager.LoadContent(entry);
+				using (var stream = File.OpenRead(temporaryFile))
+				{
+					coloring.LoadScheme(stream);
+				}
+			}
+			finally
+			{
+				InternalIOUtilities.TryDeleteFile(temporaryFile);
 			}
 
 			if (string.IsNullOrEmpty(coloring.DisplayName))
