@@ -3,6 +3,7 @@ using System.Linq;
 using System.Net;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Threading;
 using Elteno.Dxp.Framework.ApplicationModel;
 using Elteno.Dxp.Framework.DocumentModel;
@@ -36,9 +37,18 @@ namespace Elteno.Dxp.Application.Tests
 		/// </summary>
 		public sealed class HttpClients : IDisposable
 		{
+			private static bool created;
+
 			public HttpClients()
 			{
-				ProgramLoader.CreateHttpClients();
+				// Made once a process (a second Create throws), by the first class that uses them.
+				if (!created)
+					ProgramLoader.CreateHttpClients();
+				created = true;
+				// Each class signs in anew, and its library manager loads the item types again as the program's one login
+				// does, on the application thread before the application's own threads call the library: a client's first
+				// channel is opened by one thread at a time (Mono's ClientBase opens it unguarded).
+				typeof(InternalLibraryItemType).GetField("initialized", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
 				NetworkChange.NetworkAvailabilityChanged += KeepNetworkChangeListening;
 			}
 
