@@ -37,6 +37,19 @@ namespace Elteno.Dxp.Application.Tests
 			return port;
 		}
 
+		/// <summary>Whether a file of the temporary folder holds the scheme; one that another process removes or keeps to itself does not.</summary>
+		private static bool HoldsTheScheme(string file)
+		{
+			try
+			{
+				return File.ReadAllText(file).Contains("Sales colors");
+			}
+			catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
+			{
+				return false;
+			}
+		}
+
 		/// <summary>
 		/// A bar chart's gradient with a threshold rule, saved to the library, comes back from its
 		/// entry with its name, colors and rules, and leaves no downloaded copy behind.
@@ -91,7 +104,7 @@ namespace Elteno.Dxp.Application.Tests
 					Assert.Equal(new[] { typeof(ContinuousColorRule), typeof(ThresholdColorRule) }, opened.Select(rule => rule.GetType()));
 					Assert.Equal(new[] { Color.Red.ToArgb(), Color.Blue.ToArgb() }, opened.GetContinuousColorRule().Breakpoints.Select(point => point.Color.ToArgb()));
 					Assert.Equal(Color.Gold.ToArgb(), ((ThresholdColorRule)opened[1]).Color.ToArgb());
-					Assert.DoesNotContain(Directory.GetFiles(Path.GetTempPath()).Except(before), file => File.ReadAllText(file).Contains("Sales colors"));
+					Assert.DoesNotContain(Directory.GetFiles(Path.GetTempPath()).Except(before), HoldsTheScheme);
 				}, connectivity: ConnectivityService.CreateMonitoredService(login.Server, principal, login));
 			}
 		}
