@@ -720,7 +720,9 @@ namespace Elteno.Dxp.Forms.Data.Formatter
 				// Resetting the source to null first forces the ListBox to rebind, because the
 				// same list instance is assigned again.
 				columnCategoriesListBox.DataSource = null;  // Mega hack to get the ListBox to respect the DataSource change
-				columnCategoriesListBox.DataSource = currentFormattingControls;
+				// An array binds by its element type, so the list box reads DisplayName through the
+				// interface on every category control (a list binds by the type of its first item).
+				columnCategoriesListBox.DataSource = currentFormattingControls.ToArray();
 			}
 		}
 
