@@ -1,63 +1,49 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.Drawing;
+using System.Linq;
 using System.Windows.Forms;
+using Elteno.Dxp.Application;
 using Elteno.Dxp.Forms.Visuals.Plots;
-using Elteno.Dxp.Framework.Styles;
+using Elteno.Dxp.Framework.Services;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
-using FontStyle = System.Drawing.FontStyle;
 
 namespace Elteno.Dxp.Forms.Application.UserPreferences
 {
 	/// <summary>
-	/// Preference page for the default fonts: lists the font settings by name and lets the user
-	/// pick a new font for the selected one in the font dialog; each pick is written through the
-	/// setting at once. Written from its caller, without a designer file.
+	/// Preference page for the default fonts: the font page of the visuals' properties over the
+	/// preference font settings, without a document node, so each font chosen is written through
+	/// its setting at once. Apply to Document sets the selected fonts on the open analysis.
 	/// </summary>
 	[DoNotUseOutsideAssembly]
 	[DesignTimeVisible(false)]
-	internal sealed class FontPreferenceDialog : UserControl, IPreferenceDialog
+	internal sealed class FontPreferenceDialog : FontPropertyPage, IPreferenceDialog
 	{
-		private readonly IList<FontSettings> fontSettings;
+		private readonly IServiceProvider serviceProvider;
 		private readonly Action reset;
-		private readonly ListBox settingsListBox;
-		private readonly Label fontLabel;
 
 		/// <param name="serviceProvider">The services of the analysis the page is shown for.</param>
 		/// <param name="fontSettings">The font settings to edit.</param>
 		/// <param name="reset">Resets every edited font to its default.</param>
 		/// <param name="helpTopicId">The help topic of the page.</param>
 		public FontPreferenceDialog(IServiceProvider serviceProvider, IList<FontSettings> fontSettings, Action reset, string helpTopicId)
+			: base(fontSettings, helpTopicId)
 		{
 			Robustness.ValidateArgumentNotNull("fontSettings", fontSettings);
-			this.fontSettings = fontSettings;
+			this.serviceProvider = serviceProvider;
 			this.reset = reset;
-			HelpTopicId = helpTopicId;
-
-			settingsListBox = new ListBox { Dock = DockStyle.Fill, DisplayMember = "Name" };
-			foreach (FontSettings settings in fontSettings)
-			{
-				settingsListBox.Items.Add(settings);
-			}
-			fontLabel = new Label { Dock = DockStyle.Bottom, AutoSize = false, Height = 24 };
-			var fontButton = new Button { Dock = DockStyle.Bottom, Text = "...", Height = 24 };
-			settingsListBox.SelectedIndexChanged += (sender, args) => UpdateFontLabel();
-			fontButton.Click += (sender, args) => EditSelectedFont();
-			Controls.Add(settingsListBox);
-			Controls.Add(fontLabel);
-			Controls.Add(fontButton);
-			if (settingsListBox.Items.Count > 0)
-			{
-				settingsListBox.SelectedIndex = 0;
-			}
+			ApplyToDocumentButton.Visible = Document != null;
+			ApplyToDocumentButton.Click += ApplyToDocumentButtonClick;
 		}
 
 		/// <summary>
 		/// Returns the help topic ID of the page.
 		/// </summary>
-		public string HelpTopicId { get; }
+		public string HelpTopicId
+		{
+			get { return TopicId; }
+		}
 
 		/// <summary>
 		/// Resets every font to its default.
@@ -65,49 +51,20 @@ namespace Elteno.Dxp.Forms.Application.UserPreferences
 		public void Reset()
 		{
 			reset?.Invoke();
-			UpdateFontLabel();
+			UpdateControls();
 		}
 
-		private FontSettings SelectedSettings => settingsListBox.SelectedItem as FontSettings;
-
-		private void UpdateFontLabel()
+		private Document Document
 		{
-			FontSettings settings = SelectedSettings;
-			if (settings == null)
-			{
-				fontLabel.Text = string.Empty;
-				return;
-			}
-
-			FontInfo fontInfo = settings.FontInfo;
-			fontLabel.Text = fontInfo.IsNull ? string.Empty : string.Format("{0}, {1}", fontInfo.Family, fontInfo.Size);
+			get { return serviceProvider?.GetService<AnalysisApplication>()?.Document; }
 		}
 
-		private void EditSelectedFont()
+		private void ApplyToDocumentButtonClick(object sender, EventArgs e)
 		{
-			FontSettings settings = SelectedSettings;
-			if (settings == null)
+			using (var dialog = new ApplyFontSettingsToDocumentDialog(GetSelectedSettings().ToList(), Document.Pages))
 			{
-				return;
+				dialog.ShowDialog(this);
 			}
-
-			FontInfo current = settings.FontInfo;
-			using (var fontDialog = new FontDialog { ShowEffects = false })
-			{
-				FontStyle style = (current.Bold == true ? FontStyle.Bold : FontStyle.Regular) | (current.Italic == true ? FontStyle.Italic : FontStyle.Regular);
-				fontDialog.Font = new Font(current.Family ?? FontFamily.GenericSansSerif.Name, current.Size ?? 9f, style);
-				if (fontDialog.ShowDialog(this) != DialogResult.OK)
-				{
-					return;
-				}
-
-				Font font = fontDialog.Font;
-				// Settings without bold and italic keep the style they had.
-				settings.FontInfo = settings.SupportsBoldAndItalic
-					? new FontInfo(font.FontFamily.Name, font.SizeInPoints, font.Bold, font.Italic)
-					: new FontInfo(font.FontFamily.Name, font.SizeInPoints, current.Bold, current.Italic);
-			}
-			UpdateFontLabel();
 		}
 	}
 }
