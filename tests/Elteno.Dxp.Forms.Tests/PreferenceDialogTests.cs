@@ -44,9 +44,9 @@ namespace Elteno.Dxp.Forms.Tests
 		}
 
 		/// <summary>
-		/// Opens Tools > Options over a main window and runs <paramref name="whileOpen"/> on the open dialog from
-		/// the message loop; <paramref name="whileOpen"/> closes it. Gives the dialog's result as the menu item
-		/// sees it (none: the dialog's own result stays inside).
+		/// Opens Tools > Options over a main window (MainForm.Current, without its web view) and runs
+		/// <paramref name="whileOpen"/> on the open dialog from its message loop; <paramref name="whileOpen"/>
+		/// closes it (a failure in it closes the dialog and is thrown once it has closed).
 		/// </summary>
 		private static void ToolsOptions(AnalysisApplication application, Action<PreferenceDialogView> whileOpen)
 		{
@@ -111,7 +111,7 @@ namespace Elteno.Dxp.Forms.Tests
 
 		/// <summary>
 		/// The Formatting page, chosen from the list, shows the number categories of its first data type
-		/// (Integer) by name; the list mixes a control type a category, which the list box reads each through
+		/// (Integer) by name; each category is a control of its own type, which the list box reads through
 		/// their common interface. Run in the culture of a user's locale (the currency list keys on it).
 		/// </summary>
 		[Fact]
