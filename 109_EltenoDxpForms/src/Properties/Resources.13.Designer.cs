@@ -1997,5 +1997,11 @@ namespace Elteno.Dxp.Forms.Properties {
                 return ResourceManager.GetString("ColumnRelationDialogTitleEdit", resourceCulture);
             }
         }
+
+        internal static string PreferenceDialogTitle {
+            get {
+                return ResourceManager.GetString("PreferenceDialogTitle", resourceCulture);
+            }
+        }
     }
 }

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
+using Elteno.Dxp.Forms.Properties;
 using Elteno.Dxp.Forms.Visuals;
 using Elteno.Dxp.Internal;
 
@@ -15,6 +16,14 @@ namespace Elteno.Dxp.Forms.Application.UserPreferences
 	internal sealed class PreferenceDialogView : PropertyDialogView
 	{
 		private readonly List<string> pagePaths = new List<string>();
+
+		/// <summary>
+		/// Initializes a new instance titled as the Options menu item that opens it.
+		/// </summary>
+		public PreferenceDialogView()
+		{
+			Text = Resources.PreferenceDialogTitle;
+		}
 
 		/// <summary>
 		/// Adds a page to the page tree.
