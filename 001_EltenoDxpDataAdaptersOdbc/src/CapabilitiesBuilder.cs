@@ -139,7 +139,7 @@ namespace Elteno.Dxp.Data.Adapters.Odbc
             // Match-text support follows the driver's LIKE predicate support.
             Capabilities.SqlQueryCapabilities.SupportsMatchTextFunction = InfoProviderOverloads
                                                                               .GetPredicates(info)
-                                                                              .Value
+                                                                              .ValueOrDefault(default(Sql92Predicates))
                                                                               .HasFlag(
                                                                                   Sql92Predicates
                                                                                       .Like);
