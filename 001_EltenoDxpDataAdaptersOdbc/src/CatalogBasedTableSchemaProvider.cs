@@ -193,26 +193,25 @@ namespace Elteno.Dxp.Data.Adapters.Odbc
                     schema.Attributes.Add("ODBC.TableName", table.Attributes["ODBC.TableName"]);
                     schema.Attributes.Add("ODBC.SchemaName", table.Attributes["ODBC.SchemaName"]);
 
-                    SqlColumnsResultSet columns;
-                    // With the metadata id attribute set, the arguments are taken as identifiers
-                    // rather than patterns, so names go through unescaped. Otherwise schema and
-                    // table are search patterns and must be escaped so that "_" or "%" in a name
-                    // is matched literally. The catalog is never escaped in either branch.
-                    if (connection.Attributes.MetadataId)
+                    // With the metadata id attribute set, the arguments would be taken as
+                    // identifiers, which have no form for "all columns" and may not be null, so the
+                    // attribute is cleared for this call. Schema and table are search patterns and
+                    // must be escaped so that "_" or "%" in a name is matched literally. The
+                    // catalog is never escaped.
+                    bool metadataId = connection.Attributes.MetadataId;
+                    if (metadataId)
                     {
-                        columns = connection.Columns(
-                            table.Attributes["ODBC.TableCatalog"],
-                            table.Attributes["ODBC.SchemaName"],
-                            table.Attributes["ODBC.TableName"],
-                            "%");
+                        connection.Attributes.MetadataId = false;
                     }
-                    else
+
+                    SqlColumnsResultSet columns = connection.Columns(
+                        table.Attributes["ODBC.TableCatalog"],
+                        this.EscapeOrdinaryArgument(table.Attributes["ODBC.SchemaName"]),
+                        this.EscapeOrdinaryArgument(table.Attributes["ODBC.TableName"]),
+                        null);
+                    if (metadataId)
                     {
-                        columns = connection.Columns(
-                            table.Attributes["ODBC.TableCatalog"],
-                            this.EscapeOrdinaryArgument(table.Attributes["ODBC.SchemaName"]),
-                            this.EscapeOrdinaryArgument(table.Attributes["ODBC.TableName"]),
-                            null);
+                        connection.Attributes.MetadataId = true;
                     }
 
                     // A pattern search can still return columns of other tables, for example when
@@ -395,6 +394,7 @@ namespace Elteno.Dxp.Data.Adapters.Odbc
                         dataSchema.Tables.Add(entry);
                     }
 
+                    var relationsByKey = new Dictionary<Tuple<MutableDataTableSchema, MutableDataTableSchema, string, string>, MutableDataRelationSchema>();
                     foreach (var foreignKey in followedForeignKeys)
                     {
                         // Single requires exactly one schema per catalog, schema and table triple.
@@ -411,15 +411,19 @@ namespace Elteno.Dxp.Data.Adapters.Odbc
                                 t.Attributes["ODBC.TableCatalog"] == foreignKey.ForeignKeyCatalogName);
 
                         // Key rows for a composite foreign key arrive as separate rows. They are
-                        // merged into one relation per primary and foreign table pair by adding a
-                        // column pair each time. Two distinct keys between the same pair of tables
-                        // also merge into one relation.
-                        MutableDataRelationSchema relationSchema = dataSchema.Relations.FirstOrDefault(
-                            rel => rel.LeftTable == primaryTable && rel.RightTable == foreignTable) ??
-                            dataSchema.AddRelation(
+                        // merged into one relation per table pair and key name by adding a
+                        // column pair each time. Two distinct named keys between the same pair of
+                        // tables stay separate relations.
+                        MutableDataRelationSchema relationSchema;
+                        var relationKey = Tuple.Create(primaryTable, foreignTable, foreignKey.ForeignKeyName, foreignKey.PrimaryKeyName);
+                        if (!relationsByKey.TryGetValue(relationKey, out relationSchema))
+                        {
+                            relationSchema = dataSchema.AddRelation(
                                 foreignKey.ForeignKeyName + " -> " + foreignKey.PrimaryKeyName,
                                 primaryTable,
                                 foreignTable);
+                            relationsByKey.Add(relationKey, relationSchema);
+                        }
 
                         // Throws when either column was dropped for an unmapped type, which fails
                         // the whole call.
