@@ -1,9 +1,13 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
+using System.Text;
 using Elteno.Dxp.Data.Access;
 using Elteno.Dxp.Data.Access.Odbc;
 using Elteno.Dxp.Data.Access.Odbc.Info;
+using Elteno.Dxp.Data.Access.Query;
 using Elteno.Dxp.Data.Adapters.Odbc;
+using Elteno.Dxp.Data.Adapters.Odbc.Formatting;
 using Xunit;
 
 namespace Elteno.Dxp.Data.Adapters.Odbc.Tests
@@ -86,6 +90,15 @@ namespace Elteno.Dxp.Data.Adapters.Odbc.Tests
 			Assert.Equal(TypeConversionTarget.Timestamp, targets[OdbcTypeCode.TypeDate]);
 			// A type the driver says nothing about has no entry: unknown, not "no conversions".
 			Assert.False(targets.ContainsKey(OdbcTypeCode.Double));
+		}
+
+		[Fact]
+		public void FloatingPointConstantsKeepEveryDigit()
+		{
+			var sql = new StringBuilder();
+			new ValueFormatter.DefaultFormatter(new SqlTypeScope()).Format(SqlQueryFactory.CreateValue(1234.56789012345, DataValueType.Double), sql);
+
+			Assert.Equal(1234.56789012345, double.Parse(sql.ToString(), CultureInfo.InvariantCulture));
 		}
 	}
 }

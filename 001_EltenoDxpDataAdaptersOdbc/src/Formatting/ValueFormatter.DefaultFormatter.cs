@@ -122,9 +122,9 @@ namespace Elteno.Dxp.Data.Adapters.Odbc.Formatting
 			public override void Format(SqlFloatingPointValue value, StringBuilder appender)
 			{
 				var expectedPrecision = value.ExpectedExternalTypeInfo?.Precision;
-				// Without an expected precision, six fraction digits are used in exponent form:
-				// 1234.5 gives "1.234500E+003".
-				int precision = expectedPrecision ?? 6;
+				// Without an expected precision, sixteen fraction digits are used in exponent form,
+				// enough for any double to read back unchanged: 1234.5 gives "1.2345000000000000E+003".
+				int precision = expectedPrecision ?? 16;
 
 				appender.Append(string.Format(CultureInfo.InvariantCulture, "{0:E" + precision.ToString() + "}", value.Value));
 			}
