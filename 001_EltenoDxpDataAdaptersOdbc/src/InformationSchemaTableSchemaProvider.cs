@@ -144,7 +144,7 @@ namespace Elteno.Dxp.Data.Adapters.Odbc
 			private const int TABLE_SCHEMA_INDEX = 2;
 			private const int TABLE_NAME_INDEX = 3;
 			private const int COLUMN_NAME_INDEX = 4;
-			private const int COLUMN_DATATYPE_INDEX = 2;
+			private const int COLUMN_DATATYPE_INDEX = 5;
 
 			private readonly Dictionary<string, Dictionary<string, Dictionary<string, MutableDataTableSchema>>> schemaBuilder =
 				new Dictionary<string, Dictionary<string, Dictionary<string, MutableDataTableSchema>>>();
@@ -175,7 +175,7 @@ namespace Elteno.Dxp.Data.Adapters.Odbc
 				var datatype = typescope.FromTypeName(columnDatatype);
 				var dataType = SqlTypeScope.TypeFromColumnSpec(datatype.DataType);
 				var column1 = new MutableDataColumnSchema(column, dataType);
-				GetSchema(tableCatalog, schema, table).AddColumn(column, DataValueType.String);
+				GetSchema(tableCatalog, schema, table).AddColumn(column, dataType);
 			}
 
 			/// <summary>
