@@ -72,8 +72,10 @@ namespace Elteno.Dxp.Data.Adapters.Odbc
 
                     query = queryFormatter.Result;
                     // The WHERE 1 = 0 filter makes the server describe the result columns while
-                    // returning no rows, and name becomes the alias of the derived table.
-                    var wrappedQuery = connection.NativeSql("SELECT * FROM (" + query + ") AS " + name + " WHERE 1 = 0");
+                    // returning no rows, and name, quoted with the driver's identifier quote, becomes
+                    // the alias of the derived table.
+                    var alias = IdentifierFormatter.Create(connection.InfoProvider.GetIdentifierQuoteChars().Value, null, null).Format(name);
+                    var wrappedQuery = connection.NativeSql("SELECT * FROM (" + query + ") AS " + alias + " WHERE 1 = 0");
                     var schemaInfo = connection.GetSchema(wrappedQuery);
                     var mutableSchema = new MutableDataTableSchema(name, name);
                     // Columns with no server data type are skipped, so the schema may have fewer

@@ -130,9 +130,9 @@ namespace Elteno.Dxp.Data.Adapters.Impala
         {
             schema = null;
             // The WHERE 1 = 0 wrapper lets the driver report the result columns of the custom
-            // query without returning any rows. The query name is used as the derived-table alias,
-            // so it must be a valid identifier.
-            var checkQuery = "SELECT * FROM (" + query + ") AS " + name + " WHERE 1 = 0";
+            // query without returning any rows. The query name is quoted as the derived-table
+            // alias, so any name is a valid identifier.
+            var checkQuery = "SELECT * FROM (" + query + ") AS `" + name.Replace("`", "``") + "` WHERE 1 = 0";
 
             string queryString;
 

@@ -255,8 +255,8 @@ namespace Elteno.Dxp.Data.Adapters.TeradataAster
 		{
 			schema = null;
 			// The query is wrapped in a filter that is always false, so the server returns column
-			// metadata but no rows. The name is inserted as the alias as it stands.
-			var wrappedQuery = "SELECT * FROM (" + query + ") AS " + name + " WHERE 1 = 0";
+			// metadata but no rows. The name is quoted as the alias.
+			var wrappedQuery = "SELECT * FROM (" + query + ") AS \"" + name.Replace("\"", "\"\"") + "\" WHERE 1 = 0";
 
 			string parameterizedQuery;
 			IEnumerable<KeyValuePair<string, SqlParameterValue>> usedParameters;
