@@ -146,7 +146,8 @@ namespace Elteno.Dxp.Data.Adapters.Odbc
                     this.procedureProvider.GetProcedureSchemas(tablesArray, out var procedures, cancellationToken);
                     // Procedure schemas are appended after the table schemas, so table entries
                     // come first in the list.
-                    tableSchemas = tableSchemas.Concat(procedures).ToList();
+                    if (tableSchemas != null && procedures != null)
+                        tableSchemas = tableSchemas.Concat(procedures).ToList();
                 }
 
                 return result;
