@@ -60,7 +60,10 @@ namespace Elteno.Dxp.Data.Adapters.Odbc
             get
             {
                 var tempBuilder = new OdbcConnectionStringBuilder();
-                tempBuilder.Driver = DriverName;
+                if (DriverName != null)
+                {
+                    tempBuilder.Driver = DriverName;
+                }
                 var skip = new HashSet<string>(StringComparer.OrdinalIgnoreCase) { "UID", "PWD", "DRIVER" };
                 foreach (string key in builder.Keys)
                 {
