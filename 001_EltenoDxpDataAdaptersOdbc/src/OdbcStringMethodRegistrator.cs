@@ -82,7 +82,7 @@ namespace Elteno.Dxp.Data.Adapters.Odbc
 			{
 				section
 					.Method("DIFFERENCE", "DIFFERENCE", FormatInvariant(Properties.Resources.OdbcSqlFunctionDescription, "DIFFERENCE"))
-					.Overload(DataTypes.String, DataTypes.String, DataTypes.String);
+					.Overload(DataTypes.Int, DataTypes.String, DataTypes.String);
 			}
 			if (functions.HasFlag(StringFunctions.Insert))
 			{
