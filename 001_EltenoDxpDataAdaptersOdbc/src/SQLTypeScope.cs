@@ -204,8 +204,8 @@ namespace Elteno.Dxp.Data.Adapters.Odbc
         internal static string ConvertTypeKeyword(SqlDataType type)
         {
             // TypeConverter returns the default OdbcTypeCode for any type it does not override. If
-            // that default is not a listed case, the keyword switch throws. DateTime types also
-            // throw here, because ConvertTypeKeyword rejects DateTime.
+            // that default is not a listed case, the keyword switch throws. DateTime types map to
+            // Timestamp, because ConvertTypeKeyword rejects DateTime.
             return ConvertTypeKeyword(TypeConverter.GetTypeCode(type));
         }
 
@@ -566,7 +566,7 @@ namespace Elteno.Dxp.Data.Adapters.Odbc
 
             public override void Visit(SqlDateTimeType type)
             {
-                result = OdbcTypeCode.DateTime;
+                result = OdbcTypeCode.Timestamp;
             }
 
             public override void Visit(SqlDateType type)
