@@ -109,6 +109,10 @@ namespace Elteno.Dxp.Data.Adapters.Odbc
                                     {
                                         writer.AddValue(val);
                                     }
+                                    else
+                                    {
+                                        writer.AddValue(StdfValueType.Int.InvalidValue);
+                                    }
                                 };
                         }
                         break;

@@ -1,5 +1,7 @@
+using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Text;
 using Elteno.Dxp.Data.Access;
@@ -8,6 +10,8 @@ using Elteno.Dxp.Data.Access.Odbc.Info;
 using Elteno.Dxp.Data.Access.Query;
 using Elteno.Dxp.Data.Adapters.Odbc;
 using Elteno.Dxp.Data.Adapters.Odbc.Formatting;
+using Elteno.Dxp.Data.Formats.Sbdf;
+using Elteno.Dxp.Data.Formats.Stdf;
 using Xunit;
 
 namespace Elteno.Dxp.Data.Adapters.Odbc.Tests
@@ -99,6 +103,25 @@ namespace Elteno.Dxp.Data.Adapters.Odbc.Tests
 			new ValueFormatter.DefaultFormatter(new SqlTypeScope()).Format(SqlQueryFactory.CreateValue(1234.56789012345, DataValueType.Double), sql);
 
 			Assert.Equal(1234.56789012345, double.Parse(sql.ToString(), CultureInfo.InvariantCulture));
+		}
+
+		[Fact]
+		public void AnUnreadableDateKeepsTheRowsInPlace()
+		{
+			var metadata = new StdfTableMetadataBuilder();
+			metadata.AddColumn(new StdfColumnMetadata("When", StdfValueType.DateTime));
+			metadata.AddColumn(new StdfColumnMetadata("Name", StdfValueType.String));
+			var writer = new SbdfTableWriter(new BinaryWriter(new MemoryStream()), metadata.Build());
+			var when = StandardQueryExecutor.CreateValueWriter(writer, typeof(string), typeof(DateTime));
+			var name = StandardQueryExecutor.CreateValueWriter(writer, typeof(string), typeof(string));
+
+			when("not a date");
+			name("a");
+			when("2020-01-02");
+			name("b");
+			writer.Dispose();
+
+			Assert.Equal(2, writer.RowsWritten);
 		}
 	}
 }
