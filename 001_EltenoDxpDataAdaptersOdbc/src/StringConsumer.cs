@@ -28,9 +28,9 @@ namespace Elteno.Dxp.Data.Adapters.Odbc
             // An error code throws here, before the buffer contents are used.
             ExceptionHelper.ThrowIfError(extractionCode, driverManager, HandleType.Statement, statementHandle);
 
-            // The whole buffer is read back, so the result is whatever the driver wrote during
-            // this call.
-            ConsumeExtracted(buffer.ToString(), index);
+            // A null cell writes nothing to the buffer and is passed on as null; otherwise the
+            // result is whatever the driver wrote during this call.
+            ConsumeExtracted(occupiedLength == Constants.SQL_NULL_DATA ? null : buffer.ToString(), index);
         }
 
         public abstract void ConsumeExtracted(string data, int index);

@@ -21,10 +21,10 @@ namespace Elteno.Dxp.Data.Access.Odbc
 		public override object Read(Handle handle)
 		{
 			var dataLen = 0;
-			// Reads column cellIndex into the shared buffer, so each call overwrites the text of
-			// the previous cell.
+			// Reads column cellIndex into the shared buffer. A NULL cell writes nothing there and
+			// is returned as DBNull, not as the text of the previous cell.
 			ExceptionHelper.ThrowIfError(odbcDriverManager.GetStringData(handle, cellIndex, 1, buffer, buffer.Capacity, ref dataLen), odbcDriverManager, HandleType.Statement, handle);
-			return buffer.ToString();
+			return dataLen == Constants.SQL_NULL_DATA ? (object)DBNull.Value : buffer.ToString();
 		}
 	}
 }
