@@ -256,11 +256,11 @@ namespace Elteno.Dxp.Data.Adapters.Odbc
                 // exists for them. A name without an underscore would throw here.
                 var condition = value.Name.Split('_')[1];
                 // Opens the argument list with the field keyword first. For "EXTRACT_MONTH"
-                // applied to one argument x, the call is written as EXTRACT(MONTH,x), assuming the
+                // applied to one argument x, the call is written as EXTRACT(MONTH FROM x), assuming the
                 // base formatter writes the arguments and the closing parenthesis.
                 appender.Append("(");
                 appender.Append(condition);
-                appender.Append(",");
+                appender.Append(" FROM ");
             }
         }
     }
