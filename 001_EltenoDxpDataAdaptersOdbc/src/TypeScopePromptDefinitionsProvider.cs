@@ -43,7 +43,7 @@ namespace Elteno.Dxp.Data.Adapters.Odbc
             }
 
             //Handle named parameters on tables that support custom definition
-            foreach (var table in schema.DataSchema.Tables.Where(p => p.SupportsCustomDefinition))
+            foreach (var table in schema.DataSchema.Tables.Where(p => p.SupportsCustomDefinition && !p.IsCustomQuery))
             {
                 foreach (var parameter in table.NamedParameters)
                 {
