@@ -1587,7 +1587,10 @@ namespace Elteno.Dxp.Data.Adapters.PostgreSqlBase
                         break;
                 }
 
-                externalDataTypeMap.Add(columnName, columnType);
+                if (!externalDataTypeMap.ContainsKey(columnName))
+                {
+                    externalDataTypeMap.Add(columnName, columnType);
+                }
             }
 
             DataTable schema = reader.GetSchemaTable();

@@ -8,6 +8,7 @@ using System.Threading;
 using System.Xml;
 using Elteno.Dxp.Data.Access;
 using Elteno.Dxp.Data.Access.Adapters;
+using Elteno.Dxp.Data.Access.Query;
 using Elteno.Dxp.Data.Adapters.Tests;
 using Elteno.Dxp.Framework.AddIn;
 using Xunit;
@@ -109,6 +110,18 @@ namespace Elteno.Dxp.Data.Adapters.PostgreSql.Tests
 			{
 				DropTable(name);
 			}
+		}
+
+		[Fact]
+		public void CustomQueryWithARepeatedColumnNameKeepsTheFirstColumn()
+		{
+			DataAdapter adapter = CreateAdapter();
+			var parameters = (SqlParameterCollection)Activator.CreateInstance(typeof(SqlParameterCollection), true);
+
+			Ok(adapter.TryValidateCustomQuery(Context, Credentials, CancellationToken.None, "q", "SELECT 1 AS id, 'Oslo' AS id", parameters, false, out DataTableSchema schema));
+
+			Assert.Equal(new[] { "id" }, schema.Columns.Select(c => c.Name));
+			Assert.Equal(DataValueType.Int, schema.Columns.Single().ValueType);
 		}
 
 		private static void Ok(DataAdapterError error)
