@@ -463,14 +463,14 @@ namespace Elteno.Dxp.Cef
                 }
 
                 DataObject dataObject = new DataObject();
-                if (dragData.IsFile)
+                if (clonedDragData.IsFile)
                 {
-                    var files = new StringCollection { dragData.FileName };
+                    var files = new StringCollection { clonedDragData.FileName };
                     dataObject.SetFileDropList(files);
                 }
-                else if (dragData.IsFragment && dragData.FragmentText != null)
+                else if (clonedDragData.IsFragment && clonedDragData.FragmentText != null)
                 {
-                    string text = dragData.FragmentText;
+                    string text = clonedDragData.FragmentText;
                     dataObject.SetData(DataFormats.Text, text);
                     dataObject.SetData("text/plain", text);
 
