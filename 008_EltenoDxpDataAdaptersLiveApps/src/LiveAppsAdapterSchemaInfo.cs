@@ -65,12 +65,12 @@ namespace Elteno.Dxp.Data.Adapters.LiveApps
             ApplicationServices = applicationServices;
 
             // Validate schema before returning. If URLs are invalid, throwing required exception.
-            if (!ApplicationServices.Values.Select(v => v.Endpoint).All(endpoint => endpoint.Host.EndsWith(Settings.Default.BaseUrl, StringComparison.InvariantCultureIgnoreCase)))
+            if (!ApplicationServices.Values.Select(v => v.Endpoint).All(endpoint => endpoint.Host.Equals(Settings.Default.BaseUrl, StringComparison.InvariantCultureIgnoreCase) || endpoint.Host.EndsWith("." + Settings.Default.BaseUrl, StringComparison.InvariantCultureIgnoreCase)))
             {
                 // The error is logged before throwing so the rejected schema is visible in logs
                 // even if the exception is handled upstream.
                 Logger.Error("The adapter schema info contained invalid endpoint URLs.");
-                // Hosts are compared by suffix, ignoring case, against Settings.Default.BaseUrl.
+                // Hosts are compared by suffix at a dot boundary, ignoring case, against Settings.Default.BaseUrl.
                 // For example, if BaseUrl is "example.com", both "api.example.com" and
                 // "EXAMPLE.COM" match.
                 throw new SerializationException("Invalid Live Apps endpoint URLs encountered.");
