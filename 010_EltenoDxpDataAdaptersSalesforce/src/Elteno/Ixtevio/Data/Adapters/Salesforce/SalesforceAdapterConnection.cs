@@ -278,7 +278,7 @@ namespace Elteno.Dxp.Data.Adapters.Salesforce
                 // The closure starts from the requested tables and adds the primary-key table of
                 // every known key whose foreign-key table is already included. Without the
                 // recursive flag this runs once, adding only direct parents.
-                foreach (var fk in KnownForeignKeys.Where(fk => !followedForeignKeys.Contains(fk) && tablesToGet.Any(t => t.DisplayName == fk.ForeignKeyTable)))
+                foreach (var fk in KnownForeignKeys.Where(fk => !followedForeignKeys.Contains(fk) && tablesToGet.Any(t => t.DisplayName == fk.ForeignKeyTable)).ToList())
                 {
                     // Added tables are always plain tables, never procedures. A key whose
                     // primary-key table is in TablesToExclude is still followed here.
