@@ -114,9 +114,9 @@ namespace Elteno.Dxp.Data.Adapters.Salesforce.Salesforce2
 		protected override void WriteToXmlCore(XmlWriter writer)
 		{
 			base.WriteToXmlCore(writer);
-			// Both elements are written only when the flag is set, so a URL alone is not saved and
-			// reloading drops sandbox use.
-			if (useSandbox)
+			// Both elements are written only when the sandbox is in use, either by the flag or by a
+			// non-empty URL.
+			if (UseSandbox)
 			{
 				writer.WriteElementString(UseSandboxUrlXmlLocalName, bool.TrueString);
 				writer.WriteElementString(SandboxUrlXmlLocalName, sandboxUrl);
