@@ -235,13 +235,16 @@ namespace Elteno.Dxp.Data.Adapters.Salesforce.Salesforce2
             try
             {
                 // When the password deserializes as a JSON token, it is used directly as the
-                // session and the SOAP login is skipped. Text that is not JSON throws
-                // JsonReaderException and falls through to username and password login.
+                // session and the SOAP login is skipped. Text that does not deserialize to a
+                // token falls through to username and password login.
                 var tmpToken = JsonConvert.DeserializeObject<SalesforceToken>(password);
-                this.urls = new SalesforceUrls(tmpToken.InstanceUrl, tmpToken.AccessToken, tmpToken.PreferredUsername, tmpToken.FullName, tmpToken.UserLocale);
-                return null;
+                if (tmpToken != null)
+                {
+                    this.urls = new SalesforceUrls(tmpToken.InstanceUrl, tmpToken.AccessToken, tmpToken.PreferredUsername, tmpToken.FullName, tmpToken.UserLocale);
+                    return null;
+                }
             }
-            catch (JsonReaderException)
+            catch (JsonException)
             {
                 SalesforceAdapterConnection.Logger.Debug("Password did not contain a JSON token. Username/password authentication is being used.");
             }
@@ -1811,9 +1814,12 @@ namespace Elteno.Dxp.Data.Adapters.Salesforce.Salesforce2
                     var next = responseTree["nextRecordsUrl"];
                     var fullUrl = this.urls.NextRecordUrl(next.ToString());
                     SalesforceAdapterConnection.Logger.DebugFormat("Fetching next result set from {0}", fullUrl);
-                    // The error returned by the nested page call is not checked here. Failures on
-                    // later pages surface only as exceptions.
-                    this.GetResult(fullUrl, writer, tableMetadata, columnSchemaTypes, valueWriters, SalesforceAdapterConnection.MaxBatchSize, transformedQuery, schema, false, executionDiagnostics, relationType, queryColumns, subqueryColumns, cancellationToken);
+                    // An error returned by the nested page call is passed on to the caller.
+                    var nextResult = this.GetResult(fullUrl, writer, tableMetadata, columnSchemaTypes, valueWriters, SalesforceAdapterConnection.MaxBatchSize, transformedQuery, schema, false, executionDiagnostics, relationType, queryColumns, subqueryColumns, cancellationToken);
+                    if (nextResult != null)
+                    {
+                        return nextResult;
+                    }
                 }
 
                 writer.Dispose();
@@ -1909,7 +1915,11 @@ namespace Elteno.Dxp.Data.Adapters.Salesforce.Salesforce2
                             var queryForNextResult = CreateQueryForNextResultSet(query, result, schema);
                             var formattedQuery = SalesforceQueryFormatter.FormatQuery(Transform(schema.DataSchema, queryForNextResult, relationType), schema.DataSchema, this.urls, false, relationType);
                             SalesforceAdapterConnection.Logger.DebugFormat("Query after formatting for distinct '{0}'", formattedQuery);
-                            this.GetDistinctResult(formattedQuery, writer, tableMetadata, columnSchemaTypes, valueWriters, queryForNextResult, schema, false, executionDiagnostics, relationType,  queryColumns, subqueryColumns, cancellationToken);
+                            var nextResult = this.GetDistinctResult(formattedQuery, writer, tableMetadata, columnSchemaTypes, valueWriters, queryForNextResult, schema, false, executionDiagnostics, relationType,  queryColumns, subqueryColumns, cancellationToken);
+                            if (nextResult != null)
+                            {
+                                return nextResult;
+                            }
                         }
 
                         writer.Dispose();
@@ -2392,7 +2402,7 @@ namespace Elteno.Dxp.Data.Adapters.Salesforce.Salesforce2
 
             // The set is built from the ids gathered in the callback. Duplicate ids in the
             // response collapse into one.
-            batchIds = new HashSet<string>(results);
+            batchIds = new HashSet<string>(results ?? Enumerable.Empty<string>());
             return result;
         }
 
