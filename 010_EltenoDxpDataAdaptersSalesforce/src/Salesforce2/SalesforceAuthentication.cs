@@ -151,12 +151,12 @@ namespace Elteno.Dxp.Data.Adapters.Salesforce.Salesforce2
             }
             catch (AggregateException)
             {
-                this.listener.Stop();
+                this.listener?.Stop();
                 tokenResult = null;
             }
             catch (OperationCanceledException)
             {
-                this.listener.Stop();
+                this.listener?.Stop();
                 tokenResult = null;
             }
 
@@ -240,7 +240,7 @@ namespace Elteno.Dxp.Data.Adapters.Salesforce.Salesforce2
         /// </summary>
         public void Dispose()
         {
-            if (this.cts != null)
+            if (this.cts != null && !this.cts.IsCancellationRequested)
             {
                 // Cancel runs before Dispose so that a pending wait sees the cancellation instead
                 // of a disposed token source.
@@ -358,12 +358,12 @@ namespace Elteno.Dxp.Data.Adapters.Salesforce.Salesforce2
         private static string CreateAuthorizationUrl(string code, string clientId, string clientSecret, string redirectUrl, int port)
         {
             var builderAuthorization = new StringBuilder();
-            // Code, client id and secret are added without URL encoding, so any '&' or '=' in them
-            // would break the form body.
-            builderAuthorization.Append("code=" + code + "&");
+            // Code, client id and secret are URL encoded so that any '&', '=' or '+' in them
+            // keeps the form body intact.
+            builderAuthorization.Append("code=" + WebUtility.UrlEncode(code) + "&");
             builderAuthorization.Append("grant_type=authorization_code&");
-            builderAuthorization.Append("client_id=" + clientId + "&");
-            builderAuthorization.Append("client_secret=" + clientSecret + "&");
+            builderAuthorization.Append("client_id=" + WebUtility.UrlEncode(clientId) + "&");
+            builderAuthorization.Append("client_secret=" + WebUtility.UrlEncode(clientSecret) + "&");
             builderAuthorization.Append("redirect_uri=");
             builderAuthorization.Append(port != 0 ? WebUtility.UrlEncode(redirectUrl + ":" + port) :
                                                     WebUtility.UrlEncode(redirectUrl));
