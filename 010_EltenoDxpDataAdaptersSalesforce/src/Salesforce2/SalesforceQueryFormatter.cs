@@ -153,15 +153,15 @@ namespace Elteno.Dxp.Data.Adapters.Salesforce.Salesforce2
                     }
 
                     // "TOP added afterwards, preventing SOQL queries to be created when TOP is not allowed
-                    if (query.SelectClause.Distinct)
-                    {
-                        // With DISTINCT a LIMIT 2000 is written, and if the query also has TOP a
-                        // second LIMIT follows it.
-                        AppendTopClause(2000);
-                    }
                     if (query.SelectClause.TopClause.HasValue)
                     {
-                        AppendTopClause(query.SelectClause.TopClause.Value);
+                        // With DISTINCT the single LIMIT written is at most 2000.
+                        AppendTopClause(query.SelectClause.Distinct ? Math.Min(query.SelectClause.TopClause.Value, 2000) : query.SelectClause.TopClause.Value);
+                    }
+                    else if (query.SelectClause.Distinct)
+                    {
+                        // With DISTINCT a LIMIT 2000 is written.
+                        AppendTopClause(2000);
                     }
                 }
             }
