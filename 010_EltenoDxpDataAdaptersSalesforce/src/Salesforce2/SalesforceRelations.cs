@@ -70,8 +70,8 @@ namespace Elteno.Dxp.Data.Adapters.Salesforce.Salesforce2
             bool isCustomRelationName = false;
             var childNames = new Stack<string>();
             childNames.Push(columnName.ColumnName);
-            // The loop ends only when a table alias isn't a relation's child. Chained relations
-            // climb through each parent.
+            // The loop ends when a table alias isn't a relation's child, or at a custom relation
+            // that the relation type can't express. Chained relations climb through each parent.
             while (usedRelations.TableAliasToRelation.TryGetValue(tableName, out var relation))
             {
                 string childName;
@@ -90,8 +90,8 @@ namespace Elteno.Dxp.Data.Adapters.Salesforce.Salesforce2
                     throw new DataAdapterMethodException(DataAdapterMethodError.CreateQueryTransformationError(Resources.CustomRelationError));
                 }
 
-                // For any other relation type nothing is pushed and tableName isn't moved, so the
-                // loop never ends.
+                // Any other relation type ends the path here; such queries are partitioned by the
+                // caller.
                 if(relationType == SalesforceRelationType.CustomRelation)
                 {
                     // Pushes "RightTableDisplayName.customRelationName" as a single argument.
@@ -107,6 +107,10 @@ namespace Elteno.Dxp.Data.Adapters.Salesforce.Salesforce2
                     // first, which need not be the custom relation name.
                     childNames.Push(relation.Item2.Attributes.Values.FirstOrDefault());
                     tableName = relation.Item1;
+                }
+                else
+                {
+                    break;
                 }
             }
             
