@@ -319,9 +319,13 @@ namespace Elteno.Dxp.Data.Adapters.Sharepoint
             }
             catch (WebException ex)
             {
-                Debug.Assert(ex.Response != null, "ex.Response != null");
-                // Only protocol errors carry a response. The assert documents that this path
-                // expects one.
+                // Only protocol errors carry a response. Without one there is nothing to read.
+                if (ex.Response == null)
+                {
+                    Logger.Debug("The batch request failed without a response.", ex);
+                    return null;
+                }
+
                 using var response = ((HttpWebResponse)ex.Response);
                 Logger.Debug($"The batch request encountered a web exception ({response.StatusCode}).", ex);
 
@@ -347,12 +351,13 @@ namespace Elteno.Dxp.Data.Adapters.Sharepoint
                     if ((int)statusCode == 424)
                     {
                         // For 424 the body is still a batch envelope and holds the real inner
-                        // status, which may be a 429 that the caller then retries. Other statuses
-                        // are parsed as a bare Graph response.
+                        // status, which may be a 429 that the caller then retries. For other
+                        // statuses the body is a bare Graph error, kept with the outer status and
+                        // headers, so an outer 429 is retried as well.
                         return JsonConvert.DeserializeObject<BatchResponseWrapper>(responseString).Response;
                     }
 
-                    return JsonConvert.DeserializeObject<GraphApiResponse>(responseString);
+                    return new GraphApiResponse(statusCode, JToken.Parse(responseString), response.Headers.AllKeys.ToDictionary(k => k, k => response.Headers[k]));
                 }
                 catch (JsonException)
                 {
