@@ -158,7 +158,8 @@ namespace Elteno.Dxp.Data.Adapters.Sharepoint
 
         /// <summary>
         /// Identifiers and string literals are URL-encoded since they land inside a query string,
-        /// and literals are then wrapped in single quotes, for example O'Neil becomes 'O%27Neil'.
+        /// and literals have single quotes doubled and are then wrapped in single quotes, for example
+        /// O'Neil becomes 'O%27%27Neil'.
         /// </summary>
         protected override string CustomFormatIdentifier(string value)
         {
@@ -167,7 +168,7 @@ namespace Elteno.Dxp.Data.Adapters.Sharepoint
 
         protected override string CustomFormatStringLiteral(string value)
         {
-            return Localization.FormatInvariant("'{0}'", WebUtility.UrlEncode(value));
+            return Localization.FormatInvariant("'{0}'", WebUtility.UrlEncode(value.Replace("'", "''")));
         }
 
         protected override void AppendColumnReferences(IList<SqlColumnReference> columnReferences)
