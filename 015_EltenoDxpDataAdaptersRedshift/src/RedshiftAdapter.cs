@@ -260,9 +260,9 @@ namespace Elteno.Dxp.Data.Adapters.Redshift
 
         private static void AddAdvancedParametersToBuilder(OdbcConnectionStringBuilder builder, bool useUnicode)
         {
-            // Uses the key "Use Unicode", with a space. This is a different key from the
+            // Uses the key "UseUnicode" with a value of 1 or 0. This is the same key as the
             // "UseUnicode" custom setting name.
-            builder["Use Unicode"] = useUnicode;
+            builder["UseUnicode"] = useUnicode ? "1" : "0";
         }
 
         #region Initializing the adapter
