@@ -128,15 +128,15 @@ namespace Elteno.Dxp.Data.Adapters.Redshift {
             // referenced table's columns are added too.
             IList<PostgreSqlBaseColumn> tableColumnsList = GetTableColumnsList(tableSelection);
 
-            var primaryKeyColumn = new Dictionary<string, IList<PostgreSqlBaseColumn>>();
+            var primaryKeyColumn = new Dictionary<(string, string, string), IList<PostgreSqlBaseColumn>>();
             foreach (PostgreSqlBaseConstraint constraint in constraintsList) {
                 IList<PostgreSqlBaseColumn> columnList = tableColumnsList;
                 if (constraintType.Equals("f", StringComparison.OrdinalIgnoreCase)) {
-                    // Caches the referenced table's columns by table name, so several foreign keys
-                    // that point to one table trigger only one metadata query.
-                    if (!primaryKeyColumn.TryGetValue(constraint.PrimaryKeyTable.Name, out IList<PostgreSqlBaseColumn> pkTableColumns)) {
+                    // Caches the referenced table's columns by catalog, schema and table name, so
+                    // several foreign keys that point to one table trigger only one metadata query.
+                    if (!primaryKeyColumn.TryGetValue(GetTableKey(constraint.PrimaryKeyTable), out IList<PostgreSqlBaseColumn> pkTableColumns)) {
                         pkTableColumns = GetTableColumnsList(new TableIdentifier[] {constraint.PrimaryKeyTable});
-                        primaryKeyColumn[constraint.PrimaryKeyTable.Name] = pkTableColumns;
+                        primaryKeyColumn[GetTableKey(constraint.PrimaryKeyTable)] = pkTableColumns;
                     }
 
                     columnList = pkTableColumns.Concat(tableColumnsList).ToList();
@@ -158,11 +158,10 @@ namespace Elteno.Dxp.Data.Adapters.Redshift {
                 int[] confkeyArray = !String.IsNullOrEmpty(primaryKey) ? primaryKey.Substring(1, primaryKey.Length - 2).Split(',').Select(m => int.Parse(m, CultureInfo.InvariantCulture)).ToArray() : null;
 
                 for (int index = 0; index < conkeyArray.Length; index++) {
-                    // Matches on table name and ordinal position only, so same-named tables in
-                    // different schemas or catalogs can match the wrong column.
-                    PostgreSqlBaseColumn firstColumn = columnList.FirstOrDefault(m => m.Owner.Name == constraint.ForeignKeyTable.Name && m.OrdinalPosition == conkeyArray[index]);
+                    // Matches on catalog, schema, table name and ordinal position.
+                    PostgreSqlBaseColumn firstColumn = columnList.FirstOrDefault(m => GetTableKey(m.Owner).Equals(GetTableKey(constraint.ForeignKeyTable)) && m.OrdinalPosition == conkeyArray[index]);
                     PostgreSqlBaseColumn secondColumn = confkeyArray != null && confkeyArray.Length > index ?
-                        columnList.FirstOrDefault(m => m.Owner.Name == constraint.PrimaryKeyTable.Name && m.OrdinalPosition == confkeyArray[index])
+                        columnList.FirstOrDefault(m => GetTableKey(m.Owner).Equals(GetTableKey(constraint.PrimaryKeyTable)) && m.OrdinalPosition == confkeyArray[index])
                         : null;
 
                     // Unresolved columns are skipped rather than failing. A foreign key also needs
@@ -179,6 +178,12 @@ namespace Elteno.Dxp.Data.Adapters.Redshift {
             }
 
             return constraintsList;
+        }
+
+        private static (string, string, string) GetTableKey(TableIdentifier table) {
+            table.Attributes.TryGetValue("CATALOG_NAME", out string catalog);
+            table.Attributes.TryGetValue("SCHEMA_NAME", out string schema);
+            return (catalog, schema, table.Name);
         }
 
         protected override PostgreSqlBaseQueryFormatter GetDefaultQueryFormatter() {
