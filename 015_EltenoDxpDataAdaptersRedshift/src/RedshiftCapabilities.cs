@@ -682,7 +682,8 @@ namespace Elteno.Dxp.Data.Adapters.Redshift
                 // https://docs.aws.amazon.com/redshift/latest/dg/r_DATEDIFF_function.html
                 section.Method("DateDiff", null,
                                Strings.FormatInvariant(dateTimePartsAndLiteralsDescription, "DateDiff"))
-                    .Overload(DataValueType.Long, DataValueType.String, DataValueType.Date, DataValueType.DateTime);
+                    .Overload(DataValueType.Long, DataValueType.String, DataValueType.Date, DataValueType.DateTime)
+                    .Overload(DataValueType.Long, DataValueType.String, DataValueType.DateTime, DataValueType.DateTime);
 
                 // https://docs.aws.amazon.com/redshift/latest/dg/r_DATE_CMP.html
                 section.Method("Date_Cmp", null,
