@@ -29,9 +29,11 @@ namespace Elteno.Dxp.Data.Adapters.Redshift.Transformers
         {
             // The FROM clause is kept before the children are visited so that COUNTIF, found
             // deeper in this query, can build a subquery over the same tables. A nested query
-            // replaces it when it is visited.
+            // replaces it while it is visited, and it is restored afterwards.
+            var enclosingFromClause = currentFromClause;
             currentFromClause = query.FromClause;
             base.Visit(query);
+            currentFromClause = enclosingFromClause;
         }
 
         public override void Visit(SqlFunctionCall sqlFunctionCall)
@@ -274,7 +276,7 @@ namespace Elteno.Dxp.Data.Adapters.Redshift.Transformers
                 default:
                 {
                     var second = ConcatMany(terms.Skip(1).ToArray());
-                    return SqlQueryFactory.CreateConcatenationExpression(terms[0], second, DataValueType.String);
+                    return SqlQueryFactory.CreateConcatenationExpression(SqlExpressionBuilder.Cast(terms[0], "TEXT", null), second, DataValueType.String);
                 }
             }
         }
@@ -328,12 +330,15 @@ namespace Elteno.Dxp.Data.Adapters.Redshift.Transformers
                 SqlQueryFactory.CreateMultiplyExpression(avgX, avgY, DataValueType.Double);
 
             var covarPop = SqlQueryFactory.CreateSubtractExpression(avgX_Y, avgX_AvgY, DataValueType.Double);
-            Stack.Push(covarPop);
+            covarPop.Accept(this);
         }
 
         private void VisitCovarSampFunction(SqlSetFunctionCall sqlFunctionCall)
         {
-            var n = SqlQueryFactory.CreateCountAllFunction(DataValueType.Int);
+            SqlExpressionBuilder
+                .SetFunction("COUNT", DataValueType.Int, false,
+                    SqlExpressionBuilder.Mul(sqlFunctionCall.Parameters[0], sqlFunctionCall.Parameters[1])).Accept(this);
+            var n = (SqlExpression)Stack.Pop();
             var nMinus1 = SqlQueryFactory.CreateSubtractExpression(n,
                 SqlQueryFactory.CreateValue(1L, DataValueType.Int, new ExternalTypeInfo("INTEGER")), DataValueType.Int);
 
@@ -346,10 +351,11 @@ namespace Elteno.Dxp.Data.Adapters.Redshift.Transformers
             var coVarPop = Stack.Pop();
 
             // The sample covariance is n * COVAR_POP / (n - 1). For example, with 4 rows and a
-            // population covariance of 2 the result is 8 / 3. The count is COUNT(*), so rows where
-            // x or y is null are still counted in n.
+            // population covariance of 2 the result is 8 / 3. Only rows where both x and y are
+            // non-null are counted in n, and a single row gives null.
             var covarSamp = SqlQueryFactory.CreateDivideExpression(
-                SqlQueryFactory.CreateMultiplyExpression(n, (SqlExpression)coVarPop, DataValueType.Double), nMinus1,
+                SqlQueryFactory.CreateMultiplyExpression(n, (SqlExpression)coVarPop, DataValueType.Double),
+                NullIf(nMinus1, SqlExpressionBuilder.Const(0)),
                 DataValueType.Double);
             Stack.Push(covarSamp);
         }
@@ -396,7 +402,7 @@ namespace Elteno.Dxp.Data.Adapters.Redshift.Transformers
             // A null operand gives a null bucket instead of running the arithmetic.
             var caseExpression = SqlQueryFactory.CreateCaseExpression(
                 new List<SqlWhenClause>() { nullWhen }, CalculateBucketNumber(), DataValueType.Int);
-            Stack.Push(caseExpression);
+            caseExpression.Accept(this);
         }
 
         private void VisitBinBySubstringFunction(SqlFunctionCall functionCall)
@@ -531,11 +537,13 @@ namespace Elteno.Dxp.Data.Adapters.Redshift.Transformers
         {
             var textExpression = sqlFunctionCall.Parameters[0];
             var endSubstring       = sqlFunctionCall.Parameters[1];
-            // The suffix is used as a regular expression anchored with "$", so it only matches at
-            // the end of the text. Any regex characters in the suffix keep their regex meaning.
-            var endSubstring2      = ConcatMany(endSubstring, SqlExpressionBuilder.Const("$"));
-            var countExpr     = RegexpCount(textExpression, endSubstring2);
-            var endsWithFunctionCopy = SqlExpressionBuilder.Gt(countExpr, SqlExpressionBuilder.Const(0));
+            // The suffix is compared literally with the same number of characters taken from
+            // the end of the text.
+            var suffixLength       = TextLen(endSubstring);
+            var endSubstring2      = Substring(textExpression,
+                SqlExpressionBuilder.Add(SqlExpressionBuilder.Sub(TextLen(textExpression), suffixLength), SqlExpressionBuilder.Const(1)),
+                suffixLength);
+            var endsWithFunctionCopy = SqlExpressionBuilder.Eq(endSubstring2, endSubstring);
 
             endsWithFunctionCopy.Accept(this);
         }
@@ -544,13 +552,11 @@ namespace Elteno.Dxp.Data.Adapters.Redshift.Transformers
         {
             var textExpression = sqlFunctionCall.Parameters[0];
             var searchSubstring      = sqlFunctionCall.Parameters[1];
-            var startSubstring       = SqlExpressionBuilder.Const("^");
-            // The prefix is anchored with "^" and is treated as a regular expression in the same
-            // way as ENDS_WITH.
-            var startSubstring2      = ConcatMany(startSubstring, searchSubstring);
+            // The prefix is compared literally with the same number of characters from the start
+            // of the text, in the same way as ENDS_WITH.
+            var startSubstring2      = Substring(textExpression, SqlExpressionBuilder.Const(1), TextLen(searchSubstring));
 
-            var countExpr = RegexpCount(textExpression, startSubstring2);
-            var startsWithFunctionCopy = SqlExpressionBuilder.Gt(countExpr, SqlExpressionBuilder.Const(0));
+            var startsWithFunctionCopy = SqlExpressionBuilder.Eq(startSubstring2, searchSubstring);
 
             startsWithFunctionCopy.Accept(this);
         }
