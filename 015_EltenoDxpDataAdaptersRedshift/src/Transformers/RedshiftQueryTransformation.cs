@@ -35,8 +35,8 @@ namespace Elteno.Dxp.Data.Adapters.Redshift.Transformers
         /// <param name="columnName"></param>
         public override void Visit(SqlColumnName columnName)
         {
-            var metadata = columnName.Metadata.Attributes;
-            if (metadata.ContainsKey("Path"))
+            var metadata = columnName.Metadata?.Attributes;
+            if (metadata != null && metadata.ContainsKey("Path"))
             {
                 var jsonString = metadata["Path"];
                 // Each path is rebased onto the column's own table before its array paths are
@@ -91,7 +91,7 @@ namespace Elteno.Dxp.Data.Adapters.Redshift.Transformers
         /// <param name="columnName"></param>
         public override void Visit(SqlColumnName columnName)
         {
-            if (columnName.Metadata.Attributes.TryGetValue("Path", out var jsonString))
+            if (columnName.Metadata != null && columnName.Metadata.Attributes.TryGetValue("Path", out var jsonString))
             {
                 var mapping = JsonConvert.DeserializeObject<RedshiftPath>(jsonString);
                 // The column is replaced by a marker call whose string arguments are the full path
