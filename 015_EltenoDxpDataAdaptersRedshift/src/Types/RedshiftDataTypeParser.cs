@@ -40,11 +40,11 @@ namespace Elteno.Dxp.Data.Adapters.Redshift.Types
         }
 
         /// <summary>
-        /// Splits from the left at first comma outside angle brackets.
+        /// Splits from the left at first comma outside angle brackets and parentheses.
         /// </summary>
         public static (string, string) SplitAtCommaNotInsideTag(string str)
         {
-            // Only angle brackets are counted, so a comma inside a nested struct or array does not
+            // Angle brackets and parentheses are counted, so a comma inside a nested struct or array does not
             // split. For example, "a:int,b:struct<x:int,y:int>" splits into "a:int" and
             // "b:struct<x:int,y:int>".
             var parenthesCount = 0;
@@ -55,11 +55,11 @@ namespace Elteno.Dxp.Data.Adapters.Redshift.Types
                     return (str.Substring(0, i).Trim(), str.Substring(i + 1).Trim());
                 }
 
-                if (@char == '<')
+                if (@char == '<' || @char == '(')
                 {
                     parenthesCount++;
                 }
-                if (@char == '>')
+                if (@char == '>' || @char == ')')
                 {
                     parenthesCount--;
                 }
