@@ -58,7 +58,7 @@ namespace Elteno.Dxp.Data.Adapters.Redshift.Types
         /// The post array identifiers as a sequence.
         /// </summary>
         public IEnumerable<string> PostTableIdentifiersInclusive =>
-            !IsTableOrArray && Parent != null ? Parent.PostTableIdentifiersInclusive.Concat(new[] { Identifier }) : Array.Empty<string>();
+            !IsTableOrArray ? (Parent?.PostTableIdentifiersInclusive ?? Array.Empty<string>()).Concat(new[] { Identifier }) : Array.Empty<string>();
 
         /// <summary>
         /// The post array identifiers as a sequence.
@@ -164,14 +164,14 @@ namespace Elteno.Dxp.Data.Adapters.Redshift.Types
         }
 
         /// <summary>
-        /// Creates a new <see cref="RedshiftPath"/> with the base identifier replaced.
+        /// Creates a new <see cref="RedshiftPath"/> with the given base identifier above its root.
         /// </summary>
         /// <param name="baseIdentifier">The base identifier.</param>
         /// <returns>The new path.</returns>
         public RedshiftPath WithBaseIdentifier(RedshiftPath baseIdentifier)
         {
-            // Rebuilds the whole chain with the given path attached under the old root, so the
-            // original path is not modified.
+            // Rebuilds the whole chain with the given path attached as the parent of the old root,
+            // so the column's own identifier stays and the original path is not modified.
             return Parent != null ? new RedshiftPath(Identifier, Type, Parent.WithBaseIdentifier(baseIdentifier)) : new RedshiftPath(Identifier, Type, baseIdentifier);
         }
 
