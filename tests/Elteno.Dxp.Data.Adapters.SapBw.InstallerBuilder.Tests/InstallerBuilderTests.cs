@@ -83,6 +83,35 @@ public class InstallerBuilderTests
 	}
 
 	[Fact]
+	public void FileInTheSdkRootGoesIntoInstallDir()
+	{
+		// The SDK root holds a file of its own beside its lib folder.
+		string src = NewDir();
+		Directory.CreateDirectory(Path.Combine(src, "nwrfcsdk", "lib"));
+		File.WriteAllText(Path.Combine(src, "nwrfcsdk", "lib", "sapnwrfc.dll"), "dll");
+		File.WriteAllText(Path.Combine(src, "nwrfcsdk", "readme.txt"), "readme");
+		string zip = Path.Combine(NewDir(), "sdk.zip");
+		ZipFile.CreateFromDirectory(src, zip);
+
+		RunBuild(new InstallerBuilderModel
+		{
+			NwRfcSdkFileName = zip,
+			ProductVersion = "7.50.0.0",
+			Publisher = "Tester",
+			WixExecutablesDirectory = NewDir(),
+			MsiFileName = Path.Combine(NewDir(), "out.msi"),
+		});
+
+		// Every file component names a declared directory; the root's file lies in INSTALLDIR.
+		XDocument doc = XDocument.Load(Path.Combine(Path.GetTempPath(), "_BuildNWRfcInstaller_", "nwrfcsdk.wxs"));
+		var directoryIds = doc.Descendants(Wix + "Directory").Select(d => (string)d.Attribute("Id")).ToList();
+		var components = doc.Descendants(Wix + "Component").Where(c => c.Element(Wix + "File") != null).ToList();
+		Assert.Equal(2, components.Count);
+		Assert.All(components, c => Assert.Contains((string)c.Attribute("Directory"), directoryIds));
+		Assert.Equal("INSTALLDIR", (string)components.Single(c => ((string)c.Element(Wix + "File").Attribute("Source")).EndsWith("readme.txt")).Attribute("Directory"));
+	}
+
+	[Fact]
 	public void BuildStopsWhenTheArchiveHoldsNoSdk()
 	{
 		string src = NewDir();

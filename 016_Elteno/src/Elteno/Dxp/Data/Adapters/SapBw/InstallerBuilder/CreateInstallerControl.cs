@@ -803,9 +803,9 @@ namespace Elteno.Dxp.Data.Adapters.SapBw.InstallerBuilder
 			// Create the directory part of the XML WiX script document.
 			_backgroundWorker.ReportProgress(0, new ProgressData(Resources.CreateWixScriptFile, Resources.WixScriptDirectoryStructure));
 			var filesDict = new Dictionary<FileInfo, string>();
-			// The root folder's files are keyed by the hash of the bare root name. Each
-			// subfolder's ID hashes its full chain built from that same name.
-			CreateWixNwRfcSdkDirectoryStructure(nwRfcSdkRootDir, nwRfcSdkRootDir.Name, CreateDirectoryId(nwRfcSdkRootDir.Name),
+			// The root folder's files go directly into INSTALLDIR. Each subfolder's ID hashes
+			// its full chain built from the bare root name.
+			CreateWixNwRfcSdkDirectoryStructure(nwRfcSdkRootDir, nwRfcSdkRootDir.Name, "INSTALLDIR",
 				installDirElement, wixDocument, filesDict);
 
 			// Create WiX directory sub-elements for uninstallation.
