@@ -661,7 +661,7 @@ namespace Elteno.Dxp.Data.Adapters.SapBw.InstallerBuilder
 					var sapCarFile = new FileInfo(sapcarExeFile);
 					// The script changes into the target folder first, so SAPCAR extracts relative
 					// to it.
-					scriptFileWriter.WriteLine(string.Format(CultureInfo.InvariantCulture, "CD \"{0}\"", nwRfc64Dir.FullName));
+					scriptFileWriter.WriteLine(string.Format(CultureInfo.InvariantCulture, "CD /D \"{0}\"", nwRfc64Dir.FullName));
 					scriptFileWriter.WriteLine(string.Format(CultureInfo.InvariantCulture, "\"{0}\" -xf \"{1}\"", sapCarFile.FullName, Path.GetFileName(sapNwRfcSdkSarFileName)));
 					scriptFileWriter.Close();
 				}

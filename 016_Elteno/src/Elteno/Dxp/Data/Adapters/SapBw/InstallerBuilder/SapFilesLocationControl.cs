@@ -301,7 +301,14 @@ namespace Elteno.Dxp.Data.Adapters.SapBw.InstallerBuilder
             }
 
             directory.Create();
-            ZipFile.ExtractToDirectory(this.nwRfcSdkSarTextBox.Text, directory.FullName);
+            try
+            {
+                ZipFile.ExtractToDirectory(this.nwRfcSdkSarTextBox.Text, directory.FullName);
+            }
+            catch (InvalidDataException)
+            {
+                return false;
+            }
             FileInfo[] nwRfcSdkDllFiles = directory.GetFiles("sapnwrfc.dll", SearchOption.AllDirectories);
             if (nwRfcSdkDllFiles.Length != 1)
             {
@@ -335,7 +342,7 @@ namespace Elteno.Dxp.Data.Adapters.SapBw.InstallerBuilder
                 {
                     FileInfo sapCarFile = new FileInfo(this.sapCarTextBox.Text);
                     FileInfo sapSarFile = new FileInfo(this.nwRfcSdkSarTextBox.Text);
-                    sw.WriteLine(string.Format(CultureInfo.InvariantCulture, @"CD ""{0}""", sapSarFile.DirectoryName));
+                    sw.WriteLine(string.Format(CultureInfo.InvariantCulture, @"CD /D ""{0}""", sapSarFile.DirectoryName));
                     sw.WriteLine(string.Format(CultureInfo.InvariantCulture, @"""{0}"" -tf ""{1}""", sapCarFile.FullName, sapSarFile.Name));
                     sw.Close();
                 }
