@@ -504,11 +504,14 @@ namespace Elteno.Dxp.Forms.Data.Adapters.Composite
 				return;
 			}
 
-			// A server with no database in the MRU list counts as unused: nothing is restored and
-			// only the password is cleared.
+			// A server with no database in the MRU list counts as unused: nothing is restored, the
+			// password is cleared and the database list is marked stale.
 			if (this.mruPreference.GetMostRecentDatabaseOnServer(this.serverNameComboBox.Text) == null)
 			{
 				this.passwordTextBox.Text = string.Empty;
+				this.databasesComboBox.Items.Clear();
+				this.databasesUpToDate = false;
+				this.EnableOrDisableControls();
 				return;
 			}
 
