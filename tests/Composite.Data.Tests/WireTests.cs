@@ -49,6 +49,26 @@ namespace Composite.Data.Tests
             ((LoopbackDecoder) decoder).Process(bb);
         }
 
+        /// <summary>
+        /// Feeds what was sent through a read buffer of the decoder's size, as processInput does
+        /// with a socket, and stops when the buffer is full and decoding takes nothing from it.
+        /// </summary>
+        public void ReceiveInChunks()
+        {
+            ByteBuffer bb = ByteBuffer.allocate(16000);
+            int next = 0;
+            while (next < Sent.Count && bb.hasRemaining())
+            {
+                while (next < Sent.Count && bb.hasRemaining())
+                {
+                    bb.put(Sent[next++]);
+                }
+                bb.flip();
+                ((LoopbackDecoder) decoder).Process(bb);
+                if (bb.hasRemaining()) bb.compact(); else bb.clear();
+            }
+        }
+
         public override void commandParsed(string responseName, string sessionId, string requestId, string[] args, object[] fields, object[][] rows, long bytesRead)
         {
             Name = responseName; Session = sessionId; Request = requestId; Args = args; Fields = fields; Rows = rows;
@@ -100,6 +120,28 @@ namespace Composite.Data.Tests
             Assert.Equal(1L << 40, connection.Rows[1][0]);
             Assert.Equal(true, connection.Rows[1][1]);
             Assert.Equal(new string('x', 20000), connection.Rows[1][2]);
+        }
+
+        [Fact]
+        public void ArrayLargerThanTheReadBufferIsDecoded()
+        {
+            var connection = new LoopbackConnection();
+            connection.Encoder.writeHeader("exec", "7", "42");
+            connection.Encoder.writeRow();
+            connection.Encoder.flush();
+            var data = new byte[20000];
+            data[19999] = 5;
+            ByteBuffer field = ByteBuffer.allocate(6 + data.Length);
+            field.put(TypeCodes.LARGEARRAY).put(TypeCodes.BYTE).putInt(data.Length).put(data, 0, data.Length);
+            field.flip();
+            connection.write(field);
+            connection.Encoder.sendCommand();
+
+            connection.ReceiveInChunks();
+
+            Assert.Null(connection.Error);
+            Assert.Equal("exec", connection.Name);
+            Assert.Equal(data, connection.Rows[0][0]);
         }
 
         [Fact]

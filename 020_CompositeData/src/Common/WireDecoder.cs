@@ -471,6 +471,11 @@ namespace Composite.Data.Common
                         flen = bb.getInt();
                     }
                     checkFieldLength();
+                    int packedSize = this.getPackedSize(ftype, flen);
+                    if (packedSize > bb.capacity() || packedSize > DBUF_SIZE)
+                    {
+                        largeFieldBuffer = ByteBuffer.allocate(packedSize);
+                    }
                     return;
                 }
                 else
