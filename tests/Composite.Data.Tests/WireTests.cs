@@ -145,6 +145,32 @@ namespace Composite.Data.Tests
         }
 
         [Fact]
+        public void TimestampWithNanosecondsFitsAtTheEndOfTheWriteBuffer()
+        {
+            var value = new DateTime(2024, 5, 6, 7, 8, 9, 123, DateTimeKind.Utc).AddTicks(4567);
+            // Some number of one-byte nulls leaves between 9 and 12 bytes free before the timestamp.
+            for (int nulls = 15960; nulls < 16000; nulls++)
+            {
+                var connection = new LoopbackConnection();
+                connection.setEnableNanosecond(true);
+                connection.setSameTimezone(true);
+                connection.Encoder.writeHeader("exec", "7", "42");
+                connection.Encoder.writeRow();
+                for (int i = 0; i < nulls; i++)
+                {
+                    connection.Encoder.writeNull();
+                }
+                connection.Encoder.writeTimestamp(value);
+                connection.Encoder.sendCommand();
+
+                connection.Receive();
+
+                Assert.Null(connection.Error);
+                Assert.Equal(value, ((DateTime) connection.Rows[0][nulls]).ToUniversalTime());
+            }
+        }
+
+        [Fact]
         public void UnknownCommandIsReportedAndClosesTheChannel()
         {
             var connection = new LoopbackConnection();

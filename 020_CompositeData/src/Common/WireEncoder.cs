@@ -299,11 +299,11 @@ namespace Composite.Data.Common
 				{
 					int n = connection.write(flushBuf);
 
-					// A zero-byte write stops the loop early, yet the buffer is still cleared
-					// below, so any bytes not yet written are dropped.
+					// A zero-byte write is retried, so the buffer below is only cleared once
+					// every byte has been written.
 					if (n == 0)
 					{
-						break; // Finish writing later for non-blocking connections
+						System.Threading.Thread.Yield(); // Retry until a non-blocking connection accepts the rest
 					}
 				}
 				flushBuf.clear();
@@ -947,8 +947,8 @@ namespace Composite.Data.Common
 
 		private void writeDateTimeWithNanosecond(byte typeCode, DateTime val)
 		{
-			// This reserves only 9 bytes, while 13 are written (type code, long, int).
-			fieldSetup(9);
+			// This reserves the 13 bytes written (type code, long, int).
+			fieldSetup(13);
 			TimeSpan timeSpan = val.Subtract(epoch);
 			long msFromEpoch = Convert.ToInt64(timeSpan.TotalMilliseconds);
 			// Ticks are 100 ns, so this is what is left of the time below the rounded millisecond,
