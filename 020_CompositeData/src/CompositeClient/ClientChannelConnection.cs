@@ -28,7 +28,7 @@ namespace Composite.Data.CompositeClient {
 		private const int REQUEST_STATUS_ROLLED_BACK = 10;
 		private const int DEFAULT_STATUS_DELAY_SECONDS = 10;
 
-		private static DateTime creationTime;
+		private DateTime creationTime;
 
 		private static readonly StatusThread statusThread = new StatusThread();
 		private Thread decoderThread;
@@ -74,7 +74,7 @@ namespace Composite.Data.CompositeClient {
 		private int pingInterval = 0; // time between pings
 		private int pingTimeoutWindow = 0; // max processing time on receiver side
 		private long lastPingTimeMillis = 0; // when did we last receive a ping response?
-		private readonly Hashtable pingMap;
+		private readonly Hashtable pingMap = new Hashtable();
 
 		private const string CLIENT_PROTOCOL_VERSION = "2.3";
 
@@ -106,8 +106,8 @@ namespace Composite.Data.CompositeClient {
 
 			unsupportedMode = settings.UnsupportedMode;
 
-			// creationTime is static, so each new connection resets the age that IsTooOld checks
-			// for every connection.
+			// creationTime belongs to this connection, so IsTooOld measures the age of this
+			// connection only.
 			creationTime = DateTime.Now;
 
 			pingInterval = settings.PingInterval;
@@ -150,12 +150,6 @@ namespace Composite.Data.CompositeClient {
 			catch (Exception exception) {
 				registerForClose(exception);
 				throw;
-			}
-
-			// pingMap is allocated only when a ping setting was configured, before init could
-			// change them. Values received from the server in init do not create it.
-			if (pingInterval != 0 || pingTimeoutWindow != 0) {
-				pingMap = new Hashtable();
 			}
 		}   // the constructor
 
@@ -1032,7 +1026,7 @@ namespace Composite.Data.CompositeClient {
 				encoder.writeString("true");
 
 				string ssoType = settings.getSSOType();
-                if (ssoToken != null && (CompositeConnectionStringBuilder.SSO_NTLM.Equals(ssoType) || CompositeConnectionStringBuilder.SSO_KERBEROS.Equals(ssoType)))
+                if (ssoToken != null && (CompositeConnectionStringBuilder.SSO_NTLM.Equals(ssoType, StringComparison.InvariantCultureIgnoreCase) || CompositeConnectionStringBuilder.SSO_KERBEROS.Equals(ssoType, StringComparison.InvariantCultureIgnoreCase)))
 				{
 					encoder.writeRow();
 					encoder.writeString("sso");
@@ -1619,14 +1613,14 @@ namespace Composite.Data.CompositeClient {
 				DataEncoder initDataEncoder = new InitDataEncoder(settings,this);
 
 				string ssoType = settings.getSSOType();
-                if (CompositeConnectionStringBuilder.SSO_KERBEROS.Equals(ssoType))
+                if (CompositeConnectionStringBuilder.SSO_KERBEROS.Equals(ssoType, StringComparison.InvariantCultureIgnoreCase))
 				{
 					string spn = settings.getSPN();
 					authProvider = SSOAuthenticator.GetInstance(in spn);
 					token = Array.Empty<byte>();
 					authProvider.Authenticate(token, out token1);
 				}
-                else if (CompositeConnectionStringBuilder.SSO_NTLM.Equals(ssoType))
+                else if (CompositeConnectionStringBuilder.SSO_NTLM.Equals(ssoType, StringComparison.InvariantCultureIgnoreCase))
 				{
 					string noSpn = null;
 					authProvider = SSOAuthenticator.GetInstance(in noSpn);
