@@ -134,6 +134,13 @@ namespace Composite.Data.CompositeClient
                 if (value.Equals(CommandType.TableDirect))
                     throw new IllegalArgumentException(rb.msg(ADONetMessageKeysFields.UnsupportedCommandType));
 
+                if (!newValue.Equals(cmdType))
+                {
+                    // A different command type needs a different statement kind, so the cached
+                    // statement is closed and rebuilt on the next execute.
+                    CloseStatement();
+                }
+
                 if (!newValue.Equals(CommandType.Text))
                 {
                     // Switching away from Text drops the prepared flag so a stored-procedure call
@@ -424,6 +431,16 @@ namespace Composite.Data.CompositeClient
         public void Dispose()
         {
             this.Dispose(true);
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            // A closed connection has already ended its statements on the server.
+            if (disposing && (connection == null || connection.State == ConnectionState.Open))
+            {
+                CloseStatement();
+            }
+            base.Dispose(disposing);
         }
 
         object System.ICloneable.Clone()
