@@ -175,10 +175,14 @@ namespace Composite.Data.CompositeClient
         [RefreshProperties(RefreshProperties.All)]
         public virtual string Password
         {
-            // The getter returns the encoded hex form held in the field. The setter writes only
-            // the dictionary entry and leaves the field unchanged.
+            // The getter returns the encoded hex form held in the field. The setter stores the
+            // encoded form in the field and writes the dictionary entry.
             get { return password; }
-            set { this["Password"] = value; }
+            set
+            {
+                password = value == null ? null : encodePassword(value);
+                this["Password"] = value;
+            }
         }
 
         [Category("Connection")]
@@ -1315,8 +1319,8 @@ namespace Composite.Data.CompositeClient
             }
             else if (string.Compare(key, "password", true) == 0)
             {
-                // The password goes straight into the field in encoded form. The Password setter,
-                // which writes only the dictionary entry, is not used for this.
+                // The password goes straight into the field in encoded form. The Password setter
+                // is not used for this.
                 encryptAndSetPassword(ref value);
             }
             else if (string.Compare(key, "domain", true) == 0)
@@ -1717,12 +1721,10 @@ namespace Composite.Data.CompositeClient
             {
                 string name = propertyDescriptor.DisplayName;
 
-                // The saved connection string is parsed again so that the read-only state follows
-                // the stored authentication type. For the parameterless constructor that string is
-                // "", so the current ssoType stays in effect.
+                // The read-only state follows the current authentication type, so values edited
+                // since construction are kept.
                 if (name == "Integrated_Authentication")
                 {
-                    ParseConnectionString(localConnectionString);
                     getCurrentSSOType = ssoType;
                 }
 
