@@ -240,9 +240,12 @@ namespace Composite.Data.CompositeClient
 					parameter.Direction = (parameter.Direction == 0) ? ParameterDirection.Input : parameter.Direction;
 
 					// Each column is mapped to itself, source column to the same name in the
-					// table. If two parameters share a SourceColumn, the second Add meets a
-					// mapping that already exists for that name.
-					tableMapping.ColumnMappings.Add(parameter.SourceColumn, parameter.SourceColumn);
+					// table. If two parameters share a SourceColumn, that column is mapped only
+					// once.
+					if (!tableMapping.ColumnMappings.Contains(parameter.SourceColumn))
+					{
+						tableMapping.ColumnMappings.Add(parameter.SourceColumn, parameter.SourceColumn);
+					}
 				}
 			}
 
