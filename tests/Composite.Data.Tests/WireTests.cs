@@ -207,6 +207,22 @@ namespace Composite.Data.Tests
         }
 
         [Fact]
+        public void ParameterSetThroughTheIndexerTakesThePositionOfTheOneItReplaces()
+        {
+            var command = new CompositeCommand("select * from t where a = :a and b = :b");
+            CompositeParameterCollection parameters = command.Parameters;
+            parameters.BindByName = true;
+            parameters.Add(":a", 1);
+            parameters.Add(":b", "two");
+
+            var c = new CompositeParameter(":c", CompositeDbType.VARCHAR);
+            parameters[1] = c;
+
+            Assert.Equal(2, c.ColumnIndex);
+            Assert.Same(c, parameters[":c"]);
+        }
+
+        [Fact]
         public void ClosedConnectionRefusesWork()
         {
             var connection = new CompositeConnection("host=127.0.0.1;port=9401;domain=composite;dataSource=ds;user=u;password=p");

@@ -342,8 +342,11 @@ namespace Composite.Data.CompositeClient
             // The new value takes the same slot. The old name is removed from the index before the
             // new one is added.
             indexHash.Remove(currentParameter.ParameterName);
+            currentParameter.Collection = null;
             items[index] = (CompositeParameter) value;
             indexHash.Add(value.ParameterName, index);
+            ((CompositeParameter) value).Collection = this;
+            ((CompositeParameter) value).ColumnIndex = index + 1;
         }
 
         public override int Add(object value)
