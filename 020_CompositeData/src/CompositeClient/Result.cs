@@ -157,7 +157,8 @@ namespace Composite.Data.CompositeClient
 
             // The first part is stored directly and can be read at once. Later parts go through
             // the queue and are applied by nextResponse.
-            if (responses == null)
+            var localResponses = responses;
+            if (localResponses == null)
             {
                 this.responseName = responseName;
                 this.args = args;
@@ -171,7 +172,7 @@ namespace Composite.Data.CompositeClient
             }
             var response = new Object[] { args, fields, rows };
             // Waits in 100 ms tries so a cancellation can end the wait on a full queue.
-            while (!responses.TryAdd(response, 100))
+            while (!localResponses.TryAdd(response, 100))
             {
                 if (cancelled)
                     return;
