@@ -232,6 +232,7 @@ internal class Statement : ADONetMessageKeys
         // Update the copy table name of the parameter
         //
         sql = updateCopyTableName(sql);
+        this.sql = sql;
         //
         // Maybe log
         //
@@ -374,7 +375,7 @@ internal class Statement : ADONetMessageKeys
 
         // Only readers up to the current index can have been opened; later cursors have not been
         // fetched yet.
-        for (int i = 0; i <= resultSetIndex; i++) {
+        for (int i = 0; i <= resultSetIndex && i < resultSets.Length; i++) {
             if (resultSets[i] != null) {
                 try {
                     resultSets[i].CancelNoClose();
