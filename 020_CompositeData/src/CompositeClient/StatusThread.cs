@@ -74,17 +74,17 @@ internal class StatusThread : ADONetMessageKeys
 
     public void addThread(Thread t)
     {
-        threadTable[t] = t;
+        lock (threadTable.SyncRoot) { threadTable[t] = t; }
     }
 
     public void addConnection(ClientChannelConnection connection)
     {
-        connectionTable[connection] = connection;
+        lock (connectionTable.SyncRoot) { connectionTable[connection] = connection; }
     }
 
     public void removeConnection(ClientChannelConnection connection)
     {
-        connectionTable.Remove(connection);
+        lock (connectionTable.SyncRoot) { connectionTable.Remove(connection); }
     }
 
     // guard logging
@@ -269,7 +269,7 @@ internal class StatusThread : ADONetMessageKeys
             Thread t = threads[i];
             if (!t.IsAlive)
             {
-                threadTable.Remove(t);
+                lock (threadTable.SyncRoot) { threadTable.Remove(t); }
             }
         }
     }
@@ -298,7 +298,7 @@ internal class StatusThread : ADONetMessageKeys
             // Connections without a decoder are removed from the table and left out of the dump.
             if (decoder == null)
             {
-                connectionTable.Remove(connection);
+                lock (connectionTable.SyncRoot) { connectionTable.Remove(connection); }
                 continue;
             }
 
