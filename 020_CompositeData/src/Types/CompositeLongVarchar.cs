@@ -55,7 +55,7 @@ namespace Composite.Data.Types
 
 		Type ICompositeValue.SystemType
 		{
-			get { return typeof(byte[]); }
+			get { return typeof(string); }
 		}
 
 		string ICompositeValue.CompositeTypeName
