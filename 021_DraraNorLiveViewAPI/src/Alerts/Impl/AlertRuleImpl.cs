@@ -25,6 +25,8 @@ namespace DraraNor.LiveView.API.Alerts.Impl
         {
             rule = ar;
             conn = connection;
+            if (rule.type == alerttype.cronalert)
+                alertType = AlertType.CronAlert;
             // Config is left null when the rule has no query config, so AlertQueryConfig may
             // return null.
             if (rule.alertqueryconfig != null)
@@ -85,8 +87,8 @@ namespace DraraNor.LiveView.API.Alerts.Impl
             // config cannot be sent until a config is set.
             this.AlertQueryConfig = this.config;
             this.Actions = this.actions;
-            // The type is cached locally and starts as the enum default, so this write-back
-            // rewrites rule.type from that cache and can override the type the server returned.
+            // The type is cached locally and loaded from the wire rule, so this write-back
+            // rewrites rule.type from that cache and keeps the type the server returned.
             this.AlertType = this.alertType;
 
             return rule;
