@@ -300,9 +300,12 @@ namespace DraraNor.LiveView.API
             }
             catch (Exception e)
             {
+                (e as WebException)?.Response?.Close();
                 throw new LiveViewException(LiveViewExceptionCode.UNEXPECTED, string.Format(Strings.LVEWebRequest, e.Message), e);
             }
 
+            using (preresponse)
+            {
             // 308 is compared numerically because not every target framework defines a named
             // constant for it.
             if (preresponse.StatusCode == HttpStatusCode.Redirect || preresponse.StatusCode == HttpStatusCode.TemporaryRedirect
@@ -333,6 +336,7 @@ namespace DraraNor.LiveView.API
             // Any other status, including a plain 200, means the URI did not redirect and is
             // rejected.
             throw new LiveViewHttpException(LiveViewExceptionCode.UNEXPECTED, preresponse.StatusCode, preresponse.StatusDescription, Strings.LVEWebError, preresponse.StatusCode, preresponse.StatusDescription);
+            }
         }
 
         /// <summary>
