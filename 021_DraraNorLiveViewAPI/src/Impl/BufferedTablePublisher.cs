@@ -28,6 +28,10 @@ namespace DraraNor.LiveView.API.Impl
 
         private Exception exceptionOnThread;
 
+        private readonly object queueLock = new object();
+
+        private int pendingBatches; // batches handed to the sender thread and not yet sent
+
         public BufferedTablePublisher(String pubResource, PublisherVersion ver, LiveViewConnectionWebServiceImpl conn, ITable tbl, String name, int bufSize, TimeSpan interval) :
             base(pubResource, ver, conn, tbl, name, bufSize)
         {
@@ -60,7 +64,7 @@ namespace DraraNor.LiveView.API.Impl
         /// <summary>
         /// Sends batches until cancelled. With no full batch within flushInterval, it swaps out the
         /// current queue and sends whatever that holds. An error stops the thread and is saved for
-        /// the next Publish.
+        /// the next Publish or Flush.
         /// </summary>
         private void PublisherThread()
         {
@@ -69,17 +73,25 @@ namespace DraraNor.LiveView.API.Impl
                 while(!cancel.IsCancellationRequested)
                 {
                     BlockingCollection<SB.Tuple> oldQueue;
-                    if (!bufferQueues.TryTake(out oldQueue, flushInterval, cancel.Token))
+                    bool taken = bufferQueues.TryTake(out oldQueue, flushInterval, cancel.Token);
+                    if (!taken)
                     {
                         if (cancel.IsCancellationRequested)
                         {
                             break;
                         }
-                        oldQueue = Interlocked.Exchange(ref publishQueue, new BlockingCollection<SB.Tuple>());
+                        lock (queueLock)
+                        {
+                            oldQueue = Interlocked.Exchange(ref publishQueue, new BlockingCollection<SB.Tuple>());
+                        }
                     }
                     if (oldQueue.Count > 0)
                     {
                         Flush(oldQueue);
+                    }
+                    if (taken)
+                    {
+                        Interlocked.Decrement(ref pendingBatches);
                     }
                 }
             }
@@ -115,12 +127,19 @@ namespace DraraNor.LiveView.API.Impl
             {
                 SB.Tuple destTuple = CreatePublishTuple(sequenceNumber, deleteTuple, tuple);
 
-                publishQueue.Add(destTuple);
-                // publishQueue.Count may be slightly out of date by the time we use it, but that should not cause any issues
-                if (publishQueue.Count >= bufferSize)
+                BlockingCollection<SB.Tuple> newQueue = null;
+                lock (queueLock)
                 {
-                    var newQueue = Interlocked.Exchange(ref publishQueue, new BlockingCollection<SB.Tuple>());
-                    bufferQueues.Add(newQueue);
+                    publishQueue.Add(destTuple);
+                    // publishQueue.Count may be slightly out of date by the time we use it, but that should not cause any issues
+                    if (publishQueue.Count >= bufferSize)
+                    {
+                        newQueue = Interlocked.Exchange(ref publishQueue, new BlockingCollection<SB.Tuple>());
+                    }
+                }
+                if (newQueue != null)
+                {
+                    HandOver(newQueue);
                 }
             }
             catch (Exception e)
@@ -131,18 +150,27 @@ namespace DraraNor.LiveView.API.Impl
         }
 
         /// <summary>
-        /// Sends pending records through the sender thread so batches keep their order. Waits in 50
-        /// ms steps, for example 30 s gives 600 steps, then returns without an error if batches
-        /// remain.
+        /// Sends pending records through the sender thread so batches keep their order, and waits
+        /// until they are sent in 50 ms steps, for example 30 s gives 600 steps. It returns without
+        /// an error if batches remain then; an error of the sender thread is thrown.
         /// </summary>
         override public void Flush()
         {
-            var toFlush = Interlocked.Exchange(ref publishQueue, new BlockingCollection<SB.Tuple>());
-            bufferQueues.Add(toFlush); // add the collection in order to flush on same thread
+            BlockingCollection<SB.Tuple> toFlush;
+            lock (queueLock)
+            {
+                toFlush = Interlocked.Exchange(ref publishQueue, new BlockingCollection<SB.Tuple>());
+            }
+            HandOver(toFlush);
             int waits = (maxFlushWaitTimeS * 1000) / 50;
-            while (bufferQueues.Count > 0 && waits-- > 0)
+            while (Thread.VolatileRead(ref pendingBatches) > 0 && waits-- > 0)
             {
                 Thread.Sleep(50);
+                if (exceptionOnThread != null)
+                {
+                    throw new LiveViewException(LiveViewExceptionCode.PUBLISHER_CLOSED, 
+                        String.Format(Strings.LVECannotFlushOnClosed, publisherName), exceptionOnThread);
+                }
                 if (cancel.IsCancellationRequested)
                 {
                     throw new LiveViewException(LiveViewExceptionCode.PUBLISHER_CLOSED, 
@@ -150,6 +178,23 @@ namespace DraraNor.LiveView.API.Impl
                 }
             }
             return;
+        }
+
+        /// <summary>
+        /// Hands a batch to the sender thread, waiting while the batch list is full. Throws once
+        /// the sender thread has stopped on an error, as then nothing takes the batch.
+        /// </summary>
+        private void HandOver(BlockingCollection<SB.Tuple> batch)
+        {
+            Interlocked.Increment(ref pendingBatches);
+            while (!bufferQueues.TryAdd(batch, 50)) // add the collection in order to flush on same thread
+            {
+                if (exceptionOnThread != null)
+                {
+                    throw new LiveViewException(LiveViewExceptionCode.PUBLISHER_CLOSED, 
+                        String.Format(Strings.LVECannotFlushOnClosed, publisherName), exceptionOnThread);
+                }
+            }
         }
 
         /// <summary>
