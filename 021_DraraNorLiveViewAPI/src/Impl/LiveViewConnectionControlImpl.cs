@@ -63,6 +63,10 @@ namespace DraraNor.LiveView.API.Impl
             ((LiveViewConnectionWebServiceImpl)liveViewConnection).MultiConnection = liveViewMultiConnectionImpl;
             ((LiveViewConnectionWebServiceImpl)liveViewConnection).HeartbeatInterval = (int)(liveViewMultiConnectionImpl.TimeoutMS < 1000 ? 1 : (liveViewMultiConnectionImpl.TimeoutMS / 1000));
             version = liveViewConnection.Version;
+            if (connectionState == ConnectionState.INACTIVE)
+            {
+                return;
+            }
             connectionState = ConnectionState.CONNECTED;
             liveViewMultiConnectionImpl.ConnectionMade(this);
         }
@@ -93,6 +97,10 @@ namespace DraraNor.LiveView.API.Impl
                 // An initial wait is half the retry interval, for example 500 ms for a 1000 ms
                 // interval.
                 Thread.Sleep((int)liveViewMultiConnectionImpl.RetryIntervalMS / 2);
+            }
+            if (connectionState == ConnectionState.INACTIVE)
+            {
+                return;
             }
             retryCount = 0;
             connectionState = ConnectionState.TRYING_TO_CONNECT;
