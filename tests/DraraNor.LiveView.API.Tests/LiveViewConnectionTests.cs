@@ -149,6 +149,28 @@ namespace DraraNor.LiveView.API.Tests
         }
 
         [Fact]
+        public void RemovalForAnUnknownQuery_LeavesTheStreamInStep()
+        {
+            using (LiveViewStandIn server = new LiveViewStandIn())
+            using (ILiveViewConnection conn = Connect(server))
+            {
+                EventBasedQueryResult result = new EventBasedQueryResult();
+                ManualResetEvent ended = new ManualResetEvent(false);
+                result.EndSnapshotEvent += (s, e) => ended.Set();
+                conn.ExecuteQuery(new QueryConfig { QueryString = "SELECT * FROM Orders", QueryType = QueryConfig.QueryTypes.SNAPSHOT }, result);
+                short qid = QueryId(server);
+                server.Push(w => { w.Write(LiveViewStandIn.BEGIN_SNAPSHOT); w.Write(qid); w.Write(LiveViewStandIn.QUERY_SCHEMA); });
+                // a row of a query this client no longer has, named by its key tuple
+                server.Push(w => { w.Write(LiveViewStandIn.TUPLE_REMOVED); w.Write((short)(qid + 1)); w.Write(0L); WriteTuple(w, Row(7, null, 0)); });
+                server.Push(w => { w.Write(LiveViewStandIn.TUPLE_ADDED); w.Write(qid); w.Write(11L); WriteTuple(w, Row(1, "pears", 3)); });
+                server.Push(w => { w.Write(LiveViewStandIn.END_SNAPSHOT); w.Write(qid); });
+
+                Assert.True(ended.WaitOne(WAIT));
+                Assert.Equal("pears", result.Tuples[11].GetString("item"));
+            }
+        }
+
+        [Fact]
         public void DescribeQuery_GivesTheFieldsTheQueryWouldHave()
         {
             using (LiveViewStandIn server = new LiveViewStandIn())

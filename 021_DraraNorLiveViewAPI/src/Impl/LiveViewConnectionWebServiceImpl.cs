@@ -621,13 +621,17 @@ namespace DraraNor.LiveView.API.Impl
                             // follows, but only when the server declared it sends extended keys
                             // separately.
                             long removeKey = br.ReadInt64(); // 0 if using extended keys
+                            byte[] keyData = null;
+                            if(removeKey == 0 && this.HasServerCapability(ServerCapability.ACCEPTS_SEPARATELY_TRANSMITTED_EXTENDED_KEYS))
+                            {
+                                keyData = ReadTupleBytes(br);
+                            }
                             if (q != null)
                             {
                                 Tuple primaryKeyTuple = null;
                                 Tuple extendedKeyTuple = null;
-                                if(removeKey == 0 && this.HasServerCapability(ServerCapability.ACCEPTS_SEPARATELY_TRANSMITTED_EXTENDED_KEYS))
+                                if(keyData != null)
                                 {
-                                    byte[] keyData = ReadTupleBytes(br);
                                     // The key tuple is decoded with the query's current schema,
                                     // set by the last BEGIN_SNAPSHOT or BEGIN_DELETE.
                                     extendedKeyTuple = q.Schema.CreateTuple(keyData, 0, ByteOrder.LITTLE_ENDIAN);
@@ -741,6 +745,7 @@ namespace DraraNor.LiveView.API.Impl
                 }
                 watchdogWait.Value = true;
                 br.Close();
+                str.Close();
                 // Clearing this lets the watchdog loop exit if it is still sleeping.
                 watchdogAlive.Value = false;
             }
