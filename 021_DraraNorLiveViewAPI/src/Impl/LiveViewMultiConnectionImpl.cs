@@ -269,6 +269,7 @@ namespace DraraNor.LiveView.API.Impl
                 // With no target the query is parked and retried from ReconnectQueries once a
                 // current connection exists.
                 fakeConnectionControl.Queries.AddOrUpdate(query, 0, (k,v)=>0);
+                queryLocator.AddOrUpdate(query.QueryID, fakeConnectionControl, (k,v) => fakeConnectionControl);
                 return;
             }
             traceSrc.TraceInformation("Failing over existing query: {0}", query.Config.QueryString);
