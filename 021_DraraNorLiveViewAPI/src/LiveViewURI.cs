@@ -118,21 +118,21 @@ namespace DraraNor.LiveView.API
 
             LiveViewURI uri = new LiveViewURI();
 
-            if (uriString.StartsWith(LVSSL_PROTOCOL))
+            if (uriString.StartsWith(LVSSL_PROTOCOL, StringComparison.OrdinalIgnoreCase))
             {
                 uri.UseSSL = true;
                 indexOfProtocol = LVSSL_PROTOCOL.Length;
             }
-            else if (uriString.StartsWith(LV_PROTOCOL))
+            else if (uriString.StartsWith(LV_PROTOCOL, StringComparison.OrdinalIgnoreCase))
             {
                 indexOfProtocol = LV_PROTOCOL.Length;
             }
-            else if (uriString.StartsWith(HTTPS_PROTOCOL))
+            else if (uriString.StartsWith(HTTPS_PROTOCOL, StringComparison.OrdinalIgnoreCase))
             {
                 uri.UseSSL = true;
                 indexOfProtocol = HTTPS_PROTOCOL.Length;
             }
-            else if (uriString.StartsWith(HTTP_PROTOCOL))
+            else if (uriString.StartsWith(HTTP_PROTOCOL, StringComparison.OrdinalIgnoreCase))
             {
                 indexOfProtocol = HTTP_PROTOCOL.Length;
             }
@@ -187,8 +187,8 @@ namespace DraraNor.LiveView.API
 
             // look for parameters
             int indexOfQueryParm = hostNameAndPort.IndexOf("?");
-            // The query is cut off before the path is searched, so a path written after "?k=v"
-            // stays attached to the last value. For "h?a=b/p", the parameter "a" gets "b/p".
+            // A path written after "?k=v" is split off the query and moved back onto the host
+            // part. For "h?a=b/p", the parameter "a" gets "b" and the path is "p".
             if (indexOfQueryParm != INVALID_PORT)
             {
                 if (hostNameAndPort.Length == (indexOfQueryParm + 1))
@@ -197,7 +197,15 @@ namespace DraraNor.LiveView.API
                 }
                 // Keys and values are taken as they stand, with no unescaping. A value containing
                 // '=' makes the split give three parts and is rejected.
-                string[] queryProps = hostNameAndPort.Substring(indexOfQueryParm+1).Split('&');
+                string queryString = hostNameAndPort.Substring(indexOfQueryParm + 1);
+                string pathAfterQuery = string.Empty;
+                int indexOfPathInQuery = queryString.IndexOf('/');
+                if (indexOfPathInQuery != INVALID_PORT)
+                {
+                    pathAfterQuery = queryString.Substring(indexOfPathInQuery);
+                    queryString = queryString.Substring(0, indexOfPathInQuery);
+                }
+                string[] queryProps = queryString.Split('&');
                 foreach (string param in queryProps)
                 {
                     if (string.IsNullOrWhiteSpace(param))
@@ -215,7 +223,7 @@ namespace DraraNor.LiveView.API
                     uri.Parameters.Add(p[0], p[1]);
                 }
                 // lop off the parameters
-                hostNameAndPort = hostNameAndPort.Substring(0, indexOfQueryParm);
+                hostNameAndPort = hostNameAndPort.Substring(0, indexOfQueryParm) + pathAfterQuery;
             }
 
             // Remove potentially trailing '/'
@@ -312,7 +320,7 @@ namespace DraraNor.LiveView.API
             }
 
             // The path is written after the query, which matches the syntax in the class summary.
-            // FromString, however, would read such a path as part of the last parameter value.
+            // FromString reads such a path back as the path.
             if (Path != null)
             {
                 stringVal = stringVal + "/" + Path;

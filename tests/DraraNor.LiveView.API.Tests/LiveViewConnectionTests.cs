@@ -171,6 +171,19 @@ namespace DraraNor.LiveView.API.Tests
         }
 
         [Fact]
+        public void Uri_SchemeInAnyCaseAndPathAfterTheParametersAreRead()
+        {
+            LiveViewURI uri = LiveViewURI.FromString("LVS://some-host.example:11083?k=abc/trafficFacts");
+
+            Assert.True(uri.UseSSL);
+            Assert.Equal("some-host.example", uri.HostName);
+            Assert.Equal(11083, uri.Port);
+            Assert.Equal("abc", uri.Parameters["k"]);
+            Assert.Equal("trafficFacts", uri.Path);
+            Assert.Equal("lvs://some-host.example:11083?k=abc/trafficFacts", uri.ToString());
+        }
+
+        [Fact]
         public void DescribeQuery_GivesTheFieldsTheQueryWouldHave()
         {
             using (LiveViewStandIn server = new LiveViewStandIn())
