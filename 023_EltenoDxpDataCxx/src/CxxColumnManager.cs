@@ -294,11 +294,16 @@ namespace Elteno.Dxp.Data.Cxx
                     table = CxxTable.WithAllCurrentColumns(dtHandle);
                 }, TaskCreationOptions.LongRunning);
 
-                // With no FileCancel on a writer exception, task.Wait relies on the import ending
-                // by itself.
+                // On a writer exception the file is cancelled so that task.Wait does not depend on
+                // the import ending by itself.
                 try
                 {
                     streamWriter();
+                }
+                catch (Exception)
+                {
+                    NativeMethods.Instance.FileCancel(fh);
+                    throw;
                 }
                 finally
                 {
