@@ -62,13 +62,9 @@ namespace Elteno.Dxp.Data.Cxx
     /// </summary>
     public CxxQueryExecutorImpl(CxxSession session, CxxSelectStatement expression, CxxQueryExecutorFlags flags,
       CxxQueryExecutionContext context, bool takeOwnership = true)
-      : this(session, () => expression.Query, CreateQueryExecutor(session, expression, flags, context))
+      : this(session, () => expression.Query, CreateQueryExecutor(session, expression, flags, context),
+        takeOwnership ? new IDisposable[] { context, expression } : null)
     {
-      if (takeOwnership)
-      {
-        toDispose.Add(context);
-        toDispose.Add(expression);
-      }
     }
 
     public CxxQueryExecutorImpl(CxxSession session, CxxColumnId columnId, int rowIndex) : this(session,
@@ -78,7 +74,17 @@ namespace Elteno.Dxp.Data.Cxx
     }
 
     internal CxxQueryExecutorImpl(CxxSession session, Func<string> queryGetter, QueryExecutorHandle handle)
+      : this(session, queryGetter, handle, null)
     {
+    }
+
+    private CxxQueryExecutorImpl(CxxSession session, Func<string> queryGetter, QueryExecutorHandle handle,
+      IDisposable[] owned)
+    {
+      if (owned != null)
+      {
+        toDispose.AddRange(owned);
+      }
       // Only a random share of executors is sampled; unsampled ones keep queryId 0 and the default
       // CreatedAt.
       if (LogLiveQueries && Random.NextDouble() <= LogLiveQueriesShare)
@@ -117,6 +123,7 @@ namespace Elteno.Dxp.Data.Cxx
       // handle to query for error codes.
       if (handle.Pointer == IntPtr.Zero)
       {
+        DisposeOwned();
         throw new QueryExecutionException("Failed to execute query.");
       }
 
@@ -128,6 +135,7 @@ namespace Elteno.Dxp.Data.Cxx
         // whose constructor failed.
         this.handle.Dispose();
         this.handle = null;
+        DisposeOwned();
         throw new QueryExecutionException("Failed to execute query: " + errorCode);
       }
 
@@ -284,6 +292,14 @@ namespace Elteno.Dxp.Data.Cxx
     {
       return string.Format(CultureInfo.InvariantCulture,
         "QueryExecutor [ expression = {0} ]", queryGetter());
+    }
+
+    private void DisposeOwned()
+    {
+      foreach (var disposable in toDispose)
+      {
+        disposable.Dispose();
+      }
     }
 
     private static bool CreateDot(CxxQueryExecutorFlags flags)
