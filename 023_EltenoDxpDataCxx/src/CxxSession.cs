@@ -737,16 +737,25 @@ namespace Elteno.Dxp.Data.Cxx
                     {
                         ThreadPool.QueueUserWorkItem(_ =>
                                                         {
-                                                            // If the job throws, the counter below is never
-                                                            // decremented, so that slot stays taken.
-                                                            job();
-
-                                                            // Frees the slot and wakes both the dispatcher
-                                                            // thread and a waiting Dispose.
-                                                            lock (this.mutex)
+                                                            // If the job throws, the exception is logged and
+                                                            // the counter below is still decremented.
+                                                            try
                                                             {
-                                                                --this.jobsInProgress;
-                                                                Monitor.PulseAll(this.mutex);
+                                                                job();
+                                                            }
+                                                            catch (Exception ex)
+                                                            {
+                                                                Log.Error("Enqueued job failed.", ex);
+                                                            }
+                                                            finally
+                                                            {
+                                                                // Frees the slot and wakes both the dispatcher
+                                                                // thread and a waiting Dispose.
+                                                                lock (this.mutex)
+                                                                {
+                                                                    --this.jobsInProgress;
+                                                                    Monitor.PulseAll(this.mutex);
+                                                                }
                                                             }
                                                         });
                     };
