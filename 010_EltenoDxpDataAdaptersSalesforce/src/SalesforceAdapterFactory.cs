@@ -119,6 +119,10 @@ namespace Elteno.Dxp.Data.Adapters.Salesforce
 			{
 				Logger.Error("Unable to load file version.", e);
 			}
+			catch (ArgumentException e)
+			{
+				Logger.Error("Unable to load file version.", e);
+			}
 			// FileVersion can be null when the assembly carries no version resource.
 			return fileVersionString ?? string.Empty;
 		}

@@ -134,6 +134,10 @@ namespace Elteno.Dxp.Data.Adapters.Redshift
             {
                 Logger.Error("Unable to load file version.", exc);
             }
+            catch (ArgumentException exc)
+            {
+                Logger.Error("Unable to load file version.", exc);
+            }
 
             // FileVersion can be null when the assembly carries no version resource, so the result
             // is never null and the log shows an empty version instead.

@@ -118,6 +118,10 @@ namespace Elteno.Dxp.Data.Adapters.GoogleAnalytics
             {
                 Logger.Error("Unable to load file version.", ex);
             }
+            catch (ArgumentException ex)
+            {
+                Logger.Error("Unable to load file version.", ex);
+            }
 
             // FileVersion is null when the file carries no version resource.
             return result ?? string.Empty;

@@ -207,6 +207,10 @@ namespace Elteno.Dxp.Data.Adapters.SparkSql
             {
                 Logger.Error("Unable to load file version.", e);
             }
+            catch (System.ArgumentException e)
+            {
+                Logger.Error("Unable to load file version.", e);
+            }
 
             // FileVersion can be null when the file carries no version resource, hence the
             // fallback.

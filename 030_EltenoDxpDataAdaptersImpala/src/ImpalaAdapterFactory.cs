@@ -121,6 +121,10 @@ namespace Elteno.Dxp.Data.Adapters.Impala
             {
                 Logger.Error("Unable to load file version.", exception);
             }
+            catch (ArgumentException exception)
+            {
+                Logger.Error("Unable to load file version.", exception);
+            }
 
             return version ?? string.Empty;
         }

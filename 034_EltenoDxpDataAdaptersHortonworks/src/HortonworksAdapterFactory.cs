@@ -146,6 +146,10 @@ namespace Elteno.Dxp.Data.Adapters.Hortonworks
             {
                 Logger.Error("Unable to load file version.", ex);
             }
+            catch (ArgumentException ex)
+            {
+                Logger.Error("Unable to load file version.", ex);
+            }
 
             // FileVersion can be null when the file carries no version resource; the log line then
             // shows empty quotes.

@@ -187,6 +187,10 @@ namespace Elteno.Dxp.Data.Adapters.Hana
             {
                 Logger.Error("Unable to load file version.", nex);
             }
+            catch (ArgumentException nex)
+            {
+                Logger.Error("Unable to load file version.", nex);
+            }
 
             // FileVersion is null when the file carries no version resource.
             return result ?? string.Empty;

@@ -142,6 +142,8 @@ namespace Elteno.Dxp.Data.Adapters.ClouderaHive {
 				Logger.Error("Unable to load file version.", e);
 			} catch(NotSupportedException e) {
 				Logger.Error("Unable to load file version.", e);
+			} catch(ArgumentException e) {
+				Logger.Error("Unable to load file version.", e);
 			}
 
 			// FileVersion is null when the file has no version resource, so the fallback keeps the

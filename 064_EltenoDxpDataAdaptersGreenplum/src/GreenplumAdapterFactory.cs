@@ -137,6 +137,10 @@ namespace Elteno.Dxp.Data.Adapters.Greenplum
 			{
 				Logger.Error("Unable to load file version.", ex);
 			}
+			catch (ArgumentException ex)
+			{
+				Logger.Error("Unable to load file version.", ex);
+			}
 
 			// FileVersion is null when the file has no version resource, so the result is
 			// normalized to an empty string.

@@ -154,6 +154,10 @@ namespace Elteno.Dxp.Data.Adapters.BigQuery
                 // empty version.
                 Logger.Error("Unable to load file version.", ex);
             }
+            catch (ArgumentException ex)
+            {
+                Logger.Error("Unable to load file version.", ex);
+            }
 
             // Guarantees a non-null result, so the debug message shows '' instead of a null.
             return fileVersion ?? string.Empty;

@@ -92,6 +92,10 @@ namespace Elteno.Dxp.Data.Adapters.SqlServer
 			{
 				SqlServerAdapterFactory.Logger.Error("Unable to load file version.", ex);
 			}
+			catch (ArgumentException ex)
+			{
+				SqlServerAdapterFactory.Logger.Error("Unable to load file version.", ex);
+			}
 
 			// FileVersion is null when the file has no version resource.
 			return fileVersion ?? string.Empty;

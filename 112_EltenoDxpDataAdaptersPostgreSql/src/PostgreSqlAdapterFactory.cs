@@ -104,6 +104,10 @@ namespace Elteno.Dxp.Data.Adapters.PostgreSql
 			{
 				Logger.Error("Unable to load file version.", ex);
 			}
+			catch (ArgumentException ex)
+			{
+				Logger.Error("Unable to load file version.", ex);
+			}
 			// FileVersionInfo.FileVersion is null when the assembly carries no version resource,
 			// so the coalesce keeps the log message from printing an empty placeholder via null.
 			return fileVersion ?? string.Empty;

@@ -163,6 +163,10 @@ namespace Elteno.Dxp.Data.Adapters.DB2
             {
                 Logger.Error("Unable to load file version.", ex);
             }
+            catch (ArgumentException ex)
+            {
+                Logger.Error("Unable to load file version.", ex);
+            }
             // FileVersion is null when the file carries no version resource, so it is normalized
             // to an empty string.
             return result ?? string.Empty;

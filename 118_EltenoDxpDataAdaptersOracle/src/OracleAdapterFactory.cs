@@ -120,6 +120,10 @@ namespace Elteno.Dxp.Data.Adapters.Oracle
             {
                 Logger.Error("Unable to load file version.", ex);
             }
+            catch (ArgumentException ex)
+            {
+                Logger.Error("Unable to load file version.", ex);
+            }
 
             // Never returns null, so the debug message always has a value to format.
             return fileVersion ?? string.Empty;

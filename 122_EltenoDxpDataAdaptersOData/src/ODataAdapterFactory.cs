@@ -124,6 +124,10 @@ namespace Elteno.Dxp.Data.Adapters.OData
             {
                 Logger.Error("Unable to load file version.", e);
             }
+            catch (ArgumentException e)
+            {
+                Logger.Error("Unable to load file version.", e);
+            }
 
             // FileVersion can be null when the assembly has no version resource, so null becomes
             // an empty string.

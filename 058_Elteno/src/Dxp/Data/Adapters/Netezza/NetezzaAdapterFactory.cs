@@ -152,6 +152,10 @@ namespace Elteno.Dxp.Data.Adapters.Netezza
 			{
 				Logger.Error("Unable to load file version.", ex);
 			}
+			catch (ArgumentException ex)
+			{
+				Logger.Error("Unable to load file version.", ex);
+			}
 
 			// This turns a null FileVersion into an empty string, so the log message never prints
 			// a null.

@@ -122,6 +122,10 @@ namespace Elteno.Dxp.Data.Adapters.Vertica
             {
                 Logger.Error("Unable to load file version.", e);
             }
+            catch (ArgumentException e)
+            {
+                Logger.Error("Unable to load file version.", e);
+            }
 
             return fileVersion ?? string.Empty;
         }

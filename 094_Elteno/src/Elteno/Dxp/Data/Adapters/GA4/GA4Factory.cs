@@ -134,6 +134,9 @@ namespace Elteno.Dxp.Data.Adapters.GA4 {
 			catch (NotSupportedException ex) {
 				Logger.Error("Unable to load file version.", ex);
 			}
+			catch (ArgumentException ex) {
+				Logger.Error("Unable to load file version.", ex);
+			}
 			// Empty is returned when the version cannot be read, so the debug log line never
 			// receives null.
 			return version ?? string.Empty;

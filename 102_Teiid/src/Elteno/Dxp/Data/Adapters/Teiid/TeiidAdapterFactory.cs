@@ -96,6 +96,10 @@ namespace Elteno.Dxp.Data.Adapters.Teiid
 			{
 				TeiidAdapterFactory.Logger.Error("Unable to load file version.", exception);
 			}
+			catch (ArgumentException exception)
+			{
+				TeiidAdapterFactory.Logger.Error("Unable to load file version.", exception);
+			}
 
 			// FileVersion can be null when the file has no version resource, so it is turned into
 			// an empty string.

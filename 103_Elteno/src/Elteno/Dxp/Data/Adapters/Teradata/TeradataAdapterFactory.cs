@@ -102,6 +102,10 @@ namespace Elteno.Dxp.Data.Adapters.Teradata
             {
                 Logger.Error("Unable to load file version.", e);
             }
+            catch (ArgumentException e)
+            {
+                Logger.Error("Unable to load file version.", e);
+            }
 
             // FileVersion is null when the file has no version resource, so null is folded into an
             // empty string.
