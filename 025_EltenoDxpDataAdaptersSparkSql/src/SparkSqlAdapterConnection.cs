@@ -453,11 +453,15 @@ using Elteno.Dxp.Data.Formats.Stdf;
 						case TypeCode.String:
 							return o =>
 								{
-								// A string that does not parse as a date adds no value for this
-								// cell, so the row is short by one value.
+								// A string that does not parse as a date is written as a missing
+								// value, the same as a null cell.
 								if (DateTime.TryParse(o.ToString(), out DateTime date))
 								{
 									writer.AddValue(date);
+								}
+								else
+								{
+									writer.AddValue(StdfValueType.Int.InvalidValue);
 								}
 							};
 					}
