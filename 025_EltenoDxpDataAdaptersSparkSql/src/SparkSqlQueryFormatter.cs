@@ -322,8 +322,8 @@ namespace Elteno.Dxp.Data.Adapters.SparkSql
 
             public override void Visit(SqlLikeExpression sqlLikeExpression)
             {
-                // Only literal patterns are inlined. The pattern escapes only the single quote, so
-                // backslashes in it stay as LIKE escape characters.
+                // Only literal patterns are handled here. The pattern is written like any string
+                // value, so backslashes in it still reach LIKE as escape characters.
                 SqlStringValue pattern = sqlLikeExpression.Pattern as SqlStringValue;
                 if (pattern == null)
                 {
@@ -348,9 +348,8 @@ namespace Elteno.Dxp.Data.Adapters.SparkSql
                 {
                     Append(" NOT");
                 }
-                Append(" LIKE '");
-                Append(Strings.ReplaceOrdinal(pattern.Value, "'", @"\'"));
-                Append("'");
+                Append(" LIKE ");
+                pattern.Accept(this);
             }
 
             public override void Visit(SqlTableNameReference tableName)
@@ -404,7 +403,7 @@ namespace Elteno.Dxp.Data.Adapters.SparkSql
                 if (!string.IsNullOrEmpty(subqueyTableReference.Alias))
                 {
                     Append(" ");
-                    AppendIdentifier(Strings.ReplaceOrdinal(subqueyTableReference.Alias, " ", "__"));
+                    AppendIdentifier(Strings.ReplaceOrdinal(Strings.ReplaceOrdinal(subqueyTableReference.Alias, " ", "__"), "#", "___"));
                 }
             }
 
