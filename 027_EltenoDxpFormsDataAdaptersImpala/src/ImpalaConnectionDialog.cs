@@ -292,6 +292,7 @@ namespace Elteno.Dxp.Forms.Data.Adapters.Impala
 			if (this.model.Builder.TransportMode == ImpalaTransportType.Http)
 			{
 				this.transportComboBox.SelectedIndex = 1;
+				this.httpPathTextBox.Text = this.model.Builder.HttpPath;
 			}
 			this.updatingProgrammatically = false;
 		}
@@ -340,8 +341,8 @@ namespace Elteno.Dxp.Forms.Data.Adapters.Impala
 			// throws FormatException here.
 			this.model.Builder.ConnectionTimeout = int.Parse(this.connectionTimeoutTextBox.Text, CultureInfo.CurrentCulture);
 			this.model.Builder.CommandTimeout = int.Parse(this.commandTimeoutTextBox.Text, CultureInfo.CurrentCulture);
-			// For binary transport neither the mode nor the HTTP path is written, so the model
-			// keeps whatever transport it already had.
+			// For binary transport the HTTP path is not written.
+			this.model.Builder.TransportMode = this.GetTransportMode();
 			if (this.GetTransportMode() == ImpalaTransportType.Http)
 			{
 				this.model.Builder.TransportMode = ImpalaTransportType.Http;
@@ -394,9 +395,9 @@ namespace Elteno.Dxp.Forms.Data.Adapters.Impala
 			this.connectionTimeoutTextBox.Enabled = !isBusy && hasDataSource;
 			this.commandTimeoutTextBox.Enabled = !isBusy && hasDataSource;
 			this.httpPathTextBox.Enabled = !isBusy && this.GetTransportMode() == ImpalaTransportType.Http;
-			// SASL is not offered over HTTP; this can re-enable the box after UpdateSaslCheckbox
-			// disabled it for Kerberos or user name.
-			this.useSASLCheckBox.Enabled = !isBusy && this.GetTransportMode() != ImpalaTransportType.Http;
+			// SASL is not offered over HTTP, and as in UpdateSaslCheckbox it is optional only for
+			// user name and password.
+			this.useSASLCheckBox.Enabled = !isBusy && this.GetTransportMode() != ImpalaTransportType.Http && userNamePassword;
 		}
 
 		/// <summary>
