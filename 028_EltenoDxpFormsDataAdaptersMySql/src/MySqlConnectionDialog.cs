@@ -402,13 +402,12 @@ namespace Elteno.Dxp.Forms.Data.Adapters.MySql
         }
 
         /// <summary>
-        /// Clearing sets the embedded certificate to an empty name and an empty byte array rather
-        /// than null.
+        /// Clearing sets the embedded certificate to null.
         /// </summary>
         private void OnRemoveCertButtonClicked(object sender, EventArgs e)
         {
             this.sslCaCertificate = null;
-            this.embeddedSslCaCertificate = new EmbeddedCertificateFile(String.Empty, new byte[0]);
+            this.embeddedSslCaCertificate = null;
             this.importCertFileNameTextBox.Text = String.Empty;
 
             this.EnableOrDisableControls();
