@@ -701,6 +701,8 @@ namespace Elteno.Dxp.Forms.Data.Adapters.Redshift.Controls
 					}
 				}
 			}
+
+			this.DoInputValidation();
 		}
 
 		private void CopyToClipboardToolStripMenuItem_Click(object sender, EventArgs e)
