@@ -305,9 +305,13 @@ namespace Elteno.Dxp.Data.Adapters.Impala
                             }
                             else if (parameter is SqlTruthValue truthValue)
                             {
-                                // A constant false becomes the always-false test 1 = 0; a true or
-                                // null constant writes nothing after WHERE.
-                                if (truthValue.Value == false)
+                                // A constant true becomes the always-true test 1 = 1; a false or
+                                // null constant becomes the always-false test 1 = 0.
+                                if (truthValue.Value == true)
+                                {
+                                    this.Append("1 = 1");
+                                }
+                                else
                                 {
                                     this.Append("1 = 0");
                                 }
