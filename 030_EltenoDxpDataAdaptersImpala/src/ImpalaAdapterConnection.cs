@@ -216,7 +216,7 @@ namespace Elteno.Dxp.Data.Adapters.Impala
                 // This second probe selects every column under its own alias, plus a constant
                 // false, again with WHERE 1=0. The server then has to accept the aliases, and a
                 // column without a usable name fails here instead of at run time.
-                var dummyInnerQuery = string.Format(CultureInfo.InvariantCulture, @"SELECT {0},false FROM (" + query + @") AS `" + name + @"` WHERE 1=0", string.Join(",", columns));
+                var dummyInnerQuery = @"SELECT " + string.Join(",", columns) + @",false FROM (" + query + @") AS `" + name + @"` WHERE 1=0";
 
                 // The rewritten text holds the same placeholders as the first probe, so parameters
                 // are mapped again into the new string.
@@ -405,12 +405,15 @@ namespace Elteno.Dxp.Data.Adapters.Impala
                             return o =>
                             {
                                 DateTime date;
-                                // A string that does not parse as a date adds no value for this
-                                // column. The row then carries one value fewer than the column
-                                // count.
+                                // A string that does not parse as a date adds an NA value for
+                                // this column, so the row keeps one value per column.
                                 if (DateTime.TryParse(o.ToString(), out date))
                                 {
                                     writer.AddValue(date);
+                                }
+                                else
+                                {
+                                    writer.AddValue(StdfValueType.Int.InvalidValue);
                                 }
 
                             };
@@ -1053,9 +1056,9 @@ namespace Elteno.Dxp.Data.Adapters.Impala
                 {
                     Logger.Error(string.Format(CultureInfo.InvariantCulture, "Cannot execute query '{0}', generated from SQLQuery '{1}'", queryString, query), ex);
                 }                
-                // This driver error code is reported as a query timeout. Every other ODBC error is
-                // reported as a generic external query error.
-                if (ex.ErrorCode == -2147467259)
+                // A timeout SQLSTATE from the driver is reported as a query timeout. Every other
+                // ODBC error is reported as a generic external query error.
+                if (ex.Errors.Cast<OdbcError>().Any(e => e.SQLState == "HYT00" || e.SQLState == "HYT01"))
                 {
                     return DataAdapterMethodError.CreateQueryTimeoutError(ex.Message, queryString);
                 }

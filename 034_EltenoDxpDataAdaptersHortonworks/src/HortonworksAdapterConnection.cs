@@ -1168,9 +1168,9 @@ namespace Elteno.Dxp.Data.Adapters.Hortonworks
 						string.Format(CultureInfo.InvariantCulture,
 							"Cannot execute query '{0}', generated from SQLQuery '{1}'", queryString, query), ex);
 				}
-				// This HRESULT is the generic provider failure code; the code treats it as a query
-				// timeout.
-				if (ex.ErrorCode == -2147467259)
+				// A timeout SQLSTATE from the driver is reported as a query timeout. Every other
+				// ODBC error is reported as a generic external query error.
+				if (ex.Errors.Cast<OdbcError>().Any(e => e.SQLState == "HYT00" || e.SQLState == "HYT01"))
 				{
 					return DataAdapterMethodError.CreateQueryTimeoutError(ex.Message, queryString);
 				}

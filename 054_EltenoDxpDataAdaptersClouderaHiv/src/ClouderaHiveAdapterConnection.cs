@@ -652,12 +652,16 @@ using Elteno.Dxp.Data.Formats.Stdf;
                                 (object o) =>
                                 {
                                     DateTime value;
-                                    // A string that cannot be parsed adds no value to the writer,
-                                    // and the culture settings of the current thread affect the
-                                    // parse.
+                                    // A string that cannot be parsed is written as a missing
+                                    // value, the same as a null cell, and the culture settings of
+                                    // the current thread affect the parse.
                                     if (DateTime.TryParse(o.ToString(), out value))
                                     {
                                         writer.AddValue(value);
+                                    }
+                                    else
+                                    {
+                                        writer.AddValue(StdfValueType.Int.InvalidValue);
                                     }
                                 };
                     }
@@ -1416,9 +1420,9 @@ using Elteno.Dxp.Data.Formats.Stdf;
                     Logger.Error($"Cannot execute query '{queryString}', generated from SQLQuery '{query}'", ex);
                 }
 
-                // 0x80004005 is the generic failure HRESULT, and it is reported as a timeout; any
-                // other ODBC failure becomes an unknown external query error.
-                if (ex.ErrorCode == unchecked((int)0x80004005))
+                // A timeout SQLSTATE from the driver is reported as a query timeout; any other
+                // ODBC failure becomes an unknown external query error.
+                if (ex.Errors.Cast<OdbcError>().Any(e => e.SQLState == "HYT00" || e.SQLState == "HYT01"))
                 {
                     return DataAdapterMethodError.CreateQueryTimeoutError(ex.Message, queryString);
                 }
