@@ -7,6 +7,7 @@ using Elteno.Dxp.Automation.Extension;
 using Elteno.Dxp.Automation.Framework;
 using Elteno.Dxp.Automation.Tasks;
 using Elteno.Dxp.Automation.Tasks.Tasks;
+using Elteno.Dxp.Automation.Tasks.Tasks.Implementation;
 using Xunit;
 
 namespace Elteno.Dxp.Automation.Tests
@@ -92,6 +93,20 @@ namespace Elteno.Dxp.Automation.Tests
 			XmlElement other = doc.GetElementsByTagName("Other", "urn:example:tasks").OfType<XmlElement>().Single();
 			Assert.Equal("1", other.GetAttribute("flag"));
 			Assert.Contains("42", other.InnerXml);
+		}
+
+		[Fact]
+		public void TransformationTargetWithoutValuesReadsBackFromItsXml()
+		{
+			// A target with neither value is written as an empty element.
+			var serializer = new System.Xml.Serialization.XmlSerializer(typeof(DataSourceTransformationTarget));
+			var xml = new StringWriter();
+			serializer.Serialize(xml, new DataSourceTransformationTarget());
+
+			var read = (DataSourceTransformationTarget)serializer.Deserialize(new StringReader(xml.ToString()));
+
+			Assert.Null(read.ConnectionString);
+			Assert.Null(read.Password);
 		}
 
 		[Fact]

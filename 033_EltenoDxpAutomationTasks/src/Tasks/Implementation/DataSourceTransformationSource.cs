@@ -120,8 +120,8 @@ namespace Elteno.Dxp.Automation.Tasks.Tasks.Implementation
         /// <returns>The hash code.</returns>
         public override int GetHashCode()
         {
-            // Keep this code to prevent FxCop/Gendarme warnings, use default implementation
-            return base.GetHashCode();
+            // Hash the path as Equals compares it, ignoring case, so that equal sources share a hash code.
+            return Path == null ? 0 : StringComparer.OrdinalIgnoreCase.GetHashCode(Path);
         }
 
         /// <summary>

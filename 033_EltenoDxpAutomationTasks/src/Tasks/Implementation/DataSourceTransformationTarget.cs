@@ -129,8 +129,9 @@ namespace Elteno.Dxp.Automation.Tasks.Tasks.Implementation
         /// <returns>The hash code.</returns>
         public override int GetHashCode()
         {
-            // Keep this code to prevent FxCop/Gendarme warnings, use default implementation
-            return base.GetHashCode();
+            // Hash the same fields as Equals, ignoring case, so that equal targets share a hash code.
+            return (ConnectionString == null ? 0 : StringComparer.OrdinalIgnoreCase.GetHashCode(ConnectionString))
+                ^ (Password == null ? 0 : StringComparer.OrdinalIgnoreCase.GetHashCode(Password));
         }
 
         /// <summary>
@@ -153,7 +154,12 @@ namespace Elteno.Dxp.Automation.Tasks.Tasks.Implementation
 
             // Both child elements are optional but must come in this order: ConnectionString, then
             // Password.
+            bool isEmptyElement = reader.IsEmptyElement;
             reader.ReadStartElement();
+            if (isEmptyElement)
+            {
+                return;
+            }
 
             if (reader.IsStartElement(ConnectionStringLocalName))
             {
