@@ -301,8 +301,7 @@ namespace Elteno.Dxp.Data.Adapters.Hortonworks
             {
                 builder.Add("Port", DefaultPort);
             }
-            // An empty or null database maps to the "default" schema; the Kerberos path always
-            // passes null here, so Kerberos connections always use "default".
+            // An empty or null database maps to the "default" schema.
             builder.Add("Schema", !string.IsNullOrEmpty(database) ? database : "default");
             switch (authenticationType)
             {
@@ -317,14 +316,14 @@ namespace Elteno.Dxp.Data.Adapters.Hortonworks
                     break;
             }
             // NoAuthentication forces transport "0" whatever useSasl says; every other mode sends
-            // "SASL" when requested and "2" otherwise.
+            // "1" (SASL) when requested and "2" otherwise.
             switch (authenticationType)
             {
                 case HortonworksAuthenticationType.NoAuthentication:
                     builder.Add("ThriftTransport", "0");
                     break;
                 default:
-                    builder.Add("ThriftTransport", useSasl ? "SASL" : "2");
+                    builder.Add("ThriftTransport", useSasl ? "1" : "2");
                     break;
             }
 
@@ -370,13 +369,12 @@ namespace Elteno.Dxp.Data.Adapters.Hortonworks
         {
             if (AuthenticationMode == HortonworksAuthenticationType.Kerberos)
             {
-                // Kerberos connects with the process identity; callers must pass null credentials,
-                // and the Database property is not passed through.
+                // Kerberos connects with the process identity; callers must pass null credentials.
                 Robustness.Validate(credentials == null, "Credentials should not be supplied when using Kerberos.");
                 return BuildConnectionString(
                     null,
                     DataSource,
-                    null,
+                    Database,
                     HortonworksAuthenticationType.Kerberos,
                     UseSsl,
                     UseSasl,
