@@ -296,9 +296,9 @@ namespace Elteno.Dxp.Data.Adapters.Hortonworks
 				if (sqlLikeExpression.Negated)
 					Append(" NOT");
 				Append(" LIKE '");
-				// Only single quotes are escaped in the pattern; backslashes pass through so LIKE
-				// escapes keep their meaning.
-				Append(value.Value.ReplaceOrdinal("'", "\\'"));
+				// Backslashes are doubled first and single quotes escaped, so the literal reads
+				// back as the original pattern and LIKE escapes keep their meaning.
+				Append(value.Value.ReplaceOrdinal(@"\", @"\\").ReplaceOrdinal("'", "\\'"));
 				Append("'");
 			}
 
@@ -522,14 +522,16 @@ namespace Elteno.Dxp.Data.Adapters.Hortonworks
 
 					if (externalTypeNames.Any(m => specialTypeNames.Contains(m.Item2.ToUpperInvariant())))
 					{
-						// The alias is used as it stands here, unlike the simplified names written
-						// elsewhere.
-						string tableName = ((SqlTableNameReference) query.FromClause.TableReference).Alias;
+						// The alias, or the table name when there is no alias, is simplified the same
+						// way as in the FROM clause.
+						var tableReference = (SqlTableNameReference) query.FromClause.TableReference;
+						string tableName = SimplifyTableName(string.IsNullOrEmpty(tableReference.Alias) ? tableReference.TableName.Name : tableReference.Alias);
 						string columnName = externalTypeNames.First(m => !string.IsNullOrEmpty(m.Item2)).Item1;
 
-						// When a constant WHERE already exists, the condition is joined to it with
-						// AND.
-						Append(query.WhereClause == null ? " WHERE " : " AND ");
+						// A constant TRUE or NULL WHERE writes no clause, so the condition then starts
+						// the WHERE; after any other constant WHERE it is joined with AND.
+						var whereTruthValue = query.WhereClause?.Expression as SqlTruthValue;
+						Append(query.WhereClause == null || (whereTruthValue != null && whereTruthValue.Value != false) ? " WHERE " : " AND ");
 						Append("(");
 
 						AppendIdentifier(tableName);
