@@ -2,6 +2,7 @@ namespace Elteno.Dxp.Data.Adapters.Hana
 {
     using System;
     using System.Collections.Generic;
+    using System.Linq;
     using System.Xml;
     using Elteno.Dxp.Xml;
 
@@ -29,10 +30,10 @@ namespace Elteno.Dxp.Data.Adapters.Hana
         internal bool FunctionCallSyntax { get; set; }
 
         /// <summary>
-        /// Returns a new set sorted by Position on each call, so changes to it do not reach the
+        /// Returns a new collection sorted by Position on each call, so changes to it do not reach the
         /// stored variables.
         /// </summary>
-        internal ICollection<HanaVariableMetadata> Variables => new SortedSet<HanaVariableMetadata>(this.variables.Values, new HanaVariableMetadataComparer());
+        internal ICollection<HanaVariableMetadata> Variables => this.variables.Values.OrderBy(v => v, new HanaVariableMetadataComparer()).ToList();
 
         /// <summary>
         /// Returns a position-ordered copy, so adding to or removing from it leaves the stored
@@ -124,7 +125,7 @@ namespace Elteno.Dxp.Data.Adapters.Hana
             public int Compare(HanaVariableMetadata left, HanaVariableMetadata right)
             {
                 // Orders by Position, placing null before position 0. Two variables with the same
-                // Position compare equal, so the sorted copy keeps only one of them.
+                // Position compare equal and keep their relative order in the sorted copy.
                 return (left?.Position ?? -1) - (right?.Position ?? -1);
             }
         }
