@@ -203,11 +203,11 @@ namespace Elteno.Dxp.Data.Adapters.Hana
 
                     // Grouped expressions can be computed in the outer query, while ungrouped ones
                     // force an inner level of aggregation.
-                    if (groupedColumns.Contains(expr.Expression))
+                    if (!split && groupedColumns.Contains(expr.Expression))
                     {
                         unaggregatedOuterExpressions.Add(expr.Expression);
                     }
-                    else
+                    else if (!split)
                     {
                         unaggregatedInnerExpressions.Add(expr.Expression);
                     }
@@ -633,8 +633,8 @@ namespace Elteno.Dxp.Data.Adapters.Hana
                 case 6: // variance
                     setFunction = "VAR";
                     break;
-                // For the values 0, 7 and 127 the chosen function is logged, but SUM is what is
-                // applied.
+                // For the values 0, 7 and 127 the default aggregation type is applied, falling
+                // back to SUM.
                 case 0:
                 case 7:
                 case 127:
@@ -645,7 +645,6 @@ namespace Elteno.Dxp.Data.Adapters.Hana
                     }
                     Logger.Warn("The measure is either calculated or unknown (MeasureAggregator=" +
                                 measureAggregatorValue + "). Using " + setFunction);
-                    setFunction = "SUM";
                     break;
                 // Any other value leaves the measure unaggregated.
                 default:
