@@ -209,6 +209,9 @@ namespace Elteno.Dxp.Data.Adapters.Hana
                                                 sValue = doubleVal.ToString("G", CultureInfo.InvariantCulture);
                                                 break;
                                             case "REAL":
+                                                var realVal = (float) value;
+                                                sValue = realVal.ToString("G", CultureInfo.InvariantCulture);
+                                                break;
                                             case "FLOAT":
                                                 var floatVal = (double) value;
                                                 sValue = floatVal.ToString("G", CultureInfo.InvariantCulture);
