@@ -147,6 +147,7 @@ namespace Elteno.Dxp.Data.Adapters.Hana
                 .Overload(DataValueType.Long, DataValueType.Long)
                 .Overload(DataValueType.Float, DataValueType.Float)
                 .Overload(DataValueType.Bool, DataValueType.Bool)
+                .Overload(DataValueType.String, DataValueType.String)
                 .Overload(DataValueType.Binary, DataValueType.Binary);
             // Integer sums widen to Long and Float sums widen to Double. For example, Sum(Int)
             // yields Long.
