@@ -200,10 +200,15 @@ namespace Elteno.Dxp.Data.Adapters.Hana
                 {
                     throw new NotSupportedException("SAP HANA mandatory variables must have a constant default value.");
                 }
-                arguments = new List<SqlExpression>(1)
+                arguments = new List<SqlExpression>(2)
                 {
                     SqlQueryFactory.CreateValue(defaultValue, variableDeclaration.ValueType)
                 };
+                // Interval and Range need two bounds; the single default serves as both.
+                if (variableDeclaration.TypeOfSelection != HanaVariableMetadata.SelectionType.SingleValue)
+                {
+                    arguments.Add(SqlQueryFactory.CreateValue(defaultValue, variableDeclaration.ValueType));
+                }
             }
             else
             {
