@@ -716,11 +716,11 @@ namespace Elteno.Dxp.Data.Adapters.Hana
 				var levels =
 					new SortedSet<LevelInformation>(new LevelNumberComparer());
 
-				// The level query filters only on HIERARCHY_ID and not on catalog, schema or cube,
-				// so the id must be unique across cubes for the levels to be correct.
-				var levelTable = ExecuteQuery(string.Format(CultureInfo.InvariantCulture,
-					"SELECT LEVEL_NUMBER, COLUMN_NAME, NAME, CAPTION, LEVEL_UNIQUE_NAME, HIERARCHY_UNIQUE_NAME, CARDINALITY, DESCRIPTION FROM _SYS_BI.BIMC_PROPERTIES WHERE HIERARCHY_ID={0} AND COLUMN_FLAG='Level Attribute'"
-					, hierarchy.HierarchyId), connection, identifier, Logger, cancellationToken);
+				// The level query filters on catalog, schema and cube as well as HIERARCHY_ID,
+				// so only levels of this cube's hierarchy are read.
+				var levelTable = ExecuteQuery(
+					"SELECT LEVEL_NUMBER, COLUMN_NAME, NAME, CAPTION, LEVEL_UNIQUE_NAME, HIERARCHY_UNIQUE_NAME, CARDINALITY, DESCRIPTION FROM _SYS_BI.BIMC_PROPERTIES WHERE CATALOG_NAME=? AND SCHEMA_NAME=? AND CUBE_NAME=? AND HIERARCHY_ID=? AND COLUMN_FLAG='Level Attribute'"
+					, connection, identifier, Logger, cancellationToken, null, catalogName, schemaName, cubeName, hierarchy.HierarchyId);
 
 				foreach (DataRow hierarchyRow in levelTable.Rows)
 				{

@@ -42,7 +42,7 @@ namespace Elteno.Dxp.Data.Adapters.Hana
         protected HanaAdapter Adapter { get; }
         protected HanaOdbcConnectionSettings ConnectionSettings { get; }
 
-        protected static DataTable ExecuteQuery(string sqlQuery, OdbcConnection connection, Guid identifier, ILog logger, CancellationToken cancellationToken, string sqlQueryHints = null)
+        protected static DataTable ExecuteQuery(string sqlQuery, OdbcConnection connection, Guid identifier, ILog logger, CancellationToken cancellationToken, string sqlQueryHints = null, params object[] parameters)
         {
             // Hints are appended as a HANA WITH HINT clause. For example "SELECT 1" with hints
             // "NO_CS_JOIN" becomes "SELECT 1 WITH HINT( NO_CS_JOIN )".
@@ -53,6 +53,9 @@ namespace Elteno.Dxp.Data.Adapters.Hana
             var sw = System.Diagnostics.Stopwatch.StartNew();
             using (var query = new OdbcCommand(sqlQuery, connection))
             {
+                // The values are bound in the order of the '?' markers in the query.
+                foreach (var parameter in parameters)
+                    query.Parameters.Add(new OdbcParameter { Value = parameter });
                 query.Prepare();
                 // Cancelling the token tries to cancel the running command. The registration is
                 // disposed when Fill returns, so a late cancel does not touch a disposed command.
