@@ -169,7 +169,7 @@ namespace Elteno.Dxp.Data.Adapters.Hana
                         break;
                     }
                     string levelAttribute = hierarchyLevel.GetAttribute("levelAttribute");
-                    if (String.IsNullOrWhiteSpace(levelAttribute))
+                    if (String.IsNullOrWhiteSpace(levelAttribute) || !columns.ContainsKey(levelAttribute))
                     {
                         legal = false;
                         break;
@@ -274,23 +274,23 @@ namespace Elteno.Dxp.Data.Adapters.Hana
                 {
                     int levelNumberAndOrder = hierarchyLevel.Key;
                     string levelName = hierarchyLevel.Value;
-                    // The levelAttribute from the XML must name an existing column, or the indexer
-                    // throws KeyNotFoundException and aborts loading.
+                    // The levelAttribute from the XML was checked against the columns above, so
+                    // this lookup cannot miss.
                     MutableDataColumnSchema workingColumn = columns[levelName];
-                    workingColumn.Attributes.Add("LEVEL_NUMBER", levelNumberAndOrder.ToString(CultureInfo.InvariantCulture));
-                    workingColumn.Attributes.Add("NAME", levelName);
+                    workingColumn.Attributes["LEVEL_NUMBER"] = levelNumberAndOrder.ToString(CultureInfo.InvariantCulture);
+                    workingColumn.Attributes["NAME"] = levelName;
 
                     LevelInformation levelInformation;
                     if (levelsInformation.TryGetValue(levelName, out levelInformation))
                     {
                         if (useDisplayNames && !String.IsNullOrWhiteSpace(levelInformation.Caption))
                             workingColumn.DisplayName = levelInformation.Caption;
-                        workingColumn.Attributes.Add("CAPTION", levelInformation.Caption);
-                        workingColumn.Attributes.Add("LEVEL_UNIQUE_NAME", levelInformation.LevelUniqueName);
-                        workingColumn.Attributes.Add("HIERARCHY_UNIQUE_NAME", uniqueName);
-                        workingColumn.Attributes.Add("LEVEL_TYPE", levelInformation.LevelType.ToString(CultureInfo.InvariantCulture));
+                        workingColumn.Attributes["CAPTION"] = levelInformation.Caption;
+                        workingColumn.Attributes["LEVEL_UNIQUE_NAME"] = levelInformation.LevelUniqueName;
+                        workingColumn.Attributes["HIERARCHY_UNIQUE_NAME"] = uniqueName;
+                        workingColumn.Attributes["LEVEL_TYPE"] = levelInformation.LevelType.ToString(CultureInfo.InvariantCulture);
                         if (levelInformation.Cardinality != 0)
-                            workingColumn.Attributes.Add("CARDINALITY", levelInformation.Cardinality.ToString(CultureInfo.InvariantCulture));
+                            workingColumn.Attributes["CARDINALITY"] = levelInformation.Cardinality.ToString(CultureInfo.InvariantCulture);
                     }
 
                     hierarchySchema.Columns.Add(workingColumn);
@@ -443,19 +443,19 @@ namespace Elteno.Dxp.Data.Adapters.Hana
                     // Every level name here was checked against the columns above, so this lookup
                     // cannot miss.
                     MutableDataColumnSchema workingColumn = columns[levelName];
-                    // Attributes.Add on a column that already belongs to another hierarchy may
-                    // fail on duplicate keys, since the same column can be a level in several
-                    // hierarchies.
-                    workingColumn.Attributes.Add("LEVEL_NUMBER", hierarchyLevel.LevelNumber.ToString(CultureInfo.InvariantCulture));
-                    workingColumn.Attributes.Add("NAME", levelName);
+                    // A column that already belongs to another hierarchy keeps the values of the
+                    // last hierarchy it is added to, since the same column can be a level in
+                    // several hierarchies.
+                    workingColumn.Attributes["LEVEL_NUMBER"] = hierarchyLevel.LevelNumber.ToString(CultureInfo.InvariantCulture);
+                    workingColumn.Attributes["NAME"] = levelName;
                     if (useDisplayNames && !String.IsNullOrWhiteSpace(hierarchyLevel.Caption))
                         workingColumn.DisplayName = hierarchyLevel.Caption;
-                    workingColumn.Attributes.Add("CAPTION", hierarchyLevel.Caption);
-                    workingColumn.Attributes.Add("LEVEL_UNIQUE_NAME", hierarchyLevel.LevelUniqueName);
-                    workingColumn.Attributes.Add("HIERARCHY_UNIQUE_NAME", hierarchyUniqueName);
-                    workingColumn.Attributes.Add("LEVEL_TYPE", hierarchyLevel.LevelType.ToString(CultureInfo.InvariantCulture));
+                    workingColumn.Attributes["CAPTION"] = hierarchyLevel.Caption;
+                    workingColumn.Attributes["LEVEL_UNIQUE_NAME"] = hierarchyLevel.LevelUniqueName;
+                    workingColumn.Attributes["HIERARCHY_UNIQUE_NAME"] = hierarchyUniqueName;
+                    workingColumn.Attributes["LEVEL_TYPE"] = hierarchyLevel.LevelType.ToString(CultureInfo.InvariantCulture);
                     if (hierarchyLevel.Cardinality != 0)
-                        workingColumn.Attributes.Add("CARDINALITY", hierarchyLevel.Cardinality.ToString(CultureInfo.InvariantCulture));
+                        workingColumn.Attributes["CARDINALITY"] = hierarchyLevel.Cardinality.ToString(CultureInfo.InvariantCulture);
                     hierarchySchema.Columns.Add(workingColumn);
                 }
             }
