@@ -66,10 +66,9 @@ namespace Elteno.Dxp.Data.Adapters.Hana
 			// We don't want two data connections with the same view name but different hints.
 			if (!string.IsNullOrEmpty(metadataQueryHints))
 			{
-				// The hint is upper-cased in the invariant culture so that the key does not depend
-				// on the current thread culture. The '\0' separator keeps the parts from running
-				// together.
-				key = key + '\0' + metadataQueryHints.ToUpper(CultureInfo.InvariantCulture);
+				// The hint is added as it is, so that its case stays part of the key. The '\0'
+				// separator keeps the parts from running together.
+				key = key + '\0' + metadataQueryHints;
 			}
 
 			// In Integrated security mode all users get the same connection string.
@@ -148,6 +147,11 @@ namespace Elteno.Dxp.Data.Adapters.Hana
                         // waiting callers from getting the same loader.
                         entry.IsIdle = false;
                         break;
+                    }
+
+                    if (!Instance.entries.Any(e => e.Key.Equals(cacheKey, StringComparison.Ordinal)))
+                    {
+                        return null;
                     }
                 }
 			}
