@@ -2119,7 +2119,7 @@ ORDER BY def.ORDINAL_NUMBER";
                 {
                     if (relation.ForeignTableName == foreignKeyTableName)
                     {
-                        foundRelations.Add(relation.ConstraintName, tableIdentifier);
+                        foundRelations[relation.ConstraintName] = tableIdentifier;
 
                         // Foreign tables already visited are remembered across the recursion. A
                         // cycle of constraints, such as A→B→A, therefore stops instead of
@@ -2130,7 +2130,7 @@ ORDER BY def.ORDINAL_NUMBER";
                             foreach (var f in FindUsedRelationsRecursive(relation.PrimaryTableName, allRelations,
                                 processedTables, processedFkTableNames))
                             {
-                                foundRelations.Add(f.Key, f.Value);
+                                foundRelations[f.Key] = f.Value;
                             }
                         }
                     }
