@@ -155,6 +155,7 @@ namespace Elteno.Dxp.Data.Adapters.Hana
           return this.TryParseQualifiedIdentifier();
 
         case Token.TokenType.EndOfText:
+          this.stack.Push(new AssociationsSet(new List<SimpleAssociation>()));
           return true; // Support processing on empty condition, cause associations with empty condition occur 
       }
 

@@ -33,5 +33,12 @@ namespace Elteno.Dxp.Data.Adapters.Hana.Tests
 			Assert.Null(text);
 			Assert.Contains("region", missing);
 		}
+
+		[Fact]
+		public void AnEmptyJoinConditionGivesNoAssociations()
+		{
+			Assert.True(UnmanagedJoinCondition.TryParse(string.Empty, out var associations));
+			Assert.Empty(associations.Components);
+		}
 	}
 }
