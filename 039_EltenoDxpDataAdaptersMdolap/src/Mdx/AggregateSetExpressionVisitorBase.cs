@@ -160,7 +160,7 @@ namespace Elteno.Dxp.Data.Adapters.Mdolap.Mdx {
 				term.Accept(this);
 
 				var expr = stack.Pop();
-				if (considerSharedMembers && subCubeAndExpression.Type.IsSingleHierarchy) {
+				if (considerSharedMembers && term.Type.IsSingleHierarchy) {
 					expr = BuildSharedMemberConditionalExpression(expr, term.Type.First());
 				}
 
@@ -172,7 +172,7 @@ namespace Elteno.Dxp.Data.Adapters.Mdolap.Mdx {
 				term.Accept(this);
 
 				var expr = stack.Pop();
-				if (considerSharedMembers && subCubeAndExpression.Type.IsSingleHierarchy) {
+				if (considerSharedMembers && term.Type.IsSingleHierarchy) {
 					expr = BuildSharedMemberConditionalExpression(expr, term.Type.First());
 				}
 
