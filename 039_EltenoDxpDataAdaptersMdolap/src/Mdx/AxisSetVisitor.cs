@@ -334,10 +334,10 @@ namespace Elteno.Dxp.Data.Adapters.Mdolap.Mdx {
                 Expression result = this.Stack.Pop();
                 TruthValue resultTruthValue = result as TruthValue;
                 if (resultTruthValue != null) {
-                    if (resultTruthValue.Value) {
+                    if (!resultTruthValue.Value) {
                         continue;
                     } else {
-                        return resultTruthValue;
+                        return new TruthValue(false);
                     }
                 }
                 falseExpressionSet.Add(result);
