@@ -50,6 +50,14 @@ namespace Elteno.Dxp.Data.Adapters.Mdolap.Tests
         }
 
         [Fact]
+        public void AMeasureMinusItselfKeepsTheOperator()
+        {
+            var sales = new MeasureReference(new MdolapMeasureMetadata("[Measures].[Sales]", "Sales", null, MeasureType.Regular, true));
+
+            Assert.Equal("([Measures].[Sales]) - ([Measures].[Sales])", new MdxExpressionBuilder().Translate(new SubtractExpression(sales, sales)));
+        }
+
+        [Fact]
         public void SsasConnectionStringCarriesServerDatabaseCredentialsAndLocale()
         {
             var settings = new SsasConnectionSettings("https://cube.example/olap/msmdpump.dll", false, "Sales", "Cube", 1033, null, true);

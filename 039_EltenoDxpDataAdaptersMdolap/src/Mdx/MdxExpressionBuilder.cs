@@ -461,9 +461,10 @@ namespace Elteno.Dxp.Data.Adapters.Mdolap.Mdx
             var leftIsTrue = leftExpression.Length == 0 || leftExpression == TrueStatement;
             var rightIsTrue = rightExpression.Length == 0 || rightExpression == TrueStatement;
             // Operands are joined only when both carry a real condition and differ. Two identical
-            // sides collapse to one, e.g. "A AND A" becomes "A". This pruning runs for every
-            // operator routed here, including arithmetic and comparisons, not just AND.
-            if (!(leftIsTrue || rightIsTrue) && leftExpression != rightExpression)
+            // sides collapse to one, e.g. "A AND A" becomes "A". This collapse applies only to AND
+            // and OR, while the true-statement pruning runs for every operator routed here.
+            if (!(leftIsTrue || rightIsTrue) && (leftExpression != rightExpression
+                || !(string.Equals(operatorImage, "AND", StringComparison.OrdinalIgnoreCase) || string.Equals(operatorImage, "OR", StringComparison.OrdinalIgnoreCase))))
             {
                 PushFormattedInvariant("({0}) {1} ({2})", leftExpression, operatorImage, rightExpression);
             }
@@ -611,8 +612,10 @@ namespace Elteno.Dxp.Data.Adapters.Mdolap.Mdx
                         // shared stack and reassigns the state properties. This is only safe
                         // because nothing is left pending on the stack at this point. null is
                         // passed for filters so the nested translations do not recurse back into
-                        // the filter list. The filters are crossjoined with " * ".
-                        var filterExpressions = string.Join(" * ", this.FilterExpressions.Select(x => this.Translate(x, this.MeasureNamesForNonEmpty, this.GroupByHierarchyNames, null)));
+                        // the filter list, which is restored afterwards. The filters are crossjoined with " * ".
+                        var filters = this.FilterExpressions;
+                        var filterExpressions = string.Join(" * ", filters.Select(x => this.Translate(x, this.MeasureNamesForNonEmpty, this.GroupByHierarchyNames, null)));
+                        this.FilterExpressions = filters;
                         const string FilterCondition = @"EXISTS({0}, {1})";
                         // A named set is already a set. A level needs ".MEMBERS" to become one.
                         var setName = definition is MdolapNamedSetMetadata ? definition.UniqueIdentifier : definition.UniqueIdentifier + ".MEMBERS";
