@@ -1519,9 +1519,9 @@ namespace Elteno.Dxp.Data.Adapters.Mdolap.Mdx
 
                     if (inSet1.Count == 0) //intercepted all of the negated
                     {
-                        // When the subtraction leaves nothing, the original negated set is used
-                        // instead.
-                        inSet1 = new SortedSet<HierarchyMemberReference>(leftIn.Negated ? leftIn.Right : rightIn.Right, new HierarchyMembersLexicalSorter());
+                        // When the subtraction leaves nothing, the disjunction is always true.
+                        result = new TruthValue(true);
+                        return true;
                     }
 
                     result = new InHierarchyLevelMembersExpression(leftIn.Left, inSet1, true);
@@ -1592,17 +1592,11 @@ namespace Elteno.Dxp.Data.Adapters.Mdolap.Mdx
 
             set1.ExceptWith(set2);
 
-            // When the subtraction leaves nothing, the negated operand's own members are used.
+            // When the subtraction leaves nothing, the disjunction is always true.
             if (set1.Count == 0)
             {
-                if (!isHierarchyLevelMemberExpression.Negated)
-                {
-                    set1 = new SortedSet<HierarchyMemberReference>(rightIn.Right, new HierarchyMembersLexicalSorter());
-                }
-                else
-                {
-                    set1 = new SortedSet<HierarchyMemberReference>(new HierarchyMembersLexicalSorter()) { isHierarchyLevelMemberExpression.Right };
-                }
+                result = new TruthValue(true);
+                return true;
             }
 
             result = new InHierarchyLevelMembersExpression(rightIn.Left, set1, true);
