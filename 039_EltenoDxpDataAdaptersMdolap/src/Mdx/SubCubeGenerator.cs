@@ -97,6 +97,11 @@ namespace Elteno.Dxp.Data.Adapters.Mdolap.Mdx
 			// When an IsNullExpression operand was skipped, the other operand's sub-cube is left
 			// on the stack unchanged and stands for the whole OR. IS NULL tests add no restriction
 			// to the sub-cube.
+			if (opCount == 0)
+			{
+				ThrowNotSupportedException(node, "Sub-cube: An OR whose operands are both IS NULL tests is not supported.");
+				return;
+			}
 			if (EmptyResult || opCount < 2)
 			{
 				return;
@@ -120,7 +125,7 @@ namespace Elteno.Dxp.Data.Adapters.Mdolap.Mdx
 																operand.Left,
 																operand.NamingLevel,
 																new List<HierarchyMemberReference>{ operand.Right },
-																true);
+																!operand.Negated);
 			stack.Push(new SubCubeGroundSingleHierarchyAndExpression(inExpression));
 		}
 
