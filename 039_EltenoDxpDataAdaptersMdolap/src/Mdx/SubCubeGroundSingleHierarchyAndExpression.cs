@@ -312,7 +312,7 @@ namespace Elteno.Dxp.Data.Adapters.Mdolap.Mdx {
             if (Type.IsSameTypeAs(right.Type)) {
                 // Both hierarchy traversal sets are defined in the same multidimensional space.
                 if (CompareTo(right.Operand) == 0) {
-                    return this;
+                    return new SubCubeFalseExpression(new SubCubeExpressionType(Type));
                 }
                 return new SubCubeSingleHierarchyAndExpression(this, right);
             }
