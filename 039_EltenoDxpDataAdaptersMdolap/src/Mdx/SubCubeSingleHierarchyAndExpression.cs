@@ -147,9 +147,8 @@ namespace Elteno.Dxp.Data.Adapters.Mdolap.Mdx
 		{
 			if(Type.IsSameTypeAs(right.Type))
 			{
-				// NOT of an expression equal to this is returned as this, not FALSE; take care
-				// when changing it.
-				return CompareTo(right.Operand) == 0 ? this : (SubCubeExpression)new SubCubeSingleHierarchyAndExpression(this, right);
+				// NOT of an expression equal to this gives FALSE on this hierarchy.
+				return CompareTo(right.Operand) == 0 ? new SubCubeFalseExpression(Type.First()) : (SubCubeExpression)new SubCubeSingleHierarchyAndExpression(this, right);
 			}
 
 			if(right.Type.IsSingleHierarchy)
@@ -312,19 +311,19 @@ namespace Elteno.Dxp.Data.Adapters.Mdolap.Mdx
 				// Distributes right over each operand: (a AND b) OR r becomes (a OR r) AND (b OR
 				// r).
 				SubCubeExpression orExp = lfOp.Or(right);
-				if(orExp.IsTrue())
+				if(orExp.IsFalse())
 				{
 					return orExp;
 				}
 
-				if(!orExp.IsFalse())
+				if(!orExp.IsTrue())
 				{
 					op.Add(orExp);
 				}
 			}
 
-			// All operands gave FALSE, so a FALSE on right's hierarchy is returned.
-			return op.Count == 0 ? new SubCubeFalseExpression(right.Type.First()) : (SubCubeExpression)new SubCubeSingleHierarchyAndExpression(new SubCubeExpressionType(Type), op);
+			// All operands gave TRUE, so a TRUE on right's hierarchy is returned.
+			return op.Count == 0 ? new SubCubeTrueExpression(right.Type.First()) : (SubCubeExpression)new SubCubeSingleHierarchyAndExpression(new SubCubeExpressionType(Type), op);
 		}
 
 		/// <remarks>Extends both operands, creating a true operand where the
