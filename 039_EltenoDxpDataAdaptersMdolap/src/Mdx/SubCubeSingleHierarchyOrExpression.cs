@@ -159,7 +159,7 @@ namespace Elteno.Dxp.Data.Adapters.Mdolap.Mdx
 		}
 
 		/// <summary>
-		/// X AND NOT X returns X here rather than false; a NOT equal to one of this OR's operands
+		/// X AND NOT X returns false; a NOT equal to one of this OR's operands
 		/// wins over the whole OR.
 		/// </summary>
 		internal override SubCubeExpression And(SubCubeNotExpression right)
@@ -169,7 +169,7 @@ namespace Elteno.Dxp.Data.Adapters.Mdolap.Mdx
 				int comparisonResult = this.CompareTo(right.Operand);
 				if (comparisonResult == 0)
 				{
-					return this;
+					return new SubCubeTrueExpression(this.Type.First()).Not();
 				}
 
 				foreach (SubCubeExpression notOperatorSubExpression in this.Operands)
