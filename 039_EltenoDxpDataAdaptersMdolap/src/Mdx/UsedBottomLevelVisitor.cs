@@ -81,7 +81,7 @@ namespace Elteno.Dxp.Data.Adapters.Mdolap.Mdx
 				HierarchyLevelDefinition foundMaxLevel;
 				// Replaces the stored level only when none exists or the filter level is strictly
 				// deeper.
-				if (!referencedMaxLevels.TryGetValue(level.HierarchyUniqueName, out foundMaxLevel) || foundMaxLevel.LevelNumber < level.LevelNumber)
+				if (!referencedMaxLevels.TryGetValue(level.HierarchyUniqueName, out foundMaxLevel) || foundMaxLevel == null || foundMaxLevel.LevelNumber < level.LevelNumber)
 				{
 					referencedMaxLevels[level.HierarchyUniqueName] = level.UnderlyingLevel;
 				}
