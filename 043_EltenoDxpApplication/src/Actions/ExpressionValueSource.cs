@@ -455,10 +455,16 @@ namespace Elteno.Dxp.Application.Actions
 			// When evaluation or type validation fails, this still returns true with a null
 			// preview and errorMessage set, so callers must check the preview rather than only the
 			// result.
-			if (this.TryGetDataValue(out var dataValue, out errorMessage, out _)
-				&& typeHandler.ValidateValue(dataValue.ValidValue, out errorMessage))
+			if (this.TryGetDataValue(out var dataValue, out errorMessage, out _))
 			{
-				formattedPreview = Localization.Format(Resources.ExpressionValueSource_FormattedPreview_Value, dataValue.DataType.Formatter.Format(dataValue.ValidValue));
+				if (!dataValue.HasValidValue)
+				{
+					errorMessage = Resources.ExpressionValueSource_ExpressionHasNoValue;
+				}
+				else if (typeHandler.ValidateValue(dataValue.ValidValue, out errorMessage))
+				{
+					formattedPreview = Localization.Format(Resources.ExpressionValueSource_FormattedPreview_Value, dataValue.DataType.Formatter.Format(dataValue.ValidValue));
+				}
 			}
 
 			return true;
