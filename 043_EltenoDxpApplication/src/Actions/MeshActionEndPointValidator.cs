@@ -84,7 +84,8 @@ namespace Elteno.Dxp.Application.Actions {
 				string val = arguments[pathParam.Name].StringValue;
 				// A path argument must stay within one segment. Decoded "..", "/", "\", "?" and
 				// "#" are rejected so the value cannot change the path, query or fragment.
-				if (HttpUtility.UrlDecode(val).EqualsOrdinal("..") || val.ContainsOrdinal("/") || val.ContainsOrdinal("\\") || val.ContainsOrdinal("?") || val.ContainsOrdinal("#")) {
+				string decoded = HttpUtility.UrlDecode(val);
+				if (decoded.EqualsOrdinal("..") || decoded.ContainsOrdinal("/") || decoded.ContainsOrdinal("\\") || decoded.ContainsOrdinal("?") || decoded.ContainsOrdinal("#")) {
 					log.ErrorFormat("Mesh action {0} contains invalid path argument value '{1}'.", title, val);
 					uri = null;
 					return false;
@@ -124,7 +125,7 @@ namespace Elteno.Dxp.Application.Actions {
 							request.Method = "GET";
 							request.Headers.Add("Authorization", "Bearer " + bearerToken);
 							using (var response = (HttpWebResponse)request.GetResponse()) {
-								var encoding = Encoding.GetEncoding(response.CharacterSet ?? "utf-8");
+								var encoding = Encoding.GetEncoding(string.IsNullOrEmpty(response.CharacterSet) ? "utf-8" : response.CharacterSet);
 								using (var sr = new StreamReader(response.GetResponseStream(), encoding)) {
 									return Tuple.Create(DateTime.Now, JsonBundle.Deserialize(sr));
 								}
