@@ -106,7 +106,14 @@ namespace Elteno.Dxp.Application.Actions
 			bool allowsNullableVariables = (!fileFormatVersion.Equals(FileMetadata.FileFormatVersion120) && !fileFormatVersion.Equals(FileMetadata.FileFormatVersion121));
 			if(input.signableDataViewInputColumns != null || allowsNullableVariables)
 			{
-				this.signableDataViewInputColumns.VerifyConsistency(context, input.signableDataViewInputColumns, fileFormatVersion);
+				if(this.signableDataViewInputColumns == null)
+				{
+					AddErrorIfNotEqual(context, this.signableDataViewInputColumns, input.signableDataViewInputColumns, nameof(signableDataViewInputColumns));
+				}
+				else
+				{
+					this.signableDataViewInputColumns.VerifyConsistency(context, input.signableDataViewInputColumns, fileFormatVersion);
+				}
 			}
 			using(context.NewFrame("impl", impl.GetType()))
 			{
