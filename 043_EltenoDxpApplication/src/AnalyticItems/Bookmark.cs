@@ -92,7 +92,7 @@ namespace Elteno.Dxp.Application.AnalyticItems
 			}
 			// Without a page, the page-bound components are left null even if their flags are set.
 			// The flags in properties are still copied to components, so Apply may see a set flag
-			// with a null item.
+			// with a null item, which it skips.
 			if (page != null)
 			{
 				if (properties.HasComponent(BookmarkComponentFlags.PageConfiguration))
@@ -461,7 +461,7 @@ namespace Elteno.Dxp.Application.AnalyticItems
 				ActiveVisual.Apply(document, context, changedPageVisual);
 			}
 
-			if (apply.HasComponent(BookmarkComponentFlags.PageConfiguration))
+			if (apply.HasComponent(BookmarkComponentFlags.PageConfiguration) && pageConfiguration != null)
 			{
 				pageConfiguration.Apply(document, context);
 			}
@@ -473,7 +473,7 @@ namespace Elteno.Dxp.Application.AnalyticItems
 			{
 				FilterPanel filterPanel = activePage.FilterPanel;
 
-				if (apply.HasComponent(BookmarkComponentFlags.FilterSettings))
+				if (apply.HasComponent(BookmarkComponentFlags.FilterSettings) && filterSettings != null)
 				{
 					// When a filtering scheme is set on the context, filter settings are applied
 					// through it even if the page has no filter panel. Otherwise they are applied
@@ -488,13 +488,13 @@ namespace Elteno.Dxp.Application.AnalyticItems
 					}
 				}
 
-				if (apply.HasComponent(BookmarkComponentFlags.FilterOrganization) && filterPanel != null)
+				if (apply.HasComponent(BookmarkComponentFlags.FilterOrganization) && filterPanel != null && filterOrganization != null)
 				{
 					filterOrganization.Apply(filterPanel, context);
 				}
 			}
 
-			if (apply.HasComponent(BookmarkComponentFlags.Properties))
+			if (apply.HasComponent(BookmarkComponentFlags.Properties) && dataProperties != null)
 			{
 				dataProperties.Apply(document, context);
 			}
@@ -667,24 +667,24 @@ namespace Elteno.Dxp.Application.AnalyticItems
 			Page activePage = document.ActivePageReference;
 			if (activePage != null)
 			{
-				if (apply.HasComponent(BookmarkComponentFlags.PageConfiguration))
+				if (apply.HasComponent(BookmarkComponentFlags.PageConfiguration) && pageConfiguration != null)
 				{
 					pageConfiguration.Accept(finder);
 				}
 
 				FilterPanel filterPanel = activePage.FilterPanel;
-				if (apply.HasComponent(BookmarkComponentFlags.FilterSettings) && filterPanel != null)
+				if (apply.HasComponent(BookmarkComponentFlags.FilterSettings) && filterPanel != null && filterSettings != null)
 				{
 					filterSettings.Accept(finder);
 				}
 
-				if (apply.HasComponent(BookmarkComponentFlags.FilterOrganization) && filterPanel != null)
+				if (apply.HasComponent(BookmarkComponentFlags.FilterOrganization) && filterPanel != null && filterOrganization != null)
 				{
 					filterOrganization.Accept(finder);
 				}
 			}
 
-			if (apply.HasComponent(BookmarkComponentFlags.Properties))
+			if (apply.HasComponent(BookmarkComponentFlags.Properties) && dataProperties != null)
 			{
 				dataProperties.Accept(finder);
 			}
