@@ -244,7 +244,7 @@ namespace Elteno.Dxp.Application.AnalyticItems
 
 					// try to remove all comments as well
 					Comment comment = bookmarkToRemove.Comment;
-					if (comment != null && comment.ThreadId == bookmarkToRemove.Id)
+					if (pendingChangeType == PendingChange.Remove && comment != null && comment.ThreadId == bookmarkToRemove.Id)
 					{
 						// Removing a thread bookmark also removes every comment that points to it.
 						foreach (Bookmark candidate in this.bookmarksCache.Values)
@@ -275,8 +275,8 @@ namespace Elteno.Dxp.Application.AnalyticItems
 					else // add or update
 					{
 						// All tracked ids get the new bookmark. For an add or update only the
-						// added id is tracked, because the remove branch is the one taken whenever
-						// a removal is given.
+						// added id is tracked, because comments of a thread are only tracked
+						// for a removal.
 						this.bookmarksCache[id] = bookmarkToAdd;
 					}
 				}
@@ -725,8 +725,12 @@ namespace Elteno.Dxp.Application.AnalyticItems
 			List<Guid> ids = new List<Guid>(bookmarkIds);
 			foreach (Guid id in ids)
 			{
-				// Throws "KeyNotFoundException" if a removed bookmark has no library id mapping.
-				yield return this.bookmarkToLibraryId[id];
+				// A removed bookmark without a library id mapping was never stored and is skipped.
+				Guid libraryId;
+				if (this.bookmarkToLibraryId.TryGetValue(id, out libraryId))
+				{
+					yield return libraryId;
+				}
 			}
 		}
 
