@@ -116,6 +116,8 @@ namespace Elteno.Dxp.Application.AnalyticItems {
 		/// <param name="dataColumn"></param>
 		internal override void Visit(DataColumnContextItem dataColumn) {
 			DataTableContextItem table = dataColumn.DataTable;
+			if (table == null)
+				return;
 			// Later columns of the same table overwrite the entry with their own table context;
 			// the last one visited wins.
 			dataTableContexts[table.Id] = table;

@@ -62,8 +62,9 @@ namespace Elteno.Dxp.Application.AnalyticItems
 			this.externalIdentifier = xmlElement.ReadAttribute("ExternalIdentifier", string.Empty);
 			this.dataType = DataType.FromName(xmlElement.ReadAttribute("DataType"));
 			// A null dataTable means the table context is nested inside this column's own element,
-			// which matches WriteToXml with includeDataTableInfo true.
-			this.dataTable = dataTable ?? DataTableContextItem.ReadFromParent(xmlElement);
+			// which matches WriteToXml with includeDataTableInfo true. A column without a table
+			// context, such as a data function column, is written without it.
+			this.dataTable = dataTable ?? (xmlElement.SelectSingleNode(DataTableContextItem.LocalName) is XmlElement tableElement ? new DataTableContextItem(tableElement) : null);
 		}
 
 		#endregion
@@ -202,7 +203,7 @@ namespace Elteno.Dxp.Application.AnalyticItems
 		{
 			DataTable table;
 			// The table must be found first; a column cannot be resolved without its owning table.
-			if (!this.dataTable.TryGet(dataManager, out table))
+			if (this.dataTable == null || !this.dataTable.TryGet(dataManager, out table))
 			{
 				result = null;
 				return false;
@@ -224,7 +225,7 @@ namespace Elteno.Dxp.Application.AnalyticItems
 			DataColumnSignature signatureInDocument;
 			// The column is looked up by the name it was matched to in the current document, not
 			// by the saved name, so a renamed column can still bind.
-			if (applyContext.MatchedContexts.TryGetMatching(this.dataTable, signature, out signatureInDocument))
+			if (this.dataTable != null && applyContext.MatchedContexts.TryGetMatching(this.dataTable, signature, out signatureInDocument))
 			{
 				if (table.Columns.TryGetValue(signatureInDocument.Name, out result) == false)
 				{
@@ -277,7 +278,7 @@ namespace Elteno.Dxp.Application.AnalyticItems
 			writer.WriteAttributeString("DataType", XmlStringConvert.Encode(this.DataType.Name));
 
 			// Callers that pass false must supply the table context themselves when reading back.
-			if (includeDataTableInfo)
+			if (includeDataTableInfo && this.dataTable != null)
 			{
 				this.dataTable.WriteToXml(writer);
 			}
@@ -357,7 +358,7 @@ namespace Elteno.Dxp.Application.AnalyticItems
 			{
 				return false;
 			}
-			return this.dataTable.EqualsExcludingUiName(other.dataTable) && this.dataType.Equals(other.dataType) &&
+			return (this.dataTable == null ? other.dataTable == null : other.dataTable != null && this.dataTable.EqualsExcludingUiName(other.dataTable)) && this.dataType.Equals(other.dataType) &&
 				string.Equals(this.externalName, other.externalName, StringComparison.Ordinal);
 		}
 		#endregion
