@@ -239,9 +239,8 @@ namespace Elteno.Dxp.Application.AnalyticItems
 			{
 				return false;
 			}
-			// The name is not compared here, so two properties differing only by name count as
-			// equal.
-			return object.Equals(dataType, other.dataType);
+			// The name and the data type must both match.
+			return string.Equals(name, other.name) && object.Equals(dataType, other.dataType);
 		}
 	}
 }
