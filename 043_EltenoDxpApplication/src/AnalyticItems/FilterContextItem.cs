@@ -48,8 +48,8 @@ namespace Elteno.Dxp.Application.AnalyticItems
 		/// <param name="xmlElement"></param>
 		public FilterContextItem(XmlElement xmlElement)
 		{
-			// The FilteringScheme element is optional when reading, while writing, hashing and
-			// visiting assume it is present.
+			// The FilteringScheme element is optional; writing, hashing and visiting skip a
+			// missing scheme.
 			XmlElement schemeElement = xmlElement.SelectSingleNode("FilteringScheme") as XmlElement;
 			if (schemeElement != null)
 			{
@@ -62,7 +62,7 @@ namespace Elteno.Dxp.Application.AnalyticItems
 		public override void Accept(AnalyticItemVisitor visitor)
 		{
 			visitor.Visit(this);
-			filteringScheme.Accept(visitor);
+			filteringScheme?.Accept(visitor);
 			dataColumn.Accept(visitor);
 		}
 
@@ -70,7 +70,7 @@ namespace Elteno.Dxp.Application.AnalyticItems
 		public override Filter GetObjectToBind(Document document, BookmarkApplyContext applyContext)
 		{
 			if (dataColumn.TryGet(document.Data, applyContext, out DataColumn column)) {
-				FilteringScheme scheme = filteringScheme.GetObjectToBind(document, applyContext);
+				FilteringScheme scheme = filteringScheme?.GetObjectToBind(document, applyContext);
 				if (scheme != null) {
 					DataTable table = column.Context.GetAncestor<DataTable>();
 					// The filter is located through the scheme by the column's owning table, then
@@ -85,7 +85,7 @@ namespace Elteno.Dxp.Application.AnalyticItems
 		public override void WriteToXml(XmlWriter writer)
 		{
 			writer.WriteStartElement("Filter");
-			filteringScheme.WriteToXml(writer);
+			filteringScheme?.WriteToXml(writer);
 			dataColumn.WriteToXml(writer, true);
 			writer.WriteEndElement();
 		}
@@ -93,7 +93,7 @@ namespace Elteno.Dxp.Application.AnalyticItems
 		/// <inheritdoc />
 		protected override void BuildHashCore(HashValueBuilder builder)
 		{
-			filteringScheme.AddToHash(builder);
+			filteringScheme?.AddToHash(builder);
 			dataColumn.AddToHash(builder);
 		}
 	}
