@@ -179,11 +179,16 @@ namespace Elteno.Dxp.Application.AnalyticItems.Filters
 
 		private bool EqualsExcludingUiName(FilterGroupAnalyticItem other)
 		{
-			// This only checks that every item of the other group has a match here. Extra items in
-			// this group, item order and the name do not affect the result.
-			foreach (FilterHandleAnalyticItem otherItem in other.items)
+			// This checks that both groups hold equal items in the same order. The name does not
+			// affect the result.
+			if (items.Length != other.items.Length)
 			{
-				if (!items.Any(thisItem => thisItem.EqualsExcludingUiName(otherItem)))
+				return false;
+			}
+
+			for (int i = 0; i < items.Length; i++)
+			{
+				if (!items[i].EqualsExcludingUiName(other.items[i]))
 				{
 					return false;
 				}
