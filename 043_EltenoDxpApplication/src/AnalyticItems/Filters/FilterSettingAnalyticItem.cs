@@ -193,7 +193,7 @@ namespace Elteno.Dxp.Application.AnalyticItems.Filters
 			if (!((AnalyticContextItem<DataColumn>)this.dataColumnContextItem).EqualsExcludingUiName(other.dataColumnContextItem))
 				return false;
 
-			return EqualsExcludingUiName(other);
+			return true;
 		}
 	}
 
