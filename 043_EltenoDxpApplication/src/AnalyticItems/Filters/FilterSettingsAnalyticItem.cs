@@ -325,7 +325,7 @@ namespace Elteno.Dxp.Application.AnalyticItems.Filters
 
 				Pair<DataTableContextItem, RelatedRowsPropagation>[] otherRelatedRowsPropagationMapping;
 				
-				if (this.dataTableToRelatedRowsPropagationMapping.TryGetValue(otherDataTableToFilterSettings.Key, out otherRelatedRowsPropagationMapping))
+				if (otherFilterSettingsAnalyticItem.dataTableToRelatedRowsPropagationMapping.TryGetValue(otherDataTableToFilterSettings.Key, out otherRelatedRowsPropagationMapping))
 				{
 					Pair<DataTableContextItem, RelatedRowsPropagation>[] relatedRowsPropagationMapping;
 					
