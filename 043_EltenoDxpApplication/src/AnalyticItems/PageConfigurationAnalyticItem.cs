@@ -157,6 +157,8 @@ namespace Elteno.Dxp.Application.AnalyticItems
 						Visual createdVisual = visual.AddTo(page, context);
 						if (createdVisual != null)
 							createdVisuals.Add(createdVisual);
+						else
+							viewContentCreatedFromScratch = false;
 					}
 				}
 			}
