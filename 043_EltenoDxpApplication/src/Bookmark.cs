@@ -321,6 +321,7 @@ namespace Elteno.Dxp.Application
 			{
 				foreach (var component in Components)
 					component.Update();
+				ComponentChanged();
 			});
 		}
 
