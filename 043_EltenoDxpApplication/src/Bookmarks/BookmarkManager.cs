@@ -442,9 +442,8 @@ namespace Elteno.Dxp.Application.Bookmarks
             }
 
             BookmarkFolderNode folderToMove = nodeToMove as BookmarkFolderNode;
-            // Only the direct children are checked. A target that is deeper inside the moved
-            // folder is not caught by this test.
-            if (folderToMove != null &&  folderToMove.Contents.Contains(targetFolder))
+            // A folder cannot be moved into itself or into any folder inside its subtree.
+            if (folderToMove != null && (folderToMove == targetFolder || IsInSubtree(folderToMove, targetFolder)))
             {
                 throw new InvalidOperationException("Cannot move node. nodeToMove is a parent of targetFolder.");
             } 
@@ -710,6 +709,25 @@ namespace Elteno.Dxp.Application.Bookmarks
                     childrenBookmarks.Add(bookmark);
                 }
             }
+        }
+
+        private static bool IsInSubtree(BookmarkFolderNode folder, BookmarkNode node)
+        {
+            foreach (BookmarkNode child in folder.Contents)
+            {
+                if (child == node)
+                {
+                    return true;
+                }
+
+                BookmarkFolderNode childFolder = child as BookmarkFolderNode;
+                if (childFolder != null && IsInSubtree(childFolder, node))
+                {
+                    return true;
+                }
+            }
+
+            return false;
         }
 
         private Bookmark CreateBookmark(string name, string description, IList<BookmarkComponentFactory> bookmarkComponentFactories)
