@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
+using System.Linq;
 using System.Runtime.Serialization;
 using System.Threading;
 using Elteno.Dxp.Application.AnalyticItems;
@@ -419,7 +420,7 @@ namespace Elteno.Dxp.Application.Bookmarks
                                                                                                                       // contribute no selection provider.
                                                                                                                       if (tfs.DataTableReference != null)
                                                                                                                       {
-                                                                                                                          foreach (var filter in tfs.Filters)
+                                                                                                                          foreach (var filter in tfs.Filters.ToList())
                                                                                                                           {
                                                                                                                               DataColumn column = null;
                                                                                                                               var columnFilter = filter as ColumnFilter;
