@@ -384,9 +384,10 @@ namespace Elteno.Dxp.Application.Calculations
                 if (list.Count == objs.Count)
                 {
                     updateColumns = false;
+                    var seen = new HashSet<DataColumn>(Elteno.Dxp.Internal.Utilities.Collections.ReferenceEqualityComparer<DataColumn>.Default);
                     foreach (var column in objs)
                     {
-                        if (column == null || !list.Contains(column))
+                        if (column == null || !list.Contains(column) || !seen.Add(column))
                         {
                             updateColumns = true;
                             break;
