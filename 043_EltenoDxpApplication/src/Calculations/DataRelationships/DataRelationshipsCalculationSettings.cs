@@ -162,9 +162,9 @@ namespace Elteno.Dxp.Application.Calculations.DataRelationships
 			if (prefs.HasValue)
 			{
 				var dataManager = Context.GetService<DataManager>();
-				// Preferences are stored by table name; if that table no longer exists the column
-				// choices are skipped but the comparison method is still restored.
-				if (dataManager.Tables.Contains(prefs.SourceTableName))
+				// Preferences are stored by table name; if that table no longer exists, or no name
+				// was saved, the column choices are skipped but the comparison method is still restored.
+				if (!string.IsNullOrEmpty(prefs.SourceTableName) && dataManager.Tables.Contains(prefs.SourceTableName))
 				{
 					DataTable table = dataManager.Tables[prefs.SourceTableName];
 					Set<string> xColumnNamesSet = new Set<string>();
@@ -203,9 +203,16 @@ namespace Elteno.Dxp.Application.Calculations.DataRelationships
 			prefs.ComparisonMethod = this.ComparisonMethod;
 			prefs.XColumnNames = new List<string>(XColumnNames);
 			prefs.YColumnNames = new List<string>(YColumnNames);
-			// SourceDataTable is null when no X columns are set, so this line requires at least
-			// one X column.
-			prefs.SourceTableName = SourceDataTable.Name;
+			// SourceDataTable is null when no X columns are set, so the Y column table is used
+			// then, and an empty name when neither is set.
+			DataTable sourceTable = SourceDataTable;
+			if (sourceTable == null)
+			{
+				var yDependencies = GetColumnDependencies(CalculationDependencyIdentifiers.YColumns);
+				if (yDependencies != null)
+					sourceTable = yDependencies.DataTable;
+			}
+			prefs.SourceTableName = sourceTable != null ? sourceTable.Name : string.Empty;
 			prefs.Save();
 		}
 
