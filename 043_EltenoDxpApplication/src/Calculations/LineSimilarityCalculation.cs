@@ -142,7 +142,7 @@ namespace Elteno.Dxp.Application.Calculations
             IDataPropertyContainer similarityColumnProperties = DataPropertyRegistry.GetDefaultColumnProperties();
             similarityColumnProperties.SetProperty(
                 "Description",
-                GenerateDescription(GetAnnotation(masterValues, this.CalculationSettings.DistanceMeasure), matrixProvider));
+                GenerateDescription(GetAnnotation(masterValues, string.IsNullOrEmpty(this.CalculationSettings.DistanceMeasure) ? "correlation" : this.CalculationSettings.DistanceMeasure), matrixProvider));
 
             NumberFormatter similarityColumnFormatter = (NumberFormatter)DataType.Real.CreateLocalizedFormatter();
             // Similarity scores are shown with three significant digits.
