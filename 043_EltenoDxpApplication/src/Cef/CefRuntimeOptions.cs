@@ -180,6 +180,10 @@ namespace Elteno.Dxp.Application.Cef
 				{
 					Log.Info("Could not get exclusive access to: " + path, ex);
 				}
+				catch (UnauthorizedAccessException ex)
+				{
+					Log.Info("Could not get exclusive access to: " + path, ex);
+				}
 				return false;
 			}
 		}
