@@ -254,6 +254,7 @@ namespace Elteno.Dxp.Application.Compatibility
     /// <summary>
     /// Holds a parsed expression.
     /// </summary>
+    [Serializable]
     [ImmutableObject(true)]
     sealed class Pre55AxisExpression : System.Runtime.Serialization.ISerializable
     {
