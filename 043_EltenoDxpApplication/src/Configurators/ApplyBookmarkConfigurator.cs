@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Elteno.Dxp.Application.AnalyticItems;
 using Elteno.Dxp.Framework.DocumentModel;
@@ -63,7 +64,7 @@ namespace Elteno.Dxp.Application.Configurators
             else if (this.BookmarkName != null)
             {
                 var matchingVizBookmarks = bookmarks.ToList().FindAll(b => this.BookmarkName.Equals(b.DisplayName, StringComparison.OrdinalIgnoreCase));
-                var matchingAnBookmarks = bookmarksManager.GetBookmarks(true).ToList().FindAll(b => this.BookmarkName.Equals(b.Name, StringComparison.OrdinalIgnoreCase));
+                var matchingAnBookmarks = EmptyIfNull(bookmarksManager?.GetBookmarks(true)).ToList().FindAll(b => this.BookmarkName.Equals(b.Name, StringComparison.OrdinalIgnoreCase));
 
                 if (matchingVizBookmarks.Count == 1 && matchingAnBookmarks.Count == 0)
                 {
@@ -107,6 +108,11 @@ namespace Elteno.Dxp.Application.Configurators
                 throw new ConfiguratorSettingsException(this.GetType(),
                     Localization.Format("Invalid guid: {0}", this.BookmarkId));
             }
+        }
+
+        private static IEnumerable<T> EmptyIfNull<T>(IEnumerable<T> items)
+        {
+            return items ?? Enumerable.Empty<T>();
         }
     }
 }
