@@ -433,6 +433,11 @@ namespace Elteno.Dxp.Application
 					return null;
 				}
 
+				if (structure.HierarchyStructure == null)
+				{
+					return null;
+				}
+
 				// The root node's Value holds the table id written by
 				// BindHierarchyNodeToDataTable; parsing it picks the measure group remembered for
 				// that table.
@@ -462,7 +467,7 @@ namespace Elteno.Dxp.Application
 
 				// No groups means an empty map, so MeasureGroups is empty and every lookup in
 				// GetHierarchyNode falls back to the full structure.
-				if (structure.HierarchyStructure.Groups.Count == 0)
+				if (structure.HierarchyStructure == null || structure.HierarchyStructure.Groups.Count == 0)
 				{
 					return new ImmutableDictionary<String, HierarchyNode>(new Dictionary<String, HierarchyNode>());
 				}
