@@ -40,13 +40,12 @@ namespace Elteno.Dxp.Application
 			get
 			{
 				DataTable selected = base.SelectedTable;
-				// In this mode null is returned, so the unmasked selection from the base panel is
-				// never exposed.
+				// In this mode the unmasked selection from the base panel is returned as it is.
 				if (IncludeAllTables)
 				{
 					//When in this mode, the Selected Table will now be a container for any Data Canvas created tables
 					//So only when that's the case, we should keep the the "unmasked" Selected Table
-					return null;
+					return selected;
 				}
 
 				// Prefers the table active in the canvas and falls back to the base selection when
