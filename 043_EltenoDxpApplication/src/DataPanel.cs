@@ -103,10 +103,10 @@ namespace Elteno.Dxp.Application
 			DeserializeProperty(info, context, PropertyNames.SearchPattern, out searchPattern);
 			DeserializeProperty(info, context, PropertyNames.SelectedTable, out selectedTable);
 			DeserializeReadOnlyProperty(info, context, PrivatePropertyNames.CubeStructure, out hierarchyStructure);
-			// Files older than 20.0 stored the panel's own sort mode and order. They are kept in
+			// Files older than 21.0 stored the panel's own sort mode and order. They are kept in
 			// defaultSorting and pushed onto the tables in ResolveCompatibility; a null value
 			// means there is nothing to convert.
-			if (version.IsLessThan(20, 0))
+			if (version.IsLessThan(21, 0))
 			{
 				DataPanelSortMode sortMode = info.GetValue<DataPanelSortMode>("SortMode");
 				SortOrder sortOrder = info.GetValue<SortOrder>("SortOrder");
@@ -437,7 +437,7 @@ namespace Elteno.Dxp.Application
 		/// <param name="compatibilityCallbacks">A <see cref="CompatibilityCallbackCollection"/> to which compatibility callbacks should be added.</param>
 		internal override void ResolveCompatibility(CompatibilityItemCollection compatibilityItems, CompatibilityCallbackCollection compatibilityCallbacks)
 		{
-			// Runs only for files older than 20.0. Cube tables keep their own sorting. The
+			// Runs only for files older than 21.0. Cube tables keep their own sorting. The
 			// collection-level default is set after the per-table values, and all of it goes
 			// through invisible transactions.
 			if (defaultSorting != null)
