@@ -78,7 +78,7 @@ namespace Elteno.Dxp.Application
             int newIndex = index + (next ? 1 : -1);
             newIndex = Math.Max(0, Math.Min(newIndex, visibleTables.Count - 1));
 
-            if (index != newIndex)
+            if (index != newIndex && visibleTables.Count > 0)
             {
                 ChangeDataTable(visibleTables[newIndex]);
             }
