@@ -58,8 +58,8 @@ namespace Elteno.Dxp.Data.Functions
                     transformationsThatUseFunction.AddRange(from expressionTransformationWrapper in producer.DataFlow.ImmutableTransformations.OfType<ExpressionTransformationWrapper>() select Tuple.Create((DataColumnProducer)producer, expressionTransformationWrapper.ExpressionTransformation));
                 }
 
-                // Goes through dataTable.Producer, where the other loops use dataTable.Producers.
-                foreach (var producer in dataTable.Producer.OfType<ConnectorImportColumnProducer>())
+                // Goes through dataTable.Producers, as the other loops do.
+                foreach (var producer in dataTable.Producers.OfType<ConnectorImportColumnProducer>())
                 {
                     transformationsThatUseFunction.AddRange(from expressionTransformationWrapper in producer.ImmutableTransformations.OfType<ExpressionTransformationWrapper>() select Tuple.Create((DataColumnProducer)producer, expressionTransformationWrapper.ExpressionTransformation));
                 }
