@@ -47,5 +47,16 @@ namespace Elteno.Dxp.Application.Tests
 			Assert.False(culling.TryToPlace(new RectangleF(55, 55, 4, 4)));    // lower right part of the straddling label
 			Assert.True(culling.TryToPlace(new RectangleF(10, 80, 10, 10)));
 		}
+
+		[Fact]
+		public void AllocateArea_ReservesRoomInAViewAwayFromTheOrigin()
+		{
+			var culling = new QuadTreeCulling(new RectangleF(100, 50, 200, 100));
+			culling.AllocateArea(new RectangleF(150, 80, 20, 10));
+
+			Assert.True(culling.IsAreaAllocated(new RectangleF(150, 80, 20, 10)));
+			Assert.False(culling.IsAreaAllocated(new RectangleF(250, 80, 20, 10)));
+			Assert.False(culling.TryToPlace(new RectangleF(155, 82, 20, 10)));
+		}
 	}
 }

@@ -63,7 +63,7 @@ namespace Elteno.Dxp.Application.Visuals.MapComponents
 		public void AllocateArea(RectangleF rectangle)
 		{
 			var rect = InflateRectangleWithSpacing(rectangle);
-			RemoveSpace(TranslateCoordinateToBitmap(rect));
+			RemoveSpace(rect);
 		}
 
 		/// <summary>
@@ -74,7 +74,7 @@ namespace Elteno.Dxp.Application.Visuals.MapComponents
 		public bool IsAreaAllocated(RectangleF rectangle)
 		{
 			var rect = InflateRectangleWithSpacing(rectangle);
-			return !IsSpaceAvailable(TranslateCoordinateToBitmap(rect));
+			return !IsSpaceAvailable(rect);
 		}
 
 		public bool IsSpaceAvailable(RectangleF rectangle)
