@@ -287,14 +287,14 @@ namespace Elteno.Dxp.Application.Visuals.MapComponents.Rendering {
 												if (drawMarkedGeometries) {
 													// outline effect kicks in here
 													if (geometry is RenderablePolyLineGeometry || geometry is RenderableMultiPointGeometry) {
-														currentBorderColor = renderingColorMarked ? this.markedEffect.ApplyEffect(currentBorderColor) : this.unmarkedEffect.ApplyEffect(currentBorderColor);
+														currentBorderColor = renderingColorMarked ? this.markedEffect?.ApplyEffect(currentBorderColor) ?? currentBorderColor : this.unmarkedEffect?.ApplyEffect(currentBorderColor) ?? currentBorderColor;
 													} else {
 														// Marked polygons change their border only when an
 														// outline effect is set. Otherwise they keep the
 														// normal border colour.
 														currentBorderColor = renderingColorMarked ? this.markedOutlineEffect?.ApplyEffect(renderingColor) ?? currentBorderColor : currentBorderColor;
 													}
-													renderingColor = renderingColorMarked ? this.markedEffect.ApplyEffect(renderingColor) : this.unmarkedEffect.ApplyEffect(renderingColor);
+													renderingColor = renderingColorMarked ? this.markedEffect?.ApplyEffect(renderingColor) ?? renderingColor : this.unmarkedEffect?.ApplyEffect(renderingColor) ?? renderingColor;
 												}
 												// Used in Editing mode when you'd like shapes to be rendered as empty with a white border
 												renderingColor = editLabelPositionsMode ? empty : renderingColor;
