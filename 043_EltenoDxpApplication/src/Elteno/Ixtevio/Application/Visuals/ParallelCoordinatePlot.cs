@@ -1318,6 +1318,9 @@ namespace Elteno.Dxp.Application.Visuals
 
 				ExpressionCursorBuilder<double> rowMapperCursorBuilder;
 				PanelMappers mappers = GetMappersForPanel(panel);
+				if (mappers.ColumnCount == 0) {
+					return;
+				}
 				// Only the last column positions line labels; without a transformed cursor for it
 				// no labels are made.
 				if (!mappers.RowMappers[mappers.RowMappers.Count - 1].TryCreateTransformedNumericCursor(out rowMapperCursorBuilder)) {
