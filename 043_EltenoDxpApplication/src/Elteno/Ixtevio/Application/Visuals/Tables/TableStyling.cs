@@ -710,7 +710,7 @@ namespace Elteno.Dxp.Application.Visuals.Tables
             UpdateLevelProperty(propertyName, propertyValue, selectorWithLevels, GetDefaultValues(defaultStyle));
             // A level rule replaces the cell's own rule for the same selector, so the individual
             // entry is removed after the level property is stored.
-            RemoveIndividualStyling(selector);
+            RemoveIndividualStyling(target);
         }
         private Box GetDefaultBox(Target target, Scope scope, string selector)
         {
