@@ -44,9 +44,9 @@ namespace Elteno.Dxp.Application.Export
         /// </summary>
         public static void RenderAnnotations(Visual visual, SfGraphics graphics, Rectangle visualBounds, RenderPurpose renderPurpose)
         {
-            // Returns early only when the visual has no annotations and annotations are shown.
+            // Returns early when the visual has no annotations or annotations are hidden.
             // Other cases go on, and minimized annotations are skipped one at a time.
-            if (visual.Annotations.Count == 0 && visual.ShowAnnotations)
+            if (visual.Annotations.Count == 0 || !visual.ShowAnnotations)
                 return;
 
             var document = visual.Context.GetAncestor<Document>();
