@@ -116,9 +116,9 @@ namespace Elteno.Dxp.Application.Export.Excel
 		{
 			// The view starts past the rows beyond the limit. For example, 25 frozen rows give
 			// zero-based row 5, which is row 6 in the sheet. An axis within its limit scrolls to
-			// its last frozen line, and for a count of 0 this gives index -1.
-			int rowIndex = this.frozenRowCount > LimitVisibleFrozenRows ? this.frozenRowCount - LimitVisibleFrozenRows : this.frozenRowCount - 1;
-			int colIndex = this.frozenColumnCount > LimitVisibleFrozenColumns ? this.frozenColumnCount - LimitVisibleFrozenColumns : this.frozenColumnCount - 1;
+			// its last frozen line, and for a count of 0 this gives index 0.
+			int rowIndex = this.frozenRowCount > LimitVisibleFrozenRows ? this.frozenRowCount - LimitVisibleFrozenRows : (this.frozenRowCount > 0 ? this.frozenRowCount - 1 : 0);
+			int colIndex = this.frozenColumnCount > LimitVisibleFrozenColumns ? this.frozenColumnCount - LimitVisibleFrozenColumns : (this.frozenColumnCount > 0 ? this.frozenColumnCount - 1 : 0);
 			
 			sheetView.TopLeftCell = GetTopLeftCell(rowIndex, colIndex);
 		}
