@@ -378,7 +378,7 @@ namespace Elteno.Dxp.Application.Export
 				// first filter that would exceed the 30% cap, and later filters are dropped.
 				for (int i = 0; i < filterSettings.Count; i++)
 				{
-					bounds.Height -= num2;
+					bounds.Height = rect.Height - num2;
 					int height = Size.Ceiling(MeasureString(filterSettings[i].Text, FilterTextStyle.Font, bounds)).Height;
 					if (num2 + height > rect.Height)
 					{
