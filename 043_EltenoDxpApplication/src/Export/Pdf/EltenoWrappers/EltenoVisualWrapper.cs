@@ -105,7 +105,7 @@ namespace Elteno.Dxp.Application.Export.Pdf.EltenoWrappers
                 if (visualization == null)
                 {
                     // The Visualization and Trellis branches return null when the visual is not of
-                    // that kind. The table branches below wrap the As result without checking it.
+                    // that kind. The table branches below do the same.
                     return null;
                 }
 
@@ -123,19 +123,23 @@ namespace Elteno.Dxp.Application.Export.Pdf.EltenoWrappers
             }
             else if (typeof(T) == typeof(IEltenoSummaryTable))
             {
-                return new EltenoSummaryTableWrapper(visual.As<SummaryTable>()) as T;
+                var summaryTable = visual.As<SummaryTable>();
+                return summaryTable == null ? null : new EltenoSummaryTableWrapper(summaryTable) as T;
             }
             else if (typeof(T) == typeof(IEltenoTablePlotBase))
             {
-                return new EltenoTablePlotBaseWrapper(visual.As<TablePlotBase>()) as T;
+                var tablePlotBase = visual.As<TablePlotBase>();
+                return tablePlotBase == null ? null : new EltenoTablePlotBaseWrapper(tablePlotBase) as T;
             }
             else if (typeof(T) == typeof(IEltenoCrossTablePlot))
             {
-                return new EltenoCrossTablePlotWrapper(visual.As<CrossTablePlot>()) as T;
+                var crossTablePlot = visual.As<CrossTablePlot>();
+                return crossTablePlot == null ? null : new EltenoCrossTablePlotWrapper(crossTablePlot) as T;
             }
             else if (typeof(T) == typeof(IEltenoGraphicalTablePlot))
             {
-                return new EltenoGraphicalTablePlotWrapper(visual.As<GraphicalTable>()) as T;
+                var graphicalTable = visual.As<GraphicalTable>();
+                return graphicalTable == null ? null : new EltenoGraphicalTablePlotWrapper(graphicalTable) as T;
             }
             else
             {
