@@ -84,9 +84,9 @@ namespace Elteno.Dxp.Application.Export.Pdf.Pdf {
         /// Gets the a PdfPage's size.
         /// </summary>
         public Size GetPdfPageSize(PaperSize paperSize, PageOrientation pageOrientation, Margins margins) {
-            // The cache key holds only paper size and orientation, so a later call with different
-            // margins gets the size cached for the first margins.
-            var key = string.Format(Thread.CurrentThread.CurrentCulture, "{0}{1}", paperSize.ToString(), pageOrientation.ToString());
+            // The cache key holds paper size, orientation and margins, since all of them affect
+            // the usable page size.
+            var key = string.Format(Thread.CurrentThread.CurrentCulture, "{0}|{1}|{2}|{3}|{4}|{5}", paperSize.ToString(), pageOrientation.ToString(), margins.Left, margins.Top, margins.Right, margins.Bottom);
             if (pageSizeCache.ContainsKey(key)) return pageSizeCache[key];
             // A separate document is used just for measuring, so the real document gains no extra
             // section or page.
