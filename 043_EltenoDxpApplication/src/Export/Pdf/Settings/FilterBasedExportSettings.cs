@@ -135,7 +135,14 @@ namespace Elteno.Dxp.Application.Export.Pdf.Settings
 
 		public override int GetHashCode()
 		{
-			return base.GetHashCode();
+			unchecked
+			{
+				int hash = 17;
+				hash = hash * 31 + DataTableIndex;
+				hash = hash * 31 + FilterIndex;
+				hash = hash * 31 + FilterValues.Count.GetHashCode();
+				return hash;
+			}
 		}
 	}
 }
