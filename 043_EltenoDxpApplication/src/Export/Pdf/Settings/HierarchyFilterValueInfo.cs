@@ -44,20 +44,24 @@ namespace Elteno.Dxp.Application.Export.Pdf.Settings
 
 		/// <summary>
 		/// indexes is a path from this level down, and its first element must match this node. A
-		/// node with no children never matches, even when its own index does.
+		/// node with no children matches when its own index does.
 		/// </summary>
 		public override bool Matches(Collection<int> indexes)
 		{
 			// Firstly, check if this is a match
 			if (FilterValueIndex.Equals(indexes[0]))
 			{
+				if (childs.Count == 0)
+				{
+					return true;
+				}
 				// Check children
 				foreach (var child in childs)
 				{
 					Collection<int> childIndexes = new Collection<int>();
 
 					// Removing the first element because this is element is already checked
-					for (int i = 1; i < indexes.Count - 1; i++)
+					for (int i = 1; i < indexes.Count; i++)
 					{
 						childIndexes.Add(indexes[i]);
 					}
