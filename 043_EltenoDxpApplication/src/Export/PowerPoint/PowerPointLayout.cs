@@ -275,7 +275,7 @@ namespace Elteno.Dxp.Application.Export.PowerPoint {
                 singleVisualBounds[visual] = fakeBestFitBounds;
 
                 if (exportFooter) {
-                    singleVisualFooterDefaultBounds = new RectangleF(20, measureSize.Bottom-10, measureSize.Width - 40, footerRectTop - fakeBestFitBounds.Bottom);
+                    singleVisualFooterDefaultBounds = new RectangleF(20, measureSize.Bottom-10, measureSize.Width - 40, 16);
                 }
 
                 // With both present, the description takes the left half of the measure width and
