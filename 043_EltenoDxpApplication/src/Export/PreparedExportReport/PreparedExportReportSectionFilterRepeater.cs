@@ -165,7 +165,7 @@ namespace Elteno.Dxp.Application.Export.PreparedExportReport
 						string format = Elteno.Dxp.Application.Properties.Resources.PreparedExportReportSectionFilterRepeaterHieararchyDescription;
 						// The level name is added only when the unfold level is within the
 						// hierarchy's level count; otherwise just the value text is shown.
-						if (this.HierarchyUnfoldLevel <= treeFilter.HierarchyColumnImpl.MetaData.LevelCount)
+						if (this.HierarchyUnfoldLevel < treeFilter.HierarchyColumnImpl.MetaData.LevelCount)
 						{
 							var levelName = treeFilter.HierarchyColumnImpl.MetaData.GetLevelName(this.HierarchyUnfoldLevel);
 							description = Elteno.Dxp.Internal.Utilities.Localization.FormatInvariant(format, valueDescription, levelName);
