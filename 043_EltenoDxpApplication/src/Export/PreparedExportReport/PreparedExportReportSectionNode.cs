@@ -201,6 +201,14 @@ namespace Elteno.Dxp.Application.Export.PreparedExportReport
         /// </summary>
         internal void AddRepeaterStatesToCache(PreparedExportReportRepeaterResultCache cache, ExportSheetContextStack currentContextStack, int maxRepetitions)
         {
+            // A section without its own repeater is cached once under the parent's current state.
+            if (ReportRepeater == null)
+            {
+                var state = cache.AddCacheEntryForRepeater(this, Snapshot<Document>.Create(Context.GetAncestor<Document>()), currentContextStack.Clone());
+                foreach (var sectionNode in PreparedExportReportNodes.OfType<PreparedExportReportSectionNode>())
+                    sectionNode.AddRepeaterStatesToCache(state, currentContextStack, maxRepetitions);
+                return;
+            }
             // The repeater functions are fetched once so the progress subtask length matches the
             // number of iterations run.
             var repeaterActions = ReportRepeater.GetRepeaterFuncs();
