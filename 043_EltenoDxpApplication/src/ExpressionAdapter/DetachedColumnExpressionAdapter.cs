@@ -178,7 +178,7 @@ namespace Elteno.Dxp.Application.ExpressionAdapter
                 }
                 // The expression counts as parameterized if it uses preprocessor entities or has
                 // comments.
-                return isParameterized || InternalExpressions.Comments.Any();
+                return isParameterized || (InternalExpressions != null && InternalExpressions.Comments.Any());
             }
         }
 
