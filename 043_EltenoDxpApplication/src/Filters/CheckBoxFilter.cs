@@ -543,8 +543,8 @@ namespace Elteno.Dxp.Application.Filters
 					var validValues = new ImmutableListBuilder<object>();
 					foreach (object value in uncheckedValues.Value)
 					{
-						// A null entry would throw on GetType here.
-						if (expectedType == value.GetType())
+						// A null entry is kept, as Check and Uncheck accept null like any other value.
+						if (value == null || expectedType == value.GetType())
 						{
 							validValues.Add(value);
 						}
