@@ -1515,7 +1515,8 @@ namespace Elteno.Dxp.Application.Filters
 				bool? isNodeChecked = IsNodeChecked(nodePath);
 				if (!isNodeChecked.HasValue || isNodeChecked.Value)
 				{
-					if (!ShouldNodeBeExcluded(includeNullValuesInFilter, keyValue))
+					bool isNodeExcluded = ShouldNodeBeExcluded(includeNullValuesInFilter, keyValue);
+					if (!isNodeExcluded)
 					{
 						// Once maxItemCount entries exist, further included nodes add an ellipsis
 						// line instead of their value. The walk stops after entryCount passes the
@@ -1541,14 +1542,17 @@ namespace Elteno.Dxp.Application.Filters
 						                                           nodePath, indentation + "   ",
 						                                           entries, missingSubHierarchies, ref entryCount);
 						hierarchyCursor.MoveUp();
-						// The parent line was added just before the recursion, so it is the last
+						// Unless excluded, the parent line was added just before the recursion, so it is the last
 						// entry unless the subtree added lines that remain. If nothing was
 						// included, the subtree leaves nothing behind and this removes the parent.
 						if (!isSubTreeIncluded)
 						{
 							// Remove the parent node.
-							int lastEntryIndex = entries.Count - 1;
-							entries.RemoveAt(lastEntryIndex);
+							if (!isNodeExcluded)
+							{
+								int lastEntryIndex = entries.Count - 1;
+								entries.RemoveAt(lastEntryIndex);
+							}
 						}
 						else
 						{
