@@ -136,10 +136,9 @@ namespace Elteno.Dxp.Application.Filters
 					throw new ArgumentException("Cannot set the Identifier to value: " + value);
 				}
 
-				// The column is read from the current filter as a ColumnFilter; when the current
-				// filter is a HierarchyFilter that is not a ColumnFilter, this passes null to
-				// CreateFilter.
-				DataColumn dataColumn = this.As<ColumnFilter>().DataColumnReference;
+				// The column is read from the current filter, whether it is a column filter or a
+				// hierarchy filter.
+				DataColumn dataColumn = this.DataColumnReference;
 				// Replacing the filter goes through the undoable property, so a type switch is
 				// recorded like any other edit and the old filter with its state is discarded, not
 				// converted.
