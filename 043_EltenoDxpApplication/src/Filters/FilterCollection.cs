@@ -397,7 +397,7 @@ namespace Elteno.Dxp.Application.Filters
             // once. Existing filters with no match keep their state.
             Transactions.ExecuteTransaction(() =>
             {
-                Dictionary<DataColumn, FilterBase> filterBases = new Dictionary<DataColumn, FilterBase>();
+                Dictionary<DataColumn, Queue<FilterBase>> filterBases = new Dictionary<DataColumn, Queue<FilterBase>>();
                 bool removed = false;
                 foreach (var originalFilterBase in filterSnapshot.Filters)
                 {
@@ -424,8 +424,13 @@ namespace Elteno.Dxp.Application.Filters
 
                     if (dataColumn != null)
                     {
-                        // Dictionary.Add throws if two snapshot filters refer to the same column.
-                        filterBases.Add(dataColumn, filterBase);
+                        // Snapshot filters on the same column go, in order, to this collection's
+                        // filters on that column.
+                        if (!filterBases.ContainsKey(dataColumn))
+                        {
+                            filterBases.Add(dataColumn, new Queue<FilterBase>());
+                        }
+                        filterBases[dataColumn].Enqueue(filterBase);
                     }
                     else
                     {
@@ -453,9 +458,9 @@ namespace Elteno.Dxp.Application.Filters
                         dataColumn = hf.DataColumnReference;
                     }
 
-                    if (dataColumn != null && filterBases.TryGetValue(dataColumn, out FilterBase filterBase))
+                    if (dataColumn != null && filterBases.TryGetValue(dataColumn, out Queue<FilterBase> queue) && queue.Count > 0)
                     {
-                        filter.FilterBase = filterBase;
+                        filter.FilterBase = queue.Dequeue();
                     }
                 }
             });
