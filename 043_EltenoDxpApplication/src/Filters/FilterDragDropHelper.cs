@@ -268,9 +268,9 @@ namespace Elteno.Dxp.Application.Filters
 			Robustness.ValidateArgumentNotNull("medium", medium);
 			FilterHandle referenceMember = filter;
 			FilterGroup parentGroup = filter.ParentGroup;
-			// Loops over NumberOfGroups while reading filter names; the medium must report the
-			// filter entries through that count.
-			for (int num = 0; num < medium.NumberOfGroups; num++)
+			// Loops over NumberOfFilters while reading filter names, one per filter entry in the
+			// medium.
+			for (int num = 0; num < medium.NumberOfFilters; num++)
 			{
 				string filterName = medium.GetFilterName(num);
 				string groupName = medium.GetGroupName(num);
