@@ -427,10 +427,10 @@ namespace Elteno.Dxp.Application.Filters
 								// exist at that stage.
 								if (column.Name != column.Source.ColumnProducerColumnName)
 								{
-									// Each column is added once per selected filter.
-									// Dictionary.Add throws if two selected filters share the same
-									// column name.
-									renameMap.Add(column.Name, column.Source.ColumnProducerColumnName);
+									// Each column is set once per selected filter. The indexer
+									// keeps a single entry when two selected filters share the
+									// same column name.
+									renameMap[column.Name] = column.Source.ColumnProducerColumnName;
 								}
 							}
 							if (renameMap.Count > 0)
