@@ -31,6 +31,7 @@ namespace Elteno.Dxp.Application.Filters
                 {
                     foreach (FilterGroup group in ListGroups())
                     {
+                        group.Selected = false;
                         foreach (FilterHandle filterHandle in group.FilterHandles)
                         {
                             filterHandle.Selected = false;
