@@ -218,7 +218,7 @@ namespace Elteno.Dxp.Application.Filters
                         TableFilterSetSnapshot snapshot;
                         // Tables are matched here by reference, unlike the name match in the
                         // indexer. Collections with no snapshot entry keep their current filters.
-                        if (tableFilterSetSnapshots.TryGetValue(table, out snapshot))
+                        if (table != null && tableFilterSetSnapshots.TryGetValue(table, out snapshot))
                         {
                             fc.ApplySnapshot(executionContext, snapshot);
                             // Returns true if at least one collection received a snapshot, even
