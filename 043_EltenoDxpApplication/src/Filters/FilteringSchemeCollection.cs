@@ -232,9 +232,10 @@ namespace Elteno.Dxp.Application.Filters
 
         private void UpdateDefaultFilteringScheme()
         {
-            // The default is only re-resolved when it is unset or its selection has gone; a valid
-            // default is kept even if the default filtering selection changes to another one.
-            if (defaultFilteringScheme.Value == null || defaultFilteringScheme.Value.FilteringSelectionReference == null)
+            // The default is re-resolved when it is unset, its selection has gone, or the default
+            // filtering selection changes to another one.
+            if (defaultFilteringScheme.Value == null || defaultFilteringScheme.Value.FilteringSelectionReference == null
+                || (DataManager.Filterings.DefaultFilteringReference != null && defaultFilteringScheme.Value.FilteringSelectionReference != DataManager.Filterings.DefaultFilteringReference))
             {
                 DataFilteringSelection dataSelection = DataManager.Filterings.DefaultFilteringReference;
                 // This can store null when no scheme yet exists for the default selection, so
