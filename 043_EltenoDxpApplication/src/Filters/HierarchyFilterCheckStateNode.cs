@@ -327,10 +327,11 @@ namespace Elteno.Dxp.Application.Filters
 
         public void RemoveNodesNotInHierarchy(IHierarchyColumnImpl hierarchyColumnImpl)
         {
-            // Children are cleared for invalid metadata, yet the cursor walk below still runs.
+            // Children are cleared for invalid metadata, and the cursor walk below is skipped.
             if (!hierarchyColumnImpl.MetaData.IsValid)
             {
                 this.Children.Clear();
+                return;
             }
             IHierarchyCursorBuilder hierarchyCursorBuilder = hierarchyColumnImpl.CreateHierarchyCursorBuilder();
             IHierarchyNodeCursorBase keyCursor = hierarchyCursorBuilder.CreateKeys();
