@@ -78,6 +78,7 @@ namespace Elteno.Dxp.Application.Filters
 
             var nullCaseCovered = false;
             var anyCaseCovered = false;
+            var childFailed = false;
             foreach (var node in infoNodes)
             {
                 // Leaf-level nodes get an empty forest; inner nodes are marked missing until a
@@ -130,9 +131,10 @@ namespace Elteno.Dxp.Application.Filters
 
                         whereQuery.Append(" AND (");
                         PartialHierarchyForest fetchedChildHierarchyForest;
-                        // Unlike TryBuildPositiveWhereQuery, modelValuesAreChecked is passed
-                        // unchanged here rather than flipped by the node's override.
-                        nullCaseCovered = !tmpChildResult.Children.TryBuildPositiveQueryWhileFetching(out fetchedChildHierarchyForest, hierarchyColumnImpl, nodePath, levelExpressions, levelDataTypes, whereQuery, level + 1, modelValuesAreChecked, maxComplexity, ref selectionComplexity);
+                        // As in TryBuildPositiveWhereQuery, the child's default state is this node's
+                        // state: flipped when the node's override differs from the parent.
+                        nullCaseCovered = !tmpChildResult.Children.TryBuildPositiveQueryWhileFetching(out fetchedChildHierarchyForest, hierarchyColumnImpl, nodePath, levelExpressions, levelDataTypes, whereQuery, level + 1, modelValuesAreChecked ^ tmpChildResult.IsCheckStateDifferentFromParent, maxComplexity, ref selectionComplexity);
+                        childFailed |= nullCaseCovered;
                         state = new PartialHierarchyNode(node, fetchedChildHierarchyForest);
                         // Replaces the missing placeholder added above with the forest fetched for
                         // this child.
@@ -151,7 +153,7 @@ namespace Elteno.Dxp.Application.Filters
 
             fetchedHierarchyForest = PartialHierarchyForest.Create(fetchedNodeStates.ToArray());
             // Complexity may have been exceeded inside the loop without returning early.
-            return selectionComplexity <= maxComplexity;
+            return !childFailed && selectionComplexity <= maxComplexity;
         }
 
         private static bool IsKeyNullOrOfType(DistinctDataValue key, Type levelType)
