@@ -461,7 +461,7 @@ static readonly StatelessDependencyDeclarer TableNameTrigger = delegate(Document
 
         void FilterCollectionChanged(DocumentNode changedNode, PropertyName propertyName)
         {
-            if (this.IsSynchronizing)
+            if (this.IsSynchronizing || FilterCollectionReference == null)
             {
                 return;
             }
