@@ -440,7 +440,7 @@ namespace Elteno.Dxp.Application.HtmlTextAreaControls {
 
 					SfFontStyle fontStyles = SfFontStyle.Regular;
 					if ("italic".Equals(fontStyle, StringComparison.OrdinalIgnoreCase)) {
-						fontStyles |= SfFontStyle.Regular;
+						fontStyles |= SfFontStyle.Italic;
 					}
 					if ("bold".Equals(fontWeight, StringComparison.OrdinalIgnoreCase)) {
 						fontStyles |= SfFontStyle.Bold;
