@@ -87,7 +87,7 @@ namespace Elteno.Dxp.Application.Insights
 					i++;
 				}
 			}
-			return true;
+			return other != null;
 		}
 
 		internal JsonBundle CreateJsonBundle(Guid id)
