@@ -109,7 +109,7 @@ namespace Elteno.Dxp.Application.Insights.DataCorrelation
 		public string GetNameForLogging()
 		{
 			// This does not have end user visibility, hence no localisation.
-			return string.Join(", ", this.predictingColumns.Select(h => string.Format("{0}({1})",
+			return string.Join(", ", this.predictingColumns.Where(h => h.Node != null).Select(h => string.Format("{0}({1})",
 					Visuals.ColumnCategories.GetCategory(h.Node), h.Node.DataType.Name)));
 		}
 
