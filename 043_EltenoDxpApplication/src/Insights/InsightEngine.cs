@@ -252,6 +252,7 @@ namespace Elteno.Dxp.Application.Insights
 		    // counts as not high.
 		    try
 		    {
+			    this.process?.Refresh();
 			    return this.process != null && !this.process.HasExited && this.process.WorkingSet64 > MaxAllowedWorkingSet64;
 		    }
 		    catch
