@@ -314,7 +314,8 @@ namespace Elteno.Dxp.Application.Insights
 
             ProcessStartInfo psi = new ProcessStartInfo(ExecutablePath)
                                        {
-                                           UseShellExecute = false
+                                           UseShellExecute = false,
+                                           Arguments = string.IsNullOrEmpty(scriptFile) ? string.Empty : $"\"{scriptFile}\""
                                        };
 
             return Process.Start(psi);
