@@ -84,11 +84,11 @@ namespace Elteno.Dxp.Application.Insights
             {
                 try
                 {
-                    return h.Node?.EscapedQualifiedName ?? $"{h.LiveNode.DocumentNodeId} (detached)";
+                    return h.Node?.EscapedQualifiedName ?? $"{h.LiveNode?.DocumentNodeId} (detached)";
                 }
                 catch
                 {
-                    return $"{h.LiveNode.DocumentNodeId} (not in current snapshot)";
+                    return $"{h.LiveNode?.DocumentNodeId} (not in current snapshot)";
                 }
             }));
         }
