@@ -114,7 +114,7 @@ namespace Elteno.Dxp.Application.Interop
 			NativeMethods.CoRegisterClassObject(ref clsid,
 					new SingletonHolder(instance),
 					(uint)NativeMethods.CLSCTX.CLSCTX_LOCAL_SERVER,
-					(uint)NativeMethods.REGCLS.REGCLS_SINGLEUSE, out handle);
+					(uint)NativeMethods.REGCLS.REGCLS_MULTIPLEUSE, out handle);
 			this.instance = instance;
 		}
 
