@@ -781,7 +781,7 @@ namespace Elteno.Dxp.Application.Layout {
 			bounds = pageBounds;
 
 			// An empty overlap is useless, so it is disconnected right away.
-			if (pageBounds.Size.IsEmpty) {
+			if (pageBounds.Width <= 0 || pageBounds.Height <= 0) {
 				this.Disconnect();
 			}
 		}
