@@ -811,7 +811,7 @@ namespace Elteno.Dxp.Application.Layout
                 RemoveCrosses();
                 MoveRelativeDelta(relativeDelta);
                 if (HasFixedPosition)
-                    FixedPosition += absoluteDelta.X + absoluteDelta.Y;
+                    FixedPosition += Horizontal ? absoluteDelta.Y : absoluteDelta.X;
                 DetectCrosses();
             });
         }
