@@ -51,7 +51,7 @@ namespace Elteno.Dxp.Application {
                         if (subItem.LibraryId != Guid.Empty || subItem.Id == "sharedByMe" || subItem.Id == "sharedWithMe") {
                             result = LibraryUtils.ExecuteLibraryOperationSilent(() => startFolder = libraryManager.TryGetEntry(subItem.LibraryId, LibraryEntry.Fields.Properties | LibraryEntry.Fields.Path));
 
-                            if (result)
+                            if (result && startFolder != null)
                                 return startFolder;
                         }
                     }
