@@ -68,8 +68,7 @@ namespace Elteno.Dxp.Application.Mods
 
 		/// <summary>
 		/// Restores from the manifest JSON rather than from fields, so everything derived from the
-		/// manifest is recomputed. Legend and hasTooltips are not set here and stay null and false
-		/// after a round trip.
+		/// manifest is recomputed. Legend and hasTooltips are set here from the manifest as well.
 		/// </summary>
 		private ExecutableModDefinition( SerializationInfo info, StreamingContext context )
 		{
@@ -88,6 +87,8 @@ namespace Elteno.Dxp.Application.Mods
 			icon = manifest.Icon;
 			manifestJson = manifest.ToJson();
 			externalResources = manifest.ExternalResources;
+			legend = manifest.Legend != null ? new ModLegend( manifest.Legend ) : null;
+			hasTooltips = manifest.Tooltip != null && manifest.Tooltip.GetBool( "enabled", false );
 			// The zip is stored as a flat array and re-chunked on load, which keeps TrustHash
 			// stable across serialization.
 			modZipBytes = ChunkedArray<byte>.FromArray( (byte[]) info.GetValue( "ZipBytes", typeof( byte[] ) ) );
