@@ -225,7 +225,7 @@ namespace Elteno.Dxp.Application.Mods
 						continue;
 					}	
 				}
-				else if (modDefinitionCache.TryGet(modHash, out var md))
+				if (modDefinitionCache.TryGet(modHash, out var md))
 				{
 					modsToInstall.Add(InstalledMod.Create(md, modOrigin));
 					continue;
@@ -419,6 +419,11 @@ namespace Elteno.Dxp.Application.Mods
 				{
 					Log.Warn("Failed to initialize mods directory", ex);
 					Log.Warn("Terminating mods thread. Failed to initialize mods directory.");
+					lock (installedMods)
+					{
+						waitForDiskSynchronization = false;
+						Monitor.Pulse(installedMods);
+					}
 					return;
 				}
 
@@ -444,6 +449,11 @@ namespace Elteno.Dxp.Application.Mods
 				{
 					Log.Warn("Failed to initialize mods directory", ex);
 					Log.Warn("Terminating mods thread. Failed to initialize mods directory.");
+					lock (installedMods)
+					{
+						waitForDiskSynchronization = false;
+						Monitor.Pulse(installedMods);
+					}
 					return;
 				}
 
