@@ -13,14 +13,11 @@ namespace Elteno.Dxp.Application.Mods {
 		const string OlderCspHeaderUsedByIE = "x-content-security-policy: sandbox allow-scripts";
 
 		/// <summary>
-		/// With no definition the result is an empty header set, the same as when sandboxing is
-		/// off, so global resources get no CSP.
+		/// With no definition the policy is issued without external resources, so global
+		/// resources get the default restrictive CSP.
 		/// </summary>
 		public static string[] Create(ModDefinition modDef = null) {
 			if (!FeatureToggles.SandboxMods) {
-				return Array.Empty<string>();
-			}
-			if (modDef == null) {
 				return Array.Empty<string>();
 			}
 			

@@ -65,8 +65,8 @@ namespace Elteno.Dxp.Application.Mods {
 		}
 
 		public HttpContent GetResource(string hash, string resource, out string[] responseHeaders) {
-			// Defaults to headers without a mod, so global resources and misses return the empty
-			// set while sandboxing is on.
+			// Defaults to headers without a mod, so global resources and misses get the policy with
+			// no external resources while sandboxing is on.
 			responseHeaders = ModContentSecurityPolicyHeader.Create();
 			if (TryGetGlobalResource(hash, resource, out var content)) {
 				return content;
