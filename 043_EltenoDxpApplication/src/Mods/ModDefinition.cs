@@ -515,7 +515,7 @@ namespace Elteno.Dxp.Application.Mods
 				}
 
 				JsonBundle cardBundle = new JsonBundle()
-					.Add("metadata", GetMetadata().ToBundle());
+					.Add("metadata", GetMetadata()?.ToBundle());
 				JsonBundle signatureData = new JsonBundle()
 					.Add("authorDisplayName",
 						Properties.Resources.ModDefinition_GetAuthorDisplayName___Unknown_user);
