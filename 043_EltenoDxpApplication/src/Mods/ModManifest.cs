@@ -133,7 +133,7 @@ namespace Elteno.Dxp.Application.Mods
 			}
 		}
 
-		public Version ManifestVersion => Version.Parse(bundle.GetString("manifestVersion", null));
+		public Version ManifestVersion => bundle.ContainsKey("manifestVersion") ? Version.Parse(bundle.GetString("manifestVersion", null)) : null;
 
 		public string Name => bundle.GetString("name", null);
 
