@@ -148,6 +148,8 @@ namespace Elteno.Dxp.Application
 		private readonly CrossCollection crosses;
 		[NonSerialized]
 		private Visual cachedVisual;
+		[NonSerialized]
+		private bool applyDynamicLayoutPreferences;
 		private readonly CustomNodes customNodes;
 		private readonly UndoableProperty<int> panelRegionSpanBottom;
 		private readonly UndoableProperty<int> panelRegionSpanLeft;
@@ -373,6 +375,7 @@ namespace Elteno.Dxp.Application
 			CreateProperty(PropertyNames.HasDynamicLayout, out hasDynamicLayout, false);
 			CreateProperty(PropertyNames.DynamicLayoutWidth, out dynamicLayoutWidth, 0);
 			CreateProperty(PropertyNames.Visible, out visible, true);
+			applyDynamicLayoutPreferences = true;
 			InitRuntimeNodes();
 		}
 
@@ -396,7 +399,13 @@ namespace Elteno.Dxp.Application
 			Panels.TryGetPanel(out detailsOnDemandPanel))
 				detailsOnDemandPanel.Visible = false;
 
-			SetDynamicLayoutFromPreferences();
+			// Only newly created pages take the preference here. Older saved pages get it
+			// through ResolveCompatibility.
+			if (applyDynamicLayoutPreferences)
+			{
+				applyDynamicLayoutPreferences = false;
+				SetDynamicLayoutFromPreferences();
+			}
 		}
 
 		private void SetDynamicLayoutFromPreferences()
