@@ -57,7 +57,9 @@ namespace Elteno.Dxp.Application {
 		}
 
 		void IExplicitlyClonable.UpdateReferences(CloneDict dict) {
-			missingExtension.UpdateReferences(dict);
+			if (missingExtension != null) {
+				missingExtension.UpdateReferences(dict);
+			}
 		}
 
 		#endregion
