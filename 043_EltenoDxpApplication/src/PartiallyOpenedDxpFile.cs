@@ -121,9 +121,9 @@ namespace Elteno.Dxp.Application
 			}
 			else
 			{
-				// When file metadata is missing or already the current version, the clone starts
+				// When file metadata is missing, the clone starts
 				// with an empty callback collection instead of copying the source's callbacks.
-				if (dxpFileReadResult.FileMetadata != null && !dxpFileReadResult.FileMetadata.IsCurrentVersion())
+				if (dxpFileReadResult.FileMetadata != null)
 				{
 					compatibilityCallbacks = other.compatibilityCallbacks.Clone(Document);
 				}
