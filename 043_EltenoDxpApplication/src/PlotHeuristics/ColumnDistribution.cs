@@ -167,9 +167,9 @@ namespace Elteno.Dxp.Application.PlotHeuristics
 		{
 			if (axisIndex == (axisOrder.Length - 1))
 			{
-				// axes[...] is added here and again by the copy loop below, so the base of the
-				// last axis in axisOrder is counted twice.
-				prefix.Add(axes[axisOrder[axisIndex]] + columnCount);
+				// The base count comes from the copy loop below, so only the remaining columns
+				// are added here.
+				prefix.Add(columnCount);
 				int[] newArray = new int[axes.Length];
 				for (int i = 0; i < axes.Length; i++)
 				{
