@@ -89,12 +89,12 @@ namespace Elteno.Dxp.Application.PlotHeuristics
 
         internal DrillDown Recommend(int recommendationIndex)
         {
-            // The recommendation path starts as a copy of the drill path, then it is extended in
-            // place; instances derived from the same parent share that list, so repeated calls
-            // append to one path.
+            // The recommendation path starts as a copy of the current recommendation path, or of
+            // the drill path if there is none, then the copy is extended; the parent's list is
+            // never modified.
             List<int> newRecommendationDrillDownIndices =
                 recommendationDrillDownIndices != null
-                ? recommendationDrillDownIndices : new List<int>(drillDownIndices);
+                ? new List<int>(recommendationDrillDownIndices) : new List<int>(drillDownIndices);
             newRecommendationDrillDownIndices.Add(recommendationIndex);
             // The -1 start and count put every index outside the range and beyond it, so no
             // further windowed plots are produced.
@@ -111,7 +111,7 @@ namespace Elteno.Dxp.Application.PlotHeuristics
         {
             var newRecommendationDrillDownIndices =
                 recommendationDrillDownIndices != null
-                ? recommendationDrillDownIndices : new List<int>(drillDownIndices);
+                ? new List<int>(recommendationDrillDownIndices) : new List<int>(drillDownIndices);
             newRecommendationDrillDownIndices.Add(recommendationIndex);
             return new DrillDown(drillDownLevel, drillDownIndices, newRecommendationDrillDownIndices, false, canDrillFurther, startIndex, noOfPlots);
         }
