@@ -161,9 +161,9 @@ namespace Elteno.Dxp.Application.PlotHeuristics
                 markerVisual.Data.DataTableReference = MainDataTable;
                 markerVisual.PositioningMethod = PositioningMethod.LongitudeLatitude;
 
-                // The latitude column goes on the X axis and the longitude column on the Y axis.
-                markerVisual.XAxis.PlotExpression = ContinuousPlotExpression(this.latitudeColumn.Node);
-                markerVisual.YAxis.PlotExpression = ContinuousPlotExpression(this.longitudeColumn.Node);
+                // The longitude column goes on the X axis and the latitude column on the Y axis.
+                markerVisual.XAxis.PlotExpression = ContinuousPlotExpression(this.longitudeColumn.Node);
+                markerVisual.YAxis.PlotExpression = ContinuousPlotExpression(this.latitudeColumn.Node);
 
                 var categoricalPlotExpressions = GenerateCategoricalPlotExpressions(Permutation.CategoricalPermutation);
                 markerVisual.ShapeAxis.PlotExpression = categoricalPlotExpressions[2];
