@@ -39,7 +39,10 @@ namespace Elteno.Dxp.Application.PlotHeuristics
             {
                 // Index 0 is the highest-ranked builder after sorting. Passing Count > 1 to
                 // DrillToBest tells it that other chart types were also possible.
-                heuristics[0].CreateRecommendations(drillDown.DrillToBest(heuristics.Count > 1), recommendations, input);
+                if (heuristics.Count > 0)
+                {
+                    heuristics[0].CreateRecommendations(drillDown.DrillToBest(heuristics.Count > 1), recommendations, input);
+                }
             }
             else if (drillDown.IsDrillingFurther)
             {
