@@ -567,9 +567,11 @@ namespace Elteno.Dxp.Application.PlotHeuristics
             }
             RecommendationErrorStatus recommendationErrorStatus = RecommendationErrorStatus.NoError;
             List<Recommendation> recommendations = null;
+            bool hasMoreRecommendations = false;
             snapshot.Read(doc =>
             {
                 recommendationErrorStatus = TryCreateRecommendations(input, drillDown, out var recommendationsArray);
+                hasMoreRecommendations = recommendationsArray.Length > originalNoOfPlots;
                 // Only the number of plots originally requested is kept, even though the
                 // drill-down count was raised.
                 recommendations = recommendationsArray.Take(originalNoOfPlots).ToList();
@@ -621,7 +623,7 @@ namespace Elteno.Dxp.Application.PlotHeuristics
 
                 ProgressService.CurrentProgress.CheckCancel();
                 // Callers get clones. The originals stay queued for image rendering.
-                returnRecommendations(AddedRecommendationResults.Select(res => res.Clone()).ToArray(), requestId, recommendations.Count > originalNoOfPlots, recommendationErrorStatus);
+                returnRecommendations(AddedRecommendationResults.Select(res => res.Clone()).ToArray(), requestId, hasMoreRecommendations, recommendationErrorStatus);
 
                 //start worker thread to send recommendation ImageAdded result
                 DequeueRecommendationResults();
