@@ -189,9 +189,9 @@ namespace Elteno.Dxp.Application.Portfolio
 				query.Append(" FROM ");
 				query.Append(table.NameEscapedForExpression);
 				query.Append(" WHERE ");
-				using (DisposableCollection disposables = new DisposableCollection()) {
-					query.Append(selection.GetWhereQuery(table, disposables));
-				}
+				// Disposed when this block ends: the query below still needs the where clause's objects.
+				using DisposableCollection disposables = new DisposableCollection();
+				query.Append(selection.GetWhereQuery(table, disposables));
 				if (!useDistinct) {
 					query.Append(" GROUP BY ");
 					query.AppendIdentifier(listFromMarked.ColumnAndMarking.ColumnName, table.Name);
