@@ -115,7 +115,7 @@ namespace Elteno.Dxp.Application.Predictives
 
 				// if we detect a predictive data function (other than a fit model) without an output page,
 				// then we delete it, and optionally its underlying data tables
-				foreach (var dataFunction in document.Data.DataFunctions)
+				foreach (var dataFunction in document.Data.DataFunctions.ToList())
 				{
 					// An empty Guid means the data function has no page link, and such functions
 					// are left alone.
@@ -1319,29 +1319,28 @@ namespace Elteno.Dxp.Application.Predictives
 						}
 					}
 				}
+			}
 
-				// Runs after each output in the loop, so the table version can be built before the
-				// HTML output is seen; when the HTML output comes later it reuses the same panel
-				// by title but the panel stays a table.
-				if (!confusionTableVisualFound && confusionMatrixPlot != null)
+			// Runs once after all outputs are seen, so the table version is built only when
+			// there is no HTML output.
+			if (!confusionTableVisualFound && confusionMatrixPlot != null)
+			{
+				Visual panel = PredictiveModelingUtilities.GetVisualPanelForPage(page, Properties.Resources.PredictiveModelingTool_ConfusionMatrixTable);
+				if (panel == null)
 				{
-					Visual panel = PredictiveModelingUtilities.GetVisualPanelForPage(page, Properties.Resources.PredictiveModelingTool_ConfusionMatrixTable);
-					if (panel == null)
-					{
-						panel = page.Visuals.AddNew(VisualTypeIdentifiers.Table);
-						panel.Title = Properties.Resources.PredictiveModelingTool_ConfusionMatrixTable;
-						panel.ShowTitle = true;
-					}
+					panel = page.Visuals.AddNew(VisualTypeIdentifiers.Table);
+					panel.Title = Properties.Resources.PredictiveModelingTool_ConfusionMatrixTable;
+					panel.ShowTitle = true;
+				}
 
-					var tablePlot = panel.As<TablePlot>();
-					tablePlot.AutoConfigure();
-					tablePlot.Legend.Visible = false;
-					tablePlot.TableColumns.Clear();
-					tablePlot.Data.DataTableReference = confusionMatrixPlot;
-					foreach (DataColumn column in confusionMatrixPlot.Columns)
-					{
-						tablePlot.TableColumns.Add(column);
-					}
+				var tablePlot = panel.As<TablePlot>();
+				tablePlot.AutoConfigure();
+				tablePlot.Legend.Visible = false;
+				tablePlot.TableColumns.Clear();
+				tablePlot.Data.DataTableReference = confusionMatrixPlot;
+				foreach (DataColumn column in confusionMatrixPlot.Columns)
+				{
+					tablePlot.TableColumns.Add(column);
 				}
 			}
 
