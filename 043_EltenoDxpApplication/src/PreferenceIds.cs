@@ -124,6 +124,7 @@ namespace Elteno.Dxp.Application
 				{"Elteno.Save", MenuItemIdentifiers.FileSave.Identifier},
 				{"Elteno.SaveAsFile", MenuItemIdentifiers.FileSaveAsFile.Identifier},
 				{"Elteno.SaveAsLibraryItem", MenuItemIdentifiers.FileSaveAsLibrary.Identifier},
+				{"Elteno.SaveCopyLibraryItem", MenuItemIdentifiers.FileSaveCopyLibrary.Identifier},
 				{"Elteno.LibraryAdministration", MenuItemIdentifiers.ToolsLibraryAdministration.Identifier},
 				{"Elteno.EditCanvasCustomTheme", MenuItemIdentifiers.ViewThemeEdit.Identifier},
 				// ViewNamespaceCommandService.Preferences.CreateEditCommands(commandManager)
