@@ -20,6 +20,7 @@ namespace Elteno.Dxp.Application.SyntaxHighlight
 		private int currentStyleStartIndex;
 		private int index;
 		private string text;
+		private bool suppressStyling;
 
 		public CustomStyler(IScintilla scintilla, IEnumerable<string> reservedWords, IEnumerable<Tuple<char, char>> identifierSeparators, IEnumerable<Tuple<char, char>> stringSeparators, IEnumerable<string> lineCommentTags, IEnumerable<Tuple<string, string>> blockCommentTags)
 		{
@@ -179,15 +180,23 @@ namespace Elteno.Dxp.Application.SyntaxHighlight
 
 			// Style lines to create Intellisense Contexts up to and including the line preceding the requested line number.
 			// We don't need to style the lines as there is no need to give visual feedback on this.
-			for (var i = styleLineNumber; i < lineNumber; i++)
+			this.suppressStyling = true;
+			try
 			{
-				string line = this.scintilla.GetLine(i);
-				// Int32.MaxValue places the caret past any real position, so these rebuilt lines
-				// are treated as having no caret.
-				CustomIntellisenseContext context = new CustomIntellisenseContext(line, Int32.MaxValue, preceedingIntellisenseContext);
-				this.StyleOneLine(line, context);
-				preceedingIntellisenseContext = context;
-				this.preceedingIntellisenseContexts[i] = preceedingIntellisenseContext;
+				for (var i = preceedingIntellisenseContext == null ? styleLineNumber : styleLineNumber + 1; i < lineNumber; i++)
+				{
+					string line = this.scintilla.GetLine(i);
+					// Int32.MaxValue places the caret past any real position, so these rebuilt lines
+					// are treated as having no caret.
+					CustomIntellisenseContext context = new CustomIntellisenseContext(line, Int32.MaxValue, preceedingIntellisenseContext);
+					this.StyleOneLine(line, context);
+					preceedingIntellisenseContext = context;
+					this.preceedingIntellisenseContexts[i] = preceedingIntellisenseContext;
+				}
+			}
+			finally
+			{
+				this.suppressStyling = false;
 			}
 
 			return preceedingIntellisenseContext;
@@ -240,7 +249,7 @@ namespace Elteno.Dxp.Application.SyntaxHighlight
 			{
 				// Matches a closing, a dot and an opening character together, for example "].["
 				// between a table name and a column name.
-				string sequence = new string(pair.Item1, 1) + "." + new string(pair.Item2, 1);
+				string sequence = new string(pair.Item2, 1) + "." + new string(pair.Item1, 1);
 				if (this.Match(sequence))
 				{
 					match = new string(pair.Item2, 1);
@@ -454,6 +463,11 @@ namespace Elteno.Dxp.Application.SyntaxHighlight
 
 		private void SetStyle(CustomStyles style, string styledText)
 		{
+			if (this.suppressStyling)
+			{
+				return;
+			}
+
 			// Scintilla counts styling in bytes of its own encoding, so a character that takes two
 			// bytes in UTF-8 needs a length of 2.
 			int charLength = this.scintilla.Encoding.GetByteCount(styledText);
