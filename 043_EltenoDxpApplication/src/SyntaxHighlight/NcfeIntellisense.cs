@@ -278,18 +278,18 @@ namespace Elteno.Dxp.Application.SyntaxHighlight
                             // Each assumed arity yields its own flattened list of argument types.
                             // Indexing every list at argumentIndex collects all types that
                             // position could take.
-                            for (int argumentCount = 0; argumentCount < limit; argumentCount++)
+                            for (int argumentCount = 0; argumentCount <= limit; argumentCount++)
                             {
                                 var possibleTypesForIndex = new List<DataType>();
                                 foreach (var calculationType in argumentTypes)
                                 {
                                     if (calculationType.VariableNumberOfArguments)
                                     {
-                                        // Repeats the nested types argumentCount - 1 times, so
-                                        // argumentCount 0 and 1 add no variadic types and 4 adds
-                                        // three copies. Across the loop this covers the arities
+                                        // Repeats the nested types argumentCount times, so
+                                        // argumentCount 0 adds no variadic types and 4 adds
+                                        // four copies. Across the loop this covers the arities
                                         // that the fixed limit allows.
-                                        for (int j = 0; j < argumentCount - 1; j++)
+                                        for (int j = 0; j < argumentCount; j++)
                                         {
                                             foreach (var t in calculationType.NestedTypes)
                                             {
