@@ -125,13 +125,16 @@ namespace Elteno.Dxp.Application.SyntaxHighlight {
 				firstUnknownIndex--;
 				currentPreceededByCtx = preceedingIntellisenseContexts[firstUnknownIndex];
 			}
-			for (int i = firstUnknownIndex; i < lineNumber; i++) {
+			// A mask of zero lets the runs below pass through the editor without changing any
+			// style bits.
+			scintilla.StartStyling(0, 0);
+			for (int i = currentPreceededByCtx != null ? firstUnknownIndex + 1 : firstUnknownIndex; i < lineNumber; i++) {
 				string lineText = scintilla.GetLine(i);
 
 				// A caret of int.MaxValue means the caret is not on these lines.
 				var ctx = new NcfeIntellisenseContext(lineText, int.MaxValue, currentPreceededByCtx);
-				// Restyles earlier lines at offset 0 only to rebuild their contexts; this writes
-				// styling runs through the editor too.
+				// Restyles earlier lines at offset 0 only to rebuild their contexts; the styling
+				// runs go through the editor under the zero mask set above.
 				StyleOneLine(lineText, 0, ctx);
 
 				currentPreceededByCtx = ctx;
@@ -341,7 +344,7 @@ namespace Elteno.Dxp.Application.SyntaxHighlight {
 				}
 
 				// $csearch(..., 'Table'=..., ...) support
-				if (IsPreceededBy("$csearch", firstStartIndex - 3) && context.IsTableInScope(secondPart)) {
+				if (IsPreceededInLineBy("$csearch", firstStartIndex - 3) && context.IsTableInScope(secondPart)) {
 					return;
 				}
 
@@ -376,7 +379,7 @@ namespace Elteno.Dxp.Application.SyntaxHighlight {
 				intellisenseContext.MethodAt(startIndex, endIndex, word);
 			} else if (context.IsTableInScope(word)) {
 				// Warn if trying to access table <table_name> directly and has not been aliased
-				if (IsPreceededBy("$csearch", startIndex - 2)) {
+				if (IsPreceededInLineBy("$csearch", startIndex - 2)) {
 					currentStyle = NcfeStyles.Identifier;
 				} else {
 					currentStyle = NcfeStyles.Invalid;
@@ -533,6 +536,25 @@ namespace Elteno.Dxp.Application.SyntaxHighlight {
 			--index;
 			StyleEnds();
 			++index;
+		}
+
+		/// <summary>
+		/// As IsPreceededBy, but reads the line being styled, so position is an offset in that line
+		/// rather than in the document.
+		/// </summary>
+		private bool IsPreceededInLineBy(string word, int position) {
+			while (position >= 0 && char.IsWhiteSpace(text[position])) {
+				position--;
+			}
+
+			int i;
+			for (i = word.Length - 1; position >= 0 && i >= 0; position--, i--) {
+				if (text[position] != word[i]) {
+					return false;
+				}
+			}
+
+			return i < 0 && (position < 0 || IsDelimiterChar(text[position]));
 		}
 
 		private void SetStyle(NcfeStyles style, string styledText) {
