@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Internal;
@@ -68,7 +69,16 @@ namespace Elteno.Dxp.Application.SyntaxHighlight
             if (string.IsNullOrEmpty(expression))
                 return false;
             Double num;
-            return Double.TryParse(expression, out num);
+            return Double.TryParse(expression, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out num);
+        }
+
+        // True when the char at position is preceded by an odd number of backslashes
+        private bool IsEscapedAt(int position)
+        {
+            int count = 0;
+            while (position - count > 0 && text[position - count - 1] == '\\')
+                count++;
+            return count % 2 == 1;
         }
 
         // A-Z | 0-9 | . | _
@@ -357,7 +367,7 @@ namespace Elteno.Dxp.Application.SyntaxHighlight
             if (advanceCursor)
                 ++index;
 
-            var predicate = new Func<char, char, char, bool>((p, c, n) => c != currentStringChar);
+            var predicate = new Func<char, char, char, bool>((p, c, n) => c != currentStringChar || IsEscapedAt(index));
 
             bool stoppedAtEndOfLine;
             StepWhile(predicate, out stoppedAtEndOfLine);
