@@ -86,7 +86,7 @@ namespace Elteno.Dxp.Application.SyntaxHighlight
 
 		/// <summary>
 		/// Only brackets, ':', '=', ';' and ',' change nesting. ':' and '=' open a level that the
-		/// next ';' or ')' closes, so an unterminated value runs on until one appears.
+		/// next ';' or ')' closes; a '}' also closes any such level left open inside its block.
 		/// </summary>
 		public void CharAt(char c, int index)
 		{
@@ -98,6 +98,10 @@ namespace Elteno.Dxp.Application.SyntaxHighlight
 					StartNestlingLevelAt(index, NestingLevel.DeclarationBlock);
 					break;
 				case '}':
+					while (currentNesting != null && !currentNesting.IsDeclarationblock && !currentNesting.IsComment)
+					{
+						EndCurrentNestlingLevelAt(index);
+					}
 					EndCurrentNestlingLevelAt(index);
 					break;
 				case '(':
@@ -342,6 +346,8 @@ namespace Elteno.Dxp.Application.SyntaxHighlight
 			InPseudoClassSelector = false;
 			InProperty = false;
 			InFunction = false;
+			InVariable = false;
+			InHexColor = false;
 			PartialWord = string.Empty;
 			PreceedingChar = '\0';
 		}
