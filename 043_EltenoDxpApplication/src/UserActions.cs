@@ -71,7 +71,7 @@ namespace Elteno.Dxp.Application {
 
             var selection = GetRows(table, marking);
 
-            if (selection == null)
+            if (selection == null || marking == null)
                 return;
 
             // Inverting marks every row that was unmarked and unmarks every row that was marked.
@@ -85,7 +85,7 @@ namespace Elteno.Dxp.Application {
 
             var selection = GetRows(activeTable, activeMarking);
 
-            if (selection == null)
+            if (selection == null || activeMarking == null)
                 return;
 
             // Removing the rows and resetting the marking happen in one transaction, so they undo
@@ -149,7 +149,7 @@ namespace Elteno.Dxp.Application {
                     // current marking alone, and nothing accumulates from earlier runs.
                     if (alreadyChecked) {
                         tagsColumn.Tag(filterValue, markedRows);
-                        if (!markedRows.IsEmpty())
+                        if (!markedRows.IsFull())
                             tagsColumn.Tag(inversedFilterValue, markedRows.Not());
                     }
                     else {
