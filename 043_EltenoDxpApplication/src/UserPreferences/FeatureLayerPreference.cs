@@ -146,13 +146,19 @@ namespace Elteno.Dxp.Application.UserPreferences
 				// a LibraryException and is logged.
 				libraryManager.ValidateOnline();
 				var id = libraryManager.PathToId(this.LibraryPath, InternalLibraryItemType.Get(InternalLibraryItemType.KnownType.Shapes));
-				// TryGetEntry may give no entry for an unknown path; that result is passed on
-				// unchecked.
+				// TryGetEntry may give no entry for an unknown path; that result is checked
+				// below.
 				libraryEntry = libraryManager.TryGetEntry(id, LibraryEntry.Fields.All);
 			}
 			catch (LibraryException e)
 			{
 				Log.Error("Failed to get library entry.", e);
+				return null;
+			}
+
+			if (libraryEntry == null)
+			{
+				Log.Error(Localization.FormatInvariant("Can not create '{0}' due to library entry not found.", GetActualTitle()));
 				return null;
 			}
 
