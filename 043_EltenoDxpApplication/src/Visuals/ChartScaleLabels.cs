@@ -361,19 +361,23 @@ namespace Elteno.Dxp.Application.Visuals {
         /// </summary>
         DataColumnSignature IRowValueProvider.DataColumnSignature {
             get {
+                IDataColumn column = DataColumn;
+                if (column == null) {
+                    return null;
+                }
                 string externalName = null;
-                if (DataColumn.Properties.PropertyExists("ExternalName"))
+                if (column.Properties.PropertyExists("ExternalName"))
                 {
-                    externalName = DataColumn.Properties.ExternalName;
+                    externalName = column.Properties.ExternalName;
                 }
 
                 string externalId = null;
-                if (DataColumn.Properties.PropertyExists("ExternalId"))
+                if (column.Properties.PropertyExists("ExternalId"))
                 {
-                    externalId = DataColumn.Properties.ExternalId;
+                    externalId = column.Properties.ExternalId;
                 }
                 
-                return new DataColumnSignature(this.DisplayName, externalName, externalId, DataColumn.Properties.DataType);
+                return new DataColumnSignature(this.DisplayName, externalName, externalId, column.Properties.DataType);
             }
         }
         internal string DisplayName {
@@ -411,9 +415,12 @@ namespace Elteno.Dxp.Application.Visuals {
 
         DataValue IRowValueProvider.GetValue(int index) {
             // Goes through the DataColumn property on every call, so each single row read finds
-            // the column again. DataColumn can also be null, and nothing here checks for that
-            // before reading its rows.
-            return DataColumn.RowValues.GetValue_POOR_PERFORMANCE(index);
+            // the column again. DataColumn can also be null, in which case null is returned.
+            IDataColumn column = DataColumn;
+            if (column == null) {
+                return null;
+            }
+            return column.RowValues.GetValue_POOR_PERFORMANCE(index);
         }
 
         Trigger IRowValueProvider.GetValuesChangedTrigger() {
