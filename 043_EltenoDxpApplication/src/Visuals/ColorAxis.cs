@@ -86,7 +86,7 @@ namespace Elteno.Dxp.Application.Visuals
         private static readonly StatelessDependencyDeclarer LeafIndexToColorMapTrigger = node =>
         {
             ColorAxis colorAxis = (ColorAxis)node;
-            return Trigger.CreateCompositeTrigger(Trigger.CreatePropertyTrigger(colorAxis, PropertyNames.RowMapper), colorAxis.Coloring.AppearanceTrigger);
+            return Trigger.CreateCompositeTrigger(Trigger.CreatePropertyTrigger(colorAxis, PropertyNames.RowMapper), colorAxis.Coloring_TriggerUseOnly.AppearanceTrigger);
         };
 
         /// <summary>
@@ -716,7 +716,7 @@ namespace Elteno.Dxp.Application.Visuals
             {
                 // A pre-DataScheme version.
                 this.CreateReadOnlyProperty(PrivatePropertyNames.Rules, new Coloring(), out this.rules);
-                this.Coloring.DefaultColor = (Color)info.GetValue("DefaultColor", typeof(Color));
+                this.rules.DefaultColor = (Color)info.GetValue("DefaultColor", typeof(Color));
                 this.CreateReadOnlyProperty(PrivatePropertyNames.DefaultCategoricalRules, Coloring.CreateCategoricalDefaultColoring(), out this.defaultCategoricalRules);
                 this.CreateReadOnlyProperty(PrivatePropertyNames.DefaultContinuousRules, Coloring.CreateContinuousDefaultColoring(), out this.defaultContinuousRules);
                 this.AddCompatibilityItem(context, "Pre31Coloring", true);
@@ -1369,6 +1369,7 @@ namespace Elteno.Dxp.Application.Visuals
                 }
                 else
                 {
+                    rule = (ContinuousColorRule)rule.Copy();
                     rule.IntervalMode = intervalMode;
                     rules.Add(rule);
                 }
