@@ -212,9 +212,9 @@ namespace Elteno.Dxp.Application.Visuals
             int indexCount = methods.IndexOf("Count");
             int indexUniqueCount = methods.IndexOf("UniqueCount");
             // When Count comes before UniqueCount they swap places. If either is missing, its
-            // IndexOf is -1. With Count missing, -1 is less than any found index, so methods[-1]
-            // would throw.
-            if (indexCount < indexUniqueCount)
+            // IndexOf is -1. With Count missing, -1 is less than any found index, so no swap is
+            // made.
+            if (indexCount >= 0 && indexCount < indexUniqueCount)
             { // Make sure to use UniqueCount on integer columns suitable for that, also on the TableStatistics property on reference layer (CAL-11648)
                 methods[indexCount] = "UniqueCount";
                 methods[indexUniqueCount] = "Count";
@@ -281,7 +281,7 @@ namespace Elteno.Dxp.Application.Visuals
                 {
                     foundColumn = dataTable.Columns.FindFirst(col => (predicate == null || predicate(col)) && DataTableCapabilites.IsFloatingPointColumn(col) && col.Values.MeasureGroupNames.Contains(preferredMeasureGroup), usedColumns);
                     if (foundColumn == null)
-                        foundColumn = dataTable.Columns.FindFirst(col => col.DataType.IsNumeric && col.Values.MeasureGroupNames.Contains(preferredMeasureGroup), usedColumns);
+                        foundColumn = dataTable.Columns.FindFirst(col => (predicate == null || predicate(col)) && col.DataType.IsNumeric && col.Values.MeasureGroupNames.Contains(preferredMeasureGroup), usedColumns);
                 }
 
             }
