@@ -134,7 +134,7 @@ namespace Elteno.Dxp.Application.Visuals
 			AxisConfiguration colorAxisConfig = xAxisConfig;
 
 			this.CreateReadOnlyProperty(CombinationChart.PrivatePropertyNames.X, new ScaleAxis("X", yAxisConfig, Elteno.Dxp.Application.Visuals.Components.Alignment.Bottom), out this.xAxis);
-			this.CreateReadOnlyProperty(CombinationChart.PrivatePropertyNames.X, new ScaleAxis("Y", colorAxisConfig, Elteno.Dxp.Application.Visuals.Components.Alignment.Left), out this.yAxis);
+			this.CreateReadOnlyProperty(CombinationChart.PrivatePropertyNames.Y, new ScaleAxis("Y", colorAxisConfig, Elteno.Dxp.Application.Visuals.Components.Alignment.Left), out this.yAxis);
 			this.CreateReadOnlyProperty(CombinationChart.PrivatePropertyNames.Color, new ColorAxis("Color", AxisConfiguration.CategoricalAxis()), out this.colorAxis);
 			this.CreateReadOnlyProperty(CombinationChart.PrivatePropertyNames.Details, new CombinationChartDetails(), out this.details);
 			this.CreateReadOnlyProperty(CombinationChart.PrivatePropertyNames.FittingModels, new FittingModelCollection(), out this.fittingModels);
@@ -1440,8 +1440,13 @@ namespace Elteno.Dxp.Application.Visuals
 				return false;
 			}
 
-			// The Y axis is taken to have a feature map here.
+			// Without a feature map the Y axis is not aggregating, so no alignment applies.
 			FeatureMap featureMap = this.YAxis.FeatureMap;
+			if (featureMap == null)
+			{
+				return false;
+			}
+
 			int featureCount = featureMap.FeatureCount;
 
 			// With a single shared scale, only line series whose include-zero setting is off are
