@@ -35,7 +35,10 @@ namespace Elteno.Dxp.Application.Visuals.Components
             //Let's shortcut this algorithm. We never need to shrink this much.
             if (ComputeTotalShrinkage(excesses, bigExcess, bigExcess) <= targetShrinkage)
             {
-                excesses.CopyTo(shrinkList, 0);
+                for (int i = 0; i < excesses.Length; i++)
+                {
+                    shrinkList[i] = Math.Max(excesses[i], 0);
+                }
                 return shrinkList;
             }
 
