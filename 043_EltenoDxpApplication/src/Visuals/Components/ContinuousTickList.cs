@@ -658,7 +658,7 @@ namespace Elteno.Dxp.Application.Visuals.Components
 					if (scaleParallelLabels && FloatingPoint.GreaterOrEqual(allowedOrthogonalWidth, tick.OrthogonalWidth))
 					{
 						var labelLength		= measureString(tick.Tick.Label[0].ToString()).Width;
-						var canFitLabelInRange = FloatingPoint.GreaterOrEqual(tick.ParallelWidth, labelLength);
+						var canFitLabelInRange = FloatingPoint.GreaterOrEqual(Math.Abs(tick.Range.Width), labelLength);
 						if (canFitLabelInRange)
 						{
 							RangeF newRange = OptimalPlacement(tick.Range, tick.Position, tick.ParallelWidth);
