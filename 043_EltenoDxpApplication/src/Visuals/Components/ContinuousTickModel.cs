@@ -240,8 +240,8 @@ namespace Elteno.Dxp.Application.Visuals.Components
 			TimeSpan diff = max - min;
 			if (diff.Ticks / ticks > maxLabelCount || (diff.Ticks < 2 * ticks))
 				return false;
-			DateTime axisStart = AxisStart(min, max, 1, unitTicks);
-			DateTime axisEnd = AxisEnd(min, max, 1, unitTicks);
+			DateTime axisStart = AxisStart(min, max, step, unitTicks);
+			DateTime axisEnd = AxisEnd(min, max, step, unitTicks);
 
 			List<ContinuousTickList.Tick> ticksList = new List<ContinuousTickList.Tick>();
 			double doubleValue;
@@ -1132,7 +1132,7 @@ namespace Elteno.Dxp.Application.Visuals.Components
 			}
 			else
 			{
-				if (step > 1)
+				if (step > 1 && dt.Millisecond % step != 0)
 					dt = dt.AddMilliseconds(step - (dt.Millisecond % step));
 				return dt;
 			}
@@ -1147,7 +1147,7 @@ namespace Elteno.Dxp.Application.Visuals.Components
 			}
 			else
 			{
-				if (step > 1)
+				if (step > 1 && dt.Second % step != 0)
 					dt = dt.AddSeconds(step - (dt.Second % step));
 				return dt;
 			}
@@ -1162,7 +1162,7 @@ namespace Elteno.Dxp.Application.Visuals.Components
 			}
 			else
 			{
-				if (step > 1)
+				if (step > 1 && dt.Minute % step != 0)
 					dt = dt.AddMinutes(step - (dt.Minute % step));
 				return dt;
 			}
@@ -1177,7 +1177,7 @@ namespace Elteno.Dxp.Application.Visuals.Components
 			}
 			else
 			{
-				if (step > 1)
+				if (step > 1 && dt.Hour % step != 0)
 					dt = dt.AddHours(step - (dt.Hour % step));
 				return dt;
 			}
