@@ -46,9 +46,9 @@ internal sealed class CrossTableFormattedCategoryKey
     /// <returns>True if the objects are the same, false if it is another class.</returns>
     public override bool Equals(object obj)
     {
-        // Compares against a CategoryKey instance, matching it on the wrapped key alone.
-        if (obj is CategoryKey other)
-            return key.Equals(other);
+        // Compares against another wrapper, matching it on the wrapped key alone.
+        if (obj is CrossTableFormattedCategoryKey other)
+            return key.Equals(other.key);
 
         return false;
     }
