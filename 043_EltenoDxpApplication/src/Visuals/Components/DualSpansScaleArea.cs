@@ -45,7 +45,7 @@ namespace Elteno.Dxp.Application.Visuals.Components
 		{
 			ScaleAxis scaleAxis = Scale.Context.GetAncestor<ScaleAxis>();
 			// A side with no docked features asks for zero span, so no space is reserved for it.
-			if (GetFilteredFeatures(docking, scaleAxis.FeatureMap).Count == 0)
+			if (scaleAxis.FeatureMap == null || GetFilteredFeatures(docking, scaleAxis.FeatureMap).Count == 0)
 				return 0;
 			return Scale.GetPreferredSpan(ctx, ScaleRenderSettings);
 		}
