@@ -958,11 +958,11 @@ internal static class HierarchicalScale
 
 				// Factories are disposed only when this method created them; shared ones belong to
 				// the manager.
-				if (!thisHierarchyLevelIsRenderedAsText && imageFactoryCreated)
+				if (imageFactoryCreated)
 				{
 					imageFactory.Dispose();
 				}
-				if (!nextHierarchyLevelIsRenderedAsText && imageFactoryCreatedForNextLevel)
+				if (imageFactoryCreatedForNextLevel)
 				{
 					imageFactoryForNextLevel.Dispose();
 				}
