@@ -132,6 +132,10 @@ namespace Elteno.Dxp.Application.Visuals.Components
         public AsyncValueRendererResult CreateRendererResult(int width, int height, DataValueProperties properties, DataValue dataValue, string formattedValue, float pixelRatio)
         {
             object workItem;
+            if (valueRendererWorkDispatcher == null)
+            {
+                return new AsyncValueRendererResult(width, height);
+            }
             if (hasVirtualValueColumn)
             {
                 workItem = new VirtualAndRendererInput(valueRendererWorkDispatcher, virtualValuesProducer, dataValue, rendererSettigsHandle);
