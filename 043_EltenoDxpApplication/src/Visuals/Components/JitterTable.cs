@@ -33,6 +33,7 @@ namespace Elteno.Dxp.Application.Visuals.Components
 			{
 				jitterFactor = value;
 				Regenerate();
+				UpdateRange();
 			}
 		}
 
@@ -104,9 +105,8 @@ namespace Elteno.Dxp.Application.Visuals.Components
 		private void UpdateRange()
 		{
 			float range = upperLimit - lowerLimit;
-			// For example, limits 0..200 with factor 0.05 give a maxJitter of 10. A JitterFactor
-			// change only regenerates the table, so maxJitter is updated only when a limit
-			// changes.
+			// For example, limits 0..200 with factor 0.05 give a maxJitter of 10. maxJitter is
+			// updated when a limit changes and when the JitterFactor changes.
 			maxJitter = range*jitterFactor;
 		}
 	}
