@@ -590,7 +590,7 @@ namespace Elteno.Dxp.Application.Visuals.Components
 						graphics.SmoothingMode = Elteno.Dxp.Drawing.Enums.SfSmoothingMode.AntiAlias;
 
 						// NOTE: Tiles don't support outlines yet.
-						using (MarkerRenderer markerRendererGdi = new MarkerRendererGdiPlus(this.Context, graphics, this.entriesFilled.Length, Shapes, RangeF.EmptyRange))
+						using (MarkerRenderer markerRendererGdi = new MarkerRendererGdiPlus(this.Context, graphics, this.entriesFilled.Length, new List<Shape> { shape.Clone() }, RangeF.EmptyRange))
 						{
 							markerRendererGdi.ShapeIndex = 0;
 							markerRendererGdi.Color = Elteno.Dxp.Framework.Styles.ColorInfo.White;
