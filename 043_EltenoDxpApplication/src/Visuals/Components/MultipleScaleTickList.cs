@@ -350,8 +350,9 @@ namespace Elteno.Dxp.Application.Visuals.Components
                 Box a0 = drawArea.Box;
                 Styles.Shape s = (a0 != null && a0.Name.Equals("scale-area")) ? new Styles.Shape(ContainmentModel.ScaleLine, a0, null) : null;
                 // The stroke comes from the "scale-area" style when the box has that name, and
-                // from the box color otherwise.
-                using (SfPen p = s != null ? s.CreateStrokePen() : new SfPen(a0.Color.ToColor()))
+                // from the box color otherwise, or black if there is no box.
+                ColorInfo c = a0?.Color ?? ColorInfo.Black;
+                using (SfPen p = s != null ? s.CreateStrokePen() : new SfPen(c.ToColor()))
                 {
                     if (p != null)
                     {
