@@ -74,8 +74,8 @@ namespace Elteno.Dxp.Application.Visuals.Components
 			this.AddPageArea(new TrellisHeader(this, TrellisHeaderType.Column));
 			this.AddPageArea(new TrellisHeader(this, TrellisHeaderType.Row));
 			this.AddPanelArea(new TrellisPanelHeader(this));
-			// The union of all panel bounds is computed once, on first read, and then cached.
-			// Later Layout calls do not refresh it. With no panels it is RectangleF.Empty.
+			// The union of all panel bounds is computed on first read, and then cached.
+			// Each Layout call starts a new cache. With no panels it is RectangleF.Empty.
 			this.panelsBounds = new Lazy<RectangleF>(() => this.Panels.Count > 0 ? this.Panels.Select(p => p.OuterBounds).Aggregate(RectangleF.Union) : RectangleF.Empty);
 		}
 
@@ -234,7 +234,7 @@ namespace Elteno.Dxp.Application.Visuals.Components
 			get { return this.bounds; }
 		}
 
-		readonly Lazy<RectangleF> panelsBounds;
+		Lazy<RectangleF> panelsBounds;
 		/// <summary>
 		/// Gets the bounds of the panels.
 		/// </summary>
@@ -312,6 +312,7 @@ namespace Elteno.Dxp.Application.Visuals.Components
 
 			this.panels.Clear();
 			this.renderedPlotAreas.Clear();
+			this.panelsBounds = new Lazy<RectangleF>(() => this.Panels.Count > 0 ? this.Panels.Select(p => p.OuterBounds).Aggregate(RectangleF.Union) : RectangleF.Empty);
 
 			
 			// Any layer with an empty view suppresses the whole layout, not just that layer.
@@ -1271,7 +1272,7 @@ namespace Elteno.Dxp.Application.Visuals.Components
 				// example left-band width by top-band height.
 				this.topLeftCorner = new RectangleF(this.upperLeftInsideMargins, new SizeF(this.totalPageAreaSpans.Left, this.totalPageAreaSpans.Top));
 				this.topRightCorner = new RectangleF(new PointF(this.topLeftCorner.Right + trellisPanelsSize.Width, this.upperLeftInsideMargins.Y), new SizeF(this.totalPageAreaSpans.Right, this.totalPageAreaSpans.Top));
-				this.bottomLeftCorner = new RectangleF(new PointF(this.upperLeftInsideMargins.X, this.upperLeftInsideMargins.Y + trellisPanelsSize.Height), new SizeF(this.totalPageAreaSpans.Left, this.totalPageAreaSpans.Bottom));
+				this.bottomLeftCorner = new RectangleF(new PointF(this.upperLeftInsideMargins.X, this.trellisPanelsUpperLeft.Y + trellisPanelsSize.Height), new SizeF(this.totalPageAreaSpans.Left, this.totalPageAreaSpans.Bottom));
 				this.bottomRightCorner = new RectangleF(new PointF(this.topRightCorner.Left, this.bottomLeftCorner.Top), new SizeF(this.totalPageAreaSpans.Right, this.totalPageAreaSpans.Bottom));
 
 				this.SetPageOffsets();
