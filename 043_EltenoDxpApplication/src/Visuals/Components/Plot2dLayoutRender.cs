@@ -394,9 +394,9 @@ namespace Elteno.Dxp.Application.Visuals.Components
 
 					List<int> indices = new List<int>();
 					indices.Add(panelIndex);
-					// Unlike RenderCore, this always uses the X mapper for top and bottom areas,
-					// even when the chart is transposed.
-					RenderPageAreaAttachedToPanel(ctx, pageArea, col, columnCount, indices, panels[panelIndex].XDeviceMapper, allDrawAreas, currentPage, true);
+					// As in RenderCore, top and bottom areas use the Y mapper when the chart is
+					// transposed.
+					RenderPageAreaAttachedToPanel(ctx, pageArea, col, columnCount, indices, this.IsTransposed ? panels[panelIndex].YDeviceMapper : panels[panelIndex].XDeviceMapper, allDrawAreas, currentPage, true);
 				}
 			}
 
