@@ -180,10 +180,10 @@ namespace Elteno.Dxp.Application.Visuals.Components {
 						double[] vx = xNumericCursor.GetCurrentBlock(out validX);
 						double[] vy = yNumericCursor.GetCurrentBlock(out validY);
 						for (int rowIndex = 0; rowIndex < count; rowIndex++) {
-							// The feature index selects the facet's mapper. Its validity flag is
-							// not consulted here.
+							// The feature index selects the facet's mapper. Rows whose feature
+							// is invalid are marked invalid.
 							int featureIndex = features[rowIndex];
-							if (validX[rowIndex] && validY[rowIndex]) {
+							if (validFeature[rowIndex] && validX[rowIndex] && validY[rowIndex]) {
 								double y = vy[rowIndex];
 								IValueTransformer yTransformer = panel.YRowMappers[featureIndex].Transformer;
 								// A value the facet's transformer rejects, such as a value outside
@@ -234,7 +234,7 @@ namespace Elteno.Dxp.Application.Visuals.Components {
 						// Each row starts out invalid and becomes valid only after a successful
 						// transform and mapping.
 						valid[rowIndex] = false;
-						if (validVal[rowIndex]) {
+						if (validFeature[rowIndex] && validVal[rowIndex]) {
 							double y = vy[rowIndex];
 							var transformer = rowMappers[featureIndex].Transformer;
 							if (transformer == null || transformer.TryTransform(y, out y)) {
