@@ -165,11 +165,11 @@ namespace Elteno.Dxp.Application.Visuals.Components
 			// The vertical pass has no legend, and the top panel's bounds are never stored.
 			verticalPlot += extraVerticalSpace;
 
-            // With a left-docked legend the panels shift right by the legend width. This uses the
-            // raw field, so the value is -1 when there is no legend and excludes the splitter.
-            int legendHorizontalAwareness = legendDock == LegendDock.Right ? 0 : this.legendWidth;
+            // With a left-docked legend the panels shift right by the allocated legend width, which
+            // includes the splitter and is zero when there is no legend.
+            int legendHorizontalAwareness = legendDock == LegendDock.Right ? 0 : horizontalLegend;
 			leftPanelBounds = new Rectangle(bounds.Left + legendHorizontalAwareness, bounds.Top + verticalTop, horizontalLeft, bounds.Height - verticalTop - verticalBottom);
-			rightPanelBounds = new Rectangle(leftPanelBounds.Right + legendHorizontalAwareness + horizontalPlot, bounds.Top + verticalTop, horizontalRight, bounds.Height - verticalTop - verticalBottom);
+			rightPanelBounds = new Rectangle(leftPanelBounds.Right + horizontalPlot, bounds.Top + verticalTop, horizontalRight, bounds.Height - verticalTop - verticalBottom);
 			bottomPanelBounds = new Rectangle(bounds.Left + legendHorizontalAwareness + horizontalLeft, bounds.Bottom - verticalBottom, bounds.Width - horizontalLeft - horizontalLegend, verticalBottom);
 
 			// When there is no legend, the legend and splitter bounds keep their values from the
@@ -184,7 +184,7 @@ namespace Elteno.Dxp.Application.Visuals.Components
 				}
 				else
 				{
-					legendSplitterBounds = new Rectangle(leftPanelBounds.Left - horizontalLegend, bounds.Top, PlotLayout.splitterWidth, bounds.Height);
+					legendSplitterBounds = new Rectangle(leftPanelBounds.Left - PlotLayout.splitterWidth, bounds.Top, PlotLayout.splitterWidth, bounds.Height);
 					legendBounds = new Rectangle(bounds.Left, bounds.Top, horizontalLegend - PlotLayout.splitterWidth, bounds.Height);
 				}
 
