@@ -238,6 +238,7 @@ namespace Elteno.Dxp.Application.Visuals.Components
                     return;
 
                 this.font = value;
+                this.scaledFont = null;
 
                 if (this.font != null)
                 {
