@@ -45,9 +45,9 @@ namespace Elteno.Dxp.Application.Visuals.Components
 		{
 			get
 			{
-				// Left and Top count as horizontal; Right and Bottom, and any other alignment,
-				// return false.
-				return this.alignment == Alignment.Left || this.alignment == Alignment.Top;
+				// A handle of a Top or Bottom area is horizontal and is dragged vertically; Left and
+				// Right, and any other alignment, return false.
+				return this.alignment == Alignment.Top || this.alignment == Alignment.Bottom;
 			}
 		}
 
