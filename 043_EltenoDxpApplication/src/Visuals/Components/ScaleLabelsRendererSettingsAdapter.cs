@@ -77,12 +77,14 @@ namespace Elteno.Dxp.Application.Visuals.Components
 			{
 				if (this.imageAxis.Labels.ContainsLevelSettings(this.currentDisplayName))
 				{
-					// The size is written to the level entry when one exists and always to the
-					// default, so levels without their own entry change too.
+					// The size is written to the level entry when one exists, otherwise to the
+					// default.
 					this.imageAxis.Labels[this.currentDisplayName].Size = value;
 				}
-
-				this.imageAxis.Labels.DefaultValue.Size = value;
+				else
+				{
+					this.imageAxis.Labels.DefaultValue.Size = value;
+				}
 			}
 		}
 
