@@ -78,9 +78,8 @@ namespace Elteno.Dxp.Application.Visuals.Components
 
 		public override int GetHashCode()
 		{
-			// Equals ignores case but this hash does not, so signatures differing only in case are
-			// equal yet usually hash apart and are not merged.
-			return this.ToString().GetHashCode();
+			// Equals ignores case, so this hash ignores case as well.
+			return System.StringComparer.OrdinalIgnoreCase.GetHashCode(this.ToString());
 		}
 	}
 }
