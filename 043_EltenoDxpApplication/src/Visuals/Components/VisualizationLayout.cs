@@ -122,11 +122,11 @@ namespace Elteno.Dxp.Application.Visuals.Components
 			remainingHeightToSpread -= heights[2];
 
 			int leftDescriptionHeight = 0;
-			// The description is subtracted without a fit check, so a tall description can drive
-			// the canvas height below 100 or negative.
+			// The description may be squeezed to the height left after the panels, so the canvas
+			// keeps its minimum span.
 			if (descriptionPreferredHeight > 0)
 			{
-				leftDescriptionHeight = descriptionPreferredHeight;
+				leftDescriptionHeight = System.Math.Min(descriptionPreferredHeight, remainingHeightToSpread);
 				remainingHeightToSpread -= leftDescriptionHeight;
 				layout.descriptionBounds = new Rectangle(bounds.Left, bounds.Top, bounds.Width, leftDescriptionHeight);
 			}
