@@ -111,7 +111,8 @@ namespace Elteno.Dxp.Application.Visuals.Components
 
 					var lowBound = (float) Math.Min(lowRowPixelPosition, highRowPixelPosition);
 					var highBound = (float)Math.Max(lowRowPixelPosition, highRowPixelPosition);
-					bounds = new RectangleF(lowBound, bounds.Y, highBound - lowBound, bounds.Height);
+					if (highBound > lowBound)
+						bounds = new RectangleF(lowBound, bounds.Y, highBound - lowBound, bounds.Height);
 				}
 
 				IZoomable zoomableX = mapperXAxis;
@@ -138,7 +139,8 @@ namespace Elteno.Dxp.Application.Visuals.Components
 
                     var lowBound = (float)Math.Min(lowRowPixelPosition, highRowPixelPosition);
                     var highBound = (float)Math.Max(lowRowPixelPosition, highRowPixelPosition);
-                    bounds = new RectangleF(bounds.X, lowBound, bounds.Width, highBound - lowBound);
+                    if (highBound > lowBound)
+                        bounds = new RectangleF(bounds.X, lowBound, bounds.Width, highBound - lowBound);
                 }
                 IZoomable zoomableY = mapperYAxis;
                 var value = (point.Y - bounds.Y) / bounds.Height;
