@@ -60,8 +60,13 @@ namespace Elteno.Dxp.Application.Visuals.ConditionalColoring
             // -1 means not closed for heuristics; the count is only read while closed.
             CreateProperty(PrivatePropertyNames.CountOfAutomaticallyAssignedColorsWhenClosedforHeursitics, out this.countOfAutomaticallyAssignedColorsWhenClosedforHeursitics, -1);
 			CreateProperty(PropertyNames.Palette, out this.palette, new ImmutableList<Color>(ColorPalette.DefaultColors));
-			// Entries are applied before the remaining properties are created, so this relies on
-			// the indexer setter working at this point of construction.
+			CreateProperty(PropertyNames.AutomaticColorAssignment, out this.automaticColorAssignment, new AutomaticColorAssignment());
+            CreateProperty(PropertyNames.UserSetColors, out this.userSetColors);
+            CreateProperty(PrivatePropertyNames.UserAddedCategories, out this.userAddedCategories);
+			InitRuntimeProperties(out this.colorAssignment);
+
+			// Entries are applied after all properties are created, because the indexer setter
+			// needs them.
 			if (entries != null)
 			{
 				foreach (var entry in entries)
@@ -69,11 +74,6 @@ namespace Elteno.Dxp.Application.Visuals.ConditionalColoring
 					this[entry.Key] = entry.Value;
 				}
 			}
-
-			CreateProperty(PropertyNames.AutomaticColorAssignment, out this.automaticColorAssignment, new AutomaticColorAssignment());
-            CreateProperty(PropertyNames.UserSetColors, out this.userSetColors);
-            CreateProperty(PrivatePropertyNames.UserAddedCategories, out this.userAddedCategories);
-			InitRuntimeProperties(out this.colorAssignment);
 		}
 
 		/// <summary>
@@ -924,8 +924,9 @@ namespace Elteno.Dxp.Application.Visuals.ConditionalColoring
                     // never push user keys down.
                     targetIndex = Math.Min(targetIndex, countofAutoAssignedColorsWhenClosedForHeuristics);
                 }
-                // This assumes targetIndex is no larger than computedOrder.Count; a stored index
-                // above the current automatic count would read past the end of computedOrder.
+                // A stored index above the current automatic count is limited to that count, so
+                // the loop never reads past the end of computedOrder.
+                targetIndex = Math.Min(targetIndex, computedOrder.Count);
                 while (computedIndex < targetIndex)
                 {
                     var computedKey = computedOrder[computedIndex];
