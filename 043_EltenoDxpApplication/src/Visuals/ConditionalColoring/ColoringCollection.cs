@@ -831,7 +831,7 @@ namespace Elteno.Dxp.Application.Visuals.ConditionalColoring
 			{
 				// Categories whose type cannot be resolved are skipped, so one resolved category
 				// among unresolved ones still settles the result.
-				if (plot.TryGetTypeForCategory(key, out ColorRuleType type))
+				if (plot is object && plot.TryGetTypeForCategory(key, out ColorRuleType type))
 				{
 					if (!result.HasValue)
 					{
