@@ -495,31 +495,31 @@ namespace Elteno.Dxp.Application.Visuals.ConditionalColoring
                         }
                     }
 
-                    if (dataType.IsNumeric)
+                    if (valueDataType.IsNumeric)
                     {
                         return ColorRuleType.Numeric;
                     }
-                    if (dataType == DataType.Date)
+                    if (valueDataType == DataType.Date)
                     {
                         return ColorRuleType.Date;
                     }
-                    if (dataType == DataType.Time)
+                    if (valueDataType == DataType.Time)
                     {
                         return ColorRuleType.Time;
                     }
-                    if (dataType == DataType.DateTime)
+                    if (valueDataType == DataType.DateTime)
                     {
                         return ColorRuleType.DateTime;
                     }
-                    if (dataType == DataType.String)
+                    if (valueDataType == DataType.String)
                     {
                         return ColorRuleType.String;
                     }
-                    if (dataType == DataType.TimeSpan)
+                    if (valueDataType == DataType.TimeSpan)
                     {
                         return ColorRuleType.TimeSpan;
                     }
-                    if (dataType == DataType.Boolean)
+                    if (valueDataType == DataType.Boolean)
                     {
                         return ColorRuleType.Boolean;
                     }
