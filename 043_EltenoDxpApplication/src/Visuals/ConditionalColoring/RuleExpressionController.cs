@@ -199,7 +199,8 @@ namespace Elteno.Dxp.Application.Visuals.ConditionalColoring
                         {
                             dataTypes.Add(column.Properties.DataType);
                             newProperties = column.Properties;
-                            origins.Add(column.GetImplementationColumn().ColumnOrigin);
+                            CxxDataColumn? columnImpl = column.GetImplementationColumn();
+                            origins.Add(columnImpl != null ? columnImpl.ColumnOrigin : ColumnOrigin.Temporary);
                         }
                     }
 
