@@ -135,7 +135,7 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.Axes
                         expressionParts = this.ColorComputerResult?.Value?.Select((categoryKey, idx) => new ExpressionPart(
                             categoryKey.ToString(),
                             scaleAxis.PlotExpression.GetPartAsPlotExpression(idx).InputString,
-                            scaleAxis.Scale.IndexedDock[categoryKey])).ToList();
+                            scaleAxis.Scale.IndexedDock[categoryKey])).ToList() ?? new List<ExpressionPart>();
                     });
                 return expressionParts;
             }
