@@ -30,9 +30,9 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.Axes
 
         private static ScaleRangeSettings GetDualOrMultipleScaleRange(ScaleAxis scaleAxis, CategoryKey key)
         {
-            // Continuous mode here also requires a key; without a key the range button reports
-            // disabled even on a continuous axis with a column.
-            bool useContinuousAxisMode = key != null && scaleAxis.AxisMode == AxisMode.Continuous && scaleAxis.HasColumn;
+            // Continuous mode here matches the range inputs, with or without a key, so the range
+            // button is enabled on a continuous axis with a column.
+            bool useContinuousAxisMode = scaleAxis.AxisMode == AxisMode.Continuous && scaleAxis.HasColumn;
             var zoomIsActive = scaleAxis.IsNumericAxis && !scaleAxis.ManualZoom;
             // With a key, the include-zero flag is read from that category's indexed value instead
             // of the axis-wide one.
