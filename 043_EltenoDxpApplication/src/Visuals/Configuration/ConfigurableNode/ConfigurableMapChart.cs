@@ -84,10 +84,10 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.ConfigurableNode
 				                                     context =>
 				                                     {
 				                                         // Called with no table or geocoding id, so for
-				                                         // marker and feature layers this returns null and
-				                                         // the next line throws.
+				                                         // marker and feature layers this returns null.
 				                                         var layer = AddMapChartLayer(mapChart, identifier.Name);
-				                                         context.SetActiveConfigurableNode(layer.DocumentNodeId, mapChart.DocumentNodeId);
+				                                         if (layer != null)
+				                                             context.SetActiveConfigurableNode(layer.DocumentNodeId, mapChart.DocumentNodeId);
 				                                     },
 				                                     dataTablesList);
 			});
@@ -209,7 +209,8 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.ConfigurableNode
                                                                     // so this adds a layer only if a document table
                                                                     // carries that name.
                                                                     var layer = AddMapChartLayer(mapChart, layerTypeId.Name, hierarchy.Name);
-                                                                    context.SetActiveConfigurableNode(layer.DocumentNodeId, mapChart.DocumentNodeId);
+                                                                    if (layer != null)
+                                                                        context.SetActiveConfigurableNode(layer.DocumentNodeId, mapChart.DocumentNodeId);
                                                                 },
                                                              items.Select(libraryEntry => new ConfigurableNodeAddAction(
                                                                                             layerTypeId.Name + "hierarchy-table" + libraryEntry.Id,
