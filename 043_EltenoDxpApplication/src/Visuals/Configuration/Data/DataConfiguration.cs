@@ -127,6 +127,8 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.Data
 					{
 						// Can be null if the match id is no longer among the used matches.
 						var expression = visData.Relations.GetUsedMatches().FirstOrDefault(x => x.Id == columnMatch.Id);
+						if (expression == null)
+							continue;
 
 							foreach (var match in GetMatches(expression, Node))
 							{
