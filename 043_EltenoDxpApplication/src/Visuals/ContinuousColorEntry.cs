@@ -137,6 +137,10 @@ namespace Elteno.Dxp.Application.Visuals
 					{
 						return false;
 					}
+					catch (FormatException)
+					{
+						return false;
+					}
 				}
 			}
 			else
