@@ -3002,6 +3002,10 @@ namespace Elteno.Dxp.Application.Visuals
                 rowIndexMapper.ValueCellRange.ForEachRow((visibleRowIndex) =>
                 {
                     int matrixRowIndex = rowIndexMapper.Map(visibleRowIndex);
+                    if (matrixRowIndex == -1)
+                    {
+                        return;
+                    }
                     bool isInteractive;
                     int dataViewRowIndex, dataViewColIndex;
                     short dataViewIndex;
