@@ -2409,10 +2409,10 @@ namespace Elteno.Dxp.Application.Visuals
 			{
 				IList<ICategoryKey> displayNames;
 				var categories = GetColoringCalculationColumnNames(col, useCategory, out displayNames).Select(name => (ICategoryKey) new CategoryKey(name)).ToList();
-				// The dac branch indexes levelNameToRuleDefinition, which is filled only when a
+				// The category branch indexes levelNameToRuleDefinition, which is filled only when a
 				// category was resolved. It relies on rulesToExport having come from that
 				// dictionary's keys in the same case.
-				if (dac != null)
+				if (useCategory)
 				{
 					var rightDefinitionContextBuilder = RuleDefinitionContextBuilder.CreateForCategories(col.DocumentNodeId, categories, displayNames, Coloring.ColoringPlaceHolderColumn, levelName, levelNameToRuleDefinition[col]);
 					col.ConfigureRuleDefinitions(configurationBuilder, rightDefinitionContextBuilder);
