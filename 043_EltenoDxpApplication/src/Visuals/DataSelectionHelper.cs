@@ -74,7 +74,7 @@ namespace Elteno.Dxp.Application.Visuals
         {
             // The likely page is searched first; the whole document is the fallback only when
             // nothing is found there.
-            var marking = FindDetailsMarking(masterMarking, likelyPage, includeOnDemandTables);
+            var marking = likelyPage != null ? FindDetailsMarking(masterMarking, likelyPage, includeOnDemandTables) : null;
             if (marking != null)
                 return marking;
 
