@@ -60,8 +60,14 @@ namespace Elteno.Dxp.Application.Visuals
 
 		void ICollection<Components.IExpressionColumn>.CopyTo(Components.IExpressionColumn[] array, int arrayIndex)
 		{
-			// Copying out through the interface view is refused as well; enumerate it instead.
-			throw new System.NotSupportedException();
+			// Copying out through the interface view copies each element in enumeration order.
+			using (IEnumerator<T> enumerator = GetEnumerator())
+			{
+				while (enumerator.MoveNext())
+				{
+					array[arrayIndex++] = enumerator.Current;
+				}
+			}
 		}
 
 		bool ICollection<Components.IExpressionColumn>.Remove(Components.IExpressionColumn item)
