@@ -331,9 +331,9 @@ namespace Elteno.Dxp.Application.Visuals
             // Sets the filter preference before delegating, so it is applied even when no further
             // service is found and false is returned.
             heuristics.SetProperty("PreferFirstToCount", true);
-            // GetService returns this for IPlotConfigureService, so this call resolves to this
-            // object rather than to a base or parent service.
-            IPlotConfigureService baseImplementation = (IPlotConfigureService)GetService(typeof(IPlotConfigureService));
+            // The base lookup is used because GetService returns this for IPlotConfigureService,
+            // so this call resolves to a base or parent service rather than to this object.
+            IPlotConfigureService baseImplementation = (IPlotConfigureService)base.GetService(typeof(IPlotConfigureService));
             return baseImplementation != null && baseImplementation.ConfigurePlot(heuristics);
         }
 
