@@ -199,8 +199,9 @@ namespace Elteno.Dxp.Application.Visuals.FittingModels
             public void Reset()
             {
                 this.resultEnumerator = this.fittingModel.ExportResults.GetEnumerator();
-                // -1 makes the first MoveNext increment the index to 0. With current still null
+                // -1 makes the first MoveNext increment the index to 0. With current null
                 // the loop then fetches the first group.
+                this.current = null;
                 this.subResultRow = -1;
             }
 
