@@ -1305,7 +1305,7 @@ namespace Elteno.Dxp.Application.Visuals.FittingModels
 
             var backingScript = new StringBuilder();
             backingScript.AppendLine("library(EltenoStats, quietly=TRUE);");
-            backingScript.AppendFormat(Localization.InvariantCulture, "hw <- HoltWintersForecast(TimeSeriesValues, alpha = {0}, beta = {1}, gamma = {2}, seasonal = {3}, frequency = {4}, n.ahead = {5}, prediction.interval = {6}, level = {7});", levelInput, trendInput, seasonalInput, GetSeasonalModelTypeString(SeasonalModelType), frequencyParam, timePointsAheadParam, hwPredictionInterval, confidenceLevelParam);
+            backingScript.AppendFormat(Localization.InvariantCulture, "hw <- HoltWintersForecast(TimeSeriesValues, alpha = {0}, beta = {1}, gamma = {2}, seasonal = \"{3}\", frequency = {4}, n.ahead = {5}, prediction.interval = {6}, level = {7});", levelInput, trendInput, seasonalInput, GetSeasonalModelTypeString(SeasonalModelType), frequencyParam, timePointsAheadParam, hwPredictionInterval, confidenceLevelParam);
             backingScript.AppendLine("TimeSeriesFitted = hw$fitHW[,1];");
             backingScript.AppendLine("SmoothParam = hw$hwSmoothParam[,2];");
             // The Predicted table is selected only when it will be read. Otherwise it is set to
