@@ -511,7 +511,7 @@ namespace Elteno.Dxp.Application.Visuals.FittingModels
 		{
 			var referencePoint = (ReferencePoint)node;
 			// An empty custom name, the default, means the automatic display name is shown.
-			if (referencePoint.CustomDisplayName.Length > 0)
+			if (!string.IsNullOrEmpty(referencePoint.CustomDisplayName))
 			{
 				return referencePoint.CustomDisplayName;
 			}
