@@ -204,9 +204,9 @@ namespace Elteno.Dxp.Application.Visuals
 			var formatter = (DateTimeFormatter)Formatting.GetWriteableDefaultFormatter(FormattingHost, DataType);
 
 			formatter.Category = formatCategory;
-			// The Date category gets the fixed pattern "dd/MM/yyyy"; every other category uses the
-			// standard "d" short-date pattern.
-			formatter.FormatString = formatCategory == DateFormatCategory.Date ? "dd/MM/yyyy" : "d";
+			// Every category uses the standard "d" short-date pattern, so the formatter's culture
+			// decides the order of day, month and year.
+			formatter.FormatString = "d";
 
 			return formatter;
 		}
