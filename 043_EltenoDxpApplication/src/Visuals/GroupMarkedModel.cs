@@ -381,7 +381,7 @@ namespace Elteno.Dxp.Application.Visuals
             // An existing calculated bin-by-values column is edited in place rather than wrapped
             // in another grouped column. Without this check each regrouping would stack a new
             // column on top of the previous one.
-            if (dataColumn.Properties.ColumnType == DataColumnType.Calculated)
+            if (dataColumn.Properties.ColumnType == DataColumnType.Calculated || dataColumn.Properties.ColumnType == DataColumnType.Binned)
             {
                 // Check this in order to not recreate or chain color/marking palettes
                 ColumnExpressionParsed expr = ColumnExpressionParsed.Create(dataColumn.Properties.Expression);
@@ -463,7 +463,7 @@ namespace Elteno.Dxp.Application.Visuals
                     return;
                 }
                 DataColumn dataColumnNew = dataTable.Columns.AddCalculatedColumn(newColumn, expression);
-                // The column type must be BinnedByExpression for GetColumnName to later walk back
+                // The column type must be Binned for GetColumnName to later walk back
                 // through it to its source column.
                 dataColumnNew.Properties.ColumnType = DataColumnType.Binned; // Get the binned coloring/marking.
                 dataColumnNew.Properties.Comparer = dataCol.Properties.Comparer; // User expects sort continues.
