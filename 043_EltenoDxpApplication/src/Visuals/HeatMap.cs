@@ -470,8 +470,7 @@ namespace Elteno.Dxp.Application.Visuals
 			{
 				Robustness.Validate(IsValidPlotDataSource, InvalidMessagePlotDataSource);
 
-				// Without a filtering, an empty selection is used. The row selection then contains
-				// no rows, instead of failing on null.
+				// GetFilteredRows gives null only without a table, which the check above rules out.
 				return new RowSelection((Data.GetFilteredRows() ?? Selection.CreateEmpty()).GetIndexSet(Data.DataTableReference));
 			}
 		}
@@ -1271,9 +1270,9 @@ namespace Elteno.Dxp.Application.Visuals
 			{
                 var colorKeys = GetCalculationColumnNames(coloringToApply, axisToSplitColoringBy);
                 var displayNames = GetCalculationColumnDisplayNames(coloringToApply, axisToSplitColoringBy);
-                // The axis-configuration check is not the same as the split flag. An empty axis
-                // configuration takes this branch, and its coloring needs an entry in columnNames.
-                if (measureAxisXY != null)
+                // Only a non-empty axis configuration takes this branch, since its coloring needs
+                // an entry in columnNames.
+                if (axisToSplitColoringBy)
                 {
                     var ruleDefinitionContextBuilder = RuleDefinitionContextBuilder.CreateForCategories(coloringToApply.DocumentNodeId,
                           colorKeys, displayNames, Coloring.ColoringPlaceHolderColumn, columnName, columnNames[coloringToApply]);
@@ -1708,9 +1707,13 @@ namespace Elteno.Dxp.Application.Visuals
 
 		internal override void OnPickNextPanel(Plot2dViewContext viewContext, RenderContext ctx, Plot2dPanel panel, Plot2dPickNextInfo pickInfo)
 		{
-			// CreateLayout can return null on an empty view or a missing layout handle. This call
-			// does not check for it, unlike mark and pick.
-			IndexSet indices = CreateLayout(viewContext, ctx, panel).PickNext(pickInfo.Direction);
+			// CreateLayout can return null on an empty view or a missing layout handle.
+			HeatMapLayout layout = CreateLayout(viewContext, ctx, panel);
+			if (layout == null)
+			{
+				return;
+			}
+			IndexSet indices = layout.PickNext(pickInfo.Direction);
 			if (indices != null)
 			{
 				pickInfo.Result = new PickResult(indices);
@@ -2337,14 +2340,14 @@ namespace Elteno.Dxp.Application.Visuals
 					var redNodeCursor = builder.Create<int>(dataView.GetColumn(PlotDataModelNames.GetAxisIndexColumnName(dh.Name)));
 					// Sorting on the node index makes all rows of one node contiguous. The
 					// grouping loop below depends on this.
-					builder.AddOrderBy(redNodeCursor, SortOrder.Descending); // Quicker extraction after sorting
+					builder.AddOrderBy(redNodeCursor, SortOrder.Ascending); // Quicker extraction after sorting
 					using (DataRowCursor2 cursor = builder.Build())
 					{
 						int lastRedNode = -1;
 						IndexSetBuilder rBuilder = null;
 						while (cursor.MoveNext())
 						{
-							// Rows arrive grouped by hierarchy node because of the descending
+							// Rows arrive grouped by hierarchy node because of the ascending
 							// sort. One IndexSet is emitted each time the node value changes, plus
 							// a final one after the loop.
 							if (lastRedNode != redNodeCursor.CurrentValue)
