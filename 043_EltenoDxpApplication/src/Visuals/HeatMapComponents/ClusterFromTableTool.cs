@@ -186,8 +186,7 @@ namespace Elteno.Dxp.Application.Visuals.HeatMapComponents
 				{
 					ProgressService progressService = document.Context.GetService<ProgressService>();
 
-					// With no progress service the transaction is neither committed nor rolled
-					// back.
+					// With no progress service the result is applied without showing progress.
 					if (progressService != null)
 					{
 						try
@@ -206,6 +205,11 @@ namespace Elteno.Dxp.Application.Visuals.HeatMapComponents
 							// context node.
 							toolTransaction.Rollback();
 						}
+					}
+					else
+					{
+						SaveRecentHierarchicalClusteringSettings(context, recentHierarchicalClusteringSettings);
+						ApplyResult(document, toolTransaction, context);
 					}
 				}
 				else
