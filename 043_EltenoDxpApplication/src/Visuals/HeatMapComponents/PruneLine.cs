@@ -292,7 +292,10 @@ namespace Elteno.Dxp.Application.Visuals.HeatMapComponents
 					validLevel = this.validLevelPositions[index];
 				}
 				//then add one, since we've gone to far
-				index++;
+				if (validLevel <= linePosition)
+				{
+					index++;
+				}
 			}
 			else
 			{
