@@ -278,6 +278,7 @@ namespace Elteno.Dxp.Application.Visuals.Labels {
         internal bool PlaceLabel(ReferenceItemLabel label) {
             // Wall-clock start time for the one-second budget checked inside the loop.
             DateTime startTime = DateTime.UtcNow;
+            this.labelPlacementResult = null;
             RectangleF inflatedLabelPlacementBounds = new RectangleF(this.labelPlacementBitmap.Bounds.Location, this.labelPlacementBitmap.Bounds.Size);
             inflatedLabelPlacementBounds.Inflate(2f, 2f); // For some reason you get better distributed lables if you scan a slightly bigger area
 
