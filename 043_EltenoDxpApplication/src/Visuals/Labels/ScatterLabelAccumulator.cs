@@ -85,16 +85,23 @@ namespace Elteno.Dxp.Application.Visuals.Labels
 		internal ScatterLabelLayout PerformLayout(LabelPlacementBitmap labelPlacementBitmap, MovedLabelCollection movedLabels)
 		{
 			var placer = new ScatterLabelPlacer(labelPlacementBitmap);
-			// The placer lays out every marker, including those the user moved, and the moved ones
-			// are laid out again below.
-			placer.PlaceLabels(this.markers);
+			// The placer lays out only the markers the user has not moved; the moved ones
+			// are laid out below.
 			// In scatter plots, moved labels does not cause marker dropping. So we need to perform a label layout of
-			// all marker labels that was not moved, e.g. those we have lay out with the placer above.
+			// all marker labels that was not moved, e.g. those we lay out with the placer below.
 			// We then perform a label layout for all moved labels too.
 			var movedLabelMarkers = new HashSet<LabelledItemIdentifier>();
 			foreach (MovedLabel movedLabel in movedLabels) {
 				movedLabelMarkers.Add(movedLabel.LabelledItemIdentifier);
 			}
+			foreach (var marker in this.markers) {
+				// The placer reserves only the markers it lays out, so the markers of moved labels
+				// are reserved here and no placed label covers them.
+				if (movedLabelMarkers.Contains(marker.MarkerIdentifier)) {
+					labelPlacementBitmap.AllocateArea(new RectangleF(marker.MarkerCenter.X - marker.MarkerSize / 2, marker.MarkerCenter.Y - marker.MarkerSize / 2, marker.MarkerSize, marker.MarkerSize));
+				}
+			}
+			placer.PlaceLabels(this.markers.Where(m => !movedLabelMarkers.Contains(m.MarkerIdentifier)).ToList());
 
 			var unmovedLabels = new List<ScatterMarkerLabel>();
 			var moveLabelMarkers = new Dictionary<LabelledItemIdentifier, ScatterMarkerLabel>();
