@@ -96,9 +96,10 @@ namespace Elteno.Dxp.Application.Visuals
 				if (SizeItem.Is3D) {
 					// The client draws the icon itself, so only the image path and the neutral
 					// color are sent, not rendered pixels.
-					bundle["svg"] = string.Concat("Images/Legend/Shapes3D/", Context.GetService<Shape3D>().Type, ".svg");
+					Shape3D shape = Context.GetService<Shape3D>() ?? new Shape3D(Shape3DType.Cube);
+					bundle["svg"] = string.Concat("Images/Legend/Shapes3D/", shape.Type, ".svg");
 				} else {
-					MarkerShape markerShape = Context.GetService<MarkerShape>();
+					MarkerShape markerShape = Context.GetService<MarkerShape>() ?? new MarkerShape(MarkerType.Square);
 					bundle["svg"] = LegendShapeUtilities.GetMarkerUrl(markerShape.MarkerType);
 				}
 				bundle["currentColor"] = Elteno.Dxp.Framework.Drawing.ColorPalette.NeutralMarkerColor.ToCssColor();
