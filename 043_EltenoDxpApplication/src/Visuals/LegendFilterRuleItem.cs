@@ -196,9 +196,11 @@ namespace Elteno.Dxp.Application.Visuals
             {
                 return Trigger.NeverTrigger;
             }
-            // The return value is ignored, so this relies on fr being set whenever a visualization
-            // exists; a false result with a null fr would throw here.
-            visualization.TryGetFilterRules(out var fr);
+            // Without filter rules there is no appearance trigger to follow.
+            if (!visualization.TryGetFilterRules(out var fr))
+            {
+                return Trigger.NeverTrigger;
+            }
             return fr.AppearanceTrigger;
         }
 
