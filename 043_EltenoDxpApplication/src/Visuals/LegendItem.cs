@@ -220,20 +220,21 @@ namespace Elteno.Dxp.Application.Visuals
 		/// <param name="subItemsGroupBox">Parent box of the generated sub items and the new "Ellipsis" item.</param>
 		/// <param name="subItems">Generated sub items.</param>
 		/// <param name="maxSubItems">Maximum number of allowed sub items in the legend.</param>
-		/// <returns>A list of generated sub items, truncated as necessary by removing the last sub item and appending an "Ellipsis" item.</returns>
+		/// <returns>A list of generated sub items, truncated as necessary by removing the last sub items and appending an "Ellipsis" item.</returns>
 		[DoNotUseOutsideAssembly]
 		internal static IList<Box> TruncateSubItems(Box subItemsGroupBox, IList<Box> subItems,
 			int maxSubItems)
 		{
-			// Only one sub item is replaced, so the result has exactly maxSubItems entries only
-			// when the input exceeds the limit by one. For example, with 52 items and a limit of
-			// 50, the result has 52 entries: 51 real items and the ellipsis. The list passed in is
-			// changed in place and then returned.
+			// Trailing sub items are removed until maxSubItems remain, then the ellipsis is
+			// appended. For example, with 52 items and a limit of 50, the result has 51 entries:
+			// 50 real items and the ellipsis. The list passed in is changed in place and then
+			// returned.
 			if (subItems.Count > maxSubItems)
 			{
-				// The last item is dropped before the ellipsis is appended, so the count stays the
-				// same instead of growing by one.
-				subItems.RemoveAt(subItems.Count - 1);
+				while (subItems.Count > maxSubItems)
+				{
+					subItems.RemoveAt(subItems.Count - 1);
+				}
 				subItems.Add(CreateEllipsisSubItemBox(subItemsGroupBox));
 			}
 
