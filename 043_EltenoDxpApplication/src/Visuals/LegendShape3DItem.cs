@@ -120,7 +120,7 @@ namespace Elteno.Dxp.Application.Visuals
                 }
             }
 
-            if (renderValues)
+            if (renderValues && axis != null)
             {
                 var mapper = axis.CreateShapeMapper();
 
