@@ -1411,7 +1411,8 @@ namespace Elteno.Dxp.Application.Visuals {
 				IndexSet found = new IndexSet(rowCount, false);
 
 				bool interactive = true;
-				// This loops forever if no feature has an interactive row.
+				// Every feature index is tried at most once; nothing is picked if none has an interactive row.
+				int attempts = 0;
 				do {
 					if (pickInfo.Direction == PickDirection.Right || pickInfo.Direction == PickDirection.Down) {
 						// Example with lastIndex 3: moving right from 3 wraps to 0, and moving
@@ -1438,7 +1439,10 @@ namespace Elteno.Dxp.Application.Visuals {
 							}
 						}
 					}
-				} while (interactive);
+				} while (interactive && ++attempts <= lastIndex);
+
+				if (interactive)
+					return;
 
 				viewContext.Items.VisualViewContextPickItems.CurrentLineIndex = index;
 				pickInfo.Result = new PickResult(found);
@@ -2654,9 +2658,9 @@ namespace Elteno.Dxp.Application.Visuals {
 					detailsCursor = new DetailsCursor(detailGenerators);
 				}
 
-				// wholeLineMarker is set exactly on this path, because without filter rules and
-				// within the limit it was created above.
-				if (!exceededComplexity && iterateOverWholeLine && !hasFilteringRules) {
+				// wholeLineMarker is used only when it was created above and there are no filter
+				// rules; otherwise the row marker is used.
+				if (wholeLineMarker != null && !hasFilteringRules) {
 					// Add the selection based details.
 					detailsCursor.ForAll(filterCursorBuilder, wholeLineMarker.Details.Add);
 					pickInfo.SetResult(wholeLineMarker);
