@@ -115,9 +115,9 @@ namespace Elteno.Dxp.Application.Visuals
 				// (9 - 3*2)/3 = 1.
 				a = (sumy - sumx * b) / dn;
 
-				// A negligible sxy or sxx counts as a perfect fit. This also covers horizontal
+				// A negligible syy or sxx counts as a perfect fit. This covers horizontal
 				// data, where syy = 0 and would otherwise cause a division by zero below.
-				if (FloatingPoint.AlmostEqual(1.0 + sxy, 1.0) || FloatingPoint.AlmostEqual(1.0 + sxx, 1.0))
+				if (FloatingPoint.AlmostEqual(1.0 + syy, 1.0) || FloatingPoint.AlmostEqual(1.0 + sxx, 1.0))
 				{
 					r = 1.0;
 				}
