@@ -541,7 +541,7 @@ namespace Elteno.Dxp.Application.Visuals
 				{
 					// When the layer uses the chart's own table, rows match themselves by row id.
 					// Otherwise the layer's relation expression links the two tables.
-					if (layers[0].DataTable == mapChart.Data.DataTableReference)
+					if (mapChart != null && layers[0].DataTable == mapChart.Data.DataTableReference)
 					{
 						identifierAxis.Expression = "<RowId()>";
 					}
