@@ -382,7 +382,7 @@ namespace Elteno.Dxp.Application.Visuals.MapComponents.Attributes
 			// Dates must be exactly eight digits in year, month, day order, for example
 			// "20240131"; any other text fails and yields the default DateTime.
 			var result = DateTime.TryParseExact(trimmedText, "yyyyMMdd",
-				CultureInfo.InvariantCulture.NumberFormat, DateTimeStyles.None, out localCellValue);
+				CultureInfo.InvariantCulture.DateTimeFormat, DateTimeStyles.None, out localCellValue);
 
 			if (result)
 			{
