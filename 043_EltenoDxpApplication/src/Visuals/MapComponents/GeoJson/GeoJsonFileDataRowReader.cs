@@ -379,8 +379,8 @@ namespace Elteno.Dxp.Application.Visuals.MapComponents.GeoJson
 
             public override bool MoveNext()
             {
-                // Properties is null until a feature with properties has been read, so the column
-                // stays null until then.
+                // Properties is null when the current feature has no properties, so the column
+                // is null then.
                 if (this.featureSetter.Properties == null)
                 {
                     this.Result.SetNullValue();
@@ -487,6 +487,7 @@ namespace Elteno.Dxp.Application.Visuals.MapComponents.GeoJson
         {
             private JsonReader dataRowReader;
             private int geometryCollectionCurrentRow;
+            private GeoJsonGeometryCollectionObject currentGeometryCollection;
             private BoundingBox boundingBox;
             private readonly GeoJsonType rootGeoJsonType;
 
@@ -503,21 +504,27 @@ namespace Elteno.Dxp.Application.Visuals.MapComponents.GeoJson
             public void UpdateDataRowReader(JsonReader dataRowReader)
             {
                 this.dataRowReader = dataRowReader;
+                this.currentGeometryCollection = null;
+                this.geometryCollectionCurrentRow = 0;
             }
 
             public override bool MoveNext()
             {
-                // Ends the rows when the input ends or the next token is not an object, such as
-                // the closing bracket of the features array.
-                if (!this.dataRowReader.Read() || this.dataRowReader.TokenType != JsonToken.StartObject)
+                GeoJsonObject geoJsonObject = this.currentGeometryCollection;
+                if (geoJsonObject == null)
                 {
-                    return false;
-                }
+                    // Ends the rows when the input ends or the next token is not an object, such as
+                    // the closing bracket of the features array.
+                    if (!this.dataRowReader.Read() || this.dataRowReader.TokenType != JsonToken.StartObject)
+                    {
+                        return false;
+                    }
 
-                GeoJsonObject geoJsonObject = this.DeserializeGeoJsonObject(this.dataRowReader);
-                // The bounding box is only used when it has exactly four numbers, the
-                // two-dimensional form; otherwise geometries get null.
-                this.boundingBox = geoJsonObject.BoundingBox != null && geoJsonObject.BoundingBox.Length == 4 ? new BoundingBox(geoJsonObject.BoundingBox[0], geoJsonObject.BoundingBox[1], geoJsonObject.BoundingBox[2], geoJsonObject.BoundingBox[3]) : null;
+                    geoJsonObject = this.DeserializeGeoJsonObject(this.dataRowReader);
+                    // The bounding box is only used when it has exactly four numbers, the
+                    // two-dimensional form; otherwise geometries get null.
+                    this.boundingBox = geoJsonObject.BoundingBox != null && geoJsonObject.BoundingBox.Length == 4 ? new BoundingBox(geoJsonObject.BoundingBox[0], geoJsonObject.BoundingBox[1], geoJsonObject.BoundingBox[2], geoJsonObject.BoundingBox[3]) : null;
+                }
 
                 Geometry geometry = null;
                 if (geoJsonObject is GeoJsonGeometryCollectionObject geometryCollectionObject)
@@ -527,10 +534,12 @@ namespace Elteno.Dxp.Application.Visuals.MapComponents.GeoJson
                     if (this.geometryCollectionCurrentRow == geometryCollectionObject.Geometries.Count)
                     {
                         this.geometryCollectionCurrentRow = 0;
+                        this.currentGeometryCollection = null;
                     }
                     else
                     {
                         geometry = this.CreateGeometry(geometryCollectionObject.Geometries[this.geometryCollectionCurrentRow++]);
+                        this.currentGeometryCollection = geometryCollectionObject;
                     }
                 }
                 else if (geoJsonObject is GeoJsonFeature feature)
@@ -540,11 +549,14 @@ namespace Elteno.Dxp.Application.Visuals.MapComponents.GeoJson
                         geometry = this.CreateGeometry(feature.Geometry);
                     }
 
-                    // Properties are only replaced when present, so a feature without properties
-                    // keeps the previous feature's values.
+                    // A feature without properties clears the previous feature's values.
                     if (feature.Properties != null)
                     {
                         this.Properties = feature.Properties;
+                    }
+                    else
+                    {
+                        this.Properties = null;
                     }
                 }
                 else if (geoJsonObject is IGeoJsonGeometryObject<object> geoJsonGeometry)
