@@ -80,9 +80,8 @@ namespace Elteno.Dxp.Application.Visuals.MapComponents.Geometries {
 		/// </summary>
 		public static bool Intersects(IList<Point> polygon, LinearRing ring) {
 			Point[] ringPoints = ring.Points;
-			// Only both empty returns early; if just the ring is empty, the helper indexes
-			// ringPoints[-1] and throws.
-			if (polygon.Count == 0 && ringPoints.Length == 0)
+			// An empty polygon or an empty ring has no edges to cross.
+			if (polygon.Count == 0 || ringPoints.Length == 0)
 				return false;
 
 			for (int i = 1; i < polygon.Count; i++) {
