@@ -70,7 +70,17 @@ namespace Elteno.Dxp.Application.Visuals.MapComponents.Geometries
 				{
 					// Reads only the bytes still needed, so the stream is not advanced past this
 					// ring.
-					reader.Read(bytes, 0, Math.Min(bytes.Length, ((int)count - pointIndex) * 2 * 8));
+					var wanted = Math.Min(bytes.Length, ((int)count - pointIndex) * 2 * 8);
+					var read = 0;
+					while (read < wanted)
+					{
+						var n = reader.Read(bytes, read, wanted - read);
+						if (n <= 0)
+						{
+							throw new EndOfStreamException();
+						}
+						read += n;
+					}
 					var index = 0;
 					for (var inner = 0; inner < chunkSize && pointIndex < count; pointIndex++, inner++)
 					{
