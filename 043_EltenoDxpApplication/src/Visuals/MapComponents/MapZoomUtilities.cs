@@ -103,8 +103,8 @@ namespace Elteno.Dxp.Application.Visuals.MapComponents
 				{
 					// The map moves by the map-space distance between the two points, so the
 					// content under the cursor follows it.
-					SetXZoomCenter(map, toPoint2d.X - fromPoint2d.X, true);
-					SetYZoomCenter(map, toPoint2d.Y - fromPoint2d.Y, true);
+					SetXZoomCenter(map, fromPoint2d.X - toPoint2d.X, true);
+					SetYZoomCenter(map, fromPoint2d.Y - toPoint2d.Y, true);
 				}
 			}
 		}
