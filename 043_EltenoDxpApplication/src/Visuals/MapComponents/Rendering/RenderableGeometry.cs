@@ -414,8 +414,11 @@ namespace Elteno.Dxp.Application.Visuals.MapComponents.Rendering
 					// The thick pen goes first so the thin line lies on top. DrawLines does not
 					// close the ring, so the closing edge appears only if the ring repeats its
 					// first point.
-					graphics.DrawLines(thickPen, polygon);
-					graphics.DrawLines(thinPen, polygon);
+					if (polygon.Length > 1)
+					{
+						graphics.DrawLines(thickPen, polygon);
+						graphics.DrawLines(thinPen, polygon);
+					}
 				}
 				catch (OverflowException)
 				{
