@@ -206,11 +206,7 @@ namespace Elteno.Dxp.Application.Visuals.MapComponents
 
 			if (attributeBinaryReader != null)
 			{
-				do
-				{
-					attributeBinaryReader.Read(attributeRecord, 0, attributeRecordLength);
-				}
-				while (attributeRecord[0] == '*');
+				attributeBinaryReader.Read(attributeRecord, 0, attributeRecordLength);
 			}	
 			
 			var result = true;
