@@ -83,9 +83,11 @@ namespace Elteno.Dxp.Application.Visuals.MapComponents.Util {
                 return Array.Empty<GeocodingServiceResult>();
             }
 
-            // First throws if the service list has no "autocomplete" entry; only a null service
-            // info is handled above.
-            var service = geocodingServiceInfo.Services.First(s => s.Type == "autocomplete");
+            // A service list without an "autocomplete" entry yields null, like a null service info.
+            var service = geocodingServiceInfo.Services.FirstOrDefault(s => s.Type == "autocomplete");
+            if (service == null) {
+                return null;
+            }
             Logger.Debug($"Searching geocoder for '{cleanedSearchText}' from '{service.UrlTemplate}'");
             // The cleaned text is put into the template as is, without URL encoding, and {x} is
             // fixed to 10.
@@ -107,8 +109,8 @@ namespace Elteno.Dxp.Application.Visuals.MapComponents.Util {
             mapServiceUrl = actualServiceUrl;
 
             Logger.Debug($"Retrieving geocoder information from '{actualServiceUrl}'");
-            // On failure the earlier geocodingServiceInfo is kept and returned, so it may come
-            // from a previously used URL.
+            // On failure null is returned, so no service info from a previously used URL is kept.
+            geocodingServiceInfo = null;
             var mapServices = DeserializeFromJsonUrl<MapServices>(actualServiceUrl);
             if (mapServices != null) {
                 geocodingServiceInfo = mapServices.GeocodingServiceInfo;
@@ -153,6 +155,10 @@ namespace Elteno.Dxp.Application.Visuals.MapComponents.Util {
                 Logger.Info("Could not create request to " + url, webException);
 
                 return default(T);
+            } catch (SerializationException serializationException) {
+                Logger.Info("Could not read response from " + url, serializationException);
+
+                return default(T);
             }
         }
 
@@ -195,6 +201,10 @@ namespace Elteno.Dxp.Application.Visuals.MapComponents.Util {
                 }
             } catch (WebException webException) {
                 Logger.Info("Could not create request to " + url, webException);
+
+                return default(TResponse);
+            } catch (SerializationException serializationException) {
+                Logger.Info("Could not read response from " + url, serializationException);
 
                 return default(TResponse);
             }
