@@ -109,10 +109,12 @@ namespace Elteno.Dxp.Application.Visuals.MapComponents.Util {
             var mapServices = MapTileServiceJsonRest.LoadJsonRequest<EltenoMapServices>(validUri);
 
             // URL and info are stored only on success, so a failed load leaves the earlier pair
-            // and returns the info for the earlier URL.
+            // and returns null.
             if (mapServices != null) {
                 storedServiceUrl = actualServiceUrl;
                 storedMapServicesInfo = mapServices.MapServicesInfo;
+            } else {
+                return null;
             }
 
             return storedMapServicesInfo;
