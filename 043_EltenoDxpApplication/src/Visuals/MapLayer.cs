@@ -1331,8 +1331,12 @@ namespace Elteno.Dxp.Application.Visuals {
       // pending column on the other side triggers the relation, and otherwise this column is
       // parked as pending.
       if (DataRelation != null) {
-        DataColumn plotColumn = GetPlotColumn();
-        SetupRelation(plotColumn, mapColumn);
+        DataColumn plotColumn = GetPendingPlotColumn();
+        if (plotColumn != null) {
+          SetupRelation(plotColumn, mapColumn);
+        } else {
+          pendingMapColumn.Value = mapColumn;
+        }
       } else {
         DataColumn plotColumn = GetPendingPlotColumn();
         if (plotColumn != null) {
