@@ -1225,26 +1225,25 @@ namespace Elteno.Dxp.Application.Visuals.Maps
                         continue;
                     }
 
-                    // Columns[j] is read by the same index as the cursors, so the order of
-                    // dataColumns must match the table's column order or the wrong column's type
-                    // and name are used.
-                    if (!IsGeographicColumnOfInterest(Data.DataTableReference.Columns[j]))
+                    // columns[j] is read by the same index as the cursors, since the cursors were
+                    // created from columns in the same order.
+                    if (!IsGeographicColumnOfInterest(columns[j]))
                     {
                         continue;
                     }
 
                     // Values are trimmed and de-duplicated per column, so a column sampled as "A",
                     // " A", "B" sends two values, A and B.
-                    if (requests.ContainsKey(Data.DataTableReference.Columns[j].Name))
+                    if (requests.ContainsKey(columns[j].Name))
                     {
-                        if (!requests[Data.DataTableReference.Columns[j].Name].Contains(dataValueCursors[j].CurrentValue.Trim()))
+                        if (!requests[columns[j].Name].Contains(dataValueCursors[j].CurrentValue.Trim()))
                         {
-                            requests[Data.DataTableReference.Columns[j].Name].Add(dataValueCursors[j].CurrentValue.Trim());
+                            requests[columns[j].Name].Add(dataValueCursors[j].CurrentValue.Trim());
                         }
                     }
                     else
                     {
-                        requests.Add(Data.DataTableReference.Columns[j].Name, new List<string> { dataValueCursors[j].CurrentValue.Trim() });
+                        requests.Add(columns[j].Name, new List<string> { dataValueCursors[j].CurrentValue.Trim() });
                     }
                 }
             }
