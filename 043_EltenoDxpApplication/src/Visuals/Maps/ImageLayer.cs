@@ -335,7 +335,7 @@ namespace Elteno.Dxp.Application.Visuals.Maps
 			{
 				NotificationService notificationService = imageLayer.Context.GetService<NotificationService>();
 				GeoTiffExtentData extentData = new GeoTiffParser(data, false).GetExtent();
-				if (string.IsNullOrEmpty(extentData.Proj4Definition))
+				if (extentData == null || string.IsNullOrEmpty(extentData.Proj4Definition))
 				{
 					notificationService?.AddWarningNotification(Resources.MapChartLayer_FixMissingProjectionDefinition_Failed_Title,
 						Localization.FormatInvariant(Resources.MapChartLayer_FixMissingProjectionDefinition_Failed_Summary,
