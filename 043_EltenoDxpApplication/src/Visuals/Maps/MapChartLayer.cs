@@ -444,11 +444,14 @@ namespace Elteno.Dxp.Application.Visuals.Maps
             {
                 coordinateSystems.Add(Projection.Identifier);
             }
+            ProjectionItem currentItem = ProjectionService.GetDisplayName(Projection);
             foreach (ProjectionItem item in ProjectionService.GetIdentifiersWithDisplayNames(coordinateSystems.ToArray()))
             {
-                // Every looked-up item is given the current projection's Proj4 definition, not a
-                // definition of its own.
-                item.Proj4 = Projection.Proj4Definition;
+                // Only the item that matches the current projection is given its Proj4 definition.
+                if (currentItem != null && item.IsEqualTo(currentItem))
+                {
+                    item.Proj4 = Projection.Proj4Definition;
+                }
                 savedProjections.Add(item);
             }
             if (ProjectionItem.IsCustomProjection(Projection.Identifier))
