@@ -54,22 +54,30 @@ namespace Elteno.Dxp.Application.Visuals.Maps
         /// <value>The crs tree.</value>
         internal static XmlNode GetStaticAndCustomProjections(MapChart mapChart)
         {
-            // Without a chart the static list is returned as a document rather than its CRS
-            // element, and it is null if the list was never loaded.
+            // Without a chart only the CRS element of the static list is returned, or null if
+            // the list could not be loaded.
             if (mapChart == null)
             {
-                return staticProjectionsXmlDocument;
+                lock (ServiceLock)
+                {
+                    InitializeProjectionService();
+                    return staticProjectionsXmlDocument?.SelectSingleNode("CRS");
+                }
             }
 
             // Built as a fresh document on each call, so changes to the result never reach the
             // shared static list.
             var customXmlDocument = CreateCustomProjectionsCrsTree(mapChart.UniqueFileGeneratedCustomProjections);
             var mergedProjectionsXmlDocument = new XmlDocument() { XmlResolver = null };
-            if (staticProjectionsXmlDocument != null)
+            lock (ServiceLock)
             {
-                // ImportNode copies the static tree into the new document; appending the original
-                // node would move it out of the cached document.
-                mergedProjectionsXmlDocument.AppendChild(mergedProjectionsXmlDocument.ImportNode(staticProjectionsXmlDocument.DocumentElement, true));
+                InitializeProjectionService();
+                if (staticProjectionsXmlDocument != null)
+                {
+                    // ImportNode copies the static tree into the new document; appending the original
+                    // node would move it out of the cached document.
+                    mergedProjectionsXmlDocument.AppendChild(mergedProjectionsXmlDocument.ImportNode(staticProjectionsXmlDocument.DocumentElement, true));
+                }
             }
 
             if (customXmlDocument != null)
@@ -213,9 +221,9 @@ namespace Elteno.Dxp.Application.Visuals.Maps
                         return new Tuple<string, Projection>(projection.Identifier, projection);
                     }
 
-                    // Falls back to a token test: every space-separated token of the new
-                    // definition must appear in the existing one, so "+a +b" matches "+b +a +c".
-                    // Order does not matter and the existing one may hold extra tokens.
+                    // Falls back to a token test: every space-separated token of each
+                    // definition must appear in the other, so "+a +b" matches "+b +a".
+                    // Order does not matter.
                     string[] proj4Definitions = proj4Definition.Split(' ');
                     string[] projectionProj4Definitions = projection.Proj4Definition?.Split(' ');
                     var sameProjectionDefinition = false;
@@ -223,7 +231,8 @@ namespace Elteno.Dxp.Application.Visuals.Maps
                     {
                         // A null existing definition never matches, because the flag is reset and
                         // the loop stops at the first token.
-                        if (projectionProj4Definitions != null && projectionProj4Definitions.Contains(proj))
+                        if (projectionProj4Definitions != null && projectionProj4Definitions.Contains(proj) &&
+                            projectionProj4Definitions.All(p => proj4Definitions.Contains(p)))
                         {
                             sameProjectionDefinition = true;
                         }
