@@ -204,16 +204,15 @@ namespace Elteno.Dxp.Application.Visuals.Maps
 		}
 
 		private static readonly List<ServiceDetails> availableServiceDetails = new List<ServiceDetails>();
+		private static Uri availableServiceDetailsUri;
 
 		internal static IEnumerable<ServiceDetails> AvailableServiceDetails(Uri servicesUri)
 		{
-			// The list is static and shared by every layer, whatever servicesUri is passed. Once
-			// it holds anything, it is returned without reloading, even for a different service
-			// list.
-			if(availableServiceDetails.Any())
+			// The list is static and shared by every layer. Once it holds anything, it is
+			// returned without reloading for the same service list.
+			if(availableServiceDetails.Any() && Equals(availableServiceDetailsUri, servicesUri))
 			{
-				// Replays the cached list. While a first caller is still enumerating and adding, a
-				// second caller sees only the part added so far.
+				// Replays the cached list.
 				foreach(var serviceDetail in availableServiceDetails)
 				{
 					yield return serviceDetail;
@@ -221,6 +220,7 @@ namespace Elteno.Dxp.Application.Visuals.Maps
 				yield break;
 			}
 
+			var loadedServiceDetails = new List<ServiceDetails>();
 			StandardTileLayerServicesVersionedResponse preferredTileMapVersionedResponse = null;
 			StandardTileLayerServicesVersionedResponse preferredVectorMapVersionedResponse = null;
 
@@ -267,7 +267,7 @@ namespace Elteno.Dxp.Application.Visuals.Maps
 						{
 							string localizedServiceName = LocalizedServiceName(service);
 							Uri uriResult;
-							if (Uri.TryCreate(service.Href, UriKind.RelativeOrAbsolute, out uriResult))
+							if (Uri.TryCreate(service.Href, UriKind.Absolute, out uriResult))
 							{
 								// Entries whose description cannot be loaded are skipped and not
 								// cached, so they stay missing until the cache is empty again.
@@ -277,7 +277,7 @@ namespace Elteno.Dxp.Application.Visuals.Maps
 									// Any nonzero "default" counts as default here, while
 									// GetMapTileMetaData only takes the value 1.
 									var serviceDetails = new ServiceDetails(service.Name, localizedServiceName, service.Default != 0, serviceResponse.TileStyles, serviceResponse.Preview);
-									availableServiceDetails.Add(serviceDetails);
+									loadedServiceDetails.Add(serviceDetails);
 									yield return serviceDetails;
 								}
 							}
@@ -285,6 +285,10 @@ namespace Elteno.Dxp.Application.Visuals.Maps
 					}
 				}
 			}
+
+			availableServiceDetails.Clear();
+			availableServiceDetails.AddRange(loadedServiceDetails);
+			availableServiceDetailsUri = servicesUri;
 		}
 
 		internal static string LocalizedServiceName(StandardTileLayerService standardTileLayerService)
