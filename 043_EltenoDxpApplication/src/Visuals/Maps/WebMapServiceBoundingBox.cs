@@ -33,6 +33,16 @@ namespace Elteno.Dxp.Application.Visuals.Maps
 		public string Crs { get; set; }
 
 		/// <summary>
+		/// Gets or sets the crs code when given in the CRS attribute.
+		/// </summary>
+		[XmlAttribute("CRS")]
+		public string CrsAttribute
+		{
+			get { return null; }
+			set { if (value != null) this.Crs = value; }
+		}
+
+		/// <summary>
 		/// Gets or sets the maximum x coordinate.
 		/// </summary>
 		[XmlAttribute("maxx")]
