@@ -750,7 +750,7 @@ namespace Elteno.Dxp.Application.Visuals.Maps
         private static Dictionary<string, string> QueryParams(Uri url)
         {
             var parameters = new Dictionary<string, string>();
-            if (!string.IsNullOrEmpty(url.Query) && !url.Query.EqualsOrdinal("?"))
+            if (url != null && url.IsAbsoluteUri && !string.IsNullOrEmpty(url.Query) && !url.Query.EqualsOrdinal("?"))
             {
                 string[] paramsArray = (url.Query.StartsWith("?", StringComparison.Ordinal) ? url.Query.Substring(1) : url.Query).Split('&');
                 foreach (var q in paramsArray)
@@ -1234,7 +1234,7 @@ namespace Elteno.Dxp.Application.Visuals.Maps
 
                 var preferenceManager = AnalysisServices.GetService<PreferenceManager>();
                 if (context.State != StreamingContextStates.Persistence ||
-                    preferenceManager.GetPreference<DataImportSettingsPreferences>().AllowSavingCredentialsForWmsLayers)
+                    (this.StoreCredentials && preferenceManager.GetPreference<DataImportSettingsPreferences>().AllowSavingCredentialsForWmsLayers))
                 {
                     SerializeProperty(info, context, this.serviceUserName);
                     SerializeProperty(info, context, this.servicePassword);
