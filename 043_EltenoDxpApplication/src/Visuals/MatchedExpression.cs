@@ -201,12 +201,12 @@ namespace Elteno.Dxp.Application.Visuals
                 sameSecondaryTransform = true; // Both null--> no secondary transform
             }
 
-            // Table names and main values are compared without null checks, so a null there on the
-            // first instance throws.
+            // The main table name and main values are compared without null checks, so a null there
+            // on the first instance throws.
             if (sameSecondaryExpression
                 && sameSecondaryTransform
                 && first.MainTableName.Equals(second.MainTableName, StringComparison.Ordinal)
-                && first.SecondaryTableName.Equals(second.SecondaryTableName, StringComparison.Ordinal)
+                && string.Equals(first.SecondaryTableName, second.SecondaryTableName, StringComparison.Ordinal)
                 && first.MainExpression.Equals(second.MainExpression, StringComparison.Ordinal)
                 && first.MainTransform.Equals(second.MainTransform, StringComparison.Ordinal))
             {
