@@ -1292,10 +1292,15 @@ namespace Elteno.Dxp.Application.Visuals.Miniatures
 			// The writer is flushed by ExportText but not disposed, so the caller's stream stays
 			// open.
 			var writer = new System.IO.StreamWriter(outputStream, System.Text.Encoding.Unicode);
-			((IExportableTabularVisualization)this).ExportText(writer);
+			ExportText(writer, !onlyMarked);
 		}
 
 		void IExportableTabularVisualization.ExportText(System.IO.TextWriter writer)
+		{
+			ExportText(writer, true);
+		}
+
+		private void ExportText(System.IO.TextWriter writer, bool includeAllRows)
 		{
 			Robustness.ValidateArgumentNotNull(nameof(writer), writer);
 
@@ -1303,8 +1308,8 @@ namespace Elteno.Dxp.Application.Visuals.Miniatures
 			// delimiter so a value that contains a tab is not taken for a column break.
 			IDataFormatter formatter = new ExcelFormatter(DataType.String.InvariantFormatter, '\t');
 
-			// All rows are exported, whether or not they are marked.
-			foreach (IList<IPlotDetail> row in EnumeratePlotDetails(true))
+			// With includeAllRows false only marked rows are exported.
+			foreach (IList<IPlotDetail> row in EnumeratePlotDetails(includeAllRows))
 			{
 				for (int i = 0, count = row.Count; i < count; i++)
 				{
