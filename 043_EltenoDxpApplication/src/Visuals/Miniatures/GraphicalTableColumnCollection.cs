@@ -305,8 +305,12 @@ namespace Elteno.Dxp.Application.Visuals.Miniatures
 				miniVisualization.InitFrom(column.Visualization);
 				newColumn.Width = column.Width;
 				newColumn.ShowTitle = column.ShowTitle;
-				// The title is not carried over; only width and title visibility move to the new
-				// column.
+				// A title the user gave the column moves to the new column; the old chart type's own
+				// name, which auto-configuration gives a column, is left for the new type's name.
+				if (column.Title != column.Visualization.TypeId.DisplayName)
+				{
+					newColumn.Title = column.Title;
+				}
 				Remove(column);
 			});
 			return miniVisualization;
