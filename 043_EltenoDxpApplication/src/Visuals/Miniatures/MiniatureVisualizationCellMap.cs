@@ -153,8 +153,8 @@ namespace Elteno.Dxp.Application.Visuals.Miniatures
         }
 
         /// <summary>
-        /// Job callback. A result is kept only if it has data and the map is still alive; otherwise
-        /// the incoming container itself is disposed.
+        /// Job callback. A result is kept if it has data, or if no container is held yet, while the
+        /// map is still alive; otherwise the incoming container itself is disposed.
         /// </summary>
         private void OnCellsComputed(
             ResultContainer<Dictionary<HierarchyNodeIndex, TCell>>
@@ -170,11 +170,12 @@ namespace Elteno.Dxp.Application.Visuals.Miniatures
             {
                 // When replacing, the previous container is the one released, so only one
                 // container is ever held at a time.
-                if (resultcontainer.HasResult && !this.isDisposed)
+                if (!this.isDisposed
+                    && (resultcontainer.HasResult || this.resultContainer == null))
                 {
                     oldResultContainer = this.resultContainer;
                     this.resultContainer = resultcontainer;
-                    hasNewResult = true;
+                    hasNewResult = resultcontainer.HasResult;
                 }
                 else
                 {
