@@ -630,10 +630,10 @@ namespace Elteno.Dxp.Application.Visuals
                 if (rs != null)
                 {
                     var box = drawArea.Box;
-                    // Label visibility is read from the plot's right scale, not from this scale's
-                    // own ShowLabels. Rendered labels are only recorded when they are shown, so
-                    // Pick finds nothing to click when they are hidden.
-                    if (Plot.RightScale.ShowLabels)
+                    // Label visibility is read from this scale's own ShowLabels. Rendered labels
+                    // are only recorded when they are shown, so Pick finds nothing to click when
+                    // they are hidden.
+                    if (ShowLabels)
                     {
                         // Marking must happen before RenderScale so the active column's label is
                         // drawn as marked in the same pass.
