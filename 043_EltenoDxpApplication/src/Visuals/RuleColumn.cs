@@ -48,7 +48,7 @@ namespace Elteno.Dxp.Application.Visuals
         public bool ConfigurePlot(PlotHeuristics heuristics)
         {
             heuristics.SetProperty("PreferFirstToCount", true);
-            IPlotConfigureService baseImplementation = (IPlotConfigureService)GetService(typeof(IPlotConfigureService));
+            IPlotConfigureService baseImplementation = (IPlotConfigureService)base.GetService(typeof(IPlotConfigureService));
             return baseImplementation != null && baseImplementation.ConfigurePlot(heuristics);
         }
 
