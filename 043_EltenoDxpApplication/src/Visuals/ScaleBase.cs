@@ -460,8 +460,8 @@ namespace Elteno.Dxp.Application.Visuals {
 			var outerBounds = drawArea.OuterBounds;
 
 			// When the box is not named scale-area, the line is drawn with the box colour. A null
-			// box takes this branch.
-			using (var lineDrawingPen = shape != null ? shape.CreateStrokePen() : new SfPen(box.Color.ToColor())) {
+			// box draws no line.
+			using (var lineDrawingPen = shape != null ? shape.CreateStrokePen() : box != null ? new SfPen(box.Color.ToColor()) : null) {
 				if (lineDrawingPen != null) {
 					switch (scaleAlignment) {
 						case Alignment.Bottom:
