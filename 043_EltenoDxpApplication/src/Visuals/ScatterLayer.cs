@@ -3113,7 +3113,7 @@ internal sealed class ScatterLayer : DocumentNode
         int min = -1, mininteractive = -1;
         float mindist = float.MaxValue;
 
-        foreach (Marker shape in EnumerateMarkersByMarking(viewContext, panel, pickrows,
+        foreach (Marker shape in EnumerateMarkersByMarking(viewContext, panel, pickrows ?? GetPanelRows(panel),
                          optionalMarkerProperties: OptionalMarkerProperties.Interactivity)) {
             float currdist = shape.HitTest(p);
             if (shape.Interactive) {
