@@ -97,6 +97,11 @@ namespace Elteno.Dxp.Application.Visuals
         {
             float length = (float)Math.Sqrt(dx * dx + dy * dy);
             calculatedDistance = 0f;
+            if (length == 0f)
+            {
+                calculatedDistance = Magnitude(point, p1);
+                return true;
+            }
 
             float t = ((point.X - p1.X) * (p2.X - p1.X) + (point.Y - p1.Y) * (p2.Y - p1.Y)) / (length * length);
             if (t < 0f || t > 1f)
