@@ -523,6 +523,11 @@ namespace Elteno.Dxp.Application.Visuals.SelectColumns
                 }
             }
 
+            if (!hasCommonDataTable)
+            {
+                commonSelectedDataTable = null;
+            }
+
             var result = new List<AggregationMethodWrapper>();
             // Both conditions are always evaluated here, and both must hold for any method to be
             // returned.
