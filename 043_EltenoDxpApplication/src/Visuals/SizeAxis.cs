@@ -429,7 +429,8 @@ namespace Elteno.Dxp.Application.Visuals
             // edit would leave a stale mapper.
             return Trigger.CreateCompositeTrigger(
                                                                 base.RowMapper_Trigger(node),
-                                                                Trigger.CreatePropertyTrigger(this, PropertyNames.Range)
+                                                                Trigger.CreatePropertyTrigger(this, PropertyNames.Range),
+                                                                Trigger.CreatePropertyTrigger(this, PropertyNames.ScaleType)
                 );
         }
 
