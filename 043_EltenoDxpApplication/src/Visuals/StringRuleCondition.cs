@@ -242,12 +242,14 @@ namespace Elteno.Dxp.Application.Visuals
                 return;
 
             string highExpression = value.ConditionValue.CreateValueExpression(context.PlaceHolderColumn);
-            // Literal text is regex-escaped so that its characters match verbatim under the
-            // pattern operators. Only Equal and NotEqual get quotes added here, because the
+            // Under the pattern operators, literal text is regex-escaped so that its characters
+            // match verbatim. Only Equal and NotEqual get quotes added here, because the
             // pattern templates already supply their own.
             if (value.ConditionValue.Type == ConditionValueType.Literal)
             {
-                highExpression = Escape(highExpression);
+                highExpression = ComparisonOperator == StringComparisonOperator.Equal || ComparisonOperator == StringComparisonOperator.NotEqual
+                    ? EscapeStringLiteral(highExpression)
+                    : Escape(highExpression);
                 if (ComparisonOperator == StringComparisonOperator.Equal || ComparisonOperator == StringComparisonOperator.NotEqual)
                 {
                     highExpression = string.Format(CultureInfo.InvariantCulture, "\"{0}\"", highExpression); //Quote.
@@ -380,6 +382,21 @@ namespace Elteno.Dxp.Application.Visuals
             s = s.ReplaceOrdinal("\r", @"\r");
             #endregion
 
+            return s;
+        }
+
+        /// <summary>
+        /// Escapes text for use inside a quoted plain string literal, without regex escaping.
+        /// </summary>
+        private static string EscapeStringLiteral(string s)
+        {
+            s = s.ReplaceOrdinal("\"", "\"\"");
+            s = s.ReplaceOrdinal("\\", @"\\");
+            s = s.ReplaceOrdinal("\b", @"\b");
+            s = s.ReplaceOrdinal("\t", @"\t");
+            s = s.ReplaceOrdinal("\n", @"\n");
+            s = s.ReplaceOrdinal("\f", @"\f");
+            s = s.ReplaceOrdinal("\r", @"\r");
             return s;
         }
         #endregion
