@@ -433,13 +433,13 @@ namespace Elteno.Dxp.Application.Visuals.Styles
 
 		public static Box CreateReRootedBoxUsingLightTheme(Box parentBox)
 		{
-			// The new chain uses its own sheet, so the given box's classes are copied onto every
-			// level, not just the leaf.
+			// The new chain uses its own sheet, so each level receives the classes of the matching
+			// level of the given box, not just the leaf.
 			Box lightThemeBox = Box.CreatePath(parentBox.StyleNode, StyleSheet.Parse(Themes.LightSfx.StyleSheetText));
-			for (Box current = lightThemeBox; current != null; current = current.parent)
+			for (Box current = lightThemeBox, source = parentBox; current != null && source != null; current = current.parent, source = source.parent)
 			{
-				current.AddClasses(parentBox.EnumerateClasses());
-				current.AddPseudoClasses(parentBox.EnumeratePseudoClasses());
+				current.AddClasses(source.EnumerateClasses());
+				current.AddPseudoClasses(source.EnumeratePseudoClasses());
 			}
 
 			return lightThemeBox;
