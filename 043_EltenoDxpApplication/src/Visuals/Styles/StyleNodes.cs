@@ -39,7 +39,7 @@ namespace Elteno.Dxp.Application.Visuals.Styles
             // The text gets first claim on the proposed space and the button is sized only from
             // what is left, so a wide text can squeeze the button.
             var textSize = textBox.GetPreferredOuterSize(proposedInnerSize);
-            var innerSize = proposedInnerSize.SafeSubtract(textSize);
+            var innerSize = proposedInnerSize.SafeSubtractWidth(textSize.Width);
             var buttonSize = buttonBox.GetPreferredOuterSize(innerSize);
 
             // Widths add because the children sit side by side; height is the taller child.
