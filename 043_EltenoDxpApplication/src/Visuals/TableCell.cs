@@ -1069,13 +1069,13 @@ namespace Elteno.Dxp.Application.Visuals {
 			VirtualValueRequest request = CreateVirtualValueRequest();
 			virtualValueRequestDispatcher.ExecuteSynchronously(request, finishedItem => finishedItem.ReturnItem());
 			// If the request produced no value, the text is left as it was.
-			if (DataValue == null) {
+			if (dataValue == null) {
 				return;
 			}
 
 			// The text is reformatted with the formatter of the value properties' data type.
 			IDataFormatter dataFormatter = this.DataValueProperties.DataType.Formatter;
-			SetText(Format(DataValue, dataFormatter));
+			SetText(Format(dataValue, dataFormatter));
 		}
 
 		internal void EnsureVirtualValueRequest() {
