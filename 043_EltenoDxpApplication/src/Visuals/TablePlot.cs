@@ -793,16 +793,15 @@ namespace Elteno.Dxp.Application.Visuals
 					{
 						if (firstColumn)
 						{
-							// column.DataColumn is dereferenced directly, so every table column
-							// using this coloring needs a data column here.
-							formatter = column.DataColumn.Properties.Formatter;
+							// A table column without a data column contributes no formatter.
+							formatter = column.DataColumn?.Properties.Formatter;
 							type = column.DataType;
 							castTypes = column.DataType.CastsWithoutLossOfRange;
 							firstColumn = false;
 						}
 						else
 						{
-							formatter = formatter != null && formatter.Equals(column.DataColumn.Properties.Formatter) ? formatter : null;
+							formatter = formatter != null && formatter.Equals(column.DataColumn?.Properties.Formatter) ? formatter : null;
 							type = type != null && type.Equals(column.DataType) ? type : null;
 
 							// Find out type
