@@ -905,6 +905,7 @@ namespace Elteno.Dxp.Application.Visuals
                 return false;
             }
             // Check that we can find all columns and replace them.
+            var newTableColumns = new List<DataColumn>();
             for (int i = 0; i < TableColumns.Count; i++)
             {
                 var dataColumn = TableColumns[i].DataColumn;
@@ -918,7 +919,7 @@ namespace Elteno.Dxp.Application.Visuals
 
                 // Columns are matched by exact name through TryGetValue, and each replacement
                 // keeps its position i.
-                TableColumns.ReplaceInternal(i, newDataColumn);
+                newTableColumns.Add(newDataColumn);
             }
 
             // Replace sort columns
@@ -936,6 +937,11 @@ namespace Elteno.Dxp.Application.Visuals
                 }
 
                 columnsToReplace.Add(newDataColumn);
+            }
+
+            for (int i = 0; i < newTableColumns.Count; i++)
+            {
+                TableColumns.ReplaceInternal(i, newTableColumns[i]);
             }
 
             // Sort infos are replaced all at once, and only after every one of them has been
