@@ -99,7 +99,7 @@ namespace Elteno.Dxp.Application.Visuals
             return Trigger.CreatePropertyTrigger(node, PropertyNames.Items);
         }
         static readonly StatelessPropertyComputer<ImmutableSet<Guid>> PresentGuidsCompute =
-            node => { TableSortInfoCollection c = (TableSortInfoCollection)node; var builder = new ImmutableSetBuilder<Guid>(); foreach (var item in c.columns) { builder.Add(item.Id); } return builder.Build(); };
+            node => { TableSortInfoCollection c = (TableSortInfoCollection)node; var builder = new ImmutableSetBuilder<Guid>(); foreach (var item in c.columns) { if (item != null) builder.Add(item.Id); } return builder.Build(); };
 
         /// <summary>
         /// Properties must be created before the runtime property, whose computation reads columns.
