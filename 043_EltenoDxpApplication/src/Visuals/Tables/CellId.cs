@@ -111,7 +111,7 @@ namespace Elteno.Dxp.Application.Visuals.Tables
 				return true;
 			}
 
-			if (IsStreaming(layout.Plot.Data.DataTableReference))
+			if (IsStreaming(layout.Plot.Data.DataTableReference) && keyValues.Count > 0)
 			{
 				//Find the current row index for the cell according to the key values for the current row index
 				int rowIndex;
