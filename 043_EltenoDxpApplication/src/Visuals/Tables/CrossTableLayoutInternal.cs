@@ -184,7 +184,7 @@ namespace Elteno.Dxp.Application.Visuals.Tables
 			{
 				// A height of -1 means this header row has no width set of its own and uses the
 				// shared RowHeight.
-				int height = Plot.ColumnHeaderHeights[rowIndex];
+				int height = rowIndex < Plot.ColumnHeaderHeights.Count ? Plot.ColumnHeaderHeights[rowIndex] : -1;
 				if (height != -1)
 				{
 					return height;
@@ -199,9 +199,9 @@ namespace Elteno.Dxp.Application.Visuals.Tables
 
 		public override long GetRowOffset(int rowIndex)
 		{
-			// Assumes every row has the uniform RowHeight, so for header rows whose
-			// ColumnHeaderHeights entry differs this offset does not match GetRowRangeHeight.
-			return RowHeight * rowIndex;
+			// Sums the heights of all rows before this one, so header rows with their own
+			// ColumnHeaderHeights entry are placed the same way as in GetRowRangeHeight.
+			return GetRowRangeHeight(0, rowIndex - 1);
 		}
 
 		internal override CellId<CrossTablePlot> CreateCellId(CellPosition position)
