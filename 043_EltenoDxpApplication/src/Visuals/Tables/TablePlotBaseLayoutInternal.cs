@@ -181,7 +181,8 @@ namespace Elteno.Dxp.Application.Visuals.Tables
 
             PixelRectangle cellBounds = new PixelRectangle(0, 0, cellWidth, RowHeight);
             Margins cellMargins = CellMargins.ValueCellMargin;
-            CellClassFlag cellClassFlags = GetCellClassFlag(viewRowIndex, tableColumnIndex);
+            // The image is always for a value cell; in-memory tables send a view row of -1.
+            CellClassFlag cellClassFlags = CellClassFlag.ValueCell;
             Box cellBox = GetCellBox(tableColumn.HeaderStyle, cellClassFlags);
 
             TableCell tableCell = new TableCell(TableCellType.Value, string.Empty,
@@ -626,8 +627,8 @@ namespace Elteno.Dxp.Application.Visuals.Tables
 			if (TryGetFirstHighlightedCell(highlightObject, visibleBounds, this, out CellPosition startCell))
             {
 				// The search starts one row above or below the highlighted row. A highlight on the
-				// first value row or on the header has no row-relative start and yields false.
-				if (startCell.RowIndex > HeaderRowCount)
+				// header has no row-relative start and yields false.
+				if (startCell.RowIndex >= HeaderRowCount)
 				{
 					// This converts the layout row back to a data-view row index before searching
 					// the view.
