@@ -30,6 +30,7 @@ namespace Elteno.Dxp.Application.Visuals.Tables
             bool isHeader = false;
 
             bool addSortColumn = false;
+            bool sortByColumn = false;
             int columnIndex = 0;
 
             // Cell indices are read from a snapshot layout, so the column index used below refers
@@ -45,18 +46,18 @@ namespace Elteno.Dxp.Application.Visuals.Tables
                         // no sorting if the column is a non-existing column
                         if (tablePlot.TableColumns[columnIndex].DataColumn != null)
                         {
-                            // Stays false for a column without a DataColumn, but the sort below
-                            // still runs for any header click because it tests only isHeader.
+                            // Stays false for a column without a DataColumn, and the sort below
+                            // then does not run.
                             addSortColumn = shiftKey && ctrlKey;
+                            sortByColumn = true;
                         }
                     }
                 }
             }));
 
-            if (isHeader)
+            if (sortByColumn)
             {
-                // If the header hit lies outside TableColumns, columnIndex is used unchecked here
-                // and the indexer decides what happens.
+                // Only a header hit on an existing column with a DataColumn reaches this point.
                 var col = LiveVisualization.TableColumns[columnIndex];
                 LiveVisualization.SetSortByColumn(col, addSortColumn);
             }
