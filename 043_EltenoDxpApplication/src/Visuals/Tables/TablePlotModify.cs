@@ -116,6 +116,7 @@ namespace Elteno.Dxp.Application.Visuals.Tables
         public override void CellClicked(PixelPoint position, bool shiftKey, bool ctrlKey, bool altKey)
         {
             bool isHeader = false;
+            bool validCell = false;
             bool addSortColumn = false;
             bool sortOnColumn = false;
 
@@ -125,7 +126,8 @@ namespace Elteno.Dxp.Application.Visuals.Tables
             Snapshot.Read((tablePlot =>
             {
                 var layout = CreateLayout(tablePlot);
-                if (layout.TryGetCellIndices(position, out rowIndex, out columnIndex))
+                validCell = layout.TryGetCellIndices(position, out rowIndex, out columnIndex);
+                if (validCell)
                 {
                     isHeader = rowIndex < layout.HeaderRowCount;
                     if (isHeader && columnIndex >= 0 && columnIndex < tablePlot.TableColumns.Count)
@@ -148,7 +150,7 @@ namespace Elteno.Dxp.Application.Visuals.Tables
                     LiveVisualization.SetSortByColumn(col, addSortColumn);
                 }
             }
-            else
+            else if (validCell)
             {
                 MarkCellRange(new CellRange(rowIndex, columnIndex, rowIndex, columnIndex), ctrlKey);
             }
