@@ -79,12 +79,12 @@ namespace Elteno.Dxp.Application.Visuals.Tables
         {
             // long.MaxValue means scrolled to the end, so it resolves to the current maximum even
             // after content grows.
-            if (scrollPosition.X == long.MaxValue)
+            if (scrollPosition.X > this.ScrollMax.X)
             {
                 scrollPosition = new PixelPoint(this.ScrollMax.X, scrollPosition.Y);
             }
 
-            if (scrollPosition.Y == long.MaxValue)
+            if (scrollPosition.Y > this.ScrollMax.Y)
             {
                 scrollPosition = new PixelPoint(scrollPosition.X, this.ScrollMax.Y);
             }
