@@ -156,11 +156,11 @@ namespace Elteno.Dxp.Application.Visuals {
 
 			// Relative scale replaces the mapper, so the numeric range spans the circles
 			// themselves instead of the axis.
-			if (useRelativeScale && circles.Values.Count >= 1) {
+			if (useRelativeScale && circles.Values.Any(c => !c.Empty)) {
 				// Can only scale down the Tukey Kramer circles since they cannot be cut off
-				double maxRadius = circles.Values.Max(c => c.Radius);
-				double upperCircleMax = circles.Values.Max(c => c.Avg + c.Radius);
-				double lowerCircleMin = circles.Values.Min(c => c.Avg - c.Radius);
+				double maxRadius = circles.Values.Where(c => !c.Empty).Max(c => c.Radius);
+				double upperCircleMax = circles.Values.Where(c => !c.Empty).Max(c => c.Avg + c.Radius);
+				double lowerCircleMin = circles.Values.Where(c => !c.Empty).Min(c => c.Avg - c.Radius);
 				double plotSpan = upperCircleMax - lowerCircleMin;
 				// Take deviceWidth minus a 15% proportional slack to avoid touching the edge
 				deviceWidth = (float)Math.Max(deviceWidth * 0.85, 5);
@@ -177,7 +177,9 @@ namespace Elteno.Dxp.Application.Visuals {
 					lowerCircleMin = plotCenter - plotSpan / 2;
 					upperCircleMax = plotCenter + plotSpan / 2;
 				}
-				deviceMapper = new DeviceMapper(new Data.Range(lowerCircleMin, upperCircleMax), deviceMapper.DeviceRange);
+				if (plotSpan > 0) {
+					deviceMapper = new DeviceMapper(new Data.Range(lowerCircleMin, upperCircleMax), deviceMapper.DeviceRange);
+				}
 			}
 
 			double numericalCenter = 0;
