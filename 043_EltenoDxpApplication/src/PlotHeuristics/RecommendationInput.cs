@@ -42,9 +42,9 @@ namespace Elteno.Dxp.Application.PlotHeuristics
 
         public string GetNameForLogging()
         {
-            // Gives one "category(type)" entry per column, joined by ", "; with no columns the
-            // result is an empty string.
-            return string.Join(", ", columns.Select(h => string.Format("{0}({1})", ColumnCategories.GetCategory(h.Node),
+            // Gives one "category(type)" entry per column still in the document, joined by ", ";
+            // with no columns the result is an empty string.
+            return string.Join(", ", columns.Where(h => h.Node != null).Select(h => string.Format("{0}({1})", ColumnCategories.GetCategory(h.Node),
                 h.Node.DataType.Name)));
         }
 
