@@ -187,6 +187,9 @@ namespace Elteno.Dxp.Application.SyntaxHighlight
                 result = this.preceedingIntellisenseContexts[lastIndex];
             }
 
+            // A mask of zero lets the runs of the rebuilt lines pass through the editor without
+            // changing any style bits.
+            this.scintilla.StartStyling(0, 0);
             for (int i = result != null ? lastIndex + 1 : 0; i < lineNumber; i++)
             {
                 string line = this.scintilla.GetLine(i);
