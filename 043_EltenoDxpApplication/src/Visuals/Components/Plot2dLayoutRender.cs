@@ -425,7 +425,7 @@ namespace Elteno.Dxp.Application.Visuals.Components
 							indices.Add(panelIndex + i);
 						}
 					}
-					RenderPageAreaAttachedToPanel(ctx, pageArea, row, rowCount, indices, panels[panelIndex].YDeviceMapper, allDrawAreas, currentPage, true);
+					RenderPageAreaAttachedToPanel(ctx, pageArea, row, rowCount, indices, this.IsTransposed ? panels[panelIndex].XDeviceMapper : panels[panelIndex].YDeviceMapper, allDrawAreas, currentPage, true);
 				}
 			}
 		}
