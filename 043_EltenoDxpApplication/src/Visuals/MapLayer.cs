@@ -1352,8 +1352,12 @@ namespace Elteno.Dxp.Application.Visuals {
       Robustness.ValidateArgumentNotNull("plotColumn", plotColumn);
 
       if (DataRelation != null) {
-        DataColumn mapColumn = GetMapColumn();
-        SetupRelation(plotColumn, mapColumn);
+        DataColumn mapColumn = GetPendingMapColumn();
+        if (mapColumn != null) {
+          SetupRelation(plotColumn, mapColumn);
+        } else {
+          pendingPlotColumn.Value = plotColumn;
+        }
       } else {
         DataColumn mapColumn = GetPendingMapColumn();
         if (mapColumn != null) {
