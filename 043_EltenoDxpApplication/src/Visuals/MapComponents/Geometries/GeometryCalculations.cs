@@ -26,6 +26,8 @@ namespace Elteno.Dxp.Application.Visuals.MapComponents.Geometries {
 		/// <param name="ringPoints"></param>
 		/// <returns></returns>
 		public static bool Contains(Point point, Point[] ringPoints) {
+			if (ringPoints.Length == 0)
+				return false;
 			int counter = 0;
 			for (int i = 1; i < ringPoints.Length; i++) {
 				if (IntersectsPoint(point, ringPoints[i], ringPoints[i - 1])) {
@@ -61,6 +63,8 @@ namespace Elteno.Dxp.Application.Visuals.MapComponents.Geometries {
 
 		public static bool Intersects(Point startPoint, Point endPoint, LinearRing ring) {
 			Point[] points = ring.Points;
+			if (points.Length == 0)
+				return false;
 
 			for (int i = 1; i < points.Length; i++) {
 				if (IntersectsVector(startPoint, endPoint, points[i], points[i - 1])) {
