@@ -558,13 +558,16 @@ namespace Elteno.Dxp.Application.Visuals.MapComponents.Geometries
 
 			/// <summary>
 			/// Reverses the bytes so BitConverter, which reads in the machine's order, decodes
-			/// big-endian data; this assumes a little-endian machine. Bytes beyond a short read
-			/// stay zero, so truncated data is not detected here.
+			/// big-endian data; this assumes a little-endian machine. ReadBytes reads on after a
+			/// short read, and truncated data throws as it does in the base reader.
 			/// </summary>
 			private byte[] ReadAndConvert(int count)
 			{
-				var bytes = new byte[count];
-				this.Read(bytes, 0, count);
+				var bytes = this.ReadBytes(count);
+				if (bytes.Length < count)
+				{
+					throw new EndOfStreamException();
+				}
 				Array.Reverse(bytes);
 				return bytes;
 			}
