@@ -2941,8 +2941,11 @@ namespace Elteno.Dxp.Application.Visuals.Maps
 
             foreach (var item in ProjectionService.GetIdentifiersWithDisplayNames(selectedCoordinateSystems.ToArray()))
             {
-                // Every item gets the current projection's proj4 definition, not its own.
-                item.Proj4 = Projection.Proj4Definition;
+                // Only the item of the current projection gets its proj4 definition.
+                if (item.IsEqualTo(Projection))
+                {
+                    item.Proj4 = Projection.Proj4Definition;
+                }
                 projectionItems.Add(item);
             }
 
