@@ -266,12 +266,12 @@ namespace Elteno.Dxp.Application.Visuals
             // [C]~="ab". Equal gives [C]="ab".
             lowExpression = lowExpression + string.Format(CultureInfo.InvariantCulture, Operator, highExpression); //Apply the operator
 
-            // This is the value handed to the rule as a separate argument. Its literals are always
-            // quoted, whatever the operator, unlike the operand embedded in lowExpression.
+            // This is the value handed to the rule as a separate argument, which the rule's display
+            // name shows. Its literals are always quoted, whatever the operator, and never regex-escaped.
             var value1 = value.ConditionValue.CreateValueExpression(context.PlaceHolderColumn);
             if (value.ConditionValue.Type == ConditionValueType.Literal)
             {
-                value1 = Escape(value1);
+                value1 = EscapeStringLiteral(value1);
                 value1 = string.Format(CultureInfo.InvariantCulture, "\"{0}\"", value1);
             }
 
