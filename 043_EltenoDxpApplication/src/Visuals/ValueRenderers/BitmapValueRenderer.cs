@@ -163,12 +163,13 @@ namespace Elteno.Dxp.Application.Visuals.ValueRenderers
 						}
 					}
 
-					// Dividing by totalWeight normalises the sums. With the output no larger than
+					// Dividing the colour sums by the alpha sum undoes the premultiplication, and
+					// dividing alpha by totalWeight normalises it. With the output no larger than
 					// the source, each output pixel covers at least one source pixel of nonzero
 					// weight.
-					red /= totalWeight;
-					green /= totalWeight;
-					blue /= totalWeight;
+					red = alpha > 0.0 ? red / alpha : 0.0;
+					green = alpha > 0.0 ? green / alpha : 0.0;
+					blue = alpha > 0.0 ? blue / alpha : 0.0;
 					alpha /= totalWeight;
 
 					int offset = (x + y * width) * 4;
