@@ -17,10 +17,11 @@ namespace Elteno.Dxp.Application.Visuals.ValueRenderers
 	{
 		private static readonly ILog Logger = LogManager.GetLogger(typeof(ValueRenderer));
 		/// <summary>
-		/// This set is static and shared across threads while the factory uses a reentrant
-		/// threading model, and it grows with each distinct template that is refused.
+		/// This set is static and shared across threads, as the factory uses a reentrant
+		/// threading model, so it is only read and written under a lock on itself. It grows
+		/// with each distinct template that is refused.
 		/// </summary>
-		private static HashSet<string> nonAllowedUrlTemplatesWrittenToLog = new HashSet<string>();
+		private static readonly HashSet<string> nonAllowedUrlTemplatesWrittenToLog = new HashSet<string>();
 
 		protected override void RenderCore(ValueRendererSettings rendererSettings, ValueRendererArgs renderingArgs, ValueRendererResult renderingResult)
 		{
@@ -42,10 +43,13 @@ namespace Elteno.Dxp.Application.Visuals.ValueRenderers
 				if (!allowed)
 				{
 					// Only write in the log once for each url template not passing the whitelist. To avoid a bloated log.
-					if (!string.IsNullOrEmpty(urlTemplate) && urlUriToCheck != null && Logger.IsWarnEnabled && !nonAllowedUrlTemplatesWrittenToLog.Contains(urlTemplate))
+					lock (nonAllowedUrlTemplatesWrittenToLog)
 					{
-						Logger.WarnFormat("Template '{0}' not covered by the whitelist.", urlTemplate);
-						nonAllowedUrlTemplatesWrittenToLog.Add(urlTemplate);
+						if (!string.IsNullOrEmpty(urlTemplate) && urlUriToCheck != null && Logger.IsWarnEnabled && !nonAllowedUrlTemplatesWrittenToLog.Contains(urlTemplate))
+						{
+							Logger.WarnFormat("Template '{0}' not covered by the whitelist.", urlTemplate);
+							nonAllowedUrlTemplatesWrittenToLog.Add(urlTemplate);
+						}
 					}
 					return;
 				}
