@@ -186,7 +186,7 @@ namespace Elteno.Dxp.Application.Visuals
 		public Visual Visual
 		{
 			[ApiVersion("2.0")]
-			get { return IVisual as Visual; }
+			get { return Context.GetService<IVisual>() as Visual; }
 		}
 
 		#region Internal Methods
