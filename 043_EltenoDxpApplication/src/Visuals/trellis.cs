@@ -100,7 +100,7 @@ namespace Elteno.Dxp.Application.Visuals
 		/// </summary>
 		private static Trellis GetActualTrellisControllingNode(DocumentNode node)
 		{
-			ILayeredVisualization layeredVisualization = node.Context.GetAncestor<Visualization>() as ILayeredVisualization;
+			ILayeredVisualization layeredVisualization = node.Context.GetAncestor<TrellisVisualization>() as ILayeredVisualization;
 			if (layeredVisualization != null)
 			{
 				return layeredVisualization.GetTrellisVisualization()?.Trellis;
