@@ -73,7 +73,7 @@ namespace Elteno.Dxp.Application.WebView
                     if (boundaryPos >= 0)
                     {
                         Array.Copy(buffer, boundaryPos + boundaryLength, buffer, 0, bufferLength - boundaryPos - boundaryLength);
-                        int spaceFree = bufferSize - boundaryPos - boundaryLength;
+                        int spaceFree = bufferLength - boundaryPos - boundaryLength;
                         int spaceRead = bufferSize - spaceFree - 1;
                         int dataRead = input.Read(buffer, spaceFree, spaceRead);
                         bufferLength = spaceFree + dataRead;
@@ -86,7 +86,12 @@ namespace Elteno.Dxp.Application.WebView
                             return false;
                         }
                         Array.Copy(buffer, bufferLength - boundaryLength, buffer, 0, boundaryLength);
-                        bufferLength = input.Read(buffer, boundaryLength, bufferSize - boundaryLength);
+                        int carriedRead = input.Read(buffer, boundaryLength, bufferSize - boundaryLength);
+                        if (carriedRead == 0)
+                        {
+                            return false;
+                        }
+                        bufferLength = carriedRead + boundaryLength;
                     }
                 }
 
