@@ -1621,11 +1621,11 @@ namespace Elteno.Dxp.Application.WebView.Plots
 		{
 			if(keyCode.Equals(KeyboardKeys.Add) || keyCode.Equals(KeyboardKeys.Subtract))
 			{
-				if(shiftKey)
+				// Shift changes the marker size instead of zooming. Without a marker layer to
+				// resize, the key zooms as it does without shift.
+				if(shiftKey && HandleMarkerSize(keyCode.Equals(KeyboardKeys.Add) ? 0.5f : -0.5f))
 				{
-					// Shift adds a marker-size change, but the zoom below still runs on every plus
-					// or minus key.
-					HandleMarkerSize(keyCode.Equals(KeyboardKeys.Add) ? 0.5f : -0.5f);
+					return;
 				}
 
 				long generation = this.GetCurrentViewContextGeneration();
