@@ -1349,9 +1349,9 @@ namespace Elteno.Dxp.Application.WebView.Plots
 			}
 
 			// The size uses absolute differences so a rectangle drawn in any direction has a
-			// positive size, for example corners (50,40) and (10,10) give 40 by 30 at (50,40).
+			// positive size, for example corners (50,40) and (10,10) give 40 by 30 at (10,10).
 			var size = new Size(Math.Abs(point2.X - point1.X), Math.Abs(point2.Y - point1.Y));
-			var zoomRectangle = new Rectangle(point1, size);
+			var zoomRectangle = new Rectangle(new Point(Math.Min(point1.X, point2.X), Math.Min(point1.Y, point2.Y)), size);
 
 			RenderContext.Consume(ctx =>
 			{
