@@ -1035,7 +1035,7 @@ namespace Elteno.Dxp.Application.WebView.Plots
 						// document setting.
 						autoHideTableScrollbars = !(ContainerBox == null || ContainerBox.ViewSettings.RenderPurpose == RenderPurpose.Display) || autoHideTableScrollbars;
 
-						var bgColor = ContainerBox.GetBackgroundColorInHierarchy();
+						var bgColor = ContainerBox != null ? ContainerBox.GetBackgroundColorInHierarchy() : ColorInfo.White;
 
 						string tableCss = GetTableCss(snapshotNode);
 
