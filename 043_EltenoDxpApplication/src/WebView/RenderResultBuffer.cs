@@ -243,7 +243,7 @@ namespace Elteno.Dxp.Application.WebView
 							return;
 						}
 
-						Item tempFrozenItem = null;
+						List<Item> tempFrozenItems = new List<Item>();
 
 						DateTime now = this.timeProvider.Now;
 						// Stops at one item so the newest result always survives; each pass
@@ -254,7 +254,7 @@ namespace Elteno.Dxp.Application.WebView
 							if (itemToRemove.Frozen)
 							{
 								//Frozen items must be placed somewhere
-								tempFrozenItem = itemToRemove;
+								tempFrozenItems.Add(itemToRemove);
 							}
 							else
 							{
@@ -262,9 +262,9 @@ namespace Elteno.Dxp.Application.WebView
 							}
 						}
 
-						if (tempFrozenItem != null)
+						for (int i = tempFrozenItems.Count - 1; i >= 0; i--)
 						{
-							PushItemAtFront(tempFrozenItem);
+							PushItemAtFront(tempFrozenItems[i]);
 						}
 
 						// The timer is one-shot, so it is replaced rather than reset, and only
