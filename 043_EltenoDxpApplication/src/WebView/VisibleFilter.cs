@@ -763,6 +763,11 @@ namespace Elteno.Dxp.Application.WebView
 			// content (same rules apply as for non-thread based updates).
 			lock (this)
 			{
+				if (this.state == States.Expired || this.state == States.Disposed)
+				{
+					return;
+				}
+
 				this.latestClientGenerationUpdate = clientGeneration;
 				this.SetState(States.Running);
 			}
@@ -793,6 +798,10 @@ namespace Elteno.Dxp.Application.WebView
 					{
 						nextUpdateToken = this.token;
 						currentState = this.State;
+						if (currentState == States.Running)
+						{
+							this.SetState(States.Idle);
+						}
 					}
 
 					// The state may have changed while updating. Act accordingly.
@@ -807,7 +816,6 @@ namespace Elteno.Dxp.Application.WebView
 							break;
 
 						case States.Running:
-							this.SetState(States.Idle);
 							break;
 
 						// Any other state means the filter was expired, disposed or re-initialized
