@@ -222,7 +222,7 @@ namespace Elteno.Dxp.Application.WebView
             }
 
             List<Tuple<int, Exception>> failedPorts = new List<Tuple<int, Exception>>();
-            for (int port = fromPort; port < toPort && prefix.Count < numberOfPorts; port++)
+            for (int port = fromPort; port <= toPort && prefix.Count < numberOfPorts; port++)
             {
                 string urlPrefix = StringExtensionMethods.Printf(BaseUrlFormat, port);
                 try
