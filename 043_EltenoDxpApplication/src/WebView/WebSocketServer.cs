@@ -31,6 +31,7 @@ namespace Elteno.Dxp.Application.WebView
         private readonly object listenerLock = new object();
         private readonly object localEndpointLock = new object();
         private readonly ConcurrentDictionary<Uri, SessionInfo> sessions = new ConcurrentDictionary<Uri, SessionInfo>();
+        private bool acceptCompleted;
         private volatile bool disposed;
         private IPEndPoint localEndpoint;
 
@@ -168,6 +169,7 @@ namespace Elteno.Dxp.Application.WebView
 
                                                    lock (this.listenerLock)
                                                    {
+                                                       this.acceptCompleted = true;
                                                        Monitor.PulseAll(this.listenerLock);
                                                    }
 
@@ -180,7 +182,12 @@ namespace Elteno.Dxp.Application.WebView
 
                         lock (this.listenerLock)
                         {
-                            Monitor.Wait(this.listenerLock);
+                            while (!this.acceptCompleted && !this.disposed)
+                            {
+                                Monitor.Wait(this.listenerLock);
+                            }
+
+                            this.acceptCompleted = false;
                         }
                     }
                 }
@@ -386,6 +393,12 @@ namespace Elteno.Dxp.Application.WebView
                     received = this.socket.EndReceive(ar);
                 }
                 catch (SocketException)
+                {
+                    Close();
+                    return;
+                }
+
+                if (received == 0)
                 {
                     Close();
                     return;
