@@ -443,8 +443,8 @@ namespace Elteno.Dxp.Data.Adapters.SapBw
 					throw new ArgumentException("Illegal Connection Type in switch: " + connectionSettings.ConnectionType);
 				}
 			}
-			// Only an opened-connection response or an error response is expected here. A
-			// CancelResponse or any other type falls through to the ArgumentException below.
+			// An opened-connection response, a cancel response or an error response is expected
+			// here. Any other type falls through to the ArgumentException below.
 			if (response is OpenedConnectionResponse openedConnectionResponse)
 			{
 				connection = openedConnectionResponse.ConnectionHandle;
@@ -455,6 +455,13 @@ namespace Elteno.Dxp.Data.Adapters.SapBw
 			{
 				connection = 0;
 				error = HandleError(errorResponse);
+				return false;
+			}
+			// A cancelled open still fails with an error: callers read a null error as success.
+			if (response is CancelResponse)
+			{
+				connection = 0;
+				error = DataAdapterMethodError.CreateConnectionUnknownError("Opening the connection was cancelled.");
 				return false;
 			}
 			throw new ArgumentException("Illegal type for the Open Connection response:" + response);
