@@ -1161,7 +1161,7 @@ namespace Elteno.Dxp.Data.Adapters.SapBw.Mdx
                                                                       this.SelectedHierarchiesWithLevels);
 
                     var membersQuery = Environment.CreateExpressionBuilder().Translate(
-                        expression, measureNames, groupByExpressions, null);
+                        expression, measureNames, this.GroupByHierarchyNames, null);
 
                     hierarchyMdx.Add(string.Format(CultureInfo.InvariantCulture,
                                                    "FILTER({0}, {1})",
