@@ -22,7 +22,7 @@ namespace Elteno.Dxp.Data.Adapters.SapBw {
 		/// Serializes CreateConnectionIdCore, which shares the static SHA-512 provider with every
 		/// other instance.
 		/// </summary>
-		private readonly object myLock = new object();
+		private static readonly object myLock = new object();
 
 		private const string ServerAddressAttributeName = "ServerName";
 		private const string ClientAttributeName = "Client";
