@@ -186,6 +186,8 @@ namespace Elteno.Dxp.Data.Adapters.SapBw {
 				Logger.Debug("SapBwClient#" + ClientId + ": Acquire entered");
 			}
 
+			SapBwClientOperationProxy pendingProxy = null;
+			bool slotSettled = false;
 			try {
 				// no other thread will try to acquire or return proxies
 				lock (myLock) {
@@ -225,6 +227,7 @@ namespace Elteno.Dxp.Data.Adapters.SapBw {
 
 					if (newIdleProxy == null) {
 						// creation of so many client proxies failed, return idleProxiesLeft and may throw SemaphoreFullException quietly
+						slotSettled = true;
 						try {
 							// Gives the slot back because no proxy was handed out.
 							idleProxiesLeft.Release();
@@ -236,11 +239,13 @@ namespace Elteno.Dxp.Data.Adapters.SapBw {
 						return false;
 					}
 
+					pendingProxy = newIdleProxy;
 					// now open the session connection in the grabbed client proxy
 					if (!newIdleProxy.TryOpenConnection(connectionSettings, authenticationSettings,
 						out var connectionHandle, out error)) {
 						// Puts the proxy back in the idle pool and releases the slot. It stays out
 						// of proxyMap for this connection id.
+						slotSettled = true;
 						BecomeIdle(newIdleProxy);
 						operationProxy = null;
 						return false; // error set by TryOpenConnection
@@ -261,6 +266,15 @@ namespace Elteno.Dxp.Data.Adapters.SapBw {
 					error = null;
 					return true;
 				}
+			} catch {
+				if (!slotSettled) {
+					if (pendingProxy != null) {
+						BecomeIdle(pendingProxy);
+					} else {
+						idleProxiesLeft.Release();
+					}
+				}
+				throw;
 			} finally {
 				if (Logger.IsDebugEnabled) {
 					Logger.Debug("SapBwClient#" + ClientId + ": Acquire returns");
