@@ -372,15 +372,18 @@ namespace Elteno.Dxp.Data.Adapters.SapBw
         {
             var configuration = GetSapBwLoggersConfiguration();
 
-            // The client sets are enumerated without taking myLock, so a client that is added or
-            // removed concurrently can make the enumeration throw.
-            foreach (var c in instance.idleClients)
+            // The client sets are enumerated under myLock, so clients cannot be added or
+            // removed while they are being configured.
+            lock (instance.myLock)
             {
-                c.ConfigureNativeLogging(configuration, operationTimeout);
-            }
-            foreach (var c in instance.busyClients)
-            {
-                c.ConfigureNativeLogging(configuration, operationTimeout);
+                foreach (var c in instance.idleClients)
+                {
+                    c.ConfigureNativeLogging(configuration, operationTimeout);
+                }
+                foreach (var c in instance.busyClients)
+                {
+                    c.ConfigureNativeLogging(configuration, operationTimeout);
+                }
             }
         }
 
