@@ -18,12 +18,12 @@ namespace Elteno.Dxp.Data.Adapters.SapBw
         internal static bool TryConvertDate(string dateString, out DateTime result, out string matchedFormat)
         {
             // Date formats. The order is important since matching must be performed in the correct order.
-            string[] dateFormats = { "dd.MM.yyyy", "dd/MM/yyyy", "dd-MM-yyyy", "yyyy.MM.dd", "yyyy/MM/dd", "yyyy/MM/dd" };
+            string[] dateFormats = { "dd.MM.yyyy", "dd/MM/yyyy", "dd-MM-yyyy", "yyyy.MM.dd", "yyyy/MM/dd", "yyyy-MM-dd" };
             // The first layout that matches wins, so "01.02.2020" is read as day 1, month 2.
             foreach (string dateFormat in dateFormats)
             {
-                // Separators and digits must match exactly; parsing uses the current culture.
-                if (DateTime.TryParseExact(dateString, dateFormat, CultureInfo.CurrentCulture, DateTimeStyles.None, out result))
+                // Separators and digits must match exactly; parsing uses the invariant culture.
+                if (DateTime.TryParseExact(dateString, dateFormat, CultureInfo.InvariantCulture, DateTimeStyles.None, out result))
                 {
                     matchedFormat = dateFormat;
                     return true;
