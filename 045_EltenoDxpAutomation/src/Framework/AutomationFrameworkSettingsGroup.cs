@@ -56,7 +56,7 @@ namespace Elteno.Dxp.Automation.Framework
                     using (var currentProcess = Process.GetCurrentProcess())
                     {
 					    instanceAutomationFrameworkSettingsGroup.SecuritySettings = CreateSecuritySettings(
-						    ConfigurationManager.GetSection(@"Elteno.Dxp.Automation.Framework/security/"),
+						    ConfigurationManager.GetSection(@"Elteno.Dxp.Automation.Framework/security"),
 						    currentProcess.MainModule.FileName);
                     }
 
