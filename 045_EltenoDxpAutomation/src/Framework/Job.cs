@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Xml;
 using System.Xml.Serialization;
 
@@ -136,7 +137,7 @@ namespace Elteno.Dxp.Automation.Framework
 				foreach (XmlElement n in tasknodes)
 				{
 					string ns = n.NamespaceURI;
-					string name = n.Name;
+					string name = n.LocalName;
 					bool unknown = true;
 					foreach (XmlArrayItemAttribute item in allowedItems)
 					{
@@ -361,7 +362,7 @@ namespace Elteno.Dxp.Automation.Framework
 				return;
 			}
 
-			foreach (XmlNode n in tasknodes)
+			foreach (XmlNode n in tasknodes.Cast<XmlNode>().ToList())
 			{
 				var op = n as XmlElement;
 				// Only UnknownTask elements are rewritten. Known tasks are written unchanged.
