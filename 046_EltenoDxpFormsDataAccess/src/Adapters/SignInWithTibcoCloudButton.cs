@@ -61,6 +61,7 @@ namespace Elteno.Dxp.Forms.Data.Access.Adapters
 
 		protected override void OnLoad(EventArgs e)
 		{
+			base.OnLoad(e);
 			this.buttonPictureBox.Cursor = this.Cursor;
 			// This sets the first image; after that, the focus, mouse and enabled handlers keep it
 			// in step with the state.
@@ -77,7 +78,7 @@ namespace Elteno.Dxp.Forms.Data.Access.Adapters
 				return true;
 			}
 
-			return false;
+			return base.ProcessCmdKey(ref msg, keyData);
 		}
 
 		private void OnClick(object sender, EventArgs e)
