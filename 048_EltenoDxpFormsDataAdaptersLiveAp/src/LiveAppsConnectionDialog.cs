@@ -125,7 +125,10 @@ namespace Elteno.Dxp.Forms.Data.Adapters.LiveApps
                     accountsBox.Items.Clear();
                     accountsBox.Items.AddRange(accounts.AccountsInfo.Cast<object>().ToArray());
                     accountsBox.DisplayMember = "AccountDisplayName";
-                    accountsBox.SelectedIndex = 0;
+                    if (accountsBox.Items.Count > 0)
+                    {
+                        accountsBox.SelectedIndex = 0;
+                    }
                     EnableOrDisableControls();
                     okButton.Focus();
                 }
