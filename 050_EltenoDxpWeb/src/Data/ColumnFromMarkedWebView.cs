@@ -196,10 +196,12 @@ namespace Elteno.Dxp.Web.Data {
 			var columnForSampling = columnSelectorWebView.SelectedColumn;
 			// The sample uses the selected column's own table rather than
 			// selectedSettings.TableName, so it always matches the selector.
-			var tableForSampling = columnForSampling.Context.GetAncestor<DataTable>();
+			var tableForSampling = columnForSampling?.Context.GetAncestor<DataTable>();
 			var markingForSampling = dataManager.Markings[selectedSettings.MarkingName];
 
-			var computedSample = ComputeSample(
+			var computedSample = columnForSampling is null
+				? WebControlResources.ColumnFromMarked_AxisBindingError
+				: ComputeSample(
 				tableForSampling,
 				columnForSampling,
 				markingForSampling,
