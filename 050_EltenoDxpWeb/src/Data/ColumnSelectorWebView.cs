@@ -17,7 +17,7 @@ namespace Elteno.Dxp.Web.Data {
 		private readonly Func<DataColumn, bool> inclusionPredicate;
 
 		private DocumentNodeHandle<DataColumn> selectedColumnHandle;
-		private readonly IReadOnlyDictionary<Guid,int> columnIndexMap;
+		private IReadOnlyDictionary<Guid,int> columnIndexMap;
 
 		public ColumnSelectorWebView(
 			DataTable model,
@@ -80,6 +80,12 @@ namespace Elteno.Dxp.Web.Data {
 		/// </summary>
 		/// <param name="isStreaming"></param>
 		protected override void OnUpdateRequired(bool isStreaming) {
+			var identifierMappings = new Dictionary<Guid,int>();
+			var matchingColumns = Model.Columns.Where(inclusionPredicate).ToArray();
+			for ( int index = 0; index < matchingColumns.Length; index++ ) {
+				identifierMappings.Add(matchingColumns[index].Id, index);
+			}
+			columnIndexMap = identifierMappings;
 		}
 
 		private ColumnSpecification ToColumnSpecification(DataColumn dataColumn) {
