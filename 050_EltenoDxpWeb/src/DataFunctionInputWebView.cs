@@ -1317,7 +1317,7 @@ namespace Elteno.Dxp.Web
             // The index is a position in the valid (allowed data type) column list, in the same
             // order as GetVisibleColumns and GetColumnDropdownSettings report it. A negative or
             // out-of-range index yields null rather than throwing.
-            return GetValidColumns(snapshotNode, args).Skip(columnIndex).FirstOrDefault();
+            return columnIndex < 0 ? null : GetValidColumns(snapshotNode, args).Skip(columnIndex).FirstOrDefault();
         }
 
         private void SetInputType(JsonBundle args)
