@@ -77,7 +77,11 @@ namespace Elteno.Dxp.Web
         private static object Format(DataType dataType, object item)
         {
             // Time and TimeSpan values become milliseconds. For example, 01:30 gives 5,400,000.
-            // These casts come before the null check, so a null value of these types throws.
+            // A null value of any type stays null.
+            if (item == null)
+            {
+                return null;
+            }
             if (dataType == DataType.Time)
             {
                 return ((DateTime) item).TimeOfDay.TotalMilliseconds;
@@ -88,7 +92,7 @@ namespace Elteno.Dxp.Web
             }
             else if (dataType.IsTime)
             {
-                // Other time types are cast to DateTime before the null check as well.
+                // Other time types are cast to DateTime and serialized.
                 return ModHierarchyBuilder.SerializeDateTime((DateTime)item);
             }
             else if (item == null)
