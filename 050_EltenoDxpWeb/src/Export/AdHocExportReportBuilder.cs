@@ -140,9 +140,9 @@ namespace Elteno.Dxp.Web.Export
             //Create a content box to hold the report content and settings
             var estimatedContentArea = CreateExportSheetContentBox(stylesheet, settings.RasterDpi, RenderPurpose.Export);
             var sheetSettings = new ExportSheetSettings(resultSettings.Size);
-            // The title flag passed here is false, so no space is taken from the content for the
-            // title. When shown, it is drawn in TitleBounds of this layout.
-            var reportLayout = new ExportElementsLayout(settings, sheetSettings, estimatedContentArea, false);
+            // The title flag follows ShowTitle, so space is taken from the content for the title
+            // only when shown. When shown, it is drawn in TitleBounds of this layout.
+            var reportLayout = new ExportElementsLayout(settings, sheetSettings, estimatedContentArea, settings.ShowTitle);
             var elementBox = CreateElementBox(estimatedContentArea, settings, reportLayout.ContentBounds);
 
             var exportSheetElement = new ExportSheetVisualizationAreaElement(Snapshot<Page>.CreateFromSnapshotNode(snapshotPage), elementBox, settings);
@@ -248,20 +248,20 @@ namespace Elteno.Dxp.Web.Export
                     foreach (var page in GetSelectedPages(settings, pages))
                     {
                         var pageNumber = WebControlResources.ExportPageNumberText.Printf(currentSelectedPage++, selectedPageCount);
-                        settings = CreateMinimumSizeFitOnScreenSettings(settings, page);
+                        var pageSettings = CreateMinimumSizeFitOnScreenSettings(settings, page);
                         var exportSheetElement = new ExportSheetVisualizationAreaElement(
                             Snapshot<Page>.CreateFromSnapshotNode(page),
-                            CreateElementBox(sheetContentBox, settings, exportElementsBounds.ContentBounds),
-                            settings);
-                        exportSheets.Add(CreateSheetForPage(page, sheetContentBox, sheetSettings, showTitle, settings, cssJson, pageNumber, exportSheetElement, exportElementsBounds));
+                            CreateElementBox(sheetContentBox, pageSettings, exportElementsBounds.ContentBounds),
+                            pageSettings);
+                        exportSheets.Add(CreateSheetForPage(page, sheetContentBox, sheetSettings, showTitle, pageSettings, cssJson, pageNumber, exportSheetElement, exportElementsBounds));
                     }
 
                     break;
                 case ExportSettings.WhatToExport.ActivePage:
                     var activePage = document.ActivePageReference;
-                    settings = CreateMinimumSizeFitOnScreenSettings(settings, activePage);
                     if (activePage != null)
                     {
+                        settings = CreateMinimumSizeFitOnScreenSettings(settings, activePage);
                         if (settings.UnfoldPages)
                         {
                             var visualPanels = activePage.VisualPanels.ToList();
