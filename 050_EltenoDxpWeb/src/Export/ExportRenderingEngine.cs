@@ -204,7 +204,14 @@ namespace Elteno.Dxp.Web.Export
                         ExportSheet sheet;
                         if (package.TryDequeueForRendering(out sheet))
                         {
-                            package.RenderSheet(sheet, renderer);
+                            try
+                            {
+                                package.RenderSheet(sheet, renderer);
+                            }
+                            catch (Exception ex)
+                            {
+                                Trace.TraceError(ex.ToString());
+                            }
                         }
                         else
                         {
@@ -474,7 +481,8 @@ namespace Elteno.Dxp.Web.Export
         /// <summary>
         /// Runs on a worker thread under an asynchronous progress so Cancel can reach it. On
         /// failure or cancellation the pending cache entry is dropped, so a later UpdateQueue can
-        /// queue the sheet again.
+        /// queue the sheet again; a render that meets a disposed object caches an error result
+        /// instead, so a synchronous caller waiting for the sheet gets that error.
         /// </summary>
         public void RenderSheet(ExportSheet sheet, ExportRenderer renderer)
         {
@@ -517,8 +525,16 @@ namespace Elteno.Dxp.Web.Export
 
                             success = true;
                         }
-                        catch (ObjectDisposedException)
-                        { }
+                        catch (ObjectDisposedException ex)
+                        {
+                            lock (this.syncRoot)
+                            {
+                                if (this.resultCache.TryGetValue(sheet.Id, out var pendingResult) && pendingResult.IsPending)
+                                {
+                                    this.resultCache[sheet.Id] = RenderSheetResult.CreateError(ex.Message);
+                                }
+                            }
+                        }
                     });
             }
             catch (ProgressCanceledException)
