@@ -197,9 +197,10 @@ namespace Elteno.Dxp.Web.Export {
 				if (!didModify) return;
 				StringBuilder sb=new StringBuilder();
 				Model.ValuesFilter.FilterBase.Update(sb,ValuesFilterId,null,objArgs.GetInt("clientGeneration",0),0,false);
-				// The filter update is sent on its own first; the same builder is then extended,
-				// so the second update repeats this script followed by the settings refresh.
+				// The filter update is sent on its own first; the builder is then cleared,
+				// so the second update carries only the settings refresh.
 				Update(sb.ToString());
+				sb.Clear();
 				
 				JsonBundle renderArgs=GetSettings(Model,false);
 				sb.Append("Elteno.Export.Prepared.FilterRepeater.update({0});".FormatInvariant(JsonSerializer.Serialize(renderArgs)));	
