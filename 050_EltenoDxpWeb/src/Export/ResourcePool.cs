@@ -48,6 +48,10 @@ namespace Elteno.Dxp.Web.Export {
 					// we have to wait until a resource is available
 					// the resource will come from the pool or the pool instance could be disposed when the Monitor context is exited
 					Monitor.Wait(pool);
+					if (disposed) {
+						resource = null;
+						return null;
+					}
 				}
 				// grab the last one
 				// we remove it from the List so that we don't hold a reference that would keep it from being collected
