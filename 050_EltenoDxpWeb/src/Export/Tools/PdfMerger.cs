@@ -120,8 +120,9 @@ namespace Elteno.Dxp.Web.Export.Tools
         }
 
         /// <summary>
-        /// Writes the header, copies the source Info object as object 1, and writes the catalog as
-        /// object 2. Object 3 is reserved for the page tree, whose kids are known only at WritePDf.
+        /// Writes the header, copies the source Info object (or an empty one if absent) as object 1,
+        /// and writes the catalog as object 2. Object 3 is reserved for the page tree, whose kids are
+        /// known only at WritePDf.
         /// </summary>
         private void WriteHeaderAndRoot(Stream stream, PdfDocument doc)
         {
@@ -138,13 +139,21 @@ namespace Elteno.Dxp.Web.Export.Tools
 
             objOffsets.Add(stream.Position);
             infoId = nextObjId++;
-            // Assumes the source trailer has /Info; infoRef is used without checking the result.
-            doc.Trailer.TryGetValue<PdfObjectRef>("Info", out var infoRef);
-            var infoObjInfo = doc.GetObject(infoRef.Id);
-            var objectWithReferences = new System.Tuple<PdfObjectInfo, List<PdfObjectRef>?>(infoObjInfo, null);
-            // The Info object is copied with no reference list, so its bytes go out unchanged
-            // apart from the id.
-            CopyObject(stream, doc.GetStream(), buffer, enc, new Dictionary<int, int> { { infoObjInfo.Id, infoId } }, objectWithReferences, infoId);
+            // The source /Info is optional; without it an empty dictionary is written as object 1.
+            if (doc.Trailer.TryGetValue<PdfObjectRef>("Info", out var infoRef) && infoRef != null)
+            {
+                var infoObjInfo = doc.GetObject(infoRef.Id);
+                var objectWithReferences = new System.Tuple<PdfObjectInfo, List<PdfObjectRef>?>(infoObjInfo, null);
+                // The Info object is copied with no reference list, so its bytes go out unchanged
+                // apart from the id.
+                CopyObject(stream, doc.GetStream(), buffer, enc, new Dictionary<int, int> { { infoObjInfo.Id, infoId } }, objectWithReferences, infoId);
+            }
+            else
+            {
+                WriteLine(stream, string.Format(CultureInfo.InvariantCulture, "{0} 0 obj", infoId));
+                WriteDictionary(stream, new Dictionary<string, object>());
+                WriteLine(stream, "endobj");
+            }
 
             rootId = nextObjId++;
             pagesId = nextObjId++;
