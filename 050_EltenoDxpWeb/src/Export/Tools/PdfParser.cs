@@ -140,7 +140,8 @@ namespace Elteno.Dxp.Web.Export.Tools
                 var streamPos = Position;
                 if (TryReadStr("stream"))
                 {
-                    TryReadWhiteSpace();
+                    Match(CarriageReturn);
+                    Match(LineBreak);
                     // The stream body is skipped by the /Length value. If that value is itself an
                     // indirect reference it is not an int, extraData stays 0, and the endstream
                     // check then fails.
@@ -179,7 +180,7 @@ namespace Elteno.Dxp.Web.Export.Tools
                         return true;
                     }
 
-                    if ((c >= 'a' && c <= 'f') || (c >= 'A' && c <= 'F') || (c >= '0' && c <= '9'))
+                    if ((c >= 'a' && c <= 'f') || (c >= 'A' && c <= 'F') || (c >= '0' && c <= '9') || IsWhiteSpace(c))
                     {
                         // Still in hexstring, just continue the loop.
                         continue;
@@ -225,7 +226,7 @@ namespace Elteno.Dxp.Web.Export.Tools
                             throw new ArgumentException("String not terminated!");
                         case ReverseSolidus:
                             {
-                                masked = true;
+                                masked = !masked;
                                 continue;
                             }
                     }
@@ -255,6 +256,12 @@ namespace Elteno.Dxp.Web.Export.Tools
             if (TryReadStr("true"))
             {
                 val = true;
+                return true;
+            }
+
+            if (TryReadStr("null"))
+            {
+                val = null;
                 return true;
             }
 
@@ -510,7 +517,10 @@ namespace Elteno.Dxp.Web.Export.Tools
                     }
                     break;
                 default:
-                    Position -= 1;
+                    if (c != EOF)
+                    {
+                        Position -= 1;
+                    }
                     return false;
             }
 
@@ -610,7 +620,7 @@ namespace Elteno.Dxp.Web.Export.Tools
         }
 
         /// <summary>
-        /// An empty "&lt;&lt; &gt;&gt;" is rejected, because count must be above zero.
+        /// An empty "&lt;&lt; &gt;&gt;" is accepted as a dictionary with no entries.
         /// </summary>
         public bool TryReadDictionary(out PdfDictionary pdfDictionary)
         {
@@ -637,7 +647,7 @@ namespace Elteno.Dxp.Web.Export.Tools
                     ++count;
                 }
 
-                if (count > 0 && TryReadStr(DICT_END))
+                if (count >= 0 && TryReadStr(DICT_END))
                 {
                     pdfDictionary = new PdfDictionary(dict);
                     return true;
