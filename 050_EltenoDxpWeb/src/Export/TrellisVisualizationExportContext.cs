@@ -25,7 +25,7 @@ namespace Elteno.Dxp.Web.Export
         public override bool SupportsTrellis => true;
 
         /// <inheritdoc/>
-        protected override bool? Unfold => Model.Trellis.PageCount > 1 ? false : null;
+        protected override bool? Unfold => Model.Trellis.PageCount > 1 ? true : null;
 
         /// <inheritdoc/>
         protected override IEnumerable<ExportSheetElement> UnfoldVisualCore(ExportSettings exportSettings, Box visualizationAreaBox, string cssJson, ExportSheetSettings sheetSettings)
