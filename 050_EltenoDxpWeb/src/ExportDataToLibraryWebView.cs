@@ -204,9 +204,9 @@ namespace Elteno.Dxp.Web
             {
                 bundle["dataTableInitialIndex"] = 0;
             }
-            // Counts marked rows for the document's active table, or for the first listed table
-            // when there is none. dataTables[0] assumes at least one non-external table exists.
-            bundle["numberOfMarkedRows"] = GetNumberOfMarkedRows(snapshotNode.ActiveDataTableReference != null ? snapshotNode.ActiveDataTableReference.Name : dataTables[0]["text"].ToString(), snapshotNode);
+            // Counts marked rows for the preselected table, falling back to the document's active
+            // table when no table is listed. dataTables[0] assumes at least one non-external table exists.
+            bundle["numberOfMarkedRows"] = GetNumberOfMarkedRows(activeIndex.HasValue ? activeTable.Name : dataTables.Count > 0 ? dataTables[0]["text"].ToString() : snapshotNode.ActiveDataTableReference != null ? snapshotNode.ActiveDataTableReference.Name : dataTables[0]["text"].ToString(), snapshotNode);
             bundle["dataTables"] = dataTables;
             return bundle;
         }
