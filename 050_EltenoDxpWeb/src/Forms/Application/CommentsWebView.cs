@@ -924,9 +924,12 @@ namespace Elteno.Dxp.Web.Forms.Application
             var visualAnchors = new Set<Guid>();
             foreach (var thread in threads)
             {
-                // This assumes the first item of every thread has an anchor with a VisualId. A
-                // thread whose opening comment has no visual throws here.
-                visualAnchors.Add(thread.Items[0].Value.Comment.Anchor.VisualId.Value);
+                // A thread whose opening comment has no visual anchor is not listed.
+                Guid? anchorVisualId = thread.Items[0].Value.Comment.Anchor.VisualId;
+                if (anchorVisualId.HasValue)
+                {
+                    visualAnchors.Add(anchorVisualId.Value);
+                }
             }
 
             int selectedIndex = 0;
@@ -1191,8 +1194,8 @@ namespace Elteno.Dxp.Web.Forms.Application
                     bool resetFilteredToVisual =
                         currentFilteredToVisual.HasValue
                         && !newVisible.Any
-                            (t => t.Items[0].Value.Comment.Anchor.VisualId.Value.Equals(currentFilteredToVisual.Value
-                            ));
+                            (t => t.Items[0].Value.Comment.Anchor.VisualId == currentFilteredToVisual
+                            );
 
                     lock (this.lockObject)
                     {
