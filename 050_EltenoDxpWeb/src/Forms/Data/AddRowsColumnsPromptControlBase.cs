@@ -577,12 +577,12 @@ namespace Elteno.Dxp.Web.Forms.Data
 				result["numberOfVisibleUnmatchedOriginalColumns"] = numberOfVisibleUnmatchedOriginalColumns;
 				if (numberOfVisibleUnmatchedOriginalColumns < ListBoxItemCount)
 				{
-					result["visibleUnmatchedOriginalColumns"] = this.GetVisibleUnmatchedOriginalColumns(0, numberOfVisibleUnmatchedOriginalColumns - 1, 0, state, null);
+					result["visibleUnmatchedOriginalColumns"] = this.GetVisibleUnmatchedOriginalColumns(0, numberOfVisibleUnmatchedOriginalColumns - 1, 0, state, editingMatch);
 				}
 			}
 			if (numberOfVisibleUnmatchedAddedColumns < ListBoxItemCount)
 			{
-				result["visibleUnmatchedAddedColumns"] = this.GetAdditionalItems(0, numberOfVisibleUnmatchedAddedColumns - 1, 0, state.UnmatchedAddedColumnsSearchExpression, state, null, !this.AllowMatchOnNonSimpleDataTypes);
+				result["visibleUnmatchedAddedColumns"] = this.GetAdditionalItems(0, numberOfVisibleUnmatchedAddedColumns - 1, 0, state.UnmatchedAddedColumnsSearchExpression, state, editingMatch, !this.AllowMatchOnNonSimpleDataTypes);
 			}
 
 			result["inputRowCount"] = state.InputRowCount;
