@@ -156,10 +156,9 @@ namespace Elteno.Dxp.Web.Forms.Data.Canvas
 
 					if (columnMode)
 					{
-						// With no explicit column selection, the first column of the table is
-						// shown, including a column that is explicitly hidden. A table with no
-						// columns yields no rows.
-						var column = snapshotNode.SelectedColumnForEditProperties ?? snapshotNode.ActiveTable.Columns.FirstOrDefault();
+						// With no explicit column selection, the first non-hidden column of the
+						// table is shown. A table with no such columns yields no rows.
+						var column = snapshotNode.SelectedColumnForEditProperties ?? AvailableColumns(snapshotNode.ActiveTable).FirstOrDefault();
 						if (column != null)
 						{
 							foreach (var p in column.DataPropertyContainer
