@@ -187,7 +187,7 @@ namespace Elteno.Dxp.Web.Forms.Data
 								InvariantText = node.InvariantText,
 								HasMoreChildren = node.HasMoreChildren,
 								MetadataNode = null,
-								IsSelected = parent.IsSelected || selectedValues.Contains(node.Value)
+								IsSelected = parent.IsSelected || (node.Value != null && selectedValues.Contains(node.Value.ToString()))
 							};
 
 							// Nodes selected by value alone, not by inheriting a selected parent,
@@ -210,10 +210,10 @@ namespace Elteno.Dxp.Web.Forms.Data
 						p =>
 						{
 							p.IsSelected = true;
-							// An ancestor counts as limited while any child remains unselected;
-							// for example one of three children selected gives selected and
-							// limited.
-							p.IsLimited = p.Children.Any(c => !c.IsSelected);
+							// An ancestor counts as limited while any child remains unselected
+							// or is limited itself; for example one of three children selected
+							// gives selected and limited, and so does each ancestor above it.
+							p.IsLimited = p.Children.Any(c => !c.IsSelected || c.IsLimited);
 						});
 				}
 			}
