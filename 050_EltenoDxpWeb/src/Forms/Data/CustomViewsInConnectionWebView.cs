@@ -104,8 +104,8 @@ namespace Elteno.Dxp.Web.Forms.Data
                     try
                     {
                         // Creates the token for this id if "Cancel" has not registered one. A
-                        // "Cancel" that arrives before this point finds no entry and has no
-                        // effect.
+                        // "Cancel" that arrives before this point registers an already cancelled
+                        // entry.
                         var cancelableId = GetString("cancelableId", args);
                         var localToken = GetLocalCancellationToken(cancelableId);
                         // A request already cancelled for this id is reported back without
@@ -341,7 +341,8 @@ namespace Elteno.Dxp.Web.Forms.Data
 
         private void Cancel(string id)
         {
-            // An unknown id is ignored, and an already cancelled source is not signalled again.
+            // An unknown id is registered and cancelled, and an already cancelled source is not signalled again.
+            GetLocalCancellationToken(id);
             if (localCancellations.TryGetValue(id, out var ts))
             {
                 if (!ts.Item2.IsCancellationRequested)
