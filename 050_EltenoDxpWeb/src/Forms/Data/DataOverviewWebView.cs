@@ -155,8 +155,8 @@ namespace Elteno.Dxp.Web.Forms.Data {
                         switch (actionObj.GetString("action", null)) {
                             case "ToggleExpand":
                                 // When no expanded node collection exists yet, this first toggle
-                                // only creates an empty one and drops the cached view; the toggled
-                                // node itself is not applied.
+                                // creates an empty one and drops the cached view before the toggled
+                                // node is applied.
                                 if (Model.DataOverviewHierarchy == null) {
                                     // before underlying fix was introduced, data overview doesn't crash when user collapse/expand hierarchy nodes, but the update was not reflected
                                     // so hierarchyView expanded nodes were out of sync with DataOverview.DataOverviewHierarchy
@@ -165,6 +165,7 @@ namespace Elteno.Dxp.Web.Forms.Data {
                                     // the root cause is hierarchy view will always start with its initial expand nodes, implicitly expand all datanode with one distinct value
                                     hierarchyView = null;
                                     Model.DataOverviewHierarchy = new ExpandedHierarchyNodeCollection();
+                                    DataOverviewUtils.ToggleExpandHierarchyNode(Model, actionObj);
                                 }
                                 else {
                                     DataOverviewUtils.ToggleExpandHierarchyNode(Model, actionObj);
