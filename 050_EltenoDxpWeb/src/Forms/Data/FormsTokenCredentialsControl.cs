@@ -97,6 +97,11 @@ namespace Elteno.Dxp.Web.Forms.Data
                 var signInError = model.TestCredentials(tokenForTest, CancellationToken.None);
                 if (signInError != null)
                 {
+                    // A rejected token is not kept, so the next sign-in opens the browser again.
+                    lock (authenticationLock)
+                    {
+                        adapterToken = null;
+                    }
                     return OnError(model, signInError);
                 }
 
@@ -131,13 +136,15 @@ namespace Elteno.Dxp.Web.Forms.Data
                 {
                     throw new OperationCanceledException("Disposed");
                 }
-                // A token stored by an earlier completed sign-in is returned as is, so no second
+                // A token stored by an earlier completed sign-in is returned once, so no second
                 // browser window opens for serial requests.
                 if (adapterToken is not null)
                 {
                     // This happens if two sign-in requests are fired in serial
                     // Then the second request will not use the sign-in browser but will use the token
-                    return adapterToken;
+                    var storedToken = adapterToken;
+                    adapterToken = null;
+                    return storedToken;
                 }
 				// Reset the cancellation token source to use new tokens for the new request
                 cancellationTokenSource.Dispose();
