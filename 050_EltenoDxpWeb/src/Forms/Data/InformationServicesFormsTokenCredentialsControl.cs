@@ -158,16 +158,28 @@ namespace Elteno.Dxp.Web.Forms.Data
 			try
 			{
 				var baseUri = model.TokenAuthenticationService.GetServerPublicUri();
-				// A null server address ends the attempt with no error; the finally-style reset
-				// below still runs through the normal path.
+				// A null server address ends the attempt with no error; the busy flag is reset
+				// before returning.
 				if (baseUri == null)
 				{
+					lock (authenticationLock)
+					{
+						isAuthenticating = false;
+						Monitor.PulseAll(authenticationLock);
+					}
+
 					return null;
 				}
 
 				InformationServicesAuthenticationError error = CreateRedirectUri(out string redirectUri);
 				if (error != null)
 				{
+					lock (authenticationLock)
+					{
+						isAuthenticating = false;
+						Monitor.PulseAll(authenticationLock);
+					}
+
 					return error;
 				}
 
