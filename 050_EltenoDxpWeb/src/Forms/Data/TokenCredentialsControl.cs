@@ -51,9 +51,9 @@ namespace Elteno.Dxp.Web.Forms.Data
 			}
 			if (!string.IsNullOrWhiteSpace(webHelpId))
 			{
-				// "webHelpContextId" is already set in the initializer above, so adding it again
-				// may fail when the key already exists.
-				result.Add("webHelpContextId", webHelpId);
+				// "webHelpContextId" is already set in the initializer above, so it is assigned
+				// here rather than added.
+				result["webHelpContextId"] = webHelpId;
 			}
 			return result;
 		}
