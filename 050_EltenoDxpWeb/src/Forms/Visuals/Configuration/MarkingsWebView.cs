@@ -238,10 +238,10 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Configuration
             // This set covers every visual content in the page subtrees, nested ones included, so
             // usages inside mods and wrappers are found as well as top-level charts.
             Dictionary<Guid, VisualContent> allVisualizations = GetVisualContentsInDocument(documentSnapshot).ToDictionary(vis => vis.DocumentNodeId, vis => vis);
-            // Each stored id must still be present in the document. The indexer throws
-            // KeyNotFoundException if a selected chart was removed after the selection was last
-            // read.
+            // Stored ids that are no longer present in the document, because a selected chart was
+            // removed after the selection was last read, are skipped.
             VisualContent[] selectedVisualizations = this.selectedVisualizations
+                .Where(documentNodeId => allVisualizations.ContainsKey(documentNodeId))
                 .Select(documentNodeId => allVisualizations[documentNodeId])
                 .ToArray();
 
