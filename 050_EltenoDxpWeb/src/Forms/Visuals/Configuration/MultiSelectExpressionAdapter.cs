@@ -77,6 +77,10 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Configuration
 					return this.adapters.First().Expression;
 				}
 				var adapterArray = this.AdaptersSortedByExpressionCount().ToArray();
+				if (adapterArray.Length == 0)
+				{
+					adapterArray = this.adapters;
+				}
 				return this.MergeIndeterminateExpressions(adapterArray, a => a.Expression);
 			}
 			set => this.Transaction(-1, a => a.Expression = value);
