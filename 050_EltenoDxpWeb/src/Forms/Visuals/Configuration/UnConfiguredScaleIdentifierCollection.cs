@@ -17,7 +17,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Configuration
         {
             // The first configuration decides the scale type and category source for all linked
             // axes.
-            var type = ScaleAxisConfigurations[0].GetCurrentScaleType();
+            var type = ScaleAxisConfigurations.FirstOrDefault()?.GetCurrentScaleType();
 
             // These scale types have no per-category list to offer, so the count is zero even when
             // categories exist.
@@ -31,7 +31,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Configuration
 
         public override ScaleIdentifier[] GetSlice(int startIndex, int count, string searchPattern)
         {
-            var type = ScaleAxisConfigurations[0].GetCurrentScaleType();
+            var type = ScaleAxisConfigurations.FirstOrDefault()?.GetCurrentScaleType();
 
             return type switch
             {
