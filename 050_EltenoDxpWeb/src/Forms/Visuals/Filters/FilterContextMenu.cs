@@ -355,7 +355,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Filters
 			const int LargeResult = 1000;
 			if (searchResult.Size > LargeResult)
 			{
-				var args = string.Format(CultureInfo.InvariantCulture, "Elteno.ConfirmDialog.showOkCancelDialog('{0}', '{1}', function() {{ Elteno.Dxp.Web.Forms.AjaxService.Modify('{2}', 'ContextMenu', JSON.stringify({{ tag: '{3}', id: '{4}', filterargs: {{ confirmed: true }} }})); }});", HttpUtility.JavaScriptStringEncode(WebControlResources.HierarchyFilter_LargeSearchResultWarning_Title), HttpUtility.JavaScriptStringEncode(WebControlResources.HierarchyFilter_LargeSearchResultWarning), this.webViewId, tag, id);
+				var args = string.Format(CultureInfo.InvariantCulture, "Elteno.ConfirmDialog.showOkCancelDialog('{0}', '{1}', function() {{ Elteno.Dxp.Web.Forms.AjaxService.Modify('{2}', 'ContextMenu', JSON.stringify({{ tag: '{3}', id: '{4}', filterArgs: {{ confirmed: true }} }})); }});", HttpUtility.JavaScriptStringEncode(WebControlResources.HierarchyFilter_LargeSearchResultWarning_Title), HttpUtility.JavaScriptStringEncode(WebControlResources.HierarchyFilter_LargeSearchResultWarning), this.webViewId, tag, id);
 				this.updateAction(args);
 				return false;
 			}
