@@ -42,7 +42,8 @@ namespace Elteno.Dxp.Web.Forms.Visuals.LegendView
 			var invalidateTrigger = Trigger.CreateCompositeTrigger(
 				base.GetInvalidateTrigger(),
 				Trigger.CreatePropertyTrigger(visualization.HorizontalLegend, HorizontalLegend.PropertyNames.Dock),
-				Trigger.CreatePropertyTrigger(visualization.HorizontalLegend, HorizontalLegend.PropertyNames.ContentAlignment)
+				Trigger.CreatePropertyTrigger(visualization.HorizontalLegend, HorizontalLegend.PropertyNames.ContentAlignment),
+				Trigger.CreatePropertyTrigger(visualization.HorizontalLegend, HorizontalLegend.PropertyNames.RowCount)
 				);
 
 			return invalidateTrigger;
