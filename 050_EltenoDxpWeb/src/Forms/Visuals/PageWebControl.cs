@@ -206,14 +206,14 @@ namespace Elteno.Dxp.Web.Forms.Visuals {
             }
             bundle["panels"] = panels;
             bundle["visualPageControlId"] = this.visualPageWebControl.Id; // id of the visual page element
-            // A span is sent only for a region that is not visible.
-            if (!this.leftRegion.Visible) {
+            // A span is sent only for a region that is visible.
+            if (this.leftRegion.Visible) {
                 bundle["leftAreaSpan"] = this.page.PanelRegionSpanLeft;
             }
-            if (!this.bottomRegion.Visible) {
+            if (this.bottomRegion.Visible) {
                 bundle["bottomAreaSpan"] = this.page.PanelRegionSpanBottom;
             }
-            if (!this.rightRegion.Visible) {
+            if (this.rightRegion.Visible) {
                 bundle["rightAreaSpan"] = this.page.PanelRegionSpanRight;
             }
             // Formatted with invariant culture so numbers in the JSON do not depend on server
