@@ -152,6 +152,12 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots
             // first.
             contextMenuItemDictionary.Clear();
             var visualization = detailsOnDemandPanel.ActiveTablePlot;
+
+            if (visualization == null)
+            {
+                return;
+            }
+
             var webView = detailsOnDemandWebViewControl.View;
             // The layout is captured once and shared by the applicability check and the click
             // action, so the row and column refer to the same layout.
