@@ -36,9 +36,8 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots
 			}
 			List<FormattingWebAdapter> formattingAdapters = GetFormattingAdapters(plot, names);
 			// The first adapter's data type stands for the whole selection; GetFormattingAdapters
-			// may return an empty list, and then this indexing throws before the empty-list check
-			// in the overload.
-			DataType dataType = formattingAdapters[0].DataType;
+			// may return an empty list, and then the overload returns without changes.
+			DataType dataType = formattingAdapters.Count > 0 ? formattingAdapters[0].DataType : null;
 			ApplyFormattingOption(plot, formatOption, control, formattingAdapters, dataType);
 		}
 
@@ -361,7 +360,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots
 					itemIndex++;
 				}
 
-				if (adapter.DataType.IsNumeric)
+				if (lastDataType.IsNumeric)
 				{
 					foreach (NumberFormatCategory category in System.Enum.GetValues(typeof(NumberFormatCategory)))
 					{
