@@ -53,11 +53,14 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots
             {
                 // Selection is stored one-based so that 0 can mean the chart-level properties;
                 // item N of the collection is selectedItemIndex N+1. If the right-clicked KPI is
-                // not found, IndexOf gives -1 and the index becomes 0, which then reads element
-                // -1.
+                // not found, IndexOf gives -1 and the index becomes 0, so the chart-level
+                // properties are shown.
                 this.selectedItemIndex = 1 + this.kpiChart.KpiCollection.IndexOf(right);
-                var currentContent = this.Content.KpiCollection[this.selectedItemIndex - 1];
-                return new KpiVisualizationProperties(currentContent.Visualization, currentContent);
+                if (this.selectedItemIndex > 0)
+                {
+                    var currentContent = this.Content.KpiCollection[this.selectedItemIndex - 1];
+                    return new KpiVisualizationProperties(currentContent.Visualization, currentContent);
+                }
             }
 
             if (this.selectedItemIndex == 0 || this.Content.KpiCollection.Count == 0)
