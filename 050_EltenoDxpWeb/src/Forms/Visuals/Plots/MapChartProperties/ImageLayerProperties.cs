@@ -151,10 +151,10 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots.MapChartProperties
 				double xLow, xHigh, yLow, yHigh;
 				try
 				{
-					xLow = Convert.ToDouble(argumentsAsBundle["XLow"]);
-					xHigh = Convert.ToDouble(argumentsAsBundle["XHigh"]);
-					yLow = Convert.ToDouble(argumentsAsBundle["YLow"]);
-					yHigh = Convert.ToDouble(argumentsAsBundle["YHigh"]);
+					xLow = Convert.ToDouble(argumentsAsBundle["XLow"], CultureInfo.InvariantCulture);
+					xHigh = Convert.ToDouble(argumentsAsBundle["XHigh"], CultureInfo.InvariantCulture);
+					yLow = Convert.ToDouble(argumentsAsBundle["YLow"], CultureInfo.InvariantCulture);
+					yHigh = Convert.ToDouble(argumentsAsBundle["YHigh"], CultureInfo.InvariantCulture);
 				}
 				catch (FormatException)
 				{
@@ -285,11 +285,12 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots.MapChartProperties
 			var loadSuccess = false;
 			// All load steps run in one transaction; the two error flags are reset first so only
 			// the latest attempt's failure is shown.
+			try
+			{
 			imageLayer.Transactions.ExecuteTransaction(() =>
 					{
 						showDialogOverflowException = false;
 						showDialogOutOfMemoryException = false;
-						try
 						{
 							using (Stream stream = file.OpenRead())
 							{
@@ -321,15 +322,16 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots.MapChartProperties
 							}
 							loadSuccess = true;
 						}
-						catch (OutOfMemoryException)
-						{
-							showDialogOutOfMemoryException = true;
-						}
-						catch (OverflowException)
-						{
-							showDialogOverflowException = true;
-						}
 					});
+			}
+			catch (OutOfMemoryException)
+			{
+				showDialogOutOfMemoryException = true;
+			}
+			catch (OverflowException)
+			{
+				showDialogOverflowException = true;
+			}
 
 			return loadSuccess;
 		}
