@@ -238,7 +238,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots
 
         private void UpdateYZoomSliderDocking()
         {
-            if (GetZoomSliderDock() != lastZoomSliderDock)
+            if (yZoomPaddedControl != null && GetZoomSliderDock() != lastZoomSliderDock)
                 Rebuild();
         }
     }
