@@ -1443,9 +1443,13 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots
 					bundle["ShowDescription"] = visualization.ShowDescription;
 					bundle["DescriptionExpression"] = visualization.DescriptionExpression;
 
-					// A new handler and trigger are registered each time settings are built.
+					// A new handler is built each time settings are built; its trigger is registered once.
+					var isFirstDataTableChangeHandler = dataTableChangeHandler == null;
 					dataTableChangeHandler = new DataTableChangeHandler(visualization);
-					AddEventHandler(HandleUpdates, dataTableChangeHandler.GetTrigger());
+					if (isFirstDataTableChangeHandler)
+					{
+						AddEventHandler(HandleUpdates, dataTableChangeHandler.GetTrigger());
+					}
 					var json=new JsonBundle();
 					var tableName = dataTableChangeHandler.CurrentTableName;
 					json["items"] = LegendDataTableItemPart.GetTableItems(
@@ -1511,7 +1515,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots
 						bundle["TrellisManual"] = trellisVisualization.Trellis.ManualLayout;
 						bundle["TrellisManualRows"] = trellisVisualization.Trellis.ManualRowCount;
 						bundle["TrellisManualColumns"] = trellisVisualization.Trellis.ManualColumnCount;
-						if (trellisVisualization.Context is MapChart mapChart)
+						if (trellisVisualization is MapChart mapChart)
 						{
 							var layers = new List<JsonBundle>();
 							var currentLayer = mapChart.TrellisLayerReference;
