@@ -882,8 +882,8 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots
         private void UpdateLegendSplitterScript(StringBuilder sb)
         {
             // Existing splitters are removed first, so a hidden legend also drops its splitter.
-            // This script and the horizontal one both remove every splitter for this Id, so they
-            // must run in the queued order.
+            // The horizontal script removes every splitter for this Id only when no vertical
+            // legend is visible, so the two must run in the queued order.
             sb.AppendFormat(CultureInfo.InvariantCulture, "Splitter.removeSplitters('{0}');", Id);
             // Records whether a splitter is now shown, so that OnResize still requests an update
             // to remove it after the legend is hidden.
@@ -914,7 +914,10 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Plots
 
         private void UpdateHorizontalLegendSplitterScript(StringBuilder sb)
         {
-            sb.AppendFormat(CultureInfo.InvariantCulture, "Splitter.removeSplitters('{0}');", Id);
+            if (!LegendVisible)
+            {
+                sb.AppendFormat(CultureInfo.InvariantCulture, "Splitter.removeSplitters('{0}');", Id);
+            }
             visibleHorizontalLegendSplitter = HorizontalLegendVisible;
             if (!visibleHorizontalLegendSplitter)
             {
