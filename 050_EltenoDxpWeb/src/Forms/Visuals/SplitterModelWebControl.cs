@@ -432,6 +432,9 @@ namespace Elteno.Dxp.Web.Forms.Visuals
 				sumRatio += layout.Ratio;
 			}
 
+			if (sumRatio <= 0.0)
+				return;
+
 			for (int i = 0; i < layouts.Count; i++)
 			{
 				layouts[i].Ratio /= sumRatio;
