@@ -32,6 +32,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals
 		private readonly Trellis trellis;
 		private Rectangle scrollBounds;
 		private readonly AsyncProperty<int> pageCount;
+		private bool visibleInLayout;
 
 		public TrellisPageSelectorWebControl(Trellis trellis)
 		{
@@ -45,16 +46,18 @@ namespace Elteno.Dxp.Web.Forms.Visuals
 		}
 
 		/// <summary>
-		/// Blanking the parent's bounds only when visibility differs makes its cached layout size
-		/// unequal, so the next layout pass runs again and shows or hides this selector.
+		/// Blanking the parent's bounds when this selector's visibility has changed makes its
+		/// cached layout size unequal, so the next layout pass runs again and shows or hides this
+		/// selector. A page step leaves the visibility, and so the parent, as it is.
 		/// </summary>
 		private void FixLayoutCache()
 		{
 			// The Trellis Page Selector does not get updated when lastLayoutSize is still valid
 			// (by equality) in StackWebControl. Forcefully invalidate the parent to tell it to
 			// redo layout next time.
-			if (Parent != null && Parent.Visible != Visible)
+			if (Parent != null && Visible != visibleInLayout)
 				Parent.Bounds = Rectangle.Empty;
+			visibleInLayout = Visible;
 		}
 
 		private void PageCountChanged()
