@@ -144,7 +144,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals
             {
                 VisualizationAreaLayoutService? service = this.GetService<VisualizationAreaLayoutService>();
 
-                VisualizationAreaLayout? layout = service.CurrentLayout;
+                VisualizationAreaLayout? layout = service?.CurrentLayout;
                 if (layout is null)
                 {
                     return;
