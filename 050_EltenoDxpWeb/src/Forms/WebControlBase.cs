@@ -1003,9 +1003,9 @@ namespace Elteno.Dxp.Web.Forms
 		/// </summary>
 		private Size CalculateContentSize()
 		{
-			// Box is dereferenced without a check, so this needs a created box; ClientSize,
+			// Without a box there is no padding, border or margin; ClientSize,
 			// GetPositionedContainer and PositionDockedChildren all go through this.
-			var extra = this.Box.GetPaddingBorderMargin();
+			var extra = this.Box != null ? this.Box.GetPaddingBorderMargin() : Size.Empty;
 			var width = this.layout.Bounds.Width - extra.Width;
 			var height = this.layout.Bounds.Height - extra.Height;
 			// The content size is clamped at zero; for example, a width of 8 with 10 extra yields
