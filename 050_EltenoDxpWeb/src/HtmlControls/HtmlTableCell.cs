@@ -16,18 +16,18 @@ namespace Elteno.Dxp.Web.HtmlControls
         }
 
         /// <summary>
-        /// "align" is not a typed style key, so it is stored under the literal name and rendered as
-        /// "align:value;" inside the style attribute.
+        /// Horizontal alignment is stored under the literal name "text-align" and rendered as
+        /// "text-align:value;" inside the style attribute.
         /// </summary>
         public string Align
         {
             get
             {
-                return this.Style["align"];
+                return this.Style["text-align"];
             }
             set
             {
-                this.Style["align"] = value;
+                this.Style["text-align"] = value;
             }
         }
 
