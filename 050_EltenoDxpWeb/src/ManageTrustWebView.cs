@@ -292,11 +292,11 @@ namespace Elteno.Dxp.Web
                 {
                     case "ReviewEntity":
                         {
-                            TypedHash typedHash;
+                            TypedHash typedHash = null;
                             ISignedEntity signedEntity;
                             // Nothing happens when the hash is legacy (has no type) or no signed
                             // entity matches it.
-                            if (TrustableTypedHash.FromTypedHashString(JsonBundle.Deserialize(args).GetString("TrustableTypedHash")).TryGetTypedHash(out typedHash) &&
+                            if (TrustableTypedHash.FromTypedHashString(JsonBundle.Deserialize(args).GetString("TrustableTypedHash"))?.TryGetTypedHash(out typedHash) == true &&
                                 Model.TryGetSignedEntity(typedHash, out signedEntity))
                             {
                                 var analysisApplication = Model.RequireService<AnalysisApplication>();
@@ -351,8 +351,8 @@ namespace Elteno.Dxp.Web
                         // silently.
                         if (type == "mod")
                         {
-                            Model.ModManager.TryGetModWithHash(hash, out Application.Mods.ManagedModDefinition mod);
-                            CertificateExportTool.ExportModCertificate(document, mod.ModDefinition);
+                            if (Model.ModManager.TryGetModWithHash(hash, out Application.Mods.ManagedModDefinition mod))
+                                CertificateExportTool.ExportModCertificate(document, mod.ModDefinition);
                         }
                         else if (type == "external_action")
                         {
@@ -367,7 +367,7 @@ namespace Elteno.Dxp.Web
 
             protected override IReadResult InvokeReadImpl(string method, string args, Document snapshotNode, WebView<Document>.ReadContext readContext)
             {
-                TypedHash typedHash;
+                TypedHash typedHash = null;
                 ISignedEntity signedEntity;
 
                 if ("GetSettings".Equals(method, StringComparison.Ordinal))
@@ -400,7 +400,7 @@ namespace Elteno.Dxp.Web
                     }
                 }
                 else if ("sf-http-get".Equals(method, StringComparison.Ordinal) &&
-                    TrustableTypedHash.FromTypedHashString(JsonBundle.Deserialize(args).GetString("TrustableTypedHash")).TryGetTypedHash(out typedHash) &&
+                    TrustableTypedHash.FromTypedHashString(JsonBundle.Deserialize(args).GetString("TrustableTypedHash"))?.TryGetTypedHash(out typedHash) == true &&
                     snapshotNode.TryGetSignedEntity(typedHash, out signedEntity))
                 {
                     // certificate is not stored as a resource, retrieve it from the signing service
@@ -958,7 +958,7 @@ namespace Elteno.Dxp.Web
                     {"Type", this.type},
                     {"Signer", signerJsonBundle},
                     {"Status", statusJsonBundle},
-                    {"TrustableTypedHash", this.trustableTypedHash.ToTypedHashString},
+                    {"TrustableTypedHash", this.trustableTypedHash?.ToTypedHashString},
                     {"IsLegacyTrustable", this.isLegacyTrustable}
                 };
             }
