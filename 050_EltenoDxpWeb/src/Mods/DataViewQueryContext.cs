@@ -122,8 +122,10 @@ namespace Elteno.Dxp.Web.Mods
                             var rowIndexSet = new IndexSet(view.GetRowCount(), markedRowIds);
                             // Currently marked rows are a subset of new selection, or currently all rows are marked: set to 'Subtract'
                             // Currently marked rows aren't a subset of new selection: set to 'Add'
-                            if (view.IsAllMarked(rowIndexSet) || !view.IsAnyMarked(rowIndexSet))
+                            if (view.IsAllMarked(rowIndexSet))
                                 dataSelectionOperation = DataSelectionOperation.Subtract;
+                            else
+                                dataSelectionOperation = DataSelectionOperation.Add;
                         }
 
                         // Create a Plot2dMarkInfo from the view and row indexes passed to the function.
