@@ -89,10 +89,10 @@ namespace Elteno.Dxp.Web.Mods
                             return new UnmaterializedDataViewQueryContext(modVisualization, -1);    // The factory has been disposed. Don't add new result.
                         }
 
-                        resultBuffer.Add(handle);
+                        resultBuffer.Add(handle);   // Add stores its own clone
                         // Only the newest result keeps producing; the one it replaces is aborted
                         // and its handle released.
-                        var previousActiveQuery = Interlocked.Exchange(ref executingRenderResult, handle);   // add latest produced result, store a reference to it
+                        var previousActiveQuery = Interlocked.Exchange(ref executingRenderResult, handle.Clone());   // add latest produced result, store a reference to it
                         using (previousActiveQuery)
                         {
                             previousActiveQuery?.Value.AbortResultProducer();   // Abort the previous query, only interested in latest
