@@ -21,7 +21,7 @@ namespace Elteno.Dxp.Web.Mods
     {
         private readonly int targetBatchSize;
         /// <summary>
-        /// Written under lock(this) but read under chunkLock in GrabCurrentChunks.
+        /// Written and read under chunkLock.
         /// </summary>
         private bool closed;
 
@@ -85,14 +85,14 @@ namespace Elteno.Dxp.Web.Mods
         /// </summary>
         public void Close()
         {
-            lock (this)
+            lock (chunkLock)
             {
                 closed = true;
-            }
 
-            // Always publishes a chunk, even an empty one, so a waiting reader wakes and sees
-            // closed.
-            PublishChunk(); // Flush the remaining data
+                // Always publishes a chunk, even an empty one, so a waiting reader wakes and sees
+                // closed.
+                PublishChunk(); // Flush the remaining data
+            }
         }
 
         /// <summary>
