@@ -884,7 +884,7 @@ namespace Elteno.Dxp.Web.Mods
                 // the origin can be null when creating an item in the tile browser and dragging and dropping it onto an analysis
                 var connectionHasNotChanged = isExactIdMatch
                  && mod.Id.EqualsOrdinal(uploadedModDefinition.Id)
-                 && mod.ModOrigin.Equals(uploadedModOrigin);
+                 && mod.ModOrigin != null && mod.ModOrigin.Equals(uploadedModOrigin);
 
                 manager.ReplaceModWithConfirmation(mod, uploadedModDefinition, uploadedModOrigin, OnConfirm, onCancel, connectionHasNotChanged);
             }
