@@ -182,6 +182,8 @@ namespace Elteno.Dxp.Web
         private readonly LicensedDataSourceRegistry licensedDataSourceRegistry;
         private readonly IReadOnlyList<OtherSource> otherSources;
         private readonly CurrentDocumentDataTables existingDataTables;
+        private List<MenuItemSource> toolSources;
+        private MenuItemRegistry pollingRegistry;
 
         public OtherDataContentWebView(AnalysisApplication analysisApplication, AddDataEngine addDataEngine, AddDataController addDataController): base(analysisApplication)
         {
@@ -218,11 +220,9 @@ namespace Elteno.Dxp.Web
 
                 // The poll handler refreshes only the tool sources, but then pushes the whole
                 // source list to the page again.
-                menuItemRegistry.PollEnabledChanged += ()  =>
-                {
-                    toolSources.ForEach(s => s.UpdateEnabled());
-                    this.Update("Elteno.Application.OtherDataContent.updateOtherSources({0});", JsonSerializer.Serialize(this.GetAvailableSourcesJson()));
-                };
+                this.toolSources = toolSources;
+                this.pollingRegistry = menuItemRegistry;
+                menuItemRegistry.PollEnabledChanged += this.OnPollEnabledChanged;
             }
 
             this.otherSources = sources;
@@ -240,6 +240,11 @@ namespace Elteno.Dxp.Web
 
         protected override void Dispose(bool disposing)
         {
+            if (this.pollingRegistry != null)
+            {
+                this.pollingRegistry.PollEnabledChanged -= this.OnPollEnabledChanged;
+            }
+
             base.Dispose(disposing);
             // The table tracker is disposed after the base view. Its DataInDocumentUpdated
             // subscription is never removed here.
@@ -355,6 +360,12 @@ namespace Elteno.Dxp.Web
             }
 
             return factory.DisplayName;
+        }
+
+        private void OnPollEnabledChanged()
+        {
+            this.toolSources.ForEach(s => s.UpdateEnabled());
+            this.Update("Elteno.Application.OtherDataContent.updateOtherSources({0});", JsonSerializer.Serialize(this.GetAvailableSourcesJson()));
         }
 
         private void UpdateExistingUI(object sender, EventArgs args)
