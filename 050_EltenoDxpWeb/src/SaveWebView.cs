@@ -598,7 +598,9 @@ namespace Elteno.Dxp.Web {
 				return true;
 			}
 
-			if (!this.TryGetModDefinition(saveAsArgs.GetString(ModIdProperty, null), ModLocation.Live, document.ModManager, out ModDefinition modDefinition, out ManagedModDefinition managedMod)) {
+			string modId = saveAsArgs.GetString(ModIdProperty, null);
+			if (!this.TryGetModDefinition(modId, ModLocation.Live, document.ModManager, out ModDefinition modDefinition, out ManagedModDefinition managedMod)
+			    && !this.TryGetModDefinition(modId, ModLocation.Installed, document.ModManager, out modDefinition, out managedMod)) {
 				return true;
 			}
 
