@@ -187,9 +187,13 @@ namespace Elteno.Dxp.Web.Search {
 						string commandId = searchArgs.GetString("id");
 						searchArgs.GetString("origin");
 						SearchableCommand command;
+						bool found;
 						// Ids that are unknown in the current generation are ignored. A malformed
-						// id makes Guid.Parse throw.
-						if (commandCache.TryGetValue(Guid.Parse(commandId), out command)) {
+						// id makes Guid.Parse throw. The search tasks still write the cache.
+						lock (searchTasks) {
+							found = commandCache.TryGetValue(Guid.Parse(commandId), out command);
+						}
+						if (found) {
 							command.Invoke(analysisApplication);
 						}
 						return;
@@ -520,7 +524,9 @@ namespace Elteno.Dxp.Web.Search {
 			}
 			// Dictionary.Add throws on a duplicate key, so within one generation every published
 			// command needs a distinct Id.
-			commandCache.Add(command.Id, command);
+			lock (searchTasks) {
+				commandCache.Add(command.Id, command);
+			}
 			var bundle = command.ToBundle();
 			bucket.Add(bundle);
 			// Each result is kept both in the task's own dictionary and in the shared pending
