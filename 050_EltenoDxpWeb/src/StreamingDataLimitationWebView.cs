@@ -37,6 +37,7 @@ namespace Elteno.Dxp.Web
         private RelativeTime start;
         private RelativeTime end;
         private string errorMessage = string.Empty;
+        private bool closed;
 
         public StreamingDataLimitationWebView(Document model, Action<StreamingDataLimitationWebView> removeFromParent, List<Guid> selectedNodeIds, bool isEditMode = false) : base(model)
         {
@@ -67,6 +68,12 @@ namespace Elteno.Dxp.Web
                 {
                     itemsWithLimitationAdded.Add(visualId);
                     InitializeTimeLimitations(visualizationData, modifiedVisualization.Data);
+                }
+
+                // A chart without when clause support has closed the dialog and ended the transaction.
+                if (closed)
+                {
+                    return;
                 }
             }
 
@@ -196,6 +203,7 @@ namespace Elteno.Dxp.Web
             // The transaction is finished before the view removes itself, so the rollback or
             // commit runs while the view still exists.
             callbackAction(transaction);
+            closed = true;
             itemsWithLimitationAdded.Clear();
             removeFromParent(this);
         }
@@ -626,7 +634,7 @@ namespace Elteno.Dxp.Web
 	        // A chart that cannot take a when clause closes the whole dialog.
 	        if (!visualizationData.SupportsWhenClause)
 	        {
-		        removeFromParent(this);
+		        Close(handle => handle.Rollback());
 		        return;
 	        }
 
