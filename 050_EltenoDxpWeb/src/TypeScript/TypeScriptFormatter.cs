@@ -314,7 +314,7 @@ namespace Elteno.Dxp.Web.TypeScript
                 // A value that is a plain variable reference with the same name as its key is
                 // written in shorthand form, as just the name. Otherwise the key is written as a
                 // JSON-quoted string followed by a colon.
-                if (kv.Value is not TypeScriptVariableReference valueReference || valueReference.Name != kv.Key)
+                if (kv.Value is not TypeScriptVariableReference valueReference || valueReference.Name != kv.Key || valueReference.OwningExpression != null)
                 {
                     Visit(new TypeScriptStringConstant(kv.Key));
                     Append(": ");
