@@ -340,10 +340,10 @@ namespace Elteno.Dxp.Web
 					var installedModBundle = available.Select(CreateJsonBundle, CreateForStandIn);
 					
 					bool developmentMod = available.IsLeft && includedInFilters.Contains(available.Left.Definition.Id);
-					installedModBundle["CanSave"] = !developmentMod;
+					installedModBundle["CanSave"] = available.IsLeft && !developmentMod;
 					// CanSaveToLibrary needs all three: not a development mod, the library online,
 					// and the ModsSaveToLibrary license function enabled.
-					installedModBundle["CanSaveToLibrary"] = !developmentMod && CanSaveToLibrary();
+					installedModBundle["CanSaveToLibrary"] = available.IsLeft && !developmentMod && CanSaveToLibrary();
 
 					mods.Add(installedModBundle);
 				}
@@ -631,7 +631,7 @@ namespace Elteno.Dxp.Web
 			{
 				this.analysisApplication = Robustness.ValidateNotNull(analysisApplication);
 				analysisApplication.DocumentChanged += OnDocumentChanged;
-				CreateSnapshot();
+				OnDocumentChanged(this, null);
 			}
 
 			public event Action ModManagerChanged;
