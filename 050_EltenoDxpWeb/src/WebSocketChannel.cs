@@ -86,6 +86,9 @@ namespace Elteno.Dxp.Web
                         // send does not block the channel.
                         this.hasQueuedMessage = false;
                     }
+
+                    // Pass the outcome of the send on to the caller.
+                    t.GetAwaiter().GetResult();
                 });
 
             if (ownCompletionSource == null)
