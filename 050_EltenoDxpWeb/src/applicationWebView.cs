@@ -913,7 +913,7 @@ namespace Elteno.Dxp.Web
 			// on any other thread it is skipped.
 			if (ApplicationThread.IsCurrentThreadApplicationThread)
 			{
-				Update("Elteno.WebView.unregister('${0}');", webView.Id);
+				Update("Elteno.WebView.unregister('{0}');", webView.Id);
 			}
 		}
 
