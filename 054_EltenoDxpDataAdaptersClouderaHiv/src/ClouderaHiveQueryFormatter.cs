@@ -197,9 +197,9 @@ namespace Elteno.Dxp.Data.Adapters.ClouderaHive {
 				foreach (SqlExpression expression in sqlInValuesExpression.Right) {
 					var value = expression as SqlConstantValue;
 					// Time-typed left sides get each constant cast to that type, named by the
-					// constant's own external type name; other expressions are passed through
-					// unchanged.
-					if (value != null && isExpectedSqlTimeType) {
+					// external type the column gave the constant; constants without one and other
+					// expressions are passed through unchanged.
+					if (value != null && isExpectedSqlTimeType && value.ExpectedExternalTypeInfo != null) {
 						correctedRhs.Add(CreateCast((SqlExpression)value, value.ExpectedExternalTypeInfo.TypeName, expectedSqlType));
 					} else {
 						correctedRhs.Add(expression);
