@@ -92,7 +92,7 @@ namespace Elteno.Dxp.Data.Adapters.Internals.Tests
             Assert.True(mappings.TryGetValueConverter(new ValueConverterKey(DataValueType.Bool, typeof(string)), out var parseBool));
             Assert.Equal(true, parseBool("True"));
             Assert.True(mappings.TryGetValueConverter(new ValueConverterKey(DataValueType.Bool, typeof(int)), out var intToBool));
-            Assert.Equal(false, intToBool(-1));
+            Assert.Equal(true, intToBool(-1));
             Assert.True(mappings.TryGetValueConverter(new ValueConverterKey(DataValueType.Long, typeof(int)), out var widen));
             Assert.Equal(5L, widen(5));
 

@@ -49,21 +49,20 @@ namespace Elteno.Dxp.Data.Adapters.Internals.Common
         {
             // Any string other than "True" or "False" in either case, ignoring surrounding
             // whitespace, makes bool.Parse throw, and a null string throws as well. For numbers
-            // only values above zero count as true, so -1 maps to false even though it is
-            // non-zero.
+            // zero is false and any non-zero value, including negative ones, is true.
             builder.As<bool>()
                 .Read<string>().With(bool.Parse)
-                .Read<sbyte>().With(x => x > 0)
+                .Read<sbyte>().With(x => x != 0)
                 .Read<byte>().With(x => x > 0)
-                .Read<short>().With(x => x > 0)
+                .Read<short>().With(x => x != 0)
                 .Read<ushort>().With(x => x > 0)
-                .Read<int>().With(x => x > 0)
+                .Read<int>().With(x => x != 0)
                 .Read<uint>().With(x => x > 0)
-                .Read<long>().With(x => x > 0L)
+                .Read<long>().With(x => x != 0L)
                 .Read<ulong>().With(x => x > 0UL)
-                .Read<float>().With(x => x > 0)
-                .Read<double>().With(x => x > 0)
-                .Read<decimal>().With(x => x > 0M);
+                .Read<float>().With(x => x != 0)
+                .Read<double>().With(x => x != 0)
+                .Read<decimal>().With(x => x != 0M);
             return builder;
         }
 
