@@ -31,7 +31,7 @@ namespace Elteno.Dxp.Data.Adapters.Internals
                 return (str, null, null);
             }
 
-            string name = match.Groups["name"].Value;
+            string name = match.Groups["name"].Value.TrimEnd(' ');
             int? precision = null;
             int? scale = null;
             Group precisionMatch = match.Groups["precision"];
