@@ -181,7 +181,7 @@ namespace Elteno.Dxp.Data.Adapters.Internals.GeometryData {
 					case GeometryType.MultiLineString:
 					case GeometryType.MultiPolygon:
 					case GeometryType.GeometryCollection:
-						var mult = ((GeometryValue<IEnumerable<IGeometryValue<object>>>) value).Value.ToList();
+						var mult = ((IEnumerable<IGeometryValue<object>>) value.Value).ToList();
 						foreach(var b in Serialize((uint) mult.Count))
 							yield return b;
 						foreach(var p in mult) {
