@@ -397,7 +397,9 @@ namespace Elteno.Dxp.Data.Adapters.Internals.GeometryData
 		/// Requires parentheses. Unlike the other list types, the "EMPTY" form is not offered here.
 		/// </summary>
 		private static ParserFunc<IEnumerable<IGeometryValue<object>>> TryParseCircularStringValue = WithParens(
-			GetRepeatedParser(TryParsePointGeometry));
+			GetRepeatedParser(FirstMatchingParser(
+				GeometryParser<double[]>(GeometryType.Point, TryParseCoordValue, includePrefix: false),
+				TryParsePointGeometry)));
 
 		private static ParserFunc<IGeometryValue<object>> GeometryParser<T>(GeometryType geometryType, ParserFunc<T> valueParserFunc, bool includePrefix = true,
 			Func<GeometryType, T, IGeometryValue<object>> geometryConstructor = null)
