@@ -155,7 +155,7 @@ namespace Elteno.Dxp.Data.Adapters.Internals.Rest
 			if (Parameters.Count > 0)
 				urlBuilder.Append('?');//if there are valid parameters, add a '?'
 
-			urlBuilder.Append(String.Join("&", Parameters.Select(p => p.Key + "=" + p.Value)));
+			urlBuilder.Append(String.Join("&", Parameters.Select(p => p.Key + "=" + Uri.EscapeDataString(p.Value))));
 			return urlBuilder.ToString();
 		}
 	}
