@@ -179,16 +179,16 @@ namespace Elteno.Dxp.Data.Adapters.Internals.Visitors
                 // maps of the enclosing select list.
                 var oldAliasMapToSaveTo = new ColumnAliasMap(aliasMapToSaveTo);
                 var oldAliasMapToReadFrom = new ColumnAliasMap(aliasMapToReadFrom);
-                columnReference.Expression.Accept(this);
+                base.Visit(columnReference);
                 aliasMapToSaveTo = oldAliasMapToSaveTo;
                 aliasMapToReadFrom = oldAliasMapToReadFrom;
             }
             else
             {
-                columnReference.Expression.Accept(this);
+                base.Visit(columnReference);
             }
 
-            Stack.Push(ReplaceAlias(columnReference));
+            Stack.Push(ReplaceAlias((SqlColumnReference)Stack.Pop()));
         }
 
         /// <inheritdoc />
@@ -210,16 +210,17 @@ namespace Elteno.Dxp.Data.Adapters.Internals.Visitors
         /// <inheritdoc />
         public override void Visit(SqlColumnName columnName)
         {
-            // The rewritten name is pushed before base.Visit runs, so base.Visit must leave the
-            // result expected on the stack.
+            // The rewritten name is pushed in place of the copy base.Visit would push.
             if (aliasMapToReadFrom.TryGetValue(columnName.TableName, columnName.ColumnName, out string? value))
             {
                 columnName = SqlQueryFactory.CreateQualifiedColumnName(
                     columnName.TableName, value, columnName.ExpectedType, columnName.Metadata);
                 Stack.Push(columnName);
             }
-
-            base.Visit(columnName); // lgtm[cs/dereferenced-value-is-always-null]
+            else
+            {
+                base.Visit(columnName); // lgtm[cs/dereferenced-value-is-always-null]
+            }
         }
 
         private SqlColumnReference ReplaceAlias(SqlColumnReference columnReference)
