@@ -552,9 +552,8 @@ namespace Elteno.Dxp.Data.Adapters.Netezza
                 }
                 else if (externalColumnType == ByteType)//for Json bytearray type
                 {
-                    // For JSON read as a byte array, the writer stores an empty string regardless
-                    // of the content.
-                    return value => writer.AddValue(string.Empty);
+                    // For JSON read as a byte array, the bytes are decoded as UTF-8 text.
+                    return value => writer.AddValue(Encoding.UTF8.GetString((byte[])value));
                 }
                 return value => writer.AddValue(Convert.ChangeType(value, StringType, CultureInfo.InvariantCulture));
             }
@@ -1278,17 +1277,15 @@ namespace Elteno.Dxp.Data.Adapters.Netezza
                 }
                 else if (DataValueType.Decimal.Equals(dataValueType))
                 {
-                    // Both Decimal and Double are bound as DECIMAL(18,0), so any fractional part
-                    // is sent at scale 0.
+                    // A scale of 0 counts as unset, so a decimal value is bound with its own
+                    // scale and keeps its fractional part.
                     odbcParameter = new OdbcParameter("?" + parameter.Key, OdbcType.Decimal);
                     odbcParameter.Precision = 18;
                     odbcParameter.Scale = 0;
                 }
                 else if (DataValueType.Double.Equals(dataValueType))
                 {
-                    odbcParameter = new OdbcParameter("?" + parameter.Key, OdbcType.Decimal);
-                    odbcParameter.Precision = 18;
-                    odbcParameter.Scale = 0;
+                    odbcParameter = new OdbcParameter("?" + parameter.Key, OdbcType.Double);
                 }
                 else if (DataValueType.Float.Equals(dataValueType))
                 {
