@@ -122,9 +122,15 @@ namespace Elteno.Dxp.Data.Adapters.Netezza
                 port = Server.Split(':').ElementAt(1);
             }
 
-            // Doubled braces emit a literal {NetezzaSQL}; values are inserted unescaped, so a
-            // semicolon in any of them changes the string.
-            return $"Driver={{NetezzaSQL}};servername={server};port={port};database={Database};username={credentials.Username};password={credentials.Password};";
+            // The builder emits Driver={NetezzaSQL} and quotes any value holding a semicolon or
+            // other special character, so values cannot change the string.
+            var builder = new System.Data.Odbc.OdbcConnectionStringBuilder { Driver = "NetezzaSQL" };
+            builder["servername"] = server ?? string.Empty;
+            builder["port"] = port ?? string.Empty;
+            builder["database"] = Database ?? string.Empty;
+            builder["username"] = credentials.Username ?? string.Empty;
+            builder["password"] = credentials.Password ?? string.Empty;
+            return builder.ConnectionString + ";";
         }
     }
 }
