@@ -174,9 +174,11 @@ namespace Elteno.Dxp.Forms.Data.Adapters.Hortonworks
             // Check to see if a Kerberos connection string has been passed in.
             if (this.model.Builder.AuthenticationMode == HortonworksAuthenticationType.Kerberos)
             {
-                // Kerberos drops the stored user name and password; the service name starts at
-                // "hive". Realm and host FQDN are not read from the model here.
-                this.serviceNameTextBox.Text = Localization.FormatInvariant("hive");
+                // Kerberos drops the stored user name and password; the service name falls back to
+                // "hive" when the model has none. Realm and host FQDN are read from the model.
+                this.serviceNameTextBox.Text = string.IsNullOrEmpty(this.model.Builder.ServiceName) ? Localization.FormatInvariant("hive") : this.model.Builder.ServiceName;
+                this.realmTextBox.Text = this.model.Builder.Realm ?? string.Empty;
+                this.hostFQDNTextBox.Text = this.model.Builder.HostFqdn ?? string.Empty;
                 this.usernameTextBox.Text = string.Empty;
                 this.passwordTextBox.Text = string.Empty;
             }
