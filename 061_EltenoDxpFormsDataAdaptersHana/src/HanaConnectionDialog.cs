@@ -190,12 +190,9 @@ namespace Elteno.Dxp.Forms.Data.Adapters.Hana
 			// Relational is checked unless the stored type is information views; a null stored
 			// type counts as relational.
 			this.relationalRadioButton.Checked = !(lastTypeOfConnectionDataOnSelectedServer?.Equals(HanaTypeOfConnectionData.InformationViews) == true);
-			if (this.initializing)
-			{
-				// While initializing, the information-views button is set explicitly, since
-				// unchecking its partner during load may not check it.
-				this.informationViewsRadioButton.Checked = lastTypeOfConnectionDataOnSelectedServer is not null && !this.relationalRadioButton.Checked;
-			}
+			// The information-views button is set explicitly, since unchecking its partner does
+			// not check it.
+			this.informationViewsRadioButton.Checked = lastTypeOfConnectionDataOnSelectedServer is not null && !this.relationalRadioButton.Checked;
 
 			bool? useSslOnSelectedServer = this.mruPreference.GetUseSsl(this.serverNameComboBox.Text);
 			if (useSslOnSelectedServer != null)
@@ -436,33 +433,27 @@ namespace Elteno.Dxp.Forms.Data.Adapters.Hana
 						this.model.Builder.TypeOfConnectionData.Equals(HanaTypeOfConnectionData.InformationViews);
 				}
 
-				if (this.model.Builder.IsEncrypted)
-				{
-					this.usingSSLChk.Checked = true;
-				}
+				this.usingSSLChk.Checked = this.model.Builder.IsEncrypted;
 
-				if (this.model.Builder.IsIncludeSystem)
-				{
-					this.includeSystemChk.Checked = true;
-				}
+				this.includeSystemChk.Checked = this.model.Builder.IsIncludeSystem;
 
-				if (this.model.Builder.UseDisplayName)
-				{
-					this.useDisplayNameChk.Checked = true;
-				}
+				this.useDisplayNameChk.Checked = this.model.Builder.UseDisplayName;
 
 				if (!string.IsNullOrEmpty(this.model.Builder.LanguageCode))
 				{
 					// Items holds bound pairs rather than codes, so the lookup by key in the
 					// sorted Languages list supplies the index; an unknown code gives -1 and
-					// clears the selection.
+					// keeps the current selection.
 					int selectedIndex = this.languageComboBox.Items.IndexOf(this.model.Builder.LanguageCode);
 					if (selectedIndex < 0 && HanaConnectionDialog.Languages.Exists(x => x.Key == this.model.Builder.LanguageCode))
 					{
 						selectedIndex = HanaConnectionDialog.Languages.FindIndex(x => x.Key == this.model.Builder.LanguageCode);
 					}
 
-					this.languageComboBox.SelectedIndex = selectedIndex;
+					if (selectedIndex >= 0)
+					{
+						this.languageComboBox.SelectedIndex = selectedIndex;
+					}
 				}
 
 				// Ignore if string is empty, that means use default.
