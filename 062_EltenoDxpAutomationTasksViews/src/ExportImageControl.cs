@@ -48,6 +48,7 @@ namespace Elteno.Dxp.Automation.Tasks.Views
 				model.VisualizationId, model.Width,
 				model.Height, model.MaintainAspectRatioInUi);
 
+			VisualizationSelector.VisualizationSettingsChanged -= this.VisualizationSelectorVisualizationSettingsChanged;
 			VisualizationSelector.VisualizationSettingsChanged += this.VisualizationSelectorVisualizationSettingsChanged;
 
 			// Shows the missing-path error on the label. The text-changed handler repeats the same
