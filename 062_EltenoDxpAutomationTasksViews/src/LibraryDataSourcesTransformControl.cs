@@ -216,8 +216,8 @@ namespace Elteno.Dxp.Automation.Tasks.Views
             try
             {
                 // Rows are rebuilt with events suppressed. UpdateDataSourcesGui returns at once
-                // while Editing is false, so these rows get no selection refresh until a later
-                // call.
+                // while Editing is false, so the selection refresh is done after the rows are
+                // rebuilt.
                 Editing = false;
                 if (dataSourcesGridView.Rows.Count > 0)
                 {
@@ -230,13 +230,13 @@ namespace Elteno.Dxp.Automation.Tasks.Views
                     {
                         AddToDataSourcesGrid(t);
                     }
-                    UpdateDataSourcesGui();
                 }
             }
             finally
             {
                 Editing = true;
             }
+            UpdateDataSourcesGui();
         }
 
         #region dsLoad helpers
@@ -557,27 +557,38 @@ namespace Elteno.Dxp.Automation.Tasks.Views
                     throw new ZipException("Unable to to open " + file, ex);
                 }
 
-                var zip = new ZipReader(zipStream);
+                ZipReader zip = null;
+                try {
+                    zip = new ZipReader(zipStream);
 
-                foreach(string entryName in zip.GetEntries()) {
+                    foreach(string entryName in zip.GetEntries()) {
 
-                    if(idMapping.ContainsKey(entryName)) {
-                        Stream zipFileEntry = zip.Stream4Entry(entryName);
+                        if(idMapping.ContainsKey(entryName)) {
+                            Stream zipFileEntry = zip.Stream4Entry(entryName);
+                            try {
+                                // When the same path is found more than once, the later entry replaces the
+                                // earlier one in both collections, so each source appears only once.
+                                var source = new DataSourceTransformationSource(idMapping[entryName].Path);
+                                // A malformed data source entry throws here before the grid or the model
+                                // has been touched, so a failed load leaves the current state as it was.
+                                SourceDataSourceData dataSourceData = LoadDataSource(zipFileEntry);
+                                DataSourceTransformationTarget target = DataSourceTransformationTarget.CreateEmpty();
 
-                        // When the same path is found more than once, the later entry replaces the
-                        // earlier one in both collections, so each source appears only once.
-                        var source = new DataSourceTransformationSource(idMapping[entryName].Path);
-                        // A malformed data source entry throws here before the grid or the model
-                        // has been touched, so a failed load leaves the current state as it was.
-                        SourceDataSourceData dataSourceData = LoadDataSource(zipFileEntry);
-                        DataSourceTransformationTarget target = DataSourceTransformationTarget.CreateEmpty();
-
-                        target.ConnectionString = dataSourceData.Url ?? string.Empty;
-                        unsavedNewDataSources[source] = target;
-                        unsavedNewDataSourceData[source] = dataSourceData;
-
-                        zipFileEntry.Close();
+                                target.ConnectionString = dataSourceData.Url ?? string.Empty;
+                                unsavedNewDataSources[source] = target;
+                                unsavedNewDataSourceData[source] = dataSourceData;
+                            }
+                            finally {
+                                zipFileEntry.Close();
+                            }
+                        }
                     }
+                }
+                finally {
+                    if(zip != null) {
+                        zip.Close();
+                    }
+                    zipStream.Close();
                 }
             }
 
@@ -984,9 +995,9 @@ namespace Elteno.Dxp.Automation.Tasks.Views
             // Remove the old password
             var source = new DataSourceTransformationSource((string)selectedDataSourceRow.Cells[NameCellIdx].Value);
             // Clearing the password sets it to null rather than an empty string, which puts the
-            // masked original back in the display if there is one. This change is made without a
+            // masked original back in the display if there is one. This change is made with a
             // change notification.
-            model.GetTransformationWithSource(source).Transformation.Password = null;
+            SaveChangesAndNotify(model, m => m.GetTransformationWithSource(source).Transformation.Password = null);
             UpdateDataSourcesGui();
         }
 
