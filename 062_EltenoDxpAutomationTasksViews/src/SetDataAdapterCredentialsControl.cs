@@ -41,8 +41,11 @@ namespace Elteno.Dxp.Automation.Tasks.Views
 		protected override void UpdateControlsCore()
 		{
 			base.UpdateControlsCore();
-			// The certificate list is read again on every refresh; the combo box items are not
-			// cleared first, so each refresh appends the certificates once more.
+			// The certificate list is read again on every refresh; the combo box items are
+			// cleared first, so each refresh lists the certificates once.
+			this.certificateComboBox.Items.Clear();
+			this.certificateIsUnavailable = false;
+			this.passwordTextBox.Enabled = true;
 			this.allCertificates = X509Utilities.ListCertificates(true, true, null);
 			this.certificateComboBox.Items.
 				AddRange(this.allCertificates.ToArray());
