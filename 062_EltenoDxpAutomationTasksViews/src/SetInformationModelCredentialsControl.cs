@@ -52,6 +52,7 @@ namespace Elteno.Dxp.Automation.Tasks.Views
 		{
 			base.UpdateControlsCore();
 			certificateComboBox.Items.Clear();
+			certificatesMap.Clear();
 			
 			var personalMyCertificates = X509Utilities.ListCertificates(true, true, Log);
 			// Certificates are keyed by subject, so only the first certificate listed for a given
