@@ -891,7 +891,7 @@ namespace Elteno.Dxp.Data.Adapters.MySql
 					buffer.AppendFormat(CultureInfo.InvariantCulture, Resources.CustomQueryParameterAssignmentDetailedError, a.Key, a.Value.BoxedValue).AppendLine();
 				}
 
-				return DataAdapterMethodError.CreateUnknownExternalQueryError(query, buffer.ToString());
+				return DataAdapterMethodError.CreateUnknownExternalQueryError(buffer.ToString(), query);
 			}
 
 			command.Prepare();
@@ -949,7 +949,7 @@ namespace Elteno.Dxp.Data.Adapters.MySql
 					buffer.AppendFormat(CultureInfo.InvariantCulture, Resources.CustomQueryParameterMismatchDetailedError, parameter).AppendLine();
 				}
 
-				return DataAdapterMethodError.CreateUnknownExternalQueryError(query, buffer.ToString());
+				return DataAdapterMethodError.CreateUnknownExternalQueryError(buffer.ToString(), query);
 			}
 
 			return null;
@@ -1703,9 +1703,10 @@ namespace Elteno.Dxp.Data.Adapters.MySql
 						// relations.
 						schemaTable.AllowedImportModes = AllowedImportModes.Import;
 
-						// This error is checked only after the loop, so a bad parameter in an
-						// earlier procedure is overwritten by later iterations.
+						// A bad parameter in any procedure stops the schema load at once.
 						error = AddParametersForStoredProcedure(schemaTable, procedureParamsTable);
+						if (error != null)
+							return error;
 					}
 				}
 
