@@ -255,9 +255,9 @@ namespace Elteno.Dxp.Data.Adapters.MySql
 			// LeftString maps to Left. The same holds for RightString and Right.
 			text.Method("LeftString", "Left", FormatInvariant(Resources.FunctionDescription, "Left")).Overload(Type.String, Type.String, Type.Int);
 			text.Method("RightString", "Right", FormatInvariant(Resources.FunctionDescription, "Right")).Overload(Type.String, Type.String, Type.Int);
-			// Locate returns Int in the database but is registered here with a String result.
-			text.Method("Locate", null, FormatInvariant(Resources.FunctionDescription, "Locate")).Overload(Type.String, Type.String, Type.String);
-			text.Method("Locate", null, FormatInvariant(Resources.FunctionDescription, "Locate")).Overload(Type.String, Type.String, Type.String, Type.Int);
+			// Locate returns Int in the database and is registered here with an Int result.
+			text.Method("Locate", null, FormatInvariant(Resources.FunctionDescription, "Locate")).Overload(Type.Int, Type.String, Type.String);
+			text.Method("Locate", null, FormatInvariant(Resources.FunctionDescription, "Locate")).Overload(Type.Int, Type.String, Type.String, Type.Int);
 			text.Method("Repeat", null, FormatInvariant(Resources.FunctionDescription, "Repeat")).Overload(Type.String, Type.String, Type.Int);
 			text.Method("Space", null, FormatInvariant(Resources.FunctionDescription, "Space")).UnaryOverloads(Type.String, Type.Int);
 			text.Method("Replace", null, FormatInvariant(Resources.FunctionDescription, "Replace")).Overload(Type.String, Type.String, Type.String, Type.String);
@@ -269,9 +269,9 @@ namespace Elteno.Dxp.Data.Adapters.MySql
 			text.Method("Reverse", null, FormatInvariant(Resources.FunctionDescription, "Reverse")).UnaryFunctions(Type.String);
 
 			// Format takes a number and a count of decimals, plus an optional locale string, and
-			// is registered with a Decimal result type.
-			text.Method("Format", null, FormatInvariant(Resources.FunctionDescription, "Format")).Overload(Type.Decimal,Type.Decimal, Type.Int);
-			text.Method("Format", null, FormatInvariant(Resources.FunctionDescription, "Format")).Overload(Type.Decimal,Type.Decimal, Type.Int, Type.String);
+			// is registered with a String result type.
+			text.Method("Format", null, FormatInvariant(Resources.FunctionDescription, "Format")).Overload(Type.String,Type.Decimal, Type.Int);
+			text.Method("Format", null, FormatInvariant(Resources.FunctionDescription, "Format")).Overload(Type.String,Type.Decimal, Type.Int, Type.String);
 			text.Method("Insert", null, FormatInvariant(Resources.FunctionDescription, "Insert")).Overload(Type.String, Type.String, Type.Int, Type.Int, Type.String);
 
 			#endregion TextFunctions
