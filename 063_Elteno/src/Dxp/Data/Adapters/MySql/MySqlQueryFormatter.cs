@@ -197,10 +197,16 @@ namespace Elteno.Dxp.Data.Adapters.MySql
                     {
                         var sqlBool1 = (SqlTruthValue)right[0];
                         var sqlBool2 = (SqlTruthValue)right[1];
-                        // A list holding both TRUE and FALSE is emitted as the comparison TRUE =
-                        // FALSE, always false; NULL handling and negation of the original are not
-                        // carried over.
-                        if ((sqlBool1.Image == "FALSE" && sqlBool2.Image == "TRUE") || (sqlBool2.Image == "FALSE" && sqlBool1.Image == "TRUE"))
+                        // A list holding both TRUE and FALSE matches any non-null value; the
+                        // negated form never matches and is emitted as the comparison TRUE = FALSE.
+                        if (!sqlInValuesExpression.Negated && ((sqlBool1.Image == "FALSE" && sqlBool2.Image == "TRUE") || (sqlBool2.Image == "FALSE" && sqlBool1.Image == "TRUE")))
+                        {
+                            AppendLeftParenthesis();
+                            left.Accept(this);
+                            Append(" IS NOT NULL");
+                            AppendRightParenthesis();
+                        }
+                        else if ((sqlBool1.Image == "FALSE" && sqlBool2.Image == "TRUE") || (sqlBool2.Image == "FALSE" && sqlBool1.Image == "TRUE"))
                         {
                             SqlTruthValue tru = SqlQueryFactory.CreateTruthValue(true, DataValueType.Bool);
                             SqlTruthValue fals = SqlQueryFactory.CreateTruthValue(false, DataValueType.Bool);
