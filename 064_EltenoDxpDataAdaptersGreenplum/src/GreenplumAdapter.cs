@@ -354,7 +354,7 @@ namespace Elteno.Dxp.Data.Adapters.Greenplum
 			// instead of being read as a plain time.
 			if (!FetchTwfsAsTime)
 			{
-				TypeMappings.ModifyTypeMapping("time with time zone", "timetz", DataValueType.String, OdbcType.Timestamp);
+				TypeMappings.ModifyTypeMapping("time with time zone", "timetz", DataValueType.String, OdbcType.VarChar);
 			}
 
 			// With the flag off, timestamptz columns are fetched as text, so the offset is kept
