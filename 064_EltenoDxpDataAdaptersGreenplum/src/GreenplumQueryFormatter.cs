@@ -51,7 +51,7 @@ namespace Elteno.Dxp.Data.Adapters.Greenplum
 				// modulo 1000. At 12.345 seconds the value 12345 yields 345.
 				case "MILLISECOND":
 					AppendLeftParenthesis();
-					SqlQueryFactory.CreateCast(CreateDatePartCall(sqlFunctionCall, "milliseconds"), "integer").Accept(this);
+					SqlQueryFactory.CreateCast(SqlQueryFactory.CreateFunctionCall("Floor", new List<SqlExpression> { CreateDatePartCall(sqlFunctionCall, "milliseconds") }, sqlFunctionCall.ExpectedType), "integer").Accept(this);
 					Append(" % 1000");
 					AppendRightParenthesis();
 					break;
