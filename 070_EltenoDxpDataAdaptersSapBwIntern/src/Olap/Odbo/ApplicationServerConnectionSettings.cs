@@ -1,5 +1,7 @@
 namespace Elteno.Dxp.Data.Adapters.SapBw.Internal.Olap.Odbo {
+    using System.Data.Common;
     using System.Globalization;
+    using System.Text;
     using Elteno.Dxp.Data.Adapters.SapBw.Internal.Transfer;
 
     internal class ApplicationServerConnectionSettings : ConnectionSettings
@@ -35,12 +37,10 @@ namespace Elteno.Dxp.Data.Adapters.SapBw.Internal.Olap.Odbo {
             const int PromptValue = 4;
 
             // With integrated security the user name and password are left out entirely; otherwise
-            // they are inserted unescaped.
+            // they are inserted quoted where needed.
             string userAuthString = UserAuthenticationSettings.IntegratedSecurity
                 ? @"Integrated Security=SSPI;"
-                : string.Format(
-                    CultureInfo.InvariantCulture,
-                    @"User ID={0};Password={1};",
+                : BuildUserPasswordString(
                     UserAuthenticationSettings.UserId,
                     UserAuthenticationSettings.Password);
 
@@ -58,6 +58,16 @@ namespace Elteno.Dxp.Data.Adapters.SapBw.Internal.Olap.Odbo {
                 string.IsNullOrWhiteSpace(this.SncPartnerName) ? string.Empty : string.Format(CultureInfo.InvariantCulture, @"SFC_SNCPARTNERNAME={0};", this.SncPartnerName),
                 PromptValue,
                 string.IsNullOrWhiteSpace(this.SncLibPath) ? string.Empty : string.Format(CultureInfo.InvariantCulture, @"SFC_SNCLIB={0};", this.SncLibPath));
+        }
+
+        private static string BuildUserPasswordString(string userId, string password)
+        {
+            var builder = new StringBuilder();
+            DbConnectionStringBuilder.AppendKeyValuePair(builder, @"User ID", userId);
+            builder.Append(';');
+            DbConnectionStringBuilder.AppendKeyValuePair(builder, @"Password", password);
+            builder.Append(';');
+            return builder.ToString();
         }
 
         internal override string BuildLogIdentification()
