@@ -48,8 +48,8 @@ namespace Elteno.Dxp.Data.Adapters.SapBw.Internal.Olap.Odbo
                 : string.Format(
                     CultureInfo.InvariantCulture,
                     @"User ID={0};Password={1};",
-                    UserAuthenticationSettings.UserId,
-                    UserAuthenticationSettings.Password);
+                    QuoteValue(UserAuthenticationSettings.UserId),
+                    QuoteValue(UserAuthenticationSettings.Password));
 
             // The client, message host and group are always emitted, even when blank. Language,
             // system ID, SNC partner and SNC library are added only when non-blank, with the
@@ -66,6 +66,17 @@ namespace Elteno.Dxp.Data.Adapters.SapBw.Internal.Olap.Odbo
                 string.IsNullOrWhiteSpace(this.SncPartnerName) ? string.Empty : string.Format(CultureInfo.InvariantCulture, @"SFC_SNCPARTNERNAME={0};", this.SncPartnerName),
                 PromptValue,
                 string.IsNullOrWhiteSpace(this.SncLibPath) ? string.Empty : string.Format(CultureInfo.InvariantCulture, @"SFC_SNCLIB={0};", this.SncLibPath));
+        }
+
+        private static string QuoteValue(string value)
+        {
+            if (string.IsNullOrEmpty(value)
+                || (value.IndexOfAny(new[] { ';', '\'', '"' }) < 0 && value.Trim() == value))
+            {
+                return value;
+            }
+
+            return "\"" + value.Replace("\"", "\"\"") + "\"";
         }
 
         internal override string BuildLogIdentification()
