@@ -452,7 +452,13 @@ namespace Elteno.Dxp.Forms.Data.Adapters.Sharepoint
 
         private void OnEdit(object sender, EventArgs e)
         {
-            var originalSiteUri = ((SharepointSiteListItem)this.sharepointSitesListBox.SelectedItem).Value.WebUrl;
+            var selectedSiteItem = this.sharepointSitesListBox.SelectedItem as SharepointSiteListItem;
+            if (selectedSiteItem == null)
+            {
+                return;
+            }
+
+            var originalSiteUri = selectedSiteItem.Value.WebUrl;
             using (var editDialog = new SharepointConnectionSiteDialog(this.siteMap.Values.Select(siteInfo => new Uri(siteInfo.WebUrl)).ToArray(), true, new Uri(originalSiteUri)))
             {
                 if (editDialog.ShowDialog(this) == DialogResult.OK)
