@@ -119,8 +119,9 @@ namespace Elteno.Dxp.Data.Adapters.BigQuery
 				return errorResult;
 			}
 
-			// Disposing the cached client here leaves bigQueryClient set to a disposed instance.
-			// Any later TryGetClient on this connection returns that instance.
+			// The cached reference is cleared before the client is disposed here, so any later
+			// TryGetClient on this connection creates a new client.
+			bigQueryClient = null;
 			using (client)
 			{
 				billingProjects = client.ListProjects().Select(project => new BigQueryProject(project)).ToList().AsReadOnly();
