@@ -27,11 +27,12 @@ namespace Elteno.Dxp.Data.Adapters.BigQuery
         /// </summary>
         private readonly IDictionary<Tuple<string, string>, string> tableFlattenedAliasPairToUniqueAlias = new Dictionary<Tuple<string, string>, string>();
         /// <summary>
-        /// Repeated columns of the query being formatted; outerRepeatedColumns keeps the enclosing
-        /// query's list so it can be restored afterwards.
+        /// Repeated columns of the query being formatted; outerRepeatedColumnsStack keeps the
+        /// enclosing queries' lists so they can be restored afterwards.
         /// </summary>
         private IList<SqlColumnName> currentRepeatedColumns;
         private IList<SqlColumnName> outerRepeatedColumns;
+        private readonly Stack<IList<SqlColumnName>> outerRepeatedColumnsStack = new Stack<IList<SqlColumnName>>();
 
         /// <summary>
         /// Collects repeated columns per query scope, leaving out those that belong to tables in a
@@ -96,12 +97,13 @@ namespace Elteno.Dxp.Data.Adapters.BigQuery
         }
 
         /// <summary>
-        /// Calls must pair with EndFormattingQuery; only one level is saved, so nesting deeper than
-        /// one query restores the wrong list.
+        /// Calls must pair with EndFormattingQuery; each enclosing level is saved, so nested
+        /// queries restore their own list.
         /// </summary>
         public void StartFormattingQuery(SqlQuery query)
         {
             outerRepeatedColumns = currentRepeatedColumns;
+            outerRepeatedColumnsStack.Push(currentRepeatedColumns);
             var extractor = new RepeatedColumnsExtractor();
             extractor.Visit(query);
             currentRepeatedColumns = extractor.Result;
@@ -109,7 +111,7 @@ namespace Elteno.Dxp.Data.Adapters.BigQuery
 
         public void EndFormattingQuery()
         {
-            currentRepeatedColumns = outerRepeatedColumns;
+            currentRepeatedColumns = outerRepeatedColumnsStack.Pop();
         }
 
         /// <summary>
