@@ -22,10 +22,10 @@ namespace Elteno.Dxp.Data.Adapters.BigQuery.QueryExecutors.Arrow
         /// <inheritdoc />
         public override IEnumerable<object> ReadArrowArray(BinaryArray arrowArray)
         {
-            // Null entries are not checked here; each value is copied into a new array so it stays
+            // Null entries are returned as null; each value is copied into a new array so it stays
             // valid after the batch buffers are gone.
             for (var i = 0; i < arrowArray.Length; i++)
-                yield return arrowArray.GetBytes(i).ToArray();
+                yield return arrowArray.IsNull(i) ? null : arrowArray.GetBytes(i).ToArray();
         }
     }
 }
