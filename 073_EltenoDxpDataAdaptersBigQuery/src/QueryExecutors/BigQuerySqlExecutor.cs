@@ -95,6 +95,12 @@ namespace Elteno.Dxp.Data.Adapters.BigQuery.QueryExecutors
 								Logger.Debug("Loading first page.");
 
 								queryResult = resultsRequest.Execute();
+								while (queryResult.JobComplete != true)
+								{
+									cancellationToken.ThrowIfCancellationRequested();
+									Logger.Debug("Query job not complete yet; requesting first page again.");
+									queryResult = resultsRequest.Execute();
+								}
 
 								diagnostics.NumberOfColumns = queryResult.Schema.Fields.Count;
 								diagnostics.RecordsReturned = (long?)queryResult.TotalRows;
