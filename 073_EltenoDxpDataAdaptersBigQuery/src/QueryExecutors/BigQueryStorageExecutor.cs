@@ -238,7 +238,7 @@ internal class BigQueryStorageExecutor : BigQueryExecutor
             var subStreamTasks = substreamAndTableReaderTasks.Select(x => x.pipelineTask).ToList();
             try
             {
-                using var backgroundTask = Task.Run(() =>
+                var backgroundTask = Task.Run(() =>
                 {
                     // This thread simply waits for completion of all tasks. It may throw an exception.
                     // We call WaitAll() here since we need to compute an aggregated exception,
@@ -290,6 +290,14 @@ internal class BigQueryStorageExecutor : BigQueryExecutor
             {
                 // Queues and reader tasks are disposed after the write and the wait, since the
                 // readers use the queues until they complete.
+                dataLoadingCancellationSource.Cancel();
+                try
+                {
+                    Task.WaitAll(subStreamTasks.ToArray());
+                }
+                catch (AggregateException)
+                {
+                }
                 collections.ForEach(q => q.Dispose());
                 subStreamTasks.ForEach(t => t.Dispose());
             }
@@ -419,7 +427,7 @@ internal class BigQueryStorageExecutor : BigQueryExecutor
 
     private static IDictionary<string, IArrowArrayReader> CreateArrowArrayReaders(Dictionary<string, Field> schemaFields, IList<SqlColumnName> sqlColumnNames)
     {
-        return sqlColumnNames.ToDictionary(x => x.ColumnName, x => schemaFields[x.ColumnName].DataType.GetArrowArrayReader(x));
+        return sqlColumnNames.GroupBy(x => x.ColumnName).ToDictionary(g => g.Key, g => schemaFields[g.Key].DataType.GetArrowArrayReader(g.First()));
     }
 
     private static Exception TryCreateReadSession(BigQueryTable table, IEnumerable<string> columnNames,
