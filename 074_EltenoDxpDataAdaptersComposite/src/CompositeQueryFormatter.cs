@@ -124,12 +124,12 @@ namespace Elteno.Dxp.Data.Adapters.Composite
                 {
                     // INTERVAL targets get a day-prefixed literal, e.g. 1 day 2 h 3 min 4 s
                     // becomes '01 02:03:04'. The fractional part is only added when the
-                    // millisecond component is non-zero, and F trims trailing zeros.
+                    // sub-second component is non-zero, and F trims trailing zeros.
                     var timeSpanFormatString =
                         // Print in days to avoid the argument splitting by colon
-                        value.Value.Milliseconds == 0 ? @"dd\ hh\:mm\:ss" : @"dd\ hh\:mm\:ss\.FFFFFFF";
+                        value.Value.Ticks % TimeSpan.TicksPerSecond == 0 ? @"dd\ hh\:mm\:ss" : @"dd\ hh\:mm\:ss\.FFFFFFF";
 
-                    var timeSpanString = value.Value.ToString(timeSpanFormatString, CultureInfo.InvariantCulture);
+                    var timeSpanString = (value.Value < TimeSpan.Zero ? "-" : string.Empty) + value.Value.ToString(timeSpanFormatString, CultureInfo.InvariantCulture);
 
                     this.Append(string.Format(CultureInfo.InvariantCulture, "'{0}'", timeSpanString));
                 }
