@@ -112,7 +112,7 @@ namespace Elteno.Dxp.Data.Adapters.Composite
                         Stack.Push(ExtractFunction(functionName, sqlFunctionCall.ExpectedType, sqlFunctionCall.Parameters[0]));
                         return;
                     case "DAYOFMONTH":
-                        Stack.Push(ExtractFunction("DAY", DataValueType.String, sqlFunctionCall.Parameters[0]));
+                        Stack.Push(ExtractFunction("DAY", sqlFunctionCall.ExpectedType, sqlFunctionCall.Parameters[0]));
                         return;
                     case "DAYNAME":
                         // Formats the date with the 'Dy' pattern. The quotes belong to the literal
@@ -253,13 +253,13 @@ namespace Elteno.Dxp.Data.Adapters.Composite
             }
 
             /// <summary>
-            /// Returns the absolute difference of the DAY fields of the first and third parameters.
+            /// Returns the absolute difference of the DAY fields of the first and second parameters.
             /// Because of ABS, the order of the arguments does not change the result.
             /// </summary>
             private static SqlExpression TransformDaysBetweenFunctionCall(SqlFunctionCall functionCall)
             {
                 var leftDay = ExtractFunction("DAY", DataValueType.Int, functionCall.Parameters[0]);
-                var rightDay = ExtractFunction("DAY", DataValueType.Int, functionCall.Parameters[2]);
+                var rightDay = ExtractFunction("DAY", DataValueType.Int, functionCall.Parameters[1]);
                 var sub = SqlExpressionBuilder.Sub(leftDay, rightDay);
                 return SqlExpressionBuilder.Function("ABS", DataValueType.Int, sub);
             }
