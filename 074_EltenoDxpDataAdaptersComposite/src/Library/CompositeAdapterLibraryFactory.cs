@@ -34,7 +34,7 @@ namespace Elteno.Dxp.Data.Adapters.Composite.Library
             attributes.TryGetValue("searchMode", out string searchModeString);
             attributes.TryGetValue("authenticationMethod", out string authenticationMethodName);
             // An issuer that is missing or not a valid URI is treated as absent.
-            if (!attributes.TryGetValue("issuer", out string issuerString) || !Uri.TryCreate(issuerString, UriKind.RelativeOrAbsolute, out Uri issuer))
+            if (!attributes.TryGetValue("issuer", out string issuerString) || !Uri.TryCreate(issuerString, UriKind.Absolute, out Uri issuer))
             {
                 issuer = null;
             }
