@@ -328,7 +328,8 @@ namespace Elteno.Dxp.DALDATROTools
             // The original desktop.ini is moved to .bak and a copy with RBinDir rewritten is
             // written in its place. The original is restored after launch. Any older .bak is
             // deleted first, since File.Move fails if the target exists.
-            if (File.Exists(configFile)) {
+            bool backedUp = File.Exists(configFile);
+            if (backedUp) {
                 var lines = File.ReadAllLines(configFile);
                 for (int i = 0; i < lines.Length; i++) {
                     if (lines[i].StartsWith("RBinDir")) {
@@ -358,9 +359,9 @@ namespace Elteno.Dxp.DALDATROTools
             Process.Start(info);
             System.Threading.Thread.Sleep(2000); // Rstudio process might take a couple of second to start, so wait here before restoring the original config file.
             
-            // The restore happens only if the config still exists. If RStudio has not read it
+            // The restore happens only if a backup was made above. If RStudio has not read it
             // within the sleep, the new process sees the restored original.
-            if (File.Exists(configFile)) {
+            if (backedUp) {
                 File.Delete(configFile);
                 File.Move(backupFile, configFile);
             }
