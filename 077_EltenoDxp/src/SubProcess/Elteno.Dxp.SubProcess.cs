@@ -82,8 +82,10 @@ namespace Elteno.Dxp.SubProcess
 							// resolver, so its signature must take exactly one parameter.
 							meth.Invoke(module, new object[] { new object[] {probingPaths,assemblyResolver }});
 						}
-						catch (Exception)
+						catch (Exception ex)
 						{
+							WriteToErrorLog(progFolder, args, ex.ToString());
+							return -1;
 							
 						}
 					}
