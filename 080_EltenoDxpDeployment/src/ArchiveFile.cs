@@ -306,9 +306,9 @@ namespace Elteno.Dxp.Deployment
 			var files = new Dictionary<string, FileMetadata>();
 			foreach (FileMetadata fmd in metadata)
 			{
-				// Dictionary.Add throws on a duplicate target path, so the metadata list must hold
-				// each path once.
-				files.Add(fmd.TargetRelativePath, fmd);
+				// A duplicate target path replaces the earlier entry, so the last metadata for a
+				// path is kept.
+				files[fmd.TargetRelativePath] = fmd;
 			}
 
 			// Each expansion unpacks into its own GUID-named folder under the temp path; Dispose
