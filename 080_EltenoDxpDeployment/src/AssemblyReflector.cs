@@ -189,9 +189,9 @@ namespace Elteno.Dxp.Deployment
 							exeVer,
 							exeVer,
 							false, false));
-						// Revision - 1 fails when the running revision is 0, since a Version
-						// component cannot be negative.
-						eltenoDeploymentBinding.MaxVersion = new Version(exeVer.Major, exeVer.Minor, exeVer.Build, exeVer.Revision - 1);
+						// The old binding ends just below the running version; a Version
+						// component cannot be negative, so a zero component borrows from the one before.
+						eltenoDeploymentBinding.MaxVersion = PreviousVersion(exeVer);
 					}
 				}
 
@@ -217,6 +217,23 @@ namespace Elteno.Dxp.Deployment
 			remoteReflector.SetAdditionalBinFolders(additionalBinFolders);
 			remoteReflector.RunningOutOfProcess = false;
 			return remoteReflector;
+		}
+
+		private static Version PreviousVersion(Version v)
+		{
+			if (v.Revision > 0)
+			{
+				return new Version(v.Major, v.Minor, v.Build, v.Revision - 1);
+			}
+			if (v.Build > 0)
+			{
+				return new Version(v.Major, v.Minor, v.Build - 1, ushort.MaxValue);
+			}
+			if (v.Minor > 0)
+			{
+				return new Version(v.Major, v.Minor - 1, ushort.MaxValue, ushort.MaxValue);
+			}
+			return new Version(v.Major - 1, ushort.MaxValue, ushort.MaxValue, ushort.MaxValue);
 		}
 
 		/// <inheritdoc />
