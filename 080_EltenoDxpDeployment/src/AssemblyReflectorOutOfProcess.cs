@@ -157,8 +157,14 @@ namespace Elteno.Dxp.Deployment
 							sw.WriteLine("Exception in the while-loop:");
 							sw.WriteLine(error.Message);
 							sw.Flush();
-							this.SendMessage(MessageId.Exception, error);
 						}
+					}
+					catch (Exception)
+					{
+					}
+					try
+					{
+						this.SendMessage(MessageId.Exception, error);
 					}
 					catch (Exception)
 					{
