@@ -293,9 +293,9 @@ namespace Elteno.Dxp.Deployment
         {
             ValidateNotDisposed();
             Robustness.ValidateArgumentNotNullOrEmptyString("filePath", filePath);
-            // OpenOrCreate does not truncate: if the new archive is shorter than an existing file,
-            // the trailing bytes of the old file remain.
-            using (FileStream f = File.Open(filePath, FileMode.OpenOrCreate, FileAccess.Write))
+            // Create truncates an existing file, so no trailing bytes of the old file remain
+            // when the new archive is shorter.
+            using (FileStream f = File.Open(filePath, FileMode.Create, FileAccess.Write))
             {
                 Save(f);
             }
@@ -357,8 +357,8 @@ namespace Elteno.Dxp.Deployment
                         // consumer can copy it into the archive; the consumer deletes that temp
                         // file after copying.
                         packageFilePath = Path.GetTempFileName();
-                        var fs = File.Open(packageFilePath, FileMode.Open, FileAccess.Write, FileShare.Read);
-                        p.Save(fs, false);
+                        using (var fs = File.Open(packageFilePath, FileMode.Open, FileAccess.Write, FileShare.Read))
+                            p.Save(fs, false);
                     }
                     else
                     {
@@ -618,7 +618,7 @@ namespace Elteno.Dxp.Deployment
                     }
                     // Package names are appended without deduplication, so one package listing the
                     // same assembly twice counts as two entries and is reported as a duplicate.
-                    packages.Add(package.Package.Name);
+                    packages.Add(package.Metadata.Name);
                 }
             }
 
