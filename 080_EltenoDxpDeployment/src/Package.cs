@@ -738,9 +738,8 @@ namespace Elteno.Dxp.Deployment
 			var info = new PackageInfo();
 			info.Name = Name;
 			info.Version = Version;
-			// "hh" is the 12-hour clock with no AM/PM marker. For example, 01:00 and 13:00 both
-			// format as "01".
-			info.ModifiedDate = LastModified.ToString("yyyy-MM-dd hh:mm:ss.fffffff", CultureInfo.InvariantCulture);
+			// "HH" is the 24-hour clock. For example, 01:00 formats as "01" and 13:00 as "13".
+			info.ModifiedDate = LastModified.ToString("yyyy-MM-dd HH:mm:ss.fffffff", CultureInfo.InvariantCulture);
 			info.SerieID = SeriesId.ToString(null, CultureInfo.InvariantCulture);
 			info.PackageID = InstanceId.ToString();
 			return info;
