@@ -101,8 +101,12 @@ namespace Elteno.Dxp.Deployment
                  }
 			}
 
-			// Obsolete is written by Write but never read back here, so a read then written
-			// package loses that flag.
+			// Obsolete text is compared ignoring case; any text other than "true" leaves it false.
+			if(packageElement.SelectSingleNode(XmlObsolete) is XmlElement obsoleteElement)
+			{
+				obsolete = string.Compare(obsoleteElement.InnerText, "true", StringComparison.OrdinalIgnoreCase) == 0;
+			}
+
 			if(packageElement.HasAttribute(XmlDescription))
 			{
 				Description = packageElement.GetAttribute(XmlDescription);
