@@ -57,6 +57,10 @@ namespace Elteno.Dxp.Deployment
 			SignDescription = signingOptions.SignDescription;
 			TimestampUri = signingOptions.TimestampUri;
 			UseSha256 = signingOptions.UseSha256;
+			LocalCertificateParameters = signingOptions.LocalCertificateParameters;
+			ExternalSignTool = signingOptions.ExternalSignTool;
+			ExternalSignArgs = signingOptions.ExternalSignArgs;
+			ExternalSignTimeout = signingOptions.ExternalSignTimeout;
 		}
 
 		internal SigningOptions(bool doSign, string certificateFile, string timestampUri, string signDescription, string encryptedPassword, bool useSha256)
