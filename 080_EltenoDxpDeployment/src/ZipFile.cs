@@ -102,7 +102,7 @@ namespace Elteno.Dxp.Deployment
 						// The final path is checked the same way; an entry that escapes the target
 						// throws InvalidDataException, which is reported as "Unable to read the
 						// file."
-						using (Stream output = File.OpenWrite(CombineWithinTarget(targetPath, outFolder, outFile)))
+						using (Stream output = File.Create(CombineWithinTarget(targetPath, outFolder, outFile)))
 							fileData.CopyTo(output);
 					}
 				}
