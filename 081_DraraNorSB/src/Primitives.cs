@@ -868,7 +868,7 @@ namespace DraraNor.SB
             {
                 // Clone copies the entire backing array for every blob, not only that blob's
                 // region.
-                result[i] = (ByteArrayView)elements[i].Clone();
+                result[i] = elements[i] == null ? null : (ByteArrayView)elements[i].Clone();
             }
             return result;
         }
@@ -1021,7 +1021,7 @@ namespace DraraNor.SB
             var result = new Timestamp[elements.Length];
             for (var i = 0; i < elements.Length; i++)
             {
-                result[i] = (Timestamp)elements[i].Clone();
+                result[i] = elements[i] == null ? null : (Timestamp)elements[i].Clone();
             }
             return result;
         }
@@ -1099,7 +1099,7 @@ namespace DraraNor.SB
             Tuple[] result = new Tuple[elements.Length];
             for (int i = 0; i < elements.Length; i++)
 			{
-                result[i] = (Tuple)elements[i].Clone();
+                result[i] = elements[i] == null ? null : (Tuple)elements[i].Clone();
 			}
             return result;
         }
@@ -1143,7 +1143,7 @@ namespace DraraNor.SB
             {
                 // Each nested list is cloned through ICloneable, which every list built by
                 // CreateReadOnlyList implements.
-                result[i] = (IList<Object>) ((ICloneable) elements[i]).Clone();
+                result[i] = elements[i] == null ? null : (IList<Object>) ((ICloneable) elements[i]).Clone();
             }
 
             return result;
@@ -1263,6 +1263,16 @@ namespace DraraNor.SB
             // becomes 0 (TIMESTAMP).
             impl.type = info.GetBoolean("interval")? (int)Timestamp.INTERVAL : (int)Timestamp.TIMESTAMP;
             impl.value = info.GetUInt64("ts");
+        }
+
+        /// <summary>
+        /// Deserializes a Timestamp object
+        /// </summary>
+        /// <param name="info"></param>
+        /// <param name="context"></param>
+        protected Timestamp(SerializationInfo info, StreamingContext context)
+            : this(info, (ValueType)context)
+        {
         }
 
         //***************************************************************************
@@ -1415,7 +1425,7 @@ namespace DraraNor.SB
         public long ToSecs()
         {
             // Integer division drops the remainder: 1999 ms gives 1 second.
-            return (long)(impl.value / 1000);
+            return ToMsecs() / 1000;
         }
         
         /// <summary>
