@@ -18,24 +18,28 @@ namespace DraraNor.SB
         public const string DRARANOR_TUPLE_CHARSET = "DRARANOR_TUPLE_CHARSET";
         private static int s_encoding_set = 0;
         private static Encoding s_encoding = Encoding.UTF8;
+        private static readonly object s_encoding_lock = new object();
         
         public static Encoding Encoding
         {
             get
             {
-                // Only the first caller reads the environment. Callers that race with it can see
-                // the flag already set and still get UTF8 before the assignment below is visible.
-                if (Interlocked.CompareExchange(ref s_encoding_set,1, 0) == 0)
+                // Only the first caller reads the environment. Callers that race with it wait on
+                // the lock until the assignment below is done.
+                lock (s_encoding_lock)
                 {
-                    String env = Environment.GetEnvironmentVariable(DRARANOR_TUPLE_CHARSET);
-                    if (!String.IsNullOrWhiteSpace(env))
+                    if (Interlocked.CompareExchange(ref s_encoding_set,1, 0) == 0)
                     {
-                        // An unknown charset name makes GetEncoding throw. The flag is already 1,
-                        // so later calls skip the lookup and return UTF8 without throwing.
-                        s_encoding = Encoding.GetEncoding(env);
+                        String env = Environment.GetEnvironmentVariable(DRARANOR_TUPLE_CHARSET);
+                        if (!String.IsNullOrWhiteSpace(env))
+                        {
+                            // An unknown charset name makes GetEncoding throw. The flag is already 1,
+                            // so later calls skip the lookup and return UTF8 without throwing.
+                            s_encoding = Encoding.GetEncoding(env);
+                        }
                     }
+                    return s_encoding;
                 }
-                return s_encoding;
             }
         }
 
