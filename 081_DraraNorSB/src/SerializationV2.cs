@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Text;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 namespace DraraNor.SB
 {
@@ -97,15 +98,14 @@ namespace DraraNor.SB
 
             try
             {
-                obj = JsonConvert.DeserializeObject(jsonString);
+                obj = JSONTokenToObject(JToken.Parse(jsonString));
             }
             catch (Exception e)
             {
                 throw new DraraNorJSONException(String.Format("Error deserializing JSON string '{0}'", jsonString), e);
             }
 
-            // The loose DeserializeObject call can return a non-object value for valid JSON, so
-            // the shape is checked here to give a message that includes the input text.
+            // The shape is checked here to give a message that includes the input text.
             if (!(typeof(IDictionary<string, object>).IsAssignableFrom(obj.GetType())))
             {
                 throw new DraraNorJSONException(String.Format(
@@ -114,6 +114,29 @@ namespace DraraNor.SB
                     jsonString));
             }
             return JSONToFunction(cdt, obj);
+        }
+
+        /// <summary>
+        /// Turns parsed JSON into the plain values the readers expect: objects at every depth
+        /// become string-object dictionaries, arrays become lists, and scalars their values.
+        /// </summary>
+        private static Object JSONTokenToObject(JToken token)
+        {
+            switch (token.Type)
+            {
+                case JTokenType.Object:
+                    Dictionary<string, object> map = new Dictionary<string, object>();
+                    foreach (JProperty property in ((JObject)token).Properties())
+                        map.Add(property.Name, JSONTokenToObject(property.Value));
+                    return map;
+                case JTokenType.Array:
+                    List<object> list = new List<object>();
+                    foreach (JToken element in (JArray)token)
+                        list.Add(JSONTokenToObject(element));
+                    return list;
+                default:
+                    return ((JValue)token).Value;
+            }
         }
 
         internal static Schema JSONToSchema(Object jsonObject)
@@ -481,7 +504,7 @@ namespace DraraNor.SB
             // The inner object is written in the basic layout from this same function, and
             // ReadCoercedFunctionFromJSON reads it back with the type given under "innerType".
             funcJSON.Add("inner", WriteBasicFunctionToJSON(func, options));
-            funcJSON.Add("innerType", func.InnerCDT);
+            funcJSON.Add("innerType", CDTToJSON(func.InnerCDT));
             funcJSON.Add("inTransformer", func.InputFieldTransformer);
             funcJSON.Add("outTransformer", func.OutputFieldTransformer);
             return funcJSON;
