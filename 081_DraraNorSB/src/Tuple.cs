@@ -1243,7 +1243,7 @@ namespace DraraNor.SB
 
 			for (int i = 0; i < nFields; ++i) {
 				Object fieldVal = GetField(i);
-				int c = fieldVal == null ? 0 : fieldVal.GetHashCode();
+				int c = HashElement(fieldVal, GetSchema()[i].CompleteDataType);
 				result = 31 * result + c;
 			}
 
@@ -1608,6 +1608,23 @@ namespace DraraNor.SB
 				}
 			}
 			return true;
+		}
+
+		/// <summary>
+        /// Hashes an element of a tuple, given its CDT, consistently with CompareElement
+        /// </summary>
+        private int HashElement(object val, CompleteDataType cdt) {
+			if (val == null) {
+				return 0;
+			}
+			if (ReferenceEquals(cdt.DataType, DataType.LIST)) {
+				int h = 17;
+				foreach (object o in (IList<Object>)val) {
+					h = 31 * h + HashElement(o, cdt.ElementType);
+				}
+				return h;
+			}
+			return val.GetHashCode();
 		}
 
 		// IDisposable interface
