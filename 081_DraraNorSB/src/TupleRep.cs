@@ -317,6 +317,11 @@ namespace DraraNor.SB
             // Iterate through the fields to compute the size of each one
             foreach (Schema.Field f in _schema.Fields)
             {
+                if (data[f.Index] == null)
+                {
+                    continue;
+                }
+
                 // Each field length is already rounded to a word, so the sum stays a multiple of
                 // 4.
                 len += GetFieldLength(this, f);
@@ -640,7 +645,7 @@ namespace DraraNor.SB
                     break;
 
                 case DataType.EnumVal.BLOB:
-                    len = BitOps.RoundToWord(((byte[])val).Length + 4);
+                    len = BitOps.RoundToWord(((ByteArrayView)val).Length + 4);
                     break;
 
                 case DataType.EnumVal.TUPLE:
