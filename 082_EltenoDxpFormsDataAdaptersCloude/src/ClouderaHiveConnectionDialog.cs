@@ -149,6 +149,11 @@ namespace Elteno.Dxp.Forms.Data.Adapters.ClouderaHive
                 mechanismComboBox.SelectedItem = model.Builder.AuthenticationMethod;
                 SetTransportModeComboBox(model.Builder.TransportMode);
                 httpPathTextBox.Text = model.Builder.HttpPath;
+                usernameTextBox.Text = model.CredentialSettings.UserId;
+                passwordTextBox.Text = model.CredentialSettings.Password;
+                realmTextBox.Text = model.Builder.Realm;
+                hostFQDNTextBox.Text = model.Builder.HostFqdn;
+                serviceNameTextBox.Text = model.Builder.ServiceName;
                 updatingProgrammatically = false;
             }
             else if (serverNameComboBox.Items.Count > 0)
