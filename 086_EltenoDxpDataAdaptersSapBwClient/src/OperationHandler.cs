@@ -387,6 +387,11 @@ namespace Elteno.Dxp.Data.Adapters.SapBw.Client
 			{
 				response = new ErrorResponse(e);
 				Logger.Error("OperationHandler " + Identification + ": An exception was thrown when handling " + command + ". A response will be returned", e);
+
+				if(!state.Write() && !cancellationToken.IsCancellationRequested)
+				{
+					return;
+				}
 			}
 
 			WriteResponse(writer =>
@@ -586,7 +591,7 @@ namespace Elteno.Dxp.Data.Adapters.SapBw.Client
 						responseWriter.Dispose();
 					}
 
-					if(serviceThread != null && serviceThread.IsAlive)
+					if(serviceThread != null && serviceThread.IsAlive && serviceThread != Thread.CurrentThread)
 					{
 						serviceThread.Abort();
 					}
