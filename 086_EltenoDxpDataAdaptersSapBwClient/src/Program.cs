@@ -638,7 +638,12 @@ namespace Elteno.Dxp.Data.Adapters.SapBw.Client
 
 		private static void DisposeOperationHandlers()
 		{
-			foreach (var operationHandler in OperationHandlers)
+			OperationHandler[] operationHandlers;
+			lock (OperationHandlerLock)
+			{
+				operationHandlers = OperationHandlers.ToArray();
+			}
+			foreach (var operationHandler in operationHandlers)
 			{
 				operationHandler.Dispose();
 			}
