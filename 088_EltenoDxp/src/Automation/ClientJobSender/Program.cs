@@ -31,7 +31,7 @@ namespace Elteno.Dxp.Automation.ClientJobSender
                 // added.
                 Logger.Initialize(applicationPath + ".log", Settings.ParseEnum<Logger.Level>(Settings.GetAppConfigSetting("Elteno.Logging.Level", Logger.Level.Info.ToString()), "Elteno.Logging.Level"));
                 CheckDotNetVersion();
-                Logger.Info("Program", "Starting application using command line: " + string.Join(" ", args));
+                Logger.Info("Program", "Starting application using command line: " + string.Join(" ", args).Replace("{", "{{").Replace("}", "}}"));
                 Logger.Info("Program", "Environment: " + SystemInformation.GetProcessEnvironmentLogString());
 
                 // Create main object for validating command line parameters
