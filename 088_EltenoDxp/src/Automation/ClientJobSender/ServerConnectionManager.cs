@@ -488,10 +488,10 @@ namespace Elteno.Dxp.Automation.ClientJobSender
             if (sslPolicyErrors == SslPolicyErrors.None)
 				return true; //do not log all requests.
 
-			// Rejects the certificate only when none of the reported error flags is in the allowed
-			// set. Any overlap accepts it, so with RemoteCertificateNameMismatch allowed, that
-			// flag combined with chain errors still passes.
-			if ((sslPolicyErrors & allowedSslCertificateErrors) == SslPolicyErrors.None)
+			// Rejects the certificate when any reported error flag is outside the allowed set, so
+			// with only RemoteCertificateNameMismatch allowed, that flag combined with chain errors
+			// is rejected.
+			if ((sslPolicyErrors & ~allowedSslCertificateErrors) != SslPolicyErrors.None)
 			{
 				Logger.Console(Global.FormatInvariant(Resources.SslError, sslPolicyErrors, allowedSslCertificateErrors, certificate.Subject, certificate.GetSerialNumberString()), Logger.Level.Error);
 				return false;
