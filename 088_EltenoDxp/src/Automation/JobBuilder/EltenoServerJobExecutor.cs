@@ -75,9 +75,9 @@ namespace Elteno.Dxp.Automation.JobBuilder
 
         public ExecutionStatus AbortJob(string jobId, string reason)
         {
-            // The reason is inserted into the URL without encoding, so characters like '/', '?' or
-            // '#' in it change the route.
-            using (HttpWebResponse response = ExecuteRequest(string.Format(CultureInfo.InvariantCulture, AbortUri, jobId, reason), false, "GET"))
+            // The reason is escaped as a single path segment, so characters like '/', '?' or
+            // '#' in it stay part of the reason.
+            using (HttpWebResponse response = ExecuteRequest(string.Format(CultureInfo.InvariantCulture, AbortUri, jobId, Uri.EscapeDataString(reason ?? string.Empty)), false, "GET"))
             {
                 return ExecutionStatus.Create(response);
             }
