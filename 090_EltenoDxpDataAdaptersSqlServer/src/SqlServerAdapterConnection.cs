@@ -1256,9 +1256,7 @@ namespace Elteno.Dxp.Data.Adapters.SqlServer {
 				case TypeCode.Boolean:
 					switch (runtimeTypeCode) {
 						case TypeCode.Boolean: return value => writer.AddValue((bool)value);
-						case TypeCode.Int16:
-						// Unboxing requires the exact type: a boxed Int16 sent to this cast throws
-						// an InvalidCastException.
+						case TypeCode.Int16: return value => writer.AddValue((short)value != 0);
 						case TypeCode.Int32: return value => writer.AddValue((int)value != 0);
 						// Any string other than exactly "0" maps to true, including an empty
 						// string.
@@ -1674,11 +1672,15 @@ namespace Elteno.Dxp.Data.Adapters.SqlServer {
 
 					// Add relations
 					foreach (var foreignKey in followedForeignKeys) {
-						// Single throws if a referenced table was filtered out, for example
-						// because all its columns are unsupported, or because two tables share the
-						// same group and display name.
-						MutableDataTableSchema primaryTable = tableSchemas.Single(t => t.Attributes["Group"] == foreignKey.PrimarySchema && t.DisplayName == foreignKey.PrimaryTable);
-						MutableDataTableSchema foreignTable = tableSchemas.Single(t => t.Attributes["Group"] == foreignKey.ForeignSchema && t.DisplayName == foreignKey.ForeignTable);
+						// A relation is skipped if a referenced table was filtered out, for example
+						// because all its columns are unsupported; SingleOrDefault still throws if
+						// two tables share the same group and display name.
+						MutableDataTableSchema primaryTable = tableSchemas.SingleOrDefault(t => t.Attributes["Group"] == foreignKey.PrimarySchema && t.DisplayName == foreignKey.PrimaryTable);
+						MutableDataTableSchema foreignTable = tableSchemas.SingleOrDefault(t => t.Attributes["Group"] == foreignKey.ForeignSchema && t.DisplayName == foreignKey.ForeignTable);
+						if (primaryTable == null || foreignTable == null) {
+							Logger.InfoFormat("Foreign key '{0}' references a table that was not imported and will not be added.", foreignKey.KeyName);
+							continue;
+						}
 
 						var columnPairs = new List<Tuple<MutableDataColumnSchema, MutableDataColumnSchema>>();
 
