@@ -552,7 +552,7 @@ namespace Elteno.Dxp.Data.Adapters.GA4
                 { "cohortNthWeek", DataValueType.Int },
                 { "date", DataValueType.Date },
                 { "dateHour", DataValueType.Int },
-                { "dateHourMinute", DataValueType.Int },
+                { "dateHourMinute", DataValueType.Long },
                 { "day", DataValueType.Int },
                 { "dayOfWeek", DataValueType.Int },
                 { "dayOfWeekName", DataValueType.String },
