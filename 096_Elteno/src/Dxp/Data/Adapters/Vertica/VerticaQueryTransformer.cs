@@ -93,9 +93,9 @@ namespace Elteno.Dxp.Data.Adapters.Vertica
 						// The number of checked Group By columns equals all columns in the Select list: this is a special case and it is safe to add all of them as Group By expressions. 
 						var groupBy = SqlQueryFactory.CreateGroupByClause(groupByColumns);
 						var transformedQuery = SqlQueryFactory.CreateQuery(query.SelectClause, query.FromClause, query.WhereClause, groupBy, query.HavingClause, query.OrderByClause);
-						// Pushing the rebuilt query and returning skips the base visit, so the
-						// child clauses of this query are not visited by this visitor.
-						Stack.Push(transformedQuery);
+						// The rebuilt query is handed to the base visit, so its child clauses are
+						// visited by this visitor as well.
+						base.Visit(transformedQuery);
 						return;
 					}
 				}
