@@ -500,6 +500,12 @@ namespace Elteno.Dxp.Data.Adapters.Essbase
 								}
 							}
 						}
+						else
+						{
+							// Account members in a mixed tuple fill their measure column from the cell of this tuple.
+							var measureColumnName = string.IsNullOrEmpty(member.QualifiedName) ? MdolapUtilityMethods.MakeMdxSafeName(member.Name) : member.QualifiedName;
+							tempDataRowMap[measureColumnName] = (int[] coord) => GetCellValue(cellSet, ComputeCellOrdinal(coord, 0, axisMultipliers), member);
+						}
 
 						// Enumerate the parent members, if any.
 						var parentMember = member;
