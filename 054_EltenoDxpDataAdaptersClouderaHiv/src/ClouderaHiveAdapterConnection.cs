@@ -387,7 +387,7 @@ using Elteno.Dxp.Data.Formats.Stdf;
                             {
                                 // If the query contained '*' operators, the column names would be like 'TableName.ColumnName'.
                                 // For such columns we strip away the 'TableName' part and instead turn it into table.`columnName`
-                                if (column.StartsWith(name, StringComparison.OrdinalIgnoreCase))
+                                if (column.StartsWith(name, StringComparison.OrdinalIgnoreCase) && column.ContainsOrdinal('.'))
                                 {
                                     columnNames.Add("`" + name + "`.`" + column.Split('.')[1] + "`");
                                 }
@@ -1084,9 +1084,9 @@ using Elteno.Dxp.Data.Formats.Stdf;
                                     error).AppendLine();
             }
 
-            // The arguments here go query first, then message, which is the other way round from
-            // the other CreateUnknownExternalQueryError calls.
-            return DataAdapterMethodError.CreateUnknownExternalQueryError(query, errorMsg.ToString());
+            // The arguments here go message first, then query, as in the other
+            // CreateUnknownExternalQueryError calls.
+            return DataAdapterMethodError.CreateUnknownExternalQueryError(errorMsg.ToString(), query);
         }
         
         private static IDictionary<int, string> GetProviderDatatypeMapping(OdbcConnection connection)
