@@ -976,122 +976,154 @@ namespace Elteno.Dxp.Data.Adapters.SapBw
             {
                 Logger.Debug($"SapBwClientManager.Acquire({connectionId}) entered");
             }
-            // instance is this object here, because Acquire is reached only through the static
-            // AcquireClientProxy.
-            lock (instance.myLock)
+            // A throw before the slot is kept or given back (a client or proxy that fails to
+            // start or open) must still free the slot, or every later caller blocks.
+            SapBwClient busyClient = null;
+            SapBwClient newClient = null;
+            bool slotSettled = false;
+            try
             {
-                // First try to find a suitable and an idle client.
-                var removedIdleClients = new List<SapBwClient>();
-                HashSet<SapBwClient> availableClients;
-                var foundAvailableClients = this.clientsMap.TryGetValue(connectionId, out availableClients);
-                if (foundAvailableClients)
+                // instance is this object here, because Acquire is reached only through the static
+                // AcquireClientProxy.
+                lock (instance.myLock)
                 {
-                    foreach (var client in availableClients)
+                    // First try to find a suitable and an idle client.
+                    var removedIdleClients = new List<SapBwClient>();
+                    HashSet<SapBwClient> availableClients;
+                    var foundAvailableClients = this.clientsMap.TryGetValue(connectionId, out availableClients);
+                    if (foundAvailableClients)
                     {
-                        if (this.idleClients.Contains(client))
+                        foreach (var client in availableClients)
                         {
-                            // The client is moved to busy before acquiring the proxy, so
-                            // HandleExitedClient on another thread sees it as busy and releases
-                            // its slot.
-                            this.BecomeBusy(client);
-                            if (client.IsValid &&
-                                client.AcquireProxy(connectionSettings, authenticationSettings, out proxy, out error))
+                            if (this.idleClients.Contains(client))
                             {
-                                // Each use pushes the expiry forward; the expiry thread only drops
-                                // clients that are idle and past this time.
-                                client.ExpiryTime = DateTime.Now.AddSeconds(this.maxIdleClientTime);
-                                if (Logger.IsDebugEnabled) Logger.Debug($"SapBwClient#{client.ClientId} expires {client.ExpiryTime.ToString("yyyy-MM-dd HH:mm:ss.fff", CultureInfo.CurrentCulture)}");
-                                return true;
+                                // The client is moved to busy before acquiring the proxy, so
+                                // HandleExitedClient on another thread sees it as busy and releases
+                                // its slot.
+                                this.BecomeBusy(client);
+                                busyClient = client;
+                                if (client.IsValid &&
+                                    client.AcquireProxy(connectionSettings, authenticationSettings, out proxy, out error))
+                                {
+                                    // Each use pushes the expiry forward; the expiry thread only drops
+                                    // clients that are idle and past this time.
+                                    client.ExpiryTime = DateTime.Now.AddSeconds(this.maxIdleClientTime);
+                                    if (Logger.IsDebugEnabled) Logger.Debug($"SapBwClient#{client.ClientId} expires {client.ExpiryTime.ToString("yyyy-MM-dd HH:mm:ss.fff", CultureInfo.CurrentCulture)}");
+                                    slotSettled = true;
+                                    return true;
+                                }
+                                // Automatically kill the process and spin up a new one when there is a connection error.
+                                this.busyClients.Remove(client);
+                                this.idleClients.Remove(client);
+                                busyClient = null;
+                                removedIdleClients.Add(client);
                             }
-                            // Automatically kill the process and spin up a new one when there is a connection error.
-                            this.busyClients.Remove(client);
-                            this.idleClients.Remove(client);
-                            removedIdleClients.Add(client);
                         }
-                    }
-                    // Clients are removed after the loop, because changing availableClients while
-                    // enumerating it would throw.
-                    foreach (var client in removedIdleClients)
-                    {
-                        availableClients.Remove(client);
-                        if (client.IsValid)
+                        // Clients are removed after the loop, because changing availableClients while
+                        // enumerating it would throw.
+                        foreach (var client in removedIdleClients)
                         {
-                            // Unsubscribing first keeps the exit from reaching UnsafeRemove, which
-                            // could release a semaphore slot a second time.
-                            client.OnExitedClient -= this.HandleExitedClient;
-                            client.Exit();
+                            availableClients.Remove(client);
+                            if (client.IsValid)
+                            {
+                                // Unsubscribing first keeps the exit from reaching UnsafeRemove, which
+                                // could release a semaphore slot a second time.
+                                client.OnExitedClient -= this.HandleExitedClient;
+                                client.Exit();
+                            }
                         }
                     }
-                }
-                // Null credentials mean the default identity will be used, so the API is primed
-                // with a throwaway connection first.
-                if (InitConstrainedDelegationByOpenConnection && authenticationSettings == null)
-                {
-                    InitializeSapApiByOpenConnection(connectionSettings);
-                }
-                // We must create our own client if there are no other suitable ones.
-                var client2 = SapBwClient.Create(connectionSettings.OperationTimeout);
-                // The checks run in order: create, configure logging, propagate settings. A client
-                // that fails any of them is disposed and its slot freed.
-                if (client2 == null || !client2.ConfigureNativeLogging(
-                                                GetSapBwLoggersConfiguration(),
-                                                connectionSettings.OperationTimeout) ||
-                    !client2.PropagateSettings())
-                {
-                    if (client2 != null)
+                    // Null credentials mean the default identity will be used, so the API is primed
+                    // with a throwaway connection first.
+                    if (InitConstrainedDelegationByOpenConnection && authenticationSettings == null)
                     {
-                        client2.Dispose();
+                        InitializeSapApiByOpenConnection(connectionSettings);
                     }
-                    try
+                    // We must create our own client if there are no other suitable ones.
+                    var client2 = SapBwClient.Create(connectionSettings.OperationTimeout);
+                    newClient = client2;
+                    // The checks run in order: create, configure logging, propagate settings. A client
+                    // that fails any of them is disposed and its slot freed.
+                    if (client2 == null || !client2.ConfigureNativeLogging(
+                                                    GetSapBwLoggersConfiguration(),
+                                                    connectionSettings.OperationTimeout) ||
+                        !client2.PropagateSettings())
                     {
-                        // SemaphoreFullException means more releases than waits; it is logged
-                        // rather than rethrown so the caller still gets the error result.
-                        this.idleProcessesLeft.Release();
+                        slotSettled = true;
+                        if (client2 != null)
+                        {
+                            client2.Dispose();
+                        }
+                        try
+                        {
+                            // SemaphoreFullException means more releases than waits; it is logged
+                            // rather than rethrown so the caller still gets the error result.
+                            this.idleProcessesLeft.Release();
+                        }
+                        catch (SemaphoreFullException ex)
+                        {
+                            Logger.Warn("Acquire: idleProcessesLeft is full", ex);
+                        }
+                        proxy = null;
+                        error = DataAdapterMethodError.CreateUnknownExternalError(Properties.Resources.FailedToCreateSapBwClientProcess);
+                        return false;
                     }
-                    catch (SemaphoreFullException ex)
-                    {
-                        Logger.Warn("Acquire: idleProcessesLeft is full", ex);
-                    }
-                    proxy = null;
-                    error = DataAdapterMethodError.CreateUnknownExternalError(Properties.Resources.FailedToCreateSapBwClientProcess);
-                    return false;
-                }
 
-                client2.ExpiryTime = DateTime.Now.AddSeconds(this.maxIdleClientTime);
-                if (Logger.IsDebugEnabled) Logger.Debug($"SapBwClient#{client2.ClientId} expires {client2.ExpiryTime.ToString("yyyy-MM-dd HH:mm:ss.fff", CultureInfo.CurrentCulture)}");
-                // Let's acquire a proxy
-                if (!client2.AcquireProxy(connectionSettings, authenticationSettings,
-                                          out proxy, out error))
-                {
-                    try
+                    client2.ExpiryTime = DateTime.Now.AddSeconds(this.maxIdleClientTime);
+                    if (Logger.IsDebugEnabled) Logger.Debug($"SapBwClient#{client2.ClientId} expires {client2.ExpiryTime.ToString("yyyy-MM-dd HH:mm:ss.fff", CultureInfo.CurrentCulture)}");
+                    // Let's acquire a proxy
+                    if (!client2.AcquireProxy(connectionSettings, authenticationSettings,
+                                              out proxy, out error))
                     {
+                        slotSettled = true;
+                        try
+                        {
+                            this.idleProcessesLeft.Release();
+                        }
+                        catch (SemaphoreFullException ex)
+                        {
+                            Logger.Warn($"Acquire: idleProcessesLeft is full for SapBwClient#{client2.ClientId}", ex);
+                        }
+                        client2.Dispose();
+                        return false;
+                    }
+                    // Populate the new client with the known metadata
+                    foreach (var metadata in this.metadataCache.MetadataFor(connectionId))
+                    {
+                        client2.CacheMetadata(connectionId, metadata.CatalogName, metadata.CubeName, metadata);
+                    }
+                    // Store the newly created client for future re-use.
+                    if (!foundAvailableClients)
+                    {
+                        availableClients = new HashSet<SapBwClient>();
+                        this.clientsMap[connectionId] = availableClients;
+                    }
+                    availableClients.Add(client2);
+                    this.busyClients.Add(client2);
+                    // The exit handler is attached last, once the client is fully recorded in
+                    // clientsMap and busyClients.
+                    client2.OnExitedClient += this.HandleExitedClient;
+                    // Hand proxy to the caller.
+                    slotSettled = true;
+                    return true;
+                }
+            }
+            catch
+            {
+                if (!slotSettled)
+                {
+                    if (busyClient != null)
+                    {
+                        // Back to idle, which also releases the slot.
+                        this.BecomeIdle(busyClient);
+                    }
+                    else
+                    {
+                        newClient?.Dispose();
                         this.idleProcessesLeft.Release();
                     }
-                    catch (SemaphoreFullException ex)
-                    {
-                        Logger.Warn($"Acquire: idleProcessesLeft is full for SapBwClient#{client2.ClientId}", ex);
-                    }
-                    client2.Dispose();
-                    return false;
                 }
-                // Populate the new client with the known metadata
-                foreach (var metadata in this.metadataCache.MetadataFor(connectionId))
-                {
-                    client2.CacheMetadata(connectionId, metadata.CatalogName, metadata.CubeName, metadata);
-                }
-                // Store the newly created client for future re-use.
-                if (!foundAvailableClients)
-                {
-                    availableClients = new HashSet<SapBwClient>();
-                    this.clientsMap[connectionId] = availableClients;
-                }
-                availableClients.Add(client2);
-                this.busyClients.Add(client2);
-                // The exit handler is attached last, once the client is fully recorded in
-                // clientsMap and busyClients.
-                client2.OnExitedClient += this.HandleExitedClient;
-                // Hand proxy to the caller.
-                return true;
+                throw;
             }
         }
 
