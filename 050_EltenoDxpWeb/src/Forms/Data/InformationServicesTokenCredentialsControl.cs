@@ -57,7 +57,7 @@ namespace Elteno.Dxp.Web.Forms.Data
 			// non-blank id is given.
 			if (!string.IsNullOrWhiteSpace(webHelpId))
 			{
-				configuration.Add("webHelpContextId", webHelpId);
+				configuration["webHelpContextId"] = webHelpId;
 			}
 
 			return configuration;
