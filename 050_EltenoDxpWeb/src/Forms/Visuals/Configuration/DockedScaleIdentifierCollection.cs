@@ -14,11 +14,11 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Configuration {
 		}
 
 		/// <summary>
-		/// Only the first configuration's scale type decides the count; scale types other than DualScale
-		/// and MultipleColor, or missing results, give 0.
+		/// Only the first configuration's scale type decides the count; no configuration, scale
+		/// types other than DualScale and MultipleColor, or missing results, give 0.
 		/// </summary>
 		public override int GetCount(string searchPattern = "") {
-			return ScaleAxisConfigurations[0].GetCurrentScaleType() switch {
+			return ScaleAxisConfigurations.FirstOrDefault()?.GetCurrentScaleType() switch {
 				ScaleType.DualScale => GetNamedCategoryKeysDual(searchPattern)?.Length ?? 0,
 				ScaleType.MultipleColor => GetNamedCategoryKeysMultiColor(searchPattern)?.Length ?? 0,
 				_ => 0
@@ -29,7 +29,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals.Configuration {
 		/// Returns null for other scale types, matching the 0 count above.
 		/// </summary>
 		public override ScaleIdentifier[] GetSlice(int startIndex, int count, string searchPattern) {
-			return ScaleAxisConfigurations[0].GetCurrentScaleType() switch {
+			return ScaleAxisConfigurations.FirstOrDefault()?.GetCurrentScaleType() switch {
 				ScaleType.DualScale => GetScalePositionsDual(startIndex, count, searchPattern),
 				ScaleType.MultipleColor => GetScalePositionsMultiColor(startIndex, count, searchPattern),
 				_ => null
