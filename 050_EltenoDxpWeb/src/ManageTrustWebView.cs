@@ -470,8 +470,8 @@ namespace Elteno.Dxp.Web
             /// </summary>
             private void RevokeEntityTrust(string args)
             {
-                TypedHash typedHash;
-                if (TrustableTypedHash.FromTypedHashString(args).TryGetTypedHash(out typedHash))
+                TypedHash typedHash = null;
+                if (TrustableTypedHash.FromTypedHashString(args)?.TryGetTypedHash(out typedHash) == true)
                     this.signatureTrustService.RevokeEntityTrust(typedHash);
             }
 
