@@ -1251,7 +1251,7 @@ namespace Elteno.Dxp.Data.Adapters.Netezza
             {
                 errorMessage.AppendFormatInvariant(Properties.Resources.CustomQueryParameterMismatchDetailedError, parameterName).AppendLine();
             }
-            return DataAdapterMethodError.CreateUnknownExternalQueryError(query, errorMessage.ToString());
+            return DataAdapterMethodError.CreateUnknownExternalQueryError(errorMessage.ToString(), query);
         }
 
         /// <summary>
@@ -1380,7 +1380,7 @@ namespace Elteno.Dxp.Data.Adapters.Netezza
                 {
                     errorMessage.AppendFormat(CultureInfo.InvariantCulture, Properties.Resources.CustomQueryParameterAssignmentDetailedError, error.Key, error.Value.BoxedValue).AppendLine();
                 }
-                return DataAdapterMethodError.CreateUnknownExternalQueryError(query, errorMessage.ToString());
+                return DataAdapterMethodError.CreateUnknownExternalQueryError(errorMessage.ToString(), query);
             }
             // Prepare runs only after every parameter has been added. It is skipped when any
             // parameter failed to map.
