@@ -119,12 +119,12 @@ namespace Elteno.Dxp.Data.Adapters.Composite
 				"INTERVAL MINUTE TO SECOND" => @"mm\:ss",
 				_ => throw new ArgumentException($@"'{externalType}' is not a valid INTERVAL type.", nameof(externalType))
 			};
-			// Only whole milliseconds trigger the fraction suffix, so a value with only
-			// sub-millisecond ticks is written without its fraction.
-			if (timeSpan.Milliseconds != 0)
+			// Any sub-second part adds the fraction, and F trims trailing zeros.
+			if (timeSpan.Ticks % TimeSpan.TicksPerSecond != 0)
 				format = format + @"\.FFFFFFF";
 
-			return timeSpan.ToString(format, System.Globalization.CultureInfo.InvariantCulture);
+			// A custom format drops the sign, so a negative interval gets its "-" here.
+			return (timeSpan < TimeSpan.Zero ? "-" : string.Empty) + timeSpan.ToString(format, System.Globalization.CultureInfo.InvariantCulture);
 		}
 	}
 }
