@@ -32,7 +32,7 @@ namespace DraraNor.SB
          */
         public static void TupleFromJSONString(Tuple tuple, String json, Boolean strict)
         {
-            Object obj = JsonConvert.DeserializeObject< Dictionary <string, object>>(json);
+            Object obj = JSONTokenToObject(JToken.Parse(json));
             SetTuple(tuple, obj, strict);
         }
 
