@@ -784,7 +784,7 @@ namespace Elteno.Dxp.Data.Adapters.Internals.Tabular
 				{
 					stringBuilder.AppendFormat(CultureInfo.InvariantCulture, Resources.CustomQueryParameterMismatchDetailedError, mismatchedName).AppendLine();
 				}
-				throw ExceptionHelper.Exception(DataAdapterMethodError.CreateUnknownExternalQueryError(query, stringBuilder.ToString()));
+				throw ExceptionHelper.Exception(DataAdapterMethodError.CreateUnknownExternalQueryError(stringBuilder.ToString(), query));
 			}
 			return new PreparedQuery(formatter.Result, PrepareParameters(formatter.PreparedStatementValues));
 		}
