@@ -401,7 +401,7 @@ namespace Elteno.Dxp.Data.Adapters.Hortonworks
 				foreach (SqlExpression rightSqlExpression in sqlInValuesExpression.Right)
 				{
 					SqlConstantValue constantValue = rightSqlExpression as SqlConstantValue;
-					if (constantValue != null && isTimeType)
+					if (constantValue != null && isTimeType && constantValue.ExpectedExternalTypeInfo != null)
 					{
 						// Implicit cast expression is needed for TIME_TYPE
 						right.Add(SqlQueryFactory.CreateCast(rightSqlExpression, constantValue.ExpectedExternalTypeInfo.TypeName, leftExpectedType));
