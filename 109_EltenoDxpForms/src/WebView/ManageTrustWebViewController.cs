@@ -79,8 +79,8 @@ namespace Elteno.Dxp.Forms.WebView
 			{
 				return;
 			}
-			string legacyTypedHash;
-			if (ManageTrustWebView.TrustableTypedHash.FromTypedHashString(message.GetString("TrustableTypedHash")).TryGetLegacyTrustHash(out legacyTypedHash))
+			string legacyTypedHash = null;
+			if (ManageTrustWebView.TrustableTypedHash.FromTypedHashString(message.GetString("TrustableTypedHash"))?.TryGetLegacyTrustHash(out legacyTypedHash) == true)
 			{
 				// Legacy hashes are matched against document scripts before data functions, so a
 				// script takes precedence if both carry the same hash, and only the first match is
@@ -107,10 +107,10 @@ namespace Elteno.Dxp.Forms.WebView
 				return;
 			}
 			ManageTrustWebView.TrustableTypedHash trustableTypedHash = ManageTrustWebView.TrustableTypedHash.FromTypedHashString(message.GetString("TrustableTypedHash"));
-			string legacyTypedHash;
+			string legacyTypedHash = null;
 			// A hash in the legacy form is looked up among scripts and data functions first; only
 			// if neither matches does it fall through to the signed-entity lookup below.
-			if (trustableTypedHash.TryGetLegacyTrustHash(out legacyTypedHash))
+			if (trustableTypedHash?.TryGetLegacyTrustHash(out legacyTypedHash) == true)
 			{
 				ScriptManager scriptManager = document.ScriptManager;
 				ManagedScriptDefinition managedScriptDefinition = scriptManager.GetManagedScripts().FirstOrDefault((ManagedScriptDefinition script) => script.ScriptDefinition.Hash.EqualsOrdinal(legacyTypedHash));
@@ -126,8 +126,8 @@ namespace Elteno.Dxp.Forms.WebView
 					return;
 				}
 			}
-			TypedHash typedHash;
-			if (trustableTypedHash.TryGetTypedHash(out typedHash))
+			TypedHash typedHash = null;
+			if (trustableTypedHash?.TryGetTypedHash(out typedHash) == true)
 			{
 				// Posted to the UI thread rather than shown inline, so the signed-entity lookup
 				// and the modal dialog run after this page message has finished being handled; the
