@@ -79,8 +79,9 @@ namespace Elteno.Dxp.Automation.JobBuilder {
         /// </summary>
         /// <param name="reason">An abort reason that is logged in the ongoing job's log.</param>
         public ExecutionStatus AbortJob(string jobId, string reason) {
-            // Job id and reason are put into the path without any encoding.
-            var relativeUri = string.Format(CultureInfo.InvariantCulture, AbortUri, jobId, reason);
+            // The reason is escaped as a single path segment, so characters like '/', '?' or
+            // '#' in it stay part of the reason.
+            var relativeUri = string.Format(CultureInfo.InvariantCulture, AbortUri, jobId, Uri.EscapeDataString(reason ?? string.Empty));
             using (var response = ExecuteRequest(relativeUri, false)) {
                 return ExecutionStatus.Create(response);
             }
