@@ -42,8 +42,10 @@ namespace Elteno.Dxp.Web.Data {
 
 		public override string InitializationFunction => null;
 
+		// A table without a listed column leaves no selection; the client then gets a null
+		// selectedColumn.
 		public override ColumnSelectorInitArgs InitializationArg =>
-			new ColumnSelectorInitArgs(base.Id, ToColumnSpecification(SelectedColumn));
+			new ColumnSelectorInitArgs(base.Id, SelectedColumn == null ? null : ToColumnSpecification(SelectedColumn));
 
 		public DataColumn SelectedColumn => selectedColumnHandle.Node;
 
