@@ -609,7 +609,7 @@ namespace Elteno.Dxp.Web.Export.Tools
                 {
                     Position = start;
                 }
-                else
+                else if (c != EOF)
                 {
                     Position -= 1;
                 }
