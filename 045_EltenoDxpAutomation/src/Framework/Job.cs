@@ -182,9 +182,9 @@ namespace Elteno.Dxp.Automation.Framework
 			{
 				foreach (string alternativeName in task.AlternativeSerializationNames())
 				{
-					// Alternative names are compared without case on the qualified name, so a
-					// prefixed element name will not match a bare alternative.
-					if (String.Equals(unknownOp.Name, alternativeName, StringComparison.OrdinalIgnoreCase))
+					// Alternative names are compared without case on the local name, so a
+					// prefixed element matches a bare alternative too.
+					if (String.Equals(unknownOp.LocalName, alternativeName, StringComparison.OrdinalIgnoreCase))
 					{
 						string appropriateNamespace, appropriateName;
 						GetNameAndNameSpace(task.GetType(), out appropriateName, out appropriateNamespace);
