@@ -248,12 +248,8 @@ namespace Elteno.Dxp.Application.Visuals
             if (value.ConditionValue.Type == ConditionValueType.Literal)
             {
                 highExpression = ComparisonOperator == StringComparisonOperator.Equal || ComparisonOperator == StringComparisonOperator.NotEqual
-                    ? EscapeStringLiteral(highExpression)
+                    ? ExpressionUtilities.EscapeStringLiteralWithoutPreprocessor(highExpression)
                     : Escape(highExpression);
-                if (ComparisonOperator == StringComparisonOperator.Equal || ComparisonOperator == StringComparisonOperator.NotEqual)
-                {
-                    highExpression = string.Format(CultureInfo.InvariantCulture, "\"{0}\"", highExpression); //Quote.
-                }
             }
 
             // When the condition sits under an axis, the column is converted with String() so the
@@ -271,8 +267,7 @@ namespace Elteno.Dxp.Application.Visuals
             var value1 = value.ConditionValue.CreateValueExpression(context.PlaceHolderColumn);
             if (value.ConditionValue.Type == ConditionValueType.Literal)
             {
-                value1 = EscapeStringLiteral(value1);
-                value1 = string.Format(CultureInfo.InvariantCulture, "\"{0}\"", value1);
+                value1 = ExpressionUtilities.EscapeStringLiteralWithoutPreprocessor(value1);
             }
 
             configurationBuilder.RuleDefinitions.Add(new RuleDefinition(
@@ -385,20 +380,6 @@ namespace Elteno.Dxp.Application.Visuals
             return s;
         }
 
-        /// <summary>
-        /// Escapes text for use inside a quoted plain string literal, without regex escaping.
-        /// </summary>
-        private static string EscapeStringLiteral(string s)
-        {
-            s = s.ReplaceOrdinal("\"", "\"\"");
-            s = s.ReplaceOrdinal("\\", @"\\");
-            s = s.ReplaceOrdinal("\b", @"\b");
-            s = s.ReplaceOrdinal("\t", @"\t");
-            s = s.ReplaceOrdinal("\n", @"\n");
-            s = s.ReplaceOrdinal("\f", @"\f");
-            s = s.ReplaceOrdinal("\r", @"\r");
-            return s;
-        }
         #endregion
     }
 }
