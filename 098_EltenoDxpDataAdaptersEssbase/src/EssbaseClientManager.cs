@@ -346,7 +346,11 @@ namespace Elteno.Dxp.Data.Adapters.Essbase
                 {
                     Encoding unicode = Encoding.Unicode;
                     passwordBytes = unicode.GetBytes(authenticationSettings.Password);
-                    byte[] hash = Sha512Provider.ComputeHash(passwordBytes);
+                    byte[] hash;
+                    lock (Sha512Provider)
+                    {
+                        hash = Sha512Provider.ComputeHash(passwordBytes);
+                    }
                     // The hash is turned into a string with UTF-16 decoding only so it can sit
                     // inside the key. Any byte pairs that are not valid UTF-16 are decoded the
                     // same way each time, so the key stays deterministic for equal passwords. The
@@ -397,14 +401,23 @@ namespace Elteno.Dxp.Data.Adapters.Essbase
 
             // Communicate with the Essbase processes
 
-            foreach (EssbaseClient client in instance.idleClients)
+            EssbaseClientManager manager = instance;
+            if (manager == null)
             {
-                client.ConfigureNativeLogging(essbaseLoggers, operationTimeout);
+                return;
             }
 
-            foreach (EssbaseClient client in instance.busyClients)
+            lock (manager)
             {
-                client.ConfigureNativeLogging(essbaseLoggers, operationTimeout);
+                foreach (EssbaseClient client in manager.idleClients)
+                {
+                    client.ConfigureNativeLogging(essbaseLoggers, operationTimeout);
+                }
+
+                foreach (EssbaseClient client in manager.busyClients)
+                {
+                    client.ConfigureNativeLogging(essbaseLoggers, operationTimeout);
+                }
             }
         }
 
@@ -710,6 +723,7 @@ namespace Elteno.Dxp.Data.Adapters.Essbase
                     EssbaseClient createdClient = GetOrCreateIdleClient(connectionTimeout, connectionTimeout);
                     if (createdClient == null)
                     {
+                        idleProcessesLeft.Release();
                         connection = null;
                         error = DataAdapterMethodError.CreateConnectionUnknownError("Unable to create an Essbase Client");
                         return false;
