@@ -266,8 +266,7 @@ namespace Elteno.Dxp.Data.Adapters.Essbase
 				// "EssVar.My_App.Cur_Month".
 				variableName.Replace(' ', '_');
 
-				// The formatted value built here is never stored in CubeProperties or anywhere
-				// else by this method.
+				// The formatted value built here is stored in CubeProperties under the variable name.
 				var val = new StringBuilder(1024);
 				if (!string.IsNullOrWhiteSpace(variable.VariableValue))
 				{
@@ -330,6 +329,9 @@ namespace Elteno.Dxp.Data.Adapters.Essbase
 						}
 					}
 				}
+				this.CubeProperties[variableName.ToString()] = val.Length > 0
+				? val.ToString()
+				: (variable.VariableValue ?? string.Empty).Trim();
 			}
 		}
 
