@@ -49,7 +49,7 @@ namespace Elteno.Dxp.Data.Adapters.Essbase.Mdx {
 		}
 
 		public override void Visit(LevelReference node) {
-			PushFormattedInvariant(node.Level.LevelUniqueName);
+			PushFormattedInvariant("{0}", node.Level.LevelUniqueName);
 		}
 		
 		public override void Visit(ConcatenationExpression node) {
@@ -78,7 +78,7 @@ namespace Elteno.Dxp.Data.Adapters.Essbase.Mdx {
 				return;
 			}
 			if (countParameters == 1) {
-				PushFormattedInvariant(AcceptAndPop(node.Parameters[0]));
+				PushFormattedInvariant("{0}", AcceptAndPop(node.Parameters[0]));
 			} else {
 				StringBuilder formula = new StringBuilder();
 				// Each parameter but the last opens an IIF that is closed at the end; for three
@@ -90,7 +90,7 @@ namespace Elteno.Dxp.Data.Adapters.Essbase.Mdx {
 				// The count of closing parentheses must equal the number of IIFs opened above,
 				// which is one less than the parameter count.
 				formula.Append(AcceptAndPop(parameters[parameters.Count - 1])).Append(new string(')', parameters.Count - 1));
-				PushFormattedInvariant(formula.ToString());
+				PushFormattedInvariant("{0}", formula);
 			}
 		}
 
@@ -126,7 +126,7 @@ namespace Elteno.Dxp.Data.Adapters.Essbase.Mdx {
 					PushFormattedInvariant("{{ANCESTOR({0}.CURRENTMEMBER, {1}), DESCENDANTS({0}.CURRENTMEMBER, {1})}}.ITEM(0)", hierarchy.UniqueIdentifier, level.MdxGroupByLevelName);
 				}
 			} else {
-				PushFormattedInvariant(AcceptAndPop(node.ColumnReference));
+				PushFormattedInvariant("{0}", AcceptAndPop(node.ColumnReference));
 			}
 		}
 
@@ -179,7 +179,7 @@ namespace Elteno.Dxp.Data.Adapters.Essbase.Mdx {
 					// so its result replaces the whole CASE and later clauses and the ELSE are
 					// never rendered.
 					if (TrueStatement.Equals(whenCondition, StringComparison.Ordinal)) {
-						PushFormattedInvariant(whenResult);
+						PushFormattedInvariant("{0}", whenResult);
 
 						return;
 					}
