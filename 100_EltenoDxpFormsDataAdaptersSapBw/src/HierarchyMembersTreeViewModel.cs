@@ -391,7 +391,7 @@ namespace Elteno.Dxp.Forms.Data.Adapters.SapBw
 				TreeNode selectedNode = rootNode
 										.EnumeratePreOrder()
 										.FirstOrDefault(n => n.Member != null && n.Member.UniqueIdentifier == selectedUniqueId);
-				if (selectedNode != null)
+				if (selectedNode != null && selectedNode.IsIncludedInCurrentFiltering)
 				{
 					for (TreeNode node = selectedNode.Parent; node != null; node = node.Parent)
 						node.TreeViewNode.IsExpanded = true;
