@@ -303,7 +303,7 @@ internal class SapBwMemberMultiSelectionDialog : VariableDialog
                 // Spaces inside a value are written as RTF non-breaking spaces (\~). Trim() is
                 // applied to the raw text, so the error lookup still matches values with
                 // surrounding spaces.
-                string tokenText = token.Text.Replace(" ", "\\~");
+                string tokenText = token.Text.Replace("\\", "\\\\").Replace("{", "\\{").Replace("}", "\\}").Replace(" ", "\\~");
                 // erroneousValues holds trimmed values the server reported as unknown. Every
                 // occurrence of such a value is colored red and counted.
                 if (this.erroneousValues.Contains(token.Text.Trim()))
