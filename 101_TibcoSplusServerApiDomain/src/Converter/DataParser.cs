@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Common.Logging;
 
 namespace Tibco.SplusServer.Api.Domain.Converter
@@ -54,9 +55,8 @@ namespace Tibco.SplusServer.Api.Domain.Converter
                 {
                     return null;
                 }
-                // Current culture applies, so "1.5" may fail or misparse under cultures using a
-                // comma decimal separator.
-                return double.Parse(stringValue);
+                // Invariant culture applies, so "1.5" parses the same under every client culture.
+                return double.Parse(stringValue, CultureInfo.InvariantCulture);
             }
             catch (FormatException e)
             {
