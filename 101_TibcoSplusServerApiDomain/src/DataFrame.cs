@@ -20,9 +20,8 @@ namespace Tibco.SplusServer.Api.Domain
 		{
 			_name = name;
 			ConstructColumns(columnObjects, colNames);
-			// The row count comes from Columns.Count and the column count from the array count.
-			// With three columns this passes (3, 3) whatever the row length.
-			AddDimAttribute(Columns.Count, columnObjects.Length);
+			// The row count comes from the first column's length and the column count from the array count.
+			AddDimAttribute(columnObjects.Length == 0 ? 0 : columnObjects[0].Length, columnObjects.Length);
 			AddDimnamesAttribute(rowNames, colNames);
 
 			if (rowNames != null)
