@@ -44,8 +44,8 @@ namespace Tibco.SplusServer.Api.Domain.Exceptions
             var sb = new System.Text.StringBuilder("<exception id=\"");
             sb.Append(GetOrdinal());
             sb.Append("\">");
-            // The message is appended as is, without XML escaping.
-            sb.Append(Message);
+            // The message is XML-escaped before it is appended.
+            sb.Append(System.Security.SecurityElement.Escape(Message));
             sb.Append("</exception>");
             return sb.ToString();
         }
