@@ -47,8 +47,12 @@ namespace Tibco.SplusServer.Api.Domain
 
             Dictionary<String, String> attributeMap = GetAttributeMap(strTokens);
 
-            // Throws KeyNotFoundException when the "t" attribute is missing.
-            String notificationTypeStr = attributeMap[ATTR_NOTIFICATION_MESSAGE_TYPE];
+            // A message without the "t" attribute yields null.
+            String notificationTypeStr;
+            if (!attributeMap.TryGetValue(ATTR_NOTIFICATION_MESSAGE_TYPE, out notificationTypeStr))
+            {
+                return null;
+            }
             eNotificationMessageType notificationType = GetNotificationMessageType(notificationTypeStr);
 		
             // Monitoring updates get the subclass so their data can be read as numbers.
