@@ -6,8 +6,8 @@ namespace Tibco.SplusServer.Api.Domain
 	public static class Utilities
 	{
 		/// <summary>
-		/// Caches each enum value's attribute. The dictionary is not locked, so concurrent first
-		/// calls can race on Add.
+		/// Caches each enum value's attribute. All access to the dictionary is done while holding
+		/// a lock on it.
 		/// </summary>
 		private static readonly Dictionary<Enum, StringValueAttribute> stringValues = new Dictionary<Enum, StringValueAttribute>();
 
@@ -17,6 +17,8 @@ namespace Tibco.SplusServer.Api.Domain
 			Type type = value.GetType();
 
 			//Check first in our cached results...
+			lock (stringValues)
+			{
 			if (stringValues.ContainsKey(value))
 			{
 				// ReSharper disable once PossibleNullReferenceException
@@ -34,6 +36,7 @@ namespace Tibco.SplusServer.Api.Domain
 					stringValues.Add(value, attrs[0]);
 					output = attrs[0].Value;
 				}
+			}
 			}
 
 			return output;
