@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Xml.Serialization;
 using Tibco.SplusServer.Api.Domain.Converter;
 
@@ -118,14 +119,14 @@ namespace Tibco.SplusServer.Api.Domain
 		}
 		
 		/// <summary>
-		/// Each element is stored by its ToString text, so the formatting of the current culture
-		/// applies to numbers.
+		/// Each element is stored by its invariant-culture text, so numbers are formatted
+		/// independently of the current culture.
 		/// </summary>
 		protected static List<Item> constructItemsList(Array array)
 		{
 			List<Item> items = new List<Item>();
 			for(int i=0; i<array.Length; i++) {
-				items.Add(new Item(array.GetValue(i).ToString()));
+				items.Add(new Item(Convert.ToString(array.GetValue(i), CultureInfo.InvariantCulture)));
 			}
 			return items;
 		}
