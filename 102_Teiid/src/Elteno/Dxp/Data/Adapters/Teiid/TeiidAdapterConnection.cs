@@ -100,8 +100,8 @@ namespace Elteno.Dxp.Data.Adapters.Teiid
 				dataTable = GetDataTable(connection, queryString, "constraints");
 			}
 
-			// The query yields one row per constraint column, so each constraint holds exactly one
-			// column pair; rows of one multi-column key are not merged.
+			// The query yields one row per constraint column; rows of one multi-column key are
+			// grouped so each constraint holds all of its column pairs.
 			return (from dataRow in dataTable.Rows.Cast<DataRow>()
 					select new
 					{
@@ -115,16 +115,14 @@ namespace Elteno.Dxp.Data.Adapters.Teiid
 						RelatedTable = dataRow.IsNull("RELATED_TABLE") ? null : (string)dataRow["RELATED_TABLE"],
 						RelatedColumn = dataRow.IsNull("RELATED_COLUMN") ? null : (string)dataRow["RELATED_COLUMN"]
 					}
+			).GroupBy(m => new { m.ConstraintSchema, m.ConstraintName, m.ConstraintType, m.OwnerSchema, m.OwnerTable, m.RelatedSchema, m.RelatedTable }
 			).Select(
-			   m => new PostgreSqlBaseConstraint(
-					CreateTableIdentifier(m.ConstraintSchema, m.ConstraintName),
-					m.ConstraintType == null ? null : m.ConstraintType.Substring(0, 1),
-					CreateTableIdentifier(m.OwnerSchema, m.OwnerTable),
-					m.RelatedTable == null ? null : CreateTableIdentifier(m.RelatedSchema, m.RelatedTable),
-					new List<PostgreSqlBaseColumnPair>
-					{
-						new PostgreSqlBaseColumnPair(m.OwnerColumn, m.RelatedColumn)
-					})
+			   g => new PostgreSqlBaseConstraint(
+					CreateTableIdentifier(g.Key.ConstraintSchema, g.Key.ConstraintName),
+					g.Key.ConstraintType == null ? null : g.Key.ConstraintType.Substring(0, 1),
+					CreateTableIdentifier(g.Key.OwnerSchema, g.Key.OwnerTable),
+					g.Key.RelatedTable == null ? null : CreateTableIdentifier(g.Key.RelatedSchema, g.Key.RelatedTable),
+					g.Select(m => new PostgreSqlBaseColumnPair(m.OwnerColumn, m.RelatedColumn)).ToList())
 			).Where(c => c.ConstraintType.Equals(constraintType, StringComparison.OrdinalIgnoreCase)).ToList();
 		}
 	}
