@@ -2266,7 +2266,11 @@ namespace Elteno.Dxp.Data.Adapters.Teradata
 					while (recursive && foundNewTable);
 
 
-					GetTableSchemasCoreImpl(relatedTableIdentifier, schema);
+					var schemaError = GetTableSchemasCoreImpl(relatedTableIdentifier, schema);
+					if (schemaError != null)
+					{
+						return schemaError;
+					}
 
 					// ToDictionary throws if two loaded tables share a display name.
 					var tableMapping = schema.Tables.ToDictionary(t => t.DisplayName);
