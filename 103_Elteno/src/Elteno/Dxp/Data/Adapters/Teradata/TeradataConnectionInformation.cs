@@ -111,7 +111,7 @@ namespace Elteno.Dxp.Data.Adapters.Teradata
 			{
 				this.AuthenticationMethod = TeradataAuthenticationMethods.WindowsAuthentication;
 			}
-			this.UseDataEncryption = bool.Parse(adapterElement.ReadElementString(UseDataEncryptionXmlLocalName, string.Empty));
+			this.UseDataEncryption = bool.Parse(adapterElement.ReadElementString(UseDataEncryptionXmlLocalName, bool.FalseString));
 			// A missing element means true, the same default the builder uses.
 			this.UseXViews = bool.Parse(adapterElement.ReadElementString(UseXViewsXmlLocalName, bool.TrueString));
 			this.SessionCharacterSet = adapterElement.ReadElementString(SessionCharacterSetXmlLocalName, DefaultSessionCharacterSet);
