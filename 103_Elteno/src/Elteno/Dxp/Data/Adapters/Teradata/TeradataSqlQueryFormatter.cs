@@ -402,29 +402,29 @@ namespace Elteno.Dxp.Data.Adapters.Teradata
 						Append(Localization.FormatInvariant("INTERVAL {0}'{1}' DAY TO MINUTE", minusSign, timeSpan.ToString(literalText, CultureInfo.InvariantCulture)));
 						break;
 					case "INTERVAL HOUR":
-						// "hh" is the hour within the day, so a span of 1 day 2 hours prints as 02
-						// and the days are lost.
-						Append(Localization.FormatInvariant("INTERVAL {0}'{1}' HOUR", minusSign, timeSpan.ToString("hh", CultureInfo.InvariantCulture)));
+						// Whole days are counted into the hours, so a span of 1 day 2 hours prints
+						// as 26.
+						Append(Localization.FormatInvariant("INTERVAL {0}'{1}' HOUR", minusSign, ((long)timeSpan.Days * 24 + timeSpan.Hours).ToString("00", CultureInfo.InvariantCulture)));
 						break;
 					case "INTERVAL HOUR TO MINUTE":
-						literalText = "hh\\:mm";
-						Append(Localization.FormatInvariant("INTERVAL {0}'{1}' HOUR TO MINUTE", minusSign, timeSpan.ToString(literalText, CultureInfo.InvariantCulture)));
+						literalText = ((long)timeSpan.Days * 24 + timeSpan.Hours).ToString("00", CultureInfo.InvariantCulture) + ":" + timeSpan.ToString("mm", CultureInfo.InvariantCulture);
+						Append(Localization.FormatInvariant("INTERVAL {0}'{1}' HOUR TO MINUTE", minusSign, literalText));
 						break;
 					case "INTERVAL HOUR TO SECOND":
-						literalText = "hh\\:mm\\:ss" + timeAppend;
-						Append(Localization.FormatInvariant("INTERVAL {0}'{1}' HOUR TO SECOND", minusSign, timeSpan.ToString(literalText, CultureInfo.InvariantCulture)));
+						literalText = ((long)timeSpan.Days * 24 + timeSpan.Hours).ToString("00", CultureInfo.InvariantCulture) + ":" + timeSpan.ToString("mm\\:ss" + timeAppend, CultureInfo.InvariantCulture);
+						Append(Localization.FormatInvariant("INTERVAL {0}'{1}' HOUR TO SECOND", minusSign, literalText));
 						break;
 					case "INTERVAL MINUTE":
-						// "mm" is the minute within the hour, so whole hours and days are dropped.
-						Append(Localization.FormatInvariant("INTERVAL {0}'{1}' MINUTE", minusSign, timeSpan.ToString("mm", CultureInfo.InvariantCulture)));
+						// Whole hours and days are counted into the minutes.
+						Append(Localization.FormatInvariant("INTERVAL {0}'{1}' MINUTE", minusSign, ((long)timeSpan.Days * 1440 + timeSpan.Hours * 60 + timeSpan.Minutes).ToString("00", CultureInfo.InvariantCulture)));
 						break;
 					case "INTERVAL MINUTE TO SECOND":
-						literalText = "mm\\:ss" + timeAppend;
-						Append(Localization.FormatInvariant("INTERVAL {0}'{1}' MINUTE TO SECOND", minusSign, timeSpan.ToString(literalText, CultureInfo.InvariantCulture)));
+						literalText = ((long)timeSpan.Days * 1440 + timeSpan.Hours * 60 + timeSpan.Minutes).ToString("00", CultureInfo.InvariantCulture) + ":" + timeSpan.ToString("ss" + timeAppend, CultureInfo.InvariantCulture);
+						Append(Localization.FormatInvariant("INTERVAL {0}'{1}' MINUTE TO SECOND", minusSign, literalText));
 						break;
 					case "INTERVAL SECOND":
-						literalText = "ss" + timeAppend;
-						Append(Localization.FormatInvariant("INTERVAL {0}'{1}' SECOND", minusSign, timeSpan.ToString(literalText, CultureInfo.InvariantCulture)));
+						literalText = ((long)timeSpan.Days * 86400 + timeSpan.Hours * 3600 + timeSpan.Minutes * 60 + timeSpan.Seconds).ToString("00", CultureInfo.InvariantCulture) + (timeAppend.Length > 0 ? timeSpan.ToString(timeAppend, CultureInfo.InvariantCulture) : string.Empty);
+						Append(Localization.FormatInvariant("INTERVAL {0}'{1}' SECOND", minusSign, literalText));
 						break;
 					default:
 						literalText = "dd\\ hh\\:mm\\:ss" + timeAppend;
