@@ -188,14 +188,21 @@ namespace Elteno.Dxp.ApplicationProfiler
                                 // same copy.
                                 Thread thread = new Thread(() =>
                                 {
-                                    using (localFile)
+                                    try
                                     {
-                                        TestFile(localFile, false, runStartTime);
-
-                                        if (GetInputSettings.SaveReload)
+                                        using (localFile)
                                         {
-                                            TestFile(localFile, true, runStartTime);
+                                            TestFile(localFile, false, runStartTime);
+
+                                            if (GetInputSettings.SaveReload)
+                                            {
+                                                TestFile(localFile, true, runStartTime);
+                                            }
                                         }
+                                    }
+                                    catch (Exception e)
+                                    {
+                                        Log.Error("Testing of file " + fName + " failed.", e);
                                     }
                                 });
 
