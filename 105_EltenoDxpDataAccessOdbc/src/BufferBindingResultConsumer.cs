@@ -170,7 +170,7 @@ namespace Elteno.Dxp.Data.Access.Odbc
 			case SqlCType.Char:
 				if (num != -3L)
 				{
-					return Marshal.PtrToStringAnsi(this.Buffers[columnIndex], (int)num);
+					return Marshal.PtrToStringAnsi(this.Buffers[columnIndex], (int)Math.Min(num, (long)this.descriptors[columnIndex].ColSize));
 				}
 				return Marshal.PtrToStringAnsi(this.Buffers[columnIndex]);
 			case SqlCType.WChar:
@@ -178,7 +178,7 @@ namespace Elteno.Dxp.Data.Access.Odbc
 				{
 					// The driver reports bytes but PtrToStringUni counts UTF-16 chars, hence the
 					// shift: 20 bytes gives 10 chars.
-					return Marshal.PtrToStringUni(this.Buffers[columnIndex], (int)num >> 1);
+					return Marshal.PtrToStringUni(this.Buffers[columnIndex], (int)Math.Min(num, (long)this.descriptors[columnIndex].ColSize * 2) >> 1);
 				}
 				return Marshal.PtrToStringUni(this.Buffers[columnIndex]);
 			}
@@ -228,8 +228,8 @@ namespace Elteno.Dxp.Data.Access.Odbc
 			// Stored before BindCol, so if binding throws, Dispose still frees both allocations.
 			this.ResultLengths[column] = hglobal2;
 			this.BufferTypes[column] = bufferType;
-			// The column argument is this array index; ODBC numbers result columns from 1 and
-			// reserves 0 for bookmarks.
+			// The column argument is this array index, which already is the ODBC column number:
+			// the descriptors hold the bookmark column, or a placeholder for it, at index 0.
 			ReturnCode returnCode = this.driverManager.BindCol(this.statementHandle, (short)column, bufferType, hglobal, bufferLength, hglobal2);
 			ExceptionHelper.ThrowIfError(returnCode, driverManager, HandleType.Statement, statementHandle);
 		}
