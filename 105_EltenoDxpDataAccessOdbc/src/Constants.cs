@@ -1008,12 +1008,12 @@ namespace Elteno.Dxp.Data.Access.Odbc
         /// </summary>
         internal const int SQL_PARAM_INPUT  = 0x00000001;
         internal const int SQL_PARAM_INPUT_OUTPUT = 0x00000002;
-        internal const int SQL_PARAM_OUTPUT = 0x00000003;
+        internal const int SQL_PARAM_OUTPUT = 0x00000004;
         /// <summary>
-        /// Return value and result column codes continue the same sequence, at 4 and 5.
+        /// Result column is 3 and return value is 5, around the output code at 4.
         /// </summary>
-        internal const int SQL_RETURN_VALUE = 0x00000004;
-        internal const int SQL_RESULT_COL   = 0x00000005;
+        internal const int SQL_RETURN_VALUE = 0x00000005;
+        internal const int SQL_RESULT_COL   = 0x00000003;
 
         #endregion SQLBindParameter
 
