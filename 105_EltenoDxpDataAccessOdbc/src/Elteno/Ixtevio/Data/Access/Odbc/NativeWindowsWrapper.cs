@@ -160,7 +160,10 @@ namespace Elteno.Dxp.Data.Access.Odbc
 			// length in bytes. So the StringBuilder capacity, counted in UTF-16 characters, is
 			// doubled: a capacity of 256 gives 512 bytes. strLenOrIndPtr then receives a byte
 			// length or a null indicator, not a character count.
-			return NativeMethods.GetStringData(statementHandle, colOrParam, SqlCType.WChar, targetValue, targetValue.Capacity * 2, ref strLenOrIndPtr);
+			nint indicator = strLenOrIndPtr;
+			var retVal = NativeMethods.GetStringData(statementHandle, colOrParam, SqlCType.WChar, targetValue, targetValue.Capacity * 2, ref indicator);
+			strLenOrIndPtr = (int)indicator;
+			return retVal;
 		}
 
 		public ReturnCode NumResultCols(Handle statementHandle, ref int columnCount)
@@ -387,9 +390,9 @@ namespace Elteno.Dxp.Data.Access.Odbc
 		public ReturnCode GetConnectAttributeString(Handle connectionHandle, ConnectionAttribute attribute, StringBuilder valuePtr)
 		{
 			long valueLength = 0;
-			// The builder's capacity is passed as the buffer length. valueLength receives the
-			// length the driver reports, and it is discarded.
-			return NativeMethods.GetConnectAttributeString(connectionHandle, attribute, valuePtr, valuePtr.Capacity, ref valueLength);
+			// The builder's capacity in bytes is passed as the buffer length. valueLength receives
+			// the length the driver reports, and it is discarded.
+			return NativeMethods.GetConnectAttributeString(connectionHandle, attribute, valuePtr, valuePtr.Capacity * 2, ref valueLength);
 		}
 
 		public ReturnCode SetConnectAttributeInt(Handle connectionHandle, ConnectionAttribute attribute, long valuePtr)
@@ -403,8 +406,7 @@ namespace Elteno.Dxp.Data.Access.Odbc
 		/// P/Invoke declarations for odbc32.dll. Entry points ending in W receive UTF-16 strings
 		/// through CharSet.Unicode and LPWStr. Declarations that share an entry point differ only
 		/// in how the value buffer is marshaled: SQLGetInfoW takes a string or an int,
-		/// SQLGetStmtAttrW an int or a pointer-sized value, and SQLGetConnectAttr a long or a
-		/// string.
+		/// and SQLGetStmtAttrW an int or a pointer-sized value.
 		/// </summary>
 		private static class NativeMethods
 		{
@@ -498,7 +500,7 @@ namespace Elteno.Dxp.Data.Access.Odbc
 
 			[DllImport(OdbcDllName, EntryPoint = "SQLGetData", CharSet = CharSet.Unicode)]
 			internal static extern ReturnCode GetStringData(Handle statementHandle, int colOrParam, SqlCType targetType,
-				[MarshalAs(UnmanagedType.LPWStr)] StringBuilder targetValue, int bufferLength, ref int strLenOrIndPtr);
+				[MarshalAs(UnmanagedType.LPWStr)] StringBuilder targetValue, int bufferLength, ref nint strLenOrIndPtr);
 
 			[DllImport(OdbcDllName, EntryPoint = "SQLGetTypeInfo")]
 			internal static extern ReturnCode SqlTypeInfo(Handle statementHandle, OdbcTypeCode type);
@@ -653,7 +655,7 @@ namespace Elteno.Dxp.Data.Access.Odbc
 										long bufferLength,
 										ref long valueLength);
 
-			[DllImport(OdbcDllName, EntryPoint = "SQLGetConnectAttr")]
+			[DllImport(OdbcDllName, EntryPoint = "SQLGetConnectAttrW", CharSet = CharSet.Unicode)]
 			internal static extern ReturnCode GetConnectAttributeString(
 										Handle connectionHandle,
 										ConnectionAttribute attribute,
