@@ -346,9 +346,9 @@ namespace Elteno.Dxp.Data.Access.Odbc
             long valueLength = 0;
 
             // The variable named length holds the return code of the native call, not a string
-            // length. The buffer size is the builder's capacity.
+            // length. The buffer size is the builder's capacity in bytes.
             var length = NativeMethods.GetConnectAttributeString(
-                connectionHandle, attribute, valuePtr, valuePtr.Capacity, ref valueLength);
+                connectionHandle, attribute, valuePtr, valuePtr.Capacity * sizeof(char), ref valueLength);
 
             return length;
         }
@@ -596,7 +596,7 @@ namespace Elteno.Dxp.Data.Access.Odbc
             /// <param name="outConnectionStringLenIn">Max string length in bytes</param>
             /// <param name="outConnectionStringLenOut">Length of outConnectionString</param>
             /// <returns>Driver return</returns>
-            [DllImport(OdbcDllName, CharSet = CharSet.Unicode, ThrowOnUnmappableChar = true, EntryPoint = "SQLBrowseConnect")]
+            [DllImport(OdbcDllName, CharSet = CharSet.Unicode, ThrowOnUnmappableChar = true, EntryPoint = "SQLBrowseConnectW")]
             internal static extern ReturnCode SqlBrowseConnect(
                 Handle connectionHandle, [MarshalAs(UnmanagedType.LPWStr)] StringBuilder inConnectionString, int stringLength1,
                 [MarshalAs(UnmanagedType.LPWStr)] StringBuilder outConnectionString, int outConnectionStringLenIn,
@@ -847,7 +847,7 @@ namespace Elteno.Dxp.Data.Access.Odbc
             /// <param name="bufferLength">Length of the buffer</param>
             /// <param name="valueLength">The length of the value</param>
             /// <returns>Return code</returns>
-            [DllImport(OdbcDllName, EntryPoint = "SQLGetConnectAttr")]
+            [DllImport(OdbcDllName, CharSet = CharSet.Unicode, EntryPoint = "SQLGetConnectAttrW")]
             internal static extern ReturnCode GetConnectAttributeString(
                 Handle connectionHandle, ConnectionAttribute attribute, [MarshalAs(UnmanagedType.LPWStr)] StringBuilder valuePtr,
                 long bufferLength, ref long valueLength);
