@@ -453,11 +453,10 @@ namespace Elteno.Dxp.Data.Access.Odbc
                 res = this.driverManager.Fetch(this.handle);
             }
 
-            // Any other return code stops reading; the rows already fetched are still returned,
-            // and the diagnostic is read but not raised.
+            // Any other return code stops reading, and an error is raised with its diagnostic.
             if (res != ReturnCode.NoData)
             {
-                Diagnostic(this.driverManager, this.handle);
+                ExceptionHelper.ThrowIfError(res, this.driverManager, HandleType.Statement, this.handle);
             }
 
             return table;
@@ -481,11 +480,10 @@ namespace Elteno.Dxp.Data.Access.Odbc
                 res = this.driverManager.Fetch(this.handle);
             }
 
-            // Same rule as Result: a non-NoData ending leaves the rows already consumed in place
-            // and throws nothing.
+            // Same rule as Result: an error ending is raised with its diagnostic.
             if (res != ReturnCode.NoData)
             {
-                Diagnostic(this.driverManager, this.handle);
+                ExceptionHelper.ThrowIfError(res, this.driverManager, HandleType.Statement, this.handle);
             }
         }
 
