@@ -51,9 +51,9 @@ namespace Elteno.Dxp.Data.Adapters.Essbase.Client
                     {
                         return new ErrorResponse(error);
                     }
-                    // The returned id comes from the connection's pointer, so it matches the id
-                    // the client already holds for that connection.
-                    long mappingId = connectionHandle.Pointer.ToInt64();
+                    // The returned id comes from the query's own pointer, so each prepared
+                    // query on a connection gets a distinct id.
+                    long mappingId = quryHandle.Pointer.ToInt64();
                     queryHandlesMap.Add(mappingId, quryHandle);
                     return new PrepareMdxQueryResponse(mappingId);
                 }
