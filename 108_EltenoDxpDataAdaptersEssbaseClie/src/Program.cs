@@ -187,6 +187,7 @@ namespace Elteno.Dxp.Data.Adapters.Essbase.Client
 
 					// Without -s the body runs once, so exactly one command is handled. With -s
 					// the next command is read while the previous worker may still be running.
+					var joiners = new System.Collections.Generic.List<Thread>();
 					do
 					{
 						// READ
@@ -292,7 +293,9 @@ namespace Elteno.Dxp.Data.Adapters.Essbase.Client
 
 							case 127:
 								// Code 127 ends the process cleanly without reading a request
-								// body.
+								// body, once the workers still writing have finished, so the
+								// writers are not disposed under them.
+								joiners.ForEach(j => j.Join());
 								return 0;
 
 							default:
@@ -327,8 +330,11 @@ namespace Elteno.Dxp.Data.Adapters.Essbase.Client
 							// Write the response:
 							try
 							{
-								response.Write(responseWriter);
-								responseWriter.Flush();
+								lock (ResponseWriterLock)
+								{
+									response.Write(responseWriter);
+									responseWriter.Flush();
+								}
 								if (Logger.IsDebugEnabled)
 								{
 									Logger.Debug(handler.GetType().Name + " stopped.");
@@ -373,8 +379,11 @@ namespace Elteno.Dxp.Data.Adapters.Essbase.Client
 								try
 								{
 									// Handler timed out
-									new ErrorResponse(-255L).Write(responseWriter);
-									responseWriter.Flush();
+									lock (ResponseWriterLock)
+									{
+										new ErrorResponse(-255L).Write(responseWriter);
+										responseWriter.Flush();
+									}
 									if (Logger.IsDebugEnabled)
 									{
 										Logger.Debug(handler.GetType().Name + " timed out.");
@@ -404,6 +413,12 @@ namespace Elteno.Dxp.Data.Adapters.Essbase.Client
 							Logger.Debug("Started worker ");
 						}
 						joiner.Start();
+						joiners.RemoveAll(j => !j.IsAlive);
+						joiners.Add(joiner);
+						if (!sandboxMode)
+						{
+							joiner.Join();
+						}
 					} while (sandboxMode);
 				}
 				return 0;
@@ -503,6 +518,11 @@ namespace Elteno.Dxp.Data.Adapters.Essbase.Client
 		/// Instance is only to be used to ensure thread actions are thread safe.
 		/// </summary>
 		private static readonly object LogWriterLock = new object();
+
+		/// <summary>
+		/// Serializes writes of responses to the shared output stream across commands.
+		/// </summary>
+		private static readonly object ResponseWriterLock = new object();
 
 		/// <summary>
 		/// This class is to ensure that only one thread writes to the output stream.
