@@ -48,8 +48,8 @@ public Elteno.Dxp.Framework.UserDirectory.Group Group
                 if (value == null)
                 {
                     this.groupNameLabel.Text = string.Empty;
-                    // Clearing the tree leaves the grid showing whatever wrapper was selected,
-                    // since clearing nodes does not raise AfterSelect.
+                    // Clearing nodes does not raise AfterSelect, so the grid is emptied here.
+                    this.propertyGrid.SelectedObject = null;
                     this.preferencesTreeView.Nodes.Clear();
                     this.ClearStructure();
                 }
@@ -358,10 +358,8 @@ internal List<int> GetPreferenceLocation()
                 PreferenceWrapper preferenceWrapper = this.preferencesTreeView.SelectedNode.Tag as PreferenceWrapper;
                 if (preferenceWrapper != null)
                 {
-                    // Unlike AfterSelect, this shows the raw preference rather than its wrapper,
-                    // so the grid falls back to the preference's own descriptors and the readOnly
-                    // setting is not applied.
-                    this.propertyGrid.SelectedObject = preferenceWrapper.Preference;
+                    // As in AfterSelect, the wrapper is shown so the readOnly setting is applied.
+                    this.propertyGrid.SelectedObject = preferenceWrapper;
 
                 }
             }
