@@ -537,11 +537,11 @@ namespace Elteno.Dxp.Forms.Application
 		{
 			if (string.IsNullOrEmpty(fileVersion))
 			{
-				return false;
+				return true;
 			}
 			// Only the part before the first ';' is compared. For example, "A;B" is checked as
-			// "A". An empty or null version returns false, so the save is refused without a
-			// prompt.
+			// "A". An empty or null version has nothing to compare, so the save is allowed
+			// without a prompt.
 			string analysisVersion = ((System.Collections.IList)fileVersion.Split(';')).Cast<string>().First();
 
 			bool saveCompatibilityVersion =
