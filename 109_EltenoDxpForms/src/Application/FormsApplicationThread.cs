@@ -75,7 +75,7 @@ namespace Elteno.Dxp.Forms.Application
 					throw ExceptionHelper.TargetInvocation(e);
 				}
 			}
-			else if (ReferenceEquals(thread, formsProgressService.ProgressOperationThread))
+			else if (formsProgressService != null && ReferenceEquals(thread, formsProgressService.ProgressOperationThread))
 			{
 				InvokeOnUIThreadAndTransferTransactionStartPermission(method);
 			}
@@ -352,6 +352,7 @@ namespace Elteno.Dxp.Forms.Application
 
 				if (invocationQueue.Count == 0)
 				{
+					uiThreadInvokeIsPending = false;
 					return;
 				}
 				attempt = invocationQueue.Dequeue();
