@@ -304,6 +304,7 @@ namespace Elteno.Dxp.Forms.Application.Library
             if ((entry.Permissions & Permissions.Write) != Permissions.Write)
             {
                 DialogResult = DialogResult.Cancel;
+                return;
             }
             
             // Check if values are valid
