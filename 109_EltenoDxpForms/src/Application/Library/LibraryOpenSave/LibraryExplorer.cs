@@ -1820,7 +1820,12 @@ namespace Elteno.Dxp.Forms.Application.Library.LibraryOpenSave
 					{
 						// The failure is rethrown so that the catch below can move to an existing
 						// folder when permission was lost or the item is gone.
-						throw exception;
+						if (exception != null)
+						{
+							throw exception;
+						}
+
+						return;
 					}
 
 					// The edit may rename the entry, so the cache is cleared and the current view,
