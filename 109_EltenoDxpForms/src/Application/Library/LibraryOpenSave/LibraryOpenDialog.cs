@@ -575,6 +575,11 @@ namespace Elteno.Dxp.Forms.Application.Library.LibraryOpenSave
 
 			// Open is enabled only for a non-empty selection; see
 			// LibraryExplorerSelectedItemChanged.
+			if (selectedEntries.Count == 0)
+			{
+				return;
+			}
+
 			Elteno.Dxp.Framework.Library.LibraryEntry entry = selectedEntries[0];
 
 			//A selected entry with an incorrect format version should not be handled.
