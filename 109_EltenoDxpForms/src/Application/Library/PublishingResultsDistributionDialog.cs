@@ -212,9 +212,17 @@ namespace Elteno.Dxp.Forms.Application.Library
 
 		private void linkLink_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
 		{
-			// No LibraryException handling here, unlike the copy button and the mail, so a failure
-			// to get the link is not caught in this handler.
-			string processCommand = GetMelbeNoLinkOrLibraryLink();
+			// As with the copy button, a failure to get the link is shown in an error dialog.
+			string processCommand;
+			try
+			{
+				processCommand = GetMelbeNoLinkOrLibraryLink();
+			}
+			catch (LibraryException ex)
+			{
+				ErrorDialog.ShowDialog(Text, Resources.CouldNotOpenLink, ex, helpProvider.HelpNamespace, helpProvider.GetHelpKeyword(this));
+				return;
+			}
 
 			TryStartProcess(processCommand, Resources.CouldNotOpenLink);
 		}
