@@ -115,7 +115,7 @@ namespace Elteno.Dxp.Forms.Application.Library
 			this.currentModifyMembers = modifyMembers ?? new Group(Guid.NewGuid().ToString());
 			this.currentFullMembers = fullMembers ?? new Group(Guid.NewGuid().ToString());
 
-			this.inheritPermissionsCheckbox.Checked = inheritPermissions;
+			this.inheritPermissionsCheckbox.Checked = inheritPermissions && !root;
 
 			this.browseListView.Load(this.currentBrowseMembers);
 			this.accessListView.Load(this.currentAccessMembers);
