@@ -25,6 +25,7 @@ namespace Elteno.Dxp.Forms.Application.UserPreferences
         public AddSymbolSchemeDialog()
         {
             this.InitializeComponent();
+            this.okButton.Enabled = !String.IsNullOrEmpty(this.nameTextBox.Text.Trim());
         }
 
         /// <summary>
@@ -40,8 +41,8 @@ namespace Elteno.Dxp.Forms.Application.UserPreferences
 
         public string ListName
         {
-            // Trim throws NullReferenceException if no text change has yet assigned name.
-            get { return this.name.Trim(); }
+            // Read from the text box, so the value is available even before any text change.
+            get { return this.nameTextBox.Text.Trim(); }
         }
 
         private void nameTextBox_TextChanged(object sender, EventArgs e)
