@@ -529,6 +529,7 @@ namespace Elteno.Dxp.Forms.Application.UserPreferences
 			this.coordinateSystemsTreeView.Nodes.Clear();
 			this.selectedCrs.Text = string.Empty;
 			this.proj4StringTextBox.Text = string.Empty;
+			this.UpdateButtons();
 
 			foreach (XmlNode xmlNode in this.fullXmlNode.ChildNodes)
 			{
