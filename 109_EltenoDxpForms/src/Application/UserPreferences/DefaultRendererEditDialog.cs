@@ -296,7 +296,7 @@ namespace Elteno.Dxp.Forms.Application.UserPreferences
         /// Pairs a factory with its settings, which are created only when first needed, so
         /// renderers never opened create no settings.
         /// </summary>
-        private struct Wrapper
+        private class Wrapper
 		{
 			private ValueRendererFactory factory;
 			private ValueRendererSettings model;
