@@ -181,8 +181,8 @@ namespace Elteno.Dxp.Forms.Application.UserPreferences {
 		private void renameSchemeButton_Click(object sender, EventArgs e) {
 			AddSymbolSchemeDialog dialog = new AddSymbolSchemeDialog((string)symbolSchemesComboBox.SelectedItem);
 			dialog.ShowDialog(this);
-			// Unlike adding a set, this path does not reject an empty name.
-			if (dialog.DialogResult == DialogResult.OK) {
+			// As when adding a set, an empty name is ignored.
+			if (dialog.DialogResult == DialogResult.OK && !string.IsNullOrEmpty(dialog.ListName)) {
 				if (!CheckForEqualSymbolSchemes(dialog.ListName)) {
 					symbolSchemesComboBox.Items[symbolSchemesComboBox.SelectedIndex] = dialog.ListName;
 					UpdateControls();
