@@ -102,7 +102,6 @@ namespace Elteno.Dxp.Forms.Components
 			[ApiVersion("3.0.0")]
 			set
 			{
-				VerifyInitialized();
 				delayMilliseconds = value;
 			}
 		}
