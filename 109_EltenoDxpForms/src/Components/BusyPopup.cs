@@ -162,6 +162,12 @@ namespace Elteno.Dxp.Forms.Components
 
         public void HidePopup()
         {
+            if (InvokeRequired)
+            {
+                Invoke((MethodInvoker)HidePopup);
+                return;
+            }
+
             if (!Visible || hiding)
             {
                 return;
