@@ -392,10 +392,12 @@ namespace Elteno.Dxp.Forms.Components
                         // The icon may arrive after the menu has closed and its items were
                         // disposed. Setting an image on a disposed item is skipped.
                         if (item.IsDisposed) return;
-                        // The stream is disposed right after the image is loaded from it.
+                        // The icon is copied into a bitmap of its own, so the stream can be
+                        // disposed right after.
                         using (var iconBytesStream = new MemoryStream(iconBytes))
+                        using (var decodedIcon = Image.FromStream(iconBytesStream))
                         {
-                            var icon = Image.FromStream(iconBytesStream);
+                            var icon = new Bitmap(decodedIcon);
                             item.Image = icon;
                         }
                     }                    
