@@ -122,7 +122,10 @@ namespace Elteno.Dxp.Forms.Components
                 Robustness.Validate(!MultiSelect, "SelectedIndex may only be used when MultiSelect is false");
                 // Clearing first makes value the only selection, replacing any previous one.
                 SelectedIndices.Clear();
-                SelectedIndices.Add(value);
+                if (value != -1)
+                {
+                    SelectedIndices.Add(value);
+                }
             }
         }
 
