@@ -228,8 +228,9 @@ namespace Elteno.Dxp.Forms.Components
                 try
                 {
                     using (Stream stream = blob.GetByteStream())
+                    using (Image streamImage = Image.FromStream(stream))
                     {
-                        return Image.FromStream(stream);
+                        return new Bitmap(streamImage);
                     }
                 }
                 catch (ArgumentException)
