@@ -88,16 +88,23 @@ namespace Elteno.Dxp.Forms.Components
             }
             set
             {
+                if (model != null)
+                    model.Updated -= ModelUpdated;
                 model = value;
                 if (model != null)
                 {
                     valuesListBox.AllowMultiSelection = model.IsMultiSelect;
                     UpdateListViewContents();
-                    // Each assignment adds another Updated handler and never removes the old one,
-                    // so the same model set twice refreshes twice per update.
-                    model.Updated += (sender, args) => UpdateListViewContents();
+                    // The handler on the previous model is removed first, so the same model set
+                    // twice refreshes once per update.
+                    model.Updated += ModelUpdated;
                 }
             }
+        }
+
+        private void ModelUpdated(object sender, EventArgs args)
+        {
+            UpdateListViewContents();
         }
 
         public System.Windows.Forms.ImageList ImageList
