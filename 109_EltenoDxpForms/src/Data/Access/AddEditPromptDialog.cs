@@ -67,8 +67,8 @@ namespace Elteno.Dxp.Forms.Data.Access
 				// and max to 0.
 				promptTypeComboBox.SelectedValue = promptDefinition.SelectedPromptType;
 				if (promptDefinition.SelectedPromptType == PromptType.InValues) {
-					// The up-down's minimum is 1, so a stored count of 0 would throw.
-					minSelectionsUpDown.Value = promptDefinition.MinSelectionCount;
+					// The up-down's minimum is 1, so a stored count of 0 is shown as 1.
+					minSelectionsUpDown.Value = Math.Max(promptDefinition.MinSelectionCount, 1);
 					var maxSelectionCount = promptDefinition.MaxSelectionCount.GetValueOrDefault();
 					// Setting a NumericUpDown value above its Maximum throws, so a stored count
 					// over the limit is clamped. For example, a stored 500 with a limit of 100
