@@ -104,7 +104,28 @@ namespace Elteno.Dxp.Forms.Data.Access
 			var task = TestDatabaseCredentials(usernameBox.Text, passwordBox.Text);
 			isTestingCredentials = true;
 			UpdateEnabled();
-			DataAdapterError error = await task;
+			DataAdapterError error;
+			try
+			{
+				error = await task;
+			}
+			catch (Exception ex)
+			{
+				if (cts.IsCancellationRequested)
+				{
+					return;
+				}
+				isTestingCredentials = false;
+				UpdateEnabled();
+				MessageBox.Show(
+					Localization.Format(Resources.DataAdapterLoginErrorMessage,
+						ex.Message),
+					Resources.DataAdapterLoginErrorCaption,
+					MessageBoxButtons.OK, MessageBoxIcon.Error,
+					MessageBoxDefaultButton.Button1,
+					MessageBoxUtilities.GetMessageBoxOptions(this));
+				return;
+			}
 			// If the form closed meanwhile, the result is dropped and no dialog state is touched.
 			if (cts.IsCancellationRequested)
 			{
