@@ -163,7 +163,7 @@ namespace Elteno.Dxp.Forms.Data.Access
 		/// PromptRequest the operation yields is shown to the user, and the answer is validated
 		/// before the enumeration continues. Because the operations are iterators, their work runs
 		/// lazily inside the transaction. A cancel only calls onException. A
-		/// TargetInvocationException that wraps a cancel returns without calling it. Other wrapped
+		/// TargetInvocationException that wraps a cancel also only calls it. Other wrapped
 		/// errors and ImportException show an error dialog first and then call onException. Any
 		/// other exception propagates.
 		/// </summary>
@@ -198,6 +198,7 @@ namespace Elteno.Dxp.Forms.Data.Access
 			{
 				if (ExceptionHelper.IsOfType(typeof(CanceledException), ex, true))
 				{
+					onException?.Invoke();
 					return;
 				}
 
@@ -478,9 +479,13 @@ namespace Elteno.Dxp.Forms.Data.Access
 				{
 					return;
 				}
-				// The rename is applied outside IncludeTransaction. The rename trigger refreshes
+				// The rename is applied inside IncludeTransaction. The rename trigger refreshes
 				// the list.
-				selectedDataConnection.Name = dialog.SourceName;
+				string newName = dialog.SourceName;
+				this.IncludeTransaction(new Executor(() =>
+				{
+					selectedDataConnection.Name = newName;
+				}));
 			}
 		}
 
