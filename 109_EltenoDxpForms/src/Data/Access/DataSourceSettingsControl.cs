@@ -142,9 +142,9 @@ namespace Elteno.Dxp.Forms.Data.Access {
 				warnForCredentialsInFileLabel.Enabled = allowSavingCreadentials;
 				// Profile lookup is disabled when the connectivity service is serverless.
 				useCredentialsProfileRadioButton.Enabled = !ReadOnly && !executionContext.GetService<ConnectivityService>().Serverless;
-				// The profile name is editable only while the profile option is checked, even in
+				// The profile name is editable only while the profile option is checked, and not in
 				// read-only mode.
-				credentialsProfileTextBox.Enabled = useCredentialsProfileRadioButton.Checked;
+				credentialsProfileTextBox.Enabled = !ReadOnly && useCredentialsProfileRadioButton.Checked;
 			}
 			else {
 				dontSaveCredentialsRadioButton.Enabled = false;
