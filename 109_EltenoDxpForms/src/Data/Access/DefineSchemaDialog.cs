@@ -413,7 +413,7 @@ namespace Elteno.Dxp.Forms.Data.Access
 
 		private void ColumnGridViewDoubleClick(object sender, DataGridViewCellMouseEventArgs e)
 		{
-			if (e.RowIndex != -1)
+			if (e.RowIndex != -1 && this.allowColumnSelection)
 			{
 				this.EditColumn(e.RowIndex);
 			}
