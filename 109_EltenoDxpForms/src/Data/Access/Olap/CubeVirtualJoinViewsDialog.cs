@@ -122,6 +122,12 @@ namespace Elteno.Dxp.Forms.Data.Access.Olap
             // CreateMetadataModel also sets cubeRootIndex and parametersRootIndex, so it must run
             // before either index is used.
             HierarchyNode[] root = CreateMetadataModel(model, sourceAdapterSchema);
+            if (root == null)
+            {
+                DialogResult = DialogResult.Cancel;
+                return;
+            }
+
             HierarchyNode viewRootNode = root[cubeRootIndex];
             limiter = CreateLimiter(model);
             this.sourceTreeCubeRoot = HierarchyTreeViewTraverser.ToTreeNode(viewRootNode, HierarchyTreeViewTraverser.CreateTreeNode);
@@ -420,12 +426,12 @@ namespace Elteno.Dxp.Forms.Data.Access.Olap
             var newAdapterSchema = new AdapterDataSchema(viewSchema.AsImmutable(), sourceAdapterSchema.AdapterSchemaInfo);
             HierarchyNode[] newSubtree = CreateMetadataModel(model, newAdapterSchema);
             // A view with a cube root but no children is treated as unusable. The builders are
-            // cleared and null is returned.
+            // cleared and the result for no builder is returned.
             if (newSubtree[cubeRootIndex].Children.Count == 0)
             {
                 Logger.Warn("The connection model contains data with no children only a cube, probably due to changing data source from a 6.5");
                 model.ModellingBuilder.VirtualJoinViewBuilders.Clear();
-                return null;
+                return GetConnectionNode();
             }
 
             // Shallow copies make the selection tree editable without touching the loader's nodes.
