@@ -107,6 +107,7 @@ namespace Elteno.Dxp.Forms.Data.Access.Olap
         internal void RetrieveAllowedMdxAggregateMeasuresFrom(VirtualJoinViewBuilder vjv)
         {
             allowMdxAggregationMeasures.Clear();
+            allowMdxAggregationForAllMeasures = false;
 
             if (metadataAllowMdxAggregationForAllMeasures)
             {
