@@ -138,7 +138,7 @@ namespace Elteno.Dxp.Forms.Data.Access.Olap
 			0,
 			0});
 			this.minSelectionsUpDown.Minimum = new decimal(new int[] {
-			1,
+			0,
 			0,
 			0,
 			0});
