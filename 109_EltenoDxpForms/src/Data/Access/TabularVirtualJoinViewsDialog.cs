@@ -1614,6 +1614,11 @@ namespace Elteno.Dxp.Forms.Data.Access
             // Every prompt definition in the final schema is gathered so that the model can drop
             // or warn about stale ones before the dialog closes.
             var userSchema = GetPromptDefinitionsWithProgress(schema, false, _ => true);
+            if (userSchema is null)
+            {
+                DialogResult = DialogResult.None; // NB: Prevents closing the dialog.
+                return;
+            }
             var newPromptDefinitions = new List<PromptDefinition>();
             foreach (var tableName in userSchema)
             {
