@@ -225,9 +225,19 @@ namespace Elteno.Dxp.Forms.Data.Access
 				return;
 			}
 
-			string[] columnNames = (selectedItem.CustomQuery
-					?? model.DataSchema.Tables.Single(t => t.Name == selectedItem.TableIdentifier.Name).AsImmutable())
-				.Columns.Select(c => c.Name).ToArray();
+			DataTableSchema foreignKeyTableSchema = selectedItem.CustomQuery
+				?? model.DataSchema.Tables
+					.SingleOrDefault(t => t.Name == selectedItem.TableIdentifier.Name)?
+					.AsImmutable()
+				?? LoadTableSchemaWithProgress(selectedItem.TableIdentifier);
+
+			// A failed or cancelled load clears the selection and empties the column lists.
+			if (foreignKeyTableSchema == null)
+			{
+				foreignKeyTableComboBox.SelectedItem = null;
+			}
+
+			string[] columnNames = foreignKeyTableSchema?.Columns.Select(c => c.Name).ToArray() ?? Array.Empty<string>();
 
 			SetComboBoxItems(foreignKeyColumn1ComboBox, columnNames);
 			SetComboBoxItems(foreignKeyColumn2ComboBox, columnNames);
