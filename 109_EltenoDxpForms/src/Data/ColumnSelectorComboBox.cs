@@ -174,10 +174,11 @@ namespace Elteno.Dxp.Forms.Data
             set
             {
                 this.columnIncludePredicate = value;
-                // Only a selected column that fails the new predicate is replaced. Setting the
-                // predicate to null while a column is selected calls null and throws.
+                // Only a selected column that fails the new predicate is replaced. A null
+                // predicate keeps the current selection.
                 if (this.SelectedColumnSelectorItem != null &&
                     this.SelectedColumnSelectorItem.Column != null &&
+                    this.columnIncludePredicate != null &&
                     !this.columnIncludePredicate(this.SelectedColumnSelectorItem.Column))
                 {
                     this.SetSelectedColumnSelectorItem(this.FindFirstVisibleColumn());
