@@ -160,8 +160,8 @@ namespace Elteno.Dxp.Forms.Data.DataProperties
 
 				if (isStandard)
 				{
-					// Standard properties keep the edit button disabled. Note that
-					// SetEditFieldsEnabled below can enable it again.
+					// Standard properties keep the edit button disabled. SetEditFieldsEnabled
+					// below leaves it disabled as well.
 					editButton.Enabled = false;
 				}        
                         
@@ -251,7 +251,7 @@ namespace Elteno.Dxp.Forms.Data.DataProperties
 		{
 			propertyValueTextBox.Enabled = enabled;
 			defaultTextBox.Enabled = enabled;
-			editButton.Enabled = enabled;
+			editButton.Enabled = enabled && !isStandard;
 		}
 
 		private void RemoveEditDefault()
