@@ -230,6 +230,8 @@ namespace Elteno.Dxp.Forms.Data.DataProperties
 				selectedColumnNames.Add(col.FirstColumnName);
 			}
 			var prop = (DataProperty) propertyComboBox.SelectedItem;
+			if (prop == null)
+				return;
 
 			// Every column is written, not only the selected ones. Unselected columns get false,
 			// which clears the property from columns the user removed. A single transaction keeps
