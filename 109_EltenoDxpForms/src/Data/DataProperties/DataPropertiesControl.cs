@@ -670,12 +670,13 @@ namespace Elteno.Dxp.Forms.Data.DataProperties
 
 		private void RebuildDataGridView()
 		{
-			// The selected index is read before rebuilding and reselected afterwards, which
-			// assumes one row is selected and the rebuilt grid still has that index.
-			int selRow = AnalysisPropertyDataGridView.SelectedRows[0].Index;
+			// The selected index, if any, is read before rebuilding and reselected afterwards,
+			// which assumes the rebuilt grid still has that index.
+			int selRow = AnalysisPropertyDataGridView.SelectedRows.Count > 0 ? AnalysisPropertyDataGridView.SelectedRows[0].Index : -1;
 			InitPropertyDataGridView();
 			AnalysisPropertyDataGridView.ClearSelection();
-			AnalysisPropertyDataGridView.Rows[selRow].Selected = true;
+			if (selRow >= 0)
+				AnalysisPropertyDataGridView.Rows[selRow].Selected = true;
 		}
 
 		private void UpdateToolTips(IEnumerable<DataGridViewRow> rows)
