@@ -356,7 +356,7 @@ namespace Elteno.Dxp.Forms.Data.DataProperties
 
 				// Sorting is applied only when a sort property is set, that property is shown as a
 				// grid column, and the order is not None.
-				if (!String.IsNullOrEmpty(this.propertyNameToSortOn) && this.propertyNameToVisibility[this.propertyNameToSortOn] && this.propertySortOrder != SortOrder.None)
+				if (!String.IsNullOrEmpty(this.propertyNameToSortOn) && this.propertyNameToVisibility.ContainsKey(this.propertyNameToSortOn) && this.propertyNameToVisibility[this.propertyNameToSortOn] && this.propertySortOrder != SortOrder.None)
 				{
 					// Create cache of the property values to avoid formatting them during the sort.
 					string[] formattedPropertyValues = new string[numPropertyNames];
@@ -1854,6 +1854,7 @@ namespace Elteno.Dxp.Forms.Data.DataProperties
 		{
 			if (this.IsCustomSortOrderPossible())
 			{
+				this.sortOrderComboBox.Enabled = true;
 				this.sortOrderComboBox.DataTable = (DataTable)tableComboBox.SelectedItem;
 				DataType dataType = this.SelectedTable.Columns[this.SelectedColumnName].Properties.DataType;
 				// Only columns of the same data type can be used as the source of a sort order.
