@@ -1044,6 +1044,8 @@ namespace Elteno.Dxp.Forms.Data.DataTableProperties
 
         private void relationsColorComboBox_ColorChanged(object sender, EventArgs e)
         {
+            if (IsUpdating)
+                return;
             this.IncludeTransaction(delegate
             {
                 Color color = relationsColorComboBox.Color;
@@ -1058,6 +1060,8 @@ namespace Elteno.Dxp.Forms.Data.DataTableProperties
 
         private void showInAxisControlsCheckBox_CheckedChanged(object sender, EventArgs e)
         {
+            if (IsUpdating)
+                return;
             this.IncludeTransaction(delegate
             {
                 DataTable selectedTable = this.GetSelectedTable();
@@ -1074,6 +1078,8 @@ namespace Elteno.Dxp.Forms.Data.DataTableProperties
 
         private void cacheCalculatedColumnsCheckBox_CheckedChanged(object sender, EventArgs e)
         {
+            if (IsUpdating)
+                return;
             this.IncludeTransaction(delegate
             {
                 DataTable selectedTable = this.GetSelectedTable();
@@ -1579,6 +1585,8 @@ namespace Elteno.Dxp.Forms.Data.DataTableProperties
 
         private void showColumnMatchPromptCheckBox_CheckedChanged(object sender, EventArgs e)
         {
+            if (IsUpdating)
+                return;
             this.IncludeTransaction(delegate
             {
                 DataTable selectedTable = this.GetSelectedTable();
