@@ -81,9 +81,9 @@ namespace Elteno.Dxp.Forms.Data
                 int keyInt = (int)m.WParam & 0xFFFF;
                 if (keyInt == (int)Keys.Enter)
                 { // ignore CTRL and SHIFT
-                    // Appends at the end of the text, not at the caret. Returning true swallows
+                    // Inserts at the caret, replacing any selection. Returning true swallows
                     // the key so OK is not clicked.
-                    descriptionTextBox.AppendText("\r\n");
+                    descriptionTextBox.Paste("\r\n");
                     return true;
                 }
             }
@@ -155,6 +155,10 @@ namespace Elteno.Dxp.Forms.Data
         /// </summary>
         protected override void Dispose(bool disposing)
         {
+            if (disposing)
+            {
+                System.Windows.Forms.Application.RemoveMessageFilter(this);
+            }
             if (disposing && (components != null))
             {
                 components.Dispose();
