@@ -129,6 +129,7 @@ namespace Elteno.Dxp.Forms.Data.Export
 						memstr.Seek( 0, SeekOrigin.Begin );
 						var sr = new StreamReader( memstr );
 						dataObject.SetText( sr.ReadToEnd(), TextDataFormat.UnicodeText );
+						memstr.Dispose();
 						
 						un = new StdfDataWriter();
 						memstr = new HybridStream( "hcs" );
@@ -141,6 +142,7 @@ namespace Elteno.Dxp.Forms.Data.Export
 						memstr.Seek( 0, SeekOrigin.Begin );
 						sr = new StreamReader( memstr );
 						dataObject.SetData( textFormat.Name, sr.ReadToEnd() );
+						memstr.Dispose();
 
 						Clipboard.Clear();
 						ClipboardHelper.TrySetDataObject( dataObject, true );
