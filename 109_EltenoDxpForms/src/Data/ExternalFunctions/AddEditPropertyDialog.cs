@@ -28,7 +28,7 @@ namespace Elteno.Dxp.Forms.Data.ExternalFunctions
 			{
 				//it is a new property
 				this.Text = Properties.Resources.NewPropertyTitle;
-
+				OkButton.Enabled = false;
 			}
 			else
 			{
