@@ -182,9 +182,10 @@ namespace Elteno.Dxp.Forms.Data.ExternalFunctions
             if (dataColumn != null)
             {
                 dataColumnName = dataColumn.Name;
-                // A column change only updates the selector and the remembered name. The input is
-                // written on table or property changes.
+                // A column change updates the selector and the remembered name, then writes the
+                // input.
                 ColumnPropertySelectorControl.ColumnName = dataColumn.Name;
+                SetInput();
             }
         }
 
