@@ -145,6 +145,8 @@ namespace Elteno.Dxp.Forms.Data.ExternalFunctions
 
         private void PopulateSimplePropertyListControl()
         {
+            if (context.Document == null) { return;}
+
             List<DataProperty> propertyList = GetAvailableProperties(context.Document.Data.Properties, DataPropertyClass.Column);
             this.SimplePropertyListControl.Initialize(propertyList, this.propertyName);
         }
