@@ -428,10 +428,12 @@ namespace Elteno.Dxp.Forms.Data.ExternalFunctions
 
                             if (this.dataFunction.DataFunctionDefinition.OutputParameters != null && this.dataFunction.DataFunctionDefinition.OutputParameters.Count > 0)
                             {
+                                model.OutputParameters.Clear();
+
                                 foreach (OutputParameter parameter in this.dataFunction.DataFunctionDefinition.OutputParameters)
                                 {
-                                    // Output parameters are appended to whatever the target model
-                                    // already holds.
+                                    // Output parameters replace whatever the target model
+                                    // held before.
                                     model.OutputParameters.Add(parameter);
                                 }
                             }
