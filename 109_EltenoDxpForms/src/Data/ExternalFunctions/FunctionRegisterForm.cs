@@ -659,14 +659,23 @@ namespace Elteno.Dxp.Forms.Data.ExternalFunctions
 				model.DisplayName = entryTitle;
 
 				DataFunctionDefinition functionDefinition = model.Build();
-				// An empty Id means the dialog returned a new entry not yet in the library; its
-				// parent folder entry is loaded instead, and SaveAs creates the item there.
-				if (newOrExistingEntry.Id == Guid.Empty)
+				DataFunctionDefinition newDefinition;
+				try
 				{
-					newOrExistingEntry = this.libraryManager.InternalLibraryManager.GetEntry(newOrExistingEntry.ParentId, 0);
-				}
+					// An empty Id means the dialog returned a new entry not yet in the library; its
+					// parent folder entry is loaded instead, and SaveAs creates the item there.
+					if (newOrExistingEntry.Id == Guid.Empty)
+					{
+						newOrExistingEntry = this.libraryManager.InternalLibraryManager.GetEntry(newOrExistingEntry.ParentId, 0);
+					}
 
-				functionDefinition.SaveAs(new LibraryItem(newOrExistingEntry), LibraryPropertyCollection.MakeKeywordList(dialog.Keywords), this.libraryManager, out DataFunctionDefinition newDefinition);
+					functionDefinition.SaveAs(new LibraryItem(newOrExistingEntry), LibraryPropertyCollection.MakeKeywordList(dialog.Keywords), this.libraryManager, out newDefinition);
+				}
+				catch (LibraryException libraryException)
+				{
+					Application.Library.LibraryUtilities.ShowErrorMessageIncludingOffline(libraryException);
+					return false;
+				}
 
 				// The model is reopened from the saved result so it carries the library identifier
 				// and later plain saves go to that entry.
