@@ -57,7 +57,7 @@ namespace Elteno.Dxp.Forms.Data.ExternalFunctions
 
             this.model = model;
             // A non-null InputArgument marks edit mode, and OKButton_Click skips the
-            // duplicate-name check in that mode. On OK this is replaced by a newly built
+            // duplicate-name check in that mode unless the name changed. On OK this is replaced by a newly built
             // parameter, not changed in place.
             this.InputArgument = argument;
             // Paired with EndUpdate below so the list is not redrawn once per added type.
@@ -181,9 +181,9 @@ namespace Elteno.Dxp.Forms.Data.ExternalFunctions
             
             if (model.InputParameters != null)
             {
-                if (this.InputArgument == null)
+                if (this.InputArgument == null || argumentName != this.InputArgument.Name)
                 {
-                    // ok is being pressed to add a new argument.
+                    // ok is being pressed to add a new argument or rename an existing one.
                     foreach (var io in model.InputParameters)
                     {
                         // Exact, case-sensitive match against the trimmed name; "Val" and "val"
