@@ -300,6 +300,10 @@ namespace Elteno.Dxp.Forms.Data.ExternalFunctions
 					string allowedDataTypesVisualString = String.Join(", ", allowedDataTypesStrings.ToArray());
 					columns.Add(allowedDataTypesVisualString);
 				}
+				else
+				{
+					columns.Add(String.Empty);
+				}
 
 				columns.Add(inputArgument.Description);
 				// The column shows whether the parameter is required, so it is the opposite of
