@@ -110,7 +110,7 @@ namespace Elteno.Dxp.Forms.Data.ExternalFunctions
 			if (DataTableComboBox.Items.Count > 0 && DataTableComboBox.SelectedIndex == -1)
 			{
 				var activeDataTable = context.Document.ActiveDataTableReference;
-				if (activeDataTable != null)
+				if (activeDataTable != null && DataTableComboBox.Items.Contains(activeDataTable))
 				{
 					DataTableComboBox.SelectedItem = activeDataTable;
 				}
