@@ -634,7 +634,7 @@ namespace Elteno.Dxp.Forms.Data.Formatter
 					MoveUp(columnsComboBox);
 					MoveUp(applyButton);
 
-					this.Height += freeHeight;
+					this.Height -= freeHeight;
 
 					applyTableComboBoxAdapted = true;
 				}
