@@ -58,7 +58,6 @@ namespace Elteno.Dxp.Forms.Data.Import.Database {
 
 		private DatabaseImportDialog() {
 			InitializeComponent();
-			PopulateDataSources();
 		}
 
 		[SuppressMessage("Microsoft.Maintainability", "CA1506:AvoidExcessiveClassCoupling",
@@ -69,6 +68,7 @@ namespace Elteno.Dxp.Forms.Data.Import.Database {
 				Robustness.ValidateArgumentNotNull("settings", settings);
 
                 this.settings = settings;
+				PopulateDataSources();
 
 				// Apply enable settings.                
 				enableAllowSavingCredentials = settings.EnableAllowSavingCredentials;
@@ -388,7 +388,7 @@ namespace Elteno.Dxp.Forms.Data.Import.Database {
 
             builder.ConnectionString = connectionString;
             string[] protectedParameters = { "PWD", "PASSWORD" };
-            foreach (string key in builder.Keys) {
+            foreach (string key in new System.Collections.ArrayList(builder.Keys)) {
                 foreach (string s in protectedParameters) {
                     if (key.ToUpper(Localization.CurrentCulture).Equals(s)) {
                         builder[key] = "**********";
