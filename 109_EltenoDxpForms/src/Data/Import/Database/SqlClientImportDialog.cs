@@ -58,6 +58,7 @@ namespace Elteno.Dxp.Forms.Data.Import.Database
             // forces it off whatever the caller passed.
             this.allowSavingCredentials = enableAllowSavingCredentials ? allowSavingCredentials : false;
             this.enableAllowSavingCredentials = enableAllowSavingCredentials;
+            this.allowSavingCredentialsCheckBox.Checked = this.allowSavingCredentials;
         }
 
         public SqlClientImportDialog(string connectionString, bool allowSavingCredentials, bool enableAllowSavingCredentials)
