@@ -498,9 +498,15 @@ namespace Elteno.Dxp.Forms.Data.Import
                     System.Windows.Forms.TreeNode tableNode;
                     if (hasSchema)
                     {
-                        // Expects a schema node with this exact name to exist already. A table
-                        // whose schema was not returned by GetSchemas makes the indexer return
-                        // null.
+                        // A table whose schema was not returned by GetSchemas gets its schema
+                        // node created here on first use.
+                        if (dbTree.Nodes[schema] == null)
+                        {
+                            System.Windows.Forms.TreeNode schemaNode = dbTree.Nodes.Add(schema, schema);
+                            schemaNode.Tag = new SchemaInformation(NodeType.Schema, null, schema, catalog);
+                            schemaNode.ImageKey = ImageSchema;
+                            schemaNode.SelectedImageKey = ImageSchema;
+                        }
                         tableNode = dbTree.Nodes[schema].Nodes.Add(name, name);
                     }
                     else
