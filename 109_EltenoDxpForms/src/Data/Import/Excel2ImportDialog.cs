@@ -633,7 +633,7 @@ namespace Elteno.Dxp.Forms.Data.Import
             {
                 // The first HeaderRows rows are the column header rows and keep their fixed
                 // captions.
-                if (row.Index >= HeaderRows)
+                if (row.Index >= HeaderRows && ((DataGridViewComboBoxCell)row.Cells[0]).Items.Contains(caption))
                 {
                     row.Cells[0].Value = caption;
                     ChangeRowColor(row.Index, caption);
