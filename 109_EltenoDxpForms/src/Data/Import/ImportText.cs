@@ -467,7 +467,7 @@ namespace Elteno.Dxp.Forms.Data.Import
 
             // Checks run from the strongest reset to the weakest, and only the first match is
             // applied. A change of encoding also covers a change of separator or start row.
-            if (this.settings.CodePage > -1 && this.reader.Encoding.Equals(Encoding.GetEncoding(this.settings.CodePage)))
+            if (this.settings.CodePage > -1 && !this.reader.Encoding.Equals(Encoding.GetEncoding(this.settings.CodePage)))
             {
                 if (this.guessCulture)
                 {
