@@ -102,10 +102,10 @@ namespace Elteno.Dxp.Forms.Data.Import
                 // Comma separated clipboard data is read with the culture's list separator; when
                 // the detected separator differs, the settings are unlocked, replaced and the
                 // detection heuristics rerun on the stream.
-                if (String.Compare(readerSettings.Separator, System.Globalization.CultureInfo.CurrentUICulture.TextInfo.ListSeparator, StringComparison.Ordinal) != 0)
+                if (String.Compare(readerSettings.Separator, System.Globalization.CultureInfo.CurrentCulture.TextInfo.ListSeparator, StringComparison.Ordinal) != 0)
                 {
                     readerSettings.ReadOnly = false;
-                    readerSettings.Separator = System.Globalization.CultureInfo.CurrentUICulture.TextInfo.ListSeparator;
+                    readerSettings.Separator = System.Globalization.CultureInfo.CurrentCulture.TextInfo.ListSeparator;
                     reader.SetSettings(readerSettings);
 
                     reader.ReiterateHeuristics(stream, ResetLevel.ClearAll, true, false);
