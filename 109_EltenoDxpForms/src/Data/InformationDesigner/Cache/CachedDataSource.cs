@@ -117,7 +117,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner.Cache
 				this.pingCommand,
 				this.UserName,
 				this.WriteAllowed,
-				this.Id,
+				id,
 				this.Name,
 				this.Description,
 				this.Properties,
