@@ -88,7 +88,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner.Cache
                 // Can do any change to a new element...they can only be saved as a tree
                 if (((CachedModelElement)potentialChild).IsNew)
                 {
-                    return true;
+                    continue;
                 }
 
                 if (this == potentialChild)
