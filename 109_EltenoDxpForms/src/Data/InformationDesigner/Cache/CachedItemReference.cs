@@ -50,6 +50,8 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner.Cache
 
 		protected override void DisposeCore()
 		{
+			if (_item != null)
+				_item.RemoveCrossReference(this);
 			_item = null;
 		}
 
