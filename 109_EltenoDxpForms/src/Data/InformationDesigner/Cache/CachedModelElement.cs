@@ -882,7 +882,11 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner.Cache
             {
                 // The result keeps the input order. The input is enumerated several times, so it
                 // must yield the same items each time.
-                elementsToReturn.Add(loadedElements[element.Id]);
+                T loadedElement;
+                if (loadedElements.TryGetValue(element.Id, out loadedElement))
+                {
+                    elementsToReturn.Add(loadedElement);
+                }
             }
 
             possibleException = null;
