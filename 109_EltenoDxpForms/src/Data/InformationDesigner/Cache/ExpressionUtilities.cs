@@ -19,11 +19,10 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner.Cache
 		{
 			for (int i = 0; i < names.Count; i++)
 			{
-				// Each %n must be at the start of the text or follow a non-word character. Numbers
-				// are replaced from lowest to highest, so with ten names the pattern for %1 also
-				// matches the start of "%10"; for example, "%10" becomes the first name followed
-				// by "0".
-				expression = Regex.Replace(expression, @"(\W|^)" + ServerColumnAliasPrefix + (i + 1), @"$1" + names[i]);
+				// Each %n must be at the start of the text or follow a non-word character, and must
+				// not be followed by another digit, so the pattern for %1 does not match the start
+				// of "%10".
+				expression = Regex.Replace(expression, @"(\W|^)" + ServerColumnAliasPrefix + (i + 1) + @"(?!\d)", @"$1" + names[i]);
 			}
 			return expression;
 		}
