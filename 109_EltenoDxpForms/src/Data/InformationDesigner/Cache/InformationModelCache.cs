@@ -256,7 +256,8 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner.Cache
 		public void RefreshDataSourceTypes()
 		{
 			// Placeholder types made by AddInvalidDataSourceType are not on the server, so they
-			// are kept across the reload; server types are replaced by the fresh list.
+			// are kept across the reload unless the server now reports the same name; server types
+			// are replaced by the fresh list.
 			var toKeep = new List<DataSourceType>();
 			foreach (var t in dataSourceTypes.Values)
 			{
@@ -276,7 +277,8 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner.Cache
 
 			foreach (var t in toKeep)
 			{
-				dataSourceTypes.Add(t.TypeName, t);
+				if (!dataSourceTypes.ContainsKey(t.TypeName))
+					dataSourceTypes.Add(t.TypeName, t);
 			}
 		}
 
