@@ -222,10 +222,19 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner.Cache {
 		public TValue this[int index] {
 			get { return items[index]; }
 			set {
-				// The indexer replaces the item without updating the map or the triggers, so the
-				// new value must keep the old key and be hooked by the caller if needed.
+				// The indexer replaces the item, moving the map entry and the triggers from the old
+				// item to the new value; a key already held by another item throws.
 				if (!items[index].Equals(value)) {
+					TValue oldItem = items[index];
+					TKey oldKey = keyGetter(oldItem);
+					TKey newKey = keyGetter(value);
+					if (!Map.Comparer.Equals(oldKey, newKey)) {
+						Map.Add(newKey, index);
+						Map.Remove(oldKey);
+					}
+					RemoveTriggers(oldItem);
 					items[index] = value;
+					AddTriggers(value);
 					OnItemsChanged();
 				}
 			}
