@@ -314,10 +314,10 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
 			List<InformationLinkCacheSettings.ValidationQuery> queries = null;
 			// A validation query is stored only when text is present. An empty box saves no query,
 			// even if a data source is selected.
-			if (validationQuery.Text.Length > 0)
+			if (validationQuery.Text.Length > 0 && validationDataSource.SelectedItem != null)
 			{
 				queries = new List<InformationLinkCacheSettings.ValidationQuery>();
-				// This cast assumes a data source is selected whenever query text exists. The text
+				// A query is stored only when a data source is selected. The text
 				// box is disabled when the list is empty, but text loaded from saved settings can
 				// remain.
 				CachedDataSource cachedDataSource = (CachedDataSource)validationDataSource.SelectedItem;
