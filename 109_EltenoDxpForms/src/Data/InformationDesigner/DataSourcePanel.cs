@@ -649,11 +649,11 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
         void saveAsButton_Click(object sender, EventArgs e)
 		{
 			long changedElementsCount;
-			string fromCatalog = fromCatalogTextBox.Text,
-				toCatalog = toCatalogTextBox.Text,
-				fromSchema = fromSchemaTextBox.Text,
-				toSchema = toSchemaTextBox.Text,
-					forTheCatalog = forTheCatalogTextBox.Text;
+			string fromCatalog = GetValOrNull(fromCatalogTextBox.Text),
+				toCatalog = GetValOrNull(toCatalogTextBox.Text),
+				fromSchema = GetValOrNull(fromSchemaTextBox.Text),
+				toSchema = GetValOrNull(toSchemaTextBox.Text),
+					forTheCatalog = GetValOrNull(forTheCatalogTextBox.Text);
 
 			var id = DataSource.Id;
 			if (SaveAs())
