@@ -1522,7 +1522,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
             // type otherwise.
             if (e.ColumnIndex == 0)
             {
-                CachedModelElement element = ((elementsGrid.Rows[e.RowIndex].DataBoundItem as MutableElementReference).Element);
+                CachedModelElement element = ((ElementGridViewItem)elementsGrid.Rows[e.RowIndex].Cells[nameColumn.Index].Value).Value.Element;
                 if (element.ElementType == ElementType.Column)
                     e.ToolTipText = ((CachedColumnElement)element).DataType.ToString();
                 else
