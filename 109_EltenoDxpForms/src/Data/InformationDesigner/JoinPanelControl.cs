@@ -78,7 +78,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner {
 			if (Join.JoinType == JoinConditionType.FreehandJoin) {
 				SetError(joinTypeComboBox, string.Empty);
 				ValidateFreehand();
-			} else if (Join.PossibleTargetTables1.Count > 2 || Join.PossibleTargetTables2.Count > 2) {
+			} else if (Join.JoinColumns.Count > 2) {
 				SetError(joinTypeComboBox, Localization.Format(Resources.DefaultJoinTwoColumnsOnly));
 				return false;
 			} else {
