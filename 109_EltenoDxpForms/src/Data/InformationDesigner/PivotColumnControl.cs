@@ -50,6 +50,10 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
 				{
 					takenColumns.TryGetValue(agg.ColumnReference, out column);
 				}
+				else
+				{
+					availableColumns.Remove(agg.ColumnReference);
+				}
 				if (column != null)
 				{
 					// Throws KeyNotFoundException if the aggregation id is not among
