@@ -27,6 +27,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner.Prompts {
         /// </summary>
         private List<PromptDeviceBase> promptDevices = new List<PromptDeviceBase>();
         private int pageCount = 0;
+        private bool refreshFailed;
         private ViewRegistry viewRegistry;
         private IContainer components;
         #endregion
@@ -85,6 +86,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner.Prompts {
                 // the first device in the model.
                 PromptDeviceBase previousPromptDevice = this.CurrentPage == -1 ? null : promptDevices[this.CurrentPage];
                 PromptDeviceBase nextPromptDevice = this.CurrentPage + 1 < this.PageCount ? promptDevices[this.CurrentPage + 1] : null;
+                this.refreshFailed = false;
 
                 // Refresh the devices between the previous page and the next page, including those without a page
                 for (int index = previousPromptDevice == null ? 0 : promptModel.PromptDevices.IndexOf(previousPromptDevice) + 1;
@@ -96,10 +98,16 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner.Prompts {
                         break;
                     }
                     TryRefresh(promptModel.PromptDevices[index]);
+                    if (this.refreshFailed) {
+                        return;
+                    }
                 }
 
                 if (nextPromptDevice != null) {
                     TryRefresh(nextPromptDevice);
+                    if (this.refreshFailed) {
+                        return;
+                    }
                 }
 
                 base.ShowNextPage();
@@ -179,6 +187,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner.Prompts {
                         // Any answer but OK closes the wizard and leaves the device unrefreshed,
                         // with Canceled still true.
                         if (result != DialogResult.OK) {
+                            this.refreshFailed = true;
                             this.Close();
                             break;
                         }
@@ -202,6 +211,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner.Prompts {
                             ResourceMapperService.GetDisplayName(ElementType.InformationLink, true),
                             promptModel.InformationLink.Name
                         });
+                    this.refreshFailed = true;
                     this.Close();
                     return;
                 }
