@@ -108,7 +108,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
 
 		void ElementToSaveItemChanged(object sender, CachedItemChangedEventArgs e)
 		{
-			if (elementToSave == null)
+			if (ElementToSave == null)
 			{
 				MessageBoxUtilities.ShowLocalizedInformation(this, Elteno.Dxp.Forms.Properties.Resources.SaveElementRemoved);
 				this.DialogResult = DialogResult.Abort;
@@ -190,6 +190,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
 						if (!selectedNode.IsApplicableParent(new CachedItem[] { ElementToSave }))
 						{
 							SetError(infoTree, "This is not a good parent folder");
+							return;
 						}
 					}
 					else if (selectedNode.ElementType == ElementToSave.ElementType)
