@@ -625,7 +625,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
 						}
 						else if (ShowRoot ? !ReferenceEquals(newActive, root) : !ReferenceEquals(newActive.Parent, root))
 						{
-							ActivateAndPossiblySelectItem(newActive.Parent, index - 1, select);
+							ActivateAndPossiblySelectItem(newActive.Parent, Find(newActive.Parent), select);
 						}
 						e.Handled = true;
 						break;
