@@ -128,6 +128,7 @@ namespace Elteno.Dxp.Forms.Data.Ncfe
 			}
 
 			// Substring ignore case
+			checkBoxIgnoreCase.Checked = binning.Substring.IgnoreCase;
 			checkBoxIgnoreCase.CheckedChanged += checkBoxIgnoreCase_CheckedChanged;
 
 			// Initialize column combo box and column format
