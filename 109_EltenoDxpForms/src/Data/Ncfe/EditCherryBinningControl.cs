@@ -271,13 +271,15 @@ namespace Elteno.Dxp.Forms.Data.Ncfe
                 names.Add(selectedListViewItem.Text);
             }
 
-            var firstKey = names.First();
-            bins.Remove(firstKey);
-            // The row may be the null category alone, with no bins entry; Remove then returns
-            // false, and clearing nullCategory is what drops the row.
-            if (firstKey.EqualsOrdinal(nullCategory))
+            foreach (var key in names)
             {
-                nullCategory = null;
+                bins.Remove(key);
+                // The row may be the null category alone, with no bins entry; Remove then returns
+                // false, and clearing nullCategory is what drops the row.
+                if (key.EqualsOrdinal(nullCategory))
+                {
+                    nullCategory = null;
+                }
             }
 
             Populate();
