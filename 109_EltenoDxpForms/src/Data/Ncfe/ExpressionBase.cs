@@ -392,7 +392,7 @@ namespace Elteno.Dxp.Forms.Data.Ncfe
 			allMethodsAvailable = new List<SearchableMethod>();
 			foreach (IPublicMethod method in AllMethodSections.SectionsDictionary[sectionName])
 			{
-				if (!foundMethods.Contains(method.Name))
+				if (predicate(method) && !foundMethods.Contains(method.Name))
 				{
 					allMethodsAvailable.Add(new SearchableMethod(method, true));
 				}
