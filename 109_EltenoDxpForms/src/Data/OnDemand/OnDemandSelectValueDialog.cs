@@ -88,7 +88,7 @@ namespace Elteno.Dxp.Forms.Data.OnDemand
 			this.searchProvider.SearchChanged += this.SearchProvider_SearchChanged;
 			// The size is set before the selection so the starting index falls within the list.
 			this.valuesListBox.VirtualListSize = valueItems.Count;
-			this.valuesListBox.SelectedIndex = currentIndex;
+			this.valuesListBox.SelectedIndex = hasSelected ? currentIndex : -1;
 			this.okButton.Enabled = hasSelected;
 		}
 
@@ -135,6 +135,7 @@ namespace Elteno.Dxp.Forms.Data.OnDemand
 				// The old index pointed into the previous list, so the selection is cleared after
 				// every search change.
 				this.valuesListBox.SelectedIndex = -1;
+				this.okButton.Enabled = this.IsOkButtonEnabled();
 			}
 			finally
 			{
