@@ -96,6 +96,7 @@ namespace Elteno.Dxp.Forms.Data.Predictives
 			}
 
 			var modelName = nameTextBox.Text.Trim();
+			var promptName = myPromptModel.ModelingName;
 			myPromptModel.ModelingName = modelName;
 			myPromptModel.ModelingComment = commentTextBox.Text.Trim();
 
@@ -131,7 +132,7 @@ namespace Elteno.Dxp.Forms.Data.Predictives
 			// ModelingMethod is assigned only after DialogAction, so the comparison here sees the
 			// method the prompt model held before this dialog changed it.
 			myPromptModel.DialogAction =
-				(string.Equals(modelName, myPromptModel.ModelingName, StringComparison.Ordinal) &&
+				(string.Equals(modelName, promptName, StringComparison.Ordinal) &&
 				 promptMethod == myPromptModel.ModelingMethod) ?
 				PredictiveModelingDialogAction.UpdateExistingModel :
 				PredictiveModelingDialogAction.CreateNewModel;
