@@ -166,6 +166,9 @@ namespace Elteno.Dxp.Forms.Data
 				});
 			});
 
+			// The window handle is created before the load starts so the result can always be
+			// marshalled back, even when the load finishes before the dialog is shown.
+			CreateHandle();
 			task.Start();
 		}
 
