@@ -392,7 +392,7 @@ namespace Elteno.Dxp.Forms.Data.Relations
                 subquerySb.AppendIdentifier(dataTable.Name);
                 // Without DISTINCT support, grouping by the expression still returns each value
                 // once.
-                subquerySb.AppendIf(!dataTable.Capabilites.SupportsSelectDistinct, "GROUP BY " + expressionQualified.Expression);
+                subquerySb.AppendIf(!dataTable.Capabilites.SupportsSelectDistinct, " GROUP BY " + expressionQualified.Expression);
                 // Sorting is added only when the source supports ordering an aggregated query.
                 // Otherwise the order is whatever the source returns.
                 subquerySb.AppendIf(dataTable.Capabilites.SupportsOrderedAggregatedQueries, " ORDER BY Value ASC");
@@ -549,11 +549,10 @@ namespace Elteno.Dxp.Forms.Data.Relations
             }
             if (rightTableComboBox.SelectedIndex == -1)
             {
-                // The left selection has already been removed from the right list by the time this
-                // runs. Index 1 is therefore the second remaining table, and it needs at least
-                // three tables in total. With exactly two, the right list holds one item, which is
-                // selected only if its name matched rightTableName.
-                rightTableComboBox.SelectedIndex = 1;
+                // The left selection has been removed from the right list when its name matched;
+                // otherwise it is the right list's first item too. Either way the first other table
+                // is picked, which exists because there are at least two tables in total.
+                rightTableComboBox.SelectedIndex = rightTableComboBox.Items.IndexOf(leftTableComboBox.SelectedItem) == 0 ? 1 : 0;
             }
         }
 
