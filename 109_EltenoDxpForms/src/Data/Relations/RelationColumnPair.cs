@@ -71,6 +71,16 @@ namespace Elteno.Dxp.Forms.Data.Relations
             {
                 bool isValid = true;
 
+                // A pair naming a table no longer in the data manager is kept as an invalid pair
+                // without method titles, since there is no table to supply a method registry.
+                if (!dataManager.Tables.TryGetValue(relationExpression.FirstTableName, out _) || !dataManager.Tables.TryGetValue(relationExpression.SecondTableName, out _))
+                {
+                    string leftColumn = DissectExpression(ColumnExpressionParsed.Create(leftExpressions[propertyIndex], dataManager), out string leftTable, out string leftMethodId, out DataType leftCastType);
+                    string rightColumn = DissectExpression(ColumnExpressionParsed.Create(rightExpressions[propertyIndex], dataManager), out string rightTable, out string rightMethodId, out DataType rightCastType);
+                    relationColumnPairs.Add(new RelationColumnPair(leftTable, rightTable, leftColumn, rightColumn, leftMethodId, rightMethodId, null, null, false, leftCastType, rightCastType));
+                    continue;
+                }
+
                 // Relations the document already reports as valid are taken as valid without
                 // further checks; only an invalid relation is re-examined pair by pair, so one
                 // broken column does not mark every pair of the relation invalid.
@@ -91,8 +101,7 @@ namespace Elteno.Dxp.Forms.Data.Relations
                     isValid &= RelationsPairUtilities.TryValidateRelationPair(context, columnPair, out IList<Exception> errors);
                 }
 
-                // Indexing Tables by name assumes both relation tables still exist; a relation
-                // naming a removed table would fail here rather than be marked invalid.
+                // Both relation tables are known to exist here, so Tables can be indexed by name.
                 RelationColumnPair relationColumnPair = new RelationColumnPair(ColumnExpressionParsed.Create(leftExpressions[propertyIndex], dataManager), ColumnExpressionParsed.Create(rightExpressions[propertyIndex], dataManager), dataManager.Tables[relationExpression.FirstTableName].Capabilites.MethodRegistry, dataManager.Tables[relationExpression.SecondTableName].Capabilites.MethodRegistry, isValid);
                 relationColumnPairs.Add(relationColumnPair);
             }
