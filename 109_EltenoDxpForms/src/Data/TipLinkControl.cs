@@ -89,9 +89,9 @@ namespace Elteno.Dxp.Forms.Data
 			set
 			{
 				_autoResetClick = value;
-				// Both fields hold the same handler, so OnClick runs it only once, on the
+				// Any unique handler is dropped, so OnClick runs only this handler, once, on the
 				// auto-reset path, and then clears it.
-				_uniqueClick = value; // Special case: starting from seemingly nothig, click handler should be called once.
+				_uniqueClick = null;
 			}
 		}
 
