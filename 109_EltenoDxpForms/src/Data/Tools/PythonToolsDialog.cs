@@ -575,9 +575,16 @@ namespace Elteno.Dxp.Forms.Data.Tools
 			}
 			finally
 			{
-				// This runs without the custom index. It is outside the try, so if the uninstall
-				// fails, its exception takes the place of the method's return value.
-				this.ExecutePipCommand("uninstall -y -q -q -q pip-install-test");
+				// This runs without the custom index. If the uninstall fails, the failure is
+				// logged and the method's return value stays as it is.
+				try
+				{
+					this.ExecutePipCommand("uninstall -y -q -q -q pip-install-test");
+				}
+				catch (InvalidOperationException ex)
+				{
+					Log.Warn("Unable to remove connectivity test package: \n" + ex.Message);
+				}
 				SetStatus("");
 			}
 		}
