@@ -498,7 +498,7 @@ namespace Elteno.Dxp.Forms.Data.Transformations.Common
 		void SimpleColumnSelectorEnabledChanged(object sender, EventArgs e)
 		{
 			if (!hideSelection)
-				SetSelectionVisibility(Enabled);
+				SetSelectionVisibility(!Enabled);
 		}
 
 		void SimpleColumnSelectorLoad(object sender, EventArgs e)
@@ -627,10 +627,10 @@ namespace Elteno.Dxp.Forms.Data.Transformations.Common
 		{
 			if (SelectWithMouseOver)
 			{
-				DataGridViewCell cell = columnsDataGridView.CurrentCell;
-				if (cell != null)
+				DataGridView.HitTestInfo hit = columnsDataGridView.HitTest(e.X, e.Y);
+				if (hit != null && hit.RowIndex >= 0)
 				{
-					Select(cell.RowIndex);
+					Select(hit.RowIndex);
 				}
 			}
 		}
