@@ -91,7 +91,8 @@ namespace Elteno.Dxp.Forms.Data.Transformations
 
             // A required input keeps OK disabled until a column is picked; an optional input
             // leaves OK enabled even when nothing is selected.
-            this.DisableIfNothingSelected = !this.model.Transformation.FunctionDefinition.InputParameters[0].IsOptional;
+            this.DisableIfNothingSelected = this.model.Transformation.FunctionDefinition.InputParameters.Count > 0
+                && !this.model.Transformation.FunctionDefinition.InputParameters[0].IsOptional;
         }
 
         /// <summary>
