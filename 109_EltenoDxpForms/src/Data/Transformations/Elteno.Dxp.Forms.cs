@@ -374,7 +374,11 @@ namespace Elteno.Dxp.Forms.Data.Transformations
         {
             // The timer is stopped first so that it fires only once per pause in typing.
             PreviewTimer.Stop();
-            ValidateButtons();
+            if (ValidateButtons())
+            {
+                ApplySettings();
+            }
+
             UpdatePreview();
         }
 
