@@ -98,7 +98,7 @@ namespace Elteno.Dxp.Forms.Data.Transformations
 						// Drops stored entries from the end until there is room. Example with
 						// limit 10: ten stored entries and one missing common expression removes
 						// index 9 and then appends the common one, so the count stays at 10.
-						while (list.Count >= NumberOfNamingExpressionsToRemember && numExp > 2)
+						while (list.Count >= NumberOfNamingExpressionsToRemember && numExp > 2 && numExp <= list.Count)
 						{
 							list.RemoveAt(--numExp);
 						}
