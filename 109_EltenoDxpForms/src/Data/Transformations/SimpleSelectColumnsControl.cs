@@ -364,8 +364,8 @@ namespace Elteno.Dxp.Forms.Data.Transformations {
 
             public override string ToString() {
                 // "none" in any letter case, as well as null or empty, shows just the column name.
-                // The stored name is not changed, so GetAxisExpression still builds a method
-                // expression from "none".
+                // The stored name is not changed, and GetAxisExpression also treats "none" as no
+                // aggregation.
                 if (this.aggregationName != null && this.aggregationName.Equals("none", StringComparison.OrdinalIgnoreCase)) {
                     return this.qualifiedColumnName.Name;
                 } else if (string.IsNullOrEmpty(this.aggregationName)) {
@@ -382,7 +382,7 @@ namespace Elteno.Dxp.Forms.Data.Transformations {
             /// </summary>
             private ColumnExpressionParsed GetAxisExpression() {
                 if (this.expression == null) {
-                    if (string.IsNullOrEmpty(this.aggregationName)) {
+                    if (string.IsNullOrEmpty(this.aggregationName) || this.aggregationName.Equals("none", StringComparison.OrdinalIgnoreCase)) {
                         this.expression = ColumnExpressionParsed.Column(this.qualifiedColumnName);
                     } else if (string.IsNullOrEmpty(this.qualifiedColumnName.Name)) {
                         this.expression = ColumnExpressionParsed.ArgumentLessMethod(this.aggregationName);
