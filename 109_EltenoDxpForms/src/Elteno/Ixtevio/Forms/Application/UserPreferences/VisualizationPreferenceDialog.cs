@@ -114,6 +114,7 @@ namespace Elteno.Dxp.Forms.Application.UserPreferences
             // Adding an enum value without a matching case here leaves the combo one item short.
             // Selecting that value's index would then fail.
             var behaviors = Enum.GetValues(typeof(LimitingMarkingsEmptyBehavior)).Cast<LimitingMarkingsEmptyBehavior>();
+            limitingMarkingsEmptyBehaviorComboBox.SelectedIndexChanged -= LimitingMarkingsEmptyBehaviorSelectedIndexChanged;
             limitingMarkingsEmptyBehaviorComboBox.Items.Clear();
             foreach (var behavior in behaviors)
             {
@@ -136,6 +137,7 @@ namespace Elteno.Dxp.Forms.Application.UserPreferences
             // enum declaration order, one per value, and the enum values must run 0, 1, 2 with no
             // gaps.
             limitingMarkingsEmptyBehaviorComboBox.SelectedIndex = (int)preferences.LimitingMarkingsEmptyBehavior;
+            limitingMarkingsEmptyBehaviorComboBox.SelectedIndexChanged += LimitingMarkingsEmptyBehaviorSelectedIndexChanged;
             limitingMarkingsEmptyMessageTextBox.Text = preferences.LimitingMarkingsEmptyMessage;
         }
 
