@@ -214,7 +214,7 @@ namespace Elteno.Dxp.Forms.Components
                 }
                 else
                 {
-                    for (int i = 0; i < fontNameComboBox.Items.Count - 1; i++)
+                    for (int i = 0; i < fontNameComboBox.Items.Count; i++)
                     {
                         object item = fontNameComboBox.Items[i];
                         if (item is FontInfo)
@@ -590,6 +590,12 @@ namespace Elteno.Dxp.Forms.Components
         private void UpdateBooleanComboBox(PropertyFlags propertyFlag, ComboBox comboBox)
         {
             UpdateEmptyItem(propertyFlag, comboBox);
+
+            if (!fontSettings.HasProperty(propertyFlag))
+            {
+                comboBox.SelectedItem = string.Empty;
+                return;
+            }
 
             bool? value = null;
             FontInfo fontInfo = fontSettings.FontInfo;
