@@ -430,6 +430,11 @@ namespace Elteno.Dxp.Forms.Data.Access
 
         private void ViewsListBoxDrawItem(object sender, DrawItemEventArgs e)
         {
+            if (e.Index < 0)
+            {
+                return;
+            }
+
             var virtualJoinView = (VirtualJoinView)this.viewsListBox.Items[e.Index];
 
             DataConnectionModelling modelling = this.dataConnectionSettingsBuilder.DataConnectionLinkBuilder.Modelling;
