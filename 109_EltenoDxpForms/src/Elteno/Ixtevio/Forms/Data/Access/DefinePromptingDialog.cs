@@ -229,7 +229,7 @@ namespace Elteno.Dxp.Forms.Data.Access
 				string originDimension;
 				if (!column.Attributes.TryGetValue("VirtualJoinView.OriginDimension", out originDimension))
 				{
-					originDimension = viewSchema.Name;
+					originDimension = originalView.BaseTableName;
 				}
 
 				var key = Tuple.Create(originDimension, originColumn);
