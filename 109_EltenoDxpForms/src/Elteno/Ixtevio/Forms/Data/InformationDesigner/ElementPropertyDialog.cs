@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Linq;
 using System.Windows.Forms;
 using Elteno.Dxp.Data;
 using Elteno.Dxp.Data.InformationModel;
@@ -154,7 +155,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
             DataProperty definedDataProperty;
             if (defaultColumnProperties.TryGetValue(propertyName, out definedDataProperty))
             {
-                if (!definedDataProperty.IsUserEditable || definedDataProperty.ValueType != typeof(string) || defaultProperties.Contains(propertyName))
+                if (!definedDataProperty.IsUserEditable || definedDataProperty.ValueType != typeof(string) || defaultProperties.Contains(propertyName, StringComparer.OrdinalIgnoreCase))
                 {
                     ShowMessage(Localization.Format(Resources.ColumnPropertyEditDialog_ErrorMessage2, propertyName));
                     return false;
