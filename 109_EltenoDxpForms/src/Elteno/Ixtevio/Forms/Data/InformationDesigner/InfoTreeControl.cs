@@ -649,9 +649,13 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
 
 		private void editMenuItem_Click(object sender, EventArgs e)
 		{
-			foreach (CachedModelElement element in this.SelectedNodes)
+			foreach (CachedItem item in this.SelectedNodes)
 			{
-				this.Controller.EditNode(element);
+				CachedModelElement element = item as CachedModelElement;
+				if (null != element)
+				{
+					this.Controller.EditNode(element);
+				}
 			}
 		}
 
