@@ -98,6 +98,7 @@ namespace Elteno.Dxp.Forms.Data.OnDemand
             }
 
             this.includeNullCheckBox.Checked = rangeValue.IncludeNull;
+            this.distinctValuesCheckBox.Checked = (rangeValue.LowerBound ?? rangeValue.UpperBound).DistinctValues;
 
             return true;
         }
