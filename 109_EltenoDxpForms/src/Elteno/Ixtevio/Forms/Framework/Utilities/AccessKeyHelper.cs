@@ -361,9 +361,9 @@ namespace Elteno.Dxp.Forms.Framework.Utilities
 						}
 						if(!accessKeyWasNotFound)
 						{
-							// This leaves the whole loop, so every later item in the list also
-							// receives no access key.
-							break;
+							// This item has no legal letter, so it is skipped and receives no
+							// access key.
+							continue;
 						}
 					}
 
