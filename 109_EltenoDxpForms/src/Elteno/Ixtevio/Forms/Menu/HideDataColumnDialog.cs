@@ -8,7 +8,7 @@ namespace Elteno.Dxp.Forms.Menu {
 		/// Delete and Hide follow Cancel, so Delete equals DialogResult.Cancel + 1.
 		/// </summary>
 		public enum HideResult {
-			Cancel = DialogResult.Cancel,
+			Cancel = (int)DialogResult.Cancel,
 			Delete,
 			Hide,
 		}
