@@ -63,8 +63,8 @@ namespace Elteno.Dxp.Forms.Visuals.FittingModels
 
                 // Selecting an item raises SelectedIndexChanged, which fills the column combo and
                 // writes the table back to the model. If no item matches the model's table, this
-                // fallback picks one. With no non-external tables the list is empty and setting
-                // index 0 throws ArgumentOutOfRangeException.
+                // fallback picks one. With no non-external tables the list is empty and nothing
+                // is selected.
                 if (dataTableComboBox.SelectedIndex < 0)
                 {
                     // The index of data table that must be selected is stored in uint. While deserializing, the DataTableManager tries to resolve the data table reference 
@@ -74,7 +74,7 @@ namespace Elteno.Dxp.Forms.Visuals.FittingModels
                     {
                         dataTableComboBox.SelectedIndex = 1; // Index 0 is the event case
                     }
-                    else
+                    else if (dataTableComboBox.Items.Count > 0)
                     {
                         dataTableComboBox.SelectedIndex = 0;
                     }
