@@ -46,7 +46,7 @@ namespace Elteno.Dxp.Forms
             // form even if another window has focus later.
             host = MainForm.Current;
             // This may be null when the document context has no prompt service. Only the reload
-            // path checks for that; the other handlers dereference it directly.
+            // and edit paths check for that; the other handlers dereference it directly.
             promptService = ((DocumentNode)dataManager).Context.GetService<PromptService>();
         }
 
@@ -115,15 +115,18 @@ namespace Elteno.Dxp.Forms
                 // Passing null turns off the asynchronous prompt handler for this scope, so each
                 // prompt below blocks until the user answers. The old handler is restored on
                 // dispose, even when an exception is thrown.
-                using (promptService.WithAsyncPromptServiceHandler((Action)null))
+                using (promptService?.WithAsyncPromptServiceHandler((Action)null))
                 {
                     // The requests are enumerated lazily, so each edit step runs only after the
                     // previous prompt has been answered and validated.
                     var promptRequests = EditProducer(table, producer, editType, previousGroupId, true);
                     foreach (PromptRequest promptRequest in promptRequests)
                     {
-                        promptRequest.PromptResult = promptService.Prompt((object)promptRequest.PromptModel);
-                        promptRequest.ValidateAndThrowExceptionIfNecessary();
+                        if (promptService != null)
+                        {
+                            promptRequest.PromptResult = promptService.Prompt((object)promptRequest.PromptModel);
+                            promptRequest.ValidateAndThrowExceptionIfNecessary();
+                        }
                     }
                 }
             }
