@@ -190,7 +190,7 @@ internal class CustomDataGridViewCheckBoxCell : DataGridViewCheckBoxCell
                 //
                 // Paint the check box.
                 //
-                CheckBoxState state = (bool)this.Value ? CheckBoxState.CheckedDisabled : CheckBoxState.UncheckedDisabled;
+                CheckBoxState state = value is true ? CheckBoxState.CheckedDisabled : CheckBoxState.UncheckedDisabled;
                 System.Drawing.Size glyphsSize = CheckBoxRenderer.GetGlyphSize(graphics, state);
 
                 // Centers the glyph; integer division rounds down. For a 60 px wide cell and a 13
