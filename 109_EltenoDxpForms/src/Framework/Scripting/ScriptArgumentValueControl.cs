@@ -235,9 +235,12 @@ namespace Elteno.Dxp.Forms.Framework.Scripting
                 // branch.
                 if (expressionValue != null && !this.scriptLanguage.Equals(ScriptLanguage.JavaScript))
                 {
-                    // Setting the text raises ValueTextBox_TextChanged, which parses the empty
-                    // text into a null value and raises ConfigurationChanged.
+                    // ValueTextBox_TextChanged is detached while the text is cleared, so the
+                    // expression value is kept; the error icon is cleared directly.
+                    this.valueTextBox.TextChanged -= this.ValueTextBox_TextChanged;
                     this.valueTextBox.Text = string.Empty;
+                    this.valueTextBox.TextChanged += this.ValueTextBox_TextChanged;
+                    SetValueError(null);
 
                     // An expression that names only a document property is shown in property mode;
                     // any other expression is shown in expression mode.
