@@ -39,6 +39,7 @@ namespace Elteno.Dxp.Forms.Framework
 				// Takes a reference of its own on the object; Dispose releases it.
 				taskbarListPtr = Marshal.GetIUnknownForObject(taskbarObject);
 				taskbarList = taskbarObject as ITaskbarList3Partial;
+				taskbarList?.HrInit();
 			}
 			catch (Exception)
 			{
