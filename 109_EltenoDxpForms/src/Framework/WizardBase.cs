@@ -35,6 +35,7 @@ namespace Elteno.Dxp.Forms.Framework
 
 		private int currentPage = -1;
 		private bool autoEnableAcceptButton = true;
+		private bool cancelHandled;
 
 		/// <summary>
 		/// Initializes a new instance of <see cref="WizardBase"/>.
@@ -80,6 +81,7 @@ namespace Elteno.Dxp.Forms.Framework
         private void buttonCancel_Click(object sender, System.EventArgs e)
 		{
 			DialogResult = DialogResult.Cancel;
+			cancelHandled = true;
 			Canceled();
 		}
 
@@ -270,10 +272,11 @@ namespace Elteno.Dxp.Forms.Framework
         private void WizardBase_FormClosing(object sender, FormClosingEventArgs e)
         {
             // When the user click X, Cancel is automatically set as the dialog result.
-            if (DialogResult == DialogResult.Cancel)
+            if (DialogResult == DialogResult.Cancel && !cancelHandled)
             {
                 Canceled();
             }
+            cancelHandled = false;
         }
 
 		protected override void Dispose(bool disposing)
