@@ -724,7 +724,7 @@ namespace Elteno.Dxp.Forms.Portfolio.Controls
         }
 
         /// <summary>
-        /// Repaints the node and the row above it, because a drop bar sits on a row boundary.
+        /// Repaints the node and the rows above and below it, because a drop bar sits on a row boundary.
         /// </summary>
         private void InvalidateDropTargetNode(System.Windows.Forms.TreeNode node)
         {
@@ -733,6 +733,11 @@ namespace Elteno.Dxp.Forms.Portfolio.Controls
             if (previousNode != null)
             {
                 InvalidateNode(previousNode);
+            }
+            System.Windows.Forms.TreeNode nextNode = node.NextVisibleNode;
+            if (nextNode != null)
+            {
+                InvalidateNode(nextNode);
             }
         }
 
@@ -1241,6 +1246,10 @@ namespace Elteno.Dxp.Forms.Portfolio.Controls
                     break;
                 }
                 node = node.NextVisibleNode;
+            }
+            if (node == null)
+            {
+                return new List<System.Windows.Forms.TreeNode>(new[] { first });
             }
 
             return new List<System.Windows.Forms.TreeNode>(result);
