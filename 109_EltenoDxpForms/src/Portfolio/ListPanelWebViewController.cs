@@ -695,15 +695,17 @@ namespace Elteno.Dxp.Forms.Portfolio
 
 		/// <summary>
 		/// The copy runs first, so a cut never deletes before the clipboard holds the data. A
-		/// failed copy is only reported, and a cut still deletes the elements afterwards.
+		/// failed copy is reported, and a cut then leaves the elements in place.
 		/// </summary>
 		private void CutCopySelectedElements(ICollection<PortfolioElement> selectedElements, bool cut)
 		{
+			var copied = false;
 			ErrorHandlingHelper.PerformWithErrorHandling(delegate
 			{
 				CopySelectedElementsToClipboard(selectedElements);
+				copied = true;
 			}, ErrorReporter, cut ? Resources.CutFailedTitle : Resources.CopyFailedTitle, cut ? Resources.CutFailedMessage : Resources.CopyFailedMessage);
-			if (cut)
+			if (cut && copied)
 			{
 				DeleteSelectedElements(selectedElements, DeleteReason.Cut);
 			}
@@ -716,11 +718,13 @@ namespace Elteno.Dxp.Forms.Portfolio
 		private void CutCopySelectedLists(ICollection<PortfolioList> selectedLists, bool cut)
 		{
 			var filteredLists = ListPanelWebView.FilterSublists(selectedLists);
+			var copied = false;
 			ErrorHandlingHelper.PerformWithErrorHandling(delegate
 			{
 				CopySelectedListsToClipboard(filteredLists);
+				copied = true;
 			}, ErrorReporter, Resources.CopyFailedTitle, Resources.CopyFailedMessage);
-			if (cut)
+			if (cut && copied)
 			{
 				DeleteSelectedLists(DeleteReason.Cut, filteredLists);
 			}
