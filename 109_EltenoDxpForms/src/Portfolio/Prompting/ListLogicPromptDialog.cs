@@ -256,9 +256,9 @@ namespace Elteno.Dxp.Forms.Portfolio.Prompting
       listNameTextBox.Text = Model.ListName;
       SelectedListLogicOperation = Model.Operation;
       // Checking nodes raises AfterCheck, which also checks their children and refreshes the combo
-      // box; the next line then refills it from the model lists alone.
+      // box; the next line then refills it from all checked lists.
       SelectPortfolioLists(Model.SelectedLists);
-      SynchronizeOnlyListWithSelection(Model.SelectedLists);
+      SynchronizeOnlyListWithSelection(GetSelectedLists());
       if (Model.OnlyList != null)
       {
         // Not suppressed: if this changes the selection, the handler switches the operation to
