@@ -440,9 +440,9 @@ namespace Elteno.Dxp.Forms.Scintilla
 			}
 			else
 			{
-				// The argument is the typed length, so the list filters on the partial word
+				// The argument is the typed length in bytes, so the list filters on the partial word
 				// already in the text.
-				this.scintilla.AutoComplete.Show(intellisenseContext.PartialWord.Length);
+				this.scintilla.AutoComplete.Show(this.scintilla.Encoding.GetByteCount(intellisenseContext.PartialWord));
 			}
 		}
 
