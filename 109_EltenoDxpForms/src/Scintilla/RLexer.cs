@@ -165,13 +165,12 @@ namespace Elteno.Dxp.Forms.Scintilla
 		}
 
 		/// <summary>
-		/// Flips the stored state and then toggles the fold, only on lines marked as fold points.
+		/// Toggles the fold, only on lines marked as fold points.
 		/// </summary>
 		private void ToggleFold(int lineNumber)
 		{
 			if (this.scintilla.Lines[lineNumber].IsFoldPoint)
 			{
-				this.scintilla.Lines[lineNumber].FoldExpanded = !this.scintilla.Lines[lineNumber].FoldExpanded;
 				this.scintilla.Lines[lineNumber].ToggleFoldExpanded();
 			}
 
@@ -201,7 +200,7 @@ namespace Elteno.Dxp.Forms.Scintilla
 				Match mEnd = end.Match(l.Text);
 
 				// A line with both braces keeps its level and is not a fold point; if it ends with
-				// "}" the level still drops by one.
+				// "}" the level drops by the number of unmatched closing braces.
 				if (mOne.Success && mBegin.Success)
 				{
 					foldList.Add(new FoldLine() { IsFoldPoint = false, FoldLevel = foldLevel, LineNumber = l.Number });
@@ -209,7 +208,7 @@ namespace Elteno.Dxp.Forms.Scintilla
 				else if (mOne.Success && mEnd.Success)
 				{
 					foldList.Add(new FoldLine() { IsFoldPoint = false, FoldLevel = foldLevel, LineNumber = l.Number });
-					foldLevel--;
+					foldLevel -= l.Text.Split('}').Length - l.Text.Split('{').Length;
 				}
 				else if (l.Text.ContainsOrdinal("{") && !mOne.Success)
 				{
