@@ -671,13 +671,13 @@ namespace Elteno.Dxp.Forms.Scintilla
 			if (charIndexInLine > 0)
 			{
 				// An index at or past the end is pulled back to the last character. An empty line
-				// gives -1 here, which Substring rejects.
+				// gives 0 here.
 				if (charIndexInLine >= lineText.Length)
 				{
 					// this may occur when the document is changed and the line numbers are off to some extent.
 					// when the next recompile occurs the markers will have been properly updated.
 					// however, to be stable we now just mark the end of the line.
-					charIndexInLine = lineText.Length - 1;
+					charIndexInLine = Math.Max(lineText.Length - 1, 0);
 				}
 				numBytes = scintilla.Encoding.GetByteCount(lineText.Substring(0, charIndexInLine));
 			}
