@@ -454,7 +454,10 @@ namespace Elteno.Dxp.Forms.Visuals.Coloring
 			if (mappingsTreeView.Nodes.Count > 0)
 			{
 				TreeNode groupNode = FindGroup(propertyPage.SelectedColoring);
-				SelectCategoryInGroup(groupNode);
+				if (groupNode != null)
+				{
+					SelectCategoryInGroup(groupNode);
+				}
 			}
 		}
 
