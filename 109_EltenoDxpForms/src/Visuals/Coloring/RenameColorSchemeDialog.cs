@@ -33,15 +33,14 @@ namespace Elteno.Dxp.Forms.Visuals.Coloring
 
         public string ColoringName
         {
-            get { return this.nameTextBox.Text; }
+            get { return this.nameTextBox.Text.Trim(); }
         }
 
         private void NameTextBox_TextChanged(object sender, EventArgs e)
         {
-            // Setting Text from inside TextChanged raises the event again; the second pass sees an
-            // already trimmed string, so the recursion stops after one extra call.
-            nameTextBox.Text = nameTextBox.Text.Trim();
-            if (String.IsNullOrEmpty(this.nameTextBox.Text))
+            // The text is validated in trimmed form without rewriting it, so typing is not disturbed.
+            string name = nameTextBox.Text.Trim();
+            if (String.IsNullOrEmpty(name))
             {
                 // Negative padding pulls the error icon inside the text box edge instead of beside
                 // it.
@@ -53,14 +52,14 @@ namespace Elteno.Dxp.Forms.Visuals.Coloring
             {
                 // An unchanged name clears the error but keeps OK disabled, so the dialog cannot
                 // report a rename that does nothing.
-                if (this.nameTextBox.Text == this.originalName)
+                if (name == this.originalName)
                 {
                     this.errorProvider.Clear();
                     this.okButton.Enabled = false;
                 }
                 else
                 {
-                    if (this.coloringTemplateCollection.Contains(this.nameTextBox.Text))
+                    if (this.coloringTemplateCollection.Contains(name))
                     {
                         this.errorProvider.SetIconPadding(this.nameTextBox, -16);
                         this.errorProvider.SetError(this.nameTextBox, Localization.Format(Resources.ColorSchemeAlreadyExist));
