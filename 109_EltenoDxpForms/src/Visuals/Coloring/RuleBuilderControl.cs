@@ -310,19 +310,29 @@ namespace Elteno.Dxp.Forms.Visuals.Coloring
 			}
 			this.dropMarkerPanel.Visible = false;
 
-			int sourceIndex = this.rules.IndexOf(this.SelectedRuleControl.Rule);
+			RuleControl selectedRuleControl = this.SelectedRuleControl;
+			if (selectedRuleControl == null)
+			{
+				return;
+			}
+			int sourceRow = this.ruleControls.IndexOf(selectedRuleControl);
+			int sourceIndex = this.rules.IndexOf(selectedRuleControl.Rule);
 			// The marker row is a gap index: 0 is above the first row and Count is below the last.
 			int targetIndex = this.dropMarkerPanel.Location.Y / RuleControlHeight;
 			
 			// Dropping just above or just below itself is a no-op.
-			if (targetIndex != sourceIndex && targetIndex != sourceIndex + 1)
+			if (targetIndex != sourceRow && targetIndex != sourceRow + 1)
 			{
 				// The gap maps to a row, which is converted to its index in the full collection; a
-				// gap past the last row keeps the row count.
+				// gap past the last row maps to just after the last row's rule.
 				if (targetIndex < this.ruleControls.Count)
 				{
 					IRule targetRule = this.ruleControls[targetIndex].Rule;
 					targetIndex = this.rules.IndexOf(targetRule);
+				}
+				else
+				{
+					targetIndex = this.rules.IndexOf(this.ruleControls[this.ruleControls.Count - 1].Rule) + 1;
 				}
 
 				(this.rules as DocumentNode).Transactions.ExecuteTransaction(() =>
