@@ -340,6 +340,8 @@ namespace Elteno.Dxp.Forms.Visuals
 				// changes only when the search timer or leaving the box reads the text back.
 				if (ShowSearchBox)
 				{
+					textSearchBoxContainsUserData = true;
+					this.searchTextBox.ForeColor = Color.Black;
 					this.searchTextBox.Text = value;
 				}
 			}
