@@ -1045,8 +1045,8 @@ namespace Elteno.Dxp.Forms.Visuals
 
 		/// <summary>
 		/// With a progress service present, changes are applied and the transaction committed in
-		/// one step. If CanceledException is thrown, nothing is committed, yet DialogResult still
-		/// becomes OK, so FormClosing does not roll back.
+		/// one step. If CanceledException is thrown, nothing is committed and DialogResult becomes
+		/// Cancel, so FormClosing rolls back.
 		/// </summary>
 		private void OkButton_Click(object sender, EventArgs e)
 		{
@@ -1076,6 +1076,8 @@ namespace Elteno.Dxp.Forms.Visuals
 				catch (CanceledException)
 				{
 					// did not apply changes
+					this.DialogResult = DialogResult.Cancel;
+					return;
 				}
 			}
 
