@@ -384,13 +384,11 @@ namespace Elteno.Dxp.Forms.Visuals
 
 					if (position < hierarchyLevelPositions[hierarchyLevel])
 					{
-						hierarchyLevel++;
-						return true;
+						return HandleKeyRight();
 					}
 					if (position > hierarchyLevelPositions[hierarchyLevel])
 					{
-						hierarchyLevel--;
-						return true;
+						return HandleKeyLeft();
 					}
 				}
 				else
@@ -400,13 +398,11 @@ namespace Elteno.Dxp.Forms.Visuals
 
 					if (position < hierarchyLevelPositions[hierarchyLevel])
 					{
-						hierarchyLevel--;
-						return true;
+						return HandleKeyLeft();
 					}
 					if (position > hierarchyLevelPositions[hierarchyLevel])
 					{
-						hierarchyLevel++;
-						return true;
+						return HandleKeyRight();
 					}
 				}
 
