@@ -364,7 +364,22 @@ namespace Elteno.Dxp.Forms.Visuals
         public void RemoveItem(DropDownButton item)
         {
             // Host is cleared even if the button was not in the list. If the removed button held
-            // focus, capture or hover, those fields still reference it.
+            // focus, capture or hover, those are released before it is detached.
+            if (Object.ReferenceEquals(item, mouseOverItem))
+            {
+                SetMouseOverItem(null);
+            }
+
+            if (Object.ReferenceEquals(item, captureItem))
+            {
+                SetCapture(null);
+            }
+
+            if (Object.ReferenceEquals(item, focusItem))
+            {
+                SetFocusItem(null);
+            }
+
             items.Remove(item);
             item.Host = null;
         }
