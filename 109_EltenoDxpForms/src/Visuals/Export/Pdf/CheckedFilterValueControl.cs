@@ -42,6 +42,10 @@ namespace Elteno.Dxp.Forms.Visuals.Export.Pdf
 		/// </summary>
 		private bool blockTreeViewAfterCheckEvent;
 		private bool asynchronMode;
+		/// <summary>
+		/// Values to load once the running load has ended.
+		/// </summary>
+		private FilterValueCollection pendingFilterValueInfos;
 
 		/// <summary>
 		/// Initializes a new instance of the <see cref="CheckedFilterValueControl"/> class.
@@ -120,8 +124,9 @@ namespace Elteno.Dxp.Forms.Visuals.Export.Pdf
 		public void CancelLoading()
 		{
 			// Only asks the worker to stop; the completion event still fires later, with its
-			// cancelled flag set.
+			// cancelled flag set. Values waiting for the next load are dropped too.
 			backgroundWorkerCancelled = true;
+			pendingFilterValueInfos = null;
 		}
 
 		/// <summary>
@@ -223,12 +228,16 @@ namespace Elteno.Dxp.Forms.Visuals.Export.Pdf
 			{
 				ChangeLayoutMode(LayoutMode.Progress);
 
-				backgroundWorkerCancelled = false;
-
-				// If a load is still running, no new one starts. The views were already cleared
-				// above, though, so that load fills the cleared views with the earlier data.
-				if (addElementsToListWorker == null)
+				// If a load is still running, it is cancelled and these values are loaded once
+				// it has ended.
+				if (addElementsToListWorker != null)
 				{
+					backgroundWorkerCancelled = true;
+					pendingFilterValueInfos = filterValueInfos;
+				}
+				else
+				{
+					backgroundWorkerCancelled = false;
 					addElementsToListWorker = AddElementsToList;
 					IsLoading = true;
 					// Runs AddElementsToList on a thread-pool thread. OnAsyncProcessingEnded runs
@@ -554,6 +563,10 @@ namespace Elteno.Dxp.Forms.Visuals.Export.Pdf
 				{
 					Invoke((MethodInvoker)delegate
 					{
+						if (pendingFilterValueInfos != null)
+						{
+							return;
+						}
 						IsLoading = false;
 
 						ChangeLayoutMode(intendedLayoutMode);
@@ -596,6 +609,20 @@ namespace Elteno.Dxp.Forms.Visuals.Export.Pdf
 				// the next PopulateFilterValues start a new load.
 				addElementsToListWorker.EndInvoke(result);
 				addElementsToListWorker = null;
+				if (IsHandleCreated && !IsDisposed)
+				{
+					BeginInvoke((MethodInvoker)StartPendingLoad);
+				}
+			}
+		}
+
+		private void StartPendingLoad()
+		{
+			if (pendingFilterValueInfos != null && addElementsToListWorker == null)
+			{
+				FilterValueCollection pending = pendingFilterValueInfos;
+				pendingFilterValueInfos = null;
+				PopulateFilterValues(pending);
 			}
 		}
 
@@ -622,6 +649,7 @@ namespace Elteno.Dxp.Forms.Visuals.Export.Pdf
         private void ButtonFilterValuesLoadingCancel_Click(object sender, EventArgs e)
 		{
 			backgroundWorkerCancelled = true;
+			pendingFilterValueInfos = null;
 		}
 
         private void TreeView_AfterCheck(object sender, TreeViewEventArgs e)
