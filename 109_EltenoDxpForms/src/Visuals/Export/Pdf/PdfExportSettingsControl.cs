@@ -564,7 +564,10 @@ namespace Elteno.Dxp.Forms.Visuals.Export.Pdf
 		/// </summary>
 		private void DataGridViewGraphicalSettings_GotFocus(object sender, EventArgs e)
 		{
-			this.dataGridViewGraphicalSettings.CurrentCell = this.dataGridViewGraphicalSettings.CurrentRow.Cells[1];
+			if (this.dataGridViewGraphicalSettings.CurrentRow != null)
+			{
+				this.dataGridViewGraphicalSettings.CurrentCell = this.dataGridViewGraphicalSettings.CurrentRow.Cells[1];
+			}
 		}
 
 		private void HeaderFooterSettingsControl_SettingsChanged(object sender, EventArgs e)
@@ -876,7 +879,7 @@ namespace Elteno.Dxp.Forms.Visuals.Export.Pdf
 				{
 					ColumnFilter column = filterCollection[filterIndex].As<ColumnFilter>();
 
-					int distinctValueCount = GetDistinctValueCount(column);
+					int distinctValueCount = column != null ? GetDistinctValueCount(column) : -1;
 
 					if (column != null
 						&& distinctValueCount != -1 // We can't figure out distinct values cout
