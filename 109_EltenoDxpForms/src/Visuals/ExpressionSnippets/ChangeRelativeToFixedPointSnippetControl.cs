@@ -109,8 +109,8 @@ namespace Elteno.Dxp.Forms.Visuals.ExpressionSnippets
 				FindEqualityComparisons(navigatedAxisName, levelValues, syntaxTree);
 			}
 			IList<string> levelNames = navigatedAxisConfiguration.LevelNames;
-			// Rows are rebuilt only when the level count changes; otherwise only the value cells
-			// are overwritten below.
+			// Rows are rebuilt only when the level count changes; otherwise the name and value
+			// cells are overwritten below.
 			if (fixedPointDataGridView.Rows.Count != levelNames.Count)
 			{
 				fixedPointDataGridView.Rows.Clear();
@@ -129,6 +129,7 @@ namespace Elteno.Dxp.Forms.Visuals.ExpressionSnippets
 				{
 					levelValue = string.Empty;
 				}
+				fixedPointDataGridView.Rows[index].Cells[0].Value = levelName;
 				fixedPointDataGridView.Rows[index].Cells[1].Value = levelValue;
 			}
 			// Reattached only on the success path; the early returns above leave the handler
