@@ -54,10 +54,12 @@ namespace Elteno.Dxp.Forms.Visuals.ExpressionSnippets {
       // The callback is stored before matching, so a later edit reports through the newest caller
       // even if this expression did not match.
       setExpressionCallback = callback;
-      // When the expression does not fit this snippet, the control is left as it was and match
-      // keeps the value TryMatch set, so handlers fire against that value.
-      if (!model.TryMatch(expression, out match))
+      // When the expression does not fit this snippet, the control and match are left as they
+      // were, so handlers fire against the last matched expression.
+      ExpressionPatternMatch newMatch;
+      if (!model.TryMatch(expression, out newMatch))
         return;
+      match = newMatch;
       showHideRulePropertiesButton.Enabled = visualization.TryGetFilterRules(out filterRules);
       axisNameComboBox.Invalidate(visualization, adapter, match, callback);
       hideEmptyValuesButton.Invalidate(visualization, adapter);
