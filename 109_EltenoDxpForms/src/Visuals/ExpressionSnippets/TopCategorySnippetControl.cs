@@ -114,6 +114,10 @@ namespace Elteno.Dxp.Forms.Visuals.ExpressionSnippets {
         Load += (a, b) => {
           var listBox = new SearchableVirtualListBox { Dock = DockStyle.Fill };
           Controls.Add(listBox);
+          if (dataTable == null) {
+            Close();
+            return;
+          }
           listBox.Invalidate(from c in dataTable.Columns where c.IsHierarchyColumn==false select c);
 
           listBox.SelectedItemChanged += (s, e) => {
@@ -149,8 +153,9 @@ namespace Elteno.Dxp.Forms.Visuals.ExpressionSnippets {
           var listBox = new SearchableVirtualListBox { Dock = DockStyle.Fill };
           Controls.Add(listBox);
 
-          // If the column is no longer in the table, the popout closes without offering anything.
-          if (!dataTable.Columns.TryGetValue(columnName, out var column)) {
+          // If there is no table or the column is no longer in it, the popout closes without
+          // offering anything.
+          if (dataTable == null || !dataTable.Columns.TryGetValue(columnName, out var column)) {
             Close();
             return;
           }
