@@ -485,8 +485,8 @@ namespace Elteno.Dxp.Forms.Visuals.Filters
 			insertHierarchyToolStripMenuItem.Size = new Size(234, 22);
 			insertHierarchyToolStripMenuItem.Text = Properties.Resources.FilterControlContextMenuInsertHierarchy;
 			insertHierarchyToolStripMenuItem.Click += insertHierarchyToolStripMenuItem_Click;
-			// This is evaluated once, at construction. The item's Visible state is recomputed each
-			// time the menu opens, but Enabled is not.
+			// This is evaluated at construction, and both Visible and Enabled are recomputed each
+			// time the menu opens.
 			insertHierarchyToolStripMenuItem.Enabled = IsInsertHierarchyColumnAvailable();
 			// 
 			// editHierarchyToolStripMenuItem
@@ -495,7 +495,7 @@ namespace Elteno.Dxp.Forms.Visuals.Filters
 			editHierarchyToolStripMenuItem.Size = new Size(234, 22);
 			editHierarchyToolStripMenuItem.Text = Properties.Resources.FilterControlContextMenuEditHierarchy;
 			editHierarchyToolStripMenuItem.Click += editHierarchyToolStripMenuItem_Click;
-			// As with insert hierarchy, Enabled is fixed at construction time.
+			// As with insert hierarchy, Enabled is recomputed each time the menu opens.
 			editHierarchyToolStripMenuItem.Enabled = IsInsertHierarchyColumnAvailable();
 			// 
 			// editCalculatedColumnToolStripMenuItem
@@ -835,6 +835,8 @@ namespace Elteno.Dxp.Forms.Visuals.Filters
 			// Set up group: Sorting, Insert columns/hierarchies and Scripting
 			// ---------------------------------------------------------------
 			insertHierarchyToolStripMenuItem.Visible = !isCheckBoxHierarchyFilter && IsInsertHierarchyColumnAvailable();
+			insertHierarchyToolStripMenuItem.Enabled = IsInsertHierarchyColumnAvailable();
+			editHierarchyToolStripMenuItem.Enabled = IsInsertHierarchyColumnAvailable();
 			sortFiltersToolStripMenuItem.Visible = (singleFilter && !isInTableGroup && fromFilterPanel);
 			sortFiltersAndGroupsToolStripMenuItem.Visible = singleFilter && isInTableGroup && fromFilterPanel;
 
