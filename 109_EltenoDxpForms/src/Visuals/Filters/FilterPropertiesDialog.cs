@@ -147,10 +147,9 @@ namespace Elteno.Dxp.Forms.Visuals.Filters
 						if (double.TryParse(minTextBox.Text, out minValue) && double.TryParse(maxTextBox.Text, out maxValue))
 						{
 							IFormatProvider provider = Localization.CurrentUICulture.NumberFormat;
-							// Commas are turned into points before parsing the bounds with the UI
-							// culture's number format.
-							var low = Double.Parse(fakeFilter.FormattedRange.Low.Replace(',', '.'), provider);
-							var high = Double.Parse(fakeFilter.FormattedRange.High.Replace(',', '.'), provider);
+							// The bounds are parsed with the UI culture's number format.
+							var low = Double.Parse(fakeFilter.FormattedRange.Low, provider);
+							var high = Double.Parse(fakeFilter.FormattedRange.High, provider);
 
 							if (minValue < low)
 							{
@@ -206,8 +205,8 @@ namespace Elteno.Dxp.Forms.Visuals.Filters
 							{
 								{
 									IFormatProvider provider = Localization.CurrentUICulture.NumberFormat;
-									var low = Single.Parse(fakeFilter.FormattedRange.Low.Replace(',', '.'), provider);
-									var high = Single.Parse(fakeFilter.FormattedRange.High.Replace(',', '.'), provider);
+									var low = Single.Parse(fakeFilter.FormattedRange.Low, provider);
+									var high = Single.Parse(fakeFilter.FormattedRange.High, provider);
 
 									if (minValue < low)
 									{
@@ -746,8 +745,8 @@ namespace Elteno.Dxp.Forms.Visuals.Filters
 					}
 					else
 					{
-						// The automatic range resets the filter.
-						filter.Reset();
+						// The automatic range restores the filter's data range.
+						filter.ResetDataRange();
 					}
 				}
 			}
