@@ -105,7 +105,7 @@ namespace Elteno.Dxp.Forms.Visuals.FittingModels
 				this.dataTableComboBox.Items.Clear();
 
 				// External tables are left out, so the list can be empty; the fallback below then
-				// sets index 0 on an empty list.
+				// selects nothing.
 				foreach (DataTable dataTable in this.model.Context.GetService<DataManager>().Tables.Where(t => !t.IsExternal))
 				{
 					this.dataTableComboBox.Items.Add(dataTable);
@@ -123,7 +123,7 @@ namespace Elteno.Dxp.Forms.Visuals.FittingModels
 					{
 						this.dataTableComboBox.SelectedIndex = 1;
 					}
-					else
+					else if (this.dataTableComboBox.Items.Count > 0)
 					{
 						this.dataTableComboBox.SelectedIndex = 0;
 					}
