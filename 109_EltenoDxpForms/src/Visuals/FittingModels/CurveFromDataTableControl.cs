@@ -101,9 +101,9 @@ namespace Elteno.Dxp.Forms.Visuals.FittingModels
 				}
 			}
 
-			if (this.tableSelector.SelectedIndex < 0)
+			if (this.tableSelector.SelectedIndex < 0 && this.tableSelector.Items.Count > 0)
 			{
-				// Throws if no non-external table exists, because index 0 is out of range on an
+				// Skipped if no non-external table exists, because index 0 is out of range on an
 				// empty list.
 				this.tableSelector.SelectedIndex = 0;
 			}
