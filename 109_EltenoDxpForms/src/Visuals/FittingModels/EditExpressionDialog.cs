@@ -420,6 +420,7 @@ namespace Elteno.Dxp.Forms.Visuals.FittingModels
         private void PopulateExpression(string expression)
         {
             this.expressionTextBox.Text = expression;
+            this.expressionTextBox_TextChanged(this.expressionTextBox, EventArgs.Empty);
             this.expressionTextBox.SelectionStart = this.expressionTextBox.Text.Length;
         }
 
