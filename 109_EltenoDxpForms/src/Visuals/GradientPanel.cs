@@ -80,7 +80,7 @@ namespace Elteno.Dxp.Forms.Visuals
 			{
 				return;
 			}
-			if (gradientBypass)
+			if (gradientBypass || ClientRectangle.Width <= 0 || ClientRectangle.Height <= 0)
 			{
 				base.OnPaintBackground(e);
 				return;
