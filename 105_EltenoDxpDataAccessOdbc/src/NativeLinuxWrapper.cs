@@ -162,7 +162,10 @@ namespace Elteno.Dxp.Data.Access.Odbc
             // that matches the LPWStr marshalling of the buffer. SQLGetData takes the buffer size
             // in bytes rather than characters, so the capacity is doubled. For example, a capacity
             // of 256 characters is passed as 512 bytes.
-            return NativeMethods.GetStringData(statementHandle, colOrParam, SqlCType.WChar, targetValue, targetValue.Capacity * sizeof(char), ref strLenOrIndPtr);
+            nint indicator = strLenOrIndPtr;
+            var retVal = NativeMethods.GetStringData(statementHandle, colOrParam, SqlCType.WChar, targetValue, targetValue.Capacity * sizeof(char), ref indicator);
+            strLenOrIndPtr = (int)indicator;
+            return retVal;
         }
 
         /// <inheritdoc />
@@ -560,7 +563,7 @@ namespace Elteno.Dxp.Data.Access.Odbc
             [DllImport(OdbcDllName, EntryPoint = "SQLGetData", CharSet = CharSet.Unicode)]
             internal static extern ReturnCode GetStringData(
                 Handle statementHandle, int colOrParam, SqlCType targetType, [MarshalAs(UnmanagedType.LPWStr)] StringBuilder targetValue,
-                int bufferLength, ref int strLenOrIndPtr);
+                int bufferLength, ref nint strLenOrIndPtr);
 
             /// <summary>
             /// Data type info
