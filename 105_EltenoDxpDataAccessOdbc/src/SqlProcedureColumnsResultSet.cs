@@ -305,9 +305,9 @@ namespace Elteno.Dxp.Data.Access.Odbc
 			internal const int TypeUnknown = 0;
 			internal const int Input = 1;
 			internal const int InputOutput = 2;
-			internal const int Output = 3;
-			internal const int ReturnValue = 4;
-			internal const int ResultColumn = 5;
+			internal const int ResultColumn = 3;
+			internal const int Output = 4;
+			internal const int ReturnValue = 5;
 		}
 	}
 }
