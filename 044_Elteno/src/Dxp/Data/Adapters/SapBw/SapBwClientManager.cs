@@ -372,15 +372,21 @@ namespace Elteno.Dxp.Data.Adapters.SapBw
         {
             var configuration = GetSapBwLoggersConfiguration();
 
+            var manager = instance;
+            if (manager == null)
+            {
+                return;
+            }
+
             // The client sets are enumerated under myLock, so clients cannot be added or
             // removed while they are being configured.
-            lock (instance.myLock)
+            lock (manager.myLock)
             {
-                foreach (var c in instance.idleClients)
+                foreach (var c in manager.idleClients)
                 {
                     c.ConfigureNativeLogging(configuration, operationTimeout);
                 }
-                foreach (var c in instance.busyClients)
+                foreach (var c in manager.busyClients)
                 {
                     c.ConfigureNativeLogging(configuration, operationTimeout);
                 }
