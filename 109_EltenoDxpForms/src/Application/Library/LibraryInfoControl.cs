@@ -131,7 +131,12 @@ namespace Elteno.Dxp.Forms.Application.Library
                                                                                 this,
                                                                                 out libEx))
                     {
-                        throw libEx;
+                        if (libEx != null)
+                        {
+                            throw libEx;
+                        }
+
+                        return;
                     }
                     if(EntryHasChanged != null)
                     {
