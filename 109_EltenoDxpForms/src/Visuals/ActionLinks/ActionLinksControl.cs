@@ -526,11 +526,12 @@ namespace Elteno.Dxp.Forms.Visuals.ActionLinks
                                 }
 
                                 // Image.FromStream needs its stream to stay open for the life of a
-                                // GDI+ image. The image list is assumed to keep its own copy once
-                                // Add returns, so the stream is disposed at once.
+                                // GDI+ image, so the icon is copied into a bitmap of its own and
+                                // the stream is disposed at once.
                                 using (var ms = new System.IO.MemoryStream(iconBytes))
+                                using (var decodedIcon = System.Drawing.Image.FromStream(ms))
                                 {
-                                    var icon = System.Drawing.Image.FromStream(ms);
+                                    var icon = new System.Drawing.Bitmap(decodedIcon);
                                     var iconKey = Guid.NewGuid().ToString();
                                     treeViewImageList.Images.Add(iconKey, icon ?? Resources.UnknownVisual);
                                     visualNode.ImageKey = iconKey;
