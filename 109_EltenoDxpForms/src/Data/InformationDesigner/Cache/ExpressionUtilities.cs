@@ -43,8 +43,8 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner.Cache
 				{
 					string alias = ServerColumnAliasPrefix + i;
 
-					// This is a plain substring test, so "%10" also counts as a use of %1.
-					if (!expression.ContainsOrdinal(alias))
+					// An alias followed by another digit is a higher alias, so "%10" is no use of %1.
+					if (!Regex.IsMatch(expression, alias + @"(?!\d)"))
 					{
 						error = Localization.Format(Resources.InformationServicesNotAllColumnsInExpression, alias);
 						return false;
