@@ -389,6 +389,10 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
 			{
 				components.Dispose();
 			}
+			if (disposing && elementToSave != null)
+			{
+				elementToSave.Dispose();
+			}
 			base.Dispose(disposing);
 		}
 
