@@ -73,10 +73,12 @@ namespace Elteno.Dxp.Forms.Visuals.ExpressionSnippets
 			this.visualization = visualization;
 			// If the expression no longer fits this snippet, the panel keeps its previous state
 			// and match is left as it was.
-			if (!model.TryMatch(expression, out match))
+			ExpressionPatternMatch newMatch;
+			if (!model.TryMatch(expression, out newMatch))
 			{
 				return;
 			}
+			match = newMatch;
 			// The combo box is refreshed first because the navigated axis name is read back from
 			// its selection.
 			axisNameComboBox.Invalidate(visualization, adapter, match, callback);
