@@ -45,10 +45,12 @@ namespace Elteno.Dxp.Forms.Visuals.ExpressionSnippets {
 
     /// <inheritdoc/>
     public void Invalidate(Visualization visualization, IExpressionAdapter adapter, AxisExpressionParsed expression, Action<AxisExpressionParsed> callback) {
-      // The callback is stored only after a successful match, so a non-matching expression keeps
-      // the earlier callback.
-      if (!model.TryMatch(expression, out match))
+      // The callback and match are stored only after a successful match, so a non-matching
+      // expression keeps the earlier ones.
+      ExpressionPatternMatch newMatch;
+      if (!model.TryMatch(expression, out newMatch))
         return;
+      match = newMatch;
 
       setExpressionCallback = callback;
 
