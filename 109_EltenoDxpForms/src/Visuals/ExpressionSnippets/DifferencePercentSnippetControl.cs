@@ -65,8 +65,11 @@ namespace Elteno.Dxp.Forms.Visuals.ExpressionSnippets
 			// after a failed match.
 			setExpressionCallback = callback;
 
-			if (!model.TryMatch(expression, out match))
+			// A non-matching expression leaves match as it was, so the handlers keep a match.
+			ExpressionPatternMatch newMatch;
+			if (!model.TryMatch(expression, out newMatch))
 				return;
+			match = newMatch;
 
 			scaleAxis = adapter.Node as ScaleAxis;
 			// Formatting needs a scale axis; on any other axis the button is disabled and its
