@@ -69,10 +69,12 @@ namespace Elteno.Dxp.Forms.Visuals.ExpressionSnippets
 			// Stored before matching, so the distance handler calls the latest callback even after
 			// a mismatch.
 			setExpressionCallback = callback;
-			if (!model.TryMatch(expression, out match))
+			ExpressionPatternMatch newMatch;
+			if (!model.TryMatch(expression, out newMatch))
 			{
 				return;
 			}
+			match = newMatch;
 			scaleAxis = adapter.Node as ScaleAxis;
 			formattingButton.Enabled = scaleAxis != null;
 			// The rules button is enabled only when the visualization has filter rules to show.
