@@ -47,8 +47,10 @@ namespace Elteno.Dxp.Forms.Visuals.ExpressionSnippets {
 
     /// <inheritdoc />
     public void Invalidate(Visualization visualization, IExpressionAdapter adapter, AxisExpressionParsed expression, Action<AxisExpressionParsed> callback) {
-      if (!model.TryMatch(expression, out match))
+      ExpressionPatternMatch newMatch;
+      if (!model.TryMatch(expression, out newMatch))
         return;
+      match = newMatch;
 
       // As in the percent-of-total panel, formatting needs a ScaleAxis node; otherwise the button
       // is disabled and the drop-down is cancelled.
