@@ -55,10 +55,12 @@ namespace Elteno.Dxp.Forms.Visuals.ExpressionSnippets
 		public void Invalidate(Visualization visualization, IExpressionAdapter adapter, AxisExpressionParsed expression, Action<AxisExpressionParsed> callback)
 		{
 			// On a mismatch the panel keeps the state from the previous expression.
-			if (!model.TryMatch(expression, out match))
+			ExpressionPatternMatch newMatch;
+			if (!model.TryMatch(expression, out newMatch))
 			{
 				return;
 			}
+			match = newMatch;
 			axisNameComboBox.Invalidate(visualization, adapter, match, callback);
 			scaleAxis = adapter.Node as ScaleAxis;
 			formattingButton.Enabled = scaleAxis != null;
