@@ -45,8 +45,10 @@ namespace Elteno.Dxp.Forms.Visuals.ExpressionSnippets {
 
     /// <inheritdoc />
     public void Invalidate(Visualization visualization, IExpressionAdapter adapter, AxisExpressionParsed expression, Action<AxisExpressionParsed> callback) {
-      if (!model.TryMatch(expression, out match))
+      ExpressionPatternMatch newMatch;
+      if (!model.TryMatch(expression, out newMatch))
         return;
+      match = newMatch;
 
       // Formatting is offered only when the adapter's node is a ScaleAxis; for any other node the
       // button is disabled and the drop-down is refused.
