@@ -66,8 +66,10 @@ namespace Elteno.Dxp.Forms.Visuals.ExpressionSnippets
 			// Kept before the match test, because the distance handler calls it later.
 			setExpressionCallback = callback;
 
-			if (!model.TryMatch(expression, out match))
+			ExpressionPatternMatch newMatch;
+			if (!model.TryMatch(expression, out newMatch))
 				return;
+			match = newMatch;
 
 			showHideRulePropertiesButton.Enabled = visualization.TryGetFilterRules(out filterRules);
 
