@@ -137,9 +137,10 @@ namespace Elteno.Dxp.Forms.Data.ExternalFunctions
                 resultName = this.ArgumentNameTextBox.Text.Trim();
             }
             string message;
-            // Duplicates are checked only when adding. When editing, the result's own name would
-            // otherwise match itself. Comparison is exact and case-sensitive on the trimmed name.
-            if (this.model.OutputParameters != null && this.outputResult == null)
+            // Duplicates are checked when adding or renaming. When editing under the same name, the
+            // result's own name would otherwise match itself. Comparison is exact and case-sensitive
+            // on the trimmed name.
+            if (this.model.OutputParameters != null && (this.outputResult == null || resultName != this.outputResult.Name))
             {
                 foreach (OutputParameter item in this.model.OutputParameters)
                 {
