@@ -146,7 +146,7 @@ namespace Elteno.Dxp.Forms.Data.ExternalFunctions
 			if (DataTableComboBox.Items.Count > 0 && DataTableComboBox.SelectedIndex == -1)
 			{
 				DataTable activeTable = context.Document.ActiveDataTableReference;
-				if (activeTable != null)
+				if (activeTable != null && DataTableComboBox.Items.Contains(activeTable))
 				{
 					DataTableComboBox.SelectedItem = activeTable;
 				}
