@@ -110,7 +110,7 @@ namespace Elteno.Dxp.Forms.Data.ExternalFunctions
                 if (DataTableComboBox.Items.Count > 0 && DataTableComboBox.SelectedIndex == -1)
                 {
                     DataTable dataTable = context.Document.ActiveDataTableReference;
-                    if (dataTable != null)
+                    if (dataTable != null && DataTableComboBox.Items.Contains(dataTable))
                         DataTableComboBox.SelectedItem = dataTable;
                     else
                         DataTableComboBox.SelectedIndex = 0;
