@@ -190,9 +190,13 @@ namespace Elteno.Dxp.Forms.Visuals.HtmlTextAreaSupport
 			string expression = string.Empty;
 			string displayName = string.Empty;
 
-			// The dialog result is not checked. On cancel, expression and displayName stay empty,
-			// so an empty entry is still appended.
+			// On cancel, expression and displayName stay empty, and no entry is appended.
 			this.ShowExpressionDialog(ref expression, ref displayName);
+			if (string.IsNullOrEmpty(expression) && string.IsNullOrEmpty(displayName))
+			{
+				this.isUpdating = false;
+				return;
+			}
 
 			ListItem newItem = new ListItem();
 			newItem.Name = displayName;
@@ -258,12 +262,20 @@ namespace Elteno.Dxp.Forms.Visuals.HtmlTextAreaSupport
 			if (rowIndex < this.displayList.Count)
 			{
 				this.displayList.RemoveAt(rowIndex);
+				if (rowIndex == this.rowInEdit)
+				{
+					this.itemInEdit = null;
+					this.rowInEdit = -1;
+				}
+				else if (rowIndex < this.rowInEdit)
+				{
+					this.rowInEdit--;
+				}
 			}
-
-			if (rowIndex == this.rowInEdit)
+			else if (rowIndex == this.rowInEdit)
 			{
-				// Deleting the row in edit resets the working copy rather than nulling it, so
-				// later value requests for that index still get an item.
+				// Deleting the uncommitted new row in edit resets the working copy rather than
+				// nulling it, so later value requests for that index still get an item.
 				this.itemInEdit = new ListItem();
 			}
 		}
@@ -747,7 +759,7 @@ namespace Elteno.Dxp.Forms.Visuals.HtmlTextAreaSupport
 
 			foreach (string line in lines)
 			{
-				// Stops at the first empty line. Pasted rows are neither validated nor given error
+				// Stops at the first empty line. Each pasted row is validated and given error
 				// text.
 				if (line.Length <= 0)
 					break;
@@ -778,6 +790,8 @@ namespace Elteno.Dxp.Forms.Visuals.HtmlTextAreaSupport
 					}
 				}
 
+				this.ValidateInput(row.Value, out _, out string pasteErrorText);
+				row.ErrorText = pasteErrorText;
 				rowIndex++;
 			}
 
