@@ -314,9 +314,9 @@ namespace Elteno.Dxp.Forms.Visuals.HtmlTextAreaSupport
 			}
 
 			isUpdating = true;
-			// The table tab's selection is captured before the data table is replaced and restored
+			// The column tab's selection is captured before the data table is replaced and restored
 			// afterwards.
-			PropertyDisplayItem selected = dataTablePropertySelector.SelectedProperty;
+			PropertyDisplayItem selected = columnPropertySelector.SelectedProperty;
 
 			columnSelectorComboBox.DataTable = (DataTable)columnDataTableComboBox.SelectedItem;
 			columnPropertySelector.DataTable = (DataTable)columnDataTableComboBox.SelectedItem;
@@ -326,7 +326,7 @@ namespace Elteno.Dxp.Forms.Visuals.HtmlTextAreaSupport
 
 			if (selected != null)
 			{
-				dataTablePropertySelector.SelectedProperty = selected;
+				columnPropertySelector.SelectedProperty = selected;
 			}
 
 			// Cleared before raising the event so listeners can set a selection that is not
