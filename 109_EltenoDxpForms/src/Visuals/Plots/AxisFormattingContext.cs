@@ -42,6 +42,10 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 		{
 			foreach (DocumentNodeHandle<Axis> documentNodeHandle in this.formattingAxesHandles)
 			{
+				if (documentNodeHandle.Node == null)
+				{
+					continue;
+				}
 				IFormattingHost formattingHost = ((IFormattingAxis)documentNodeHandle.AttachedLiveNode).GetFormattingHost();
 				Trigger item = formattingHost.Formatting.CreateFormattingTrigger();
 				triggers.Add(item);
