@@ -205,14 +205,20 @@ namespace Elteno.Dxp.Forms.Visuals.Plots {
 		}
 
 		/// <summary>
-		/// Steps through every data manager table, the heat map's own table included, clamped to
+		/// Steps through every data manager table except the heat map's own, clamped to
 		/// the list ends. With no current table IndexOf gives -1, so Down picks index 0 and Up,
 		/// clamped to 0, also picks the first table.
 		/// </summary>
 		private void SelectTable(bool next) {
 			List<DataTable> tables = new List<DataTable>();
+			DataTable tableToExclude = this.dendrogram.Context.GetAncestor<HeatMap>().Data.DataTableReference;
 			foreach (DataTable table in dataManager.Tables) {
-				tables.Add(table);
+				if (table != tableToExclude) {
+					tables.Add(table);
+				}
+			}
+			if (tables.Count == 0) {
+				return;
 			}
 			DataTable currTable = this.GetDataTable();
 			int index = tables.IndexOf(currTable);
