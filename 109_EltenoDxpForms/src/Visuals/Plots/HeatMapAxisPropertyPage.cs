@@ -69,7 +69,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
             axisTrayControl.AutoSize = false;
             axisTrayControl.Init(this.axis);
 
-            if (scale.Alignment == Alignment.Left || scale.Alignment == Alignment.Top)
+            if (scale.Alignment == Alignment.Top || scale.Alignment == Alignment.Bottom)
             {
                 leftOrTopRadioButton.Text = Properties.Resources.AxisDockingTop;
                 rightOrBottonRadioButton.Text = Properties.Resources.AxisDockingBottom;
@@ -178,7 +178,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
             maximumNumberOfTicksUpDown.Value = scale.MaximumNumberOfTicks;
             maximumNumberOfTicksUpDown.Enabled = displayLabels.Checked && autoLayout;
 
-            bool showTopOrBottom = scale.Alignment == Alignment.Left || scale.Alignment == Alignment.Bottom;
+            bool showTopOrBottom = scale.Alignment == Alignment.Left || scale.Alignment == Alignment.Top;
             leftOrTopRadioButton.Checked = showTopOrBottom;
             rightOrBottonRadioButton.Checked = !showTopOrBottom;
             placementLabel.Visible = true;
@@ -292,8 +292,8 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
             {
                 return;
             }
-            bool isLeftOrTop = scale.Alignment == Alignment.Left || scale.Alignment == Alignment.Top;
-            SetLabelDocking(isLeftOrTop ? ScaleDock.Near : ScaleDock.Far);
+            bool isTopOrBottom = scale.Alignment == Alignment.Top || scale.Alignment == Alignment.Bottom;
+            SetLabelDocking(isTopOrBottom ? ScaleDock.Far : ScaleDock.Near);
         }
 
         private void RightOrBottonRadioButton_CheckedChanged(object sender, EventArgs e)
@@ -302,8 +302,8 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
             {
                 return;
             }
-            bool isLeftOrTop = scale.Alignment == Alignment.Left || scale.Alignment == Alignment.Top;
-            SetLabelDocking(isLeftOrTop ? ScaleDock.Far : ScaleDock.Near);
+            bool isTopOrBottom = scale.Alignment == Alignment.Top || scale.Alignment == Alignment.Bottom;
+            SetLabelDocking(isTopOrBottom ? ScaleDock.Near : ScaleDock.Far);
         }
 
         private void MaximumNumberOfTicks_ValueChanged(object sender, EventArgs e)
