@@ -327,12 +327,12 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 					SetTextBox(heatMapNormalizationType, null);
 					break;
 				case HeatMapNormalizationType.TrimmedMean:
-					// The text box shows a formatted 0 here, but the buffered percentage keeps its
-					// previous value until the text box is validated.
-					SetTextBox(heatMapNormalizationType, HeatMapNormalization.CreateTrimmedMeanNormalization(0.0));
+					// The text box shows the buffered percentage, which is the value Normalization
+					// applies until the text box is validated.
+					SetTextBox(heatMapNormalizationType, HeatMapNormalization.CreateTrimmedMeanNormalization(this.percentage));
 					break;
 				case HeatMapNormalizationType.Percentile:
-					SetTextBox(heatMapNormalizationType, HeatMapNormalization.CreatePercentileNormalization(0));
+					SetTextBox(heatMapNormalizationType, HeatMapNormalization.CreatePercentileNormalization(this.percentage));
 					break;
 				case HeatMapNormalizationType.ScaleBetween0And1:
 					SetTextBox(heatMapNormalizationType, null);
