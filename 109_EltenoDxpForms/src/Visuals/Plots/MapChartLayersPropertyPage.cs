@@ -76,7 +76,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
             this.InitializeComponent();
         }
 
-        private IContainer NestedPropertyDialogContainer => this.Container;
+        private IContainer NestedPropertyDialogContainer => this.Container ?? this.components;
 
         /// <summary>
         /// Constructs a list of tool strip menu items based on the available layer types.
