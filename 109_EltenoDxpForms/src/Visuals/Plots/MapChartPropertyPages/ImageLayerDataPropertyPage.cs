@@ -137,6 +137,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots.MapChartPropertyPages
                     components.Dispose();
                     components = null;
                 }
+                System.Windows.Forms.Application.RemoveMessageFilter(this);
                 layer = null;
             }
             // Delegate the rest to the parent class
@@ -421,12 +422,11 @@ namespace Elteno.Dxp.Forms.Visuals.Plots.MapChartPropertyPages
 				isYInvalid = true;
 			}
 
-			// With no projection set, parse errors are still marked, but true is returned and min
-			// not below max is accepted. UpdateExtentSettings then goes on to apply the values,
-			// including any text box that failed to parse and so reads as 0.
+			// With no projection set, min not below max is accepted, so no ordering error is shown,
+			// and true is returned once every box parsed. UpdateExtentSettings then applies them.
 			if (layer.Projection == Projection.None)
 			{
-				return true;
+				return !isXInvalid && !isYInvalid;
 			}
 
 			// The ordering errors only replace the messages when both sides parsed; otherwise the
