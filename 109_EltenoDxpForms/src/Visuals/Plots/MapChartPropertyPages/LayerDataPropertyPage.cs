@@ -45,7 +45,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots.MapChartPropertyPages
 					{
 						// The handler can run after Dispose has set layer to null, so it updates
 						// only while the layer is still attached.
-						if (this.layer.IsAttached) // We might be in delayed streaming state which means that Dispose might have been called. Only update if we are certain that the control is really live.
+						if (this.layer != null && this.layer.IsAttached) // We might be in delayed streaming state which means that Dispose might have been called. Only update if we are certain that the control is really live.
 							UpdateControls();
 					}
 				},
