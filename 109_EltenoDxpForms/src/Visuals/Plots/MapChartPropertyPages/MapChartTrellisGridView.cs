@@ -135,13 +135,13 @@ namespace Elteno.Dxp.Forms.Visuals.Plots.MapChartPropertyPages
 
 		private void DataGridViewCellContentClick(object sender, DataGridViewCellEventArgs e)
 		{
-			if (e.ColumnIndex == LinkColumnIndex)
+			if (e.RowIndex >= 0 && e.ColumnIndex == LinkColumnIndex)
 			{
 				// Rows are tagged with their layer in UpdateLayerList, so the row index maps
 				// directly to the layer shown.
 				this.ViewMatchesClicked?.Invoke(this, this.GetLayer(e.RowIndex).Visualization);
 			}
-			else if (e.ColumnIndex == CheckboxColumnIndex)
+			else if (e.RowIndex >= 0 && e.ColumnIndex == CheckboxColumnIndex)
 			{
 				MapChartDataLayer layer = this.GetLayer(e.RowIndex);
 				// Only the model value is flipped; the checkbox cell is refreshed when the
