@@ -135,6 +135,10 @@ namespace Elteno.Dxp.Forms.Visuals.Plots.MapChartPropertyPages
                 foreach (GeocodingTableDescriptor table in hierarchy.Tables)
                 {
                     Elteno.Dxp.Framework.Library.LibraryEntry hierarchyEntry = libraryHierarchies.Select(t => t.Item2).ToList().FirstOrDefault(entry => entry.Id == table.Id);
+                    if (hierarchyEntry == null)
+                    {
+                        continue;
+                    }
                     netAdwItems.Add(new AddDataListBoxItem(AddDataCategories.LibraryGeocodingHierarchy, hierarchyEntry.DisplayName, string.Empty, () =>
                     {
                         popout.Close();
