@@ -119,7 +119,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots {
             if (featureLayer != null) {
                 shapeColorComboBox.Color = featureLayer.Color;
                 borderColorComboBox.Color = featureLayer.GetGenericBorderColor();
-                borderWeightNumericUpDown.Value = (decimal)featureLayer.GetGenericWidth();
+                borderWeightNumericUpDown.Value = Math.Min((decimal)featureLayer.GetGenericWidth(), borderWeightNumericUpDown.Maximum);
             }
 
             // Tile maps have no fillable shapes, so shape colour is always off. Line and point
