@@ -339,6 +339,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots.Miniatures
 				case InsertType.ActionLink:
 					model.ScriptApplication = null;
                     model.DataFunctionReference = null;
+					model.ActionLink = actionLinkControl.ActionLink;
 					break;
 				case InsertType.Script:
 					model.ActionLink = null;
@@ -429,11 +430,10 @@ namespace Elteno.Dxp.Forms.Visuals.Plots.Miniatures
 			{
 				case InsertType.ActionLink:
 					// The first time the action link type is shown without a link, a new empty
-					// link is created and placed straight onto the model, before OK is pressed.
+					// link is created in the control; it reaches the model only when OK is pressed.
 					if (actionLinkControl.ActionLink == null)
 					{
 						ActionLink actionLink = new ActionLink();
-						model.ActionLink = actionLink; 
                         actionLinkControl.ActionLink = actionLink;
 					}
 
