@@ -204,7 +204,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
         private void UpdateRelativeTime()
         {
             // Custom is updated by expression text editing
-            if (this.SelectedTimeUnit.Type != RelativeTimeType.Custom && this.capabilities is object)
+            if (this.SelectedTimeUnit is object && this.SelectedTimeUnit.Type != RelativeTimeType.Custom && this.capabilities is object)
             {
                 // The amount box range is 1 to 999. For example, an amount of 5 gives Create(type,
                 // 5), while units without an amount get null.
@@ -274,7 +274,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 
         private string PromptForExpression()
         {
-            var clause = new WhenClauseExpression(this.dataTable) { Expression = this.relativeTime.Expression };
+            var clause = new WhenClauseExpression(this.dataTable) { Expression = this.relativeTime?.Expression ?? string.Empty };
 
             using (var dialog = new ExpressionDialog(Resources.LimitDataUsingExpression, clause, this.dataManager, "201005"))
             {
