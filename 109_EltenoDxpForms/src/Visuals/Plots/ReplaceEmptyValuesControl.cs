@@ -174,8 +174,9 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
             switch (evrEnum)
             {
                 case HeatMapEmptyValueReplacementType.Constant:
-                    // The text box shows 0 as its starting value. constantValue is changed only
-                    // when text later passes validation.
+                    // The text box shows 0 as its starting value. constantValue is reset to match
+                    // and changed again only when text later passes validation.
+                    this.constantValue = 0.0;
                     SetTextBox(evrEnum, HeatMapEmptyValueReplacement.CreateConstantEmptyValueReplacement(0.0));
                     break;
                 case HeatMapEmptyValueReplacementType.ColumnAverage:
