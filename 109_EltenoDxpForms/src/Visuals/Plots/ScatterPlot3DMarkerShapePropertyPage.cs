@@ -88,9 +88,9 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 
             bool byColumn = this.modeByColumnRadioButton.Checked;
             this.fixedShapeComboBox.Enabled = !byColumn;
-            // This overrides the CanEdit result set above, so the button's enabled state follows
-            // the mode only.
-            this.settingsButton.Enabled = byColumn;
+            // The button needs both the mode and CanEdit. CanEdit is asked again rather than read
+            // back from Enabled, which is also false while a parent is disabled.
+            this.settingsButton.Enabled = byColumn && AxisAdvancedSettingsDialog.CanEdit(this.plot.ShapeAxis);
             this.shapeSchemeListView1.Enabled = byColumn;
         }
 
