@@ -80,7 +80,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 			// Rounds half up before the int cast, so a width of 2.5 shows as 3 and 2.4 as 2. The
 			// result must fall within the control's Minimum 1 and Maximum 6, which are set in
 			// InitializeComponent.
-			widthNumericUpDown.Value = (int)(lineConnection.Width + 0.5);
+			widthNumericUpDown.Value = Math.Min(widthNumericUpDown.Maximum, Math.Max(widthNumericUpDown.Minimum, (int)(lineConnection.Width + 0.5)));
 			// Index 0 is foreground and index 1 is background. This follows the order of the
 			// Items.Add calls in Init.
 			placementComboBox.SelectedIndex = lineConnection.IsBackground ? 1 : 0;
