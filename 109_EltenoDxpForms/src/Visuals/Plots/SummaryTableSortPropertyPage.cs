@@ -76,9 +76,8 @@ namespace Elteno.Dxp.Forms.Visuals.Plots {
 			Descending.Enabled = true;
 			Ascending.Checked = plot.SortColumns[0].SortOrder == SortOrder.Ascending;
 			Descending.Checked = plot.SortColumns[0].SortOrder == SortOrder.Descending;
-			// FindString does a prefix match, so a method name that starts another name's text may
-			// select the earlier item.
-			int idx = SortByColumn.FindString(selectedSortByColumn, 0);
+			// Items.IndexOf compares whole strings, case-sensitively, to find the matching item.
+			int idx = SortByColumn.Items.IndexOf(selectedSortByColumn);
 			SortByColumn.SelectedIndex = idx;
 		}
 
