@@ -188,18 +188,43 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 				{
 					//Replace the current list of columns with the new selection
 					var selectedColumns = new List<DataColumn>();
-					// Rebuilds the whole column list from the selector's current order; a name not
-					// found in the data table makes the indexer throw and the transaction body
-					// fails.
+					var registry = this.tablePlot.Context.GetService<ValueRendererRegistry>();
+					var preferenceManager = this.tablePlot.Context.GetService<PreferenceManager>();
+					// Clear and re-add run inside one transaction so the replacement is applied as
+					// a single change.
+					tablePlot.TableColumns.Clear();
+					// Rebuilds the whole column list from the selector's current order; a name found
+					// neither in the data table nor among the virtual columns makes the indexer throw
+					// and the transaction body fails.
 					foreach (QualifiedName qn in this.selectColumns.Expressions.ColumnNamesQualified)
 					{
+						DataColumn column;
+						if (!this.tablePlot.Data.DataTableReference.Columns.TryGetValue(qn.Name, out column))
+						{
+							VirtualColumn virtualColumn = null;
+							foreach (VirtualColumn vc in this.tablePlot.VirtualColumnProducers.GetVirtualColums())
+							{
+								if (vc.Name == qn.Name)
+								{
+									virtualColumn = vc;
+									break;
+								}
+							}
+
+							if (virtualColumn != null)
+							{
+								// Data columns gathered so far are added first to keep the order.
+								tablePlot.TableColumns.AddRangeInternal(selectedColumns);
+								selectedColumns = new List<DataColumn>();
+								this.tablePlot.AddAndConfigureColumn(registry, preferenceManager, virtualColumn);
+								continue;
+							}
+						}
+
 						//Let it throw exception if not found
 						selectedColumns.Add(this.tablePlot.Data.DataTableReference.Columns[qn.Name]);
 					}
 
-					// Clear and re-add run inside one transaction so the replacement is applied as
-					// a single change.
-					tablePlot.TableColumns.Clear();
 					tablePlot.TableColumns.AddRangeInternal(selectedColumns);
 				});
 			}
