@@ -111,7 +111,11 @@ namespace Elteno.Dxp.Forms.Visuals.Print
 			// Starting at -1 lets the Move methods land on index 0 and skip any leading page with
 			// no visuals to export.
 			currentPageIndex = -1;
-			MoveToNextDocumentPage();
+			if (MoveToNextDocumentPage() == null)
+			{
+				e.Cancel = true;
+				return;
+			}
 
 			currentVisualIndex = -1;
 			MoveToNextVisual();
