@@ -450,8 +450,8 @@ namespace Elteno.Dxp.Forms.Visuals {
 		/// </summary>
 		/// <param name="filterItems">The items to use for the filter.</param>
 		public void SetFilter(IList<DataTableItem> filterItems) {
-			// Setting a manual filter also turns filtering by selected columns back on.
-			useFilter = true;
+			// Setting a manual filter turns off filtering by selected columns.
+			useFilter = false;
 			SetColumnSelectorFilter(filterItems);
 		}
 
