@@ -205,7 +205,8 @@ namespace Elteno.Dxp.Forms.Visuals
 		{
 			selectedEntry = entry;
 			selectedEntryDisplayValue = displayValue;
-			UpdateComboBox();
+			using (BeginUpdate())
+				UpdateComboBox();
 		}
 
 		/// <summary>
