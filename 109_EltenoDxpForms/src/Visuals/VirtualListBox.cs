@@ -300,7 +300,7 @@ namespace Elteno.Dxp.Forms.Visuals
 			{
 				// The control counts as focused while its scroll bar holds focus, because the bar
 				// is a separate child that can take focus.
-				return Focused ||  vScrollBar.Focused;
+				return Focused ||  vScrollBar.Focused || virtualListBoxCore.Focused;
 			}
 		}
 
