@@ -558,7 +558,12 @@ namespace Elteno.Dxp.Forms.WebView
             // Takes the first collected identifier as the reference; if any later identifier
             // differs, all indexed formatting is cleared. The list is only non-empty if some key
             // matches or is already formatted, so an unmatched key with no existing formatting
-            // leaves it empty and this indexing throws.
+            // leaves it empty and nothing is cleared.
+            if (allSufficientIdentifiers.Count == 0)
+            {
+                return;
+            }
+
             var singleIdentifier = allSufficientIdentifiers[0];
             foreach (var identifier in allSufficientIdentifiers)
             {
