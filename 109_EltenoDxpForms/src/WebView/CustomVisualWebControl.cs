@@ -47,7 +47,7 @@ namespace Elteno.Dxp.Forms.WebView {
                         show = object.ReferenceEquals(page.ActiveVisualReference, ((Elteno.Dxp.Application.Visuals.VisualContent)(model)).Visual);
                     }
                     ctrl.SetVisibility(show);
-                }, Trigger.CreatePropertyTrigger(page, Page.PropertyNames.ShowActiveVisualMaximized));
+                }, Trigger.CreatePropertyTrigger(page, Page.PropertyNames.ShowActiveVisualMaximized, Page.PropertyNames.ActiveVisualReference));
                 ctrl.ContainerControl.Enter += (object sender, EventArgs args) =>  {
                     using (this.BeginUseDocumentView()) {
                         // The model becomes the active visual only while it is attached and the
