@@ -827,7 +827,7 @@ namespace Elteno.Dxp.Forms.WebView
 				return;
 			}
 
-			Visualization FindVisualization(Guid id) => activePage.Visuals.Select(visual => visual.As<Visualization>()).FirstOrDefault(v => v.DocumentNodeId == id);
+			Visualization FindVisualization(Guid id) => activePage.Visuals.Select(visual => visual.As<Visualization>()).FirstOrDefault(v => v != null && v.DocumentNodeId == id);
 
 			// When a parent id is present, the node is looked up among the KPIs of that parent KPI
 			// chart. Otherwise the node id names a visual on the active page directly.
