@@ -153,7 +153,8 @@ namespace Elteno.Dxp.Forms.WebView
 				// By default a new column is inserted at the end. A right-clicked column moves the
 				// insertion point to that column's index. For example, with 4 columns and no
 				// clicked column the index is 4.
-				if (lastRightClickCell != null && lastRightClickCell.GraphicalTableColumnIndex >= 0)
+				if (lastRightClickCell != null && lastRightClickCell.GraphicalTableColumnIndex >= 0
+					&& lastRightClickCell.GraphicalTableColumnIndex < Model.Columns.Count)
 				{
 					columnIndex = lastRightClickCell.GraphicalTableColumnIndex;
 				}
