@@ -402,9 +402,13 @@ namespace Elteno.Dxp.Forms.WebView
                         }
                         else
                         {
-                            // The stream is disposed when the using block ends. The image is read
-                            // from it before that, but the stream is not rewound first.
-                            return Image.FromStream(tempStream);
+                            // The stream is disposed when the using block ends, so it is rewound,
+                            // read, and the image is copied into one that does not need the stream.
+                            tempStream.Position = 0;
+                            using (var streamImage = Image.FromStream(tempStream))
+                            {
+                                return new Bitmap(streamImage);
+                            }
                         }
                     }
                 },
