@@ -659,9 +659,9 @@ namespace Elteno.Dxp.Forms.WebView.Plots
 
 			var collection = this.controlListView.Items;
 
-			// item is not reset per control, so a control that matches none of the four types, or
-			// whose builder returns null, reuses the item of the control before it. That item then
-			// gets this control's id as Tag and is added a second time.
+			// item is reset per control, so a control that matches none of the four types, or
+			// whose builder returns null, gets no row of its own. No earlier item is retagged or
+			// added a second time.
 			ListViewItem item = null;
 
 			// Scripts come first, in the order of the model list, which is the order that move up
@@ -676,6 +676,7 @@ namespace Elteno.Dxp.Forms.WebView.Plots
 
 			foreach (HtmlTextAreaControl control in this.Model.Controls)
 			{
+				item = null;
 				var actionControl = control as ActionControl;
 				if (actionControl != null)
 				{
