@@ -143,10 +143,10 @@ namespace Elteno.Dxp.Forms.WebView
             }
 
             // Ensure that min and max size is obeyed
-            endValue = Math.Max(this.originalValue - this.lowerLimit, endValue);
-            endValue = Math.Min(this.originalValue + this.upperLimit, endValue);
+            endValue = Math.Max(startValue - this.lowerLimit, endValue);
+            endValue = Math.Min(startValue + this.upperLimit, endValue);
 
-            this.currentValue = endValue;
+            this.currentValue = this.originalValue + endValue - startValue;
 
             if (this.isVertical)
             {
