@@ -45,9 +45,9 @@ namespace Elteno.Dxp.Forms.WebView
 
 				if (dialog.ShowDialog(host) == DialogResult.OK)
 				{
-					// OpenOrCreate does not truncate, so writing a shorter package over a longer
-					// existing file leaves trailing bytes from the old file.
-					using (FileStream stream = File.Open(dialog.FileName, FileMode.OpenOrCreate, FileAccess.Write))
+					// Create truncates an existing file, so writing a shorter package over a longer
+					// existing file leaves no trailing bytes from the old file.
+					using (FileStream stream = File.Open(dialog.FileName, FileMode.Create, FileAccess.Write))
 						modDefinition.WriteAsiceZip(stream);
 				}
 			}
