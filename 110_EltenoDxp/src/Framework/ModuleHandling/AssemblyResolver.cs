@@ -338,9 +338,12 @@ namespace Elteno.Dxp.Framework.ModuleHandling
 		/// </summary>
 		private Assembly TryResolveAssemblyName(AssemblyName missingName)
 		{
-			if (assemblyResolveCache.TryGetValue(missingName.FullName, out Assembly cachedAssembly))
+			lock (assemblyResolveCache)
 			{
-				return cachedAssembly;
+				if (assemblyResolveCache.TryGetValue(missingName.FullName, out Assembly cachedAssembly))
+				{
+					return cachedAssembly;
+				}
 			}
 
 			if (codeAssembliesInResolvePaths.TryGetValue(missingName.Name, out List<AssemblyName> foundAssemblies))
@@ -586,9 +589,11 @@ namespace Elteno.Dxp.Framework.ModuleHandling
 
 		private void AddAssemblyIfBetterMatch(AssemblyName possibleMatch, HashSet<AssemblyName> bestMatches, Version versionToCheck)
 		{
-			// Under ClosestHigherVersion, a candidate older than the request is never added, even
-			// to an empty set.
-			if (possibleMatch.Version < versionToCheck && AssemblyResolveMatchingStrategy == MatchingStrategy.ClosestHigherVersion)
+			// Under the closest-higher strategies, a candidate older than the request is never added,
+			// even to an empty set.
+			if (possibleMatch.Version < versionToCheck &&
+				(AssemblyResolveMatchingStrategy == MatchingStrategy.ClosestHigherVersion ||
+				AssemblyResolveMatchingStrategy == MatchingStrategy.AssemblyBindingOrClosestHigherVersion))
 			{
 				return;
 			}
