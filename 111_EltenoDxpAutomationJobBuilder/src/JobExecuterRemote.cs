@@ -325,7 +325,8 @@ namespace Elteno.Dxp.Automation.JobBuilder
             this.feedbackAction(this.lastFeedback);
 
             // dispose this object so that it cannot be used again
-            if (status != ExecutionStatusCode.InProgress && status != ExecutionStatusCode.NotSet)
+            if (status != ExecutionStatusCode.InProgress && status != ExecutionStatusCode.NotSet
+                && status != ExecutionStatusCode.Queued)
                 this.Dispose();
         }
     }
