@@ -322,7 +322,7 @@ namespace Elteno.Dxp.Data.Adapters.DB2
 							foreach (var columnName in schemaTable.AsEnumerable().Select(o => o.Field<string>("ColumnName")))
 							{
 								// order in db2: see https://www-01.ibm.com/support/knowledgecenter/api/content/SSEPEK_11.0.0/com.ibm.db2z11.doc.sqlref/src/tpc/db2z_view_orderbycorrespondingcolumn.html
-								if (columnName.StartsWith(name, StringComparison.OrdinalIgnoreCase))
+								if (columnName.StartsWith(name, StringComparison.OrdinalIgnoreCase) && columnName.IndexOf('.') >= 0)
 								{
 									columnSelectStatements.Add(string.Concat("\"", columnName.Split('.')[1], "\" AS \"", columnName, "\""));
 								}
@@ -423,13 +423,15 @@ namespace Elteno.Dxp.Data.Adapters.DB2
 				catch (OdbcException ex)
 				{
 					// SQL0206N means an undefined column, usually an alias used outside the select
-					// list. Any other ODBC error in this inner block is swallowed, and the method
-					// returns null with schema still null.
+					// list. Any other ODBC error in this inner block is rethrown to the outer
+					// handler.
 					if (GetDB2ErrorCode(ex).Equals("SQL0206N", StringComparison.OrdinalIgnoreCase))
 					{
 						// This happens when group by, where, order by etc is , i.e. other than the select clause; expression is used with an alias name instead of with the corresponding input column name.
 						return DataAdapterMethodError.CreateUnknownExternalQueryError(Resources.CustomQueryUndefinedColumnAliasName, query);
 					}
+
+					throw;
 				}
 			}
 			catch (OdbcException ex)
@@ -654,10 +656,9 @@ namespace Elteno.Dxp.Data.Adapters.DB2
 							return (value) => writer.AddValue((bool)value);
 						case TypeCode.Int16:
 						case TypeCode.Int32:
-							// Both Int16 and Int32 land here, but a boxed short cannot be unboxed
-							// as int. The Int16 case therefore throws InvalidCastException at
-							// write time.
-							return (value) => writer.AddValue(((int)value) != 0);
+							// Both Int16 and Int32 land here, so the value is converted rather
+							// than unboxed as int.
+							return (value) => writer.AddValue(Convert.ToInt32(value, CultureInfo.InvariantCulture) != 0);
 						case TypeCode.String:
 							// Only the exact string "0" maps to false. Any other text, including
 							// "false" or an empty string, maps to true.
