@@ -138,21 +138,21 @@ namespace Elteno.Dxp.Data.Adapters.DB2
 					}
 					case "WEEKOFMONTH":
 					{
-						// CEILING((DAYOFWEEK(TRUNC(<targetexpr>, 'month')) + DAY(<targetexpr>)) / 7.0)
+						// CEILING((DAYOFWEEK(TRUNC(<targetexpr>, 'month')) - 1 + DAY(<targetexpr>)) / 7.0)
 
 						Append("Ceiling");
 						AppendLeftParenthesis();
 						AppendLeftParenthesis();
 						Append("DayOfWeek");
 						AppendLeftParenthesis();
-						// This is rendered as CEILING((DAYOFWEEK(TRUNC(x, 'month')) + DAY(x)) /
+						// This is rendered as CEILING((DAYOFWEEK(TRUNC(x, 'month')) - 1 + DAY(x)) /
 						// 7.0). For example, if the month starts on day-of-week 4 and x is the
-						// 10th, (4 + 10) / 7.0 = 2 and the result is week 2. Only the first
+						// 10th, (4 - 1 + 10) / 7.0 is about 1.86 and the result is week 2. Only the first
 						// parameter is passed to Trunc.
 						var expressions = new List<SqlExpression>() { sqlFunctionCall.Parameters[0], SqlQueryFactory.CreateValue("month", null, null) };
 						SqlQueryFactory.CreateFunctionCall("Trunc", expressions, sqlFunctionCall.ExpectedType).Accept(this);
 						AppendRightParenthesis();
-						Append(" + ");
+						Append(" - 1 + ");
 						SqlQueryFactory.CreateFunctionCall("Day", sqlFunctionCall.Parameters, sqlFunctionCall.ExpectedType).Accept(this);
 						AppendRightParenthesis();
 						Append(" / 7.0");
