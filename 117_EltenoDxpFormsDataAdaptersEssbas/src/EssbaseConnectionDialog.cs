@@ -727,6 +727,7 @@ namespace Elteno.Dxp.Forms.Data.Adapters.Essbase
                 DialogResult = DialogResult.None;
             };
 
+            DialogResult = DialogResult.None;
             if (!asynchLoadAliasTablesTaskManager.Start(startAction, successAction, errorAction))
             {
                 EnableOrDisableControls();
