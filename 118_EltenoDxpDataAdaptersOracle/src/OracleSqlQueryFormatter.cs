@@ -338,7 +338,7 @@ namespace Elteno.Dxp.Data.Adapters.Oracle
             public override void Visit(SqlInQueryExpression sqlInQueryExpression)
             {
                 sqlInQueryExpression.Left.Accept(this);
-                Append(" IN ");
+                Append(sqlInQueryExpression.Negated ? " NOT IN " : " IN ");
                 AppendLeftParenthesis();
                 sqlInQueryExpression.Right.Accept(this);
                 AppendRightParenthesis();
