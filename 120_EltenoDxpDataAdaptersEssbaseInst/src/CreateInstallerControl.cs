@@ -431,6 +431,7 @@ namespace Elteno.Dxp.Data.Adapters.Essbase.InstallerBuilder
 
 			//We need to first read standard output and then wait for process exit. Swapping the two lines
 			//may cause the process to deadlock. This is true especially if the process writes a lot of text.
+			process.BeginErrorReadLine();
 			var standardOutput = new StreamReader(process.StandardOutput.BaseStream).ReadToEnd();
 			process.WaitForExit();
 			
@@ -511,6 +512,7 @@ namespace Elteno.Dxp.Data.Adapters.Essbase.InstallerBuilder
 
 			//We need to first read standard output and then wait for process exit. Swapping the two lines
 			//may cause the process to deadlock. This is true especially if the process writes a lot of text.
+			process.BeginErrorReadLine();
 			standardOutput = new StreamReader(process.StandardOutput.BaseStream).ReadToEnd();
 			process.WaitForExit();
 			exitCode = process.ExitCode;
