@@ -417,7 +417,7 @@ namespace Elteno.Dxp.Data.Adapters.OData
 
             public override void Visit(Elteno.Dxp.Data.Access.Query.SqlStringValue value)
             {
-                stack.Push("'" + value.Value.ToString(System.Globalization.CultureInfo.InvariantCulture) + "'");
+                stack.Push("'" + value.Value.ToString(System.Globalization.CultureInfo.InvariantCulture).Replace("'", "''") + "'");
             }
 
             public override void Visit(Elteno.Dxp.Data.Access.Query.SqlTimeSpanValue value)
@@ -433,8 +433,9 @@ namespace Elteno.Dxp.Data.Adapters.OData
 
             public override void Visit(Elteno.Dxp.Data.Access.Query.SqlTruthValue value)
             {
-                // Booleans are pushed quoted, as 'True' or 'False' from bool.ToString.
-                stack.Push("'" + value.Value.ToString() + "'");
+                // Booleans are pushed as the bare literals true or false; an unknown truth value
+                // is the OData null literal.
+                stack.Push(value.Value.HasValue ? (value.Value.Value ? "true" : "false") : "null");
             }
 
             public override void Visit(Elteno.Dxp.Data.Access.Query.SqlNull sqlNull)
@@ -507,6 +508,7 @@ namespace Elteno.Dxp.Data.Adapters.OData
                 this.currentRelation = ODataQueryContextRelation.CreateRelation(parent, child);
 
                 ((Elteno.Dxp.Data.Access.Query.SqlTreeNode)leftOuterJoinOperation.Condition).Accept((Elteno.Dxp.Data.Access.Query.SqlQueryVisitor)this);
+                this.stack.Pop();
 
                 // Cleared so later where-expressions are formatted as filters again rather than
                 // read as join keys.
@@ -526,8 +528,8 @@ namespace Elteno.Dxp.Data.Adapters.OData
 
                 // The guid prefix goes on the right operand based on the left column's metadata,
                 // turning '…' into guid'…'; leftColumnName is null when the left side was not a
-                // column, which this line does not allow for.
-                if (leftColumnName.Metadata != null && leftColumnName.Metadata.Attributes["ExternalDataType"] == "Edm.Guid")
+                // column, so only a column on the left gets the prefix.
+                if (binaryOperatorExpression.Left is Elteno.Dxp.Data.Access.Query.SqlColumnName && leftColumnName != null && leftColumnName.Metadata != null && leftColumnName.Metadata.Attributes["ExternalDataType"] == "Edm.Guid")
                 {
                     right2 = "guid" + right2;
                 }
@@ -536,9 +538,8 @@ namespace Elteno.Dxp.Data.Adapters.OData
                 // column.
                 var rightColumnName = this.CurrentSqlColumnName;
 
-                // Inside a join condition, only "=" terms record key columns and push nothing;
-                // other operators are ignored, including AND, which adds nothing because its
-                // operands push nothing.
+                // Inside a join condition, only "=" terms record key columns; every term pushes an
+                // empty placeholder, so AND pops its operands' placeholders and adds nothing.
                 if (this.currentRelation != null)
                 {
                     if (binaryOperatorExpression.OperatorName == "=")
@@ -573,6 +574,7 @@ namespace Elteno.Dxp.Data.Adapters.OData
                             this.currentRelation.ChildFKColumnNames.Add(leftColumnName.ColumnName);
                         }
                     }
+                    stack.Push(string.Empty);
                 }
                 else 
                 {
@@ -668,7 +670,7 @@ namespace Elteno.Dxp.Data.Adapters.OData
                                 // CurrentSqlColumnName is still the IN column here, since
                                 // constants do not change it, so the guid check applies to every
                                 // value.
-                                if (this.CurrentSqlColumnName.Metadata.Attributes["ExternalDataType"] == "Edm.Guid")
+                                if (this.CurrentSqlColumnName.Metadata != null && this.CurrentSqlColumnName.Metadata.Attributes["ExternalDataType"] == "Edm.Guid")
                                 {
                                     rightStr = "guid" + rightStr;
                                 }
