@@ -263,6 +263,7 @@ namespace Elteno.Dxp.Data.Adapters.OData
 				Dictionary<string, XmlNodeList> columns = new Dictionary<string, XmlNodeList>();
 				List<string> tables = new List<string>();
 				Dictionary<string, string> tableInfos = new Dictionary<string, string>();
+				Dictionary<string, string> entitySetTypes = new Dictionary<string, string>();
 				List<Tuple<string, string>> functions = new List<Tuple<string, string>>();
 				Dictionary<string, XmlNodeList> parameters = new Dictionary<string, XmlNodeList>();
 				XmlNamespaceManager nsmgr = new XmlNamespaceManager(metadataXmlDocument.NameTable);
@@ -274,10 +275,9 @@ namespace Elteno.Dxp.Data.Adapters.OData
 				// ODataVersion "1.0" (.Net 4.0) - "Version" attribute not available in document
 				// ODataVersion "4.0" (.Net 4.6) - "Version" attribute available in the document
 				bool dataServicesVersion2 = true; 
-				// The Version attribute is assumed to exist whenever the root has attributes at
-				// all. Its absence throws NullReferenceException, which none of the catch clauses
-				// below handle.
-				if (root != null && root.Attributes != null)
+				// The Version attribute is read only when the root declares it; otherwise the
+				// default above is kept.
+				if (root != null && root.Attributes != null && root.Attributes["Version"] != null)
 					dataServicesVersion2 = float.Parse(root.Attributes["Version"].InnerText, CultureInfo.InvariantCulture) >= 4.0;
 
 				// Retrieve a list of nodes for defining tables and functions used in the OData service.
@@ -304,6 +304,10 @@ namespace Elteno.Dxp.Data.Adapters.OData
 							if (entityNode.Attributes["Name"] != null)
 							{
 								string entityset = entityNode.Attributes["Name"].Value;
+								if (!entitySetTypes.ContainsKey(entityset) && entityNode.Attributes["EntityType"] != null)
+								{
+									entitySetTypes.Add(entityset, entityNode.Attributes["EntityType"].Value);
+								}
 								// An empty selection means every entity set and function is taken.
 								if (tableSelectedSet.Count == 0 || tableSelectedSet.Contains(entityset))
 								{
@@ -326,14 +330,13 @@ namespace Elteno.Dxp.Data.Adapters.OData
 								string funcName = funcNode.Attributes["Name"].Value;
 								if (tableSelectedSet.Count == 0 || tableSelectedSet.Contains(funcName))
 								{
-									// A function import is listed only when its EntitySet was
-									// already collected. A function whose entity set comes later
-									// in the document, or is outside the selection, is dropped.
-									if (funcNode.Attributes["EntitySet"] != null &&
-									    tableInfos.ContainsKey(funcNode.Attributes["EntitySet"].Value))
+									// A function import is listed when it declares an EntitySet.
+									// Its entity type is resolved after the whole document is
+									// read, whether or not that entity set is selected.
+									if (funcNode.Attributes["EntitySet"] != null)
 									{
 										functions.Add(new Tuple<string, string>(funcName,
-											tableInfos[funcNode.Attributes["EntitySet"].Value]));
+											funcNode.Attributes["EntitySet"].Value));
 										// Parameters.Add throws ArgumentException on a duplicate
 										// function name. That exception is reported as an
 										// unsupported query error.
@@ -370,7 +373,9 @@ namespace Elteno.Dxp.Data.Adapters.OData
 					tableSchema.Attributes.Add("CaseInsensitiveCollation", "false");
 					tableSchema.Attributes.Add("ODataVersion", dataServicesVersion2.ToString(CultureInfo.InvariantCulture));
 					XmlNodeList columnNodes;
-					if (columns.TryGetValue(function.Item2, out columnNodes))
+					string entityType;
+					if (entitySetTypes.TryGetValue(function.Item2, out entityType) &&
+					    columns.TryGetValue(entityType, out columnNodes))
 					{
 						foreach (XmlNode node in columnNodes)
 						{
@@ -872,7 +877,10 @@ namespace Elteno.Dxp.Data.Adapters.OData
 
 				case ODataAuthenticationMethod.WindowsAuthentication:
 					CredentialCache myCredentialCache = new CredentialCache();
-					myCredentialCache.Add(new Uri(url), "NTLM", new NetworkCredential(setting.UserName, setting.Password));
+					myCredentialCache.Add(new Uri(url), "NTLM",
+						string.IsNullOrEmpty(setting.UserName) && string.IsNullOrEmpty(setting.Password)
+							? CredentialCache.DefaultNetworkCredentials
+							: new NetworkCredential(setting.UserName, setting.Password));
 					httpRequest.Credentials = myCredentialCache;
 					break;
 
@@ -1325,7 +1333,7 @@ namespace Elteno.Dxp.Data.Adapters.OData
 				List<XmlNode> nextNodes = new List<XmlNode>();
 				foreach (XmlNode now in results)
 				{
-					nextNodes.Add(now.NextSibling);
+					nextNodes.Add(now?.NextSibling);
 				}
 
 				results = nextNodes;
