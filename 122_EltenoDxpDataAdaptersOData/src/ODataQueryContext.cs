@@ -293,7 +293,7 @@ namespace Elteno.Dxp.Data.Adapters.OData
             {
                 if (this.Filters.Count > 0)
                 {
-                    parameters.Add("$filter=" + string.Join(",", this.Filters));
+                    parameters.Add("$filter=" + string.Join(" and ", this.Filters));
                 }
             }
             else
@@ -415,7 +415,7 @@ namespace Elteno.Dxp.Data.Adapters.OData
                 columnIndex++;
 
                 // Handle the next result from the next url
-                if ((columnCountLimit > 0) && blockIndex < queryInfo.Urls.Count && columnIndex > columnCountLimit)
+                if ((columnCountLimit > 0) && blockIndex + 1 < queryInfo.Urls.Count && columnIndex >= columnCountLimit)
                 {
                     blockIndex++;
                     columnCountLimit += queryInfo.ColumnCounts[blockIndex];
@@ -446,7 +446,7 @@ namespace Elteno.Dxp.Data.Adapters.OData
                 string foreignKey = this.ChildRelation.GetForeignKeyForParentQueryXml(propertiesNodes, queryInfo, this.XmlNamespaceManager);
                 // The parent row's actions are merged with the child's rows that match the key;
                 // the void action fills the child's columns when no child row matches.
-                childQueryCheckResults = this.ChildRelation.MergeChildRelationActions(foreignKey, checkResult, CreateChildVoidWriteAction(writer, columnCountLimit));
+                childQueryCheckResults = this.ChildRelation.MergeChildRelationActions(foreignKey, checkResult, CreateChildVoidWriteAction(writer, this.ChildRelation.ChildContext.ColumnRuntimeTypes.Count));
             }
 
             // A row with a parent is held by the relation until matched; a root with a child
@@ -489,9 +489,12 @@ namespace Elteno.Dxp.Data.Adapters.OData
             // same rows in the same order.
             int blockIndex = 0, columnIndex = 0;
             int columnCountLimit = queryInfo.ColumnCounts[0];
-            // Rows are counted from the first block only. The do loop reads row 0 even when it is
-            // empty, so an empty result throws.
+            // Rows are counted from the first block only. An empty result writes nothing.
             int totalResultCount = dataBlocks[0].Count;
+            if (totalResultCount == 0)
+            {
+                return;
+            }
 
             do
             {
@@ -504,7 +507,7 @@ namespace Elteno.Dxp.Data.Adapters.OData
                 Action checkResult = () => { };
                 while (columnIndex < this.ColumnRuntimeTypes.Count)
                 {
-                    if ((columnCountLimit > 0) && (blockIndex < queryInfo.Urls.Count) && (columnIndex >= columnCountLimit))
+                    if ((columnCountLimit > 0) && (blockIndex + 1 < queryInfo.Urls.Count) && (columnIndex >= columnCountLimit))
                     {
                         blockIndex++;
                         columnCountLimit += queryInfo.ColumnCounts[blockIndex];
@@ -551,7 +554,7 @@ namespace Elteno.Dxp.Data.Adapters.OData
                 if (this.ChildRelation != null)
                 {
                     string foreignKey = this.ChildRelation.GetForeignKeyForParentQueryJSon(sameRowResult.ToArray(), queryInfo);
-                    childQueryCheckResults = this.ChildRelation.MergeChildRelationActions(foreignKey, checkResult, CreateChildVoidWriteAction(writer, columnCountLimit));
+                    childQueryCheckResults = this.ChildRelation.MergeChildRelationActions(foreignKey, checkResult, CreateChildVoidWriteAction(writer, this.ChildRelation.ChildContext.ColumnRuntimeTypes.Count));
                 }
 
                 if (this.ParentRelation != null)
