@@ -252,9 +252,15 @@ namespace Elteno.Dxp.Data.Adapters.TeradataAster
             // login, which throws.
             if (credentials != null)
             {
-                // The stored Port property is not passed; the port comes only from a ":port"
-                // suffix on Server, otherwise the default.
-                return TeradataAsterAdapter.BuildConnectionString(credentials, this.Server, this.Database);
+                // A ":port" suffix on Server takes precedence; otherwise the stored Port property
+                // is used, and failing that the default.
+                string dataSource = this.Server;
+                if (dataSource != null && dataSource.LastIndexOf(':') <= 0 && !string.IsNullOrEmpty(this.Port))
+                {
+                    dataSource = dataSource + ":" + this.Port;
+                }
+
+                return TeradataAsterAdapter.BuildConnectionString(credentials, dataSource, this.Database);
             }
 
             // Callers testing or connecting with null credentials get this exception, not a login
