@@ -181,14 +181,30 @@ namespace Elteno.Dxp.Data.Adapters.Ssas
                     DataAdapterMethodError.CreateKnownRuntimeError(Resources.HttpOnlyCredentialsErrorMessage));
             }
 
-            // The user name and password are inserted verbatim, so a value containing a semicolon
-            // would break up the connection string.
-            var credentialsString = ((object)credentials == null) ? string.Empty : string.Format(CultureInfo.InvariantCulture, "User ID={0};Password={1};", credentials.Username, credentials.Password);
+            // The user name and password are quoted when needed, so a value containing a semicolon
+            // stays a single value in the connection string.
+            var credentialsString = ((object)credentials == null) ? string.Empty : string.Format(CultureInfo.InvariantCulture, "User ID={0};Password={1};", QuoteConnectionStringValue(credentials.Username), QuoteConnectionStringValue(credentials.Password));
 
             // Each optional part ends with its own semicolon, so empty parts collapse cleanly. For
             // example, server S and database D with no credentials or locale give
             // "Provider=MSOLAP;DbpropMsmdFlattened2=true;Data Source=S;Initial Catalog=D;".
             return string.Format(CultureInfo.InvariantCulture, "Provider=MSOLAP;DbpropMsmdFlattened2=true;Data Source={0};{1}{2}{3}", this.ServerName, string.IsNullOrWhiteSpace(this.DatabaseName) ? string.Empty : string.Format(CultureInfo.InvariantCulture, "Initial Catalog={0};", this.DatabaseName), credentialsString, this.LocaleIdentifier != null ? string.Format(CultureInfo.InvariantCulture, "LocaleIdentifier={0};", this.LocaleIdentifier.Value) : string.Empty);
+        }
+
+        /// <summary>
+        /// Encloses a connection string value in double quotes when it contains characters that
+        /// would otherwise end or alter the value.
+        /// </summary>
+        /// <param name="value">The value to quote.</param>
+        /// <returns>The value, quoted when needed.</returns>
+        private static string QuoteConnectionStringValue(string value)
+        {
+            if (string.IsNullOrEmpty(value) || (value.IndexOfAny(new[] { ';', '\'', '"' }) < 0 && value.Trim() == value))
+            {
+                return value;
+            }
+
+            return "\"" + value.Replace("\"", "\"\"") + "\"";
         }
     }
 }
