@@ -95,7 +95,7 @@ namespace Elteno.Dxp.Data.Access
                 }
             }
 
-            // A null value is cached too, so a missing or unreadable file is retried only after
+            // A null value is cached too, so a missing file is retried only after
             // expiry.
             string result = oldSecret?.Value;
             Logger.DebugFormat(result == null ? "No secret '{0}'." : "Found secret '{0}'.", key);
@@ -149,9 +149,11 @@ namespace Elteno.Dxp.Data.Access
             }
             catch (IO.IOException e)
             {
-                // Only IO errors are absorbed; the secret then becomes null and is cached as
-                // changed.
+                // Only IO errors are absorbed; any cached value is kept and the read is retried
+                // on the next call.
                 Logger.Error("Exception when attempting to read secret '" + key + "'.", e);
+                newSecret = null;
+                return false;
             }
 
             newSecret = new Secret(secretValue);
