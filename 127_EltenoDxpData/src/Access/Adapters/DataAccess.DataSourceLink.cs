@@ -116,10 +116,9 @@ namespace Elteno.Dxp.Data.Access.Adapters
 			dataAdapterTypeIdentifier = new DataAdapterTypeIdentifier(dataSourceLinkElement.ReadAttribute(TypeIdXmlAttributeName, String.Empty));
 			adapterAliasName = ReadAliasName(dataSourceLinkElement);
 
-			// The proxy flag is read unconditionally, but GetObjectData writes it only for
-			// non-persistence contexts. Persistence-serialized data reaching this constructor
-			// would therefore fail at this read.
-			if (info.GetBoolean(IsProxyPropertyName))
+			// GetObjectData writes the proxy flag only for non-persistence contexts, so a
+			// missing flag is read as a non-proxy link.
+			if (info.GetValueOrDefault(IsProxyPropertyName, false))
 			{
 				// A proxy is rebuilt from the serialized adapter info. It does not contact the
 				// server again or consult the registry.
