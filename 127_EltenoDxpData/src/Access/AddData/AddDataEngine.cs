@@ -191,9 +191,10 @@ namespace Elteno.Dxp.Data.Access.AddData
         public void StartFlow(AddDataFlow flow, IDisposable disposable = null)
         {
             // Starting a flow over an open file needs the user to confirm closing it; declining
-            // leaves everything untouched.
+            // releases the caller's disposable and starts nothing.
             if (FileOpen && !AddDataController.ConfirmCloseCurrentDocument())
             {
+                disposable?.Dispose();
                 return;
             }
 
