@@ -27,11 +27,12 @@ namespace Elteno.Dxp.Data.Access.Authentication
         {
             var softwareStatement = GetSoftwareStatement(executionContext);
             var issuer = currentSettings.GetIssuer();
-            // Stored credentials are yielded first, but enumeration does not stop there; if the
-            // consumer keeps reading, a new registration is still attempted.
+            // Stored credentials are yielded first, and enumeration stops there; a new registration
+            // is only attempted when no stored credentials exist.
             if (clientCredentialsManager.TryGetCredentials(issuer, softwareStatement, out var clientInfo))
             {
                 yield return TokenSetting.ClientCredentials(clientInfo.Credentials, TokenSettingOrigin.DynamicClientRegistrationResponse);
+                yield break;
             }
 
             OAuth2ClientRegistrationInformationResponse registrationResponse = default;
