@@ -186,10 +186,10 @@ namespace Elteno.Dxp.Data.Access.Modeling.Prompting
             // checked for order.
             if (definition.SelectedPromptType == PromptType.Range && definition.ValueType != DataValueType.String)
             {
-                var first = parsedValues[0].PromptValue.Value as IComparable;
+                var first = parsedValues[0].Success ? parsedValues[0].PromptValue.Value as IComparable : null;
                 // If the low end is greater than the high end, only the high end is marked
                 // invalid, so the low end is still kept as a selection.
-                if (first != null && first.CompareTo(parsedValues[1].PromptValue.Value) > 0)
+                if (first != null && parsedValues[1].Success && first.CompareTo(parsedValues[1].PromptValue.Value) > 0)
                 {
                     parsedValues[1] = new ParsedPromptValue(null, Resources.ConnectionPrompt_InvalidRange);
                 }
