@@ -1138,14 +1138,23 @@ sealed class VirtualJoinView : XmlSerializableObject, ISerializable
 					//Copy attributes
 					foreach (var attribute in targetColumn.Attributes)
 					{
-						// Add throws if the source column already has one of the three attributes
-						// added next, which can happen when it comes from a nested view.
+						// The source column may already have one of the three attributes added
+						// next, which can happen when it comes from a nested view.
 						columnSchema.Attributes.Add(attribute.Key, attribute.Value);
 					}
 					//Plus some special ones with the origin table and column, but leaves any attributes from below relations intact.
-					columnSchema.Attributes.Add(RelationPathAttributeName, concatenatedPath);
-					columnSchema.Attributes.Add(OriginTableAttributeName, targetTableSchema.Name);
-					columnSchema.Attributes.Add(OriginColumnAttributeName, targetColumn.Name);
+					if (!columnSchema.Attributes.ContainsKey(RelationPathAttributeName))
+					{
+						columnSchema.Attributes.Add(RelationPathAttributeName, concatenatedPath);
+					}
+					if (!columnSchema.Attributes.ContainsKey(OriginTableAttributeName))
+					{
+						columnSchema.Attributes.Add(OriginTableAttributeName, targetTableSchema.Name);
+					}
+					if (!columnSchema.Attributes.ContainsKey(OriginColumnAttributeName))
+					{
+						columnSchema.Attributes.Add(OriginColumnAttributeName, targetColumn.Name);
+					}
 
 					ApplyColumnDataTypeChange(columnSchema, relationPath.ColumnDataTypeChanges);
 
@@ -1172,7 +1181,8 @@ sealed class VirtualJoinView : XmlSerializableObject, ISerializable
 				string displayName = GetDisplayName(targetHierarchy.Name, targetHierarchy.DisplayName, uniqueDisplayName, relationPath.HierarchyRenames, displayNamesToAvoid);
 				displayNamesToAvoid.Add(displayName);
 
-				if (!relationPath.HiddenHierarchies.Contains(targetHierarchy.Name))
+				if (!relationPath.HiddenHierarchies.Contains(targetHierarchy.Name) &&
+				    targetHierarchy.Columns.All(c => newColumnFromColumn.ContainsKey(c)))
 				{
 					var sourceHierarchySchema =
 						virtualJoinViewTable.AddHierarchy(hierarchyName, targetHierarchy.HierarchyType);
@@ -1182,9 +1192,8 @@ sealed class VirtualJoinView : XmlSerializableObject, ISerializable
 
 					foreach (var sourceColumn in targetHierarchy.Columns)
 					{
-						// This throws KeyNotFoundException if a hierarchy that is not hidden uses
-						// a hidden column, because hidden columns are never added to
-						// newColumnFromColumn.
+						// Hierarchies using a hidden column are skipped above, because hidden
+						// columns are never added to newColumnFromColumn.
 						var clonedColumn = newColumnFromColumn[sourceColumn];
 						sourceHierarchySchema.Columns.Add(clonedColumn);
 					}
@@ -1194,10 +1203,19 @@ sealed class VirtualJoinView : XmlSerializableObject, ISerializable
 						sourceHierarchySchema.Attributes.Add(sourceAttribute.Key, sourceAttribute.Value);
 					}
 
-					//Plus some special ones with the origin table and column
-					sourceHierarchySchema.Attributes.Add(RelationPathAttributeName, concatenatedPath);
-					sourceHierarchySchema.Attributes.Add(OriginTableAttributeName, targetTableSchema.Name);
-					sourceHierarchySchema.Attributes.Add(OriginColumnAttributeName, targetHierarchy.Name);
+					//Plus some special ones with the origin table and column, but leaves any attributes from below relations intact.
+					if (!sourceHierarchySchema.Attributes.ContainsKey(RelationPathAttributeName))
+					{
+						sourceHierarchySchema.Attributes.Add(RelationPathAttributeName, concatenatedPath);
+					}
+					if (!sourceHierarchySchema.Attributes.ContainsKey(OriginTableAttributeName))
+					{
+						sourceHierarchySchema.Attributes.Add(OriginTableAttributeName, targetTableSchema.Name);
+					}
+					if (!sourceHierarchySchema.Attributes.ContainsKey(OriginColumnAttributeName))
+					{
+						sourceHierarchySchema.Attributes.Add(OriginColumnAttributeName, targetHierarchy.Name);
+					}
 				}
 			}
 
