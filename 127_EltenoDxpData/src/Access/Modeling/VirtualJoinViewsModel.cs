@@ -546,11 +546,12 @@ namespace Elteno.Dxp.Data.Access.Modeling
                             vjvPromptDef.ValueType = externallyFetched.ValueType;
                             continue;
                         }
-                        // This case is reported through showError, but hasInvalidPrompts is not
-                        // set, so on its own it does not make the method return false.
+                        // This case is reported through showError and sets hasInvalidPrompts,
+                        // so it makes the method return false.
                         if (externallyFetched.ValueType != vjvPromptDef.ValueType && 
                             !externallyFetched.PromptTypes.Contains(vjvPromptDef.SelectedPromptType))
                         {
+                            hasInvalidPrompts = true;
                             errorDetails = new object[] {PromptDefinition.GetDisplayName(prompt.SelectedPromptType), prompt.DisplayName};
                             showError(vjvBuilder, Data.Properties.Resources.UnsupportedPrompt_WrongPromptType, errorDetails);
                             continue;
@@ -923,10 +924,9 @@ namespace Elteno.Dxp.Data.Access.Modeling
             // Callers that recurse pass the schema along, so it is built only once per call tree.
             extendedSchema = extendedSchema ?? BuildExtendedSchema();
 
-            // Candidate relations come from the mutable adapter schema, while the last relation of
-            // the base path is resolved in the extended schema. Single throws if that name is
-            // missing or occurs twice there.
-            IList<MutableDataRelationSchema> relations = DataSchema.Relations;
+            // Candidate relations and the last relation of the base path are both resolved in the
+            // extended schema. Single throws if that name is missing or occurs twice there.
+            var relations = extendedSchema.Relations;
             IList<string> partiallyBuildRelationNames = baseRelationPath.RelationNames;
 
             string tableName;
@@ -1107,7 +1107,7 @@ namespace Elteno.Dxp.Data.Access.Modeling
                 }
             }
 
-            // Maps original relation names to their distinct copies.
+            // Maps original relation names to their distinct copies for the view being handled.
             var renamedRelations = new Dictionary<string, DataAccessRelationBuilder>();
 
             foreach (var cq in ModellingBuilder.CustomQueries.ToList())
@@ -1136,6 +1136,7 @@ namespace Elteno.Dxp.Data.Access.Modeling
 
                     foreach (var jvvBuilder in vjvBuilders.Skip(1))
                     {
+                        renamedRelations.Clear();
                         var customQuery = cq.AsMutable();
                         customQuery.Name = tableNameGenerator.CreateUniqueName(cq.Name);
                         customQuery.DisplayName = jvvBuilder.Name;
