@@ -65,7 +65,7 @@ namespace Elteno.Dxp.Data.Access.Modeling
         /// <returns>The WhereExpression for the prompt definitions.</returns>
         public SqlExpression CreateAndExpression(IEnumerable<PromptDefinition> promptDefinitions)
         {
-            return CreateAndExpression(promptDefinitions.Select(CreateWhereExpression));
+            return CreateAndExpression(promptDefinitions.Select(CreateWhereExpression).Where(e => e != null));
         }
 
         /// <summary>
