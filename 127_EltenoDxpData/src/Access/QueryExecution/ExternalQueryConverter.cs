@@ -72,6 +72,7 @@ namespace Elteno.Dxp.Data.Access.QueryExecution
 
             public SqlTreeNode Visit(TypecheckedSelectStatement selectStatement)
             {
+                SqlFromClause outerFromClause = this.currentFromClause;
                 SqlFromClause fromClause = VisitChild<SqlFromClause>(selectStatement.From);
                 // Only a plain, non-aggregated select with no WHERE and no GROUP BY keeps the FROM
                 // clause here. When it is set, each aggregating function in the select list
@@ -84,6 +85,7 @@ namespace Elteno.Dxp.Data.Access.QueryExecution
                 SqlWhereClause whereClause = VisitChild<SqlWhereClause>(selectStatement.Where);
                 SqlGroupByClause groupBy = VisitChild<SqlGroupByClause>(selectStatement.GroupBy);
                 SqlOrderByClause orderBy = VisitChild<SqlOrderByClause>(selectStatement.OrderBy);
+                this.currentFromClause = outerFromClause;
 
                 // HAVING is never produced, and each query gets a fresh, empty parameter
                 // collection.
@@ -586,12 +588,17 @@ namespace Elteno.Dxp.Data.Access.QueryExecution
                     }
                     // NULL items are kept out of the IN list and handled separately. When a NULL
                     // is present, the result is rewritten as "lhs IN (...) OR lhs IS NULL", so a
-                    // null left side matches. This rewrite ignores IsNot.
+                    // null left side matches. For NOT IN it becomes "lhs NOT IN (...) AND lhs IS NOT
+                    // NULL", so a null left side does not match.
                     var insql = SqlQueryFactory.CreateInExpression(lhs, rhs, inComparison.Parsed.IsNot, valueType);
                     if (foundNull)
                     {
                         // null in (null, ...) is false, but "x in (null)" is null thus false.
                         // Add special null check otherwise.
+                        if (inComparison.Parsed.IsNot)
+                        {
+                            return SqlQueryFactory.CreateAndExpression(insql, SqlQueryFactory.CreateIsNotNullExpression(lhs, DataValueType.Bool), DataValueType.Bool);
+                        }
                         return SqlQueryFactory.CreateOrExpression(insql, SqlQueryFactory.CreateIsNullExpression(lhs, DataValueType.Bool), DataValueType.Bool);
                     }
                     return insql;
