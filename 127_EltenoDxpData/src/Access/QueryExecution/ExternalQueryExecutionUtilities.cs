@@ -187,32 +187,32 @@ namespace Elteno.Dxp.Data.Access.QueryExecution
 
 				public TypecheckedSqlAst VisitInteger()
 				{
-					return this.Create((int) this.value);
+					return this.Create((int) (this.value ?? default(int)));
 				}
 
 				public TypecheckedSqlAst VisitReal()
 				{
-					return this.Create((double) this.value);
+					return this.Create((double) (this.value ?? default(double)));
 				}
 
 				public TypecheckedSqlAst VisitDate()
 				{
-					return this.Create((DateTime) this.value);
+					return this.Create((DateTime) (this.value ?? default(DateTime)));
 				}
 
 				public TypecheckedSqlAst VisitDateTime()
 				{
-					return this.Create((DateTime) this.value);
+					return this.Create((DateTime) (this.value ?? default(DateTime)));
 				}
 
 				public TypecheckedSqlAst VisitTime()
 				{
-					return this.Create((DateTime) this.value);
+					return this.Create((DateTime) (this.value ?? default(DateTime)));
 				}
 
 				public TypecheckedSqlAst VisitCurrency()
 				{
-					return this.Create((decimal) this.value);
+					return this.Create((decimal) (this.value ?? default(decimal)));
 				}
 
 				public TypecheckedSqlAst VisitBinary()
@@ -222,30 +222,29 @@ namespace Elteno.Dxp.Data.Access.QueryExecution
 
 				public TypecheckedSqlAst VisitBoolean()
 				{
-					return this.Create((bool) this.value);
+					return this.Create((bool) (this.value ?? default(bool)));
 				}
 
 				public TypecheckedSqlAst VisitLongInteger()
 				{
-					return this.Create((long) this.value);
+					return this.Create((long) (this.value ?? default(long)));
 				}
 
 				public TypecheckedSqlAst VisitTimeSpan()
 				{
-					return this.Create((TimeSpan) this.value);
+					return this.Create((TimeSpan) (this.value ?? default(TimeSpan)));
 				}
 
 				public TypecheckedSqlAst VisitSingleReal()
 				{
-					return this.Create((float) this.value);
+					return this.Create((float) (this.value ?? default(float)));
 				}
 
 				private TypecheckedSqlAst Create<T>(T v)
 				{
 					// A null value gives a null constant, checked before the generic value is
-					// used. The casts in the Visit methods let null pass for reference types but
-					// throw for value types, so the visitor is meant to receive a value of the
-					// matching type.
+					// used. The Visit methods substitute a default for a null value type, so the
+					// visitor is meant to receive null or a value of the matching type.
 					if(this.value == null)
 					{
 						return new TypeCheckedNullConstant(new ParsedNullConstant(functionCall.Parsed.Alias, null), this.functionCall.Alias, this.functionCall.ReturnType, this.functionCall.Properties, this.functionCall.MetaDataId, this.functionCall.ColumnOrigin);
@@ -673,9 +672,10 @@ namespace Elteno.Dxp.Data.Access.QueryExecution
 
 			public override void OnDataAvailable(StreamingQueryResult streamingQueryResult)
 			{
-				// A cancelled query publishes nothing. The result is not released here either.
+				// A cancelled query publishes nothing. The result is released here.
 				if(cancellationToken.IsCancellationRequested)
 				{
+					streamingQueryResult.DecRef();
 					// Cancellation was requested, result no longer needs to be updated.
 					return;
 				}
