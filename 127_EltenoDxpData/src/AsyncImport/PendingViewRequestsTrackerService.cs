@@ -153,9 +153,15 @@ namespace Elteno.Dxp.Data.AsyncImport
         {
             lock (this.lockObject)
             {
-                // A shallow copy: the lists it holds are the live ones, which callers must not
-                // change while tracking goes on.
-                return new Dictionary<string, List<TrackedViewResult>>(this.trackedViews);
+                // A copy whose lists are copies too, so callers may walk them while tracking
+                // goes on.
+                var res = new Dictionary<string, List<TrackedViewResult>>();
+                foreach (var pair in this.trackedViews)
+                {
+                    res.Add(pair.Key, new List<TrackedViewResult>(pair.Value));
+                }
+
+                return res;
             }
         }
 
