@@ -220,7 +220,10 @@ namespace Elteno.Dxp.Data.AsyncImport
 			{
 				transformations.Add(transformationLoadingView.Transformation);
 				transformationNotifications.Add(transformationLoadingView.DataExecutionInfo);
-				sourceLoadingView = transformationLoadingView.Input;
+				if (ReferenceEquals(transformationLoadingView, transformationLoadingViews[0]))
+				{
+					sourceLoadingView = transformationLoadingView.Input;
+				}
 			}
 
 			// The title is computed before the columns are built because ColumnFactory takes it as
