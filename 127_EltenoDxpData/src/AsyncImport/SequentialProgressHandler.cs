@@ -85,9 +85,9 @@ namespace Elteno.Dxp.Data.AsyncImport
 		{
 			// Nothing runs until Execute; the first exception stops the loop, so later operations
 			// never run.
-			foreach (Action operation in this.operations)
+			for (int i = 0; i < this.operations.Count; i++)
 			{
-				operation();
+				this.operations[i]();
 			}
 		}
 
