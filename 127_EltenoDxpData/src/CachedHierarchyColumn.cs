@@ -764,7 +764,10 @@ namespace Elteno.Dxp.Data
 
 				var dataValue = DataValue.Create<string>();
                 int id = this.hierarchy.implHierarchy.GetNode(rowIndex, this.hierarchy.implHierarchy.LevelCount - 1);
-                dataValue.ValidValue = this.hierarchy.implHierarchy.GetNodePathDO_NOT_USE(id);
+                if (id != -1)
+                {
+                    dataValue.ValidValue = this.hierarchy.implHierarchy.GetNodePathDO_NOT_USE(id);
+                }
                 return dataValue;
             }
 
@@ -775,7 +778,10 @@ namespace Elteno.Dxp.Data
 
 				var dataValue = DataValue.Create<double>();
                 int id = this.hierarchy.implHierarchy.GetNode(rowIndex, this.hierarchy.implHierarchy.LevelCount - 1);
-                dataValue.ValidValue = this.hierarchy.implHierarchy.ValueIndex_POOR_PERFORMANCE(id);
+                if (id != -1)
+                {
+                    dataValue.ValidValue = this.hierarchy.implHierarchy.ValueIndex_POOR_PERFORMANCE(id);
+                }
                 return dataValue;
             }
 
@@ -785,6 +791,10 @@ namespace Elteno.Dxp.Data
                 Robustness.ValidateArgumentIndex("rowIndex", this.Count, rowIndex);
 
                 int id = this.hierarchy.implHierarchy.GetNode(rowIndex, this.hierarchy.implHierarchy.LevelCount - 1);
+                if (id == -1)
+                {
+                    return formatter.FormatInvalid(null);
+                }
                 return formatter.Format(this.hierarchy.implHierarchy.GetNodePathDO_NOT_USE(id));
             }
 
