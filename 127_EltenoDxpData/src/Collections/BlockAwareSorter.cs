@@ -278,20 +278,33 @@ namespace Elteno.Dxp.Data.Collections
 
 				}
 				// Carry out the merging
-				if (useValueList)
+				if (clusterToMerge[0].Count == 0 || clusterToMerge[1].Count == 0)
 				{
-					mergeToPerform = new MergeSort<TKey, TValue>(clusterToMerge[ 0 ], clusterToMerge[ 1 ], valueClusterToMerge[ 0 ], valueClusterToMerge[ 1 ], comparer, isFixedSize );
+					mergedCluster = new List<DataBlock<TKey>>(clusterToMerge[0]);
+					mergedCluster.AddRange(clusterToMerge[1]);
+					if (useValueList)
+					{
+						mergedValueCluster = new List<DataBlock<TValue>>(valueClusterToMerge[0]);
+						mergedValueCluster.AddRange(valueClusterToMerge[1]);
+					}
 				}
 				else
 				{
-					mergeToPerform = new MergeSort<TKey, TValue>(clusterToMerge[ 0 ], clusterToMerge[ 1 ], null, null , comparer, isFixedSize);
-				}
+					if (useValueList)
+					{
+						mergeToPerform = new MergeSort<TKey, TValue>(clusterToMerge[ 0 ], clusterToMerge[ 1 ], valueClusterToMerge[ 0 ], valueClusterToMerge[ 1 ], comparer, isFixedSize );
+					}
+					else
+					{
+						mergeToPerform = new MergeSort<TKey, TValue>(clusterToMerge[ 0 ], clusterToMerge[ 1 ], null, null , comparer, isFixedSize);
+					}
 
-				mergedCluster = mergeToPerform.Sort();
+					mergedCluster = mergeToPerform.Sort();
 
-				if (useValueList)
-				{
-					mergedValueCluster = mergeToPerform.ResultIndexesVector;
+					if (useValueList)
+					{
+						mergedValueCluster = mergeToPerform.ResultIndexesVector;
+					}
 				}
 
 				// The next cluster starts after the merged blocks, which may be fewer than the
