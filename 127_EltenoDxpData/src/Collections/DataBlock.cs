@@ -912,11 +912,12 @@ namespace Elteno.Dxp.Data.Collections
                                                                   {
                                                                       DataBlock<T> newDataBlock = (DataBlock<T>)DataBlock.TryCompressDataBlock(dataBlocks[i], shareBlock);
                                                                       // When a block is replaced in the list, the old one
-                                                                      // is disposed here unless it owns disposable
-                                                                      // content.
+                                                                      // is disposed by TryCompressDataBlock, except on the
+                                                                      // string path, where it is disposed here unless it
+                                                                      // owns disposable content.
                                                                       if (!ReferenceEquals(newDataBlock, dataBlocks[i]))
                                                                       {
-                                                                          if (!dataBlocks[i].DisposableContent)
+                                                                          if (typeof(T) == typeof(string) && !dataBlocks[i].DisposableContent)
                                                                           {
                                                                               dataBlocks[i].Dispose();
                                                                           }
