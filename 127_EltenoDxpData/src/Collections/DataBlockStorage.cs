@@ -2863,7 +2863,7 @@ namespace Elteno.Dxp.Data.Collections
                         bytesPagedOutSinceLastGC += estimatedSize;
                         if (bytesPagedOutSinceLastGC > percentageOfInitialMaxStorageSizePagedOutBeforeForcedGC * initialMaxStorageSize)
                         {
-                            PerformGc(false);
+                            PerformGc(true);
                         }
                         else
                         {
