@@ -885,6 +885,7 @@ namespace Elteno.Dxp.Data.Collections
 			if (this.Count <= 1)
 			{
 				this.sorted = true;
+				this.comparer = comparer ?? this.comparer ?? Comparer<T>.Default;
 				valueBuffer.Sorted = false;
 				return;
 			}
@@ -937,6 +938,7 @@ namespace Elteno.Dxp.Data.Collections
 
 
 			this.sorted = true;
+			this.comparer = comparer ?? this.comparer ?? Comparer<T>.Default;
 			// The value buffer follows this buffer's order, which is not its own sort order, so it
 			// is marked unsorted.
 			valueBuffer.Sorted = false;
