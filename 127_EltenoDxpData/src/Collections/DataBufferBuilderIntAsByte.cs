@@ -386,11 +386,11 @@ internal class DataBufferBuilderIntAsByte : DataBufferBuilder<int>
 			DataBlock<int> block = null;
 			for (int blockIndex = 0; blockIndex < blockCount - 1; blockIndex++)
 			{
-				block = new DataBlockConstantValue<int>(initialValue, pf.itemsPerBlock, this.pf.firstIndex);
+				block = new DataBlockConstantValue<int>(initialValue - this.offset, pf.itemsPerBlock, this.pf.firstIndex);
 				pf.dataBlocks.Add(block);
 				this.pf.firstIndex += pf.itemsPerBlock;
 			}
-			block = new DataBlockConstantValue<int>(initialValue, lastBlockLength, pf.firstIndex);
+			block = new DataBlockConstantValue<int>(initialValue - this.offset, lastBlockLength, pf.firstIndex);
 			pf.dataBlocks.Add(block);
 			this.pf.firstIndex += pf.itemsPerBlock;
 			return;
