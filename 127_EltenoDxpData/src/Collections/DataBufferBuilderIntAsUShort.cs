@@ -270,13 +270,13 @@ namespace Elteno.Dxp.Data.Collections
 				for (int i = 0; i < blockCount - 1; i++)
 				{
 					// Without random-access writing, constant-value blocks stand in for real
-					// arrays. They are given the value with the offset already added, and they are
+					// arrays. They are given the value without the offset, since they are
 					// not DataBlockIntAsUShort.
-					blockConstantValue = new DataBlockConstantValue<int>(initialValue, pf.itemsPerBlock, pf.firstIndex);
+					blockConstantValue = new DataBlockConstantValue<int>(initialValue - offset, pf.itemsPerBlock, pf.firstIndex);
 					pf.dataBlocks.Add(blockConstantValue);
 					pf.firstIndex += pf.itemsPerBlock;
 				}
-				blockConstantValue = new DataBlockConstantValue<int>(initialValue, lastBlockLength, pf.firstIndex);
+				blockConstantValue = new DataBlockConstantValue<int>(initialValue - offset, lastBlockLength, pf.firstIndex);
 				pf.dataBlocks.Add(blockConstantValue);
 				// firstIndex moves on by a whole block even after a shorter last block, so it no
 				// longer equals the item count here.
