@@ -374,6 +374,7 @@ internal class MinimalDataBufferBuilder<T> : DataBufferBuilder<T>
 				{
 					minimalBufferItems[index] = value;
 					this.StatusSorted = false;
+					return;
 				}
 				else
 				{
@@ -383,8 +384,7 @@ internal class MinimalDataBufferBuilder<T> : DataBufferBuilder<T>
 				}
 			}
 
-			// Also reached after an in-list write, so the value goes through the base indexer as
-			// well.
+			// Reached in block mode or after a switch, so the value goes through the base indexer.
 			base[index] = value;
 		}
 	}
