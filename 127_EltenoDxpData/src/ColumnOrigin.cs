@@ -180,9 +180,9 @@ namespace Elteno.Dxp.Data
 			private DataFunctionPropertyOutputColumnOrigin(SerializationInfo info, StreamingContext context)
 				: base(info, context)
 			{
-				// Reads back as DataFunctionOrigin although the constructor accepts any
-				// DataOrigin; a stored origin of another type fails the cast when loaded.
-				dataFunctionOrigin = info.GetValue<DataOrigin.DataFunctionOrigin>("dataFunctionOrigin");
+				// Reads back as DataOrigin, matching the constructor, which accepts any
+				// DataOrigin.
+				dataFunctionOrigin = info.GetValue<DataOrigin>("dataFunctionOrigin");
 			}
 
 			public override void GetObjectData(SerializationInfo info, StreamingContext context)
@@ -1508,10 +1508,9 @@ namespace Elteno.Dxp.Data
 						else
 						{
 							dataOrigin = DataOrigin.ConnectorTable(name, displayName, credentialsOrigin, originIdentity, dataTableSchema.Name, dataTableSchema.QualifiedDisplayName);
-							// This stores under item.TableName while the lookup above uses
-							// originalTableName; the two differ only when the metadata attribute
-							// supplied an original table name.
-							dictionary.Add(item.TableName, dataOrigin);
+							// This stores under originalTableName, the same key the lookup above
+							// uses.
+							dictionary.Add(originalTableName, dataOrigin);
 						}
 					}
 					DataColumnSchema dataColumnSchema = dataTableSchema.Columns[item.ColumnName];
