@@ -129,17 +129,18 @@ namespace Elteno.Dxp.Data
         /// <returns>True if there could be a valid selection in the live table, otherwise false.</returns>
         public override bool TryGetSelectionValidInLive(out Selection selection)
         {
-            Selection _ignored;
+            Selection originalLive;
+            Selection addedLive;
 
             // Live validity holds only when both parts are valid in live; a short-circuit skips
-            // the added part once the original fails. The parts' own live selections are discarded
-            // because the result is always recomputed from both current selections.
-            if (this.OriginalSelection.TryGetSelectionValidInLive(out _ignored) && 
-                this.AddedSelection.TryGetSelectionValidInLive(out _ignored))
+            // the added part once the original fails. The result is combined from the parts' own
+            // live selections.
+            if (this.OriginalSelection.TryGetSelectionValidInLive(out originalLive) && 
+                this.AddedSelection.TryGetSelectionValidInLive(out addedLive))
             {
                 // This can still be null if either part's selection is null, even though the
                 // method returns true.
-                selection = this.Selection;
+                selection = (originalLive == null || addedLive == null) ? null : DataSelection.CombineSelections(originalLive, addedLive, this.SelectionOperation);
                 return true;
             }
 
