@@ -344,7 +344,7 @@ namespace Elteno.Dxp.Data.Computations.CalculationMethods
             : base("BinBySubstring", DataType.String, CalculationType.Columns(DataType.String, DataType.Real))
         { }
 
-        public override bool RowBased => false;
+        public override bool RowBased => true;
 
         /// <summary>
         /// There is a single String overload, so the bare name is used without a type suffix.
