@@ -503,6 +503,9 @@ namespace Elteno.Dxp.Data.Computations.Clustering{
                     return new HierarchicalClusteringOutput2(HierarchicalClusteringStatus.ProgressCancel);
                 } else if (ret == NativeMethods.ResultCode.HC_NO_FREE_MEMORY)
                 {
+                    if (returnCommand == ProcessCommands.Continue) {
+                        progressCommunication.ProgressUpdate(NativeMethods.ProgressState.No_Progress, 0, 0);
+                    }
                     return new HierarchicalClusteringOutput2(HierarchicalClusteringStatus.NotEnoughFreeMemory);
                 } else if (ret != NativeMethods.ResultCode.HC_OK) {
                     throw new System.InvalidOperationException("AddMatrixRow: internal error");
