@@ -210,7 +210,7 @@ namespace Elteno.Dxp.Data.Computations.Clustering {
 			// Read header
 			int bytesRead = 12;
 			int readOffset = 0;
-			stream.Read(chunk, 0, bytesRead);
+			ReadFully(stream, chunk, bytesRead);
 			ByteArrayConverter.FromByteArray(chunk, out readVersion, ref readOffset);
 			ByteArrayConverter.FromByteArray(chunk, out readFlags, ref readOffset);
 			ByteArrayConverter.FromByteArray(chunk, out readRowCount, ref readOffset);
@@ -234,7 +234,7 @@ namespace Elteno.Dxp.Data.Computations.Clustering {
 				// 502.
 				int incr = Math.Min(chunkSize, rowIndexMergeCount - offset);
 				bytesRead = incr*sizeof (int);
-				stream.Read(chunk, 0, bytesRead);
+				ReadFully(stream, chunk, bytesRead);
 				for (int i = 0; i < incr; i++) {
 					int value;
 					ByteArrayConverter.FromByteArray(chunk, out value, ref readOffset);
@@ -251,7 +251,7 @@ namespace Elteno.Dxp.Data.Computations.Clustering {
 				readOffset = 0;
 				int incr = Math.Min(chunkSize, rowIndexMergeCount - offset);
 				bytesRead = incr * sizeof (int);
-				stream.Read(chunk, 0, bytesRead);
+				ReadFully(stream, chunk, bytesRead);
 				for (int i = 0; i < incr; i++) {
 					int value;
 					ByteArrayConverter.FromByteArray(chunk, out value, ref readOffset);
@@ -269,7 +269,7 @@ namespace Elteno.Dxp.Data.Computations.Clustering {
 				readOffset = 0;
 				int incr = Math.Min(chunkSize, rowIndexMergeCount - offset);
 				bytesRead = incr * sizeof (double);
-				stream.Read(chunk, 0, bytesRead);
+				ReadFully(stream, chunk, bytesRead);
 				for (int i = 0; i < incr; i++) {
 					double value;
 					ByteArrayConverter.FromByteArray(chunk, out value, ref readOffset);
@@ -287,7 +287,7 @@ namespace Elteno.Dxp.Data.Computations.Clustering {
 				readOffset = 0;
 				int incr = Math.Min(chunkSize, readRowCount - offset);
 				bytesRead = incr * sizeof (int);
-				stream.Read(chunk, 0, bytesRead);
+				ReadFully(stream, chunk, bytesRead);
 				for (int i = 0; i < incr; i++) {
 					int value;
 					ByteArrayConverter.FromByteArray(chunk, out value, ref readOffset);
@@ -297,6 +297,17 @@ namespace Elteno.Dxp.Data.Computations.Clustering {
 			}
 			order = pl_order; // Must do assignment here for sake of @SetReadOnly
 			order.SetReadOnly();
+		}
+
+		private static void ReadFully(Stream stream, byte[] buffer, int count) {
+			int total = 0;
+			while (total < count) {
+				int n = stream.Read(buffer, total, count - total);
+				if (n <= 0) {
+					throw new EndOfStreamException();
+				}
+				total += n;
+			}
 		}
 
         [SuppressMessage("Microsoft.Globalization", "CA1303")]
