@@ -170,10 +170,9 @@ namespace Elteno.Dxp.Data.Computations
                         {
                             foreach (CalculationType nested in variableArgument.NestedTypes)
                             {
-                                // Inserting at the same index places each nested type before the
-                                // previously inserted ones, so the nested types land in reverse
-                                // order.
-                                types.Insert(idx, nested);
+                                // Advancing the index after each insert keeps the nested types
+                                // in their declared order.
+                                types.Insert(idx++, nested);
                                 i++;
                             }
                         }
