@@ -111,7 +111,7 @@ namespace Elteno.Dxp.Data.Computations.CurveFit {
             // This is exp(-(u/G)^2). A zero width gives a non-finite result, which the solver's
             // NaN check rejects.
             yestimate = (double)a[3] * Math.Exp(-u / (double)a[2] * u / (double)a[2]);
-            dyda[1] = -2d * u / ((double)a[2] * (double)a[2]) * yestimate;
+            dyda[1] = 2d * u / ((double)a[2] * (double)a[2]) * yestimate;
             dyda[2] = 2d * u * u / ((double)a[2] * (double)a[2] * (double)a[2]) * yestimate;
             dyda[3] = Math.Exp(-u / (double)a[2] * u / (double)a[2]);
         }
