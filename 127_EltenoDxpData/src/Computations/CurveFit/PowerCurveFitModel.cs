@@ -113,7 +113,7 @@ namespace Elteno.Dxp.Data.Computations.CurveFit
 					LinearCurveFitModel model = new LinearCurveFitModel();
 					model.DoInitialEstimate(xValuesLog, yValuesLog, count);
 
-					this.CurveFitVariables[1].InitialValue = model.CurveFitVariables[1].Value;
+					this.CurveFitVariables[1].InitialValue = model.CurveFitVariables[1].InitialValue;
 					if (isNegative)
 					{
 						// a = -exp(intercept), so an intercept of 0.693 gives a = -2; without an
