@@ -424,7 +424,7 @@ namespace Elteno.Dxp.Data.Computations.DataRelationships
 										{
 											// Expected count is row total times column total over
 											// n, e.g. 10*20/50 = 4.
-											mu[cg1][cg2] = (countsPerCategoryGroup1[ix][iy][cg1] * countsPerCategoryGroup2[ix][iy][cg2])
+											mu[cg1][cg2] = ((double)countsPerCategoryGroup1[ix][iy][cg1] * countsPerCategoryGroup2[ix][iy][cg2])
 												/ Convert.ToDouble(counts[ix][iy]);
 										}
 									}
