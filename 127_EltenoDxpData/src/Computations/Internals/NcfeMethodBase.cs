@@ -72,7 +72,7 @@ namespace Elteno.Dxp.Data.Computations.Internals
 						// Add the nested arguments as lone types to the list of arguments.
 						foreach (var t in variableArgsType.NestedTypes)
 						{
-							argumentTypes.Insert(index, t);
+							argumentTypes.Insert(index++, t);
 							i++;
 						}
 					}
