@@ -142,12 +142,13 @@ namespace Elteno.Dxp.Data.Computations.Internals
 				}
 			}
 
-			// Shared across all start columns, so a component already walked from an earlier
+			// Cleared for each start column, so a component already walked from that start
 			// column is not queued again; this keeps the walk finite on cycles.
 			var lookedAt = new System.Collections.Generic.HashSet<IDependentComponent>(Elteno.Dxp.Internal.Utilities.Collections.ReferenceEqualityComparer<IDependentComponent>.Default);
 
 			foreach (var col in columnsToLookIn)
 			{
+				lookedAt.Clear();
 				var d = new System.Collections.Generic.Queue<IDependentComponent>();
 				d.Enqueue(col);
 				while (d.Count > 0)
