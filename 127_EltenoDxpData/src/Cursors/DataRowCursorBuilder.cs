@@ -534,7 +534,7 @@ namespace Elteno.Dxp.Data.Cursors
                 Where(set);
                 return;
             }
-            whereBuilders.Add(WhereBuilder.Create(rowIndices.GetEnumerator().MoveNext() ? ParsedSelectItem.OrderedIndicesWhere(rowIndices) : null));
+            whereBuilders.Add(WhereBuilder.Create(rowIndices.GetEnumerator().MoveNext() ? ParsedSelectItem.OrderedIndicesWhere(rowIndices) : ParsedSelectItem.False));
         }
 
         public void WherePossiblyUnorderedEnumerable(IEnumerable<int> rowIndices)
