@@ -13,7 +13,7 @@ namespace Elteno.Dxp.Data.Cursors {
 		public override object CurrentValueAsObject {
 			get {
 				ValidateHierarchyCursorIsValid();
-				return PartialHierarchyCursor.CurrentValue;
+				return CurrentValue;
 			}
 		}
 
