@@ -137,9 +137,9 @@ namespace Elteno.Dxp.Data.Cxx
         public override IndexSet GetDerivedRowIndexes(IndexSet baseIndexSet)
         {
             // With no base expressions and no subset filtering every base row feeds every derived
-            // row, so any non-empty or empty base selection maps to all derived rows without a
+            // row, so any non-empty base selection maps to all derived rows without a
             // query.
-            if (this.baseExpressions.Count == 0 && this.subsetFilters.Count == 1 && string.IsNullOrWhiteSpace(this.subsetFilters[0]))
+            if (!baseIndexSet.IsEmpty && this.baseExpressions.Count == 0 && this.subsetFilters.Count == 1 && string.IsNullOrWhiteSpace(this.subsetFilters[0]))
             {
                 return new IndexSet(this.DerivedRowCount, true);
             }
@@ -489,11 +489,12 @@ namespace Elteno.Dxp.Data.Cxx
                     ulong available = reader.Available;
                     int[] nodeId = new int[available];
                     bool[] nodeIdValid = new bool[available];
-                    // Both columns are read with one validity array, so base indexes are not
-                    // checked for null here, and every row is added.
+                    // Each column is read with its own validity array, so base indexes that are
+                    // null are not added.
                     reader.ReadInt(0, nodeId, nodeIdValid, available);
                     int[] baseRowId = new int[available];
-                    reader.ReadInt(1, baseRowId, nodeIdValid, available);
+                    bool[] baseRowIdValid = new bool[available];
+                    reader.ReadInt(1, baseRowId, baseRowIdValid, available);
 
                     // Consume the rows in the read chunk.
                     int available_ = (int)available;
@@ -513,7 +514,10 @@ namespace Elteno.Dxp.Data.Cxx
                             nodeIdToReturn = currentNodeId;
                         }
 
-                        idxBuilder.AddIndex(baseRowId[i]);
+                        if (baseRowIdValid[i])
+                        {
+                            idxBuilder.AddIndex(baseRowId[i]);
+                        }
                     }
 
                     // We're done with that chunk and ready for the next block of rows.
