@@ -63,10 +63,8 @@ namespace Elteno.Dxp.Data.Cxx
 		}
 
 		/// <summary>
-		/// Only view name, view id, column names, column ids and properties are read back. Column
-		/// origins stay null after deserialization, and info and error codes come back as None.
-		/// Code that reads ColumnOrigins or CreateColumns on a deserialized instance gets no
-		/// origins.
+		/// View name, view id, column names, column ids, properties, column origins and info and
+		/// error codes are read back.
 		/// </summary>
 		private CxxCreateViewResult(SerializationInfo info, StreamingContext context)
 		{
@@ -75,6 +73,9 @@ namespace Elteno.Dxp.Data.Cxx
 			columnNames = (ImmutableList<string>)info.GetValue("columnNames", typeof(ImmutableList<string>));
 			columnIds = (ImmutableList<CxxColumnId>)info.GetValue("columnIds", typeof(ImmutableList<CxxColumnId>));
 			properties = (ImmutableList<ImmutableDataColumnProperties>)info.GetValue("properties", typeof(ImmutableList<ImmutableDataColumnProperties>));
+			columnOrigins = (ImmutableList<ColumnOrigin>)info.GetValue("columnOrigins", typeof(ImmutableList<ColumnOrigin>));
+			infoCodes = (CxxQueryExecutionInfoCodes)info.GetValue("infoCodes", typeof(CxxQueryExecutionInfoCodes));
+			errorCodes = (CxxQueryExecutionErrorCodes)info.GetValue("errorCodes", typeof(CxxQueryExecutionErrorCodes));
 		}
 
         public CxxQueryExecutionInfoCodes InfoCodes
@@ -578,7 +579,7 @@ namespace Elteno.Dxp.Data.Cxx
         }
 
         /// <summary>
-        /// Writes only the five values that the serialization constructor reads. The key strings
+        /// Writes only the values that the serialization constructor reads. The key strings
         /// must match those in that constructor. A field added here also has to be read there, or
         /// it is lost on a round trip.
         /// </summary>
@@ -590,6 +591,9 @@ namespace Elteno.Dxp.Data.Cxx
             info.AddValue("columnNames", columnNames);
             info.AddValue("columnIds", columnIds);
             info.AddValue("properties", properties);
+            info.AddValue("columnOrigins", columnOrigins);
+            info.AddValue("infoCodes", infoCodes);
+            info.AddValue("errorCodes", errorCodes);
         }
 
         private static CxxTableId ExecuteQuery(
