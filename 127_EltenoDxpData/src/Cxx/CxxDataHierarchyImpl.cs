@@ -226,7 +226,7 @@ namespace Elteno.Dxp.Data.Cxx
                 return mapping;
             }
 
-            IndexSet rowIndexSet = new IndexSet(this.RowCount, false);
+            IndexSet rowIndexSet = new IndexSet(this.hierarchyTable.GetRowCount(), false);
             foreach (HierarchyNodeId nodeId in nodeIds)
             {
                 CxxHierarchyNodeId cxxNodeId = nodeId as CxxHierarchyNodeId;
@@ -239,7 +239,7 @@ namespace Elteno.Dxp.Data.Cxx
                     else
                     {
                         int rowIndex = cxxNodeId.RowIndex;
-                        // Row indexes outside the range of data rows are skipped rather than
+                        // Row indexes outside the range of hierarchy rows are skipped rather than
                         // raising, so such ids get no entry.
                         if (rowIndex < rowIndexSet.Capacity)
                         {
