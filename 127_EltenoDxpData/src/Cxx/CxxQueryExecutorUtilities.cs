@@ -190,7 +190,7 @@ namespace Elteno.Dxp.Data.Cxx
 				}
 				// For a single-row query, Finished with no pending block means zero rows were
 				// produced, so it is treated as an error rather than an empty result.
-				if (executionStatus == CxxQueryExecutionStatus.Finished)
+				if (executionStatus == CxxQueryExecutionStatus.Finished && reader.Available == 0)
 				{
 					throw new InvalidOperationException("Should return exactly one value");
 				}
