@@ -103,14 +103,14 @@ namespace Elteno.Dxp.Data.Cxx
         }
 
         /// <summary>
-        /// Linear scan that may reload blocks as it goes; equality means Comparer&lt;T&gt;.Default
-        /// returns zero, so T must be comparable or the comparison throws.
+        /// Linear scan that may reload blocks as it goes; equality is tested with
+        /// EqualityComparer&lt;T&gt;.Default.
         /// </summary>
         public int IndexOf(T item)
         {
             for (int i = 0; i < valueCount; ++i)
             {
-                if (Comparer<T>.Default.Compare(item, GetValue(i)) == 0)
+                if (EqualityComparer<T>.Default.Equals(item, GetValue(i)))
                 {
                     return i;
                 }
