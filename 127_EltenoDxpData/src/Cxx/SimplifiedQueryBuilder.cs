@@ -502,12 +502,14 @@ namespace Elteno.Dxp.Data.Cxx
 			}
 
 			/// <summary>
-			/// This form writes "name[meta](" without calling AboutToAddColumnExpression on the
-			/// host, so no separator is added before it.
+			/// This form asks the host for a separator before writing "name[meta](", like the form
+			/// without metadata.
 			/// </summary>
 			protected FunctionBuilder(string name, CxxMetaDataId metadataId, IColumnExpressionHost<T> host)
 				: base(host)
 			{
+				host.AboutToAddColumnExpression();
+
 				var b = host.Builder;
 				b.Append(name);
 				b.Append('[');
