@@ -241,9 +241,9 @@ namespace Elteno.Dxp.Data {
 		[DoNotUseOutsideAssemblyAttribute]
 		internal DataColumnSignature(ColumnElement column) {
 			// Both name and external name come from the element's name, and the id is converted
-			// into the external identifier. A blank name therefore becomes null here, unlike in
-			// the validated constructors.
-			name = FixExternalString(column.Name);
+			// into the external identifier. The name is kept as given, while a blank external
+			// name becomes null.
+			name = column.Name;
 			externalName = FixExternalString(column.Name);
 			externalIdentifier = GuidConverter.Convert(column.Id);
 			dataType = DataTypes.ToDataType(column.DataType);
