@@ -547,7 +547,7 @@ namespace Elteno.Dxp.Data {
             {
                 if (!TryGetProperty("MeasureGroupName", out string resultString)) return Array.Empty<string>();
                 if (String.IsNullOrEmpty(resultString)) return Array.Empty<string>();
-                return resultString.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(t => t.Trim());
+                return resultString.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(t => t.Trim()).Where(t => t.Length != 0);
             } 
         }
 
