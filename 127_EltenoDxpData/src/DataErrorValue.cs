@@ -142,9 +142,8 @@ namespace Elteno.Dxp.Data
     [EditorBrowsable(EditorBrowsableState.Never)]
     public static DataErrorValue CreateGeneralError(string message)
     {
-      // Unlike the argument error, the localized text here is a fixed English phrase, not the
-      // caller's message.
-      return new DataErrorValue(DataErrorCodes.GeneralError, message, "General error");
+      // Like the argument error, the localized text here is the caller's message.
+      return new DataErrorValue(DataErrorCodes.GeneralError, message, message);
     }
   }
 }
