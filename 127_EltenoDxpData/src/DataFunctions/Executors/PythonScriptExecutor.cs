@@ -101,7 +101,7 @@ namespace Elteno.Dxp.Data.DataFunctions.Executors
         }
 
         /// <summary>
-        /// Order of choice: local client for a trusted script on the web client with an
+        /// Order of choice: local client for a trusted script on a non-web client with an
         /// interpreter, then the remote service when online, otherwise an exception whose user
         /// message explains the reason.
         /// </summary>
@@ -121,7 +121,7 @@ namespace Elteno.Dxp.Data.DataFunctions.Executors
                 // was missing, or no custom filename is set.
                 bool hasDefaultOrCustomPythonDistro = !string.IsNullOrEmpty(GetLocalPythonInterpreterFilename(serviceProvider));
 
-                if ((ProductConstants.ClientType == ClientType.Web) && hasDefaultOrCustomPythonDistro)
+                if ((ProductConstants.ClientType != ClientType.Web) && hasDefaultOrCustomPythonDistro)
                 {
                     // An untrusted script gets a wrapper instead of an exception, so the outcome
                     // is reported through the normal run path.
@@ -134,9 +134,9 @@ namespace Elteno.Dxp.Data.DataFunctions.Executors
                     if (!isTrusted) return new NotTrustedFunctionClientWrapper(dfd);
 
                     var exception = new DataFunctionExecutorException("Script is set to Force Local execution.");
-                    // The first branch also covers a non-web client that has an interpreter; the
-                    // second and third only apply on the web client without one.
-                    if (ProductConstants.ClientType != ClientType.Web)
+                    // The first branch covers the web client; the second and third only apply
+                    // on a non-web client without an interpreter.
+                    if (ProductConstants.ClientType == ClientType.Web)
                     {
                         exception.SetUserMessage(Properties.Resources.DataFunctionExecutionError_ScriptToRunLocallyButThatIsOnlyPossibleForDesktop);
                     }
@@ -167,8 +167,8 @@ namespace Elteno.Dxp.Data.DataFunctions.Executors
             var exception1 = new DataFunctionExecutorException("Remote Python service not available.");
 
             // This message is used only when a default local interpreter was allowed and tried on
-            // the web client, so both options have really failed.
-            if(shouldUseLocalEngine && dataFunctionSettings.UseDefaultPythonEngine && dataFunctionSettings.AllowLocalDefaultPythonIfAvailable && ProductConstants.ClientType == ClientType.Web)
+            // a non-web client, so both options have really failed.
+            if(shouldUseLocalEngine && dataFunctionSettings.UseDefaultPythonEngine && dataFunctionSettings.AllowLocalDefaultPythonIfAvailable && ProductConstants.ClientType != ClientType.Web)
             {
                 exception1.SetUserMessage(Properties.Resources.DataFunctionExecutionError_NeitherLocalNorRemotePythonServiceAvailable);
             }
