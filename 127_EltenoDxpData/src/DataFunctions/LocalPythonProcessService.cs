@@ -145,7 +145,19 @@ namespace Elteno.Dxp.Data.DataFunctions
                         {
                             for (int i = 0; i < keysToStart; i++)
                             {
-                                Process p = StartHotSpareProcess(key, pythonExecutable, pythonScriptExecutor);
+                                Process p;
+                                try
+                                {
+                                    p = StartHotSpareProcess(key, pythonExecutable, pythonScriptExecutor);
+                                }
+                                catch (Exception ex)
+                                {
+                                    log.Error("Failed to start hot spare Python process (package string: \"" + key + "\")", ex);
+                                    // Idles until the next request rereads the settings, so a
+                                    // waiting caller starts its own process instead of waiting.
+                                    serviceProvider = null;
+                                    break;
+                                }
                                 processes.Add(new Pair<string, Process>(key, p));
                                 count++;
                                 keysWeAreInterestedInCounts[key] = count;
@@ -394,6 +406,13 @@ namespace Elteno.Dxp.Data.DataFunctions
                     if (exitBackgroundThread)
                     {
                         log.Debug("Process service has exited; starting Python process synchronously (not hot-spare)");
+                        hotSpare = false;
+                        return CreateNonHotSpareProcess();
+                    }
+
+                    if (this.serviceProvider == null || backgroundThread == null || !backgroundThread.IsAlive)
+                    {
+                        log.Debug("Hot spare service is not running; starting Python process synchronously (not hot-spare)");
                         hotSpare = false;
                         return CreateNonHotSpareProcess();
                     }
