@@ -300,11 +300,16 @@ namespace Elteno.Dxp.Data.DataFunctions
 
             new Thread(() =>
             {
-                // If the folder cannot be created or listed, the thread ends and never clears
-                // waitForDiskSynchronization. UpdateFromPreference will then wait until Dispose.
+                // If the folder cannot be created or listed, the thread clears
+                // waitForDiskSynchronization and ends, so UpdateFromPreference does not block.
                 if (!InitializeLocalFunctionDefinitions(out var localFunctionDefinitions))
                 {
                     Log.Warn("Terminating function definitions thread. Failed to initialize directory.");
+                    lock (this.pinnedFunctions)
+                    {
+                        this.waitForDiskSynchronization = false;
+                        Monitor.Pulse(this.pinnedFunctions);
+                    }
                     return;
                 }
 
