@@ -63,11 +63,11 @@ namespace Elteno.Dxp.Data.DataFunctions
             [ApiVersion("3.1.0")]
             get
             {
-                // A null ResultingProperty makes this throw, since the property class comes from
+                // A null ResultingProperty yields null, since the property class comes from
                 // the container and does not depend on the property existing.
                 if (PropertyClass == DataPropertyClass.Column)
                 {
-                    return ResultingProperty.GetOwningDataColumn();
+                    return ResultingProperty?.GetOwningDataColumn();
                 }
                 return null;
             }
@@ -89,7 +89,7 @@ namespace Elteno.Dxp.Data.DataFunctions
                 }
                 if (PropertyClass == DataPropertyClass.Table)
                 {
-                    return ResultingProperty.GetOwningDataTable();
+                    return ResultingProperty?.GetOwningDataTable();
                 }
                 return null;
             }
