@@ -348,6 +348,12 @@ namespace Elteno.Dxp.Data.DataFunctions
                             PropertyReference.DataType, resultingDataType);
                     }
 
+                    if (!valueFromResult.HasValidValue)
+                    {
+                        notificationService.AddWarningNotification(Properties.Resources.DataFunctionInvalidPropertyValue, Properties.Resources.DataFunctionInvalidPropertyValueSummary, string.Empty);
+                        return;
+                    }
+
                     PropertyReference.Value = valueFromResult.ValidValue;
                     return;
                 }
