@@ -60,6 +60,7 @@ namespace Elteno.Dxp.Data.DataOperations
 
 				var dataFlow = this.producer.DataFlow;
 				var originalDataSource = (DataTableDataSource)dataFlow.DataSource;
+				var previousBehavior = originalDataSource.UpdateBehavior;
 				// This changes the data source object in place before the new flow is built around
 				// it.
 				originalDataSource.UpdateBehavior = value;
@@ -69,7 +70,18 @@ namespace Elteno.Dxp.Data.DataOperations
 					// Automatic reloads the data now; Manual only stores the new flow and loads
 					// nothing.
 					case DataTableDataSourceUpdateBehavior.Automatic:
-						EditAndRefreshSynchronously(this.producer, (p, loadSettings) => p.ReplaceDataFlowAndLoadData(newDataFlow, loadSettings, false), refreshProducer: false);
+						try
+						{
+							EditAndRefreshSynchronously(this.producer, (p, loadSettings) => p.ReplaceDataFlowAndLoadData(newDataFlow, loadSettings, false), refreshProducer: false);
+						}
+						finally
+						{
+							// The producer still holds the old flow, so the load did not take effect.
+							if (ReferenceEquals(this.producer.DataFlow, dataFlow))
+							{
+								originalDataSource.UpdateBehavior = previousBehavior;
+							}
+						}
 						break;
 					case DataTableDataSourceUpdateBehavior.Manual:
 						this.producer.DataFlow = newDataFlow;
