@@ -296,10 +296,10 @@ namespace Elteno.Dxp.Data.DataProperties
 			{
 				if (propertyRegistry.ContainsProperty(DataPropertyClass, pair.Key))
 				{
-					if (!listenableProperties.ContainsKey(pair.Key))
+					if (!listenableProperties.ContainsKey(pair.Key.ToLowerInvariant()))
 					{
 						ManagedDataProperty otherMdp = CreateManagedDataProperty(propertyRegistry, pair.Key, pair.Value, null);
-						listenableProperties.Add(pair.Key, otherMdp);
+						listenableProperties.Add(pair.Key.ToLowerInvariant(), otherMdp);
 					}
 				}
 			}
