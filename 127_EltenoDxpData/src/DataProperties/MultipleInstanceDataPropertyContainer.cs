@@ -109,10 +109,10 @@ namespace Elteno.Dxp.Data.DataProperties
         private MultipleInstanceDataPropertyContainer(SerializationInfo info, StreamingContext context)
             : base(info, context)
         {
-            // Documents older than 13.0 kept their assignments in one dictionary. It is stored as
+            // Documents older than 6.0 kept their assignments in one dictionary. It is stored as
             // a compatibility item and rebuilt into managed properties in ResolveCompatibility,
             // once services such as DataManager can be reached.
-            if (context.GetPersistedVersion(info, typeof(MultipleInstanceDataPropertyContainer<T>)).IsLessThan(13, 0))
+            if (context.GetPersistedVersion(info, typeof(MultipleInstanceDataPropertyContainer<T>)).IsLessThan(6, 0))
             {
                 UndoableDictionary<string, object> pre60AssignedProperties;
                 DeserializeProperty(info, context, PrivatePropertyNames.Pre60AssignedPropertiesImpl, out pre60AssignedProperties);
