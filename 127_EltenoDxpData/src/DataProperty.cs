@@ -615,11 +615,13 @@ public sealed class DataProperty : DocumentNode, IDataProperty, INamable
             // Try parsing invariant form first
             if (dataType.InvariantFormatter.TryParse(stringValue, out convertedValue))
             {
+                convertedValue = isListValued ? new List<object> { convertedValue } : convertedValue;
                 return true;
             }
 
             if (dataType.Formatter.TryParse(stringValue, out convertedValue))
             {
+                convertedValue = isListValued ? new List<object> { convertedValue } : convertedValue;
                 return true;
             }
 
