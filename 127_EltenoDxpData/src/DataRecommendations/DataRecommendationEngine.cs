@@ -638,7 +638,6 @@ namespace Elteno.Dxp.Data.DataRecommendations
                 result.Add(configRef.Value);
             }
 
-            if (tablesAllowed)
             {
                 foreach (var input in newData)
                 {
@@ -648,7 +647,7 @@ namespace Elteno.Dxp.Data.DataRecommendations
                     {
                         result.Add(fixedResult);
                     }
-                    else if (input.Value.SupportedRecommendations.Contains(AddDataOutputType.Table))
+                    else if (tablesAllowed && input.Value.SupportedRecommendations.Contains(AddDataOutputType.Table))
                     {
                         // The new table configuration holds this input beyond the using block.
                         input.IncreaseReferenceCount();
