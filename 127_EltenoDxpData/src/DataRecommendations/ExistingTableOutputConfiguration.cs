@@ -109,7 +109,7 @@ namespace Elteno.Dxp.Data.DataRecommendations
 					dataFunctionContextProvider);
 			}
 			// The table is always reported as existing by this configuration.
-			return new AddDataOutputExecutionResult(DataTable, executionResult.LastAddedProducer, executionResult.IsNewlyCreatedTable);
+			return new AddDataOutputExecutionResult(DataTable, executionResult.LastAddedProducer, isNewlyCreatedTable: false);
 		}
 
 		protected override void Dispose(bool disposing)
