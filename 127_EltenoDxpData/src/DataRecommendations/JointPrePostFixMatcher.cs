@@ -295,7 +295,7 @@ namespace Elteno.Dxp.Data.DataRecommendations
 							currentNode.WordCount++;
 						else
 						{
-							currentNode = new CharNode(new Dictionary<char, CharNode>(), fromEnd - fromBeginning == 1 ? signature : null, false);
+							currentNode = new CharNode(new Dictionary<char, CharNode>(), fromEnd == fromBeginning ? signature : null, false);
 							prefixRoot.Add(name[fromEnd], currentNode);
 						}
 						if (Char.IsDigit(name[fromEnd]))
