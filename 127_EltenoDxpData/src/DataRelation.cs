@@ -1075,6 +1075,9 @@ namespace Elteno.Dxp.Data {
 					if (supportsSelectDistinct) {
 						needAggregation = true;
 					}
+					else {
+						return Selection.CreateInvalid(SelectionValidity.TooComplex, Selection.CreateEmpty());
+					}
 				}
 			}
 
