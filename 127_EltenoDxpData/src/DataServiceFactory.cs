@@ -480,8 +480,9 @@ namespace Elteno.Dxp.Data
 		/// </summary>
 		protected virtual void RegisterInformationModelManager(ServiceRegistry serviceRegistry)
 		{
-			// Since this only applies to online clients, skip registering of the InformationModelManager if the client is known to be offline.
-			if (serviceRegistry.GetService<ConnectivityService>().IsOnline)
+			// Since this only applies to online clients, skip registering of the InformationModelManager if the client is known to be offline or has no connectivity service.
+			ConnectivityService connectivityService = serviceRegistry.GetService<ConnectivityService>();
+			if (connectivityService != null && connectivityService.IsOnline)
 			{
 				InternalInformationModelManager internalInformationModelManager = new InternalInformationModelManager(serviceRegistry);
 				serviceRegistry.Register(internalInformationModelManager);
