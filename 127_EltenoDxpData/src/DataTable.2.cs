@@ -501,8 +501,8 @@ namespace Elteno.Dxp.Data
                     {
                         // The indexes are copied into a list so the enumeration is walked only
                         // once and its length is known before the constant column is sized. A null
-                        // rowIndexes is not handled on this path.
-                        List<int> listOfRowIndexes = new List<int>(rowIndexes);
+                        // rowIndexes means every row.
+                        List<int> listOfRowIndexes = new List<int>(rowIndexes ?? Enumerable.Range(0, this.RowCount));
                         rowCount = listOfRowIndexes.Count;
                         rows = listOfRowIndexes;
                     }
