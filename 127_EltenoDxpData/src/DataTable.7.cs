@@ -431,10 +431,12 @@ namespace Elteno.Dxp.Data
 			}
 
 			// With no producer column changes, the table's columns, data type invariants and
-			// distinct-value cache are left as they are, and the continuation is never called on
-			// this path.
+			// distinct-value cache are left as they are, and the continuation is called with null.
 			if (!changed)
+			{
+				continuation(null);
 				yield break; //We're done, no need to handle anything more.
+			}
 
 			var allowedChangedBehavior = ColumnsChangedBehavior.RenameColumnsToMatchProducer |
 										 ColumnsChangedBehavior.ReorderColumnsToMatchProducer |
@@ -463,8 +465,8 @@ namespace Elteno.Dxp.Data
 			if (reportColumnsChangedResultToNotificationService)
 				DataLoadReport.ReportColumnsChangedResultToNotificationService(this, columnsChangedResult);
 
-			// The continuation gets null only when the update has run to the end; every failure
-			// path above passes a wrapped exception instead.
+			// The continuation gets null when the refresh succeeds; every failure path above
+			// passes a wrapped exception instead.
 			continuation(null);
 		}
 
