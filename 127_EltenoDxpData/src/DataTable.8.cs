@@ -205,6 +205,8 @@ namespace Elteno.Dxp.Data
 				columns.Remove(removedColumnList, false);
 			}
 
+			var currentProducerColumns = new HashSet<DataColumn>(ReferenceEqualityComparer<DataColumn>.Default);
+
 			var movedColumnNames = new List<string[]>();
 
 			// will rename columns in nonMatchingReplacementColumns
@@ -224,6 +226,7 @@ namespace Elteno.Dxp.Data
 
 					var newColumn = createImplementationColumn(signatureToColumnMap[column]);
 					this.Columns.Add(uniqueName, newColumn, false);
+					currentProducerColumns.Add(this.Columns[uniqueName]);
 
 					columnsToRemove.Add(uniqueName, column.DataType);
 
@@ -281,6 +284,7 @@ namespace Elteno.Dxp.Data
 					if (!columnsToBeAdded.ContainsKey(existing.Name))
 					{
 						var column = this.Columns[existing.Name];
+						currentProducerColumns.Add(column);
 
 						if (existing.ExternalIdentifier != replacement.ExternalIdentifier)
 						{
@@ -368,7 +372,7 @@ namespace Elteno.Dxp.Data
 				foreach (var column in columns)
 				{
 					var impl = column.Source as SourceColumnImpl;
-					if (impl != null)
+					if (impl != null && currentProducerColumns.Contains(column))
 						producedColumnNameToColumn.Add(impl.ColumnProducerColumnName, column);
 				}
 
