@@ -691,7 +691,7 @@ namespace Elteno.Dxp.Data
             List<DataType> dataTypes = new List<DataType>();
 
             // Add evaluation expressions for the axis expressions in the non-empty categorical axes' levels.
-            bool includeInner = !(ViewType == DataViewType.Inner);
+            bool includeInner = (ViewType == DataViewType.Inner);
             // The categorical level cursors are added first, and the continuous-axis cursors
             // follow in the same order as their expressions.
             GetLevelExpressionsAndCursorsExceptColumnNamesFromCategoricalAxis(baseTable, conf, rowCursorBuilder, dataTypes, expressions, axesToIgnore);
