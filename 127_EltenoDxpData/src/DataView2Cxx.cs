@@ -1522,12 +1522,12 @@ namespace Elteno.Dxp.Data
 			ParsedSelectItem result = null;
 			var columnObject = inputExpr as ParsedColumnObject;
 			// Follows a plain column reference down through nested subqueries to the select item
-			// that defines it, and stops at the first non-column expression. First throws if no
-			// item has the matching alias, so the null check never fails.
+			// that defines it, and stops at the first non-column expression. If no item has the
+			// matching alias, the expression found so far is kept.
 			for (var subquery = fromPart as ParsedSubQuery; columnObject != null && subquery != null; subquery = subquery.Query.FromClause.SourceTables as ParsedSubQuery)
 			{
 				var name = columnObject.QualifiedColumnName.Name;
-				result = subquery.Query.SelectClause.Columns.First(e => e.ImplicitAlias == name);
+				result = subquery.Query.SelectClause.Columns.FirstOrDefault(e => e.ImplicitAlias == name);
 				if (result != null)
 				{
 					inputExpr = result;
