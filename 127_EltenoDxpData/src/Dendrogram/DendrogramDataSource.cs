@@ -113,7 +113,7 @@ namespace Elteno.Dxp.Data.Dendrogram
 		{
 			if (this.view == null)
 			{
-				ExceptionHelper.InvalidOperation("The dendrogram datasource does not support reading data after serialization");
+				throw ExceptionHelper.InvalidOperation("The dendrogram datasource does not support reading data after serialization");
 			}
 
 			// The reader does not own the view; the view stays owned by this source and is
