@@ -64,6 +64,7 @@ namespace Elteno.Dxp.Data
 				if (result != null)
 				{
 					remainingList = next;
+					weakReference.Dispose();
 					return result;
 				}
 				else
