@@ -379,8 +379,10 @@ namespace Elteno.Dxp.Data
                                 groups.Remove(rightGroup);
 
                                 // Update references.
-                                groupsByTableName[relation.LeftTable.Name] = merged;
-                                groupsByTableName[relation.RightTable.Name] = merged;
+                                foreach (DataTable table in merged.Tables)
+                                {
+                                    groupsByTableName[table.Name] = merged;
+                                }
                             }
                         }
                     }
