@@ -483,6 +483,7 @@ namespace Elteno.Dxp.Data
 						PrivatePropertyNames.MarkingCombinationMethod,
 						PropertyNames.ColumnExpressions,
 						PropertyNames.GroupByColumns,
+						PrivatePropertyNames.GroupByColumnNames,
 						PropertyNames.Mapper,
 						PropertyNames.SortBy,
 						PropertyNames.Name });
