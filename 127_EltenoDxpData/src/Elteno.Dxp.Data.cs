@@ -377,7 +377,10 @@ namespace Elteno.Dxp.Data
                 // using.
                 disposables.Add(inputView);
                 Persistence.CxxViewResult inputMeta = AsyncExecutor.Execute<Persistence.CxxViewResult>(importContext.PromptService, tree => view.GetMetadata(tree));
-                TryCreateLoadingViewPromptModel(snapshotSafeImportContext, inputView, inputMeta, out TransformationPromptModel model);
+                if (!TryCreateLoadingViewPromptModel(snapshotSafeImportContext, inputView, inputMeta, out TransformationPromptModel model))
+                {
+                    return null;
+                }
                 disposables.Add(model.TransformationView);
                 // A replacement prompt model, when present, is returned instead of the
                 // transformation's own model.
