@@ -2582,6 +2582,8 @@ namespace Elteno.Dxp.Data.Collections {
                         storage.MarkBlockLRULocallyInCollection(blocks, this.currentBlockIndex);
                     }
                     this.dataBlock.Unlock();
+                    this.dataBlock = null;
+                    this.currentBlockIndex = -1;
                 }
             }
             
