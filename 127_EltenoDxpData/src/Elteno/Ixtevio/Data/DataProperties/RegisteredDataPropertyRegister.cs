@@ -54,14 +54,13 @@ namespace Elteno.Dxp.Data.DataProperties
 		/// <returns>The names of the matching properties.</returns>
 		IEnumerable<string> IDataPropertyRegistry.FilterProperties(DataPropertyClass propertyClass, IEnumerable<string> propertyNames, Predicate<IDataProperty> predicate)
 		{
-			// The names are looked up exactly as given, with no lower-casing, so a name differing
-			// only in case from its registered form does not match here, unlike in
-			// ContainsProperty and TryGetProperty.
+			// The names are looked up lower-cased, as in ContainsProperty and TryGetProperty, and
+			// are returned in the casing given.
 			Dictionary<string, RegisteredDataProperty> propertiesByClass = this.registeredProperties[propertyClass];
 			foreach (string propertyName in propertyNames)
 			{
 				RegisteredDataProperty property;
-				if (propertiesByClass.TryGetValue(propertyName, out property) && predicate(property))
+				if (propertiesByClass.TryGetValue(propertyName.ToLowerInvariant(), out property) && predicate(property))
 				{
 					yield return propertyName;
 				}
