@@ -1778,9 +1778,9 @@ namespace Elteno.Dxp.Data.Import
                 this.dataTypes = new Dictionary<int, DataType>();
 
             this.dataTypes[columnIndex] = dataType;
-            // Persistent types are appended without a duplicate check. The same column can appear
-            // more than once if it is set persistently again.
-            if (persist)
+            // Persistent types are appended only once. Setting the same column persistently again
+            // keeps a single entry.
+            if (persist && !persistedDataTypes.Contains(columnIndex))
                 persistedDataTypes.Add(columnIndex);
 
             // Date and Time columns always receive their type's own formatter. This replaces any
