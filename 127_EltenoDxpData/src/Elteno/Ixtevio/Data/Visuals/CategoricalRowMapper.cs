@@ -515,6 +515,11 @@ namespace Elteno.Dxp.Data.Visuals {
             }
             for (var cat = 0; cat < categories; cat++) {
                 var leaf = allCategoriesQualified ? cat + leafOffset : categoryToLeaf[cat];
+                if (!IsLeafNode(leaf)) {
+                    // Gap categories have no rows of their own.
+                    sparseCategoryRows.Add(new IndexSet(denseCategoryRows.Count > 0 ? denseCategoryRows[0].Capacity : 0, false));
+                    continue;
+                }
 
                 // Move the index from leaf node space to leaf node space relative to the total result 
                 // from hierarchy.GetRowsForLeaves.
