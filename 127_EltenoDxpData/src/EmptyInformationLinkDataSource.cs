@@ -41,7 +41,7 @@ namespace Elteno.Dxp.Data
 		public EmptyInformationLinkDataSource(InformationLinkElement informationLink, InternalInformationModelManager internalInformationModelManager)
 		{
 			// Only the link is persisted; columns and result properties are rebuilt from the
-			// library when constructed, so a deserialized instance has neither.
+			// library when constructed, so a deserialized instance starts with empty ones.
 			this.informationLink = informationLink;
 			this.resultProperties = new ResultProperties();
 			if (this.informationLink != null)
@@ -82,9 +82,11 @@ namespace Elteno.Dxp.Data
 		public EmptyInformationLinkDataSource(SerializationInfo info, StreamingContext context)
 			: base(info, context)
 		{
-			// Columns and result properties stay null after deserialization, so Columns and
-			// CreateReader must not be used on a restored instance until they are set again.
+			// Columns and result properties are not persisted, so a restored instance starts
+			// with an empty column list and empty result properties.
 			this.informationLink = (InformationLinkElement)info.GetValue("InformationLink", typeof(InformationLinkElement));
+			this.columns = new List<DataColumnProperties>();
+			this.resultProperties = new ResultProperties();
 		}
 
 		private EmptyInformationLinkDataSource()
