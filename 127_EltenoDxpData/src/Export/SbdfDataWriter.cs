@@ -757,8 +757,17 @@ namespace Elteno.Dxp.Data.Export
 					byte[] bytes = new byte[blob.Length];
 					using (Stream stream = blob.GetByteStream())
 					{
-						// A single Read call is relied on to fill the buffer.
-						stream.Read(bytes, 0, blob.Length);
+						// Reads until the buffer is full or the stream ends.
+						int offset = 0;
+						while (offset < bytes.Length)
+						{
+							int read = stream.Read(bytes, offset, bytes.Length - offset);
+							if (read <= 0)
+							{
+								break;
+							}
+							offset += read;
+						}
 					}
 					return bytes;
 				}
