@@ -273,6 +273,11 @@ namespace Elteno.Dxp.Data.Expressions
 		{
 			Robustness.ValidateArgumentNotNull("table", table);
 
+			if (!this.IsValid)
+			{
+				return false;
+			}
+
 			try
 			{
 				// Over expressions are type-checked here. The two exception types caught are the
