@@ -1200,8 +1200,8 @@ namespace Elteno.Dxp.Data.Expressions
 		internal ColumnExpressionParsed FixCaseSensitivity(Set<string> presentNames)
 		{
 			ColumnExpressionParsed fixedExpression = this;
-			// Each rename starts again from this, not from fixedExpression, so only the last
-			// column that gets a match is fixed in the result; earlier renames are discarded.
+			// Each rename builds on fixedExpression, so every column that gets a match is fixed
+			// in the result.
 			foreach (QualifiedName column in this.ColumnNamesQualified)
 			{
 				// A name that is present exactly is left untouched; only missing names are matched
@@ -1235,7 +1235,7 @@ namespace Elteno.Dxp.Data.Expressions
 					// Fix this column if there is a match and it is not ambiguous
 					if (singleMatch != null && !multipleMatches)
 					{
-						fixedExpression = this.RenameColumn(column.Name, singleMatch);
+						fixedExpression = fixedExpression.RenameColumn(column.Name, singleMatch);
 					}
 				}
 			}
