@@ -112,12 +112,12 @@ namespace Elteno.Dxp.Data.Expressions
         }
 
         /// <summary>
-        /// This ignores the generator and the variables passed in. The result regenerates its
-        /// string from the tree and uses no preprocessor variables.
+        /// This ignores the generator passed in. The result regenerates its
+        /// string from the tree and keeps the preprocessor variables passed in.
         /// </summary>
         protected override ParsedExpression<ParsedCreateViewExpression, TypeCheckedCreateViewExpression, CreateViewExpressionTypeChecked> Create(ParsedCreateViewExpression ast, Func<String> originalExpressionGenerator, UsedPreprocessorVariables usedPreprocessorVariables)
         {
-            return new CreateViewExpressionParsed(ast);
+            return new CreateViewExpressionParsed(ast, usedPreprocessorVariables);
         }
 
         protected override CreateViewExpressionTypeChecked Create(TypeCheckedCreateViewExpression typeCheckedAst, Func<String> originalExpressionGenerator, UsedPreprocessorVariables usedPreprocessorVariables)
