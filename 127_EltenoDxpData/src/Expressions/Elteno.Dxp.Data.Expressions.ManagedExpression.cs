@@ -268,6 +268,7 @@ namespace Elteno.Dxp.Data.Expressions
 
             InternalTransaction(new Executor(delegate
             {
+                bool tableChanged = this.tableReference.Value != dataTable;
                 this.expression.Value = newExpression;
                 this.tableReference.Value = dataTable;
                 // The mapper is cleared before the update so that the rebuild in
@@ -275,6 +276,10 @@ namespace Elteno.Dxp.Data.Expressions
                 // references from the previous expression.
                 preProcessorNameMapper.Clear();
                 UpdatePreprocessorNameMapperAndExpression();
+                if (tableChanged && !string.IsNullOrEmpty(expression.Value))
+                {
+                    RebuildNamemapper();
+                }
             }));            
         }
 
@@ -570,7 +575,7 @@ namespace Elteno.Dxp.Data.Expressions
         /// normalized to null and every mapper and cache is cleared, so the empty and null cases
         /// end in the same state. Otherwise the preprocessor output, parts and preprocessor name
         /// mapper are refreshed on every call, but the column name mapper is rebuilt only when the
-        /// preprocessed text actually differs.
+        /// preprocessed text actually differs or the column name mapper is empty.
         /// </summary>
         private void UpdatePreprocessorNameMapperAndExpression()
         {
@@ -596,12 +601,21 @@ namespace Elteno.Dxp.Data.Expressions
             // Skipping the rebuild when the text is unchanged keeps references the mapper already
             // resolved. Rebuilding on every call would clear the mapper first and lose those
             // resolutions.
-            if (preProcessedExpression.Value != parsedExpression)
+            if (preProcessedExpression.Value != parsedExpression || IsNameMapperEmpty())
             {
                 preProcessedExpression.Value = parsedExpression;
 
                 RebuildNamemapper();
             }
+        }
+
+        private bool IsNameMapperEmpty()
+        {
+            foreach (Data.Columns.MapperReference reference in nameMapper)
+            {
+                return false;
+            }
+            return true;
         }
 
         /// <summary>
