@@ -1226,9 +1226,10 @@ namespace Elteno.Dxp.Data.Adapters.TeradataAster
 				{
 					// coltype is split on both parentheses. For example, "numeric(10,2)" gives
 					// "numeric", "10,2" and "", so the arguments are "10" and "2". A type with no
-					// parentheses gives no arguments.
+					// parentheses gives no arguments. Text after the parentheses stays in the type
+					// name, so "timestamp(3) with time zone" is TIMESTAMP WITH TIME ZONE.
 					var coltype = ((string)row["coltype"]).Split('(', ')');
-					var typeName = coltype[0].ToUpperInvariant();
+					var typeName = (coltype[0] + (coltype.Length > 2 ? coltype[2] : string.Empty)).ToUpperInvariant();
 					var arguments = coltype.Length > 1 ? coltype[1].Split(',') : null; // We cannot expect any arguments
 					switch (typeName)
 					{
@@ -1245,6 +1246,10 @@ namespace Elteno.Dxp.Data.Adapters.TeradataAster
 
 							break;
 						case "TIME":
+						case "TIME WITH TIME ZONE":
+						case "TIME WITHOUT TIME ZONE":
+						case "TIMESTAMP WITH TIME ZONE":
+						case "TIMESTAMP WITHOUT TIME ZONE":
 							if (arguments != null && arguments.Length > 0)
 							{
 								row["date_precision"] = arguments[0];
