@@ -85,6 +85,7 @@ namespace Elteno.Dxp.Application.WebView
 						var renderResult = htmlRenderer.WriteImageDataTo(memoryStream);
 						if (renderResult == HtmlRenderResult.Success)
 						{
+							memoryStream.Position = 0;
 							using (SfImage image = SfImage.FromStream(memoryStream))
 							{
 								graphics.DrawImage(image, rectangle);
