@@ -162,6 +162,7 @@ namespace Elteno.Dxp.Application.Extension
 
 							if (result == HtmlRenderResult.Success)
 							{
+								stream.Position = 0;
 								using (var image = SfImage.FromStream(stream))
 								{
 									renderArgs.InternalGraphics.DrawImage(image, renderArgs.Bounds);
