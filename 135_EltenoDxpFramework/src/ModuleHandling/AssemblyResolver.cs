@@ -334,9 +334,12 @@ namespace Elteno.Dxp.Framework.ModuleHandling
         {
             // The key is the full name, so a request differing only in version or culture misses
             // the cache and goes through a fresh search.
-            if (assemblyResolveCache.TryGetValue(missingName.FullName, out var result))
+            lock (assemblyResolveCache)
             {
-                return result;
+                if (assemblyResolveCache.TryGetValue(missingName.FullName, out var result))
+                {
+                    return result;
+                }
             }
 
             if (codeAssembliesInResolvePaths.TryGetValue(missingName.Name, out var codeAssembliesWithTheRightNameInResolvePaths))
@@ -593,10 +596,11 @@ namespace Elteno.Dxp.Framework.ModuleHandling
 
         private void AddAssemblyIfBetterMatch(AssemblyBinding possibleMatch, HashSet<AssemblyBinding> bestMatches, Version versionToCheck)
         {
-            // Under ClosestHigherVersion an older candidate is never kept. Under HighestVersion an
-            // older candidate can still seed an empty set, because the first candidate is always
-            // added.
-            if (possibleMatch.AssemblyName.Version < versionToCheck && AssemblyResolveMatchingStrategy == MatchingStrategy.ClosestHigherVersion)
+            // Under the closest-higher strategies an older candidate is never kept. Under
+            // HighestVersion an older candidate can still seed an empty set, because the first
+            // candidate is always added.
+            if (possibleMatch.AssemblyName.Version < versionToCheck &&
+                (AssemblyResolveMatchingStrategy == MatchingStrategy.ClosestHigherVersion || AssemblyResolveMatchingStrategy == MatchingStrategy.AssemblyBindingOrClosestHigherVersion))
                 return;
 
             if (bestMatches.Count == 0)
