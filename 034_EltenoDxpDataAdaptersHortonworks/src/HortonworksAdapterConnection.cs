@@ -321,8 +321,8 @@ namespace Elteno.Dxp.Data.Adapters.Hortonworks
 								{
 									// Drivers may report names as "alias.column"; only the part
 									// after the first dot is kept. A name that starts with the
-									// alias but has no dot would throw on the index.
-									if (columnName.StartsWith(name, StringComparison.OrdinalIgnoreCase))
+									// alias but has no dot is kept whole.
+									if (columnName.StartsWith(name, StringComparison.OrdinalIgnoreCase) && columnName.ContainsOrdinal('.'))
 									{
 										columns.Add("`" + name + "`.`" + columnName.Split('.')[1] + "`");
 									}
