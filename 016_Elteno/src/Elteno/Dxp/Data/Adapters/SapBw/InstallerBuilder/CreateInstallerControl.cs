@@ -513,6 +513,7 @@ namespace Elteno.Dxp.Data.Adapters.SapBw.InstallerBuilder
 				// Standard output is read to the end before WaitForExit. If the child fills the
 				// pipe buffer while nobody reads it, the child and this thread would wait on each
 				// other.
+				linkProcess.BeginErrorReadLine();
 				using(var stdOutReader = new StreamReader(linkProcess.StandardOutput.BaseStream))
 					stdOut = stdOutReader.ReadToEnd();
 
@@ -582,6 +583,7 @@ namespace Elteno.Dxp.Data.Adapters.SapBw.InstallerBuilder
 				if(!linkerProcess.Start())
 					throw new InvalidOperationException(string.Format(CultureInfo.CurrentCulture, Resources.ProcessDidNotStartExceptionMessage, arguments));
 
+				linkerProcess.BeginErrorReadLine();
 				using(var stdOutReader = new StreamReader(linkerProcess.StandardOutput.BaseStream))
 					linkerStdOut = stdOutReader.ReadToEnd();
 
