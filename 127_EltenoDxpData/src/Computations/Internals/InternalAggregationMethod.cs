@@ -166,9 +166,9 @@ namespace Elteno.Dxp.Data.Computations.Internals
 						// Add the nested arguments as lone types to the list of arguments.
 						foreach (var t in variableArgsType.NestedTypes)
 						{
-							// Inserting at the same index puts each later copy before the earlier
-							// ones, which is harmless only because all copies are identical.
-							argumentTypes.Insert(index, t);
+							// Advancing the index after each insert keeps the nested types in
+							// their declared order.
+							argumentTypes.Insert(index++, t);
 							i++;
 						}
 					}
