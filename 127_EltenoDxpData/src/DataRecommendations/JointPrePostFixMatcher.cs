@@ -393,7 +393,7 @@ namespace Elteno.Dxp.Data.DataRecommendations
 							currentNode.WordCount++;
 						else
 						{
-							currentNode = new CharNode(new Dictionary<char, CharNode>(), fromEnd - fromBeginning == 1 ? signature : null, false);
+							currentNode = new CharNode(new Dictionary<char, CharNode>(), fromEnd == fromBeginning ? signature : null, false);
 							postfixRoot.Add(name[fromBeginning], currentNode);
 						}
 						if (Char.IsDigit(name[fromBeginning]))
