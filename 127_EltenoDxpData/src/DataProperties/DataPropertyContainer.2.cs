@@ -271,8 +271,8 @@ namespace Elteno.Dxp.Data.DataProperties
 		}
 
 		/// <summary>
-		/// Keys from oldAssigned are added as given, not lower-cased, and a duplicate key makes Add
-		/// fail inside the transaction.
+		/// Keys from oldAssigned are added lower-cased, and a duplicate key makes Add fail inside
+		/// the transaction.
 		/// </summary>
 		protected void CreateManagedProperties(DataPropertyRegistry propertyRegistry, IEnumerable<KeyValuePair<string, object>> oldAssigned)
 		{
@@ -281,7 +281,7 @@ namespace Elteno.Dxp.Data.DataProperties
 				foreach (KeyValuePair<string, object> pair in oldAssigned)
 				{
 					ManagedDataProperty otherMdp = CreateManagedDataProperty(propertyRegistry, pair.Key, pair.Value, null);
-					listenableProperties.Add(pair.Key, otherMdp);
+					listenableProperties.Add(pair.Key.ToLowerInvariant(), otherMdp);
 				}
 			});
 		}
