@@ -211,8 +211,9 @@ namespace Elteno.Dxp.Data.Expressions
 
 		protected override ParsedExpression<ParsedSelectStatement, TypecheckedSelectStatement, QueryExpressionTypeChecked> Create(ParsedSelectStatement ast, Func<string> originalExpressionGenerator, UsedPreprocessorVariables usedPreprocessorVariables)
 		{
-			// The overridden factory drops the generator and preprocessor variables it is given.
-			return new QueryExpressionParsed(ast);
+			// The overridden factory drops the generator it is given and keeps the preprocessor
+			// variables.
+			return new QueryExpressionParsed(ast, usedPreprocessorVariables);
 		}
 
 		protected override QueryExpressionTypeChecked Create(TypecheckedSelectStatement typeCheckedAst, Func<string> originalExpressionGenerator, UsedPreprocessorVariables usedPreprocessorVariables)
