@@ -241,7 +241,10 @@ namespace Elteno.Dxp.Data.Expressions {
 						rewritten.Cache,
 						rewritten.DisableOverOptimizations);
 				}
-				return Substitute(rewritten);
+				if (this.substitutionTable.TryGetValue(original, out ParsedSqlAst substitute)) {
+					return substitute;
+				}
+				return rewritten;
 			}
 
 			protected override ParsedSqlAst Replace(ParsedInComparison old) {
