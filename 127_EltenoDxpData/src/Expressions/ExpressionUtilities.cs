@@ -457,10 +457,10 @@ namespace Elteno.Dxp.Data.Expressions
 		internal static string StringFormatEscape(string text)
 		{
 			// Matches composite-format placeholders such as {0}, {1,-5} or {2:N}, with the format
-			// part at most one character long. A placeholder directly after $ is not matched, so
+			// part one or more characters long. A placeholder directly after $ is not matched, so
 			// its braces are doubled like plain text. The match may also take one leading
 			// character before the brace, which is copied unchanged.
-			var matches = Regex.Matches(text, @"[^$]?\{\d+([,][+-]?\d+)?([:][^}])?\}");
+			var matches = Regex.Matches(text, @"[^$]?\{\d+([,][+-]?\d+)?([:][^}]+)?\}");
 			if (matches.Count == 0)
 			{
 				return text;
