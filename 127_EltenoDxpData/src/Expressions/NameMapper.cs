@@ -105,7 +105,7 @@ namespace Elteno.Dxp.Data.Expressions {
 			base.ResolveCompatibility(compatibilityItems, compatibilityCallbacks);
 
 			// Old document property references are rebuilt against the current document property
-			// container and keyed by the new reference's Identifier. This keeps their keys in line
+			// container and keyed by the new reference's preprocessor reference. This keeps their keys in line
 			// with those made by Build.
 			var documentPropsChanges = (UndoableDictionary<string, DataPropertyReference>)compatibilityItems.Get(this, "pre60DocumentProperties");
 			if (documentPropsChanges != null)//We have converted analysis-props (these used to be in document root)
@@ -113,7 +113,7 @@ namespace Elteno.Dxp.Data.Expressions {
 				var dpp = Context.GetService<IDocumentPropertiesProvider>().DataPropertyContainer;
 				foreach (var propRef in documentPropsChanges) {
 					var val = new PropertyReference(dpp.GetManagedDataProperty(propRef.Key));
-					documentProperties.Add(val.Identifier, val);
+					documentProperties.Add(val.GetPreprocessorReference(), val);
 				}
 			}
 			var tablePropsChanges = (UndoableDictionary<string, DataPropertyReference>)compatibilityItems.Get(this, "pre60TableProperties");
