@@ -70,7 +70,7 @@ namespace Elteno.Dxp.Data.Expressions
             byte[] bytes = Convert.FromBase64String(info.GetString("data"));
             Stream stream = new MemoryStream(bytes);
             BinaryFormatter formatter = new BinaryFormatter();
-            expression = (ParsedSqlAst)formatter.Deserialize(stream);
+            expression = bytes.Length == 0 ? null : (ParsedSqlAst)formatter.Deserialize(stream);
             parseException = (ExpressionParseException)info.GetValue("parseException", typeof(ExpressionParseException));
             errorMessage = info.GetString("errorMessage");
             errorDisplayMessage = info.GetString("errorDisplayMessage");
@@ -163,7 +163,10 @@ namespace Elteno.Dxp.Data.Expressions
             base.GetObjectData(info, context);
             MemoryStream stream = new MemoryStream();
             BinaryFormatter formatter = new BinaryFormatter();
-            formatter.Serialize(stream, expression);
+            if (expression != null)
+            {
+                formatter.Serialize(stream, expression);
+            }
             byte[] bytes = stream.ToArray();
             info.AddValue("data", Convert.ToBase64String(bytes));
             info.AddValue("parseException", parseException);
