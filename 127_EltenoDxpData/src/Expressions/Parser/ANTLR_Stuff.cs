@@ -247,7 +247,7 @@ namespace Elteno.Dxp.Data.Expressions.Parser
 			try
 			{
 				// Parsing is into int, so hex values above 7FFFFFFF report "too large".
-				return int.Parse(hexadecimalString, NumberStyles.HexNumber, CultureInfo.InvariantCulture);
+				return checked((int)uint.Parse(hexadecimalString, NumberStyles.HexNumber, CultureInfo.InvariantCulture));
 			}
 			catch (OverflowException e)
 			{
