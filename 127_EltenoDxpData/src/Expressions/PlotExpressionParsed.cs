@@ -1337,10 +1337,10 @@ namespace Elteno.Dxp.Data.Expressions {
 					// item lists.
 					newInputString = newInputString.Remove(newInputString.Length - 1); // remove ">" without whitespace
 
-					// The joining keyword is the opposite of this expression's own mode. The new
-					// tree keeps this expression's mode for all items, whatever keyword the text
+					// The joining keyword matches this expression's own mode. The new
+					// tree keeps this expression's mode for all items, as the text
 					// shows.
-					newInputString += NestingMode == PlotExpressionNestingMode.Nest ? " CROSS " : " NEST ";
+					newInputString += NestingMode == PlotExpressionNestingMode.Nest ? " NEST " : " CROSS ";
 
 					// Assumes the other input text starts with "<"; its first character is dropped
 					// whatever it is. A leading CROSS or NEST keyword is removed next so the text
