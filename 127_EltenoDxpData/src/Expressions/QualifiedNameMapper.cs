@@ -289,11 +289,11 @@ namespace Elteno.Dxp.Data.Expressions
                                   // hierarchy loop below.
                                   if (!column.IsHierarchyColumn)
                                   {
-                                    // Add is used without a ContainsKey check. A key that is
+                                    // The indexer is used instead of Add. A key that is
                                     // present here can only hold a null reference, because live
                                     // entries were skipped above, so re-finding a column that had
-                                    // been missing calls Add with a key that already exists.
-                                    columns.Add(columnName, new DataColumnReference(column));
+                                    // been missing replaces that entry.
+                                    columns[columnName] = new DataColumnReference(column);
                                     if (!tables.ContainsKey(columnName.TableName))
                                     {
                                       // The owning table is recorded only when at least one column
@@ -355,7 +355,7 @@ namespace Elteno.Dxp.Data.Expressions
                                 {
                                   if (column.IsHierarchyColumn)
                                   {
-                                    hierarchies.Add(hierarchyName, new DataColumnReference(column));
+                                    hierarchies[hierarchyName] = new DataColumnReference(column);
                                     if (!tables.ContainsKey(hierarchyName.TableName))
                                     {
                                       tables.Add(hierarchyName.TableName, DataTableReference.Create(table));
