@@ -72,9 +72,8 @@ namespace Elteno.Dxp.Data.Expressions
         /// </summary>
         public string ErrorMessage
         {
-            // Dereferences the parsed expression directly, so this and the other error properties
-            // throw when parsing itself failed; check IsValid first only if that case matters.
-            get { return this.expr.ErrorMessage; }
+            // Returns null for this and the other error properties when parsing itself failed.
+            get { return this.expr == null ? null : this.expr.ErrorMessage; }
         }
 
         /// <summary>
@@ -84,7 +83,7 @@ namespace Elteno.Dxp.Data.Expressions
         {
             get
             {
-                return this.expr.ErrorExpression;
+                return this.expr == null ? null : this.expr.ErrorExpression;
             }
         }
 
@@ -95,7 +94,7 @@ namespace Elteno.Dxp.Data.Expressions
         {
             get
             {
-                return this.expr.DisplayErrorMessage;
+                return this.expr == null ? null : this.expr.DisplayErrorMessage;
             }
         }
 
