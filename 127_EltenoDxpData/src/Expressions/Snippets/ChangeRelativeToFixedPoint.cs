@@ -78,6 +78,7 @@ namespace Elteno.Dxp.Data.Expressions.Snippets
 
 			var cursorBuilder = new DataRowCursorBuilder(view);
 			var levelCursors = new List<IDataRowCompatibleCursor>();
+			var levelIndexes = new List<int>();
 						
 			var levelDataTypes = new List<DataType>();
 			for (var i = 0; i < axisConfiguration.LevelCount; i++)
@@ -90,6 +91,7 @@ namespace Elteno.Dxp.Data.Expressions.Snippets
 				if (view.TryGetColumn(levelColumnName, out column))
 				{
 					levelCursors.Add(cursorBuilder.Create(column));
+					levelIndexes.Add(i);
 				
 					var dataType = column.Properties.DataType;
 					
@@ -123,9 +125,9 @@ namespace Elteno.Dxp.Data.Expressions.Snippets
 
 						if (levelCursor.IsCurrentValueValid)
 						{
-							// The level name is looked up by cursor index, which only matches when
-							// no level column was skipped before it.
-							var levelName = axisConfiguration.LevelNames[i];
+							// The level name is looked up by the level index recorded for this
+							// cursor, so skipped level columns do not shift the pairing.
+							var levelName = axisConfiguration.LevelNames[levelIndexes[i]];
 							var aValue = levelCursor.CurrentValueAsObject;
 
 							var newExpressionString = prettyPrintContext.FormatValue(aValue, levelDataTypes[i]);
