@@ -85,10 +85,10 @@ namespace Elteno.Dxp.Data.Expressions.SyntaxTree.Parsed
 			{
 				return false;
 			}
-			// Child tables are compared by reference, not by Equals, so two structurally equal
-			// unions built from different child instances are unequal.
-			if (this.left != that.left ||
-				this.right != that.right ||
+			// Child tables are compared by Equals, so two structurally equal unions built from
+			// different child instances are equal.
+			if (!this.left.Equals(that.left) ||
+				!this.right.Equals(that.right) ||
 				this.unionType != that.unionType ||
 				this.leftMatches.Count != that.leftMatches.Count)
 			{
