@@ -26,7 +26,7 @@ namespace Elteno.Dxp.Data.Expressions.Visitors.Parsed
 
         public override ParsedCreator GetNewCreator()
         {
-            return new AddDisableOverOptimizationsAnnotationVisitor(groupingColumns);
+            return insideAggregation ? new AddDisableOverOptimizationsAnnotationVisitor(true) : new AddDisableOverOptimizationsAnnotationVisitor(groupingColumns);
         }
 
         /// <summary>
