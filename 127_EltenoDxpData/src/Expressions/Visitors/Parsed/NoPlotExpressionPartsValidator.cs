@@ -49,8 +49,8 @@ namespace Elteno.Dxp.Data.Expressions.Visitors.Parsed
 		}
 
 		/// <summary>
-		/// Only PruneHierarchy is rejected; arguments of other calls are not visited further by
-		/// this override.
+		/// Only PruneHierarchy is rejected; arguments of other calls are visited by the base
+		/// visitor.
 		/// </summary>
 		public override void Visit(ParsedFunctionCall fc)
 		{
@@ -58,6 +58,8 @@ namespace Elteno.Dxp.Data.Expressions.Visitors.Parsed
 			{
 				throw ExceptionHelper.SetUserMessage(new ExpressionParseException("PruneHierarchy is not useable in this context"), Resources.PruneHierarchyIsNotUsableInThisContext, true);
 			}
+
+			base.Visit(fc);
 		}
 	}
 }
