@@ -77,7 +77,7 @@ namespace Elteno.Dxp.Data.Expressions.Visitors.Parsed {
 		/// <param name="functionCall">Function call to visit.</param>
 		public override void Visit(ParsedFunctionCall functionCall) {
 			// are we already insude an aggregation?
-			if (isInsideAggregation)
+			if (isInsideAggregation && IsAggregation(functionCall))
 				throw ExpressionTypeException.NestedAggregationMethods();
 
 			// are we going to become inside an aggregation?
@@ -91,8 +91,8 @@ namespace Elteno.Dxp.Data.Expressions.Visitors.Parsed {
 					throw ExpressionTypeException.AggregationsWithMoreThanTwoArgumentsNotSupportedInRules();
 			}
 
-			// set the flag
-			isInsideAggregation = willBecomeInsideAggregation;
+			// set the flag; a call that is no aggregation keeps the flag of the aggregation around it
+			isInsideAggregation = isInsideAggregation || willBecomeInsideAggregation;
 
 			// visit children
 			base.Visit(functionCall);
@@ -106,7 +106,8 @@ namespace Elteno.Dxp.Data.Expressions.Visitors.Parsed {
 		/// multi-aggregation; every other call is returned unchanged.
 		/// </summary>
 		protected override ParsedSqlAst Replace(ParsedFunctionCall old) {
-			if (old.Arguments.Count == 0) {
+			// Only aggregations are rewritten, not the other calls inside them.
+			if (old.Arguments.Count == 0 || !IsAggregation(old)) {
 				return old;
 			}
 
