@@ -275,7 +275,7 @@ namespace Elteno.Dxp.Data.Expressions.Visitors.Parsed
                                         }
                                     }
                                 }
-                                else
+                                else if (!potDefDataType.Equals(DataType.Undefined))
                                 {
                                     ParsedCast pc = new ParsedCast(additionalArguments[i - 1].Parsed, potDefDataType, null, null, null);
                                     additionalArguments[i - 1] = VisitChild<TypecheckedCast>(pc);
