@@ -249,7 +249,7 @@ namespace Elteno.Dxp.Data.Expressions.Visitors.Parsed
 			IDataProperty fiscalYearOffsetProperty;
 			// Without the offset property there is nothing to append, so the failed call is
 			// reported as an invalid type.
-			if (!typeCheck.typeCheckContext.PropertyRegistry.TryGetProperty(DataPropertyClass.Analysis, "FiscalYearOffset", out fiscalYearOffsetProperty))
+			if (typeCheck.typeCheckContext.PropertyRegistry == null || !typeCheck.typeCheckContext.PropertyRegistry.TryGetProperty(DataPropertyClass.Analysis, "FiscalYearOffset", out fiscalYearOffsetProperty))
 			{
 				throw CreateInvalidTypeException(functionCall);
 			}
