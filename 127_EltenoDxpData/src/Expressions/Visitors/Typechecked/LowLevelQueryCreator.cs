@@ -490,7 +490,9 @@ namespace Elteno.Dxp.Data.Expressions.Visitors.Typechecked
             stringBuilder.Append(inComp.Parsed.IsNot ? " NOT IN " : " IN ");
 
             stringBuilder.Append("(");
-            inComp.Rhs.Accept(this);
+            LowLevelQueryCreator rhsCreator = CreateNewCreator();
+            inComp.Rhs.Accept(rhsCreator);
+            stringBuilder.Append(rhsCreator.Result);
             stringBuilder.Append(')');
         }
 
