@@ -180,9 +180,9 @@ namespace Elteno.Dxp.Data.Formatters
 
 		public object Clone()
 		{
-			// The copy is built for the current culture with isCustom false, so it can lose the
-			// original Custom state and its list of formats.
-			DateSettings settings = new DateSettings(this.type, false, CultureInfo.CurrentCulture);
+			// The copy is made field by field, so it keeps the original Custom state and its list
+			// of formats.
+			DateSettings settings = (DateSettings)this.MemberwiseClone();
 			settings.FormatString = this.FormatString;
 
 			return settings;
