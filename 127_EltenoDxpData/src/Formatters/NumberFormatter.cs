@@ -557,8 +557,8 @@ namespace Elteno.Dxp.Data.Formatters
                 return false;
             }
 
-            // Compares the resolved digits, so -1 and the culture default are equal here, while
-            // GetHashCode uses the raw field; two equal formatters can then hash differently.
+            // Compares the resolved digits, so -1 and the culture default are equal here;
+            // GetHashCode uses the resolved digits as well.
             if (this.DecimalDigits != numberFormatter.DecimalDigits)
             {
                 return false;
@@ -612,7 +612,7 @@ namespace Elteno.Dxp.Data.Formatters
                    + numberStyles.GetHashCode()) * 37
                    + category.GetHashCode()) * 37
                    + negativePattern.GetHashCode()) * 37
-                   + decimalDigits.GetHashCode()) * 37
+                   + DecimalDigits.GetHashCode()) * 37
                    + decimalDigitsMode.GetHashCode()) * 37
                    + groupSeparatorEnabled.GetHashCode()) * 37
                    + shortFormattingEnabled.GetHashCode()) * 37
