@@ -562,9 +562,9 @@ namespace Elteno.Dxp.Data.Formatters
 
 			public override object Parse(string s)
 			{
-				// Parse passes the escaped \r\n sequences straight to Convert.FromBase64String
-				// without unescaping them.
-				return new BinaryLargeObjectBuilder(Convert.FromBase64String(s.Substring(EscapeChars.Length))).Build();
+				// Parse turns the escaped \r\n sequences back into line breaks, which
+				// Convert.FromBase64String ignores.
+				return new BinaryLargeObjectBuilder(Convert.FromBase64String(s.Substring(EscapeChars.Length).ReplaceOrdinal(@"\r\n", "\r\n"))).Build();
 			}
 
 			public override bool Equals(object obj)
