@@ -575,9 +575,9 @@ namespace Elteno.Dxp.Data.Formatters
 
 				if (readDetailedFormatString)
 				{
-					// A one-character joker separator consumes a blank input character as its
+					// A joker separator consumes any one input character as its
 					// match.
-					if (currentDetailedFormatString.Length == 1 && c[i] == ' ')
+					if (currentDetailedFormatString.Length == 1 && currentDetailedFormatString[0] == ' ')
 					{
 						currentDetailedFormatStringPosition++;
 					}
