@@ -384,6 +384,11 @@ namespace Elteno.Dxp.Data.Hierarchies {
 				bool[] wrappedValid;
 				int[] wrappedLeaf = wrappedLeafCursor.GetCurrentBlock(out wrappedValid);
 				for (int i = 0; i < count; i++) {
+					if (!wrappedValid[i]) {
+						values[i] = 0;
+						valid[i] = false;
+						continue;
+					}
 					// Leaf indices from the cursor are offsets from the first wrapped leaf. Adding
 					// firstWrappedLeaf turns them into node indices before the measure leaf is
 					// looked up.
@@ -444,7 +449,7 @@ namespace Elteno.Dxp.Data.Hierarchies {
 				return result;
 			} else {
 				DataColumnProperties result = new DataColumnProperties((Elteno.Dxp.Data.DataProperties.IDataPropertiesAccessor)wrappedHierarchy.GetHierarchyLevelColumnProperties(level), false);
-				result.Name = columnDisplayNames[level];
+				result.Name = wrappedHierarchy.GetLevelName(level);
 				return result;
 			}
 		}
