@@ -311,12 +311,13 @@ namespace Elteno.Dxp.Data.Import
                 }
             }
 
-            // With a query already given, the prompt is skipped and only the settings are stored,
-            // with the connection left open.
+            // With a query already given, the prompt is skipped, the settings are stored and
+            // the connection is closed.
             if (!string.IsNullOrEmpty(initialSettings.SqlStatement))
             {
                 this.settings = new AccessDataSourceSettings(initialSettings.FilePath, initialSettings.SqlStatement, initialSettings.DataSourceName);
                 settings.Password = initialSettings.Password;
+                dbConnection.Close();
                 yield break;
             }
 
