@@ -236,15 +236,16 @@ namespace Elteno.Dxp.Data.Import
 		{
 			try
 			{
-				int index = this.metaDataCollections.IndexOf(TablesMetadataCollection);
-				// Uses the restriction count of the Tables collection, not of Columns, and writes
-				// schema and name into its last two slots. If Tables is missing, IndexOf gives -1
-				// and the list indexer throws ArgumentOutOfRangeException, which is an
-				// ArgumentException and ends in null. Example: with 4 restrictions the array is {
-				// null, null, tableSchema, tableOrViewName }. tableCatalog is never used.
+				int index = this.metaDataCollections.IndexOf(ColumnsMetadataCollection);
+				// Uses the restriction count of the Columns collection, whose last slot is the
+				// column name; table, schema and catalog go into the slots before it. If Columns is
+				// missing, IndexOf gives -1 and the list indexer throws ArgumentOutOfRangeException,
+				// which is an ArgumentException and ends in null. Example: with 4 restrictions the
+				// array is { tableCatalog, tableSchema, tableOrViewName, null }.
 				string[] restrictions = new string[this.numberOfRestrictions[index]];
-				restrictions[restrictions.Length - 2] = tableSchema;
-				restrictions[restrictions.Length - 1] = tableOrViewName;
+				if (restrictions.Length >= 4) restrictions[restrictions.Length - 4] = tableCatalog;
+				if (restrictions.Length >= 3) restrictions[restrictions.Length - 3] = tableSchema;
+				restrictions[restrictions.Length - 2] = tableOrViewName;
 
 				return this.Connection.GetSchema(ColumnsMetadataCollection, restrictions);
 			}
