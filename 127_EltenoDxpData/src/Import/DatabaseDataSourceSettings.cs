@@ -277,8 +277,8 @@ namespace Elteno.Dxp.Data.Import
 			string password = null;
 			try
 			{
-				// User ID takes precedence over UID and Password over PWD, so only one key of each
-				// pair is removed. A string that contains both UID and User ID keeps UID.
+				// Both keys of each pair are removed, so a string that contains both UID and User ID
+				// (or both Password and PWD) keeps neither.
 				if (csb.ContainsKey("User ID"))
 				{
 					user = "User ID";
@@ -299,11 +299,19 @@ namespace Elteno.Dxp.Data.Import
 				if (user != null)
 				{
 					csb.Remove(user);
+					if (csb.ContainsKey("UID"))
+					{
+						csb.Remove("UID");
+					}
 				}
 
 				if (password != null)
 				{
 					csb.Remove(password);
+					if (csb.ContainsKey("PWD"))
+					{
+						csb.Remove("PWD");
+					}
 				}
 			}
 			catch (Exception ex)
