@@ -65,6 +65,8 @@ namespace Elteno.Dxp.Data.Import
 			catch (DbException ex)
 			{
 				log.Error("Failed to retrieve result reader.", ex);
+				command.Dispose();
+				connection.Dispose();
 				throw new ImportException(Elteno.Dxp.Internal.Utilities.Localization.Format("Unable to execute SQL statement: '{0}'", sqlStatement), ex);
 			}
 			SetColumnNames();
@@ -540,8 +542,12 @@ namespace Elteno.Dxp.Data.Import
 		/// <returns> The value. </returns>
 		public object this[string name]
 		{
-			// Looks up the database column name, not the unique name that GetName returns.
-			get { return baseReader[name]; }
+			// Looks up the unique name that GetName returns, then falls back to the database column name.
+			get
+			{
+				int i = GetOrdinal(name);
+				return i >= 0 ? baseReader[columnIndex[i]] : baseReader[name];
+			}
 		}
 
 		/// <summary>
