@@ -47,84 +47,93 @@ namespace Elteno.Dxp.Data.Import
 			// preview always shows every row and column with the settings unchanged afterwards.
 			bool oldIncludeIndexValue = settings.IncludeColumnIndexProperty;
 			settings.IncludeColumnIndexProperty = true;
-
-			// first load the table without any rows ignored, to get the proper column indexes (we can't get the column indexes
-			// out again in any other way)
-			var nameMapping = new Dictionary<int, string>();
-			// The first load, with maxRows 0, only gathers header names keyed by the Excel column
-			// index, including names from the user's name rows.
-			using (DataRowReader reader = settings.LoadPreviewTable(0))
+			try
 			{
-				foreach (var column in reader.Columns)
+				// first load the table without any rows ignored, to get the proper column indexes (we can't get the column indexes
+				// out again in any other way)
+				var nameMapping = new Dictionary<int, string>();
+				// The first load, with maxRows 0, only gathers header names keyed by the Excel column
+				// index, including names from the user's name rows.
+				using (DataRowReader reader = settings.LoadPreviewTable(0))
 				{
-					// The ColumnIndex property exists only because IncludeColumnIndexProperty was
-					// forced to true above; the cast fails if it is missing.
-					nameMapping[(int)column.Properties.GetProperty("ExcelDataSource.ColumnIndex")] = column.Name;
+					foreach (var column in reader.Columns)
+					{
+						// The ColumnIndex property exists only because IncludeColumnIndexProperty was
+						// forced to true above; the cast fails if it is missing.
+						nameMapping[(int)column.Properties.GetProperty("ExcelDataSource.ColumnIndex")] = column.Name;
+					}
+
+					// The reader is drained before it is disposed.
+					while (reader.MoveNext())
+					{
+					}
 				}
 
-				// The reader is drained before it is disposed.
-				while (reader.MoveNext())
+				var columnIndices = new List<int>(settings.ExcludedColumnIndices);
+				var rowIndices = new List<int>(settings.ExcludedRowIndexes);
+				var nameRowIndices = new List<int>(settings.NameRows);
+				int typeRowIndex = settings.TypeRowIndex;
+
+				// Exclusions, name rows and the type row are cleared so that the second load returns
+				// raw rows with every column and row in place, whose indexes line up with the ones the
+				// user marks.
+				settings.TypeRowIndex = -1;
+				settings.ExcludedColumnIndices.Clear();
+				settings.ExcludedRowIndexes.Clear();
+				settings.NameRows.Clear();
+				this.numPreviewRows = 0;
+
+				try
 				{
+					using (DataRowReader reader = settings.LoadPreviewTable(maxNumPreviewRows))
+					{
+						columnCount = reader.Columns.Count;
+						int i = 0;
+						foreach (DataRowReaderColumn column in reader.Columns)
+						{
+							var columnIndex = (int)column.Properties.GetProperty("ExcelDataSource.ColumnIndex");
+							string columnName;
+							if (!nameMapping.TryGetValue(columnIndex, out columnName))
+							{
+								// A column with no name from the first load gets a default name numbered
+								// from 1, so the third column becomes the default name formatted with 3.
+								columnName = Localization.Format(Resources.DefaultColumnName, i + 1);
+							}
+							columnNames.Add(columnName);
+
+							DataType type = column.DataType;
+							this.fieldTypes.Add(type);
+
+							i++;
+						}
+
+						while (reader.MoveNext())
+						{
+							var row = new List<DataValue>();
+							for (int column = 0; column < columnCount; column++)
+							{
+								// The current value is cloned before the reader moves on, so the stored
+								// copy stays fixed.
+								row.Add(reader.Columns[column].Cursor.CurrentDataValue.Clone());
+							}
+							numPreviewRows++;
+							this.values.Add(row);
+						}
+					}
+				}
+				finally
+				{
+					// The saved copies are added back after the cleared lists, also when the load fails.
+					settings.ExcludedColumnIndices.AddRange(columnIndices);
+					settings.ExcludedRowIndexes.AddRange(rowIndices);
+					settings.NameRows.AddRange(nameRowIndices);
+					settings.TypeRowIndex = typeRowIndex;
 				}
 			}
-
-			var columnIndices = new List<int>(settings.ExcludedColumnIndices);
-			var rowIndices = new List<int>(settings.ExcludedRowIndexes);
-			var nameRowIndices = new List<int>(settings.NameRows);
-			int typeRowIndex = settings.TypeRowIndex;
-
-			// Exclusions, name rows and the type row are cleared so that the second load returns
-			// raw rows with every column and row in place, whose indexes line up with the ones the
-			// user marks.
-			settings.TypeRowIndex = -1;
-			settings.ExcludedColumnIndices.Clear();
-			settings.ExcludedRowIndexes.Clear();
-			settings.NameRows.Clear();
-			this.numPreviewRows = 0;
-
-			using (DataRowReader reader = settings.LoadPreviewTable(maxNumPreviewRows))
+			finally
 			{
-				columnCount = reader.Columns.Count;
-				int i = 0;
-				foreach (DataRowReaderColumn column in reader.Columns)
-				{
-					var columnIndex = (int)column.Properties.GetProperty("ExcelDataSource.ColumnIndex");
-					string columnName;
-					if (!nameMapping.TryGetValue(columnIndex, out columnName))
-					{
-						// A column with no name from the first load gets a default name numbered
-						// from 1, so the third column becomes the default name formatted with 3.
-						columnName = Localization.Format(Resources.DefaultColumnName, i + 1);
-					}
-					columnNames.Add(columnName);
-
-					DataType type = column.DataType;
-					this.fieldTypes.Add(type);
-
-					i++;
-				}
-
-				while (reader.MoveNext())
-				{
-					var row = new List<DataValue>();
-					for (int column = 0; column < columnCount; column++)
-					{
-						// The current value is cloned before the reader moves on, so the stored
-						// copy stays fixed.
-						row.Add(reader.Columns[column].Cursor.CurrentDataValue.Clone());
-					}
-					numPreviewRows++;
-					this.values.Add(row);
-				}
+				settings.IncludeColumnIndexProperty = oldIncludeIndexValue;
 			}
-
-			// The saved copies are added back after the cleared lists; a failure inside the load
-			// skips this restore.
-			settings.ExcludedColumnIndices.AddRange(columnIndices);
-			settings.ExcludedRowIndexes.AddRange(rowIndices);
-			settings.NameRows.AddRange(nameRowIndices);
-			settings.TypeRowIndex = typeRowIndex;
-			settings.IncludeColumnIndexProperty = oldIncludeIndexValue;
 		}
 
 		/// <summary>
