@@ -558,7 +558,7 @@ namespace Elteno.Dxp.Data.Import
 		bool _firstRowIsHeader;
 		bool _intermixedColumnsAsString;
 		string _workSheetName;
-		List<int> _nameRows;
+		List<int> _nameRows = new List<int>();
 		const string providerNameJet = "Microsoft.Jet.OLEDB.4.0";
 		const string providerNameAce = "Microsoft.ACE.OLEDB.12.0";
 		private string _sqlStatement;
