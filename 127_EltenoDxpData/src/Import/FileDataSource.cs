@@ -117,6 +117,12 @@ namespace Elteno.Dxp.Data.Import {
 			// this instance through tempFiles.
 			this.filePath = CreatePrivateTempFile (stream);
 			this.dataOriginIsStream = true; // From constructor signature: Stream.
+
+			if (additionalStreams != null) {
+				foreach (Stream additionalStream in additionalStreams) {
+					this.additionalFilePaths.Add(CreatePrivateTempFile(additionalStream));
+				}
+			}
 		}
 
 		/// <summary>
