@@ -1009,8 +1009,7 @@ namespace Elteno.Dxp.Data.Import
 
         /// <summary>
         /// Returns null for null input so a source that never had parameters stays null. A
-        /// parameter that is both composite and named is added twice, because the two checks are
-        /// independent.
+        /// composite parameter is kept once, without further checks.
         /// </summary>
         private static List<Parameter> RemoveObsoleteParameters(IList<Parameter> parameters,
                                                                 InformationLinkElement informationLink,
@@ -1029,6 +1028,7 @@ namespace Elteno.Dxp.Data.Import
                     result.Add(parameter); // NOTE! No validation of CtxSNC parameters currently being done, since
                     // this infrastructure simply isn't available in the InformationModel (API)
                     // library.
+                    continue;
                 }
 
                 if (parameter.IsNamed)
