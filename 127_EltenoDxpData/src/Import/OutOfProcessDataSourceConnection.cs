@@ -257,7 +257,7 @@ namespace Elteno.Dxp.Data.Import
 						// about 35791 minutes overflow int.
 						int timeoutMilliseconds = messageTimeoutMinutes * 60 * 1000;
 						byte[] buffer = new byte[1];
-						using (var readingTask = this.inputStream.ReadAsync(buffer, 0, 1, cancellationToken))
+						var readingTask = this.inputStream.ReadAsync(buffer, 0, 1, cancellationToken);
 						{
 							try
 							{
@@ -377,13 +377,13 @@ namespace Elteno.Dxp.Data.Import
 
 			log.Debug("Subprocess connected");
 
-			this.SendMessage(MessageId.DataSource, this.DataSource);
 			// The client ends are released only after the subprocess has started and inherited
 			// them. While this process holds a copy, a read here would not see end of stream when
 			// the subprocess exits.
 			this.outputStream.DisposeLocalCopyOfClientHandle();
 			this.inputStream.DisposeLocalCopyOfClientHandle();
 			this.errorStream.DisposeLocalCopyOfClientHandle();
+			this.SendMessage(MessageId.DataSource, this.DataSource);
 			IPromptUserService pus = this.ServiceProvider.GetService<IPromptUserService>();
 			// Prompt capability is decided here in the host, where the real prompt service exists.
 			// With no service, every type maps to false. The subprocess answers CanPrompt only
