@@ -170,7 +170,8 @@ namespace Elteno.Dxp.Data.Import
             // Each field is nulled after closing, so a second Dispose call does nothing.
             if (sasRecordSet != null)
             {
-                sasRecordSet.Close();
+                if (sasRecordSet.State != ((int)ObjectStateEnum.adStateClosed))
+                    sasRecordSet.Close();
                 sasRecordSet = null;
             }
 
@@ -264,11 +265,10 @@ namespace Elteno.Dxp.Data.Import
         public byte GetByte(int i)
         {
             ValidateIndexRange(i);
-            // The recordset Fields collection is indexed by real position, so the external index
-            // is converted first.
-            i = ConvertExternalIndexToReal(i);
+            // The value is read from currentAdoRow, which holds only included fields in external
+            // order, so no index conversion is needed.
             log.Debug("Reading unsupported data type 'byte' from SAS file using GetByte.");
-            return (byte)sasRecordSet.Fields[i].Value;
+            return (byte)(((object[,]) currentAdoRow)[i, 0]);
         }
 
         /// <summary>
@@ -295,9 +295,8 @@ namespace Elteno.Dxp.Data.Import
         public char GetChar(int i)
         {
             ValidateIndexRange(i);
-            i = ConvertExternalIndexToReal(i);
             log.Debug("Reading unsupported data type 'char' from SAS file using GetChar.");
-            return (char)sasRecordSet.Fields[i].Value;
+            return (char)(((object[,]) currentAdoRow)[i, 0]);
         }
 
         /// <summary>
@@ -370,9 +369,8 @@ namespace Elteno.Dxp.Data.Import
         public decimal GetDecimal(int i)
         {
             ValidateIndexRange(i);
-            i = ConvertExternalIndexToReal(i);
             log.Debug("Reading unsupported data type 'decimal' from SAS file using GetDecimal.");
-            return (decimal)sasRecordSet.Fields[i].Value;
+            return (decimal)(((object[,]) currentAdoRow)[i, 0]);
         }
 
         /// <summary>
@@ -410,9 +408,8 @@ namespace Elteno.Dxp.Data.Import
         public float GetFloat(int i)
         {
             ValidateIndexRange(i);
-            i = ConvertExternalIndexToReal(i);
             log.Debug("Reading unsupported data type 'float' from SAS file using GetFloat.");
-            return (float)sasRecordSet.Fields[i].Value;
+            return (float)(((object[,]) currentAdoRow)[i, 0]);
         }
 
         /// <summary>
@@ -422,9 +419,8 @@ namespace Elteno.Dxp.Data.Import
         public Guid GetGuid(int i)
         {
             ValidateIndexRange(i);
-            i = ConvertExternalIndexToReal(i);
             log.Debug("Reading unsupported data type 'Guid' from SAS file using GetGuid.");
-            return (Guid)sasRecordSet.Fields[i].Value;
+            return (Guid)(((object[,]) currentAdoRow)[i, 0]);
         }
 
         /// <summary>
@@ -434,9 +430,8 @@ namespace Elteno.Dxp.Data.Import
         public Int16 GetInt16(int i)
         {
             ValidateIndexRange(i);
-            i = ConvertExternalIndexToReal(i);
             log.Debug("Reading unsupported data type 'short' from SAS file using GetInt16.");
-            return (Int16)sasRecordSet.Fields[i].Value;
+            return (Int16)(((object[,]) currentAdoRow)[i, 0]);
         }
 
         /// <summary>
@@ -458,9 +453,8 @@ namespace Elteno.Dxp.Data.Import
         public Int64 GetInt64(int i)
         {
             ValidateIndexRange(i);
-            i = ConvertExternalIndexToReal(i);
             log.Debug("Reading unsupported data type 'long' from SAS file using GetInt64.");
-            return (Int64)sasRecordSet.Fields[i].Value;
+            return (Int64)(((object[,]) currentAdoRow)[i, 0]);
         }
 
         /// <summary>
