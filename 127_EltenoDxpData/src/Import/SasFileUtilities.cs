@@ -123,6 +123,7 @@ namespace Elteno.Dxp.Data.Import
                 case DataTypeEnum.adChar:
                 case DataTypeEnum.adVarChar:
                 case DataTypeEnum.adWChar:
+                case DataTypeEnum.adVarWChar:
                     return typeof(string);
 
                 case DataTypeEnum.adUnsignedInt:
@@ -179,6 +180,7 @@ namespace Elteno.Dxp.Data.Import
                     return SasDataType.DateTime;
 
                 case "TOD":
+                case "TIME":
                     return SasDataType.Time;
 
                 case "HOUR":
