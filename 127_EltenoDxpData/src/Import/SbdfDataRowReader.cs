@@ -456,9 +456,8 @@ namespace Elteno.Dxp.Data.Import
 
 			this.endOfStream = false;
 
-			// Seeks to position 0 rather than InitialPosition, so this assumes the table starts at
-			// the beginning of the stream.
-			this.br.BaseStream.Position = 0;
+			// Seeks back to InitialPosition, where the table starts in the stream.
+			this.br.BaseStream.Position = Math.Max(0, this.initialPosition);
 			SbdfFileHeader.Read(this.br);
 			// The metadata is re-read only to move past it; the cached tm is still used.
 			StdfTableMetadata.Read(this.br);
