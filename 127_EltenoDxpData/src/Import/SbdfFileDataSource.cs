@@ -111,8 +111,8 @@ namespace Elteno.Dxp.Data.Import
 			// Selected only by file name; the content is not checked for gzip here.
 			if (GzipSupportEnabled && this.FileName.EndsWith("sbdf.gz", StringComparison.InvariantCultureIgnoreCase))
 			{
-				// The GZip stream does not support seeking, so it is not wrapped to be seekable.
-				return new SbdfDataRowReader(new GZipStream(OpenStream(), CompressionMode.Decompress), LoadReport, CreateOrigin(), false);
+				// The GZip stream does not support seeking, so it is wrapped to be seekable.
+				return new SbdfDataRowReader(SeekableStream.MakeSeekable(new GZipStream(OpenStream(), CompressionMode.Decompress), "sst"), LoadReport, CreateOrigin(), false);
 			}
 
 			// Wrapped to be seekable so that Reset and the direct native load can rewind the
