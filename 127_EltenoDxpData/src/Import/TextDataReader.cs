@@ -1173,6 +1173,7 @@ namespace Elteno.Dxp.Data.Import
 								string cultureName = this.settings.CultureName;
 								string separator = this.settings.Separator;
 								this.settings = new TextDataReaderSettings();
+								this.settings.CultureChanged += ChangeCulture;
 								this.settings.CodePage = cp;
 								this.settings.CultureName = cultureName;
 								this.settings.Separator = separator;
@@ -2455,7 +2456,7 @@ namespace Elteno.Dxp.Data.Import
 							currentChar = reader.Read();
 							continue;
 						}
-						else if (withinQuote && quoteEscape[0] != quote)
+						else if (withinQuote && (string.IsNullOrEmpty(quoteEscape) || quoteEscape[0] != quote))
 						{
 							withinQuote = false;
 							cellBuilder.Append((char)currentChar);
@@ -3596,13 +3597,13 @@ namespace Elteno.Dxp.Data.Import
 
 			// Names are compared in lower case. A clash adds " (2)", " (3)" and so on, for example
 			// "Price", "Price (2)".
-			if (columnNameDictionary.ContainsKey(normalizedNewName) || settings.ColumnNameExists(normalizedNewName))
+			if ((columnNameDictionary != null && columnNameDictionary.ContainsKey(normalizedNewName)) || settings.ColumnNameExists(normalizedNewName))
 			{
 				int count = 2;
 				string newName = name + " (" + count.ToString(CultureInfo.InvariantCulture) + ")";
 
 				normalizedNewName = newName.ToLower(CultureInfo.InvariantCulture);
-				while (columnNameDictionary.ContainsKey(normalizedNewName) || settings.ColumnNameExists(normalizedNewName))
+				while ((columnNameDictionary != null && columnNameDictionary.ContainsKey(normalizedNewName)) || settings.ColumnNameExists(normalizedNewName))
 				{
 					newName = name + " (" + (++count).ToString(CultureInfo.InvariantCulture) + ")";
 					normalizedNewName = newName.ToLower(CultureInfo.InvariantCulture);
