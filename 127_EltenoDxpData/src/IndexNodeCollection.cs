@@ -201,16 +201,16 @@ namespace Elteno.Dxp.Data
         public override DataNodeCollection Subset(IEnumerable<int> nodes)
         {
             Robustness.ValidateArgumentNotNull("nodes", nodes);
-            // An IndexSet passed in is used as is, with no copy, so the new collection shares it
-            // with the caller. Other sequences are built into a set sized to the full distinct
-            // value count.
-            IndexSet indexSet = nodes as IndexSet;
+            // When this subset is full, an IndexSet passed in is used as is, with no copy, so the
+            // new collection shares it with the caller. Otherwise the nodes are built into a set
+            // sized to the full distinct value count.
+            IndexSet indexSet = subset.IsFull ? nodes as IndexSet : null;
             if (indexSet == null)
             {
-                // The indexes are taken as distinct value indexes, not as positions within this
-                // subset.
+                // The indexes are positions within this subset and are mapped to distinct value
+                // indexes.
                 IndexSetBuilder builder = new IndexSetBuilder(TotalNodeCount);
-                builder.AddIndexes(nodes);
+                builder.AddIndexes(subset.IsFull ? nodes : nodes.Select(n => GetValueIndex(n)));
                 indexSet = builder.Build();
             }
 
