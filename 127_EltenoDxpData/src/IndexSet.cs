@@ -232,6 +232,7 @@ public sealed class IndexSet : IEnumerable<int>, IEnumerable, IDataCacheValueTyp
 		[ApiVersion("2.0")]
 		set
 		{
+			CheckReadOnly();
 			capacity = value;
 			// The block count is rounded up, using long so that values near int.MaxValue do not
 			// overflow. Capacity 5000 gives 3 blocks, and since 5000 % 2048 = 904, fullBlockCount
