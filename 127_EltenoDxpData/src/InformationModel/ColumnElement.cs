@@ -34,7 +34,7 @@ namespace Elteno.Dxp.Data.InformationModel
 			{
 				foreach (ColumnAggregationKey key in column.aggregationKeys)
 				{
-					aggregationsBuilder.Add(new SourceColumnExpression(key.calculation, Convert(key.sourceColumns)));
+					aggregationsBuilder.Add(new SourceColumnExpression(key.calculation, key.sourceColumns == null ? new List<DataSourceColumn>() : Convert(key.sourceColumns)));
 				}
 			}
 
