@@ -2331,7 +2331,7 @@ namespace Elteno.Dxp.Data.InformationModel
 					if (db.id != null)
 						db = this.LoadAndVerifyNextBlock(db);
 					else
-						this.currentBlock = this.currentBlock == null ? (binary ? CreateEmptySbdfStream() : CreateEmptyStdfStream()) : null;
+						this.currentBlock = this.blocksRead <= 1 ? (binary ? CreateEmptySbdfStream() : CreateEmptyStdfStream()) : null;
 
 					// The id is stored even when it is null.
 					this.PreviousDataBlockId = db.id;
