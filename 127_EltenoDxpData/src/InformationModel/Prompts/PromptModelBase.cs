@@ -80,9 +80,8 @@ namespace Elteno.Dxp.Data.InformationModel.Prompts
 		/// </summary>
 		public IServiceProvider ServiceProvider
 		{
-			// This returns the manager resolved from the constructor's service provider, not the
-			// provider itself.
-			get { return internalInformationModelManager; }
+			// This returns the service provider passed to the constructor.
+			get { return serviceProvider; }
 		}
 
 		/// <summary>
