@@ -88,9 +88,9 @@ namespace Elteno.Dxp.Data.InformationModel.Prompts
 		public override Parameter GetResult()
 		{
 			Parameter par = Definition;
-			// This assumes a non-empty selection; with no values, indexing fails.
-			par.Value = AllValues[Selection.First];
-			if (DataType == DataType.String)
+			// With nothing selected, the value is left empty.
+			par.Value = Selection.Count > 0 ? AllValues[Selection.First] : null;
+			if (DataType == DataType.String && par.Value != null)
 			{
 				// String values are escaped because they are inserted into the expression text.
 				par.Value = Parameter.EscapeStringValue(par.Value as string);
