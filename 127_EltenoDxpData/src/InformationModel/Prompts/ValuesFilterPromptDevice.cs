@@ -75,7 +75,8 @@ namespace Elteno.Dxp.Data.InformationModel.Prompts
 			{
 				values.SetValues(Definition.Values);
 			}
-			if (ExpressionValuesIncludeNull.Equals(Definition.Expression, StringComparison.OrdinalIgnoreCase))
+			if (ExpressionValuesIncludeNull.Equals(Definition.Expression, StringComparison.OrdinalIgnoreCase)
+				|| ExpressionIsNull.Equals(Definition.Expression, StringComparison.OrdinalIgnoreCase))
 			{
 				IncludeNullCondition = true;
 			}
