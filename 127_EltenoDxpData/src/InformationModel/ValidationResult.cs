@@ -219,14 +219,15 @@ namespace Elteno.Dxp.Data.InformationModel
             }
             this.joinTables = joinTablesBuilder.Build();
 
+            ImmutableListBuilder<DataSourceTable> notJoinedTablesBuilder = new ImmutableListBuilder<DataSourceTable>();
             if (result.notJoinedTables != null)
             {
                 foreach (DataSourceElementPath path in result.notJoinedTables)
                 {
-                    joinTablesBuilder.Add(new DataSourceTable(path));
+                    notJoinedTablesBuilder.Add(new DataSourceTable(path));
                 }
             }
-            this.notJoinedTables = joinTablesBuilder.Build();
+            this.notJoinedTables = notJoinedTablesBuilder.Build();
 
             // The array is stored as received. Every case that reads stringValues[0] expects the
             // server to send at least one value for that code.
