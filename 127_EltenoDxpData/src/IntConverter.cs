@@ -22,9 +22,8 @@ namespace Elteno.Dxp.Data
 										  IDataFormatter toFormatter, DataType fromType,
 										  DataType toType)
 		{
-			// NaN fails both comparisons and passes, so the cast decides its result; fractions are
-			// truncated toward zero.
-			if (value > int.MaxValue || value < int.MinValue)
+			// NaN gives null; fractions are truncated toward zero.
+			if (double.IsNaN(value) || value > int.MaxValue || value < int.MinValue)
 			{
 				return null;
 			}
@@ -109,7 +108,7 @@ namespace Elteno.Dxp.Data
 		{
 			// Float comparisons round int.MaxValue up to 2^31, so exactly 2^31 passes the check
 			// before the cast.
-			if (value > int.MaxValue || value < int.MinValue)
+			if (float.IsNaN(value) || value > int.MaxValue || value < int.MinValue)
 			{
 				return null;
 			}
