@@ -304,7 +304,7 @@ namespace Elteno.Dxp.Data.Methods.BinningMethods
                         // becomes invalid instead of failing the whole column.
                         try
                         {
-                            var timeSpan = new TimeSpan((int)days, (int)hours, (int)minutes, (int)seconds, (int)milliseconds);
+                            var timeSpan = checked(new TimeSpan((int)days, (int)hours, (int)minutes, (int)seconds, (int)milliseconds));
 
                             // Without milliseconds the Max variant fills every finer unit with its
                             // largest value, so an Hours bin of 2 h ends at 2:59:59.999 rather
@@ -312,30 +312,31 @@ namespace Elteno.Dxp.Data.Methods.BinningMethods
                             if (!usedLevels.Contains(TimeSpanHierarchyLevel.Milliseconds))
                             {
                                 // I need to adjust so we don't round up to the next level.
+                                var fill = timeSpan < TimeSpan.Zero ? -1L : 1L;
                                 if (usedLevels.Contains(TimeSpanHierarchyLevel.Seconds))
                                 {
-                                    milliseconds = 999;
+                                    milliseconds = 999 * fill;
                                 }
                                 else if (usedLevels.Contains(TimeSpanHierarchyLevel.Minutes))
                                 {
-                                    milliseconds = 999;
-                                    seconds = 59;
+                                    milliseconds = 999 * fill;
+                                    seconds = 59 * fill;
                                 }
                                 else if (usedLevels.Contains(TimeSpanHierarchyLevel.Hours))
                                 {
-                                    milliseconds = 999;
-                                    seconds = 59;
-                                    minutes = 59;
+                                    milliseconds = 999 * fill;
+                                    seconds = 59 * fill;
+                                    minutes = 59 * fill;
                                 }
                                 else if (usedLevels.Contains(TimeSpanHierarchyLevel.Days))
                                 {
-                                    milliseconds = 999;
-                                    seconds = 59;
-                                    minutes = 59;
-                                    hours = 23;
+                                    milliseconds = 999 * fill;
+                                    seconds = 59 * fill;
+                                    minutes = 59 * fill;
+                                    hours = 23 * fill;
                                 }
 
-                                var maxTimeSpan = new TimeSpan((int)days, (int)hours, (int)minutes, (int)seconds, (int)milliseconds);
+                                var maxTimeSpan = checked(new TimeSpan((int)days, (int)hours, (int)minutes, (int)seconds, (int)milliseconds));
                                 columnBuilder.AddItem(calculateMin ? timeSpan : maxTimeSpan);
                             }
                             else
@@ -344,6 +345,10 @@ namespace Elteno.Dxp.Data.Methods.BinningMethods
                             }
                         }
                         catch (ArgumentOutOfRangeException)
+                        {
+                            columnBuilder.AddInvalidItem();
+                        }
+                        catch (OverflowException)
                         {
                             columnBuilder.AddInvalidItem();
                         }
