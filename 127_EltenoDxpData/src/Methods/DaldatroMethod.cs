@@ -152,6 +152,7 @@ namespace Elteno.Dxp.Data.Methods
 			if (rowCount == 0) return;
 
 			string scriptName = string.Empty;
+			int rowsAdded = 0;
 
 			var notifications = AnalysisServices.GetServiceSafe<NotificationService>();
 
@@ -371,6 +372,7 @@ namespace Elteno.Dxp.Data.Methods
 							{
 								columnBuilder.AddInvalidItem();
 							}
+							rowsAdded++;
 						}
 					}
 				}
@@ -393,7 +395,7 @@ namespace Elteno.Dxp.Data.Methods
 				}
 
 				notifications?.AddErrorNotificationThreadLocalIfPossible(Properties.Resources.CouldNotExecuteDaldatroMethodCall, ex);
-				ReturnInvalidColumn(columnBuilder, rowCount);
+				ReturnInvalidColumn(columnBuilder, rowCount - rowsAdded);
 			}
 		}
 
