@@ -46,7 +46,7 @@ namespace Elteno.Dxp.Data.Methods.InternalMethods {
 		/// Calendar expected for the gap filler method.
 		/// </summary>
 		private static System.Globalization.Calendar Calendar {
-			get { return System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.Calendar; }
+			get { return new System.Globalization.GregorianCalendar(); }
 		}
 
 		/// <summary>
@@ -456,7 +456,7 @@ namespace Elteno.Dxp.Data.Methods.InternalMethods {
 						}
 						if (!hasDay) {
 							// The high bound is padded to the end of December. The days-in-month
-							// value uses the current culture calendar.
+							// value uses the Gregorian calendar.
 							retHighBound = retHighBound.AddDays(Calendar.GetDaysInMonth(value, 12) - 1);
 							hasDay = true;
 						}
