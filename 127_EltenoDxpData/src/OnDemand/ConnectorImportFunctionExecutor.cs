@@ -93,7 +93,12 @@ namespace Elteno.Dxp.Data.OnDemand
 			VirtualJoinView view;
 
 			Log.Debug("Retrieving virtual join view.");
-			dataConnection.TryGetVirtualJoinView(Services.GuidConverter.Convert(virtualJoinViewIdString), out view);
+			if (!dataConnection.TryGetVirtualJoinView(Services.GuidConverter.Convert(virtualJoinViewIdString), out view))
+			{
+				Log.Debug("Function executor referencing a removed view, produce empty output.");
+				SetEmptyOutputResult(DataTableSchema.CreateEmpty(), invocation, dataConnection);
+				yield break;
+			}
 
 			Log.Debug("Creating schema.");
 			DataTableSchema viewSchema = view.CreateSchema(dataConnection.ManagedDataConnectionLink.ExtendedDataSchema, true, true);
