@@ -385,10 +385,10 @@ namespace Elteno.Dxp.Data.OnDemand
                 if (cursor.CurrentDataValue.HasValidValue)
                 {
                     var value = cursor.CurrentDataValue.ValidValue;
-                    // Escaping depends on the parameter's database type, not on the type of the
-                    // picked values. It runs before conversion, so the escaped text is what gets
+                    // Escaping depends on the parameter's database type and applies only to picked
+                    // values that are text. It runs before conversion, so the escaped text is what gets
                     // converted.
-                    if (externalType.IsString())
+                    if (externalType.IsString() && value is string)
                     {
                         value = EscapeString(value as string);
                     }
@@ -502,7 +502,7 @@ namespace Elteno.Dxp.Data.OnDemand
                 if (cursor.CurrentDataValue.HasValidValue)
                 {
                     var value = cursor.CurrentDataValue.ValidValue;
-                    if (externalType.IsString())
+                    if (externalType.IsString() && value is string)
                     {
                         value = EscapeString(value as string);
                     }
