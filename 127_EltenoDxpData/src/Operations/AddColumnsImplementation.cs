@@ -354,7 +354,8 @@ namespace Elteno.Dxp.Data.Operations
 					var resultColumnName = uniqueNameGenerator.CreateUniqueName(originalName);
 					Utilities.AppendAlias(builder, resultColumnName);
 					ImmutableDataColumnProperties columnProperties = column.Properties;
-					updatePropertiesOnResultColumns.Add(resultColumnProperties => new ImmutableDataColumnProperties(columnProperties));
+					// The added column keeps its own properties under its result name, renamed or not.
+					updatePropertiesOnResultColumns.Add(resultColumnProperties => new ImmutableDataColumnPropertiesBuilder(columnProperties) { Name = resultColumnName }.Build());
 				}
 			}
 
