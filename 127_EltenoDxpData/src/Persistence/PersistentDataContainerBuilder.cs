@@ -100,6 +100,7 @@ namespace Elteno.Dxp.Data.Persistence
 				{
 				    dataItem = new PersistentDataItem(producer.Data, producer.OverriddenProducerContext, dataItems.Count);
 					dataItems.Add(dataItem);
+					unique.Add(producer.Data, dataItem);
 				}
 				producer.DataIndex = dataItem.DataIndex;
 			}
