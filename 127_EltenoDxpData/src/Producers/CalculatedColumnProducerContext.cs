@@ -87,7 +87,7 @@ namespace Elteno.Dxp.Data.Producers
 			{
 				var property = d.ManagedDataProperty.Metadata;
 				var hvb = HashValueBuilder.CreateHashValueBuilder();
-				DataPropertyReference.AddDataPropertyValue(property.Value, hvb);
+				DataPropertyReference.AddDataPropertyValue(d.ManagedDataProperty.Value, hvb);
 				// Add throws on a duplicate document property name, unlike table properties, which
 				// are merged below.
 				hashedDocumentProperties.Add(property.Name, hvb.Build());
