@@ -619,7 +619,7 @@ namespace Elteno.Dxp.Data.Producers
 			// Inputs count as changed when the stored fingerprint differs from a fresh one in
 			// column count, in the first column's row count or in any column's value hash,
 			// compared in DependsOnColumns order.
-			return !this.persistenceComparison.Value.Equals(new ProducerComparison(this.calculationExecution.Value.DependsOnColumns));
+			return this.persistenceComparison.Value == null || !this.persistenceComparison.Value.Equals(new ProducerComparison(this.calculationExecution.Value.DependsOnColumns));
 		}
 
 		internal override HashSet<string> RemoveErroneusExternalIdsPre50()
