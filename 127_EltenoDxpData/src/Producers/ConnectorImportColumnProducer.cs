@@ -817,7 +817,7 @@ namespace Elteno.Dxp.Data.Producers
 				ResultProperties resultProperties = reader.ResultProperties.Clone();
 				dataPropertyRegistry.ConvertValuesAndRegisterResultPropertiesIfNecessary(resultProperties, true, false, null);
 				cxxResult = ColumnFactory.CreateColumns(reader, null, dataPropertyRegistry.GetStandardProperties(), dataPropertyRegistry, globalMethodRegistry,
-					session, false, new PartialDataLoadReport(), reader.ResultProperties.Clone(), null, false);
+					session, false, new PartialDataLoadReport(), resultProperties, null, false);
 
 				// If issue reporting throws, the new columns are disposed, because the caller
 				// never receives them.
