@@ -230,8 +230,8 @@ namespace Elteno.Dxp.Data.Producers
 
                 if (pivotTransformation != null)
                 {
-                    // Each Select is deferred, so the pivot gets lazy sequences that are evaluated
-                    // when they are read. A null input stays null.
+                    // The sequences are materialized before the pivot receives them. A null input
+                    // stays null.
                     pivotTransformation.TransferColumns = RemoveErroneusExternalIdsFromColumnAggregations(pivotTransformation.TransferColumns, calcolumns);
                     pivotTransformation.ValueColumns = RemoveErroneusExternalIdsFromColumnAggregations(pivotTransformation.ValueColumns, calcolumns);
                     pivotTransformation.IdentityColumns = RemoveErroneusExternalIdsFromColumnSignatures(pivotTransformation.IdentityColumns, calcolumns, sig => sig.Name);
@@ -280,7 +280,7 @@ namespace Elteno.Dxp.Data.Producers
             return
                 columnAggregations.Select(columnAggregation => new { columnAggregation, signature = columnAggregation.Column })
                     .Select(a => new { a.columnAggregation, repairedSignature = a.signature == null ? null : a.signature.RemoveExternalIdForMatchingNames(names) })
-                    .Select(a => new ColumnAggregation(a.repairedSignature, a.columnAggregation.Aggregation));
+                    .Select(a => new ColumnAggregation(a.repairedSignature, a.columnAggregation.Aggregation)).ToList();
         }
 
         private static IEnumerable<DataColumnSignature> RemoveErroneusExternalIdsFromColumnSignatures(
@@ -295,7 +295,7 @@ namespace Elteno.Dxp.Data.Producers
 
             return
                 columnSignatures.Select(
-                    identityColumn => identityColumn.RemoveExternalIdForMatchingNames(names, nameGetter));
+                    identityColumn => identityColumn.RemoveExternalIdForMatchingNames(names, nameGetter)).ToList();
         }
 
         private void InitRuntimeProperties(out RuntimeProperty<ImmutableList<IDataColumn>> columns, out RuntimeProperty<IDictionary<string, IDataColumn>> nameMap)
@@ -360,7 +360,7 @@ namespace Elteno.Dxp.Data.Producers
             // Iterating over columns, not over the match result, keeps the original column order.
             foreach (var column in columns)
             {
-                if (matchedColSignatures.Contains(map[column]))
+                if (!matchedColSignatures.Contains(map[column]))
                 {
                     resultColumns.Add(column);
                 }
