@@ -178,10 +178,11 @@ namespace Elteno.Dxp.Data.Producers
 
             var timeEst = this.GetDateTimeRowEstimate(minAndMax);
             var catEst = this.GetCategoricalRowEstimate(table);
+            if( catEst < 0 ) return double.PositiveInfinity;
 
             // For 100 time steps and group columns with 3 and 4 distinct values, the estimate is
             // 100 × 12 = 1200. A missing group column makes the categorical factor −1, so the
-            // product is negative.
+            // estimate is positive infinity.
             return timeEst * catEst;
         }
 
@@ -264,8 +265,9 @@ namespace Elteno.Dxp.Data.Producers
                 DataColumn dataColumn;
                 // A missing group-by column returns −1 at once, skipping the remaining columns.
                 if( !table.Columns.TryGetValue( colName.Name, out dataColumn ) ) return -1;
-                // The int product of distinct counts can overflow with many large columns.
-                multiplicand *= dataColumn.AsCxxDataColumn().DistinctValues.Count;
+                // The int product of distinct counts is capped at int.MaxValue.
+                long product = (long)multiplicand * dataColumn.AsCxxDataColumn().DistinctValues.Count;
+                multiplicand = product > int.MaxValue ? int.MaxValue : (int)product;
             }
             return multiplicand;
         }
