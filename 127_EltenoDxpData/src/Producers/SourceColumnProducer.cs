@@ -387,7 +387,7 @@ namespace Elteno.Dxp.Data.Producers {
 		public override IEnumerable<PromptRequest> RefreshSynchronously(DataLoadSettings loadSettings) {
 			// This is worked out before the producer key changes, because HasData is looked up in
 			// the pool by this producer and may no longer hold once the key is new.
-			var tryLoad = loadSettings.CanTryLoad && HasData;
+			var tryLoad = loadSettings.CanTryLoad && CachingBehavior == DataCachingBehavior.Cached && HasData;
 			using (var handle = BeginInternalTransaction()) {
 				// A new producer key makes the data-reference and column triggers recompute, so
 				// the refreshed data replaces the old entry in the pool.
