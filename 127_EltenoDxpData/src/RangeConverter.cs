@@ -47,8 +47,8 @@ namespace Elteno.Dxp.Data
 		public override object ConvertTo(ITypeDescriptorContext context, CultureInfo culture, object value, Type destinationType) {
 			if (value is Range && destinationType == typeof(string)) {
 				var r1 = (Range)value;
-				// Writes the same low;high layout, formatted with the current culture.
-				return r1.Low.ToString() + ";" + r1.High.ToString();
+				// Writes the same low;high layout, formatted with the given culture.
+				return r1.Low.ToString(culture) + ";" + r1.High.ToString(culture);
 			}
 			return base.ConvertTo(context, culture, value, destinationType);
 		}
