@@ -199,13 +199,13 @@ namespace Elteno.Dxp.Data.Rules {
 						}
 
 						// Conditions that do not return a boolean are dropped as null. For filter
-						// rules a warning is also added, which throws if warnings is null or
-						// already holds that title.
+						// rules a warning is also recorded when a warnings dictionary is given,
+						// once per title.
 						if (rTC.ReturnType.DataType != DataType.Boolean) {
 							conditions.Add(null);
 							conditionOrigins.Add(null);
-							if (IsFilterRule) {
-								warnings.Add(Data.Properties.Resources.FilterRuleConfigErrorPlotIssueTitle, new List<string>() { Data.Properties.Resources.FilterRuleConfigErrorPlotIssue });
+							if (IsFilterRule && warnings != null) {
+								warnings[Data.Properties.Resources.FilterRuleConfigErrorPlotIssueTitle] = new List<string>() { Data.Properties.Resources.FilterRuleConfigErrorPlotIssue };
 							}
 						} else {
 							conditions.Add(myCondition);
