@@ -759,10 +759,10 @@ namespace Elteno.Dxp.Data.Selections
 				var cxxUtilities = new CxxIndexSetUtilities(cxxSession, indexSet, rootTable.LowLevelId, rootTable.Name);
 				objectsToDispose.Add(cxxUtilities);
 
-				if (cxxUtilities.ColumnCreated)
+				if (temporaryColumnHandler != null && cxxUtilities.ColumnCreated)
 				{
-					// Unlike GetWhereQuery, the handler is called without a null check. This path
-					// expects callers to always pass one.
+					// As in GetWhereQuery, the handler is optional. When it is null, the created
+					// column is not reported.
 					temporaryColumnHandler(cxxUtilities.ColumnName, DataType.Boolean, cxxUtilities.ColumnId, ColumnOrigin.IndexSet);
 				}
 
