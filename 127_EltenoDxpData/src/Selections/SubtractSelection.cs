@@ -127,7 +127,7 @@ namespace Elteno.Dxp.Data.Selections
             string secondQuery = this.second.GetWhereQuery(dataTable, objectsToDispose, temporaryColumnHandler);
 
             // The second query is wrapped in SN(..., false) before negation.
-            // TryGetWhereQueryInternal builds the same shape without that wrapper.
+            // TryGetWhereQueryInternal builds the same shape with that wrapper.
             return Localization.FormatInvariant("({0}) AND (NOT (SN({1}, false)))", firstQuery, secondQuery);
         }
 
@@ -294,7 +294,7 @@ namespace Elteno.Dxp.Data.Selections
                 return false;
             }
 
-            whereQuery = Localization.FormatInvariant("({0}) AND (NOT ({1}))", firstQuery, secondQuery);
+            whereQuery = Localization.FormatInvariant("({0}) AND (NOT (SN({1}, false)))", firstQuery, secondQuery);
             return true;
         }
 
