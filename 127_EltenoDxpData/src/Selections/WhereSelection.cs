@@ -66,8 +66,9 @@ namespace Elteno.Dxp.Data.Selections
 			if (!fullyQualified)
 			{
 				// The clause is parsed against the table so that unqualified names can be
-				// qualified with the table name. If the clause does not parse, whereClause is not
-				// assigned.
+				// qualified with the table name. If the clause does not parse, whereClause keeps
+				// the clause as given.
+				this.whereClause = whereClause;
 				var expr = ColumnExpressionParsed.Create(whereClause, dataTable);
 				if (expr.IsValid)
 				{
@@ -648,9 +649,9 @@ namespace Elteno.Dxp.Data.Selections
 
 			var isAnyAggregation = plotDataConfiguration.IsTrulyAggregating(dataView.ViewType);
 
-			var objectsToDisposeLocal = new DisposableCollection();
-			// These disposables are never handed to the caller, so nothing created while parsing
-			// here outlives this method's own scope.
+			var objectsToDisposeLocal = objectsToDispose;
+			// These disposables go into the caller's collection, so anything created while parsing
+			// here is released when the caller disposes it.
 			var whereParsed = GetParsedWhereQuery(plotDataConfiguration.DataTable, objectsToDisposeLocal, null);
 
 			if (!whereParsed.IsValid)
