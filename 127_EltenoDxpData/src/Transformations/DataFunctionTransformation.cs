@@ -200,7 +200,7 @@ namespace Elteno.Dxp.Data.Transformations
 			HashSet<Guid> ids = new HashSet<Guid>();
 			// A definition that is not stored in the library adds no dependency, so the set can be
 			// empty.
-			if (this.FunctionDefinition.HasLibraryIdentifier)
+			if (this.FunctionDefinition != null && this.FunctionDefinition.HasLibraryIdentifier)
 				ids.Add(this.FunctionDefinition.LibraryIdentifier);
 			return ids;
 		}
