@@ -369,10 +369,10 @@ namespace Elteno.Dxp.Data.Transformations {
 				else {
 					reader2 = PivotReader.Create(input.Right, identityColumns, categoryColumns, valueColumns, transferColumns, resultNamingExpression, transferNamingExpression, categorySeparator, loadReport, session, globalMethodRegistry, propertyRegistry);
 				}
-				// When custom sort rules exist the general reader is returned unsorted; only an
-				// empty rule list, filled with defaults by SortRules, leads to sorting.
+				// The general reader is column-sorted as well, using the set rules or the
+				// defaults that SortRules fills in when none are set.
 				if (sortRules.Count > 0) {
-					return reader2;
+					return new ColumnSortReader(reader2, sortRules);
 				}
 				return new ColumnSortReader(reader2, SortRules);
 			}
