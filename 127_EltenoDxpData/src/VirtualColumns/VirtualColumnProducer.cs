@@ -864,9 +864,12 @@ namespace Elteno.Dxp.Data.VirtualColumns
         [ApiVersion("2.2.0")]
         protected void CreateInputs(VirtualColumnInputIdentifier inputIdentifier)
         {
-            // Dictionary-style Add: declaring the same identifier twice throws, so
-            // ConfigureColumnsCore must not repeat it.
-            inputIdToInputs.Add(inputIdentifier, new VirtualColumnInputCollection());
+            // Declaring an identifier that already exists keeps its current input collection,
+            // so ConfigureColumnsCore may run again.
+            if (!inputIdToInputs.TryGetValue(inputIdentifier, out VirtualColumnInputCollection existing))
+            {
+                inputIdToInputs.Add(inputIdentifier, new VirtualColumnInputCollection());
+            }
         }
 
         /// <summary>
