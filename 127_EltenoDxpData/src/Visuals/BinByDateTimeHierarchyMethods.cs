@@ -1624,23 +1624,23 @@ namespace Elteno.Dxp.Data.Visuals
 			{
 				case TimeHierarchyLevel.Year:
 				case TimeHierarchyLevel.IsoYear:
-					return periodStart.Year - periodLast.Year + 1;
+					return periodLast.Year - periodStart.Year + 1;
 
 				case TimeHierarchyLevel.Quarter:
-					return ((periodStart.Year - periodLast.Year) + 1) * 4;
+					return ((periodLast.Year - periodStart.Year) + 1) * 4;
 
 				case TimeHierarchyLevel.Month:
-					return ((periodStart.Year - periodLast.Year) + 1) * 12;
+					return ((periodLast.Year - periodStart.Year) + 1) * 12;
 
 				case TimeHierarchyLevel.Week:
 				case TimeHierarchyLevel.YearAndWeek:
 				case TimeHierarchyLevel.IsoWeek:
-					return ((periodStart.Year - periodLast.Year) + 1) * 54;
+					return ((periodLast.Year - periodStart.Year) + 1) * 54;
 
 				case TimeHierarchyLevel.DayOfYear:
 				case TimeHierarchyLevel.DayOfMonth:
 				case TimeHierarchyLevel.DayOfWeek:
-					return ((periodStart.Year - periodLast.Year) + 1) * 366L;
+					return ((periodLast.Year - periodStart.Year) + 1) * 366L;
 
 				case TimeHierarchyLevel.Hour:
 					if (levelBelow == TimeHierarchyLevel.Hour)
@@ -1649,7 +1649,7 @@ namespace Elteno.Dxp.Data.Visuals
 					}
 					else
 					{
-						return ((periodStart.Year - periodLast.Year) + 1) * 366L * 24L;
+						return ((periodLast.Year - periodStart.Year) + 1) * 366L * 24L;
 					}
 
 				case TimeHierarchyLevel.Minute:
@@ -1661,7 +1661,7 @@ namespace Elteno.Dxp.Data.Visuals
 							return 24 * 60; // this is correctly determined even as one leaf (one valid time period) when including whole days begin to
 						// end, but can get high if begin to end is a whole year, for example
 						default:
-							return ((periodStart.Year - periodLast.Year) + 1) * 24L * 366L * 60L;
+							return ((periodLast.Year - periodStart.Year) + 1) * 24L * 366L * 60L;
 					}
 
 				case TimeHierarchyLevel.Second:
@@ -1675,7 +1675,7 @@ namespace Elteno.Dxp.Data.Visuals
 						case TimeHierarchyLevel.Hour:
 							return 24 * 60 * 60;
 						default:
-							return ((periodStart.Year - periodLast.Year) + 1) * 366L * 24L * 60L * 60L;
+							return ((periodLast.Year - periodStart.Year) + 1) * 366L * 24L * 60L * 60L;
 					}
 
 				case TimeHierarchyLevel.Millisecond:
@@ -1690,7 +1690,7 @@ namespace Elteno.Dxp.Data.Visuals
 						case TimeHierarchyLevel.Hour:
 							return 24 * 60 * 60 * 1000;
 						default:
-							return ((periodStart.Year - periodLast.Year) + 1) * 366L * 24L * 60L * 60L * 1000L;
+							return ((periodLast.Year - periodStart.Year) + 1) * 366L * 24L * 60L * 60L * 1000L;
 					}
 
 				default:
