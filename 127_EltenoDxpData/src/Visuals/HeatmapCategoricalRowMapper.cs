@@ -402,6 +402,7 @@ namespace Elteno.Dxp.Data.Visuals
 		{
 			List<DataColumnProperties> tempLeafProperties = new List<DataColumnProperties>();
 			ImmutableListBuilder<ColumnOrigin> origins = new ImmutableListBuilder<ColumnOrigin>(Array.Empty<ColumnOrigin>());
+			List<ColumnOrigin> tempOrigins = new List<ColumnOrigin>();
 
 			// We need to traverse up to the root, since the tree structure might have nodes in between the root level
 			// and the leaf level as well. 
@@ -416,7 +417,7 @@ namespace Elteno.Dxp.Data.Visuals
 					int parentIndex = hierarchy.GetLevel(nodeIndex);
 
 					tempLeafProperties.Add(hierarchy.GetHierarchyLevelColumnProperties(parentIndex));
-					origins.Add(hierarchy.GetLevelOrigin(parentIndex));
+					tempOrigins.Add(hierarchy.GetLevelOrigin(parentIndex));
 
 					nodeIndex = hierarchy.GetParent(nodeIndex);
 				}
@@ -429,6 +430,7 @@ namespace Elteno.Dxp.Data.Visuals
 			for (int i = tempLeafProperties.Count - 1; i >= 0; i--)
 			{
 				props.Add(tempLeafProperties[i]);
+				origins.Add(tempOrigins[i]);
 			}
 
 			return Tuple.Create(props.Build(), origins.Build());
