@@ -941,7 +941,7 @@ namespace Elteno.Dxp.Data.Visuals
                     builder = null;
                     // builder stays null in this branch. levelTable is already set, which keeps
                     // viewCreator from being called on it below.
-                    levelTable = CreateSingleBinningHierarchyTable(conf, sourceTable, viewName, level, levelIdx, false, viewCreator);
+                    levelTable = CreateSingleBinningHierarchyTable(conf, sourceTable, levelViewName, level, levelIdx, false, viewCreator);
                 }
                 else
                 {
