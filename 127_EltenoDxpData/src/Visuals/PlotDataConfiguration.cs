@@ -196,6 +196,8 @@ namespace Elteno.Dxp.Data.Visuals
 			}
 			this.distinctColumns = that.distinctColumns;
 			this.marking = that.marking;
+			this.featureStatisticsDefinitions = that.featureStatisticsDefinitions;
+			this.additionalDataConfigurations = that.additionalDataConfigurations;
 			this.sortingExpressions = that.sortingExpressions;
 			this.columnNameMap = that.columnNameMap;
 			this.featureMapDefinitions = that.featureMapDefinitions;
@@ -1234,8 +1236,8 @@ namespace Elteno.Dxp.Data.Visuals
 		{
 			// Copies a configuration under another view name. Each selection keeps only its name
 			// and interactivity; filterings, markings and where clauses are cleared. All other
-			// state is shared with the source, not copied. featureStatisticsDefinitions and
-			// additionalDataConfigurations are not assigned here.
+			// state is shared with the source, not copied, including featureStatisticsDefinitions
+			// and additionalDataConfigurations.
 			foreach (var selection in selectionConfigurations)
 			{
 				if (!String.IsNullOrEmpty(selection.WhereClauseExpression))
@@ -1255,7 +1257,7 @@ namespace Elteno.Dxp.Data.Visuals
 		public IEnumerable<SortingAxis> GetDefaultSortingAxes(bool isInner)
 		{
 			List<SortingAxis> sortingAxes = new List<SortingAxis>();
-			if ((isInner && !this.AggregateInner) || !this.AggregateOuter)
+			if (isInner ? !this.AggregateInner : !this.AggregateOuter)
 			{
 				return sortingAxes;
 			}
