@@ -326,7 +326,7 @@ namespace Elteno.Dxp.Data.Access.Adapters
 		/// <param name="attributes">The token attributes.</param>
 		/// <returns>The <see cref="AdapterToken"/> instance.</returns>
 		public AdapterToken CreateRefreshed(string accessToken, string refreshToken, OAuth2Scope scope, OAuth2Resource resource, DateTime? validUntilUtc, IEnumerable<KeyValuePair<string, string>> attributes)
-			=> new(origin, Key, Protocol, Issuer, accessToken, refreshToken, scope, resource, validUntilUtc, attributes);
+			=> new(origin, Key, Protocol, Issuer, accessToken, refreshToken, scope, resource, validUntilUtc, attributes, Id);
 
 		internal static AdapterToken CreateIntegrated(string protocol, Uri issuer, string id, string accessToken, string refreshToken, OAuth2Scope scope, OAuth2Resource resource, DateTime? validUntilUtc)
 		{
