@@ -167,7 +167,7 @@ namespace Elteno.Dxp.Data.Access.Adapters
                             return Either<AdapterTokenWrapper, DataAdapterMethodError>.CreateRight(validationError);
                         }
                         Logger.Debug("Replacing current token.");
-                        var newToken = new AdapterTokenWrapper(refreshedTokenValue, new HashSet<string>(this.tokenResult.Left.ConsentedResources));
+                        var newToken = new AdapterTokenWrapper(refreshedTokenValue, new HashSet<string>(currentToken.ConsentedResources));
                         return Either<AdapterTokenWrapper, DataAdapterMethodError>.CreateLeft(newToken);
                     }, 
                 refreshError =>
@@ -184,11 +184,19 @@ namespace Elteno.Dxp.Data.Access.Adapters
                 token = validationResult.Select(
                     validatedToken =>
                     {
-                        Logger.Debug("Token validation succeeded (current token will be updated).");
                         error = null;
                         isInvalidated = false;
-                        this.tokenResult = validationResult;
-                        return validatedToken;
+                        var storedToken = this.tokenResult.Left;
+                        if (!ReferenceEquals(storedToken.Token, currentToken.Token)
+                            && ValidateCanBeReplaced(storedToken.Token, validatedToken.Token) != null)
+                        {
+                            Logger.Debug("Token was replaced during refresh (stored token is kept).");
+                            return storedToken;
+                        }
+                        Logger.Debug("Token validation succeeded (current token will be updated).");
+                        var mergedToken = new AdapterTokenWrapper(validatedToken.Token, new HashSet<string>(storedToken.ConsentedResources));
+                        this.tokenResult = Either<AdapterTokenWrapper, DataAdapterMethodError>.CreateLeft(mergedToken);
+                        return mergedToken;
                     }, 
                     validationError =>
                     {
