@@ -50,7 +50,10 @@ namespace Elteno.Dxp.Data.Access.Adapters
 
             if (!this.Token.Resource.IsEmpty())
             {
-                this.Token.Resource.Includes(OAuth2Resource.Create(resource));
+                if (this.Token.Resource.Includes(OAuth2Resource.Create(resource)))
+                {
+                    return true;
+                }
             }
 
             return this.consentedResources.Contains(resource);
