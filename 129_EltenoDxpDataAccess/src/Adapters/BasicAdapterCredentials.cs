@@ -46,7 +46,7 @@ namespace Elteno.Dxp.Data.Access.Adapters
         /// <inheritdoc />
         public override string ToString()
         {
-            return this.Username + " / " + this.Password;
+            return this.Username + " / ********";
         }
     }
 }
