@@ -676,9 +676,8 @@ namespace Elteno.Dxp.Data.Access.Adapters {
 
             IReadOnlyList<DataRelationSchema> relationSchemas;
             {
-                // Relations are looked up against all database tables, not only the updated ones,
-                // and recursively.
-                var error = GetTableRelationsCore(cancellationToken, tableNames, true, out relationSchemas);
+                // Relations are looked up against the updated tables only, and not recursively.
+                var error = GetTableRelationsCore(cancellationToken, existingTablesToUpdate, false, out relationSchemas);
                 if (error != null)
                     return error;
             }
