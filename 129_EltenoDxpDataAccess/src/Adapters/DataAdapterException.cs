@@ -14,8 +14,7 @@ namespace Elteno.Dxp.Data.Access.Adapters
     public class DataAdapterException : Exception
     {
         /// <summary>
-        /// Not restored by the serialization constructor, so after deserialization Error is null
-        /// and ToString throws.
+        /// Rebuilt from the exception message by the serialization constructor.
         /// </summary>
         private readonly DataAdapterError error;
 
@@ -77,6 +76,7 @@ namespace Elteno.Dxp.Data.Access.Adapters
         protected DataAdapterException(SerializationInfo info, StreamingContext context)
             : base(info, context)
         {
+            this.error = CreateUnknownExternalError(this.Message, null);
         }
 
         /// <summary>
