@@ -260,6 +260,7 @@ namespace Elteno.Dxp.Data.Access.Adapters.DraraNorLdm
 
 			ILiveViewConnection connection = null;
 			LiveViewException connectException = null;
+			bool closedMeanwhile = false;
 			try
 			{
 				TraceLogger.Trace(Logger, "Opening underlying connection.");
@@ -281,11 +282,18 @@ namespace Elteno.Dxp.Data.Access.Adapters.DraraNorLdm
 				// outcome is cached for them.
 				lock (connectingLock)
 				{
-					this.connection = connection;
+					closedMeanwhile = isClosed;
+					this.connection = closedMeanwhile ? null : connection;
 					this.connectException = connectException;
 					isConnecting = false;
 					Monitor.PulseAll(connectingLock);
 				}
+			}
+
+			if (closedMeanwhile)
+			{
+				connection?.Close();
+				return null;
 			}
 
 			// Re-open the registered queries
