@@ -196,7 +196,7 @@ namespace Elteno.Dxp.Data.Access.Adapters.DraraNorLdm
 									 .BinaryOverloads(DataValueType.String, DataValueType.String, generalTypes)
 									 .BinaryOverloads(DataValueType.String, generalTypes, new[] { DataValueType.String })
 									 .Overload(DataValueType.TimeSpan, DataValueType.TimeSpan, DataValueType.TimeSpan)
-									 .Overload(DataValueType.DateTime, DataValueType.DateTime, DataValueType.DateTime)
+									 .Overload(DataValueType.DateTime, DataValueType.TimeSpan, DataValueType.DateTime)
 									 .Overload(DataValueType.DateTime, DataValueType.DateTime, DataValueType.TimeSpan);
 				sectionProcessor("*").BinaryFunctions(SupportedNumericTypes);
 				// Division always returns Double, even for two Int operands.
