@@ -196,9 +196,9 @@ namespace Elteno.Dxp.Data.Access.Adapters.DraraNorLdm
 
 		public override void Visit(SqlWhereClause whereClause)
 		{
-			// The always-true placeholder is left out of the text; only the WHEN clause is emitted
-			// after it.
-			if (!(whereClause.Expression is SqlTruthValue truthValue && truthValue.Value == true))
+			// An always-true condition is left out of the text unless a WHEN clause follows, since
+			// the server needs a WHERE before it.
+			if (this.whenClause != null || !(whereClause.Expression is SqlTruthValue truthValue && truthValue.Value == true))
 			{
 				base.Visit(whereClause);
 			}
