@@ -280,9 +280,9 @@ namespace Elteno.Dxp.Data.Access.Adapters.DraraNorLdm
 		{
 			var whenClause = TryGetWhenClause(sqlFunctionCall);
 			// Reached for a when_between that is not a direct AND operand, for example the
-			// top-level expression. It is lifted only when no AND encloses it; otherwise it is
-			// copied as an ordinary function under the disallowed count.
-			if (whenClause != null && insideAnd == 0)
+			// top-level expression. It is lifted when no AND encloses it or when a disallowed node
+			// encloses it; otherwise it is copied as an ordinary function under the disallowed count.
+			if (whenClause != null && (insideAnd == 0 || insideDisallowed > 0))
 			{
 				AddWhenClause(whenClause);
 
