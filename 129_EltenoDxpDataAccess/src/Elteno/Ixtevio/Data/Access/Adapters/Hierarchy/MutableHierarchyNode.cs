@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Text;
 using Elteno.Dxp.Internal;
@@ -94,6 +95,7 @@ namespace Elteno.Dxp.Data.Access.Adapters.Hierarchy
 				HierarchyLevel = HierarchyLevel,
 				NodeType = NodeType,
 				IsAlwaysExpanded = IsAlwaysExpanded,
+				Groups = new Collection<string>(new List<string>(Groups)),
 			};
 		}
 
