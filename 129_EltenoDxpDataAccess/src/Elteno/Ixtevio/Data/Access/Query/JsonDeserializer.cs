@@ -465,9 +465,9 @@ namespace Elteno.Dxp.Data.Access.Query
 			{
 				foreach (JsonBundle bundle in bundles)
 				{
-					string key = bundle.GetString("key", null);
+					string key = bundle.GetString("Key", null);
 					string value = bundle.GetString("Value", null);
-					// Entries are read with a lowercase "key" and a capitalised "Value". A null
+					// Entries are read with a capitalised "Key" and "Value", as written. A null
 					// key makes Dictionary.Add throw ArgumentNullException, and a repeated key
 					// throws ArgumentException, so duplicates are rejected rather than
 					// overwritten.
