@@ -70,7 +70,7 @@ namespace Elteno.Dxp.Data.Access
 			// then stored the variable via a python script. Then this library should (in theory) 
 			// receive the serialized DateTime by calling ToString on the datetime instance. 
 			// This string will use the current regional settings.
-			return DateTime.Parse(this.value, CultureInfo.InvariantCulture);
+			return DateTime.Parse(this.value, CultureInfo.CurrentCulture);
 		}
 
 		public object VisitDecimal()
