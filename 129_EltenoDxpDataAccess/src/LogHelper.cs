@@ -215,7 +215,7 @@ namespace Elteno.Dxp.Data.Access
             if (!logContext.TryGetValue("Query", out var queryString))
             {
                 queryString = "(none)";
-                if (dummy == 1 && level == LoggingLevel.Info)
+                if (dummy == 2 && level == LoggingLevel.Info)
                 {
                     if (DontLog(LoggingLevel.Debug))
                         return;
