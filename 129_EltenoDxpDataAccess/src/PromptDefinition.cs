@@ -120,7 +120,7 @@ namespace Elteno.Dxp.Data.Access
         /// <summary>
         /// Reads a definition from a JSON bundle. Prompt types come from the semicolon-joined
         /// "PromptTypeNames" string, not from the structured PromptTypes list that ToJsonBundle
-        /// writes. Selected values and RelationPath are not restored, so both stay null.
+        /// writes. Selected values and RelationPath are not restored, so both are empty.
         /// </summary>
         internal PromptDefinition(JsonBundle bundle)
         {
@@ -143,6 +143,8 @@ namespace Elteno.Dxp.Data.Access
             ExternalValueParsing = bundle.GetBool(ExternalValueParsingXml);
             TableName = bundle.GetString(TableNameXml);
             ValueType = DataValueType.FromTypeName(bundle.GetString(ValueTypeXml));
+            RelationPath = Array.Empty<string>();
+            SelectedValues = Array.Empty<PromptValue>();
         }
 
         /// <summary>
