@@ -30,8 +30,8 @@ namespace Elteno.Dxp.Data.Access.Query
 		{
 			get
 			{
-				// The image is Base64 text, not a SQL hex literal.
-				return Convert.ToBase64String(Value);
+				// The image is a SQL hex literal.
+				return "X'" + BitConverter.ToString(Value).Replace("-", "") + "'";
 			}
 		}
 
