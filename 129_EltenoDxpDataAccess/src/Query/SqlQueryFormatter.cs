@@ -218,9 +218,9 @@ namespace Elteno.Dxp.Data.Access.Query
 		public string FormatQueryNamedParameters(SqlQuery query, DataSchema dataSchema, out Dictionary<string, SqlConstantValue> parameters)
 		{
 			Robustness.ValidateArgumentNotNull("query", query);
-			// This uses NamedWithIdentifier rather than NamedWithUniqueIdentifier, so two values
-			// that share an identifier produce the same name.
-			SqlQueryFormatterVisitor formatter = new SqlQueryFormatterVisitor(IdentifierEscapeCharacter, StringLiteralEscapeCharacter, Format, PreparedStatementMode.NamedWithIdentifier, dataSchema, query.Parameters);
+			// This uses NamedWithUniqueIdentifier rather than NamedWithIdentifier, so two values
+			// that share an identifier still produce distinct names.
+			SqlQueryFormatterVisitor formatter = new SqlQueryFormatterVisitor(IdentifierEscapeCharacter, StringLiteralEscapeCharacter, Format, PreparedStatementMode.NamedWithUniqueIdentifier, dataSchema, query.Parameters);
 			string result = formatter.FormatQuery(query);
 			parameters = new Dictionary<string, SqlConstantValue>();
 			foreach (Tuple<string, SqlConstantValue> entry in formatter.PreparedStatementValues)
