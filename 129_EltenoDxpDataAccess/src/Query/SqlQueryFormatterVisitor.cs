@@ -1260,7 +1260,12 @@ namespace Elteno.Dxp.Data.Access.Query
 		public override void Visit(SqlUnaryMinusExpression unaryMinusExpression)
 		{
 			this.Append("-");
+			var operandStart = this.builder.Length;
 			unaryMinusExpression.Expression.Accept(this);
+			if (this.builder.Length > operandStart && this.builder[operandStart] == '-')
+			{
+				this.builder.Insert(operandStart, ' ');
+			}
 		}
 
 		/// <inheritdoc/>
