@@ -669,10 +669,10 @@ namespace Elteno.Dxp.Data.Access.Query
                 var result = new List<SingleArgumentType>();
                 var remainingSignature = new Queue<ArgumentType>(signature);
                 var encounteredVariableArg = false;
-                // Expansion stops once the argument count is reached, so a signature longer than
-                // the call gets truncated here. Either way, GetMatchness compares the resulting
+                // Every entry of the signature is expanded, so a signature longer than the call
+                // yields more slots than arguments. Either way, GetMatchness compares the resulting
                 // length with the argument count.
-                while (result.Count < targetArgumentCount && remainingSignature.Any())
+                while (remainingSignature.Any())
                 {
                     remainingSignature.Dequeue().Unwrap(
                         t => result.Add(ArgumentType.Single(t)),
@@ -689,7 +689,7 @@ namespace Elteno.Dxp.Data.Access.Query
                             // held back for C, so (5 - 1 - 1) / 1 = 3 copies of B. Integer
                             // division drops any remainder, so the expanded count can fall short
                             // and GetMatchness rejects the method.
-                            var count = (targetArgumentCount - result.Count - remainingSignature.Count) / t.Count;
+                            var count = Math.Max(0, (targetArgumentCount - result.Count - remainingSignature.Count) / t.Count);
                             result.AddRange(Enumerable.Repeat(t, count).SelectMany(x => x));
                         });
                 }
