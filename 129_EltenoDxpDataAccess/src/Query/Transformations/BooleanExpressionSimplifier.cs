@@ -213,7 +213,7 @@ namespace Elteno.Dxp.Data.Access.Query.Transformations
 
 			public override void Visit(SqlBinaryExpression binaryExpression)
 			{
-				if (binaryExpression.IsOr())
+				if (!binaryExpression.IsAnd())
 				{
 					base.Visit(binaryExpression);
 					return;
