@@ -64,7 +64,7 @@ namespace Elteno.Dxp.Data.Access.Query
                     : columnReference.Alias;
 
                 // All backends need to produce its marking values as booleans.
-                if (columnName.Equals("__marking__", System.StringComparison.OrdinalIgnoreCase))
+                if (string.Equals(columnName, "__marking__", System.StringComparison.OrdinalIgnoreCase))
                 {
                     // A "__marking__" column is forced to Bool in any letter case, whatever type
                     // the expression reports.
