@@ -130,13 +130,13 @@ namespace Elteno.Dxp.Data.Access.Query.Visitors {
 							// operands are rewritten.
 							Stack.Push(SqlQueryFactory.CreateBinaryOperatorExpression(binaryOperatorExpression.OperatorName, left, right, binaryOperatorExpression.ExpectedType));
 						}
+						return;
 					}
 					break;
 			}
 
-			// The base visit runs for every binary expression, including AND, OR and relational
-			// ones that have already pushed a result, so those cases depend on what the base class
-			// does after the push.
+			// The base visit runs only for binary expressions that have not pushed a result
+			// above.
 			base.Visit(binaryOperatorExpression);
 		}
 
@@ -165,13 +165,13 @@ namespace Elteno.Dxp.Data.Access.Query.Visitors {
 					Stack.Push(SqlQueryFactory.CreateIsNotNullExpression(leftExpr, DataValueType.Bool));
 					return;
 				}
-				// For IS NOT the mapping is reversed: "IS NOT TRUE" becomes "= 0" and "IS NOT
-				// FALSE" becomes "<> 0".
+				// With an int operand, the operand becomes "> 0" for "IS NOT TRUE" and "<> 0" for
+				// "IS NOT FALSE". The IS NOT test is then applied to that comparison.
 				leftExpr = sqlIsNotExpression.Right.Value.Value
-					? SqlQueryFactory.CreateEqualsExpression(leftExpr, CreateFalseConstant(), DataValueType.Bool)
+					? SqlQueryFactory.CreateGreaterThanExpression(leftExpr, CreateFalseConstant(), DataValueType.Bool)
 					: SqlQueryFactory.CreateNotEqualsExpression(leftExpr, CreateFalseConstant(), DataValueType.Bool);
 			}
-			Stack.Push(SqlQueryFactory.CreateIsExpression(leftExpr, sqlIsNotExpression.Right, DataValueType.Bool));
+			Stack.Push(SqlQueryFactory.CreateIsNotExpression(leftExpr, sqlIsNotExpression.Right, DataValueType.Bool));
 		}
 
 		public override void Visit(SqlIsNullExpression sqlIsNullExpression) {
@@ -250,9 +250,10 @@ namespace Elteno.Dxp.Data.Access.Query.Visitors {
 				elseClause = null;
 			}
 
-			// The case type follows the rewritten condition, so a boolean condition yields an
-			// int-typed case.
-			Stack.Push(SqlQueryFactory.CreateCaseExpression(conditionExpr, whenClauses, elseClause, conditionExpr.ExpectedType));
+			// The case type follows the rewritten results: the ELSE if present, otherwise the last
+			// WHEN result, and the original type only when there are no clauses.
+			var caseType = elseClause != null ? elseClause.ExpectedType : whenClauses.Count > 0 ? whenClauses[whenClauses.Count - 1].Result.ExpectedType : sqlSimpleCaseExpression.ExpectedType;
+			Stack.Push(SqlQueryFactory.CreateCaseExpression(conditionExpr, whenClauses, elseClause, caseType));
 		}
 
 		public override void Visit(SqlSearchedCaseExpression sqlSearchedCaseExpression) {
