@@ -278,7 +278,11 @@ namespace Elteno.Dxp.Data.Access.Query.Visitors {
 				if (v != null) {
 					if (v.Value != null) {
 						if (v.Value.Value) {
-							Stack.Push(whenTransformed.Result);
+							if (whens.Count > 0) {
+								Stack.Push(SqlQueryFactory.CreateCaseExpression(whens, whenTransformed.Result, sqlSearchedCaseExpression.ExpectedType));
+							} else {
+								Stack.Push(whenTransformed.Result);
+							}
 							return;
 						} else {
 							continue;
