@@ -89,7 +89,7 @@ namespace Elteno.Dxp.Data.Access.Query.Visitors
 			}
 
 			// all columns in the select clause are also group by columns
-			if (containsNonGroupingAggregate)
+			if (containsNonGroupingAggregate && query.HavingClause == null)
 			{
 				// GROUP BY is dropped and DISTINCT is set, while all other clauses are reused as
 				// they are.
