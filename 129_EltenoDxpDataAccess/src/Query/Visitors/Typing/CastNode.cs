@@ -30,8 +30,8 @@ namespace Elteno.Dxp.Data.Access.Query.Visitors.Typing
 
 			if (ResultType == null)
 			{
-				// The default type for DataType is worked out once and kept; later calls with a
-				// suggestion convert from it instead.
+				// The default type for DataType is worked out on the first call; calls with a
+				// suggestion convert from the default type instead.
 				ResultType = typeArbiter.ProvideDefaultTypeFor(DataType);
 				ExplicitCastDataType = null;
 			}
@@ -42,7 +42,7 @@ namespace Elteno.Dxp.Data.Access.Query.Visitors.Typing
 				ExternalTypeInfo result;
 				string explicitType;
 
-				if (!typeArbiter.TryConvert(ResultType, suggestedType, out result, out explicitType))
+				if (!typeArbiter.TryConvert(typeArbiter.ProvideDefaultTypeFor(DataType), suggestedType, out result, out explicitType))
 				{
 					// A failed conversion clears the stored type, so the next call starts over
 					// from the default type.
