@@ -60,6 +60,8 @@ namespace Elteno.Dxp.Data.Access.Query.Visitors.Typing
 			// visitor return null, so no type is attached to the select node.
 			query.OrderByClause?.Accept(this);
 
+			tableStack.Pop();
+
 			// The select node is recorded twice, once for the SELECT clause and again here for the
 			// whole query, so both source nodes map to the same type node.
 			return Record(selectNode, query);
@@ -184,9 +186,9 @@ namespace Elteno.Dxp.Data.Access.Query.Visitors.Typing
 		{
 			var expressionNode = unaryMinusExpression.Expression.Accept(this);
 
-			// Unlike the other operators, unary minus is not passed through Record, so no type is
-			// solved or stored for this source node.
-			return new OperatorNode("-", expressionNode);
+			// Like the other operators, unary minus is passed through Record, so its type is
+			// solved and stored for this source node.
+			return Record(new OperatorNode("-", expressionNode), unaryMinusExpression);
 		}
 
 		/// <summary>
@@ -554,8 +556,8 @@ namespace Elteno.Dxp.Data.Access.Query.Visitors.Typing
 		public override TypeExpressionNode Visit(SqlColumnName columnName)
 		{
 			// Columns resolve against the table on top of the stack, so a column is typed against
-			// the most recently visited FROM clause. The stack is never popped, so after a
-			// subquery finishes its table stays on top. With an empty stack, Peek throws
+			// the most recently visited FROM clause. Each query pops its table when it finishes,
+			// so after a subquery the outer table is on top again. With an empty stack, Peek throws
 			// InvalidOperationException.
 			var currentTable = this.tableStack.Peek();
 
