@@ -107,8 +107,13 @@ namespace Elteno.Dxp.Data.Access.Query.Visitors.Typing
                     // parameter count can still be scored on the common prefix.
                     while (actual.MoveNext() && expected.MoveNext())
                     {
-                        // This dereferences actual.Current, so a null entry from an unsolved child
-                        // reaches StructuralCompareTo here.
+                        // A null entry from an unsolved child scores nothing here; it is solved
+                        // against the expected type once an overload is chosen.
+                        if (actual.Current == null)
+                        {
+                            continue;
+                        }
+
                         if (actual.Current.StructuralCompareTo(expected.Current) == 0)
                         {
                             matches += 1;
