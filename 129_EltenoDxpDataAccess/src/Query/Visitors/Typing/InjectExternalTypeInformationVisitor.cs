@@ -225,6 +225,7 @@ namespace Elteno.Dxp.Data.Access.Query.Visitors.Typing
             // The qualified column carries the schema with the external type properties in place
             // of the plain column name.
             this.Stack.Push(SqlQueryFactory.CreateQualifiedColumnName(columnName.TableName, columnName.ColumnName, columnName.ExpectedType, schema));
+            this.HandleExplicitCast(columnName);
         }
 
         public override void Visit(SqlSubquery selectSubquery)
