@@ -141,11 +141,15 @@ namespace Elteno.Dxp.Data.Access.Query.Visitors.Typing
 						int candidateNumberOfCoercions = 0;
 						int candidateNumberOfImplicitCasts = 0;
 
-						bool foundMatch = true;
-						// Pairs are compared only up to the shorter of the two lists, so an extra
-						// argument or parameter is not checked.
-						while (argumentTypesEnumerator.MoveNext() && parameterTypesEnumerator.MoveNext())
+						bool foundMatch = functionType.ParameterTypes.Count() == argumentTypes.Count;
+						// A signature whose parameter count differs from the argument count is not
+						// a match.
+						while (foundMatch && argumentTypesEnumerator.MoveNext() && parameterTypesEnumerator.MoveNext())
 						{
+							// An untyped argument scores nothing; it is solved later against the
+							// chosen parameter type.
+							if (argumentTypesEnumerator.Current == null)
+								continue;
 							if (argumentTypesEnumerator.Current.StructuralCompareTo(parameterTypesEnumerator.Current) == 0)
 							{
 								++exactMatches;
@@ -177,11 +181,9 @@ namespace Elteno.Dxp.Data.Access.Query.Visitors.Typing
 						if (foundMatch)
 						{
 							// The best values start at zero, so the first feasible candidate with
-							// more exact matches than coercions is taken. With 2 exact matches and
-							// 0 coercions, the score is (0+0)-(2-0) = -2. A later candidate with 1
-							// exact match and 1 coercion then scores (2+0)-(1-1) = 2 and is
-							// rejected.
-							int degreeOfMatching = (numberOfExactMatches + numberOfCoercions) - (exactMatches - candidateNumberOfCoercions);
+							// any exact match or coercion is taken. A later candidate replaces it
+							// only when its exact matches plus coercions are greater.
+							int degreeOfMatching = (numberOfExactMatches + numberOfCoercions) - (exactMatches + candidateNumberOfCoercions);
 							// On a tie, the candidate needing more implicit casts replaces the
 							// current best.
 							if (degreeOfMatching < 0 || (degreeOfMatching == 0 && candidateNumberOfImplicitCasts > numberOfImplicitCasts))
