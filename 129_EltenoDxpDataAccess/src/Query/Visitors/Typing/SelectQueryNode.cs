@@ -57,17 +57,15 @@ namespace Elteno.Dxp.Data.Access.Query.Visitors.Typing
 						}
 					}
 				}
-				// "First" here means the alphabetically first named column, taken from the sorted
-				// dictionary, not the first expression in the select list. With no named columns,
-				// First() throws InvalidOperationException.
-				resultType = columns.Values.First().ResultType;
+				// "First" here means the first expression in the select list, named or not.
+				resultType = selectList.First().ResultType;
 				explicitCastDataType = null;
 				return true;
 			}
 
 			// With a suggestion, the first column's existing type is converted and the select list
 			// is not solved.
-			if (typeArbiter.TryConvert(columns.Values.First().ResultType, suggestedType, out resultType, out explicitCastDataType))
+			if (typeArbiter.TryConvert(selectList.First().ResultType, suggestedType, out resultType, out explicitCastDataType))
 			{
 				ResultType = resultType;
 				ExplicitCastDataType = explicitCastDataType;
