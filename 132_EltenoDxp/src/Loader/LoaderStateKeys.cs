@@ -142,21 +142,21 @@ namespace Elteno.Dxp.Loader
         /// the client certificate used for connecting to services using certificate authentication.
         /// Specifically for two factor authentication.
         /// </summary>
-        internal const string TwoFactorAuthenticationClientCertificateThumbPrint = nameof(AuthenticationClientCertificateThumbPrint);
+        internal const string TwoFactorAuthenticationClientCertificateThumbPrint = nameof(TwoFactorAuthenticationClientCertificateThumbPrint);
 
         /// <summary>
         /// The value is a <c>string</c>. It contains the store location to use when loading
         /// the client certificate used for connecting to services using certificate authentication.
         /// Specifically for two factor authentication.
         /// </summary>
-        internal const string TwoFactorAuthenticationClientCertificateStoreLocation = nameof(AuthenticationClientCertificateStoreLocation);
+        internal const string TwoFactorAuthenticationClientCertificateStoreLocation = nameof(TwoFactorAuthenticationClientCertificateStoreLocation);
 
         /// <summary>
         /// The value is a <c>string</c>. It contains the physical store name to use when loading
         /// the client certificate used for connecting to services using certificate authentication.
         /// Specifically for two factor authentication.
         /// </summary>
-        internal const string TwoFactorAuthenticationClientCertificateStoreName = nameof(AuthenticationClientCertificateStoreName);
+        internal const string TwoFactorAuthenticationClientCertificateStoreName = nameof(TwoFactorAuthenticationClientCertificateStoreName);
 
         /// <summary>
         /// The value is an <c>IEnumerable&lt;SslPolicyErrors&gt;</c>. It contains a
