@@ -90,7 +90,17 @@ namespace Elteno.Dxp.Drawing
 			// Bitmaps are copied pixel by pixel, which skips encoding to a stream.
 			if (image is Bitmap bitmap)
 			{
-				return ConvertToSfBitmap(bitmap);
+				try
+				{
+					return ConvertToSfBitmap(bitmap);
+				}
+				finally
+				{
+					if (takeOwnership)
+					{
+						bitmap.Dispose();
+					}
+				}
 			}
 
 			// Formats the encoder cannot write fall back to PNG.
