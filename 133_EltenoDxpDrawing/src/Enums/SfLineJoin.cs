@@ -15,11 +15,11 @@ namespace Elteno.Dxp.Drawing.Enums
         /// <summary>
         /// <para>Specifies a circular join. This produces a smooth, circular arc between the lines.</para>
         /// </summary>
-        Round = 1,
+        Round = SystemLineJoin.Round,
 
         /// <summary>
         /// Specifies a beveled join. This produces a diagonal corner.
         /// </summary>
-        Bevel = 2
+        Bevel = SystemLineJoin.Bevel
     }
 }
