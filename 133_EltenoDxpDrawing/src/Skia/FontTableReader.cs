@@ -294,6 +294,9 @@ namespace Elteno.Dxp.Drawing.Skia {
 			if (typeface.TryGetTableData(GetIntTag("OS/2"), out byte[] os2Table)) {
 				try {
 					defaultFontMetrics = ReadOS2Table(os2Table);
+					if (defaultFontMetrics.linegap.HasValue) {
+						fontMetrics = (defaultFontMetrics.asc, defaultFontMetrics.desc, defaultFontMetrics.linegap.Value);
+					}
 				} catch (Exception e) {
 					log.Debug($"Failed to read 'OS/2' table for font '{typeface.FamilyName}'. Exception: {e}");
 				}
