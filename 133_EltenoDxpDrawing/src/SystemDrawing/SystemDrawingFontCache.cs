@@ -23,6 +23,11 @@ namespace Elteno.Dxp.Drawing.SystemDrawing
     internal class SystemDrawingFontCache : IFontCache
     {
         private static readonly ILog log = LogManager.GetLogger(typeof(SystemDrawingFontCache));
+        /// <summary>
+        /// Unmanaged font buffers stay allocated for the process lifetime because GDI+ keeps
+        /// reading them after AddMemoryFont.
+        /// </summary>
+        private static readonly List<IntPtr> fontBuffers = new List<IntPtr>();
         private readonly Dictionary<string, SfFontFamily> familyCache;
         private readonly Dictionary<string, SfFontFamily> fallbackFamilyCache;
         /// <summary>
@@ -181,7 +186,7 @@ namespace Elteno.Dxp.Drawing.SystemDrawing
             var buffer = Marshal.AllocCoTaskMem(fontBytes.Length);
             Marshal.Copy(fontBytes, 0, buffer, fontBytes.Length);
             collection.AddMemoryFont(buffer, fontBytes.Length);
-            Marshal.FreeCoTaskMem(buffer);
+            fontBuffers.Add(buffer);
         }
 
         private static Dictionary<string, SfFontFamily> CreateFamilyCache()
