@@ -151,6 +151,10 @@ namespace Elteno.Dxp.Forms.SharedComponents
         {
             // Each call moves exactly one step and is not capped at NoOfSteps, so extra calls go
             // past the interior width.
+            if (CurrentStep < 0)
+            {
+                CurrentStep = 0;
+            }
             CurrentStep++;
             CurrentPosition = CurrentStep * stepLength;
             Invalidate();
