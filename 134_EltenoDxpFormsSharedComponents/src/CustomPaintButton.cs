@@ -165,7 +165,11 @@ namespace Elteno.Dxp.Forms.SharedComponents
 		public override Size GetPreferredSize(Size proposedSize)
 		{
 			//Replace ampersand to remove underline
-			SizeF textSize = Graphics.FromHwnd(IntPtr.Zero).MeasureString(Text.ReplaceOrdinal("&", string.Empty), Font);
+			SizeF textSize;
+			using (Graphics screenGraphics = Graphics.FromHwnd(IntPtr.Zero))
+			{
+				textSize = screenGraphics.MeasureString(Text.ReplaceOrdinal("&", string.Empty), Font);
+			}
 			// Add 1 since float will be truncated when converted to int
 			// Add for padding since this is affecting the width
 			var width = (int)(textSize.Width + 1d) + Padding.Left + Padding.Right;
