@@ -381,9 +381,8 @@ namespace Elteno.Dxp.Framework.ApplicationModel
 		{
 			lock (this)
 			{
-				// Only rejects reacquiring from the same managed thread; an association with a
-				// different thread is overwritten.
-				if (this.currentThread != null && this.currentThread.ManagedThreadId == Thread.CurrentThread.ManagedThreadId)
+				// Rejects acquiring while any thread, including this one, holds the association.
+				if (this.currentThread != null)
 				{
 					throw ExceptionHelper.InvalidOperation("Attempt to associate the ApplicationThread with the current thread although the ApplicationThread is already associated to another thread.");
 				}
