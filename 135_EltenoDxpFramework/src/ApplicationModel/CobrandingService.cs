@@ -124,11 +124,11 @@ namespace Elteno.Dxp.Framework.ApplicationModel
 				// if customImage has a height greater to defaultLogo, upscale a new Image to preserve custom aspect ratio, but decrease size when on high-dpi screens
 				if (customImage.Height > defaultLogo.Height)
 				{
-					SfBitmap resizedImage = new SfBitmap(customImage.Width, defaultLogo.Height);
+					SfBitmap resizedImage = new SfBitmap(Math.Max(1, customImage.Width * defaultLogo.Height / customImage.Height), defaultLogo.Height);
 					using (SfGraphics graphics = SfGraphics.FromImage(resizedImage))
 					{
 						Rectangle rect = new Rectangle(0, 0, resizedImage.Width, resizedImage.Height);
-						graphics.DrawImage(customImage, rect, rect);
+						graphics.DrawImage(customImage, rect, new Rectangle(0, 0, customImage.Width, customImage.Height));
 					}
 
 					defaultLogo.Dispose();
@@ -165,11 +165,11 @@ namespace Elteno.Dxp.Framework.ApplicationModel
 						// if customImage has a height greater to defaultLogo, upscale a new Image to preserve custom aspect ratio, but decrease size when on high-dpi screens
 						if (customImage.Height > defaultLogo.Height)
 						{
-							using (SfImage resized = new SfBitmap(customImage.Width, defaultLogo.Height))
+							using (SfImage resized = new SfBitmap(Math.Max(1, customImage.Width * defaultLogo.Height / customImage.Height), defaultLogo.Height))
 							using (SfGraphics graphics = SfGraphics.FromImage(resized))
 							{
 								Rectangle rect = new Rectangle(0, 0, resized.Width, resized.Height);
-								graphics.DrawImage(customImage, rect, rect);
+								graphics.DrawImage(customImage, rect, new Rectangle(0, 0, customImage.Width, customImage.Height));
 								return resized.ToPngBase64String();
 							}
 						}
@@ -554,7 +554,7 @@ namespace Elteno.Dxp.Framework.ApplicationModel
 				{
 					value = token.ToObject(valueType);
 				}
-				catch (ArgumentException)
+				catch (Exception e) when (e is ArgumentException || e is FormatException || e is InvalidCastException || e is OverflowException || e is Newtonsoft.Json.JsonException)
 				{
 					Logger.Error(Localization.Format("Could not parse the cobranding value for preference named {0} to the type {1}.", preferenceName, valueType.Name));
 				}
