@@ -239,7 +239,7 @@ namespace Elteno.Dxp.Framework.ApplicationModel
 					var monitor = serverAvailabilityMonitor;
 					return monitor != null && monitor.IsUnauthorized();
 				}
-				return true;
+				return false;
 			}
 		}
 
