@@ -47,6 +47,9 @@ namespace Elteno.Dxp.Framework.ApplicationModel
 			{
 				var thisIndirectableToken = thisToken as IndirectableThreadSynchronisationToken;
 				otherIndirectableToken = otherToken as IndirectableThreadSynchronisationToken;
+				// Both chains already end in the same token, so they are unified already.
+				if (thisToken == otherToken)
+					return;
 
 				// Only the innermost token is rewired, so an existing chain is extended rather
 				// than broken.
