@@ -198,7 +198,7 @@ namespace Elteno.Dxp.Framework.ApplicationModel
 			{
 				if (resource.Key.Name == resourceName)
 				{
-					yield return (resource.Key.Culture.Name, resource.Value.FullPath);
+					yield return (resource.Key.Culture?.Name, resource.Value.FullPath);
 				}
 			}
 		}
@@ -403,7 +403,7 @@ namespace Elteno.Dxp.Framework.ApplicationModel
 				Assembly assembly = Assembly.Load(exactAssemblyNameMatch);
 				// The strict lookup passes the full name, which includes the assembly part, and
 				// only the weak fallback below uses the namespace-qualified name alone.
-				Type type = assembly.GetType(fullTypeName, false);
+				Type type = Type.GetType(fullTypeName, false);
 				if (type == null)
 				{
 					// Resolving the type from the assembly failed, potentially because the assembly was
