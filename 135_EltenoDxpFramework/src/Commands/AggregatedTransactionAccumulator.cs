@@ -32,9 +32,9 @@ namespace Elteno.Dxp.Framework.Commands
         /// </summary>
         internal void ForceAggregatedTransactionToUndoStack(UndoRedoManager undoRedoManager)
         {
-            // Stack enumeration runs from the top, so the most recently opened accumulator is
-            // forced first.
-            foreach (TransactionAccumulator accumulator in transactionStack)
+            // Stack enumeration runs from the top, so it is reversed to force the oldest
+            // accumulator first.
+            foreach (TransactionAccumulator accumulator in transactionStack.Reverse())
             {
                 accumulator.ForceTransactionsToUndoStack(undoRedoManager);
             }
