@@ -1405,8 +1405,11 @@ namespace Elteno.Dxp.Framework.Commands
 								// Release returns the enclosing context, or null for the outermost
 								// one, so nested transient contexts unwind in the same order as
 								// the handles.
-								transientTransactionContext = transient.Release();
-								transient.ThreadSafeTransientTransactionContext.Close();
+								lock (transientTransactionContextLock)
+								{
+									transientTransactionContext = transient.Release();
+									transient.ThreadSafeTransientTransactionContext.Close();
+								}
 								transient.RestoreMultiplexorState();							
 							}
 
@@ -1584,7 +1587,7 @@ namespace Elteno.Dxp.Framework.Commands
 			}
 
 			if ((originalState == CommandHistoryState.Unexecuting || originalState == CommandHistoryState.Reexecuting) && this.transactionCompletingCallbacks.Count > 0)
-				this.InvalidState("add transaction completing callback");
+				throw this.InvalidState("add transaction completing callback");
 		}
 
 		[DoNotUseOutsideAssemblyAttribute]
