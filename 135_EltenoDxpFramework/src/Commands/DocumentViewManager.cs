@@ -563,7 +563,7 @@ namespace Elteno.Dxp.Framework.Commands
 		[DoNotUseOutsideAssemblyAttribute]
 		internal DocumentView GetDocumentViewFromAllOrUnattached(int documentViewId)
 		{
-			foreach (DocumentView documentView in allDocumentViews)
+			foreach (DocumentView documentView in allDocumentViews ?? Enumerable.Empty<DocumentView>())
 			{
 				if (documentView.Id == documentViewId)
 				{
@@ -667,7 +667,7 @@ namespace Elteno.Dxp.Framework.Commands
 			{
 				throw new InvalidOperationException("Attempt to create a master document when the single attached view is not the initial view.");
 			}
-			if (this.unattachedDocumentViews.Count != 0)
+			if (this.unattachedDocumentViews != null && this.unattachedDocumentViews.Count != 0)
 			{
 				throw new InvalidOperationException("Attempt to create a master document when there are unattached views.");
 			}
