@@ -253,10 +253,10 @@ namespace Elteno.Dxp.Framework.Commands
             bool createWorker;
             lock (this)
             {
-                // Only one worker runs at a time; hasWorker is set even when no worker is started,
-                // and is cleared only by a worker or never.
+                // Only one worker runs at a time; hasWorker is set only when a worker is started,
+                // and is cleared by that worker.
                 createWorker = useFileForStack && !hasWorker;
-                hasWorker = true;
+                hasWorker |= createWorker;
             }
             if (createWorker)
             {
@@ -285,6 +285,7 @@ namespace Elteno.Dxp.Framework.Commands
                         disposeFile = disposed;
                         this.hasWorker = false;
                         undoRedoEntry = null;
+                        Monitor.PulseAll(this);
                     }
                     else
                     {
