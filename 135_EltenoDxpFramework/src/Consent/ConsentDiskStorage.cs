@@ -118,7 +118,7 @@ namespace Elteno.Dxp.Framework.Consent
             Dictionary<string, List<ConsentDecision>> diskConsents = ReadUserConsents();
             if (diskConsents.ContainsKey(analysisId))
             {
-                diskConsents[analysisId].Remove(consentDecision);
+                diskConsents[analysisId].RemoveAll(c => EqualityComparer<ConsentDecision>.Default.Equals(c, consentDecision));
             }
 
             WriteUserConsents(diskConsents);
