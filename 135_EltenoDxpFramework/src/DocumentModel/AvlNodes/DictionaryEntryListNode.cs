@@ -93,8 +93,9 @@ namespace Elteno.Dxp.Framework.DocumentModel.AvlNodes
 				// before the node is detached.
 				RemoveAvlNodeAsOwnerToItem(this.Value);
 				owner.UndoableNodeInternals.AddUndoableNodeAsOwnerToItem(this.Value);
+				var next = this.Next;
 				this.DetachAvlNode();
-				return this.Next;
+				return next;
 			}
 			else
 			{
