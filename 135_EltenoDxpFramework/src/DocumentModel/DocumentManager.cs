@@ -588,6 +588,7 @@ namespace Elteno.Dxp.Framework.DocumentModel
 					{
 						this.masterDocument.Dispose();
 						this.masterDocument = null;
+						this.commandHistory = null;
 					}
 					else
 					{
