@@ -2026,7 +2026,13 @@ namespace Elteno.Dxp.Framework.DocumentModel
         [DoNotUseOutsideAssembly]
         internal sealed override void ForEachChild(Action<Node> action, bool includeFrozen)
         {
-            this.NodeInternals.NodeState.ForEachManagedChild(action);
+            this.NodeInternals.NodeState.ForEachManagedChild(child =>
+                                                             {
+                                                                 if (includeFrozen || (child.InternalNodeState != InternalNodeState.Frozen && child.InternalNodeState != InternalNodeState.SharedFrozen))
+                                                                 {
+                                                                     action(child);
+                                                                 }
+                                                             });
         }
 
         private void ForEachNonFrozenChild(Action<Node> action)
