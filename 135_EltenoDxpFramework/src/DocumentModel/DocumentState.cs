@@ -171,7 +171,7 @@ namespace Elteno.Dxp.Framework.DocumentModel
 		public DocumentState CreateInverse(DocumentNode root, bool allViews)
 		{
 			if (Empty)
-				return new DocumentState();
+				return new DocumentState { packedData = new byte[1] { 0 } };
 
 			Set<DocumentNode> removedNodes = new Set<DocumentNode>();
 			Set<UndoableNodeBase> changedNodes = new Set<UndoableNodeBase>();
@@ -626,7 +626,10 @@ namespace Elteno.Dxp.Framework.DocumentModel
 
 			VisitEachChangedPropertyState(changes, destinationProperties, documentNodes, delegate(DocumentNode parent, UndoableNodeBase destination, object propertyState)
 			{
-				destination.UndoableNodeBaseInternals.SetPropertyState(propertyState, allViews);
+				if (destination != null)
+				{
+					destination.UndoableNodeBaseInternals.SetPropertyState(propertyState, allViews);
+				}
 				collector.Collect(parent, destination, propertyState);
 			});
 
