@@ -43,6 +43,7 @@ namespace Elteno.Dxp.Framework.DocumentModel
                 sharedComponentFactory.Get<Trigger>(externalEventHandlerConnection.triggers[i], value => triggers[index] = value);
             }
             eventHandler = externalEventHandlerConnection.eventHandler;
+            documentView = externalEventHandlerConnection.documentView;
             hasFired = externalEventHandlerConnection.hasFired;
             attached = externalEventHandlerConnection.attached;
         }
