@@ -67,7 +67,7 @@ namespace Elteno.Dxp.Framework.DocumentModel
 				DocumentViewKey documentViewKey = changedProperty.DocumentViewKey;
 				// A change with no view key applies to every view; otherwise it must come from
 				// this view or one of its ancestors.
-				if (documentViewKey == null || documentView!.IsDescendantOf(documentViewKey))
+				if (documentViewKey == null || (documentView != null && documentView.IsDescendantOf(documentViewKey)))
 				{
 					// Several firings before the history settles queue a single callback, so the
 					// handler runs once per burst.
