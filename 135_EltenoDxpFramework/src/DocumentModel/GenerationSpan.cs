@@ -105,9 +105,9 @@ namespace Elteno.Dxp.Framework.DocumentModel
 				// at most 7.
 				if( limitationSource.TryGetFirstGenerationOfNestedValiditySpanHole( ttc, out generation ) && this.readTransactionGeneration < generation )
 				{
-					// This compares against this.lastGeneration and not against the lastGeneration
-					// parameter, so the last matching context in the loop wins.
-					lastGeneration = Math.Min( this.lastGeneration, generation - 1 );
+					// This compares against the lastGeneration parameter, so every matching context
+					// in the loop can only tighten it.
+					lastGeneration = Math.Min( lastGeneration, generation - 1 );
 				}
 			}
 			this.UpdateValiditySpanAndInvokeCallback( firstGeneration, lastGeneration, isValidInLiveIgnoringStreaming, isOwningThread );
