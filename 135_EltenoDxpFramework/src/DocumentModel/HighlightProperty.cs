@@ -12,6 +12,7 @@ namespace Elteno.Dxp.Framework.DocumentModel
     [Serializable]
     internal sealed class HighlightProperty<T> : UndoableNode
     {
+        [Serializable]
         private class HighlightPropertyValueWrapper
         {
             public HighlightPropertyValueWrapper()
