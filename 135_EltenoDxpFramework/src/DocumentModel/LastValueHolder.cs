@@ -18,7 +18,7 @@ namespace Elteno.Dxp.Framework.DocumentModel
         public LastValueHolder(LastValueHolder<T> other)
         {
             this.lastValue = other.lastValue;
-            this.computing = other.computing;
+            this.computing = false;
         }
 
         public T ComputeNextValue(StatefulRuntimeProperty<T> statefulRuntimeProperty)
