@@ -156,9 +156,9 @@ namespace Elteno.Dxp.Framework.DocumentModel
 					// is nothing to fold.
 					if (!SessionOverrides.CurrentOverrides.FilteredUnfoldManagersMapping.TryGetValue(this, out filteredUnfoldManagerOverride)) return;
 					var filteredUnfoldManagers = (Dictionary<int, FilteredUnfoldManager<T>>)filteredUnfoldManagerOverride;
-					// The field is passed here even though the instance is shared, so the
-					// per-session override flag is not consulted.
-					ViewPropertyFilteredUnfoldManagerMultiplexor.FoldMutablePropertyTriggers(values, documentViewKey, filteredUnfoldManagers, areMutablePropertyTriggersActive);																				
+					// The property is passed here because the instance is shared, so the
+					// per-session override flag is consulted.
+					ViewPropertyFilteredUnfoldManagerMultiplexor.FoldMutablePropertyTriggers(values, documentViewKey, filteredUnfoldManagers, AreMutablePropertyTriggersActive);
 				}
 			}
 		}
