@@ -712,6 +712,7 @@ namespace Elteno.Dxp.Framework.DocumentModel.RuntimeProperties
             {
                 // include this in the count of matched multiplexor values
                 validIgnoringStreamingCount -= 1;
+                computedValuesValidIgnoringStreamingNoLongerInMux = true;
             }
             else
             {
@@ -719,6 +720,7 @@ namespace Elteno.Dxp.Framework.DocumentModel.RuntimeProperties
                 {
                     // not ignored due to streaming (and indicates that this property value is included in the match count)
                     validIgnoringStreamingCount -= 1;
+                    computedValuesValidIgnoringStreamingNoLongerInMux = true;
                     if (validIgnoringStreamingCount < 0)
                     {
                         throw new InvalidOperationException("Unexpected negative reference count");
