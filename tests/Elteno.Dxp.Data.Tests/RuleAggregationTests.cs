@@ -1,4 +1,5 @@
 using Elteno.Dxp.Data.Computations;
+using Elteno.Dxp.Data.Exceptions;
 using Elteno.Dxp.Data.Expressions;
 using Elteno.Dxp.Data.Expressions.Preprocessing;
 using Xunit;
@@ -24,6 +25,19 @@ namespace Elteno.Dxp.Data.Tests
 				ColumnExpressionParsed rule = ColumnExpressionParsed.Create("Max(Abs([Axis.Marker]))", PreprocessorContext.Empty);
 
 				Assert.Equal("Max(Abs([Axis.Marker]))", rule.ReplaceMarkerWithAllColumnsInsideAggregations("Marker", Columns, registry).ToString());
+			});
+		}
+
+		/// <summary>An aggregation inside an aggregation is refused, also with another call between them.</summary>
+		[Fact]
+		public void AnAggregationNestedBelowACallIsRefused()
+		{
+			DataDocument.Run(document =>
+			{
+				var registry = document.Context.GetService<GlobalMethodRegistry>();
+				ColumnExpressionParsed rule = ColumnExpressionParsed.Create("Sum(Abs(Avg([Axis.Marker])))", PreprocessorContext.Empty);
+
+				Assert.Throws<ExpressionTypeException>(() => rule.ReplaceMarkerWithAllColumnsInsideAggregations("Marker", Columns, registry));
 			});
 		}
 	}
