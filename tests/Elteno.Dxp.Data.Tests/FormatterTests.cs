@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using Elteno.Dxp.Data.Formatters;
 using Xunit;
@@ -19,6 +20,18 @@ namespace Elteno.Dxp.Data.Tests
 			var read = (BinaryLargeObject)formatter.Parse(formatter.Format(BinaryLargeObject.Create(bytes)));
 
 			Assert.Equal(bytes, read.GetBytes());
+		}
+
+		/// <summary>A time span in the standard short form with days and hours is read back.</summary>
+		[Fact]
+		public void AShortTimeSpanWithDaysAndHoursIsReadBack()
+		{
+			var formatter = (TimeSpanFormatter)DataType.TimeSpan.CreateFormatter();
+			formatter.FormatString = "d \\d hh \\h";
+			var span = new TimeSpan(3, 4, 0, 0);
+
+			Assert.Equal("3 d 04 h", formatter.Format(span));
+			Assert.Equal(span, formatter.Parse("3 d 04 h"));
 		}
 	}
 }
