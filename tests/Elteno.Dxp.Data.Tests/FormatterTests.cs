@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using Elteno.Dxp.Data.Formatters;
 using Xunit;
@@ -32,6 +34,19 @@ namespace Elteno.Dxp.Data.Tests
 
 			Assert.Equal("3 d 04 h", formatter.Format(span));
 			Assert.Equal(span, formatter.Parse("3 d 04 h"));
+		}
+
+		/// <summary>A number formatter with the culture's default digits set equals one left on the default, and hashes alike.</summary>
+		[Fact]
+		public void NumberFormattersWithTheSameDigitsHashAlike()
+		{
+			var unset = (NumberFormatter)DataType.Real.CreateFormatter(CultureInfo.InvariantCulture);
+			unset.Category = NumberFormatCategory.Number;
+			var set = (NumberFormatter)unset.Clone();
+			set.DecimalDigits = unset.DecimalDigits;
+
+			Assert.Equal(unset, set);
+			Assert.Contains(set, new HashSet<NumberFormatter> { unset });
 		}
 	}
 }
