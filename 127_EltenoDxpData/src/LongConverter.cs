@@ -22,8 +22,8 @@ namespace Elteno.Dxp.Data
 										  DataType toType)
 		{
 			// long.MaxValue rounds up to 2^63 as a double, so exactly 2^63 passes the check; NaN
-			// also passes both comparisons.
-			if (value > long.MaxValue || value < long.MinValue)
+			// gives null.
+			if (double.IsNaN(value) || value > long.MaxValue || value < long.MinValue)
 			{
 				return null;
 			}
@@ -80,7 +80,7 @@ namespace Elteno.Dxp.Data
 										  IDataFormatter toFormatter, DataType fromType,
 										  DataType toType)
 		{
-			if (value > long.MaxValue || value < long.MinValue)
+			if (float.IsNaN(value) || value > long.MaxValue || value < long.MinValue)
 			{
 				return null;
 			}
