@@ -1,0 +1,38 @@
+using Elteno.Dxp.Data.InformationModel;
+using Elteno.Dxp.Data.InformationModel.Prompts;
+using Xunit;
+
+namespace Elteno.Dxp.Data.Tests
+{
+	/// <summary>
+	/// The prompts of an information link's filters, as the prompt dialog fills them and as they
+	/// open again with the answers that were kept.
+	/// </summary>
+	public class InformationLinkPromptTests
+	{
+		private static PromptDeviceBase Open(PromptDeviceFactoryBase factory, Parameter definition)
+		{
+			PromptDeviceBase device = factory.NewPromptDevice();
+			device.Initialize(null, definition);
+			return device;
+		}
+
+		/// <summary>
+		/// A values filter answered with no values but with nulls asked for opens again as the same
+		/// filter on nulls.
+		/// </summary>
+		[Fact]
+		public void AValuesFilterOnNullsOnlyOpensAgainAsAFilter()
+		{
+			var factory = new ValuesFilterPromptDeviceFactory();
+			PromptDeviceBase answered = Open(factory, new Parameter { DataType = ExternalDataType.String });
+			answered.IncludeNullCondition = true;
+			Parameter kept = new Parameter(answered.GetResult());
+
+			PromptDeviceBase reopened = Open(factory, kept);
+
+			Assert.True(reopened.IsValidFilter);
+			Assert.Equal(ValuesFilterPromptDevice.ExpressionIsNull, reopened.GetResult().Expression);
+		}
+	}
+}
