@@ -34,5 +34,22 @@ namespace Elteno.Dxp.Data.Tests
 			Assert.True(reopened.IsValidFilter);
 			Assert.Equal(ValuesFilterPromptDevice.ExpressionIsNull, reopened.GetResult().Expression);
 		}
+
+		/// <summary>
+		/// A single choice filter with nulls asked for and no value chosen gives its answer, a
+		/// filter on nulls with no value, as the prompts after it ask for it.
+		/// </summary>
+		[Fact]
+		public void ASingleChoiceFilterOnNullsWithNoChoiceGivesItsAnswer()
+		{
+			PromptDeviceBase device = Open(new SingleSelectFilterPromptDeviceFactory(),
+				new Parameter { DataType = ExternalDataType.String, Expression = SingleSelectFilterPromptDevice.ExpressionValueIncludeNull });
+			Assert.True(device.IsValidFilter);
+
+			Parameter answer = device.GetResult();
+
+			Assert.Null(answer.Value);
+			Assert.Equal(SingleSelectFilterPromptDevice.ExpressionValueIncludeNull, answer.Expression);
+		}
 	}
 }
