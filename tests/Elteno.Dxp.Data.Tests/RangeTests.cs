@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Globalization;
 using System.Threading;
@@ -33,6 +34,20 @@ namespace Elteno.Dxp.Data.Tests
 			{
 				Thread.CurrentThread.CurrentCulture = before;
 			}
+		}
+
+		/// <summary>
+		/// The invalid range, the range of a column that has no values, is equal to itself and is
+		/// found again where it was kept, but never equals the empty range.
+		/// </summary>
+		[Fact]
+		public void AnInvalidRangeEqualsItselfAndIsFoundAgain()
+		{
+			var kept = new HashSet<Range> { Range.InvalidRange };
+
+			Assert.True(Range.InvalidRange == Range.InvalidRange);
+			Assert.Contains(Range.InvalidRange, kept);
+			Assert.DoesNotContain(Range.EmptyRange, kept);
 		}
 	}
 }
