@@ -190,9 +190,9 @@ namespace Elteno.Dxp.Data
 		/// <param name="r2">Range which is the right hand side option.</param>
 		/// <returns>Returns <c>true</c> if the instances are found to be equal, else <c>false</c>.</returns>
 		public static bool operator == (RangeF r1, RangeF r2) {
-			// Both sides must be valid, so an invalid range never equals anything, itself
-			// included. Bounds are compared with FloatingPoint.AlmostEqual.
-			return r1.IsValidRange && r2.IsValidRange && FloatingPoint.AlmostEqual(r1.Low, r2.Low) && FloatingPoint.AlmostEqual(r1.High, r2.High); 
+			// Both sides must have the same validity, so an invalid range equals only another
+			// invalid range. Bounds are compared with FloatingPoint.AlmostEqual.
+			return r1.IsValidRange == r2.IsValidRange && FloatingPoint.AlmostEqual(r1.Low, r2.Low) && FloatingPoint.AlmostEqual(r1.High, r2.High); 
 		}
 
 		/// <summary>Determines inequality between two non-null instances.</summary>
