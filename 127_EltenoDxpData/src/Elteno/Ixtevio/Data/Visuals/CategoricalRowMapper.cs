@@ -563,6 +563,7 @@ namespace Elteno.Dxp.Data.Visuals {
 
             var origins = new ImmutableListBuilder<ColumnOrigin>(Array.Empty<ColumnOrigin>());
             var levelPropertiesReversed = new List<DataColumnProperties>();
+            var originsReversed = new List<ColumnOrigin>();
 
             if (hierarchy.Leaves.Count > 0) {
                 //to find the group columns, we follow the leaf and go upwards to the 
@@ -571,7 +572,7 @@ namespace Elteno.Dxp.Data.Visuals {
                 while (node >= 0) {
                     var level = hierarchy.GetLevel(node);
                     levelPropertiesReversed.Add(hierarchy.GetHierarchyLevelColumnProperties(level));
-                    origins.Add(hierarchy.GetLevelOrigin(level));
+                    originsReversed.Add(hierarchy.GetLevelOrigin(level));
                     node = hierarchy.GetParent(node);
                 }
             }
@@ -580,6 +581,7 @@ namespace Elteno.Dxp.Data.Visuals {
             var levelProperties = new ImmutableListBuilder<DataColumnProperties>(levelPropertiesReversed.Count);
             for (int i = levelPropertiesReversed.Count - 1; i >= 0; i--) {
                 levelProperties.Add(levelPropertiesReversed[i]);
+                origins.Add(originsReversed[i]);
             }
 
             return new Tuple<ImmutableList<DataColumnProperties>, ImmutableList<ColumnOrigin>>(levelProperties.Build(), origins.Build());
