@@ -115,7 +115,8 @@ namespace Elteno.Dxp.Data.Access.Query.Visitors.Typing
             {
                 while (left.MoveNext() && rightEnumerator.MoveNext())
                 {
-                    if (left.Current.StructuralCompareTo(rightEnumerator.Current) != 0)
+                    // A null argument type (an unsolved argument) matches no parameter type.
+                    if (rightEnumerator.Current == null || left.Current.StructuralCompareTo(rightEnumerator.Current) != 0)
                     {
                         return false;
                     }
