@@ -39,5 +39,19 @@ namespace Elteno.Dxp.Data.Tests
 			Assert.Equal(DataValueType.Int, equals.Left.ExpectedType);
 			Assert.Equal(DataValueType.Int, equals.Right.ExpectedType);
 		}
+
+		[Fact]
+		public void Transform_IsNotTrueOnAnIntegerCondition_StaysAnIsNotTest()
+		{
+			// SN of two boolean columns becomes a 0/1 CASE, which the IS NOT TRUE is then put on.
+			var p = SqlQueryFactory.CreateQualifiedColumnName("t", "p", DataValueType.Bool);
+			var q = SqlQueryFactory.CreateQualifiedColumnName("t", "q", DataValueType.Bool);
+			var condition = SqlQueryFactory.CreateSubstituteNull(p, q, DataValueType.Bool);
+
+			var where = WhereOf(SqlQueryFactory.CreateIsNotExpression(condition, SqlQueryFactory.CreateTruthValue(true, DataValueType.Bool), DataValueType.Bool));
+
+			var isNot = Assert.IsType<SqlIsNotExpression>(where);
+			Assert.Equal(">", Assert.IsType<SqlBinaryExpression>(isNot.Left).OperatorName);
+		}
 	}
 }
