@@ -19,5 +19,14 @@ namespace Elteno.Dxp.Data.Tests
 
 			Assert.Equal("SELECT CASE WHEN \"t\".\"a\" > 1 THEN 'x' ELSE 'y' END AS \"c\" FROM \"t\"", Format(ConstantFoldingAndPropagation.Execute(query)));
 		}
+
+		[Fact]
+		public void SelectDistinct_GroupByWithHaving_KeepsTheGroupBy()
+		{
+			var query = SqlQueryParserProxy.ParseQuery("SELECT t.a FROM t GROUP BY t.a HAVING COUNT(t.b) > 1");
+
+			// HAVING filters groups, so without GROUP BY it would filter the whole table as one.
+			Assert.Equal(Format(query), Format(new SelectDistinctTransformation().Transform(query)));
+		}
 	}
 }
