@@ -135,6 +135,21 @@ namespace Elteno.Dxp.Forms.SharedComponents
             PerformStep();
         }
 
+        /// <summary>
+        /// Releases the resources used by the progress bar, including the marquee timer.
+        /// </summary>
+        /// <param name="disposing">true to release managed resources as well.</param>
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                _marqueeTimer.Stop();
+                _marqueeTimer.Tick -= MarqueeTimerTick;
+                _marqueeTimer.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
         // This is basically an update event
         private void PerformStep()
         {
