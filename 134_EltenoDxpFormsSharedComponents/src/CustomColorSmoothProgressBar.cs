@@ -140,6 +140,21 @@ namespace Elteno.Dxp.Forms.SharedComponents
             AdvanceTimer.Start();
         }
 
+        /// <summary>
+        /// Releases the resources used by the progress bar, including the advance timer.
+        /// </summary>
+        /// <param name="disposing">true to release managed resources as well.</param>
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                AdvanceTimer.Stop();
+                AdvanceTimer.Tick -= AdvanceTimerTick;
+                AdvanceTimer.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
         // Reset the progressbar
         internal virtual void Reset()
         {
