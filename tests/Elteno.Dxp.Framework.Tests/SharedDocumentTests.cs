@@ -82,5 +82,16 @@ namespace Elteno.Dxp.Framework.Tests
 		{
 			WithDocument(manager => manager.Share());
 		}
+
+		[Fact]
+		public void ASharedDocumentClosedTwiceIsDisposedOnce()
+		{
+			WithDocument(manager =>
+			{
+				manager.Share();
+				manager.Dispose();
+				// WithDocument closes it a second time.
+			});
+		}
 	}
 }
