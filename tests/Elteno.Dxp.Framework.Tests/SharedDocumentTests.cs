@@ -33,8 +33,11 @@ namespace Elteno.Dxp.Framework.Tests
 				new object[] { identity, CultureInfo.InvariantCulture, CultureInfo.InvariantCulture, null }, null);
 		}
 
-		/// <summary>Runs <paramref name="test"/> on an application thread with an opened document.</summary>
-		private static void WithDocument(Action<DocumentManager<NoteDocument>> test)
+		/// <summary>
+		/// Runs <paramref name="test"/> on an application thread with an opened document, whose undo
+		/// entries are written on a worker thread when <paramref name="serializeUsingWorkerThread"/>.
+		/// </summary>
+		internal static void WithDocument(Action<DocumentManager<NoteDocument>> test, bool serializeUsingWorkerThread = false)
 		{
 			SignInOfflineUser();
 			var thread = new HeadlessApplicationThread();
@@ -54,7 +57,7 @@ namespace Elteno.Dxp.Framework.Tests
 				views.AddUnattachedView(view, thread);
 				views.DefaultDocumentView = view.DocumentView;
 				var manager = DocumentManager<NoteDocument>.Create(new NoteDocument("shared"), host, null,
-					new DocumentLocation(DocumentLocationType.Other, string.Empty), null, false, views);
+					new DocumentLocation(DocumentLocationType.Other, string.Empty), null, serializeUsingWorkerThread, views);
 				using (manager.AttachDocument(true))
 				{
 				}
