@@ -234,8 +234,9 @@ namespace Elteno.Dxp.Framework.DocumentModel.AvlNodes
 					var leftChild = this.Left;
 					if (leftChild == null)
 					{
+						var rightChild = this.Right;
 						this.DetachAvlNode();
-						return this.Right;
+						return rightChild;
 					}
 					else
 					{
@@ -418,8 +419,9 @@ namespace Elteno.Dxp.Framework.DocumentModel.AvlNodes
 			{
 				maxKey = this.SearchKey;
 				valueListNode = this.ValueListNode;
+				var leftChild = this.Left;
 				this.DetachAvlNode();
-				return this.Left;
+				return leftChild;
 			}
 			this.Right = rightChild.RemoveMaxNode(out maxKey, out valueListNode);
 			// Removing from the right can only leave the left side too high.
