@@ -78,7 +78,12 @@ namespace Elteno.Dxp.Framework.DocumentModel.RuntimeProperties
 
 		public override bool IsLastGenerationLimitedByStreaming
 		{
-			get { return false; }
+			get
+			{
+				RuntimePropertyValueOverride runtimePropertyValueOverride;
+				return SessionOverrides.CurrentOverrides.RuntimePropertyValueOverrideMapping.TryGetValue(this, out runtimePropertyValueOverride)
+					&& runtimePropertyValueOverride.IsLastGenerationLimitedByStreaming;
+			}
 		}
 
 		public override bool HasValue
