@@ -95,9 +95,9 @@ namespace Elteno.Dxp.Framework.DocumentModel.State
 		/// <returns>The frozen node state.</returns>
 		public override NodeState CreateFrozenNodeState(SharedComponentFactory sharedComponentFactory)
 		{
-			// Passes the shared base list, not any session override, so changes made in this
-			// session are not carried into the unshared state.
-			return new FrozenDocumentNodeState(this, this.crossReferencesThatReferenceMe, sharedComponentFactory);
+			// Passes the session override when there is one, so changes made in this
+			// session are carried into the unshared state.
+			return new FrozenDocumentNodeState(this, this.GetCrossReferenceList(false), sharedComponentFactory);
 		}
 
 		public override void ForEachChild(Action<IDocumentNodeChild> action)
