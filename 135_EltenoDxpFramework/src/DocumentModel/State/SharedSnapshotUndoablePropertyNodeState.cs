@@ -28,7 +28,7 @@ namespace Elteno.Dxp.Framework.DocumentModel.State
         public T Value
         {
             get { return value; }
-            set { this.value = value; }
+            set { throw ExceptionHelper.InvalidOperation("Attempt to set Value from node in state {0}.", InternalNodeState); }
         }
 
         public IKeyedCollectionEntry<T> GetKeyedCollectionListener(UndoableProperty<T> undoableProperty)
