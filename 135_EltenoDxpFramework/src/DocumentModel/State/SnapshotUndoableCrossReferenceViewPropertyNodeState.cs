@@ -25,7 +25,7 @@ namespace Elteno.Dxp.Framework.DocumentModel.State
             sharedComponentFactory.Get(valueInfo,
                                        delegate(SnapshotViewPropertyValueInfo<SnapshotMultiplexor> info)
                                        {
-                                           valueMultiplexor = SnapshotViewPropertyMultiplexor.Create(valueInfo);
+                                           valueMultiplexor = SnapshotViewPropertyMultiplexor.Create(info);
                                        });
         }
 
