@@ -23,7 +23,7 @@ namespace Elteno.Dxp.Framework.DocumentModel.State
 			var valueInfo = sharedSnapshotUndoableCrossReferenceViewPropertyNodeState.MasterDocumentValueInfo;
 			sharedComponentFactory.Get(valueInfo, info =>
 							{
-								this.valueMultiplexor = SnapshotViewPropertyMultiplexor.Create(valueInfo);
+								this.valueMultiplexor = SnapshotViewPropertyMultiplexor.Create(info);
 							});
 		}
 
