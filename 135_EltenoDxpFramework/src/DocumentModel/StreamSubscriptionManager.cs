@@ -155,7 +155,7 @@ namespace Elteno.Dxp.Framework.DocumentModel
 			StreamingPropertyStream<T, TNode> streamingPropertyStreamToDispose = null;
 			lock (this)
 			{
-				if (subscriptionCount == 0)
+				if (subscriptionCount == 0 && streamingPropertyStream != null)
 				{
 					streamingPropertyStreamToDispose = streamingPropertyStream;
 					isDisposingStreamSubscription = streamingPropertyStreamToDispose != null;
