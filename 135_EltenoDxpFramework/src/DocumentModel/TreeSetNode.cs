@@ -50,6 +50,7 @@ namespace Elteno.Dxp.Framework.DocumentModel
 			{
 				if (!SetAvlNodeOtherChildSessionOverride(value)) { this.valueListNode = value; }
 				if (value != null) { value.SetOwnerOfAvlNode(this); }
+				DropSnapshotOfThisAvlNode();
 			}
 		}
 
