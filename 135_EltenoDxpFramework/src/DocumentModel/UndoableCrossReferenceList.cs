@@ -858,6 +858,7 @@ namespace Elteno.Dxp.Framework.DocumentModel {
 					case InternalNodeState.EnqueuedToBeAttached:
 					case InternalNodeState.Attached:
 					case InternalNodeState.Detached:
+					case InternalNodeState.Reconfiguring:
 					case InternalNodeState.Shared:
 						return Value;
 					case InternalNodeState.RuntimeAttached:
