@@ -522,6 +522,11 @@ namespace Elteno.Dxp.Framework.DocumentModel
                 Elteno.Dxp.Internal.Utilities.Robustness.ValidateArgumentIndex("index", Count, index);
                 FailEarlyHelper.ValidateModificationAllowed(InternalNodeState);
 
+                TKey key = KeyedCollectionEntry.GetKeyValue(value, keyPropertyName);
+                TNode existing;
+                if (key != null && AvlTryGetValue(key, out existing) && !ReferenceEquals(existing, AvlGetItem(index)))
+                    throw new ArgumentException(Localization.Format("The key '{0}' is already in the collection.", key));
+
                 NodeInternals.InternalTransaction(
                     delegate
                     {
