@@ -112,7 +112,7 @@ namespace Elteno.Dxp.Framework.DocumentModel
 			var value = valueInfo.RawGetValue();
 			// A null value has no reference to unfold, so no triggers are added for it.
 			if (value != null)
-				filteredUnfoldManager.UnfoldManager.Unfold(value, Trigger.AddInvalidation);
+				DocumentView.Use(documentView, () => filteredUnfoldManager.UnfoldManager.Unfold(value, Trigger.AddInvalidation));
 		}
 
 		public static void UnfoldMutablePropertyTriggers<T>(ImmutableDictionary<int, ViewPropertyValueInfo<T>> values, Dictionary<int, FilteredUnfoldManager<T>> filteredUnfoldManagers) where T : DocumentNode
