@@ -46,6 +46,7 @@ namespace Elteno.Dxp.Framework.DocumentModel
 			// The target is resolved through the factory and may be assigned later by the
 			// callback, not necessarily before this constructor returns.
 			sharedComponentFactory.Get<IThreadSafeInvalidationTarget>(triggerFilter.target, value => target = value);
+			documentViewId = triggerFilter.documentViewId;
 			occurenceCount = triggerFilter.occurenceCount;
 		}
 
