@@ -246,9 +246,9 @@ namespace Elteno.Dxp.Framework.DocumentModel
 
 		private static bool HasChangedInAnyView<T>(ImmutableDictionary<int, ViewPropertyValueInfo<T>> valueMultiplexor, bool rootChanged)
 		{
-			// Any entry counts, including the root entry, so a non-empty multiplexor always
-			// reports a change.
-			return valueMultiplexor.Count > 0 || rootChanged;
+			// Any entry other than the root entry counts; root writes are tracked through
+			// rootChanged.
+			return valueMultiplexor.Any(pair => pair.Key != 0) || rootChanged;
 		}
 
 		private static Func<ViewPropertyValueInfo<T>, ViewPropertyValueInfo<T>> CreateUpdateAction<T>(IViewProperty property, DocumentViewKey documentViewKey, T newValue)
