@@ -506,13 +506,13 @@ static class ImageUtility
   /// </summary>
   public static Bitmap CreateErrorImage()
   {
-    using (var ms = new MemoryStream(errorImageBytes.Value)) {
-      // The bitmap is tagged so that IsErrorImage can tell it apart from an image that only looks
-      // the same.
-      var image = (Bitmap)Image.FromStream(ms);
-      image.Tag = new ErrorImageTag();
-      return image;
-    }
+    // The stream stays open because the bitmap reads from it for as long as the bitmap lives.
+    var ms = new MemoryStream(errorImageBytes.Value);
+    // The bitmap is tagged so that IsErrorImage can tell it apart from an image that only looks
+    // the same.
+    var image = (Bitmap)Image.FromStream(ms);
+    image.Tag = new ErrorImageTag();
+    return image;
   }
 
   /// <summary>
