@@ -272,7 +272,7 @@ namespace Elteno.Dxp.Framework.DocumentModel.RuntimeProperties {
                 // ValidateIsEmpty expects no leftovers from the insert.
                 if (newValue is IDocumentNode && unfoldManager != null) {
                     // unfold the configure-for-runtime-attach property value if it is a node
-                    unfoldManager.GetDeclarersToUnfold().Unfold((t, target) => t.AddRuntimePropertyValueDependencies(this), newValue).Insert().ValidateIsEmpty();
+                    unfoldManager.GetDeclarersToUnfold().Unfold((t, target) => t.AddRuntimePropertyValueDependencies(target), newValue).Insert().ValidateIsEmpty();
                 }
 
                 // The value is stored only after a successful computation and unfold, so an
