@@ -344,9 +344,9 @@ namespace Elteno.Dxp.Framework.ModuleHandling
                     candidate.AssemblyName.CultureInfo.Equals(assemblyName.CultureInfo) &&
                     AreEqual(candidate.AssemblyName.GetPublicKeyToken(), assemblyName.GetPublicKeyToken()))
                 {
-                    // Both bounds are exclusive: with Min 1.0 and Max 2.0, version 1.5 matches but
-                    // 1.0 and 2.0 fall through to the fallback.
-                    if (assemblyName.Version < candidate.MaxVersion && assemblyName.Version > candidate.MinVersion)
+                    // Both bounds are inclusive: with Min 1.0 and Max 2.0, versions 1.0, 1.5 and
+                    // 2.0 all match.
+                    if (assemblyName.Version <= candidate.MaxVersion && assemblyName.Version >= candidate.MinVersion)
                     {
                         result = candidate;
 #pragma warning disable CA1508 // Avoid dead conditional code. False positive, this code can be executed.
