@@ -325,8 +325,8 @@ namespace Elteno.Dxp.Framework.ModuleHandling
                 //foreach folder in modules/*/**  (that are modulefolders)
                 foreach (ClientModule module in ReadModulesFromFolderOrImmediateSubFolders(root))
                 {
-                    // This pass filters by platform only, not by target framework or client type.
-                    if (myPlatform.Includes(module.IntendedPlatform))
+                    // This pass filters by platform, target framework and client type.
+                    if (myPlatform.Includes(module.IntendedPlatform) && myFramework.IsCompatible(module.TargetFramework) && intendedClient.Includes(module.IntendedClient))
                     {
                         //if specification contains module:
                         if (specification.Contains(module.Id, module.Version))
