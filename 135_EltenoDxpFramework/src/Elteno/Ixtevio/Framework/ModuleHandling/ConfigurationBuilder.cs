@@ -104,7 +104,7 @@ namespace Elteno.Dxp.Framework.ModuleHandling
             XmlElement startup = this.xmlConfiguration.CreateElement("startup");
             startup.SetAttribute("useLegacyV2RuntimeActivationPolicy", "true");
             XmlElement hasNetFrameworkV4 = this.xmlConfiguration.CreateElement("supportedRuntime");
-            hasNetFrameworkV4.SetAttribute("version", "4.0");
+            hasNetFrameworkV4.SetAttribute("version", "v4.0");
             hasNetFrameworkV4.SetAttribute("sku", ".NETFramework,Version=v4.0");
             XmlElement fallbackToNetFrameWorkV2 = this.xmlConfiguration.CreateElement("supportedRuntime");
             fallbackToNetFrameWorkV2.SetAttribute("version", "v2.0.50727");
