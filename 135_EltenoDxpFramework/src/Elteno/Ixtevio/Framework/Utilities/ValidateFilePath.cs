@@ -79,13 +79,14 @@ namespace Elteno.Dxp.Framework.Utilities
         }
 
         /// <summary>
-        /// Returns the first matching directory, or null if none match. Paths that already look
-        /// rooted are left unnormalized, so ".." segments inside them are not resolved.
+        /// Returns the first matching directory, or null if none match. Paths that look rooted but
+        /// are not rooted on the current platform are left unnormalized, so ".." segments inside
+        /// them are not resolved.
         /// </summary>
         internal static string IsInside(string filePath, IEnumerable<string> directories)
         {
             var absolutePath = filePath;
-            if (!PathLooksRooted(filePath))
+            if (!PathLooksRooted(filePath) || Path.IsPathRooted(filePath))
                 absolutePath = Path.GetFullPath(filePath);
             return directories.Where(path => !String.IsNullOrEmpty(path)).FirstOrDefault(localPath => absolutePath.StartsWith(localPath, StringComparison.OrdinalIgnoreCase));
         }
