@@ -478,6 +478,7 @@ namespace Elteno.Dxp.Framework.Html
 							{
 								foundParametersEnd = true;
 								parametersText = value.Substring(parametersStart, i - parametersStart);
+								break;
 							}
 							else if (!(char.IsNumber(c) || " ,.".ContainsOrdinal(c)))
 							{
