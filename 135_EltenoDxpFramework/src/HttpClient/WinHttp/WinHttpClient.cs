@@ -30,6 +30,12 @@ namespace Elteno.Dxp.Framework.HttpClient.WinHttp
 		private static readonly bool WinHttpHttpDecodingEnabled = Settings.Default.WinHttp_HttpDecodingEnabled;
 
 		/// <summary>
+		/// Holds the status callback delegate for the lifetime of the process so that native code
+		/// always calls a live delegate.
+		/// </summary>
+		private static readonly NativeMethods.StatusCallback StatusCallbackDelegate = WinHttpStatusCallback;
+
+		/// <summary>
 		/// Null until the setter runs; while null, CreateCore attaches no certificate to any
 		/// request.
 		/// </summary>
@@ -102,7 +108,7 @@ namespace Elteno.Dxp.Framework.HttpClient.WinHttp
 				Log.Debug("Enable WinHttpSetStatusCallback.");
 				// Only secure-failure and request-error notifications are requested, so the
 				// callback's default branch handles anything else.
-				var result = NativeMethods.WinHttpSetStatusCallback(session, WinHttpStatusCallback, NativeMethods.CallbackFlag.SecureFailure | NativeMethods.CallbackFlag.RequestError, IntPtr.Zero);
+				var result = NativeMethods.WinHttpSetStatusCallback(session, StatusCallbackDelegate, NativeMethods.CallbackFlag.SecureFailure | NativeMethods.CallbackFlag.RequestError, IntPtr.Zero);
 
 				// A null result or one equal to this same callback is not treated as a failure;
 				// any other previous callback causes a warning but not an exception.
