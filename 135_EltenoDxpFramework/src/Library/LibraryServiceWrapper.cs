@@ -152,7 +152,7 @@ namespace Elteno.Dxp.Framework.Library
 
         public void EndDelete(String jobId)
         {
-            this.Service.EndSearch(jobId);
+            this.Service.EndDelete(jobId);
         }
 
         /// <summary>
