@@ -900,7 +900,7 @@ namespace Elteno.Dxp.Framework.Library
 			var validDetected = false;
 			foreach (var feature in validFeatures)
 			{
-				if ((feature & features & MelbeNoLinkFeatures.Server) == MelbeNoLinkFeatures.None)
+				if (feature == (features & ~MelbeNoLinkFeatures.Server) || features == MelbeNoLinkFeatures.Server)
 				{
 					validDetected = true;
 				}
@@ -948,7 +948,7 @@ namespace Elteno.Dxp.Framework.Library
 			unknownFeatures.Sort();
 
 			// Set end we can trust value
-			var endIndex = uri.Length - 1;
+			var endIndex = uri.Length + 1;
 			if (unknownFeatures.Count > 0)
 			{
 				foreach (var index in unknownFeatures)
