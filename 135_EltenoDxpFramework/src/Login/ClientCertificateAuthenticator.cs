@@ -64,11 +64,11 @@ namespace Elteno.Dxp.Framework.Login
                     ProductConstants.ProductCaption);
             });
 
-            // The identity's current certificate is registered for the server before the identity
-            // is switched to the chosen one.
+            // The chosen certificate is registered for the server before the identity
+            // is switched to it.
             var certificateLoginCallback = new ClientCertificatePromptModel.CertificateLoginCallback((X509Certificate2 certificate, out string error) =>
             {
-                EltenoHttpClient.Instance.Settings.SetClientCertificate(serverInformation.Uri, identityFromPrincipal.ClientCertificate);
+                EltenoHttpClient.Instance.Settings.SetClientCertificate(serverInformation.Uri, certificate);
                 identityFromPrincipal.ReplaceCertificate(certificate, ClientCertificateAuthenticator.StoreLocation, ClientCertificateAuthenticator.StoreName);
                 var logged = TryReAuthenticateAndSave(serverInformation,
                     currentLoginInfo,
