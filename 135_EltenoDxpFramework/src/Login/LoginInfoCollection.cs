@@ -364,7 +364,10 @@ namespace Elteno.Dxp.Framework.Login {
 							Log.Debug("Could not add server '" + serverInfo + "' from home server file.");
 							string area = serverParts.Length > 1 ? serverParts[1].Trim() : null;
 
-							if (LoginInfo.TryCreateAndDownloadManifest(out LoginInfo li, new Uri(serverParts[0]), area?.Trim(), null)) {
+							if (!Uri.TryCreate(serverParts[0], UriKind.Absolute, out Uri serverUri)) {
+								continue;
+							}
+							if (LoginInfo.TryCreateAndDownloadManifest(out LoginInfo li, serverUri, area?.Trim(), null)) {
 								 info.Add(li);
 								// The first server that succeeds becomes the chosen login. Servers
 								// whose manifest cannot be fetched are skipped.
