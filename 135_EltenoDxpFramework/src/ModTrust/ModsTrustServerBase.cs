@@ -8,6 +8,8 @@ namespace Elteno.Dxp.Framework.ModTrust
 	[FriendVisible(false)]
 	internal abstract class ModsTrustServerBase
 	{
+		private readonly object syncRoot = new object();
+
 		/// <summary>Marks the given author as trusted.</summary>
 		/// <param name="author">The author to trust.</param>
 		/// <remarks>This method is guaranteed to never run in parallel with any other writing method on the same instance of this class.</remarks>
@@ -40,28 +42,40 @@ namespace Elteno.Dxp.Framework.ModTrust
 		{
 			// The public wrappers only forward to the Core methods; any shared checks belong here
 			// so that every backend inherits them.
-			AddModAuthorTrustCore(author);
+			lock (syncRoot)
+			{
+				AddModAuthorTrustCore(author);
+			}
 		}
 
 		/// <summary>Marks the given author as no longer trusted.</summary>
 		/// <param name="author">The author to distrust.</param>
 		public void RevokeModAuthorTrust(ModsTrustSignerIdentity author)
 		{
-			RevokeModAuthorTrustCore(author);
+			lock (syncRoot)
+			{
+				RevokeModAuthorTrustCore(author);
+			}
 		}
 
 		/// <summary>Marks the given hashes as trusted to perform the given action.</summary>
 		/// <param name="hashes">Hashes to be trusted including attribution info.</param>
 		public void AddModTrust(Dictionary<ModsTrustHash, ModsTrustAddHashTrustInfo> hashes)
 		{
-			AddModTrustCore(hashes);
+			lock (syncRoot)
+			{
+				AddModTrustCore(hashes);
+			}
 		}
 
 		/// <summary>Marks the given hashes as no longer trusted.</summary>
 		/// <param name="hashes">Hashes of the mod to distrust.</param>
 		public void RevokeModTrust(Set<ModsTrustHash> hashes)
 		{
-			RevokeModTrustCore(hashes);
+			lock (syncRoot)
+			{
+				RevokeModTrustCore(hashes);
+			}
 		}
 
 		/// <summary>Gets trust information for the given query.</summary>
@@ -75,7 +89,10 @@ namespace Elteno.Dxp.Framework.ModTrust
 			{
 				return TrustedEntities.CreateEmpty();
 			}
-			return QueryTrustCore(trustQuery);
+			lock (syncRoot)
+			{
+				return QueryTrustCore(trustQuery);
+			}
 		}
 	}
 }
