@@ -29,11 +29,10 @@ namespace Elteno.Dxp.Framework.ModTrust
 			{
 				return null;
 			}
-			// Both arrays are stored as base64 and the leaf goes into the singular-named field as
-			// one string.
+			// Both arrays are stored as base64; the signing certificate is the one looked up.
 			return new ModsTrustUserCertificate(
-				Base64EncodedCertificate: Convert.ToBase64String(rootCertificateBytes),
-				Base64EncodedLeafCertificates: Convert.ToBase64String(certificateBytes)
+				base64EncodedRootCertificate: Convert.ToBase64String(rootCertificateBytes),
+				base64EncodedCertificate: Convert.ToBase64String(certificateBytes)
 				);
 		}
 	}
