@@ -17,13 +17,13 @@ namespace Elteno.Dxp.Framework.ModTrust
 		/// <param name="manifest">The manifest to sign.</param>
 		public override byte[] Sign(string manifest)
 		{
-			// The stream is disposed when the block exits. GetBuffer returns its internal array
-			// without copying, so the bytes stay usable after disposal.
+			// The stream is disposed when the block exits. ToArray copies the written bytes
+			// into a new array, so the bytes stay usable after disposal.
 			using (var chunkedMemoryStream = trustService.Sign(manifest))
 			{
 				// The cast requires the returned stream to derive from MemoryStream; otherwise an
 				// InvalidCastException is thrown.
-				return ((MemoryStream)chunkedMemoryStream).GetBuffer();
+				return ((MemoryStream)chunkedMemoryStream).ToArray();
 			}
 		}
 	}
