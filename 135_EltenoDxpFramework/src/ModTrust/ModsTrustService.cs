@@ -245,9 +245,11 @@ namespace Elteno.Dxp.Framework.ModTrust
                 if (cachedVerifiedCertificate != null)
                 {
                     ModsTrustSignerIdentity signerIdentity;
-                    // This read is done without the lock while other threads may write under it;
-                    // only the writes below take the lock.
-                    if (!certToIdentityMapping.TryGetValue(cachedVerifiedCertificate, out signerIdentity))
+                    bool isMapped;
+                    // This read takes the same lock as the writes below.
+                    lock (this)
+                        isMapped = certToIdentityMapping.TryGetValue(cachedVerifiedCertificate, out signerIdentity);
+                    if (!isMapped)
                     {
                         //no hit in certToIdentityMapping, check for user cert
                         if (!tmpHolder.ContainsKey(cachedVerifiedCertificate))
