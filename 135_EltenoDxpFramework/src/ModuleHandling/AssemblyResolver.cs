@@ -342,7 +342,16 @@ namespace Elteno.Dxp.Framework.ModuleHandling
                 }
             }
 
-            if (codeAssembliesInResolvePaths.TryGetValue(missingName.Name, out var codeAssembliesWithTheRightNameInResolvePaths))
+            // Read under the same lock as the writes; the list is copied, since a scan started by
+            // AddProbingPath may still add to it.
+            List<AssemblyBinding> codeAssembliesWithTheRightNameInResolvePaths = null;
+            lock (codeAssembliesInResolvePaths)
+            {
+                if (codeAssembliesInResolvePaths.TryGetValue(missingName.Name, out var bindings))
+                    codeAssembliesWithTheRightNameInResolvePaths = bindings.ToList();
+            }
+
+            if (codeAssembliesWithTheRightNameInResolvePaths != null)
             {
                 // Find the best match for the assembly that we look for.
                 var matches = new HashSet<AssemblyBinding>();
