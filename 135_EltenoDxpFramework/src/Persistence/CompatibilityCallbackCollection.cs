@@ -58,7 +58,10 @@ namespace Elteno.Dxp.Framework.Persistence
 
 			foreach (var entry in compatibilityConfigureCallbacks)
 			{
-				copy.AddCompatibilityConfigureCallback(mapping[entry.Item1.DocumentNodeId], entry.Item2, entry.Item3);
+				if (mapping.TryGetValue(entry.Item1.DocumentNodeId, out var mappedNode))
+				{
+					copy.AddCompatibilityConfigureCallback(mappedNode, entry.Item2, entry.Item3);
+				}
 			}
 			return copy;
 		}
