@@ -311,6 +311,10 @@ namespace Elteno.Dxp.Framework.Persistence
 				}
 
 				definingType = definingType.BaseType;
+				if (definingType != null && definingType.IsGenericType)
+				{
+					definingType = definingType.GetGenericTypeDefinition();
+				}
 			}
 
 			return null;
