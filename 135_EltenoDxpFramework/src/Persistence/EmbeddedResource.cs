@@ -196,9 +196,9 @@ namespace Elteno.Dxp.Framework.Persistence
         [ApiVersion("2.0")]
         public Stream OpenWrite()
         {
-            // With a temp file present, the new write replaces the content. Pending sources are
+            // The new write replaces the content. Pending sources are
             // dropped so they cannot overwrite it later.
-            if (tempFileName != null)
+            if (tempFileName != null || writeContentsDelegate != null || zipArchiveStream != null)
             {
                 writeContentsDelegate = null;
 
