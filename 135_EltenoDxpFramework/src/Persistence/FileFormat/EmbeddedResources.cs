@@ -186,6 +186,15 @@ namespace Elteno.Dxp.Framework.Persistence.FileFormat
                     resource.Id = XmlConvert.ToInt64(attribute.Value);
                 else if (attribute.LocalName == "ArchiveElementPath")
                     resource.ArchiveElementPath = attribute.Value;
+                else if (attribute.LocalName == "Name")
+                    resource.Name = attribute.Value;
+                else if (attribute.LocalName == "UpdateStyle")
+                    resource.UpdateStyle = attribute.Value;
+                else if (attribute.LocalName == "LinkRef")
+                {
+                    resource.LinkRef = XmlConvert.ToInt64(attribute.Value);
+                    resource.LinkRefSpecified = true;
+                }
             }
             return resource;
         }
