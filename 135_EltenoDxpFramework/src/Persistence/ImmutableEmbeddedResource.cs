@@ -130,9 +130,9 @@ namespace Elteno.Dxp.Framework.Persistence
 
         private ImmutableEmbeddedResource(XmlElement xmlElement, Stream content)
         {
-            // The name is passed through XmlStringConvert.Encode both when saving and here on
+            // The name is encoded with XmlStringConvert.Encode when saving and decoded here on
             // reading.
-            string name = XmlStringConvert.Encode(xmlElement.GetAttribute("Name"));
+            string name = XmlStringConvert.Decode(xmlElement.GetAttribute("Name"));
 
             embeddedResource = new EmbeddedResource(name);
             using (var stream = embeddedResource.OpenWrite())
