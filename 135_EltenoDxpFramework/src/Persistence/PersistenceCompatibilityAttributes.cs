@@ -181,9 +181,14 @@ namespace Elteno.Dxp.Framework.Persistence
         /// </summary>
         internal static IEnumerable<PersistenceCompatibilityFieldAddedAttribute> GetAttributesInTypeHierarchy(Type type)
         {
-            // AttributeUsage has Inherited = false, so this likely returns only attributes
-            // declared on the type itself, despite the true flag.
-            return type.GetCustomAttributes(typeof(PersistenceCompatibilityFieldAddedAttribute), true).Cast<PersistenceCompatibilityFieldAddedAttribute>();
+            // AttributeUsage has Inherited = false, so each type in the hierarchy is queried
+            // for its own declared attributes.
+            var attributes = new List<PersistenceCompatibilityFieldAddedAttribute>();
+            for (Type current = type; current != null; current = current.BaseType)
+            {
+                attributes.AddRange(current.GetCustomAttributes(typeof(PersistenceCompatibilityFieldAddedAttribute), false).Cast<PersistenceCompatibilityFieldAddedAttribute>());
+            }
+            return attributes;
         }
     }
 
@@ -274,9 +279,14 @@ namespace Elteno.Dxp.Framework.Persistence
         /// </summary>
         internal static IEnumerable<PersistenceCompatibilityFieldRemovedAttribute> GetAttributesInTypeHierarchy(Type type)
         {
-            // As with the field-added marker, Inherited = false in AttributeUsage limits what the
-            // inherit flag can find in base types.
-            return type.GetCustomAttributes(typeof(PersistenceCompatibilityFieldRemovedAttribute), true).Cast<PersistenceCompatibilityFieldRemovedAttribute>();
+            // As with the field-added marker, Inherited = false in AttributeUsage, so each type in
+            // the hierarchy is queried for its own declared attributes.
+            var attributes = new List<PersistenceCompatibilityFieldRemovedAttribute>();
+            for (Type current = type; current != null; current = current.BaseType)
+            {
+                attributes.AddRange(current.GetCustomAttributes(typeof(PersistenceCompatibilityFieldRemovedAttribute), false).Cast<PersistenceCompatibilityFieldRemovedAttribute>());
+            }
+            return attributes;
         }
     }
 }
