@@ -598,9 +598,9 @@ namespace Elteno.Dxp.Framework.Persistence
 						{
 						    using (Timing.BeginBlock("FileContributor.OnWriteToDxp"))
 						    {
-						        // settings is dereferenced here without a null check, so a
-						        // registry present while settings is null throws at this point.
-						        fileContributorRegistry.OnWriteToDxp(settings.SaveTarget, zWriter);
+						        // Without settings the save target is unknown (None); the
+						        // contributors still write their parts.
+						        fileContributorRegistry.OnWriteToDxp(settings?.SaveTarget ?? DocumentLocationType.None, zWriter);
 						    }
 						}
 
