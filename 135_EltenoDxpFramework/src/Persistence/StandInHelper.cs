@@ -145,9 +145,9 @@ namespace Elteno.Dxp.Framework.Persistence
                         fields[i] = new KeyValuePair<string, object>(fields[i].Key, clone);
                     }
                 }
-                else if (value != null && dict.UnknownOriginalToCloneMap.TryGetValue(value, out value))
+                else if (value != null && dict.UnknownOriginalToCloneMap.TryGetValue(value, out var unknownClone))
                 {
-                    fields[i] = new KeyValuePair<string, object>(fields[i].Key, value);
+                    fields[i] = new KeyValuePair<string, object>(fields[i].Key, unknownClone);
                 }
                 else if (value is IExplicitlyClonable explicitlyClonable)
                 {
