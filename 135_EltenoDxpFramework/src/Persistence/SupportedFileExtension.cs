@@ -145,9 +145,13 @@ namespace Elteno.Dxp.Framework.Persistence {
 			// can throw instead of wrapping.
 			ret += Description.GetHashCode();
 			ret *= 37;
-			// This is the array's reference hash. Two instances with equal but separate arrays are
-			// Equal yet usually hash differently.
-			ret += GetExtensions().GetHashCode();
+			// Combines the hashes of the elements, so instances with equal but separate arrays
+			// hash the same.
+			unchecked {
+				foreach (string ext in GetExtensions()) {
+					ret = ret * 37 + (ext == null ? 0 : ext.GetHashCode());
+				}
+			}
 			return ret;
 		}
 	}
