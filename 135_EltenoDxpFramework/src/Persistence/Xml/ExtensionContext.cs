@@ -91,6 +91,8 @@ namespace Elteno.Dxp.Framework.Persistence.Xml {
                         string.Join(Environment.NewLine, infos.ConvertAll<string>(delegate(ReferenceInfo referenceInfo) { return indent + indent + referenceInfo.ToString();}).ToArray());
                     references.Add(reference);
                 }
+                throw new InvalidOperationException("Illegal references to document nodes of extension type " + this.extensionTypeName + ":" + Environment.NewLine +
+                    string.Join(Environment.NewLine, references.ToArray()));
             }
         }
     }
