@@ -28,7 +28,9 @@ namespace Elteno.Dxp.Framework.Persistence.Xml {
             Type declaredPropertyType = referenceInfo.DeclaredType;
 
             if (!this.extensionBaseType.Equals(declaredPropertyType)) {
-                this.extensionBaseType.IsSubclassOf(declaredPropertyType);
+                if (!this.extensionBaseType.IsSubclassOf(declaredPropertyType)) {
+                    throw new InvalidOperationException(Localization.Format("The extension base class {0} cannot be referenced through the type {1}.", this.extensionBaseType.FullName, declaredPropertyType == null ? "null" : declaredPropertyType.FullName));
+                }
             }
         }
     }
