@@ -214,7 +214,7 @@ namespace Elteno.Dxp.Framework.Preferences.Administration
 
 		/// <summary>
 		/// Sends only the dirty properties, with Administration usage, and clears the dirty flags
-		/// first. If the service call then fails, those edits are no longer marked dirty.
+		/// once the service call succeeds. If the call fails, those edits stay marked dirty.
 		/// </summary>
 		public void SetPreferences(ServerPrincipal group, IList<PreferenceBase> preferences)
 		{
@@ -226,13 +226,16 @@ namespace Elteno.Dxp.Framework.Preferences.Administration
 			foreach (PreferenceBase preference in preferences)
 			{
 				preferencesToSet.AddRange(PreferenceUtilities.GetDirtyPropertiesAsPreferences(preference, PreferencePropertyUsingMode.Administration));
-				preference.SetAllDirty(false);
 			}
 
 			ZalviniaSoapServices.EltenoPrincipal principal = UserDirectoryUtil.ConvertPrincipal(group);
 			try
 			{
 				PreferenceService.SetPreferences(principal, preferencesToSet.ToArray());
+				foreach (PreferenceBase preference in preferences)
+				{
+					preference.SetAllDirty(false);
+				}
 			}
 			catch (PreferenceServiceException e)
 			{
