@@ -125,10 +125,9 @@ namespace Elteno.Dxp.Framework.Preferences
 				// operation and does not see properties added during the loop.
 				foreach (PreferencePropertyBase pp in AllProperties)
 				{
-					// Uses reference comparison on object values, so a boxed value equal to the
-					// default but held in a different instance counts as differing and makes the
-					// preference non-empty.
-					if ((pp.HasGroupValue && pp.GroupValue != pp.DefaultValue) || (pp.HasUserValue && pp.UserValue != pp.DefaultValue))
+					// Uses value equality on object values, so a boxed value equal to the
+					// default counts as equal even when held in a different instance.
+					if ((pp.HasGroupValue && !object.Equals(pp.GroupValue, pp.DefaultValue)) || (pp.HasUserValue && !object.Equals(pp.UserValue, pp.DefaultValue)))
 					{
 						return false;
 					}
