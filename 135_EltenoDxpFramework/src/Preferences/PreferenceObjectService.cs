@@ -323,7 +323,7 @@ namespace Elteno.Dxp.Framework.Preferences
 			Dictionary<string, object> valuesForClass;
 			if (!objectMap.TryGetValue(e.Id.ClassName, out valuesForClass))
 			{
-				throw new ArgumentException(Localization.Format("Preference class {0} is not defined.", e.Id.ClassName));
+				return;
 			}
 			object obj;
 			if (valuesForClass.TryGetValue(e.Id.Name, out obj))
