@@ -22,13 +22,15 @@ namespace Elteno.Dxp.Framework.Preferences
 
 		/// <summary>
 		/// Snapshot taken on the first change after a save, so that UndoChanges can restore it;
-		/// null means no snapshot is held.
+		/// the SnapshotHeld flags tell whether a snapshot is held.
 		/// </summary>
 		object oldUserValue;
 		bool oldHasUserValue;
+		bool userSnapshotHeld;
 
 		object oldGroupValue;
 		bool oldHasGroupValue;
+		bool groupSnapshotHeld;
 
 		readonly Type valueType;
 
@@ -160,12 +162,12 @@ namespace Elteno.Dxp.Framework.Preferences
 					if (!HasGroupValue)
 						return;
 
-					// A saved value that was itself null leaves this test true, so the snapshot is
-					// taken again on a later change.
-					if (oldGroupValue == null)
+					// The snapshot is taken only when none is held, even if the saved value was null.
+					if (!groupSnapshotHeld)
 					{
 						oldGroupValue = groupVal;
 						oldHasGroupValue = hasGroupValue;
+						groupSnapshotHeld = true;
 					}
 			
 					this.groupVal = null;
@@ -178,10 +180,11 @@ namespace Elteno.Dxp.Framework.Preferences
 					if (!HasUserValue)
 						return;
 
-					if (oldUserValue == null)
+					if (!userSnapshotHeld)
 					{
 						oldUserValue = userValue;
 						oldHasUserValue = hasUserValue;
+						userSnapshotHeld = true;
 					}
 
 					this.userValue = null;
@@ -209,6 +212,7 @@ namespace Elteno.Dxp.Framework.Preferences
 						this.groupVal = oldGroupValue;
 						this.hasGroupValue = oldHasGroupValue;
 						oldGroupValue = null;
+						groupSnapshotHeld = false;
 						dirty = false;
 					}
 				}
@@ -219,6 +223,7 @@ namespace Elteno.Dxp.Framework.Preferences
 						this.userValue = oldUserValue;
 						this.hasUserValue = oldHasUserValue;
 						oldUserValue = null;
+						userSnapshotHeld = false;
 						dirty = false;
 					}
 				}
@@ -352,10 +357,11 @@ namespace Elteno.Dxp.Framework.Preferences
 					if (hasGroupValue == true && object.Equals(value, groupVal))
 						return;
 
-					if (oldGroupValue == null)
+					if (!groupSnapshotHeld)
 					{
 						oldGroupValue = groupVal;
 						oldHasGroupValue = hasGroupValue;
+						groupSnapshotHeld = true;
 					}
 
 					groupVal = value;
@@ -594,6 +600,7 @@ namespace Elteno.Dxp.Framework.Preferences
 					if (this.usingMode == PreferencePropertyUsingMode.Administration && dirty && !value)
 					{
 						oldGroupValue = null;
+						groupSnapshotHeld = false;
 					}
 
 					// ValueChanged is raised only when a standard-mode property goes from dirty to
@@ -607,6 +614,7 @@ namespace Elteno.Dxp.Framework.Preferences
 					{
 						OnValueChanged(EventArgs.Empty);
 						oldUserValue = null;
+						userSnapshotHeld = false;
 					}
 				});
 			}
@@ -705,10 +713,11 @@ namespace Elteno.Dxp.Framework.Preferences
 						}
 
 						// A snapshot is kept only for the first change after a save.
-						if (oldUserValue == null)
+						if (!userSnapshotHeld)
 						{
 							oldUserValue = userValue;
 							oldHasUserValue = hasUserValue;
+							userSnapshotHeld = true;
 						}
 
 						userValue = value;
