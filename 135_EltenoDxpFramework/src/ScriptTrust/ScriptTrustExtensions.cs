@@ -72,18 +72,16 @@ namespace Elteno.Dxp.Framework.ScriptTrust
 					script.Name, hasStampAsString, script.AdditionalApprovalStamps.Count());
 			}
 
-			// Without a primary stamp the additional stamps are never examined, even if one of
-			// them would match.
+			// Without a primary stamp only the additional stamps are examined.
 			if (string.IsNullOrEmpty(script.ApprovalStamp))
 			{
 				if (logger.IsDebugEnabled)
 					logger.Debug(Localization.Format("Script '{0}' has no approval stamp.", script.Name));
-				return false;
 			}
 
 			// The primary stamp is checked first; its success is logged as authored and approved,
 			// while a match in the additional stamps is logged as approved only.
-			if (IsValidApprovalStamp(script.ApprovalStamp, script))
+			else if (IsValidApprovalStamp(script.ApprovalStamp, script))
 			{
 				if (logger.IsDebugEnabled)
 					logger.Debug(Localization.Format("Script '{0}' has been authored and approved by the current user.", script.Name));
