@@ -582,9 +582,10 @@ namespace Elteno.Dxp.Framework.ScriptTrust
 				foreach (var scriptHash in hashes)
 				{
 					var cacheKey = new KeyValuePair<ScriptType, string>(scriptType, scriptHash);
-					// This writes the cache without taking the lock, unlike the other cache
-					// writes. It also never persists to the offline file.
-					cache[cacheKey] = true;
+					// This writes the cache under the lock, like the other cache writes. It
+					// never persists to the offline file.
+					lock (this)
+						cache[cacheKey] = true;
 				}
 		}
 
