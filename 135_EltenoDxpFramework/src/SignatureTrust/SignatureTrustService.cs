@@ -515,6 +515,7 @@ namespace Elteno.Dxp.Framework.SignatureTrust
 				// With no server, the preferences are replaced by defaults: no valid signature is
 				// required and there are no display name templates.
 				preferences = new ServerlessModsTrustPreferences();
+				signerDisplayNameFormatter = new SignerDisplayNameFormatter(preferences);
 			}
 
 			return new SignatureTrustService(verifyApprovalStamps, false, signingService, null,
