@@ -180,8 +180,8 @@ internal class BackgroundSize : ISerializable {
 		// Width and height are read only for WidthAndHeightSpecified, matching what GetObjectData
 		// writes; otherwise both stay null.
 		if (this.sizeType == BackgroundSizeType.WidthAndHeightSpecified) {
-			this.width = info.GetValue<float>("width");
-			this.height = info.GetValue<float>("height");
+			this.width = info.GetValue<float?>("width");
+			this.height = info.GetValue<float?>("height");
 		}
 	}
 
@@ -242,8 +242,8 @@ internal class BackgroundSize : ISerializable {
 
 			default:
 				// WidthAndHeightSpecified and any other type end up here, e.g. width 100 and no
-				// height give "100px, auto".
-				return Localization.FormatInvariant("{0}, {1}", valueToString(this.width), valueToString(this.height));
+				// height give "100px auto".
+				return Localization.FormatInvariant("{0} {1}", valueToString(this.width), valueToString(this.height));
 		}
 	}
 }
