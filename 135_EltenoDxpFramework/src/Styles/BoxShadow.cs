@@ -87,9 +87,8 @@ namespace Elteno.Dxp.Framework.Styles
 
         public override int GetHashCode()
         {
-            // type.GetHashCodeOrdinal is called on the type field, which is null for the None
-            // instance.
-            return ((((((23 * 37 + horizontalOffset) * 37 + verticalOffset) * 37 + blurRadius) * 37 + spreadDistance) * 37 + color.GetHashCode()) * 37) + type.GetHashCodeOrdinal();
+            // The type field is null for the None instance, so a null type hashes as zero.
+            return ((((((23 * 37 + horizontalOffset) * 37 + verticalOffset) * 37 + blurRadius) * 37 + spreadDistance) * 37 + color.GetHashCode()) * 37) + (type != null ? type.GetHashCodeOrdinal() : 0);
         }
 
         public override bool Equals(object obj)
