@@ -67,14 +67,14 @@ namespace Elteno.Dxp.Framework.Styles
                     return true;
                 case FontWeight.Bolder:
                     return true;
-                // Weights W300 to W900 all count as bold; only W100, W200, Normal and Lighter stay
+                // Weights W600 to W900 all count as bold; W100 to W500, Normal and Lighter stay
                 // regular.
                 case FontWeight.W300:
-                    return true;
+                    return false;
                 case FontWeight.W400:
-                    return true;
+                    return false;
                 case FontWeight.W500:
-                    return true;
+                    return false;
                 case FontWeight.W600:
                     return true;
                 case FontWeight.W700:
