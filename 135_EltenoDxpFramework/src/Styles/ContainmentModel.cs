@@ -164,7 +164,7 @@ namespace Elteno.Dxp.Framework.Styles
 
         public static readonly INode StyledDialog = CreateRootNode("styled-dialog");
 
-        public static readonly INode AddDataDialog = Create("add-data-dialog-header", StyledDialog);
+        public static readonly INode AddDataDialog = Create("add-data-dialog", StyledDialog);
         public static readonly INode AddDataDialogHeader = Create("add-data-dialog-header", AddDataDialog);
         public static readonly INode AddDataItem = Create("add-data-item", AddDataDialog);
         public static readonly INode AddDataItemButton = Create("add-data-item-button", AddDataItem);
