@@ -662,7 +662,7 @@ namespace Elteno.Dxp.Framework.Styles {
 
       return new FontQuery(
         fontInfo.Family,
-        fontInfo.size.Value,
+        PixelsToPoints(fontInfo.size.Value),
         fontInfo.GetFontStyle(),
         SfGraphicsUnit.Point);
     }
