@@ -30,7 +30,7 @@ namespace Elteno.Dxp.Framework.Styles
             // as the write.
             if (Type == LineHeightType.Number)
             {
-                Number = info.GetValue<float>("number"); 
+                Number = info.GetValue<float?>("number"); 
             }
         }
 
