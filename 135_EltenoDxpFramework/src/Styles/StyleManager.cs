@@ -266,9 +266,9 @@ namespace Elteno.Dxp.Framework.Styles
       int ascent = titleFont.FontFamily.GetCellAscent(titleFont.Style);
       int descent = titleFont.FontFamily.GetCellDescent(titleFont.Style);
       int lineSpace = titleFont.FontFamily.GetLineSpacing(titleFont.Style);
-      // Scales the font height by the share of line spacing taken by ascent minus descent, rounded
+      // Scales the font height by the share of line spacing taken by ascent plus descent, rounded
       // to whole pixels.
-      return (int)Math.Round(titleFont.GetHeight() * (ascent - descent) / (float)lineSpace);
+      return (int)Math.Round(titleFont.GetHeight() * (ascent + descent) / (float)lineSpace);
     }
 
     private Color GetTooltipBackgroundColor()
