@@ -101,10 +101,13 @@ namespace Elteno.Dxp.Framework.Tasks {
 				}
 
 				// Cancellation ends the loop with OperationCanceledException, so tasks still
-				// queued are never run and ThreadExiting is not raised in that case.
+				// queued are never run.
 				foreach (var task in this.queue.GetConsumingEnumerable(this.cancellationTokenSource.Token)) {
 					this.TryExecuteTask(task);
 				}
+			}
+			catch (OperationCanceledException) {
+				// Dispose cancelled the loop; the thread exits normally below.
 			}
 			finally {
 				this.queue.Dispose();
