@@ -21,6 +21,7 @@ namespace Elteno.Dxp.Framework.Threading
 
     private readonly Worker reentrantWorker;
     private readonly string key;
+    private bool disposed;
 
     public static ReentrantWorkerHandle CreateReentrantWorkerHandle(WorkerFactory workerFactory)
     {
@@ -56,8 +57,8 @@ namespace Elteno.Dxp.Framework.Threading
     {
       this.reentrantWorker = reentrantWorker;
       this.key = key;
-      // Not locked here; every caller holds the dictionary for this key. Create holds lockHandle;
-      // Duplicate relies on this handle keeping the entry alive.
+      // Not locked here; every caller holds the dictionary for this key. Create and Duplicate
+      // both hold lockHandle.
       referenceCountedReentrantWorkers[key].Second++;
     }
 
@@ -68,18 +69,25 @@ namespace Elteno.Dxp.Framework.Threading
 
     public ReentrantWorkerHandle Duplicate()
     {
-      return (new ReentrantWorkerHandle(reentrantWorker, key));
+      lock (lockHandle)
+      {
+        return (new ReentrantWorkerHandle(reentrantWorker, key));
+      }
     }
 
     /// <summary>
-    /// Disposing the same handle twice decrements twice and can release a worker other handles
-    /// still use.
+    /// Disposing the same handle more than once has no further effect.
     /// </summary>
     public void Dispose()
     {
       DisposeTracker.DisposeAndClear(ref disposeTracker);
       lock (lockHandle)
       {
+        if (disposed)
+        {
+          return;
+        }
+        disposed = true;
         var pair = referenceCountedReentrantWorkers[key];
         pair.Second--;
         if (pair.Second == 0)
