@@ -595,7 +595,12 @@ namespace Elteno.Dxp.Framework.Threading
                                 default:
                                     throw ExceptionHelper.InvalidOperation("Unexpected init item state {0} for ExecuteSynchronously.", initItemState);
                                 case InitItemState.FoundInCache:
+                                    break;
                                 case InitItemState.AlreadyProcessed:
+                                    if (item2InitItemState[item].Equals(InitItemState.AlreadyProcessed))
+                                    {
+                                        returnList.Add(item);
+                                    }
                                     break;
                             }
                         }
@@ -606,7 +611,7 @@ namespace Elteno.Dxp.Framework.Threading
                             {
                                 // Only items initialized in this call are returned here. Items
                                 // that were queued before belong to the warehouse's own teardown.
-                                bool isNew = IsNew(item2InitItemState[item]);
+                                bool isNew = IsNew(item2InitItemState[item]) || item2InitItemState[item].Equals(InitItemState.AlreadyProcessed);
                                 item.Cancel();
                                 if (isNew)
                                 {
