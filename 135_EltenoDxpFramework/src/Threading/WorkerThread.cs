@@ -102,7 +102,7 @@ namespace Elteno.Dxp.Framework.Threading
         {
             // Settings are captured on the calling thread so the worker is created under the
             // caller's identity on the worker thread.
-            ApplicationThreadSettings applicationThreadSettings = this.randomApplicationThread.ApplicationThreadSettings;
+            ApplicationThreadSettings applicationThreadSettings = this.randomApplicationThread?.ApplicationThreadSettings;
 
             // The worker is created on the worker thread itself, through the create queue, not on
             // the caller's thread.
@@ -114,17 +114,24 @@ namespace Elteno.Dxp.Framework.Threading
                     TraceLogger.Trace(log, "Creating reentrant worker handler.");
                     try
                     {
-                        applicationThreadSettings.Impersonate(() =>
+                        if (applicationThreadSettings == null)
                         {
                             this.reentrantWorkerHandle = ReentrantWorkerHandle.CreateReentrantWorkerHandle(factory);
-                        });
+                        }
+                        else
+                        {
+                            applicationThreadSettings.Impersonate(() =>
+                            {
+                                this.reentrantWorkerHandle = ReentrantWorkerHandle.CreateReentrantWorkerHandle(factory);
+                            });
+                        }
                     }
                     catch (Exception ex)
                     {
                         // A failed creation leaves the handle null; ProcessWorkItems then reports
                         // that worker creation failed instead of running items.
                         reentrantWorkerHandle = null;
-                        this.randomApplicationThread.UnhandledWorkerThreadException(ex);
+                        this.randomApplicationThread?.UnhandledWorkerThreadException(ex);
                     }
 
                     TraceLogger.Trace(log, "Finished creating reentrant worker handler.");
@@ -140,15 +147,22 @@ namespace Elteno.Dxp.Framework.Threading
                     TraceLogger.Trace(log, "Creating non-reentrant worker handler.");
                     try
                     {
-                        applicationThreadSettings.Impersonate(() =>
+                        if (applicationThreadSettings == null)
                         {
                             this.dedicatedWorker = factory.Create();
-                        });
+                        }
+                        else
+                        {
+                            applicationThreadSettings.Impersonate(() =>
+                            {
+                                this.dedicatedWorker = factory.Create();
+                            });
+                        }
                     }
                     catch (Exception ex)
                     {
                         dedicatedWorker = null;
-                        this.randomApplicationThread.UnhandledWorkerThreadException(ex);
+                        this.randomApplicationThread?.UnhandledWorkerThreadException(ex);
                     }
 
                     TraceLogger.Trace(log, "Finished creating non-reentrant worker handler.");
@@ -324,19 +338,25 @@ namespace Elteno.Dxp.Framework.Threading
 
                     applicationThread.ExecuteOnWorkerThread(this.thread.Name, () =>
                     {
-                        worker.HandleWorkItems(items);
-                        workerStats.EndProcessItems(this, items);
-                        throttler.Signal();
-
-                        lock (workItemsCountLock)
+                        try
                         {
-                            // Pulse wakes waitForItemsDone once no reentrant batch is left.
-                            if (--workItemsCount == 0)
+                            worker.HandleWorkItems(items);
+                            workerStats.EndProcessItems(this, items);
+                        }
+                        finally
+                        {
+                            throttler.Signal();
+
+                            lock (workItemsCountLock)
                             {
-                                Monitor.Pulse(workItemsCountLock);
-                                if (threadGroupMonitor != null)
+                                // Pulse wakes waitForItemsDone once no reentrant batch is left.
+                                if (--workItemsCount == 0)
                                 {
-                                    threadGroupMonitor.ThreadGoIdle(threadId);
+                                    Monitor.Pulse(workItemsCountLock);
+                                    if (threadGroupMonitor != null)
+                                    {
+                                        threadGroupMonitor.ThreadGoIdle(threadId);
+                                    }
                                 }
                             }
                         }
