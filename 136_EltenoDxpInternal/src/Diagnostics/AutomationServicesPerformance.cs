@@ -47,6 +47,8 @@ namespace Elteno.Dxp.Internal.Diagnostics
                 counters.Add(new EltenoCounterCreationData("Acc # failed jobs", Count));
                 counters.Add(new EltenoCounterCreationData("Acc # canceled jobs", Count));
                 counters.Add(new EltenoCounterCreationData("# active jobs", Count));
+                counters.Add(new EltenoCounterCreationData("# available automation services slots", Count));
+                counters.Add(new EltenoCounterCreationData("Automation services slots capacity", Count));
             }
 
             return counters;
@@ -64,7 +66,7 @@ namespace Elteno.Dxp.Internal.Diagnostics
             failedJobs = CreatePerformanceCounter("Acc # failed jobs", CategoryExists);
             canceledJobs = CreatePerformanceCounter("Acc # canceled jobs", CategoryExists);
             activeJobs = CreatePerformanceCounter("# active jobs", CategoryExists);
-            // These two names are not among the counters that GetCounterCreationData installs.
+            // These two names are also among the counters that GetCounterCreationData installs.
             availableSlots = CreatePerformanceCounter("# available automation services slots", CategoryExists);
             capacitySlots = CreatePerformanceCounter("Automation services slots capacity", CategoryExists);
         }
