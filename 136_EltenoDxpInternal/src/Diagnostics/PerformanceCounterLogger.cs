@@ -125,7 +125,7 @@ namespace Elteno.Dxp.Internal.Diagnostics
             // user action counters reserved, id up to 40
             { ActiveRequestsCounter, 31 },
             { StartedRequestsCounter, 32 },
-            { FailedRequestsCounter, 34 },
+            { FailedRequestsCounter, 33 },
             { WaitingTimeCounter, 34 },
             { WpContentionRate, 35 },
             { BytesInAllHeapsProcess, 36 },
@@ -1673,7 +1673,7 @@ namespace Elteno.Dxp.Internal.Diagnostics
                         {
                             Log.Debug(string.Format("Got {0} categories from PerformanceCounterCategory.GetCategories().", categories.Length));
                         }
-                        PerformanceCounterCategories = new Dictionary<string, PerformanceCounterCategory>();
+                        var categoryMap = new Dictionary<string, PerformanceCounterCategory>();
 
                         // A category whose instance listing throws is left out of both caches, so
                         // specs for it find nothing.
@@ -1684,7 +1684,7 @@ namespace Elteno.Dxp.Internal.Diagnostics
 
                                 var categoryName = category.CategoryName.ToLowerInvariant();
                                 var instanceNames = category.GetInstanceNames();
-                                PerformanceCounterCategories.Add(categoryName, category);
+                                categoryMap.Add(categoryName, category);
                                 InstanceNames.Add(category, instanceNames);
                                 if (categoryName.StartsWith(".net clr", StringComparison.OrdinalIgnoreCase) && Log.IsDebugEnabled)
                                 {
@@ -1696,6 +1696,7 @@ namespace Elteno.Dxp.Internal.Diagnostics
                                 Log.Info("Failed to get performance counter instances from the system call " + category.CategoryName + ".GetInstanceNames().", x);
                             }
                         }
+                        Volatile.Write(ref PerformanceCounterCategories, categoryMap);
                     }
                     catch (Exception x)
                     {
