@@ -607,7 +607,7 @@ namespace Elteno.Dxp.Internal.Diagnostics
 							type = PerformanceCounterType.NumberOfItems64;
 							break;
 						case EltenoPerformanceCounterType.RatePerSecond:
-							type = PerformanceCounterType.CountPerTimeInterval64;
+							type = PerformanceCounterType.RateOfCountsPerSecond64;
 							break;
 						// Unknown types fall back to a plain 64-bit count.
 						default:
