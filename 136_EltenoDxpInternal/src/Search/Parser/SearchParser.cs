@@ -265,6 +265,7 @@ namespace Elteno.Dxp.Internal.Search.Parser {
 				astFactory.addASTChild(ref currentAST,tmp4_AST);
 				match(RPAREN);
 				expr_AST = currentAST.root;
+				searchExpr_AST.setNextSibling(null);
 				
 				// Rebuild as LPAREN(inner). The RPAREN node added above is dropped, so the tree
 				// parser sees only one child under LPAREN.
