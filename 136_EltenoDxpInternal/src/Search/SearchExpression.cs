@@ -97,7 +97,7 @@ namespace Elteno.Dxp.Internal.Search
 				}
 				else
 				{
-					values.Add(ColumnSearchExpressionParser.UnescapeQuotes(comparison.Value));
+					values.Add(comparison.Value);
 				}
 			}
 

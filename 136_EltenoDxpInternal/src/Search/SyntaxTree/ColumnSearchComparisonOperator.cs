@@ -101,10 +101,8 @@ namespace Elteno.Dxp.Internal.Search.SyntaxTree
                 this.isValidRegex = false;
             }
 
-            // From here on, the value is the raw token text with doubled quotes still in place.
-            // Only the regex above was built from the unescaped form. Value, ToString and the
-            // numeric and ordinal comparisons all see this raw text.
-            this.value = value.First;
+            // The value stays the unescaped text that the regex above was built from. Value,
+            // ToString and the numeric and ordinal comparisons all see this text.
             // The comparison ignores case, so "NULL", "Null" and "null" all set IsValueNull.
             if (!this.value.Equals("null", System.StringComparison.InvariantCultureIgnoreCase))
             {
