@@ -44,7 +44,7 @@ namespace Elteno.Dxp.Internal.Utilities
         {
             get
             {
-                return InvalidOperation(PromptingNotAllowedString);
+                return SetUserMessage(InvalidOperation(PromptingNotAllowedString), PromptingNotAllowedString);
             }
         }
 
@@ -63,7 +63,7 @@ namespace Elteno.Dxp.Internal.Utilities
         {
             get
             {
-                return InvalidOperation(AutoConfigureNotAllowedString);
+                return SetUserMessage(InvalidOperation(AutoConfigureNotAllowedString), AutoConfigureNotAllowedString);
             }
         }
 
@@ -282,8 +282,8 @@ namespace Elteno.Dxp.Internal.Utilities
             }
 
             // GetMeaningfulInnerException can return null when no exception in the chain has a
-            // message, and then this line throws NullReferenceException.
-            innerException = GetMeaningfulInnerException(exception);
+            // message, and then the original exception is used.
+            innerException = GetMeaningfulInnerException(exception) ?? exception;
             return innerException.Message;
         }
 
