@@ -627,12 +627,12 @@ namespace Elteno.Dxp.Internal.Utilities
 			int outstandingWcfCalls = OutstandingWcfCalls;
 			
 			// A per-core exhausted limit of 0 or less switches off the exhausted check. The
-			// strained check has no such guard, so a strained limit of 0 always reports Strained.
+			// strained check is switched off the same way by a strained limit of 0 or less.
 			if (WcfCallsPerCoreExhausted > 0 && outstandingWcfCalls >= WcfCallsPerCoreExhausted * processorCount)
 			{
 				return Status.Exhausted;
 			}
-			if (outstandingWcfCalls >= WcfCallsPerCoreStrained * processorCount)
+			if (WcfCallsPerCoreStrained > 0 && outstandingWcfCalls >= WcfCallsPerCoreStrained * processorCount)
 				return Status.Strained;
 
 			return Status.Ok;
