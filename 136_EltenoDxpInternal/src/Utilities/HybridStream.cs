@@ -211,12 +211,19 @@ namespace Elteno.Dxp.Internal.Utilities
 					// part.
 					if (value >= this.firstStream.Length)
 					{
+						if (this.secondStream == null && value >= this.maxTransitionLength)
+						{
+							// Writes at or past the limit go to the file, so it must exist to
+							// hold the matching file offset, and memory must fill the limit.
+							this.firstStream.SetLength(this.maxTransitionLength);
+							this.EnsureFileStreamCreated();
+						}
 						if (this.secondStream != null)
 						{
 							this.secondStream.Position = value - this.firstStream.Length;
 						}
 					}
-					if (value <= this.firstStream.Length)
+					if (value <= this.firstStream.Length || this.secondStream == null)
 					{
 						this.firstStream.Position = value;
 					}
