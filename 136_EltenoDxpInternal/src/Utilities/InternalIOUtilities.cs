@@ -218,14 +218,24 @@ namespace Elteno.Dxp.Internal.Utilities
 			{
 				File.Move(sourceFileName, destinationFileName);
 			}
-			catch (IOException)
+			catch (IOException) when (File.Exists(destinationFileName))
 			{
 				//Thrown when the destination file already exist, in which case it should be overrided
-				TryDeleteFile(destinationFileName);
-				// Every IOException from the first attempt, whatever its cause, leads to deleting
-				// the destination and one retry. Exceptions from the retry reach the caller,
-				// including the one raised when a locked destination could not be deleted.
-				File.Move(sourceFileName, destinationFileName);
+				// The destination is set aside first and restored if the retry fails. Exceptions
+				// from the retry reach the caller, including the one raised when a locked
+				// destination could not be set aside.
+				var backupFileName = destinationFileName + "." + Path.GetRandomFileName();
+				File.Move(destinationFileName, backupFileName);
+				try
+				{
+					File.Move(sourceFileName, destinationFileName);
+				}
+				catch
+				{
+					File.Move(backupFileName, destinationFileName);
+					throw;
+				}
+				TryDeleteFile(backupFileName);
 			}
 		}
 
@@ -680,8 +690,15 @@ namespace Elteno.Dxp.Internal.Utilities
 			{
 				// The mutex is named, so it is shared by every process on the machine that uses
 				// the same name. The wait has no timeout. If a previous owner exited without
-				// releasing it, WaitOne throws AbandonedMutexException.
-				mutex.WaitOne();
+				// releasing it, WaitOne throws AbandonedMutexException, and ownership is still granted.
+				try
+				{
+					mutex.WaitOne();
+				}
+				catch (AbandonedMutexException)
+				{
+					// The mutex is now owned by this thread.
+				}
 				try
 				{
 					executor();
