@@ -1360,7 +1360,7 @@ namespace Elteno.Dxp.Internal.Utilities
 				// Check if this distribute pass is useful.
 				// We first check if the list is all lower than 2^(i*8) in that we compare it with the 
 				// first element
-				if (histogram[(k[start] >> bitShift) & 255] != length)
+				if (histogram[(k[inputArrayIsOriginal ? start : 0] >> bitShift) & 255] != length)
 				{
 					#region prefix-sum (counting-sort part 1)
 
@@ -2493,7 +2493,7 @@ namespace Elteno.Dxp.Internal.Utilities
 
 			// One cap is taken for both buffers so that keys and values are chunked at the same
 			// length. The chunk index x is shared between the key and value chains.
-			int maxLengthForBuffer = Math.Min(Arrays.MaximumLengthNotOnLargeObjectHeap(keys[0]), Arrays.MaximumLengthNotOnLargeObjectHeap(values[0]));
+			int maxLengthForBuffer = values == null ? Arrays.MaximumLengthNotOnLargeObjectHeap(keys[0]) : Math.Min(Arrays.MaximumLengthNotOnLargeObjectHeap(keys[0]), Arrays.MaximumLengthNotOnLargeObjectHeap(values[0]));
 			T[] buffer = new T[Math.Min(length / 2, maxLengthForBuffer)];
 			S[] buffer2 = new S[Math.Min(length / 2, maxLengthForBuffer)];
 
