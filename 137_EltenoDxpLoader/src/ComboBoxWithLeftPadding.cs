@@ -78,12 +78,15 @@ namespace Elteno.Dxp.Loader
                 }
             }
 
-            // The fill with BackColor below runs whether or not the list is open, so it paints
-            // over any highlight drawn in the step above.
+            // The fill with BackColor below runs only while the list is closed, so it does not
+            // paint over any highlight drawn in the step above.
             using (var brush = new SolidBrush(ForeColor))
             {
                 // Fill the background color of ComboBox.
-                e.Graphics.FillRectangle(new SolidBrush(BackColor), e.Bounds);
+                if (!DropDownExpanded)
+                {
+                    e.Graphics.FillRectangle(new SolidBrush(BackColor), e.Bounds);
+                }
 
                 // Drawing the ComboBox Item
                 using (var stringFormat = new StringFormat())
