@@ -95,6 +95,11 @@ namespace Elteno.Dxp.Loader
 
             // We take the selected item and then show the tooltip.
             var serverComboBoxItem = (ServerComboBoxItem)SelectedItem;
+            if (serverComboBoxItem == null)
+            {
+                return;
+            }
+
             string tooltip = isOverAnIcon ? serverComboBoxItem.ImageTooltip : serverComboBoxItem.DisplayNameTooltip;
             ToolTip.SetToolTip(this, tooltip);
         }
