@@ -94,7 +94,7 @@ namespace Elteno.Dxp.Loader
             // "forget remembered area"
             if (loginInfo != null && loginInfo.Area != null && loginInfo.Area.Length > 0 && loginInfo.UserAllowedRememberDeploymentArea)
             {
-                this.deleteAreaLinkLabel.Visible = true;
+                this.deleteAreaLinkLabel.Visible = showRememberedArea;
                 this.rememberedAreaLabel.Text = loginInfo.Area;
             }
             else
