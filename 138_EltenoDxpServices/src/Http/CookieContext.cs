@@ -387,9 +387,9 @@ internal class CookieContext
             Log.Debug(
                 $"Set-Cookie header returned on '{uri}': '{GetCookiesLogString(cookieContainer.GetCookies(uri))}' for '{principal}'.");
         }
-        catch (CookieException e)
+        catch (CookieException)
         {
-            Log.Debug("Failed to parse cookie header '" + setCookieHeader + "': " + e.Message + ".");
+            Log.Debug("Failed to parse cookie header returned on '" + uri + "'.");
         }
     }
 
