@@ -130,10 +130,22 @@ namespace Elteno.Dxp.Services.Http
         {
             WebExceptionStatus status = WebExceptionStatus.UnknownError;
 
-            // Every SocketError value listed here maps to ReceiveFailure; any code not listed,
+            // Name-resolution, connect and timeout codes map to their own statuses and every other
+            // SocketError value listed here maps to ReceiveFailure; any code not listed,
             // including values added to the enum later, keeps the UnknownError default set above.
             switch (socketException.SocketErrorCode)
             {
+                case SocketError.HostNotFound:
+                case SocketError.TryAgain:
+                case SocketError.NoData:
+                    status = WebExceptionStatus.NameResolutionFailure;
+                    break;
+                case SocketError.ConnectionRefused:
+                    status = WebExceptionStatus.ConnectFailure;
+                    break;
+                case SocketError.TimedOut:
+                    status = WebExceptionStatus.Timeout;
+                    break;
                 case SocketError.AccessDenied:
                 case SocketError.AddressAlreadyInUse:
                 case SocketError.ProtocolOption:
@@ -147,11 +159,8 @@ namespace Elteno.Dxp.Services.Http
                 case SocketError.Fault:
                 case SocketError.TooManyOpenSockets:
                 case SocketError.NotConnected:
-                case SocketError.NoData:
                 case SocketError.NetworkUnreachable:
                 case SocketError.NoRecovery:
-                case SocketError.TryAgain:
-                case SocketError.HostNotFound:
                 case SocketError.AddressFamilyNotSupported:
                 case SocketError.ConnectionAborted:
                 case SocketError.ConnectionReset:
@@ -159,7 +168,6 @@ namespace Elteno.Dxp.Services.Http
                 case SocketError.NoBufferSpaceAvailable:
                 case SocketError.AlreadyInProgress:
                 case SocketError.AddressNotAvailable:
-                case SocketError.ConnectionRefused:
                 case SocketError.DestinationAddressRequired:
                 case SocketError.ProtocolNotSupported:
                 case SocketError.Disconnecting:
@@ -177,7 +185,6 @@ namespace Elteno.Dxp.Services.Http
                 case SocketError.SocketError:
                 case SocketError.Success:
                 case SocketError.SystemNotReady:
-                case SocketError.TimedOut:
                 case SocketError.TypeNotFound:
                 case SocketError.VersionNotSupported:
                 case SocketError.WouldBlock:
