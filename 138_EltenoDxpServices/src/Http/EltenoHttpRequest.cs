@@ -788,8 +788,11 @@ public abstract class EltenoHttpRequest : IDisposable
                 // PreAuthenticate sends credentials with the first request instead of waiting for
                 // a 407 challenge.
                 request.PreAuthenticate = true;
-                // Proxy may be null when no default proxy exists, in which case this line throws.
-                request.Proxy.Credentials = EltenoHttpClient.Instance.Settings.ProxyCredentials;
+                // Proxy may be null when no default proxy exists, in which case no credentials are set on it.
+                if (request.Proxy != null)
+                {
+                    request.Proxy.Credentials = EltenoHttpClient.Instance.Settings.ProxyCredentials;
+                }
 
                 if (EltenoHttpClient.Instance.Settings.TryGetProxyCredentialsAsAuthHeaderValue(out var proxyAuthorizationValue))
                 {
@@ -821,8 +824,8 @@ public abstract class EltenoHttpRequest : IDisposable
                     }
                 default:
                     {
-                        if (EltenoHttpClient.Instance.Settings.ProxyAuthenticationSchemes == AuthenticationSchemes.Negotiate
-                            || EltenoHttpClient.Instance.Settings.ProxyAuthenticationSchemes == AuthenticationSchemes.Ntlm)
+                        if (request.Proxy != null && (EltenoHttpClient.Instance.Settings.ProxyAuthenticationSchemes == AuthenticationSchemes.Negotiate
+                            || EltenoHttpClient.Instance.Settings.ProxyAuthenticationSchemes == AuthenticationSchemes.Ntlm))
                         {
                             request.Proxy.Credentials = CredentialCache.DefaultNetworkCredentials;
 
