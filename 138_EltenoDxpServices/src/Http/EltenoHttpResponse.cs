@@ -330,7 +330,7 @@ namespace Elteno.Dxp.Services.Http
 						hash1ToCheckWith,
 						out foundChecksum))
 					{
-						Log.Debug($"Verified compressed content '{filePathForErrorLogging}' using {hash1Name} ({Convert.ToBase64String(hash1ToCheckWith)}), bytes processed = {(stream1 as HashStream)?.BytesWritten ?? -1}");
+						Log.Debug($"Verified compressed content '{filePathForErrorLogging}' using {hash1Name} ({(hash1ToCheckWith == null ? null : Convert.ToBase64String(hash1ToCheckWith))}), bytes processed = {(stream1 as HashStream)?.BytesWritten ?? -1}");
 						checkSum = hash1ToCheckWith;
 						return;
 					}
