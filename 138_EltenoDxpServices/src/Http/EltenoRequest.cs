@@ -637,8 +637,9 @@ namespace Elteno.Dxp.Services.Http
                         // its result can also be recorded for the timeout decision below.
                         request.ServerCertificateValidationCallback = (object sender, X509Certificate certificateToValidate, X509Chain chain, SslPolicyErrors errors) =>
                         {
-                            promptedOkForCertificateWarning = HttpClient.Instance.RemoteCertificateValidationCallback(sender, certificateToValidate, chain, errors);
-                            return promptedOkForCertificateWarning;
+                            var accepted = HttpClient.Instance.RemoteCertificateValidationCallback(sender, certificateToValidate, chain, errors);
+                            promptedOkForCertificateWarning = accepted && errors != SslPolicyErrors.None;
+                            return accepted;
                         };
 
                         return request;
@@ -657,7 +658,7 @@ namespace Elteno.Dxp.Services.Http
 
                     // The non-short-circuit '&' evaluates both sides, but the outcome is the same
                     // as '&&'. The retry happens only when the timeout came after the certificate
-                    // callback had accepted the server certificate.
+                    // callback had accepted a server certificate that had policy errors.
                     if (webex.Status == WebExceptionStatus.Timeout & promptedOkForCertificateWarning)
                     {
                         // Manifest download sequence is anyway used for download manager allowing slow downloads, that there
