@@ -53,12 +53,13 @@ namespace Elteno.Dxp.Services
 
 		/// <summary>
 		/// Only two flags are restored; the favorites flags read as false and
-		/// ClientWebSocketsMaxMessageSize as 0 after deserialization, not the default size.
+		/// ClientWebSocketsMaxMessageSize as the default size after deserialization.
 		/// </summary>
 		private InnerManifest(SerializationInfo info, StreamingContext context)
 		{
 			this.ScheduleJobsAutomationServicesEnabled = info.GetBoolean("ScheduleJobsAutomationServicesEnabled");
 			this.LibraryVersioningEnabled = info.GetBoolean("LibraryVersioningEnabled");
+			this.ClientWebSocketsMaxMessageSize = DefaultWebSocketsMaxMessageSizePath;
 		}
 
 		/// <summary>
