@@ -108,7 +108,15 @@ namespace Elteno.Dxp.Services.WCF
         public void Dispose()
         {
             // Close the service to clear any resources.
-            this.Service?.Close();
+            if (this.Service?.State == CommunicationState.Faulted)
+            {
+                this.Service.Abort();
+            }
+            else
+            {
+                this.Service?.Close();
+            }
+
             GC.SuppressFinalize(this);
         }
 
