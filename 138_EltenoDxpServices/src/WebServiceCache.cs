@@ -28,6 +28,12 @@ namespace Elteno.Dxp.Services
 		[ThreadStatic]
 		private static Dictionary<Type, IWebService> registry;
 
+		/// <summary>
+		/// The cache instance whose clients the calling thread's registry currently holds.
+		/// </summary>
+		[ThreadStatic]
+		private static WebServiceCache registryOwner;
+
 		private readonly ServerInformation serverInformation;
 		private readonly bool isEnabled;
 		private readonly AttachmentServletConnection attachmentServletConnection;
@@ -99,15 +105,16 @@ namespace Elteno.Dxp.Services
 				throw new InvalidOperationException("The web service cache is not enabled.");
 			}
 
-			if (registry == null)
+			if (registry == null || !ReferenceEquals(registryOwner, this))
 			{
 				registry = new Dictionary<Type, IWebService>();
+				registryOwner = this;
 			}
 
 			var serviceType = typeof(TServiceClass);
 			IWebService service;
-            // Cached on first request, so every later call on this thread returns the same
-            // instance.
+            // Cached on first request, so later calls on this thread for this cache return the
+            // same instance.
             if (registry.ContainsKey(serviceType))
             {
                 service = registry[serviceType];
