@@ -212,6 +212,11 @@ namespace Elteno.Dxp.Forms.SharedComponents
         internal void Advance()
         {
             // There is no upper bound. Advancing past NoOfSteps draws beyond the interior width.
+            if (CurrentStep < 0)
+            {
+                CurrentStep = 0;
+            }
+
             CurrentStep++;
             CurrentPosition = CurrentStep * stepLength;
             Invalidate();
