@@ -220,9 +220,9 @@ namespace Elteno.Dxp.Framework.ApplicationModel
             {
                 if (kvp.Key.Name == resourceName)
                 {
-                    // Culture.Name is read for every matching entry. This assumes entries that
-                    // reach this point have a non-null culture.
-                    yield return (kvp.Key.Culture.Name, kvp.Value.FullPath);
+                    // Culture.Name is read for every matching entry. Invariant entries have a
+                    // null culture and give a null culture name.
+                    yield return (kvp.Key.Culture?.Name, kvp.Value.FullPath);
                 }
             }
         }
@@ -400,7 +400,7 @@ namespace Elteno.Dxp.Framework.ApplicationModel
         {
             Robustness.ValidateArgumentNotNullOrEmptyString("fullTypeName", fullTypeName);
 
-            // Everything after the first ", " is parsed as the assembly display name.
+            // Everything after the first top-level ", " is parsed as the assembly display name.
             var sourceAssemblyName = GetAssemblyName(fullTypeName);
 
             // Try loading an exact assembly match
@@ -454,16 +454,38 @@ namespace Elteno.Dxp.Framework.ApplicationModel
         private static string GetWeakTypeName(string fullTypeName)
         {
             // Only return the non-assembly information of the string
-            int assemblyDividerIdx = fullTypeName.IndexOf(", ", StringComparison.OrdinalIgnoreCase);
+            int assemblyDividerIdx = GetAssemblyDividerIndex(fullTypeName);
             return fullTypeName.Substring(0, assemblyDividerIdx);
         }
 
         private static AssemblyName GetAssemblyName(string typeName)
         {
-            // Find behind the first ','
-            int assemblyDividerIdx = typeName.IndexOf(", ", StringComparison.OrdinalIgnoreCase);
+            // Find behind the first ',' outside of generic argument brackets
+            int assemblyDividerIdx = GetAssemblyDividerIndex(typeName);
             // The +2 skips the ", " separator itself.
             return new AssemblyName(typeName.Substring(assemblyDividerIdx + 2));
+        }
+
+        private static int GetAssemblyDividerIndex(string typeName)
+        {
+            int depth = 0;
+            for (int i = 0; i < typeName.Length - 1; i++)
+            {
+                char c = typeName[i];
+                if (c == '[')
+                {
+                    depth++;
+                }
+                else if (c == ']')
+                {
+                    depth--;
+                }
+                else if (depth == 0 && c == ',' && typeName[i + 1] == ' ')
+                {
+                    return i;
+                }
+            }
+            return -1;
         }
 
         /// <summary>
@@ -520,11 +542,9 @@ namespace Elteno.Dxp.Framework.ApplicationModel
                     try
                     {
                         var assemblyName = AssemblyName.GetAssemblyName(assemblyPath);
-                        // Path.Combine returns assemblyPath unchanged when it is already rooted,
-                        // which is the case whenever path is absolute.
+                        // assemblyPath already includes path, so only its full form is taken.
                         var foundAssemblyBinding = new AssemblyBinding(assemblyName,
-                                                                       new Uri(Path.Combine(Path.GetFullPath(path),
-                                                                                            assemblyPath)).AbsoluteUri);
+                                                                       new Uri(Path.GetFullPath(assemblyPath)).AbsoluteUri);
                         foundBindings.Add(foundAssemblyBinding);
                     }
                     catch (FileNotFoundException)
