@@ -163,7 +163,14 @@ namespace Elteno.Dxp.SetupLauncher
             {
                 this.ShowProgressPanel();
             }
-            this.WaitForUserAction.Release();
+            try
+            {
+                this.WaitForUserAction.Release();
+            }
+            catch (SemaphoreFullException)
+            {
+                // A choice is already signalled and not yet taken by the waiting thread.
+            }
         }
 
         private void RightButtonClick(object sender, EventArgs e)
@@ -174,7 +181,14 @@ namespace Elteno.Dxp.SetupLauncher
             {
                 this.ShowProgressPanel();
             }
-            this.WaitForUserAction.Release();
+            try
+            {
+                this.WaitForUserAction.Release();
+            }
+            catch (SemaphoreFullException)
+            {
+                // A choice is already signalled and not yet taken by the waiting thread.
+            }
         }
 
         private void ShowProgressPanel()
