@@ -60,7 +60,7 @@ namespace Elteno.Dxp.Framework.DocumentModel {
 			// without a value leaves its triggers folded.
 			TNode viewNode = documentViewValueCollection.SearchForValue(documentView);
 			if( viewNode != null ) {
-				unfoldManager.Unfold(viewNode, triggerAction);
+				DocumentView.Use(documentView, () => unfoldManager.Unfold(viewNode, triggerAction));
 			}
 		}
 
