@@ -104,7 +104,7 @@ namespace Elteno.Dxp.Framework.Utilities
             // the matched prefix.
             stringMatchingPath = TrimEndingDirectorySeparator(stringMatchingPath);
             var filePath = specifiedFilePath;
-            if (!PathLooksRooted(specifiedFilePath))
+            if (!PathLooksRooted(specifiedFilePath) || Path.IsPathRooted(specifiedFilePath))
                 filePath = Path.GetFullPath(specifiedFilePath);
 
             // If the path is no longer than the prefix plus one separator, there is no relative
