@@ -742,7 +742,7 @@ namespace Elteno.Dxp.Data.DataFunctions
             }
 
             builder.CreatedProgrammatically = false;
-            builder.TrustApproval = string.IsNullOrEmpty(file.ApprovalStamp)
+            builder.TrustApproval = string.IsNullOrEmpty(file.ApprovalStamp) && string.IsNullOrEmpty(file.AdditionalApprovalStamps)
                 ? CreateScriptTrustApprovalFromSettings(builder.Settings)
                 : ScriptTrustApproval.CreateApprovedFromHashInput(file.Script ?? string.Empty, file.ApprovalStamp, file.AdditionalApprovalStamps ?? string.Empty);
             return builder.Build();
@@ -876,7 +876,7 @@ namespace Elteno.Dxp.Data.DataFunctions
             string script;
             loaded.TryGetScript(out script);
             string approvalStamp = info.GetString("ApprovalStamp") ?? string.Empty;
-            ScriptTrustApproval approval = string.IsNullOrEmpty(approvalStamp)
+            ScriptTrustApproval approval = string.IsNullOrEmpty(approvalStamp) && string.IsNullOrEmpty(info.GetString("AdditionalApprovalStamps"))
                 ? CreateScriptTrustApprovalFromSettings(loaded.settings)
                 : ScriptTrustApproval.CreateApprovedFromHashInput(script ?? string.Empty, approvalStamp, info.GetString("AdditionalApprovalStamps") ?? string.Empty);
             return loaded.WithTrustApproval(approval);
