@@ -381,10 +381,10 @@ namespace Elteno.Dxp.Framework.Threading
                                 },
                                 () =>
                                     {
-                                        // Only new items are returned here. A cache hit is already
+                                        // New and failed items are returned here. A cache hit is already
                                         // on returnList, and adding it again would return it
                                         // twice.
-                                        bool isNew = initItemState.Equals(InitItemState.New);
+                                        bool isNew = initItemState.Equals(InitItemState.New) || initItemState.Equals(InitItemState.AlreadyProcessed);
                                         workItem.Cancel();
                                         if (isNew)
                                         {
