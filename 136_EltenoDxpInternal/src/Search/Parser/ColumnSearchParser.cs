@@ -126,6 +126,7 @@ namespace Elteno.Dxp.Internal.Search.Parser
 				// A missing ")" fails here with a mismatch error.
 				match(RPAREN);
 				expr_AST = currentAST.root;
+				search_exprAST.setNextSibling(null);
 				
 				// Rebuilds the group as an LPAREN root with the inner tree as its only child, so
 				// the RPAREN added above does not survive in the result.
