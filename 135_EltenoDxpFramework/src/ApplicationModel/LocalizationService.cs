@@ -347,7 +347,14 @@ namespace Elteno.Dxp.Framework.ApplicationModel
 			{
 				// Waits without a timeout; a process holding the mutex indefinitely blocks every
 				// other caller.
-				mutex.WaitOne(-1, false);
+				try
+				{
+					mutex.WaitOne(-1, false);
+				}
+				catch (AbandonedMutexException)
+				{
+					// A previous owner exited without releasing it; the mutex is now owned here.
+				}
 				try
 				{
 					executor();
