@@ -143,7 +143,14 @@ namespace Elteno.Dxp.Automation.ClientJobSender
                             // The result of the wait is ignored, so after 120 seconds the write
                             // goes ahead without ownership. ReleaseMutex then throws, and that is
                             // reported by the catch below.
-                            mutex.WaitOne(TimeSpan.FromSeconds(120), false);
+                            try
+                            {
+                                mutex.WaitOne(TimeSpan.FromSeconds(120), false);
+                            }
+                            catch (AbandonedMutexException)
+                            {
+                                // A previous owner exited without releasing it; the mutex is now owned here.
+                            }
                             try
                             {
                                 using (StreamWriter streamWriter = File.AppendText(logFilePath))
