@@ -163,8 +163,12 @@ namespace Elteno.Dxp.Services.Http
                 // "If PreAuthenticate is true and Credentials is a CredentialCache, the current HttpWebRequest tries to preauthenticate the request with the Basic authentication scheme."
                 request.PreAuthenticate = true;
                 // Explicit proxy credentials take precedence: the method returns here and skips
-                // the default-credential handling below.
-                request.Proxy.Credentials = HttpClient.Instance.Settings.ProxyCredentials;
+                // the default-credential handling below. Without a default proxy there is nothing
+                // to set them on.
+                if (request.Proxy != null)
+                {
+                    request.Proxy.Credentials = HttpClient.Instance.Settings.ProxyCredentials;
+                }
                 return request;
             }
 
@@ -173,9 +177,9 @@ namespace Elteno.Dxp.Services.Http
             var webProxy = request.Proxy as WebProxy;
 
             // This property is not defined on all IE Proxy configurations, so for example user=johndoe added to proxy through IE the connection succeeds but when the option is enabled it fails. Only on http though, https must thus be configuration through internet options.
-            if (HttpClient.Instance.Settings.ProxyAuthenticationSchemes == AuthenticationSchemes.Negotiate ||
+            if (request.Proxy != null && (HttpClient.Instance.Settings.ProxyAuthenticationSchemes == AuthenticationSchemes.Negotiate ||
                 HttpClient.Instance.Settings.ProxyAuthenticationSchemes == AuthenticationSchemes.Ntlm ||
-                (webProxy != null && webProxy.UseDefaultCredentials))
+                (webProxy != null && webProxy.UseDefaultCredentials)))
             {
                 request.Proxy.Credentials = CredentialCache.DefaultNetworkCredentials;
                 if (webProxy != null)
