@@ -113,7 +113,7 @@ namespace Elteno.Dxp.Services.Http
 			// any code using Instance can already see a valid object.
 			instance = new HttpClient(settings);
 
-			if (settings.ProxyCredentials != null)
+			if (settings.ProxyCredentials != null && WebRequest.DefaultWebProxy != null)
 			{
 				Log.Debug(string.Format("Adding global proxy credentials to {0}.", WebRequest.DefaultWebProxy));
 				// Changes the shared default proxy, so every WebRequest in the process sends these
@@ -189,7 +189,7 @@ namespace Elteno.Dxp.Services.Http
 			ClientWebSocket socket = new ClientWebSocket();
 
 			socket.Options.Proxy = WebRequest.DefaultWebProxy;
-			if (Settings.ProxyCredentials != null)
+			if (Settings.ProxyCredentials != null && socket.Options.Proxy != null)
 			{
 				if (IsHttpTraceEnabled)
 				{
