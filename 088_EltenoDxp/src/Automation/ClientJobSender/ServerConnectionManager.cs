@@ -410,7 +410,7 @@ namespace Elteno.Dxp.Automation.ClientJobSender
 			request.Proxy = WebRequest.DefaultWebProxy; //uses machine.config, make sure the system is setup correctly.
 			// Explicit proxy credentials are set only when both a proxy user name and a password
 			// are configured, as decided in the constructor.
-			if (proxyCredentials != null)
+			if (proxyCredentials != null && request.Proxy != null)
 			{
 				Logger.Debug("ServerConnectionManager", string.Format("Adding proxy BASIC credentials to {0}.", request.Proxy));
 				request.PreAuthenticate = true;
