@@ -449,7 +449,7 @@ namespace Elteno.Dxp.Framework.ApplicationModel
 		/// <returns>weak type name</returns>
 		private static string GetWeakTypeName(string fullTypeName)
 		{
-			int indexOf = fullTypeName.IndexOf(", ", StringComparison.OrdinalIgnoreCase);
+			int indexOf = GetAssemblyDividerIndex(fullTypeName);
 			return fullTypeName.Substring(0, indexOf); // get everything up to but not including ", "
 		}
 
@@ -458,11 +458,37 @@ namespace Elteno.Dxp.Framework.ApplicationModel
 		/// </summary>
 		private static AssemblyName GetAssemblyName(string typeName)
 		{
-			int indexOf = typeName.IndexOf(", ", StringComparison.OrdinalIgnoreCase);
-			// Everything after the first ", " is treated as the assembly name, either weak or
-			// full.
+			int indexOf = GetAssemblyDividerIndex(typeName);
+			// Everything after the first ", " outside generic argument brackets is treated as the
+			// assembly name, either weak or full.
 			string assemblyNameString = typeName.Substring(indexOf + 2); // skip ", "
 			return new AssemblyName(assemblyNameString);
+		}
+
+		/// <summary>
+		/// The index of the first ", " outside generic argument brackets, or -1.
+		/// </summary>
+		private static int GetAssemblyDividerIndex(string typeName)
+		{
+			int depth = 0;
+			for (int index = 0; index < typeName.Length - 1; ++index)
+			{
+				char c = typeName[index];
+				if (c == '[')
+				{
+					depth++;
+				}
+				else if (c == ']')
+				{
+					depth--;
+				}
+				else if (depth == 0 && c == ',' && typeName[index + 1] == ' ')
+				{
+					return index;
+				}
+			}
+
+			return -1;
 		}
 
 		/// <summary>
@@ -525,8 +551,9 @@ namespace Elteno.Dxp.Framework.ApplicationModel
 					{
 						AssemblyName assemblyName = AssemblyName.GetAssemblyName(dllPath);
 						// This turns the found file into an absolute file URI so the binding can
-						// be loaded later regardless of the current directory.
-						var uri = new Uri(Path.Combine(Path.GetFullPath(path), dllPath)).AbsoluteUri;
+						// be loaded later regardless of the current directory. dllPath already
+						// starts with path.
+						var uri = new Uri(Path.GetFullPath(dllPath)).AbsoluteUri;
 						bindings.Add(new AssemblyBinding(assemblyName, uri));
 					}
 					catch (FileNotFoundException)
