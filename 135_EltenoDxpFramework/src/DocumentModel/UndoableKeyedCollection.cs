@@ -1358,6 +1358,7 @@ namespace Elteno.Dxp.Framework.DocumentModel
                     if (!SetAvlNodeOtherChildSessionOverride(value)) valueListNode = value;
 
                     if (value != null) value.SetOwnerOfAvlNode(this);
+                    DropSnapshotOfThisAvlNode();
                 }
             }
             internal DictionaryTreeNode Left
