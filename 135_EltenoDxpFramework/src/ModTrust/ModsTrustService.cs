@@ -575,7 +575,10 @@ namespace Elteno.Dxp.Framework.ModTrust
                 // With no server at all, the preferences are replaced by defaults: no valid
                 // signature is required and there are no display name templates.
                 if (connectivityService.Serverless)
+                {
                     preferences = new ServerlessModsTrustPreferences();
+                    modsTrustSignerDisplayNameTranslator = new ModsTrustSignerDisplayNameFormatter(preferences);
+                }
                 return new ModsTrustService(verifyApprovalStamps, false, eltenoSigner, null, modsTrustTrustedEntitiesOfflineCache, modsTrustCertificateVerificationService, usersForCertsService, modsTrustUsersForCertsOfflineCache, modsTrustSignerDisplayNameTranslator, preferences);
             }
         }
