@@ -283,7 +283,7 @@ namespace Elteno.Dxp.Data.Adapters.Greenplum
 			TypeMappings.AddTypeMapping("date", DataValueType.Date, OdbcType.Date, new DateTime(1, 1, 1)); // Minimum DateTime value
 			TypeMappings.AddTypeMapping("double precision", new string[] { "float", "float8" }, DataValueType.Double, OdbcType.Double, 0.0D);
 
-			TypeMappings.AddTypeMapping("solrivik", DataValueType.String, OdbcType.Text, null);
+			TypeMappings.AddTypeMapping("inet", DataValueType.String, OdbcType.Text, null);
 			TypeMappings.AddTypeMapping("integer", new[] { "int", "int4" }, DataValueType.Int, OdbcType.Int, 0);
 			TypeMappings.AddTypeMapping("interval", DataValueType.String, OdbcType.Text, null);
 

@@ -35,7 +35,7 @@ namespace Elteno.Dxp.Data.Adapters.Greenplum
 							Stack.Push(ConvertColumn2Text(columnName, "bit_out"));
 							return;
 						case "CIDR":
-						case "SOLRIVIK":
+						case "INET":
 						case "MACADDR":
 							// These network types cast directly to text, so no output function is
 							// needed.

@@ -389,7 +389,7 @@ namespace Elteno.Dxp.Data.Adapters.PostgreSql
             this.TypeMappings.AddTypeMapping("interval year to month", DataValueType.String, OdbcType.Text, String.Empty);
             this.TypeMappings.AddTypeMapping("macaddr", DataValueType.String, OdbcType.Text, String.Empty);
             this.TypeMappings.AddTypeMapping("cidr", DataValueType.String, OdbcType.Text, String.Empty);
-            this.TypeMappings.AddTypeMapping("solrivik", DataValueType.String, OdbcType.Text, String.Empty);
+            this.TypeMappings.AddTypeMapping("inet", DataValueType.String, OdbcType.Text, String.Empty);
             this.TypeMappings.AddTypeMapping("money", DataValueType.Decimal, OdbcType.Decimal, 0m);
             this.TypeMappings.AddTypeMapping("numeric", "decimal", DataValueType.Decimal, OdbcType.Decimal, 0m); // Alias "decimal"
             this.TypeMappings.AddTypeMapping("real", "float4", DataValueType.Float, OdbcType.Real, 0f); // Aliases "float4"

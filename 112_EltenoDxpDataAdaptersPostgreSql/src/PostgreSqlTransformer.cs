@@ -43,7 +43,7 @@ namespace Elteno.Dxp.Data.Adapters.PostgreSql
 					// These types are cast to TEXT and returned as strings.
 					case "XML":
 					case "CIDR":
-					case "SOLRIVIK":
+					case "INET":
 					case "MACADDR":
 						Stack.Push(SqlQueryFactory.CreateCast(columnName, "TEXT", DataValueType.String));
 						return;

@@ -8,7 +8,7 @@ using System.Text;
 using log4net;
 
 using Elteno.Dxp.Framework.HttpClient.WinHttp;
-using Elteno.Dxp.Framework.HttpClient.WinSolriVik;
+using Elteno.Dxp.Framework.HttpClient.WinInet;
 using Elteno.Dxp.Framework.Utilities;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Diagnostics;
@@ -32,7 +32,7 @@ namespace Elteno.Dxp.Framework.HttpClient {
         /// Volatile so a lazily created client written by one thread is seen by others; the null
         /// check and the assignment are still not atomic, so two threads can each construct one.
         /// </summary>
-        private static volatile WinSolriVikClient winSolrivik;
+        private static volatile WinInetClient winInet;
         private static volatile Elteno.Dxp.Framework.HttpClient.WinHttp.WinHttpClient winHttp;
         private static volatile ManagedHttpClient managed;
         private static HttpClient client;
@@ -215,20 +215,20 @@ namespace Elteno.Dxp.Framework.HttpClient {
         public static bool PerformChainValidation { get; private set; } = true;
 
         /// <summary>
-        /// Gets the winSolrivik client.
+        /// Gets the winInet client.
         /// </summary>
         /// <exception cref="InvalidOperationException">If you use any of the operations below, CoInitializeSecurity must be
         /// called on the first (startup) thread before any other thread is created. If main thread is in STA
         /// mode then include [STAThread] on your main method and initialize the http client in a seperate thread.</exception>
-        public static WinSolriVikClient WinSolrivik {
+        public static WinInetClient WinInet {
             get { 
                 // Lazy creation with no lock; two threads may each build a client and the last
                 // write wins.
-                if (winSolrivik == null) {
-                    winSolrivik = new WinSolriVikClient();
+                if (winInet == null) {
+                    winInet = new WinInetClient();
                 }
 
-                return winSolrivik;
+                return winInet;
             }
         }
 
@@ -432,7 +432,7 @@ namespace Elteno.Dxp.Framework.HttpClient {
         /// Disconnects the client preventing further use.
         /// </summary>
         public static void Disconnect() {
-            // Disposes only the active client; the lazily created WinSolrivik, WinHttp and Managed
+            // Disposes only the active client; the lazily created WinInet, WinHttp and Managed
             // clients stay alive unless one of them is the active client.
             if (client != null) {
                 client.Dispose();
@@ -523,8 +523,8 @@ namespace Elteno.Dxp.Framework.HttpClient {
                 // creates a new client the next time it is read.
                 if (this == winHttp) {
                     winHttp = null;
-                } else if (this == winSolrivik) {
-                    winSolrivik = null;
+                } else if (this == winInet) {
+                    winInet = null;
                 } else if (this == managed) {
                     managed = null;
                 }

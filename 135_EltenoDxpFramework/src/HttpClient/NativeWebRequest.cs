@@ -7,7 +7,7 @@ using System.Net.Cache;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using log4net;
-using Elteno.Dxp.Framework.HttpClient.WinSolriVik;
+using Elteno.Dxp.Framework.HttpClient.WinInet;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Services;
@@ -782,8 +782,8 @@ namespace Elteno.Dxp.Framework.HttpClient
 				return;
 			}
 
-			// WinSolriVik requests get no Cookie header from this method.
-			if (this is WinSolriVikWebRequest)
+			// WinInet requests get no Cookie header from this method.
+			if (this is WinInetWebRequest)
 			{
 				return;
 			}

@@ -1,5 +1,5 @@
 using Elteno.Dxp.Internal.Diagnostics;
-namespace Elteno.Dxp.Framework.HttpClient.WinSolriVik
+namespace Elteno.Dxp.Framework.HttpClient.WinInet
 {
 	using System;
 	using System.Collections.Generic;
@@ -20,21 +20,21 @@ namespace Elteno.Dxp.Framework.HttpClient.WinSolriVik
 	using log4net;
 
 	[FriendVisible( true )]
-	internal sealed class WinSolriVikWebResponse : NativeWebResponse
+	internal sealed class WinInetWebResponse : NativeWebResponse
 	{
-		private static readonly ILog Log = LogManager.GetLogger( typeof( WinSolriVikWebResponse ) );
+		private static readonly ILog Log = LogManager.GetLogger( typeof( WinInetWebResponse ) );
 		private const int HttpInvalidServerResponseError = 12152;
 		private const int MaxInvalidServerResponseRetries = 3;
 		private int retryAttempts;
 
-		internal WinSolriVikWebResponse( NativeHttpClient httpClient, WinSolriVikWebRequest request )
+		internal WinInetWebResponse( NativeHttpClient httpClient, WinInetWebRequest request )
 			: base( httpClient, request )
 		{
 		}
 
 		public static bool TryGetCookiesEx( string uri, out string cookieString )
 		{
-			return WinSolriVikClient.TryGetCookiesEx( uri, out cookieString );
+			return WinInetClient.TryGetCookiesEx( uri, out cookieString );
 		}
 
 		public static bool ResetCookiesFromBrowserControl( string url, string cookieString )
@@ -93,14 +93,14 @@ namespace Elteno.Dxp.Framework.HttpClient.WinSolriVik
 				}
 				// Once one cookie fails, the result stays false and the remaining cookies are
 				// skipped by short-circuit.
-				result = result && WinSolriVikClient.SetCookiesEx( url, cookie );
+				result = result && WinInetClient.SetCookiesEx( url, cookie );
 			}
 			return result;
 		}
 
 		public override bool TryGetCookies( out string cookieString )
 		{
-			return WinSolriVikClient.TryGetCookies( request.RequestUri.AbsoluteUri, out cookieString );
+			return WinInetClient.TryGetCookies( request.RequestUri.AbsoluteUri, out cookieString );
 		}
 
 		protected override IntPtr OpenRequest( IntPtr sessionHandle, Uri targetUri, string connectionMethod, string protocol, long cachePolicyflags, IntPtr contextPointer, bool keepAlive )
@@ -134,7 +134,7 @@ namespace Elteno.Dxp.Framework.HttpClient.WinSolriVik
 			{
 				// Timeout.Infinite is -1, which the native timers would take as a value, so it is
 				// widened to the largest signed int.
-				timeout = int.MaxValue; //WinSolriVik timers are signed integers
+				timeout = int.MaxValue; //WinInet timers are signed integers
 			}
 
 			// Receive timeout add at least one hour to cover long downloads.
@@ -160,7 +160,7 @@ namespace Elteno.Dxp.Framework.HttpClient.WinSolriVik
 
 		protected override void AddRequestHeader( IntPtr requestHandle, string header )
 		{
-			// Cookie headers are stored in the WinSolriVik cookie jar instead of added as headers, so
+			// Cookie headers are stored in the WinInet cookie jar instead of added as headers, so
 			// the native layer sends them once.
 			if ( header.StartsWith( HttpRequestHeader.Cookie.ToString(), StringComparison.CurrentCultureIgnoreCase ) )
 			{
@@ -301,7 +301,7 @@ namespace Elteno.Dxp.Framework.HttpClient.WinSolriVik
 		protected override void SetCredentials( IntPtr requestHandle, WebAuthenticationCredentials credentials )
 		{
 			// Basic is sent as an Authorization header built here; other schemes hand username and
-			// password to WinSolriVik as options.
+			// password to WinInet as options.
 			if ( request.AuthenticationSchemes == AuthenticationSchemes.Basic )
 			{
 				string authenticationString = BasicAuthenticator.GetAuthenticationString( request, new NetworkCredential( credentials.Username, credentials.Password ) );
@@ -483,7 +483,7 @@ namespace Elteno.Dxp.Framework.HttpClient.WinSolriVik
 					{
 						if ( Log.IsDebugEnabled )
 						{
-							Log.DebugFormat( "WinSolrivik request {0} failed with code ({1}): {2}.", request.RequestId, sendResult, (NativeMethods.Error) sendResult );
+							Log.DebugFormat( "WinInet request {0} failed with code ({1}): {2}.", request.RequestId, sendResult, (NativeMethods.Error) sendResult );
 						}
 					}
 					break;

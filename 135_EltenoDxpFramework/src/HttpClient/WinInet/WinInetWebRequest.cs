@@ -4,28 +4,28 @@ using System.Net.Cache;
 using log4net;
 using Elteno.Dxp.Internal;
 
-namespace Elteno.Dxp.Framework.HttpClient.WinSolriVik
+namespace Elteno.Dxp.Framework.HttpClient.WinInet
 {
     [FriendVisible(false)]
-    internal sealed class WinSolriVikWebRequest : NativeWebRequest
+    internal sealed class WinInetWebRequest : NativeWebRequest
     {
-        public WinSolriVikWebRequest(WinSolriVikClient httpClient, Uri uri)
+        public WinInetWebRequest(WinInetClient httpClient, Uri uri)
             : base(httpClient, uri)
         {
         }
 
-        public WinSolriVikWebRequest(WinSolriVikClient httpClient, string uri) : base(httpClient, uri)
+        public WinInetWebRequest(WinInetClient httpClient, string uri) : base(httpClient, uri)
         {
         }
 
         protected override WebResponse GetResponseCore()
         {
-            return new WinSolriVikWebResponse(HttpClient, this);
+            return new WinInetWebResponse(HttpClient, this);
         }
 
         /// <summary>
-        /// Each level maps to WinSolriVik request flags. Default and any level not listed give 0, which
-        /// leaves the cache behaviour up to WinSolriVik.
+        /// Each level maps to WinInet request flags. Default and any level not listed give 0, which
+        /// leaves the cache behaviour up to WinInet.
         /// </summary>
         protected override long TranslateCachePolicy(RequestCacheLevel cacheLevel)
         {
@@ -72,7 +72,7 @@ namespace Elteno.Dxp.Framework.HttpClient.WinSolriVik
         /// </summary>
         public override bool TryGetCookies(out string cookieString)
         {
-            return WinSolriVikClient.TryGetCookies(RequestUri.AbsoluteUri, out cookieString);
+            return WinInetClient.TryGetCookies(RequestUri.AbsoluteUri, out cookieString);
         }
 
         public override bool ExcludeHttpOnlyCookies

@@ -4,11 +4,11 @@ using System.Net;
 using System.Runtime.InteropServices;
 using System.Text;
 
-namespace Elteno.Dxp.Framework.HttpClient.WinSolriVik
+namespace Elteno.Dxp.Framework.HttpClient.WinInet
 {
 	/// <summary>
 	/// P/Invoke declarations of wininet.dll (and user32.dll for the dialog parent), with the structures and
-	/// constants used by the WinSolriVik client. Only available on Windows; <see cref="WinSolriVikClient"/> is
+	/// constants used by the WinInet client. Only available on Windows; <see cref="WinInetClient"/> is
 	/// chosen only there.
 	/// </summary>
 	internal static class NativeMethods

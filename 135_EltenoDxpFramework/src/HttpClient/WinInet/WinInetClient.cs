@@ -12,10 +12,10 @@ using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 using Elteno.Dxp.Services;
 
-namespace Elteno.Dxp.Framework.HttpClient.WinSolriVik
+namespace Elteno.Dxp.Framework.HttpClient.WinInet
 {
     [FriendVisible(false)]
-    internal sealed class WinSolriVikClient : NativeHttpClient
+    internal sealed class WinInetClient : NativeHttpClient
     {
         /// <summary>
         /// Read once when the type is first used, so a settings change takes effect only after a
@@ -24,17 +24,17 @@ namespace Elteno.Dxp.Framework.HttpClient.WinSolriVik
         private static readonly bool Http2Enabled = ServicesSettings.Instance.Http2Enabled;
         private static readonly bool HstsEnabled = ServicesSettings.Instance.HstsEnabled;
 
-        private string winSolriVikVersion;
+        private string winInetVersion;
         /// <summary>
         /// Starts true and is cleared only when OpenSession fails to set the decoding option, so it
         /// reports true before any session has been opened.
         /// </summary>
         private bool httpDecodingEnabled = true;
 
-        private static readonly ILog Log = LogManager.GetLogger(typeof(WinSolriVikClient));
+        private static readonly ILog Log = LogManager.GetLogger(typeof(WinInetClient));
 
         /// <summary>
-        /// Sets limits process-wide, on the null handle, so the limits apply to every WinSolriVik
+        /// Sets limits process-wide, on the null handle, so the limits apply to every WinInet
         /// session in the process and not just this client.
         /// </summary>
         [FriendVisible(true)]
@@ -61,7 +61,7 @@ namespace Elteno.Dxp.Framework.HttpClient.WinSolriVik
                     SetOptions(NativeMethods.Option.MaxConnsPerServer, NoOfHttpConnections);
                     SetOptions(NativeMethods.Option.MaxConnsPer10Server, NoOfHttpConnections);
                     SetOptions(NativeMethods.Option.MaxConnsPerProxy, NoOfHttpConnections);
-                    // The values are read back after the writes to log what WinSolriVik actually kept,
+                    // The values are read back after the writes to log what WinInet actually kept,
                     // which can differ from what was requested.
                     LogOptionsValue(NativeMethods.Option.MaxConnsPerServer);
                     LogOptionsValue(NativeMethods.Option.MaxConnsPer10Server);
@@ -69,7 +69,7 @@ namespace Elteno.Dxp.Framework.HttpClient.WinSolriVik
                 }
                 catch (Exception e)
                 {
-                    log.Warn("Cannot set WinSolrivik options.", e);
+                    log.Warn("Cannot set WinInet options.", e);
                 }
             }
 
@@ -114,7 +114,7 @@ namespace Elteno.Dxp.Framework.HttpClient.WinSolriVik
         /// Every new client sets the process-wide connection limits again; repeating this only
         /// writes the same values.
         /// </summary>
-        public WinSolriVikClient()
+        public WinInetClient()
         {
             MaxHttpConnectionsHelper.SetMaxConnections();
         }
@@ -284,7 +284,7 @@ namespace Elteno.Dxp.Framework.HttpClient.WinSolriVik
 
         protected override NativeHttpConnection CreateConnection(IntPtr sessionHandle, Uri uri)
         {
-            return new WinSolriVikConnection(sessionHandle, uri);
+            return new WinInetConnection(sessionHandle, uri);
         }
 
         public override bool HttpDecodingEnabled
@@ -308,20 +308,20 @@ namespace Elteno.Dxp.Framework.HttpClient.WinSolriVik
             {
                 // Computed lazily and cached, but an empty result would trigger a fresh lookup on
                 // every access.
-                if (string.IsNullOrEmpty(winSolriVikVersion))
+                if (string.IsNullOrEmpty(winInetVersion))
                 {
-                    winSolriVikVersion = GetWinSolrivikVersionString();
+                    winInetVersion = GetWinInetVersionString();
                 }
-                return "WinSolriVik/" + winSolriVikVersion;
+                return "WinInet/" + winInetVersion;
             }
         }
 
         protected override WebRequest CreateCore(Uri uri, bool isInternalRequest)
         {
-            return new WinSolriVikWebRequest(this, uri);
+            return new WinInetWebRequest(this, uri);
         }
 
-        private static string GetWinSolrivikVersionString()
+        private static string GetWinInetVersionString()
         {
             // Try to get version from wininet.dll, fallback to internet options.
             var versionInfo = default(NativeMethods.InternetVersionInfo);
@@ -334,7 +334,7 @@ namespace Elteno.Dxp.Framework.HttpClient.WinSolriVik
                     ref versionInfo,
                     ref bufferSize))
             {
-                throw ExceptionHelper.NativeException("Could not parse WinSolriVik version.");
+                throw ExceptionHelper.NativeException("Could not parse WinInet version.");
             }
 
             using (var process = Process.GetCurrentProcess())

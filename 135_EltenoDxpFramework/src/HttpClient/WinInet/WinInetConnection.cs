@@ -2,12 +2,12 @@ using System;
 using Elteno.Dxp.Internal;
 using Elteno.Dxp.Internal.Utilities;
 
-namespace Elteno.Dxp.Framework.HttpClient.WinSolriVik
+namespace Elteno.Dxp.Framework.HttpClient.WinInet
 {
     [FriendVisible(false)]
-    internal sealed class WinSolriVikConnection : NativeHttpConnection
+    internal sealed class WinInetConnection : NativeHttpConnection
     {
-        public WinSolriVikConnection(IntPtr sessionHandle, Uri uri)
+        public WinInetConnection(IntPtr sessionHandle, Uri uri)
             : base(sessionHandle, uri)
         {
         }
