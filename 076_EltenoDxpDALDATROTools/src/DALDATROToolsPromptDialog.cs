@@ -93,7 +93,7 @@ namespace Elteno.Dxp.DALDATROTools
             try {
                 SetStatus(Resources.DALDATROToolsPromptDialog_UpdateInstalledPackages_UpdatingStatus);
                 // Lists only the first library path, the one packages are installed into, as
-                // "name:version" pairs joined by commas, e.g. "abc:1.2,pelvilia:0.9".
+                // "name:version" pairs joined by commas, e.g. "abc:1.2,xyz:0.9".
                 var result =
                     promptModel.DALDATRO.ExecuteScript(
                         new DALDATROScript("ip <- installed.packages(lib.loc=.libPaths()[1]);" +

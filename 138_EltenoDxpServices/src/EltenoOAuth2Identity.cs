@@ -90,7 +90,7 @@ namespace Elteno.Dxp.Services {
                 return token.Substring(0, ctxPartSplit) + "...";
             }
             // Otherwise only the last 5 characters are shown. For example, a 40-character token
-            // ending in "PELVILIA12" logs as "...PELVILIA12".
+            // ending in "XYZ12" logs as "...XYZ12".
             return "..." + Strings.Right(token, 5);
         }
     }

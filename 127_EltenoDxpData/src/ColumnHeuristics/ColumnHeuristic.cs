@@ -760,7 +760,7 @@ namespace Elteno.Dxp.Data.ColumnHeuristics
 		/// Single-letter axis names. These are excluded from the sequential identifier heuristic
 		/// because such columns can hold consecutive integers.
 		/// </summary>
-		private static bool IsPELVILIALocationLikeName(string name)
+		private static bool IsXYZLocationLikeName(string name)
 		{
 			var upper = name.ToUpperInvariant();
 
@@ -940,7 +940,7 @@ namespace Elteno.Dxp.Data.ColumnHeuristics
 			// Names of axes or places are excluded, because coordinates and similar values can
 			// also form a consecutive sequence.
 			return new SingleResultExpressionMatcherHeuristic<bool>("IsSequentialIdentifier", dataType, DataType.Boolean, expr, propertyProxy,
-			                                                        p => !IsPELVILIALocationLikeName(p.Name) &&  !IsLocationLikeName(p.Name));
+			                                                        p => !IsXYZLocationLikeName(p.Name) &&  !IsLocationLikeName(p.Name));
 		}
 	}
 }

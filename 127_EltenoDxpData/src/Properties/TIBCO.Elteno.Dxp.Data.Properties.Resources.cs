@@ -874,9 +874,9 @@ namespace Elteno.Dxp.Data.Properties
         ///Accepts optional regular expression modifiers and &quot;Culture Info&quot; parameters. If the properties argument is not provided, defaults to the Culture property of the data table. If this is not set, defaults to &quot;en-US&quot;.
         ///
         ///Example calls:
-        ///DataFunctions.RXExtractMethod(&quot;abc123xyz&quot;, &quot;abc([0-9]*)(\\S*)&quot;) returns {&quot;123&quot;, &quot;pelvilia&quot;}.
+        ///DataFunctions.RXExtractMethod(&quot;abc123xyz&quot;, &quot;abc([0-9]*)(\\S*)&quot;) returns {&quot;123&quot;, &quot;xyz&quot;}.
         ///
-        ///DataFunctions.RXExtractMethod(&quot;ABC123xyz&quot;, &quot;abc([0-9]*)(\\S*)&quot;, DataFunctions.Tupple(&quot;IgnoreCase&quot;)) returns {&quot;123&quot;, &quot;pelvilia&quot;}..
+        ///DataFunctions.RXExtractMethod(&quot;ABC123xyz&quot;, &quot;abc([0-9]*)(\\S*)&quot;, DataFunctions.Tupple(&quot;IgnoreCase&quot;)) returns {&quot;123&quot;, &quot;xyz&quot;}..
         /// </summary>
         internal static string RXExtractMethod_Description
         {

@@ -159,7 +159,7 @@ namespace Elteno.Dxp.Framework.Login
 
         /// <summary>
         /// Masks a token for logging. Null or empty is returned as is; under 20 characters gives
-        /// "*****"; a prefix before ':' is kept, as "Basic:abc...pelvilia" becoming "Basic...";
+        /// "*****"; a prefix before ':' is kept, as "Basic:abc...xyz" becoming "Basic...";
         /// otherwise only the last 5 characters show, as "...vwxyz".
         /// </summary>
         public static string GetLogStringForToken(string token)

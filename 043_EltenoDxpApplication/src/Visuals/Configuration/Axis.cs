@@ -18,7 +18,7 @@ namespace Elteno.Dxp.Application.Visuals.Configuration
         /// passed in stay shared with the caller.
         /// </summary>
         public AxisSettings(IgnoreObjectValueType<Guid> axisId, IgnoreObjectValueType<Guid> visualId, IgnoreObject<string> visualizationType, IgnoreObjectValueType<bool> isTransposed, IgnoreObject<IExpression> expression,
-                            PELVILIAAxisType axisType, IgnoreObject<ScaleTypesList> scaleTypes, ConfiguredScale[] defaultScales, ConfiguredScalesContainer[] configuredScalesContainer,
+                            XYZAxisType axisType, IgnoreObject<ScaleTypesList> scaleTypes, ConfiguredScale[] defaultScales, ConfiguredScalesContainer[] configuredScalesContainer,
                             ScaleAxisType? scaleAxisType = null, string[] changedScaleMergeKeys = null, AxisOperation? operation = null,
                             IndividualScaleSettings individualScaleSettings = null, ScaleDockSettings scaleDockSettings = null, LabelRenderingSettings labelRendering = null)
         {
@@ -59,7 +59,7 @@ namespace Elteno.Dxp.Application.Visuals.Configuration
         public IgnoreObject<IExpression> Expression { get; set; }
 
         [JsonProperty("axisType")]
-        public PELVILIAAxisType AxisType { get; set; }
+        public XYZAxisType AxisType { get; set; }
 
         [JsonProperty("scaleTypes")]
         public IgnoreObject<ScaleTypesList> ScaleTypes { get; set; }

@@ -16,7 +16,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 	[DoNotUseOutsideAssemblyAttribute]
     internal class ScatterPlot3DAppearancePropertyPage : PropertyPage
     {
-        private bool lockPELVILIAJittering;
+        private bool lockXYZJittering;
         private Guid stickyGuid;
         private ScatterPlot3D plot;
         private IContainer components;
@@ -25,7 +25,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
         private Label jitteringLabel;
         private Label jitteringMaxLabel;
         private Label jitteringNoneLabel;
-        private CheckBox lockPELVILIAJitteringCheckBox;
+        private CheckBox lockXYZJitteringCheckBox;
         private Label yJitteringLabel;
         private Label xJitteringLabel;
         private TrackBar zJitteringTrackBar;
@@ -62,7 +62,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
             this.InitializeComponent();
             
             // Lock the sliders if all sliders have the same value.
-            this.lockPELVILIAJittering = ((this.plot.XJitter == this.plot.YJitter) && (this.plot.XJitter == this.plot.ZJitter));
+            this.lockXYZJittering = ((this.plot.XJitter == this.plot.YJitter) && (this.plot.XJitter == this.plot.ZJitter));
 
 			//Hook up event handling
 			EventManager.AddEventHandler(new ExternalEventHandler(this.UpdateControls), 
@@ -90,7 +90,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
             this.yJitteringTrackBar.Value = JitterValueToTrackBarValue(this.plot.YJitter, this.yJitteringTrackBar);
             this.zJitteringTrackBar.Value = JitterValueToTrackBarValue(this.plot.ZJitter, this.zJitteringTrackBar);
             // Shows the page's own lock flag, because the plot has no property for the lock.
-            this.lockPELVILIAJitteringCheckBox.Checked = this.lockPELVILIAJittering;
+            this.lockXYZJitteringCheckBox.Checked = this.lockXYZJittering;
             showNavigationControlsCheckBox.Checked = this.plot.ShowNavigationControls;
             this.useSeparateColorForMarkedItems.Checked = this.plot.UseSeparateColorForMarkedItems;
         }
@@ -113,7 +113,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
         #endregion
 
         #region OnChanged
-        private void lockPELVILIAJitteringCheckBox_CheckedChanged(object sender, EventArgs e)
+        private void lockXYZJitteringCheckBox_CheckedChanged(object sender, EventArgs e)
         {
             // Control changes made while the page is refreshing its controls must not be written
             // back to the plot.
@@ -122,11 +122,11 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
                 return;
             }
 			
-            this.lockPELVILIAJittering = this.lockPELVILIAJitteringCheckBox.Checked;
+            this.lockXYZJittering = this.lockXYZJitteringCheckBox.Checked;
 
             // Unlocking leaves the plot unchanged. Locking copies X onto Y and Z in one
             // transaction, so X wins even when another slider was moved last.
-            if (this.lockPELVILIAJittering)
+            if (this.lockXYZJittering)
             {
                //Make all sliders have the same value
                 this.plot.Transactions.ExecuteTransaction(delegate()
@@ -164,7 +164,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
                 
                 // When locked, all three axes get the value of the slider that moved. The other
                 // sliders follow through the property trigger and UpdateControls.
-                if(this.lockPELVILIAJittering)
+                if(this.lockXYZJittering)
                 {
                     this.plot.YJitter = jitterValue;
                     this.plot.ZJitter = jitterValue;
@@ -186,7 +186,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
                 double jitterValue = TrackBarValueToJitterValue(this.yJitteringTrackBar);
                 this.plot.YJitter = jitterValue;
 
-                if (this.lockPELVILIAJittering)
+                if (this.lockXYZJittering)
                 {
                     this.plot.XJitter = jitterValue;
                     this.plot.ZJitter = jitterValue;
@@ -207,7 +207,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
                 double jitterValue = TrackBarValueToJitterValue(this.zJitteringTrackBar);
                 this.plot.ZJitter = jitterValue;
 
-                if (this.lockPELVILIAJittering)
+                if (this.lockXYZJittering)
                 {
                     this.plot.XJitter = jitterValue;
                     this.plot.YJitter = jitterValue;
@@ -265,7 +265,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
             this.jitteringLabel = new Label();
             this.jitteringMaxLabel = new Label();
             this.jitteringNoneLabel = new Label();
-            this.lockPELVILIAJitteringCheckBox = new CheckBox();
+            this.lockXYZJitteringCheckBox = new CheckBox();
             this.yJitteringLabel = new Label();
             this.xJitteringLabel = new Label();
             this.zJitteringTrackBar = new TrackBar();
@@ -310,12 +310,12 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
             resources.ApplyResources(this.jitteringNoneLabel, "jitteringNoneLabel");
             this.jitteringNoneLabel.Name = "jitteringNoneLabel";
             // 
-            // lockPELVILIAJitteringCheckBox
+            // lockXYZJitteringCheckBox
             // 
-            resources.ApplyResources(this.lockPELVILIAJitteringCheckBox, "lockPELVILIAJitteringCheckBox");
-            this.lockPELVILIAJitteringCheckBox.Name = "lockPELVILIAJitteringCheckBox";
-            this.lockPELVILIAJitteringCheckBox.UseVisualStyleBackColor = true;
-            this.lockPELVILIAJitteringCheckBox.CheckedChanged += new EventHandler(this.lockPELVILIAJitteringCheckBox_CheckedChanged);
+            resources.ApplyResources(this.lockXYZJitteringCheckBox, "lockXYZJitteringCheckBox");
+            this.lockXYZJitteringCheckBox.Name = "lockXYZJitteringCheckBox";
+            this.lockXYZJitteringCheckBox.UseVisualStyleBackColor = true;
+            this.lockXYZJitteringCheckBox.CheckedChanged += new EventHandler(this.lockXYZJitteringCheckBox_CheckedChanged);
             // 
             // yJitteringLabel
             // 
@@ -370,7 +370,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
             this.Controls.Add(this.jitteringLabel);
             this.Controls.Add(this.jitteringMaxLabel);
             this.Controls.Add(this.jitteringNoneLabel);
-            this.Controls.Add(this.lockPELVILIAJitteringCheckBox);
+            this.Controls.Add(this.lockXYZJitteringCheckBox);
             this.Controls.Add(this.yJitteringLabel);
             this.Controls.Add(this.xJitteringLabel);
             this.Name = "ScatterPlot3DAppearancePropertyPage";

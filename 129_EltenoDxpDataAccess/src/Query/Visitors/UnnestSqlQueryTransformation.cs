@@ -562,7 +562,7 @@ namespace Elteno.Dxp.Data.Access.Query.Visitors
                 if (columnNamesDict.TryGetValue(alias, out physicalColumnName))
                 {
                     // Note that if we find a physical name match, that column may have a different name in the inner query. I.e. the physical column foo may be called 
-                    // IB_A.foo in the outer select/group by clause term 'abc', and IB_C.bar in the inner select/group by clause term 'pelvilia'. Hence, we cannot leave
+                    // IB_A.foo in the outer select/group by clause term 'abc', and IB_C.bar in the inner select/group by clause term 'xyz'. Hence, we cannot leave
                     // IB_A.foo unchanged - we have to substitute this expression with IB_C.bar
                     if (!outerGroupBySubstitutions.ContainsKey(alias))
                     {

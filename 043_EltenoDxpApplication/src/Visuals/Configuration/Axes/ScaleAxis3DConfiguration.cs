@@ -17,19 +17,19 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.Axes
 		/// <summary>
 		/// Maps the axis name to its X/Y/Z kind; any name other than "Y" or "Z" falls back to X.
 		/// </summary>
-		private static (PELVILIAAxisType, ScaleAxisType) AxisType(ScaleAxis3D axisSnapshot)
+		private static (XYZAxisType, ScaleAxisType) AxisType(ScaleAxis3D axisSnapshot)
 		{
-			PELVILIAAxisType axisType = PELVILIAAxisType.X;
+			XYZAxisType axisType = XYZAxisType.X;
 			ScaleAxisType scaleAxisType = ScaleAxisType.ScaleAxis3DX;
 			switch (axisSnapshot.Name)
 			{
 				case "Y":
-					axisType = PELVILIAAxisType.Y;
+					axisType = XYZAxisType.Y;
 					scaleAxisType = ScaleAxisType.ScaleAxis3DY;
 					break;
 
 				case "Z":
-					axisType = PELVILIAAxisType.Z;
+					axisType = XYZAxisType.Z;
 					scaleAxisType = ScaleAxisType.ScaleAxis3DZ;
 					break;
 
@@ -115,11 +115,11 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.Axes
 			// The header term includes the axis letter, e.g. "X" for the X axis; X and Y also get
 			// category and value axis terms, Z gets neither.
 			yield return Resources.VisualizationPropertiesPanel_Axis_Card_Header.Printf(axisType.ToString());
-			if (axisType == PELVILIAAxisType.X)
+			if (axisType == XYZAxisType.X)
 			{
 				yield return Resources.VisualizationPropertiesPanel_Axis_Card_Header_Category_Axis;
 			}
-			else if (axisType == PELVILIAAxisType.Y)
+			else if (axisType == XYZAxisType.Y)
 			{
 				yield return Resources.VisualizationPropertiesPanel_Axis_Card_Header_Value_Axis;
 			}

@@ -198,7 +198,7 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.Axes
             }
         }
 
-        private static PELVILIAAxisType AxisType(ScaleAxis axisSnapshot) => axisSnapshot.Name.EqualsOrdinal("X") ? PELVILIAAxisType.X : PELVILIAAxisType.Y;
+        private static XYZAxisType AxisType(ScaleAxis axisSnapshot) => axisSnapshot.Name.EqualsOrdinal("X") ? XYZAxisType.X : XYZAxisType.Y;
 
         public override CategoryKey MergeKeyToCategoryKey(string mergeKey)
         {
@@ -282,11 +282,11 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.Axes
 
             // The scale-count terms are only offered on the value axis, since scale types are only
             // set for Y.
-            if (axisType == PELVILIAAxisType.X)
+            if (axisType == XYZAxisType.X)
             {
                 yield return Resources.VisualizationPropertiesPanel_Axis_Card_Header_Category_Axis;
             }
-            else if (axisType == PELVILIAAxisType.Y)
+            else if (axisType == XYZAxisType.Y)
             {
                 yield return Resources.VisualizationPropertiesPanel_Axis_Card_Header_Value_Axis;
                 yield return Resources.VisualizationPropertiesPanel_AxisSingleScale;
@@ -398,7 +398,7 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.Axes
                         {
                             // Scale type is only changed for the value (Y) axis, and only when one
                             // of the items is marked active.
-                            if (axisSettings.AxisType == PELVILIAAxisType.Y && scaleType is not null)
+                            if (axisSettings.AxisType == XYZAxisType.Y && scaleType is not null)
                             {
                                 ScaleAdapters.ScaleAdapters.SetScaleType(Axis, scaleType.Value);
                             }
@@ -426,7 +426,7 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.Axes
             // The scale type is applied before the adapter is fetched again, because the adapter
             // returned depends on the current scale type and the one fetched at the start of Set
             // may be stale.
-            if (axisSettings.AxisType == PELVILIAAxisType.Y && scaleType is not null)
+            if (axisSettings.AxisType == XYZAxisType.Y && scaleType is not null)
             {
                 ScaleAdapters.ScaleAdapters.SetScaleType(Axis, scaleType.Value);
                 scaleAdapter = this.GetCurrentScale(Axis);

@@ -8,9 +8,9 @@ namespace Elteno.Dxp.Application.Visuals.Configuration
     /// <summary>
     /// Sent as the single letters "X", "Y" and "Z".
     /// </summary>
-    [TypeScriptDto("Visuals/Configuration/Properties/Axis/Axis", "PELVILIAAxisType")]
+    [TypeScriptDto("Visuals/Configuration/Properties/Axis/Axis", "XYZAxisType")]
     [JsonConverter(typeof(StringEnumConverter))]
-    internal enum PELVILIAAxisType
+    internal enum XYZAxisType
     {
         [EnumMember(Value = "X")]
         X,
