@@ -667,7 +667,7 @@ namespace Elteno.Dxp.Data.Adapters.Sharepoint
             var info = new ReadOnlyAttributes(new Dictionary<string, string> { { "SharepointSite", createTableInfo?.WebUrl }, { "SharepointSiteName", createTableInfo?.DisplayName } });
             var lookup = new ReadOnlyAttributes(new Dictionary<string, string>());
 
-            var queryInfo1 = new MutableQueryExecutionInfo
+            var executionInfo = new MutableQueryExecutionInfo
             {
                 QueryString = queryStringUrl,
                 DataSourceType = SharepointAdapterFactory.TypeIdSingleton,
@@ -677,7 +677,7 @@ namespace Elteno.Dxp.Data.Adapters.Sharepoint
             }.AsImmutable();
 
             // ReSharper disable once LocalFunctionHidesMethod
-            return this.ExecutionContext.GetService<INativeQueryTrackerService>().ExecuteQuery(queryInfo1, executionDiagnostics =>
+            return this.ExecutionContext.GetService<INativeQueryTrackerService>().ExecuteQuery(executionInfo, executionDiagnostics =>
             {
                 var recordCount = 0;
                 // Maps each joined table to the name used as a prefix in the row keys. It must be
@@ -697,9 +697,9 @@ namespace Elteno.Dxp.Data.Adapters.Sharepoint
                 }
 
                 var columnNameToWriter = new Dictionary<string, Action<object>>();
-                foreach (var (item1, item2, _) in tableColumnNameMap)
+                foreach (var (columnName, columnType, _) in tableColumnNameMap)
                 {
-                    columnNameToWriter.Add(item1, CreateValueWriter(sbdfTableWriter, item2));
+                    columnNameToWriter.Add(columnName, CreateValueWriter(sbdfTableWriter, columnType));
                 }
 
                 foreach (var row in items)
