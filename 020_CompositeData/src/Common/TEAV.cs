@@ -90,24 +90,24 @@ namespace Composite.Data.Common
 
 			/*convert to ints */
 			int rem = count;
-			sbyte[] b1 = b;
+			sbyte[] paddedBytes = b;
 			_padding = (rem % 8);
 			if (_padding != 0)
 			{
 				_padding = 8 - (rem % 8);
-				b1 = new sbyte[(rem + _padding)];
-				Array.Copy(b, 0, b1, 0, rem);
-				rem = b1.Length;
+				paddedBytes = new sbyte[(rem + _padding)];
+				Array.Copy(b, 0, paddedBytes, 0, rem);
+				rem = paddedBytes.Length;
 			}
 
-			int j4 = rem >> 2;
+			int wordCount = rem >> 2;
 
 			int[] tmp = new int[2];
-			int[] int_buffer = new int[j4];
+			int[] int_buffer = new int[wordCount];
 			for (j = 0, i = 0; i < rem; i += 8, j += 2)
 			{
-				tmp[0] = b1[i] << 24 | (b1[i + 1] & 0xFF) << 16 | (b1[i + 2] & 0xFF) << 8 | b1[i + 3] & 0xFF;
-				tmp[1] = b1[i + 4] << 24 | (b1[i + 5] & 0xFF) << 16 | (b1[i + 6] & 0xFF) << 8 | b1[i + 7] & 0xFF;
+				tmp[0] = paddedBytes[i] << 24 | (paddedBytes[i + 1] & 0xFF) << 16 | (paddedBytes[i + 2] & 0xFF) << 8 | paddedBytes[i + 3] & 0xFF;
+				tmp[1] = paddedBytes[i + 4] << 24 | (paddedBytes[i + 5] & 0xFF) << 16 | (paddedBytes[i + 6] & 0xFF) << 8 | paddedBytes[i + 7] & 0xFF;
 
 				tmp = encipher(tmp);
 				int_buffer[j] = tmp[0];
@@ -164,8 +164,8 @@ namespace Composite.Data.Common
 			}
 			int n = hexLength / 8;
 			int[] binBuffer = new int[n];
-			sbyte[] val1 = new sbyte[2];
-			sbyte[] val2 = new sbyte[4];
+			sbyte[] nibbles = new sbyte[2];
+			sbyte[] wordBytes = new sbyte[4];
 			int index = 0;
 			for (i = 0; i < n; i++)
 			{
@@ -185,66 +185,66 @@ namespace Composite.Data.Common
 							case '@':
 								break;
 							case '0':
-								val1[k] = 0;
+								nibbles[k] = 0;
 								break;
 							case '1':
-								val1[k] = 1;
+								nibbles[k] = 1;
 								break;
 							case '2':
-								val1[k] = 2;
+								nibbles[k] = 2;
 								break;
 							case '3':
-								val1[k] = 3;
+								nibbles[k] = 3;
 								break;
 							case '4':
-								val1[k] = 4;
+								nibbles[k] = 4;
 								break;
 							case '5':
-								val1[k] = 5;
+								nibbles[k] = 5;
 								break;
 							case '6':
-								val1[k] = 6;
+								nibbles[k] = 6;
 								break;
 							case '7':
-								val1[k] = 7;
+								nibbles[k] = 7;
 								break;
 							case '8':
-								val1[k] = 8;
+								nibbles[k] = 8;
 								break;
 							case '9':
-								val1[k] = 9;
+								nibbles[k] = 9;
 								break;
 							case 'A':
 							case 'a':
-								val1[k] = 10;
+								nibbles[k] = 10;
 								break;
 							case 'B':
 							case 'b':
-								val1[k] = 11;
+								nibbles[k] = 11;
 								break;
 							case 'C':
 							case 'c':
-								val1[k] = 12;
+								nibbles[k] = 12;
 								break;
 							case 'D':
 							case 'd':
-								val1[k] = 13;
+								nibbles[k] = 13;
 								break;
 							case 'E':
 							case 'e':
-								val1[k] = 14;
+								nibbles[k] = 14;
 								break;
 							case 'F':
 							case 'f':
-								val1[k] = 15;
+								nibbles[k] = 15;
 								break;
 							default:
 								break;
 						}
 					}
-					val2[j] = (sbyte)((val1[0] << 4) | (val1[1]));
+					wordBytes[j] = (sbyte)((nibbles[0] << 4) | (nibbles[1]));
 				}
-				binBuffer[i] = ((val2[0] << 24) | ((val2[1] & 0xFF) << 16) | ((val2[2] & 0xFF) << 8) | (val2[3] & 0xFF));
+				binBuffer[i] = ((wordBytes[0] << 24) | ((wordBytes[1] & 0xFF) << 16) | ((wordBytes[2] & 0xFF) << 8) | (wordBytes[3] & 0xFF));
 			}
 			return binBuffer;
 		}
