@@ -748,9 +748,9 @@ namespace Composite.Data.CompositeClient {
 					// The ping shares writeLock with invokeCommand so that its header and
 					// arguments are not interleaved with another command on the wire.
 					lock(writeLock) {
-						string requestId2 = Result.nextRequestId();
-						pingMap[requestId2] = result.getRequestId();
-						encoder.writeHeader("ping", sessionId, requestId2);
+						string pingRequestId = Result.nextRequestId();
+						pingMap[pingRequestId] = result.getRequestId();
+						encoder.writeHeader("ping", sessionId, pingRequestId);
 						if (requestIdOfExec != null) {
 							encoder.writeArg("requestIdOfExec=" + requestIdOfExec);
 						}
@@ -772,8 +772,8 @@ namespace Composite.Data.CompositeClient {
 				// The ping window passed and we still haven't heard from the server,
 				// we produce an IOException from here that reaches up to our caller.
 				n = DateTimeOffset.Now;
-				long currentTimeMillis2 = n.ToUnixTimeMilliseconds();
-				IOException ex = new IOException(rb.msg(ADONetMessageKeysFields.PingTimeout, Convert.ToString((currentTimeMillis2 - startTimeMillis)/1000)));
+				long endTimeMillis = n.ToUnixTimeMilliseconds();
+				IOException ex = new IOException(rb.msg(ADONetMessageKeysFields.PingTimeout, Convert.ToString((endTimeMillis - startTimeMillis)/1000)));
 				// A silent server is treated as dead. The connection is closed before the
 				// exception reaches the caller.
 				registerForClose(ex);
@@ -795,17 +795,17 @@ namespace Composite.Data.CompositeClient {
 			// requests report the loss. Any earlier asynchronous cause is chained as the inner
 			// exception.
 			if (!channel.isConnected() && !result.getRequestName().Equals("close")) {
-				IOException ex2;
+				IOException closedException;
 				if (asyncFatalError == null) {
-					ex2 =  new IOException(rb.msg(ADONetMessageKeysFields.ConnectionClosed));
+					closedException =  new IOException(rb.msg(ADONetMessageKeysFields.ConnectionClosed));
 				}
 				else if (asyncFatalError is IOException) {
-					ex2 =  new IOException(rb.msg(ADONetMessageKeysFields.ErrorWhenExecCmd, result.getRequestName() + " " + sessionId + " " + result.getRequestId(), asyncFatalError.Message), (IOException) asyncFatalError);
+					closedException =  new IOException(rb.msg(ADONetMessageKeysFields.ErrorWhenExecCmd, result.getRequestName() + " " + sessionId + " " + result.getRequestId(), asyncFatalError.Message), (IOException) asyncFatalError);
 				}
 				else {
-					ex2 =  new IOException(rb.msg(ADONetMessageKeysFields.ErrorWhenExecCmd, result.getRequestName() + " " + sessionId + " " + result.getRequestId(), asyncFatalError.Message), asyncFatalError);
+					closedException =  new IOException(rb.msg(ADONetMessageKeysFields.ErrorWhenExecCmd, result.getRequestName() + " " + sessionId + " " + result.getRequestId(), asyncFatalError.Message), asyncFatalError);
 				}
-				throw ex2;
+				throw closedException;
 			}
 
 			if (result.isCancelled()) {
@@ -1607,7 +1607,7 @@ namespace Composite.Data.CompositeClient {
 
 		public virtual void init(int timeout, CompositeConnectionStringBuilder settings) {
 			SSOAuthenticator authProvider = null;
-			byte[] token, token1 = null;
+			byte[] token, clientToken = null;
 			try
 			{
 				DataEncoder initDataEncoder = new InitDataEncoder(settings,this);
@@ -1618,28 +1618,28 @@ namespace Composite.Data.CompositeClient {
 					string spn = settings.getSPN();
 					authProvider = SSOAuthenticator.GetInstance(in spn);
 					token = Array.Empty<byte>();
-					authProvider.Authenticate(token, out token1);
+					authProvider.Authenticate(token, out clientToken);
 				}
                 else if (CompositeConnectionStringBuilder.SSO_NTLM.Equals(ssoType, StringComparison.InvariantCultureIgnoreCase))
 				{
 					string noSpn = null;
 					authProvider = SSOAuthenticator.GetInstance(in noSpn);
 					token = Array.Empty<byte>();
-					authProvider.Authenticate(token, out token1);
+					authProvider.Authenticate(token, out clientToken);
 				}
 
 				// An SSO token exchange runs through repeated init requests. It stops when the
 				// server returns no token or the local provider produces an empty reply.
 				while (true)
                 {
-                    if (authProvider != null && token1.Length != 0)
+                    if (authProvider != null && clientToken.Length != 0)
                     {
-                        ((InitDataEncoder) initDataEncoder).setSSOToken(Convert.ToBase64String(token1));
+                        ((InitDataEncoder) initDataEncoder).setSSOToken(Convert.ToBase64String(clientToken));
                         ((InitDataEncoder) initDataEncoder).setClientTokenStatus(
 							authProvider.IsAuthenticated ? "Complete" : "Continue");
                         if (logger.IsDebugEnabled)
                         {
-                            logger.debug("Before send:tokenStatus=" + authProvider.IsAuthenticated + ", sendtokenLength=" + token1.Length);
+                            logger.debug("Before send:tokenStatus=" + authProvider.IsAuthenticated + ", sendtokenLength=" + clientToken.Length);
                         }
                     }
 
@@ -1747,13 +1747,13 @@ namespace Composite.Data.CompositeClient {
                         break;
                     }
 
-					authProvider.Authenticate(token, out token1);
-					if(token1.Length == 0) // authentication complete
+					authProvider.Authenticate(token, out clientToken);
+					if(clientToken.Length == 0) // authentication complete
 						break;
 					
                     if (logger.IsDebugEnabled)
                     {
-                        logger.debug("AfterRcv + authentication:tokenStatus=" + authProvider.IsAuthenticated + ", sendtokenLength=" + token1.Length);
+                        logger.debug("AfterRcv + authentication:tokenStatus=" + authProvider.IsAuthenticated + ", sendtokenLength=" + clientToken.Length);
                     }
 				}
 
