@@ -88,14 +88,14 @@ namespace Elteno.Dxp.Data.Adapters.Mdolap.Mdx
 				return result;
 			}
 
-			var enumerator1 = left.GetEnumerator();
-			var enumerator2 = right.GetEnumerator();
+			var leftEnumerator = left.GetEnumerator();
+			var rightEnumerator = right.GetEnumerator();
 
-			while (enumerator1.MoveNext())
+			while (leftEnumerator.MoveNext())
 			{
-				enumerator2.MoveNext();
+				rightEnumerator.MoveNext();
 
-				result = enumerator1.Current.StructuralCompareTo(enumerator2.Current);
+				result = leftEnumerator.Current.StructuralCompareTo(rightEnumerator.Current);
 				if (result != 0)
 				{
 					return result;

@@ -32,8 +32,8 @@ namespace Elteno.Dxp.Data.Adapters.Mdolap.Mdx.Query
 
 		protected override int StructuralCompareToCore(AbstractSyntaxTreeNode right)
 		{
-			var node = LexicalCompareTypeWith(right);
-			if (node != 0) { return node; }
+			var lexicalCompare = LexicalCompareTypeWith(right);
+			if (lexicalCompare != 0) { return lexicalCompare; }
 
 			return CompareTo((StringValue)right);
 		}
