@@ -412,12 +412,12 @@ namespace Elteno.Dxp.Application.Actions
 			SignedExternalAction signedExternalAction = ManagedSignedExternalAction.SignedExternalAction;
 			// With a signature, the diff is taken against the origins recorded when the action was
 			// signed. Without one, every current origin counts as new.
-			InformationFlowDiff result2 = ((signedExternalAction != null) ? InformationFlowDiff.Create(SourceColumnOriginSetBuilder.CreateSets(signedExternalAction.SignedExternalActionArchive.SignedExternalActionContent.ExternalActionColumnOrigin), originSets) : InformationFlowDiff.Create(originSets));
-			if (result2.ContainsUnsupportedDataOrigin())
+			InformationFlowDiff informationFlowDiff = ((signedExternalAction != null) ? InformationFlowDiff.Create(SourceColumnOriginSetBuilder.CreateSets(signedExternalAction.SignedExternalActionArchive.SignedExternalActionContent.ExternalActionColumnOrigin), originSets) : InformationFlowDiff.Create(originSets));
+			if (informationFlowDiff.ContainsUnsupportedDataOrigin())
 			{
-				return InformationFlowVerificationResult.CreateUnsupportedDataOrigin(result2);
+				return InformationFlowVerificationResult.CreateUnsupportedDataOrigin(informationFlowDiff);
 			}
-			return InformationFlowVerificationResult.Create(result2, columnOrigin);
+			return InformationFlowVerificationResult.Create(informationFlowDiff, columnOrigin);
 		}
 
 		/// <summary>
@@ -550,9 +550,9 @@ namespace Elteno.Dxp.Application.Actions
 			{
 				return ActionVerificationResult.CreateRemovedSelectionError(list);
 			}
-			if (!VerifyInformationFlow().TryGetDiff(out var result, out var error2))
+			if (!VerifyInformationFlow().TryGetDiff(out var result, out var informationFlowError))
 			{
-				return ActionVerificationResult.CreateInformationFlowVerificationError(error2);
+				return ActionVerificationResult.CreateInformationFlowVerificationError(informationFlowError);
 			}
 			return ActionVerificationResult.Create(result);
 		}
@@ -568,11 +568,11 @@ namespace Elteno.Dxp.Application.Actions
 			// The snapshot stored at signing is compared with a snapshot built from the current
 			// state, under the archive's file format version.
 			SignableExternalAction signableExternalAction = signedExternalActionArchive.SignedExternalActionContent.SignableExternalAction;
-			if (!TryCreateSignable(out var signableExternalAction2, out var error))
+			if (!TryCreateSignable(out var currentSignableExternalAction, out var error))
 			{
 				return ConsistencyVerificationResult.CreateInconsistent(new ConsistencyError[1] { error });
 			}
-			return signableExternalAction2.VerifyConsistency(signableExternalAction, signedExternalActionArchive.FileFormatVersion);
+			return currentSignableExternalAction.VerifyConsistency(signableExternalAction, signedExternalActionArchive.FileFormatVersion);
 		}
 
 		public bool HasInputs()
@@ -585,9 +585,9 @@ namespace Elteno.Dxp.Application.Actions
 			// This lowers ValidSignatureVersion to the target format when it sits later than that
 			// format in AllValidActionSignatureVersions. It is never raised. An unlisted version
 			// gives IndexOf -1, so an unlisted current value is left unchanged.
-			int num = FileMetadata.AllValidActionSignatureVersions.IndexOf(ValidSignatureVersion);
-			int num2 = FileMetadata.AllValidActionSignatureVersions.IndexOf(fileFormatVersion);
-			if (num > num2)
+			int currentVersionIndex = FileMetadata.AllValidActionSignatureVersions.IndexOf(ValidSignatureVersion);
+			int targetVersionIndex = FileMetadata.AllValidActionSignatureVersions.IndexOf(fileFormatVersion);
+			if (currentVersionIndex > targetVersionIndex)
 			{
 				validSignatureVersion.Value = fileFormatVersion;
 			}
