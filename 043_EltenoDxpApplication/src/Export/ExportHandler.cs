@@ -38,12 +38,12 @@ namespace Elteno.Dxp.Application.Export
 			if (dataWriter.HasLimitations)
 			{
 				bool columnsOverLimit = columns.Count > dataWriter.MaxColumns;
-				Elteno.Dxp.Data.Selections.Selection selection2 = selection.GetSelection2(table);
+				Elteno.Dxp.Data.Selections.Selection rowSelection = selection.GetSelection2(table);
 				// An invalid selection counts as zero rows, so it never trips the row limit.
-				int num = (!selection2.IsValid) ? 0 : selection2.CalculateNumberOfIncludedRows(table);
+				int includedRowCount = (!rowSelection.IsValid) ? 0 : rowSelection.CalculateNumberOfIncludedRows(table);
 				// One row of the limit is kept back, so with MaxRows 65536 at most 65535 included
 				// rows pass. The spare row is presumably for the header.
-				bool rowsOverLimit = num > dataWriter.MaxRows - 1;
+				bool rowsOverLimit = includedRowCount > dataWriter.MaxRows - 1;
 				if (columnsOverLimit || rowsOverLimit)
 				{
 					exportValidator(rowsOverLimit, dataWriter.MaxRows, columnsOverLimit, dataWriter.MaxColumns);
@@ -65,18 +65,18 @@ namespace Elteno.Dxp.Application.Export
 								// Reader columns are kept in the reader's own order, not the order
 								// of the columns list. Requested names the reader does not expose
 								// are dropped silently.
-								Set<string> set = new Set<string>(columns);
-								List<DataRowReaderColumn> list = new List<DataRowReaderColumn>();
-								DataRowReaderColumnCollection columns2;
+								Set<string> requestedColumns = new Set<string>(columns);
+								List<DataRowReaderColumn> matchingColumns = new List<DataRowReaderColumn>();
+								DataRowReaderColumnCollection readerColumns;
 								foreach (DataRowReaderColumn dataRowReaderColumn in dataRowReader.Columns)
 								{
-									if (set.Contains(dataRowReaderColumn.Name))
+									if (requestedColumns.Contains(dataRowReaderColumn.Name))
 									{
-										list.Add(dataRowReaderColumn);
+										matchingColumns.Add(dataRowReaderColumn);
 									}
 								}
-								columns2 = new DataRowReaderColumnCollection(list, null);
-								dataWriter.Write(stream, dataRowReader, columns2);
+								readerColumns = new DataRowReaderColumnCollection(matchingColumns, null);
+								dataWriter.Write(stream, dataRowReader, readerColumns);
 							}
 						}
 					}
@@ -173,9 +173,9 @@ namespace Elteno.Dxp.Application.Export
 						{
 							// Text is written as UTF-16 (Encoding.Unicode), which emits a byte
 							// order mark. Disposing the writer also closes the outer stream.
-							using (StreamWriter stream2 = new StreamWriter(stream, System.Text.Encoding.Unicode))
+							using (StreamWriter textWriter = new StreamWriter(stream, System.Text.Encoding.Unicode))
 							{
-								exportableTabularVisualization.ExportText(stream2);
+								exportableTabularVisualization.ExportText(textWriter);
 							}
 						}
 					}
@@ -234,24 +234,24 @@ namespace Elteno.Dxp.Application.Export
 			entry.FormatVersion = SbdfDataWriter.FormatVersion;
 			entry.Properties.Keywords = LibraryPropertyCollection.MakeKeywordList(libraryKeywords);
 			DataTableProperties properties = table.Properties;
-			DataPropertyRegistry properties2 = table.Context.GetService<DataManager>().Properties;
-			foreach (DataProperty item in properties2.GetProperties(DataPropertyClass.Document))
+			DataPropertyRegistry propertyRegistry = table.Context.GetService<DataManager>().Properties;
+			foreach (DataProperty item in propertyRegistry.GetProperties(DataPropertyClass.Document))
 			{
 				// Only persistent string document properties that have a value on this table are
 				// copied. Keywords and description are skipped, since the arguments set them
 				// above.
 				if (!item.Name.Equals("keywords", StringComparison.OrdinalIgnoreCase) && !item.Name.Equals("description", StringComparison.OrdinalIgnoreCase) && item.IsPersistent && (object)item.DataType == DataType.String && properties.HasPropertyValue(item.Name))
 				{
-					string text2 = properties.GetProperty(item.Name) as string;
-					if (text2 != null)
+					string propertyValue = properties.GetProperty(item.Name) as string;
+					if (propertyValue != null)
 					{
-						entry.Properties.SetProperty(item.Name, text2);
+						entry.Properties.SetProperty(item.Name, propertyValue);
 					}
 				}
 			}
 			Visuals.MapComponents.Geocoder.GenerateLibraryItemGeocodingProperties(entry, table);
-			DataSelection dataSource2 = application.Document.Data.GetSelection(dataSelectionName);
-			DataTableDataSource dataSource = new DataTableDataSource(table, dataSource2);
+			DataSelection dataSelection = application.Document.Data.GetSelection(dataSelectionName);
+			DataTableDataSource dataSource = new DataTableDataSource(table, dataSelection);
 			bool useRunLengthEncoding = application.GetService<DataOptimizationSettings>().ExportRleSbdf;
 			using (DataSourceConnection dataSourceConnection = dataSource.Connect(application, DataSourcePromptMode.None))
 			{
