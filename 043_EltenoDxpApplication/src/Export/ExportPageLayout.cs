@@ -328,17 +328,17 @@ namespace Elteno.Dxp.Application.Export
 			}
 			else
 			{
-				double num = (double)paperBounds.Width / (double)paperBounds.Height;
-				double num2 = (double)pageSize.Width / (double)pageSize.Height;
+				double paperAspectRatio = (double)paperBounds.Width / (double)paperBounds.Height;
+				double pageAspectRatio = (double)pageSize.Width / (double)pageSize.Height;
 				// The page size is widened or heightened to match the paper aspect. For example,
 				// paper 2:1 with page 800x600 gives width floor(600*2) = 1200.
-				if (num > num2)
+				if (paperAspectRatio > pageAspectRatio)
 				{
-					pageSize.Width = (int)Math.Floor((double)pageSize.Height * num);
+					pageSize.Width = (int)Math.Floor((double)pageSize.Height * paperAspectRatio);
 				}
 				else
 				{
-					pageSize.Height = (int)Math.Floor((double)pageSize.Width / num);
+					pageSize.Height = (int)Math.Floor((double)pageSize.Width / paperAspectRatio);
 				}
 				scaleForThisVisual = Math.Min(1f, (float)paperBounds.Width / (float)pageSize.Width);
 				result = new Rectangle((int)((float)paperBounds.X / scaleForThisVisual), (int)((float)paperBounds.Y / scaleForThisVisual), pageSize.Width, pageSize.Height);
@@ -358,7 +358,7 @@ namespace Elteno.Dxp.Application.Export
 			{
 				pageHeaderBounds = new Rectangle(pageBounds.Left, pageBounds.Top + 2, pageBounds.Width - pageBounds.Left, PageHeadingTextStyle.Height + 4);
 			}
-			int num = pageBounds.Bottom;
+			int availableBottom = pageBounds.Bottom;
 			if (settings.IncludePageFooter)
 			{
 				pageFooterBounds = new Rectangle(pageBounds.Left, pageBounds.Bottom - 30, pageBounds.Width - pageBounds.Left, 30);
@@ -367,38 +367,38 @@ namespace Elteno.Dxp.Application.Export
 				int width = Math.Min(PageFooterBounds.Width, (int)(Math.Ceiling(MeasureString(settings.PageFooter, PageFooterTextStyle.Font, pageFooterBounds).Width) * 1.05));
 				pageFooterBounds.Offset((pageFooterBounds.Width - width) / 2, 0);
 				pageFooterBounds.Width = width;
-				num -= 30;
+				availableBottom -= 30;
 			}
 			if (settings.IncludeFilterSettings && showFilters)
 			{
-				int num2 = 0;
+				int filtersHeight = 0;
 				Rectangle rect = new Rectangle(0, 0, pageBounds.Width, (int)Math.Ceiling((double)pageBounds.Height * 0.3));
 				Rectangle bounds = rect;
 				// Each new filter is measured against the height still free. The loop stops at the
 				// first filter that would exceed the 30% cap, and later filters are dropped.
 				for (int i = 0; i < filterSettings.Count; i++)
 				{
-					bounds.Height = rect.Height - num2;
+					bounds.Height = rect.Height - filtersHeight;
 					int height = Size.Ceiling(MeasureString(filterSettings[i].Text, FilterTextStyle.Font, bounds)).Height;
-					if (num2 + height > rect.Height)
+					if (filtersHeight + height > rect.Height)
 					{
 						break;
 					}
 					// Filters stack upward from the bottom, so earlier rectangles move up by each
 					// new filter's height.
 					UpdateFilterPositions(height);
-					num -= height;
-					filterBounds.Add(filterSettings[i], new Rectangle(pageBounds.Left, num + num2, pageBounds.Width - pageBounds.Left, height));
-					num2 += height;
+					availableBottom -= height;
+					filterBounds.Add(filterSettings[i], new Rectangle(pageBounds.Left, availableBottom + filtersHeight, pageBounds.Width - pageBounds.Left, height));
+					filtersHeight += height;
 				}
 				// The header is placed using the heading style height, but it is sized with the
 				// body style height.
-				filterHeaderBounds = new Rectangle(pageBounds.Left, num - FilterHeadingTextStyle.Height, pageBounds.Width - pageBounds.Left, FilterTextStyle.Height);
-				num = filterHeaderBounds.Y;
+				filterHeaderBounds = new Rectangle(pageBounds.Left, availableBottom - FilterHeadingTextStyle.Height, pageBounds.Width - pageBounds.Left, FilterTextStyle.Height);
+				availableBottom = filterHeaderBounds.Y;
 			}
 			// A 2px margin is left on each side and 10px is kept free above the footer and
 			// filters.
-			visualBounds = new Rectangle(pageBounds.Left + 2, pageBounds.Top + PageHeaderBounds.Height, pageBounds.Width - 4, num - pageBounds.Top - PageHeaderBounds.Height - 10);
+			visualBounds = new Rectangle(pageBounds.Left + 2, pageBounds.Top + PageHeaderBounds.Height, pageBounds.Width - 4, availableBottom - pageBounds.Top - PageHeaderBounds.Height - 10);
 		}
 
 		private static SizeF MeasureString(string text, SfFont font, Rectangle bounds)
@@ -440,8 +440,7 @@ namespace Elteno.Dxp.Application.Export
 				Rectangle rectangle;
 				if (useScaling)
 				{
-					Rectangle paperBounds = visualBounds;
-					rectangle = GetScaledVisualBounds(settings, originalPageSize, paperBounds, out scale);
+					rectangle = GetScaledVisualBounds(settings, originalPageSize, visualBounds, out scale);
 				}
 				else
 				{
@@ -464,11 +463,10 @@ namespace Elteno.Dxp.Application.Export
 					Rectangle bounds = new Rectangle(visualBounds.Left, visualBounds.Top, visualBounds.Width, Math.Max(0, visualBounds.Height - 4 - 10));
 					if (item.ShowTitle)
 					{
-						Rectangle rectangle2 = new Rectangle(visualBounds.Left, visualBounds.Top, visualBounds.Width, VisualHeadingTextStyle.Height);
-						singleVisualHeaderBounds.Add(item, rectangle2);
-						int num = rectangle2.Bottom + 4;
-						bounds.Y = num;
-						bounds.Height = Math.Max(0, bounds.Height - rectangle2.Height);
+						Rectangle titleBounds = new Rectangle(visualBounds.Left, visualBounds.Top, visualBounds.Width, VisualHeadingTextStyle.Height);
+						singleVisualHeaderBounds.Add(item, titleBounds);
+						bounds.Y = titleBounds.Bottom + 4;
+						bounds.Height = Math.Max(0, bounds.Height - titleBounds.Height);
 					}
 					singleVisualBounds.Add(item, bounds);
 				}
@@ -480,49 +478,47 @@ namespace Elteno.Dxp.Application.Export
 				{
 					singleVisualDefaultHeaderBounds = new Rectangle(visualBounds.Left, visualBounds.Top, visualBounds.Width, VisualHeadingTextStyle.Height);
 				}
-				foreach (Visual item2 in visualsToExportFromPage)
+				foreach (Visual visual in visualsToExportFromPage)
 				{
-					Rectangle rectangle3 = RemoveFromTop(singleVisualDefaultBounds, singleVisualDefaultHeaderBounds.Height);
+					Rectangle visualArea = RemoveFromTop(singleVisualDefaultBounds, singleVisualDefaultHeaderBounds.Height);
 					if (settings.IncludeVisualizationDescriptions)
 					{
-						Visualization visualization = item2.As<Visualization>();
+						Visualization visualization = visual.As<Visualization>();
 						if (visualization != null && visualization.Description.Length > 0)
 						{
 							// A description may take at most a quarter of the visual's area
 							// height.
-							Rectangle rect = new Rectangle(0, 0, rectangle3.Width, (int)Math.Ceiling((double)rectangle3.Height * 0.25));
+							Rectangle rect = new Rectangle(0, 0, visualArea.Width, (int)Math.Ceiling((double)visualArea.Height * 0.25));
 							SizeF sizeF = MeasureString(visualization.Description, DescriptionTextStyle.Font, rect);
-							int num2 = (int)Math.Ceiling(sizeF.Height);
+							int descriptionHeight = (int)Math.Ceiling(sizeF.Height);
 							int height = DescriptionHeadingTextStyle.Height;
 							// The plot area gives up the description height, its heading and a 3px
 							// gap. The heading then sits 10px below the shrunk plot.
-							rectangle3.Height = rectangle3.Height - 3 - height - num2;
-							Rectangle rectangle4 = new Rectangle(rectangle3.Left, rectangle3.Bottom + 10, rectangle3.Width, height);
-							singleVisualDescriptionHeaderBounds.Add(item2, rectangle4);
-							Rectangle rectangle5 = new Rectangle(rectangle3.Left, rectangle4.Y + rectangle4.Height + 3, rectangle3.Width, num2);
-							singleVisualDescriptionBounds.Add(item2, rectangle5);
+							visualArea.Height = visualArea.Height - 3 - height - descriptionHeight;
+							Rectangle descriptionHeaderBounds = new Rectangle(visualArea.Left, visualArea.Bottom + 10, visualArea.Width, height);
+							singleVisualDescriptionHeaderBounds.Add(visual, descriptionHeaderBounds);
+							Rectangle descriptionBounds = new Rectangle(visualArea.Left, descriptionHeaderBounds.Y + descriptionHeaderBounds.Height + 3, visualArea.Width, descriptionHeight);
+							singleVisualDescriptionBounds.Add(visual, descriptionBounds);
 						}
 					}
-					Rectangle paperBounds2 = Rectangle.Empty;
-					Size size = rectangle3.Size;
-					Size originalVisualSize = GetOriginalVisualSize(page, item2, size, settings);
+					Rectangle paperBounds = Rectangle.Empty;
+					Size originalVisualSize = GetOriginalVisualSize(page, visual, visualArea.Size, settings);
 					// Details-on-demand exports always fill the area and are never scaled.
 					if (!settings.UseEntirePage && settings.Scope != ExportScope.DetailsOnDemand)
 					{
-						paperBounds2 = PrintAndExportHelper.GetBoundsWithPreservedAspectRatio(rectangle3, originalVisualSize);
+						paperBounds = PrintAndExportHelper.GetBoundsWithPreservedAspectRatio(visualArea, originalVisualSize);
 					}
-					if (paperBounds2.IsEmpty)
+					if (paperBounds.IsEmpty)
 					{
-						paperBounds2 = rectangle3;
+						paperBounds = visualArea;
 					}
 					float scaleForThisVisual = 1f;
 					if (useScaling && settings.Scope != ExportScope.DetailsOnDemand)
 					{
-						Rectangle paperBounds3 = paperBounds2;
-						paperBounds2 = GetScaledVisualBounds(settings, originalVisualSize, paperBounds3, out scaleForThisVisual);
+						paperBounds = GetScaledVisualBounds(settings, originalVisualSize, paperBounds, out scaleForThisVisual);
 					}
-					scalePerVisual.Add(item2, scaleForThisVisual);
-					singleVisualBounds.Add(item2, paperBounds2);
+					scalePerVisual.Add(visual, scaleForThisVisual);
+					singleVisualBounds.Add(visual, paperBounds);
 				}
 			}
 		}
