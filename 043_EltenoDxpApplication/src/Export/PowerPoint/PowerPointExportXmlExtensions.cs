@@ -200,19 +200,19 @@ namespace Elteno.Dxp.Application.Export.PowerPoint
             var listStyle = new DrawingPowerPoint.ListStyle();
             var paragraphProperties = new DrawingPowerPoint.ParagraphProperties() { Alignment = DrawingPowerPoint.TextAlignmentTypeValues.Center };
             var paragraph = new DrawingPowerPoint.Paragraph();
-            var run1 = new DrawingPowerPoint.Run();
+            var titleRun = new DrawingPowerPoint.Run();
             // DrawingML font sizes are in hundredths of a point, so 18.5 pt becomes 1850. The cast
             // truncates finer fractions, so 10.257 pt becomes 1025.
-            var runProperties1 = new DrawingPowerPoint.RunProperties { Language = System.Globalization.CultureInfo.CurrentCulture.Name, FontSize = (int)(title.FontSize * 100), Bold = title.FontBold, Dirty = false };
+            var titleRunProperties = new DrawingPowerPoint.RunProperties { Language = System.Globalization.CultureInfo.CurrentCulture.Name, FontSize = (int)(title.FontSize * 100), Bold = title.FontBold, Dirty = false };
             var latinFont = new DrawingPowerPoint.LatinFont { Typeface = title.FontName };
-            runProperties1.Append(latinFont);
-            var text1 = new DrawingPowerPoint.Text();
-            text1.Text = title.Text;
-            run1.Append(runProperties1);
-            run1.Append(text1);
+            titleRunProperties.Append(latinFont);
+            var titleText = new DrawingPowerPoint.Text();
+            titleText.Text = title.Text;
+            titleRun.Append(titleRunProperties);
+            titleRun.Append(titleText);
             var endParagraphRunProperties = new DrawingPowerPoint.EndParagraphRunProperties { Language = System.Globalization.CultureInfo.CurrentCulture.Name, Dirty = false };
             paragraph.Append(paragraphProperties);
-            paragraph.Append(run1);
+            paragraph.Append(titleRun);
             paragraph.Append(endParagraphRunProperties);
 
             textBody.Append(bodyProperties);
@@ -359,7 +359,7 @@ namespace Elteno.Dxp.Application.Export.PowerPoint
             var shapeAutoFit = new DrawingPowerPoint.ShapeAutoFit();
             bodyProperties.Append(shapeAutoFit);
             var listStyle = new DrawingPowerPoint.ListStyle();
-            var paragraph1 = new DrawingPowerPoint.Paragraph();
+            var titleParagraph = new DrawingPowerPoint.Paragraph();
 
             // Run Title
             var titleRun = new DrawingPowerPoint.Run();
@@ -372,9 +372,9 @@ namespace Elteno.Dxp.Application.Export.PowerPoint
             titleText.Text = textBoxWithTitle.Title;
             titleRun.Append(titleRunProperties);
             titleRun.Append(titleText);
-            paragraph1.Append(titleRun);
+            titleParagraph.Append(titleRun);
 
-            var paragraph2 = new DrawingPowerPoint.Paragraph();
+            var textParagraph = new DrawingPowerPoint.Paragraph();
 
             // Run Text
             var textRun = new DrawingPowerPoint.Run();
@@ -390,18 +390,18 @@ namespace Elteno.Dxp.Application.Export.PowerPoint
             // The end-of-paragraph properties repeat the body font and size, so text typed after
             // the run keeps the same look.
             var endParagraphRunProperties = new DrawingPowerPoint.EndParagraphRunProperties { Language = System.Globalization.CultureInfo.CurrentCulture.Name, FontSize = (int)(textBoxWithTitle.FontSize * 100), Dirty = false };
-            var latinFont2 = new DrawingPowerPoint.LatinFont { Typeface = textBoxWithTitle.FontName };
-            endParagraphRunProperties.Append(latinFont2);
+            var endParagraphLatinFont = new DrawingPowerPoint.LatinFont { Typeface = textBoxWithTitle.FontName };
+            endParagraphRunProperties.Append(endParagraphLatinFont);
 
-            paragraph2.Append(textRun);
-            paragraph2.Append(endParagraphRunProperties);
+            textParagraph.Append(textRun);
+            textParagraph.Append(endParagraphRunProperties);
 
             textBody.Append(bodyProperties);
             textBody.Append(listStyle);
             // Heading and text are separate paragraphs, so the text always starts on a new line
             // below the heading.
-            textBody.Append(paragraph1);
-            textBody.Append(paragraph2);
+            textBody.Append(titleParagraph);
+            textBody.Append(textParagraph);
 
             shape.Append(nonVisualShapeProperties);
             shape.Append(shapeProperties);
@@ -450,7 +450,7 @@ namespace Elteno.Dxp.Application.Export.PowerPoint
             var shapeAutoFit = new DrawingPowerPoint.ShapeAutoFit();
             bodyProperties.Append(shapeAutoFit);
             var listStyle = new DrawingPowerPoint.ListStyle();
-            var paragraph1 = new DrawingPowerPoint.Paragraph();
+            var paragraph = new DrawingPowerPoint.Paragraph();
 
             var textRun = new DrawingPowerPoint.Run();
             var textRunProperties = new DrawingPowerPoint.RunProperties { Language = System.Globalization.CultureInfo.CurrentCulture.Name, FontSize = (int)(textBox.FontSize * 100) };
@@ -464,15 +464,15 @@ namespace Elteno.Dxp.Application.Export.PowerPoint
 
             // Same as the run above, so the paragraph end keeps the box's font and size.
             var endParagraphRunProperties = new DrawingPowerPoint.EndParagraphRunProperties { Language = System.Globalization.CultureInfo.CurrentCulture.Name, FontSize = (int)(textBox.FontSize * 100) };
-            var latinFont2 = new DrawingPowerPoint.LatinFont { Typeface = textBox.FontName };
-            endParagraphRunProperties.Append(latinFont2);
+            var endParagraphLatinFont = new DrawingPowerPoint.LatinFont { Typeface = textBox.FontName };
+            endParagraphRunProperties.Append(endParagraphLatinFont);
 
-            paragraph1.Append(textRun);
-            paragraph1.Append(endParagraphRunProperties);
+            paragraph.Append(textRun);
+            paragraph.Append(endParagraphRunProperties);
 
             textBody.Append(bodyProperties);
             textBody.Append(listStyle);
-            textBody.Append(paragraph1);
+            textBody.Append(paragraph);
 
             shape.Append(nonVisualShapeProperties);
             shape.Append(shapeProperties);
