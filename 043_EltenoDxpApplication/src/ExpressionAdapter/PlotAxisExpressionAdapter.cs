@@ -106,11 +106,11 @@ namespace Elteno.Dxp.Application.ExpressionAdapter
             get
             {
                 (DocumentNode, PropertyName) referenceProperty = this.axis.GetDataTableReferenceProperty();
-                DocumentNode item = referenceProperty.Item1;
-                PropertyName item2 = referenceProperty.Item2;
-                Elteno.Dxp.Framework.DocumentModel.Trigger trigger1 = Elteno.Dxp.Framework.DocumentModel.Trigger.CreateMutablePropertyTrigger<DataTable>(item, item2, OnChangeTableReferenceTrigger);
-                Elteno.Dxp.Framework.DocumentModel.Trigger trigger2 = Elteno.Dxp.Framework.DocumentModel.Trigger.CreatePropertyTrigger((DocumentNode)this.GetService<Elteno.Dxp.Data.DataManager>().DataFunctions, new PropertyName[1] { Elteno.Dxp.Data.DataFunctions.DataFunctionCollection.PropertyNames.Items });
-                Elteno.Dxp.Framework.DocumentModel.Trigger trigger3 = Elteno.Dxp.Framework.DocumentModel.Trigger.CreatePropertyTrigger((DocumentNode)this.axis, new PropertyName[4]
+                DocumentNode referenceNode = referenceProperty.Item1;
+                PropertyName referencePropertyName = referenceProperty.Item2;
+                Elteno.Dxp.Framework.DocumentModel.Trigger tableReferenceTrigger = Elteno.Dxp.Framework.DocumentModel.Trigger.CreateMutablePropertyTrigger<DataTable>(referenceNode, referencePropertyName, OnChangeTableReferenceTrigger);
+                Elteno.Dxp.Framework.DocumentModel.Trigger dataFunctionsTrigger = Elteno.Dxp.Framework.DocumentModel.Trigger.CreatePropertyTrigger((DocumentNode)this.GetService<Elteno.Dxp.Data.DataManager>().DataFunctions, new PropertyName[1] { Elteno.Dxp.Data.DataFunctions.DataFunctionCollection.PropertyNames.Items });
+                Elteno.Dxp.Framework.DocumentModel.Trigger axisTrigger = Elteno.Dxp.Framework.DocumentModel.Trigger.CreatePropertyTrigger((DocumentNode)this.axis, new PropertyName[4]
                 {
           Axis.PropertyNames.IsParameterized,
           Axis.PropertyNames.PlotExpression,
@@ -119,7 +119,7 @@ namespace Elteno.Dxp.Application.ExpressionAdapter
                 });
                 // BuildTrigger is null when the context has no PlotDataModel; that argument is
                 // then passed to the composite as null.
-                return Trigger.CreateCompositeTrigger(trigger1, trigger2, trigger3, this.axis.Context.GetService<PlotDataModel>()?.BuildTrigger, this.CategoricalColoringTrigger);
+                return Trigger.CreateCompositeTrigger(tableReferenceTrigger, dataFunctionsTrigger, axisTrigger, this.axis.Context.GetService<PlotDataModel>()?.BuildTrigger, this.CategoricalColoringTrigger);
             }
         }
 
