@@ -98,11 +98,11 @@ namespace Elteno.Dxp.Application.Filters
 			{
 				Robustness.ValidateArgumentNotNull("group", group);
 				Robustness.ValidateArgumentNotNull("medium", medium);
-				for (int num = 0; num < medium.NumberOfFilters; num++)
+				for (int i = 0; i < medium.NumberOfFilters; i++)
 				{
-					string filterName = medium.GetFilterName(num);
-					string groupName = medium.GetGroupName(num);
-					string tableName = medium.GetTableName(num);
+					string filterName = medium.GetFilterName(i);
+					string groupName = medium.GetGroupName(i);
+					string tableName = medium.GetTableName(i);
 					TableGroup tableGroup = filterPanel.GetTableGroup(tableName);
 					// A medium entry whose group name is not a subgroup refers to a filter held
 					// directly by the table group.
@@ -241,10 +241,10 @@ namespace Elteno.Dxp.Application.Filters
 		{
 			Robustness.ValidateArgumentNotNull("filterGroupItem", filterGroupItem);
 			Robustness.ValidateArgumentNotNull("medium", medium);
-			for (int num = 0; num < medium.NumberOfGroups; num++)
+			for (int i = 0; i < medium.NumberOfGroups; i++)
 			{
-				string groupName = medium.GetGroupName(num);
-				string tableName = medium.GetTableName(num);
+				string groupName = medium.GetGroupName(i);
+				string tableName = medium.GetTableName(i);
 				TableGroup tableGroup = filterPanel.GetTableGroup(tableName);
 				FilterGroup filterGroup = tableGroup.GetSubGroup(groupName);
 				if (filterGroup == null)
@@ -270,31 +270,31 @@ namespace Elteno.Dxp.Application.Filters
 			FilterGroup parentGroup = filter.ParentGroup;
 			// Loops over NumberOfFilters while reading filter names, one per filter entry in the
 			// medium.
-			for (int num = 0; num < medium.NumberOfFilters; num++)
+			for (int i = 0; i < medium.NumberOfFilters; i++)
 			{
-				string filterName = medium.GetFilterName(num);
-				string groupName = medium.GetGroupName(num);
-				string tableName = medium.GetTableName(num);
+				string filterName = medium.GetFilterName(i);
+				string groupName = medium.GetGroupName(i);
+				string tableName = medium.GetTableName(i);
 				TableGroup tableGroup = filterPanel.GetTableGroup(tableName);
 				FilterGroup filterGroup = tableGroup.GetSubGroup(groupName);
 				if (filterGroup == null)
 				{
 					filterGroup = tableGroup;
 				}
-				FilterHandle filter2 = filterGroup.GetFilter(filterName);
-				MoveFilterToGroup(filter2, parentGroup);
+				FilterHandle movedFilter = filterGroup.GetFilter(filterName);
+				MoveFilterToGroup(movedFilter, parentGroup);
 				// The handle is fetched again by name because moving to another group replaces it.
-				filter2 = parentGroup.GetFilter(filterName);
+				movedFilter = parentGroup.GetFilter(filterName);
 				if (insertBefore)
 				{
-					MoveGroupMember(filter2, referenceMember, true);
+					MoveGroupMember(movedFilter, referenceMember, true);
 					continue;
 				}
-				MoveGroupMember(filter2, referenceMember, false);
+				MoveGroupMember(movedFilter, referenceMember, false);
 				// For an insert after, the reference advances so the moved filters keep their
 				// medium order; for an insert before, each lands directly in front of the fixed
 				// reference, which keeps the order too.
-				referenceMember = filter2;
+				referenceMember = movedFilter;
 			}
 		}
 
@@ -310,11 +310,11 @@ namespace Elteno.Dxp.Application.Filters
 					referenceMember = item;
 				}
 			}
-			for (int num = 0; num < medium.NumberOfFilters; num++)
+			for (int i = 0; i < medium.NumberOfFilters; i++)
 			{
-				string filterName = medium.GetFilterName(num);
-				string groupName = medium.GetGroupName(num);
-				string tableName = medium.GetTableName(num);
+				string filterName = medium.GetFilterName(i);
+				string groupName = medium.GetGroupName(i);
+				string tableName = medium.GetTableName(i);
 				TableGroup tableGroup = filterPanel.GetTableGroup(tableName);
 				FilterGroup filterGroup = tableGroup.GetSubGroup(groupName);
 				if (filterGroup == null)
@@ -361,38 +361,38 @@ namespace Elteno.Dxp.Application.Filters
 				throw new ArgumentException("Both member and referenceMember must be contained in the same group.");
 			}
 			FilterGroup parentGroup = member.ParentGroup;
-			int num = parentGroup.Items.IndexOf(member);
-			if (num == -1)
+			int memberIndex = parentGroup.Items.IndexOf(member);
+			if (memberIndex == -1)
 			{
 				throw new ArgumentException("The member does not exist in the collection.");
 			}
-			int num2 = parentGroup.Items.IndexOf(referenceMember);
-			if (num2 == -1)
+			int referenceIndex = parentGroup.Items.IndexOf(referenceMember);
+			if (referenceIndex == -1)
 			{
 				throw new ArgumentException("The referenceMember does not exist in the collection.");
 			}
 			// Move takes the final index after removal. Example: items A,B,C,D moving A (0) before
 			// C (2) targets index 1, giving B,A,C,D; after C targets 2, giving B,C,A,D.
-			if (num < num2)
+			if (memberIndex < referenceIndex)
 			{
 				if (insertBefore)
 				{
-					parentGroup.Items.Move(num, num2 - 1);
+					parentGroup.Items.Move(memberIndex, referenceIndex - 1);
 				}
 				else
 				{
-					parentGroup.Items.Move(num, num2);
+					parentGroup.Items.Move(memberIndex, referenceIndex);
 				}
 			}
 			else if (insertBefore)
 			{
-				parentGroup.Items.Move(num, num2);
+				parentGroup.Items.Move(memberIndex, referenceIndex);
 			}
 			else
 			{
-				// Moving backwards, the reference keeps its index, so after means index num2 + 1.
+				// Moving backwards, the reference keeps its index, so after means index referenceIndex + 1.
 				// Example: D (3) after A (0) gives A,D,B,C.
-				parentGroup.Items.Move(num, num2 + 1);
+				parentGroup.Items.Move(memberIndex, referenceIndex + 1);
 			}
 		}
 	}
