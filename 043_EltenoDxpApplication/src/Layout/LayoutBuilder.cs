@@ -66,9 +66,9 @@ namespace Elteno.Dxp.Application.Layout
 			{
 				splitterModel.DetectCrosses();
 			}
-			foreach (SplitterModel splitterModel2 in page.Splitters.FindAll(IsVertical))
+			foreach (SplitterModel splitterModel in page.Splitters.FindAll(IsVertical))
 			{
-				splitterModel2.DetectCrosses();
+				splitterModel.DetectCrosses();
 			}
 			connectionFrame.Clear();
 			dictionary.Clear();
@@ -114,21 +114,20 @@ namespace Elteno.Dxp.Application.Layout
 		{
 			RangeF share = section.GetShare(Not(section.Orientation));
 			int count = section.Count;
-			float num = section.Items.Sum((LayoutDefinition.LayoutItem item) => item.Proportion);
-			float num2 = share.Low;
+			float proportionSum = section.Items.Sum((LayoutDefinition.LayoutItem item) => item.Proportion);
+			float itemLow = share.Low;
 			for (int i = 0; i < count; i++)
 			{
 				// Proportions are at least the minimum allowed, so the sum is never zero.
-				float num3 = section.GetItemAt(i).Proportion / num * share.Width;
+				float itemWidth = section.GetItemAt(i).Proportion / proportionSum * share.Width;
 				LayoutDefinition.Section sectionAt = section.GetSectionAt(i);
 				if (sectionAt != null)
 				{
-					Orientation orientation = Not(section.Orientation);
-					sectionAt.SetShare(orientation, new RangeF(num2, num2 + num3));
+					sectionAt.SetShare(Not(section.Orientation), new RangeF(itemLow, itemLow + itemWidth));
 					sectionAt.SetShare(section.Orientation, section.GetShare(section.Orientation));
 					ComputeSectionSharesRecurse(sectionAt);
 				}
-				num2 += num3;
+				itemLow += itemWidth;
 			}
 		}
 
@@ -141,12 +140,12 @@ namespace Elteno.Dxp.Application.Layout
 		{
 			int count = section.Count;
 			RangeF share = section.GetShare(Not(section.Orientation));
-			float num = section.Items.Sum((LayoutDefinition.LayoutItem item) => item.Proportion);
+			float proportionSum = section.Items.Sum((LayoutDefinition.LayoutItem item) => item.Proportion);
 			// A copy, so moving its start and stop splitters while iterating leaves the parent's
 			// bounds intact for later siblings.
 			ConnectionFrame connectionFrame = new ConnectionFrame(frame);
 			connectionFrame.IterationOrientation = Not(frame.IterationOrientation);
-			float num2 = share.Low;
+			float splitterPosition = share.Low;
 			for (int i = 0; i < count; i++)
 			{
 				if (i > 0)
@@ -154,12 +153,12 @@ namespace Elteno.Dxp.Application.Layout
 					// The previous item's end splitter becomes this item's start.
 					connectionFrame.Iterate();
 				}
-				num2 += share.Width * section.GetItemAt(i).Proportion / num;
+				splitterPosition += share.Width * section.GetItemAt(i).Proportion / proportionSum;
 				// The last item has no splitter after it; it ends at the parent's bounding
 				// splitter on that side.
 				if (i < count - 1)
 				{
-					SplitterModel splitterModel = worksheet.CreateSplitter(section.Orientation, num2);
+					SplitterModel splitterModel = worksheet.CreateSplitter(section.Orientation, splitterPosition);
 					frame.Connect(splitterModel);
 					connectionFrame.EndSplitter = splitterModel;
 				}
