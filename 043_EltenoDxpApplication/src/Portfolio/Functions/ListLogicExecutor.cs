@@ -48,9 +48,9 @@ namespace Elteno.Dxp.Application.Portfolio.Functions {
 		public static ICollection<PortfolioElement> PerformOnlyOperation(IEnumerable<PortfolioList> lists, PortfolioList onlyList) {
 			var result = new Dictionary<string, PortfolioElement>();
 			AddAndCloneAllElements(onlyList, result);
-			foreach (PortfolioList list2 in lists) {
-				if (!ReferenceEquals(onlyList, list2)) {
-					foreach (PortfolioElement element in list2.Elements) {
+			foreach (PortfolioList list in lists) {
+				if (!ReferenceEquals(onlyList, list)) {
+					foreach (PortfolioElement element in list.Elements) {
 						result.Remove(element.Name);
 					}
 				}
