@@ -90,16 +90,16 @@ namespace Elteno.Dxp.Application.Visuals.ColorBy
 
             int count = 0;
 
-            foreach( var type2 in colorValueOrder )
+            foreach( var valueType in colorValueOrder )
             {
-                if( valueIndex < (count + colorValues[type2].Count) )
+                if( valueIndex < (count + colorValues[valueType].Count) )
                 {
-                    categoryKey = new CategoryKey(new object[]{colorValues[type2][valueIndex - count]});
-                    type = type2;
+                    categoryKey = new CategoryKey(new object[]{colorValues[valueType][valueIndex - count]});
+                    type = valueType;
                     return;
                 }
                 
-                count += colorValues[type2].Count;
+                count += colorValues[valueType].Count;
             }
 
             throw new InvalidOperationException( "Value index error." );
@@ -118,9 +118,9 @@ namespace Elteno.Dxp.Application.Visuals.ColorBy
 
             int count = 0;
 
-            foreach( var type2 in colorValueOrder )
+            foreach( var valueType in colorValueOrder )
             {
-                var listKeys = colorValues[type2];
+                var listKeys = colorValues[valueType];
                 for( int i = 0; i < listKeys.Count; i++ )
                 {
                     if( categoryKey.Equals( new CategoryKey( new object[]{listKeys[i]} ) ) )
@@ -128,7 +128,7 @@ namespace Elteno.Dxp.Application.Visuals.ColorBy
                         return count + i;
                     }
                 }
-                count += colorValues[type2].Count;
+                count += colorValues[valueType].Count;
             }
 
             return -1;
