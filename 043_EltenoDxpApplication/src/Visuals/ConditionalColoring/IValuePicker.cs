@@ -29,7 +29,7 @@ namespace Elteno.Dxp.Application.Visuals.ConditionalColoring
 		/// <summary>
 		/// Fills the menu with the given quick-pick items.
 		/// </summary>
-		void InitMenuItems(IList<QuickPickItem> item1);
+		void InitMenuItems(IList<QuickPickItem> quickPickItems);
 
 		/// <summary>
 		/// Clears the entered content.
