@@ -24,34 +24,34 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.StatisticalMeasures
 
 		public override StatisticalMeasuresSettings Get(BoxPlot visualizationSnapshot)
 		{
-			// list holds every measure, with visible ones first in table order and then unchecked
-			// ones; list2 holds only the visible measures in order.
-			IList<Measures> list = new List<Measures>();
-			IList<VisibleMeasures> list2 = new List<VisibleMeasures>();
+			// measures holds every measure, with visible ones first in table order and then
+			// unchecked ones; visibleMeasures holds only the visible measures in order.
+			IList<Measures> measures = new List<Measures>();
+			IList<VisibleMeasures> visibleMeasures = new List<VisibleMeasures>();
 			IList<string> exactMethodList = BoxPlotPointPreference.GetExactMethodList(visualizationSnapshot.Table.Measures);
-			List<IPublicMethod> list3 = new List<IPublicMethod>(BoxPlot.AvailableAggregationMethods);
+			List<IPublicMethod> remainingMethods = new List<IPublicMethod>(BoxPlot.AvailableAggregationMethods);
 			foreach (string aggregationName in exactMethodList)
 			{
 				// Names with no matching available method are skipped. Removing each match means a
 				// duplicate name in the table shows only once.
-				IPublicMethod publicMethod = list3.FirstOrDefault((IPublicMethod x) => x.Name == aggregationName);
+				IPublicMethod publicMethod = remainingMethods.FirstOrDefault((IPublicMethod x) => x.Name == aggregationName);
 				if (publicMethod != null)
 				{
-					list.Add(new Measures(aggregationName, publicMethod.GetDisplayName(), isVisible: true));
-					list2.Add(new VisibleMeasures(aggregationName, publicMethod.GetDisplayName()));
-					list3.Remove(publicMethod);
+					measures.Add(new Measures(aggregationName, publicMethod.GetDisplayName(), isVisible: true));
+					visibleMeasures.Add(new VisibleMeasures(aggregationName, publicMethod.GetDisplayName()));
+					remainingMethods.Remove(publicMethod);
 				}
 			}
-			foreach (IPublicMethod item in list3)
+			foreach (IPublicMethod item in remainingMethods)
 			{
-				list.Add(new Measures(item.Name, item.GetDisplayName(), isVisible: false));
+				measures.Add(new Measures(item.Name, item.GetDisplayName(), isVisible: false));
 			}
 			string sortValue = visualizationSnapshot.Table.SortMeasure;
 			// Any sort mode other than Ascending is shown as Descending.
 			SortingOrder order = ((visualizationSnapshot.Table.SortMode == BoxPlotSortMode.Ascending) ? SortingOrder.Ascending : SortingOrder.Descending);
 			// If the sort measure matches no listed measure, the dropdown title is null but the
 			// key is still passed.
-			return new StatisticalMeasuresSettings(list.ToArray(), list2.ToArray(), hasMovedMeasure: false, order, new StatisticalMeasuresDropdownOption(list.FirstOrDefault((Measures x) => x.MergeKey == sortValue)?.Title, sortValue));
+			return new StatisticalMeasuresSettings(measures.ToArray(), visibleMeasures.ToArray(), hasMovedMeasure: false, order, new StatisticalMeasuresDropdownOption(measures.FirstOrDefault((Measures x) => x.MergeKey == sortValue)?.Title, sortValue));
 		}
 
 		public override IEnumerable<string> GetSearchStrings(BoxPlot modelSnapshot)

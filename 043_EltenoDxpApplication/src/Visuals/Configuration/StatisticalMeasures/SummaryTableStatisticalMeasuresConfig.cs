@@ -23,21 +23,21 @@ namespace Elteno.Dxp.Application.Visuals.Configuration.StatisticalMeasures
 
 		public override StatisticalMeasuresSettings Get(SummaryTable visualizationSnapshot)
 		{
-			IList<Measures> list = new List<Measures>();
-			IList<VisibleMeasures> list2 = new List<VisibleMeasures>();
+			IList<Measures> measures = new List<Measures>();
+			IList<VisibleMeasures> visibleMeasures = new List<VisibleMeasures>();
 			foreach (SummaryTableAggregationColumn aggregation in visualizationSnapshot.Aggregations)
 			{
-				list.Add(new Measures(aggregation.MethodName, PublicMethodExtensions.GetDisplayName(aggregation.MethodName, aggregation.DisplayName), isVisible: true));
-				list2.Add(new VisibleMeasures(aggregation.MethodName, PublicMethodExtensions.GetDisplayName(aggregation.MethodName, aggregation.DisplayName)));
+				measures.Add(new Measures(aggregation.MethodName, PublicMethodExtensions.GetDisplayName(aggregation.MethodName, aggregation.DisplayName), isVisible: true));
+				visibleMeasures.Add(new VisibleMeasures(aggregation.MethodName, PublicMethodExtensions.GetDisplayName(aggregation.MethodName, aggregation.DisplayName)));
 			}
 			// AvailableAggregations is listed after the current aggregations, with every entry
 			// unchecked.
 			foreach (IPublicMethod availableAggregation in visualizationSnapshot.AvailableAggregations)
 			{
-				list.Add(new Measures(availableAggregation.Name, availableAggregation.GetDisplayName(), isVisible: false));
+				measures.Add(new Measures(availableAggregation.Name, availableAggregation.GetDisplayName(), isVisible: false));
 			}
 			// Summary tables have no sorting, so order and sort-by stay null.
-			return new StatisticalMeasuresSettings(list.ToArray(), list2.ToArray(), hasMovedMeasure: false, null, null);
+			return new StatisticalMeasuresSettings(measures.ToArray(), visibleMeasures.ToArray(), hasMovedMeasure: false, null, null);
 		}
 
 		public override IEnumerable<string> GetSearchStrings(SummaryTable modelSnapshot)
