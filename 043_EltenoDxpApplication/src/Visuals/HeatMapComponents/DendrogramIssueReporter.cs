@@ -49,41 +49,41 @@ namespace Elteno.Dxp.Application.Visuals.HeatMapComponents
 			string text = null;
 			if (status != HierarchicalClusteringStatus.Success)
 			{
-				string text2 = string.Empty;
+				string clusteringMessage = string.Empty;
 				switch (status)
 				{
 					case HierarchicalClusteringStatus.InfiniteDistance:
-						text2 = Properties.Resources.HeatMapClusteringIssueInfiniteDistance;
+						clusteringMessage = Properties.Resources.HeatMapClusteringIssueInfiniteDistance;
 						break;
 					case HierarchicalClusteringStatus.NotEnoughFreeMemory:
-						text2 = Properties.Resources.HeatMapClusteringIssueNotEnoughFreeMemory;
+						clusteringMessage = Properties.Resources.HeatMapClusteringIssueNotEnoughFreeMemory;
 						break;
 					case HierarchicalClusteringStatus.TooFewRows:
-						text2 = Properties.Resources.HeatMapClusteringIssueTooFewRows;
+						clusteringMessage = Properties.Resources.HeatMapClusteringIssueTooFewRows;
 						break;
 					case HierarchicalClusteringStatus.ProgressCancel:
-						text2 = Properties.Resources.HeatMapClusteringIssueProgressCancel;
+						clusteringMessage = Properties.Resources.HeatMapClusteringIssueProgressCancel;
 						break;
 					// The fallback texts are fixed and not taken from resources.
 					default:
-						text2 = "Unknown clustering status.";
+						clusteringMessage = "Unknown clustering status.";
 						break;
 				}
-				text = text2;
+				text = clusteringMessage;
 			}
 			if (queueStatus != HierarchicalClusteringQueueStatus.QueueSuccess)
 			{
-				var text3 = string.Empty;
+				var queueMessage = string.Empty;
 				switch (queueStatus)
 				{
 					case HierarchicalClusteringQueueStatus.WebPlayerMaximumElementCountLimitExceeded: 
-						text3 = Properties.Resources.HeatMapClusteringIssueWebPlayerMaximumElementCountLimitExceeded;
+						queueMessage = Properties.Resources.HeatMapClusteringIssueWebPlayerMaximumElementCountLimitExceeded;
 						break;
 					case HierarchicalClusteringQueueStatus.WebPlayerUserElementCountLimitExceeded:
-						text3 = Properties.Resources.HeatMapClusteringIssueWebPlayerUserElementCountLimitExceeded;
+						queueMessage = Properties.Resources.HeatMapClusteringIssueWebPlayerUserElementCountLimitExceeded;
 						break;
 					default:
-						text3 = "Unknown queue status message.";
+						queueMessage = "Unknown queue status message.";
 						break;
 				}
 				// The text is joined with a newline only when a clustering message already exists,
@@ -91,11 +91,11 @@ namespace Elteno.Dxp.Application.Visuals.HeatMapComponents
 				if (!string.IsNullOrEmpty(text))
 				{
 					text += System.Environment.NewLine;
-					text += text3;
+					text += queueMessage;
 				}
 				else
 				{
-					text = text3;
+					text = queueMessage;
 				}
 			}
 			return text;
