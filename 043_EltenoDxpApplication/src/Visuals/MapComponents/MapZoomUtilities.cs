@@ -96,10 +96,10 @@ namespace Elteno.Dxp.Application.Visuals.MapComponents
 
 			if (panel != null)
 			{
-				bool b1 = map.TryMapPoint(viewContext, new PointF(toPoint.X - panel.InnerBounds.X, toPoint.Y - panel.InnerBounds.Y), out var toPoint2d);
-				bool b2 = map.TryMapPoint(viewContext, new PointF(fromPoint.X - panel.InnerBounds.X, fromPoint.Y - panel.InnerBounds.Y), out var fromPoint2d);
+				bool toPointMapped = map.TryMapPoint(viewContext, new PointF(toPoint.X - panel.InnerBounds.X, toPoint.Y - panel.InnerBounds.Y), out var toPoint2d);
+				bool fromPointMapped = map.TryMapPoint(viewContext, new PointF(fromPoint.X - panel.InnerBounds.X, fromPoint.Y - panel.InnerBounds.Y), out var fromPoint2d);
 
-				if (b1 && b2)
+				if (toPointMapped && fromPointMapped)
 				{
 					// The map moves by the map-space distance between the two points, so the
 					// content under the cursor follows it.
@@ -235,13 +235,13 @@ namespace Elteno.Dxp.Application.Visuals.MapComponents
 		{
 			// The non-short-circuit & runs both mappings, so both out values are always assigned
 			// before the test.
-			if (map.TryMapPoint(viewContext, new PointF(rectangle.Location.X - bounds.X, rectangle.Location.Y - bounds.Y), out Geometries.Point point) &
-				map.TryMapPoint(viewContext, new PointF(rectangle.Right - bounds.X, rectangle.Bottom - bounds.Y), out Geometries.Point p2))
+			if (map.TryMapPoint(viewContext, new PointF(rectangle.Location.X - bounds.X, rectangle.Location.Y - bounds.Y), out Geometries.Point topLeft) &
+				map.TryMapPoint(viewContext, new PointF(rectangle.Right - bounds.X, rectangle.Bottom - bounds.Y), out Geometries.Point bottomRight))
 			{
-				var xr = new Range(point.X, p2.X);
+				var xr = new Range(topLeft.X, bottomRight.X);
 				// Y is built bottom to top, because screen Y grows downward while map Y grows
 				// upward.
-				var yr = new Range(p2.Y, point.Y);
+				var yr = new Range(bottomRight.Y, topLeft.Y);
 
 				// Ranges with a negative width are flipped so a selection dragged in any direction
 				// still gives a low-to-high range.
