@@ -284,10 +284,10 @@ internal static class GeometryRenderer
 			// fetched only for geometries that will be labelled.
 			if (!allMarked)
 			{
-				IDataColumn markingColumn2 = view.GetColumn("__Marking__");
+				IDataColumn markingColumn = view.GetColumn("__Marking__");
 				if (markedState != MarkedState.Any)
 				{
-					builder.WhereColumnIs(markingColumn2, markedState == MarkedState.OnlyMarked);
+					builder.WhereColumnIs(markingColumn, markedState == MarkedState.OnlyMarked);
 				}
 			}
 			if (mapRendererContext.PlotDataModelRows != null)
@@ -323,9 +323,9 @@ internal static class GeometryRenderer
 		MovedMapLabelsDictionary movedMapLabelDic = layerVisualization.MovedMapLabelsDictionary;
 		Dictionary<int, int> updateInfo = new Dictionary<int, int>();
 		cursorBuilder.WhereAllValid(geometryIndexCursor);
-		using (DataRowCursor2 rowCursor2 = cursorBuilder.Build())
+		using (DataRowCursor2 labelRowCursor = cursorBuilder.Build())
 		{
-			while (rowCursor2.MoveNext())
+			while (labelRowCursor.MoveNext())
 			{
 				int rowIndex = rowIndexCursor.CurrentValue;
 				int geometryIndex = geometryIndexCursor.CurrentValue;
@@ -369,8 +369,8 @@ internal static class GeometryRenderer
 		// whichever comes first, so bigger shapes win label space when labels overlap.
 		geometryCenters.Sort(delegate(GeometryLabel label1, GeometryLabel label2)
 		{
-			int num = label2.Size.CompareTo(label1.Size);
-			return (num != 0) ? num : label2.RowIndex.CompareTo(label1.RowIndex);
+			int comparison = label2.Size.CompareTo(label1.Size);
+			return (comparison != 0) ? comparison : label2.RowIndex.CompareTo(label1.RowIndex);
 		});
 		_ = layerVisualization.Context.GetAncestor<MapChart>().Projection;
 		using SfBitmap image = new SfBitmap(1, 1);
@@ -386,11 +386,11 @@ internal static class GeometryRenderer
 					// lazy Where would measure with a disposed context.
 					return geometryCenters.Where(delegate(GeometryLabel label)
 					{
-						if (!mapRendererContext.CrsTransformation.Transform(label.CenterPoint, out var pointD3))
+						if (!mapRendererContext.CrsTransformation.Transform(label.CenterPoint, out var projectedCenter))
 						{
 							return false;
 						}
-						PointF pointF = mapRendererContext.MapCrsToGdiTransform.TransformPointDToPointF(pointD3);
+						PointF pointF = mapRendererContext.MapCrsToGdiTransform.TransformPointDToPointF(projectedCenter);
 						SizeF sizeF = ctx.MeasureString(label.Label, 0f);
 						PointF location = new PointF(pointF.X - sizeF.Width / 2f, pointF.Y - sizeF.Height / 2f);
 						RectangleF rectangleF = new RectangleF(location, sizeF);
@@ -420,10 +420,10 @@ internal static class GeometryRenderer
 				using SfSolidBrush fillBrush = new SfSolidBrush(Color.Black);
 				// Unmarked shapes are drawn first and marked ones last, so marked shapes paint on
 				// top. Both enumerations are lazy and run during the Concat loop.
-				IEnumerable<Geometry> geometries = EnumerateGeometries(mapRendererContext, levelKey, featureVisualization, viewContext, MarkedState.OnlyUnmarked, limitingSet);
-				IEnumerable<Geometry> geometries2 = EnumerateGeometries(mapRendererContext, levelKey, featureVisualization, viewContext, MarkedState.OnlyMarked, limitingSet);
+				IEnumerable<Geometry> unmarkedGeometries = EnumerateGeometries(mapRendererContext, levelKey, featureVisualization, viewContext, MarkedState.OnlyUnmarked, limitingSet);
+				IEnumerable<Geometry> markedGeometries = EnumerateGeometries(mapRendererContext, levelKey, featureVisualization, viewContext, MarkedState.OnlyMarked, limitingSet);
 				Matrix2D.PointFTransformer transformer = mapRendererContext.MapCrsToGdiTransform.CreateTransformer();
-				foreach (Geometry geometry in geometries.Concat(geometries2))
+				foreach (Geometry geometry in unmarkedGeometries.Concat(markedGeometries))
 				{
 					geometry.RenderableGeometry.Render(graphics, strokePen, fillBrush, geometry.StrokeColor.ToColor(), (float)geometry.StrokeWidth, geometry.FillColor.ToColor(), delegate(PointF[] points)
 					{
@@ -515,11 +515,11 @@ internal static class GeometryRenderer
 
 	private static RectangleF ProjectRectangle(RectangleF rectangle, GeometryRendererContext geometryRendererContext)
 	{
-		PointF pointF = new PointF(rectangle.Left, rectangle.Top);
-		PointF pointF2 = new PointF(rectangle.Right, rectangle.Bottom);
-		PointF pointF3 = geometryRendererContext.MapCrsToGdiTransform.TransformPointF(pointF);
-		PointF pointF4 = geometryRendererContext.MapCrsToGdiTransform.TransformPointF(pointF2);
-		return RectangleF.FromLTRB(Math.Min(pointF3.X, pointF4.X), Math.Min(pointF3.Y, pointF4.Y), Math.Max(pointF3.X, pointF4.X), Math.Max(pointF3.Y, pointF4.Y));
+		PointF topLeft = new PointF(rectangle.Left, rectangle.Top);
+		PointF bottomRight = new PointF(rectangle.Right, rectangle.Bottom);
+		PointF projectedTopLeft = geometryRendererContext.MapCrsToGdiTransform.TransformPointF(topLeft);
+		PointF projectedBottomRight = geometryRendererContext.MapCrsToGdiTransform.TransformPointF(bottomRight);
+		return RectangleF.FromLTRB(Math.Min(projectedTopLeft.X, projectedBottomRight.X), Math.Min(projectedTopLeft.Y, projectedBottomRight.Y), Math.Max(projectedTopLeft.X, projectedBottomRight.X), Math.Max(projectedTopLeft.Y, projectedBottomRight.Y));
 	}
 
 	internal static long GenerateLevelKey(MapChartViewContext viewContext, Projection projectionProjection, SizeF size, MapChartTransform transform, RenderPurpose renderPurpose)
@@ -628,45 +628,45 @@ internal static class GeometryRenderer
 			xMin = (xMax = (yMin = (yMax = 0.0)));
 			return false;
 		}
-		List<PointD> list = new List<PointD>();
-		double num = northEast.X - southWest.X;
-		double num2 = northEast.Y - southWest.Y;
+		List<PointD> transformedPoints = new List<PointD>();
+		double xSpan = northEast.X - southWest.X;
+		double ySpan = northEast.Y - southWest.Y;
 		// 99 steps give 100 samples per edge, including both corners. For example, a span of 9.9
 		// gives a step of 0.1.
-		double num3 = num / 99.0;
-		double num4 = num2 / 99.0;
+		double xStep = xSpan / 99.0;
+		double yStep = ySpan / 99.0;
 		// This transformation runs in reverse, from the view projection back into the data's
 		// source projection, so the extremes can be compared with the stored bounding-box columns.
-		CrsTransformation crsTransformation2 = new CrsTransformation(crsTransformation.ToProjection, crsTransformation.FromProjection, null, null);
+		CrsTransformation reverseTransformation = new CrsTransformation(crsTransformation.ToProjection, crsTransformation.FromProjection, null, null);
 		for (int i = 0; i < 100; i++)
 		{
-			List<PointD> list2 = new List<PointD>
+			List<PointD> edgeSamples = new List<PointD>
 			{
-				new PointD(southWest.X + (double)i * num3, southWest.Y),
-				new PointD(southWest.X + (double)i * num3, northEast.Y),
-				new PointD(southWest.X, southWest.Y + (double)i * num4),
-				new PointD(northEast.X, southWest.Y + (double)i * num4)
+				new PointD(southWest.X + (double)i * xStep, southWest.Y),
+				new PointD(southWest.X + (double)i * xStep, northEast.Y),
+				new PointD(southWest.X, southWest.Y + (double)i * yStep),
+				new PointD(northEast.X, southWest.Y + (double)i * yStep)
 			};
-			if (!crsTransformation2.TryTransform(list2.ToArray(), clampOutliers: false))
+			if (!reverseTransformation.TryTransform(edgeSamples.ToArray(), clampOutliers: false))
 			{
 				xMin = (xMax = (yMin = (yMax = 0.0)));
 				return false;
 			}
-			foreach (PointD item in list2)
+			foreach (PointD item in edgeSamples)
 			{
-				crsTransformation2.Transform(item, out var transformed);
+				reverseTransformation.Transform(item, out var transformed);
 				if (double.IsNaN(transformed.X) || double.IsNaN(transformed.Y) || double.IsInfinity(transformed.X) || double.IsInfinity(transformed.Y))
 				{
 					xMin = (xMax = (yMin = (yMax = 0.0)));
 					return false;
 				}
-				list.Add(transformed);
+				transformedPoints.Add(transformed);
 			}
 		}
-		xMin = list.Min((PointD p) => p.X);
-		xMax = list.Max((PointD p) => p.X);
-		yMin = list.Min((PointD p) => p.Y);
-		yMax = list.Max((PointD p) => p.Y);
+		xMin = transformedPoints.Min((PointD p) => p.X);
+		xMax = transformedPoints.Max((PointD p) => p.X);
+		yMin = transformedPoints.Min((PointD p) => p.Y);
+		yMax = transformedPoints.Max((PointD p) => p.Y);
 		return true;
 	}
 
@@ -684,7 +684,7 @@ internal static class GeometryRenderer
 		IDataRowCompatibleCursor<BlobGetter> dataRowCompatibleCursor = dataRowCursorBuilder.CreateWkbBlobStreamCursor(column);
 		// If any precomputed centre or bounds column is missing, the code falls back to decoding
 		// every WKB blob.
-		if (!tableWithGeometries.Columns.TryGetValue(mapColumnNames.XCenterColumnName, out var column2) || !tableWithGeometries.Columns.TryGetValue(mapColumnNames.YCenterColumnName, out var column3) || !tableWithGeometries.Columns.TryGetValue(mapColumnNames.YMinColumnName, out var column4) || !tableWithGeometries.Columns.TryGetValue(mapColumnNames.YMaxColumnName, out var column5) || !tableWithGeometries.Columns.TryGetValue(mapColumnNames.XMinColumnName, out var column6) || !tableWithGeometries.Columns.TryGetValue(mapColumnNames.XMaxColumnName, out var column7))
+		if (!tableWithGeometries.Columns.TryGetValue(mapColumnNames.XCenterColumnName, out var xCenterColumn) || !tableWithGeometries.Columns.TryGetValue(mapColumnNames.YCenterColumnName, out var yCenterColumn) || !tableWithGeometries.Columns.TryGetValue(mapColumnNames.YMinColumnName, out var yMinColumn) || !tableWithGeometries.Columns.TryGetValue(mapColumnNames.YMaxColumnName, out var yMaxColumn) || !tableWithGeometries.Columns.TryGetValue(mapColumnNames.XMinColumnName, out var xMinColumn) || !tableWithGeometries.Columns.TryGetValue(mapColumnNames.XMaxColumnName, out var xMaxColumn))
 		{
 			using (DataRowCursor2 dataRowCursor = dataRowCursorBuilder.Build())
 			{
@@ -703,26 +703,26 @@ internal static class GeometryRenderer
 				return dictionary;
 			}
 		}
-		IDataRowCompatibleCursor dataRowCompatibleCursor2 = dataRowCursorBuilder.Create((IDataColumn)column2);
-		IDataRowCompatibleCursor dataRowCompatibleCursor3 = dataRowCursorBuilder.Create((IDataColumn)column3);
-		IDataRowCompatibleCursor dataRowCompatibleCursor4 = dataRowCursorBuilder.Create((IDataColumn)column7);
-		IDataRowCompatibleCursor dataRowCompatibleCursor5 = dataRowCursorBuilder.Create((IDataColumn)column6);
-		IDataRowCompatibleCursor dataRowCompatibleCursor6 = dataRowCursorBuilder.Create((IDataColumn)column5);
-		IDataRowCompatibleCursor dataRowCompatibleCursor7 = dataRowCursorBuilder.Create((IDataColumn)column4);
-		using (DataRowCursor2 dataRowCursor2 = dataRowCursorBuilder.Build())
+		IDataRowCompatibleCursor xCenterCursor = dataRowCursorBuilder.Create((IDataColumn)xCenterColumn);
+		IDataRowCompatibleCursor yCenterCursor = dataRowCursorBuilder.Create((IDataColumn)yCenterColumn);
+		IDataRowCompatibleCursor xMaxCursor = dataRowCursorBuilder.Create((IDataColumn)xMaxColumn);
+		IDataRowCompatibleCursor xMinCursor = dataRowCursorBuilder.Create((IDataColumn)xMinColumn);
+		IDataRowCompatibleCursor yMaxCursor = dataRowCursorBuilder.Create((IDataColumn)yMaxColumn);
+		IDataRowCompatibleCursor yMinCursor = dataRowCursorBuilder.Create((IDataColumn)yMinColumn);
+		using (DataRowCursor2 dataRowCursor = dataRowCursorBuilder.Build())
 		{
-			while (dataRowCursor2.MoveNext())
+			while (dataRowCursor.MoveNext())
 			{
-				if (dataRowCompatibleCursor.IsCurrentValueValid && dataRowCompatibleCursor2.IsCurrentValueValid && dataRowCompatibleCursor3.IsCurrentValueValid && dataRowCompatibleCursor7.IsCurrentValueValid && dataRowCompatibleCursor6.IsCurrentValueValid && dataRowCompatibleCursor5.IsCurrentValueValid && dataRowCompatibleCursor4.IsCurrentValueValid)
+				if (dataRowCompatibleCursor.IsCurrentValueValid && xCenterCursor.IsCurrentValueValid && yCenterCursor.IsCurrentValueValid && yMinCursor.IsCurrentValueValid && yMaxCursor.IsCurrentValueValid && xMinCursor.IsCurrentValueValid && xMaxCursor.IsCurrentValueValid)
 				{
-					Point point = new Point((double)dataRowCompatibleCursor2.CurrentValueAsObject, (double)dataRowCompatibleCursor3.CurrentValueAsObject);
+					Point point = new Point((double)xCenterCursor.CurrentValueAsObject, (double)yCenterCursor.CurrentValueAsObject);
 					// Half-widths are multiplied, so this value is a quarter of the bounding-box
 					// area. It is used only to rank labels, and the fallback branch uses the full
 					// box area, so values from the two branches are not on one scale.
-					double num = Math.Abs((double)dataRowCompatibleCursor4.CurrentValueAsObject - (double)dataRowCompatibleCursor5.CurrentValueAsObject) / 2.0;
-					double num2 = Math.Abs((double)dataRowCompatibleCursor6.CurrentValueAsObject - (double)dataRowCompatibleCursor7.CurrentValueAsObject) / 2.0;
-					double second = num * num2;
-					dictionary.Add(expressionCursor.CurrentValue, new Pair<Point, double>(point, second));
+					double halfWidth = Math.Abs((double)xMaxCursor.CurrentValueAsObject - (double)xMinCursor.CurrentValueAsObject) / 2.0;
+					double halfHeight = Math.Abs((double)yMaxCursor.CurrentValueAsObject - (double)yMinCursor.CurrentValueAsObject) / 2.0;
+					double quarterArea = halfWidth * halfHeight;
+					dictionary.Add(expressionCursor.CurrentValue, new Pair<Point, double>(point, quarterArea));
 				}
 			}
 			return dictionary;
@@ -733,27 +733,27 @@ internal static class GeometryRenderer
 	{
 		// True when this level may be cached and simplified. Export passes -1, which makes it
 		// false.
-		bool num = levelKey >= 0;
-		string text = "-2";
-		string text2 = "-2";
+		bool cacheable = levelKey >= 0;
+		string toProjectionId = "-2";
+		string fromProjectionId = "-2";
 		if (transformation != null && transformation.FromProjection != null && transformation.ToProjection != null)
 		{
-			text2 = transformation.FromProjection.Identifier;
-			text = transformation.ToProjection.Identifier;
+			fromProjectionId = transformation.FromProjection.Identifier;
+			toProjectionId = transformation.ToProjection.Identifier;
 		}
 		// The cache key combines the table row, level, table id and both projection identifiers,
 		// so the same row at another zoom or projection is cached separately. "-2" stands in when
 		// no transformation is set.
-		string key = string.Format(CultureInfo.InvariantCulture, "{0},{1},{2},{3},{4}", rowIndex, levelKey, dataTable.Id, text, text2);
+		string key = string.Format(CultureInfo.InvariantCulture, "{0},{1},{2},{3},{4}", rowIndex, levelKey, dataTable.Id, toProjectionId, fromProjectionId);
 		WebRenderableGeometry value;
-		if (num && cache.TryGetValue(key, out value))
+		if (cacheable && cache.TryGetValue(key, out value))
 		{
 			return value;
 		}
 		// Simplification depends on the level, so an uncached (export) geometry is always built
 		// unsimplified.
-		value = WebRenderableGeometryFactory.Create(geometry.Read(WKBGeometry.Create), transformation, crsToGdiMatrix, num ? simplificationSettings : GeometrySimplificationSettings.Off);
-		if (num)
+		value = WebRenderableGeometryFactory.Create(geometry.Read(WKBGeometry.Create), transformation, crsToGdiMatrix, cacheable ? simplificationSettings : GeometrySimplificationSettings.Off);
+		if (cacheable)
 		{
 			cache.Set(key, value);
 		}
