@@ -90,9 +90,9 @@ namespace Elteno.Dxp.Application.Visuals.Miniatures
                 // Cells are ordered by how far the value is from the comparative value, and by the
                 // value itself when the differences are equal. For example, 10 vs 8 gives a
                 // difference of 2, which sorts after 5 vs 4, a difference of 1.
-                double num = numericValue - numericComparativeValue;
-                double num2 = other.numericValue - other.numericComparativeValue;
-                result = num.CompareTo(num2);
+                double difference = numericValue - numericComparativeValue;
+                double otherDifference = other.numericValue - other.numericComparativeValue;
+                result = difference.CompareTo(otherDifference);
                 if (result == 0)
                 {
                     result = numericValue.CompareTo(other.numericValue);
