@@ -116,22 +116,22 @@ internal class ExportDataWebView : WebView<Document>
 		{
 		case ExportDataToFileControl.ReadMethods.GetDialogData:
 		{
-			List<ExportDataToFileControl.Visualization> list = GenerateVisualizationsList();
-			List<ExportDataToFileControl.GenericElement> list2 = GenerateDataTableList();
+			List<ExportDataToFileControl.Visualization> visualizations = GenerateVisualizationsList();
+			List<ExportDataToFileControl.GenericElement> dataTables = GenerateDataTableList();
 			int dataMarkingInitialIndex = -1;
-			ExportDataToFileControl.DataTable valueToSend2 = GenerateCurrentDataTable(snapshotNode, out dataMarkingInitialIndex);
+			ExportDataToFileControl.DataTable currentDataTable = GenerateCurrentDataTable(snapshotNode, out dataMarkingInitialIndex);
 			// The factory list is loaded only during a read; GetCurrentFactory and
 			// GenerateAllFileFormats depend on a read having happened first.
 			dataWriterFactories = dataWriterRegistry.GetOrderDataWriters(false);
-			List<ExportDataToFileControl.DropdownItem> listOfFileFormats2 = GenerateAllFileFormats();
+			List<ExportDataToFileControl.DropdownItem> allFileFormats = GenerateAllFileFormats();
 			// The second format list holds just the spreadsheet format, so the client can offer it
 			// alone for visuals that do not allow every format.
 			string fileFormatAsString = GetFileFormatAsString(dataWriterRegistry.GetDataWriterFactory(DataWriterTypeIdentifiers.SpreadsheetDataWriter));
-			List<ExportDataToFileControl.DropdownItem> listOfFileFormats = new List<ExportDataToFileControl.DropdownItem>
+			List<ExportDataToFileControl.DropdownItem> spreadsheetFileFormats = new List<ExportDataToFileControl.DropdownItem>
 			{
 				new ExportDataToFileControl.DropdownItem(fileFormatAsString)
 			};
-			return new ExportDataToFileControl.DialogData(list.ToArray(), dataVisualizations.SelectedIndex, list2.ToArray(), dataTableItems.SelectedIndex, dataMarkingInitialIndex, valueToSend2, listOfFileFormats2.ToArray(), listOfFileFormats.ToArray(), isDataCanvasVisible).AsReadResult();
+			return new ExportDataToFileControl.DialogData(visualizations.ToArray(), dataVisualizations.SelectedIndex, dataTables.ToArray(), dataTableItems.SelectedIndex, dataMarkingInitialIndex, currentDataTable, allFileFormats.ToArray(), spreadsheetFileFormats.ToArray(), isDataCanvasVisible).AsReadResult();
 		}
 		case ExportDataToFileControl.ReadMethods.ChangeActiveTable:
 		{
@@ -139,22 +139,22 @@ internal class ExportDataWebView : WebView<Document>
 			// The client sends the table name; the lookup goes by name, while the rest of this
 			// result matches the table by Id.
 			DataTable dataTable = snapshotNode.Data.Tables[selectedTableName];
-			List<ExportDataToFileControl.Marking> list3 = new List<ExportDataToFileControl.Marking>();
-			int num = 0;
+			List<ExportDataToFileControl.Marking> markings = new List<ExportDataToFileControl.Marking>();
+			int markingIndex = 0;
 			foreach (DataMarkingSelection marking in snapshotNode.Data.Markings)
 			{
 				int markingRows = marking.GetSelection2(dataTable).CalculateNumberOfIncludedRows(dataTable);
 				// The second color is the marking color darkened to three quarters per channel
 				// with integer division, for example R 200, G 100, B 1 becomes 150, 75, 0; alpha
 				// is left at 255 by Color.FromArgb.
-				ExportDataToFileControl.Marking item = new ExportDataToFileControl.Marking(marking.Name, num, ColorTranslator.ConvertToJavaScriptColor(marking.Color), ColorTranslator.ConvertToJavaScriptColor(Color.FromArgb(marking.Color.R * 3 / 4, marking.Color.G * 3 / 4, marking.Color.B * 3 / 4)), (double)markingRows);
-				list3.Add(item);
-				num++;
+				ExportDataToFileControl.Marking item = new ExportDataToFileControl.Marking(marking.Name, markingIndex, ColorTranslator.ConvertToJavaScriptColor(marking.Color), ColorTranslator.ConvertToJavaScriptColor(Color.FromArgb(marking.Color.R * 3 / 4, marking.Color.G * 3 / 4, marking.Color.B * 3 / 4)), (double)markingRows);
+				markings.Add(item);
+				markingIndex++;
 			}
 			// The table index and filtered row count are looked up by Id in the list built at
 			// construction, so a table added later, or an external one, has no entry and First
 			// throws.
-			return new ExportDataToFileControl.ChangedTableResult(new ExportDataToFileControl.DataTable(dataTable.Name, dataTableItems.Elements.FindIndex((DataTableItem x) => x.Id == dataTable.Id), dataTable.RowCount, ((DataSelection)snapshotNode.ActiveFilteringSelectionReference)?.Name ?? Localization.Format(WebControlResources.ExportData_FilteredRows, "0"), dataTableItems.Elements.First((DataTableItem x) => x.Id == dataTable.Id).FilteredRowsCount, list3.ToArray())).AsReadResult();
+			return new ExportDataToFileControl.ChangedTableResult(new ExportDataToFileControl.DataTable(dataTable.Name, dataTableItems.Elements.FindIndex((DataTableItem x) => x.Id == dataTable.Id), dataTable.RowCount, ((DataSelection)snapshotNode.ActiveFilteringSelectionReference)?.Name ?? Localization.Format(WebControlResources.ExportData_FilteredRows, "0"), dataTableItems.Elements.First((DataTableItem x) => x.Id == dataTable.Id).FilteredRowsCount, markings.ToArray())).AsReadResult();
 		}
 		default:
 			return base.InvokeReadImpl(method, args, snapshotNode, readContext);
@@ -198,35 +198,35 @@ internal class ExportDataWebView : WebView<Document>
 					dataSelection = visualization.Data.MarkingReference;
 				}
 			}
-			int num = -1;
-			List<ExportDataToFileControl.Marking> list = new List<ExportDataToFileControl.Marking>();
-			int num2 = 0;
+			int activeMarkingPosition = -1;
+			List<ExportDataToFileControl.Marking> markings = new List<ExportDataToFileControl.Marking>();
+			int markingIndex = 0;
 			foreach (DataMarkingSelection marking in snapshotNode.Data.Markings)
 			{
 				int markingRows = marking.GetSelection2(dataTable).CalculateNumberOfIncludedRows(dataTable);
-				ExportDataToFileControl.Marking item = new ExportDataToFileControl.Marking(marking.Name, num2, ColorTranslator.ConvertToJavaScriptColor(marking.Color), ColorTranslator.ConvertToJavaScriptColor(Color.FromArgb(marking.Color.R * 3 / 4, marking.Color.G * 3 / 4, marking.Color.B * 3 / 4)), (double)markingRows);
-				list.Add(item);
-				num2++;
+				ExportDataToFileControl.Marking item = new ExportDataToFileControl.Marking(marking.Name, markingIndex, ColorTranslator.ConvertToJavaScriptColor(marking.Color), ColorTranslator.ConvertToJavaScriptColor(Color.FromArgb(marking.Color.R * 3 / 4, marking.Color.G * 3 / 4, marking.Color.B * 3 / 4)), (double)markingRows);
+				markings.Add(item);
+				markingIndex++;
 				if (marking == dataSelection)
 				{
 					// Stores the 1-based position of the matching marking, so 0 can never mean
-					// "not found"; with three markings and a match on the second, num becomes 2
+					// "not found"; with three markings and a match on the second, the position becomes 2
 					// here and 1 after the decrement below.
-					num = list.Count;
+					activeMarkingPosition = markings.Count;
 				}
 			}
 			// Converts the 1-based match back to a list index; with no match, the first marking
 			// (index 0) is preselected when any exist, otherwise -1 is sent.
-			if (num >= 0)
+			if (activeMarkingPosition >= 0)
 			{
-				num--;
+				activeMarkingPosition--;
 			}
-			else if (list.Count > 0)
+			else if (markings.Count > 0)
 			{
-				num = 0;
+				activeMarkingPosition = 0;
 			}
-			dataMarkingInitialIndex = num;
-			return new ExportDataToFileControl.DataTable(dataTable.Name, dataTableItems.SelectedIndex, dataTable.RowCount, ((DataSelection)snapshotNode.ActiveFilteringSelectionReference)?.Name ?? Localization.Format(WebControlResources.ExportData_FilteredRows, "0"), dataTableItems.Elements[dataTableItems.SelectedIndex].FilteredRowsCount, list.ToArray());
+			dataMarkingInitialIndex = activeMarkingPosition;
+			return new ExportDataToFileControl.DataTable(dataTable.Name, dataTableItems.SelectedIndex, dataTable.RowCount, ((DataSelection)snapshotNode.ActiveFilteringSelectionReference)?.Name ?? Localization.Format(WebControlResources.ExportData_FilteredRows, "0"), dataTableItems.Elements[dataTableItems.SelectedIndex].FilteredRowsCount, markings.ToArray());
 		}
 		dataMarkingInitialIndex = -1;
 		return null;
@@ -289,10 +289,10 @@ internal class ExportDataWebView : WebView<Document>
 		{
 			// Matching uses Contains in list order, so the first factory whose display string
 			// appears in the request wins.
-			DataWriterFactory dataWriterFactory2 = dataWriterFactories.FirstOrDefault((DataWriterFactory factory) => arguments.FileFormat.Contains(GetFileFormatAsString(factory)));
-			if (dataWriterFactory2 != null)
+			DataWriterFactory requestedFactory = dataWriterFactories.FirstOrDefault((DataWriterFactory factory) => arguments.FileFormat.Contains(GetFileFormatAsString(factory)));
+			if (requestedFactory != null)
 			{
-				dataWriterFactory = dataWriterFactory2;
+				dataWriterFactory = requestedFactory;
 			}
 		}
 		return dataWriterFactory;
@@ -301,7 +301,7 @@ internal class ExportDataWebView : WebView<Document>
 	internal static MockComboBox<VisualizationItem> PopulateVisualizationComboBox(Page page)
 	{
 		MockComboBox<VisualizationItem> mockComboBox = new MockComboBox<VisualizationItem>();
-		int num = -1;
+		int activeVisualPosition = -1;
 		if (page != null)
 		{
 			foreach (Visual item in page.Visuals.Where((Visual v) => ApplicationPredicates.IsVisualExportable(v)))
@@ -314,14 +314,14 @@ internal class ExportDataWebView : WebView<Document>
 					// marked rows.
 					bool hasMarkedRows = visualization.Data.HasMarkedRows && !(visualization is SummaryTable);
 					bool isAllFileFormatsAvailable = visualization is TablePlotBase;
-					VisualizationItem item2 = new VisualizationItem(item.Id, visualization.Title, hasMarkedRows, isAllItemsRadioButtonAvailable, isAllFileFormatsAvailable);
-					mockComboBox.Elements.Add(item2);
+					VisualizationItem visualizationItem = new VisualizationItem(item.Id, visualization.Title, hasMarkedRows, isAllItemsRadioButtonAvailable, isAllFileFormatsAvailable);
+					mockComboBox.Elements.Add(visualizationItem);
 					if (page.ActiveVisualReference != null && visualization == page.ActiveVisualReference.As<Visualization>())
 					{
 						// Records a 1-based count so that -1 keeps meaning "no active visual"; the
 						// selection is shifted back by one below, so a match on the third
 						// exportable visual selects index 2.
-						num = mockComboBox.Elements.Count;
+						activeVisualPosition = mockComboBox.Elements.Count;
 					}
 				}
 			}
@@ -332,17 +332,17 @@ internal class ExportDataWebView : WebView<Document>
 				{
 					// The Details-on-Demand entry is added after the visuals, so it is always
 					// last, and it is never preselected.
-					VisualizationItem item3 = new VisualizationItem(((DocumentNode)activeTablePlot).DocumentNodeId, WebControlResources.DetailsOnDemandText, hasMarkedRows: false, isAllItemsRadioButtonAvailable: true, isAllFileFormatsAvailable: true);
-					mockComboBox.Elements.Add(item3);
+					VisualizationItem detailsOnDemandItem = new VisualizationItem(((DocumentNode)activeTablePlot).DocumentNodeId, WebControlResources.DetailsOnDemandText, hasMarkedRows: false, isAllItemsRadioButtonAvailable: true, isAllFileFormatsAvailable: true);
+					mockComboBox.Elements.Add(detailsOnDemandItem);
 				}
 			}
 		}
 		if (mockComboBox.Elements.Count > 0)
 		{
-			if (num >= 0)
+			if (activeVisualPosition >= 0)
 			{
 				// Undoes the 1-based count taken in the loop above.
-				mockComboBox.SelectedIndex = num - 1;
+				mockComboBox.SelectedIndex = activeVisualPosition - 1;
 			}
 			else
 			{
@@ -604,10 +604,10 @@ internal class ExportDataWebView : WebView<Document>
 			}
 			// Column names come from the data table, and the reader's columns are filtered to
 			// these names so that only the table's own columns are written.
-			List<string> list = new List<string>();
+			List<string> columnNames = new List<string>();
 			foreach (DataColumn column in dataTable.Columns)
 			{
-				list.Add(column.Name);
+				columnNames.Add(column.Name);
 			}
 			// Writers that can stream from a reader get a read-only source over the selection; the
 			// rest get the table together with the selection resolved for it.
@@ -617,21 +617,21 @@ internal class ExportDataWebView : WebView<Document>
 				DataTableDataSource dataTableDataSource = new DataTableDataSource(dataTable, selection);
 				using DataSourceConnection dataSourceConnection = dataTableDataSource.Connect(dataTable, DataSourcePromptMode.None);
 				using DataRowReader dataRowReader = dataSourceConnection.ExecuteQuery2();
-				Set<string> selectedNames = new Set<string>(list);
-				List<DataRowReaderColumn> list2 = new List<DataRowReaderColumn>();
-				foreach (DataRowReaderColumn column2 in dataRowReader.Columns)
+				Set<string> selectedNames = new Set<string>(columnNames);
+				List<DataRowReaderColumn> selectedColumns = new List<DataRowReaderColumn>();
+				foreach (DataRowReaderColumn readerColumn in dataRowReader.Columns)
 				{
-					if (selectedNames.Contains(column2.Name))
+					if (selectedNames.Contains(readerColumn.Name))
 					{
-						list2.Add(column2);
+						selectedColumns.Add(readerColumn);
 					}
 				}
-				DataRowReaderColumnCollection columns = new DataRowReaderColumnCollection(list2, null);
+				DataRowReaderColumnCollection columns = new DataRowReaderColumnCollection(selectedColumns, null);
 				dataWriter.Write(exportStream, dataRowReader, columns);
 			}
 			else
 			{
-				dataWriter.Write(exportStream, dataTable, selection.GetSelection2(dataTable), list);
+				dataWriter.Write(exportStream, dataTable, selection.GetSelection2(dataTable), columnNames);
 			}
 		}
 	}
