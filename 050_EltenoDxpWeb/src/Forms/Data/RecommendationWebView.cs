@@ -433,7 +433,7 @@ namespace Elteno.Dxp.Web.Forms.Data
 			}
 		}
 
-		private void AddDataActionInsights(bool drillDown, IList<DataActionInsight> dataActionInsights, List<JsonBundle> cards2, Dictionary<Guid, Insight> insights)
+		private void AddDataActionInsights(bool drillDown, IList<DataActionInsight> dataActionInsights, List<JsonBundle> cards, Dictionary<Guid, Insight> insights)
 		{
 			if (showVisualRecommendations)
 			{
@@ -443,30 +443,30 @@ namespace Elteno.Dxp.Web.Forms.Data
 				if (!drillDown)
 				{
 					DataActionInsight dataActionInsight = dataActionInsights.First();
-					Guid guid = Guid.NewGuid();
-					insights.Add(guid, dataActionInsight);
-					JsonBundle jsonBundle = dataActionInsight.CreateJsonBundle(guid);
+					Guid insightId = Guid.NewGuid();
+					insights.Add(insightId, dataActionInsight);
+					JsonBundle jsonBundle = dataActionInsight.CreateJsonBundle(insightId);
 					jsonBundle["CanDrill"] = dataActionInsights.Count > 1;
 					jsonBundle["DrillDownText"] = Elteno.Dxp.Web.WebControlResources.Drilldown_MoreDataActionInsights;
 					jsonBundle["DrillDownTooltip"] = Elteno.Dxp.Web.WebControlResources.Drilldown_MoreDataActionInsightsTooltip;
-					cards2.Add(jsonBundle);
+					cards.Add(jsonBundle);
 					return;
 				}
 				foreach (DataActionInsight item in dataActionInsights.Skip(1))
 				{
-					Guid guid2 = Guid.NewGuid();
-					insights.Add(guid2, item);
-					cards2.Add(item.CreateJsonBundle(guid2));
+					Guid insightId = Guid.NewGuid();
+					insights.Add(insightId, item);
+					cards.Add(item.CreateJsonBundle(insightId));
 				}
 				return;
 			}
 			// When visual recommendations are off, every insight is shown directly and no
 			// drill-down is offered.
-			foreach (DataActionInsight dataActionInsight2 in dataActionInsights)
+			foreach (DataActionInsight dataActionInsight in dataActionInsights)
 			{
-				Guid guid3 = Guid.NewGuid();
-				insights.Add(guid3, dataActionInsight2);
-				cards2.Add(dataActionInsight2.CreateJsonBundle(guid3));
+				Guid insightId = Guid.NewGuid();
+				insights.Add(insightId, dataActionInsight);
+				cards.Add(dataActionInsight.CreateJsonBundle(insightId));
 			}
 		}
 
