@@ -68,7 +68,7 @@ namespace Elteno.Dxp.Data.Adapters.Internals.GeometryData
 
 		private delegate bool ConditionalMap<in Tin, Tout>(Tin input, out Tout output);
 
-		private delegate bool ParserFunc<T>(string str, int i1, out int nextIndex, out T value);
+		private delegate bool ParserFunc<T>(string str, int startIndex, out int nextIndex, out T value);
 
 		/// <summary>
 		/// Runs pf1, then pf2 from where pf1 stopped. Both must succeed; on failure nextIndex is
@@ -76,11 +76,11 @@ namespace Elteno.Dxp.Data.Adapters.Internals.GeometryData
 		/// </summary>
 		private static ParserFunc<T> Chain<T1, T2, T>(ParserFunc<T1> pf1, ParserFunc<T2> pf2, Func<T1, T2, T> outputFunc)
 		{
-			return (string str, int i1, out int nextIndex, out T value) =>
+			return (string str, int startIndex, out int nextIndex, out T value) =>
 			{
 				nextIndex = -1;
 				value = default;
-				if (pf1(str, i1, out int i, out var output1)
+				if (pf1(str, startIndex, out int i, out var output1)
 						&& pf2(str, i, out nextIndex, out var output2))
 				{
 					value = outputFunc(output1, output2);
@@ -101,7 +101,7 @@ namespace Elteno.Dxp.Data.Adapters.Internals.GeometryData
 
 		private static ParserFunc<T> WithCondition<T>(ParserFunc<T> parserFunc, Func<T, bool> condition)
 		{
-			return (string str, int i1, out int nextIndex, out T value) => parserFunc(str, i1, out nextIndex, out value) && condition(value);
+			return (string str, int startIndex, out int nextIndex, out T value) => parserFunc(str, startIndex, out nextIndex, out value) && condition(value);
 		}
 
 		/// <summary>
@@ -110,9 +110,9 @@ namespace Elteno.Dxp.Data.Adapters.Internals.GeometryData
 		/// </summary>
 		private static ParserFunc<T> Succeed<T>()
 		{
-			return (string str, int i1, out int nextIndex, out T value) =>
+			return (string str, int startIndex, out int nextIndex, out T value) =>
 			{
-				nextIndex = i1;
+				nextIndex = startIndex;
 				value = default;
 				return true;
 			};
@@ -120,16 +120,16 @@ namespace Elteno.Dxp.Data.Adapters.Internals.GeometryData
 
 		private static ParserFunc<string> TryParseWhile(Func<char, bool> criterion)
 		{
-			return (string str, int i1, out int nextIndex, out string word) =>
+			return (string str, int startIndex, out int nextIndex, out string word) =>
 			{
-				nextIndex = i1;
+				nextIndex = startIndex;
 				word = null;
 				// Zero matching characters counts as failure, so a word or number is never empty.
 				while (nextIndex < str.Length && criterion(str[nextIndex]))
 					nextIndex++;
-				if (nextIndex > i1)
+				if (nextIndex > startIndex)
 				{
-					word = str.Substring(i1, nextIndex - i1);
+					word = str.Substring(startIndex, nextIndex - startIndex);
 					nextIndex = NextNonSpaceIndex(str, nextIndex);
 					return true;
 				}
@@ -139,16 +139,16 @@ namespace Elteno.Dxp.Data.Adapters.Internals.GeometryData
 
 		private static ParserFunc<char> TryParseChar(Func<char, bool> criterion)
 		{
-			return (string str, int i1, out int nextIndex, out char character) =>
+			return (string str, int startIndex, out int nextIndex, out char character) =>
 			{
-				nextIndex = i1;
+				nextIndex = startIndex;
 				character = '\0';
 				// The index moves past the character even when the criterion rejects it. Callers
 				// must ignore nextIndex when false is returned.
 				if (nextIndex < str.Length)
 				{
 					nextIndex++;
-					character = str[i1];
+					character = str[startIndex];
 					nextIndex = NextNonSpaceIndex(str, nextIndex);
 					return criterion(character);
 				}
@@ -163,20 +163,20 @@ namespace Elteno.Dxp.Data.Adapters.Internals.GeometryData
 			return index;
 		}
 
-		private static bool TryParseEmptySetValue<T>(string str, int i1, out int nextIndex, out IEnumerable<T> value)
+		private static bool TryParseEmptySetValue<T>(string str, int startIndex, out int nextIndex, out IEnumerable<T> value)
 		{
 			// "EMPTY" yields an empty list, so empty shapes and empty collections share one
 			// representation.
-			return MapParserOutput(MatchWord("EMPTY"), _ => new List<T>() as IEnumerable<T>)(str, i1, out nextIndex, out value);
+			return MapParserOutput(MatchWord("EMPTY"), _ => new List<T>() as IEnumerable<T>)(str, startIndex, out nextIndex, out value);
 		}
 
 		private static ParserFunc<T> WithParens<T>(ParserFunc<T> parserFunc)
 		{
-			return (string str, int i1, out int nextIndex, out T value) =>
+			return (string str, int startIndex, out int nextIndex, out T value) =>
 			{
 				nextIndex = -1;
 				value = default;
-				return LeftParenthesisParser(str, i1, out int i, out _)
+				return LeftParenthesisParser(str, startIndex, out int i, out _)
 						&& parserFunc(str, i, out i, out value)
 						&& RightParenthesisParser(str, i, out nextIndex, out _);
 			};
@@ -188,14 +188,14 @@ namespace Elteno.Dxp.Data.Adapters.Internals.GeometryData
 		/// </summary>
 		private static ParserFunc<T> Optional<T>(ParserFunc<T> parserFunc)
 		{
-			return (string str, int i1, out int nextIndex, out T value) =>
+			return (string str, int startIndex, out int nextIndex, out T value) =>
 			{
-				if (parserFunc(str, i1, out nextIndex, out value))
+				if (parserFunc(str, startIndex, out nextIndex, out value))
 				{
 					return true;
 				}
 
-				nextIndex = i1;
+				nextIndex = startIndex;
 				value = default;
 				return true;
 			};
@@ -208,7 +208,7 @@ namespace Elteno.Dxp.Data.Adapters.Internals.GeometryData
 		/// </summary>
 		private static ParserFunc<T> Deferred<T>(Func<ParserFunc<T>> parserGetter)
 		{
-			return (string str, int i1, out int nextIndex, out T value) => parserGetter()(str, i1, out nextIndex, out value);
+			return (string str, int startIndex, out int nextIndex, out T value) => parserGetter()(str, startIndex, out nextIndex, out value);
 		}
 
 		private static readonly ParserFunc<char> CommaParser = TryParseChar(c => c == ',');
@@ -218,7 +218,7 @@ namespace Elteno.Dxp.Data.Adapters.Internals.GeometryData
 			// Needs at least one value. A trailing separator with no value after it is left
 			// unconsumed, and nextIndex stays at the end of the last value. For example, "1 2, 3
 			// 4" yields two items.
-			bool RepeatedParser(string str, int i1, out int nextIndex, out IEnumerable<TValue> values)
+			bool RepeatedParser(string str, int startIndex, out int nextIndex, out IEnumerable<TValue> values)
 			{
 				nextIndex = -1;
 				var innerValues = new List<TValue>();
@@ -229,7 +229,7 @@ namespace Elteno.Dxp.Data.Adapters.Internals.GeometryData
 				values = GetValues();
 
 				// parse first value
-				if (!valueParser(str, i1, out int i, out var value))
+				if (!valueParser(str, startIndex, out int i, out var value))
 				{
 					return false;
 				}
@@ -256,13 +256,13 @@ namespace Elteno.Dxp.Data.Adapters.Internals.GeometryData
 
 		private static ParserFunc<T> FirstMatchingParser<T>(params ParserFunc<T>[] parsers)
 		{
-			return (string str, int i1, out int nextIndex, out T value) =>
+			return (string str, int startIndex, out int nextIndex, out T value) =>
 			{
 				nextIndex = -1;
 				value = default;
 				foreach (var parser in parsers)
 				{
-					if (parser(str, i1, out nextIndex, out value))
+					if (parser(str, startIndex, out nextIndex, out value))
 					{
 						return true;
 					}
@@ -273,10 +273,10 @@ namespace Elteno.Dxp.Data.Adapters.Internals.GeometryData
 
 		private static ParserFunc<Ty> MapParserOutput<Tx, Ty>(ParserFunc<Tx> parserFunc, Func<Tx, Ty> mapFunc)
 		{
-			return (string str, int i1, out int nextIndex, out Ty value) =>
+			return (string str, int startIndex, out int nextIndex, out Ty value) =>
 			{
 				value = default;
-				if (parserFunc(str, i1, out nextIndex, out var parserOutput))
+				if (parserFunc(str, startIndex, out nextIndex, out var parserOutput))
 				{
 					value = mapFunc(parserOutput);
 					return true;
@@ -287,10 +287,10 @@ namespace Elteno.Dxp.Data.Adapters.Internals.GeometryData
 
 		private static ParserFunc<Ty> ConditionalMapParserOutput<Tx, Ty>(ParserFunc<Tx> parserFunc, ConditionalMap<Tx, Ty> conditionalMapFunc)
 		{
-			return (string str, int i1, out int nextIndex, out Ty value) =>
+			return (string str, int startIndex, out int nextIndex, out Ty value) =>
 			{
 				value = default;
-				return parserFunc(str, i1, out nextIndex, out var parserOutput) && conditionalMapFunc(parserOutput, out value);
+				return parserFunc(str, startIndex, out nextIndex, out var parserOutput) && conditionalMapFunc(parserOutput, out value);
 			};
 		}
 
@@ -320,10 +320,10 @@ namespace Elteno.Dxp.Data.Adapters.Internals.GeometryData
 
 		private static ParserFunc<Ty> Cast<Tx, Ty>(ParserFunc<Tx> parserFunc) where Tx : Ty
 		{
-			return (string str, int i1, out int nextIndex, out Ty value) =>
+			return (string str, int startIndex, out int nextIndex, out Ty value) =>
 			{
 				value = default;
-				if (!parserFunc(str, i1, out nextIndex, out var parserOutput))
+				if (!parserFunc(str, startIndex, out nextIndex, out var parserOutput))
 				{
 					return false;
 				}
