@@ -39,14 +39,14 @@ namespace Elteno.Dxp.Automation.JobBuilder
         /// </summary>
         public ExecutionStatus StartJob(string jobFileContent, string jobFilePath, bool useLibrary)
         {
-            string text = HttpEncoder.EncodeUrlParameter(jobFilePath);
-            string text2 = StartJobUri;
+            string encodedPath = HttpEncoder.EncodeUrlParameter(jobFilePath);
+            string uriFormat = StartJobUri;
             if (useLibrary)
             {
-                text2 = StartLibraryJobUri;
+                uriFormat = StartLibraryJobUri;
             }
 
-            string relativeUri = string.Format(CultureInfo.InvariantCulture, text2, text);
+            string relativeUri = string.Format(CultureInfo.InvariantCulture, uriFormat, encodedPath);
             // false for allowDuplicateRequests, because repeating a start could launch the job
             // twice.
             using (var response = ExecuteRequest(relativeUri, false, "POST", delegate (HttpWebRequest request)
