@@ -117,14 +117,14 @@ namespace Elteno.Dxp.Data.Access.Odbc
 			{
 				throw new ObjectDisposedException("Connection");
 			}
-			int num = 0;
+			int infoValue = 0;
 			nint stringLengthPtr = IntPtr.Zero;
 			nint bufferLength = new IntPtr(4);
-			ReturnCode infoInt = this.DriverManager.SqlGetInfoInt(this.connectionHandle, infotype, ref num, bufferLength, ref stringLengthPtr);
+			ReturnCode infoInt = this.DriverManager.SqlGetInfoInt(this.connectionHandle, infotype, ref infoValue, bufferLength, ref stringLengthPtr);
 			switch (infoInt)
 			{
 			case ReturnCode.Success:
-				return num;
+				return infoValue;
 			case ReturnCode.SuccessWithInfo:
 				throw new OdbcException(string.Format("Unexpected error from external system getting info '{0}'.", infotype));
 			case ReturnCode.Error:
@@ -166,14 +166,14 @@ namespace Elteno.Dxp.Data.Access.Odbc
 		[SuppressMessage("Microsoft.Design", "CA1031:CatchGeneralExceptionTypes", Justification = "Ignoring exception is intentional")]
 		internal static string Diagnostic(Handle connectionHandle, IOdbcDriverManager odbcDriverManager)
 		{
-			int num = 1;
+			int recordNumber = 1;
 			int capacity = 1024;
-			StringBuilder stringBuilder = new StringBuilder(5);
+			StringBuilder sqlState = new StringBuilder(5);
 			StringBuilder messageText = new StringBuilder(capacity);
-			nint num2 = IntPtr.Zero;
-			nint num3 = IntPtr.Zero;
-			odbcDriverManager.GetDiagnosticRecord(HandleType.Connection, connectionHandle, num, stringBuilder, ref num2, messageText, ref num3);
-			return stringBuilder.ToString();
+			nint nativeError = IntPtr.Zero;
+			nint textLength = IntPtr.Zero;
+			odbcDriverManager.GetDiagnosticRecord(HandleType.Connection, connectionHandle, recordNumber, sqlState, ref nativeError, messageText, ref textLength);
+			return sqlState.ToString();
 		}
 		internal Version DriverOdbcVersion()
 		{
@@ -285,9 +285,9 @@ namespace Elteno.Dxp.Data.Access.Odbc
 				throw new ObjectDisposedException("Connection");
 			}
 			StringBuilder stringBuilder = new StringBuilder(bufferLength);
-			IntPtr num = IntPtr.Zero;
-			nint bufferLength2 = new IntPtr(bufferLength);
-			ReturnCode infoString = this.DriverManager.SqlGetInfoString(this.connectionHandle, infotype, stringBuilder, bufferLength2, ref num);
+			IntPtr stringLengthPtr = IntPtr.Zero;
+			nint nativeBufferLength = new IntPtr(bufferLength);
+			ReturnCode infoString = this.DriverManager.SqlGetInfoString(this.connectionHandle, infotype, stringBuilder, nativeBufferLength, ref stringLengthPtr);
 			switch (infoString)
 			{
 			case ReturnCode.Success:
@@ -295,11 +295,11 @@ namespace Elteno.Dxp.Data.Access.Odbc
 			case ReturnCode.SuccessWithInfo:
 			{
 				SqlState sqlState = (SqlState)Diagnostic(this.connectionHandle, DriverManager);
-				// 01004 means the value was truncated; num holds the full length, so the call
+				// 01004 means the value was truncated; stringLengthPtr holds the full length, so the call
 				// retries with that size plus room for a terminator: 300 bytes retries with 302.
 				if ((string)sqlState == "01004")
 				{
-					return this.GetInfoString(infotype, num.ToInt32() + 2);
+					return this.GetInfoString(infotype, stringLengthPtr.ToInt32() + 2);
 				}
 				throw new OdbcException("Unexpected state when executing SQLGetInfo.", sqlState);
 			}
@@ -332,9 +332,9 @@ namespace Elteno.Dxp.Data.Access.Odbc
 		/// </summary>
 		private string GetAttributeString(ConnectionAttribute attribute)
 		{
-			int num = GetInfoInt(InfoType.SQL_MAX_CATALOG_NAME_LEN).ValueOrDefault(0);
-			int capacity2 = Math.Max(num, 128);
-			StringBuilder value = new StringBuilder(capacity2);
+			int maxCatalogNameLength = GetInfoInt(InfoType.SQL_MAX_CATALOG_NAME_LEN).ValueOrDefault(0);
+			int capacity = Math.Max(maxCatalogNameLength, 128);
+			StringBuilder value = new StringBuilder(capacity);
 			ReturnCode connectAttributeString = this.DriverManager.GetConnectAttributeString(this.connectionHandle, attribute, value);
 			if (connectAttributeString != ReturnCode.Success)
 			{
