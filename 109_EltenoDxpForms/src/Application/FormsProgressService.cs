@@ -335,13 +335,12 @@ namespace Elteno.Dxp.Forms.Application
 
 		private PromptResult PerformPrompt([InstantHandle] Func<DialogResult> promptMethod)
 		{
-			FormsProgressService obj = this;
-			bool flag;
+			bool wasPrompting;
 			// The previous flag is saved and restored so nested prompts leave isPrompting set
 			// until the outermost prompt ends.
-			lock (obj)
+			lock (this)
 			{
-				flag = this.isPrompting;
+				wasPrompting = this.isPrompting;
 				this.isPrompting = true;
 			}
 			DialogResult dialogResult = DialogResult.None;
@@ -349,10 +348,10 @@ namespace Elteno.Dxp.Forms.Application
 			{
 				dialogResult = promptMethod();
 			});
-			bool flag2 = !this.applicationThread.IsCurrentThreadUIThread;
+			bool calledFromOtherThread = !this.applicationThread.IsCurrentThreadUIThread;
 			try
 			{
-				if (flag2)
+				if (calledFromOtherThread)
 				{
 					// Calls from other threads are marshalled to the UI thread along with their
 					// thread transaction info.
@@ -365,12 +364,11 @@ namespace Elteno.Dxp.Forms.Application
 			}
 			finally
 			{
-				obj = this;
-				lock (obj)
+				lock (this)
 				{
-					this.isPrompting = flag;
+					this.isPrompting = wasPrompting;
 				}
-				if (!flag2)
+				if (!calledFromOtherThread)
 				{
 					this.CheckInvokeNextAttemptOnUiThread();
 				}
