@@ -45,11 +45,11 @@ namespace Elteno.Dxp.Forms.Components
                 {
                     if (image != null)
                     {
-                        ToolStripMenuItem item1 = new ToolStripMenuItem();
-                        item1.Text = Resources.TablePlotCopyCellImage;
-                        item1.Tag = CopyCellImageTag;
-                        item1.Click += copyCellHandler;
-                        copyValueMenuEntries.Add(item1);
+                        ToolStripMenuItem item = new ToolStripMenuItem();
+                        item.Text = Resources.TablePlotCopyCellImage;
+                        item.Tag = CopyCellImageTag;
+                        item.Click += copyCellHandler;
+                        copyValueMenuEntries.Add(item);
                     }
                 }
             }
