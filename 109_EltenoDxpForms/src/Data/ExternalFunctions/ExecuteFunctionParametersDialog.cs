@@ -665,9 +665,9 @@ namespace Elteno.Dxp.Forms.Data.ExternalFunctions
                 }
                 catch (TargetInvocationException ex)
                 {
-                    Exception ex1 = ExceptionHelper.Unwrap(ex);
+                    Exception innerException = ExceptionHelper.Unwrap(ex);
                     using (ErrorDialog errorDialog = new ErrorDialog(
-                        AddDataExceptionHelper.CreateErrorPromptModel(ex1,
+                        AddDataExceptionHelper.CreateErrorPromptModel(innerException,
                             Localization.Format(Elteno.Dxp.Data.Properties.Resources.DataFunctionExecutionError_NotificationSummary_DataFunctionFailed, dataFunction.Name),
                         Resources.ExecuteFunctionParametersDialog_ExecutionErrorDialogTitle)))
                     {
