@@ -398,33 +398,32 @@ namespace Elteno.Dxp.Forms.Data.ExternalFunctions
 		/// </summary>
 		private static void MoveSelection(bool upwards, ListView parametersListView)
 		{
-			ListView listView = parametersListView;
-			int count = listView.Items.Count;
-			int num2 = listView.SelectedItems.Count;
-			if ((count <= 0) || (num2 <= 0))
+			int count = parametersListView.Items.Count;
+			int selectedCount = parametersListView.SelectedItems.Count;
+			if ((count <= 0) || (selectedCount <= 0))
 			{
 				return;
 			}
-			int[] destination = new int[num2];
-			listView.SelectedIndices.CopyTo(destination, 0);
+			int[] selectedIndices = new int[selectedCount];
+			parametersListView.SelectedIndices.CopyTo(selectedIndices, 0);
 			ListViewItem item = null;
-			int num = -1;
+			int newIndex = -1;
 			if (upwards)
 			{
 				// Walking the selection in ascending order matters when moving up: each row swaps
 				// with the one above it, so a lower selected row never runs into a row that has
 				// not moved yet. A row already at index 0 is skipped and stays where it is.
-				for (int i = 0; i < destination.Length; i++)
+				for (int i = 0; i < selectedIndices.Length; i++)
 				{
-					int index = destination[i];
+					int index = selectedIndices[i];
 					if ((index - 1) < 0)
 					{
 						continue;
 					}
-					item = listView.Items[index];
-					listView.Items.RemoveAt(index);
-					num = index - 1;
-					listView.Items.Insert(num, item);
+					item = parametersListView.Items[index];
+					parametersListView.Items.RemoveAt(index);
+					newIndex = index - 1;
+					parametersListView.Items.Insert(newIndex, item);
 				}
 			}
 			else
@@ -432,33 +431,33 @@ namespace Elteno.Dxp.Forms.Data.ExternalFunctions
 				// When moving down the selection is walked from the last index back to the first,
 				// so that moving a row never shifts the index of a selected row still waiting to
 				// move. A row already at the bottom is skipped.
-				for (int j = destination.Length - 1; j >= 0; j--)
+				for (int j = selectedIndices.Length - 1; j >= 0; j--)
 				{
-					int num4 = destination[j];
-					if ((num4 + 1) >= count)
+					int index = selectedIndices[j];
+					if ((index + 1) >= count)
 					{
 						continue;
 					}
-					item = listView.Items[num4];
-					listView.Items.RemoveAt(num4);
-					num = num4 + 1;
-					listView.Items.Insert(num, item);
+					item = parametersListView.Items[index];
+					parametersListView.Items.RemoveAt(index);
+					newIndex = index + 1;
+					parametersListView.Items.Insert(newIndex, item);
 				}
 			}
-			// num holds only the new index of the last row that moved. It stays -1 when every
+			// newIndex holds only the new index of the last row that moved. It stays -1 when every
 			// selected row was already at the edge, and then nothing is reselected or scrolled.
-			if (num != -1 && parametersListView.Items.Count > num)
+			if (newIndex != -1 && parametersListView.Items.Count > newIndex)
 			{
-				ListViewItem lvi = parametersListView.Items[num];
+				ListViewItem lvi = parametersListView.Items[newIndex];
 				if (lvi != null)
 				{
 					lvi.Selected = true;
 					parametersListView.FocusedItem = lvi;
 				}
 			}
-			if (num != -1)
+			if (newIndex != -1)
 			{
-				parametersListView.EnsureVisible(num);
+				parametersListView.EnsureVisible(newIndex);
 			}
 			parametersListView.Focus();
 		}
@@ -482,12 +481,12 @@ namespace Elteno.Dxp.Forms.Data.ExternalFunctions
 				// its description under the allowed-types column.
 				if (inputArgument.AllowedDataTypes != null)
 				{
-					List<DataType> list2 = new List<DataType>(inputArgument.AllowedDataTypes);
-					List<string> list3 = list2.ConvertAll(delegate (DataType o)
+					List<DataType> allowedTypes = new List<DataType>(inputArgument.AllowedDataTypes);
+					List<string> allowedTypeNames = allowedTypes.ConvertAll(delegate (DataType o)
 					{
 						return o.ToString();
 					});
-					string allowedDataTypes = string.Join(", ", list3.ToArray());
+					string allowedDataTypes = string.Join(", ", allowedTypeNames.ToArray());
 					items.Add(allowedDataTypes);
 				}
 				items.Add(inputArgument.Description);
@@ -687,8 +686,8 @@ namespace Elteno.Dxp.Forms.Data.ExternalFunctions
 			{
 				ListView listView = OutputResultListView;
 				int count = listView.Items.Count;
-				int num3 = listView.SelectedItems.Count;
-				if ((count <= 0) || (num3 <= 0))
+				int selectedCount = listView.SelectedItems.Count;
+				if ((count <= 0) || (selectedCount <= 0))
 				{
 					return;
 				}
@@ -737,8 +736,8 @@ namespace Elteno.Dxp.Forms.Data.ExternalFunctions
 		{
 			ListView listView = InputArgumentsListView;
 			int count = listView.Items.Count;
-			int num3 = listView.SelectedItems.Count;
-			if ((count <= 0) || (num3 <= 0))
+			int selectedCount = listView.SelectedItems.Count;
+			if ((count <= 0) || (selectedCount <= 0))
 			{
 				return;
 			}
@@ -767,8 +766,8 @@ namespace Elteno.Dxp.Forms.Data.ExternalFunctions
 		{
 			ListView listView = OutputResultListView;
 			int count = listView.Items.Count;
-			int num3 = listView.SelectedItems.Count;
-			if ((count <= 0) || (num3 <= 0))
+			int selectedCount = listView.SelectedItems.Count;
+			if ((count <= 0) || (selectedCount <= 0))
 			{
 				return;
 			}
@@ -799,8 +798,8 @@ namespace Elteno.Dxp.Forms.Data.ExternalFunctions
 				return;
 			}
 			int count = listView.Items.Count;
-			int num3 = listView.SelectedItems.Count;
-			if ((count <= 0) || (num3 <= 0))
+			int selectedCount = listView.SelectedItems.Count;
+			if ((count <= 0) || (selectedCount <= 0))
 			{
 				return;
 			}
