@@ -235,14 +235,14 @@ namespace Elteno.Dxp.Forms.Data.Import
 			model.NonMatchingExistingColumns.Clear();
 			foreach (ListViewItem item in currentDataListView.Items)
 			{
-				ColumnListViewItem item2 = (ColumnListViewItem)item;
-				model.NonMatchingExistingColumns.Add(item2.ColumnInformation);
+				ColumnListViewItem columnItem = (ColumnListViewItem)item;
+				model.NonMatchingExistingColumns.Add(columnItem.ColumnInformation);
 			}
 			model.NonMatchingReplacementColumns.Clear();
 			foreach (ListViewItem item in newDataListView.Items)
 			{
-				ColumnListViewItem item3 = (ColumnListViewItem)item;
-				model.NonMatchingReplacementColumns.Add(item3.ColumnInformation);
+				ColumnListViewItem columnItem = (ColumnListViewItem)item;
+				model.NonMatchingReplacementColumns.Add(columnItem.ColumnInformation);
 			}
 			DialogResult = DialogResult.OK;
 			Close();
