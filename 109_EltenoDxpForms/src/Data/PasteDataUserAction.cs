@@ -76,59 +76,59 @@ namespace Elteno.Dxp.Forms.Data
             {
                 // Errors from the progress delegate arrive wrapped. They are unwrapped so they can
                 // be matched by type.
-                Exception ex2 = ExceptionHelper.Unwrap(ex);
-                if (ex2 is CanceledException)
+                Exception innerException = ExceptionHelper.Unwrap(ex);
+                if (innerException is CanceledException)
                 {
                     return;
                 }
 
                 // Clipboard access failures show no exception details, only the generic paste
                 // message.
-                if (ex2 is ExternalException)
+                if (innerException is ExternalException)
                 {
                     ErrorDialog.ShowDialog(
                         errorDialogTitle,
                         Resources.Clipboard_UnableToPerformPaste,
                         (Exception)null);
                 }
-                else if (ex2 is ImportException)
+                else if (innerException is ImportException)
                 {
                     ErrorDialog.ShowDialog(
                         errorDialogTitle,
                         Resources.Clipboard_UnableToPerformPaste,
-                        ex2);
+                        innerException);
                 }
-                else if (ex2 is FormatException)
+                else if (innerException is FormatException)
                 {
                     ErrorDialog.ShowDialog(
                         errorDialogTitle,
                         Resources.Clipboard_NoData,
-                        ex2);
+                        innerException);
                 }
-                else if (ex2 is UnauthorizedAccessException)
+                else if (innerException is UnauthorizedAccessException)
                 {
                     ErrorDialog.ShowDialog(
                         errorDialogTitle,
                         Resources.Clipboard_UnauthorizedFailure,
-                        ex2);
+                        innerException);
                 }
-                else if (ex2 is NameArgumentException)
+                else if (innerException is NameArgumentException)
                 {
                     // Column names that are too long get a specific message. Other name errors use
                     // the generic one.
-                    if ((ex2 as NameArgumentException).TooLongName)
+                    if ((innerException as NameArgumentException).TooLongName)
                     {
                         ErrorDialog.ShowDialog(
                             errorDialogTitle,
                             Resources.TooLongColumnName,
-                            ex2);
+                            innerException);
                     }
                     else
                     {
                         ErrorDialog.ShowDialog(
                             errorDialogTitle,
                             Resources.Clipboard_UnableToPerformPaste,
-                            ex2);
+                            innerException);
                     }
                 }
                 else
@@ -136,7 +136,7 @@ namespace Elteno.Dxp.Forms.Data
                     ErrorDialog.ShowDialog(
                         errorDialogTitle,
                         Resources.Clipboard_UnableToPerformPaste,
-                        ex2);
+                        innerException);
                 }
             }
         }
