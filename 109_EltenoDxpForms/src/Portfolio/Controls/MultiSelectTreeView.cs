@@ -424,26 +424,26 @@ namespace Elteno.Dxp.Forms.Portfolio.Controls
         internal static int CompareNodeOrder(System.Windows.Forms.TreeNode node1, System.Windows.Forms.TreeNode node2)
         {
             int result = 0;
-            System.Windows.Forms.TreeNode i1 = node1;
-            System.Windows.Forms.TreeNode i2 = node2;
+            System.Windows.Forms.TreeNode ancestor1 = node1;
+            System.Windows.Forms.TreeNode ancestor2 = node2;
             // The deeper node is first lifted to the level of the shallower one. Then both climb
             // together until they are siblings, and their Index values decide the order.
-            if (i1 != i2)
+            if (ancestor1 != ancestor2)
             {
-                while (i1.Level > i2.Level)
+                while (ancestor1.Level > ancestor2.Level)
                 {
-                    i1 = i1.Parent;
+                    ancestor1 = ancestor1.Parent;
                 }
-                while (i2.Level > i1.Level)
+                while (ancestor2.Level > ancestor1.Level)
                 {
-                    i2 = i2.Parent;
+                    ancestor2 = ancestor2.Parent;
                 }
-                while (i1.Parent != i2.Parent)
+                while (ancestor1.Parent != ancestor2.Parent)
                 {
-                    i1 = i1.Parent;
-                    i2 = i2.Parent;
+                    ancestor1 = ancestor1.Parent;
+                    ancestor2 = ancestor2.Parent;
                 }
-                result = i2.Index.CompareTo(i1.Index);
+                result = ancestor2.Index.CompareTo(ancestor1.Index);
                 // An equal index after climbing means one node is the ancestor of the other. The
                 // level decides then, with the ancestor counting as earlier.
                 if (result == 0)
