@@ -612,11 +612,11 @@ namespace Elteno.Dxp.Forms.Portfolio
 
 		private void CreateImportMenu(List<PortfolioList> selectedLists, bool hasWriteAccess)
 		{
-			var menu1 = new ToolStripMenuItem
+			var importStructureMenuItem = new ToolStripMenuItem
 			{
 				Text = Resources.importPortfolioStructureFromFileToolStripMenuItem_Text
 			};
-			menu1.Click +=
+			importStructureMenuItem.Click +=
 				delegate
 				{
 					if (openFileDialog == null)
@@ -626,12 +626,12 @@ namespace Elteno.Dxp.Forms.Portfolio
 					// Imports go into the last selected list, or the root when none is selected.
 					ImportPortfolioItemsOrStructureFromFile(Resources.OpenPortfolioFileStructureFilter, Resources.DialogTitleImportPortfolioStructureFromFile, selectedLists.Count > 0 ? selectedLists.Last() : controller.Portfolio);
 				};
-			menu1.Enabled = hasWriteAccess;
-			var menu2 = new ToolStripMenuItem
+			importStructureMenuItem.Enabled = hasWriteAccess;
+			var importItemsMenuItem = new ToolStripMenuItem
 			{
 				Text = Resources.importListItemsFromFileToolStripMenuItem_Text
 			};
-			menu2.Click +=
+			importItemsMenuItem.Click +=
 				delegate
 				{
 					if (openFileDialog == null)
@@ -640,14 +640,14 @@ namespace Elteno.Dxp.Forms.Portfolio
 					}
 					ImportPortfolioItemsOrStructureFromFile(Resources.OpenPortfolioFileItemsFilter, Resources.DialogTitleImportListItemsFromFile, selectedLists.Count > 0 ? selectedLists.Last() : controller.Portfolio);
 				};
-			menu2.Enabled = hasWriteAccess;
+			importItemsMenuItem.Enabled = hasWriteAccess;
 
 			CreateMenu(
 				Resources.importToolStripMenuItem_Text,
 				new ToolStripItem[]
 				{
-					menu1,
-					menu2
+					importStructureMenuItem,
+					importItemsMenuItem
 				});
 		}
 
@@ -791,8 +791,8 @@ namespace Elteno.Dxp.Forms.Portfolio
 		{
 			ColumnAndMarking columnAndMarking = portfolioService.GetColumnAndMarking();
 			IPortfolioElementProvider markedProvider = portfolioService.GetMarkedElementProvider(columnAndMarking);
-			PortfolioList list2 = CreateListFromMarked.Execute(string.Empty, markedProvider);
-			controller.MergePortfolioListIntoList(this, portfolioService, list2, list);
+			PortfolioList markedList = CreateListFromMarked.Execute(string.Empty, markedProvider);
+			controller.MergePortfolioListIntoList(this, portfolioService, markedList, list);
 		}
 
 		private void DoCreatePortfolioRoleColumn(List<PortfolioList> selectLists)
@@ -1389,42 +1389,42 @@ namespace Elteno.Dxp.Forms.Portfolio
 			}, CanRunPortfolioRole(selectedLists));
 			MenuHelper.AddSeparator(contextMenu.Items); // Seperator
 
-			var menu1 = new ToolStripMenuItem
+			var searchMenuItem = new ToolStripMenuItem
 			{
 				Text = Resources.searchToolStripMenuItem_Text,
 				CheckState = CheckState.Checked,
 				Checked = searchVisible
 			};
-			menu1.Click += delegate
+			searchMenuItem.Click += delegate
 			{
 				view.ToggleSearch();
 			};
-			contextMenu.Items.Add(menu1);
+			contextMenu.Items.Add(searchMenuItem);
 			MenuHelper.AddSeparator(contextMenu.Items); // Seperator
 
-			var menu2 = new ToolStripMenuItem
+			var autoMarkMenuItem = new ToolStripMenuItem
 			{
 				Text = Resources.autoMarkMenuItem_Text,
 				CheckState = CheckState.Checked,
 				Checked = autoSelect
 			};
-			menu2.Click += delegate
+			autoMarkMenuItem.Click += delegate
 			{
 				view.ToggleAutoSelect();
 			};
-			contextMenu.Items.Add(menu2);
+			contextMenu.Items.Add(autoMarkMenuItem);
 
-			var menu3 = new ToolStripMenuItem
+			var showSublistsMenuItem = new ToolStripMenuItem
 			{
 				Text = Resources.showAllSubListsToolStripMenuItem_Text,
 				CheckState = CheckState.Checked,
 				Checked = sublists
 			};
-			menu3.Click += delegate
+			showSublistsMenuItem.Click += delegate
 			{
 				view.ToggleSublists();
 			};
-			contextMenu.Items.Add(menu3);
+			contextMenu.Items.Add(showSublistsMenuItem);
 			// The location is relative to the host control, so it is converted to screen
 			// coordinates.
 			contextMenu.Show(Host.PointToScreen(location), ToolStripDropDownDirection.BelowRight);
