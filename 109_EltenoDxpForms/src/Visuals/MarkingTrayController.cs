@@ -58,17 +58,17 @@ namespace Elteno.Dxp.Forms.Visuals
 			// Without these features the context menu stays empty.
 			if (isChangeSelectorAvailable)
 			{
-				ToolStripMenuItem item1 = new ToolStripMenuItem(Properties.Resources.MarkingTrayControlContextNewMarking);
-				item1.Click += NewMarkingItemClick;
-				contextMenu.Items.Add(item1);
+				ToolStripMenuItem newMarkingItem = new ToolStripMenuItem(Properties.Resources.MarkingTrayControlContextNewMarking);
+				newMarkingItem.Click += NewMarkingItemClick;
+				contextMenu.Items.Add(newMarkingItem);
 
 				// Properties needs both a callback and the advanced license, which is checked anew
 				// each time the menu is built.
 				if (showPropertiesCallback != null && this.IsLicensedToChangeProperties())
 				{
-					ToolStripMenuItem item2 = new ToolStripMenuItem(Properties.Resources.PropertiesContextMenuItem);
-					item2.Click += MenuPropertiesClick;
-					contextMenu.Items.Add(item2);
+					ToolStripMenuItem propertiesItem = new ToolStripMenuItem(Properties.Resources.PropertiesContextMenuItem);
+					propertiesItem.Click += MenuPropertiesClick;
+					contextMenu.Items.Add(propertiesItem);
 				}
 			}
 		}
@@ -86,11 +86,11 @@ namespace Elteno.Dxp.Forms.Visuals
 
 			foreach (DataMarkingSelection marking in dataManager.Markings)
 			{
-				ToolStripMenuItem item2 = new ToolStripMenuItem(marking.Name) {Tag = marking};
-				item2.Click += DropDownMenuItemClick;
+				ToolStripMenuItem markingItem = new ToolStripMenuItem(marking.Name) {Tag = marking};
+				markingItem.Click += DropDownMenuItemClick;
 				// Compares instances, not names.
-				item2.Checked = marking == plot.Data.MarkingReference;
-				contextMenu.Items.Add(item2);
+				markingItem.Checked = marking == plot.Data.MarkingReference;
+				contextMenu.Items.Add(markingItem);
 			}
 		}
 		#endregion
