@@ -85,18 +85,18 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 								if (scaleAxis.IndividualScalingMode == IndividualScalingMode.Dual)
 								{
 									bool isHorizontal = scaleAxis.Scale.IsHorizontal;
-									string key = isHorizontal
+									string nearScaleName = isHorizontal
 										? Resources.FormattingPropertyPageTopScale
 										: Resources.FormattingPropertyPageLeftScale;
-									string key2 = isHorizontal
+									string farScaleName = isHorizontal
 										? Resources.FormattingPropertyPageBottomScale
 										: Resources.FormattingPropertyPageRightScale;
 									measureList.Add(FormattingMeasure.Create(formattingHost,
 										new CategoryKey(new object[] { ScaleDock.Near }), dataType,
-										formattingHost.GetName(new CategoryKey(new object[] { key })), true));
+										formattingHost.GetName(new CategoryKey(new object[] { nearScaleName })), true));
 									measureList.Add(FormattingMeasure.Create(formattingHost,
 										new CategoryKey(new object[] { ScaleDock.Far }), dataType,
-										formattingHost.GetName(new CategoryKey(new object[] { key2 })), true));
+										formattingHost.GetName(new CategoryKey(new object[] { farScaleName })), true));
 								}
 								else
 								{
@@ -109,11 +109,11 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 										foreach (Feature feature in features)
 										{
 											CategoryKey categoryKey = CategoryKey.CreateFromFeature(feature);
-											string name2 = formattingHost.GetName(
+											string featureName = formattingHost.GetName(
 												new CategoryKey(new object[] { feature.GetDisplayValue(null) }));
-											FormattingMeasure item2 = FormattingMeasure.Create(formattingHost,
-												categoryKey, dataType, name2, true);
-											measureList.Add(item2);
+											FormattingMeasure featureMeasure = FormattingMeasure.Create(formattingHost,
+												categoryKey, dataType, featureName, true);
+											measureList.Add(featureMeasure);
 										}
 									}
 								}
