@@ -62,7 +62,7 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 			// The event manager is owned by components, so its subscriptions end when the control
 			// is disposed.
 			ExternalEventManager externalEventManager = new ExternalEventManager(this.components);
-			Trigger trigger = Trigger.CreatePropertyTrigger(this.model,
+			Trigger axisTrigger = Trigger.CreatePropertyTrigger(this.model,
 				new PropertyName[]
 				{
 					Axis.PropertyNames.PlotExpression, Axis.PropertyNames.AxisMode, Axis.PropertyNames.NestingMode,
@@ -70,12 +70,12 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 					ScaleAxisBase.PropertyNames.Range, ScaleAxisBase.PropertyNames.ZoomRange,
 					ScaleAxisBase.PropertyNames.IndividualScaling, ScaleAxisBase.PropertyNames.IndividualScalingMode
 				});
-			Trigger trigger2 = Trigger.CreatePropertyTrigger(this.model.Context.GetService<VisualizationData>(),
+			Trigger dataTableTrigger = Trigger.CreatePropertyTrigger(this.model.Context.GetService<VisualizationData>(),
 				new PropertyName[] { VisualizationData.PropertyNames.DataTableReference });
 			// Any Axis expression change within the visualization also refreshes the panel.
-			Trigger trigger3 = Trigger.CreateSubTreeTrigger(this.model.Context.GetAncestor<Visualization>(),
+			Trigger expressionTrigger = Trigger.CreateSubTreeTrigger(this.model.Context.GetAncestor<Visualization>(),
 				typeof(Axis), new PropertyName[] { Axis.PropertyNames.Expression });
-			externalEventManager.AddEventHandler(this.UpdateControls, new Trigger[] { trigger, trigger2, trigger3 });
+			externalEventManager.AddEventHandler(this.UpdateControls, new Trigger[] { axisTrigger, dataTableTrigger, expressionTrigger });
 			// Registered app-wide; must be removed in Dispose or the filter outlives the control.
 			System.Windows.Forms.Application.AddMessageFilter(this);
 			this.UpdateControls();
@@ -147,11 +147,11 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 		/// </summary>
 		private static bool IsNegativeRange(object low, object high)
 		{
-			double num;
-			double num2;
+			double lowValue;
+			double highValue;
 			return low != null && high != null &&
-			       DataType.TryConvertToNumeric(low, out num) &&
-			       DataType.TryConvertToNumeric(high, out num2) && num > num2;
+			       DataType.TryConvertToNumeric(low, out lowValue) &&
+			       DataType.TryConvertToNumeric(high, out highValue) && lowValue > highValue;
 		}
 
 		private void IncludeOriginCheckBoxCheckedChanged(object sender, EventArgs e)
