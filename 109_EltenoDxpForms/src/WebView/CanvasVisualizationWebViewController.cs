@@ -204,30 +204,30 @@ namespace Elteno.Dxp.Forms.WebView
 				// Gridlines and labels are indexed by the scale area's category key, so the
 				// toggles affect only the picked area.
 				var showGridLines = scale.IndexedShowGridlines[scaleAreaCategoryKey];
-				var item2 = new ToolStripMenuItem(Resources.ScaleContextMenuShowGridlines);
-				item2.Checked = showGridLines;
+				var toggleItem = new ToolStripMenuItem(Resources.ScaleContextMenuShowGridlines);
+				toggleItem.Checked = showGridLines;
 				// The toggle writes the negation of the value captured when the menu was built, so
 				// a click always sets the state opposite to what the check mark showed, even if
 				// the setting changed meanwhile.
-				item2.Click += (sender, args) => { scale.IndexedShowGridlines[scaleAreaCategoryKey] = !showGridLines; };
-				contextMenu.Items.Add(item2);
+				toggleItem.Click += (sender, args) => { scale.IndexedShowGridlines[scaleAreaCategoryKey] = !showGridLines; };
+				contextMenu.Items.Add(toggleItem);
 
 				var showLabels = scale.IndexedShowLabels[scaleAreaCategoryKey];
-				item2 = new ToolStripMenuItem(Resources.ScaleContextMenuShowLabels);
-				item2.Checked = showLabels;
-				item2.Click += (sender, args) => { scale.IndexedShowLabels[scaleAreaCategoryKey] = !showLabels; };
-				contextMenu.Items.Add(item2);
+				toggleItem = new ToolStripMenuItem(Resources.ScaleContextMenuShowLabels);
+				toggleItem.Checked = showLabels;
+				toggleItem.Click += (sender, args) => { scale.IndexedShowLabels[scaleAreaCategoryKey] = !showLabels; };
+				contextMenu.Items.Add(toggleItem);
 
 				
 				// Reversal, log scale, include origin, formatting, scaling modes and properties
 				// are only offered when advanced properties are available.
 				if (advancedProps && scaleAxis != null)
 				{
-					item2 = new ToolStripMenuItem(Resources.ScaleContextMenuReverse);
+					toggleItem = new ToolStripMenuItem(Resources.ScaleContextMenuReverse);
 					// The item is checked if any of the picked category keys is reversed, and the
 					// click applies one value to every key, so mixed keys all end up the same.
-					bool isChecked = item2.Checked = categoryKeys.Any(scaleAxis.GetReversed);
-					item2.Click += delegate
+					bool isChecked = toggleItem.Checked = categoryKeys.Any(scaleAxis.GetReversed);
+					toggleItem.Click += delegate
 					               	{
 					               		// All keys are changed inside one transaction so the
 					               		// reversal of every picked key is applied as a single
@@ -235,62 +235,62 @@ namespace Elteno.Dxp.Forms.WebView
 					               		scaleAxis.Transactions.ExecuteTransaction(
 					               			delegate { categoryKeys.ForEach(key => scaleAxis.SetReversed(key, !isChecked)); });
 					               	};
-					contextMenu.Items.Add(item2);
+					contextMenu.Items.Add(toggleItem);
 				}
 
 				if(advancedProps && scaleAxis != null && scaleAxis.Continuous != null && scaleAxis.Configuration.SupportsTransformations)
 				{
-					item2 = new ToolStripMenuItem(Resources.ScaleContextMenuLogScale);
-					item2.Enabled = scaleAxis.SupportsLogScaleWithCurrentSettings;
+					toggleItem = new ToolStripMenuItem(Resources.ScaleContextMenuLogScale);
+					toggleItem.Enabled = scaleAxis.SupportsLogScaleWithCurrentSettings;
 					// Checked if any picked key uses Log10; a click then sets every key to None,
 					// otherwise every key to Log10.
-					bool wasChecked = item2.Checked = categoryKeys.Any(key => scaleAxis.GetTransformType(key) == AxisTransformType.Log10);
-					item2.Click += delegate {
+					bool wasChecked = toggleItem.Checked = categoryKeys.Any(key => scaleAxis.GetTransformType(key) == AxisTransformType.Log10);
+					toggleItem.Click += delegate {
 						scaleAxis.Transactions.ExecuteTransaction(
 					               			delegate { categoryKeys.ForEach(key => scaleAxis.SetTransformType(key, wasChecked ? AxisTransformType.None : AxisTransformType.Log10)); });
 					               	};
-					contextMenu.Items.Add(item2);
+					contextMenu.Items.Add(toggleItem);
 				}
 
                 if (advancedProps && scaleAxis != null && scaleAxis.Continuous is { } && scaleAxis.DataType.IsNumeric)
 				{
-					item2 = new ToolStripMenuItem(Resources.ScaleContextMenuIncludeOrigin);
+					toggleItem = new ToolStripMenuItem(Resources.ScaleContextMenuIncludeOrigin);
 					// Checked if any picked key includes zero; a click sets the opposite of that
 					// captured value on every key.
-					bool isChecked = item2.Checked = categoryKeys.Any(scaleAxis.GetIncludeZeroInAutoZoom);
+					bool isChecked = toggleItem.Checked = categoryKeys.Any(scaleAxis.GetIncludeZeroInAutoZoom);
 					// Including the origin only affects automatic zoom, so the item is disabled
 					// while the zoom slider is on.
-					item2.Enabled = !scaleAxis.ManualZoom;
-					item2.Click += delegate
+					toggleItem.Enabled = !scaleAxis.ManualZoom;
+					toggleItem.Click += delegate
 					               	{
 					               		scaleAxis.Transactions.ExecuteTransaction(
 					               			delegate { categoryKeys.ForEach(key => scaleAxis.SetIncludeZeroInAutoZoom(key, !isChecked)); });
 					               	};
-					contextMenu.Items.Add(item2);
+					contextMenu.Items.Add(toggleItem);
 				}
 
 				contextMenu.Items.Add(@"-");
 
 				var isIndividualScalingOnHorizontal = scaleAxis != null && scaleAxis.IndividualScaling &&
 				                                      scaleAxis.IndividualScalingMode == IndividualScalingMode.Trellis;
-				var item3 = new ToolStripMenuItem(Resources.ScaleContextMenuHorizontalLabels);
-				item3.Image = Resources.ScaleLabelsHorizontal;
+				var orientationItem = new ToolStripMenuItem(Resources.ScaleContextMenuHorizontalLabels);
+				orientationItem.Image = Resources.ScaleLabelsHorizontal;
                 var labelOrientation = scale.IndexedLabelOrientation[scaleAreaCategoryKey];
 				// When individual scaling is horizontal, labels count as horizontal whatever the
 				// stored orientation says, and both orientation items are disabled.
-				item3.Checked = scaleAxis != null ? (labelOrientation == LabelOrientation.Horizontal || isIndividualScalingOnHorizontal) : (labelOrientation == LabelOrientation.Horizontal);
-				item3.Enabled = !isIndividualScalingOnHorizontal;
-			    item3.Click += delegate { scale.IndexedLabelOrientation[scaleAreaCategoryKey] = LabelOrientation.Horizontal; };
-				contextMenu.Items.Add(item3);
+				orientationItem.Checked = scaleAxis != null ? (labelOrientation == LabelOrientation.Horizontal || isIndividualScalingOnHorizontal) : (labelOrientation == LabelOrientation.Horizontal);
+				orientationItem.Enabled = !isIndividualScalingOnHorizontal;
+			    orientationItem.Click += delegate { scale.IndexedLabelOrientation[scaleAreaCategoryKey] = LabelOrientation.Horizontal; };
+				contextMenu.Items.Add(orientationItem);
 
-				item3 = new ToolStripMenuItem(Resources.ScaleContextMenuVerticalLabels);
-				item3.Image = Resources.ScaleLabelsVertical;
+				orientationItem = new ToolStripMenuItem(Resources.ScaleContextMenuVerticalLabels);
+				orientationItem.Image = Resources.ScaleLabelsVertical;
 				// Vertical is never shown checked while horizontal individual scaling forces
 				// horizontal labels, so at most one orientation item is checked.
-				item3.Checked = scaleAxis != null ? (labelOrientation == LabelOrientation.Vertical && !isIndividualScalingOnHorizontal) : (labelOrientation == LabelOrientation.Vertical);
-				item3.Enabled = !isIndividualScalingOnHorizontal;
-			    item3.Click += delegate { scale.IndexedLabelOrientation[scaleAreaCategoryKey] = LabelOrientation.Vertical; };
-				contextMenu.Items.Add(item3);
+				orientationItem.Checked = scaleAxis != null ? (labelOrientation == LabelOrientation.Vertical && !isIndividualScalingOnHorizontal) : (labelOrientation == LabelOrientation.Vertical);
+				orientationItem.Enabled = !isIndividualScalingOnHorizontal;
+			    orientationItem.Click += delegate { scale.IndexedLabelOrientation[scaleAreaCategoryKey] = LabelOrientation.Vertical; };
+				contextMenu.Items.Add(orientationItem);
 
 				
 				// Formatting needs at least one category key to format, and is not offered for
