@@ -200,23 +200,23 @@ namespace Elteno.Dxp.Forms.WebView
 
 		private void PopulateColumnHeaderItems(ToolStripItemCollection itemCollection)
         {
-			var item1 = new ToolStripMenuItem(Resources.TableContextMenuMoveFirst, null, ColumnHeaderContextMenuClick, "moveFirst");
-			itemCollection.Add(item1);
+			var moveFirstItem = new ToolStripMenuItem(Resources.TableContextMenuMoveFirst, null, ColumnHeaderContextMenuClick, "moveFirst");
+			itemCollection.Add(moveFirstItem);
 
-			var item2 = new ToolStripMenuItem(Resources.TableContextMenuMoveLast, null, ColumnHeaderContextMenuClick, "moveLast");
-			itemCollection.Add(item2);
+			var moveLastItem = new ToolStripMenuItem(Resources.TableContextMenuMoveLast, null, ColumnHeaderContextMenuClick, "moveLast");
+			itemCollection.Add(moveLastItem);
 
 			// Moving columns is disabled while any sort column is set; Remove stays enabled in
 			// both cases.
 			if (Model.SortColumns.Count == 0)
 			{
-				item1.Enabled = true;
-				item2.Enabled = true;
+				moveFirstItem.Enabled = true;
+				moveLastItem.Enabled = true;
 			}
 			else
 			{
-				item1.Enabled = false;
-				item2.Enabled = false;
+				moveFirstItem.Enabled = false;
+				moveLastItem.Enabled = false;
 			}
 
 			itemCollection.Add(new ToolStripMenuItem(Resources.TableContextMenuRemove, null, ColumnHeaderContextMenuClick, "remove"));
