@@ -74,35 +74,35 @@ internal static class ColumnFactory
 		try
 		{
 			// Columns in the created table are indexed in the same order as reader.Columns. The
-			// loop below relies on this to pair each reader column with cxxTable[num].
+			// loop below relies on this to pair each reader column with cxxTable[columnIndex].
 			CxxTable cxxTable = CxxDataTransfer.CreateTable(reader, session, loadReport, pendingViewRequestsManager);
 			string resultId = Guid.NewGuid().ToString();
-			List<string> list = new List<string>();
-			List<CxxColumnId> list2 = new List<CxxColumnId>();
-			ulong num = 0uL;
-			List<ImmutableDataColumnProperties> list3 = new List<ImmutableDataColumnProperties>();
-			ImmutableListBuilder<ColumnOrigin> immutableListBuilder = new ImmutableListBuilder<ColumnOrigin>(Array.Empty<ColumnOrigin>());
+			List<string> columnNames = new List<string>();
+			List<CxxColumnId> columnIds = new List<CxxColumnId>();
+			ulong columnIndex = 0uL;
+			List<ImmutableDataColumnProperties> columnProperties = new List<ImmutableDataColumnProperties>();
+			ImmutableListBuilder<ColumnOrigin> columnOriginsBuilder = new ImmutableListBuilder<ColumnOrigin>(Array.Empty<ColumnOrigin>());
 			foreach (DataRowReaderColumn column in reader.Columns)
 			{
 				// Trimming and normalization run before any decoding. For example, " Sales "
 				// becomes "Sales".
-				string text = column.Name.Trim().Normalize();
+				string columnName = column.Name.Trim().Normalize();
 				if (mangleColumnNames)
 				{
-					text = NameEncoderDecoder.Decode(text);
+					columnName = NameEncoderDecoder.Decode(columnName);
 				}
-				list.Add(text);
+				columnNames.Add(columnName);
 				WrappedPropertyContainer wrappedPropertyContainer = ConstructProperties(column.Properties, defaultProperties, documentTitleForOrigin, dataPropertyRegistry, addNewProperties, loadReport);
-				wrappedPropertyContainer.SetProperty("Name", text);
-				// num is the running position of the column, so the Nth reader column maps to
+				wrappedPropertyContainer.SetProperty("Name", columnName);
+				// columnIndex is the running position of the column, so the Nth reader column maps to
 				// table column N.
-				CxxColumnId item = cxxTable[num];
-				list3.Add(new ImmutableDataColumnProperties(wrappedPropertyContainer));
-				list2.Add(item);
-				immutableListBuilder.Add(column.ColumnOrigin);
-				num++;
+				CxxColumnId columnId = cxxTable[columnIndex];
+				columnProperties.Add(new ImmutableDataColumnProperties(wrappedPropertyContainer));
+				columnIds.Add(columnId);
+				columnOriginsBuilder.Add(column.ColumnOrigin);
+				columnIndex++;
 			}
-			CxxViewResult cxxViewResult = new CxxViewResult(new CxxCreateViewResult(resultId, cxxTable.Id, new ImmutableList<string>(list), new ImmutableList<CxxColumnId>(list2), new ImmutableList<ImmutableDataColumnProperties>(list3), immutableListBuilder.Build(), CxxQueryExecutionInfoCodes.None, CxxQueryExecutionErrorCodes.None), resultProperties, session, globalMethodRegistry);
+			CxxViewResult cxxViewResult = new CxxViewResult(new CxxCreateViewResult(resultId, cxxTable.Id, new ImmutableList<string>(columnNames), new ImmutableList<CxxColumnId>(columnIds), new ImmutableList<ImmutableDataColumnProperties>(columnProperties), columnOriginsBuilder.Build(), CxxQueryExecutionInfoCodes.None, CxxQueryExecutionErrorCodes.None), resultProperties, session, globalMethodRegistry);
 			// Row counts are read from the first column, so nothing is logged when there are no
 			// columns.
 			if (Log.IsDebugEnabled && cxxViewResult.Columns.Count > 0)
@@ -200,18 +200,18 @@ internal static class ColumnFactory
 	internal static CxxViewResult CreateEmptyColumns(CxxSession session, GlobalMethodRegistry globalMethodRegistry, IEnumerable<DataColumnProperties> properties, ImmutableList<ColumnOrigin> columnOrigins, ResultProperties resultProperties)
 	{
 		using CxxTableBuilder cxxTableBuilder = new CxxTableBuilder(session);
-		ImmutableListBuilder<string> immutableListBuilder = new ImmutableListBuilder<string>(Array.Empty<string>());
-		ImmutableListBuilder<ImmutableDataColumnProperties> immutableListBuilder2 = new ImmutableListBuilder<ImmutableDataColumnProperties>(Array.Empty<ImmutableDataColumnProperties>());
+		ImmutableListBuilder<string> columnNamesBuilder = new ImmutableListBuilder<string>(Array.Empty<string>());
+		ImmutableListBuilder<ImmutableDataColumnProperties> columnPropertiesBuilder = new ImmutableListBuilder<ImmutableDataColumnProperties>(Array.Empty<ImmutableDataColumnProperties>());
 		foreach (DataColumnProperties property in properties)
 		{
-			immutableListBuilder.Add(property.Name);
-			immutableListBuilder2.Add(new ImmutableDataColumnProperties(property));
+			columnNamesBuilder.Add(property.Name);
+			columnPropertiesBuilder.Add(new ImmutableDataColumnProperties(property));
 			cxxTableBuilder.GetRowValuesWriter(property.DataType.CxxDataType).SetEndOfStream();
 		}
 		CxxTableId cxxTableId = cxxTableBuilder.BuildTable();
-		ImmutableList<CxxColumnId> immutableList = new ImmutableList<CxxColumnId>(session.ColumnManager.Tables.GetAllCurrentColumnIds(cxxTableId));
+		ImmutableList<CxxColumnId> columnIds = new ImmutableList<CxxColumnId>(session.ColumnManager.Tables.GetAllCurrentColumnIds(cxxTableId));
 		string resultId = Guid.NewGuid().ToString();
-		return new CxxViewResult(new CxxCreateViewResult(resultId, cxxTableId, immutableListBuilder.Build(), immutableList, immutableListBuilder2.Build(), columnOrigins, CxxQueryExecutionInfoCodes.None, CxxQueryExecutionErrorCodes.None), resultProperties, session, globalMethodRegistry);
+		return new CxxViewResult(new CxxCreateViewResult(resultId, cxxTableId, columnNamesBuilder.Build(), columnIds, columnPropertiesBuilder.Build(), columnOrigins, CxxQueryExecutionInfoCodes.None, CxxQueryExecutionErrorCodes.None), resultProperties, session, globalMethodRegistry);
 	}
 
 	/// <summary>
@@ -232,106 +232,106 @@ internal static class ColumnFactory
 	internal static CxxViewResult CreateConstantNullColumns(CxxSession session, GlobalMethodRegistry globalMethodRegistry, int rowCount, IEnumerable<IDataPropertiesAccessor> allColumnProperties, ImmutableList<ColumnOrigin> columnOrigins)
 	{
 		using CxxTableBuilder cxxTableBuilder = new CxxTableBuilder(session);
-		ImmutableListBuilder<string> immutableListBuilder = new ImmutableListBuilder<string>(Array.Empty<string>());
-		ImmutableListBuilder<ImmutableDataColumnProperties> immutableListBuilder2 = new ImmutableListBuilder<ImmutableDataColumnProperties>(Array.Empty<ImmutableDataColumnProperties>());
+		ImmutableListBuilder<string> columnNamesBuilder = new ImmutableListBuilder<string>(Array.Empty<string>());
+		ImmutableListBuilder<ImmutableDataColumnProperties> columnPropertiesBuilder = new ImmutableListBuilder<ImmutableDataColumnProperties>(Array.Empty<ImmutableDataColumnProperties>());
 		foreach (IDataPropertiesAccessor allColumnProperty in allColumnProperties)
 		{
 			// Each column writes rowCount values in chunks no larger than the writer's current
 			// Available capacity.
-			ulong num = (ulong)rowCount;
-			immutableListBuilder.Add((string)allColumnProperty.GetProperty("Name"));
-			immutableListBuilder2.Add(new ImmutableDataColumnProperties(allColumnProperty));
+			ulong remainingRows = (ulong)rowCount;
+			columnNamesBuilder.Add((string)allColumnProperty.GetProperty("Name"));
+			columnPropertiesBuilder.Add(new ImmutableDataColumnProperties(allColumnProperty));
 			DataType dataType = (DataType)allColumnProperty.GetProperty("DataType");
 			CxxWriter cxxWriter = cxxTableBuilder.GetRowValuesWriter(dataType.CxxDataType);
 			// The all-false flag array is shared by every chunk of this column and is grown only
 			// when a chunk is larger than it.
-			bool[] array = new bool[Math.Min(cxxWriter.Available, num)];
-			while (num > 0)
+			bool[] invalidFlags = new bool[Math.Min(cxxWriter.Available, remainingRows)];
+			while (remainingRows > 0)
 			{
 				// Example: with rowCount 10 and Available 4, the chunks are 4, 4 and 2. Advance
 				// and the subtraction below move both the writer and the remaining count forward.
-				ulong num2 = Math.Min(cxxWriter.Available, num);
-				if (num2 > (ulong)array.LongLength)
+				ulong chunkSize = Math.Min(cxxWriter.Available, remainingRows);
+				if (chunkSize > (ulong)invalidFlags.LongLength)
 				{
-					array = new bool[array.Length * 2];
+					invalidFlags = new bool[invalidFlags.Length * 2];
 				}
 				if (dataType == DataType.Binary)
 				{
-					for (ulong num3 = 0uL; num3 < num2; num3++)
+					for (ulong i = 0uL; i < chunkSize; i++)
 					{
 						// Binary cells are written one at a time with no data. The last argument
 						// is the index within the chunk.
-						cxxWriter.WriteBinary(0uL, null, num3);
+						cxxWriter.WriteBinary(0uL, null, i);
 					}
 				}
 				else if (dataType == DataType.Boolean)
 				{
 					// The same all-false array is passed as both the values and the flags.
-					cxxWriter.WriteBool(0uL, array, array, num2);
+					cxxWriter.WriteBool(0uL, invalidFlags, invalidFlags, chunkSize);
 				}
 				else if (dataType == DataType.Currency)
 				{
-					cxxWriter.WriteDecimal(0uL, new decimal[num2], array, num2);
+					cxxWriter.WriteDecimal(0uL, new decimal[chunkSize], invalidFlags, chunkSize);
 				}
 				else if (dataType == DataType.Date)
 				{
-					cxxWriter.WriteDate(0uL, new DateTime[num2], array, num2);
+					cxxWriter.WriteDate(0uL, new DateTime[chunkSize], invalidFlags, chunkSize);
 				}
 				else if (dataType == DataType.DateTime)
 				{
-					cxxWriter.WriteDateTime(0uL, new DateTime[num2], array, num2);
+					cxxWriter.WriteDateTime(0uL, new DateTime[chunkSize], invalidFlags, chunkSize);
 				}
 				else if (dataType == DataType.Integer)
 				{
-					cxxWriter.WriteInt(0uL, new int[num2], array, num2);
+					cxxWriter.WriteInt(0uL, new int[chunkSize], invalidFlags, chunkSize);
 				}
 				else if (dataType == DataType.LongInteger)
 				{
-					cxxWriter.WriteLong(0uL, new long[num2], array, num2);
+					cxxWriter.WriteLong(0uL, new long[chunkSize], invalidFlags, chunkSize);
 				}
 				else if (dataType == DataType.Real)
 				{
 					// Real columns have no flag array, so every cell is set to NaN instead.
-					double[] array2 = new double[num2];
-					for (ulong num4 = 0uL; num4 < num2; num4++)
+					double[] nanValues = new double[chunkSize];
+					for (ulong i = 0uL; i < chunkSize; i++)
 					{
-						array2[num4] = double.NaN;
+						nanValues[i] = double.NaN;
 					}
-					cxxWriter.WriteDouble(0uL, array2, num2);
+					cxxWriter.WriteDouble(0uL, nanValues, chunkSize);
 				}
 				else if (dataType == DataType.SingleReal)
 				{
 					// SingleReal columns likewise use float NaN for every cell.
-					float[] array3 = new float[num2];
-					for (ulong num5 = 0uL; num5 < num2; num5++)
+					float[] nanValues = new float[chunkSize];
+					for (ulong i = 0uL; i < chunkSize; i++)
 					{
-						array3[num5] = float.NaN;
+						nanValues[i] = float.NaN;
 					}
-					cxxWriter.WriteFloat(0uL, array3, num2);
+					cxxWriter.WriteFloat(0uL, nanValues, chunkSize);
 				}
 				else if (dataType == DataType.String)
 				{
 					// String cells are written as a chunk of null references.
-					cxxWriter.WriteString(0uL, new string[num2], num2);
+					cxxWriter.WriteString(0uL, new string[chunkSize], chunkSize);
 				}
 				else if (dataType == DataType.Time)
 				{
-					cxxWriter.WriteTime(0uL, new DateTime[num2], array, num2);
+					cxxWriter.WriteTime(0uL, new DateTime[chunkSize], invalidFlags, chunkSize);
 				}
 				else if (dataType == DataType.TimeSpan)
 				{
-					cxxWriter.WriteTimeSpan(0uL, new TimeSpan[num2], array, num2);
+					cxxWriter.WriteTimeSpan(0uL, new TimeSpan[chunkSize], invalidFlags, chunkSize);
 				}
 				// A data type that matches none of the branches writes nothing, but its rows are
 				// still counted as written.
-				cxxWriter.Advance(num2);
-				num -= num2;
+				cxxWriter.Advance(chunkSize);
+				remainingRows -= chunkSize;
 			}
 		}
 		CxxTableId cxxTableId = cxxTableBuilder.BuildTable();
-		ImmutableList<CxxColumnId> immutableList = new ImmutableList<CxxColumnId>(session.ColumnManager.Tables.GetAllCurrentColumnIds(cxxTableId));
+		ImmutableList<CxxColumnId> columnIds = new ImmutableList<CxxColumnId>(session.ColumnManager.Tables.GetAllCurrentColumnIds(cxxTableId));
 		string resultId = Guid.NewGuid().ToString();
-		return new CxxViewResult(new CxxCreateViewResult(resultId, cxxTableId, immutableListBuilder.Build(), immutableList, immutableListBuilder2.Build(), columnOrigins, CxxQueryExecutionInfoCodes.None, CxxQueryExecutionErrorCodes.None), new ResultProperties(), session, globalMethodRegistry);
+		return new CxxViewResult(new CxxCreateViewResult(resultId, cxxTableId, columnNamesBuilder.Build(), columnIds, columnPropertiesBuilder.Build(), columnOrigins, CxxQueryExecutionInfoCodes.None, CxxQueryExecutionErrorCodes.None), new ResultProperties(), session, globalMethodRegistry);
 	}
 
 	/// <summary>
