@@ -360,25 +360,25 @@ namespace Elteno.Dxp.Data.Computations
 				return null;
 			}
 			bool acceptedArguments = true;
-			int i2 = 0;
+			int argumentIndex = 0;
 			foreach (CalculationType argType in argList)
 			{
 				// An undefined value type accepts any defined value argument. Every other slot
 				// needs exact equality.
 				if (argType.ObjectType == CalculationObjectType.Value && argType.DataType == DataType.Undefined)
 				{
-					if (arguments[i2].ObjectType != CalculationObjectType.Value || arguments[i2].DataType == DataType.Undefined)
+					if (arguments[argumentIndex].ObjectType != CalculationObjectType.Value || arguments[argumentIndex].DataType == DataType.Undefined)
 					{
 						acceptedArguments = false;
 						break;
 					}
 				}
-				else if (!arguments[i2].Equals(argType))
+				else if (!arguments[argumentIndex].Equals(argType))
 				{
 					acceptedArguments = false;
 					break;
 				}
-				i2++;
+				argumentIndex++;
 			}
 			if (acceptedArguments)
 			{
