@@ -685,12 +685,12 @@ namespace Elteno.Dxp.Data.ConversionExpressions
 		/// </summary>
 		public override bool ValidateSettings(JsonBundle settings, out string localizedInvalidReason)
 		{
-			if (!settings.TryGet("conversion", out string item) || item != ConversionIdentifier)
+			if (!settings.TryGet("conversion", out string conversion) || conversion != ConversionIdentifier)
 			{
 				localizedInvalidReason = Resources.ChangeDataTypeConversion_ValidateSettings_InternalError;
 				return false;
 			}
-			if (!settings.TryGet("resultType", out string item2) || item2 != ResultType.Name)
+			if (!settings.TryGet("resultType", out string resultTypeName) || resultTypeName != ResultType.Name)
 			{
 				localizedInvalidReason = Resources.ChangeDataTypeConversion_ValidateSettings_InternalError;
 				return false;
