@@ -79,9 +79,9 @@ namespace Elteno.Dxp.Data
 		[ApiVersion("2.0")]
 		public override bool Equals(object obj)
 		{
-			var obj2 = obj as DistinctDataValue;
+			var other = obj as DistinctDataValue;
 			// Uses object.Equals, so an int 1 and a long 1 are different values.
-			return obj2 != null && object.Equals(value, obj2.value);
+			return other != null && object.Equals(value, other.value);
 		}
 
 		[ApiVersion("2.0")]
