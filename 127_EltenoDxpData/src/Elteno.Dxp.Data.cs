@@ -66,9 +66,9 @@ namespace Elteno.Dxp.Data
                 HashSet<PartialSelection> source = new HashSet<PartialSelection>(this.selections, ReferenceEqualityComparer<PartialSelection>.Default);
                 if (ReferenceEquals(root.Table, table))
                 {
-                    HashSet<PartialSelection> collection2 = new HashSet<PartialSelection>(ReferenceEqualityComparer<PartialSelection>.Default);
-                    root.GetDependencies(collection2);
-                    source.RemoveAll(collection2);
+                    HashSet<PartialSelection> dependencies = new HashSet<PartialSelection>(ReferenceEqualityComparer<PartialSelection>.Default);
+                    root.GetDependencies(dependencies);
+                    source.RemoveAll(dependencies);
                 }
                 else
                 {
@@ -79,9 +79,9 @@ namespace Elteno.Dxp.Data
                         // this table, and it becomes the new base. This lookup must run before
                         // tableToResult is cleared below.
                         root = this.tableToResult[table.Id].Selection;
-                        HashSet<PartialSelection> set3 = new HashSet<PartialSelection>(ReferenceEqualityComparer<PartialSelection>.Default);
-                        root.GetDependencies(set3);
-                        source.RemoveAll(set3);
+                        HashSet<PartialSelection> dependencies = new HashSet<PartialSelection>(ReferenceEqualityComparer<PartialSelection>.Default);
+                        root.GetDependencies(dependencies);
+                        source.RemoveAll(dependencies);
                     }
                     else
                     {
@@ -101,48 +101,48 @@ namespace Elteno.Dxp.Data
                 this.selections.Add(item);
                 this.root.Value = item;
             }
-            foreach (DataTable table3 in table.TableGroup.Tables)
+            foreach (DataTable otherTable in table.TableGroup.Tables)
             {
-                if (!ReferenceEquals(table3, table))
+                if (!ReferenceEquals(otherTable, table))
                 {
-                    PartialSelection selection3 = this.root.Value;
-                    IList<DataTableCollection.Edge> list2;
+                    PartialSelection previousSelection = this.root.Value;
+                    IList<DataTableCollection.Edge> route;
                     // Tables with no route from the selected table still get an empty explicit
                     // selection with the root's operation. This gives every table in the group an
                     // entry.
-                    if (!collection.GetRoute(table, table3, ancestor, out list2))
+                    if (!collection.GetRoute(table, otherTable, ancestor, out route))
                     {
-                        PartialExplicitSelection selection4 = new PartialExplicitSelection(table3, selection3.SelectionOperation, Elteno.Dxp.Data.Selections.Selection.CreateEmpty());
-                        this.selections.Add(selection4);
-                        this.tableToResult.Add(table3.Id, NameMappers.PartialSelectionReference.Create(selection4));
+                        PartialExplicitSelection emptySelection = new PartialExplicitSelection(otherTable, previousSelection.SelectionOperation, Elteno.Dxp.Data.Selections.Selection.CreateEmpty());
+                        this.selections.Add(emptySelection);
+                        this.tableToResult.Add(otherTable.Id, NameMappers.PartialSelectionReference.Create(emptySelection));
                     }
                     else
                     {
                         // Every route edge is expected to be table-to-table. Any other edge type
                         // throws InvalidCastException here.
-                        foreach (DataTableCollection.EdgeTableToTable table4 in from DataTableCollection.EdgeTableToTable p in list2
-                            select (DataTableCollection.EdgeTableToTable) p)
+                        foreach (DataTableCollection.EdgeTableToTable edge in from DataTableCollection.EdgeTableToTable p in route
+                            select p)
                         {
-                            PartialSelection selection5;
+                            PartialSelection stepSelection;
                             // Walks the route one step at a time. A table that already has a
                             // selection, from the root or an earlier route, is reused instead of
                             // translated again.
-                            if (!this.TryGetPartialSelection(table4.ToNode, out selection5))
+                            if (!this.TryGetPartialSelection(edge.ToNode, out stepSelection))
                             {
                                 // Each step must start from a table that already has a selection.
                                 // Otherwise the chain is broken.
-                                if (!this.TryGetPartialSelection(table4.FromNode, out selection5))
+                                if (!this.TryGetPartialSelection(edge.FromNode, out stepSelection))
                                 {
                                     throw new InvalidOperationException();
                                 }
                                 // Translates the previous step's selection across this edge's
                                 // relation. The selection found on FromNode is only used as a
                                 // check.
-                                selection5 = TranslatedPartialSelection.Create(selection3, table4.Relation);
-                                this.selections.Add(selection5);
-                                this.tableToResult.Add(table4.ToNode.Id, NameMappers.PartialSelectionReference.Create(selection5));
+                                stepSelection = TranslatedPartialSelection.Create(previousSelection, edge.Relation);
+                                this.selections.Add(stepSelection);
+                                this.tableToResult.Add(edge.ToNode.Id, NameMappers.PartialSelectionReference.Create(stepSelection));
                             }
-                            selection3 = selection5;
+                            previousSelection = stepSelection;
                         }
                     }
                 }
@@ -220,9 +220,9 @@ namespace Elteno.Dxp.Data
 
         public StreamingSubscriptionHandle SubscribeToStreamingData(DataTable targetTable)
         {
-            PartialSelection selection2;
+            PartialSelection selection;
             // A table with no selection gets a handle that streams nothing.
-            if (!this.TryGetPartialSelection(targetTable, out selection2))
+            if (!this.TryGetPartialSelection(targetTable, out selection))
             {
                 return new DummyStreamingSubscriptionHandle();
             }
@@ -296,11 +296,11 @@ namespace Elteno.Dxp.Data
             // dispose.
             try
             {
-                foreach (object obj2 in connection.GetPromptModels())
+                foreach (object promptModel in connection.GetPromptModels())
                 {
                     // Models are shown only when prompting is allowed. Otherwise they are skipped
                     // and the connection is returned as is.
-                    if (importContext.PromptService.IsPromptingAllowed && (importContext.PromptService.Prompt(obj2) == PromptResult.Cancel))
+                    if (importContext.PromptService.IsPromptingAllowed && (importContext.PromptService.Prompt(promptModel) == PromptResult.Cancel))
                     {
                         throw new PromptCanceledException();
                     }
@@ -361,16 +361,16 @@ namespace Elteno.Dxp.Data
         internal object CreateLoadingViewPromptModel(ImportContext importContext, DataRowReader input, DisposableCollection disposables, out ExistingViewLoadingView inputView)
         {
             ExistingViewLoadingView view;
-            CxxSession service = importContext.GetService<CxxSession>();
+            CxxSession session = importContext.GetService<CxxSession>();
             Computations.GlobalMethodRegistry globalMethodRegistry = importContext.GetService<Computations.GlobalMethodRegistry>();
-            IPendingViewRequestsTrackerService service2 = importContext.GetService<IPendingViewRequestsTrackerService>();
+            IPendingViewRequestsTrackerService pendingViewRequestsTracker = importContext.GetService<IPendingViewRequestsTrackerService>();
             IDataPropertyRegistry propertyRegistry = importContext.GetService<IDataPropertyRegistry>();
             SnapshotSafeImportContext snapshotSafeImportContext = new SnapshotSafeImportContext(importContext);
             // A fresh GUID gives the temporary view a unique name.
             string name = Guid.NewGuid().ToString();
-            using (Persistence.CxxViewResult result = new Persistence.CxxViewResult(CxxCreateViewResult.Create(input, service, propertyRegistry, name), input.ResultProperties, service, globalMethodRegistry, false, null, null))
+            using (Persistence.CxxViewResult result = new Persistence.CxxViewResult(CxxCreateViewResult.Create(input, session, propertyRegistry, name), input.ResultProperties, session, globalMethodRegistry, false, null, null))
             {
-                view = ExistingViewLoadingView.CreateFromViewWithAutomaticStart(result, service, globalMethodRegistry, service2);
+                view = ExistingViewLoadingView.CreateFromViewWithAutomaticStart(result, session, globalMethodRegistry, pendingViewRequestsTracker);
                 inputView = view;
                 // The view and the transformation view outlive this method, and the caller
                 // disposes them through disposables. The view result is disposed at the end of the
@@ -426,11 +426,11 @@ namespace Elteno.Dxp.Data
             }
             else
             {
-                foreach (Elteno.Dxp.Data.Transformations.DataTransformationFactory factory2 in registry.GetAllDataTransformations())
+                foreach (Elteno.Dxp.Data.Transformations.DataTransformationFactory factory in registry.GetAllDataTransformations())
                 {
-                    if (factory2.DataTransformationType == base.GetType())
+                    if (factory.DataTransformationType == base.GetType())
                     {
-                        this.typeId = factory2.TypeId;
+                        this.typeId = factory.TypeId;
                     }
                 }
             }
