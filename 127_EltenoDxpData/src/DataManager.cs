@@ -806,20 +806,20 @@ public sealed class DataManager : DocumentNode
 						HashSet<string> hashSet = new HashSet<string>();
 						foreach (DataTable dataTable in tables)
 						{
-							HashSet<DataColumnProducer> hashSet2 = new HashSet<DataColumnProducer>(ReferenceEqualityComparer<DataColumnProducer>.Default);
+							HashSet<DataColumnProducer> columnProducers = new HashSet<DataColumnProducer>(ReferenceEqualityComparer<DataColumnProducer>.Default);
 							foreach (DataColumn column in dataTable.Columns)
 							{
 								DataColumnProducer producer = column.Source.Producer;
 								if (producer != null)
 								{
-									hashSet2.Add(producer);
+									columnProducers.Add(producer);
 								}
 							}
-							foreach (DataColumnProducer producer2 in dataTable.Producers)
+							foreach (DataColumnProducer producer in dataTable.Producers)
 							{
-								if (!producer2.IsTableProducer && producer2.SavePersistentData && !hashSet2.Contains(producer2))
+								if (!producer.IsTableProducer && producer.SavePersistentData && !columnProducers.Contains(producer))
 								{
-									hashSet.Add(producer2.ProducerKey);
+									hashSet.Add(producer.ProducerKey);
 								}
 							}
 						}
@@ -972,8 +972,8 @@ public sealed class DataManager : DocumentNode
 					binaryFormatter.Serialize(binaryStream, buffer);
 				}
 			};
-			EmbeddedResource value2 = new EmbeddedResource("DataBufferCache", streamWriter, base.DocumentNodeId.ToString());
-			info.AddValue("EmbeddedBuffers", value2, typeof(EmbeddedResource));
+			EmbeddedResource embeddedBuffers = new EmbeddedResource("DataBufferCache", streamWriter, base.DocumentNodeId.ToString());
+			info.AddValue("EmbeddedBuffers", embeddedBuffers, typeof(EmbeddedResource));
 			info.AddValue("EmbeddedBufferIdentifiers", value.ToArray(), typeof(string[]));
 		}
 		else if (context.State == StreamingContextStates.Clone)
@@ -1046,9 +1046,9 @@ public sealed class DataManager : DocumentNode
 						}
 						else
 						{
-							foreach (PromptRequest item2 in DataTablesLoader.LoadData(this, loadSettings))
+							foreach (PromptRequest item in DataTablesLoader.LoadData(this, loadSettings))
 							{
-								yield return item2;
+								yield return item;
 							}
 						}
 						transaction.FlagForCommit();
@@ -1123,7 +1123,7 @@ public sealed class DataManager : DocumentNode
 				continue;
 			}
 			Exception capturedException = null;
-			foreach (PromptRequest item2 in onDemand.Implementation.GetPromptRequests().EnumerateWithExceptionHandling<PromptRequest, Exception>(delegate(Exception e)
+			foreach (PromptRequest item in onDemand.Implementation.GetPromptRequests().EnumerateWithExceptionHandling<PromptRequest, Exception>(delegate(Exception e)
 			{
 				if (e is DataFunctionExecutorException)
 				{
@@ -1143,7 +1143,7 @@ public sealed class DataManager : DocumentNode
 				return false;
 			}))
 			{
-				yield return item2;
+				yield return item;
 			}
 			if (capturedException != null)
 			{
@@ -1169,9 +1169,9 @@ public sealed class DataManager : DocumentNode
 				}
 			}
 		}
-		foreach (Data.OnDemand.DataOnDemand item3 in onDemandsToBeRemoved)
+		foreach (Data.OnDemand.DataOnDemand onDemand in onDemandsToBeRemoved)
 		{
-			DataOnDemand.Remove(item3);
+			DataOnDemand.Remove(onDemand);
 		}
 	}
 
@@ -1396,10 +1396,10 @@ public sealed class DataManager : DocumentNode
 		}
 		TraceLogger.Trace(Logger, "Marking tables as finished.");
 		ValidateTableOwnership();
-		foreach (DataTable item2 in orderedTables)
+		foreach (DataTable table in orderedTables)
 		{
-			Context.GetService<DataManager>().LoadReport.AddInvalidColumns(item2);
-			item2.TryCacheDistinctValueCount();
+			Context.GetService<DataManager>().LoadReport.AddInvalidColumns(table);
+			table.TryCacheDistinctValueCount();
 		}
 	}
 
@@ -1412,18 +1412,18 @@ public sealed class DataManager : DocumentNode
 		};
 		foreach (string embeddedBufferIdentifier in embeddedBufferIdentifiers)
 		{
-			IList list = (IList)binaryFormatter.Deserialize(serializedBuffers);
-			if (list is IDisposable disposable)
+			IList buffer = (IList)binaryFormatter.Deserialize(serializedBuffers);
+			if (buffer is IDisposable disposable)
 			{
-				IList list2 = new List<object>();
-				foreach (object item in list)
+				IList bufferCopy = new List<object>();
+				foreach (object item in buffer)
 				{
-					list2.Add(item);
+					bufferCopy.Add(item);
 				}
 				disposable.Dispose();
-				list = list2;
+				buffer = bufferCopy;
 			}
-			dataBufferCache.AddDeserializedBuffer(embeddedBufferIdentifier, list);
+			dataBufferCache.AddDeserializedBuffer(embeddedBufferIdentifier, buffer);
 		}
 	}
 
