@@ -771,8 +771,8 @@ namespace Elteno.Dxp.Data.Expressions {
 						// The AllowEmpty variant is used here only, so plain axes may keep an
 						// empty alias where hierarchy levels may not.
 						alias = generator.CreateUniqueNameAllowEmpty(alias);
-						TopLevelAliasReplacer replacer2 = new TopLevelAliasReplacer(new ParsedAlias(alias));
-						builder.Add(selectItem.Accept(replacer2));
+						TopLevelAliasReplacer replacer = new TopLevelAliasReplacer(new ParsedAlias(alias));
+						builder.Add(selectItem.Accept(replacer));
 						expressionsCount++;
 					}
 				}
@@ -897,9 +897,9 @@ namespace Elteno.Dxp.Data.Expressions {
 
 				// The builder is seeded with this list, then the other's items are appended. The
 				// cast is valid because the other was made continuous above.
-				var exp1 = new ParsedExpressionListBuilder<ParsedPostAggregatingExpression>(expression.Expressions);
-				exp1.AddRange(((ContinuousPlotExpressionImpl) other.impl).expression.Expressions);
-				var plotExp = new ParsedContinuousPlotExpression(exp1.Build());
+				var expressionsBuilder = new ParsedExpressionListBuilder<ParsedPostAggregatingExpression>(expression.Expressions);
+				expressionsBuilder.AddRange(((ContinuousPlotExpressionImpl) other.impl).expression.Expressions);
+				var plotExp = new ParsedContinuousPlotExpression(expressionsBuilder.Build());
 				string newInputString = InputString;
 				newInputString += ", ";
 				newInputString += other.InputString;
@@ -1001,8 +1001,8 @@ namespace Elteno.Dxp.Data.Expressions {
 						// The alias is stripped from the left operand and set again on the outer
 						// wrapper, so the combined expression keeps the axis name once.
 						var expr = axis.Expression.Accept(aliasReplacer);
-						var p1 = new ParsedBinaryOperator(binaryMethod, expr, exp.SyntaxTree, null, null);
-						list.Add(new ParsedPostAggregatingExpression(p1, axis.ThenTokens, axis.PostAggregationExpressions, axis.Alias));
+						var binaryOperator = new ParsedBinaryOperator(binaryMethod, expr, exp.SyntaxTree, null, null);
+						list.Add(new ParsedPostAggregatingExpression(binaryOperator, axis.ThenTokens, axis.PostAggregationExpressions, axis.Alias));
 					}
 
 					i++;
@@ -1167,8 +1167,8 @@ namespace Elteno.Dxp.Data.Expressions {
 						// The counter advances for each inserted item too, so after an insertion
 						// later positions no longer match the original indices. Only the first
 						// match of the index inserts anything.
-						foreach (var item2 in ((ParsedCategoricalPlotExpression) newExpression.SyntaxTree).HierarchyStatement) {
-							list.Add(item2);
+						foreach (var insertedItem in ((ParsedCategoricalPlotExpression) newExpression.SyntaxTree).HierarchyStatement) {
+							list.Add(insertedItem);
 							i++;
 						}
 					}
@@ -1300,8 +1300,8 @@ namespace Elteno.Dxp.Data.Expressions {
 						var expr = axis.Accept(aliasReplacer);
 						// In the categorical form the alias goes on the binary operator itself,
 						// since there is no wrapper.
-						var p1 = new ParsedBinaryOperator(binaryMethod, expr, exp.SyntaxTree, axis.Alias, null);
-						list.Add(p1);
+						var binaryOperator = new ParsedBinaryOperator(binaryMethod, expr, exp.SyntaxTree, axis.Alias, null);
+						list.Add(binaryOperator);
 					}
 
 					i++;
