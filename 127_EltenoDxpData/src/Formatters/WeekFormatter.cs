@@ -40,39 +40,39 @@ namespace Elteno.Dxp.Data.Formatters
 		/// </summary>
 		public override string Format(object obj)
 		{
-			int num = (int)obj;
-			if (num < 1 || num > 53)
+			int week = (int)obj;
+			if (week < 1 || week > 53)
 			{
 				return base.FormatInvalid(null);
 			}
-			string text = string.Empty;
+			string symbol = string.Empty;
 			if (base.Category == DatePartFormatCategory.Abbreviated)
 			{
-				text = this.weekSymbolAbbreviated;
+				symbol = this.weekSymbolAbbreviated;
 			}
 			else if (base.Category == DatePartFormatCategory.Full)
 			{
-				text = this.weekSymbol;
+				symbol = this.weekSymbol;
 			}
-			return text + num.ToString();
+			return symbol + week.ToString();
 		}
 		public override object Parse(string str)
 		{
 			Robustness.ValidateArgumentNotNull("str", str);
-			string str2 = str;
+			string numberText = str;
 			// The full symbol is tried first, so when the abbreviated symbol is a prefix of the
 			// full one, the longer match is stripped.
 			if (str.StartsWithOrdinal(this.weekSymbol))
 			{
-				str2 = str.Substring(this.weekSymbol.Length);
+				numberText = str.Substring(this.weekSymbol.Length);
 			}
 			else if (str.StartsWithOrdinal(this.weekSymbolAbbreviated))
 			{
-				str2 = str.Substring(this.weekSymbolAbbreviated.Length);
+				numberText = str.Substring(this.weekSymbolAbbreviated.Length);
 			}
 			// Text with no known symbol is parsed as a bare number. Out-of-range values such as 60
 			// are not rejected here.
-			return int.Parse(str2, this.CultureInfo);
+			return int.Parse(numberText, this.CultureInfo);
 		}
 		public override bool Equals(object obj)
 		{
