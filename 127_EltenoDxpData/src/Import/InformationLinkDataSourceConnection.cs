@@ -305,9 +305,9 @@ namespace Elteno.Dxp.Data.Import
 										}
 									}
 								}
-								catch (InformationModelException ex2)
+								catch (InformationModelException credentialsException)
 								{
-									throw new ImportException("Failed to execute data query", ex2);
+									throw new ImportException("Failed to execute data query", credentialsException);
 								}
 								// Tries the query again with the credentials just entered.
 								continue;
