@@ -189,8 +189,7 @@ namespace Elteno.Dxp.Data.Methods.InternalMethods {
 					yield break;
 				}
 				foreach (var t in BinByDateTimeHierarchyMethods.GetIsoWeekBins((DateTime)range.Min, (DateTime)range.Max)) {
-					var t1 = t.Item1;
-					yield return t1;
+					yield return t.Item1;
 				}
 				yield break;
 			}
@@ -199,8 +198,7 @@ namespace Elteno.Dxp.Data.Methods.InternalMethods {
 					yield break;
 				}
 				foreach (var t in BinByDateTimeHierarchyMethods.GetIsoYearBins((DateTime)range.Min, (DateTime)range.Max)) {
-					var t1 = t.Item1;
-					yield return t1;
+					yield return t.Item1;
 				}
 				yield break;
 			}
@@ -289,9 +287,9 @@ namespace Elteno.Dxp.Data.Methods.InternalMethods {
 
 				// Argument order follows SpecifyArgumentTypes: hierarchy filter string, fiscal
 				// month offset, show unfiltered flag, and the date/time column.
-				var i1 = arguments[3];
-				var builder = new Columns.ColumnBuilder<DateTime>(cxxSession, context.MethodRegistry, new DataProperties.WrappedPropertyContainer(i1.Properties), i1.Properties.Name, i1.Properties.DataType, ColumnOrigin.Temporary, disposables);
-				if (i1.RowValues.Count == 0) {
+				var dateTimeColumn = arguments[3];
+				var builder = new Columns.ColumnBuilder<DateTime>(cxxSession, context.MethodRegistry, new DataProperties.WrappedPropertyContainer(dateTimeColumn.Properties), dateTimeColumn.Properties.Name, dateTimeColumn.Properties.DataType, ColumnOrigin.Temporary, disposables);
+				if (dateTimeColumn.RowValues.Count == 0) {
 					//while args may not be zero, for no values, we just return empty.
 					return builder.Build();
 				}
@@ -304,7 +302,7 @@ namespace Elteno.Dxp.Data.Methods.InternalMethods {
 
 				var levels = Expressions.TimeHierarchyLevelsExpression.Create(timeHierarchyFilter).Levels;
 
-				var minAndMax = i1.FindMaxAndMin();
+				var minAndMax = dateTimeColumn.FindMaxAndMin();
 				if (showFiscalYear != 0) {
 					builder.AddItems(GetTimestampsFiscal(levels, showUnfiltered, minAndMax, showFiscalYear), null);
 				}
