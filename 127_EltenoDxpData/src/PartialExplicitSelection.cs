@@ -542,8 +542,8 @@ namespace Elteno.Dxp.Data
 				DistinctValues<T> distinctValues = (DistinctValues<T>)odc.DistinctValues;
 				ValueMap distinctValueMap = odc.DistinctValueMap;
 
-				List<int> list = new List<int>();
-				List<T> list2 = new List<T>();
+				List<int> rowValueIndexes = new List<int>();
+				List<T> compactedValues = new List<T>();
 
 				IndexSet valueIndexSet = distinctValueMap.GetValueIndexes(rowSelectionIndexSet);
 				List<int> indexPointingIndexList = new List<int>(); //List of indexes which points to the least index of the relational hashtable/list
@@ -558,12 +558,12 @@ namespace Elteno.Dxp.Data
 						if (itr.Current)
 						{
 							// This builds a map from each distinct-value index to its position in
-							// the compacted list2, using -1 for values that no selected row uses.
+							// compactedValues, using -1 for values that no selected row uses.
 							// For example, with distinct values A, B and C and selected rows
-							// holding only A and C, list2 becomes [A, C] and the map is [0, -1,
+							// holding only A and C, compactedValues becomes [A, C] and the map is [0, -1,
 							// 1].
-							indexPointingIndexList.Add(list2.Count);
-							list2.Add(tItr.Current);
+							indexPointingIndexList.Add(compactedValues.Count);
+							compactedValues.Add(tItr.Current);
 						}
 						else
 						{
@@ -580,13 +580,13 @@ namespace Elteno.Dxp.Data
 					int valueIndex = distinctValueMap.GetValueIndex(rowIndex);
 					//Find out the least index of the value pointed by the distinctValueMap
 					int indexPointeForValueIndex = indexPointingIndexList[valueIndex];
-					list.Add(indexPointeForValueIndex);
+					rowValueIndexes.Add(indexPointeForValueIndex);
 				}
 
 				// These three lists stay parallel, holding one entry per primary key column in key
 				// order. MapToCurrentPrimaryKey depends on that alignment.
-				previousDistinctValues.Add(list2);
-				previousValueMaps.Add(new IndexMap(list));
+				previousDistinctValues.Add(compactedValues);
+				previousValueMaps.Add(new IndexMap(rowValueIndexes));
 				keyColumnsIds.Add(id);
 			}
 
