@@ -130,10 +130,10 @@ namespace Elteno.Dxp.Data.SPlus
 			{
 				while (count > 0)
 				{
-					int num = ((stream.Length + count >= manager.upperLimit) ? ((int)(manager.upperLimit - stream.Length)) : count);
-					hashStream.Write(buffer, offset, num);
-					offset += num;
-					count -= num;
+					int bytesToWrite = ((stream.Length + count >= manager.upperLimit) ? ((int)(manager.upperLimit - stream.Length)) : count);
+					hashStream.Write(buffer, offset, bytesToWrite);
+					offset += bytesToWrite;
+					count -= bytesToWrite;
 					if (stream.Length >= manager.upperLimit)
 					{
 						Flush();
@@ -179,12 +179,12 @@ namespace Elteno.Dxp.Data.SPlus
 								// take more data after this.
 								hashAlgorithm.TransformFinalBlock(new byte[0], 0, 0);
 								byte[] hash = hashAlgorithm.Hash;
-								string hash2 = Convert.ToBase64String(hash);
+								string encodedHash = Convert.ToBase64String(hash);
 								using (FunctionClient.ExecuteRequest(delegate
 								{
 									HttpWebRequest httpWebRequest = manager.CreateRequest(identifier, "PUT", path, extension);
 									httpWebRequest.Headers.Add("x-tibco-file-append", firstChunkSent.ToString(CultureInfo.InvariantCulture));
-									httpWebRequest.Headers.Add("x-tibco-message-hash", hash2);
+									httpWebRequest.Headers.Add("x-tibco-message-hash", encodedHash);
 									httpWebRequest.Headers.Add("x-tibco-data-charset", "UTF-8");
 									httpWebRequest.Headers.Add("x-tibco-file-chunk-size", manager.upperLimit.ToString(CultureInfo.InvariantCulture));
 									// Must be set before GetRequestStream; a zero-length chunk is
@@ -307,12 +307,12 @@ namespace Elteno.Dxp.Data.SPlus
 
 			public override int Read(byte[] buffer, int offset, int count)
 			{
-				int num = 0;
+				int passCount = 0;
 				while (true)
 				{
 					// Caps each Read at two passes through the loop. If a freshly opened response
 					// also returns 0 bytes, the stream is marked ended for good.
-					if (num++ == 2)
+					if (passCount++ == 2)
 					{
 						endOfStream = true;
 						if (Logger.IsDebugEnabled)
@@ -332,8 +332,8 @@ namespace Elteno.Dxp.Data.SPlus
 						}
 						// Returns as soon as any bytes arrive, even fewer than count, as the
 						// Stream contract allows.
-						int num2 = stream.Read(buffer, offset, count);
-						if (num2 == 0)
+						int bytesRead = stream.Read(buffer, offset, count);
+						if (bytesRead == 0)
 						{
 							stream.Close();
 							stream = null;
@@ -342,8 +342,8 @@ namespace Elteno.Dxp.Data.SPlus
 						}
 						else
 						{
-							streamOffset += num2;
-							return num2;
+							streamOffset += bytesRead;
+							return bytesRead;
 						}
 					}
 					response = FunctionClient.ExecuteRequest(delegate
