@@ -636,7 +636,7 @@ namespace Elteno.Dxp.Framework.ApplicationModel
 
 			private int UpdateCounter(bool updateInvocations, bool risingEdge)
 			{
-				Func<int, string, int> func = delegate(int counter, string errorMsg) {
+				Func<int, string, int> stepCounter = delegate(int counter, string errorMsg) {
 					if (risingEdge)
 					{
 						return counter + 1;
@@ -647,23 +647,23 @@ namespace Elteno.Dxp.Framework.ApplicationModel
 					}
 					return counter - 1;
 				};
-				int num;
-				int num2;
+				int updatedCount;
+				int totalCount;
 				lock (this)
 				{
 					if (updateInvocations)
 					{
-						num = (this.invocationCount = func(this.invocationCount, "Negative number of application thread invocations."));
+						updatedCount = (this.invocationCount = stepCounter(this.invocationCount, "Negative number of application thread invocations."));
 					}
 					else
 					{
-						num = (this.backgroundTaskCount = func(this.backgroundTaskCount, "Negative number of background tasks."));
+						updatedCount = (this.backgroundTaskCount = stepCounter(this.backgroundTaskCount, "Negative number of background tasks."));
 					}
-					num2 = this.backgroundTaskCount + this.invocationCount;
+					totalCount = this.backgroundTaskCount + this.invocationCount;
 				}
 				// On increment a total of 1 means the count just left zero; on decrement a total
 				// of 0 means it just reached zero. The event is raised outside the lock.
-				if (num2 == (risingEdge ? 1 : 0))
+				if (totalCount == (risingEdge ? 1 : 0))
 				{
 					EventHandler equalToZeroChanged = this.EqualToZeroChanged;
 					if (equalToZeroChanged != null)
@@ -673,7 +673,7 @@ namespace Elteno.Dxp.Framework.ApplicationModel
 				}
 				// Returns the updated single counter, not the total; InvokeFinished compares it
 				// with zero.
-				return num;
+				return updatedCount;
 			}
 		}
 	}
