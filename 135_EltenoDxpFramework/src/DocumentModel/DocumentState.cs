@@ -505,12 +505,12 @@ namespace Elteno.Dxp.Framework.DocumentModel
 						{
 							using (Stream resourceStream = zipReader.Stream4Entry(name))
 							{
-								EmbeddedResource embeddedResource2 = resources[index].Value;
-								embeddedResource2.SetZipStream(resourceStream, resourceStream.Length);
+								EmbeddedResource resource = resources[index].Value;
+								resource.SetZipStream(resourceStream, resourceStream.Length);
 								// The zip stream is disposed at the end of this block, so unread
 								// resource content is moved to a temp file while the stream is
 								// still open.
-								embeddedResource2.MoveZipEntryToTempFileIfUnread();
+								resource.MoveZipEntryToTempFileIfUnread();
 							}
 						}
 					}
@@ -673,10 +673,10 @@ namespace Elteno.Dxp.Framework.DocumentModel
 							// later changes in dependency order can target them.
 							destinationProperty.ForEachNodeInSubTree(delegate(Node node)
 							{
-								DocumentNode node2 = node as DocumentNode;
-								if (node2 != null && !documentNodes.ContainsKey(node2.DocumentNodeId))
+								DocumentNode documentNode = node as DocumentNode;
+								if (documentNode != null && !documentNodes.ContainsKey(documentNode.DocumentNodeId))
 								{
-									documentNodes.Add(node2.DocumentNodeId, node2);
+									documentNodes.Add(documentNode.DocumentNodeId, documentNode);
 								}
 							});
 						}
@@ -848,16 +848,16 @@ namespace Elteno.Dxp.Framework.DocumentModel
 					Set<PersistedChange> dependencies = null;
 					if (changeDependencies.TryGetValue(persistedChange, out dependencies))
 					{
-						List<Item> items2 = new List<Item>();
+						List<Item> dependees = new List<Item>();
 
-						foreach (PersistedChange persistedChange2 in dependencies)
+						foreach (PersistedChange dependee in dependencies)
 						{
 							// The dependee must be one of the changes being built, or the index
 							// lookup throws.
-							items2.Add(items[index[persistedChange2]]);
+							dependees.Add(items[index[dependee]]);
 						}
 
-						items[i].Dependees = items2.ToArray();
+						items[i].Dependees = dependees.ToArray();
 					}
 
 					++i;
@@ -884,18 +884,18 @@ namespace Elteno.Dxp.Framework.DocumentModel
 			[DoNotUseOutsideAssembly]
 			internal static void AddDirectDependencies(Dictionary<Item, Set<Item>> globalDependencies, IEnumerable<Item> items)
 			{
-				foreach (Item item2 in items)
+				foreach (Item item in items)
 				{
 					Set<Item> set = null;
-					if (!globalDependencies.TryGetValue(item2, out set))
+					if (!globalDependencies.TryGetValue(item, out set))
 					{
 						set = new Set<Item>();
-						globalDependencies.Add(item2, set);
+						globalDependencies.Add(item, set);
 					}
 
-					if (item2.Dependees != null)
+					if (item.Dependees != null)
 					{
-						set.AddRange(item2.Dependees);
+						set.AddRange(item.Dependees);
 					}
 				}
 			}
@@ -913,16 +913,16 @@ namespace Elteno.Dxp.Framework.DocumentModel
 
 						// Unavailability spreads through dependencies on every pass, and the loop
 						// repeats until the sets stop growing, which gives the transitive closure.
-						foreach (Item item2 in kv.Value)
+						foreach (Item item in kv.Value)
 						{
-							if (unavailable.Contains(item2))
+							if (unavailable.Contains(item))
 							{
 								// If you depend on an unavailable object then it is also unavailable
 								unavailable.Add(kv.Key);
 							}
 
 							// Add all dependencies of dependencies
-							indirect.AddRange(dependencies[item2]);
+							indirect.AddRange(dependencies[item]);
 
 							// Remove reference to ourselves
 							indirect.Remove(kv.Key);
