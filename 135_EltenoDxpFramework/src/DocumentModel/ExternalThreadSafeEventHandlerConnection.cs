@@ -148,10 +148,10 @@ namespace Elteno.Dxp.Framework.DocumentModel
 			{
 				// Copy of the index so each setter closure writes its own slot rather than the
 				// final loop value.
-				int i2 = i;
+				int slot = i;
 				sharedComponentFactory.Get(triggers[i], delegate(Trigger value)
 				{
-					triggers[i2] = value;
+					triggers[slot] = value;
 				});
 			}
 			return this;

@@ -132,10 +132,10 @@ namespace Elteno.Dxp.Framework.DocumentModel
 			{
 				// Each setter closure needs its own copy of the index to replace the right
 				// trigger.
-				int i2 = i;
+				int slot = i;
 				sharedComponentFactory.Get(triggers[i], delegate(Trigger value)
 				{
-					triggers[i2] = value;
+					triggers[slot] = value;
 				});
 			}
 			return this;
