@@ -157,38 +157,38 @@ namespace Elteno.Dxp.Framework.Preferences.Administration
 									propBase.Reset();
 								}
 							}
-							catch (SerializationException ex1)
+							catch (SerializationException ex)
 							{
 								if (log.IsErrorEnabled)
 								{
-									log.Error(message, ex1);
+									log.Error(message, ex);
 								}
 
 								propBase.Reset();
 							}
-							catch (ArgumentNullException ex2)
+							catch (ArgumentNullException ex)
 							{
 								if (log.IsErrorEnabled)
 								{
-									log.Error(message, ex2);
+									log.Error(message, ex);
 								}
 
 								propBase.Reset();
 							}
-							catch (InvalidOperationException ex3)
+							catch (InvalidOperationException ex)
 							{
 								if (log.IsErrorEnabled)
 								{
-									log.Error(message, ex3);
+									log.Error(message, ex);
 								}
 
 								propBase.Reset();
 							}
-							catch (FormatException ex4)
+							catch (FormatException ex)
 							{
 								if (log.IsErrorEnabled)
 								{
-									log.Error(message, ex4);
+									log.Error(message, ex);
 								}
 
 								propBase.Reset();
