@@ -225,20 +225,20 @@ namespace Elteno.Dxp.Internal.Utilities
         {
             for (var j = 0; j < 20000; j++)
             {
-                var t1 = new Thread((state) =>
+                var thread = new Thread((state) =>
                 {
-                    var j2 = 0;
+                    var ticks = 0;
                     // This is an endless loop
                     for (;;)
                     {
-                        j2++;
+                        ticks++;
                         Thread.Sleep(1000);
                     }
                 })
                 {
                     IsBackground = true
                 };
-                t1.Start();
+                thread.Start();
             }
         }
 
@@ -262,18 +262,18 @@ namespace Elteno.Dxp.Internal.Utilities
             // Create lots of background threads that call stupid dispose methods
             for (j = 0; j < 500; j++)
             {
-                var j2 = j;
-                var t1 = new Thread((state) =>
+                var instanceIndex = j;
+                var thread = new Thread((state) =>
                 {
-                    var badDispose = new BadDispose(j2);
+                    var badDispose = new BadDispose(instanceIndex);
                     // This call will hang
                     badDispose.Dispose();
                 })
                 {
                     IsBackground = true
                 };
-                t1.Start();
-                t.Add(t1);
+                thread.Start();
+                t.Add(thread);
             }
             // Gives the dispose threads a moment to start before CrashDone reports completion.
             Thread.Sleep(1000);
