@@ -337,14 +337,14 @@ namespace Elteno.Dxp.Internal.Utilities
                 localAppData = altSettingsRootFolder;
             }
 
-            string result2;
-            result2 = Path.Combine(localAppData, settingsFolder);
+            string settingsPath;
+            settingsPath = Path.Combine(localAppData, settingsFolder);
             if (mainProductVersion)
             {
-                settingsDirectory = result2;
+                settingsDirectory = settingsPath;
                 Directory.CreateDirectory(settingsDirectory);
             }
-            return result2;
+            return settingsPath;
         }
 
         internal static void SetLocalApplicationSettingsDirectory(string settingsPath)
@@ -686,10 +686,10 @@ namespace Elteno.Dxp.Internal.Utilities
             {
                 caption = caption.Insert(index, "®");
 
-                var i2 = caption.IndexOf(' ', index + 2);
-                if (i2 != -1)
+                var secondSpace = caption.IndexOf(' ', index + 2);
+                if (secondSpace != -1)
                 {
-                    caption = caption.Insert(i2, "®");
+                    caption = caption.Insert(secondSpace, "®");
                 }
 
             }
