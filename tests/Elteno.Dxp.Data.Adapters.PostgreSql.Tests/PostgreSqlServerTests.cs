@@ -124,6 +124,18 @@ namespace Elteno.Dxp.Data.Adapters.PostgreSql.Tests
 			Assert.Equal(DataValueType.Int, schema.Columns.Single().ValueType);
 		}
 
+		[Fact]
+		public void CustomQueryMapsANetworkAddressColumnToText()
+		{
+			DataAdapter adapter = CreateAdapter();
+			var parameters = (SqlParameterCollection)Activator.CreateInstance(typeof(SqlParameterCollection), true);
+
+			Ok(adapter.TryValidateCustomQuery(Context, Credentials, CancellationToken.None, "q", "SELECT '10.0.0.1'::inet AS host", parameters, false, out DataTableSchema schema));
+
+			Assert.Equal(new[] { "host" }, schema.Columns.Select(c => c.Name));
+			Assert.Equal(DataValueType.String, schema.Columns.Single().ValueType);
+		}
+
 		private static void Ok(DataAdapterError error)
 		{
 			Assert.True(error == null, error?.GetDetailedError());
