@@ -19,7 +19,7 @@ using Xunit;
 namespace Elteno.Dxp.Application.Tests
 {
 	/// <summary>
-	/// Issue 59: a color scheme saved to the library of the server stand-in as a visualization's Colors
+	/// A color scheme saved to the library of the server stand-in as a visualization's Colors
 	/// page saves it (109 ColorSchemeControl's Save to library) and created back from its entry as the
 	/// Colors page's Open from library creates it (Coloring.Create), signed in as <see cref="LibraryTests"/>.
 	/// </summary>

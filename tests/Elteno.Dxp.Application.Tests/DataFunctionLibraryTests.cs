@@ -15,7 +15,7 @@ using Xunit;
 namespace Elteno.Dxp.Application.Tests
 {
 	/// <summary>
-	/// Issue 59: data functions as Tools > Register Data Functions makes them, from the model the
+	/// Data functions as Tools > Register Data Functions makes them, from the model the
 	/// form creates for the chosen type (named "Untitled") with the name typed into the form as its
 	/// display name: saved as to the library of the server stand-in and loaded back as Open and the
 	/// Insert list load them, and exported to and imported from a script function definition file.

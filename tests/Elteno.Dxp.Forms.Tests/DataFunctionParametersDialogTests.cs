@@ -11,7 +11,7 @@ using Xunit;
 namespace Elteno.Dxp.Forms.Tests
 {
 	/// <summary>
-	/// Issue 59: a data function chosen from the library list of Data Function Properties' Insert...
+	/// A data function chosen from the library list of Data Function Properties' Insert...
 	/// opens in the parameters dialog, as the dialog's OnDataFunctionSelected opens it.
 	/// </summary>
 	[Collection(AnalysisHost.Collection)]

@@ -12,7 +12,7 @@ using Xunit;
 namespace Elteno.Dxp.Forms.Tests
 {
 	/// <summary>
-	/// Issue 54: Edit > Data Table Properties, as its menu item creates it (FormsMenuItems'
+	/// Edit > Data Table Properties, as its menu item creates it (FormsMenuItems'
 	/// EditDataTableProperties), on a document with one table, behind the licence check.
 	/// </summary>
 	[Collection(AnalysisHost.Collection)]

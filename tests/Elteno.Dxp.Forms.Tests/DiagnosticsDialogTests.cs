@@ -8,7 +8,7 @@ using Xunit;
 namespace Elteno.Dxp.Forms.Tests
 {
 	/// <summary>
-	/// Issue 56: Help > Support Diagnostics, as its menu item creates the dialog (FormsMenuItems'
+	/// Help > Support Diagnostics, as its menu item creates the dialog (FormsMenuItems'
 	/// SupportDiagnostics), behind the licence check.
 	/// </summary>
 	[Collection(AnalysisHost.Collection)]

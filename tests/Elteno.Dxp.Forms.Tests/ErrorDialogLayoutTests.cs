@@ -11,7 +11,7 @@ using Xunit;
 namespace Elteno.Dxp.Forms.Tests
 {
 	/// <summary>
-	/// The error dialogs as a user meets them (issue 45): the client's (109 ErrorDialogBase.ShowErrorDialog),
+	/// The error dialogs as a user meets them: the client's (109 ErrorDialogBase.ShowErrorDialog),
 	/// the data adapters' (109 DataAdapterErrorDialog) and the Job Builder's (045 ErrorDialog), each shown
 	/// with a message of two lines and details of three, looked at after Load, collapsed and then expanded.
 	/// </summary>
@@ -97,7 +97,7 @@ namespace Elteno.Dxp.Forms.Tests
 		}
 
 		/// <summary>
-		/// Issue 59: the details that the client's error dialog makes of a message and an exception (109 ErrorDialog,
+		/// The details that the client's error dialog makes of a message and an exception (109 ErrorDialog,
 		/// 135 ErrorDialogPromptModel.GetDescriptionText) put their heading on a line of its own, the message below it.
 		/// </summary>
 		[Fact]

@@ -11,7 +11,7 @@ using Xunit;
 namespace Elteno.Dxp.Forms.Tests
 {
 	/// <summary>
-	/// Issue 56: Tools > Register Data Functions, as its menu item creates the form (FormsMenuItems'
+	/// Tools > Register Data Functions, as its menu item creates the form (FormsMenuItems'
 	/// DoRegisterDataFunctions), behind the licence check. The categories' icons are read from the
 	/// web client's folder beside the data assembly, where the build puts their placeholders.
 	/// </summary>

@@ -13,7 +13,7 @@ using Xunit;
 namespace Elteno.Dxp.Forms.Tests
 {
 	/// <summary>
-	/// Issue 60: Tools &gt; Options, the Map Chart page, as the preference dialog builds it for the
+	/// Tools &gt; Options, the Map Chart page, as the preference dialog builds it for the
 	/// running application (the page over the map chart preferences and the connectivity service).
 	/// The user opens the settings of a default feature layer from the page's layer list.
 	/// </summary>

@@ -14,7 +14,7 @@ using Xunit;
 namespace Elteno.Dxp.Forms.Tests
 {
 	/// <summary>
-	/// Issue 52: the map chart's Properties dialog, as the visual's Properties menu item shows it, on its
+	/// The map chart's Properties dialog, as the visual's Properties menu item shows it, on its
 	/// Zoom Levels page: the heading over the layer rows reads Layer, World level, Street level from left
 	/// to right, over the layer names and the two ends of their sliders.
 	/// </summary>

@@ -11,7 +11,7 @@ using Xunit;
 namespace Elteno.Dxp.Forms.Tests
 {
 	/// <summary>
-	/// Issue 60: the plot default pages of Tools > Options as its menu item opens it
+	/// The plot default pages of Tools > Options as its menu item opens it
 	/// (<see cref="PreferenceDialog.EditPreferences"/> over the current main window). The application runs
 	/// behind the licence check of a server that granted nothing.
 	/// </summary>

@@ -14,7 +14,7 @@ using Xunit;
 namespace Elteno.Dxp.Forms.Tests
 {
 	/// <summary>
-	/// Issue 60: Tools > Options as its menu item opens it (<see cref="PreferenceDialog.EditPreferences"/> with the
+	/// Tools > Options as its menu item opens it (<see cref="PreferenceDialog.EditPreferences"/> with the
 	/// application as service provider), modal over the main window, with a CSV file open. The application runs
 	/// behind the licence check of a server that granted nothing.
 	/// </summary>

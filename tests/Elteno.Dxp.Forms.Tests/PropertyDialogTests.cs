@@ -15,7 +15,7 @@ using Xunit;
 namespace Elteno.Dxp.Forms.Tests
 {
 	/// <summary>
-	/// Issue 49: the Properties dialog of a bar chart as the visual's Properties menu item shows it
+	/// The Properties dialog of a bar chart as the visual's Properties menu item shows it
 	/// (PlotWebViewController's ShowProperties: the controller builds
 	/// its dialog and shows the General page over the main window without a modal loop), with the
 	/// message filter of the running client in place; the user then chooses each page of the list in

@@ -19,7 +19,7 @@ using Xunit;
 namespace Elteno.Dxp.Web.Tests
 {
 	/// <summary>
-	/// Issue 8: a table visual rendered for the web keeps its content. The table's web view lays the
+	/// A table visual rendered for the web keeps its content. The table's web view lays the
 	/// visual out and its GetCells answer (JsonGetCellsResponse) carries the cells to the browser,
 	/// their text HTML encoded.
 	/// </summary>
