@@ -130,7 +130,6 @@ namespace Elteno.Dxp.Data.Adapters.Salesforce.Salesforce2
             // the code, so the method stops before opening any browser.
             if (!this.CreateAndStartHttpListener())
             {
-                // DXP-18410
                 tokenResult = null;
                 var errorMessage = Localization.FormatInvariant("{0}{1}{1}{2}", Resources.CreateListenerError, Environment.NewLine, Resources.NoPortsError);
                 return DataAdapterMethodError.CreateConnectionUnknownError(errorMessage);

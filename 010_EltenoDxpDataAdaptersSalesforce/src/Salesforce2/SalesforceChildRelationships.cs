@@ -3,7 +3,7 @@ namespace Elteno.Dxp.Data.Adapters.Salesforce.Salesforce2
     using System.Collections.Generic;
 
     /// <summary>
-    /// Class for Json de-serialization (DXP-22255)
+    /// Class for Json de-serialization
     /// </summary>
     internal class SalesforceChildRelationships
     {
