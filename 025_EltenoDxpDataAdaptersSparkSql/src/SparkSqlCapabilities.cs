@@ -509,7 +509,6 @@ namespace Elteno.Dxp.Data.Adapters.SparkSql
 			// "%" returns the same numeric type as its operands.
 			operatorSection.Method("%").BinaryFunctions(DataValueType.NumericTypes);
 
-			// The rust fix for ELTENO-32206. 
 			// Ensure that integer division returns doubles
 			operatorSection.Method("/").BinaryOverload(DataValueType.Double, DataValueType.Int)
 				.BinaryOverload(DataValueType.Double, DataValueType.Long);
