@@ -129,7 +129,7 @@ namespace Elteno.Dxp.Automation.Tasks.Tasks.Implementation
             XmlDocument doc = new XmlDocument();
             // XmlResolver is set to null so that no external resources are resolved while the
             // document is built.
-            doc.XmlResolver = null; //  SPSOS-1687 SECURITY XML: Do not use XmlDocument in its default state.
+            doc.XmlResolver = null; // SECURITY XML: Do not use XmlDocument in its default state.
             XmlElement elementToEncrypt = doc.CreateElement("e------h");
             XmlText documentText = doc.CreateTextNode(plainText);
             elementToEncrypt.AppendChild(documentText);
@@ -161,7 +161,7 @@ namespace Elteno.Dxp.Automation.Tasks.Tasks.Implementation
             // Create an XML element that will be for us to decrypt
             // 
             XmlDocument doc = new XmlDocument();
-            doc.XmlResolver = null; //  SPSOS-1687 SECURITY XML: Do not use XmlDocument in its default state.
+            doc.XmlResolver = null; // SECURITY XML: Do not use XmlDocument in its default state.
             XmlElement elementToDecrypt = doc.CreateElement("e------h");
             // Setting InnerXml parses the input, so input that is not well-formed throws an
             // XmlException here, before any decryption.
