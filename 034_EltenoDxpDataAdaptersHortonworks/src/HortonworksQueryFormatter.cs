@@ -107,7 +107,7 @@ namespace Elteno.Dxp.Data.Adapters.Hortonworks
 				string expectedTypeName = value.ExpectedExternalTypeInfo?.TypeName ?? string.Empty;
 				string stringValue = value.Value;
 
-				// CHAR types needs to be trimmed due to SPOT-71099 Comparator system treats all CHAR types as STRING type
+				// CHAR types needs to be trimmed: the Comparator system treats all CHAR types as STRING type
 				if (expectedTypeName.ToUpperInvariant() == "CHAR")
 				{
 					stringValue = stringValue.TrimEnd();
@@ -276,7 +276,7 @@ namespace Elteno.Dxp.Data.Adapters.Hortonworks
 					return;
 				}
 
-				// lint-12480: SPOT-73354: Since Hortonworks Hive 0.13.0: No parentheses should be used around columns and string values e.g 'NAME' when using the LIKE function
+				// Since Hortonworks Hive 0.13.0: No parentheses should be used around columns and string values e.g 'NAME' when using the LIKE function
 				// On the other hand - parentheses doesn't hurt with earlier versions. (You get a syntax error otherwise)
 				// So we add parenthesis in all other cases than for columns and string values
 				bool isColumnNameOrStringValue = sqlLikeExpression.MatchExpression is SqlColumnName || sqlLikeExpression.MatchExpression is SqlStringValue;
