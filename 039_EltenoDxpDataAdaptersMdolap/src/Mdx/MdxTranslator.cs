@@ -436,7 +436,7 @@ namespace Elteno.Dxp.Data.Adapters.Mdolap.Mdx
                     }
                 }
 
-                //// CA-123750 - Preserve table function result order when GROUP BY on multiple hierarchy
+                //// Preserve table function result order when GROUP BY on multiple hierarchy
 
                 HierarchyLevelDefinition expressionLevel = this.Environment.Metadata.LookUpLevel(columnName.ColumnName);
                 if (null == expressionLevel)
