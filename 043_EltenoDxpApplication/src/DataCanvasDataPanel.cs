@@ -32,7 +32,7 @@ namespace Elteno.Dxp.Application
 		{
 		}
 
-		//CAN-124994: Only show data from the canvas
+		// Only show data from the canvas
 
 		/// <inheritdoc/>
 		public override DataTable SelectedTable
@@ -80,7 +80,7 @@ namespace Elteno.Dxp.Application
 		{
 			get
 			{
-				//CAN-141966 - Dependency between Chart and Composite Chart in the Data Cavnas mode is not viable.
+				// Dependency between Chart and Composite Chart in the Data Cavnas mode is not viable.
 				return false;
 			}
 		}
@@ -92,7 +92,7 @@ namespace Elteno.Dxp.Application
 			return table != null;
 		}
 
-		//CAN-141231: Keep Selected Columns in sync with the true column selection in the document
+		// Keep Selected Columns in sync with the true column selection in the document
 		public override IEnumerable<Guid> SelectedColumns
 		{
 			get { return base.SelectedColumns; }

@@ -253,7 +253,7 @@ namespace Elteno.Dxp.Application.Calculations {
 				// The data manager might throw if the data configuration is null.
 				// It is not subject to commit, making it also throw if called from here
 				// during deserialization, so make the error more informative that the
-				// default exception message. DDP-13044
+				// default exception message.
 				if (visual.DataConfiguration == null) {
 					throw ExceptionHelper.InvalidOperation("Data configuration must not be null");
 				}

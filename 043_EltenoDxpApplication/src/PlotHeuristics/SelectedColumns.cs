@@ -326,7 +326,7 @@ namespace Elteno.Dxp.Application.PlotHeuristics
             }
             longColumn = MarkerLayerVisualization.FindLongitudeColumnStrict(numericalColumns, uncommittedColumns);
 
-            //if a lat or long is missing, then let us do some more fallback matching in order to make it less likely that there not will be missing values for lat and/or long. (See SPF-28668)
+            //if a lat or long is missing, then let us do some more fallback matching in order to make it less likely that there not will be missing values for lat and/or long.
             List<DataColumn> numericFields = numericalColumns.Where(c => c.DataType.IsNumeric && c.Category == ColumnCategory.Numbers).ToList();
             if (latColumn == null || longColumn == null)
             {

@@ -2623,7 +2623,7 @@ namespace Elteno.Dxp.Application.Visuals
                 Box box = viewContext.ContainerBox;
                 ColorInfo baselineColor = box.Color;
                 // On scale factors above 1 all fills shift by half a pixel.
-                float dodge = box.GetImageScaleFactor() > 1f ? -0.5f : 0f; //// FDBS-41636
+                float dodge = box.GetImageScaleFactor() > 1f ? -0.5f : 0f;
 
                 if (panel.YDeviceMappers != null && panel.YDeviceMappers.Length > 0)
                 {

@@ -215,7 +215,7 @@ namespace Elteno.Dxp.Application.Visuals
             // IndexOf is -1. With Count missing, -1 is less than any found index, so no swap is
             // made.
             if (indexCount >= 0 && indexCount < indexUniqueCount)
-            { // Make sure to use UniqueCount on integer columns suitable for that, also on the TableStatistics property on reference layer (CAL-11648)
+            { // Make sure to use UniqueCount on integer columns suitable for that, also on the TableStatistics property on reference layer
                 methods[indexCount] = "UniqueCount";
                 methods[indexUniqueCount] = "Count";
             }

@@ -391,7 +391,7 @@ namespace Elteno.Dxp.Application.Visuals
                 }
             }
 
-            // Note that the data is ordinal sorted, requires AX-8080 if ever changed in the core.
+            // Note that the data is ordinal sorted; revisit this if that is ever changed in the core.
             string escapedNewCategory = ExpressionUtilities.EscapeStringLiteral(newCategory);
 
             // Remove or rename all old groups
@@ -411,7 +411,7 @@ namespace Elteno.Dxp.Application.Visuals
                     if (bins.ContainsKey(v))
                     {
                         added.AddRange(bins[v]);
-                        // Refer to AX-8006: Keep all items that are removed from another category.
+                        // Keep all items that are removed from another category.
                         bins.Remove(v);
                         removed.Add(v);
                     }
@@ -478,7 +478,7 @@ namespace Elteno.Dxp.Application.Visuals
                     Pair<PlotDataAxisConfiguration, int> userAx = axes.FirstOrDefault((ua) => { return ua.First.Name == ax.Name; });
                     if (userAx != null && axis != null && !axis.IsParameterized)
                     {
-                        // Don't use ax.ExpressionTextBlocks.Count, because of eg case 28566.
+                        // Don't use ax.ExpressionTextBlocks.Count.
                         PlotExpressionParsed exp = ax.PlotExpressionParsed;
                         // The stored index can be stale if the axis expression changed after
                         // construction; throwing here aborts the transaction.

@@ -1844,8 +1844,6 @@ namespace Elteno.Dxp.Application.Visuals
 
         /// <summary>
 
-        /// SPOT-26332, 
-
         /// Map a leaf range to its category range.
 
         /// </summary>

@@ -1781,7 +1781,7 @@ namespace Elteno.Dxp.Application.Visuals
                     if (useInvariantFormatter)
                     {
                         // Temporary implementation.
-                        // We can't set the formatters via the ReaderInfo built-in the writer due to a bug, see HOTFIX-1050177-2.0.0-1 and CORE-45013.
+                        // We can't set the formatters via the ReaderInfo built-in the writer due to a bug.
                         // To avoid changing APIs and configurations of the writers, for now the TablePlot (the only client that requested
                         // this functionality as of now) handles this via the extended "invariant formatter" API.
                         var formattedExcelWriter = writer as SpreadsheetDataWriter;

@@ -147,7 +147,7 @@ namespace Elteno.Dxp.Application.Visuals
 			// Active filter rules block the change.
 			if (TryGetFilterRules(out var filers) && filers.Any())
 			{
-				// filter rules not handled by I4-43978
+				// filter rules not handled
 				return false;
 			}
 
@@ -347,7 +347,7 @@ namespace Elteno.Dxp.Application.Visuals
 			if (filtering != null)
 			{
 				var sel = selection.And(filtering);
-				// Disallow if mark selection is larger than allowed in where clause configured of the data table (I4-63128).
+				// Disallow if mark selection is larger than allowed in where clause configured of the data table.
 				if (sel.SelectionComplexity >= Data.DataTableReference.Capabilites.MarkingWhereClauseLimit)
 				{
 					error = DataResources.MarkingPlotIssueTooManyItems;
@@ -426,7 +426,7 @@ namespace Elteno.Dxp.Application.Visuals
 			// A non-aggregated view needs either a row id column or external primary key columns
 			// to identify rows.
 			if (!dataConfiguration.IsTrulyAggregating(dataView.ViewType) && !dataView.ContainsColumn("__RowId__")
-				&& table.ExternalPrimaryKeyColumns == null) // Need marking support for DV without Row id for external data I4-68248.
+				&& table.ExternalPrimaryKeyColumns == null) // Need marking support for DV without Row id for external data.
 			{
 				// The view is non-aggregated, use of RowIds required RowIdSet marking, but no such axis exists, we can't create such a selection.
 				errorMessage = Resources.MarkingPlotIssueNoPrimaryKey;
@@ -511,7 +511,7 @@ namespace Elteno.Dxp.Application.Visuals
 					{
 						emptyHeaders = false;
 					}
-					headerWriter.Write(stringFormatter.Format(detail.Name)); // See I4-27291
+					headerWriter.Write(stringFormatter.Format(detail.Name));
 					if (i < toolTips[0].Count - 1)
 					{
 						headerWriter.Write('\t');

@@ -180,7 +180,7 @@ namespace Elteno.Dxp.Application.Export.Pdf {
 
                         log.Info("Document saved successfully.");
                         yield break;
-                    } else if (Environment.UserInteractive) { // Workaround for TS-14490, ignoring the result parameter to export and runtime is not headless
+                    } else if (Environment.UserInteractive) { // Workaround, ignoring the result parameter to export and runtime is not headless
                         ProgressService.CurrentProgress.ExecuteSubtask(
                             Resources.PdfExportToolSavingProgressTitle,
                             () => {
@@ -213,7 +213,7 @@ namespace Elteno.Dxp.Application.Export.Pdf {
         }
 
         protected override bool IsEnabledCore(Document context) {
-            // SD-103116: Prevent export tool from being applicable when Document has no pages. 
+            // Prevent export tool from being applicable when Document has no pages. 
             if (context.Pages.Count == 0) {
                 return false;
             }

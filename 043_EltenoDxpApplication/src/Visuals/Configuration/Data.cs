@@ -106,7 +106,7 @@ namespace Elteno.Dxp.Application.Visuals.Configuration
         /// <summary>
         /// Specifies what happens when proper data expression filters a limited marking set to be empty in an auto linked data table.
         /// </summary>
-        // Use StringEnumConverter to avoid serializing as integers (see AR-16010).
+        // Use StringEnumConverter to avoid serializing as integers.
         [JsonConverter(typeof(Newtonsoft.Json.Converters.StringEnumConverter))]
         [JsonProperty("emptyBehavior")]
         public LimitingMarkingsEmptyBehavior EmptyBehavior { get; set; }

@@ -447,7 +447,7 @@ namespace Elteno.Dxp.Application.Visuals.FittingModels
 					{
 						if (dataRowCursor == null)
 						{
-							// Expected situation, see SPF-31104
+							// Expected situation
 							output.AddError(error);
 							return;
 						}
@@ -503,7 +503,7 @@ namespace Elteno.Dxp.Application.Visuals.FittingModels
 					{
 						if (dataRowCursor == null)
 						{
-							// Expected situation, see SPF-31104
+							// Expected situation
 							output.AddError(error);
 							return;
 						}

@@ -1792,7 +1792,7 @@ namespace Elteno.Dxp.Application.Visuals.FittingModels
 						return false;
 					}
 
-					//Issue 17582 - Some bars don't move
+					// Some bars don't move
 					BarChart barChart = visualContent as BarChart;
 					// Per-color Y lines are refused on potentially stacked bar charts.
 					if (barChart != null && barChart.DataConfiguration != null && barChart.IsPotentiallyStacked(barChart.DataConfiguration)
@@ -1810,7 +1810,7 @@ namespace Elteno.Dxp.Application.Visuals.FittingModels
 						return false;
 					}
 
-					//Issue 18244 - [Reference Line, percent of group total] When value in one bar section is same with group total at the bar about some reference line types, can not configure
+					// [Reference Line, percent of group total] When value in one bar section is same with group total at the bar about some reference line types, can not configure
 					WaterfallChart waterfallChartVisual = visualContent as WaterfallChart;
 					if (waterfallChartVisual != null)
 					{
@@ -1954,7 +1954,7 @@ namespace Elteno.Dxp.Application.Visuals.FittingModels
 			// Legacy: Update tooltip and label to column expressions
 			if (compatibilityItems.Get(this, "Pre33TooltipAndLabelColumns") != null)
 			{
-				// Build a list of the all column names in the expressions before CR1962, such that we can preserve compatibility.
+				// Build a list of the all column names in the expressions, such that we can preserve compatibility.
 				List<string> namesFromLabelAndTooltipExpressions = new List<string>();
 				if (Line.ParsedExpression.IsValid)
 				{
@@ -2289,7 +2289,7 @@ namespace Elteno.Dxp.Application.Visuals.FittingModels
 				formatter = properties.Formatter;
 			}
 
-			// ITS-32702 (casting the axis type would have fixed this, but the direct type check in Number.cs is ingrained in two places and risky to change now.)
+			// (casting the axis type would have fixed this, but the direct type check in Number.cs is ingrained in two places and risky to change now.)
 			// A special case exists where a counting ability is always ran with an Integer type which caused the axis formatter to be integer.
 			// Now, when the axis transform type is log 2 the axis type becomes real (and the system behavior is correct), but we want the preview to keep the real formatter.
 			NumberFormatter numberFormatter = formatter as NumberFormatter;

@@ -266,7 +266,7 @@ namespace Elteno.Dxp.Application.Visuals.HeatMapComponents
                 }
                 else
                 {
-                    //Add cell measures last. See SPOT-13431
+                    //Add cell measures last.
                     foreach (var plotDetail in measureCellDetailsList)
                     {
                         if (marker.Details.Count >= MaxHeatMapDetailsRows)
@@ -306,12 +306,12 @@ namespace Elteno.Dxp.Application.Visuals.HeatMapComponents
             var column2 = relativeRight < 0 || relativeRight >= this.pixelToHeatMapColumnIndex.Count ? -1 : this.pixelToHeatMapColumnIndex[relativeRight];
             if (relativeLeft < 0 && column2 >= 0)
             {
-                // Set the first column when the left part of marking outside we mark from start (FAT-1156)
+                // Set the first column when the left part of marking outside we mark from start
                 column1 = this.pixelToHeatMapColumnIndex[0];
             }
             else if (column1 >= 0 && relativeRight >= this.pixelToHeatMapColumnIndex.Count)
             {
-                // Set the last column when the right part of marking outside we mark to end (FAT-1156)
+                // Set the last column when the right part of marking outside we mark to end
                 column2 = this.pixelToHeatMapColumnIndex[this.pixelToHeatMapColumnIndex.Count - 1];
             }
             else if (relativeLeft < 0 && relativeRight >= this.pixelToHeatMapColumnIndex.Count)
@@ -324,12 +324,12 @@ namespace Elteno.Dxp.Application.Visuals.HeatMapComponents
             var row2 = relativeBottom < 0 || relativeBottom >= this.pixelToHeatMapRowIndex.Count ? -1 : this.pixelToHeatMapRowIndex[relativeBottom];
             if (relativeTop < 0 && row2 >= 0)
             {
-                // Set the first row when the top part of marking outside we mark from start (FAT-1156)
+                // Set the first row when the top part of marking outside we mark from start
                 row1 = this.pixelToHeatMapRowIndex[0];
             }
             else if (row1 >= 0 && relativeBottom >= this.pixelToHeatMapRowIndex.Count)
             {
-                // Set the last row when the bottom part of marking outside we mark to end (FAT-1156)
+                // Set the last row when the bottom part of marking outside we mark to end
                 row2 = this.pixelToHeatMapRowIndex[this.pixelToHeatMapRowIndex.Count - 1];
             }
             else if (relativeTop < 0 && relativeBottom >= this.pixelToHeatMapRowIndex.Count)

@@ -96,7 +96,7 @@ namespace Elteno.Dxp.Application.Visuals.HeatMapComponents
 			// is inverted before the transform.
 			valueRelativeToRange = flip ? valueRelativeToRange : 1 - valueRelativeToRange;
 
-			// == 0 can rarely happen, see PBIN-847, but also <= 0 in ranges closed to 0
+			// == 0 can rarely happen, but also <= 0 in ranges closed to 0
 			// Without handling this special case, the result will be NaN
 			if (valueRelativeToRange <= 0)
 			{

@@ -203,7 +203,7 @@ namespace Elteno.Dxp.Application.Visuals.ValueRenderers
                 // the ResolveTypeId method to also be used properly during Configure.
                 //
                 // The correct factory (the one we want to use) can differ wildly from the one we need (the one that is
-                // using right now). ONA-35658 shows an example where they are very different. This case with a
+                // using right now). This case with a
                 // "proxy renderer" is very common in the word cloud.
                 var factory = valueRendererRegistry.FindFactory(typeId);
                 // When the lookup finds nothing, the current identifier stays, so an unregistered

@@ -98,7 +98,7 @@ namespace Elteno.Dxp.Application.Visuals.ValueRenderers
                     // the same document view it was created with.
                     using (DocumentView.BeginUse(this.documentView))
                     {
-                        valueRenderer = wrappedValueRendererFactory.CreateRenderer(valueRendererSettings.Node); //ONA-30731: this triggers a warning about calling on a modifying node but it should be safe here
+                        valueRenderer = wrappedValueRendererFactory.CreateRenderer(valueRendererSettings.Node); // this triggers a warning about calling on a modifying node but it should be safe here
                     }
                 }
             }

@@ -469,7 +469,7 @@ namespace Elteno.Dxp.Application.Visuals.MapComponents.Geocoding
 		{
 			foreach (var table in Tables)
 			{
-				// Add special case to allow Country => Continent hierarchy to be allowed as long as index is at Country level - fix for CF-1361
+				// Add special case to allow Country => Continent hierarchy to be allowed as long as index is at Country level
 				if ((expectedColumns.Count == 1) && expectedColumns[0].HierarchyName == "World" && expectedColumns[0].Type == "Country")
 				{
 					if (!table.GetTableTypesAndColumns().ContainsKey("Continent"))
