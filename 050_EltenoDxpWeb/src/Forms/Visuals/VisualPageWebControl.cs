@@ -100,7 +100,6 @@ namespace Elteno.Dxp.Web.Forms.Visuals
             EventManager.AddEventHandler(
                 () =>
                 {
-                    //Fix SPOT-15749
                     //Reload face if there are no base visuals on page.
                     if (!page.Visuals.Any())
                     {
@@ -748,10 +747,10 @@ namespace Elteno.Dxp.Web.Forms.Visuals
             }
             else
             {
-                // this somehow causes a flicker when the page is refreshed, but is necessary to address SPOT-12118
+                // this somehow causes a flicker when the page is refreshed, but is necessary
                 scriptBuilder.Append("Elteno.PageLayout.hidePageLayoutOptionsDialog();");
 
-                //No visual (SPOT-14823)
+                //No visual
                 if (this.page.Visuals.Count == 0)
                 {
                     scriptBuilder.Append("Elteno.Busy.reset($('#{0}'));".Printf(this.Id));
@@ -1223,7 +1222,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals
 
                     var visualPanelBounds = visualPanel.GetAbsoluteBounds(currentLayout);
 
-                    //SPOT-7004: Make gaps exactly one pixel greater between rightmost(or bottommost) visuals in order to mimic WPF behavior
+                    // Make gaps exactly one pixel greater between rightmost(or bottommost) visuals in order to mimic WPF behavior
                     if (visualPanelBounds.Right != surfaceSize.Width)
                     {
                         // A panel that does not reach the right edge of the surface is widened by
@@ -1329,7 +1328,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals
 
                 scriptBuilder.Append(GetCommentsScript());
 
-                //always update the containment elements very last *_* (fixes SPOT-5118, SPOT-5561, SPOT-5906, SPOT-12535)
+                //always update the containment elements very last *_*
                 scriptBuilder.AppendFormat("Elteno.PageLayout.updateLastSiblingsContainer('{0}');", this.Id);
             };
 

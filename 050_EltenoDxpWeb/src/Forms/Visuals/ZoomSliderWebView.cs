@@ -213,7 +213,7 @@ namespace Elteno.Dxp.Web.Forms.Visuals
             var container = this.ContainerBox;
             if (container == null)
             {
-                // #DPCITE-4053 - This can happen if zoom slider is not visible when calling getPreferredOuterHeight
+                // This can happen if zoom slider is not visible when calling getPreferredOuterHeight
                 return null;
             }
 

@@ -265,9 +265,8 @@ namespace Elteno.Dxp.Web.Forms.Data.Canvas
 					case ActionsAndCommands.DeleteDataTables:
 						var selected = GetSelectedItems(this.Model);
 						// Deleting every table is refused, so a document always keeps at least one
-						// table; a partial selection is deleted in one call. The ticket reference
-						// in the trailing comment stays as it stands.
-						if (selected.Count != this.Model.AllTables.Count) //Needed to prevent a document with 0 tables. (SPOT-7497)
+						// table; a partial selection is deleted in one call.
+						if (selected.Count != this.Model.AllTables.Count) //Needed to prevent a document with 0 tables.
 						{
 							this.Model.DeleteDataTables(selected);
 						}
