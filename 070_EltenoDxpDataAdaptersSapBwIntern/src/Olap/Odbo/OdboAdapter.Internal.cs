@@ -824,7 +824,7 @@ namespace Elteno.Dxp.Data.Adapters.SapBw.Internal.Olap.Odbo
 			}
 			catch (COMException ex)
 			{
-				//Bug 28633: If member unique name is not empty, the query will throw an exception if there is no member with this name.
+				//If member unique name is not empty, the query will throw an exception if there is no member with this name.
 				//This does only happen if a range has excluded mebers. If no member unique name is used, the query will not throw an exception.
 				if (string.IsNullOrEmpty(request.MemberUniqueName))
 				{
