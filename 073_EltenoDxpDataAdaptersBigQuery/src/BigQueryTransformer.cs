@@ -54,7 +54,7 @@ namespace Elteno.Dxp.Data.Adapters.BigQuery
 
         public override void Visit(SqlCastExpression castExpression)
         {
-            // BigQuery doesn't accept Cast(SqlIntegerValue to String) [RP-5358], so create a new long value instead
+            // BigQuery doesn't accept Cast(SqlIntegerValue to String), so create a new long value instead
             if (castExpression.Expression is SqlIntegerValue integerValue)
             {
                 // The integer is re-emitted as a Long value and the cast is dropped entirely, so
