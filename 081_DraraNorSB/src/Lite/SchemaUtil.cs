@@ -89,7 +89,7 @@ namespace DraraNor.SB.Lite
                 seen.Add(field_name);
                 DataType type = ResolveType(field_type);
 
-                // STR-20907: Validate that the specified size agrees with the
+                // Validate that the specified size agrees with the
                 // size implied by the data type tag.
                 if (!DataType.STRING.Equals(type))
                 {
