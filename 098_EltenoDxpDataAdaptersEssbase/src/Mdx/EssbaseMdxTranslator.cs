@@ -409,7 +409,7 @@ namespace Elteno.Dxp.Data.Adapters.Essbase.Mdx
                         if (dimension2hierarchyMap.TryGetValue(hierarchyMetadata.ParentDimension, out hierarchyDefinition))
                         {
                             // It's a problem to cross join multiple hierarchies on the same dimension
-                            // e.g bug ref: SPOT-16677. Throw an apt error.
+                            // Throw an apt error.
                             var mdolapHierarchyMetadata = hierarchy as MdolapHierarchyMetadata;
                             var otherMdolapHierarchyMetadata = hierarchyDefinition as MdolapHierarchyMetadata;
 
