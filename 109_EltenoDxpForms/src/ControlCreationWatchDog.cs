@@ -13,7 +13,7 @@ namespace Elteno.Dxp.Forms
 	/// Use this class to be warned when a control on the wrong thread is created.
 	/// This can happen and lead to deadlock if for example accessing OLE methods without Invoke.
 	/// 
-	/// Calling VisualStyleRenderer.GetTextExtent can trigger a dead lock condition (see ticket 621999), which then blocks other threads
+	/// Calling VisualStyleRenderer.GetTextExtent can trigger a dead lock condition, which then blocks other threads
 	/// from calling Invoke (for example Application.Idle event or timers events).
 	/// 
 	/// If control create calls are detected:

@@ -49,7 +49,7 @@ namespace Elteno.Dxp.Forms
 
 			if (CommandHistory.IsExecuting)
 			{
-				// Ticket 654260: Do not reschedule repaints while prompting.
+				// Do not reschedule repaints while prompting.
 				ProgressService progressService = AnalysisServices.GetService<ProgressService>();
 				// While a command runs, painting is refused unless the progress service is showing
 				// a prompt, so the prompt itself can still repaint.

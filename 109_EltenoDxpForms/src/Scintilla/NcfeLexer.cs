@@ -68,7 +68,7 @@ namespace Elteno.Dxp.Forms.Scintilla
 		{
 			var scintilla2 = this.scintilla;
 
-			// OLAPC-80414: Remove the ctrl+space keyboard binding since ctrl+space is also used to insert a language-sensitive non-breaking
+			// Remove the ctrl+space keyboard binding since ctrl+space is also used to insert a language-sensitive non-breaking
 			// space ( ) char in the editor text.
 			scintilla2.Commands.RemoveBinding(Keys.Space, Keys.Control);
 
@@ -367,15 +367,15 @@ namespace Elteno.Dxp.Forms.Scintilla
 				this.InsertOrStepOver(args.KeyChar);
 			}
 
-			// OLAPC-32927: Autocompletion with parenthesis issue.
+			// Autocompletion with parenthesis issue.
 			// Always insert the current list item when the user presses "(" and we aren't currently writing the name of a custom aggregation.
 			if ('(' == args.KeyChar && this.scintilla.AutoComplete.IsActive && this.intellisenseContextAtLastAutoComplete != null && !this.intellisenseContextAtLastAutoComplete.InParenthesisIdentifier)
 			{
-				// OLAPC-33711: Autocompletion with parenthesis: double parenthesis
+				// Autocompletion with parenthesis: double parenthesis
 				// Don't add another parenthesis when we press "(" while auto-completing.
 				this.skipNextInsertionOfBracesAtAutoComplete = true;
 
-				// OLAPC-38245: Custom aggregations case insensitive
+				// Custom aggregations case insensitive
 				// Don't drop the rest of the current word if the user presses (
 				bool originalDropRestOfWord = this.scintilla.AutoComplete.DropRestOfWord;
 				// DropRestOfWord is turned off only for this accept and put back right after, so

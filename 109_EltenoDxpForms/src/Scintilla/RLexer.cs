@@ -65,7 +65,7 @@ namespace Elteno.Dxp.Forms.Scintilla
 		{
 			var scintilla2 = this.scintilla;
 
-			// OLAPC-80414: Remove the ctrl+space keyboard binding since ctrl+space is also used to insert a language-sensitive non-breaking
+			// Remove the ctrl+space keyboard binding since ctrl+space is also used to insert a language-sensitive non-breaking
 			// space ( ) char in the editor text.
 			scintilla2.Commands.RemoveBinding(Keys.Space, Keys.Control);
 

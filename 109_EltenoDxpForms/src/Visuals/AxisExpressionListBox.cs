@@ -378,7 +378,7 @@ namespace Elteno.Dxp.Forms.Visuals
                 // otherwise rerun PerformSearch and overwrite the results just shown.
                 searchTextBoxContainsUserData = false;
 
-                // BAR-4942. Set focus after we set the searchTextBoxContainsUserData bool to false since
+                // Set focus after we set the searchTextBoxContainsUserData bool to false since
                 // when the search popup closes it does OnLeave and then invokes the PerformSearch that would
                 // overwrite the search results again.
                 searchListBox.Focus();

@@ -175,7 +175,7 @@ namespace Elteno.Dxp.Forms.WebView
         {
             if (!this.CanPaintDocumentModel())
             {
-                return; // DPD-3692: System.ArgumentOutOfRangeException accessing Document Model property while closing file
+                return; // System.ArgumentOutOfRangeException accessing Document Model property while closing file
             }
 
             e.Graphics.FillRectangle(Brushes.Black, this.currentRectangle);

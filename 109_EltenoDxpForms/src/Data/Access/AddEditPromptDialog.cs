@@ -196,7 +196,7 @@ namespace Elteno.Dxp.Forms.Data.Access
 		private void MaxSelectionsValueChanged(object sender, EventArgs e) {
 			// Force the min selections to be <= max selections
 			if (string.IsNullOrEmpty(maxSelectionsUpDown.Text) && maxSelectionsUpDown.Value == 1) {
-				// Per the requested behavior for USPO-9519, if the field is empty and has value 1, we switch to editing mode from 1 -> '1', and we make sure both max and min are synced
+				// Per the requested behavior, if the field is empty and has value 1, we switch to editing mode from 1 -> '1', and we make sure both max and min are synced
 				maxSelectionsUpDown.Value = minSelectionsUpDown.Value;
 			} else if ((maxSelectionsUpDown.Value > 0) && (maxSelectionsUpDown.Value < minSelectionsUpDown.Value)) {
 				// Lowering a positive max below min pulls min down to it.

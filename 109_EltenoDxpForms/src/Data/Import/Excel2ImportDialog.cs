@@ -331,7 +331,7 @@ namespace Elteno.Dxp.Forms.Data.Import
                             }
 
 
-                            // set tool tip text constraints - no more than 497 char + elipsis to avoid FIP-8632 - potential or real DOS attack in tool tip text
+                            // set tool tip text constraints - no more than 497 char + elipsis to avoid potential or real DOS attack in tool tip text
                             string toolTipText = cells[j].ToString();
                             // Tool tips are capped at 500 characters: longer text is cut to 497
                             // characters plus "...", which makes 500.

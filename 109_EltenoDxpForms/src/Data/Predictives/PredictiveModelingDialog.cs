@@ -969,7 +969,7 @@ namespace Elteno.Dxp.Forms.Data.Predictives
                 this.PopulateResponseLevelList(this.GetSelectedDataTable().Columns[selected]);
             }
 
-            // per PLDV-4224 need to wrap every column name in backquotes in case it contains spaces, etc.
+            // need to wrap every column name in backquotes in case it contains spaces, etc.
             string backquotedColumnName = Localization.Format("`{0}`", PredictiveModelingUtilities.EscapeQuoteChars(selected));
             selected = backquotedColumnName;
             selected = Localization.Format("{0} ~", selected);
@@ -1029,7 +1029,7 @@ namespace Elteno.Dxp.Forms.Data.Predictives
             string transformation = this.transformationComboBox.SelectedItem as string;
             foreach (string predictor in predictors)
             {
-                // per PLDV-4224 need to wrap every column name in backquotes in case it contains spaces, etc.
+                // need to wrap every column name in backquotes in case it contains spaces, etc.
                 string backquotedColumnName = Localization.Format("`{0}`", PredictiveModelingUtilities.EscapeQuoteChars(predictor));
 
                 // Nothing is added unless a transformation item is selected. Load sets index 0, so

@@ -69,7 +69,7 @@ namespace Elteno.Dxp.Forms.Visuals.FittingModels
                 {
                     // The index of data table that must be selected is stored in uint. While deserializing, the DataTableManager tries to resolve the data table reference 
                     // with the index given in model. But it fails sometimes and then default value of the uint is used i.e. the index is '0'. Document might not have data tables 
-                    // at index 0. So to check whether current selected data table is resolved, we need to check for the index '1'. For more details please see the MFU-31411.
+                    // at index 0. So to check whether current selected data table is resolved, we need to check for the index '1'.
                     if (dataTableComboBox.Items.Count > 1)
                     {
                         dataTableComboBox.SelectedIndex = 1; // Index 0 is the event case

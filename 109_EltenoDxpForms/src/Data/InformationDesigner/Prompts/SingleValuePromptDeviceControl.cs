@@ -58,7 +58,7 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner.Prompts {
                 }
                 else if (!this.promptDevice.Definition.Nullable) {
                     // If we have no value and the prompt is defined as nonNullable, we change the prompt value to the current time 
-                    // and update the text field to display that value. (This is and issue with QCD-44.)
+                    // and update the text field to display that value.
                     DateTime now = DateTime.Now;
                     // The handlers are attached only at the end of the constructor, so setting the
                     // text here does not reach the device. The value is therefore stored
