@@ -315,7 +315,7 @@ namespace Elteno.Dxp.Data
         /// </summary>
         void IDataPropertyContainer.SetProperty(string name, object value)
         {
-            // exception for keepindexed #63923
+            // exception for keepindexed
             if (name.Equals("KeepIndexed", StringComparison.InvariantCultureIgnoreCase))
                 return;
 

@@ -291,7 +291,7 @@ namespace Elteno.Dxp.Data
 							{
 								if (!promptRequests.MoveNext())
 								{
-									// Case 157235. Make sure RuntimeProperty.Columns is created for the children of this top-level table,
+									// Make sure RuntimeProperty.Columns is created for the children of this top-level table,
 									// so that the whole model is loaded in the progress window. DataTable.Columns will be lazily created otherwise,
 									// and not in the progress window.
 									producer.ForceColumnsRuntimeProperty();

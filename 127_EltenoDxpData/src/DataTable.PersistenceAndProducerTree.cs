@@ -186,7 +186,7 @@ namespace Elteno.Dxp.Data
 
 		/// <summary>
 		/// Replace a source producer with a new leaf producer. Note that this method does not deal will keeping eventual identical
-		/// producers in sync. This method is used when importing a data table into an existing data table, see for instance TDV-13.
+		/// producers in sync. This method is used when importing a data table into an existing data table.
 		/// </summary>
 		internal void ReplaceSourceProducer(DataColumnProducer oldProducer, DataColumnProducer newProducer, bool suppressDataSourcePrompting = false)
 		{

@@ -285,7 +285,7 @@ namespace Elteno.Dxp.Data
     /// </summary>
     private static bool ShouldReportNameChange(DataColumnSignature originalColumn, DataColumnSignature newColumn)
     {
-      //only report changed column name if we don't match the source column, see ISPF-3813
+      //only report changed column name if we don't match the source column
       if (!string.IsNullOrEmpty(originalColumn.ExternalIdentifier) &&
           !string.IsNullOrEmpty(newColumn.ExternalIdentifier) &&
           originalColumn.ExternalIdentifier.Equals(newColumn.ExternalIdentifier, StringComparison.InvariantCultureIgnoreCase))

@@ -252,7 +252,7 @@ namespace Elteno.Dxp.Data {
                                 .AsSubQuery(tableName))
                             .Where(qualifiedColumnName);
                       
-                        // Workaround to FT-5418. Do not dispose or use using, see comment on commit 55d3ccf72bcf80f82daadfd6d825e17d20505920
+                        // Workaround. Do not dispose or use using, see comment on commit 55d3ccf72bcf80f82daadfd6d825e17d20505920
                         var outputIndexSet = new IndexSetBuilder(this.NodeCount);
                         using (var options = new CxxQueryExecutionContext(ctx.Session)) {
                             foreach (var value in CxxQueryExecutorUtilities.CalculateSingleColumnValues(ctx.Session, QueryExecutionUtilities.GetLowlevelQuery(new QueryExpressionParsed(query, UsedPreprocessorVariables.None), ctx, tableName, options, metadataBuilder), options)) {

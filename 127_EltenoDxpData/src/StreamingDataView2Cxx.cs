@@ -198,7 +198,7 @@ namespace Elteno.Dxp.Data
             IDictionary<string, string> logContext = Access.LogHelper.CreateQueryLogContextFromVisualization("ColumnsCompute",
                 documentPath, owningVisualizationName);
 
-            // SPOT-92144: The DBAPI query queueing system doesn't handle db-api queries with no order 
+            // The DBAPI query queueing system doesn't handle db-api queries with no order 
             // by clause. But it supports order by queries over derived queries. Until that restriction is lifted and the queueing system uses  
             // the order by expression from the initial expression handle we're forced to remove the order by from the "aggregating" one.
             

@@ -120,7 +120,7 @@ namespace Elteno.Dxp.Data.Access
                             }
                             catch (FormatException)
                             {
-                                // CXX-4049: Add missing values in a correctly typed column in case of parse errors. Not doing this would add a column that only contains the
+                                // Add missing values in a correctly typed column in case of parse errors. Not doing this would add a column that only contains the
                                 // strings we failed trying to parse, which would be very wrong. Ideally we we should add more diagnostics to the Info, like which cell it failed to parse
                                 // and where indicate that it was set to a blank value.
                                 resultWriter.AddValue(StdfValueType.Int.InvalidValue);

@@ -936,7 +936,6 @@ namespace Elteno.Dxp.Data.Collections
 					pf.currentBlock = null;
 				}
 
-				// see ticket SPF-3174.
 				// need to rebuild if datablocksizes are different because Buffer must contain datablocks with the same size except for the lastone.
 				if (StatusNonDefaultBlockSizeUsed && pf.dataBlocks.Count > 1)
 				{

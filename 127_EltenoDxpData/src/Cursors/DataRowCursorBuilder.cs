@@ -468,7 +468,7 @@ namespace Elteno.Dxp.Data.Cursors
 
             if (CxxIndexSetUtilities.UseQueryForIndexSet(whereClause))
             {
-                //This path was introduced due to the tremendous performance hit in TP15197. We previously used
+                //This path was introduced due to a tremendous performance hit. We previously used
                 //the WhereInSelection syntax-node in all cases. However, that seemed to cause query complexity
                 //an order of magnitude slower than doing a full 'where RowIndex IN (3, 4, 5, 8)' - which was an
                 //unexpected find. The below seems like it could potentially have memory issues if there are very

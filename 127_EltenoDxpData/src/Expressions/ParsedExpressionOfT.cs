@@ -224,7 +224,7 @@ namespace Elteno.Dxp.Data.Expressions
 
             if (!typecheckContext.ContainsTable(mainTableName) || !typecheckContext.IsExternal(mainTableName))
             {
-                // DAT-27675 WebPlayer breaks when binning date time on axis. 
+                // WebPlayer breaks when binning date time on axis. 
                 // All those date like values are rewritten to and interstate date for bin by 
                 // when it is sent in as a slicing condition.
                 replacers.Add(rewriteBinByDateTimeVisitor);
@@ -324,7 +324,6 @@ namespace Elteno.Dxp.Data.Expressions
                 }
                 else
                 {
-                    // DAT-6385
                     // Since the axis value sources may depend on each other we need to 
                     // sort the into a "Directed Acyclic Graph" to make sure they are sorted 
                     // in dependency order (from the inside out). This is since when we substitute the 

@@ -168,7 +168,7 @@ namespace Elteno.Dxp.Data.Persistence {	/// <summary>
 		/// <param name="globalMethodRegistry">The global method registry</param>
 		/// <param name="previouslyLoadedTableId"> if an ID is supplied, then this table has already been read in another table.</param>
 		/// <param name="isCorrupt"> marks if the table originally was corrupt. It then requires special handling if all columns are unavailable. 
-		/// Used in conjunction with FeatureToggles.ReplaceCorruptEmbeddedDataWithEmptyData which was introduce in 8.0.0 due to MET-13227.</param>
+		/// Used in conjunction with FeatureToggles.ReplaceCorruptEmbeddedDataWithEmptyData which was introduce in 8.0.0.</param>
 		/// <param name="settings"> the settings that provide defaults for column creation, i.e. how to handle missing columns in the embedded dxp file.</param>
 		/// <returns>The associated data table.</returns>
 		/// <seealso cref="FeatureToggles.ReplaceCorruptEmbeddedDataWithEmptyData"/>

@@ -319,7 +319,7 @@ namespace Elteno.Dxp.Data.Producers
 			// value.
 			HashSet<IDependentComponent> dependencies = new HashSet<IDependentComponent>(ReferenceEqualityComparer<IDependentComponent>.Default);
 
-			// ISSUE: SPOT-3380 - Embedding a linkable table breaks refreshable table
+			// Embedding a linkable table breaks refreshable table
 			if (sourceTable != null && dataSource.IsLinkable)
 			{
 				foreach (DataColumn column in sourceTable.Columns)
@@ -406,7 +406,7 @@ namespace Elteno.Dxp.Data.Producers
 				// Embedding all source data first lets a refresh start from a consistent state.
 				// The result tells whether that succeeded for every producer.
 				var embeddedAll = thisTable.EmbedAllSourceData();
-				// EDCT-173 - prevent refresh if this would bring the table out of sync
+				// prevent refresh if this would bring the table out of sync
 				if (!embeddedAll && this.CachingBehavior == DataCachingBehavior.Embedded)
 				{
 					return;

@@ -1096,7 +1096,7 @@ namespace Elteno.Dxp.Data.Access.AddData
 
                     using (TaskExtensionMethods.SetCurrentProgress(configureDocumentProgress))
                     {
-                        // Ensure that progress for future parts are created prior to calling starting the progress, otherwise the progress title will be reset (SPOC-3218)
+                        // Ensure that progress for future parts are created prior to calling starting the progress, otherwise the progress title will be reset
                         configureDocumentProgress.Start(() =>
                         {
                             // The transaction commits only if FlagForCommit is reached. An

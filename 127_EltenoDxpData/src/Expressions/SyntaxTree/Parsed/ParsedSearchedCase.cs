@@ -170,7 +170,7 @@ namespace Elteno.Dxp.Data.Expressions.SyntaxTree.Parsed
 			// with several clauses falls back to case/when/end text.
 			if (ifCase && WhenClauses.Count == 1)
 			{
-				// forcing usageof aggregated function of If - see DCS-1258.
+				// forcing usageof aggregated function of If.
 				resultStringBuilder.Append(ParsedSqlAst.GetKeyword(LayoutInformation, "If")); // an if expression
 				resultStringBuilder.Append('(');
 
