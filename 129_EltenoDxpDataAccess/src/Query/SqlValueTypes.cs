@@ -339,7 +339,7 @@ namespace Elteno.Dxp.Data.Access.Query
 		{
 			get
 			{
-				// Note: The output below is specified as an ISO8601 conformant representation in ANSI SQL. TS-22968 mentions that
+				// Note: The output below is specified as an ISO8601 conformant representation in ANSI SQL. But
 				// this format failed on certain combinations of data sources and ODBC driver versions, so we change it to the
 				// old formatting that appended sub-second precision in an ANSI conformant way.
 				return FormattableString.Invariant($"{this.Value:yyyy-MM-dd HH:mm:ss.FFFFFFF}");

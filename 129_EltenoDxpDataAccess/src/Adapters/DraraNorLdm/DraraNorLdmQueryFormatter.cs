@@ -47,7 +47,6 @@ namespace Elteno.Dxp.Data.Access.Adapters.DraraNorLdm
 		{
 			// Odd bug in DraraNor again. We cannot generate
 			// "select * from x group by ::" without a where-clause present, so we need to add this fake one.
-			// See DXP-3053 for further details.
 			if (query.WhereClause == null && whenClause != null)
 			{
 				query = SqlQueryFactory.CreateQuery(
@@ -245,7 +244,7 @@ namespace Elteno.Dxp.Data.Access.Adapters.DraraNorLdm
 
 		public override void Visit(SqlDateTimeValue value)
 		{
-			// DXP-4932, don't drop the dates from the streaming requests (datetime vs streamdatetime)
+			// don't drop the dates from the streaming requests (datetime vs streamdatetime)
 			// Elteno always assumes local time-zone so explicit zero offset is incorrect in DraraNor
 			string text = Localization.FormatInvariant("{0:yyyy-MM-dd HH:mm:ss.fffzzz}", value.Value);
 			Append(Localization.FormatInvariant("timestamp('{0}')", text));
