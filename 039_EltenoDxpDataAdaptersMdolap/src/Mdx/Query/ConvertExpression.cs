@@ -71,9 +71,9 @@ namespace Elteno.Dxp.Data.Adapters.Mdolap.Mdx.Query
 
 		private int StructuralCompareTo(ConvertExpression right)
 		{
-			int num = this.Operand.StructuralCompareTo(right.Operand);
+			int operandResult = this.Operand.StructuralCompareTo(right.Operand);
 			// Ties on the operand are broken by the target type id.
-			return num == 0 ? this.TargetSbdfValueType.TypeId.CompareTo(right.TargetSbdfValueType.TypeId) : num;
+			return operandResult == 0 ? this.TargetSbdfValueType.TypeId.CompareTo(right.TargetSbdfValueType.TypeId) : operandResult;
 		}
 
 		#endregion
