@@ -944,44 +944,44 @@ namespace Elteno.Dxp.Application.Actions
                 // Name, Type and In must be non-null here or this throws. Enum sets add their
                 // reference hash, so equal parameters with separate set instances can hash
                 // differently.
-                int num = Name.GetHashCode();
-                num += 137 * num + Type.GetHashCode();
-                num += 137 * num + In.GetHashCode();
-                num += 137 * num + Required.GetHashCode();
+                int hash = Name.GetHashCode();
+                hash += 137 * hash + Type.GetHashCode();
+                hash += 137 * hash + In.GetHashCode();
+                hash += 137 * hash + Required.GetHashCode();
                 if (Items != null)
                 {
                     foreach (Parameter parameter in Items)
                     {
-                        num += 137 * num + parameter.GetHashCode();
+                        hash += 137 * hash + parameter.GetHashCode();
                     }
                 }
                 if (StringEnumEntries != null)
                 {
-                    num += 137 * num + StringEnumEntries.GetHashCode();
+                    hash += 137 * hash + StringEnumEntries.GetHashCode();
                 }
                 if (IntegerEnumEntries != null)
                 {
-                    num += 137 * num + IntegerEnumEntries.GetHashCode();
+                    hash += 137 * hash + IntegerEnumEntries.GetHashCode();
                 }
                 if (NumberEnumEntries != null)
                 {
-                    num += 137 * num + NumberEnumEntries.GetHashCode();
+                    hash += 137 * hash + NumberEnumEntries.GetHashCode();
                 }
                 if (BoolEnumEntries != null)
                 {
-                    num += 137 * num + BoolEnumEntries.GetHashCode();
+                    hash += 137 * hash + BoolEnumEntries.GetHashCode();
                 }
-                num += 137 * num + Maximum.GetHashCode();
-                num += 137 * num + ExclusiveMaximum.GetHashCode();
-                num += 137 * num + Minimum.GetHashCode();
-                num += 137 * num + ExclusiveMinimum.GetHashCode();
-                num += 137 * num + MaxLength.GetHashCode();
-                num += 137 * num + MinLength.GetHashCode();
-                num += 137 * num + MinItems.GetHashCode();
-                num += 137 * num + MaxItems.GetHashCode();
-                num += 137 * num + UniqueItems.GetHashCode();
+                hash += 137 * hash + Maximum.GetHashCode();
+                hash += 137 * hash + ExclusiveMaximum.GetHashCode();
+                hash += 137 * hash + Minimum.GetHashCode();
+                hash += 137 * hash + ExclusiveMinimum.GetHashCode();
+                hash += 137 * hash + MaxLength.GetHashCode();
+                hash += 137 * hash + MinLength.GetHashCode();
+                hash += 137 * hash + MinItems.GetHashCode();
+                hash += 137 * hash + MaxItems.GetHashCode();
+                hash += 137 * hash + UniqueItems.GetHashCode();
 
-                return num;
+                return hash;
             }
             #endregion Methods
         }

@@ -104,7 +104,7 @@ namespace Elteno.Dxp.Application.AnalyticItems
 		public void Unregister(BookmarkManager manager)
 		{
 			CorePerformanceCounters.Application.DecrementBookmarkCacheCount();
-			bool flag;
+			bool isLastManager;
 			BookmarkCache bookmarkCache;
 			System.Guid value;
 			lock (analyses)
@@ -115,9 +115,9 @@ namespace Elteno.Dxp.Application.AnalyticItems
 				}
 				// Only the last manager triggers a final sync, which runs outside the lock because
 				// Synchronize may be slow.
-				flag = bookmarkCache.GetRegisteredBookmarkManagerCount() == 1;
+				isLastManager = bookmarkCache.GetRegisteredBookmarkManagerCount() == 1;
 			}
-			if (flag)
+			if (isLastManager)
 			{
 				if (IsOnline)
 				{
