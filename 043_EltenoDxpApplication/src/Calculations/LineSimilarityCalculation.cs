@@ -206,15 +206,15 @@ namespace Elteno.Dxp.Application.Calculations
             // invalid item if that row was masked out.
             if (mask.Capacity == 1)
             {
-                if (!reverseMask.TryGetValue(0, out var num))
+                if (!reverseMask.TryGetValue(0, out var resultIndex))
                 {
                     similarityColumnBuilder.AddInvalidItem();
                     rankColumnBuilder.AddInvalidItem();
                 }
                 else
                 {
-                    similarityColumnBuilder.AddItem(resultArrays.Similarites[num]);
-                    rankColumnBuilder.AddItem(resultArrays.Ranks[num]);
+                    similarityColumnBuilder.AddItem(resultArrays.Similarites[resultIndex]);
+                    rankColumnBuilder.AddItem(resultArrays.Ranks[resultIndex]);
                 }
             }
             else
@@ -227,15 +227,15 @@ namespace Elteno.Dxp.Application.Calculations
                 // columns stay aligned with the table.
                 foreach (int tmp in rowIndex)
                 {
-                    if (tmp < 0 || !reverseMask.TryGetValue(tmp, out var num))
+                    if (tmp < 0 || !reverseMask.TryGetValue(tmp, out var resultIndex))
                     {
                         similarityColumnBuilder.AddInvalidItem();
                         rankColumnBuilder.AddInvalidItem();
                     }
                     else
                     {
-                        similarityColumnBuilder.AddItem(resultArrays.Similarites[num]);
-                        rankColumnBuilder.AddItem(resultArrays.Ranks[num]);
+                        similarityColumnBuilder.AddItem(resultArrays.Similarites[resultIndex]);
+                        rankColumnBuilder.AddItem(resultArrays.Ranks[resultIndex]);
                     }
                 }
             }

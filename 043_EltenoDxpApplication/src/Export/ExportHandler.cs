@@ -110,7 +110,7 @@ namespace Elteno.Dxp.Application.Export
 				{
 					throw ExceptionHelper.Argument("The visualization to export has no data table reference.");
 				}
-				int num = dataTable.RowCount;
+				int rowCount = dataTable.RowCount;
 				// With onlyMarked but no marking reference, the full row count stays in place for
 				// the limit check.
 				if (onlyMarked)
@@ -119,11 +119,11 @@ namespace Elteno.Dxp.Application.Export
 					if (markingReference != null)
 					{
 						Elteno.Dxp.Data.Selections.Selection selection = markingReference.GetSelection2(dataTable);
-						num = ((!selection.IsValid) ? 0 : selection.CalculateNumberOfIncludedRows(dataTable));
+						rowCount = ((!selection.IsValid) ? 0 : selection.CalculateNumberOfIncludedRows(dataTable));
 					}
 				}
 				bool columnsOverLimit = columns.Count > dataWriter.MaxColumns;
-				bool rowsOverLimit = num > dataWriter.MaxRows - 1;
+				bool rowsOverLimit = rowCount > dataWriter.MaxRows - 1;
 				if (columnsOverLimit || rowsOverLimit)
 				{
 					exportValidator(rowsOverLimit, dataWriter.MaxRows, columnsOverLimit, dataWriter.MaxColumns);

@@ -552,9 +552,9 @@ namespace Elteno.Dxp.Application.Export
 			int plotCanvasMargin = StyleManager.GetPlotCanvasMargin();
 			// Each side loses the panel margin minus the canvas margin. For example, margins 8 and
 			// 3 take 10px off the width and off the height.
-			int num = plotPanelMargin - plotCanvasMargin;
-			size.Height = Math.Max(0, size.Height - 2 * num);
-			size.Width = Math.Max(0, size.Width - 2 * num);
+			int sideMargin = plotPanelMargin - plotCanvasMargin;
+			size.Height = Math.Max(0, size.Height - 2 * sideMargin);
+			size.Width = Math.Max(0, size.Width - 2 * sideMargin);
 			if (visual.ShowTitle)
 			{
 				int visualizationTitleBarHeight = StyleManager.GetVisualizationTitleBarHeight();

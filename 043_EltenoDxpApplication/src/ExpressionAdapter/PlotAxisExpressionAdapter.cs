@@ -170,8 +170,8 @@ namespace Elteno.Dxp.Application.ExpressionAdapter
             {
                 // Post-aggregation is allowed for an empty axis, a single expression, or a
                 // continuous axis; a categorical axis with two or more expressions rules it out.
-                bool flag = axis.PlotExpression.IsEmpty || axis.PlotExpression.AxisExpressions.Count == 1 || axis.AxisMode == AxisMode.Continuous;
-                return AllowContinuous && axis.Configuration.SupportsAggregation && IsAggregationEnabled && flag;
+                bool axisAllowsPostAggregation = axis.PlotExpression.IsEmpty || axis.PlotExpression.AxisExpressions.Count == 1 || axis.AxisMode == AxisMode.Continuous;
+                return AllowContinuous && axis.Configuration.SupportsAggregation && IsAggregationEnabled && axisAllowsPostAggregation;
             }
         }
 
