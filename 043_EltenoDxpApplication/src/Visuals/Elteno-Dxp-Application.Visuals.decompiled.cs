@@ -175,39 +175,39 @@ namespace Elteno.Dxp.Application.Visuals
 				return -1;
 			}
 			Elteno.Dxp.Data.IndexSet indexSet = hierarchy.Roots;
-			int num = -1;
+			int nodeIndex = -1;
 			// Each part of the key selects one node on the next level down, starting from the
 			// roots. For a key of ("A", "B"), the root keyed "A" is found first, and then its
 			// child keyed "B"; the index of that child is returned.
 			foreach (object item in list)
 			{
-				bool flag = false;
+				bool partFound = false;
 				// The node keys are enumerated in step with the indices of indexSet, so
 				// GetNodeKeys must yield exactly one key per index, in the same order.
-				using (IEnumerator<object> nodeKeys = ((IEnumerable<object>)hierarchy.GetNodeKeys(indexSet)).GetEnumerator())
+				using (IEnumerator<object> nodeKeys = hierarchy.GetNodeKeys(indexSet).GetEnumerator())
 				{
 					foreach (int node in indexSet)
 					{
 						nodeKeys.MoveNext();
 						if (Equals(nodeKeys.Current, item))
 						{
-							flag = true;
+							partFound = true;
 							indexSet = hierarchy.GetChildren(node);
-							num = node;
+							nodeIndex = node;
 							break;
 						}
 					}
 				}
 				// If any part has no matching node at its level, the whole path is unresolved and
 				// -1 is returned, even if earlier parts matched.
-				if (!flag)
+				if (!partFound)
 				{
 					return -1;
 				}
 			}
 			// For a key with no parts the loop never runs, so this returns -1, the same value as
 			// "not found".
-			return num;
+			return nodeIndex;
 		}
 
 		internal override bool OnConfigureAxis(Visualization plot, PlotHeuristics heuristics)

@@ -170,12 +170,12 @@ namespace Elteno.Dxp.Application.Visuals.Maps
 			Robustness.ValidateArgumentNotNull("dataTable", dataTable);
 			// Table-only and linked references are both found here, since the match is on the
 			// table alone.
-			int num = IndexOf(dataTable);
-			if (num < 0)
+			int index = IndexOf(dataTable);
+			if (index < 0)
 			{
 				return false;
 			}
-			items.RemoveAt(num);
+			items.RemoveAt(index);
 			return true;
 		}
 
@@ -348,23 +348,23 @@ namespace Elteno.Dxp.Application.Visuals.Maps
 			Robustness.ValidateArgumentNotNull("entry", entry);
 			// Only the first match is removed; the Add checks keep library ids unique, so there is
 			// at most one.
-			int num = IndexOf(entry.Id);
-			if (num < 0)
+			int index = IndexOf(entry.Id);
+			if (index < 0)
 			{
 				return false;
 			}
-			items.RemoveAt(num);
+			items.RemoveAt(index);
 			return true;
 		}
 
 		internal bool Remove(Guid libraryId)
 		{
-			int num = IndexOf(libraryId);
-			if (num < 0)
+			int index = IndexOf(libraryId);
+			if (index < 0)
 			{
 				return false;
 			}
-			items.RemoveAt(num);
+			items.RemoveAt(index);
 			return true;
 		}
 

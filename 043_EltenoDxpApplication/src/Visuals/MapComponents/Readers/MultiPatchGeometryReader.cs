@@ -29,8 +29,7 @@ namespace Elteno.Dxp.Application.Visuals.MapComponents.Readers
 			var list = new List<MultiPatchTypes>(numParts);
 			for (int i = 0; i < numParts; i++)
 			{
-				int num = this.ReadInt();
-				list.Add(ConvertToPatchType(num));
+				list.Add(ConvertToPatchType(this.ReadInt()));
 			}
 
 			return list;

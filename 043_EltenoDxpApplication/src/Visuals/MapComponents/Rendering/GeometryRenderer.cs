@@ -539,25 +539,25 @@ internal static class GeometryRenderer
 		// Pseudo-hash of the view's spans, scales and pixel size, each scaled by 1e9 and truncated
 		// to long, so any change in zoom or size gives a different cache level. Multiplications
 		// wrap silently on overflow, since the project does not compile this as checked.
-		long num = (long)(viewContext.ActualViewExtent.YRange.Span * 1000000000.0);
-		num = num * 6897454029920737830L + (long)(transform.YScale * 1000000000.0);
-		num = num * 7041320875371709529L + (long)((float)size.Height * 1000000000f);
-		num = num * 1846703067419466616L + (long)(viewContext.ActualViewExtent.XRange.Span * 1000000000.0);
-		num = num * 8386428398657338601L + (long)(transform.XScale * 1000000000.0);
-		num = num * 6515379857089115774L + (long)((float)size.Width * 1000000000f);
+		long levelKey = (long)(viewContext.ActualViewExtent.YRange.Span * 1000000000.0);
+		levelKey = levelKey * 6897454029920737830L + (long)(transform.YScale * 1000000000.0);
+		levelKey = levelKey * 7041320875371709529L + (long)(size.Height * 1000000000f);
+		levelKey = levelKey * 1846703067419466616L + (long)(viewContext.ActualViewExtent.XRange.Span * 1000000000.0);
+		levelKey = levelKey * 8386428398657338601L + (long)(transform.XScale * 1000000000.0);
+		levelKey = levelKey * 6515379857089115774L + (long)(size.Width * 1000000000f);
 		// Keys must be non-negative because GetRenderableGeometry only caches when levelKey >= 0.
-		// If num were long.MinValue, negation would stay negative; that case is left as is.
-		if (num < 0)
+		// If levelKey were long.MinValue, negation would stay negative; that case is left as is.
+		if (levelKey < 0)
 		{
-			num = -num;
+			levelKey = -levelKey;
 		}
 		// Values below 40 are lifted so a hashed key cannot fall in the small range used by
 		// ScaleStepIndex levels (LEVELCOUNT is 25). For example, a hash of 7 becomes 47.
-		if (num < 40)
+		if (levelKey < 40)
 		{
-			num += 40;
+			levelKey += 40;
 		}
-		return num;
+		return levelKey;
 	}
 
 	private static Dictionary<int, WebRenderableGeometry> GetGeometries(IndexSet geometryIndexes, Elteno.Dxp.Data.DataTable tableWithGeometries, string geometryColumnName, CrsTransformation crsTransformation, Matrix2D crsToGdiMatrix, long levelKey, FeatureLayerVisualization featureVisualization, Plot2dViewContext viewContext)
