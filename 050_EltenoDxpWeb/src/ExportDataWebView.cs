@@ -381,7 +381,7 @@ internal class ExportDataWebView : WebView<Document>
 		{
 			dataTable = dataManager.Tables.DefaultTableReference;
 		}
-		int num = -1;
+		int activeTablePosition = -1;
 		foreach (DataTable table in dataManager.Tables)
 		{
 			// External tables never enter the list, so list indices need not match positions in
@@ -401,13 +401,13 @@ internal class ExportDataWebView : WebView<Document>
 				{
 					// Stored as a 1-based count for the same reason as in the visualization list;
 					// the table that matches third ends up at SelectedIndex 2.
-					num = mockComboBox.Elements.Count;
+					activeTablePosition = mockComboBox.Elements.Count;
 				}
 			}
 		}
-		if (num >= 0)
+		if (activeTablePosition >= 0)
 		{
-			mockComboBox.SelectedIndex = num - 1;
+			mockComboBox.SelectedIndex = activeTablePosition - 1;
 		}
 		else if (mockComboBox.Elements.Count > 0)
 		{

@@ -97,16 +97,16 @@ namespace Elteno.Dxp.Web.Forms
             StringBuilder builder = new StringBuilder();
             builder.AppendFormat("$('#{0}').css(", controlId);
             builder.Append('{');
-            bool flag = true;
+            bool isFirst = true;
             foreach (KeyValuePair<string, string> pair in this.GetCss())
             {
-                if (!flag)
+                if (!isFirst)
                 {
                     builder.Append(',');
                 }
                 else
                 {
-                    flag = false;
+                    isFirst = false;
                 }
                 // Puts a comma before every pair except the first.
                 builder.AppendFormat("'{0}':'{1}'", pair.Key, pair.Value);
