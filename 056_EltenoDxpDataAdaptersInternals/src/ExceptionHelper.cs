@@ -453,13 +453,13 @@ namespace Elteno.Dxp.Data.Adapters.Internals
             internal static Exception WinIOError()
             {
                 // Must be read before any other native call that could change the last error.
-                int num = Marshal.GetLastWin32Error();
-                switch (num)
+                int errorCode = Marshal.GetLastWin32Error();
+                switch (errorCode)
                 {
                     case 32: // ERROR_SHARING_VIOLATION
-                        return new IOException(Localization.FormatInvariant("The process cannot access the file because it is being used by another process."), MakeHRFromErrorCode(num));
+                        return new IOException(Localization.FormatInvariant("The process cannot access the file because it is being used by another process."), MakeHRFromErrorCode(errorCode));
                     case 80: // ERROR_FILE_EXISTS
-                        return new IOException(Localization.FormatInvariant("The file already exists."), MakeHRFromErrorCode(num));
+                        return new IOException(Localization.FormatInvariant("The file already exists."), MakeHRFromErrorCode(errorCode));
                     case 2: // ERROR_FILE_NOT_FOUND
                         return new FileNotFoundException(Localization.FormatInvariant("Unable to find the specified file."));
                     case 3: // ERROR_PATH_NOT_FOUND
@@ -469,15 +469,15 @@ namespace Elteno.Dxp.Data.Adapters.Internals
                     case 15: // ERROR_INVALID_DRIVE
                         return new DriveNotFoundException(Localization.FormatInvariant("Could not find the drive. The drive might not be ready or might not be mapped."));
                     case 87: // ERROR_INVALID_PARAMETER
-                        return new IOException(GetMessage(num), MakeHRFromErrorCode(num));
+                        return new IOException(GetMessage(errorCode), MakeHRFromErrorCode(errorCode));
                     case 183: // ERROR_ALREADY_EXISTS
-                        return new IOException(Localization.FormatInvariant("Cannot create file because a file or directory with the same name already exists."), MakeHRFromErrorCode(num));
+                        return new IOException(Localization.FormatInvariant("Cannot create file because a file or directory with the same name already exists."), MakeHRFromErrorCode(errorCode));
                     case 206: // ERROR_FILENAME_EXCED_RANGE
                         return new PathTooLongException(Localization.FormatInvariant("The specified path, file name, or both are too long. The fully qualified file name must be less than 260 characters, and the directory name must be less than 248 characters."));
                     // This code has no dedicated branch and uses the generic system message.
                     case 995: // ERROR_OPERATION_ABORTED
                     default:
-                        return new IOException(GetMessage(num), MakeHRFromErrorCode(num));
+                        return new IOException(GetMessage(errorCode), MakeHRFromErrorCode(errorCode));
                 }
             }
         }
