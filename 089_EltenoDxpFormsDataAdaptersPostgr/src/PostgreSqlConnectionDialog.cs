@@ -875,20 +875,20 @@ namespace Elteno.Dxp.Forms.Data.Adapters.PostgreSql
 
 			// Zero is accepted and negative values are rejected. Every field is checked, so all
 			// invalid boxes are marked at once.
-			if (!int.TryParse(this.cacheSizeTextBox.Text, out int num) || num < 0)
+			if (!int.TryParse(this.cacheSizeTextBox.Text, out int parsedValue) || parsedValue < 0)
 			{
 				this.SetErrorProvider(this.cacheSizeTextBox);
 				isValid = false;
 			}
 
-			if (!int.TryParse(this.connectionTimeoutTextBox.Text, out num) || num < 0)
+			if (!int.TryParse(this.connectionTimeoutTextBox.Text, out parsedValue) || parsedValue < 0)
 			{
 				this.SetErrorProvider(this.connectionTimeoutTextBox);
 				isValid = false;
 			}
 
 
-			if (!int.TryParse(this.commandTimeoutTextBox.Text, out num) || num < 0)
+			if (!int.TryParse(this.commandTimeoutTextBox.Text, out parsedValue) || parsedValue < 0)
 			{
 				this.SetErrorProvider(this.commandTimeoutTextBox);
 				isValid = false;
