@@ -160,25 +160,25 @@ namespace Elteno.Dxp.Data.Access.Odbc
 		/// </summary>
 		protected string ReadString(int columnIndex)
 		{
-			long num = Marshal.ReadIntPtr(this.ResultLengths[columnIndex]).ToInt64();
-			if (num == -1L)
+			long resultLength = Marshal.ReadIntPtr(this.ResultLengths[columnIndex]).ToInt64();
+			if (resultLength == -1L)
 			{
 				return null;
 			}
 			switch (this.BufferTypes[columnIndex])
 			{
 			case SqlCType.Char:
-				if (num != -3L)
+				if (resultLength != -3L)
 				{
-					return Marshal.PtrToStringAnsi(this.Buffers[columnIndex], (int)Math.Min(num, (long)this.descriptors[columnIndex].ColSize));
+					return Marshal.PtrToStringAnsi(this.Buffers[columnIndex], (int)Math.Min(resultLength, (long)this.descriptors[columnIndex].ColSize));
 				}
 				return Marshal.PtrToStringAnsi(this.Buffers[columnIndex]);
 			case SqlCType.WChar:
-				if (num != -3L)
+				if (resultLength != -3L)
 				{
 					// The driver reports bytes but PtrToStringUni counts UTF-16 chars, hence the
 					// shift: 20 bytes gives 10 chars.
-					return Marshal.PtrToStringUni(this.Buffers[columnIndex], (int)Math.Min(num, (long)this.descriptors[columnIndex].ColSize * 2) >> 1);
+					return Marshal.PtrToStringUni(this.Buffers[columnIndex], (int)Math.Min(resultLength, (long)this.descriptors[columnIndex].ColSize * 2) >> 1);
 				}
 				return Marshal.PtrToStringUni(this.Buffers[columnIndex]);
 			}
