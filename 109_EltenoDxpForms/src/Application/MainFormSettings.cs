@@ -91,7 +91,7 @@ namespace Elteno.Dxp.Forms.Application
 		{
 			Rectangle rectangle = Screen.PrimaryScreen.WorkingArea;
 			Rectangle screenArea = this.ScreenArea;
-			bool flag = false;
+			bool savedScreenFound = false;
 			Screen[] allScreens = Screen.AllScreens;
 			// Stored values are trusted only when a current screen's working area exactly matches
 			// the saved one.
@@ -101,7 +101,7 @@ namespace Elteno.Dxp.Forms.Application
 				if (workingArea == screenArea)
 				{
 					rectangle = workingArea;
-					flag = true;
+					savedScreenFound = true;
 					break;
 				}
 			}
@@ -109,7 +109,7 @@ namespace Elteno.Dxp.Forms.Application
 			// Default size: 85% of the area, but at least 1024x768 when the area is big enough.
 			// For example, a 1920x1040 area gives 1632x884, centred. The position is relative to
 			// the area's own origin.
-			if (mainFormSize.IsEmpty || !flag)
+			if (mainFormSize.IsEmpty || !savedScreenFound)
 			{
 				mainFormSize.Width = Math.Max(Math.Min(1024, rectangle.Width), (int)((double)rectangle.Width * 0.85));
 				mainFormSize.Height = Math.Max(Math.Min(768, rectangle.Height), (int)((double)rectangle.Height * 0.85));

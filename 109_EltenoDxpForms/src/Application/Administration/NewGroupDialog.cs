@@ -74,18 +74,18 @@ namespace Elteno.Dxp.Forms.Application.Administration
 			// The trimmed name is written back so the checks and the created group use the text
 			// the user sees.
 			nameTextBox.Text = nameTextBox.Text.Trim();
-			bool flag = true;
+			bool isValid = true;
 			if (nameTextBox.Text.Length == 0)
 			{
 				errorProvider.SetError(nameTextBox, Resources.AdminNameNeeded);
-				flag = false;
+				isValid = false;
 			}
 			if (nameTextBox.Text.Length > handler.MaxPrincipalNameLength)
 			{
 				errorProvider.SetError(nameTextBox, Resources.AdminNameTooLong);
-				flag = false;
+				isValid = false;
 			}
-			if (!flag)
+			if (!isValid)
 			{
 				return;
 			}

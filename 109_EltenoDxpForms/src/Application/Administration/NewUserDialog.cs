@@ -59,50 +59,50 @@ namespace Elteno.Dxp.Forms.Application.Administration
 			// The trimmed copy only rejects a whitespace-only password. The untrimmed text is what
 			// gets length-checked, colon-checked, compared and sent to CreateUser.
 			string text = passwordTextBox.Text.Trim();
-			bool flag = true;
+			bool isValid = true;
 			if (nameTextBox.Text.Length == 0)
 			{
 				errorProvider.SetError(nameTextBox, Resources.AdminNameNeeded);
-				flag = false;
+				isValid = false;
 			}
 			if (nameTextBox.Text.Length > handler.MaxPrincipalNameLength)
 			{
 				errorProvider.SetError(nameTextBox, Resources.AdminNameTooLong);
-				flag = false;
+				isValid = false;
 			}
 			// A colon is rejected in both the name and the password.
 			if (nameTextBox.Text.Contains(":"))
 			{
 				errorProvider.SetError(nameTextBox, Resources.AdminNameIllegalChar.Format(":"));
-				flag = false;
+				isValid = false;
 			}
 			if (passwordTextBox.Text.Length == 0)
 			{
 				errorProvider.SetError(passwordTextBox, Resources.AdminPasswordNeeded);
-				flag = false;
+				isValid = false;
 			}
 			else if (text.Length == 0)
 			{
 				errorProvider.SetError(passwordTextBox, Resources.AdminPasswordOnlyWhitespace);
-				flag = false;
+				isValid = false;
 			}
 			// The limit of 50 applies to the untrimmed text, so surrounding spaces count.
 			if (passwordTextBox.Text.Length > 50)
 			{
 				errorProvider.SetError(passwordTextBox, Resources.AdminPasswordTooLong);
-				flag = false;
+				isValid = false;
 			}
 			if (passwordTextBox.Text.Contains(":"))
 			{
 				errorProvider.SetError(passwordTextBox, Resources.AdminPasswordIllegalChar.Format(":"));
-				flag = false;
+				isValid = false;
 			}
 			if (passwordTextBox.Text != passwordConfirmationTextBox.Text)
 			{
 				errorProvider.SetError(passwordConfirmationTextBox, Resources.AdminPasswordDontMatch);
-				flag = false;
+				isValid = false;
 			}
-			if (flag)
+			if (isValid)
 			{
 				try
 				{

@@ -70,10 +70,10 @@ namespace Elteno.Dxp.Forms.Application.Administration
 				{
 					// Non-numeric, overflowing or out-of-range input is ignored. The page stays
 					// unchanged and the typed text remains as entered.
-					int num = int.Parse(currentPageText.Text, Localization.InvariantCulture);
-					if (num >= 1 && num <= NumberOfPages)
+					int pageNumber = int.Parse(currentPageText.Text, Localization.InvariantCulture);
+					if (pageNumber >= 1 && pageNumber <= NumberOfPages)
 					{
-						SetCurrentPage(num);
+						SetCurrentPage(pageNumber);
 					}
 				}
 				catch (FormatException)

@@ -271,16 +271,16 @@ namespace Elteno.Dxp.Forms.Application.Library
 				return Resources.NewFolderName;
 			}
 
-			int num = 1;
-			while (!this.IsNameUnique(Localization.Format(Resources.NewFolderWithNumber, num)))
+			int folderNumber = 1;
+			while (!this.IsNameUnique(Localization.Format(Resources.NewFolderWithNumber, folderNumber)))
 			{
-				if (num++ > 100)
+				if (folderNumber++ > 100)
 				{
 					return string.Empty;
 				}
 			}
 
-			return Localization.Format(Resources.NewFolderWithNumber, num);
+			return Localization.Format(Resources.NewFolderWithNumber, folderNumber);
 		}
 
 		private void UpdateEntryData()

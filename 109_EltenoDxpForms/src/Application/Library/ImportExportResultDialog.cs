@@ -66,12 +66,12 @@ namespace Elteno.Dxp.Forms.Application.Library
                 // A null or empty log clears the box and polling carries on.
                 if (importExportLogs != null && importExportLogs.Length != 0)
                 {
-                    bool flag = true;
+                    bool isFirstLine = true;
                     foreach (string line in importExportLogs)
                     {
-                        if (flag)
+                        if (isFirstLine)
                         {
-                            flag = false;
+                            isFirstLine = false;
                         }
                         else
                         {
