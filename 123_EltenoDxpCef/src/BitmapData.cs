@@ -280,9 +280,9 @@ namespace Elteno.Dxp.Cef
             return data;
         }
 
-        private static byte[] ToLittleEndianBytes(int num)
+        private static byte[] ToLittleEndianBytes(int value)
         {
-            var bytes = BitConverter.GetBytes(num);
+            var bytes = BitConverter.GetBytes(value);
 
             // BMP fields are little-endian whatever the host byte order is.
             if (!BitConverter.IsLittleEndian)
