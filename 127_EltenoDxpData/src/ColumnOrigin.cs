@@ -128,9 +128,9 @@ namespace Elteno.Dxp.Data
 			{
 				// Combines hashes with multiplier 137: for part hashes a, b, c the result is 137 *
 				// (137 * a + b) + c, wrapping on overflow without error.
-				int num = columnName.GetHashCode();
-				num = 137 * num + externalId.GetHashCode();
-				return 137 * num + sourceOrigin.GetHashCode();
+				int hash = columnName.GetHashCode();
+				hash = 137 * hash + externalId.GetHashCode();
+				return 137 * hash + sourceOrigin.GetHashCode();
 			}
 
 			public string ColumnName
@@ -351,12 +351,12 @@ namespace Elteno.Dxp.Data
 			/// </summary>
 			public override int GetHashCode()
 			{
-				int num = 0;
+				int hash = 0;
 				foreach (ColumnOrigin origin in origins)
 				{
-					num = 137 * num + origin.GetHashCode();
+					hash = 137 * hash + origin.GetHashCode();
 				}
-				return num;
+				return hash;
 			}
 		}
 
@@ -634,8 +634,8 @@ namespace Elteno.Dxp.Data
 
 			public override int GetHashCode()
 			{
-				int num = dataType.GetHashCode();
-				return 137 * num + value.GetHashCode();
+				int hash = dataType.GetHashCode();
+				return 137 * hash + value.GetHashCode();
 			}
 		}
 
@@ -864,10 +864,10 @@ namespace Elteno.Dxp.Data
 			/// </summary>
 			public override int GetHashCode()
 			{
-				int num = 269;
-				num = 137 * num + documentProperties.Count.GetHashCode();
-				num = 137 * num + tableProperties.Count.GetHashCode();
-				return 137 * num + columnProperties.Count.GetHashCode();
+				int hash = 269;
+				hash = 137 * hash + documentProperties.Count.GetHashCode();
+				hash = 137 * hash + tableProperties.Count.GetHashCode();
+				return 137 * hash + columnProperties.Count.GetHashCode();
 			}
 		}
 
@@ -1201,8 +1201,8 @@ namespace Elteno.Dxp.Data
 
 			public override int GetHashCode()
 			{
-				int num = name.GetHashCode();
-				return 137 * num + tableName.GetHashCode();
+				int hash = name.GetHashCode();
+				return 137 * hash + tableName.GetHashCode();
 			}
 		}
 
@@ -1267,8 +1267,8 @@ namespace Elteno.Dxp.Data
 
 			public override int GetHashCode()
 			{
-				int num = name.GetHashCode();
-				return 137 * num + column.GetHashCode();
+				int hash = name.GetHashCode();
+				return 137 * hash + column.GetHashCode();
 			}
 		}
 
@@ -1336,17 +1336,17 @@ namespace Elteno.Dxp.Data
 		/// </summary>
 		public static DataFunctionPropertyOutputColumnOrigin DataFunctionPropertyOutput(DataFunction df, OutputParameter parameter)
 		{
-			bool flag;
+			bool isCustom;
 			try
 			{
-				flag = df.IsCustom();
+				isCustom = df.IsCustom();
 			}
 			catch (DataFunctionExecutorException)
 			{
-				flag = true;
+				isCustom = true;
 			}
 			DataOrigin dataFunctionOrigin;
-			if (flag)
+			if (isCustom)
 			{
 				dataFunctionOrigin = DataOrigin.CustomDataFunction(df.DataFunctionDefinition.ServiceType);
 			}
