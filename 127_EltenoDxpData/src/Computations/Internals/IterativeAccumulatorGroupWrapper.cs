@@ -75,10 +75,10 @@ namespace Elteno.Dxp.Data.Computations.Internals
         {
             // A new array is built per row because the accumulator may keep the array it is given.
             DataValue[] dataValueMultiArray = new DataValue[this.cursors.Count];
-            int num = 0;
+            int cursorIndex = 0;
             foreach (IDataRowCompatibleCursor cursor in this.cursors)
             {
-                dataValueMultiArray[num++] = cursor.CurrentDataValueDoNotUse;
+                dataValueMultiArray[cursorIndex++] = cursor.CurrentDataValueDoNotUse;
             }
             // The result index must be below the count passed to Initialize. Indexes are not
             // checked here.

@@ -31,16 +31,15 @@ namespace Elteno.Dxp.Data.Computations.Internals
         /// </summary>
         void IDependentGroupAccumulator.Bind(int argumentIndex, IGroupAccumulator[] accumulators)
         {
-            DataValue[] dataValueMultiArray = new DataValue[(int)accumulators.Length];
+            DataValue[] dataValueMultiArray = new DataValue[accumulators.Length];
             List<IEnumerator<DataValue>> dataValueEnumerators = new List<IEnumerator<DataValue>>();
             try
             {
-                IGroupAccumulator[] groupAccumulatorArray = accumulators;
-                for (int i = 0; i < (int)groupAccumulatorArray.Length; i++)
+                for (int i = 0; i < accumulators.Length; i++)
                 {
-                    dataValueEnumerators.Add(groupAccumulatorArray[i].GetResults().GetEnumerator());
+                    dataValueEnumerators.Add(accumulators[i].GetResults().GetEnumerator());
                 }
-                int num = 0;
+                int groupIndex = 0;
                 while (true)
                 {
                     // Binding ends at the first exhausted source. Groups beyond the shortest
@@ -53,15 +52,15 @@ namespace Elteno.Dxp.Data.Computations.Internals
                         }
                         dataValueMultiArray[j] = dataValueEnumerators[j].Current;
                     }
-                    IAccumulator accumulator = this.results[num];
+                    IAccumulator accumulator = this.results[groupIndex];
                     if (accumulator == null)
                     {
                         accumulator = this.method.CreateAccumulator(this.arguments);
                         accumulator.Initialize();
-                        this.results[num] = accumulator;
+                        this.results[groupIndex] = accumulator;
                     }
                     ((IDependentAccumulator)accumulator).Bind(argumentIndex, dataValueMultiArray);
-                    num++;
+                    groupIndex++;
                 }
             }
             finally
@@ -134,10 +133,10 @@ namespace Elteno.Dxp.Data.Computations.Internals
         void IIterativeGroupAccumulator.Accumulate(int resultIndex)
         {
             DataValue[] dataValueMultiArray = new DataValue[this.cursors.Count];
-            int num = 0;
+            int cursorIndex = 0;
             foreach (IDataRowCompatibleCursor cursor in this.cursors)
             {
-                dataValueMultiArray[num++] = cursor.CurrentDataValueDoNotUse;
+                dataValueMultiArray[cursorIndex++] = cursor.CurrentDataValueDoNotUse;
             }
             // An index at or beyond the Initialize count throws.
             IAccumulator accumulator = this.results[resultIndex];

@@ -27,16 +27,15 @@ namespace Elteno.Dxp.Data.Computations.Internals
         /// </summary>
         void IDependentGroupAccumulator.Bind(int argumentIndex, IGroupAccumulator[] accumulators)
         {
-            DataValue[] dataValueMultiArray = new DataValue[(int)accumulators.Length];
+            DataValue[] dataValueMultiArray = new DataValue[accumulators.Length];
             List<IEnumerator<DataValue>> dataValueEnumerators = new List<IEnumerator<DataValue>>();
             try
             {
-                IGroupAccumulator[] groupAccumulatorArray = accumulators;
-                for (int i = 0; i < (int)groupAccumulatorArray.Length; i++)
+                for (int i = 0; i < accumulators.Length; i++)
                 {
-                    dataValueEnumerators.Add(groupAccumulatorArray[i].GetResults().GetEnumerator());
+                    dataValueEnumerators.Add(accumulators[i].GetResults().GetEnumerator());
                 }
-                int num = 0;
+                int groupIndex = 0;
                 while (true)
                 {
                     for (int j = 0; j < dataValueEnumerators.Count; j++)
@@ -47,15 +46,15 @@ namespace Elteno.Dxp.Data.Computations.Internals
                         }
                         dataValueMultiArray[j] = dataValueEnumerators[j].Current;
                     }
-                    IAccumulator accumulator = this.results[num];
+                    IAccumulator accumulator = this.results[groupIndex];
                     if (accumulator == null)
                     {
                         accumulator = this.method.CreateAccumulator(this.arguments);
                         accumulator.Initialize();
-                        this.results[num] = accumulator;
+                        this.results[groupIndex] = accumulator;
                     }
                     ((IDependentAccumulator)accumulator).Bind(argumentIndex, dataValueMultiArray);
-                    num++;
+                    groupIndex++;
                 }
             }
             finally
