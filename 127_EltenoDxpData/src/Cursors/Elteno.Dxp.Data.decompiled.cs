@@ -230,9 +230,9 @@ namespace Elteno.Dxp.Data.Cursors
 				updatedForest = null;
 				return false;
 			}
-			int num = indexPath[level];
+			int treeIndex = indexPath[level];
 			// Bad indices give false instead of an exception, unlike BuildPath and TryInsert.
-			if (0 > num || num >= trees.Length)
+			if (0 > treeIndex || treeIndex >= trees.Length)
 			{
 				updatedForest = null;
 				return false;
@@ -240,12 +240,12 @@ namespace Elteno.Dxp.Data.Cursors
 			// The node adds one to the level before recursing into its child forest. This is why
 			// the level is passed on unchanged here, whereas TryInsert passes level + 1 to the
 			// node.
-			if (trees[num].TryMarkErrorAsRetrying(indexPath, level, out var updatedNode))
+			if (trees[treeIndex].TryMarkErrorAsRetrying(indexPath, level, out var updatedNode))
 			{
 				PartialHierarchyNode[] array = new PartialHierarchyNode[trees.Length];
 				for (int i = 0; i < trees.Length; i++)
 				{
-					if (i == num)
+					if (i == treeIndex)
 					{
 						array[i] = updatedNode;
 					}
@@ -403,14 +403,14 @@ namespace Elteno.Dxp.Data.Cursors
 
 		public override int GetHashCode()
 		{
-			int num = 0;
+			int hash = 0;
 			for (int i = 0; i < indexPath.Length; i++)
 			{
 				// Arithmetic is unchecked by default, so deep paths wrap around instead of
 				// throwing. For example, [1, 2] gives 1 * 397 + 2 = 399.
-				num = num * 397 + indexPath[i];
+				hash = hash * 397 + indexPath[i];
 			}
-			return num;
+			return hash;
 		}
 	}
 	[DoNotUseOutsideAssembly]
@@ -541,8 +541,7 @@ namespace Elteno.Dxp.Data.Cursors
 			while (i <= max)
 			{
 				yield return i;
-				int num = i + 1;
-				i = num;
+				i++;
 			}
 		}
 
