@@ -107,11 +107,11 @@ supportedImportCapabilities, AddDataInput.ImportMode.OnDemand, dataManager, sess
 		public sealed override bool EditOnDemandSettings(AddDataController addDataController, out Action<bool> onFinished)
 		{
 			System.Action rollbackEdit;
-			bool flag = addDataController.EditOnDemandSettings(DataOnDemand, DataManager, refreshMode, delegate(DataTableRefreshMode newRefreshMode)
+			bool settingsEdited = addDataController.EditOnDemandSettings(DataOnDemand, DataManager, refreshMode, delegate(DataTableRefreshMode newRefreshMode)
 			{
 				refreshMode = newRefreshMode;
 			}, CreateDistinctValuesLoader(), metadata, out rollbackEdit);
-			if (flag)
+			if (settingsEdited)
 			{
 				// The old view is held until the caller decides: kept on cancel, disposed on
 				// confirm. Cancel also rolls back the settings edit and disposes the new view.
@@ -137,7 +137,7 @@ supportedImportCapabilities, AddDataInput.ImportMode.OnDemand, dataManager, sess
 					throw new InvalidOperationException("Unexpected onFinished called for unedited on-demand");
 				};
 			}
-			return flag;
+			return settingsEdited;
 		}
 
 		/// <summary>

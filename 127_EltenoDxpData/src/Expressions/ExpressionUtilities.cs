@@ -851,15 +851,15 @@ namespace Elteno.Dxp.Data.Expressions
 						throw ex;
 					}
 
-					var num = new StringBuilder();
-					num.Append(x1);
-					num.Append(x2);
-					num.Append(x3);
-					num.Append(x4);
+					var hexDigits = new StringBuilder();
+					hexDigits.Append(x1);
+					hexDigits.Append(x2);
+					hexDigits.Append(x3);
+					hexDigits.Append(x4);
 
 					// Four hex digits give at most FFFF (65535), which always fits in a char, so
 					// Convert.ToChar cannot overflow here.
-					var unicodeChar = Convert.ToChar(int.Parse(num.ToString(), NumberStyles.HexNumber, CultureInfo.InvariantCulture));
+					var unicodeChar = Convert.ToChar(int.Parse(hexDigits.ToString(), NumberStyles.HexNumber, CultureInfo.InvariantCulture));
 					outConstant.Append(unicodeChar);
 
 					// Moves past the fourth hex digit; the three earlier increments only reached

@@ -51,14 +51,14 @@ namespace Elteno.Dxp.Data.Hierarchies {
 			} else {
 				// Blocks are handed out in wrapped-leaf enumeration order, each taking
 				// columnNamesCount consecutive indices.
-				int num = firstNewLeaf;
+				int blockStart = firstNewLeaf;
 				foreach (int leaf in this.wrappedMap.Leaves) {
-					wrappedLeafToFirstNewLeaf[leaf] = num;
+					wrappedLeafToFirstNewLeaf[leaf] = blockStart;
 					for (int j = 0; j < this.columnNamesCount; j++) {
-						leaves[num + j] = true;
-						leafToParent[num + j] = leaf;
+						leaves[blockStart + j] = true;
+						leafToParent[blockStart + j] = leaf;
 					}
-					num += this.columnNamesCount;
+					blockStart += this.columnNamesCount;
 				}
 			}
 		}

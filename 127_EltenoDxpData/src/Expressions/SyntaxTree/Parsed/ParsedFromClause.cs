@@ -71,13 +71,13 @@ namespace Elteno.Dxp.Data.Expressions.SyntaxTree.Parsed
 		{
 			// The hash is order-sensitive, matching Equals; an int overflow only wraps the hash
 			// value.
-			int num = 23;
-			num = num * 37 + sourceTables.GetHashCode();
+			int hash = 23;
+			hash = hash * 37 + sourceTables.GetHashCode();
 			foreach (ParsedUnpivotExpression unpivotExpression in UnpivotExpressions)
 			{
-				num = num * 37 + unpivotExpression.GetHashCode();
+				hash = hash * 37 + unpivotExpression.GetHashCode();
 			}
-			return num;
+			return hash;
 		}
 
 		public override void PrettyPrint(PrettyPrintContext context, StringBuilder resultStringBuilder)
