@@ -180,16 +180,16 @@ internal class SingleThreadedDataRowReader : DataRowReader
             {
                 applicationThread.ApplicationThreadSettings.ImpersonateWithNoCheck(delegate
                 {
-                    bool flag;
+                    bool exitRequested;
                     while (true)
                     {
                         // The exit flag is checked before waiting, so after Dispose posts its
                         // empty work item the loop ends.
                         lock (workExitSync)
                         {
-                            flag = workExit;
+                            exitRequested = workExit;
                         }
-                        if (flag)
+                        if (exitRequested)
                         {
                             break;
                         }
@@ -312,19 +312,19 @@ internal class SingleThreadedDataRowReader : DataRowReader
     /// </summary>
     protected override bool MoveNextCore()
     {
-        bool flag = false;
+        bool hasRow = false;
         if (buffers.Count != 0)
         {
             foreach (Buffer buffer in buffers)
             {
                 if (buffer.Retrieve())
                 {
-                    flag = true;
+                    hasRow = true;
                 }
             }
         }
-        int num = 0;
-        if (!flag)
+        int storedRowCount = 0;
+        if (!hasRow)
         {
             // Empties the buffers before refilling so Retrieve starts at the new batch's first
             // row.
@@ -336,7 +336,7 @@ internal class SingleThreadedDataRowReader : DataRowReader
             {
                 if (buffers.Count != 0)
                 {
-                    for (; num < batchRows && inputReader.MoveNext(); num++)
+                    for (; storedRowCount < batchRows && inputReader.MoveNext(); storedRowCount++)
                     {
                         foreach (Buffer buffer3 in buffers)
                         {
@@ -346,23 +346,23 @@ internal class SingleThreadedDataRowReader : DataRowReader
                 }
                 else
                 {
-                    flag = inputReader.MoveNext();
+                    hasRow = inputReader.MoveNext();
                 }
             });
         }
-        // num counts rows stored in this batch; zero means the input is used up and flag stays
-        // false.
-        if (num > 0)
+        // storedRowCount counts rows stored in this batch; zero means the input is used up and
+        // hasRow stays false.
+        if (storedRowCount > 0)
         {
             foreach (Buffer buffer4 in buffers)
             {
                 if (buffer4.Retrieve())
                 {
-                    flag = true;
+                    hasRow = true;
                 }
             }
         }
-        return flag;
+        return hasRow;
     }
 
     /// <summary>
