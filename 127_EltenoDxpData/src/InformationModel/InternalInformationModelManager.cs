@@ -2092,8 +2092,8 @@ namespace Elteno.Dxp.Data.InformationModel
 				{
 					if ((this.currentBlock != null) || this.GetNextBlock())
 					{
-						var num = this.currentBlock.Read(buffer, offset, count);
-						if (num == 0)
+						var bytesRead = this.currentBlock.Read(buffer, offset, count);
+						if (bytesRead == 0)
 						{
 							// We seem to have reached end of current data block. If we're lucky,
 							// the first three bytes of the next data block will just
@@ -2131,10 +2131,10 @@ namespace Elteno.Dxp.Data.InformationModel
 
 							// This reads from the freshly loaded block. A zero result here is
 							// returned as end of data even though later blocks could still follow.
-							num = this.currentBlock.Read(buffer, offset, count);
+							bytesRead = this.currentBlock.Read(buffer, offset, count);
 						}
 
-						return num;
+						return bytesRead;
 					}
 
 					return 0;
