@@ -83,7 +83,7 @@ namespace Elteno.Dxp.Framework.DocumentModel
 
 		public void RaiseNotUpToDateCallback()
 		{
-			bool flag = true;
+			bool notDisposed = true;
 			// Cleared before the handler runs so a change made by the handler can queue a new
 			// callback.
 			pendingNotUptoDateCallback = false;
@@ -91,14 +91,13 @@ namespace Elteno.Dxp.Framework.DocumentModel
 			// Dispose.
 			lock (this)
 			{
-				flag = !disposed;
+				notDisposed = !disposed;
 			}
-			if (flag)
+			if (notDisposed)
 			{
 				if (TraceLogger.IsTraceEnabled(Logger))
 				{
-					string text = Localization.FormatInvariant("Start running external threadsafe event handler: {0}", eventHandler.Method.Name);
-					TraceLogger.Trace(Logger, text);
+					TraceLogger.Trace(Logger, Localization.FormatInvariant("Start running external threadsafe event handler: {0}", eventHandler.Method.Name));
 				}
 				// When true the handler runs in whatever view is current at callback time rather
 				// than the captured one.
@@ -115,8 +114,7 @@ namespace Elteno.Dxp.Framework.DocumentModel
 				}
 				if (TraceLogger.IsTraceEnabled(Logger))
 				{
-					string text = Localization.FormatInvariant("Stop running external threadsafe event handler: {0}", eventHandler.Method.Name);
-					TraceLogger.Trace(Logger, text);
+					TraceLogger.Trace(Logger, Localization.FormatInvariant("Stop running external threadsafe event handler: {0}", eventHandler.Method.Name));
 				}
 			}
 		}

@@ -36,10 +36,10 @@ namespace Elteno.Dxp.Framework.DocumentModel {
 		/// modified. For example, 3 children give a 4-slot array with this at index 3.
 		/// </summary>
 		public void AddToChildren(IDocumentNodeChild[] children, out IDocumentNodeChild[] newChildren) {
-			int num = children.Length;
-			newChildren = new IDocumentNodeChild[num + 1];
-			Array.Copy(children, newChildren, num);
-			newChildren[num] = this;
+			int childCount = children.Length;
+			newChildren = new IDocumentNodeChild[childCount + 1];
+			Array.Copy(children, newChildren, childCount);
+			newChildren[childCount] = this;
 		}
 	}
 }
