@@ -182,11 +182,11 @@ namespace Elteno.Dxp.Internal.Utilities
 			Robustness.ValidateArgumentNotNull("elements", elements);
 			try
 			{
-				int num = 0;
+				int elementIndex = 0;
 				foreach (T arg in elements)
 				{
-					validationFunction("Element " + num, arg);
-					num++;
+					validationFunction("Element " + elementIndex, arg);
+					elementIndex++;
 				}
 			}
 			catch (Exception innerException)
@@ -218,16 +218,16 @@ namespace Elteno.Dxp.Internal.Utilities
 				array[i] = i;
 			}
 			System.Text.StringBuilder stringBuilder = new System.Text.StringBuilder();
-			bool flag = true;
+			bool isValid = true;
 			try
 			{
 				// Formatting uses the invariant culture so that the outcome of the check does not
 				// depend on the thread's culture.
 				stringBuilder.AppendFormat(Localization.InvariantCulture, format, array);
 			}
-			catch (ArgumentOutOfRangeException) { flag = false; } // an argument index was probably out of range
-			catch (FormatException) { flag = false; }             // an invalid format string probably caused this 
-			if (!flag)
+			catch (ArgumentOutOfRangeException) { isValid = false; } // an argument index was probably out of range
+			catch (FormatException) { isValid = false; }             // an invalid format string probably caused this 
+			if (!isValid)
 			{
 				throw new FormatException(Localization.FormatInvariant("Invalid format string '{0}' for argument '{1}'.", format, argumentName));
 			}
