@@ -450,140 +450,140 @@ public sealed class IndexSet : IEnumerable<int>, IEnumerable, IDataCacheValueTyp
 		// result.
 		if (set1.Count == 1 && (set1.first >= 0 || set1.last >= 0))
 		{
-			int num2 = ((set1.first >= 0) ? set1.first : set1.last);
-			if (set2[num2])
+			int singleIndex = ((set1.first >= 0) ? set1.first : set1.last);
+			if (set2[singleIndex])
 			{
-				indexSet.UnsafeAddIndex(num2);
+				indexSet.UnsafeAddIndex(singleIndex);
 			}
 			return indexSet;
 		}
 		if (set2.Count == 1 && (set2.first >= 0 || set2.last >= 0))
 		{
-			int num3 = ((set2.first >= 0) ? set2.first : set2.last);
-			if (set1[num3])
+			int singleIndex = ((set2.first >= 0) ? set2.first : set2.last);
+			if (set1[singleIndex])
 			{
-				indexSet.UnsafeAddIndex(num3);
+				indexSet.UnsafeAddIndex(singleIndex);
 			}
 			return indexSet;
 		}
-		int num4 = 0;
-		while (num4 < set1.fullBlockCount)
+		int blockIndex = 0;
+		while (blockIndex < set1.fullBlockCount)
 		{
-			BitBlock bitBlock = set1.blocks[num4];
-			BitBlock bitBlock2 = set2.blocks[num4];
-			int count = bitBlock.Count;
-			int count2 = bitBlock2.Count;
-			if (count != 0 && count2 != 0)
+			BitBlock block1 = set1.blocks[blockIndex];
+			BitBlock block2 = set2.blocks[blockIndex];
+			int count1 = block1.Count;
+			int count2 = block2.Count;
+			if (count1 != 0 && count2 != 0)
 			{
 				// A full block ANDed with another block equals the other block. Copying it keeps
 				// the result's Data shared-free and its Count exact.
-				if (count == 2048)
+				if (count1 == 2048)
 				{
 					if (count2 != 2048)
 					{
-						CopyBlock(ref bitBlock2, ref indexSet.blocks[num4]);
+						CopyBlock(ref block2, ref indexSet.blocks[blockIndex]);
 					}
-					indexSet.blocks[num4].Count = count2;
+					indexSet.blocks[blockIndex].Count = count2;
 					indexSet.count += count2;
 				}
 				else if (count2 == 2048)
 				{
-					CopyBlock(ref bitBlock, ref indexSet.blocks[num4]);
-					indexSet.blocks[num4].Count = count;
-					indexSet.count += count;
+					CopyBlock(ref block1, ref indexSet.blocks[blockIndex]);
+					indexSet.blocks[blockIndex].Count = count1;
+					indexSet.count += count1;
 				}
 				else
 				{
 					// The result block stays unallocated unless at least one word overlaps, so an
 					// empty result never holds an all-zero Data array.
-					bool flag = false;
+					bool overlaps = false;
 					for (int i = 0; i < 64; i++)
 					{
-						if ((bitBlock.Data[i] & bitBlock2.Data[i]) != 0)
+						if ((block1.Data[i] & block2.Data[i]) != 0)
 						{
-							flag = true;
+							overlaps = true;
 							break;
 						}
 					}
-					if (flag)
+					if (overlaps)
 					{
-						AllocateEmptyBlock(ref indexSet.blocks[num4]);
-						int num5 = 0;
-						uint[] data = indexSet.blocks[num4].Data;
+						AllocateEmptyBlock(ref indexSet.blocks[blockIndex]);
+						int bitCount = 0;
+						uint[] data = indexSet.blocks[blockIndex].Data;
 						for (int j = 0; j < 64; j++)
 						{
-							data[j] = bitBlock.Data[j] & bitBlock2.Data[j];
-							num5 += CountBits(data[j]);
+							data[j] = block1.Data[j] & block2.Data[j];
+							bitCount += CountBits(data[j]);
 						}
-						indexSet.blocks[num4].Count = num5;
-						indexSet.count += num5;
+						indexSet.blocks[blockIndex].Count = bitCount;
+						indexSet.count += bitCount;
 					}
 				}
 			}
-			num4++;
+			blockIndex++;
 		}
-		if (num4 < indexSet.blocks.Length)
+		if (blockIndex < indexSet.blocks.Length)
 		{
 			// The tail block holds capacity % 2048 indexes. It is compared against that size
 			// instead of 2048 to test for full.
-			int num6 = indexSet.capacity % 2048;
-			BitBlock bitBlock3 = set1.blocks[num4];
-			BitBlock bitBlock4 = set2.blocks[num4];
-			int count3 = bitBlock3.Count;
-			int count4 = bitBlock4.Count;
-			if (count3 != 0 && count4 != 0)
+			int tailSize = indexSet.capacity % 2048;
+			BitBlock tailBlock1 = set1.blocks[blockIndex];
+			BitBlock tailBlock2 = set2.blocks[blockIndex];
+			int tailCount1 = tailBlock1.Count;
+			int tailCount2 = tailBlock2.Count;
+			if (tailCount1 != 0 && tailCount2 != 0)
 			{
-				if (count3 == num6)
+				if (tailCount1 == tailSize)
 				{
-					if (count4 != num6)
+					if (tailCount2 != tailSize)
 					{
-						CopyBlock(ref bitBlock4, ref indexSet.blocks[num4]);
+						CopyBlock(ref tailBlock2, ref indexSet.blocks[blockIndex]);
 					}
-					indexSet.blocks[num4].Count = count4;
-					indexSet.count += count4;
+					indexSet.blocks[blockIndex].Count = tailCount2;
+					indexSet.count += tailCount2;
 				}
-				else if (count4 == num6)
+				else if (tailCount2 == tailSize)
 				{
-					CopyBlock(ref bitBlock3, ref indexSet.blocks[num4]);
-					indexSet.blocks[num4].Count = count3;
-					indexSet.count += count3;
+					CopyBlock(ref tailBlock1, ref indexSet.blocks[blockIndex]);
+					indexSet.blocks[blockIndex].Count = tailCount1;
+					indexSet.count += tailCount1;
 				}
 				else
 				{
-					int num7 = num6 / 32;
-					bool flag2 = false;
-					for (int k = 0; k < num7; k++)
+					int fullWordCount = tailSize / 32;
+					bool overlaps = false;
+					for (int k = 0; k < fullWordCount; k++)
 					{
-						if ((bitBlock3.Data[k] & bitBlock4.Data[k]) != 0)
+						if ((tailBlock1.Data[k] & tailBlock2.Data[k]) != 0)
 						{
-							flag2 = true;
+							overlaps = true;
 							break;
 						}
 					}
-					int num8 = num6 % 32;
-					if (num8 > 0)
+					int partialBits = tailSize % 32;
+					if (partialBits > 0)
 					{
-						// Only the low num8 bits of the last tail word lie inside capacity. For a
-						// tail of 904, num7 = 28 and num8 = 8, so the mask is 0xFF.
-						flag2 |= (((int)bitBlock3.Data[num7] & (int)bitBlock4.Data[num7] & ((1 << num8) - 1)) != 0);
+						// Only the low partialBits bits of the last tail word lie inside capacity. For a
+						// tail of 904, fullWordCount = 28 and partialBits = 8, so the mask is 0xFF.
+						overlaps |= (((int)tailBlock1.Data[fullWordCount] & (int)tailBlock2.Data[fullWordCount] & ((1 << partialBits) - 1)) != 0);
 					}
-					if (flag2)
+					if (overlaps)
 					{
-						AllocateEmptyBlock(ref indexSet.blocks[num4]);
-						int num9 = 0;
-						uint[] data2 = indexSet.blocks[num4].Data;
-						for (int l = 0; l < num7; l++)
+						AllocateEmptyBlock(ref indexSet.blocks[blockIndex]);
+						int bitCount = 0;
+						uint[] tailData = indexSet.blocks[blockIndex].Data;
+						for (int l = 0; l < fullWordCount; l++)
 						{
-							data2[l] = bitBlock3.Data[l] & bitBlock4.Data[l];
-							num9 += CountBits(data2[l]);
+							tailData[l] = tailBlock1.Data[l] & tailBlock2.Data[l];
+							bitCount += CountBits(tailData[l]);
 						}
-						if (num8 > 0)
+						if (partialBits > 0)
 						{
-							data2[num7] = (uint)((int)bitBlock3.Data[num7] & (int)bitBlock4.Data[num7] & ((1 << num8) - 1));
-							num9 += CountBits(data2[num7]);
+							tailData[fullWordCount] = (uint)((int)tailBlock1.Data[fullWordCount] & (int)tailBlock2.Data[fullWordCount] & ((1 << partialBits) - 1));
+							bitCount += CountBits(tailData[fullWordCount]);
 						}
-						indexSet.blocks[num4].Count = num9;
-						indexSet.count += num9;
+						indexSet.blocks[blockIndex].Count = bitCount;
+						indexSet.count += bitCount;
 					}
 				}
 			}
@@ -1650,93 +1650,93 @@ public sealed class IndexSet : IEnumerable<int>, IEnumerable, IDataCacheValueTyp
 		{
 			last = -1;
 		}
-		int num = 0;
-		while (num < fullBlockCount)
+		int blockIndex = 0;
+		while (blockIndex < fullBlockCount)
 		{
-			int count = blocks[num].Count;
-			BitBlock bitBlock = that.blocks[num];
+			int blockCount = blocks[blockIndex].Count;
+			BitBlock thatBlock = that.blocks[blockIndex];
 			// An empty block of this set, or a full block of that set, leaves this block
 			// unchanged.
-			if (count == 0 || bitBlock.Count == 2048)
+			if (blockCount == 0 || thatBlock.Count == 2048)
 			{
-				num++;
+				blockIndex++;
 				continue;
 			}
 			// This block's count is removed from the total first and the new count is added back,
 			// which keeps count equal to the sum of block counts.
-			this.count -= count;
-			uint[] data = blocks[num].Data;
-			if (bitBlock.Count == 0)
+			this.count -= blockCount;
+			uint[] data = blocks[blockIndex].Data;
+			if (thatBlock.Count == 0)
 			{
-				FreeBlock(ref blocks[num]);
-				blocks[num].Count = 0;
+				FreeBlock(ref blocks[blockIndex]);
+				blocks[blockIndex].Count = 0;
 			}
-			else if (count == 2048)
+			else if (blockCount == 2048)
 			{
 				// A full block ANDed with that block becomes a copy of that block.
-				CopyBlock(ref bitBlock, ref blocks[num]);
-				this.count += bitBlock.Count;
+				CopyBlock(ref thatBlock, ref blocks[blockIndex]);
+				this.count += thatBlock.Count;
 			}
 			else
 			{
-				count = 0;
+				blockCount = 0;
 				for (int i = 0; i < 64; i++)
 				{
-					data[i] &= bitBlock.Data[i];
-					count += CountBits(data[i]);
+					data[i] &= thatBlock.Data[i];
+					blockCount += CountBits(data[i]);
 				}
-				blocks[num].Count = count;
-				this.count += count;
-				if (count == 0)
+				blocks[blockIndex].Count = blockCount;
+				this.count += blockCount;
+				if (blockCount == 0)
 				{
-					FreeBlock(ref blocks[num]);
+					FreeBlock(ref blocks[blockIndex]);
 				}
 			}
-			num++;
+			blockIndex++;
 		}
-		if (num < blocks.Length)
+		if (blockIndex < blocks.Length)
 		{
-			int num2 = capacity % 2048;
-			int count2 = blocks[num].Count;
-			BitBlock bitBlock2 = that.blocks[num];
-			if (count2 == 0 || bitBlock2.Count == num2)
+			int tailSize = capacity % 2048;
+			int tailCount = blocks[blockIndex].Count;
+			BitBlock thatTailBlock = that.blocks[blockIndex];
+			if (tailCount == 0 || thatTailBlock.Count == tailSize)
 			{
 				return this;
 			}
-			this.count -= count2;
-			uint[] data2 = blocks[num].Data;
-			if (bitBlock2.Count == 0)
+			this.count -= tailCount;
+			uint[] tailData = blocks[blockIndex].Data;
+			if (thatTailBlock.Count == 0)
 			{
-				FreeBlock(ref blocks[num]);
-				blocks[num].Count = 0;
+				FreeBlock(ref blocks[blockIndex]);
+				blocks[blockIndex].Count = 0;
 			}
-			else if (count2 == num2)
+			else if (tailCount == tailSize)
 			{
-				CopyBlock(ref bitBlock2, ref blocks[num]);
-				this.count += bitBlock2.Count;
+				CopyBlock(ref thatTailBlock, ref blocks[blockIndex]);
+				this.count += thatTailBlock.Count;
 			}
 			else
 			{
-				count2 = 0;
-				int num3 = num2 / 32;
-				for (int j = 0; j < num3; j++)
+				tailCount = 0;
+				int fullWordCount = tailSize / 32;
+				for (int j = 0; j < fullWordCount; j++)
 				{
-					data2[j] &= bitBlock2.Data[j];
-					count2 += CountBits(data2[j]);
+					tailData[j] &= thatTailBlock.Data[j];
+					tailCount += CountBits(tailData[j]);
 				}
-				int num4 = num2 % 32;
-				if (num4 > 0)
+				int partialBits = tailSize % 32;
+				if (partialBits > 0)
 				{
 					// Tail bits past capacity are masked off, so the count only includes real
 					// indexes.
-					data2[num3] &= bitBlock2.Data[num3] & ((1u << num4) - 1);
-					count2 += CountBits(data2[num3]);
+					tailData[fullWordCount] &= thatTailBlock.Data[fullWordCount] & ((1u << partialBits) - 1);
+					tailCount += CountBits(tailData[fullWordCount]);
 				}
-				blocks[num].Count = count2;
-				this.count += count2;
-				if (count2 == 0)
+				blocks[blockIndex].Count = tailCount;
+				this.count += tailCount;
+				if (tailCount == 0)
 				{
-					FreeBlock(ref blocks[num]);
+					FreeBlock(ref blocks[blockIndex]);
 				}
 			}
 		}
@@ -1778,93 +1778,93 @@ public sealed class IndexSet : IEnumerable<int>, IEnumerable, IDataCacheValueTyp
 		// The union's first is the smaller of the two firsts, but only when both are known.
 		first = ((first == -1 || that.first == -1) ? (-1) : Math.Min(first, that.first));
 		last = ((last == -1 || that.last == -1) ? (-1) : Math.Max(last, that.last));
-		int num = 0;
-		while (num < fullBlockCount)
+		int blockIndex = 0;
+		while (blockIndex < fullBlockCount)
 		{
-			int count = blocks[num].Count;
-			uint[] data = blocks[num].Data;
-			BitBlock bitBlock = that.blocks[num];
+			int blockCount = blocks[blockIndex].Count;
+			uint[] data = blocks[blockIndex].Data;
+			BitBlock thatBlock = that.blocks[blockIndex];
 			// A full block of this set, or an empty block of that set, leaves this block
 			// unchanged.
-			if (count == 2048 || bitBlock.Count == 0)
+			if (blockCount == 2048 || thatBlock.Count == 0)
 			{
-				num++;
+				blockIndex++;
 				continue;
 			}
-			this.count -= count;
-			if (bitBlock.Count == 2048)
+			this.count -= blockCount;
+			if (thatBlock.Count == 2048)
 			{
 				// When that block is full, the union is full. It is stored as Count only.
-				FreeBlock(ref blocks[num]);
-				blocks[num].Count = 2048;
+				FreeBlock(ref blocks[blockIndex]);
+				blocks[blockIndex].Count = 2048;
 				this.count += 2048;
 			}
-			else if (count == 0)
+			else if (blockCount == 0)
 			{
-				CopyBlock(ref bitBlock, ref blocks[num]);
-				this.count += bitBlock.Count;
+				CopyBlock(ref thatBlock, ref blocks[blockIndex]);
+				this.count += thatBlock.Count;
 			}
 			else
 			{
-				count = 0;
+				blockCount = 0;
 				for (int i = 0; i < 64; i++)
 				{
-					data[i] |= bitBlock.Data[i];
-					count += CountBits(data[i]);
+					data[i] |= thatBlock.Data[i];
+					blockCount += CountBits(data[i]);
 				}
-				blocks[num].Count = count;
-				this.count += count;
-				if (count == 2048)
+				blocks[blockIndex].Count = blockCount;
+				this.count += blockCount;
+				if (blockCount == 2048)
 				{
-					FreeBlock(ref blocks[num]);
+					FreeBlock(ref blocks[blockIndex]);
 				}
 			}
-			num++;
+			blockIndex++;
 		}
-		if (num < blocks.Length)
+		if (blockIndex < blocks.Length)
 		{
-			int num2 = capacity % 2048;
-			int count2 = blocks[num].Count;
-			uint[] data2 = blocks[num].Data;
-			BitBlock bitBlock2 = that.blocks[num];
-			if (count2 == num2 || bitBlock2.Count == 0)
+			int tailSize = capacity % 2048;
+			int tailCount = blocks[blockIndex].Count;
+			uint[] tailData = blocks[blockIndex].Data;
+			BitBlock thatTailBlock = that.blocks[blockIndex];
+			if (tailCount == tailSize || thatTailBlock.Count == 0)
 			{
 				return this;
 			}
-			this.count -= count2;
-			if (bitBlock2.Count == num2)
+			this.count -= tailCount;
+			if (thatTailBlock.Count == tailSize)
 			{
-				FreeBlock(ref blocks[num]);
-				blocks[num].Count = num2;
-				this.count += num2;
+				FreeBlock(ref blocks[blockIndex]);
+				blocks[blockIndex].Count = tailSize;
+				this.count += tailSize;
 			}
-			else if (count2 == 0)
+			else if (tailCount == 0)
 			{
-				CopyBlock(ref bitBlock2, ref blocks[num]);
-				this.count += bitBlock2.Count;
+				CopyBlock(ref thatTailBlock, ref blocks[blockIndex]);
+				this.count += thatTailBlock.Count;
 			}
 			else
 			{
-				count2 = 0;
-				int num3 = num2 / 32;
-				for (int j = 0; j < num3; j++)
+				tailCount = 0;
+				int fullWordCount = tailSize / 32;
+				for (int j = 0; j < fullWordCount; j++)
 				{
-					data2[j] |= bitBlock2.Data[j];
-					count2 += CountBits(data2[j]);
+					tailData[j] |= thatTailBlock.Data[j];
+					tailCount += CountBits(tailData[j]);
 				}
-				int num4 = num2 % 32;
-				if (num4 > 0)
+				int partialBits = tailSize % 32;
+				if (partialBits > 0)
 				{
-					data2[num3] |= bitBlock2.Data[num3];
+					tailData[fullWordCount] |= thatTailBlock.Data[fullWordCount];
 					// Only bits inside capacity are counted, even though the whole tail word is
 					// ORed.
-					count2 += CountBits(data2[num3] & ((1u << num4) - 1));
+					tailCount += CountBits(tailData[fullWordCount] & ((1u << partialBits) - 1));
 				}
-				blocks[num].Count = count2;
-				this.count += count2;
-				if (count2 == num2)
+				blocks[blockIndex].Count = tailCount;
+				this.count += tailCount;
+				if (tailCount == tailSize)
 				{
-					FreeBlock(ref blocks[num]);
+					FreeBlock(ref blocks[blockIndex]);
 				}
 			}
 		}
@@ -1913,30 +1913,30 @@ public sealed class IndexSet : IEnumerable<int>, IEnumerable, IDataCacheValueTyp
 		{
 			last = -1;
 		}
-		int num = 0;
-		while (num < fullBlockCount)
+		int blockIndex = 0;
+		while (blockIndex < fullBlockCount)
 		{
-			BitBlock bitBlock = that.blocks[num];
-			if (bitBlock.Count == 0)
+			BitBlock thatBlock = that.blocks[blockIndex];
+			if (thatBlock.Count == 0)
 			{
-				num++;
+				blockIndex++;
 				continue;
 			}
-			int count = blocks[num].Count;
-			uint[] data = blocks[num].Data;
-			this.count -= count;
-			if (count == 0)
+			int blockCount = blocks[blockIndex].Count;
+			uint[] data = blocks[blockIndex].Data;
+			this.count -= blockCount;
+			if (blockCount == 0)
 			{
-				CopyBlock(ref bitBlock, ref blocks[num]);
-				this.count += bitBlock.Count;
+				CopyBlock(ref thatBlock, ref blocks[blockIndex]);
+				this.count += thatBlock.Count;
 			}
-			else if (count == 2048)
+			else if (blockCount == 2048)
 			{
 				// XOR with a full block is the complement of that block.
-				CopyBlockInverted(ref bitBlock, ref blocks[num]);
-				this.count += blocks[num].Count;
+				CopyBlockInverted(ref thatBlock, ref blocks[blockIndex]);
+				this.count += blocks[blockIndex].Count;
 			}
-			else if (bitBlock.Count == 2048)
+			else if (thatBlock.Count == 2048)
 			{
 				// When that block is full, this block is inverted in place. It is neither empty
 				// nor full here, so it keeps its Data.
@@ -1944,82 +1944,82 @@ public sealed class IndexSet : IEnumerable<int>, IEnumerable, IDataCacheValueTyp
 				{
 					data[i] = ~data[i];
 				}
-				count = 2048 - count;
-				blocks[num].Count = count;
-				this.count += count;
+				blockCount = 2048 - blockCount;
+				blocks[blockIndex].Count = blockCount;
+				this.count += blockCount;
 			}
 			else
 			{
-				count = 0;
+				blockCount = 0;
 				for (int j = 0; j < 64; j++)
 				{
-					data[j] ^= bitBlock.Data[j];
-					count += CountBits(data[j]);
+					data[j] ^= thatBlock.Data[j];
+					blockCount += CountBits(data[j]);
 				}
-				blocks[num].Count = count;
-				this.count += count;
-				if (count == 0 || count == 2048)
+				blocks[blockIndex].Count = blockCount;
+				this.count += blockCount;
+				if (blockCount == 0 || blockCount == 2048)
 				{
-					FreeBlock(ref blocks[num]);
+					FreeBlock(ref blocks[blockIndex]);
 				}
 			}
-			num++;
+			blockIndex++;
 		}
-		if (num < blocks.Length)
+		if (blockIndex < blocks.Length)
 		{
-			int num2 = capacity % 2048;
-			BitBlock bitBlock2 = that.blocks[num];
-			if (bitBlock2.Count == 0)
+			int tailSize = capacity % 2048;
+			BitBlock thatTailBlock = that.blocks[blockIndex];
+			if (thatTailBlock.Count == 0)
 			{
 				return this;
 			}
-			int count2 = blocks[num].Count;
-			uint[] data2 = blocks[num].Data;
-			this.count -= count2;
-			if (count2 == 0)
+			int tailCount = blocks[blockIndex].Count;
+			uint[] tailData = blocks[blockIndex].Data;
+			this.count -= tailCount;
+			if (tailCount == 0)
 			{
-				CopyBlock(ref bitBlock2, ref blocks[num]);
-				this.count += bitBlock2.Count;
+				CopyBlock(ref thatTailBlock, ref blocks[blockIndex]);
+				this.count += thatTailBlock.Count;
 			}
-			else if (count2 == num2)
+			else if (tailCount == tailSize)
 			{
-				CopyBlockInverted(ref bitBlock2, ref blocks[num]);
+				CopyBlockInverted(ref thatTailBlock, ref blocks[blockIndex]);
 				// CopyBlockInverted assumes a 2048 block, so the count is recomputed against the
 				// tail size.
-				count2 = num2 - bitBlock2.Count;
-				blocks[num].Count = count2;
-				this.count += count2;
+				tailCount = tailSize - thatTailBlock.Count;
+				blocks[blockIndex].Count = tailCount;
+				this.count += tailCount;
 			}
-			else if (bitBlock2.Count == num2)
+			else if (thatTailBlock.Count == tailSize)
 			{
 				for (int k = 0; k < 64; k++)
 				{
-					data2[k] = ~data2[k];
+					tailData[k] = ~tailData[k];
 				}
-				count2 = num2 - count2;
-				blocks[num].Count = count2;
-				this.count += count2;
+				tailCount = tailSize - tailCount;
+				blocks[blockIndex].Count = tailCount;
+				this.count += tailCount;
 			}
 			else
 			{
-				count2 = 0;
-				int num3 = num2 / 32;
-				for (int l = 0; l < num3; l++)
+				tailCount = 0;
+				int fullWordCount = tailSize / 32;
+				for (int l = 0; l < fullWordCount; l++)
 				{
-					data2[l] ^= bitBlock2.Data[l];
-					count2 += CountBits(data2[l]);
+					tailData[l] ^= thatTailBlock.Data[l];
+					tailCount += CountBits(tailData[l]);
 				}
-				int num4 = num2 % 32;
-				if (num4 > 0)
+				int partialBits = tailSize % 32;
+				if (partialBits > 0)
 				{
-					data2[num3] ^= bitBlock2.Data[num3];
-					count2 += CountBits(data2[num3] & ((1u << num4) - 1));
+					tailData[fullWordCount] ^= thatTailBlock.Data[fullWordCount];
+					tailCount += CountBits(tailData[fullWordCount] & ((1u << partialBits) - 1));
 				}
-				blocks[num].Count = count2;
-				this.count += count2;
-				if (count2 == 0 || count2 == num2)
+				blocks[blockIndex].Count = tailCount;
+				this.count += tailCount;
+				if (tailCount == 0 || tailCount == tailSize)
 				{
-					FreeBlock(ref blocks[num]);
+					FreeBlock(ref blocks[blockIndex]);
 				}
 			}
 		}
@@ -2077,106 +2077,106 @@ public sealed class IndexSet : IEnumerable<int>, IEnumerable, IDataCacheValueTyp
 		{
 			last = -1;
 		}
-		int num = 0;
-		while (num < fullBlockCount)
+		int blockIndex = 0;
+		while (blockIndex < fullBlockCount)
 		{
-			int count = blocks[num].Count;
-			BitBlock bitBlock = that.blocks[num];
-			if (count == 0 || bitBlock.Count == 0)
+			int blockCount = blocks[blockIndex].Count;
+			BitBlock thatBlock = that.blocks[blockIndex];
+			if (blockCount == 0 || thatBlock.Count == 0)
 			{
-				num++;
+				blockIndex++;
 				continue;
 			}
-			uint[] array = blocks[num].Data;
-			this.count -= count;
+			uint[] data = blocks[blockIndex].Data;
+			this.count -= blockCount;
 			// A full block in that set clears this block completely.
-			if (bitBlock.Count == 2048)
+			if (thatBlock.Count == 2048)
 			{
-				FreeBlock(ref blocks[num]);
-				blocks[num].Count = 0;
+				FreeBlock(ref blocks[blockIndex]);
+				blocks[blockIndex].Count = 0;
 			}
-			else if (count == 2048)
+			else if (blockCount == 2048)
 			{
-				AllocateEmptyBlock(ref blocks[num]);
-				array = blocks[num].Data;
+				AllocateEmptyBlock(ref blocks[blockIndex]);
+				data = blocks[blockIndex].Data;
 				for (int i = 0; i < 64; i++)
 				{
 					// A full block minus that block is the complement of that block.
-					array[i] = ~bitBlock.Data[i];
+					data[i] = ~thatBlock.Data[i];
 				}
-				count = 2048 - bitBlock.Count;
-				blocks[num].Count = count;
-				this.count += count;
+				blockCount = 2048 - thatBlock.Count;
+				blocks[blockIndex].Count = blockCount;
+				this.count += blockCount;
 			}
 			else
 			{
-				count = 0;
+				blockCount = 0;
 				for (int j = 0; j < 64; j++)
 				{
-					array[j] &= ~bitBlock.Data[j];
-					count += CountBits(array[j]);
+					data[j] &= ~thatBlock.Data[j];
+					blockCount += CountBits(data[j]);
 				}
-				blocks[num].Count = count;
-				this.count += count;
-				if (count == 0)
+				blocks[blockIndex].Count = blockCount;
+				this.count += blockCount;
+				if (blockCount == 0)
 				{
-					FreeBlock(ref blocks[num]);
+					FreeBlock(ref blocks[blockIndex]);
 				}
 			}
-			num++;
+			blockIndex++;
 		}
-		if (num < blocks.Length)
+		if (blockIndex < blocks.Length)
 		{
-			int num2 = capacity % 2048;
-			int count2 = blocks[num].Count;
-			BitBlock bitBlock2 = that.blocks[num];
-			if (count2 == 0 || bitBlock2.Count == 0)
+			int tailSize = capacity % 2048;
+			int tailCount = blocks[blockIndex].Count;
+			BitBlock thatTailBlock = that.blocks[blockIndex];
+			if (tailCount == 0 || thatTailBlock.Count == 0)
 			{
 				return this;
 			}
-			uint[] array2 = blocks[num].Data;
-			this.count -= count2;
-			if (bitBlock2.Count == num2)
+			uint[] tailData = blocks[blockIndex].Data;
+			this.count -= tailCount;
+			if (thatTailBlock.Count == tailSize)
 			{
-				FreeBlock(ref blocks[num]);
-				blocks[num].Count = 0;
+				FreeBlock(ref blocks[blockIndex]);
+				blocks[blockIndex].Count = 0;
 			}
-			else if (count2 == num2)
+			else if (tailCount == tailSize)
 			{
-				AllocateEmptyBlock(ref blocks[num]);
-				array2 = blocks[num].Data;
+				AllocateEmptyBlock(ref blocks[blockIndex]);
+				tailData = blocks[blockIndex].Data;
 				// The word count is rounded up so the partial last word is inverted too. Its bits
 				// past capacity may become set, but the Count is taken from the tail size.
-				int num3 = (num2 + 32 - 1) / 32;
-				for (int k = 0; k < num3; k++)
+				int wordCount = (tailSize + 32 - 1) / 32;
+				for (int k = 0; k < wordCount; k++)
 				{
-					array2[k] = ~bitBlock2.Data[k];
+					tailData[k] = ~thatTailBlock.Data[k];
 				}
-				count2 = num2 - bitBlock2.Count;
-				blocks[num].Count = count2;
-				this.count += count2;
+				tailCount = tailSize - thatTailBlock.Count;
+				blocks[blockIndex].Count = tailCount;
+				this.count += tailCount;
 			}
 			else
 			{
-				count2 = 0;
-				int num4 = num2 / 32;
-				for (int l = 0; l < num4; l++)
+				tailCount = 0;
+				int fullWordCount = tailSize / 32;
+				for (int l = 0; l < fullWordCount; l++)
 				{
-					array2[l] &= ~bitBlock2.Data[l];
-					count2 += CountBits(array2[l]);
+					tailData[l] &= ~thatTailBlock.Data[l];
+					tailCount += CountBits(tailData[l]);
 				}
-				int num5 = num2 % 32;
-				if (num5 > 0)
+				int partialBits = tailSize % 32;
+				if (partialBits > 0)
 				{
 					// Bits past capacity are masked off, so they cannot be counted.
-					array2[num4] &= ~bitBlock2.Data[num4] & ((1u << num5) - 1);
-					count2 += CountBits(array2[num4]);
+					tailData[fullWordCount] &= ~thatTailBlock.Data[fullWordCount] & ((1u << partialBits) - 1);
+					tailCount += CountBits(tailData[fullWordCount]);
 				}
-				blocks[num].Count = count2;
-				this.count += count2;
-				if (count2 == 0)
+				blocks[blockIndex].Count = tailCount;
+				this.count += tailCount;
+				if (tailCount == 0)
 				{
-					FreeBlock(ref blocks[num]);
+					FreeBlock(ref blocks[blockIndex]);
 				}
 			}
 		}
@@ -2214,12 +2214,12 @@ public sealed class IndexSet : IEnumerable<int>, IEnumerable, IDataCacheValueTyp
 			last = -1;
 		}
 		count = capacity - count;
-		int num;
-		for (num = 0; num < fullBlockCount; num++)
+		int blockIndex;
+		for (blockIndex = 0; blockIndex < fullBlockCount; blockIndex++)
 		{
 			// Full and empty blocks without Data swap roles by their Count alone.
-			blocks[num].Count = 2048 - blocks[num].Count;
-			uint[] data = blocks[num].Data;
+			blocks[blockIndex].Count = 2048 - blocks[blockIndex].Count;
+			uint[] data = blocks[blockIndex].Data;
 			if (data != null)
 			{
 				for (int i = 0; i < 64; i++)
@@ -2228,23 +2228,23 @@ public sealed class IndexSet : IEnumerable<int>, IEnumerable, IDataCacheValueTyp
 				}
 			}
 		}
-		if (num < blocks.Length)
+		if (blockIndex < blocks.Length)
 		{
-			int num2 = capacity % 2048;
-			blocks[num].Count = num2 - blocks[num].Count;
-			uint[] data2 = blocks[num].Data;
-			if (data2 != null)
+			int tailSize = capacity % 2048;
+			blocks[blockIndex].Count = tailSize - blocks[blockIndex].Count;
+			uint[] tailData = blocks[blockIndex].Data;
+			if (tailData != null)
 			{
-				int num3 = num2 / 32;
-				for (int j = 0; j < num3; j++)
+				int fullWordCount = tailSize / 32;
+				for (int j = 0; j < fullWordCount; j++)
 				{
-					data2[j] = ~data2[j];
+					tailData[j] = ~tailData[j];
 				}
-				int num4 = num2 % 32;
-				if (num4 > 0)
+				int partialBits = tailSize % 32;
+				if (partialBits > 0)
 				{
 					// Bits past capacity are kept clear after the inversion.
-					data2[num3] = ~data2[num3] & ((1u << num4) - 1);
+					tailData[fullWordCount] = ~tailData[fullWordCount] & ((1u << partialBits) - 1);
 				}
 			}
 		}
@@ -2293,56 +2293,56 @@ public sealed class IndexSet : IEnumerable<int>, IEnumerable, IDataCacheValueTyp
 		{
 			return true;
 		}
-		int num = 0;
-		while (num < fullBlockCount)
+		int blockIndex = 0;
+		while (blockIndex < fullBlockCount)
 		{
-			int count = blocks[num].Count;
-			BitBlock bitBlock = that.blocks[num];
-			if (count == 0 || bitBlock.Count == 0)
+			int blockCount = blocks[blockIndex].Count;
+			BitBlock thatBlock = that.blocks[blockIndex];
+			if (blockCount == 0 || thatBlock.Count == 0)
 			{
-				num++;
+				blockIndex++;
 				continue;
 			}
 			// The same counting argument is applied to a single block.
-			if (count + bitBlock.Count > 2048)
+			if (blockCount + thatBlock.Count > 2048)
 			{
 				return true;
 			}
-			uint[] data = blocks[num].Data;
+			uint[] data = blocks[blockIndex].Data;
 			for (int i = 0; i < 64; i++)
 			{
-				if ((data[i] & bitBlock.Data[i]) != 0)
+				if ((data[i] & thatBlock.Data[i]) != 0)
 				{
 					return true;
 				}
 			}
-			num++;
+			blockIndex++;
 		}
-		if (num < blocks.Length)
+		if (blockIndex < blocks.Length)
 		{
-			int num2 = capacity % 2048;
-			int count2 = blocks[num].Count;
-			BitBlock bitBlock2 = that.blocks[num];
-			if (count2 == 0 || bitBlock2.Count == 0)
+			int tailSize = capacity % 2048;
+			int tailCount = blocks[blockIndex].Count;
+			BitBlock thatTailBlock = that.blocks[blockIndex];
+			if (tailCount == 0 || thatTailBlock.Count == 0)
 			{
 				return false;
 			}
-			if (count2 + bitBlock2.Count > num2)
+			if (tailCount + thatTailBlock.Count > tailSize)
 			{
 				return true;
 			}
-			uint[] data2 = blocks[num].Data;
-			int num3 = num2 / 32;
-			for (int j = 0; j < num3; j++)
+			uint[] tailData = blocks[blockIndex].Data;
+			int fullWordCount = tailSize / 32;
+			for (int j = 0; j < fullWordCount; j++)
 			{
-				if ((data2[j] & bitBlock2.Data[j]) != 0)
+				if ((tailData[j] & thatTailBlock.Data[j]) != 0)
 				{
 					return true;
 				}
 			}
-			int num4 = num2 % 32;
+			int partialBits = tailSize % 32;
 			// Only tail bits inside capacity are compared.
-			if (num4 > 0 && ((data2[num3] & bitBlock2.Data[num3]) & ((1 << num4) - 1)) != 0)
+			if (partialBits > 0 && ((tailData[fullWordCount] & thatTailBlock.Data[fullWordCount]) & ((1 << partialBits) - 1)) != 0)
 			{
 				return true;
 			}
@@ -2423,79 +2423,79 @@ public sealed class IndexSet : IEnumerable<int>, IEnumerable, IDataCacheValueTyp
 		{
 			return 0;
 		}
-		int num = 0;
-		int num2 = 0;
-		while (num2 < fullBlockCount)
+		int commonCount = 0;
+		int blockIndex = 0;
+		while (blockIndex < fullBlockCount)
 		{
-			int count = blocks[num2].Count;
-			BitBlock bitBlock = that.blocks[num2];
-			if (count == 0)
+			int blockCount = blocks[blockIndex].Count;
+			BitBlock thatBlock = that.blocks[blockIndex];
+			if (blockCount == 0)
 			{
-				num2++;
+				blockIndex++;
 				continue;
 			}
 			// A full block in that set contributes all of this block's count, and the reverse
 			// check below does the same.
-			if (bitBlock.Count == 2048)
+			if (thatBlock.Count == 2048)
 			{
-				num += count;
-				num2++;
+				commonCount += blockCount;
+				blockIndex++;
 				continue;
 			}
-			uint[] data = blocks[num2].Data;
-			if (bitBlock.Count == 0)
+			uint[] data = blocks[blockIndex].Data;
+			if (thatBlock.Count == 0)
 			{
-				num2++;
+				blockIndex++;
 				continue;
 			}
-			if (count == 2048)
+			if (blockCount == 2048)
 			{
-				num += bitBlock.Count;
-				num2++;
+				commonCount += thatBlock.Count;
+				blockIndex++;
 				continue;
 			}
 			for (int i = 0; i < 64; i++)
 			{
-				num += CountBits(data[i] & bitBlock.Data[i]);
+				commonCount += CountBits(data[i] & thatBlock.Data[i]);
 			}
-			num2++;
+			blockIndex++;
 		}
-		if (num2 < blocks.Length)
+		if (blockIndex < blocks.Length)
 		{
-			int num3 = capacity % 2048;
-			int count2 = blocks[num2].Count;
-			BitBlock bitBlock2 = that.blocks[num2];
-			if (count2 == 0)
+			int tailSize = capacity % 2048;
+			int tailCount = blocks[blockIndex].Count;
+			BitBlock thatTailBlock = that.blocks[blockIndex];
+			if (tailCount == 0)
 			{
-				return num;
+				return commonCount;
 			}
-			if (bitBlock2.Count == num3)
+			if (thatTailBlock.Count == tailSize)
 			{
-				num += count2;
-				return num;
+				commonCount += tailCount;
+				return commonCount;
 			}
-			uint[] data2 = blocks[num2].Data;
-			if (bitBlock2.Count == 0)
+			uint[] tailData = blocks[blockIndex].Data;
+			if (thatTailBlock.Count == 0)
 			{
-				return num;
+				return commonCount;
 			}
-			if (count2 == num3)
+			if (tailCount == tailSize)
 			{
-				num += bitBlock2.Count;
-				return num;
+				commonCount += thatTailBlock.Count;
+				return commonCount;
 			}
-			int num4 = num3 / 32;
-			for (int j = 0; j < num4; j++)
+			int fullWordCount = tailSize / 32;
+			for (int j = 0; j < fullWordCount; j++)
 			{
-				num += CountBits(data2[j] & bitBlock2.Data[j]);
+				commonCount += CountBits(tailData[j] & thatTailBlock.Data[j]);
 			}
-			int num5 = num3 % 32;
-			if (num5 > 0)
+			int partialBits = tailSize % 32;
+			if (partialBits > 0)
 			{
-				num += CountBits(data2[num4] & (bitBlock2.Data[num4] & ((1u << num5) - 1)));
+				commonCount += CountBits(tailData[fullWordCount] & (thatTailBlock.Data[fullWordCount] & ((1u << partialBits) - 1)));
 			}
 		}
-		return num;
+		return commonCount;
 	}
 
 	/// <summary>
@@ -2555,19 +2555,19 @@ public sealed class IndexSet : IEnumerable<int>, IEnumerable, IDataCacheValueTyp
 		}
 		for (int i = fullBlockCount, j = 0; j < i; j++)
 		{
-			BitBlock bitBlock = blocks[j];
-			BitBlock bitBlock2 = that.blocks[j];
-			if (bitBlock.Count != bitBlock2.Count)
+			BitBlock block = blocks[j];
+			BitBlock thatBlock = that.blocks[j];
+			if (block.Count != thatBlock.Count)
 			{
 				return false;
 			}
 			// Blocks with equal Count where either has no Data are both uniform, so their bits
 			// need no comparison.
-			if (bitBlock.Data != null && bitBlock2.Data != null)
+			if (block.Data != null && thatBlock.Data != null)
 			{
 				for (int k = 0; k < 64; k++)
 				{
-					if (bitBlock.Data[k] != bitBlock2.Data[k])
+					if (block.Data[k] != thatBlock.Data[k])
 					{
 						return false;
 					}
@@ -2589,16 +2589,16 @@ public sealed class IndexSet : IEnumerable<int>, IEnumerable, IDataCacheValueTyp
 		}
 		if (b1.Data != null && b2.Data != null)
 		{
-			int num = (capacity - 1) / 32;
-			for (int i = 0; i < num; i++)
+			int lastWordIndex = (capacity - 1) / 32;
+			for (int i = 0; i < lastWordIndex; i++)
 			{
 				if (b1.Data[i] != b2.Data[i])
 				{
 					return false;
 				}
 			}
-			int num2 = (1 << (capacity - 1) % 32) - 1;
-			if (((b1.Data[num] ^ b2.Data[num]) & num2) != 0)
+			int mask = (1 << (capacity - 1) % 32) - 1;
+			if (((b1.Data[lastWordIndex] ^ b2.Data[lastWordIndex]) & mask) != 0)
 			{
 				return false;
 			}
