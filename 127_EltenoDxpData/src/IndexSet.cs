@@ -237,11 +237,11 @@ public sealed class IndexSet : IEnumerable<int>, IEnumerable, IDataCacheValueTyp
 			// The block count is rounded up, using long so that values near int.MaxValue do not
 			// overflow. Capacity 5000 gives 3 blocks, and since 5000 % 2048 = 904, fullBlockCount
 			// is 2. Capacity 4096 gives 2 full blocks.
-			int num = (int)(((long)value + 2048 - 1) / 2048);
+			int numberOfBlocks = (int)(((long)value + 2048 - 1) / 2048);
 			// All blocks start with no Data and Count 0, so every earlier index is cleared without
 			// being visited.
-			blocks = new BitBlock[num];
-			fullBlockCount = ((value % 2048 == 0) ? num : (num - 1));
+			blocks = new BitBlock[numberOfBlocks];
+			fullBlockCount = ((value % 2048 == 0) ? numberOfBlocks : (numberOfBlocks - 1));
 			count = 0;
 			first = (last = -1);
 		}
@@ -336,63 +336,63 @@ public sealed class IndexSet : IEnumerable<int>, IEnumerable, IDataCacheValueTyp
 			}
 			if (last == -1)
 			{
-				int num = -1;
+				int lastIndex = -1;
 				// Blocks are scanned from the highest down, because the first nonzero block found
 				// holds the largest index.
-				for (int num2 = Blocks.Length - 1; num2 >= 0; num2--)
+				for (int blockIndex = Blocks.Length - 1; blockIndex >= 0; blockIndex--)
 				{
-					BitBlock bitBlock = Blocks[num2];
-					uint[] data = bitBlock.Data;
+					BitBlock block = Blocks[blockIndex];
+					uint[] data = block.Data;
 					if (data == null)
 					{
-						if (bitBlock.Count <= 0)
+						if (block.Count <= 0)
 						{
 							continue;
 						}
 						// A full final block ends at capacity - 1, not at the block's 2048
 						// boundary.
-						if (num2 == Blocks.Length - 1)
+						if (blockIndex == Blocks.Length - 1)
 						{
-							num = capacity - 1;
+							lastIndex = capacity - 1;
 							break;
 						}
-						num = num2 * 2048 + 2047;
+						lastIndex = blockIndex * 2048 + 2047;
 						break;
 					}
 					// Words are scanned from the highest, and within a word bits are scanned from
 					// bit 31 down.
-					for (int num3 = 63; num3 >= 0; num3--)
+					for (int wordIndex = 63; wordIndex >= 0; wordIndex--)
 					{
-						uint num4 = data[num3];
-						if (num4 != 0)
+						uint word = data[wordIndex];
+						if (word != 0)
 						{
-							int num5 = 31;
-							uint num6 = 1u << 31;
-							for (; num6 != 0; num6 >>= 1)
+							int bitIndex = 31;
+							uint mask = 1u << 31;
+							for (; mask != 0; mask >>= 1)
 							{
-								if ((num4 & num6) != 0)
+								if ((word & mask) != 0)
 								{
 									break;
 								}
-								num5--;
+								bitIndex--;
 							}
-							num = num2 * 2048 + num3 * 32 + num5;
+							lastIndex = blockIndex * 2048 + wordIndex * 32 + bitIndex;
 							// A bit at or past capacity is not an index. It is cleared from the
-							// word, and num3 is increased so that the same word is scanned again.
-							if (num < capacity)
+							// word, and wordIndex is increased so that the same word is scanned again.
+							if (lastIndex < capacity)
 							{
 								break;
 							}
-							data[num3] = num4 & ~num6;
-							num3++;
+							data[wordIndex] = word & ~mask;
+							wordIndex++;
 						}
 					}
-					if (num != -1)
+					if (lastIndex != -1)
 					{
 						break;
 					}
 				}
-				last = num;
+				last = lastIndex;
 			}
 			return last;
 		}
@@ -856,27 +856,27 @@ public sealed class IndexSet : IEnumerable<int>, IEnumerable, IDataCacheValueTyp
 		{
 			RaiseIndexException(index);
 		}
-		int num = index / 2048;
-		BitBlock bitBlock = blocks[num];
-		if (bitBlock.Data == null)
+		int blockIndex = index / 2048;
+		BitBlock block = blocks[blockIndex];
+		if (block.Data == null)
 		{
-			return bitBlock.Count > 0;
+			return block.Count > 0;
 		}
 		// Word within the block and bit within the word. For index 2100, the word is 2100/32 % 64
 		// = 1 and the bit is 2100 % 32 = 20.
-		int num2 = index / 32 % 64;
-		int num3 = index % 32;
-		uint num4 = bitBlock.Data[num2];
-		if (num4 == 0)
+		int wordIndex = index / 32 % 64;
+		int bitIndex = index % 32;
+		uint word = block.Data[wordIndex];
+		if (word == 0)
 		{
 			return false;
 		}
 		// Checking for 0 and all ones first avoids the shift for uniform words.
-		if (num4 == uint.MaxValue)
+		if (word == uint.MaxValue)
 		{
 			return true;
 		}
-		return (num4 & (1 << num3)) != 0;
+		return (word & (1 << bitIndex)) != 0;
 	}
 
 	/// <summary>
@@ -921,35 +921,35 @@ public sealed class IndexSet : IEnumerable<int>, IEnumerable, IDataCacheValueTyp
 		{
 			last = index;
 		}
-		int num = index / 2048;
-		uint[] dataArray = blocks[num].Data;
+		int blockIndex = index / 2048;
+		uint[] dataArray = blocks[blockIndex].Data;
 		if (dataArray == null)
 		{
 			// A block with no Data and a positive Count is already full, so the index is already
 			// set.
-			if (blocks[num].Count > 0)
+			if (blocks[blockIndex].Count > 0)
 			{
 				return;
 			}
-			AllocateEmptyBlock(ref blocks[num]);
-			dataArray = blocks[num].Data;
+			AllocateEmptyBlock(ref blocks[blockIndex]);
+			dataArray = blocks[blockIndex].Data;
 		}
-		int num2 = index / 32 % 64;
-		uint num3 = (uint)(1 << index % 32);
-		if ((dataArray[num2] & num3) == 0)
+		int wordIndex = index / 32 % 64;
+		uint mask = (uint)(1 << index % 32);
+		if ((dataArray[wordIndex] & mask) == 0)
 		{
 			// The size of a full block is 2048, or capacity % 2048 for the tail block.
-			int num4 = ((num < fullBlockCount) ? 2048 : (capacity % 2048));
+			int blockSize = ((blockIndex < fullBlockCount) ? 2048 : (capacity % 2048));
 			count++;
 			// When the block becomes full, its Data is dropped instead of setting the last bit. A
 			// full block is always represented with no Data.
-			if (++blocks[num].Count != num4)
+			if (++blocks[blockIndex].Count != blockSize)
 			{
-				dataArray[num2] |= num3;
+				dataArray[wordIndex] |= mask;
 			}
 			else
 			{
-				FreeBlock(ref blocks[num]);
+				FreeBlock(ref blocks[blockIndex]);
 			}
 		}
 	}
@@ -978,54 +978,54 @@ public sealed class IndexSet : IEnumerable<int>, IEnumerable, IDataCacheValueTyp
 		{
 			last = -1;
 		}
-		int num = index / 2048;
-		uint[] array = blocks[num].Data;
-		if (array == null)
+		int blockIndex = index / 2048;
+		uint[] data = blocks[blockIndex].Data;
+		if (data == null)
 		{
-			if (blocks[num].Count == 0)
+			if (blocks[blockIndex].Count == 0)
 			{
 				return;
 			}
 			// A full tail block is expanded to explicit bits only up to capacity. Bits past
 			// capacity stay zero, so word counts stay accurate.
-			if (num == fullBlockCount)
+			if (blockIndex == fullBlockCount)
 			{
-				AllocateEmptyBlock(ref blocks[num]);
-				array = blocks[num].Data;
-				int num2 = capacity % 2048;
-				int num3 = num2 / 32;
-				for (int i = 0; i < num3; i++)
+				AllocateEmptyBlock(ref blocks[blockIndex]);
+				data = blocks[blockIndex].Data;
+				int tailSize = capacity % 2048;
+				int fullWordCount = tailSize / 32;
+				for (int i = 0; i < fullWordCount; i++)
 				{
-					array[i] = uint.MaxValue;
+					data[i] = uint.MaxValue;
 				}
-				int num4 = num3;
-				int num5 = num2 % 32;
-				if (num5 > 0)
+				int lastWordIndex = fullWordCount;
+				int partialBits = tailSize % 32;
+				if (partialBits > 0)
 				{
-					array[num4] = 0xFFFFFFFFu & ((1u << num5) - 1);
+					data[lastWordIndex] = 0xFFFFFFFFu & ((1u << partialBits) - 1);
 				}
 			}
 			else
 			{
-				AllocateFullBlock(ref blocks[num]);
-				array = blocks[num].Data;
+				AllocateFullBlock(ref blocks[blockIndex]);
+				data = blocks[blockIndex].Data;
 			}
 		}
-		int num6 = index / 32 % 64;
-		int num7 = index % 32;
-		uint num8 = (uint)(1 << num7);
-		if ((array[num6] & num8) != 0)
+		int wordIndex = index / 32 % 64;
+		int bitIndex = index % 32;
+		uint mask = (uint)(1 << bitIndex);
+		if ((data[wordIndex] & mask) != 0)
 		{
 			count--;
 			// A block that becomes empty drops its Data, so an empty block is always represented
 			// as Data null with Count 0.
-			if (--blocks[num].Count == 0)
+			if (--blocks[blockIndex].Count == 0)
 			{
-				FreeBlock(ref blocks[num]);
+				FreeBlock(ref blocks[blockIndex]);
 			}
 			else
 			{
-				array[num6] &= ~num8;
+				data[wordIndex] &= ~mask;
 			}
 		}
 	}
@@ -1046,10 +1046,10 @@ public sealed class IndexSet : IEnumerable<int>, IEnumerable, IDataCacheValueTyp
 		}
 		// The index of the last element in the range. Its bound is checked before any change, so
 		// an out-of-range call leaves the set unchanged.
-		int num = startIndex + count - 1;
-		if (num >= capacity)
+		int lastIndex = startIndex + count - 1;
+		if (lastIndex >= capacity)
 		{
-			RaiseIndexException(num);
+			RaiseIndexException(lastIndex);
 		}
 		if (count == 0)
 		{
@@ -1060,132 +1060,132 @@ public sealed class IndexSet : IEnumerable<int>, IEnumerable, IDataCacheValueTyp
 		{
 			first = startIndex;
 		}
-		if (last != -1 && num > last)
+		if (last != -1 && lastIndex > last)
 		{
-			last = num;
+			last = lastIndex;
 		}
-		int num2 = startIndex;
-		int num3 = num2 / 2048;
-		int num4 = num3 * 2048;
-		// num5 is the start of the current word, and num6 is that word's position within the
+		int currentIndex = startIndex;
+		int blockIndex = currentIndex / 2048;
+		int nextBlockStart = blockIndex * 2048;
+		// nextWordStart is the start of the current word, and wordIndex is that word's position within the
 		// block.
-		int num5 = num2 / 32 * 32;
-		int num6 = (num5 - num4) / 32;
-		int num7 = this.count;
+		int nextWordStart = currentIndex / 32 * 32;
+		int wordIndex = (nextWordStart - nextBlockStart) / 32;
+		int totalCount = this.count;
 		while (count > 0)
 		{
-			int num8 = num4;
-			num4 += 2048;
-			uint[] dataArray = blocks[num3].Data;
-			int count2 = blocks[num3].Count;
+			int blockStart = nextBlockStart;
+			nextBlockStart += 2048;
+			uint[] dataArray = blocks[blockIndex].Data;
+			int blockCount = blocks[blockIndex].Count;
 			if (dataArray == null)
 			{
-				if (count2 == 0)
+				if (blockCount == 0)
 				{
 					// An empty block that the range covers completely is marked full by its Count
 					// alone, with no Data allocated.
-					if (num2 == num8)
+					if (currentIndex == blockStart)
 					{
-						int num9 = Math.Min(capacity - num2, 2048);
-						if (count >= num9)
+						int blockSize = Math.Min(capacity - currentIndex, 2048);
+						if (count >= blockSize)
 						{
-							blocks[num3].Count = num9;
-							count -= num9;
-							num2 += num9;
-							num5 = num4;
-							num7 += num9;
-							num3++;
-							num6 = 0;
+							blocks[blockIndex].Count = blockSize;
+							count -= blockSize;
+							currentIndex += blockSize;
+							nextWordStart = nextBlockStart;
+							totalCount += blockSize;
+							blockIndex++;
+							wordIndex = 0;
 							continue;
 						}
 					}
-					AllocateEmptyBlock(ref blocks[num3]);
-					dataArray = blocks[num3].Data;
+					AllocateEmptyBlock(ref blocks[blockIndex]);
+					dataArray = blocks[blockIndex].Data;
 				}
 				else
 				{
 					// A block that is already full is skipped. The indexes in it only reduce the
 					// remaining count.
-					int num10 = num4 - num2;
-					count -= num10;
+					int remainingInBlock = nextBlockStart - currentIndex;
+					count -= remainingInBlock;
 					if (count <= 0)
 					{
 						break;
 					}
-					num2 += num10;
-					num5 = num4;
-					num3++;
-					num6 = 0;
+					currentIndex += remainingInBlock;
+					nextWordStart = nextBlockStart;
+					blockIndex++;
+					wordIndex = 0;
 					continue;
 				}
 			}
-			while (num2 >= num8 && num2 < num4)
+			while (currentIndex >= blockStart && currentIndex < nextBlockStart)
 			{
-				int num11 = num5;
-				num5 += 32;
-				uint num12 = dataArray[num6];
+				int wordStart = nextWordStart;
+				nextWordStart += 32;
+				uint word = dataArray[wordIndex];
 				// A full word only consumes the part of the range that falls inside it.
-				if (num12 == uint.MaxValue)
+				if (word == uint.MaxValue)
 				{
-					count -= num5 - num2;
-					num2 = num5;
+					count -= nextWordStart - currentIndex;
+					currentIndex = nextWordStart;
 				}
-				else if (num2 == num11 && count >= 32)
+				else if (currentIndex == wordStart && count >= 32)
 				{
-					int num13 = 32 - CountBits(num12);
-					if (num13 != 0)
+					int newBits = 32 - CountBits(word);
+					if (newBits != 0)
 					{
-						dataArray[num6] = uint.MaxValue;
-						count2 += num13;
-						num7 += num13;
+						dataArray[wordIndex] = uint.MaxValue;
+						blockCount += newBits;
+						totalCount += newBits;
 					}
 					count -= 32;
-					num2 += 32;
+					currentIndex += 32;
 				}
 				else
 				{
-					uint num14 = num12;
+					uint oldWord = word;
 					// A partial word is filled bit by bit from the start offset until the range
 					// ends or the word ends.
-					uint num15 = (uint)(1 << num2 - num11);
-					while (num15 != 0 && count-- > 0)
+					uint mask = (uint)(1 << currentIndex - wordStart);
+					while (mask != 0 && count-- > 0)
 					{
-						num12 |= num15;
-						num15 <<= 1;
+						word |= mask;
+						mask <<= 1;
 					}
-					num2 = num5;
+					currentIndex = nextWordStart;
 					// Only the newly set bits are added to the counts, so indexes that were
 					// already set are not counted twice.
-					int num16 = CountBits(num12 & ~num14);
-					dataArray[num6] = num12;
-					count2 += num16;
-					num7 += num16;
+					int newBits = CountBits(word & ~oldWord);
+					dataArray[wordIndex] = word;
+					blockCount += newBits;
+					totalCount += newBits;
 				}
 				if (count <= 0)
 				{
 					break;
 				}
-				num6++;
+				wordIndex++;
 			}
-			num6 = 0;
+			wordIndex = 0;
 			// A block left full drops its Data. This covers the 2048 case and the shorter tail
 			// block.
-			if (count2 == 2048)
+			if (blockCount == 2048)
 			{
-				FreeBlock(ref blocks[num3]);
+				FreeBlock(ref blocks[blockIndex]);
 			}
-			else if (num3 == blocks.Length - 1)
+			else if (blockIndex == blocks.Length - 1)
 			{
-				int num17 = capacity - 2048 * (blocks.Length - 1);
-				if (count2 == num17)
+				int tailSize = capacity - 2048 * (blocks.Length - 1);
+				if (blockCount == tailSize)
 				{
-					FreeBlock(ref blocks[num3]);
+					FreeBlock(ref blocks[blockIndex]);
 				}
 			}
-			blocks[num3].Count = count2;
-			num3++;
+			blocks[blockIndex].Count = blockCount;
+			blockIndex++;
 		}
-		this.count = num7;
+		this.count = totalCount;
 	}
 
 	/// <summary>
@@ -1204,19 +1204,19 @@ public sealed class IndexSet : IEnumerable<int>, IEnumerable, IDataCacheValueTyp
 			// Indexes are buffered 32 at a time, so SetRange can group neighbours without copying
 			// the whole enumeration.
 			int[] array = new int[32];
-			int num = 0;
+			int bufferedCount = 0;
 			foreach (int item in indexes)
 			{
-				array[num++] = item;
-				if (num == array.Length)
+				array[bufferedCount++] = item;
+				if (bufferedCount == array.Length)
 				{
-					SetRange(array, 0, num);
-					num = 0;
+					SetRange(array, 0, bufferedCount);
+					bufferedCount = 0;
 				}
 			}
-			if (num != 0)
+			if (bufferedCount != 0)
 			{
-				SetRange(array, 0, num);
+				SetRange(array, 0, bufferedCount);
 			}
 		}
 	}
@@ -1230,8 +1230,8 @@ public sealed class IndexSet : IEnumerable<int>, IEnumerable, IDataCacheValueTyp
 	[ApiVersion("2.0")]
 	public void RemoveIndexes(int startIndex, int count)
 	{
-		int num = startIndex + count;
-		for (int i = startIndex; i < num; i++)
+		int endIndex = startIndex + count;
+		for (int i = startIndex; i < endIndex; i++)
 		{
 			RemoveIndex(i);
 		}
@@ -1274,8 +1274,8 @@ public sealed class IndexSet : IEnumerable<int>, IEnumerable, IDataCacheValueTyp
 	public void InsertIndexPositions(int startIndex, int count, bool add)
 	{
 		IndexSet indexSet = new IndexSet(Capacity + count, filled: false);
-		int num = startIndex / 2048;
-		for (int i = 0; i < num; i++)
+		int startBlock = startIndex / 2048;
+		for (int i = 0; i < startBlock; i++)
 		{
 			// Whole blocks before the insert point are copied by value. The copied structs refer
 			// to the same Data arrays as this set, and those arrays are handed over by the Swap
@@ -1285,7 +1285,7 @@ public sealed class IndexSet : IEnumerable<int>, IEnumerable, IDataCacheValueTyp
 		}
 		// The indexes between the block boundary and startIndex are copied one at a time, because
 		// everything from startIndex onward is shifted by count.
-		for (int j = num * 2048; j < startIndex; j++)
+		for (int j = startBlock * 2048; j < startIndex; j++)
 		{
 			indexSet[j] = this[j];
 		}
@@ -1340,26 +1340,26 @@ public sealed class IndexSet : IEnumerable<int>, IEnumerable, IDataCacheValueTyp
 		{
 			throw new ArgumentException("Unsupported array size.");
 		}
-		int num = 0;
+		int outputWord = 0;
 		for (int i = 0; i < fullBlockCount; i++)
 		{
 			if (blocks[i].Data == null)
 			{
 				// A block with no Data is written as all zero or all one words, depending on its
 				// Count.
-				uint num2 = (uint)((blocks[i].Count != 0) ? (-1) : 0);
+				uint uniformWord = (uint)((blocks[i].Count != 0) ? (-1) : 0);
 				for (int j = 0; j < 64; j++)
 				{
-					bits[num] = num2;
-					num++;
+					bits[outputWord] = uniformWord;
+					outputWord++;
 				}
 			}
 			else
 			{
 				for (int k = 0; k < 64; k++)
 				{
-					bits[num] = blocks[i].Data[k];
-					num++;
+					bits[outputWord] = blocks[i].Data[k];
+					outputWord++;
 				}
 			}
 		}
@@ -1367,32 +1367,32 @@ public sealed class IndexSet : IEnumerable<int>, IEnumerable, IDataCacheValueTyp
 		{
 			return;
 		}
-		int num3 = capacity % 2048;
-		int num4 = num3 / 32;
-		int num5 = num3 % 32;
+		int tailSize = capacity % 2048;
+		int fullWordCount = tailSize / 32;
+		int partialBits = tailSize % 32;
 		if (blocks[fullBlockCount].Data == null)
 		{
-			uint num6 = (uint)((blocks[fullBlockCount].Count != 0) ? (-1) : 0);
-			for (int l = 0; l < num4; l++)
+			uint uniformWord = (uint)((blocks[fullBlockCount].Count != 0) ? (-1) : 0);
+			for (int l = 0; l < fullWordCount; l++)
 			{
-				bits[num] = num6;
-				num++;
+				bits[outputWord] = uniformWord;
+				outputWord++;
 			}
-			if (num5 > 0)
+			if (partialBits > 0)
 			{
 				// Bits past capacity in the last word are always written as zero.
-				bits[num] = num6 & ((1u << num5) - 1);
+				bits[outputWord] = uniformWord & ((1u << partialBits) - 1);
 			}
 			return;
 		}
-		for (int m = 0; m < num4; m++)
+		for (int m = 0; m < fullWordCount; m++)
 		{
-			bits[num] = blocks[fullBlockCount].Data[m];
-			num++;
+			bits[outputWord] = blocks[fullBlockCount].Data[m];
+			outputWord++;
 		}
-		if (num5 > 0)
+		if (partialBits > 0)
 		{
-			bits[num] = blocks[fullBlockCount].Data[num4] & ((1u << num5) - 1);
+			bits[outputWord] = blocks[fullBlockCount].Data[fullWordCount] & ((1u << partialBits) - 1);
 		}
 	}
 
@@ -1465,15 +1465,15 @@ public sealed class IndexSet : IEnumerable<int>, IEnumerable, IDataCacheValueTyp
 			throw new ArgumentException("Unsupported array size.");
 		}
 		Capacity = capacity;
-		int num = 0;
+		int inputWord = 0;
 		for (int i = 0; i < fullBlockCount; i++)
 		{
 			AllocateEmptyBlock(ref blocks[i]);
 			for (int j = 0; j < 64; j++)
 			{
-				blocks[i].Data[j] = bits[num];
-				blocks[i].Count += CountBits(bits[num]);
-				num++;
+				blocks[i].Data[j] = bits[inputWord];
+				blocks[i].Count += CountBits(bits[inputWord]);
+				inputWord++;
 			}
 			count += blocks[i].Count;
 			// Blocks that are all clear or all set drop their Data, to keep the single
@@ -1486,23 +1486,23 @@ public sealed class IndexSet : IEnumerable<int>, IEnumerable, IDataCacheValueTyp
 		if (fullBlockCount < blocks.Length)
 		{
 			AllocateEmptyBlock(ref blocks[fullBlockCount]);
-			int num2 = capacity % 2048;
-			int num3 = num2 / 32;
-			for (int k = 0; k < num3; k++)
+			int tailSize = capacity % 2048;
+			int fullWordCount = tailSize / 32;
+			for (int k = 0; k < fullWordCount; k++)
 			{
-				blocks[fullBlockCount].Data[k] = bits[num];
-				blocks[fullBlockCount].Count += CountBits(bits[num]);
-				num++;
+				blocks[fullBlockCount].Data[k] = bits[inputWord];
+				blocks[fullBlockCount].Count += CountBits(bits[inputWord]);
+				inputWord++;
 			}
-			int num4 = num2 % 32;
-			if (num4 > 0)
+			int partialBits = tailSize % 32;
+			if (partialBits > 0)
 			{
 				// Input bits past capacity are masked off, so they are never counted or stored.
-				blocks[fullBlockCount].Data[num3] = bits[num] & ((1u << num4) - 1);
-				blocks[fullBlockCount].Count += CountBits(bits[num] & ((1u << num4) - 1));
+				blocks[fullBlockCount].Data[fullWordCount] = bits[inputWord] & ((1u << partialBits) - 1);
+				blocks[fullBlockCount].Count += CountBits(bits[inputWord] & ((1u << partialBits) - 1));
 			}
 			count += blocks[fullBlockCount].Count;
-			if (blocks[fullBlockCount].Count == 0 || blocks[fullBlockCount].Count == num2)
+			if (blocks[fullBlockCount].Count == 0 || blocks[fullBlockCount].Count == tailSize)
 			{
 				FreeBlock(ref blocks[fullBlockCount]);
 			}
@@ -1601,9 +1601,9 @@ public sealed class IndexSet : IEnumerable<int>, IEnumerable, IDataCacheValueTyp
 		}
 		if (fullBlockCount < blocks.Length)
 		{
-			int num = capacity % 2048;
+			int tailSize = capacity % 2048;
 			FreeBlock(ref blocks[fullBlockCount]);
-			blocks[fullBlockCount].Count = num;
+			blocks[fullBlockCount].Count = tailSize;
 		}
 		count = capacity;
 		return this;
@@ -2892,31 +2892,31 @@ public sealed class IndexSet : IEnumerable<int>, IEnumerable, IDataCacheValueTyp
 		{
 			return;
 		}
-		int num = capacity;
+		int indexLimit = capacity;
 		// Every index is validated before any change, so an out-of-range index leaves the set
 		// unchanged.
 		for (int i = 0; i < length; i++)
 		{
-			int num2 = indexes[offset + i];
-			if (num2 < 0 || num2 >= num)
+			int index = indexes[offset + i];
+			if (index < 0 || index >= indexLimit)
 			{
-				RaiseIndexException(num2);
+				RaiseIndexException(index);
 			}
 		}
-		int num3 = indexes[offset++];
+		int currentIndex = indexes[offset++];
 		length--;
-		int num4 = count;
-		bool flag = false;
-		while (!flag)
+		int totalCount = count;
+		bool done = false;
+		while (!done)
 		{
-			int num5 = num3 / 2048;
-			int num6 = 2048 * num5;
-			int num7 = num6 + 2048;
-			uint[] dataArray = blocks[num5].Data;
-			if (dataArray == null && blocks[num5].Count == 0)
+			int blockIndex = currentIndex / 2048;
+			int blockStart = 2048 * blockIndex;
+			int nextBlockStart = blockStart + 2048;
+			uint[] dataArray = blocks[blockIndex].Data;
+			if (dataArray == null && blocks[blockIndex].Count == 0)
 			{
-				AllocateEmptyBlock(ref blocks[num5]);
-				dataArray = blocks[num5].Data;
+				AllocateEmptyBlock(ref blocks[blockIndex]);
+				dataArray = blocks[blockIndex].Data;
 			}
 			// A full block already contains its indexes. Consecutive inputs inside it are skipped
 			// without changes.
@@ -2924,75 +2924,75 @@ public sealed class IndexSet : IEnumerable<int>, IEnumerable, IDataCacheValueTyp
 			{
 				while (length-- != 0)
 				{
-					num3 = indexes[offset++];
-					if (num3 < num6 || num3 >= num7)
+					currentIndex = indexes[offset++];
+					if (currentIndex < blockStart || currentIndex >= nextBlockStart)
 					{
 						break;
 					}
 				}
 				if (length < 0)
 				{
-					flag = true;
+					done = true;
 				}
 				continue;
 			}
-			int num8 = blocks[num5].Count;
+			int blockCount = blocks[blockIndex].Count;
 			// Consecutive inputs in the same block, and in the same word, are applied to one word
 			// before it is stored back. This works best on sorted input.
-			while (num3 >= num6 && num3 < num7)
+			while (currentIndex >= blockStart && currentIndex < nextBlockStart)
 			{
-				int num9 = num3 / 32 * 32;
-				int num10 = num9 + 32;
-				int num11 = (num9 - num6) / 32;
-				uint num12 = dataArray[num11];
-				uint num13 = num12;
-				while (num3 >= num9 && num3 < num10)
+				int wordStart = currentIndex / 32 * 32;
+				int nextWordStart = wordStart + 32;
+				int wordIndex = (wordStart - blockStart) / 32;
+				uint word = dataArray[wordIndex];
+				uint oldWord = word;
+				while (currentIndex >= wordStart && currentIndex < nextWordStart)
 				{
-					if (num4 == 0 && first == -1)
+					if (totalCount == 0 && first == -1)
 					{
-						first = num3;
+						first = currentIndex;
 					}
-					if (num4 == 0 && last == -1)
+					if (totalCount == 0 && last == -1)
 					{
-						last = num3;
+						last = currentIndex;
 					}
 					if (first != -1)
 					{
-						first = Math.Min(first, num3);
+						first = Math.Min(first, currentIndex);
 					}
 					if (last != -1)
 					{
-						last = Math.Max(last, num3);
+						last = Math.Max(last, currentIndex);
 					}
-					uint num14 = (uint)(1 << num3 % 32);
-					num12 |= num14;
+					uint mask = (uint)(1 << currentIndex % 32);
+					word |= mask;
 					if (length-- == 0)
 					{
-						flag = true;
+						done = true;
 						break;
 					}
-					num3 = indexes[offset++];
+					currentIndex = indexes[offset++];
 				}
-				dataArray[num11] = num12;
+				dataArray[wordIndex] = word;
 				// Only newly set bits are counted, so duplicate or already present indexes do not
 				// raise the counts.
-				int num15 = CountBits(num12 & ~num13);
-				num8 += num15;
-				num4 += num15;
-				if (flag)
+				int newBits = CountBits(word & ~oldWord);
+				blockCount += newBits;
+				totalCount += newBits;
+				if (done)
 				{
 					break;
 				}
 			}
 			// A tail block that reaches capacity % 2048 is freed only without the compatibility
 			// flag. With the flag it keeps its Data.
-			if (num8 == 2048 || (!compatibilityPre50 && num5 == fullBlockCount && num8 == capacity % 2048))
+			if (blockCount == 2048 || (!compatibilityPre50 && blockIndex == fullBlockCount && blockCount == capacity % 2048))
 			{
-				FreeBlock(ref blocks[num5]);
+				FreeBlock(ref blocks[blockIndex]);
 			}
-			blocks[num5].Count = num8;
+			blocks[blockIndex].Count = blockCount;
 		}
-		count = num4;
+		count = totalCount;
 	}
 
 	/// <summary>
