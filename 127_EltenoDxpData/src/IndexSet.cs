@@ -670,15 +670,15 @@ public sealed class IndexSet : IEnumerable<int>, IEnumerable, IDataCacheValueTyp
 	private static int[] CreateFirstBitTable()
 	{
 		int[] array = new int[256];
-		for (uint num = 0u; num < 256; num++)
+		for (uint byteValue = 0u; byteValue < 256; byteValue++)
 		{
-			uint num2 = num;
-			int num3;
-			for (num3 = 0; num2 != 0 && ((uint)((int)num2 & 1) == 0); num2 >>= 1)
+			uint bits = byteValue;
+			int zeroCount;
+			for (zeroCount = 0; bits != 0 && ((uint)((int)bits & 1) == 0); bits >>= 1)
 			{
-				num3++;
+				zeroCount++;
 			}
-			array[num] = num3;
+			array[byteValue] = zeroCount;
 		}
 		return array;
 	}
@@ -690,13 +690,13 @@ public sealed class IndexSet : IEnumerable<int>, IEnumerable, IDataCacheValueTyp
 	private static int[] CreateBitRunsTable()
 	{
 		int[] array = new int[256];
-		for (uint num = 0u; num < 256; num++)
+		for (uint byteValue = 0u; byteValue < 256; byteValue++)
 		{
-			int num2;
-			for (num2 = 0; ((int)num & (1 << num2)) != 0; num2++)
+			int runLength;
+			for (runLength = 0; ((int)byteValue & (1 << runLength)) != 0; runLength++)
 			{
 			}
-			array[num] = num2;
+			array[byteValue] = runLength;
 		}
 		return array;
 	}
@@ -2617,13 +2617,13 @@ public sealed class IndexSet : IEnumerable<int>, IEnumerable, IDataCacheValueTyp
 	{
 		// The hash mixes capacity with per-block counts only, rotating left by 3 for each block.
 		// Equal sets have equal block counts, so equal sets always hash alike.
-		int num = 77397 * capacity;
+		int hash = 77397 * capacity;
 		for (int i = 0; i < blocks.Length; i++)
 		{
-			num = (num << 3) | (num >> 29);
-			num ^= blocks[i].Count;
+			hash = (hash << 3) | (hash >> 29);
+			hash ^= blocks[i].Count;
 		}
-		return num;
+		return hash;
 	}
 
 	/// <summary>
@@ -2637,19 +2637,19 @@ public sealed class IndexSet : IEnumerable<int>, IEnumerable, IDataCacheValueTyp
 
 	internal string ToString(int maxLength)
 	{
-		int num = capacity;
-		if (maxLength >= 0 && num > maxLength)
+		int shownLength = capacity;
+		if (maxLength >= 0 && shownLength > maxLength)
 		{
 			// Three characters are reserved for the "..." marker, so the result never exceeds
 			// maxLength.
-			num = maxLength - 3;
+			shownLength = maxLength - 3;
 		}
-		StringBuilder stringBuilder = new StringBuilder(num + 3);
-		for (int i = 0; i < num; i++)
+		StringBuilder stringBuilder = new StringBuilder(shownLength + 3);
+		for (int i = 0; i < shownLength; i++)
 		{
 			stringBuilder.Append(HasIndex(i) ? "1" : "0");
 		}
-		if (num < capacity)
+		if (shownLength < capacity)
 		{
 			stringBuilder.Append("...");
 		}
@@ -2701,57 +2701,57 @@ public sealed class IndexSet : IEnumerable<int>, IEnumerable, IDataCacheValueTyp
 		{
 			return last;
 		}
-		int num = 0;
-		int num2 = 0;
-		int num3 = 0;
-		uint num4;
-		while (num3 < blocks.Length)
+		int index = 0;
+		int countBefore = 0;
+		int blockIndex = 0;
+		uint word;
+		while (blockIndex < blocks.Length)
 		{
 			// Blocks are skipped until the cumulative count reaches the wanted ordinal.
-			if (num2 + blocks[num3].Count >= indexOrdinalNumber)
+			if (countBefore + blocks[blockIndex].Count >= indexOrdinalNumber)
 			{
 				break;
 			}
-			num2 += blocks[num3].Count;
-			num += 2048;
-			num3++;
+			countBefore += blocks[blockIndex].Count;
+			index += 2048;
+			blockIndex++;
 		}
-		num4 = 0u;
-		uint[] data = blocks[num3].Data;
+		word = 0u;
+		uint[] data = blocks[blockIndex].Data;
 		if (data == null)
 		{
 			// In a full block, the wanted index is at a direct offset. For ordinal 5 with 2
 			// indexes before a full block at 2048, the result is 2048 - 1 + 5 - 2 = 2050.
-			return num - 1 + indexOrdinalNumber - num2;
+			return index - 1 + indexOrdinalNumber - countBefore;
 		}
 		for (int i = 0; i < data.Length; i++)
 		{
-			int num5 = CountBits(data[i]);
-			if (num5 + num2 >= indexOrdinalNumber)
+			int bitCount = CountBits(data[i]);
+			if (bitCount + countBefore >= indexOrdinalNumber)
 			{
-				num4 = data[i];
+				word = data[i];
 				break;
 			}
-			num2 += num5;
-			num += 32;
+			countBefore += bitCount;
+			index += 32;
 		}
-		// num6 is the rank of the wanted index within the chosen word.
-		int num6 = indexOrdinalNumber - num2;
-		int num7 = 0;
+		// rankInWord is the rank of the wanted index within the chosen word.
+		int rankInWord = indexOrdinalNumber - countBefore;
+		int seenBits = 0;
 		for (int j = 0; j < 32; j++)
 		{
-			uint num8 = (uint)(1 << j);
-			if ((num4 & num8) == num8)
+			uint mask = (uint)(1 << j);
+			if ((word & mask) == mask)
 			{
-				num7++;
+				seenBits++;
 			}
-			if (num6 == num7)
+			if (rankInWord == seenBits)
 			{
 				break;
 			}
-			num++;
+			index++;
 		}
-		return num;
+		return index;
 	}
 
 	[ApiVersion("2.0")]
@@ -2792,59 +2792,59 @@ public sealed class IndexSet : IEnumerable<int>, IEnumerable, IDataCacheValueTyp
 				endIndex = Capacity - 1;
 			}
 		}
-		int num = startIndex / 2048;
-		int num2 = endIndex / 2048;
-		int startWord = (startIndex - num * 2048) / 32;
-		int endWord = (endIndex - num2 * 2048) / 32;
+		int startBlock = startIndex / 2048;
+		int endBlock = endIndex / 2048;
+		int startWord = (startIndex - startBlock * 2048) / 32;
+		int endWord = (endIndex - endBlock * 2048) / 32;
 		int startBit = startIndex % 32;
 		int endBit = endIndex % 32;
-		int num3 = 0;
-		if (num == num2)
+		int subsetCount = 0;
+		if (startBlock == endBlock)
 		{
-			if (blocks[num].Count == 0)
+			if (blocks[startBlock].Count == 0)
 			{
 				return 0;
 			}
-			if (blocks[num].Data == null && blocks[num].Count > 0)
+			if (blocks[startBlock].Data == null && blocks[startBlock].Count > 0)
 			{
 				return endIndex - startIndex + 1;
 			}
-			return GetSubsetCount(num, startWord, endWord, startBit, endBit);
+			return GetSubsetCount(startBlock, startWord, endWord, startBit, endBit);
 		}
-		if (startIndex == num * 2048)
+		if (startIndex == startBlock * 2048)
 		{
-			num3 += blocks[num].Count;
+			subsetCount += blocks[startBlock].Count;
 		}
-		else if (blocks[num].Count != 0)
+		else if (blocks[startBlock].Count != 0)
 		{
-			if (blocks[num].Data == null && blocks[num].Count > 0)
+			if (blocks[startBlock].Data == null && blocks[startBlock].Count > 0)
 			{
-				num3 += (num + 1) * 2048 - startIndex;
+				subsetCount += (startBlock + 1) * 2048 - startIndex;
 			}
 			else
 			{
 				// The block is counted up to its last word, 63, and that word's last bit, 31.
-				num3 += GetSubsetCount(num, startWord, 60 + 3, startBit, 28 + 3);
+				subsetCount += GetSubsetCount(startBlock, startWord, 60 + 3, startBit, 28 + 3);
 			}
 		}
-		for (int i = num + 1; i < num2; i++)
+		for (int i = startBlock + 1; i < endBlock; i++)
 		{
-			num3 += blocks[i].Count;
+			subsetCount += blocks[i].Count;
 		}
-		if (blocks[num2].Count != 0)
+		if (blocks[endBlock].Count != 0)
 		{
-			if (blocks[num2].Data == null && blocks[num2].Count > 0)
+			if (blocks[endBlock].Data == null && blocks[endBlock].Count > 0)
 			{
 				// Within a full end block, the count is the number of indexes from the block start
 				// to endIndex inclusive.
-				num3 += endIndex - num2 * 2048 + 1;
+				subsetCount += endIndex - endBlock * 2048 + 1;
 			}
 			else
 			{
-				num3 += GetSubsetCount(num2, 0, endWord, 0, endBit);
+				subsetCount += GetSubsetCount(endBlock, 0, endWord, 0, endBit);
 			}
 		}
-		return num3;
+		return subsetCount;
 	}
 
 	/// <summary>
@@ -3001,59 +3001,59 @@ public sealed class IndexSet : IEnumerable<int>, IEnumerable, IDataCacheValueTyp
 	/// </summary>
 	private int GetSubsetCount(int blockIndex, int startWord, int endWord, int startBit, int endBit)
 	{
-		BitBlock bitBlock = blocks[blockIndex];
-		int num = 0;
+		BitBlock block = blocks[blockIndex];
+		int subsetCount = 0;
 		if (startWord == endWord)
 		{
-			uint num2 = bitBlock.Data[startWord];
-			if (num2 == 0)
+			uint onlyWord = block.Data[startWord];
+			if (onlyWord == 0)
 			{
 				return 0;
 			}
-			if (num2 == uint.MaxValue)
+			if (onlyWord == uint.MaxValue)
 			{
 				return endBit - startBit + 1;
 			}
 			if (startBit > 0)
 			{
 				// The shift clears the bits below startBit. For startBit 4 the mask is 0xFFFFFFF0.
-				num2 &= 0xFFFFFFFFu << startBit;
+				onlyWord &= 0xFFFFFFFFu << startBit;
 			}
 			if (endBit < 31)
 			{
 				// The mask keeps bits up to and including endBit. Bit 31 is excluded from masking
 				// because 1u << 32 would wrap.
-				num2 &= (1u << endBit + 1) - 1;
+				onlyWord &= (1u << endBit + 1) - 1;
 			}
-			return CountBits(num2);
+			return CountBits(onlyWord);
 		}
-		uint num3 = bitBlock.Data[startWord];
-		if (num3 != 0)
+		uint word = block.Data[startWord];
+		if (word != 0)
 		{
 			if (startBit > 0)
 			{
-				num3 &= 0xFFFFFFFFu << startBit;
+				word &= 0xFFFFFFFFu << startBit;
 			}
-			num += CountBits(num3);
+			subsetCount += CountBits(word);
 		}
 		for (int i = startWord + 1; i < endWord; i++)
 		{
-			num3 = bitBlock.Data[i];
-			if (num3 != 0)
+			word = block.Data[i];
+			if (word != 0)
 			{
-				num += CountBits(num3);
+				subsetCount += CountBits(word);
 			}
 		}
-		num3 = bitBlock.Data[endWord];
-		if (num3 != 0)
+		word = block.Data[endWord];
+		if (word != 0)
 		{
 			if (endBit < 31)
 			{
-				num3 &= (1u << endBit + 1) - 1;
+				word &= (1u << endBit + 1) - 1;
 			}
-			num += CountBits(num3);
+			subsetCount += CountBits(word);
 		}
-		return num;
+		return subsetCount;
 	}
 
 	/// <summary>
@@ -3096,38 +3096,38 @@ public sealed class IndexSet : IEnumerable<int>, IEnumerable, IDataCacheValueTyp
 			{
 				for (int j = 0; j < data.Length; j++)
 				{
-					uint num2 = data[j];
-					if (num2 == 0)
+					uint word = data[j];
+					if (word == 0)
 					{
 						// offset always tracks the index of bit 0 of the current word, so zero
 						// words only advance it by 32.
 						offset += 32;
 						continue;
 					}
-					int max = offset + 32;
-					while (num2 != 0)
+					int nextWordStart = offset + 32;
+					while (word != 0)
 					{
-						if ((num2 & 1) != 0)
+						if ((word & 1) != 0)
 						{
 							yield return offset;
 						}
-						num2 >>= 1;
+						word >>= 1;
 						int num = offset + 1;
 						offset = num;
 					}
 					// The bit loop stops at the highest set bit, so offset is realigned to the
 					// next word.
-					offset = max;
+					offset = nextWordStart;
 				}
 				continue;
 			}
-			int count = blocks[i].Count;
-			if (count > 0)
+			int blockCount = blocks[i].Count;
+			if (blockCount > 0)
 			{
 				// A block without Data and with a positive Count is fully set, and its indexes are
 				// produced as one run.
-				int max2 = offset + count;
-				while (offset < max2)
+				int runEnd = offset + blockCount;
+				while (offset < runEnd)
 				{
 					int num = offset;
 					offset = num + 1;
@@ -3143,12 +3143,12 @@ public sealed class IndexSet : IEnumerable<int>, IEnumerable, IDataCacheValueTyp
 		{
 			yield break;
 		}
-		uint[] data2 = blocks[i].Data;
-		if (data2 != null)
+		uint[] tailData = blocks[i].Data;
+		if (tailData != null)
 		{
-			int num3 = capacity - offset;
-			int nWords = num3 / 32;
-			if (num3 - nWords * 32 > 0)
+			int remainingBits = capacity - offset;
+			int nWords = remainingBits / 32;
+			if (remainingBits - nWords * 32 > 0)
 			{
 				nWords++;
 			}
@@ -3159,37 +3159,37 @@ public sealed class IndexSet : IEnumerable<int>, IEnumerable, IDataCacheValueTyp
 			int j;
 			for (j = 0; j < nWords - 1; j++)
 			{
-				uint num2 = data2[j];
-				if (num2 == 0)
+				uint word = tailData[j];
+				if (word == 0)
 				{
 					offset += 32;
 					continue;
 				}
-				int max3 = offset + 32;
-				while (num2 != 0)
+				int nextWordStart = offset + 32;
+				while (word != 0)
 				{
-					if ((num2 & 1) != 0)
+					if ((word & 1) != 0)
 					{
 						yield return offset;
 					}
-					num2 >>= 1;
+					word >>= 1;
 					int num = offset + 1;
 					offset = num;
 				}
-				offset = max3;
+				offset = nextWordStart;
 			}
 			if (j < nWords)
 			{
-				uint num2 = data2[j];
+				uint word = tailData[j];
 				// The last tail word is read only up to capacity, so stray bits beyond it are
 				// never returned.
 				while (offset < Capacity)
 				{
-					if ((num2 & 1) != 0)
+					if ((word & 1) != 0)
 					{
 						yield return offset;
 					}
-					num2 >>= 1;
+					word >>= 1;
 					int num = offset;
 					offset = num + 1;
 				}
@@ -3243,8 +3243,8 @@ public sealed class IndexSet : IEnumerable<int>, IEnumerable, IDataCacheValueTyp
 			{
 				for (int j = 0; j < data.Length; j++)
 				{
-					uint num2 = data[j];
-					if (num2 == 0)
+					uint word = data[j];
+					if (word == 0)
 					{
 						for (int l = 0; l < 32; l++)
 						{
@@ -3253,22 +3253,22 @@ public sealed class IndexSet : IEnumerable<int>, IEnumerable, IDataCacheValueTyp
 						offset += 32;
 						continue;
 					}
-					int max = offset + 32;
-					while (offset < max)
+					int nextWordStart = offset + 32;
+					while (offset < nextWordStart)
 					{
-						yield return (num2 & 1) != 0;
-						num2 >>= 1;
+						yield return (word & 1) != 0;
+						word >>= 1;
 						int num = offset;
 						offset = num + 1;
 					}
 				}
 				continue;
 			}
-			int count = blocks[i].Count;
-			if (count > 0)
+			int blockCount = blocks[i].Count;
+			if (blockCount > 0)
 			{
-				int max2 = offset + count;
-				while (offset < max2)
+				int runEnd = offset + blockCount;
+				while (offset < runEnd)
 				{
 					yield return true;
 					int num = offset;
@@ -3288,12 +3288,12 @@ public sealed class IndexSet : IEnumerable<int>, IEnumerable, IDataCacheValueTyp
 		{
 			yield break;
 		}
-		uint[] data2 = blocks[i].Data;
-		if (data2 != null)
+		uint[] tailData = blocks[i].Data;
+		if (tailData != null)
 		{
-			int num3 = capacity - offset;
-			int nWords = num3 / 32;
-			if (num3 - nWords * 32 > 0)
+			int remainingBits = capacity - offset;
+			int nWords = remainingBits / 32;
+			if (remainingBits - nWords * 32 > 0)
 			{
 				nWords++;
 			}
@@ -3304,8 +3304,8 @@ public sealed class IndexSet : IEnumerable<int>, IEnumerable, IDataCacheValueTyp
 			int j;
 			for (j = 0; j < nWords - 1; j++)
 			{
-				uint num2 = data2[j];
-				if (num2 == 0)
+				uint word = tailData[j];
+				if (word == 0)
 				{
 					for (int m = 0; m < 32; m++)
 					{
@@ -3314,11 +3314,11 @@ public sealed class IndexSet : IEnumerable<int>, IEnumerable, IDataCacheValueTyp
 					offset += 32;
 					continue;
 				}
-				int max3 = offset + 32;
-				while (offset < max3)
+				int nextWordStart = offset + 32;
+				while (offset < nextWordStart)
 				{
-					yield return (num2 & 1) != 0;
-					num2 >>= 1;
+					yield return (word & 1) != 0;
+					word >>= 1;
 					int num = offset;
 					offset = num + 1;
 				}
@@ -3327,11 +3327,11 @@ public sealed class IndexSet : IEnumerable<int>, IEnumerable, IDataCacheValueTyp
 			{
 				yield break;
 			}
-			uint num4 = data2[j];
+			uint lastWord = tailData[j];
 			while (offset < capacity)
 			{
-				yield return (num4 & 1) != 0;
-				num4 >>= 1;
+				yield return (lastWord & 1) != 0;
+				lastWord >>= 1;
 				int num = offset;
 				offset = num + 1;
 			}
@@ -3689,11 +3689,11 @@ public sealed class IndexSet : IEnumerable<int>, IEnumerable, IDataCacheValueTyp
 				}
 				continue;
 			}
-			int blockCount2 = blocks[blockIndex].Count;
-			if (blockCount2 > 0)
+			int blockCount = blocks[blockIndex].Count;
+			if (blockCount > 0)
 			{
 				ie.nIndex = blockIndex * 2048;
-				ie.nRepeats = blockCount2 - 1;
+				ie.nRepeats = blockCount - 1;
 				return true;
 			}
 		}
