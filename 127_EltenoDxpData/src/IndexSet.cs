@@ -3412,31 +3412,31 @@ public sealed class IndexSet : IEnumerable<int>, IEnumerable, IDataCacheValueTyp
 		// Bytes per stored number, taken from the number of bits in Capacity. Capacity 1000 gives
 		// log2 of about 9.97, /8 + 1 gives 2.25, so 2 bytes. More than 4 bytes cannot be
 		// represented.
-		byte b = (byte)(Math.Log(Capacity, 2.0) / 8.0 + 1.0);
-		if (b > 4)
+		byte size = (byte)(Math.Log(Capacity, 2.0) / 8.0 + 1.0);
+		if (size > 4)
 		{
 			throw ExceptionHelper.InvalidOperation("Index set capacity too large.");
 		}
 		// The smaller of the set and cleared counts decides whether to list indexes or write a
 		// bitmap.
-		int val = Math.Min(Count, Capacity - Count);
+		int smallerCount = Math.Min(Count, Capacity - Count);
 		// A bitmap is chosen when the index list would be at least as large. For capacity 1000
 		// with 10 set, 10 * 2 = 20 bytes is less than 125, so the set indexes are listed.
-		byte b2 = ((val * b >= (Capacity + 7) / 8) ? ((byte)66) : ((Count == val) ? ((byte)83) : ((byte)67)));
-		writer.Write(b);
-		writer.Write(b2);
+		byte format = ((smallerCount * size >= (Capacity + 7) / 8) ? ((byte)66) : ((Count == smallerCount) ? ((byte)83) : ((byte)67)));
+		writer.Write(size);
+		writer.Write(format);
 		// Capacity and count are always written next, in the same byte width.
-		WriteCapacityAndCount(b, this, writer);
-		switch (b2)
+		WriteCapacityAndCount(size, this, writer);
+		switch (format)
 		{
 		case 66:
 			WriteBitArray(writer);
 			break;
 		case 83:
-			WriteSetBits(b, this, writer);
+			WriteSetBits(size, this, writer);
 			break;
 		case 67:
-			WriteClearedBits(b, this, writer);
+			WriteClearedBits(size, this, writer);
 			break;
 		}
 	}
@@ -3452,28 +3452,28 @@ public sealed class IndexSet : IEnumerable<int>, IEnumerable, IDataCacheValueTyp
 		{
 			throw new ArgumentNullException("reader");
 		}
-		int num = 0;
-		int num2 = 0;
-		byte b = reader.ReadByte();
-		if (b > 4)
+		int storedCount = 0;
+		int storedCapacity = 0;
+		byte size = reader.ReadByte();
+		if (size > 4)
 		{
-			throw new InvalidOperationException(string.Format(CultureInfo.InvariantCulture, "Illegal word length {0}.", b));
+			throw new InvalidOperationException(string.Format(CultureInfo.InvariantCulture, "Illegal word length {0}.", size));
 		}
-		byte b2 = reader.ReadByte();
-		ReadCapacityAndCount(b, reader, ref num2, ref num);
-		switch (b2)
+		byte format = reader.ReadByte();
+		ReadCapacityAndCount(size, reader, ref storedCapacity, ref storedCount);
+		switch (format)
 		{
 		case 66:
-			ReadBitArray(num2, indexSet, reader);
+			ReadBitArray(storedCapacity, indexSet, reader);
 			break;
 		case 83:
-			indexSet.Capacity = num2;
-			ReadSetBits(b, num, indexSet, reader);
+			indexSet.Capacity = storedCapacity;
+			ReadSetBits(size, storedCount, indexSet, reader);
 			break;
 		case 67:
-			indexSet.Capacity = num2;
+			indexSet.Capacity = storedCapacity;
 			// In the cleared layout, the stored list holds capacity - count entries.
-			ReadClearedBits(b, num2 - num, indexSet, reader);
+			ReadClearedBits(size, storedCapacity - storedCount, indexSet, reader);
 			break;
 		}
 		return indexSet;
@@ -3490,13 +3490,13 @@ public sealed class IndexSet : IEnumerable<int>, IEnumerable, IDataCacheValueTyp
 			}
 			return;
 		}
-		int num = 0;
+		int writtenCount = 0;
 		// Each index is stored in its lowest size bytes, in BitConverter byte order.
 		byte[] array = new byte[size * i.Count];
 		foreach (int item in i)
 		{
-			Array.Copy(BitConverter.GetBytes(item), 0, array, size * num, size);
-			num++;
+			Array.Copy(BitConverter.GetBytes(item), 0, array, size * writtenCount, size);
+			writtenCount++;
 		}
 		writer.Write(array);
 	}
@@ -3504,9 +3504,9 @@ public sealed class IndexSet : IEnumerable<int>, IEnumerable, IDataCacheValueTyp
 	private static void WriteClearedBits(byte size, IndexSet i, BinaryWriter writer)
 	{
 		// A copy is inverted, so the set being written is not changed.
-		IndexSet i2 = new IndexSet(i);
-		i2.Not();
-		WriteSetBits(size, i2, writer);
+		IndexSet complement = new IndexSet(i);
+		complement.Not();
+		WriteSetBits(size, complement, writer);
 	}
 
 	private static void WriteCapacityAndCount(byte size, IndexSet i, BinaryWriter writer)
@@ -3522,19 +3522,19 @@ public sealed class IndexSet : IEnumerable<int>, IEnumerable, IDataCacheValueTyp
 		uint[] array = new uint[(capacity + 31) / 32];
 		// The bitmap takes only the bytes needed for capacity. 70 indexes need 9 bytes, which is 2
 		// whole words and 1 extra byte.
-		int collectionIdsCount = (capacity + 7) / 8;
-		int num = collectionIdsCount / 4;
-		int num2 = collectionIdsCount % 4;
-		for (int i = 0; i < num; i++)
+		int byteCount = (capacity + 7) / 8;
+		int fullWordCount = byteCount / 4;
+		int extraBytes = byteCount % 4;
+		for (int i = 0; i < fullWordCount; i++)
 		{
 			array[i] = reader.ReadUInt32();
 		}
-		if (num2 > 0)
+		if (extraBytes > 0)
 		{
-			byte[] array2 = new byte[4];
+			byte[] lastWordBytes = new byte[4];
 			// The leftover bytes are padded with zeros up to a whole word.
-			Array.Copy(reader.ReadBytes(num2), 0, array2, 0, num2);
-			array[array.Length - 1] = BitConverter.ToUInt32(array2, 0);
+			Array.Copy(reader.ReadBytes(extraBytes), 0, lastWordBytes, 0, extraBytes);
+			array[array.Length - 1] = BitConverter.ToUInt32(lastWordBytes, 0);
 		}
 		indexSet.Assign(capacity, array);
 	}
@@ -3585,17 +3585,17 @@ public sealed class IndexSet : IEnumerable<int>, IEnumerable, IDataCacheValueTyp
 		uint[] array = new uint[(Capacity + 31) / 32];
 		GetBits(array);
 		// This must match the byte count used by ReadBitArray.
-		int collectionIdsCount = (Capacity + 7) / 8;
-		int num = collectionIdsCount / 4;
-		int num2 = collectionIdsCount % 4;
-		for (int i = 0; i < num; i++)
+		int byteCount = (Capacity + 7) / 8;
+		int fullWordCount = byteCount / 4;
+		int extraBytes = byteCount % 4;
+		for (int i = 0; i < fullWordCount; i++)
 		{
 			writer.Write(array[i]);
 		}
-		if (num2 > 0)
+		if (extraBytes > 0)
 		{
 			byte[] bytes = BitConverter.GetBytes(array[array.Length - 1]);
-			for (int j = 0; j < num2; j++)
+			for (int j = 0; j < extraBytes; j++)
 			{
 				writer.Write(bytes[j]);
 			}
@@ -3790,9 +3790,9 @@ public sealed class IndexSet : IEnumerable<int>, IEnumerable, IDataCacheValueTyp
 
 	private static void Swap(ref int from, ref int to)
 	{
-		int num = from;
+		int temp = from;
 		from = to;
-		to = num;
+		to = temp;
 	}
 
 	/// <summary>
@@ -3803,36 +3803,36 @@ public sealed class IndexSet : IEnumerable<int>, IEnumerable, IDataCacheValueTyp
 	{
 		Robustness.Validate(s.Count >= 0, "IndexSet is internally inconsistent: Count is negative");
 		Robustness.Validate(s.Count <= s.Capacity, "IndexSet is internally inconsistent: Count > Capacity");
-		int num = 0;
-		int num2 = ((s.Blocks == null) ? 0 : s.Blocks.Length);
-		for (int i = 0; i < num2; i++)
+		int totalCount = 0;
+		int numberOfBlocks = ((s.Blocks == null) ? 0 : s.Blocks.Length);
+		for (int i = 0; i < numberOfBlocks; i++)
 		{
-			num += s.Blocks[i].Count;
+			totalCount += s.Blocks[i].Count;
 			uint[] data = s.Blocks[i].Data;
 			if (data != null)
 			{
-				int num3 = ((i < s.FullBlockCount) ? 2048 : (s.Capacity % 2048));
-				int num4 = num3 / 32;
-				int num5 = 0;
-				for (int j = 0; j < num4; j++)
+				int blockSize = ((i < s.FullBlockCount) ? 2048 : (s.Capacity % 2048));
+				int fullWordCount = blockSize / 32;
+				int bitCount = 0;
+				for (int j = 0; j < fullWordCount; j++)
 				{
-					num5 += CountBits(data[j]);
+					bitCount += CountBits(data[j]);
 				}
-				int num6 = num3 % 32;
-				if (num6 > 0)
+				int partialBits = blockSize % 32;
+				if (partialBits > 0)
 				{
-					num5 += CountBits(data[num4] & ((1u << num6) - 1));
+					bitCount += CountBits(data[fullWordCount] & ((1u << partialBits) - 1));
 				}
-				Robustness.Validate(num5 != 0, "If block count is zero, then the entire block should have been deallocated!");
-				Robustness.Validate(num5 != num3, "If block count is the full block, then the entire block should have been deallocated!");
-				Robustness.Validate(num5 == s.Blocks[i].Count, "IndexSet is internally inconsistent: Block count differs from block bits");
+				Robustness.Validate(bitCount != 0, "If block count is zero, then the entire block should have been deallocated!");
+				Robustness.Validate(bitCount != blockSize, "If block count is the full block, then the entire block should have been deallocated!");
+				Robustness.Validate(bitCount == s.Blocks[i].Count, "IndexSet is internally inconsistent: Block count differs from block bits");
 			}
 			else if (s.Blocks[i].Count > 0)
 			{
 				Robustness.Validate(((i < s.FullBlockCount) ? 2048 : (s.Capacity % 2048)) == s.Blocks[i].Count, "IndexSet is internally inconsistent: Full block is not full!");
 			}
 		}
-		Robustness.Validate(num == s.Count, "IndexSet is internally inconsistent: Total Block counts don't add up");
+		Robustness.Validate(totalCount == s.Count, "IndexSet is internally inconsistent: Total Block counts don't add up");
 		if (s.Count != 0)
 		{
 			Robustness.Validate(s.NthSmallestIndex(1) == s.First, "IndexSet is internally inconsistent: 'First' not calculated/cached correctly?");
@@ -3846,13 +3846,13 @@ public sealed class IndexSet : IEnumerable<int>, IEnumerable, IDataCacheValueTyp
 	private static void Verify(IndexSet s)
 	{
 		VerifyLight(s);
-		int num = 0;
+		int ordinal = 0;
 		foreach (int item in s)
 		{
-			num++;
-			Robustness.Validate(item == s.NthSmallestIndex(num), "IndexSet is internally inconsistent: foreach iteration does not match NthSmallestIndex sequence.");
+			ordinal++;
+			Robustness.Validate(item == s.NthSmallestIndex(ordinal), "IndexSet is internally inconsistent: foreach iteration does not match NthSmallestIndex sequence.");
 		}
-		Robustness.Validate(num == s.Count, "IndexSet is internally inconsistent: foreach iteration failed.");
+		Robustness.Validate(ordinal == s.Count, "IndexSet is internally inconsistent: foreach iteration failed.");
 	}
 
 	/// <summary>
@@ -3880,11 +3880,11 @@ public sealed class IndexSet : IEnumerable<int>, IEnumerable, IDataCacheValueTyp
 			// for uniform blocks.
 			blocks[i].Data = ((blocks[i].Count != 0 && blocks[i].Count != 2048) ? array[i].Data : null);
 		}
-		int num = blocks.Length - 1;
+		int lastBlockIndex = blocks.Length - 1;
 		// A full tail block is also stored without Data.
-		if (num >= 0 && blocks[num].Count == capacity % 2048)
+		if (lastBlockIndex >= 0 && blocks[lastBlockIndex].Count == capacity % 2048)
 		{
-			blocks[num].Data = null;
+			blocks[lastBlockIndex].Data = null;
 		}
 	}
 
@@ -3931,44 +3931,44 @@ public sealed class IndexSet : IEnumerable<int>, IEnumerable, IDataCacheValueTyp
 			}
 			return;
 		}
-		int num = capacity;
-		int num2 = blocks.Length - 1;
+		int remainingBits = capacity;
+		int lastBlockIndex = blocks.Length - 1;
 		for (int j = 0; j < blocks.Length; j++)
 		{
 			// A block with Data and 2048 indexes left is a whole block. Its words are hashed and
 			// the remaining capacity drops by 2048.
-			if (blocks[j].Data != null && num >= 2048)
+			if (blocks[j].Data != null && remainingBits >= 2048)
 			{
 				hvb.AddArray(blocks[j].Data);
-				num -= 2048;
+				remainingBits -= 2048;
 			}
-			else if (blocks[j].Data == null && j < num2)
+			else if (blocks[j].Data == null && j < lastBlockIndex)
 			{
 				hvb.Add(blocks[j].Count);
-				num -= 2048;
+				remainingBits -= 2048;
 			}
 		}
-		if (num <= 0)
+		if (remainingBits <= 0)
 		{
 			return;
 		}
-		if (blocks[num2].Data == null)
+		if (blocks[lastBlockIndex].Data == null)
 		{
-			hvb.Add(blocks[num2].Count);
+			hvb.Add(blocks[lastBlockIndex].Count);
 			return;
 		}
-		uint[] data = blocks[num2].Data;
-		int num3 = num / 32;
-		if (num3 > 0)
+		uint[] data = blocks[lastBlockIndex].Data;
+		int fullWordCount = remainingBits / 32;
+		if (fullWordCount > 0)
 		{
-			hvb.AddArray(data, 0, num3);
-			num -= num3 * 32;
+			hvb.AddArray(data, 0, fullWordCount);
+			remainingBits -= fullWordCount * 32;
 		}
-		uint num4 = data[num3];
+		uint lastWord = data[fullWordCount];
 		// The tail word is added one bit at a time, only for the bits below capacity.
-		for (int k = 0; k < num; k++)
+		for (int k = 0; k < remainingBits; k++)
 		{
-			hvb.Add((long)(num4 >> k & 1));
+			hvb.Add((long)(lastWord >> k & 1));
 		}
 	}
 
@@ -3980,18 +3980,18 @@ public sealed class IndexSet : IEnumerable<int>, IEnumerable, IDataCacheValueTyp
 	{
 		get
 		{
-			int num = ((IDataCacheValueType)this).ByteSize;
+			int size = ((IDataCacheValueType)this).ByteSize;
 			BitBlock[] array = blocks;
-			foreach (BitBlock bitBlock in array)
+			foreach (BitBlock block in array)
 			{
 				// Each block takes 8 bytes, plus 256 bytes for 64 uints when Data is allocated.
-				num += 8;
-				if (bitBlock.Data != null)
+				size += 8;
+				if (block.Data != null)
 				{
-					num += 256;
+					size += 256;
 				}
 			}
-			return num;
+			return size;
 		}
 	}
 }
