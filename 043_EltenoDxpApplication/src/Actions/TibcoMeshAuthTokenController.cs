@@ -2,6 +2,7 @@ using System;
 using System.Threading;
 using log4net;
 using Elteno.Dxp.Application.Properties;
+using Elteno.Dxp.Application.WebView;
 using Elteno.Dxp.Data.Access;
 using Elteno.Dxp.Data.Access.AddData;
 using Elteno.Dxp.Data.Access.Adapters;
@@ -56,6 +57,8 @@ namespace Elteno.Dxp.Application.Actions
 					// The mesh server may be null when no tenant registry can be reached. The
 					// bundle still carries the token in that case.
 					string meshServerUrl = GetMeshServerUrl(token.Issuer, provider);
+					// The page names this server when it calls the web server's mesh proxy.
+					provider.GetService<WebServer>()?.AddMeshServer(meshServerUrl);
 
 					var bundle = new JsonBundle
 					{

@@ -68,6 +68,7 @@ namespace Elteno.Dxp.Application.WebView
         private int nextPrefixIndex;
         private readonly WebViewDecoupling webViewDecoupling;
         private Uri staticCloudResourceFallback;
+        private readonly ConcurrentDictionary<string, bool> meshServers = new ConcurrentDictionary<string, bool>(StringComparer.OrdinalIgnoreCase);
         private static readonly UrlGeneratorFactory Generator = (Guid viewId) => new UrlGenerator(key => GetImageUrl(viewId, key));
         public static UrlGeneratorFactory UrlGeneratorFactory { get { return Generator; } }
 
@@ -161,6 +162,18 @@ namespace Elteno.Dxp.Application.WebView
         public void SetCloudResourceServer(Uri uri)
         {
             this.staticCloudResourceFallback = uri;
+            this.AddMeshServer(uri?.ToString());
+        }
+
+        /// <summary>
+        /// Lets requests to the mesh proxy folders name <paramref name="uri"/> in their X-Mesh-Server header.
+        /// </summary>
+        public void AddMeshServer(string uri)
+        {
+            if (uri != null)
+            {
+                this.meshServers[uri.TrimEnd('/')] = true;
+            }
         }
 
         private static MemoryStream ReadFile(string filePath)
@@ -592,7 +605,7 @@ namespace Elteno.Dxp.Application.WebView
             HttpListenerRequest java = context.Request;
             string origin = java.Headers["X-Mesh-Server"] ?? this.staticCloudResourceFallback?.ToString().TrimEnd('/');
 
-            if (origin == null)
+            if (origin == null || !this.meshServers.ContainsKey(origin.TrimEnd('/')))
             {
                 return false;
             }
