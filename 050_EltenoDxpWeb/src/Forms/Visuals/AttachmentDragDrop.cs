@@ -32,7 +32,11 @@ namespace Elteno.Dxp.Web.Forms.Visuals
 					}
 					insertBookmarkBytes(bytes, objArgs);
 				});
-				EltenoRequest.TryDownloadBytesAsyncWithProxyAndNoRetry(bookmarkUri, action);
+				// Bookmarks are dragged from a client's own web server on this machine (see CreateAttachment).
+				if (bookmarkUri.Scheme == Uri.UriSchemeHttp && bookmarkUri.IsLoopback)
+				{
+					EltenoRequest.TryDownloadBytesAsyncWithProxyAndNoRetry(bookmarkUri, action);
+				}
 				return true;
 			}
 			else if ("CreateAttachment".Equals(callbackIdentifier, StringComparison.Ordinal))
