@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using System.Globalization;
 using System.IO;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Xml;
 
@@ -36,7 +37,7 @@ namespace Elteno.Dxp.Data.Adapters.SapBw.Internal.Transfer
                     break;
 
                 case 1:
-                    var formatter = new BinaryFormatter();
+                    var formatter = new BinaryFormatter { Binder = new QueryResultBinder() };
                     Result = (DataTable)formatter.Deserialize(reader.BaseStream);
                     break;
 
@@ -166,5 +167,20 @@ namespace Elteno.Dxp.Data.Adapters.SapBw.Internal.Transfer
         }
 
         #endregion
+
+        /// <summary>
+        /// Admits only the types of the DataTable that the ODBO provider writes for transport 1 (the
+        /// table and the version it carries); any other type in the stream is refused.
+        /// </summary>
+        private sealed class QueryResultBinder : SerializationBinder
+        {
+            private static readonly Type[] AdmittedTypes = { typeof(DataTable), typeof(Version) };
+
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                return Array.Find(AdmittedTypes, type => type.FullName == typeName)
+                    ?? throw new SerializationException("Unexpected type in a query result: " + typeName);
+            }
+        }
     }
 }
