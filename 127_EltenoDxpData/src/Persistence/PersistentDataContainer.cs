@@ -534,8 +534,42 @@ namespace Elteno.Dxp.Data.Persistence
 					type = type.MakeGenericType(args);
 				}
 
+				if (!IsAdmitted(type))
+				{
+					throw new SerializationException("The type '" + fullTypeName + "' is not written to this stream.");
+				}
+
 				return type;
 			}
+
+			/// <summary>
+			/// The streams read with this binder hold only what the program writes there: index maps,
+			/// data buffers (also in pageable lists) with their blocks and default comparers, lists of
+			/// a buffer's values and the value types of the data types.
+			/// </summary>
+			private static bool IsAdmitted(Type type)
+			{
+				while (type != null && type.IsArray)
+				{
+					type = type.GetElementType();
+				}
+
+				Type[] arguments = type != null && type.IsGenericType ? type.GetGenericArguments() : Type.EmptyTypes;
+				return type != null
+					&& (AdmittedTypes.Contains(type)
+						|| type.DeclaringType == typeof(IndexMap)
+						|| typeof(DataBuffer).IsAssignableFrom(type)
+						|| typeof(DataBlock).IsAssignableFrom(type)
+						|| (arguments.Length == 1 && type.GetGenericTypeDefinition() == typeof(PageableList<>))
+						|| (arguments.Length == 1 && type == typeof(Comparer<>).MakeGenericType(arguments).GetProperty("Default").GetValue(null, null).GetType()));
+			}
+
+			private static readonly HashSet<Type> AdmittedTypes = new HashSet<Type>
+			{
+				typeof(IndexMap), typeof(IdentityIndexMap), typeof(ManyToManyRowIndexMap), typeof(List<object>),
+				typeof(object), typeof(string), typeof(bool), typeof(byte), typeof(int), typeof(long), typeof(float),
+				typeof(double), typeof(decimal), typeof(DateTime), typeof(TimeSpan), typeof(BinaryLargeObject),
+			};
 		}
 
 		/// <summary>
