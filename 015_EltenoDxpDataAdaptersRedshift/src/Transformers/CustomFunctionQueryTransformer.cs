@@ -27,9 +27,8 @@ namespace Elteno.Dxp.Data.Adapters.Redshift.Transformers
 
         public override void Visit(SqlQuery query)
         {
-            // The FROM clause is kept before the children are visited so that COUNTIF, found
-            // deeper in this query, can build a subquery over the same tables. A nested query
-            // replaces it while it is visited, and it is restored afterwards.
+            // The FROM clause is kept before the children are visited. A nested query replaces
+            // it while it is visited, and it is restored afterwards.
             var enclosingFromClause = currentFromClause;
             currentFromClause = query.FromClause;
             base.Visit(query);
@@ -424,25 +423,14 @@ namespace Elteno.Dxp.Data.Adapters.Redshift.Transformers
         }
 
         /// <summary>
-        /// COUNTIF becomes a scalar subquery that runs COUNT(*) over the current FROM clause, using
-        /// the condition as its WHERE. It is wrapped in MAX so the result is still an aggregate
-        /// call in the outer query. This relies on Visit(SqlQuery) having set currentFromClause
-        /// first.
+        /// COUNTIF becomes COUNT(CASE WHEN condition THEN 1 END), so it counts the rows of the
+        /// outer query's group that pass its WHERE and the condition; rows where the condition is
+        /// false or null give null, which COUNT skips.
         /// </summary>
         private void VisitCountIfFunction(SqlSetFunctionCall sqlSetFunctionCall)
         {
-            var star = SqlQueryFactory.CreateCountAllFunction(DataValueType.Int);
-            var selectClause
-                = SqlQueryFactory.CreateSelectClause(new List<SqlColumnReference>()
-                {
-                    SqlQueryFactory.CreateColumnReference(star),
-
-                }, false, 1);
-            var innerSelect = SqlQueryFactory.CreateQuery(selectClause, currentFromClause,
-                SqlQueryFactory.CreateWhereClause(sqlSetFunctionCall.Parameter), null, null, null);
-            var subQuery = SqlQueryFactory.CreateSubquery(innerSelect);
-            var countIfExpression = SqlQueryFactory.CreateMaxFunction(subQuery, false, DataValueType.Int);
-            Stack.Push(countIfExpression);
+            SqlExpressionBuilder.SetFunction("COUNT", DataValueType.Int, false,
+                SqlExpressionBuilder.Case(null, (sqlSetFunctionCall.Parameter, SqlExpressionBuilder.Const(1)))).Accept(this);
         }
 
         private void VisitTimestampMicrosFunction(SqlFunctionCall sqlFunctionCall)
