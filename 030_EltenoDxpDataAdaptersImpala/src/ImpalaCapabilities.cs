@@ -508,11 +508,10 @@ namespace Elteno.Dxp.Data.Adapters.Impala
                     .UnaryOverload(DataValueType.Int, DataValueType.String)
                     .UnaryOverloads(DataValueType.Int, DataValueType.TimeTypes);
 
-                // The two Dayname overloads differ: String input returns Int, while DateTime input
-                // returns String.
+                // Dayname returns the day's name as String for both String and DateTime input.
                 registrar.Section(section, DataAdapterMethodCategory.Column)
                     .Method("Dayname", null, Resources.ImpalaTimeFunctionDescription)
-                    .UnaryOverload(DataValueType.Int, DataValueType.String)
+                    .UnaryOverload(DataValueType.String, DataValueType.String)
                     .UnaryOverload(DataValueType.String, DataValueType.DateTime);
 
                 registrar.Section(section, DataAdapterMethodCategory.Column)
