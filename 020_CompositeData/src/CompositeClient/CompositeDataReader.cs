@@ -694,7 +694,7 @@ namespace Composite.Data.CompositeClient
                                     break;
                                 }
 
-                                SQLWarning lastWarning = null;
+                                SQLWarning lastWarning = this.sqlWarning;
 
                                 // Warnings are read from the end backwards. Example: 10 rows with
                                 // warnings=2 gives row 9 and then row 8, appended in that order to
