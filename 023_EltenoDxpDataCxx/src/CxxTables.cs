@@ -425,9 +425,7 @@ internal sealed class CxxWriter {
                 varLengthArray = new uint[count];
             }
             for (uint i = 0; i < count; i++) {
-                // Lengths are taken before invalid entries are nulled, so an invalid slot that
-                // held text still passes its old length alongside a null string. A null input
-                // counts as length 0.
+                // A null input counts as length 0.
                 varLengthArray[i] = (uint)(data[i] != null ? data[i].Length : 0);
             }
 
@@ -442,7 +440,7 @@ internal sealed class CxxWriter {
             for (uint i = 0; i < count; i++) {
                 // Invalid slots are set to null in the caller's array, which changes the input
                 // array.
-                varLengthArray[i] = (uint)(data[i] != null ? data[i].Length : 0);
+                varLengthArray[i] = (uint)(valid[i] && data[i] != null ? data[i].Length : 0);
                 if (!valid[i]) {
                     data[i] = null;
                 }
