@@ -106,7 +106,7 @@ namespace Elteno.Dxp.Application.AnalyticItems
         public SelectionAnalyticItem(DataTable table)
         {
             this.dataTable = new DataTableContextItem(table);
-            this.selectionOperation = DataSelectionOperation.Add;
+            this.selectionOperation = DataSelectionOperation.Replace;
             this.selection = Selection.CreateEmpty();
         }
 
