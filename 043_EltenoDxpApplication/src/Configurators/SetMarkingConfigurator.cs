@@ -174,7 +174,7 @@ namespace Elteno.Dxp.Application.Configurators
         internal override void ValidateSettings()
         {
             // A null Operation also reaches this block and so needs a where clause.
-            if (this.Operation != OperationClear)
+            if (!OperationClear.Equals(this.Operation, StringComparison.OrdinalIgnoreCase))
             {
                 if (String.IsNullOrEmpty(this.WhereClause))
                     throw new ConfiguratorSettingsException(this.GetType(), "A where clause must be provided to specify the marking.");
