@@ -133,7 +133,7 @@ namespace Elteno.Dxp.Application.PlotHeuristics
                 }
                 else if (category == ColumnCategory.Categories && !c.IsHierarchyColumn)
                 {
-                    nume.Add(c);
+                    cate.Add(c);
                 }
                 else
                 {
