@@ -1333,23 +1333,23 @@ namespace Elteno.Dxp.Application.Insights.DataCorrelation
 						// then add it to the session and to the list of result things
 						results.Add(createViewResult);
 					}
-				}
 
 
-				// The batch views are joined column-wise into one result. The concatenation is
-				// also added to results so the finally block removes it from the session.
-				var concatenationResult = CxxCreateViewResult.Concatenate(context.Session, Guid.NewGuid().ToString(), results);
-				results.Add(concatenationResult);
+					// The batch views are joined column-wise into one result. The concatenation is
+					// also added to results so the finally block removes it from the session.
+					var concatenationResult = CxxCreateViewResult.Concatenate(context.Session, Guid.NewGuid().ToString(), results);
+					results.Add(concatenationResult);
 
-				// now build a cursor from the last results
-				var builder = new DataRowCursorBuilder(concatenationResult, new ResultProperties(), context.PropertyRegistry, context.GlobalMethodRegistry, context.Session);
-				var expressionCursors = concatenationResult.CreateColumns(context.Session,
-						context.GlobalMethodRegistry).Select(builder.Create<int>).ToList();
+					// now build a cursor from the last results
+					var builder = new DataRowCursorBuilder(concatenationResult, new ResultProperties(), context.PropertyRegistry, context.GlobalMethodRegistry, context.Session);
+					var expressionCursors = concatenationResult.CreateColumns(context.Session,
+							context.GlobalMethodRegistry).Select(builder.Create<int>).ToList();
 
-				// Persist the result to an SBDF file
-				using (var dataRowCursor = builder.Build())
-				{
-					WriteSbdfFile(tempFilePath, columnNames, expressionCursors, dataRowCursor);
+					// Persist the result to an SBDF file
+					using (var dataRowCursor = builder.Build())
+					{
+						WriteSbdfFile(tempFilePath, columnNames, expressionCursors, dataRowCursor);
+					}
 				}
 
 				// Move the temp file to the target
