@@ -82,7 +82,7 @@ namespace Elteno.Dxp.Application.Visuals {
 					int rowIndex;
 					// An outlier row index outside the set's capacity becomes -1, and a negative
 					// index leaves info.Result unset rather than selecting a row.
-					if(item.Outlier.ScatterViewRowIndex > indexSet.Capacity) {
+					if(item.Outlier.ScatterViewRowIndex >= indexSet.Capacity) {
 						rowIndex = -1;
 					} else {
 						rowIndex = item.Outlier.ScatterViewRowIndex;
