@@ -37,12 +37,10 @@ namespace Elteno.Dxp.Application.Visuals
         #region Clone Behaviors
 
         /// <summary>
-        /// The chained constructor already creates Labels, so creating the Labels property a second
-        /// time here registers the same property name twice.
+        /// The chained constructor creates Labels.
         /// </summary>
         internal CategoricalAxisBase(string name) : this(name, AxisConfiguration.CategoricalAxis())
         {
-            CreateReadOnlyProperty(PrivatePropertyNames.Labels, new ScaleLabels(), out labels);
         }
 
         internal CategoricalAxisBase(string name, AxisConfiguration configuration) : base(name, configuration)
