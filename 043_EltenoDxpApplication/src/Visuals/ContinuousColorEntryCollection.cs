@@ -224,7 +224,9 @@ namespace Elteno.Dxp.Application.Visuals
 				// or max, are dropped.
 				if (item.ColorBreakPointReference != null && item.ColorBreakPointReference.IsAttached && IsSupportedValueType(item.ColorBreakPointReference.Value)) {
 					oldEntries.Add(item.ColorBreakPointReference, item);
-					if (impl == null) {
+					// A breakpoint of a coloring that is no longer the implementing one (a replaced
+					// default numeric coloring of a cross table) does not lead to the rule.
+					if (impl == null && object.Equals(item.ColorBreakPointReference.Context.GetAncestor<Coloring>(), GetImplementingRuleCollection())) {
 						impl = item.ColorBreakPointReference.Context.GetAncestor<ContinuousColorRule>();
 					}
 				}
