@@ -1281,7 +1281,7 @@ namespace Elteno.Dxp.Application.Visuals.FittingModels
 				if (referenceToFilteredBaseTable)
 				{
 					// Every filtered row belongs to this category.
-					return Selection.CreateFull();
+					return viz.Data.GetFilteredRows();
 				}
 
 				// No level expressions were present.
