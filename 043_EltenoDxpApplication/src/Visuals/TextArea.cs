@@ -183,13 +183,13 @@ namespace Elteno.Dxp.Application.Visuals
 			DeserializeProperty(info, context, PropertyNames.RtfContent, out this.rtfContent);
 
 			// The persisted version is read before the version-dependent defaults below are
-			// applied.
-			PersistenceVersionAttribute persistedVersion = GetPersistedVersion(info, context, typeof(TextArea));
+			// applied. IncludeInBookmark belongs to VisualContent, so its version is the one read.
+			PersistenceVersionAttribute persistedVersion = GetPersistedVersion(info, context, typeof(VisualContent));
 			
 			DeserializeReadOnlyProperty(info, context, PrivatePropertyNames.ActionLinks, out this.actionLinks);
 
-			// Documents saved with a major version below 8 are loaded with IncludeInBookmark
-			// forced off.
+			// Documents saved with a VisualContent major version below 8 carry no IncludeInBookmark,
+			// so it is forced off.
 			if (persistedVersion.MajorVersion < 8)
 			{
 				IncludeInBookmark = false;
