@@ -217,9 +217,9 @@ namespace Elteno.Dxp.Application.Visuals
 		{
 			string format = IsBottom ? Resources.ColorRuleOperatorBottom : Resources.ColorRuleOperatorTop;
 			// Without a rule result key there is no evaluated rank, so the label falls back to the
-			// value keeper's automatic display name.
+			// caller's manual display name, else to the value keeper's automatic display name.
 			if (ruleResultKey == null)
-				return Localization.FormatInvariant(format, this.value.AutomaticDisplayName);
+				return manualDisplayName ?? Localization.FormatInvariant(format, this.value.AutomaticDisplayName);
 
             // A manual display name given by the caller takes the place of the whole label,
             // including the top/bottom wording.
