@@ -36,6 +36,11 @@ namespace Elteno.Dxp.Application.Visuals.MapComponents.GeoTiff
         /// recomputed on every call.
         /// </summary>
         private GeoTiffExtentData extent;
+        /// <summary>
+        /// True when the file starts with "MM" (big-endian); its numbers are then read with
+        /// BigEndianBinaryReader.
+        /// </summary>
+        private bool bigEndian;
 
         #region Model Types
 
@@ -826,14 +831,16 @@ namespace Elteno.Dxp.Application.Visuals.MapComponents.GeoTiff
         /// <param name="shallowParse">True if just parsing the header to detect if this is a geotiff.</param>
         private void ParseImage(Stream imageContents, bool shallowParse = false)
         {
-            // leaveOpen is true so the caller's stream stays open. BinaryReader always reads
-            // little-endian. The stream must be seekable because every read sets Position.
-            using (BinaryReader br = new BinaryReader(imageContents, Encoding.UTF8, true))
+            // leaveOpen is true so the caller's stream stays open. The byte order is "II"
+            // (little-endian) or "MM" (big-endian) at the start of the file. The stream must be
+            // seekable because every read sets Position.
+            imageContents.Position = 0;
+            this.bigEndian = imageContents.ReadByte() == 'M';
+            using (BinaryReader br = this.bigEndian ? new BigEndianBinaryReader(imageContents) : new BinaryReader(imageContents, Encoding.UTF8, true))
             {
                 // The offset of the first Image File Directory.
                 imageContents.Position = 4;
-                // Bytes 4 to 7 of the TIFF header hold the first directory offset. The two
-                // byte-order bytes at the start are not read.
+                // Bytes 4 to 7 of the TIFF header hold the first directory offset.
                 string iFDOffset = GetBytes(imageContents, br, 4, 4);
 
                 try
@@ -941,9 +948,9 @@ namespace Elteno.Dxp.Application.Visuals.MapComponents.GeoTiff
         private void ParseFileDirectory(Stream stream, BinaryReader binaryReader, int byteOffset)
         {
             //The first two bytes of the IFD are the number of directory entries (i.e. the number of fields) in the file. The remainder of the IFD is the set of all directory entries.
-            stream.Position = byteOffset;
-            // At the end of the stream ReadByte returns -1, and the loop below then runs zero
-            // times.
+            // Only the count's low byte is read, which a big-endian file holds second. At the end
+            // of the stream ReadByte returns -1, and the loop below then runs zero times.
+            stream.Position = this.bigEndian ? byteOffset + 1 : byteOffset;
             int fileDirectoryCount = stream.ReadByte();
 
             stream.Position = byteOffset + 2;
@@ -1177,10 +1184,11 @@ namespace Elteno.Dxp.Application.Visuals.MapComponents.GeoTiff
             // Values of four bytes or less sit inside the entry's own offset field, so the raw
             // 4-byte field is kept as one string. For example, a SHORT with count 2 fills 4 bytes
             // and yields one value, not two. fieldTypeLength * typeCount is computed as long (int
-            // times uint), so a large count cannot overflow here.
+            // times uint), so a large count cannot overflow here. A big-endian file puts the
+            // values at the start of the field, so the unused bytes after them are shifted out.
             if (fieldTypeLength * typeCount <= 4)
             {
-                values.Add(valueOffset.ToString());
+                values.Add((this.bigEndian ? valueOffset >> (int)(8 * (4 - fieldTypeLength * typeCount)) : valueOffset).ToString());
             }
             else
             {
@@ -1353,6 +1361,46 @@ namespace Elteno.Dxp.Application.Visuals.MapComponents.GeoTiff
             }
 
             return code;
+        }
+
+        /// <summary>
+        /// Reads the numbers of a big-endian ("MM") TIFF, leaving the stream open.
+        /// </summary>
+        private sealed class BigEndianBinaryReader : BinaryReader
+        {
+            public BigEndianBinaryReader(Stream input)
+                : base(input, Encoding.UTF8, true)
+            {
+            }
+
+            public override ushort ReadUInt16()
+            {
+                return BitConverter.ToUInt16(this.ReadReversed(2), 0);
+            }
+
+            public override uint ReadUInt32()
+            {
+                return BitConverter.ToUInt32(this.ReadReversed(4), 0);
+            }
+
+            public override double ReadDouble()
+            {
+                return BitConverter.ToDouble(this.ReadReversed(8), 0);
+            }
+
+            private byte[] ReadReversed(int count)
+            {
+                // Like the little-endian reads, a number cut off by the end of the stream throws
+                // EndOfStreamException.
+                byte[] bytes = this.ReadBytes(count);
+                if (bytes.Length < count)
+                {
+                    throw new EndOfStreamException();
+                }
+
+                Array.Reverse(bytes);
+                return bytes;
+            }
         }
     }
 }
