@@ -147,8 +147,9 @@ namespace Elteno.Dxp.Application.Visuals
 				return true;
 			}
 
-			// Appends the first vertex to close the ring, which changes the caller's list; a
-			// fixed-size list such as an array throws here.
+			// Appends the first vertex to a copy to close the ring, so the caller's list (or
+			// array) stays as given.
+			bounds = new List<PointF>(bounds);
 			bounds.Add(bounds[0]);
 
 			for (var index = 1; index < bounds.Count; ++index)
