@@ -184,13 +184,16 @@ namespace Elteno.Dxp.Application.Visuals.ValueRenderers
 
 			// now, create a bitmap that points to the gamma-corrected data
 			Thread.MemoryBarrier(); // Make sure all threads see valid data
-			// The array is pinned so its address stays fixed while the bitmap constructor reads
-			// from it.
+			// The array is pinned so its address stays fixed while a bitmap wraps it; that bitmap
+			// is copied, so the returned one no longer points at the array once it is unpinned.
 			var ptr = GCHandle.Alloc(managedData, GCHandleType.Pinned);
 			try
 			{
 				// The stride is width*4 because each pixel takes four bytes with no row padding.
-				return new SfBitmap(width, height, width * 4, SfPixelFormat.Format32bppArgb, ptr.AddrOfPinnedObject());
+				using (var pinnedBitmap = new SfBitmap(width, height, width * 4, SfPixelFormat.Format32bppArgb, ptr.AddrOfPinnedObject()))
+				{
+					return new SfBitmap(pinnedBitmap);
+				}
 			}
 			finally
 			{
