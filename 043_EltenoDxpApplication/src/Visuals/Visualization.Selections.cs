@@ -127,9 +127,9 @@ namespace Elteno.Dxp.Application.Visuals
 				}
 			}
 
-			// The where clause is cleared before the table switch and restored only after
-			// ChangeDataTableCore succeeds, so the expression is not evaluated against the new
-			// table mid-change; on any early return after this point it stays cleared.
+			// The where clause is cleared before the table switch and restored after
+			// ChangeDataTableCore, so the expression is not evaluated against the new table
+			// mid-change; each early return after this point puts it back.
 			string whereClauseExpression = Data.WhereClauseExpression;
 			Data.WhereClauseExpression = string.Empty;
 			if (!string.IsNullOrWhiteSpace(whereClauseExpression))
@@ -140,6 +140,7 @@ namespace Elteno.Dxp.Application.Visuals
 				var plotDataConfigTemporary = ColumnExpressionParsed.Create(whereClauseExpression, this);
 				if (!plotDataConfigTemporary.IsValid || plotDataConfigTemporary.TableNames.Any())
 				{
+					Data.WhereClauseExpression = whereClauseExpression;
 					return false;
 				}
 			}
@@ -148,15 +149,17 @@ namespace Elteno.Dxp.Application.Visuals
 			if (TryGetFilterRules(out var filers) && filers.Any())
 			{
 				// filter rules not handled
+				Data.WhereClauseExpression = whereClauseExpression;
 				return false;
 			}
 
 			if (!ChangeDataTableCore(newDataTable))
 			{
+				Data.WhereClauseExpression = whereClauseExpression;
 				return false;
 			}
 
-			// Restored only after the core change succeeded, then the when clause is moved to the
+			// Restored once the core change succeeded, then the when clause is moved to the
 			// new table; the final result still depends on the configuration being valid on the
 			// new table.
 			Data.WhereClauseExpression = whereClauseExpression;
