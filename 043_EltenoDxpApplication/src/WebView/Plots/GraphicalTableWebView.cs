@@ -12,6 +12,7 @@ using Elteno.Dxp.Data.Visuals;
 using Elteno.Dxp.Framework.DocumentModel;
 using Elteno.Dxp.Framework.Styles;
 using Elteno.Dxp.Internal.Utilities;
+using Elteno.Dxp.Json;
 
 namespace Elteno.Dxp.Application.WebView.Plots
 {
@@ -170,7 +171,10 @@ namespace Elteno.Dxp.Application.WebView.Plots
             MiniatureVisualizationCellProducer producer;
             if (cellProducers.TryGetProvider(cellProducerId, out producer))
             {
-                return ImageData.Create(producer.GetImageBytes(generation, hierarchyIndex, ContainerBox), false);
+                // The chart is drawn in a table cell box that carries the cell's background colour
+                // from the key.
+                var cellBox = new JsonOverrideBox(ContainmentModel.TableCell, ContainerBox, new JsonBundle { ["background-color"] = ColorInfo.FromColor(System.Drawing.Color.FromArgb(bgColor)).ToCssColor() });
+                return ImageData.Create(producer.GetImageBytes(generation, hierarchyIndex, cellBox), false);
             }
 
             return null;
