@@ -380,10 +380,8 @@ namespace Elteno.Dxp.Automation.Utilities {
 			// see the key first.
 			if(e.Control && e.KeyCode == Keys.C) {
 				TrySetText( GetDescriptionText(), true );
+				e.Handled = true;
 			}
-
-			// Every key is marked handled, not only Ctrl+C.
-			e.Handled = true;
 		}
 
 		static bool TrySetText( string data, bool copy ) {
