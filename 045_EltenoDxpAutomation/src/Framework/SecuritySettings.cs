@@ -137,10 +137,10 @@ namespace Elteno.Dxp.Automation.Framework
 					Localization.FormatInvariant("The path '{0}' to delete do not exist.", absoluteFilePath));
 			}
 
-			DateTime created = File.GetLastWriteTime(absoluteFilePath);
+			DateTime created = File.GetCreationTime(absoluteFilePath);
 			DateTime modified = File.GetLastWriteTime(absoluteFilePath);
-			// Example: with 30 minutes at 10:00 the cutoff is 09:30. A file last written at 09:45
-			// may be deleted, one written at 09:00 throws.
+			// Example: with 30 minutes at 10:00 the cutoff is 09:30. A file created and last written
+			// after 09:30 may be deleted, one created or written at 09:00 throws.
 			DateTime allowedDateTimeToConsider = DateTime.Now - TimeSpan.FromMinutes(AllowDeleteOfFilesModifiedLastMinutes);
 
 			if (created > allowedDateTimeToConsider && modified > allowedDateTimeToConsider)
@@ -152,7 +152,7 @@ namespace Elteno.Dxp.Automation.Framework
 				"Access to the file '{0}' is not allowed since deletion is only allowed on files modified the last {1} minutes. " +
 				"Created: {2}, Modified: {3}, Min write time {4}. " +
 				"\nTo allow the file to be deleted change 'Elteno.Dxp.Automation.Framework/security/allowDeleteOfFilesModifiedLastMinutes' setting in 'Elteno.Dxp.Worker.Automation.config'.",
-				absoluteFilePath, AllowDeleteOfFilesModifiedLastMinutes, modified, created, allowedDateTimeToConsider);
+				absoluteFilePath, AllowDeleteOfFilesModifiedLastMinutes, created, modified, allowedDateTimeToConsider);
 
 			throw new UnauthorizedAccessException(
 				Localization.FormatInvariant(
