@@ -926,10 +926,9 @@ namespace Elteno.Dxp.Web.Forms.Application
                 if (ReferenceEquals(hit.List, list))
                 {
                     // The header slot is currentIndex, so the element at position k within the
-                    // list maps to currentIndex + k. The k=0 element lands one past the header
-                    // only because IndexOf is zero-based and the header was counted by the
-                    // pre-increment.
-                    searchIndex = currentIndex + list.Elements.IndexOf(hit.Element);
+                    // list maps to currentIndex + 1 + k. A hit on the list itself has no element
+                    // (IndexOf gives -1) and maps to the header.
+                    searchIndex = currentIndex + 1 + list.Elements.IndexOf(hit.Element);
                     return true;
                 }
 
