@@ -36,9 +36,9 @@ namespace Elteno.Dxp.Web.Forms.Data
 			var registry = model.ExecutionContext.GetService<GlobalDataAdapterRegistry>();
 			var name = model.DataSource.DataSourceLink.GetDisplayName(registry);
 			if (model.Destination == DataDestination.AddData)
-				this.title = Localization.Format(Web.WebControlResources.EditDataTitle, name);
-			else
 				this.title = Localization.Format(Web.WebControlResources.LoadDataTitle, name);
+			else
+				this.title = Localization.Format(Web.WebControlResources.EditDataTitle, name);
 		}
 
 		#endregion
