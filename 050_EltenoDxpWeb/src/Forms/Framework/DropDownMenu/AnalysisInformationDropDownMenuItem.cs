@@ -43,11 +43,10 @@ namespace Elteno.Dxp.Web.Forms.Framework.DropDownMenu
 			content.AppendFormat(Localization.CurrentCulture, "<p><b>{0}</b> {1}</p>",
 				WebControlResources.AnalysisInfoLastModified, HttpUtility.HtmlEncode(fileInfo.Modified));
 
-			// The return value of TryCreateLink is not checked, so link is used even when creation
-			// reports failure.
+			// When no link can be made (offline, say), link is null and both URLs are left empty.
 			MelbeNoLink.TryCreateLink(fileInfo.LibraryEntry, out var link);
-			var uri = link.GetUri(MelbeNoLink.PreferredOutput.DefaultMelbeNo);
-			var uriWebClient = link.GetWebPlayerUrl(MelbeNoLink.PreferredOutput.DefaultHttp);
+			var uri = link?.GetUri(MelbeNoLink.PreferredOutput.DefaultMelbeNo);
+			var uriWebClient = link?.GetWebPlayerUrl(MelbeNoLink.PreferredOutput.DefaultHttp);
 
 			content.Append("<p>");
 			content.AppendFormat(Localization.CurrentCulture, "<p><b>{0}</b> {1}</p>",
