@@ -22,8 +22,11 @@ namespace Elteno.Dxp.Web.Mods
 
         public override Trigger GetTrigger()
         {
-            // Fires when the title or visibility changes, because those are part of the bundle.
-            return Trigger.CreatePropertyTrigger(page, Page.PropertyNames.Title, Page.PropertyNames.Visible);
+            // Fires when the title or visibility changes, or when pages are added, removed or
+            // reordered (the page's index), because those are part of the bundle.
+            return Trigger.CreateCompositeTrigger(
+                Trigger.CreatePropertyTrigger(page, Page.PropertyNames.Title, Page.PropertyNames.Visible),
+                Trigger.CreatePropertyTrigger(pageCollection, PageCollection.PropertyNames.Items));
         }
 
         public override void Modify(JsonBundle args)
