@@ -257,8 +257,8 @@ namespace Elteno.Dxp.Web.TypeScript {
         }
 
         public virtual void Visit(TypeScriptIndexedObjectType node) {
-            node.Key.Accept(this);
             node.Value.Accept(this);
+            node.Key.Accept(this);
             Stack.Push(new TypeScriptIndexedObjectType((TypeScriptType) Stack.Pop(), (TypeScriptType) Stack.Pop()));
         }
 
