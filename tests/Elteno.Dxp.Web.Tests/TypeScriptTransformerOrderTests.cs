@@ -28,5 +28,13 @@ namespace Elteno.Dxp.Web.Tests
 
 			Assert.Equal("{ [key: string]: number }", Transformed(map));
 		}
+
+		[Fact]
+		public void AdditionKeepsItsOperandsInOrder()
+		{
+			var sum = new TypeScriptStringConstant("id-") + new TypeScriptVariableReference(null, "name");
+
+			Assert.Equal("(\"id-\"+name)", Transformed(sum));
+		}
 	}
 }

@@ -309,8 +309,8 @@ namespace Elteno.Dxp.Web.TypeScript {
         }
 
         public virtual void Visit(TypeScriptAdditionExpression node) {
-            node.Left.Accept(this);
             node.Right.Accept(this);
+            node.Left.Accept(this);
             Stack.Push(new TypeScriptAdditionExpression((TypeScriptExpression) Stack.Pop(), (TypeScriptExpression) Stack.Pop()));
         }
 
