@@ -36,5 +36,13 @@ namespace Elteno.Dxp.Web.Tests
 
 			Assert.Equal("(\"id-\"+name)", Transformed(sum));
 		}
+
+		[Fact]
+		public void IntersectionKeepsItsSidesInOrder()
+		{
+			var both = new TypeScriptStringType() & new TypeScriptNumberType();
+
+			Assert.Equal("(string & number)", Transformed(both));
+		}
 	}
 }

@@ -281,8 +281,8 @@ namespace Elteno.Dxp.Web.TypeScript {
         }
 
         public virtual void Visit(TypeScriptIntersectionType node) {
-            node.Left.Accept(this);
             node.Right.Accept(this);
+            node.Left.Accept(this);
             Stack.Push((TypeScriptType) Stack.Pop() & (TypeScriptType) Stack.Pop());
         }
 
