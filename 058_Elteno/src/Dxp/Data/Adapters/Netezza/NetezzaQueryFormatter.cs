@@ -14,16 +14,16 @@ namespace Elteno.Dxp.Data.Adapters.Netezza {
 	internal static class NetezzaQueryFormatter {
 
 		public static string FormatQuery(SqlQuery query, DataSchema schema, Dictionary<String, Tuple<String, String>> mapping) {
-			NetezzaQueryFormatterVisitor visitor = new NetezzaQueryFormatterVisitor(schema, mapping, query.Parameters);
+			NetezzaQueryFormatterVisitor visitor = new NetezzaQueryFormatterVisitor(schema, mapping, query.Parameters, SqlQueryFormatter.PreparedStatementMode.None);
 			return visitor.FormatQuery(query);
 		}
 
 		/// <summary>
-		/// Same text as FormatQuery, but also returns the values pulled out as prepared-statement
-		/// arguments, keyed by placeholder name; a repeated name keeps the last value.
+		/// Like FormatQuery, but writes a question mark for each value and returns the values as
+		/// prepared-statement arguments, keyed by placeholder name; a repeated name keeps the last value.
 		/// </summary>
 		public static string FormatQueryQuestionMark(SqlQuery query, DataSchema schema, Dictionary<String, Tuple<String, String>> mapping, out Dictionary<String, SqlConstantValue> parameters) {
-			NetezzaQueryFormatterVisitor visitor = new NetezzaQueryFormatterVisitor(schema, mapping, query.Parameters);
+			NetezzaQueryFormatterVisitor visitor = new NetezzaQueryFormatterVisitor(schema, mapping, query.Parameters, SqlQueryFormatter.PreparedStatementMode.PositionalWithQuestionMark);
 			string queryStr = visitor.FormatQuery(query);
 			parameters = new Dictionary<String, SqlConstantValue>();
 			foreach (var tuple in visitor.PreparedStatementValues) {
@@ -37,8 +37,8 @@ namespace Elteno.Dxp.Data.Adapters.Netezza {
 		private class NetezzaQueryFormatterVisitor : SqlQueryFormatterVisitor {
 			private readonly Dictionary<String, Tuple<String, String>> mapping;
 			
-			public NetezzaQueryFormatterVisitor(DataSchema schema, Dictionary<String, Tuple<String, String>> mapping, SqlParameterCollection parameters)
-				: base(SqlQueryFormatter.IdentifierEscapeCharacterType.DoubleQuote, SqlQueryFormatter.StringLiteralEscapeCharacterType.SingleQuote, SqlQueryFormatter.Formatting.None, SqlQueryFormatter.PreparedStatementMode.PositionalWithQuestionMark, schema, parameters) {
+			public NetezzaQueryFormatterVisitor(DataSchema schema, Dictionary<String, Tuple<String, String>> mapping, SqlParameterCollection parameters, SqlQueryFormatter.PreparedStatementMode preparedStatementMode)
+				: base(SqlQueryFormatter.IdentifierEscapeCharacterType.DoubleQuote, SqlQueryFormatter.StringLiteralEscapeCharacterType.SingleQuote, SqlQueryFormatter.Formatting.None, preparedStatementMode, schema, parameters) {
 				this.mapping = mapping;
 			}
 
