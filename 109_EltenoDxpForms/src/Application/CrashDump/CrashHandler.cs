@@ -49,12 +49,12 @@ namespace Elteno.Dxp.Forms.Application.CrashDump
                 this.handlingCrash = true;
             }
 
-            var applicationThread = serviceProvider.GetService<ApplicationThread>();
-            if (applicationThread == null)
-                return;
-
             try
             {
+                var applicationThread = serviceProvider.GetService<ApplicationThread>();
+                if (applicationThread == null)
+                    return;
+
                 applicationThread.Invoke(() =>
                 {
                     try
@@ -83,7 +83,8 @@ namespace Elteno.Dxp.Forms.Application.CrashDump
             }
             finally
             {
-                // Runs even if the dialogs threw, so waiting callers are always released.
+                // Runs even if the dialogs threw or no application thread was found, so waiting
+                // callers are always released.
                 lock (this)
                 {
                     this.hasHandledCrash = true;
