@@ -123,8 +123,8 @@ namespace Elteno.Dxp.Forms.Data.Formatter
 			int value = (int)numericDecimalPlacesComboBox.SelectedValue;
 			if (NumberSettings.DecimalDigits != value)
 			{
-				// Picking a value sets the mode to Auto before the new digit count is stored.
-				NumberSettings.DecimalDigitsMode = DecimalDigitsMode.Auto;
+				// Picking a value sets the mode to Specific before the new digit count is stored.
+				NumberSettings.DecimalDigitsMode = DecimalDigitsMode.Specific;
 				NumberSettings.DecimalDigits = value;
 				OnSettingsChanged(e);
 			}
