@@ -2249,9 +2249,9 @@ namespace Elteno.Dxp.Forms.Data.InformationDesigner
                 // starting at X 2, a click at X 200 passes 82 and 162 and ends on tab 2.
                 while (e.X > tabRight)
                 {
-                    currentTab++;
                     if (currentTab + 1 >= tabs.TabCount)
                         break;
+                    currentTab++;
                     tabRight += tabs.GetTabRect(currentTab).Width;
                 }
             }
