@@ -56,6 +56,7 @@ namespace Elteno.Dxp.Forms.Data.OnDemand
             this.helpButton.Name = "helpButton";
             this.helpProvider.SetShowHelp(this.helpButton, ((bool)(resources.GetObject("helpButton.ShowHelp"))));
             this.helpButton.UseVisualStyleBackColor = true;
+            this.helpButton.Click += new System.EventHandler(this.HelpButton_Click);
             // 
             // okButton
             // 
