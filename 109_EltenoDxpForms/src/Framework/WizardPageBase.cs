@@ -61,11 +61,9 @@ namespace Elteno.Dxp.Forms.Framework
             get { return backButtonEnabled; }
             set
             {
-                // With no ButtonEnable subscriber the value is dropped, not stored, so the getter
-                // keeps returning the old value.
+                backButtonEnabled = value;
                 if (ButtonEnable != null)
                 {
-                    backButtonEnabled = value;
                     var args = new ButtonEnableEventArgs(WizardButton.Back, backButtonEnabled);
                     ButtonEnable(this, args);
                 }
@@ -80,9 +78,9 @@ namespace Elteno.Dxp.Forms.Framework
             get { return cancelButtonEnabled; }
             set
             {
+                cancelButtonEnabled = value;
                 if (ButtonEnable != null)
                 {
-                    cancelButtonEnabled = value;
                     var args = new ButtonEnableEventArgs(WizardButton.Cancel, cancelButtonEnabled);
                     ButtonEnable(this, args);
                 }
@@ -97,9 +95,9 @@ namespace Elteno.Dxp.Forms.Framework
             get { return finishButtonEnabled; }
             set
             {
+                finishButtonEnabled = value;
                 if (ButtonEnable != null)
                 {
-                    finishButtonEnabled = value;
                     var args = new ButtonEnableEventArgs(WizardButton.Finish, finishButtonEnabled);
                     ButtonEnable(this, args);
                 }
@@ -114,9 +112,9 @@ namespace Elteno.Dxp.Forms.Framework
             get { return helpButtonEnabled; }
             set
             {
+                helpButtonEnabled = value;
                 if (ButtonEnable != null)
                 {
-                    helpButtonEnabled = value;
                     var args = new ButtonEnableEventArgs(WizardButton.Help, helpButtonEnabled);
                     ButtonEnable(this, args);
                 }
@@ -131,9 +129,9 @@ namespace Elteno.Dxp.Forms.Framework
             get { return nextButtonEnabled; }
             set
             {
+                nextButtonEnabled = value;
                 if (ButtonEnable != null)
                 {
-                    nextButtonEnabled = value;
                     var args = new ButtonEnableEventArgs(WizardButton.Next, nextButtonEnabled);
                     ButtonEnable(this, args);
                 }
