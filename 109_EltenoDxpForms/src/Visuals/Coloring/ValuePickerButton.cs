@@ -36,13 +36,13 @@ namespace Elteno.Dxp.Forms.Visuals.Coloring {
             base.OnPaint(pe);
             //if the focus cues should not be shown, draw our own border
             if (this.Focused) {
-                // The clip rectangle is used, so a partial repaint draws the frame around only the
-                // invalidated area. Inflating by zero leaves it unchanged.
-                Rectangle rect = pe.ClipRectangle;
+                // The frame goes around the whole button, also on a partial repaint. Inflating by
+                // zero leaves it unchanged.
+                Rectangle rect = this.ClientRectangle;
                 rect.Inflate(0, 0);
                 ControlPaint.DrawFocusRectangle(pe.Graphics, rect);
             } else {
-                Rectangle rect = pe.ClipRectangle;
+                Rectangle rect = this.ClientRectangle;
                 rect.Inflate(0, 0);
                 // An unfocused button gets a white border, and a focused one gets a focus
                 // rectangle instead of that border.
