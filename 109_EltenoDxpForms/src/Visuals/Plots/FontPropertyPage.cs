@@ -66,9 +66,6 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
 		{
 			Robustness.ValidateArgumentNotNull("settingsGetter", settingsGetter);
 			Robustness.ValidateArgumentNotNull("settingsTrigger", settingsTrigger);
-			// Null is rejected here even though the three-argument constructor forwards null for
-			// documentNode.
-			Robustness.ValidateArgumentNotNull("documentNode", documentNode);
 
 			InitializeComponent();
 
