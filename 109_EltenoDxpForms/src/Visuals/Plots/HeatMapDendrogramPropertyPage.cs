@@ -176,15 +176,15 @@ namespace Elteno.Dxp.Forms.Visuals.Plots
             }
 
             var dendrogram = context.Target as DendrogramArea;
-            // A tree area aligned left or right selects index 1 (the column settings). Any other
-            // alignment selects index 0.
+            // A tree area aligned left or right (the row tree) selects index 0 (the row settings).
+            // Any other alignment selects index 1 (the column settings).
             if (dendrogram.Alignment == Elteno.Dxp.Application.Visuals.Components.Alignment.Left || dendrogram.Alignment == Elteno.Dxp.Application.Visuals.Components.Alignment.Right)
             {
-                this.orientationComboBox.SelectedIndex = 1;
+                this.orientationComboBox.SelectedIndex = 0;
                 return;
             }
 
-            this.orientationComboBox.SelectedIndex = 0;
+            this.orientationComboBox.SelectedIndex = 1;
         }
 
         #endregion
