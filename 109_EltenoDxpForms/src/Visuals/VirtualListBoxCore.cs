@@ -670,8 +670,7 @@ namespace Elteno.Dxp.Forms.Visuals
                 this.previous = -1;
                 this.lastMouseIndex = -1;
                 this.CalculateItemHeight();
-                // Applying the current value again clamps it to the new size; the setter returns
-                // early when the value is unchanged, so no clamp or TopIndexChanged occurs.
+                // Applying the current value again clamps it to the new size.
                 this.TopIndex = this.topIndex;
                 this.OnVirtualListSizeChanged();
                 this.Invalidate();
@@ -706,9 +705,9 @@ namespace Elteno.Dxp.Forms.Visuals
             get { return this.topIndex; }
             set
             {
-                // Checked before clamping, so setting the current value never triggers the clamp
-                // or the event.
-                if (this.topIndex == value)
+                // Setting the current value does nothing while it is in range; past the end of a
+                // shortened list it is clamped below.
+                if (this.topIndex == value && value <= Math.Max(0, this.state.Size - this.VisibleRows))
                 {
                     return;
                 }
