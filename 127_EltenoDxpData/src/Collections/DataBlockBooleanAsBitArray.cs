@@ -58,7 +58,7 @@ namespace Elteno.Dxp.Data.Collections
 			uint[] bitArray = null;
 			if (dataBlock.BlockType == DataBlockType.DataBlockBooleanAsBitArray)
 			{
-				bitArray = (uint[])((DataBlockBooleanAsBitArray)dataBlock).BitArray.Clone();
+				bitArray = (uint[])dataBlock.Block.Clone();
 				byteSize = dataBlock.ByteSize;
 			}
 			else
@@ -491,11 +491,12 @@ namespace Elteno.Dxp.Data.Collections
 			public BlockEnumerator(DataBlockBooleanAsBitArray block)
 			{
 				this.block = block;
-				// The array is read before locking, so a paged-out block gives a null array here.
-				this.values = block.BitArray;
 				this.blockSize = block.Count;
 
+				// Locks before reading the array, so a paged-out block is paged in first and stays
+				// loaded for the life of the enumerator.
 				this.block.Lock();
+				this.values = block.BitArray;
 				index = -1;
 			}
 
