@@ -216,9 +216,8 @@ namespace Elteno.Dxp.Data.Collections
 			// cacheLock; taking them in the other order could deadlock against Get or Remove.
 			if (mustCollect)
 			{
-				// Crossing the limit also halves it. For example, a 100 MB limit becomes 50 MB and
-				// items are evicted down to that, so each overflow shrinks the cache lasting.
-				UpdateMaxStorageSize(maxBytesInCache / 2);
+				// Crossing the limit evicts the oldest items down to it; the limit itself stays.
+				UpdateMaxStorageSize(maxBytesInCache);
 			}
 
 			return link;
