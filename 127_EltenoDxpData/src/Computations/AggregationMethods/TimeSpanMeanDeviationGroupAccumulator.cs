@@ -11,7 +11,7 @@ namespace Elteno.Dxp.Data.Computations.AggregationMethods
 	/// totals can accumulate beyond the range of long.
 	/// </summary>
 	[DoNotUseOutsideAssembly]
-	internal class TimeSpanMeanDeviationGroupAccumulator : IDependentGroupAccumulator
+	internal class TimeSpanMeanDeviationGroupAccumulator : IDependentGroupAccumulator, IIterativeGroupAccumulator
 	{
 		/// <summary>
 		/// The mean is stored as whole ticks taken from the Avg result.
