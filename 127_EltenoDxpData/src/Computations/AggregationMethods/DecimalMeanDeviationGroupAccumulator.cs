@@ -11,7 +11,7 @@ namespace Elteno.Dxp.Data.Computations.AggregationMethods
 	/// no conversion to double.
 	/// </summary>
 	[DoNotUseOutsideAssembly]
-	internal class DecimalMeanDeviationGroupAccumulator : IDependentGroupAccumulator
+	internal class DecimalMeanDeviationGroupAccumulator : IDependentGroupAccumulator, IIterativeGroupAccumulator
 	{
 		private decimal[] average;
 		private int[] count;

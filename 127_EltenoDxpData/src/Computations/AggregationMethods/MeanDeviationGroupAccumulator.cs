@@ -11,7 +11,7 @@ namespace Elteno.Dxp.Data.Computations.AggregationMethods
 	/// computed beforehand.
 	/// </summary>
 	[DoNotUseOutsideAssembly]
-	internal class MeanDeviationGroupAccumulator : IDependentGroupAccumulator
+	internal class MeanDeviationGroupAccumulator : IDependentGroupAccumulator, IIterativeGroupAccumulator
 	{
 		private double[] average;
 		private int[] count;
