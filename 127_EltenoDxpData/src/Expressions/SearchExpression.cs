@@ -124,14 +124,15 @@ namespace Elteno.Dxp.Data.Expressions
             // IsValid.
             if (this.expr == null || !this.expr.IsValid)
                 return false;
-            return this.expr.Match<T>(item, TryGetPropertyValue);
+            // With the one-argument constructor there is no callback, and the item itself is
+            // matched as the name.
+            return this.expr.Match<T>(item, this.tryGetProperty == null ? null : new InternalTryGetProperty<T>(TryGetPropertyValue));
         }
 
 
         private bool TryGetPropertyValue(T t, string propertyName, out object value)
         {
-            // Property lookup is delegated to the callback given at construction; with the
-            // one-argument constructor this field is null.
+            // Property lookup is delegated to the callback given at construction.
             return tryGetProperty(t, propertyName, out value);
         }
     }
