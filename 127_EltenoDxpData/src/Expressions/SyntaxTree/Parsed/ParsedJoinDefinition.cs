@@ -66,8 +66,8 @@ namespace Elteno.Dxp.Data.Expressions.SyntaxTree.Parsed
 
 
 		/// <summary>
-		/// Children and condition are compared by reference, not structurally, and the alias is
-		/// ignored. Two joins parsed separately from the same text are therefore not equal.
+		/// Children and condition are compared by their own Equals, and the alias is ignored, as
+		/// for a table reference. Two joins parsed separately from the same text are equal.
 		/// </summary>
 		public override bool Equals(Object obj)
 		{
@@ -75,17 +75,16 @@ namespace Elteno.Dxp.Data.Expressions.SyntaxTree.Parsed
 			if (other == null)
 				return false;
 			return
-				ReferenceEquals(left, other.left) &&
-				ReferenceEquals(right, other.right) &&
+				left.Equals(other.left) &&
+				right.Equals(other.right) &&
 				joinType == other.joinType &&
-				ReferenceEquals(condition, other.condition);
+				Equals(condition, other.condition);
 		}
 
 
 		/// <summary>
 		/// The condition is left out when it is null, which only happens for cross joins. The hash
-		/// uses the children's own GetHashCode even though Equals compares by reference; equal
-		/// instances still hash alike.
+		/// uses the children's own GetHashCode, as Equals uses their Equals.
 		/// </summary>
 		public override int GetHashCode()
 		{
