@@ -76,14 +76,15 @@ namespace Elteno.Dxp.Data.Expressions.Visitors.Parsed
 
 		protected override ParsedSqlAst Replace(ParsedHierarchyObject old)
 		{
-			// Axis hierarchy names are normalized part by part. For example, "AXIS.x" becomes
-			// "Axis.X".
+			// Axis hierarchy names are normalized part by part: each part gets a capital first
+			// letter and keeps the rest as written. For example, "x" becomes "X" and
+			// "DrawingOrder" stays as it is.
 			if (old.IsAxisHierarchy && old.Name.Name.Length > 0)
 			{
 				string fixedName = FixExpressionParts(old.Name.Name);
-				// The comparison ignores case, so a name that differs only in case keeps the old
-				// node. Only a change other than case builds a new object.
-				if (old.Name.Name.Equals(fixedName, StringComparison.OrdinalIgnoreCase))
+				// A name already written this way keeps the old node; any change of case builds a
+				// new object.
+				if (old.Name.Name.Equals(fixedName, StringComparison.Ordinal))
 				{
 					return old;
 				}
@@ -143,7 +144,7 @@ namespace Elteno.Dxp.Data.Expressions.Visitors.Parsed
 					stringBuilder.Append(Char.ToUpperInvariant(part[0]));
 					if (part.Length > 1)
 					{
-						stringBuilder.Append(part.Substring(1).ToLowerInvariant());
+						stringBuilder.Append(part.Substring(1));
 					}
 				}
 				stringBuilder.Append('.');
