@@ -57,7 +57,7 @@ namespace Elteno.Dxp.Data.Selections
             }
 
             this.baseSelection = baseSelection;
-            this.filteringOnBaseSelection = filtering;
+            this.filteringOnBaseSelection = filtering ?? CreateFull();
             // The read-only form is stored because GetIndexSet hands this same instance straight
             // back to callers.
             this.indexSet = indexSet.AsReadOnly();
