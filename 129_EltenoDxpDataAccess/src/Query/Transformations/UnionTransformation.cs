@@ -106,10 +106,10 @@ namespace Elteno.Dxp.Data.Access.Query.Transformations
                 }
 
                 SqlQuery reusedQuery;
-                if (reusedReferences != null)
+                if (reusedReferences != null && !query.SelectClause.Distinct && query.SelectClause.TopClause == null)
                 {
-                    // DISTINCT and TOP are dropped from the reused query, while the other clauses
-                    // of the inner query are kept.
+                    // The other clauses of the inner query are kept; an inner select with DISTINCT
+                    // or TOP picks its rows by its own columns, so it is wrapped below instead.
                     reusedQuery = SqlQueryFactory.CreateQuery(
                         SqlQueryFactory.CreateSelectClause(reusedReferences, false, null),
                         query.FromClause,
@@ -121,8 +121,8 @@ namespace Elteno.Dxp.Data.Access.Query.Transformations
                 }
                 else
                 {
-                    // If any column cannot be reused, the whole select is wrapped as a subquery
-                    // under the visible table name instead.
+                    // If any column cannot be reused, or the select has DISTINCT or TOP, the whole
+                    // select is wrapped as a subquery under the visible table name instead.
                     var sqlSelectClause = CreateSelectClause(selectList);
                     var sqlFromClause = SqlQueryFactory.CreateFromClause(SqlQueryFactory.CreateSubqueryTableReference(tableReference, tableName));
 
