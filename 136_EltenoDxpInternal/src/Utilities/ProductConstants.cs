@@ -138,7 +138,7 @@ namespace Elteno.Dxp.Internal.Utilities
                             string folder = Settings.Default.TempFolder;
                             tempFolder = folder;
 
-                            if (!string.IsNullOrEmpty(staticServiceInstanceId))
+                            if (!string.IsNullOrEmpty(staticServiceInstanceId) && !string.IsNullOrWhiteSpace(folder))
                             {
                                 folder = Path.Combine(folder, staticServiceInstanceId);
                             }
