@@ -21,7 +21,7 @@ namespace Elteno.Dxp.Data.Access.Libraries {
 		/// <summary>Initializes a new instance of the <see cref="AdapterLibraryException"/> class.</summary>
 		/// <param name="message">An error message.</param>
 		/// <param name="innerException">The exception that is the root of the current exception, if any. This parameter is optional.</param>
-		public AdapterLibraryException(string message, Exception innerException) : this((AdapterLibraryError)AdapterLibraryError.Create(message), innerException) {
+		public AdapterLibraryException(string message, Exception innerException) : this((AdapterLibraryError)AdapterLibraryError.Create(message ?? string.Empty), innerException) {
 		}
 
 		/// <summary>Initializes a new instance of the <see cref="AdapterLibraryException"/> class.</summary>
