@@ -137,6 +137,7 @@ namespace Elteno.Dxp.Framework.HttpClient.WinInet
 			StatusCode = 19,
 			RawHeadersCrLf = 22,
 			WwwAuthenticate = 40,
+			ProxyAuthenticate = 41,
 			HttpQuerySetCookie = 43,
 			Number = 0x20000000
 		}

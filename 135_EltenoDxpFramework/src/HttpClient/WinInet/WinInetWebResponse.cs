@@ -288,9 +288,9 @@ namespace Elteno.Dxp.Framework.HttpClient.WinInet
 			                            	? new AuthenticationInfo( AuthenticationTarget.Proxy )
 			                            	: new AuthenticationInfo( AuthenticationTarget.Server );
 
-			// Proxy and server challenges are both read from the WWW-Authenticate query; preferred
-			// and supported schemes are the same set.
-			var schemeStrings = QueryHttpStringHeaderAsList( requestHandle, NativeMethods.Query.WwwAuthenticate );
+			// A proxy's challenge is read from Proxy-Authenticate, a server's from WWW-Authenticate;
+			// preferred and supported schemes are the same set.
+			var schemeStrings = QueryHttpStringHeaderAsList( requestHandle, result.Target == AuthenticationTarget.Proxy ? NativeMethods.Query.ProxyAuthenticate : NativeMethods.Query.WwwAuthenticate );
 
 			result.PreferredScheme = NativeMethods.AuthenticationScheme.ToAuthenticationSchemes( schemeStrings );
 			result.SupportedSchemes = result.PreferredScheme;
