@@ -4,9 +4,9 @@ using Elteno.Dxp.Internal;
 namespace Elteno.Dxp.Framework.DocumentModel.State
 {
 	/// <summary>
-	/// Unlike the cross-reference variant, the constructor copies nothing from the source state.
-	/// Value, trigger manager and listener start at default, and setters write straight to shared
-	/// fields with no per-session override.
+	/// The constructor copies the value and the trigger manager from the source state, as the
+	/// cross-reference variant does; the listener starts at default. Setters write straight to
+	/// shared fields with no per-session override.
 	/// </summary>
 	[DoNotUseOutsideAssembly]
 	internal class SharedRuntimeAttachedUndoablePropertyNodeState<T> : SharedRuntimeAttachedUndoableNodeState, IUndoablePropertyNodeState<T>
@@ -19,6 +19,8 @@ namespace Elteno.Dxp.Framework.DocumentModel.State
 
 		public SharedRuntimeAttachedUndoablePropertyNodeState(RuntimeAttachedUndoablePropertyNodeState<T> runtimeAttachedUndoablePropertyNodeState, SharedComponentFactory sharedComponentFactory) : base(runtimeAttachedUndoablePropertyNodeState, sharedComponentFactory)
 		{
+			sharedComponentFactory.Get(runtimeAttachedUndoablePropertyNodeState.MutablePropertyTriggerManager, value => mutablePropertyTriggerManager = value);
+			this.value = runtimeAttachedUndoablePropertyNodeState.Value;
 		}
 
 
