@@ -24,5 +24,15 @@ namespace Elteno.Dxp.Framework.Tests
 			Assert.Equal("Sales", shared.Value);
 			Assert.IsType<SharedMutablePropertyTriggerManager<string>>(shared.MutablePropertyTriggerManager);
 		}
+
+		[Fact]
+		public void UnsharingGivesBackTheValueAndTriggerManager()
+		{
+			var shared = (SharedRuntimeAttachedNodeState)RuntimeAttachedProperty("Sales").CreateSharedNodeState(new SharedComponentFactory(true));
+			var runtime = (IUndoablePropertyNodeState<string>)shared.CreateRuntimeAttachedNodeState(new SharedComponentFactory(false));
+
+			Assert.Equal("Sales", runtime.Value);
+			Assert.IsType<MutablePropertyTriggerManager<string>>(runtime.MutablePropertyTriggerManager);
+		}
 	}
 }

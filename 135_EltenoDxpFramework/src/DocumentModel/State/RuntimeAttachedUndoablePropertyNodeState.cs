@@ -22,12 +22,14 @@ namespace Elteno.Dxp.Framework.DocumentModel.State
         }
 
         /// <summary>
-        /// Sets neither Value nor the trigger manager here. They keep their defaults unless
-        /// assigned afterwards.
+        /// Copies the shared state's value; the trigger manager is resolved through the factory
+        /// callback and stays null until then.
         /// </summary>
         public RuntimeAttachedUndoablePropertyNodeState(SharedRuntimeAttachedUndoablePropertyNodeState<T> sharedRuntimeAttachedUndoablePropertyNodeState, SharedComponentFactory sharedComponentFactory)
             : base(sharedRuntimeAttachedUndoablePropertyNodeState, sharedComponentFactory)
         {
+            sharedComponentFactory.Get(sharedRuntimeAttachedUndoablePropertyNodeState.MutablePropertyTriggerManager, delegate(MutablePropertyTriggerManager<T> value) { this.mutablePropertyTriggerManager = value; });
+            this.value = sharedRuntimeAttachedUndoablePropertyNodeState.Value;
         }
 
         public MutablePropertyTriggerManager<T> MutablePropertyTriggerManager
