@@ -599,6 +599,7 @@ public sealed class UndoableDictionary<TKey, TValue> : UndoableCollectionNode, I
 
                     Set<TValue> newDocumentNodeElements = new Set<TValue>();
                     Set<TKey> newKeysSet = new Set<TKey>();
+                    bool valueOfKeyChanged = false;
                     // The collection is enumerated here and again when ReplaceAllCommand copies
                     // it, so it must yield the same items both times.
                     foreach (KeyValuePair<TKey, TValue> kvp in collection)
@@ -606,6 +607,12 @@ public sealed class UndoableDictionary<TKey, TValue> : UndoableCollectionNode, I
                         if (newKeysSet.Contains(kvp.Key))
                             throw new ArgumentException(Localization.Format("Duplicate keys '{0}' in the specified collection.", kvp.Key));
                         newKeysSet.Add(kvp.Key);
+
+                        // A key that keeps its place but is given another value, as when two keys
+                        // swap their values, leaves both sets unchanged, so it is noted here.
+                        TValue oldValue;
+                        if (AvlTryGetValue(kvp.Key, out oldValue) && !Object.Equals(oldValue, kvp.Value))
+                            valueOfKeyChanged = true;
 
                         // Only DocumentNode values must be distinct, because such a node can have
                         // only one place in the document. Other values may repeat.
@@ -632,9 +639,9 @@ public sealed class UndoableDictionary<TKey, TValue> : UndoableCollectionNode, I
                             removedKeys.Add(kvp.Key);
                     }
 
-                    // When the keys and non-null values are unchanged, no command is executed, so
-                    // nothing is recorded for undo.
-                    if (removedNodes.Count > 0 || newDocumentNodeElements.Count > 0 || newKeysSet.Count > 0 || removedKeys.Count > 0)
+                    // When every key keeps its value, no command is executed, so nothing is
+                    // recorded for undo.
+                    if (valueOfKeyChanged || removedNodes.Count > 0 || newDocumentNodeElements.Count > 0 || newKeysSet.Count > 0 || removedKeys.Count > 0)
                     {
                         // New values are attached before the command and removed ones detached
                         // after it, the same order used by Add and the indexer setter.
