@@ -108,9 +108,9 @@ public sealed class FontMetadata
 
 	internal FontInfo ToFontInfo()
 	{
-		// A Point size passes through unchanged; any other unit is scaled by 4/3, so a Size of 12
-		// becomes 16.
-		float size = Unit == FontUnit.Point ? Size : Size * 4f / 3f;
+		// FontInfo holds pixels: a Pixel size passes through unchanged; a Point size is scaled by
+		// 4/3, so 12 points become 16 pixels.
+		float size = Unit == FontUnit.Pixel ? Size : Size * 4f / 3f;
 		return new FontInfo(
 			FamilyName,
 			size,
