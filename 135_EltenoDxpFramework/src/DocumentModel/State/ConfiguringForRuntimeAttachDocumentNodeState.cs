@@ -37,7 +37,7 @@ namespace Elteno.Dxp.Framework.DocumentModel.State
 
 		public override NodeState CreateDetachedNodeState()
 		{
-			return new DetachedDocumentNodeState();
+			return new DetachedDocumentNodeState(Owner, children, (EventTriggers)null, crossReferencesThatReferenceMe);
 		}
 
 		public override void ForEachChild(Action<IDocumentNodeChild> action)
